@@ -1,0 +1,18 @@
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Core.Entities.Printing.CanadaGAP;
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Printing.Report;
+using Lanlavik.Data.ORMapper;
+
+namespace Lanlavik.PV.Core.Printing.CanadaGAP
+{
+    public static class CanadaGAPRule
+    {
+        public static bool HasRespectLabelRight( string code )
+        {
+            // Only the two CanadaGAP traceability codes carry the label right.
+            return code == DocumentCodes.PrintingCanadaGAPTraceabilityList.StringValueOf() || code == DocumentCodes.PrintingCanadaGAPHarvestTraceability.StringValueOf();
+        }
+    }
+}

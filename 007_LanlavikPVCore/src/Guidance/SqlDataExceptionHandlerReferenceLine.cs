@@ -1,0 +1,28 @@
+using Lanlavik.Data;
+using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Guidance;
+
+namespace Lanlavik.PV.Core.Guidance
+{
+        /// <summary>
+        /// Classe permettant de gérer les erreurs SQL pour les entités de type Lanlavik.PV.Common.Guidance.ReferenceLine
+        /// </summary>
+    public class SqlDataExceptionHandlerReferenceLine : SqlDataExceptionHandler<ReferenceLine>
+    {
+        /// <summary>
+        ///  Méthode permettant d'analyser l'exception liée à une clé étrangère
+        /// </summary>
+        /// <param name="err">L'erreur SQL remontée par Lanlavik.Data.SqlClient.SqlBusinessViolation</param>
+        /// <param name="entity">L'entité de type Lanlavik.PV.Common.Guidance.ReferenceLine</param>
+        /// <param name="businessResult">Objet permettant de remonter les résultats de l'exécution du service</param>
+        public override void ForeignKeyAnalysis(SqlBusinessViolation err, ReferenceLine entity, BusinessResult businessResult)
+        {
+            // This only defers to the base handler, so ReferenceLine foreign-key errors are
+            // handled exactly like those of any other entity. It is the place for
+            // ReferenceLine-specific analysis.
+            base.ForeignKeyAnalysis(err, entity, businessResult);
+        }
+    }
+}

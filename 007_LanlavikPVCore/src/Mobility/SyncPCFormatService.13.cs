@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Core.Mobility
+{
+	public partial class SyncPCFormatService : ISyncPCFormatService
+	{
+	}
+}

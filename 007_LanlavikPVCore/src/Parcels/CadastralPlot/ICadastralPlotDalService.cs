@@ -1,0 +1,14 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Parcels.CadastralPlot;
+using Lanlavik.PV.Common.SQL;
+
+namespace Lanlavik.PV.Core.Parcels.CadastralPlot
+{
+  public interface ICadastralPlotDalService
+  {
+    /// <summary>
+    /// The caller supplies the connection; the whole collection goes through one call.
+    /// </summary>
+    BusinessResult UpdateArendasContractDatas(CadastralPlotCollection cadastralPlots, Progiciel.Data.Connect connect);
+  }
+}

@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Core.Parcels.Plot {
+
+
+    public partial class InputPlotService : Lanlavik.ServiceModel.ServiceBase, IInputPlotService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Core.Parcels.Plot
+{
+    public partial class PlotDalService
+    {
+    }
+}

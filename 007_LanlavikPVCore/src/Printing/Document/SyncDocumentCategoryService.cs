@@ -1,0 +1,211 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.Data;
+using Lanlavik.Data.Bases;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Common.Printing.Document;
+using Lanlavik.PV.Common.Sync;
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Printing.Document
+{
+  /// <summary>
+  /// Exchanges document categories between databases: loads local changes to send out and applies
+  /// incoming ones, skipping categories whose documents no longer exist.
+  /// </summary>
+  public class SyncDocumentCategoryService : SyncServiceBase, ISyncDocumentCategoryService
+  {
+    /// <summary>
+    /// Runs three loads on one filter, switching only the sync action on the shared context; each
+    /// later load runs only if every earlier one succeeded, so a failure leaves the remaining out
+    /// collections empty.
+    /// </summary>
+    public override SyncContext LoadData(
+      SyncContext syncContext,
+      out IEnumerable addedEntities,
+      out IEnumerable updatedEntities,
+      out IEnumerable deletedEntityIds,
+      out BusinessResult businessResult)
+    {
+      ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
+      DocumentCategoryCollection documentCategories = (DocumentCategoryCollection) null;
+      addedEntities = (IEnumerable) new DocumentCategoryCollection();
+      updatedEntities = (IEnumerable) new DocumentCategoryCollection();
+      deletedEntityIds = (IEnumerable) new List<Guid>();
+      businessResult = new BusinessResult();
+      BusinessResult<DocumentCategoryCollection> documentCategoriesResult = (BusinessResult<DocumentCategoryCollection>) null;
+      DocumentCategoryFilter filter = new DocumentCategoryFilter()
+      {
+        FilterInfoLevels = FilterInfoLevels.GeneralFilterInfoLevel,
+        SyncFilter = syncContext.Parameters,
+        ApplyRights = false
+      };
+      // Hidden categories must travel too, so the list-visibility restriction is lifted on the
+      // shared sync parameters.
+      filter.SyncFilter.OnlyVisibleInList = false;
+      // The DAL reads the sync action from this static context, so it must be set before every
+      // load.
+      SyncSqlQueryService.CurrentSyncContext = syncContext;
+      SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Added;
+      documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, (Progiciel.Data.Connect) null);
+      businessResult.Merge((BusinessResult) documentCategoriesResult);
+      if (businessResult.IsSuccess)
+        addedEntities = (IEnumerable) documentCategoriesResult.Value;
+      if (businessResult.IsSuccess)
+      {
+        SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Updated;
+        documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, (Progiciel.Data.Connect) null);
+        businessResult.Merge((BusinessResult) documentCategoriesResult);
+        if (businessResult.IsSuccess)
+          updatedEntities = (IEnumerable) documentCategoriesResult.Value;
+      }
+      if (businessResult.IsSuccess)
+      {
+        SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Deleted;
+        documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, (Progiciel.Data.Connect) null);
+        businessResult.Merge((BusinessResult) documentCategoriesResult);
+        if (businessResult.IsSuccess)
+        {
+          documentCategories = documentCategoriesResult.Value;
+          // Only the ids of deleted categories are sent, and this sequence is evaluated lazily
+          // over the loaded collection.
+          deletedEntityIds = (IEnumerable<Guid>) documentCategories.Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (documentCategory => documentCategory.Id));
+        }
+      }
+      return syncContext;
+    }
+
+    /// <summary>
+    /// Applies incoming changes in the order delete, reclassify, filter, update, add; the reported
+    /// counts reflect the lists after filtering.
+    /// </summary>
+    public override UpdateDataResult UpdateData(
+      SyncContext syncContext,
+      IEnumerable addedEntities,
+      IEnumerable updatedEntities,
+      IEnumerable deletedEntityIds,
+      Dictionary<object, object> switchedEntityIds,
+      out BusinessResult businessResult)
+    {
+      ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
+      ParameterHelper.CheckNullParameter(addedEntities, nameof (addedEntities));
+      ParameterHelper.CheckNullParameter(updatedEntities, nameof (updatedEntities));
+      ParameterHelper.CheckNullParameter(deletedEntityIds, nameof (deletedEntityIds));
+      businessResult = new BusinessResult();
+      UpdateDataResult updateDataResult = new UpdateDataResult();
+      // Copies are made so the caller's collections are not changed by the moves and removals
+      // below.
+      DocumentCategoryCollection addedDocumentCategories = new DocumentCategoryCollection(addedEntities.Cast<DocumentCategory>().ToList<DocumentCategory>());
+      DocumentCategoryCollection updatedDocumentCategories = new DocumentCategoryCollection(updatedEntities.Cast<DocumentCategory>().ToList<DocumentCategory>());
+      List<Guid> deletedDocumentCategoryIds = new List<Guid>((IEnumerable<Guid>) deletedEntityIds.Cast<Guid>());
+      DocumentCategoryFilter documentCategoryFilter = new DocumentCategoryFilter() { FilterInfoLevels = FilterInfoLevels.GeneralFilterInfoLevel, SyncFilter = syncContext.Parameters };
+      documentCategoryFilter.SyncFilter.OnlyVisibleInList = false;
+      SyncSqlQueryService.CurrentSyncContext = syncContext;
+      // Deletes run first, so an incoming update for a category deleted here is then found missing
+      // and reported.
+      if (!businessResult.HasViolations() && deletedDocumentCategoryIds.Any<Guid>())
+        businessResult = DocumentCategoryDalService.DeleteDocumentCategories((IEnumerable<Guid>) deletedDocumentCategoryIds, documentCategoryFilter);
+      // An "added" category that already exists here is moved to the update list; otherwise adding
+      // it again would duplicate its id.
+      if (addedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
+      {
+        List<Guid> list = addedDocumentCategories.Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (item => item.Id)).ToList<Guid>();
+        BusinessResult existingIdsResult = new BusinessResult();
+        List<Guid> existingDocumentCategoryIds = (List<Guid>) null;
+        existingDocumentCategoryIds = new CommonRuleService().GetExistingIds(list, "PV.DocumentCategory", "Id", businessResult: existingIdsResult);
+        businessResult.Merge(existingIdsResult);
+        if (businessResult.IsSuccess && ((IEnumerable<Guid>) existingDocumentCategoryIds).IsNotNullOrEmpty())
+        {
+          updatedDocumentCategories.AddRange((IEnumerable<DocumentCategory>) addedDocumentCategories.Where<DocumentCategory>((Func<DocumentCategory, bool>) (item => existingDocumentCategoryIds.Contains(item.Id))));
+          addedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => existingDocumentCategoryIds.Contains(item.Id)));
+        }
+      }
+      // A category referencing a document that no longer exists is dropped instead of being added;
+      // one check result is shared, so once a violation is recorded every later category in the
+      // loop is dropped too.
+      if (addedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
+      {
+        BusinessResult checkResult = new BusinessResult();
+        List<Guid> list = new List<Guid>();
+        foreach (DocumentCategory documentCategory in (List<DocumentCategory>) addedDocumentCategories)
+        {
+          new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>((List<Lanlavik.PV.Common.Printing.Document.Document>) documentCategory.Documents, (Func<Lanlavik.PV.Common.Printing.Document.Document, Guid?>) (document => new Guid?(document.Id)), new SyncDocumentMessageParameters()
+          {
+            MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
+            ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted
+          }, "PV.Document", "Id", DataKinds.Description, businessResult: checkResult);
+          if (checkResult.HasViolations())
+            list.Add(documentCategory.Id);
+        }
+        // Removal happens after the loop because the collection cannot change while it is being
+        // enumerated.
+        foreach (Guid documentId in list)
+          addedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => item.Id == documentId));
+      }
+      // Same document check as for added categories, applied to updates, including those moved
+      // over from the added list.
+      if (updatedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
+      {
+        BusinessResult checkResult = new BusinessResult();
+        List<Guid> list = new List<Guid>();
+        foreach (DocumentCategory documentCategory in (List<DocumentCategory>) updatedDocumentCategories)
+        {
+          new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>((List<Lanlavik.PV.Common.Printing.Document.Document>) documentCategory.Documents, (Func<Lanlavik.PV.Common.Printing.Document.Document, Guid?>) (document => new Guid?(document.Id)), new SyncDocumentMessageParameters()
+          {
+            MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
+            ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted
+          }, "PV.Document", "Id", DataKinds.Description, businessResult: checkResult);
+          if (checkResult.HasViolations())
+            list.Add(documentCategory.Id);
+        }
+        foreach (Guid documentId in list)
+          updatedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => item.Id == documentId));
+      }
+      List<Guid> entityIdsToDelete = new List<Guid>();
+      // Outside conflict resolution, an update for a category missing here means it was deleted
+      // locally while modified remotely: it is reported, returned for deletion on the other side,
+      // and not applied.
+      if (!syncContext.IsUpdatingConflictedData && updatedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
+      {
+        BusinessResult unexistingIdsResult = new BusinessResult();
+        List<Guid> unexistingIds = new CommonRuleService().GetUnexistingIds<Guid>(updatedDocumentCategories.Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (item => item.Id)).ToList<Guid>(), "PV.DocumentCategory", "Id", businessResult: unexistingIdsResult);
+        businessResult.Merge(unexistingIdsResult);
+        if (businessResult.IsSuccess && ((IEnumerable<Guid>) unexistingIds).IsNotNullOrEmpty<Guid>())
+        {
+          entityIdsToDelete.AddRange(updatedDocumentCategories.Where<DocumentCategory>((Func<DocumentCategory, bool>) (item => unexistingIds.Contains(item.Id))).Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (item => item.Id)));
+          foreach (Guid unExistingDocumentCategoryId in unexistingIds)
+          {
+            Guid documentCategoryId = unExistingDocumentCategoryId;
+            // First cannot fail here, since every unexisting id came from this same update list.
+            DocumentCategory entity = updatedDocumentCategories.First<DocumentCategory>((Func<DocumentCategory, bool>) (item => item.Id == documentCategoryId));
+            new SyncDocumentCategoryRuleService().AddBusinessSyncMessage(entity, new SyncDocumentCategoryMessageParameters()
+            {
+              MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
+              ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DeletedModified
+            }, (Progiciel.Data.Connect) null, businessResult);
+          }
+          updatedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => unexistingIds.Contains(item.Id)));
+        }
+      }
+      // Each DAL call replaces the business result, so a failed update stops the add step, and
+      // earlier merged messages are replaced by the DAL result.
+      if (businessResult.IsSuccess && updatedDocumentCategories.Any<DocumentCategory>())
+        businessResult = DocumentCategoryDalService.UpdateDocumentCategories(updatedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null);
+      if (businessResult.IsSuccess && addedDocumentCategories.Any<DocumentCategory>())
+        businessResult = DocumentCategoryDalService.AddDocumentCategories(addedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null);
+      // Ids of categories deleted here but changed remotely, returned so the caller can delete
+      // them on the other side.
+      updateDataResult.EntityIdsToDelete = (IEnumerable) entityIdsToDelete;
+      updateDataResult.SynchronizedElementsInfos = new SynchronizedElementsInfos();
+      // Counts what was submitted after filtering, even when the update or add call failed.
+      updateDataResult.SynchronizedElementsInfos.AddedEntitiesCount = addedDocumentCategories.Count;
+      updateDataResult.SynchronizedElementsInfos.DeletedEntitiesCount = deletedDocumentCategoryIds.Count;
+      updateDataResult.SynchronizedElementsInfos.UpdatedEntitiesCount = updatedDocumentCategories.Count;
+      return updateDataResult;
+    }
+  }
+}

@@ -1,0 +1,13 @@
+using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Settings;
+using Microsoft.Data.SqlClient;
+
+namespace Lanlavik.PV.Core.Settings
+{
+    /// <summary>
+    /// SQL error handler for group printing settings.
+    /// </summary>
+    public class SqlDataExceptionHandlerGroupPrintingSettings : SqlDataExceptionHandler<GroupPrintingSettings>
+    {
+    }
+}

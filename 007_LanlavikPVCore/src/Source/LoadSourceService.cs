@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.ServiceProcess;
+
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Source;
+
+namespace Lanlavik.PV.Core.Source
+{
+    public class LoadSourceService : ServiceBase, ILoadSourceService
+    {
+        public BusinessResult<List<LookupSource>> Load(LookupSourceFilter filter)
+        {
+            BusinessResult<List<LookupSource>> brl = new BusinessResult<List<LookupSource>>();
+
+            // The DAL writes its errors into the same result object that is returned, so the
+            // caller sees both the list and any failure.
+            brl.Value = new SourceDAL() { BR = brl }.LoadLookups(filter);
+
+            return brl;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+namespace Lanlavik.PV.Core.Supply
+{
+    using Lanlavik.Data;
+    using Lanlavik.Data.SqlClient;
+    using Lanlavik.PV.Common;
+    using Lanlavik.PV.Common.DalTools;
+
+    /// <summary>
+    /// Represent a  Sql Exceptions Handler to manage Supply Phrases SQL errors.
+    /// </summary>
+    public class SqlDataExceptionHandlerSafetyPhrase : SqlDataExceptionHandler<Common.Supply.SafetyPhrase>
+    {
+        /// <summary>
+        /// Analyze Sql errors.
+        /// </summary>
+        /// <param name="err">Sql business error.</param>
+        /// <param name="entity">PV parent entity or null if there is no parent entity.</param>
+        /// <param name="businessResult">Current business result.</param>
+        public override void ForeignKeyAnalysis(SqlBusinessViolation err, Common.Supply.SafetyPhrase entity, BusinessResult businessResult)
+        {
+            // Only the supply foreign key of the link table is mapped; other constraint names add
+            // no violation here.
+            if (err.ConstraintName == DatabaseConstraint.Supply_SafetyPhrase.FK_Supply_SafetyPhrase_Supply_SupplyId)
+            {
+                // With an entity, the error is attached to that phrase; otherwise it is recorded
+                // on the whole result.
+                if (entity != null)
+                {
+                    businessResult.EntitiesRef[entity].Violations.Add(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, "Core.Supply.Message.SafetyPhraseFKSupply");
+                }
+                else
+                {
+                    businessResult.Violations.Add(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, "Core.Supply.Message.SafetyPhraseFKSupply");
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Common.Sync;
+
+namespace Lanlavik.PV.Core.Third.Farm
+{
+    /// <summary>
+    /// Paramètres du message Sync exploitation agricole
+    /// </summary>
+    public class SyncFarmMessageParameters : SyncMessageParameters
+    {
+    }
+}

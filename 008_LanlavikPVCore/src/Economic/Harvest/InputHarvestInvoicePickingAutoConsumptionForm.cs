@@ -1,0 +1,60 @@
+using Lanlavik.ApplicationContagion;
+using Lanlavik.Data;
+using Lanlavik.Data.Migration;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Client;
+using Lanlavik.PV.Common.Economic.Harvest.InputHarvestInvoice;
+using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Common.List.Crop.ServiceCrop;
+using Lanlavik.PV.Common.List.Operation;
+using Lanlavik.PV.Common.List.Sector;
+using Lanlavik.PV.Common.List.Seed.Fertilizer;
+using Lanlavik.PV.Common.List.Seed.SeedCatalog;
+using Lanlavik.PV.Common.List.Stock.IndividualFody;
+using Lanlavik.PV.Common.List.Stock.Services;
+using Lanlavik.PV.Common.List.Stock.Services.BatchMating;
+using Lanlavik.PV.Common.Registration.Identification.Dashboard;
+using Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice;
+using Lanlavik.PV.Core.List.Global;
+using Lanlavik.ServiceModel;
+using Lanlavik.Windows;
+using Lanlavik.Windows.Controls;
+using Microsoft.Windows.Controls;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.Rendering;
+using System.Linq.Expressions;
+using Lanlavik.ApplicationContagion.XapDocument;
+using Lanlavik.PV.Common.Registration.Identification.District;
+using Lanlavik.PV.Core.List.Crop;
+using Lanlavik.PV.Core.List.Crop.ServiceCrop;
+using Lanlavik.PV.Core.List.Seed.Fertilizer;
+using Lanlavik.PV.Core.List.Seed.SeedCatalog;
+using Lanlavik.PV.Core.List.Stock.IndividualFody;
+using Lanlavik.PV.Core.List.Stock.Services;
+using Lanlavik.PV.Core.List.Stock.Services.Mating;
+using Lanlavik.PV.Core.List.Stock.Storage;
+
+namespace Lanlavik.PV.Core.Economic.Harvest
+{
+	/// <summary>Formulaire de récoltes</summary>
+	/// <remarks>Formulaire de récoltes</remarks>
+	public class InputHarvestInvoicePickingAutoConsumptionForm : InputHarvestInvoiceForm
+	{
+		/// <summary>
+		/// Picking and auto-consumption variant of the harvest form, passing its kind to the base
+		/// form so the shared screen behaves for pickings.
+		/// </summary>
+		public InputHarvestInvoicePickingAutoConsumptionForm()
+			: base(HarvestInvoiceFormKind.PickingAndAutoConsumption)
+		{
+			Title = ApplicationResources.Instance.GetString("Core.Economic.Harvest.InputHarvestInvoiceForm.FormTitlePickingAndAutoConsumption");
+			// The kind column and the description text use the same "HarvestInvoiceKind" resource,
+			// so the grid header and the detail tab label always match; the lines tab uses the
+			// simple label "LineTabSimple".
+			xColumnKind.Header = ApplicationResources.Instance.GetString("Core.Economic.Harvest.InputHarvestInvoiceForm.HarvestInvoiceKind");
+			xInputHarvestInvoiceDetailControl.xInputHarvestInvoiceLine.Header = ApplicationResources.Instance.GetString("Core.Economic.Harvest.InputHarvestInvoiceForm.LineTabSimple");
+			xInputHarvestInvoiceDetailControl.xDetailKind.Text = ApplicationResources.Instance.GetString("Core.Economic.Harvest.InputHarvestInvoiceForm.HarvestInvoiceKind");
+		}
+
+	}
+}

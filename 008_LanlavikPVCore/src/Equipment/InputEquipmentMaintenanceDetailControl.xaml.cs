@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using Lanlavik.PV.Core.Equipment;
+using Lanlavik.PV.Common.Entities;
+using Lanlavik.PV.Client;
+using Lanlavik.PV.Common.Rules;
+using Lanlavik.PV.Sync.Rules;
+using Lanlavik.Windows.DataGrid.Columns;
+
+namespace Lanlavik.PV.Core.Equipment
+{
+    /// <summary>
+    /// Logique d'interaction pour InputEquipmentMaintenanceDetailControl.xaml
+    /// </summary>
+    public partial class InputEquipmentMaintenanceDetailControl
+    {
+        /// <summary>
+        /// This class never sets Module, so it stays null until assigned from outside.
+        /// </summary>
+        public InputEquipmentMaintenanceModule Module { get; set; }
+
+        public InputEquipmentMaintenanceDetailControl()
+        {
+            // Builds the named elements declared in the XAML, such as xLookupOperation and
+            // xSupplyDataGrid; they are null until this runs.
+            InitializeComponent();
+        }
+    }
+}

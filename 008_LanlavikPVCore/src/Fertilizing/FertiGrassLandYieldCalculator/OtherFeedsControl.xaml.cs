@@ -1,0 +1,15 @@
+using Lanlavik.Windows;
+using Lanlavik.Windows.Controls;
+using Lanlavik.Windows.Controls.Primitives;
+
+namespace Lanlavik.PV.Core.Fertilizing.FertiGrassLandYieldCalculator
+{
+	public partial class OtherFeedsControl : UIControl
+	{
+		public OtherFeedsControl()
+		{
+			// Loads the XAML grid; named columns stay null until this runs.
+			this.InitializeComponent();
+		}
+	}
+}

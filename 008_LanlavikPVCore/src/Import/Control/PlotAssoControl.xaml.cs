@@ -1,0 +1,27 @@
+using Lanlavik.PV.Common;
+using Lanlavik.Windows;
+using Lanlavik.Windows.Controls;
+
+namespace Lanlavik.PV.Core.Import.Control
+{
+    public partial class PlotAssoControl : UIControl
+    {
+        public PlotAssoControl()
+        {
+            this.InitializeComponent();
+            // The header is formatted with the application name so the column names the running
+            // application's own plots.
+            this.xLookupFieldColumn.Header = ApplicationResources.Instance.GetString("Core.Import.WizardImportForm.PlotBellatroPVLabel", InformationHelper.GetApplicationName());
+            // Subscribed after InitializeComponent, because xExtendedDataGrid exists only once the
+            // XAML has loaded.
+            this.xExtendedDataGrid.PreviousDataValueCopying += this.xExtendedDataGrid_PreviousDataValueCopying;
+        }
+
+        private void xExtendedDataGrid_PreviousDataValueCopying(object sender, PreviousDataValueCopyingEventArgs e)
+        {
+            // Marking the event handled stops the grid from copying the previous row's value into
+            // this row, so each imported plot has to be mapped on its own.
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using Lanlavik.PV.Common.Day;
+using Lanlavik.PV.Common.Document.JournalCSB;
+using Lanlavik.PV.Common.Import;
+using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Common.Third.Account;
+using Lanlavik.PV.Common.Unit;
+namespace Lanlavik.PV.Core.Import.Raster
+{
+    /// <summary>
+    /// Event data carrying a business result.
+    /// </summary>
+    public class BusinessErrorEventArgs : System.EventArgs
+    {
+        /// <summary>
+        /// get/set the BusinessResult.
+        /// </summary>
+        public Lanlavik.Data.BusinessResult BusinessResult { get; set; }
+    }
+}

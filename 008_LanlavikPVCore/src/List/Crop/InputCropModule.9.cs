@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.Data.Internal;
+using Lanlavik.Data.Localization.Internal;
+using Lanlavik.IC.Common.Wpf.EventArgument;
+using Lanlavik.Runtime;
+using Lanlavik.Data.Internal.Constraints;
+
+using Activity = Lanlavik.Data.Activity;
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Common.UI.Activation;
+using Lanlavik.PV.Core.List.Crop.InputCrop;
+using Lanlavik.PV.Core.UIEntityForm;
+
+namespace Lanlavik.PV.Core.List.Crop
+{
+    public partial class InputCropModule : PVModule<global::Lanlavik.PV.Common.List.Crop.Crop, CropView>
+    {
+    }
+
+    public class DateConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Any value that does not parse as a date, null included, shows as the "__/__"
+            // placeholder instead of raising an error.
+            if (value != null && DateTime.TryParse(value.ToString(), out DateTime theDate))
+            {
+                return theDate.ToString("dd/MM");
+            }
+            return "__/__";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value != null && value.ToString() != "__/__")
+            {
+                // If parsing fails, the TryParse result is ignored and DateTime.MinValue is
+                // returned.
+                DateTime.TryParse(value.ToString(), out DateTime theDate);
+                return theDate;
+            }
+            // The placeholder and null both map back to null, so an empty field clears the bound
+            // value.
+            return null;
+        }
+    }
+}

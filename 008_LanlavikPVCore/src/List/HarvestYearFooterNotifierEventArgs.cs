@@ -1,0 +1,21 @@
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.List.HarvestYear;
+
+namespace Lanlavik.PV.Core.List
+{
+    /// <summary>
+    /// Evénement d'arguments de lla notification de pied de <see cref="HarvestYearFooter"/>
+    /// </summary>
+    public class HarvestYearFooterNotifierEventArgs : FooterNotifierEventArgs
+    {
+        /// <summary>
+        /// Récupère la nouvel campagne créée dans le module
+        /// </summary>
+        public HarvestYear CreatedHarvestYear
+        {
+            // Filled once a harvest year has been created in the module. It stays null otherwise.
+            get;
+            set;
+        }
+    }
+}

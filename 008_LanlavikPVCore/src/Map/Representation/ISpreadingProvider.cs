@@ -1,0 +1,23 @@
+namespace Lanlavik.PV.Core.Map.Representation
+{
+    /// <summary>
+    /// How legend values are typed.
+    /// </summary>
+    public enum LegendValueTypes
+	{
+		String,
+		Integer
+	}
+	
+	/// <summary>
+	/// What a legend entry totals: nothing, surface, length or a count of objects.
+	/// </summary>
+	public enum LegendTotalisationTypes
+	{
+		None,
+		Surface,
+		Length,
+		Count
+	}
+
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using Lanlavik.PV.Common.Entities;
+using Lanlavik.PV.Common.UI;
+using Lanlavik.PV.Core.Client;
+using Lanlavik.PV.Core.Contracts;
+using Lanlavik.PV.Core.Entities;
+using Lanlavik.PV.Core.Map.Spreading.ViewModel;
+using Lanlavik.PV.Engine.Contracts;
+using Lanlavik.PV.Sync.Client.Base;
+using Lanlavik.PV.Sync.Client.Interface;
+using Lanlavik.Windows;
+using Lanlavik.Windows.Resources;
+using IWDDataModel = Lanlavik.Windows.Data;
+
+namespace Lanlavik.PV.Core.Map.Spreading
+{
+   public partial class InputExclusionZoneDetailControl : UIControl
+   {
+      /// <summary>
+      /// Constructeur
+      /// </summary>
+      public InputExclusionZoneDetailControl()
+      {
+         // Loads the markup-defined layout; without this call the panel shows nothing, since all
+         // of its content comes from the XAML.
+         InitializeComponent();
+      }
+   }
+}

@@ -1,0 +1,27 @@
+using Lanlavik.PV.Common.Map;
+
+namespace Lanlavik.PV.Core.Map.ToolBar.CadastralPlotMap
+{
+    /// <summary>
+    /// <see cref="ToolBarLoader"/> for the <see cref="MapKind.Islet"/> map.
+    /// </summary>
+    internal class IsletCadastralPlotMapToolBarLoader : ToolBarLoader
+    {
+        #region Public Members
+
+        /// <summary>
+        /// <see cref="ToolBarLoader.Execute"/>.
+        /// </summary>
+        public override void Execute()
+        {
+            // Outside direct editing mode this map kind gets no tools.
+            if (this.MapMode != MapMode.Direct)
+                return;
+
+            // Gets the same tool set as the other islet loaders that call this helper.
+            MapToolBarHelper.AddCommonIsletTools(this.Result, this.Sheet, this.Sheets);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility
+{
+    /// <summary>
+    /// WizardOrganismMobilityView declares no members.
+    /// </summary>
+    public class WizardOrganismMobilityView
+    {
+    }
+}

@@ -1,0 +1,410 @@
+using System;
+using System.Runtime.InteropServices;
+using Lanlavik.PV.Core.UIEntityForm;
+using System.ComponentModel;
+using Lanlavik.PV.Core.List.HarvestYear;
+using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
+using Lanlavik.PV.Core.Action;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using Lanlavik.PV.Common.Map;
+using System.Data;
+using Lanlavik.Projection;
+using Lanlavik.PV.Core.Action.InputAction;
+using Lanlavik.PV.Core.Map;
+using Lanlavik.PV.Core.Map.Anchor;
+using Lanlavik.PV.Core.Map.Spreading;
+using Lanlavik.PV.Core.Map.Znt;
+using Lanlavik.PV.Core.Map.IntraPlot;
+using Lanlavik.PV.Common.Parcels;
+using System.Linq;
+using Lanlavik.PV.Core.ActionCategory;
+using Lanlavik.PV.Core.Currency;
+using Lanlavik.PV.Core.Parcels.Plot.OverridePlot;
+using Lanlavik.PV.Core.Unit;
+using System.Windows.Forms;
+using Lanlavik.PV.Core.ActionList;
+using System.Linq.Expressions;
+using Lanlavik.PV.Core.ActionReport.ActionExecutionReport;
+using Lanlavik.ComponentModel;
+using Lanlavik.Data;
+using Lanlavik.Windows.Data;
+using Lanlavik.PV.Core.SpreadingObjective;
+using Lanlavik.PV.Core.NutrientUnit;
+using Lanlavik.PV.Core.Map.Anchor.Plot;
+using Lanlavik.PV.Core.SpreadingMethod;
+using Lanlavik.PV.Core.Map.Spreading.Spe;
+using System.Threading;
+using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;
+using MapPlot = Lanlavik.PV.Core.Map.Anchor.Plot.Plot;
+using Lanlavik.Rights;
+using Lanlavik.PV.Core.Parcels.Islet.InputIslet;
+using Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot;
+using Lanlavik.PV.Engine;
+using Lanlavik.PV.Core.Map.Engine;
+using Lanlavik.PV.Common.Parcels.CadastralPlot;
+using Lanlavik.PV.Common.Parcels.MultiPlotOperation;
+using Lanlavik.PV.Core.MultiPlotOperation;
+using System.Threading.Tasks.Dataflow;
+using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Core.Mileos;
+using Lanlavik.PV.Common.ActionSummary;
+using Lanlavik.PV.Common.ActionSummary.Base;
+using Lanlavik.PV.Core.DecimalUnit;
+using Lanlavik.PV.Common.ActionCategory;
+using Lanlavik.Windows.Input;
+using Lanlavik.PV.Engine.Mileos;
+using Lanlavik.PV.Common.ActionList;
+using Lanlavik.PV.Common.Entities;
+using Lanlavik.PV.Engine.Diagnosis;
+using Lanlavik.PV.Core.Parcels.Plot.SoilObservation;
+using Lanlavik.PV.Core.Map.Engine.PlotDiag;
+using Lanlavik.PV.Common.Parcels.Diag;
+using Lanlavik.PV.Common.Datatypes;
+using Lanlavik.PV.Core.GeneralNoteDerog;
+using Lanlavik.PV.Core.SpreadingEvent;
+using Lanlavik.PV.Core.SpreadingEventProgrammed;
+using Lanlavik.PV.Core.EquipmentCombinationListTemplate;
+using Lanlavik.PV.Core.EquipmentCombinationList;
+using Lanlavik.PV.Common.EquipmentCombinationList;
+using Lanlavik.PV.Common.EquipmentCombinationListTemplate;
+using Lanlavik.PV.Common.Parcels.RunOff;
+using Lanlavik.PV.Core.EquipmentCombinationListUsage;
+using Lanlavik.PV.Common.ListTechnicianPlot;
+using Lanlavik.Analytics;
+using Lanlavik.PV.Core.ListTechnicianPlot;
+using Lanlavik.PV.Core.TimeSlotObjective;
+using Lanlavik.PV.Core.ProductDose;
+using Lanlavik.PV.Core.Delegate;
+using Lanlavik.PV.Common.Delegation;
+using Lanlavik.PV.Common.Parcels.SoilAnalysis;
+using Lanlavik.PV.Core.Parcels.SoilAnalysis.SoilAnalysisType;
+using Lanlavik.PV.Core.Parcels.SoilAnalysis.SoilAnalysisFeature;
+using Lanlavik.PV.Common.NutrientBalance.EstimationMethod;
+using Lanlavik.PV.Common.Evaluation;
+using Lanlavik.PV.Core.Converter;
+using Lanlavik.PV.Core.NutrientUnits;
+using Lanlavik.PV.Core.List.Campaign;
+using Lanlavik.PV.Core.Evaluation;
+using Lanlavik.PV.Core.UIEntitySelector.Forms;
+using Lanlavik.PV.Common.Marketing.Variety;
+using Lanlavik.PV.Core.Account.Plot;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.HarvestRecord;
+using Lanlavik.PV.Common.Parcels.HarvestRecord;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.HarvestRecord.HarvestRecordMaxVIRLineProcessing;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.HarvestRecord.CoViP;
+using Lanlavik.PV.Common.Grapevine.Harvest;
+using Lanlavik.PV.Core.Parcels.Plot.Analytics;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.Harvest;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.Phenology;
+using Lanlavik.PV.Core.Recovery;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.GrapeNumber;
+using Lanlavik.PV.Core.DatatypeGrape;
+using Lanlavik.PV.Core.Parcels.Plot.RefVines.DecisionCapital;
+using Lanlavik.PV.Core.Parcels.Plot.PlotSampleAverageCount;
+
+
+namespace Lanlavik.PV.Core.Parcels.Plot {
+	/// <summary>
+	/// Lotissement
+	/// </summary>
+	[Guid("60578A12-DF04-46DC-B499-9B0D34C3A8DD")]
+	public partial class InputPlotModule : PVModule<Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>
+	{
+	
+		#region Constructors
+
+		/// <summary>
+		/// Builds the module through the parameterless constructor first, so every event
+		/// subscription and command exists before the business filter is attached and the module is
+		/// marked visual.
+		/// </summary>
+		public InputPlotModule(PlotBusinessFilterModule filterModule)
+			: this()
+		{
+			this.BusinessFilterModule = filterModule;
+			// Back-reference so the filter module can reach the screen it filters; both sides must
+			// point at each other before either is used.
+			this.BusinessFilterModule.HostModule = this;
+
+			this.IsVisual = true;
+		}
+
+		public InputPlotModule()
+			: base(UIModuleBaseOptions.ValidationScopeStable)
+		{
+			// Both views start on empty lists so that handlers attached below never meet a null
+			// collection.
+			this.CurrentPlots = new ExtendedListCollectionView(new List<PlotView>());
+			this.CurrentMainAndSecondaryPlots = new ExtendedListCollectionView(new List<PlotView>());
+
+			this.DiagSummary = new DiagnosisSummary();
+			this.IntraPlotMapManager = new IntraPlotMapManager();
+
+			// Manager, lazy-loading, lookup and current-item subscriptions run before the plot and
+			// action subscriptions and before CurrentPlots handlers are wired, so later handlers
+			// can rely on them.
+			SubscribeManagerEvents();
+			SubscribeLazyLoadingEvents();
+			SubscribeInitializeLookupEvents();
+			SubscribeCurrentItemsEvents();
+			SubscribePlotEvents();
+			SubscribeActionsEvents();
+			// These handlers are attached to shared per-type instances rather than to this module,
+			// so each constructed module adds another subscriber to the same static event.
+			PlotView.PlotViewInstance.SetDefaultValues += this.PlotViewInstance_SetDefaultValues;
+			PlotView.PlotViewInstance.Validating += this.PlotViewInstance_Validating;
+			PlotCadastralPlotView.PlotCadastralPlotViewInstance.SetDefaultValues += PlotCadastralPlotViewInstance_SetDefaultValues;
+			IsletView.IsletViewInstance.Delete += IsletViewInstance_Delete;
+			CadastralPlotView.CadastralPlotViewInstance.Delete += CadastralPlotViewInstance_Delete;
+			// CurrentChanging is wired next to CurrentChanged so the outgoing plot can be handled
+			// before the new current plot is taken into account.
+			this.CurrentPlots.CurrentChanged += this.CurrentPlots_CurrentChanged;
+			this.CurrentPlots.CurrentChanging += this.CurrentPlots_CurrentChanging;
+			this.CurrentMainAndSecondaryPlots.CurrentChanging += this.CurrentMainAndSecondaryPlots_CurrentChanging;
+			this.CurrentHarvestYearProperty.Changed += this.CurrentHarvestYearProperty_Changed;
+			this.FilterDateProperty.Changed += FilterDateProperty_Changed;
+			// AddNotifier is posted to the synchronization context instead of being called here,
+			// so it runs after the constructor has returned and the object is fully built.
+			AsyncOperationManager.SynchronizationContext.Post(obj => AddNotifier(), null);
+			// Commands are created before SelectionChanged is hooked below, because the selection
+			// handler calls Refresh on them.
+			this.ComputeSpeCommand = new DelegateCommand(this.ComputeSpeCommand_Execute, this.ComputeSpeCommand_CanExecute);
+			this.ComputeZntCommand = new DelegateCommand(this.ComputeZntCommand_Execute, this.ComputeZntCommand_CanExecute);
+			this._speSpreadingSurface = new SpeSpreadingSurface();
+			this._zntSpreadingSurface = new ZntSpreadingSurface();
+			this.PlantingPlotOperations = new PlantingPlotOperations();
+			// Starts empty; changes queued here are meant to be applied after a save.
+			this._changesToApplyAfterSave = new List<PlotChange>();
+
+			this.DeleteIntraPlotCommand = new DelegateCommand(this.DeleteIntraPlotCommandProperty_Execute, this.DeleteIntraPlotCommandProperty_CanExecute);
+			this.PACCropSubstitutionCommand = new DelegateCommand(this.PACCropSubstitutionCommandProperty_Execute, this.PACCropSubstitutionCanExecute);
+
+			// Subscribed last: the handler touches the commands and surface objects created above,
+			// which would be null if a selection event fired earlier.
+			this.CurrentItems.SelectionChanged += this.CurrentItems_SelectionChanged;
+			IntraPlotCategoryView.IntraPlotDataSourcesProperty.CurrentItemChange += IntraPlotDataSourcesProperty_CurrentItemChange;
+		}
+
+		/// <summary>
+		/// Starts true, so surfaces are computed on the first pass.
+		/// </summary>
+		private bool _isSurfacesToCalculate = true;
+		private List<Guid> _plotPACIdsToDelete = new List<Guid>();
+		
+
+		/// <summary>
+		/// Dictionnaire bien que ses données seront toujours traitées dans l'ensemble des CurrentItems.
+		/// Ceci en vue de l'implantation de l'AdditionalModifiedPlots = SelectedItems auquels on ne soustrait pas le CurrentItem.
+		/// </summary>
+		private Dictionary<Guid, Lanlavik.PV.Common.Parcels.Plot.Plot> _additionalModifiedPlots = new Dictionary<Guid, Common.Parcels.Plot.Plot>();
+		/// <summary>
+		/// Keyed by plot id, each entry holding a list of secondary plot ids.
+		/// </summary>
+		private Dictionary<Guid, List<Guid>> _cuttedSecondaryPlots = new Dictionary<Guid, List<Guid>>();
+
+		/// <summary>
+		/// Ensemble des PlotIds ainsi que resultantPlotId dont le RSH doit être mise à jour
+		/// </summary>
+		private HashSet<Guid> _mergedPlotIds = new HashSet<Guid>();
+		#endregion
+
+		#region Initialization
+
+		/// <summary>
+		/// Initialise Mileos UI Helper
+		/// </summary>
+		/// <param name="mileosManagerService"></param>
+		public void InitializeMileosUIHelper(IMileosManagerService mileosManagerService)
+		{
+			// Only the first call creates the helper; later calls keep the existing instance and
+			// ignore the service passed in.
+			if (this._mileosUIHelper == null)
+			{
+				this._mileosUIHelper = new MileosUIHelper(this.LookupHarvestYearDataProvider, mileosManagerService);
+			}
+		}
+
+		/// <summary>
+		/// Récupère un module initialisé
+		/// </summary>
+		/// <returns></returns>
+		public static InputPlotModule GetInitializedModule(PlotBusinessFilterModule filterModule)
+		{
+			// Factory that gives a module with the Mileos helper already set, resolving the
+			// service from the module itself.
+			InputPlotModule module = new InputPlotModule(filterModule);
+			module.InitializeMileosUIHelper(module.InstanceOf<IMileosManagerService>());
+			return module;
+		}
+
+		public override void InitializeMap(PVMapEngine mapEngine)
+		{
+			// The base map setup runs first so the intra-plot state and diagnosis labels are
+			// applied to an initialized engine.
+			base.InitializeMap(mapEngine);
+
+			this.SetCurrentIntraPlot();
+
+			// Labels are drawn only when a diagnosis is active and plots are loaded, and only for
+			// plots visible in the master list.
+			if (this.CurrentDiagnosis != DiagnosisKind.None && this.CurrentItems.IsNotNullOrEmpty())
+			{
+				this.UpdateDiagMapLabels(this.CurrentItems.Where(item => item.IsVisibleInMaster));
+			}
+		}
+		#endregion
+
+		#region OnCurrentModuleChanged
+
+		/// <summary>
+		/// Lorsque le module n'est plus le module courant, masque les étiquettes diagnostic
+		/// </summary>
+		public override void WasCurrentModule()
+		{
+			// Ici on efface les étiquettes de la carte maîtresse et les informations diagnostic des parcelles
+			if (this.CurrentDiagnosis != DiagnosisKind.None)
+			{
+				// Only plots that carry a diagnosis have labels to hide.
+				this.HideDiagMapLabels(this.CurrentItems.Where(plot => plot.Diagnosis != null));
+
+				// The main module keeps its diagnosis column; other modules clear it when they
+				// lose focus.
+				if (!this.IsMainModule)
+				{
+					this.ClearDiagnosisColumn();
+				}
+			}
+
+			// Labels are hidden before the base class gives up the current-module state.
+			base.WasCurrentModule();
+		}
+
+		/// <summary>
+		/// Lorsque le module devient module courant, il réaffiche les étiquettes diagnostic
+		/// </summary>
+		public override void BecomeCurrentModule()
+		{
+			// Si le module devient module principal, on restaure les étiquettes diagnostic des parcelles (si diagnostic)
+			if (this.IsMainModule && CurrentDiagnosis != DiagnosisKind.None)
+			{
+				// Restores only for plots that still hold a diagnosis, mirroring what
+				// WasCurrentModule hid.
+				this.UpdateDiagMapLabels(this.CurrentItems.Where(plot => plot.Diagnosis != null));
+			}
+
+			base.BecomeCurrentModule();
+		}
+		#endregion
+		
+		#region Common
+	
+		/// <summary>
+		/// Every right type and command state depends on the selection, so all are re-evaluated
+		/// together whenever it changes.
+		/// </summary>
+		private void CurrentItems_SelectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			this.SetAssociableFontWeight();
+			this.ComputeTotalSurfaceSelected();
+			this.RefreshGroupedPlotOverrideRightType();
+			this.HarvestOperationOverrideRightType = EvalHarvestOperationOverrideRightType();
+			this.IntraPlotDataSourceRightType = this.EvalIntraPlotDataSourceRightType();
+			this.ActionGenerationOverrideRightType = this.EvalActionGenerationOverrideRightType();
+			// Command refreshes come after the right types are set, so CanExecute reads the
+			// updated values.
+			this.ComputeSpeCommand.Refresh();
+			this.ComputeZntCommand.Refresh();
+			this.PACCropSubstitutionCommand.Refresh();
+		}
+
+		public void RefreshIntraAfterImport()
+		{
+			foreach (var plotView in this.CurrentItems)
+			{
+				// Setting the categories to null drops the cached intra-plot data, and the raised
+				// property lets bindings pick up the re-imported values.
+				plotView.Entity.IntraPlotDataCategories = null;
+				PlotView.IntraPlotDataCategoriesProperty.RaiseProperty(plotView);
+			}
+
+			// With no current plot there is nothing to refresh.
+			if (this.CurrentItems.CurrentItem != null)
+			{
+				this.CurrentItems.CurrentItem.Refresh();
+			}
+
+			// Map aspects are redrawn only in map mode with the intra-plot theme active, since no
+			// other theme shows this data.
+			if (this.IsMapMode && this.CurrentTheme.ThemeKind == ThemeKind.Intraparcellaire)
+			{
+				this.RefreshMapAspects(this.CurrentIMapObjectViews.Select(item => item.MapObjectId).ToList());
+			}
+		}
+
+		/// <summary>
+		/// Recomputes every grouped-plot override right from the current selection; each value is
+		/// read by the matching field on screen.
+		/// </summary>
+		private void RefreshGroupedPlotOverrideRightType()
+		{
+			this.GroupedPlotdMainCropOverrideRightType = this.EvalGroupedPlotMainCropRightType();
+			this.GroupedPlotSecondaryCropOverrideRightType = this.EvalGroupedPlotSecondaryCropRightType();
+			this.GroupedPlotPreviousUndersownCropOverrideRightType = this.EvalGroupedPlotPreviousUndersownCropRightType();
+			this.GroupedPlotNextCropOverrideRightType = this.EvalGroupedPlotNextUndersownCropRightType();
+			this.GroupedPlotDescriptionOverrideRightType = this.EvalGroupedPlotDescriptionRightType();
+			this.GroupedPlotCuadernoDeCampoOverrideRightType = this.EvalGroupedPlotCuadernoDeCampoRightType();
+			this.GroupedPlotFarmBookOverrideRightType = this.EvalGroupedPlotFarmBookRightType();
+			this.GroupedPlotFertiCeilingOverrideRightType = EvalGroupedPlotFertiCeilingRightType();
+			this.GroupedPlotAdditionalInfoOverrideRightType = this.EvalGroupedPlotAdditionalInfoRightType();
+			this.GroupedPlotSpecificationOverrideRightType = EvalGroupedPlotSpecificationOverrideRightType();
+			this.GroupedPlotPACOverrideRightType = EvalGroupedPlotPACRightType();
+			this.GroupedPlotPEROverrideRightType = EvalGroupedPlotPERRightType();
+			this.GroupedPlotSoilOverrideRightType = EvalGroupedPlotSoilRightType();
+			this.GroupedPlotMileosOverrideRightType = EvalGroupedPlotMileosRightType();
+			this.GroupedPlotUpdateRSHOverrideRightType = this.EvalGroupedPlotUpdateRSHOverrideRightType();
+		}
+
+		#endregion
+
+		#region Actions
+
+		private void SubscribeActionsEvents()
+		{
+			PlotView.ActionsProperty.PreviewDeleteItems += ActionsProperty_PreviewDeleteItems;
+			PlotView.ActionsProperty.DeleteItems += ActionsProperty_DeleteItems;
+		}
+		#endregion
+
+		private void SubscribePlotEvents()
+		{
+			PlotCropView.PVPlotKindIdProperty.Changing += PVPlotKindIdProperty_Changing;
+			PlotCropView.PVPlotKindIdProperty.Changed += PVPlotKindIdProperty_Changed;
+			PlotView.IsSelectedProperty.Changed += IsSelectedProperty_Changed;
+			PlotPACView.PACNumberProperty.Changed += PACNumberProperty_Changed;
+			PlotPACView.PACNumberProperty.Changing += PACNumberProperty_Changing;
+			// ParcelsGenerationLabelOverrideRightType depends on EditState, so a change of
+			// EditState raises it too.
+			this.PropertyChanged += (_, e) =>
+				{
+					if (e.PropertyName == nameof(this.EditState))
+					{
+						RaisePropertyChanged(nameof(ParcelsGenerationLabelOverrideRightType));
+					}
+				};
+
+			this.SubscribePlotDescriptionEvents();
+			this.SubscribeSurfacesEvents();
+			this.SubscribePlotCropEvents();
+
+			// These subscriptions cover norms, yields, traceability validation and leaf analysis
+			// in child views, and are shared static property events.
+			PlotPERView.NormCropIdProperty.Changed += NormCropIdProperty_Changed;
+			PlotPERView.PlotPERViewInstance.Initialized += PlotPERViewInstance_Initialized;
+			PlotPERView.CustomYieldProperty.Changed += CustomYieldProperty_Changed;
+			TracabilityValidationView.IsValidProperty.Changed += IsValidProperty_Changed;
+			PlotPtAnalysisView.LeafAnalysisIdProperty.Changed += LeafAnalysisIdProperty_Changed;
+		}
+	}
+}

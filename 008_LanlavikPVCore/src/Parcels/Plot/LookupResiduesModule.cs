@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Lookup;
+using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.Data;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Lookups;
+
+namespace Lanlavik.PV.Core.Parcels.Plot
+{
+    /// <summary>
+    /// Module pour les lookups des résidus
+    /// </summary>
+    public class LookupResiduesModule : UICustomLookupModule<LookupResiduesModule, LookupResidues, int, LookupResiduesFilter>
+    {
+        #region Methods
+
+        /// <summary>
+        /// Chargement des entités
+        /// </summary>
+        /// <returns>Toutes les entités correspondant au filtre</returns>
+        protected override IEnumerable<LookupResidues> LoadEntities()
+        {
+            BusinessResult businessResult;
+            // The filter entity from Params is passed to the provider, so the loaded list depends
+            // on the current filter values.
+            IEnumerable<LookupResidues> result = InstanceFor<LookupResiduesDataProvider>(LookupResiduesDataProvider.Description).GetEntities(Params.Entity, out businessResult);
+            // The business result is rethrown only when it reports violations; otherwise the
+            // provider result is returned as is.
+            if (businessResult.HasViolations())
+            {
+                ThrowBusinessResult(businessResult);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Récupération des entités
+        /// </summary>
+        /// <param name="key">Clé</param>
+        /// <returns>Entité correspondant à la clé est chargées</returns>
+        protected override LookupResidues KeyToEntity(int key)
+        {
+            // Looks up a single entry by key through the same provider used for the list.
+            return InstanceFor<LookupResiduesDataProvider>(LookupResiduesDataProvider.Description).GetEntity(key);
+        }
+
+        /// <summary>
+        /// Affichage des données du lookup
+        /// </summary>
+        /// <param name="view">Entity</param>
+        /// <returns>Les données du lookup à afficher</returns>
+        protected override string ViewToText(EntityViewBase<LookupResidues> view)
+        {
+            // The lookup displays only the entity name.
+            return view.Entity.Name;
+        }
+
+        #endregion Methods
+    }
+}

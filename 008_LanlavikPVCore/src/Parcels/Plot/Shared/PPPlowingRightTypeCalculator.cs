@@ -1,0 +1,48 @@
+using Lanlavik.Rights;
+using Lanlavik.PV.Common.Parcels.Islet;
+using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
+using Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot;
+using Lanlavik.PV.Core.Parcels.PAC;
+
+namespace Lanlavik.PV.Core.Parcels.Plot.Shared
+{
+    /// <summary>
+    /// Calcul du rôle d'un champ vis à vis du retournement de PP
+    /// </summary>
+    public static class PPPlowingRightTypeCalculator
+    {
+        /// <summary>
+        /// Looks up the department from the islet's city; a missing city passes null to
+        /// PPPlowingAllowed.
+        /// </summary>
+        public static RightType CalculateRightTypeForPlotView(IPlotViewDataProvider plotViewDataProvider)
+        {
+            if (PACRules.PPPlowingAllowed(plotViewDataProvider.GetIsletCity()?.RegionLevel2Code))
+            {
+				PACRules.PPPlowingImmutable(plotViewDataProvider.GetAgriculturalSurfaceCategory());
+			}
+			return RightType.None;
+		}
+
+		/// <summary>
+		/// Grouped version. No islets, or any islet whose city is missing or not allowed, returns
+		/// None straight away.
+		/// </summary>
+		public static RightType CalculateRightTypeForGroupedPlotView(IGroupedPlotViewDataProvider groupedPlotViewDataProvider)
+		{
+			var islets = groupedPlotViewDataProvider.GetIslets();
+			if (islets.Count == 0)
+				return RightType.None;
+
+			foreach (LookupIslet islet in islets)
+			{
+				var city = groupedPlotViewDataProvider.GetCity(islet.CityId);
+				if (!PACRules.PPPlowingAllowed(city?.RegionLevel2Code))
+					return RightType.None;
+			}
+
+			PACRules.PPPlowingImmutable(groupedPlotViewDataProvider.GetAgriculturalSurfaceCategory());
+			return RightType.None;
+		}
+	}
+}

@@ -1,0 +1,117 @@
+using System.ComponentModel;
+using Lanlavik.Data.FormatState;
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Core.Settings;
+using Lanlavik.Progiciel.Windows;
+using Lanlavik.Progiciel.Windows.Host;
+using Lanlavik.Rights;
+using Lanlavik.Windows;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.Internal;
+using Lanlavik.Windows.Host;
+
+namespace Lanlavik.PV.Core.Printing.FertilizationComparison
+{
+    /// <summary>
+    /// Interaction logic for FertilizationComparisonPrintingForm.xaml
+    /// </summary>
+    public partial class FertilizationComparisonPrintingForm
+    {
+        private UIContentPresenter _selectionPresenter;
+        public FertilizationComparisonPrintingModule Module => (FertilizationComparisonPrintingModule)InternalModule;
+
+        /// <summary>
+        /// Passing nulls gives an editable filter section and no format state to the plot form.
+        /// </summary>
+        public FertilizationComparisonPrintingForm()
+            : this(null, null)
+        {
+        }
+
+        /// <summary>
+        /// The module is created before DefaultFilterModule is assigned, and that before
+        /// InitDefaultFilterModule binds to it.
+        /// </summary>
+        public FertilizationComparisonPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
+        {
+            InitializeComponent();
+            xDocumentPrintingButtonsControl.Focus();
+
+            var selectedPlotPrintingForm = InitializeSelectedPlotPrintingForm(mainFormatState, defaultFilterSettings);
+            InitializeModule(selectedPlotPrintingForm);
+            DefaultDialogHostButton = DialogHostButton.OK;
+
+            if (defaultFilterSettings != null)
+            {
+                // Supplied default filters are shown read-only at tenant level.
+                Module.DefaultFilterModule = new InputDefaultFilterSettingsModule(PVContextLevel.Tenant, defaultFilterSettings, UIModuleBaseOptions.ReadOnly);
+            }
+            else
+            {
+
+                Module.DefaultFilterModule = new InputDefaultFilterSettingsModule(null);
+
+            }
+            xPrintingChoiceControl.DataContext = Module;
+            PrepareParamChanged += Module.PlotSelectionPrintingForm_PrepareParamChanged;
+
+            Closing += FertilizationComparisonPrintingForm_Closing;
+
+            InitDefaultFilterModule();
+        }
+
+        void FertilizationComparisonPrintingForm_Closing(object sender, CancelEventArgs e)
+        {
+            // Closing is cancelled if the plot selection presenter refuses to close its content.
+            e.Cancel = !_selectionPresenter.CloseAll();
+        }
+
+        /// <summary>
+        /// The plot form is disposed even after a successful Show, so only its Module should be
+        /// relied on afterwards.
+        /// </summary>
+        SelectedPlotForm InitializeSelectedPlotPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
+        {
+            _selectionPresenter = new UIContentPresenter(xSelectedEntitiesContentPresenter);
+            SelectedPlotForm selectedPlotPrintingForm = null;
+
+            try
+            {
+                selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
+
+                _selectionPresenter.Show(selectedPlotPrintingForm);
+            }
+            finally
+            {
+                if (selectedPlotPrintingForm != null)
+                {
+                    selectedPlotPrintingForm.Dispose();
+                }
+            }
+
+            return selectedPlotPrintingForm;
+        }
+
+        void InitializeModule(SelectedPlotForm selectedPlotPrintingForm)
+        {
+            InternalModule = new FertilizationComparisonPrintingModule(selectedPlotPrintingForm.Module);
+        }
+
+        private void InitDefaultFilterModule()
+        {
+            xDefaultFilterSettingsControl.DataContext = Module.DefaultFilterModule;
+
+            // Company and farm group overrides are disabled for this dialog.
+            xDefaultFilterSettingsControl.CompaniesOverrideRightType = RightType.None;
+            xDefaultFilterSettingsControl.FarmsGroupOverrideRightType = RightType.None;
+
+            Module.DefaultFilterModule.FilterChanging += DefaultFilterModule_FilterChanging;
+        }
+
+        private void DefaultFilterModule_FilterChanging(object sender, DefaultFilterSettingsChangingEventArgs e)
+        {
+            Module.DefaultFilterChanging(e.ProposedValue);
+        }
+    }
+}

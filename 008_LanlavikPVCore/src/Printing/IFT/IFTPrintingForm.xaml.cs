@@ -1,0 +1,171 @@
+namespace Lanlavik.PV.Core.Printing.IFT
+{
+    using System;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Reflection;
+    using System.Linq;
+    using Lanlavik.Data;
+    using Lanlavik.PV.Core;
+    using Lanlavik.Progiciel;
+    using Lanlavik.Progiciel.Windows;
+    using Lanlavik.Progiciel.Windows.Host;
+    using Lanlavik.Rights;
+    using Lanlavik.Windows;
+    using Lanlavik.Windows.Controls;
+    using Lanlavik.Windows.Data;
+    using Lanlavik.Windows.Host;
+    using Lanlavik.Data.FormatState;
+    using Lanlavik.PV.Core.Settings;
+    using Lanlavik.PV.Engine.Printing;
+    using Lanlavik.PV.Entities;
+    using Lanlavik.PV.Common.Printing;
+    using Lanlavik.PV.Common.Settings;
+    using Lanlavik.Print.Wpf;
+
+    /// <summary>
+    /// Printing form for Phytosanitary Intervention Document
+    /// </summary>
+    public partial class IFTPrintingForm : UIForm
+    {
+        /// <summary>
+        /// Hosts the embedded plot selection form; it is asked to close everything before this form
+        /// may close.
+        /// </summary>
+        private UIContentPresenter _selectionPresenter;
+
+        /// <summary>
+        /// Gets a Printing module of Form
+        /// </summary>
+        public IFTPrintingModule Module
+        {
+            get { return (IFTPrintingModule)InternalModule; }
+        }
+
+        /// <summary>
+        /// Instantiates a new instance of IFT printing from module
+        /// </summary>
+        public IFTPrintingForm()
+            : this(null, null)
+        {
+        }
+
+        /// <summary>
+        /// Instantiates a new instance of IFT printing from module
+        /// </summary>
+        /// <param name="mainFormatState">Main format state to load</param>
+        public IFTPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
+        {
+            InitializeComponent();
+
+            // focus on the printing buttons control
+            xDocumentPrintingButtonsControl.Focus();
+
+            // The selection form must exist before the module is built, because the module wraps
+            // the selection form's own module.
+            SelectedPlotForm plotPrintingForm = InitializeSelectedPlotPrintingForm(mainFormatState, defaultFilterSettings);
+
+            InitializeModule(plotPrintingForm);
+
+            DefaultDialogHostButton = DialogHostButton.Print;
+
+            if (defaultFilterSettings != null)
+            {
+                // Filters passed in are shown at task level and read-only; without them an empty,
+                // default filter module is used.
+                Module.DefaultFilterModule = new InputDefaultFilterSettingsModule(PVContextLevel.Task, defaultFilterSettings, UIModuleBaseOptions.ReadOnly);
+            }
+            else
+            {
+                Module.DefaultFilterModule = new InputDefaultFilterSettingsModule();
+            }
+
+            xPrintingChoiceControl.DataContext = Module;
+
+            // Each time the print parameters change, the module refreshes the plot selection it
+            // prints from.
+            PrepareParamChanged += new EventHandler<ParamChangeEventArgs>(Module.PlotSelectionPrintingForm_PrepareParamChanged);
+            Closing += new System.ComponentModel.CancelEventHandler(IFTPrintingForm_Closing);
+
+            // Runs after the module and its default filter module are set, since it binds the
+            // control to that filter module and subscribes to its events.
+            InitDefaultFilterModule();
+        }
+
+        private void InitDefaultFilterModule()
+        {
+            xDefaultFilterSettingsControl.DataContext = Module.DefaultFilterModule;
+
+            // Company and farms group stay read-only whatever rights the user has.
+            xDefaultFilterSettingsControl.CompaniesOverrideRightType = RightType.ReadOnly;
+            xDefaultFilterSettingsControl.FarmsGroupOverrideRightType = RightType.ReadOnly;
+
+            Module.DefaultFilterModule.FilterChanging += new EventHandler<DefaultFilterSettingsChangingEventArgs>(DefaultFilterModule_FilterChanging);
+        }
+
+        private void DefaultFilterModule_FilterChanging(object sender, DefaultFilterSettingsChangingEventArgs e)
+        {
+            Module.DefaultFilterChanging(e.ProposedValue);
+        }
+
+        void IFTPrintingForm_Closing(Object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // Closing is cancelled when the embedded selection refuses to close, for example when
+            // it has pending work.
+            e.Cancel = !_selectionPresenter.CloseAll();
+        }
+
+        private void InitializeModule(SelectedPlotForm selectedPlotPrintingForm)
+        {
+            // The IFT module shares the selection form's module, so plot selection and printing
+            // work on the same state.
+            InternalModule = new IFTPrintingModule(selectedPlotPrintingForm.Module);
+        }
+
+        private SelectedPlotForm InitializeSelectedPlotPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings) 
+        {
+            // The presenter fills the ContentPresenter of the selection tab declared in the XAML.
+            _selectionPresenter = new UIContentPresenter(xSelectedEntitiesContentPresenter);
+
+            SelectedPlotForm plotPrintingForm = null;
+
+            try
+            {
+                plotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
+                _selectionPresenter.Show(plotPrintingForm);
+            }
+            finally
+            {
+                // The selection form is disposed once it has been shown, even when showing it
+                // fails, and its instance is still returned so its module can be reused.
+                if (plotPrintingForm != null)
+                    plotPrintingForm.Dispose();
+            }
+
+            return plotPrintingForm;
+        }
+
+    }
+
+    /// <summary>
+    /// IFT printing module
+    /// </summary>
+    public class IFTPrintingModule : PlotSelectionPrintingModule
+    {
+        /// <summary>
+        ///  Instantiates a IFTPrintingModule
+        /// </summary>
+        /// <param name="selectedPlotPrintingModule">Selected plot printing module</param>
+        public IFTPrintingModule(SelectedPlotModule selectedPlotPrintingModule)
+            : base()
+        {
+            // The document kind is copied to the selection module so that the selection matches
+            // the IFT document.
+            DocumentKind = DocumentKinds.IFT;
+
+            selectedPlotPrintingModule.DocumentKind = DocumentKind;
+            SelectedPlotPrintingModule = selectedPlotPrintingModule;
+        }
+
+    }
+}

@@ -1,0 +1,23 @@
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.Windows.Lookups;
+using Lanlavik.Windows.Lookups.Internal;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Core.Printing
+{
+    /// <summary>
+    /// Dropdown for EVPPDestination values. LoadValues keeps the base list of enumeration values
+    /// unchanged.
+    /// </summary>
+    internal class LookupEVPPDestinationModule : EnumLookupModule<LookupEVPPDestinationModule, EVPPDestination, LookupParamsEmpty>
+    {
+        /// <summary>
+        /// Méthode permettant de récupérer les valeurs d'une énumération
+        /// </summary>
+        /// <returns>Liste des valeurs de l'enumération</returns>
+        protected override IEnumerable<EVPPDestination> LoadValues()
+        {
+            return base.LoadValues();
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System.ComponentModel;
+using System.Windows.Controls;
+
+using Lanlavik.Data.FormatState;
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Core.Settings;
+using Lanlavik.PV.Protocol;
+using Lanlavik.Progiciel.Windows;
+using Lanlavik.Progiciel.Windows.Host;
+using Lanlavik.Windows;
+using Lanlavik.Windows.Controls;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.Internal;
+using Lanlavik.Windows.Host;
+using PV.Core.UI.Printing.PlotSelection;
+
+
+namespace Lanlavik.PV.Core.Printing.TotalNBalance
+{
+    /// <summary>
+    /// Interaction logic for TotalNBalancePrintingForm.xaml
+    /// </summary>
+    public partial class TotalNBalancePrintingForm : UIForm
+    {
+        UIContentPresenter _selectionPresenter;
+
+        /// <summary>
+        /// InternalModule is only assigned in InitializeModule, so this property is usable only
+        /// after that call in the constructor.
+        /// </summary>
+        public TotalNBalancePrintingModule Module { get { return (TotalNBalancePrintingModule)InternalModule; } }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TotalNBalancePrintingForm"/> class.
+        /// </summary>
+        public TotalNBalancePrintingForm() : this(null, null) { }
+
+        /// <summary>
+        /// The order of steps matters: the module must exist before DefaultFilterModule is set, and
+        /// the filter module must be set before InitDefaultFilterModule binds to it.
+        /// </summary>
+        public TotalNBalancePrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
+        {
+            this.InitializeComponent();
+            this.xDocumentPrintingButtonsControl.Focus();
+
+            SelectedPlotForm selectedPlotPrintingForm = this.InitializeSelectedPlotPrintingForm(mainFormatState, defaultFilterSettings);
+            this.InitializeModule(selectedPlotPrintingForm);
+
+            this.DefaultDialogHostButton = DialogHostButton.Ok;
+
+            // With given settings, the filters are shown read-only at report level; without them,
+            // an empty filter module is used so the binding still has a source.
+            if (defaultFilterSettings != null)
+                Module.DefaultFilterModule = new InputDefaultFilterSettingsModule(PVContextLevel.Report, defaultFilterSettings, UIModuleBaseOptions.ReadOnly);
+            else
+                Module.DefaultFilterModule = new InputDefaultFilterSettingsModule(null);
+
+            this.xPrintingChoiceControl.DataContext = Module;
+            this.PrepareParamChanged += this.Module.PlotSelectionPrintingForm_PrepareParamChanged;
+            this.Closing += TotalNBalancePrintingForm_Closing;
+            // This must run after DefaultFilterModule is assigned, because it binds the control
+            // and subscribes to that instance.
+            this.InitDefaultFilterModule();
+        }
+
+        void TotalNBalancePrintingForm_Closing(object sender, CancelEventArgs e)
+        {
+            // The dialog stays open when the presenter refuses to close the plot selection.
+            e.Cancel = !this._selectionPresenter.CloseAll();
+        }
+
+        private SelectedPlotForm InitializeSelectedPlotPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
+        {
+            // The presenter is created here so that the Closing handler always has one to ask.
+            this._selectionPresenter = new UIContentPresenter(this.xSelectedEntitiesContentPresenter);
+
+            SelectedPlotForm selectedPlotPrintingForm = null;
+            try
+            {
+                selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
+                this._selectionPresenter.Show(selectedPlotPrintingForm);
+            }
+            finally
+            {
+                if (selectedPlotPrintingForm != null)
+                    selectedPlotPrintingForm.Dispose();
+            }
+            return selectedPlotPrintingForm;
+        }
+
+        private void InitializeModule(SelectedPlotForm selectedPlotPrintingForm)
+        {
+            this.InternalModule = new TotalNBalancePrintingModule(selectedPlotPrintingForm.Module);
+        }
+
+        private void InitDefaultFilterModule()
+        {
+            this.xDefaultFilterSettingsControl.DataContext = this.Module.DefaultFilterModule;
+            // Company and farm-group rights are not overridden in this dialog.
+            this.xDefaultFilterSettingsControl.CompaniesOverrideRightType = Lanlavik.Rights.RightType.None;
+            this.xDefaultFilterSettingsControl.FarmsGroupOverrideRightType = Lanlavik.Rights.RightType.None;
+            this.Module.DefaultFilterModule.FilterChanging += DefaultFilterModule_FilterChanging;
+        }
+
+        void DefaultFilterModule_FilterChanging(object sender, DefaultFilterSettingsChangingEventArgs e)
+        {
+            // The proposed filter is passed on before it is applied.
+            Module.DefaultFilterChanging(e.ProposedValue);
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Ext;
+using Lanlavik.PV.Common.Rules;
+using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.UI;
+using Lanlavik.PV.Common.UI.Controls.Events;
+using Lanlavik.PV.Common.UI.Controls.MeasurementControl.MeasurementControl;
+using Lanlavik.PV.Common.UI.Adapters;
+using Lanlavik.PV.Common.UI.Rules;
+using Lanlavik.PV.Common.UI.Validations;
+using Lanlavik.PV.Common.UI.Validations.Dependencies;
+using Lanlavik.PV.Common.Validation;
+using Lanlavik.PV.Common.ValueConverters;
+using Lanlavik.PV.Common;
+using Lanlavik.Rights;
+using Lanlavik.Services.List;
+using Lanlavik.Services.Rules;
+using Lanlavik.Services.RulesDefinition;
+using Lanlavik.Services.RulesDefinition.ValidationRules;
+using Lanlavik.Windows.BubbleUp;
+using Lanlavik.Windows.ColorPalette;
+using Lanlavik.Windows.CommandLauncher;
+using Lanlavik.Windows.Controls.MeasurementControl;
+using Lanlavik.Windows.Controls.MultiSelectControl;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.DataRules;
+using Lanlavik.Windows.EventControl;
+using Lanlavik.Windows.Printing;
+using Lanlavik.Windows.Rights;
+using Lanlavik.Windows.Validation;
+using Telerik.Windows.Controls;
+
+namespace Lanlavik.PV.Core.Settings.InputUnitSettings
+{
+	#region SettingsBase`T entity view
+
+	/// <summary>
+	/// View model of the SettingsBase`T entity for binding to view.
+	/// </summary>
+	public class SettingsBaseView<T> : EntityViewBase<T> where T : SettingsBase
+	{
+
+		#region Properties
+
+		/// <summary>Gets or sets the settingsId entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid SettingsId
+		{
+			get { return GetValue(SettingsIdProperty); }
+			set { SetValue(SettingsIdProperty, value); }
+		}
+		#endregion
+
+		#region Constructors, destructor
+
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		public SettingsBaseView()
+		{
+		}
+		#endregion
+
+		#region Fields
+
+		/// <summary>The instance entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityInstanceProperty<T, SettingsBaseView<T>> SettingsBaseViewInstance = new EntityInstanceProperty<T, SettingsBaseView<T>>();
+
+		/// <summary>The settingsId entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<T, SettingsBaseView<T>, Guid> SettingsIdProperty = new EntityValueProperty<T, SettingsBaseView<T>, Guid>("SettingsId");
+		#endregion
+	}
+	#endregion
+}

@@ -1,0 +1,138 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Ext;
+using Lanlavik.PV.Common.List.Unit;
+using Lanlavik.PV.Common.Rules;
+using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.UI;
+using Lanlavik.PV.Common.UI.Controls.Events;
+using Lanlavik.PV.Common.UI.Controls.MeasurementControl.MeasurementControl;
+using Lanlavik.PV.Common.UI.Adapters;
+using Lanlavik.PV.Common.UI.Rules;
+using Lanlavik.PV.Common.UI.Validations;
+using Lanlavik.PV.Common.UI.Validations.Dependencies;
+using Lanlavik.PV.Common.Validation;
+using Lanlavik.PV.Common.ValueConverters;
+using Lanlavik.PV.Common;
+using Lanlavik.Rights;
+using Lanlavik.Services.List;
+using Lanlavik.Services.Rules;
+using Lanlavik.Services.RulesDefinition;
+using Lanlavik.Services.RulesDefinition.ValidationRules;
+using Lanlavik.Windows.BubbleUp;
+using Lanlavik.Windows.ColorPalette;
+using Lanlavik.Windows.CommandLauncher;
+using Lanlavik.Windows.Controls.MeasurementControl;
+using Lanlavik.Windows.Controls.MultiSelectControl;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.DataRules;
+using Lanlavik.Windows.EventControl;
+using Lanlavik.Windows.Printing;
+using Lanlavik.Windows.Rights;
+using Lanlavik.Windows.Validation;
+using Telerik.Windows.Controls;
+
+namespace Lanlavik.PV.Core.Settings.InputUnitSettings
+{
+	#region UnitSettings entity view
+
+	/// <summary>
+	/// View model of the UnitSettings entity for binding to view.
+	/// </summary>
+	public class UnitSettingsView : SettingsBaseView<UnitSettings>
+	{
+
+		#region Properties
+
+		/// <summary>Gets the plotKindSurfaceUnitCollection entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public ListView<PlotKindSurfaceUnitView> PlotKindSurfaceUnitCollection
+		{
+			get { return GetValue(PlotKindSurfaceUnitCollectionProperty); }
+		}
+
+		/// <summary>Gets or sets the distanceUnitId entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid DistanceUnitId
+		{
+			get { return GetValue(DistanceUnitIdProperty); }
+			set { SetValue(DistanceUnitIdProperty, value); }
+		}
+
+		/// <summary>Gets or sets the sprayVolumeUnitId entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid SprayVolumeUnitId
+		{
+			get { return GetValue(SprayVolumeUnitIdProperty); }
+			set { SetValue(SprayVolumeUnitIdProperty, value); }
+		}
+
+		/// <summary>Gets or sets the pMGUnitId entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid PMGUnitId
+		{
+			get { return GetValue(PMGUnitIdProperty); }
+			set { SetValue(PMGUnitIdProperty, value); }
+		}
+
+		/// <summary>Gets or sets the sowingDensityUnitId entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid SowingDensityUnitId
+		{
+			get { return GetValue(SowingDensityUnitIdProperty); }
+			set { SetValue(SowingDensityUnitIdProperty, value); }
+		}
+
+		/// <summary>Gets or sets the thirdId entity property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid ThirdId
+		{
+			get { return GetValue(ThirdIdProperty); }
+			set { SetValue(ThirdIdProperty, value); }
+		}
+		#endregion
+
+		#region Constructors, destructor
+
+		/// <summary>
+		/// Constructor.
+		/// </summary>
+		public UnitSettingsView()
+		{
+		}
+		#endregion
+
+		#region Fields
+
+		/// <summary>The instance entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityInstanceProperty<UnitSettings, UnitSettingsView> UnitSettingsViewInstance = new EntityInstanceProperty<UnitSettings, UnitSettingsView>();
+
+		/// <summary>The PlotKindSurfaceUnitCollection entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityListProperty<UnitSettings, UnitSettingsView, PlotKindSurfaceUnit, PlotKindSurfaceUnitView> PlotKindSurfaceUnitCollectionProperty = new EntityListProperty<UnitSettings, UnitSettingsView, PlotKindSurfaceUnit, PlotKindSurfaceUnitView>("PlotKindSurfaceUnitCollection");
+
+		/// <summary>The distanceUnitId entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<UnitSettings, UnitSettingsView, Guid> DistanceUnitIdProperty = new EntityValueProperty<UnitSettings, UnitSettingsView, Guid>("DistanceUnitId");
+
+		/// <summary>The sprayVolumeUnitId entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<UnitSettings, UnitSettingsView, Guid> SprayVolumeUnitIdProperty = new EntityValueProperty<UnitSettings, UnitSettingsView, Guid>("SprayVolumeUnitId");
+
+		/// <summary>The pMGUnitId entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<UnitSettings, UnitSettingsView, Guid> PMGUnitIdProperty = new EntityValueProperty<UnitSettings, UnitSettingsView, Guid>("PMGUnitId");
+
+		/// <summary>The sowingDensityUnitId entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<UnitSettings, UnitSettingsView, Guid> SowingDensityUnitIdProperty = new EntityValueProperty<UnitSettings, UnitSettingsView, Guid>("SowingDensityUnitId");
+
+		/// <summary>The thirdId entity view property.</summary>
+		[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<UnitSettings, UnitSettingsView, Guid> ThirdIdProperty = new EntityValueProperty<UnitSettings, UnitSettingsView, Guid>("ThirdId");
+		#endregion
+	}
+	#endregion
+}

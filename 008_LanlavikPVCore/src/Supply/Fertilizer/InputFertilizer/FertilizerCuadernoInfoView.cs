@@ -1,0 +1,46 @@
+using System;
+using System.CodeDom.Compiler;
+using Lanlavik.Build.Core.Entities.Resources;
+using Lanlavik.Build.Core.Entities;
+using Lanlavik.Build.Core.Entities.MetaData.Attributes;
+using Lanlavik.Build.Core.Entities.Security;
+using System.Text.Json.Serialization;
+using Lanlavik.Build.Core.Entities.CoreResources;
+using Lanlavik.Build.Core.Entities.Sync;
+using Lanlavik.Build.Core.Entities.MetaData;
+using Lanlavik.Build.Core.CodeGeneration.Contract;
+using Lanlavik.Build.Core.CodeGeneration.Contract.Attributes;
+using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.Data;
+using Lanlavik.PV.Common.Supply.Fertilizer;
+
+namespace Lanlavik.PV.Core.Supply.Fertilizer.InputFertilizer
+{
+    [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0"), ContractView]
+    public class FertilizerCuadernoInfoView : EntityViewBase<FertilizerCuadernoInfo>
+    {
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0")]
+        public static readonly EntityInstanceProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView> FertilizerCuadernoInfoViewInstance = new EntityInstanceProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView>();
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0")]
+        public static readonly EntityValueProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView, String> SiexCodeProperty = new EntityValueProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView, String>("SiexCode");
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0"), ContractGetter]
+        public String SiexCode {
+            get { return GetValue(SiexCodeProperty); }
+            set { SetValue(SiexCodeProperty, value); }
+        }
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0")]
+        public static readonly EntityValueProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView, Int16?> FertilizerMaterialIdProperty = new EntityValueProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView, Int16?>("FertilizerMaterialId");
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0"), ContractGetter]
+        public Int16? FertilizerMaterialId {
+            get { return GetValue(FertilizerMaterialIdProperty); }
+            set { SetValue(FertilizerMaterialIdProperty, value); }
+        }
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0")]
+        public static readonly EntityValueProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView, String> FertilizerMaterialSiexCodeProperty = new EntityValueProperty<FertilizerCuadernoInfo, FertilizerCuadernoInfoView, String>("FertilizerMaterialSiexCode");
+        [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator","12.34.0.0"), ContractGetter]
+        public String FertilizerMaterialSiexCode {
+            get { return GetValue(FertilizerMaterialSiexCodeProperty); }
+            set { SetValue(FertilizerMaterialSiexCodeProperty, value); }
+        }
+    }
+}

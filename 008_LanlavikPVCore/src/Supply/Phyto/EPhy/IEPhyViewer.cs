@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Core.Supply.Phyto.EPhy
+{
+    /// <summary>
+    /// Displays EPhy data.
+    /// </summary>
+    public interface IEPhyViewer
+    {
+        void View();
+    }
+}

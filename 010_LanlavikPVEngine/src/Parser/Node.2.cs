@@ -1,0 +1,56 @@
+#if PocketPC
+using OpenNETCF.Text;
+#else
+#endif
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.DataAccess.Datas;
+using Lanlavik.PV.Common.Thesaurus;
+
+namespace Lanlavik.PV.Engine.Parser
+{
+    using Lanlavik.PV.Engine.Fertilizing;
+    using Lanlavik.PV.Engine.Parser.Criterias;
+
+    public enum BinaryOperator
+    {
+        Add,
+        Substract,
+        Mult,
+        Div,
+        And,
+        Or,
+        Equal,
+        Diff,
+        Greater,
+        Lower,
+        LowerOrEqual,
+        GreaterOrEqual,
+        Max,
+        Min,
+        Power,
+        IsNull
+	}
+
+    public enum UnaryOperator
+    {
+        Not,
+        Minus,
+        Abs,
+        Exp
+	}
+
+    public enum NodeType
+    {
+        UnKnow,
+        BinaryNode,
+        UnaryNode,
+        ConditionalNode,
+        ConstantNode,
+        VariableNode,
+        TableNode,
+        ListNode,
+        ValueListNode,
+        PeriodNode
+    }
+}

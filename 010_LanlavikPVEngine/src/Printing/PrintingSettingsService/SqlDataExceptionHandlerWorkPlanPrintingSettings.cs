@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
+{
+    using Lanlavik.Data.SqlClient;
+    using Lanlavik.PV.Common.DalTools;
+
+    /// <summary>
+    /// Sql exception handler.
+    /// </summary>
+    public class SqlDataExceptionHandlerWorkPlanPrintingSettings : SqlDataExceptionHandler<WorkPlanPrintingSettings>
+    {
+    }
+}

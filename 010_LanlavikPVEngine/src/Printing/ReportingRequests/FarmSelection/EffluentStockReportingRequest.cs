@@ -1,0 +1,16 @@
+using Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection;
+
+namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection
+{
+    /// <summary>
+    /// Farm report that uses the base setup unchanged.
+    /// </summary>
+    public class EffluentStockReportingRequest : FarmSelectionReportingRequest
+    {
+        public override void InitIterationParametersDic()
+        {
+            base.InitIterationParametersDic();
+
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Lanlavik.PV.ExternalServices.Common;
+using Lanlavik.PV.ExternalServices.Strategies;
+
+namespace Lanlavik.PV.ExternalServices.Motivation.GetMotivations;
+
+/// <summary>
+/// Represents a query parameter for getting motivations.
+/// </summary>
+public sealed record GetMotivationsQuery : IObjectParameter, IHaveContractCode
+{
+    /// <summary>
+    /// Gets the ID of the authenticated user.
+    /// </summary>
+    public required Guid AuthenticatedUserId { get; init; }
+
+    /// <summary>
+    /// Gets the ID of the domain.
+    /// </summary>
+    public required int DomainId { get; init; }
+
+    /// <summary>
+    /// Gets the contract code.
+    /// </summary>
+    public required string ContractCode { get; init; }
+}

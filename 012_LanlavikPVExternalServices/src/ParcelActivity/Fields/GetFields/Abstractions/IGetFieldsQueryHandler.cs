@@ -1,0 +1,22 @@
+using Lanlavik.PV.Shared.ErrorHandler;
+using Lanlavik.PV.Shared.Pagination;
+
+namespace Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFields.Abstractions;
+
+/// <summary>
+/// Интерфейс для получения параметров полей с возможностью пагинации, фильтрации и получения правил.
+/// </summary>
+public interface IGetFieldsQueryHandler
+{
+    /// <summary>
+    /// Обрабатывает запрос на получение полей асинхронно.
+    /// </summary>
+    /// <param name="query">Запрос на получение полей.</param>
+    /// <param name="cancellationToken">Токен отмены операции.</param>
+    /// <returns>
+    /// Задача, представляющая результат выполнения запроса.
+    /// </returns>
+    public Task<Result<IPaginationOffset<GetFieldShared.GetFieldResponse>>> HandleAsync(
+        GetFieldsQuery query,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,1 @@
+namespace Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities;
