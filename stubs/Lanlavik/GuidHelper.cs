@@ -1,0 +1,16 @@
+// Stand-in for the maker's framework class Lanlavik.GuidHelper (not served by any registry).
+using System;
+
+namespace Lanlavik
+{
+    public static class GuidHelper
+    {
+        public static bool IsNullOrEmpty(Guid value) => value == Guid.Empty;
+
+        public static bool IsNullOrEmpty(Guid? value) => !value.HasValue || value.Value == Guid.Empty;
+
+        public static bool IsEqual(Guid first, Guid second) => first == second;
+
+        public static bool IsEqual(Guid? first, Guid? second) => Nullable.Equals(first, second);
+    }
+}
