@@ -1,7 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
-using Lanlavik.IC.Common.Utilities;
-using Lanlavik.Reflection;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,74 +1,70 @@
 // Stand-in for the maker's framework class Lanlavik.Data.BusinessResult: collects the violations of a business call.
-using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.Data.Internal;
 
 namespace Lanlavik.Data
 {
-    public enum BusinessViolationLevel
-    {
-        Error,
-        Warning
-    }
-
-    public class BusinessViolation
-    {
-        public BusinessViolation(int code, string message, BusinessViolationLevel level)
-        {
-            Code = code;
-            Message = message;
-            Level = level;
-        }
-
-        public int Code { get; }
-
-        public string Message { get; }
-
-        public BusinessViolationLevel Level { get; }
-
-        public override string ToString() => $"{Code}: {Message}";
-    }
-
     public class BusinessResult
     {
-        public List<BusinessViolation> Violations { get; } = new List<BusinessViolation>();
+        /// <summary>Violations on the result itself.</summary>
+        public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
 
-        public IEnumerable<BusinessViolation> AllErrors => Violations.Where(v => v.Level == BusinessViolationLevel.Error);
+        /// <summary>Violations set on entities and their properties.</summary>
+        public EntityRefCollection EntitiesRef { get; } = new EntityRefCollection();
 
-        public IEnumerable<BusinessViolation> AllWarnings => Violations.Where(v => v.Level == BusinessViolationLevel.Warning);
+        /// <summary>The violations of the result, of its entities and of their properties.</summary>
+        public BusinessViolationCollection AllViolations()
+        {
+            return new BusinessViolationCollection(Violations.Concat(EntitiesRef.SelectMany(e => e.AllViolations())));
+        }
 
-        public bool IsSuccess => !AllErrors.Any();
+        /// <summary>All the violations of one error kind.</summary>
+        public BusinessViolationCollection AllViolations(int errorKind)
+        {
+            return new BusinessViolationCollection(AllViolations().Where(v => v.ErrorKind == errorKind));
+        }
 
-        public bool HasViolations => Violations.Count > 0;
+        /// <summary>All the violations but those of one error kind.</summary>
+        public BusinessViolationCollection AllViolationsExcept(int errorKind)
+        {
+            return new BusinessViolationCollection(AllViolations().Where(v => v.ErrorKind != errorKind));
+        }
 
-        public void AddError(int code, string message) => Violations.Add(new BusinessViolation(code, message, BusinessViolationLevel.Error));
+        public BusinessViolationCollection AllErrors() => AllViolations().Errors();
 
-        public void AddWarning(int code, string message) => Violations.Add(new BusinessViolation(code, message, BusinessViolationLevel.Warning));
+        public BusinessViolationCollection AllWarnings() => AllViolations().Warnings();
+
+        public bool IsSuccess => !AllViolations().Any(v => v.Level == BusinessViolationLevel.Error);
+
+        public bool HasViolations => AllViolations().Count > 0;
+
+        public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
+
+        public void AddWarning(int code, string message) => Violations.Add(code, BusinessViolationLevel.Warning, message);
 
         public BusinessResult Merge(BusinessResult other)
         {
             if (other != null && !ReferenceEquals(other, this))
+            {
                 Violations.AddRange(other.Violations);
+                foreach (EntityRef entityRef in other.EntitiesRef)
+                {
+                    EntityRef target = EntitiesRef[entityRef.Entity];
+                    target.Violations.AddRange(entityRef.Violations);
+                    foreach (PropertyRef propertyRef in entityRef.PropertiesRef)
+                        target.PropertiesRef[propertyRef.PropertyName].Violations.AddRange(propertyRef.Violations);
+                }
+            }
+
             return this;
         }
 
-        public void Clear() => Violations.Clear();
-
-        public string GetAllViolationMessages() => string.Join(System.Environment.NewLine, Violations.Select(v => v.Message));
-    }
-
-    public class BusinessResult<T> : BusinessResult
-    {
-        public BusinessResult()
+        public void Clear()
         {
+            Violations.Clear();
+            EntitiesRef.Clear();
         }
 
-        public BusinessResult(T value)
-        {
-            Value = value;
-        }
-
-        public T Value { get; set; }
-
-        public bool IsSuccessAndNotNull => IsSuccess && Value != null;
+        public string GetAllViolationMessages() => string.Join(System.Environment.NewLine, AllViolations().Select(v => v.Message));
     }
 }

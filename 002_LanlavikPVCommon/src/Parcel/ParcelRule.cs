@@ -1,6 +1,5 @@
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Localization.Resources;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Settings;

@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Common.Platform
         /// <summary>
         /// Méthode pour ajouter un Autorization Header sur le client HTTP passé en paramètre.
         /// </summary>
-        public static async Task AddAuthorization(HttpClient httpClient, OAuth2Settings oAuth2Settings)
+        public static async System.Threading.Tasks.Task AddAuthorization(HttpClient httpClient, OAuth2Settings oAuth2Settings)
         {
             // Without a client secret no header is set at all, and the client keeps whatever
             // Authorization value it already had.

@@ -1,6 +1,4 @@
 using Lanlavik.Progiciel.Data.Licence;
-using Lanlavik.PV.Common.CommonValues;
-using Lanlavik.PV.Common.Right.Functions;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel.Configuration;

@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Entities;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Common.Right

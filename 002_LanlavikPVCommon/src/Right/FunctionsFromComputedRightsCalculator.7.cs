@@ -1,4 +1,3 @@
-using Lanlavik.PV.Common.Enums;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Common.Right

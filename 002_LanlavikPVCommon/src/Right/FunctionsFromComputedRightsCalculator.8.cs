@@ -1,10 +1,8 @@
 namespace Lanlavik.PV.Common.Right
 {
-    using Lanlavik.PV.Common.Right.Functions;
     using Lanlavik.Rights;
     using System.ComponentModel.Design.Serialization;
     using Lanlavik.PV.Common.Right;
-    using Lanlavik.PV.Common.Right.Helper;
 
     /// <summary>
     ///  Calculation of the rights on forms according to the computed rights

@@ -1,4 +1,5 @@
 using IW = Lanlavik.Rights;
+using Lanlavik.Rights;
 using Lanlavik.ServiceModel.Configuration;
 
 namespace Lanlavik.PV.Common.Right
@@ -6,7 +7,7 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>
     /// Helper de calcul de la valeur d'un FunctionPV déduit du paramétrage des droits
     /// </summary>
-    internal static class FunctionsFromComputedRightsCalculator
+    internal static partial class FunctionsFromComputedRightsCalculator
     {
         /// <summary>
         /// Bilan MO par opération par exploitation (10388)

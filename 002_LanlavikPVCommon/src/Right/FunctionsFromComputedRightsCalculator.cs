@@ -1,6 +1,5 @@
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.Utilities;
 
 namespace Lanlavik.PV.Common.Right
 {

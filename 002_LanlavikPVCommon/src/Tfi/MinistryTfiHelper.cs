@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Lanlavik.Common;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
 

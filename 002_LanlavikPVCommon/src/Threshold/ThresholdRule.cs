@@ -2,7 +2,6 @@ using System;
 using System.CodeDom;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.StockSiteUsage;
 
 namespace Lanlavik.PV.Common.Threshold
 {

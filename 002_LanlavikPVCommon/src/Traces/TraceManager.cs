@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Lanlavik.PV.Common.Configuration;
 using Lanlavik.PV.Common.Traces.BusinessResults;
 using Lanlavik.PV.Common.Traces.Exceptions;
 using Lanlavik.PV.Common.Traces.Tracer;

@@ -6,10 +6,8 @@ using Lanlavik.Data.Internal;
 using Lanlavik.Progiciel.Authentication;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.Domain;
-using Lanlavik.Resources;
 using Lanlavik.Security;
 using Lanlavik.Security.Cryptography;
-using Lanlavik.Security.Internal;
 
 namespace Lanlavik.PV.Common.UserDirectory
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Lanlavik.Progiciel.Data.Configuration;
 
 namespace Lanlavik.PV.Common.Traces.BusinessResults
 {

@@ -1,0 +1,19 @@
+using System;
+
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>
+    /// Statuses of an action. Values as in 018 (Lanlavik.PV.ParcelActivity.Orchestrator.Activities.Enums.ActionStatuses);
+    /// Completed (justified) is the realised status, Lost (not realised, loss) is added here.
+    /// </summary>
+    [Flags]
+    public enum ActionStatuses
+    {
+        Undefined = 0,
+        Realized = 1,
+        Planned = 2,
+        Advised = 4,
+        Lost = 8,
+        Completed = Realized
+    }
+}

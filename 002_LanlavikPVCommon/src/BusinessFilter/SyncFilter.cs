@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.BusinessFilter
+{
+    /// <summary>What a synchronisation loads: the ids asked for and the farm groups.</summary>
+    public class SyncFilter
+    {
+        public List<Guid> IdsToLoad { get; set; } = new List<Guid>();
+
+        public List<Guid> FarmGroupIds { get; set; } = new List<Guid>();
+    }
+}

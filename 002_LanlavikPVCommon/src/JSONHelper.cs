@@ -1,0 +1,42 @@
+using System.IO;
+using System.Text;
+using Newtonsoft.Json;
+
+namespace Lanlavik.PV.Common
+{
+    /// <summary>JSON reading and writing with Newtonsoft.Json, on strings and streams (UTF-8).</summary>
+    public static class JSONHelper
+    {
+        public static T Deserialize<T>(Stream stream)
+        {
+            using (StreamReader reader = new StreamReader(stream, Encoding.UTF8, true, 1024, true))
+            using (JsonTextReader jsonReader = new JsonTextReader(reader))
+            {
+                return JsonSerializer.CreateDefault().Deserialize<T>(jsonReader);
+            }
+        }
+
+        public static T Deserialize<T>(string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json);
+        }
+
+        /// <summary>Writes the object to the stream, indented or not, and leaves the stream open.</summary>
+        public static void Serialize(object data, Stream stream, bool indented, JsonSerializerSettings settings)
+        {
+            JsonSerializer serializer = JsonSerializer.CreateDefault(settings);
+            serializer.Formatting = indented ? Formatting.Indented : Formatting.None;
+            using (StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false), 1024, true))
+            using (JsonTextWriter jsonWriter = new JsonTextWriter(writer))
+            {
+                serializer.Serialize(jsonWriter, data);
+                jsonWriter.Flush();
+            }
+        }
+
+        public static string SerializeToString(object data)
+        {
+            return JsonConvert.SerializeObject(data);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Unit
+{
+    /// <summary>
+    /// Kinds of unit. Values as in 018 (Lanlavik.PV.ParcelActivity.Orchestrator.Activities.Enums.UnitKinds);
+    /// I is the unit count (Unit), Package is added here.
+    /// </summary>
+    [Flags]
+    public enum UnitKinds
+    {
+        Undefined = 0,
+        None = 1,
+        Weight = 2,
+        Volume = 4,
+        Surface = 8,
+        Unit = 16,
+        Length = 32,
+        Ratio = 64,
+        WRatio = 128,
+        Meq = 256,
+        Package = 512,
+        I = Unit
+    }
+}

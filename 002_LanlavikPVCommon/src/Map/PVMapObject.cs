@@ -1,0 +1,35 @@
+using System;
+using Lanlavik.IC.Common;
+using Lanlavik.IC.Core.Geometries;
+using Lanlavik.PV.Common.Map.Labels;
+
+namespace Lanlavik.PV.Common.Map
+{
+    /// <summary>A map object as streamed to the map: its geometry (WKB), bounds, area, label and owner.</summary>
+    public class PVMapObject
+    {
+        public Guid Id { get; set; }
+
+        public byte[] Wkb { get; set; }
+
+        public GeometryType GeometryType { get; set; }
+
+        public Rectangle2d Bounding { get; set; }
+
+        public double Area { get; set; }
+
+        public string Label { get; set; }
+
+        public LabelPosition LabelPosition { get; set; }
+
+        public Guid IdAspect { get; set; }
+
+        public string SrsId { get; set; }
+
+        public Guid SheetId { get; set; }
+
+        public Guid ObjectBusinessKindId { get; set; }
+
+        public Guid OwnerId { get; set; }
+    }
+}

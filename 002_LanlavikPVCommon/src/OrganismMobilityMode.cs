@@ -1,0 +1,16 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>How the farm's data are reached: online on the central data, offline on a local copy.</summary>
+    public enum OrganismMobilityMode
+    {
+        Undefined = 0,
+        /// <summary>Working on the central data.</summary>
+        Online = 1,
+        /// <summary>Working on the local data, synchronised.</summary>
+        Offline = 2,
+        /// <summary>Offline without the read-only central access.</summary>
+        WithoutReadOnly = 3,
+        /// <summary>Working at the client's, on the client's data.</summary>
+        inClient = 4
+    }
+}

@@ -1,0 +1,32 @@
+using Lanlavik.Rights;
+
+namespace Lanlavik.PV.Common.Right
+{
+    /// <summary>
+    /// The kind flags set on a function (FunctionPV.RightKind). The low bits are those of RightKind
+    /// (Consultation, AddFromReferential...), the others tell where the function comes from.
+    /// </summary>
+    public static class RightKinds
+    {
+        public const RightKind Display = RightKind.Consultation;
+        public const RightKind identity = RightKind.Consultation;
+        public const RightKind Write = RightKind.Consultation | RightKind.Creation;
+        public const RightKind Edition = RightKind.Consultation | RightKind.Creation | (RightKind)(1 << 8);
+        public const RightKind DETAIL = RightKind.Consultation | (RightKind)(1 << 9);
+
+        public const RightKind Countersigning = (RightKind)(1 << 10);
+        public const RightKind SecondaryCountersigning = (RightKind)(1 << 11);
+        public const RightKind QuaternaryCountersigning = (RightKind)(1 << 12);
+        public const RightKind QuintaryCountersigning = (RightKind)(1 << 13);
+
+        public const RightKind Internet = (RightKind)(1 << 14);
+        public const RightKind ParameterApplicationSecurity = (RightKind)(1 << 15);
+        public const RightKind With = (RightKind)(1 << 16);
+        public const RightKind Computed = (RightKind)(1 << 17);
+        public const RightKind ComputeRightNative = (RightKind)(1 << 18);
+        public const RightKind Function = (RightKind)(1 << 19);
+        public const RightKind Functional = (RightKind)(1 << 20);
+        public const RightKind Printing = (RightKind)(1 << 21);
+        public const RightKind ActionOnPrinting = (RightKind)(1 << 22);
+    }
+}

@@ -1,0 +1,16 @@
+namespace Lanlavik.PV.Common.Settings
+{
+    /// <summary>The SFTP server grouped printings are uploaded to.</summary>
+    public class GroupPrintingSFTPSettings
+    {
+        public string Host { get; set; }
+
+        public int Port { get; set; }
+
+        public string Login { get; set; }
+
+        public string Password { get; set; }
+
+        public string UploadDirectory { get; set; }
+    }
+}

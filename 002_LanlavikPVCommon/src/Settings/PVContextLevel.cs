@@ -1,0 +1,16 @@
+namespace Lanlavik.PV.Common.Settings
+{
+    /// <summary>The level settings are read and written at.</summary>
+    public enum PVContextLevel
+    {
+        Undefined = 0,
+        /// <summary>Settings of the whole application.</summary>
+        Global = 1,
+        /// <summary>Settings of the organism.</summary>
+        Organism = 2,
+        /// <summary>Settings of the administrator's master data.</summary>
+        AdministratorMData = 3,
+        /// <summary>Settings of the user.</summary>
+        User = 4
+    }
+}

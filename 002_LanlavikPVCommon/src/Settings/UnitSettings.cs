@@ -1,0 +1,10 @@
+using Lanlavik.PV.Common.List.Unit;
+
+namespace Lanlavik.PV.Common.Settings
+{
+    /// <summary>Unit settings: among them the surface unit and decimals per plot kind.</summary>
+    public class UnitSettings
+    {
+        public PlotKindSurfaceUnitCollection PlotKindSurfaceUnitCollection { get; set; } = new PlotKindSurfaceUnitCollection();
+    }
+}

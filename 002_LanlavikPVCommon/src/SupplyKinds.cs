@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>Kinds of supply, by their id (the TFI treatment type reads Fungicide 19, Generic 20, GenericWithNP 1, Corrector 17).</summary>
+    public enum SupplyKinds
+    {
+        None = 0,
+        GenericWithNP = 1,
+        Corrector = 17,
+        Fungicide = 19,
+        Generic = 20
+    }
+}

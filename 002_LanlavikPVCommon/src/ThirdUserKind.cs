@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>The kind of third the user is attached to.</summary>
+    public enum ThirdUserKind
+    {
+        Undefined = 0,
+        EndUser = 1,
+        CoopStructure = 2
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Threshold
+{
+    public class ThresholdCollection : List<Threshold>
+    {
+    }
+}

@@ -1,0 +1,19 @@
+namespace Lanlavik.PV.Common.Threshold
+{
+    /// <summary>
+    /// Concepts a threshold (maximum count) is set for; the number is the concept id the thresholds
+    /// store (ThresholdParameters.ThresholdConceptId). A member carrying a ThresholdAttribute names
+    /// the entity type it applies to.
+    /// </summary>
+    public enum ThresholdConcept
+    {
+        Unknown = 0,
+        Plot = 1,
+        Islet = 2,
+        Phyto = 3,
+        SpreadingUnit = 4,
+        SyncEntity = 5,
+        MaxRendering = 6,
+        FarmPoligonMap = 7
+    }
+}

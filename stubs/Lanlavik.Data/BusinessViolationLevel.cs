@@ -1,0 +1,9 @@
+// Stand-in for the maker's framework enum Lanlavik.Data.BusinessViolationLevel.
+namespace Lanlavik.Data
+{
+    public enum BusinessViolationLevel
+    {
+        Error,
+        Warning
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for the maker's framework class Lanlavik.Data.EnumHelper: maps enum members to and from their stored (data) values.
+using System;
+using System.Globalization;
+using System.Reflection;
+
+namespace Lanlavik.Data
+{
+    public static class EnumHelper
+    {
+        /// <summary>
+        /// The data value of the member: the one its EnumValueDescription gives, else its number as text.
+        /// </summary>
+        public static string GetDataValue(Enum value)
+        {
+            if (value == null)
+                return null;
+
+            FieldInfo field = value.GetType().GetField(value.ToString());
+            EnumValueDescriptionAttribute attribute = field?.GetCustomAttribute<EnumValueDescriptionAttribute>();
+            if (attribute != null)
+                return attribute.DataValue;
+
+            return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+        }
+
+        public static string GetDataValue<TEnum>(TEnum value) where TEnum : struct, Enum
+        {
+            return GetDataValue((Enum)value);
+        }
+
+        /// <summary>
+        /// The member whose data value is the given one; failing that, the member of that name or number.
+        /// </summary>
+        public static TEnum GetValueOfEnum<TEnum>(string dataValue) where TEnum : struct, Enum
+        {
+            return (TEnum)GetValueOfEnum(typeof(TEnum), dataValue);
+        }
+
+        public static TEnum GetValueOfEnum<TEnum>(int dataValue) where TEnum : struct, Enum
+        {
+            return GetValueOfEnum<TEnum>(dataValue.ToString(CultureInfo.InvariantCulture));
+        }
+
+        public static object GetValueOfEnum(Type enumType, string dataValue)
+        {
+            foreach (FieldInfo field in enumType.GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                EnumValueDescriptionAttribute attribute = field.GetCustomAttribute<EnumValueDescriptionAttribute>();
+                if (attribute != null && string.Equals(attribute.DataValue, dataValue, StringComparison.Ordinal))
+                    return field.GetValue(null);
+            }
+
+            if (dataValue != null && Enum.TryParse(enumType, dataValue, true, out object result))
+                return result;
+
+            throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "'{0}' is no value of {1}.", dataValue, enumType.Name), nameof(dataValue));
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the maker's framework class Lanlavik.Data.Internal.PropertyRef: violations set on one property of an entity.
+namespace Lanlavik.Data.Internal
+{
+    public class PropertyRef
+    {
+        public PropertyRef(string propertyName)
+        {
+            PropertyName = propertyName;
+        }
+
+        public string PropertyName { get; }
+
+        public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
+    }
+}

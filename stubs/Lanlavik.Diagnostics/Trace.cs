@@ -1,0 +1,34 @@
+// Stand-in for the maker's framework class Lanlavik.Diagnostics.Trace: writes messages and events to the .NET trace listeners.
+using System;
+using System.Linq;
+using Lanlavik.Diagnostics.Tracing;
+
+namespace Lanlavik.Diagnostics
+{
+    public static class Trace
+    {
+        public static void WriteLine(string message)
+        {
+            WriteLine(message, TraceLevel.Info);
+        }
+
+        public static void WriteLine(string message, TraceLevel level)
+        {
+            System.Diagnostics.Trace.WriteLine(message, level.ToString());
+        }
+
+        public static void Write(Exception exception, TraceLevel level)
+        {
+            WriteLine(exception?.ToString(), level);
+        }
+
+        /// <summary>Writes a named event with its properties.</summary>
+        public static void TrackEvent(string eventName, TraceEventParameters parameters)
+        {
+            string properties = parameters == null
+                ? string.Empty
+                : string.Join("; ", parameters.Properties.Select(p => p.Key + "=" + p.Value));
+            WriteLine(eventName + " " + properties, TraceLevel.Info);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the maker's framework enum Lanlavik.Diagnostics.TraceLevel.
+namespace Lanlavik.Diagnostics
+{
+    public enum TraceLevel
+    {
+        Off = 0,
+        Error = 1,
+        Warning = 2,
+        Info = 3,
+        Verbose = 4
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Common.Rectangle2d: a bounding rectangle of the plane.
+namespace Lanlavik.IC.Common
+{
+    public class Rectangle2d
+    {
+        public double Left { get; set; }
+
+        public double Right { get; set; }
+
+        public double Bottom { get; set; }
+
+        public double Top { get; set; }
+
+        public double Width => Right - Left;
+
+        public double Height => Top - Bottom;
+    }
+}

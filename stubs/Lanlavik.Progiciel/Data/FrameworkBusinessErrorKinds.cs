@@ -1,0 +1,14 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.FrameworkBusinessErrorKinds: error kinds of the framework's business violations.
+namespace Lanlavik.Progiciel.Data
+{
+    public static class FrameworkBusinessErrorKinds
+    {
+        public static class DomainRef
+        {
+            public const int DomainIdNotFound = 1001;
+            public const int InvalidLogOn = 1002;
+            public const int InvalidPassword = 1003;
+            public const int WrongPasswordConfirmation = 1004;
+        }
+    }
+}

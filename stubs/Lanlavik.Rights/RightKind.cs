@@ -1,0 +1,45 @@
+// Stand-in for the maker's framework enum Lanlavik.Rights.RightKind.
+using System;
+
+namespace Lanlavik.Rights
+{
+    /// <summary>
+    /// Kinds of right: the checks asked through FunctionManagerHelper.HasRight (NoRight, Consultation,
+    /// LogicalDeletion, AddFromReferential, Creation, All) and the kind flags a function carries
+    /// (see RightKinds). The names the code uses for the same checks are aliases of them.
+    /// </summary>
+    [Flags]
+    public enum RightKind
+    {
+        NoRight = 0,
+        Consultation = 1,
+        LogicalDeletion = 2,
+        AddFromReferential = 4,
+        Creation = 8,
+        Unknown = 16,
+        All = Consultation | LogicalDeletion | AddFromReferential | Creation,
+
+        // Aliases for "has the function at all" (read access is enough).
+        Display = Consultation,
+        VisualisationConsultation = Consultation,
+        ReadOnly = Consultation,
+        DETAIL = Consultation,
+        SelectCOUNT = Consultation,
+        Functional = Consultation,
+        Iso19131 = Consultation,
+        MenuDeskRight = Consultation,
+        UserNativeRight = Consultation,
+        identity = Consultation,
+
+        // Aliases for "may modify or delete".
+        Suppression = LogicalDeletion,
+        CreateUPDATE = LogicalDeletion,
+        action = LogicalDeletion,
+
+        // Aliases for "may create".
+        Write = Creation,
+        Edition = Creation,
+        Management = Creation,
+        CreateINSERT = Creation
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the maker's framework enum Lanlavik.Rights.RightType: the level of right a user holds on a function.
+// Three levels and the countersigning state; the other names are the ones the code uses for the same levels
+// (Consultation is Read; Creation, Modification and Action are Write, told apart by FunctionPV.Modification).
+namespace Lanlavik.Rights
+{
+    public enum RightType
+    {
+        /// <summary>No right.</summary>
+        None = 0,
+        /// <summary>Read only.</summary>
+        Read = 1,
+        /// <summary>Read and write.</summary>
+        Write = 2,
+        /// <summary>Right held through a countersigning of a linked concept.</summary>
+        Countersigning = 3,
+
+        DenyAll = None,
+        none = None,
+
+        Consultation = Read,
+        R = Read,
+
+        Creation = Write,
+        Modification = Write,
+        modification = Write,
+        Action = Write,
+        AllowAll = Write,
+        Full = Write,
+        FullAccess = Write,
+        CreateUpdate = Write,
+        CreationModificationDeletion = Write,
+        RW = Write,
+        Right = Write,
+        Specific = Write
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the maker's framework enum Lanlavik.ServiceModel.Configuration.ConfigurationType: how the installation is deployed.
+namespace Lanlavik.ServiceModel.Configuration
+{
+    public enum ConfigurationType
+    {
+        Undefined = 0,
+        /// <summary>Installed at the customer's.</summary>
+        Customer = 1,
+        /// <summary>Installed for an organism serving its customers.</summary>
+        Organism = 2,
+        /// <summary>Installed in an enterprise.</summary>
+        Enterprise = 3,
+        /// <summary>Hosted deployment.</summary>
+        Fah = 4
+    }
+}

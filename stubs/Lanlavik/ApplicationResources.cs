@@ -1,0 +1,42 @@
+// Stand-in for the maker's framework class Lanlavik.ApplicationResources: looks up the application's texts by key.
+// The resource files of the product are not in the checkout: texts are whatever is registered through Register;
+// a key with no text is answered by the key itself (no text is written in place of the missing resources).
+using System.Collections.Concurrent;
+using System.Globalization;
+
+namespace Lanlavik
+{
+    public class ApplicationResources
+    {
+        private readonly ConcurrentDictionary<string, string> texts = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> aliases = new ConcurrentDictionary<string, string>();
+
+        public static ApplicationResources Instance { get; } = new ApplicationResources();
+
+        /// <summary>Registers the text of a key (loaded from the product's resources by the host).</summary>
+        public void Register(string key, string text) => texts[key] = text;
+
+        /// <summary>Registers the value of a resource alias (for example "Activity").</summary>
+        public void RegisterAlias(string alias, string value) => aliases[alias] = value;
+
+        public string GetString(string key)
+        {
+            return key != null && texts.TryGetValue(key, out string text) ? text : key;
+        }
+
+        public string GetString(string key, params object[] args)
+        {
+            string text = GetString(key);
+            if (args == null || args.Length == 0 || text == null)
+                return text;
+
+            return string.Format(CultureInfo.CurrentCulture, text, args);
+        }
+
+        /// <summary>The value of a resource alias, or null when none is registered.</summary>
+        public string GetResourcesAliasValue(string alias)
+        {
+            return alias != null && aliases.TryGetValue(alias, out string value) ? value : null;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the maker's framework class Lanlavik.VersionUtils: compares versions.
+using System;
+
+namespace Lanlavik
+{
+    public static class VersionUtils
+    {
+        /// <summary>Less than 0 when first is older than second, 0 when equal, more than 0 when newer.</summary>
+        public static int Compare(Version first, Version second)
+        {
+            if (first == null)
+                return second == null ? 0 : -1;
+
+            return first.CompareTo(second);
+        }
+    }
+}
