@@ -1,0 +1,11 @@
+// Stand-in for the maker's framework enum Lanlavik.Progiciel.RadicalApplication: the application (product line) a component belongs to.
+namespace Lanlavik.Progiciel
+{
+    public enum RadicalApplication
+    {
+        Undefined = 0,
+        LanlavikPV = 1,
+        CRM = 2,
+        PerformanceVous = 3
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the maker's framework class Lanlavik.ServiceModel.Configuration.ConfigurationDeployment: what the deployment
+// tells of the application, set by the host at start.
+namespace Lanlavik.ServiceModel.Configuration
+{
+    public static class ConfigurationDeployment
+    {
+        public static ApplicationInformations ApplicationInformations { get; set; } = new ApplicationInformations();
+    }
+}
