@@ -22,7 +22,7 @@ public class PVBusinessResult
     /// <summary>
     /// Potential error details, including the error code, message, and type of error that occurred during the operation.
     /// </summary>
-    public Error? Error { get; private set; }
+    public PVError? Error { get; private set; }
 
     /// <summary>
     /// Indicates whether an error occurred during the operation.
@@ -32,7 +32,7 @@ public class PVBusinessResult
     /// <summary>
     /// Warnings that occurred during the operation. If this collection is not empty, it indicates that one or more warnings were encountered.
     /// </summary>
-    public List<Warning> Warnings { get; } = [];
+    public List<PVWarning> Warnings { get; } = [];
 
     /// <summary>
     /// Indicates whether a warning occurred during the operation.
@@ -49,7 +49,7 @@ public class PVBusinessResult
         // HasWarning is set only here, so warnings added straight into the Warnings list leave it
         // false.
         HasWarning = true;
-        Warnings.Add(new Warning { Message = message, Code = code });
+        Warnings.Add(new PVWarning { Message = message, Code = code });
     }
 
     /// <summary>
@@ -64,14 +64,14 @@ public class PVBusinessResult
         HasError = true;
         // Kind is required on Error, so every error built here carries a category, while Code
         // defaults to an empty string.
-        Error = new Error { Message = message, Code = code, Kind = kind };
+        Error = new PVError { Message = message, Code = code, Kind = kind };
     }
 }
 
 /// <summary>
 /// Represents a warning that occurred during the PV business operation.
 /// </summary>
-public sealed class Warning
+public sealed class PVWarning
 {
     /// <summary>
     /// Code indicating the type of warning that occurred, which can be used for programmatic identification and handling of warnings.
@@ -87,7 +87,7 @@ public sealed class Warning
 /// <summary>
 /// Represents an error that occurred during the PV business operation.
 /// </summary>
-public sealed class Error
+public sealed class PVError
 {
     /// <summary>
     /// Kind of error, which helps in categorizing the error.

@@ -25,6 +25,9 @@ namespace Lanlavik.Data
 
         public BusinessViolationLevel Level { get; }
 
+        /// <summary>The kind of the violation: the code it was added with (an HTTP status or a BusinessErrorKinds value).</summary>
+        public int ErrorKind => Code;
+
         public override string ToString() => $"{Code}: {Message}";
     }
 
@@ -32,17 +35,19 @@ namespace Lanlavik.Data
     {
         public List<BusinessViolation> Violations { get; } = new List<BusinessViolation>();
 
-        public IEnumerable<BusinessViolation> AllErrors => Violations.Where(v => v.Level == BusinessViolationLevel.Error);
-
-        public IEnumerable<BusinessViolation> AllWarnings => Violations.Where(v => v.Level == BusinessViolationLevel.Warning);
-
-        public bool IsSuccess => !AllErrors.Any();
+        public bool IsSuccess => !Violations.Any(v => v.Level == BusinessViolationLevel.Error);
 
         public bool HasViolations => Violations.Count > 0;
 
         public void AddError(int code, string message) => Violations.Add(new BusinessViolation(code, message, BusinessViolationLevel.Error));
 
-        public void AddWarning(int code, string message) => Violations.Add(new BusinessViolation(code, message, BusinessViolationLevel.Warning));
+        /// <summary>Adds a warning; <paramref name="args"/> fill the {0}, {1}... of the message.</summary>
+        public BusinessViolation AddWarning(int code, string message, params string[] args)
+        {
+            var warning = new BusinessViolation(code, args is { Length: > 0 } ? string.Format(message, args) : message, BusinessViolationLevel.Warning);
+            Violations.Add(warning);
+            return warning;
+        }
 
         public BusinessResult Merge(BusinessResult other)
         {
