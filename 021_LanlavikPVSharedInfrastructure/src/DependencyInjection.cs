@@ -56,6 +56,7 @@ namespace Lanlavik.PV.Shared.Infrastructure
             services.AddScoped<IAuthorizedFarmAdapter, AuthorizedFarmAdapter>();
 
             services.AddScoped<IRightAdapter, RightAdapter>();
+            services.AddScoped<IACLAdapter, ACLAdapter>();
 
             services.AddScoped<IInternalHttpClient, InternalHttpClient>();
 
