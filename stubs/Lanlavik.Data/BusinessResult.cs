@@ -40,7 +40,9 @@ namespace Lanlavik.Data
 
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
-        public void AddWarning(int code, string message) => Violations.Add(code, BusinessViolationLevel.Warning, message);
+        /// <summary>Adds a warning; <paramref name="args"/> fill the {0}, {1}... of the message.</summary>
+        public BusinessViolation AddWarning(int code, string message, params string[] args)
+            => Violations.Add(code, BusinessViolationLevel.Warning, args is { Length: > 0 } ? string.Format(message, args) : message);
 
         public BusinessResult Merge(BusinessResult other)
         {
