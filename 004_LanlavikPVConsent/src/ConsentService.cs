@@ -150,7 +150,7 @@ namespace Lanlavik.PV.Consent
         {
             List<Error> errors = new();
             // Distinct avoids checking the same contract once per consent.
-            errors.AddRange(_contractService.GetErrorsContractNotExisiting(toVerify: consents.Select(value => value.ContractId).Distinct().ToList()));
+            errors.AddRange(_contractService.GetErrorsContractNotExisiting(consents.Select(value => value.ContractId).Distinct().ToList()));
             errors.AddRange(await GetErrorsConsentsAlreadyExisiting(consents, cancellationToken));
 
             if (errors.Count > 0)

@@ -1,4 +1,3 @@
-using Lanlavik.ODM.PV.Shared.Repositories;
 using System.Collections.ObjectModel;
 
 namespace Lanlavik.PV.Consent;

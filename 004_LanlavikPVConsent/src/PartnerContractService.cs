@@ -1,7 +1,5 @@
-using Lanlavik.ODM.PV.Shared.Repositories;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Repositories;
-using Lanlavik.PV.Shared.Services;
 
 namespace Lanlavik.PV.Consent;
 

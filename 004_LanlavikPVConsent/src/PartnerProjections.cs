@@ -1,4 +1,3 @@
-using Lanlavik.ODM.PV.Shared.Repositories;
 using Lanlavik.PV.Shared.Entities;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Repositories;

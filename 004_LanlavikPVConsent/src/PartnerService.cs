@@ -1,9 +1,7 @@
 using Lanlavik.Collections;
 using Lanlavik.Data;
-using Lanlavik.ODM.PV.Shared.Repositories;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Repositories;
-using Lanlavik.PV.Shared.Services;
 
 namespace Lanlavik.PV.Consent;
 

@@ -100,7 +100,7 @@ public class ContractController(IRightAdapter rightAdapter, IContractService con
 		// warnings.
 		if (contractResult.HasWarning)
 		{
-			foreach (Shared.Warning warning in contractResult.Warnings)
+			foreach (Shared.PVWarning warning in contractResult.Warnings)
 			{
 				apiBr.AddWarning(warning.Message, warning.Code);
 			}
@@ -163,7 +163,7 @@ public class ContractController(IRightAdapter rightAdapter, IContractService con
 
 		if (contractResult.HasWarning)
 		{
-			foreach (Shared.Warning warning in contractResult.Warnings)
+			foreach (Shared.PVWarning warning in contractResult.Warnings)
 			{
 				apiBr.AddWarning(warning.Message, warning.Code);
 			}
@@ -271,7 +271,7 @@ public class ContractController(IRightAdapter rightAdapter, IContractService con
 	/// <summary>
 	/// Converts a business error into a status code and adds it to the ApiBusinessResult body.
 	/// </summary>
-	private ObjectResult ComputeErrorResult(Shared.Error error, ApiBusinessResult apiBr)
+	private ObjectResult ComputeErrorResult(Shared.PVError error, ApiBusinessResult apiBr)
 	{
 		int httpCode;
 

@@ -1,8 +1,5 @@
 using Asp.Versioning;
 using FluentValidation;
-using Lanlavik.PV.AddresseGestion.Presentation.Entities;
-using Lanlavik.PV.Consent.ConceptGestion.Entities;
-using Lanlavik.PV.Consent.Presentation.Web;
 using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Extensions;
@@ -10,7 +7,6 @@ using Lanlavik.Web.Http.Versioning;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.ComponentModel.DataAnnotations;
-using static Lanlavik.PV.Consent.Constants.Constants;
 
 namespace Lanlavik.PV.Consent
 {
