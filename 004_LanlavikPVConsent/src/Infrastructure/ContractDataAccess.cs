@@ -77,7 +77,7 @@ public class ContractDataAccess(ConsentDbContext dbContext) : IContractDataAcces
         // The details given replace the stored ones, with their action codes.
         dbContext.ContractDetails.RemoveRange(contractEntity.ContractDetails);
         dbContext.SaveChanges();
-        contractEntity.ContractDetails = ToDetailEntities(contractId, contractEntity.DomainId, contract.Details);
+        dbContext.ContractDetails.AddRange(ToDetailEntities(contractId, contractEntity.DomainId, contract.Details));
         dbContext.SaveChanges();
         return contractEntity.ToContract();
     }
