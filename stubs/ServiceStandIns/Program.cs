@@ -5,4 +5,6 @@ var builder = WebApplication.CreateBuilder(args);
 int portBase = builder.Configuration.GetValue("PortBase", 5190);
 builder.WebHost.UseUrls(Enumerable.Range(0, 5).Select(i => $"http://127.0.0.1:{portBase + i}").ToArray());
 var app = builder.Build();
+app.MapAclApi(portBase + 2);
+app.MapResourceApi(portBase + 3);
 app.Run();
