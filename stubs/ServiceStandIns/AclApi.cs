@@ -1,8 +1,18 @@
 // Stand-in for the ACL API (partner API secrets, partner users, sending technical information, the partner of the
-// signed-in user). It keeps in memory what is posted to it and answers from it.
+// signed-in user), on 127.0.0.1:<PortBase+2> (5192). It keeps in memory what is posted to it and answers from it.
+// Settings of the callers: Urls:ACL:Partners = http://127.0.0.1:5192/api/acl/v2/partners,
+// Urls:ACL:PartnersV3 = http://127.0.0.1:5192/api/acl/v3/partners, Urls:ACL:PartnerUsers = http://127.0.0.1:5192/api/acl/v2/partner-users,
+// Urls:ACL:AuthenticatedUser = http://127.0.0.1:5192/api/acl/v2/authenticated-user.
+//   GET|POST {Partners}/{id}/client-settings      the partner's secret {lastGenerationDate, lastSendingDate, label}; POST makes a new one.
+//   POST {PartnersV3}/{id}/user?DataConsumptionModeCode=OWNER&userId=.. | =THIRD-PARTY   links a user to the partner (a third
+//        party gets a technical user of its own); errors {"errors":[{"code","message"}]}.
+//   POST {PartnersV3}/{id}/send-information?DataConsumptionModeCode=..   sends the secret (sets lastSendingDate); 404 without one.
+//   PUT  {PartnerUsers}/{id}  body {"dataConsumptionModeCode":"OWNER|THIRD-PARTY"}   changes the mode of the partner's users.
+//   GET  {AuthenticatedUser}/partner   {partnerId, userId, dataConsumptionModeCode} of the token's user ("Id" claim); 404 if none.
 using System.Collections.Concurrent;
-using System.Text;
 using System.Text.Json;
+using Microsoft.IdentityModel.JsonWebTokens;
+using Microsoft.IdentityModel.Tokens;
 
 public static partial class AclApi
 {
@@ -39,7 +49,7 @@ public static partial class AclApi
         });
 
         // Urls:ACL:PartnersV3 = .../api/acl/v3/partners
-        acl.MapPost("v3/partners/{id:guid}/user", (Guid id, string? dataConsumptionModeCode, Guid? userId, HttpContext context) =>
+        acl.MapPost("v3/partners/{id:guid}/user", async (Guid id, string? dataConsumptionModeCode, Guid? userId, HttpContext context) =>
         {
             var mode = dataConsumptionModeCode?.ToUpperInvariant();
             if (mode is null || !Modes.Contains(mode))
@@ -51,9 +61,9 @@ public static partial class AclApi
 
             // A third party gets one technical user of its own, made on its first link.
             var link = mode == "OWNER"
-                ? new PartnerUserLink(id, userId!.Value, mode, DomainId(context))
+                ? new PartnerUserLink(id, userId!.Value, mode, await DomainId(context))
                 : UsersById.Values.FirstOrDefault(u => u.PartnerId == id && u.DataConsumptionModeCode == mode)
-                  ?? new PartnerUserLink(id, Guid.NewGuid(), mode, DomainId(context));
+                  ?? new PartnerUserLink(id, Guid.NewGuid(), mode, await DomainId(context));
             UsersById[link.UserId] = link;
             return Results.Ok(new { partnerId = id, userId = link.UserId, dataConsumptionModeCode = mode, domainId = link.DomainId });
         });
@@ -83,9 +93,9 @@ public static partial class AclApi
         });
 
         // Urls:ACL:AuthenticatedUser = .../api/acl/v2/authenticated-user: the partner of the user of the bearer token.
-        acl.MapGet("v2/authenticated-user/partner", (HttpContext context) =>
+        acl.MapGet("v2/authenticated-user/partner", async (HttpContext context) =>
         {
-            var userId = Claim(context, "Id");
+            var userId = await Claim(context, "Id");
             return Guid.TryParse(userId, out var id) && UsersById.TryGetValue(id, out var link)
                 ? Results.Ok(new { partnerId = link.PartnerId, userId = link.UserId, dataConsumptionModeCode = link.DataConsumptionModeCode })
                 : Results.NotFound(Problem("0001", "The user is linked to no partner."));
@@ -100,22 +110,20 @@ public static partial class AclApi
 
     static string NewSecret() => Convert.ToBase64String(Guid.NewGuid().ToByteArray()) + Convert.ToBase64String(Guid.NewGuid().ToByteArray());
 
-    static int? DomainId(HttpContext context) => int.TryParse(Claim(context, "DomainId"), out var d) ? d : null;
+    static async Task<int?> DomainId(HttpContext context) => int.TryParse(await Claim(context, "DomainId"), out var d) ? d : null;
 
-    /// <summary>Reads a claim from the payload of the bearer token (the callers have checked its signature).</summary>
-    static string? Claim(HttpContext context, string name)
+    /// <summary>A claim of the valid bearer token of the request (a token of the token issuer stand-in), or null.</summary>
+    static async Task<string?> Claim(HttpContext context, string name)
     {
         var header = context.Request.Headers.Authorization.ToString();
-        var parts = header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? header[7..].Split('.') : [];
-        if (parts.Length < 2) return null;
-        var payload = parts[1].Replace('-', '+').Replace('_', '/');
-        payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
-        try
+        if (!header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) return null;
+        var configuration = context.RequestServices.GetRequiredService<IConfiguration>();
+        var result = await new JsonWebTokenHandler().ValidateTokenAsync(header["Bearer ".Length..].Trim(), new TokenValidationParameters
         {
-            using var doc = JsonDocument.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
-            return doc.RootElement.TryGetProperty(name, out var v) ? (v.ValueKind == JsonValueKind.String ? v.GetString() : v.ToString()) : null;
-        }
-        catch (FormatException) { return null; }
-        catch (JsonException) { return null; }
+            ValidIssuer = configuration["Jwt:Issuer"] ?? TokenIssuer.DefaultIssuer,
+            ValidAudience = configuration["Jwt:Audience"] ?? TokenIssuer.DefaultAudience,
+            IssuerSigningKey = TokenIssuer.SigningKey(configuration),
+        });
+        return result.IsValid && result.Claims.TryGetValue(name, out var value) ? value?.ToString() : null;
     }
 }

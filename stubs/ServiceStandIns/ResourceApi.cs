@@ -1,4 +1,7 @@
-// Stand-in for the Resource API (harvest years). It keeps in memory what is posted to it and answers from it.
+// Stand-in for the Resource API (harvest years), on 127.0.0.1:<PortBase+3> (5193). It keeps in memory what is posted to it
+// and answers from it.
+//   GET  /api/resources/v2/harvest-years   [{id, name}]
+//   POST /api/resources/v2/harvest-years   body {"id": optional guid, "name": "2025"}: adds (or replaces) a harvest year.
 using System.Collections.Concurrent;
 
 public static partial class ResourceApi
