@@ -19,7 +19,12 @@ public enum Action
 {
     None = 0,
     Grant = 1,
-    Revoke = 2
+    Revoke = 2,
+    /// <summary>
+    /// A farm, crop or field node that is in the tree only to carry its children: the node itself
+    /// is neither granted nor revoked.
+    /// </summary>
+    NothingChanged = 3
 }
 
 
