@@ -315,10 +315,10 @@ public class ConsentComputationEngine
         {
             if (_fieldsCache.TryGetValue(farmId, out var cachedFields))
             {
-                // Only fields whose CropId matches exactly are included, so a crop node with an
-                // empty crop id matches fields stored with that same empty value.
+                // Only fields whose CropId matches exactly are included; a crop node with an
+                // empty crop id matches the fields without crop.
                 var fieldIds = cachedFields
-                    .Where(f => f.CropId == cropNode.CropId)
+                    .Where(f => (f.CropId ?? Guid.Empty) == cropNode.CropId)
                     .Select(f => f.Id);
 
                 if (cropNode.Action == Action.Grant)

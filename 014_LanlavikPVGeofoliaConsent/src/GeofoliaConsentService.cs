@@ -83,7 +83,7 @@ public sealed class GeofoliaConsentService : IGeofoliaConsentService
             var response = await _rightAdapter.GetRightsAsync([right], cancellationToken);
             // A missing key leaves hasRight false, so the lookup then falls back to the farm-level
             // scope of the user's authorized farms instead of the whole domain.
-            response.TryGetValue("consentAdminRight", out var hasRight);
+            response.TryGetValue("ConsentAdminRight", out var hasRight);
 
             // Aggregate all the contract correlations and see if there is at least one consent attached.
             IEnumerable<string> resourceIds = hasRight
@@ -489,7 +489,7 @@ public sealed class GeofoliaConsentService : IGeofoliaConsentService
             RightKind = 16 //16->Remote Right; 8->Local Right
         };
         var response = await _rightAdapter.GetRightsAsync([right], cancellationToken);
-        response.TryGetValue("consentAdminRight", out var hasRight);
+        response.TryGetValue("ConsentAdminRight", out var hasRight);
 
         // With the admin right, all consents of the contract are deleted by contract id. Without
         // it, only consents on the user's authorized farms and their fields are removed.

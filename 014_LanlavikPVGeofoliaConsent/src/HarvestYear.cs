@@ -1,5 +1,4 @@
 using CSharpFunctionalExtensions;
-using Lanlavik.PV.Shared.Business;
 using Lanlavik.PV.Shared.Pagination;
 using Lanlavik.PV.Shared;
 

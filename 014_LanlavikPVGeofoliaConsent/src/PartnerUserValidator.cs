@@ -8,10 +8,10 @@ public class PartnerUserValidator : AbstractValidator<PartnerUser>
 {
     public PartnerUserValidator()
     {
-        // Any mode other than Owner or Thirdparty fails here, and neither UserId rule below then
+        // Any mode other than Owner or ThirdParty fails here, and neither UserId rule below then
         // applies.
         RuleFor(item => item.DataConsumptionModes)
-            .Must(x => x is DataConsumptionModes.Owner or DataConsumptionModes.Thirdparty);
+            .Must(x => x is DataConsumptionModes.Owner or DataConsumptionModes.ThirdParty);
         When(item => item.DataConsumptionModes == DataConsumptionModes.Owner, () =>
         {
             // Owner mode needs a UserId; NotEmpty rejects null as well as empty values.
@@ -20,7 +20,7 @@ public class PartnerUserValidator : AbstractValidator<PartnerUser>
                 .WithResultError(Error.Validation("0002", $"The userId must be provided when the dataConsumptionModeCode is \"OWNER\"."));
         });
 
-        When(item => item.DataConsumptionModes == DataConsumptionModes.Thirdparty, () =>
+        When(item => item.DataConsumptionModes == DataConsumptionModes.ThirdParty, () =>
         {
             // Third-party mode needs UserId to be null, so even an empty value fails.
             RuleFor(item => item.UserId)

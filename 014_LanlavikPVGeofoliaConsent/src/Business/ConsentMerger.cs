@@ -30,7 +30,7 @@ namespace Lanlavik.PV.GeofoliaConsent.Business
             var res = await _consentAdapter.GetConsentedAsync(
                 contractIds: contractIds,
                 conceptInstanceIds: ids.Select(i => i.ToString()),
-                conceptType: conceptType,
+                conceptId: conceptType,
                 cancellationToken: cancellationToken
             );
 

@@ -1,4 +1,3 @@
-using Lanlavik.PV.GeofoliaConsent.Model;
 using System;
 using System.Collections.Generic;
 

@@ -12,7 +12,7 @@ public class Field
 
     public string? FarmName { get; set; }
 
-    public Guid CropId { get; set; }
+    public Guid? CropId { get; set; }
 
     public string? CropName { get; set; }
 

@@ -15,7 +15,7 @@ public interface IFieldAdapter
     /// Takes the same filters as GetFieldsAsync but no page or limit, and returns every matching
     /// field in one list.
     /// </summary>
-    Task<Result<IReadOnlyList<Field>>> GetAllFieldsAsync(Guid harvestYearId, List<Guid> farmIds, List<Guid> cropIds, CropFilter cropFilter, CancellationToken cancellationToken);
+    Task<Result<IReadOnlyList<Field>>> GetAllFieldsAsync(Guid harvestYearId, List<Guid> farmIds, List<Guid> cropIds = null, CropFilter cropFilter = CropFilter.None, CancellationToken cancellationToken = default);
 
 
 }

@@ -34,7 +34,7 @@ public static class ServiceCollectionExtensions
         services.AddScoped<IConsentAdapter, ConsentAdapter>();
         services.AddScoped<IAuthorizedFarmAdapter, AuthorizedFarmAdapter>();
         services.AddScoped<IFieldAdapter, FieldAdapter>();
-        services.AddScoped<IACLAdapter, ACLAdapter>();
+        services.AddScoped<Business.IAdapter.IACLAdapter, global::PV.GeofoliaConsent.Api.DataAccess.ACLAdapter>();
         services.AddScoped<IHarvestYearAdapter, HarvestYearAdapter>();
 
         return services;

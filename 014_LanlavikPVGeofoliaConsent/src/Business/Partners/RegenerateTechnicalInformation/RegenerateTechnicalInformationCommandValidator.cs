@@ -1,7 +1,6 @@
 using FluentValidation;
 using Lanlavik.PV.GeofoliaConsent.Business.Partners.RegenerateTechnicalInformation;
 using Lanlavik.PV.Shared;
-using Lanlavik.PV.Shared.Data;
 using Lanlavik.PV.Shared.ErrorHandler;
 
 namespace Lanlavik.PV.GeofoliaConsent.Business.Partners.RegeneratetechnicalInformation;

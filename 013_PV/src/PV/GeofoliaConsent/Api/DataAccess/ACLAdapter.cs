@@ -1,4 +1,5 @@
 using Lanlavik.PV.GeofoliaConsent.Business.IAdapter;
+using IACLAdapter = Lanlavik.PV.GeofoliaConsent.Business.IAdapter.IACLAdapter;
 using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.Infrastructure.Adapters;
 using Microsoft.AspNetCore.WebUtilities;
