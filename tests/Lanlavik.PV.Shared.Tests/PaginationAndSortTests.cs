@@ -1,4 +1,5 @@
 using Lanlavik.PV.Shared.Extensions;
+using Lanlavik.PV.Shared.Infrastructure.Extensions;
 using Lanlavik.PV.Shared.Queries;
 using Lanlavik.PV.Shared.Requests;
 using Xunit;
@@ -25,6 +26,15 @@ public class PaginationAndSortTests
 
         Assert.Equal(new PaginationParameter(expectedPage, expectedLimit, "name"), parameter);
         Assert.Equal(parameter, bounded);
+    }
+
+    [Fact]
+    public void Page_limit_and_trimmed_sort_go_into_the_query_string()
+    {
+        Assert.Equal("http://127.0.0.1/consents?Page=2&Limit=10&Sort=name.desc",
+            new PageRequest(2, 10, " name.desc ").BuildUrlPaginatedAndSorted("http://127.0.0.1/consents"));
+        Assert.Equal("http://127.0.0.1/consents?Page=1&Limit=50",
+            new PageRequest(1, 50, " ").BuildUrlPaginatedAndSorted("http://127.0.0.1/consents"));
     }
 
     [Fact]

@@ -87,6 +87,19 @@ public sealed class SharedApiDataAccessTests : IAsyncLifetime
 
     private static void MapProbes(WebApplication app)
     {
+        app.MapGet("consent/validity/{id}", (string id) => id == "known"
+            ? Results.Ok(new { result = true, warnings = new[] { new { code = "0001", message = "Expired." } }, errors = Array.Empty<object>() })
+            : Results.Json(new { errors = new[] { new { code = "0001", message = "No such contract." } } }, statusCode: 404));
+
+        app.MapGet("probe/validity/{id}", async (string id, IHttpClientFactory factory) =>
+        {
+            var result = await ApiInternalResult.GetJsonWithResultOrErrorsAsync<bool>(
+                factory.CreateClient(HttpRequestConstants.InternalApiHttpClientName), $"consent/validity/{id}");
+            return result.IsSuccess
+                ? Results.Ok(new { valid = result.Value, warnings = result.Warnings.Select(w => w.Code) })
+                : Results.Ok(new { errors = result.Errors.Select(e => $"{e.ErrorType}:{e.Code}") });
+        });
+
         app.MapGet("probe/rights", async (IRightAdapter rights) =>
         {
             var granted = await rights.GetRightsAsync([Right("13"), Right("14")]);
@@ -144,6 +157,17 @@ public sealed class SharedApiDataAccessTests : IAsyncLifetime
         Assert.True(body.GetProperty("granted").GetProperty("13").GetBoolean());
         Assert.False(body.GetProperty("granted").GetProperty("14").GetBoolean());
         Assert.Equal(["Forbidden:RIGHT_14:no 14"], body.GetProperty("forbidden").EnumerateArray().Select(e => e.GetString()));
+    }
+
+    [Fact]
+    public async Task An_internal_api_answer_is_read_as_its_result_and_warnings_or_its_errors()
+    {
+        var known = await GetAsync("probe/validity/known");
+        var unknown = await GetAsync("probe/validity/unknown");
+
+        Assert.True(known.GetProperty("valid").GetBoolean());
+        Assert.Equal(["0001"], known.GetProperty("warnings").EnumerateArray().Select(w => w.GetString()));
+        Assert.Equal([$"{ErrorType.NotFound}:0001"], unknown.GetProperty("errors").EnumerateArray().Select(e => e.GetString()));
     }
 
     [Fact]
