@@ -7,4 +7,6 @@ builder.WebHost.UseUrls(Enumerable.Range(0, 5).Select(i => $"http://127.0.0.1:{p
 var app = builder.Build();
 app.MapTokenIssuer(portBase);
 app.MapRightApi(portBase + 1);
+app.MapAclApi(portBase + 2);
+app.MapResourceApi(portBase + 3);
 app.Run();
