@@ -7,4 +7,7 @@ builder.WebHost.UseUrls(Enumerable.Range(0, 5).Select(i => $"http://127.0.0.1:{p
 var app = builder.Build();
 app.MapTokenIssuer(portBase);
 app.MapRightApi(portBase + 1);
+app.MapAclApiExternalServices(portBase + 2);
+app.MapResourceApiExternalServices(portBase + 3);
+app.MapFertilizingApi(portBase + 4);
 app.Run();
