@@ -5,9 +5,9 @@ namespace Lanlavik
 {
     public static class GuidHelper
     {
-        public static bool IsNullOrEmpty(Guid value) => value == Guid.Empty;
+        public static bool IsNullOrEmpty(this Guid value) => value == Guid.Empty;
 
-        public static bool IsNullOrEmpty(Guid? value) => !value.HasValue || value.Value == Guid.Empty;
+        public static bool IsNullOrEmpty(this Guid? value) => !value.HasValue || value.Value == Guid.Empty;
 
         public static bool IsEqual(Guid first, Guid second) => first == second;
 
