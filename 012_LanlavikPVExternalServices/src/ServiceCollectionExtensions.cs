@@ -23,6 +23,7 @@ using Lanlavik.PV.ExternalServices.Units;
 using Lanlavik.PV.Shared;
 using Mapster;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Lanlavik.PV.ExternalServices
 {
@@ -44,6 +45,9 @@ namespace Lanlavik.PV.ExternalServices
 
             // Scans all assembly for mapping configurations.
             TypeAdapterConfig.GlobalSettings.Scan(assembly);
+            // The strategies map through IMapper over that global config.
+            services.TryAddSingleton(TypeAdapterConfig.GlobalSettings);
+            services.TryAddScoped<MapsterMapper.IMapper, MapsterMapper.ServiceMapper>();
 
             // Internal validators are included; without includeInternalTypes, internal validator
             // classes would not be registered.
@@ -59,6 +63,7 @@ namespace Lanlavik.PV.ExternalServices
             // it each register one domain's consent services, AddHarvestYearConsentBusiness among
             // them.
             return services.AddScoped(typeof(IConsentTool<>), typeof(ConsentTool.ConsentTool<>))
+                           .AddScoped<Consent.IConsentStrategyService, Consent.ConsentStrategyService>()
                            .AddCitiesConsentBusiness()
                            .AddParcelActivityConsentBusiness()
                            .AddCropsConsentBusiness()

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.ErrorHandler;
 
 namespace Lanlavik.PV.ExternalServices.Consent;

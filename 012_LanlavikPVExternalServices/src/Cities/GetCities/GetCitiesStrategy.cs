@@ -51,7 +51,7 @@ internal class GetCitiesStrategy(IInternalCitiesAdapter apiCitiesAdapter)
 
         // Built before the consent check so a forbidden domain returns an empty page carrying the
         // requested page and limit, not an error.
-        IPaginationOffset<GetCityResponse> emptyResults = PaginationOffset<GetCityResponse>.CreateEmptyResults(_query.Limit, _query.Page);
+        PaginationOffset<GetCityResponse> emptyResults = PaginationOffset<GetCityResponse>.CreateEmptyResults(_query.Limit, _query.Page);
         
         // Missing consent for a list is not an error: the caller sees zero items instead of
         // Forbidden.

@@ -3,7 +3,6 @@ using Lanlavik.PV.ExternalServices.ConsentTool;
 using Lanlavik.PV.ExternalServices.FarmLabors.Abstractions;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Handlers;
-using Lanlavik.PV.Shared.MsConsentTool;
 
 namespace Lanlavik.PV.ExternalServices.FarmLabors.GetFarmLabor
 {

@@ -1,4 +1,3 @@
-using IW.Data.MWC;
 using Lanlavik.PV.Shared.Enums;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Pagination;

@@ -1,6 +1,5 @@
 using FluentValidation;
 using Lanlavik.PV.ExternalServices.Domain.SeedPlants.Abstractions;
-using Lanlavik.PV.Shared.ConsentTool;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Pagination;
 using Lanlavik.PV.ExternalServices.ConsentTool;

@@ -1,4 +1,3 @@
-using System.DomainStrategies.ExternalSystemView;
 using Lanlavik.PV.ExternalServices.Domain.SeedPlants.Abstractions;
 using Lanlavik.PV.ExternalServices.Strategies;
 using Lanlavik.PV.ExternalServices.SeedPlants;

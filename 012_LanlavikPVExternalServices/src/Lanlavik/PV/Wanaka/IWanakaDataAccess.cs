@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Shared;
-using IW.Data.MWC;
 
 namespace Lanlavik.PV.Wanaka
 {

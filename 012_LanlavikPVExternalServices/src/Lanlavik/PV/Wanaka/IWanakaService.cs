@@ -1,4 +1,3 @@
-using IW.Data.MWC;
 using Lanlavik.Data;
 using Lanlavik.PV.Shared;
 

@@ -59,7 +59,7 @@ internal sealed class GetActivitiesQueryStrategy(IGetInternalActivitiesAdapter g
         {
             PaginationParameter paginationParameter = PaginationParameter;
 
-            return PaginationOffset<GetActivityResponse>.CreateEmptyResults(paginationParameter.Page, paginationParameter.Limit);
+            return PaginationOffset<GetActivityResponse>.CreateEmptyResults(paginationParameter.Limit, paginationParameter.Page);
         }
 
         // With Partial loading only the consented field ids are passed on; otherwise the set is

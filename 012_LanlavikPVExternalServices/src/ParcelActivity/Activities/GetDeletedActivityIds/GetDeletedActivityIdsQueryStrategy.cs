@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Activities.GetDeletedActivityIds.Abstractions;
 using Lanlavik.PV.ExternalServices.Strategies;
-using Lanlavik.PV.ExternalServices.Strategies.Rules;
 using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.Enums;
 using Lanlavik.PV.Shared.ErrorHandler;

@@ -1,4 +1,3 @@
-using IW.Data.MWC;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldSpecifications;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Pagination;

@@ -1,4 +1,3 @@
-using Lanlavik.PV.ExternalServices.Extensions;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetField.Abstractions;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldShared;
 using Lanlavik.PV.ExternalServices.Strategies;

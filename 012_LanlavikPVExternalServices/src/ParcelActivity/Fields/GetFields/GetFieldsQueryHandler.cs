@@ -1,3 +1,4 @@
+using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldShared;
 using Lanlavik.PV.ExternalServices.ConsentTool;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFields.Abstractions;
 using Lanlavik.PV.Shared.ErrorHandler;

@@ -22,10 +22,16 @@ using Lanlavik.PV.ExternalServices.Motivation.Abstractions;
 using Lanlavik.PV.ExternalServices.OtherSupplies.Abstractions;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.FieldSpecifications;
 using Lanlavik.PV.ExternalServices.Specification.Abstractions;
+using Lanlavik.PV.Shared;
+using Lanlavik.PV.Shared.Infrastructure.Adapters;
 using Mapster;
+using MapsterMapper;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using PV.ExternalServices.Api.DataAccess;
+using PV.ExternalServices.Api.DataAccess.Database;
 using PV.ExternalServices.Api.DataAccess.ExternalServicesHttpClient;
 using PV.ExternalServices.Api.DataAccess.ParcelActivity;
 using PV.ExternalServices.Api.DataAccess.ParcelActivity.Fields.GetInternalFieldSpecifications;
@@ -44,6 +50,9 @@ namespace Lanlavik.PV.ExternalServices.Infrastructure;
         // Picks up Mapster mapping registrations from this assembly into the global config, so
         // they apply to every Adapt call in the process.
         TypeAdapterConfig.GlobalSettings.Scan(assembly);
+        // The adapters map through IMapper over that global config.
+        services.TryAddSingleton(TypeAdapterConfig.GlobalSettings);
+        services.TryAddScoped<IMapper, ServiceMapper>();
 
         // Configure resource from appsettings per service
         services.Configure<AppSettingsResourceUrl>(configuration.GetSection(AppSettingsResourceUrl.SectionName));
@@ -60,6 +69,13 @@ namespace Lanlavik.PV.ExternalServices.Infrastructure;
         // ===== Consent =====
 
         services.AddScoped<IConsentAdapter, ConsentAdapter>();
+        // The partner of the authenticated user (021 adapter), the consent strategies and the data
+        // management lookups (the external services' database, Npgsql) the consent tool rests on.
+        services.TryAddScoped<IACLAdapter, ACLAdapter>();
+        services.AddDbContext<ExternalServicesDbContext>(options =>
+            options.UseNpgsql(configuration.GetConnectionString(ExternalServicesDbContext.ConnectionStringName)));
+        services.AddScoped<IConsentStrategyRepository, ConsentStrategyRepository>();
+        services.AddScoped<IConsentDataAccess, ConsentDataAccess>();
         // Consent settings are bound next to the consent adapter that reads them.
         services.Configure<AppSettingsConsentUrl>(configuration.GetSection(AppSettingsConsentUrl.SectionName));
 

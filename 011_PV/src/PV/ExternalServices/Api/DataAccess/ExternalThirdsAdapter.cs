@@ -1,3 +1,4 @@
+using Lanlavik.PV.ExternalServices;
 using PV.ExternalServices.Api.DataAccess.ExternalServicesHttpClient;
 using Lanlavik.PV.ExternalServices.ExternalThirds;
 using Lanlavik.PV.ExternalServices.ExternalThirds.GetExternalThirdsShared;

@@ -1,4 +1,3 @@
-using IW.Data.MWC;
 using Lanlavik.PV.Shared.ErrorHandler;
 
 namespace Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetDeletedFieldIds.Abstractions;
