@@ -28,8 +28,8 @@ public static class ExampleData
         await Put(http, configuration["Urls:Resource:Farm"]!,
             new JsonObject { ["id"] = Guid.NewGuid(), ["code"] = "EARL-01", ["socialReason"] = "EARL des Tilleuls", ["nationalCode"] = "12345678900011" });
         await Put(http, configuration["Urls:Resource:Unit"]!,
-            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Quintal par hectare", ["code"] = "q/ha" },
-            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Kilogramme par hectare", ["code"] = "kg/ha" });
+            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Quintal par hectare", ["symbol"] = "q/ha", ["unitFamily"] = "Yield", ["referenceUnitRatio"] = 100, ["domainId"] = domainId },
+            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Kilogramme par hectare", ["symbol"] = "kg/ha", ["unitFamily"] = "Yield", ["referenceUnitRatio"] = 1, ["domainId"] = domainId });
 
         return new ExamplePartner(partnerId, userId, token!["access_token"]!.ToString(), contractId);
     }

@@ -1,32 +1,71 @@
 using Lanlavik.PV.ExternalServices.Crops;
 using Lanlavik.PV.ExternalServices.Crops.GetCrops;
+using Lanlavik.PV.ExternalServices.Domain.Operations.GetOperations;
+using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldSpecifications;
+using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldSpecifications.Abstractions;
+using Lanlavik.PV.Shared.Enums;
 using Lanlavik.PV.Shared.ErrorHandler;
+using Lanlavik.PV.Shared.Pagination;
 
 namespace Lanlavik.PV.ExternalServices.Tests;
 
 /// <summary>The consent rules the partners' reads rest on.</summary>
-public sealed class ConsentRulesTests(ExternalServicesFixture fixture) : IClassFixture<ExternalServicesFixture>
+[Collection(nameof(ExternalServicesCollection))]
+public sealed class ConsentRulesTests(ExternalServicesFixture fixture)
 {
-    private const int DomainId = 1;
-
-    private async Task<Result<Lanlavik.PV.Shared.Pagination.IPaginationOffset<GetCropResponse>>> CropsAsync(string token, Guid userId, Guid contractId)
+    private async Task<Result<IPaginationOffset<GetCropResponse>>> CropsAsync(string token, Guid userId, int domainId, Guid contractId)
     {
         using var scope = fixture.CallScope(token);
         return await scope.ServiceProvider.GetRequiredService<IGetCropsQueryHandler>().Handle(
-            new GetCropsQuery { AuthenticatedUserId = userId, DomainId = DomainId, ContractCode = contractId.ToString() }, default);
+            new GetCropsQuery { AuthenticatedUserId = userId, DomainId = domainId, ContractCode = contractId.ToString() }, default);
+    }
+
+    private static string Codes<T>(Result<T> result) => result.IsError ? string.Join(",", result.Errors.Select(e => e.Code)) : "";
+
+    [Fact]
+    public async Task An_owner_reads_its_own_domains_without_contract_a_third_party_only_with_one()
+    {
+        var (domainId, partnerId, contractId) = await fixture.PartnerWithContractAsync(owner: true, Concept.Crops);
+        var owner = await fixture.PartnerUserAsync(partnerId, "OWNER", domainId);
+
+        Assert.True((await CropsAsync(owner.Token, owner.UserId, domainId, Guid.Empty)).IsSuccess);
+        // Not a domain of the partner's, nor a call with a contract (third-party mode).
+        Assert.Equal(ErrorType.Forbidden, Assert.Single((await CropsAsync(owner.Token, owner.UserId, domainId + 1, Guid.Empty)).Errors).ErrorType);
+        Assert.Equal(ErrorType.Forbidden, Assert.Single((await CropsAsync(owner.Token, owner.UserId, domainId, contractId)).Errors).ErrorType);
+
+        // A third party without contract (owner mode) is refused.
+        var thirdParty = await fixture.PartnerUserAsync(Guid.NewGuid(), "THIRD-PARTY", domainId);
+        Assert.Equal(ErrorType.Forbidden, Assert.Single((await CropsAsync(thirdParty.Token, thirdParty.UserId, domainId, Guid.Empty)).Errors).ErrorType);
     }
 
     [Fact]
-    public async Task The_mode_of_the_call_must_be_the_partners_mode()
+    public async Task A_contract_is_refused_for_a_concept_it_does_not_hold_and_once_expired()
     {
-        // An owner partner calling with a contract (third-party mode) is refused...
-        var owner = await fixture.PartnerUserAsync(Guid.NewGuid(), "OWNER", DomainId);
-        var asThirdParty = await CropsAsync(owner.Token, owner.UserId, Guid.NewGuid());
-        Assert.Equal(ErrorType.Forbidden, Assert.Single(asThirdParty.Errors).ErrorType);
+        var (domainId, partnerId, contractId) = await fixture.PartnerWithContractAsync(owner: false, Concept.Crops);
+        var partner = await fixture.PartnerUserAsync(partnerId, "THIRD-PARTY", domainId);
 
-        // ...as is a third-party partner calling without one (owner mode).
-        var thirdParty = await fixture.PartnerUserAsync(Guid.NewGuid(), "THIRD-PARTY", DomainId);
-        var asOwner = await CropsAsync(thirdParty.Token, thirdParty.UserId, Guid.Empty);
-        Assert.Equal(ErrorType.Forbidden, Assert.Single(asOwner.Errors).ErrorType);
+        using (var scope = fixture.CallScope(partner.Token))
+        {
+            var operations = await scope.ServiceProvider.GetRequiredService<IGetOperationsQueryHandler>().Handle(
+                new GetOperationsQuery { AuthenticatedUserId = partner.UserId, DomainId = domainId, ContractCode = contractId.ToString() }, default);
+            Assert.Equal("Concept_Action_Validity", Codes(operations));
+        }
+
+        await fixture.ExpireAsync(contractId, DateTime.UtcNow.AddDays(-1));
+        Assert.Equal("Contract_Expired_Date", Codes(await CropsAsync(partner.Token, partner.UserId, domainId, contractId)));
+    }
+
+    [Fact]
+    public async Task A_field_without_consent_of_its_own_gives_an_empty_page()
+    {
+        // The domain is consented, the field is not: nothing is asked of the ParcelActivity API.
+        var (domainId, partnerId, contractId) = await fixture.PartnerWithContractAsync(owner: false, Concept.FieldCulturalSpecifications);
+        var partner = await fixture.PartnerUserAsync(partnerId, "THIRD-PARTY", domainId);
+
+        using var scope = fixture.CallScope(partner.Token);
+        var specifications = await scope.ServiceProvider.GetRequiredService<IGetFieldSpecificationsQueryHandler>().HandleAsync(
+            new GetFieldSpecificationsQuery { AuthenticatedUserId = partner.UserId, DomainId = domainId, FieldId = Guid.NewGuid(), ContractCode = contractId.ToString() }, default);
+        Assert.True(specifications.IsSuccess, Codes(specifications));
+        Assert.Empty(specifications.Value.Results);
     }
 }
