@@ -1,29 +1,30 @@
 using System.Text.Json.Nodes;
+using Lanlavik.PV.Consent;
+using Lanlavik.PV.Consent.Infrastructure;
 using Lanlavik.PV.Shared.Enums;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 /// <summary>
-/// Puts a partner, its contract and the contract's consents in place through the Consent API's own routes, as its
-/// administrator would (a user holding right 13 at the Right API stand-in, signed in on the domain).
+/// Puts a partner, its contract and the domain's consent in place through the Consent API's own routes, as the
+/// domain's administrator would (a user holding right 13 at the Right API stand-in, signed in on the domain).
 /// </summary>
 public static class ConsentApi
 {
-    /// <summary>
-    /// A partner with a contract allowing READ on the given concepts, with a consent on the domain. An expired contract
-    /// when expiryDate is in the past; the partner owns the domains of ownedDomains.
-    /// </summary>
+    /// <summary>A partner with a contract allowing READ on the given concepts, consented by the domain.</summary>
     public static async Task<(Guid PartnerId, Guid ContractId)> CreatePartnerWithContractAsync(
-        HttpClient http, IConfiguration configuration, int domainId, Concept[] concepts,
-        DateTime? expiryDate = null, int[]? ownedDomains = null)
+        HttpClient http, IConfiguration configuration, int domainId, Concept[] concepts)
     {
         string consentApi = configuration["Example:ConsentApi"]!;
+        await AddReadActionAsync(configuration, domainId);
         string token = await AdministratorTokenAsync(http, configuration, domainId);
 
         var partners = await ExampleData.Send(http, HttpMethod.Post, $"{consentApi}/api/consent/v1/partners", new JsonObject
         {
             ["name"] = $"Partner {Guid.NewGuid():N}"[..30],
-            ["domainOwnerships"] = new JsonArray([.. (ownedDomains ?? []).Select(d => JsonValue.Create(d))]),
-            ["secretEmailAddresses"] = new JsonArray("partner@example.invalid"),
+            ["secretEmailAddresses"] = new JsonArray("partner@example.org"),
+            ["domainOwnerships"] = new JsonArray(),
         }, token);
         Guid partnerId = Guid.Parse(partners!["result"]![0]!["id"]!.ToString());
 
@@ -31,7 +32,7 @@ public static class ConsentApi
         {
             ["name"] = "Example contract",
             ["description"] = "Reads of the farm's data",
-            ["expiryDate"] = expiryDate,
+            ["version"] = 1,
             ["details"] = new JsonArray([.. concepts.Select(c => (JsonNode)new JsonObject
             {
                 ["name"] = c.ToString(),
@@ -40,13 +41,28 @@ public static class ConsentApi
                 ["conceptActionCodes"] = new JsonArray("READ"),
             })]),
         }, token);
-        Guid contractId = Guid.Parse((contract!["value"] ?? contract)["id"]!.ToString());
+        Guid contractId = Guid.Parse(contract!["id"]!.ToString());
 
         // The domain's consent to the contract (consent concept Domain, 262).
-        await ExampleData.Send(http, HttpMethod.Post, $"{consentApi}/api/consent/v2/partnercontracts/{contractId}/consents", new JsonArray(
-            new JsonObject { ["conceptId"] = "262", ["conceptInstanceId"] = domainId.ToString() }), token);
+        await ExampleData.Send(http, HttpMethod.Post, $"{consentApi}/api/consent/v2/consents", new JsonArray(
+            new JsonObject { ["contractId"] = contractId, ["conceptId"] = "262", ["conceptInstanceId"] = domainId.ToString() }), token);
 
         return (partnerId, contractId);
+    }
+
+    /// <summary>READ in the domain's referential of actions, which no route of the Consent API adds: written in the
+    /// Consent API's database through its own data access.</summary>
+    private static async Task AddReadActionAsync(IConfiguration configuration, int domainId)
+    {
+        await using var provider = new ServiceCollection().AddLogging().AddConsentDataAccess(configuration).BuildServiceProvider();
+        using var scope = provider.CreateScope();
+        var dbContext = scope.ServiceProvider.GetRequiredService<ConsentDbContext>();
+        await dbContext.Database.EnsureCreatedAsync();
+        if (!await dbContext.Actions.IgnoreQueryFilters().AnyAsync(a => a.Code == "READ" && a.DomainId == domainId))
+        {
+            dbContext.Actions.Add(new ActionEntity { Code = "READ", DomainId = domainId, Name = "READ" });
+            await dbContext.SaveChangesAsync();
+        }
     }
 
     private static async Task<string> AdministratorTokenAsync(HttpClient http, IConfiguration configuration, int domainId)

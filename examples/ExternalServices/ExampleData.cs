@@ -23,16 +23,19 @@ public static class ExampleData
 
         // Referential and farm items at the Resource API.
         await Put(http, configuration["Urls:Resource:Crop"]!,
-            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Blé tendre d'hiver", ["aspectId"] = Guid.NewGuid(), ["botanicalSpeciesId"] = 1 },
-            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Colza", ["aspectId"] = Guid.NewGuid(), ["botanicalSpeciesId"] = 2 });
+            new JsonObject { ["id"] = Item(1), ["name"] = "Blé tendre d'hiver", ["aspectId"] = Guid.NewGuid(), ["botanicalSpeciesId"] = 1 },
+            new JsonObject { ["id"] = Item(2), ["name"] = "Colza", ["aspectId"] = Guid.NewGuid(), ["botanicalSpeciesId"] = 2 });
         await Put(http, configuration["Urls:Resource:Farm"]!,
-            new JsonObject { ["id"] = Guid.NewGuid(), ["code"] = "EARL-01", ["socialReason"] = "EARL des Tilleuls", ["nationalCode"] = "12345678900011" });
+            new JsonObject { ["id"] = Item(3), ["code"] = "EARL-01", ["socialReason"] = "EARL des Tilleuls", ["nationalCode"] = "12345678900011" });
         await Put(http, configuration["Urls:Resource:Unit"]!,
-            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Quintal par hectare", ["symbol"] = "q/ha", ["unitFamily"] = "Yield", ["referenceUnitRatio"] = 100, ["domainId"] = domainId },
-            new JsonObject { ["id"] = Guid.NewGuid(), ["name"] = "Kilogramme par hectare", ["symbol"] = "kg/ha", ["unitFamily"] = "Yield", ["referenceUnitRatio"] = 1, ["domainId"] = domainId });
+            new JsonObject { ["id"] = Item(4), ["name"] = "Quintal par hectare", ["symbol"] = "q/ha", ["unitFamily"] = "Yield", ["referenceUnitRatio"] = 100, ["domainId"] = domainId },
+            new JsonObject { ["id"] = Item(5), ["name"] = "Kilogramme par hectare", ["symbol"] = "kg/ha", ["unitFamily"] = "Yield", ["referenceUnitRatio"] = 1, ["domainId"] = domainId });
 
         return new ExamplePartner(partnerId, userId, token!["access_token"]!.ToString(), contractId);
     }
+
+    // Fixed ids: a second run replaces the items instead of adding to them.
+    private static Guid Item(int n) => new($"00000000-0000-0000-0000-{n:D12}");
 
     private static async Task Put(HttpClient http, string url, params JsonObject[] items) =>
         await Send(http, HttpMethod.Put, url, new JsonArray(items));
