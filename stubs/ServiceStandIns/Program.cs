@@ -9,4 +9,6 @@ app.MapTokenIssuer(portBase);
 app.MapRightApi(portBase + 1);
 app.MapAclApi(portBase + 2);
 app.MapResourceApi(portBase + 3);
+app.MapResourceApiExternalServices(portBase + 3);
+app.MapFertilizingApi(portBase + 4);
 app.Run();
