@@ -1,4 +1,3 @@
-using Lanlavik.Configuration;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;

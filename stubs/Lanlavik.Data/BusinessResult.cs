@@ -7,7 +7,8 @@ namespace Lanlavik.Data
     public enum BusinessViolationLevel
     {
         Error,
-        Warning
+        Warning,
+        Fatal
     }
 
     public class BusinessViolation
@@ -30,15 +31,17 @@ namespace Lanlavik.Data
 
     public class BusinessResult
     {
-        public List<BusinessViolation> Violations { get; } = new List<BusinessViolation>();
+        public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
 
-        public IEnumerable<BusinessViolation> AllErrors => Violations.Where(v => v.Level == BusinessViolationLevel.Error);
+        public BusinessViolationCollection AllViolations() => Violations;
+
+        public IEnumerable<BusinessViolation> AllErrors => Violations.Where(v => v.Level != BusinessViolationLevel.Warning);
 
         public IEnumerable<BusinessViolation> AllWarnings => Violations.Where(v => v.Level == BusinessViolationLevel.Warning);
 
         public bool IsSuccess => !AllErrors.Any();
 
-        public bool HasViolations => Violations.Count > 0;
+        public bool HasViolations() => Violations.Count > 0;
 
         public void AddError(int code, string message) => Violations.Add(new BusinessViolation(code, message, BusinessViolationLevel.Error));
 

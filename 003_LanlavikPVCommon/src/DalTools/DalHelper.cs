@@ -1,11 +1,7 @@
 using Lanlavik.Data;
-using Lanlavik.Data.IP.MWC;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.ServiceModel.Configuration.MWC;
-using Lanlavik.ServiceModel.MWC;
-using Lanlavik.ServiceModel.MWC.ExtensionMethods;
 using Lanlavik.Data.MWC;
 using System.Transactions;
 using System.Runtime.ConstrainedExecution;

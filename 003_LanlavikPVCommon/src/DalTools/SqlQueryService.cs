@@ -17,10 +17,8 @@ using Lanlavik.PV.Common.Sync;
 using System.Text.Json;
 using System.Diagnostics.CodeAnalysis;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.BusinessFilter.Sort;
 using Lanlavik.PV.Common.Loader;
 using System.Globalization;
-using Lanlavik.PV.Common.Dynamic;
 
 namespace Lanlavik.PV.Common.DalTools
 {
@@ -2672,7 +2670,7 @@ namespace Lanlavik.PV.Common.DalTools
             return query;
         }
 
-        public static string ManageThreshold(string query, int? threshold, FilterBase filter)
+        public static string ManageThreshold(string query, int? threshold, FilterBase filter = null)
         {
             // During a sync with nothing left to synchronise, no row limit is applied.
             if (IsSynchronizing() && !SyncSqlQueryService.HasElementsToSynchronize) return query;

@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Core.Prophyl
             {
                 #region Parameters add
                 command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                 command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
                 #endregion
 
@@ -163,7 +163,7 @@ namespace Lanlavik.PV.Core.Prophyl
                 var cropCodesByCropId = ProphylHelper.BuildCropCodesByCropId();
                 #region Parameters add
                 command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                 command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindMain", (int)Lanlavik.PV.Common.List.PlotKind.PlotKinds.Production));
                 command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
                 // Each managed national crop id is paired with its group id. The subquery joins on
@@ -246,7 +246,7 @@ namespace Lanlavik.PV.Core.Prophyl
             {
                 #region Parameters add
                 command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                 command.Parameters.Add(SqlQueryService.CreateGuidParameter("@PlotId", plotId));
                 #endregion
 

@@ -45,7 +45,7 @@ WHERE P.DomainId = @DomainId
                 using (DataAccessCommand command = session.CreateSqlCommand(sql))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
                     command.Parameters.Add(SqlQueryService.CreateStringTableParameter("@RegionLevel2Codes", RshHelper.GetAuthorizedRegionLevel2Codes()));
 
@@ -199,7 +199,7 @@ WHERE P.DomainId = @DomainId
                 using (DataAccessCommand command = session.CreateSqlCommand(sql))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", Guid.NewGuid()));
 
@@ -367,7 +367,7 @@ WHERE P.DomainId = @DomainId AND P.Id IN (SELECT Id FROM @PlotIds);";
                 using (DataAccessCommand command = session.CreateSqlCommand(sql))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
                     // These kind ids select which FertiPlot_FertiListData row feeds each output
                     // column. They must stay paired with the matching join in the query, because

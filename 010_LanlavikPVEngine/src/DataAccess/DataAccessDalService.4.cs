@@ -694,7 +694,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                 var command = connectLocal.CreateSqlCommand(query);
                 command.Parameters.Clear();
                 command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                 // etaId was coalesced to Guid.Empty, so Value is always present here.
                 command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ETAId", etaId.Value));
                 command.Parameters.Add(SqlQueryService.CreateNullableIntParameter("SupplyProviderId", supplyProviderId));

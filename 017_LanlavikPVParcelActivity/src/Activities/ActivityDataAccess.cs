@@ -35,7 +35,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                 using (var command = session.CreateSqlCommand(query))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@StatusIds", GetStatusIds((int)LoadStatus.draftsAndFinished)));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", activityId));
 
@@ -350,7 +350,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                 using (var command = session.CreateSqlCommand(query))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     // Each parameter below is added under exactly the condition that made the
                     // query builder append its clause. Changing one side without the other leaves
                     // an undeclared or unused variable.
@@ -435,7 +435,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                 using (var command = session.CreateSqlCommand(query))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", actionIds));
 
                     using (var reader = command.ExecuteReader())
@@ -494,7 +494,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                 using (var command = session.CreateSqlCommand(query))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", activities.Select(f => f.Id)));
 
                     using (var reader = command.ExecuteReader())
@@ -690,7 +690,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                     using (var command = session.CreateSqlCommand(query))
                     {
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", activities.Select(f => f.Id)));
                         // Fields must be loaded first and be non-null on every activity, or
                         // SelectMany throws. Only plots already attached to the activities are
@@ -866,7 +866,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                     using (var command = session.CreateSqlCommand(query))
                     {
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActivityIds", activities.Select(f => f.Id)));
                         // The parameter names here are @ActivityIds and @FieldIds, unlike
                         // @ActionIds and @PlotIds in the seed and fertilizer queries. They must
@@ -993,7 +993,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                     using (var command = session.CreateSqlCommand(query))
                     {
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActivityIds", activities.Select(f => f.Id)));
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FieldIds", activities.SelectMany(x => x.Fields).Select(x => x.Id).ToList()));
 
@@ -1151,7 +1151,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                     using (var command = session.CreateSqlCommand(query))
                     {
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                         // Distinct keeps repeated activity ids and shared plot ids from being sent
                         // twice in the table parameter.
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", activities.Select(f => f.Id).Distinct()));

@@ -1493,7 +1493,7 @@ SET
                         {
                             getOperationIdsCommand.Parameters.Clear();
                             getOperationIdsCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                            getOperationIdsCommand.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                            getOperationIdsCommand.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                             getOperationIdsCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@operationIds", operationIds));
 
                             nationalOperationIds = new List<Guid>();
@@ -2247,7 +2247,7 @@ WHERE EM.DomainId = @DomainId
                         {
                             command.Parameters.Clear();
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                            command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                            command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                             if (isZNTManagedChanged)
                             {
                                 command.Parameters.Add(SqlQueryService.CreateIntParameter("@OperationKindIdTreat", Convert.ToInt32(EnumHelperPV.StringValueOf(OperationKinds.Treatment), CultureInfo.InvariantCulture)));
@@ -2298,7 +2298,7 @@ WHERE O.DomainId = @DomainId
                 using (var command = session.CreateSqlCommand(query))
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
 
                     command.Parameters.Add(SqlQueryService.CreateStringParameter("@GrazingName", "Pâturage"));
 

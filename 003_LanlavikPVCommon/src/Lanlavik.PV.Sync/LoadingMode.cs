@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Sync
+{
+    /// <summary>
+    /// How a synchronization loads: only the changes since the last versions, or all elements.
+    /// </summary>
+    public enum LoadingMode
+    {
+        Changes,
+        AllElements
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Database;
+using Lanlavik.PV.Common.Sync;
+
+namespace Lanlavik.PV.Sync
+{
+    /// <summary>
+    /// The state of a synchronization call: concept, step, domain, paging cursors and tables.
+    /// </summary>
+    public class SyncContext
+    {
+        public Guid ContextId { get; set; }
+
+        /// <summary>Suffix of the names of this context's temporary change tables.</summary>
+        public Guid TempId { get; set; }
+
+        public SyncConcept SyncConcept { get; set; }
+
+        public SyncAction SyncAction { get; set; }
+
+        public int SyncDomainId { get; set; }
+
+        public LoadingMode LoadingMode { get; set; }
+
+        public SyncMessageParameters Parameters { get; set; }
+
+        /// <summary>Id of the last added entity sent; empty when paging is over.</summary>
+        public string LastAddedEntityId { get; set; }
+
+        /// <summary>Id of the last updated entity sent; empty when paging is over.</summary>
+        public string LastUpdatedEntityId { get; set; }
+
+        /// <summary>Id of the last deleted entity sent; empty when paging is over.</summary>
+        public string LastDeletedEntityId { get; set; }
+
+        public IList<TableDescription> TableDescriptions { get; set; }
+
+        public bool OptimizeThreshold { get; set; }
+
+        public int? DynamicThreshold { get; set; }
+
+        public int PackageId { get; set; }
+    }
+}

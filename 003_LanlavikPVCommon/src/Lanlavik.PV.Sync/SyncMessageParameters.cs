@@ -1,0 +1,14 @@
+namespace Lanlavik.PV.Sync
+{
+    /// <summary>
+    /// The kinds of changes a synchronization message asks for.
+    /// </summary>
+    public class SyncMessageParameters
+    {
+        public bool LoadAddedEntities { get; set; } = true;
+
+        public bool LoadUpdatedEntities { get; set; } = true;
+
+        public bool LoadDeletedEntities { get; set; } = true;
+    }
+}

@@ -1,0 +1,18 @@
+namespace Lanlavik.PV.Common.Sync
+{
+    /// <summary>
+    /// The step of a synchronization a query runs for; None outside a synchronization.
+    /// </summary>
+    public enum SyncAction
+    {
+        None,
+        Create,
+        Update,
+        Delete,
+        Write,
+        Insert,
+        Inserting,
+        Updating,
+        DeletingForView
+    }
+}

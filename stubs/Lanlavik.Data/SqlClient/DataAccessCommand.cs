@@ -1,0 +1,80 @@
+// Stand-in for the maker's framework class Lanlavik.Data.SqlClient.DataAccessCommand: a SQL command of a session, run through Microsoft.Data.SqlClient.
+using System;
+using System.Data;
+using Microsoft.Data.SqlClient;
+
+namespace Lanlavik.Data.SqlClient
+{
+    public class DataAccessCommand : IDisposable
+    {
+        private readonly DataAccessExceptionHandlerBase _exceptionHandler;
+        private readonly BusinessResult _businessResult;
+
+        public DataAccessCommand(SqlCommand command, DataAccessExceptionHandlerBase exceptionHandler, BusinessResult businessResult)
+        {
+            SqlCommand = command ?? throw new ArgumentNullException(nameof(command));
+            _exceptionHandler = exceptionHandler;
+            _businessResult = businessResult;
+        }
+
+        /// <summary>The underlying command.</summary>
+        public SqlCommand SqlCommand { get; }
+
+        public SqlParameterCollection Parameters => SqlCommand.Parameters;
+
+        public string CommandText { get => SqlCommand.CommandText; set => SqlCommand.CommandText = value; }
+
+        public CommandType CommandType { get => SqlCommand.CommandType; set => SqlCommand.CommandType = value; }
+
+        public int CommandTimeout { get => SqlCommand.CommandTimeout; set => SqlCommand.CommandTimeout = value; }
+
+        public int TimeOut { get => SqlCommand.CommandTimeout; set => SqlCommand.CommandTimeout = value; }
+
+        public SqlConnection Connection => SqlCommand.Connection;
+
+        public static implicit operator SqlCommand(DataAccessCommand command) => command?.SqlCommand;
+
+        /// <summary>Sets a parameter by name, adding it when absent; null is sent as DBNull.</summary>
+        public void SetParam(string name, object value)
+        {
+            object dbValue = value ?? DBNull.Value;
+            if (SqlCommand.Parameters.Contains(name))
+                SqlCommand.Parameters[name].Value = dbValue;
+            else
+                SqlCommand.Parameters.AddWithValue(name, dbValue);
+        }
+
+        public void ClearParams() => SqlCommand.Parameters.Clear();
+
+        public DataAccessReaderResult ExecuteReader() => Run(() => new DataAccessReaderResult(SqlCommand.ExecuteReader(), _businessResult));
+
+        public DataAccessReaderResult ExecuteReader(CommandBehavior behavior) => Run(() => new DataAccessReaderResult(SqlCommand.ExecuteReader(behavior), _businessResult));
+
+        public DataAccessNonQueryResult ExecuteNonQuery() => Run(() => new DataAccessNonQueryResult(_businessResult) { CommandResult = SqlCommand.ExecuteNonQuery() })
+            ?? new DataAccessNonQueryResult(_businessResult);
+
+        public DataAccessScalarResult ExecuteScalar() => Run(() => new DataAccessScalarResult(SqlCommand.ExecuteScalar(), _businessResult))
+            ?? new DataAccessScalarResult(null, _businessResult);
+
+        /// <summary>Runs the command; a SQL error goes to the session's handler, which tells whether it is thrown on.</summary>
+        private T Run<T>(Func<T> action) where T : class
+        {
+            try
+            {
+                return action();
+            }
+            catch (SqlException e) when (_exceptionHandler != null)
+            {
+                if (_exceptionHandler.Analyzes(e, _businessResult))
+                    throw;
+                return null;
+            }
+        }
+
+        public void Dispose()
+        {
+            SqlCommand.Dispose();
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Domain.DomainSqlHelper: finds where the database of a domain is.
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.Data;
+using Lanlavik.Data.MWC;
+using Microsoft.Data.SqlClient;
+
+namespace Lanlavik.Progiciel.Data.Domain
+{
+    public static class DomainSqlHelper
+    {
+        private static readonly ConcurrentDictionary<(string, string, int), DomainLocation> _locations = new ConcurrentDictionary<(string, string, int), DomainLocation>();
+
+        /// <summary>Records where a domain of an application is (the program start does it from settings).</summary>
+        public static void RegisterApplicationDomain(string applicationName, DomainLocation location)
+            => _locations[(applicationName ?? string.Empty, location.DataSetLabel ?? string.Empty, location.DomainId)] = location;
+
+        /// <summary>The recorded location of the domain on one of the data sources; else the database of the settings' connection string.</summary>
+        public static DomainLocation GetApplicationDomain(IEnumerable<string> dataSources, string applicationName, string datasetLabel, int domainId)
+        {
+            List<string> sources = dataSources?.ToList() ?? new List<string>();
+            if (_locations.TryGetValue((applicationName ?? string.Empty, datasetLabel ?? string.Empty, domainId), out DomainLocation location)
+                && (sources.Count == 0 || sources.Contains(location.DataSource)))
+                return location;
+            var builder = new SqlConnectionStringBuilder(ConnectBase.DefaultConnectionString ?? string.Empty);
+            return new DomainLocation { DomainId = domainId, DataSetLabel = datasetLabel, DataSource = builder.DataSource, DataBaseName = builder.InitialCatalog };
+        }
+    }
+}

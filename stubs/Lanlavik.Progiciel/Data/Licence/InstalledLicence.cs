@@ -1,0 +1,14 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Licence.InstalledLicence: the licence installed for the caller.
+namespace Lanlavik.Progiciel.Data.Licence
+{
+    public class InstalledLicence
+    {
+        public string Language { get; set; }
+
+        public string Country { get; set; }
+
+        public string ClientId { get; set; }
+
+        public ActivityCollection Activities { get; set; } = new ActivityCollection();
+    }
+}
