@@ -72,6 +72,7 @@ namespace Lanlavik.PV.Common.SqlParsing
             }
 
             int newFirst = first;
+            res = null;
             ParseContextString context = new ParseContextString() {
                 Input = input,
                 Last = last
