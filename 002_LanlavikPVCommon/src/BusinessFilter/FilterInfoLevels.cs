@@ -1,16 +1,13 @@
+using System;
+
 namespace Lanlavik.PV.Common.BusinessFilter
 {
-    /// <summary>
-    /// What a load through a filter returns.
-    /// </summary>
+    /// <summary>The levels of information a filter loads.</summary>
+    [Flags]
     public enum FilterInfoLevels
     {
-        FullLoading,
-        Ids,
-        IdsAndPKValues,
-        FilterInfoIds,
-        WithLastEntityId,
-        AtCreationForView,
-        LoadForSync
+        None = 0,
+        Sync = 1,
+        All = Sync
     }
 }

@@ -1,8 +1,11 @@
-// Stand-in for the maker's framework struct Lanlavik.IC.Common.Rectangle2d: an axis-aligned rectangle (x, y, width, height).
+// Stand-in for the maker's framework class Lanlavik.IC.Common.Rectangle2d: a bounding rectangle of the plane.
 namespace Lanlavik.IC.Common
 {
-    public struct Rectangle2d
+    public class Rectangle2d
     {
+        public Rectangle2d() { }
+
+        /// <summary>The rectangle of corner (x, y) and of that width and height.</summary>
         public Rectangle2d(double x, double y, double width, double height)
         {
             Left = x;
@@ -13,9 +16,9 @@ namespace Lanlavik.IC.Common
 
         public double Left { get; set; }
 
-        public double Bottom { get; set; }
-
         public double Right { get; set; }
+
+        public double Bottom { get; set; }
 
         public double Top { get; set; }
 

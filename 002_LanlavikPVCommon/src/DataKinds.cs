@@ -1,0 +1,15 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>The kinds of data: what a synchronisation carries (standard, or referential with mobile), and where data comes from (PV or Lanlavik domain, database or dictionary), as flags.</summary>
+    public enum DataKinds
+    {
+        Undefined = 0,
+        Standard = 1,
+        ReferentialAndMobile = 2,
+        PVDatas = 4,
+        LanlavikDatas = 8,
+        Database = 16,
+        Dictionary = 32,
+        Synchronized = 64
+    }
+}
