@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Right
     /// and add-from-referential share the Write level and are told apart by the Modification and
     /// AddFromReferential flags (0 or 1).
     /// </summary>
-    public class FunctionPV
+    public class FunctionPV : IFunction
     {
         public string Id { get; set; }
 

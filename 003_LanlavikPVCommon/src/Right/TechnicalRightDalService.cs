@@ -318,7 +318,7 @@ FROM @COPYDATA ;
         /// <param name="connect">Objet de connexion</param>
         /// <param name="businessResult">Objet encapsulant le résultat traitement</param>
         /// <returns>Liste des droits techniques chargés</returns>
-        public static List<TechnicalRoleRight> LoadTechnicalRoleRights(RightKinds rightKinds, TechnicalRightKinds? technicalRightKinds, int? rightId,
+        public static List<TechnicalRoleRight> LoadTechnicalRoleRights(Lanlavik.Rights.RightKind rightKinds, TechnicalRightKinds? technicalRightKinds, int? rightId,
                                                                        int? parentRightId, RightFilter rightFilter, RightInfoLevels rightInfoLevels,
                                                                        PVLicence mainInstalledLicence, ConnectBase connect, BusinessResult businessResult)
         {

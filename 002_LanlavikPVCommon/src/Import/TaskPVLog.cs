@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>A log of a PV task run.</summary>
+    public class TaskPVLog
+    {
+    }
+}

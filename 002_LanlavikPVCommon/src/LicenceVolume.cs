@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>Volumes a licence counts.</summary>
+    public enum LicenceVolume
+    {
+        NONE,
+        FARMNUMBER,
+        COMPANYUSERNUMBER,
+        FARMUSERNUMBER
+    }
+}

@@ -1,0 +1,20 @@
+namespace Lanlavik.PV.Common.Right
+{
+    /// <summary>Kinds of a technical right, as flags.</summary>
+    [System.Flags]
+    public enum TechnicalRightKinds
+    {
+        None = 0,
+        Read = 1,
+        Write = 2,
+        AddFromReferential = 4,
+        Aggregation = 8,
+        ManageAccess = 16,
+        ReadOnlyAccess = 32,
+        ReadWriteAccess = 64,
+        TransmitOnly = 128,
+        PersonalLicence = 256,
+        PersonalInitialization = 512,
+        FromPersonalLicenceActivity = 1024
+    }
+}

@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Right
+{
+    /// <summary>Roles of a user, as flags.</summary>
+    [System.Flags]
+    public enum UserRoleKinds
+    {
+        None = 0,
+        Undefined = 1,
+        Super = 2,
+        ChefExploitation = 4,
+        Collaborateur = 8
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Task
+{
+    /// <summary>The mail a task instance sends.</summary>
+    public class TaskPVInstanceMailParams
+    {
+    }
+}

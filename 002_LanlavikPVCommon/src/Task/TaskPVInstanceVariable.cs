@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Task
+{
+    /// <summary>A variable of a task instance.</summary>
+    public class TaskPVInstanceVariable
+    {
+    }
+}

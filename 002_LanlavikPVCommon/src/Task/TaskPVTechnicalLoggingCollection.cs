@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Task
+{
+    /// <summary>Technical logs of task runs.</summary>
+    public class TaskPVTechnicalLoggingCollection : List<TaskPVTechnicalLogging>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>When a PV task runs on the client: never automatically, at logon, at logoff, or both.</summary>
+    public enum TaskPVExecutionMode
+    {
+        None = 0,
+        OnLogon = 1,
+        OnLogoff = 2,
+        OnLogonAndLogoff = 3
+    }
+}

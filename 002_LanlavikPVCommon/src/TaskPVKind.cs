@@ -1,0 +1,15 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>Kinds of PV tasks.</summary>
+    public enum TaskPVKind
+    {
+        None = 0,
+        Import = 1,
+        Export = 2,
+        Synchronization = 3,
+        SyncReceive = 4,
+        AsynReceive = 5,
+        Web = 6,
+        WebWorkOrder = 7
+    }
+}

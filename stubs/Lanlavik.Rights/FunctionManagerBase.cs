@@ -1,0 +1,26 @@
+// Stand-in for the maker's framework class Lanlavik.Rights.FunctionManagerBase: the right functions of a user, by id.
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.Rights
+{
+    public abstract class FunctionManagerBase
+    {
+        private readonly Dictionary<string, IFunction> _functions = new Dictionary<string, IFunction>(StringComparer.Ordinal);
+
+        /// <summary>Adds the function, replacing one of the same id.</summary>
+        public void AddFunction(IFunction function)
+        {
+            if (function == null)
+                throw new ArgumentNullException(nameof(function));
+            _functions[function.Id] = function;
+        }
+
+        /// <summary>The function of that id; null when there is none.</summary>
+        public IFunction GetFunction(string id) => id != null && _functions.TryGetValue(id, out IFunction function) ? function : null;
+
+        public bool ContainFunctionById(string id) => id != null && _functions.ContainsKey(id);
+
+        public IEnumerable<IFunction> Functions => _functions.Values;
+    }
+}

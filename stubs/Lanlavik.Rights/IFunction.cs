@@ -1,0 +1,8 @@
+// Stand-in for the maker's framework interface Lanlavik.Rights.IFunction: a right function known by its id.
+namespace Lanlavik.Rights
+{
+    public interface IFunction
+    {
+        string Id { get; }
+    }
+}
