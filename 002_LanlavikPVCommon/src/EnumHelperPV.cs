@@ -40,9 +40,41 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>The data value of the enum member (its code).</summary>
-        public static string StringValueOf(Enum value)
+        public static string StringValueOf(this Enum value)
         {
             return value == null ? null : EnumHelper.GetDataValue(value);
+        }
+
+        /// <summary>The member of TEnum whose data value or name is the text.</summary>
+        public static TEnum EnumValueOf<TEnum>(this string value) where TEnum : struct, Enum
+        {
+            return (TEnum)EnumHelper.GetValueOfEnum(typeof(TEnum), value);
+        }
+
+        /// <summary>The data values of the flags set in the value, joined by commas, each quoted when asked (for a SQL IN list).</summary>
+        public static string StringValuesOf(Enum value, bool quoted)
+        {
+            return string.Join(",", StringListValuesOf(value, quoted));
+        }
+
+        /// <summary>The data values of the flags set in the value (the value itself when it is not a combination), each quoted when asked.</summary>
+        public static System.Collections.Generic.List<string> StringListValuesOf(Enum value, bool quoted)
+        {
+            var values = new System.Collections.Generic.List<string>();
+            if (value == null)
+                return values;
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            foreach (Enum member in Enum.GetValues(value.GetType()))
+            {
+                long memberBits = Convert.ToInt64(member, CultureInfo.InvariantCulture);
+                bool set = memberBits == bits || (memberBits != 0 && (bits & memberBits) == memberBits);
+                if (set)
+                {
+                    string data = EnumHelper.GetDataValue(member);
+                    values.Add(quoted ? "'" + data.Replace("'", "''") + "'" : data);
+                }
+            }
+            return values;
         }
     }
 }

@@ -34,9 +34,9 @@ namespace Lanlavik.Data
 
         public BusinessViolationCollection AllWarnings() => AllViolations().Warnings();
 
-        public bool IsSuccess => !AllViolations().Any(v => v.Level == BusinessViolationLevel.Error);
+        public bool IsSuccess => !AllViolations().Any(v => v.Level != BusinessViolationLevel.Warning);
 
-        public bool HasViolations => AllViolations().Count > 0;
+        public bool HasViolations() => AllViolations().Count > 0;
 
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 

@@ -28,7 +28,7 @@ namespace Lanlavik.Data
             return violation;
         }
 
-        public BusinessViolationCollection Errors() => new BusinessViolationCollection(this.Where(v => v.Level == BusinessViolationLevel.Error));
+        public BusinessViolationCollection Errors() => new BusinessViolationCollection(this.Where(v => v.Level != BusinessViolationLevel.Warning));
 
         public BusinessViolationCollection Warnings() => new BusinessViolationCollection(this.Where(v => v.Level == BusinessViolationLevel.Warning));
     }

@@ -4,6 +4,7 @@ namespace Lanlavik.Data
     public enum BusinessViolationLevel
     {
         Error,
-        Warning
+        Warning,
+        Fatal
     }
 }

@@ -8,5 +8,17 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public FilterInfoLevels FilterInfoLevels { get; set; }
 
         public SyncFilter SyncFilter { get; set; }
+
+        /// <summary>Whole load or block by block.</summary>
+        public Lanlavik.PV.Common.Loader.LoadingType LoadingType { get; set; }
+
+        /// <summary>Id of the last entity of the previous block; null for the first block.</summary>
+        public System.Guid? LastLoadedId { get; set; }
+
+        /// <summary>Internal id of the last row of the previous block; 0 for the first block.</summary>
+        public long LastInternalId { get; set; }
+
+        /// <summary>Number of rows of a block.</summary>
+        public int? InputThreshold { get; set; }
     }
 }

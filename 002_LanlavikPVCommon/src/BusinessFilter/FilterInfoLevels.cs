@@ -8,6 +8,13 @@ namespace Lanlavik.PV.Common.BusinessFilter
     {
         None = 0,
         Sync = 1,
-        All = Sync
+        All = Sync,
+        FullLoading = 2,
+        Ids = 4,
+        IdsAndPKValues = 8,
+        FilterInfoIds = 16,
+        WithLastEntityId = 32,
+        AtCreationForView = 64,
+        LoadForSync = 128
     }
 }

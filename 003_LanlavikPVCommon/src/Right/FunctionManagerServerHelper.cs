@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Lanlavik.PV.Common.Entities;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Common.Right

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Data.Exceptions;
 using Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Common.Task

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Transfert;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;

@@ -91,5 +91,17 @@ namespace Lanlavik.Data.SqlClient
         public bool NextResult() => _reader.NextResult();
 
         public bool Read() => _reader.Read();
+
+        public T GetValue<T>(string columnName) => DataReaderHelper.GetValue<T>(this, columnName);
+
+        public T GetValue<T>(string columnName, T defaultValue) => DataReaderHelper.GetValue(this, columnName, defaultValue);
+
+        public T? GetNullableValue<T>(string columnName) where T : struct => DataReaderHelper.GetNullableValue<T>(this, columnName);
+
+        public string GetStringValue(string columnName) => DataReaderHelper.GetStringValue(this, columnName);
+
+        public Guid GetGuidValue(string columnName) => DataReaderHelper.GetGuidValue(this, columnName);
+
+        public T GetJsonObject<T>(string columnName) => DataReaderHelper.GetJsonObject<T>(this, columnName);
     }
 }

@@ -1,7 +1,7 @@
-// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Authentication.UserPasswordExpirationInfo: when a user's password expires.
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Domain.UserPasswordExpirationInfo: when a user's password expires.
 using System;
 
-namespace Lanlavik.Progiciel.Data.Authentication
+namespace Lanlavik.Progiciel.Data.Domain
 {
     public class UserPasswordExpirationInfo
     {

@@ -1,0 +1,9 @@
+// Stand-in for the maker's framework enum Lanlavik.Data.Task.TaskPriority: the priority of a queued task.
+namespace Lanlavik.Data.Task
+{
+    public enum TaskPriority
+    {
+        Lowest,
+        Normal
+    }
+}
