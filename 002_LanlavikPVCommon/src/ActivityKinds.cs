@@ -12,6 +12,16 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("Agro", "1")]
         Agro = 1,
         [EnumValueDescription("Viti", "2")]
-        Viti = 2
+        Viti = 2,
+        [EnumValueDescription("AdministrationAgricultural", "AdministrationAgricultural")]
+        AdministrationAgricultural = 4,
+        [EnumValueDescription("AdvisorExtension", "AdvisorExtension")]
+        AdvisorExtension = 8,
+        [EnumValueDescription("Livestock", "Livestock")]
+        Livestock = 16,
+        [EnumValueDescription("Process", "Process")]
+        Process = 32,
+        [EnumValueDescription("RegionalManagement", "RegionalManagement")]
+        RegionalManagement = 64
     }
 }

@@ -15,6 +15,18 @@ namespace Lanlavik.PV.Common
         /// <summary>A co-piloting customer.</summary>
         CoPilote = 5,
         /// <summary>A French national customer.</summary>
-        France = 6
+        France = 6,
+        Company = 7,
+        Cooperative = 8,
+        Farmer = 9,
+        Gecoop = 10,
+        InforesPrevent = 11,
+        InforesPreventPRO = 12,
+        InvitedOrg = 13,
+        Lanlavik = 14,
+        Leader = 15,
+        RetailSoftware = 16,
+        Single = 17,
+        Specialized = 18
     }
 }

@@ -4,6 +4,10 @@ namespace Lanlavik.PV.Common
     public enum MoralThirdKind
     {
         Undefined = 0,
-        Farm = 1
+        Farm = 1,
+        BackOffice = 2,
+        Customer = 3,
+        None = 4,
+        Partner = 5
     }
 }

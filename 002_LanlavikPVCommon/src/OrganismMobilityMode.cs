@@ -11,6 +11,8 @@ namespace Lanlavik.PV.Common
         /// <summary>Offline without the read-only central access.</summary>
         WithoutReadOnly = 3,
         /// <summary>Working at the client's, on the client's data.</summary>
-        inClient = 4
+        inClient = 4,
+        Fix = 5,
+        Multi = 6
     }
 }

@@ -5,6 +5,9 @@ namespace Lanlavik.PV.Common
     {
         Undefined = 0,
         EndUser = 1,
-        CoopStructure = 2
+        CoopStructure = 2,
+        Company = 3,
+        Farm = 4,
+        None = 5
     }
 }

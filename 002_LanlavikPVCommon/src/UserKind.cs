@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Common
     {
         Undefined = 0,
         User = 1,
-        Administrator = 2
+        Administrator = 2,
+        Operator = 3
     }
 }

@@ -40,6 +40,8 @@ namespace Lanlavik.Rights
         Write = Creation,
         Edition = Creation,
         Management = Creation,
-        CreateINSERT = Creation
+        CreateINSERT = Creation,
+        Array = 32,
+        Reverse = 64
     }
 }

@@ -31,6 +31,8 @@ namespace Lanlavik.Rights
         CreationModificationDeletion = Write,
         RW = Write,
         Right = Write,
-        Specific = Write
+        Specific = Write,
+        Function = 4,
+        RightCacheInformation = 5
     }
 }

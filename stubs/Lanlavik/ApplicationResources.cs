@@ -19,6 +19,9 @@ namespace Lanlavik
         /// <summary>Registers the value of a resource alias (for example "Activity").</summary>
         public void RegisterAlias(string alias, string value) => aliases[alias] = value;
 
+        /// <summary>The text of the key in the given language (the product's resource files are not in the checkout: the text registered for the key).</summary>
+        public string GetStringByLanguage(string key, System.Globalization.CultureInfo language) => GetString(key);
+
         public string GetString(string key)
         {
             return key != null && texts.TryGetValue(key, out string text) ? text : key;

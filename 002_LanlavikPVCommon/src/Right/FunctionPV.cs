@@ -33,5 +33,13 @@ namespace Lanlavik.PV.Common.Right
         {
             return Id + " " + RightType;
         }
+
+        public RightLinkLevel RightLinkLevel { get; set; }
+
+        public int? DomainLinkedRightsId { get; set; }
+
+        public int? CompanyLinkedRightsId { get; set; }
+
+        public int? FarmGroupLinkedRightsId { get; set; }
     }
 }

@@ -6,5 +6,20 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>Filter of a load of the rights of a user.</summary>
     public class RightFilter
     {
+        public UserRoleKinds RoleKind { get; set; }
+
+        public bool AllUserRole { get; set; }
+
+        public bool AllRoleRights { get; set; }
+
+        public List<Guid> RoleIds { get; set; }
+
+        public List<Guid> Ids { get; set; }
+
+        public OrganismMobilityMode OrganismMobilityMode { get; set; }
+
+        public bool OnlyTechnicalRightsOfPersonalLicenceActivities { get; set; }
+
+        public bool Initialization { get; set; }
     }
 }

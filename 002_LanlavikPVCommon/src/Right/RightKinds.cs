@@ -28,5 +28,9 @@ namespace Lanlavik.PV.Common.Right
         public const RightKind Functional = (RightKind)(1 << 20);
         public const RightKind Printing = (RightKind)(1 << 21);
         public const RightKind ActionOnPrinting = (RightKind)(1 << 22);
+        public const RightKind Headings = (RightKind)(1 << 23);
+
+        /// <summary>Every kind: no filter on the kind of the rights loaded.</summary>
+        public const RightKind AllRights = (RightKind)~0;
     }
 }

@@ -15,5 +15,7 @@ namespace Lanlavik.PV.Common.Right
         public UserKind UserKind { get; set; }
 
         public bool IsUserAdmin { get; set; }
+
+        public System.Guid ThirdId { get; set; }
     }
 }

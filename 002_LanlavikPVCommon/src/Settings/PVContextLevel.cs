@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>Settings of the administrator's master data.</summary>
         AdministratorMData = 3,
         /// <summary>Settings of the user.</summary>
-        User = 4
+        User = 4,
+        Collection = 5,
+        Dossier = 6,
+        Lanlavik = 7
     }
 }

@@ -6,5 +6,18 @@ namespace Lanlavik.PV.Common.Task
     /// <summary>A PV task set up by a user: its parameters, transport and variables.</summary>
     public class TaskPVInstance
     {
+        public Guid Id { get; set; }
+
+        public TaskPV TaskPV { get; set; }
+
+        public Guid? TaskQueueId { get; set; }
+
+        public Lanlavik.Data.Task.QueueTaskStatus QueueTaskStatus { get; set; }
+
+        public TaskPVInstanceTransportParams TransportParameters { get; set; }
+
+        public TaskPVInstanceMailParams TransportMail { get; set; }
+
+        public List<TaskPVInstanceVariable> TaskPVInstanceVariables { get; set; }
     }
 }

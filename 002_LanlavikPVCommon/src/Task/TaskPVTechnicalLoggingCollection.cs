@@ -6,5 +6,8 @@ namespace Lanlavik.PV.Common.Task
     /// <summary>Technical logs of task runs.</summary>
     public class TaskPVTechnicalLoggingCollection : List<TaskPVTechnicalLogging>
     {
+        public TaskPVTechnicalLoggingCollection() { }
+
+        public TaskPVTechnicalLoggingCollection(int capacity) : base(capacity) { }
     }
 }

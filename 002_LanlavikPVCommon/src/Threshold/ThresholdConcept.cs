@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Common.Threshold
         SpreadingUnit = 4,
         SyncEntity = 5,
         MaxRendering = 6,
-        FarmPoligonMap = 7
+        FarmPoligonMap = 7,
+        TechnicalRight = 8
     }
 }

@@ -9,6 +9,13 @@ namespace Lanlavik.Progiciel.Data
             public const int InvalidLogOn = 1002;
             public const int InvalidPassword = 1003;
             public const int WrongPasswordConfirmation = 1004;
+            public const int WrongPassword = 1005;
+            public const int WrongOldPassword = 1006;
+            public const int UserLogOnNotFound = 1007;
+            public const int UserIdNotFound = 1008;
+            public const int UnallowedOperation = 1009;
+            public const int DomainsNotFound = 1010;
+            public const int UserDomainIdChangeNotAllowed = 1011;
         }
     }
 }

@@ -8,5 +8,7 @@ namespace Lanlavik.Progiciel.Data.Authentication
         public string UserLogin { get; set; }
 
         public string Password { get; set; }
+
+        public string UserPass { get; set; }
     }
 }

@@ -17,5 +17,9 @@ namespace Lanlavik.Progiciel.Data.Domain
         public string LastName { get; set; }
 
         public string Email { get; set; }
+
+        public bool IsRoot { get; set; }
+
+        public string ClientId { get; set; }
     }
 }

@@ -10,5 +10,14 @@ namespace Lanlavik.Progiciel.Data.Licence
         public string ClientId { get; set; }
 
         public ActivityCollection Activities { get; set; } = new ActivityCollection();
+
+        public ClientKind ClientKind { get; set; }
+
+        /// <summary>The licence of the provider the client depends on; null when there is none.</summary>
+        public InstalledLicence ProviderLicence { get; set; }
+
+        public string ProviderClientId { get; set; }
+
+        public ModuleCollection Modules { get; set; } = new ModuleCollection();
     }
 }
