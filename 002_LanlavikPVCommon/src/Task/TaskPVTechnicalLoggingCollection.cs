@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Task
+{
+    /// <summary>Technical logs of task runs.</summary>
+    public class TaskPVTechnicalLoggingCollection : List<TaskPVTechnicalLogging>
+    {
+        public TaskPVTechnicalLoggingCollection() { }
+
+        public TaskPVTechnicalLoggingCollection(int capacity) : base(capacity) { }
+    }
+}

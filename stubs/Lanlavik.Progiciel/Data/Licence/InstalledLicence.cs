@@ -1,0 +1,23 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Licence.InstalledLicence: the licence installed for the caller.
+namespace Lanlavik.Progiciel.Data.Licence
+{
+    public class InstalledLicence
+    {
+        public string Language { get; set; }
+
+        public string Country { get; set; }
+
+        public string ClientId { get; set; }
+
+        public ActivityCollection Activities { get; set; } = new ActivityCollection();
+
+        public ClientKind ClientKind { get; set; }
+
+        /// <summary>The licence of the provider the client depends on; null when there is none.</summary>
+        public InstalledLicence ProviderLicence { get; set; }
+
+        public string ProviderClientId { get; set; }
+
+        public ModuleCollection Modules { get; set; } = new ModuleCollection();
+    }
+}
