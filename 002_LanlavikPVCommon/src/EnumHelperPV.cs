@@ -38,5 +38,11 @@ namespace Lanlavik.PV.Common
             ParameterHelper.CheckNullParameter(enumType, nameof(enumType));
             return Enum.ToObject(enumType, value);
         }
+
+        /// <summary>The data value of the enum member (its code).</summary>
+        public static string StringValueOf(Enum value)
+        {
+            return value == null ? null : EnumHelper.GetDataValue(value);
+        }
     }
 }

@@ -3,6 +3,17 @@ namespace Lanlavik.IC.Common
 {
     public class Rectangle2d
     {
+        public Rectangle2d() { }
+
+        /// <summary>The rectangle of corner (x, y) and of that width and height.</summary>
+        public Rectangle2d(double x, double y, double width, double height)
+        {
+            Left = x;
+            Bottom = y;
+            Right = x + width;
+            Top = y + height;
+        }
+
         public double Left { get; set; }
 
         public double Right { get; set; }
