@@ -1,8 +1,4 @@
-<<<<<<< HEAD
-// Stand-in for the maker's framework class Lanlavik.Data.SqlClient.SqlParameterHelper: builds typed SqlClient parameters.
-=======
 // Stand-in for the maker's framework class Lanlavik.Data.SqlClient.SqlParameterHelper: a typed SqlParameter from a .NET value.
->>>>>>> legacy003
 using System;
 using System.Data;
 using Microsoft.Data.SqlClient;
@@ -11,11 +7,6 @@ namespace Lanlavik.Data.SqlClient
 {
     public static class SqlParameterHelper
     {
-<<<<<<< HEAD
-        /// <summary>An int parameter; a null value is sent as DBNull.</summary>
-        public static SqlParameter GetParameter(string name, int? value)
-            => new SqlParameter(name, SqlDbType.Int) { Value = value.HasValue ? value.Value : DBNull.Value };
-=======
         /// <summary>A parameter typed after the value's .NET type; null becomes DBNull.</summary>
         public static SqlParameter GetParameter<T>(string parameterName, T value)
         {
@@ -44,6 +35,5 @@ namespace Lanlavik.Data.SqlClient
             if (t == typeof(byte[])) return SqlDbType.VarBinary;
             return SqlDbType.Variant;
         }
->>>>>>> legacy003
     }
 }
