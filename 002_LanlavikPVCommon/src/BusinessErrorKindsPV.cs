@@ -1,22 +1,15 @@
-namespace Lanlavik.PV.Common
+namespace Lanlavik.Data
 {
     /// <summary>
     /// Codes of the business violations of the PV, grouped by kind of error.
     /// </summary>
-    public static class BusinessErrorKindsPV
+    public static partial class BusinessErrorKindsPV
     {
         /// <summary>Errors on an entity as a whole.</summary>
         public static class EntityRef
         {
             public const int NotExistError = 1001;
             public const int LoadingError = 1002;
-        }
-
-        /// <summary>Errors on a field of an entity.</summary>
-        public static class FieldRef
-        {
-            public const int Required = 2001;
-            public const int InputFormat = 2002;
         }
 
         /// <summary>Errors raised by the database.</summary>

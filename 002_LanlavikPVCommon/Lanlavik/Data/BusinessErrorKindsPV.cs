@@ -4,7 +4,7 @@ namespace Lanlavik.Data
     /// Error kinds of this product's business violations, grouped by what they are about. The code
     /// names it in the framework's Lanlavik.Data namespace, beside the framework's own error kinds.
     /// </summary>
-    public static class BusinessErrorKindsPV
+    public static partial class BusinessErrorKindsPV
     {
         /// <summary>Violations on the value of a field.</summary>
         public static class FieldRef

@@ -434,7 +434,7 @@ namespace Lanlavik.PV.Engine.Parser
         /// Numbers are parsed through CommonRule.ParseDecimal. A Null constant keeps a null value
         /// but has the Null type, which the equality check accepts on its right side.
         /// </summary>
-        private static CompilingNode ReduceConstant(Reduction reduction, NodeValueType nodeValueType)
+        private CompilingNode ReduceConstant(Reduction reduction, NodeValueType nodeValueType)
         {
             string text = (((Token)reduction[0]).Data as CompilingNode).Text;
             object value = null;

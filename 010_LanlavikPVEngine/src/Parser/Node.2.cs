@@ -4,13 +4,10 @@ using OpenNETCF.Text;
 #endif
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.DataAccess.Datas;
-using Lanlavik.PV.Common.Thesaurus;
 
 namespace Lanlavik.PV.Engine.Parser
 {
     using Lanlavik.PV.Engine.Fertilizing;
-    using Lanlavik.PV.Engine.Parser.Criterias;
 
     public enum BinaryOperator
     {

@@ -5,7 +5,6 @@ using OpenNETCF.Text;
 #endif
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Thesaurus;
 
 namespace Lanlavik.PV.Engine.Parser
 {
