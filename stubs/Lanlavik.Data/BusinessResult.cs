@@ -54,7 +54,11 @@ namespace Lanlavik.Data
                     EntityRef target = EntitiesRef[entityRef.Entity];
                     target.Violations.AddRange(entityRef.Violations);
                     foreach (PropertyRef propertyRef in entityRef.PropertiesRef)
-                        target.PropertiesRef[propertyRef.PropertyName].Violations.AddRange(propertyRef.Violations);
+                    {
+                        PropertyRef targetProperty = target.PropertiesRef[propertyRef.PropertyName];
+                        targetProperty.Violations.AddRange(propertyRef.Violations);
+                        targetProperty.EntityChildRef.AddRange(propertyRef.EntityChildRef);
+                    }
                 }
             }
 

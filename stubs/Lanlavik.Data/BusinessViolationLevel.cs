@@ -4,6 +4,14 @@ namespace Lanlavik.Data
     public enum BusinessViolationLevel
     {
         Error,
-        Warning
+        Warning,
+        None,
+        Blocking,
+        ERROR,
+        Fatal,
+        ModifyInput,
+        MustCorrect,
+        Standard,
+        TechnicalError
     }
 }

@@ -6,14 +6,47 @@ namespace Lanlavik.Data
     /// </summary>
     public static class BusinessErrorKindsPV
     {
+        /// <summary>Errors on an entity as a whole.</summary>
+        public static class EntityRef
+        {
+            public const int EntityRefBase = 1000;
+            public const int NotExistError = 1001;
+            public const int LoadingError = 1002;
+            public const int SavingError = 1003;
+        }
+
         /// <summary>Violations on the value of a field.</summary>
         public static class FieldRef
         {
+            public const int FieldRefBase = 2000;
+
             /// <summary>A required field is empty or too long.</summary>
-            public const int Required = 20001;
+            public const int Required = 2001;
 
             /// <summary>A field does not have the expected format.</summary>
-            public const int InputFormat = 20002;
+            public const int InputFormat = 2002;
+
+            /// <summary>A field does not agree with the other fields of the entity.</summary>
+            public const int Consistency = 2003;
+
+            /// <summary>A field's value is already taken by another entity.</summary>
+            public const int Unicity = 2004;
+        }
+
+        /// <summary>Errors raised by the database.</summary>
+        public static class SQL
+        {
+            public const int FKViolation = 3001;
+            public const int NobodyInserted = 3002;
+            public const int NobodyDeleted = 3003;
+        }
+
+        /// <summary>Errors of business rules.</summary>
+        public static class Rule
+        {
+            public const int EmptyResult = 4001;
+            public const int HasTooManyItems = 4002;
+            public const int InvalidLength = 4003;
         }
     }
 }

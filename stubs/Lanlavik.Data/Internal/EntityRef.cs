@@ -18,7 +18,8 @@ namespace Lanlavik.Data.Internal
 
         public PropertyRefCollection PropertiesRef { get; }
 
-        /// <summary>The violations of the entity followed by those of its properties.</summary>
-        public IEnumerable<BusinessViolation> AllViolations() => Violations.Concat(PropertiesRef.SelectMany(p => p.Violations));
+        /// <summary>The violations of the entity followed by those of its properties and of their child entities.</summary>
+        public IEnumerable<BusinessViolation> AllViolations()
+            => Violations.Concat(PropertiesRef.SelectMany(p => p.Violations.Concat(p.EntityChildRef.SelectMany(c => c.AllViolations()))));
     }
 }

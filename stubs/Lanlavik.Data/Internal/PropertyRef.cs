@@ -11,5 +11,8 @@ namespace Lanlavik.Data.Internal
         public string PropertyName { get; }
 
         public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
+
+        /// <summary>Violations set on the child entities held by this property (a collection of children).</summary>
+        public EntityRefCollection EntityChildRef { get; } = new EntityRefCollection();
     }
 }

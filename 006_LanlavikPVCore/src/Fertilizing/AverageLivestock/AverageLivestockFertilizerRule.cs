@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
             Data.BusinessResult businessResult)
         {
             ParameterHelper.CheckNullParameter(
-                parameterObject: newAverageLivestockFertilizer,
+                parameter: newAverageLivestockFertilizer,
                 parameterName: "newAverageLivestockFertilizer");
 
             newAverageLivestockFertilizer.Distribution = distribution;

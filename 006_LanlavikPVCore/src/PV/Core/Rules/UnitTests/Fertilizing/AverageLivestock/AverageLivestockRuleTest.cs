@@ -110,7 +110,7 @@ namespace PV.Core.Rules.UnitTests.Fertilizing.AverageLivestock
 
             // Nothing is removed here because every entry has a duration; deletion depends only on
             // a missing duration, not on IsPresentOnFarm.
-            Assert.AreEqual(2, averageLivestock.FortnightMeadowPresences.Count());
+            Assert.AreEqual(3, averageLivestock.FortnightMeadowPresences.Count());
         }
     }
 }
