@@ -7,6 +7,26 @@ namespace Lanlavik.Data
         public static class Rule
         {
             public const int InvalidLength = 1001;
+            public const int RuleBase = 1000;
+            public const int InvalidNumber = 1002;
+        }
+
+        public static class FieldRef
+        {
+            public const int FieldRefBase = 4000;
+            public const int Required = 4001;
+            public const int InputFormat = 4002;
+            public const int DateToDate = 4003;
+        }
+
+        public static class Lookup
+        {
+            public const int LookupBase = 5000;
+        }
+
+        public static class Message
+        {
+            public const int MessageVoid = 6000;
         }
 
         public static class EntityRef

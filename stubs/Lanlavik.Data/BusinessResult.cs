@@ -1,4 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Data.BusinessResult: collects the violations of a business call.
+using System;
+using System.Linq.Expressions;
 using System.Linq;
 using Lanlavik.Data.Internal;
 
@@ -72,5 +74,53 @@ namespace Lanlavik.Data
         }
 
         public string GetAllViolationMessages() => string.Join(System.Environment.NewLine, AllViolations().Select(v => v.Message));
+
+        /// <summary>
+        /// Adds an error on the property named by <paramref name="member"/> (e.g. <c>() => entity.Quantity</c>),
+        /// set on the entity that holds it; a member with no owning entity puts the error on the result itself.
+        /// <paramref name="args"/> are kept with the violation to fill the message's {0}, {1}... when it is shown.
+        /// </summary>
+        public BusinessViolation AddError<T>(Expression<Func<T>> member, int errorKind, string message, params object[] args)
+        {
+            BusinessViolationCollection violations = Violations;
+            if (member.Body is MemberExpression memberExpression && memberExpression.Expression != null)
+            {
+                object entity = Expression.Lambda(memberExpression.Expression).Compile().DynamicInvoke();
+                if (entity != null)
+                    violations = EntitiesRef[entity].PropertiesRef[memberExpression.Member.Name].Violations;
+            }
+
+            BusinessViolation violation = violations.Add(errorKind, BusinessViolationLevel.Error, message);
+            violation.MessageArgs = args ?? Array.Empty<object>();
+            return violation;
+        }
+
+        /// <summary>The most severe level of all the violations of the result; None when it has none.</summary>
+        public BusinessViolationLevel GlobalLevel
+        {
+            get
+            {
+                var levels = AllViolations().Select(v => v.Level).ToList();
+                return levels.Count == 0 ? BusinessViolationLevel.None : levels.OrderByDescending(Severity).First();
+            }
+        }
+
+        /// <summary>Severity order of the levels, highest first: fatal and technical errors, blocking, errors, input to change, warnings.</summary>
+        private static int Severity(BusinessViolationLevel level)
+        {
+            switch (level)
+            {
+                case BusinessViolationLevel.Fatal: return 7;
+                case BusinessViolationLevel.TechnicalError: return 6;
+                case BusinessViolationLevel.Blocking: return 5;
+                case BusinessViolationLevel.Error:
+                case BusinessViolationLevel.ERROR:
+                case BusinessViolationLevel.MustCorrect: return 4;
+                case BusinessViolationLevel.ModifyInput: return 3;
+                case BusinessViolationLevel.Standard: return 2;
+                case BusinessViolationLevel.Warning: return 1;
+                default: return 0;
+            }
+        }
     }
 }

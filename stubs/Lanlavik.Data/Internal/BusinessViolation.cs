@@ -29,6 +29,9 @@ namespace Lanlavik.Data.Internal
 
         public ResourceTypes ResourceType { get; }
 
+        /// <summary>Values that fill the {0}, {1}... of the message once it is read from its resource.</summary>
+        public object[] MessageArgs { get; set; } = System.Array.Empty<object>();
+
         /// <summary>Key values of the entity the violation is set on (property name to value).</summary>
         public Dictionary<string, object> EntityRefKey { get; }
 

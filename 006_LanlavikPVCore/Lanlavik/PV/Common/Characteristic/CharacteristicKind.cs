@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Characteristic
+{
+    /// <summary>Kind of value a user-defined characteristic holds.</summary>
+    public enum CharacteristicKind
+    {
+        Undefined = 0,
+        AlphaNumeric = 1,
+        Numeric = 2,
+        List = 3,
+        NonBinary = 4,
+        ItemApplication = 5
+    }
+}
