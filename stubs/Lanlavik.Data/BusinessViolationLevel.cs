@@ -5,6 +5,13 @@ namespace Lanlavik.Data
     {
         Error,
         Warning,
-        Fatal
+        None,
+        Blocking,
+        ERROR,
+        Fatal,
+        ModifyInput,
+        MustCorrect,
+        Standard,
+        TechnicalError
     }
 }
