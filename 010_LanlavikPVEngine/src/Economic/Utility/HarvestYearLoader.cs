@@ -4,8 +4,6 @@ namespace Lanlavik.PV.Engine.Economic.Utility
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
-    using Lanlavik.Progiciel.Data.Query.Generator;
-    using Lanlavik.Progiciel.Data.ResultMapping;
     using System.Transactions;
 
 

@@ -3,8 +3,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Progiciel.Data.Query.Generator;
-using Lanlavik.Progiciel.Data.ResultMapping;
 using System.Collections.Generic;
 using System.Transactions;
 
