@@ -5,10 +5,10 @@ namespace Lanlavik.Data
     {
         Error,
         Warning,
+        Fatal,
         None,
         Blocking,
         ERROR,
-        Fatal,
         ModifyInput,
         MustCorrect,
         Standard,
