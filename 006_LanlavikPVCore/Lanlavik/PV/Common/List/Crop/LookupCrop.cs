@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>A crop as listed in lookups.</summary>
+    public class LookupCrop
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

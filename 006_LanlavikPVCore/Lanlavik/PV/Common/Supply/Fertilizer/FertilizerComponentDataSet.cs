@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply.Fertilizer
+{
+    /// <summary>A set of component contents of a fertilizer, valid from a harvest year (none for all years).</summary>
+    public class FertilizerComponentDataSet
+    {
+        public Guid Id { get; set; }
+
+        public Guid? HarvestYearId { get; set; }
+    }
+}
