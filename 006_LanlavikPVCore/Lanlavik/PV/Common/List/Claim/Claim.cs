@@ -1,0 +1,15 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Claim
+{
+    /// <summary>A claim (label, certification) from the farm's lists.</summary>
+    public class Claim
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>1 when the item is offered in the lists, 0 when hidden.</summary>
+        public short IsVisible { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Rootstock
+{
+    /// <summary>A rootstock from the farm's lists.</summary>
+    public class Rootstock
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>Identifier in the national referential; null for a farm's own item.</summary>
+        public string NationalId { get; set; }
+
+        /// <summary>1 when the item is offered in the lists, 0 when hidden.</summary>
+        public short IsVisible { get; set; }
+    }
+}
