@@ -1,0 +1,18 @@
+namespace Lanlavik.PV.Common.Map
+{
+    /// <summary>Kind of map object.</summary>
+    public enum ObjectKind
+    {
+        SIEZone,
+        SIEBuilding,
+        SIELine,
+        SIEWaterReceivingLine,
+        SIEAreaReceivingLine,
+        SIEExportLine,
+        SIEDrainageLine,
+        SIELineDiffuse,
+        SIEDrainageLineDiffuse,
+        SIELineImpr,
+        SIEDrainageLinePassingSurface
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Spreading settings of a plot: whether its prohibited areas are managed, overall and by effluent (0 = no).</summary>
+    public class PlotSettings
+    {
+        public Guid PlotId { get; set; }
+
+        public short IsSPEManaged { get; set; }
+
+        public short IsSPEManureManaged { get; set; }
+
+        public short IsSPELiquidManureManaged { get; set; }
+
+        public short IsSPEOtherManaged { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>A kind of area where spreading is prohibited.</summary>
+    public class SPEKind
+    {
+        public SPEKinds Kind { get; set; }
+    }
+}

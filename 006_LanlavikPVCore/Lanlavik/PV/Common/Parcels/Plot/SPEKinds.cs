@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Kinds of areas where spreading is prohibited (SPE), by kind of effluent.</summary>
+    public enum SPEKinds
+    {
+        None = 0,
+        ManureSPE = 1,
+        LiquidManureSPE = 2,
+        OtherSPE = 3
+    }
+}
