@@ -1,7 +1,6 @@
 using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Core.PvSystem;
 
 namespace Lanlavik.PV.Core.Upgrade
 {

@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Map.Spreading
+{
+    /// <summary>A spreading unit of a farm's spreading plan: its surfaces and ability to receive effluents.</summary>
+    public class SpreadingUnit
+    {
+        public Guid Id { get; set; }
+
+        public Guid FarmId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Comment { get; set; }
+
+        public SpreadingAbilities Ability { get; set; }
+
+        public bool GrassingGap { get; set; }
+
+        /// <summary>Surface of the unit.</summary>
+        public decimal Surface { get; set; }
+
+        /// <summary>Surface of the unit counted in the spreading plan.</summary>
+        public decimal PlanSurface { get; set; }
+
+        public List<SPESpreadingSurface> SPESpreadingSurfaces { get; set; }
+    }
+}

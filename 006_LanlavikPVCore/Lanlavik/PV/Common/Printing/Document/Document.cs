@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Printing.Document
+{
+    /// <summary>A printable document and the reports (layouts) it is made of.</summary>
+    public class Document
+    {
+        public Guid Id { get; set; }
+
+        public DocumentDescription DocumentDescription { get; set; }
+
+        public List<Lanlavik.PV.Common.Printing.Report.Report> Reports { get; set; }
+    }
+}
