@@ -20,6 +20,7 @@ namespace Lanlavik.PV.Common.List.Unit
         WRatio = 128,
         Meq = 256,
         Package = 512,
+        ProductPlant = 1024,
         I = Unit
     }
 }

@@ -1,8 +1,17 @@
+using System;
+
 namespace Lanlavik.PV.Common.Third
 {
     /// <summary>Description shared by all third parties.</summary>
     public class ThirdDescription
     {
         public string Name { get; set; }
+
+        public string FirstName { get; set; }
+
+        public Guid? ImageId { get; set; }
+
+        /// <summary>1 when the third has rights on all the farms of its group.</summary>
+        public short HasAllFarmGroupRights { get; set; }
     }
 }

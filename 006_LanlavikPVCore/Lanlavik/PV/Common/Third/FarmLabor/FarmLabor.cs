@@ -1,15 +1,8 @@
-using Lanlavik.PV.Common.Third;
-using System;
-
 namespace Lanlavik.PV.Common.Third.FarmLabor
 {
-    /// <summary>A farm labor (farmer or worker).</summary>
-    public class FarmLabor
+    /// <summary>A farm labor (farmer or worker), a third party.</summary>
+    public class FarmLabor : Lanlavik.PV.Common.Third.Third
     {
-        public Guid Id { get; set; }
-
-        public ThirdDescription ThirdDescription { get; set; }
-
-        public FarmLaborDescription Description { get; set; }
+        public FarmLaborDescription Description { get; set; } = new FarmLaborDescription();
     }
 }

@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Harvest
+{
+    /// <summary>Kind of harvest (product).</summary>
+    public enum HarvestKinds
+    {
+        None = 0,
+        Rendement = 1
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Unit
+{
+    /// <summary>A unit of measure of the farm's lists: kind, symbol, conversion to the kind's base unit and where it is used (1 = yes).</summary>
+    public class Unit
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public UnitKinds UnitKind { get; set; }
+
+        public string Symbol { get; set; }
+
+        /// <summary>Factor to the base unit of the kind; must be above 0.</summary>
+        public decimal Conversion { get; set; }
+
+        public short IsEquipmentUsed { get; set; }
+
+        public short IsHarvestUsed { get; set; }
+
+        public short IsSupplyUsed { get; set; }
+
+        public short IsPlotUsed { get; set; }
+    }
+}
