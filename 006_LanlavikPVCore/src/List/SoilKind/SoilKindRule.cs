@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.SoilKind;
-using Lanlavik.PV.Common.ParcelleNature;
 
 namespace Lanlavik.PV.Core.List.SoilKind
 {

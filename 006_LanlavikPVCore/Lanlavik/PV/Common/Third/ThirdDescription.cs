@@ -9,6 +9,10 @@ namespace Lanlavik.PV.Common.Third
 
         public string FirstName { get; set; }
 
+        public string Email { get; set; }
+
+        public PostalAddress PostalAddress { get; set; } = new PostalAddress();
+
         public Guid? ImageId { get; set; }
 
         /// <summary>1 when the third has rights on all the farms of its group.</summary>

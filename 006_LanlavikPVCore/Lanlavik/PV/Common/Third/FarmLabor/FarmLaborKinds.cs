@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Third.FarmLabor
+{
+    /// <summary>Kind of farm labor.</summary>
+    public enum FarmLaborKinds
+    {
+        NotSpecified = 0,
+        Adviser = 1
+    }
+}
