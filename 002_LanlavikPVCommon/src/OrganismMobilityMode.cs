@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common
     public enum OrganismMobilityMode
     {
         Undefined = 0,
+        None = Undefined,
         /// <summary>Working on the central data.</summary>
         Online = 1,
         /// <summary>Working on the local data, synchronised.</summary>

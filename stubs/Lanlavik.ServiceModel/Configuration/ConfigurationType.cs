@@ -11,6 +11,9 @@ namespace Lanlavik.ServiceModel.Configuration
         /// <summary>Installed in an enterprise.</summary>
         Enterprise = 3,
         /// <summary>Hosted deployment.</summary>
-        Fah = 4
+        Fah = 4,
+        FullAzureHosted = 5,
+        Local = 6,
+        Network = 7
     }
 }

@@ -4,6 +4,14 @@ namespace Lanlavik.Progiciel.Data.Licence
     public enum ClientKind
     {
         Local,
-        Central
+        Central,
+    Provider = 2,
+    Direct = 3,
+    Network = 4,
+    Subscriber = 5,
+    ClientLeader = 6,
+    ClientMultiStructure = 7,
+    ClientSpecialized = 8,
+    ClientSuperAdmin = 9
     }
 }

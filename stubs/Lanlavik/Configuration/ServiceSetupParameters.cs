@@ -1,0 +1,9 @@
+// Stand-in for the maker's framework class Lanlavik.Configuration.ServiceSetupParameters: the setup settings of the services.
+namespace Lanlavik.Configuration
+{
+    public class ServiceSetupParameters
+    {
+        /// <summary>Name of the deployment configuration type the services consume (a ConfigurationType name).</summary>
+        public string DefaultConsumeConfigurationType { get; set; } = "Local";
+    }
+}
