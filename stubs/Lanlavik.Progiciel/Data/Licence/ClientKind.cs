@@ -5,13 +5,13 @@ namespace Lanlavik.Progiciel.Data.Licence
     {
         Local,
         Central,
-    Provider = 2,
-    Direct = 3,
-    Network = 4,
-    Subscriber = 5,
-    ClientLeader = 6,
-    ClientMultiStructure = 7,
-    ClientSpecialized = 8,
-    ClientSuperAdmin = 9
+        Provider = 2,
+        Direct = 3,
+        Network = 4,
+        Subscriber = 5,
+        ClientLeader = 6,
+        ClientMultiStructure = 7,
+        ClientSpecialized = 8,
+        ClientSuperAdmin = 9
     }
 }
