@@ -28,6 +28,7 @@ namespace Lanlavik.Rights
         Full = Write,
         FullAccess = Write,
         CreateUpdate = Write,
+        Create = Write,
         CreationModificationDeletion = Write,
         RW = Write,
         Right = Write,

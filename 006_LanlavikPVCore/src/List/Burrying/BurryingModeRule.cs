@@ -2,7 +2,6 @@ using System;
 
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.Progiciel.Data.Kernel;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Burrying;

@@ -1,7 +1,6 @@
 using System;
 
 using Lanlavik.Data;
-using Lanlavik.Progiciel.Data.Kernel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.ZNT;
 

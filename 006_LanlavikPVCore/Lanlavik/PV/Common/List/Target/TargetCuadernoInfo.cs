@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Common.List.Target
+{
+    /// <summary>Information on a target kept for the Spanish field notebook (cuaderno).</summary>
+    public class TargetCuadernoInfo
+    {
+    }
+}

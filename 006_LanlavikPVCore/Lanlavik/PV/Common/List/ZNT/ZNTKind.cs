@@ -1,0 +1,21 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.ZNT
+{
+    /// <summary>A kind of untreated zone (ZNT) along water, from the farm's lists.</summary>
+    public class ZNTKind
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Abbreviation { get; set; }
+
+        public string Code { get; set; }
+
+        /// <summary>Position of the kind in the lists.</summary>
+        public int Order { get; set; }
+
+        public bool IsVisible { get; set; }
+    }
+}
