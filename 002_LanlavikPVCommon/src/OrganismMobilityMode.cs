@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common
     public enum OrganismMobilityMode
     {
         Undefined = 0,
+        None = Undefined,
         /// <summary>Working on the central data.</summary>
         Online = 1,
         /// <summary>Working on the local data, synchronised.</summary>
@@ -11,6 +12,8 @@ namespace Lanlavik.PV.Common
         /// <summary>Offline without the read-only central access.</summary>
         WithoutReadOnly = 3,
         /// <summary>Working at the client's, on the client's data.</summary>
-        inClient = 4
+        inClient = 4,
+        Fix = 5,
+        Multi = 6
     }
 }

@@ -28,9 +28,12 @@ namespace Lanlavik.Rights
         Full = Write,
         FullAccess = Write,
         CreateUpdate = Write,
+        Create = Write,
         CreationModificationDeletion = Write,
         RW = Write,
         Right = Write,
-        Specific = Write
+        Specific = Write,
+        Function = 4,
+        RightCacheInformation = 5
     }
 }
