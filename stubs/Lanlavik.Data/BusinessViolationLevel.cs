@@ -5,6 +5,13 @@ namespace Lanlavik.Data
     {
         Error,
         Warning,
-        Fatal
+        Fatal,
+        None,
+        Blocking,
+        ERROR,
+        ModifyInput,
+        MustCorrect,
+        Standard,
+        TechnicalError
     }
 }
