@@ -12,10 +12,10 @@ namespace Lanlavik.PV.Common
     /// <typeparam name="T">Type de retour en cas de succès</typeparam>
     public interface IApiClientHelper<T>
     {
-        (ApiGetResult<T> Result, ApiErrors Errors) Get(string relativePath, params (string Key, string Value)[] queryParams);
-        (ApiGetResult<T> Result, ApiErrors Errors) Get(string relativePath, string jsonParam, (string Key, string Value)[] queryParams);
-        (T record, ApiErrors Errors) Post(string relativePath, string jsonParam, params (string Key, string Value)[] queryParams);
-        (T record, ApiErrors Errors) Put(string relativePath, Guid id, string jsonParam);
+        (ApiGetResult<T> apiResult, ApiErrors errors) Get(string relativePath, params ValueTuple<string, string>[] queryParams);
+        (ApiGetResult<T> apiResult, ApiErrors errors) Get(string relativePath, string jsonParam, ValueTuple<string, string>[] queryParams);
+        (T entity, ApiErrors errors) Post(string relativePath, string jsonParam, params ValueTuple<string, string>[] queryParams);
+        (T entity, ApiErrors errors) Put(string relativePath, Guid id, string jsonParam);
         /// <summary>
         /// Deletes several records at once, passing the ids under the given parameter name.
         /// </summary>
@@ -27,6 +27,6 @@ namespace Lanlavik.PV.Common
         /// <summary>
         /// Deletes by key/value query parameters; each operation returns its errors as ApiErrors.
         /// </summary>
-        ApiErrors Delete(string relativePath, params (string Key, string Value)[] queryParams);
+        ApiErrors Delete(string relativePath, params ValueTuple<string, string>[] queryParams);
     }
 }

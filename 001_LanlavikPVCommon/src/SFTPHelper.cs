@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
-using Lanlavik.ApplicationResources;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Import;
 using Renci.SshNet;
@@ -185,7 +184,7 @@ namespace Lanlavik.PV.Common
 
                     // Directories and names starting with "." are skipped, which also excludes the
                     // "." and ".." entries.
-                    IEnumerable<SftpFile> fileList = sftp.ListDirectory(remotePath).Where(f => !f.IsDirectory && !f.Name.StartsWith("."));
+                    IEnumerable<SftpFile> fileList = sftp.ListDirectory(remotePath).Cast<SftpFile>().Where(f => !f.IsDirectory && !f.Name.StartsWith("."));
                     foreach (SftpFile sFTPFile in fileList)
                     {
                         using (Stream fileStream = File.Create(Path.Combine(localPath, sFTPFile.Name)))
@@ -285,7 +284,7 @@ namespace Lanlavik.PV.Common
             {
                 sftp.Connect();
 
-                fileListInfo = sftp.ListDirectory(remoteFolder).Where(f => !f.IsDirectory && !f.Name.StartsWith(".")).ToList();
+                fileListInfo = sftp.ListDirectory(remoteFolder).Cast<SftpFile>().Where(f => !f.IsDirectory && !f.Name.StartsWith(".")).ToList();
             }
 
             return fileListInfo;

@@ -38,5 +38,12 @@ namespace Lanlavik.PV.Common
             ParameterHelper.CheckNullParameter(enumType, nameof(enumType));
             return Enum.ToObject(enumType, value);
         }
+
+        /// <summary>The member of T whose data value or name is the text; T's default when none is.</summary>
+        public static T EnumValueOf<T>(string value) where T : struct, Enum
+        {
+            object member = GetValueOfEnum(typeof(T), value);
+            return member == null ? default : (T)member;
+        }
     }
 }

@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common
     public enum UserKind
     {
         Undefined = 0,
+        /// <summary>No user signed in.</summary>
+        None = Undefined,
         User = 1,
         Administrator = 2
     }

@@ -1,13 +1,51 @@
 // Stand-in for the maker's framework class Lanlavik.ServiceModel.ServiceProvider: the services host of the process and its configuration.
+// The host registers the service of each contract it serves in process (Register); GetService gives it back.
+using System;
+using System.Collections.Concurrent;
 using Lanlavik.ServiceModel.Configuration;
 
 namespace Lanlavik.ServiceModel
 {
     public class ServiceProvider
     {
+        private readonly ConcurrentDictionary<Type, object> _services;
+
+        public ServiceProvider()
+        {
+            _services = new ConcurrentDictionary<Type, object>();
+        }
+
+        /// <summary>A provider of another configuration, sharing the services registered with the shared instance.</summary>
+        public ServiceProvider(string clientConfiguration, ConfigurationType configurationType, ClientContextBase clientContext)
+        {
+            _services = Instance._services;
+            CurrentClientConfiguration = clientConfiguration;
+            CurrentConfigurationType = configurationType;
+            ClientContext = clientContext;
+        }
+
         public static ServiceProvider Instance { get; } = new ServiceProvider();
 
         /// <summary>The deployment the process runs in; set by the host at start.</summary>
         public ConfigurationType CurrentConfigurationType { get; set; }
+
+        /// <summary>Name of the client configuration in use.</summary>
+        public string CurrentClientConfiguration { get; set; }
+
+        /// <summary>The context passed with each call.</summary>
+        public ClientContextBase ClientContext { get; set; }
+
+        /// <summary>Registers the service serving the contract T.</summary>
+        public void Register<T>(T service) where T : class
+        {
+            _services[typeof(T)] = service;
+        }
+
+        public T GetService<T>() where T : class
+        {
+            if (_services.TryGetValue(typeof(T), out object service))
+                return (T)service;
+            throw new InvalidOperationException("No service is registered for the contract " + typeof(T).FullName + ".");
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Web;
-using Lanlavik.PV.Common.Properties;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.Windows;
 

@@ -1,4 +1,3 @@
-using Lanlavik.ApplicationResources;
 using Lanlavik.Data;
 using Lanlavik.Data.Messaging;
 using Lanlavik.Diagnostics;

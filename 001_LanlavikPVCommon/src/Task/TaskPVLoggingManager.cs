@@ -139,7 +139,7 @@ namespace Lanlavik.PV.Common.Task
         public void AddTaskPVTechnicalLogging(List<TaskPVTechnicalLogging> logs, BusinessResult br)
         {
             if (logs != null)
-                TaskPVManagerService.AddTaskPVTechnicalLogging(logs, ref br);
+                TaskPVManagerService.AddTaskPVTechnicalLogging(logs, out br);
         }
 
         #endregion
@@ -290,7 +290,7 @@ namespace Lanlavik.PV.Common.Task
                         logs.Add(_taskPVBusinessLogs[i]);
                         index++;
                     }
-                    TaskPVManagerService.SaveTaskPVBusinessLoggings(logs, ref br);
+                    TaskPVManagerService.SaveTaskPVBusinessLoggings(logs, out br);
                     logs.Clear();
                     cptCurrent = 0;
                 }

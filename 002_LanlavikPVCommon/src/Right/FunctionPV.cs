@@ -7,14 +7,8 @@ namespace Lanlavik.PV.Common.Right
     /// and add-from-referential share the Write level and are told apart by the Modification and
     /// AddFromReferential flags (0 or 1).
     /// </summary>
-    public class FunctionPV
+    public class FunctionPV : Function
     {
-        public string Id { get; set; }
-
-        public string Label { get; set; }
-
-        public RightType RightType { get; set; }
-
         public RightKind RightKind { get; set; }
 
         /// <summary>1 when the Write level only allows modification.</summary>

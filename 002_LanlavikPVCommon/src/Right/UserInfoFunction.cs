@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Common.Right
         public UserKind UserKind { get; set; }
 
         public bool IsUserAdmin { get; set; }
+
+        /// <summary>Id of the third (person) the user is.</summary>
+        public System.Guid ThirdId { get; set; }
     }
 }

@@ -11,6 +11,10 @@ namespace Lanlavik.ServiceModel.Configuration
         /// <summary>Installed in an enterprise.</summary>
         Enterprise = 3,
         /// <summary>Hosted deployment.</summary>
-        Fah = 4
+        Fah = 4,
+        /// <summary>Client and services on the local network; the services address is "host:port".</summary>
+        Local = 5,
+        /// <summary>Services reached over the internet (https).</summary>
+        Net = 6
     }
 }

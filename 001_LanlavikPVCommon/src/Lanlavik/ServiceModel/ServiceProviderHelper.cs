@@ -1,9 +1,5 @@
 using Lanlavik.Data;
-using Lanlavik.Firewall;
 using Lanlavik.ServiceModel.Configuration;
-using Lanlavik.ServiceModel.Validator;
-using Lanlavik.Transactions;
-using Lanlavik.Transactions.Connect;
 using System.ServiceModel;
 
 namespace Lanlavik.ServiceModel

@@ -1,0 +1,23 @@
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>Settings of an import/export: its transport and the recipients of its report.</summary>
+    public class IESettings
+    {
+        /// <summary>False once the settings were given by the caller (they are then not loaded again).</summary>
+        public bool IsIESettingsLoadNeeded { get; set; } = true;
+
+        public int? TransportKindId { get; set; }
+
+        public HTTPTransportParameters HTTPTransportParameters { get; set; }
+
+        public FTPTransportParameters FTPTransportParameters { get; set; }
+
+        public SFTPTransportParameters SFTPTransportParameters { get; set; }
+
+        public string RecipientLogError { get; set; }
+
+        public string RecipientLogSuccess { get; set; }
+
+        public string TextComplementBody { get; set; }
+    }
+}

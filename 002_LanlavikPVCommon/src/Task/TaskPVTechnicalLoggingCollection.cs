@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Task
+{
+    public class TaskPVTechnicalLoggingCollection : List<TaskPVTechnicalLogging>
+    {
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.ServiceModel.ClientContext: what the client passes to
+// the services with each call (its client id).
+using Lanlavik.ServiceModel;
+
+namespace Lanlavik.Progiciel.ServiceModel
+{
+    public class ClientContext : ClientContextBase
+    {
+        /// <summary>The context of the running client.</summary>
+        public static ClientContext Current { get; set; } = new ClientContext();
+
+        public string ClientId { get; set; }
+    }
+}

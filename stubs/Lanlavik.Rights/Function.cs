@@ -1,0 +1,13 @@
+// Stand-in for the maker's framework class Lanlavik.Rights.Function: a function (right) of the user, held by the
+// function manager under its id, with the level of right held on it.
+namespace Lanlavik.Rights
+{
+    public class Function
+    {
+        public string Id { get; set; }
+
+        public string Label { get; set; }
+
+        public RightType RightType { get; set; }
+    }
+}

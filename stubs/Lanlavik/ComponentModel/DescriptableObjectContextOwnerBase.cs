@@ -1,0 +1,27 @@
+// Stand-in for the maker's framework class Lanlavik.ComponentModel.DescriptableObjectContextOwnerBase: a context owner
+// that makes and keeps the objects of descriptions (its own ones; application-scoped ones are shared by all owners).
+using System.Collections.Generic;
+
+namespace Lanlavik.ComponentModel
+{
+    public abstract class DescriptableObjectContextOwnerBase : IObjectProvider
+    {
+        private readonly Dictionary<object, object> _instances = new Dictionary<object, object>();
+
+        public T InstanceFor<T>(ObjectDescription<T> description) where T : class
+        {
+            if (description.Scope == ObjectScope.Application)
+                return description.ApplicationInstance;
+
+            lock (_instances)
+            {
+                if (!_instances.TryGetValue(description, out object instance))
+                {
+                    instance = description.Factory();
+                    _instances.Add(description, instance);
+                }
+                return (T)instance;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the maker's framework extension methods of Lanlavik on DateTime comparisons.
+using System;
+
+namespace Lanlavik
+{
+    public static class DateTimeComparisonExtensions
+    {
+        /// <summary>True when the date is before the other one.</summary>
+        public static bool IsLessThan(this DateTime value, DateTime other) => value < other;
+    }
+}
