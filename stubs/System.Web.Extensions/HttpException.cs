@@ -1,4 +1,5 @@
-// Stand-in for the .NET Framework class System.Web.HttpException (not in .NET): an HTTP failure with its status code.
+// Stand-in for the .NET Framework class System.Web.HttpException (not in .NET; kept in this stand-in assembly because .NET
+// ships a System.Web facade of its own): an HTTP failure with its status code.
 namespace System.Web
 {
     public class HttpException : Exception

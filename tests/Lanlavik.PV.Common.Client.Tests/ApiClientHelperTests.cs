@@ -1,0 +1,56 @@
+using Lanlavik.Progiciel.Authentication;
+using Lanlavik.ComponentModel;
+using Xunit;
+
+namespace Lanlavik.PV.Common.Client.Tests;
+
+public class ApiClientHelperTests
+{
+    public class Team
+    {
+        public string? Name { get; set; }
+    }
+
+    public ApiClientHelperTests() => ClientServer.Start();
+
+    [Fact]
+    public void Get_reads_a_page_from_the_configured_api_with_the_users_token()
+    {
+        var (result, errors) = new ApiClientHelper<Team>().Get("v1/teams", ("page", "1"));
+
+        Assert.Null(errors);
+        Assert.Equal(new[] { "North", "South" }, result.Results.Select(t => t.Name));
+        Assert.Equal(2, result.TotalPagesCount);
+        Assert.False(result.IsLastPage());
+    }
+
+    [Fact]
+    public void Error_answers_come_back_as_api_errors()
+    {
+        var helper = new ApiClientHelper<Team>();
+
+        var (_, serverError) = helper.Get("v1/fails");
+        Assert.Equal(500, serverError.Status);
+        Assert.Equal("InternalServerError", serverError.Errors.Single().Code);
+
+        var (_, badRequest) = helper.Get("v1/teams", ("page", "x"));
+        Assert.Equal("PAGE", badRequest.Errors.Single().Code);
+
+        var tokens = (ClientTokensContext)new Owner().InstanceFor(IProvidersHelper.IClientTokensContextDescription);
+        tokens.WriteAccessToken("PV", "expired");
+        try
+        {
+            ApiErrors unauthorized = helper.Delete("v1/teams", Guid.NewGuid());
+            Assert.Equal(401, unauthorized.Status);
+            Assert.Equal("Unauthorized_DELETE", unauthorized.Errors.Single().Code);
+        }
+        finally
+        {
+            tokens.WriteAccessToken("PV", ClientServer.Token);
+        }
+    }
+
+    private sealed class Owner : DescriptableObjectContextOwnerBase
+    {
+    }
+}
