@@ -1,6 +1,4 @@
 using Lanlavik.Diagnostics;
-using Lanlavik.PV.Common.Contracts.Domain.Settings;
-using Lanlavik.PV.Common.Contracts.Server;
 using Lanlavik.ServiceModel;
 using System.Collections.Generic;
 

@@ -36,7 +36,10 @@ namespace Lanlavik.Data
 
         public bool IsSuccess => !AllViolations().Any(v => v.Level == BusinessViolationLevel.Error);
 
-        public bool HasViolations => AllViolations().Count > 0;
+        public bool HasViolations() => AllViolations().Count > 0;
+
+        /// <summary>True when the result holds a violation of that error kind.</summary>
+        public bool HasViolations(int errorKind) => AllViolations(errorKind).Count > 0;
 
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
