@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Text;
 using System.Windows;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Properties;
 
 namespace Lanlavik.PV.Common
 {

@@ -1,5 +1,4 @@
 using Lanlavik.ComponentModel;
-using Lanlavik.PV.Common.Properties;
 using Lanlavik.Progiciel;
 using Lanlavik.Progiciel.Authentication;
 using Lanlavik.Progiciel.Data.Domain;

@@ -5,7 +5,7 @@ using Lanlavik.Data.Internal;
 
 namespace Lanlavik.Data
 {
-    public class BusinessViolationCollection : List<BusinessViolation>
+    public class BusinessViolationCollection : BusinessViolationCollectionBase
     {
         public BusinessViolationCollection()
         {

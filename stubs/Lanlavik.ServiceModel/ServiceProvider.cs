@@ -35,6 +35,13 @@ namespace Lanlavik.ServiceModel
         /// <summary>The context passed with each call.</summary>
         public ClientContextBase ClientContext { get; set; }
 
+        /// <summary>Switches to another client configuration; the services are then reached through it.</summary>
+        public void ChangeConfig(string clientConfiguration, ConfigurationType configurationType, bool reconnect)
+        {
+            CurrentClientConfiguration = clientConfiguration;
+            CurrentConfigurationType = configurationType;
+        }
+
         /// <summary>Registers the service serving the contract T.</summary>
         public void Register<T>(T service) where T : class
         {

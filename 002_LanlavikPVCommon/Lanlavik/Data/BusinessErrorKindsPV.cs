@@ -14,6 +14,12 @@ namespace Lanlavik.Data
 
             /// <summary>A field does not have the expected format.</summary>
             public const int InputFormat = 20002;
+
+            /// <summary>A value that must be unique is already used.</summary>
+            public const int Unicity = 20003;
+
+            /// <summary>Values of several fields do not agree.</summary>
+            public const int Consistency = 20004;
         }
     }
 }

@@ -23,7 +23,13 @@ namespace Lanlavik.Data.Internal
 
         public int Code => ErrorKind;
 
-        public string Message { get; }
+        public string Message { get; set; }
+
+        /// <summary>The resource keys of the message (the message itself when it is a key).</summary>
+        public string[] IdResource => new[] { Message };
+
+        /// <summary>Values to format into the message, if any.</summary>
+        public object[] Arguments { get; set; }
 
         public BusinessViolationLevel Level { get; }
 

@@ -11,5 +11,8 @@ namespace Lanlavik.Data.Internal
         public string PropertyName { get; }
 
         public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
+
+        /// <summary>The entities held by this property (the lines of a collection), with their own violations.</summary>
+        public EntityRefCollection EntityChildRef { get; } = new EntityRefCollection();
     }
 }

@@ -8,5 +8,8 @@ namespace Lanlavik.Progiciel.Authentication
     {
         public static readonly ObjectDescription<IClientTokensContext> IClientTokensContextDescription =
             new ObjectDescription<IClientTokensContext>(ObjectScope.Application, () => new ClientTokensContext());
+
+        public static readonly ObjectDescription<IAuthentication> IAuthenticationDescription =
+            new ObjectDescription<IAuthentication>(ObjectScope.Application, () => new TokenAuthentication());
     }
 }

@@ -9,6 +9,8 @@ namespace Lanlavik.Progiciel.Data
             public const int InvalidLogOn = 1002;
             public const int InvalidPassword = 1003;
             public const int WrongPasswordConfirmation = 1004;
+            public const int PasswordWillSoonExpire = 1005;
+            public const int PasswordExpired = 1006;
         }
     }
 }

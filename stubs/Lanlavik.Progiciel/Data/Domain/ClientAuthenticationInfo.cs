@@ -9,5 +9,8 @@ namespace Lanlavik.Progiciel.Data.Domain
         public int DomainId { get; set; }
 
         public bool UseRefreshToken { get; set; }
+
+        /// <summary>The access token held, when signing in again with it.</summary>
+        public string AccessToken { get; set; }
     }
 }
