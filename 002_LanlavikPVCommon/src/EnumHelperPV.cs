@@ -39,6 +39,12 @@ namespace Lanlavik.PV.Common
             return Enum.ToObject(enumType, value);
         }
 
+        /// <summary>The data value of the enum member (its code).</summary>
+        public static string StringValueOf(Enum value)
+        {
+            return value == null ? null : EnumHelper.GetDataValue(value);
+        }
+
         /// <summary>The member of T whose data value or name is the text; T's default when none is.</summary>
         public static T EnumValueOf<T>(string value) where T : struct, Enum
         {

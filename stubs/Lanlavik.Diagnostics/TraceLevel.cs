@@ -7,6 +7,7 @@ namespace Lanlavik.Diagnostics
         Error = 1,
         Warning = 2,
         Info = 3,
-        Verbose = 4
+        Verbose = 4,
+        Debug = 5
     }
 }

@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Common.Import
 {
     using Lanlavik.PV.Common.Report;
     using Lanlavik.PV.Common.Task;
-    using Resources;
     using Progiciel.Windows;
     using System.Windows.Media;
 

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Report
+{
+    /// <summary>
+    /// A block of the business report of an import: its lines, indented by depth when ManageIndent.
+    /// </summary>
+    public class BusinessLog
+    {
+        public List<BusinessLine> Lines { get; set; } = new List<BusinessLine>();
+
+        public bool ManageIndent { get; set; }
+    }
+}
