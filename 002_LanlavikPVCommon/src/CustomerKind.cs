@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common
     public enum CustomerKind
     {
         Undefined = 0,
+        None = Undefined,
         /// <summary>A farm or a group of farms.</summary>
         FarmOrGroup = 1,
         /// <summary>An organism serving farms.</summary>
@@ -15,6 +16,11 @@ namespace Lanlavik.PV.Common
         /// <summary>A co-piloting customer.</summary>
         CoPilote = 5,
         /// <summary>A French national customer.</summary>
-        France = 6
+        France = 6,
+
+        // Names the client side gives to the same kinds (licence without provider, with provider, provider itself).
+        Individual = FarmOrGroup,
+        Organisme = Organism,
+        Company = Client
     }
 }

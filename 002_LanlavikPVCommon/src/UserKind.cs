@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common
         /// <summary>No user signed in.</summary>
         None = Undefined,
         User = 1,
-        Administrator = 2
+        Administrator = 2,
+        /// <summary>User of an organism's customer (outside the organism).</summary>
+        External = 3,
+        /// <summary>User of the organism itself.</summary>
+        Internal = 4
     }
 }

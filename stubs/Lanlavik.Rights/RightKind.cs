@@ -17,6 +17,8 @@ namespace Lanlavik.Rights
         AddFromReferential = 4,
         Creation = 8,
         Unknown = 16,
+        /// <summary>Kind flag of the functions whose right is read reversed (see GetReverseFunctionRightType).</summary>
+        Reversal = 32,
         All = Consultation | LogicalDeletion | AddFromReferential | Creation,
 
         // Aliases for "has the function at all" (read access is enough).
@@ -30,6 +32,7 @@ namespace Lanlavik.Rights
         MenuDeskRight = Consultation,
         UserNativeRight = Consultation,
         identity = Consultation,
+        Access = Consultation,
 
         // Aliases for "may modify or delete".
         Suppression = LogicalDeletion,

@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.PV.Common.Rules.Functions;
 using Lanlavik.Data;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;

@@ -6,6 +6,13 @@ namespace Lanlavik.Data
     /// </summary>
     public static class BusinessErrorKindsPV
     {
+        /// <summary>Violations on an entity as a whole.</summary>
+        public static class EntityRef
+        {
+            /// <summary>An entity (or a function) could not be loaded.</summary>
+            public const int LoadingError = 1002;
+        }
+
         /// <summary>Violations on the value of a field.</summary>
         public static class FieldRef
         {

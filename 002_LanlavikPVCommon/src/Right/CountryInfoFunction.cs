@@ -11,5 +11,8 @@ namespace Lanlavik.PV.Common.Right
         public UnitSystemKind UnitSystemKind { get; set; }
 
         public int ManagedCountryId { get; set; }
+
+        /// <summary>Main currency of the country.</summary>
+        public Lanlavik.Progiciel.Data.PostalAddress.Currency MainCurrency { get; set; }
     }
 }

@@ -9,6 +9,18 @@ namespace Lanlavik.PV.Common.Right
     /// </summary>
     public class FunctionPV : Function
     {
+        /// <summary>Level at which the right of this function is linked to another function's right.</summary>
+        public RightLinkLevel RightLinkLevel { get; set; }
+
+        /// <summary>Id of the function holding the right linked at domain level.</summary>
+        public int? DomainLinkedRightsId { get; set; }
+
+        /// <summary>Id of the function holding the right linked at farm group level.</summary>
+        public int? FarmGroupLinkedRightsId { get; set; }
+
+        /// <summary>Id of the function holding the right linked at company level.</summary>
+        public int? CompanyLinkedRightsId { get; set; }
+
         public RightKind RightKind { get; set; }
 
         /// <summary>1 when the Write level only allows modification.</summary>

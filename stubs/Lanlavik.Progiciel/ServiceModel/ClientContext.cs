@@ -13,5 +13,8 @@ namespace Lanlavik.Progiciel.ServiceModel
 
         /// <summary>The user signed in, null before sign-in.</summary>
         public Lanlavik.Progiciel.Data.Domain.User AuthenticatedUser { get; set; }
+
+        /// <summary>The licence installed for the client, null before it is checked.</summary>
+        public Lanlavik.Progiciel.Data.Licence.InstalledLicence InstalledLicence { get; set; }
     }
 }

@@ -1,0 +1,21 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>Countries the solution targets, named by the licence's country code.</summary>
+    public enum TargetCountries
+    {
+        None = 0,
+        FR,
+        BE,
+        CH,
+        ES,
+        PT,
+        GR,
+        EG,
+        TZ,
+        CA,
+        QC,
+        ON,
+        EU,
+        OTHERS
+    }
+}

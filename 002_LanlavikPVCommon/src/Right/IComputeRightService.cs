@@ -1,0 +1,13 @@
+using Lanlavik.Data;
+
+namespace Lanlavik.PV.Common.Right
+{
+    /// <summary>
+    /// Contract of the rights computing service (ComputeRightService).
+    /// </summary>
+    public interface IComputeRightService
+    {
+        /// <summary>The commercial modules authorised by the licence (the main licence's, or the one in use).</summary>
+        AuthorizedCommercialModulesFunction LoadAuthorizedModuleFunction(bool mainLicence, out BusinessResult businessResult);
+    }
+}

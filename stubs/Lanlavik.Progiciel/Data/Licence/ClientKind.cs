@@ -1,0 +1,12 @@
+// Stand-in for the maker's framework enum Lanlavik.Progiciel.Data.Licence.ClientKind: the kind of client a licence is for.
+namespace Lanlavik.Progiciel.Data.Licence
+{
+    public enum ClientKind
+    {
+        /// <summary>A standard licence.</summary>
+        None = 0,
+        Provider = 1,
+        Organization = 2,
+        Lanlavik = 3
+    }
+}

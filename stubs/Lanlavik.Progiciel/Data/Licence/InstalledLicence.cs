@@ -1,0 +1,19 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Licence.InstalledLicence: the licence installed for the caller.
+namespace Lanlavik.Progiciel.Data.Licence
+{
+    public class InstalledLicence
+    {
+        public string Language { get; set; }
+
+        public string Country { get; set; }
+
+        public string ClientId { get; set; }
+
+        public ActivityCollection Activities { get; set; } = new ActivityCollection();
+
+        public ClientKind ClientKind { get; set; }
+
+        /// <summary>The licence of the provider the client depends on, when there is one.</summary>
+        public InstalledLicence ProviderLicence { get; set; }
+    }
+}

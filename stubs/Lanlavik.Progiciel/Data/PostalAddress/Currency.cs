@@ -1,0 +1,10 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.PostalAddress.Currency: a currency (code and symbol).
+namespace Lanlavik.Progiciel.Data.PostalAddress
+{
+    public class Currency
+    {
+        public string Code { get; set; }
+
+        public string Symbol { get; set; }
+    }
+}
