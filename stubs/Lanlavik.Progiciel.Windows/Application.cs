@@ -1,6 +1,14 @@
 // Stand-in for the maker's framework class Lanlavik.Progiciel.Windows.Application: the WPF application of the client
-// (its version and radical); Current is the running one.
+// (its version and radical) and its start: sign-in by code, choice of the domain, licence check. Current is the running one.
 using System;
+using System.Linq;
+using Lanlavik.ComponentModel;
+using Lanlavik.Data;
+using Lanlavik.Progiciel.Authentication;
+using Lanlavik.Progiciel.Data.Domain;
+using Lanlavik.Progiciel.Data.Licence;
+using Lanlavik.Progiciel.ServiceModel;
+using Lanlavik.Progiciel.Startup;
 
 namespace Lanlavik.Progiciel.Windows
 {
@@ -12,6 +20,56 @@ namespace Lanlavik.Progiciel.Windows
         public Version ApplicationVersion { get; set; } = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version;
 
         public RadicalApplication RadicalApplication { get; set; }
+
+        /// <summary>The application starting, as the domains and licence checks see it.</summary>
+        public ApplicationDescription ApplicationInfo { get; set; } = new ApplicationDescription();
+
+        /// <summary>What the current start uses.</summary>
+        public StartupManager StartupManager { get; set; }
+
+        public StartupManager BuildStartupManager(StartupMode mode)
+        {
+            return new StartupManager(mode);
+        }
+
+        /// <summary>
+        /// Starts: signs in with the information of the start's by-code provider (through the token issuer), opens the domain
+        /// it names (which must be one of the client's, unless the domain choice is forced), and checks the licence.
+        /// </summary>
+        public BusinessResult<AfterDomainIsSelectedResult> LaunchStartingProcess(ForcingMode mode, bool showWindows)
+        {
+            var result = new BusinessResult<AfterDomainIsSelectedResult>(AfterDomainIsSelectedResult.Continue);
+            StartupManager startup = StartupManager ?? BuildStartupManager(StartupMode.Application);
+
+            ByCodeAuthenticationInfo info = startup.InstanceFor(ByCodeAuthenticationInputProvider.Description).GetAuthenticationInfo();
+            if (info?.AuthenticationInfo == null)
+            {
+                result.AddError(Data.FrameworkBusinessErrorKinds.DomainRef.InvalidLogOn, "Startup.Authentication.NoAuthenticationInfo");
+                return result;
+            }
+
+            var domains = startup.DomainsProvider.GetApplicationDomainsList(info.AuthenticationInfo.ClientId, ApplicationInfo, out BusinessResult domainsResult);
+            result.Merge(domainsResult);
+            if (mode != ForcingMode.DomainChoice && !domains.Any(d => d.DomainId == info.AuthenticationInfo.DomainId && d.DataSetLabel == info.DomainDataSetLabel))
+            {
+                result.AddError(Data.FrameworkBusinessErrorKinds.DomainRef.DomainIdNotFound, "Startup.Errors.DomainIdNotFound");
+            }
+            if (!result.IsSuccess)
+                return result;
+
+            ClientContext.Current.ClientId = info.AuthenticationInfo.ClientId;
+            new Owner().InstanceFor(IProvidersHelper.IAuthenticationDescription).Authenticate(info.AuthenticationInfo);
+
+            InstalledLicence licence = startup.LicenceProvider.CheckLicence(info.AuthenticationInfo.ClientId, info.AuthenticationInfo.DomainId, ApplicationInfo.Name,
+                                                                            startup.LicenceInputProvider, null, ClientContext.Current.AuthenticatedUser, out BusinessResult licenceResult);
+            result.Merge(licenceResult);
+            ClientContext.Current.InstalledLicence = licence;
+            return result;
+        }
+
+        private sealed class Owner : DescriptableObjectContextOwnerBase
+        {
+        }
 
         /// <summary>Closes the application.</summary>
         public void Close()

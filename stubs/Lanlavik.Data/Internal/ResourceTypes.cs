@@ -4,6 +4,7 @@ namespace Lanlavik.Data.Internal
     public enum ResourceTypes
     {
         None = 0,
-        CoreResource = 1
+        CoreResource = 1,
+        Application = 2
     }
 }

@@ -11,6 +11,10 @@ namespace Lanlavik.Progiciel.Data
             public const int WrongPasswordConfirmation = 1004;
             public const int PasswordWillSoonExpire = 1005;
             public const int PasswordExpired = 1006;
+            public const int UnsupportedDomainDatabase = 1007;
+            public const int DomainsNotFound = 1008;
+            public const int LicenceNotFound = 1009;
+            public const int TermsOfUseRefused = 1010;
         }
     }
 }

@@ -1,0 +1,15 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Domain.ApplicationDescription: the application
+// starting (name, version and the database versions it runs on).
+namespace Lanlavik.Progiciel.Data.Domain
+{
+    public class ApplicationDescription
+    {
+        public string Name { get; set; }
+
+        public string Version { get; set; }
+
+        public string VersionBaseMin { get; set; }
+
+        public string VersionBaseMax { get; set; }
+    }
+}
