@@ -4,6 +4,8 @@ using Lanlavik.Data;
 namespace Lanlavik.PV.Common
 {
     /// <summary>Activities a licence grants; the data value is the licence activity's code.</summary>
+    /// <remarks>Callers read a code as flags (001 masks it with &amp;, 002 tests HasFlag on a code that may combine kinds),
+    /// so every member is its own bit and its data value is that number as text, as Agro's "1" was first.</remarks>
     [Flags]
     public enum ActivityKinds
     {
@@ -13,15 +15,23 @@ namespace Lanlavik.PV.Common
         Agro = 1,
         [EnumValueDescription("Viti", "2")]
         Viti = 2,
-        [EnumValueDescription("AdministrationAgricultural", "AdministrationAgricultural")]
-        AdministrationAgricultural = 4,
-        [EnumValueDescription("AdvisorExtension", "AdvisorExtension")]
-        AdvisorExtension = 8,
-        [EnumValueDescription("Livestock", "Livestock")]
-        Livestock = 16,
-        [EnumValueDescription("Process", "Process")]
-        Process = 32,
-        [EnumValueDescription("RegionalManagement", "RegionalManagement")]
-        RegionalManagement = 64
+        [EnumValueDescription("Arbo", "4")]
+        Arbo = 4,
+        [EnumValueDescription("Market", "8")]
+        Market = 8,
+        [EnumValueDescription("Breed", "16")]
+        Breed = 16,
+        [EnumValueDescription("LargeCrops", "32")]
+        LargeCrops = 32,
+        [EnumValueDescription("AdministrationAgricultural", "64")]
+        AdministrationAgricultural = 64,
+        [EnumValueDescription("AdvisorExtension", "128")]
+        AdvisorExtension = 128,
+        [EnumValueDescription("Livestock", "256")]
+        Livestock = 256,
+        [EnumValueDescription("Process", "512")]
+        Process = 512,
+        [EnumValueDescription("RegionalManagement", "1024")]
+        RegionalManagement = 1024
     }
 }

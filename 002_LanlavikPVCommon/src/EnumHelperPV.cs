@@ -45,10 +45,12 @@ namespace Lanlavik.PV.Common
             return value == null ? null : EnumHelper.GetDataValue(value);
         }
 
-        /// <summary>The member of TEnum whose data value or name is the text.</summary>
+        /// <summary>The member of TEnum whose data value or name is the text; TEnum's default when none is
+        /// (001 clears an alias on an unknown code, 003 compares an unknown country with ManagedCountry.Undefined).</summary>
         public static TEnum EnumValueOf<TEnum>(this string value) where TEnum : struct, Enum
         {
-            return (TEnum)EnumHelper.GetValueOfEnum(typeof(TEnum), value);
+            object member = GetValueOfEnum(typeof(TEnum), value);
+            return member == null ? default : (TEnum)member;
         }
 
         /// <summary>The data values of the flags set in the value, joined by commas, each quoted when asked (for a SQL IN list).</summary>

@@ -38,6 +38,9 @@ namespace Lanlavik.Data
 
         public bool HasViolations() => AllViolations().Count > 0;
 
+        /// <summary>True when the result holds a violation of that error kind.</summary>
+        public bool HasViolations(int errorKind) => AllViolations(errorKind).Count > 0;
+
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
         /// <summary>Adds a warning; <paramref name="args"/> fill the {0}, {1}... of the message.</summary>

@@ -6,6 +6,13 @@ namespace Lanlavik.Data
     /// </summary>
     public static class BusinessErrorKindsPV
     {
+        /// <summary>Violations on an entity as a whole.</summary>
+        public static class EntityRef
+        {
+            /// <summary>An entity (or a function) could not be loaded.</summary>
+            public const int LoadingError = 1002;
+        }
+
         /// <summary>Violations on the value of a field.</summary>
         public static class FieldRef
         {
@@ -14,6 +21,12 @@ namespace Lanlavik.Data
 
             /// <summary>A field does not have the expected format.</summary>
             public const int InputFormat = 20002;
+
+            /// <summary>A value that must be unique is already used.</summary>
+            public const int Unicity = 20003;
+
+            /// <summary>Values of several fields do not agree.</summary>
+            public const int Consistency = 20004;
         }
     }
 }

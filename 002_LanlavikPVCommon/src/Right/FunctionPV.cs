@@ -7,13 +7,19 @@ namespace Lanlavik.PV.Common.Right
     /// and add-from-referential share the Write level and are told apart by the Modification and
     /// AddFromReferential flags (0 or 1).
     /// </summary>
-    public class FunctionPV : IFunction
+    public class FunctionPV : Function
     {
-        public string Id { get; set; }
+        /// <summary>Level at which the right of this function is linked to another function's right.</summary>
+        public RightLinkLevel RightLinkLevel { get; set; }
 
-        public string Label { get; set; }
+        /// <summary>Id of the function holding the right linked at domain level.</summary>
+        public int? DomainLinkedRightsId { get; set; }
 
-        public RightType RightType { get; set; }
+        /// <summary>Id of the function holding the right linked at farm group level.</summary>
+        public int? FarmGroupLinkedRightsId { get; set; }
+
+        /// <summary>Id of the function holding the right linked at company level.</summary>
+        public int? CompanyLinkedRightsId { get; set; }
 
         public RightKind RightKind { get; set; }
 
@@ -33,13 +39,5 @@ namespace Lanlavik.PV.Common.Right
         {
             return Id + " " + RightType;
         }
-
-        public RightLinkLevel RightLinkLevel { get; set; }
-
-        public int? DomainLinkedRightsId { get; set; }
-
-        public int? CompanyLinkedRightsId { get; set; }
-
-        public int? FarmGroupLinkedRightsId { get; set; }
     }
 }

@@ -1,13 +1,16 @@
 namespace Lanlavik.PV.Common.Right
 {
-    /// <summary>The level a right is attached to (stored as RightsLinkLevelId).</summary>
+    /// <summary>Level at which the right of a function is linked to the right of another function (stored as RightsLinkLevelId).</summary>
+    /// <remarks>Numbers: domain and farm group are 1 and 2, the sheet levels 007's label query keeps ("RightsLinkLevelId IN (1, 2)").
+    /// Company and Ctk are the names 001's farm-group display rules give where 003's same rules name Farm and FarmAndThird.</remarks>
     public enum RightLinkLevel
     {
         None = 0,
         Domain = 1,
-        Company = 2,
-        FarmGroup = 3,
-        Farm = 4,
-        FarmAndThird = 5
+        FarmGroup = 2,
+        Farm = 3,
+        FarmAndThird = 4,
+        Company = Farm,
+        Ctk = FarmAndThird
     }
 }

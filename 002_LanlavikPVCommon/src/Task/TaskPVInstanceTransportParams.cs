@@ -1,17 +1,17 @@
-using System;
-using System.Collections.Generic;
+using Lanlavik.PV.Common.Export;
 
 namespace Lanlavik.PV.Common.Task
 {
-    /// <summary>How the files of a task instance are carried.</summary>
+    /// <summary>Transport settings of a task run (the file to fetch and how).</summary>
     public class TaskPVInstanceTransportParams
     {
-        public Lanlavik.PV.Common.Transfert.TransportKind TransportKind { get; set; }
+        public string FileName { get; set; }
 
-        public TaskPVInstanceParameterType TaskPVInstanceParameterType { get; set; }
-
+        /// <summary>Query parameters passed to the transport.</summary>
         public string Parameters { get; set; }
 
-        public string FileName { get; set; }
+        public TransportKind TransportKind { get; set; }
+
+        public TaskPVInstanceParameterType TaskPVInstanceParameterType { get; set; }
     }
 }

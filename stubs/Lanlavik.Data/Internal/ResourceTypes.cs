@@ -5,6 +5,8 @@ namespace Lanlavik.Data.Internal
     {
         None = 0,
         CoreResource = 1,
-        Custom = 2
+        Custom = 2,
+        /// <summary>The name 001 gives to the same application resources (its "Startup.Errors" keys, as 003's Custom ones).</summary>
+        Application = Custom
     }
 }

@@ -10,5 +10,8 @@ namespace Lanlavik.Data.MWC
         public string DataBaseName { get; set; }
 
         public string DataSetLabel { get; set; }
+
+        /// <summary>Version of the domain's database.</summary>
+        public string VersionBase { get; set; }
     }
 }

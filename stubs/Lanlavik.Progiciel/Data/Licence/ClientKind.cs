@@ -1,9 +1,14 @@
-// Stand-in for the maker's framework enum Lanlavik.Progiciel.Data.Licence.ClientKind: where the licensed client runs.
+// Stand-in for the maker's framework enum Lanlavik.Progiciel.Data.Licence.ClientKind: the kind of client a licence is for, and where it runs.
 namespace Lanlavik.Progiciel.Data.Licence
 {
     public enum ClientKind
     {
-        Local,
-        Central
+        /// <summary>A standard licence.</summary>
+        None = 0,
+        Provider = 1,
+        Organization = 2,
+        Lanlavik = 3,
+        Local = 4,
+        Central = 5
     }
 }
