@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common
     public enum CustomerKind
     {
         Undefined = 0,
+        None = Undefined,
         /// <summary>A farm or a group of farms.</summary>
         FarmOrGroup = 1,
         /// <summary>An organism serving farms.</summary>
@@ -27,6 +28,10 @@ namespace Lanlavik.PV.Common
         Leader = 15,
         RetailSoftware = 16,
         Single = 17,
-        Specialized = 18
+        Specialized = 18,
+
+        // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
+        Individual = FarmOrGroup,
+        Organisme = Organism
     }
 }

@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common
     public enum TaskPVTechnicalLogKind
     {
         Default = 0,
-        Error = 1
+        Debug = 1,
+        Info = 2,
+        Error = 3
     }
 }

@@ -4,8 +4,14 @@ namespace Lanlavik.PV.Common
     public enum UserKind
     {
         Undefined = 0,
+        /// <summary>No user signed in.</summary>
+        None = Undefined,
         User = 1,
         Administrator = 2,
-        Operator = 3
+        Operator = 3,
+        /// <summary>User of an organism's customer (outside the organism).</summary>
+        External = 4,
+        /// <summary>User of the organism itself.</summary>
+        Internal = 5
     }
 }

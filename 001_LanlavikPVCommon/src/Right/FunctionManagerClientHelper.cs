@@ -4,11 +4,11 @@ using System.Linq;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.PV.Common.Rules.Functions;
 using Lanlavik.Data;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Rights;
+using FunctionManager = Lanlavik.Windows.Rights.FunctionManager; // the client one: Lanlavik.Rights.FunctionManager is the server's
 using ActivityCollection = Lanlavik.Progiciel.Data.Licence.ActivityCollection;
 
 namespace Lanlavik.PV.Common.Right

@@ -1,9 +1,6 @@
-using System;
-using System.Collections.Generic;
-
 namespace Lanlavik.PV.Common.Right
 {
-    /// <summary>The function telling the commercial modules the licence allows.</summary>
+    /// <summary>The function telling which commercial modules the licence authorises.</summary>
     public class AuthorizedCommercialModulesFunction : FunctionPV
     {
         public CommercialModuleKinds Modules { get; set; }

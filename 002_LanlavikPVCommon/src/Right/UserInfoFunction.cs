@@ -16,6 +16,7 @@ namespace Lanlavik.PV.Common.Right
 
         public bool IsUserAdmin { get; set; }
 
+        /// <summary>Id of the third (person) the user is.</summary>
         public System.Guid ThirdId { get; set; }
     }
 }

@@ -16,6 +16,11 @@ namespace Lanlavik.Progiciel.Data
             public const int UnallowedOperation = 1009;
             public const int DomainsNotFound = 1010;
             public const int UserDomainIdChangeNotAllowed = 1011;
+            public const int PasswordWillSoonExpire = 1012;
+            public const int PasswordExpired = 1013;
+            public const int UnsupportedDomainDatabase = 1014;
+            public const int LicenceNotFound = 1015;
+            public const int TermsOfUseRefused = 1016;
         }
     }
 }

@@ -13,7 +13,10 @@ namespace Lanlavik.ServiceModel.Configuration
         /// <summary>Hosted deployment.</summary>
         Fah = 4,
         FullAzureHosted = 5,
+        /// <summary>Client and services on the local network; the services address is "host:port".</summary>
         Local = 6,
-        Network = 7
+        Network = 7,
+        /// <summary>Services reached over the internet (https).</summary>
+        Net = 8
     }
 }

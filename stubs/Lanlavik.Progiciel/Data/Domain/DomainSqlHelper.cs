@@ -1,4 +1,5 @@
-// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Domain.DomainSqlHelper: finds where the database of a domain is.
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Domain.DomainSqlHelper: finds where the database of a domain is and how its version stands.
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +26,16 @@ namespace Lanlavik.Progiciel.Data.Domain
                 return location;
             var builder = new SqlConnectionStringBuilder(ConnectBase.DefaultConnectionString ?? string.Empty);
             return new DomainLocation { DomainId = domainId, DataSetLabel = datasetLabel, DataSource = builder.DataSource, DataBaseName = builder.InitialCatalog };
+        }
+
+        /// <summary>How the database version stands against the versions the application runs on (bounds unset are not checked).</summary>
+        public static DatabaseStatus GetDomainStatus(ApplicationDescription application, Version databaseVersion)
+        {
+            if (!string.IsNullOrEmpty(application?.VersionBaseMax) && databaseVersion > new Version(application.VersionBaseMax))
+                return DatabaseStatus.RegenerationOverVersion;
+            if (!string.IsNullOrEmpty(application?.VersionBaseMin) && databaseVersion < new Version(application.VersionBaseMin))
+                return DatabaseStatus.NotCompliantVersion;
+            return DatabaseStatus.Compliant;
         }
     }
 }

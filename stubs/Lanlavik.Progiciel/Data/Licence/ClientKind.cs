@@ -1,17 +1,21 @@
-// Stand-in for the maker's framework enum Lanlavik.Progiciel.Data.Licence.ClientKind: where the licensed client runs.
+// Stand-in for the maker's framework enum Lanlavik.Progiciel.Data.Licence.ClientKind: the kind of client a licence is for, and where it runs.
 namespace Lanlavik.Progiciel.Data.Licence
 {
     public enum ClientKind
     {
-        Local,
-        Central,
-        Provider = 2,
-        Direct = 3,
-        Network = 4,
-        Subscriber = 5,
-        ClientLeader = 6,
-        ClientMultiStructure = 7,
-        ClientSpecialized = 8,
-        ClientSuperAdmin = 9
+        /// <summary>A standard licence.</summary>
+        None = 0,
+        Provider = 1,
+        Organization = 2,
+        Lanlavik = 3,
+        Local = 4,
+        Central = 5,
+        Direct = 6,
+        Network = 7,
+        Subscriber = 8,
+        ClientLeader = 9,
+        ClientMultiStructure = 10,
+        ClientSpecialized = 11,
+        ClientSuperAdmin = 12
     }
 }

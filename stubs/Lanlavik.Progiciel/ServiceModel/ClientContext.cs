@@ -1,0 +1,20 @@
+// Stand-in for the maker's framework class Lanlavik.Progiciel.ServiceModel.ClientContext: what the client passes to
+// the services with each call (its client id and signed-in user).
+using Lanlavik.ServiceModel;
+
+namespace Lanlavik.Progiciel.ServiceModel
+{
+    public class ClientContext : ClientContextBase
+    {
+        /// <summary>The context of the running client.</summary>
+        public static ClientContext Current { get; set; } = new ClientContext();
+
+        public string ClientId { get; set; }
+
+        /// <summary>The user signed in, null before sign-in.</summary>
+        public Lanlavik.Progiciel.Data.Domain.User AuthenticatedUser { get; set; }
+
+        /// <summary>The licence installed for the client, null before it is checked.</summary>
+        public Lanlavik.Progiciel.Data.Licence.InstalledLicence InstalledLicence { get; set; }
+    }
+}
