@@ -6,6 +6,8 @@ namespace Lanlavik
         /// <summary>Date and time of day are compared.</summary>
         IncludingDate = 0,
         /// <summary>Only the date part is compared.</summary>
-        DateOnly = 1
+        DateOnly = 1,
+        /// <summary>Only the day (the date part) is compared.</summary>
+        Day = DateOnly
     }
 }

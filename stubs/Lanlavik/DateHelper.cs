@@ -12,5 +12,20 @@ namespace Lanlavik
 
             return first < second;
         }
+
+        /// <summary>
+        /// Compares two dates as <see cref="Nullable.Compare{T}"/> does (-1, 0 or 1; no date comes before any date),
+        /// on the date part only for <see cref="DateComparisonType.DateOnly"/>.
+        /// </summary>
+        public static int ComparesDates(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+        {
+            if (comparisonType == DateComparisonType.DateOnly)
+            {
+                first = first?.Date;
+                second = second?.Date;
+            }
+
+            return Math.Sign(Nullable.Compare(first, second));
+        }
     }
 }

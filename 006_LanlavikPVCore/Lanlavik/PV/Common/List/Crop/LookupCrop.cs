@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.List.Crop
         public Guid Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>1 for a perennial crop (orchard, vineyard, meadow...).</summary>
+        public short IsPerennial { get; set; }
     }
 }

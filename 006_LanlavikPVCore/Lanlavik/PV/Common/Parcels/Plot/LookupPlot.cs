@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>A plot as listed in lookups, with its crop and harvesting dates.</summary>
+    public class LookupPlot
+    {
+        public Guid Id { get; set; }
+
+        public Guid CropId { get; set; }
+
+        public DateTime? HarvestingDate { get; set; }
+
+        public DateTime? EstimatedHarvestDate { get; set; }
+
+        public LookupPlotFertiDescription FertiDescription { get; set; } = new LookupPlotFertiDescription();
+    }
+}
