@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.FarmLaborTeam
+{
+    /// <summary>A team of farm labors of a farm group, with its members for each harvest year.</summary>
+    public class FarmLaborTeam
+    {
+        public Guid Id { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+
+        public string Name { get; set; }
+
+        public bool IsVisible { get; set; }
+
+        /// <summary>The members of the team, one composition per harvest year.</summary>
+        public List<FarmLaborTeamComposition> Compositions { get; set; }
+    }
+}
