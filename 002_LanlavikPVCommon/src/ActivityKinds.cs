@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("None", "0")]
         None = 0,
         [EnumValueDescription("Agro", "1")]
-        Agro = 1
+        Agro = 1,
+        [EnumValueDescription("Viti", "2")]
+        Viti = 2
     }
 }

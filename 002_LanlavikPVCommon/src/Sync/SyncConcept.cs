@@ -24,6 +24,26 @@ namespace Lanlavik.PV.Common.Sync
         FarmingCampaignTask,
         ExecutedFarmingTask,
         WorkOnPlot,
-        DairyCow
+        DairyCow,
+        FaArtGren,
+        FaArticle,
+        FaArticleCodeBarre,
+        FaCategorie,
+        FaGamme,
+        FaGrilleTaux,
+        FaPrixUnitaireArticle,
+        Format,
+        TechnicalRight,
+        TiAdresse,
+        TiArtFouColTar,
+        TiAutorisationsSalesCoordonnees,
+        TiAutrePersonneContact,
+        TiCoordonnees,
+        TiCptComptable,
+        TiGrpCentreCout,
+        TiGrpOperationTiers,
+        TiOperationTiers,
+        TiTierLieu,
+        TiTierPrincipal
     }
 }
