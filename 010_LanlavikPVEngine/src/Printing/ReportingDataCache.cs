@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.PV.Entities.Application.Cycles;
 
 namespace Lanlavik.PV.Engine.Printing
 {
