@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Engine.Printing.IterationParameters
+{
+    /// <summary>
+    /// Parameters of the FarmGroupThird iteration, set by the reporting request before the print.
+    /// </summary>
+    public class FarmGroupThirdIterationParameters : IterationParametersBase
+    {
+        /// <summary>
+        /// 1 when the company external thirds are counted too.
+        /// </summary>
+        public int WithCompanyExternalThird { get; set; }
+    }
+}

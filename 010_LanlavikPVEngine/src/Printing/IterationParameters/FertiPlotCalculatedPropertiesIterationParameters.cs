@@ -1,0 +1,15 @@
+using System;
+
+namespace Lanlavik.PV.Engine.Printing.IterationParameters
+{
+    /// <summary>
+    /// Parameters of the FertiPlotCalculatedProperties iteration, set by the reporting request before the print.
+    /// </summary>
+    public class FertiPlotCalculatedPropertiesIterationParameters : IterationParametersBase
+    {
+        /// <summary>
+        /// Harvest year the iteration is printed for.
+        /// </summary>
+        public Guid? HarvestYearId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for Lanlavik.Data.FormatState.SortDirection: direction of a sorted grid column.
+namespace Lanlavik.Data.FormatState
+{
+    public enum SortDirection
+    {
+        ASC,
+        DESC
+    }
+}
