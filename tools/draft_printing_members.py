@@ -37,15 +37,18 @@ for p, t in src.items():
             mm = re.match(r'\s*(\w+)\s*=\s*(.*)', part, re.S)
             if mm:
                 members[m.group(1)][mm.group(1)].add(' '.join(mm.group(2).split()))
-    locs = {}
-    for m in re.finditer(tname + r'\s+(\w+)\s*[=;]', t2):
-        locs[m.group(2)] = m.group(1)
+    decls = []
+    for m in re.finditer(tname + r'\s+(\w+)\s*[=;,)]', t2):
+        decls.append((m.end(), m.group(2), m.group(1)))
     for m in re.finditer(r'var\s+(\w+)\s*=\s*(?:new\s+|\(\s*)' + tname, t2):
-        locs[m.group(1)] = m.group(2)
-    for m in re.finditer(r'(\w+)\s*=\s*(?:new\s+|\(\s*)' + tname, t2):
-        locs.setdefault(m.group(1), m.group(2))
-    for v, n in locs.items():
-        for m in re.finditer(r'\b' + v + r'\.(\w+)(\s*=(?!=)\s*([^;]*))?', t2):
+        decls.append((m.end(), m.group(1), m.group(2)))
+    for m in re.finditer(r'\b(\w+)\s*=\s*(?:new\s+|\(\s*)' + tname, t2):
+        decls.append((m.end(), m.group(1), m.group(2)))
+    decls.sort()
+    for i, (pos, v, n) in enumerate(decls):
+        # a typed name holds until the next declaration of the same name
+        end = next((q for q, w, _ in decls[i + 1:] if w == v), len(t2))
+        for m in re.finditer(r'\b' + v + r'\.(\w+)(\s*=(?!=)\s*([^;]*))?', t2[pos:end]):
             members[n][m.group(1)].add(' '.join((m.group(3) or '<read>').split()))
     for m in re.finditer(r'\(\s*\(\s*' + tname + r'\s*\)\s*[\w.]+\s*\)\.(\w+)', t2):
         members[m.group(1)][m.group(2)].add('<read>')
