@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Lanlavik.PV.Engine.DataAccess.Common;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests.Calculators
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Lanlavik.PV.Engine.DataAccess.Common;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests.Calculators
 {
