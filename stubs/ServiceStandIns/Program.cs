@@ -9,4 +9,5 @@ app.MapTokenIssuer(portBase);
 app.MapRightApi(portBase + 1);
 app.MapAclApi(portBase + 2);
 app.MapResourceApi(portBase + 3);
+app.MapResourceApiReferential(portBase + 3);
 app.Run();
