@@ -2,6 +2,7 @@ using Lanlavik.PV.ParcelActivity.Activities;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
 using Lanlavik.PV.ParcelActivity.Activities.RecalculateTfiTasks.Abstractions;
 using Lanlavik.PV.ParcelActivity.Activities.RecalculateTfiTasks.Create;
+using Lanlavik.PV.ParcelActivity.Activities.RecalculateTfiTasks.DomainEventHandlers;
 using Lanlavik.PV.ParcelActivity.Activities.RecalculateTfiTasks.Domain.Events;
 using Lanlavik.PV.ParcelActivity.Activities.RecalculateTfiTasks.Services;
 using Lanlavik.PV.ParcelActivity.Activities.Services;
@@ -78,7 +79,8 @@ public static class DependencyInjection
             .AddValidatorsFromAssembly(assembly)
             .TryAddSender()
             .AddActivityServices()
-            .AddFieldServices();
+            .AddFieldServices()
+            .AddParcelActivityReferentialAdapters();
     }
 
     private static void RegisterMappingsFromAssembly(Assembly assembly)

@@ -40,7 +40,10 @@ public static class DependencyInjection
             .AddParcelActivityDbContextAndRepositories()
             .AddRecalculateTfiTasksServices()
             .AddScoped<IActivityDataAccess, ActivityDataAccess>()
-            .AddScoped<IFieldDataAccess, FieldDataAccess>();
+            .AddScoped<IFieldDataAccess, FieldDataAccess>()
+            .AddScoped<IActivityServiceAdapter, ActivityServiceAdapter>()
+            .AddScoped<IFieldServiceAdapter, FieldServiceAdapter>()
+            .AddScoped<Activities.RecalculateTfis.Abstractions.IRecalculateTfiService, Activities.RecalculateTfis.RecalculateTfiService>();
     }
 
     /// <summary>

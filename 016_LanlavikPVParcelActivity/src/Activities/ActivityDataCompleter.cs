@@ -170,7 +170,7 @@ internal sealed class ActivityDataCompleter : IActivityDataCompleter
     {
         // Fields missing from the returned map keep their current SupportId; no error is raised
         // for them.
-        var supportMap = _fieldDataAccess.GetSupportIdsFromFields(activity.Fields.Select(x => x.Id).ToList());
+        Result<Dictionary<Guid, Guid>> supportMap = _fieldDataAccess.GetSupportIdsFromFields(activity.Fields.Select(x => x.Id).ToList());
         
         // ActivityFields and ActivityFields.FieldDetails
         foreach (var item in activity.Fields)
@@ -259,7 +259,7 @@ internal sealed class ActivityDataCompleter : IActivityDataCompleter
             // on the phyto.
             if (phyto.TreatmentKind is not null
                 && !GuidHelper.IsNullOrEmpty(phyto.TreatmentKind.Id)
-                && !_activityDataAccess.DoTreatmentKindIdExist(phyto.TreatmentKind.Id).Value)
+                && !_activityDataAccess.DoTreatmentKindIdExist(phyto.TreatmentKind.Id))
             {
                 warnings.Add(Warning.Create("ACTIVITY_TREATMENT_KIND_ID_INCORRECT",
                     $"The specified optional parameter with code : {phyto.TreatmentKind.Id} does not exist"));

@@ -1,5 +1,3 @@
-using Lanlavik.PV.ErrorHandler;
-using Lanlavik.PV.NonConformity.Enums;
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
 using Lanlavik.PV.Shared;

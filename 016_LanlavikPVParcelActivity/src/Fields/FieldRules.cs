@@ -1,5 +1,5 @@
 using Lanlavik.PV.ParcelActivity.Fields.Interfaces;
-using Lanlavik.PV.ParcelActivity.Shared.PvPlot;
+using Lanlavik.PV.ParcelActivity.Fields.Enums;
 using Lanlavik.PV.Shared.ErrorHandler;
 
 namespace Lanlavik.PV.ParcelActivity.Fields;
@@ -56,7 +56,7 @@ internal sealed class FieldRules(IFieldDataAccess fieldDataAccess) : IFieldRules
     /// </summary>
     public Result DoFieldsHaveSameHarvestYear(List<Guid> fieldIds)
     {
-        var result = fieldDataAccess.DoFieldsHaveSameHarvestYear(fieldIds);
+        Result<bool> result = fieldDataAccess.DoFieldsHaveSameHarvestYear(fieldIds);
 
         if (!result.IsSuccess)
         {

@@ -97,6 +97,141 @@ namespace Lanlavik.PV.ParcelActivity.Activities
             return businessResult.Value;
         }
 
+        /// <summary>
+        /// Loads one page of activities matching the filters (fields, farms, harvest year, operation kinds, status,
+        /// modified since), each with its worked fields, drench volume per worked surface and the supplies of the
+        /// categories its actions use, and the total count of matching activities.
+        /// </summary>
+        public Result<ActivityResult> LoadActivities(List<Guid>? fieldIds, List<Guid> farmIds, int? harvestYear, List<int>? operationKindIds, int status, DateTime? fromDate, Lanlavik.PV.Shared.PaginationManager<Activity> paginationManager)
+        {
+            var businessResult = new BusinessResult<List<Activity>>(new List<Activity>());
+            var totalCount = CountActivities(fieldIds, farmIds, harvestYear, operationKindIds, status, fromDate);
+
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<object>>(businessResult))
+            {
+                var query = paginationManager.AddPaginationToQuery(GetLoadActivitiesQuery(fieldIds, farmIds, harvestYear, operationKindIds, status, fromDate));
+
+                using (var command = session.CreateSqlCommand(query))
+                {
+                    // Same parameters, under the same conditions, as CountActivities.
+                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
+                    if (harvestYear != null)
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@YearId", harvestYear));
+                    }
+
+                    if (EnumerableHelper.IsNotNullOrEmpty(fieldIds))
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", fieldIds));
+                    }
+
+                    if (EnumerableHelper.IsNotNullOrEmpty(farmIds))
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds));
+                    }
+
+                    if (EnumerableHelper.IsNotNullOrEmpty(operationKindIds))
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@OperationKindIds", operationKindIds));
+                    }
+
+                    if (status >= (int)LoadStatus.draftsOnly && status <= (int)LoadStatus.deletedAndFinished)
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@StatusIds", GetStatusIds(status)));
+                    }
+
+                    if (fromDate != null)
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateDateParameter("@Date", fromDate));
+                    }
+
+                    paginationManager.AddSqlParameters(command);
+
+                    using (var reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            // Same columns as GetById.
+                            businessResult.Value.Add(new Activity()
+                            {
+                                Id = reader.GetGuidValue("Id"),
+                                FarmGroupId = reader.GetValue<Guid>("FarmGroupId"),
+                                OperationId = reader.GetNullableValue<Guid>("OperationId"),
+                                OperationKindId = reader.GetNullableValue<int>("OperationKindId"),
+                                OperationKindName = reader.GetStringValue("OperationKindName"),
+                                OperationReferenceName = reader.GetStringValue("OperationReferenceName"),
+                                MotivationId = reader.GetNullableValue<Guid>("MotivationId"),
+                                MotivationComment = reader.GetStringValue("MotivationComment"),
+                                StartingDate = reader.GetNullableValue<DateTime>("StartingDate"),
+                                EndingDate = reader.GetNullableValue<DateTime>("EndingDate"),
+                                Duration = reader.GetNullableValue<int>("Duration"),
+                                Status = reader.GetValue<int>("Status"),
+                                Comment = reader.GetStringValue("Comment"),
+                                DrenchVolume = reader.GetNullableValue<decimal>("DrenchVolume"),
+                                SourceCode = reader.GetValue<bool>("IsBellatroPreco") ? (int)ActivitySourceKind.Isapreco : (int)ActivitySourceKind.ParcelActivity,
+                                Weather = new ActivityWeather()
+                                {
+                                    Id = reader.GetGuidValue("WeatherId"),
+                                    Temperature = reader.GetNullableValue<decimal>("Temperature"),
+                                    Hygrometry = reader.GetNullableValue<decimal>("Hygrometry"),
+                                    ThreeDaysPrecipitation = reader.GetNullableValue<decimal>("ThreeDaysPrecipitation"),
+                                    WindSpeed = reader.GetNullableValue<decimal>("WindSpeed"),
+                                    WindDirection = reader.GetNullableValue<decimal>("WindDirection"),
+                                    Weather = reader.GetNullableValue<int>("WeatherKindId"),
+                                    WeatherName = reader.GetStringValue("WeatherKindName"),
+                                }
+                            });
+                        }
+                    }
+                }
+
+                var activities = businessResult.Value;
+                if (businessResult.IsSuccess && activities.Count > 0)
+                {
+                    var connect = session.Connection;
+                    businessResult.Merge(LoadFieldActivities(activities, fieldIds, farmIds, connect));
+                    businessResult.Merge(ComputeDrenchVolume(activities, connect));
+
+                    // The supplies of a category are read only when one of the page's actions uses it.
+                    var supplyCategoriesResult = GetSupplyCategories(activities.Select(a => a.Id).ToList(), connect);
+                    businessResult.Merge(supplyCategoriesResult);
+                    var supplyCategories = supplyCategoriesResult.Value;
+                    if (supplyCategories.HasFlag(SupplyCategories.Seed))
+                    {
+                        businessResult.Merge(LoadSeedPlantActivities(activities, connect));
+                    }
+
+                    if (supplyCategories.HasFlag(SupplyCategories.Other))
+                    {
+                        businessResult.Merge(LoadOtherSupplies(activities, connect));
+                    }
+
+                    if (supplyCategories.HasFlag(SupplyCategories.Phyto))
+                    {
+                        businessResult.Merge(LoadPhytos(activities, connect));
+                    }
+
+                    if (supplyCategories.HasFlag(SupplyCategories.Fertilizer))
+                    {
+                        businessResult.Merge(LoadFertilizerActivities(activities, connect));
+                    }
+                }
+
+                if (businessResult.IsSuccess)
+                {
+                    session.Complete();
+                }
+            }
+
+            if (!businessResult.IsSuccess)
+            {
+                return businessResult.ToResult().Errors;
+            }
+
+            return new ActivityResult(businessResult.Value, totalCount);
+        }
+
         #endregion
 
 

@@ -2,7 +2,6 @@ using Lanlavik.PV.ParcelActivity.Activities.DTOEntities;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
 using Lanlavik.PV.ParcelActivity.Activities.Models;
 using Lanlavik.PV.ParcelActivity.Activities.Extensions;
-using Lanlavik.PV.ParcelActivity.BusinessEntities.Activities;
 using Lanlavik.PV.Shared.Pagination;
 using Microsoft.EntityFrameworkCore;
 using Lanlavik.PV.Shared.Extensions;

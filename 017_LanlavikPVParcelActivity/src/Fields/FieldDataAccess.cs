@@ -14,6 +14,7 @@ using Lanlavik.PV.Shared.Enums;
 using Lanlavik.Progiciel.ServiceModel;
 using Mapster;
 using System.Data;
+using SqlDataExceptionHandler = Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>;
 
 namespace Lanlavik.PV.ParcelActivity.Fields
 {
@@ -1500,7 +1501,7 @@ WHERE
         /// manager reports sort and paging errors into the same result, and those errors decide
         /// whether the session completes.
         /// </summary>
-        public (IList<Field> Fields, int Count) LoadFieldsFilters(GetFieldsFilters filters)
+        public (IList<Field> Paged, int Total) LoadFieldsFilters(GetFieldsFilters filters)
         {
             var result = new BusinessResult<List<Field>>() { Value = new List<Field>() };
             var totalCount = 0; 

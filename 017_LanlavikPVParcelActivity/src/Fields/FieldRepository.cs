@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.PV.ParcelActivity.Fields.Entities;
 using Lanlavik.PV.ParcelActivity.Fields.Interfaces;
 using Lanlavik.PV.ParcelActivity.Fields.Models;

@@ -1,4 +1,3 @@
-using Lanlavik.PV.ParcelActivity.Activities.Entities;
 using Lanlavik.PV.ParcelActivity.Activities.Enums;
 
 using System;

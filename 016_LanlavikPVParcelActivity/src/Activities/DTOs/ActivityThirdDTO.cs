@@ -4,7 +4,6 @@ using Lanlavik.PV.Shared;
 using IC;
 #endif
 #if NET
-using IC.Core;
 #endif
 
 namespace Lanlavik.PV.ParcelActivity.Activities.DTOs;

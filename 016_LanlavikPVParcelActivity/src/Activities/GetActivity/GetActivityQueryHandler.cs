@@ -6,6 +6,7 @@ using Lanlavik.PV.ParcelActivity.Activities.Services;
 using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Handlers;
+using Lanlavik.PV.Shared.Requests;
 
 namespace Lanlavik.PV.ParcelActivity.Activities.GetActivity;
 

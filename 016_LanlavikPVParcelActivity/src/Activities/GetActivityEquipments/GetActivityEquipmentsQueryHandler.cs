@@ -2,7 +2,6 @@ using FluentValidation;
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
 using Lanlavik.PV.ParcelActivity.Activities.DTOEntities;
 using Lanlavik.PV.ParcelActivity.Activities.Enums;
-using Lanlavik.PV.ParcelActivity.Activities.Errors;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
 using Lanlavik.PV.ParcelActivity.Activities.Services;
 using Lanlavik.PV.Shared;

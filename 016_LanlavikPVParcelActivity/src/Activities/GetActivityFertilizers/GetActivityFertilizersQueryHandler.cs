@@ -1,7 +1,6 @@
 using FluentValidation;
 
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
-using Lanlavik.PV.ParcelActivity.Activities.Inter_operationTools;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
 using Lanlavik.PV.ParcelActivity.Activities.Services.Supplies;
 using Lanlavik.PV.Shared;

@@ -1,6 +1,5 @@
 using FluentValidation;
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
-using Lanlavik.PV.ParcelActivity.Activities.Errors;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
 using Lanlavik.PV.ParcelActivity.Activities.Services.Supplies;
 using Lanlavik.PV.Shared;

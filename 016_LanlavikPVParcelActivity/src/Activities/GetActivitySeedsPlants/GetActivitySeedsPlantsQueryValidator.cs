@@ -1,5 +1,5 @@
 using FluentValidation;
-using Lanlavik.PV.ParcelActivity.Activities.Errors;
+using Lanlavik.PV.Shared.ErrorHandler;
 
 namespace Lanlavik.PV.ParcelActivity.Activities.GetActivitySeedsPlants;
 

@@ -48,7 +48,7 @@ internal sealed class CreateRecalculateTfiTaskCommandHandler(
         // A locked task with the same payload is reused, so repeated requests while one runs yield
         // the same id instead of a second task.
         var existingTask = await repository.GetLockRecalculateTfiTaskByPayloadAsync(
-            payloadResult.Value, DateTime.UtcNow, forUpdate: false, cancellationToken);
+            payloadResult.Value, DateTime.UtcNow, includeUserId: false, cancellationToken);
         if (existingTask is not null)
         {
            return existingTask.Id;
@@ -60,7 +60,7 @@ internal sealed class CreateRecalculateTfiTaskCommandHandler(
         
         var task = RecalculateTfiTask.Create(
             payload:    payloadResult.Value,
-            instanceId: lockInstanceId);
+            lockInstanceId: lockInstanceId);
 
         await repository.AddRecalculateTfiTaskAsync(task, cancellationToken);
 

@@ -54,11 +54,11 @@ namespace Lanlavik.PV.ParcelActivity.Activities.Services.Supplies
             {
                 Id = fertilizer.Id,
                 Name = fertilizer.Name,
-                SupplyCategory = FertilizerCategory,
+                SupplyCategory = (int)FertilizerCategory,
                 ReferentialId = fertilizer.ReferentialId,
                 ReferentialName = fertilizer.ReferentialName,
                 FamilyName = fertilizer.FamilyName,
-                FertilizerKindId = (FertilizerKinds)fertilizer.FertilizerKind.GetValueOrDefault(),
+                FertilizerKindId = (int)(FertilizerKinds)fertilizer.FertilizerKind.GetValueOrDefault(),
                 Unit = supplyActivityUnitByUnitId.GetValueOrDefault(fertilizer.UnitId),
                 WorkedFieldDetails = workedFieldsGroupedByFertilizerId.GetValueOrDefault(fertilizer.Id, new()),
             });

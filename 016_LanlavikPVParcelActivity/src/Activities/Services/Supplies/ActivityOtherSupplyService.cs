@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Lanlavik.IC.Business;
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
 using Lanlavik.PV.ParcelActivity.Activities.DTOEntities;
 using Lanlavik.PV.ParcelActivity.Activities.Enums;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
 using Lanlavik.PV.ParcelActivity.Activities.DTOEntities;
 using Lanlavik.PV.ParcelActivity.Activities.Enums;
-using Lanlavik.PV.ParcelActivity.Activities.Services.Supplies.Detail;
 using Lanlavik.PV.ParcelActivity.Adapters;
 
 namespace Lanlavik.PV.ParcelActivity.Activities.Services.Supplies;
@@ -88,7 +87,7 @@ internal sealed class ActivityPhytoService(IActivitySupplyService activitySupply
                                   Name = phyto.Name,
                                   SupplyCode = phyto.SupplyCode,
                                   SingleIdCode = phyto.SingleIdCode,
-                                  SupplyCategory = PhytoCategory,
+                                  SupplyCategory = (int)PhytoCategory,
                                   ReferentialId = phyto.ReferentialId,
                                   ReferentialName = phyto.ReferentialName,
                                   FamilyName = phyto.FamilyName,

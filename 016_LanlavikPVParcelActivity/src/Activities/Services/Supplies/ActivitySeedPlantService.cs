@@ -67,7 +67,7 @@ internal sealed class ActivitySeedPlantService : IActivitySeedPlantService
 			Id = seedPlant.Id,
 			Name = seedPlant.Name,
 			SupplyCode = seedPlant.SupplyCode,
-			SupplyCategory = SeedPlantCategory,
+			SupplyCategory = (int)SeedPlantCategory,
 			Pmg = pmgBySupplyId.GetValueOrDefault(seedPlant.Id),
 			ReferentialId = seedPlant.ReferentialId,
 			ReferentialName = seedPlant.ReferentialName,

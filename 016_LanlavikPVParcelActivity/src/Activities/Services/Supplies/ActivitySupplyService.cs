@@ -1,8 +1,6 @@
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
 using Lanlavik.PV.ParcelActivity.Activities.DTOEntities;
 using Lanlavik.PV.ParcelActivity.Activities.Enums;
-using Lanlavik.PV.ParcelActivity.Activities.Services.Abstractions.Supplies;
-using Lanlavik.PV.ParcelActivity.Activities.Services.Extensions;
 using Lanlavik.PV.ParcelActivity.Adapters;
 
 namespace Lanlavik.PV.ParcelActivity.Activities.Services.Supplies;

@@ -70,7 +70,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities.Endpoints.GetActivitiesFilters
 
             // On success the paged result is mapped to the DTO shape; any error list becomes a
             // problem response.
-            return (await sender.SendAsync(query, cancellationToken)).Match((activities, _) => Results.Ok(mapper.Map<IPaginationOffset<ActivityGetDTOV2>>(activities)), ResultExtensions.ToProblemResult);
+            return (await sender.SendAsync(query, cancellationToken)).Match((activities, _) => Results.Ok(mapper.Map<PaginationOffset<ActivityGetDTOV2>>(activities)), ResultExtensions.ToProblemResult);
         }
     }
 }

@@ -1,0 +1,38 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Geometries.GeometryBase: a map geometry in a spatial
+// reference system (SRS code such as "EPSG:2154"), handed on to NetTopologySuite.
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO;
+
+namespace Lanlavik.IC.Core.Geometries
+{
+    public class GeometryBase
+    {
+        public GeometryBase(string srsId)
+        {
+            SrsId = srsId;
+        }
+
+        public GeometryBase(Geometry geometry, string srsId)
+        {
+            Geometry = geometry;
+            SrsId = srsId;
+        }
+
+        /// <summary>The SRS code the coordinates are expressed in.</summary>
+        public string SrsId { get; set; }
+
+        /// <summary>The geometry itself.</summary>
+        public Geometry Geometry { get; protected set; }
+
+        /// <summary>The geometry read from its well-known binary form.</summary>
+        public static GeometryBase FromWKB(byte[] wkb, string srsId) => new GeometryBase(new WKBReader().Read(wkb), srsId);
+
+        /// <summary>The well-known text of the geometry.</summary>
+        public string ToWKT() => Geometry?.AsText();
+
+        /// <summary>The area, in the units of the SRS.</summary>
+        public double Area() => Geometry?.Area ?? 0d;
+
+        public void Accept(IGeometryVisitor visitor) => visitor.Visit(this);
+    }
+}

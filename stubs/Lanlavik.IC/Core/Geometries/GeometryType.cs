@@ -1,0 +1,18 @@
+// Stand-in for the maker's framework enum Lanlavik.IC.Core.Geometries.GeometryType: the kind of a map geometry.
+namespace Lanlavik.IC.Core.Geometries
+{
+    public enum GeometryType
+    {
+        None = 0,
+        Point = 1,
+        Line = 2,
+        LineString = 3,
+        Polyline = 4,
+        Polygon = 5,
+        MultiPolygon = 6,
+        Rectangle = 7,
+        Circle = 8,
+        Ellipse = 9,
+        Raster = 10
+    }
+}

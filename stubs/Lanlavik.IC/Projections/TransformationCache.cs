@@ -1,0 +1,78 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Projections.TransformationCache: the transformations between
+// spatial reference systems, built once per pair. Known here: a system to itself, and Lambert-93 (EPSG:2154) to WGS 84
+// longitude/latitude (EPSG:4326).
+using System;
+using System.Collections.Concurrent;
+using Lanlavik.IC.Common;
+
+namespace Lanlavik.IC.Projections
+{
+    public class TransformationCache
+    {
+        private readonly ConcurrentDictionary<(string From, string To), ICoordinateTransformation> _transformations = new();
+
+        public ICoordinateTransformation Get(string fromSrsId, string toSrsId)
+            => _transformations.GetOrAdd((Normalize(fromSrsId), Normalize(toSrsId)), Create);
+
+        private static string Normalize(string srsId) => (srsId ?? string.Empty).Trim().ToUpperInvariant();
+
+        private static ICoordinateTransformation Create((string From, string To) pair)
+        {
+            if (pair.From == pair.To)
+            {
+                return new Identity();
+            }
+
+            if (pair.From == "EPSG:2154" && pair.To == "EPSG:4326")
+            {
+                return new Lambert93ToWgs84();
+            }
+
+            throw new NotSupportedException($"No transformation from {pair.From} to {pair.To}.");
+        }
+
+        private sealed class Identity : ICoordinateTransformation
+        {
+            public Point2d Forward(Point2d point) => point;
+        }
+
+        /// <summary>
+        /// Inverse Lambert conformal conic projection of Lambert-93 (GRS 80 ellipsoid), giving degrees.
+        /// </summary>
+        private sealed class Lambert93ToWgs84 : ICoordinateTransformation
+        {
+            private const double N = 0.7256077650532670;
+            private const double C = 11754255.4260960;
+            private const double Xs = 700000.0;
+            private const double Ys = 12655612.0498760;
+            private const double E = 0.0818191910428158;
+            private const double Lambda0 = 3.0 * Math.PI / 180.0;
+
+            public Point2d Forward(Point2d point)
+            {
+                double dx = point.X - Xs;
+                double dy = point.Y - Ys;
+                double r = Math.Sqrt(dx * dx + dy * dy);
+                double gamma = Math.Atan(dx / -dy);
+                double longitude = Lambda0 + gamma / N;
+                double isometricLatitude = -1.0 / N * Math.Log(Math.Abs(r / C));
+
+                double latitude = 2.0 * Math.Atan(Math.Exp(isometricLatitude)) - Math.PI / 2.0;
+                for (int i = 0; i < 20; i++)
+                {
+                    double eSin = E * Math.Sin(latitude);
+                    double next = 2.0 * Math.Atan(Math.Pow((1 + eSin) / (1 - eSin), E / 2.0) * Math.Exp(isometricLatitude)) - Math.PI / 2.0;
+                    if (Math.Abs(next - latitude) < 1e-12)
+                    {
+                        latitude = next;
+                        break;
+                    }
+
+                    latitude = next;
+                }
+
+                return new Point2d(longitude * 180.0 / Math.PI, latitude * 180.0 / Math.PI);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the maker's framework enum Lanlavik.DateComparisonType: whether a date comparison looks at the date only or the time too.
+namespace Lanlavik
+{
+    public enum DateComparisonType
+    {
+        /// <summary>Date and time of day are compared.</summary>
+        IncludingDate = 0,
+        /// <summary>Only the date part is compared.</summary>
+        DateOnly = 1
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the maker's framework class Lanlavik.DateHelper: date comparisons.
+using System;
+using System.Globalization;
+
+namespace Lanlavik
+{
+    public static class DateHelper
+    {
+        public static bool IsLessThan(DateTime first, DateTime second, DateComparisonType comparisonType)
+        {
+            if (comparisonType == DateComparisonType.DateOnly)
+                return first.Date < second.Date;
+
+            return first < second;
+        }
+
+        /// <summary>True when both dates are given and the first is before the second.</summary>
+        public static bool IsLessThan(DateTime? first, DateTime? second)
+            => first.HasValue && second.HasValue && first.Value < second.Value;
+
+        /// <summary>The week of the year of the date, by the culture's calendar and week rule.</summary>
+        public static int GetWeekOfYear(DateTime date, CultureInfo culture)
+            => culture.Calendar.GetWeekOfYear(date, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);
+    }
+}

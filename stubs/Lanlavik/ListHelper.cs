@@ -1,0 +1,16 @@
+// Stand-in for the maker's framework class Lanlavik.ListHelper: list comparisons.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanlavik
+{
+    public static class ListHelper
+    {
+        /// <summary>True when both lists hold the same items, whatever their order (null lists count as empty).</summary>
+        public static bool Compare<T>(List<T> first, List<T> second)
+        {
+            var firstSet = new HashSet<T>(first ?? new List<T>());
+            return firstSet.SetEquals(second ?? new List<T>());
+        }
+    }
+}
