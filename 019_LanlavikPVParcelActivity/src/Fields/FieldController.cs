@@ -1,8 +1,6 @@
 using Asp.Versioning;
-using IW.Data;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.Items.Errors;
 using Lanlavik.IC.Projections;
 using Lanlavik.PV.ParcelActivity.Activities;
 using Lanlavik.PV.ParcelActivity.Activities.BusinessEntities;
@@ -799,7 +797,7 @@ namespace Lanlavik.PV.ParcelActivity.Fields
         
         private static GetFieldSpecificationRequest FixPaginationRequest(GetFieldSpecificationRequest request)
         {
-            var (page, limit) = request.GetBoundedPagination(defaultLimit: 50, maxAllowedLimit:200);
+            var (page, limit) = request.GetBoundedPagination(defaultLimit: 50, maxLimit:200);
             
             request = request with
             {

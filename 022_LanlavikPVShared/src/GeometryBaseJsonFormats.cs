@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Shared;
+
+/// <summary>
+/// How <see cref="GeometryBaseJsonConverter"/> writes a geometry.
+/// </summary>
+public enum GeometryBaseJsonFormats
+{
+    /// <summary>An object with the EPSG code of the geometry's system and its well-known text: {"epsg": "EPSG:2154", "geometry": "POLYGON (...)"}.</summary>
+    EpsgGeometry
+}
