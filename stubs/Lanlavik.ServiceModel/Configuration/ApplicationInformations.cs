@@ -3,6 +3,13 @@ namespace Lanlavik.ServiceModel.Configuration
 {
     public class ApplicationInformations
     {
-        public string ApplicationName { get; set; } = "Lanlavik.PV";
+        public string ApplicationName { get; set; }
+
+        public string Version { get; set; }
+
+        /// <summary>The highest database version the application runs on.</summary>
+        public string VersionBaseMax { get; set; }
+
+        public string VersionBaseMin { get; set; }
     }
 }
