@@ -34,7 +34,7 @@ namespace Lanlavik.Data
 
         public BusinessViolationCollection AllWarnings() => AllViolations().Warnings();
 
-        public bool IsSuccess => !AllViolations().Any(v => v.Level == BusinessViolationLevel.Error);
+        public bool IsSuccess => !AllViolations().Any(v => v.Level != BusinessViolationLevel.Warning);
 
         public bool HasViolations() => AllViolations().Count > 0;
 
