@@ -76,7 +76,7 @@ public static class DependencyInjection
         
         return services
             .AddRequestHandlersFromAssembly(assembly)
-            .AddValidatorsFromAssembly(assembly)
+            .AddValidatorsFromAssembly(assembly, includeInternalTypes: true)
             .TryAddSender()
             .AddActivityServices()
             .AddFieldServices()

@@ -1,4 +1,3 @@
-using Lanlavik.Data;
 using Lanlavik.PV.ParcelActivity.Abstractions;
 using Lanlavik.PV.ParcelActivity.Activities;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
