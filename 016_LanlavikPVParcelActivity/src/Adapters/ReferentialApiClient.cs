@@ -8,7 +8,7 @@ namespace Lanlavik.PV.ParcelActivity.Adapters;
 /// <summary>
 /// Reads the referential items (operations, units, supplies, thirds...) the activities point at, from the
 /// Resource API at <c>Urls:Resource:Referential</c>: <c>GET {url}/{kind}/{id}</c> answers the item, 404 when unknown.
-/// The cached reads keep an answer per user (when given) for the expiration asked, 5 minutes by default.
+/// The cached reads keep an item found per user (when given) for the expiration asked, 5 minutes by default.
 /// </summary>
 internal sealed class ReferentialApiClient(IHttpClientFactory httpClientFactory, IConfiguration configuration, HybridCache cache)
 {
@@ -42,14 +42,22 @@ internal sealed class ReferentialApiClient(IHttpClientFactory httpClientFactory,
         return items.Where(item => item is not null).Select(item => item!).ToList();
     }
 
-    public ValueTask<T?> GetCachedAsync<T>(string kind, string? id, Guid? userId, TimeSpan? cacheExpiration, CancellationToken cancellationToken)
+    public async ValueTask<T?> GetCachedAsync<T>(string kind, string? id, Guid? userId, TimeSpan? cacheExpiration, CancellationToken cancellationToken)
     {
         var expiration = cacheExpiration ?? DefaultCacheExpiration;
-        return cache.GetOrCreateAsync(
-            $"referential:{kind}:{userId}:{id}",
+        var key = $"referential:{kind}:{userId}:{id}";
+        var item = await cache.GetOrCreateAsync(
+            key,
             token => new ValueTask<T?>(GetAsync<T>(kind, id, token)),
             new HybridCacheEntryOptions { Expiration = expiration, LocalCacheExpiration = expiration },
             cancellationToken: cancellationToken);
+        if (item is null)
+        {
+            // An unknown item is asked again next time rather than kept as unknown.
+            await cache.RemoveAsync(key, cancellationToken);
+        }
+
+        return item;
     }
 
     public async Task<IReadOnlyList<T>> GetManyCachedAsync<T>(string kind, IEnumerable<string> ids, Guid? userId, TimeSpan? cacheExpiration, CancellationToken cancellationToken)
