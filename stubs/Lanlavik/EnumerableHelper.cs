@@ -1,0 +1,12 @@
+// Stand-in for the maker's framework class Lanlavik.EnumerableHelper: tests on sequences.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanlavik
+{
+    public static class EnumerableHelper
+    {
+        /// <summary>True when the sequence is given and holds at least one item.</summary>
+        public static bool IsNotNullOrEmpty<T>(IEnumerable<T> source) => source != null && source.Any();
+    }
+}
