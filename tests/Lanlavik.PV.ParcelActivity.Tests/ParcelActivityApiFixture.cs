@@ -56,7 +56,6 @@ public sealed class ParcelActivityApiFixture : IAsyncLifetime
 
         Factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host =>
         {
-            host.UseEnvironment("Production"); // TEMP
             host.UseSetting("ConnectionStrings:AgriCompany", "Host=127.0.0.1;Port=5432;Database=lanlavik_parcelactivity_tests;Username=postgres;Password=postgres");
             host.UseSetting("Urls:Right:Right", $"{servicesUrl}/rights");
             host.UseSetting("Urls:Right:User", $"{servicesUrl}/users");
