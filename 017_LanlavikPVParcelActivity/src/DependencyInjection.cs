@@ -1,4 +1,3 @@
-using Lanlavik.Data;
 using Lanlavik.PV.ParcelActivity.Abstractions;
 using Lanlavik.PV.ParcelActivity.Activities;
 using Lanlavik.PV.ParcelActivity.Activities.Interfaces;
@@ -40,7 +39,10 @@ public static class DependencyInjection
             .AddParcelActivityDbContextAndRepositories()
             .AddRecalculateTfiTasksServices()
             .AddScoped<IActivityDataAccess, ActivityDataAccess>()
-            .AddScoped<IFieldDataAccess, FieldDataAccess>();
+            .AddScoped<IFieldDataAccess, FieldDataAccess>()
+            .AddScoped<IActivityServiceAdapter, ActivityServiceAdapter>()
+            .AddScoped<IFieldServiceAdapter, FieldServiceAdapter>()
+            .AddScoped<Activities.RecalculateTfis.Abstractions.IRecalculateTfiService, Activities.RecalculateTfis.RecalculateTfiService>();
     }
 
     /// <summary>

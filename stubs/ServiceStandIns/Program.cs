@@ -11,4 +11,5 @@ app.MapAclApi(portBase + 2);
 app.MapResourceApi(portBase + 3);
 app.MapResourceApiExternalServices(portBase + 3);
 app.MapFertilizingApi(portBase + 4);
+app.MapResourceApiReferential(portBase + 3);
 app.Run();
