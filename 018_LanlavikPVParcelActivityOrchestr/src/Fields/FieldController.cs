@@ -2,11 +2,8 @@ using System.Text.Json;
 
 using Asp.Versioning;
 
-using IW.Http.HttpClients;
-using IW.WebHost;
 
 using Lanlavik.IC.Projections;
-using Lanlavik.Projection;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Activities;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities.Requests;

@@ -3,7 +3,6 @@ using Lanlavik.PV.ParcelActivity.Orchestrator.Activities;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities.Requests;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.FieldSpecifications;
-using Lanlavik.PV.ParcelActivity.Orchestrator.Shared.Routes;
 using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Infrastructure.HttpResponses;

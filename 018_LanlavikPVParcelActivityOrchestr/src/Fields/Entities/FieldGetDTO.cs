@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using Lanlavik.IC.Core.Time;
-using Lanlavik.PV.ParcelActivity.Orchestrator.Shared.Entities;
 
 #endregion Imports
 
