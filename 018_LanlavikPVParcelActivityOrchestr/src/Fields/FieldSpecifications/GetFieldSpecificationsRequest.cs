@@ -1,4 +1,5 @@
 using Lanlavik.PV.Shared.Requests;
+using Microsoft.AspNetCore.Mvc;
 
 namespace Lanlavik.PV.ParcelActivity.Orchestrator.Fields.FieldSpecifications;
 
@@ -7,7 +8,14 @@ namespace Lanlavik.PV.ParcelActivity.Orchestrator.Fields.FieldSpecifications;
 /// ParcelActivity API (its GetFieldSpecificationRequest). Defaults to page 1, a limit of 50 and an
 /// empty sort.
 /// </summary>
-public record GetFieldSpecificationsRequest(
-    int Page = 1,
-    int Limit = 50,
-    string Sort = "") : IPaginationRequest, ISortRequest;
+public sealed record GetFieldSpecificationsRequest : IPaginationRequest, ISortRequest
+{
+    [FromQuery]
+    public int Page { get; init; } = 1;
+
+    [FromQuery]
+    public int Limit { get; init; } = 50;
+
+    [FromQuery]
+    public string Sort { get; init; } = "";
+}
