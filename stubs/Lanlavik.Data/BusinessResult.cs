@@ -7,7 +7,8 @@ namespace Lanlavik.Data
     public enum BusinessViolationLevel
     {
         Error,
-        Warning
+        Warning,
+        Fatal
     }
 
     public class BusinessViolation
@@ -33,11 +34,14 @@ namespace Lanlavik.Data
 
     public class BusinessResult
     {
-        public List<BusinessViolation> Violations { get; } = new List<BusinessViolation>();
+        public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
 
-        public bool IsSuccess => !Violations.Any(v => v.Level == BusinessViolationLevel.Error);
+        public BusinessViolationCollection AllViolations() => Violations;
 
-        public bool HasViolations => Violations.Count > 0;
+        // Errors and warnings are read through the AllErrors()/AllWarnings() extensions of Lanlavik.Data.Internal.
+        public bool IsSuccess => !Violations.Any(v => v.Level != BusinessViolationLevel.Warning);
+
+        public bool HasViolations() => Violations.Count > 0;
 
         public void AddError(int code, string message) => Violations.Add(new BusinessViolation(code, message, BusinessViolationLevel.Error));
 
