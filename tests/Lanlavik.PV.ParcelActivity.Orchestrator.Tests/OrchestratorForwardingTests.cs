@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
@@ -90,6 +91,16 @@ public sealed class OrchestratorForwardingTests : IAsyncLifetime
         Assert.Equal(
             $"POST /api/parcelactivity/v2/fields/internal/filters?fromDateTime=2025-03-01T08%3A00%3A00Z&sort=name&page=1&limit=20 Bearer {_token} {{\"harvestYearId\":\"{CropId}\",\"fieldIds\":null,\"farmIds\":null,\"fieldKind\":1,\"projectionLevel\":6,\"cropIds\":null,\"cropFilter\":0}}",
             Assert.Single(_calls));
+    }
+
+    [Fact]
+    public void The_orchestrator_does_not_start_without_its_four_parcel_activity_urls()
+    {
+        using var factory = new WebApplicationFactory<FieldController>().WithWebHostBuilder(builder => builder
+            .UseSetting("Urls:ParcelActivity:ActivityV2", ""));
+
+        var error = Assert.Throws<OptionsValidationException>(() => factory.CreateClient());
+        Assert.Contains("ActivityV2", error.Message);
     }
 
     /// <summary>
