@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -11,8 +10,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Options;
-using Microsoft.IdentityModel.JsonWebTokens;
-using Microsoft.IdentityModel.Tokens;
 using Xunit;
 
 namespace Lanlavik.PV.ParcelActivity.Orchestrator.Tests;
@@ -43,7 +40,7 @@ public sealed class OrchestratorForwardingTests : IAsyncLifetime
             .UseSetting("Urls:ParcelActivity:Field", $"{baseUrl}/api/parcelactivity/v1/fields/internal")
             .UseSetting("Urls:ParcelActivity:FieldV2", $"{baseUrl}/api/parcelactivity/v2/fields/internal"));
         _client = _orchestrator.CreateClient();
-        _token = Token(Guid.NewGuid());
+        _token = Tokens.For(Guid.NewGuid());
         _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _token);
     }
 
@@ -142,14 +139,4 @@ public sealed class OrchestratorForwardingTests : IAsyncLifetime
         }));
         return app;
     }
-
-    /// <summary>A bearer token as the token issuer signs it (settings Jwt:* of the orchestrator).</summary>
-    private static string Token(Guid userId) => new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
-    {
-        Issuer = "http://127.0.0.1:5190",
-        Audience = "lanlavik-pv",
-        Subject = new ClaimsIdentity([new Claim("Id", userId.ToString()), new Claim("DomainId", "1")]),
-        SigningCredentials = new SigningCredentials(
-            new SymmetricSecurityKey(Encoding.UTF8.GetBytes("lanlavik-pv-local-signing-key-0123456789abcdef")), SecurityAlgorithms.HmacSha256)
-    });
 }
