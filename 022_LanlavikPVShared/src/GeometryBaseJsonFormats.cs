@@ -1,13 +1,13 @@
 namespace Lanlavik.PV.Shared;
 
 /// <summary>
-/// The JSON forms <see cref="GeometryBaseJsonConverter"/> writes a geometry in. Both are GeoJSON
-/// geometry objects ({ "type", "coordinates" }); <see cref="EpsgGeometry"/> adds the spatial
-/// reference system of the coordinates as a named "crs" member. Reading takes either.
+/// How <see cref="GeometryBaseJsonConverter"/> writes a geometry. Reading takes either form.
 /// </summary>
-[Flags]
 public enum GeometryBaseJsonFormats
 {
-    GeoJson = 1,
-    EpsgGeometry = 2
+    /// <summary>An object with the EPSG code of the geometry's system and its well-known text: {"epsg": "EPSG:2154", "geometry": "POLYGON (...)"}.</summary>
+    EpsgGeometry,
+
+    /// <summary>A GeoJSON geometry object, {"type": "Polygon", "coordinates": [...]}, in the geometry's own system.</summary>
+    GeoJson
 }

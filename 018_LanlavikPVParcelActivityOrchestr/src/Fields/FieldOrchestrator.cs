@@ -101,7 +101,7 @@ internal sealed class FieldOrchestrator : IFieldOrchestrator
         var jsonSerializerOptions = new JsonSerializerOptions(_jsonOptions.Value.JsonSerializerOptions);
         // Geometries are read as GeoJSON through the transformation cache; without this converter
         // the geometry members of FieldGeometryWebDto would not deserialize.
-        jsonSerializerOptions.Converters.Add(new GeometryBaseJsonConverter(_transformationCache, formats: GeometryBaseJsonFormats.GeoJson));
+        jsonSerializerOptions.Converters.Add(new GeometryBaseJsonConverter(_transformationCache, jsonFormat: GeometryBaseJsonFormats.GeoJson));
 
         return _apiRequest.GetAsync<FieldGeometryWebDto>(uri, jsonSerializerOptions);
     }
