@@ -1,10 +1,17 @@
+using System;
+using Lanlavik.Data;
+
 namespace Lanlavik.PV.Common
 {
-    /// <summary>
-    /// Activities a licence can cover.
-    /// </summary>
+    /// <summary>Activities a licence grants; the data value is the licence activity's code.</summary>
+    [Flags]
     public enum ActivityKinds
     {
-        Viti
+        [EnumValueDescription("None", "0")]
+        None = 0,
+        [EnumValueDescription("Agro", "1")]
+        Agro = 1,
+        [EnumValueDescription("Viti", "2")]
+        Viti = 2
     }
 }
