@@ -2,19 +2,25 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Projections;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using NetTopologySuite.IO.Converters;
 
 namespace Lanlavik.PV.Shared;
 
 /// <summary>
-/// Writes and reads map geometries in JSON, in the format asked for. The transformation cache is kept for the
-/// geometries whose system must be changed on the way.
+/// Writes and reads map geometries in JSON, in the format asked for; reading takes both formats (an
+/// object with a "type" member is GeoJSON, whose system is not known). The transformation cache is
+/// kept for the geometries whose system must be changed on the way.
 /// </summary>
 public sealed class GeometryBaseJsonConverter(TransformationCache transformationCache, GeometryBaseJsonFormats jsonFormat = GeometryBaseJsonFormats.EpsgGeometry)
     : JsonConverter<GeometryBase>
 {
     private const string EpsgPropertyName = "epsg";
     private const string GeometryPropertyName = "geometry";
+    private const string GeoJsonTypePropertyName = "type";
+
+    private static readonly JsonSerializerOptions GeoJsonOptions = new() { Converters = { new GeoJsonConverterFactory() } };
 
     public TransformationCache TransformationCache { get; } = transformationCache;
 
@@ -31,6 +37,12 @@ public sealed class GeometryBaseJsonConverter(TransformationCache transformation
 
         using var document = JsonDocument.ParseValue(ref reader);
         var root = document.RootElement;
+        if (root.TryGetProperty(GeoJsonTypePropertyName, out _))
+        {
+            var geoJson = root.Deserialize<Geometry>(GeoJsonOptions);
+            return geoJson is null ? null : new GeometryBase(geoJson, null);
+        }
+
         var srsId = root.TryGetProperty(EpsgPropertyName, out var epsg) ? epsg.GetString() : null;
         var wkt = root.TryGetProperty(GeometryPropertyName, out var geometry) ? geometry.GetString() : null;
         return wkt is null ? null : new GeometryBase(new WKTReader().Read(wkt), srsId);
@@ -41,6 +53,12 @@ public sealed class GeometryBaseJsonConverter(TransformationCache transformation
         if (value?.Geometry is null)
         {
             writer.WriteNullValue();
+            return;
+        }
+
+        if (JsonFormat == GeometryBaseJsonFormats.GeoJson)
+        {
+            JsonSerializer.Serialize(writer, value.Geometry, GeoJsonOptions);
             return;
         }
 

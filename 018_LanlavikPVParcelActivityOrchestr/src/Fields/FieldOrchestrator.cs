@@ -3,7 +3,6 @@ using Lanlavik.PV.ParcelActivity.Orchestrator.Activities;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.Entities.Requests;
 using Lanlavik.PV.ParcelActivity.Orchestrator.Fields.FieldSpecifications;
-using Lanlavik.PV.ParcelActivity.Orchestrator.Shared.Routes;
 using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Infrastructure.HttpResponses;
@@ -102,7 +101,7 @@ internal sealed class FieldOrchestrator : IFieldOrchestrator
         var jsonSerializerOptions = new JsonSerializerOptions(_jsonOptions.Value.JsonSerializerOptions);
         // Geometries are read as GeoJSON through the transformation cache; without this converter
         // the geometry members of FieldGeometryWebDto would not deserialize.
-        jsonSerializerOptions.Converters.Add(new GeometryBaseJsonConverter(_transformationCache, formats: GeometryBaseJsonFormats.GeoJson));
+        jsonSerializerOptions.Converters.Add(new GeometryBaseJsonConverter(_transformationCache, jsonFormat: GeometryBaseJsonFormats.GeoJson));
 
         return _apiRequest.GetAsync<FieldGeometryWebDto>(uri, jsonSerializerOptions);
     }
