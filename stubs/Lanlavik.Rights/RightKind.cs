@@ -45,6 +45,13 @@ namespace Lanlavik.Rights
         Management = Creation,
         CreateINSERT = Creation,
         Array = 32,
-        Reverse = 64
+        Reverse = 64,
+
+        // Levels of access a role holds on a right (RoleRight.RightValue / MaxValue), compared by order.
+        NoAccess = NoRight,
+        ReadOnlyAccess = 1 << 24,
+        ReadAccess = 1 << 25,
+        ReadWriteAccess = 1 << 26,
+        ManageAccess = 1 << 27
     }
 }

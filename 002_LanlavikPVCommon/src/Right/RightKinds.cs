@@ -5,9 +5,21 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>
     /// The kind flags set on a function (FunctionPV.RightKind). The low bits are those of RightKind
     /// (Consultation, AddFromReferential...), the others tell where the function comes from.
+    /// A RightKinds value (a parameter naming the kind of rights a call works on) carries one RightKind.
     /// </summary>
-    public static class RightKinds
+    public readonly struct RightKinds
     {
+        public RightKinds(RightKind value)
+        {
+            Value = value;
+        }
+
+        public RightKind Value { get; }
+
+        public static implicit operator RightKind(RightKinds rightKinds) => rightKinds.Value;
+
+        public static implicit operator RightKinds(RightKind rightKind) => new RightKinds(rightKind);
+
         public const RightKind Display = RightKind.Consultation;
         public const RightKind identity = RightKind.Consultation;
         public const RightKind Write = RightKind.Consultation | RightKind.Creation;

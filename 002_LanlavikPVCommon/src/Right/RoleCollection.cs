@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Right
+{
+    /// <summary>A list of roles.</summary>
+    public class RoleCollection : List<Role>
+    {
+    }
+}
