@@ -12,6 +12,7 @@ namespace Lanlavik.Data
         ModifyInput,
         MustCorrect,
         Standard,
-        TechnicalError
+        TechnicalError,
+        CRITICAL
     }
 }

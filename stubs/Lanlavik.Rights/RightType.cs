@@ -15,6 +15,9 @@ namespace Lanlavik.Rights
         Countersigning = 3,
 
         DenyAll = None,
+        NoAccess = None,
+        ReadAccess = Read,
+        WriteAccess = Write,
         none = None,
 
         Consultation = Read,

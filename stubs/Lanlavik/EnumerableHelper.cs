@@ -8,5 +8,8 @@ namespace Lanlavik
     {
         /// <summary>True when the sequence is given and holds at least one item.</summary>
         public static bool IsNotNullOrEmpty<T>(IEnumerable<T> source) => source != null && source.Any();
+
+        /// <summary>True when the sequence is null or holds no item.</summary>
+        public static bool IsNullOrEmpty<T>(IEnumerable<T> source) => source == null || !source.Any();
     }
 }

@@ -21,5 +21,14 @@ namespace Lanlavik.PV.Common.Right
         public bool OnlyTechnicalRightsOfPersonalLicenceActivities { get; set; }
 
         public bool Initialization { get; set; }
+
+        /// <summary>The licence gives read-only access: no role holds more than ReadOnlyAccess.</summary>
+        public bool IsLicenceReadOnly { get; set; }
+
+        /// <summary>The licence gives a limited read-only access.</summary>
+        public bool IsLimitedReadOnly { get; set; }
+
+        /// <summary>What the load takes into account (WithIds: only the rights of RightFilter.Ids).</summary>
+        public LoadingLevels LoadingLevel { get; set; }
     }
 }

@@ -20,6 +20,9 @@ namespace Lanlavik.PV.Common.Right
 
         public static implicit operator RightKinds(RightKind rightKind) => new RightKinds(rightKind);
 
+        /// <summary>A kind as stored (RightsKindId).</summary>
+        public static explicit operator RightKinds(int rightsKindId) => new RightKinds((RightKind)rightsKindId);
+
         public const RightKind Display = RightKind.Consultation;
         public const RightKind identity = RightKind.Consultation;
         public const RightKind Write = RightKind.Consultation | RightKind.Creation;
@@ -41,6 +44,15 @@ namespace Lanlavik.PV.Common.Right
         public const RightKind Printing = (RightKind)(1 << 21);
         public const RightKind ActionOnPrinting = (RightKind)(1 << 22);
         public const RightKind Headings = (RightKind)(1 << 23);
+
+        // Kinds of the child rows of a right: access levels, headings of the user guide process and context values.
+        public const RightKind AddFromReferential = RightKind.AddFromReferential;
+        public const RightKind ReadOnlyAccess = RightKind.ReadOnlyAccess;
+        public const RightKind ReadWriteAccess = RightKind.ReadWriteAccess;
+        public const RightKind ManageAccess = RightKind.ManageAccess;
+        public const RightKind Aggregation = (RightKind)(1 << 28);
+        public const RightKind HeadingUserGuideProcess = (RightKind)(1 << 29);
+        public const RightKind ContextValue = (RightKind)(1 << 30);
 
         /// <summary>Every kind: no filter on the kind of the rights loaded.</summary>
         public const RightKind AllRights = (RightKind)~0;

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 namespace Lanlavik.PV.Common.Right
 {
     /// <summary>Filter of a load of technical rights.</summary>
-    public class TechnicalRightFilter
+    public class TechnicalRightFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels FilterInfoLevels { get; set; }
-
         public bool RespectThreshold { get; set; }
     }
 }

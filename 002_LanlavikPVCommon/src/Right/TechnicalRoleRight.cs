@@ -24,9 +24,9 @@ namespace Lanlavik.PV.Common.Right
 
         public RightLinkLevel RightLinkLevel { get; set; }
 
-        public short Value { get; set; }
+        public int Value { get; set; }
 
-        public short MaxValue { get; set; }
+        public int MaxValue { get; set; }
 
         public int MaxTechnicalRightsKindId { get; set; }
 

@@ -7,6 +7,7 @@ using Lanlavik.PV.Common.Task;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Licence;
+using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Rights;
 using Microsoft.Data.SqlClient;

@@ -614,7 +614,7 @@ namespace Lanlavik.PV.Common.Right
         public static PV.Common.CommercialModuleKinds GetSolutionCommercialModuleKinds(bool mainLicenceModules, Lanlavik.Data.BusinessResult businessResult)
         {
             ComputeRightDalService computeRightDalService = new ComputeRightDalService();
-            AuthorizedModuleFunction authorizedModuleFunction = computeRightDalService.LoadAuthorizedModuleFunction(mainLicenceModules, null, businessResult);
+            AuthorizedCommercialModulesFunction authorizedModuleFunction = computeRightDalService.LoadAuthorizedModuleFunction(mainLicenceModules, null, businessResult);
             return authorizedModuleFunction.Modules;
         }
         /// <summary>

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Loader;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Trace;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Configuration;
 

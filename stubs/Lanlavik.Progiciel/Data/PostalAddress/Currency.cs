@@ -6,5 +6,9 @@ namespace Lanlavik.Progiciel.Data.PostalAddress
         public string Code { get; set; }
 
         public string Symbol { get; set; }
+
+        public string CurrencySymbol { get; set; }
+
+        public string CurrencyLabel { get; set; }
     }
 }

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>The kind of a company (CompanyKindId, read by its code).</summary>
+    public enum CompanyKind
+    {
+        None = 0,
+        /// <summary>The company that created the domain (a partner).</summary>
+        Creator = 1,
+        /// <summary>A structure (a customer).</summary>
+        Structure = 2
+    }
+}
