@@ -23,6 +23,12 @@ namespace Lanlavik.Data
             return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The number of the member.</summary>
+        public static int GetNumericValue(Enum value)
+        {
+            return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
+
         public static string GetDataValue<TEnum>(TEnum value) where TEnum : struct, Enum
         {
             return GetDataValue((Enum)value);

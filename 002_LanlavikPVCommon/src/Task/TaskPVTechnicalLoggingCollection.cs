@@ -9,5 +9,7 @@ namespace Lanlavik.PV.Common.Task
         public TaskPVTechnicalLoggingCollection() { }
 
         public TaskPVTechnicalLoggingCollection(int capacity) : base(capacity) { }
+
+        public TaskPVTechnicalLoggingCollection(IEnumerable<TaskPVTechnicalLogging> technicalLoggings) : base(technicalLoggings) { }
     }
 }
