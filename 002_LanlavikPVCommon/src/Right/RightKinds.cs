@@ -5,9 +5,24 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>
     /// The kind flags set on a function (FunctionPV.RightKind). The low bits are those of RightKind
     /// (Consultation, AddFromReferential...), the others tell where the function comes from.
+    /// A RightKinds value (a parameter naming the kind of rights a call works on) carries one RightKind.
     /// </summary>
-    public static class RightKinds
+    public readonly struct RightKinds
     {
+        public RightKinds(RightKind value)
+        {
+            Value = value;
+        }
+
+        public RightKind Value { get; }
+
+        public static implicit operator RightKind(RightKinds rightKinds) => rightKinds.Value;
+
+        public static implicit operator RightKinds(RightKind rightKind) => new RightKinds(rightKind);
+
+        /// <summary>A kind as stored (RightsKindId).</summary>
+        public static explicit operator RightKinds(int rightsKindId) => new RightKinds((RightKind)rightsKindId);
+
         public const RightKind Display = RightKind.Consultation;
         public const RightKind identity = RightKind.Consultation;
         public const RightKind Write = RightKind.Consultation | RightKind.Creation;
@@ -29,6 +44,15 @@ namespace Lanlavik.PV.Common.Right
         public const RightKind Printing = (RightKind)(1 << 21);
         public const RightKind ActionOnPrinting = (RightKind)(1 << 22);
         public const RightKind Headings = (RightKind)(1 << 23);
+
+        // Kinds of the child rows of a right: access levels, headings of the user guide process and context values.
+        public const RightKind AddFromReferential = RightKind.AddFromReferential;
+        public const RightKind ReadOnlyAccess = RightKind.ReadOnlyAccess;
+        public const RightKind ReadWriteAccess = RightKind.ReadWriteAccess;
+        public const RightKind ManageAccess = RightKind.ManageAccess;
+        public const RightKind Aggregation = (RightKind)(1 << 28);
+        public const RightKind HeadingUserGuideProcess = (RightKind)(1 << 29);
+        public const RightKind ContextValue = (RightKind)(1 << 30);
 
         /// <summary>Every kind: no filter on the kind of the rights loaded.</summary>
         public const RightKind AllRights = (RightKind)~0;
