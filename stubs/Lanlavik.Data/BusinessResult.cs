@@ -45,6 +45,9 @@ namespace Lanlavik.Data
 
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
+        /// <summary>Adds an error whose message is looked up in the given resources.</summary>
+        public void AddError(int code, Internal.ResourceTypes resourceType, string message) => Violations.Add(code, BusinessViolationLevel.Error, resourceType, message);
+
         /// <summary>Adds a warning; <paramref name="args"/> fill the {0}, {1}... of the message.</summary>
         public BusinessViolation AddWarning(int code, string message, params string[] args)
             => Violations.Add(code, BusinessViolationLevel.Warning, args is { Length: > 0 } ? string.Format(message, args) : message);

@@ -48,5 +48,12 @@ namespace Lanlavik.Data
             public const int HasTooManyItems = 4002;
             public const int InvalidLength = 4003;
         }
+
+        /// <summary>Errors of the platform's API calls.</summary>
+        public static class PlatformAPI
+        {
+            /// <summary>The task (queue) id asked for does not exist.</summary>
+            public const int InexistantTaskId = 5001;
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>Internal id of the last row of the previous block; 0 for the first block.</summary>
         public long LastInternalId { get; set; }
 
-        /// <summary>Number of rows of a block.</summary>
-        public int? InputThreshold { get; set; }
+        /// <summary>The input threshold of the load: rows of a block (Value) and blocks allowed (BlockValue); null when the load has none.</summary>
+        public Lanlavik.PV.Common.Threshold.Threshold InputThreshold { get; set; }
     }
 }

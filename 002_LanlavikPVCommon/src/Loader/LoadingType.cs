@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Common.Loader
     public enum LoadingType
     {
         WholeBlock,
-        TopBySortByBlock
+        TopBySortByBlock,
+        /// <summary>Block by block, asked for explicitly: the first block's query also counts the rows, checked against the input threshold.</summary>
+        Explicit
     }
 }

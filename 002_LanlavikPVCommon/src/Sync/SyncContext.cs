@@ -37,7 +37,8 @@ namespace Lanlavik.PV.Common.Sync
 
         public bool OptimizeThreshold { get; set; }
 
-        public int? DynamicThreshold { get; set; }
+        /// <summary>Rows per block asked by the synchronising client; 0 keeps the stored thresholds.</summary>
+        public int DynamicThreshold { get; set; }
 
         public int PackageId { get; set; }
     }

@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Task
 
         public TaskPV TaskPV { get; set; }
 
-        public Guid? TaskQueueId { get; set; }
+        public Guid TaskQueueId { get; set; }
 
         public Lanlavik.Data.Task.QueueTaskStatus QueueTaskStatus { get; set; }
 

@@ -4,5 +4,8 @@ namespace Lanlavik.PV.Common.Threshold
     public class ThresholdParameters
     {
         public int ThresholdConceptId { get; set; }
+
+        /// <summary>The configuration type (deployment) the threshold is set for.</summary>
+        public int ConfigurationTypeId { get; set; }
     }
 }

@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Common.UserDirectory
         /// </summary>
         /// <param name="userInfo">Details of user informations.</param>
         /// <param name="businessResult">User creation result.</param>        
-        public void CheckUserRequiredFields(User userInfo, bool isFAHDeployment, BusinessResult businessResult, string readablePassword)
+        public void CheckUserRequiredFields(User userInfo, bool isFAHDeployment, BusinessResult businessResult, string readablePassword = null)
         {
             // Parameter
             ParameterHelper.CheckNullParameter(userInfo, "userInfo");

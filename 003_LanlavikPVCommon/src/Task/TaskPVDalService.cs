@@ -63,7 +63,7 @@ namespace Lanlavik.PV.Common.Task
         /// Delegates to the same Add call used for creation, with the priority always forced to
         /// Lowest regardless of the value on the setting.
         /// </summary>
-        public static Lanlavik.Data.BusinessResult UpdateMileosScheduledTask(Lanlavik.Data.Task.ScheduledTaskSetting scheduledTask, Lanlavik.Progiciel.Data.Connect connect)
+        public static Lanlavik.Data.BusinessResult UpdateMileosScheduledTask(Lanlavik.Data.Task.ScheduledTaskSetting scheduledTask, Lanlavik.Data.ConnectBase connect)
         {
             return Lanlavik.Progiciel.Task.TaskManagerHelper.AddScheduledTaskSetting(scheduledTask, Lanlavik.Data.Task.TaskPriority.Lowest, connect);
         }
@@ -629,7 +629,7 @@ OR PV.TaskPV.DomainId = @LanlavikDomainId);";
             System.Guid thirdId = Lanlavik.PV.Common.PVContextService.GetCurrentThird(null, businessResult);
             result.Merge(businessResult);
 
-            using (var session = new Lanlavik.PV.Common.DalTools.DataAccessSession<Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>>(connect: null, businessResult: result))
+            using (var session = new Lanlavik.PV.Common.DalTools.DataAccessSession<Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>>(null, result))
             {
                 // Only the first row is read, which is the most recent log because of DateLog
                 // DESC. If there is no log, Value stays Guid.Empty.

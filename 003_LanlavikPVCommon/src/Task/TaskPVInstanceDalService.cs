@@ -1,6 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Transfert;
+using Lanlavik.PV.Common.Export;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using System;

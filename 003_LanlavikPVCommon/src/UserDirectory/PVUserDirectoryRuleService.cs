@@ -1,8 +1,6 @@
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Data.InformationValidation;
-using Lanlavik.Data.BusinessRule;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data;
 

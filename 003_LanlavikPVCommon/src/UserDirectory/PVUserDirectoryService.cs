@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
+using Lanlavik.Data.MWC;
 using Lanlavik.Data.SqlClient;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -11,6 +12,7 @@ using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Security;
+using Lanlavik.Security.Cryptography;
 using Lanlavik.ServiceModel.Configuration;
 using System;
 using System.Collections.Generic;
@@ -427,7 +429,7 @@ WHERE IP.Licence.DomainId = @DomainId
         /// Voir la doc de UserDirectoryBase
         /// </summary>
         /// <returns>BusinessResult<string></returns>
-        public static BusinessResult<string> GetClientId(Connect connectLocal, int domainId)
+        public static BusinessResult<string> GetClientId(ConnectBase connectLocal, int domainId)
         {
             var result = new BusinessResult<string>();
 
@@ -779,7 +781,7 @@ WHERE IP.Licence.DomainId = @DomainId
 
             if (businessResult.HasViolations() == false)
             {
-                using (DataAccessSession<SqlDataExceptionHandler<User>> session = new DataAccessSession<SqlDataExceptionHandler<User>>(connect: null, scopeOption: TransactionScopeOption.RequiresNew, businessResult: businessResult))
+                using (DataAccessSession<SqlDataExceptionHandler<User>> session = new DataAccessSession<SqlDataExceptionHandler<User>>(null, TransactionScopeOption.RequiresNew, businessResult))
                 {
                     // Enregistrement de l'utilisateur
                     txtCommand = @"INSERT INTO PV.Users (Id, DomainId, FirstName, LastName, Login, Email, IsRoot, EncodedPassword) 
@@ -856,7 +858,7 @@ WHERE IP.Licence.DomainId = @DomainId
 
             if (businessResult.HasViolations() == false)
             {
-                using (DataAccessSession<SqlDataExceptionHandler<User>> session = new DataAccessSession<SqlDataExceptionHandler<User>>(connect: null, scopeOption: TransactionScopeOption.RequiresNew, businessResult: businessResult))
+                using (DataAccessSession<SqlDataExceptionHandler<User>> session = new DataAccessSession<SqlDataExceptionHandler<User>>(null, TransactionScopeOption.RequiresNew, businessResult))
                 {
 
                     string txtCommand = @"UPDATE      PV.Users 
@@ -2024,7 +2026,7 @@ WHERE IP.Licence.DomainId = @DomainId
         /// </summary>
         /// <param name="connect">Connexion à la base de données</param>
         /// <param name="domainId">(Nullable) Identifiant du domaine</param>
-        public static Data.BusinessResult<CustomerKind> GetCustomerKindWhenNoUserLogged(Connect connect, int? domainId)
+        public static Data.BusinessResult<CustomerKind> GetCustomerKindWhenNoUserLogged(ConnectBase connect, int? domainId)
         {
             Data.BusinessResult<CustomerKind> result = new Data.BusinessResult<CustomerKind>();
             byte[] usedVolumes = null;
@@ -2042,7 +2044,7 @@ WHERE IP.Licence.DomainId = @DomainId
             return result;
         }
 
-        public static BusinessResult<Dictionary<string, Guid>> GetFirstAdminUserId(Connect connect, int? domainId)
+        public static BusinessResult<Dictionary<string, Guid>> GetFirstAdminUserId(ConnectBase connect, int? domainId)
         {
             // On retourne par defaut des guid vides
             BusinessResult<Dictionary<string, Guid>> result = new BusinessResult<Dictionary<string, Guid>>();
@@ -2147,7 +2149,7 @@ WHERE IP.Licence.DomainId = @DomainId
         public override BusinessResult SavePasswordExpirationDateAndHash(UserPasswordExpirationInfo userPasswordExpirationInfo)
         {
             ExpirationDateDalService expirationIdDalService = new ExpirationDateDalService();
-            return expirationIdDalService.SavePasswordExpirationDateAndHash(userPasswordExpirationInfo);
+            return expirationIdDalService.SavePasswordExpirationDateAndHash(userPasswordExpirationInfo, null);
         }
 
         /// <summary>
@@ -2156,7 +2158,7 @@ WHERE IP.Licence.DomainId = @DomainId
         public override BusinessResult<DateTime?> GetExpirationDate(Guid userId)
         {
             ExpirationDateDalService expirationIdDalService = new ExpirationDateDalService();
-            return expirationIdDalService.GetExpirationDate(userId);
+            return expirationIdDalService.GetExpirationDate(userId, null);
         }
 
         /// <summary>
@@ -2165,7 +2167,7 @@ WHERE IP.Licence.DomainId = @DomainId
         public override BusinessResult<string> GetExpirationDateHash(Guid userId)
         {
             ExpirationDateDalService expirationIdDalService = new ExpirationDateDalService();
-            return expirationIdDalService.GetExpirationDateHash(userId);
+            return expirationIdDalService.GetExpirationDateHash(userId, null);
         }
 
         public static Stream GetLicenceStream(string clientId, int domainId, string applicationName, out string dateOfLastUse,

@@ -7,6 +7,8 @@ namespace Lanlavik.Data.Internal
         CoreResource = 1,
         Custom = 2,
         /// <summary>The name 001 gives to the same application resources (its "Startup.Errors" keys, as 003's Custom ones).</summary>
-        Application = Custom
+        Application = Custom,
+        /// <summary>The application's text resources (003's "Startup.Errors" keys of the user directory rules).</summary>
+        Text = 3
     }
 }

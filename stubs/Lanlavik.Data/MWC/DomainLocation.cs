@@ -5,6 +5,9 @@ namespace Lanlavik.Data.MWC
     {
         public int DomainId { get; set; }
 
+        /// <summary>The domain's id under the name the user directory reads it by (the same value as DomainId).</summary>
+        public int Id { get => DomainId; set => DomainId = value; }
+
         public string DataSource { get; set; }
 
         public string DataBaseName { get; set; }

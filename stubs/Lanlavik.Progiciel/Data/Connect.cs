@@ -10,5 +10,11 @@ namespace Lanlavik.Progiciel.Data
             : base(DomainConnectionStringRule.CurrentConnectDataSource, DomainConnectionStringRule.CurrentConnectDataBase, ConnectionType.User)
         {
         }
+
+        /// <summary>A connection to the named database on the current data source.</summary>
+        public Connect(string databaseName)
+            : base(DomainConnectionStringRule.CurrentConnectDataSource, databaseName, ConnectionType.User)
+        {
+        }
     }
 }

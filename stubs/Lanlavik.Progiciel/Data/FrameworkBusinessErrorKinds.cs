@@ -21,6 +21,8 @@ namespace Lanlavik.Progiciel.Data
             public const int UnsupportedDomainDatabase = 1014;
             public const int LicenceNotFound = 1015;
             public const int TermsOfUseRefused = 1016;
+            public const int UserAlreadyExists = 1017;
+            public const int DomainIdAlreadyExists = 1018;
         }
     }
 }

@@ -61,5 +61,18 @@ namespace Lanlavik.Progiciel.Data.Authentication
         public abstract BusinessResult<DateTime?> GetExpirationDate(Guid userId);
 
         public abstract BusinessResult<string> GetExpirationDateHash(Guid userId);
+
+        /// <summary>The expiration info of a user's new password: the date, and a control value (SHA-256 of the user, the
+        /// encoded password and the date) that ties the stored date to that password.</summary>
+        public static UserPasswordExpirationInfo GenerateNewPasswordExpirationInfo(Guid userId, string encodedPassword, DateTime expirationDate)
+        {
+            string controlled = string.Join("|", userId.ToString("D"), encodedPassword ?? string.Empty, expirationDate.ToString("O", System.Globalization.CultureInfo.InvariantCulture));
+            return new UserPasswordExpirationInfo
+            {
+                UserId = userId,
+                PasswordExpirationDate = expirationDate,
+                ExpirationDateControl = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(controlled)))
+            };
+        }
     }
 }

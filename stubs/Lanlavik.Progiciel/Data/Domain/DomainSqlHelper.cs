@@ -28,6 +28,21 @@ namespace Lanlavik.Progiciel.Data.Domain
             return new DomainLocation { DomainId = domainId, DataSetLabel = datasetLabel, DataSource = builder.DataSource, DataBaseName = builder.InitialCatalog };
         }
 
+        /// <summary>The recorded locations of the application's domains on the data sources (all sources when none is given);
+        /// when none is recorded, the database of the settings' connection string for the current domain.</summary>
+        public static IEnumerable<DomainLocation> GetApplicationDomains(IEnumerable<string> dataSources, string applicationName)
+        {
+            List<string> sources = dataSources?.Where(s => s != null).ToList() ?? new List<string>();
+            List<DomainLocation> locations = _locations
+                .Where(entry => entry.Key.Item1 == (applicationName ?? string.Empty) && (sources.Count == 0 || sources.Contains(entry.Value.DataSource)))
+                .Select(entry => entry.Value)
+                .ToList();
+            if (locations.Count > 0)
+                return locations;
+            var builder = new SqlConnectionStringBuilder(ConnectBase.DefaultConnectionString ?? string.Empty);
+            return new[] { new DomainLocation { DomainId = Lanlavik.Progiciel.ServiceModel.ServiceContext.Current?.DomainId ?? 0, DataSource = builder.DataSource, DataBaseName = builder.InitialCatalog } };
+        }
+
         /// <summary>How the database version stands against the versions the application runs on (bounds unset are not checked).</summary>
         public static DatabaseStatus GetDomainStatus(ApplicationDescription application, Version databaseVersion)
         {

@@ -1,0 +1,43 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Lanlavik.PV.APISoapAdapter
+{
+    /// <summary>JSON calls of the internal APIs through an HttpClient, with the addresses and authentication of a side.</summary>
+    public class ApiClientHelper
+    {
+        private readonly IHttpRequestHelper _httpRequestHelper;
+        private readonly HttpClient _httpClient;
+
+        public ApiClientHelper(IHttpRequestHelper httpRequestHelper, HttpClient httpClient)
+        {
+            _httpRequestHelper = httpRequestHelper ?? throw new ArgumentNullException(nameof(httpRequestHelper));
+            _httpClient = httpClient ?? throw new ArgumentNullException(nameof(httpClient));
+        }
+
+        /// <summary>GET {api}/{relativePath}: the answer read as T, or the error the API gave (the message of its first
+        /// error, else the status) with a default T.</summary>
+        public async Task<(T value, string error)> GetAsync<T>(string apiUrlKey, string relativePath)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Get, new Uri(_httpRequestHelper.GetApiUrl(apiUrlKey), relativePath));
+            _httpRequestHelper.Authorize(request);
+            using HttpResponseMessage response = await _httpClient.SendAsync(request).ConfigureAwait(false);
+            string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            if (response.IsSuccessStatusCode)
+                return (string.IsNullOrEmpty(content) ? default : JsonConvert.DeserializeObject<T>(content), null);
+
+            string error = null;
+            try
+            {
+                error = (string)JObject.Parse(content).SelectToken("errors[0].message");
+            }
+            catch (JsonException)
+            {
+            }
+            return (default, error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
+        }
+    }
+}
