@@ -1,6 +1,5 @@
 using Lanlavik.Diagnostics;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.String.Resource;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

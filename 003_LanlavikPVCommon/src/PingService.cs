@@ -1,11 +1,6 @@
-using System.Data.SqlClient;
-using IComponent.Transport;
 using Lanlavik.Data;
-using Lanlavik.Data.IWrappers;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.ServiceModel;
-using Lanlavik.Data.Wrappers;
-using Lanlavik.Data.IWrappers.Reflection;
 
 namespace Lanlavik.PV.Common
 {

@@ -123,7 +123,7 @@ namespace Lanlavik.PV.Common.Database
             {
                 // Zipping and pruning run in the background, so the method returns success before
                 // the zip exists. Exceptions there go to an unobserved task.
-                Task.Run(() =>
+                System.Threading.Tasks.Task.Run(() =>
                 {
                     CreateSyncBackupZip(backupFiles[0]); // Génère le zip dans un thread secondaire
                     if (deleteOldSyncBackups) {

@@ -82,5 +82,104 @@ namespace Lanlavik.Data.SqlClient
                 throw new SqlHelperException("The compatibility level of " + databaseName + " could not be read.", e);
             }
         }
+    
+        /// <summary>Folder the backups go to when the server names none, relative to the working directory.</summary>
+        public string DatabaseDirectoryBackupPath { get; set; } = "Backup";
+
+        /// <summary>True when the server holds a database of that name.</summary>
+        public bool ExistBase(string databaseName)
+        {
+            return ExecuteOnMaster(command =>
+            {
+                command.CommandText = "SELECT COUNT(*) FROM sys.databases WHERE name = @name";
+                command.Parameters.AddWithValue("@name", databaseName);
+                return System.Convert.ToInt32(command.ExecuteScalar(), System.Globalization.CultureInfo.InvariantCulture) > 0;
+            });
+        }
+
+        /// <summary>Drops the database, closing the connections still open on it.</summary>
+        public void DeleteBase(string databaseName)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "IF DB_ID(@name) IS NOT NULL BEGIN ALTER DATABASE " + name + " SET SINGLE_USER WITH ROLLBACK IMMEDIATE; DROP DATABASE " + name + " END";
+                command.Parameters.AddWithValue("@name", databaseName);
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>A setting of the server instance (for example BackupDirectory); null when it is not set.</summary>
+        public string GetParameter(string parameterName)
+        {
+            return ExecuteOnMaster(command =>
+            {
+                command.CommandText = "DECLARE @value NVARCHAR(4000); EXEC master.dbo.xp_instance_regread N'HKEY_LOCAL_MACHINE', N'Software\\Microsoft\\MSSQLServer\\MSSQLServer', @name, @value OUTPUT; SELECT @value";
+                command.Parameters.AddWithValue("@name", parameterName);
+                object value = command.ExecuteScalar();
+                return value == null || value == System.DBNull.Value ? null : (string)value;
+            });
+        }
+
+        /// <summary>True when the folder exists on the server.</summary>
+        public bool ExistDirectory(string path)
+        {
+            return ExecuteOnMaster(command =>
+            {
+                command.CommandText = "DECLARE @result TABLE (FileExists INT, IsDirectory INT, ParentExists INT); INSERT INTO @result EXEC master.dbo.xp_fileexist @path; SELECT IsDirectory FROM @result";
+                command.Parameters.AddWithValue("@path", path);
+                return System.Convert.ToInt32(command.ExecuteScalar(), System.Globalization.CultureInfo.InvariantCulture) == 1;
+            });
+        }
+
+        /// <summary>Creates the folder on the server.</summary>
+        public void CreateDirectory(string path)
+        {
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "EXEC master.dbo.xp_create_subdir @path";
+                command.Parameters.AddWithValue("@path", path);
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>
+        /// Backs the database up into the folder, in a file named after the pattern ({DatabaseName}, {Year}, {Month}, {Day},
+        /// {Hour}, {Minute}, {Second}, {FileExtension}); gives the files written.
+        /// </summary>
+        public string[] BackupDatabase(string databaseName, string path, string fileNamePattern)
+        {
+            System.DateTime now = System.DateTime.Now;
+            string fileName = fileNamePattern
+                .Replace("{DatabaseName}", databaseName)
+                .Replace("{Year}", now.ToString("yyyy", System.Globalization.CultureInfo.InvariantCulture))
+                .Replace("{Month}", now.ToString("MM", System.Globalization.CultureInfo.InvariantCulture))
+                .Replace("{Day}", now.ToString("dd", System.Globalization.CultureInfo.InvariantCulture))
+                .Replace("{Hour}", now.ToString("HH", System.Globalization.CultureInfo.InvariantCulture))
+                .Replace("{Minute}", now.ToString("mm", System.Globalization.CultureInfo.InvariantCulture))
+                .Replace("{Second}", now.ToString("ss", System.Globalization.CultureInfo.InvariantCulture))
+                .Replace("{FileExtension}", "bak");
+            string file = System.IO.Path.Combine(path, fileName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "BACKUP DATABASE " + new SqlCommandBuilder().QuoteIdentifier(databaseName) + " TO DISK = @file WITH COPY_ONLY, INIT";
+                command.Parameters.AddWithValue("@file", file);
+                command.CommandTimeout = 0;
+                return command.ExecuteNonQuery();
+            });
+            return new[] { file };
+        }
+
+        private T ExecuteOnMaster<T>(System.Func<SqlCommand, T> work)
+        {
+            using (var connect = new ConnectBase(DataSource, "master", ConnectionType.Administration))
+            {
+                connect.Open();
+                using (SqlCommand command = connect.CreateSqlCommand(string.Empty))
+                {
+                    return work(command);
+                }
+            }
+        }
     }
 }

@@ -17,5 +17,20 @@ namespace Lanlavik.IC.Common.Linq
             List<T> list = items.ToList();
             return list.Count == 0 || list.All(item => comparer.Equals(item, list[0]));
         }
+
+        /// <summary>A sequence of the one item.</summary>
+        public static IEnumerable<T> Yield<T>(this T item)
+        {
+            yield return item;
+        }
+
+        /// <summary>
+        /// Pairs the items of both sequences by position, as Key (first) and Value (second), up to the end of the shorter.
+        /// Taken over System.Linq's tuple Zip for sequences of texts, the only ones the callers pair.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<string, string>> Zip(this IEnumerable<string> first, IEnumerable<string> second)
+        {
+            return Enumerable.Zip(first, second, (a, b) => new KeyValuePair<string, string>(a, b));
+        }
     }
 }

@@ -17,9 +17,24 @@ namespace Lanlavik.IO.Ionic.Zip
             _zip.AddFile(fileName, directoryPathInArchive);
         }
 
+        /// <summary>When the archive is written in the Zip64 format (for entries or archives beyond the classic size limits).</summary>
+        public Zip64Option UseZip64WhenSaving
+        {
+            get { return (Zip64Option)(int)_zip.UseZip64WhenSaving; }
+            set { _zip.UseZip64WhenSaving = (global::Ionic.Zip.Zip64Option)(int)value; }
+        }
+
+        /// <summary>Writes the archive; a failure of the zip library is given as a BadStateException.</summary>
         public void Save()
         {
-            _zip.Save();
+            try
+            {
+                _zip.Save();
+            }
+            catch (global::Ionic.Zip.ZipException e)
+            {
+                throw new BadStateException(e.Message, e);
+            }
         }
 
         public void Dispose()
