@@ -1,27 +1,15 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Formula;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Rules.Properties;
-using Lanlavik.PV.Common.Rules.ShortTranslations;
-using Lanlavik.PV.Common.Services.Properties;
-using Lanlavik.PV.Entities.PAC;
-using Lanlavik.PV.Entities.Plot;
-using Lanlavik.PV.Engine.AgroEnvironmentalIndicators.AEF;
-using Lanlavik.PV.Engine.AgroEnvironmentalIndicators.QSA;
 using Lanlavik.PV.Engine.DataAccess.PAC;
-using Lanlavik.PV.Engine.Ecocert.Rules;
-using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.JASWaterCalc.WaterAdvice;
 using Lanlavik.PV.Engine.PAC;
-using Lanlavik.PV.Engine.PlotAgro.Rules;
-using Lanlavik.PV.Engine.PRT;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Decimal = System.Decimal;
+using Lanlavik.PV.Engine.DataAccess;
 
 namespace Lanlavik.PV.Engine.PAC
 {

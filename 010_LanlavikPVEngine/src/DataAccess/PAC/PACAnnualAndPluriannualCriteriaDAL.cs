@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Entities.PAC;
 using Lanlavik.PV.Engine.Printing;
 
 
