@@ -1,6 +1,7 @@
 namespace Lanlavik.PV.Common.Economic.Harvest
 {
-    /// <summary>The kind of a harvest stock movement a price detail comes from.</summary>
+    /// <summary>The kind of a harvest stock movement a price detail comes from: an action's harvest (delivered or stocked),
+    /// a harvest invoice or a harvest movement.</summary>
     public enum ItemKind
     {
         Undefined = 0,
@@ -14,6 +15,12 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         HarvestMovement_Input = 8,
         HarvestMovement_Output = 9,
         HarvestMovement_Withdrawal = 10,
-        HarvestMovement_Loss = 11
+        HarvestMovement_Loss = 11,
+        DeliveredAction = 12,
+        StockedAction = 13,
+        DeliveredInvoice = 14,
+        StockgedInvoice = 15,
+        PickedInvoice = 16,
+        AutoConsumedInvoice = 17
     }
 }
