@@ -33,6 +33,9 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>The area, in the units of the SRS.</summary>
         public double Area() => Geometry?.Area ?? 0d;
 
+        /// <summary>The length (perimeter of a surface), in the units of the SRS.</summary>
+        public double Length() => Geometry?.Length ?? 0d;
+
         public void Accept(IGeometryVisitor visitor) => visitor.Visit(this);
     }
 }
