@@ -29,6 +29,8 @@ namespace Lanlavik.PV.Common
         RetailSoftware = 16,
         Single = 17,
         Specialized = 18,
+        DriverSocietyAdministrator = 19,
+        Mater = 20,
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,

@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Common
         /// <summary>Working at the client's, on the client's data.</summary>
         inClient = 4,
         Fix = 5,
-        Multi = 6
+        Multi = 6,
+        Customer = 7
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common
         CoopStructure = 2,
         Company = 3,
         Farm = 4,
-        None = 5
+        None = 5,
+        Customer = 6,
+        StandardTtc = 7
     }
 }

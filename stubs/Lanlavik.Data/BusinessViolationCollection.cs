@@ -16,6 +16,14 @@ namespace Lanlavik.Data
         {
         }
 
+        /// <summary>The property the violations are set on, when the collection is that of a property.</summary>
+        public string PropertyName { get; set; }
+
+        public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
+        {
+            return Add(errorKind, level, ResourceTypes.None, null);
+        }
+
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
         {
             return Add(errorKind, level, ResourceTypes.None, message);
@@ -23,7 +31,7 @@ namespace Lanlavik.Data
 
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level, ResourceTypes resourceType, string message)
         {
-            BusinessViolation violation = new BusinessViolation(errorKind, level, resourceType, message);
+            BusinessViolation violation = new BusinessViolation(errorKind, level, resourceType, message) { PropertyName = PropertyName };
             Add(violation);
             return violation;
         }

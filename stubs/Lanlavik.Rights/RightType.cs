@@ -36,6 +36,10 @@ namespace Lanlavik.Rights
         RW = Write,
         Right = Write,
         Specific = Write,
+        Hidden = None,
+        ReadOnly = Read,
+        Enabled = Write,
+        Yes = Write,
         Function = 4,
         RightCacheInformation = 5
     }

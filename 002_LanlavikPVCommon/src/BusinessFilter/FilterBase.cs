@@ -1,3 +1,5 @@
+using Lanlavik.PV.Common.Settings;
+
 namespace Lanlavik.PV.Common.BusinessFilter
 {
     /// <summary>Base of the business filters: the default filter settings, the levels of information loaded and the synchronisation filter.</summary>

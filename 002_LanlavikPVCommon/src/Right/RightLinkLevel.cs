@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Right
         FarmGroup = 2,
         Farm = 3,
         FarmAndThird = 4,
+        MultiFarm = 5,
+        SuperAdmin = 6,
         Company = Farm,
         Ctk = FarmAndThird
     }

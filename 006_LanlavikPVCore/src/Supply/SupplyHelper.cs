@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Formulas;
 
 namespace Lanlavik.PV.Core.Supply
 {

@@ -4,8 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Formulas;
-using Lanlavik.PV.Formulas.Rules;
 
 namespace Lanlavik.PV.Core.Supply
 {

@@ -21,6 +21,9 @@ namespace Lanlavik.Data.Internal
 
         public int ErrorKind { get; }
 
+        /// <summary>The property the violation is set on; null for a violation of an entity or of the result.</summary>
+        public string PropertyName { get; set; }
+
         public int Code => ErrorKind;
 
         public string Message { get; set; }

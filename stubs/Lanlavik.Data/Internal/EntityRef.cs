@@ -14,6 +14,16 @@ namespace Lanlavik.Data.Internal
 
         public object Entity { get; }
 
+        /// <summary>The key values of the entity (its Id property), or null when the entity has no Id.</summary>
+        public Dictionary<string, object> IdEntity
+        {
+            get
+            {
+                var idProperty = Entity?.GetType().GetProperty("Id");
+                return idProperty == null ? null : new Dictionary<string, object> { { "Id", idProperty.GetValue(Entity) } };
+            }
+        }
+
         public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
 
         public PropertyRefCollection PropertiesRef { get; }

@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Core.Fertilizing.EffluentStock
         {
             // Fails on a null record before any property is written.
             ParameterHelper.CheckNullParameter(
-                parameterObject : newEffluentStock,
+                parameter       : newEffluentStock,
                 parameterName   : "newEffluentStock");
 
             //Initialisation des propriétés hébérgées sur le français

@@ -1,9 +1,7 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.Entities.Printing.CanadaGAP;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Printing.Report;
-using Lanlavik.Data.ORMapper;
 
 namespace Lanlavik.PV.Core.Printing.CanadaGAP
 {

@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
                 otherSupply.SupplyDescription.SupplyKindId = supplyKindId.Value;
             }
             // Visibility is always reset to visible, whatever the supply held before.
-            otherSupply.SupplyDescription.IsVisible = (short)OtherSupplies.OtherSupply.SupplyDescription.VisibilityKinds.Visible;
+            otherSupply.SupplyDescription.IsVisible = (short)SupplyDescription.VisibilityKinds.Visible;
         }
 
         #region Contrôles métier

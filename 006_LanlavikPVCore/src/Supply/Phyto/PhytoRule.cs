@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
             // Every call assigns a fresh identifier, so running this on an already saved phyto
             // gives it a new identity.
             phyto.Id = Guid.NewGuid();
-            phyto.SupplyDescription.IsVisible = (short)Common.Supply.Supply.SupplyDescription.VisibilityKinds.Visible;
+            phyto.SupplyDescription.IsVisible = (short)Common.Supply.SupplyDescription.VisibilityKinds.Visible;
 
             // les informations optionnelles
             if (unitId != null)

@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Third
 
         public string Email { get; set; }
 
+        /// <summary>The user of the application the third is; null when none.</summary>
+        public Guid? UserId { get; set; }
+
         public PostalAddress PostalAddress { get; set; } = new PostalAddress();
 
         public Guid? ImageId { get; set; }

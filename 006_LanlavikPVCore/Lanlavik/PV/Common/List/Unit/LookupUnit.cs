@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.List.Unit
 
         /// <summary>Symbol shown after a value, e.g. "t" or "ha".</summary>
         public string Symbol { get; set; }
+
+        /// <summary>Kind of the unit (mass, volume, surface...); units convert only within one kind.</summary>
+        public UnitKinds UnitKinds { get; set; }
+
+        /// <summary>Factor to the base unit of the kind.</summary>
+        public decimal Conversion { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
@@ -14,5 +15,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public short IsSPELiquidManureManaged { get; set; }
 
         public short IsSPEOtherManaged { get; set; }
+
+        /// <summary>The crop-protection advice tools configured; none means no tool.</summary>
+        public List<OADPhytoKind> OADPhytoKinds { get; set; } = new List<OADPhytoKind>();
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Lanlavik.PV.Common.Printing.Report
 {
@@ -8,6 +9,15 @@ namespace Lanlavik.PV.Common.Printing.Report
         public Guid Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>Resource key of the name, for the layouts the product ships.</summary>
+        public string NameResourceId { get; set; }
+
+        /// <summary>Position of the layout in the lists.</summary>
+        public int Order { get; set; }
+
+        /// <summary>The layout file's content.</summary>
+        public MemoryStream IfmBinary { get; set; }
 
         public string Version { get; set; }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Common.BusinessFilter
+namespace Lanlavik.PV.Common.Settings
 {
     /// <summary>The default filter of the user: harvest year and farms.</summary>
     public class DefaultFilterSettings

@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common
         QC,
         ON,
         EU,
-        OTHERS
+        OTHERS,
+        GERMANY,
+        FRANCE = FR
     }
 }

@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>A document (file) attached to an action: its file name and size in bytes.</summary>
+    public class ActionDocument
+    {
+        public Guid Id { get; set; }
+
+        public Guid ActionId { get; set; }
+
+        /// <summary>File name, with its extension.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Size of the file in bytes.</summary>
+        public long Size { get; set; }
+    }
+}

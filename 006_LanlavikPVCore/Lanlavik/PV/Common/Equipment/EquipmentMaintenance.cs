@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Equipment
+{
+    /// <summary>A maintenance of an equipment: operation, dates, status, supplies, farm labors and supplier.</summary>
+    public class EquipmentMaintenance
+    {
+        public Guid Id { get; set; }
+
+        public Guid EquipmentId { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public Guid? OperationId { get; set; }
+
+        public DateTime StartingDate { get; set; }
+
+        public DateTime OrderDate { get; set; }
+
+        /// <summary>A Status value; 0 when none.</summary>
+        public int StatusId { get; set; }
+
+        public List<EquipmentMaintenanceSupply> Supplies { get; set; }
+
+        public List<EquipmentMaintenanceFarmLabor> FarmLabors { get; set; }
+
+        public EquipmentMaintenanceSupplier Supplier { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace Lanlavik.PV.Common.Fertilizing.EffluentStock
+{
+    /// <summary>The stock of an effluent (fertilizer) of a farm for a harvest year: production, imports, treatment and ending stock.</summary>
+    public class EffluentStock
+    {
+        public Guid Id { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public Guid FarmId { get; set; }
+
+        public Guid FertilizerId { get; set; }
+
+        public decimal Surface { get; set; }
+
+        /// <summary>Share of the effluent treated, in percent (0 to 100).</summary>
+        public decimal Treatment { get; set; }
+
+        public short IsPreviousHarvestYearStockModified { get; set; }
+
+        public decimal EndingStock { get; set; }
+
+        /// <summary>1 when the effluent is produced on the farm.</summary>
+        public short IsProducedInFarm { get; set; }
+
+        public decimal EstimatedProduction { get; set; }
+
+        public decimal ImportedQuantity { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.City
+{
+    /// <summary>A city of the farm's lists: name, code, country and region codes.</summary>
+    public class CityPV
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Code { get; set; }
+
+        public string CountryCode { get; set; }
+
+        public string RegionLevel1LocationCode { get; set; }
+
+        public string RegionLevel2LocationCode { get; set; }
+
+        public short IsVisible { get; set; }
+    }
+}

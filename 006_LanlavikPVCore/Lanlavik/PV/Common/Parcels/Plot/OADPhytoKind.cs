@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Crop-protection advice tools a plot can be opened in.</summary>
+    public enum OADPhytoKind
+    {
+        Unknown = 0,
+        Mileos = 1,
+        Atlas = 2,
+        Avisio = 3,
+        Previlis = 4,
+        Rimpro = 5
+    }
+}

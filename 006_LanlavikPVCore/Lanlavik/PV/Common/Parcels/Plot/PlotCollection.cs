@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>A list of plots.</summary>
+    public class PlotCollection : List<Plot>
+    {
+    }
+}

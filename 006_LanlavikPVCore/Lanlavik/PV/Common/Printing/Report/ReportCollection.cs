@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Printing.Report
+{
+    /// <summary>A list of report layouts.</summary>
+    public class ReportCollection : List<Report>
+    {
+    }
+}

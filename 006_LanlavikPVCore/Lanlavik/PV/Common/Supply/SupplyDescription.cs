@@ -1,0 +1,27 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply
+{
+    /// <summary>Description shared by all supplies: name, kind, units and visibility.</summary>
+    public class SupplyDescription
+    {
+        public string Name { get; set; }
+
+        public int SupplyKindId { get; set; }
+
+        /// <summary>Unit of the supply; Guid.Empty when none is chosen.</summary>
+        public Guid UnitId { get; set; }
+
+        /// <summary>Unit the supply is bought in, when it differs from the supply unit.</summary>
+        public Guid? PurchaseUnitId { get; set; }
+
+        /// <summary>How many supply units one purchase unit holds.</summary>
+        public decimal? PurchaseUnitConversion { get; set; }
+
+        public short IsVisible { get; set; }
+
+        /// <summary>Visibility of a supply in the lists (stored in IsVisible).</summary>
+
+        public enum VisibilityKinds { Hidden = 0, Visible = 1 }
+    }
+}

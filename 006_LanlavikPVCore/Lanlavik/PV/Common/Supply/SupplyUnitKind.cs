@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Supply
+{
+    /// <summary>Which unit of a supply changed: its supply unit (1) or its purchase unit (2).</summary>
+    public enum SupplyUnitKind
+    {
+        SupplyUnit = 1,
+        PurchaseUnit = 2
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply
+{
+    /// <summary>Hazards of a phyto product (flags): the former hazard symbols first, then the current pictograms (Explosive and above).</summary>
+    [Flags]
+    public enum Toxicities
+    {
+        None = 0,
+        OldCorrosive = 1,
+        OldExplosive = 2,
+        OldFlammable = 4,
+        OldXFlammable = 8,
+        OldDangerous = 16,
+        OldOxidizing = 32,
+        OldToxic = 64,
+        OldVeryToxic = 128,
+        OldIrritant = 256,
+        OldHarmful = 512,
+        Explosive = 1024,
+        Flammable = 2048,
+        Oxidizing = 4096,
+        Gas = 8192,
+        Corrosive = 16384,
+        Toxic = 32768,
+        Irritant = 65536,
+        HealthHazard = 131072,
+        AquaticEnvironmentHazard = 262144
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.CompanyLabor
+{
+    /// <summary>A list of company labors.</summary>
+    public class CompanyLaborCollection : List<CompanyLabor>
+    {
+    }
+}
