@@ -3,13 +3,15 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.BusinessFilter
 {
-    /// <summary>The default filter of the user: harvest year and farms.</summary>
+    /// <summary>The default filter of the user: harvest year, farms, farm groups and companies.</summary>
     public class DefaultFilterSettings
     {
-        public int? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
 
         public List<Guid> FarmIds { get; set; } = new List<Guid>();
 
         public List<Guid> FarmGroupIds { get; set; } = new List<Guid>();
+
+        public List<Guid> CompanyIds { get; set; } = new List<Guid>();
     }
 }

@@ -16,8 +16,6 @@ using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.PV.Engine.DataAccess.Plot;
 using Lanlavik.PV.Engine.DataAccess.Economic.Margin.Common;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.Harvest;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.CanadaGAP;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 
 namespace Lanlavik.PV.Engine.Printing

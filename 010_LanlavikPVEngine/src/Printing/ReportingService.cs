@@ -23,7 +23,6 @@ namespace Lanlavik.PV.Engine.Printing {
     using System.Drawing;
     using Lanlavik.IC.Common;
     using Lanlavik.PV.Engine.Printing.IterationParameters;
-    using Lanlavik.PV.Engine.Printing.DocumentKinds.FarmLaborSelection.RiskExposure;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Action;
     using global::PV.Engine.Entities.Printing.DocumentKinds.FarmSelection.EnvironmentalIndicators;

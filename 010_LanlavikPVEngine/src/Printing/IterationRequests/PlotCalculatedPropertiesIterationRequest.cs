@@ -118,12 +118,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         startingDate = ((EconomicTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).StartingDate;
                         endingDate = ((EconomicTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).EndingDate;
                     }
-                    else if (this.ReportingRequest.SpecificParameters is Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)
+                    else if (this.ReportingRequest.SpecificParameters is ExternalTechnicalItineraryDocumentParameters)
                     {
-                        actionStatusIds = ((Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).ActionStatusIds;
-                        periodKindId = ((Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).PeriodKindId;
-                        startingDate = ((Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).StartingDate;
-                        endingDate = ((Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).EndingDate;
+                        actionStatusIds = ((ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).ActionStatusIds;
+                        periodKindId = ((ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).PeriodKindId;
+                        startingDate = ((ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).StartingDate;
+                        endingDate = ((ExternalTechnicalItineraryDocumentParameters)this.ReportingRequest.SpecificParameters).EndingDate;
                     }
                     
                     // When no cycle was set up, PlotId is sent as Guid.Empty, and the loader also

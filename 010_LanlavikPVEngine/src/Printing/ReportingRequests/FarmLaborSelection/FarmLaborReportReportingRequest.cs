@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FarmLaborSelection.FarmLaborReport;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;

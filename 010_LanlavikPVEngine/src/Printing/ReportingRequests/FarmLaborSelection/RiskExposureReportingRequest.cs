@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FarmLaborSelection.RiskExposure;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Printing.DocumentKinds;

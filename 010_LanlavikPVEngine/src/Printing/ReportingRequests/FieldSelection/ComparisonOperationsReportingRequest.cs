@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection;
 using System;

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection;

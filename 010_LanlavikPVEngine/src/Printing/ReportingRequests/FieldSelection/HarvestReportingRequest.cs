@@ -1,4 +1,3 @@
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.Harvest;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection;
 using System.Collections.Generic;
 

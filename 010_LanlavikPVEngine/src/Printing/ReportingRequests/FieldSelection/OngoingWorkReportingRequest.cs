@@ -1,4 +1,3 @@
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;

@@ -3,7 +3,6 @@ using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Engine.Economic;
-using Lanlavik.PV.Engine.Printing.DocumentKinds.FieldSelection.TreatmentModel;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.FieldSelection;
 using Lanlavik.Data;

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Engine.Printing
+{
+    /// <summary>
+    /// Parameters of the documents printed from a farm selection.
+    /// </summary>
+    public class FarmSelectionDocumentParameters : DetailParameters
+    {
+    }
+}

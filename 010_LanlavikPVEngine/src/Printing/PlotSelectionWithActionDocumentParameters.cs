@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Engine.Printing
+{
+    /// <summary>
+    /// Parameters of the documents printed from a plot selection together with the actions of the plots.
+    /// </summary>
+    public class PlotSelectionWithActionDocumentParameters : PlotSelectionDocumentParameters
+    {
+        /// <summary>
+        /// 1 when the actions of the undersown crops are printed with those of the plot; any other value leaves them out.
+        /// </summary>
+        public short IsUndersownActionIncluded { get; set; }
+    }
+}
