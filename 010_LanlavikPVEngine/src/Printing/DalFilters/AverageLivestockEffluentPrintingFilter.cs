@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Engine.Printing.DalFilters {
+	/// <summary>
+	/// Filter handed to the data loader of the AverageLivestockEffluent print.
+	/// </summary>
+	public class AverageLivestockEffluentPrintingFilter : PrintingFilterBase {
+		#region Properties
+
+		public Guid AverageLivestock { get; set; }
+
+		public List<Guid> FertilizerIds { get; set; }
+
+		#endregion
+	}
+}
