@@ -29,12 +29,6 @@ namespace Lanlavik.Data
             return Add(errorKind, level, ResourceTypes.None, message);
         }
 
-        /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
-        public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
-        {
-            return Add(errorKind, level, ResourceTypes.None, null);
-        }
-
         /// <summary>Adds a violation whose <paramref name="args"/> fill the {0}, {1}... of the message when it is shown.</summary>
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message, params object[] args)
         {
