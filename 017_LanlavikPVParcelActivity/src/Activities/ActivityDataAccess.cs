@@ -48,39 +48,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                         {
                             // StartingDate and EndingDate already include the minute offsets that
                             // the SQL adds.
-                            businessResult.Value = new Activity()
-                            {
-                                // Common values for all activities
-                                Id = reader.GetGuidValue("Id"),
-                                FarmGroupId = reader.GetValue<Guid>("FarmGroupId"),
-                                OperationId = reader.GetNullableValue<Guid>("OperationId"),
-                                OperationKindId = reader.GetNullableValue<int>("OperationKindId"),
-                                OperationKindName = reader.GetStringValue("OperationKindName"),
-                                OperationReferenceName = reader.GetStringValue("OperationReferenceName"),
-                                MotivationId = reader.GetNullableValue<Guid>("MotivationId"),
-                                MotivationComment = reader.GetStringValue("MotivationComment"),
-
-                                // Date values
-                                StartingDate = reader.GetNullableValue<DateTime>("StartingDate"),
-                                EndingDate = reader.GetNullableValue<DateTime>("EndingDate"),
-                                Duration = reader.GetNullableValue<int>("Duration"),
-
-                                Status = reader.GetValue<int>("Status"),
-                                Comment = reader.GetStringValue("Comment"),
-                                DrenchVolume = reader.GetNullableValue<decimal>("DrenchVolume"),
-                                SourceCode = reader.GetValue<bool>("IsBellatroPreco") ? (int)ActivitySourceKind.Isapreco : (int)ActivitySourceKind.ParcelActivity,
-                                Weather = new ActivityWeather()
-                                {
-                                    Id = reader.GetGuidValue("WeatherId"),
-                                    Temperature = reader.GetNullableValue<decimal>("Temperature"),
-                                    Hygrometry = reader.GetNullableValue<decimal>("Hygrometry"),
-                                    ThreeDaysPrecipitation = reader.GetNullableValue<decimal>("ThreeDaysPrecipitation"),
-                                    WindSpeed = reader.GetNullableValue<decimal>("WindSpeed"),
-                                    WindDirection = reader.GetNullableValue<decimal>("WindDirection"),
-                                    Weather = reader.GetNullableValue<int>("WeatherKindId"),
-                                    WeatherName = reader.GetStringValue("WeatherKindName"),
-                                }
-                            };
+                            businessResult.Value = ReadActivity(reader);
                         }
                     }
                 }
@@ -113,75 +81,16 @@ namespace Lanlavik.PV.ParcelActivity.Activities
 
                 using (var command = session.CreateSqlCommand(query))
                 {
-                    // Same parameters, under the same conditions, as CountActivities.
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                     command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
-                    if (harvestYear != null)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@YearId", harvestYear));
-                    }
-
-                    if (EnumerableHelper.IsNotNullOrEmpty(fieldIds))
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", fieldIds));
-                    }
-
-                    if (EnumerableHelper.IsNotNullOrEmpty(farmIds))
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds));
-                    }
-
-                    if (EnumerableHelper.IsNotNullOrEmpty(operationKindIds))
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@OperationKindIds", operationKindIds));
-                    }
-
-                    if (status >= (int)LoadStatus.draftsOnly && status <= (int)LoadStatus.deletedAndFinished)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@StatusIds", GetStatusIds(status)));
-                    }
-
-                    if (fromDate != null)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateDateParameter("@Date", fromDate));
-                    }
-
+                    AddActivitiesFilterParameters(command, fieldIds, farmIds, harvestYear, operationKindIds, status, fromDate);
                     paginationManager.AddSqlParameters(command);
 
                     using (var reader = command.ExecuteReader())
                     {
                         while (reader.Read())
                         {
-                            // Same columns as GetById.
-                            businessResult.Value.Add(new Activity()
-                            {
-                                Id = reader.GetGuidValue("Id"),
-                                FarmGroupId = reader.GetValue<Guid>("FarmGroupId"),
-                                OperationId = reader.GetNullableValue<Guid>("OperationId"),
-                                OperationKindId = reader.GetNullableValue<int>("OperationKindId"),
-                                OperationKindName = reader.GetStringValue("OperationKindName"),
-                                OperationReferenceName = reader.GetStringValue("OperationReferenceName"),
-                                MotivationId = reader.GetNullableValue<Guid>("MotivationId"),
-                                MotivationComment = reader.GetStringValue("MotivationComment"),
-                                StartingDate = reader.GetNullableValue<DateTime>("StartingDate"),
-                                EndingDate = reader.GetNullableValue<DateTime>("EndingDate"),
-                                Duration = reader.GetNullableValue<int>("Duration"),
-                                Status = reader.GetValue<int>("Status"),
-                                Comment = reader.GetStringValue("Comment"),
-                                DrenchVolume = reader.GetNullableValue<decimal>("DrenchVolume"),
-                                SourceCode = reader.GetValue<bool>("IsBellatroPreco") ? (int)ActivitySourceKind.Isapreco : (int)ActivitySourceKind.ParcelActivity,
-                                Weather = new ActivityWeather()
-                                {
-                                    Id = reader.GetGuidValue("WeatherId"),
-                                    Temperature = reader.GetNullableValue<decimal>("Temperature"),
-                                    Hygrometry = reader.GetNullableValue<decimal>("Hygrometry"),
-                                    ThreeDaysPrecipitation = reader.GetNullableValue<decimal>("ThreeDaysPrecipitation"),
-                                    WindSpeed = reader.GetNullableValue<decimal>("WindSpeed"),
-                                    WindDirection = reader.GetNullableValue<decimal>("WindDirection"),
-                                    Weather = reader.GetNullableValue<int>("WeatherKindId"),
-                                    WeatherName = reader.GetStringValue("WeatherKindName"),
-                                }
-                            });
+                            businessResult.Value.Add(ReadActivity(reader));
                         }
                     }
                 }
@@ -279,6 +188,46 @@ namespace Lanlavik.PV.ParcelActivity.Activities
             }
 
             return statusIds;
+        }
+
+        /// <summary>
+        /// Reads the activity of the current row: its dates, status and weather (the columns of GetLoadActivitiesQuery).
+        /// </summary>
+        static Activity ReadActivity(DataAccessReaderResult reader)
+        {
+            return new Activity()
+            {
+                // Common values for all activities
+                Id = reader.GetGuidValue("Id"),
+                FarmGroupId = reader.GetValue<Guid>("FarmGroupId"),
+                OperationId = reader.GetNullableValue<Guid>("OperationId"),
+                OperationKindId = reader.GetNullableValue<int>("OperationKindId"),
+                OperationKindName = reader.GetStringValue("OperationKindName"),
+                OperationReferenceName = reader.GetStringValue("OperationReferenceName"),
+                MotivationId = reader.GetNullableValue<Guid>("MotivationId"),
+                MotivationComment = reader.GetStringValue("MotivationComment"),
+
+                // Date values
+                StartingDate = reader.GetNullableValue<DateTime>("StartingDate"),
+                EndingDate = reader.GetNullableValue<DateTime>("EndingDate"),
+                Duration = reader.GetNullableValue<int>("Duration"),
+
+                Status = reader.GetValue<int>("Status"),
+                Comment = reader.GetStringValue("Comment"),
+                DrenchVolume = reader.GetNullableValue<decimal>("DrenchVolume"),
+                SourceCode = reader.GetValue<bool>("IsBellatroPreco") ? (int)ActivitySourceKind.Isapreco : (int)ActivitySourceKind.ParcelActivity,
+                Weather = new ActivityWeather()
+                {
+                    Id = reader.GetGuidValue("WeatherId"),
+                    Temperature = reader.GetNullableValue<decimal>("Temperature"),
+                    Hygrometry = reader.GetNullableValue<decimal>("Hygrometry"),
+                    ThreeDaysPrecipitation = reader.GetNullableValue<decimal>("ThreeDaysPrecipitation"),
+                    WindSpeed = reader.GetNullableValue<decimal>("WindSpeed"),
+                    WindDirection = reader.GetNullableValue<decimal>("WindDirection"),
+                    Weather = reader.GetNullableValue<int>("WeatherKindId"),
+                    WeatherName = reader.GetStringValue("WeatherKindName"),
+                }
+            };
         }
 
         /// <summary>
@@ -486,38 +435,7 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                 {
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                     command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
-                    // Each parameter below is added under exactly the condition that made the
-                    // query builder append its clause. Changing one side without the other leaves
-                    // an undeclared or unused variable.
-                    if (harvestYear != null)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@YearId", harvestYear));
-                    }
-
-                    if (EnumerableHelper.IsNotNullOrEmpty(fieldIds))
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", fieldIds));
-                    }
-
-                    if (EnumerableHelper.IsNotNullOrEmpty(farmIds))
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds));
-                    }
-
-                    if (EnumerableHelper.IsNotNullOrEmpty(operationKindIds))
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@OperationKindIds", operationKindIds));
-                    }
-
-                    if (status >= (int)LoadStatus.draftsOnly && status <= (int)LoadStatus.deletedAndFinished)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@StatusIds", GetStatusIds(status)));
-                    }
-
-                    if (fromDate != null)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateDateParameter("@Date", fromDate));
-                    }
+                    AddActivitiesFilterParameters(command, fieldIds, farmIds, harvestYear, operationKindIds, status, fromDate);
 
                     using (var reader = command.ExecuteScalar())
                     {
@@ -533,6 +451,45 @@ namespace Lanlavik.PV.ParcelActivity.Activities
 
             // A null scalar becomes 0.
             return resultCount.GetValueOrDefault();
+        }
+
+        /// <summary>
+        /// Adds the filter parameters of GetLoadActivitiesQuery (list and count) to the command.
+        /// </summary>
+        static void AddActivitiesFilterParameters(DataAccessCommand command, List<Guid> fieldIds, List<Guid> farmIds, int? harvestYear, List<int> operationKindIds, int status, DateTime? fromDate)
+        {
+            // Each parameter below is added under exactly the condition that made the
+            // query builder append its clause. Changing one side without the other leaves
+            // an undeclared or unused variable.
+            if (harvestYear != null)
+            {
+                command.Parameters.Add(SqlQueryService.CreateIntParameter("@YearId", harvestYear));
+            }
+
+            if (EnumerableHelper.IsNotNullOrEmpty(fieldIds))
+            {
+                command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", fieldIds));
+            }
+
+            if (EnumerableHelper.IsNotNullOrEmpty(farmIds))
+            {
+                command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds));
+            }
+
+            if (EnumerableHelper.IsNotNullOrEmpty(operationKindIds))
+            {
+                command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@OperationKindIds", operationKindIds));
+            }
+
+            if (status >= (int)LoadStatus.draftsOnly && status <= (int)LoadStatus.deletedAndFinished)
+            {
+                command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@StatusIds", GetStatusIds(status)));
+            }
+
+            if (fromDate != null)
+            {
+                command.Parameters.Add(SqlQueryService.CreateDateParameter("@Date", fromDate));
+            }
         }
         #endregion
 
