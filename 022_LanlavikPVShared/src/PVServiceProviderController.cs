@@ -49,7 +49,8 @@ public abstract class PVServiceProviderController : ControllerBase
 
     /// <summary>
     /// As <see cref="Ok(object?, List{Warning}?)"/>, but 204 without a body when the value is null
-    /// or an empty collection and there is no warning.
+    /// or an empty collection and there is no warning, and a collection always in the
+    /// <see cref="ApiResultWrapper{T}"/> body { results, warnings }.
     /// </summary>
     [NonAction]
     public ActionResult OkOrNoContent(object? value, List<Warning>? warnings)
@@ -57,6 +58,8 @@ public abstract class PVServiceProviderController : ControllerBase
         var empty = value is null || (value is IEnumerable items and not string && !items.Cast<object>().Any());
         if (empty && warnings is not { Count: > 0 })
             return NoContent();
+        if (value is IEnumerable and not string && warnings is not { Count: > 0 })
+            return base.Ok(new ApiResultWrapper<object> { Results = value });
         return Ok(value, warnings);
     }
 

@@ -100,15 +100,15 @@ public sealed class ProblemMappingTests : IAsyncLifetime
     [InlineData(0, false, 204)]
     [InlineData(0, true, 206)]
     [InlineData(2, false, 200)]
-    public async Task An_empty_result_without_warnings_gives_no_content(int count, bool warn, int status)
+    public async Task An_empty_result_without_warnings_gives_no_content_a_list_comes_in_results(int count, bool warn, int status)
     {
         var response = await _client.GetAsync($"probe/items?count={count}&warn={warn}");
 
         Assert.Equal(status, (int)response.StatusCode);
-        if (warn)
+        if (status != 204)
         {
             var body = await response.Content.ReadFromJsonAsync<JsonElement>();
-            Assert.Equal(0, body.GetProperty("results").GetArrayLength());
+            Assert.Equal(count, body.GetProperty("results").GetArrayLength());
         }
     }
 
