@@ -1,6 +1,7 @@
 using System;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
-namespace Lanlavik.PV.Engine.Printing.IterationParameters
+namespace PV.Engine.Entities.Printing.IterationParameters
 {
     /// <summary>
     /// Parameters of the PlotActionCalculatedProperties iteration, set by the reporting request before the print.

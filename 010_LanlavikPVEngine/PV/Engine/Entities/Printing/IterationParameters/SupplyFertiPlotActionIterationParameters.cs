@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
-namespace Lanlavik.PV.Engine.Printing.IterationParameters
+namespace PV.Engine.Entities.Printing.IterationParameters
 {
     /// <summary>
     /// Parameters of the SupplyFertiPlotAction iteration, set by the reporting request before the print.
