@@ -9,6 +9,15 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public SyncFilter SyncFilter { get; set; }
 
+        /// <summary>Ids of the entities asked for.</summary>
+        public System.Collections.Generic.List<System.Guid> Ids { get; set; }
+
+        /// <summary>What the map selection adds to the filter.</summary>
+        public MapFilter MapFilter { get; set; }
+
+        /// <summary>How much of the entities is read.</summary>
+        public Lanlavik.PV.Common.LoadingLevel LoadingLevel { get; set; }
+
         /// <summary>Whole load or block by block.</summary>
         public Lanlavik.PV.Common.Loader.LoadingType LoadingType { get; set; }
 

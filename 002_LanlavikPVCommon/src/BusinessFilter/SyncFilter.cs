@@ -9,5 +9,15 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public List<Guid> IdsToLoad { get; set; } = new List<Guid>();
 
         public List<Guid> FarmGroupIds { get; set; } = new List<Guid>();
+
+        public bool HaveIdsToLoad
+        {
+            get { return IdsToLoad != null && IdsToLoad.Count > 0; }
+        }
+
+        public bool HaveFarmGroups
+        {
+            get { return FarmGroupIds != null && FarmGroupIds.Count > 0; }
+        }
     }
 }

@@ -1,7 +1,7 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Common.Rectangle2d: a bounding rectangle of the plane.
+// Stand-in for the maker's framework class Lanlavik.IC.Common.Rectangle2d: a bounding rectangle of the plane (a value type: the code takes Rectangle2d? for an optional box).
 namespace Lanlavik.IC.Common
 {
-    public class Rectangle2d
+    public struct Rectangle2d
     {
         public Rectangle2d() { }
 
@@ -25,5 +25,25 @@ namespace Lanlavik.IC.Common
         public double Width => Right - Left;
 
         public double Height => Top - Bottom;
+
+        public static bool operator ==(Rectangle2d left, Rectangle2d right)
+        {
+            return left.Left == right.Left && left.Right == right.Right && left.Bottom == right.Bottom && left.Top == right.Top;
+        }
+
+        public static bool operator !=(Rectangle2d left, Rectangle2d right)
+        {
+            return !(left == right);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Rectangle2d other && this == other;
+        }
+
+        public override int GetHashCode()
+        {
+            return System.HashCode.Combine(Left, Right, Bottom, Top);
+        }
     }
 }

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Helper;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
@@ -10,8 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.PV.Common.Farmers;
-using Lanlavik.PV.Common.Results.Farms;
-using Lanlavik.PV.Common.Results.MapObjects;
 
 namespace Lanlavik.PV.Common.Parcels.CadastralPlot
 {

@@ -1,6 +1,5 @@
 using Lanlavik.IC.Common;
 using Lanlavik.Data;
-using Lanlavik.Data.Helper;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map;
 using Microsoft.Data.SqlClient;

@@ -1,0 +1,8 @@
+namespace Lanlavik.PV.Common.Farmers
+{
+    /// <summary>Kind of farming of a farm (PV_System.FarmingKind); the number is the id of the row.</summary>
+    public enum FarmingKind
+    {
+        Unspecified = 0
+    }
+}

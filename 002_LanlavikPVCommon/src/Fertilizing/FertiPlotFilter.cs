@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>Filter of the fertilisation plots.</summary>
+    public class FertiPlotFilter : FilterBase
+    {
+        public List<Guid> CropIds { get; set; }
+
+        public List<Guid> VarietyIds { get; set; }
+
+        public List<string> CityIds { get; set; }
+
+        public List<Guid> OADFertilizingIds { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.IC.Common;
+using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Parcels;
+
+namespace Lanlavik.PV.Common.Map.Spreading
+{
+    /// <summary>Filter of the excluded spreading-plan areas.</summary>
+    public class ExcludedSPAreaFilter : FilterBase
+    {
+        public List<Guid> SpeKindIds { get; set; }
+
+        public List<Guid> SpreadingUnitIds { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Farmers;
+
+namespace Lanlavik.PV.Common.Parcels.CadastralPlot
+{
+    /// <summary>Filter of the cadastral plots.</summary>
+    public class CadastralPlotFilter : FilterBase
+    {
+        public List<string> CityIds { get; set; }
+
+        public List<Guid> OwnerIds { get; set; }
+
+        public List<FarmingKind> FarmingKinds { get; set; }
+
+        public AreaFilter Area { get; set; }
+
+        /// <summary>Kinds of cadastral plot kept; None keeps them all.</summary>
+        public PVCadastralPlotKind PVCadastralPlotKinds { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Lanlavik.PV.Common.Parcels.CadastralPlot
+{
+    /// <summary>Kinds of cadastral plot, as flags (PV.CadastralPlot.PVCadastralPlotKindId is tested with a bit mask).</summary>
+    [Flags]
+    public enum PVCadastralPlotKind
+    {
+        None = 0,
+        Plot = 1,
+        Trace = 2,
+        StockFarmingPlot = 4,
+        SowingCropsPlot = 8,
+        All = Plot | Trace | StockFarmingPlot | SowingCropsPlot
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Map;
+
+namespace Lanlavik.PV.Common.Parcels.Islet
+{
+    /// <summary>Filter of the islets.</summary>
+    public class IsletFilter : FilterBase
+    {
+        public AreaFilter Area { get; set; }
+
+        public List<string> CityIds { get; set; }
+
+        public PVIsletKinds PVIsletKinds { get; set; }
+
+        public GeometryFilter GeometryFilter { get; set; }
+    }
+}

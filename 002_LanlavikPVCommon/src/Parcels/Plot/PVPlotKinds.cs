@@ -1,0 +1,31 @@
+using System;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>
+    /// Kinds of plot, as flags (PV.Plot.PVPlotKindId is tested with a bit mask). The first values are those of the
+    /// ParcelActivity API; the kinds of a crop cycle, generic and seeding plots take the next bits.
+    /// </summary>
+    [Flags]
+    public enum PVPlotKinds
+    {
+        Undefined = 0,
+        Main = 1,
+        Secondary = 2,
+        PreviousUndersown = 4,
+        NextUndersown = 8,
+        Trace = 16,
+        CIP = 32,
+        TCC = 64,
+        PTG = 128,
+        AA = 256,
+        TP = 512,
+        Generic = 1024,
+        Seeding = 2048,
+
+        /// <summary>Every kind but the traces.</summary>
+        ActivePlot = Main | Secondary | PreviousUndersown | NextUndersown | CIP | TCC | PTG | AA | TP | Generic | Seeding,
+
+        All = ActivePlot | Trace
+    }
+}

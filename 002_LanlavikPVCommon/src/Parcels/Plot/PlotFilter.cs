@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Filter of the plots.</summary>
+    public class PlotFilter : FilterBase
+    {
+        public List<Guid> CropIds { get; set; }
+
+        public List<Guid> VarietyIds { get; set; }
+
+        public List<Guid> IsletIds { get; set; }
+
+        public List<string> CityIds { get; set; }
+
+        public List<Guid> OADFertilizingIds { get; set; }
+
+        public List<Guid> PACCropIds { get; set; }
+
+        public List<Guid> SpecificationIds { get; set; }
+
+        public List<Guid> SupportIds { get; set; }
+
+        public PlotFilterSettings PlotFilterSettings { get; set; }
+
+        public AreaFilter Area { get; set; }
+
+        /// <summary>Name of the block (plot identifier) looked for.</summary>
+        public string BlockNumber { get; set; }
+
+        /// <summary>Only the plots that have a map object.</summary>
+        public bool OnlyWithGeometry { get; set; }
+
+        /// <summary>The plots of a complete crop cycle are returned together.</summary>
+        public bool CropCycleComplete { get; set; }
+
+        public PlotFilter()
+        {
+            PlotFilterSettings = new PlotFilterSettings();
+        }
+    }
+}
