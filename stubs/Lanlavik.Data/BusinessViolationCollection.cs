@@ -19,6 +19,7 @@ namespace Lanlavik.Data
         /// <summary>The property the violations are set on, when the collection is that of a property.</summary>
         public string PropertyName { get; set; }
 
+        /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
         {
             return Add(errorKind, level, ResourceTypes.None, null);
@@ -27,12 +28,6 @@ namespace Lanlavik.Data
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
         {
             return Add(errorKind, level, ResourceTypes.None, message);
-        }
-
-        /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
-        public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
-        {
-            return Add(errorKind, level, ResourceTypes.None, null);
         }
 
         /// <summary>Adds a violation whose <paramref name="args"/> fill the {0}, {1}... of the message when it is shown.</summary>
