@@ -1,3 +1,5 @@
+using Lanlavik.PV.Common.Settings;
+
 namespace Lanlavik.PV.Common.BusinessFilter
 {
     /// <summary>Base of the business filters: the default filter settings, the levels of information loaded and the synchronisation filter.</summary>
@@ -9,6 +11,15 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public SyncFilter SyncFilter { get; set; }
 
+        /// <summary>Ids of the entities asked for.</summary>
+        public System.Collections.Generic.List<System.Guid> Ids { get; set; }
+
+        /// <summary>What the map selection adds to the filter.</summary>
+        public MapFilter MapFilter { get; set; }
+
+        /// <summary>How much of the entities is read.</summary>
+        public Lanlavik.PV.Common.LoadingLevel LoadingLevel { get; set; }
+
         /// <summary>Whole load or block by block.</summary>
         public Lanlavik.PV.Common.Loader.LoadingType LoadingType { get; set; }
 
@@ -18,7 +29,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>Internal id of the last row of the previous block; 0 for the first block.</summary>
         public long LastInternalId { get; set; }
 
-        /// <summary>Number of rows of a block.</summary>
-        public int? InputThreshold { get; set; }
+        /// <summary>The input threshold of the load: rows of a block (Value) and blocks allowed (BlockValue); null when the load has none.</summary>
+        public Lanlavik.PV.Common.Threshold.Threshold InputThreshold { get; set; }
     }
 }
