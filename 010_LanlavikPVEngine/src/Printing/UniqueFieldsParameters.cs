@@ -77,6 +77,11 @@ namespace Lanlavik.PV.Engine.Printing
         public OrganismMobilityMode CurrentOrganismMobilityMode { get; set; }
 
         /// <summary>
+        /// Country the solution is managed for.
+        /// </summary>
+        public ManagedCountry ManagedCountry { get; set; }
+
+        /// <summary>
         /// 1 when the economic module is available.
         /// </summary>
         public short IsEconomic { get; set; }
