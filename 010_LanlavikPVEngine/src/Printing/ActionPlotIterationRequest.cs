@@ -1,6 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Data.Behaviors;
-using Lanlavik.Data.Exceptions;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.PV.Common.DalTools;

@@ -10,10 +10,8 @@ namespace Lanlavik.PV.Engine.Printing
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Printing;
-    using Lanlavik.PV.Common.Services;
-    using Lanlavik.PV.Engine.Entities.Printing;
-    using Lanlavik.PV.Engine.Entities.Printing.ConceptDataSets;
-    using Lanlavik.PV.Engine.Entities.Printing.IterationParameters;
+    using global::PV.Engine.Entities.Printing;
+    using global::PV.Engine.Entities.Printing.IterationParameters;
     using Lanlavik.PV.Engine.Printing.IterationParameters;
     using Lanlavik.PV.Engine.Printing.IterationRequests;
     using Lanlavik.Progiciel.Data;

@@ -4,27 +4,19 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using System.Data.Common;
 using Lanlavik.Data;
-using Lanlavik.PV.Entities.Application.Documents;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.PV.Common.Rules;
 using Lanlavik.Progiciel.Data.Domain;
-using Lanlavik.PV.Printing.Resources;
-using Lanlavik.PV.Common.Printing.Resources;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Data.Authentication;
-using Lanlavik.PV.Engine.Rules;
 using System.Linq;
-using Lanlavik.Progiciel.Data.ConnectionString;
 using Lanlavik.Reporting.Data.Behaviors.Request;
-using Lanlavik.PV.Entities.Application.Parameters;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Reporting.Data.ReportDescription;
 using System.Text;
-using Lanlavik.PV.Entities.Application.PVOperation;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Printing.IterationRequests;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;

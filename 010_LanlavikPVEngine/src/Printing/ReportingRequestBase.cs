@@ -4,8 +4,6 @@ using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Printing.Settings;
-using Lanlavik.PV.Common.SearchTools;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.Progiciel.Data;
@@ -14,7 +12,6 @@ using Lanlavik.Data.FormatState;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Microsoft.Data.SqlClient;
 using System.Data;
-using Lanlavik.PV.Common.Reporting;
 using Lanlavik.Reporting.Data.NativeReport.Description;
 using System.Linq;
 

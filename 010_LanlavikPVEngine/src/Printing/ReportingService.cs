@@ -11,12 +11,10 @@ namespace Lanlavik.PV.Engine.Printing {
     using System.Reflection;
     using Lanlavik.PV.Common.Right;
     using System.Linq;
-    using global::PV.Engine.Entities.Printing.DocumentKinds.SupplySelection;
     using Lanlavik.PV.Common.Settings;
     using System.Data.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.IC.Common.Linq;
-    using Lanlavik.PV.Engine.Printing.Map;
     using Lanlavik.Reporting.Data.NativeReport;
     using Lanlavik.Reporting.Data.NativeReport.Description;
     using Lanlavik.Data.SqlClient;

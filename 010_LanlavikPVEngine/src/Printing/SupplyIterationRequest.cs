@@ -6,14 +6,9 @@ using Lanlavik.Data;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.PV.Engine.Rules;
-using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Entities.Application.Documents;
-using Lanlavik.PV.Common.Printing.Resources;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Printing.Resources;
 using Lanlavik.PV.Common.Printing;
 
 namespace Lanlavik.PV.Engine.Printing

@@ -2,18 +2,10 @@ using System;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
-using Lanlavik.PV.Printing.Resources;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Rules;
-using Lanlavik.PV.Common.Rules;
 using Lanlavik.Data;
-using Lanlavik.Progiciel.Data.Internal;
-using Lanlavik.PV.Entities.Application.Documents;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Printing.Resources;
-using Lanlavik.PV.Entities.Application.Parameters;
-using Lanlavik.Data.LicenceException;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Microsoft.Data.SqlClient;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.PV.Entities.Application.Documents;
-using Lanlavik.PV.Printing.Resources;
 using Lanlavik.Data;
 
 namespace Lanlavik.PV.Engine.Printing

@@ -1,7 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Common.Entities.Environments.Action;
-using Lanlavik.PV.Common.Rules.Environments.Action;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using System;

@@ -1,11 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Common.Entities.Environments.Action;
 using System;
 using System.Collections.Generic;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.PV.Common.Rules.Environments.Action;
 using Lanlavik.PV.Engine.DataAccess;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

@@ -1,7 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Entities.Environments.Action;
-using Lanlavik.PV.Common.Entities.Environments.Action.Mapping;
-using Lanlavik.PV.Common.Rules.Environments.Action;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using System;

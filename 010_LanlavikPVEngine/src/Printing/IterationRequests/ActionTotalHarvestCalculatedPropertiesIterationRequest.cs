@@ -1,6 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Entities.Environments.Action;
-using Lanlavik.PV.Engine.Contracts.Services;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Reporting.Data.Behaviors.Request;

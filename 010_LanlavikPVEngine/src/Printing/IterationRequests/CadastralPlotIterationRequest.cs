@@ -3,7 +3,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.DataAccess;
-using Lanlavik.PV.Entities;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
@@ -12,8 +11,6 @@ using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Microsoft.Data.SqlClient;
 using System.Data;
-using Lanlavik.PV.Entities.FormatState;
-using Lanlavik.PV.Entities.DalFilters;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Iteration = Lanlavik.Reporting.Data.ReportDescription.Iteration;
 

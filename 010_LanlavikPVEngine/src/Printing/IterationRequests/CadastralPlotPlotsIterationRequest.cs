@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Engine.DataAccess;
-using Lanlavik.PV.Entities.DalFilters;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
@@ -9,7 +8,6 @@ using System.Collections.Generic;
 using System.Data;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Entities.FormatState;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

@@ -6,8 +6,6 @@ using Lanlavik.Reporting.Data.ReportDescription;
 using System.Collections.Generic;
 using System;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Entities.DalFilters;
-using Lanlavik.PV.Entities.FormatState;
 using Iteration = Lanlavik.Reporting.Data.ReportDescription.Iteration;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 

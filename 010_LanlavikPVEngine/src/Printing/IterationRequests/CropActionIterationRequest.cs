@@ -11,8 +11,6 @@ using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.PV.Engine.Printing.ReportContexts;
-using Lanlavik.Reporting.Data.Context;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

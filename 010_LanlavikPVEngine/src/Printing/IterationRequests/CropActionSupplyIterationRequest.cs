@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Contract;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.DataAccess;

@@ -7,11 +7,9 @@ using System.Collections.Generic;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Entities.FormatState;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Microsoft.Data.SqlClient;
 using System.Data;
-using Lanlavik.PV.Entities.DalFilters;
 using System.Linq;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 

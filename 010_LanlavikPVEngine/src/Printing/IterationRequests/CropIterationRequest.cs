@@ -1,13 +1,10 @@
 #region Usings
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using LANLAVIK.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DataModel;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using LANLAVIK.PV.Common.Services;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using System;
@@ -18,7 +15,6 @@ using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Reporting.Data;
 using Lanlavik.PV.Engine.DataAccess.Crop;
-using Lanlavik.PV.Engine.Printing.Requests;
 using Lanlavik.PV.Engine.DataAccess.Economic.Margin.Common;
 using Microsoft.Data.SqlClient;
 #endregion

@@ -1,7 +1,6 @@
 #region Usings
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using LANLAVIK.PV.Common.Services;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.DataAccess;
 using System;

@@ -3,7 +3,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using LANLAVIK.PV.Common.Services;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

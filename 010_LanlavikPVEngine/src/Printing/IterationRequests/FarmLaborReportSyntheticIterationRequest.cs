@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using global::IP.Data.MWC.Helpers;
 
-using Lanlavik.PV.Engine.Contracts;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

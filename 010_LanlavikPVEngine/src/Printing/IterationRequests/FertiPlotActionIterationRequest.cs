@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
-using global::IP.Data.MWC.Helpers;
 
 using System.Data.Common;
 using Microsoft.Data.SqlClient;
 
 using Lanlavik.Reporting.Data;
-using Lanlavik.Reporting.Behaviors;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.DataAccess;
 
-using Lanlavik.PV.Engine.Contracts;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using global::IP.Data.MWC.Helpers;
 
 using Lanlavik.Reporting.Data;
-using Lanlavik.Reporting.Behaviors;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.DataAccess;
 
-using Lanlavik.PV.Engine.Contracts;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

@@ -7,7 +7,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Data.FormatState;
 using Microsoft.Data.SqlClient;
 

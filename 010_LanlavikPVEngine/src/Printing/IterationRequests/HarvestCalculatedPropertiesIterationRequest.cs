@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.DataAccess;
-using Lanlavik.PV.Entities.DalFilters;
 using Lanlavik.Data;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;

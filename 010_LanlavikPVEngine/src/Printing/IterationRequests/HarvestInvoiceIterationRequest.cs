@@ -1,8 +1,5 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Common;
 using Lanlavik.Data.FormatState;
-using Lanlavik.Data.SchemaMapping;
-using Lanlavik.GOLDEngine.Behaviors;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
@@ -14,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Core.Rules.Contracts.Stock;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

@@ -10,8 +10,6 @@ using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PV.Engine.Printing.ReportContexts;
-using Lanlavik.Reporting.Data.Context;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

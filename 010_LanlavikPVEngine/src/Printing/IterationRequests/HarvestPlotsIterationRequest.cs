@@ -3,19 +3,14 @@ using System.Collections.Generic;
 using System.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
-using Lanlavik.Data.DbTools;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using IC.Core.Annotations;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using Lanlavik.Data.ExceptionHandling;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities.Common;
-using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Reporting.Data.ReportDescription;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

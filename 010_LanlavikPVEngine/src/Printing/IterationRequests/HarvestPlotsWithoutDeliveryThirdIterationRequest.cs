@@ -4,18 +4,14 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using IC.Core.Annotations;
 using Lanlavik.Data;
-using Lanlavik.Data.ExceptionHandling;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities.Common;
-using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.Data.DbTools;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

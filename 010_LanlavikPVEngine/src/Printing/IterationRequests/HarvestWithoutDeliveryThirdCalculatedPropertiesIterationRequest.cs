@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using IC.Core.Annotations;
 using Lanlavik.Data;
-using Lanlavik.Data.ExceptionHandling;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.Reporting.Data.Behaviors.Request;
-using Lanlavik.PV.Common.Rules;
-using Lanlavik.Data.DbTools;
 using PV.Engine.Entities.Printing;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

@@ -12,15 +12,9 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Common;
-using Lanlavik.Data.ExceptionHandling;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using Lanlavik.PV.Engine.DataServiceLayer.Data.Printing.Model;
-using Lanlavik.Data.DbTools;
-using Lanlavik.PV.Common.Entities.Common;
-using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Engine.Entities;
 
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

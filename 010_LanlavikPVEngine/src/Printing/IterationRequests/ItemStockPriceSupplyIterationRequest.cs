@@ -6,11 +6,9 @@ using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Engine.Printing.DalInterface;
 using PV.Engine.Entities.Printing.IterationParameters;
 using PV.Engine.Entities.Printing.DalFilters;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Interfaces;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.DataAccess;
 

@@ -10,10 +10,8 @@ using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Printing.DalInterface;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Interfaces;
 using Lanlavik.PV.Engine.DataAccess;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

@@ -7,9 +7,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using PV.Common.Printing;
     using Lanlavik.Data.FormatState;
     using Lanlavik.IC.Common.Linq;
-    using Lanlavik.PV.Common.Entities.Models.Results;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Constants.SqlValues;
     using Lanlavik.PV.Engine.Printing.DalFilters;
     using Lanlavik.PV.Engine.Printing.IterationParameters;
     using Lanlavik.Progiciel.Data;

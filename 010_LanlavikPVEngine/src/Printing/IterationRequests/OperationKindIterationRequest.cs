@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using System;
     using System.Collections.Generic;
     using Lanlavik.Data;
-    using Lanlavik.PV.Common.Constants.SqlValues;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Engine.DataAccess;
     using Lanlavik.PV.Engine.Printing.IterationParameters;

@@ -9,8 +9,6 @@ using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Engine.BPR.DalAccess;
-using Lanlavik.PV.Engine.Entities;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

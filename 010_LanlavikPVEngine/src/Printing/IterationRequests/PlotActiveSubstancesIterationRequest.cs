@@ -6,8 +6,6 @@ using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.PV.Engine.BPR.DalAccess;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Microsoft.Data.SqlClient;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DalTools.Queries;
 using Lanlavik.PV.Engine.DataAccess;
-using Lanlavik.PV.Engine.Printing.Collections;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.Reporting.Data;
@@ -13,7 +11,6 @@ using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Microsoft.Data.SqlClient;
 using System.Data;
-using Lanlavik.PV.Domain.PlotManagement.Queries;
 
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using System.Linq;
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.Data;
-    using Lanlavik.PV.Common.Constants.SqlValues;
     using Lanlavik.PV.Engine.DataAccess;
     using Lanlavik.PV.Engine.Printing.DalFilters;
     using Lanlavik.Reporting.Data;

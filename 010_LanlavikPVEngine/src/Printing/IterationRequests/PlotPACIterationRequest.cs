@@ -2,7 +2,6 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {
     using System;
     using Lanlavik.Data;
-    using Lanlavik.PV.Common.Constants.SqlValues;
     using Lanlavik.PV.Engine.DataAccess;
     using Lanlavik.PV.Engine.Printing.IterationParameters;
     using Lanlavik.Reporting.Data;

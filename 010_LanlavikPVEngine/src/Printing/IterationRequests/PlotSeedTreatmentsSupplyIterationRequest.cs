@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using Lanlavik;
 using Lanlavik.Data;
-using Lanlavik.Data.BackgroundService;
 using Lanlavik.Data.MWC;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.IP.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Reporting;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.Reporting.Data.ReportDescription.Commands.If;
 using IterationRequestsBase = Lanlavik.PV.Engine.Printing;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests

@@ -6,12 +6,10 @@ using IterationRequestsBase = Lanlavik.PV.Engine.Printing;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.Reporting.Api.Common;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

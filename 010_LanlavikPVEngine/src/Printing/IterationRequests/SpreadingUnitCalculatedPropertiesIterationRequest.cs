@@ -1,12 +1,10 @@
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DalTools.Queries;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using Lanlavik.PV.Domain.PlotManagement.Queries;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Common.DalTools.Queries;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
@@ -12,7 +11,6 @@ using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Common.DalTools;
 using System.Data;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Domain.SpreadingManagement.Queries;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

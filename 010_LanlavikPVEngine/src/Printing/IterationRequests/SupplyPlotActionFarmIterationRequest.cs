@@ -7,14 +7,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using System.Linq;
 
     using Lanlavik;
-    using Lanlavik.Action;
     using Lanlavik.Data;
-    using Lanlavik.Data.Behaviors;
     using Lanlavik.Data.FormatState;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Entities.CriteriaOption;
-    using Lanlavik.PV.Common.Rules.TimeRangeLevels;
     using Lanlavik.PV.Engine.DataAccess;
     using Lanlavik.PV.Engine.Printing.DalFilters;
     using Lanlavik.PV.Engine.Printing.IterationParameters;

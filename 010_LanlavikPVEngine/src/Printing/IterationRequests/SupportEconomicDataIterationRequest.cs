@@ -1,15 +1,11 @@
 using System;
 using System.Data;
 using Lanlavik.Data;
-using Lanlavik.GOLDEngine.Control;
-using Lanlavik.GOLDEngine.Control.Configuration.Rendering;
-using Lanlavik.GOLDEngine.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.Reporting.Rendering.ReportProcess;
 using System.Collections.Generic;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;

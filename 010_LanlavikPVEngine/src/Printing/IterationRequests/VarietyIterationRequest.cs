@@ -6,7 +6,6 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.BusinessObjects;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.DataAccess.Economic.Margin.Common;

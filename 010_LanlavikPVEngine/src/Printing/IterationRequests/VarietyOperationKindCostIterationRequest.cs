@@ -8,27 +8,15 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
     using Lanlavik;
-    using Lanlavik.Action;
     using Lanlavik.Data;
-    using Lanlavik.Data.Behaviors;
-    using Lanlavik.Data.CriteriaEntities;    
-    using Lanlavik.Entities;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Entities;
-    using Lanlavik.PV.Common.Entities.CriteriaOption;    
-    using Lanlavik.PV.Common.Rules;
-    using Lanlavik.PV.Common.Rules.TimeRangeLevels;
-    using Lanlavik.PV.Common.Services;
     using Lanlavik.PV.Engine.DataAccess;
     using Lanlavik.PV.Engine.Printing.DalFilters;
     using Lanlavik.PV.Engine.Printing.IterationParameters;
-    using Lanlavik.PV.Entities;
-    using Lanlavik.PV.Entities.CultureEntities;
     using Lanlavik.Reporting.Data.Behaviors.Request;
     using Lanlavik.Reporting.Data.ReportDescription;
-    using Lanlavik.Services.DesktopAndWeb;
     using Microsoft.Data.SqlClient;
 
     #endregion

@@ -8,7 +8,6 @@ using Lanlavik.Progiciel.Data;
 using System.Transactions;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
-using Lanlavik.Progiciel.Third.Entities;
 
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Rules.Printing;
 using Lanlavik.PV.Common.Settings;
 using Microsoft.Data.SqlClient;
 using System;

@@ -6,8 +6,6 @@ using System.Transactions;
 using IDN = Lanlavik.Data.Envelope.Names;
 
 using Microsoft.Data.SqlClient;
-using Lanlavik.GOL;
-using Lanlavik.GOL.GEL.Infrastructure.Data;
 using Lanlavik.Data;
 using PVN = Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;

@@ -1,18 +1,12 @@
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 {
-    using Common.Rules.Interfaces;
     using System;
     using System.Collections.Generic;
     using System.Transactions;
     using Lanlavik.Data;
     using Lanlavik.PV.Common.BusinessFilter;
-    using Lanlavik.PV.Common.Contracts.EconomicService;
-    using Lanlavik.PV.Common.Contracts.PrintingSettings;
-    using Lanlavik.PV.Common.Contracts.SettingsService;
-    using Lanlavik.PV.Common.Contracts.SettingsService.EntityHandlerContract;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Economic;
-    using Lanlavik.PV.Common.Rules;
     using Lanlavik.PV.Common.Settings;
     using Microsoft.Data.SqlClient;
     using Progiciel.Data;

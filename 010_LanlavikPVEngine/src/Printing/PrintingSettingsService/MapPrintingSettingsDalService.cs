@@ -1,9 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Globalization;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.FieldOperations;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Settings;

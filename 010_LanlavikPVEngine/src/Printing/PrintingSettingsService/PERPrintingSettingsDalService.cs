@@ -2,14 +2,12 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Rules.Printing;
 using Lanlavik.PV.Common.Settings;
 using System;
 using System.Collections.Generic;
 using System.Transactions;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
-using Lanlavik.Data.SqlClient.Transaction;
 using System.Data.Common;
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService

@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Economic;
-    using Lanlavik.PV.Common.Entities.DalDto;
     using Lanlavik.PV.Common.Settings;
 
     /// <summary>

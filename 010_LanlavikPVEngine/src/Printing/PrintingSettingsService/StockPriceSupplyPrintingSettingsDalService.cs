@@ -4,7 +4,6 @@ using System.Transactions;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Diagnostics;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;

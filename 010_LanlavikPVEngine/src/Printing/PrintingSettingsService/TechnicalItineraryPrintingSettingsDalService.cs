@@ -9,7 +9,6 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Sync;
 using System.Transactions;
 using Lanlavik.Data;
-using Lanlavik.PV.Engine.Entities;
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 {

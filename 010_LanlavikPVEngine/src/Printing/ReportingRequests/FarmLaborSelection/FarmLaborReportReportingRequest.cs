@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.PV.Printing.DocumentKinds;
 using System;
 using System.Collections.Generic;
 

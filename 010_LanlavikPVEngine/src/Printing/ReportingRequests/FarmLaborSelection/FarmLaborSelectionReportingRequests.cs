@@ -7,7 +7,6 @@ using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
-using Lanlavik.GOLDEngine.Functions;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmLaborSelection

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
-using Lanlavik.PV.Printing.DocumentKinds;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Data;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;

@@ -1,11 +1,9 @@
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection
 {
-    using Entities.Printing;
-    using Entities.Printing.ConceptParameters;
-    using Entities.Printing.DocumentKinds.FarmSelection;
-    using Entities.Printing.IterationParameters;
+    using global::PV.Engine.Entities.Printing;
+    using global::PV.Engine.Entities.Printing.DocumentKinds.FarmSelection;
+    using global::PV.Engine.Entities.Printing.IterationParameters;
     using Lanlavik.Data;
-    using Lanlavik.Data.Common;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.Reporting.Data.ReportDescription;
     using IterationParameters;

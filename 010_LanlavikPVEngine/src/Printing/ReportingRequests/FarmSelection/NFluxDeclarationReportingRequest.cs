@@ -1,8 +1,8 @@
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection
 {
     using Common.Printing;
-    using Entities.Printing;
-    using Entities.Printing.IterationParameters;
+    using global::PV.Engine.Entities.Printing;
+    using global::PV.Engine.Entities.Printing.IterationParameters;
     using IterationParameters;
     using IterationRequests;
     using PrintingSettingsService;

@@ -1,7 +1,7 @@
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection
 {
-    using Entities.Printing;
-    using Entities.Printing.IterationParameters;
+    using global::PV.Engine.Entities.Printing;
+    using global::PV.Engine.Entities.Printing.IterationParameters;
     using IterationParameters;
     using IterationRequests;
 

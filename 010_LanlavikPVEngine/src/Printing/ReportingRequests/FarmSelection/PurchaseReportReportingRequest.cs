@@ -1,11 +1,11 @@
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection
 {
-    using Entities.Printing;
+    using global::PV.Engine.Entities.Printing;
     using System;
     using System.Collections.Generic;
     using IterationRequests = IterationRequests;
     using IterationParameters = IterationParameters;
-    using Entities.Printing.IterationParameters;
+    using global::PV.Engine.Entities.Printing.IterationParameters;
     using PrintingSettingsService;
     using BellatroData = Lanlavik.Data;
 

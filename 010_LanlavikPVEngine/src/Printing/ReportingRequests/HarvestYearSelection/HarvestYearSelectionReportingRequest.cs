@@ -7,7 +7,6 @@ using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using System;
 using PV.Engine.Entities.Printing.IterationParameters;
-using PV.Engine.Entities.Printing.DocumentKinds.HarvestYear;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.DalTools;
 using System.Data;

@@ -1,7 +1,6 @@
 using System;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
-using Lanlavik.Progiciel.Structure.Iteration.Definition.Service;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
@@ -10,8 +9,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Printing;
 using PV.Engine.Entities.Printing.IterationParameters;
-using PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

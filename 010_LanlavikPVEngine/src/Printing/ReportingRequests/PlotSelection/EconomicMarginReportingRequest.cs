@@ -8,8 +8,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
 using PV.Engine.Entities.Printing.IterationParameters;
-using PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

@@ -1,8 +1,7 @@
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using System.Collections.Generic;
-using PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

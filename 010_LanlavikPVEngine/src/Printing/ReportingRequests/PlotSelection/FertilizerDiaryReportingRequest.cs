@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using IW.Reporting;
-using IW.Reporting.Exceptions;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Engine.DAO;
-using Lanlavik.PV.Engine.Printing.AdditionalPages;
-using Lanlavik.PV.Engine.Printing.Common;
 using Newtonsoft.Json;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

@@ -3,8 +3,7 @@ using Lanlavik.PV.Engine.Printing.IterationRequests;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Action;
 using PV.Engine.Entities.Printing.IterationParameters;
-using PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

@@ -6,8 +6,6 @@ using Lanlavik.PV.Engine.Printing.IterationRequests;
 using PlotActionSupplyIterationParameters = Lanlavik.PV.Engine.Printing.IterationParameters.PlotActionSupplyIterationParameters;
 using PlotActionSupplyIterationRequest = Lanlavik.PV.Engine.Printing.IterationRequests.PlotActionSupplyIterationRequest;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

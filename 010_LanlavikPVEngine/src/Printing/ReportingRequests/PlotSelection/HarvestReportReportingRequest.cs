@@ -1,6 +1,6 @@
 using Lanlavik.PV.Common.Action;
-using PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
+using Lanlavik.PV.Engine.Printing.IterationRequests;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using IW.Reporting;
 using Newtonsoft.Json;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

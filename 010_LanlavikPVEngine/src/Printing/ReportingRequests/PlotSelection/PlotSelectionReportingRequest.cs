@@ -1,8 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Printing.ReportingRequests;
 using PV.Engine.Entities.Printing.IterationParameters;
-using PV.Engine.Entities.Printing.ReportingParameters.PlotSelection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,10 +4,8 @@ using System.Globalization;
 using PV.Engine.Entities.Printing.IterationParameters;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Engine.Contracts.Settings;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using PV.Engine.Printing.IterationRequests;
 using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection

@@ -1,4 +1,3 @@
-using Lanlavik.PV.Common.Domain;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Common.Printing;

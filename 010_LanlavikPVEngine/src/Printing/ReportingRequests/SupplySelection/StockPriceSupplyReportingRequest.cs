@@ -4,7 +4,6 @@ using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using PV.Engine.Entities.Printing.IterationParameters;
-using PV.Engine.Entities.Printing.DocumentKinds.SupplySelection;
 using System;
 using System.Collections.Generic;
 

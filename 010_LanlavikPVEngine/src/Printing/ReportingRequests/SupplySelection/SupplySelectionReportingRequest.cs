@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using PV.Engine.Entities.Printing.DocumentKinds.SupplySelection;
 using Lanlavik.PV.Engine.Economic.Utility;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.SupplySelection
