@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 
