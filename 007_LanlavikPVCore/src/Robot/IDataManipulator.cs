@@ -1,7 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Core.Robot.Log;
-using Lanlavik.PV.Core.Robot.Rules;
-using Lanlavik.PV.Core.BasicConcept.Data.Rules;
 
 namespace Lanlavik.PV.Core.Robot
 {

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.AddressManagement;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;

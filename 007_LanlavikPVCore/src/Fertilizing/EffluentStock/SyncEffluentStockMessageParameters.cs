@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Fertilizing.EffluentStock;
 
 namespace Lanlavik.PV.Core.Fertilizing.EffluentStock
 {

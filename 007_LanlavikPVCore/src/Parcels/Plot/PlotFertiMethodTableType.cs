@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 	using Lanlavik;
 	using Lanlavik.Collections;
 	using Lanlavik.PV.Common.Parcels.Plot;
-	using Lanlavik.PV.Common.Params;
 
 	/// <summary>
 	/// Plot ferti method data table.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.PV.Core.BasicConcept.MO.Data;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Third.FarmLabor
