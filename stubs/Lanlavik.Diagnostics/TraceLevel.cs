@@ -8,6 +8,7 @@ namespace Lanlavik.Diagnostics
         Warning = 2,
         Info = 3,
         Verbose = 4,
-        Debug = 5
+        Debug = 5,
+        High = 6
     }
 }
