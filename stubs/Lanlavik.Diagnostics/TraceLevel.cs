@@ -9,6 +9,7 @@ namespace Lanlavik.Diagnostics
         Info = 3,
         Verbose = 4,
         Debug = 5,
-        High = 6
+        Critical = 6,
+        High = 7
     }
 }
