@@ -4,6 +4,9 @@ namespace Lanlavik.Data
 {
     public static class BusinessErrorKinds
     {
+        /// <summary>A value left empty.</summary>
+        public const int Empty = 100;
+
         public static class Rule
         {
             public const int InvalidLength = 1001;

@@ -14,6 +14,12 @@ namespace Lanlavik
             return first < second;
         }
 
+        /// <summary>Compares two dates, time included (see the overload below).</summary>
+        public static int ComparesDates(DateTime? first, DateTime? second)
+        {
+            return ComparesDates(first, second, DateComparisonType.IncludingDate);
+        }
+
         /// <summary>
         /// Compares two dates as <see cref="Nullable.Compare{T}"/> does (-1, 0 or 1; no date comes before any date),
         /// on the date part only for <see cref="DateComparisonType.DateOnly"/>.

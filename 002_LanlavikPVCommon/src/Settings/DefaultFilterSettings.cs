@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Common.Settings
     /// <summary>The default filter of the user: harvest year and farms.</summary>
     public class DefaultFilterSettings
     {
-        public int? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
 
         public List<Guid> FarmIds { get; set; } = new List<Guid>();
 

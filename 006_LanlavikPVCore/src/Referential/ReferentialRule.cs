@@ -6,9 +6,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Referential;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.Rights;
-using Lanlavik.PV.Common.List.CampaignYear;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.Data.Filter.Expression;
 
 namespace Lanlavik.PV.Core.Referential
 {

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Map.Secondary;

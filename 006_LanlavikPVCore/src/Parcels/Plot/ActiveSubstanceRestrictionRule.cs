@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.Rights;

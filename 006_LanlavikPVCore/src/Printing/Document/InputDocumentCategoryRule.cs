@@ -4,7 +4,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing.Document;
 using System.Data;
 using Lanlavik.PV.Common.Settings;
-using Common.Framework;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 
 using Lanlavik.Data;
-using Lanlavik.Data.Helper.AttributeReflection;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using Lanlavik.PV.Common;
 using Lanlavik.Data.Constants;

@@ -13,6 +13,9 @@ namespace Lanlavik.PV.Common.Map
         SIELineDiffuse,
         SIEDrainageLineDiffuse,
         SIELineImpr,
-        SIEDrainageLinePassingSurface
+        SIEDrainageLinePassingSurface,
+        VectorRemotePolygon,
+        VectorRemoteLine,
+        VectorRemotePoint
     }
 }

@@ -1,0 +1,22 @@
+using System;
+
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>A movement of a harvest (delivery) made by an action: the harvest, the support, the unit and the third delivered to.</summary>
+    public class HarvestMovement
+    {
+        public Guid Id { get; set; }
+
+        public Guid ActionId { get; set; }
+
+        public Guid HarvestId { get; set; }
+
+        public Guid SupportId { get; set; }
+
+        public string Code { get; set; }
+
+        public Guid? ThirdId { get; set; }
+
+        public Guid UnitId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing.FertilizerDelivery
+{
+    /// <summary>The spreadings of a delivery note.</summary>
+    public class FertilizerDeliveryNoteSpreadingCollection : List<FertilizerDeliveryNoteSpreading>
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace Lanlavik.PV.Common.Printing.Document
+{
+    /// <summary>A category of printed documents, with its order and its planned printing.</summary>
+    public class DocumentCategory
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public int Order { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public short IsReferential { get; set; }
+
+        public DocumentCollection Documents { get; set; }
+
+        public bool IsPlanificationActive { get; set; }
+
+        public Guid? PlanificationHarvestYearId { get; set; }
+
+        public DateTime PlanificationHour { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Printing.Document
+{
+    /// <summary>A list of documents.</summary>
+    public class DocumentCollection : List<Document>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply.ActiveSubstance
+{
+    /// <summary>A ceiling of an active substance for a crop.</summary>
+    public class ActiveSubstanceCeiling
+    {
+        public Guid Id { get; set; }
+
+        public Guid? CropId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Lanlavik.PV.Common.Third.ExternalThird
+{
+    /// <summary>Lookup of an external third: its identifier and roles.</summary>
+    public class LookupExternalThird
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public ThirdKinds ThirdKind { get; set; }
+    }
+}
