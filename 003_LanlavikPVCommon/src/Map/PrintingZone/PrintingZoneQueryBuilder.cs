@@ -1,7 +1,6 @@
 namespace Lanlavik.PV.Common.Map.PrintingZone
 {
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Location;
     using Lanlavik.PV.Common.Map.Location;
     using Lanlavik.PV.Common.Map.MapObject;
     using System;
