@@ -13,6 +13,12 @@ namespace Lanlavik.Data
             public const int NotExistError = 1001;
             public const int LoadingError = 1002;
             public const int SavingError = 1003;
+
+            /// <summary>The entity is still used by others, so it cannot be deleted.</summary>
+            public const int UsingError = 1004;
+
+            /// <summary>An entity with the same key already exists.</summary>
+            public const int Unicity = 1005;
         }
 
         /// <summary>Violations on the value of a field.</summary>

@@ -3,6 +3,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using System;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Equipment
 {

@@ -3,6 +3,7 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Fertilizing.AverageLivestock;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
 {

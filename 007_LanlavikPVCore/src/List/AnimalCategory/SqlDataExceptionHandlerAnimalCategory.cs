@@ -4,6 +4,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.PV.Common.Resources;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.List.AnimalCategory
 {

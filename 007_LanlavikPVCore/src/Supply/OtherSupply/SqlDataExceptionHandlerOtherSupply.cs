@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.OtherSupply;
 using Lanlavik.Rights;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Supply.OtherSupply
 {
