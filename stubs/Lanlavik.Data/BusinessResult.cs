@@ -101,6 +101,22 @@ namespace Lanlavik.Data
             return violation;
         }
 
+        /// <summary>Adds a warning on the property named by <paramref name="member"/>, set as <see cref="AddError{T}"/> sets an error.</summary>
+        public BusinessViolation AddWarning<T>(Expression<Func<T>> member, int errorKind, string message, params object[] args)
+        {
+            BusinessViolationCollection violations = Violations;
+            if (member.Body is MemberExpression memberExpression && memberExpression.Expression != null)
+            {
+                object entity = Expression.Lambda(memberExpression.Expression).Compile().DynamicInvoke();
+                if (entity != null)
+                    violations = EntitiesRef[entity].PropertiesRef[memberExpression.Member.Name].Violations;
+            }
+
+            BusinessViolation violation = violations.Add(errorKind, BusinessViolationLevel.Warning, message);
+            violation.MessageArgs = args ?? Array.Empty<object>();
+            return violation;
+        }
+
         /// <summary>The most severe level of all the violations of the result; None when it has none.</summary>
         public BusinessViolationLevel GlobalLevel
         {

@@ -14,6 +14,12 @@ namespace Lanlavik
             return first < second;
         }
 
+        /// <summary>Whether two dates are the same, time included.</summary>
+        public static bool IsEqualTo(DateTime first, DateTime second)
+        {
+            return first == second;
+        }
+
         /// <summary>Compares two dates, time included (see the overload below).</summary>
         public static int ComparesDates(DateTime? first, DateTime? second)
         {

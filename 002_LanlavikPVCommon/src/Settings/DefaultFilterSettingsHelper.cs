@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.Settings
         {
             return defaultFilterSettings?.FarmGroupIds?.FirstOrDefault() ?? Guid.Empty;
         }
+
+        /// <summary>The farm of the default filter when exactly one is chosen; Guid.Empty otherwise.</summary>
+        public static Guid GetDefaultFarmId(DefaultFilterSettings defaultFilterSettings)
+        {
+            return defaultFilterSettings?.FarmIds?.Count == 1 ? defaultFilterSettings.FarmIds[0] : Guid.Empty;
+        }
     }
 }

@@ -1,9 +1,6 @@
-using Lanlavik.PV.Common.List.PrinterTray;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.List.Person;
 using Lanlavik.Rights;
-using Lanlavik.PV.Common.List.CardFormat;
 using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Core.Printing

@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         Salesman = 1,
         Harvester = 2,
         Commercial = 3,
-        CommercialVariety = 4
+        CommercialVariety = 4,
+        Standard = 5
     }
 }

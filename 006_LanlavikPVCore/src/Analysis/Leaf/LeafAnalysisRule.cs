@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Analysis.Leaf
 	using Lanlavik.PV.Common.Analysis;
     using Lanlavik.PV.Common.Analysis.Leaf;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Core.Lists.Unit;
     using System;
     using System.Collections.Generic;
 	using System.Globalization;

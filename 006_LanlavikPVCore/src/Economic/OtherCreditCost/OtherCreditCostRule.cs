@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Economic.Inputs;
 using Lanlavik.PV.Common.Settings;
 
 

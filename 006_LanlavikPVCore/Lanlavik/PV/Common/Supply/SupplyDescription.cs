@@ -20,6 +20,8 @@ namespace Lanlavik.PV.Common.Supply
 
         public short IsVisible { get; set; }
 
+        public Guid? ImageId { get; set; }
+
         /// <summary>Visibility of a supply in the lists (stored in IsVisible).</summary>
         public enum VisibilityKinds { Hidden = 0, Visible = 1 }
     }

@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.List.ZNT
         /// <summary>Position of the kind in the lists.</summary>
         public int Order { get; set; }
 
+        /// <summary>Width of the zone, in metres.</summary>
+        public decimal Distance { get; set; }
+
         public bool IsVisible { get; set; }
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace Lanlavik.PV.Common.Supply.Phyto
 {
-    /// <summary>One active substance in the composition of a phytosanitary product.</summary>
+    /// <summary>An active substance a phyto product holds.</summary>
     public class PhytoComposition
     {
         public Guid Id { get; set; }

@@ -1,0 +1,23 @@
+namespace Lanlavik.PV.Common.Assistance
+{
+    /// <summary>An assistance action changing the action thresholds of the domain (plots, production factors, total size) against those of the licence.</summary>
+    public class UpdateActionThreshold
+    {
+        public string Password { get; set; }
+
+        /// <summary>The password as typed, where the errors are shown.</summary>
+        public string ReadablePassword { get; set; }
+
+        public int? NewDomainPlotCount { get; set; }
+
+        public int? NewDomainProdFactCount { get; set; }
+
+        public long? NewDomainTotalSize { get; set; }
+
+        public int? LanlavikPlotCount { get; set; }
+
+        public int? LanlavikProdFactCount { get; set; }
+
+        public long? LanlavikTotalSize { get; set; }
+    }
+}

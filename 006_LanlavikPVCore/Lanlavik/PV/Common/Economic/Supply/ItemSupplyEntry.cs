@@ -1,0 +1,10 @@
+using System;
+
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    /// <summary>A line of a supply entry.</summary>
+    public class ItemSupplyEntry
+    {
+        public Guid Id { get; set; }
+    }
+}

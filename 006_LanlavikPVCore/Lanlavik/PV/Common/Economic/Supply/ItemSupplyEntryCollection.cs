@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    /// <summary>The lines of a supply entry.</summary>
+    public class ItemSupplyEntryCollection : List<ItemSupplyEntry>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Common.Supply.Phyto
+{
+    /// <summary>Lookup of a drift-reducing class: the distance it allows.</summary>
+    public class LookupDvpKind
+    {
+        public int Id { get; set; }
+
+        public decimal Distance { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.Phyto
+{
+    /// <summary>The composition of a phyto product.</summary>
+    public class PhytoCompositionCollection : List<PhytoComposition>
+    {
+    }
+}

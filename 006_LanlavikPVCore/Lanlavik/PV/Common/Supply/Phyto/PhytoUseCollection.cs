@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.Phyto
+{
+    /// <summary>The uses of a phyto product.</summary>
+    public class PhytoUseCollection : List<PhytoUse>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Supply.Phyto
+{
+    /// <summary>What a use of a phyto product applies to: a crop support of the lookups, or another support.</summary>
+    public enum PhytoUseSupportKinds
+    {
+        LookupPhytoUseSupportCrop = 1,
+        LookupPhytoUseSupportOther = 2
+    }
+}
