@@ -8,6 +8,8 @@ namespace Lanlavik
         /// <summary>Only the date part is compared.</summary>
         DateOnly = 1,
         /// <summary>Only the day (the date part) is compared.</summary>
-        Day = DateOnly
+        Day = DateOnly,
+        /// <summary>The default precision: date and time of day.</summary>
+        DefaultSignificant = IncludingDate
     }
 }

@@ -33,6 +33,14 @@ namespace Lanlavik
         public static bool IsLessThan(DateTime? first, DateTime? second)
             => first.HasValue && second.HasValue && first.Value < second.Value;
 
+        /// <summary>True when the first date is on or after the second, compared as <see cref="ComparesDates"/> does (no date comes first).</summary>
+        public static bool IsGreaterThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+            => ComparesDates(first, second, comparisonType) >= 0;
+
+        /// <summary>True when the first date is after the second (any date is after no date).</summary>
+        public static bool IsGreaterThan(DateTime? first, DateTime? second)
+            => ComparesDates(first, second, DateComparisonType.IncludingDate) > 0;
+
         /// <summary>The week of the year of the date, by the culture's calendar and week rule.</summary>
         public static int GetWeekOfYear(DateTime date, CultureInfo culture)
             => culture.Calendar.GetWeekOfYear(date, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);

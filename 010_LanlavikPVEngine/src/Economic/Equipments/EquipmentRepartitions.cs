@@ -6,18 +6,7 @@ using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic;
-using Lanlavik.PV.Common.Economic.Json;
-using Lanlavik.PV.Common.Entities.Model.Economic;
-using Lanlavik.PV.Common.Entities.Model.Equipment;
-using Lanlavik.PV.Common.Entities.Model.Extensions;
 using Lanlavik.PV.Engine.Economic.Utility;
-using Lanlavik.PV.Common.Entities.Model.Farming;
-using Lanlavik.PV.Common.Entities.Model.MasterData;
-using Lanlavik.PV.Common.Entities.Model.NewTiers;
-using Lanlavik.PV.Common.Entities.Model.Surface;
-using Lanlavik.PV.Common.Rules.Action;
-using Lanlavik.PV.Common.Rules.Constants;
-using Lanlavik.PV.Common.Services;
 using Newtonsoft.Json;
 
 namespace Lanlavik.PV.Engine.Economic.Equipments

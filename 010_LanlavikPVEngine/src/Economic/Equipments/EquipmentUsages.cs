@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Rules.EquipmentPlanning;
 
 namespace Lanlavik.PV.Engine.Economic.Equipments;
 

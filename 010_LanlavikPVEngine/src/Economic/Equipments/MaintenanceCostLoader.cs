@@ -1,9 +1,7 @@
-using IC.Core;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.PV.Engine.Economic.Margin.Loader;
 using System;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Lanlavik.Data.Type;
 using System;
 using System.Collections.Generic;
 using System.Linq;
