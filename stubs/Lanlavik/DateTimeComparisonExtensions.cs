@@ -7,5 +7,8 @@ namespace Lanlavik
     {
         /// <summary>True when the date is before the other one.</summary>
         public static bool IsLessThan(this DateTime value, DateTime other) => value < other;
+
+        /// <summary>True when the date is after the other one.</summary>
+        public static bool IsGreaterThan(this DateTime value, DateTime other) => value > other;
     }
 }

@@ -1,6 +1,6 @@
 namespace Lanlavik.PV.Common.Economic.Supply
 {
-    /// <summary>The kind of a supply stock movement a price detail comes from.</summary>
+    /// <summary>The kind of a supply stock movement (a price detail comes from one).</summary>
     public enum ItemKind
     {
         Undefined = 0,
@@ -11,6 +11,16 @@ namespace Lanlavik.PV.Common.Economic.Supply
         Maintenance = 5,
         WithdrawalTransfer = 6,
         EntryTransfer = 7,
-        Picking = 8
+        Picking = 8,
+        // Movements of the supply stock computer (engine): purchases and returns come in, action entries and
+        // withdrawals go out; an intermediary exit carries the stock a purchase farm hands to its managed farms.
+        Invoice = 9,
+        BarterReturn = 10,
+        DivergentIn = 11,
+        IntermedaryExit = 12,
+        Entry = 13,
+        DivergentOut = 14,
+        Refund = 15,
+        Withdrawal = 16
     }
 }

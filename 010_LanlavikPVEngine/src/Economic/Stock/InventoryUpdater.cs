@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.RuleCheck;
 using Lanlavik.PV.Engine.Economic.Price;
 using Lanlavik.PV.Engine.Economic.Utility;
 using Lanlavik.Progiciel.Data;
