@@ -25,10 +25,11 @@ namespace Lanlavik.PV.Common
             Sb.AppendLine();
         }
 
-        public void AppendIndent(int indent)
+        public QueryBuilderHelper AppendIndent(int indent)
         {
             for (int i = 0; i < indent; i++)
                 Sb.Append("  ");
+            return this;
         }
 
         private static string GetJoin(QueryBuilderJoinTypes join)

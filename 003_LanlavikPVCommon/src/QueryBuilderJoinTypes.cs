@@ -6,6 +6,10 @@ namespace Lanlavik.PV.Common
     public enum QueryBuilderJoinTypes
     {
         Inner,
-        LeftOuter
+        LeftOuter,
+        InnerJoin = Inner,
+        LeftOuterJoin = LeftOuter,
+        INNER_JOIN = Inner,
+        LEFT_OUTER_JOIN = LeftOuter
     }
 }

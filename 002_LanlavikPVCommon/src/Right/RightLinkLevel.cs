@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Common.Right
         FarmGroup = 2,
         Farm = 3,
         FarmAndThird = 4,
+        Sheet = 5,
         Company = Farm,
         Ctk = FarmAndThird
     }

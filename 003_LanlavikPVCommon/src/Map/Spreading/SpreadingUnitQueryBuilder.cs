@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Parcels;
 
 namespace Lanlavik.PV.Common.Map.Spreading
 {

@@ -123,13 +123,13 @@ namespace Lanlavik.PV.Common.Map.ZDH
             _impl.WhereClause("PV.Zdh");
             _impl.WhereCondition("PV.Zdh", "Id", MinId, QueryBuilderCompOperators.Greater, "@MinId");
             _impl.WhereCondition("PV.Zdh", "MapObjectId", MinMapObjectId, QueryBuilderCompOperators.Greater, "@MinMapObjectId");
-            _impl.WhereCondition("PV.Zdh", "Id", Ids, negated: false);
+            _impl.WhereCondition("PV.Zdh", "Id", Ids, nullReturn: false);
             // FarmGroupNull is passed as the negation flag, so setting it turns the farm group
             // filter into an exclusion.
             _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, FarmGroupNull);
-            _impl.WhereCondition("PV.Zdh", "FarmId", FarmIds, negated: false);
-            _impl.WhereCondition("PV.Zdh", "HarvestYearId", HarvestYearIds, negated: false);
-            _impl.WhereCondition("PV.Zdh", "MapObjectId", MapObjectIds, negated: false);
+            _impl.WhereCondition("PV.Zdh", "FarmId", FarmIds, nullReturn: false);
+            _impl.WhereCondition("PV.Zdh", "HarvestYearId", HarvestYearIds, nullReturn: false);
+            _impl.WhereCondition("PV.Zdh", "MapObjectId", MapObjectIds, nullReturn: false);
             // SheetId lives on MapObject, which is why a non-null SheetId forces the MapObject
             // join.
             _impl.WhereCondition("PV.MapObject", "SheetId", SheetId);

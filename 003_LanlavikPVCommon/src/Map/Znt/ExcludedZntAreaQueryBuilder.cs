@@ -149,15 +149,15 @@ namespace Lanlavik.PV.Common.Map.Znt
             _impl.WhereCondition("PV.ExcludedZntArea", "Id", MinId, QueryBuilderCompOperators.Greater, "@MinId");
             _impl.WhereCondition("PV.ExcludedZntArea", "MapObjectId", MinMapObjectId, QueryBuilderCompOperators.Greater, "@MinMapObjectId");
             _impl.WhereCondition("PV.ExcludedZntArea", "PlotId", MinPlotId, QueryBuilderCompOperators.Greater, "@MinPlotId");
-            _impl.WhereCondition("PV.ExcludedZntArea", "Id", Ids, negated: false);
-            _impl.WhereCondition("PV.ExcludedZntArea", "MapObjectId", MapObjectIds, negated: false);
-            _impl.WhereCondition("PV.ExcludedZntArea", "PlotId", PlotIds, negated: false);
-            _impl.WhereCondition("PV.ExcludedZntArea", "ZNTKindId", ZntKindIds, negated: false);
+            _impl.WhereCondition("PV.ExcludedZntArea", "Id", Ids, nullReturn: false);
+            _impl.WhereCondition("PV.ExcludedZntArea", "MapObjectId", MapObjectIds, nullReturn: false);
+            _impl.WhereCondition("PV.ExcludedZntArea", "PlotId", PlotIds, nullReturn: false);
+            _impl.WhereCondition("PV.ExcludedZntArea", "ZNTKindId", ZntKindIds, nullReturn: false);
             // These conditions point at joined tables; each one relies on the matching Need...Join
             // property being true whenever its list is non-null.
-            _impl.WhereCondition("PV.Plot", "HarvestYearId", HarvestYearIds, negated: false);
-            _impl.WhereCondition("PV.Plot", "FarmId", FarmIds, negated: false);
-            _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, negated: false);
+            _impl.WhereCondition("PV.Plot", "HarvestYearId", HarvestYearIds, nullReturn: false);
+            _impl.WhereCondition("PV.Plot", "FarmId", FarmIds, nullReturn: false);
+            _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, nullReturn: false);
             // A non-null but empty rectangle list still writes "AND (" and ")" with nothing
             // inside, so callers should pass null when they have no rectangles.
             if (Intersecting != null)

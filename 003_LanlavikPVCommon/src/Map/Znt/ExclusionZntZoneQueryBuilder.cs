@@ -143,13 +143,13 @@ namespace Lanlavik.PV.Common.Map.Znt
             _impl.WhereClause("PV.ExclusionZntZone");
             _impl.WhereCondition("PV.ExclusionZntZone", "Id", MinId, QueryBuilderCompOperators.Greater, "@MinId");
             _impl.WhereCondition("PV.ExclusionZntZone", "MapObjectId", MinMapObjectId, QueryBuilderCompOperators.Greater, "@MinMapObjectId");
-            _impl.WhereCondition("PV.ExclusionZntZone", "Id", Ids, negated: false);
-            _impl.WhereCondition("PV.ExclusionZntZone", "MapObjectId", MapObjectIds, negated: false);
+            _impl.WhereCondition("PV.ExclusionZntZone", "Id", Ids, nullReturn: false);
+            _impl.WhereCondition("PV.ExclusionZntZone", "MapObjectId", MapObjectIds, nullReturn: false);
             // FarmId is filtered on the zone row itself, so only a farm group filter needs the
             // Farm join.
-            _impl.WhereCondition("PV.ExclusionZntZone", "FarmId", FarmIds, negated: false);
-            _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, negated: false);
-            _impl.WhereCondition("PV.ExclusionZntZone", "ExclusionCauseId", ExclusionCauseIds, negated: false);
+            _impl.WhereCondition("PV.ExclusionZntZone", "FarmId", FarmIds, nullReturn: false);
+            _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, nullReturn: false);
+            _impl.WhereCondition("PV.ExclusionZntZone", "ExclusionCauseId", ExclusionCauseIds, nullReturn: false);
             // A non-null but empty rectangle list gives an empty "AND ( )" group; pass null when
             // no rectangles are wanted.
             if (Intersecting != null)

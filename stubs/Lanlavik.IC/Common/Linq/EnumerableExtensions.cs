@@ -18,11 +18,6 @@ namespace Lanlavik.IC.Common.Linq
             return list.Count == 0 || list.All(item => comparer.Equals(item, list[0]));
         }
 
-        /// <summary>A sequence of the one item.</summary>
-        public static IEnumerable<T> Yield<T>(this T item)
-        {
-            yield return item;
-        }
 
         /// <summary>
         /// Pairs the items of both sequences by position, as Key (first) and Value (second), up to the end of the shorter.

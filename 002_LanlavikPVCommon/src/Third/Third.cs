@@ -5,6 +5,9 @@ namespace Lanlavik.PV.Common.Third
     /// <summary>A third party (company, farm labor, external party...).</summary>
     public class Third
     {
+        /// <summary>Table of the entity.</summary>
+        public const string MainTableName = "PV.Third";
+
         public Guid Id { get; set; }
 
         public ThirdDescription ThirdDescription { get; set; } = new ThirdDescription();
