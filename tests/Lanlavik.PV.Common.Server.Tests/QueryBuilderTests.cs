@@ -91,3 +91,32 @@ public class QueryBuilderTests
         Assert.Empty(AreaFilterQueryHelper.Conditions(new AreaFilter(), "PV.Plot.Surface"));
     }
 }
+
+// The ZDH query: the synchronisation filter of an id-level load takes precedence over the default settings.
+public class ZdhQueryBuilderTests
+{
+    [Fact]
+    public void AnIdLevelSyncFilterGivesTheIdsAndFarmGroupsAndTheDefaultSettingsAreIgnored()
+    {
+        ServiceContext.Current = new ServiceContext { DomainId = 7 };
+        Guid id = Guid.NewGuid(), group = Guid.NewGuid();
+        var qb = new Lanlavik.PV.Common.Map.ZDH.ZDHQueryBuilder();
+        qb.Fields.Set("PV.Zdh.Id");
+        var filter = new FilterBase
+        {
+            FilterInfoLevels = FilterInfoLevels.FilterInfoIds,
+            SyncFilter = new SyncFilter { IdsToLoad = new List<Guid> { id }, FarmGroupIds = new List<Guid> { group } },
+            DefaultFilterSettings = new DefaultFilterSettings { FarmIds = new List<Guid> { Guid.NewGuid() } },
+            MapFilter = new MapFilter(),
+        };
+
+        Lanlavik.PV.Common.Map.ZDH.ZdhFilterHelper.SetFilter(qb, filter, null);
+        qb.Build();
+
+        Assert.Null(qb.FarmIds);
+        Assert.Contains("INNER JOIN PV.Farm", qb.From);
+        Assert.Contains("PV.Zdh.Id = @Id", qb.Where);
+        Assert.Contains("PV.Farm.FarmGroupId = @FarmGroupId", qb.Where);
+        Assert.DoesNotContain("PV.Zdh.FarmId", qb.Where);
+    }
+}

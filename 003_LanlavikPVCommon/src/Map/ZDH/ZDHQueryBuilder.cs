@@ -124,8 +124,8 @@ namespace Lanlavik.PV.Common.Map.ZDH
             _impl.WhereCondition("PV.Zdh", "Id", MinId, QueryBuilderCompOperators.Greater, "@MinId");
             _impl.WhereCondition("PV.Zdh", "MapObjectId", MinMapObjectId, QueryBuilderCompOperators.Greater, "@MinMapObjectId");
             _impl.WhereCondition("PV.Zdh", "Id", Ids, nullReturn: false);
-            // FarmGroupNull is passed as the negation flag, so setting it turns the farm group
-            // filter into an exclusion.
+            // FarmGroupNull is passed as the null-return flag, so setting it also keeps the rows
+            // whose farm group is NULL.
             _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, FarmGroupNull);
             _impl.WhereCondition("PV.Zdh", "FarmId", FarmIds, nullReturn: false);
             _impl.WhereCondition("PV.Zdh", "HarvestYearId", HarvestYearIds, nullReturn: false);
