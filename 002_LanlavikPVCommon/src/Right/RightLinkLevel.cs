@@ -12,6 +12,7 @@ namespace Lanlavik.PV.Common.Right
         FarmAndThird = 4,
         MultiFarm = 5,
         SuperAdmin = 6,
+        Sheet = 7,
         Company = Farm,
         Ctk = FarmAndThird
     }
