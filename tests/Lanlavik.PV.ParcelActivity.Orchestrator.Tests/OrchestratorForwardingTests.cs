@@ -108,6 +108,9 @@ public sealed class OrchestratorForwardingTests : IAsyncLifetime
     private WebApplication MapParcelActivityApi()
     {
         var builder = WebApplication.CreateBuilder();
+        // Not the orchestrator's appsettings.json copied beside the tests: its Kestrel endpoint is the orchestrator's own port.
+        builder.Configuration.Sources.Clear();
+        builder.Configuration.AddInMemoryCollection();
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         var app = builder.Build();
         app.Use(async (context, next) =>

@@ -37,6 +37,9 @@ public sealed class ParcelActivityApiFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var builder = WebApplication.CreateSlimBuilder();
+        // Not the API's appsettings.json copied beside the tests: its Kestrel endpoint is the API's own port.
+        builder.Configuration.Sources.Clear();
+        builder.Configuration.AddInMemoryCollection();
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         _services = builder.Build();
         _services.MapPost("/rights/has-rights", (HttpRequest request, JsonElement rights) =>
