@@ -7,7 +7,7 @@ namespace Lanlavik.PV.APISoapAdapter
     {
         [EnumValueDescription("Undefined", "")]
         Undefined = 0,
-        [EnumValueDescription("Third", "THIRD")]
+        [EnumValueDescription("Third", "THIRD-PARTY")]
         Third = 1
     }
 }
