@@ -14,6 +14,12 @@ namespace Lanlavik
             return first < second;
         }
 
+        /// <summary>Whether two dates are the same, time included.</summary>
+        public static bool IsEqualTo(DateTime first, DateTime second)
+        {
+            return first == second;
+        }
+
         /// <summary>Compares two dates, time included (see the overload below).</summary>
         public static int ComparesDates(DateTime? first, DateTime? second)
         {
@@ -38,6 +44,14 @@ namespace Lanlavik
         /// <summary>True when both dates are given and the first is before the second.</summary>
         public static bool IsLessThan(DateTime? first, DateTime? second)
             => first.HasValue && second.HasValue && first.Value < second.Value;
+
+        /// <summary>True when the first date is on or after the second, compared as <see cref="ComparesDates"/> does (no date comes first).</summary>
+        public static bool IsGreaterThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+            => ComparesDates(first, second, comparisonType) >= 0;
+
+        /// <summary>True when the first date is after the second (any date is after no date).</summary>
+        public static bool IsGreaterThan(DateTime? first, DateTime? second)
+            => ComparesDates(first, second, DateComparisonType.IncludingDate) > 0;
 
         /// <summary>The week of the year of the date, by the culture's calendar and week rule.</summary>
         public static int GetWeekOfYear(DateTime date, CultureInfo culture)
