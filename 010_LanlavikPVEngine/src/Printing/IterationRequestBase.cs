@@ -16,6 +16,7 @@ using System.Linq;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Reporting.Data.ReportDescription;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using System.Text;
 
 namespace Lanlavik.PV.Engine.Printing

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Reporting.Data;
 using Lanlavik.Reporting.Data.ReportDescription;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.DalTools;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Engine.Printing.DalFilters {
 	/// <summary>
@@ -14,7 +15,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public Guid HarvestYearId { get; set; }
 
-		public int? PeriodKindId { get; set; }
+		public PeriodKind PeriodKindId { get; set; }
 
 		public DateTime? StartingDate { get; set; }
 

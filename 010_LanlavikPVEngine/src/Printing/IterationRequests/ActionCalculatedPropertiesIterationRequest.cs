@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     // The farm, decision maker and amount kind are all optional. Each one stays
                     // null when its parent iteration or parameters are absent, and the filter is
                     // then built with that null.
-                    ReportDescription.Iteration farmIteration = IterationRequestBase
+                    Iteration farmIteration = IterationRequestBase
                         .GetIterationInTree(FarmIterationRequest.StaticName,e.Iteration);
                     if (farmIteration != null)
                     {
@@ -68,7 +68,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         farmId = (Guid)farmIteration.CurrentDataRecord["EXPLOIT_IDT"];
                     }
 
-                    ReportDescription.Iteration actionIteration = IterationRequestBase
+                    Iteration actionIteration = IterationRequestBase
                         .GetIterationInTree(ActionIterationRequest.StaticName, e.Iteration);
                     if (actionIteration != null)
                     {
@@ -124,11 +124,11 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration"></param>
         /// <param name="idForDataContext"></param>
-        public override void InitCycleWithParameters(ReportDescription.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = default(Guid?);
 
-            ReportDescription.Iteration actionIteration = IterationRequestBase.GetIterationInTree(ActionIterationRequest.StaticName, iteration);
+            Iteration actionIteration = IterationRequestBase.GetIterationInTree(ActionIterationRequest.StaticName, iteration);
 
             if (actionIteration != null)
             {
@@ -142,7 +142,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             {
                 // When neither parent is found, idForDataContext stays null and CycleIds is left
                 // unchanged.
-                ReportDescription.Iteration plotActionSupportHarvestIteration = IterationRequestBase.GetParentIterationInTree(PlotActionSupportHarvestMovementIterationRequest.StaticName, iteration);
+                Iteration plotActionSupportHarvestIteration = IterationRequestBase.GetParentIterationInTree(PlotActionSupportHarvestMovementIterationRequest.StaticName, iteration);
                 if (plotActionSupportHarvestIteration != null)
                 {
                     idForDataContext = (Guid?)plotActionSupportHarvestIteration.CurrentDataRecord["PRODRECMOV_IDTINTERV"];

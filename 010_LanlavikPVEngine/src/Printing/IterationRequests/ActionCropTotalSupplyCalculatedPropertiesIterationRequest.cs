@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration"> Contient l'itération courante.</param>
         /// <param name="idForDataContext">Si l'itération est l'itération racine, la méthode retourne l'id de l'intervention trouvée dans le cycle</param>
-        public override void InitCycleWithParameters(ReportDescription.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = default(Guid?);
 

@@ -103,7 +103,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration"> Contient l'itération courante.</param>
         /// <param name="idForDataContext">Si l'itération est l'itération racine, la méthode retourne l'id de l'intervention trouvée dans le cycle</param>
-        public override void InitCycleWithParameters(ReportDescription.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Iteration iteration, out Guid? idForDataContext)
         {
             // The farm is read before the cycle is initialised, so the farm filter is ready
             // whatever the cycle lookup returns.
@@ -128,7 +128,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration"></param>
         /// <returns></returns>
-        private static Guid? GetIdForDataContext(ReportDescription.Iteration iteration)
+        private static Guid? GetIdForDataContext(Iteration iteration)
         {
             Guid? result = null;
 

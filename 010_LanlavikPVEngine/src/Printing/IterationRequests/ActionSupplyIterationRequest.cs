@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 // Outside an action iteration the filter carries Guid.Empty. A DBNull in
                 // INTERV_IDT throws, and since this method has no try block, the exception
                 // propagates.
-                ReportDescription.Iteration actionIterration = IterationRequestBase.GetParentIterationInTree(ActionIterationRequest.StaticName, e.Iteration);
+                Iteration actionIterration = IterationRequestBase.GetParentIterationInTree(ActionIterationRequest.StaticName, e.Iteration);
                 if (actionIterration != null)
                 {
                     actionId = (Guid)actionIterration.CurrentDataRecord["INTERV_IDT"];
@@ -46,7 +46,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             return true;
         }
 
-        public override void InitCycleWithParameters(ReportDescription.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = default(Guid?);
 

@@ -49,7 +49,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 BusinessResult businesResult = new BusinessResult();
                 // Only under a block-number action iteration is the filter restricted by block;
                 // otherwise Guid.Empty with the flag off is sent.
-                ReportDescription.Iteration blockNumberActionIterration = IterationRequestBase.GetParentIterationInTree(BlockNumberActionIterationRequest.StaticName, e.Iteration);
+                Iteration blockNumberActionIterration = IterationRequestBase.GetParentIterationInTree(BlockNumberActionIterationRequest.StaticName, e.Iteration);
                 if (blockNumberActionIterration != null)
                 {
                     actionId = (Guid)blockNumberActionIterration.CurrentDataRecord["IDT_INTERV"];
@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             return true;
         }
 
-        public override void InitCycleWithParameters(ReportDescription.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = default(Guid?);
 

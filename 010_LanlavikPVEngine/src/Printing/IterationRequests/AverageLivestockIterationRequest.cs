@@ -7,7 +7,6 @@ using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
 using DALFilters = PV.Engine.Entities.Printing.DalFilters;
-using Activity = Lanlavik.PV.Common.Entities.Activity;
 using PV.Engine.Entities.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Common.DalTools;

@@ -6,8 +6,6 @@ using Lanlavik.Data.FormatState;
 using Lanlavik.Progiciel.Data;
 using SqlCommand = Microsoft.Data.SqlClient.SqlCommand;
 using SqlDataReader = Microsoft.Data.SqlClient.SqlDataReader;
-using BusinessException = IW.ServiceModel.BusinessFaultException;
-using TechnicalException = IW.ServiceModel.TechnicalFaultException;
 using Lanlavik.Reporting.Data;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.DataAccess;

@@ -8,7 +8,6 @@ using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
 using DALFilters = PV.Engine.Entities.Printing.DalFilters;
-using Activity = Lanlavik.PV.Common.Entities.Activity;
 using PV.Engine.Entities.Printing.IterationParameters;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Transactions;
 
-using IDN = Lanlavik.Data.Envelope.Names;
 
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data;

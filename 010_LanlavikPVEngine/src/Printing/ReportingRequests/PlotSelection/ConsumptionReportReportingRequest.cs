@@ -9,7 +9,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Printing;
 using PV.Engine.Entities.Printing.IterationParameters;
-using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
+using IterationParametersBase = Lanlavik.PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {

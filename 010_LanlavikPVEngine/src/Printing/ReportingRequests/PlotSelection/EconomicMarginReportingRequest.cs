@@ -8,7 +8,7 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
 using PV.Engine.Entities.Printing.IterationParameters;
-using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
+using IterationParametersBase = Lanlavik.PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {

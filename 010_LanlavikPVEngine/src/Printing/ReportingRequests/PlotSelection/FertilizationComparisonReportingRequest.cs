@@ -2,7 +2,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using System.Collections.Generic;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
+using IterationParametersBase = Lanlavik.PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Lanlavik.PV.Common.Action;
 using PV.Engine.Entities.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
+using IterationParametersBase = Lanlavik.PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {

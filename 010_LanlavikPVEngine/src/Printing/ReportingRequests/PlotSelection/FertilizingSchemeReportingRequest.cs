@@ -4,9 +4,8 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using PlotActionSupplyIterationParameters = Lanlavik.PV.Engine.Printing.IterationParameters.PlotActionSupplyIterationParameters;
-using PlotActionSupplyIterationRequest = Lanlavik.PV.Engine.Printing.IterationRequests.PlotActionSupplyIterationRequest;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using IterationParametersBase = PV.Engine.Printing.IterationParameters.IterationParametersBase;
+using IterationParametersBase = Lanlavik.PV.Engine.Printing.IterationParameters.IterationParametersBase;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {
