@@ -1,6 +1,6 @@
 // Stand-in for Lanlavik.Reporting.Data.Behaviors.Request.DataSourceRequestBehavior: the behaviour through which the engine asks the application for data.
-// The report layout is not read here: the caller hands over the iteration tree of the report, and the behaviour walks it the way the
-// engine does, asking each iteration for its records once per record of its parent, and hands back what was filled.
+// The report layout is not read here: the iteration tree comes from the report description (or from the caller), and the behaviour
+// walks it the way the engine does, asking each iteration for its records once per record of its parent, and hands back what was filled.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,6 +10,12 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
 {
     public class DataSourceRequestBehavior
     {
+        /// <summary>Raised before each report, to learn which report to print.</summary>
+        public event EventHandler<NeedReportEventArgs> NeedReport;
+
+        /// <summary>Raised once per report for the fields it prints once.</summary>
+        public event EventHandler<NeedUniqueFieldsDataEventArgs> NeedUniqueFieldsData;
+
         /// <summary>Raised for each iteration to fill, with the parents standing on their current record.</summary>
         public event EventHandler<NeedIterationDataEventArgs> NeedIterationData;
 
@@ -20,14 +26,39 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
         public DataSet FillIterations(IEnumerable<Iteration> iterations)
         {
             var data = new DataSet();
-            foreach (var iteration in iterations)
-            {
-                Fill(iteration, data);
-            }
+            FillIterations(iterations, data, null);
             return data;
         }
 
-        private void Fill(Iteration iteration, DataSet data)
+        /// <summary>
+        /// Fills the iterations into the data set. Before the children of each record, asks goOn whether the step
+        /// goes on; returns false once it said no.
+        /// </summary>
+        public bool FillIterations(IEnumerable<Iteration> iterations, DataSet data, Func<Iteration, bool> goOn)
+        {
+            foreach (var iteration in iterations)
+            {
+                if (!Fill(iteration, data, goOn))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        internal NeedReportEventArgs OnNeedReport()
+        {
+            var e = new NeedReportEventArgs();
+            NeedReport?.Invoke(this, e);
+            return e;
+        }
+
+        internal void OnNeedUniqueFieldsData(NeedUniqueFieldsDataEventArgs e)
+        {
+            NeedUniqueFieldsData?.Invoke(this, e);
+        }
+
+        private bool Fill(Iteration iteration, DataSet data, Func<Iteration, bool> goOn)
         {
             var e = new NeedIterationDataEventArgs(iteration);
             NeedIterationData?.Invoke(this, e);
@@ -52,7 +83,7 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
 
             if (iteration.IterationChilds.Count == 0)
             {
-                return;
+                return true;
             }
 
             using (var records = table.CreateDataReader())
@@ -60,13 +91,23 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
                 while (records.Read())
                 {
                     iteration.CurrentDataRecord = records;
+                    if (goOn != null && !goOn(iteration))
+                    {
+                        iteration.CurrentDataRecord = null;
+                        return false;
+                    }
                     foreach (var child in iteration.IterationChilds)
                     {
-                        Fill(child, data);
+                        if (!Fill(child, data, goOn))
+                        {
+                            iteration.CurrentDataRecord = null;
+                            return false;
+                        }
                     }
                 }
             }
             iteration.CurrentDataRecord = null;
+            return true;
         }
     }
 }

@@ -1,0 +1,18 @@
+// Stand-in for Lanlavik.Reporting.Data.FieldData: the value the application gives a report field printed once (a unique field).
+using Lanlavik.Reporting.Data.ReportDescription;
+
+namespace Lanlavik.Reporting.Data
+{
+    public class FieldData
+    {
+        public FieldData(Field field)
+        {
+            Field = field;
+        }
+
+        public Field Field { get; }
+
+        /// <summary>Value set by the application; null when it knows no such field.</summary>
+        public object Value { get; set; }
+    }
+}
