@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
+using Lanlavik.Data.DbTools;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data.Behaviors.Request;

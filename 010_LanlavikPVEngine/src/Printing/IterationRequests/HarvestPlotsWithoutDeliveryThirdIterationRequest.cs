@@ -4,6 +4,7 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using IC.Core.Annotations;
 using Lanlavik.Data;
+using Lanlavik.Data.DbTools;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
