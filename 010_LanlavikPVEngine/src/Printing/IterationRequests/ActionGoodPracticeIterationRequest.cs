@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         {
             idForDataContext = default(Guid?);
 
-            Lanlavik.Reporting.Data.Iteration actionIteration = IterationRequestBase.GetParentIterationInTree(ActionIterationRequest.StaticName, iteration);
+            Lanlavik.Reporting.Data.ReportDescription.Iteration actionIteration = IterationRequestBase.GetParentIterationInTree(ActionIterationRequest.StaticName, iteration);
 
             if (actionIteration != null)
             {
@@ -40,7 +40,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             }
             else
             {
-                Lanlavik.Reporting.Data.Iteration cropActionIteration = IterationRequestBase.GetParentIterationInTree(CropActionIterationRequest.StaticName, iteration);
+                Lanlavik.Reporting.Data.ReportDescription.Iteration cropActionIteration = IterationRequestBase.GetParentIterationInTree(CropActionIterationRequest.StaticName, iteration);
                 if (cropActionIteration != null)
                 {
                     idForDataContext = (Guid?)cropActionIteration.CurrentDataRecord["CULT_INTERV_IDINTERV"];
@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 }
                 else
                 {
-                    Lanlavik.Reporting.Data.Iteration plotActionIteration = IterationRequestBase.GetParentIterationInTree(PlotActionIterationRequest.StaticName, iteration);
+                    Lanlavik.Reporting.Data.ReportDescription.Iteration plotActionIteration = IterationRequestBase.GetParentIterationInTree(PlotActionIterationRequest.StaticName, iteration);
                     if(plotActionIteration != null)
                     {
                         idForDataContext = (Guid?)plotActionIteration.CurrentDataRecord["PINTERV_IDINTERV"];

@@ -12,7 +12,7 @@ using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Microsoft.Data.SqlClient;
 using System.Data;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Iteration = Lanlavik.Reporting.Data.Iteration;
+using Iteration = Lanlavik.Reporting.Data.ReportDescription.Iteration;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

@@ -6,7 +6,7 @@ using Lanlavik.Reporting.Data.ReportDescription;
 using System.Collections.Generic;
 using System;
 using Lanlavik.PV.Common.DalTools;
-using Iteration = Lanlavik.Reporting.Data.Iteration;
+using Iteration = Lanlavik.Reporting.Data.ReportDescription.Iteration;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 
 

@@ -117,7 +117,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration">Iteration</param>
         /// <param name="idForDataContext">Current id for the iteration if needed</param>
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
             Iteration parentIterationInFarm = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);

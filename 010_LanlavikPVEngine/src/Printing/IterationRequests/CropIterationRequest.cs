@@ -54,11 +54,11 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration">Iteration who needs data/param>
         /// <param name="idForDataContext">The id for data context.</param>
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration
                                                     , out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Lanlavik.Reporting.Data.Iteration parentIteration = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
+            Lanlavik.Reporting.Data.ReportDescription.Iteration parentIteration = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
             if (parentIteration != null)
             {
                 idForDataContext = (Guid)parentIteration.CurrentDataRecord["EXPLOIT_IDT"];

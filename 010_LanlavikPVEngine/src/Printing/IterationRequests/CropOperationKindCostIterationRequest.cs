@@ -56,10 +56,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration">Iteration who needs data/param>
         /// <param name="idForDataContext">Id to check relevant data provided to iteration</param>
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Lanlavik.Reporting.Data.Iteration nodeFarm = null;
+            Lanlavik.Reporting.Data.ReportDescription.Iteration nodeFarm = null;
             Guid? farmId = null;
 
             // The farm node may be an ancestor at any depth; when none is found, farmId stays null
@@ -72,7 +72,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 farmId = (Guid?)nodeFarm.CurrentDataRecord["EXPLOIT_IDT"];
             }
 
-            Lanlavik.Reporting.Data.Iteration parentIteration = GetParentIterationInTree(CropIterationRequest.StaticName, iteration);
+            Lanlavik.Reporting.Data.ReportDescription.Iteration parentIteration = GetParentIterationInTree(CropIterationRequest.StaticName, iteration);
             if (parentIteration != null)
             {
                 // The parent crop record always has an IDT here; the cast fails if that value is

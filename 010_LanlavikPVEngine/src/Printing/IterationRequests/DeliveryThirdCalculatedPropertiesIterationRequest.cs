@@ -49,10 +49,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration">Iteration who needs data/param>
         /// <param name="idForDataContext">Id to check relevant data provided to iteration</param>
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Lanlavik.Reporting.Data.Iteration parentIteration = GetParentIterationInTree(DeliveryThirdIterationRequest.StaticName, iteration);
+            Lanlavik.Reporting.Data.ReportDescription.Iteration parentIteration = GetParentIterationInTree(DeliveryThirdIterationRequest.StaticName, iteration);
             if (parentIteration != null)
             {
                 // The parent delivery customer record always carries an IDT here; a null value

@@ -84,11 +84,11 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             }
             return true;
         }
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
             
-                Lanlavik.Reporting.Data.Iteration parentIteration;
+                Lanlavik.Reporting.Data.ReportDescription.Iteration parentIteration;
 
                 parentIteration = GetParentIterationInTree(FertiPlotIterationRequest.StaticName, iteration);
 

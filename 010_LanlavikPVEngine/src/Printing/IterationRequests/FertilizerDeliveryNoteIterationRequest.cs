@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         {
             get { return "Bordereau_livraison_effluents"; }
         }
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
             Iteration parentIteration = null;

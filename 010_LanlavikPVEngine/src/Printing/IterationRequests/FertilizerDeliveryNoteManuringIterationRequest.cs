@@ -32,7 +32,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         {
             get { return "Bordereau_livraison_effluents_Epandages"; }
         }
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
 

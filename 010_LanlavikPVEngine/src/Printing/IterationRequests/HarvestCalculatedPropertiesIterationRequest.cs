@@ -8,7 +8,7 @@ using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using Iteration = Lanlavik.Reporting.Data.Iteration;
+using Iteration = Lanlavik.Reporting.Data.ReportDescription.Iteration;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 
 

@@ -68,14 +68,14 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// The delivery customer is searched anywhere in the tree, while the harvest must be a
         /// parent; without a harvest parent no cycle is built.
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
             // Reset first so that a customer found on an earlier call does not carry over to a
             // tree without a delivery customer iteration.
             _deliveryThirdId = null;
-            Reporting.Data.Iteration currentIteration;
-            Reporting.Data.Iteration deliveryThirditeration = GetIterationInTree(DeliveryThirdIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration currentIteration;
+            Reporting.Data.ReportDescription.Iteration deliveryThirditeration = GetIterationInTree(DeliveryThirdIterationRequest.StaticName, iteration);
             currentIteration = GetParentIterationInTree(HarvestIterationRequest.StaticName, iteration);
             if (deliveryThirditeration != null)
             {

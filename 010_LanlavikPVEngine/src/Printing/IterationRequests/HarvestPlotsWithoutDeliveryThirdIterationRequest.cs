@@ -62,10 +62,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// Takes the harvest from the enclosing "Produit_recolte_sans_client_livre" iteration;
         /// without that parent no cycle is built.
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Reporting.Data.Iteration currentIteration = GetParentIterationInTree(HarvestWithoutDeliveryThirdIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration currentIteration = GetParentIterationInTree(HarvestWithoutDeliveryThirdIterationRequest.StaticName, iteration);
             if (currentIteration != null)
             {
                 idForDataContext = (Guid)currentIteration.CurrentDataRecord["IDT"];

@@ -56,12 +56,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// Takes the harvest year from the enclosing "Campagne" iteration; when there is no such
         /// parent the cycle is left untouched and the data context id stays null.
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
             // The current record of the parent iteration carries the harvest year id in its "IDT"
             // column.
-            Reporting.Data.Iteration currentIteration = GetParentIterationInTree(HarvestYearIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration currentIteration = GetParentIterationInTree(HarvestYearIterationRequest.StaticName, iteration);
             if (currentIteration != null)
             {
                 idForDataContext = (Guid)currentIteration.CurrentDataRecord["IDT"];

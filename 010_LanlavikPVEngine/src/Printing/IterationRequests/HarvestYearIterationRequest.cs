@@ -88,7 +88,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// As the root iteration it has no parent to read an id from, so the data context id is
         /// always null and no cycle is built here.
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
         }

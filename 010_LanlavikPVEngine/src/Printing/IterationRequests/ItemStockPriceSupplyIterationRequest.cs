@@ -62,7 +62,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     // The farm stays null when no farm iteration is found in the tree, so the
                     // movements are then not narrowed to one farm.
                     Guid? nFarmId = null;
-                    Reporting.Data.Iteration oFarmIterationRequest = GetIterationInTree(FarmIterationRequest.StaticName, e.Iteration);
+                    Reporting.Data.ReportDescription.Iteration oFarmIterationRequest = GetIterationInTree(FarmIterationRequest.StaticName, e.Iteration);
                     if (oFarmIterationRequest != null)
                     {
                         nFarmId = (System.Guid)oFarmIterationRequest.CurrentDataRecord["EXPLOIT_IDT"];
@@ -113,10 +113,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// <summary>
         /// InitCycleWithParameters
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Reporting.Data.Iteration stockPriceSupplyReportElement = GetParentIterationInTree(StockPriceSupplyIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration stockPriceSupplyReportElement = GetParentIterationInTree(StockPriceSupplyIterationRequest.StaticName, iteration);
             if (stockPriceSupplyReportElement != null)
             {
                 // The parent record must hold a Guid under "IDT_APPRO"; a DBNull there makes the

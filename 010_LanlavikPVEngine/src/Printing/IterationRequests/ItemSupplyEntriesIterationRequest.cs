@@ -75,19 +75,19 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// <summary>
         /// InitCycleWithParameters
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             // The parent supply entry iteration wins over the farm one; the farm lookup only runs
             // when no supply entry parent exists.
             idForDataContext = null;
-            Reporting.Data.Iteration supplyEntriesIterationRequest = GetParentIterationInTree(SupplyEntriesIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration supplyEntriesIterationRequest = GetParentIterationInTree(SupplyEntriesIterationRequest.StaticName, iteration);
             if (supplyEntriesIterationRequest != null)
             {
                 idForDataContext = (System.Guid)supplyEntriesIterationRequest.CurrentDataRecord["IDENTIFIANT"];
                 InitCycleFromSupplyEntryId((Guid)idForDataContext);
                 return;
             }
-            Reporting.Data.Iteration farmIterationRequest = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration farmIterationRequest = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
             if (farmIterationRequest != null)
             {
                 idForDataContext = (System.Guid)farmIterationRequest.CurrentDataRecord["EXPLOIT_IDT"];

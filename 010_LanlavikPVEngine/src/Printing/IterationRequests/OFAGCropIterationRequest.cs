@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     }
 
     /// <inheritdoc />
-    public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+    public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
     {
       idForDataContext = null;
       // The farm comes from the enclosing farm iteration; without one, no query runs and the cycle

@@ -58,10 +58,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// <summary>
         /// InitCycleWithParameters
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Reporting.Data.Iteration pacCropIterationRequest = GetParentIterationInTree(PACCropIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration pacCropIterationRequest = GetParentIterationInTree(PACCropIterationRequest.StaticName, iteration);
             if (pacCropIterationRequest != null)
             {
                 // The parent CAP crop record must hold a Guid under "IDT"; the calculated figures
@@ -116,7 +116,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     oHarvestYearId = ((PACCropCalculatedPropertiesIterationParameters)this.IterationParameters).HarvestYearId;
 
                     // The farm stays null when no farm iteration is found.
-                    Reporting.Data.Iteration farmIterationRequest = GetIterationInTree(FarmIterationRequest.StaticName, e.Iteration);
+                    Reporting.Data.ReportDescription.Iteration farmIterationRequest = GetIterationInTree(FarmIterationRequest.StaticName, e.Iteration);
                     if (farmIterationRequest != null)
                     {
                         nFarmId = (System.Guid)farmIterationRequest.CurrentDataRecord["EXPLOIT_IDT"];

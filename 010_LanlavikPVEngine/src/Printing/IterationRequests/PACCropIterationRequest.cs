@@ -50,12 +50,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// <summary>
         /// InitCycleWithParameters
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
             // The cycle lists the CAP crops of the farm in the enclosing farm iteration; without
             // one, CycleIds is left unchanged.
-            Reporting.Data.Iteration farmIterationRequest = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration farmIterationRequest = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
             if (farmIterationRequest != null)
             {
                 idForDataContext = (System.Guid)farmIterationRequest.CurrentDataRecord["EXPLOIT_IDT"];
@@ -168,7 +168,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     List<Guid> oPACCropIds = new List<Guid>();
                     // Without a parent farm iteration, Guid.Empty is passed as the farm id.
                     Guid oFarmId = Guid.Empty;
-                    Reporting.Data.Iteration farmIterationRequest = GetParentIterationInTree(FarmIterationRequest.StaticName, e.Iteration);
+                    Reporting.Data.ReportDescription.Iteration farmIterationRequest = GetParentIterationInTree(FarmIterationRequest.StaticName, e.Iteration);
                     if (farmIterationRequest != null)
                     {
                         oFarmId = (System.Guid)farmIterationRequest.CurrentDataRecord["EXPLOIT_IDT"];

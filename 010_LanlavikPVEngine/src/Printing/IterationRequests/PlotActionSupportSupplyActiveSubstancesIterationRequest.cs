@@ -54,10 +54,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// Looks first for an enclosing supply iteration, then for one reachable in the tree; if
         /// neither is found, the properties keep their previous values and no query runs.
         /// </summary>
-        public override void InitCycleWithParameters(Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Reporting.Data.Iteration parentIteration = null;
+            Reporting.Data.ReportDescription.Iteration parentIteration = null;
 
             // annule l'appro ref enregistrée en dernier
             Guid? supplyID = null;

@@ -64,7 +64,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             Guid? actionId = null;
 
             //On accède d'abord à l'élément directement parent de l'itération collaborateur (itération de PV : Parcelle_interventions)
-            Reporting.Data.Iteration parentIteration0 = GetParentIterationInTree(PlotActionIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration parentIteration0 = GetParentIterationInTree(PlotActionIterationRequest.StaticName, iteration);
 
             if(parentIteration0 != null && parentIteration0.CurrentDataRecord != null)
             {
@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             else
             {
                 //Sinon on accède à l'élément Parcelle_interventions de l'itération Parcelle (IGEn)
-                Reporting.Data.Iteration parentIteration1 = GetParentIterationInTree(ActionPlotIterationRequest.StaticName, iteration);
+                Reporting.Data.ReportDescription.Iteration parentIteration1 = GetParentIterationInTree(ActionPlotIterationRequest.StaticName, iteration);
 
                 if (parentIteration1 != null && parentIteration1.CurrentDataRecord != null)
                 {
@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 else
                 {
                     // This parent provides only an action id, so SupportId is set to null.
-                    Reporting.Data.Iteration parentIteration2 = GetParentIterationInTree(ActionIterationRequest.StaticName, iteration);
+                    Reporting.Data.ReportDescription.Iteration parentIteration2 = GetParentIterationInTree(ActionIterationRequest.StaticName, iteration);
 
                     if (parentIteration2 != null && parentIteration2.CurrentDataRecord != null)
                     {

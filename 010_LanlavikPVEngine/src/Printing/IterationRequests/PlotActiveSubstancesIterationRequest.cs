@@ -44,7 +44,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         {
             // Without a plot parent, the cycle is left unchanged and no data-context id is given.
             idForDataContext = null;
-            Reporting.Data.Iteration parentIteration = GetParentIterationInTree(PlotIterationRequest.StaticName, iteration);
+            Reporting.Data.ReportDescription.Iteration parentIteration = GetParentIterationInTree(PlotIterationRequest.StaticName, iteration);
 
             if (parentIteration != null)
             {

@@ -52,10 +52,10 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         /// </summary>
         /// <param name="iteration">Iteration who needs data/param>
         /// <param name="idForDataContext">Id to check relevant data provided to iteration</param>
-        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+        public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
         {
             idForDataContext = null;
-            Lanlavik.Reporting.Data.Iteration parentIteration = GetParentIterationInTree(PlotIterationRequest.StaticName, iteration);
+            Lanlavik.Reporting.Data.ReportDescription.Iteration parentIteration = GetParentIterationInTree(PlotIterationRequest.StaticName, iteration);
 
             if (parentIteration != null)
             {

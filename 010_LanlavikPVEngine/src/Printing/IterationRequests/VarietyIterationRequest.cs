@@ -35,12 +35,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     /// <summary>
     /// <see cref="IterationRequestBase.InitCycleWithParameters"/>
     /// </summary>    
-    public override void InitCycleWithParameters(Lanlavik.Reporting.Data.Iteration iteration, out Guid? idForDataContext)
+    public override void InitCycleWithParameters(Lanlavik.Reporting.Data.ReportDescription.Iteration iteration, out Guid? idForDataContext)
     {
       // Stays null when no farm iteration is found above this one, so no cycle is initialised and
       // no data context id is returned.
       idForDataContext = null;
-      Lanlavik.Reporting.Data.Iteration farmIt = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
+      Lanlavik.Reporting.Data.ReportDescription.Iteration farmIt = GetParentIterationInTree(FarmIterationRequest.StaticName, iteration);
       if (farmIt != null)
       {
         // The parent farm iteration record must hold a non-null Guid in EXPLOIT_IDT; the cast
