@@ -3,6 +3,7 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Rules.EquipmentPlanning;
 
 namespace Lanlavik.PV.Engine.Economic.Equipments;
 

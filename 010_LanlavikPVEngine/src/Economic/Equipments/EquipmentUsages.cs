@@ -1,4 +1,5 @@
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Rules.EquipmentPlanning;
 
 namespace Lanlavik.PV.Engine.Economic.Equipments;
 
