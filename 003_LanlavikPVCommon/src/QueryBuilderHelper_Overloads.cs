@@ -32,6 +32,12 @@ namespace Lanlavik.PV.Common
             Join(indent, QueryBuilderJoinTypes.Inner, leftTbl, leftCol, rightTbl, rightCol, rightAlias, DomainId);
         }
 
+        /// <summary>Join on one column, in the domain of the left table.</summary>
+        public void Join(int indent, QueryBuilderJoinTypes type, string leftTbl, string leftCol, string rightTbl, string rightCol)
+        {
+            Join(indent, type, leftTbl, leftCol, rightTbl, rightCol, null, null);
+        }
+
         /// <summary>Join on the columns paired by position, the right table taken in the given domain.</summary>
         public void Join(int indent, QueryBuilderJoinTypes type, string leftTbl, IEnumerable<string> leftCols, string rightTbl, IEnumerable<string> rightCols, int? DomainId)
         {

@@ -1,10 +1,11 @@
 namespace Lanlavik.PV.Common.Map
 {
-    /// <summary>Whether the entities kept must have a geometry, must have none, or either.</summary>
+    /// <summary>Whether the entities kept must have a geometry, must have none, or either; None sets no geometry rule at all.</summary>
     public enum GeometryFilter
     {
-        Dont_Care = 0,
-        With = 1,
-        Without = 2
+        None = 0,
+        Dont_Care = 1,
+        With = 2,
+        Without = 3
     }
 }

@@ -2,12 +2,13 @@ using System;
 
 namespace Lanlavik.PV.Common.Parcels.Islet
 {
-    /// <summary>Kinds of islet, as flags.</summary>
+    /// <summary>Kinds of islet, as flags (PV.Islet.PVIsletKindId is tested with a bit mask).</summary>
     [Flags]
     public enum PVIsletKinds
     {
-        Undefined = 0,
+        None = 0,
         Main = 1,
-        Secondary = 2
+        Secondary = 2,
+        All = Main | Secondary
     }
 }
