@@ -1,0 +1,41 @@
+using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.PV.Core.Economic.Harvest;
+using Lanlavik.PV.Core.Map.Spreading;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+/// <summary>
+/// The T-SQL text and parameters the 007 query builders make from their filters.
+/// </summary>
+public class QueryBuilderTests
+{
+    [Fact]
+    public void HarvestInvoiceQueryBuilder_joins_the_farm_only_for_a_farm_group_filter()
+    {
+        var byFarm = new HarvestInvoiceQueryBuilder { FarmIds = new List<Guid> { Guid.NewGuid() } };
+        byFarm.Fields.Add("PV.HarvestInvoice.Id");
+        byFarm.Build();
+        var byGroup = new HarvestInvoiceQueryBuilder { FarmGroupIds = new List<Guid> { Guid.NewGuid() } };
+        byGroup.Fields.Add("PV.HarvestInvoice.Id");
+        byGroup.Build();
+
+        Assert.DoesNotContain("PV.Farm ", byFarm.Query);
+        Assert.Contains("PV.HarvestInvoice.FarmId", byFarm.Where);
+        Assert.Contains("PV.Farm", byGroup.From);
+        Assert.Contains("PV.Farm.FarmGroupId", byGroup.Where);
+    }
+
+    [Fact]
+    public void SpeSettingsQueryBuilder_filters_on_the_settings_kind_and_orders_the_exclusion_parameter_rows()
+    {
+        var builder = new SpeSettingsQueryBuilder { DomainId = 7, SPESettingsKind = SPESettingsKind.SpreadingPlanSettings };
+        builder.Fields.Add("PV.SPESettings.Id", "PV.ExclusionParameter.Value");
+        builder.Build();
+
+        Assert.Contains("INNER JOIN PV.ExclusionParameter", builder.Query);
+        Assert.Contains("ORDER BY", builder.Query);
+        Assert.Contains("PV.SPESettings.SpeSettingsKind", builder.Query);
+        Assert.Contains(builder.Params, p => Equals(p.Value, (int)SPESettingsKind.SpreadingPlanSettings));
+    }
+}
