@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Core.Action
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.DalTools;
+    using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
     /// <summary>
     /// Gestionnaire d'exception pour les mouvements de récolte
