@@ -8,5 +8,18 @@ namespace Lanlavik.PV.Common.Right
         public Guid Id { get; set; }
 
         public string Name { get; set; }
+
+        public UserRoleKinds UserRoleKindCode { get; set; }
+
+        /// <summary>Name of the kind of the role, as shown.</summary>
+        public string UserRoleKindName { get; set; }
+
+        /// <summary>1 for a role of the system, which users hold without being given it.</summary>
+        public short IsSystem { get; set; }
+
+        public string Comment { get; set; }
+
+        /// <summary>The thirds holding the role.</summary>
+        public ThirdUserCollection ThirdUsers { get; set; }
     }
 }

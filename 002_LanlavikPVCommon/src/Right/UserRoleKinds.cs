@@ -8,6 +8,7 @@ namespace Lanlavik.PV.Common.Right
         Undefined = 1,
         Super = 2,
         ChefExploitation = 4,
-        Collaborateur = 8
+        Collaborateur = 8,
+        ThirdFarm = 16
     }
 }

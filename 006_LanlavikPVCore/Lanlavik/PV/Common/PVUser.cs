@@ -1,14 +1,14 @@
-using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Right;
 
 namespace Lanlavik.PV.Common
 {
-    /// <summary>A user of the PV application.</summary>
-    public class PVUser
+    /// <summary>A user of the PV application: a user of the directory, with the roles of the application it holds.</summary>
+    public class PVUser : Lanlavik.Progiciel.Data.Domain.User
     {
-        public Guid Id { get; set; }
+        public List<UserRole> Roles { get; set; }
 
-        public string Email { get; set; }
-
-        public string FirstName { get; set; }
+        /// <summary>The kind of the user's roles.</summary>
+        public UserRoleKinds UserRoleKind { get; set; }
     }
 }

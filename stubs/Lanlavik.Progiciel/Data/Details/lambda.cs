@@ -7,12 +7,6 @@ namespace Lanlavik.Progiciel.Data.Details
     public static class lambda
     {
         /// <summary>The name of the member read by <paramref name="member"/>, e.g. "Name" for <c>() => third.ThirdDescription.Name</c>.</summary>
-        public static string Name<T>(Expression<Func<T>> member)
-        {
-            Expression body = member.Body is UnaryExpression unary && unary.NodeType == ExpressionType.Convert ? unary.Operand : member.Body;
-            return body is MemberExpression memberExpression
-                ? memberExpression.Member.Name
-                : throw new ArgumentException("The expression does not read a member.", nameof(member));
-        }
+        public static string Name<T>(Expression<Func<T>> member) => Lanlavik.lambda.Name(member);
     }
 }

@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.Third
         public Guid Id { get; set; }
 
         public ThirdDescription ThirdDescription { get; set; } = new ThirdDescription();
+
+        /// <summary>The user of the application attached to the third; null when none.</summary>
+        public PVUser AttachedUser { get; set; }
     }
 }

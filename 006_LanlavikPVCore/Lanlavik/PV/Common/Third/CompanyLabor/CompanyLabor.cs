@@ -5,9 +5,6 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
     {
         public CompanyLaborDescription Description { get; set; } = new CompanyLaborDescription();
 
-        /// <summary>The user attached to the labor; null when none.</summary>
-        public PVUser AttachedUser { get; set; }
-
         public ThirdFarmGroupRightCollection FarmGroupRights { get; set; } = new ThirdFarmGroupRightCollection();
     }
 }

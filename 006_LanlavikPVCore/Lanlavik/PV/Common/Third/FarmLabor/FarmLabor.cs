@@ -4,8 +4,5 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     public class FarmLabor : Lanlavik.PV.Common.Third.Third
     {
         public FarmLaborDescription Description { get; set; } = new FarmLaborDescription();
-
-        /// <summary>The user attached to the farm labor; null when none.</summary>
-        public PVUser AttachedUser { get; set; }
     }
 }

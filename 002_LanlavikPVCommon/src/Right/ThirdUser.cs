@@ -1,0 +1,10 @@
+using System;
+
+namespace Lanlavik.PV.Common.Right
+{
+    /// <summary>A third holding a role.</summary>
+    public class ThirdUser
+    {
+        public Guid? ThirdId { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Globalization;
+
+namespace Lanlavik.PV.Common.UserDirectory
+{
+    /// <summary>Helpers of the user directory.</summary>
+    public static class UserDirectoryHelper
+    {
+        /// <summary>
+        /// The default login of a user: "firstname.name", lower case with the spaces removed; the name alone when
+        /// there is no first name.
+        /// </summary>
+        public static string GenerateUserLogin(string firstName, string name)
+        {
+            string login = name.Replace(" ", string.Empty).ToLower(CultureInfo.CurrentCulture);
+            if (string.IsNullOrEmpty(firstName))
+            {
+                return login;
+            }
+
+            return firstName.Replace(" ", string.Empty).ToLower(CultureInfo.CurrentCulture) + "." + login;
+        }
+    }
+}
