@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common
         GenericWithNP = 1,
         Corrector = 17,
         Fungicide = 19,
-        Generic = 20
+        Generic = 20,
+        Irrigation_2023 = 21
     }
 }

@@ -1,4 +1,3 @@
-using Lanlavik.Data.Entities;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.Supply;

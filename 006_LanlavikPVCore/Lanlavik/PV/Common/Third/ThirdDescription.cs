@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common.Third
 
         public PostalAddress PostalAddress { get; set; } = new PostalAddress();
 
+        public ThirdKind ThirdKind { get; set; } = new ThirdKind();
+
         public Guid? ImageId { get; set; }
 
         /// <summary>1 when the third has rights on all the farms of its group.</summary>

@@ -8,5 +8,10 @@ namespace Lanlavik.PV.Common.List.Operation
         public Guid Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>Whether the operation is a post-harvest treatment.</summary>
+        public bool IsPostTreatment { get; set; }
+
+        public OperationSupplyKindCollection OperationSupplyKinds { get; set; }
     }
 }

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Operation
+{
+    /// <summary>Kinds of operation (stored as OperationKindId).</summary>
+    public enum OperationKinds
+    {
+        Tillage = 1,
+        Seeding = 2,
+        Sowing = Seeding,
+        SupplyApplication = 3,
+        Fertilizer = SupplyApplication,
+        TreatmentApplication = 4,
+        Treatment = TreatmentApplication,
+        Phyto = TreatmentApplication,
+        Harvest = 5,
+        Maintenance = 6,
+        Other = 7,
+        SurfaceByFarmLabor = 8,
+        SurfaceByMaterial = 9
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Third.ExternalThird
+{
+    /// <summary>Whose external thirds are handled: those of a company or those of a farm group.</summary>
+    public enum ExternalThirdMode
+    {
+        CompanyExternalThird = 1,
+        FarmGroupExternalThird = 2
+    }
+}

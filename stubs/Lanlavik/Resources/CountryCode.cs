@@ -1,0 +1,13 @@
+// Stand-in for the maker's framework enum Lanlavik.Resources.CountryCode: the ISO codes of the countries the resources are given for.
+namespace Lanlavik.Resources
+{
+    public enum CountryCode
+    {
+        FR,
+        BE,
+        CH,
+        ES,
+        PT,
+        CA
+    }
+}
