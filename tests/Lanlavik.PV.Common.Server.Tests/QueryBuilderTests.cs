@@ -2,6 +2,7 @@ using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map.SNA;
 using Lanlavik.PV.Common.Parcels;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.Progiciel.ServiceModel;
 using Microsoft.Data.SqlClient;
 using Xunit;
