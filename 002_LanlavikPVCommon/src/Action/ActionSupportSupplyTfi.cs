@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Action
     {
         public Guid Id { get; set; }
 
+        public Guid ActionId { get; set; }
+
+        public Guid SupportId { get; set; }
+
+        public Guid SupplyId { get; set; }
+
         public string TfiId { get; set; }
 
         public int TfiComputedStateId { get; set; }

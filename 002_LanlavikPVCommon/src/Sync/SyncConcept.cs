@@ -53,6 +53,7 @@ namespace Lanlavik.PV.Common.Sync
         Action,
         ActionFilter,
         ActionFilterSettings,
+        ActionSupportSupplyTfi,
         ActionUserSettings,
         ActiveSubstance,
         Advice,

@@ -1,10 +1,10 @@
 using Lanlavik.Progiciel.Data.SqlClient;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Tfi;
-using Lanlavik.Services.DataAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

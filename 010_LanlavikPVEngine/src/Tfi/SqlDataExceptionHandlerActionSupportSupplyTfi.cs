@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Resources;
 using Lanlavik.PV.Common.Tfi;

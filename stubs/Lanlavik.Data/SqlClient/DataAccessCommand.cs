@@ -44,6 +44,14 @@ namespace Lanlavik.Data.SqlClient
                 SqlCommand.Parameters.AddWithValue(name, dbValue);
         }
 
+        /// <summary>Adds a table-valued parameter, or replaces the one of the same name.</summary>
+        public void SetParam(DataAccessTableParameterDomainGuid tableParameter)
+        {
+            if (SqlCommand.Parameters.Contains(tableParameter.Name))
+                SqlCommand.Parameters.RemoveAt(tableParameter.Name);
+            SqlCommand.Parameters.Add(tableParameter.ToSqlParameter());
+        }
+
         public void ClearParams() => SqlCommand.Parameters.Clear();
 
         public DataAccessReaderResult ExecuteReader() => Run(() => new DataAccessReaderResult(SqlCommand.ExecuteReader(), _businessResult));
