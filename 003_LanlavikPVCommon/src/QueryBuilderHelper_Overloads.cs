@@ -22,14 +22,20 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>Inner join on one column, the right table taken in the given domain.</summary>
-        public void InnerJoin(int indent, string leftTbl, string leftCol, string rightTbl, string rightCol, int? DomainId)
+        public void InnerJoin(int indent, string leftTbl, string leftCol, string rightTbl, string rightCol, int? domainId)
         {
-            Join(indent, QueryBuilderJoinTypes.Inner, leftTbl, leftCol, rightTbl, rightCol, null, DomainId);
+            Join(indent, QueryBuilderJoinTypes.Inner, leftTbl, leftCol, rightTbl, rightCol, null, domainId);
         }
 
-        public void InnerJoin(int indent, string leftTbl, string leftCol, string rightTbl, string rightCol, string rightAlias, int? DomainId)
+        /// <summary>Left outer join on one column, the right table taken in the given domain.</summary>
+        public void LeftOuterJoin(int indent, string leftTbl, string leftCol, string rightTbl, string rightCol, int? domainId)
         {
-            Join(indent, QueryBuilderJoinTypes.Inner, leftTbl, leftCol, rightTbl, rightCol, rightAlias, DomainId);
+            Join(indent, QueryBuilderJoinTypes.LeftOuter, leftTbl, leftCol, rightTbl, rightCol, null, domainId);
+        }
+
+        public void InnerJoin(int indent, string leftTbl, string leftCol, string rightTbl, string rightCol, string rightAlias, int? domainId)
+        {
+            Join(indent, QueryBuilderJoinTypes.Inner, leftTbl, leftCol, rightTbl, rightCol, rightAlias, domainId);
         }
 
         /// <summary>Join on one column, in the domain of the left table.</summary>
@@ -38,10 +44,16 @@ namespace Lanlavik.PV.Common
             Join(indent, type, leftTbl, leftCol, rightTbl, rightCol, null, null);
         }
 
-        /// <summary>Join on the columns paired by position, the right table taken in the given domain.</summary>
-        public void Join(int indent, QueryBuilderJoinTypes type, string leftTbl, IEnumerable<string> leftCols, string rightTbl, IEnumerable<string> rightCols, int? DomainId)
+        /// <summary>Join on one column, the right table taken in the given domain.</summary>
+        public void Join(int indent, QueryBuilderJoinTypes type, string leftTbl, string leftCol, string rightTbl, string rightCol, int? domainId)
         {
-            Join(indent, type, leftTbl, leftCols, rightTbl, rightCols, null, DomainId);
+            Join(indent, type, leftTbl, leftCol, rightTbl, rightCol, null, domainId);
+        }
+
+        /// <summary>Join on the columns paired by position, the right table taken in the given domain.</summary>
+        public void Join(int indent, QueryBuilderJoinTypes type, string leftTbl, IEnumerable<string> leftCols, string rightTbl, IEnumerable<string> rightCols, int? domainId)
+        {
+            Join(indent, type, leftTbl, leftCols, rightTbl, rightCols, null, domainId);
         }
     }
 }

@@ -178,32 +178,32 @@ namespace Lanlavik.PV.Common.Map.Location
                 var joinType = UserData ? QueryBuilderJoinTypes.LeftOuterJoin : QueryBuilderJoinTypes.InnerJoin;
                 _impl.Join(1, joinType, leftTableAlias, YieldExtensions.Yield("MapObjectId"), MapObject.MainTableName, YieldExtensions.Yield("Id"));
                 if (NeedSpatialReferenceSystem)
-                    _impl.Join(2, joinType, MapObject.MainTableName, YieldExtensions.Yield("SpatialReferenceSystemId"), PVSystem.SpatialReferenceSystem.MainTableName, YieldExtensions.Yield("Id"), DomainId: lanlavikDomainId);
+                    _impl.Join(2, joinType, MapObject.MainTableName, YieldExtensions.Yield("SpatialReferenceSystemId"), PVSystem.SpatialReferenceSystem.MainTableName, YieldExtensions.Yield("Id"), domainId: lanlavikDomainId);
                 // Joins on ParentObjectBusinessKindId in the current domain, not on Id as the
                 // printing zone builder does.
                 if (NeedObjectBusinessKindJoin)
-                    _impl.Join(2, joinType, MapObject.MainTableName, YieldExtensions.Yield("ObjectBusinessKindId"), ObjectBusinessKind.MainTableName, YieldExtensions.Yield("ParentObjectBusinessKindId"), DomainId: SqlQueryService.GetCurrentDomainId());
+                    _impl.Join(2, joinType, MapObject.MainTableName, YieldExtensions.Yield("ObjectBusinessKindId"), ObjectBusinessKind.MainTableName, YieldExtensions.Yield("ParentObjectBusinessKindId"), domainId: SqlQueryService.GetCurrentDomainId());
             }
             if (NeedRegionLevel2Join)
             {
-                _impl.InnerJoin(1, City.MainTableName, "RegionLevel2LocationId", RegionLevel2.MainTableName, "LocationId", DomainId: lanlavikDomainId);
+                _impl.InnerJoin(1, City.MainTableName, "RegionLevel2LocationId", RegionLevel2.MainTableName, "LocationId", domainId: lanlavikDomainId);
                 // Nested because the region level 1 table is reached only through region level 2,
                 // and the country tables only through region level 1.
                 if (NeedRegionLevel1Join)
                 {
-                    _impl.InnerJoin(2, RegionLevel2.MainTableName, "RegionLevel1LocationId", RegionLevel1.MainTableName, "LocationId", DomainId: lanlavikDomainId);
+                    _impl.InnerJoin(2, RegionLevel2.MainTableName, "RegionLevel1LocationId", RegionLevel1.MainTableName, "LocationId", domainId: lanlavikDomainId);
                     if (NeedCountryJoin)
-                        _impl.InnerJoin(3, RegionLevel1.MainTableName, "CountryLocationId", Country.MainTableName, "LocationId", DomainId: lanlavikDomainId);
+                        _impl.InnerJoin(3, RegionLevel1.MainTableName, "CountryLocationId", Country.MainTableName, "LocationId", domainId: lanlavikDomainId);
                     if (NeedCountryLocationJoin)
-                        _impl.InnerJoin(3, RegionLevel1.MainTableName, "CountryLocationId", Location.MainTableName, "Id", "CountryLocation", DomainId: lanlavikDomainId);
+                        _impl.InnerJoin(3, RegionLevel1.MainTableName, "CountryLocationId", Location.MainTableName, "Id", "CountryLocation", domainId: lanlavikDomainId);
                 }
                 // Aliased location row of the level 1 region; needs only region level 2, so it
                 // sits outside the level 1 block.
                 if (NeedRegionLevel1LocationJoin)
-                    _impl.InnerJoin(2, RegionLevel2.MainTableName, "RegionLevel1LocationId", Location.MainTableName, "Id", "RegionLevel1Location", DomainId: lanlavikDomainId);
+                    _impl.InnerJoin(2, RegionLevel2.MainTableName, "RegionLevel1LocationId", Location.MainTableName, "Id", "RegionLevel1Location", domainId: lanlavikDomainId);
             }
             if (NeedRegionLevel2LocationJoin)
-                _impl.InnerJoin(1, City.MainTableName, "RegionLevel2LocationId", Location.MainTableName, "Id", "RegionLevel2Location", DomainId: lanlavikDomainId);
+                _impl.InnerJoin(1, City.MainTableName, "RegionLevel2LocationId", Location.MainTableName, "Id", "RegionLevel2Location", domainId: lanlavikDomainId);
         }
 
         private void BuildWhere()

@@ -112,7 +112,7 @@ namespace Lanlavik.PV.Common.Map.Location
                         _impl.MapObjectToSrsJoin(3);
                     if (NeedObjectBusinessKindJoin)
                         _impl.InnerJoin(3, MapObject.MainTableName, "ObjectBusinessKindId",
-                            ObjectBusinessKind.MainTableName, "ParentObjectBusinessKindId", DomainId: SqlQueryService.GetCurrentDomainId());
+                            ObjectBusinessKind.MainTableName, "ParentObjectBusinessKindId", domainId: SqlQueryService.GetCurrentDomainId());
                 }
             }
             // Country and its location row join directly on CountryLocationId and are independent

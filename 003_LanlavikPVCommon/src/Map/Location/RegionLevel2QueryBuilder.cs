@@ -112,7 +112,7 @@ namespace Lanlavik.PV.Common.Map.Location
                         _impl.MapObjectToSrsJoin(3);
                     if (NeedObjectBusinessKindJoin)
                         _impl.InnerJoin(3, MapObject.MainTableName, "ObjectBusinessKindId",
-                            ObjectBusinessKind.MainTableName, "ParentObjectBusinessKindId", DomainId: SqlQueryService.GetCurrentDomainId());
+                            ObjectBusinessKind.MainTableName, "ParentObjectBusinessKindId", domainId: SqlQueryService.GetCurrentDomainId());
                 }
             }
             // Country tables are reached through region level 1, so they are emitted only inside

@@ -192,7 +192,7 @@ namespace Lanlavik.PV.Common.Map.PrintingZone
             // field expressions.
             if (NeedMapPredefinedPrintingFormat)
                 _impl.InnerJoin(1, PrintingZone.MainTableName, "PrintingFormat", Common.MapPredefinedPrintingFormatTableInfos.NamespaceName + "." + Common.MapPredefinedPrintingFormatTableInfos.MainTableName, 
-                    "Id", DomainId: SqlQueryService.GetLanlavikDomainId());
+                    "Id", domainId: SqlQueryService.GetLanlavikDomainId());
         }
 
         private void BuildWhere()

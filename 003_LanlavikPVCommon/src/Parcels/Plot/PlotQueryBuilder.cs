@@ -735,7 +735,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
                 // Only method links whose method belongs to the NOrganicO element are joined.
                 // FertiMethod is then joined under that alias.
                 _impl.AppendLine("LEFT OUTER JOIN PV.FertiPlot_FertiMethod ON (PV.FertiPlot_FertiMethod.FertiPlotId = PV.FertiPlot.Id AND PV.FertiPlot_FertiMethod.DomainId = PV.FertiPlot.DomainId AND PV.FertiPlot_FertiMethod.FertiMethodId IN (SELECT PV.FertiMethod.Id FROM PV.FertiMethod WHERE PV.FertiMethod.FertiElementId = {0} ))", numeralElement);
-                _impl.LeftOuterJoin(Indent + 3, "PV.FertiPlot_FertiMethod", nameof(FertiMethodFieldNames.FertiMethodId), "PV.FertiMethod", "Id", tableAlias: "FertiMethod", domainId: SqlQueryService.GetLanlavikDomainId());
+                _impl.LeftOuterJoin(Indent + 3, "PV.FertiPlot_FertiMethod", nameof(FertiMethodFieldNames.FertiMethodId), "PV.FertiMethod", "Id", rightAlias: "FertiMethod", domainId: SqlQueryService.GetLanlavikDomainId());
             }
         }
 

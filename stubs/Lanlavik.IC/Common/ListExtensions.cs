@@ -1,0 +1,26 @@
+// Stand-in for the maker's framework extensions Lanlavik.IC.Common.ListExtensions.
+using System.Collections.Generic;
+
+namespace Lanlavik.IC.Common
+{
+    public static class ListExtensions
+    {
+        /// <summary>
+        /// On a sorted list: moves the first item of each run of equal items to the front, in order, and gives their count
+        /// (the items after that count are left as they are).
+        /// </summary>
+        public static int Unique<T>(this List<T> list)
+        {
+            if (list.Count == 0)
+                return 0;
+            var comparer = EqualityComparer<T>.Default;
+            int count = 1;
+            for (int i = 1; i < list.Count; i++)
+            {
+                if (!comparer.Equals(list[i], list[count - 1]))
+                    list[count++] = list[i];
+            }
+            return count;
+        }
+    }
+}
