@@ -264,7 +264,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
             {
                 this._impl.InnerJoin(1, "PV.PlantedGrape", nameof(PlantedGrape.PlotId), "PV.Plot", nameof(Plot.Id));
                 if (this.NeedFarmJoin)
-                    this._impl.InnerJoin(2, "PV.Plot", nameof(Plot.FarmId), "PV.Farm", nameof(Farm.FarmId));
+                    this._impl.InnerJoin(2, "PV.Plot", nameof(Plot.FarmId), "PV.Farm", nameof(Model.Farm.FarmId));
                 if (this.NeedHarvestJoin)
                     this._impl.LeftOuterJoin(2, "PV.Plot", nameof(Plot.VarietyId), "PV.Harvest", nameof(Model.Harvest.Id));
                 if (this.NeedVarietyJoin)
@@ -327,41 +327,41 @@ namespace Lanlavik.PV.Common.Parcels.Plot
             this._impl.WhereCondition("PV.MapObject", "SheetId", this.SheetId);
 
             // Filtre sur ParcelId
-            this._impl.WhereCondition("PV.PlantedGrape", "Id", this.Ids, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.PlantedGrape", "Id", this.Ids);
 
             // Filtre sur MapObjectId
-            this._impl.WhereCondition("PV.PlantedGrape", "MapObjectId", this.MapObjectIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.PlantedGrape", "MapObjectId", this.MapObjectIds);
 
             // Filtre sur HarvestYearId
-            this._impl.WhereCondition("PV.Plot", nameof(Plot.HarvestYearId), this.HarvestYearIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Plot.HarvestYearId), this.HarvestYearIds);
 
             // Filtre sur FarmGroupId
-            this._impl.WhereCondition("PV.Farm", nameof(Model.Farm.FarmGroupId), this.FarmGroupIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Farm", nameof(Model.Farm.FarmGroupId), this.FarmGroupIds);
 
             // Filtre sur FarmId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.FarmId), this.FarmIds, applyAliasOnTableName: false);
-            this._impl.WhereCondition("PV.PlantedGrape", nameof(Model.PlantedGrape.PlotId), this.PlotIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.FarmId), this.FarmIds);
+            this._impl.WhereCondition("PV.PlantedGrape", nameof(Model.PlantedGrape.PlotId), this.PlotIds);
 
             // Filtre sur CropId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.CropId), this.PlotCropIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.CropId), this.PlotCropIds);
 
             // Filtre sur VarietyId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.VarietyId), this.PlotVarietyIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.VarietyId), this.PlotVarietyIds);
 
             // Filtre sur PACCropId
-            this._impl.WhereCondition("PV.PlotPAC", nameof(Model.PlotPAC.PACCropId), this.PlotPACCropIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.PlotPAC", nameof(Model.PlotPAC.PACCropId), this.PlotPACCropIds);
 
             // Filtre sur IsletId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.IsletId), this.PlotIsletIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.IsletId), this.PlotIsletIds);
 
             // Filtre sur SupportId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.SupportId), this.PlotSupportIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.SupportId), this.PlotSupportIds);
 
             // Filtre sur CityId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.CityId), this.PlotCityIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.CityId), this.PlotCityIds);
 
             // Filtre sur PlotOADFertilizingId
-            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.OADFertilizingId), this.PlotOADFertilizingIds, applyAliasOnTableName: false);
+            this._impl.WhereCondition("PV.Plot", nameof(Model.Plot.OADFertilizingId), this.PlotOADFertilizingIds);
 
             // Filtre sur PlotSpecificationId
             if (this.PlotSpecificationIds != null)

@@ -41,7 +41,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
             qb.SupportIds = null;
             // The default includes every plot kind, forecast plots among them. The later steps
             // only narrow this set with &=, and never widen it.
-            qb.Kinds = Plot.PVPlotKinds.All; // Sélection de tout les types de parcelles par défaut, y compris prévisionnelles
+            qb.Kinds = PVPlotKinds.All; // Sélection de tout les types de parcelles par défaut, y compris prévisionnelles
             qb.CropCycleComplete = false;
         }
 
@@ -89,7 +89,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
                     {
                         // When nothing is selected on the map and traces are not requested, trace
                         // plots are removed from the kinds.
-                        qb.Kinds &= ~Plot.PVPlotKinds.Trace; // On désactive le filtrage sur les traces car pas de sélection sur la carte
+                        qb.Kinds &= ~PVPlotKinds.Trace; // On désactive le filtrage sur les traces car pas de sélection sur la carte
                     }
                 }
                 if (filter.DefaultFilterSettings != null)
