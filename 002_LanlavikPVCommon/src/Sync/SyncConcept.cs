@@ -44,6 +44,7 @@ namespace Lanlavik.PV.Common.Sync
         TiGrpOperationTiers,
         TiOperationTiers,
         TiTierLieu,
-        TiTierPrincipal
+        TiTierPrincipal,
+        ActionSupportSupplyTfi
     }
 }

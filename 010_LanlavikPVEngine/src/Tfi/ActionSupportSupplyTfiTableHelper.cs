@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Tfi;
-using Lanlavik.Services.DataAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -44,6 +44,14 @@ namespace Lanlavik.Data.SqlClient
                 SqlCommand.Parameters.AddWithValue(name, dbValue);
         }
 
+        /// <summary>Sets a table-valued parameter, replacing one of the same name.</summary>
+        public void SetParam(DataAccessTableParameterDomainGuid parameter)
+        {
+            if (SqlCommand.Parameters.Contains(parameter.Name))
+                SqlCommand.Parameters.RemoveAt(parameter.Name);
+            SqlCommand.Parameters.Add(parameter.ToSqlParameter());
+        }
+
         public void ClearParams() => SqlCommand.Parameters.Clear();
 
         public DataAccessReaderResult ExecuteReader() => Run(() => new DataAccessReaderResult(SqlCommand.ExecuteReader(), _businessResult));

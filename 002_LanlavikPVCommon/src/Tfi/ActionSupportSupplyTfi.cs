@@ -1,11 +1,17 @@
 using System;
 
-namespace Lanlavik.PV.Common.Action
+namespace Lanlavik.PV.Common.Tfi
 {
     /// <summary>The TFI of a supply of an action on a support (table PV.ActionSupportSupplyTfi).</summary>
     public class ActionSupportSupplyTfi
     {
         public Guid Id { get; set; }
+
+        public Guid ActionId { get; set; }
+
+        public Guid SupportId { get; set; }
+
+        public Guid SupplyId { get; set; }
 
         public string TfiId { get; set; }
 
