@@ -1,6 +1,6 @@
 using System;
 
-namespace Lanlavik.PV.Common.Action
+namespace Lanlavik.PV.Common.Tfi
 {
     /// <summary>The TFI of a supply of an action on a support (table PV.ActionSupportSupplyTfi).</summary>
     public class ActionSupportSupplyTfi
