@@ -1,5 +1,5 @@
 using System.Data;
-using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Tfi;
 using Lanlavik.PV.Engine.Tfi;
 using Xunit;
 

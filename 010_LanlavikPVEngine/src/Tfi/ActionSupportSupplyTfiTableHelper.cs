@@ -1,6 +1,5 @@
 using Lanlavik.Progiciel.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;

@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Tfi;
-using Lanlavik.PV.Common.Action;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

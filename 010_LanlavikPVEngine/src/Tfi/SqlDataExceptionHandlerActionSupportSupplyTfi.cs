@@ -1,4 +1,3 @@
-using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Resources;
 using Lanlavik.PV.Common.Tfi;
