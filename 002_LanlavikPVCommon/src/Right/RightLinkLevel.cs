@@ -10,8 +10,9 @@ namespace Lanlavik.PV.Common.Right
         FarmGroup = 2,
         Farm = 3,
         FarmAndThird = 4,
-        MultiFarm = 5,
-        SuperAdmin = 6,
+        Sheet = 5,
+        MultiFarm = 6,
+        SuperAdmin = 7,
         Company = Farm,
         Ctk = FarmAndThird
     }
