@@ -1,4 +1,5 @@
 using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Progiciel.ServiceModel;

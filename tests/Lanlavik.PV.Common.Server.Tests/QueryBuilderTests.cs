@@ -1,5 +1,6 @@
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Map.SNA;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.Progiciel.ServiceModel;
