@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Engine.SpecificationDiagnosis
     /// </summary>
     public static class SpecificationDiagnosisLogsDalService
     {
-        public static void AddSpecificationDiagnosisLog(string jsonSend, string jsonReceived, SpecificationDiagnosisSettings settings, string exceptionStackTrace, ConnectBase connect)
+        public static void AddSpecificationDiagnosisLog(string jsonSend, string jsonReceived, SpecificationDiagnosisSettings settings, string exceptionStackTrace, ConnectBase connect = null)
         {
             BusinessResult result = new BusinessResult();
             // The session reports its errors through result instead of throwing, and that result

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Engine.Diagnosis.Specification;
-using Lanlavik.PV.Engine.Tools;
 
 namespace Lanlavik.PV.Engine.SpecificationDiagnosis
 {

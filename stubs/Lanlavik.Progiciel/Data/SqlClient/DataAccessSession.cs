@@ -8,9 +8,15 @@ using Lanlavik.Data.SqlClient;
 
 namespace Lanlavik.Progiciel.Data.SqlClient
 {
-    public abstract class DataAccessSession : IDisposable
+    public class DataAccessSession : IDisposable
     {
         private DataAccessExceptionHandlerBase _handler;
+
+        /// <summary>A session on the caller's connection, or on a new connection to the current domain's database when none is given.</summary>
+        public DataAccessSession(ConnectBase conn, BusinessResult br)
+            : this(conn ?? new Lanlavik.Progiciel.Data.Connect(), TransactionScopeOption.Required, br)
+        {
+        }
 
         protected DataAccessSession(ConnectBase conn, TransactionScopeOption scopeOption, BusinessResult br)
         {
@@ -28,7 +34,13 @@ namespace Lanlavik.Progiciel.Data.SqlClient
         public bool IsCompleted { get; private set; }
 
         /// <summary>The handler the commands of this session report their SQL errors to.</summary>
-        protected abstract DataAccessExceptionHandlerBase CreateExceptionHandler();
+        /// <summary>A plain session analyses nothing: a SQL error is thrown on to the caller.</summary>
+        protected virtual DataAccessExceptionHandlerBase CreateExceptionHandler() => new ThrowingExceptionHandler();
+
+        private sealed class ThrowingExceptionHandler : DataAccessExceptionHandlerBase
+        {
+            public override bool Analyzes(Microsoft.Data.SqlClient.SqlException exception, BusinessResult businessResult) => true;
+        }
 
         private DataAccessExceptionHandlerBase Handler => _handler ??= CreateExceptionHandler();
 

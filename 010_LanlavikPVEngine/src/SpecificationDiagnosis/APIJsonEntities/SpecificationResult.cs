@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Engine.SpecificationDiagnosis.APIJsonEntities
+{
+    /// <summary>
+    /// A specification (cahier des charges) as the specification web service lists it.
+    /// </summary>
+    public class SpecificationResult
+    {
+    }
+}
