@@ -13,5 +13,16 @@ namespace Lanlavik.PV.Common
             public const string FK_UserRole_Third_Third_ThirdId = "FK_UserRole_Third_Third_ThirdId";
             public const string FK_UserRole_Third_UserRole_UserRoleId = "FK_UserRole_Third_UserRole_UserRoleId";
         }
+
+        public static class Image
+        {
+            public const string FK_Image_Domain_DomainId = "FK_Image_Domain_DomainId";
+        }
+
+        public static class Image_ImageKind
+        {
+            public const string FK_Image_ImageKind_Domain_DomainId = "FK_Image_ImageKind_Domain_DomainId";
+            public const string FK_Image_ImageKind_Image_ImageId = "FK_Image_ImageKind_Image_ImageId";
+        }
     }
 }
