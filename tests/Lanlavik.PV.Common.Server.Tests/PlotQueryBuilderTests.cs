@@ -1,6 +1,7 @@
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.Progiciel.ServiceModel;
 using Xunit;
 
