@@ -101,6 +101,34 @@ namespace Lanlavik.Data
             return violation;
         }
 
+        /// <summary>
+        /// Adds a warning on what <paramref name="member"/> names: a variable holding an entity (<c>() => entity</c>) puts it on
+        /// that entity, a property (<c>() => entity.Quantity</c>) on that property of its entity, anything else on the result.
+        /// </summary>
+        public BusinessViolation AddWarning<T>(Expression<Func<T>> member, int errorKind, string message, params object[] args)
+        {
+            BusinessViolationCollection violations = Violations;
+            if (member.Body is MemberExpression memberExpression)
+            {
+                if (memberExpression.Expression is ConstantExpression)
+                {
+                    object entity = member.Compile()();
+                    if (entity != null)
+                        violations = EntitiesRef[entity].Violations;
+                }
+                else if (memberExpression.Expression != null)
+                {
+                    object entity = Expression.Lambda(memberExpression.Expression).Compile().DynamicInvoke();
+                    if (entity != null)
+                        violations = EntitiesRef[entity].PropertiesRef[memberExpression.Member.Name].Violations;
+                }
+            }
+
+            BusinessViolation violation = violations.Add(errorKind, BusinessViolationLevel.Warning, message);
+            violation.MessageArgs = args ?? Array.Empty<object>();
+            return violation;
+        }
+
         /// <summary>The most severe level of all the violations of the result; None when it has none.</summary>
         public BusinessViolationLevel GlobalLevel
         {

@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common.Sync
         public bool LoadUpdatedEntities { get; set; } = true;
 
         public bool LoadDeletedEntities { get; set; } = true;
+
+        /// <summary>Error kind of the warning a business synchronisation message is added as.</summary>
+        public int ErrorKind { get; set; }
     }
 }
