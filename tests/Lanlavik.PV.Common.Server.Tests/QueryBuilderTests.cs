@@ -120,3 +120,27 @@ public class ZdhQueryBuilderTests
         Assert.DoesNotContain("PV.Zdh.FarmId", qb.Where);
     }
 }
+
+// The spreading unit filter: the lookup's "none" choices become NULL matches.
+public class SpreadingUnitFilterHelperTests
+{
+    [Fact]
+    public void TheNoneChoicesOfLandLendersAndCulturalPracticesBecomeNullMatches()
+    {
+        Guid lender = Guid.NewGuid();
+        var qb = new Lanlavik.PV.Common.Map.Spreading.SpreadingUnitQueryBuilder();
+
+        Lanlavik.PV.Common.Map.Spreading.SpreadingUnitFilterHelper.SetFilter(qb, new Lanlavik.PV.Common.Map.Spreading.SpreadingUnitFilter
+        {
+            LandLenderIds = new List<Guid> { lender, Lanlavik.PV.Common.Lookup.LookupFilterBase.NoneValueGuidId },
+            CulturalPracticeIds = new List<int> { 3, int.MaxValue },
+            HavingGrassingGap = Lanlavik.PV.Common.Map.Spreading.HavingGrassingGaps.Yes,
+        }, null);
+
+        Assert.True(qb.LandLenderNull);
+        Assert.Equal(new[] { lender }, qb.LandLenderIds);
+        Assert.True(qb.CulturalPracticeNull);
+        Assert.Equal(new[] { 3 }, qb.CulturalPracticeIds);
+        Assert.True(qb.GrassingGap);
+    }
+}
