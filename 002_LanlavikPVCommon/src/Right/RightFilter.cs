@@ -18,6 +18,9 @@ namespace Lanlavik.PV.Common.Right
 
         public OrganismMobilityMode OrganismMobilityMode { get; set; }
 
+        /// <summary>Environment the client runs in ("PROD" in production), handed on to the service context.</summary>
+        public string RuntimeEnvironment { get; set; }
+
         public bool OnlyTechnicalRightsOfPersonalLicenceActivities { get; set; }
 
         public bool Initialization { get; set; }
