@@ -9,6 +9,9 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public string Name { get; set; }
 
+        /// <summary>Value of <see cref="OperationKinds"/>.</summary>
+        public int OperationKindId { get; set; }
+
         /// <summary>Whether the operation is a post-harvest treatment.</summary>
         public bool IsPostTreatment { get; set; }
 
