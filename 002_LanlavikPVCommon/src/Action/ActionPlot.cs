@@ -2,9 +2,36 @@ using System;
 
 namespace Lanlavik.PV.Common.Action
 {
-    /// <summary>A plot an action works on.</summary>
+    /// <summary>A plot an action works on (PV.ActionSupport joined with its plot).</summary>
     public class ActionPlot
     {
+        public Guid ActionId { get; set; }
+
+        /// <summary>Support of the plot, which the production factors' shares refer to.</summary>
+        public Guid SupportId { get; set; }
+
         public Guid PlotId { get; set; }
+
+        public Guid FarmId { get; set; }
+
+        /// <summary>Recognition id of the PV.ActionSupport row.</summary>
+        public Guid ActionSupportId { get; set; }
+
+        /// <summary>Worked surface, in the plot unit.</summary>
+        public decimal WorkedSurface { get; set; }
+
+        public Guid? SurfaceKindId { get; set; }
+
+        public Guid? SPEKindId { get; set; }
+
+        public Guid? ZNTKindId { get; set; }
+
+        public Guid? GrowthStageId { get; set; }
+
+        public Guid? GuidanceId { get; set; }
+
+        public short? PhenologicalStageId { get; set; }
+
+        public string Comment { get; set; }
     }
 }

@@ -1,11 +1,7 @@
-using System;
-
 namespace Lanlavik.PV.Common.Action
 {
-    /// <summary>A third (operator, company) taking part in an action.</summary>
-    public class ActionThird
+    /// <summary>A third (operator, contractor) taking part in an action; ProdFactId is the third's id.</summary>
+    public class ActionThird : ActionProdFact<ActionSupportThird>
     {
-        /// <summary>Id of the third.</summary>
-        public Guid ProdFactId { get; set; }
     }
 }

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>A supply (product) applied by an action; ProdFactId is the supply's id.</summary>
+    public class ActionSupply : ActionProdFact<ActionSupportSupply>
+    {
+        public List<Guid> ActionSupplyBatchNumberIds { get; set; } = new List<Guid>();
+
+        /// <summary>Thousand-grain weight (seeds).</summary>
+        public decimal? Pmg { get; set; }
+
+        public Guid? TargetId { get; set; }
+
+        public Guid? TreatmentKindId { get; set; }
+
+        public string Comment { get; set; }
+
+        public short? FertilizerApplicationMethodId { get; set; }
+
+        public string R10Waste { get; set; }
+
+        public bool? SludgeApplication { get; set; }
+
+        public Guid? ProducerId { get; set; }
+
+        public short? TreatmentOriginId { get; set; }
+
+        public DateTime? TreatmentDate { get; set; }
+
+        public short? EffluentTreatmentId { get; set; }
+
+        public int? DelayAfterApplication { get; set; }
+    }
+}

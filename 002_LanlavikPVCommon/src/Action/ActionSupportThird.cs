@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>Work of a third on one plot of an action: Quantity is its duration.</summary>
+    public class ActionSupportThird : ActionSupportProdFact
+    {
+        /// <summary>Quantity worked when paid by the piece.</summary>
+        public decimal PieceWorkQuantity { get; set; }
+    }
+}
