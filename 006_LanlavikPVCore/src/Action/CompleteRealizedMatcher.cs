@@ -1,7 +1,6 @@
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Collections;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.List.Operation;
 using System;

@@ -1,0 +1,13 @@
+// Stand-in for the maker's framework extension Lanlavik.IC.Common Yield: a sequence of one item.
+using System.Collections.Generic;
+
+namespace Lanlavik.IC.Common
+{
+    public static class YieldExtensions
+    {
+        public static IEnumerable<T> Yield<T>(this T item)
+        {
+            yield return item;
+        }
+    }
+}
