@@ -3,7 +3,7 @@ namespace Lanlavik.PV.Common.Sync
     /// <summary>
     /// The kinds of changes a synchronization message asks for.
     /// </summary>
-    public class SyncMessageParameters
+    public class SyncMessageParameters : Lanlavik.PV.Common.BusinessFilter.SyncFilter
     {
         public bool LoadAddedEntities { get; set; } = true;
 

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Guidance
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncGuidanceService
+    /// </summary>
+    public interface ISyncGuidanceService : ISyncService
+    {
+    }
+}

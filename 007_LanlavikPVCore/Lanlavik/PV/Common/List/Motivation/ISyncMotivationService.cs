@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.List.Motivation
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncMotivationService
+    /// </summary>
+    public interface ISyncMotivationService : ISyncService
+    {
+    }
+}

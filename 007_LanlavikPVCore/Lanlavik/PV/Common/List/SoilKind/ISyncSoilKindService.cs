@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.List.SoilKind
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncSoilKindService
+    /// </summary>
+    public interface ISyncSoilKindService : ISyncService
+    {
+    }
+}

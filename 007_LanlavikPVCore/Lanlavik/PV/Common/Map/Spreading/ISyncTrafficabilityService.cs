@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Map.Spreading
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncTrafficabilityService
+    /// </summary>
+    public interface ISyncTrafficabilityService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Parcels.CadastralPlot
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncFarmingKindAspectService
+    /// </summary>
+    public interface ISyncFarmingKindAspectService : ISyncService
+    {
+    }
+}

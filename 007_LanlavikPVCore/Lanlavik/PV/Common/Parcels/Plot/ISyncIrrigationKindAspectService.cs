@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncIrrigationKindAspectService
+    /// </summary>
+    public interface ISyncIrrigationKindAspectService : ISyncService
+    {
+    }
+}

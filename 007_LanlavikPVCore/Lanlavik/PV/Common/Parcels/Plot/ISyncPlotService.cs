@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncPlotService
+    /// </summary>
+    public interface ISyncPlotService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncFarmService
+    /// </summary>
+    public interface ISyncFarmService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Third.FarmLabor
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncPCFormatFarmLaborKindService
+    /// </summary>
+    public interface ISyncPCFormatFarmLaborKindService : ISyncService
+    {
+    }
+}

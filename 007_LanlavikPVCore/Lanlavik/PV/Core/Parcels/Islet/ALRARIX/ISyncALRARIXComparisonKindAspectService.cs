@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Parcels.Islet.ALRARIX
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncALRARIXComparisonKindAspectService
+    /// </summary>
+    public interface ISyncALRARIXComparisonKindAspectService : ISyncService
+    {
+    }
+}

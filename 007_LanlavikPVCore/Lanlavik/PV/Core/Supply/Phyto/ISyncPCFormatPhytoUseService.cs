@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Supply.Phyto
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncPCFormatPhytoUseService
+    /// </summary>
+    public interface ISyncPCFormatPhytoUseService : ISyncService
+    {
+    }
+}
