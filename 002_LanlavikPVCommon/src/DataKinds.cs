@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Common
         LanlavikDatas = 8,
         Database = 16,
         Dictionary = 32,
-        Synchronized = 64
+        Synchronized = 64,
+        KindOfSyncDownload = 128
     }
 }

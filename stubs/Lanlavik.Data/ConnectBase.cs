@@ -16,7 +16,7 @@ namespace Lanlavik.Data
 
         public ConnectBase(string dataSource, string databaseName, ConnectionType connectionType)
         {
-            string baseString = connectionType == ConnectionType.Administration && !string.IsNullOrEmpty(AdministrationConnectionString)
+            string baseString = (connectionType == ConnectionType.Administration || connectionType == ConnectionType.MaintenancePv) && !string.IsNullOrEmpty(AdministrationConnectionString)
                 ? AdministrationConnectionString : DefaultConnectionString;
             var builder = new SqlConnectionStringBuilder(baseString ?? string.Empty);
             if (!string.IsNullOrEmpty(dataSource))

@@ -4,6 +4,10 @@ namespace Lanlavik.Data
     public enum ConnectionType
     {
         User,
-        Administration
+        Administration,
+        /// <summary>The PV user connection (the user's rights).</summary>
+        StandardPv,
+        /// <summary>The PV maintenance connection (administration rights).</summary>
+        MaintenancePv
     }
 }

@@ -7,7 +7,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.IO.Ionic.Zip;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 

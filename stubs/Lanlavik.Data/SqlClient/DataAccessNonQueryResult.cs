@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Data.SqlClient.DataAccessNonQueryResult: the rows a command touched.
 namespace Lanlavik.Data.SqlClient
 {
-    public class DataAccessNonQueryResult
+    public class DataAccessNonQueryResult : System.IDisposable
     {
         public DataAccessNonQueryResult(BusinessResult businessResult)
         {
@@ -11,5 +11,10 @@ namespace Lanlavik.Data.SqlClient
         public BusinessResult BusinessResult { get; }
 
         public int CommandResult { get; set; }
+
+        /// <summary>Nothing to release: the command has run when the result is made.</summary>
+        public void Dispose()
+        {
+        }
     }
 }

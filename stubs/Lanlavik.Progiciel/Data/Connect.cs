@@ -16,5 +16,11 @@ namespace Lanlavik.Progiciel.Data
             : base(DomainConnectionStringRule.CurrentConnectDataSource, databaseName, ConnectionType.User)
         {
         }
+
+        /// <summary>A connection to the current domain's database with the given rights.</summary>
+        public Connect(ConnectionType connectionType)
+            : base(DomainConnectionStringRule.CurrentConnectDataSource, DomainConnectionStringRule.CurrentConnectDataBase, connectionType)
+        {
+        }
     }
 }

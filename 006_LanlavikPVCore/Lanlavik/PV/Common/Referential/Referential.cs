@@ -12,5 +12,11 @@ namespace Lanlavik.PV.Common.Referential
         public string ApplicationMinVersion { get; set; }
 
         public string ApplicationMaxVersion { get; set; }
+
+        /// <summary>1 once the last publication of the referential went through, 0 while it runs or after a failure.</summary>
+        public short IsUpdateComplete { get; set; }
+
+        /// <summary>Date of the last publication.</summary>
+        public DateTime UpdateDate { get; set; }
     }
 }
