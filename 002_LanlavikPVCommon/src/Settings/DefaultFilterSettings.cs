@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Lanlavik.PV.Common.Settings
 {
     /// <summary>The default filter of the user: harvest year, farms, farm groups and companies.</summary>
-    public class DefaultFilterSettings
+    public class DefaultFilterSettings : SettingsBase
     {
         /// <summary>Id of the harvest year; Guid.Empty for none.</summary>
         public Guid HarvestYearId { get; set; }

@@ -3,7 +3,7 @@ using Lanlavik.PV.Common.List.Unit;
 namespace Lanlavik.PV.Common.Settings
 {
     /// <summary>Unit settings: among them the surface unit and decimals per plot kind.</summary>
-    public class UnitSettings
+    public class UnitSettings : SettingsBase
     {
         public PlotKindSurfaceUnitCollection PlotKindSurfaceUnitCollection { get; set; } = new PlotKindSurfaceUnitCollection();
     }
