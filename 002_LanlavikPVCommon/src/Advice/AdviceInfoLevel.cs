@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Advice
+{
+    /// <summary>Parts of an advice read besides its row.</summary>
+    [System.Flags] public enum AdviceInfoLevel
+    {
+        None = 0,
+        Basic = 1,
+        Fertilization = 2,
+        Pasture = 4,
+        SpeciesInfo = 8,
+        PreviousHarvestYear = 16
+    }
+}

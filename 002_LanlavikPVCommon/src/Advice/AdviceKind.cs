@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common.Advice
+{
+    /// <summary>Kind of an advice: from a fertilization plan, from a decision tool (OAD), or other.</summary>
+    public enum AdviceKind
+    {
+        None = 0,
+        FertiPlot = 1,
+        OAD = 2,
+        Other = 3
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic.Equipment
+{
+    public class EquipmentPriceFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Lanlavik.PV.Common.Economic.FarmLabor
+{
+    /// <summary>A price of a farm labor over a period.</summary>
+    public class ItemFarmLaborPrice
+    {
+        public Guid Id { get; set; }
+
+        public decimal? Price { get; set; }
+
+        public DateTime? StartingDate { get; set; }
+
+        public DateTime? EndingDate { get; set; }
+    }
+}

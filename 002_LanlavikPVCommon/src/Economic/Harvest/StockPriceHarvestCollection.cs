@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic.Harvest
+{
+    public class StockPriceHarvestCollection : System.Collections.Generic.List<StockPriceHarvest>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic.Operation
+{
+    public class OperationPriceFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Economic.OtherCreditCost
+{
+    /// <summary>Filter of the other credits and costs: their kinds, plots, thirds and a period.</summary>
+    public class OtherCreditCostFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public List<Guid> OtherCreditCostKindIds { get; set; }
+
+        public List<Guid> PlotIds { get; set; }
+
+        public List<Guid> ThirdIds { get; set; }
+
+        public PeriodKind PeriodKind { get; set; }
+
+        public DateTime? StartingFilterDate { get; set; }
+
+        public DateTime? EndingFilterDate { get; set; }
+
+        public int? ForNumberDays { get; set; }
+
+        public bool RespectThreshold { get; set; }
+    }
+}

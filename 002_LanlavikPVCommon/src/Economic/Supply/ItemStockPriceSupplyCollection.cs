@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    public class ItemStockPriceSupplyCollection : System.Collections.Generic.List<ItemStockPriceSupply>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    public class StockPriceSupplyCollection : System.Collections.Generic.List<StockPriceSupply>
+    {
+    }
+}

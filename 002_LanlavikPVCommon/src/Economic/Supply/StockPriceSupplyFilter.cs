@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    /// <summary>Filter of the supply stocks and prices.</summary>
+    public class StockPriceSupplyFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public StockPriceSupplyFilterSettings StockPriceSupplyFilterSettings { get; set; }
+
+        public List<Guid> SupplyIds { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    /// <summary>Filter of the supply entries.</summary>
+    public class SupplyEntryFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public SupplyEntryInfoLevel SupplyEntryInfoLevel { get; set; }
+
+        public HashSet<Guid> IdsToLoad { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
+{
+    /// <summary>Parts of an average livestock read besides its row.</summary>
+    [System.Flags] public enum AverageLivestockInfoLevel
+    {
+        None = 0,
+        CommonRefs = 1,
+        Fertilizers = 2,
+        FortnightMeadowPresences = 4,
+        Distribution = 8,
+        Quantity = 16
+    }
+}

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
+{
+    /// <summary>Parts of a fertilization ceiling read besides its row.</summary>
+    [System.Flags] public enum FertiCeilingInfoLevel
+    {
+        None = 0,
+        General = 1,
+        CropGroup = 2,
+        Details = 4,
+        All = General | CropGroup | Details
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Supply.Fertilizer
+{
+    public class FertilizerDataSetCollection : System.Collections.Generic.List<FertilizerDataSet>
+    {
+    }
+}

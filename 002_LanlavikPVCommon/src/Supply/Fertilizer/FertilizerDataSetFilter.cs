@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Common.Supply.Fertilizer
+{
+    public class FertilizerDataSetFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public DataKinds DataKinds { get; set; }
+    }
+}

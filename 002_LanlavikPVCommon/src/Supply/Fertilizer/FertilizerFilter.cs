@@ -1,0 +1,21 @@
+namespace Lanlavik.PV.Common.Supply.Fertilizer
+{
+    /// <summary>Filter of the fertilizers.</summary>
+    public class FertilizerFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public FertilizerInfoLevels FertilizerInfoLevels { get; set; }
+
+        public FertilizerFilterSettings FertilizerFilterSettings { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+
+        public DataKinds FertilizerDataKinds { get; set; }
+
+        /// <summary>Only the fertilizers used in an action.</summary>
+        public bool OnlyLoadUsed { get; set; }
+
+        public bool RespectThreshold { get; set; }
+
+        public MergeLevel MergeLevel { get; set; }
+    }
+}

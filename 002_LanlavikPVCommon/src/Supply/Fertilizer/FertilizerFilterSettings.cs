@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.Fertilizer
+{
+    /// <summary>What the user filters the fertilizers on: their kinds and their name.</summary>
+    public class FertilizerFilterSettings
+    {
+        public List<int> FertilizerKinds { get; set; }
+
+        public string NameFiltering { get; set; }
+    }
+}

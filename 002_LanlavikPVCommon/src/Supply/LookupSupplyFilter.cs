@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Action;
+
+namespace Lanlavik.PV.Common.Supply
+{
+    /// <summary>Filter of the supplies a lookup list offers: categories and kinds, farm groups and farms, the action they are chosen for.</summary>
+    public class LookupSupplyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    {
+        public LoadingLevel LoadingLevel { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+
+        public SupplyCategories SupplyCategories { get; set; }
+
+        /// <summary>Categories shown in the list (they may differ from those loaded).</summary>
+        public SupplyCategories SupplyCategoriesToDisplay { get; set; }
+
+        /// <summary>Ids of the supply kinds asked for; null for all.</summary>
+        public List<int> SupplyKinds { get; set; }
+
+        /// <summary>Supply kinds for which only the seed treatments are shown.</summary>
+        public List<int> SupplyKindsWithDisplayOnlySeedTreatment { get; set; }
+
+        public HashSet<Guid> IdsToLoad { get; set; }
+
+        public List<Guid> SelectedKeys { get; set; }
+
+        public Guid? FarmGroupId { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public List<Guid> FarmIds { get; set; }
+
+        public Guid? CurrentHarvestYearId { get; set; }
+
+        public List<Guid> CropHarvestIds { get; set; }
+
+        public List<Guid> BotanicalSpeciesIds { get; set; }
+
+        /// <summary>Only the supplies used in an action.</summary>
+        public bool UsedActionOnly { get; set; }
+
+        public bool DisplayUsedSupplies { get; set; }
+
+        /// <summary>The used supplies come first.</summary>
+        public bool IsUsedSorted { get; set; }
+
+        public bool DisplayUnapprovedPhytos { get; set; }
+
+        public bool IsStockDisplayed { get; set; }
+
+        public DateTime? ActionDate { get; set; }
+
+        public ActionStatuses ActionStatus { get; set; }
+
+        public string FilterValue { get; set; }
+
+        public int? UnitKindId { get; set; }
+
+        /// <summary>Id of the last entity of the previous block; null for the first block.</summary>
+        public Guid? LastLoadedId { get; set; }
+
+        public bool RespectThreshold { get; set; }
+    }
+}

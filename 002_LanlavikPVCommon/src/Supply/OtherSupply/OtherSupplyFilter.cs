@@ -1,0 +1,18 @@
+namespace Lanlavik.PV.Common.Supply.OtherSupply
+{
+    /// <summary>Filter of the other supplies.</summary>
+    public class OtherSupplyFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public OtherSupplyInfoLevels InfoLevels { get; set; }
+
+        public OtherFilterSettings OtherFilterSettings { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+
+        public bool OnlyLoadUsed { get; set; }
+
+        public bool RespectThreshold { get; set; }
+
+        public MergeLevel MergeLevel { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Supply.OtherSupply
+{
+    /// <summary>Parts of an other supply read besides its row.</summary>
+    [System.Flags] public enum OtherSupplyInfoLevels
+    {
+        None = 0,
+        Information = 1,
+        Toxicity = 2,
+        RiskPhrases = 4,
+        SafetyPhrases = 8
+    }
+}

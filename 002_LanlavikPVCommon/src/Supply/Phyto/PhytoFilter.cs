@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.Phyto
+{
+    /// <summary>Filter of the phytos.</summary>
+    public class PhytoFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public PhytoInfoLevels PhytoInfoLevels { get; set; }
+
+        public PhytoFilterSettings PhytoFilterSettings { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+
+        /// <summary>National (referential) id of the phyto asked for.</summary>
+        public string NationalSupplyId { get; set; }
+
+        public List<string> NationalSupplyIds { get; set; }
+
+        public string Name { get; set; }
+
+        public bool RespectThreshold { get; set; }
+
+        public MergeLevel MergeLevel { get; set; }
+    }
+}

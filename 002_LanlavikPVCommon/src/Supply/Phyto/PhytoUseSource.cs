@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Supply.Phyto
+{
+    /// <summary>Where the uses of a phyto are read from.</summary>
+    public enum PhytoUseSource
+    {
+        PhytoUse = 0,
+        Public = 1,
+        National = 2,
+        FromPhyto = 3,
+        Synchronization = 4
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply.Seed
+{
+    /// <summary>Filter of the seeds.</summary>
+    public class SeedFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public SeedFilterSettings SeedFilterSettings { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+
+        public Guid? VarietyId { get; set; }
+
+        public bool OnlyLoadUsed { get; set; }
+
+        public bool RespectThreshold { get; set; }
+
+        public MergeLevel MergeLevel { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.Seed
+{
+    /// <summary>What the user filters the seeds on: their botanical species and their name.</summary>
+    public class SeedFilterSettings
+    {
+        public List<Guid> BotanicalSpeciesIds { get; set; }
+
+        public string NameFiltering { get; set; }
+    }
+}

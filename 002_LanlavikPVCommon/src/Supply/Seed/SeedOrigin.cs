@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Common.Supply.Seed
+{
+    /// <summary>An origin of seeds (PV.SeedOrigin).</summary>
+    public class SeedOrigin
+    {
+        public System.Guid Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

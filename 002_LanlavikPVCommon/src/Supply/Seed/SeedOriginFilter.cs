@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Supply.Seed
+{
+    public class SeedOriginFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Supply
+{
+    public class ToxicityCollection : System.Collections.Generic.List<Toxicity>
+    {
+    }
+}

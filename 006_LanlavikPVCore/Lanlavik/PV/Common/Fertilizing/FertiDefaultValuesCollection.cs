@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class FertiDefaultValuesCollection : System.Collections.Generic.List<FertiDefaultValues>
+    {
+    }
+}

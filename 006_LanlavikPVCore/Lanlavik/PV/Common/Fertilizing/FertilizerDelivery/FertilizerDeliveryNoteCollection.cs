@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing.FertilizerDelivery
+{
+    public class FertilizerDeliveryNoteCollection : List<FertilizerDeliveryNote>
+    {
+        public FertilizerDeliveryNoteCollection()
+        {
+        }
+
+        public FertilizerDeliveryNoteCollection(IEnumerable<FertilizerDeliveryNote> notes)
+        : base(notes)
+        {
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using Lanlavik.PV.Common.Supply.Fertilizer;
+
+namespace Lanlavik.PV.Common.Supply
+{
+    /// <summary>A supply as a lookup list shows it: its description, its category and, for a fertilizer, its component data set.</summary>
+    public class LookupSupply
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Code { get; set; }
+
+        public int SupplyKindId { get; set; }
+
+        public SupplyCategories SupplyCategory { get; set; }
+
+        public Guid UnitId { get; set; }
+
+        public Guid? PurchaseUnitId { get; set; }
+
+        public decimal? PurchaseUnitConversion { get; set; }
+
+        public Guid? FarmGroupId { get; set; }
+
+        /// <summary>1 when the supply comes from the referential.</summary>
+        public short IsReferential { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public string NationalSupplyId { get; set; }
+
+        public Guid? NitrogenFertilizerKindId { get; set; }
+
+        public Guid? FertiFertilizerId { get; set; }
+
+        public decimal? DoseSeedNumber { get; set; }
+
+        public DateTime? LastDateForUse { get; set; }
+
+        public SupplyDescription SupplyDescription { get; set; }
+
+        public ToxicityDescription ToxicityDescription { get; set; }
+
+        /// <summary>Component data set of a fertilizer; null for other supplies.</summary>
+        public FertilizerComponentDataSet FertilizerComponentDataSet { get; set; }
+
+        public FertilizerComponentDataSetCollection ComponentDataSets { get; set; }
+    }
+}

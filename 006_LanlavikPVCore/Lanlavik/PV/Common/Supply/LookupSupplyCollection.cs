@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply
+{
+    public class LookupSupplyCollection : List<LookupSupply>
+    {
+        public LookupSupplyCollection()
+        {
+        }
+
+        public LookupSupplyCollection(IEnumerable<LookupSupply> supplies)
+        : base(supplies)
+        {
+        }
+    }
+}
