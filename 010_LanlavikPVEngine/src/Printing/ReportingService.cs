@@ -15,6 +15,7 @@ namespace Lanlavik.PV.Engine.Printing {
     using System.Data.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.IC.Common.Linq;
+    using Lanlavik.PV.Engine.Printing.Map;
     using Lanlavik.Reporting.Data.NativeReport;
     using Lanlavik.Reporting.Data.NativeReport.Description;
     using Lanlavik.Data.SqlClient;

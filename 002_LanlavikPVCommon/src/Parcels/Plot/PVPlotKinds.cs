@@ -28,6 +28,20 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         External = 8192,
         PPF = 16384,
 
+        // The kinds and states the prints select plots by (010 Printing): None is no kind asked for; Plot, Tract,
+        // SetAside and Declaratif are stored kinds (PV.Plot.PVPlotKindId); Active, Terminated, Inactive, suspended
+        // and nonSuspended are states of the plots a document takes.
+        None = Undefined,
+        Plot = 32768,
+        Tract = 65536,
+        SetAside = 131072,
+        Declaratif = 262144,
+        Active = 524288,
+        Terminated = 1048576,
+        Inactive = 2097152,
+        suspended = 4194304,
+        nonSuspended = 8388608,
+
         /// <summary>Every kind but the traces.</summary>
         ActivePlot = Main | Secondary | PreviousUndersown | NextUndersown | CIP | TCC | PTG | AA | TP | Generic | Seeding,
 

@@ -8,6 +8,7 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.PrintingZone;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
+using Lanlavik.PV.Engine.Printing.Map;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

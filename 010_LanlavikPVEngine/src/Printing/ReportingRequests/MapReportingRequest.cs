@@ -3,6 +3,7 @@ using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
+using Lanlavik.PV.Engine.Printing.Map;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using System;

@@ -24,8 +24,16 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>The geometry itself.</summary>
         public Geometry Geometry { get; protected set; }
 
-        /// <summary>The geometry read from its well-known binary form.</summary>
-        public static GeometryBase FromWKB(byte[] wkb, string srsId) => new GeometryBase(new WKBReader().Read(wkb), srsId);
+        /// <summary>The geometry read from its well-known binary form (a parallelogram when the shape is one).</summary>
+        public static GeometryBase FromWKB(byte[] wkb, string srsId)
+        {
+            Geometry geometry = new WKBReader().Read(wkb);
+            if (geometry is Polygon polygon && Parallelogram.IsParallelogram(polygon))
+            {
+                return new Parallelogram(polygon, srsId);
+            }
+            return new GeometryBase(geometry, srsId);
+        }
 
         /// <summary>The well-known text of the geometry.</summary>
         public string ToWKT() => Geometry?.AsText();

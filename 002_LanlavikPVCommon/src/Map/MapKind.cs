@@ -1,7 +1,8 @@
 namespace Lanlavik.PV.Common.Map
 {
     /// <summary>
-    /// The maps of the application (stored as the map's id, PV.Map / MapId).
+    /// The maps of the application (stored as the map's id, PV.Map / MapId). The last five are the maps a map
+    /// print is made of (a print document kind gives one of them; ZoneOnly prints the printing zones alone).
     /// </summary>
     public enum MapKind
     {
@@ -39,5 +40,9 @@ namespace Lanlavik.PV.Common.Map
         SnaPlot,
         ZDHPlot,
         Unknwon,
+        ParcellaryPlot,
+        IsletPlot,
+        Soil,
+        ZoneOnly,
     }
 }
