@@ -1,0 +1,16 @@
+using System;
+
+namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
+{
+    /// <summary>
+    /// Printing settings of the purchase report: the period.
+    /// </summary>
+    public class PurchaseReportPrintingSettings : PrintingSettingsBase
+    {
+        public DateTime? EndingDate { get; set; }
+
+        public int PeriodKindId { get; set; }
+
+        public DateTime? StartingDate { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
+{
+    /// <summary>
+    /// Printing settings of the supply stock price report: planned and realized actions taken and the period.
+    /// </summary>
+    public class StockPriceSupplyPrintingSettings : PrintingSettingsBase
+    {
+        public DateTime? EndingDate { get; set; }
+
+        public bool IsPlannedAction { get; set; }
+
+        public bool IsRealizedAction { get; set; }
+
+        public int PeriodKindId { get; set; }
+
+        public DateTime? StartingDate { get; set; }
+    }
+}
