@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Map.Config
+{
+    /// <summary>How the aspects of a sheet are drawn (PV.MapSheetSettings.AspectDisplayKindId).</summary>
+    public enum AspectDisplayKind
+    {
+        Fill = 0,
+        AreaPercent = 1
+    }
+}

@@ -1,0 +1,20 @@
+using System.Drawing;
+
+namespace Lanlavik.PV.Common.Map.Labels
+{
+    /// <summary>How the labels of a sheet are written (PV.LabelAspect): font, size, colours, weight and opacity.</summary>
+    public class LabelAspect
+    {
+        public LabelFont FontName { get; set; }
+
+        public int FontSize { get; set; }
+
+        public Color FontColor { get; set; }
+
+        public bool IsBold { get; set; }
+
+        public double Opacity { get; set; }
+
+        public Color BackGroundColor { get; set; }
+    }
+}
