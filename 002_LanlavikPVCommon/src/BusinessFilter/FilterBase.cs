@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>Id of the last entity of the previous block; null for the first block.</summary>
         public System.Guid? LastLoadedId { get; set; }
 
+        /// <summary>True when the load is paged by the input threshold (blocks of InputThreshold rows after LastLoadedId).</summary>
+        public bool RespectThreshold { get; set; }
+
         /// <summary>Internal id of the last row of the previous block; 0 for the first block.</summary>
         public long LastInternalId { get; set; }
 

@@ -3,7 +3,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Spotifarm;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
-using Lanlavik.PV.Common.Spotifarm.Biomass.MeasureOption;
 using Lanlavik.Progiciel.ServiceModel;
 using System;
 using System.Linq;

@@ -5,5 +5,9 @@ namespace Lanlavik.PV.Common.Map.PrintingZone
     {
         /// <summary>Table of the entity.</summary>
         public const string MainTableName = "PV.PrintingZone";
+
+        public System.Guid FarmId { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -15,6 +15,13 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
 
         public Guid? FarmGroupId { get; set; }
 
+        /// <summary>Laboratory that made the analysis; null when unknown.</summary>
+        public Guid? LaboratoryId { get; set; }
+
+        public string Comment { get; set; }
+
+        public bool IsVisible { get; set; }
+
         internal LeafAnalysisDescription Copy() => (LeafAnalysisDescription)MemberwiseClone();
     }
 }

@@ -14,5 +14,10 @@ namespace Lanlavik.PV.Common.Map.Spreading
         public Guid FarmGroupId { get; set; }
 
         public Guid ObjectBusinessKindId { get; set; }
+
+        public Guid MapObjectId { get; set; }
+
+        /// <summary>Cause this one was copied from; null when it is an original.</summary>
+        public Guid? SourceId { get; set; }
     }
 }

@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Common.Map.SNA
+{
+    /// <summary>Category of a non-agricultural surface (PV.SNA.SNACategoryId); the server code names none of its values.</summary>
+    public enum SnaCategory
+    {
+    }
+}
