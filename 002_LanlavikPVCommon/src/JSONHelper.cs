@@ -38,5 +38,11 @@ namespace Lanlavik.PV.Common
         {
             return JsonConvert.SerializeObject(data);
         }
+
+        /// <summary>The date in ISO 8601 (yyyy-MM-ddTHH:mm:ss), as the JSON of the synchronisation writes dates; null for no date.</summary>
+        public static string GetIsoFormatDate(System.DateTime? date)
+        {
+            return date?.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

@@ -32,5 +32,22 @@ namespace Lanlavik.PV.Common.Supply.Phyto
 
         /// <summary>Drift-reducing class of the use; 0 or null when none.</summary>
         public int? DVPKindId { get; set; }
+
+        /// <summary>Greatest number of applications of the use; null when not limited.</summary>
+        public int? ApplicationMaxNumber { get; set; }
+
+        /// <summary>Date the use is withdrawn; null while it is allowed.</summary>
+        public DateTime? WithdrawalDate { get; set; }
+
+        /// <summary>The resident buffer zone of the use; null when none.</summary>
+        public Guid? ZNTResidentKindId { get; set; }
+
+        public string Cautions { get; set; }
+
+        /// <summary>Days before harvest (DAR) the use must keep.</summary>
+        public int? DAR { get; set; }
+
+        /// <summary>Id of the use in the national referential; null for a use of the user.</summary>
+        public Guid? NationalId { get; set; }
     }
 }

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic
+{
+    public class LookupSupplyCostKindCollection : System.Collections.Generic.List<LookupSupplyCostKind>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    public class ItemDisplayComputeSupplyPriceCollection : System.Collections.Generic.List<ItemDisplayComputeSupplyPrice>
+    {
+    }
+}

@@ -1,0 +1,25 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>What a call of the fertilization service does and computes (flags).</summary>
+    [System.Flags]
+    public enum ServiceLevel
+    {
+        Normal = 0,
+        BookLette = 1,
+        CalcNeededOnly = 2,
+        Engine = 4,
+        FertiPlotRecalculation = 8,
+        FertilizingCalc = 16,
+        Full = 32,
+        IgnoreViolation = 64,
+        Minimum_Layer = 128,
+        PV2_Maxi = 256,
+        PV2eNivExpert = 512,
+        Precise = 1024,
+        SimulationFertilisationUnique = 2048,
+        SimulationTest = 4096,
+        UpdatePlotCrop = 8192,
+        WS = 16384,
+        WithSowing = 32768
+    }
+}

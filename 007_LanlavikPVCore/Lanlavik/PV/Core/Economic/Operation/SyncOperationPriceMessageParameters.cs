@@ -1,0 +1,9 @@
+using Lanlavik.PV.Common.Sync;
+
+namespace Lanlavik.PV.Core.Economic.Operation
+{
+    /// <summary>Sync message parameters specific to operation prices.</summary>
+    public class SyncOperationPriceMessageParameters : SyncMessageParameters
+    {
+    }
+}
