@@ -6,7 +6,6 @@ using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Transactions;
-using Lanlavik.PV.Common.DalTools.Business;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Equipment

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.Tools;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;

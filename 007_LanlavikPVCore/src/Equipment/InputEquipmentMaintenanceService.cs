@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Common.Rules;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
@@ -6,9 +5,7 @@ using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.RMA;
 using Lanlavik.PV.Core;
-using Lanlavik.PV.Core.RMA;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;

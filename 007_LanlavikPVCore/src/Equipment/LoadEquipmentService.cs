@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.ObjectId;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Equipment;

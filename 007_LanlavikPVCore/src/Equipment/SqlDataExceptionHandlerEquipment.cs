@@ -3,13 +3,8 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Core.Equipment;
-using Lanlavik.PV.Core.Rules.Equipment;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common;
-using Lanlavik.Framework.Security;
-using Lanlavik.PV.Common.Purchase;
-using Lanlavik.Data.Mapping.Configuration.v2;
-using Lanlavik.Data.Mapping.Configuration.v2.Configurators;
 
 
 namespace Lanlavik.PV.Core.Equipment

@@ -5,7 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Input;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Equipment;
 

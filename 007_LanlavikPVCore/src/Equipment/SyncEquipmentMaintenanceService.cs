@@ -5,7 +5,6 @@ using Lanlavik;
 using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik.Data.MWC;
-using Lanlavik.Data.MWC.WebServices.Client;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Sync;

@@ -8,9 +8,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Core.Rules.Equipment;
-using Lanlavik.Data.Mapping.Configuration.v2;
-using Lanlavik.Framework.Security;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Equipment;
 

@@ -8,12 +8,10 @@ using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Input;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Message;
 
 namespace Lanlavik.PV.Core.Equipment
 {

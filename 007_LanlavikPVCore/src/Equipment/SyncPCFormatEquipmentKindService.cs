@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.CacheUtilities;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Sync;

@@ -15,11 +15,9 @@ using Lanlavik.PV.Common.List.Motivation;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Common.List.AnimalCategory;
-using Lanlavik.PV.Common.List.Items;
 using System.Runtime.CompilerServices;
 using Lanlavik.PV.Core.List.AnimalCategory;
 using Lanlavik.PV.Core.List.Motivation;
-using Lanlavik.PV.Core.List.Items;
 
 namespace Lanlavik.PV.Core.List
 {

@@ -7,28 +7,20 @@ namespace Lanlavik.PV.Core.List
     using Lanlavik;
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
-    using Lanlavik.Drawing;
-    using Lanlavik.Globalization;
-    using Lanlavik.Legacy;
     using Lanlavik.Progiciel.Data;
-    using Lanlavik.Projection;
-    using Lanlavik.Projection.Interfaces;
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Entities;
     using Lanlavik.PV.Common.List.HarvestYear;
-    using Lanlavik.PV.Common.List.RelatedEntity;
     using Lanlavik.PV.Common.List.Target;
     using Lanlavik.PV.Common.Right;
-    using Lanlavik.PV.Data;
     using Microsoft.Data.SqlClient;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Core.List.Target;
     using Lanlavik.PV.Core.List.HarvestYear;
     using Lanlavik.PV.Common.Lookup;
-    using Lanlavik.PV.Common.Entities.Phyto;
 
     /// <summary>
     /// Classe d'accès aux données de tables de synthése.

@@ -4,8 +4,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Economic.Operation;
-using Lanlavik.PV.Core.Economic.Operation;
 using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Parcels.Plot;

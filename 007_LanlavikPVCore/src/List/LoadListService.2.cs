@@ -3,22 +3,13 @@ using System.Data.Common;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.Parcels.Exception;
-using Lanlavik.PV.Common.Parcels.Report;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.List.OFAGCrop;
-using Lanlavik.PV.Common.List.NormCrop;
-using Lanlavik.PV.Common.List.OFAGGrouping;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel;
-using Lanlavik.Threading;
 using Lanlavik.PV.Common.List;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.List.OFAGCrop.SqlQuery;
-using Lanlavik.PV.Common.Cropping;
-using Lanlavik.PV.Core.Cropping.Cropping;
 
 namespace Lanlavik.PV.Core.List
 {

@@ -9,28 +9,14 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel;
 
-using Lanlavik.Secure;
 
 using Microsoft.Data.SqlClient;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities.Action.Operation;
-using Lanlavik.PV.Common.Entities.Settings.Operation;
-using Lanlavik.PV.Common.List.Action;
-using Lanlavik.PV.Common.List.Action.AdvSearch;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.Settings;
-using Lanlavik.PV.Common.Action.Support;
 
-using Lanlavik.PV.Core.Action.Equipment;
-using Lanlavik.PV.Core.List.Action.Operation;
-using Lanlavik.PV.Core.List.Action.Support;
 using Lanlavik.PV.Core.List.Operation;
-using Lanlavik.PV.Core.Rules.List;
-using Lanlavik.PV.Core.Rules.List.Action.Operation;
-using Lanlavik.PV.Core.Rules.List.Action.Support;
-using Lanlavik.PV.Core.Rules.ListsService;
 
 using OperationThird = Lanlavik.PV.Common.List.Operation.OperationThird;
 using WorkOrganization = Lanlavik.PV.Common.List.Settings.WorkOrganization;

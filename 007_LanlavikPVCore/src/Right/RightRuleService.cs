@@ -4,8 +4,6 @@ using Lanlavik.PV.Core.Right.InstanceRight;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Right.InstanceRight;
-using Lanlavik.PV.Common.Right.LabelRight;
-using Lanlavik.PV.Common.Right.RightImportExport;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Lanlavik.ServiceModel;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Right;
-using PV.Common.Entities;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 

@@ -1,33 +1,16 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Diagnostics.Contracts;
-using Lanlavik.Dto;
-using Lanlavik.PV.BasicConcept.Business.Entities;
-using Lanlavik.PV.BasicConcept.DataAccess;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Entities.Right;
 using Lanlavik.PV.Common.Farm;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.Third.BusinessEvent;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Third.Link;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.PV.Core.DalTools;
-using Lanlavik.PV.Core.DalTools.BulkCopy.Class;
-using Lanlavik.PV.Core.DalTools.BulkCopy.Factory;
-using Lanlavik.PV.Core.DalTools.BulkCopy.Strategy;
-using Lanlavik.PV.Core.Diagnostics.Constants;
-using Lanlavik.PV.Core.Gps.Utils;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Core.Third.BusinessEvent;
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.PV.Core.Third.Link;
-using Lanlavik.PV.Engine.Services.Right;
-using Lanlavik.PV.Sync.Services.SyncCore;
 using Newtonsoft.Json;
 using System;
 using System.Data;
@@ -35,10 +18,6 @@ using System.Globalization;
 using System.Linq;
 using PVThird = Lanlavik.PV.BasicConcept.DataAccess.Third;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Services.GovBalanceSheet;
-using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.Entities.Interface;
-using Lanlavik.PV.Common.Calendar;
 
 namespace Lanlavik.PV.Core.Third
 {

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.FarmLabor;
-using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.ServiceModel;
 using Lanlavik.Progiciel;

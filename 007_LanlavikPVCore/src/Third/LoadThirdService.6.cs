@@ -12,17 +12,8 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Third.FarmGroup;
-using Lanlavik.PV.Common.Third.FertiPlot;
-using Lanlavik.PV.Common.Third.GrowthStage;
-using Lanlavik.PV.Common.Third.Plot;
-using Lanlavik.PV.Common.Third.Supply;
 using Lanlavik.PV.Core.Fertilizing;
-using Lanlavik.PV.Core.Lookup;
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.PV.Entities.Common;
-using Lanlavik.PV.Entities.Common.Query;
-using Lanlavik.PV.Entities.Third;
 using Lanlavik.ServiceModel;
 
 using Microsoft.Data.SqlClient;

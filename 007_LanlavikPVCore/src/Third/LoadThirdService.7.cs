@@ -11,12 +11,9 @@ namespace Lanlavik.PV.Core.Third
     using Lanlavik.PV.Common.DalTools;
     using Microsoft.Data.SqlClient;
     using Lanlavik.PV.Common.Third.Company;
-    using Lanlavik.PV.Common.RuleEngine;
     using System.ServiceModel;
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.PV.Common.Third.CompanyLabor;
-    using Lanlavik.PV.Common.Common.Company;
-    using Lanlavik.Log;
     using Lanlavik.PV.Common.Third.Farm;
     using Lanlavik.PV.Common.Third;
     using Lanlavik.PV.Core.Third.CompanyLabor;

@@ -14,7 +14,6 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.Third.ExternalThird;
-using Lanlavik.ServiceModel.Criteria;
 
 namespace Lanlavik.PV.Core.Third
 {

@@ -13,10 +13,7 @@ using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.ServiceModel;
 
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Engine.Services;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Admin;
-using Lanlavik.PV.Common.Productions;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common.Third.FarmLabor;
@@ -25,13 +22,10 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Third.Company;
 using Lanlavik.PV.Core.Third.FarmLabor;
-using Lanlavik.PV.Common.Client;
 
-using Lanlavik.PV.Core.FarmLabor;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Core.Threshold;
 
 #endregion
 

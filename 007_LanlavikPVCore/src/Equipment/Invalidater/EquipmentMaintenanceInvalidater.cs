@@ -1,12 +1,10 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Core.Economic.Invalidater;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Sessions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Core.Eoc;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Stock;

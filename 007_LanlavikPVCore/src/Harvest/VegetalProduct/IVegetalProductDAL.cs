@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Lanlavik.PV.Common.Harvest.VegetalProduct;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Tools;
 
 namespace Lanlavik.PV.Core.Harvest.VegetalProduct
 {

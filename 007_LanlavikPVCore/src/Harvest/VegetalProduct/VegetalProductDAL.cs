@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.ServiceModel.MWC;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Harvest.VegetalProduct;

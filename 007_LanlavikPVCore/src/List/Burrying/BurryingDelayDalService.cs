@@ -4,7 +4,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Burrying;
-using Lanlavik.PV.Common.Reception;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;

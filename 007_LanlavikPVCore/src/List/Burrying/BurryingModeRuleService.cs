@@ -4,9 +4,7 @@ using System.Linq.Expressions;
 using System.Data.Common;
 
 using Lanlavik.Progiciel;
-using Lanlavik.Progiciel.Progress;
 using Lanlavik.Data;
-using Lanlavik.Data.Linq;
 
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
@@ -16,7 +14,6 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.List;
 using BusinessErrorKinds=Lanlavik.Data.BusinessErrorKindsPV;
 using Lanlavik.Rights;
-using Lanlavik.PV.Common.NationalSupply;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Common.Supply;

@@ -2,7 +2,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Contracts.List.Burrying;
 using Lanlavik.PV.Sync;
 using Lanlavik.Progiciel.Data;
 using System;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Credentials;
 using Lanlavik.PV.Common.List.Claim;
-using Lanlavik.PV.Core.Rules;
 
 namespace Lanlavik.PV.Core.List.Claim
 {

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.ServiceModel.MWC;
 using Lanlavik.Progiciel.Data;
 using System.Transactions;
 using Microsoft.Data.SqlClient;

@@ -1,16 +1,13 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Chemical;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.Log;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map.Representation;
-using Lanlavik.PV.Sync.Entities;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using System;

@@ -7,13 +7,10 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Harvest;
-using Lanlavik.PV.Common.Planning;
-using Lanlavik.PV.Common.Product;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Harvest;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.Crop.Fertilizer;
 
 namespace Lanlavik.PV.Core.List.Crop
 {

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Harv.Shared;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Harvest;

@@ -6,7 +6,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DataModel;
 using Lanlavik.PV.Common.Harvest;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.Harvest;

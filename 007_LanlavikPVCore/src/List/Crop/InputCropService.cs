@@ -7,7 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Parcels.Plot;

@@ -6,7 +6,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Rights;
-using Lanlavik.Gui;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -24,32 +23,10 @@ using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.List.Crop;
-using Lanlavik.PV.Core.List.Crop.Data;
 using Lanlavik.PV.Core.Supply.Phyto;
-using Lanlavik.PV.Core.Production.Seed;
-using Lanlavik.PV.Core.List.Harvest.Data;
 
-using Lanlavik.PV.Common.Production.Plot;
-using Lanlavik.PV.Common.Production.FertiPlot;
-using Lanlavik.PV.Core.Production.FertiPlot.Data;
-using Lanlavik.PV.Common.Production.Action;
-using Lanlavik.PV.Core.Production.Action.Data;
-using Lanlavik.PV.Common.Supply.Ferti;
-using Lanlavik.PV.Common.Supply.Phyto.Restriction;
-using Lanlavik.PV.Core.Supply.Ferti.Data;
-using Lanlavik.PV.Core.Supply.Phyto.Restriction.Data;
-using Lanlavik.PV.Common.Construction.Spreading;
-using Lanlavik.PV.Core.Construction.Spreading.Data;
-using Lanlavik.PV.Core.Specification.Data;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Settings.Data;
-using Lanlavik.PV.Core.Production.Seed.Data;
-using Lanlavik.IW.Base;
-using Lanlavik.PV.Common.CropGrowthStage;
 
-using Lanlavik.PV.Common.Structure.Company;
-using Lanlavik.PV.Common.Environment.PER;
-using Lanlavik.PV.Core.Environment.PER.Data;
 
 namespace Lanlavik.PV.Core.List.Crop
 {

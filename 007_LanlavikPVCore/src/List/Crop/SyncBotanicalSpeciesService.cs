@@ -4,18 +4,15 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Console;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Sync.Contract;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Common.Crop.Seed;
 using Lanlavik.PV.Common.List;
 
 namespace Lanlavik.PV.Core.List.Crop

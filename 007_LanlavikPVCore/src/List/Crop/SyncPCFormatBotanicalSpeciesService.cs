@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Sync.ParametersClass;
 
 namespace Lanlavik.PV.Core.List.Crop
 {

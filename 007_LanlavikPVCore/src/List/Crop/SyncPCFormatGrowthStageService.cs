@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Sync;
-using Lanlavik.Progiciel.Rules;
 using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.List.Crop

@@ -12,7 +12,6 @@ namespace Lanlavik.PV.Core.List.Crop
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Sync;
-    using Lanlavik.PV.Sync.Internal;
 
     using Lanlavik.Data;
     #endregion

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.ServiceModel.MWC;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.List.Crop

@@ -9,7 +9,6 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.List.FarmingPractice;
 using Lanlavik.PV.Common.Sync;
 
 namespace Lanlavik.PV.Core.List.FarmingPractice

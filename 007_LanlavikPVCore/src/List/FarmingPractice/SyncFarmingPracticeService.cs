@@ -5,7 +5,6 @@ using Lanlavik.Progiciel.Data;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.List.FarmingPractice;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 

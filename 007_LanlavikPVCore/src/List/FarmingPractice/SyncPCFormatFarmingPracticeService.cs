@@ -7,7 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.Parcels;
-using Lanlavik.PV.Common.List.FarmingPractice;
 using Lanlavik.PV.Core.Mobility;
 
 

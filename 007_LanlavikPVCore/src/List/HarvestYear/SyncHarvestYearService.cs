@@ -4,7 +4,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Sync;
 using System;
 using System.Collections;

@@ -11,7 +11,6 @@ using Lanlavik.Progiciel.Data;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Motivation;
-using Lanlavik.PV.Common.List.Right;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;

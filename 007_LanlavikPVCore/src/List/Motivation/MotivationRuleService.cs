@@ -6,15 +6,11 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.Rights;
-using Lanlavik.Data.Services;
 using Lanlavik.Progiciel.Data;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Motivation;
-using Lanlavik.PV.Common.List.Right;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Globalized;
 
 namespace Lanlavik.PV.Core.List.Motivation
 {

@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.List.Motivation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Entities;
 
 namespace Lanlavik.PV.Core.List.Motivation
 {

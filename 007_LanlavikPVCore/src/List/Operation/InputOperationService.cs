@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Filter;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Core.Harvest;

@@ -1,7 +1,6 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.List.Operation.Cuaderno;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;

@@ -7,7 +7,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common.Sync;
 
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.Common.Codes;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.List.PACList;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.ServiceModel;
 

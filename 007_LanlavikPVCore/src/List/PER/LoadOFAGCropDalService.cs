@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.List.PER;
 using System.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;

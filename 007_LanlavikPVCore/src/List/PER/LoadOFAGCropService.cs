@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.List.PER;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.List.PER

@@ -2,20 +2,10 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.Data.Constants;
-using Lanlavik.Data.Information;
-using Lanlavik.Data.RulesViolation;
-using Lanlavik.Data.Session;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Business;
-using Lanlavik.PV.Common.List.Irrigation;
-using Lanlavik.PV.Common.List.ProgrammedIntervention;
-using Lanlavik.PV.Common.List.Fertilizing;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.Land;
-using Lanlavik.PV.Common.List.Sector;
-using Lanlavik.PV.Common.List.Manure;
 using Lanlavik.PV.Common.List.SoilKind;
 
 namespace Lanlavik.PV.Core.List.SoilKind

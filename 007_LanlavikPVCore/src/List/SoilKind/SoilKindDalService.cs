@@ -7,7 +7,6 @@ using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.SoilKind;
-using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Map.Representation;

@@ -3,20 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Information;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.List.SoilKind;
-using Lanlavik.PV.Common.List.ProgrammedIntervention;
-using Lanlavik.PV.Common.List.Weather;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Engine.Entities.Sync;
-using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.EnumerationsDefinition;
-using Lanlavik.PV.Common.List.Land;
-using Lanlavik.PV.Common.List.Person;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Contracts;
 
 namespace Lanlavik.PV.Core.List.SoilKind
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 
 using Lanlavik.Data;
-using Lanlavik.Data.QueryTools;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;

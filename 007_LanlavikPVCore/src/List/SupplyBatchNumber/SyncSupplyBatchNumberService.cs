@@ -4,7 +4,6 @@ using System.Linq;
 
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.BusinessFilter;

@@ -6,11 +6,9 @@ namespace Lanlavik.PV.Core.List.Target
     using System.Linq;
     using Lanlavik.Data;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.List.SyncHelperPCFormat;
     using Lanlavik.PV.Common.List.Target;
     using Lanlavik.PV.Common.Mobility;
     using Lanlavik.PV.Common.Sync;
-    using Lanlavik.PV.Core.Contracts.List.Target.Mobility;
     using Lanlavik.PV.Core.Mobility;
     using Lanlavik.PV.Sync;
     using Lanlavik.ServiceModel;

@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Core.List.Target
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List.Target;
     using Lanlavik.PV.Common.Sync;
-    using Lanlavik.PV.Core.Contracts.List.Target;
     using Lanlavik.PV.Core.List.Target;
     using Lanlavik.PV.Sync;
     using Lanlavik.ServiceModel;

@@ -14,7 +14,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Rule.List.Unit;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.PV.Common.Mobility;
 

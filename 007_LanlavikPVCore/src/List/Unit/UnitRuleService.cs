@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Core.List.Unit
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Core.Contracts.List.Unit;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.ServiceModel;
     using Microsoft.Data.SqlClient;

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Exceptions;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.List.ZNT;

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Sync;
-using Lanlavik.ServiceModel.MWC;
 using Lanlavik.ServiceModel.Streaming;
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.Data;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.PV.Engine.Entities.Third;
 using Lanlavik.Data.SqlClient;
 using Microsoft.Data.SqlClient;
 using System.Transactions;

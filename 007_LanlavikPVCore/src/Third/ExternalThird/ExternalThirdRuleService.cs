@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Engine.Services.SyncShared;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Rights;
 using Microsoft.Data.SqlClient;

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.ExternalThird;
-using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Sync;
 using System.Globalization;

@@ -14,13 +14,9 @@ using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.FarmLabor;
-using Lanlavik.PV.Common.TimeZone;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.SecondaryEconomics;
-using Lanlavik.PV.Core.Economic.FarmLabor;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.PV.Core.Map.Representation;
-using Lanlavik.PV.Core.Rules.SecondaryEconomics;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Engine;
 using Lanlavik.PV.Engine.Economic;
@@ -28,7 +24,6 @@ using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.Progiciel.Core;
 
 namespace Lanlavik.PV.Core.Third.FarmLabor
 {

@@ -8,7 +8,6 @@ using System.Globalization;
 using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik.Rights;
-using Lanlavik.PV.Sync.Services;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Common.Third;

@@ -13,7 +13,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Core.Rules;
 
 
 namespace Lanlavik.PV.Core.Third.FarmLabor

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.BasicConcept.FarmLaborTeam;
 using Lanlavik.PV.Common.Third.FarmLaborTeam;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List;
 using System.Globalization;
-using Lanlavik.PV.Common.List.Country;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Third;		

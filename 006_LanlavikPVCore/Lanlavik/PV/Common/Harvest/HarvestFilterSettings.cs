@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Harvest
+{
+    /// <summary>What the user filters the harvests on.</summary>
+    public class HarvestFilterSettings
+    {
+        public List<Guid> BotanicalSpeciesIds { get; set; }
+    }
+}

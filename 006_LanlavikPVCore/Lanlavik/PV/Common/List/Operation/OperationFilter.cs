@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Operation
+{
+    /// <summary>Filter of the operations.</summary>
+    public class OperationFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public bool RespectThreshold { get; set; }
+
+        public bool ApplyRights { get; set; }
+
+        public bool OnlyLoadUsed { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+    }
+}

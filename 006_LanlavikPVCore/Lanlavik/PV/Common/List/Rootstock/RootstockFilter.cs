@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Rootstock
+{
+    /// <summary>Filter of the rootstocks.</summary>
+    public class RootstockFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public bool RespectThreshold { get; set; }
+    }
+}

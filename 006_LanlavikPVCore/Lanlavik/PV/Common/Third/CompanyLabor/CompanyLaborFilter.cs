@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.CompanyLabor
+{
+    /// <summary>Filter of the company labors.</summary>
+    public class CompanyLaborFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public bool RespectThreshold { get; set; }
+
+        public Guid? CompanyLaborId { get; set; }
+    }
+}

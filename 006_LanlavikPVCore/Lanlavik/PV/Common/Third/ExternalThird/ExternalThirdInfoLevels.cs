@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Third.ExternalThird
+{
+    /// <summary>The parts of an external third loaded with it.</summary>
+    [Flags]
+    public enum ExternalThirdInfoLevels
+    {
+        None = 0,
+        Description = 1
+    }
+}

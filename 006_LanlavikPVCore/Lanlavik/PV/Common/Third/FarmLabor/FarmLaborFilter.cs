@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.FarmLabor
+{
+    /// <summary>Filter of the farm labors.</summary>
+    public class FarmLaborFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public bool RespectThreshold { get; set; }
+    }
+}

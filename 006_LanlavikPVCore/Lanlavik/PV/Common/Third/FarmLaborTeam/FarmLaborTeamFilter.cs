@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.FarmLaborTeam
+{
+    /// <summary>Filter of the farm labor teams.</summary>
+    public class FarmLaborTeamFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public Guid? Id { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+    }
+}
