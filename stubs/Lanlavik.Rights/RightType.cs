@@ -41,6 +41,8 @@ namespace Lanlavik.Rights
         Enabled = Write,
         Yes = Write,
         Function = 4,
-        RightCacheInformation = 5
+        RightCacheInformation = 5,
+        /// <summary>Right to the list of results only.</summary>
+        ResultList = 6
     }
 }

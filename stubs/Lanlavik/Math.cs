@@ -14,7 +14,9 @@ namespace Lanlavik
         {
             Nearest,
             Up,
-            Down
+            Down,
+
+            Normal = Nearest
         }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -5,8 +5,6 @@ namespace Lanlavik.PV.Core.Karnott
     using System;
     using Lanlavik.Data;
     using Lanlavik.PV.Common.Equipment;
-    using Lanlavik.Data.Entity;
-    using Lanlavik.PV.Common.Person;
     using Lanlavik.PV.Common;
 
     /// <summary>

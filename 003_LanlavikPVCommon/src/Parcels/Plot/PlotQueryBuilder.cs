@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Map;
 using Microsoft.Data.SqlClient;
 

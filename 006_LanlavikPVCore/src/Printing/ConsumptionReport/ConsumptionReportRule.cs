@@ -4,10 +4,6 @@ using Lanlavik.PV.Common.Printing;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Printing.Report;
 using Lanlavik.Rights;
-using Lanlavik.Progiciel.Rules;
-using Lanlavik.Data.Filter.Expression;
-using Lanlavik.Data.Validation;
-using Lanlavik.Data.Filter;
 
 namespace Lanlavik.PV.Core.Printing.ConsumptionReport
 {

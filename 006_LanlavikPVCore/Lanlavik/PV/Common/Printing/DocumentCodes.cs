@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common.Printing
     public enum DocumentCodes
     {
         PrintingCanadaGAPTraceabilityList = 1,
-        PrintingCanadaGAPHarvestTraceability = 2
+        PrintingCanadaGAPHarvestTraceability = 2,
+        PrintingProductsConsumption,
+        PrintingFarmLaborReport
     }
 }

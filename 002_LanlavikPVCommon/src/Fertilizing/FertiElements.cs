@@ -1,0 +1,29 @@
+using System;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>
+    /// Fertilising elements, as flags (PV.FertiPlotResult.FertiElementId, PV.FertiMethod.FertiElementId): the element of
+    /// stored id k is the flag 1 &lt;&lt; (k - 1) (FertilizingHelper.GetFertiElements).
+    /// </summary>
+    [Flags]
+    public enum FertiElements
+    {
+        None = 0,
+        N = 1,
+        P = 2,
+        K = 4,
+        Mg = 8,
+        S = 16,
+        Ca = 32,
+
+        /// <summary>Magnesium, as some callers name it.</summary>
+        MG = Mg,
+
+        /// <summary>Calcium (lime), as some callers name it.</summary>
+        CaO = Ca,
+
+        /// <summary>Organic nitrogen: the nitrogen result row.</summary>
+        NOrganicO = 1
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Spreading surface of a plot for one SPE kind.</summary>
+    public class PlotSPESpreadingSurface
+    {
+        public Guid SPEKindId { get; set; }
+
+        public string SPEKindName { get; set; }
+
+        public int Order { get; set; }
+
+        public decimal SpreadingSurface { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+namespace Lanlavik.PV.Common.Equipment
+{
+    /// <summary>Kinds of equipment (PV_System.EquipmentKind), and the groups of kinds the filters take.</summary>
+    public enum EquipmentKindKinds
+    {
+        None,
+        All,
+        Tractor,
+        Vehicle,
+        Traction,
+        Transport,
+        Handling,
+        Harvest,
+        Irrigation,
+        Maintenance,
+        Cultivation,
+        Sowing,
+        Spraying,
+        Spreading,
+        PhysicalResource,
+        Other,
+        TractorDragsAndTowedImplements,
+        YardAndGardenMachinery,
+        RigidBoomSprayerTractor,
+        AATrailedSprayer,
+        AABlastGun,
+        AAAirBlast,
+        AAImplement,
+        SEMOIR_ENGRAIS_CEREAL_CONCASS,
+        SEMOIR_ENGRAIS_MAIS_BETTERAVE_TOURNES_SOY,
+        DISTRIBUTEUR_D_ENGRAIS,
+        SEMOIR_DIRECT,
+        PULVE_HERBIG_TRACTE_FIXE,
+        PULVE_EPANDEUR_TRACTE,
+        ENDIVEUSE,
+        BALANCE,
+        ENFOUISSEUR,
+        TARIERE,
+        PIQUEUSES,
+        PULVE_N_K_LIQUIDE,
+        PULVE_HERBICIDE
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>
+    /// Sets of ferti crop codes the rules test a crop against (winter canola, winter cereals, winter lin).
+    /// The codes of these sets are data rows not in the first commit; the sets hold none of them.
+    /// </summary>
+    public static class FertiDataCode
+    {
+        public static readonly HashSet<string> WinterCanolaCodes = new HashSet<string>();
+
+        public static readonly HashSet<string> WinterCerealCodes = new HashSet<string>();
+
+        public static readonly HashSet<string> WinterLinCodes = new HashSet<string>();
+    }
+}

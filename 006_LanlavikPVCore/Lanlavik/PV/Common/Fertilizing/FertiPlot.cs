@@ -1,0 +1,14 @@
+using System;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>A fertilizing plot (PV.FertiPlot): the fertilizing description of a plot.</summary>
+    public class FertiPlot
+    {
+        public Guid Id { get; set; }
+
+        public Guid PlotId { get; set; }
+
+        public FertiPlotDescription FertiPlotDescription { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>Result of the N element on a fertilizing plot.</summary>
+    public class FertiPlotNResult : FertiPlotResult
+    {
+    }
+}

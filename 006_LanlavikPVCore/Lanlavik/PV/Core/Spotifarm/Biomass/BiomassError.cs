@@ -1,0 +1,18 @@
+namespace Lanlavik.PV.Core.Spotifarm.Biomass
+{
+    /// <summary>A biomass error: its code. A code converts to the error it names.</summary>
+    public class BiomassError
+    {
+        public BiomassError(BiomassErrorCode code)
+        {
+            Code = code;
+        }
+
+        public BiomassErrorCode Code { get; }
+
+        public static implicit operator BiomassError(BiomassErrorCode code)
+        {
+            return new BiomassError(code);
+        }
+    }
+}
