@@ -3,7 +3,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.CadastralPlotOrder;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

@@ -6,7 +6,6 @@ using Microsoft.Data.SqlClient;
 using System;
 using System.Data;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.Exceptions;
 using Lanlavik.PV.Common.Rules;
 namespace Lanlavik.PV.Engine.DataAccess
 {

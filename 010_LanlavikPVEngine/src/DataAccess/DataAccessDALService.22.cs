@@ -14,7 +14,7 @@ using PV.Engine.Entities.Printing.DalFilters;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {
-	public class DataAccessDalService
+	public partial class DataAccessDalService
 	{
         public IDataReader LoadOFAGCrop(OFAGCropFilter filter, string orderBy, Progiciel.Data.Connect connect, BusinessResult businessResult)
         {

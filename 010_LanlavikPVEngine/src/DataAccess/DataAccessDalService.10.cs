@@ -5,20 +5,10 @@ using System.Transactions;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Log;
-using Lanlavik.PV.Common.ServiceResult;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Enums;
-using Lanlavik.PV.Common.Entities.Parcels.Plot;
-using Lanlavik.PV.Common.Entities.Parcels.PlotPAC;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Common.Parcels.PlotGrower;
-using Lanlavik.PV.Common.Parcels.PlotPAC;
-using Lanlavik.PV.Common.ConfigurationFile;
-using Lanlavik.PV.Common.Login;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Common.Entities.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing;
 
 namespace Lanlavik.PV.Engine.DataAccess

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.User;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Common.Fertilizing;
 using System.Data;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.DataAccess.Entities;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 
 namespace Lanlavik.PV.Engine.DataAccess

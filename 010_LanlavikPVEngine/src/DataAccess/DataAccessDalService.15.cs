@@ -5,20 +5,14 @@ namespace Lanlavik.PV.Engine.DataAccess
 {
     using System.Data;
     using System.Globalization;
-    using BalanceFarmPrinting.DalFilters;
     using Data;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Engine.Contracts.Dal;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Supply;
     using Microsoft.Data.SqlClient;
     using Printing.DalFilters;
     using Progiciel.Data;
-    using Projection;
-    using UnitDivisionPrinting.DalFilters;
     using Lanlavik.PV.Common.Equipment;
-    using ForageSerieCalibrationPrinting.DalFilters;
-    using Lanlavik.PV.Common.Forage;
     using Lanlavik.Progiciel;
 
     public partial class DataAccessDalService

@@ -3,27 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Ads;
-using Lanlavik.PV.Common.Rules.Core;
-using IW.Common;
-using IW.Data;
-using IW.Diagnostics.Logging;
-using IW.ServiceModel;
-using IW.Services;
-using IP.Data.MWC.Common;
-using IP.ServiceModel;
-using IP.ServiceModel.MWC.Security;
-using IP.Data;
-using IP.ServiceModel.MWC;
-using IW.Data.MWC;
-using IW.ServiceModel.MWC;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.List;
 using Lanlavik.Progiciel.Data;
 using PV.Engine.Entities;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.EntityServices;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 
 namespace Lanlavik.PV.Engine.DataAccess

@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Common;
 using Lanlavik.PV.Engine.Diagnosis.Phyto;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;

@@ -6,7 +6,6 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Engine.Printing;
-using Lanlavik.PV.Engine.Contracts.EntityService;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {
-    public class DataAccessDalService
+    public partial class DataAccessDalService
     {
         public static IDataReader LoadSupportOperationKindCost(SupportOperationKindCostFilter filter, string orderBy, Connect connect, BusinessResult businessResult)
         {

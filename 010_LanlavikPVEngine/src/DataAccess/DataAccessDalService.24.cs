@@ -1,12 +1,9 @@
 using Lanlavik.Data;
-using Lanlavik.Data.PagingContext;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Reporting.Data;
-using Lanlavik.Reporting.Data.SqlClient;
-using Lanlavik.Services.Framework;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

@@ -10,13 +10,10 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.CsvServices;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.DataAccess.Stock;
-using Lanlavik.PV.Engine.DataAccess.Loaders.Interfaces;
 using LanlavikServiceModel = Lanlavik.ServiceModel;
 using DataAccess = Lanlavik.PV.Engine.DataAccess;
-using Lanlavik.PV.Engine.EntitiesColl;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

@@ -9,7 +9,6 @@ namespace Lanlavik.PV.Engine.DataAccess
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Engine.Economic.Stock.Edition;
     using Lanlavik.PV.Engine.DataAccess.Invoice;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.PV.Engine.Printing.DalFilters;

@@ -10,7 +10,6 @@ using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using PV.Engine.Entities.Printing.DalFilters;
-using PV.Engine.Printing.DataAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

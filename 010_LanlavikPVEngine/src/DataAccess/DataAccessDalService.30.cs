@@ -1,34 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Csw.Huron;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Fertilization;
-using Lanlavik.PV.Common.Irrigation;
-using Lanlavik.PV.Common.PV;
-using Lanlavik.PV.Consent.Entities;
-using Lanlavik.PV.Engine.Costing.Entities;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Equipments;
-using Lanlavik.PV.Engine.Economic.Improved;
-using Lanlavik.PV.Engine.Events;
-using Lanlavik.PV.Engine.Palox.Environment.Entities;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Printing.DalFilters.Gbret;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Dose;
-using Lanlavik.PV.Common.Dose.Entities;
 using Lanlavik.PV.Common.Equipment;
 using System.Text.Json;
 using System.IO;
-using Lanlavik.PV.Common.Palox;
-using Lanlavik.PV.Engine.DataAccess.Entities;
-using PhytosanitaryConstants = Lanlavik.PV.Engine.Printing.DalFilters.Fertilisation.PhytosanitaryConstants;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

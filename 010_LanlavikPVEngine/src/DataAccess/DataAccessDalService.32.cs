@@ -6,7 +6,6 @@ using Lanlavik.PV.Common;
 
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Entities.Printing.Contracts;
 
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;

@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.Potash;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
@@ -12,9 +11,9 @@ using Microsoft.Data.SqlClient;
 namespace Lanlavik.PV.Engine.DataAccess
 {
 	/// <summary>
-	/// Static service for DataAccess
+	/// Service for DataAccess
 	/// </summary>
-	public static partial class DataAccessDalService
+	public partial class DataAccessDalService
 	{
 		#region LoadPlotSettings
 

@@ -1,30 +1,16 @@
-using IW.Data;
-using IW.Data.MWC;
-using IW.Services.MWC;
 using Lanlavik.Data;
-using Lanlavik.Data.DBObject;
-using Lanlavik.Data.Pagination;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PP.Common.Culture;
-using Lanlavik.PP.Common.Settings;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Exceptions;
-using Lanlavik.PV.Common.HarvestProduct;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.UserRead;
-using Lanlavik.PV.Common.UserDescription;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Equipments;
-using Lanlavik.PV.Engine.Exceptions;
 using Lanlavik.Rights;
-using Lanlavik.Transfer.Imports;
-using Lanlavik.Transfer.Model;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
@@ -44,7 +30,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         /// this pattern. Any other text is dropped before it reaches the query, because the
         /// caller's orderBy is appended to the SQL as raw text.
         /// </summary>
-        private static readonly Regex OrderByClauseRegex = new Regex(
+        private static readonly Regex MaintenanceOrderByClauseRegex = new Regex(
             @"^\s*ORDER\s+BY\s+[\w\.\[\]]+(\s+(ASC|DESC))?(\s*,\s*[\w\.\[\]]+(\s+(ASC|DESC))?)*\s*;?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
@@ -337,7 +323,7 @@ EquipmentMaintenanceSupplyForId.Quantity, SupplyKind.NameResourceId,
 
                     // orderBy is appended only when it passes the regex above. When it does not
                     // match, the query runs with no ordering.
-                    if (!StringHelper.IsNullOrEmpty(orderBy) && orderBy != ";" && OrderByClauseRegex.IsMatch(orderBy))
+                    if (!StringHelper.IsNullOrEmpty(orderBy) && orderBy != ";" && MaintenanceOrderByClauseRegex.IsMatch(orderBy))
                     {
                         sqlRequest += orderBy;
                     }

@@ -7,7 +7,6 @@ using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Sql;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
@@ -32,7 +31,7 @@ namespace Lanlavik.PV.Engine.DataAccess
     /// <summary>
     /// Data access class
     /// </summary>
-    public class DataAccessDalService
+    public partial class DataAccessDalService
     {
         /// <summary>
         /// Loads actions from a specific filter

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Text;
-using IW.Data;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
@@ -11,14 +10,13 @@ using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Printing.DalFilters.DalFilter;
 using Lanlavik.PV.Engine.Economic;
 using Microsoft.Data.SqlClient;
 
 
 namespace Lanlavik.PV.Engine.DataAccess
 {
-    public class DataAccessDalService
+    public partial class DataAccessDalService
     {
         /// <summary>
         /// Charge les produits utilisés lors de l'intervention après le filtrage des champs

@@ -19,7 +19,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using PV.Common.Entities.Enums;
 using PV.Engine.Entities.Printing.DalFilters;
 
 namespace Lanlavik.PV.Engine.DataAccess

@@ -16,7 +16,7 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {
-    public class DataAccessDalService
+    public partial class DataAccessDalService
     {
         /// <summary>
         /// Accepts only ORDER BY followed by one or more comma-separated column names, each made of

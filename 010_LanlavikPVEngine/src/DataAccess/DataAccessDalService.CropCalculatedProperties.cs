@@ -10,7 +10,6 @@ namespace Lanlavik.PV.Engine.DataAccess
     using Lanlavik.Data;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.EnumHelperPV;
     using Lanlavik.Progiciel.Data;
     using Microsoft.Data.SqlClient;
     using Lanlavik.PV.Engine.Printing.DalFilters;

@@ -1,23 +1,17 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Contracts;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Services;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using System.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using System.Transactions;
-using Lanlavik.Progiciel.Data.Linq;
 using ConnectLocal = Lanlavik.Progiciel.Data.Connect;
-using IW = Lanlavik.Work;
 
 
 namespace Lanlavik.PV.Engine.DataAccess {

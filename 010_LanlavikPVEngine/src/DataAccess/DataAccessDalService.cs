@@ -1,74 +1,7 @@
-using IW.Data.MWC;
 using System;
 
-using PV.Common.Entities.PreCultureKind;
-using PV.Common.Entities.XML;
-using PV.Common.Rules;
-using PV.Common.Rules.UserAreaRight;
-using PV.Common.Services;
-using PV.Core.Rules;
-using PV.Core.Rules.Integration;
-using PV.Engine.Contracts;
-using PV.Engine.Entities.Filters;
-using PV.Engine.Entities.Resources;
-using PV.Engine.Entities.Resources.EnrEelRequests;
-using PV.Engine.Entities.Resources.Integrations.NaturaSyst;
-using PV.Engine.Entities.Resources.Integrations.NaturaSyst.InputData;
-using PV.Engine.Entities.Resources.Stocks;
-using PV.Engine.Entities.TableEntries;
-using PV.Engine.Entities.TableEntries.Dictionnaries;
-using PV.Engine.Entities.TableEntries.Dictionnaries.DecisionTreeElements;
-using PV.Engine.Entities.TableEntries.Dictionnaries.Products;
-using PV.Engine.Entities.TableEntries.Dictionnaries.TrackingCards;
-using PV.Engine.Entities.TableEntries.Dictionnaries.Users;
-using PV.Engine.Entities.TableEntries.PlanningCultures;
-using PV.Engine.Entities.TableEntries.PlanningCultures.ActualYears.ActualEelRequests;
-using PV.Engine.Entities.TableEntries.PlanningCultures.ActualYears.ActualEelRequests.ActualFunctionCards;
-using PV.Engine.Entities.TableEntries.Plots;
-using PV.Engine.Entities.TableEntries.Prices;
-using PV.Engine.Entities.TableEntries.Supplies;
-using PV.Engine.Entities.TableEntries.TillagePracticeArea;
-using PV.Common.Entities.RighToUse;
-using PV.Engine.Contracts.ServiceContracts;
-using IW.GOLDEngine;
 using System.Net.Http.Headers;
-using PV.Common.Entities.TableEntries.Stocks.ActualStockMovements;
-using static PV.Core.Rules.SupplyEntryRule;
 using System.Security.Principal;
-using PV.Common.Entities.Cultures;
-using PV.Common.Entities.Stocks;
-using PV.Common.Entities.ActualEvents;
-using PV.Common.Entities.ActualEvents.Seeding;
-using PV.Common.Entities.ActualEvents.Amendment;
-using PV.Common.Entities.ActualEvents.Planting;
-using PV.Common.Entities.PluriAnnual;
-using PV.Common.Entities.Dictionnaries.DecisionTreeElements;
-using PV.Common.Rules.DecisionTree;
-using PV.Engine.Entities.TableEntries.Dictionnaries.DecisionTreeElements.DecisionTreeElements;
-using PV.Common.Entities.WeatherData;
-using PV.Engine.Entities.TableEntries.Dictionnaries.DecisionTreeElements.DecisionTreeElements.DataSearch;
-using IW.ServiceModel;
-using PV.Common.Entities.Soils.Analyses;
-using IW.GOLDEngine.Bean;
-using PV.Common.Entities.PreCultureKind.UserEntries;
-using PV.Common.Entities.Plots;
-using PV.Engine.Entities.TableEntries.Mapping;
-using PV.Engine.Entities.TableEntries.Dictionnaries.Conversion;
-using PV.Engine.Entities.TableEntries.Cultures;
-using PV.Common.Entities.Dictionnaries.Observation;
-using PV.Common.Entities.TableEntries.CalculOptionKind;
-using PV.Common.Entities.TableEntries.CalculOptionKind.Rules;
-using PV.Common.Entities;
-using PV.Common.Entities.TableEntries;
-using PV.Common.Entities.Dictionnaries.MapLayer;
-using PV.Common.Entities.TableEntries.Service;
-using PV.Engine.Entities.TableEntries.TeamCrop;
-using Lanlavik.PV.Engine.DataAccess.DataAccess.Integration;
-using Lanlavik.PV.Engine.DataAccess.Core.Tables.TransactionalTables;
-using PV.Common.Entities.Restitution.Reporting;
-using PV.Engine.Entities.TableEntries.Observations;
-using Lanlavik.PV.Engine.DataAccess.Core.Tables.ReferentialTables;
-using PV.Engine.Entities.TableEntries.Dictionnaries.Employes;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {
@@ -91,7 +24,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         /// BatchNumberListField, and the two strings differ only by the PARC_APPRO_ prefix, so
         /// changing one does not change the other. Each must match the name its own reader expects.
         /// </summary>
-        static public string BatchNumberListItemSupplyEntry
+        static public string BatchNumberListItemSupplyEntryField
         {
             // Same rule as the field name above: this literal is the only definition here, so any
             // renaming has to happen in this one place.

@@ -3,6 +3,7 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Export;
+using Lanlavik.PV.Common.Helpers;
 using Lanlavik.Progiciel.Data;
 using System;
 using System.Collections.Generic;

@@ -4,11 +4,9 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using System.Text;
 using Lanlavik.Data;
-using Lanlavik.Data.Sql;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Engine.DataAccess.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Progiciel.Data;
 

@@ -5,7 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.DataAccess.DalModels;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 

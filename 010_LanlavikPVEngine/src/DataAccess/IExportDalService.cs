@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using PvDAG = Lanlavik.PV.Engine.DataAccess.Datas;
 using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Engine.DataAccess;
 

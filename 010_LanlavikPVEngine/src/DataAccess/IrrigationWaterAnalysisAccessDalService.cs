@@ -6,8 +6,6 @@ using System.Data;
 using System.Text.RegularExpressions;
 using Lanlavik.PV.Common;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Common.Dictionaries;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Progiciel;
 using Lanlavik.Progiciel.Data;
 

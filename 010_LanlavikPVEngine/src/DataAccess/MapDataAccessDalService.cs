@@ -9,16 +9,13 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.SqlClient;
-using Lanlavik.IC.Common.Extensions;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Engine.Printing.FieldList;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
-using Lanlavik.PV.Engine.Printing.Map;
 using Lanlavik.PV.Engine.Printing.PrintingZones;
 
 namespace Lanlavik.PV.Engine.DataAccess

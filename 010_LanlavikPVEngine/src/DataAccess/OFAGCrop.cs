@@ -3,9 +3,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Interface;
-using Lanlavik.Data.Exceptions;
-using Lanlavik.PV.Common.Schema.Execution;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

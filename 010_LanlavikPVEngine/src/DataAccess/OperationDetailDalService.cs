@@ -5,17 +5,13 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 using Lanlavik.Data;
-using Lanlavik.Data.Attributes;
-using Lanlavik.Data.Contracts;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Data.MultipleWebServiceContracts;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Equipments;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Supplies;
 using Microsoft.Data.SqlClient;
 #endregion
 

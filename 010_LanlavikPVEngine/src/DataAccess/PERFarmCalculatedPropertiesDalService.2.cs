@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using static Lanlavik.PV.Common.List.Crop;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

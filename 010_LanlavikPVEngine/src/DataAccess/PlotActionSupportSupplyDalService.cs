@@ -8,18 +8,14 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Setting;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
-using Lanlavik.PV.Common.Utils;
 using Lanlavik.PV.Engine;
-using Lanlavik.PV.Engine.Settings;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.PV.Common.BusinessFilters.Supply.Supply;
 using Lanlavik.PV.Engine.Tfi;
 
 namespace Lanlavik.PV.Engine.DataAccess

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Text;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.Parcels.Plot;

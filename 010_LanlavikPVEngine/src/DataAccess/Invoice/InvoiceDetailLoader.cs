@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
-using Lanlavik.Data.SqlServer.IW;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;

@@ -9,7 +9,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Core.Action.Calculators;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Printing.DalFilters.Common;
 
 namespace Lanlavik.PV.Engine.DataAccess.PhytoDiary
 {

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Engine.Base;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Engine.DataAccess.Stock

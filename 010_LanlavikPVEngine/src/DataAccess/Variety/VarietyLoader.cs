@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.PV.Engine.Economic.Output;
-using Lanlavik.PV.Engine.Economic.Variety.Services;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using System.Data;
 using Lanlavik.PV.Engine.DataAccess.Economic.Margin.Common;

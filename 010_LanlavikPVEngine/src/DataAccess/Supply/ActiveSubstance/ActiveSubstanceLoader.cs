@@ -5,7 +5,6 @@ using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Entities;
 
 namespace Lanlavik.PV.Engine.DataAccess.Supply.ActiveSubstance
 {

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Engine.Printing.DalFilters
+{
+    public class CadastralPlotPlotsFilter : PrintingFilterBase
+    {
+        public List<Guid> CadastralPlotIds { get; set; }
+
+        public Guid CurrentCadastralPlotId { get; set; }
+
+        public Guid CurrentPlotId { get; set; }
+
+        public List<Guid> PVPlotKindIds { get; set; }
+
+        public List<Guid> PlotIds { get; set; }
+
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Engine.Printing.DalFilters
+{
+    public class VarietyCalculatedPropertiesFilter : PrintingFilterBase
+    {
+        public Guid CropId { get; set; }
+
+        public Guid FarmId { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public List<Guid> SelectedPlotIds { get; set; }
+
+        public Guid? VarietyId { get; set; }
+
+    }
+}
