@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Common.Fertilizing
 {
@@ -10,9 +11,16 @@ namespace Lanlavik.PV.Common.Fertilizing
     public enum FertiElements
     {
         None = 0,
+        Undefined = None,
+        [EnumValueDescription("N", "1")]
         N = 1,
+        [EnumValueDescription("P", "2")]
         P = 2,
+        /// <summary>Phosphorus, as the ferti export names it.</summary>
+        P205 = P,
+        [EnumValueDescription("K", "3")]
         K = 4,
+        [EnumValueDescription("MG", "4")]
         Mg = 8,
         S = 16,
         Ca = 32,
