@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Common.Advice
         None = 0,
         FertiPlot = 1,
         OAD = 2,
-        Other = 3
+        Other = 3,
+        Unknown = 4
     }
 }

@@ -62,5 +62,10 @@ namespace Lanlavik.PV.Common.Supply
         public Guid? LastLoadedId { get; set; }
 
         public bool RespectThreshold { get; set; }
+
+        /// <summary>A supply of the referential may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        public bool DisplayBioTreatmentPhytos { get; set; }
     }
 }

@@ -13,5 +13,11 @@ namespace Lanlavik.PV.Common.Sync
 
         /// <summary>Error kind of the warning a business synchronisation message is added as.</summary>
         public int ErrorKind { get; set; }
+
+        /// <summary>Resource id of the text of the synchronisation message.</summary>
+        public string MessageId { get; set; }
+
+        /// <summary>The former value the message tells of (a renamed farm group, a changed name...).</summary>
+        public string OldValue { get; set; }
     }
 }

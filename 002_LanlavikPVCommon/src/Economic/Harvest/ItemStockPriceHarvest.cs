@@ -14,5 +14,11 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         public decimal? Quantity { get; set; }
 
         public decimal? Price { get; set; }
+
+        public string Code { get; set; }
+
+        public decimal? Stock { get; set; }
+
+        public decimal? WorkedSurface { get; set; }
     }
 }

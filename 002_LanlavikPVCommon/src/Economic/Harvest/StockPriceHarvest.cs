@@ -14,5 +14,36 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         public decimal? Price { get; set; }
 
         public ItemStockPriceHarvestCollection Items { get; set; } = new ItemStockPriceHarvestCollection();
+
+        public decimal? BeginStock { get; set; }
+
+        public decimal? EndingStock { get; set; }
+
+        public decimal? Production { get; set; }
+
+        public decimal? Delivered { get; set; }
+
+        public decimal? UnStocked { get; set; }
+
+        public decimal? PickedAndAutoconsumed { get; set; }
+
+        public decimal? AveragePrice { get; set; }
+
+        /// <summary>The harvest has a stock movement in the harvest year.</summary>
+        public bool IsHarvestUsed { get; set; }
+
+        public string FarmName { get; set; }
+
+        public string HarvestName { get; set; }
+
+        public Guid? VegetalProductId { get; set; }
+
+        public Guid UnitId { get; set; }
+
+        public string UnitHarvest { get; set; }
+
+        public decimal? Conversion { get; set; }
+
+        public string BotanicalSpeciesName { get; set; }
     }
 }

@@ -7,5 +7,10 @@ namespace Lanlavik.PV.Common.Economic.Harvest
     public class StockPriceHarvestFilterSettings
     {
         public List<Guid> HarvestIds { get; set; }
+
+        public List<Guid> BotanicalSpeciesIds { get; set; }
+
+        /// <summary>Only the harvests with a stock movement in the harvest year.</summary>
+        public bool IsOnlyHarvestUsed { get; set; }
     }
 }

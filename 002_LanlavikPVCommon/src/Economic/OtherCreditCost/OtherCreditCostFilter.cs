@@ -12,7 +12,12 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
 
         public List<Guid> ThirdIds { get; set; }
 
-        public PeriodKind PeriodKind { get; set; }
+        public OtherCreditCostPeriodKind PeriodKind { get; set; }
+
+        public OtherCreditCostCategoryKind OtherCreditCostCategoryKind { get; set; }
+
+        /// <summary>How many of the last other credits and costs are read, for the period LastOtherCreditCost.</summary>
+        public int? LastOtherCreditCost { get; set; }
 
         public DateTime? StartingFilterDate { get; set; }
 

@@ -21,6 +21,14 @@ namespace Lanlavik.PV.Common.Economic.Supply
         Entry = 13,
         DivergentOut = 14,
         Refund = 15,
-        Withdrawal = 16
+        Withdrawal = 16,
+        Adjustment = 17,
+        Loss = 18,
+        Input = 19,
+        TransferInvoiceFromFarm = 20,
+        TransferInvoiceToFarm = 21,
+        ChargOfPicking = 22,
+        BeginingStock = 23,
+        EndingStock = 24
     }
 }

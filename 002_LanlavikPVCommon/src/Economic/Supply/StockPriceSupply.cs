@@ -13,6 +13,10 @@ namespace Lanlavik.PV.Common.Economic.Supply
 
         public decimal? Price { get; set; }
 
-        public ItemStockPriceSupplyCollection Items { get; set; } = new ItemStockPriceSupplyCollection();
+        public ItemStockPriceSupplyCollection ItemStockPriceSupplies { get; set; } = new ItemStockPriceSupplyCollection();
+
+        public decimal? EndingStockPrevious { get; set; }
+
+        public decimal? EndingStock { get; set; }
     }
 }

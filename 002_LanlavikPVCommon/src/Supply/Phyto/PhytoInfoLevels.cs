@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         RiskPhrase = 16,
         SafetyPhrase = 32,
         Supply = 64,
-        All = Description | Uses | Compositions | Toxicity | RiskPhrase | SafetyPhrase | Supply
+        All = Description | Uses | Compositions | Toxicity | RiskPhrase | SafetyPhrase | Supply,
+        Names = 128
     }
 }

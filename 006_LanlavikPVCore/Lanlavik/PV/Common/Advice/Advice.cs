@@ -14,5 +14,19 @@ namespace Lanlavik.PV.Common.Advice
         public byte IsPublished { get; set; }
 
         public Guid ThirdId { get; set; }
+
+        public Guid FarmId { get; set; }
+
+        public Guid? HarvestYearId { get; set; }
+
+        public DateTime AdviceDate { get; set; }
+
+        public AdviceKind AdviceKind { get; set; }
+
+        /// <summary>1 when the advice was updated since it was given.</summary>
+        public byte IsUpdated { get; set; }
+
+        /// <summary>The user is told the advice was initialized.</summary>
+        public bool NeedShowInitializationMessage { get; set; }
     }
 }

@@ -15,5 +15,11 @@ namespace Lanlavik.PV.Common.Fertilizing
         public string RegionLevel2Code { get; set; }
 
         public FertiPlotPluvio Pluvio { get; set; }
+
+        public Guid? SoilKindId { get; set; }
+
+        public Guid? NumberOfTillersId { get; set; }
+
+        public decimal? PreviousMineralizedNitrogen { get; set; }
     }
 }

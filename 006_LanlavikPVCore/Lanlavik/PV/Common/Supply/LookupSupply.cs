@@ -47,5 +47,9 @@ namespace Lanlavik.PV.Common.Supply
         public FertilizerComponentDataSet FertilizerComponentDataSet { get; set; }
 
         public FertilizerComponentDataSetCollection ComponentDataSets { get; set; }
+
+        public System.Collections.Generic.IList<RiskPhrase> RiskPhrases { get; set; } = new System.Collections.Generic.List<RiskPhrase>();
+
+        public System.Collections.Generic.IList<SafetyPhrase> SafetyPhrases { get; set; } = new System.Collections.Generic.List<SafetyPhrase>();
     }
 }

@@ -24,5 +24,8 @@ namespace Lanlavik.PV.Common.Supply
 
         /// <summary>Visibility of a supply in the lists (stored in IsVisible).</summary>
         public enum VisibilityKinds { Hidden = 0, Visible = 1 }
+
+        /// <summary>National (referential) id of the supply the user's supply comes from; null when none.</summary>
+        public string ReferentialSupplyId { get; set; }
     }
 }

@@ -15,5 +15,9 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         public DateTime Date { get; set; }
 
         public HarvestInvoiceKind HarvestInvoiceKindId { get; set; }
+
+        public string Code { get; set; }
+
+        public string Note { get; set; }
     }
 }

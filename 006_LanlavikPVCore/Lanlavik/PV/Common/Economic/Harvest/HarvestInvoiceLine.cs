@@ -6,5 +6,15 @@ namespace Lanlavik.PV.Common.Economic.Harvest
     public class HarvestInvoiceLine
     {
         public Guid Id { get; set; }
+
+        public int Order { get; set; }
+
+        public decimal? Price { get; set; }
+
+        /// <summary>The harvest movement the line comes from; null for a line entered by hand.</summary>
+        public Guid? HarvestMovementId { get; set; }
+
+        /// <summary>Where the harvest of the line goes when it is kept as a supply; null when it is sold.</summary>
+        public HarvestInvoiceLineDestination Destination { get; set; }
     }
 }

@@ -21,5 +21,11 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         public decimal? TotalAmount { get; set; }
 
         public List<OtherCreditCostSupport> OtherCreditCostSupports { get; set; }
+
+        public Guid? ThirdId { get; set; }
+
+        public string Description { get; set; }
+
+        public decimal TotalSurface { get; set; }
     }
 }

@@ -8,5 +8,7 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         public Guid Id { get; set; }
 
         public decimal Surface { get; set; }
+
+        public Guid PlotId { get; set; }
     }
 }

@@ -6,5 +6,9 @@ namespace Lanlavik.PV.Common.Economic.Supply
     public class ItemSupplyEntry
     {
         public Guid Id { get; set; }
+
+        public Guid SupplyId { get; set; }
+
+        public Guid UnitId { get; set; }
     }
 }

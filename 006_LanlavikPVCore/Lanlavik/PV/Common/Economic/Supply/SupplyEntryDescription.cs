@@ -19,5 +19,7 @@ namespace Lanlavik.PV.Common.Economic.Supply
         public decimal? GrossAmount { get; set; }
 
         public string Description { get; set; }
+
+        public decimal? DiscountAmount { get; set; }
     }
 }

@@ -5,6 +5,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
     {
         None = 0,
         Purchase = 1,
-        Transfer = 2
+        Transfer = 2,
+        StockTake = 100,
+        WasteOnly = 101
     }
 }

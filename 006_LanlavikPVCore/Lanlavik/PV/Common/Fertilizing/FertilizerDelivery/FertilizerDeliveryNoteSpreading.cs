@@ -6,5 +6,7 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDelivery
     public class FertilizerDeliveryNoteSpreading
     {
         public Guid Id { get; set; }
+
+        public Guid FertilizerDeliveryNoteId { get; set; }
     }
 }

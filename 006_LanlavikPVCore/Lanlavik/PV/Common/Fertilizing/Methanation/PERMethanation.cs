@@ -16,5 +16,7 @@ namespace Lanlavik.PV.Common.Fertilizing.Methanation
         public decimal? N { get; set; }
 
         public decimal? P { get; set; }
+
+        public decimal? Quantity { get; set; }
     }
 }

@@ -16,5 +16,13 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
         public Guid? MaxPlotQuantityUnitId { get; set; }
 
         public ActiveSubstanceCeilingCollection Ceilings { get; set; }
+
+        /// <summary>Id of the substance in the national referential; null for a substance of the user.</summary>
+        public Guid? ReferentialActiveSubstanceId { get; set; }
+
+        /// <summary>1 when the substance is locked (read only).</summary>
+        public short IsLocked { get; set; }
+
+        public string SiexCode { get; set; }
     }
 }

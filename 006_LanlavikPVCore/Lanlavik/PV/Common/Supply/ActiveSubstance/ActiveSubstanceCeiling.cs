@@ -8,5 +8,7 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
         public Guid Id { get; set; }
 
         public Guid? CropId { get; set; }
+
+        public int ApplicationMaxNumber { get; set; }
     }
 }

@@ -49,5 +49,15 @@ namespace Lanlavik.PV.Common.Supply.Phyto
 
         /// <summary>Id of the use in the national referential; null for a use of the user.</summary>
         public Guid? NationalId { get; set; }
+
+        public Guid? NumeratorUnitId { get; set; }
+
+        public string MinistryTargetCode { get; set; }
+
+        public bool IsSplitPhyto { get; set; }
+
+        public string EAMUNumber { get; set; }
+
+        public bool? IsExceptionalAuthorization { get; set; }
     }
 }

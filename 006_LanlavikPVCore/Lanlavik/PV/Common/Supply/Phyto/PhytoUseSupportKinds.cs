@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     public enum PhytoUseSupportKinds
     {
         LookupPhytoUseSupportCrop = 1,
-        LookupPhytoUseSupportOther = 2
+        LookupPhytoUseSupportOther = 2,
+        Crop = LookupPhytoUseSupportCrop,
+        Global = 3
     }
 }

@@ -17,5 +17,7 @@ namespace Lanlavik.PV.Common.Economic.Supply.TransferInvoice
         public Guid? DestinationFarmId { get; set; }
 
         public List<TransferInvoiceItem> TransferInvoiceItems { get; set; }
+
+        public string Comment { get; set; }
     }
 }

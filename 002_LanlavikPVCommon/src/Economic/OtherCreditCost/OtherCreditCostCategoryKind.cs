@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Economic.OtherCreditCost
+{
+    /// <summary>Category of the other credits and costs (PV.OtherCreditCostCategory ids).</summary>
+    public enum OtherCreditCostCategoryKind
+    {
+        None = 0,
+        Cost = 1,
+        OtherCredit = 2,
+        Operation = 3,
+        ReceiptAndCropOrder = 4,
+        IndemnityProducers = 5
+    }
+}

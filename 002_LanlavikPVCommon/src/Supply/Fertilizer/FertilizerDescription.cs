@@ -1,0 +1,19 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply.Fertilizer
+{
+    /// <summary>What a fertilizer has besides the supply description (PV.Fertilizer): its farm group, kinds and referential links.</summary>
+    public class FertilizerDescription
+    {
+        public Guid? FarmGroupId { get; set; }
+
+        public Guid? NitrogenFertilizerKindId { get; set; }
+
+        public Guid? FertiFertilizerId { get; set; }
+
+        public int? FertilizerTypeId { get; set; }
+
+        /// <summary>The fertilizer is standardized or approved.</summary>
+        public bool IsStandardizedOrApproved { get; set; }
+    }
+}
