@@ -2517,18 +2517,18 @@ namespace Lanlavik.PV.Common.DalTools
             return " COLLATE Latin1_General_CI_AI ";
         }
 
-        public static void CompleteQuery(DataAccessCommand sqlCommand, string tableName, string tableIdName, FilterBase filter = null)
+        public static void CompleteQuery(this DataAccessCommand sqlCommand, string tableName, string tableIdName, FilterBase filter = null)
         {
             CompleteQuery(sqlCommand, tableName, null, tableIdName, null, filter);
         }
 
 
-        public static void CompleteQuery(DataAccessCommand sqlCommand, string tableName, string tableIdName, int? threshold, FilterBase filter = null)
+        public static void CompleteQuery(this DataAccessCommand sqlCommand, string tableName, string tableIdName, int? threshold, FilterBase filter = null)
         {
             CompleteQuery(sqlCommand, tableName, null, tableIdName, threshold, filter);
         }
 
-        public static void CompleteQuery(DataAccessCommand sqlCommand, string tableName, string tableAliasName, string tableIdName, int? threshold, FilterBase filter)
+        public static void CompleteQuery(this DataAccessCommand sqlCommand, string tableName, string tableAliasName, string tableIdName, int? threshold, FilterBase filter = null)
         {
             if (filter != null && filter.LoadingType == LoadingType.TopBySortByBlock)
             {

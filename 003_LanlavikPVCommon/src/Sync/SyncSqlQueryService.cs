@@ -792,7 +792,7 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
         /// <param name="dataReader">Résultat de DataReader</param>
         /// <param name="tableIdName">Nom de la colonne id de la table SQL de l'entité à récupérer</param>
         /// <returns>Valeur de l'Id</returns>
-        public static Guid GetEntityId(DataAccessReaderResult dataReader, string tableIdName)
+        public static Guid GetEntityId(this DataAccessReaderResult dataReader, string tableIdName)
         {
             return GetEntityId<Guid>(dataReader, tableIdName);
         }
@@ -804,7 +804,7 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
         /// <param name="dataReader">Résultat de DataReader</param>
         /// <param name="tableIdName">Nom de la colonne id de la table SQL de l'entité à récupérer</param>
         /// <returns>Valeur d'Id</returns>
-        public static TValue GetEntityId<TValue>(DataAccessReaderResult dataReader, string tableIdName)
+        public static TValue GetEntityId<TValue>(this DataAccessReaderResult dataReader, string tableIdName)
             where TValue : struct
         {
             ParameterHelper.CheckNullParameter(dataReader, "dataReader");
@@ -902,7 +902,7 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
         /// <typeparam name="TType">type de la liste</typeparam>
         /// <param name="splittingKeys">liste de clefs de découpe</param>
         /// <param name="threshold">nombre max de retour de la requête</param>
-        public static void SaveLastEntityId<TType>(List<TType> splittingKeys, int threshold)
+        public static void SaveLastEntityId<TType>(this List<TType> splittingKeys, int threshold)
         {
             ParameterHelper.CheckNullParameter(splittingKeys, "splittingKeys");
 
@@ -923,7 +923,7 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
         /// <param name="entities">liste de loabel</param>
         /// <param name="idSelector">selecteur</param>
         /// <param name="threshold">nombre max de retour de la requête</param>
-        public static void SaveLastEntityId<TEntity, TType>(List<TEntity> entities, Func<TEntity, TType> idSelector, int threshold) where TEntity : class where TType : struct
+        public static void SaveLastEntityId<TEntity, TType>(this List<TEntity> entities, Func<TEntity, TType> idSelector, int threshold) where TEntity : class where TType : struct
         {
             ParameterHelper.CheckNullParameter(entities, "entities");
             // Extracts the splitting keys in list order and applies the same rule.

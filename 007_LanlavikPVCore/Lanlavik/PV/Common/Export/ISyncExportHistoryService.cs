@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Common.Export
+{
+    /// <summary>
+    /// Contrat du service de synchro offline SyncExportHistoryService
+    /// </summary>
+    public interface ISyncExportHistoryService : ISyncService
+    {
+    }
+}
