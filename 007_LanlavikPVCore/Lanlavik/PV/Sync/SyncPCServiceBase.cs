@@ -138,7 +138,7 @@ namespace Lanlavik.PV.Sync
                 }
             };
 
-            SyncContext syncContext = SyncSqlQueryService.CurrentSyncContext;
+            SyncContext syncContext = SyncContext ?? SyncSqlQueryService.CurrentSyncContext;
             if (syncContext == null)
             {
                 BusinessResult<TCollection> loaded = LoadEntities(filter);
