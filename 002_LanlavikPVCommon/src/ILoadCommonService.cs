@@ -9,5 +9,11 @@ namespace Lanlavik.PV.Common
     {
         /// <summary>The id of the Lanlavik domain.</summary>
         int LoadLanlavikDomainId(out BusinessResult businessResult);
+
+        /// <summary>The users of the domain, each with the third linked to it.</summary>
+        PVUserCollection LoadUsers(UserFilter filter, out BusinessResult businessResult);
+
+        /// <summary>Does nothing: lets a deployment check that the service answers.</summary>
+        void LoadServiceFramework();
     }
 }

@@ -6,6 +6,14 @@ namespace Lanlavik.PV.Common
         NONE,
         FARMNUMBER,
         COMPANYUSERNUMBER,
-        FARMUSERNUMBER
+        FARMUSERNUMBER,
+
+        // The names the used-volume check (CheckUsedVolumePV) gives the same counts.
+        /// <summary>The company users (collaborators).</summary>
+        Collaborator = COMPANYUSERNUMBER,
+        /// <summary>The farm labourers with a user.</summary>
+        Farm = FARMUSERNUMBER,
+        /// <summary>The farms (exploitations).</summary>
+        Exploitation = FARMNUMBER
     }
 }

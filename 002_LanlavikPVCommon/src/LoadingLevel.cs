@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common
         Id = 1,
         Label = 2,
         Small = 3,
-        Medium = 4
+        Medium = 4,
+        /// <summary>The ids and the display labels.</summary>
+        Id_And_Display = 5
     }
 }

@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common
     {
         public List<UserRole> Roles { get; set; }
 
+        /// <summary>The third linked to the user, if any.</summary>
+        public System.Guid? ThirdId { get; set; }
+
         /// <summary>The kind of the user's roles.</summary>
         public UserRoleKinds UserRoleKind { get; set; }
     }

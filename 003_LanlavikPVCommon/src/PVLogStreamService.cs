@@ -1,12 +1,8 @@
 using System.Linq;
 using System.IO;
 using Microsoft.Data.SqlClient;
-using IComponent.Transport;
 using Lanlavik.Data;
-using Lanlavik.Data.IWrappers;
 using Lanlavik.ServiceModel;
-using Lanlavik.Data.Wrappers;
-using Lanlavik.Data.IWrappers.Reflection;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel.Streaming;

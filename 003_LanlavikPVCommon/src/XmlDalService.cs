@@ -13,8 +13,6 @@ using System.Text;
 using System.Transactions;
 using System.Xml;
 using System.Xml.Linq;
-using Lanlavik.PV.Common.Services;
-using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Contracts;
 
 namespace Lanlavik.PV.Common

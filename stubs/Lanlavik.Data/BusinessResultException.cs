@@ -5,6 +5,10 @@ namespace Lanlavik.Data
 {
     public class BusinessResultException : Exception
     {
+        public BusinessResultException()
+        {
+        }
+
         public BusinessResultException(string message) : base(message)
         {
         }

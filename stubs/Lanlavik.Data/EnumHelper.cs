@@ -10,7 +10,7 @@ namespace Lanlavik.Data
         /// <summary>
         /// The data value of the member: the one its EnumValueDescription gives, else its number as text.
         /// </summary>
-        public static string GetDataValue(Enum value)
+        public static string GetDataValue(this Enum value)
         {
             if (value == null)
                 return null;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Lanlavik.PV.Common.Database
 {
@@ -12,5 +13,17 @@ namespace Lanlavik.PV.Common.Database
         public List<ColumnDescription> Columns { get; set; }
 
         public bool IsChangeTrackingActivated { get; set; }
+
+        /// <summary>The columns of the primary key, in table order.</summary>
+        public List<ColumnDescription> PrimaryColumns()
+        {
+            return Columns.Where(column => column.IsPrimaryKey).ToList();
+        }
+
+        /// <summary>The columns outside the primary key, in table order.</summary>
+        public List<ColumnDescription> OtherColumns()
+        {
+            return Columns.Where(column => !column.IsPrimaryKey).ToList();
+        }
     }
 }

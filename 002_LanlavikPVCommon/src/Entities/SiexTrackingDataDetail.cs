@@ -4,7 +4,7 @@ namespace Lanlavik.PV.Common.Entities
     public class SiexTrackingDataDetail
     {
         /// <summary>Code of the tracker result detail, as the SIEX service gives it.</summary>
-        public string TrackerResultCodeDetailsCode { get; set; }
+        public int TrackerResultCodeDetailsCode { get; set; }
 
         public string Description { get; set; }
     }

@@ -14,6 +14,12 @@ namespace Lanlavik.PV.Common.Settings
         User = 4,
         Collection = 5,
         Dossier = 6,
-        Lanlavik = 7
+        Lanlavik = 7,
+        /// <summary>No level: no settings were found at any level.</summary>
+        None = 8,
+        /// <summary>Settings of the domain.</summary>
+        Domain = 9,
+        /// <summary>Settings of a client (a third).</summary>
+        Client = 10
     }
 }

@@ -41,5 +41,8 @@ namespace Lanlavik.PV.Common.Sync
         public int DynamicThreshold { get; set; }
 
         public int PackageId { get; set; }
+
+        /// <summary>The database's change tracking version when the synchronisation started.</summary>
+        public int CurrentVersion { get; set; }
     }
 }

@@ -9,9 +9,7 @@ using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.SIEX;
-using Lanlavik.Progiciel.ServiceModel.MWC;
 
 namespace Lanlavik.PV.Common.SIEX
 {

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Main;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
@@ -25,9 +24,12 @@ namespace Lanlavik.PV.Common.Settings
         /// </summary>
         public abstract void Delete(List<Guid> thirdIds, Connect connect, BusinessResult businessResult);
 
-        public abstract SettingsBaseCollection LoadAllClientLevelsSettings(FilterBase filterBase, Guid? thirdId, Connect connect, out BusinessResult businessResult);
+        // Virtual: settings kinds without client-level rows (economic, printing...) do not override them.
+        public virtual SettingsBaseCollection LoadAllClientLevelsSettings(FilterBase filterBase, Guid? thirdId, Connect connect, out BusinessResult businessResult)
+        { businessResult = new BusinessResult(); return new SettingsBaseCollection(); }
 
-        public abstract void SaveAllClientLevelsSettings(SettingsBaseCollection settingsBases, Connect connect, out BusinessResult businessResult);
+        public virtual void SaveAllClientLevelsSettings(SettingsBaseCollection settingsBases, Connect connect, out BusinessResult businessResult)
+        { businessResult = new BusinessResult(); }
 
         #endregion
 

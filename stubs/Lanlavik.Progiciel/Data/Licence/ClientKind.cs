@@ -16,6 +16,7 @@ namespace Lanlavik.Progiciel.Data.Licence
         ClientLeader = 9,
         ClientMultiStructure = 10,
         ClientSpecialized = 11,
-        ClientSuperAdmin = 12
+        ClientSuperAdmin = 12,
+        Community = 13
     }
 }

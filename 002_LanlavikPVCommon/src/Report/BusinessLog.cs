@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Report
@@ -7,6 +8,9 @@ namespace Lanlavik.PV.Common.Report
     /// </summary>
     public class BusinessLog
     {
+        /// <summary>The task log the block was read from.</summary>
+        public Guid TaskPVLogId { get; set; }
+
         public List<BusinessLine> Lines { get; set; } = new List<BusinessLine>();
 
         public bool ManageIndent { get; set; }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common
+{
+    /// <summary>A list of PV users.</summary>
+    public class PVUserCollection : List<PVUser>
+    {
+    }
+}
