@@ -14,6 +14,25 @@ namespace Lanlavik.PV.Common.Action
         Planned = 2,
         Advised = 4,
         Lost = 8,
-        Completed = Realized
+        Completed = Realized,
+
+        // The names the prints give the statuses (010 Printing); Ongoing, Warning and PlanLabelStocked are states of
+        // their own.
+        None = Undefined,
+        COMPLETED = Realized,
+        Performed = Realized,
+        Valide = Realized,
+        Done = Realized,
+        ExecutedOrder = Realized,
+        PLANNED = Planned,
+        Plan = Planned,
+        Prev_For_Real = Planned,
+        ToDo = Planned,
+        Scheduled = Planned,
+        Previsionnel = Planned,
+        ONGOING = 16,
+        EnCours = ONGOING,
+        Warning = 32,
+        PlanLabelStocked = 64
     }
 }

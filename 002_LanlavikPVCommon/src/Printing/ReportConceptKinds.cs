@@ -12,6 +12,37 @@ namespace Lanlavik.PV.Common.Printing
         Harvest = 4,
         Action = 5,
         Supply = 6,
-        HarvestYear = 7
+        HarvestYear = 7,
+
+        // The concepts, selections and main iterations the reporting requests of 010 Printing name.
+        ReportConceptNone = None,
+        Company = 8,
+        CadastralPlot = 9,
+        Crop = 10,
+        EffluentStock = 11,
+        Exploitation = 12,
+        FarmConcept = 13,
+        FarmGroup = 14,
+        FarmMainIteration = 15,
+        FarmSelection = 16,
+        ReportConceptSelectFarm = 17,
+        FarmLaborSelection = 18,
+        ReportConceptSelectFarmLabor = 19,
+        FertilizerDeliveryNote = 20,
+        FertilizerDeliveryNoteSelection = 21,
+        ActionSelection = 22,
+        EquipmentSelection = 23,
+        HarvestSelection = 24,
+        HarvestYearSelection = 25,
+        MaintenanceIndicatorRange = 26,
+        PlotActionSupportCrop = 27,
+        PlotCriteria = 28,
+        PlotSelection = 29,
+        PlotSupport = 30,
+        SpreadingUnitSelection = 31,
+        SupplyActionPlot = 32,
+        Support = 33,
+        TaskPVLog = 34,
+        Variety = 35
     }
 }

@@ -14,6 +14,29 @@ namespace Lanlavik.PV.Common.Settings
         User = 4,
         Collection = 5,
         Dossier = 6,
-        Lanlavik = 7
+        Lanlavik = 7,
+
+        // The levels the printing settings are read and written at (010 Printing).
+        /// <summary>Settings of the domain (the default row, no customer).</summary>
+        Domain = 8,
+        /// <summary>Settings of a customer (third): the row of its ThirdId.</summary>
+        Client = 9,
+        Third = Client,
+        THIRD = Client,
+        ThirdLevel = Client,
+        OnThird = Client,
+        Cultivator = Client,
+        /// <summary>Settings of the current user.</summary>
+        Me = User,
+        Current = User,
+        /// <summary>Settings saved from a document's print model.</summary>
+        PVModelContext = 10,
+        /// <summary>Settings of the printing of a document.</summary>
+        Printing = 11,
+        Ecu = 12,
+        Group = 13,
+        ClientFolderLevel = 14,
+        Adviser = 15,
+        Dictionnary = 16
     }
 }

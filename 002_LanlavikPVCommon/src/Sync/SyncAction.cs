@@ -13,6 +13,9 @@ namespace Lanlavik.PV.Common.Sync
         Insert,
         Inserting,
         Updating,
-        DeletingForView
+        DeletingForView,
+        Add = Insert,
+        Added = Insert,
+        Updated = Update
     }
 }

@@ -18,6 +18,7 @@ using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Progiciel.Data.SqlClient;
 using Microsoft.Data.SqlClient;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 #endregion
 
 namespace Lanlavik.PV.Engine.Printing

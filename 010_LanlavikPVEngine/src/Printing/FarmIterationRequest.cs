@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

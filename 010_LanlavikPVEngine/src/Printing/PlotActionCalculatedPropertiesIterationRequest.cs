@@ -15,6 +15,7 @@ using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.IterationRequests.Calculators;
 using PV.Engine.Entities.Printing.IterationParameters;
 using Microsoft.Data.SqlClient;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -11,6 +11,7 @@ using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.Data.FormatState;
 using System.Data.Common;
 using Lanlavik.Reporting.Data.Behaviors.Request;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

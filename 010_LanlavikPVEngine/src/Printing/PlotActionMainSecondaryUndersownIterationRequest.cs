@@ -14,6 +14,7 @@ using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -9,6 +9,7 @@ using System.Data;
 using Lanlavik.Data.FormatState;
 using System.Collections.Generic;
 using Lanlavik.Reporting.Data.Behaviors.Request;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -15,6 +15,7 @@ using Lanlavik.PV.Common.Printing;
 
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 
 namespace Lanlavik.PV.Engine.Printing

@@ -14,6 +14,7 @@ using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Lanlavik.Reporting.Data;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Iteration = Lanlavik.Reporting.Data.ReportDescription.Iteration;
 
 namespace Lanlavik.PV.Engine.Printing;

@@ -16,6 +16,7 @@ using Lanlavik.PV.Engine.DataAccess.Plot;
 using Lanlavik.PV.Engine.DataAccess.Economic.Margin.Common;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -2,6 +2,7 @@ namespace Lanlavik.PV.Engine.Printing {
     using Lanlavik.Reporting.Data;
     using Lanlavik.PV.Common.Printing;
     using Lanlavik.PV.Common;
+    using Lanlavik.Data.Constants;
     using System;
     using System.Collections.Generic;
     using System.Globalization;
@@ -1590,8 +1591,8 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                             fieldData.Value = ((TechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).PeriodKindId;
                         }
-                        else if (this._reportingRequest.SpecificParameters is PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters) {
-                            fieldData.Value = ((PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)
+                        else if (this._reportingRequest.SpecificParameters is ExternalTechnicalItineraryDocumentParameters) {
+                            fieldData.Value = ((ExternalTechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).PeriodKindId;
                         }
                         else {
@@ -1707,8 +1708,8 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                             fieldData.Value = (((EconomicTechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).SupplyCostKindId);
                         }
-                        else if (this._reportingRequest.SpecificParameters is PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters) {
-                            fieldData.Value = ((PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)
+                        else if (this._reportingRequest.SpecificParameters is ExternalTechnicalItineraryDocumentParameters) {
+                            fieldData.Value = ((ExternalTechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).SupplyCostKindId;
                         }
                         else {
@@ -1963,10 +1964,10 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                                 fieldData.Value = 2;
                             }
                         }
-                        else if (this._reportingRequest.SpecificParameters is PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters) {
+                        else if (this._reportingRequest.SpecificParameters is ExternalTechnicalItineraryDocumentParameters) {
                             // prevu et realisee par défaut
                             fieldData.Value = 1;
-                            List<int> actionStatusIds = ((PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)
+                            List<int> actionStatusIds = ((ExternalTechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).ActionStatusIds;
                             // realisee
                             if ((actionStatusIds.Contains(Convert.ToInt32(EnumHelperPV.StringValueOf(ActionStatuses.Realized), CultureInfo.InvariantCulture)))
@@ -1991,8 +1992,8 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                             fieldData.Value = ((RiskExposureDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).StartingDate;
                         }
-                        else if (this._reportingRequest.SpecificParameters is PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters) {
-                            fieldData.Value = ((PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)
+                        else if (this._reportingRequest.SpecificParameters is ExternalTechnicalItineraryDocumentParameters) {
+                            fieldData.Value = ((ExternalTechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).StartingDate;
                         }
                         else {
@@ -2009,8 +2010,8 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                             fieldData.Value = ((RiskExposureDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).EndingDate;
                         }
-                        else if (this._reportingRequest.SpecificParameters is PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters) {
-                            fieldData.Value = ((PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters)
+                        else if (this._reportingRequest.SpecificParameters is ExternalTechnicalItineraryDocumentParameters) {
+                            fieldData.Value = ((ExternalTechnicalItineraryDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).EndingDate;
                         }
                         else {
@@ -2040,7 +2041,7 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                         fieldData.Value = (equipMaintenanceDocParameters2 != null ? equipMaintenanceDocParameters2.DisplayCost : (short)0);
                         break;
                     case "Famille_Itineraire_technique_Afficher_Couts":
-                        PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters externalTechItiParams = this._reportingRequest.SpecificParameters as PV.Engine.Printing.DocumentKinds.FieldSelection.ExternalTechnicalItinerary.ExternalTechnicalItineraryDocumentParameters;
+                        ExternalTechnicalItineraryDocumentParameters externalTechItiParams = this._reportingRequest.SpecificParameters as ExternalTechnicalItineraryDocumentParameters;
                         fieldData.Value = (externalTechItiParams != null && externalTechItiParams.IsCostDisplayed ? (short)1 : (short)0);
                         break;
                     case "Entretien_Materiel_Type_Periode":
@@ -2056,8 +2057,8 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                         fieldData.Value = (equipMaintenanceDocParameters5 != null ? equipMaintenanceDocParameters5.EndingDate : DateTime.Now);
                         break;
                     case "Respect_Etiquette_appros":
-                        if (this._reportingRequest.SpecificParameters is PV.Engine.Printing.DocumentKinds.FieldSelection.CanadaGAP.CanadaGAPDocumentParameters) {
-                            fieldData.Value = ((PV.Engine.Printing.DocumentKinds.FieldSelection.CanadaGAP.CanadaGAPDocumentParameters)
+                        if (this._reportingRequest.SpecificParameters is CanadaGAPDocumentParameters) {
+                            fieldData.Value = ((CanadaGAPDocumentParameters)
                                             (this._reportingRequest.SpecificParameters)).RespectSupplyLabel;
                         }
                         else {

@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 namespace Lanlavik.PV.Engine.Printing
 {
     using System;

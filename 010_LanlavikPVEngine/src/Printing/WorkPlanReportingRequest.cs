@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

@@ -1,4 +1,5 @@
 using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing
 {

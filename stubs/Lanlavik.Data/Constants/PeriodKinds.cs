@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework enum Lanlavik.Data.Constants.PeriodKinds: the kinds of period a user picks for a search
-// (a standard period of two dates, or a preset period such as the last month).
+// (a standard period of two dates, a preset period such as the last month, or the harvest year).
 namespace Lanlavik.Data.Constants
 {
     public enum PeriodKinds
@@ -8,6 +8,7 @@ namespace Lanlavik.Data.Constants
         Day = 1,
         Week = 2,
         Month = 3,
-        Year = 4
+        Year = 4,
+        Harvest = 5
     }
 }

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
 
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).

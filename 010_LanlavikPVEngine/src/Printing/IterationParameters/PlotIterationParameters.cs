@@ -16,6 +16,6 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
     }
 }

@@ -219,7 +219,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             {
                 // Errors are passed to the handler and the method still returns true, leaving
                 // e.DataSource unset.
-                new IterationExceptionHandler().Analyze(ex: ex, iteration: this, message: null);
+                new IterationExceptionHandler().Analyze(ex, this);
             }
 
             return true;

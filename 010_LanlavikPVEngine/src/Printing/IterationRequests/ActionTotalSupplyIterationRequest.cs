@@ -288,7 +288,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             {
                 // A query failure is reported to the handler; ids stays empty and CycleIds keeps
                 // its previous value.
-                new IterationExceptionHandler().Analyze(ex: exception, iteration: this, message: null);
+                new IterationExceptionHandler().Analyze(exception, this);
             }
 
             if (ids.Count > 0)

@@ -147,7 +147,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 {
                     // Exceptions are passed to the handler and true is still returned, leaving no
                     // data source.
-                    new IterationExceptionHandler().Analyze(ex: ex, iteration: this, message: null);
+                    new IterationExceptionHandler().Analyze(ex, this);
                 }
             }
             else

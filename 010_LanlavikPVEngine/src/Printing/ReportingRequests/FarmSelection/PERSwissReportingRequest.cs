@@ -1,5 +1,6 @@
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using IterationParameters = Lanlavik.PV.Engine.Printing.IterationParameters;
 using IterationRequests = Lanlavik.PV.Engine.Printing.IterationRequests;
 

@@ -7,6 +7,7 @@ using Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FieldSelection
 {

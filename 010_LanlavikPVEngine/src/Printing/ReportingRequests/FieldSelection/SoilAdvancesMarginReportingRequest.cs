@@ -1,6 +1,7 @@
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection;
 using System.Linq;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using IterationParameters = Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FieldSelection

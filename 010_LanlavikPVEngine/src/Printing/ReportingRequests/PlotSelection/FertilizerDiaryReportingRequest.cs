@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Lanlavik.PV.Common.Action;
 using Newtonsoft.Json;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {

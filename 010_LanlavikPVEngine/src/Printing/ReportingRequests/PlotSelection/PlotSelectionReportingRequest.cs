@@ -4,6 +4,7 @@ using PV.Engine.Entities.Printing.IterationParameters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 {

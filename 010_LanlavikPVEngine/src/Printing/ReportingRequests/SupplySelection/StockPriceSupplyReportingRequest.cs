@@ -6,6 +6,7 @@ using Lanlavik.Reporting.Data.ReportDescription;
 using PV.Engine.Entities.Printing.IterationParameters;
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 
 namespace Lanlavik.PV.Engine.Printing.ReportingRequests.SupplySelection
 {

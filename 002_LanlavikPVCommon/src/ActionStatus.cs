@@ -1,0 +1,15 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>
+    /// Status of an action by its stored id (ActionStatusId), as the prints filter actions by it: the same numbers as
+    /// <see cref="Lanlavik.PV.Common.Action.ActionStatuses"/>; done, completed and validated actions are the realized ones.
+    /// </summary>
+    public enum ActionStatus
+    {
+        Realized = 1,
+        Planned = 2,
+        Completed = Realized,
+        Done = Realized,
+        Validated = Realized
+    }
+}
