@@ -8,6 +8,17 @@ namespace Lanlavik.PV.Common
     {
         None = 0,
         Plot = 1,
-        ActionComputed = 2
+        ActionComputed = 2,
+        // The numbers below are chosen here (the first commit names these concepts but gives no numbers).
+        Farm = 3,
+        Crop = 4,
+        Harvest = 5,
+        Equipment = 6,
+        Eqi = Equipment,
+        Operation = 7,
+        OperationTechnical = 8,
+        OperationCategory = 9,
+        FarmLabor = 10,
+        Tasks = 11
     }
 }

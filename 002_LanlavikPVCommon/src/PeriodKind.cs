@@ -7,10 +7,13 @@ namespace Lanlavik.PV.Common
     /// </summary>
     public enum PeriodKind
     {
+        /// <summary>No period chosen.</summary>
+        None = 0,
         Campaign = 1,
         HarvestYear = Campaign,
         Year = Campaign,
         Manual = Campaign,
+        CropYear = Campaign,
 
         Period = 2,
         ByDate = Period,
@@ -18,6 +21,9 @@ namespace Lanlavik.PV.Common
         Dates = Period,
         DateInterval = Period,
         Interval = Period,
-        ServicePeriod = Period
+        ServicePeriod = Period,
+        Range = Period,
+        UserDefined = Period,
+        Date = Period
     }
 }

@@ -14,6 +14,14 @@ namespace Lanlavik.PV.Common.Action
         Planned = 2,
         Advised = 4,
         Lost = 8,
-        Completed = Realized
+        Completed = Realized,
+        // Other names the engine's queries give the realised (done, approved) and planned statuses.
+        APPROVED = Realized,
+        Validated = Realized,
+        Valid = Realized,
+        ENABLE = Realized,
+        Carried_Out = Realized,
+        Applied = Realized,
+        Previsional = Planned
     }
 }

@@ -58,6 +58,8 @@ namespace Lanlavik.Data.SqlClient
 
         public DataAccessReaderResult ExecuteReader(CommandBehavior behavior) => Run(() => new DataAccessReaderResult(SqlCommand.ExecuteReader(behavior), _businessResult));
 
+        public DataAccessReaderResult ExecuteReader(DataAccessCommandBehaviors behaviors) => ExecuteReader((CommandBehavior)behaviors);
+
         public DataAccessNonQueryResult ExecuteNonQuery() => Run(() => new DataAccessNonQueryResult(_businessResult) { CommandResult = SqlCommand.ExecuteNonQuery() })
             ?? new DataAccessNonQueryResult(_businessResult);
 

@@ -21,6 +21,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         Entry = 13,
         DivergentOut = 14,
         Refund = 15,
-        Withdrawal = 16
+        Withdrawal = 16,
+        /// <summary>A supply sent back to its supplier (the refund movement): its cost is taken at its own price.</summary>
+        Return = Refund
     }
 }

@@ -11,13 +11,13 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public string BlockNumber { get; set; }
 
-        public Guid FarmId { get; set; }
+        public Guid? FarmId { get; set; }
 
         public Guid HarvestYearId { get; set; }
 
         public bool IsBlockNumberFilter { get; set; }
 
-        public Guid SupplyId { get; set; }
+        public Guid? SupplyId { get; set; }
 
         public Guid SupplyIdAndCropId { get; set; }
 

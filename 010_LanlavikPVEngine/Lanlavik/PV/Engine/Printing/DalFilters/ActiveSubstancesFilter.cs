@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
     {
         public List<Guid> ActiveSubstanceIds { get; set; }
 
-        public bool IsLocked { get; set; }
+        public int? IsLocked { get; set; }
 
         public Guid NationalSupplyId { get; set; }
 

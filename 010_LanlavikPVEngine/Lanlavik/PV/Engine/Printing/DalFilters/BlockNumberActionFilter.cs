@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public Guid CropId { get; set; }
 
-        public Guid FarmId { get; set; }
+        public Guid? FarmId { get; set; }
 
         public Guid? HarvestYearId { get; set; }
 

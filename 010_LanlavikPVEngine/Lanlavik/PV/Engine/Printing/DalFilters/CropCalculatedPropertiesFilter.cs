@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public DateTime? EndDate { get; set; }
 
-        public Guid FarmId { get; set; }
+        public Guid? FarmId { get; set; }
 
         public Guid HarvestYearId { get; set; }
 

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
     {
         public DateTime? EndingDate { get; set; }
 
-        public Guid FarmId { get; set; }
+        public Guid? FarmId { get; set; }
 
         public Guid? HarvestId { get; set; }
 

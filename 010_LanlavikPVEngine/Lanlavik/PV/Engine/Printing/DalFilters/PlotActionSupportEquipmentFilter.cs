@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 {
     public class PlotActionSupportEquipmentFilter : PrintingFilterBase
     {
-        public Guid ActionId { get; set; }
+        public Guid? ActionId { get; set; }
 
         public bool HasExternalThirdRight { get; set; }
 
@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public bool NeedEcoDatas { get; set; }
 
-        public Guid SupportId { get; set; }
+        public Guid? SupportId { get; set; }
 
     }
 }

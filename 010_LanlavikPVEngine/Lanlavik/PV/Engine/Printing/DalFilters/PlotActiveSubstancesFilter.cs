@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 {
     public class PlotActiveSubstancesFilter : PrintingFilterBase
     {
-        public List<Guid> ActionStatusIds { get; set; }
+        public List<int> ActionStatusIds { get; set; }
 
         public List<Guid> ActionSupportHarvestMovementIds { get; set; }
 

@@ -5,9 +5,9 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 {
     public class VarietyCalculatedPropertiesFilter : PrintingFilterBase
     {
-        public Guid CropId { get; set; }
+        public Guid? CropId { get; set; }
 
-        public Guid FarmId { get; set; }
+        public Guid? FarmId { get; set; }
 
         public Guid HarvestYearId { get; set; }
 
