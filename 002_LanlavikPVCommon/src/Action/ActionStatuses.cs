@@ -33,6 +33,15 @@ namespace Lanlavik.PV.Common.Action
         ONGOING = 16,
         EnCours = ONGOING,
         Warning = 32,
-        PlanLabelStocked = 64
+        PlanLabelStocked = 64,
+
+        // Other names the engine's queries give the realised (done, approved) and planned statuses.
+        APPROVED = Realized,
+        Validated = Realized,
+        Valid = Realized,
+        ENABLE = Realized,
+        Carried_Out = Realized,
+        Applied = Realized,
+        Previsional = Planned
     }
 }
