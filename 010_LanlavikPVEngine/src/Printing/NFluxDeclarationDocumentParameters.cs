@@ -26,6 +26,6 @@ namespace Lanlavik.PV.Engine.Printing
         /// <summary>
         /// Harvest year declared.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
     }
 }

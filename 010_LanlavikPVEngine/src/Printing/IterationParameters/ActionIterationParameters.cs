@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.Printing;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
 {
@@ -31,7 +32,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid HarvestYearId { get; set; }
+        public Guid? HarvestYearId { get; set; }
 
         /// <summary>
         /// Ids selected for the print.
@@ -47,5 +48,23 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// Kind of supply cost printed.
         /// </summary>
         public int? SupplyCostKindId { get; set; }
+
+        public Guid? ETAId { get; set; }
+
+        public Guid? DecisionMakerId { get; set; }
+
+        public SupplyProvider SupplyProvider { get; set; }
+
+        public SupplyTakePlace SupplyTakePlace { get; set; }
+
+        public FillingPlace FillingPlace { get; set; }
+
+        public UsingAntiDriftNozzles UsingAntiDriftNozzles { get; set; }
+
+        public PulveRinsingPlace PulveRinsingPlace { get; set; }
+
+        public EVPPDestination EVPPDestination { get; set; }
+
+        public GoodProgressWork GoodProgressWork { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using Lanlavik.PV.Common.Economic;
+
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
 {
     /// <summary>
@@ -5,5 +7,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
     /// </summary>
     public class EquipmentMaintenanceSupplyIterationParameters : IterationParametersBase
     {
+
+        public SupplyCostKind SupplyCostKind { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Economic;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
 {
@@ -25,11 +26,13 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int? PeriodKindId { get; set; }
+        public int PeriodKindId { get; set; }
 
         /// <summary>
         /// Start of the printed period.
         /// </summary>
         public DateTime? StartingDate { get; set; }
+
+        public SupplyCostKind SupplyCostKind { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using Lanlavik.PV.Common.Third;
+
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
 {
     /// <summary>
@@ -9,5 +11,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// 1 when the company external thirds are counted too.
         /// </summary>
         public int WithCompanyExternalThird { get; set; }
+
+        public ThirdKinds ThirdKinds { get; set; }
     }
 }

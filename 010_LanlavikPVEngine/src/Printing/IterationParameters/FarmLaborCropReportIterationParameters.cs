@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int? PeriodKindId { get; set; }
+        public int PeriodKindId { get; set; }
 
         /// <summary>
         /// Equipment the report is restricted to, if any.

@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int? PeriodKindId { get; set; }
+        public int PeriodKindId { get; set; }
 
         /// <summary>
         /// Start of the printed period.

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Parcels.Plot;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
@@ -17,5 +18,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// Harvest year the iteration is printed for.
         /// </summary>
         public Guid HarvestYearId { get; set; }
+
+        public PVPlotKinds PVPlotKinds { get; set; }
     }
 }

@@ -37,12 +37,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year following the printed one.
         /// </summary>
-        public Guid? NextHarvestYearId { get; set; }
+        public Guid NextHarvestYearId { get; set; }
 
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int? PeriodKindId { get; set; }
+        public int PeriodKindId { get; set; }
 
         /// <summary>
         /// Number of farms in the selection.

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Action.Support;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
@@ -42,5 +43,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// Kind of supply cost printed.
         /// </summary>
         public int? SupplyCostKindId { get; set; }
+
+        public SupportKinds SupportKinds { get; set; }
     }
 }
