@@ -17,9 +17,28 @@ namespace Lanlavik.PV.Common.Settings
         Lanlavik = 7,
         /// <summary>No level: no settings were found at any level.</summary>
         None = 8,
-        /// <summary>Settings of the domain.</summary>
+
+        // The levels the printing settings are read and written at (010 Printing).
+        /// <summary>Settings of the domain (the default row, no customer).</summary>
         Domain = 9,
-        /// <summary>Settings of a client (a third).</summary>
-        Client = 10
+        /// <summary>Settings of a customer (third): the row of its ThirdId.</summary>
+        Client = 10,
+        Third = Client,
+        THIRD = Client,
+        ThirdLevel = Client,
+        OnThird = Client,
+        Cultivator = Client,
+        /// <summary>Settings of the current user.</summary>
+        Me = User,
+        Current = User,
+        /// <summary>Settings saved from a document's print model.</summary>
+        PVModelContext = 11,
+        /// <summary>Settings of the printing of a document.</summary>
+        Printing = 12,
+        Ecu = 13,
+        Group = 14,
+        ClientFolderLevel = 15,
+        Adviser = 16,
+        Dictionnary = 17
     }
 }

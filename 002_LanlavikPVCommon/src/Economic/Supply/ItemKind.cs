@@ -29,6 +29,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         TransferInvoiceToFarm = 21,
         ChargOfPicking = 22,
         BeginingStock = 23,
-        EndingStock = 24
+        EndingStock = 24,
+        /// <summary>A supply sent back to its supplier (the refund movement): its cost is taken at its own price.</summary>
+        Return = Refund
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Parcels.Plot;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
@@ -16,6 +17,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
+
+        public PVPlotKinds PVPlotKinds { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Action.Support;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
@@ -31,7 +32,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
 
         /// <summary>
         /// Ids selected for the print.
@@ -42,5 +43,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// Kind of supply cost printed.
         /// </summary>
         public int? SupplyCostKindId { get; set; }
+
+        public SupportKinds SupportKinds { get; set; }
     }
 }
