@@ -6,6 +6,8 @@ using Lanlavik.PV.Common.Guidance;
 
 namespace Lanlavik.PV.Core.Guidance
 {
+    using Guidance = Lanlavik.PV.Common.Guidance.Guidance;
+
         /// <summary>
         /// Classe permettant de gérer les erreurs SQL pour les entités de type Lanlavik.PV.Common.Guidance.Guidance
         /// </summary>

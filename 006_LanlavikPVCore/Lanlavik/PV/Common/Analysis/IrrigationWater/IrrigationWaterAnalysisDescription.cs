@@ -11,6 +11,20 @@ namespace Lanlavik.PV.Common.Analysis.IrrigationWater
 
         public DateTime AnalysisDate { get; set; }
 
+        public string Name { get; set; }
+
+        public string Comment { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+
+        /// <summary>Laboratory that made the analysis; null when unknown.</summary>
+        public Guid? LaboratoryId { get; set; }
+
+        /// <summary>Kind of irrigation; null when not said.</summary>
+        public int? IrrigationKindId { get; set; }
+
+        public bool IsVisible { get; set; }
+
         internal IrrigationWaterAnalysisDescription Copy() => (IrrigationWaterAnalysisDescription)MemberwiseClone();
     }
 }

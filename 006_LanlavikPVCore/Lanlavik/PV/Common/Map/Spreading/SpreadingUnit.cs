@@ -25,5 +25,10 @@ namespace Lanlavik.PV.Common.Map.Spreading
         public decimal PlanSurface { get; set; }
 
         public List<SPESpreadingSurface> SPESpreadingSurfaces { get; set; }
+
+        public Guid MapObjectId { get; set; }
+
+        /// <summary>Third lending the land of the unit; null when none.</summary>
+        public Guid? LandLenderId { get; set; }
     }
 }
