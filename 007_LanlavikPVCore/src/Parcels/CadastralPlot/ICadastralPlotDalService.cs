@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
-using Lanlavik.PV.Common.SQL;
 
 namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 {

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.CacheData.Parcels;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.DatabaseConstraint;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
