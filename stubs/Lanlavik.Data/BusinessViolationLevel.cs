@@ -13,6 +13,7 @@ namespace Lanlavik.Data
         MustCorrect,
         Standard,
         TechnicalError,
-        CRITICAL
+        CRITICAL,
+        BlockingAndModal
     }
 }

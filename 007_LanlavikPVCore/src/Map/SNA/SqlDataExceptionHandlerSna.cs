@@ -1,7 +1,6 @@
 namespace Lanlavik.PV.Core.Map.SNA
 {
     using Lanlavik.Data;
-    using Lanlavik.GlobalResources;
 
     using Lanlavik.Data.SqlClient;
 

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Map
+{
+    public class PVMapObjectCollection : List<PVMapObject>
+    {
+    }
+}

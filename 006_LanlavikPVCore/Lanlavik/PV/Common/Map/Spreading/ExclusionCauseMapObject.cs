@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Common.Map.Spreading
+{
+    /// <summary>A cause of spreading exclusion with its map object.</summary>
+    public class ExclusionCauseMapObject
+    {
+        public ExclusionCause Cause { get; set; }
+
+        public PVMapObject MapObject { get; set; }
+    }
+}
