@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common
     {
         None = 0,
         Plot = 1,
-        ActionComputed = 2
+        ActionComputed = 2,
+        AnimalCategory = 3,
+        Unit = 4
     }
 }

@@ -34,6 +34,10 @@ namespace Lanlavik.PV.Common
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,
-        Organisme = Organism
+        Organisme = Organism,
+        Supplier = 21,
+        MonoPlant = 22,
+        MultiSite = 23,
+        OA = 24
     }
 }

@@ -11,6 +11,22 @@ namespace Lanlavik.PV.Common
         Database = 16,
         Dictionary = 32,
         Synchronized = 64,
-        KindOfSyncDownload = 128
+        KindOfSyncDownload = 128,
+        ExternalBaseObject = 129,
+        Lanlavik = 130,
+        SharedOnly = 131,
+        None = 132,
+        City = 133,
+        Native = 134,
+        Referential = 135,
+        User = 136,
+        Mobile = 137,
+        FromLanlavik = 138,
+        FromClient = 139,
+        All = 140,
+        INPUT = 141,
+        Reference = 142,
+        OnlyNational = 143,
+        OnlyDomain = 144
     }
 }

@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common
         inClient = 4,
         Fix = 5,
         Multi = 6,
-        Customer = 7
+        Customer = 7,
+        Farm = 8,
+        ClientServer = 9
     }
 }

@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common
 
         /// <summary>The kind of the user's roles.</summary>
         public UserRoleKinds UserRoleKind { get; set; }
+
+        /// <summary>True for a user of the API (no person).</summary>
+        public bool IsAPIUser { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace Lanlavik.PV.Common
         EU,
         OTHERS,
         GERMANY,
-        FRANCE = FR
+        FRANCE = FR,
+        Undefined = 15
     }
 }

@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common
         SyncReceive = 4,
         AsynReceive = 5,
         Web = 6,
-        WebWorkOrder = 7
+        WebWorkOrder = 7,
+        InstallApplication = 8,
+        MAJ = 9,
+        LocalDatabaseBeforeExport = 10
     }
 }

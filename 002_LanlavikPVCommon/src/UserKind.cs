@@ -12,6 +12,7 @@ namespace Lanlavik.PV.Common
         /// <summary>User of an organism's customer (outside the organism).</summary>
         External = 4,
         /// <summary>User of the organism itself.</summary>
-        Internal = 5
+        Internal = 5,
+        Adviser = 6
     }
 }

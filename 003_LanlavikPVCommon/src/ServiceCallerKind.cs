@@ -8,6 +8,14 @@ namespace Lanlavik.PV.Common
         Interactive,
         Mobile,
         Synchronization,
-        Synchronize
+        Synchronize,
+        Sync = 4,
+        Unknown = 5,
+        Default = 6,
+        None = 7,
+        SynchronizationService = 8,
+        RemoteSync = 9,
+        Undefined = 10,
+        SimpleSync = 11
     }
 }

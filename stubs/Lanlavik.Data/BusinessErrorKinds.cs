@@ -20,6 +20,7 @@ namespace Lanlavik.Data
             public const int Required = 4001;
             public const int InputFormat = 4002;
             public const int DateToDate = 4003;
+            public const int Unicity = 4004;
         }
 
         public static class Lookup

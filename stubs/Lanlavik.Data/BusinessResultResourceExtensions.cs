@@ -1,5 +1,5 @@
-// Stand-in for the maker's framework method Lanlavik.Data.BusinessResult.AddError(code, resource key, arguments): adds an
-// error whose message is the text of the resource key with the arguments applied.
+// Stand-in for the maker's framework methods Lanlavik.Data.BusinessResult.AddError/AddWarning(code, resource key, arguments):
+// add an error or a warning whose message is the text of the resource key with the arguments applied.
 namespace Lanlavik.Data
 {
     public static class BusinessResultResourceExtensions
@@ -7,6 +7,11 @@ namespace Lanlavik.Data
         public static void AddError(this BusinessResult businessResult, int code, string messageKey, object[] args)
         {
             businessResult.AddError(code, ApplicationResources.Instance.GetString(messageKey, args));
+        }
+
+        public static Internal.BusinessViolation AddWarning(this BusinessResult businessResult, int code, string messageKey, object[] args)
+        {
+            return businessResult.AddWarning(code, ApplicationResources.Instance.GetString(messageKey, args));
         }
     }
 }

@@ -13,6 +13,15 @@ namespace Lanlavik.Data
         MustCorrect,
         Standard,
         TechnicalError,
-        CRITICAL
+        CRITICAL,
+        WarningOnly = 11,
+        ErrorInRule = 12,
+        NotBlocking = 13,
+        ReturnToClient = 14,
+        Alert = 15,
+        CantValue = 16,
+        BlockingSave = 17,
+        Critical = 18,
+        Info = 19
     }
 }

@@ -10,6 +10,7 @@ namespace Lanlavik.Diagnostics
         Verbose = 4,
         Debug = 5,
         Critical = 6,
-        High = 7
+        High = 7,
+        Variable = 8
     }
 }

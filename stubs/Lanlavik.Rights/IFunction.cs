@@ -4,5 +4,8 @@ namespace Lanlavik.Rights
     public interface IFunction
     {
         string Id { get; }
+
+        /// <summary>The right the current user holds on the function.</summary>
+        RightType RightType { get; }
     }
 }

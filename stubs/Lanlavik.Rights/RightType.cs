@@ -41,6 +41,7 @@ namespace Lanlavik.Rights
         Enabled = Write,
         Yes = Write,
         Function = 4,
-        RightCacheInformation = 5
+        RightCacheInformation = 5,
+        Disabled = 6
     }
 }

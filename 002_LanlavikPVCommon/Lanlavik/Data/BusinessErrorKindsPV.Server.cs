@@ -4,7 +4,7 @@ namespace Lanlavik.Data
     public static partial class BusinessErrorKindsPV
     {
         /// <summary>Errors of the synchronisation jobs.</summary>
-        public static class Sync
+        public static partial class Sync
         {
             /// <summary>The backup of the database taken before a synchronisation failed.</summary>
             public const int Backup = 6001;

@@ -22,7 +22,7 @@ namespace Lanlavik.Data
         }
 
         /// <summary>Violations on the value of a field.</summary>
-        public static class FieldRef
+        public static partial class FieldRef
         {
             public const int FieldRefBase = 2000;
 
@@ -40,7 +40,7 @@ namespace Lanlavik.Data
         }
 
         /// <summary>Errors raised by the database.</summary>
-        public static class SQL
+        public static partial class SQL
         {
             public const int FKViolation = 3001;
             public const int NobodyInserted = 3002;

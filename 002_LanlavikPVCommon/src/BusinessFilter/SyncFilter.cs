@@ -19,5 +19,17 @@ namespace Lanlavik.PV.Common.BusinessFilter
         {
             get { return FarmGroupIds != null && FarmGroupIds.Count > 0; }
         }
+
+        /// <summary>The map aspects of the entities are loaded too.</summary>
+        public bool LoadAspect { get; set; }
+
+        /// <summary>Only the entities visible in the lists are loaded.</summary>
+        public bool OnlyVisibleInList { get; set; }
+
+        /// <summary>The companies whose entities are loaded; null for all.</summary>
+        public List<Guid> CompanyIds { get; set; }
+
+        /// <summary>The company labors whose entities are loaded; null for all.</summary>
+        public List<Guid> CompanyLaborIds { get; set; }
     }
 }

@@ -9,6 +9,11 @@ namespace Lanlavik.PV.Common.Right
         NoLabel = 3,
         ChildRights = 4,
         ChildRightVariables = 5,
-        WithChildRightId = 6
+        WithChildRightId = 6,
+        RoleIdValueAndMaxValue = 7,
+        RightIdAndValue = 8,
+        RightIdAndCaption = 9,
+        RightCaptionAndHierarchy = 10,
+        RightIdHierarchyAndValue = 11
     }
 }

@@ -21,5 +21,11 @@ namespace Lanlavik.PV.Common.Right
 
         /// <summary>The thirds holding the role.</summary>
         public ThirdUserCollection ThirdUsers { get; set; }
+
+        /// <summary>Key of the resource of the name of a system role.</summary>
+        public string NameResourceId { get; set; }
+
+        /// <summary>Key of the resource of the comment of a system role.</summary>
+        public string CommentResourceId { get; set; }
     }
 }

@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>A list of roles.</summary>
     public class RoleCollection : List<Role>
     {
+        public RoleCollection()
+        {
+        }
+
+        public RoleCollection(IEnumerable<Role> roles)
+            : base(roles)
+        {
+        }
     }
 }

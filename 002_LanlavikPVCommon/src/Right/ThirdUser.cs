@@ -6,5 +6,11 @@ namespace Lanlavik.PV.Common.Right
     public class ThirdUser
     {
         public Guid? ThirdId { get; set; }
+
+        public Guid? UserId { get; set; }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
     }
 }

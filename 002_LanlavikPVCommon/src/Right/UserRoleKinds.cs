@@ -9,6 +9,8 @@ namespace Lanlavik.PV.Common.Right
         Super = 2,
         ChefExploitation = 4,
         Collaborateur = 8,
-        ThirdFarm = 16
+        ThirdFarm = 16,
+        ExternalUser = 32,
+        InternalUser = 64
     }
 }

@@ -19,5 +19,8 @@ namespace Lanlavik.PV.Common.Settings
         {
             get { return FarmIds != null && FarmIds.Count > 0; }
         }
+
+        /// <summary>Only the items visible in the lists are shown.</summary>
+        public bool DisplayOnlyVisibleInList { get; set; }
     }
 }

@@ -8,6 +8,30 @@ namespace Lanlavik.PV.Common.Sync
     {
         Changes,
         AllElements,
-        Simple
+        Simple,
+        ForceSupplyRef = 3,
+        All = 4,
+        Standard = 5,
+        Synchronization = 6,
+        IgnoreSomeFilters = 7,
+        Normal = 8,
+        AspectLessLoading = 9,
+        Default = 10,
+        Server = 11,
+        Client = 12,
+        NoAutomaticFilter = 13,
+        Automatic = 14,
+        GetAllEntityAspectProperty = 15,
+        NormalMode = 16,
+        Metadatas = 17,
+        LOAD_LINKED_ENTITIES_MODE = 18,
+        NORMAL = 19,
+        LoadRequested = 20,
+        LoadOptimized = 21,
+        Sync = 22,
+        Load = 23,
+        Central = 24,
+        Local = 25,
+        FarmGroup = 26
     }
 }

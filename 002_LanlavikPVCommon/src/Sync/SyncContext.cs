@@ -41,5 +41,17 @@ namespace Lanlavik.PV.Common.Sync
         public int DynamicThreshold { get; set; }
 
         public int PackageId { get; set; }
+
+        /// <summary>True while the conflicted data of the synchronisation are written back.</summary>
+        public bool IsUpdatingConflictedData { get; set; }
+
+        /// <summary>The kind of data the synchronisation carries.</summary>
+        public DataKinds DataKind { get; set; }
+
+        /// <summary>Code of the synchronisation running; empty outside a synchronisation.</summary>
+        public string SynchronizationCode { get; set; }
+
+        /// <summary>True when farm groups were merged since the last synchronisation.</summary>
+        public bool FarmGroupMerged { get; set; }
     }
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Lanlavik.PV.Common.Sync
 {
     /// <summary>
@@ -13,5 +16,14 @@ namespace Lanlavik.PV.Common.Sync
 
         /// <summary>Error kind of the warning a business synchronisation message is added as.</summary>
         public int ErrorKind { get; set; }
+
+        /// <summary>Key of the resource of the message text.</summary>
+        public string MessageId { get; set; }
+
+        /// <summary>The value the entity had before the change the message tells of.</summary>
+        public string OldValue { get; set; }
+
+        /// <summary>The users of the thirds synchronised.</summary>
+        public List<Guid> ThirdUserIds { get; set; }
     }
 }

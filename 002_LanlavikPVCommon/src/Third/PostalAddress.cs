@@ -9,5 +9,39 @@ namespace Lanlavik.PV.Common.Third
 
         /// <summary>ISO code of the country.</summary>
         public string CountryCodeISO { get; set; }
+
+        public string Address { get; set; }
+
+        public string AddressComplement { get; set; }
+
+        public string PostalCode { get; set; }
+
+        public string City { get; set; }
+
+        public string CityCode { get; set; }
+
+        /// <summary>Id of the city, as text.</summary>
+        public string CityId { get; set; }
+
+        /// <summary>Id of the city of the postal code, as text.</summary>
+        public string PostalCodeCityId { get; set; }
+
+        public string Region { get; set; }
+
+        public string RegionCode { get; set; }
+
+        public string PostOfficeNumber { get; set; }
+
+        public string PostOfficePostalCode { get; set; }
+
+        public string PostOfficeCity { get; set; }
+
+        /// <summary>Id of the city of the post office, as text.</summary>
+        public string PostOfficeCityId { get; set; }
+
+        /// <summary>Id of the city of the post office's postal code, as text.</summary>
+        public string PostOfficePostalCodeCityId { get; set; }
+
+        public string PostOfficeCedex { get; set; }
     }
 }

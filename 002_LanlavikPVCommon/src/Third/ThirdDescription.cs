@@ -22,5 +22,15 @@ namespace Lanlavik.PV.Common.Third
 
         /// <summary>1 when the third has rights on all the farms of its group.</summary>
         public short HasAllFarmGroupRights { get; set; }
+
+        public string Comment { get; set; }
+
+        public string Telephone { get; set; }
+
+        public string MobilePhone { get; set; }
+
+        public string Fax { get; set; }
+
+        public string UrlAddress { get; set; }
     }
 }

@@ -15,6 +15,13 @@ namespace Lanlavik.PV.Common.Threshold
         SyncEntity = 5,
         MaxRendering = 6,
         FarmPoligonMap = 7,
-        TechnicalRight = 8
+        TechnicalRight = 8,
+        AnimalCategory = 9,
+        BurryingDelaySynchro = 10,
+        BurryingMode = 11,
+        City = 12,
+        Motivation = 13,
+        Target = 14,
+        FarmLaborTeam = 15
     }
 }

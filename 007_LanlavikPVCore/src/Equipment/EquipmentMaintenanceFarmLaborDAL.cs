@@ -160,20 +160,20 @@ EquipmentMaintenanceId uniqueidentifier
 
             using (var command = session.CreateSqlCommand(PopulateTempTable))
             {
-                foreach (var equipmentMaintenanceFarmLabors in equipmentMaintenanceFarmLabors)
+                foreach (var maintenanceFarmLabors in equipmentMaintenanceFarmLabors)
                 {
                     // Order restarts at 0 for every maintenance record and follows enumeration
                     // order. For example, workers A, B, C are stored as 0, 1, 2. Any Order value
                     // already on the items is ignored.
                     short order = 0;
-                    foreach (var equipmentMaintenanceFarmLabor in equipmentMaintenanceFarmLabors.Value)
+                    foreach (var equipmentMaintenanceFarmLabor in maintenanceFarmLabors.Value)
                     {
                         // The same command is reused for every row, so its parameters are cleared
                         // before each insert.
                         command.Parameters.Clear();
 
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@EquipmentMaintenanceId", equipmentMaintenanceFarmLabors.Key));
+                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@EquipmentMaintenanceId", maintenanceFarmLabors.Key));
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmlaborId", equipmentMaintenanceFarmLabor.FarmLaborId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@Duration", equipmentMaintenanceFarmLabor.Duration));
                         command.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@FarmLaborOrder", order));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 
 namespace Lanlavik.PV.Core.Right

@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.Progiciel.Data;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Right
 {

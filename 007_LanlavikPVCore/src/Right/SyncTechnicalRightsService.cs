@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Right
 {

@@ -6,6 +6,7 @@ using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Third
 {
+    using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
     /// <summary>
     /// Gere les exceptions SQL liees a la table Third : identifie les violations
     /// de cles etrangeres et les rattache aux proprietes concernees avec

@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.List.HarvestYear
 
         /// <summary>The year, e.g. 2025.</summary>
         public int YearId { get; set; }
+
+        /// <summary>1 when the year is offered in the lists, 0 when hidden.</summary>
+        public short IsVisible { get; set; }
     }
 }

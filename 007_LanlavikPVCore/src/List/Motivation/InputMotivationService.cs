@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.List.Motivation;
 
 namespace Lanlavik.PV.Core.List.Motivation
 {
+	using Motivation = Lanlavik.PV.Common.List.Motivation.Motivation;
 	/// <summary>
 	/// Entry points for editing single motivations, with a name uniqueness check on add and update.
 	/// </summary>

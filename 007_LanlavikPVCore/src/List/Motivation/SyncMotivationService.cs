@@ -13,6 +13,7 @@ using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.List.Motivation
 {
+	using Motivation = Lanlavik.PV.Common.List.Motivation.Motivation;
 	/// <summary>
 	/// Synchronisation side of the motivation list: produces the local added, changed and removed
 	/// entries for another site and merges the entries that site sends back.

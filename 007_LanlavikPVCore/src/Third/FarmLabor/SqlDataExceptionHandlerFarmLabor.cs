@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.Rights;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 
 namespace Lanlavik.PV.Core.Third.FarmLabor

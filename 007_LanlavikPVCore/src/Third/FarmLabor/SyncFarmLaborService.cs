@@ -17,6 +17,7 @@ using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Third.FarmLabor
 {
+    using FarmLabor = Lanlavik.PV.Common.Third.FarmLabor.FarmLabor;
     /// <summary>
     /// Applies and gathers farm-worker records for synchronisation. Both methods steer the data
     /// layer through SyncSqlQueryService.CurrentSyncContext, so its SyncAction and LoadingMode

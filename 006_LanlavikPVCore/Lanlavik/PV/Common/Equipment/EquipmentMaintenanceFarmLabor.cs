@@ -6,5 +6,12 @@ namespace Lanlavik.PV.Common.Equipment
     public class EquipmentMaintenanceFarmLabor
     {
         public Guid Id { get; set; }
+
+        public Guid FarmLaborId { get; set; }
+
+        /// <summary>Time worked, in minutes.</summary>
+        public int? Duration { get; set; }
+
+        public short Order { get; set; }
     }
 }

@@ -6,5 +6,9 @@ namespace Lanlavik.PV.Common.Equipment
     public class EquipmentMaintenanceSupplier
     {
         public Guid? Id { get; set; }
+
+        public Guid? SupplierId { get; set; }
+
+        public decimal? Cost { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Equipment
 {
@@ -6,5 +7,18 @@ namespace Lanlavik.PV.Common.Equipment
     public class EquipmentMaintenanceSupply
     {
         public Guid Id { get; set; }
+
+        public Guid SupplyId { get; set; }
+
+        /// <summary>Batch numbers of the supply used.</summary>
+        public List<Guid> SupplyBatchNumberIds { get; set; }
+
+        public Guid UnitId { get; set; }
+
+        public decimal? Quantity { get; set; }
+
+        public string Comment { get; set; }
+
+        public short Order { get; set; }
     }
 }

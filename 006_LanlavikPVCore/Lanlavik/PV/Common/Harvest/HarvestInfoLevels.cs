@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Harvest
     {
         None = 0,
         Description = 1,
-        All = Description
+        All = Description,
+        HarvestDescription = 2,
+        Unit = 4
     }
 }

@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common.Harvest
     public enum HarvestKinds
     {
         None = 0,
-        Rendement = 1
+        Rendement = 1,
+        Culture = 2,
+        TechnicalIntervention = 3
     }
 }

@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common.List.Burrying
         public string Name { get; set; }
 
         public short IsVisible { get; set; }
+
+        /// <summary>Identifier in the national referential; null for a farm's own mode.</summary>
+        public Guid? NationalId { get; set; }
     }
 }

@@ -19,5 +19,19 @@ namespace Lanlavik.PV.Common.List.City
         public string RegionLevel2LocationCode { get; set; }
 
         public short IsVisible { get; set; }
+
+        /// <summary>Identifier of the city in the national referential.</summary>
+        public string NationalCityId { get; set; }
+
+        public string NationalCityCode { get; set; }
+
+        public string PostalCode { get; set; }
+
+        public Guid RegionLevel1LocationId { get; set; }
+
+        public Guid RegionLevel2LocationId { get; set; }
+
+        /// <summary>1 when the city comes from the referential.</summary>
+        public short IsReferential { get; set; }
     }
 }

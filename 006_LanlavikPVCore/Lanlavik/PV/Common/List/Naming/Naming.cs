@@ -14,5 +14,8 @@ namespace Lanlavik.PV.Common.List.Naming
 
         /// <summary>1 when the item is offered in the lists, 0 when hidden.</summary>
         public short IsVisible { get; set; }
+
+        /// <summary>Code of the naming in electronic data interchange.</summary>
+        public string CodeEDI { get; set; }
     }
 }

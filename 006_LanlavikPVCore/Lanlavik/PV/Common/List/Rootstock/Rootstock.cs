@@ -14,5 +14,8 @@ namespace Lanlavik.PV.Common.List.Rootstock
 
         /// <summary>1 when the item is offered in the lists, 0 when hidden.</summary>
         public short IsVisible { get; set; }
+
+        /// <summary>Code of the rootstock in electronic data interchange.</summary>
+        public string CodeEDI { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace Lanlavik.PV.Common.List.SoilKind
         public string Name { get; set; }
 
         public short IsVisible { get; set; }
+
+        public string Code { get; set; }
     }
 }

@@ -18,5 +18,8 @@ namespace Lanlavik.PV.Common.List.Target
         public short IsVisible { get; set; }
 
         public TargetCuadernoInfo CuadernoInfo { get; set; }
+
+        /// <summary>Identifier in the national referential; null for a farm's own target.</summary>
+        public Guid? NationalId { get; set; }
     }
 }

@@ -23,5 +23,16 @@ namespace Lanlavik.PV.Common.List.Unit
         public short IsSupplyUsed { get; set; }
 
         public short IsPlotUsed { get; set; }
+
+        public string Code { get; set; }
+
+        /// <summary>1 when the unit comes from the referential.</summary>
+        public short IsReferential { get; set; }
+
+        /// <summary>The system of units it belongs to.</summary>
+        public UnitSystemKind UnitSystemKind { get; set; }
+
+        /// <summary>What the unit is used for.</summary>
+        public UnitUsage UnitUsage { get; set; }
     }
 }

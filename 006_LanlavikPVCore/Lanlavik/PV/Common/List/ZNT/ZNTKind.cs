@@ -20,5 +20,10 @@ namespace Lanlavik.PV.Common.List.ZNT
         public decimal Distance { get; set; }
 
         public bool IsVisible { get; set; }
+
+        /// <summary>1 when the kind comes from the referential.</summary>
+        public short IsReferential { get; set; }
+
+        public ZntKindKind Kind { get; set; }
     }
 }

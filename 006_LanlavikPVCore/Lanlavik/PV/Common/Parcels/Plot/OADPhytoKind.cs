@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Atlas = 2,
         Avisio = 3,
         Previlis = 4,
-        Rimpro = 5
+        Rimpro = 5,
+        Birdfy = 6,
+        TechnicalAI = 7,
+        Crawler = 8
     }
 }

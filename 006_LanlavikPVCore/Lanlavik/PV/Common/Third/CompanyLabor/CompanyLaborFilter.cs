@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         public bool RespectThreshold { get; set; }
 
         public Guid? CompanyLaborId { get; set; }
+
+        /// <summary>The parts of the company labors loaded.</summary>
+        public CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
     }
 }

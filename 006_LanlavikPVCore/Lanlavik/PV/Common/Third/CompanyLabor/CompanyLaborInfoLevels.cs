@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
     public enum CompanyLaborInfoLevels
     {
         None = 0,
-        Description = 1
+        Description = 1,
+        Associations = 2,
+        UserRoleSet = 4,
+        InfosPVComplementary = 8,
+        FarmGroupRights = 16,
+        Base = 32,
+        Users = 64
     }
 }

@@ -4,5 +4,8 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
     public class ExternalThirdFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
         public ExternalThirdMode Mode { get; set; }
+
+        /// <summary>The parts of the external thirds loaded.</summary>
+        public ExternalThirdInfoLevels ExternalThirdInfoLevel { get; set; }
     }
 }

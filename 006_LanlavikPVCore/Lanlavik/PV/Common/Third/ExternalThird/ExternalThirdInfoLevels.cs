@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
     public enum ExternalThirdInfoLevels
     {
         None = 0,
-        Description = 1
+        Description = 1,
+        Base = 2,
+        Aspect = 4
     }
 }

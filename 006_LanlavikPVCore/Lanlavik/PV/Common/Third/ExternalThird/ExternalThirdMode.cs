@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
     public enum ExternalThirdMode
     {
         CompanyExternalThird = 1,
-        FarmGroupExternalThird = 2
+        FarmGroupExternalThird = 2,
+        ExternalThird = 3
     }
 }

@@ -4,5 +4,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     public class FarmLabor : Lanlavik.PV.Common.Third.Third
     {
         public FarmLaborDescription Description { get; set; } = new FarmLaborDescription();
+
+        /// <summary>Rights of the farm labor on the farm groups.</summary>
+        public ThirdFarmGroupRightCollection FarmGroupRights { get; set; }
     }
 }

@@ -7,5 +7,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     public class FarmLaborFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
         public bool RespectThreshold { get; set; }
+
+        /// <summary>The parts of the farm labors loaded.</summary>
+        public FarmLaborInfoLevels FarmLaborInfoLevels { get; set; }
     }
 }

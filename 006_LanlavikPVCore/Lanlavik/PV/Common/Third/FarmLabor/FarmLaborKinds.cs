@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     public enum FarmLaborKinds
     {
         NotSpecified = 0,
-        Adviser = 1
+        Adviser = 1,
+        Supplier = 2
     }
 }

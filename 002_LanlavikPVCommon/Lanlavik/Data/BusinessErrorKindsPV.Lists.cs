@@ -1,0 +1,81 @@
+namespace Lanlavik.Data
+{
+    /// <summary>Error kinds of the jobs on the lists, thirds and their synchronisation.</summary>
+    public static partial class BusinessErrorKindsPV
+    {
+        /// <summary>No error kind given.</summary>
+        public const int Undefined = 0;
+
+        public static partial class FieldRef
+        {
+            /// <summary>A period whose ending date is before its starting date.</summary>
+            public const int DateToDate = 2005;
+        }
+
+        public static partial class SQL
+        {
+            /// <summary>The request sent to the database is not valid.</summary>
+            public const int BadRequest = 3004;
+        }
+
+        public static partial class Sync
+        {
+            /// <summary>Conflicts met by the synchronisation on any entity of the lists.</summary>
+            public static class CommonRef
+            {
+                /// <summary>An entity deleted on one side was modified on the other.</summary>
+                public const int DeletedModified = 6101;
+
+                /// <summary>The description data of an entity were deleted.</summary>
+                public const int DescriptionDataDeleted = 6102;
+
+                /// <summary>An entity was renamed with the name of an existing one.</summary>
+                public const int RenamedExisting = 6103;
+            }
+
+            /// <summary>Conflicts of the synchronisation of cities.</summary>
+            public static class CityRef
+            {
+                /// <summary>A deleted city had the code of an existing one.</summary>
+                public const int DeletedExistingCityCode = 6201;
+            }
+
+            /// <summary>Conflicts of the synchronisation of farm labors.</summary>
+            public static class FarmLaborRef
+            {
+                /// <summary>A deleted farm labor had the INSEE code of an existing one.</summary>
+                public const int DeletedExistingInseeCode = 6301;
+
+                /// <summary>The farm labor is still used.</summary>
+                public const int UsedFarmLabor = 6302;
+
+                /// <summary>The farm labor is used on another farm group.</summary>
+                public const int UsedOnOhterFarmGroupFarmLabor = 6303;
+            }
+
+            /// <summary>Fertilisation calculations the synchronisation makes necessary.</summary>
+            public static class FertiRef
+            {
+                /// <summary>A burying delay changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForBurryingDelay = 6401;
+
+                /// <summary>A burying mode changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForBurryingMode = 6402;
+            }
+
+            /// <summary>Conflicts of the synchronisation of supplies.</summary>
+            public static class SupplyRef
+            {
+                /// <summary>The supply is used by actions.</summary>
+                public const int ActionUsedSupply = 6501;
+            }
+
+            /// <summary>Conflicts of the synchronisation of varieties.</summary>
+            public static class VarietyRef
+            {
+                /// <summary>A deleted variety had the code of an existing one.</summary>
+                public const int DeletedExistingVarietyCode = 6601;
+            }
+        }
+    }
+}

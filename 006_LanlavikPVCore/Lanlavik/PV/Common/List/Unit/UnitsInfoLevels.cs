@@ -1,0 +1,15 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Unit
+{
+    /// <summary>The parts of the units loaded: which kinds, and their results.</summary>
+    [Flags]
+    public enum UnitsInfoLevels
+    {
+        Default = 0,
+        UnitDistance = 1,
+        UnitSurface = 2,
+        Medium = 4,
+        Results = 8
+    }
+}
