@@ -19,6 +19,8 @@ namespace Lanlavik.PV.Common
         OperationTechnical = 8,
         OperationCategory = 9,
         FarmLabor = 10,
-        Tasks = 11
+        Tasks = 11,
+        AnimalCategory = 14,
+        Unit = 15
     }
 }

@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common
         Multi = 6,
         Customer = 7,
         /// <summary>Working on a mobile device.</summary>
-        Mobile = 8
+        Mobile = 8,
+        Farm = 11,
+        ClientServer = 12
     }
 }

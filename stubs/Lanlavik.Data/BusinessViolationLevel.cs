@@ -14,6 +14,15 @@ namespace Lanlavik.Data
         Standard,
         TechnicalError,
         CRITICAL,
-        BlockingAndModal
+        BlockingAndModal,
+        WarningOnly = 13,
+        ErrorInRule = 14,
+        NotBlocking = 15,
+        ReturnToClient = 16,
+        Alert = 17,
+        CantValue = 18,
+        BlockingSave = 19,
+        Critical = 20,
+        Info = 21
     }
 }

@@ -43,6 +43,7 @@ namespace Lanlavik.Rights
         Function = 4,
         RightCacheInformation = 5,
         /// <summary>Right to the list of results only.</summary>
-        ResultList = 6
+        ResultList = 6,
+        Disabled = 32
     }
 }

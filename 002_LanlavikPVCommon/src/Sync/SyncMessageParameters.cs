@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Lanlavik.PV.Common.Sync
 {
     /// <summary>
@@ -19,5 +22,8 @@ namespace Lanlavik.PV.Common.Sync
 
         /// <summary>The former value the message tells of (a renamed farm group, a changed name...).</summary>
         public string OldValue { get; set; }
+
+        /// <summary>The users of the thirds synchronised.</summary>
+        public List<Guid> ThirdUserIds { get; set; }
     }
 }
