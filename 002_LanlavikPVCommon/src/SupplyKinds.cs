@@ -8,6 +8,17 @@ namespace Lanlavik.PV.Common
         Corrector = 17,
         Fungicide = 19,
         Generic = 20,
-        Irrigation_2023 = 21
+        Irrigation_2023 = 21,
+        OrganicFertilizer,
+        SemiSolidManure,
+        LiquidManure,
+        WastePower,
+        MineralFertilizer,
+        PowderCalcium,
+        Lime,
+        SulphuricCalcium,
+        SpreadableManure,
+        EpurationSludge,
+        Compost
     }
 }

@@ -20,6 +20,12 @@ namespace Lanlavik
             return first == second;
         }
 
+        /// <summary>Whether a date is the given one, time included; no date is no date.</summary>
+        public static bool IsEqualTo(DateTime? first, DateTime second)
+        {
+            return first.HasValue && first.Value == second;
+        }
+
         /// <summary>Compares two dates, time included (see the overload below).</summary>
         public static int ComparesDates(DateTime? first, DateTime? second)
         {

@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common.Action
 
         public DateTime? StartingDate { get; set; }
 
+        public string Comment { get; set; }
+
         /// <summary>Plots the action was created on, used when its ActionPlots are not loaded.</summary>
         public List<Guid> InitialPlotsIds { get; set; } = new List<Guid>();
     }

@@ -1,13 +1,13 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Projections.TransformationCache: the transformations between
 // spatial reference systems, built once per pair. Known here: a system to itself, and Lambert-93 (EPSG:2154) to WGS 84
-// longitude/latitude (EPSG:4326).
+// longitude/latitude (EPSG:4326), and both to spherical (web) Mercator (EPSG:3857).
 using System;
 using System.Collections.Concurrent;
 using Lanlavik.IC.Common;
 
 namespace Lanlavik.IC.Projections
 {
-    public class TransformationCache
+    public class TransformationCache : IDisposable
     {
         private readonly ConcurrentDictionary<(string From, string To), ICoordinateTransformation> _transformations = new();
 
@@ -28,7 +28,50 @@ namespace Lanlavik.IC.Projections
                 return new Lambert93ToWgs84();
             }
 
+            if (pair.From == "EPSG:4326" && pair.To == "EPSG:3857")
+            {
+                return new Wgs84ToWebMercator();
+            }
+
+            if (pair.From == "EPSG:2154" && pair.To == "EPSG:3857")
+            {
+                return new Chain(new Lambert93ToWgs84(), new Wgs84ToWebMercator());
+            }
+
             throw new NotSupportedException($"No transformation from {pair.From} to {pair.To}.");
+        }
+
+        /// <summary>Forgets the transformations built so far.</summary>
+        public void Dispose()
+        {
+            _transformations.Clear();
+        }
+
+        private sealed class Chain : ICoordinateTransformation
+        {
+            private readonly ICoordinateTransformation _first;
+            private readonly ICoordinateTransformation _second;
+
+            public Chain(ICoordinateTransformation first, ICoordinateTransformation second)
+            {
+                _first = first;
+                _second = second;
+            }
+
+            public Point2d Forward(Point2d point) => _second.Forward(_first.Forward(point));
+        }
+
+        /// <summary>Longitude/latitude in degrees to spherical Mercator metres (radius 6378137 m).</summary>
+        private sealed class Wgs84ToWebMercator : ICoordinateTransformation
+        {
+            private const double Radius = 6378137.0;
+
+            public Point2d Forward(Point2d point)
+            {
+                double x = Radius * point.X * Math.PI / 180.0;
+                double y = Radius * Math.Log(Math.Tan(Math.PI / 4.0 + point.Y * Math.PI / 360.0));
+                return new Point2d(x, y);
+            }
         }
 
         private sealed class Identity : ICoordinateTransformation

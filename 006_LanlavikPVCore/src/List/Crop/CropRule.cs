@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lanlavik.Data.Entities;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.List.Crop;

@@ -27,6 +27,20 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>The geometry read from its well-known binary form.</summary>
         public static GeometryBase FromWKB(byte[] wkb, string srsId) => new GeometryBase(new WKBReader().Read(wkb), srsId);
 
+        /// <summary>The kind of the geometry (None when there is none).</summary>
+        public GeometryType GeometryType => Geometry switch
+        {
+            null => GeometryType.None,
+            NetTopologySuite.Geometries.Point => GeometryType.Point,
+            LineString => GeometryType.LineString,
+            NetTopologySuite.Geometries.Polygon => GeometryType.Polygon,
+            MultiPolygon => GeometryType.MultiPolygon,
+            _ => GeometryType.None
+        };
+
+        /// <summary>The well-known binary form of the geometry.</summary>
+        public byte[] ToWKB() => Geometry == null ? null : new WKBWriter().Write(Geometry);
+
         /// <summary>The well-known text of the geometry.</summary>
         public string ToWKT() => Geometry?.AsText();
 

@@ -9,6 +9,8 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public string Name { get; set; }
 
+        public string Code { get; set; }
+
         /// <summary>Value of <see cref="OperationKinds"/>.</summary>
         public int OperationKindId { get; set; }
 

@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         public Guid Id { get; set; }
 
         public Guid? HarvestYearId { get; set; }
+
+        /// <summary>The contents of the set.</summary>
+        public FertilizerComponentDataSetDescription Description { get; set; } = new FertilizerComponentDataSetDescription();
     }
 }

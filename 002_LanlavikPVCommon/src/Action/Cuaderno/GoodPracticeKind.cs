@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Common.Action.Cuaderno
+{
+    /// <summary>Kind of a good practice: those of phyto treatments (Good) and those of fertilizing and irrigation (Wrong).</summary>
+    public enum GoodPracticeKind
+    {
+        None = 0,
+        Good,
+        Wrong
+    }
+}

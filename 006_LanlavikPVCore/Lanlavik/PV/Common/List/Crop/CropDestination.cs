@@ -1,0 +1,16 @@
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>How a meadow is used (its exports differ with it).</summary>
+    public enum CropDestination
+    {
+        None = 0,
+        ExploitationByIntensiveGrazing,
+        ExploitationByGrazing,
+        ExploitationInSilage,
+        ExploitationInHay,
+        ExploitationByMowing,
+        ExploitationByLateMowing,
+        ExploitationByGrazedAndMowing,
+        ExploitationByGreenMowing
+    }
+}

@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>What becomes of a crop's residues.</summary>
+    public enum CropResidues
+    {
+        None = 0,
+        Exported,
+        ExportedMainStemProduct,
+        ResiduesMainStemAndLeaves
+    }
+}

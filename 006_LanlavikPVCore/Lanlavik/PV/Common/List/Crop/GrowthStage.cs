@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>A growth stage of a botanical species, in its order of the crop's cycle.</summary>
+    public class GrowthStage
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Code { get; set; }
+
+        public short Order { get; set; }
+
+        public int BotanicalSpeciesId { get; set; }
+    }
+}

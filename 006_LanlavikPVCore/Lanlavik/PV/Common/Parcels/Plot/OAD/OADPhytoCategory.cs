@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Parcels.Plot.OAD
+{
+    /// <summary>Category of a crop-protection advice tool (PV_System.OADPhytoKind.OADPhytoCategoryId).</summary>
+    public enum OADPhytoCategory
+    {
+        None = 0,
+        Mileos,
+        OADPhyto,
+        OADPrevilis,
+        Phyto,
+        Unknown
+    }
+}
