@@ -43,5 +43,9 @@ namespace Lanlavik.PV.Common.Third
         public string PostOfficePostalCodeCityId { get; set; }
 
         public string PostOfficeCedex { get; set; }
+
+        public string PostalCode { get; set; }
+
+        public string PostOfficeCityCode { get; set; }
     }
 }

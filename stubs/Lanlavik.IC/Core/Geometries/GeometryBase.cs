@@ -35,6 +35,20 @@ namespace Lanlavik.IC.Core.Geometries
             return new GeometryBase(geometry, srsId);
         }
 
+        /// <summary>The kind of the geometry (None when there is none).</summary>
+        public GeometryType GeometryType => Geometry switch
+        {
+            null => GeometryType.None,
+            NetTopologySuite.Geometries.Point => GeometryType.Point,
+            LineString => GeometryType.LineString,
+            NetTopologySuite.Geometries.Polygon => GeometryType.Polygon,
+            MultiPolygon => GeometryType.MultiPolygon,
+            _ => GeometryType.None
+        };
+
+        /// <summary>The well-known binary form of the geometry.</summary>
+        public byte[] ToWKB() => Geometry == null ? null : new WKBWriter().Write(Geometry);
+
         /// <summary>The well-known text of the geometry.</summary>
         public string ToWKT() => Geometry?.AsText();
 

@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Supply.Fertilizer
 {
-    /// <summary>A fertilizer of the farm's lists: the supply and its component data sets.</summary>
+    /// <summary>A fertilizer: a supply with its component sets (per harvest year), its risk, toxicity and field-notebook data.</summary>
     public class Fertilizer : Supply
     {
         public FertilizerDescription Description { get; set; } = new FertilizerDescription();
@@ -13,5 +14,9 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         /// <summary>Id of the fertilizer in the recognition referential; null when it is not recognized.</summary>
         public Guid? RecognitionId { get; set; }
+
+        public RiskAndSafetyPhrasesDescription RiskAndSafetyPhrasesDescription { get; set; }
+
+        public FertilizerCuadernoInfo CuadernoInfo { get; set; } = new FertilizerCuadernoInfo();
     }
 }
