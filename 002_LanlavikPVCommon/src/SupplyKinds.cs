@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common
         Corrector = 17,
         Fungicide = 19,
         Generic = 20,
-        Irrigation_2023 = 21
+        Irrigation_2023 = 21,
+        /// <summary>Tank-mix adjuvant; its id is not in the first commit, the number is chosen here.</summary>
+        Admixture = 22
     }
 }

@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         FilterInfoIds = 16,
         WithLastEntityId = 32,
         AtCreationForView = 64,
-        LoadForSync = 128
+        LoadForSync = 128,
+        /// <summary>Loads what a synchronisation captures (the TFI rows changed since the last one).</summary>
+        CaptureSync = 256
     }
 }

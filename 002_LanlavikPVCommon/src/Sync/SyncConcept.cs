@@ -301,6 +301,7 @@ namespace Lanlavik.PV.Common.Sync
         ZRUSagit,
         ZXHP,
         ZoneOfPrinting,
-        ZonesFP
+        ZonesFP,
+        TFIInterv
     }
 }

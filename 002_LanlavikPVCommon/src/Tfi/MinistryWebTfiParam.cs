@@ -23,5 +23,8 @@ namespace Lanlavik.PV.Common.Tfi
 
         /// <summary>WEIGHT, VOLUME or UNIT.</summary>
         public string PhytoUnitKindCode { get; set; }
+
+        /// <summary>The name of the product treated with.</summary>
+        public string ProductLabel { get; set; }
     }
 }

@@ -15,6 +15,7 @@ namespace Lanlavik.PV.Common.Threshold
         SyncEntity = 5,
         MaxRendering = 6,
         FarmPoligonMap = 7,
-        TechnicalRight = 8
+        TechnicalRight = 8,
+        LastSync = 9
     }
 }

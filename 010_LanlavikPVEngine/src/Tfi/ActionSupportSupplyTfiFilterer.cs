@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Tfi;
