@@ -6,15 +6,9 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.ApplicationException;
 using Lanlavik.PV.Common.Mileos;
-using Lanlavik.PV.Common.Thesaurus;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Mileos.Entities;
-using IW.Diagnostics.Tracing;
-using IW.ServiceModel;
-using IW.ServiceModel.Client.WCF;
-using PvDAG = Lanlavik.PV.Common.DataAccess.Datas;
 
 namespace Lanlavik.PV.Engine.Mileos
 {

@@ -1,10 +1,8 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.AcceptanceCondition;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Diag;
 using Lanlavik.PV.Common.KeyVault;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Mileos;
