@@ -19,6 +19,8 @@ namespace Lanlavik.PV.Common
         SulphuricCalcium,
         SpreadableManure,
         EpurationSludge,
-        Compost
+        Compost,
+        /// <summary>Tank-mix adjuvant; its id is not in the first commit, the number is chosen here.</summary>
+        Admixture = 33
     }
 }

@@ -22,6 +22,7 @@ namespace Lanlavik.PV.Common.Threshold
         City = 12,
         Motivation = 13,
         Target = 14,
-        FarmLaborTeam = 15
+        FarmLaborTeam = 15,
+        LastSync = 17
     }
 }
