@@ -31,6 +31,10 @@ namespace Lanlavik.PV.Common
         Specialized = 18,
         DriverSocietyAdministrator = 19,
         Mater = 20,
+        /// <summary>A back office of a partner platform.</summary>
+        BO = 21,
+        /// <summary>The vendor's own platform.</summary>
+        MyLanlavik = 22,
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,

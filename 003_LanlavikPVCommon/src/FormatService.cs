@@ -15,7 +15,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Map;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.ServiceModel;

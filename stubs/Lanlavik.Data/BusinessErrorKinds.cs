@@ -40,6 +40,9 @@ namespace Lanlavik.Data
         public static class DatabaseRef
         {
             public const int PrimaryKeyError = 3001;
+
+            /// <summary>A SQL statement failed to run.</summary>
+            public const int SqlExecutionError = 3002;
         }
     }
 }

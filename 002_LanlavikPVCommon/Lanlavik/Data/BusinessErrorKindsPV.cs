@@ -60,6 +60,17 @@ namespace Lanlavik.Data
         {
             /// <summary>The task (queue) id asked for does not exist.</summary>
             public const int InexistantTaskId = 5001;
+
+            // The checks of a partner platform order (003 PlatformRuleService).
+            public const int IEIdNullOrEmpty = 5002;
+            public const int DomainLocationNull = 5003;
+            public const int PartnerCountryCodeWrong = 5004;
+            public const int MissingYearOrSIRET = 5005;
+            public const int MissingFileName = 5006;
+            public const int DatabaseVersionAppVersionNotSame = 5007;
+            public const int AppVersionBadFormat = 5008;
+            public const int PlatformVersionGreaterThanAppVersion = 5009;
+            public const int UpgradeDatabaseRunning = 5010;
         }
     }
 }

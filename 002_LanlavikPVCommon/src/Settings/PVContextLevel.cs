@@ -4,6 +4,11 @@ namespace Lanlavik.PV.Common.Settings
     public enum PVContextLevel
     {
         Undefined = 0,
+        /// <summary>No level: no settings were found at any level.</summary>
+        None = Undefined,
+        /// <summary>The levels the screen formats are saved at: the company's (the domain) and the agent's (the third).</summary>
+        LevelForCompany = Domain,
+        LevelForAgent = Third,
         /// <summary>Settings of the whole application.</summary>
         Global = 1,
         /// <summary>Settings of the organism.</summary>
@@ -15,11 +20,28 @@ namespace Lanlavik.PV.Common.Settings
         Collection = 5,
         Dossier = 6,
         Lanlavik = 7,
-        /// <summary>No level: no settings were found at any level.</summary>
-        None = 8,
-        /// <summary>Settings of the domain.</summary>
-        Domain = 9,
-        /// <summary>Settings of a client (a third).</summary>
-        Client = 10
+
+        // The levels the printing settings are read and written at (010 Printing).
+        /// <summary>Settings of the domain (the default row, no customer).</summary>
+        Domain = 8,
+        /// <summary>Settings of a customer (third): the row of its ThirdId.</summary>
+        Client = 9,
+        Third = Client,
+        THIRD = Client,
+        ThirdLevel = Client,
+        OnThird = Client,
+        Cultivator = Client,
+        /// <summary>Settings of the current user.</summary>
+        Me = User,
+        Current = User,
+        /// <summary>Settings saved from a document's print model.</summary>
+        PVModelContext = 10,
+        /// <summary>Settings of the printing of a document.</summary>
+        Printing = 11,
+        Ecu = 12,
+        Group = 13,
+        ClientFolderLevel = 14,
+        Adviser = 15,
+        Dictionnary = 16
     }
 }

@@ -19,5 +19,8 @@ namespace Lanlavik.PV.Common.Task
         public TaskPVInstanceMailParams TransportMail { get; set; }
 
         public List<TaskPVInstanceVariable> TaskPVInstanceVariables { get; set; }
+
+        /// <summary>Appended to the queue token, so that two orders of the same subscriber and service give the same token (e.g. ";SubscriberDomainId=12;ServiceId=34").</summary>
+        public string TokenUnicityCriterion { get; set; }
     }
 }

@@ -4,6 +4,8 @@ namespace Lanlavik.Data.FormatState
     public enum SortDirection
     {
         ASC,
-        DESC
+        DESC,
+        Ascending = ASC,
+        Descending = DESC
     }
 }
