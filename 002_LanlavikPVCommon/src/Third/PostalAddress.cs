@@ -44,8 +44,6 @@ namespace Lanlavik.PV.Common.Third
 
         public string PostOfficeCedex { get; set; }
 
-        public string PostalCode { get; set; }
-
         public string PostOfficeCityCode { get; set; }
     }
 }

@@ -5,6 +5,9 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
     /// <summary>What a fertilizer has besides the supply description (PV.Fertilizer): its farm group, kinds and referential links.</summary>
     public class FertilizerDescription
     {
+        /// <summary>1 when the fertilizer is used by an action.</summary>
+        public short Used { get; set; }
+
         public Guid? FarmGroupId { get; set; }
 
         public Guid? NitrogenFertilizerKindId { get; set; }
