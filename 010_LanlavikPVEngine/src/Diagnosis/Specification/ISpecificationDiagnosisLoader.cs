@@ -4,9 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.SpecificationDiagnosis;
-using Lanlavik.PV.Common.Thesaurus;
-using IW.ServiceModel;
-using IW.Diagnostics.Tracing;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Specification
 {
