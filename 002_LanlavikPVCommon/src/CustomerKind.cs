@@ -31,6 +31,8 @@ namespace Lanlavik.PV.Common
         Specialized = 18,
         DriverSocietyAdministrator = 19,
         Mater = 20,
+        /// <summary>An installation serving no client.</summary>
+        WithoutClient = 21,
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,

@@ -43,6 +43,8 @@ namespace Lanlavik.Rights
         Function = 4,
         RightCacheInformation = 5,
         /// <summary>Right to the list of results only.</summary>
-        ResultList = 6
+        ResultList = 6,
+        /// <summary>Right to manage (administer) a function.</summary>
+        Manage = 7
     }
 }

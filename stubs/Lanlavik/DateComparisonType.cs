@@ -10,6 +10,8 @@ namespace Lanlavik
         /// <summary>Only the day (the date part) is compared.</summary>
         Day = DateOnly,
         /// <summary>The default precision: date and time of day.</summary>
-        DefaultSignificant = IncludingDate
+        DefaultSignificant = IncludingDate,
+        /// <summary>The first date must come strictly before the second (date and time).</summary>
+        Before = 2
     }
 }

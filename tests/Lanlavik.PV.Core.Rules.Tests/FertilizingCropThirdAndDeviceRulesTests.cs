@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Action.CuadernoAction;
 using Lanlavik.PV.Core.Karnott;
+using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Supply.Fertilizer;
 using Lanlavik.PV.Core.List.Crop;
@@ -267,5 +268,23 @@ public class FertilizingCropThirdAndDeviceRulesTests
         CuadernoActionRule.ApplySiexIdTest(new Lanlavik.PV.Common.Action.ActionCollection { planned }, new Lanlavik.PV.Common.Supply.LookupSupplyCollection());
 
         Assert.Null(planned.ActionDescription.Comment);
+    }
+
+    [Fact]
+    public void A_farm_needs_its_company_group_name_and_city_and_a_finished_benefit_its_end()
+    {
+        var farm = new Lanlavik.PV.Common.Third.Farm.Farm();
+        farm.ThirdDescription.Name = "GAEC";
+        var result = new BusinessResult();
+        new FarmRule().CheckRequiredFields(farm, true, Lanlavik.PV.Common.CustomerKind.Organism, result);
+        Assert.Equal(new[] { "Core.Third.Farm.Message.CompanyRequired", "Core.Third.Farm.Message.FarmGroupNameRequired", "Core.Third.Farm.Message.CityCodeRequired" }, Keys(result));
+
+        Assert.Empty(Keys(FarmRule.CheckPACIdentification(farm.Description, "02A123456", Lanlavik.PV.Common.ManagedCountry.France)));
+        Assert.Single(Keys(FarmRule.CheckPACIdentification(farm.Description, "123", Lanlavik.PV.Common.ManagedCountry.Austria)));
+
+        var benefit = new Lanlavik.PV.Common.Third.Farm.Benefit { BenefitKindId = 1, StartDate = new DateTime(2026, 3, 2), EndDate = new DateTime(2026, 3, 1), IsFinished = true };
+        Assert.Equal(
+            new[] { "Core.Third.Farm.Message.StartAndEndDateConsistencyError", "Core.Third.Farm.Message.BenefitEndCompanyLaborRequired" },
+            Keys(FarmRule.CheckBenefit(benefit)));
     }
 }

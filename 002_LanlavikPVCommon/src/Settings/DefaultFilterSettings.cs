@@ -15,6 +15,12 @@ namespace Lanlavik.PV.Common.Settings
 
         public List<Guid> CompanyIds { get; set; } = new List<Guid>();
 
+        /// <summary>Customer id given to the farms of an organism's clients that use the mobile application only, with the advice tool.</summary>
+        public string MobileOnlyOADCustomerId { get; set; }
+
+        /// <summary>Customer id given to the farms of an organism's clients that use the mobile application only.</summary>
+        public string MobileOnlyCustomerId { get; set; }
+
         public bool HaveFarms
         {
             get { return FarmIds != null && FarmIds.Count > 0; }

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    public class FarmBenefitCollection : List<FarmBenefit>
+    {
+    }
+}
