@@ -11,6 +11,8 @@ namespace Lanlavik
         Day = DateOnly,
         /// <summary>The default precision: date and time of day.</summary>
         DefaultSignificant = IncludingDate,
+        /// <summary>Everything is compared: date and time of day.</summary>
+        All = IncludingDate,
         /// <summary>The first date must come strictly before the second (date and time).</summary>
         Before = 2
     }

@@ -59,6 +59,10 @@ namespace Lanlavik
         public static bool IsGreaterThan(DateTime? first, DateTime? second)
             => ComparesDates(first, second, DateComparisonType.IncludingDate) > 0;
 
+        /// <summary>True when the first date is after the second, compared as <see cref="ComparesDates"/> does.</summary>
+        public static bool IsGreaterThan(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+            => ComparesDates(first, second, comparisonType) > 0;
+
         /// <summary>The week of the year of the date, by the culture's calendar and week rule.</summary>
         public static int GetWeekOfYear(DateTime date, CultureInfo culture)
             => culture.Calendar.GetWeekOfYear(date, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);

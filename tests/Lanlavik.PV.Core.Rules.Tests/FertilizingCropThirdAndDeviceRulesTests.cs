@@ -287,4 +287,25 @@ public class FertilizingCropThirdAndDeviceRulesTests
             new[] { "Core.Third.Farm.Message.StartAndEndDateConsistencyError", "Core.Third.Farm.Message.BenefitEndCompanyLaborRequired" },
             Keys(FarmRule.CheckBenefit(benefit)));
     }
+
+    [Fact]
+    public void Of_two_Karnott_plots_overlapping_in_space_and_time_the_later_year_starts_after_the_earlier_harvest()
+    {
+        var square = new NetTopologySuite.Geometries.GeometryFactory().ToGeometry(new NetTopologySuite.Geometries.Envelope(0, 100, 0, 100));
+        string wkb = Convert.ToBase64String(new NetTopologySuite.IO.WKBWriter().Write(square));
+        Lanlavik.PV.Common.Karnott.KarnottPlot Plot(int year, DateTime sowing, DateTime harvesting)
+        {
+            var id = Guid.NewGuid();
+            return new Lanlavik.PV.Common.Karnott.KarnottPlot { PlotId = id, MainPlotId = id, IsMain = true, Year = year, Wkb = wkb, InternalSowingDate = sowing, InternalHarvestingDate = harvesting };
+        }
+
+        var earlier = Plot(2025, new DateTime(2025, 3, 1), new DateTime(2025, 8, 1));
+        var later = Plot(2026, new DateTime(2025, 7, 1), new DateTime(2026, 7, 1));
+
+        var plots = KarnottPlotRule.ComputeDates(new List<Lanlavik.PV.Common.Karnott.KarnottPlot> { earlier, later });
+
+        Assert.Equal(new[] { later.PlotId, earlier.PlotId }, plots.Select(p => p.PlotId).ToArray());
+        Assert.Equal(new DateTime(2025, 8, 2), plots[0].InternalSowingDate);
+        Assert.Equal(new DateTime(2025, 3, 1), plots[1].InternalSowingDate);
+    }
 }

@@ -22,10 +22,13 @@ namespace Lanlavik.IC.Core.Geometries
         public string SrsId { get; set; }
 
         /// <summary>The geometry itself.</summary>
-        public Geometry Geometry { get; protected set; }
+        public Geometry Geometry { get; protected internal set; }
 
         /// <summary>The geometry read from its well-known binary form.</summary>
         public static GeometryBase FromWKB(byte[] wkb, string srsId) => new GeometryBase(new WKBReader().Read(wkb), srsId);
+
+        /// <summary>The geometry read from its well-known binary form, in no named system.</summary>
+        public static GeometryBase FromWKB(byte[] wkb) => FromWKB(wkb, null);
 
         /// <summary>The kind of the geometry (None when there is none).</summary>
         public GeometryType GeometryType => Geometry switch
