@@ -35,6 +35,8 @@ namespace Lanlavik.PV.Common
         BO = 21,
         /// <summary>The vendor's own platform.</summary>
         MyLanlavik = 22,
+        /// <summary>An installation serving no client.</summary>
+        WithoutClient = 23,
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,

@@ -44,6 +44,8 @@ namespace Lanlavik.Rights
         RightCacheInformation = 5,
         /// <summary>Right to the list of results only.</summary>
         ResultList = 6,
-        Disabled = 32
+        Disabled = 32,
+        /// <summary>Right to manage (administer) a function.</summary>
+        Manage = 7
     }
 }

@@ -22,7 +22,7 @@ namespace Lanlavik.IC.Core.Geometries
         public string SrsId { get; set; }
 
         /// <summary>The geometry itself.</summary>
-        public Geometry Geometry { get; protected set; }
+        public Geometry Geometry { get; protected internal set; }
 
         /// <summary>The geometry read from its well-known binary form (a parallelogram when the shape is one).</summary>
         public static GeometryBase FromWKB(byte[] wkb, string srsId)
@@ -34,6 +34,9 @@ namespace Lanlavik.IC.Core.Geometries
             }
             return new GeometryBase(geometry, srsId);
         }
+
+        /// <summary>The geometry read from its well-known binary form, in no named system.</summary>
+        public static GeometryBase FromWKB(byte[] wkb) => FromWKB(wkb, null);
 
         /// <summary>The kind of the geometry (None when there is none).</summary>
         public GeometryType GeometryType => Geometry switch
