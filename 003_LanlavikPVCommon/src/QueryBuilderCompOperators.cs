@@ -10,6 +10,10 @@ namespace Lanlavik.PV.Common
         Less,
         LessOrEqual,
         Greater,
-        GreaterOrEqual
+        GreaterOrEqual,
+        LessThanOrEqual = LessOrEqual,
+        GreaterThanOrEqual = GreaterOrEqual,
+        GREATER_THAN = Greater,
+        Superior = Greater
     }
 }

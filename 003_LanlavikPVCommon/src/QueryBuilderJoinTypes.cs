@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Common
         InnerJoin = Inner,
         LeftOuterJoin = LeftOuter,
         INNER_JOIN = Inner,
-        LEFT_OUTER_JOIN = LeftOuter
+        LEFT_OUTER_JOIN = LeftOuter,
+        EquijoinInner = Inner
     }
 }

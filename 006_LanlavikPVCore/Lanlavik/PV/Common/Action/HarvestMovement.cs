@@ -18,5 +18,8 @@ namespace Lanlavik.PV.Common.Action
         public Guid? ThirdId { get; set; }
 
         public Guid UnitId { get; set; }
+
+        /// <summary>Quantity moved, in the unit.</summary>
+        public decimal Quantity { get; set; }
     }
 }
