@@ -1,4 +1,6 @@
+using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest;
 using Lanlavik.PV.Core.Map.Spreading;
 using Xunit;
@@ -37,5 +39,29 @@ public class QueryBuilderTests
         Assert.Contains("ORDER BY", builder.Query);
         Assert.Contains("PV.SPESettings.SpeSettingsKind", builder.Query);
         Assert.Contains(builder.Params, p => Equals(p.Value, (int)SPESettingsKind.SpreadingPlanSettings));
+    }
+
+    [Fact]
+    public void HarvestMovementQueryBuilder_filters_one_destination_only_and_joins_the_harvest_on_its_three_keys()
+    {
+        HarvestMovementQueryBuilder Built(params HarvestDestinationKind[] destinations)
+        {
+            var builder = new HarvestMovementQueryBuilder { Destinations = destinations.ToList(), BotanicalSpeciesIds = new List<int> { 7 } };
+            builder.Fields.Add("PV.ActionSupport_HarvestMovement.Id");
+            builder.Build();
+            return builder;
+        }
+
+        Assert.Contains("ThirdId IS NULL", Built(HarvestDestinationKind.Cellar).Where);
+        Assert.Contains("ThirdId IS NOT NULL", Built(HarvestDestinationKind.Third).Where);
+        Assert.DoesNotContain("ThirdId IS", Built(HarvestDestinationKind.Cellar, HarvestDestinationKind.Third).Where);
+
+        string from = Built().From;
+        Assert.Contains("PV.ActionSupport_Harvest", from);
+        Assert.Contains("PV.Harvest", from);
+        foreach (string key in new[] { "HarvestId", "ActionId", "SupportId" })
+        {
+            Assert.Contains("PV.ActionSupport_HarvestMovement." + key + " = PV.ActionSupport_Harvest." + key, from);
+        }
     }
 }
