@@ -2334,7 +2334,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// </summary>
         /// <param name="dataReader">indique la colonne correspondante</param>
         /// <returns>validite de la lecture des params</returns>
-        public static Guid GetGuidFromDataReader(this IDataReader dataReader, string columnName)
+        public static Guid GetGuidFromDataReader(IDataReader dataReader, string columnName)
         {
             return dataReader.GetValue<Guid>(columnName, Guid.Empty);
         }
