@@ -20,6 +20,6 @@ namespace Lanlavik.PV.Common.Task
 
         BusinessResult<TaskPVTechnicalLoggingCollection> LoadTaskPVTechnicalLogs(Guid taskPVLogId);
 
-        BusinessResult<List<TaskPVBusinessLogging>> LoadTaskPVBusinessLogs(Guid taskPVLogId);
+        BusinessResult<List<TaskPVBusinessLogging>> LoadTaskPVBusinessLogs(Guid taskPVLogId, ConnectBase connect = null);
     }
 }

@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common.Task
         /// Creates the recurring hourly schedule for the current domain. All lookups and the insert
         /// run in one session, so either they all persist or none do.
         /// </summary>
-        public static Lanlavik.Data.BusinessResult AddMileosScheduledTask(Lanlavik.Progiciel.Data.Connect connect)
+        public static Lanlavik.Data.BusinessResult AddMileosScheduledTask(Lanlavik.Progiciel.Data.Connect connect = null)
         {
             var result = new Lanlavik.Data.BusinessResult();
               Lanlavik.Data.Task.ScheduledTaskSetting scheduledTask = null;
@@ -63,7 +63,7 @@ namespace Lanlavik.PV.Common.Task
         /// Delegates to the same Add call used for creation, with the priority always forced to
         /// Lowest regardless of the value on the setting.
         /// </summary>
-        public static Lanlavik.Data.BusinessResult UpdateMileosScheduledTask(Lanlavik.Data.Task.ScheduledTaskSetting scheduledTask, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult UpdateMileosScheduledTask(Lanlavik.Data.Task.ScheduledTaskSetting scheduledTask, Lanlavik.Data.ConnectBase connect = null)
         {
             return Lanlavik.Progiciel.Task.TaskManagerHelper.AddScheduledTaskSetting(scheduledTask, Lanlavik.Data.Task.TaskPriority.Lowest, connect);
         }
@@ -210,7 +210,7 @@ namespace Lanlavik.PV.Common.Task
         /// Returns a null Value without any error when no setting with this id exists in the
         /// current domain.
         /// </summary>
-        public static Lanlavik.Data.BusinessResult<Lanlavik.Data.Task.ScheduledTaskSetting> LoadScheduledTaskSetting(System.Guid scheduledTaskSettingId, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult<Lanlavik.Data.Task.ScheduledTaskSetting> LoadScheduledTaskSetting(System.Guid scheduledTaskSettingId, Lanlavik.Data.ConnectBase connect = null)
         {
             var businessResult = new Lanlavik.Data.BusinessResult<Lanlavik.Data.Task.ScheduledTaskSetting>();
             var sql = @"   SELECT DomainId 
@@ -284,7 +284,7 @@ namespace Lanlavik.PV.Common.Task
         /// <param name="queueTaskId">Queue task identifier</param>
         /// <param name="connect">Connection</param>
         /// <returns>The task PV kind if the queue task has been found, null otherwise</returns>
-        internal static Lanlavik.Data.BusinessResult<Lanlavik.PV.Common.TaskPVKind> GetQueueTaskPVKind(System.Guid queueTaskId, Lanlavik.Data.ConnectBase connect)
+        internal static Lanlavik.Data.BusinessResult<Lanlavik.PV.Common.TaskPVKind> GetQueueTaskPVKind(System.Guid queueTaskId, Lanlavik.Data.ConnectBase connect = null)
         {
             var businessResult = new Lanlavik.Data.BusinessResult<Lanlavik.PV.Common.TaskPVKind>();
 
@@ -319,7 +319,7 @@ WHERE TQ.Id = @queueId AND TQ.DomainId = @DomainId";
         /// Reads one task definition visible to the current domain, either its own rows or the
         /// shared Lanlavik domain's rows, then overlays the dossier-level settings.
         /// </summary>
-        public static Lanlavik.Data.BusinessResult<TaskPV> GetTaskPV(System.Guid taskPVId, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult<TaskPV> GetTaskPV(System.Guid taskPVId, Lanlavik.Data.ConnectBase connect = null)
         {
             Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(taskPVId, "taskPVId");
 
@@ -560,7 +560,7 @@ OR PV.TaskPV.DomainId = @LanlavikDomainId);";
         /// <param name="taskPVLogNb">Task PV log number</param>
         /// <param name="connect">Connection</param>
         /// <returns>The task PV logs ordered by date</returns>
-        internal static Lanlavik.Data.BusinessResult<List<Lanlavik.PV.Common.Import.TaskPVLog>> LoadTaskPVLogs(System.Guid taskPVId, int taskPVLogNb, Lanlavik.Progiciel.Data.Connect connect)
+        internal static Lanlavik.Data.BusinessResult<List<Lanlavik.PV.Common.Import.TaskPVLog>> LoadTaskPVLogs(System.Guid taskPVId, int taskPVLogNb, Lanlavik.Progiciel.Data.Connect connect = null)
         {
             Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(taskPVId, "taskPVId");
 
@@ -714,7 +714,7 @@ OR PV.TaskPV.DomainId = @LanlavikDomainId);";
             return result;
         }
 
-        public static Lanlavik.Data.BusinessResult<System.Collections.Generic.HashSet<System.Guid>> GetActiveTaskQueueIds(Lanlavik.PV.Common.TaskPVKind taskPVKind, string userCode, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult<System.Collections.Generic.HashSet<System.Guid>> GetActiveTaskQueueIds(Lanlavik.PV.Common.TaskPVKind taskPVKind, string userCode, Lanlavik.Data.ConnectBase connect = null)
         {
             var result = new Lanlavik.Data.BusinessResult<System.Collections.Generic.HashSet<System.Guid>>();
             using (var session = new Lanlavik.PV.Common.DalTools.DataAccessSession<Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>>(connect, result))
@@ -952,7 +952,7 @@ WHERE TQ.DomainId = @DomainId
         /// <summary>
         /// Indicates if a TaskPVInstance has an error
         /// </summary>
-        public static bool HasTaskPVError(System.Guid taskPVInstanceId, Lanlavik.Data.ConnectBase connect)
+        public static bool HasTaskPVError(System.Guid taskPVInstanceId, Lanlavik.Data.ConnectBase connect = null)
         {
             // The method returns whether the instance has at least one business log. MAX yields
             // NULL when there is none. The session is never completed, and SQL errors are held in
@@ -981,7 +981,7 @@ WHERE TQ.DomainId = @DomainId
             return result;
         }
 
-        public static bool HasTaskActiveMaintenance(System.Guid maintenanceId, System.Guid taskQueueId, Lanlavik.Data.ConnectBase connect)
+        public static bool HasTaskActiveMaintenance(System.Guid maintenanceId, System.Guid taskQueueId, Lanlavik.Data.ConnectBase connect = null)
         {
             // Returns true only when the maintenance plan is attached to the schedule that
             // produced this queue entry. The query has no domain filter.
@@ -1396,7 +1396,7 @@ WHERE TQ.DomainId = @DomainId
         /// </summary>
         /// <param name="taskId">The task identifier</param>
         /// <returns>The last ScheduledTaskSetting identifier if it exists, System.Guid.Empty otherwise</returns>
-        public static Lanlavik.Data.BusinessResult<System.Guid> GetLastScheduledTaskSetting(System.Guid taskId, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult<System.Guid> GetLastScheduledTaskSetting(System.Guid taskId, Lanlavik.Data.ConnectBase connect = null)
         {
             var businessResult = new Lanlavik.Data.BusinessResult<System.Guid>();
 
@@ -1473,7 +1473,7 @@ WHERE TQ.DomainId = @DomainId
         /// <summary>
         /// Adds a line to IP.TaskQueueScheduledTaskSetting
         /// </summary>
-        public static Lanlavik.Data.BusinessResult AddTaskQueueScheduledTaskSetting(System.Guid taskId, System.Guid scheduledTaskSettingId, System.Guid taskQueueId, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult AddTaskQueueScheduledTaskSetting(System.Guid taskId, System.Guid scheduledTaskSettingId, System.Guid taskQueueId, Lanlavik.Data.ConnectBase connect = null)
         {
             Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(scheduledTaskSettingId, "scheduledTaskSettingId");
             Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(taskId, "taskId");

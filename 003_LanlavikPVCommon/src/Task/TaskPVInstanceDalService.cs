@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Common.Task
         /// <param name="domainId">domainId</param>
         /// <param name="connect">connect</param>
         /// <returns>BusinessResult</returns>
-        public static BusinessResult<Guid> AddTaskPVInstance(TaskPVInstance taskPVInstance, int? domainId, ConnectBase connect)
+        public static BusinessResult<Guid> AddTaskPVInstance(TaskPVInstance taskPVInstance, int? domainId = null, ConnectBase connect = null)
         {
             // When TaskPV is null, the check is skipped, but TaskPV.Id is still read when the
             // insert parameters are built.

@@ -7,13 +7,13 @@ using System.Transactions;
 using Lanlavik.Data;
 using Lanlavik.Data.Task;
 using Lanlavik.Data.Maintenance;
+using Lanlavik.Data.MWC;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.Design;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Task;
 using Lanlavik.Progiciel.Data.Treatment;
 using Lanlavik.Progiciel.Task;
-using Lanlavik.Progiciel.Extensions.Import;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Common.Import;
@@ -164,9 +164,9 @@ namespace Lanlavik.PV.Common.Task
         /// <returns></returns>
         public static BusinessResult<Guid> GetDomainTaskId(TaskPVKind taskPVKind, Lanlavik.Data.ConnectBase connect)
         {
-            // isDomain true resolves the task id in the customer domain, while false resolves it
+            // needUserData true resolves the task id in the customer domain, while false resolves it
             // in the main domain. Per the summary, the id is created if missing.
-            return TaskPVDalService.GetTaskId(taskPVKind, isDomain: true, connect: connect);
+            return TaskPVDalService.GetTaskId(taskPVKind, needUserData: true, connect: connect);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace Lanlavik.PV.Common.Task
         /// <returns></returns>
         public static BusinessResult<Guid> GetLanlavikDomainTaskId(TaskPVKind taskPVKind, Lanlavik.Data.ConnectBase connect)
         {
-            return TaskPVDalService.GetTaskId(taskPVKind, isDomain: false, connect: connect);
+            return TaskPVDalService.GetTaskId(taskPVKind, needUserData: false, connect: connect);
         }
 
         /// <summary>

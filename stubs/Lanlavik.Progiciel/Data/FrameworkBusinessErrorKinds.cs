@@ -24,5 +24,14 @@ namespace Lanlavik.Progiciel.Data
             public const int UserAlreadyExists = 1017;
             public const int DomainIdAlreadyExists = 1018;
         }
+
+        public static class TaskRef
+        {
+            /// <summary>The task is already in the queue for the same domain and token.</summary>
+            public const int AlreadyInQueueError = 2001;
+
+            /// <summary>No planned maintenance has the given id.</summary>
+            public const int MaintenanceNotFound = 2002;
+        }
     }
 }
