@@ -9,6 +9,20 @@ namespace Lanlavik.PV.Common.Fertilizing
         Tool,
         Analysis,
         Calculation,
-        Estimation
+        Estimation,
+        ArbitratorSource,
+        ByDefault,
+        ByResidueAnalysis,
+        DefaultCropGD,
+        DefaultSoil1_10000,
+        EditableField,
+        EnrichmentFacts,
+        NoSource,
+        NotDefined,
+        NotFound,
+        RefTable,
+        SoilAnalysisRealised,
+        UndefinedSource,
+        UserInput
     }
 }

@@ -12,5 +12,9 @@ namespace Lanlavik.PV.Common.Fertilizing.Methanation
         public decimal? P { get; set; }
 
         public bool IsManageable { get; set; }
+
+        public string Name { get; set; }
+
+        public System.Guid UnitId { get; set; }
     }
 }

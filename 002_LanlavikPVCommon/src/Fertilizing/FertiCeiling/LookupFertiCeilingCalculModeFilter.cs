@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
+{
+    public class LookupFertiCeilingCalculModeFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    {
+    }
+}

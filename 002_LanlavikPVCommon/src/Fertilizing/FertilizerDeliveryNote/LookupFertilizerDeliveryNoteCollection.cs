@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote
+{
+    public class LookupFertilizerDeliveryNoteCollection : System.Collections.Generic.List<LookupFertilizerDeliveryNote>
+    {
+    }
+}

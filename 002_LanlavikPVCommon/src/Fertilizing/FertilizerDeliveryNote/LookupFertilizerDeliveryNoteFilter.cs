@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote
+{
+    /// <summary>Filter of the fertilizer delivery notes of a lookup list: of farm groups or farms, for a harvest year.</summary>
+    public class LookupFertilizerDeliveryNoteFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    {
+        public LoadingLevel LoadingLevel { get; set; }
+
+        public List<Guid> IdsToLoad { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public List<Guid> FarmIds { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class LookupFertiBotanicalSpeciesCollection : System.Collections.Generic.List<LookupFertiBotanicalSpecies>
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>Filter of the fertilization groups of a lookup list.</summary>
+    public class LookupFertiGroupFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    {
+        public LoadingLevel LoadingLevel { get; set; }
+
+        public List<FertiGroupKind> FertiGroupKinds { get; set; }
+
+        public List<Guid> IdsToLoad { get; set; }
+
+        public string FilterValue { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class LookupFertiListDataCollection : System.Collections.Generic.List<LookupFertiListData>
+    {
+    }
+}
