@@ -83,5 +83,15 @@ namespace Lanlavik.PV.Engine.Printing
         /// Set to rebuild the selection from the ids ever loaded on the next InitSelection of the main iteration.
         /// </summary>
         public bool ReinitContext { get; set; }
+
+        /// <summary>
+        /// Id of the parent record the loading by blocks stands on; null at the start of a report.
+        /// </summary>
+        public Guid? CurrentParentId { get; set; }
+
+        /// <summary>
+        /// Ids of the parent records already loaded in this report.
+        /// </summary>
+        public List<Guid> ParentIdsEverLoaded { get; set; } = new List<Guid>();
     }
 }

@@ -3,6 +3,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Lanlavik.IC.Common;
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.Data;
     using Lanlavik.PV.Engine.DataAccess;

@@ -1,4 +1,5 @@
 using Lanlavik.Data;
+using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing.IterationParameters;

@@ -21,13 +21,16 @@ namespace Lanlavik.Reporting.Data.ReportDescription
         public List<Iteration> IterationChilds { get; } = new List<Iteration>();
 
         /// <summary>Fields the report reads from the records of this iteration.</summary>
-        public List<Field> Fields { get; } = new List<Field>();
+        public BaseAttribute Fields { get; } = new BaseAttribute();
 
         /// <summary>Sorts the report asks for on this iteration.</summary>
         public SortDescriptionCollection SortDescriptions { get; } = new SortDescriptionCollection();
 
         /// <summary>Record of this iteration the engine is on while it fills the child iterations; null outside.</summary>
         public IDataRecord CurrentDataRecord { get; set; }
+
+        /// <summary>Reader over the records of this iteration, standing on <see cref="CurrentDataRecord"/> while the child iterations are filled; null outside.</summary>
+        public IDataReader DataSource { get; set; }
 
         /// <summary>Nests an iteration in this one and returns it.</summary>
         public Iteration AddChild(Iteration child)

@@ -88,12 +88,14 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
 
             using (var records = table.CreateDataReader())
             {
+                iteration.DataSource = records;
                 while (records.Read())
                 {
                     iteration.CurrentDataRecord = records;
                     if (goOn != null && !goOn(iteration))
                     {
                         iteration.CurrentDataRecord = null;
+                        iteration.DataSource = null;
                         return false;
                     }
                     foreach (var child in iteration.IterationChilds)
@@ -101,12 +103,14 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
                         if (!Fill(child, data, goOn))
                         {
                             iteration.CurrentDataRecord = null;
+                            iteration.DataSource = null;
                             return false;
                         }
                     }
                 }
             }
             iteration.CurrentDataRecord = null;
+            iteration.DataSource = null;
             return true;
         }
     }

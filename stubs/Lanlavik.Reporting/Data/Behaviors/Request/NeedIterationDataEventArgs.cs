@@ -17,5 +17,8 @@ namespace Lanlavik.Reporting.Data.Behaviors.Request
 
         /// <summary>Records of the iteration, set by the handler; left null, the iteration has no record.</summary>
         public IDataReader DataSource { get; set; }
+
+        /// <summary>Set by the handler when the records given are all the iteration has (no further request for it).</summary>
+        public bool IsDataCompleted { get; set; }
     }
 }

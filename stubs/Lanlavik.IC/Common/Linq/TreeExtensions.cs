@@ -1,0 +1,26 @@
+// Stand-in for the maker's framework extensions Lanlavik.IC.Common.Linq on trees: a node and its descendants in depth-first pre-order.
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.IC.Common.Linq
+{
+    public static class TreeExtensions
+    {
+        /// <summary>The node, then the nodes under each of its children in order, depth first.</summary>
+        public static IEnumerable<T> DepthFirstPreOrder<T>(this T root, Func<T, IEnumerable<T>> children)
+        {
+            var stack = new Stack<T>();
+            stack.Push(root);
+            while (stack.Count > 0)
+            {
+                T node = stack.Pop();
+                yield return node;
+                var list = new List<T>(children(node) ?? Array.Empty<T>());
+                for (int i = list.Count - 1; i >= 0; i--)
+                {
+                    stack.Push(list[i]);
+                }
+            }
+        }
+    }
+}
