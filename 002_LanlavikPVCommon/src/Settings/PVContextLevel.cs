@@ -4,6 +4,11 @@ namespace Lanlavik.PV.Common.Settings
     public enum PVContextLevel
     {
         Undefined = 0,
+        /// <summary>No level: no settings were found at any level.</summary>
+        None = Undefined,
+        /// <summary>The levels the screen formats are saved at: the company's (the domain) and the agent's (the third).</summary>
+        LevelForCompany = Domain,
+        LevelForAgent = Third,
         /// <summary>Settings of the whole application.</summary>
         Global = 1,
         /// <summary>Settings of the organism.</summary>
