@@ -1,4 +1,5 @@
 using Lanlavik.PV.Common.Economic;
+using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 {
@@ -12,5 +13,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
         public DecimalFormatEconomicPrinting DecimalFormatId { get; set; }
 
         public short DisplayCost { get; set; }
+
+        public EconomicUserSettings EconomicUserSettings { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Economic;
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
@@ -17,5 +18,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
         public int PeriodKindId { get; set; }
 
         public DateTime? StartingDate { get; set; }
+
+        public EconomicUserSettings EconomicUserSettings { get; set; }
     }
 }

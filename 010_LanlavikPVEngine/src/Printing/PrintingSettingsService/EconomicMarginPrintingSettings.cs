@@ -1,4 +1,5 @@
 using Lanlavik.PV.Common.Economic;
+using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 {
@@ -10,5 +11,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
         public int AmountKindId { get; set; }
 
         public DecimalFormatEconomicPrinting DecimalFormatId { get; set; }
+
+        public EconomicUserSettings EconomicUserSettings { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 {
@@ -18,5 +19,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
         public int PeriodKindId { get; set; }
 
         public DateTime? StartingDate { get; set; }
+
+        public PrintingEconomicUserSettings PrintingEconomicUserSettings { get; set; }
     }
 }

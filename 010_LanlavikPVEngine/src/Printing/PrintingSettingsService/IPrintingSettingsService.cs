@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 
         BusinessResult<EconomicMarginPrintingSettings> LoadEconomicMarginPrintingSettings(Guid documentId, PVContextLevel contextLevel);
 
+        BusinessResult<PrintingEconomicUserSettings> LoadPrintingEconomicUserSettings(Guid documentId, PVContextLevel contextLevel);
+
         BusinessResult<MapPrintingSettings> LoadMapPrintingSettings(Guid documentId, PVContextLevel contextLevel);
 
         BusinessResult<ConsumptionReportPrintingSettings> LoadConsumptionReportPrintingSettings(Guid documentId, PVContextLevel contextLevel);
