@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid HarvestYearId { get; set; }
+        public Guid? HarvestYearId { get; set; }
 
         /// <summary>
         /// 1 when the actions of undersown crops are printed too.

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid HarvestYearId { get; set; }
+        public Guid? HarvestYearId { get; set; }
 
         /// <summary>
         /// Ids selected for the print.

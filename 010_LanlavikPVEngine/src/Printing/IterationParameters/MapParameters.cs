@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
     /// The additional parameters of a map print (DocumentParametersBase.AdditionalParameters): the map, its sheets
     /// and how it is framed, the page wanted and the header lines printed.
     /// </summary>
-    public class MapParameters
+    public class MapParameters : IMapParameters
     {
         public MapKind MapKind { get; set; }
 

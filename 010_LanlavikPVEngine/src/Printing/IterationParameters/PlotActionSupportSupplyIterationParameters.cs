@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid HarvestYearId { get; set; }
+        public Guid? HarvestYearId { get; set; }
 
         /// <summary>
         /// Printed label of the harvest year.

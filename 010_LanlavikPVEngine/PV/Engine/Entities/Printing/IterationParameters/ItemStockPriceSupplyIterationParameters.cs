@@ -16,12 +16,12 @@ namespace PV.Engine.Entities.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
 
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int? PeriodKindId { get; set; }
+        public int PeriodKindId { get; set; }
 
         /// <summary>
         /// Start of the printed period.

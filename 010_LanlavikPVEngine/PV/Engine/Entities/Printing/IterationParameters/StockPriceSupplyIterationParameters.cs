@@ -32,7 +32,7 @@ namespace PV.Engine.Entities.Printing.IterationParameters
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int? PeriodKindId { get; set; }
+        public int PeriodKindId { get; set; }
 
         /// <summary>
         /// Ids selected for the print.
