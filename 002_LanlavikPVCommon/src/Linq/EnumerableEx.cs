@@ -87,7 +87,7 @@ namespace Lanlavik.PV.Common.Linq
             return MergeSorted(a, b, Comparer<T>.Default);
         }
 
-        public static IEnumerable<T> MergeSorted<T>(IEnumerable<T> a, IEnumerable<T> b, IComparer<T> comparer)
+        public static IEnumerable<T> MergeSorted<T>(this IEnumerable<T> a, IEnumerable<T> b, IComparer<T> comparer)
         {
             using (var en1 = a.GetEnumerator())
             {

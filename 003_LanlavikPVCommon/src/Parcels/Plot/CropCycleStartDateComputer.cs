@@ -5,7 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Linq;
-using Lanlavik.WebMW.PHLv2;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
@@ -360,7 +359,7 @@ WHERE
     AND PV.Plot.Id IN (SELECT MainPlotId FROM PV.Plot WHERE DomainId = @DomainId AND Id IN (SELECT Id FROM @Ids))
     AND PV.Plot.PreviousPlotId IS NOT NULL
 ";
-            return SqlQueryService.ExecuteReader(
+            return SqlQueryService.ExecuteReader<Guid>(
                 query, "PreviousPlotId", conn, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidTableParameter("@Ids", plotIds));
@@ -384,7 +383,7 @@ WHERE
    AND P1.PVPlotKindId NOT IN ({(int)PVPlotKinds.Generic}, {(int)PVPlotKinds.Seeding})
    AND P3.PVPlotKindId NOT IN ({(int)PVPlotKinds.Generic}, {(int)PVPlotKinds.Seeding})
 ");
-            return SqlQueryService.ExecuteReader(query, "Id", conn, br,
+            return SqlQueryService.ExecuteReader<Guid>(query, "Id", conn, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidTableParameter("@Ids", plotIds));
         }
@@ -405,7 +404,7 @@ WHERE
             AND Id IN (SELECT Id FROM @Ids)
     )
 ");
-            return SqlQueryService.ExecuteReader(query, "Id", conn, br,
+            return SqlQueryService.ExecuteReader<Guid>(query, "Id", conn, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidTableParameter("@Ids", plotIds));
         }
@@ -429,7 +428,7 @@ FROM PV.Plot
 WHERE
     PV.Plot.DomainId = @DomainId AND PV.Plot.PVPlotKindId NOT IN ({(int)PVPlotKinds.Generic}, {(int)PVPlotKinds.Seeding})
 ");
-            return SqlQueryService.ExecuteReader(query, "Id", Conn, Br,
+            return SqlQueryService.ExecuteReader<Guid>(query, "Id", Conn, Br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidTableParameter("@Ids", plotIds));
         }
