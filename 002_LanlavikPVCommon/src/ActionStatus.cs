@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common
     {
         Realized = 1,
         Planned = 2,
+        /// <summary>Waiting for confirmation; its id is not in the first commit, the number is chosen here.</summary>
+        ToBeConfirmed = 3,
         Completed = Realized,
         Done = Realized,
         Validated = Realized

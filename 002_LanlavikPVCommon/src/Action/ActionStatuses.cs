@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common.Action
         ENABLE = Realized,
         Carried_Out = Realized,
         Applied = Realized,
-        Previsional = Planned
+        Previsional = Planned,
+        /// <summary>An action waiting for confirmation (the platform export selects it); the flag is chosen here.</summary>
+        ToBeConfirmed = 128
     }
 }

@@ -2,7 +2,7 @@ namespace Lanlavik.PV.Common.Sync
 {
     /// <summary>
     /// The step of a synchronization a query runs for; None outside a synchronization.
-    /// The code names the reading of added, updated and deleted entities in several ways: they are Create,
+    /// The code names the reading of added, updated and deleted entities in several ways: they are Create (Insert),
     /// Update and Delete.
     /// </summary>
     public enum SyncAction
@@ -12,8 +12,9 @@ namespace Lanlavik.PV.Common.Sync
         Update,
         Delete,
         Write,
-        Insert,
-        Inserting,
+        /// <summary>The change tracking service names the added step Insert where the sync queries read Create.</summary>
+        Insert = Create,
+        Inserting = 6,
         Updating,
         DeletingForView,
 
@@ -31,6 +32,9 @@ namespace Lanlavik.PV.Common.Sync
         Remove = Delete,
         DeleteInServer = Delete,
         DeleteRegister = Delete,
+        LoadAddedEntities = Create,
+        LoadUpdatedEntities = Update,
+        LoadDeletedEntities = Delete,
         InsertedEntities = 22,
         AddedElementsRetrieval = 23,
         UpdatedElementsRetrieval = 24,
