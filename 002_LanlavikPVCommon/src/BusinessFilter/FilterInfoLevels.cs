@@ -44,6 +44,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         NoCollections = 1073741827,
         Orphan = 1073741828,
         ForEntity = 1073741829,
-        ForLinkedEntity = 1073741830
+        ForLinkedEntity = 1073741830,
+        IdsOnly = 1073741831
     }
 }

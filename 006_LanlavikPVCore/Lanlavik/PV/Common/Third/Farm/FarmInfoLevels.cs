@@ -1,0 +1,16 @@
+using System;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    /// <summary>The parts of a farm loaded with it.</summary>
+    [Flags]
+    public enum FarmInfoLevels
+    {
+        None = 0,
+        Farm = 1,
+        FarmGroupInformations = 2,
+        CompanyInfo = 4,
+        Specifications = 8,
+        Localisation = 16
+    }
+}
