@@ -42,6 +42,8 @@ namespace Lanlavik.Rights
         Yes = Write,
         Function = 4,
         RightCacheInformation = 5,
-        Disabled = 6
+        /// <summary>Right to the list of results only.</summary>
+        ResultList = 6,
+        Disabled = 7
     }
 }
