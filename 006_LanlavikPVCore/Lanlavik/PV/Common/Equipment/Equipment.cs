@@ -13,5 +13,49 @@ namespace Lanlavik.PV.Common.Equipment
         public int EquipmentKindId { get; set; }
 
         public EquipmentGuidance EquipmentGuidance { get; set; }
+
+        public string Registration { get; set; }
+
+        public decimal? HorsePower { get; set; }
+
+        public string Comment { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public Guid? FarmGroupId { get; set; }
+
+        public Guid? CompanyId { get; set; }
+
+        public Guid ImageId { get; set; }
+
+        public Guid SupportId { get; set; }
+
+        public short IsSelfPropelled { get; set; }
+
+        public int? Order { get; set; }
+
+        public string ROMANumber { get; set; }
+
+        public DateTime? PurchaseDate { get; set; }
+
+        public DateTime? LastControlDate { get; set; }
+
+        public string ControlReference { get; set; }
+
+        public string ReganipNumber { get; set; }
+
+        public bool? Property { get; set; }
+
+        public bool? ManualApplication { get; set; }
+
+        public Guid CapacityUnitId { get; set; }
+
+        public decimal? Capacity { get; set; }
+
+        public decimal? PurchaseAmount { get; set; }
+
+        public int? DepreciationHarvestYearCount { get; set; }
+
+        public Guid? PurchaseHarvestYearId { get; set; }
     }
 }

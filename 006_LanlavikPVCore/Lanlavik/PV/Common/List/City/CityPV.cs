@@ -33,5 +33,8 @@ namespace Lanlavik.PV.Common.List.City
 
         /// <summary>1 when the city comes from the referential.</summary>
         public short IsReferential { get; set; }
+
+        /// <summary>Aspect the item is drawn with on the maps; null when none.</summary>
+        public Lanlavik.PV.Common.Map.Representation.Aspect Aspect { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace Lanlavik.PV.Common.List.Claim
 
         /// <summary>1 when the item is offered in the lists, 0 when hidden.</summary>
         public short IsVisible { get; set; }
+
+        /// <summary>Aspect the item is drawn with on the maps; null when none.</summary>
+        public Lanlavik.PV.Common.Map.Representation.Aspect Aspect { get; set; }
     }
 }

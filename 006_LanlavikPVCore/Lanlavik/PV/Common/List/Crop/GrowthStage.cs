@@ -14,5 +14,13 @@ namespace Lanlavik.PV.Common.List.Crop
         public short Order { get; set; }
 
         public int BotanicalSpeciesId { get; set; }
+
+        public string CodeII { get; set; }
+
+        /// <summary>Identifier in the national referential; null for a farm's own stage.</summary>
+        public Guid? NationalId { get; set; }
+
+        /// <summary>1 when the stage comes from the referential.</summary>
+        public short IsReferential { get; set; }
     }
 }

@@ -17,5 +17,8 @@ namespace Lanlavik.PV.Common.List.Rootstock
 
         /// <summary>Code of the rootstock in electronic data interchange.</summary>
         public string CodeEDI { get; set; }
+
+        /// <summary>Aspect the item is drawn with on the maps; null when none.</summary>
+        public Lanlavik.PV.Common.Map.Representation.Aspect Aspect { get; set; }
     }
 }

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Equipment
+{
+    /// <summary>Filter of the equipments.</summary>
+    public class EquipmentFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public EquipmentMode EquipmentMode { get; set; }
+
+        public EquipmentInfoLevels EquipmentInfoLevels { get; set; }
+
+        public bool RespectThreshold { get; set; }
+
+        public Guid? HarvestYearId { get; set; }
+
+        public List<Guid> EquipmentIds { get; set; }
+    }
+}

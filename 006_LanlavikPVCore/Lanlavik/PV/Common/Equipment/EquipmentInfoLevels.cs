@@ -1,0 +1,14 @@
+using System;
+
+namespace Lanlavik.PV.Common.Equipment
+{
+    /// <summary>The parts of an equipment loaded with it.</summary>
+    [Flags]
+    public enum EquipmentInfoLevels
+    {
+        None = 0,
+        Description = 1,
+        Guidance = 2,
+        Repartition = 4
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Lanlavik.PV.Common.Equipment
+{
+    /// <summary>Which equipments a load takes.</summary>
+    [Flags]
+    public enum EquipmentMode
+    {
+        All = 0,
+        LoadedForFarmGroupDefaultFilter = 1,
+        LoadedForCompanyDefaultFilter = 2,
+        LoadedForSync = 4,
+        Construction = 8,
+        OnlyActive = 16
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>Filter of the botanical species.</summary>
+    public class BotanicalSpeciesFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>The parts of a crop loaded with it.</summary>
+    [Flags]
+    public enum CropInfoLevels
+    {
+        None = 0,
+        Description = 1,
+        Assosiations = 2,
+        FertiCompleteInfo = 4,
+        FertiIdsOnly = 8,
+        FertiInfoOnly = 16,
+        FertiBotanicalSpeciesTreatment = 32,
+        CodeFertiCropCropLevel = 64,
+        AdditionalInfoCropLevel = 128
+    }
+}
