@@ -5,6 +5,7 @@ using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Equipment
 {
+    using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
     /// <summary>
     /// Exceptions spécifiques aux répartitions d'équipements.
     /// </summary>
