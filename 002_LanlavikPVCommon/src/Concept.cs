@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common
         Plot = 1,
         ActionComputed = 2,
         AnimalCategory = 3,
-        Unit = 4
+        Unit = 4,
+        Crop = 5,
+        Phyto = 6
     }
 }

@@ -38,6 +38,10 @@ namespace Lanlavik.PV.Common
         Supplier = 21,
         MonoPlant = 22,
         MultiSite = 23,
-        OA = 24
+        OA = 24,
+        Pv = 25,
+        Lxp = 26,
+        MonoUser = 27,
+        MultiUser = 28
     }
 }

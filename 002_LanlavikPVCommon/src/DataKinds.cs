@@ -27,6 +27,10 @@ namespace Lanlavik.PV.Common
         INPUT = 141,
         Reference = 142,
         OnlyNational = 143,
-        OnlyDomain = 144
+        OnlyDomain = 144,
+        Yearly = 145,
+        Global = 146,
+        StandardData = 147,
+        Internal = 148
     }
 }

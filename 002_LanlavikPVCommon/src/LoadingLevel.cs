@@ -32,6 +32,12 @@ namespace Lanlavik.PV.Common
         Single = 26,
         Multiple = 27,
         Default = 28,
-        Long = 29
+        Long = 29,
+        Extended = 30,
+        Lookup = 31,
+        OneObject = 32,
+        SeveralObjects = 33,
+        AllObjects = 34,
+        ExceptUser = 35
     }
 }

@@ -17,6 +17,7 @@ namespace Lanlavik.PV.Common
         Multi = 6,
         Customer = 7,
         Farm = 8,
-        ClientServer = 9
+        ClientServer = 9,
+        Transfer = 10
     }
 }

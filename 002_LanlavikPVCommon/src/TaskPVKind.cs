@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common
         WebWorkOrder = 7,
         InstallApplication = 8,
         MAJ = 9,
-        LocalDatabaseBeforeExport = 10
+        LocalDatabaseBeforeExport = 10,
+        UpdateFullReferentialFromLANLAVIK = 11,
+        UpdateScanReferentialCropVariety = 12
     }
 }

@@ -16,6 +16,7 @@ namespace Lanlavik.PV.Common
         SynchronizationService = 8,
         RemoteSync = 9,
         Undefined = 10,
-        SimpleSync = 11
+        SimpleSync = 11,
+        ServiceDal = 12
     }
 }

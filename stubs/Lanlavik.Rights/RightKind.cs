@@ -52,6 +52,7 @@ namespace Lanlavik.Rights
         ReadOnlyAccess = 1 << 24,
         ReadAccess = 1 << 25,
         ReadWriteAccess = 1 << 26,
-        ManageAccess = 1 << 27
+        ManageAccess = 1 << 27,
+        Right_Create = 128
     }
 }

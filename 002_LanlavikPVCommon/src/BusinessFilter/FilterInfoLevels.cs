@@ -45,6 +45,12 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Orphan = 1073741828,
         ForEntity = 1073741829,
         ForLinkedEntity = 1073741830,
-        IdsOnly = 1073741831
+        IdsOnly = 1073741831,
+        SupplyDescriptionSeed = 1073741832,
+        SyncLoad = 1073741833,
+        AndroidFarm = 1073741834,
+        ManagingReturnedEntities = 1073741835,
+        NoInfo = 1073741836,
+        Internal = 1073741837
     }
 }

@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Common.Fertilizing
         CaO = Ca,
 
         /// <summary>Organic nitrogen: the nitrogen result row.</summary>
-        NOrganicO = 1
+        NOrganicO = 1,
+        Phosphorus = 64,
+        Potassium = 128,
+        Nitrogen = 256
     }
 }

@@ -32,6 +32,9 @@ namespace Lanlavik.PV.Common.Sync
         Load = 23,
         Central = 24,
         Local = 25,
-        FarmGroup = 26
+        FarmGroup = 26,
+        UpdateData = 27,
+        ReferentialData = 28,
+        NewOnly = 29
     }
 }

@@ -51,6 +51,9 @@ namespace Lanlavik.PV.Common.Sync
         UpdateData = 43,
         DeleteData = 44,
         LoadActions = 45,
-        SmartSync = 46
+        SmartSync = 46,
+        UpdatedEntities = 47,
+        DeletedEntityIds = 48,
+        AllDelete = 49
     }
 }

@@ -301,6 +301,10 @@ namespace Lanlavik.PV.Common.Sync
         ZRUSagit,
         ZXHP,
         ZoneOfPrinting,
-        ZonesFP
+        ZonesFP,
+        Crop = 297,
+        Phyto = 298,
+        Variety = 299,
+        GrowthStage = 300
     }
 }

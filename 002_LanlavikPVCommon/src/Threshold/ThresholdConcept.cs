@@ -22,6 +22,9 @@ namespace Lanlavik.PV.Common.Threshold
         City = 12,
         Motivation = 13,
         Target = 14,
-        FarmLaborTeam = 15
+        FarmLaborTeam = 15,
+        BotanicalVarietySQLVersion = 16,
+        CropSynchronizationMax = 17,
+        TagValueForGrowthStageSync = 18
     }
 }

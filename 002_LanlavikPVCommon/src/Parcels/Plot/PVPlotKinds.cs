@@ -31,6 +31,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Every kind but the traces.</summary>
         ActivePlot = Main | Secondary | PreviousUndersown | NextUndersown | CIP | TCC | PTG | AA | TP | Generic | Seeding,
 
-        All = ActivePlot | Trace
+        All = ActivePlot | Trace,
+        AnyDefinedNotDeleted = 32768
     }
 }

@@ -9,6 +9,8 @@ namespace Lanlavik.PV.Common.Equipment
         None = 0,
         Description = 1,
         Guidance = 2,
-        Repartition = 4
+        Repartition = 4,
+        FarmGroup = 8,
+        Log = 16
     }
 }

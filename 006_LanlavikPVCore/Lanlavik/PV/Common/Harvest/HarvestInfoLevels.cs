@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Common.Harvest
         Description = 1,
         All = Description,
         HarvestDescription = 2,
-        Unit = 4
+        Unit = 4,
+        HarvestCropMainHarvestRule_LoadCropMainUnitDescription = 8
     }
 }

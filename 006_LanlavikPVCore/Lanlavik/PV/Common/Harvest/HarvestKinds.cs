@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Common.Harvest
         None = 0,
         Rendement = 1,
         Culture = 2,
-        TechnicalIntervention = 3
+        TechnicalIntervention = 3,
+        FieldCrop = 4,
+        Vegetable = 5
     }
 }

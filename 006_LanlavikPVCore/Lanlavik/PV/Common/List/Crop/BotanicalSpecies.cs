@@ -1,3 +1,5 @@
+using System;
+
 namespace Lanlavik.PV.Common.List.Crop
 {
     /// <summary>Botanical species of a crop.</summary>
@@ -6,5 +8,16 @@ namespace Lanlavik.PV.Common.List.Crop
         public int Id { get; set; }
 
         public string Name { get; set; }
+
+        public string Code { get; set; }
+
+        public Guid? UnitId { get; set; }
+
+        public Guid? ImageId { get; set; }
+
+        public int? SupplyKindId { get; set; }
+
+        /// <summary>Code of the species in electronic data interchange.</summary>
+        public string EDIBotanicalSpeciesCode { get; set; }
     }
 }

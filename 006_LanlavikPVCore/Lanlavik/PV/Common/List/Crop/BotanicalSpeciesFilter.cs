@@ -6,5 +6,7 @@ namespace Lanlavik.PV.Common.List.Crop
     /// <summary>Filter of the botanical species.</summary>
     public class BotanicalSpeciesFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
+
+        public int? BotanicalSpeciesId { get; set; }
     }
 }

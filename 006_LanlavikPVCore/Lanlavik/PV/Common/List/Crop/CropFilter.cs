@@ -19,5 +19,9 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool LoadAspect { get; set; }
 
         public List<Guid> SelectedPlotsId { get; set; }
+
+        public bool DisplayOnlyVisibleInList { get; set; }
+
+        public DataKinds DataKinds { get; set; }
     }
 }

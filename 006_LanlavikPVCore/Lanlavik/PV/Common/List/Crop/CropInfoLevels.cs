@@ -14,6 +14,11 @@ namespace Lanlavik.PV.Common.List.Crop
         FertiInfoOnly = 16,
         FertiBotanicalSpeciesTreatment = 32,
         CodeFertiCropCropLevel = 64,
-        AdditionalInfoCropLevel = 128
+        AdditionalInfoCropLevel = 128,
+        Label = 256,
+        PACSpecification = 512,
+        PurchasingErp = 1024,
+        CropMainYieldHarvestRules = 2048,
+        CropExport = 4096
     }
 }

@@ -6,6 +6,9 @@ namespace Lanlavik.PV.Common.List.Crop
         None = 0,
         Exported,
         ExportedMainStemProduct,
-        ResiduesMainStemAndLeaves
+        ResiduesMainStemAndLeaves,
+        Stubble = 4,
+        MainProduct = 5,
+        ExportSurface = 6
     }
 }
