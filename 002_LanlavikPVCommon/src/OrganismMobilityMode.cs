@@ -16,8 +16,10 @@ namespace Lanlavik.PV.Common
         Fix = 5,
         Multi = 6,
         Customer = 7,
-        Farm = 8,
-        ClientServer = 9,
-        Transfer = 10
+        /// <summary>Working on a mobile device.</summary>
+        Mobile = 8,
+        Farm = 9,
+        ClientServer = 10,
+        Transfer = 11
     }
 }

@@ -42,6 +42,9 @@ namespace Lanlavik.PV.Common.Sync
 
         public int PackageId { get; set; }
 
+        /// <summary>The database's change tracking version when the synchronisation started.</summary>
+        public int CurrentVersion { get; set; }
+
         /// <summary>True while the conflicted data of the synchronisation are written back.</summary>
         public bool IsUpdatingConflictedData { get; set; }
 
