@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Common
         FarmLabor = 10,
         Tasks = 11,
         AnimalCategory = 14,
-        Unit = 15
+        Unit = 15,
+        Phyto = 16
     }
 }

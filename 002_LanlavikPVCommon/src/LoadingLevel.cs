@@ -34,6 +34,12 @@ namespace Lanlavik.PV.Common
         Single = 28,
         Multiple = 29,
         Default = 30,
-        Long = 31
+        Long = 31,
+        Extended = 32,
+        Lookup = 33,
+        OneObject = 34,
+        SeveralObjects = 35,
+        AllObjects = 36,
+        ExceptUser = 37
     }
 }

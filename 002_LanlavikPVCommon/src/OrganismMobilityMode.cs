@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Common
         /// <summary>Working on a mobile device.</summary>
         Mobile = 8,
         Farm = 11,
-        ClientServer = 12
+        ClientServer = 12,
+        Transfer = 13
     }
 }

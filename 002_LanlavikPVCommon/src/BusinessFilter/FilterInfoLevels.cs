@@ -46,6 +46,13 @@ namespace Lanlavik.PV.Common.BusinessFilter
         ForEntity = 1L << 35,
         ForLinkedEntity = 1L << 36,
         /// <summary>Loads what a synchronisation captures (the TFI rows changed since the last one).</summary>
-        CaptureSync = 1L << 37
+        CaptureSync = 1L << 37,
+        IdsOnly = 1L << 38,
+        SupplyDescriptionSeed = 1L << 39,
+        SyncLoad = 1L << 40,
+        AndroidFarm = 1L << 41,
+        ManagingReturnedEntities = 1L << 42,
+        NoInfo = 1L << 43,
+        Internal = 1L << 44
     }
 }

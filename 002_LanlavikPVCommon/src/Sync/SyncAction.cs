@@ -67,6 +67,9 @@ namespace Lanlavik.PV.Common.Sync
         UpdateData = 51,
         DeleteData = 52,
         LoadActions = 53,
-        SmartSync = 54
+        SmartSync = 54,
+        UpdatedEntities = 58,
+        DeletedEntityIds = 59,
+        AllDelete = 60
     }
 }

@@ -302,6 +302,10 @@ namespace Lanlavik.PV.Common.Sync
         ZXHP,
         ZoneOfPrinting,
         ZonesFP,
-        TFIInterv
+        TFIInterv,
+        Crop = 299,
+        Phyto = 300,
+        Variety = 301,
+        GrowthStage = 302
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.Threshold
         Motivation = 13,
         Target = 14,
         FarmLaborTeam = 15,
-        LastSync = 17
+        LastSync = 17,
+        BotanicalVarietySQLVersion = 18,
+        CropSynchronizationMax = 19,
+        TagValueForGrowthStageSync = 20
     }
 }
