@@ -1,0 +1,9 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Controls.DisplayDataCheckBoxColumn (assembly IW.Windows): a check box column of a DisplayDataItemsControl.
+using System.Windows.Controls;
+
+namespace Lanlavik.Windows.Controls
+{
+    public class DisplayDataCheckBoxColumn : DataGridCheckBoxColumn
+    {
+    }
+}
