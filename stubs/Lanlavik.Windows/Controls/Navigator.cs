@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class Navigator : ContentControl
+    public class Navigator : ItemsControl
     {
     }
 }

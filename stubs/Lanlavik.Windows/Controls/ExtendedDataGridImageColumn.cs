@@ -1,0 +1,23 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGridImageColumn (assembly IW.Windows): a column of an ExtendedDataGrid
+// showing an image.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Lanlavik.Windows.Controls
+{
+    public class ExtendedDataGridImageColumn : DataGridBoundColumn
+    {
+        protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
+        {
+            var image = new Image();
+            if (this.Binding != null)
+                image.SetBinding(Image.SourceProperty, this.Binding);
+            return image;
+        }
+
+        protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
+        {
+            return this.GenerateElement(cell, dataItem);
+        }
+    }
+}
