@@ -32,11 +32,11 @@ namespace Lanlavik.PV.Common
         DriverSocietyAdministrator = 19,
         Mater = 20,
         /// <summary>A back office of a partner platform.</summary>
-        BO = 21,
+        BO = 29,
         /// <summary>The vendor's own platform.</summary>
-        MyLanlavik = 22,
+        MyLanlavik = 30,
         /// <summary>An installation serving no client.</summary>
-        WithoutClient = 23,
+        WithoutClient = 31,
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,

@@ -44,7 +44,7 @@ namespace Lanlavik.Rights
         Edition = Creation,
         Management = Creation,
         CreateINSERT = Creation,
-        Array = 32,
+        Array = 256,
         Reverse = 64,
 
         // Levels of access a role holds on a right (RoleRight.RightValue / MaxValue), compared by order.

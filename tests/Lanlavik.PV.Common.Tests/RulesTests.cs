@@ -98,8 +98,8 @@ public class ThresholdAndParameterTests
         Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullParameter(null!, "p"));
         Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullParameter(string.Empty, "p"));
         Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullParameter(Guid.Empty, "p"));
-        Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullParameter(CustomerKind.Undefined, "p"));
-        ParameterHelper.CheckNullParameter(CustomerKind.Client, "p");
+        Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullParameter(UnitSystemKind.Undefined, "p"));
+        ParameterHelper.CheckNullParameter(UnitSystemKind.Metric, "p");
 
         // Both missing throws; one given is enough.
         Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullAllParameters(null!, "a", "", "b"));

@@ -46,6 +46,6 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         ActivePlot = Main | Secondary | PreviousUndersown | NextUndersown | CIP | TCC | PTG | AA | TP | Generic | Seeding,
 
         All = ActivePlot | Trace,
-        AnyDefinedNotDeleted = 32768
+        AnyDefinedNotDeleted = 16777216
     }
 }
