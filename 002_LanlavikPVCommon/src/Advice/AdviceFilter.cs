@@ -13,7 +13,5 @@ namespace Lanlavik.PV.Common.Advice
         public AdviceCloseStates AdviceCloseState { get; set; }
 
         public List<Guid> CompanyLaborIds { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

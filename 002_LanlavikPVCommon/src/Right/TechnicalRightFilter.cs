@@ -6,6 +6,5 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>Filter of a load of technical rights.</summary>
     public class TechnicalRightFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
     }
 }

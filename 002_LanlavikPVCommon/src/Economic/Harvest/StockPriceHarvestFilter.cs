@@ -9,7 +9,5 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         public StockPriceHarvestFilterSettings StockPriceHarvestFilterSettings { get; set; }
 
         public List<Guid> HarvestIds { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -24,7 +24,5 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         public DateTime? EndingFilterDate { get; set; }
 
         public int? ForNumberDays { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -8,7 +8,5 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
         public AverageLivestockInfoLevel AverageLivestockInfoLevel { get; set; }
 
         public Guid? SourceHarvestYearId { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

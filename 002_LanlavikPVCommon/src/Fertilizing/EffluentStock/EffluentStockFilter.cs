@@ -15,7 +15,5 @@ namespace Lanlavik.PV.Common.Fertilizing.EffluentStock
 
         /// <summary>The effluent stocks used by an action are checked.</summary>
         public bool CheckUsedEffluentStocks { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -13,7 +13,5 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
         public DataKinds DataKinds { get; set; }
 
         public bool SaveCeilings { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -14,7 +14,5 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 
         /// <summary>The ceilings of the substances are saved with them.</summary>
         public bool SaveCeilings { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -14,8 +14,6 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         /// <summary>Only the fertilizers used in an action.</summary>
         public bool OnlyLoadUsed { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public MergeLevel MergeLevel { get; set; }
     }
 }

@@ -11,8 +11,6 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
 
         public bool OnlyLoadUsed { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public MergeLevel MergeLevel { get; set; }
     }
 }

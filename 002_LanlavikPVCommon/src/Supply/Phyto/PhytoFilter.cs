@@ -18,8 +18,6 @@ namespace Lanlavik.PV.Common.Supply.Phyto
 
         public string Name { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public MergeLevel MergeLevel { get; set; }
     }
 }

@@ -17,8 +17,6 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         /// <summary>The data domain of the context is used to read the uses.</summary>
         public bool UseDataDomainContext { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public List<Guid> IdsToLoad { get; set; }
 
         public bool HaveIdsToLoad => IdsToLoad != null && IdsToLoad.Count > 0;

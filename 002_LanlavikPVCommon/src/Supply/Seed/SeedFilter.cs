@@ -13,8 +13,6 @@ namespace Lanlavik.PV.Common.Supply.Seed
 
         public bool OnlyLoadUsed { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public MergeLevel MergeLevel { get; set; }
     }
 }

@@ -10,8 +10,6 @@ namespace Lanlavik.PV.Common.Equipment
 
         public EquipmentInfoLevels EquipmentInfoLevels { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public Guid? HarvestYearId { get; set; }
 
         public List<Guid> EquipmentIds { get; set; }

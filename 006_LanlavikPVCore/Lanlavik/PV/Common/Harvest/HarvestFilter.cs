@@ -13,7 +13,5 @@ namespace Lanlavik.PV.Common.Harvest
         public bool DisplayOnlyCustomHarvest { get; set; }
 
         public bool OnlyLoadUsed { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

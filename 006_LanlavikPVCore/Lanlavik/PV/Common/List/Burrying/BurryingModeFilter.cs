@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.List.Burrying
     /// <summary>Filter of the burying modes.</summary>
     public class BurryingModeFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
-
         public DataKinds DataKinds { get; set; }
     }
 }

@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.List.City
     /// <summary>Filter of the cities.</summary>
     public class CityPVFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
-
         public bool LoadFromReferential { get; set; }
 
         public string Code { get; set; }

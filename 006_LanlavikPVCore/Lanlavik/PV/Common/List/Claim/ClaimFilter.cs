@@ -6,6 +6,5 @@ namespace Lanlavik.PV.Common.List.Claim
     /// <summary>Filter of the claims.</summary>
     public class ClaimFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.List.Motivation
     /// <summary>Filter of the motivations.</summary>
     public class MotivationFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
-
         public DataKinds DataKind { get; set; }
 
         public bool ApplyRights { get; set; }

@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.List.Operation
     /// <summary>Filter of the operations.</summary>
     public class OperationFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
-
         public bool ApplyRights { get; set; }
 
         public bool OnlyLoadUsed { get; set; }

@@ -6,6 +6,5 @@ namespace Lanlavik.PV.Common.List.Rootstock
     /// <summary>Filter of the rootstocks.</summary>
     public class RootstockFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
     /// <summary>Filter of the company labors.</summary>
     public class CompanyLaborFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
-
         public Guid? CompanyLaborId { get; set; }
 
         /// <summary>The parts of the company labors loaded.</summary>

@@ -12,8 +12,6 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public Guid? FarmId { get; set; }
 
-        public bool RespectThreshold { get; set; }
-
         public Guid? HarvestYearId { get; set; }
 
         public Guid? FarmGroupId { get; set; }

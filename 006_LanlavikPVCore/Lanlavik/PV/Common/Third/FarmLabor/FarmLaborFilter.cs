@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     /// <summary>Filter of the farm labors.</summary>
     public class FarmLaborFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public bool RespectThreshold { get; set; }
-
         /// <summary>The parts of the farm labors loaded.</summary>
         public FarmLaborInfoLevels FarmLaborInfoLevels { get; set; }
     }
