@@ -53,8 +53,11 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>The supplies of the actions are read in their order.</summary>
         public bool AddSupplyOrder { get; set; }
 
-        /// <summary>The load is cut in blocks by the input threshold.</summary>
-        public bool RespectThreshold { get; set; } = true;
+        /// <summary>An action load is cut in blocks by the input threshold unless told otherwise.</summary>
+        public ActionFilter()
+        {
+            RespectThreshold = true;
+        }
 
         /// <summary>The time of the action dates is left out of the comparisons.</summary>
         public bool IsActionTimeExcluded { get; set; }
