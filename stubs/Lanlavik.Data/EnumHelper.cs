@@ -8,15 +8,25 @@ namespace Lanlavik.Data
     public static class EnumHelper
     {
         /// <summary>
-        /// The data value of the member: the one its EnumValueDescription gives, else its number as text.
+        /// The data value of the member: the one its EnumValueDescription (on any of its names) gives, else its number as text.
         /// </summary>
         public static string GetDataValue(this Enum value)
         {
             if (value == null)
                 return null;
 
+            // Several names may share the number (aliases) and ToString gives any one of them: the description is
+            // read from the name ToString gives, else from any other name of the same number.
             FieldInfo field = value.GetType().GetField(value.ToString());
             EnumValueDescriptionAttribute attribute = field?.GetCustomAttribute<EnumValueDescriptionAttribute>();
+            if (attribute == null)
+            {
+                foreach (FieldInfo alias in value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static))
+                {
+                    if (value.Equals(alias.GetValue(null)) && (attribute = alias.GetCustomAttribute<EnumValueDescriptionAttribute>()) != null)
+                        break;
+                }
+            }
             if (attribute != null)
                 return attribute.DataValue;
 

@@ -106,6 +106,14 @@ public class ThresholdAndParameterTests
         ParameterHelper.CheckNullAllParameters(null!, "a", "x", "b");
         Assert.Throws<ArgumentNullException>(() => ParameterHelper.CheckNullAllParameters(new Dictionary<string, object>()));
     }
+
+    [Fact]
+    public void A_ferti_element_stores_its_element_id_under_any_of_its_names()
+    {
+        // N, P and MG have other names of the same flag; the stored id is the element's whichever name ToString gives.
+        Assert.Equal(new[] { "1", "2", "3", "4" },
+            new[] { Fertilizing.FertiElements.N, Fertilizing.FertiElements.P, Fertilizing.FertiElements.K, Fertilizing.FertiElements.MG }.Select(e => e.StringValueOf()));
+    }
 }
 
 public class CommonRulesTests
