@@ -34,15 +34,16 @@ namespace Lanlavik.PV.Sync
             get { return null; }
         }
 
+        private static readonly PropertyInfo IdProperty = typeof(TEntity).GetProperty("Id");
+
         /// <summary>Id de l'entité : sa propriété Id.</summary>
         protected virtual TKey GetEntityId(TEntity entity)
         {
-            PropertyInfo idProperty = typeof(TEntity).GetProperty("Id");
-            if (idProperty == null)
+            if (IdProperty == null)
             {
                 throw new InvalidOperationException(typeof(TEntity).Name + " has no Id: GetEntityId must be overridden.");
             }
-            return (TKey)idProperty.GetValue(entity);
+            return (TKey)IdProperty.GetValue(entity);
         }
 
         #endregion
