@@ -6,7 +6,10 @@ import re, subprocess, sys, os
 
 part, prefixes = sys.argv[1], sys.argv[2:]
 props = os.path.join(part, 'pending.props')
-proj = [f for f in os.listdir(part) if f.endswith('.csproj')][0]
+projs = [f for f in os.listdir(part) if f.endswith('.csproj')]
+# 006 has no project of its own: 010's compiles it, and its pending entries start with ../006_LanlavikPVCore/
+proj = os.path.join(part, projs[0]) if projs else '010_LanlavikPVEngine/Lanlavik.PV.Engine.csproj'
+entry_prefix = '' if projs else '../' + part.rstrip('/') + '/'
 lines = open(props).read().splitlines(keepends=True)
 entry = re.compile(r'\s*<Compile Remove="([^"]+)" />')
 candidates = [m.group(1) for l in lines if (m := entry.match(l)) and any(m.group(1).startswith(p) for p in prefixes)]
@@ -14,12 +17,12 @@ out = set(candidates)
 while True:
     kept = [l for l in lines if not ((m := entry.match(l)) and m.group(1) in out)]
     open(props, 'w').write(''.join(kept))
-    r = subprocess.run(['dotnet', 'build', os.path.join(part, proj), '-nologo', '-clp:NoSummary'], capture_output=True, text=True)
+    r = subprocess.run(['dotnet', 'build', proj, '-nologo', '-clp:NoSummary'], capture_output=True, text=True)
     bad = set()
     for l in r.stdout.splitlines():
         m = re.search(r'/' + re.escape(part) + r'/(src/[^(]+)\(\d+,\d+\): error', l)
         if m:
-            bad.add(m.group(1))
+            bad.add(entry_prefix + m.group(1))
     errors = [l for l in r.stdout.splitlines() if ': error' in l]
     if not errors:
         break

@@ -11,7 +11,7 @@ PARTS = {
     '003_LanlavikPVCommon': ('Lanlavik.PV.Common.Server', 'lib', ['002']),
     '004_LanlavikPVConsent': ('Lanlavik.PV.Consent', 'svc', ['022']),
     '005_LanlavikPVConsent': ('Lanlavik.PV.Consent.Api', 'web', ['004', '021', '022']),
-    '006_LanlavikPVCore': ('Lanlavik.PV.Core.Rules', 'lib', ['002', '003', '020']),
+    '006_LanlavikPVCore': ('Lanlavik.PV.Core.Rules', 'lib', ['002', '003', '020']),  # now compiled by 010's project
     '007_LanlavikPVCore': ('Lanlavik.PV.Core.Server', 'lib', ['002', '003', '006', '010', '023']),
     '008_LanlavikPVCore': ('Lanlavik.PV.Core', 'wpf', ['001', '002', '006', '007']),
     '009_LanlavikPVCore': ('Lanlavik.PV.Core.UnitTests', 'wpf', ['008']),
