@@ -40,6 +40,7 @@ namespace Lanlavik.PV.Common
         OneObject = 34,
         SeveralObjects = 35,
         AllObjects = 36,
-        ExceptUser = 37
+        ExceptUser = 37,
+        FullDescription = 38
     }
 }

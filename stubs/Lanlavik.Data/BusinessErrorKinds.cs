@@ -45,5 +45,8 @@ namespace Lanlavik.Data
             /// <summary>A SQL statement failed to run.</summary>
             public const int SqlExecutionError = 3002;
         }
+
+        /// <summary>An error of the application's own rules.</summary>
+        public const int ApplicationBase = 7000;
     }
 }

@@ -14,6 +14,8 @@ namespace Lanlavik
         /// <summary>Everything is compared: date and time of day.</summary>
         All = IncludingDate,
         /// <summary>The first date must come strictly before the second (date and time).</summary>
-        Before = 2
+        Before = 2,
+        /// <summary>The time of day is left out: only the date part is compared.</summary>
+        IgnoreHours = DateOnly
     }
 }

@@ -44,6 +44,9 @@ namespace Lanlavik.PV.Common.Action
         Applied = Realized,
         Previsional = Planned,
         /// <summary>An action waiting for confirmation (the platform export selects it); the flag is chosen here.</summary>
-        ToBeConfirmed = 128
+        ToBeConfirmed = 128,
+
+        /// <summary>The state of an advised (recommended) action, which a split or a conversion may change.</summary>
+        ApplicationRecommended = Advised
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Common.Action
 {
@@ -32,5 +33,8 @@ namespace Lanlavik.PV.Common.Action
         public short? EffluentTreatmentId { get; set; }
 
         public int? DelayAfterApplication { get; set; }
+
+        /// <summary>Key of the target (phyto use, crop, target) the supply is applied against.</summary>
+        public EntityKey ActionSupplyTargetId { get; set; }
     }
 }

@@ -53,6 +53,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AndroidFarm = 1L << 41,
         ManagingReturnedEntities = 1L << 42,
         NoInfo = 1L << 43,
-        Internal = 1L << 44
+        Internal = 1L << 44,
+        /// <summary>Loads the actions of plots.</summary>
+        PlotActions = 1L << 45
     }
 }

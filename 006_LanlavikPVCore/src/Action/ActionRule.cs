@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.Action {
 				newAction.ActionDescription.IsVisible = (short)ActionDescription.VisibleKindActionDescription.IsVisible;
 				// A Cuaderno record is created only when the defaults ask for it.
 				if (defaultValuesToInitialize.HasCuadernoData) {
-					newAction.CuadernoAction = new CuadernoAction();
+					newAction.CuadernoAction = new Common.Action.Cuaderno.CuadernoAction();
 				}
 			}
 		}
@@ -1020,7 +1020,7 @@ namespace Lanlavik.PV.Core.Action {
 			}
 
 			if (newAction.CuadernoAction != null) {
-				newAction.CuadernoAction = new CuadernoAction();
+				newAction.CuadernoAction = new Common.Action.Cuaderno.CuadernoAction();
 			}
 
 			newAction.ActionDescription.AgronomistThirdId = null;

@@ -4,6 +4,9 @@ namespace Lanlavik.PV.Common.Action.Support
     public enum SupportKinds
     {
         None = 0,
-        Parcelle = 1
+        Parcelle = 1,
+
+        /// <summary>Made plot by plot: an action of this kind needs at least one plot.</summary>
+        Individual = Parcelle
     }
 }

@@ -40,5 +40,17 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         {
             PlotFilterSettings = new PlotFilterSettings();
         }
+
+        /// <summary>Filter of the plots' actions; null: the actions of the plots are loaded with their supports, supplies and equipments.</summary>
+        public Lanlavik.PV.Common.Action.ActionFilter ActionFilter { get; set; }
+
+        /// <summary>Statuses of the plots' actions loaded.</summary>
+        public Lanlavik.PV.Common.Action.ActionStatuses ActionStatuses { get; set; }
+
+        /// <summary>The plots' actions are loaded with their diagnosis information.</summary>
+        public bool WithDiagnosisInfo { get; set; }
+
+        /// <summary>The supplies of the plots' actions are read in their order.</summary>
+        public bool AddSupplyOrder { get; set; }
     }
 }

@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Common.Supply
 
         public string NationalSupplyId { get; set; }
 
-        public Guid? NitrogenFertilizerKindId { get; set; }
+        public int? NitrogenFertilizerKindId { get; set; }
 
         public Guid? FertiFertilizerId { get; set; }
 

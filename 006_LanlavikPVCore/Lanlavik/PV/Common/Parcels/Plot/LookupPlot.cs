@@ -14,5 +14,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public DateTime? EstimatedHarvestDate { get; set; }
 
         public LookupPlotFertiDescription FertiDescription { get; set; } = new LookupPlotFertiDescription();
+
+        /// <summary>Unit of the plot's surfaces.</summary>
+        public Guid SurfaceUnitId { get; set; }
+
+        /// <summary>Nitrogen remains measured on the plot, correcting the planned ones; null when none was measured.</summary>
+        public int? CorrectedRemains { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Fertilizing;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
@@ -7,5 +9,17 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     {
         /// <summary>Harvesting date planned by the fertilizing plan.</summary>
         public DateTime? HarvestingDate { get; set; }
+
+        /// <summary>Results of the plot per element (intakes of its actions).</summary>
+        public Dictionary<FertiElements, PlotResult> PlotResults { get; set; } = new Dictionary<FertiElements, PlotResult>();
+
+        /// <summary>Results of the fertilizing plan per element (doses before and after intake).</summary>
+        public Dictionary<FertiElements, FertiPlotResult> FertiPlotResults { get; set; } = new Dictionary<FertiElements, FertiPlotResult>();
+
+        /// <summary>Nitrogen remaining after winter, as planned.</summary>
+        public decimal? RemainsAfterWinter { get; set; }
+
+        /// <summary>Apparent use coefficient of the nitrogen.</summary>
+        public decimal? AppCoeffUse { get; set; }
     }
 }

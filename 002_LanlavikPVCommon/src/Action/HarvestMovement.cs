@@ -21,5 +21,8 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>Quantity moved, in the unit.</summary>
         public decimal Quantity { get; set; }
+
+        /// <summary>The movement is on an invoice; a duplicated action's movements are not.</summary>
+        public bool IsInvoiced { get; set; }
     }
 }

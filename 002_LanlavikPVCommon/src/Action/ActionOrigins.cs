@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>
+    /// Where an action was last changed by a user (stored as ActionOriginId): the desktop product (Pv) and the other
+    /// origins the code names. The numbers are chosen here; 0 is the none read when no origin is stored.
+    /// </summary>
+    public enum ActionOrigins
+    {
+        None = 0,
+        Pv = 1
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>Quantity of a harvest gathered on one plot of an action, with the movements (deliveries) made of it.</summary>
+    public class ActionSupportHarvest : ActionSupportProdFact
+    {
+        public Guid UnitId { get; set; }
+
+        public HarvestMovementCollection HarvestMovements { get; set; } = new HarvestMovementCollection();
+    }
+}

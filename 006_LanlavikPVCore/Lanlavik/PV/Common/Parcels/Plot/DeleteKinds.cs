@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>
+    /// How plots (supports) are deleted from actions: DetailedPropagation spreads the total quantity of a production
+    /// factor that is the same per area unit on every plot again on the plots left; SupportId only removes the
+    /// supports' shares. The numbers are chosen here.
+    /// </summary>
+    public enum DeleteKinds
+    {
+        DetailedPropagation = 1,
+        SupportId = 2
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Lanlavik.PV.Common.Supply
+{
+    /// <summary>A kind of supply as listed in lookups, with the unit its component data (contents) are given in.</summary>
+    public class LookupSupplyKind
+    {
+        public int Id { get; set; }
+
+        /// <summary>Unit of the component data of the supplies of this kind; null when it has none.</summary>
+        public Guid? ComponentDataUnitId { get; set; }
+    }
+}
