@@ -11,15 +11,12 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.Rights;
-using Lanlavik.Data.Querying.Filter;
 using System.Globalization;
 using Lanlavik.PV.Common.Resources;
 using Lanlavik.PV.Common.List.PluvioKind;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.Progiciel.Data.UserInfrastructure;
-using Lanlavik.Data.Querying;
 using Lanlavik.PV.Common.Fields.Rotation;
 using Lanlavik.PV.Common.BusinessFilter;
 

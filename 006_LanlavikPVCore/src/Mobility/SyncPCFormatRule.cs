@@ -1,7 +1,6 @@
 namespace Lanlavik.PV.Core.Mobility
 {
     using Lanlavik.Data;
-    using Lanlavik.Data.Entity;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Mobility;
     using System;

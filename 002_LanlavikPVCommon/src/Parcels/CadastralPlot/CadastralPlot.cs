@@ -44,9 +44,9 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
 
         public decimal WorkedArea { get; set; }
 
-        public Guid StartingHarvestYearId { get; set; }
+        public Guid? StartingHarvestYearId { get; set; }
 
-        public Guid EndingHarvestYearId { get; set; }
+        public Guid? EndingHarvestYearId { get; set; }
 
         public Guid? OwnerId { get; set; }
 

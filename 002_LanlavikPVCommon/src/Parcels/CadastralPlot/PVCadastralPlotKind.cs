@@ -11,6 +11,8 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
         Trace = 2,
         StockFarmingPlot = 4,
         SowingCropsPlot = 8,
-        All = Plot | Trace | StockFarmingPlot | SowingCropsPlot
+        All = Plot | Trace | StockFarmingPlot | SowingCropsPlot,
+        /// <summary>A standard cadastral plot (not a trace): the plot kind.</summary>
+        CadastralPlotStandard = Plot
     }
 }

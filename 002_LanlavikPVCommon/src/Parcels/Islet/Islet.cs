@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         public string Name { get; set; }
 
         /// <summary>Number of the islet in the farm (-1 when it is to be given).</summary>
-        public int Code { get; set; }
+        public int? Code { get; set; }
 
         /// <summary>Code of the islet as written in the PAC declaration.</summary>
         public string ANCode { get; set; }
@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Common.Parcels.Islet
 
         public string PACReferenceIsletNumber { get; set; }
 
-        public bool IsModifiedToExportOnTelepac { get; set; }
+        public bool? IsModifiedToExportOnTelepac { get; set; }
 
         /// <summary>A copy of the islet (its aspect is shared).</summary>
         public Islet Clone()

@@ -9,6 +9,8 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         None = 0,
         Main = 1,
         Secondary = 2,
-        All = Main | Secondary
+        All = Main | Secondary,
+        /// <summary>A trace: an islet drawn for reference only.</summary>
+        Trace = 4
     }
 }

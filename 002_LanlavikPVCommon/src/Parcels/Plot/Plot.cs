@@ -1,3 +1,10 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Parcels.Plot.IntraPlot;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
     /// <summary>A plot (parcel, PV.Plot) of a farm for a harvest year, as the queries name its columns.</summary>
@@ -15,5 +22,50 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Cuaderno (Spanish field notebook) data; null when the plot has none.</summary>
         public CuadernoPlot CuadernoPlot { get; set; }
+
+        public PlantedGrapeCollection PlantedGrapes { get; set; }
+
+        public PlotCadastralPlotCollection PlotCadastralPlots { get; set; }
+
+        public PlotCrop PlotCrop { get; set; }
+
+        public PlotHistory PlotHistory { get; set; }
+
+        public PlotPAC PlotPAC { get; set; }
+
+        public PlotPER PlotPER { get; set; }
+
+        public List<PlotSpecification> PlotSpecifications { get; set; }
+
+        public PlotSurfaces PlotSurfaces { get; set; }
+
+        public ActionCollection Actions { get; set; }
+
+        public IntraPlotCategoryCollection IntraPlotDataCategories { get; set; }
+
+        /// <summary>True when the plot was last edited on the map.</summary>
+        public bool MapEditer { get; set; }
+
+        public PlotGeolocationPoint GeolocationPoint { get; set; }
+
+        /// <summary>Date of the last change of one of the plot's actions.</summary>
+        public DateTime? LastActionModification { get; set; }
+
+        /// <summary>A deep copy of the plot: no child object is shared with this one.</summary>
+        public Plot Clone()
+        {
+            return JsonConvert.DeserializeObject<Plot>(JsonConvert.SerializeObject(this, CopySettings), CopySettings);
+        }
+
+        /// <summary>True when both plots hold the same values, child objects and lists included (compared member by member).</summary>
+        public static bool AreEquals(Plot plot1, Plot plot2)
+        {
+            if (plot1 == null || plot2 == null)
+                return ReferenceEquals(plot1, plot2);
+            return JToken.DeepEquals(JToken.FromObject(plot1, JsonSerializer.Create(CopySettings)), JToken.FromObject(plot2, JsonSerializer.Create(CopySettings)));
+        }
+
+        // Collections are replaced, not appended to, when a copy is read back (PlotDescription starts filled).
+        private static readonly JsonSerializerSettings CopySettings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
     }
 }

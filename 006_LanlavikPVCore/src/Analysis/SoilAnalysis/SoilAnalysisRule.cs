@@ -8,9 +8,7 @@ using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Common.Expedition;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Data;
-using Lanlavik.Data.BusinessServices;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {

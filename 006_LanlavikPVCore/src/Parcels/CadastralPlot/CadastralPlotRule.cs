@@ -1,10 +1,7 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Linq;
-using Lanlavik.IC.Common.Security;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Engine;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Rights;
 using System;
 using System.Collections.Generic;

@@ -1,16 +1,9 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Linq;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.Common.Logging;
-using Lanlavik.IC.Common.Security;
-using Lanlavik.IP.Data.Linq;
-using Lanlavik.Maps;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Engine;
-using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.SQL;
 using Lanlavik.Rights;
 using System;
 using System.Collections.Generic;

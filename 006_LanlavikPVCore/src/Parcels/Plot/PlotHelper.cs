@@ -1,4 +1,3 @@
-using Lanlavik.PV.Common.IntraPlot.IntraPlotData;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.IntraPlot;
 using System;

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>The surfaces of a plot, in the plot-kind unit.</summary>
+    public class PlotSurfaces
+    {
+        /// <summary>Declared surface.</summary>
+        public decimal Surface { get; set; }
+
+        /// <summary>Surface of the drawing; null when the plot has no shape.</summary>
+        public decimal? PlanSurface { get; set; }
+    }
+}
