@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common
         /// <summary>The company that created the domain (a partner).</summary>
         Creator = 1,
         /// <summary>A structure (a customer).</summary>
-        Structure = 2
+        Structure = 2,
+        Owner = 3
     }
 }

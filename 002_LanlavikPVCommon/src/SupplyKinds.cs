@@ -21,6 +21,26 @@ namespace Lanlavik.PV.Common
         EpurationSludge,
         Compost,
         /// <summary>Tank-mix adjuvant; its id is not in the first commit, the number is chosen here.</summary>
-        Admixture = 33
+        Admixture = 33,
+        ActualImputation = 34,
+        FertiliserAmendment = 35,
+        LivestockManure = 36,
+        MiscellanousMineralFertilizer1 = 37,
+        MiscellanousMineralFertilizer2 = 38,
+        MiscellanousMineralFertilizer3 = 39,
+        OrgAmendmentAndFertilizer = 40,
+        OrganicAmendment = 41,
+        OtherOrgAmendment = 42,
+        PotentiallyPolluting_For_MaterialsDeclaration = 43,
+        WATER = 44,
+        Water = WATER,
+        FERTILIZER_MINERAL = 45,
+        FERTILIZER_INORGANIC_WATER_SOLUBLE = 46,
+        FERTILIZER_NITROGEN_INORGANIC = 47,
+        FERTILIZER_ORGANIC_NITROGEN_INORGANIC_WATER_SOLUBLE = 48,
+        FERTILIZER_ORGANIC_WATER_SOLUBLE = 49,
+        FERTILIZER_ORGANIC_WATER_INSOLUBLE = 50,
+        FERTILIZER_ORGANIC_NITROGEN = 51,
+        FERTILIZER_ORGANIC_COMPOUNDS = 52
     }
 }

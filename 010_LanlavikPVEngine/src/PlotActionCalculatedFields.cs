@@ -1,10 +1,6 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.DataAccess.Datas;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Thesaurus;
-using Lanlavik.PV.Engine.DataAccess.Datas;
 using Lanlavik.PV.Engine.Diagnosis;
-using Lanlavik.PV.Engine.Entities.Actions;
 using Lanlavik.PV.Engine.Fertilizing;
 
 namespace Lanlavik.PV.Engine

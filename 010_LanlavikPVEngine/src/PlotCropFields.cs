@@ -1,8 +1,5 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.DataAccess.Datas;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Thesaurus;
-using Lanlavik.PV.Engine.DataAccess.Datas;
 using Lanlavik.PV.Engine.Diagnosis;
 using Lanlavik.PV.Engine.Diagnosis.Specification;
 using Lanlavik.PV.Engine.Fertilizing;

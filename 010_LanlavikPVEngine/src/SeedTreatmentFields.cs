@@ -1,6 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.DataAccess.Datas;
-using PvDAG = Lanlavik.PV.Engine.DataAccess.Datas;
 
 namespace Lanlavik.PV.Engine
 {

@@ -44,6 +44,7 @@ namespace Lanlavik.PV.Common.Action
         Applied = Realized,
         Previsional = Planned,
         /// <summary>An action waiting for confirmation (the platform export selects it); the flag is chosen here.</summary>
-        ToBeConfirmed = 128
+        ToBeConfirmed = 128,
+        Yes = Realized
     }
 }

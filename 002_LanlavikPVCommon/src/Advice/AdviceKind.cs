@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common.Advice
         FertiPlot = 1,
         OAD = 2,
         Other = 3,
-        Unknown = 4
+        Unknown = 4,
+        Spreading = 5
     }
 }

@@ -35,6 +35,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         NOrganicO = 1,
         Phosphorus = 64,
         Potassium = 128,
-        Nitrogen = 256
+        Nitrogen = 256,
+        K20 = K
     }
 }

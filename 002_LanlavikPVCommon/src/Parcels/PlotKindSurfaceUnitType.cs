@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Common.Parcels
         Undefined = 0,
         Plot = 1,
         Islet = 2,
-        CadastralPlot = 3
+        CadastralPlot = 3,
+        CropPlots = 4
     }
 }

@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Common.Right
         Collaborateur = 8,
         ThirdFarm = 16,
         ExternalUser = 32,
-        InternalUser = 64
+        InternalUser = 64,
+        Farm = 128
     }
 }

@@ -3481,6 +3481,14 @@ ORDER BY R.N
 
             return result;
         }
+    
+        /// <summary>
+        /// Création d'un SqlParameter contenant un guid nullable (null gives DBNull), for the filters whose ids are optional.
+        /// </summary>
+        public static SqlParameter CreateGuidParameter(string parameterName, Guid? value)
+        {
+            return CreateNullableGuidParameter(parameterName, value);
+        }
     }
 
 }

@@ -465,15 +465,15 @@ namespace Lanlavik.PV.Engine.DataAccess
                         // The category and kind ids come from the enum string values and are
                         // parsed with the invariant culture, so the current culture cannot change
                         // the number that is parsed.
-                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PhytoCategoryId", Convert.ToInt32(Supply.SupplyCategories.Phyto.StringValueOf(), CultureInfo.InvariantCulture)));
+                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PhytoCategoryId", Convert.ToInt32(Common.Supply.SupplyCategories.Phyto.StringValueOf(), CultureInfo.InvariantCulture)));
 
-                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@FertiCategoryId", Convert.ToInt32(Supply.SupplyCategories.Fert.StringValueOf(), CultureInfo.InvariantCulture)));
+                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@FertiCategoryId", Convert.ToInt32(Common.Supply.SupplyCategories.Fert.StringValueOf(), CultureInfo.InvariantCulture)));
 
-                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@SeedCategoryId", Convert.ToInt32(Supply.SupplyCategories.Seeds.StringValueOf(), CultureInfo.InvariantCulture)));
+                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@SeedCategoryId", Convert.ToInt32(Common.Supply.SupplyCategories.Seeds.StringValueOf(), CultureInfo.InvariantCulture)));
 
-                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@OtherCategoryId", Convert.ToInt32(Supply.SupplyCategories.Others.StringValueOf(), CultureInfo.InvariantCulture)));
+                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@OtherCategoryId", Convert.ToInt32(Common.Supply.SupplyCategories.Others.StringValueOf(), CultureInfo.InvariantCulture)));
 
-                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@WaterKindId", Convert.ToInt32(Supply.SupplyKinds.Water.StringValueOf(), CultureInfo.InvariantCulture)));
+                        sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@WaterKindId", Convert.ToInt32(Common.SupplyKinds.Water.StringValueOf(), CultureInfo.InvariantCulture)));
 
                         // Language and country codes are passed to PV.GetWindDirection to build
                         // the wind-direction label. A null language name is sent as an empty

@@ -44,7 +44,7 @@ public partial class DataAccessDalService
 										A.ActionStatusId = @ActionStatusId
 										AND
 										((P.SupportId = @SupportId) "
-										+ (pvPlotKindId == (int)Plot.PVPlotKinds.Estate ? " OR (P.DomainId = @DomainId AND (P.MainPlotId = @PlotId AND P.PVPlotKindId = @PVPlotKindId)))" : " ) ");
+										+ (pvPlotKindId == (int)Common.Parcels.Plot.PVPlotKinds.Estate ? " OR (P.DomainId = @DomainId AND (P.MainPlotId = @PlotId AND P.PVPlotKindId = @PVPlotKindId)))" : " ) ");
 
             using DataAccessCommand cmd = session.CreateSqlCommand(sCommand);
 
@@ -58,9 +58,9 @@ public partial class DataAccessDalService
             cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@WarningCode", excludedWarningCode, false));
             cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SupportId", supportId));
             cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", GetActionStatusesId(ActionStatuses.Applied)));
-            cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(Plot.PVPlotKinds.Parcel), CultureInfo.InvariantCulture)));
+            cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Parcels.Plot.PVPlotKinds.Parcel), CultureInfo.InvariantCulture)));
             cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@AdmixtureSupplyKindId", Convert.ToInt32(SupplyKinds.Admixture, CultureInfo.InvariantCulture)));
-            if (pvPlotKindId == (int)Plot.PVPlotKinds.Estate)
+            if (pvPlotKindId == (int)Common.Parcels.Plot.PVPlotKinds.Estate)
 							cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@PlotId", plotId));
             if (!GuidHelper.IsNullOrEmpty(harvestYearId))
                 cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", harvestYearId.Value));
@@ -310,7 +310,7 @@ public partial class DataAccessDalService
 			{
 				sCommand += " AND PV.Plot_CadastralPlot.PlotId IS NULL ";
 			}
-			if(filter.PVPlotKindIds != Plot.PVPlotKinds.Nothing)
+			if(filter.PVPlotKindIds != Common.Parcels.Plot.PVPlotKinds.Nothing)
 			{
 				sCommand += " AND ((PV.Plot.PVPlotKindId  & @PVPlotKindIds) <> 0)";
 			}

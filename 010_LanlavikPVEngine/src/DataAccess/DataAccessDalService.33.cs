@@ -109,9 +109,9 @@ namespace Lanlavik.PV.Engine.DataAccess
                             // An exclusion reason is kept only when the settings manage its
                             // spreading kind. Each of the three kinds is checked against its own
                             // flag, and codes of any other kind are dropped.
-                            if ((fertEKindCode == EnumHelperPV.StringValueOf(Plot.SPEKinds.SPE_LIQUID_MANURE) && plotSettings.IsSPELiquidManureManaged == 1) ||
-                                (fertEKindCode == EnumHelperPV.StringValueOf(Plot.SPEKinds.SPE_MANURE) && plotSettings.IsSPEManureManaged == 1) ||
-                                (fertEKindCode == EnumHelperPV.StringValueOf(Plot.SPEKinds.SPE_OTHER) && plotSettings.IsSPEOtherManaged == 1))
+                            if ((fertEKindCode == EnumHelperPV.StringValueOf(Common.Parcels.Plot.SPEKinds.SPE_LIQUID_MANURE) && plotSettings.IsSPELiquidManureManaged == 1) ||
+                                (fertEKindCode == EnumHelperPV.StringValueOf(Common.Parcels.Plot.SPEKinds.SPE_MANURE) && plotSettings.IsSPEManureManaged == 1) ||
+                                (fertEKindCode == EnumHelperPV.StringValueOf(Common.Parcels.Plot.SPEKinds.SPE_OTHER) && plotSettings.IsSPEOtherManaged == 1))
                             {
                                 tabExcuseRaison.Add(SqlQueryService.GetStringFromDataReader(reader, "PE_RAISONS_EXCLUSION"));
                             }

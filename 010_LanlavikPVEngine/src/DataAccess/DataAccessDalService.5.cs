@@ -571,7 +571,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             {
                                 groupedToxicities.Append(", ");
                             }
-                            groupedToxicities.Append(SupplyHelper.GetToxicityAcronym(EnumHelper.GetValueOfEnum<Supply.Toxicities>(toxicityIdString)));
+                            groupedToxicities.Append(SupplyHelper.GetToxicityAcronym(EnumHelper.GetValueOfEnum<Common.Supply.Toxicities>(toxicityIdString)));
                         }
                     }
                     // Values are passed by position. Their order must match the order of the

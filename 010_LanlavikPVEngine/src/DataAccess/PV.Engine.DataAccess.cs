@@ -138,7 +138,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             // The kind id comes from the enum's string value and is converted with
                             // the invariant culture, so the number parses the same way whatever
                             // the server's culture.
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.WATER), CultureInfo.InvariantCulture)));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.WATER), CultureInfo.InvariantCulture)));
                             // Only approved actions are counted. Drafts or other statuses never
                             // appear on the printed report.
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", GetActionStatusesId(Action.ActionStatuses.APPROVED)));
@@ -240,7 +240,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                             // The category id is read from the enum's string value and parsed with
                             // the invariant culture, the same way as the kind ids.
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyCategories.SEEDS), CultureInfo.InvariantCulture)));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyCategories.SEEDS), CultureInfo.InvariantCulture)));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", GetActionStatusesId(Action.ActionStatuses.APPROVED)));
 
                             if (plotId != Guid.Empty)
@@ -330,7 +330,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                             // The whole fertiliser category is counted here. The Mineral and
                             // Organic cases below split it by kind.
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyCategories.FERTILIZER), CultureInfo.InvariantCulture)));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyCategories.FERTILIZER), CultureInfo.InvariantCulture)));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", GetActionStatusesId(Action.ActionStatuses.APPROVED)));
 
                             if (plotId != Guid.Empty)
@@ -390,10 +390,10 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 // invariant culture, like the other kind ids.
                                 var SupplyKindIds = new List<int>()
                                 {
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_MINERAL), CultureInfo.InvariantCulture),
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_INORGANIC_WATER_SOLUBLE), CultureInfo.InvariantCulture),
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_NITROGEN_INORGANIC), CultureInfo.InvariantCulture),
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_ORGANIC_NITROGEN_INORGANIC_WATER_SOLUBLE), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_MINERAL), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_INORGANIC_WATER_SOLUBLE), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_NITROGEN_INORGANIC), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_ORGANIC_NITROGEN_INORGANIC_WATER_SOLUBLE), CultureInfo.InvariantCulture),
                                 };
                                 return LoadPlotActionOrderNumberFerti(businessResult, connectLocal, plotId, actionId, harvestyearId, SupplyKindIds);
                             }
@@ -406,10 +406,10 @@ namespace Lanlavik.PV.Engine.DataAccess
                             {
                                 var SupplyKindIds = new List<int>()
                                 {
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_ORGANIC_WATER_SOLUBLE), CultureInfo.InvariantCulture),
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_ORGANIC_WATER_INSOLUBLE), CultureInfo.InvariantCulture),
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_ORGANIC_NITROGEN), CultureInfo.InvariantCulture),
-                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.FERTILIZER_ORGANIC_COMPOUNDS), CultureInfo.InvariantCulture)
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_ORGANIC_WATER_SOLUBLE), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_ORGANIC_WATER_INSOLUBLE), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_ORGANIC_NITROGEN), CultureInfo.InvariantCulture),
+                                    Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.FERTILIZER_ORGANIC_COMPOUNDS), CultureInfo.InvariantCulture)
                                 };
                                 return LoadPlotActionOrderNumberFerti(businessResult, connectLocal, plotId, actionId, harvestyearId, SupplyKindIds);
                             }
@@ -510,9 +510,9 @@ namespace Lanlavik.PV.Engine.DataAccess
                             // used only when the undersown join was added.
                             if (filter.IsUndersownActionIncluded)
                             {
-                                // The undersown plot kind id comes from Supply.Kinds.UndersownPlot
+                                // The undersown plot kind id comes from Common.Supply.Kinds.UndersownPlot
                                 // and is converted to int.
-                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Supply.Kinds.UndersownPlot)));
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Common.Supply.Kinds.UndersownPlot)));
                             }
 
                             if (!GuidHelper.IsNullOrEmpty(plotId))
@@ -622,12 +622,12 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                             // OTHERS_INPUT is cast directly to its integer value.
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", (int)Supply.SupplyCategories.OTHERS_INPUT));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", (int)Common.Supply.SupplyCategories.OTHERS_INPUT));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (int)Action.ActionStatuses.APPROVED));
 
                             if (filter.IsUndersownActionIncluded)
                             {
-                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Supply.Kinds.UndersownPlot)));
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Common.Supply.Kinds.UndersownPlot)));
                             }
 
                             if (!GuidHelper.IsNullOrEmpty(plotId))
@@ -739,15 +739,15 @@ namespace Lanlavik.PV.Engine.DataAccess
                             command.Parameters.Clear();
 
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", (int)Supply.SupplyCategories.OTHERS_INPUT));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", (int)Common.Supply.SupplyCategories.OTHERS_INPUT));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (int)Action.ActionStatuses.APPROVED));
                             // @SupplyKindId feeds the "<> water" test, so it is needed even though
                             // no water rows are wanted.
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyKinds.WATER), CultureInfo.InvariantCulture)));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.WATER), CultureInfo.InvariantCulture)));
 
                             if (filter.IsUndersownActionIncluded)
                             {
-                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Supply.Kinds.UndersownPlot)));
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Common.Supply.Kinds.UndersownPlot)));
                             }
 
                             if (!GuidHelper.IsNullOrEmpty(plotId))
@@ -1186,7 +1186,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SupportId", supportId));
                                 if (filter.IsUndersownActionIncluded)
                                 {
-                                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Supply.Kinds.UndersownPlot)));
+                                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Common.Supply.Kinds.UndersownPlot)));
                                 }
                             }
                             // The approval status is cast from the enum here.
@@ -1289,7 +1289,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SupportId", supportId));
                                 if (filter.IsUndersownActionIncluded)
                                 {
-                                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Supply.Kinds.UndersownPlot)));
+                                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", Convert.ToInt32(Common.Supply.Kinds.UndersownPlot)));
                                 }
                             }
                             // The status id is passed as a literal here, while the case above
@@ -2482,7 +2482,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             // Opération de pâturage
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@NationalOperationId", new Guid("3679F276-284D-416E-9F70-BF3EB0CC6322")));
                             // Phyto actions are recognised by the category of their supplies.
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(Supply.SupplyCategories.PHYTO)));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(Common.Supply.SupplyCategories.PHYTO)));
                             
 
 							if (!GuidHelper.IsNullOrEmpty(plotId))

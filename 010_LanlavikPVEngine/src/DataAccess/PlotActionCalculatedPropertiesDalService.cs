@@ -359,7 +359,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 			            // The enum's string value is parsed with the invariant culture so the
 			            // integer id does not depend on the server's regional settings. Seed
 			            // restricts the rows to supplies of the seed category.
-			            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(EnumHelperPV.StringValueOf(Supply.SupplyCategories.Seed), System.Globalization.CultureInfo.InvariantCulture)));
+			            command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyCategoryId", Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyCategories.Seed), System.Globalization.CultureInfo.InvariantCulture)));
 			            // Only actions in the Validated status are counted.
 			            command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", Convert.ToInt32(EnumHelperPV.StringValueOf(Lanlavik.PV.Common.Action.ActionStatuses.Validated), System.Globalization.CultureInfo.InvariantCulture)));
 			            

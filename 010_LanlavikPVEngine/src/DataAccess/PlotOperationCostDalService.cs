@@ -246,15 +246,15 @@ PlotOperationEquipmentCost (DomainId, OperationId, SupportId, Cost) AS (
         // Equipment prices are loaded for the same supports and for the date bounds only when
         // filtering by date. The table parameter must be added before execution, because the
         // equipment CTE reads @EquipmentPrices.
-        Economic.Equipments.EquipmentPriceLoader loader = new(br, connLocal);
+        Engine.Economic.Equipments.EquipmentPriceLoader loader = new(br, connLocal);
         var ids = loader.GetHarvestYearIdsEquipmentIds(
             null,
             supportIdList,
             parameters.PeriodKindId == (int)PeriodKind.ByDate ? parameters.StartingDate : null,
             parameters.PeriodKindId == (int)PeriodKind.ByDate ? parameters.EndingDate : null);
 
-        Economic.Equipments.EquipmentPrices equipmentPrices = loader.Load(ids.Item2, ids.Item1, new Economic.EconomicParams() { SupplyCostKind = (Common.Economic.SupplyCostKind)parameters.SupplyCostKindId });
-        parameterList.Add(Economic.Equipments.EquipmentPriceParameter.GetPrices(equipmentPrices.Content));
+        Engine.Economic.Equipments.EquipmentPrices equipmentPrices = loader.Load(ids.Item2, ids.Item1, new Engine.Economic.EconomicParams() { SupplyCostKind = (Common.Economic.SupplyCostKind)parameters.SupplyCostKindId });
+        parameterList.Add(Engine.Economic.Equipments.EquipmentPriceParameter.GetPrices(equipmentPrices.Content));
 
         // Labour is paid by the piece (quantity * piece price) when the operation price has a
         // non-zero PieceWorkPayement. Otherwise it is paid by the hour at the third's price valid

@@ -207,7 +207,7 @@ LEFT OUTER JOIN PV.PACCrop PCInter3 ON PP.InterplantingPACCrop3Id = PCInter3.Id 
 
         // Rows are fully copied into a DataTable so that the returned reader outlives the session
         // and the connection.
-        using (var session = new DataAccessSession<SqlDataExceptionHandler<Plot>>(Connect, BR))
+        using (var session = new DataAccessSession<SqlDataExceptionHandler<Common.Parcels.Plot.Plot>>(Connect, BR))
         {
             DataAccessCommand qCommand = session.CreateSqlCommand(GetLoadQuery(plotIds));
             SetLoadParameters(qCommand.Parameters, plotIds);
@@ -237,7 +237,7 @@ LEFT OUTER JOIN PV.PACCrop PCInter3 ON PP.InterplantingPACCrop3Id = PCInter3.Id 
     {
         System.Collections.Generic.List<System.Guid> ret = new System.Collections.Generic.List<System.Guid>();
 
-        using (var session = new DataAccessSession<SqlDataExceptionHandler<Plot>>(Connect, BR))
+        using (var session = new DataAccessSession<SqlDataExceptionHandler<Common.Parcels.Plot.Plot>>(Connect, BR))
         {
             // This keeps only plot kind 1 plots that have an islet and a PAC crop, which means
             // declared plots.

@@ -21,6 +21,9 @@ namespace Lanlavik.PV.Common.List.Unit
         Meq = 256,
         Package = 512,
         ProductPlant = 1024,
-        I = Unit
+        I = Unit,
+        Mass = Weight,
+        Liquid = Volume,
+        Pack = Package
     }
 }

@@ -30,5 +30,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
                 return x == null && y == null;
             return x.EstimatedStartDate == y.EstimatedStartDate && x.StartDate == y.StartDate && x.EndDate == y.EndDate;
         }
+
+        /// <summary>The start the cycle actually has: its recorded start, else the estimated one.</summary>
+        public DateTime ActualStartDate => StartDate ?? EstimatedStartDate;
     }
 }

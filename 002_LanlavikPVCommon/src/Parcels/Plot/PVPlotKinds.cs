@@ -46,6 +46,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         ActivePlot = Main | Secondary | PreviousUndersown | NextUndersown | CIP | TCC | PTG | AA | TP | Generic | Seeding,
 
         All = ActivePlot | Trace,
-        AnyDefinedNotDeleted = 16777216
+        AnyDefinedNotDeleted = 16777216,
+        MainPlot = Main,
+        SecondaryPlot = Secondary,
+        PreviousPlot = 16777216
     }
 }

@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Characteristic
         Numeric = 2,
         List = 3,
         NonBinary = 4,
-        ItemApplication = 5
+        ItemApplication = 5,
+        Text = AlphaNumeric,
+        Date = 6,
+        Logical = 7
     }
 }

@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common.Equipment
     public enum Status
     {
         Draft = 1,
-        Done = 2
+        Done = 2,
+        Confirm = Done
     }
 }

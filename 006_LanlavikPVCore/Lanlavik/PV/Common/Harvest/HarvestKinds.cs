@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Harvest
         Culture = 2,
         TechnicalIntervention = 3,
         FieldCrop = 4,
-        Vegetable = 5
+        Vegetable = 5,
+        Main = 6,
+        MainProduct = Main,
+        Plot = 7
     }
 }

@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Common.List.Crop
         ExploitationByMowing,
         ExploitationByLateMowing,
         ExploitationByGrazedAndMowing,
-        ExploitationByGreenMowing
+        ExploitationByGreenMowing,
+        GrasslandShortGrassPasture = 9
     }
 }

@@ -9,6 +9,9 @@ namespace Lanlavik.PV.Common.List.Crop
         ResiduesMainStemAndLeaves,
         Stubble = 4,
         MainProduct = 5,
-        ExportSurface = 6
+        ExportSurface = 6,
+        Grain = 7,
+        GrainLeaf = 8,
+        Residus = 9
     }
 }

@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     public enum PhytoUseTargetKinds
     {
         Target = 1,
-        Global = 2
+        Global = 2,
+        Default = 3
     }
 }

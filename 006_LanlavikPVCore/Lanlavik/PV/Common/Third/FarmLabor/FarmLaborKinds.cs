@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     {
         NotSpecified = 0,
         Adviser = 1,
-        Supplier = 2
+        Supplier = 2,
+        Labour = 3
     }
 }

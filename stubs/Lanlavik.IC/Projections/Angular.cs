@@ -1,0 +1,42 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Projections.Angular: conversions of angles between degrees,
+// radians and the sexagesimal notation (degrees, minutes, seconds and hemisphere).
+using System;
+using System.Globalization;
+using Lanlavik.IC.Common;
+
+namespace Lanlavik.IC.Projections
+{
+    public static class Angular
+    {
+        /// <summary>Both coordinates of a point in degrees, turned into radians.</summary>
+        public static Point2d DegToRad(Point2d point)
+        {
+            return new Point2d(point.X * Math.PI / 180d, point.Y * Math.PI / 180d);
+        }
+
+        /// <summary>An angle in radians written as degrees, minutes and seconds (seconds with <paramref name="precision"/>
+        /// decimals) followed by its hemisphere: N/S for a latitude, E/W for a longitude.</summary>
+        public static string RadToSexagesimal(double radians, bool isLatitude, int precision, IFormatProvider provider)
+        {
+            double degrees = radians * 180d / Math.PI;
+            string hemisphere = isLatitude ? (degrees < 0 ? "S" : "N") : (degrees < 0 ? "W" : "E");
+            double abs = Math.Abs(degrees);
+            int d = (int)Math.Floor(abs);
+            double minutesTotal = (abs - d) * 60d;
+            int m = (int)Math.Floor(minutesTotal);
+            double s = Math.Round((minutesTotal - m) * 60d, precision);
+            if (s >= 60d)
+            {
+                s -= 60d;
+                m++;
+            }
+            if (m >= 60)
+            {
+                m -= 60;
+                d++;
+            }
+            string seconds = s.ToString("F" + precision.ToString(CultureInfo.InvariantCulture), provider);
+            return string.Format(provider, "{0}°{1:00}'{2}\"{3}", d, m, seconds, hemisphere);
+        }
+    }
+}
