@@ -47,6 +47,7 @@ namespace Lanlavik.PV.Common.Action
         ToBeConfirmed = 128,
 
         /// <summary>The state of an advised (recommended) action, which a split or a conversion may change.</summary>
-        ApplicationRecommended = Advised
+        ApplicationRecommended = Advised,
+        Yes = Realized
     }
 }

@@ -8,6 +8,7 @@ namespace Lanlavik.PV.Common.Parcels
         Islet = 2,
         CadastralPlot = 3,
         /// <summary>A classic (agricultural) plot.</summary>
-        Classic = Plot
+        Classic = Plot,
+        CropPlots = 4
     }
 }
