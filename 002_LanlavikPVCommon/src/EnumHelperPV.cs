@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using Lanlavik.Data;
 
@@ -77,6 +78,54 @@ namespace Lanlavik.PV.Common
                 }
             }
             return values;
+        }
+
+        /// <summary>The members of the long flags enum set in the value (single flags only; None is left out), or,
+        /// when asked, the composite members wholly set in it as well.</summary>
+        public static System.Collections.Generic.List<TEnum> GetAllLongSelectedItems<TEnum>(TEnum value, bool withComposites) where TEnum : struct, Enum
+        {
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            var items = new System.Collections.Generic.List<TEnum>();
+            foreach (TEnum member in Enum.GetValues<TEnum>())
+            {
+                long memberBits = Convert.ToInt64(member, CultureInfo.InvariantCulture);
+                bool single = memberBits != 0 && (memberBits & (memberBits - 1)) == 0;
+                if (memberBits != 0 && (single || withComposites) && (bits & memberBits) == memberBits && !items.Contains(member))
+                    items.Add(member);
+            }
+            return items;
+        }
+
+        /// <summary>The master members (MasterEnumValueAttribute) of the detail flags set in the value, each once, in the
+        /// order of the master enum.</summary>
+        public static TMaster[] MasterLongEnumValuesOf<TMaster, TEnum>(TEnum value) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            var masters = new System.Collections.Generic.HashSet<TMaster>();
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                long memberBits = Convert.ToInt64(field.GetValue(null), CultureInfo.InvariantCulture);
+                if (memberBits == 0 || (bits & memberBits) != memberBits)
+                    continue;
+                foreach (MasterEnumValueAttribute attribute in field.GetCustomAttributes<MasterEnumValueAttribute>())
+                {
+                    if (attribute.Master is TMaster master)
+                        masters.Add(master);
+                }
+            }
+            return Enum.GetValues<TMaster>().Where(masters.Contains).ToArray();
+        }
+
+        /// <summary>The detail members of one master member, as the long of their flags put together.</summary>
+        public static long LongEnumValuesOfMaster<TMaster, TEnum>(TMaster master) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            long bits = 0;
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                if (field.GetCustomAttributes<MasterEnumValueAttribute>().Any(attribute => master.Equals(attribute.Master)))
+                    bits |= Convert.ToInt64(field.GetValue(null), CultureInfo.InvariantCulture);
+            }
+            return bits;
         }
     }
 }

@@ -15,6 +15,8 @@ namespace Lanlavik
             Nearest,
             Up,
             Down,
+            /// <summary>Away from zero.</summary>
+            OutInfinity,
 
             Normal = Nearest
         }
@@ -29,6 +31,8 @@ namespace Lanlavik
                     return System.Math.Ceiling(value * factor) / factor;
                 case RoundKind.Down:
                     return System.Math.Floor(value * factor) / factor;
+                case RoundKind.OutInfinity:
+                    return (value < 0 ? System.Math.Floor(value * factor) : System.Math.Ceiling(value * factor)) / factor;
                 default:
                     return System.Math.Round(value, decimals, MidpointRounding.AwayFromZero);
             }

@@ -21,5 +21,8 @@ namespace Lanlavik.PV.Common.Action
         public int? Persistence { get; set; }
 
         public decimal PostTreatmentQuantity { get; set; }
+
+        /// <summary>The plot (support) this share of the supply is on, as the diagnoses name it.</summary>
+        public Guid ActionSupportProdFactId { get; set; }
     }
 }

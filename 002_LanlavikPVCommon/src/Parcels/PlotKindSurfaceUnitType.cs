@@ -6,6 +6,10 @@ namespace Lanlavik.PV.Common.Parcels
         Undefined = 0,
         Plot = 1,
         Islet = 2,
-        CadastralPlot = 3
+        CadastralPlot = 3,
+        /// <summary>The surface worked by an action.</summary>
+        Worked = 4,
+        /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
+        SPIPBU = 5
     }
 }

@@ -2,8 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Contracts;
-using Lanlavik.PV.Engine.Contracts.Diagnosis;
 using Lanlavik.PV.Engine.Entities;
 using System;
 using System.Collections.Generic;
@@ -12,6 +10,9 @@ using System.Linq.Expressions;
 
 namespace Lanlavik.PV.Engine.Diagnosis
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Base class for all DiagnosisManagerServices
     /// </summary>

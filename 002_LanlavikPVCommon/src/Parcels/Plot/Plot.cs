@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Cuaderno (Spanish field notebook) data; null when the plot has none.</summary>
         public CuadernoPlot CuadernoPlot { get; set; }
+
+        /// <summary>The actions done on the plot (loaded when asked for).</summary>
+        public Lanlavik.PV.Common.Action.ActionCollection Actions { get; set; }
     }
 }

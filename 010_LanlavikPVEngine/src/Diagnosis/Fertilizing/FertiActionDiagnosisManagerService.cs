@@ -7,6 +7,9 @@ using System.Linq;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Class to manage methods for fertilizing diagnosis module
     /// </summary>

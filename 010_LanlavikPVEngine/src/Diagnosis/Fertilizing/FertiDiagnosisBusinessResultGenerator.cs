@@ -17,6 +17,9 @@ using Math = Lanlavik.Math;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Classe de calcul de l'état des données à partir d'un diagnostic
     /// </summary>

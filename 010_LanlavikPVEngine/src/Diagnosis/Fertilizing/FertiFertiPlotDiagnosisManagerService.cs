@@ -13,6 +13,9 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
 	/// <summary>
 	/// Runs the diagnoses of a kind against fertilisation plots and turns each returned row into
 	/// warnings on the plot or its first action.

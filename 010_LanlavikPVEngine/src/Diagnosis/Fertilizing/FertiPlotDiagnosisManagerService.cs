@@ -13,6 +13,9 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
 	/// <summary>
 	/// Runs plot diagnoses of exactly the requested kind, with two kinds handled by dedicated
 	/// readers.

@@ -12,6 +12,9 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Engine.Diagnosis.OAD
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
 	public class AtlasDiagnosisManagerService : OADPhytoDiagnosisManagerService
 	{
 		/// <summary>

@@ -15,6 +15,9 @@ using System.Linq;
 
 namespace Lanlavik.PV.Engine.Diagnosis.OAD
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     public class FarmstarDiagnosisManagerService : OADPhytoDiagnosisManagerService
     {
         private static readonly string[] _storedProcFieldNames1 = { "Id" };

@@ -17,6 +17,9 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Engine.Diagnosis.OAD
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Gestion du diagnostic phyto pour ODA
     /// </summary>

@@ -8,6 +8,9 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Engine.Diagnosis.OAD
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Class to manage methods to manage previlis diagnosis
     /// </summary>

@@ -11,6 +11,9 @@ using Lanlavik.PV.Common.Service.DataAccess;
 
 namespace Lanlavik.PV.Engine.Diagnosis.PAC
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Runs the configured land-block checks and marks the returned land blocks with field warnings
     /// and a tab notice.

@@ -19,6 +19,9 @@ using Lanlavik.PV.Common.Service.DataAccess;
 
 namespace Lanlavik.PV.Engine.Diagnosis.PAC
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     /// <summary>
     /// Runs the configured plot-data checks and turns each returned plot id into field warnings
     /// plus a tab-level notification on that plot.

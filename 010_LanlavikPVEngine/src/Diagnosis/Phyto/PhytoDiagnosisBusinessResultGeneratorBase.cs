@@ -635,7 +635,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Phyto
             string ztSurfaceStr;
             if (unitSettings != null)
             {
-                string fmt = Lanlavik.PV.Common.Parcel.ParcelRule.SurfaceFormat(unitSettings, Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType.Worked, withUnit: true);
+                string fmt = Lanlavik.PV.Common.Parcel.ParcelRule.SurfaceFormat(unitSettings, Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType.Worked, true);
                 // The pattern is spliced into a composite format item, "{0:" + fmt + "}", so fmt
                 // must not contain unescaped braces.
                 ztSurfaceStr = string.Format(cultureInfo, "{0:" + fmt + "}", surface);

@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
+using Action = Lanlavik.PV.Common.Action.Action;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Phyto
 {

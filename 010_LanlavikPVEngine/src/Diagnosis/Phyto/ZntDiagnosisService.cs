@@ -15,6 +15,9 @@ using System.Linq;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Phyto
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     public class ZntDiagnosisService
     {
         #region class

@@ -28,9 +28,13 @@ namespace Lanlavik.IC.Core.Geometries
         public static GeometryBase FromWKB(byte[] wkb, string srsId)
         {
             Geometry geometry = new WKBReader().Read(wkb);
-            if (geometry is Polygon polygon && Parallelogram.IsParallelogram(polygon))
+            if (geometry is NetTopologySuite.Geometries.Polygon polygon)
             {
-                return new Parallelogram(polygon, srsId);
+                return Parallelogram.IsParallelogram(polygon) ? new Parallelogram(polygon, srsId) : new Polygon(polygon, srsId);
+            }
+            if (geometry is NetTopologySuite.Geometries.MultiPolygon multiPolygon)
+            {
+                return new MultiPolygon(multiPolygon, srsId);
             }
             return new GeometryBase(geometry, srsId);
         }
@@ -45,7 +49,7 @@ namespace Lanlavik.IC.Core.Geometries
             NetTopologySuite.Geometries.Point => GeometryType.Point,
             LineString => GeometryType.LineString,
             NetTopologySuite.Geometries.Polygon => GeometryType.Polygon,
-            MultiPolygon => GeometryType.MultiPolygon,
+            NetTopologySuite.Geometries.MultiPolygon => GeometryType.MultiPolygon,
             _ => GeometryType.None
         };
 
@@ -62,5 +66,25 @@ namespace Lanlavik.IC.Core.Geometries
         public double Length() => Geometry?.Length ?? 0d;
 
         public void Accept(IGeometryVisitor visitor) => visitor.Visit(this);
+
+        /// <summary>The bounding box of the geometry.</summary>
+        public Bounding Bounding
+        {
+            get
+            {
+                Envelope envelope = Geometry?.EnvelopeInternal ?? new Envelope();
+                return new Bounding(envelope.IsNull
+                    ? new Lanlavik.IC.Common.Rectangle2d()
+                    : new Lanlavik.IC.Common.Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY });
+            }
+        }
+
+        /// <summary>A deep copy: the same kind of geometry, with its own copy of the coordinates.</summary>
+        public virtual GeometryBase Clone()
+        {
+            GeometryBase clone = (GeometryBase)MemberwiseClone();
+            clone.Geometry = Geometry?.Copy();
+            return clone;
+        }
     }
 }

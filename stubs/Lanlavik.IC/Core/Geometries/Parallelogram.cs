@@ -5,10 +5,10 @@ using NetTopologySuite.Geometries;
 
 namespace Lanlavik.IC.Core.Geometries
 {
-    public class Parallelogram : GeometryBase
+    public class Parallelogram : Polygon
     {
         /// <summary>The parallelogram of the given polygon, whose shell runs A, B, C, D (and back to A).</summary>
-        public Parallelogram(Polygon polygon, string srsId)
+        public Parallelogram(NetTopologySuite.Geometries.Polygon polygon, string srsId)
             : base(polygon, srsId)
         {
             Coordinate[] shell = polygon.Shell.Coordinates;
@@ -36,7 +36,7 @@ namespace Lanlavik.IC.Core.Geometries
         public double Angle => Math.Atan2(PointB.Y - PointA.Y, PointB.X - PointA.X);
 
         /// <summary>Whether the polygon is a parallelogram: a closed shell of four corners whose opposite sides are equal vectors.</summary>
-        public static bool IsParallelogram(Polygon polygon)
+        public static bool IsParallelogram(NetTopologySuite.Geometries.Polygon polygon)
         {
             Coordinate[] s = polygon.Shell.Coordinates;
             if (polygon.NumInteriorRings != 0 || s.Length != 5)

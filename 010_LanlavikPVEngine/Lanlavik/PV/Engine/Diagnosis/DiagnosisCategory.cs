@@ -1,0 +1,21 @@
+using System;
+
+namespace Lanlavik.PV.Engine.Diagnosis
+{
+    /// <summary>
+    /// The families of diagnoses; each DiagnosisKind names its family with a MasterEnumValue attribute, and the
+    /// diagnosis manager runs each family requested through its own service.
+    /// </summary>
+    [Flags]
+    public enum DiagnosisCategory
+    {
+        None = 0,
+        Phyto = 1,
+        Fertilizing = 2,
+        SupplyApproval = 4,
+        PAC = 8,
+        OAD = 16,
+        Specification = 32,
+        All = Phyto | Fertilizing | SupplyApproval | PAC | OAD | Specification
+    }
+}

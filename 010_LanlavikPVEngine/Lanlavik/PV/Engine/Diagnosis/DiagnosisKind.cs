@@ -1,0 +1,130 @@
+using System;
+using Lanlavik.PV.Common;
+
+namespace Lanlavik.PV.Engine.Diagnosis
+{
+    /// <summary>
+    /// The diagnoses, one bit each (a request combines them); the number is also the id of the kind in
+    /// PV_System.DiagnosisKind, and the attribute gives the category whose service runs it. The action-level
+    /// fertilizing kinds keep the numbers the fertilizing action diagnosis tests (2^18, 2^20, 2^28, 2^29).
+    /// </summary>
+    [Flags]
+    public enum DiagnosisKind : long
+    {
+        None = 0,
+
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoSupplyAuthorization = 1L << 0,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoApprovalDose = 1L << 1,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoActionApplicationMaxNumber = 1L << 2,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoActionAdvisedApplicationPeriod = 1L << 3,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoReentryDelay = 1L << 4,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoActiveSubstance = 1L << 5,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoActionZnt = 1L << 6,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        PhytoTankMixture = 1L << 7,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        MileoLowVolume = 1L << 8,
+        [MasterEnumValue(DiagnosisCategory.Phyto)]
+        MileoMinimalDose = 1L << 9,
+
+        [MasterEnumValue(DiagnosisCategory.Specification)]
+        SpecificationPlot = 1L << 10,
+
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        IntakeDose = 1L << 11,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiCeiling = 1L << 12,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        BalanceSheetsNonCompliance = 1L << 13,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        DifferentSpecies = 1L << 14,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FarmersResidueOrigin = 1L << 15,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        LandUseObservation = 1L << 16,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotSupplyValidation = 1L << 17,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        SupplyValidation = 1L << 18,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotOutputQuantity = 1L << 19,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertilizingAdviceMissing = 1L << 20,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        PlantProductionOutputQuantity = 1L << 21,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotPlantProductionOutputQuantity = 1L << 22,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotDoseDatasCheck = 1L << 23,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotDoseDatasConsistencyCheck = 1L << 24,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotSumSurfacesCheck = 1L << 25,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotEfficiencyCoefficientCheck = 1L << 26,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotHarvestingDateFromHarvestYearCheck = 1L << 27,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        ActionSchedulingFertSpreadingDaysCheck = 1L << 28,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        ActionSchedulingCatchCropIntakesDateCheck = 1L << 29,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiPlotSpreadingDaysCheck = 1L << 30,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        FertiFertiPlotSpreadingDaysCheck = 1L << 31,
+
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        FarmPAC = 1L << 32,
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        PlotData = 1L << 33,
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        IsletData = 1L << 34,
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        PlotsGeometry = 1L << 35,
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        PlotOtherData = 1L << 36,
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        IsletsGeometry = 1L << 37,
+        [MasterEnumValue(DiagnosisCategory.PAC)]
+        IsletOtherData = 1L << 38,
+
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        OADPhytoDiagnosis = 1L << 39,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        OADFarmstar = 1L << 40,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        FarmstarFertiDiagnosis = 1L << 41,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        OADAvisio = 1L << 42,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        AvisioPlot = 1L << 43,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        Atlas = 1L << 44,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        AtlasPlot = 1L << 45,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        MileosPlot = 1L << 46,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        MileosSoilPrescription = 1L << 47,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        PrevilisPlot = 1L << 48,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        MIL_CReseauMileos_Release = 1L << 49,
+        [MasterEnumValue(DiagnosisCategory.OAD)]
+        MIL_EDataMileosAPI_Checking = 1L << 50,
+
+        [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
+        NegativeSupplyStock = 1L << 51,
+        [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
+        SupplyOnActionConsistency = 1L << 52,
+        [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
+        Supply = 1L << 53
+    }
+}
