@@ -9,6 +9,10 @@ namespace Lanlavik.PV.Common.Parcels
         CadastralPlot = 3,
         /// <summary>A classic (agricultural) plot.</summary>
         Classic = Plot,
-        CropPlots = 4
+        CropPlots = 4,
+        /// <summary>The surface worked by an action.</summary>
+        Worked = 5,
+        /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
+        SPIPBU = 6
     }
 }
