@@ -32,6 +32,14 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("Process", "512")]
         Process = 512,
         [EnumValueDescription("RegionalManagement", "1024")]
-        RegionalManagement = 1024
+        RegionalManagement = 1024,
+        [EnumValueDescription("Wine", "2048")]
+        Wine = 2048,
+        [EnumValueDescription("Launch", "4096")]
+        Launch = 4096,
+        [EnumValueDescription("FarmCount", "8192")]
+        FarmCount = 8192,
+        [EnumValueDescription("ActionOrder", "16384")]
+        ActionOrder = 16384
     }
 }

@@ -22,6 +22,18 @@ namespace Lanlavik.PV.Common
         Tasks = 11,
         AnimalCategory = 14,
         Unit = 15,
-        Phyto = 16
+        Phyto = 16,
+        // The names the printing requests give the grouping of the farm-labour and equipment reports: each is the
+        // concept whose columns the report groups by in the DAL (plot, operation, crop, per person or equipment).
+        PLOT = OperationCategory,
+        PLOTOPERATION = Tasks,
+        CROP = Harvest,
+        Synthese = FarmLabor,
+        Employee = FarmLabor,
+        MATERIEL = Operation,
+        INTERVENTION = OperationTechnical,
+        CropField = Crop,
+        NONE = None,
+        Action = 17
     }
 }

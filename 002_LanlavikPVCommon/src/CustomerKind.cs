@@ -48,6 +48,8 @@ namespace Lanlavik.PV.Common
         Pv = 25,
         Lxp = 26,
         MonoUser = 27,
-        MultiUser = 28
+        MultiUser = 28,
+        Unkwown = Undefined,
+        InternalProduct = 29
     }
 }

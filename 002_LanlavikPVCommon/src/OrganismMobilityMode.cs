@@ -20,6 +20,7 @@ namespace Lanlavik.PV.Common
         Mobile = 8,
         Farm = 11,
         ClientServer = 12,
-        Transfer = 13
+        Transfer = 13,
+        ByFarmerRight = 14
     }
 }

@@ -13,6 +13,11 @@ namespace Lanlavik.PV.Common
         External = 4,
         /// <summary>User of the organism itself.</summary>
         Internal = 5,
-        Adviser = 6
+        Adviser = 6,
+        Advisor = Adviser,
+        Agriculturer = 7,
+        NFluxAdvisor = 8,
+        Salesman = 9,
+        Siberien = 10
     }
 }

@@ -39,7 +39,7 @@ namespace Lanlavik.Data
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
-        public static string GetDataValue<TEnum>(TEnum value) where TEnum : struct, Enum
+        public static string GetDataValue<TEnum>(this TEnum value) where TEnum : struct, Enum
         {
             return GetDataValue((Enum)value);
         }

@@ -53,6 +53,16 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AndroidFarm = 1L << 41,
         ManagingReturnedEntities = 1L << 42,
         NoInfo = 1L << 43,
-        Internal = 1L << 44
+        Internal = 1L << 44,
+        // Levels the printing settings' sync loads test (one bit each, past the last).
+        Client = 1L << 45,
+        ForSyncConceptEntities = 1L << 46,
+        IdDomain = 1L << 47,
+        LoadCompleteSettingsCollectionForSyncZip = 1L << 48,
+        LocalAgroRegulationSettings = 1L << 49,
+        PrintingEconomicMargin = 1L << 50,
+        RiskExposurePrintingSettings = 1L << 51,
+        ServiceModel = 1L << 52,
+        SynchronizationEntries = 1L << 53
     }
 }

@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>The third the settings belong to; Guid.Empty for the domain-level row.</summary>
         public Guid ThirdId { get; set; }
 
-        public int? SupplyCostKindId { get; set; }
+        public int SupplyCostKindId { get; set; }
 
         public short? HarvestPriceKindId { get; set; }
     }

@@ -306,6 +306,18 @@ namespace Lanlavik.PV.Common.Sync
         Crop = 299,
         Phyto = 300,
         Variety = 301,
-        GrowthStage = 302
+        GrowthStage = 302,
+        // Printing settings synchronised (numbers chosen past the last).
+        AgendaPrintingSettings = 400,
+        BusinessDocumentSettingsConfiguration = 401,
+        ConsumptionReportSettings = 402,
+        EquipmentReportPrintingSettings = 403,
+        FarmLaborReportParameters = 404,
+        MapPrintingSettings = 405,
+        PrintingEconomicMargin = 406,
+        PrintingSettingsStockPriceSupply = 407,
+        PurchaseReportPrintingSettings = 408,
+        RiskExposurePrintingSettings = 409,
+        WorkSheetPrintingSettings = 410
     }
 }

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// TransactionScopeOpiton en fonction de la connexion
         /// </summary>
         /// <returns></returns>
-        public static TransactionScopeOption GetTransactionScopeOption(ConnectBase connect)
+        public static TransactionScopeOption GetTransactionScopeOption(this ConnectBase connect)
         {
             // With a caller connection, the scope joins the ambient transaction; without one, it
             // starts an independent transaction.
@@ -28,7 +28,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// </summary>
         /// <param name="connect">Connexion à analyser.</param>
         /// <returns>Connexion.</returns>
-        public static Connect GetConnectLocal(Connect connect)
+        public static Connect GetConnectLocal(this Connect connect)
         {
             // A connection created here is opened and owned by the caller, who must release it
             // through DisposeConnectLocal with the original argument.

@@ -283,7 +283,7 @@ namespace Lanlavik.PV.Engine.Printing
             List<Guid> currentSelectedIds, 
             string orderBy, 
             DocumentParametersBase documentParameters, 
-            Connect connect)
+            Connect connect = null)
         {
             // Returns an empty list for any concept pair handled by no branch, and for a null or
             // empty selection.

@@ -221,9 +221,9 @@ namespace Lanlavik.PV.Engine.Printing
         /// </summary>
         /// <param name="sortDescriptions"></param>
         /// <param name="sortedColumns"></param>
-        /// <param name="iterationRequest"></param>
+        /// <param name="callerIterationBase"></param>
         /// <returns></returns>
-        public static string GetOrderBy(SortDescriptionCollection sortDescriptions, List<Lanlavik.Data.FormatState.SortedColumn> sortedColumns, IterationRequestBase iterationRequest)
+        public static string GetOrderBy(SortDescriptionCollection sortDescriptions, List<Lanlavik.Data.FormatState.SortedColumn> sortedColumns = null, IterationRequestBase callerIterationBase = null)
         {
             string orderByClause = "";
             string field;
@@ -323,9 +323,9 @@ namespace Lanlavik.PV.Engine.Printing
                     // With no request or no alias, the column is skipped entirely.
                     field = null;
 
-                    if (iterationRequest != null)
+                    if (callerIterationBase != null)
                     {
-                        field = iterationRequest.AliasFromColumnName(sd.Name);
+                        field = callerIterationBase.AliasFromColumnName(sd.Name);
                     }
 
                     if (field != null && !orderByClause.Contains(" " + field + " "))

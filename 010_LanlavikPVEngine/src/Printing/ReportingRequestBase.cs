@@ -378,7 +378,7 @@ namespace Lanlavik.PV.Engine.Printing
         /// priority over domain defaults. Returns null when the grid name is null or when no row
         /// matches.
         /// </summary>
-        public static List<SortedColumn> GetSortedColumns(string dataGridName, Connect connect)
+        public static List<SortedColumn> GetSortedColumns(string dataGridName, Connect connect = null)
         {
             if (dataGridName == null) return null;
 
@@ -441,8 +441,8 @@ namespace Lanlavik.PV.Engine.Printing
                             sortedColumn.Name = SqlQueryService.GetStringFromDataReader(reader, "Name");
                             sortedColumn.SortOrder = SqlQueryService.GetIntFromDataReader(reader, "OrderSort");
                             sortedColumn.Direction = (SqlQueryService.GetSmallIntFromDataReader(reader, "IsSort") == 0
-                                                          ? SortDirection.Descending
-                                                          : SortDirection.Ascending);
+                                                          ? Lanlavik.Data.FormatState.SortDirection.Descending
+                                                          : Lanlavik.Data.FormatState.SortDirection.Ascending);
                             sortedColums.Add(sortedColumn);
                         }
                     }

@@ -2046,7 +2046,7 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                         break;
                     case "Entretien_Materiel_Type_Periode":
                         EquipmentMaintenanceDocumentParameters equipMaintenanceDocParameters3 = this._reportingRequest.SpecificParameters as EquipmentMaintenanceDocumentParameters;
-                        fieldData.Value = (equipMaintenanceDocParameters3 == null ? (int)Lanlavik.PV.Common.Printing.PeriodKinds.Harvest : equipMaintenanceDocParameters3.PeriodKindId);
+                        fieldData.Value = (equipMaintenanceDocParameters3 == null ? (int)PeriodKinds.Harvest : equipMaintenanceDocParameters3.PeriodKindId);
                         break;
                     case "Entretien_Materiel_Date_Debut":
                         EquipmentMaintenanceDocumentParameters equipMaintenanceDocParameters4 = this._reportingRequest.SpecificParameters as EquipmentMaintenanceDocumentParameters;

@@ -294,7 +294,7 @@ namespace Lanlavik.PV.Engine.Printing
         /// <summary>
         /// Conversion of the drench volume unit.
         /// </summary>
-        public decimal? DrenchVolumeUnitConversion { get; set; }
+        public decimal DrenchVolumeUnitConversion { get; set; }
 
         /// <summary>
         /// Area unit conversion of each kind of document.

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         Harvester = 2,
         Commercial = 3,
         CommercialVariety = 4,
-        Standard = 5
+        Standard = 5,
+        /// <summary>An invoice of supplies (the harvest invoice print takes it with the standard ones).</summary>
+        Supply = 6
     }
 }

@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Common.List.Unit
         Meq = 256,
         Package = 512,
         ProductPlant = 1024,
-        I = Unit
+        I = Unit,
+        Quantity = 2048
     }
 }

@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public Guid HarvestYearId { get; set; }
 
-		public PeriodKind PeriodKind { get; set; }
+		public int PeriodKind { get; set; }
 
 		public DateTime? StartingDate { get; set; }
 

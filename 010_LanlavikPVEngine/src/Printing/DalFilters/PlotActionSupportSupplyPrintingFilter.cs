@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public Guid? ActionId { get; set; }
 
-		public List<int> ActionStatus { get; set; }
+		public Lanlavik.PV.Common.Action.ActionStatuses ActionStatus { get; set; }
 
 		public bool CanComputeTfi { get; set; }
 
@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public int? PeriodKindId { get; set; }
 
-		public PVPlotKinds PlotKindUsed { get; set; }
+		public int PlotKindUsed { get; set; }
 
 		public List<Guid> SelectedPlotIds { get; set; }
 

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public DateTime? StartingDate { get; set; }
 
-		public List<int> SupplyEntryIds { get; set; }
+		public List<Guid> SupplyEntryIds { get; set; }
 
 		#endregion
 	}

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public bool IsGroupedByFarm { get; set; }
 
-		public int? PeriodKindId { get; set; }
+		public Lanlavik.PV.Common.PeriodKind PeriodKindId { get; set; }
 
 		public int SelectedFarmNumber { get; set; }
 

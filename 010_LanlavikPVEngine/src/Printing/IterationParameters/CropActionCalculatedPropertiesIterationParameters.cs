@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Conversion applied to the drench volumes printed.
         /// </summary>
-        public decimal? DrenchVolumeUnitConversion { get; set; }
+        public decimal DrenchVolumeUnitConversion { get; set; }
 
         /// <summary>
         /// Harvest year the iteration is printed for.

@@ -46,6 +46,6 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// 1 when the company equipment is printed too.
         /// </summary>
-        public int WithCompanyEquipment { get; set; }
+        public short WithCompanyEquipment { get; set; }
     }
 }

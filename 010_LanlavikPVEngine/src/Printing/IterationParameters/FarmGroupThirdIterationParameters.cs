@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// 1 when the company external thirds are counted too.
         /// </summary>
-        public int WithCompanyExternalThird { get; set; }
+        public short WithCompanyExternalThird { get; set; }
 
         public ThirdKinds ThirdKinds { get; set; }
     }

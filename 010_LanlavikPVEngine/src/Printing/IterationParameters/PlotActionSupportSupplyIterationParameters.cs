@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Printed label of the harvest year.
         /// </summary>
-        public string HarvestYearValue { get; set; }
+        public int HarvestYearValue { get; set; }
 
         /// <summary>
         /// The print is the nitrogen flux declaration.

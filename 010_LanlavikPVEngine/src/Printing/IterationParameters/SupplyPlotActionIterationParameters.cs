@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Printed label of the harvest year.
         /// </summary>
-        public string HarvestYearValue { get; set; }
+        public int HarvestYearValue { get; set; }
 
         /// <summary>
         /// The print is grouped by farm.
@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Kind of period chosen for the print (harvest year or dates).
         /// </summary>
-        public int PeriodKindId { get; set; }
+        public Lanlavik.PV.Common.PeriodKind PeriodKindId { get; set; }
 
         /// <summary>
         /// Number of farms in the selection.

@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Kind of harvest price printed.
         /// </summary>
-        public int? HarvestPriceKindId { get; set; }
+        public short? HarvestPriceKindId { get; set; }
 
         /// <summary>
         /// Harvest year the iteration is printed for.

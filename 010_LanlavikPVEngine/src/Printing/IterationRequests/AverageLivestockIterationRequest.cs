@@ -57,9 +57,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         selectedIds = CycleIds;
                     }
                     filter.AverageLivestockIds = selectedIds;
-                    orderBy = IterationRequestBase.GetOrderBy(e.Iteration.SortDescriptions, orderBy, this);
 
-                    e.DataSource = new DataAccessDalService().LoadAverageLivestock(filter, orderBy, null, result);
+                    e.DataSource = new DataAccessDalService().LoadAverageLivestock(filter, IterationRequestBase.GetOrderBy(e.Iteration.SortDescriptions, orderBy, this), null, result);
                 }
                 catch (Exception ex)
                 {

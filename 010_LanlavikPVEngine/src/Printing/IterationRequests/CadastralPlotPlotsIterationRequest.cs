@@ -9,6 +9,7 @@ using System.Data;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Engine.Printing.DalFilters;
+using Lanlavik.Data.FormatState;
 
 namespace Lanlavik.PV.Engine.Printing.IterationRequests
 {

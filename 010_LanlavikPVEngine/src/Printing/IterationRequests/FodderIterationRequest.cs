@@ -52,9 +52,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         selectedIds = CycleIds;
                     }
                     filter.FodderIds = selectedIds;
-                    orderBy = IterationRequestBase.GetOrderBy(e.Iteration.SortDescriptions, orderBy, this);
 
-                    e.DataSource = new DataAccessDalService().LoadFodder(filter, orderBy, null, result);
+                    e.DataSource = new DataAccessDalService().LoadFodder(filter, IterationRequestBase.GetOrderBy(e.Iteration.SortDescriptions, orderBy, this), null, result);
                 }
                 catch (Exception ex)
                 {

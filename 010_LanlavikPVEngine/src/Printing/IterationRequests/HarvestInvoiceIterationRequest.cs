@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Economic.Harvest;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Printing.IterationParameters;

@@ -51,9 +51,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         selectedIds = CycleIds;
                     }
                     filter.NormCropIds = selectedIds;
-                    orderBy = IterationRequestBase.GetOrderBy(e.Iteration.SortDescriptions, orderBy, this);
 
-                    e.DataSource = new DataAccessDalService().LoadNormCrop(filter, orderBy, null, result);
+                    e.DataSource = new DataAccessDalService().LoadNormCrop(filter, IterationRequestBase.GetOrderBy(e.Iteration.SortDescriptions, orderBy, this), null, result);
                 }
                 catch (Exception ex)
                 {

@@ -84,7 +84,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         SpreadingUnitIds = cycleIds
                     };
 
-                    e.DataSource = DataAccessDalService.LoadSpreadingUnit(inFilter, this.GetOrderBy(e.Iteration.SortDescriptions, sortedColumns, this), null, outBusinessResult);
+                    e.DataSource = DataAccessDalService.LoadSpreadingUnit(inFilter, GetOrderBy(e.Iteration.SortDescriptions, sortedColumns, this), null, outBusinessResult);
                 }
                 catch (Exception dbException)
                 {

@@ -10,7 +10,9 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
     using Lanlavik;
     using Lanlavik.Data;
     using Lanlavik.Progiciel.Data;
+    using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
+    using Lanlavik.PV.Common.Economic;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Engine.DataAccess;
     using Lanlavik.PV.Engine.Printing.DalFilters;

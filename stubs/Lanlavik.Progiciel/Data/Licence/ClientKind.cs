@@ -17,6 +17,7 @@ namespace Lanlavik.Progiciel.Data.Licence
         ClientMultiStructure = 10,
         ClientSpecialized = 11,
         ClientSuperAdmin = 12,
-        Community = 13
+        Community = 13,
+        Agricultural = 14
     }
 }

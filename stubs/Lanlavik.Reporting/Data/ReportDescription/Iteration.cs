@@ -4,7 +4,7 @@ using System.Data;
 
 namespace Lanlavik.Reporting.Data.ReportDescription
 {
-    public class Iteration
+    public class Iteration : ContainerBase
     {
         public Iteration(string name)
         {
@@ -19,9 +19,6 @@ namespace Lanlavik.Reporting.Data.ReportDescription
 
         /// <summary>Iterations nested in this one, filled once per record of this one.</summary>
         public List<Iteration> IterationChilds { get; } = new List<Iteration>();
-
-        /// <summary>Fields the report reads from the records of this iteration.</summary>
-        public BaseAttribute Fields { get; } = new BaseAttribute();
 
         /// <summary>Sorts the report asks for on this iteration.</summary>
         public SortDescriptionCollection SortDescriptions { get; } = new SortDescriptionCollection();

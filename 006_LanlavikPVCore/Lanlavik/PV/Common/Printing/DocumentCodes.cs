@@ -6,6 +6,24 @@ namespace Lanlavik.PV.Common.Printing
         PrintingCanadaGAPTraceabilityList = 1,
         PrintingCanadaGAPHarvestTraceability = 2,
         PrintingProductsConsumption,
-        PrintingFarmLaborReport
+        PrintingFarmLaborReport,
+        // Documents the printing requests test the current document against (numbers chosen past the last).
+        AnnualActivityIndicatorsDocument = 5,
+        DeclarationNFluxTable,
+        GestionCultureETR,
+        ListPlotWorkHarvestingList,
+        ListPlotWorkNoActionList,
+        MargeEconomique,
+        ParcellesEtablissements,
+        PerformancesPerAreaUnit,
+        PerformancesPerplotUnit,
+        PlantInputsBalanceReport,
+        PlotListBusiness,
+        PlotListFarm,
+        PlotListOrganization,
+        PlotSelection,
+        PlotSelectionPrinting,
+        PlotSelectionWithAction,
+        RapportDetailCulture
     }
 }

@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common.Supply
         Phyto = 1,
         Seed = 2,
         Fertilizer = 4,
-        Other = 8
+        Other = 8,
+        /// <summary>Solid fertilizer product (the data type of a fertilizer supply's product).</summary>
+        FertiProductSolid = 16
     }
 }

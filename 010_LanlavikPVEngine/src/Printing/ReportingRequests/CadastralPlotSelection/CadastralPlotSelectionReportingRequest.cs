@@ -129,7 +129,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.CadastralPlotSelection
         /// <param name="orderBy">Tri à effectuer </param>
         /// <param name="connect">La connexion</param>
         /// <returns>The list of the selected ids</returns>
-        public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, Connect connect)
+        public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, Connect connect = null)
         {
             List<Guid> plotIds = new List<Guid>();
 

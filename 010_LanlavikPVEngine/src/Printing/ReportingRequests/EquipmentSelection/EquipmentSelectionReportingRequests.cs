@@ -220,7 +220,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.EquipmentSelection
             ReportConceptKinds selectedConcept,
             List<Guid> currentSelectedIds,
             DocumentParametersBase documentParameters,
-            Connect connect)
+            Connect connect = null)
         {
             List<Guid> ids = new List<Guid>();
             using (TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))

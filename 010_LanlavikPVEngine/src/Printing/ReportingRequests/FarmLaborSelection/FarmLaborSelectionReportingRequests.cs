@@ -288,7 +288,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmLaborSelection
         /// <returns></returns>
         public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept,
 
-            List<Guid> currentSelectedIds, DocumentParametersBase documentParameters, Connect connect)
+            List<Guid> currentSelectedIds, DocumentParametersBase documentParameters, Connect connect = null)
         {
             // Returns an empty list unless a rule below matches; callers can append the result
             // without a null check.

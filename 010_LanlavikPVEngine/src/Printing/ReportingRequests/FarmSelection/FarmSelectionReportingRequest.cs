@@ -343,7 +343,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection
         /// themselves in the requested order; for Company, their parent companies. Other pairs, or
         /// a null or empty selection, give an empty list.
         /// </summary>
-        public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, DocumentParametersBase documentParameters, Connect connect)
+        public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, DocumentParametersBase documentParameters, Connect connect = null)
         {
 
             Guid? mainConceptId = null;

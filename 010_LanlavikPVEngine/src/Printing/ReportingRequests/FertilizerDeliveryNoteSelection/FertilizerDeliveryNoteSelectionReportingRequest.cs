@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.FertilizerDeliveryNoteSe
         /// the current domain. It returns an empty list unless both concepts are delivery notes and
         /// ids are given.
         /// </summary>
-        public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, Connect connect)
+        public static List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, Connect connect = null)
         {
             Guid? idt = null;
 

@@ -162,7 +162,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestSelection
         /// Returns farm ids for a farm-main harvest report with a non-empty selection, otherwise an
         /// empty list.
         /// </summary>
-        static public List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, DocumentParametersBase documentParameters, Progiciel.Data.Connect connect)
+        static public List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, DocumentParametersBase documentParameters, Progiciel.Data.Connect connect = null)
         {
             List<Guid> mainConceptIds = new List<Guid>();
             using (var scope = Data.TransactionScopeHelper.GetNewTransactionScope(Common.DalTools.DalHelper.GetTransactionScopeOption(connect)))

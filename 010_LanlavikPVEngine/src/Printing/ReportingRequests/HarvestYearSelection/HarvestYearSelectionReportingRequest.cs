@@ -132,7 +132,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestYearSelection
                         List<Guid> currentSelectedIds,
                         string orderBy,
                         DocumentParametersBase documentParameters,
-                        Connect connect)
+                        Connect connect = null)
         {
             var mainConceptIds = new List<Guid>();
 

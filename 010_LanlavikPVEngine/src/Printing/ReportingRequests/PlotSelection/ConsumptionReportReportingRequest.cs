@@ -157,7 +157,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
             short realizedAction = 1;
             short displayCost = 1;
             // A null result or a null value leaves all the defaults above in place.
-            BusinessResult<ConsumptionReportPrintingSettings> contextSettingsResult = new PrintingSettingsService().LoadConsumptionReportPrintingSettings(CurrentDocumentId, documentParameters.PrintingSettingContextLevel);
+            BusinessResult<ConsumptionReportPrintingSettings> contextSettingsResult = new PrintingSettingsService.PrintingSettingsService().LoadConsumptionReportPrintingSettings(CurrentDocumentId, documentParameters.PrintingSettingContextLevel);
             // User economic settings only supply the supply cost kind; the out result is not
             // checked.
             var userPrintingSettings = (PrintingEconomicUserSettings)new PrintingEconomicUserSettingsDalService().LoadSettings(PVContextLevel.Current, out BusinessResult result);

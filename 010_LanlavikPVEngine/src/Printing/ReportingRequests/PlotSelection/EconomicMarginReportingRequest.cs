@@ -1,4 +1,5 @@
 using System.Linq;
+using Lanlavik.Data;
 using Lanlavik.PV.Engine.Printing.IterationRequests;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.PV.Common.Economic;
@@ -66,7 +67,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
 
             base.InitParameters(documentParameters);
 
-            BusinessResult<EconomicMarginPrintingSettings> contextSettingsResult = new PrintingSettingsService().LoadEconomicMarginPrintingSettings(CurrentDocumentId, documentParameters.PrintingSettingContextLevel);
+            BusinessResult<EconomicMarginPrintingSettings> contextSettingsResult = new PrintingSettingsService.PrintingSettingsService().LoadEconomicMarginPrintingSettings(CurrentDocumentId, documentParameters.PrintingSettingContextLevel);
             PrintingEconomicUserSettings userPrintingSettings = (PrintingEconomicUserSettings)new PrintingEconomicUserSettingsDalService().LoadSettings(PVContextLevel.Current, out BusinessResult result);
 
             // With violations the saved settings are ignored entirely and the defaults stay.

@@ -165,7 +165,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
         /// Recupere les Ids de la selection d'ancetre à partir des elements les plus bas des la concept selectionné de l'impression
         /// </summary>
         public static List<Guid> GetMainConceptIds(Common.Printing.ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept,
-            List<Guid> currentSelectedIds, string orderBy, DocumentParametersBase documentParameters, Progiciel.Data.Connect connect)
+            List<Guid> currentSelectedIds, string orderBy, DocumentParametersBase documentParameters, Progiciel.Data.Connect connect = null)
         {
             #region Init
 

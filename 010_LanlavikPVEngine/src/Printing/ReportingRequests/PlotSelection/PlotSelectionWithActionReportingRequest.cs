@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using PV.Engine.Entities.Printing.IterationParameters;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing.IterationRequests;

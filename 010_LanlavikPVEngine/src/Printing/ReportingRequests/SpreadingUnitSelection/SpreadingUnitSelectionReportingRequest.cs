@@ -149,7 +149,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.SpreadingUnitSelection
         /// Returns the distinct farms owning the selected spreading units; the list is empty, never
         /// null, when the concepts do not match or nothing is selected.
         /// </summary>
-        static public List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, Progiciel.Data.Connect connect)
+        static public List<Guid> GetMainConceptIds(ReportConceptKinds mainConcept, ReportConceptKinds selectedConcept, List<Guid> currentSelectedIds, string orderBy, Progiciel.Data.Connect connect = null)
         {
             List<Guid> mainConceptIds = new List<Guid>();
             // The read joins the caller's transaction according to the option derived from

@@ -191,7 +191,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.SupplySelection
                                                 ReportConceptKinds mainConcept,
                                                 ReportConceptKinds selectedConcept,
                                                 DocumentParametersBase documentParameters,
-                                                Connect connect)
+                                                Connect connect = null)
         {
             var mainConceptIds = new List<Guid>();
 

@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         LookupPhytoUseSupportCrop = 1,
         LookupPhytoUseSupportOther = 2,
         Crop = LookupPhytoUseSupportCrop,
-        Global = 3
+        Global = 3,
+        Plant = LookupPhytoUseSupportCrop
     }
 }

@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public Guid? SupplyId { get; set; }
 
-        public Guid SupplyIdAndCropId { get; set; }
+        public Tuple<Guid, Guid?> SupplyIdAndCropId { get; set; }
 
     }
 }

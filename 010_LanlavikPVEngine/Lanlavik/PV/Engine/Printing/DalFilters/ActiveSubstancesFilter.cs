@@ -9,9 +9,9 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public int? IsLocked { get; set; }
 
-        public Guid NationalSupplyId { get; set; }
+        public Guid? NationalSupplyId { get; set; }
 
-        public Guid SupplyId { get; set; }
+        public Guid? SupplyId { get; set; }
 
     }
 }

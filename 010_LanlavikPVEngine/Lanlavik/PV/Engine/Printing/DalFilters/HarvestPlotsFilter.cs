@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
     {
         public List<int> ActionStatusIds { get; set; }
 
-        public Guid DeliveryThirdId { get; set; }
+        public Guid? DeliveryThirdId { get; set; }
 
         public DateTime? EndingDate { get; set; }
 

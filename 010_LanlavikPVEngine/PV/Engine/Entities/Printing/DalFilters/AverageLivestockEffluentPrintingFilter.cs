@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Engine.Printing.DalFilters {
+namespace PV.Engine.Entities.Printing.DalFilters {
 	/// <summary>
 	/// Filter handed to the data loader of the AverageLivestockEffluent print.
 	/// </summary>
-	public class AverageLivestockEffluentPrintingFilter : PrintingFilterBase {
+	public class AverageLivestockEffluentPrintingFilter : Lanlavik.PV.Engine.Printing.DalFilters.PrintingFilterBase {
 		#region Properties
 
 		public Guid AverageLivestock { get; set; }

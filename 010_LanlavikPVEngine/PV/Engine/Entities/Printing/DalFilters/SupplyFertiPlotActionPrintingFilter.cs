@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Engine.Printing.DalFilters {
+namespace PV.Engine.Entities.Printing.DalFilters {
 	/// <summary>
 	/// Filter handed to the data loader of the SupplyFertiPlotAction print.
 	/// </summary>
-	public class SupplyFertiPlotActionPrintingFilter : PrintingFilterBase {
+	public class SupplyFertiPlotActionPrintingFilter : Lanlavik.PV.Engine.Printing.DalFilters.PrintingFilterBase {
 		#region Properties
 
 		public Guid? HarvestId { get; set; }

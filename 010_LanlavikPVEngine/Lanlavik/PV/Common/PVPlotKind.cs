@@ -1,0 +1,15 @@
+using Lanlavik.PV.Common.Parcels.Plot;
+
+namespace Lanlavik.PV.Common
+{
+    /// <summary>
+    /// Kinds of plot as the undersown-plot print names them (stored in PV.Plot.PVPlotKindId): the main plot, the
+    /// secondary plot it takes as its undersown plot, and the next undersown plot.
+    /// </summary>
+    public enum PVPlotKind
+    {
+        MainPlot = PVPlotKinds.Main,
+        Undersownplot = PVPlotKinds.Secondary,
+        NextUndersownPlot = PVPlotKinds.NextUndersown
+    }
+}
