@@ -22,6 +22,9 @@ namespace Lanlavik.PV.Common.List.Unit
         Package = 512,
         ProductPlant = 1024,
         I = Unit,
-        Quantity = 2048
+        Quantity = 2048,
+        Mass = Weight,
+        Liquid = Volume,
+        Pack = Package
     }
 }
