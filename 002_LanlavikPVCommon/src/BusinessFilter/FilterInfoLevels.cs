@@ -55,6 +55,16 @@ namespace Lanlavik.PV.Common.BusinessFilter
         NoInfo = 1L << 43,
         Internal = 1L << 44,
         /// <summary>Loads the actions of plots.</summary>
-        PlotActions = 1L << 45
+        PlotActions = 1L << 45,
+        // Levels the printing settings' sync loads test (one bit each, past the last).
+        Client = 1L << 46,
+        ForSyncConceptEntities = 1L << 47,
+        IdDomain = 1L << 48,
+        LoadCompleteSettingsCollectionForSyncZip = 1L << 49,
+        LocalAgroRegulationSettings = 1L << 50,
+        PrintingEconomicMargin = 1L << 51,
+        RiskExposurePrintingSettings = 1L << 52,
+        ServiceModel = 1L << 53,
+        SynchronizationEntries = 1L << 54
     }
 }

@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         LookupPhytoUseSupportOther = 2,
         Crop = LookupPhytoUseSupportCrop,
         Global = 3,
+        Plant = LookupPhytoUseSupportCrop,
         SupportProductDefaultDose = 4,
         Treatment = 5
     }
