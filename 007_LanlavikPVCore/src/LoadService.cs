@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Contracts;
-using Lanlavik.PV.Common.Contracts.Entities.Lookup;
-using Lanlavik.PV.Common.Contracts.ServiceLogic;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Lookup;
 

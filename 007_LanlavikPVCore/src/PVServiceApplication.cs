@@ -18,11 +18,8 @@ using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Data.Licence.CheckVolumes;
-using Lanlavik.Progiciel.Data.UserMaintenance;
-using Lanlavik.Progiciel.Domain;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Task;
-using Lanlavik.Progiciel.TaskScheduling;
 
 namespace Lanlavik.PV.Core
 {

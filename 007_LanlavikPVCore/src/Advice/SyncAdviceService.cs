@@ -11,10 +11,8 @@ namespace Lanlavik.PV.Core.Advice
     using Lanlavik.PV.Common.Advice;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.Settings;
-    using Lanlavik.PV.Connect;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Sync;
-    using Lanlavik.Navigation;
     using Lanlavik.PV.Common.Mobility;
     using System.Globalization;
 

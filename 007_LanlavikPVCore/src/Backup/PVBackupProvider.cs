@@ -1,7 +1,4 @@
-using Lanlavik.Data.Backup;
-using Lanlavik.Data.Package;
 using Lanlavik.PV.Common;
-using Lanlavik.Progiciel.Data.Backup;
 using System;
 using System.Globalization;
 using Lanlavik.PV.Core.Initialization;

@@ -8,7 +8,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Supply;
-using Lanlavik.PV.Common.List.Utilities;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Equipment;

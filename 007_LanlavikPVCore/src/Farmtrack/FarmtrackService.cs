@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Farmtrack;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Data;
 using System.Collections.Generic;

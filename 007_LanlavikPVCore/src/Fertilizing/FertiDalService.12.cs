@@ -3,8 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Extensions;
-using Lanlavik.PV.Common.Structures.Files;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

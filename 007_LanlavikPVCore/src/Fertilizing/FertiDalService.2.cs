@@ -1,17 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.CommonTools;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.List.AnalysisTest;
-using Lanlavik.PV.Common.List.Car;
-using Lanlavik.PV.Common.List.Culture;
-using Lanlavik.PV.Common.List.Land;
-using Lanlavik.PV.Common.List.Parameter;
-using Lanlavik.PV.Common.List.Remains;
-using Lanlavik.PV.Common.List.Soil;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data;
@@ -21,8 +13,6 @@ using System.Data.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
-using Lanlavik.PV.Core.Tools;
-using Lanlavik.PV.Core.DalTool;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -3,29 +3,17 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Fertilizing.Entities;
-using Lanlavik.PV.Common.Fertilizing.Entities.OAD;
-using Lanlavik.PV.Common.Sync.Entities;
-using Lanlavik.PV.Common.Sync.Entities.FertiPlot;
-using Lanlavik.PV.Common.UserInput;
-using Lanlavik.PV.Common.UserInput.Entities;
 using Lanlavik.PV.Engine.Fertilizing;
 using Microsoft.Data.SqlClient;
 using PV.Core.Services.DALTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.PV.Common.FarmstarCommon;
-using Lanlavik.PV.Common.FarmstarCommon.Mapper;
-using Lanlavik.PV.Common.Fertilizing.Mapper.OAD;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Common.ToolsRule;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
-using Lanlavik.PV.Common.Mapper;
-using Lanlavik.PV.Common.Fertilizing.Mapper;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -3,18 +3,12 @@ using System.Data.Common;
 
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Services;
-using Lanlavik.PV.Common.Entities.Rotation;
 
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Entities.Weather;
-using Lanlavik.PV.Common.Entities.Settings;
-using Lanlavik.PV.Common.FrenchCountryManaging;
-using Lanlavik.PV.Common.Entities.Watering;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

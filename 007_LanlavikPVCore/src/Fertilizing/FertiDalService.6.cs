@@ -5,10 +5,8 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.PhenologicalDevelopment;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Localization;
-using Lanlavik.PV.Core.Contracts.Fertilizing;
 using Microsoft.Data.SqlClient;
 namespace Lanlavik.PV.Core.Fertilizing
 {

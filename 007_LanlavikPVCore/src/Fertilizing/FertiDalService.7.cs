@@ -2,7 +2,6 @@
 
 using System;
 using System.Globalization;
-using Lanlavik.PV.BasicConcept.Business;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;

@@ -1,4 +1,3 @@
-using IW.Data.Common;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Heritage;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

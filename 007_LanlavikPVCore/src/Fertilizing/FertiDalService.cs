@@ -13,7 +13,6 @@ using Lanlavik.PV.Engine.Fertilizing;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using System.Linq;
-using Lanlavik.PV.Common.SystemTable;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -3,20 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Database;
-using Lanlavik.Database.Controls;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Common.Themes.DataHelper;
-using Lanlavik.PV.Common.Charts.DataHelper;
 using Lanlavik.PV.Core.Location;
-using Lanlavik.PV.Engine.Common;
-using Lanlavik.PV.Engine.Exceptions;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Engine.Services;
-using Lanlavik.PV.Engine.Services.Exceptions;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Fertilizing

@@ -1,10 +1,8 @@
 using Lanlavik.Data;
-using Lanlavik.DebugCode;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.Services.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

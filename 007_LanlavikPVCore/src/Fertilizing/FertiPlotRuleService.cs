@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Core.Supply.Fertilizer;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Sync.Rules.Fertilizing;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Fertilizing

@@ -11,10 +11,8 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Analysis;
-using Lanlavik.PV.Common.DalHelpers;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Fertilizing.Generation;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Supply.Fertilizer;
@@ -22,7 +20,6 @@ using Lanlavik.PV.Core.Analysis.SoilAnalysis;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Sync.Entities;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Fertilizing

@@ -15,7 +15,6 @@ using Lanlavik.PV.Core.Fertilizing.InitFerti;
 using Lanlavik.PV.Core.Parcels.Plot;
 
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Engine.Fertilizing.FertiCalculTable;
 using Lanlavik.ServiceModel;
 
 using Lanlavik.PV.Common.List.Crop;

@@ -8,22 +8,15 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.List.Variety;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.Fertilizing.History;
 using Lanlavik.PV.Core.Fertilizing.InitFerti;
 using Lanlavik.PV.Core.Fertilizing.Converter;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Services.Fertilizing;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Sync.Core.List;
-using Lanlavik.PV.Common.List.Soil;
 using IProgicielProvider = Lanlavik.Progiciel.Data.IProgicielProvider;
-using Lanlavik.PV.Common.MethodResult;
-using Lanlavik.PV.Sync.Core.Parcels;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Fertilizing

@@ -3,26 +3,17 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.DataAccess;
-using Lanlavik.Oracle.UnitManagement;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Fertilizing.Capitalisation;
-using Lanlavik.PV.Common.Fertilizing.Capitalisation.Filters;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.Fertilizer;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.Fertilizing.Capitalisation.DataAccess;
 using Lanlavik.PV.Core.Fertilizing.Converter;
-using Lanlavik.PV.Core.Fertilizing.DataAccess;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Settings.DefaultFilter.DataAccess;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Engine.Fertilizing.IFertilizingEngine;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Fertilizing

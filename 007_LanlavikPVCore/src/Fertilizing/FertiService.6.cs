@@ -11,17 +11,13 @@ namespace Lanlavik.PV.Core.Fertilizing {
     using Lanlavik.PV.Common.Fertilizing;
     using Lanlavik.PV.Common.List.Operation;
     using Lanlavik.PV.Common.Parcels.Plot;
-    using Lanlavik.PV.Common.Plannings;
     using Lanlavik.PV.Common.Right;
     using Lanlavik.PV.Common.Settings;
-    using Lanlavik.PV.Common.Soils;
     using Lanlavik.PV.Common.Supply;
     using Lanlavik.PV.Common.Supply.Fertilizer;
     using Lanlavik.PV.Core.Action;
     using Lanlavik.PV.Core.Advice;
-    using Lanlavik.PV.Core.Soil;
     using Lanlavik.PV.Core.Supply;
-    using Lanlavik.PV.Core.Supply.SupplyType;
     using Lanlavik.PV.Engine;
     using Lanlavik.PV.Engine.Fertilizing;
     using Lanlavik.Rights;

@@ -11,37 +11,20 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.Settings.Activities;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Fertilizing.InitFerti;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.ServiceModel.Core;
-using Lanlavik.PV.Common.Product;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Common.Stocks;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.Variety;
-using Lanlavik.PV.Core.DcitExtraction;
 using Lanlavik.PV.Core.Fertilizing.Converter;
-using Lanlavik.PV.Core.Communication.Client;
-using Lanlavik.PV.Common.Fertilizing.BellatroFerti;
-using Lanlavik.PV.Common.Fertilizing.AgaiImport;
 using static Lanlavik.PV.Common.Fertilizing.FertiPlot;
-using Lanlavik.PV.Core.Fertilizing.MonitoringMode;
-using Lanlavik.PV.Common.Fertilizing.MonitoringMode;
-using Lanlavik.PV.Common.Traceability;
-using Lanlavik.PV.Common.Supply.Request;
-using Lanlavik.PV.Core.Planning.Planning2;
-using Lanlavik.PV.Core.List.Parcels;
-using Lanlavik.PV.Common.Fertilizing.Common;
-using Lanlavik.PV.Common.Fertilizing.Farmstar.Objective;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -16,9 +16,6 @@ using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Engine.Fertilizing;
 using Lanlavik.Data;
-using Lanlavik.Data.Common;
-using Lanlavik.Data.Entities;
-using Lanlavik.PV.Common.Plot;
 using LookupSupply = Lanlavik.PV.Common.Supply.LookupSupply;
 using System.Data.Common;
 

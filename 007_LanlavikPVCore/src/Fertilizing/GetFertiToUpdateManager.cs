@@ -2,30 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lanlavik.PV.Engine.Services;
 
 using Lanlavik.Data;
-using Lanlavik.Engine.Builder;
 using Lanlavik.Progiciel.Data;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Calc;
-using Lanlavik.PV.Common.Comparer;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Parcels.Culture;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Third;
 
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.Parcels.Culture;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Plot;
-using Lanlavik.PV.Core.Fertilizing.Calc;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Core.Third.Farm;

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Transactions;
 using Lanlavik;
-using Lanlavik.Base.Data;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;

@@ -1,7 +1,6 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Core.Entities;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

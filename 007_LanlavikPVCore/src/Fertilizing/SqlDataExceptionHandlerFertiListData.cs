@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Core.Entities;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Fertilizing;

@@ -1,14 +1,10 @@
 using System.Globalization;
 using Lanlavik.Data;
-using Lanlavik.Data.ExceptionHandling;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Entities;
-using Lanlavik.PV.Sync.Rules;
-using Lanlavik.Services.MWC;
 using System;
 using IPContracts = IP.Contracts.MWC;
 

@@ -1,7 +1,5 @@
-using Lanlavik.Data.Contracts;
 using Lanlavik.ServiceModel;
 using Lanlavik.Data;
-using Lanlavik.Base.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.Fertilizing;

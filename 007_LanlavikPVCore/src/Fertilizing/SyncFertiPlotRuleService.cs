@@ -6,8 +6,6 @@ using Lanlavik.PV.Sync;
 using IDalService = Lanlavik.PV.Engine.DalTools.IDalService;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Engine.Services;
-using Lanlavik.PV.Core.Entities;
 using DalService = Lanlavik.PV.Core.Entities.DalService;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Rules;

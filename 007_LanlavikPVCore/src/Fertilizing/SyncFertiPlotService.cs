@@ -3,21 +3,14 @@ using System.Collections.Generic;
 using System.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.Data;
-using Lanlavik.PV.Engine.Services;
 using System.Collections;
 using Lanlavik.PV.Sync;
 using System.Linq;
-using Lanlavik.PV.Engine.Exceptions;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Core.Messages;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Core.Entities;
-using Lanlavik.PV.Sync.FilterMessageItemBuilders;
-using Lanlavik.PV.Engine.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Common.Sync.Parameters;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -8,9 +8,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
-using Lanlavik.PV.Engine.Services;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Common.Fertilizing.Fertilizer;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.Progiciel.Data;
 namespace Lanlavik.PV.Core.Fertilizing

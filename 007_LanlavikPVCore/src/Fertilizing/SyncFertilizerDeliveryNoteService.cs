@@ -6,11 +6,9 @@ using Lanlavik.PV.Common;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Core.Fertilizing.Fertilizer;
 using Lanlavik.PV.Core.Fertilizing.FertilizerDelivery;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
-using Lanlavik.PV.Engine.Services;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.Progiciel.Data;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 using Lanlavik.Data;
-using Lanlavik.Data.Collection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;

@@ -5,7 +5,6 @@ using System.Text;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.Data;
-using Lanlavik.Data.Collection;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Rules;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.Collection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Rules;

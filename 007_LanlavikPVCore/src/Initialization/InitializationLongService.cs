@@ -14,7 +14,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Configuration;
 using System.Collections.Generic;
-using Lanlavik.DbDoc.Common;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.Data.SqlClient;

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Migration;
 using IP.Data.MWC;
 using Microsoft.Data.SqlClient;
 using System;

@@ -5,12 +5,10 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Migration;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Common.Map.Settings;
 using Lanlavik.PV.Common.Credential;
 using System.Data.Common;
 

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Mobility.SmartSync;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Unit;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Engine.Diagnosis;
 using Lanlavik.PV.Engine.Diagnosis.OAD;

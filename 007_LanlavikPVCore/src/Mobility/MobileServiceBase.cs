@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.DateSupport;
 using Lanlavik.PV.Common.Mobility.SmartSync;
 using Lanlavik.PV.Core.Upgrade;
 using Lanlavik.Progiciel.ServiceModel;

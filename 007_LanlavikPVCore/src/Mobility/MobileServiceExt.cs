@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Lists;
 using Lanlavik.Data.Task;
 using Lanlavik.PV.Common.Mobility.SmartSync;
 using Lanlavik.PV.Core.List.HarvestYear;

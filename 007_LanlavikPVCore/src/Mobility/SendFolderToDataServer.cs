@@ -10,7 +10,6 @@ namespace Lanlavik.PV.Core.Mobility
     using Lanlavik.Diagnostics;
     using Lanlavik.Diagnostics.Tracing;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.DataDictionaries;
     using Lanlavik.PV.Common.Mobility;
     using Lanlavik.PV.Common.Mobility.Json;
     using Lanlavik.PV.Common.Mobility.SmartSync;
@@ -20,8 +19,6 @@ namespace Lanlavik.PV.Core.Mobility
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Common.Task;
     using Lanlavik.PV.Common.Threshold;
-    using Lanlavik.PV.Common.Tools;
-    using Lanlavik.PV.Common.Treatment;
     using Lanlavik.PV.Common.UserDirectory;
     using Lanlavik.PV.Core.Sync;
     using Lanlavik.PV.Engine.Diagnosis;
@@ -29,7 +26,6 @@ namespace Lanlavik.PV.Core.Mobility
     using Lanlavik.Progiciel.ServiceModel;
     using Lanlavik.ServiceModel;
     using Lanlavik.ServiceModel.Streaming;
-    using Lanlavik.Progiciel.Treatment;
 
 #pragma warning disable SA1649 // File name should match first type name
 

@@ -5,12 +5,9 @@ using System.Linq;
 using System.Transactions;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data;
-using Lanlavik.Data.Contracts;
-using Lanlavik.Data.Enums.ConfigFiles;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Mobility.Json;
-using Lanlavik.PV.Common.ServiceModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -19,7 +16,6 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.PV.Core.Contracts.Mobility;
 
 namespace Lanlavik.PV.Core.Mobility;
 

@@ -3,17 +3,12 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Mobility;
-using Lanlavik.PV.Common.Mobility.About;
 using Lanlavik.PV.Common.Mobility.Json;
-using Lanlavik.PV.Common.Mobility.Weather;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Sync.Entities.RemoteTableElements;
-using Lanlavik.PV.Sync.Rules;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
-using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -25,13 +20,7 @@ using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 using System.Transactions;
 using System.Xml.Linq;
-using Lanlavik.PV.Common.List.Parameter;
-using Lanlavik.PV.Common.Mobility.DataTransfer;
 using IC.Core;
-using Lanlavik.PV.Common.Settings.List;
-using Lanlavik.PV.Core.List.Parameter;
-using Lanlavik.PV.Common.Settings.Mobility;
-using Lanlavik.PV.Common.List.Parameter.Mobility;
 
 namespace Lanlavik.PV.Core.Mobility
 {

@@ -5,12 +5,10 @@ namespace Lanlavik.PV.Core.Mobility
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Json.Diagnosis;
     using Lanlavik.PV.Common.Mobility;
     using Lanlavik.PV.Common.Mobility.Json;
     using Lanlavik.PV.Common.Parcels;
     using Lanlavik.PV.Common.Parcels.Plot;
-    using Lanlavik.PV.Common.PCFormat.Interface;
     using Lanlavik.PV.Common.Settings;
     using Microsoft.Data.SqlClient;
     using System;

@@ -6,16 +6,13 @@ namespace Lanlavik.PV.Core.Mobility
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Common.Supply;
     using Lanlavik.PV.Common.UserDirectory;
-    using Lanlavik.PV.Common.List.Lookup;
     using Lanlavik.PV.Core.List;
     using Lanlavik.PV.Core.Map;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.Progiciel.Data.Authentication;
     using Lanlavik.Progiciel.Data.Licence;
-    using Lanlavik.Progiciel.Core.Common;
     using Lanlavik.Progiciel.ServiceModel;
     using Lanlavik.ServiceModel.Configuration;
-    using Lanlavik.Xml;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.Right;

@@ -4,10 +4,8 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Mobility.Json;
-using Lanlavik.PV.Sync.Rules;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel.Configuration;
-using Lanlavik.Types.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,23 +19,14 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Common.Formula;
-using Lanlavik.PV.BasicConcept.Business;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.BasicConcept.DataAccess;
-using Lanlavik.PV.Engine.Entities;
 using Lanlavik.PV.Common.DalTools;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Utilities;
 using Newtonsoft.Json;
-using Lanlavik.PV.Core.Services.Mobility;
-using Lanlavik.PV.Common.Eco;
-using Lanlavik.PV.Common.Treatment;
-using Lanlavik.PV.Sync.Entities;
-using Lanlavik.PV.Core.Failure;
 #endregion
 namespace Lanlavik.PV.Core.Mobility
 {

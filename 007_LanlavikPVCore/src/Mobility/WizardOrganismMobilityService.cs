@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Mobility.SmartSync;
-using Lanlavik.PV.Core.Organism;
-using Lanlavik.PV.Core.Users;
 using Lanlavik.PV.Common;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Third.Farm;

@@ -1,16 +1,13 @@
 using System;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Crop;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Mapping;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Printing;
 
 
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Consts;
 using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Printing

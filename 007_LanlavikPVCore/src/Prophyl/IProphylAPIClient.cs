@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using IA.Base.Interfaces;
 using Lanlavik.PV.Common.Prophyl;
-using Lanlavik.PV.Entities.Communication;
 
 namespace Lanlavik.PV.Core.Prophyl
 {

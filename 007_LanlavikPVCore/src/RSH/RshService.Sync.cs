@@ -5,13 +5,8 @@ using System.Data;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.ProjectionTools;
 using Lanlavik.PV.Common.RSH;
-using Lanlavik.PV.Core.Delegations;
-using Lanlavik.PV.Core.Entities;
-using Lanlavik.PV.Core.Entities.Configurations;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Projection;
 using LanlavikPV.Core.Services.Configurations;
 
 namespace Lanlavik.PV.Core.RSH

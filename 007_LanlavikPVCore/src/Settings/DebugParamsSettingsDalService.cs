@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.DB_Constants;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Parcels.Plot;
@@ -13,11 +12,7 @@ using System.Collections.Generic;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data.SqlClient;
-using Lanlavik.PV.Common.DalTools.Commmon_Dal_database_schema;
 using System.Transactions;
-using Lanlavik.PV.MWC.Common.MWC_Dal_database_schema;
-using Lanlavik.PV.Common.Parameters;
-using Lanlavik.PV.Common.Entities.PV_sql_database_schema;
 
 namespace Lanlavik.PV.Core.Settings
 {

@@ -1,27 +1,15 @@
-using IC.Projection;
-using IC.Projection.Entities;
-using IC.Projection.Interfaces;
 using Lanlavik.Data;
-using Lanlavik.GenericException;
-using Lanlavik.MobileWeb.Providers;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Logger;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Contracts.DomainEntities;
-using Lanlavik.PV.Core.Contracts.Engine;
-using Lanlavik.PV.Core.Contracts.IwContext;
-using Lanlavik.PV.Engine.Services;
-using Lanlavik.Services.MWC;
 using System;
 using System.Collections.Generic;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
-using Lanlavik.PV.Common.ParameterValidator;
 
 namespace Lanlavik.PV.Core.Settings
 {

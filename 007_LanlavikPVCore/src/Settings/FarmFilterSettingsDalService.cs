@@ -5,8 +5,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.TimeZone;
-using Lanlavik.PV.Core.Contracts.Settings;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
 using Microsoft.Data.SqlClient;

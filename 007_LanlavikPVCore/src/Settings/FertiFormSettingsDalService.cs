@@ -1,6 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.IP;
-using Lanlavik.IP.MWC;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DalTools.Model;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;

@@ -8,7 +8,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DataException;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;

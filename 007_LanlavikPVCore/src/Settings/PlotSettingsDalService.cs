@@ -6,15 +6,12 @@ using Microsoft.Data.SqlClient;
 using System.Linq;
 using System.Transactions;
 using Lanlavik.Data;
-using Lanlavik.Dictionary.ServiceModel;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common;
-using Lanlavik.Progiciel.Caching;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.Progiciel.ServiceModel.File;
 using Lanlavik.PV.Common.Sync;
 using System.Linq.Expressions;
 

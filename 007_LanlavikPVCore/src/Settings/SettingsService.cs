@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.Base;
-using Lanlavik.Data.DataAccess;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
@@ -27,7 +25,6 @@ using Lanlavik.PV.Core.Third;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Rights;
 using Lanlavik.Data;
-using Lanlavik.PV.Engine.Services;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Settings

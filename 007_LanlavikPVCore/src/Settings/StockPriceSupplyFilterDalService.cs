@@ -1,11 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Culture;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.DatabaseConstraint;
 using Lanlavik.PV.Common.Economic.Supply;
-using Lanlavik.PV.Common.Exceptions;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.Progiciel.Data;

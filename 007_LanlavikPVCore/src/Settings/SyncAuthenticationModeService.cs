@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Progiciel.Data.Startup;
-using Lanlavik.Progiciel.Domain;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Settings;

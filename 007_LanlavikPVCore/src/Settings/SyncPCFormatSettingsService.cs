@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Assisting;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Third.Farm;
@@ -17,7 +16,6 @@ using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Sync;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.IC.Common.Session;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Settings

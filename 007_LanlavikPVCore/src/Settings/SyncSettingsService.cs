@@ -10,7 +10,6 @@ namespace Lanlavik.PV.Core.Settings
 	using Lanlavik.PV.Common.BusinessFilter;
 	using Lanlavik.PV.Common.DalTools;
 	using Lanlavik.PV.Common.Parcels.Plot;
-	using Lanlavik.PV.Common.Secure;
 	using Lanlavik.PV.Common.Settings;
 	using Lanlavik.PV.Common.Supply.Fertilizer;
 	using Lanlavik.PV.Common.Supply.OtherSupply;
@@ -19,7 +18,6 @@ namespace Lanlavik.PV.Core.Settings
 	using Lanlavik.PV.Common.Sync;
 	using Lanlavik.PV.Common.Third.Farm;
 	using Lanlavik.PV.Sync;
-	using Lanlavik.PV.Sync.Entities;
 	using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 
 	/// <summary>

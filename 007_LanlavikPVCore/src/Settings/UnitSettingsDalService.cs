@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Settings

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ServiceProcess;
 
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Source;
 
 namespace Lanlavik.PV.Core.Source
 {

@@ -4,12 +4,9 @@ namespace Lanlavik.PV.Core.Supply
    using Lanlavik;
    using Lanlavik.Data;
    using Lanlavik.PV.Common;
-   using Lanlavik.PV.Common.List.SupplyReferential;
    using Lanlavik.PV.Common.Lookup;
    using Lanlavik.PV.Common.Supply;
-   using Lanlavik.PV.Core.Lookup;
    using Lanlavik.PV.Core.Supply;
-   using Lanlavik.PV.List.SupplyReferential;
    using SupplyCommonEntity = Lanlavik.PV.Common.Supply.Supply;
 
    /// <summary>

@@ -6,9 +6,7 @@ namespace Lanlavik.PV.Core.Supply
    using Lanlavik.Data.SqlClient;
    using Lanlavik.PV.Common;
    using Lanlavik.PV.Common.BusinessFilter;
-   using Lanlavik.PV.Common.Contracts.Supply;
    using Lanlavik.PV.Common.DalTools;
-   using Lanlavik.PV.Common.Service;
    using Lanlavik.PV.Common.Sync;
    using Lanlavik.PV.Common.Supply;
    using Lanlavik.Progiciel.Data;

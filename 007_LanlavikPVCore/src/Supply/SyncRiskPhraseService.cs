@@ -2,10 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Param;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.SupplyManagement;
 using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Supply

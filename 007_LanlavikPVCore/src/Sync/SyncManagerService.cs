@@ -59,7 +59,6 @@ using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Treatment;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Startup;
-using Lanlavik.Progiciel.Treatment;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Configuration;
 using Trace = Lanlavik.Diagnostics.Trace;

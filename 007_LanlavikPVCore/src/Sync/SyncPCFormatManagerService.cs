@@ -12,8 +12,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Sync;
-using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.Services;
 using Lanlavik.PV.Sync;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Treatment;

@@ -7,7 +7,6 @@ using Lanlavik.Data.Task;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Progiciel.Task;
-using Lanlavik.Progiciel.TaskScheduling;
 using Lanlavik.ServiceModel.Configuration;
 
 namespace Lanlavik.PV.Core.TaskScheduling

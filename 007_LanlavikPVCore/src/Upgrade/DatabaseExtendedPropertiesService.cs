@@ -7,7 +7,6 @@ namespace Lanlavik.PV.Core.Upgrade
 
 	using Lanlavik.Data;
 	using Lanlavik.PV.Common.Referential;
-	using Lanlavik.Progiciel.Domain;
 
 	/// <summary>
 	/// Service qui fournit les propriétés de base de données

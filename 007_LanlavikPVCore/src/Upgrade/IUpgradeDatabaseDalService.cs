@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Upgrade;
 
 namespace Lanlavik.PV.Core.Upgrade
 {

@@ -1,13 +1,10 @@
 namespace Lanlavik.PV.Core.Upgrade
 {
-    using Lanlavik.Big.Context.Resources;
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
     using Lanlavik.Diagnostics;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Upgrade;
     using Lanlavik.PV.Core.Settings;
-    using Lanlavik.PV.Res.Unlocalized.Service;
     using Lanlavik.PV.Sync;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.Progiciel.Data.Licence;

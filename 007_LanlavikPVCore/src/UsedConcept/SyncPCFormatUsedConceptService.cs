@@ -6,21 +6,17 @@ namespace Lanlavik.PV.Core.UsedConcept
     using System.Linq;
 
     using Lanlavik.Data;
-    using Lanlavik.Obsolete;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Harvest;
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.PV.Common.List.Operation;
     using Lanlavik.PV.Common.Mobility;
-    using Lanlavik.PV.Common.ParcelView;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Common.Supply;
     using Lanlavik.PV.Common.UsedConcept;
     using Lanlavik.PV.Common.UserDirectory;
     using Lanlavik.PV.Core.Mobility;
-    using Lanlavik.PV.Knowledge;
     using Lanlavik.PV.Sync;
-    using Lanlavik.Sig;
 
     using Right = Lanlavik.PV.Common.Right.Right;
 

@@ -9,14 +9,12 @@ namespace Lanlavik.PV.Core.UsedConcept
 	using System.Linq;
 
 	using Lanlavik.Data;
-	using Lanlavik.Obsolete;
 	using Lanlavik.PV.Common;
 	using Lanlavik.PV.Common.BusinessFilter;
 	using Lanlavik.PV.Common.Harvest;
 	using Lanlavik.PV.Common.List.Crop;
 	using Lanlavik.PV.Common.List.Operation;
 	using Lanlavik.PV.Common.Mobility;
-	using Lanlavik.PV.Common.ParcelView;
 	using Lanlavik.PV.Common.Right;
 	using Lanlavik.PV.Common.Settings;
 	using Lanlavik.PV.Common.Supply;
@@ -34,11 +32,9 @@ namespace Lanlavik.PV.Core.UsedConcept
 	using Lanlavik.PV.Core.Supply.OtherSupply;
 	using Lanlavik.PV.Core.Supply.Phyto;
 	using Lanlavik.PV.Core.Supply.Seed;
-	using Lanlavik.PV.Knowledge;
 	using Lanlavik.PV.Sync;
 	using Lanlavik.Progiciel.ServiceModel;
 	using Lanlavik.Rights;
-	using Lanlavik.Sig;
 
 	using Harvest = Lanlavik.PV.Common.Harvest.Harvest;
 	using Operation = Lanlavik.PV.Common.List.Operation.Operation;

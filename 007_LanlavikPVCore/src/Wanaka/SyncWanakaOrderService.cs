@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.PV.BasicConcept.DataAccess;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.Sync;
@@ -9,15 +8,8 @@ using Lanlavik.PV.Common.Wanaka;
 using Lanlavik.PV.Sync;
 using System.Linq.Expressions;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.BusinessEntities.Advice;
-using Lanlavik.PV.Common.Contracts.Entities.Organizing;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.KeyVault;
-using Lanlavik.PV.Common.KeyVault.Secret;
-using Lanlavik.PV.Common.Organizing;
-using Lanlavik.PV.Engine.Services;
-using Lanlavik.PV.Projection;
-using Lanlavik.PV.Sync.SyncEntry;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Wanaka

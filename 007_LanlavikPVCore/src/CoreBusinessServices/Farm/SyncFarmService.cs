@@ -9,21 +9,16 @@ using Lanlavik.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.Rights;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.Common.Concepts;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.Agridata;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.User;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Rules.Third.Farm;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Rules;
 
 namespace Lanlavik.PV.Core.Third.Farm
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Economic.Action;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Action;
 using Lanlavik.Progiciel.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Economic.Action;
 using ActionEntry = Lanlavik.PV.Common.Action.Action;
 
 namespace Lanlavik.PV.Core.Economic.Action

@@ -6,7 +6,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.DAL.Burnham;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Economic.Equipment;

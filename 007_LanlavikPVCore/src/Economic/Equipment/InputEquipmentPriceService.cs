@@ -2,7 +2,6 @@ using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic.Equipment;
-using Lanlavik.PV.Contracts.Economic.Equipment;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Economic.Equipment

@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Economic.Harvest;
-using Lanlavik.PV.Common.Harvest.Characteristic;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.Progiciel.Data;
 

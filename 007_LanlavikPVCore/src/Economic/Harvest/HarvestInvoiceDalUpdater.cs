@@ -8,7 +8,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
-using Lanlavik.PV.Common.Harvest.Characteristic;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Characteristic;

@@ -6,12 +6,10 @@ namespace Lanlavik.PV.Core.Economic.Harvest
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
     using Lanlavik.PV.Common.Economic.Harvest;
-    using Lanlavik.PV.Common.Exceptions;
     using Lanlavik.PV.Common.DalTools;
     using Microsoft.Data.SqlClient;
     using System;
     using Lanlavik.PV.Common.Entities;
-    using Lanlavik.Data.Collections;
 
     /// <summary>
     /// DAL Service class for HarvestInvoiceLine

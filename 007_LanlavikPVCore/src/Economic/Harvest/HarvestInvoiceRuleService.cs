@@ -2,8 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
-using Lanlavik.PV.Common.Parameters;
-using Lanlavik.PV.Common.RightsManagement;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Action;
 using System;

@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Economic.Harvest
     using Lanlavik.Data.SqlClient;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Entities;
-    using Lanlavik.PV.Common.Exceptions;
     using Lanlavik.PV.Common.Economic.Harvest;
 
     /// <summary>

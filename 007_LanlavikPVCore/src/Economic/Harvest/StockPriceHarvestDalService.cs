@@ -3,7 +3,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
-using Lanlavik.PV.Common.Enums;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;

@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Version;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Third;
 

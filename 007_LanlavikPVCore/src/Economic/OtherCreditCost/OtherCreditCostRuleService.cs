@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.OtherCreditCost;
-using Lanlavik.PV.Common.Exceptions;
 using Lanlavik.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Economic.OtherCreditCost

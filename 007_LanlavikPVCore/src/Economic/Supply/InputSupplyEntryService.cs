@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Supply;
-using Lanlavik.PV.Core.Economic.Supply.Contracts;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.ServiceModel;
 using System;

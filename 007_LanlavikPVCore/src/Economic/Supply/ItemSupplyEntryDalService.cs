@@ -7,14 +7,11 @@ namespace Lanlavik.PV.Core.Economic.Supply
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.Class;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Economic.Supply;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Settings;
-    using Lanlavik.PV.Common.StockFlow;
     using Lanlavik.PV.Common.Supply;
-    using Lanlavik.PV.Common.Translation;
     using Lanlavik.PV.Core.List.Unit;
 
     /// <summary>

@@ -3,8 +3,6 @@ using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Mobility;
-using Lanlavik.PV.Sync.Contracts;
-using Lanlavik.PV.Sync.Entities.CdcEnums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

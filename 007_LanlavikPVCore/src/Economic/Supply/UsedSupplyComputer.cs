@@ -7,7 +7,6 @@ namespace Lanlavik.PV.Core.Economic.Supply
     using Lanlavik.Data;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Engine.Economic.Utility;
-    using Lanlavik.PV.Common.DataExtensions;
     using Progiciel.Data;
 
     /// <summary>

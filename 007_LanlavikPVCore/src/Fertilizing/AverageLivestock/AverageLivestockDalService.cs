@@ -13,7 +13,6 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock {
 	using Lanlavik.PV.Common.Sync;
 	using Lanlavik.PV.Common.BusinessFilter;
 	using Lanlavik.PV.Common.DalTools;
-	using Lanlavik.PV.Common.EntitiesAdapter;
 	using Lanlavik.PV.Common.Fertilizing;
 	using Lanlavik.PV.Common.Fertilizing.AverageLivestock;
 	using Lanlavik.PV.Common.Fertilizing.EffluentStock;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Filter;
 using Lanlavik.PV.Common.Fertilizing.AverageLivestock;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.BusinessTools;
 using Lanlavik.PV.Common.Fertilizing.AverageLivestock;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
-using Lanlavik.Diagnostics.Logging;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;

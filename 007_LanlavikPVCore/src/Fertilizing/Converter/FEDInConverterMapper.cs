@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
     using Lanlavik.Diagnostics.Tracing;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
-    using Lanlavik.PV.Common.Analysis.DifferentialAnalysis;
     using Lanlavik.PV.Common.Analysis.SoilAnalysis;
     using Lanlavik.PV.Common.Fertilizing;
     using Lanlavik.PV.Common.List.City;

@@ -1,8 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;
-using Lanlavik.PV.Common.Fertilizing.Specification;
-using Lanlavik.PV.Common.Resources.Projection;
 using Lanlavik.PV.Engine.Fertilizing;
 using System;
 using System.Collections.Generic;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.NetCore;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Rules.Fertilizing;
 using Lanlavik.PV.Engine.Fertilizing;
 
 namespace Lanlavik.PV.Core.Fertilizing.InitFerti

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Logging;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Engine.Fertilizing;

@@ -3,9 +3,7 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Database.Models.Converters;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.List.Plot;
 using Lanlavik.PV.Common.List.Unit;
 
 

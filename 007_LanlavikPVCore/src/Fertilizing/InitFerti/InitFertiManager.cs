@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
-using Lanlavik.PV.Common.Buildup.Site;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;

@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Rules.BasicConcept.Fertilizing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

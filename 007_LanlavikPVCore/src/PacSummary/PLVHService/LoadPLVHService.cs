@@ -2,18 +2,12 @@ using System.Collections.Generic;
 using System.Data;
 
 using Lanlavik.Data;
-using Lanlavik.Data.Extensions;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Data.Sql.Extensions;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Map.Framework;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Settings.Agridata;
-using Lanlavik.PV.Common.Third.Farm.PLVH;
-using Lanlavik.PV.Common.User;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.DalTools;
 

@@ -13,7 +13,6 @@ using Lanlavik.PV.Common.Printing.Report;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.Service.Logger;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.Sync;
 
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Data.Utilities;
 
 
 namespace Lanlavik.PV.Core.Printing.Document

@@ -3,11 +3,7 @@ using System.Text.RegularExpressions;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.PV.Printing.Document;
 using Lanlavik.PV.Common.Printing.Document;
-using Lanlavik.PV.Core.Services;
-using Lanlavik.PV.Core.Services.SqlQueries;
-using Lanlavik.PV.Core.Services.SqlQueries.Printing.Document;
 using Lanlavik.Progiciel.Data;
 using Microsoft.IdentityModel.Tokens;
 

@@ -1,7 +1,6 @@
 namespace Lanlavik.PV.Core.Printing.Document
 {
     using IW;
-    using IW.MWC;
     using Lanlavik;
     using IP;
     using IP.MWC;
@@ -10,7 +9,6 @@ namespace Lanlavik.PV.Core.Printing.Document
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Contracts;
     using Lanlavik.PV.Common.Printing.Document;
-    using Lanlavik.Service.Logger;
     using System.Collections.Generic;
     using System;
 

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Printing.Report;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.PlotCrop;
 using Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Printing.Document

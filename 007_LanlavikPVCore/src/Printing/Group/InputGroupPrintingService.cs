@@ -4,9 +4,7 @@ namespace Lanlavik.PV.Core.Printing.Group
 	using Lanlavik.Data;
 	using Lanlavik.Progiciel.Data;
 
-	using Lanlavik.PV.Common.Requests;
 	using Lanlavik.PV.Common.Printing.Document;
-	using Lanlavik.PV.Common.DatabaseObject.Organization;
 
 	using Contract = Lanlavik.ServiceModel;
 	using Lanlavik.PV.Common.Rules;

@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.ExceptionHandlers.Types;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using System;

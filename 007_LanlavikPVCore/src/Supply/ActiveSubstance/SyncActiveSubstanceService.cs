@@ -3,9 +3,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
-using Lanlavik.PV.Common.Supply.Crop;
 using Lanlavik.PV.Common.Supply.Seed;
-using Lanlavik.PV.Core.Supply.Crop;
 using Lanlavik.PV.Sync;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Generic;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;

@@ -3,10 +3,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Fertilizer.BatchPhaser;
-using Lanlavik.PV.Common.JsonFormatting;
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.PV.Core.Fertilizer.Rules;
 using System.Collections.Generic;
 using System.ServiceModel;
 

@@ -12,8 +12,6 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Lookup;
     using Lanlavik.PV.Common.Sync;
-    using Lanlavik.PV.Engine.Entities;
-    using Lanlavik.PV.Engine.Services;
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
 

@@ -6,12 +6,9 @@ using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.ErrorKind;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.PV.Core.Supply.Asset;
-using Lanlavik.PV.Core.Supply.Equipment;
 using Lanlavik.PV.Core.Supply.Fertilizer;
 using Lanlavik.PV.Sync;
 

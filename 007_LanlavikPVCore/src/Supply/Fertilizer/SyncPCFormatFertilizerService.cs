@@ -5,30 +5,18 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.MobileSynchronization.PCFormatSynchro;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities.Security;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Common.LivestockProductionLot.Foodb;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Mobility;
-using Lanlavik.PV.Core.Threshold;
-using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Rules.Entities;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Common.Entities.Georef;
-using Lanlavik.PV.Core.Entities.Security;
-using Lanlavik.PV.Core.Threshold.Extensions;
-using Lanlavik.PV.Core.Security;
-using Lanlavik.PV.Common.Entities.Preferences;
 using IDalTools = Lanlavik.PV.Common.DalTools.IDalTools;
 using Lanlavik.Progiciel.Data;
 using static Lanlavik.PV.Common.EnumHelperPV;
-using Lanlavik.PV.BasicConcept.Business.BasicConceptManagement;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {

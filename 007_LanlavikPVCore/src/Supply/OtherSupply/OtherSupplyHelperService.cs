@@ -7,7 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply.OtherSupply;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.PV.Core.Common;
 using Lanlavik.Security;
 using System.Collections.Generic;
 using Microsoft.Data.SqlClient;

@@ -1,8 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.List.FarmGroup;
-using Lanlavik.PV.Common.List.Supply.OtherSupplyKind;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;

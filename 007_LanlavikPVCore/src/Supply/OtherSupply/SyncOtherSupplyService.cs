@@ -20,7 +20,6 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 	using Lanlavik.PV.Common.Sync;
 	using Lanlavik.PV.Common.BusinessFilter;
 	using Lanlavik.Data.Internal;
-	using Lanlavik.PV.Core.Supply.OtherSupply.OtherSupplyDescription;
 	using Lanlavik.PV.Core.Rules;
 	using Lanlavik.PV.Sync;
 

@@ -15,12 +15,10 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Data.Log;
 using Microsoft.Data.SqlClient;
 
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.PV.Core.Templating;
 using Lanlavik.PV.Core.Supply.Phyto;
 
 namespace Lanlavik.PV.Core.Supply.Phyto

@@ -15,7 +15,6 @@ using Lanlavik.PV.Core.List.Target;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using System.Linq;
-using Lanlavik.PV.Common.BusinessRules;
 
 public partial class PhytoDalService : SupplyDalService
 {

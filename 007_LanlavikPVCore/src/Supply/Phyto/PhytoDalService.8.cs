@@ -6,10 +6,7 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Entities.LinkLayer;
 using Lanlavik.PV.Common.Supply.Phyto;
-using Lanlavik.PV.Common.Supply.Services;
-using Lanlavik.Settings;
 using DDL = Lanlavik.PV.Core.Rules.DDL;
 
 namespace Lanlavik.PV.Core.Supply.Phyto

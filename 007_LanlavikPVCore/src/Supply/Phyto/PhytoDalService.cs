@@ -1,9 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Consumables;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DeletedEntities;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Common.Supply.SupplyDescription;
@@ -15,7 +13,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Transactions;
-using Lanlavik.PV.Dictionnary.Common.Supply;
 
 namespace Lanlavik.PV.Core.Supply.Phyto
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.ApplicationServer;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Sync;
@@ -13,7 +12,6 @@ using Lanlavik.PV.Common.List.Target;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Core.List;
-using Lanlavik.PV.Core.Properties;
 using Lanlavik.PV.Common.Rules;
 
 namespace Lanlavik.PV.Core.Supply.Phyto

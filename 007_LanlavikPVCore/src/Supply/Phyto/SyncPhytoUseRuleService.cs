@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Globalization;
 using Lanlavik.Data;
-using Lanlavik.ApplicationServer;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
@@ -12,7 +11,6 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.List;
-using Lanlavik.PV.Core.Properties;
 
 namespace Lanlavik.PV.Core.Supply.Phyto
 {

@@ -13,7 +13,6 @@ using System.ServiceModel;
     using Lanlavik.ServiceModel;
     using Lanlavik.Data;
     using Lanlavik.PV.Sync;
-    using Lanlavik.PV.BasicConcept.Business;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Rules;
 

@@ -5,9 +5,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Supply.Seed;
-using Lanlavik.PV.Common.Error;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.ModelBase;
 
 namespace Lanlavik.PV.Core.Supply.Seed
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Lanlavik.Data;
-using Lanlavik.PV.ModelBase;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Seed;
 using Lanlavik.PV.Common;

@@ -1,23 +1,16 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.CommonMessage;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Supply.Seed;
-using Lanlavik.PV.Core.People.Organism;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.PV.Core.Supply.SowUsage;
-using Lanlavik.PV.Manure.Harvest;
-using Lanlavik.PV.Manure.Harvest.Product;
 using Lanlavik.PV.Sync;
 using Lanlavik.ServiceModel;
-using Lanlavik.Core.Fields;
 using Lanlavik.Data;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using Lanlavik.Progiciel.Core;
 using Lanlavik.Progiciel.Data;
 
 

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Engine.Economic;
-using Lanlavik.PV.Engine.Economic.Ordering;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.Progiciel.Data;
 using System;

@@ -9,7 +9,6 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
     using Lanlavik.Data.SqlClient;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Economic.Supply.Harvest;
     using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Common.Threshold;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
-using Lanlavik.PV.Common.SyncTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Third.Service;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.ServiceModel;
 using Lanlavik.Progiciel.ServiceModel;

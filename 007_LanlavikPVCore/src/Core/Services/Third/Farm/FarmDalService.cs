@@ -8,10 +8,7 @@ using Lanlavik.PV.Common.Linq;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Core.ExploitationPlan;
-using Lanlavik.PV.Core.Execution;
 using Lanlavik.PV.Core.Third.FarmLaborTeam;
-using Lanlavik.PV.Core.Third.Supplier;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Third.Farm

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Core.Third.Farm.Rules;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

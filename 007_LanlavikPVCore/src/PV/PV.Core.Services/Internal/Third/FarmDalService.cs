@@ -2,7 +2,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Export;
-using Lanlavik.PV.Common.License;
 using Lanlavik.PV.Common.Map.PrintingZone;
 using Lanlavik.PV.Common.Map.SNA;
 using Lanlavik.PV.Common.Map.Spreading;
@@ -26,8 +25,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PV.Common.Concepts._Holding.FarmGroup;
-using Lanlavik.PV.Common.Third.Users;
 using NoteVersion = Lanlavik.PV.Common.Concepts._Holding.FarmGroup.NoteVersion;
 using Lanlavik.Progiciel.Data;
 

@@ -6,8 +6,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Exceptions;
-using Lanlavik.PV.Common.Processing;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;

@@ -10,14 +10,10 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Mobility;
-using Lanlavik.PV.Common.Rules.Third.Farm;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.PV.Core.Third.Farm.UpdateSubscribers.AddingSubscribers;
-using Lanlavik.PV.Core.Third.Farm.UpdateSubscribers.DeletingSubscribers;
-using Lanlavik.PV.Core.Third.Farm.UpdateSubscribers.UpdatingSubscribers;
 using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Third.Farm
