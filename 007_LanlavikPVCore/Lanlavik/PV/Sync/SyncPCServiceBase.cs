@@ -34,6 +34,12 @@ namespace Lanlavik.PV.Sync
             get { return null; }
         }
 
+        /// <summary>Colonne clé de la table de l'entité.</summary>
+        protected virtual string TableKey
+        {
+            get { return "Id"; }
+        }
+
         private static readonly PropertyInfo IdProperty = typeof(TEntity).GetProperty("Id");
 
         /// <summary>Id de l'entité : sa propriété Id.</summary>
@@ -342,7 +348,7 @@ namespace Lanlavik.PV.Sync
             {
                 return new List<Guid>();
             }
-            return new CommonRuleService().GetExistingIds(entities.Select(GetEntityId).ToList(), TableName, "Id", null, br) ?? new List<Guid>();
+            return new CommonRuleService().GetExistingIds(entities.Select(GetEntityId).ToList(), TableName, TableKey, null, br) ?? new List<Guid>();
         }
 
         protected override List<Guid> GetUnexistingIds(TCollection entities, BusinessResult br)
@@ -351,7 +357,15 @@ namespace Lanlavik.PV.Sync
             {
                 return new List<Guid>();
             }
-            return new CommonRuleService().GetUnexistingIds(entities.Select(GetEntityId).ToList(), TableName, "Id", null, br) ?? new List<Guid>();
+            return new CommonRuleService().GetUnexistingIds(entities.Select(GetEntityId).ToList(), TableName, TableKey, null, br) ?? new List<Guid>();
         }
+    }
+
+    /// <summary>
+    /// Service de synchro vers les postes au format PC, qui mène lui-même le chargement et la mise à jour
+    /// (LoadData, UpdateData) sans les étapes d'une entité de la base générique.
+    /// </summary>
+    public abstract class SyncPCServiceBase : SyncServiceBase
+    {
     }
 }

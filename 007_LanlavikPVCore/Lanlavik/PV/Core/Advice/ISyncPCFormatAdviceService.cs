@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Advice
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatAdviceService
+    /// </summary>
+    public interface ISyncPCFormatAdviceService : ISyncService
+    {
+    }
+}

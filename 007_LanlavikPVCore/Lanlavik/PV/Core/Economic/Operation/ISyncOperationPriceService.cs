@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Economic.Operation
+{
+    /// <summary>
+    /// Contrat du service SyncOperationPriceService
+    /// </summary>
+    public interface ISyncOperationPriceService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Economic.Operation
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatOperationPriceService
+    /// </summary>
+    public interface ISyncPCFormatOperationPriceService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Economic.Supply
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatSupplyInvoiceService
+    /// </summary>
+    public interface ISyncPCFormatSupplyInvoiceService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Economic.Supply
+{
+    /// <summary>
+    /// Contrat du service SyncSupplyInventoryService
+    /// </summary>
+    public interface ISyncSupplyInventoryService : ISyncService
+    {
+    }
+}

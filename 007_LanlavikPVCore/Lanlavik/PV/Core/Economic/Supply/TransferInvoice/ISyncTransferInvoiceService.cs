@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
+{
+    /// <summary>
+    /// Contrat du service SyncTransferInvoiceService
+    /// </summary>
+    public interface ISyncTransferInvoiceService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Equipment
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatEquipmentKindService
+    /// </summary>
+    public interface ISyncPCFormatEquipmentKindService : ISyncService
+    {
+    }
+}

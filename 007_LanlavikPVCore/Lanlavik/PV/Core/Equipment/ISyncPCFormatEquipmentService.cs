@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Equipment
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatEquipmentService
+    /// </summary>
+    public interface ISyncPCFormatEquipmentService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Fertilizing
+{
+    /// <summary>
+    /// Contrat du service SyncOADValidatingService
+    /// </summary>
+    public interface ISyncOADValidatingService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.List.FarmingPractice
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatFarmingPracticeService
+    /// </summary>
+    public interface ISyncPCFormatFarmingPracticeService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.List.Rootstock
+{
+    /// <summary>
+    /// Contrat du service SyncRootstockService
+    /// </summary>
+    public interface ISyncRootstockService : ISyncService
+    {
+    }
+}

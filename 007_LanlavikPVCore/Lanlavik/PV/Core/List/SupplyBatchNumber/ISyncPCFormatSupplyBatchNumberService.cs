@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.List.SupplyBatchNumber
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatSupplyBatchNumberService
+    /// </summary>
+    public interface ISyncPCFormatSupplyBatchNumberService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Supply.ActiveSubstance
+{
+    /// <summary>
+    /// Contrat du service SyncActiveSubstanceService
+    /// </summary>
+    public interface ISyncActiveSubstanceService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Tfi
+{
+    /// <summary>
+    /// Contrat du service SyncActionSupportSupplyTfiService
+    /// </summary>
+    public interface ISyncActionSupportSupplyTfiService : ISyncService
+    {
+    }
+}

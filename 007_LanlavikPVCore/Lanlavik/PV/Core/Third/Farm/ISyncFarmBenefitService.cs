@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Third.Farm
+{
+    /// <summary>
+    /// Contrat du service SyncFarmBenefitService
+    /// </summary>
+    public interface ISyncFarmBenefitService : ISyncService
+    {
+    }
+}

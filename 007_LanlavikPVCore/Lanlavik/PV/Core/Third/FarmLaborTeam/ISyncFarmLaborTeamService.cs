@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Third.FarmLaborTeam
+{
+    /// <summary>
+    /// Contrat du service SyncFarmLaborTeamService
+    /// </summary>
+    public interface ISyncFarmLaborTeamService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Wanaka
+{
+    /// <summary>
+    /// Contrat du service SyncWanakaOfferService
+    /// </summary>
+    public interface ISyncWanakaOfferService : ISyncService
+    {
+    }
+}
