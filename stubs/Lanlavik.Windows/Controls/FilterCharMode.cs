@@ -1,0 +1,17 @@
+// Stand-in for the maker's framework enum Lanlavik.Windows.Controls.FilterCharMode: how an input control reads the
+// characters of a property's FilterChar.
+namespace Lanlavik.Windows.Controls
+{
+    public enum FilterCharMode
+    {
+        /// <summary>No filtering.</summary>
+        None = 0,
+        /// <summary>The characters are accepted besides the ones the input kind accepts.</summary>
+        Include = 1,
+        /// <summary>The characters are the only ones accepted.</summary>
+        IncludesAsAuthorized = 2,
+        Authorized = IncludesAsAuthorized,
+        /// <summary>The characters are refused.</summary>
+        Reject = 3
+    }
+}

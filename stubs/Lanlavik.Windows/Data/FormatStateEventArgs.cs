@@ -1,0 +1,17 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.FormatStateEventArgs: the layout saved for a module's form
+// (column widths, sorts...) is being loaded.
+using System;
+using Lanlavik.Data.FormatState;
+
+namespace Lanlavik.Windows.Data
+{
+    public class FormatStateEventArgs : EventArgs
+    {
+        public FormatStateEventArgs(MainFormatState mainFormatState)
+        {
+            MainFormatState = mainFormatState;
+        }
+
+        public MainFormatState MainFormatState { get; }
+    }
+}

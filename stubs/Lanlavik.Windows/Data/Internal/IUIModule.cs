@@ -1,0 +1,10 @@
+// Stand-in for the maker's framework interface Lanlavik.Windows.Data.Internal.IUIModule: a module of the client, the
+// provider of the objects (data providers, caches) its views ask for.
+using Lanlavik.ComponentModel;
+
+namespace Lanlavik.Windows.Data.Internal
+{
+    public interface IUIModule : IObjectProvider
+    {
+    }
+}

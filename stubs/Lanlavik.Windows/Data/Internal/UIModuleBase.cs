@@ -1,0 +1,82 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.Internal.UIModuleBase<TEntity>: a module of the client, a
+// view of what it shows that also provides the objects (data providers, caches) its views ask for, with its manager
+// running its standard commands.
+using System.Linq;
+using System.Reflection;
+using Lanlavik.ComponentModel;
+using Lanlavik.Data;
+
+namespace Lanlavik.Windows.Data.Internal
+{
+    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations where TEntity : class
+    {
+        private readonly ObjectStore _objects = new ObjectStore();
+
+        protected UIModuleBase() : this(UIModuleBaseOptions.None)
+        {
+        }
+
+        protected UIModuleBase(UIModuleBaseOptions options)
+        {
+            Options = options;
+            Module = this;
+            Manager = new UIModuleManager(this);
+            IsReadOnly = (options & UIModuleBaseOptions.ReadOnly) != 0;
+        }
+
+        public UIModuleBaseOptions Options { get; }
+
+        public UIModuleManager Manager { get; }
+
+        /// <summary>Whether the module is still open.</summary>
+        public virtual bool IsAlive => true;
+
+        public T InstanceFor<T>(ObjectDescription<T> description) where T : class => _objects.InstanceFor(description);
+
+        /// <summary>The object of T's own description (its static ObjectDescription field, Description first).</summary>
+        public T InstanceFor<T>() where T : class => _objects.InstanceFor(DefaultDescription<T>());
+
+        public T InstanceOf<T>() where T : class => InstanceFor<T>();
+
+        internal static ObjectDescription<T> DefaultDescription<T>() where T : class
+        {
+            FieldInfo[] fields = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+                .Where(f => typeof(ObjectDescription<T>).IsAssignableFrom(f.FieldType)).ToArray();
+            FieldInfo field = fields.FirstOrDefault(f => f.Name == "Description") ?? fields.FirstOrDefault();
+            return field != null ? (ObjectDescription<T>)field.GetValue(null) : ContextDescription<T>.Instance;
+        }
+
+        /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
+        protected void ThrowBusinessResult(BusinessResult businessResult)
+        {
+            if (!CheckBusinessResult(businessResult))
+                throw new BusinessResultException(businessResult.GetAllViolationMessages());
+        }
+
+        /// <summary>Called once the module is set up.</summary>
+        public virtual void OnInitialized()
+        {
+        }
+
+        BusinessResult IModuleOperations.SaveDefault() => SaveDefault();
+
+        BusinessResult IModuleOperations.LoadDefault() => LoadDefault();
+
+        protected virtual BusinessResult SaveDefault() => IsReadOnly ? new BusinessResult() : EndEdit();
+
+        protected virtual BusinessResult LoadDefault()
+        {
+            CancelEdit();
+            return new BusinessResult();
+        }
+
+        private sealed class ObjectStore : DescriptableObjectContextOwnerBase
+        {
+        }
+
+        private static class ContextDescription<T> where T : class
+        {
+            public static readonly ObjectDescription<T> Instance = new ObjectDescription<T>(ObjectScope.Context);
+        }
+    }
+}

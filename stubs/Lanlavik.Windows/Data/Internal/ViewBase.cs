@@ -1,0 +1,332 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.Internal.ViewBase<TEntity>: the client-side view of an
+// entity. Its entity properties read and write the entity (a copy of it while an edit is open: BeginEdit copies,
+// EndEdit validates and commits, CancelEdit drops the copy), its view properties keep their value in the view, its
+// command properties give the view's commands; every change is announced for binding, with the computed properties that
+// DependOn it. It keeps the violations of its last checks for display.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Lanlavik.ComponentModel;
+using Lanlavik.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.Input;
+
+namespace Lanlavik.Windows.Data.Internal
+{
+    public abstract class ViewBase<TEntity> : UpdatableObjectBase, IView where TEntity : class
+    {
+        private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+        private TEntity _entity;
+        private TEntity _updatingEntity;
+
+        public IDictionary<string, object> ViewValues { get; } = new Dictionary<string, object>();
+
+        /// <summary>The entity as last committed.</summary>
+        public TEntity Entity
+        {
+            get { return _entity; }
+            set
+            {
+                _entity = value;
+                _updatingEntity = null;
+                IsModifying = false;
+                IsAdding = false;
+                OnEntitySet(EntityInstancePropertyInitializedTrigger.SetEntity);
+            }
+        }
+
+        /// <summary>The entity under edit: the copy made by BeginEdit, else the entity itself.</summary>
+        public TEntity UpdatingEntity => _updatingEntity ?? _entity;
+
+        /// <summary>The entity committed by the last EndEdit.</summary>
+        public TEntity UpdatedEntity { get; private set; }
+
+        object IView.UpdatingEntityObject => UpdatingEntity;
+
+        public IUIModule Module { get; set; }
+
+        public object Parent { get; set; }
+
+        public object ParentView { get; set; }
+
+        public bool IsReadOnly { get; set; }
+
+        public bool IsSelected { get; set; }
+
+        /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
+        public BusinessResult BusinessResult { get; } = new BusinessResult();
+
+        public T InstanceFor<T>(ObjectDescription<T> description) where T : class => Module.InstanceFor(description);
+
+        public T GetValue<T>(IPropertyDescriptor<T> property) => property.GetValue(this);
+
+        /// <summary>Sets the value as the code does (an edit is opened on the entity when none is).</summary>
+        public void SetValue<T>(IInputPropertyDescriptor<T> property, T value)
+        {
+            property.SetValue(this, value, PropertyChangeTrigger.None);
+        }
+
+        /// <summary>Sets the value on the entity as it stands, opening no edit.</summary>
+        public void SetValueWithoutEdit<T>(IInputPropertyDescriptor<T> property, T value)
+        {
+            _writingWithoutEdit = true;
+            try
+            {
+                property.SetValue(this, value, PropertyChangeTrigger.None);
+            }
+            finally
+            {
+                _writingWithoutEdit = false;
+            }
+        }
+
+        private bool _writingWithoutEdit;
+
+        /// <summary>Opens an edit: later changes go to a copy of the entity until EndEdit or CancelEdit.</summary>
+        public void BeginEdit()
+        {
+            if (IsEditing || _entity == null)
+                return;
+            _updatingEntity = (TEntity)MemberwiseCloneMethod.Invoke(_entity, null);
+            IsModifying = true;
+            IsCancelingEdit = false;
+        }
+
+        /// <summary>Starts the edit of a new entity, after its default values are set.</summary>
+        public void BeginAdd(TEntity newEntity)
+        {
+            foreach (IEntityInstanceProperty instance in InstanceProperties)
+                instance.SetDefaultValues(this, newEntity);
+            _entity = newEntity;
+            _updatingEntity = null;
+            BeginEdit();
+            IsAdding = true;
+            IsAdded = true;
+            OnEntitySet(EntityInstancePropertyInitializedTrigger.NewEntity);
+        }
+
+        /// <summary>Validates the entity under edit and, when valid, commits it. Returns the violations found.</summary>
+        public BusinessResult EndEdit()
+        {
+            var result = new BusinessResult();
+            foreach (IEntityInstanceProperty instance in InstanceProperties)
+                instance.Validate(this, result);
+            CheckBusinessResult(result);
+            if (!result.IsSuccess)
+                return result;
+
+            if (_updatingEntity != null)
+            {
+                _entity = _updatingEntity;
+                _updatingEntity = null;
+                IsModified = true;
+            }
+            UpdatedEntity = _entity;
+            IsModifying = false;
+            IsAdding = false;
+            RaisePropertyChanged(nameof(IsEditing));
+            return result;
+        }
+
+        /// <summary>Drops the changes of the open edit.</summary>
+        public void CancelEdit()
+        {
+            if (!IsEditing)
+                return;
+            IsCancelingEdit = true;
+            _updatingEntity = null;
+            IsModifying = false;
+            IsAdding = false;
+            PropertiesViolations.Clear();
+            BusinessResult.Clear();
+            RaisePropertyChanged(null);
+            IsCancelingEdit = false;
+        }
+
+        /// <summary>Keeps the violations of a check for display. True when it holds no error.</summary>
+        public bool CheckBusinessResult(BusinessResult businessResult)
+        {
+            if (businessResult == null)
+                return true;
+            BusinessResult.Merge(businessResult);
+            RaisePropertyChanged(nameof(BusinessResult));
+            return businessResult.IsSuccess;
+        }
+
+        public void ClearBusinessResult()
+        {
+            BusinessResult.Clear();
+            PropertiesViolations.Clear();
+            RaisePropertyChanged(nameof(BusinessResult));
+        }
+
+        private void OnEntitySet(EntityInstancePropertyInitializedTrigger trigger)
+        {
+            foreach (IEntityInstanceProperty instance in InstanceProperties)
+                instance.Initialize(this, trigger);
+            RaisePropertyChanged(null);
+        }
+
+        /// <summary>The instance properties declared by the view's class and its bases.</summary>
+        private IEnumerable<IEntityInstanceProperty> InstanceProperties
+        {
+            get
+            {
+                for (Type type = GetType(); type != null && type != typeof(object); type = type.BaseType)
+                {
+                    if (EntityInstancePropertyRegistry.TryGet(type, out IEntityInstanceProperty instance))
+                        yield return instance;
+                }
+            }
+        }
+
+        /// <summary>Reads and writes the entity property of the same name.</summary>
+        public class EntityValueProperty<TView, TValue> : UpdatablePropertyBase<TEntity, TView, TValue>
+        {
+            private PropertyInfo _entityProperty;
+
+            public EntityValueProperty(string name) : base(name)
+            {
+            }
+
+            private PropertyInfo EntityProperty(object entity)
+            {
+                if (_entityProperty == null || !_entityProperty.DeclaringType.IsInstanceOfType(entity))
+                {
+                    _entityProperty = entity.GetType().GetProperty(Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                                      ?? throw new MissingMemberException(entity.GetType().FullName, Name);
+                }
+                return _entityProperty;
+            }
+
+            protected override TValue Read(IView view)
+            {
+                object entity = view.UpdatingEntityObject;
+                if (entity == null)
+                    return default(TValue);
+                object value = EntityProperty(entity).GetValue(entity);
+                return value == null ? default(TValue) : (TValue)value;
+            }
+
+            protected override void Write(IView view, TValue value)
+            {
+                if (view is ViewBase<TEntity> entityView && !entityView._writingWithoutEdit)
+                    entityView.BeginEdit();
+                object entity = view.UpdatingEntityObject;
+                if (entity == null)
+                    throw new InvalidOperationException("The view has no entity to set " + Name + " on.");
+                EntityProperty(entity).SetValue(entity, value);
+            }
+        }
+
+        /// <summary>A value kept by the view itself, not by the entity.</summary>
+        public class ViewValueProperty<TView, TValue> : UpdatablePropertyBase<TEntity, TView, TValue>
+        {
+            private readonly TValue _defaultValue;
+
+            public ViewValueProperty(string name) : this(name, default(TValue), ViewPropertyOptions.None)
+            {
+            }
+
+            public ViewValueProperty(string name, TValue defaultValue) : this(name, defaultValue, ViewPropertyOptions.None)
+            {
+            }
+
+            public ViewValueProperty(string name, ViewPropertyOptions options) : this(name, default(TValue), options)
+            {
+            }
+
+            public ViewValueProperty(string name, TValue defaultValue, ViewPropertyOptions options) : base(name)
+            {
+                _defaultValue = defaultValue;
+                Options = options;
+            }
+
+            public ViewPropertyOptions Options { get; }
+
+            protected override TValue Read(IView view)
+            {
+                return view.ViewValues.TryGetValue(Name, out object value) ? (TValue)value : _defaultValue;
+            }
+
+            protected override void Write(IView view, TValue value)
+            {
+                view.ViewValues[Name] = value;
+                if ((Options & ViewPropertyOptions.CausesValidation) != 0 && view is ViewBase<TEntity> entityView && entityView.Entity != null)
+                {
+                    var result = new BusinessResult();
+                    foreach (IEntityInstanceProperty instance in entityView.InstanceProperties)
+                        instance.Validate(entityView, result);
+                    entityView.SetPropertyViolations(Name, result);
+                }
+            }
+        }
+
+        /// <summary>A command of the view: its handlers get the view it runs on.</summary>
+        public class ViewCommandProperty<TView> : IPropertyDescriptor<ViewCommand>
+        {
+            private readonly EventHandler<ViewCommandExecutedEventArgs<TView>> _executed;
+            private readonly EventHandler<ViewCommandCanExecuteEventArgs<TView>> _canExecute;
+
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed)
+                : this(name, executed, null, CanExecuteTrigger.Default)
+            {
+            }
+
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, IExtendedInputGesture[] gestures)
+                : this(name, executed, null, CanExecuteTrigger.Default)
+            {
+                Gestures = gestures;
+            }
+
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, EventHandler<ViewCommandCanExecuteEventArgs<TView>> canExecute)
+                : this(name, executed, canExecute, CanExecuteTrigger.Default)
+            {
+            }
+
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, EventHandler<ViewCommandCanExecuteEventArgs<TView>> canExecute, IExtendedInputGesture[] gestures)
+                : this(name, executed, canExecute, CanExecuteTrigger.Default)
+            {
+                Gestures = gestures;
+            }
+
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, EventHandler<ViewCommandCanExecuteEventArgs<TView>> canExecute, CanExecuteTrigger trigger)
+            {
+                Name = name;
+                _executed = executed;
+                _canExecute = canExecute;
+                Trigger = trigger;
+            }
+
+            public string Name { get; }
+
+            public CanExecuteTrigger Trigger { get; }
+
+            public IExtendedInputGesture[] Gestures { get; }
+
+            /// <summary>The view's command, made on first use.</summary>
+            public ViewCommand GetValue(IView view)
+            {
+                if (!view.ViewValues.TryGetValue(Name, out object command))
+                {
+                    TView entityView = (TView)view;
+                    command = new ViewCommand(Name,
+                        parameter => _executed?.Invoke(entityView, new ViewCommandExecutedEventArgs<TView>(entityView, parameter)),
+                        _canExecute == null ? (Func<object, bool>)null : parameter =>
+                        {
+                            var e = new ViewCommandCanExecuteEventArgs<TView>(entityView, parameter);
+                            _canExecute(entityView, e);
+                            return e.CanExecute;
+                        });
+                    view.ViewValues[Name] = command;
+                    if (Trigger == CanExecuteTrigger.SourcePropertyChanged)
+                        view.PropertyChanged += (s, e) => ((ViewCommand)view.ViewValues[Name]).RaiseCanExecuteChanged();
+                }
+                return (ViewCommand)command;
+            }
+
+            object IPropertyDescriptor.GetValue(object view) => GetValue((IView)view);
+        }
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityInstanceProperty<TEntity, TView>:
+// the view class as a whole. Its events run for every view of the class: SetDefaultValues on a new entity, Initialized
+// when a view gets its entity, Validating when an edit ends (violations in e.BusinessResult keep the edit open),
+// Validated after it.
+using System;
+using Lanlavik.Data;
+using Lanlavik.Windows.Data.Internal;
+
+namespace Lanlavik.Windows.Data.PropertyDescription
+{
+    public class EntityInstanceProperty<TEntity, TView> : IEntityInstanceProperty where TEntity : class
+    {
+        public EntityInstanceProperty()
+        {
+            EntityInstancePropertyRegistry.Register(typeof(TView), this);
+        }
+
+        public event EventHandler<EntityInstancePropertySetDefaultValuesEventArgs<TEntity, TView>> SetDefaultValues;
+
+        public event EventHandler<EntityInstancePropertyInitializedEventArgs<TEntity, TView>> Initialized;
+
+        public event EventHandler<EntityInstancePropertyValidatingEventArgs<TEntity, TView>> Validating;
+
+        public event EventHandler<EntityInstancePropertyValidatedEventArgs<TEntity, TView>> Validated;
+
+        /// <summary>Announces every property of the view again.</summary>
+        public void RaisePropertiesChanged(TView view)
+        {
+            ((IView)view).RaisePropertyChanged(null);
+        }
+
+        /// <summary>Removes every violation the view holds.</summary>
+        public void ClearViolations(TView view)
+        {
+            (view as ViewBase<TEntity>)?.ClearBusinessResult();
+        }
+
+        void IEntityInstanceProperty.SetDefaultValues(object view, object newEntity)
+        {
+            SetDefaultValues?.Invoke(view, new EntityInstancePropertySetDefaultValuesEventArgs<TEntity, TView>((TView)view, (TEntity)newEntity));
+        }
+
+        void IEntityInstanceProperty.Initialize(object view, EntityInstancePropertyInitializedTrigger trigger)
+        {
+            Initialized?.Invoke(view, new EntityInstancePropertyInitializedEventArgs<TEntity, TView>((TView)view, trigger));
+        }
+
+        void IEntityInstanceProperty.Validate(object view, BusinessResult businessResult)
+        {
+            var validating = new EntityInstancePropertyValidatingEventArgs<TEntity, TView>((TView)view, businessResult);
+            Validating?.Invoke(view, validating);
+            Validated?.Invoke(view, new EntityInstancePropertyValidatedEventArgs<TEntity, TView>((TView)view, businessResult));
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyBaseEventArgs:
+// an event of a view class, about one of its views.
+using System;
+
+namespace Lanlavik.Windows.Data.PropertyDescription
+{
+    public class EntityInstancePropertyBaseEventArgs<TEntity, TView> : EventArgs
+    {
+        public EntityInstancePropertyBaseEventArgs(TView entityView)
+        {
+            EntityView = entityView;
+        }
+
+        public TView EntityView { get; }
+
+        public bool Handled { get; set; }
+    }
+}

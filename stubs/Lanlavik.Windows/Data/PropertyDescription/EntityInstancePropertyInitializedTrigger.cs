@@ -1,0 +1,11 @@
+// Stand-in for the maker's framework enum Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedTrigger:
+// why a view was initialized on its entity.
+namespace Lanlavik.Windows.Data.PropertyDescription
+{
+    public enum EntityInstancePropertyInitializedTrigger
+    {
+        SetEntity = 0,
+        NewEntity = 1,
+        CopyEntity = 2
+    }
+}

@@ -1,0 +1,190 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityListProperty<TEntity, TView, TItemEntity, TItemView>:
+// an entity property holding a list of entities, shown as a list of item views (made on first read). Items added to or
+// removed from the list view are added to or removed from the entity's list (removed ones are remembered); deleting
+// through Delete asks PreviewDeleteItems and the DeleteRequestMessage confirmation first; the current item's changes
+// raise PreviewCurrentItemChange and CurrentItemChange.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using Lanlavik.Windows.Data.Internal;
+
+namespace Lanlavik.Windows.Data.PropertyDescription
+{
+    public class EntityListProperty<TEntity, TView, TItemEntity, TItemView> : IPropertyDescriptor<ListView<TItemView>>
+        where TEntity : class where TItemEntity : class
+    {
+        private readonly string _removedKey;
+
+        public EntityListProperty(string name)
+        {
+            Name = name;
+            _removedKey = name + "#removed";
+        }
+
+        public string Name { get; }
+
+        public event EventHandler<ListPropertyEventArgs<TItemView>> Created;
+
+        public event EventHandler<PreviewAddItemEventArgs<TItemView>> PreviewAddItem;
+
+        public event EventHandler<AddItemEventArgs<TItemView>> AddItem;
+
+        public event EventHandler<PreviewDeleteItemsEventArgs<TItemView>> PreviewDeleteItems;
+
+        public event EventHandler<DeleteRequestMessageEventArgs<TItemView>> DeleteRequestMessage;
+
+        public event EventHandler<DeleteItemsEventArgs<TItemView>> DeleteItems;
+
+        public event EventHandler<PreviewCurrentItemChangeEventArgs<TItemView>> PreviewCurrentItemChange;
+
+        public event EventHandler<CurrentItemChangeEventArgs<TItemView>> CurrentItemChange;
+
+        private PropertyInfo EntityProperty(object entity) =>
+            entity.GetType().GetProperty(Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            ?? throw new MissingMemberException(entity.GetType().FullName, Name);
+
+        /// <summary>The entity's list: its property of that name, or the entity itself when it is the list (a list
+        /// module's entities).</summary>
+        private IList<TItemEntity> GetList(object entity) =>
+            entity is IList<TItemEntity> itself && entity.GetType().GetProperty(Name) == null ? itself : (IList<TItemEntity>)EntityProperty(entity).GetValue(entity);
+
+        private void SetList(object entity, IList<TItemEntity> entities)
+        {
+            if (entity is IList<TItemEntity> itself && entity.GetType().GetProperty(Name) == null)
+            {
+                if (!ReferenceEquals(itself, entities))
+                {
+                    itself.Clear();
+                    foreach (TItemEntity item in entities)
+                        itself.Add(item);
+                }
+            }
+            else
+            {
+                EntityProperty(entity).SetValue(entity, entities);
+            }
+        }
+
+        public ListView<TItemView> GetValue(IView view)
+        {
+            if (view.ViewValues.TryGetValue(Name, out object cached))
+                return (ListView<TItemView>)cached;
+            object entity = view.UpdatingEntityObject;
+            if (entity == null)
+                return null;
+            return Build(view, GetList(entity));
+        }
+
+        object IPropertyDescriptor.GetValue(object view) => GetValue((IView)view);
+
+        /// <summary>Gives the view's entity the list (when one is given) and makes its list view again.</summary>
+        public ListView<TItemView> CreateViewFromEntity(TView view, IList<TItemEntity> entities)
+        {
+            var owner = (IView)view;
+            object entity = owner.UpdatingEntityObject;
+            if (entities != null)
+                SetList(entity, entities);
+            else
+                entities = GetList(entity);
+            ListView<TItemView> listView = Build(owner, entities);
+            owner.RaisePropertyChanged(Name);
+            return listView;
+        }
+
+        /// <summary>The entities removed from the view's list since it was made.</summary>
+        public IList<TItemEntity> GetRemovedItems(TView view)
+        {
+            return ((IView)view).ViewValues.TryGetValue(_removedKey, out object removed) ? (IList<TItemEntity>)removed : new List<TItemEntity>();
+        }
+
+        /// <summary>Adds a new entity to the list, as the user does: PreviewAddItem may stop it; the item view starts adding.</summary>
+        public TItemView Add(TView view, TItemEntity newEntity)
+        {
+            ListView<TItemView> listView = GetValue((IView)view);
+            TItemView itemView = MakeItemView((IView)view, null);
+            var preview = new PreviewAddItemEventArgs<TItemView>(view, listView, itemView);
+            PreviewAddItem?.Invoke(view, preview);
+            if (preview.Handled)
+                return default(TItemView);
+            ((ViewBase<TItemEntity>)(object)itemView).BeginAdd(newEntity);
+            listView.Add(itemView);
+            listView.CurrentItem = itemView;
+            AddItem?.Invoke(view, new AddItemEventArgs<TItemView>(view, listView, itemView));
+            return itemView;
+        }
+
+        /// <summary>Deletes items from the list, as the user does: PreviewDeleteItems may stop it, a DeleteRequestMessage
+        /// is confirmed first. True when they were deleted.</summary>
+        public bool Delete(TView view, IList<TItemView> items)
+        {
+            ListView<TItemView> listView = GetValue((IView)view);
+            var preview = new PreviewDeleteItemsEventArgs<TItemView>(view, listView, items);
+            PreviewDeleteItems?.Invoke(view, preview);
+            if (preview.Handled)
+                return false;
+            var request = new DeleteRequestMessageEventArgs<TItemView>(view, listView, items);
+            DeleteRequestMessage?.Invoke(view, request);
+            if (!string.IsNullOrEmpty(request.Message)
+                && MessageBox.Show(request.Message, string.Empty, MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
+                return false;
+            foreach (TItemView item in items.ToList())
+                listView.Remove(item);
+            DeleteItems?.Invoke(view, new DeleteItemsEventArgs<TItemView>(view, listView, items));
+            return true;
+        }
+
+        private TItemView MakeItemView(IView owner, TItemEntity itemEntity)
+        {
+            var itemView = (ViewBase<TItemEntity>)(object)Activator.CreateInstance<TItemView>();
+            itemView.Module = (owner as ViewBase<TEntity>)?.Module;
+            itemView.Parent = owner.UpdatingEntityObject;
+            itemView.ParentView = owner;
+            if (itemEntity != null)
+                itemView.Entity = itemEntity;
+            return (TItemView)(object)itemView;
+        }
+
+        private ListView<TItemView> Build(IView owner, IList<TItemEntity> entities)
+        {
+            var listView = new ListView<TItemView>();
+            foreach (TItemEntity itemEntity in (entities ?? Enumerable.Empty<TItemEntity>()).ToList())
+                listView.Add(MakeItemView(owner, itemEntity));
+            var removed = new List<TItemEntity>();
+            owner.ViewValues[_removedKey] = removed;
+            owner.ViewValues[Name] = listView;
+
+            listView.CollectionChanged += (sender, e) =>
+            {
+                object entity = owner.UpdatingEntityObject;
+                IList<TItemEntity> list = GetList(entity);
+                if (list == null)
+                    return;
+                if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
+                    foreach (ViewBase<TItemEntity> added in e.NewItems)
+                        if (added.Entity != null && !list.Contains(added.Entity))
+                            list.Add(added.Entity);
+                if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
+                    foreach (ViewBase<TItemEntity> gone in e.OldItems)
+                        if (gone.Entity != null && list.Remove(gone.Entity))
+                            removed.Add(gone.Entity);
+                owner.RaisePropertyChanged(Name);
+            };
+            TItemView previous = default(TItemView);
+            listView.CurrentChanging += (sender, e) =>
+            {
+                var preview = new PreviewCurrentItemChangeEventArgs<TItemView>(owner, listView, listView.CurrentItem);
+                PreviewCurrentItemChange?.Invoke(owner, preview);
+                e.Cancel = preview.Handled;
+                previous = listView.CurrentItem;
+            };
+            listView.CurrentChanged += (sender, e) =>
+                CurrentItemChange?.Invoke(owner, new CurrentItemChangeEventArgs<TItemView>(owner, listView, previous, listView.CurrentItem));
+
+            Created?.Invoke(owner, new ListPropertyEventArgs<TItemView>(owner, listView));
+            return listView;
+        }
+    }
+}

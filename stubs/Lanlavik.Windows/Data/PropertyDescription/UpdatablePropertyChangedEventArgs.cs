@@ -1,0 +1,34 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs:
+// a view property took a new value.
+using System;
+using Lanlavik.Data;
+
+namespace Lanlavik.Windows.Data.PropertyDescription
+{
+    public class UpdatablePropertyChangedEventArgs<TEntity, TView, TValue> : EventArgs
+    {
+        public UpdatablePropertyChangedEventArgs(IPropertyDescriptor property, TView entityView, TValue oldValue, TValue currentValue, PropertyChangeTrigger trigger)
+        {
+            Property = property;
+            EntityView = entityView;
+            OldValue = oldValue;
+            CurrentValue = currentValue;
+            PropertyChangeTrigger = trigger;
+        }
+
+        public IPropertyDescriptor Property { get; }
+
+        public TView EntityView { get; }
+
+        public TValue OldValue { get; }
+
+        public TValue CurrentValue { get; }
+
+        /// <summary>The value that was proposed (the value now held).</summary>
+        public TValue ProposedValue => CurrentValue;
+
+        public PropertyChangeTrigger PropertyChangeTrigger { get; }
+
+        public BusinessResult BusinessResult { get; } = new BusinessResult();
+    }
+}

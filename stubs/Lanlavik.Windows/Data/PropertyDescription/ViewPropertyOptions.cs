@@ -1,0 +1,14 @@
+// Stand-in for the maker's framework enum Lanlavik.Windows.Data.PropertyDescription.ViewPropertyOptions: how a view
+// value property behaves.
+using System;
+
+namespace Lanlavik.Windows.Data.PropertyDescription
+{
+    [Flags]
+    public enum ViewPropertyOptions
+    {
+        None = 0,
+        /// <summary>A change of the value runs the view's validation.</summary>
+        CausesValidation = 1
+    }
+}

@@ -1,0 +1,66 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.UIItemModule<TEntity, TEntityView>: a module showing one
+// entity (CurrentEntity) through its view (CurrentItem).
+using Lanlavik.Data;
+using Lanlavik.Windows.Data.Internal;
+
+namespace Lanlavik.Windows.Data
+{
+    public abstract class UIItemModule<TEntity, TEntityView> : UIModuleBase<TEntity> where TEntity : class
+    {
+        private TEntityView _currentItem;
+
+        protected UIItemModule()
+        {
+        }
+
+        protected UIItemModule(UIModuleBaseOptions options) : base(options)
+        {
+        }
+
+        public TEntity CurrentEntity
+        {
+            get { return Entity; }
+            set
+            {
+                Entity = value;
+                _currentItem = default(TEntityView);
+                RaisePropertyChanged(nameof(CurrentEntity));
+                RaisePropertyChanged(nameof(CurrentItem));
+            }
+        }
+
+        /// <summary>The view of the current entity (made on first use).</summary>
+        public TEntityView CurrentItem
+        {
+            get
+            {
+                if (_currentItem == null && Entity != null)
+                {
+                    var view = (ViewBase<TEntity>)(object)System.Activator.CreateInstance<TEntityView>();
+                    view.Module = this;
+                    view.ParentView = this;
+                    view.Entity = Entity;
+                    _currentItem = (TEntityView)(object)view;
+                }
+                return _currentItem;
+            }
+        }
+
+        protected override BusinessResult SaveDefault()
+        {
+            if (IsReadOnly || CurrentItem == null)
+                return new BusinessResult();
+            BusinessResult result = ((ViewBase<TEntity>)(object)CurrentItem).EndEdit();
+            if (result.IsSuccess)
+                Entity = ((ViewBase<TEntity>)(object)CurrentItem).Entity;
+            return result;
+        }
+
+        protected override BusinessResult LoadDefault()
+        {
+            if (CurrentItem != null)
+                ((ViewBase<TEntity>)(object)CurrentItem).CancelEdit();
+            return new BusinessResult();
+        }
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.UIListModule<TEntity, TEntityView>: a module showing a list
+// of entities (its entity, a ListOfEntities) through the views of CurrentItems, one of them current.
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.Data;
+using Lanlavik.Windows.Data.Internal;
+using Lanlavik.Windows.Data.PropertyDescription;
+
+namespace Lanlavik.Windows.Data
+{
+    public abstract class UIListModule<TEntity, TEntityView> : UIModuleBase<ListOfEntities<TEntity>> where TEntity : class
+    {
+        public static readonly EntityListProperty<ListOfEntities<TEntity>, UIListModule<TEntity, TEntityView>, TEntity, TEntityView> CurrentItemsProperty =
+            new EntityListProperty<ListOfEntities<TEntity>, UIListModule<TEntity, TEntityView>, TEntity, TEntityView>("CurrentItems");
+
+        protected UIListModule() : this(UIModuleBaseOptions.None)
+        {
+        }
+
+        protected UIListModule(UIModuleBaseOptions options) : base(options)
+        {
+            Entity = new ListOfEntities<TEntity>();
+        }
+
+        /// <summary>The views of the module's entities.</summary>
+        public ListView<TEntityView> CurrentItems => GetValue(CurrentItemsProperty);
+
+        public TEntityView CurrentItem => CurrentItems == null ? default(TEntityView) : CurrentItems.CurrentItem;
+
+        /// <summary>Shows these entities (the views are made again).</summary>
+        public void SetEntities(IEnumerable<TEntity> entities)
+        {
+            CurrentItemsProperty.CreateViewFromEntity(this, new ListOfEntities<TEntity>(entities ?? Enumerable.Empty<TEntity>()));
+            RaisePropertyChanged(nameof(CurrentItems));
+            RaisePropertyChanged(nameof(CurrentItem));
+        }
+
+        /// <summary>Ends the edits of the items, validating each; stops at none, reports all.</summary>
+        protected override BusinessResult SaveDefault()
+        {
+            var result = new BusinessResult();
+            if (IsReadOnly || CurrentItems == null)
+                return result;
+            foreach (ViewBase<TEntity> item in CurrentItems.Cast<ViewBase<TEntity>>().Where(v => v.IsEditing))
+                result.Merge(item.EndEdit());
+            return result;
+        }
+
+        protected override BusinessResult LoadDefault()
+        {
+            if (CurrentItems != null)
+                foreach (ViewBase<TEntity> item in CurrentItems.Cast<ViewBase<TEntity>>())
+                    item.CancelEdit();
+            return new BusinessResult();
+        }
+    }
+}

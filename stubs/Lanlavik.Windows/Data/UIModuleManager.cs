@@ -1,0 +1,107 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Data.UIModuleManager: runs the standard commands of a module
+// (save, load, append, delete, cancel, refresh). A command first goes through PreviewCommandCanExecute /
+// PreviewCommandExecuted (where handlers may refuse or take it over); save and load then raise SaveExecuted /
+// LoadExecuted when handlers are registered, else do the default work (SaveExecutedDefault / LoadExecutedDefault);
+// AfterSaveExecuted follows a successful save.
+using System;
+using System.Windows.Input;
+using Lanlavik.Data;
+using Lanlavik.Data.FormatState;
+using Lanlavik.Windows.Data.Internal;
+
+namespace Lanlavik.Windows.Data
+{
+    public class UIModuleManager
+    {
+        public static readonly RoutedUICommand SaveCommand = new RoutedUICommand("Save", "Save", typeof(UIModuleManager));
+        public static readonly RoutedUICommand LoadCommand = new RoutedUICommand("Load", "Load", typeof(UIModuleManager));
+        public static readonly RoutedUICommand AppendCommand = new RoutedUICommand("Append", "Append", typeof(UIModuleManager));
+        public static readonly RoutedUICommand DeleteCommand = new RoutedUICommand("Delete", "Delete", typeof(UIModuleManager));
+        public static readonly RoutedUICommand CancelCommand = new RoutedUICommand("Cancel", "Cancel", typeof(UIModuleManager));
+        public static readonly RoutedUICommand RefreshCommand = new RoutedUICommand("Refresh", "Refresh", typeof(UIModuleManager));
+
+        private readonly IModuleOperations _module;
+
+        internal UIModuleManager(IModuleOperations module)
+        {
+            _module = module;
+        }
+
+        public event EventHandler<ExecutedEventArgs> SaveExecuted;
+
+        public event EventHandler<ExecutedEventArgs> AfterSaveExecuted;
+
+        public event EventHandler<ExecutedEventArgs> LoadExecuted;
+
+        public event EventHandler<ExecutedEventArgs> RefreshExecuted;
+
+        public event EventHandler<PreviewCommandEventArgs> PreviewCommandCanExecute;
+
+        public event EventHandler<PreviewCommandEventArgs> PreviewCommandExecuted;
+
+        public event EventHandler<FormatStateEventArgs> LoadFormatState;
+
+        /// <summary>The violations of the last default save or load.</summary>
+        public BusinessResult LastBusinessResult { get; private set; } = new BusinessResult();
+
+        /// <summary>The default save: ends the module's open edits, validating them. True when valid.</summary>
+        public bool SaveExecutedDefault(object sender)
+        {
+            LastBusinessResult = _module.SaveDefault();
+            return LastBusinessResult.IsSuccess;
+        }
+
+        /// <summary>The default load: drops the open edits and loads the data again. True when it loaded.</summary>
+        public bool LoadExecutedDefault(object sender)
+        {
+            LastBusinessResult = _module.LoadDefault();
+            return LastBusinessResult.IsSuccess;
+        }
+
+        public bool CanExecute(ICommand command, object parameter)
+        {
+            var e = new PreviewCommandEventArgs(command, parameter);
+            PreviewCommandCanExecute?.Invoke(this, e);
+            return e.CanExecute;
+        }
+
+        /// <summary>Runs a standard command. True when it ran and succeeded.</summary>
+        public bool Execute(ICommand command, object parameter)
+        {
+            if (!CanExecute(command, parameter))
+                return false;
+            var preview = new PreviewCommandEventArgs(command, parameter);
+            PreviewCommandExecuted?.Invoke(this, preview);
+            if (preview.Handled || !preview.CanExecute)
+                return preview.Handled;
+
+            if (command == SaveCommand)
+            {
+                bool saved = Raise(SaveExecuted, () => SaveExecutedDefault(this));
+                if (saved)
+                    AfterSaveExecuted?.Invoke(this, new ExecutedEventArgs());
+                return saved;
+            }
+            if (command == LoadCommand)
+                return Raise(LoadExecuted, () => LoadExecutedDefault(this));
+            if (command == RefreshCommand)
+                return Raise(RefreshExecuted, () => LoadExecutedDefault(this));
+            return true;
+        }
+
+        /// <summary>Loads the saved layout of the module's form through the LoadFormatState handlers.</summary>
+        public void RaiseLoadFormatState(MainFormatState mainFormatState)
+        {
+            LoadFormatState?.Invoke(this, new FormatStateEventArgs(mainFormatState));
+        }
+
+        private bool Raise(EventHandler<ExecutedEventArgs> handlers, Func<bool> byDefault)
+        {
+            if (handlers == null)
+                return byDefault();
+            var e = new ExecutedEventArgs();
+            handlers(this, e);
+            return e.Success;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Input.ViewCommand: the command of one view, bound in XAML;
+// running it calls the view command property's handlers with that view.
+using System;
+using System.Windows.Input;
+
+namespace Lanlavik.Windows.Input
+{
+    public class ViewCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<object, bool> _canExecute;
+
+        public ViewCommand(string name, Action<object> execute, Func<object, bool> canExecute)
+        {
+            Name = name;
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public string Name { get; }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+
+        public void Execute(object parameter)
+        {
+            if (CanExecute(parameter))
+                _execute(parameter);
+        }
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+}

@@ -1,0 +1,123 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Lookups.Internal.UILookupModuleBase: the module behind a lookup
+// control. It keeps a filter entity (Params, set by the Initialize handlers registered per view property in
+// LookupEvents), loads its entities (LoadEntities), turns keys into entities and back, filters them on what the user
+// types, as a module (see UIModuleBase).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Lanlavik.ComponentModel;
+using Lanlavik.Data;
+using Lanlavik.Data.Query;
+using Lanlavik.Windows.Controls;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.Internal;
+using Lanlavik.Windows.Data.PropertyDescription;
+
+namespace Lanlavik.Windows.Lookups.Internal
+{
+    public abstract class UILookupModuleBase<TModule, TEntity, TEntityView, TKey, TFilter, TFilterView>
+        : UIModuleBase<UILookupModuleEntity<TEntity, TFilter>>
+        where TEntity : class where TFilter : class
+    {
+        private TFilterView _params;
+        private List<TEntity> _loaded;
+
+        protected UILookupModuleBase()
+        {
+            Entity = new UILookupModuleEntity<TEntity, TFilter> { Filter = Activator.CreateInstance<TFilter>() };
+        }
+
+        /// <summary>The Initialize events of this lookup kind, per view property it is bound to.</summary>
+        public static LookupEvents<TFilter> LookupEvents { get; } = new LookupEvents<TFilter>();
+
+        /// <summary>The view of the filter entity the lookup loads with.</summary>
+        public TFilterView Params
+        {
+            get
+            {
+                if (_params == null)
+                {
+                    var view = (ViewBase<TFilter>)(object)Activator.CreateInstance<TFilterView>();
+                    view.Module = this;
+                    view.ParentView = this;
+                    view.Entity = Entity.Filter;
+                    _params = (TFilterView)(object)view;
+                }
+                return _params;
+            }
+        }
+
+        /// <summary>The entities loaded (loaded on first use).</summary>
+        public IList<TEntity> Items
+        {
+            get
+            {
+                if (_loaded == null)
+                    Load();
+                return _loaded;
+            }
+        }
+
+        /// <summary>Runs the Initialize handlers registered for the view property, which set Params from the view.</summary>
+        public void Initialize(IPropertyDescriptor sourceProperty, object entityView, InitializeTrigger trigger, QueryFilterParams filterParams)
+        {
+            LookupEvents.RaiseInitialize(sourceProperty, this,
+                new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, filterParams));
+        }
+
+        /// <summary>Loads the entities again.</summary>
+        public void Load()
+        {
+            _loaded = (LoadEntities() ?? Enumerable.Empty<TEntity>()).ToList();
+            Entity.Items = _loaded;
+            RaisePropertyChanged(nameof(Items));
+        }
+
+        protected virtual IEnumerable<TEntity> LoadEntities() => Enumerable.Empty<TEntity>();
+
+        /// <summary>The key of an entity: its property marked [Key], else its Id.</summary>
+        protected virtual TKey EntityToKey(TEntity entity)
+        {
+            PropertyInfo key = typeof(TEntity).GetProperties().FirstOrDefault(p => p.GetCustomAttribute<KeyAttribute>() != null)
+                               ?? typeof(TEntity).GetProperty("Id");
+            if (key == null)
+                throw new NotSupportedException(typeof(TEntity).FullName + " has no key: its lookup must override EntityToKey.");
+            return (TKey)key.GetValue(entity);
+        }
+
+        /// <summary>The loaded entity of a key (null when none).</summary>
+        protected virtual TEntity KeyToEntity(TKey key) => Items.FirstOrDefault(e => EqualityComparer<TKey>.Default.Equals(EntityToKey(e), key));
+
+        /// <summary>The text shown for an entity.</summary>
+        protected virtual string ViewToText(TEntityView view) => ((ViewBase<TEntity>)(object)view).Entity?.ToString() ?? string.Empty;
+
+        protected TEntityView MakeView(TEntity entity)
+        {
+            var view = (ViewBase<TEntity>)(object)Activator.CreateInstance<TEntityView>();
+            view.Module = this;
+            view.ParentView = this;
+            view.Entity = entity;
+            return (TEntityView)(object)view;
+        }
+
+        /// <summary>The loaded entities whose text holds what the user typed; autocompletion is the text of the first
+        /// one starting with it.</summary>
+        protected virtual IEnumerable<TEntityView> Filter(QueryFilterParams param, QueryFilterOptions options, out string autocompletion)
+        {
+            string criteria = Convert.ToString(param?.Criteria) ?? string.Empty;
+            List<TEntityView> views = Items.Select(MakeView)
+                .Where(v => ViewToText(v).IndexOf(criteria, StringComparison.CurrentCultureIgnoreCase) >= 0)
+                .ToList();
+            autocompletion = views.Select(ViewToText).FirstOrDefault(t => t.StartsWith(criteria, StringComparison.CurrentCultureIgnoreCase));
+            return views;
+        }
+
+        public virtual void ClearFilters()
+        {
+            Entity.Filter = Activator.CreateInstance<TFilter>();
+            _params = default(TFilterView);
+            RaisePropertyChanged(nameof(Params));
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Lookups.LookupEvents<TFilter>: the events of a lookup module
+// kind for each view property it is bound to (LookupEvents[property].Initialize).
+using System.Collections.Concurrent;
+using Lanlavik.Windows.Data.PropertyDescription;
+
+namespace Lanlavik.Windows.Lookups
+{
+    public class LookupEvents<TFilter>
+    {
+        private readonly ConcurrentDictionary<IPropertyDescriptor, LookupPropertyEvents<TFilter>> _events = new ConcurrentDictionary<IPropertyDescriptor, LookupPropertyEvents<TFilter>>();
+
+        public LookupPropertyEvents<TFilter> this[IPropertyDescriptor property] => _events.GetOrAdd(property, p => new LookupPropertyEvents<TFilter>());
+
+        /// <summary>Raises Initialize for the property the lookup is bound to.</summary>
+        public void RaiseInitialize(IPropertyDescriptor property, object sender, InitializeLookupModuleEventArgs<TFilter> e)
+        {
+            if (_events.TryGetValue(property, out LookupPropertyEvents<TFilter> events))
+                events.RaiseInitialize(sender, e);
+        }
+    }
+}
