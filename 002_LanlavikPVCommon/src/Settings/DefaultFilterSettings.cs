@@ -28,5 +28,11 @@ namespace Lanlavik.PV.Common.Settings
 
         /// <summary>Only the items visible in the lists are shown.</summary>
         public bool DisplayOnlyVisibleInList { get; set; }
+
+        /// <summary>Farm groups are selected (the prints then filter on them).</summary>
+        public bool HaveFarmGroups
+        {
+            get { return FarmGroupIds != null && FarmGroupIds.Count > 0; }
+        }
     }
 }

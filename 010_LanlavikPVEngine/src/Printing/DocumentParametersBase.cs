@@ -80,7 +80,7 @@ namespace Lanlavik.PV.Engine.Printing
         /// <summary>
         /// Harvest year following the one printed, for the documents that look ahead.
         /// </summary>
-        public Guid? NextHarvestYearId { get; set; }
+        public Guid NextHarvestYearId { get; set; }
 
         /// <summary>
         /// Date the economic documents are computed up to; null for the date of their settings.

@@ -32,6 +32,6 @@ namespace Lanlavik.PV.Engine.Printing
         /// <summary>
         /// Kind of price the harvests are valued at (HarvestPriceKinds).
         /// </summary>
-        public int HarvestPriceKindId { get; set; }
+        public short? HarvestPriceKindId { get; set; }
     }
 }

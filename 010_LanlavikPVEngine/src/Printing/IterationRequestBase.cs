@@ -597,7 +597,7 @@ namespace Lanlavik.PV.Engine.Printing
 
     public class IterationExceptionHandler
     {
-        public void Analyze(Exception e, IterationRequestBase iteration, BusinessResult businessResult = null)
+        public bool Analyze(Exception e, IterationRequestBase iteration, BusinessResult businessResult = null)
         {
             var needLogError = true;
             var errorMessage = new StringBuilder();

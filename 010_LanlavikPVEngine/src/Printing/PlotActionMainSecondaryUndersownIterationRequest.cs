@@ -201,7 +201,7 @@ namespace Lanlavik.PV.Engine.Printing
                     // The DAL shares this request's connection and collects messages in br.
                     DataAccess.FarmRegistry.FarmRegistryDal plotActionDal = new FarmRegistryDal() { BR = br, Connect = Connect };
 
-                    DataTable plotActionsList = plotActionDal.Load(filter);
+                    IDataReader plotActionsList = plotActionDal.Load(filter);
                     e.DataSource = plotActionsList;
                 }
                 catch (Exception ex)

@@ -16,12 +16,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Prints the planned actions.
         /// </summary>
-        public bool IsPlannedAction { get; set; }
+        public short IsPlannedAction { get; set; }
 
         /// <summary>
         /// Prints the realised actions.
         /// </summary>
-        public bool IsRealizedAction { get; set; }
+        public short IsRealizedAction { get; set; }
 
         /// <summary>
         /// Ids selected for the print.

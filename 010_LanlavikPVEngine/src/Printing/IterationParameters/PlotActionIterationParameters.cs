@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Prints the costs.
         /// </summary>
-        public bool DisplayCost { get; set; }
+        public short DisplayCost { get; set; }
 
         /// <summary>
         /// End of the printed period.

@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationParameters
         /// <summary>
         /// Number format of the printed amounts.
         /// </summary>
-        public int? DecimalFormatId { get; set; }
+        public Lanlavik.PV.Common.Economic.DecimalFormatEconomicPrinting DecimalFormatId { get; set; }
 
         /// <summary>
         /// End of the printed period.

@@ -82,7 +82,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         supplyIds = this.CycleIds;
                     }
 
-                    periodKindId = (this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
+                    periodKindId = (PeriodKind)(this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
                     actionStatusIds = SupplyPlotActionIterationRequest.ActionStatusesToListInt((this.IterationParameters as SupplyPlotActionIterationParameters).ActionStatus);
 
                     // Dates are read only for the Period kind and stay null otherwise, so any
@@ -261,7 +261,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 harvestYearId = (this.IterationParameters as SupplyPlotActionIterationParameters).HarvestYearId;
                 harvestYearValue = (this.IterationParameters as SupplyPlotActionIterationParameters).HarvestYearValue;
                 nextHarvestYearId = (this.IterationParameters as SupplyPlotActionIterationParameters).NextHarvestYearId;
-                periodKindId = (this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
+                periodKindId = (PeriodKind)(this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
 
                 actionStatuses = (this.IterationParameters as SupplyPlotActionIterationParameters).ActionStatus;
                 actionStatusIds = SupplyPlotActionIterationRequest.ActionStatusesToListInt(actionStatuses);
@@ -591,7 +591,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             if (((SupplyPlotActionIterationParameters)this.IterationParameters) != null)
             {
                 selectedPlotIds = (this.IterationParameters as SupplyPlotActionIterationParameters).SelectedPlotIds;
-                periodKindId = (this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
+                periodKindId = (PeriodKind)(this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
                 actionStatuses = (this.IterationParameters as SupplyPlotActionIterationParameters).ActionStatus;
 
                 // Condition pour récupérer que les actions dans de l'action

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 
         public DecimalFormatEconomicPrinting DecimalFormatId { get; set; }
 
-        public DateTime? EconomicEndingDate { get; set; }
+        public DateTime EconomicEndingDate { get; set; }
 
         public Guid FarmId { get; set; }
 

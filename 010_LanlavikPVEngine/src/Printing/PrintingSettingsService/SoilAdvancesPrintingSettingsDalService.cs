@@ -168,7 +168,7 @@ AND SAPS.ThirdId IS NULL;";
                 var economicUserSettingsDalService = new EconomicUserSettingsDalService();
                 // Loaded on the session's connection; its result is merged so any failure ends the
                 // method before the session is completed.
-                EconomicUserSettings economicUserSettings = economicUserSettingsDalService.LoadSettings(PVContextLevel.Client, session.Connection, out var businessResultEconomicUserSettings) as EconomicUserSettings;
+                EconomicUserSettings economicUserSettings = economicUserSettingsDalService.LoadSettings(PVContextLevel.Client, (Lanlavik.Progiciel.Data.Connect)session.Connection, out var businessResultEconomicUserSettings) as EconomicUserSettings;
                 businessResult.Merge(businessResultEconomicUserSettings);
                 if (!businessResult.IsSuccess)
                 {

@@ -93,7 +93,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingZones
                 return printingZones;
             }
             return printingZones.Select(z => new PrintingZoneForReport(
-                id: z.Id, parallelogram: z.Parallelogram, pageNumber: null)).ToList();
+                Id: z.Id, Parallelogram: z.Parallelogram, PageNumber: null)).ToList();
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace PV.Engine.Entities.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
 
         /// <summary>
         /// The print is the nitrogen flux declaration.
