@@ -17,7 +17,6 @@ namespace Lanlavik.PV.Engine.Diagnosis
         InputPane,
         InputPlot,
         MethodsSummary,
-        PhytoInterventionPlotZnt,
         Plot,
         PlotCrop,
         PlotWindow,
@@ -25,6 +24,10 @@ namespace Lanlavik.PV.Engine.Diagnosis
         Save,
         Total,
         UICore,
-        ValidateActionView
+        ValidateActionView,
+
+        /// <summary>The buffer-zone warnings of the action input screen: the same wording as Input (the phyto generator
+        /// factory knows Input, PrintingDiagnosis and MethodsSummary only).</summary>
+        PhytoInterventionPlotZnt = Input
     }
 }
