@@ -7,6 +7,11 @@ namespace Lanlavik.PV.Common.Parcels
         Plot = 1,
         Islet = 2,
         CadastralPlot = 3,
-        CropPlots = 4
+        /// <summary>The surface worked by an action.</summary>
+        Worked = 4,
+        /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
+        SPIPBU = 5,
+        // dal010 and diag010 both took 4: the crop plots take the next number.
+        CropPlots = 6
     }
 }

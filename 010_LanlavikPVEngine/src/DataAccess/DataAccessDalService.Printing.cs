@@ -5,17 +5,10 @@ using System.Globalization;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply.Phyto;
-using Lanlavik.PV.Engine.Contracts.Data;
-using Lanlavik.PV.Engine.Contracts;
 using Lanlavik.PV.Engine.Diagnosis.Phyto;
-using Lanlavik.PV.Engine.Diagnosis.Filters;
-using Lanlavik.PV.Engine.Factory;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
-using Lanlavik.PV.Engine.Printing.PrintingBaseFilter;
-using Lanlavik.PV.Engine.Services.Printing;
 using Lanlavik.Data;
-using Lanlavik.Progiciel.Common;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 
