@@ -46,6 +46,9 @@ namespace Lanlavik.Rights
         ResultList = 6,
         Disabled = 32,
         /// <summary>Right to manage (administer) a function.</summary>
-        Manage = 7
+        Manage = 7,
+        Deny = None,
+        Domain = 8,
+        Professional = 9
     }
 }

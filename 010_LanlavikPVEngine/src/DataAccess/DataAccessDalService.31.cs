@@ -8,6 +8,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
+using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
 using Lanlavik.PV.Common.Harvest;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.Progiciel.Data;

@@ -16,6 +16,7 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
+using Lanlavik.PV.Engine.Printing.Map;
 using Lanlavik.PV.Engine.Printing.PrintingZones;
 
 namespace Lanlavik.PV.Engine.DataAccess

@@ -8,5 +8,11 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
     {
         /// <summary>The parts of the farm labors loaded.</summary>
         public FarmLaborInfoLevels FarmLaborInfoLevels { get; set; }
+
+        /// <summary>The farms whose labors are loaded.</summary>
+        public List<Guid> FarmIds { get; set; }
+
+        /// <summary>The kind of farm labor loaded.</summary>
+        public FarmLaborKinds FarmLaborKinds { get; set; }
     }
 }

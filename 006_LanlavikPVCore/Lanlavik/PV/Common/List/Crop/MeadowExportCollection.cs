@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>The meadow exports of a crop, one a crop destination.</summary>
+    public class MeadowExportCollection : List<MeadowExport>
+    {
+    }
+}

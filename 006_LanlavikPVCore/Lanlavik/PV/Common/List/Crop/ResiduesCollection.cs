@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>The residues a crop exports, one a crop residue.</summary>
+    public class ResiduesCollection : List<Residues>
+    {
+    }
+}

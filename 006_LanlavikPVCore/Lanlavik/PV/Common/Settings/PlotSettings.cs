@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Parcels.Plot;
+
+namespace Lanlavik.PV.Common.Settings
+{
+    /// <summary>Plot settings of a domain or a user (table PV.PlotSettings): whether undersown and secondary crops, the
+    /// untreated zones and the spreading-prohibited areas (overall and by effluent) are managed (1 = managed, 0 = not).</summary>
+    public class PlotSettings : SettingsBase
+    {
+        public Guid PlotId { get; set; }
+
+        public short IsSPEManaged { get; set; }
+
+        public short IsSPEManureManaged { get; set; }
+
+        public short IsSPELiquidManureManaged { get; set; }
+
+        public short IsSPEOtherManaged { get; set; }
+
+        /// <summary>The crop-protection advice tools configured; none means no tool.</summary>
+        public List<OADPhytoKind> OADPhytoKinds { get; set; } = new List<OADPhytoKind>();
+
+        public short IsUndersownCropsManaged { get; set; }
+
+        public short IsSecondaryCropsManaged { get; set; }
+
+        public short IsZNTManaged { get; set; }
+    }
+}
