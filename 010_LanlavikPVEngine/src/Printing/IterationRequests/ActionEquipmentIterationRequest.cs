@@ -55,9 +55,9 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     BusinessResult businessResult = new BusinessResult();
                     string[] asFields = null;
                     System.Collections.Generic.List<SortedColumn> orderByFields = null;
-                    // No field list is passed; the order comes only from the iteration's sort
+                    // No field list is passed (the loader takes none; its third argument is the connection); the order comes only from the iteration's sort
                     // descriptions.
-                    e.DataSource = Lanlavik.PV.Engine.DataAccess.DataAccessDalService.LoadActionEquipment(this.ActionId, GetOrderBy(e.Iteration.SortDescriptions, orderByFields, this), asFields, businessResult);
+                    e.DataSource = Lanlavik.PV.Engine.DataAccess.DataAccessDalService.LoadActionEquipment(this.ActionId, GetOrderBy(e.Iteration.SortDescriptions, orderByFields, this), null, businessResult);
                 }
                 catch (Exception ex)
                 {
