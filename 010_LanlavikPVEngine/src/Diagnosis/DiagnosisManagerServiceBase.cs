@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>
         /// GetDiagnoses from the DiagnosisKind
         /// </summary>
-        public static BusinessResult<List<Lanlavik.PV.Engine.Entities.Diagnosis>> GetDiagnoses(DiagnosisKind diagnosisKind, ConnectBase connect)
+        public static BusinessResult<List<Lanlavik.PV.Engine.Entities.Diagnosis>> GetDiagnoses(DiagnosisKind diagnosisKind, ConnectBase connect = null)
         {
             BusinessResult<List<Lanlavik.PV.Engine.Entities.Diagnosis>> br = new BusinessResult<List<Lanlavik.PV.Engine.Entities.Diagnosis>>();
             List<Lanlavik.PV.Engine.Entities.Diagnosis> diagnoses = null;

@@ -6,7 +6,8 @@ namespace Lanlavik.PV.Engine.Diagnosis
     /// <summary>
     /// The diagnoses, one bit each (a request combines them); the number is also the id of the kind in
     /// PV_System.DiagnosisKind, and the attribute gives the category whose service runs it. The action-level
-    /// fertilizing kinds keep the numbers the fertilizing action diagnosis tests (2^18, 2^20, 2^28, 2^29).
+    /// fertilizing kinds keep the numbers the fertilizing action diagnosis tests (2^18, 2^20, 2^28, 2^29), and the
+    /// two Farmstar kinds fit in an int (the Farmstar diagnosis compares them as ints).
     /// </summary>
     [Flags]
     public enum DiagnosisKind : long
@@ -14,93 +15,93 @@ namespace Lanlavik.PV.Engine.Diagnosis
         None = 0,
 
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoSupplyAuthorization = 1L << 0,
+        PhytoSupplyAuthorization = 1L << 2,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoApprovalDose = 1L << 1,
+        PhytoApprovalDose = 1L << 3,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoActionApplicationMaxNumber = 1L << 2,
+        PhytoActionApplicationMaxNumber = 1L << 4,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoActionAdvisedApplicationPeriod = 1L << 3,
+        PhytoActionAdvisedApplicationPeriod = 1L << 5,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoReentryDelay = 1L << 4,
+        PhytoReentryDelay = 1L << 6,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoActiveSubstance = 1L << 5,
+        PhytoActiveSubstance = 1L << 7,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoActionZnt = 1L << 6,
+        PhytoActionZnt = 1L << 8,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        PhytoTankMixture = 1L << 7,
+        PhytoTankMixture = 1L << 9,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        MileoLowVolume = 1L << 8,
+        MileoLowVolume = 1L << 10,
         [MasterEnumValue(DiagnosisCategory.Phyto)]
-        MileoMinimalDose = 1L << 9,
+        MileoMinimalDose = 1L << 11,
 
         [MasterEnumValue(DiagnosisCategory.Specification)]
-        SpecificationPlot = 1L << 10,
+        SpecificationPlot = 1L << 12,
 
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        IntakeDose = 1L << 11,
+        IntakeDose = 1L << 13,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiCeiling = 1L << 12,
+        FertiCeiling = 1L << 14,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        BalanceSheetsNonCompliance = 1L << 13,
+        BalanceSheetsNonCompliance = 1L << 15,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        DifferentSpecies = 1L << 14,
+        DifferentSpecies = 1L << 16,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FarmersResidueOrigin = 1L << 15,
+        FarmersResidueOrigin = 1L << 17,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        LandUseObservation = 1L << 16,
+        LandUseObservation = 1L << 19,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotSupplyValidation = 1L << 17,
+        FertiPlotSupplyValidation = 1L << 21,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
         SupplyValidation = 1L << 18,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotOutputQuantity = 1L << 19,
+        FertiPlotOutputQuantity = 1L << 22,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
         FertilizingAdviceMissing = 1L << 20,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        PlantProductionOutputQuantity = 1L << 21,
+        PlantProductionOutputQuantity = 1L << 23,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotPlantProductionOutputQuantity = 1L << 22,
+        FertiPlotPlantProductionOutputQuantity = 1L << 24,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotDoseDatasCheck = 1L << 23,
+        FertiPlotDoseDatasCheck = 1L << 25,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotDoseDatasConsistencyCheck = 1L << 24,
+        FertiPlotDoseDatasConsistencyCheck = 1L << 26,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotSumSurfacesCheck = 1L << 25,
+        FertiPlotSumSurfacesCheck = 1L << 27,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotEfficiencyCoefficientCheck = 1L << 26,
+        FertiPlotEfficiencyCoefficientCheck = 1L << 30,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotHarvestingDateFromHarvestYearCheck = 1L << 27,
+        FertiPlotHarvestingDateFromHarvestYearCheck = 1L << 31,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
         ActionSchedulingFertSpreadingDaysCheck = 1L << 28,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
         ActionSchedulingCatchCropIntakesDateCheck = 1L << 29,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiPlotSpreadingDaysCheck = 1L << 30,
+        FertiPlotSpreadingDaysCheck = 1L << 32,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        FertiFertiPlotSpreadingDaysCheck = 1L << 31,
+        FertiFertiPlotSpreadingDaysCheck = 1L << 33,
 
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        FarmPAC = 1L << 32,
+        FarmPAC = 1L << 34,
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        PlotData = 1L << 33,
+        PlotData = 1L << 35,
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        IsletData = 1L << 34,
+        IsletData = 1L << 36,
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        PlotsGeometry = 1L << 35,
+        PlotsGeometry = 1L << 37,
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        PlotOtherData = 1L << 36,
+        PlotOtherData = 1L << 38,
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        IsletsGeometry = 1L << 37,
+        IsletsGeometry = 1L << 39,
         [MasterEnumValue(DiagnosisCategory.PAC)]
-        IsletOtherData = 1L << 38,
+        IsletOtherData = 1L << 40,
 
         [MasterEnumValue(DiagnosisCategory.OAD)]
-        OADPhytoDiagnosis = 1L << 39,
+        OADPhytoDiagnosis = 1L << 41,
         [MasterEnumValue(DiagnosisCategory.OAD)]
-        OADFarmstar = 1L << 40,
+        OADFarmstar = 1L << 0,
         [MasterEnumValue(DiagnosisCategory.OAD)]
-        FarmstarFertiDiagnosis = 1L << 41,
+        FarmstarFertiDiagnosis = 1L << 1,
         [MasterEnumValue(DiagnosisCategory.OAD)]
         OADAvisio = 1L << 42,
         [MasterEnumValue(DiagnosisCategory.OAD)]
