@@ -119,3 +119,42 @@ public class BufferZoneDiagnosisTests
         Assert.Equal(new object[] { "", "Herbicide C", " (ZNT 50 m; Engine.Diagnosis.Phyto.Message.DvpValue)", "8", "ha" }, warnings[2].MessageArgs);
     }
 }
+
+/// <summary>The minimal-dose warnings of the phyto diagnosis, written from the doses the diagnosis found.</summary>
+public class MinimalDoseDiagnosisTests
+{
+    private static RefDoseInfo Dose(decimal used, decimal reference) => new()
+    {
+        ActionId = Guid.NewGuid(), PhytoId = Guid.NewGuid(), PlotId = Guid.NewGuid(), PhytoName = "Fungicide A",
+        UsedDose = used, RefDose = reference, DrenchVolumeByHa = 150m, UnitSymbol = "L/ha", SupplyUnitSymbol = "L"
+    };
+
+    [Fact]
+    public void A_dose_below_the_minimal_dose_is_shown_with_four_decimals_less_at_most_two_trailing_zeros()
+    {
+        var br = new BusinessResult();
+
+        PhytoDiagnosisBusinessResultGeneratorFactory.Create(DiagnosisContext.Input, br).CreateActionDiagnosisMinimalDoseBusinessResult(Dose(0.5m, 1.25m));
+
+        var warning = Assert.Single(br.AllWarnings());
+        Assert.Equal(BusinessErrorKindsPV.PhytoDiagnosis.MinimalDose, warning.ErrorKind);
+        Assert.Equal("Engine.Diagnosis.Phyto.Message.ActionDiagnosisMinimalDoseWarning", warning.Message);
+        Assert.Equal(new object[] { "0.50", "L/ha", "1.25", "L/ha", "L" }, warning.MessageArgs);
+    }
+
+    [Fact]
+    public void Zero_doses_first_tell_the_drench_volume_is_missing_then_give_a_dose_warning()
+    {
+        var br = new BusinessResult();
+        var generator = PhytoDiagnosisBusinessResultGeneratorFactory.Create(DiagnosisContext.Input, br);
+
+        generator.CreateActionDiagnosisMinimalDoseBusinessResult(Dose(0m, 0m));
+        generator.CreateActionDiagnosisMinimalDoseBusinessResult(Dose(0m, 0m));
+
+        var warnings = br.AllWarnings().ToList();
+        Assert.Equal(2, warnings.Count);
+        Assert.Equal("Engine.Diagnosis.Phyto.Message.DrenchVolumeMissing", warnings[0].Message);
+        Assert.Equal("Engine.Diagnosis.Phyto.Message.ActionDiagnosisMinimalDoseWarning", warnings[1].Message);
+        Assert.Equal("0.00", warnings[1].MessageArgs[0]);
+    }
+}
