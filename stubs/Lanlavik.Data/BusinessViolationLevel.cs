@@ -23,6 +23,7 @@ namespace Lanlavik.Data
         CantValue = 18,
         BlockingSave = 19,
         Critical = 20,
-        Info = 21
+        Info = 21,
+        UserError = 22
     }
 }

@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Core.Map.SIE;
 using Lanlavik.PV.Core.Supply;
 using Xunit;
 
@@ -24,5 +25,22 @@ public class SqlDataExceptionHandlerTests
         Assert.Equal(BusinessErrorKindsPV.SQL.FKViolation, violation.ErrorKind);
         Assert.False(known.IsSuccess);
         Assert.True(other.IsSuccess);
+    }
+
+    [Fact]
+    public void ForeignKeyAnalysis_of_a_sie_puts_the_islet_error_on_the_islet_of_the_entity_given_or_else_on_the_result()
+    {
+        var handler = new SqlDataExceptionHandlerSie();
+        var sie = new Lanlavik.PV.Common.Map.SIE.SIE();
+        var violation = new SqlBusinessViolation { ConstraintName = "FK_Sie_Islet_IsletId" };
+
+        var withEntity = new BusinessResult();
+        handler.ForeignKeyAnalysis(violation, sie, withEntity);
+        var withoutEntity = new BusinessResult();
+        handler.ForeignKeyAnalysis(violation, null, withoutEntity);
+
+        Assert.Single(withEntity.EntitiesRef[sie].PropertiesRef["IsletId"].Violations);
+        Assert.Empty(withEntity.Violations);
+        Assert.Equal(BusinessErrorKindsPV.SQL.FKViolation, Assert.Single(withoutEntity.Violations).ErrorKind);
     }
 }

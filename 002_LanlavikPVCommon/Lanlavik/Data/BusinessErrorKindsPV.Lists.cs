@@ -31,6 +31,12 @@ namespace Lanlavik.Data
 
                 /// <summary>An entity was renamed with the name of an existing one.</summary>
                 public const int RenamedExisting = 6103;
+
+                /// <summary>The farm an entity refers to was deleted.</summary>
+                public const int FarmDeleted = 6104;
+
+                /// <summary>The farm group an entity refers to was deleted.</summary>
+                public const int FarmGroupDeleted = 6105;
             }
 
             /// <summary>Conflicts of the synchronisation of cities.</summary>

@@ -17,5 +17,53 @@ namespace Lanlavik.PV.Common.DalTools
         {
             return SqlQueryService.GetNullableGuidFromDataReader(dataReader, columnName);
         }
+
+        /// <summary>The string of the column; null for DBNull.</summary>
+        public static string GetStringFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetStringFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The int of the column.</summary>
+        public static int GetIntFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetIntFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The int of the column; null for DBNull.</summary>
+        public static int? GetNullableIntFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetNullableIntFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The smallint of the column.</summary>
+        public static short GetSmallIntFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetSmallIntFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The decimal of the column.</summary>
+        public static decimal GetDecimalFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetDecimalFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The decimal of the column; null for DBNull.</summary>
+        public static decimal? GetNullableDecimalFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetNullableDecimalFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The date of the column, of the given kind.</summary>
+        public static DateTime GetDateFromDataReader(this IDataReader dataReader, string columnName, DateTimeKind kind = DateTimeKind.Unspecified)
+        {
+            return SqlQueryService.GetDateFromDataReader(dataReader, columnName, kind);
+        }
+
+        /// <summary>The date of the column, of the given kind; null for DBNull.</summary>
+        public static DateTime? GetNullableDateFromDataReader(this IDataReader dataReader, string columnName, DateTimeKind kind = DateTimeKind.Unspecified)
+        {
+            return SqlQueryService.GetNullableDateFromDataReader(dataReader, columnName, kind);
+        }
     }
 }

@@ -10,17 +10,13 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map;
 using System;
-using Lanlavik.PV.Common.Rules.Helpers;
 using System.Data.Common;
 using System.Data;
 using Microsoft.Data.SqlClient;
 using System.Runtime.InteropServices;
-using Lanlavik.Data.Find;
-using Lanlavik.Database.Clauses;
 using System.Linq;
 using System.Transactions;
 using System.Text;
-using Lanlavik.PV.Common.Exceptions;
 
 namespace Lanlavik.PV.Core.Guidance
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceProcess;
+using Lanlavik.ServiceModel;
 using System.Transactions;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Guidance;

@@ -19,7 +19,6 @@ using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config;
 using Lanlavik.PV.Core.Map.Config.Sheet;
-using Lanlavik.PV.Common.AppDictionary;
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Threshold;
 using System.Linq;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Guidance;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Core.Services;
 using System;
 using System.Collections.Generic;
 

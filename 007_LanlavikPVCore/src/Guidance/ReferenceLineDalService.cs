@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Guidance;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Tools;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Parcels.Plot;
 using System;

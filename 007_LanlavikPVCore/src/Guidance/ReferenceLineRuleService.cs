@@ -1,5 +1,5 @@
 using System.Linq;
-using System.ServiceProcess;
+using Lanlavik.ServiceModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Guidance;

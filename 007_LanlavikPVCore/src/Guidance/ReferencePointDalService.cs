@@ -1,17 +1,13 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Exceptions;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Entities.Getter;
 using Lanlavik.PV.Common.Guidance;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.PV.Core.DalService;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config.Sheet;
-using Lanlavik.PV.Core.SqlDataExceptionHandler.SqlDataExceptionGuidanceHandler;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
 using System.Linq;
-using System.ServiceProcess;
+using Lanlavik.ServiceModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Configuration;
-using Lanlavik.Data.DalTools;
-using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Guidance;
 

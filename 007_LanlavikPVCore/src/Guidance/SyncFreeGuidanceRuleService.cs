@@ -2,8 +2,6 @@ using System;
 using System.Data.Common;
 using System.Globalization;
 using Lanlavik.Data;
-using Lanlavik.Data.DalTools;
-using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Guidance;
 using Lanlavik.PV.Common.Third.Farm;

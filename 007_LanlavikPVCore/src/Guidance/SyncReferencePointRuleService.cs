@@ -3,18 +3,10 @@ using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Workplace;
-using Lanlavik.IW.Data.Backup;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.BasicConceptServices;
-using Lanlavik.PV.Common.Pedo;
-using Lanlavik.PV.Common.Third.ThirdBasicConcept;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Guidance;
-using Lanlavik.PV.Common.Fleet.SharedObjects;
-using Lanlavik.PV.Common.Third.Common;
-using Lanlavik.PV.Sync.Entities;
 using Lanlavik.PV.Core.Third;
 
 

@@ -1,17 +1,12 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.CacheUtilities;
 using Lanlavik.PV.Common.Guidance;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Rules.Guidance;
-using Lanlavik.PV.Engine.Services;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Rules;
-using Lanlavik.Sync.RRI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Contracts.Import;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel.Streaming;
 using Microsoft.Data.SqlClient;

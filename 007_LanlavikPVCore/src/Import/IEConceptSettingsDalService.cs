@@ -7,7 +7,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.InterImport;
 using Lanlavik.PV.Common.BusinessFilter;
 using Microsoft.Data.SqlClient;
 using System.Transactions;

@@ -13,13 +13,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Import.BusinessParameters;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.Rules.Import;
-using Lanlavik.PV.Core.Services.Implementation.BasicConcept.DataAccess;
-using Lanlavik.PV.Core.Services.Implementation.Generated.Common.Import.Business.Converter;
-using Lanlavik.PV.Core.Services.Implementation.Generated.Common.Import.DataAccess;
-using Lanlavik.PV.Core.Services.Implementation.Import.FT.Business;
-using Lanlavik.PV.Core.Services.Implementation.Import.FT.Business.Converter;
-using Lanlavik.PV.Core.Services.Implementation.Import.FT.DataAccess;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Task;
 

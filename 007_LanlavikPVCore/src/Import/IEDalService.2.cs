@@ -10,19 +10,10 @@ using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Core.DalTools;
-using Lanlavik.PV.Entities;
-using Lanlavik.PV.Entities.Export;
-using Lanlavik.PV.Entities.Import;
-using Lanlavik.PV.Entities.Settings;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using System.Data;
 using System.Globalization;
-using Lanlavik.PV.Common.Trace;
-using Lanlavik.PV.Common.Trace.FileImport;
-using Lanlavik.PV.Entities.Trace;
-using Lanlavik.PV.Core.DalTools.Trace;
 using WaitCursor = Lanlavik.Rights.WaitCursor;
 
 namespace Lanlavik.PV.Core.Import

@@ -16,7 +16,6 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.ServiceModel.Configuration;
-using Lanlavik.GenericFramework;
 
 namespace Lanlavik.PV.Core.Import
 {

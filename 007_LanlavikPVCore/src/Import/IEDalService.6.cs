@@ -4,7 +4,6 @@ using System.Linq;
 using System.Transactions;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Navi.Component.PlugWorkflow.Runtime;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Plot;
@@ -15,6 +14,7 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     public partial class IEDalService
 
     {

@@ -5,22 +5,14 @@ using Microsoft.Data.SqlClient;
 using System.Transactions;
 
 using Lanlavik.Data;
-using Lanlavik.Data.Queries;
-using Lanlavik.Data.Schema;
 
 using Lanlavik.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Common.Data.Getter;
-using Lanlavik.PV.Core.Rules.Import;
 using Lanlavik.PV.Common.Export;
-using Lanlavik.PV.Common.Upload;
 using Lanlavik.PV.Common.Resources;
-using Lanlavik.PV.Core.Import.Rules;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.IE;
 using Lanlavik.PV.Common.Right;
 
 namespace Lanlavik.PV.Core.Import

@@ -8,9 +8,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Services;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Engine.RecapIntervention;
 
 namespace Lanlavik.PV.Core.Import
 {

@@ -7,25 +7,18 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.IPlus.Sensors;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.WebService;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Right.InstanceRight;
 using Lanlavik.PV.Common.Right.InstanceRight;
-using Lanlavik.PV.Common.Sync.Lock;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.IPlus.Sites;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Common.Converter;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Consts = Lanlavik.PV.Common.Consts;
 using Ctx = Lanlavik.PV.Common.Converter.ContextIdentifier;
 using BackOffice = Lanlavik.PV.Common.BackOffice;
-using Lanlavik.PV.Common.EDI;
-using Lanlavik.PV.Core.EDI;
 using System.Transactions;
 
 namespace Lanlavik.PV.Core.Import

@@ -3,19 +3,13 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.DAL;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Rights;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.Import;
-using Lanlavik.PV.Sync.Contracts;
-using Lanlavik.PV.Sync.Entities;
 using Lanlavik.Rights;
-using Lanlavik.Rules.MWC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,10 +18,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Contracts;
-using Lanlavik.PV.Engine.Services.Helper;
-using Lanlavik.PV.Common.Entities.Sync;
-using Lanlavik.Core.Rules;
-using Lanlavik.Core.Contracts;
 
 namespace Lanlavik.PV.Core.Import
 {

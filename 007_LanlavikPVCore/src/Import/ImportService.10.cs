@@ -23,6 +23,7 @@ using ServiceContext = Lanlavik.Progiciel.ServiceModel.ServiceContext;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     public partial class ImportService : ServiceBase, IImportService
     {
         #region -CheckLinkBetweenCropAndVariety

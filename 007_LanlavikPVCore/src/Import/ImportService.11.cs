@@ -1,10 +1,8 @@
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.Diag;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Extension;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;

@@ -1,51 +1,24 @@
 #region Includes
 
-using LanlavikWebService21.Sources.Services.Core.DAL;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Action.Advice;
-using Lanlavik.PV.Common.Action.Badgeting;
-using Lanlavik.PV.Common.Action.Supplying;
-using Lanlavik.PV.Common.Action.Supplying.Supply;
-using Lanlavik.PV.Common.Action.Tracker;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.CropSpecies.CropSpeciesVariety;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.AverageLivestock;
-using Lanlavik.PV.Common.Fertilizing.Sludge;
 using Lanlavik.PV.Common.Harvest;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.PV.Common.Notification;
-using Lanlavik.PV.Common.Plot;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Shared.Stock;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.Tracker;
-using Lanlavik.PV.Core.Action.Tracker.Supplying.Supply;
-using Lanlavik.PV.Core.Action.Unit;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing.AverageLivestock;
-using Lanlavik.PV.Core.Fertilizing.Sludge;
 using Lanlavik.PV.Core.Harvest;
 using Lanlavik.PV.Core.List;
-using Lanlavik.PV.Core.Notification;
-using Lanlavik.PV.Core.Shared;
-using Lanlavik.PV.Core.Stock.Inventory.Count;
-using Lanlavik.PV.Core.Task;
-using Lanlavik.PV.Engine.Common.Action;
-using Lanlavik.PV.Engine.DataAccess.Action;
-using Lanlavik.PV.Engine.DataAccess.Action.Tracker;
-using Lanlavik.PV.Engine.DataAccess.Action.Tracker.Supplying.Supply;
-using Lanlavik.PV.Engine.Services.Action.Supplying;
-using Lanlavik.PV.Engine.Services.Action.Tracker;
-using Lanlavik.PV.Engine.Services.Shared;
-using Lanlavik.PV.Sync.Common.SyncLog;
-using Lanlavik.PV.Sync.Services;
-using Lanlavik.PV.Sync.Services.SyncLog;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;
@@ -58,6 +31,7 @@ using Newtonsoft.Json;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Harvest = Lanlavik.PV.Common.Harvest.Harvest;
     /// <summary>
     /// Class for import services
     /// </summary>

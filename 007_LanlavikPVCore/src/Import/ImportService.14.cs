@@ -26,7 +26,6 @@ using Lanlavik.PV.Core.Third.CompanyLabor;
 using Lanlavik.PV.Core.Third.ExternalThird;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.FarmLabor;
-using Lanlavik.PV.Core.Third.FarmLabor.Internal;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Configuration;

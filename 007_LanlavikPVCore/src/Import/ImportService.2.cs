@@ -1,7 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Burrying;
-using Lanlavik.PV.Common.Concerns.Fertilization;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Target;
@@ -10,25 +8,19 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Islet.Composition;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Statement;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Burrying;
 using Lanlavik.PV.Core.List.Crop;
-using Lanlavik.PV.Core.List.Farm;
-using Lanlavik.PV.Core.List.MapElement;
 using Lanlavik.PV.Core.List.Target;
 using Lanlavik.PV.Core.Map.Config.Sheet;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Parcels.Islet;
-using Lanlavik.PV.Ferti.Core;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.MWC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.PV.Core.List.City;
-using Lanlavik.PV.Core.List.Basin;
 
 namespace Lanlavik.PV.Core.Import
 {

@@ -22,7 +22,6 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
-using Lanlavik.PV.Common.Geometries;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis;
@@ -35,17 +34,15 @@ using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config.Sheet;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
-using Lanlavik.PV.Core.Parcels.CadastralPlotSheet;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Crop;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Third.ExternalThird;
-using Lanlavik.PV.SynthesisReport;
 using System.Transactions;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
 	public partial class ImportService : ServiceBase, IImportService
 	{
 		#region Import plot cadastral plot

@@ -28,6 +28,7 @@ using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Service d'import(MWC)
     /// </summary>

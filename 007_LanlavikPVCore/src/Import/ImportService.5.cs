@@ -9,25 +9,18 @@ using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.City;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Core.Location;
 using Lanlavik.PV.Core.List.City;
-using Lanlavik.PV.Core.Searching.MatchingManager;
-using Lanlavik.PV.Core.Searching.RecognizerManager;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Third.CompanyLabor;
 using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.PV.Common.Third.FarmLabor;
-using Lanlavik.Progiciel.BaseAddress;
 using Lanlavik.Progiciel.Data.PostalAddress;
-using Lanlavik.PV.Common.DatabaseAnatomy;
 using Lanlavik.PV.Core.Import;
-using Lanlavik.PV.Common.Variables;
-using Lanlavik.PV.Common.Contract;
 
 #region Lanlavik.PV.Core.Services
 

@@ -3,61 +3,31 @@ using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
-using Lanlavik.IC.Projection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Config;
-using Lanlavik.PV.Common.CropManagementPlan;
 using Lanlavik.PV.Common.Document;
-using Lanlavik.PV.Common.EDI;
-using Lanlavik.PV.Common.ELearning.Scorm;
-using Lanlavik.PV.Common.Entry;
-using Lanlavik.PV.Common.Geolocation;
-using Lanlavik.PV.Common.Graph.SoilAnalysis;
-using Lanlavik.PV.Common.Indicators;
-using Lanlavik.PV.Common.Irrigation.Zone;
-using Lanlavik.PV.Common.Land;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels.Island;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.PlotHistory;
-using Lanlavik.PV.Common.Reference;
-using Lanlavik.PV.Common.Result;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Sowing;
-using Lanlavik.PV.Common.Synchronization;
-using Lanlavik.PV.Common.Technical;
-using Lanlavik.PV.Common.Yearbook;
-using Lanlavik.PV.Core.Configuration;
-using Lanlavik.PV.Core.CropManagementPlan.Duplicate;
-using Lanlavik.PV.Core.CropManagementPlan.Import;
-using Lanlavik.PV.Core.Entry;
 using Lanlavik.PV.Core.Export;
 using Lanlavik.PV.Core.Import;
-using Lanlavik.PV.Core.Library;
 using Lanlavik.PV.Core.Map.Config.Sheet;
-using Lanlavik.PV.Core.Mapper;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Uplet;
-using Lanlavik.Security.Core;
 using Lanlavik.Progiciel.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.Security.Core.CryptoEngine;
 using Version = Lanlavik.PV.Common.Version;
 using DefaultPlotsInformations = Lanlavik.PV.Common.CropManagementPlan.Import.DefaultPlotsInformations;
-using Lanlavik.PV.Core.Parcels.Island;
-using Lanlavik.PV.Common.AccessTracking;
-using Lanlavik.PV.Core.AccessTracking;
-using Lanlavik.Security.Service;
 using Lanlavik.PV.Core.Fertilizing;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Service de fonctions permettant de réalisée l'envoi ou l'inclusion de données (envoi vers le webservice ou inclusion
     /// de fichier sur le serveur)

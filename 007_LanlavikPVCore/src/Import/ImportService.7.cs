@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.PVCore;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
@@ -12,7 +11,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Support;
 using Lanlavik.ServiceModel;
 using Microsoft.Data.SqlClient;
 using Projection;
@@ -20,18 +18,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
-using Lanlavik.PV.Core.User;
-using Lanlavik.Data.DalTools;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Fertilisation;
 using Lanlavik.PV.Core.Fertilizing;
-using Lanlavik.PV.Engine.Common.Callback;
-using Lanlavik.PV.Core.Import.Callback;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Rules;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     using Action = Lanlavik.PV.Common.Action.Action;
 
     /// <summary> Import service </summary>

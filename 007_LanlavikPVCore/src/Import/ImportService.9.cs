@@ -5,17 +5,15 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Contracts.Import;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Sync.Contracts.Import;
 using Microsoft.Data.SqlClient;
 using Lanlavik.ServiceModel;
-using Lanlavik.Log;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Implementation du service d'import d'ilot
     /// </summary>

@@ -1,6 +1,5 @@
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.CP;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Progiciel.Data;
@@ -9,16 +8,12 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Research;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.SowingDensity;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.Track;
-using Lanlavik.PV.Core.Import.Message;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Map.Config.Sheet;
 using Microsoft.Data.SqlClient;
@@ -29,8 +24,6 @@ using System.Collections.Generic;
 using System.Transactions;
 using Lanlavik.PV.Common.Parcels.Islet.Island;
 using Lanlavik.PV.Common.Map.Config.FeatureType;
-using Lanlavik.PV.Common.Contracts.Parcels.Islet.Island;
-using Lanlavik.PV.Common.Contracts.List.Unit;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Third.Farm;
@@ -39,6 +32,7 @@ using Lanlavik.PV.Core.List.HarvestYear;
 
 namespace Lanlavik.PV.Core.Import
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     public partial class ImportService : Lanlavik.ServiceModel.ServiceBase, IImportService
     {
         /// <summary>

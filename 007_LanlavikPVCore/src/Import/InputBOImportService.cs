@@ -9,16 +9,11 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Right.InstanceRight;
 using Lanlavik.PV.Contracts.Core;
 using Lanlavik.PV.Contracts.Core.Import;
-using Lanlavik.PV.Contracts.Datas.HarvestYear;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.Import;
-using Lanlavik.PV.Datas.HarvestYear;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Contracts.Core.Right;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Right.InstanceRight;
-using Lanlavik.PV.Services.Core.Right.InstanceRight;
 using Lanlavik.Progiciel.Task;
 using Lanlavik.Progiciel.ServiceModel;
 

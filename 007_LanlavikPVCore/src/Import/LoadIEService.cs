@@ -8,7 +8,6 @@ namespace Lanlavik.PV.Core.Import
     using System.Transactions;
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
-    using Lanlavik.GlobalSearch.Data;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Export;
@@ -18,7 +17,6 @@ namespace Lanlavik.PV.Core.Import
     using Lanlavik.PV.Common.Rules;
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Core.Right;
-    using Lanlavik.PV.Sync.Entities;
     using Lanlavik.Rights;
     using Microsoft.Data;
     using Microsoft.Data.SqlClient;

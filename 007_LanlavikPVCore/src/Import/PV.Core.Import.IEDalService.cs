@@ -9,21 +9,11 @@ using System.Transactions;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Audit.Contracts;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Default;
 using Lanlavik.PV.Common.Export;
-using Lanlavik.PV.Common.History;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Right.AuthorizedResource;
 using Lanlavik.PV.Common.Right.InstanceRight;
-using Lanlavik.PV.Common.Right.InstanceRight.Filters;
-using Lanlavik.PV.Common.Right.InstanceRight.Services;
-using Lanlavik.PV.Common.Third.Filters;
-using Lanlavik.PV.Common.Third.Services;
-using Lanlavik.PV.Common.Variable.Filters;
-using Lanlavik.PV.Common.Variable.Services;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Common.Sync;
@@ -31,13 +21,7 @@ using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Third;
 
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Core.Engine;
-using Lanlavik.PV.Core.Variable;
-using Lanlavik.PV.Core.Version;
-using Lanlavik.PV.Engine.Entities;
 
-using PV.Common.Rules;
-using PV.CdeAppImport;
 
 #endregion
 

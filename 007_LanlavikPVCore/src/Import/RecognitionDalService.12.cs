@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Export;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;

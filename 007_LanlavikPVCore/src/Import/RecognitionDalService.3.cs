@@ -10,7 +10,6 @@ using Lanlavik.Rights;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.SupportGlobalEntity;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Import

@@ -7,23 +7,14 @@ using System.Transactions;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Concepts;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.EDI.Concept;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.List.AccessFarm;
-using Lanlavik.PV.Common.List.ApplicationContext;
-using Lanlavik.PV.Common.List.Group;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Supply;
 using System.Data;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Common.PracticesRepertory;
-using Lanlavik.PV.Common.List.Resources;
-using Lanlavik.PV.Common.Phyto;
 
 namespace Lanlavik.PV.Core.Import
 {

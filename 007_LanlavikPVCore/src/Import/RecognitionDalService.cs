@@ -14,7 +14,6 @@ namespace Lanlavik.PV.Core.Import
     using Lanlavik.PV.Common.Import;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.ServiceModel;
-    using Lanlavik.Xaf;
 
     using Microsoft.Data.SqlClient;
 

@@ -10,7 +10,6 @@ using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Import;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Import

@@ -1,9 +1,7 @@
 using Lanlavik.PV.Common.Import;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PV.Common.Supply.Nutrient;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.LookupInfo;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 

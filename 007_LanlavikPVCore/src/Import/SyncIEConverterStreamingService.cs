@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Data.Repository;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Sync;

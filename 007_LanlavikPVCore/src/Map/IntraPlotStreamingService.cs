@@ -5,7 +5,6 @@ using Lanlavik.ServiceModel.Streaming;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Vegetation;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.DalTools;
 using System.Runtime.InteropServices;

@@ -2,12 +2,9 @@ namespace Lanlavik.PV.Core.Map
 {
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
-    using Lanlavik.IC.Core.Expressions;
     using Lanlavik.IC.Core.Geometries;
-    using Lanlavik.IC.Core.Projections;
     using Lanlavik.IC.Projections;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.ADO;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Lookup;

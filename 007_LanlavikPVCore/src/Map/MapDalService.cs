@@ -24,7 +24,6 @@ using System.Globalization;
 using Lanlavik.PV.Common.Map.Intent;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.Map.Chart;
-using Lanlavik.PV.Engine.Entities.Variable.Computed;
 using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Core.Map.Labels;
 using Lanlavik.PV.Common.Map.Labels;

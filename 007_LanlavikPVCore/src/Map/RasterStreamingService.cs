@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.NET.Common;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;

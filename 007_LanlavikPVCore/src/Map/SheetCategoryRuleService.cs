@@ -1,9 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.Config.SheetCategory;
-using Lanlavik.Data.Query.SQL;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 

@@ -1,10 +1,10 @@
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.NET.Common;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Map
 {

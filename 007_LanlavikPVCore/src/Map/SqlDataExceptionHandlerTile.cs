@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.IC.Core.Rasters;
-using Lanlavik.NET.Common;
 using Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Core.Map

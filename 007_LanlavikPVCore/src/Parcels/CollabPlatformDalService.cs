@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
-using Lanlavik.PV.Common.Security;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Contracts;
 using System;

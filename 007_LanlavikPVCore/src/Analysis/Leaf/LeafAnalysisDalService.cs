@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.UnitConversion.UnitProvider.DAO;
 using System.Data.Common;
 using System.Runtime;
 using Lanlavik.Data.SqlClient;

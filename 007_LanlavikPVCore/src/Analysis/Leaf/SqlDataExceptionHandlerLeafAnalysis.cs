@@ -3,6 +3,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Analysis.Leaf;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Analysis.Leaf
 {

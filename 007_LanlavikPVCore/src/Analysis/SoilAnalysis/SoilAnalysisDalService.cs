@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Transactions;
 using Lanlavik.Data;
-using Lanlavik.Data.Describer;
 using Lanlavik.Data.Internal;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;

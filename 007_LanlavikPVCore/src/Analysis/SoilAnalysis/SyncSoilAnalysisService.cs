@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Core.Contracts.Analysis.SoilAnalysis;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {

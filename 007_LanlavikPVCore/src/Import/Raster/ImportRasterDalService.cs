@@ -5,7 +5,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Data.DalTools;
 
 namespace Lanlavik.PV.Core.Import.Raster
 {

@@ -4,6 +4,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Contracts;
 using Lanlavik.Data;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Map.Config
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Lanlavik.ApplicationResources;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Parsing;
 using Lanlavik.PV.Common;

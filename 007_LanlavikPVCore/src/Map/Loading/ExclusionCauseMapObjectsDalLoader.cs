@@ -3,9 +3,6 @@ using Lanlavik.PV.Common.Map.Loading;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Map.Spreading;
-using Lanlavik.PV.DalTools.SqlBasicAction;
-using Lanlavik.PV.PrivateInterfaces.DALInterface.Transactions.Map.Labels;
-using Lanlavik.PV.PrivateInterfaces.DALInterface.Transactions.Map.Spreading;
 using System.IO;
 
 namespace Lanlavik.PV.Core.Map.Loading

@@ -4,9 +4,6 @@ using Lanlavik.PV.Common.Guidance;
 using Lanlavik.PV.Common.Map.Loading;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Guidance;
-using Lanlavik.PV.DalTools.SqlBasicAction;
-using Lanlavik.PV.PrivateInterfaces.DALInterface.Transactions.Map.Labels;
-using Lanlavik.PV.PrivateInterfaces.DALInterface.Transactions.Map.Loading;
 using System.Collections.Generic;
 using System.IO;
 

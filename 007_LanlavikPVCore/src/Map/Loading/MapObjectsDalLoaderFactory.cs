@@ -1,28 +1,14 @@
 using System;
 
-using LanlavikGalaxy.Core.Router;
-using LanlavikGalaxy.Core.Router.Composition;
 
 using Lanlavik.Data;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Loading;
-using Lanlavik.PV.Common.Moz;
-using Lanlavik.PV.Common.Users;
 
-using Lanlavik.PV.Core.Users;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Core.Security;
-using Lanlavik.PV.Core.Properties;
-using Lanlavik.PV.Core.Geodesy;
-using Lanlavik.PV.Core.Tools;
-using Lanlavik.PV.Core.CrmProxy;
-using Lanlavik.PV.Core.SI;
-using Lanlavik.PV.Core.Moz;
 
-using Lanlavik.PV.Core.Contracts.AdaptationMicroTraceability.Performances;
-using Lanlavik.PV.Common.Device;
 
 namespace Lanlavik.PV.Core.Map.Loading
 {

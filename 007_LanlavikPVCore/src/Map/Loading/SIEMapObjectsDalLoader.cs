@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using LanlavikGalaxy.Core.Router;
-using LanlavikGalaxy.Core.Router.Composition;
 
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
@@ -11,23 +9,12 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Labels;
 using Lanlavik.PV.Common.Map.Loading;
-using Lanlavik.PV.Common.Moz;
-using Lanlavik.PV.Common.Users;
 using Lanlavik.PV.Common.Map.SIE;
 
-using Lanlavik.PV.Core.Users;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.SIE;
-using Lanlavik.PV.Core.Security;
-using Lanlavik.PV.Core.Properties;
-using Lanlavik.PV.Core.Geodesy;
-using Lanlavik.PV.Core.Tools;
-using Lanlavik.PV.Core.CrmProxy;
-using Lanlavik.PV.Core.SI;
-using Lanlavik.PV.Core.Moz;
 using Lanlavik.PV.Common.Right;
 
-using Lanlavik.PV.Core.Contracts.AdaptationMicroTraceability.Performances;
 
 using Lanlavik.PV.Common.Sync;
 

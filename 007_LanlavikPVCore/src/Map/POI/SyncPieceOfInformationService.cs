@@ -1,7 +1,6 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.POI;
-using Lanlavik.PV.Common.Plant.Parcel;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Map.POI;
 using Lanlavik.PV.Sync;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Lanlavik.Data;
-using Lanlavik.GlobalResources;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Des;
 using Lanlavik.PV.Common.Map.PrintingZone;

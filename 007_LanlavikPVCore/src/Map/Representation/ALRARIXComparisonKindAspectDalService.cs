@@ -14,14 +14,10 @@ namespace Lanlavik.PV.Core.Map.Representation
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.DalTools.Contracts;
-    using Lanlavik.PV.Common.Entities.Communication;
     using Lanlavik.PV.Common.Map.Contracts.Representation;
     using Lanlavik.PV.Common.Map.Representation;
     using Lanlavik.PV.Common.Parcels.Islet;
     using Lanlavik.PV.Common.Sync;
-    using Lanlavik.PV.Common.Sync.Contracts;
-    using Lanlavik.PV.Common.UnitOfWork;
     using Lanlavik.Progiciel.Data;
 
     /// <summary>

@@ -12,11 +12,9 @@ namespace Lanlavik.PV.Core.Map.Representation
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Dump;
     using Lanlavik.PV.Common.Map.Representation;
     using Lanlavik.PV.Common.Parcels.Plot;
     using Lanlavik.PV.Common.Sync;
-    using Lanlavik.PV.Core.Contracts.Representation;
     using Lanlavik.Progiciel.Data;
 
     /// <summary>

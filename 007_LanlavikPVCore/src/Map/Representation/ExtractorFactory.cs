@@ -19,7 +19,6 @@ using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.SqlParsing;
 using Lanlavik.PV.Core.Map.Legends;
-using Lanlavik.PV.Core.Map.AlrarixExchanges;
 using System.Linq;
 
 namespace Lanlavik.PV.Core.Map.Representation {

@@ -4,7 +4,6 @@ using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.InteropAdapter;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;

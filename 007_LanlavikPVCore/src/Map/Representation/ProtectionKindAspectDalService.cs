@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Sync.Entities;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

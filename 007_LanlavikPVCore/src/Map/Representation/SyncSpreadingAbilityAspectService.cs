@@ -5,13 +5,11 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Datastore.Internals;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Services;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel;
 

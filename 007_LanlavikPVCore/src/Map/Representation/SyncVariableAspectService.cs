@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
-using Lanlavik.ServiceModel.Session;
 using System;
 using System.Collections;
 using System.Collections.Generic;

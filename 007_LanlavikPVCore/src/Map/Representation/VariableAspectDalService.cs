@@ -12,10 +12,8 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Map.Representation.Proxies;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Contracts;
-using Lanlavik.PV.Common.Objects.Projection;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Map.Representation

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.Core.Sheets.Representation;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Map.Representation

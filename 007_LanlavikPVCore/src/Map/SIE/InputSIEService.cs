@@ -16,8 +16,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Map.Secondary;
 using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.ServiceModel;
-using Lanlavik.Data.Transaction;
-using Lanlavik.PV.Common.DalTools.Equipment;
 
 namespace Lanlavik.PV.Core.Map.SIE
 {

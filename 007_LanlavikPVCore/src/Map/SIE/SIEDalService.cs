@@ -15,7 +15,6 @@ using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Services;
 
 namespace Lanlavik.PV.Core.Map.SIE;
 

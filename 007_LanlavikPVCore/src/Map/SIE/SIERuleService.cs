@@ -8,6 +8,7 @@ using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Map.SIE
 {
+    using SIE = Lanlavik.PV.Common.Map.SIE.SIE;
     public class SIERuleService
     {
         private SyncSIERuleService _syncSIERuleService;

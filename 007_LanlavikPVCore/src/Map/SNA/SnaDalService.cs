@@ -13,7 +13,6 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.IC.Core.Extensions;
 
 namespace Lanlavik.PV.Core.Map.SNA
 {

@@ -2,7 +2,6 @@ using System;
 namespace Lanlavik.PV.Core.Map.SNA
 {
     using Lanlavik.Data;
-    using Lanlavik.GlobalResources;
     using Lanlavik.Data.SqlClient;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.PV.Common.DalTools;

@@ -2,7 +2,6 @@ namespace Lanlavik.PV.Core.Map.SNA
 {
 	using System.Text;
 	using Lanlavik.Data;
-	using Lanlavik.GlobalResources;
 	using Lanlavik.PV.Common.Map.SNA;
 	using Lanlavik.PV.Sync;
     using Lanlavik.Progiciel.Data;

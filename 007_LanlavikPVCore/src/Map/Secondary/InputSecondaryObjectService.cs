@@ -37,18 +37,13 @@ using Lanlavik.PV.Core.Parcels.CadastralPlot;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Resources;
 using Lanlavik.Rights;
-using Lanlavik.Service;
 using Lanlavik.ServiceModel;
-using Lanlavik.Services.MWC;
-using Lanlavik.ServiceModel.MWC;
 using System.Transactions;
-using Lanlavik.PV.Core.Map.Spreading.Dao;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.ServiceModel;
-using Lanlavik.Progiciel.Data.Extensions;
 
 namespace Lanlavik.PV.Core.Map.Secondary
 {

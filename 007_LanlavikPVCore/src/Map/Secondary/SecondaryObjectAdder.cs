@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Secondary;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data;
 

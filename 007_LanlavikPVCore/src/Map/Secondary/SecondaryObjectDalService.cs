@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Map.Secondary;
     using Lanlavik.PV.Common.Right;
-    using Lanlavik.PV.Common.Exceptions;
     using Lanlavik.PV.Common.Sync;
     using System;
     using Lanlavik.Progiciel.Data;

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Sync;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.MWC;
 using System;
 using System.Collections;
 using System.Collections.Generic;

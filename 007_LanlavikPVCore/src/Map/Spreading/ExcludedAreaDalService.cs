@@ -12,9 +12,7 @@ using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Common.Sheet;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Core.Sheet;
 
 namespace Lanlavik.PV.Core.Map.Spreading
 {

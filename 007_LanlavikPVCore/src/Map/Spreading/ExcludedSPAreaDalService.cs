@@ -9,7 +9,6 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.IOC;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Sync;

@@ -1,7 +1,6 @@
 using Lanlavik.PV.Common.Map.Spreading;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.Data.BusinessErrorKindsPV;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Map.Spreading

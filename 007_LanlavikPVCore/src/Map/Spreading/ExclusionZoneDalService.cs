@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PV.Core.Rules.Map.Spreading;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Resources;
@@ -13,7 +12,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Core.Services.Map;
 
 // <summary>
 // Services d'acces aux données des zones d'exclusion

@@ -9,7 +9,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Map.Spreading;
     using Lanlavik.ServiceModel;
-    using Lanlavik.ServiceModel.MWC.ExceptionManagement;
 
     /// <summary>
     /// Gestion des zones d'épandage

@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Performance;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.Progiciel.Data;

@@ -22,6 +22,7 @@ using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Map.Spreading
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Builds spreading units from four kinds of source objects; each public entry returns the
     /// units paired with the map object they were drawn from, and stops at the first business

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Services;
 
 using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 using ExclusionCauseFilter = Lanlavik.PV.Common.Map.Spreading.ExclusionCauseFilter;

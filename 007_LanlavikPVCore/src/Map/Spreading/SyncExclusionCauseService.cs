@@ -11,7 +11,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Business;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 

@@ -14,7 +14,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.PV.Common.Rules;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Sync;
-    using Lanlavik.ServiceModel.MWC.ExceptionManagement;
 
     /// <summary>
     /// Synchronisation entre client et serveur pour les zones d'épandage

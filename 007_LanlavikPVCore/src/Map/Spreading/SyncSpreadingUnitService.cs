@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Exceptions;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;

@@ -4,8 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 using Lanlavik.Data;
-using Lanlavik.NET.Common;
-using Lanlavik.NET.Helper;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;

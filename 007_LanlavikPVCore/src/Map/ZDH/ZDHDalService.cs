@@ -12,7 +12,6 @@ namespace Lanlavik.PV.Core.Map.ZDH
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Common.Threshold;
     using Lanlavik.PV.Core.List.Unit;
-    using Lanlavik.PV.Core.ResourcePaths;
     using Lanlavik.Progiciel.Data;
     using System;
     using System.Collections;

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Core.Map.ZDH
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Map.ZDH;
-    using Lanlavik.PV.Core.ResourcePaths;
     using Lanlavik.Progiciel.Data;
     using System;
 

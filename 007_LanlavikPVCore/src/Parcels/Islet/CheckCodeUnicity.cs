@@ -7,21 +7,15 @@ using System.Linq;
 using System.Security;
 using System.Xml.Serialization;
 using Lanlavik.Data;
-using Lanlavik.Data.Entities;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.Param;
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.Progiciel.Common;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
-using Lanlavik.Services;
-using Lanlavik.Services.Configuration;
-using Lanlavik.Utils;
 
 namespace Lanlavik.PV.Core.Parcels.Islet
 {

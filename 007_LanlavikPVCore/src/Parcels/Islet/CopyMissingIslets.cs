@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.Core.Map.MapObject;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Parcels.Islet;

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Copy;
 using Lanlavik.PV.Common.Map.Secondary;
@@ -15,7 +14,6 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.PAC;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Progress;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Secondary;
 using Lanlavik.PV.Core.Map.Spreading;
@@ -34,7 +32,6 @@ using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Core.List.TypeValue;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.Progiciel.Data;
@@ -45,7 +42,6 @@ using Lanlavik.Resources;
 using System.Collections.Generic;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.PV.Common.PlotCatalog;
 
 namespace Lanlavik.PV.Core.Parcels.Islet
 {

@@ -20,7 +20,6 @@ using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Map.SIE;
 using Lanlavik.Rights;
-using Lanlavik.Rights.Internal;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections;

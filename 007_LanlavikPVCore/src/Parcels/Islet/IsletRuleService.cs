@@ -4,14 +4,10 @@ using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Geography.Geometries;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.DebugNamespace;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Engine.Entities.Map;
-using Lanlavik.PV.Engine.MapObject;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 

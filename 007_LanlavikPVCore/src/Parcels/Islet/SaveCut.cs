@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.SIE;
-using Lanlavik.PV.Common.Param;
 using Lanlavik.PV.Core.Map.SIE;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.Progiciel.Data;

@@ -1,9 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Geography.Geometries;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Islet;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Parcels.Islet
 {

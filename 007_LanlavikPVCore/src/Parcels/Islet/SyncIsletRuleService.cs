@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Islet.Sync;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Syncs;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Third;

@@ -11,6 +11,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
 	/// <summary>
 	/// Attaches contract specifications to plots, either to those matched by a filter or to each
 	/// plot from its farm, skipping specifications that exclude the plot's crop.

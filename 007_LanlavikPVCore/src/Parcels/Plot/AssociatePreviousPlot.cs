@@ -1,4 +1,3 @@
-using Lanlavik.IC.Common.Collections.RTrees;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -18,6 +17,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Associe parcellaire courant et parcellaire précédent.
     /// </summary>

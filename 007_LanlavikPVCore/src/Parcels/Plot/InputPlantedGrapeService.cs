@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Log;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Copy;
 using Lanlavik.PV.Common.Map.Secondary;

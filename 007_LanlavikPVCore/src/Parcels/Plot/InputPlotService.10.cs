@@ -3,34 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.Common.Sql;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Concept.HarvestYear;
-using Lanlavik.PV.Common.Concept.Islet;
-using Lanlavik.PV.Common.Concept.Map;
-using Lanlavik.PV.Common.Concept.Parcels.Plot;
-using Lanlavik.PV.Common.List.BlockResearchAreas;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Copy;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Plot;
 using Lanlavik.PV.Common.UIEntityForm;
-using Lanlavik.PV.Core.BlockResearchAreas;
-using Lanlavik.PV.Core.Farms;
-using Lanlavik.PV.Core.HarvestYear;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Rules.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Engine.Engines.Mutualization.Plot;
-using Lanlavik.PV.Sync.Services.Sync;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
-using Lanlavik.Services;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.IC.Common;
-using Lanlavik.IC.Contracts;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
@@ -14,8 +13,6 @@ using Lanlavik.PV.Common.Parcel;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.Business;
-using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config.Sheet;

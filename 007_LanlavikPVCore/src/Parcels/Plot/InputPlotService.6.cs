@@ -2,33 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Connect;
-using Lanlavik.DataAccess.Metadata;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Project;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.BusinessProgress;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.SealType;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Multiplicity;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Search;
-using Lanlavik.PV.Common.YearList;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Crop;
-using Lanlavik.PV.Core.Localization;
-using Lanlavik.PV.Core.Parcels.Plot.MultiCurrentDB;
-using Lanlavik.PV.Core.YearList;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.Mapping;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -4,19 +4,14 @@ using System.Linq;
 using Lanlavik;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.MWC;
 using Lanlavik.Rights;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Areas;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Industrial;
-using Lanlavik.PV.Common.Cropping.Varieties;
-using Lanlavik.PV.Common.Intervention.Sowing;
 using Lanlavik.PV.Core.Fertilizing;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

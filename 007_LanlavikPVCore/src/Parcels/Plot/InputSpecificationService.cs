@@ -23,6 +23,7 @@ using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
     /// <summary>
     /// Service permettant de gérer les spécifications
     /// </summary>

@@ -9,8 +9,6 @@ using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.IC.Core.Operations.BoundingBoxes;
 using Lanlavik.IC.Core.Representation;
 using Lanlavik.IC.Projections;
-using Lanlavik.Progiciel.Core;
-using Lanlavik.Progiciel.Data.SQLServer;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;

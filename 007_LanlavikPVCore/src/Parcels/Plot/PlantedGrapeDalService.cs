@@ -11,12 +11,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using System.Data.Common;
     using System.Security;
     using Lanlavik.PV.Common.Map;
-    using Lanlavik.PV.Common.PVSystem;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.Parcels;
-    using Lanlavik.PV.Common.License;
     using Lanlavik.Data;
     using Lanlavik.PV.Common.Threshold;
     using Lanlavik.PV.Core.Parcels.Plot.Cuaderno;

@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Data.Plot.PlotDescription;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.Progiciel.Data;

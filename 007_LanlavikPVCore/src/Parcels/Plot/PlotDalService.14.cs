@@ -13,7 +13,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Guidance;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Core.Parcels.Farm;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;

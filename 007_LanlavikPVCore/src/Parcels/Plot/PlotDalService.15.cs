@@ -13,11 +13,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Characteristic;
 using Microsoft.Data.SqlClient;
-using Lanlavik.PV.Core.Parcels.PlotFarmerVirtual;
-using Lanlavik.PV.Common.Production;
-using Lanlavik.PV.Core.Farmers;
 using System.Linq;
-using Lanlavik.PV.Common.Applicants;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -12,27 +12,17 @@ using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
-using Lanlavik.Data.Mathematics;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Status;
-using Lanlavik.PV.Common.Crop;
-using Lanlavik.PV.Common.Sheet;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.WhereSearchTools;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Weather;
-using Lanlavik.PV.Common.Synthesis;
-using Lanlavik.PV.Common.Indicator;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Core.Fertilizing;
-using Lanlavik.PV.Core.Config;
-using Lanlavik.PV.Core.Review;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config.Sheet;
-using Lanlavik.PV.Core.Crop;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

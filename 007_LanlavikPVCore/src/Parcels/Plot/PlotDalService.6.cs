@@ -3,33 +3,22 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using LanlavikWebCloud.PlotVision.Core.Map.Composition;
-using LanlavikWebCloud.PlotVision.Core.ProductDatas;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PlotVision.BasicConcept.BusinessRules;
-using Lanlavik.PlotVision.BasicConcept.Entities.Enums;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Services;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.DalTools.DataQuery;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parameters;
-using Lanlavik.PV.Common.ActionRecording;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Map.Znt;
-using Lanlavik.PV.Common.Tools;
-using Lanlavik.PV.Common.Warm;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.Map.Znt;
-using Lanlavik.PV.Core.Parcels.Parcel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -7,7 +7,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Tools;
 using Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Core.Parcels.Plot {

@@ -1,5 +1,4 @@
 using IW;
-using IW.Data;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Data.SqlClient;
@@ -13,8 +12,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Core.Rules.APV.Fertilizing;
-using Lanlavik.PV.Entities.APV.Referentials;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.SqlClient;
 using Microsoft.Data.SqlClient;

@@ -10,19 +10,16 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Party;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Phyto;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.List.Unit.DalServices;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.PV.Common.Party.DalServices;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -21,6 +21,7 @@ using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
 	public partial class PlotDalService
 	{
 

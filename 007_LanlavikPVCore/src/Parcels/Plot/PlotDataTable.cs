@@ -9,7 +9,6 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.List.Crop;
 using System.Globalization;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.PlotConstants;
 
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -8,9 +8,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 	using Lanlavik.PV.Common.Loader;
 	using Lanlavik.PV.Common.Parcels;
 	using Lanlavik.PV.Common.Parcels.Plot;
-	using Lanlavik.PV.Common.Params;
-	using Lanlavik.PV.Common.Service;
-	using Lanlavik.Streams;
 
 	/// <summary>
 	/// Builds and fills the plot description table in a column layout that a bulk database write

@@ -6,10 +6,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.WCF;
 
-using Lanlavik.PV.Core.Post;
-using Lanlavik.PV.Common.Post;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

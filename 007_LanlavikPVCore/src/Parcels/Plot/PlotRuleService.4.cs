@@ -3,10 +3,8 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.CodeAssembler;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Entities.Abstractions;
 using Lanlavik.PV.Common.Parcel;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.HarvestYear;
@@ -16,15 +14,11 @@ using Lanlavik.PV.Common.Parcels.Support;
 using Lanlavik.PV.Common.Parcels.Support.SupportSoils;
 using Lanlavik.PV.Common.Parcels.Support.SupportUsages;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Tools;
-using Lanlavik.PV.Common.Tracebility.ReceiveHarvestLot;
 using System.Linq.Expressions;
 using static Lanlavik.PV.Common.BusinessFilter.FilterBase;
 using static Lanlavik.PV.Common.Parcels.Plot.Plot;
 using static Lanlavik.PV.Common.ResourcesString;
 using IsolatedSection = Lanlavik.Data.ConnectBase.IsolatedSection;
-using Lanlavik.PV.Core.EdiSend;
-using Lanlavik.PV.Common.Services;
 
 namespace Lanlavik.PV.Core.Parcels.Plot;
 

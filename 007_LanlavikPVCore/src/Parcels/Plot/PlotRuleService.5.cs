@@ -8,16 +8,13 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Core.Rules.Plot;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.PV.Common.Rules.Plot;
 using Lanlavik.PV.Common.List.Unit;
 using System;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.BasicConcept.Tools.Rules;
 using System.Linq.Expressions;
 using Microsoft.Data.SqlClient;
 

@@ -17,6 +17,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Classe de service métier gérant l'ensemble des règles associées à l'entité <see cref="Plot"/>.
     /// </summary>

@@ -5,13 +5,9 @@ using System.Data;
 using System.Linq;
 using IC.Core;
 using IC.Projection;
-using IP.Data;
-using IW.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Contracts.Parcels;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Faces;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Parcels.Criteria;
@@ -22,20 +18,13 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Characteristic;
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
-using Lanlavik.PV.Core.Parcels.TechnicalItineraryRules;
 using Lanlavik.Data;
-using Lanlavik.Data.Collections.Internal;
-using Lanlavik.Data.Internal.Linq;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.Projection;
 using Lanlavik.Progiciel;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Shared.Data;
 using Lanlavik.PV.Common.Characteristic;
-using Lanlavik.PV.Common.DalTools.DataAccess;
 using Lanlavik.PV.Common.Parcels.BusinessRules;
 using Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot.WebService;
-using Lanlavik.PV.Core.Operation.OperationImport;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -10,7 +10,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using Lanlavik.PV.Common.Parcels;
     using Lanlavik.PV.Common.Parcels.Plot;
     using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
-    using Lanlavik.PV.Common.Security;
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Engine.Economic;
     using Lanlavik.PV.Engine.Economic.Harvest;

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.ExceptionManagement;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;

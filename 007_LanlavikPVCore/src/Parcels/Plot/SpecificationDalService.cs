@@ -25,6 +25,7 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
     public static class SpecificationDalService
     {
         #region Add Update

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels;
-using Lanlavik.PV.Common.Security;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.DatabaseConstraint;

@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels.Plot;
 using System.Collections.Generic;
 using System.Linq.Expressions;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Users;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Sync;
 

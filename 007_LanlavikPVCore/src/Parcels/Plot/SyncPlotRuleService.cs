@@ -1,7 +1,5 @@
 using System.Globalization;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Limits;
-using Lanlavik.PV.Engine.Dto.Plot;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Projection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.List.Crop;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Projection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Settings;

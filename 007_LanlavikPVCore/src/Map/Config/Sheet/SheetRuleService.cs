@@ -1,7 +1,6 @@
 using System.Data;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Data.Exceptions;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.DalTools;
@@ -10,8 +9,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Core.Services;
-using Lanlavik.PV.Core.Services.Map.Config.Sheet;
 using System.Linq;
 using IBusinessViolation = Lanlavik.Data.IBusinessViolation;
 using Microsoft.Data.SqlClient;

@@ -7,8 +7,6 @@ using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Map.Config.Business;
 using Lanlavik.PV.Common.Map.Config.LayerTree;
 using Lanlavik.PV.Common.Map.Config.ReferencingBackground;
-using PV.Common.Entities.ReferencingBackgrounds;
-using Lanlavik.PV.Core.Map.Config.ReferencingBackground;
 using Lanlavik.PV.Common.Map.Controls;
 using Lanlavik.PV.Common.Map.Controls.Outils;
 using Lanlavik.PV.Common.Map.Controls.Outils.Categories;
@@ -17,12 +15,11 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Core.Services.Map.Config.LayerTree;
 using IBusinessViolation = Lanlavik.Data.IBusinessViolation;
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.Map.Config.Sheet.SheetDisplayCondition;
-using Lanlavik.PV.Core.Services;
 using SqlConnectionStringBuilder = Lanlavik.Data.SqlConnectionStringBuilder;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet
 {

@@ -9,7 +9,6 @@ using Microsoft.Data.SqlClient;
 using System.Text;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
-using PV.Common.Entities.Map.Controls.SynchronizationFilters;
 using IBusinessViolation = Lanlavik.Data.IBusinessViolation;
 using Lanlavik.PV.Common.Sync;
 using DataAccessCommand = Lanlavik.Data.SqlClient.DataAccessCommand;

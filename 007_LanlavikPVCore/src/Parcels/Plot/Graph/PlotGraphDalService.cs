@@ -11,7 +11,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot.Graph;
-using Lanlavik.Data.Common;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Engine.Economic.Margin;
@@ -19,10 +18,7 @@ using Lanlavik.PV.Common.Settings;
 using System.Globalization;
 using Lanlavik.PV.Common.List.Operation;
 using System.Linq.Expressions;
-using Lanlavik.PV.Common.Supplies;
 using System.Text;
-using Lanlavik.PV.Common.Units;
-using Lanlavik.PV.Common.Actions;
 
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Graph

@@ -1,7 +1,5 @@
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
-using Lanlavik.PV.Engine.Entities.Parcels.Plot;
-using Lanlavik.PV.Engine.Entities.Parcels;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.PV.Common.Parcels.Plot;

@@ -5,7 +5,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Exceptions.Farm.Databook;
 using Lanlavik.PV.Common.Fertilizing.Fodder;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

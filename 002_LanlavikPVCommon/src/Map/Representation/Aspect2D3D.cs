@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common.Map.Representation
+{
+    /// <summary>How a point aspect is displayed (PV.PointAspect.DisplayMode).</summary>
+    public enum Aspect2D3D
+    {
+        Mode2d = 0,
+        Mode3d = 1,
+        /// <summary>Drawn flat, as in 2D.</summary>
+        Flat2D = Mode2d,
+    }
+}

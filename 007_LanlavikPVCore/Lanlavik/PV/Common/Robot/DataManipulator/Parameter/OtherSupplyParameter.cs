@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Robot.DataManipulator.Parameter
+{
+    /// <summary>
+    /// Scope of the manipulation of other supplies.
+    /// </summary>
+    public class OtherSupplyParameter
+    {
+        /// <summary>Farm groups whose entities are manipulated.</summary>
+        public List<Guid> FarmGroupIds { get; } = new List<Guid>();
+    }
+}
