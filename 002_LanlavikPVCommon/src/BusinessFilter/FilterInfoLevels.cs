@@ -53,6 +53,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AndroidFarm = 1L << 41,
         ManagingReturnedEntities = 1L << 42,
         NoInfo = 1L << 43,
-        Internal = 1L << 44
+        Internal = 1L << 44,
+        BaseData = 1L << 45,
+        Sync_Detailed = 1L << 46,
+        LocalId = 1L << 47
     }
 }

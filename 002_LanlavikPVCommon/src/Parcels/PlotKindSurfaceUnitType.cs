@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Common.Parcels
         Undefined = 0,
         Plot = 1,
         Islet = 2,
-        CadastralPlot = 3
+        CadastralPlot = 3,
+        /// <summary>Any area drawn on the map (ZDH...).</summary>
+        Area = 4
     }
 }

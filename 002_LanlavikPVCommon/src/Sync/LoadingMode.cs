@@ -35,6 +35,8 @@ namespace Lanlavik.PV.Common.Sync
         FarmGroup = 26,
         UpdateData = 27,
         ReferentialData = 28,
-        NewOnly = 29
+        NewOnly = 29,
+        NormalSyncMode = 30,
+        ReferencedEntityId = 31
     }
 }

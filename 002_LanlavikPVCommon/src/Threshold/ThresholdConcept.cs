@@ -26,6 +26,7 @@ namespace Lanlavik.PV.Common.Threshold
         LastSync = 17,
         BotanicalVarietySQLVersion = 18,
         CropSynchronizationMax = 19,
-        TagValueForGrowthStageSync = 20
+        TagValueForGrowthStageSync = 20,
+        Load_ZDH = 21
     }
 }
