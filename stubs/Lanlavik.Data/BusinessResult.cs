@@ -156,5 +156,17 @@ namespace Lanlavik.Data
                 default: return 0;
             }
         }
+
+        /// <summary>Removes the violations of one kind, on the result and on its entities and their properties.</summary>
+        public void Clear(int errorKind)
+        {
+            Violations.RemoveAll(v => v.ErrorKind == errorKind);
+            foreach (EntityRef entityRef in EntitiesRef)
+            {
+                entityRef.Violations.RemoveAll(v => v.ErrorKind == errorKind);
+                foreach (PropertyRef propertyRef in entityRef.PropertiesRef)
+                    propertyRef.Violations.RemoveAll(v => v.ErrorKind == errorKind);
+            }
+        }
     }
 }
