@@ -65,6 +65,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         PrintingEconomicMargin = 1L << 51,
         RiskExposurePrintingSettings = 1L << 52,
         ServiceModel = 1L << 53,
-        SynchronizationEntries = 1L << 54
+        SynchronizationEntries = 1L << 54,
+        BaseData = 1L << 55,
+        Sync_Detailed = 1L << 56,
+        LocalId = 1L << 57
     }
 }

@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface worked by an action.</summary>
         Worked = 5,
         /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
-        SPIPBU = 6
+        SPIPBU = 6,
+        /// <summary>Any area drawn on the map (ZDH...).</summary>
+        Area = 7
     }
 }
