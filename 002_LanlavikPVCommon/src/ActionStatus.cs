@@ -12,6 +12,7 @@ namespace Lanlavik.PV.Common
         ToBeConfirmed = 3,
         Completed = Realized,
         Done = Realized,
-        Validated = Realized
+        Validated = Realized,
+        Closed = Realized
     }
 }
