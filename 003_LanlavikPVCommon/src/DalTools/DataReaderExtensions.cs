@@ -17,5 +17,23 @@ namespace Lanlavik.PV.Common.DalTools
         {
             return SqlQueryService.GetNullableGuidFromDataReader(dataReader, columnName);
         }
+
+        /// <summary>The string of the column; null for DBNull.</summary>
+        public static string GetStringFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetStringFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The bytes of the column; null for DBNull.</summary>
+        public static byte[] GetSqlBytesFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetSqlBytesFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The double of the column; <paramref name="defaultValue"/> for DBNull.</summary>
+        public static double GetDoubleFromDataReader(this IDataReader dataReader, string columnName, double defaultValue = -1)
+        {
+            return SqlQueryService.GetDoubleFromDataReader(dataReader, columnName, defaultValue);
+        }
     }
 }

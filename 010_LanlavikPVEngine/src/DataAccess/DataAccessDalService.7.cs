@@ -17,6 +17,7 @@ using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.PV.Engine.Enums;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using PV.Engine.Entities.Printing.DalFilters;
