@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public bool AllExportFields { get; set; }
 
-		public bool IsUndersownActionIncluded { get; set; }
+		public short IsUndersownActionIncluded { get; set; }
 
 		public Guid? PlotId { get; set; }
 
