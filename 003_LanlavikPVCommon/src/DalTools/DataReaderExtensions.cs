@@ -65,5 +65,17 @@ namespace Lanlavik.PV.Common.DalTools
         {
             return SqlQueryService.GetNullableDateFromDataReader(dataReader, columnName, kind);
         }
+
+        /// <summary>The bytes of the column; null for DBNull.</summary>
+        public static byte[] GetSqlBytesFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetSqlBytesFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The double of the column; <paramref name="defaultValue"/> for DBNull.</summary>
+        public static double GetDoubleFromDataReader(this IDataReader dataReader, string columnName, double defaultValue = -1)
+        {
+            return SqlQueryService.GetDoubleFromDataReader(dataReader, columnName, defaultValue);
+        }
     }
 }
