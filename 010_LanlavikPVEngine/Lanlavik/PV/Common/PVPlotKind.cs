@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common
     {
         MainPlot = PVPlotKinds.Main,
         Undersownplot = PVPlotKinds.Secondary,
-        NextUndersownPlot = PVPlotKinds.NextUndersown
+        NextUndersownPlot = PVPlotKinds.NextUndersown,
+        /// <summary>A plot of the farm's parcel plan.</summary>
+        Plot = MainPlot,
+        Inside = Plot
     }
 }
