@@ -78,5 +78,26 @@ namespace Lanlavik.PV.Common
             }
             return values;
         }
+
+        /// <summary>The member of the master enum the child member belongs to (its <see cref="MasterEnumValueAttribute"/>);
+        /// TMaster's default when the member names none.</summary>
+        public static TMaster MasterEnumValueOf<TMaster, TChild>(TChild value) where TMaster : struct, Enum where TChild : struct, Enum
+        {
+            MasterEnumValueAttribute attribute = GetAttribute<MasterEnumValueAttribute>(value);
+            return attribute == null ? default : (TMaster)Enum.ToObject(typeof(TMaster), attribute.MasterValue);
+        }
+
+        /// <summary>The members of the enum whose master (their <see cref="MasterEnumValueAttribute"/>) is the value, in declaration order.</summary>
+        public static System.Collections.Generic.List<TEnum> ChildEnumValuesOf<TEnum>(TEnum value) where TEnum : struct, Enum
+        {
+            var children = new System.Collections.Generic.List<TEnum>();
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                MasterEnumValueAttribute attribute = field.GetCustomAttribute<MasterEnumValueAttribute>();
+                if (attribute != null && attribute.MasterValue != null && attribute.MasterValue.GetType() == typeof(TEnum) && value.Equals((TEnum)attribute.MasterValue))
+                    children.Add((TEnum)field.GetValue(null));
+            }
+            return children;
+        }
     }
 }

@@ -46,6 +46,8 @@ namespace Lanlavik.Rights
         ResultList = 6,
         Disabled = 32,
         /// <summary>Right to manage (administer) a function.</summary>
-        Manage = 7
+        Manage = 7,
+        Denied = None,
+        AllowedAndEditable = Write
     }
 }

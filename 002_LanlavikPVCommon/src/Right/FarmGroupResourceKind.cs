@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common.Right
         Company = 1,
         FarmGroup = 2,
         Farm = 3,
-        Group = 4
+        Group = 4,
+        Collaborator = 5
     }
 }

@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Core.Mobility
     using System.IO;
     using System.Reflection;
     using System.Drawing;
-    using Lanlavik.PV.Common.SIG;
 
 
     /// <summary>

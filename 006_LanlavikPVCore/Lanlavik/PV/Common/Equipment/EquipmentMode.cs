@@ -11,6 +11,10 @@ namespace Lanlavik.PV.Common.Equipment
         LoadedForCompanyDefaultFilter = 2,
         LoadedForSync = 4,
         Construction = 8,
-        OnlyActive = 16
+        OnlyActive = 16,
+        /// <summary>Equipments as the Spanish SIEX register holds them (owned by a company).</summary>
+        Siex = 32,
+        /// <summary>Sprayers (owned by a farm group).</summary>
+        Pulv = 64
     }
 }

@@ -57,5 +57,24 @@ namespace Lanlavik.PV.Common.Fertilizing
         public FertiPlotCaOResult FertiPlotCaOResult { get; set; }
 
         #endregion
+
+        // Crops of the plot at each level (PlotCropInfoLevels), as the fertilizing helper collects them.
+        public Guid? CropId { get; set; }
+
+        public Guid? PreviousCropId { get; set; }
+
+        public Guid? PenultimateCropId { get; set; }
+
+        public Guid? UndersownCropId { get; set; }
+
+        public Guid? PreviousUndersownCropId { get; set; }
+
+        public Guid? NextCropId { get; set; }
+
+        public Guid? PostNextCropId { get; set; }
+
+        public Guid? NextUndersownCropId { get; set; }
+
+        public Guid? PlotCropId { get; set; }
     }
 }

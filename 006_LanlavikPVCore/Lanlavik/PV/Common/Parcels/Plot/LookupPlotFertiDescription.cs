@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Fertilizing;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
@@ -7,5 +9,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     {
         /// <summary>Harvesting date planned by the fertilizing plan.</summary>
         public DateTime? HarvestingDate { get; set; }
+
+        /// <summary>Results of the plot's fertilizing plan, by element; null when not loaded.</summary>
+        public Dictionary<FertiElements, FertiPlotResult> FertiPlotResults { get; set; }
+
+        /// <summary>Methods chosen on the plot itself (before any fertilizing plan), by element; null when not loaded.</summary>
+        public Dictionary<FertiElements, FertiPlotResult> PlotResults { get; set; }
     }
 }
