@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using Lanlavik.Data;
 
@@ -84,7 +85,7 @@ namespace Lanlavik.PV.Common
         public static TMaster MasterEnumValueOf<TMaster, TChild>(TChild value) where TMaster : struct, Enum where TChild : struct, Enum
         {
             MasterEnumValueAttribute attribute = GetAttribute<MasterEnumValueAttribute>(value);
-            return attribute == null ? default : (TMaster)Enum.ToObject(typeof(TMaster), attribute.MasterValue);
+            return attribute == null ? default : (TMaster)Enum.ToObject(typeof(TMaster), attribute.Master);
         }
 
         /// <summary>The members of the enum whose master (their <see cref="MasterEnumValueAttribute"/>) is the value, in declaration order.</summary>
@@ -94,10 +95,58 @@ namespace Lanlavik.PV.Common
             foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
             {
                 MasterEnumValueAttribute attribute = field.GetCustomAttribute<MasterEnumValueAttribute>();
-                if (attribute != null && attribute.MasterValue != null && attribute.MasterValue.GetType() == typeof(TEnum) && value.Equals((TEnum)attribute.MasterValue))
+                if (attribute != null && attribute.Master != null && attribute.Master.GetType() == typeof(TEnum) && value.Equals((TEnum)attribute.Master))
                     children.Add((TEnum)field.GetValue(null));
             }
             return children;
+        }
+
+        /// <summary>The members of the long flags enum set in the value (single flags only; None is left out), or,
+        /// when asked, the composite members wholly set in it as well.</summary>
+        public static System.Collections.Generic.List<TEnum> GetAllLongSelectedItems<TEnum>(TEnum value, bool withComposites) where TEnum : struct, Enum
+        {
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            var items = new System.Collections.Generic.List<TEnum>();
+            foreach (TEnum member in Enum.GetValues<TEnum>())
+            {
+                long memberBits = Convert.ToInt64(member, CultureInfo.InvariantCulture);
+                bool single = memberBits != 0 && (memberBits & (memberBits - 1)) == 0;
+                if (memberBits != 0 && (single || withComposites) && (bits & memberBits) == memberBits && !items.Contains(member))
+                    items.Add(member);
+            }
+            return items;
+        }
+
+        /// <summary>The master members (MasterEnumValueAttribute) of the detail flags set in the value, each once, in the
+        /// order of the master enum.</summary>
+        public static TMaster[] MasterLongEnumValuesOf<TMaster, TEnum>(TEnum value) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            var masters = new System.Collections.Generic.HashSet<TMaster>();
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                long memberBits = Convert.ToInt64(field.GetValue(null), CultureInfo.InvariantCulture);
+                if (memberBits == 0 || (bits & memberBits) != memberBits)
+                    continue;
+                foreach (MasterEnumValueAttribute attribute in field.GetCustomAttributes<MasterEnumValueAttribute>())
+                {
+                    if (attribute.Master is TMaster master)
+                        masters.Add(master);
+                }
+            }
+            return Enum.GetValues<TMaster>().Where(masters.Contains).ToArray();
+        }
+
+        /// <summary>The detail members of one master member, as the long of their flags put together.</summary>
+        public static long LongEnumValuesOfMaster<TMaster, TEnum>(TMaster master) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            long bits = 0;
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                if (field.GetCustomAttributes<MasterEnumValueAttribute>().Any(attribute => master.Equals(attribute.Master)))
+                    bits |= Convert.ToInt64(field.GetValue(null), CultureInfo.InvariantCulture);
+            }
+            return bits;
         }
     }
 }

@@ -2,20 +2,17 @@ using System;
 
 namespace Lanlavik.PV.Common
 {
-    /// <summary>
-    /// Set on a member of a "child" enum to name the member of the "master" enum it belongs to (an equipment kind's
-    /// category, a PC format node's parent node). Read by <see cref="EnumHelperPV.MasterEnumValueOf{TMaster, TChild}"/>
-    /// and <see cref="EnumHelperPV.ChildEnumValuesOf{TEnum}"/>.
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+    /// <summary>Set on a member of a detail enum (a diagnosis kind, a supply kind): the member of the master enum
+    /// (its category) it belongs to. Read by EnumHelperPV's master/detail methods.</summary>
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class MasterEnumValueAttribute : Attribute
     {
-        public MasterEnumValueAttribute(object masterValue)
+        public MasterEnumValueAttribute(object master)
         {
-            MasterValue = masterValue;
+            Master = master;
         }
 
         /// <summary>The member of the master enum.</summary>
-        public object MasterValue { get; }
+        public object Master { get; }
     }
 }
