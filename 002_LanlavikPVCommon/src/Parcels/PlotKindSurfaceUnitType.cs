@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface worked by an action.</summary>
         Worked = 4,
         /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
-        SPIPBU = 5
+        SPIPBU = 5,
+        /// <summary>A classic (agricultural) plot.</summary>
+        Classic = Plot
     }
 }
