@@ -51,6 +51,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Date of the last change of one of the plot's actions.</summary>
         public DateTime? LastActionModification { get; set; }
 
+        public ManureDeposit ManureDeposit { get; set; }
+
         /// <summary>A deep copy of the plot: no child object is shared with this one.</summary>
         public Plot Clone()
         {

@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>A kind of agro-ecological infrastructure (IAE) a plot can be declared as in its PAC data.</summary>
+    public class LookupIAEKind
+    {
+        public int Id { get; set; }
+
+        /// <summary>False when the kind is hidden (no longer offered).</summary>
+        public bool IsVisible { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Nitrogen fertilizing data of a plot: the dose planned before intakes, the intakes realized and the remains planned.</summary>
+    public class PlotFertiData
+    {
+        public decimal? NDoseBeforeIntake { get; set; }
+
+        public decimal? NRealizedOrganicIntakeDose { get; set; }
+
+        public decimal? NRealizedMineralIntakeDose { get; set; }
+
+        public decimal? PlannedRemains { get; set; }
+    }
+}
