@@ -47,5 +47,46 @@ namespace Lanlavik.PV.Common
                 businessResult.EntitiesRef[entity].PropertiesRef[endPropertyName].Violations.Add(BusinessErrorKinds.Rule.RuleBase, BusinessViolationLevel.Error, message);
             }
         }
+
+        /// <summary>
+        /// Two dates in order, as above, with equal dates accepted or not (isEqualityAllowed). The message goes on the end date's
+        /// property of the entity, or, when no entity is given, on the result itself.
+        /// </summary>
+        public static void CheckNullableDateConsistency(DateTime? startDate, DateTime? endDate, object entity, string startPropertyName, string endPropertyName, string message, BusinessResult businessResult, DateComparisonType comparisonType, bool isEqualityAllowed)
+        {
+            CheckNullableDateConsistency(startDate, endDate, null, entity, startPropertyName, endPropertyName, message, businessResult, comparisonType, isEqualityAllowed);
+        }
+
+        /// <summary>
+        /// Two dates of two entities in order (the start date on one, the end date on the other), with equal dates accepted or
+        /// not. The message goes on both dates' properties (of the entities given), or, when neither is given, on the result itself.
+        /// </summary>
+        public static void CheckNullableDateConsistency(DateTime? startDate, DateTime? endDate, object startEntity, object endEntity, string startPropertyName, string endPropertyName, string message, BusinessResult businessResult, DateComparisonType comparisonType, bool isEqualityAllowed)
+        {
+            if (!startDate.HasValue || !endDate.HasValue)
+            {
+                return;
+            }
+
+            int comparison = DateHelper.ComparesDates(endDate, startDate, comparisonType == DateComparisonType.Before ? DateComparisonType.IncludingDate : comparisonType);
+            if (comparison > 0 || (comparison == 0 && isEqualityAllowed && comparisonType != DateComparisonType.Before))
+            {
+                return;
+            }
+
+            if (startEntity == null && endEntity == null)
+            {
+                businessResult.Violations.Add(BusinessErrorKinds.Rule.RuleBase, BusinessViolationLevel.Error, message);
+                return;
+            }
+            if (startEntity != null)
+            {
+                businessResult.EntitiesRef[startEntity].PropertiesRef[startPropertyName].Violations.Add(BusinessErrorKinds.Rule.RuleBase, BusinessViolationLevel.Error, message);
+            }
+            if (endEntity != null)
+            {
+                businessResult.EntitiesRef[endEntity].PropertiesRef[endPropertyName].Violations.Add(BusinessErrorKinds.Rule.RuleBase, BusinessViolationLevel.Error, message);
+            }
+        }
     }
 }

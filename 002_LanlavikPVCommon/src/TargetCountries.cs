@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Common
         OTHERS,
         GERMANY,
         FRANCE = FR,
-        Undefined = 15
+        Undefined = 15,
+        Spain = ES
     }
 }

@@ -48,6 +48,10 @@ namespace Lanlavik.Rights
         /// <summary>Right to manage (administer) a function.</summary>
         Manage = 7,
         Denied = None,
-        AllowedAndEditable = Write
+        AllowedAndEditable = Write,
+        /// <summary>Data entered by hand (a field the user fills).</summary>
+        Field = 8,
+        /// <summary>Data the software recalculates (not entered).</summary>
+        Recalculate = 9
     }
 }

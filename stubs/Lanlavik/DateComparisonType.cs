@@ -16,6 +16,10 @@ namespace Lanlavik
         /// <summary>The first date must come strictly before the second (date and time).</summary>
         Before = 2,
         /// <summary>The time of day is left out: only the date part is compared.</summary>
-        IgnoreHours = DateOnly
+        IgnoreHours = DateOnly,
+        /// <summary>Only the month and the day are compared (the year is left out: a yearly period such as a deposit season).</summary>
+        AccordingToMonthAndDay = 3,
+        /// <summary>The default comparison: date and time of day.</summary>
+        Default = IncludingDate
     }
 }

@@ -8,10 +8,13 @@ namespace Lanlavik
     {
         public static bool IsLessThan(DateTime first, DateTime second, DateComparisonType comparisonType)
         {
-            if (comparisonType == DateComparisonType.DateOnly)
-                return first.Date < second.Date;
+            return ComparesDates(first, second, comparisonType) < 0;
+        }
 
-            return first < second;
+        /// <summary>Whether a date comes before another, as the overload above; no date is before no date.</summary>
+        public static bool IsLessThan(DateTime? first, DateTime second, DateComparisonType comparisonType)
+        {
+            return first.HasValue && IsLessThan(first.Value, second, comparisonType);
         }
 
         /// <summary>Whether two dates are the same, time included.</summary>
@@ -42,6 +45,12 @@ namespace Lanlavik
             {
                 first = first?.Date;
                 second = second?.Date;
+            }
+            else if (comparisonType == DateComparisonType.AccordingToMonthAndDay)
+            {
+                // Both dates are brought to one leap year, so 29/02 keeps its place.
+                first = first.HasValue ? new DateTime(2000, first.Value.Month, first.Value.Day) : null;
+                second = second.HasValue ? new DateTime(2000, second.Value.Month, second.Value.Day) : null;
             }
 
             return Math.Sign(Nullable.Compare(first, second));

@@ -4,5 +4,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     public class CuadernoPlot
     {
         public int? AgriculturalActivityDetailId { get; set; }
+
+        // Crop kind and sustainable management of the plot in the notebook.
+        public CuadernoCropKind CuadernoCropKind { get; set; }
+
+        public bool SustainableManagement { get; set; }
     }
 }

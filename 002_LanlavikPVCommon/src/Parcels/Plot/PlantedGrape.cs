@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? CutKindId { get; set; }
 
-        public System.Guid? GrassingKindId { get; set; }
+        public int GrassingKindId { get; set; }
 
         public System.Guid? NamingId { get; set; }
 
@@ -18,5 +18,36 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public System.Guid? SituationId { get; set; }
 
         public System.Guid? TrellisingKindId { get; set; }
+
+        // The vine plot itself (the planted grape rule initialises and checks them).
+        public System.Guid Id { get; set; }
+
+        public System.Guid ObjectBusinessKindId { get; set; }
+
+        public decimal Surface { get; set; }
+
+        public decimal? PlanSurface { get; set; }
+
+        public System.DateTime? SowingDate { get; set; }
+
+        public System.DateTime? SnatchingDate { get; set; }
+
+        public System.DateTime? OvergraftingDate { get; set; }
+
+        public System.DateTime? FirstSheetDate { get; set; }
+
+        public int? GapBetweenRows { get; set; }
+
+        public int? GrassingGapBetweenRows { get; set; }
+
+        public FrostProtectionKind FrostProtectionKindId { get; set; }
+
+        public HailProtectionKind HailProtectionKindId { get; set; }
+
+        public bool SexualConfusion { get; set; }
+
+        public bool PFI { get; set; }
+
+        public Cuaderno.CuadernoPlantedGrape CuadernoPlantedGrape { get; set; }
     }
 }

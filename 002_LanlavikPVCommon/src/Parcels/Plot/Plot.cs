@@ -69,5 +69,19 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         // Collections are replaced, not appended to, when a copy is read back (PlotDescription starts filled).
         private static readonly JsonSerializerSettings CopySettings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
+
+        public System.Guid ObjectBusinessKindId { get; set; }
+
+        public CropCycle CropCycle { get; set; }
+
+        public List<Lanlavik.PV.Common.Characteristic.DataCharacteristic> DataCharacteristics { get; set; }
+
+        public PlotFertiData PlotFertiData { get; set; }
+
+        public PlotMileos PlotMileos { get; set; }
+
+        public PlotPtAnalysis PlotPtAnalysis { get; set; }
+
+        public TracabilityValidation TracabilityValidation { get; set; }
     }
 }

@@ -8,5 +8,17 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public Guid PlotId { get; set; }
 
         public Guid CadastralPlotId { get; set; }
+
+        /// <summary>The cadastral plot linked.</summary>
+        public Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot CadastralPlot { get; set; }
+
+        /// <summary>Part of the cadastral plot's surface the plot works.</summary>
+        public decimal WorkedArea { get; set; }
+
+        /// <summary>A copy of the link that shares nothing with this one (the cadastral plot is copied too).</summary>
+        public PlotCadastralPlot DeepCopy()
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<PlotCadastralPlot>(Newtonsoft.Json.JsonConvert.SerializeObject(this));
+        }
     }
 }

@@ -10,5 +10,46 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Yields of the crop over the previous harvest years.</summary>
         public PlotYieldHistory YieldHistory { get; set; }
+
+        // The crop, its kind and its dates (real, estimated, locked) as the plot rule sets and checks them.
+        public int PVPlotKindId { get; set; }
+
+        public System.Guid? CropId { get; set; }
+
+        public System.Guid? NextCropId { get; set; }
+
+        public System.Guid? CropDestinationId { get; set; }
+
+        public System.Guid? DestructionModeId { get; set; }
+
+        public System.Guid? RegrowthId { get; set; }
+
+        public System.Guid? ResiduesId { get; set; }
+
+        public decimal? ObjectiveYield { get; set; }
+
+        public System.Guid? YieldUnitId { get; set; }
+
+        public AttachmentKind AttachmentKind { get; set; }
+
+        public System.DateTime? SowingDate { get; set; }
+
+        public System.DateTime? HarvestingDate { get; set; }
+
+        public System.DateTime? DestructionDate { get; set; }
+
+        public System.DateTime? EstimatedSowingDate { get; set; }
+
+        public System.DateTime? EstimatedHarvestingDate { get; set; }
+
+        public System.DateTime? EstimatedDestructionDate { get; set; }
+
+        public short IsCropPerennial { get; set; }
+
+        public short IsSowingDateLocked { get; set; }
+
+        public short IsHarvestingDateLocked { get; set; }
+
+        public bool IsGrazedByDairyCows { get; set; }
     }
 }

@@ -4,5 +4,43 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     public class PlotDescription
     {
         public string Comment { get; set; }
+
+        // Identity, place and soil data of the plot.
+        public string Name { get; set; }
+
+        public System.Guid FarmId { get; set; }
+
+        public System.Guid HarvestYearId { get; set; }
+
+        public string CityId { get; set; }
+
+        public System.Guid ImageId { get; set; }
+
+        public System.Guid SupportId { get; set; }
+
+        public bool IsDrained { get; set; }
+
+        public int? SpecificAreaKindId { get; set; }
+
+        public decimal? WaterPointDistance { get; set; }
+
+        public decimal? CorrectedRemains { get; set; }
+
+        public System.DateTime? RemainsAnalysisDate { get; set; }
+
+        public FarmingPractice? FarmingPracticeId { get; set; }
+
+        // Fertilizing results of the plot per element (intakes of its actions).
+        public Lanlavik.PV.Common.Fertilizing.PlotResult PlotNResult { get; set; }
+
+        public Lanlavik.PV.Common.Fertilizing.PlotResult PlotPResult { get; set; }
+
+        public Lanlavik.PV.Common.Fertilizing.PlotResult PlotKResult { get; set; }
+
+        public Lanlavik.PV.Common.Fertilizing.PlotResult PlotMGResult { get; set; }
+
+        public Lanlavik.PV.Common.Fertilizing.PlotResult PlotSResult { get; set; }
+
+        public Lanlavik.PV.Common.Fertilizing.PlotResult PlotCaOResult { get; set; }
     }
 }

@@ -8,5 +8,16 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Surface of the drawing; null when the plot has no shape.</summary>
         public decimal? PlanSurface { get; set; }
+
+        // Unit, spreading surfaces and buffer-zone reductions of the plot.
+        public System.Guid SurfaceUnitId { get; set; }
+
+        public SPESpreadingSurfaceCollection PlotSPESpreadingSurfaces { get; set; }
+
+        public PlotZNTSpreadingSurfaceCollection PlotZNTSpreadingSurfaces { get; set; }
+
+        public ZNTReductionResident ZntReductionResident { get; set; }
+
+        public ZNTReductionAqua ZntReductionAqua { get; set; }
     }
 }

@@ -16,6 +16,10 @@ namespace Lanlavik.PV.Engine.Diagnosis
         PAC = 8,
         OAD = 16,
         Specification = 32,
-        All = Phyto | Fertilizing | SupplyApproval | PAC | OAD | Specification
+        All = Phyto | Fertilizing | SupplyApproval | PAC | OAD | Specification,
+        /// <summary>The fertilizing diagnoses (the category's other name).</summary>
+        Ferti = Fertilizing,
+        /// <summary>The phyto diagnoses of the decision tools (OAD).</summary>
+        OADPhyto = OAD
     }
 }

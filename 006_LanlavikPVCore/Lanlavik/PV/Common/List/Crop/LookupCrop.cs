@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>1 for a perennial crop (orchard, vineyard, meadow...).</summary>
         public short IsPerennial { get; set; }
+
+        /// <summary>Usual sowing date of the crop (the plot rule estimates a plot's dates from it).</summary>
+        public System.DateTime? EstimatedSowingDate { get; set; }
+
+        /// <summary>Usual harvest date of the crop.</summary>
+        public System.DateTime? EstimatedHarvestDate { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Map.Secondary
     {
         public Guid Id { get; set; }
 
-        public int ObjectBusinessKindId { get; set; }
+        public Guid ObjectBusinessKindId { get; set; }
 
         public Guid? FarmGroupId { get; set; }
 

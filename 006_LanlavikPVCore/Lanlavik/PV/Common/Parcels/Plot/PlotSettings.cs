@@ -18,5 +18,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>The crop-protection advice tools configured; none means no tool.</summary>
         public List<OADPhytoKind> OADPhytoKinds { get; set; } = new List<OADPhytoKind>();
+
+        public short IsZNTManaged { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
     /// <summary>Business kind of the objects of a map sheet, with the kind of map object it draws.</summary>
     public class ObjectBusinessKind
     {
-        public int Id { get; set; }
+        public System.Guid Id { get; set; }
 
         public ObjectKind ObjectKind { get; set; }
     }

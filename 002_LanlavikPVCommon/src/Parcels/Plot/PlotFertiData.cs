@@ -10,5 +10,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public decimal? NRealizedMineralIntakeDose { get; set; }
 
         public decimal? PlannedRemains { get; set; }
+
+        /// <summary>The crop the fertilizing plan was made for.</summary>
+        public System.Guid? FertiPlotCropId { get; set; }
+
+        /// <summary>Main N formula of the fertilizing plan.</summary>
+        public string MainFormulaCode { get; set; }
     }
 }

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>What a plot's crop is attached to (how it shows in the crop plan).</summary>
+    public enum AttachmentKind
+    {
+        None = 0,
+        NotVisible = 1,
+        Planting = 2,
+        FarmlandOrFarm = 3,
+        Other = 4
+    }
+}

@@ -1,0 +1,8 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Kind of crop of a plot in the Cuaderno (Spanish field notebook).</summary>
+    public enum CuadernoCropKind
+    {
+        None = 0
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>The soil analysis data (pt analysis) attached to a plot; a new plot starts with an empty one.</summary>
+    public class PlotPtAnalysis
+    {
+    }
+}
