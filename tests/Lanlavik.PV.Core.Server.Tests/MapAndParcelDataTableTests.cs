@@ -32,7 +32,7 @@ public class MapAndParcelDataTableTests
         };
 
         IsletDataTable.Insert(table, 3, islet, null);
-        var withMapObject = new Islet { Id = Guid.NewGuid(), CityId = Guid.NewGuid().ToString(), MapObjectId = Guid.NewGuid(), Aspect = new Aspect() };
+        var withMapObject = new Islet { Id = Guid.NewGuid(), Code = 8, CityId = Guid.NewGuid().ToString(), MapObjectId = Guid.NewGuid(), Aspect = new Aspect() };
         IsletDataTable.Insert(table, 3, withMapObject, ALRARIXComparisonKind.Split);
 
         DataRow row = table.Rows[0];
