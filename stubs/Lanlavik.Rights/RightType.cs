@@ -47,11 +47,14 @@ namespace Lanlavik.Rights
         Disabled = 32,
         /// <summary>Right to manage (administer) a function.</summary>
         Manage = 7,
+        Deny = None,
+        Domain = 8,
+        Professional = 9,
         Denied = None,
         AllowedAndEditable = Write,
         /// <summary>Data entered by hand (a field the user fills).</summary>
-        Field = 8,
+        Field = 10,
         /// <summary>Data the software recalculates (not entered).</summary>
-        Recalculate = 9
+        Recalculate = 11
     }
 }

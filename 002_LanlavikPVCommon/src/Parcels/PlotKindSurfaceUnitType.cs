@@ -12,6 +12,7 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
         SPIPBU = 5,
         /// <summary>A classic (agricultural) plot.</summary>
-        Classic = Plot
+        Classic = Plot,
+        CropPlots = 4
     }
 }
