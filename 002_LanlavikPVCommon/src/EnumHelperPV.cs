@@ -80,6 +80,27 @@ namespace Lanlavik.PV.Common
             return values;
         }
 
+        /// <summary>The member of the master enum the child member belongs to (its <see cref="MasterEnumValueAttribute"/>);
+        /// TMaster's default when the member names none.</summary>
+        public static TMaster MasterEnumValueOf<TMaster, TChild>(TChild value) where TMaster : struct, Enum where TChild : struct, Enum
+        {
+            MasterEnumValueAttribute attribute = GetAttribute<MasterEnumValueAttribute>(value);
+            return attribute == null ? default : (TMaster)Enum.ToObject(typeof(TMaster), attribute.Master);
+        }
+
+        /// <summary>The members of the enum whose master (their <see cref="MasterEnumValueAttribute"/>) is the value, in declaration order.</summary>
+        public static System.Collections.Generic.List<TEnum> ChildEnumValuesOf<TEnum>(TEnum value) where TEnum : struct, Enum
+        {
+            var children = new System.Collections.Generic.List<TEnum>();
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                MasterEnumValueAttribute attribute = field.GetCustomAttribute<MasterEnumValueAttribute>();
+                if (attribute != null && attribute.Master != null && attribute.Master.GetType() == typeof(TEnum) && value.Equals((TEnum)attribute.Master))
+                    children.Add((TEnum)field.GetValue(null));
+            }
+            return children;
+        }
+
         /// <summary>The members of the long flags enum set in the value (single flags only; None is left out), or,
         /// when asked, the composite members wholly set in it as well.</summary>
         public static System.Collections.Generic.List<TEnum> GetAllLongSelectedItems<TEnum>(TEnum value, bool withComposites) where TEnum : struct, Enum

@@ -49,6 +49,12 @@ namespace Lanlavik.Rights
         Manage = 7,
         Deny = None,
         Domain = 8,
-        Professional = 9
+        Professional = 9,
+        Denied = None,
+        AllowedAndEditable = Write,
+        /// <summary>Data entered by hand (a field the user fills).</summary>
+        Field = 10,
+        /// <summary>Data the software recalculates (not entered).</summary>
+        Recalculate = 11
     }
 }

@@ -51,6 +51,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Date of the last change of one of the plot's actions.</summary>
         public DateTime? LastActionModification { get; set; }
 
+        public ManureDeposit ManureDeposit { get; set; }
+
         /// <summary>A deep copy of the plot: no child object is shared with this one.</summary>
         public Plot Clone()
         {
@@ -67,5 +69,20 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         // Collections are replaced, not appended to, when a copy is read back (PlotDescription starts filled).
         private static readonly JsonSerializerSettings CopySettings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
+
+
+        public System.Guid ObjectBusinessKindId { get; set; }
+
+        public CropCycle CropCycle { get; set; }
+
+        public List<Lanlavik.PV.Common.Characteristic.DataCharacteristic> DataCharacteristics { get; set; }
+
+        public PlotFertiData PlotFertiData { get; set; }
+
+        public PlotMileos PlotMileos { get; set; }
+
+        public PlotPtAnalysis PlotPtAnalysis { get; set; }
+
+        public TracabilityValidation TracabilityValidation { get; set; }
     }
 }
