@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.ComponentModel.DescriptableObjectContextOwnerBase: a context owner
-// that makes and keeps the objects of descriptions (its own ones; application-scoped ones are shared by all owners).
+// that makes and keeps the objects of descriptions (its own ones; application-, session-, global- and workstation-scoped ones are shared by all owners).
 using System.Collections.Generic;
 
 namespace Lanlavik.ComponentModel
@@ -10,7 +10,8 @@ namespace Lanlavik.ComponentModel
 
         public T InstanceFor<T>(ObjectDescription<T> description) where T : class
         {
-            if (description.Scope == ObjectScope.Application)
+            if (description.Scope == ObjectScope.Application || description.Scope == ObjectScope.Session
+                || description.Scope == ObjectScope.Global || description.Scope == ObjectScope.Workstation)
                 return description.ApplicationInstance;
 
             lock (_instances)

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Lanlavik.ComponentModel;
+using Lanlavik.Data;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.Internal;
+
+namespace Lanlavik.PV.Common
+{
+    /// <summary>
+    /// Deletes the entities of a list module (its selected views, else its current one) or given views: asks the
+    /// confirmation message (one entity is named, two to five are listed, more are counted, from the resources under
+    /// DeleteMessagesPath), has the service delete them by key (DeleteEntities), then updates the views left
+    /// (UpdateEntityView: by default the view leaves the module's list).
+    /// </summary>
+    public abstract class EntityDeleteManager<TEntity, TEntityView, TKey> where TEntity : class
+    {
+        private readonly UIListModule<TEntity, TEntityView> _module;
+
+        protected EntityDeleteManager(UIListModule<TEntity, TEntityView> module)
+        {
+            _module = module;
+            List<TEntityView> views = module.CurrentItems == null ? new List<TEntityView>() : module.CurrentItems.Where(v => (object)v is ViewBase<TEntity> view && view.IsSelected).ToList();
+            if (views.Count == 0 && module.CurrentItem != null)
+                views.Add(module.CurrentItem);
+            DeletedViews = views;
+        }
+
+        protected EntityDeleteManager(IList<TEntityView> views)
+        {
+            DeletedViews = views == null ? new List<TEntityView>() : views.ToList();
+        }
+
+        /// <summary>The views whose entities are deleted.</summary>
+        public IList<TEntityView> DeletedViews { get; }
+
+        /// <summary>The resource path of the delete messages (e.g. "Core.Wanaka").</summary>
+        public string DeleteMessagesPath { get; set; }
+
+        /// <summary>The name of the kind of entity deleted, for the messages that need it.</summary>
+        public string Entity { get; set; }
+
+        /// <summary>Names gathered by the deletion (e.g. of entities that could not be deleted).</summary>
+        public List<string> NameList { get; } = new List<string>();
+
+        /// <summary>Entities related to the deleted ones, named in the messages.</summary>
+        public List<string> RelatedEntitiesList { get; } = new List<string>();
+
+        /// <summary>True while TryDeleteEntities runs.</summary>
+        public bool IsDeleting { get; private set; }
+
+        protected UIListModule<TEntity, TEntityView> Module => _module;
+
+        /// <summary>The name of a view's entity in the messages.</summary>
+        protected abstract string GetName(TEntityView view);
+
+        /// <summary>Deletes the entities of these keys.</summary>
+        protected virtual void DeleteEntities(List<TKey> ids, out BusinessResult businessResult)
+        {
+            throw new NotSupportedException(GetType().FullName + " deletes through DeleteEntities(List<TKey>).");
+        }
+
+        /// <summary>Deletes the entities of these keys; returns the violations.</summary>
+        protected virtual BusinessResult DeleteEntities(List<TKey> ids)
+        {
+            DeleteEntities(ids, out BusinessResult businessResult);
+            return businessResult ?? new BusinessResult();
+        }
+
+        /// <summary>Updates a view once its entity is deleted: by default it leaves the module's list.</summary>
+        protected virtual void UpdateEntityView(TEntityView view)
+        {
+            _module?.CurrentItems?.Remove(view);
+        }
+
+        /// <summary>The keys of the deleted views' entities (their property marked [Key], else Id).</summary>
+        protected List<TKey> GetEntityIds()
+        {
+            PropertyInfo key = typeof(TEntity).GetProperties().FirstOrDefault(p => p.GetCustomAttribute<KeyAttribute>() != null)
+                               ?? typeof(TEntity).GetProperty("Id");
+            return DeletedViews.Select(v => (TKey)key.GetValue(((ViewBase<TEntity>)(object)v).Entity)).ToList();
+        }
+
+        public string GetDeleteRequestMessage()
+        {
+            return GetDeleteRequestMessage(false);
+        }
+
+        /// <summary>The confirmation asked before the deletion.</summary>
+        public virtual string GetDeleteRequestMessage(bool withReadOnlyItems)
+        {
+            if (DeletedViews.Count == 1)
+                return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteOneEntity", GetName(DeletedViews[0]));
+            if (DeletedViews.Count <= 5)
+            {
+                string names = "\n - " + string.Join("\n - ", DeletedViews.Select(GetName)) + "\n";
+                return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteSmallList", names);
+            }
+            return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteLargeList", DeletedViews.Count);
+        }
+
+        /// <summary>Deletes the entities; when the service accepts, updates their views. True when they were deleted.</summary>
+        public bool TryDeleteEntities(out BusinessResult businessResult)
+        {
+            IsDeleting = true;
+            try
+            {
+                businessResult = DeleteEntities(GetEntityIds());
+                if (!businessResult.IsSuccess)
+                    return false;
+                foreach (TEntityView view in DeletedViews.ToList())
+                    UpdateEntityView(view);
+                return true;
+            }
+            finally
+            {
+                IsDeleting = false;
+            }
+        }
+
+        protected T InstanceFor<T>(ObjectDescription<T> description) where T : class => _module.InstanceFor(description);
+    }
+}
