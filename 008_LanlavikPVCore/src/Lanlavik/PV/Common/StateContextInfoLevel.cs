@@ -1,0 +1,19 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>
+    /// What happened to the entities a DataChangedNotifierEventArgs names.
+    /// </summary>
+    public enum StateContextInfoLevel
+    {
+        None = 0,
+        Add = 1,
+        Added = 2,
+        Update = 3,
+        Updated = 4,
+        Modify = 5,
+        Modified = 6,
+        Delete = 7,
+        Deleted = 8,
+        Save = 9
+    }
+}
