@@ -50,6 +50,6 @@ namespace Lanlavik.PV.Common
         MonoUser = 27,
         MultiUser = 28,
         Unkwown = Undefined,
-        InternalProduct = 29
+        InternalProduct = 32
     }
 }

@@ -17,7 +17,6 @@ using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Engine.Enums;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using PV.Engine.Entities.Printing.DalFilters;

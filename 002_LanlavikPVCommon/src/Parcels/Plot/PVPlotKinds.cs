@@ -49,6 +49,6 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         AnyDefinedNotDeleted = 16777216,
         MainPlot = Main,
         SecondaryPlot = Secondary,
-        PreviousPlot = 16777216
+        PreviousPlot = 33554432
     }
 }
