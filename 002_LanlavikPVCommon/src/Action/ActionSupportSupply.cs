@@ -22,6 +22,9 @@ namespace Lanlavik.PV.Common.Action
 
         public decimal PostTreatmentQuantity { get; set; }
 
+        /// <summary>The plot (support) this share of the supply is on, as the diagnoses name it.</summary>
+        public Guid ActionSupportProdFactId { get; set; }
+
         // Per fertilizing element (N, P, K, Ca, Mg, S): the element content of the supply, the fertilizer equivalence
         // coefficient and the intake doses (the mineral ones for a mineral supply, the organic ones otherwise).
         public decimal? FertilizerNContent { get; set; }

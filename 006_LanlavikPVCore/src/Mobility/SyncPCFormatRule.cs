@@ -1,7 +1,6 @@
 namespace Lanlavik.PV.Core.Mobility
 {
     using Lanlavik.Data;
-    using Lanlavik.Data.Entity;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Mobility;
     using System;
@@ -12,7 +11,6 @@ namespace Lanlavik.PV.Core.Mobility
     using System.IO;
     using System.Reflection;
     using System.Drawing;
-    using Lanlavik.PV.Common.SIG;
 
 
     /// <summary>
