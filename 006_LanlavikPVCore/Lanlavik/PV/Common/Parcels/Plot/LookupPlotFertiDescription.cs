@@ -10,11 +10,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Harvesting date planned by the fertilizing plan.</summary>
         public DateTime? HarvestingDate { get; set; }
 
-        /// <summary>Results of the plot per element (intakes of its actions).</summary>
-        public Dictionary<FertiElements, PlotResult> PlotResults { get; set; } = new Dictionary<FertiElements, PlotResult>();
-
-        /// <summary>Results of the fertilizing plan per element (doses before and after intake).</summary>
+        /// <summary>Results of the plot's fertilizing plan, by element (doses before and after intake).</summary>
         public Dictionary<FertiElements, FertiPlotResult> FertiPlotResults { get; set; } = new Dictionary<FertiElements, FertiPlotResult>();
+
+        /// <summary>Results of the plot itself, by element: the method chosen on it (before any fertilizing plan) and the intakes of its actions.</summary>
+        public Dictionary<FertiElements, PlotResult> PlotResults { get; set; } = new Dictionary<FertiElements, PlotResult>();
 
         /// <summary>Nitrogen remaining after winter, as planned.</summary>
         public decimal? RemainsAfterWinter { get; set; }
