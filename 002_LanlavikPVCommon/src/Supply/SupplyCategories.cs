@@ -1,13 +1,15 @@
 namespace Lanlavik.PV.Common.Supply
 {
-    /// <summary>Categories of supplies; powers of two so that categories combine (as in the parcel activity part: Phyto 1, Seed 2, Fertilizer 4, Other 8).</summary>
+    /// <summary>Categories of supplies (one type for 002 and 006: Undefined and Other name None and OtherSupply); powers of two so that categories combine (as in the parcel activity part: Phyto 1, Seed 2, Fertilizer 4, Other 8).</summary>
     [System.Flags] public enum SupplyCategories
     {
         None = 0,
+        Undefined = None,
         Phyto = 1,
         Seed = 2,
         Fertilizer = 4,
         OtherSupply = 8,
+        Other = OtherSupply,
         All = Phyto | Seed | Fertilizer | OtherSupply
     }
 }
