@@ -1,0 +1,41 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Supply.ActiveSubstance;
+using Lanlavik.PV.Core.Mobility;
+using Lanlavik.PV.Core.Supply.ActiveSubstance;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+/// <summary>
+/// The mobile services stop on a failed business result; the active substance sync checks the crops of the
+/// ceilings only when there are ceilings.
+/// </summary>
+public class MobileAndSyncRuleTests
+{
+    [Fact]
+    public void CheckBr_hands_back_the_value_of_a_success_and_throws_the_given_message_on_an_error()
+    {
+        var success = new BusinessResult<int> { Value = 7 };
+        success.AddWarning(1, "only a warning");
+        Assert.Equal(7, success.CheckBr());
+
+        var failed = new BusinessResult<int> { Value = 7 };
+        failed.AddError(1, "database error");
+        var exception = Assert.Throws<BusinessResultException>(() => failed.CheckBr("sync stopped"));
+        Assert.Equal("sync stopped", exception.Message);
+    }
+
+    [Fact]
+    public void CheckLinkedData_of_substances_without_ceilings_is_a_success_and_a_missing_collection_is_refused()
+    {
+        var rules = new SyncActiveSubstanceRuleService();
+        var substances = new ActiveSubstanceCollection
+        {
+            new Common.Supply.ActiveSubstance.ActiveSubstance { Name = "A", Ceilings = null },
+            new Common.Supply.ActiveSubstance.ActiveSubstance { Name = "B", Ceilings = new ActiveSubstanceCeilingCollection() },
+        };
+
+        Assert.True(rules.CheckLinkedData(substances).IsSuccess);
+        Assert.ThrowsAny<System.ArgumentException>(() => rules.CheckLinkedData(null));
+    }
+}
