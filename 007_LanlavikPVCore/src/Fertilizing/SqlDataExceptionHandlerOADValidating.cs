@@ -5,6 +5,8 @@ using Lanlavik.PV.Common.Fertilizing;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
+    using OADValidating = Lanlavik.PV.Common.Fertilizing.OADValidating;
+
     /// <summary>
     /// Closed generic version of the SQL exception handler, for code that needs a named,
     /// non-generic type.

@@ -4,6 +4,8 @@ using Lanlavik.PV.Common.Sync;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
+
     /// <summary>
     /// Message parameters for Document Category synchronization rule.
     /// </summary>

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Harvest
+{
+    /// <summary>Filter of the harvests a lookup list offers: ids, a text in the name, the harvests used by the actions of
+    /// a harvest year and farm groups, botanical species, kinds, visible and hidden ones (both shown by default).</summary>
+    public class LookupHarvestFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    {
+        public LoadingLevel LoadingLevel { get; set; }
+
+        public DataKinds DataKinds { get; set; }
+
+        /// <summary>Ids of the harvests asked for; null for all.</summary>
+        public HashSet<Guid> IdsToLoad { get; set; }
+
+        /// <summary>Text the name contains; null for any.</summary>
+        public string FilterValue { get; set; }
+
+        /// <summary>Only the harvests of the actions of the harvest year and farm groups.</summary>
+        public bool UsedActionOnly { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        /// <summary>Botanical species asked for; null for all.</summary>
+        public List<int> BotanicalSpeciesIds { get; set; }
+
+        /// <summary>Kinds asked for; None for all.</summary>
+        public HarvestKinds HarvestKinds { get; set; }
+
+        public bool ShowVisible { get; set; } = true;
+
+        public bool ShowHidden { get; set; } = true;
+    }
+}
