@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Common
         Farm = 4,
         None = 5,
         Customer = 6,
-        StandardTtc = 7
+        StandardTtc = 7,
+        Administrator = 8
     }
 }

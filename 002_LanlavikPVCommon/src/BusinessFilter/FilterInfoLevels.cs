@@ -53,6 +53,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AndroidFarm = 1L << 41,
         ManagingReturnedEntities = 1L << 42,
         NoInfo = 1L << 43,
-        Internal = 1L << 44
+        Internal = 1L << 44,
+        Data = 1L << 45,
+        Synchro = Synchronization,
+        Equipment = 1L << 46,
+        DataBaseSettingsOnly = 1L << 47
     }
 }

@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common.Settings
         Group = 13,
         ClientFolderLevel = 14,
         Adviser = 15,
-        Dictionnary = 16
+        Dictionnary = 16,
+        /// <summary>An individual's settings: the row of its third.</summary>
+        Individual = Client
     }
 }

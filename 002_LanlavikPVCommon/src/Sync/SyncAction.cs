@@ -70,6 +70,7 @@ namespace Lanlavik.PV.Common.Sync
         SmartSync = 54,
         UpdatedEntities = 58,
         DeletedEntityIds = 59,
-        AllDelete = 60
+        AllDelete = 60,
+        Inserted = Create
     }
 }

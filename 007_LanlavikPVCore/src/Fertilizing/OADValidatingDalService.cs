@@ -9,8 +9,6 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
-    using OADValidating = Lanlavik.PV.Common.Fertilizing.OADValidating;
-
     /// <summary>
     /// Data access for validation records of a farm's fertilizer advice; every statement is scoped
     /// to the current domain and passes through a session that commits only when no violation was

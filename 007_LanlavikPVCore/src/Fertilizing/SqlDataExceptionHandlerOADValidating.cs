@@ -5,13 +5,11 @@ using Lanlavik.PV.Common.Fertilizing;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
-    using OADValidating = Lanlavik.PV.Common.Fertilizing.OADValidating;
-
     /// <summary>
     /// Closed generic version of the SQL exception handler, for code that needs a named,
     /// non-generic type.
     /// </summary>
-    public class SqlDataExceptionHandlerOADValidating:SqlDataExceptionHandler<OADValidating>
+    public class SqlDataExceptionHandlerOADValidating:SqlDataExceptionHandler<Common.Fertilizing.OADValidating>
     {
     }
 }

@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common.Third.FarmLaborTeam
 
         public bool IsVisible { get; set; }
 
-        /// <summary>The members of the team, one composition per harvest year.</summary>
-        public List<FarmLaborTeamComposition> Compositions { get; set; }
+        /// <summary>The members of the team, one composition per harvest year (none for a new team, as a deleted one is sent).</summary>
+        public List<FarmLaborTeamComposition> Compositions { get; set; } = new List<FarmLaborTeamComposition>();
     }
 }

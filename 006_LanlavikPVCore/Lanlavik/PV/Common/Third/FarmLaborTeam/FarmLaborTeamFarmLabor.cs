@@ -6,5 +6,8 @@ namespace Lanlavik.PV.Common.Third.FarmLaborTeam
     public class FarmLaborTeamFarmLabor
     {
         public Guid FarmLaborId { get; set; }
+
+        /// <summary>Id of the farm labor (its FarmLaborId).</summary>
+        public Guid Id { get => FarmLaborId; set => FarmLaborId = value; }
     }
 }

@@ -1,0 +1,45 @@
+using Lanlavik.PV.Common.Mobility.SmartSync;
+using Lanlavik.PV.Common.Third.FarmLaborTeam;
+using Lanlavik.PV.Core.Third.FarmLaborTeam;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+/// <summary>
+/// Farm labour teams go to the devices added, then updated, then deleted, with ids in braces; a deleted team
+/// carries only its id.
+/// </summary>
+public class FarmLaborTeamSyncConverterTests
+{
+    [Fact]
+    public void Convert_sends_added_then_updated_then_deleted_teams_with_braced_ids_and_a_deleted_team_as_its_id_only()
+    {
+        var harvestYearId = Guid.NewGuid();
+        var farmLaborId = Guid.NewGuid();
+        var added = new FarmLaborTeam
+        {
+            Id = Guid.NewGuid(),
+            FarmGroupId = Guid.NewGuid(),
+            Name = "Pruning",
+            IsVisible = true,
+            Compositions = new List<FarmLaborTeamComposition>
+            {
+                new FarmLaborTeamComposition { HarvestYearId = harvestYearId, FarmLabors = new List<FarmLaborTeamFarmLabor> { new FarmLaborTeamFarmLabor { FarmLaborId = farmLaborId } } },
+            },
+        };
+        var updated = new FarmLaborTeam { Id = Guid.NewGuid(), Name = "Harvest" };
+        var deletedId = Guid.NewGuid();
+
+        var teams = SyncFarmLaborTeamConverter.Convert(new[] { added }, new[] { updated }, new[] { deletedId });
+
+        Assert.Equal(new[] { SPSyncStatus.Added, SPSyncStatus.Updated, SPSyncStatus.Deleted }, teams.Select(team => team.SyncStatus));
+        Assert.Equal(added.Id.ToString("B"), teams[0].Id);
+        var composition = Assert.Single(teams[0].Compositions);
+        Assert.Equal(harvestYearId.ToString("B"), composition.HarvestYearId);
+        Assert.Equal(new[] { farmLaborId.ToString("B") }, composition.ThirdIds);
+
+        Assert.Equal(deletedId.ToString("B"), teams[2].Id);
+        Assert.Equal(Guid.Empty.ToString("B"), teams[2].FarmGroupId);
+        Assert.Empty(teams[2].Compositions);
+    }
+}
