@@ -671,7 +671,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="parameterName">Le nom du paramétre</param>
         /// <param name="value">La valeur</param>
         /// <returns>Le SqlParameter</returns>
-        public static SqlParameter CreateNullableGuidParameter(string parameterName, Guid? value)
+        public static SqlParameter CreateNullableGuidParameter(string parameterName, Guid? value = null)
         {
             return SqlParameterHelper.GetParameter(parameterName, value);
         }
