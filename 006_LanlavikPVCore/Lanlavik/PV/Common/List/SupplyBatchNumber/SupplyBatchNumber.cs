@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.List.SupplyBatchNumber
 
         public Guid SupplyId { get; set; }
 
-        public Guid? FarmGroupId { get; set; }
+        public Guid FarmGroupId { get; set; }
 
         public string Code { get; set; }
     }
