@@ -68,6 +68,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         SynchronizationEntries = 1L << 54,
         BaseData = 1L << 55,
         Sync_Detailed = 1L << 56,
-        LocalId = 1L << 57
+        LocalId = 1L << 57,
+        Data = 1L << 58,
+        Synchro = Synchronization,
+        Equipment = 1L << 59,
+        DataBaseSettingsOnly = 1L << 60
     }
 }

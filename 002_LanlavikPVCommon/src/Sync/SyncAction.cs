@@ -72,6 +72,7 @@ namespace Lanlavik.PV.Common.Sync
         DeletedEntityIds = 59,
         AllDelete = 60,
         RetreiveNewId = Delete,
-        DeleteSafe = Delete
+        DeleteSafe = Delete,
+        Inserted = Create
     }
 }

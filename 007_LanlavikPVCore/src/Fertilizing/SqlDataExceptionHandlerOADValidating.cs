@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// Closed generic version of the SQL exception handler, for code that needs a named,
     /// non-generic type.
     /// </summary>
-    public class SqlDataExceptionHandlerOADValidating:SqlDataExceptionHandler<OADValidating>
+    public class SqlDataExceptionHandlerOADValidating:SqlDataExceptionHandler<Common.Fertilizing.OADValidating>
     {
     }
 }
