@@ -123,5 +123,8 @@ public class EquipmentAndFertiMethodRulesTests
         Assert.Equal(new[] { 1, 2, 3 }, SyncPCFormatRule.GetEntityIds(new[] { 1, 2 }, new[] { 2, 3 }));
         Assert.Equal("PV.SyncDeviceHistoryPCFormatConcept", SyncPCFormatRule.GetSyncDeviceHistoryTable(SyncMobilityDirection.DesktopToMobility));
         Assert.Equal(2, SyncPCFormatRule.GetQueryConditions(id, SyncMobilityDirection.DesktopToMobility, PCFormatNode.Crop).Count);
+        // a node whose master is not given stands under the root: the walk up the tree ends there
+        Assert.Equal("/root/Crop", rule.GetNodePath(PCFormatNode.Crop, true));
+        Assert.Equal("/root", rule.GetNodePath(PCFormatNode.Crop, false));
     }
 }

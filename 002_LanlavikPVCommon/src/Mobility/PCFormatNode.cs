@@ -235,6 +235,7 @@ namespace Lanlavik.PV.Common.Mobility
         SyncSupplyStock,
         ClientPosting,
         root,
-        NoMaster
+        /// <summary>The master of a node that names none (a node with no master attribute reads as this value, so a walk up the tree stops there).</summary>
+        NoMaster = None
     }
 }
