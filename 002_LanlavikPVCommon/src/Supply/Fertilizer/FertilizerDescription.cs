@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         public Guid? FarmGroupId { get; set; }
 
-        public Guid? NitrogenFertilizerKindId { get; set; }
+        public int? NitrogenFertilizerKindId { get; set; }
 
         public Guid? FertiFertilizerId { get; set; }
 
