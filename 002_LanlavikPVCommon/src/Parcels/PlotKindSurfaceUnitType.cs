@@ -15,6 +15,14 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
         SPIPBU = 6,
         /// <summary>Any area drawn on the map (ZDH...).</summary>
-        Area = 7
+        Area = 7,
+        /// <summary>The surface unit of crop plots and pastoral sheets.</summary>
+        Crop = 8,
+        /// <summary>The surface unit of SIE (ecological focus areas).</summary>
+        SIE = 9,
+        /// <summary>The surface unit of plot areas and customized areas.</summary>
+        GlobalArea = 10,
+        /// <summary>The surface unit of spreading (SPE) plots and the like.</summary>
+        SpePlot = 11
     }
 }

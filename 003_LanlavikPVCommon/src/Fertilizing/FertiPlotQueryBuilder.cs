@@ -1,5 +1,6 @@
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Map;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections;

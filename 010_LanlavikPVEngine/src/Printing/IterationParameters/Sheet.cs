@@ -1,6 +1,7 @@
 using System;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Map;
 
 namespace Lanlavik.PV.Engine.Printing.IterationParameters
 {

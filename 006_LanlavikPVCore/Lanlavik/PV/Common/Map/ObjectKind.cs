@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Map
         SIEDrainageLinePassingSurface,
         VectorRemotePolygon,
         VectorRemoteLine,
-        VectorRemotePoint
+        VectorRemotePoint,
+        VectorMapObjectPolygon,
+        VectorMapObjectLine,
+        VectorMapObjectPoint
     }
 }

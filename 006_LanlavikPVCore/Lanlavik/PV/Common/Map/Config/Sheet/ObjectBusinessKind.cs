@@ -8,5 +8,24 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
         public System.Guid Id { get; set; }
 
         public ObjectKind ObjectKind { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>1 for a kind the system made, else 0.</summary>
+        public short IsSystem { get; set; }
+
+        public Lanlavik.IC.Core.Geometries.GeometryType GeometryType { get; set; }
+
+        public string Icon { get; set; }
+
+        public bool IsDefault { get; set; }
+
+        public bool Visible { get; set; }
+
+        public int DisplayOrder { get; set; }
+
+        public System.Guid? AssociatedExclusionCauseId { get; set; }
+
+        public Representation.Aspect Aspect { get; set; }
     }
 }

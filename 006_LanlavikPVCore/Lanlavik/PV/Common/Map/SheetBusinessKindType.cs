@@ -1,0 +1,41 @@
+namespace Lanlavik.PV.Common.Map
+{
+    /// <summary>Type of a sheet business kind (stored by name in the Type column).</summary>
+    public enum SheetBusinessKindType
+    {
+        None,
+        Vector,
+        VectorRemote,
+        VectorWMS,
+        RasterWMS,
+        RasterDatasource,
+        Image,
+        MapFile,
+        MapMiniature,
+        MapObject,
+        Synthesis,
+        Transform,
+        Single,
+        Multiple,
+        Both,
+        WorkingTable,
+        Referential,
+        Reference,
+        System,
+        WFS_Object,
+        Tipe,
+        Observation,
+        ExternalObject,
+        SoilAnalysis,
+        Contour,
+        Point,
+        Mee,
+        Actions,
+        Fields,
+        Buildings,
+        Keywords,
+        LegalDocuments,
+        OrthoPhotos,
+        OTHER
+    }
+}
