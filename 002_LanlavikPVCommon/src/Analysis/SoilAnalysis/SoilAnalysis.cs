@@ -2,7 +2,7 @@ using System;
 
 namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 {
-    /// <summary>A soil analysis (PV.SoilAnalysis): its description and the map object of its sampling place.</summary>
+    /// <summary>A soil analysis (PV.SoilAnalysis): its description, the map object of its sampling place and its measured values.</summary>
     public class SoilAnalysis
     {
         public Guid Id { get; set; }
@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         public Guid MapObjectId { get; set; }
 
         public SoilAnalysisDescription Description { get; set; } = new SoilAnalysisDescription();
+
+        public SoilAnalysisGranulometry Granulometry { get; set; }
+
+        public SoilAnalysisElements Elements { get; set; }
+
+        public SoilAnalysisMicronutrients Micronutrients { get; set; }
     }
 }

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         public Guid LaboratoryId { get; set; }
 
         /// <summary>Date of the analysis.</summary>
-        public DateTime Date { get; set; }
+        public DateTime? Date { get; set; }
 
         public DateTime? CollectDate { get; set; }
 

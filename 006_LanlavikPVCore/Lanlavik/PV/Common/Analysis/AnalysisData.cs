@@ -11,8 +11,8 @@ namespace Lanlavik.PV.Common.Analysis
 
         public Guid DefaultUnitId { get; set; }
 
-        public decimal? MinValue { get; set; }
+        public decimal MinValue { get; set; }
 
-        public decimal? MaxValue { get; set; }
+        public decimal MaxValue { get; set; }
     }
 }

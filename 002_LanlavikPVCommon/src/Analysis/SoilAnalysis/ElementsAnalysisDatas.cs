@@ -1,0 +1,48 @@
+namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
+{
+    /// <summary>Element and soil-characteristic analysis data; the number of each member is the Id of its analysis data (PV_System.AnalysisData).</summary>
+    public enum ElementsAnalysisDatas
+    {
+        Phosphorus = 101,
+
+        Potassium = 102,
+
+        Calcium = 103,
+
+        Magnesium = 104,
+
+        Sodium = 105,
+
+        Sulfur = 106,
+
+        SolubleSalts = 107,
+
+        KMgRatio = 108,
+
+        NitricN = 109,
+
+        AmmoniacalN = 110,
+
+        MineralN = 111,
+
+        OrganicN = 112,
+
+        H2OpH = 113,
+
+        KClpH = 114,
+
+        TotalCaCO3 = 115,
+
+        FreeCaCO3 = 116,
+
+        IPC = 117,
+
+        CEC = 118,
+
+        TotalCarbon = 119,
+
+        CNRatio = 120,
+
+        OrganicMatter = 121
+    }
+}
