@@ -11,5 +11,8 @@ namespace Lanlavik
 
         /// <summary>True when the sequence is null or holds no item.</summary>
         public static bool IsNullOrEmpty<T>(IEnumerable<T> source) => source == null || !source.Any();
+
+        /// <summary>True when the sequence holds no item (a null sequence holds none).</summary>
+        public static bool IsEmpty<T>(IEnumerable<T> source) => source == null || !source.Any();
     }
 }

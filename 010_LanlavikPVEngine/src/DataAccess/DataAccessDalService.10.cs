@@ -10,6 +10,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Common.Fertilizing;
+using AgriculturalSurfaceCategory = Lanlavik.PV.Engine.Enums.AgriculturalSurfaceCategory;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NotVisible = 1,
         Planting = 2,
         FarmlandOrFarm = 3,
-        Other = 4
+        Other = 4,
+        /// <summary>A species attached by association (the label rules of the N balance set it apart).</summary>
+        Association = 5
     }
 }

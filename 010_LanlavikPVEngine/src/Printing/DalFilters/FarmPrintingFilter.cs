@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public List<Guid> FarmIds { get; set; }
 
-		public Guid? HarvestYearId { get; set; }
+		public Guid HarvestYearId { get; set; }
 
 		public bool IsExport { get; set; }
 

@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters {
 
 		public List<Guid> ActionIds { get; set; }
 
-		public Guid? FertiPlotId { get; set; }
+		public Guid FertiPlotId { get; set; }
 
 		#endregion
 	}

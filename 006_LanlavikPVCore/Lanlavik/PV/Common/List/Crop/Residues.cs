@@ -3,7 +3,7 @@ namespace Lanlavik.PV.Common.List.Crop
     /// <summary>What becomes of a crop's residues (a CropResidues data value), with the N, P and K its main product and residues export.</summary>
     public class Residues
     {
-        public string CropResidueId { get; set; }
+        public int CropResidueId { get; set; }
 
         public decimal? ResiduesValue { get; set; }
 

@@ -6,6 +6,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         None = 0,
         ManureSPE = 1,
         LiquidManureSPE = 2,
-        OtherSPE = 3
+        OtherSPE = 3,
+        SPE_MANURE = ManureSPE,
+        SPE_LIQUID_MANURE = LiquidManureSPE,
+        SPE_OTHER = OtherSPE
     }
 }

@@ -1,0 +1,14 @@
+using Lanlavik.PV.Common.Parcels.Plot;
+
+namespace Lanlavik.PV.Common.Entities
+{
+    /// <summary>
+    /// Plot kind ids (PV.Plot.PVPlotKindId) the OFAG prints select plots by: the plots of the PAC declaration are the
+    /// main plots, and the next undersown plots are left out of a plot's history.
+    /// </summary>
+    public enum PlotKind
+    {
+        PlotPAC = PVPlotKinds.Main,
+        NextUndersown = PVPlotKinds.NextUndersown
+    }
+}
