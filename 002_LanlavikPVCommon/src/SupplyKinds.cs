@@ -41,6 +41,8 @@ namespace Lanlavik.PV.Common
         FERTILIZER_ORGANIC_WATER_SOLUBLE = 49,
         FERTILIZER_ORGANIC_WATER_INSOLUBLE = 50,
         FERTILIZER_ORGANIC_NITROGEN = 51,
-        FERTILIZER_ORGANIC_COMPOUNDS = 52
+        FERTILIZER_ORGANIC_COMPOUNDS = 52,
+        /// <summary>Fuel (the farm-labour load totals its consumption); its id is not in the first commit, the number is chosen here.</summary>
+        Fuel = 53
     }
 }

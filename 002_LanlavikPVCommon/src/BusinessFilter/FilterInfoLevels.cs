@@ -72,6 +72,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Data = 1L << 58,
         Synchro = Synchronization,
         Equipment = 1L << 59,
-        DataBaseSettingsOnly = 1L << 60
+        DataBaseSettingsOnly = 1L << 60,
+        /// <summary>The synchronisation information of an entity (Mileos: what was last sent, and when).</summary>
+        SynchronizationInformation = 1L << 61
     }
 }

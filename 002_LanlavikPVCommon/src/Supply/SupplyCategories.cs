@@ -12,6 +12,12 @@ namespace Lanlavik.PV.Common.Supply
         Other = OtherSupply,
         All = Phyto | Seed | Fertilizer | OtherSupply,
         /// <summary>Solid fertilizer product (the data type of a fertilizer supply's product).</summary>
-        FertiProductSolid = 16
+        FertiProductSolid = 16,
+
+        // The names the engine's farm-labour and crop-action loads give the categories.
+        Fert = Fertilizer,
+        Ferti = Fertilizer,
+        Seeds = Seed,
+        Others = OtherSupply
     }
 }

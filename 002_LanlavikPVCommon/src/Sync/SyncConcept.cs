@@ -318,6 +318,9 @@ namespace Lanlavik.PV.Common.Sync
         PrintingSettingsStockPriceSupply = 407,
         PurchaseReportPrintingSettings = 408,
         RiskExposurePrintingSettings = 409,
-        WorkSheetPrintingSettings = 410
+        WorkSheetPrintingSettings = 410,
+        // Mileos (crop-protection advice) synchronisation: the plots sent and the technicians.
+        Plot = SyncPlot,
+        MileosTechnician = 411
     }
 }

@@ -27,6 +27,8 @@ namespace Lanlavik.PV.Common.Threshold
         BotanicalVarietySQLVersion = 18,
         CropSynchronizationMax = 19,
         TagValueForGrowthStageSync = 20,
-        Load_ZDH = 21
+        Load_ZDH = 21,
+        /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
+        SynchronizationSendingCounter = 22
     }
 }

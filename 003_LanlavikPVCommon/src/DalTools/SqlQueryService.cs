@@ -3489,6 +3489,15 @@ ORDER BY R.N
         {
             return CreateNullableGuidParameter(parameterName, value);
         }
+
+        /// <summary>Column name (and SQL alias) of a preventive measure's id in the export tables.</summary>
+        public const string KEY_PREVENTIVE_MEASURE_ID = "PREVENTIVE_MEASURE_ID";
+
+        /// <summary>Column name (and SQL alias) of a farm labourer's name in the export tables.</summary>
+        public const string KEY_FARMLABOR_NAME = "FARMLABOR_NAME";
+
+        /// <summary>Column name (and SQL alias) of a farm labourer's national (INSEE) number in the export tables.</summary>
+        public const string KEY_FARMLABOR_NUM_INSEE = "FARMLABOR_NUM_INSEE";
     }
 
 }

@@ -8,6 +8,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 
 using Lanlavik.PV.Common.Action;
+using Action = Lanlavik.PV.Common.Action.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 

@@ -2,6 +2,7 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using System.Text;
 using System.Runtime.CompilerServices;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing;
 

@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Action
+{
+    /// <summary>A support (plot) an action works on: a row of PV.ActionSupport, the entity its SQL errors are reported for.</summary>
+    public class ActionSupport
+    {
+        public Guid ActionId { get; set; }
+
+        public Guid SupportId { get; set; }
+    }
+}
