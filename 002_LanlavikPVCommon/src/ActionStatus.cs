@@ -13,6 +13,7 @@ namespace Lanlavik.PV.Common
         Completed = Realized,
         Done = Realized,
         Validated = Realized,
-        Closed = Realized
+        Closed = Realized,
+        Valid = Realized
     }
 }

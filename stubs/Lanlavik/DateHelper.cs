@@ -60,6 +60,10 @@ namespace Lanlavik
         public static bool IsLessThan(DateTime? first, DateTime? second)
             => first.HasValue && second.HasValue && first.Value < second.Value;
 
+        /// <summary>True when the first date is on or before the second, compared as <see cref="ComparesDates"/> does (no date comes first).</summary>
+        public static bool IsLessThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+            => ComparesDates(first, second, comparisonType) <= 0;
+
         /// <summary>True when the first date is on or after the second, compared as <see cref="ComparesDates"/> does (no date comes first).</summary>
         public static bool IsGreaterThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
             => ComparesDates(first, second, comparisonType) >= 0;

@@ -23,6 +23,8 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface unit of plot areas and customized areas.</summary>
         GlobalArea = 10,
         /// <summary>The surface unit of spreading (SPE) plots and the like.</summary>
-        SpePlot = 11
+        SpePlot = 11,
+        /// <summary>The surface unit of the plots (the plot kind's).</summary>
+        PlotSurfaceUnit = Plot
     }
 }

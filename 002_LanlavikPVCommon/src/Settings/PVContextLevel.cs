@@ -44,6 +44,8 @@ namespace Lanlavik.PV.Common.Settings
         Adviser = 15,
         Dictionnary = 16,
         /// <summary>An individual's settings: the row of its third.</summary>
-        Individual = Client
+        Individual = Client,
+        /// <summary>The settings an action's cost is computed with: the user's.</summary>
+        Action = User
     }
 }

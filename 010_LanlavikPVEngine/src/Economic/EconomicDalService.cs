@@ -2,6 +2,7 @@ using System.Transactions;
 using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
 using System;
@@ -12,10 +13,6 @@ using Lanlavik.PV.Engine.Economic.Margin;
 using Lanlavik.PV.Engine.Economic.Margin.Loader;
 using System.Linq;
 using Lanlavik.PV.Engine.Economic.Utility;
-using static Lanlavik.PV.Common.Economic.SqlQueryServiceFarmSqlHelper;
-using Lanlavik.PV.Engine.Economic.Supply;
-using Lanlavik.PV.Common.Interface;
-using Lanlavik.PV.Common.DalTools.SqlBulder;
 
 namespace Lanlavik.PV.Engine.Economic
 {

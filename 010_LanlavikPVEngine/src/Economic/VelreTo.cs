@@ -12,7 +12,6 @@ using Lanlavik.PV.Engine.Economic.Equipments;
 using Lanlavik.PV.Engine.Economic.Margin;
 using Lanlavik.PV.Engine.Economic.Margin.Loader;
 using Lanlavik.PV.Engine.Economic.Price;
-using Lanlavik.PV.Engine.Economic.Supply;
 using Lanlavik.PV.Engine.Economic.Utility;
 using Lanlavik.Progiciel.Data;
 

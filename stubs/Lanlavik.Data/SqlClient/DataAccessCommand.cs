@@ -44,6 +44,12 @@ namespace Lanlavik.Data.SqlClient
                 SqlCommand.Parameters.AddWithValue(name, dbValue);
         }
 
+        /// <summary>Sets a parameter by name as the overload above, the value given as T.</summary>
+        public void SetParam<T>(string name, T value)
+        {
+            SetParam(name, (object)value);
+        }
+
         /// <summary>Adds a table-valued parameter, or replaces the one of the same name.</summary>
         public void SetParam(DataAccessTableParameterDomainGuid tableParameter)
         {

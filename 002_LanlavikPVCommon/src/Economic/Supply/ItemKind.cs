@@ -31,6 +31,25 @@ namespace Lanlavik.PV.Common.Economic.Supply
         BeginingStock = 23,
         EndingStock = 24,
         /// <summary>A supply sent back to its supplier (the refund movement): its cost is taken at its own price.</summary>
-        Return = Refund
+        Return = Refund,
+        // Movements as the engine's loaders name them, each the kind the stock computer counts it as: a purchase
+        // comes in as an invoice, a harvest-invoice supply as a barter return, a production and an incoming transfer
+        // as divergent entries (a transfer out as a divergent exit), an action's consumption as an entry, a
+        // maintenance's as a withdrawal, and an inventory (balance) as the exit that resets the stock to its count.
+        NewReceiptMovement = Invoice,
+        NewProductionMovement = DivergentIn,
+        NewSoldeMovement = IntermedaryExit,
+        NewSpentMovement = Entry,
+        NewEquipmentMovement = Withdrawal,
+        NewInputTransferMovement = DivergentIn,
+        NewOutputTransferMovement = DivergentOut,
+        NewPickingMovement = BarterReturn,
+        // Price entries and draws of the supply price computer (PriceLoader).
+        VirtualInput = 25,
+        SupplyInternTransfer = 26,
+        InternalTransfertSupplyInput = 27,
+        InternalTransfertSupplyOutput = 28,
+        MaintenanceOutput = 29,
+        ActionOutput = 30
     }
 }

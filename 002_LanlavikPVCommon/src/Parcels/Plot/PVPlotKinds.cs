@@ -49,6 +49,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         AnyDefinedNotDeleted = 16777216,
         MainPlot = Main,
         SecondaryPlot = Secondary,
-        PreviousPlot = 33554432
+        PreviousPlot = 33554432,
+        /// <summary>The plots other credits and costs are shared over by surface: the main and the secondary plots.</summary>
+        PLOT = Main,
+        SUB_PLOT = Secondary
     }
 }

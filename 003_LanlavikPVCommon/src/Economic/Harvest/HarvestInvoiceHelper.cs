@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         /// <summary>
         /// Salesman invoices map to WoodyHarvest, not to a salesman item kind.
         /// </summary>
-        public static ItemKind ToItemKind(HarvestInvoiceKind kind)
+        public static ItemKind ToItemKind(this HarvestInvoiceKind kind)
         {
             switch (kind)
             {

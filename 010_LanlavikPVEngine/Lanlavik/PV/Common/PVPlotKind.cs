@@ -13,6 +13,7 @@ namespace Lanlavik.PV.Common
         NextUndersownPlot = PVPlotKinds.NextUndersown,
         /// <summary>A plot of the farm's parcel plan.</summary>
         Plot = MainPlot,
-        Inside = Plot
+        Inside = Plot,
+        Trace = PVPlotKinds.Trace
     }
 }

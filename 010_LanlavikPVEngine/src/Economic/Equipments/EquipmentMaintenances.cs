@@ -7,5 +7,10 @@ namespace Lanlavik.PV.Engine.Economic.Equipments
     /// </summary>
     public class EquipmentMaintenances : List<EquipmentMaintenance>
     {
+        /// <summary>Removes the maintenance of the id, if loaded.</summary>
+        public void Remove(System.Guid id)
+        {
+            RemoveAll(item => item.Id == id);
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
 using Lanlavik.PV.Engine.Economic.Harvest.Conteneur;

@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Engine.Economic.Margin
     using Lanlavik.PV.Engine.Economic.Equipments;
     using Lanlavik.PV.Engine.Economic.Margin.Loader;
     using Lanlavik.PV.Engine.Economic.Utility;
+    using Lanlavik.PV.Common.Rules.EquipmentPlanning;
 
     internal class EconomicComputer
     {

@@ -184,7 +184,7 @@ ORDER BY PV.SupplyEntry.EntryDate
             }
 
             // En fonction du décalage entre l'unité d'achat et l'unité de base du stock, la quantité est ajustée.
-            Supply supply = _supplies.Get(supplyId);
+            Utility.Supply supply = _supplies.Get(supplyId);
             // The supply is looked up without a null check. A row whose supply was not loaded
             // throws here when the purchase-unit flag is set.
             if (purchaseUnit)
@@ -312,7 +312,7 @@ GROUP BY PV.Action.Id, PV.Action.HarvestYearId, PV.ActionSupport_Supply.SupplyId
         {
             public Guid EquipmentId { get; set; }
             public Guid FarmGroupId { get; set; }
-            public Supply Supply { get; internal set; }
+            public Utility.Supply Supply { get; internal set; }
             public Guid HarvestYearId { get; internal set; }
             public decimal Quantity { get; internal set; }
             public DateTime Date { get; internal set; }
@@ -562,7 +562,7 @@ WHERE
 
             decimal? price = reader.GetNullableValue<decimal>("Price");
 
-            Supply supply = _supplies.Get(supplyId);
+            Utility.Supply supply = _supplies.Get(supplyId);
 
             Movement movement = new Movement()
             {

@@ -4,12 +4,7 @@ using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Contracts;
-using Lanlavik.PV.Engine.Contracts.Common.Economic;
-using Lanlavik.PV.Engine.Contracts.Common.EntityInfos;
-using Lanlavik.PV.Engine.Contracts.Common.Mappers;
 using Lanlavik.PV.Engine.Economic.Action;
-using Lanlavik.PV.Engine.Economic.Movement;
-using Lanlavik.PV.Engine.Economic.Supply;
 using Lanlavik.PV.Engine.Economic.Utility;
 using Lanlavik.ServiceModel;
 using Lanlavik.Progiciel.Data;
@@ -480,9 +475,9 @@ WHERE
         {
             BusinessResult<Dictionary<Guid, decimal>> result = new BusinessResult<Dictionary<Guid, decimal>>();
             Dictionary<Guid, decimal> stocks = new Dictionary<Guid, decimal>();
-            MovementLoader ml = new MovementLoader(result);
+            MovementLoader ml = new MovementLoader(result, null);
 
-            Farm farm = new FarmLoader(result).GetFarm(farmId);
+            Farm farm = new FarmLoader(result, null).GetFarm(farmId);
             // Movements are loaded for the farms managed at dateStock. The after-stock below is
             // summed over farm.ManagedFarmsIds() without a date.
             ml.FarmIds = farm.ManagedFarmsIds(dateStock);
@@ -580,7 +575,7 @@ WHERE
         {
             var ml = new MovementLoader(businessResult, connect);
 
-            Farm farm = new FarmLoader(businessResult).GetFarm(farmId);
+            Farm farm = new FarmLoader(businessResult, connect).GetFarm(farmId);
             ml.EndDate = endDate;
             ml.FarmIds = farm.ManagedFarmsIds(endDate);
             // An empty or null supply set is passed to the loader as an empty set, not as null.

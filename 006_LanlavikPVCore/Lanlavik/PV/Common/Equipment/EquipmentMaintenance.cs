@@ -26,5 +26,11 @@ namespace Lanlavik.PV.Common.Equipment
         public List<EquipmentMaintenanceFarmLabor> FarmLabors { get; set; }
 
         public EquipmentMaintenanceSupplier Supplier { get; set; }
+
+        /// <summary>Duration of the maintenance (hours); null when not entered.</summary>
+        public int? Duration { get; set; }
+
+        /// <summary>The spreading of the maintenance's cost over several harvest years; null when it is not spread.</summary>
+        public EquipmentMaintenanceDepreciation Depreciation { get; set; }
     }
 }

@@ -5,6 +5,9 @@ namespace Lanlavik.PV.Common.Equipment
     {
         Draft = 1,
         Done = 2,
-        Confirm = Done
+        Confirm = Done,
+        // The engine reads the maintenances of status 1 (its SQL names the number) for their supply consumption.
+        Planned = Draft,
+        Started = Draft
     }
 }

@@ -14,6 +14,12 @@ namespace Lanlavik.PV.Engine.Economic
             get { return _supports.Values; }
         }
 
+        /// <summary>Adds the support, replacing one of the same id.</summary>
+        public void Add(Support support)
+        {
+            _supports[support.Id] = support;
+        }
+
         /// <summary>The support of the given id, or null when it is not covered.</summary>
         public Support Get(Guid supportId)
         {

@@ -15,12 +15,12 @@ namespace Lanlavik.PV.Engine.Economic.Margin.Loader
     internal class ActionSupportSupplys
     {
         private readonly Dictionary<ActionSupportSupplyKey, List<ActionSupportSupply>> _indexSupportEconomicItemId;
-        private readonly Dictionary<Common.Entities.Support, List<ActionSupportSupply>> _idxSupport;
+        private readonly Dictionary<Support, List<ActionSupportSupply>> _idxSupport;
 
         public ActionSupportSupplys()
         {
             this._indexSupportEconomicItemId = new Dictionary<ActionSupportSupplyKey, List<ActionSupportSupply>>();
-            this._idxSupport = new Dictionary<Common.Entities.Support, List<ActionSupportSupply>>();
+            this._idxSupport = new Dictionary<Support, List<ActionSupportSupply>>();
         }
 
         public void Add(ActionSupportSupply toAdd)
@@ -78,7 +78,7 @@ namespace Lanlavik.PV.Engine.Economic.Margin.Loader
         /// <summary>
         /// Returns null for a support with no entries.
         /// </summary>
-        public List<ActionSupportSupply> Get(Common.Entities.Support support)
+        public List<ActionSupportSupply> Get(Support support)
         {
             List<ActionSupportSupply> result;
             this._idxSupport.TryGetValue(support, out result);

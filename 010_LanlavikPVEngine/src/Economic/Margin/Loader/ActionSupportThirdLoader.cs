@@ -141,12 +141,12 @@ AND PV.Action.ActionStatusId IN (1, 2) " : " AND PV.Action.ActionStatusId = 1";
     internal class ActionSupportThirds
     {
         private readonly Dictionary<ActionSupportThirdKey, List<ActionSupportThird>> _indexSupportEconomicItem;
-        private readonly Dictionary<Common.Entities.Support, List<ActionSupportThird>> _idxSupport;
+        private readonly Dictionary<Support, List<ActionSupportThird>> _idxSupport;
 
         public ActionSupportThirds()
         {
             this._indexSupportEconomicItem = new Dictionary<ActionSupportThirdKey, List<ActionSupportThird>>();
-            this._idxSupport = new Dictionary<Common.Entities.Support, List<ActionSupportThird>>();
+            this._idxSupport = new Dictionary<Support, List<ActionSupportThird>>();
         }
 
         public IEnumerable<ActionSupportThird> Content => this._indexSupportEconomicItem.Values.SelectMany(item => item);
@@ -203,7 +203,7 @@ AND PV.Action.ActionStatusId IN (1, 2) " : " AND PV.Action.ActionStatusId = 1";
         /// <summary>
         /// Returns null when the support has no entries.
         /// </summary>
-        public List<ActionSupportThird> Get(Common.Entities.Support support)
+        public List<ActionSupportThird> Get(Support support)
         {
             List<ActionSupportThird> result;
             this._idxSupport.TryGetValue(support, out result);

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Engine.Services.Services.Economic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Engine.Economic.Price;
-using Lanlavik.PV.Engine.Economic.Supply.Invoice;
 using Lanlavik.PV.Engine.Economic.Utility;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using System;

@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Economic.Supply
         Purchase = 1,
         Transfer = 2,
         StockTake = 100,
-        WasteOnly = 101
+        WasteOnly = 101,
+        /// <summary>A plain entry into the stock (a purchase).</summary>
+        Input = Purchase,
+        Output = 102,
+        /// <summary>An entry at a given price that draws on the stock (the supply price computer prices it as an output).</summary>
+        VirtualInput = 103,
+        Production = 104
     }
 }
