@@ -101,6 +101,32 @@ namespace Lanlavik.PV.Common
             return children;
         }
 
+        /// <summary>The member of the given name (case sensitive); throws when there is none.</summary>
+        public static TEnum GetEnumByName<TEnum>(string name) where TEnum : struct, Enum
+        {
+            return Enum.Parse<TEnum>(name);
+        }
+
+        /// <summary>The members of the flags enum set in the value, each value once (under its first name), in the order
+        /// of their values: with noneAndComposites, None and the composite members wholly set in it as well; without,
+        /// the single flags only.</summary>
+        public static System.Collections.Generic.List<TEnum> GetAllSelectedItems<TEnum>(this TEnum value, bool noneAndComposites = true) where TEnum : struct, Enum
+        {
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            var items = new System.Collections.Generic.List<TEnum>();
+            var seen = new System.Collections.Generic.HashSet<long>();
+            foreach (string name in Enum.GetNames<TEnum>())
+            {
+                TEnum member = Enum.Parse<TEnum>(name);
+                long memberBits = Convert.ToInt64(member, CultureInfo.InvariantCulture);
+                bool single = memberBits != 0 && (memberBits & (memberBits - 1)) == 0;
+                if ((single || noneAndComposites) && (bits & memberBits) == memberBits && seen.Add(memberBits))
+                    items.Add(member);
+            }
+            items.Sort((a, b) => Convert.ToInt64(a, CultureInfo.InvariantCulture).CompareTo(Convert.ToInt64(b, CultureInfo.InvariantCulture)));
+            return items;
+        }
+
         /// <summary>The members of the long flags enum set in the value (single flags only; None is left out), or,
         /// when asked, the composite members wholly set in it as well.</summary>
         public static System.Collections.Generic.List<TEnum> GetAllLongSelectedItems<TEnum>(TEnum value, bool withComposites) where TEnum : struct, Enum

@@ -41,6 +41,14 @@ namespace Lanlavik.PV.Common
         FERTILIZER_ORGANIC_WATER_SOLUBLE = 49,
         FERTILIZER_ORGANIC_WATER_INSOLUBLE = 50,
         FERTILIZER_ORGANIC_NITROGEN = 51,
-        FERTILIZER_ORGANIC_COMPOUNDS = 52
+        FERTILIZER_ORGANIC_COMPOUNDS = 52,
+        // The kinds the fertilizing engine names: the soil (converted doses) and the mineral kinds its intake doses
+        // read from the data set.
+        Soil = 53,
+        Nitrogenous = 54,
+        Potash = 55,
+        Magnesian = 56,
+        Calcic = 57,
+        Sodic = 58
     }
 }

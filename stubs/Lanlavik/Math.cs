@@ -18,7 +18,9 @@ namespace Lanlavik
             /// <summary>Away from zero.</summary>
             OutInfinity,
 
-            Normal = Nearest
+            Normal = Nearest,
+            /// <summary>Half away from zero (the Nearest rounding).</summary>
+            AwayFromZero = Nearest
         }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -48,6 +48,15 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>The state of an advised (recommended) action, which a split or a conversion may change.</summary>
         ApplicationRecommended = Advised,
-        Yes = Realized
+        Yes = Realized,
+
+        // The statuses the fertilizing engine names: the initial plan and the running season read the plan's
+        // settings, Checked is the realised status its queries test, Available the doses already there, Simulation
+        // the fertilization plan's results.
+        Initial = 256,
+        Running = 512,
+        Checked = Realized,
+        Available = Realized | Planned,
+        Simulation = 1024
     }
 }

@@ -22,7 +22,9 @@ namespace Lanlavik.PV.Common.Fertilizing
         K = 4,
         [EnumValueDescription("MG", "4")]
         Mg = 8,
+        [EnumValueDescription("S", "5")]
         S = 16,
+        [EnumValueDescription("CaO", "6")]
         Ca = 32,
 
         /// <summary>Magnesium, as some callers name it.</summary>
@@ -36,6 +38,23 @@ namespace Lanlavik.PV.Common.Fertilizing
         Phosphorus = 64,
         Potassium = 128,
         Nitrogen = 256,
-        K20 = K
+        K20 = K,
+
+        // The names the fertilizing engine gives the elements.
+        Phosphore = P,
+        Phosphate = P,
+        Potash = K,
+        Sulfur = S,
+        Magnesium = Mg,
+        N1 = N,
+        CaO1 = Ca,
+        /// <summary>Sodium.</summary>
+        Na = 512,
+        /// <summary>The nitrogen, potassium and phosphorus of the ceilings: global nitrogen, organic potassium and organic phosphorus.</summary>
+        NG = 1024,
+        KOrganic = 2048,
+        POrganic = 4096,
+        /// <summary>Every element of a dose.</summary>
+        All = N | P | K | Mg | S | Ca | Na
     }
 }

@@ -11,7 +11,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.Services.DataContracts;
 using Lanlavik.PV.Engine.Entities;
 using Lanlavik.PV.Engine.Fertilizing.BackOffice;
 using Lanlavik.PV.Engine.Parser;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;

@@ -274,7 +274,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
     /// </summary>
     public Dictionary<string, FertiEngineDataValue> PrefetchData(
       FertiEngineData fertiEngineData,
-      Connect connect)
+      Connect connect = null)
     {
       ParameterHelper.CheckNullParameter((object) fertiEngineData, nameof (fertiEngineData));
       Dictionary<string, FertiEngineDataValue> results = new Dictionary<string, FertiEngineDataValue>();

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.PV.Engine.Contracts.Action;
 using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
@@ -14,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using static Lanlavik.PV.Common.Parcels.Plot;
 
 
 namespace Lanlavik.PV.Engine.Fertilizing
@@ -286,7 +284,7 @@ WHERE P.DomainId = @DomainId";
         /// <param name="criteriaValues">Valeurs à lire dans le contexte</param>
         /// <param name="connect">Handler de connexion</param>
         /// <returns>Liste des valeurs lues avec les informations sur leur provenance</returns>
-        public static Dictionary<string, string> GetCriteriasForTrace(Dictionary<string, string> criteriaValues, Connect connect)
+        public static Dictionary<string, string> GetCriteriasForTrace(Dictionary<string, string> criteriaValues, Connect connect = null)
         {
             var toReturn = new Dictionary<string, string>();
             // A null or empty input returns an empty dictionary without opening a connection.

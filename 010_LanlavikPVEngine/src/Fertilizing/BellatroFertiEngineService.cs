@@ -10,7 +10,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Core.Rules;
 using Microsoft.Data.SqlClient;
 
 
@@ -193,7 +192,7 @@ WHERE DomainId = @DomainId AND FertilizerId IN (SELECT Id FROM @FertilizerIds);"
         private static decimal GetConvertedDose(PreviousFertilizerData previousFertilizerData, ConvertedDoseInfoLevels convertedDoseInfoLevel)
         {
             decimal convertedDose = 0;
-            if (previousFertilizerData.SupplyKindId == (int)Common.Supply.SupplyKinds.Soil)
+            if (previousFertilizerData.SupplyKindId == (int)Common.SupplyKinds.Soil)
             {
                 if ((convertedDoseInfoLevel & ConvertedDoseInfoLevels.Previous) == ConvertedDoseInfoLevels.Previous)
                 {

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.MTD;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.ServiceModel;

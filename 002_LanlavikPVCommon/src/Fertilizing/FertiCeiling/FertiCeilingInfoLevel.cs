@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
         General = 1,
         CropGroup = 2,
         Details = 4,
-        All = General | CropGroup | Details
+        All = General | CropGroup | Details,
+        /// <summary>The ceiling's description (its calculation mode, pasture returns and crop flag).</summary>
+        Description = 8
     }
 }

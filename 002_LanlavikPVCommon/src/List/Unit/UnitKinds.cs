@@ -25,6 +25,8 @@ namespace Lanlavik.PV.Common.List.Unit
         Quantity = 2048,
         Mass = Weight,
         Liquid = Volume,
-        Pack = Package
+        Pack = Package,
+        /// <summary>A unit per volume (the engine's injected inputs are per volume).</summary>
+        PerVolume = 4096
     }
 }

@@ -49,6 +49,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         AnyDefinedNotDeleted = 16777216,
         MainPlot = Main,
         SecondaryPlot = Secondary,
-        PreviousPlot = 33554432
+        PreviousPlot = 33554432,
+        /// <summary>The secondary plots growing during the winter (intermediate crops).</summary>
+        GrowingDuringWintering = CIP
     }
 }

@@ -280,7 +280,7 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
         /// <param name="methodCode">Method code</param>
         /// <param name="connect">Current connection</param>
         /// <returns>Method Id</returns>
-        public BusinessResult<Guid> GetFertiMethodId(string methodCode, Connect connect)
+        public BusinessResult<Guid> GetFertiMethodId(string methodCode, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(methodCode, nameof(methodCode));
 
@@ -338,7 +338,7 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
         /// </summary>
         /// <param name="connect">Current connection</param>
         /// <returns>List of fertiCrop name that the associated fertiMethod wait for</returns>
-        public static BusinessResult<List<string>> GetFertiCropWithoutMethod(Connect connect)
+        public static BusinessResult<List<string>> GetFertiCropWithoutMethod(Connect connect = null)
         {
             BusinessResult<List<string>> result = null;
             string fertiCropName;
@@ -391,7 +391,7 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
         /// </summary>
         /// <param name="connect">Current connection</param>
         /// <returns>List of KeyValuePairs of methodCode and the number of loaded data</returns>
-        public static BusinessResult<List<KeyValuePair<string, int>>[]> GetInjectedDataNumber(Connect connect)
+        public static BusinessResult<List<KeyValuePair<string, int>>[]> GetInjectedDataNumber(Connect connect = null)
         {
             BusinessResult<List<KeyValuePair<string, int>>[]> result = new BusinessResult<List<KeyValuePair<string, int>>[]>();
             string sqlStatement = @"  SELECT PV.FertiMethod.Code AS Code, COUNT(PV.FertiMethod.Code) AS Count

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.PV.Engine.Contracts;
 using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.Fertilizing.Entities;
 using Lanlavik.PV.Engine.Fertilizing.Parser;
 using Lanlavik.Data;
 using Lanlavik.PV.Engine.Parser;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Engine.Service.Internal;
 
 namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
 {

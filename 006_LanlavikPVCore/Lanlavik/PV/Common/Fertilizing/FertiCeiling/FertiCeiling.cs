@@ -15,9 +15,15 @@ namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
 
         public short IsPastureReturnIncluded { get; set; }
 
-        /// <summary>1 when the ceiling is set by crop group.</summary>
-        public short IsCropCeiling { get; set; }
+        /// <summary>1 when the ceiling is set by crop group (an int, as the ceiling DAL reads it).</summary>
+        public int IsCropCeiling { get; set; }
 
         public FertiCeilingCropGroupCollection FertiCeilingCropGroups { get; set; }
+
+        /// <summary>A copy of the ceiling sharing nothing with it (its crop groups are copied too).</summary>
+        public FertiCeiling DeepCopy()
+        {
+            return Lanlavik.Data.CloneableManager.DeepCopy(this);
+        }
     }
 }

@@ -12,6 +12,10 @@ namespace Lanlavik.PV.Common.List.Crop
         ExploitationByLateMowing,
         ExploitationByGrazedAndMowing,
         ExploitationByGreenMowing,
-        GrasslandShortGrassPasture = 9
+        GrasslandShortGrassPasture = 9,
+        /// <summary>A field in a specific islet rotation (the ferti ceilings count its pastures).</summary>
+        FieldInSpecificIlotRotation = 10,
+        Forages = 11,
+        Pastures = 12
     }
 }

@@ -20,5 +20,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Nitrogen remains measured on the plot, correcting the planned ones; null when none was measured.</summary>
         public int? CorrectedRemains { get; set; }
+
+        /// <summary>Id of the plot, as the ferti ceiling loads name it.</summary>
+        public Guid PlotId { get; set; }
+
+        public decimal Surface { get; set; }
     }
 }

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class CropComparisonCollection : List<CropComparison>
+    {
+    }
+}

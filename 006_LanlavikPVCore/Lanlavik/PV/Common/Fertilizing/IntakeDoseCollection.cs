@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class IntakeDoseCollection : List<IntakeDose>
+    {
+        public IntakeDoseCollection()
+        {
+        }
+
+        public IntakeDoseCollection(int capacity)
+            : base(capacity)
+        {
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the maker's framework extensions of Lanlavik on DateTime? comparisons by comparison type.
+using System;
+
+namespace Lanlavik
+{
+    /// <summary>Comparisons of two optional dates as <see cref="DateHelper.ComparesDates(DateTime?, DateTime?, DateComparisonType)"/>
+    /// makes them (no date comes before any date; two missing dates are equal).</summary>
+    public static class NullableDateTimeExtensions
+    {
+        public static bool IsEqualTo(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
+            => DateHelper.ComparesDates(value, other, comparisonType) == 0;
+
+        public static bool IsGreaterThan(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
+            => DateHelper.ComparesDates(value, other, comparisonType) > 0;
+
+        public static bool IsGreaterThanOrEqualTo(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
+            => DateHelper.ComparesDates(value, other, comparisonType) >= 0;
+
+        public static bool IsLessThan(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
+            => DateHelper.ComparesDates(value, other, comparisonType) < 0;
+
+        public static bool IsLessThanOrEqualTo(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
+            => DateHelper.ComparesDates(value, other, comparisonType) <= 0;
+    }
+}
