@@ -36,7 +36,7 @@ namespace Lanlavik.Data
 
         public BusinessViolationCollection AllWarnings() => AllViolations().Warnings();
 
-        public bool IsSuccess => !AllViolations().Any(v => v.Level != BusinessViolationLevel.Warning);
+        public bool IsSuccess => !AllViolations().Errors().Any();
 
         public bool HasViolations() => AllViolations().Count > 0;
 

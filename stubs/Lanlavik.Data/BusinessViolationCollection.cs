@@ -45,8 +45,18 @@ namespace Lanlavik.Data
             return violation;
         }
 
-        public BusinessViolationCollection Errors() => new BusinessViolationCollection(this.Where(v => v.Level != BusinessViolationLevel.Warning));
+        public BusinessViolationCollection Errors() => new BusinessViolationCollection(this.Where(v => !IsWarning(v.Level)));
 
-        public BusinessViolationCollection Warnings() => new BusinessViolationCollection(this.Where(v => v.Level == BusinessViolationLevel.Warning));
+        public BusinessViolationCollection Warnings() => new BusinessViolationCollection(this.Where(v => IsWarning(v.Level)));
+
+        /// <summary>Adds the violations of another collection to this one.</summary>
+        public void Merge(BusinessViolationCollection violations)
+        {
+            AddRange(violations);
+        }
+
+        /// <summary>Warnings, medium warnings and notices are shown without failing a result.</summary>
+        private static bool IsWarning(BusinessViolationLevel level)
+            => level == BusinessViolationLevel.Warning || level == BusinessViolationLevel.WarningMedium || level == BusinessViolationLevel.Notification;
     }
 }

@@ -24,6 +24,10 @@ namespace Lanlavik.Data
         BlockingSave = 19,
         Critical = 20,
         Info = 21,
-        UserError = 22
+        UserError = 22,
+        /// <summary>A warning of middle weight (shown, does not fail the result).</summary>
+        WarningMedium = 23,
+        /// <summary>A notice (shown, does not fail the result).</summary>
+        Notification = 24
     }
 }

@@ -35,5 +35,14 @@ namespace Lanlavik.Diagnostics
                 : string.Join("; ", parameters.Properties.Select(p => p.Key + "=" + p.Value));
             WriteLine(eventName + " " + properties, TraceLevel.Info);
         }
+
+        /// <summary>Writes a named measure (a duration, a count...) with its properties.</summary>
+        public static void TrackMetric(string metricName, double value, TraceMetricParameters parameters)
+        {
+            string properties = parameters == null
+                ? string.Empty
+                : string.Join("; ", parameters.Properties.Select(p => p.Key + "=" + p.Value));
+            WriteLine(metricName + "=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + properties, TraceLevel.Info);
+        }
     }
 }

@@ -26,6 +26,12 @@ namespace Lanlavik.IC.Common
 
         public double Height => Top - Bottom;
 
+        /// <summary>True when the two rectangles share at least a point (edges touching count).</summary>
+        public bool IsIntersecting(Rectangle2d other)
+        {
+            return Left <= other.Right && other.Left <= Right && Bottom <= other.Top && other.Bottom <= Top;
+        }
+
         public static bool operator ==(Rectangle2d left, Rectangle2d right)
         {
             return left.Left == right.Left && left.Right == right.Right && left.Bottom == right.Bottom && left.Top == right.Top;

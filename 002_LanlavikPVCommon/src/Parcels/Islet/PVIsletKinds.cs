@@ -11,6 +11,10 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         Secondary = 2,
         All = Main | Secondary,
         /// <summary>A trace: an islet drawn for reference only.</summary>
-        Trace = 4
+        Trace = 4,
+        /// <summary>The PAC islet that holds the parcels (plots), of kind 1.</summary>
+        Parcel = Main,
+        /// <summary>The PAC islet as a cluster of plots, of kind 1 (the PAC islet diagnosis loads kind 1 only).</summary>
+        Cluster = Main
     }
 }

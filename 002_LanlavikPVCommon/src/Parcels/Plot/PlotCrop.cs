@@ -51,5 +51,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public short IsHarvestingDateLocked { get; set; }
 
         public bool IsGrazedByDairyCows { get; set; }
+
+        public System.Guid? VarietyId { get; set; }
     }
 }

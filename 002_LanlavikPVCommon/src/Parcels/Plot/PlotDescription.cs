@@ -42,5 +42,16 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public Lanlavik.PV.Common.Fertilizing.PlotResult PlotSResult { get; set; }
 
         public Lanlavik.PV.Common.Fertilizing.PlotResult PlotCaOResult { get; set; }
+
+        public System.Guid? IsletId { get; set; }
+
+        public System.Guid? SoilKindId { get; set; }
+
+        /// <summary>The plot of the previous harvest year the plot follows.</summary>
+        public System.Guid? PreviousPlotId { get; set; }
+
+        public decimal? Latitude { get; set; }
+
+        public decimal? Longitude { get; set; }
     }
 }

@@ -63,5 +63,26 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public bool PPConversion { get; set; }
 
         public bool PPPlowing { get; set; }
+
+        public System.Guid? PACCropId { get; set; }
+
+        public System.Guid? PACSpecificationId { get; set; }
+
+        public System.Guid? PACAssociatedPlotSpecificationId { get; set; }
+
+        public System.Guid? InterplantingPACCrop1Id { get; set; }
+
+        public System.Guid? InterplantingPACCrop2Id { get; set; }
+
+        public System.Guid? InterplantingPACCrop3Id { get; set; }
+
+        public string MAEC1 { get; set; }
+
+        public string MAEC2 { get; set; }
+
+        public string MAEC3 { get; set; }
+
+        /// <summary>Number of the plot in its PAC islet.</summary>
+        public int? PACNumber { get; set; }
     }
 }

@@ -4,9 +4,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.SqlBuilders;
-using Lanlavik.PV.Common.Validation;
-using Lanlavik.PV.Engine.Contracts.DataContracts.Diagnosis;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.IProd.Common.Diagnosis;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Diagnosis;

@@ -1,7 +1,5 @@
-using Lanlavik.Check;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
-using Lanlavik.IProd.Common.Diagnosis;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.JobLog;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Entities;
 using System;

@@ -1,13 +1,14 @@
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.IC.Common;
-using Lanlavik.IC.Common.Parameters;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Errors;
 
 namespace Lanlavik.PV.Engine.Diagnosis.PAC
 {
+    // The type, not the namespace Lanlavik.PV.Engine.Diagnosis that the name finds first from here.
+    using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
+
     internal class FarmPACDiagnosisService : DiagnosisManagerServiceBase
     {
         private static readonly string[] _storedProcFieldNames = new string[] { "Id" };

@@ -4,10 +4,7 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Entities.Diagnosis;
-using Lanlavik.PV.Common.Entities.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.Service.DataAccess;
 
 namespace Lanlavik.PV.Engine.Diagnosis.PAC
 {

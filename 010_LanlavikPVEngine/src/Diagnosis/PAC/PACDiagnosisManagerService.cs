@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Data.Warehouse;
+using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Common.Tools;
 using Lanlavik.PV.Common.DalTools;
@@ -10,13 +10,9 @@ using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Engine.Diagnosis.PAC.Map;
 using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.PV.Entities;
 using System.ServiceModel;
-using Lanlavik.PV.Engine.Contracts.Diagnosis;
-using Lanlavik.PV.Engine.Diagnosis.PAC.Commands;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Engine.Contracts.PAC;
 
 namespace Lanlavik.PV.Engine.Diagnosis.PAC
 {
@@ -185,7 +181,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.PAC
 		/// Runs the plot geometry rules inside one data session and turns the worker's violations
 		/// into errors on the business result.
 		/// </summary>
-		static void PlotsGeometry(IList<Guid> plotIds,  IEnumerable<Diagnosis.Diagnosis> diagnosis, BusinessResult br)
+		static void PlotsGeometry(IList<Guid> plotIds,  IEnumerable<Lanlavik.PV.Engine.Entities.Diagnosis> diagnosis, BusinessResult br)
 		{
 			var worker = new Map.Diagnostician();
 
@@ -251,7 +247,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.PAC
 		/// Islet counterpart of PlotsGeometry. G17 always runs first, and the session commits only
 		/// while the result is still successful.
 		/// </summary>
-		static void IsletsGeometry(IList<Guid> isletIds, IEnumerable<Diagnosis.Diagnosis> diagnosis, BusinessResult br)
+		static void IsletsGeometry(IList<Guid> isletIds, IEnumerable<Lanlavik.PV.Engine.Entities.Diagnosis> diagnosis, BusinessResult br)
 		{
 			var worker = new Map.Diagnostician();
 

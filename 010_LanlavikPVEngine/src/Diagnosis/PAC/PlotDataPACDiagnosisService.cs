@@ -10,12 +10,7 @@ using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Entities.Diagnosis;
-using Lanlavik.PV.Common.Entities.Parcels.Plot;
-using Lanlavik.PV.Common.Entities.Parcels.Plot.PlotPAC;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parcels.Plot.PlotPAC;
-using Lanlavik.PV.Common.Service.DataAccess;
 
 namespace Lanlavik.PV.Engine.Diagnosis.PAC
 {
@@ -87,7 +82,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.PAC
                 TraceMetricParameters traceMetricParameters = new TraceMetricParameters();
                 // Categories are the enum values listed under this kind, joined with commas, e.g.
                 // "A,B".
-                List<DiagnosisCategory> catégories = EnumHelperPV.MasterLongEnumValuesOf<DiagnosisCategory, DiagnosisKind>(diagnosisKind);
+                List<DiagnosisCategory> catégories = EnumHelperPV.MasterLongEnumValuesOf<DiagnosisCategory, DiagnosisKind>(diagnosisKind).ToList();
                 traceMetricParameters.SetProperty("Alertes", diagnosisKind.ToString());
                 traceMetricParameters.SetProperty("Types_Alertes", string.Join<DiagnosisCategory>(",", catégories.ToArray()));
                 traceMetricParameters.SetProperty("Nombre_Parcelles", $"{diagnosisFilter.PlotIds.Count}");

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Core.Geometries.GeometryBase: a map geometry in a spatial
 // reference system (SRS code such as "EPSG:2154"), handed on to NetTopologySuite.
+using System.Collections.Generic;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 
@@ -76,6 +77,23 @@ namespace Lanlavik.IC.Core.Geometries
                 return new Bounding(envelope.IsNull
                     ? new Lanlavik.IC.Common.Rectangle2d()
                     : new Lanlavik.IC.Common.Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY });
+            }
+        }
+
+        /// <summary>True when the geometry is valid in the OGC sense (no self-intersection, closed rings...).</summary>
+        public bool IsValid() => Geometry != null && Geometry.IsValid;
+
+        /// <summary>The simple parts of the geometry (the polygons of a multi-polygon, the members of a collection).</summary>
+        public IEnumerable<GeometryBase> AsCollectionables()
+        {
+            if (Geometry == null)
+            {
+                yield break;
+            }
+            for (int i = 0; i < Geometry.NumGeometries; i++)
+            {
+                Geometry part = Geometry.GetGeometryN(i);
+                yield return part is NetTopologySuite.Geometries.Polygon polygon ? new Polygon(polygon, SrsId) : new GeometryBase(part, SrsId);
             }
         }
 

@@ -10,6 +10,12 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>A finding that stops the decision tool (Mileos) from being used.</summary>
         Blocking = 5,
         /// <summary>A finding that lets the decision tool (Mileos) run.</summary>
-        NonBlocking = 6
+        NonBlocking = 6,
+        /// <summary>A PAC finding shown as a fatal alert.</summary>
+        FatalAlert = 7,
+        /// <summary>A PAC finding shown as an informative alert.</summary>
+        InformativeAlert = 8,
+        /// <summary>A decision-tool finding on the farm rather than on a plot field.</summary>
+        Farm = 9
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Common;
-using Lanlavik.IC.Core.Topology.SpatialIndexes;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.IC.Core.Topology.SpatialIndexes;
 
 using Lanlavik.IC.Common.Collections.RTrees;
 using Lanlavik.IC.Core.Geometries.Operations;

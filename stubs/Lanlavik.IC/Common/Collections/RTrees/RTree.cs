@@ -31,6 +31,12 @@ namespace Lanlavik.IC.Common.Collections.RTrees
             _tree = new STRtree<Item>();
         }
 
+        /// <summary>Adds a value under its rectangle.</summary>
+        public void Add(Rectangle2d rect, T value)
+        {
+            _tree.Insert(ToEnvelope(rect), new Item(rect, value));
+        }
+
         /// <summary>Replaces the content of the tree by these items.</summary>
         public void Reset(IEnumerable<Item> items)
         {
