@@ -55,6 +55,8 @@ namespace Lanlavik.Rights
         /// <summary>Data entered by hand (a field the user fills).</summary>
         Field = 10,
         /// <summary>Data the software recalculates (not entered).</summary>
-        Recalculate = 11
+        Recalculate = 11,
+        /// <summary>Right reserved to the Lanlavik (publisher) domain: its back-office imports are category 1 (BORule).</summary>
+        Lanlavik = 12
     }
 }

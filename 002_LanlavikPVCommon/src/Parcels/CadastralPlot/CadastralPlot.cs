@@ -1,5 +1,4 @@
 using System;
-using Lanlavik.PV.Common.Farmers;
 
 namespace Lanlavik.PV.Common.Parcels.CadastralPlot
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Farmers;
 
 namespace Lanlavik.PV.Common.Parcels.CadastralPlot
 {

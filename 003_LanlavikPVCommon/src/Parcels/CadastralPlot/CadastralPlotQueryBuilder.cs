@@ -8,7 +8,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.PV.Common.Farmers;
 
 namespace Lanlavik.PV.Common.Parcels.CadastralPlot
 {

@@ -22,5 +22,17 @@ namespace Lanlavik.IC.Common.Linq
                 }
             }
         }
+
+        /// <summary>Each root in order, each followed by the nodes under it, depth first.</summary>
+        public static IEnumerable<T> DepthFirstPreOrder<T>(this IEnumerable<T> roots, Func<T, IEnumerable<T>> children)
+        {
+            foreach (T root in roots ?? Array.Empty<T>())
+            {
+                foreach (T node in root.DepthFirstPreOrder(children))
+                {
+                    yield return node;
+                }
+            }
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Lanlavik.PV.Common.Import
 {
     /// <summary>Settings of an import/export: its transport and the recipients of its report.</summary>
@@ -19,5 +21,11 @@ namespace Lanlavik.PV.Common.Import
         public string RecipientLogSuccess { get; set; }
 
         public string TextComplementBody { get; set; }
+
+        /// <summary>True when a missing file is reported as an error rather than ending the run quietly.</summary>
+        public bool IsFileMissingError { get; set; }
+
+        /// <summary>The third on whose behalf the scheduled run is launched.</summary>
+        public Guid? LaunchingThirdId { get; set; }
     }
 }

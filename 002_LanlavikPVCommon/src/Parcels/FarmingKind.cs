@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Farmers
+namespace Lanlavik.PV.Common.Parcels
 {
     /// <summary>Kind of farming of a farm (PV_System.FarmingKind); the number is the id of the row.</summary>
     public enum FarmingKind

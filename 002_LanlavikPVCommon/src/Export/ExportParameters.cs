@@ -1,0 +1,9 @@
+using Lanlavik.PV.Common.Import;
+
+namespace Lanlavik.PV.Common.Export
+{
+    /// <summary>Parameters of an export: its description, file layout and transport.</summary>
+    public class ExportParameters : IEParametersBase
+    {
+    }
+}

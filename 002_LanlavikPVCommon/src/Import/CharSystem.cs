@@ -1,0 +1,8 @@
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>Character set of a text/CSV file.</summary>
+    public enum CharSystem
+    {
+        Ansi
+    }
+}

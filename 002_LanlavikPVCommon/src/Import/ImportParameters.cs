@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>Parameters of an import: its description, file layout, transport, concepts and associations.</summary>
+    public class ImportParameters : IEParametersBase
+    {
+        /// <summary>What the file's labels are matched to (crops, units, operations...).</summary>
+        public IEAssociations IEAssociations { get; set; }
+
+        /// <summary>The imported concepts; the first one is the main concept, whose variables the file's columns fill.</summary>
+        public List<ImportConcept> ImportConcepts { get; set; }
+    }
+}

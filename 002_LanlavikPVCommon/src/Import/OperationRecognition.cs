@@ -1,0 +1,10 @@
+using System;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>An imported operation label and the operation it stands for (Guid.Empty: none chosen).</summary>
+    public class OperationRecognition : RecognitionBase
+    {
+        public Guid? BusinessId { get; set; }
+    }
+}

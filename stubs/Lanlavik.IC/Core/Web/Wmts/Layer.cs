@@ -1,0 +1,13 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Web.Wmts.Layer: a WMTS layer.
+namespace Lanlavik.IC.Core.Web.Wmts
+{
+    public class Layer
+    {
+        /// <summary>The ows:Identifier to request the layer by.</summary>
+        public string Identifier { get; set; }
+
+        public string Title { get; set; }
+
+        public string Abstract { get; set; }
+    }
+}
