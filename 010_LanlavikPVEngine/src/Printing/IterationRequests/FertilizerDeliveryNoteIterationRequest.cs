@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             {
                 try
                 {
-                    global::Lanlavik.PV.Engine.Printing.DalFilters.FertilizerDeliveryNoteFilter filter;
+                    global::Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNoteFilter filter;
                     Data.BusinessResult result = new Data.BusinessResult();
                     List<Data.FormatState.SortedColumn> sortedColumns = null;
                     List<Guid> fertilizerDeliveryNoteIds = new List<Guid>();
@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         fertilizerDeliveryNoteIds = CycleIds;
                     }
 
-                    filter = new global::Lanlavik.PV.Engine.Printing.DalFilters.FertilizerDeliveryNoteFilter()
+                    filter = new global::Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNoteFilter()
                     {
                         FertilizerDeliveryNoteIds = fertilizerDeliveryNoteIds
                     };
