@@ -1,7 +1,9 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Engine.Fertilizing;
 using Lanlavik.PV.Engine.Fertilizing.BackOffice;
+using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Engine.Parser;
 using Xunit;
 
@@ -57,6 +59,17 @@ public class FertiEngineEvaluatorTests
         engine.Initialize(data, FertiElements.N);
 
         Assert.Equal(dose, Evaluate("SI CULTURE = {BLE;ORGE} ALORS MAX(RDT * 3 - RELIQUAT; 0) SINON 0", engine));
+    }
+
+    /// <summary>The intake-dose query names each dose column by element, fertilizer kind and dose kind: four columns an element, the last (calcium) at 23.</summary>
+    [Theory]
+    [InlineData(FertiElements.N, FertilizerKinds.Mineral, IntakeDoseKinds.Organic, "N1")]
+    [InlineData(FertiElements.K, FertilizerKinds.Organic, IntakeDoseKinds.Organic, "Soufre")]
+    [InlineData(FertiElements.Ca, FertilizerKinds.Organic, IntakeDoseKinds.Mineral, "SeleniumH2")]
+    public void Each_intake_dose_has_its_own_column(FertiElements element, FertilizerKinds fertilizerKind, IntakeDoseKinds doseKind, string column)
+    {
+        Assert.Equal(column, BellatroFertiEngineService.GetCalcIntakeDoseColumnName(element, fertilizerKind, doseKind));
+        Assert.Equal(new[] { FertilizerKinds.Mineral, FertilizerKinds.Organic }, FertilizerKinds.OrgMineral.GetAllSelectedItems(false));
     }
 
     [Fact]
