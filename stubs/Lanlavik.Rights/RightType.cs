@@ -55,6 +55,7 @@ namespace Lanlavik.Rights
         /// <summary>Data entered by hand (a field the user fills).</summary>
         Field = 10,
         /// <summary>Data the software recalculates (not entered).</summary>
-        Recalculate = 11
+        Recalculate = 11,
+        NONE = None
     }
 }

@@ -12,6 +12,10 @@ namespace Lanlavik.PV.Common.Supply
         Other = OtherSupply,
         All = Phyto | Seed | Fertilizer | OtherSupply,
         /// <summary>Solid fertilizer product (the data type of a fertilizer supply's product).</summary>
-        FertiProductSolid = 16
+        FertiProductSolid = 16,
+        SEEDS = Seed,
+        FERTILIZER = Fertilizer,
+        OTHERS_INPUT = OtherSupply,
+        PHYTO = Phyto
     }
 }

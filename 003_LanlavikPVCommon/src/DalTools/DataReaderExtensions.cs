@@ -77,5 +77,11 @@ namespace Lanlavik.PV.Common.DalTools
         {
             return SqlQueryService.GetDoubleFromDataReader(dataReader, columnName, defaultValue);
         }
+
+        /// <summary>The int of the column; -1 for DBNull.</summary>
+        public static int GetInt32FromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetInt32FromDataReader(dataReader, columnName);
+        }
     }
 }

@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Core.Supply
     /// <summary>
     /// Helper for Supply
     /// </summary>
-    public static class SupplyHelper
+    public static partial class SupplyHelper
     {
         /// <summary>
         /// Get toxicity synthese from supply

@@ -15,6 +15,7 @@ using ActionStatuses = Lanlavik.PV.Common.Action.ActionStatuses;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Engine.Printing.DalFilters;
+using CadastralPlot = Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot;
 
 namespace Lanlavik.PV.Engine.DataAccess;
 

@@ -11,6 +11,8 @@ using System.Data;
 using System.Transactions;
 using System.Collections.Generic;
 using Lanlavik.PV.Engine.Printing;
+using Lanlavik.PV.Common.Parcels.Plot;
+using Harvest = Lanlavik.PV.Common.Harvest;
 
 namespace Lanlavik.PV.Engine.DataAccess
 {

@@ -93,7 +93,7 @@ EquipmentMaintenanceSupplyForId.Quantity, SupplyKind.NameResourceId,
                                             ORDER BY ENTRETIEN_PRODFACT_NOM_TYPE, ENTRETIEN_PRODFACT_NOM";
 
             //Récupérer les données d'export.
-            DataTable dataTable = GetEquipmentMaintenanceProdFactDataTable(isCostColumnEnabled: true, isCurrencyColumnEnabled: true);
+            DataTable dataTable = GetEquipmentMaintenanceProdFactDataTable(needsQuantity: true, needsComment: true);
 
             //Récupérer les coûts réels. 
             EconomicUserSettings userEconomicSettings = VelreTo.LoadUserSettings(connect, businessResult);
@@ -159,7 +159,7 @@ EquipmentMaintenanceSupplyForId.Quantity, SupplyKind.NameResourceId,
                                         if (costbysupply.Key == tmpidappro)
                                         {
                                             FillMaintenanceProdFactDataTable(dataTable, dataAccessReaderResult, costbysupply.Value,
-                                                                                        isCosting: true, isCurrency: true, isFuel: false);
+                                                                                        needsQuantity: true, needsComment: true, needsDuration: false);
                                         }
                                     }
                                 }
@@ -643,7 +643,7 @@ EquipmentMaintenanceSupplyForId.Quantity, SupplyKind.NameResourceId,
             // Everything for all the filtered maintenances is loaded in one call, and the costs
             // are then computed one maintenance at a time.
             loader.Load(filter.Ids);
-            foreach (EquipmentMaintenance maintenance in loader.Maintenances)
+            foreach (Engine.Economic.Equipments.EquipmentMaintenance maintenance in loader.Maintenances)
             {
                 // The supply cost kind comes from the user's economic settings, cast to
                 // SupplyCostKind.

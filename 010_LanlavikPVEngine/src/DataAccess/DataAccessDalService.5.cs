@@ -8,6 +8,7 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using Lanlavik.PV.Engine.Economic;

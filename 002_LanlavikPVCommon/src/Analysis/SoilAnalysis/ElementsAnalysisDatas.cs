@@ -43,6 +43,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         CNRatio = 120,
 
-        OrganicMatter = 121
+        OrganicMatter = 121,
+
+        NTotal = 122
     }
 }

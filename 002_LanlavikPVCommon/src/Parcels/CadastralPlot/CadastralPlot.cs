@@ -72,5 +72,12 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
         public DateTime? DGCBeginDate { get; set; }
 
         public DateTime? EndDate { get; set; }
+
+        /// <summary>Kinds of cadastral plot as the prints of 010 name them (numbers of <see cref="PVCadastralPlotKind"/>):
+        /// a parcel is a standard cadastral plot.</summary>
+        public enum PVCadastralPlotKinds
+        {
+            Parcel = PVCadastralPlotKind.Plot
+        }
     }
 }

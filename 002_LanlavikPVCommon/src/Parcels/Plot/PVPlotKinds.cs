@@ -49,6 +49,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         AnyDefinedNotDeleted = 16777216,
         MainPlot = Main,
         SecondaryPlot = Secondary,
-        PreviousPlot = 33554432
+        PreviousPlot = 33554432,
+
+        // The names the TFI and harvest prints of 010 give: an estate is a main plot, whose parcels are its secondary
+        // plots; an ordinary parcel is a main plot, and a time-slot utilization a plot of its own stored kind.
+        Estate = Main,
+        Parcel = Secondary,
+        Nothing = Undefined,
+        UsualParcel = Main,
+        TimeSlotUtilization = 67108864
     }
 }

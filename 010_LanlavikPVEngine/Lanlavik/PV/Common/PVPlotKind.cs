@@ -13,6 +13,11 @@ namespace Lanlavik.PV.Common
         NextUndersownPlot = PVPlotKinds.NextUndersown,
         /// <summary>A plot of the farm's parcel plan.</summary>
         Plot = MainPlot,
-        Inside = Plot
+        Inside = Plot,
+        /// <summary>The plots the norm-crop and sales prints count: main plots, secondary plots, and the stored kind
+        /// of a main plot taken with its associated plots.</summary>
+        PGI = MainPlot,
+        PGS = Undersownplot,
+        PGIEtALRARIX = PVPlotKinds.Generic
     }
 }

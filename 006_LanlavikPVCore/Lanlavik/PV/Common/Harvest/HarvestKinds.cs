@@ -11,6 +11,8 @@ namespace Lanlavik.PV.Common.Harvest
         Vegetable = 5,
         Main = 6,
         MainProduct = Main,
-        Plot = 7
+        Plot = 7,
+        /// <summary>A movement of harvested product (the harvest prints count the quantities moved).</summary>
+        Movement = 8
     }
 }

@@ -12,6 +12,16 @@ namespace Lanlavik.PV.Common.List.Crop
         ExploitationByLateMowing,
         ExploitationByGrazedAndMowing,
         ExploitationByGreenMowing,
-        GrasslandShortGrassPasture = 9
+        GrasslandShortGrassPasture = 9,
+
+        // The destinations the ferti prints give a meadow by its farming mode.
+        PermanentConvertibleGrassland = 10,
+        GrassLandPermanentProductive = 11,
+        PermanentConvertibleGrasslandDehydratable = 12,
+        GrasslandProductivePermanentEnruled = 13,
+        Hey = 14,
+        LatePasture = 15,
+        ExclusiveMowedMeadow = 16,
+        Grazing = 17
     }
 }

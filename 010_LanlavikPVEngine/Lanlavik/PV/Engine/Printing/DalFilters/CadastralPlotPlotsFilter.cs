@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public Guid CurrentPlotId { get; set; }
 
-        public List<Guid> PVPlotKindIds { get; set; }
+        public Lanlavik.PV.Common.Parcels.Plot.PVPlotKinds PVPlotKindIds { get; set; }
 
         public List<Guid> PlotIds { get; set; }
 

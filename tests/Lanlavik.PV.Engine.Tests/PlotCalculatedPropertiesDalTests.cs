@@ -1,0 +1,67 @@
+using System.Reflection;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Engine.DataAccess;
+using Lanlavik.PV.Engine.Printing.DalFilters;
+using Xunit;
+
+namespace Lanlavik.PV.Engine.Tests;
+
+/// <summary>
+/// The plot calculated properties print (DataAccessDalService.20): the N/P/K exports of a crop read from its residue
+/// rows, and the period clause of the action query as the filter's period kind asks.
+/// </summary>
+public class PlotCalculatedPropertiesDalTests
+{
+    private static (decimal Export, decimal Residue) Exports(string method, CropExport cropExport, int exportMethod, int? residuesId)
+    {
+        object[] args = { cropExport, exportMethod, residuesId, null, null };
+        typeof(DataAccessDalService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args);
+        return ((decimal)args[3], (decimal)args[4]);
+    }
+
+    private static CropExport Crop() => new()
+    {
+        Residues = new List<Residues>
+        {
+            new() { CropResidueId = (int)CropResidues.Grain, ResiduesValue = 30m, MainProductNExportValue = 2.5m, ResiduesNExportValue = 0.8m },
+            new() { CropResidueId = (int)CropResidues.GrainLeaf, ResiduesValue = 45m },
+            new() { CropResidueId = (int)CropResidues.Residus, MainProductPExportValue = 1.1m, ResiduesPExportValue = 0.4m },
+        }
+    };
+
+    [Fact]
+    public void NExportIsTheGrainOrGrainLeafQuantityWithoutTheResidueMethod()
+    {
+        Assert.Equal((30m, 0m), Exports("GetExportsN", Crop(), 0, 3));
+        Assert.Equal((45m, 0m), Exports("GetExportsN", Crop(), 0, 1));
+        Assert.Equal((0m, 0m), Exports("GetExportsN", Crop(), 0, null));
+    }
+
+    [Fact]
+    public void ResidueMethodTakesTheMainProductExportAndTheResidueRowForResidues3()
+    {
+        Assert.Equal((2.5m, 0.8m), Exports("GetExportsN", Crop(), 1, 3));
+        Assert.Equal((2.5m, 0m), Exports("GetExportsN", Crop(), 1, 1));
+        Assert.Equal((1.1m, 0.4m), Exports("GetExportsP", Crop(), 1, 3));
+        Assert.Equal((0m, 0m), Exports("GetExportsP", Crop(), 0, 3));
+    }
+
+    [Fact]
+    public void ActionQueryFiltersByDatesForAPeriodAndByHarvestYearForAHarvestPeriod()
+    {
+        string Query(PeriodKind kind, Guid harvestYearId) => (string)typeof(DataAccessDalService)
+            .GetMethod("GetQueryForActionCategeryWithParam", BindingFlags.NonPublic | BindingFlags.Static)!
+            .Invoke(null, new object[] { new PlotCalculatedPropertiesPrintingFilter { PeriodKindId = (int)kind }, harvestYearId })!;
+
+        var period = Query(PeriodKind.Period, Guid.NewGuid());
+        Assert.Contains("@StartingDate", period);
+        Assert.DoesNotContain("@HarvestYearId", period);
+
+        var harvest = Query(PeriodKind.HarvestYear, Guid.NewGuid());
+        Assert.Contains("PV.Action.HarvestYearId = @HarvestYearId", harvest);
+        Assert.DoesNotContain("@StartingDate", harvest);
+
+        Assert.DoesNotContain("@HarvestYearId", Query(PeriodKind.HarvestYear, Guid.Empty));
+    }
+}
