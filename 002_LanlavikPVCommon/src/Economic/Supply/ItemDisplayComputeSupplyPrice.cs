@@ -7,7 +7,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
     {
         public DateTime? OutputDate { get; set; }
 
-        public ItemKind? OutputKind { get; set; }
+        /// <summary>The kind of the output, on the first line of each output (Undefined on the lines of its other inputs).</summary>
+        public ItemKind OutputKind { get; set; }
 
         public decimal? OutputQuantity { get; set; }
 
@@ -22,5 +23,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         public decimal? InputQuantity { get; set; }
 
         public decimal? Conversion { get; set; }
+
+        /// <summary>The date of the output, on every line of it (the print selects the lines of a period by it).</summary>
+        public DateTime? RealOutputDate { get; set; }
     }
 }

@@ -103,7 +103,7 @@ namespace Lanlavik.PV.Engine.Economic.Stock.Supply
         /// </summary>
         public static IDataReader LoadInOutMovements(InOutMovementPrintingFilter filter, ConnectBase connect)
         {
-            BusinessResult<DisplayComputeSupplyPrice> businessresult = LoadDisplayComputeSupplyPrice(filter.SupplyId, filter.FarmId, filter.HarvestYearId, connect);
+            BusinessResult<DisplayComputeSupplyPrice> businessresult = LoadDisplayComputeSupplyPrice(filter.SupplyId.GetValueOrDefault(), filter.FarmId.GetValueOrDefault(), filter.HarvestYearId.GetValueOrDefault(), connect);
             DataTable dt = CreateDatable();
 
             PopulateDataTable(dt, businessresult.Value.Movements, filter);
