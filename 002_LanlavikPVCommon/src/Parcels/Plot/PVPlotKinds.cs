@@ -57,6 +57,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Parcel = Secondary,
         Nothing = Undefined,
         UsualParcel = Main,
-        TimeSlotUtilization = 67108864
+        TimeSlotUtilization = 67108864,
+        /// <summary>The plots other credits and costs are shared over by surface: the main and the secondary plots.</summary>
+        PLOT = Main,
+        SUB_PLOT = Secondary
     }
 }

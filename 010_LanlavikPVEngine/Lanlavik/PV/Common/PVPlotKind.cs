@@ -18,6 +18,7 @@ namespace Lanlavik.PV.Common
         /// of a main plot taken with its associated plots.</summary>
         PGI = MainPlot,
         PGS = Undersownplot,
-        PGIEtALRARIX = PVPlotKinds.Generic
+        PGIEtALRARIX = PVPlotKinds.Generic,
+        Trace = PVPlotKinds.Trace
     }
 }
