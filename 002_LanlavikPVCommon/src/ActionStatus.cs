@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Common
         Done = Realized,
         Validated = Realized,
         Closed = Realized,
-        Valid = Realized
+        Valid = Realized,
+        ValidAction = Realized
     }
 }

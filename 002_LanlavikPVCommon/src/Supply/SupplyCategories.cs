@@ -16,6 +16,12 @@ namespace Lanlavik.PV.Common.Supply
         SEEDS = Seed,
         FERTILIZER = Fertilizer,
         OTHERS_INPUT = OtherSupply,
-        PHYTO = Phyto
+        PHYTO = Phyto,
+
+        // The names the engine's farm-labour and crop-action loads give the categories.
+        Fert = Fertilizer,
+        Ferti = Fertilizer,
+        Seeds = Seed,
+        Others = OtherSupply
     }
 }
