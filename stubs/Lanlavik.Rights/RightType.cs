@@ -55,6 +55,8 @@ namespace Lanlavik.Rights
         /// <summary>Data entered by hand (a field the user fills).</summary>
         Field = 10,
         /// <summary>Data the software recalculates (not entered).</summary>
-        Recalculate = 11
+        Recalculate = 11,
+        /// <summary>Full right on a function: activating and configuring it (write).</summary>
+        ActivationAndConfiguration = Write
     }
 }

@@ -20,6 +20,8 @@ namespace Lanlavik
         /// <summary>Only the month and the day are compared (the year is left out: a yearly period such as a deposit season).</summary>
         AccordingToMonthAndDay = 3,
         /// <summary>The default comparison: date and time of day.</summary>
-        Default = IncludingDate
+        Default = IncludingDate,
+        /// <summary>Date and time of day are compared, and equal dates count: IsLessThan and IsGreaterThan hold for them too.</summary>
+        LessThanOrEqual = 4
     }
 }

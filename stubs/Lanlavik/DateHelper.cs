@@ -8,7 +8,8 @@ namespace Lanlavik
     {
         public static bool IsLessThan(DateTime first, DateTime second, DateComparisonType comparisonType)
         {
-            return ComparesDates(first, second, comparisonType) < 0;
+            int comparison = ComparesDates(first, second, comparisonType);
+            return comparison < 0 || (comparison == 0 && comparisonType == DateComparisonType.LessThanOrEqual);
         }
 
         /// <summary>Whether a date comes before another, as the overload above; no date is before no date.</summary>
@@ -68,9 +69,13 @@ namespace Lanlavik
         public static bool IsGreaterThan(DateTime? first, DateTime? second)
             => ComparesDates(first, second, DateComparisonType.IncludingDate) > 0;
 
-        /// <summary>True when the first date is after the second, compared as <see cref="ComparesDates"/> does.</summary>
+        /// <summary>True when the first date is after the second, compared as <see cref="ComparesDates"/> does (or is the same
+        /// date for <see cref="DateComparisonType.LessThanOrEqual"/>).</summary>
         public static bool IsGreaterThan(DateTime? first, DateTime? second, DateComparisonType comparisonType)
-            => ComparesDates(first, second, comparisonType) > 0;
+        {
+            int comparison = ComparesDates(first, second, comparisonType);
+            return comparison > 0 || (comparison == 0 && comparisonType == DateComparisonType.LessThanOrEqual);
+        }
 
         /// <summary>The week of the year of the date, by the culture's calendar and week rule.</summary>
         public static int GetWeekOfYear(DateTime date, CultureInfo culture)

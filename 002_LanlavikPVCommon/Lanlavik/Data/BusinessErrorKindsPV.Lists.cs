@@ -67,6 +67,27 @@ namespace Lanlavik.Data
 
                 /// <summary>A burying mode changed: the fertilisation is to be calculated again.</summary>
                 public const int FertiCalcForBurryingMode = 6402;
+
+                /// <summary>A variety changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForVariety = 6403;
+
+                /// <summary>A plot changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForPlot = 6404;
+
+                /// <summary>A growth stage changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForGrowthStage = 6405;
+
+                /// <summary>A fertilizer changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForFertilizer = 6406;
+
+                /// <summary>A fertilizing plot changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForFertiPlot = 6407;
+
+                /// <summary>A crop changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForCrop = 6408;
+
+                /// <summary>An action changed: the fertilisation is to be calculated again.</summary>
+                public const int FertiCalcForAction = 6409;
             }
 
             /// <summary>Conflicts of the synchronisation of supplies.</summary>

@@ -31,5 +31,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         /// <summary>The company labors whose entities are loaded; null for all.</summary>
         public List<Guid> CompanyLaborIds { get; set; }
+
+        public List<Guid> HarvestYearIds { get; set; }
     }
 }

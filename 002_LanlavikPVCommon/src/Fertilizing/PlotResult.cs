@@ -1,3 +1,5 @@
+using System;
+
 namespace Lanlavik.PV.Common.Fertilizing
 {
     /// <summary>
@@ -15,5 +17,15 @@ namespace Lanlavik.PV.Common.Fertilizing
         public decimal? PlannedMineralIntakeDose { get; set; }
 
         public decimal? PlannedOrganicIntakeDose { get; set; }
+
+        public FertiElements FertiElement { get; set; }
+
+        public Guid FertiMethodId { get; set; }
+
+        public bool? HasMethodChanged { get; set; }
+
+        public string MethodCode { get; set; }
+
+        public Guid PlotId { get; set; }
     }
 }

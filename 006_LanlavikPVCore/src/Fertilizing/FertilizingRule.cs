@@ -13,11 +13,9 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.Rights;
 using System.Globalization;
 using Lanlavik.PV.Common.Resources;
-using Lanlavik.PV.Common.List.PluvioKind;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Fields.Rotation;
 using Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Fertilizing
@@ -2066,7 +2064,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// </summary>
         /// <param name="advice"></param>
         /// <param name="actions"></param>
-        public static BusinessResult CheckGenerateFertilizingActions(Advice advice, ActionCollection actions)
+        public static BusinessResult CheckGenerateFertilizingActions(Common.Advice.Advice advice, ActionCollection actions)
         {
             // A missing or closed advice is reported before missing actions, so at most one error
             // is added.

@@ -42,5 +42,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public Lanlavik.PV.Common.Fertilizing.PlotResult PlotSResult { get; set; }
 
         public Lanlavik.PV.Common.Fertilizing.PlotResult PlotCaOResult { get; set; }
+
+        public System.Guid? SoilKindId { get; set; }
+
+        public System.Guid? SoilAnalysisId { get; set; }
     }
 }

@@ -10,5 +10,11 @@ namespace Lanlavik.PV.Common.Fertilizing
         public Guid PlotId { get; set; }
 
         public FertiPlotDescription FertiPlotDescription { get; set; }
+
+        public OADDescription OADDescription { get; set; }
+
+        public PreviousInputDescription PreviousInputDescription { get; set; }
+
+        public Lanlavik.PV.Common.Parcels.Plot.PlotSurfaces PlotSurfaces { get; set; }
     }
 }

@@ -12,5 +12,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         public decimal? DoseAfterIntake { get; set; }
 
         public decimal? InclusiveDoseBeforeIntakeCrop { get; set; }
+
+        public bool IsToBeInitialized { get; set; }
     }
 }

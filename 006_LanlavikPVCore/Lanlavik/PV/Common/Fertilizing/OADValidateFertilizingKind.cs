@@ -1,8 +1,20 @@
+using Lanlavik.Data;
+
 namespace Lanlavik.PV.Common.Fertilizing
 {
-    /// <summary>Kind of fertilizing advice tool (OAD) a validation is made for.</summary>
+    /// <summary>
+    /// Kind of fertilizing advice tool (OAD) a validation is made for. A tool's data value is the id of its
+    /// PV.OADFertilizing row (a plot's OADDescription.OADFertilizingId); the first commit holds no such rows, so the ids
+    /// here are local ones, numbered after the member.
+    /// </summary>
     public enum OADValidateFertilizingKind
     {
-        Empty = 0
+        Empty = 0,
+        [EnumValueDescription("Farmstar", "00000000-0000-0000-0000-000000000001")]
+        Farmstar = 1,
+        [EnumValueDescription("Abelio", "00000000-0000-0000-0000-000000000002")]
+        Abelio = 2,
+        [EnumValueDescription("SettingMachine", "00000000-0000-0000-0000-000000000003")]
+        SettingMachine = 3
     }
 }

@@ -17,5 +17,13 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>Usual harvest date of the crop.</summary>
         public System.DateTime? EstimatedHarvestDate { get; set; }
+
+        public int BotanicalSpeciesId { get; set; }
+
+        public Guid? FertiBotanicalSpeciesId { get; set; }
+
+        public Guid FertiCropId { get; set; }
+
+        public string FertiCropSeasonKindCode { get; set; }
     }
 }

@@ -77,5 +77,7 @@ namespace Lanlavik.PV.Common.List.Crop
         public decimal? ExportedStrawsP { get; set; }
 
         public decimal? ExportedStrawsK { get; set; }
+
+        public string Code { get; set; }
     }
 }

@@ -21,5 +21,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Apparent use coefficient of the nitrogen.</summary>
         public decimal? AppCoeffUse { get; set; }
+
+        public Guid? FertiPlotCropId { get; set; }
     }
 }

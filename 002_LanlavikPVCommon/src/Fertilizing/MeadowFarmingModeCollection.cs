@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class MeadowFarmingModeCollection : System.Collections.Generic.List<MeadowFarmingMode>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>An organic fertilizer supplied on a fertilizing plot in the previous campaigns, with its doses per campaign.</summary>
+    public class PreviousInputFertilizer
+    {
+        public Guid FertilizerId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    public class ResiduAnalysisDataCollection : System.Collections.Generic.List<ResiduAnalysisData>
+    {
+    }
+}
