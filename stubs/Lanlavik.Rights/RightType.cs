@@ -56,6 +56,8 @@ namespace Lanlavik.Rights
         Field = 10,
         /// <summary>Data the software recalculates (not entered).</summary>
         Recalculate = 11,
-        NONE = None
+        NONE = None,
+        /// <summary>Full right on a function: activating and configuring it (write).</summary>
+        ActivationAndConfiguration = Write
     }
 }

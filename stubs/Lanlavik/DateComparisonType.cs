@@ -22,6 +22,8 @@ namespace Lanlavik
         /// <summary>The default comparison: date and time of day.</summary>
         Default = IncludingDate,
         /// <summary>Both dates are truncated to their date part: only the calendar day is compared.</summary>
-        TruncateBoth = DateOnly
+        TruncateBoth = DateOnly,
+        /// <summary>Date and time of day are compared, and equal dates count: IsLessThan and IsGreaterThan hold for them too.</summary>
+        LessThanOrEqual = 4
     }
 }
