@@ -47,5 +47,11 @@ WHERE PV.PlotKindSurfaceUnit.DomainId = @DomainId
 
             return unit;
         }
+
+        /// <summary>The surface unit set for the plot kind, read on a connection of the service's own.</summary>
+        public Unit LoadPlotKindSurfaceUnit(PlotKindSurfaceUnitType plotKind, out BusinessResult businessResult)
+        {
+            return LoadPlotKindSurfaceUnit(plotKind, null, out businessResult);
+        }
     }
 }
