@@ -57,6 +57,9 @@ namespace Lanlavik.Rights
         /// <summary>Data the software recalculates (not entered).</summary>
         Recalculate = 11,
         /// <summary>Right reserved to the Lanlavik (publisher) domain: its back-office imports are category 1 (BORule).</summary>
-        Lanlavik = 12
+        Lanlavik = 12,
+        NONE = None,
+        /// <summary>Full right on a function: activating and configuring it (write).</summary>
+        ActivationAndConfiguration = Write
     }
 }

@@ -53,5 +53,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public decimal? Latitude { get; set; }
 
         public decimal? Longitude { get; set; }
+
+        public System.Guid? SoilAnalysisId { get; set; }
     }
 }
