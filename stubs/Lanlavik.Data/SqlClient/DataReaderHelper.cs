@@ -31,6 +31,9 @@ namespace Lanlavik.Data.SqlClient
 
         public static Guid GetGuidValue(this IDataRecord record, string columnName) => GetValue(record, columnName, Guid.Empty);
 
+        /// <summary>The enum member of the column's number; T's default when it is NULL.</summary>
+        public static T GetEnumValue<T>(this IDataRecord record, string columnName) where T : struct, Enum => GetValue(record, columnName, default(T));
+
         public static T GetJsonObject<T>(this IDataRecord record, string columnName)
         {
             string json = GetStringValue(record, columnName);

@@ -18,6 +18,12 @@ namespace Lanlavik.Progiciel.Data.SqlClient
         {
         }
 
+        /// <summary>A session on a new connection to the current domain's database.</summary>
+        public DataAccessSession(BusinessResult br)
+            : this(null, br)
+        {
+        }
+
         protected DataAccessSession(ConnectBase conn, TransactionScopeOption scopeOption, BusinessResult br)
         {
             Connection = conn ?? throw new ArgumentNullException(nameof(conn));

@@ -11,6 +11,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Rimpro = 5,
         Birdfy = 6,
         TechnicalAI = 7,
-        Crawler = 8
+        Crawler = 8,
+        /// <summary>The fungus and pest (late blight) advice tool: Mileos, as its DAL selects its plots' validations.</summary>
+        FungusPest = Mileos
     }
 }
