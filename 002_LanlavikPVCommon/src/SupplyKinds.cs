@@ -43,6 +43,14 @@ namespace Lanlavik.PV.Common
         FERTILIZER_ORGANIC_NITROGEN = 51,
         FERTILIZER_ORGANIC_COMPOUNDS = 52,
         /// <summary>Fuel (the farm-labour load totals its consumption); its id is not in the first commit, the number is chosen here.</summary>
-        Fuel = 53
+        Fuel = 53,
+        // The kinds the fertilizing engine names: the soil (converted doses) and the mineral kinds its intake doses
+        // read from the data set.
+        Soil = 53,
+        Nitrogenous = 54,
+        Potash = 55,
+        Magnesian = 56,
+        Calcic = 57,
+        Sodic = 58
     }
 }

@@ -20,7 +20,9 @@ namespace Lanlavik
 
             Normal = Nearest,
             /// <summary>Commercial rounding: half away from zero.</summary>
-            Commercial = Nearest
+            Commercial = Nearest,
+            /// <summary>Half away from zero (the Nearest rounding).</summary>
+            AwayFromZero = Nearest
         }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

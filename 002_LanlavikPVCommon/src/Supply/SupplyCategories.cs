@@ -13,6 +13,10 @@ namespace Lanlavik.PV.Common.Supply
         All = Phyto | Seed | Fertilizer | OtherSupply,
         /// <summary>Solid fertilizer product (the data type of a fertilizer supply's product).</summary>
         FertiProductSolid = 16,
+        SEEDS = Seed,
+        FERTILIZER = Fertilizer,
+        OTHERS_INPUT = OtherSupply,
+        PHYTO = Phyto,
 
         // The names the engine's farm-labour and crop-action loads give the categories.
         Fert = Fertilizer,

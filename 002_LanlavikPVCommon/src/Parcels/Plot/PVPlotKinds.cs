@@ -50,8 +50,18 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         MainPlot = Main,
         SecondaryPlot = Secondary,
         PreviousPlot = 33554432,
+
+        // The names the TFI and harvest prints of 010 give: an estate is a main plot, whose parcels are its secondary
+        // plots; an ordinary parcel is a main plot, and a time-slot utilization a plot of its own stored kind.
+        Estate = Main,
+        Parcel = Secondary,
+        Nothing = Undefined,
+        UsualParcel = Main,
+        TimeSlotUtilization = 67108864,
         /// <summary>The plots other credits and costs are shared over by surface: the main and the secondary plots.</summary>
         PLOT = Main,
-        SUB_PLOT = Secondary
+        SUB_PLOT = Secondary,
+        /// <summary>The secondary plots growing during the winter (intermediate crops).</summary>
+        GrowingDuringWintering = CIP
     }
 }
