@@ -16,6 +16,7 @@ namespace Lanlavik.PV.Engine.DataAccess.Equipment
     using Lanlavik.PV.Engine.Economic;
     using Lanlavik.PV.Engine.Economic.Equipments;
     using EquipmentMaintenance = Lanlavik.PV.Common.Equipment.EquipmentMaintenance;
+    using Equipment = Lanlavik.PV.Common.Equipment.Equipment;
 
     public sealed class EquipmentMaintenanceDAL
     {

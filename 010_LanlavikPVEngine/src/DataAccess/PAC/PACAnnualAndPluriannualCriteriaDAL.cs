@@ -5,6 +5,7 @@ using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Printing;
+using Lanlavik.PV.Engine.Printing.DalFilters;
 
 
 namespace Lanlavik.PV.Engine.DataAccess.PAC

@@ -47,5 +47,44 @@ WHERE PV.PlotKindSurfaceUnit.DomainId = @DomainId
 
             return unit;
         }
+
+        /// <summary>The ton (Mileos yields are sent in tons): the reference unit whose symbol is "t", with its conversion; a null value when the reference has none.</summary>
+        public static BusinessResult<Unit> GetTonUnit(ConnectBase connect)
+        {
+            BusinessResult<Unit> result = new BusinessResult<Unit>();
+            const string sql = @"
+SELECT TOP 1 PV.Unit.Id, PV.Unit.Name, PV.Unit.Symbol, PV.Unit.Conversion, PV.Unit.Code
+FROM PV.Unit
+WHERE PV.Unit.DomainId = @LanlavikDomainId
+    AND PV.Unit.Symbol = @Symbol
+";
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, result))
+            using (var command = session.CreateSqlCommand(sql))
+            {
+                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
+                command.Parameters.Add(SqlQueryService.CreateStringParameter("@Symbol", "t"));
+                using (var reader = command.ExecuteReader())
+                {
+                    if (reader.Read())
+                    {
+                        result.Value = new Unit
+                        {
+                            Id = reader.GetGuidValue("Id"),
+                            Name = reader.GetStringValue("Name"),
+                            Symbol = reader.GetStringValue("Symbol"),
+                            Conversion = reader.GetValue("Conversion", 0m),
+                            Code = reader.GetStringValue("Code"),
+                        };
+                    }
+                }
+
+                if (result.IsSuccess)
+                {
+                    session.Complete();
+                }
+            }
+
+            return result;
+        }
     }
 }

@@ -14,9 +14,9 @@ namespace PV.Engine.Entities.Printing.DalFilters {
 
 		public List<Guid> FarmIds { get; set; }
 
-		public Guid? HarvestYearId { get; set; }
+		public Guid HarvestYearId { get; set; }
 
-		public bool IsForNFluxDeclaration { get; set; }
+		public bool? IsForNFluxDeclaration { get; set; }
 
 		public int? PeriodKindId { get; set; }
 
