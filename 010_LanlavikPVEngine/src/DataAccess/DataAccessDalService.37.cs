@@ -68,7 +68,7 @@ namespace Lanlavik.PV.Engine.DataAccess
             }
             if (filter.SupplyId.IsNullOrEmpty() == false)
             {
-                supplyId = filter.SupplyId;
+                supplyId = filter.SupplyId.Value;
             }
             if (filter.PlotIdsSelected != null)
             {
@@ -373,7 +373,7 @@ WHERE PV.Plot.DomainId = @DomainId
                 return null;
             }
 
-            const string query = @"   SELECT	FarmGroup.Id AS IDT_GROUPE_EXPLOITATION,
+            string query = @"   SELECT	FarmGroup.Id AS IDT_GROUPE_EXPLOITATION,
 		                                    FarmGroup.Name AS NOM_GROUPE_EXPLOITATION,
 		                                    HarvestYear.YearId AS ENTRETIEN_CAMPAGNE,
 		                                    EquipmentMaintenance.Id AS ENTRETIEN_IDT,
