@@ -12,6 +12,20 @@ namespace Lanlavik.PV.Common.List.Crop
         ExploitationByLateMowing,
         ExploitationByGrazedAndMowing,
         ExploitationByGreenMowing,
-        GrasslandShortGrassPasture = 9
+        GrasslandShortGrassPasture = 9,
+        /// <summary>A field in a specific islet rotation (the ferti ceilings count its pastures).</summary>
+        FieldInSpecificIlotRotation = 10,
+        Forages = 11,
+        Pastures = 12,
+
+        // The destinations the ferti prints give a meadow by its farming mode.
+        PermanentConvertibleGrassland = 13,
+        GrassLandPermanentProductive = 14,
+        PermanentConvertibleGrasslandDehydratable = 15,
+        GrasslandProductivePermanentEnruled = 16,
+        Hey = 17,
+        LatePasture = 18,
+        ExclusiveMowedMeadow = 19,
+        Grazing = 20
     }
 }
