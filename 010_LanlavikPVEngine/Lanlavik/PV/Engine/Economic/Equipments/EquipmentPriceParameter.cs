@@ -44,7 +44,7 @@ namespace Lanlavik.PV.Engine.Economic.Equipments
         }
 
         /// <summary>The prices of the equipments for the given harvest years.</summary>
-        public static SqlParameter Create(BusinessResult businessResult, ConnectBase connect, ICollection<Guid> equipmentIds, ICollection<Guid> harvestYearIds)
+        public static SqlParameter Create(BusinessResult businessResult, ConnectBase connect, ICollection<Guid> equipmentIds, IEnumerable<Guid> harvestYearIds)
         {
             var loader = new EquipmentPriceLoader(businessResult, connect);
             return GetPrices(loader.Load(new HashSet<Guid>(equipmentIds), new HashSet<Guid>(harvestYearIds)).Content);
