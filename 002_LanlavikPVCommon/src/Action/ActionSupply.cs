@@ -36,5 +36,12 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>Key of the target (phyto use, crop, target) the supply is applied against.</summary>
         public EntityKey ActionSupplyTargetId { get; set; }
+
+        /// <summary>The supply's shares on the plots of the action (its ActionSupportProdFacts).</summary>
+        public ActionSupportProdFactCollection<ActionSupportSupply> ActionSupportSupplies
+        {
+            get { return ActionSupportProdFacts; }
+            set { ActionSupportProdFacts = value; }
+        }
     }
 }

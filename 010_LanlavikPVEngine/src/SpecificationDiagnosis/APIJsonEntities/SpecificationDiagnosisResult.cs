@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Lanlavik.PV.Engine.SpecificationDiagnosis.APIJsonEntities
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace Lanlavik.PV.Engine.SpecificationDiagnosis.APIJsonEntities
     /// </summary>
     public class SpecificationDiagnosisResult
     {
+        /// <summary>HTTP-like status of the answer: 201 when the diagnoses were created.</summary>
+        public int Code { get; set; }
+
+        /// <summary>The results, plot by plot.</summary>
+        public List<SpecificationDiagnosisResultPlot> Data { get; set; }
     }
 }

@@ -5,5 +5,7 @@ namespace Lanlavik.PV.Engine.SpecificationDiagnosis.APIJsonEntities
     /// </summary>
     public class SpecificationResult
     {
+        /// <summary>The code the plots name the specification by.</summary>
+        public string SpecificationCode { get; set; }
     }
 }

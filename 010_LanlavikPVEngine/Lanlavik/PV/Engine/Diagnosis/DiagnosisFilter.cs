@@ -23,6 +23,6 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>Set by the plot diagnosis test screen: the names of the procedures run are traced.</summary>
         public bool? IsLauchingFromPlotDiagnosticTest { get; set; }
 
-        public bool IsProdEnvironment { get; set; }
+        public bool? IsProdEnvironment { get; set; }
     }
 }

@@ -17,6 +17,12 @@ namespace Lanlavik.PV.Common.List.Operation
         Maintenance = 6,
         Other = 7,
         SurfaceByFarmLabor = 8,
-        SurfaceByMaterial = 9
+        SurfaceByMaterial = 9,
+        /// <summary>Work on the ground of a plot (the supply diagnosis checks the supplies of these actions).</summary>
+        GroundOperation = 10,
+        /// <summary>An application on the plants.</summary>
+        OnPlant = 11,
+        /// <summary>An application on the soil.</summary>
+        OnSoil = 12
     }
 }
