@@ -9,7 +9,6 @@ using System.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Prescription;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 

@@ -6,19 +6,10 @@ using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Fertilizing.Fertilization;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;
-using Lanlavik.PV.Common.Fertilizing.FertiPlot;
-using Lanlavik.PV.Common.Fertilizing.MinimumDryBiomassSuppliesCheck;
-using Lanlavik.PV.Common.FertilizingSupplies;
-using Lanlavik.PV.Common.FertilizingSupplies.FertiPlots;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Engine.Diagnosis;
 using Lanlavik.PV.Engine.Fertilizing;
-using Lanlavik.PV.Engine.FertilizingSupplies;
-using Lanlavik.PV.Engine.PlantProduction.JobProvisions;
-using Lanlavik.PV.Engine.Plot;
-using Lanlavik.PV.Engine.Production;
 
 namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
 {
