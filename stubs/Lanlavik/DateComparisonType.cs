@@ -21,6 +21,8 @@ namespace Lanlavik
         AccordingToMonthAndDay = 3,
         /// <summary>The default comparison: date and time of day.</summary>
         Default = IncludingDate,
+        /// <summary>Both dates are truncated to their date part: only the calendar day is compared.</summary>
+        TruncateBoth = DateOnly,
         /// <summary>Date and time of day are compared, and equal dates count: IsLessThan and IsGreaterThan hold for them too.</summary>
         LessThanOrEqual = 4
     }
