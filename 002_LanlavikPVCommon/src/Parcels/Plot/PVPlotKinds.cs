@@ -50,6 +50,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         MainPlot = Main,
         SecondaryPlot = Secondary,
         PreviousPlot = 33554432,
+        /// <summary>The plots other credits and costs are shared over by surface: the main and the secondary plots.</summary>
+        PLOT = Main,
+        SUB_PLOT = Secondary,
         /// <summary>The secondary plots growing during the winter (intermediate crops).</summary>
         GrowingDuringWintering = CIP
     }
