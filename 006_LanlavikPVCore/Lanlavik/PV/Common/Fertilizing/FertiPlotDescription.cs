@@ -77,6 +77,11 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public Guid? PlotCropId { get; set; }
 
+        #region Plot, dates, soil, residues, history, irrigation, meadow and rainfall
+
+        // As the fertilizing screens, loaders and rules name them. Most ...Id members hold the id of the FertiListData
+        // value chosen, of the FertiListDataKind of the same name.
+
         public decimal? CNRatio { get; set; }
 
         public Guid? CenterBourgogneSoilCharacteristicsId { get; set; }
@@ -386,5 +391,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         public Guid? WinterPluviometryId { get; set; }
 
         public Guid? YieldUnitId { get; set; }
+
+        #endregion
     }
 }
