@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common
         Done = Realized,
         Validated = Realized,
         Closed = Realized,
-        Valid = Realized,
-        ValidAction = Realized
+        ValidAction = Realized,
+        Valid = Realized
     }
 }
