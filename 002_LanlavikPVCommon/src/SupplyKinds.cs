@@ -49,6 +49,12 @@ namespace Lanlavik.PV.Common
         Potash = 55,
         Magnesian = 56,
         Calcic = 57,
-        Sodic = 58
+        Sodic = 58,
+        // The mineral kinds the ferti diagnosis loads count as mineral fertilizers (every other kind is organic).
+        LiquidMineralFertilizer = 59,
+        DryMineralFertilizer = 60,
+        SolidMineralCompostedFertilizer = 61,
+        LiquidMineralPlantProtectionProduct = 62,
+        DryMineralPlantProtectionProduct = 63
     }
 }

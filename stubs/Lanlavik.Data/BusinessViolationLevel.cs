@@ -28,6 +28,8 @@ namespace Lanlavik.Data
         /// <summary>A warning of middle weight (shown, does not fail the result).</summary>
         WarningMedium = 23,
         /// <summary>A notice (shown, does not fail the result).</summary>
-        Notification = 24
+        Notification = 24,
+        /// <summary>A plain notice set on an entity or a property (shown, does not fail the result).</summary>
+        Normal = 25
     }
 }

@@ -10,6 +10,12 @@ namespace Lanlavik.Data
         /// <summary>
         /// The data value of the member: the one its EnumValueDescription (on any of its names) gives, else its number as text.
         /// </summary>
+        /// <summary>The text of the enum member in the application's resources (key "EnumType.Member").</summary>
+        public static string GetResourceString(Enum value)
+        {
+            return value == null ? null : ApplicationResources.Instance.GetString(value.GetType().Name + "." + value);
+        }
+
         public static string GetDataValue(this Enum value)
         {
             if (value == null)

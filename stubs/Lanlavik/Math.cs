@@ -20,7 +20,9 @@ namespace Lanlavik
 
             Normal = Nearest,
             /// <summary>Half away from zero (the Nearest rounding).</summary>
-            AwayFromZero = Nearest
+            AwayFromZero = Nearest,
+            /// <summary>Half away from zero, the same on both sides of zero (the Nearest rounding).</summary>
+            Symmetric = Nearest
         }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -78,5 +78,11 @@ namespace Lanlavik.PV.Common.Action
         {
             IsVisible = 1
         }
+
+        /// <summary>How a spread fertilizer is buried (PV_System.BurryingMode).</summary>
+        public System.Guid? BurryingModeId { get; set; }
+
+        /// <summary>How long after spreading it is buried (PV_System.BurryingDelay).</summary>
+        public System.Guid? BurryingDelayId { get; set; }
     }
 }

@@ -57,6 +57,14 @@ namespace Lanlavik.PV.Common.Action
         Running = 512,
         Checked = Realized,
         Available = Realized | Planned,
-        Simulation = 1024
+        Simulation = 1024,
+        // The statuses the ferti diagnoses name: the job (realised) and programme (planned) actions, the actions on a
+        // crop entered in stock (checked against the realised ones as well), and the actions yet to come (planned or
+        // advised) whose doses follow the corrected remains.
+        ACT_JOB = Realized,
+        ACT_PROGRAM = Planned,
+        ACT_STOCK = 2048,
+        Future = Planned,
+        Standin = Advised
     }
 }

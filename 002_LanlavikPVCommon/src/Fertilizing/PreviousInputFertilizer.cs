@@ -6,5 +6,8 @@ namespace Lanlavik.PV.Common.Fertilizing
     public class PreviousInputFertilizer
     {
         public Guid FertilizerId { get; set; }
+
+        /// <summary>Id of the previous input line (PV.PreviousInputFertilizer).</summary>
+        public Guid PreviousInputFertilizerId { get; set; }
     }
 }

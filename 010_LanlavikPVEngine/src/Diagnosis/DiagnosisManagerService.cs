@@ -57,7 +57,7 @@ namespace Lanlavik.PV.Engine.Diagnosis
                         break;
 
                     case DiagnosisCategory.SupplyApproval:
-                        SupplyDiagnosisManagerService.ActionDiagnosis(diagnosisKindsOfCategory, actions.Where(item => item.ActionDescription.ActionStatusId == (int)ActionStatusValues.ToDo).ToList(), businessResult);
+                        SupplyDiagnosisManagerService.ActionDiagnosis(diagnosisKindsOfCategory, actions.Where(item => item.ActionDescription.ActionStatusId == (int)ActionStatuses.ToDo).ToList(), businessResult);
                         break;
                 }
             }

@@ -20,5 +20,8 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         OrgMineral = Mineral | Organic,
         /// <summary>The solid fertilizers, mineral and organic (two doses a plot).</summary>
         SolidMineral = Mineral | Organic,
+        /// <summary>The ferti diagnoses' names of the mineral and organic fertilizers.</summary>
+        MineralFertilizer = Mineral,
+        OrganicFertilizer = Organic,
     }
 }

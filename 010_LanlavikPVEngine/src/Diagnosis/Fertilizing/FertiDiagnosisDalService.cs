@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
         ///<summary>
         ///Load all fertiActionSupportSupplies with plotIds and actionIds if not null
         ///</summary>
-        internal static BusinessResult<FertiActionSupportSupplyCollection> LoadFertiActionSupportSupplies(List<Guid> plotIds, List<Guid> actionIds, ConnectBase connect)
+        internal static BusinessResult<FertiActionSupportSupplyCollection> LoadFertiActionSupportSupplies(List<Guid> plotIds, List<Guid> actionIds = null, ConnectBase connect = null)
         {
             string commandText;
             BusinessResult<FertiActionSupportSupplyCollection> businessResult = new BusinessResult<FertiActionSupportSupplyCollection>
@@ -251,7 +251,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
         /// <summary>
         /// Maps each given plot id to the id of its FertiPlot record in the current domain.
         /// </summary>
-        internal static BusinessResult<Dictionary<Guid, Guid>> GetFertiPlotIdsWithPlotIds(List<Guid> plotIds, ConnectBase connect)
+        internal static BusinessResult<Dictionary<Guid, Guid>> GetFertiPlotIdsWithPlotIds(List<Guid> plotIds, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(plotIds, "plotIds");
 

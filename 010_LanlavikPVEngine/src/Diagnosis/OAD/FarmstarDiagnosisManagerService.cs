@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;

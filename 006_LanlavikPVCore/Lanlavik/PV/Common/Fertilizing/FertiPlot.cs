@@ -16,5 +16,10 @@ namespace Lanlavik.PV.Common.Fertilizing
         public PreviousInputDescription PreviousInputDescription { get; set; }
 
         public Lanlavik.PV.Common.Parcels.Plot.PlotSurfaces PlotSurfaces { get; set; }
+
+        /// <summary>The actions of the plot (the ferti diagnoses set their warnings on them).</summary>
+        public Lanlavik.PV.Common.Action.ActionCollection Actions { get; set; }
+
+        public System.Collections.Generic.List<Lanlavik.PV.Common.Parcels.Plot.PlotSpecification> PlotSpecifications { get; set; }
     }
 }
