@@ -51,6 +51,12 @@ namespace Lanlavik.PV.Common
         Potash = 56,
         Magnesian = 57,
         Calcic = 58,
-        Sodic = 59
+        Sodic = 59,
+        // The mineral kinds the ferti diagnosis loads count as mineral fertilizers (every other kind is organic).
+        LiquidMineralFertilizer = 60,
+        DryMineralFertilizer = 61,
+        SolidMineralCompostedFertilizer = 62,
+        LiquidMineralPlantProtectionProduct = 63,
+        DryMineralPlantProtectionProduct = 64
     }
 }

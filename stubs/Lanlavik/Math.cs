@@ -22,7 +22,9 @@ namespace Lanlavik
             /// <summary>Commercial rounding: half away from zero.</summary>
             Commercial = Nearest,
             /// <summary>Half away from zero (the Nearest rounding).</summary>
-            AwayFromZero = Nearest
+            AwayFromZero = Nearest,
+            /// <summary>Half away from zero, the same on both sides of zero (the Nearest rounding).</summary>
+            Symmetric = Nearest
         }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>
