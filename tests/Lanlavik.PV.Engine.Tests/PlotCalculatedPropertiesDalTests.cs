@@ -1,5 +1,6 @@
 using System.Reflection;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
@@ -9,7 +10,8 @@ namespace Lanlavik.PV.Engine.Tests;
 
 /// <summary>
 /// The plot calculated properties print (DataAccessDalService.20): the N/P/K exports of a crop read from its residue
-/// rows, and the period clause of the action query as the filter's period kind asks.
+/// rows, and the period clause of the action query as the filter's period kind asks; the meadow destination the ferti
+/// prints give a farming mode (DataAccessDalService.11).
 /// </summary>
 public class PlotCalculatedPropertiesDalTests
 {
@@ -63,5 +65,18 @@ public class PlotCalculatedPropertiesDalTests
         Assert.DoesNotContain("@StartingDate", harvest);
 
         Assert.DoesNotContain("@HarvestYearId", Query(PeriodKind.HarvestYear, Guid.Empty));
+    }
+
+    [Fact]
+    public void MeadowFarmingModeGivesItsDestinationAndAnUnknownModeNone()
+    {
+        int Destination(string code) => (int)typeof(DataAccessDalService)
+            .GetMethod("GetCropDestinationId", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(string) })!
+            .Invoke(new DataAccessDalService(), new object[] { code })!;
+
+        Assert.Equal((int)CropDestination.PermanentConvertibleGrassland, Destination(MeadowFarmingModeCode.FASTROTATIONGRAZING));
+        Assert.Equal((int)CropDestination.Hey, Destination(MeadowFarmingModeCode.HAYREGROWTH));
+        Assert.Equal((int)CropDestination.Grazing, Destination(MeadowFarmingModeCode.SLOWROTATIONGRAZING));
+        Assert.Equal(0, Destination("UNKNOWN"));
     }
 }

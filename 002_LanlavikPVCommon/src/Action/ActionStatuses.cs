@@ -57,6 +57,8 @@ namespace Lanlavik.PV.Common.Action
         Running = 512,
         Checked = Realized,
         Available = Realized | Planned,
-        Simulation = 1024
+        Simulation = 1024,
+        /// <summary>The real (realized) status, as the delivery note loads name it.</summary>
+        REAL = Realized
     }
 }

@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common.Harvest
         MainProduct = Main,
         Plot = 7,
         /// <summary>A movement of harvested product (the harvest prints count the quantities moved).</summary>
-        Movement = 8
+        Movement = 8,
+        /// <summary>The harvest of a plot (the harvest unit of the delivery notes is the plot harvest's).</summary>
+        PLOT = Plot
     }
 }
