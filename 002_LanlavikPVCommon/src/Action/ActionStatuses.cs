@@ -65,6 +65,8 @@ namespace Lanlavik.PV.Common.Action
         ACT_PROGRAM = Planned,
         ACT_STOCK = 2048,
         Future = Planned,
-        Standin = Advised
+        Standin = Advised,
+        /// <summary>The real (realized) status, as the delivery note loads name it.</summary>
+        REAL = Realized
     }
 }
