@@ -174,12 +174,5 @@ namespace Lanlavik.PV.Common
             }
             return bits;
         }
-
-        /// <summary>The members of the flags enum set in the value (single flags only; None is left out), or, when asked,
-        /// the composite members wholly set in it as well (as <see cref="GetAllLongSelectedItems"/>).</summary>
-        public static System.Collections.Generic.List<TEnum> GetAllSelectedItems<TEnum>(this TEnum value, bool withComposites = false) where TEnum : struct, Enum
-        {
-            return GetAllLongSelectedItems(value, withComposites);
-        }
     }
 }
