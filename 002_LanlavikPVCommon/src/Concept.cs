@@ -34,6 +34,18 @@ namespace Lanlavik.PV.Common
         INTERVENTION = OperationTechnical,
         CropField = Crop,
         NONE = None,
-        Action = 17
+        Action = 17,
+        Supply = 18,
+        Target = 19,
+        Variety = 20,
+        City = 21,
+        JuridicalStatus = 22,
+        ExternalThird = 23,
+        PVLaboratory = 24,
+        ImportFarmLabor = 25,
+        Residue = 26,
+        DestructionMode = 27,
+        FarmingKind = 28,
+        Default = 29
     }
 }

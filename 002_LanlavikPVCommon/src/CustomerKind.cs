@@ -50,6 +50,7 @@ namespace Lanlavik.PV.Common
         MonoUser = 27,
         MultiUser = 28,
         Unkwown = Undefined,
-        InternalProduct = 32
+        InternalProduct = 32,
+        Vine = 33
     }
 }

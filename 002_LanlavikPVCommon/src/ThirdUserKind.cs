@@ -11,6 +11,11 @@ namespace Lanlavik.PV.Common
         None = 5,
         Customer = 6,
         StandardTtc = 7,
-        Administrator = 8
+        Administrator = 8,
+        Specific = 9,
+        NotSpecific = 10,
+        Unknown = 11,
+        Siret = 12,
+        User = 13
     }
 }

@@ -18,6 +18,7 @@ namespace Lanlavik.PV.Common
         Agriculturer = 7,
         NFluxAdvisor = 8,
         Salesman = 9,
-        Siberien = 10
+        Siberien = 10,
+        Enterprise = 11
     }
 }

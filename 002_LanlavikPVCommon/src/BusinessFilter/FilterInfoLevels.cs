@@ -74,6 +74,11 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Equipment = 1L << 59,
         DataBaseSettingsOnly = 1L << 60,
         /// <summary>The synchronisation information of an entity (Mileos: what was last sent, and when).</summary>
-        SynchronizationInformation = 1L << 61
+        SynchronizationInformation = 1L << 61,
+        // Levels the import's recognitions ask of the referential loads; no loader tests them apart, so each is
+        // the block that carries its data: the base data of a shared or referential item, the complete crop.
+        Shared = BaseData,
+        Referential = BaseData,
+        RelationFamillyAspect = CompleteInfo
     }
 }

@@ -4,5 +4,7 @@ namespace Lanlavik.PV.Common.Import
     public class DestructionModeRecognition : RecognitionBase
     {
         public int? BusinessId { get; set; }
+
+        public string Name { get; set; }
     }
 }

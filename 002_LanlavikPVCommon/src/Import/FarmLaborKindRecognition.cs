@@ -4,5 +4,7 @@ namespace Lanlavik.PV.Common.Import
     public class FarmLaborKindRecognition : RecognitionBase
     {
         public int? BusinessId { get; set; }
+
+        public string Code { get; set; }
     }
 }

@@ -6,5 +6,9 @@ namespace Lanlavik.PV.Common.Import
     public class FarmingKindRecognition : RecognitionBase
     {
         public FarmingKind? BusinessId { get; set; }
+
+        public int CodeSIEX { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -4,5 +4,9 @@ namespace Lanlavik.PV.Common.Import
     public class ResidueRecognition : RecognitionBase
     {
         public int? BusinessId { get; set; }
+
+        public string Code { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -6,5 +6,11 @@ namespace Lanlavik.PV.Common.Import
     public class TargetRecognition : RecognitionBase
     {
         public Guid? BusinessId { get; set; }
+
+        public string Code { get; set; }
+
+        public bool IsReferential { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -6,5 +6,11 @@ namespace Lanlavik.PV.Common.Import
     public class UnitRecognition : RecognitionBase
     {
         public Guid? BusinessId { get; set; }
+
+        public string Code { get; set; }
+
+        public string Name { get; set; }
+
+        public string Symbol { get; set; }
     }
 }

@@ -46,6 +46,7 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>An individual's settings: the row of its third.</summary>
         Individual = Client,
         /// <summary>The settings an action's cost is computed with: the user's.</summary>
-        Action = User
+        Action = User,
+        Site = 17
     }
 }

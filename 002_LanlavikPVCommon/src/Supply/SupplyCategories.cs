@@ -18,6 +18,7 @@ namespace Lanlavik.PV.Common.Supply
         Fert = Fertilizer,
         Ferti = Fertilizer,
         Seeds = Seed,
-        Others = OtherSupply
+        Others = OtherSupply,
+        ProtectFluid = 32
     }
 }

@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common.Supply
         Description = 1,
         Toxicity = 2,
         RiskPhrase = 4,
-        SafetyPhrase = 8
+        SafetyPhrase = 8,
+        Base = 16
     }
 }

@@ -20,7 +20,6 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.Common.Map.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing;
 using Microsoft.Data.SqlClient;
 using Lanlavik.Progiciel.Data;

@@ -24,7 +24,7 @@ using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Import
 {
-    public class RecognitionDalService
+    public partial class RecognitionDalService
     {
         // DEV 57410 : ajout du mode d'enfouissement en ref
         // Le Nationalid du mode d'enfouissement en ref existe différemment dans chaque collection refnat qu'en ortho

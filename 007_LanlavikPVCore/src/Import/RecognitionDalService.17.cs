@@ -20,8 +20,6 @@ using System.Linq;
 using System.Text;
 using System.Transactions;
 using TransactionScopeHelper = Lanlavik.Data.TransactionScopeHelper;
-using DbObject = Lanlavik.PV.Common.DalTools.DbObject;
-using DbTable = Lanlavik.PV.Common.DalTools.DbTable;
 
 #endregion Using directives
 

@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Core.Import
     /// <summary>
     /// Class which allows to get information about recognition
     /// </summary>
-    public class RecognitionDalService
+    public partial class RecognitionDalService
     {
         /// <summary>
         /// Detects all previous undersown plots recognition for ortho model

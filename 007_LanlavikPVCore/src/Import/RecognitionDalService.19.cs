@@ -159,7 +159,7 @@ namespace Lanlavik.PV.Core.Import
         {
             ParameterHelper.CheckNullParameter(equipments, "equipments");
            
-            var connect = DalHelper.GetConnectLocal();
+            var connect = DalHelper.GetConnectLocal(null);
 
             // result contain association id.
             BusinessResult<List<EquipmentRecognition>> result = new BusinessResult<List<EquipmentRecognition>>();            
@@ -214,7 +214,7 @@ namespace Lanlavik.PV.Core.Import
         {
             ParameterHelper.CheckNullParameter(farmLabors, "farmLabors");
 
-            var connect = DalHelper.GetConnectLocal();
+            var connect = DalHelper.GetConnectLocal(null);
 
             // result contain association id.
             BusinessResult<List<FarmLaborRecognition>> result = new BusinessResult<List<FarmLaborRecognition>>();

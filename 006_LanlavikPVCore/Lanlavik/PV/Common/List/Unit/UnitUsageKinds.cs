@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common.List.Unit
     {
         None = 0,
         /// <summary>The units of the products (supplies, harvests), converted to their reference unit.</summary>
-        ReferenceProductUnit = 1
+        ReferenceProductUnit = 1,
+        ComponentData = 2,
+        Phyto = 3
     }
 }

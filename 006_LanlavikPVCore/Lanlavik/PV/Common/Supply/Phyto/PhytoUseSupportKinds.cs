@@ -9,6 +9,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Global = 3,
         Plant = LookupPhytoUseSupportCrop,
         SupportProductDefaultDose = 4,
-        Treatment = 5
+        Treatment = 5,
+        Generic = 6
     }
 }

@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>An imported Agroforestry label and the item it stands for (Guid.Empty: none chosen).</summary>
+    public class AgroforestryRecognition : RecognitionBase
+    {
+        public int BusinessId { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>An imported BurryingMode label and the item it stands for (Guid.Empty: none chosen).</summary>
+    public class BurryingModeRecognition : RecognitionBase
+    {
+        public Guid? BusinessId { get; set; }
+
+        public string Name { get; set; }
+
+        public Guid? NationalId { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>An imported SIEKind label and the item it stands for (Guid.Empty: none chosen).</summary>
+    public class SIEKindRecognition : RecognitionBase
+    {
+        public int BusinessId { get; set; }
+
+        public string Name { get; set; }
+    }
+}

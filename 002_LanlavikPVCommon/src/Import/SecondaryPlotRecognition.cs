@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>An imported SecondaryPlot label and the item it stands for (Guid.Empty: none chosen).</summary>
+    public class SecondaryPlotRecognition : RecognitionBase
+    {
+        public Guid? BusinessId { get; set; }
+
+        public string Code { get; set; }
+
+        public Guid? FarmId { get; set; }
+
+        public Guid? HarvestYearId { get; set; }
+
+        public Guid? PlotId { get; set; }
+    }
+}

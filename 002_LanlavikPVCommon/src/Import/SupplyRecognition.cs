@@ -1,0 +1,26 @@
+using System;
+
+namespace Lanlavik.PV.Common.Import
+{
+    /// <summary>An imported Supply label and the item it stands for (Guid.Empty: none chosen).</summary>
+    public class SupplyRecognition : RecognitionBase
+    {
+        public Guid? BusinessId { get; set; }
+
+        public int BotanicalSpeciesId { get; set; }
+
+        public string Code { get; set; }
+
+        public Guid? FarmGroupId { get; set; }
+
+        public string Name { get; set; }
+
+        public int SupplyCategory { get; set; }
+
+        public int SupplyKind { get; set; }
+
+        public Guid? UnitId { get; set; }
+
+        public int UnitKindId { get; set; }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.Data;
+using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Import;
+using Lanlavik.PV.Core.Import;
+using Xunit;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+/// <summary>
+/// Rules of the import's recognitions and checks that hold before any database is reached.
+/// </summary>
+public class ImportRecognitionTests
+{
+    [Fact]
+    public void Plot_recognition_of_an_empty_list_returns_it_at_once_and_a_missing_list_or_key_list_is_refused()
+    {
+        var plots = new List<PlotRecognition>();
+
+        var returned = new RecognitionDalService().PlotsRecognitionOrtho(plots, new List<string> { "VAR_PLOT_NAME" }, out BusinessResult br);
+
+        Assert.Same(plots, returned);
+        Assert.True(br.IsSuccess);
+        Assert.Throws<ArgumentNullException>(() => new RecognitionDalService().PlotsRecognitionOrtho(plots, null, out _));
+        Assert.Throws<ArgumentNullException>(() => RecognitionDalService.PreviousUndersownPlotsRecognitionOrtho(null, new List<string>()));
+        Assert.Throws<ArgumentNullException>(() => RecognitionDalService.FarmLaborsRecognitionOrtho(new List<FarmLaborRecognition>(), null));
+    }
+
+    [Fact]
+    public void Import_name_unicity_refuses_an_import_without_a_name_before_querying()
+    {
+        Assert.Throws<ArgumentNullException>(() => BORuleService.CheckImportNameUnicity(new ImportParameters(), null));
+    }
+
+    [Fact]
+    public void Unsubscription_element_foreign_keys_land_on_the_farm_or_harvest_year_of_the_element_or_else_on_the_result()
+    {
+        var handler = new SqlDataExceptionHandlerIEUnsubscriptionElement();
+        var element = new IEUnsubscriptionElement();
+        var farm = new SqlBusinessViolation { ConstraintName = DatabaseConstraint.IEUnsubscriptionElement.FK_IEUnsubscriptionElement_Farm_FarmId };
+        var year = new SqlBusinessViolation { ConstraintName = DatabaseConstraint.IEUnsubscriptionElement.FK_IEUnsubscriptionElement_HarvestYear_HarvestYearId };
+
+        var withEntity = new BusinessResult();
+        handler.ForeignKeyAnalysis(farm, element, withEntity);
+        handler.ForeignKeyAnalysis(year, element, withEntity);
+        var withoutEntity = new BusinessResult();
+        handler.ForeignKeyAnalysis(farm, null, withoutEntity);
+        var other = new BusinessResult();
+        handler.ForeignKeyAnalysis(new SqlBusinessViolation { ConstraintName = "FK_Other" }, element, other);
+
+        Assert.Single(withEntity.EntitiesRef[element].PropertiesRef["FarmId"].Violations);
+        Assert.Single(withEntity.EntitiesRef[element].PropertiesRef["HarvestYearId"].Violations);
+        Assert.Equal(BusinessErrorKindsPV.SQL.FKViolation, Assert.Single(withoutEntity.Violations).ErrorKind);
+        Assert.True(other.IsSuccess);
+    }
+}
