@@ -22,6 +22,7 @@ namespace Lanlavik.PV.Common.Supply
         Fert = Fertilizer,
         Ferti = Fertilizer,
         Seeds = Seed,
-        Others = OtherSupply
+        Others = OtherSupply,
+        ProtectFluid = 32
     }
 }
