@@ -34,6 +34,14 @@ namespace Lanlavik.PV.Common
         INTERVENTION = OperationTechnical,
         CropField = Crop,
         NONE = None,
-        Action = 17
+        Action = 17,
+        PlotMap = 18,
+        FertiPlot = 19,
+        Fertilizer = 20,
+        BurryingDelay = 21,
+        BurryingMode = 22,
+        SoilAnalysis = 23,
+        OtherSupply = 24,
+        StiEquipment = 25
     }
 }

@@ -25,6 +25,8 @@ namespace Lanlavik.PV.Common.Map
         ParcelsAttribuees,
         AutoconsistanceCarte,
         ControleManuelParcellaire,
-        Other
+        Other,
+        Production,
+        TechnicalParcel
     }
 }

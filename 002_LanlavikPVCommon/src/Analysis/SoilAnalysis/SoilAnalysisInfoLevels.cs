@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         Elements,
 
-        Micronutrients
+        Micronutrients,
+        Description = 4,
+        Sample = 8,
+        Lines = 16,
+        Values = 32
     }
 }

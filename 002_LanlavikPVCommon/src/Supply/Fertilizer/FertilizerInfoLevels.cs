@@ -8,6 +8,12 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         ToxicityDescription = 2,
         RiskAndSafetyPhrasesDescription = 4,
         Components = 8,
-        FarmGroupId = 16
+        FarmGroupId = 16,
+        Light = 32,
+        Additional = 64,
+        Characteristics = 128,
+        TrackingDocumentAccountingData = 256,
+        Cost = 512,
+        ComponentsLight = 1024
     }
 }

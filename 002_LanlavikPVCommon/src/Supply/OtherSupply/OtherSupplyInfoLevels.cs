@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         Information = 1,
         Toxicity = 2,
         RiskPhrases = 4,
-        SafetyPhrases = 8
+        SafetyPhrases = 8,
+        SupplyDescription = 16,
+        Specific = 32,
+        History = 64,
+        HistoryView = 128
     }
 }

@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         SafetyPhrase = 32,
         Supply = 64,
         All = Description | Uses | Compositions | Toxicity | RiskPhrase | SafetyPhrase | Supply,
-        Names = 128
+        Names = 128,
+        Specific = 256,
+        History = 512
     }
 }

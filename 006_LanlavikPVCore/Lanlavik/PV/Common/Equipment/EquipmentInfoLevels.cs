@@ -11,6 +11,8 @@ namespace Lanlavik.PV.Common.Equipment
         Guidance = 2,
         Repartition = 4,
         FarmGroup = 8,
-        Log = 16
+        Log = 16,
+        Class = 32,
+        Project = 64
     }
 }

@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Common.List.Crop
         PACSpecification = 512,
         PurchasingErp = 1024,
         CropMainYieldHarvestRules = 2048,
-        CropExport = 4096
+        CropExport = 4096,
+        Default = Description
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     public enum DeleteKinds
     {
         DetailedPropagation = 1,
-        SupportId = 2
+        SupportId = 2,
+        Sheet = 4,
+        DeleteAsSoonAsPossible = 8
     }
 }
