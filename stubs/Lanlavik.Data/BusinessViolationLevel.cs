@@ -28,6 +28,8 @@ namespace Lanlavik.Data
         /// <summary>A warning of middle weight (shown, does not fail the result).</summary>
         WarningMedium = 23,
         /// <summary>A notice (shown, does not fail the result).</summary>
-        Notification = 24
+        Notification = 24,
+        /// <summary>A severe error (fails the result).</summary>
+        severe = 25
     }
 }

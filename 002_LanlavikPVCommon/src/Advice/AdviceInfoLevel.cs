@@ -8,6 +8,7 @@ namespace Lanlavik.PV.Common.Advice
         Fertilization = 2,
         Pasture = 4,
         SpeciesInfo = 8,
-        PreviousHarvestYear = 16
+        PreviousHarvestYear = 16,
+        Light = Basic
     }
 }

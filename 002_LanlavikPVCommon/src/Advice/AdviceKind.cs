@@ -8,6 +8,7 @@ namespace Lanlavik.PV.Common.Advice
         OAD = 2,
         Other = 3,
         Unknown = 4,
-        Spreading = 5
+        Spreading = 5,
+        Ferti = FertiPlot
     }
 }

@@ -14,5 +14,12 @@ namespace Lanlavik.PV.Common.Fertilizing
         public List<string> CityIds { get; set; }
 
         public List<Guid> OADFertilizingIds { get; set; }
+
+        public List<Guid> PlotIds { get; set; }
+
+        /// <summary>True when the fertilisation plots are being created (from their plots) rather than loaded.</summary>
+        public bool IsFertiPlotCreating { get; set; }
+
+        public FertiPlotInfoLevels FertiPlotInfoLevels { get; set; }
     }
 }

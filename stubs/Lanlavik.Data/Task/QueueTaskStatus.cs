@@ -10,6 +10,13 @@ namespace Lanlavik.Data.Task
         [EnumValueDescription("Running", "Running")]
         Running,
         [EnumValueDescription("Cancelling", "Cancelling")]
-        Cancelling
+        Cancelling,
+        [EnumValueDescription("InProgress", "InProgress")]
+        InProgress,
+        /// <summary>The task has run and waits for its next schedule (a finished run).</summary>
+        [EnumValueDescription("Schedule", "Schedule")]
+        Schedule,
+        [EnumValueDescription("Cancelled", "Cancelled")]
+        Cancelled
     }
 }

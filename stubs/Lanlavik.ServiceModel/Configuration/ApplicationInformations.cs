@@ -11,5 +11,8 @@ namespace Lanlavik.ServiceModel.Configuration
         public string VersionBaseMax { get; set; }
 
         public string VersionBaseMin { get; set; }
+
+        /// <summary>The version of the smartphone synchronisation format the server speaks.</summary>
+        public string MobileSynchroVersion { get; set; }
     }
 }

@@ -84,5 +84,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public PlotPtAnalysis PlotPtAnalysis { get; set; }
 
         public TracabilityValidation TracabilityValidation { get; set; }
+
+        /// <summary>Id of the plot's map object (its geometry); empty when the plot is not drawn.</summary>
+        public Guid MapObjectId { get; set; }
     }
 }

@@ -19,5 +19,8 @@ namespace Lanlavik.Progiciel.Data.Licence
         public string ProviderClientId { get; set; }
 
         public ModuleCollection Modules { get; set; } = new ModuleCollection();
+
+        /// <summary>Moment the licence expires; null for a licence that never expires.</summary>
+        public System.DateTime? ExpirationDate { get; set; }
     }
 }

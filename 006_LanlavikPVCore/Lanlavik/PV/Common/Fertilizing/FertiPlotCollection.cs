@@ -4,5 +4,13 @@ namespace Lanlavik.PV.Common.Fertilizing
 {
     public class FertiPlotCollection : List<FertiPlot>
     {
+        public FertiPlotCollection()
+        {
+        }
+
+        public FertiPlotCollection(IEnumerable<FertiPlot> fertiPlots)
+            : base(fertiPlots)
+        {
+        }
     }
 }
