@@ -46,6 +46,14 @@ namespace Lanlavik.PV.Common
         Residue = 26,
         DestructionMode = 27,
         FarmingKind = 28,
-        Default = 29
+        Default = 29,
+        PlotMap = 30,
+        FertiPlot = 31,
+        Fertilizer = 32,
+        BurryingDelay = 33,
+        BurryingMode = 34,
+        SoilAnalysis = 35,
+        OtherSupply = 36,
+        StiEquipment = 37
     }
 }

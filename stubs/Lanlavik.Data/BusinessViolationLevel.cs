@@ -30,6 +30,8 @@ namespace Lanlavik.Data
         /// <summary>A notice (shown, does not fail the result).</summary>
         Notification = 24,
         /// <summary>A plain notice set on an entity or a property (shown, does not fail the result).</summary>
-        Normal = 25
+        Normal = 25,
+        /// <summary>A severe error (fails the result).</summary>
+        severe = 26
     }
 }
