@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Common.Import
 
         public Guid? UnitId { get; set; }
 
-        public string UnitKindId { get; set; }
+        public int UnitKindId { get; set; }
 
         public Guid? VarietyId { get; set; }
     }
