@@ -8,9 +8,9 @@ namespace PV.Engine.Entities.Printing.DalFilters {
 	public class EnvironmentalIndicatorsPrintingFilter : Lanlavik.PV.Engine.Printing.DalFilters.PrintingFilterBase {
 		#region Properties
 
-		public Guid? FarmId { get; set; }
+		public Guid FarmId { get; set; }
 
-		public Guid? HarvestYearId { get; set; }
+		public Guid HarvestYearId { get; set; }
 
 		#endregion
 	}

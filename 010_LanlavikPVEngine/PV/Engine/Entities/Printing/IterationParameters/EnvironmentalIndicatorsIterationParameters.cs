@@ -11,6 +11,6 @@ namespace PV.Engine.Entities.Printing.IterationParameters
         /// <summary>
         /// Harvest year the iteration is printed for.
         /// </summary>
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
     }
 }
