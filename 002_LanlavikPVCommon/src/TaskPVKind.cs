@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common
         MAJ = 9,
         LocalDatabaseBeforeExport = 10,
         UpdateFullReferentialFromLANLAVIK = 11,
-        UpdateScanReferentialCropVariety = 12
+        UpdateScanReferentialCropVariety = 12,
+        Mobility = 13,
+        Mobile = 14
     }
 }
