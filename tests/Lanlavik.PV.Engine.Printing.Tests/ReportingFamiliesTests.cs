@@ -9,7 +9,9 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.ActionSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.CadastralPlotSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.EquipmentSelection;
+using Lanlavik.PV.Engine.Printing.ReportingRequests.FarmLaborSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.FieldSelection;
+using Lanlavik.PV.Engine.Printing.ReportingRequests.SpreadingUnitSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.FarmSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.FertilizerDeliveryNoteSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestSelection;
@@ -205,5 +207,39 @@ public class ReportingFamiliesTests
         Assert.Equal(statuses, actions.ActionStatusIds);
         Assert.Equal((2, (DateTime?)start), ((int)actions.PeriodKindId, actions.StartingDate));
         Assert.Equal((3, 2, 1), ((int)actions.AmountKindId, (int)actions.SupplyCostKindId, (int)actions.IsUndersownActionIncluded));
+    }
+
+    [Fact]
+    public void A_farm_labour_report_gives_the_farm_groups_the_workers_chosen_and_the_plots_the_documents_period_and_page_break()
+    {
+        var start = new DateTime(2026, 4, 1);
+        var request = Request(new FarmLaborReportReportingRequest(),
+            Document((ReportConceptKinds.ReportConceptSelectFarmLabor, new SelectedConceptParameters())),
+            new FarmLaborReportDocumentParameters { PeriodKindId = 2, StartingDate = start, PageBreak = 1 });
+
+        request.InitIterationParametersDic();
+
+        var labour = Assert.IsType<FarmGroupFarmLaborIterationParameters>(request.IterationParametersDic[FarmGroupFarmLaborIterationRequest.StaticName]);
+        Assert.Equal(Chosen, labour.SelectedFarmLaborIds);
+        var plot = Assert.IsType<FarmLaborPlotReportIterationParameters>(request.IterationParametersDic[FarmLaborReportPlotIterationRequest.StaticName]);
+        Assert.Equal((2, (DateTime?)start, (DateTime?)null, 1), (plot.PeriodKindId, plot.StartingDate, plot.EndingDate, plot.PageBreak));
+    }
+
+    [Fact]
+    public void A_spreading_unit_print_gives_its_iteration_the_units_chosen_and_its_calculated_fields_the_units_of_the_concept()
+    {
+        var sort = new List<SortedColumn>();
+        var units = new List<Guid> { Guid.NewGuid() };
+        var request = Request(new SpreadingUnitListReportingRequest(),
+            Document((ReportConceptKinds.SpreadingUnitSelection, new SelectedConceptParameters { SortedColumns = sort, SelectedIds = units })));
+
+        request.InitIterationParametersDic();
+
+        var unit = Assert.IsType<SpreadingUnitIterationParameters>(request.IterationParametersDic[SpreadingUnitIterationRequest.StaticName]);
+        Assert.Equal(Chosen, unit.SelectedIds);
+        Assert.Same(sort, unit.SortedColumns);
+        var calculated = Assert.IsType<SpreadingUnitCalculatedPropertiesIterationParameters>(
+            request.IterationParametersDic[SpreadingUnitCalculatedPropertiesIterationRequest.StaticName]);
+        Assert.Equal(units, calculated.SelectedSpreadingUnitIds);
     }
 }
