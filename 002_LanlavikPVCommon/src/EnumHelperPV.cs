@@ -131,16 +131,7 @@ namespace Lanlavik.PV.Common
         /// when asked, the composite members wholly set in it as well.</summary>
         public static System.Collections.Generic.List<TEnum> GetAllLongSelectedItems<TEnum>(TEnum value, bool withComposites) where TEnum : struct, Enum
         {
-            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
-            var items = new System.Collections.Generic.List<TEnum>();
-            foreach (TEnum member in Enum.GetValues<TEnum>())
-            {
-                long memberBits = Convert.ToInt64(member, CultureInfo.InvariantCulture);
-                bool single = memberBits != 0 && (memberBits & (memberBits - 1)) == 0;
-                if (memberBits != 0 && (single || withComposites) && (bits & memberBits) == memberBits && !items.Contains(member))
-                    items.Add(member);
-            }
-            return items;
+            return value.GetAllSelectedItems(withComposites).FindAll(member => Convert.ToInt64(member, CultureInfo.InvariantCulture) != 0);
         }
 
         /// <summary>The master members (MasterEnumValueAttribute) of the detail flags set in the value, each once, in the

@@ -13,6 +13,6 @@ namespace Lanlavik
         public static bool IsNullOrEmpty<T>(IEnumerable<T> source) => source == null || !source.Any();
 
         /// <summary>True when the sequence holds no item (a null sequence holds none).</summary>
-        public static bool IsEmpty<T>(IEnumerable<T> source) => source == null || !source.Any();
+        public static bool IsEmpty<T>(IEnumerable<T> source) => IsNullOrEmpty(source);
     }
 }

@@ -51,7 +51,7 @@ namespace Lanlavik.Data.SqlClient
         }
 
         /// <summary>Adds a table-valued parameter, or replaces the one of the same name.</summary>
-        public void SetParam(DataAccessTableParameterDomainGuid tableParameter)
+        public void SetParam(DataAccessTableParameterDomain tableParameter)
         {
             if (SqlCommand.Parameters.Contains(tableParameter.Name))
                 SqlCommand.Parameters.RemoveAt(tableParameter.Name);
@@ -91,14 +91,6 @@ namespace Lanlavik.Data.SqlClient
         {
             SqlCommand.Dispose();
             GC.SuppressFinalize(this);
-        }
-
-        /// <summary>Adds a table-valued parameter of text values, or replaces the one of the same name.</summary>
-        public void SetParam(DataAccessTableParameterDomainString tableParameter)
-        {
-            if (SqlCommand.Parameters.Contains(tableParameter.Name))
-                SqlCommand.Parameters.RemoveAt(tableParameter.Name);
-            SqlCommand.Parameters.Add(tableParameter.ToSqlParameter());
         }
     }
 }

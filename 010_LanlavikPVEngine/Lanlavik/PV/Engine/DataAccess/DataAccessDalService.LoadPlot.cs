@@ -31,11 +31,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 
             bool byPlots = filter.PlotIds != null && filter.PlotIds.Count > 0;
             bool byHarvestYear = !GuidHelper.IsNullOrEmpty(filter.HarvestYearId);
-            List<int> kindIds = Enum.GetValues<PVPlotKinds>()
-                .Select(kind => (int)kind)
-                .Where(kind => kind != 0 && (kind & (kind - 1)) == 0 && ((int)filter.PVPlotKinds & kind) == kind)
-                .Distinct()
-                .ToList();
+            List<int> kindIds = filter.PVPlotKinds.GetAllSelectedItems(false).Select(kind => (int)kind).ToList();
             bool byKinds = kindIds.Count > 0;
 
             StringBuilder sb = new StringBuilder();

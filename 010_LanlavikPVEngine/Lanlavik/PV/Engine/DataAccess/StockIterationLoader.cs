@@ -70,7 +70,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 
             IEnumerable<Movement> kept = filter.PeriodKindId == (int)PeriodKind.Date
                 ? movements.Interval(filter.StartingDate.Value, filter.EndingDate.Value)
-                : All(movements).Where(movement => movement.HarvestYearId == filter.HarvestYearId);
+                : movements.Interval(DateTime.MinValue, DateTime.MaxValue).Where(movement => movement.HarvestYearId == filter.HarvestYearId);
 
             foreach (Movement movement in kept)
             {
@@ -100,14 +100,6 @@ namespace Lanlavik.PV.Engine.DataAccess
             }
 
             return sorted?.ToList() ?? rows;
-        }
-
-        private static IEnumerable<Movement> All(SupplyMovements movements)
-        {
-            for (Movement cursor = movements.First; cursor != null; cursor = cursor.NextMovement)
-            {
-                yield return cursor;
-            }
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Lanlavik.IC.Common.Collections.RTrees
         public IEnumerable<Item> Find(Rectangle2d rect)
         {
             Envelope envelope = ToEnvelope(rect);
-            return _tree.Query(envelope).Where(item => ToEnvelope(item.Rect).Intersects(envelope)).ToList();
+            return _tree.Query(envelope);
         }
 
         private static Envelope ToEnvelope(Rectangle2d rect) => new Envelope(rect.Left, rect.Right, rect.Bottom, rect.Top);
