@@ -16,7 +16,8 @@ namespace Lanlavik.PV.ParcelActivity.Tests;
 /// The orchestrator (018) as its Program.cs builds it, its calls to the ParcelActivity API answered by the real API
 /// program (019) of the fixture: the orchestrator forwards with the caller's token and returns the API's answer.
 /// </summary>
-public sealed class OrchestratorThroughApiTests(ParcelActivityApiFixture fixture) : IClassFixture<ParcelActivityApiFixture>
+[Collection(nameof(ParcelActivityApiFixture))]
+public sealed class OrchestratorThroughApiTests(ParcelActivityApiFixture fixture)
 {
     private HttpClient OrchestratorClientFor(Guid userId)
     {

@@ -21,6 +21,10 @@ namespace Lanlavik.PV.ParcelActivity.Tests;
 /// </summary>
 public sealed class ParcelActivityApiFixture : IAsyncLifetime
 {
+    /// <summary>One program for every test class that takes the fixture: two would create the schema at once.</summary>
+    [CollectionDefinition(nameof(ParcelActivityApiFixture))]
+    public sealed class Collection : ICollectionFixture<ParcelActivityApiFixture>;
+
     private const string Key = "lanlavik-pv-local-signing-key-0123456789abcdef";
 
     private WebApplication? _services;

@@ -14,7 +14,8 @@ using Xunit;
 
 namespace Lanlavik.PV.ParcelActivity.Tests;
 
-public sealed class ParcelActivityApiTests(ParcelActivityApiFixture fixture) : IClassFixture<ParcelActivityApiFixture>
+[Collection(nameof(ParcelActivityApiFixture))]
+public sealed class ParcelActivityApiTests(ParcelActivityApiFixture fixture)
 {
     private const string ActivitiesV2 = "api/parcelactivity/v2/activities/internal";
 
