@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Common
         None = 0,
         OnLogon = 1,
         OnLogoff = 2,
-        OnLogonAndLogoff = 3
+        OnLogonAndLogoff = 3,
+        /// <summary>No mode stored at the level read: the setting of the level above applies.</summary>
+        NOT_AUTHORIZED = None
     }
 }

@@ -17,6 +17,7 @@ namespace Lanlavik.PV.Common
         UpdateFullReferentialFromLANLAVIK = 11,
         UpdateScanReferentialCropVariety = 12,
         Mobility = 13,
-        Mobile = 14
+        Mobile = 14,
+        SYNC = Synchronization
     }
 }

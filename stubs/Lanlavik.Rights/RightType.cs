@@ -60,6 +60,9 @@ namespace Lanlavik.Rights
         Lanlavik = 12,
         NONE = None,
         /// <summary>Full right on a function: activating and configuring it (write).</summary>
-        ActivationAndConfiguration = Write
+        ActivationAndConfiguration = Write,
+        /// <summary>The right of administering a function (SettingsService: a user who administers the domain settings
+        /// function saves the domain settings only at the domain level).</summary>
+        DANGEROUS = Manage
     }
 }

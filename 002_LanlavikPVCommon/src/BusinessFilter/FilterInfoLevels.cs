@@ -79,6 +79,27 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // the block that carries its data: the base data of a shared or referential item, the complete crop.
         Shared = BaseData,
         Referential = BaseData,
-        RelationFamillyAspect = CompleteInfo
+        RelationFamillyAspect = CompleteInfo,
+        // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
+        // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
+        // synchronisation block.
+        LevelClientSettings = Synchronization,
+        FullFilter = Synchronization,
+        SyncOnly = Synchronization,
+        DeviceSyncFilter = Synchronization,
+        ForDeviceSynchro = Synchronization,
+        IncrementalSynchro = Synchronization,
+        LevelDomain = Synchronization,
+        FarmFilterSettings = Synchronization,
+        GetInfoFromAllLevels = Synchronization,
+        DomainLevel = Synchronization,
+        FullServerList = Synchronization,
+        OtherSupplyFilterSettings = Synchronization,
+        DateAdditionFilterLevel = Synchronization,
+        Pagination = Synchronization,
+        ByContextId = Synchronization,
+        Descending = Synchronization,
+        SynchroBaseOnly = Synchronization,
+        SYNC_DETECT_ADD = Synchronization
     }
 }

@@ -6,6 +6,18 @@ namespace Lanlavik.PV.Common.Settings
     /// <summary>The default filter of the user: harvest year, farms, farm groups and companies.</summary>
     public class DefaultFilterSettings : SettingsBase
     {
+        /// <summary>Third of a user's row; empty for the domain row.</summary>
+        public Guid ThirdId { get; set; }
+
+        /// <summary>Whether the default filter is shown when the application starts.</summary>
+        public bool IsShowOnLoad { get; set; }
+
+        /// <summary>Whether the settings are saved again each time the filter changes.</summary>
+        public bool IsSettingsAlwaysUpdated { get; set; }
+
+        /// <summary>The screen the application opens on.</summary>
+        public StartingScreen StartingScreen { get; set; }
+
         /// <summary>Id of the harvest year; Guid.Empty for none.</summary>
         public Guid HarvestYearId { get; set; }
 

@@ -24,8 +24,10 @@ namespace Lanlavik.PV.Common.Settings
         // The levels the printing settings are read and written at (010 Printing).
         /// <summary>Settings of the domain (the default row, no customer).</summary>
         Domain = 8,
-        /// <summary>Settings of a customer (third): the row of its ThirdId.</summary>
-        Client = 9,
+        /// <summary>Settings of a customer (third): the row of its ThirdId. The settings base DAL reads and writes the
+        /// current user's row at <see cref="User"/> with that user's third, and each settings DAL tests the level under
+        /// one of these names: they are the user level.</summary>
+        Client = User,
         Third = Client,
         THIRD = Client,
         ThirdLevel = Client,
@@ -47,6 +49,28 @@ namespace Lanlavik.PV.Common.Settings
         Individual = Client,
         /// <summary>The settings an action's cost is computed with: the user's.</summary>
         Action = User,
-        Site = 17
+        Site = 17,
+
+        // Names the 007 settings DALs give the same levels.
+        USER = User,
+        DOMAIN = Domain,
+        GLOBAL = Global,
+        NONE = None,
+        Labor = User,
+        Clients = User,
+        Farm = User,
+        ThirdUser = User,
+        Exploitation = User,
+        ThirdId = User,
+        ClientLevel = User,
+        /// <summary>"Job -> domaine Lanlavik": the publisher's level.</summary>
+        Job = Lanlavik,
+        LANLAVIK_DOMAIN = Lanlavik,
+        // Levels asked by callers that want the settings in force for the caller: the user's, falling back to the
+        // domain's and the publisher's.
+        Session = User,
+        Service = User,
+        Region = User,
+        NotContextual = User
     }
 }

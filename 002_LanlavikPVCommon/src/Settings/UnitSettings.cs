@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Common.Settings
@@ -5,6 +7,17 @@ namespace Lanlavik.PV.Common.Settings
     /// <summary>Unit settings: among them the surface unit and decimals per plot kind.</summary>
     public class UnitSettings : SettingsBase
     {
-        public PlotKindSurfaceUnitCollection PlotKindSurfaceUnitCollection { get; set; } = new PlotKindSurfaceUnitCollection();
+        public Guid ThirdId { get; set; }
+
+        public Guid DistanceUnitId { get; set; }
+
+        public Guid SprayVolumeUnitId { get; set; }
+
+        /// <summary>Unit of the thousand-grain weight.</summary>
+        public Guid PMGUnitId { get; set; }
+
+        public Guid SowingDensityUnitId { get; set; }
+
+        public List<PlotKindSurfaceUnit> PlotKindSurfaceUnitCollection { get; set; } = new List<PlotKindSurfaceUnit>();
     }
 }

@@ -73,6 +73,17 @@ namespace Lanlavik.PV.Common.Sync
         AllDelete = 60,
         RetreiveNewId = Delete,
         DeleteSafe = Delete,
-        Inserted = Create
+        Inserted = Create,
+
+        // The names the 007 settings DALs and their synchronisation give the two passes: the added entities (the
+        // server's to the client) and the updated ones (the client's to the server).
+        ADD = Create,
+        AddedBaseOnly = Create,
+        ServerToClient = Create,
+        UPDATE = Update,
+        Edit = Update,
+        Patch = Update,
+        ModifiedBaseOnly = Update,
+        ClientToServer = Update
     }
 }

@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Settings
     {
         public Guid PlotId { get; set; }
 
+        public Guid ThirdId { get; set; }
+
         public short IsSPEManaged { get; set; }
 
         public short IsSPEManureManaged { get; set; }
@@ -26,5 +28,13 @@ namespace Lanlavik.PV.Common.Settings
         public short IsSecondaryCropsManaged { get; set; }
 
         public short IsZNTManaged { get; set; }
+
+        public bool IsDairyCowsGrazingPressureManaged { get; set; }
+
+        /// <summary>Whether the traceability edition is sent to the SFTP server.</summary>
+        public bool IsSendOnSFTPTracabilityEdition { get; set; }
+
+        /// <summary>The user part (soil analysis thresholds), loaded with the plot settings.</summary>
+        public PlotUserSettings PlotUserSettings { get; set; }
     }
 }

@@ -13,6 +13,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         TechnicalAI = 7,
         Crawler = 8,
         /// <summary>The fungus and pest (late blight) advice tool: Mileos, as its DAL selects its plots' validations.</summary>
-        FungusPest = Mileos
+        FungusPest = Mileos,
+        Milleos = Mileos
     }
 }

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Parcels
+{
+    /// <summary>What the plots of a new harvest year are generated from (PV.ParcelsGenerationSettings.ParcelsGenerationSourceId).</summary>
+    public enum ParcelsGenerationSource
+    {
+        /// <summary>From the islets.</summary>
+        Island = 1,
+
+        /// <summary>From the plots of the source year.</summary>
+        PlotUsage = 2
+    }
+}

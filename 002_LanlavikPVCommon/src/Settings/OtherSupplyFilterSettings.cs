@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Settings
+{
+    /// <summary>Default filter of the other supplies list (PV.OtherSupplyFilterSettings): the supply kinds shown
+    /// (PV.OtherSupplyFilterSettings_SupplyKind).</summary>
+    public class OtherSupplyFilterSettings : SettingsBase
+    {
+        public Guid ThirdId { get; set; }
+
+        public List<int> OtherSupplyKinds { get; set; } = new List<int>();
+    }
+}
