@@ -113,9 +113,8 @@ namespace Lanlavik.PV.Consent
             };
 
             // Name uniqueness is checked within the partner of the stored contract, taken from the
-            // first match; a contract that keeps its own name also matches here and is reported as
-            // a duplicate.
-            if (GetContracts(existingContract[0].PartnerId, requestedNameContract).Item1)
+            // first match; the contract itself, keeping its own name, is no duplicate.
+            if (GetContracts(existingContract[0].PartnerId, requestedNameContract).Item2.Exists(c => c.Id != contractId))
             {
                 return await Task.FromResult(global::Lanlavik.PV.Shared.ErrorHandler.Result.Failure<Contract>(global::Lanlavik.PV.Shared.ErrorHandler.Error.Business(_contractAlreadyExistError.messageValue, _contractAlreadyExistError.CodeValue)));
             }
@@ -175,7 +174,7 @@ namespace Lanlavik.PV.Consent
                 Version = -1
             };
 
-            if (GetContracts(existingContract[0].PartnerId, requestedNameContract).Item1)
+            if (GetContracts(existingContract[0].PartnerId, requestedNameContract).Item2.Exists(c => c.Id != contractId))
             {
                 result.AddError(global::Lanlavik.PV.Shared.ErrorKind.MentionedItemAlreadyExists, _contractAlreadyExistError.CodeValue, _contractAlreadyExistError.messageValue);
                 return result;
