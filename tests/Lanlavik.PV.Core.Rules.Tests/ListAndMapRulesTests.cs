@@ -49,7 +49,7 @@ public class ListAndMapRulesTests
         var farmGroupId = Guid.NewGuid();
         var kindId = Guid.NewGuid();
         var cause = new ExclusionCause();
-        ExclusionCauseRule.SetDefaultValues(cause, RightLinkLevel.MultiFarm, new DefaultFilterSettings { FarmGroupIds = { farmGroupId } }, kindId);
+        ExclusionCauseRule.SetDefaultValues(cause, RightLinkLevel.MultiFarm, new DefaultFilterSettings { FarmGroupIds = new List<Guid> { farmGroupId } }, kindId);
 
         Assert.Equal(farmGroupId, cause.FarmGroupId);
         Assert.Equal(kindId, cause.ObjectBusinessKindId);

@@ -9,11 +9,11 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>Id of the harvest year; Guid.Empty for none.</summary>
         public Guid HarvestYearId { get; set; }
 
-        public List<Guid> FarmIds { get; set; } = new List<Guid>();
+        public List<Guid> FarmIds { get; set; }
 
-        public List<Guid> FarmGroupIds { get; set; } = new List<Guid>();
+        public List<Guid> FarmGroupIds { get; set; }
 
-        public List<Guid> CompanyIds { get; set; } = new List<Guid>();
+        public List<Guid> CompanyIds { get; set; }
 
         /// <summary>Customer id given to the farms of an organism's clients that use the mobile application only, with the advice tool.</summary>
         public string MobileOnlyOADCustomerId { get; set; }
