@@ -1,6 +1,6 @@
 namespace Lanlavik.PV.Common.Map
 {
-    /// <summary>Whether the entities kept must have a geometry, must have none, or either; None sets no geometry rule at all.</summary>
+    /// <summary>Whether the entities kept must have a geometry, must have none, or either; None is no rule: the query builders build no query from it.</summary>
     public enum GeometryFilter
     {
         None = 0,

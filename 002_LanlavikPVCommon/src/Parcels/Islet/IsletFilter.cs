@@ -13,6 +13,7 @@ namespace Lanlavik.PV.Common.Parcels.Islet
 
         public PVIsletKinds PVIsletKinds { get; set; }
 
-        public GeometryFilter GeometryFilter { get; set; }
+        /// <summary>Either by default: callers setting only ids expect every islet.</summary>
+        public GeometryFilter GeometryFilter { get; set; } = GeometryFilter.Dont_Care;
     }
 }
