@@ -4,7 +4,8 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
 {
     /// <summary>
     /// Presence of a livestock on the meadow during one fortnight of the year (order 1 to 24):
-    /// hours a day on the meadow and course time. No daily duration means the fortnight is unused.
+    /// hours a day on the meadow and course time. No daily duration means the fortnight is unused;
+    /// off the farm a fortnight has no durations (the screen clears both when the livestock leaves).
     /// </summary>
     public class FortnightMeadowPresence
     {
@@ -17,8 +18,8 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
             AverageLivestockId = averageLivestockId;
             FortnightOrder = fortnightOrder;
             IsPresentOnFarm = isPresentOnFarm;
-            DailyDurationMeadowPresence = dailyDurationMeadowPresence;
-            CourseTime = courseTime;
+            DailyDurationMeadowPresence = isPresentOnFarm ? dailyDurationMeadowPresence : null;
+            CourseTime = isPresentOnFarm ? courseTime : null;
             TimeStamp = timeStamp;
         }
 

@@ -99,8 +99,8 @@ namespace PV.Core.Rules.UnitTests.Fertilizing.AverageLivestock
             List<FortnightMeadowPresence> fortnightMeadowPresence = new List<FortnightMeadowPresence>();
             fortnightMeadowPresence.Add(new FortnightMeadowPresence(Guid.NewGuid(), 1, true, 24, 0, superTimeStamp));
             fortnightMeadowPresence.Add(new FortnightMeadowPresence(Guid.NewGuid(), 3, true, 24, 0, superTimeStamp));
-            // Order 20 has a duration of 0, which is still a value, so it must survive the cleanup
-            // despite not being present on the farm.
+            // Order 20 is not present on the farm, so its durations are cleared and the cleanup
+            // removes it.
             fortnightMeadowPresence.Add(new FortnightMeadowPresence(Guid.NewGuid(), 20, false, 0, 0, superTimeStamp));
 
             AverageLivestock averageLivestock = new AverageLivestock(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), 10m, 6m, 6m, 0m, null, true, 0.6m, 5.4m, 16, 300, 0.7m, null, 946m, 314, 3760, 626.7m, superTimeStamp, asset, null, null, null, null, null, null, null);
@@ -108,9 +108,9 @@ namespace PV.Core.Rules.UnitTests.Fertilizing.AverageLivestock
             averageLivestock.FortnightMeadowPresences = fortnightMeadowPresence;
             AverageLivestockRule.DeleteUnusedFortnightMeadowPresence(averageLivestock);
 
-            // Nothing is removed here because every entry has a duration; deletion depends only on
-            // a missing duration, not on IsPresentOnFarm.
-            Assert.AreEqual(3, averageLivestock.FortnightMeadowPresences.Count());
+            // Order 20 is removed: deletion depends on a missing duration, which an entry off the
+            // farm has.
+            Assert.AreEqual(2, averageLivestock.FortnightMeadowPresences.Count());
         }
     }
 }
