@@ -38,7 +38,7 @@ public class FilterDefaultsTests
     {
         Guid id = Guid.NewGuid();
         var filter = new IsletFilter();
-        filter.Ids = new List<Guid> { id };
+        filter.Ids = new HashSet<Guid> { id };
         var qb = new IsletQueryBuilder();
         qb.Fields.Set("PV.Islet.Id");
         IsletFilterHelper.SetFilter(qb, filter);

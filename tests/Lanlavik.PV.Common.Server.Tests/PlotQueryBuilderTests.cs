@@ -66,7 +66,7 @@ public class PlotQueryBuilderTests
         PlotQueryBuilder qb = Build(new PlotFilter
         {
             LoadingLevel = LoadingLevel.Id,
-            Ids = new List<Guid> { id },
+            Ids = new HashSet<Guid> { id },
             DefaultFilterSettings = new DefaultFilterSettings { FarmIds = new List<Guid> { Guid.NewGuid() } },
         });
 

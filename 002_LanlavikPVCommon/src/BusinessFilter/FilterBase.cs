@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public SyncFilter SyncFilter { get; set; }
 
         /// <summary>Ids of the entities asked for.</summary>
-        public System.Collections.Generic.List<System.Guid> Ids { get; set; }
+        public System.Collections.Generic.HashSet<System.Guid> Ids { get; set; }
 
         /// <summary>What the map selection adds to the filter.</summary>
         public MapFilter MapFilter { get; set; }
