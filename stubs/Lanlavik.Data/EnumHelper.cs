@@ -39,6 +39,24 @@ namespace Lanlavik.Data
             return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The data values of the single-bit members set in a flags value (aliases of one bit counted once); "0" for
+        /// a value with no bit set.</summary>
+        public static System.Collections.Generic.IEnumerable<string> GetFlagedDataValues<TEnum>(TEnum value) where TEnum : struct, Enum
+        {
+            long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            if (bits == 0)
+            {
+                yield return GetDataValue((Enum)value);
+                yield break;
+            }
+            for (int bit = 0; bit < 64; bit++)
+            {
+                long flag = 1L << bit;
+                if ((bits & flag) != 0)
+                    yield return GetDataValue((Enum)Enum.ToObject(typeof(TEnum), flag));
+            }
+        }
+
         /// <summary>The number of the member.</summary>
         public static int GetNumericValue(Enum value)
         {

@@ -1,8 +1,8 @@
-// Stand-in for the maker's framework class Lanlavik.EnumerableHelper: tests on sequences.
+// Stand-in for the maker's framework class Lanlavik.Data.EnumerableHelper: tests on sequences.
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Lanlavik
+namespace Lanlavik.Data
 {
     public static class EnumerableHelper
     {

@@ -21,11 +21,6 @@ using Lanlavik.ServiceModel;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using DataAccessSession = Lanlavik.PV.Common.DalTools.DataAccessSession<Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>>;
-using Claim = Lanlavik.PV.Common.Map.Representation.Claim;
-using Crop = Lanlavik.PV.Common.Map.Representation.Crop;
-using Farm = Lanlavik.PV.Common.Map.Representation.Farm;
-using Plot = Lanlavik.PV.Common.Map.Representation.Plot;
-using Zone = Lanlavik.PV.Common.Map.Representation.Zone;
 
 namespace Lanlavik.PV.Core.List
 {

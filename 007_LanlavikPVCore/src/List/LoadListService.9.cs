@@ -19,7 +19,6 @@ using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Core.List.Operation;
 
 using OperationThird = Lanlavik.PV.Common.List.Operation.OperationThird;
-using WorkOrganization = Lanlavik.PV.Common.List.Settings.WorkOrganization;
 
 namespace Lanlavik.PV.Core.List
 {

@@ -14,11 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using CI = Lanlavik.Products.Common.Products.Contracts;
-using Entities = Lanlavik.Products.Common.Entities;
-using Src = Lanlavik.Products.Common.DataSource;
-using ESE = Lanlavik.Projections.Entities.SupportedEntities;
-using PhytoProductTarget = Lanlavik.PV.Common.Supply.Phyto.PhytoProductTarget;
 
 namespace Lanlavik.PV.Core.List
 {

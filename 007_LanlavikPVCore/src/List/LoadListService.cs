@@ -16,7 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Transactions;
 using Connect = Lanlavik.Progiciel.Data.Connect;
-using IPSession = Lanlavik.PV.Common.Work.IPSession;
 
 namespace Lanlavik.PV.Core.List
 {

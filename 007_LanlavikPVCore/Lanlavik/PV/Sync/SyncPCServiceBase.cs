@@ -58,9 +58,17 @@ namespace Lanlavik.PV.Sync
 
         protected abstract BusinessResult<TCollection> LoadEntities(TFilter filter);
 
-        protected abstract BusinessResult AddEntities(TCollection addedEntities, TFilter filter);
+        /// <summary>Writes the added entities; a download-only sync (the farming practices) writes none.</summary>
+        protected virtual BusinessResult AddEntities(TCollection addedEntities, TFilter filter)
+        {
+            return new BusinessResult();
+        }
 
-        protected abstract BusinessResult UpdateEntities(TCollection updatedEntities, TFilter filter);
+        /// <summary>Writes the updated entities; a download-only sync writes none.</summary>
+        protected virtual BusinessResult UpdateEntities(TCollection updatedEntities, TFilter filter)
+        {
+            return new BusinessResult();
+        }
 
         protected virtual BusinessResult DeleteEntities(List<TKey> deletedEntityIds, TFilter filter)
         {

@@ -482,13 +482,5 @@ namespace Lanlavik.PV.Core.List.Crop
 
 		#endregion
 
-		#region Private Class
-		private class ResidusToSave
-		{
-			public int CropResidueId { get; set; }
-			public int FertiElementId { get; set; }
-			public decimal? ResiduesValue { get; set; }
-		}
-		#endregion
 	}
 }

@@ -254,7 +254,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
         #region // CropExport
 
-        public BusinessResult<CropExport> LoadCropExport(Guid cropId, Guid yieldUnitId, Guid residuesYieldUnitId,
+        public Lanlavik.Data.BusinessResult<CropExport> LoadCropExport(Guid cropId, Guid yieldUnitId, Guid residuesYieldUnitId,
                                                    int botanicalSpeciesId, Dictionary<Guid, decimal> unitConversions,
                                                    Connect connect)
         {
@@ -262,7 +262,7 @@ namespace Lanlavik.PV.Core.List.Crop
             ParameterHelper.CheckNullParameter(botanicalSpeciesId, "botanicalSpeciesId");
 
             CropExport cropExport = new CropExport();
-            var businessResult = new BusinessResult<CropExport>();
+            var businessResult = new Lanlavik.Data.BusinessResult<CropExport>();
             Dictionary<Guid, decimal> internalUnitConversions = unitConversions;
 
             // A null map means the caller has no conversions cached, so field-usage conversions

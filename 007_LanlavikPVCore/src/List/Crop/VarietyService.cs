@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.List;
+using Variety = Lanlavik.PV.Common.List.Crop.Variety;
 
 
 namespace Lanlavik.PV.Core.List.Crop

@@ -11,6 +11,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map.Representation;

@@ -6,6 +6,7 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.Sync;
 

@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.Progiciel.Data;
+using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.Progiciel.ServiceModel;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;

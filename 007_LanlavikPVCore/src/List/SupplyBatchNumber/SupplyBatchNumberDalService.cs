@@ -10,6 +10,8 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.List.SupplyBatchNumber;
 
+using SupplyBatchNumber = Lanlavik.PV.Common.List.SupplyBatchNumber.SupplyBatchNumber;
+
 public static class SupplyBatchNumberDalService
 {
     /// <summary>

@@ -19,5 +19,8 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>Code of the species in electronic data interchange.</summary>
         public string EDIBotanicalSpeciesCode { get; set; }
+
+        /// <summary>What the Spanish field notebook adds to the species.</summary>
+        public BotanicalSpeciesCuadernoInfo CuadernoInfo { get; set; }
     }
 }

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    public class LookupSupplyInvoiceKindCollection : List<LookupSupplyInvoiceKind>
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.AnimalCategory
+{
+    public class LookupAnimalCategoryKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    {
+        public bool MustAddTextToWaterSupplies { get; set; }
+
+        public object SupplyCategories { get; set; }
+
+        public string InseeCode { get; set; }
+    }
+}

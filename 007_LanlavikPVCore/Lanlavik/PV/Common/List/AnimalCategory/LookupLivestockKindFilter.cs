@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.AnimalCategory
+{
+    public class LookupLivestockKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    {
+        public string InseeCode { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    public class LookupBotanicalSpeciesFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    {
+        public bool IsOnlySeedUsed { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public bool IsOnlyBotanicalSpeciesUsed { get; set; }
+
+        public List<Guid> AffectedBotaSpeIds { get; set; }
+    }
+}

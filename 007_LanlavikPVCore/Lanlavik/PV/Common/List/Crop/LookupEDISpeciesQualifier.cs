@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    public class LookupEDISpeciesQualifier
+    {
+        public string Code { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    public class LookupEDISpeciesQualifierFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public string InseeCode { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    public class LookupGrowthStageFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public int? BotanicalSpeciesId { get; set; }
+
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        public object FilterValueMinLength { get; set; }
+    }
+}

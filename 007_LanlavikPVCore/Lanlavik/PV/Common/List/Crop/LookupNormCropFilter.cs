@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    public class LookupNormCropFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public Guid CropId { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.SupplyBatchNumber
+{
+    public class LookupSupplyBatchNumberFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public Guid SupplyId { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+
+        public object FilterInfoLevels { get; set; }
+
+        public List<Guid> DefaultFilterSettings { get; set; }
+
+        public List<Guid> SyncFilter { get; set; }
+
+        public bool RespectThreshold { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.Target
+{
+    public class LookupTarget
+    {
+        public Guid Id { get; set; }
+
+        public int TargetKindId { get; set; }
+
+        public string KindName { get; set; }
+
+        public string Name { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public string EDICode { get; set; }
+
+        public bool IsReferential { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
+
+namespace Lanlavik.PV.Common.List.Unit
+{
+    public class UnitVisibilityFilter : FilterBase
+    {
+    }
+}

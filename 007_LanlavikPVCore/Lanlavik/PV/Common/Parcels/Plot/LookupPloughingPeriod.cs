@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    public class LookupPloughingPeriod
+    {
+        public short Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

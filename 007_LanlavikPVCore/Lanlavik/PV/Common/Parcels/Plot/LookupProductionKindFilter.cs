@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    public class LookupProductionKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    {
+        public object OtherCreditCostCategoryKind { get; set; }
+
+        public Guid FarmstarVarietyId { get; set; }
+
+        public Guid BotanicalSpeciesId { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Printing.Report
+{
+    public class LookupReport
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Version { get; set; }
+
+        public object PrintingDataKind { get; set; }
+
+        public int? ComputedRightId { get; set; }
+
+        public object Order { get; set; }
+    }
+}

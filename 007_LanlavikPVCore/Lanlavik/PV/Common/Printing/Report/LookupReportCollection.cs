@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Printing.Report
+{
+    public class LookupReportCollection : List<LookupReport>
+    {
+    }
+}

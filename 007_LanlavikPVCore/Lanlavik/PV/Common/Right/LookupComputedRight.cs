@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Right
+{
+    public class LookupComputedRight
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public int? DocumentKindId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Right
+{
+    public class LookupComputedRightFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public int DocumentKindId { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.ActiveSubstance
+{
+    public class LookupAllCrop
+    {
+        public bool IsReferential { get; set; }
+
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public bool IsAllCrop { get; set; }
+
+        public Guid? AspectId { get; set; }
+    }
+}

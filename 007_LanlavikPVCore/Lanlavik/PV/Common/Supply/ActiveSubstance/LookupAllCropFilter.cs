@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Supply.ActiveSubstance
+{
+    public class LookupAllCropFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public List<Guid> NotDisplayedCropIds { get; set; }
+    }
+}

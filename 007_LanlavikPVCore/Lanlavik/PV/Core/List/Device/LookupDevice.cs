@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Core.List.Device
+{
+    public class LookupDevice
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Code { get; set; }
+
+        public int DeviceBrandId { get; set; }
+
+        public int FormatFileId { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Core.List.Operation
+{
+    public class LookupRenewableEnergy
+    {
+        public short Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

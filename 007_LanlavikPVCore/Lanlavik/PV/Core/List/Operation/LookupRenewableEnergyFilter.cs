@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Core.List.Operation
+{
+    public class LookupRenewableEnergyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    {
+        public object LoadingDomainOffers { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the framework's second-level region of a postal address (Lanlavik.Progiciel.Data.PostalAddress.RegionLevel2,
+// the French department): its code, which the soil kinds list.
+namespace Lanlavik.Progiciel.Data.PostalAddress
+{
+    public class RegionLevel2
+    {
+        public string Code { get; set; }
+    }
+}
