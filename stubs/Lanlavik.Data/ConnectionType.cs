@@ -8,6 +8,8 @@ namespace Lanlavik.Data
         /// <summary>The PV user connection (the user's rights).</summary>
         StandardPv,
         /// <summary>The PV maintenance connection (administration rights).</summary>
-        MaintenancePv
+        MaintenancePv,
+        /// <summary>A database shared by the domains (the referential), with the user's rights.</summary>
+        Common
     }
 }

@@ -48,10 +48,20 @@ namespace Lanlavik.ServiceModel
             _services[typeof(T)] = service;
         }
 
+        /// <summary>Registers the class serving the contract: one instance, created on the first call.</summary>
+        public void Register(Type contract, Type serviceType)
+        {
+            ArgumentNullException.ThrowIfNull(contract);
+            ArgumentNullException.ThrowIfNull(serviceType);
+            if (!contract.IsAssignableFrom(serviceType))
+                throw new ArgumentException(serviceType.FullName + " does not implement " + contract.FullName + ".", nameof(serviceType));
+            _services[contract] = new Lazy<object>(() => Activator.CreateInstance(serviceType));
+        }
+
         public T GetService<T>() where T : class
         {
             if (_services.TryGetValue(typeof(T), out object service))
-                return (T)service;
+                return (T)(service is Lazy<object> created ? created.Value : service);
             throw new InvalidOperationException("No service is registered for the contract " + typeof(T).FullName + ".");
         }
     }

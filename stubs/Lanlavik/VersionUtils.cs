@@ -13,5 +13,11 @@ namespace Lanlavik
 
             return first.CompareTo(second);
         }
+
+        /// <summary>Whether both are the same version (both null included).</summary>
+        public static bool IsEquals(Version first, Version second)
+        {
+            return Compare(first, second) == 0;
+        }
     }
 }

@@ -21,6 +21,12 @@ namespace Lanlavik.Data.Task
 
         public string Token { get; set; }
 
+        /// <summary>Addresses told when the task has run.</summary>
+        public string EMailTo { get; set; }
+
+        /// <summary>Addresses told when the task has failed.</summary>
+        public string EMailToWhenFailed { get; set; }
+
         public DateTime BeginDate { get; set; }
 
         public DateTime? NextExecutionDate { get; set; }

@@ -4,6 +4,7 @@ namespace Lanlavik.Data.Task
     public enum TaskPriority
     {
         Lowest,
-        Normal
+        Normal,
+        High
     }
 }

@@ -15,6 +15,7 @@ namespace Lanlavik.Progiciel.Task
         private static readonly ConcurrentQueue<TaskDescription> _queue = new ConcurrentQueue<TaskDescription>();
         private static readonly Dictionary<Guid, AddTaskInQueueParameters> _inQueue = new Dictionary<Guid, AddTaskInQueueParameters>();
         private static readonly ConcurrentDictionary<Guid, ScheduledTaskSetting> _schedules = new ConcurrentDictionary<Guid, ScheduledTaskSetting>();
+        private static readonly ConcurrentDictionary<Guid, ScheduledTaskSetting> _maintenance = new ConcurrentDictionary<Guid, ScheduledTaskSetting>();
 
         /// <summary>The tasks queued so far, in order.</summary>
         public static TaskDescription[] QueuedTasks => _queue.ToArray();
@@ -59,6 +60,29 @@ namespace Lanlavik.Progiciel.Task
             if (scheduledTask.Id == Guid.Empty)
                 scheduledTask.Id = Guid.NewGuid();
             _schedules[scheduledTask.Id] = scheduledTask;
+            return new BusinessResult();
+        }
+
+        /// <summary>Records the schedules, each with its own priority; gives the tasks scheduled.</summary>
+        public static BusinessResult<IEnumerable<ScheduledTask>> ScheduleTasks(IEnumerable<ScheduledTaskSetting> scheduledTasks)
+        {
+            ArgumentNullException.ThrowIfNull(scheduledTasks);
+            var result = new BusinessResult<IEnumerable<ScheduledTask>>();
+            var scheduled = new List<ScheduledTask>();
+            foreach (ScheduledTaskSetting setting in scheduledTasks)
+            {
+                result.Merge(AddScheduledTaskSetting(setting, setting.Priority, null));
+                scheduled.Add(new ScheduledTask { ScheduledTaskSettingId = setting.Id, TaskId = setting.TaskId, DomainId = setting.DomainId, NextExecutionDate = setting.BeginDate });
+            }
+            result.Value = scheduled;
+            return result;
+        }
+
+        /// <summary>Marks a recorded schedule as a maintenance task (run while the domain is closed to its users).</summary>
+        public static BusinessResult AddMaintenanceTask(ScheduledTaskSetting scheduledTask)
+        {
+            ArgumentNullException.ThrowIfNull(scheduledTask);
+            _maintenance[scheduledTask.Id] = scheduledTask;
             return new BusinessResult();
         }
     }
