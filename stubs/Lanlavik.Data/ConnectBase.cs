@@ -31,6 +31,9 @@ namespace Lanlavik.Data
 
         public SqlConnection CurrentConnection { get; }
 
+        /// <summary>Name of the database the connection is on.</summary>
+        public string CurrentDatabase => CurrentConnection.Database;
+
         public void Open()
         {
             if (CurrentConnection.State != System.Data.ConnectionState.Open)

@@ -170,6 +170,98 @@ namespace Lanlavik.Data.SqlClient
             return new[] { file };
         }
 
+        /// <summary>Runs a stored procedure in the given database with an administration connection, waiting up to the timeout (seconds).</summary>
+        public int ExecuteStoredProcedure(string databaseName, string storedProcedureName, SqlParameter[] parameters, int commandTimeout)
+        {
+            using (var connect = new ConnectBase(DataSource, databaseName, ConnectionType.Administration))
+            {
+                connect.Open();
+                using (SqlCommand command = connect.CreateSqlCommand(storedProcedureName))
+                {
+                    command.CommandType = System.Data.CommandType.StoredProcedure;
+                    command.CommandTimeout = commandTimeout;
+                    if (parameters != null)
+                        command.Parameters.AddRange(parameters);
+                    return command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>The server's default folder of database files.</summary>
+        public string DatabaseDirectoryPath
+        {
+            get
+            {
+                return ExecuteOnMaster(command =>
+                {
+                    command.CommandText = "SELECT CAST(SERVERPROPERTY('InstanceDefaultDataPath') AS NVARCHAR(4000))";
+                    object value = command.ExecuteScalar();
+                    return value == null || value == System.DBNull.Value ? null : ((string)value).TrimEnd('\\');
+                });
+            }
+        }
+
+        /// <summary>Attaches the database from its data and log files ({name}.mdf and {name}.ldf) of the folder.</summary>
+        public void AttachBase(string databaseName, string dataFileName, string directoryPath, string logFileName)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "DECLARE @sql NVARCHAR(MAX) = N'CREATE DATABASE " + name.Replace("'", "''")
+                    + " ON (FILENAME = ' + QUOTENAME(@data, '''') + N'), (FILENAME = ' + QUOTENAME(@log, '''') + N') FOR ATTACH'; EXEC (@sql)";
+                command.Parameters.AddWithValue("@data", directoryPath + "\\" + dataFileName + ".mdf");
+                command.Parameters.AddWithValue("@log", directoryPath + "\\" + logFileName + ".ldf");
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>Detaches the database, closing the connections still open on it.</summary>
+        public void DetachDataBase(string databaseName)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "ALTER DATABASE " + name + " SET SINGLE_USER WITH ROLLBACK IMMEDIATE; EXEC master.dbo.sp_detach_db @name";
+                command.Parameters.AddWithValue("@name", databaseName);
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>
+        /// Runs a SQL script embedded in an assembly of the program's folder, batch by batch (batches split on GO lines), in the
+        /// given database; each $(name) of the script is replaced by the value of the variable of that name.
+        /// </summary>
+        public void ExecuteScriptResource(string databaseName, string assemblyFileName, string resourceName, Dictionary<string, string> scriptVariables)
+        {
+            string folder = System.IO.Path.GetDirectoryName(typeof(SqlHelper).Assembly.Location);
+            System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(folder, assemblyFileName));
+            string script;
+            using (System.IO.Stream stream = assembly.GetManifestResourceStream(resourceName)
+                ?? throw new System.ArgumentException("No resource " + resourceName + " in " + assemblyFileName + ".", nameof(resourceName)))
+            using (var reader = new System.IO.StreamReader(stream))
+            {
+                script = reader.ReadToEnd();
+            }
+            if (scriptVariables != null)
+            {
+                foreach (KeyValuePair<string, string> variable in scriptVariables)
+                    script = script.Replace("$(" + variable.Key + ")", variable.Value);
+            }
+
+            using (var connect = new ConnectBase(DataSource, databaseName, ConnectionType.Administration))
+            {
+                connect.Open();
+                foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^\s*GO\s*$",
+                             System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                {
+                    if (string.IsNullOrWhiteSpace(batch))
+                        continue;
+                    using (SqlCommand command = connect.CreateSqlCommand(batch))
+                        command.ExecuteNonQuery();
+                }
+            }
+        }
+
         private T ExecuteOnMaster<T>(System.Func<SqlCommand, T> work)
         {
             using (var connect = new ConnectBase(DataSource, "master", ConnectionType.Administration))

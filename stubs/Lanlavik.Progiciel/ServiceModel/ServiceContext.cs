@@ -29,5 +29,8 @@ namespace Lanlavik.Progiciel.ServiceModel
         public string DataBaseName { get; set; }
 
         public InstalledLicence InstalledLicence { get; set; } = new InstalledLicence();
+
+        /// <summary>The application (product line) the call is made for.</summary>
+        public RadicalApplication RadicalApplication { get; set; }
     }
 }

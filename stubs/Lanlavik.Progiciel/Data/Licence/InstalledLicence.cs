@@ -9,6 +9,9 @@ namespace Lanlavik.Progiciel.Data.Licence
 
         public string ClientId { get; set; }
 
+        /// <summary>The domain the licence is installed on.</summary>
+        public Lanlavik.Progiciel.Data.Domain.Domain Domain { get; set; }
+
         public ActivityCollection Activities { get; set; } = new ActivityCollection();
 
         public ClientKind ClientKind { get; set; }
