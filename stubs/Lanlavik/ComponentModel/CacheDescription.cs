@@ -1,0 +1,11 @@
+// Stand-in for the maker's framework class Lanlavik.ComponentModel.CacheDescription<TKey, TValue>: the description of a
+// cache of entities by key (how long it lives).
+namespace Lanlavik.ComponentModel
+{
+    public class CacheDescription<TKey, TValue> : ObjectDescription<Cache<TKey, TValue>> where TValue : class
+    {
+        public CacheDescription(ObjectScope scope) : base(scope)
+        {
+        }
+    }
+}
