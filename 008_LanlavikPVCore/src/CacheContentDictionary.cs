@@ -14,11 +14,11 @@ namespace Lanlavik.PV.Core
     public class CacheContentDictionary<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>
         where TValue : class
     {
-        private Action<TKey> _itemAccess;
-        private Action _cacheAccess;
+        private System.Action<TKey> _itemAccess;
+        private System.Action _cacheAccess;
         private Cache<TKey, TValue> _cache;
 
-        public CacheContentDictionary(Cache<TKey, TValue> cache, Action<TKey> itemAccess, Action cacheAccess)
+        public CacheContentDictionary(Cache<TKey, TValue> cache, System.Action<TKey> itemAccess, System.Action cacheAccess)
         {
             this._cache = cache;
             this._cacheAccess = cacheAccess;
@@ -29,7 +29,7 @@ namespace Lanlavik.PV.Core
         /// When no per-key callback is given, key reads run the whole-cache callback and the key is
         /// ignored.
         /// </summary>
-        public CacheContentDictionary(Cache<TKey, TValue> cache, Action cacheAccess) : this(cache, (key) => { cacheAccess(); }, cacheAccess) { }
+        public CacheContentDictionary(Cache<TKey, TValue> cache, System.Action cacheAccess) : this(cache, (key) => { cacheAccess(); }, cacheAccess) { }
 
         public bool ContainsKey(TKey key)
         {

@@ -1,7 +1,6 @@
 using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Services;
 
 namespace Lanlavik.PV.Core
 {

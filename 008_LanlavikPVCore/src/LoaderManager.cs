@@ -1,4 +1,3 @@
-using Lanlavik.ComponentBase.Data;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;

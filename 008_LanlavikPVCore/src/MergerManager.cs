@@ -1,6 +1,6 @@
-using Lanlavik.ComponentBase.Data;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.ServiceModel;
 using System;

@@ -40,6 +40,7 @@ namespace Lanlavik.Rights
         ReadOnly = Read,
         Enabled = Write,
         Yes = Write,
+        Normal = Write,
         Function = 4,
         RightCacheInformation = 5,
         /// <summary>Right to the list of results only.</summary>

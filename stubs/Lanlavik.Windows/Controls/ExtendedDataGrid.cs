@@ -1,14 +1,24 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGrid (assembly IW.Windows): the
-// framework's data grid; Sorted is raised once a column has been sorted.
+// framework's data grid; Sorted is raised once a column has been sorted. When the user leaves a cell of a new row, the
+// grid copies into it the value the row above holds in that column, unless a PreviousDataValueCopying handler says it
+// handled the copy.
 using System;
+using System.Collections;
+using System.Reflection;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Lanlavik.Windows.Controls
 {
     public class ExtendedDataGrid : DataGrid
     {
+        private DataGridCellInfo _previousCell;
+
         /// <summary>Raised after the rows have been sorted on a column.</summary>
         public event EventHandler<DataGridColumnEventArgs> Sorted;
+
+        /// <summary>Raised before the value of the row above is copied into the cell of a new row the user leaves.</summary>
+        public event EventHandler<PreviousDataValueCopyingEventArgs> PreviousDataValueCopying;
 
         protected override void OnSorting(DataGridSortingEventArgs eventArgs)
         {
@@ -16,5 +26,63 @@ namespace Lanlavik.Windows.Controls
             if (!eventArgs.Handled)
                 this.Sorted?.Invoke(this, new DataGridColumnEventArgs(eventArgs.Column));
         }
+
+        protected override void OnCurrentCellChanged(EventArgs e)
+        {
+            base.OnCurrentCellChanged(e);
+            DataGridCellInfo left = _previousCell;
+            _previousCell = CurrentCell;
+            if (left.Column == null || left.Item == null || Items.Count < 2)
+                return;
+            int index = Items.IndexOf(left.Item);
+            bool isNewRow = index == Items.Count - 1 || (index == Items.Count - 2 && Items[Items.Count - 1] == CollectionView.NewItemPlaceholder);
+            if (index < 1 || !isNewRow)
+                return;
+            object previousItem = Items[index - 1];
+            var args = new PreviousDataValueCopyingEventArgs(left.Column, CurrentCell.Column, left.Item, previousItem);
+            PreviousDataValueCopying?.Invoke(this, args);
+            if (!args.Handled)
+                CopyValue(left.Column, previousItem, left.Item);
+        }
+
+        /// <summary>Copies the value the column shows from one row's item to another's, when the other has none.</summary>
+        private static void CopyValue(DataGridColumn column, object source, object target)
+        {
+            string path = ((column as DataGridBoundColumn)?.Binding as Binding)?.Path?.Path;
+            if (string.IsNullOrEmpty(path) || path.Contains("."))
+                return;
+            PropertyInfo property = target.GetType().GetProperty(path);
+            if (property == null || !property.CanWrite || !property.CanRead)
+                return;
+            object current = property.GetValue(target);
+            if (current != null && !(current is string text && text.Length == 0) && !(current is IEnumerable && !(current is string)))
+                return;
+            property.SetValue(target, property.GetValue(source));
+        }
+    }
+
+    /// <summary>The cell of a new row the user leaves, and the row above whose value would be copied into it.</summary>
+    public class PreviousDataValueCopyingEventArgs : EventArgs
+    {
+        public PreviousDataValueCopyingEventArgs(DataGridColumn lostFocusColumn, DataGridColumn currentColumn, object currentItem, object previousItem)
+        {
+            LostFocusColumn = lostFocusColumn;
+            CurrentColumn = currentColumn;
+            CurrentItem = currentItem;
+            PreviousItem = previousItem;
+        }
+
+        /// <summary>The column of the cell left.</summary>
+        public DataGridColumn LostFocusColumn { get; }
+
+        /// <summary>The column of the cell entered.</summary>
+        public DataGridColumn CurrentColumn { get; }
+
+        public object CurrentItem { get; }
+
+        public object PreviousItem { get; }
+
+        /// <summary>Set by a handler that did the copy itself or stops it.</summary>
+        public bool Handled { get; set; }
     }
 }

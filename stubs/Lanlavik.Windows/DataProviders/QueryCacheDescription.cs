@@ -7,7 +7,7 @@ using Lanlavik.ComponentModel;
 
 namespace Lanlavik.Data
 {
-    public delegate bool AreEqualsEventHandler<in TPublicQuery, in TCachedQuery>(TPublicQuery publicQuery, TCachedQuery cachedQuery);
+    public delegate bool QueryEqualsDelegate<in TQuery>(TQuery publicQuery, TQuery cachedQuery);
 
     public class QueryCacheDescription<TKey, TEntity, TCachedQuery> where TEntity : class where TCachedQuery : class
     {
@@ -19,7 +19,7 @@ namespace Lanlavik.Data
         public ObjectScope Scope { get; }
 
         /// <summary>Whether a query asked for matches a cached one; without a handler, their properties are compared.</summary>
-        public event AreEqualsEventHandler<TCachedQuery, TCachedQuery> AreEqualsEvent;
+        public event QueryEqualsDelegate<TCachedQuery> AreEqualsEvent;
 
         internal bool IsShared => Scope == ObjectScope.Application || Scope == ObjectScope.Session
                                   || Scope == ObjectScope.Global || Scope == ObjectScope.Workstation;

@@ -14,7 +14,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class ViewBase<TEntity> : UpdatableObjectBase, IView where TEntity : class
+    public abstract class ViewBase<TEntity> : UpdatableObjectBase, IView, Lanlavik.Data.IEditableObject where TEntity : class
     {
         private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         private TEntity _entity;
@@ -182,7 +182,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>Reads and writes the entity property of the same name.</summary>
-        public class EntityValueProperty<TView, TValue> : UpdatablePropertyBase<TEntity, TView, TValue>
+        public class EntityValueProperty<TView, TValue> : ValuePropertyDescriptor<TEntity, TView, TValue>
         {
             private PropertyInfo _entityProperty;
 
@@ -221,7 +221,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>A value kept by the view itself, not by the entity.</summary>
-        public class ViewValueProperty<TView, TValue> : UpdatablePropertyBase<TEntity, TView, TValue>
+        public class ViewValueProperty<TView, TValue> : ValuePropertyDescriptor<TEntity, TView, TValue>
         {
             private readonly TValue _defaultValue;
 

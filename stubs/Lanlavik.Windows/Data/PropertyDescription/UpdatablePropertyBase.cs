@@ -49,15 +49,6 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>When true, setting the value it already has raises Changing and Changed again.</summary>
         public bool ChangeNotificationOnSameValueIsSupported { get; set; }
 
-        /// <summary>Limits the input: at most integerDigits digits before the separator, decimalDigits after it,
-        /// shown with displayDecimalDigits decimals.</summary>
-        public void ApplyDecimalFormat(int integerDigits, int decimalDigits, int displayDecimalDigits)
-        {
-            MaxValue = (decimal)System.Math.Pow(10, integerDigits) - (decimal)System.Math.Pow(10, -decimalDigits);
-            InputFormatText = "0." + new string('#', decimalDigits);
-            FormatText = "0." + new string('0', displayDecimalDigits);
-        }
-
         protected abstract TValue Read(IView view);
 
         protected abstract void Write(IView view, TValue value);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.ApplicationModel;
 using Lanlavik.Data;
 using Lanlavik.Rights;
 

@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Core.Spotifarm.Biomass
         PlotNotFound,
         PlotNotFoundInResult,
         UpdateBiomassFailed,
-        LoadBioDefaultProcFailed
+        LoadBioDefaultProcFailed,
+        /// <summary>The biomass given could not be saved on the plot.</summary>
+        DataErrorOnPatch
     }
 }

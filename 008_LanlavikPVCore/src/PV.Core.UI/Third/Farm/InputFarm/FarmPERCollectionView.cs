@@ -4,9 +4,7 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Linq;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.UIRights;
 
 namespace Lanlavik.PV.Core.Third.Farm.InputFarm
 {

@@ -5,7 +5,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.UIRights;
 
 namespace Lanlavik.PV.Core.Third.Farm.InputFarm
 {

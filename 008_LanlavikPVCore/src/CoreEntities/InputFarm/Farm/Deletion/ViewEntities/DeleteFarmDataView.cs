@@ -1,14 +1,10 @@
 using System;
-using Lanlavik.ApplicationModel.Popup;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.ActionManager.Actions;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Third.Farm;
 using System.CodeDom.Compiler;
-using Lanlavik.Utilities;
 using Lanlavik.ServiceModel;
-using Lanlavik.Windows.ApplicationModel.Popup;
 namespace Lanlavik.PV.Core.Third.Farm.DeleteFarmData
 {
     public class DeleteFarmDataView : EntityViewBase<Common.Third.Farm.DeleteFarmData>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Third.Farm.PLVH;
-using Lanlavik.PV.Client.Third.Farm.PLVH;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.DataProvider;
 

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.PV.Client.View;
 using Lanlavik.PV.Common.Third.Farm.PLVH;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.PV.Client.Third.Farm.PLVH;
-using Lanlavik.PV.Common.Filters;
-using Lanlavik.PV.Common.PropertiesNames;
 
 namespace Lanlavik.PV.Core.Third.Farm.PLVH
 {

@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using Lanlavik.ApplicationModel;
-using Lanlavik.ApplicationModel.Popup;
-using Lanlavik.Client.Communication;
 using Lanlavik.Data;
-using Lanlavik.Processor;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using Lanlavik.ServiceModel;

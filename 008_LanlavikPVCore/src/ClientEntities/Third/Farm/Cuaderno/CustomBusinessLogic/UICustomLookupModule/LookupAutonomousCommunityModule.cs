@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using Lanlavik.ApplicationModel;
-using Lanlavik.ApplicationModel.Popup;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Lookups.Views;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 
 namespace Lanlavik.PV.Core.Third.Farm.Cuaderno

@@ -1,7 +1,5 @@
-using Lanlavik.Application;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.SpecialColumns;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -1,5 +1,5 @@
-// Stand-in for the maker's framework enum Lanlavik.ComponentModel.CacheState: what a cache holds.
-namespace Lanlavik.ComponentModel
+// Stand-in for the maker's framework enum Lanlavik.Data.CacheState: what a cache holds.
+namespace Lanlavik.Data
 {
     public enum CacheState
     {

@@ -1,6 +1,8 @@
-// Stand-in for the maker's framework class Lanlavik.ComponentModel.CacheDescription<TKey, TValue>: the description of a
+// Stand-in for the maker's framework class Lanlavik.Data.CacheDescription<TKey, TValue>: the description of a
 // cache of entities by key (how long it lives).
-namespace Lanlavik.ComponentModel
+using Lanlavik.ComponentModel;
+
+namespace Lanlavik.Data
 {
     public class CacheDescription<TKey, TValue> : ObjectDescription<Cache<TKey, TValue>> where TValue : class
     {

@@ -1,12 +1,13 @@
-// Stand-in for the maker's framework class Lanlavik.ComponentModel.Cache<TKey, TValue>: entities kept by key (an entity's
-// key is its property marked [Key], else its Id), with the state of what it holds.
+// Stand-in for the maker's framework class Lanlavik.Data.Cache<TKey, TValue>: entities kept by their technical key (the
+// key they are added under; an entity added alone is kept under its property marked [Key], else its Id), with the state
+// of what it holds. It gives no count of what it holds.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace Lanlavik.ComponentModel
+namespace Lanlavik.Data
 {
     public class Cache<TKey, TValue> : IEnumerable<TValue> where TValue : class
     {
@@ -14,20 +15,30 @@ namespace Lanlavik.ComponentModel
 
         public CacheState State { get; set; }
 
-        public int Count => _values.Count;
-
-        public IEnumerable<TKey> Keys => _values.Keys.ToList();
+        public IEnumerable<TKey> TechnicalKeys => _values.Keys.ToList();
 
         public IEnumerable<TValue> Values => _values.Values.ToList();
-
-        public TValue this[TKey key] => _values[key];
 
         /// <summary>Adds the entity under its key, replacing the one held under it.</summary>
         public void Add(TValue value) => _values[KeyOf(value)] = value;
 
+        /// <summary>Adds each entity under its key.</summary>
+        public void Add(IEnumerable<TValue> values)
+        {
+            foreach (TValue value in values)
+                Add(value);
+        }
+
         public void Add(TKey key, TValue value) => _values[key] = value;
 
-        public bool ContainsKey(TKey key) => key != null && _values.ContainsKey(key);
+        public bool ContainsByTechnicalKey(TKey key) => key != null && _values.ContainsKey(key);
+
+        public bool ContainsKey(TKey key) => ContainsByTechnicalKey(key);
+
+        public bool TryGetByTechnicalKey(TKey key, out TValue value) => TryGetValue(key, out value);
+
+        /// <summary>The entity of the key; throws when none is held under it.</summary>
+        public TValue GetByTechnicalKey(TKey key) => _values[key];
 
         public bool TryGetValue(TKey key, out TValue value)
         {

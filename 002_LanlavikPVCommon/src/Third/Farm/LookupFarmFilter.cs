@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.Rights;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    /// <summary>Filter of the farms a lookup list offers: by ids, groups, companies, cities, identifiers, specifications, or
+    /// what the user typed.</summary>
+    public class LookupFarmFilter
+    {
+        public LoadingLevel LoadingLevel { get; set; }
+
+        public HashSet<Guid> IdsToLoad { get; set; }
+
+        public HashSet<Guid> SelectedKeys { get; set; }
+
+        public string FilterValue { get; set; }
+
+        public List<Guid> FarmIds { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        /// <summary>Groups of the synchronisation basket the farms are taken from.</summary>
+        public List<Guid> SyncBasketFarmGroupIds { get; set; }
+
+        public List<Guid> CompanyIds { get; set; }
+
+        public List<Guid> CompanyLaborIds { get; set; }
+
+        public List<string> CityIds { get; set; }
+
+        public List<Guid> SpecificationIds { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public string Name { get; set; }
+
+        public string FarmGroupName { get; set; }
+
+        public string NationalIdentification { get; set; }
+
+        public string PACIdentification { get; set; }
+
+        public string Code { get; set; }
+
+        public bool? ShowFilter { get; set; }
+
+        public RightType? CompanyOverrideRightType { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    /// <summary>A farm group as lookup lists show it.</summary>
+    public class LookupFarmGroup
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public Guid CompanyId { get; set; }
+
+        public string NationalIdentification { get; set; }
+
+        public string CityName { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Lanlavik.PV.Common.Third.Farm.PLVH
+{
+    /// <summary>Filter of the lookup list: the loading level and what the user typed.</summary>
+    public class LookupFarmModeFilter
+    {
+        public LoadingLevel LoadingLevel { get; set; }
+
+        public string FilterValue { get; set; }
+    }
+}
