@@ -62,6 +62,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PLOT = Main,
         SUB_PLOT = Secondary,
         /// <summary>The secondary plots growing during the winter (intermediate crops).</summary>
-        GrowingDuringWintering = CIP
+        GrowingDuringWintering = CIP,
+        /// <summary>The undersown plot sown before the main crop and attached to it (MainPlotId); stored as 4.</summary>
+        Undersown = PreviousUndersown,
+        /// <summary>The trace left by an abandoned plot.</summary>
+        AbandonedTrace = Trace
     }
 }

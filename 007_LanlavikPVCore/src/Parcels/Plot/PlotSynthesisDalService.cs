@@ -27,6 +27,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.PV.Core.List.Unit;
+    using ActionStatuses = Lanlavik.PV.Common.Action.ActionStatuses;
 
     /// <summary>Service de synthèse des parcelles : couche DAL</summary>
     public static class PlotSynthesisDalService

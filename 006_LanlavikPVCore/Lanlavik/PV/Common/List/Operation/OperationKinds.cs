@@ -23,6 +23,8 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>An application on the plants.</summary>
         OnPlant = 11,
         /// <summary>An application on the soil.</summary>
-        OnSoil = 12
+        OnSoil = 12,
+        /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
+        ManualAction = 13
     }
 }
