@@ -54,6 +54,14 @@ namespace Lanlavik.PV.Common
         BurryingMode = 34,
         SoilAnalysis = 35,
         OtherSupply = 36,
-        StiEquipment = 37
+        StiEquipment = 37,
+        // The concepts of characteristics (PV.Variable.ConceptId): a characteristic of farms, of cultivated plots, of
+        // spreading units (its input form gets a column for it) or of harvest movements (intakes); numbers chosen.
+        FarmInput = Farm,
+        CultivatedPlot = Plot,
+        PlotInput = CultivatedPlot,
+        Spreading = 38,
+        SpreadingInput = Spreading,
+        Intake = 39
     }
 }

@@ -24,5 +24,8 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>The movement is on an invoice; a duplicated action's movements are not.</summary>
         public bool IsInvoiced { get; set; }
+
+        /// <summary>The values of the characteristics of the movement, in characteristic order.</summary>
+        public System.Collections.Generic.List<Lanlavik.PV.Common.Characteristic.CharacteristicValue> CharacteristicValues { get; set; }
     }
 }

@@ -79,6 +79,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // the block that carries its data: the base data of a shared or referential item, the complete crop.
         Shared = BaseData,
         Referential = BaseData,
-        RelationFamillyAspect = CompleteInfo
+        RelationFamillyAspect = CompleteInfo,
+        /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
+        KeepAllData = WithLastEntityId,
+        /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
+        CharacteristicValueDetail = DetailLevel1
     }
 }

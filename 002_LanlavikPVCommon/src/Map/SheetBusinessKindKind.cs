@@ -27,6 +27,8 @@ namespace Lanlavik.PV.Common.Map
         ControleManuelParcellaire,
         Other,
         Production,
-        TechnicalParcel
+        TechnicalParcel,
+        /// <summary>The sheet of the spreading units (their label variables include the spreading-unit characteristics).</summary>
+        SpreadingUnit
     }
 }

@@ -321,6 +321,8 @@ namespace Lanlavik.PV.Common.Sync
         WorkSheetPrintingSettings = 410,
         // Mileos (crop-protection advice) synchronisation: the plots sent and the technicians.
         Plot = SyncPlot,
-        MileosTechnician = 411
+        MileosTechnician = 411,
+        /// <summary>The user-defined characteristics.</summary>
+        Characteristic = 412
     }
 }

@@ -29,6 +29,8 @@ namespace Lanlavik.PV.Common.Threshold
         TagValueForGrowthStageSync = 20,
         Load_ZDH = 21,
         /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
-        SynchronizationSendingCounter = 22
+        SynchronizationSendingCounter = 22,
+        /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
+        Characteristic = 23
     }
 }

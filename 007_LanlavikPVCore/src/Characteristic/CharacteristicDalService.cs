@@ -7,6 +7,7 @@ using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
 using Lanlavik.PV.Common.Farm;
+using Lanlavik.PV.Common.Harvest.Characteristic;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Rules;
@@ -1255,7 +1256,7 @@ AND H.BotanicalSpeciesId = @BotanicalSpeciesId;";
             // forces the standard loading mode.
             LoadCharacteristics(dic, 
                 filter,
-                SyncSqlQueryService.GetSyncAction() != SyncAction.None && SyncSqlQueryService.CurrentSyncContext.SyncConcept == Concept.Characteristic);
+                SyncSqlQueryService.GetSyncAction() != SyncAction.None && SyncSqlQueryService.CurrentSyncContext.SyncConcept == SyncConcept.Characteristic);
 
             if (!BR.IsSuccess)
             {

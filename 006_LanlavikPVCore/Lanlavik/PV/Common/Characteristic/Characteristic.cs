@@ -25,6 +25,9 @@ namespace Lanlavik.PV.Common.Characteristic
 
         public bool IsSystem { get; set; }
 
+        /// <summary>Place of the characteristic among those of its concept (CharacteristicOrder).</summary>
+        public int Order { get; set; }
+
         public Concept Concept { get; set; }
 
         /// <summary>Maximum length of a text value (AlphaNumeric and List kinds).</summary>

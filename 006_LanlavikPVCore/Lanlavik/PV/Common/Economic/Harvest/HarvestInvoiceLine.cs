@@ -16,5 +16,8 @@ namespace Lanlavik.PV.Common.Economic.Harvest
 
         /// <summary>Where the harvest of the line goes when it is kept as a supply; null when it is sold.</summary>
         public HarvestInvoiceLineDestination Destination { get; set; }
+
+        /// <summary>The characteristics of the line's harvest movement, with their values.</summary>
+        public System.Collections.Generic.List<Lanlavik.PV.Common.Harvest.Characteristic.MovementCharacteristic> Characteristics { get; set; }
     }
 }

@@ -11,6 +11,10 @@ namespace Lanlavik.PV.Common.Characteristic
         ItemApplication = 5,
         Text = AlphaNumeric,
         Date = 6,
-        Logical = 7
+        Logical = 7,
+        Alphanumeric = AlphaNumeric,
+        Boolean = Logical,
+        /// <summary>A quality chosen in the list of the characteristic (the item id is stored).</summary>
+        Quality = List
     }
 }
