@@ -100,6 +100,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         ByContextId = Synchronization,
         Descending = Synchronization,
         SynchroBaseOnly = Synchronization,
-        SYNC_DETECT_ADD = Synchronization
+        SYNC_DETECT_ADD = Synchronization,
+        /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
+        KeepAllData = WithLastEntityId,
+        /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
+        CharacteristicValueDetail = DetailLevel1
     }
 }

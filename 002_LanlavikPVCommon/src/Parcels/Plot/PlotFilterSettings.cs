@@ -3,11 +3,13 @@ using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
-    /// <summary>Settings of the plot filter (PV.PlotFilterSettings): the kinds of plot shown (short columns: 1 shown,
-    /// 0 not) and the date at which plots existed.</summary>
+    /// <summary>
+    /// Settings of the plot filter (PV.PlotFilterSettings): the kinds of plot shown and the date at which plots existed.
+    /// Each flag is a smallint column, 1 for shown and 0 for hidden; the kinds are read from and written to the flags.
+    /// </summary>
     public class PlotFilterSettings : SettingsBase
     {
-        /// <summary>Values of <see cref="DateToday"/> (PV.PlotFilterSettings.IsDateToday): whether the date is today's or the one given.</summary>
+        /// <summary>The values of <see cref="DateToday"/> (column IsDateToday).</summary>
         public static class DateTodayEnum
         {
             public const short None = 0;
@@ -17,6 +19,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public Guid ThirdId { get; set; }
 
+        /// <summary>1 when the plots are those existing today, else those existing at <see cref="FilterDate"/> if given.</summary>
         public short DateToday { get; set; }
 
         /// <summary>Date at which the plots existed, when DateToday is not Today.</summary>
@@ -26,44 +29,44 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public short IsSecondaryPlotVisible { get; set; }
 
+        /// <summary>The undersown plots, previous and next.</summary>
         public short IsUndersownPlotVisible { get; set; }
 
         public short IsTraceVisible { get; set; }
 
-        /// <summary>Kinds of plot kept, as the visible flags give them; Undefined (no flag) keeps them all.</summary>
+        /// <summary>Kinds of plot kept; Undefined keeps them all.</summary>
         public PVPlotKinds Kinds
         {
-            get
-            {
-                PVPlotKinds kinds = PVPlotKinds.Undefined;
-                if (IsMainPlotVisible == 1)
-                    kinds |= PVPlotKinds.Main;
-                if (IsSecondaryPlotVisible == 1)
-                    kinds |= PVPlotKinds.Secondary;
-                if (IsUndersownPlotVisible == 1)
-                    kinds |= PVPlotKinds.PreviousUndersown | PVPlotKinds.NextUndersown;
-                if (IsTraceVisible == 1)
-                    kinds |= PVPlotKinds.Trace;
-                return kinds;
-            }
-            set
-            {
-                IsMainPlotVisible = (short)((value & PVPlotKinds.Main) != 0 ? 1 : 0);
-                IsSecondaryPlotVisible = (short)((value & PVPlotKinds.Secondary) != 0 ? 1 : 0);
-                IsUndersownPlotVisible = (short)((value & (PVPlotKinds.PreviousUndersown | PVPlotKinds.NextUndersown)) != 0 ? 1 : 0);
-                IsTraceVisible = (short)((value & PVPlotKinds.Trace) != 0 ? 1 : 0);
-            }
+            get => GetKinds();
+            set => SetKinds(value);
         }
 
         /// <summary>True when kinds of plot are chosen.</summary>
         public bool HaveKinds()
         {
-            return Kinds != PVPlotKinds.Undefined;
+            return GetKinds() != PVPlotKinds.Undefined;
         }
 
         public PVPlotKinds GetKinds()
         {
-            return Kinds;
+            var kinds = PVPlotKinds.Undefined;
+            if (IsMainPlotVisible == 1)
+                kinds |= PVPlotKinds.Main;
+            if (IsSecondaryPlotVisible == 1)
+                kinds |= PVPlotKinds.Secondary;
+            if (IsUndersownPlotVisible == 1)
+                kinds |= PVPlotKinds.PreviousUndersown | PVPlotKinds.NextUndersown;
+            if (IsTraceVisible == 1)
+                kinds |= PVPlotKinds.Trace;
+            return kinds;
+        }
+
+        public void SetKinds(PVPlotKinds kinds)
+        {
+            IsMainPlotVisible = (short)((kinds & PVPlotKinds.Main) != 0 ? 1 : 0);
+            IsSecondaryPlotVisible = (short)((kinds & PVPlotKinds.Secondary) != 0 ? 1 : 0);
+            IsUndersownPlotVisible = (short)((kinds & (PVPlotKinds.PreviousUndersown | PVPlotKinds.NextUndersown)) != 0 ? 1 : 0);
+            IsTraceVisible = (short)((kinds & PVPlotKinds.Trace) != 0 ? 1 : 0);
         }
     }
 }
