@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
+using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Map.Labels;
 using Lanlavik.PV.Common.Map.Representation;

@@ -3,6 +3,9 @@ namespace Lanlavik.PV.Common.Map
     /// <summary>Format of a sheet data source (stored as DataSourceFormatId); 0 is left for no format.</summary>
     public enum DataSourceFormat
     {
+        /// <summary>No format.</summary>
+        _Undefined = 0,
+
         /// <summary>Web Map Service: images of named layers.</summary>
         Wms = 1,
         /// <summary>Web Map Tile Service: tiles of one layer.</summary>

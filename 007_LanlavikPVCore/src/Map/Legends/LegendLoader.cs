@@ -105,7 +105,7 @@ WHERE SD.DomainId = @DomainId AND SD.SheetId IN (SELECT Id FROM @SheetIds)
 
       private Sheet _sheet;
 
-      public Bloc Run(Sheet sheet, Representation.LegendVariable variable, FilterBase filter, Config.MapSheetSettings sheetSettings)
+      public Bloc Run(Sheet sheet, Representation.LegendVariable variable, FilterBase filter, Common.Map.Config.MapSheetSettings sheetSettings)
       {
          _sheet = sheet;
          _variable = variable;
@@ -395,7 +395,7 @@ WHERE SD.DomainId = @DomainId AND SD.SheetId IN (SELECT Id FROM @SheetIds)
          }
       }
 
-      private static Common.Map.AspectDisplayKind GetAspectDisplayKind(Config.MapSheetSettings a, Config.MapSheetSettings b)
+      private static Common.Map.AspectDisplayKind GetAspectDisplayKind(Common.Map.Config.MapSheetSettings a, Common.Map.Config.MapSheetSettings b)
       {
          // The settings of a single present side win. Two absent sides give AreaPercent, and two
          // different kinds also fall back to AreaPercent.

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Map.Config
+namespace Lanlavik.PV.Common.Map
 {
     /// <summary>How the aspects of a sheet are drawn (PV.MapSheetSettings.AspectDisplayKindId).</summary>
     public enum AspectDisplayKind

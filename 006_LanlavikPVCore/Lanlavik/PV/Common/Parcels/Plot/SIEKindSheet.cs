@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>The sheet an SIE kind is drawn on (PV_System.SIEKind.SIEKindSheetId; the ids are chosen).</summary>
+    public enum SIEKindSheet
+    {
+        Undefined = 0,
+        SIE = 1,
+        Plot = 2,
+        SieToPlot = 3,
+        SIEKind = 4
+    }
+}
