@@ -14,5 +14,8 @@ namespace Lanlavik.ServiceModel.Configuration
 
         /// <summary>The version of the smartphone synchronisation format the server speaks.</summary>
         public string MobileSynchroVersion { get; set; }
+
+        /// <summary>The highest version of the smartphone synchronisation format the server reads.</summary>
+        public string MobileSynchroMaxVersion { get; set; }
     }
 }
