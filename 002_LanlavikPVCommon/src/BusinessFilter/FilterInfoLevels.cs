@@ -104,6 +104,51 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
-        CharacteristicValueDetail = DetailLevel1
+        CharacteristicValueDetail = DetailLevel1,
+        // Each map and printing synchronisation service sets its filter's level under one name and the DAL it loads
+        // through tests it under another, as the sign of a synchronisation load: each pair is one value. Most are the
+        // synchronisation block; the DALs that test Sync, BaseData or None get theirs.
+        SyncNew = Synchronization,
+        Level3 = Synchronization,
+        ConfigSheetWithoutNameableFilter = Synchronization,
+        ObjectBusinessKindAspectCollection = Synchronization,
+        OnlyForSS_SSPV = Synchronization,
+        ParameterEntity = Synchronization,
+        StructureCreationDate = Synchronization,
+        OneLevel = Synchronization,
+        SyncFromSOTAndNotify = Synchronization,
+        WithSyncFilter = Synchronization,
+        SyncLevel = Synchronization,
+        IncludeChildren = Synchronization,
+        MapElement = Synchronization,
+        MapFilter = Synchronization,
+        ForSynchronization = Synchronization,
+        NoFilterInfo = Synchronization,
+        GeneralFilterInfoLevel = Synchronization,
+        SynchronizationMode = Synchronization,
+        Minimum = Synchronization,
+        SyncAll = Synchronization,
+        Node = Synchronization,
+        SyncFilter = Synchronization,
+        PocketWindowsSync = Synchronization,
+        objects_datas = Synchronization,
+        GrassingKindAspect = Synchronization,
+        SyncProviderSender = Synchronization,
+        ChangesOnly = Synchronization,
+        SynchroPatches = Sync,
+        Dependancies = Sync,
+        SyncFilterInfo = Sync,
+        Full = Sync,
+        OnlyForSynchronizationAspect = Sync,
+        SyncApp = Sync,
+        DomainData = Sync,
+        Detail = BaseData,
+        InfoLevel2 = None,
+        // Levels the non-synchronising callers of those DALs pass (any block but the synchronisation ones).
+        HeaderDetail = Complete,
+        Level4 = Complete,
+        Basic = Simple,
+        /// <summary>The sheets of the administrator's data (a map configuration loaded whatever the rights).</summary>
+        DataAdm = Internal
     }
 }

@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Common.Map
     {
         /// <summary>No format.</summary>
         _Undefined = 0,
+        None = _Undefined,
 
         /// <summary>Web Map Service: images of named layers.</summary>
         Wms = 1,

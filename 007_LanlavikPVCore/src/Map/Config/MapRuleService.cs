@@ -7,7 +7,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Config;
-using Lanlavik.PV.Contracts;
 
 
 namespace Lanlavik.PV.Core.Map.Config

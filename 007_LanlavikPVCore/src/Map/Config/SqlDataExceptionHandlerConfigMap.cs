@@ -2,7 +2,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.Config.Sheet;
-using Lanlavik.PV.Contracts;
 using Lanlavik.Data;
 using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 

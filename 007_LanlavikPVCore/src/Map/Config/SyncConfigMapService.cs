@@ -7,8 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Copy;
-using Lanlavik.PV.Common.Map.DstSheet;
-using Lanlavik.PV.Common.Map.ReferenceTableRow;
 
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Sync;

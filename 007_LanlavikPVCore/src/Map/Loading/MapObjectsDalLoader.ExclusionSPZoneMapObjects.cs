@@ -14,6 +14,9 @@ namespace Lanlavik.PV.Core.Map.Loading
     /// </summary>
     class ExclusionSPZoneMapObjectsDalLoader : MapObjectsDalLoader
     {
+        // No sync query of its own: a synchronisation loads the zones as the map does.
+        public override void SyncLoad() => Load();
+
         public override void Load()
         {
             Result = new ResponseDataMap

@@ -3,7 +3,6 @@ using System.Linq;
 using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Map.Des;
 using Lanlavik.PV.Common.Map.PrintingZone;
 using Lanlavik.PV.Common.Map.Copy;
 

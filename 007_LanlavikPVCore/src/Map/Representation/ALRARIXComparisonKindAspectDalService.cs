@@ -14,7 +14,6 @@ namespace Lanlavik.PV.Core.Map.Representation
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
-    using Lanlavik.PV.Common.Map.Contracts.Representation;
     using Lanlavik.PV.Common.Map.Representation;
     using Lanlavik.PV.Common.Parcels.Islet;
     using Lanlavik.PV.Common.Sync;

@@ -8,7 +8,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Map.Parcel;
 using Lanlavik.PV.Common.Map.Secondary;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Sync;

@@ -12,7 +12,6 @@ using Lanlavik.PV.Core.Map.Config.Sheet;
 using Lanlavik.PV.Core.Map.Secondary;
 using Lanlavik.ServiceModel;
 
-using IndemnityCode = Lanlavik.PV.Common.Map.Spreading.IndemnityCode;
 
 #endregion
 

@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Map.Spreading.SpreadingPlan;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;

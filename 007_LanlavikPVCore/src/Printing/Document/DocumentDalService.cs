@@ -1,6 +1,5 @@
 using IW;
 using Lanlavik;
-using IP;
 using IC;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;

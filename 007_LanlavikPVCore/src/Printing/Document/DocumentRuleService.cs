@@ -8,6 +8,7 @@ using System.Linq.Expressions;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using Document = Lanlavik.PV.Common.Printing.Document.Document;
     public class DocumentRuleService : Lanlavik.ServiceModel.ServiceBase, IDocumentRuleService
     {
         #region Implementation of IDocumentRuleService

@@ -2,8 +2,6 @@ namespace Lanlavik.PV.Core.Printing.Document
 {
     using IW;
     using Lanlavik;
-    using IP;
-    using IP.MWC;
     using IC;
     using Lanlavik.Data;
     using Lanlavik.PV.Common;

@@ -1,4 +1,3 @@
-using Lanlavik.Data.BusinessErrorKindsPV.Sync;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing.Document;
 using Lanlavik.PV.Common.Task;

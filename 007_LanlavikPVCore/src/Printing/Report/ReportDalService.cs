@@ -13,8 +13,8 @@ namespace Lanlavik.PV.Core.Printing.Report
 	using Lanlavik.PV.Common.Settings;
 	using Lanlavik.PV.Common.Sync; 
 
-	using ControlService = Lanlavik.PV.Core.Controls.ControlService;
 	using Lanlavik.PV.Common;
+	using Lanlavik.ServiceModel.Streaming;
 
 	/// <summary>
 	/// PVReport dal

@@ -54,6 +54,37 @@ namespace Lanlavik.IC.Core.Geometries
             _ => GeometryType.None
         };
 
+        /// <summary>Applies the affine transformation to every coordinate of the geometry.</summary>
+        public void Transform(Lanlavik.IC.Common.Matrix2Dd matrix)
+        {
+            if (Geometry == null)
+                return;
+            Geometry = Geometry.Copy();
+            Geometry.Apply(new MatrixFilter(matrix));
+            Geometry.GeometryChanged();
+        }
+
+        private sealed class MatrixFilter : ICoordinateSequenceFilter
+        {
+            private readonly Lanlavik.IC.Common.Matrix2Dd _matrix;
+
+            public MatrixFilter(Lanlavik.IC.Common.Matrix2Dd matrix)
+            {
+                _matrix = matrix;
+            }
+
+            public bool Done => false;
+
+            public bool GeometryChanged => true;
+
+            public void Filter(CoordinateSequence seq, int i)
+            {
+                Lanlavik.IC.Common.Point2d moved = _matrix.Transform(new Lanlavik.IC.Common.Point2d(seq.GetX(i), seq.GetY(i)));
+                seq.SetX(i, moved.X);
+                seq.SetY(i, moved.Y);
+            }
+        }
+
         /// <summary>The well-known binary form of the geometry.</summary>
         public byte[] ToWKB() => Geometry == null ? null : new WKBWriter().Write(Geometry);
 

@@ -24,6 +24,7 @@ using System.Linq;
 using System.Transactions;
 namespace Lanlavik.PV.Core.Map.Config.Sheet
 {
+    using SheetBusinessKind = Lanlavik.PV.Common.Map.Config.Sheet.SheetBusinessKind;
     public class SheetDalService
     {
         #region Public methods

@@ -10,7 +10,6 @@ using System.Globalization;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.BusinessFilter;
 using System.Linq;
-using IBusinessViolation = Lanlavik.Data.IBusinessViolation;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet

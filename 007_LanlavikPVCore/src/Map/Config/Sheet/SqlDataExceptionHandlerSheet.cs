@@ -4,21 +4,11 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Map.Config.Sheet;
-using Lanlavik.PV.Common.Map.Config.Business;
-using Lanlavik.PV.Common.Map.Config.LayerTree;
-using Lanlavik.PV.Common.Map.Config.ReferencingBackground;
-using Lanlavik.PV.Common.Map.Controls;
-using Lanlavik.PV.Common.Map.Controls.Outils;
-using Lanlavik.PV.Common.Map.Controls.Outils.Categories;
-using Lanlavik.PV.Common.Map.Styles;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Sync;
-using IBusinessViolation = Lanlavik.Data.IBusinessViolation;
 using Lanlavik.IC.Common;
-using Lanlavik.PV.Common.Map.Config.Sheet.SheetDisplayCondition;
-using SqlConnectionStringBuilder = Lanlavik.Data.SqlConnectionStringBuilder;
 using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet

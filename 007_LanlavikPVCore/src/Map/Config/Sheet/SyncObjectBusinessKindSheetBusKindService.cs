@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Common.Map.CommunicationGroup;
 using Lanlavik.PV.Sync;
 using System;
 using System.Collections;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map.Config.Sheet;
-using Lanlavik.PV.Common.Map.Config.Tables;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.PV.Contracts;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.Config.SheetDataSource;
-using Lanlavik.PV.Common.Map.Config.SheetDataSource.Event;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -9,7 +8,6 @@ using Microsoft.Data.SqlClient;
 using System.Text;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
-using IBusinessViolation = Lanlavik.Data.IBusinessViolation;
 using Lanlavik.PV.Common.Sync;
 using DataAccessCommand = Lanlavik.Data.SqlClient.DataAccessCommand;
 using DataAccessReaderResult = Lanlavik.Data.SqlClient.DataAccessReaderResult;

@@ -1,0 +1,22 @@
+using System;
+using Lanlavik.IC.Core.Geometries;
+using Lanlavik.PV.Common.Lookup;
+
+namespace Lanlavik.PV.Common.Map
+{
+    /// <summary>Filter of the object business kind lookup: the kinds of a sheet kind or of a map object, of one geometry or all, the visible ones, or those associated with the sheet kind only.</summary>
+    public class LookupObjectBusinessKindFilter : LookupFilterBase<Guid>
+    {
+        public Guid SheetBusinessKindId { get; set; }
+
+        public Guid? MapObjectId { get; set; }
+
+        public GeometryType GeometryType { get; set; }
+
+        public bool AllType { get; set; }
+
+        public bool VisibleOnly { get; set; }
+
+        public bool OnlyAssociated { get; set; }
+    }
+}

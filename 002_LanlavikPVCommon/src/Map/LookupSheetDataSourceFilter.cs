@@ -1,0 +1,17 @@
+using System;
+using Lanlavik.PV.Common.Lookup;
+
+namespace Lanlavik.PV.Common.Map
+{
+    /// <summary>Filter of the sheet data source lookup: the country, kind of sheet, format and kind of source.</summary>
+    public class LookupSheetDataSourceFilter : LookupFilterBase<Guid>
+    {
+        public ManagedCountry Country { get; set; }
+
+        public SheetBusinessKindKind SheetBusinessKindKind { get; set; }
+
+        public DataSourceFormat DataSourceFormat { get; set; }
+
+        public DataSourceKind DataSourceKind { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Lanlavik.PV.Common.BusinessFilter;
+
+namespace Lanlavik.PV.Common.Printing.Document
+{
+    /// <summary>Filter of the visibilities of document categories.</summary>
+    public class DocumentCategoryVisibilityFilter : FilterBase
+    {
+
+    }
+}

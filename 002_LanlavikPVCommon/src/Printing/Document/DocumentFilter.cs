@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
+
+namespace Lanlavik.PV.Common.Printing.Document
+{
+    /// <summary>Filter of the documents: by code, kinds or ids, the visible ones, those of the customer's domain only, and whether their settings are loaded with them.</summary>
+    public class DocumentFilter : FilterBase
+    {
+        public string CodeToLoad { get; set; }
+
+        public List<DocumentKinds> DocumentKinds { get; set; }
+
+        public HashSet<Guid> IdsToLoad { get; set; }
+
+        public bool ApplyRights { get; set; }
+
+        public bool GetVisibleDocument { get; set; }
+
+        public bool IsOpenFromDocumentCategory { get; set; }
+
+        public bool OnlyLoadFromCustomerDomain { get; set; }
+
+        public bool AddDocumentSettings { get; set; }
+
+        public bool NeedsNoneLabel { get; set; }
+    }
+}

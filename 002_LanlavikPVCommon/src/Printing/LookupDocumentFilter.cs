@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Lookup;
+
+namespace Lanlavik.PV.Common.Printing
+{
+    /// <summary>Filter of the document lookup: by code, kinds or ids, the visible ones, from a document category, with the rights applied.</summary>
+    public class LookupDocumentFilter : LookupFilterBase<Guid>
+    {
+        public string CodeToLoad { get; set; }
+
+        public List<DocumentKinds> DocumentKinds { get; set; }
+
+        public bool IsOpenFromDocumentCategory { get; set; }
+
+        public bool ApplyRights { get; set; }
+
+        public bool GetVisibleDocument { get; set; }
+
+        public bool NeedsNoneLabel { get; set; }
+    }
+}

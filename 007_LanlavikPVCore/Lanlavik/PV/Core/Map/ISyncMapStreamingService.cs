@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map
+{
+    /// <summary>
+    /// Contrat du service SyncMapStreamingService
+    /// </summary>
+    public interface ISyncMapStreamingService : ISyncService
+    {
+    }
+}

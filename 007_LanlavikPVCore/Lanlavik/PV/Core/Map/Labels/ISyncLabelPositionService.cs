@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map.Labels
+{
+    /// <summary>
+    /// Contrat du service SyncLabelPositionService
+    /// </summary>
+    public interface ISyncLabelPositionService : ISyncService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map.PrintingZone
+{
+    /// <summary>
+    /// Contrat du service SyncPrintingZoneService
+    /// </summary>
+    public interface ISyncPrintingZoneService : ISyncService
+    {
+    }
+}

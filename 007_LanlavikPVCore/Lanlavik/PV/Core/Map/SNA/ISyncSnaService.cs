@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map.SNA
+{
+    /// <summary>
+    /// Contrat du service SyncSnaService
+    /// </summary>
+    public interface ISyncSnaService : ISyncService
+    {
+    }
+}

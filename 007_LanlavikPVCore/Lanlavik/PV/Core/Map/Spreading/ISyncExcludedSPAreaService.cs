@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map.Spreading
+{
+    /// <summary>
+    /// Contrat du service SyncExcludedSPAreaService
+    /// </summary>
+    public interface ISyncExcludedSPAreaService : ISyncService
+    {
+    }
+}

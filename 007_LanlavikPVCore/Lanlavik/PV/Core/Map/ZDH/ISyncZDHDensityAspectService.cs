@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map.ZDH
+{
+    /// <summary>
+    /// Contrat du service SyncZDHDensityAspectService
+    /// </summary>
+    public interface ISyncZDHDensityAspectService : ISyncService
+    {
+    }
+}
