@@ -1,7 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.PV.Common.Prophyl;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.Prophyl;
 using PlotEntity = Lanlavik.PV.Common.Parcels.Plot.Plot;
 using Xunit;
 using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
@@ -43,5 +45,74 @@ public class ParcelsActionAnalysisTests
         handler.ForeignKeyAnalysis(new SqlBusinessViolation { ConstraintName = "FK_Unknown" }, plot, unknown);
         Assert.True(unknown.IsSuccess);
         Assert.Empty(unknown.Violations);
+    }
+
+    /// <summary>Answers each request to 127.0.0.1 with the status and body given, then stops.</summary>
+    private static (string Url, System.Threading.Tasks.Task Served) ServeOnce(int status, string body)
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var http = new System.Net.HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{port}/");
+        http.Start();
+        var served = System.Threading.Tasks.Task.Run(async () =>
+        {
+            var context = await http.GetContextAsync();
+            context.Response.StatusCode = status;
+            var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+            await context.Response.OutputStream.WriteAsync(bytes);
+            context.Response.Close();
+            http.Stop();
+        });
+        return ($"http://127.0.0.1:{port}/", served);
+    }
+
+    [Fact]
+    public void Prophyl_sign_in_gives_the_token_or_the_error_of_the_status()
+    {
+        var (url, served) = ServeOnce(200, "{\"Token\":\"abc\"}");
+        using (var client = new ProphylAPIClient())
+        {
+            var result = client.GetToken(new ProphylApiInfos { BaseUrl = url, EndpointGetToken = "login" });
+            Assert.Equal("abc", result.Value.Token);
+            Assert.Null(result.Value.Error);
+        }
+        served.Wait(5000);
+
+        (url, served) = ServeOnce(401, "");
+        using (var client = new ProphylAPIClient())
+        {
+            var result = client.GetToken(new ProphylApiInfos { BaseUrl = url, EndpointGetToken = "login" });
+            Assert.Equal(ProphylAPI.LoginApiUnauthorizedError, result.Value.Error);
+            Assert.Null(result.Value.Token);
+        }
+        served.Wait(5000);
+    }
+
+    [Fact]
+    public void Prophyl_send_with_business_errors_gives_one_result_an_error_and_an_unreadable_answer_one_result()
+    {
+        var plotId = System.Guid.NewGuid();
+        var (url, served) = ServeOnce(422, "{\"treatments\":[{\"Code\":\"T1\",\"Message\":\"dose\"},{\"Code\":\"T2\",\"Message\":\"date\"}]}");
+        using (var client = new ProphylAPIClient())
+        {
+            var result = client.SendData(new ProphylOutputTreatmentData { PlotId = plotId }, new ProphylApiInfos { BaseUrl = url, EndpointSendData = "send", Token = "abc" });
+            Assert.Equal(new[] { "T1", "T2" }, result.Value.Select(item => item.Code));
+            Assert.All(result.Value, item => Assert.Equal(ProphylAPI.SendDataApiBusinessError, item.Error));
+            Assert.All(result.Value, item => Assert.Equal(plotId, item.PlotId));
+        }
+        served.Wait(5000);
+
+        (url, served) = ServeOnce(422, "not json");
+        using (var client = new ProphylAPIClient())
+        {
+            var result = client.SendData(new ProphylOutputTreatmentData { PlotId = plotId }, new ProphylApiInfos { BaseUrl = url, EndpointSendData = "send", Token = "abc" });
+            var single = Assert.Single(result.Value);
+            Assert.Equal(ProphylAPI.SendDataApiBusinessError, single.Error);
+            Assert.Null(single.Code);
+        }
+        served.Wait(5000);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
-using IA.Base.Interfaces;
 using Lanlavik.PV.Common.Prophyl;
 
 namespace Lanlavik.PV.Core.Prophyl

@@ -145,7 +145,7 @@ namespace Lanlavik.PV.Core.Prophyl
             }
             catch
             {
-                result.Add(new ProphylResult() { Error = apiError, PlotId = plotId, Message = ProphylHelper.BuildApiMessage(apiError, isBusinessError: true) });
+                result.Add(new ProphylResult() { Error = apiError, PlotId = plotId, Message = ProphylHelper.BuildApiMessage(apiError, formatError: true) });
             }
             return result;
         }
