@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
@@ -6,14 +7,17 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     /// Settings of the plot filter (PV.PlotFilterSettings): the kinds of plot shown and the date at which plots existed.
     /// Each flag is a smallint column, 1 for shown and 0 for hidden; the kinds are read from and written to the flags.
     /// </summary>
-    public class PlotFilterSettings
+    public class PlotFilterSettings : SettingsBase
     {
         /// <summary>The values of <see cref="DateToday"/> (column IsDateToday).</summary>
         public static class DateTodayEnum
         {
             public const short None = 0;
             public const short Today = 1;
+            public const short Date = 2;
         }
+
+        public Guid ThirdId { get; set; }
 
         /// <summary>1 when the plots are those existing today, else those existing at <see cref="FilterDate"/> if given.</summary>
         public short DateToday { get; set; }
