@@ -54,6 +54,7 @@ namespace Lanlavik.PV.Common
         BurryingMode = 34,
         SoilAnalysis = 35,
         OtherSupply = 36,
-        StiEquipment = 37
+        StiEquipment = 37,
+        SupplyBatchNumber = 38
     }
 }

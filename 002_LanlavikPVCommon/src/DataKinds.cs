@@ -125,6 +125,8 @@ namespace Lanlavik.PV.Common
         Web = 239,
         WithCoopDefinition = 240,
         WithoutEmpty = 241,
-        Work = 242
+        Work = 242,
+        /// <summary>The referential's varieties, read beside the database's (Database): the variety load tests it as a bit.</summary>
+        ReferentialDatabase = 256
     }
 }

@@ -55,13 +55,13 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>The data values of the flags set in the value, joined by commas, each quoted when asked (for a SQL IN list).</summary>
-        public static string StringValuesOf(Enum value, bool quoted)
+        public static string StringValuesOf(Enum value, bool quoted = false)
         {
             return string.Join(",", StringListValuesOf(value, quoted));
         }
 
         /// <summary>The data values of the flags set in the value (the value itself when it is not a combination), each quoted when asked.</summary>
-        public static System.Collections.Generic.List<string> StringListValuesOf(Enum value, bool quoted)
+        public static System.Collections.Generic.List<string> StringListValuesOf(Enum value, bool quoted = false)
         {
             var values = new System.Collections.Generic.List<string>();
             if (value == null)

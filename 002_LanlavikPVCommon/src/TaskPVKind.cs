@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common
         UpdateFullReferentialFromLANLAVIK = 11,
         UpdateScanReferentialCropVariety = 12,
         Mobility = 13,
-        Mobile = 14
+        Mobile = 14,
+        Year = 15,
+        Declarative = 16
     }
 }

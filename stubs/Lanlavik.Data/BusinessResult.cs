@@ -52,6 +52,16 @@ namespace Lanlavik.Data
         public BusinessViolation AddWarning(int code, string message, params string[] args)
             => Violations.Add(code, BusinessViolationLevel.Warning, args is { Length: > 0 } ? string.Format(message, args) : message);
 
+        /// <summary>Runs the next step only while the result holds no error, and merges what it returns; the result itself is returned.</summary>
+        public BusinessResult ContinueIfSuccess(Func<BusinessResult> next)
+        {
+            if (next == null)
+                throw new ArgumentNullException(nameof(next));
+            if (IsSuccess)
+                Merge(next());
+            return this;
+        }
+
         public BusinessResult Merge(BusinessResult other)
         {
             if (other != null && !ReferenceEquals(other, this))

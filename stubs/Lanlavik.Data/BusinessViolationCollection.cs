@@ -58,6 +58,6 @@ namespace Lanlavik.Data
         /// <summary>Warnings, medium warnings and notices are shown without failing a result.</summary>
         private static bool IsWarning(BusinessViolationLevel level)
             => level == BusinessViolationLevel.Warning || level == BusinessViolationLevel.WarningMedium || level == BusinessViolationLevel.Notification
-               || level == BusinessViolationLevel.Normal;
+               || level == BusinessViolationLevel.Normal || level == BusinessViolationLevel.Information;
     }
 }

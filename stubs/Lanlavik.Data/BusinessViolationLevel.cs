@@ -32,6 +32,8 @@ namespace Lanlavik.Data
         /// <summary>A plain notice set on an entity or a property (shown, does not fail the result).</summary>
         Normal = 25,
         /// <summary>A severe error (fails the result).</summary>
-        severe = 26
+        severe = 26,
+        /// <summary>An information (shown, does not fail the result).</summary>
+        Information = 27
     }
 }

@@ -1,8 +1,58 @@
 // Stand-in for the maker's framework Lanlavik.Data.EntityKey: the key of an entity made of several values (an action
-// supply's target: phyto use, crop, target). The code compiled so far only carries it from one entity to another.
+// supply's target: phyto use, crop, target...). Create reads the [Key] properties of the entity given; the values are read
+// back by name, and two keys of the same values are equal.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
 namespace Lanlavik.Data
 {
-    public class EntityKey
+    public class EntityKey : IEquatable<EntityKey>
     {
+        private readonly SortedDictionary<string, object> values = new SortedDictionary<string, object>(StringComparer.Ordinal);
+
+        /// <summary>The key of the entity: the values of its properties marked [Key].</summary>
+        public static EntityKey Create<TEntity>(TEntity entity) where TEntity : class
+        {
+            if (entity == null)
+                throw new ArgumentNullException(nameof(entity));
+
+            var key = new EntityKey();
+            foreach (PropertyInfo property in entity.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                                                 .Where(p => p.GetCustomAttribute<KeyAttribute>() != null))
+            {
+                key.values[property.Name] = property.GetValue(entity);
+            }
+            return key;
+        }
+
+        /// <summary>The value of the key part of that name.</summary>
+        public object this[string name]
+        {
+            get { return values[name]; }
+        }
+
+        public bool Equals(EntityKey other)
+        {
+            return other != null && values.Count == other.values.Count
+                && values.All(pair => other.values.TryGetValue(pair.Key, out object value) && Equals(pair.Value, value));
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as EntityKey);
+        }
+
+        public override int GetHashCode()
+        {
+            var hash = new HashCode();
+            foreach (var pair in values)
+            {
+                hash.Add(pair.Key);
+                hash.Add(pair.Value);
+            }
+            return hash.ToHashCode();
+        }
     }
 }

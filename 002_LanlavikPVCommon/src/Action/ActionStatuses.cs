@@ -67,6 +67,8 @@ namespace Lanlavik.PV.Common.Action
         Future = Planned,
         Standin = Advised,
         /// <summary>The real (realized) status, as the delivery note loads name it.</summary>
-        REAL = Realized
+        REAL = Realized,
+        /// <summary>Taken into account: an operation counts as used by the realised actions.</summary>
+        Prise = Realized
     }
 }

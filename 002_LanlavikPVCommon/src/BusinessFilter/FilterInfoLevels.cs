@@ -79,6 +79,12 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // the block that carries its data: the base data of a shared or referential item, the complete crop.
         Shared = BaseData,
         Referential = BaseData,
-        RelationFamillyAspect = CompleteInfo
+        RelationFamillyAspect = CompleteInfo,
+        // Levels the list DALs (operations, growth stages, treatment kinds) test for their synchronisation load: other
+        // names of the sync blocks. A delete that only reports its violations loads no block.
+        SyncOnly = Sync,
+        MinLevel = Sync,
+        Synchronisation = Synchronization,
+        Violation = None
     }
 }

@@ -33,5 +33,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public List<Guid> CompanyLaborIds { get; set; }
 
         public List<Guid> HarvestYearIds { get; set; }
+
+        public bool LoadOperationEquipments { get; set; }
+
+        public bool LoadOperationThirds { get; set; }
     }
 }

@@ -25,5 +25,7 @@ namespace Lanlavik.PV.Common.Mobility
         public short? IsSyncPreviousHarvestYear { get; set; }
 
         public short? IsSyncNextHarvestYear { get; set; }
+
+        public bool SyncReferentialUnit { get; set; }
     }
 }

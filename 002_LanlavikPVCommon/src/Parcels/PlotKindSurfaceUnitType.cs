@@ -25,6 +25,8 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface unit of spreading (SPE) plots and the like.</summary>
         SpePlot = 11,
         /// <summary>The surface unit of the plots (the plot kind's).</summary>
-        PlotSurfaceUnit = Plot
+        PlotSurfaceUnit = Plot,
+        OperationReferenced = 12,
+        ParcelUnit = 13
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Common.Settings
@@ -6,5 +7,7 @@ namespace Lanlavik.PV.Common.Settings
     public class UnitSettings : SettingsBase
     {
         public PlotKindSurfaceUnitCollection PlotKindSurfaceUnitCollection { get; set; } = new PlotKindSurfaceUnitCollection();
+
+        public Guid SprayVolumeUnitId { get; set; }
     }
 }

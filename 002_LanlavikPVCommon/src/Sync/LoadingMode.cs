@@ -37,6 +37,7 @@ namespace Lanlavik.PV.Common.Sync
         ReferentialData = 28,
         NewOnly = 29,
         NormalSyncMode = 30,
-        ReferencedEntityId = 31
+        ReferencedEntityId = 31,
+        OneShot = 32
     }
 }

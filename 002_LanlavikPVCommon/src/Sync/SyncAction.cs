@@ -73,6 +73,8 @@ namespace Lanlavik.PV.Common.Sync
         AllDelete = 60,
         RetreiveNewId = Delete,
         DeleteSafe = Delete,
-        Inserted = Create
+        Inserted = Create,
+        SynchroSimpleDownload = 61,
+        AskingDelete = 62
     }
 }

@@ -25,5 +25,7 @@ namespace Lanlavik.PV.Common.Sync
 
         /// <summary>The users of the thirds synchronised.</summary>
         public List<Guid> ThirdUserIds { get; set; }
+
+        public Lanlavik.PV.Common.Action.Support.SupportKinds OperationSupportKinds { get; set; }
     }
 }

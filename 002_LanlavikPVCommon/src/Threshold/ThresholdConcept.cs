@@ -29,6 +29,8 @@ namespace Lanlavik.PV.Common.Threshold
         TagValueForGrowthStageSync = 20,
         Load_ZDH = 21,
         /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
-        SynchronizationSendingCounter = 22
+        SynchronizationSendingCounter = 22,
+        Operation = 23,
+        Concept1 = 24
     }
 }

@@ -507,7 +507,7 @@ namespace Lanlavik.PV.Core.List
         public LookupAnimalCategoryCollection LoadAnimalCategories(LookupAnimalCategoryFilter lookupAnimalCategoryFilter, out BusinessResult businessResult)
         {
             // This calls the overload with null as its second argument.
-            return this.LoadAnimalCategories(lookupAnimalCategoryFilter, null, out businessResult);
+            return LoadAnimalCategories(lookupAnimalCategoryFilter, null, out businessResult);
         }
     }
 }

@@ -9,6 +9,7 @@ using Lanlavik.Data.Internal;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.Progiciel.Data;
@@ -21,6 +22,8 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Core.List.Operation;
 using Sys = System;
+
+using SqlDataExceptionHandler = Lanlavik.Progiciel.Data.SqlClient.DataAccessExceptionHandler;
 
 namespace Lanlavik.PV.Core.List
 {

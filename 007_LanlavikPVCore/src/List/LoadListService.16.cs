@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.List
                 {
                     LoadingLevel = LoadingLevel.LOADING_CROP_WITH_INFORMATIONS,
                     IdsToLoad = new HashSet<Guid>() { cropId },
-                    CropInfoLevels = LookupCropInfoLevels.LOAD_VATINFO,
+                    CropInfoLevels = CropInfoLevels.LOAD_VATINFO,
                     DataKinds = DataKinds.COMPUTED | DataKinds.LOCAL
                 }, connect, out businessResult);
 

@@ -8,6 +8,7 @@ using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Core.Economic.Operation;
 
 namespace Lanlavik.PV.Core.List
 {

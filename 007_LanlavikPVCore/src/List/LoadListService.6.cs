@@ -306,7 +306,7 @@ namespace Lanlavik.PV.Core.List
                     }
                     catch (SqlException sqlException)
                     {
-                        SqlDataExceptionHandler<Unit> sqlDataExceptionHandler = new SqlDataExceptionHandler<Unit>();
+                        SqlDataExceptionHandler<Common.List.Unit.Unit> sqlDataExceptionHandler = new SqlDataExceptionHandler<Common.List.Unit.Unit>();
                         sqlDataExceptionHandler.Analyze(sqlException, businessResult);
 
                         // Returning from inside the scope without calling Complete leaves the
@@ -383,7 +383,7 @@ namespace Lanlavik.PV.Core.List
                 }
                 catch (SqlException sqlException)
                 {
-                    SqlDataExceptionHandler<SoilKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<SoilKind>();
+                    SqlDataExceptionHandler<Common.List.SoilKind.SoilKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<Common.List.SoilKind.SoilKind>();
                     sqlDataExceptionHandler.Analyze(sqlException, businessResult);
 
                     // On a SQL error, null is returned and the details are left in businessResult.
@@ -421,7 +421,7 @@ namespace Lanlavik.PV.Core.List
                     }
                     catch (SqlException sqlException)
                     {
-                        SqlDataExceptionHandler<SoilKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<SoilKind>();
+                        SqlDataExceptionHandler<Common.List.SoilKind.SoilKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<Common.List.SoilKind.SoilKind>();
                         sqlDataExceptionHandler.Analyze(sqlException, businessResult);
 
                         return null;
@@ -554,7 +554,7 @@ namespace Lanlavik.PV.Core.List
                 }
                 catch (SqlException sqlException)
                 {
-                    SqlDataExceptionHandler<SoilKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<SoilKind>();
+                    SqlDataExceptionHandler<Common.List.SoilKind.SoilKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<Common.List.SoilKind.SoilKind>();
                     sqlDataExceptionHandler.Analyze(sqlException, businessResult);
 
                     // On a SQL error, null is returned and the details are left in businessResult.

@@ -234,7 +234,7 @@ namespace Lanlavik.PV.Core.List
                 }
                 catch (SqlException sqle)
                 {
-                    SqlDataExceptionHandler<SoilKind> exceptionHandlerSoilKind = new SqlDataExceptionHandler<SoilKind>();
+                    SqlDataExceptionHandler<Common.List.SoilKind.SoilKind> exceptionHandlerSoilKind = new SqlDataExceptionHandler<Common.List.SoilKind.SoilKind>();
                     exceptionHandlerSoilKind.Analyze(sqle, businessResult);
                     return null;
                 }

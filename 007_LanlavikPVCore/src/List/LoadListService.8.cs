@@ -71,12 +71,12 @@ namespace Lanlavik.PV.Core.List
             #endregion
 
             var queries = new List<string>();
-            if ((lookupVarietyFilter.DataKinds & DataKind.Database) != 0)
+            if ((lookupVarietyFilter.DataKinds & DataKinds.Database) != 0)
             {
                 queries.Add(GetLoadVarietiesQuery(lookupVarietyFilter, false));
             }
 
-            if ((lookupVarietyFilter.DataKinds & DataKind.ReferentialDatabase) != 0)
+            if ((lookupVarietyFilter.DataKinds & DataKinds.ReferentialDatabase) != 0)
             {
                 queries.Add(GetLoadVarietiesQuery(lookupVarietyFilter, true));
             }

@@ -15,6 +15,7 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Operation;
+using Lanlavik.PV.Common.Action.Support;
 
 using Lanlavik.PV.Core.List.Operation;
 

@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Common.List.Fertiliser;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map.Representation;
@@ -400,7 +401,7 @@ AND PV.Plot.HarvestYearId = @HarvestYearId");
                 var agriSurfaceCategory = SqlQueryService.GetIntFromDataReader(reader, "AgriculturalSurfaceCategoryId");
                 lookupPACCrop.AgriculturalSurfaceCategory = (AgriculturalSurfaceCategory)(agriSurfaceCategory > 0 ? agriSurfaceCategory : 0);
                 // Negative values, a null column included, are clamped to 0.
-                lookupPACCrop.NeedAdditionalData = (short)Math.Max(SqlQueryService.GetSmallIntFromDataReader(reader, "NeedAdditionalData"), 0);
+                lookupPACCrop.NeedAdditionalData = (short)Math.Max(SqlQueryService.GetSmallIntFromDataReader(reader, "NeedAdditionalData"), (short)0);
                 lookupPACCrop.Aspect = new Aspect() { Id = SqlQueryService.GetGuidFromDataReader(reader, "AspectId") };
                 lookupPACCrop.PACEcoPlanCategoryId = SqlQueryService.GetNullableSmallIntFromDataReader(reader, "PACEcoPlanCategoryId");
 

@@ -100,6 +100,9 @@ namespace Lanlavik.Data.SqlClient
 
         public string GetStringValue(string columnName) => DataReaderHelper.GetStringValue(this, columnName);
 
+        /// <summary>The column as a bool; null when it is NULL.</summary>
+        public bool? GetNullableBoolValue(string columnName) => DataReaderHelper.GetNullableValue<bool>(this, columnName);
+
         public Guid GetGuidValue(string columnName) => DataReaderHelper.GetGuidValue(this, columnName);
 
         public T GetJsonObject<T>(string columnName) => DataReaderHelper.GetJsonObject<T>(this, columnName);

@@ -9,6 +9,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         FarmlandOrFarm = 3,
         Other = 4,
         /// <summary>A species attached by association (the label rules of the N balance set it apart).</summary>
-        Association = 5
+        Association = 5,
+        /// <summary>Crop list filter: no filter on the attachment.</summary>
+        Default = None,
+        /// <summary>Crop list filter: the crops of organic farming, with no filter on the attachment either.</summary>
+        Organic = 6,
+        Undefined = 7,
+        Forest = 8
     }
 }

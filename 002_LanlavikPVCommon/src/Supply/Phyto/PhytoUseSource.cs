@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Public = 1,
         National = 2,
         FromPhyto = 3,
-        Synchronization = 4
+        Synchronization = 4,
+        Crop = 5,
+        Global = 6,
+        FromTarget = 7,
+        FromSupply = 8,
+        FromPhytoUse = 9,
+        FromCrop = 10
     }
 }

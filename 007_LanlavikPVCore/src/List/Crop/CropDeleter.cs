@@ -194,7 +194,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
                 IdsToLoad = new HashSet<Guid>(cropIds),
                 DataKinds = DataKinds.Global,
-                CropInfoLevels = LookupCropInfoLevels.BotanicalSpeciesId | LookupCropInfoLevels.AspectId
+                CropInfoLevels = CropInfoLevels.BotanicalSpeciesId | CropInfoLevels.AspectId
             };
 
             // The lookup level is forced; see the comment on the filter. The crops are loaded

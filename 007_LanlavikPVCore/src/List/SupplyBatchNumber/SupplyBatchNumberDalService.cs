@@ -11,6 +11,7 @@ using Microsoft.Data.SqlClient;
 namespace Lanlavik.PV.Core.List.SupplyBatchNumber;
 
 using SupplyBatchNumber = Lanlavik.PV.Common.List.SupplyBatchNumber.SupplyBatchNumber;
+using Threshold = Lanlavik.PV.Common.Threshold;
 
 public static class SupplyBatchNumberDalService
 {

@@ -8,5 +8,7 @@ namespace Lanlavik.PV.Core.Tfi.Invalidater
     None,
     UserData,
     ReferentialData,
-  }
+    OnUpdate = 3,
+    OnReferentialUpdate = 4
+}
 }

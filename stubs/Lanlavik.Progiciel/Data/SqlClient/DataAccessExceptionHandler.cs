@@ -10,6 +10,12 @@ namespace Lanlavik.Progiciel.Data.SqlClient
         public override bool Analyzes(SqlException exception, BusinessResult businessResult)
             => OnAnalyzes(SqlExceptionHandler.Analyze(exception, businessResult), businessResult);
 
+        /// <summary>Records the violations the SQL error gives on the result (the handler of an entity kind adds its own).</summary>
+        public void Analyze(SqlException exception, BusinessResult businessResult)
+        {
+            Analyzes(exception, businessResult);
+        }
+
         /// <summary>True when the exception must be thrown on.</summary>
         public virtual bool OnAnalyzes(SqlExceptionHandler exceptionHandler, BusinessResult br) => true;
     }

@@ -8,7 +8,5 @@ namespace Lanlavik.PV.Common.Map
         public int? ConceptId { get; set; }
 
         public List<Guid> VariableIds { get; set; }
-
-        public string InseeCode { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Right
 {
     public class LookupComputedRight
     {
-        public Guid Id { get; set; }
+        public int Id { get; set; }
 
         public string Name { get; set; }
 

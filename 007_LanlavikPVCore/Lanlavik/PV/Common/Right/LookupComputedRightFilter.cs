@@ -3,8 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Right
 {
-    public class LookupComputedRightFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    public class LookupComputedRightFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public int DocumentKindId { get; set; }
     }
 }

@@ -6,9 +6,5 @@ namespace Lanlavik.PV.Common.Wanaka
     public class WanakaOfferLookupFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
         public bool LoadingDomainOffers { get; set; }
-
-        public Guid? DeviceBrandId { get; set; }
-
-        public List<Guid> HiddenOfferIds { get; set; }
     }
 }

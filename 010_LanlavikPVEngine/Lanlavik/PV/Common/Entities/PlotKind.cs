@@ -4,11 +4,13 @@ namespace Lanlavik.PV.Common.Entities
 {
     /// <summary>
     /// Plot kind ids (PV.Plot.PVPlotKindId) the OFAG prints select plots by: the plots of the PAC declaration are the
-    /// main plots, and the next undersown plots are left out of a plot's history.
+    /// main plots, and the next undersown plots are left out of a plot's history; the harvest years of the action
+    /// synthesis leave the trace plots out.
     /// </summary>
     public enum PlotKind
     {
         PlotPAC = PVPlotKinds.Main,
-        NextUndersown = PVPlotKinds.NextUndersown
+        NextUndersown = PVPlotKinds.NextUndersown,
+        TRACE = PVPlotKinds.Trace
     }
 }

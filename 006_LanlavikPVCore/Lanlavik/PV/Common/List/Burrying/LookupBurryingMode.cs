@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.List.Burrying
 
         /// <summary>Identifier in the national referential; empty for a farm's own mode.</summary>
         public Guid? NationalId { get; set; }
+
+        public string NationalCode { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public short IsReferential { get; set; }
     }
 }

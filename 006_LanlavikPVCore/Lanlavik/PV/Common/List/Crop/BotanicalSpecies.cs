@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Parcels.Plot;
 using System;
 
 namespace Lanlavik.PV.Common.List.Crop
@@ -22,5 +23,7 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>What the Spanish field notebook adds to the species.</summary>
         public BotanicalSpeciesCuadernoInfo CuadernoInfo { get; set; }
+
+        public AttachmentKind AttachmentKind { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.List.Crop
     /// <summary>A crop of the lists: its description, Spanish field-notebook data, varieties and growth stages.</summary>
     public class Crop
     {
-        public Guid Id { get; set; }
+        public Guid? Id { get; set; }
 
         public CropDescription CropDescription { get; set; } = new CropDescription();
 

@@ -20,6 +20,13 @@ namespace Lanlavik.PV.Common.List.Crop
         PurchasingErp = 1024,
         CropMainYieldHarvestRules = 2048,
         CropExport = 4096,
-        Default = Description
+        Default = Description,
+        Reference = 8192,
+        CatalogModificationVerification = 16384,
+        // Names the crop deletion and the crop lookups of the prints give: the species and aspect come with the default
+        // level, the information of the prints with the additional one.
+        BotanicalSpeciesId = Default,
+        AspectId = Default,
+        LOAD_VATINFO = AdditionalInfoCropLevel
     }
 }

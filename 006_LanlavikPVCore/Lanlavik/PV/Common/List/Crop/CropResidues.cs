@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.List.Crop
         ExportSurface = 6,
         Grain = 7,
         GrainLeaf = 8,
-        Residus = 9
+        Residus = 9,
+        Void = 10,
+        Ingested = 11
     }
 }

@@ -22,5 +22,7 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>1 when the stage comes from the referential.</summary>
         public short IsReferential { get; set; }
+
+        public GrowthStageCuadernoInfo CuadernoInfo { get; set; }
     }
 }

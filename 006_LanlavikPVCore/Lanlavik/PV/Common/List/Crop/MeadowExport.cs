@@ -10,5 +10,7 @@ namespace Lanlavik.PV.Common.List.Crop
         public decimal? MeadowExportPValue { get; set; }
 
         public decimal? MeadowExportKValue { get; set; }
+
+        public string Name { get; set; }
     }
 }

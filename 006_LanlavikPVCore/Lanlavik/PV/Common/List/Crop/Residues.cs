@@ -18,5 +18,9 @@ namespace Lanlavik.PV.Common.List.Crop
         public decimal? ResiduesPExportValue { get; set; }
 
         public decimal? ResiduesKExportValue { get; set; }
+
+        public string Name { get; set; }
+
+        public string Code { get; set; }
     }
 }

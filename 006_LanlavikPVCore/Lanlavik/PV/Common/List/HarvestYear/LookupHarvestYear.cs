@@ -9,5 +9,11 @@ namespace Lanlavik.PV.Common.List.HarvestYear
 
         /// <summary>The year, e.g. 2025.</summary>
         public int YearId { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public short HasPlot { get; set; }
+
+        public short HasAction { get; set; }
     }
 }

@@ -18,5 +18,55 @@ namespace Lanlavik.PV.Common.List.Operation
         public bool IsPostTreatment { get; set; }
 
         public OperationSupplyKindCollection OperationSupplyKinds { get; set; }
+
+        public string KindName { get; set; }
+
+        public Guid? NationalId { get; set; }
+
+        public Guid? SPEKindId { get; set; }
+
+        public Guid? ZNTKindId { get; set; }
+
+        public short IsHarvestVisible { get; set; }
+
+        public int SupportKindId { get; set; }
+
+        public short IsReferential { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public short DisplayTarget { get; set; }
+
+        public short DisplayDrenchVolume { get; set; }
+
+        public short DisplayPMG { get; set; }
+
+        public Guid? BurryingModeId { get; set; }
+
+        public Guid? BurryingDelayId { get; set; }
+
+        public Guid? MotivationId { get; set; }
+
+        public string CodeEventKind { get; set; }
+
+        public short IsFertilizerQuantityVisible { get; set; }
+
+        public Guid AspectId { get; set; }
+
+        public Guid PMGandDensityUnitId { get; set; }
+
+        public short DisplayBatchNumber { get; set; }
+
+        public bool IsDepreciable { get; set; }
+
+        public string SiexCode { get; set; }
+
+        public int? FunctionnalRightId { get; set; }
+
+        public decimal? DrenchVolume { get; set; }
+
+        public OperationThirdCollection OperationThirds { get; set; }
+
+        public OperationEquipmentCollection OperationEquipments { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Map.Representation;
 using System;
 using System.Collections.Generic;
 
@@ -39,5 +40,37 @@ namespace Lanlavik.PV.Common.List.Operation
         public OperationEquipmentCollection OperationEquipments { get; set; }
 
         public OperationThirdCollection OperationThirds { get; set; }
+
+        public Aspect Aspect { get; set; }
+
+        public Guid? ZNTKindId { get; set; }
+
+        public Guid? SPEKindId { get; set; }
+
+        public Guid? MotivationId { get; set; }
+
+        public Guid? BurryingModeId { get; set; }
+
+        public Guid? BurryingDelayId { get; set; }
+
+        public string Code { get; set; }
+
+        public string CodeEventKind { get; set; }
+
+        public Guid PMGandDensityUnitId { get; set; }
+
+        public string SiexCode { get; set; }
+
+        public int? FunctionnalRightId { get; set; }
+
+        public short? WaterOriginId { get; set; }
+
+        public short? RenewableEnergyId { get; set; }
+
+        public decimal? DrenchVolume { get; set; }
+
+        public bool DirectSowing { get; set; }
+
+        public bool IsPostTreatment { get; set; }
     }
 }

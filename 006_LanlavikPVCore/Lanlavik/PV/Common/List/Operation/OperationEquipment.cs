@@ -7,5 +7,7 @@ namespace Lanlavik.PV.Common.List.Operation
     public class OperationEquipment
     {
         public Guid Id { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -23,6 +23,7 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>An application on the plants.</summary>
         OnPlant = 11,
         /// <summary>An application on the soil.</summary>
-        OnSoil = 12
+        OnSoil = 12,
+        Fertilisation = 13
     }
 }

@@ -6,5 +6,7 @@ namespace Lanlavik.PV.Common.List.Operation
     public class OperationSupplyKind
     {
         public int Id { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Map.Representation;
 using System;
 
 namespace Lanlavik.PV.Common.List.SoilKind
@@ -12,5 +13,13 @@ namespace Lanlavik.PV.Common.List.SoilKind
         public short IsVisible { get; set; }
 
         public string Code { get; set; }
+
+        public Aspect Aspect { get; set; }
+
+        public int? EDISoilKindId { get; set; }
+
+        public Lanlavik.Progiciel.Data.PostalAddress.RegionLevel2Collection SoilKindRegionLevels2 { get; set; }
+
+        public short IsSystem { get; set; }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Lanlavik.PV.Common.List.SupplyBatchNumber
 {
     /// <summary>A batch number of a supply, for a farm group.</summary>
-    public class SupplyBatchNumber
+    public class SupplyBatchNumber : Lanlavik.Data.PhysicalBusinessEntity
     {
         public Guid Id { get; set; }
 

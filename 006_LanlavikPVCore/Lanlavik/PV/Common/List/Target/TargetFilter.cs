@@ -13,5 +13,9 @@ namespace Lanlavik.PV.Common.List.Target
         public List<Guid> NationalIds { get; set; }
 
         public DataKinds DataKinds { get; set; }
+
+        public bool SkipDomainPhytoUsesUpdate { get; set; }
+
+        public Lanlavik.PV.Common.Supply.Phyto.PhytoUseSource PhytoUseSource { get; set; }
     }
 }

@@ -46,5 +46,11 @@ WHERE PV.Unit.DomainId IN (@LanlavikDomainId, @DomainId)
         {
             return Lanlavik.PV.Core.List.Unit.UnitHelper.ConvertToReferenceUnit(unitId, value, unitConversions);
         }
+
+        /// <summary>The value in the unit from the reference unit; null when the unit has no (or a zero) conversion or the value is null.</summary>
+        public static decimal? ConvertFromReferenceUnit(Guid unitId, decimal? value, Dictionary<Guid, decimal> unitConversions)
+        {
+            return Lanlavik.PV.Core.List.Unit.UnitHelper.ConvertFromReferenceUnit(unitId, value, unitConversions);
+        }
     }
 }

@@ -17,5 +17,23 @@ namespace Lanlavik.PV.Common.List.Unit
 
         /// <summary>Factor to the base unit of the kind.</summary>
         public decimal Conversion { get; set; }
+
+        public string UnitKindName { get; set; }
+
+        public int UnitKindOrder { get; set; }
+
+        public UnitUsageKinds UnitUsages { get; set; }
+
+        public UnitSystemKind UnitSystemKind { get; set; }
+
+        public string Code { get; set; }
+
+        public Guid ReferentialUnitId { get; set; }
+
+        public bool IsReferential { get; set; }
+
+        public UnitVisibilityKind UnitVisibility { get; set; }
+
+        public List<int> AnalysisDataIds { get; set; }
     }
 }

@@ -16,13 +16,13 @@ namespace Lanlavik.PV.Common.List.Unit
         /// <summary>Factor to the base unit of the kind; must be above 0.</summary>
         public decimal Conversion { get; set; }
 
-        public short IsEquipmentUsed { get; set; }
+        public int IsEquipmentUsed { get; set; }
 
-        public short IsHarvestUsed { get; set; }
+        public int IsHarvestUsed { get; set; }
 
-        public short IsSupplyUsed { get; set; }
+        public int IsSupplyUsed { get; set; }
 
-        public short IsPlotUsed { get; set; }
+        public int IsPlotUsed { get; set; }
 
         public string Code { get; set; }
 

@@ -13,5 +13,13 @@ namespace Lanlavik.PV.Common.List.Unit
             : base(items)
         {
         }
+
+        /// <summary>The units given, with room for at least <paramref name="capacity"/> of them (0: just enough).</summary>
+        public UnitCollection(IEnumerable<Unit> items, int capacity)
+            : base(items)
+        {
+            if (capacity > Capacity)
+                Capacity = capacity;
+        }
     }
 }

@@ -9,6 +9,16 @@ namespace Lanlavik.PV.Common.List.Unit
         /// <summary>The units of the products (supplies, harvests), converted to their reference unit.</summary>
         ReferenceProductUnit = 1,
         ComponentData = 2,
-        Phyto = 3
+        Phyto = 3,
+        Field = 4,
+        VolumeOrWeight = 5,
+        Crop = 6,
+        Ferti = 7,
+        Suppliers = 8,
+        PhytoNumerator = 9,
+        Standard = 10,
+        OptimisationUnit = 11,
+        VolumeUnit = 12,
+        OperationAndProduct = 13
     }
 }

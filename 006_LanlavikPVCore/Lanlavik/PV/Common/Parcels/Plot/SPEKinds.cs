@@ -9,6 +9,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         OtherSPE = 3,
         SPE_MANURE = ManureSPE,
         SPE_LIQUID_MANURE = LiquidManureSPE,
-        SPE_OTHER = OtherSPE
+        SPE_OTHER = OtherSPE,
+        Manure = 4,
+        LiquidManure = 5,
+        Other = 6
     }
 }

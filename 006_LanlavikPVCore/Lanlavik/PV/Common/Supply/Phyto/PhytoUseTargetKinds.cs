@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     {
         Target = 1,
         Global = 2,
-        Default = 3
+        Default = 3,
+        AllTargets = 4
     }
 }

@@ -12,5 +12,7 @@ namespace Lanlavik.PV.Common.Supply.Seed
 
         /// <summary>Number of seeds a dose holds.</summary>
         public decimal? DoseSeedNumber { get; set; }
+
+        public Lanlavik.PV.Common.List.Crop.BotanicalSpecies BotanicalSpecies { get; set; }
     }
 }

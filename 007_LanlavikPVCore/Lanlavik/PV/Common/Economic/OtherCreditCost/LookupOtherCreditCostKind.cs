@@ -8,13 +8,5 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         public Guid EconomicItemId { get; set; }
 
         public string Name { get; set; }
-
-        public int Id { get; set; }
-
-        public int Zone { get; set; }
-
-        public string EDIBotanicalSpecies { get; set; }
-
-        public Guid? VarietyId { get; set; }
     }
 }

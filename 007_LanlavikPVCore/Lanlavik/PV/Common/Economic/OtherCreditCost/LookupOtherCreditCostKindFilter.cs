@@ -5,10 +5,6 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
 {
     public class LookupOtherCreditCostKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public object OtherCreditCostCategoryKind { get; set; }
-
-        public Guid FarmstarVarietyId { get; set; }
-
-        public Guid BotanicalSpeciesId { get; set; }
+        public OtherCreditCostCategoryKind OtherCreditCostCategoryKind { get; set; }
     }
 }

@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
 
         public string Code { get; set; }
 
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
 
         public string AnimalCategoryKindName { get; set; }
 
@@ -42,7 +42,5 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
         public decimal? TotalConcentrate { get; set; }
 
         public AnimalCategoryPERDisplay Display { get; set; }
-
-        public object DeepCopy { get; set; }
     }
 }

@@ -5,10 +5,5 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
 {
     public class LookupAnimalCategoryKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public bool MustAddTextToWaterSupplies { get; set; }
-
-        public object SupplyCategories { get; set; }
-
-        public string InseeCode { get; set; }
     }
 }

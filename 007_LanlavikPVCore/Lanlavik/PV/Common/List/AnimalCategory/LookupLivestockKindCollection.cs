@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
 {
     public class LookupLivestockKindCollection : List<LookupLivestockKind>
     {
+        public LookupLivestockKindCollection()
+        {
+        }
+
+        public LookupLivestockKindCollection(IEnumerable<LookupLivestockKind> items)
+            : base(items)
+        {
+        }
     }
 }

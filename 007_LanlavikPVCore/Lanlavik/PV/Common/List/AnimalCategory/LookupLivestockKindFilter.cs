@@ -5,6 +5,5 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
 {
     public class LookupLivestockKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public string InseeCode { get; set; }
     }
 }

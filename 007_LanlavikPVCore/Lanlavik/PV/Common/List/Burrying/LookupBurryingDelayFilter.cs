@@ -5,6 +5,5 @@ namespace Lanlavik.PV.Common.List.Burrying
 {
     public class LookupBurryingDelayFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public bool ApplyRights { get; set; }
     }
 }

@@ -5,6 +5,5 @@ namespace Lanlavik.PV.Common.List.Burrying
 {
     public class LookupBurryingModeFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public bool ApplyRights { get; set; }
     }
 }

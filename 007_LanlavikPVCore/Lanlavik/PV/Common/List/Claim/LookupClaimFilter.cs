@@ -5,10 +5,5 @@ namespace Lanlavik.PV.Common.List.Claim
 {
     public class LookupClaimFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public object GeometryType { get; set; }
-
-        public int SheetBusinessKindId { get; set; }
-
-        public object PlantedGrapeInfoLevels { get; set; }
     }
 }

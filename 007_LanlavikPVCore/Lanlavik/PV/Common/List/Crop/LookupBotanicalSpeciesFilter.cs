@@ -10,7 +10,5 @@ namespace Lanlavik.PV.Common.List.Crop
         public List<Guid> FarmGroupIds { get; set; }
 
         public bool IsOnlyBotanicalSpeciesUsed { get; set; }
-
-        public List<Guid> AffectedBotaSpeIds { get; set; }
     }
 }

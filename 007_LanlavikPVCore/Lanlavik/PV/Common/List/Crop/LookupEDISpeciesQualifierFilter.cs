@@ -3,8 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.List.Crop
 {
-    public class LookupEDISpeciesQualifierFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    public class LookupEDISpeciesQualifierFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<string>
     {
-        public string InseeCode { get; set; }
     }
 }

@@ -5,15 +5,13 @@ namespace Lanlavik.PV.Common.List.Crop
 {
     public class LookupFarmstarVariety
     {
-        public Guid EconomicItemId { get; set; }
-
-        public string Name { get; set; }
-
         public int Id { get; set; }
 
         public int Zone { get; set; }
 
         public string EDIBotanicalSpecies { get; set; }
+
+        public string Name { get; set; }
 
         public Guid? VarietyId { get; set; }
     }

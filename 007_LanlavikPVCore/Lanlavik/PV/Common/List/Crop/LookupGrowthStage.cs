@@ -9,15 +9,15 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public string Code { get; set; }
 
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
 
         public string Name { get; set; }
 
         public short Order { get; set; }
 
-        public Guid BotanicalSpeciesId { get; set; }
+        public int BotanicalSpeciesId { get; set; }
 
-        public Guid ReferentialId { get; set; }
+        public Guid? ReferentialId { get; set; }
 
         public string ReferentialCode { get; set; }
 

@@ -6,9 +6,5 @@ namespace Lanlavik.PV.Common.List.Crop
     public class LookupGrowthStageFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
         public int? BotanicalSpeciesId { get; set; }
-
-        public bool CanCreateUserDataFromReferential { get; set; }
-
-        public object FilterValueMinLength { get; set; }
     }
 }

@@ -7,29 +7,7 @@ namespace Lanlavik.PV.Common.List.Crop
     {
         public Guid Id { get; set; }
 
-        public string Code { get; set; }
-
         public string Name { get; set; }
-
-        public short IsSpecial { get; set; }
-
-        public short IsSpreadingProhibited { get; set; }
-
-        public string GroupingItemName { get; set; }
-
-        public int? UseCategoryId { get; set; }
-
-        public int? EndingYear { get; set; }
-
-        public bool IsSAU { get; set; }
-
-        public bool IsTO { get; set; }
-
-        public bool IsTA { get; set; }
-
-        public bool IsSFE { get; set; }
-
-        public bool IsSPB { get; set; }
 
         public int? StandardYield { get; set; }
 
@@ -40,6 +18,8 @@ namespace Lanlavik.PV.Common.List.Crop
         public decimal? K { get; set; }
 
         public decimal? Mg { get; set; }
+
+        public string Code { get; set; }
 
         public string NType { get; set; }
 

@@ -5,6 +5,6 @@ namespace Lanlavik.PV.Common.List.Crop
 {
     public class LookupNormCropFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public Guid CropId { get; set; }
+        public Guid? CropId { get; set; }
     }
 }

@@ -11,9 +11,9 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public string Name { get; set; }
 
-        public short IsSpecial { get; set; }
+        public bool IsSpecial { get; set; }
 
-        public short IsSpreadingProhibited { get; set; }
+        public bool IsSpreadingProhibited { get; set; }
 
         public string GroupingItemName { get; set; }
 

@@ -5,8 +5,6 @@ namespace Lanlavik.PV.Common.List.Crop
 {
     public class LookupOFAGCropFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public Guid CropId { get; set; }
-
-        public object HarvestYear { get; set; }
+        public Guid? CropId { get; set; }
     }
 }

@@ -20,20 +20,20 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public List<int> BotanicalSpeciesIds { get; set; }
 
-        public object PACSpecificationCategory { get; set; }
+        public PACSpecificationCategory PACSpecificationCategory { get; set; }
 
         public Guid? DefaultPACSpecificationId { get; set; }
 
         public Guid? PACSpecificationKindId { get; set; }
 
-        public object AgriculturalSurfaceCategory { get; set; }
+        public Lanlavik.PV.Common.List.Fertiliser.AgriculturalSurfaceCategory AgriculturalSurfaceCategory { get; set; }
 
-        public object NeedAdditionalData { get; set; }
+        public short NeedAdditionalData { get; set; }
 
         public Aspect Aspect { get; set; }
 
         public short? PACEcoPlanCategoryId { get; set; }
 
-        public bool IsVisible { get; set; }
+        public short IsVisible { get; set; }
     }
 }

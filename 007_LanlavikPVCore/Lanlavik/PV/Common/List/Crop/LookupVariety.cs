@@ -24,10 +24,8 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public short IsVisible { get; set; }
 
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
 
         public Aspect Aspect { get; set; }
-
-        public bool IsUsed { get; set; }
     }
 }

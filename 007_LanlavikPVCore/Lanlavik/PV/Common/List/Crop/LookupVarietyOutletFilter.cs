@@ -3,12 +3,8 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.List.Crop
 {
-    public class LookupVarietyOutletFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    public class LookupVarietyOutletFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public object OtherCreditCostCategoryKind { get; set; }
-
-        public Guid FarmstarVarietyId { get; set; }
-
-        public Guid BotanicalSpeciesId { get; set; }
+        public int? FarmstarVarietyId { get; set; }
     }
 }

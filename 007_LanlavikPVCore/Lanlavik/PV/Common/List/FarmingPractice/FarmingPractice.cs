@@ -8,9 +8,5 @@ namespace Lanlavik.PV.Common.List.FarmingPractice
         public int Id { get; set; }
 
         public string Name { get; set; }
-
-        public bool HasValue { get; set; }
-
-        public string Value { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.List.HarvestYear
 {
     public class AvailableLookupHarvestYearFilter
     {
-        public object HarvestYearUsage { get; set; }
+        public HarvestYearUsage HarvestYearUsage { get; set; }
 
         public List<Guid> FarmIds { get; set; }
 
@@ -15,14 +15,6 @@ namespace Lanlavik.PV.Common.List.HarvestYear
 
         public bool ShowOnlyLastHarvestYear { get; set; }
 
-        public object LoadingLevel { get; set; }
-
-        public bool RespectThreshold { get; set; }
-
-        public DefaultFilterSettings DefaultFilterSettings { get; set; }
-
-        public PlotFilterSettings PlotFilterSettings { get; set; }
-
-        public string InseeCode { get; set; }
+        public LoadingLevel LoadingLevel { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.List.Motivation
 
         public short IsVisible { get; set; }
 
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
 
         public string SiexCode { get; set; }
 

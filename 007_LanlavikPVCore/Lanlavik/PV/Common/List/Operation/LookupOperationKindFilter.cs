@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Action.Support;
 using System;
 using System.Collections.Generic;
 
@@ -5,8 +6,8 @@ namespace Lanlavik.PV.Common.List.Operation
 {
     public class LookupOperationKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public object ActivityCodes { get; set; }
+        public string ActivityCodes { get; set; }
 
-        public object SupportKinds { get; set; }
+        public Lanlavik.PV.Common.Action.Support.SupportKinds SupportKinds { get; set; }
     }
 }

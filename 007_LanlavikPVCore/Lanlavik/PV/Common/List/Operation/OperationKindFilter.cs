@@ -1,14 +1,11 @@
-using System;
-using System.Collections.Generic;
+using Lanlavik.PV.Common.Action.Support;
+using Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Common.List.Operation
 {
-    public class OperationKindFilter
+    /// <summary>Filter of the operation kinds: the support kinds whose operation kinds are left out.</summary>
+    public class OperationKindFilter : FilterBase
     {
-        public object FilterInfoLevels { get; set; }
-
-        public object ExcludedSupportKinds { get; set; }
-
-        public object SyncFilter { get; set; }
+        public SupportKinds ExcludedSupportKinds { get; set; }
     }
 }

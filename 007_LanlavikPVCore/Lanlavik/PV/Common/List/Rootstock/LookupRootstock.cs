@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.List.Rootstock
 
         public short IsVisible { get; set; }
 
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
 
         public Guid? NationalId { get; set; }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.List.SoilKind
 {
-    public class LookupEDISoilKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    public class LookupEDISoilKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
     }
 }

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Common.List.SoilKind
 
         public short IsVisible { get; set; }
 
-        public bool IsSystem { get; set; }
+        public short IsSystem { get; set; }
 
         public string EDISoilKindName { get; set; }
 

@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.List.SoilKind
 {
     public class SoilKindAspectCollection : List<SoilKindAspect>
     {
+        public SoilKindAspectCollection()
+        {
+        }
+
+        public SoilKindAspectCollection(IEnumerable<SoilKindAspect> items)
+            : base(items)
+        {
+        }
     }
 }

@@ -8,13 +8,5 @@ namespace Lanlavik.PV.Common.List.SupplyBatchNumber
         public Guid SupplyId { get; set; }
 
         public Guid FarmGroupId { get; set; }
-
-        public object FilterInfoLevels { get; set; }
-
-        public List<Guid> DefaultFilterSettings { get; set; }
-
-        public List<Guid> SyncFilter { get; set; }
-
-        public bool RespectThreshold { get; set; }
     }
 }

@@ -1,16 +1,30 @@
 using System;
-using System.Collections.Generic;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Common.List.Target
 {
+    /// <summary>A target a supply may be used against in an action: a phyto use of a crop and target (or all crops, all
+    /// targets) with its treatment kind and approved dose. Its key (ActionSupplyTargetId) is made of the [Key] values.</summary>
     public class LookupActionSupplyTarget
     {
+        public EntityKey ActionSupplyTargetId { get; set; }
+
+        [Key]
+        public Guid PhytoId { get; set; }
+
+        [Key]
+        public Guid CropId { get; set; }
+
+        [Key]
         public Guid TargetId { get; set; }
 
-        public Guid? TreatmentKindId { get; set; }
+        [Key]
+        public Guid TreatmentKindId { get; set; }
 
+        [Key]
         public bool IsAllCrops { get; set; }
 
+        [Key]
         public bool IsAllTargets { get; set; }
 
         public int TargetKindId { get; set; }
@@ -25,18 +39,12 @@ namespace Lanlavik.PV.Common.List.Target
 
         public string TreatmentKindName { get; set; }
 
-        public Guid PhytoId { get; set; }
-
         public Guid? NumeratorUnitId { get; set; }
 
         public Guid? DenominatorUnitId { get; set; }
 
         public DateTime? WithdrawalDate { get; set; }
 
-        public int? ApprovedDosis { get; set; }
-
-        public Guid ActionSupplyTargetId { get; set; }
-
-        public Guid CropId { get; set; }
+        public decimal? ApprovedDosis { get; set; }
     }
 }

@@ -17,6 +17,6 @@ namespace Lanlavik.PV.Common.List.Target
 
         public string EDICode { get; set; }
 
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
     }
 }

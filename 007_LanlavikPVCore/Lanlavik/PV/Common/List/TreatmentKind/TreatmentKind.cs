@@ -7,10 +7,10 @@ namespace Lanlavik.PV.Common.List.TreatmentKind
     {
         public Guid Id { get; set; }
 
+        public Guid? NationalTreatmentKindId { get; set; }
+
         public string Name { get; set; }
 
         public string Code { get; set; }
-
-        public Guid? NationalTreatmentKindId { get; set; }
     }
 }

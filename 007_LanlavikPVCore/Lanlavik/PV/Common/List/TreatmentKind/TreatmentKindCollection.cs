@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.List.TreatmentKind
 {
     public class TreatmentKindCollection : List<TreatmentKind>
     {
+        public TreatmentKindCollection()
+        {
+        }
+
+        public TreatmentKindCollection(IEnumerable<TreatmentKind> items)
+            : base(items)
+        {
+        }
     }
 }

@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.List.Unit
 {
     public class UnitVisibilityCollection : List<UnitVisibility>
     {
+        public UnitVisibilityCollection()
+        {
+        }
+
+        public UnitVisibilityCollection(IEnumerable<UnitVisibility> items)
+            : base(items)
+        {
+        }
     }
 }

@@ -5,16 +5,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 {
     public class LookupProductionKind
     {
-        public Guid EconomicItemId { get; set; }
-
-        public string Name { get; set; }
-
         public int Id { get; set; }
 
-        public int Zone { get; set; }
-
-        public string EDIBotanicalSpecies { get; set; }
-
-        public Guid? VarietyId { get; set; }
+        public string Name { get; set; }
     }
 }

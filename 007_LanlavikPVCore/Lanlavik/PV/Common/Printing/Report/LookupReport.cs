@@ -11,10 +11,8 @@ namespace Lanlavik.PV.Common.Printing.Report
 
         public string Version { get; set; }
 
-        public object PrintingDataKind { get; set; }
+        public PrintingDataKind PrintingDataKind { get; set; }
 
         public int? ComputedRightId { get; set; }
-
-        public object Order { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 {
     public class LookupAllCrop
     {
-        public bool IsReferential { get; set; }
+        public short IsReferential { get; set; }
 
         public Guid Id { get; set; }
 
@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 
         public short IsVisible { get; set; }
 
-        public bool IsAllCrop { get; set; }
+        public short IsAllCrop { get; set; }
 
         public Guid? AspectId { get; set; }
     }

@@ -5,6 +5,5 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 {
     public class LookupAllCropFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public List<Guid> NotDisplayedCropIds { get; set; }
     }
 }

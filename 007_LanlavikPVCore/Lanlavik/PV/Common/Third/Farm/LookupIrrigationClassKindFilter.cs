@@ -5,10 +5,5 @@ namespace Lanlavik.PV.Common.Third.Farm
 {
     public class LookupIrrigationClassKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public object OtherCreditCostCategoryKind { get; set; }
-
-        public Guid FarmstarVarietyId { get; set; }
-
-        public Guid BotanicalSpeciesId { get; set; }
     }
 }

@@ -5,6 +5,5 @@ namespace Lanlavik.PV.Core.List.Operation
 {
     public class LookupWaterOriginFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
-        public object LoadingDomainOffers { get; set; }
     }
 }

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Export
+{
+    public class LookupTransportKindCollection : List<LookupTransportKind>
+    {
+    }
+}

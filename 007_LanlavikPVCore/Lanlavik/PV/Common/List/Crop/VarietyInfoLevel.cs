@@ -1,0 +1,12 @@
+using System;
+
+namespace Lanlavik.PV.Common.List.Crop
+{
+    /// <summary>How much of a variety a lookup loads: the minimum (id, name) or everything (None).</summary>
+    [Flags]
+    public enum VarietyInfoLevel
+    {
+        None = 0,
+        Minimum = 1
+    }
+}

@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.List.HarvestYear
+{
+    /// <summary>What the harvest years of a lookup are offered for: the action synthesis (years with plots or actions of
+    /// the farms), copying average livestock, adding a harvest year, the output harvest year.</summary>
+    public enum HarvestYearUsage
+    {
+        None = 0,
+        ActionSynthesis = 1,
+        AverageLivestockCopy = 2,
+        AddHarvestYear = 3,
+        OutputHarvestYear = 4
+    }
+}
