@@ -55,6 +55,14 @@ namespace Lanlavik.PV.Common
         SoilAnalysis = 35,
         OtherSupply = 36,
         StiEquipment = 37,
-        SupplyBatchNumber = 38
+        SupplyBatchNumber = 40,
+        // The concepts of characteristics (PV.Variable.ConceptId): a characteristic of farms, of cultivated plots, of
+        // spreading units (its input form gets a column for it) or of harvest movements (intakes); numbers chosen.
+        FarmInput = Farm,
+        CultivatedPlot = Plot,
+        PlotInput = CultivatedPlot,
+        Spreading = 38,
+        SpreadingInput = Spreading,
+        Intake = 39
     }
 }

@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Common
         Mobility = 13,
         Mobile = 14,
         Year = 15,
-        Declarative = 16
+        Declarative = 16,
+        SYNC = Synchronization
     }
 }

@@ -34,6 +34,8 @@ namespace Lanlavik.Data
         /// <summary>A severe error (fails the result).</summary>
         severe = 26,
         /// <summary>An information (shown, does not fail the result).</summary>
-        Information = 27
+        Information = 27,
+        /// <summary>The lower-case name of <see cref="Error"/>.</summary>
+        error = Error
     }
 }

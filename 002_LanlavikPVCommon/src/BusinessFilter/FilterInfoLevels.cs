@@ -82,9 +82,33 @@ namespace Lanlavik.PV.Common.BusinessFilter
         RelationFamillyAspect = CompleteInfo,
         // Levels the list DALs (operations, growth stages, treatment kinds) test for their synchronisation load: other
         // names of the sync blocks. A delete that only reports its violations loads no block.
-        SyncOnly = Sync,
         MinLevel = Sync,
         Synchronisation = Synchronization,
-        Violation = None
+        Violation = None,
+        // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
+        // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
+        // synchronisation block.
+        LevelClientSettings = Synchronization,
+        FullFilter = Synchronization,
+        SyncOnly = Synchronization,
+        DeviceSyncFilter = Synchronization,
+        ForDeviceSynchro = Synchronization,
+        IncrementalSynchro = Synchronization,
+        LevelDomain = Synchronization,
+        FarmFilterSettings = Synchronization,
+        GetInfoFromAllLevels = Synchronization,
+        DomainLevel = Synchronization,
+        FullServerList = Synchronization,
+        OtherSupplyFilterSettings = Synchronization,
+        DateAdditionFilterLevel = Synchronization,
+        Pagination = Synchronization,
+        ByContextId = Synchronization,
+        Descending = Synchronization,
+        SynchroBaseOnly = Synchronization,
+        SYNC_DETECT_ADD = Synchronization,
+        /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
+        KeepAllData = WithLastEntityId,
+        /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
+        CharacteristicValueDetail = DetailLevel1
     }
 }

@@ -30,7 +30,9 @@ namespace Lanlavik.PV.Common.Threshold
         Load_ZDH = 21,
         /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
         SynchronizationSendingCounter = 22,
-        Operation = 23,
-        Concept1 = 24
+        Operation = 24,
+        Concept1 = 25,
+        /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
+        Characteristic = 23
     }
 }

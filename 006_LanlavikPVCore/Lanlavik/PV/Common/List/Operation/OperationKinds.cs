@@ -24,6 +24,8 @@ namespace Lanlavik.PV.Common.List.Operation
         OnPlant = 11,
         /// <summary>An application on the soil.</summary>
         OnSoil = 12,
-        Fertilisation = 13
+        Fertilisation = 14,
+        /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
+        ManualAction = 13
     }
 }
