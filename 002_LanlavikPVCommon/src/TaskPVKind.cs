@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common
         UpdateScanReferentialCropVariety = 12,
         Mobility = 13,
         Mobile = 14,
+        Year = 15,
+        Declarative = 16,
         SYNC = Synchronization
     }
 }

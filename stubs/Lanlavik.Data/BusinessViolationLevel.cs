@@ -33,6 +33,8 @@ namespace Lanlavik.Data
         Normal = 25,
         /// <summary>A severe error (fails the result).</summary>
         severe = 26,
+        /// <summary>An information (shown, does not fail the result).</summary>
+        Information = 27,
         /// <summary>The lower-case name of <see cref="Error"/>.</summary>
         error = Error
     }
