@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Engine.Fertilizing;
 using Microsoft.Data.SqlClient;
-using PV.Core.Services.DALTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// <summary>
     /// Class d'accès a la base de données pour le module de fertilisation
     /// </summary>
-    public class FertiDalService
+    public partial class FertiDalService
     {
         public static SyncConcept SyncConcept
         {

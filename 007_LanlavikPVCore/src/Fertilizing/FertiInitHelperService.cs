@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Classe qui a pour but de cacher les méthodes statiques lors des initialisations des structures fertilisation dans le but de pouvoir les <see cref="Lanlavik.DebugCode.AutoMock">mocker</see>.
     /// </summary>

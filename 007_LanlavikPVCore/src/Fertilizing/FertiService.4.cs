@@ -16,7 +16,6 @@ using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Engine.Fertilizing;
-using IProgicielProvider = Lanlavik.Progiciel.Data.IProgicielProvider;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Fertilizing

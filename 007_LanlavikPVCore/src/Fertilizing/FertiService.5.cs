@@ -18,6 +18,7 @@ using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
+    using Action = Lanlavik.PV.Common.Action;
     public partial class FertiService : ServiceBase, IFertiService
     {
         #region Private methods

@@ -19,11 +19,9 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Core.Map;
 using Isg = Lanlavik.PV;
 using IPConnect = Lanlavik.Progiciel.Data.Connect;
-using IPConnection = Lanlavik.Progiciel.Data.Connection;
 using IP = Lanlavik.Progiciel;
 using Lanlavik.Data.MWC;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Core.Rules.Fertilizing.Plan;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

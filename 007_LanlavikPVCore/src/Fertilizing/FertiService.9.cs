@@ -23,12 +23,6 @@ namespace Lanlavik.PV.Core.Fertilizing
 {
     public partial class FertiService : ServiceBase, IFertiService
     {
-        /// <summary>
-        /// A new resolve from the container runs on every access. Callers that use the engine twice
-        /// get two resolves.
-        /// </summary>
-        private Lanlavik.PV.Engine.Fertilizing.FertiEngineBase CurrentFertiEngine { get { return Lanlavik.PV.Common.Configuration.ContainerConfig.Containers.Resolve<Lanlavik.PV.Engine.Fertilizing.FertiEngineBase>(); } }
-
         #region Private methods
 
         private class LookupSupplyCache
@@ -470,7 +464,7 @@ FROM PV.FertiMethod
 
         #region OADValidating
 
-        public BusinessResult SaveOADValidating(OADValidating oADValidating)
+        public BusinessResult SaveOADValidating(PV.Common.Fertilizing.OADValidating oADValidating)
         {
             // No connection is passed, so the DAL service handles its own connection.
             return OADValidatingDalService.SaveOADValidating(oADValidating, null);

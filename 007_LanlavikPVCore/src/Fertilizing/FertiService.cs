@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.ApplicationResources;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
@@ -16,7 +15,6 @@ using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Engine.Fertilizing;
-using LANLAVIKEntities = Lanlavik.PV.Engine.Fertilizing.Entities;
 using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
 using System;

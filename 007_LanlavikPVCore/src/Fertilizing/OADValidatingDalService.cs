@@ -44,7 +44,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 return null;
             }
 
-            using (var session = new DataAccessSession<SqlDataExceptionHandler<OADValidating>>(connect, businessResult))
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<PV.Common.Fertilizing.OADValidating>>(connect, businessResult))
             {
                 #region Sql command
 
@@ -110,7 +110,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                             result = new OADValidatingCollection();
                             while (dr.Read())
                             {
-                                OADValidating item = new OADValidating();
+                                PV.Common.Fertilizing.OADValidating item = new PV.Common.Fertilizing.OADValidating();
                                 item.Id = SyncSqlQueryService.GetEntityId<Guid>(dr, "Id");
                                 if (syncAction != SyncAction.Delete)
                                 {
@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <param name="oADValidating">The OAD Validating.</param>
         /// <param name="connect">The connect.</param>
         /// <returns></returns>
-        public static BusinessResult SaveOADValidating(OADValidating oADValidating, ConnectBase connect)
+        public static BusinessResult SaveOADValidating(PV.Common.Fertilizing.OADValidating oADValidating, ConnectBase connect)
         {
             BusinessResult businessResult = new BusinessResult();
             string sql;
@@ -166,7 +166,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
             // Upsert keyed on fertilizing kind, farm and harvest year, not on Id: an existing row
             // keeps its Id and only the third id and date change.
-            using (var session = new DataAccessSession<SqlDataExceptionHandler<OADValidating>>(connect, businessResult))
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<PV.Common.Fertilizing.OADValidating>>(connect, businessResult))
             {
                 #region update if exists
 
@@ -249,9 +249,9 @@ namespace Lanlavik.PV.Core.Fertilizing
 
             // All inserts share one session, so a single failing row stops the commit for the
             // whole batch; an empty collection commits nothing.
-            using (var session = new DataAccessSession<SqlDataExceptionHandler<OADValidating>>(connect, businessResult))
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<PV.Common.Fertilizing.OADValidating>>(connect, businessResult))
             {
-                foreach (OADValidating oADValidating in oADValidatings)
+                foreach (PV.Common.Fertilizing.OADValidating oADValidating in oADValidatings)
                 {
                     #region insert
 
@@ -295,11 +295,11 @@ namespace Lanlavik.PV.Core.Fertilizing
             BusinessResult businessResult = new BusinessResult();
             string sql;
 
-            using (var session = new DataAccessSession<SqlDataExceptionHandler<OADValidating>>(connect, businessResult))
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<PV.Common.Fertilizing.OADValidating>>(connect, businessResult))
             {
                 // Rows are matched on the natural key, not on Id; an item with no matching row is
                 // skipped silently, with no insert and no violation.
-                foreach (OADValidating oADValidating in oADValidatings)
+                foreach (PV.Common.Fertilizing.OADValidating oADValidating in oADValidatings)
                 {
                     #region update if exists
 
@@ -351,7 +351,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             BusinessResult businessResult = new BusinessResult();
             string sql;
 
-            using (var session = new DataAccessSession<SqlDataExceptionHandler<OADValidating>>(connect, businessResult))
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<PV.Common.Fertilizing.OADValidating>>(connect, businessResult))
             {
                 #region delete if exists
 

@@ -16,6 +16,7 @@ using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
 	public class PlotFertiEngineHelperService
 	{
 		private FertiEngineBase _fertiEngine;

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 using System;
-using IPContracts = IP.Contracts.MWC;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// <summary>
     /// SynchroOADValidatingRuleService
     /// </summary>
-    public class SyncOADValidatingRuleService : SyncRuleService<OADValidating, SyncOADValidatingMessageParameters>
+    public class SyncOADValidatingRuleService : SyncRuleService<PV.Common.Fertilizing.OADValidating, SyncOADValidatingMessageParameters>
     {
         /// <summary>
         /// Récupère le message de synchronisation d'une OADValidating.
@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <param name="syncMessageParameters">Paramètres du message de synchronisation.</param>
         /// <param name="connect">ProgicielConnect.</param>
         /// <param name="businessResult">Résultat d'affaire pour les exceptions</param>
-        protected override string GetSyncMessage(OADValidating entity, SyncOADValidatingMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult)
+        protected override string GetSyncMessage(PV.Common.Fertilizing.OADValidating entity, SyncOADValidatingMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult)
         {
             ParameterHelper.CheckNullParameter(entity, "entity");
             ParameterHelper.CheckNullParameter(syncMessageParameters, "syncMessageParameters");
@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// Vérification de l'unicité d'une OAD (Exploitation, type d'OAD, ID millésime)
         /// </summary>
         /// <param name="oADValidating">OADValidating</param>
-        public static BusinessResult<Guid> CheckOADValidatingUnicity(OADValidating oADValidating)
+        public static BusinessResult<Guid> CheckOADValidatingUnicity(PV.Common.Fertilizing.OADValidating oADValidating)
         {
             // The unicity key is fertilizing kind, farm, harvest year and domain; the row's own Id
             // is excluded so it does not match itself.

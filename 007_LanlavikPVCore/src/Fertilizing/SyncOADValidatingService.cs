@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// <summary>
     /// Synchronisation: service pour la synchronisation des OADValidatings
     /// </summary>
-    public class SyncOADValidatingService : SyncPCServiceBase<OADValidating, OADValidatingCollection, OADValidatingFilter>, ISyncOADValidatingService // ReSharper restore RedundantNameQualifier
+    public class SyncOADValidatingService : SyncPCServiceBase<PV.Common.Fertilizing.OADValidating, OADValidatingCollection, OADValidatingFilter>, ISyncOADValidatingService // ReSharper restore RedundantNameQualifier
     {
         /// <summary>
         /// Chargement des OADValidatings
@@ -69,7 +69,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             businessResult.Value = new Dictionary<Guid, Guid>();
             BusinessResult<Guid> resultOADValidatingUnicity = null;
 
-            foreach (OADValidating oADValidating in entities)
+            foreach (PV.Common.Fertilizing.OADValidating oADValidating in entities)
             {
                 // Vérification de l'unicité d'une OAD en fonction de son type, de l'ID millésime et de l'exploitation
                 resultOADValidatingUnicity = SyncOADValidatingRuleService.CheckOADValidatingUnicity(oADValidating);

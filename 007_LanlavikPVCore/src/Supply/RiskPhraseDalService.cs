@@ -7,7 +7,6 @@ namespace Lanlavik.PV.Core.Supply
 
     using global::Lanlavik.Data;
     using global::Lanlavik.PV.Common;
-    using global::Lanlavik.PV.Common.BaseItems;
     using global::Lanlavik.PV.Common.DalTools;
     using global::Lanlavik.PV.Common.Sync;
     using global::Lanlavik.PV.Common.Supply;

@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Core.Wanaka
             cmd.SetParam("@NeedOrganicIntakeFertiInfo", offer.NeedOrganicIntakeFertilizingInfo);
         }
 
-        public static BusinessResult<List<Entities.WanakaOffer>> LoadOffers(Entities.WanakaOfferFilter filter, ConnectBase connect)
+        public static BusinessResult<List<Entities.WanakaOffer>> LoadOffers(Entities.WanakaOfferFilter filter, ConnectBase connect = null)
         {
             var br = new BusinessResult<List<Entities.WanakaOffer>>() { Value = new List<Entities.WanakaOffer>() };
             var sa = SyncSqlQueryService.GetSyncAction();
@@ -140,7 +140,7 @@ namespace Lanlavik.PV.Core.Wanaka
             return br;
         }
 
-        public static BusinessResult AddOffer(Entities.WanakaOffer offer, ConnectBase connect)
+        public static BusinessResult AddOffer(Entities.WanakaOffer offer, ConnectBase connect = null)
         {
             var br = new BusinessResult();
 
@@ -172,7 +172,7 @@ namespace Lanlavik.PV.Core.Wanaka
             return br;
         }
 
-        public static BusinessResult UpdateOffer(Entities.WanakaOffer offer, ConnectBase connect)
+        public static BusinessResult UpdateOffer(Entities.WanakaOffer offer, ConnectBase connect = null)
         {
             var br = new BusinessResult();
             using (var con = new DataAccessSession<SqlDataExceptionHandler<Object>>(connect, br))
@@ -212,7 +212,7 @@ namespace Lanlavik.PV.Core.Wanaka
             return br;
         }
 
-        public static BusinessResult DeleteOffers(List<Guid> offerIds, ConnectBase connect)
+        public static BusinessResult DeleteOffers(List<Guid> offerIds, ConnectBase connect = null)
         {
             var br = new BusinessResult();
 

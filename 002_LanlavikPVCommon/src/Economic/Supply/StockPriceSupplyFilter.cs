@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         public StockPriceSupplyFilterSettings StockPriceSupplyFilterSettings { get; set; }
 
         public List<Guid> SupplyIds { get; set; }
+
+        /// <summary>The categories of supplies whose stock is loaded (one query a category).</summary>
+        public List<Category> Categories { get; set; }
     }
 }

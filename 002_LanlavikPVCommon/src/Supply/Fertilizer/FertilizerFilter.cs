@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         public DataKinds DataKinds { get; set; }
 
-        public DataKinds FertilizerDataKinds { get; set; }
+        public SupplyDataKinds FertilizerDataKinds { get; set; }
 
         /// <summary>Only the fertilizers used in an action.</summary>
         public bool OnlyLoadUsed { get; set; }

@@ -56,7 +56,11 @@ namespace Lanlavik.PV.Sync
 
         #region Accès aux données
 
-        protected abstract BusinessResult<TCollection> LoadEntities(TFilter filter);
+        /// <summary>Entités à envoyer au poste ; un service qui ne fait que recevoir (les inventaires d'appro) n'en envoie aucune.</summary>
+        protected virtual BusinessResult<TCollection> LoadEntities(TFilter filter)
+        {
+            return new BusinessResult<TCollection> { Value = new TCollection() };
+        }
 
         protected abstract BusinessResult AddEntities(TCollection addedEntities, TFilter filter);
 

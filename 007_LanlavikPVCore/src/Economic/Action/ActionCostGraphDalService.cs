@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Economic.Action;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Economic;

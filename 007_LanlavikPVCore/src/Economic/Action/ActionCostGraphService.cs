@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ServiceProcess;
+using Lanlavik.ServiceModel;
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Economic.Action;
 using ActionEntry = Lanlavik.PV.Common.Action.Action;
 
 namespace Lanlavik.PV.Core.Economic.Action

@@ -17,6 +17,7 @@ using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Equipments;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
+using EquipmentPrice = Lanlavik.PV.Common.Economic.Equipment.EquipmentPrice;
 
 namespace Lanlavik.PV.Core.Economic.Equipment
 {

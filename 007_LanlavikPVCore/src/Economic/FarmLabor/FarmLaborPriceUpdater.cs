@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.FarmLabor;
-using LanlavikDal.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;

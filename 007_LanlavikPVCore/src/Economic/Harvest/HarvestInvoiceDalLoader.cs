@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Economic.Harvest;
 using Lanlavik.PV.Common.Threshold;
+using Lanlavik.PV.Common.Harvest.Characteristic;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Economic.Harvest

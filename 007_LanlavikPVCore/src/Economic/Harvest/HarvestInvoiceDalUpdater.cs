@@ -9,6 +9,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
 using Lanlavik.PV.Common.Sync;
+using Lanlavik.PV.Common.Harvest.Characteristic;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Characteristic;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
+using Lanlavik.PV.Common.Harvest.Characteristic;
 using Lanlavik.PV.Core.Characteristic;
 using Lanlavik.ServiceModel;
 

@@ -1,5 +1,7 @@
+using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Operation;
 using Lanlavik.PV.Common.Sync;
+using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Economic.Operation
 {
@@ -8,5 +10,6 @@ namespace Lanlavik.PV.Core.Economic.Operation
     /// </summary>
     public class SyncOperationPriceRuleService : SyncRuleService<OperationPrice, SyncOperationPriceMessageParameters>
     {
+        protected override string GetSyncMessage(OperationPrice entity, SyncOperationPriceMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult) => ApplicationResources.Instance.GetString(syncMessageParameters.MessageId);
     }
 }

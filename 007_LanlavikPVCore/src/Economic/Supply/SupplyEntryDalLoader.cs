@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.PV.Contracts;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.PV.Engine.Economic.Utility;
 using System;

@@ -13,7 +13,6 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.Progiciel.Data;
 
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.ApplicationResources;
 using Lanlavik.PV.Core.Economic.Supply;
 
 namespace Lanlavik.PV.Core.Economic.Supply

@@ -5,9 +5,9 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
-using Action = Lanlavik.PV.Common.Action.Action;
 
 namespace Lanlavik.PV.Core.Fertilizing.Converter;
+using Action = Lanlavik.PV.Common.Action.Action;
 
 /// <summary>
 /// Accumulates the reference ids that plots and operations point to, so the matching reference data

@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.Fertilizing.EffluentStock;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Right.Right;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.DatabaseConstraint;
 

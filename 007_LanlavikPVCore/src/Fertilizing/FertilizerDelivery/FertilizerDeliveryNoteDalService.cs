@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Fertilizer Delivery note DAL service.
     /// </summary>

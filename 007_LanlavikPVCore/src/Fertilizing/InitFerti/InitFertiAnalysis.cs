@@ -1,3 +1,10 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Analysis.SoilAnalysis;
+using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.List.Unit;
+using Lanlavik.PV.Engine.Fertilizing;
+
 namespace Lanlavik.PV.Core.Fertilizing.InitFerti;
 
 public class InitFertiAnalysis

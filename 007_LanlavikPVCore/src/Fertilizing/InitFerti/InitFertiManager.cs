@@ -18,6 +18,7 @@ using Lanlavik.PV.Engine.Fertilizing;
 
 namespace Lanlavik.PV.Core.Fertilizing.InitFerti
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     public class InitFertiManager
     {
         #region Fields

@@ -7,6 +7,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 
 namespace Lanlavik.PV.Core.Fertilizing.InitFerti
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
 	/// <summary>
 	/// Input for plot initialisation: which elements to reset, the service level, and the plot
 	/// context with previous, penultimate and undersown plots and crops.

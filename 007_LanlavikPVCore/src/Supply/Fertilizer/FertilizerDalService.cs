@@ -22,6 +22,7 @@ using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.List.HarvestYear;
+using FertilizerDataKinds = Lanlavik.PV.Common.Supply.SupplyDataKinds;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {

@@ -14,7 +14,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Sync;
-using IDalTools = Lanlavik.PV.Common.DalTools.IDalTools;
 using Lanlavik.Progiciel.Data;
 using static Lanlavik.PV.Common.EnumHelperPV;
 

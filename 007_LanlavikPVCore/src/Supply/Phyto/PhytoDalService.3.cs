@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
     /// Data access for crop-protection products; loads names, filtered product lists with optional
     /// details, used product ids and sync blocks, all scoped to the current domain.
     /// </summary>
-    public class PhytoDalService : SupplyDalService
+    public partial class PhytoDalService : SupplyDalService
     {
         public static BusinessResult<List<string>> LoadPhytoNames()
         {

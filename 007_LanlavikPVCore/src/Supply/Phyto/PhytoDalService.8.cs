@@ -7,7 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Supply.Phyto;
-using DDL = Lanlavik.PV.Core.Rules.DDL;
 
 namespace Lanlavik.PV.Core.Supply.Phyto
 {

@@ -14,8 +14,6 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Core.List.Target;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common;
-using static Lanlavik.PV.Common.EnumHelpers.Phyto.PhytoUseEnums;
-using static Lanlavik.PV.Common.EnumHelpers.List.Target.TargetEnums;
 using BalBusinessFilter= Lanlavik.PV.Common.BusinessFilter;
 namespace Lanlavik.PV.Core.Supply.Phyto
 {

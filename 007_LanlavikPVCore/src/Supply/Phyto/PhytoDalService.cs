@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
-using Lanlavik.PV.Common.Supply.SupplyDescription;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
@@ -16,12 +15,13 @@ using System.Transactions;
 
 namespace Lanlavik.PV.Core.Supply.Phyto
 {
+    using Phyto = Lanlavik.PV.Common.Supply.Phyto.Phyto;
     /// <summary>
     /// Data access for plant-protection products. It adds products, copying reference data from the
     /// national catalogue, stores import and common-name flags, and hides or deletes products
     /// depending on whether they are used.
     /// </summary>
-    public class PhytoDalService : SupplyDalService
+    public partial class PhytoDalService : SupplyDalService
     {
         #region Constructeurs
 

@@ -6,6 +6,7 @@ using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Supply.Seed;
 using Lanlavik.Progiciel.Data;
+using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Supply.Seed
 {

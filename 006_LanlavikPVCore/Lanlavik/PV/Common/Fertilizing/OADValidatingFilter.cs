@@ -3,7 +3,7 @@ using System;
 namespace Lanlavik.PV.Common.Fertilizing
 {
     /// <summary>Selects the OAD validations of a farm, harvest year and tool.</summary>
-    public class OADValidatingFilter
+    public class OADValidatingFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
         public Guid FarmId { get; set; }
 

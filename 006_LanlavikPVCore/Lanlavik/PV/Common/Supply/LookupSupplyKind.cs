@@ -7,6 +7,15 @@ namespace Lanlavik.PV.Common.Supply
     {
         public int Id { get; set; }
 
+        public int SupplyCategoryId { get; set; }
+
+        public string Name { get; set; }
+
+        public Guid ImageId { get; set; }
+
+        /// <summary>Address of the kind's default web page.</summary>
+        public string DefaultUrl { get; set; }
+
         /// <summary>Unit of the component data of the supplies of this kind; null when it has none.</summary>
         public Guid? ComponentDataUnitId { get; set; }
     }

@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
             decimal? nManageable, bool freeStall, decimal n, decimal p, int averageDailyGain, int milkProduction,
             decimal k, decimal? totalConcentrate, decimal grassConsumption, int liveWeight,
             decimal potatoOrBeetFodder, decimal customFodderConsumption, superTimeStamp timeStamp,
-            colAverageLivestockFertilizers averageLivestockFertilizers,
+            AverageLivestockFertilizerCollection averageLivestockFertilizers,
             decimal? absentUGB, decimal? absentDay, decimal? courseTimeNumber, decimal? courseTimeDay,
             decimal? meadowPresenceNumber, decimal? meadowPresenceDay, decimal? meadowPresenceHour)
         {
@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
             PotatoOrBeetFodder = potatoOrBeetFodder;
             CustomFodderConsumption = customFodderConsumption;
             TimeStamp = timeStamp;
-            AverageLivestockFertilizers = averageLivestockFertilizers ?? new colAverageLivestockFertilizers();
+            AverageLivestockFertilizers = averageLivestockFertilizers ?? new AverageLivestockFertilizerCollection();
             AbsentUGB = absentUGB;
             AbsentDay = absentDay;
             CourseTimeNumber = courseTimeNumber;
@@ -108,7 +108,7 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
 
         public superTimeStamp TimeStamp { get; set; }
 
-        public colAverageLivestockFertilizers AverageLivestockFertilizers { get; set; } = new colAverageLivestockFertilizers();
+        public AverageLivestockFertilizerCollection AverageLivestockFertilizers { get; set; } = new AverageLivestockFertilizerCollection();
 
         /// <summary>The 24 fortnights of presence on the meadow.</summary>
         public List<FortnightMeadowPresence> FortnightMeadowPresences { get; set; } = new List<FortnightMeadowPresence>();

@@ -1,9 +1,7 @@
-using System.Collections.Generic;
-
 namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
 {
-    /// <summary>The fertilizers of an average livestock.</summary>
-    public class colAverageLivestockFertilizers : List<AverageLivestockFertilizer>
+    /// <summary>The fertilizers of an average livestock, under the name the rule tests give them.</summary>
+    public class colAverageLivestockFertilizers : AverageLivestockFertilizerCollection
     {
     }
 }

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.TreatmentKind
+{
+    /// <summary>A treatment kind of the domain as a lookup lists it.</summary>
+    public class LookupTreatmentKind
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Code { get; set; }
+    }
+}

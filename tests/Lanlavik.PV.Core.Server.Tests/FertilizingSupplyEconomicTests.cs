@@ -1,0 +1,62 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Economic.Operation;
+using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.Wanaka;
+using Lanlavik.PV.Core.Economic.Operation;
+using Lanlavik.PV.Core.Wanaka;
+using Microsoft.Data.SqlClient;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+/// <summary>
+/// The jobs of the fertilizing, supply, economic and Wanaka services that run without SQL Server: the T-SQL and
+/// parameters their loads write, their sync rules, and the rules they rest on.
+/// </summary>
+public class FertilizingSupplyEconomicTests
+{
+    [Fact]
+    public void Wanaka_orders_load_by_the_default_farms_and_year_then_by_offers_and_plots()
+    {
+        Guid farmId = Guid.NewGuid(), harvestYearId = Guid.NewGuid(), offerId = Guid.NewGuid(), plotId = Guid.NewGuid();
+        var parameters = new List<SqlParameter>();
+
+        string query = WanakaOrderDalService.BuildLoadQuery(new WanakaOrderFilter
+        {
+            DefaultFilterSettings = new DefaultFilterSettings { FarmIds = new List<Guid> { farmId }, HarvestYearId = harvestYearId },
+            OfferIds = new List<Guid> { offerId },
+            PlotIds = new List<Guid> { plotId }
+        }, parameters);
+
+        Assert.Contains("FROM PV.WanakaOrder", query);
+        Assert.Contains("PV.WanakaOrder.FarmId IN (SELECT Id FROM @FarmIds)", query);
+        Assert.Contains("PV.WanakaOrder.HarvestYearId = @HarvestYearId", query);
+        Assert.Contains("PV.WanakaOrder.WanakaOfferId IN (SELECT Id FROM @OfferIds)", query);
+        Assert.Contains("PV.WanakaOrder_Plot.PlotId IN (SELECT Id FROM @PlotIds)", query);
+        Assert.Equal(new[] { "@DomainId", "@FarmIds", "@HarvestYearId", "@OfferIds", "@PlotIds" }, parameters.Select(p => p.ParameterName));
+        Assert.Equal(harvestYearId, parameters.Single(p => p.ParameterName == "@HarvestYearId").Value);
+    }
+
+    [Fact]
+    public void Wanaka_orders_without_a_filter_are_the_whole_domain()
+    {
+        var parameters = new List<SqlParameter>();
+
+        string query = WanakaOrderDalService.BuildLoadQuery(new WanakaOrderFilter(), parameters);
+
+        Assert.EndsWith("WHERE PV.WanakaOrder.DomainId = @DomainId", query);
+        Assert.Equal("@DomainId", Assert.Single(parameters).ParameterName);
+    }
+
+    [Fact]
+    public void An_operation_price_sync_message_is_the_text_of_its_message_id()
+    {
+        BusinessResult<string> message = new SyncOperationPriceRuleService().GetSyncMessage(
+            new OperationPrice { Id = Guid.NewGuid() },
+            new SyncOperationPriceMessageParameters { MessageId = "Core.Economic.Operation.Message.SyncOperationPriceMessage" },
+            null);
+
+        Assert.True(message.IsSuccess);
+        Assert.Equal("Core.Economic.Operation.Message.SyncOperationPriceMessage", message.Value);
+    }
+}
