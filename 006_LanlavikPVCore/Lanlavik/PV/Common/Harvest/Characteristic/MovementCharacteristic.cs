@@ -1,18 +1,18 @@
-using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.Characteristic;
 
 namespace Lanlavik.PV.Common.Harvest.Characteristic
 {
-    /// <summary>A characteristic of a harvest movement as an invoice line shows it: its definition and the movement's value.</summary>
-    public class MovementCharacteristic
+    /// <summary>A characteristic that applies to a harvest movement (by its botanical species), with the settings of its kind and the movement's value (null when none).</summary>
+    public class MovementCharacteristic : CharacteristicValue
     {
-        public Guid CharacteristicId { get; set; }
-
-        public Guid MovementId { get; set; }
-
         public string Name { get; set; }
 
-        public Lanlavik.PV.Common.Characteristic.CharacteristicKind Kind { get; set; }
+        public CharacteristicKind Kind { get; set; }
+
+        public string UnitName { get; set; }
+
+        public bool IsVisible { get; set; }
 
         public short? MaxLength { get; set; }
 
@@ -20,13 +20,6 @@ namespace Lanlavik.PV.Common.Harvest.Characteristic
 
         public short? DecimalNumber { get; set; }
 
-        public string UnitName { get; set; }
-
-        public bool IsVisible { get; set; }
-
-        public List<Lanlavik.PV.Common.Characteristic.ItemListVariable> ItemLists { get; set; }
-
-        /// <summary>A quality's id (Guid) or the text entered.</summary>
-        public object Value { get; set; }
+        public List<ItemListVariable> ItemLists { get; set; }
     }
 }
