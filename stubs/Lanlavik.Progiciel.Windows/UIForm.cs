@@ -1,14 +1,107 @@
 // Stand-in for the maker's framework class Lanlavik.Progiciel.Windows.UIForm (assembly IP.Windows): a screen (form) of a
-// module, shown by the host; the contextual tabs it brings to the ribbon are its ContextualTabs.
+// module, shown by the host: in a content presenter of another screen (UIContentPresenter), or as a dialog in its own
+// window (DialogHost) with the host's buttons. Closing may be cancelled; the contextual tabs it brings to the ribbon are
+// its ContextualTabs.
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Media;
+using Lanlavik.Windows;
+using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Progiciel.Windows
 {
     public class UIForm : UserControl
     {
+        private DialogHost _dialogHost;
+
         /// <summary>The ribbon tabs the form shows while it is active.</summary>
         public Collection<ToolBarTabAction> ContextualTabs { get; } = new Collection<ToolBarTabAction>();
+
+        /// <summary>The module behind the form.</summary>
+        public object InternalModule { get; set; }
+
+        public string Title { get; set; }
+
+        public ImageSource Icon { get; set; }
+
+        /// <summary>The host's buttons the form shows as a dialog when none are asked for.</summary>
+        public DialogHostButton DefaultDialogHostButton { get; set; } = DialogHostButton.OKCancel;
+
+        /// <summary>The buttons of its own the form adds to the dialog.</summary>
+        public List<DialogButtonDescription> SpecificButtonDescriptions { get; } = new List<DialogButtonDescription>();
+
+        /// <summary>Raised before the form closes; setting Cancel keeps it open.</summary>
+        public event CancelEventHandler Closing;
+
+        public event EventHandler Closed;
+
+        /// <summary>Raised when a button of the dialog is clicked.</summary>
+        public event EventHandler<DialogHostButtonClickEventArgs> DialogButtonClick;
+
+        /// <summary>The presenter the form is shown in, if any.</summary>
+        internal UIContentPresenter Presenter { get; set; }
+
+        public DialogResult ShowDialog() => ShowDialog(DefaultDialogHostButton);
+
+        /// <summary>Shows the form as a dialog with the default buttons; showInTaskbar gives the dialog a button of its
+        /// own in the task bar.</summary>
+        public DialogResult ShowDialog(bool showInTaskbar)
+        {
+            _dialogHost = new DialogHost(this, DefaultDialogHostButton) { ShowInTaskbar = showInTaskbar };
+            return ShowHost();
+        }
+
+        /// <summary>Shows the form as a dialog with those buttons and gives the result it was closed with.</summary>
+        public DialogResult ShowDialog(DialogHostButton buttons)
+        {
+            _dialogHost = new DialogHost(this, buttons);
+            return ShowHost();
+        }
+
+        /// <summary>Shows the form in a window of its own, without waiting for it.</summary>
+        public void Show()
+        {
+            _dialogHost = new DialogHost(this, DefaultDialogHostButton);
+            _dialogHost.Show();
+        }
+
+        /// <summary>Closes the form (when no Closing handler cancels it).</summary>
+        public void Close()
+        {
+            if (_dialogHost != null)
+                _dialogHost.Close();
+            else if (Presenter != null)
+                Presenter.Close(this);
+            else if (RaiseClosing())
+                RaiseClosed();
+        }
+
+        /// <summary>Whether the dialog's button may be clicked (the form's own buttons: true unless overridden).</summary>
+        protected virtual bool OnCustomButtonCanExecuteOverride(DialogHostFlags button) => true;
+
+        internal bool CanExecuteButton(DialogHostFlags button) => OnCustomButtonCanExecuteOverride(button);
+
+        internal void RaiseDialogButtonClick(DialogHostButtonClickEventArgs e) => DialogButtonClick?.Invoke(this, e);
+
+        internal bool RaiseClosing()
+        {
+            var e = new CancelEventArgs();
+            Closing?.Invoke(this, e);
+            return !e.Cancel;
+        }
+
+        internal void RaiseClosed() => Closed?.Invoke(this, EventArgs.Empty);
+
+        private DialogResult ShowHost()
+        {
+            _dialogHost.ShowDialog();
+            DialogResult result = _dialogHost.Result;
+            _dialogHost = null;
+            return result;
+        }
     }
 }

@@ -4,6 +4,7 @@
 // types, as a module (see UIModuleBase).
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using Lanlavik.ComponentModel;
@@ -59,11 +60,61 @@ namespace Lanlavik.Windows.Lookups.Internal
             }
         }
 
-        /// <summary>Runs the Initialize handlers registered for the view property, which set Params from the view.</summary>
+        /// <summary>Runs the module's own initialization, then the Initialize handlers registered for the view property,
+        /// which set Params from the view.</summary>
         public void Initialize(IPropertyDescriptor sourceProperty, object entityView, InitializeTrigger trigger, QueryFilterParams filterParams)
         {
+            object param = filterParams;
+            OnInitialize(trigger, ref param);
             LookupEvents.RaiseInitialize(sourceProperty, this,
-                new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, filterParams));
+                new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams));
+        }
+
+        /// <summary>Whether the list may drop down: false when an OnShowing override cancels it.</summary>
+        public bool Show()
+        {
+            var e = new CancelEventArgs();
+            OnShowing(e);
+            return !e.Cancel;
+        }
+
+        /// <summary>The entity a text typed by the user stands for when it matches none: a new one the module saves and adds
+        /// to its entities (null when the module makes none).</summary>
+        public TEntity AddUnknownValue(string text)
+        {
+            TEntity entity = UnknownValueToNewEntity(text);
+            if (entity == null)
+                return null;
+            SaveNewEntity(entity);
+            Items.Add(entity);
+            return entity;
+        }
+
+        /// <summary>The key the lookup takes when the user picks the entity (the entity OnEntitySelected gives for it;
+        /// the default key when it gives none).</summary>
+        public TKey SelectEntity(TEntity entity)
+        {
+            TEntity selected = OnEntitySelected(entity);
+            return selected == null ? default(TKey) : EntityToKey(selected);
+        }
+
+        /// <summary>The entity the lookup takes for the one the user picked (itself by default).</summary>
+        protected virtual TEntity OnEntitySelected(TEntity entity) => entity;
+
+        /// <summary>Called when the lookup is initialized, before the Initialize handlers; may change the parameters.</summary>
+        protected virtual void OnInitialize(InitializeTrigger trigger, ref object param)
+        {
+        }
+
+        /// <summary>Called before the list drops down; setting Cancel keeps it closed.</summary>
+        protected virtual void OnShowing(CancelEventArgs e)
+        {
+        }
+
+        protected virtual TEntity UnknownValueToNewEntity(string text) => null;
+
+        protected virtual void SaveNewEntity(TEntity newEntity)
+        {
         }
 
         /// <summary>Loads the entities again.</summary>

@@ -1,0 +1,6 @@
+// Stand-in for the maker's assembly IW.WPFToolkit: a page names from it the framework's ExtendedDataGrid and its text
+// column, which stand in IW.Windows; the assembly forwards them there.
+using System.Runtime.CompilerServices;
+
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.ExtendedDataGrid))]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.ExtendedDataGridTextColumn))]

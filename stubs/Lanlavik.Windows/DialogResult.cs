@@ -1,0 +1,16 @@
+// Stand-in for the maker's framework enum Lanlavik.Windows.DialogResult: how a dialog of the host was closed (the button
+// the user chose).
+namespace Lanlavik.Windows
+{
+    public enum DialogResult
+    {
+        None = 0,
+        OK = 1,
+        Ok = OK,
+        Cancel = 2,
+        Close = 3,
+        Abort = 4,
+        Yes = 5,
+        No = 6
+    }
+}
