@@ -1,0 +1,112 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.List.ZNT;
+using Lanlavik.PV.Common.Parcels.Plot.Specification;
+using Lanlavik.PV.Common.Spotifarm.Biomass;
+using Lanlavik.PV.Common.Third.Farm.Cuaderno;
+using Lanlavik.PV.Core.List.ZNT;
+using Lanlavik.PV.Core.Spotifarm.Biomass;
+using Lanlavik.PV.Core.Third.Farm.Cuaderno;
+using Lanlavik.PV.Core.Third.Farm.InputFarm;
+using Lanlavik.ServiceModel;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Client.Tests;
+
+public class ClientGroundworkTests
+{
+    [Fact]
+    public void QueryDataProvider_LoadsOncePerMatchingQuery_AndHidesMeasuresAlreadyGiven()
+    {
+        var (contract, fake) = ServiceFake<ILoadCuadernoService>.Create();
+        fake.Answer(nameof(ILoadCuadernoService.LoadAllPreventiveMeasures), _ => new BusinessResult<List<LookupPreventiveMeasure>>(
+            new List<LookupPreventiveMeasure>
+            {
+                new() { Id = 1, ShortName = "Rotation" },
+                new() { Id = 2, ShortName = "Hedges" },
+                new() { Id = 3, ShortName = "Cover crop" }
+            }));
+        ServiceProvider.Instance.Register(contract);
+        var provider = new LookupPreventiveMeasureDataProvider();
+
+        IEnumerable<LookupPreventiveMeasure> offered = provider.GetEntities(new LookupPreventiveMeasureFilter { AlreadyAffectedIds = new short[] { 2 } }, out BusinessResult result);
+        IEnumerable<LookupPreventiveMeasure> all = provider.GetEntities(new LookupPreventiveMeasureFilter(), out _);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new short[] { 1, 3 }, offered.Select(m => m.Id));
+        Assert.Equal(new short[] { 1, 2, 3 }, all.Select(m => m.Id));
+        Assert.Equal(1, fake.Calls[nameof(ILoadCuadernoService.LoadAllPreventiveMeasures)]);
+    }
+
+    [Fact]
+    public void ZntKindProvider_FillsItsCacheOnFirstRead_ThenAnswersFromIt()
+    {
+        var kind = new ZNTKind { Id = Guid.NewGuid() };
+        var (contract, fake) = ServiceFake<IInputZNTKindService>.Create();
+        fake.Answer(nameof(IInputZNTKindService.LoadZNTKinds), args =>
+        {
+            args[1] = new BusinessResult();
+            return new ZNTKindCollection { kind };
+        });
+        ServiceProvider.Instance.Register(contract);
+        var provider = new ZntKindDataProvider();
+
+        Assert.True(provider.Content.ContainsKey(kind.Id));
+        Assert.Same(kind, provider.Content[kind.Id]);
+        Assert.False(provider.Content.ContainsKey(Guid.NewGuid()));
+        Assert.Equal(1, fake.Calls[nameof(IInputZNTKindService.LoadZNTKinds)]);
+    }
+
+    [Fact]
+    public void BiomassSynthesis_SortsPlotsIntoUpdatedUnchangedAndErrors()
+    {
+        Guid changedPlot = Guid.NewGuid(), samePlot = Guid.NewGuid(), missingPlot = Guid.NewGuid();
+        var selection = PlotSelection.Create(7, Guid.NewGuid(), new List<(Guid, FertiPlotDescription)>
+        {
+            (Guid.NewGuid(), new FertiPlotDescription { PlotId = changedPlot, Name = "North", CanolaFreshWeightBegWinter = 0.5m }),
+            (Guid.NewGuid(), new FertiPlotDescription { PlotId = samePlot, Name = "South", CanolaFreshWeightBegWinter = 1.2m, CanolaFreshWeightEndWinter = 1.4m }),
+            (Guid.NewGuid(), new FertiPlotDescription { PlotId = missingPlot, Name = "East" })
+        });
+        var changed = new SpotifarmPlotData(changedPlot, "North");
+        changed.SetWinterEntryWeight(new BiomassWeight(0.9m, new DateTime(2025, 11, 20)));
+        changed.SetWinterExitWeight(new BiomassWeight(1.1m, new DateTime(2026, 2, 15)));
+        var same = new SpotifarmPlotData(samePlot, "South");
+        same.SetWinterEntryWeight(new BiomassWeight(1.2m, new DateTime(2025, 11, 20)));
+        same.SetWinterExitWeight(new BiomassWeight(1.4m, new DateTime(2026, 2, 15)));
+
+        BiomassDataSynthesis synthesis = BiomassDataSynthesis.Create(selection, new[] { changed, same });
+
+        Assert.Equal(3, synthesis.PlotsSent);
+        Assert.Equal(changedPlot, Assert.Single(synthesis.PlotsToUpdate).PlotId);
+        Assert.Equal(samePlot, Assert.Single(synthesis.UnchangedPlots).PlotId);
+        PlotDataResult missing = Assert.Single(synthesis.PlotsWithErrors);
+        Assert.Equal(missingPlot, missing.PlotId);
+        Assert.Equal(BiomassErrorCode.PlotNotFoundInResult, missing.ErrorCode.Code);
+        Assert.Equal(1, synthesis.PlotsUpdatedWinterEntry);
+        Assert.Equal(1, synthesis.PlotsUpdatedWinterExit);
+    }
+
+    [Fact]
+    public void FieldViewSpecification_IsOneWhoseSubscriptionCodeHoldsTheFieldViewSuffix()
+    {
+        var withFieldView = new FieldViewConsentHelper(new List<LookupSpecification>
+        {
+            null!,
+            new() { Name = "No subscription" },
+            new() { Name = "FieldView", SubscriptionCode = "COOP-FIELDVIEW-DATA-2025" }
+        });
+        var without = new FieldViewConsentHelper(new List<LookupSpecification> { new() { SubscriptionCode = "COOP-MAPS" } });
+
+        Assert.True(withFieldView.IsThereAFieldFiewSpecification());
+        Assert.False(without.IsThereAFieldFiewSpecification());
+        Assert.False(new FieldViewConsentHelper(new List<LookupSpecification>()).IsThereAFieldFiewSpecification());
+    }
+
+    [Fact]
+    public void DecimalFormat_WritesOptionalDigitsAndThousandsSeparatorsOfTheInputFormat()
+    {
+        Assert.Equal("###0.00#", UIFormatExtensions.GenerateFormatText(4, 2, 3));
+        Assert.Equal("#,##0.00#", UIFormatExtensions.GenerateFormatText(4, 2, 3, true));
+        Assert.Throws<ArgumentException>(() => UIFormatExtensions.GenerateFormatText(0, 2, 2));
+    }
+}
