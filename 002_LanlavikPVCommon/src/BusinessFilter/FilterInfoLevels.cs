@@ -80,6 +80,11 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Shared = BaseData,
         Referential = BaseData,
         RelationFamillyAspect = CompleteInfo,
+        // Levels the list DALs (operations, growth stages, treatment kinds) test for their synchronisation load: other
+        // names of the sync blocks. A delete that only reports its violations loads no block.
+        MinLevel = Sync,
+        Synchronisation = Synchronization,
+        Violation = None,
         // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
         // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
         // synchronisation block.
