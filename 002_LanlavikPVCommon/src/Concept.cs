@@ -63,6 +63,17 @@ namespace Lanlavik.PV.Common
         PlotInput = CultivatedPlot,
         Spreading = 38,
         SpreadingInput = Spreading,
-        Intake = 39
+        Intake = 39,
+        // Concepts the map and printing services name; numbers chosen.
+        /// <summary>The harvest year a scheduled printing prints.</summary>
+        HarvestYear = 41,
+        /// <summary>The legend variables of a sheet business kind (PV.LegendVariable.ConceptId).</summary>
+        LegendBusinessKind = 42,
+        /// <summary>The images of the plots drawn on the map (the image library).</summary>
+        SIG_Plot = PlotMap,
+        /// <summary>The images of the islets drawn on the map.</summary>
+        SIG_Islet = 43,
+        /// <summary>The images of the soil analyses drawn on the map.</summary>
+        SIG_SoilAnalysis = 44
     }
 }

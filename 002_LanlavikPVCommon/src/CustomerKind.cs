@@ -51,6 +51,8 @@ namespace Lanlavik.PV.Common
         MultiUser = 28,
         Unkwown = Undefined,
         InternalProduct = 32,
-        Vine = 33
+        Vine = 33,
+        /// <summary>The organisms (the map services name them Orga).</summary>
+        Orga = Organism
     }
 }

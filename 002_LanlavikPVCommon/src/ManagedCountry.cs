@@ -31,6 +31,8 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("Poland", "PL")]
         Poland,
         [EnumValueDescription("UnitedKingdom", "GB")]
-        UnitedKingdom
+        UnitedKingdom,
+        /// <summary>No country (no filter on the country).</summary>
+        None = Undefined
     }
 }

@@ -21,6 +21,8 @@ namespace Lanlavik.PV.Common
         Farm = 11,
         ClientServer = 12,
         Transfer = 13,
-        ByFarmerRight = 14
+        ByFarmerRight = 14,
+        /// <summary>No mobility.</summary>
+        Disabled = Undefined
     }
 }

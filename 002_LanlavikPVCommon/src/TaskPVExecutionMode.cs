@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common
         OnLogoff = 2,
         OnLogonAndLogoff = 3,
         /// <summary>No mode stored at the level read: the setting of the level above applies.</summary>
-        NOT_AUTHORIZED = None
+        NOT_AUTHORIZED = None,
+        /// <summary>After the task it follows has succeeded (the document tasks); number chosen.</summary>
+        AfterSuccess = 4
     }
 }

@@ -20,6 +20,8 @@ namespace Lanlavik.PV.Common
         Mobile = 14,
         Year = 15,
         Declarative = 16,
-        SYNC = Synchronization
+        SYNC = Synchronization,
+        /// <summary>The task of a printed document (its visibility keys on it); number chosen.</summary>
+        Document = 15
     }
 }

@@ -19,13 +19,20 @@ namespace Lanlavik.Data
         /// <summary>The property the violations are set on, when the collection is that of a property.</summary>
         public string PropertyName { get; set; }
 
+        /// <summary>Adds an error with no message of its own (its error kind tells it).</summary>
+        public BusinessViolation Add(int errorKind)
+        {
+            return Add(errorKind, BusinessViolationLevel.Error);
+        }
+
         /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
         {
             return Add(errorKind, level, ResourceTypes.None, null);
         }
 
-        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
+
+        public new BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
         {
             return Add(errorKind, level, ResourceTypes.None, message);
         }
@@ -40,9 +47,14 @@ namespace Lanlavik.Data
 
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level, ResourceTypes resourceType, string message)
         {
-            BusinessViolation violation = new BusinessViolation(errorKind, level, resourceType, message) { PropertyName = PropertyName };
+            BusinessViolation violation = CreateViolation(errorKind, level, resourceType, message);
             Add(violation);
             return violation;
+        }
+
+        protected override BusinessViolation CreateViolation(int errorKind, BusinessViolationLevel level, ResourceTypes resourceType, string message)
+        {
+            return new BusinessViolation(errorKind, level, resourceType, message) { PropertyName = PropertyName };
         }
 
         public BusinessViolationCollection Errors() => new BusinessViolationCollection(this.Where(v => !IsWarning(v.Level)));

@@ -36,6 +36,8 @@ namespace Lanlavik.Data
         /// <summary>An information (shown, does not fail the result).</summary>
         Information = 27,
         /// <summary>The lower-case name of <see cref="Error"/>.</summary>
-        error = Error
+        error = Error,
+        /// <summary>A violation detected (an error: fails the result).</summary>
+        Detected = Error
     }
 }

@@ -14,6 +14,9 @@ namespace Lanlavik.Data
 
         public static bool IsNotNullOrEmpty(this IEnumerable items) => !items.IsNullOrEmpty();
 
+        /// <summary>True when the sequence is not null and holds at least one item.</summary>
+        public static bool IsNotNullOrEmpty<T>(this System.Collections.Generic.IEnumerable<T> items) => items != null && items.Any();
+
         public static bool IsEmpty(this IEnumerable items) => !items.Cast<object>().Any();
     }
 }

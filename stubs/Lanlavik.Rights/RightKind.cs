@@ -53,6 +53,9 @@ namespace Lanlavik.Rights
         ReadAccess = 1 << 25,
         ReadWriteAccess = 1 << 26,
         ManageAccess = 1 << 27,
-        Right_Create = 128
+        Right_Create = 128,
+        /// <summary>Administering a function: every right on it.</summary>
+        Administration = All,
+        Read = Consultation
     }
 }

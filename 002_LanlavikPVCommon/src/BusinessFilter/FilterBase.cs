@@ -34,5 +34,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         /// <summary>The input threshold of the load: rows of a block (Value) and blocks allowed (BlockValue); null when the load has none.</summary>
         public Lanlavik.PV.Common.Threshold.Threshold InputThreshold { get; set; }
+
+        /// <summary>True when only the entities the user's rights let him see are loaded; false loads them all.</summary>
+        public bool ApplyRights { get; set; }
     }
 }

@@ -12,6 +12,11 @@ namespace Lanlavik.PV.Common.Map
         /// <summary>Web Map Tile Service: tiles of one layer.</summary>
         Wmts,
         /// <summary>Web Feature Service: the features of one feature type.</summary>
-        Wfs
+        Wfs,
+
+        // Files a sheet is read from; numbers chosen.
+        Jpg = 4,
+        Png = 5,
+        Shp = 6
     }
 }

@@ -6,6 +6,12 @@ namespace Lanlavik.PV.Common.Map
         None = 0,
         Dont_Care = 1,
         With = 2,
-        Without = 3
+        Without = 3,
+
+        // The names the map loaders give "with a geometry".
+        On = With,
+        WithGeometry = With,
+        Polygon = With,
+        Normalized = With
     }
 }

@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Map
     /// <summary>A map object as streamed to the map: its geometry (WKB), bounds, area, label and owner.</summary>
     public class PVMapObject
     {
+        /// <summary>The column of the map object's business kind (PV.MapObject), as the rows are read by it.</summary>
+        public const string ColumnObjectBusinessKindId = "ObjectBusinessKindId";
+
         public Guid Id { get; set; }
 
         public byte[] Wkb { get; set; }

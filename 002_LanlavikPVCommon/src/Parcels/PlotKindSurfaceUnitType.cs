@@ -27,6 +27,18 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface unit of the plots (the plot kind's).</summary>
         PlotSurfaceUnit = Plot,
         OperationReferenced = 12,
-        ParcelUnit = 13
+        ParcelUnit = 13,
+
+        // The names the map services give the surface units they read: of the SIE, of other drawn areas, of the
+        // cadastral plots, of the spreading units (into which the plots' technical, the islets' legal and the cadastral
+        // plots' hectares are converted).
+        Surface = SIE,
+        Surface1 = Area,
+        Ha = Area,
+        CadastralPlotSurface = CadastralPlot,
+        Hectare = SpePlot,
+        TechnicalHectare = Plot,
+        LegalHectare = Islet,
+        CadastralHectare = CadastralPlot
     }
 }

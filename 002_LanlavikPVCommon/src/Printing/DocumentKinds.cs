@@ -75,6 +75,29 @@ namespace Lanlavik.PV.Common.Printing
         TotalBalancePrintDocument = 65,
         TreatmentMapPrintDocument = 66,
         WorkPlanPrintDocument = 67,
-        WorkSheetPrintDocument = 68
+        WorkSheetPrintDocument = 68,
+        /// <summary>The economic technical itinerary (its settings: PV.EconomicTechnicalItineraryPrintingSettings); number chosen.</summary>
+        EconomicTechnicalItineraryPrintDocument = 69,
+
+        // The names the document DAL gives the kinds whose printing settings it creates.
+        WorkSheetPrinting = WorkSheetPrintDocument,
+        StockPriceSupply = StockPriceSupplyPrintDocument,
+        EconomicMargins = EconomicMarginPrintDocument,
+        EquipmentReport = EquipmentReportPrintDocument,
+        FarmLaborReport = FarmLaborReportPrintDocument,
+        ConsumptionReporting = ConsumptionReportPrintDocument,
+        TechnicalItinerary = TechnicalItineraryPrintDocument,
+        PurchasesReporting = PurchaseReportPrintDocument,
+        EconomicItinerary = EconomicTechnicalItineraryPrintDocument,
+        Actions = ActionReportPrintDocument,
+        ManureDeclaration = NFluxDeclarationPrintDocument,
+        ComparaisonOperation = ComparisonOperationsPrintDocument,
+        SaleReport = SaleReportPrintDocument,
+        EnvironmentalIndicators = EnvironmentalIndicatorsPrintDocument,
+        WorkPlan = WorkPlanPrintDocument,
+        SoilMovement = SoilAdvancesReportPrintDocument,
+        RiskExposureReport = RiskExposurePrintDocument,
+        TechnicalItineraryExternal = ExternalTechnicalItineraryDocument,
+        OngoingWorks = OngoingWorkDocument
     }
 }

@@ -14,6 +14,28 @@ namespace Lanlavik.PV.Common.Right
         SuperAdmin = 6,
         Sheet = 7,
         Company = Farm,
-        Ctk = FarmAndThird
+        Ctk = FarmAndThird,
+
+        // The names the map services give the same levels: the domain's (no farm group), the farm group's, the farm's.
+        CurrentDomain = Domain,
+        Global = Domain,
+        Group = Domain,
+        User = Domain,
+        Unknown = Domain,
+        FarmPrsFarmGrp = Domain,
+        GroupOfFarms = FarmGroup,
+        BreedingStructureGroup = FarmGroup,
+        /// <summary>The level the synchronisation edits secondary objects at: they come with their farm group.</summary>
+        EditElement = FarmGroup,
+        /// <summary>The farm rights of a sheet ("droits d'exploit").</summary>
+        Right = Farm,
+
+        // The map-object tables a label or aspect query reads, and the sheets whose objects belong to their owner; the
+        // numbers are chosen.
+        Plot = 8,
+        Islet = 9,
+        AlrarixIslet = 10,
+        Tour = 11,
+        ByOwner = 12
     }
 }

@@ -38,6 +38,14 @@ namespace Lanlavik.PV.Common.Sync
         NewOnly = 29,
         NormalSyncMode = 30,
         ReferencedEntityId = 31,
-        OneShot = 32
+        OneShot = 32,
+
+        // The names the map synchronisations give the two modes: following the change tracking (the added, updated or
+        // deleted rows since the last sync, read from the last entity sent), or all the elements (a first loading).
+        Added = Changes,
+        Deleted = Changes,
+        LastEntitySent = Changes,
+        FromOrigin = Changes,
+        Initialisation = AllElements
     }
 }

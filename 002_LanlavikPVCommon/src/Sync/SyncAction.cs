@@ -86,6 +86,43 @@ namespace Lanlavik.PV.Common.Sync
         Edit = Update,
         Patch = Update,
         ModifiedBaseOnly = Update,
-        ClientToServer = Update
+        ClientToServer = Update,
+
+        // The names the map and printing synchronisations give the passes: added, updated, deleted; none outside a sync.
+        ElementsAdded = Create,
+        LoadCreated = Create,
+        AddedEntities = Create,
+        AddSyncEntity = Create,
+        RecordAdded = Create,
+        SyncWithAddedData = Create,
+        AddInClient = Create,
+        AddOrUpdate = Create,
+        FullResync = Create,
+        ChangesOnly = Create,
+        ElementsUpdated = Update,
+        LoadUpdated = Update,
+        UpdateSyncEntity = Update,
+        SyncWithUpdatedData = Update,
+        Incremental = Update,
+        ChangesWithoutId = Update,
+        ElementsDeleted = Delete,
+        LoadDeleted = Delete,
+        DeletedEntities = Delete,
+        SYNC_DELETE = Delete,
+        DeleteSyncEntity = Delete,
+        Deletion = Delete,
+        RecordDeleted = Delete,
+        Clear = Delete,
+        SendLotsDetails = Delete,
+        SyncDependingIds = Delete,
+        ReadAll = None,
+        /// <summary>The map objects sent as read, with their change ids (no geometry read, no label or aspect looked up).</summary>
+        Upload = 63,
+        /// <summary>Entities loaded by the ids the sync filter asks for (a load from the PC).</summary>
+        FromPC = 64,
+        /// <summary>Everything loaded, out of change tracking.</summary>
+        FullLoad = 65,
+        /// <summary>A full synchronisation of reports (their document links are replaced).</summary>
+        InsertOrUpdateOrDelete = 66
     }
 }

@@ -33,6 +33,18 @@ namespace Lanlavik.PV.Common.Threshold
         Operation = 24,
         Concept1 = 25,
         /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
-        Characteristic = 23
+        Characteristic = 23,
+
+        // The names the map services give the concepts whose thresholds they read.
+        Sync = SyncEntity,
+        SyncLabel45 = SyncEntity,
+        SpreadingUnitBook = SpreadingUnit,
+        SpreadingPlotsAmount = Plot,
+        /// <summary>Most exclusion causes drawn on the map at once.</summary>
+        MapPVEditMaxNumberOfExclusionCauseForDisplay = MaxRendering,
+        /// <summary>Exclusion zones loaded at once by a synchronisation; number chosen.</summary>
+        ExclusionZonesLoadingPerPackage = 26,
+        /// <summary>Most legend variables of a sheet business kind; number chosen.</summary>
+        LegendBusinessKind = 27
     }
 }

@@ -1282,8 +1282,8 @@ SELECT TOP 1 1 FROM {0} WITH (TABLOCKX)
                             float ratio;
                             switch (method)
                             {
-                                case FindBestOverlapMethod.LargestArea:
-                                    // LargestArea gives intersection over union. For example, two
+                                case FindBestOverlapMethod.IntersectAndUnion:
+                                    // IntersectAndUnion gives intersection over union. For example, two
                                     // 10 m² squares overlapping by 5 m² have a union of 15 m², so
                                     // the ratio is 0.333.
                                     var union = sweepLine.Extract(ts => ts.Count > 0);

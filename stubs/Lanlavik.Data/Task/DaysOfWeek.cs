@@ -13,6 +13,7 @@ namespace Lanlavik.Data.Task
         Thursday = 8,
         Friday = 16,
         Saturday = 32,
-        Sunday = 64
+        Sunday = 64,
+        All = Monday | Tuesday | Wednesday | Thursday | Friday | Saturday | Sunday
     }
 }

@@ -27,5 +27,31 @@ namespace Lanlavik.IC.Common
             }
             return first;
         }
+
+        /// <summary>
+        /// Moves the first item of each run of equal consecutive items to the front of the list, in order, and returns
+        /// how many there are (the items past that index are left as they are).
+        /// </summary>
+        public static int Unique<T>(IList<T> list)
+        {
+            return Unique(list, EqualityComparer<T>.Default);
+        }
+
+        /// <summary>As <see cref="Unique{T}(IList{T})"/>, items compared by the comparer.</summary>
+        public static int Unique<T>(IList<T> list, IEqualityComparer<T> comparer)
+        {
+            if (list.Count == 0)
+                return 0;
+            int kept = 0;
+            for (int i = 1; i < list.Count; i++)
+            {
+                if (!comparer.Equals(list[kept], list[i]))
+                {
+                    kept++;
+                    list[kept] = list[i];
+                }
+            }
+            return kept + 1;
+        }
     }
 }

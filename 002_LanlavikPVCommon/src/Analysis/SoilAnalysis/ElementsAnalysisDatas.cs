@@ -45,6 +45,11 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         OrganicMatter = 121,
 
-        NTotal = 122
+        NTotal = 122,
+
+        // The names the secondary-object service gives these data; CECSaturation's number is chosen.
+        AmmoniaN = AmmoniacalN,
+        TotalNitrogen = NTotal,
+        CECSaturation = 123
     }
 }

@@ -11,6 +11,11 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         FineSand = 4,
 
-        CoarseSand = 5
+        CoarseSand = 5,
+
+        // Numbers chosen (the list table is not in the first commit).
+        Gravel = 6,
+
+        Pebble = 7
     }
 }

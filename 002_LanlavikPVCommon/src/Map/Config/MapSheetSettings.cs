@@ -32,5 +32,8 @@ namespace Lanlavik.PV.Common.Map.Config
         public bool IsGraphEnable { get; set; }
 
         public LabelAspect LabelAspect { get; set; }
+
+        /// <summary>Charts of the legend (PV.MapSheetLegendGraphSettings); null when the sheet has none.</summary>
+        public System.Collections.Generic.List<LegendChart> LegendGraphSettings { get; set; }
     }
 }

@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.Map.Copy
         public List<Guid> CopiedIds { get; set; } = new List<Guid>();
 
         public List<Guid> CopiedMapObjectIds { get; set; } = new List<Guid>();
+
+        /// <summary>True when the copies were given generated names (the names of the sources were taken).</summary>
+        public bool NameGenerated { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Lanlavik.IC.Common;
 
 namespace Lanlavik.PV.Common.Map.Labels
@@ -8,5 +9,9 @@ namespace Lanlavik.PV.Common.Map.Labels
         public Point2d Anchor { get; set; }
 
         public Point2d Base { get; set; }
+
+        public Guid MapObjectId { get; set; }
+
+        public Guid MapSheetSettingsId { get; set; }
     }
 }

@@ -9,10 +9,13 @@ namespace Lanlavik.PV.Common.Map.Representation
 
         public int Count { get; set; }
 
-        public decimal Measure { get; set; }
+        public decimal? Measure { get; set; }
 
-        public ObjectBusinessKindGeometryType AspectGeometryType { get; set; }
+        public ObjectBusinessKindGeometryType? AspectGeometryType { get; set; }
 
         public AspectDisplayKind AspectDisplayKind { get; set; }
+
+        /// <summary>Share of the line's measure in its block's total (0 to 1); null when no line of the block has a measure.</summary>
+        public float? Ratio { get; set; }
     }
 }

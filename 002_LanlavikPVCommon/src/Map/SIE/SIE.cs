@@ -37,5 +37,10 @@ namespace Lanlavik.PV.Common.Map.SIE
         public Guid MapObjectId { get; set; }
 
         public Guid ObjectBusinessKindId { get; set; }
+
+        /// <summary>Length of the element's geometry on the plan.</summary>
+        public decimal? PlanLength { get; set; }
+
+        public SIE Clone() => (SIE)MemberwiseClone();
     }
 }

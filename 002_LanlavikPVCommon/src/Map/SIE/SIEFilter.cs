@@ -12,5 +12,7 @@ namespace Lanlavik.PV.Common.Map.SIE
         public List<int> SIEKindIds { get; set; }
 
         public List<int> IAEKindIds { get; set; }
+
+        public Guid? SheetId { get; set; }
     }
 }

@@ -15,6 +15,13 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         /// <summary>The PAC islet that holds the parcels (plots), of kind 1.</summary>
         Parcel = Main,
         /// <summary>The PAC islet as a cluster of plots, of kind 1 (the PAC islet diagnosis loads kind 1 only).</summary>
-        Cluster = Main
+        Cluster = Main,
+
+        // The names the map services give the kinds: an islet (main), all the islets with a code; the islets without
+        // a code (free land use) and the ALRARIX islets take the next bits (numbers chosen).
+        Islet = Main,
+        AllIsletCodeKinds = All,
+        NoIsletCode = 8,
+        Alrarix = 16
     }
 }

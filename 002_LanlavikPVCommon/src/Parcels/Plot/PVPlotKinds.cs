@@ -66,6 +66,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The undersown plot sown before the main crop and attached to it (MainPlotId); stored as 4.</summary>
         Undersown = PreviousUndersown,
         /// <summary>The trace left by an abandoned plot.</summary>
-        AbandonedTrace = Trace
+        AbandonedTrace = Trace,
+
+        // The kinds of plot the plot labels are drawn for (PlotQueryBuilder.Kinds), the active plot kinds; which name
+        // stands for which kind is chosen.
+        Registered = Main,
+        Macro = Secondary,
+        Micro = PreviousUndersown,
+        Hexagon = NextUndersown,
+        BlockingPaperwork = CIP
     }
 }

@@ -13,8 +13,6 @@ namespace Lanlavik.PV.Common.Printing.Document
 
         public HashSet<Guid> IdsToLoad { get; set; }
 
-        public bool ApplyRights { get; set; }
-
         public bool GetVisibleDocument { get; set; }
 
         public bool IsOpenFromDocumentCategory { get; set; }

@@ -9,8 +9,6 @@ namespace Lanlavik.PV.Common.Printing.Report
     {
         public HashSet<Guid> IdsToLoad { get; set; }
 
-        public bool ApplyRights { get; set; }
-
         public bool OnlyLoadFromCustomerDomain { get; set; }
 
         public bool HaveIdsToLoad => IdsToLoad != null && IdsToLoad.Count > 0;

@@ -43,7 +43,7 @@ namespace Lanlavik.PV.Core.Map.Legends
       {
          var result = new List<Sheet>();
 
-         const string QUERY_KIND =
+         string QUERY_KIND =
 @"
 SELECT 
     SD.SheetId, 
@@ -1111,7 +1111,7 @@ ORDER BY NLI.Min
 
       private List<MapLegendLine> LoadBlocObjectKind(Guid sheetBusinessKindId)
       {
-         const string QUERY = @"
+         string QUERY = @"
 SELECT
     OBK.AspectId AS AspectId, 
     ISNULL(OBK.Name, " + SqlQueryService.GetResourceString("OBK.ResourceId") + @") AS Label,

@@ -13,6 +13,7 @@ using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Map.SIE
 {
+    using SIE = Lanlavik.PV.Common.Map.SIE.SIE;
     public class SyncSIEService : SyncServiceBase, ISyncSIEService
     {
         public override SyncContext LoadData(SyncContext syncContext, out IEnumerable addedEntities, out IEnumerable updatedEntities,

@@ -47,6 +47,7 @@ using System.ServiceModel;
 
 namespace Lanlavik.PV.Core.Map.Secondary
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
     /// <summary>
     /// Service for secondary map objects: each public call opens its own data session and commits
     /// it only when the business result holds no error. The private CopyTo helpers turn secondary

@@ -18,6 +18,7 @@ using System.Globalization;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using Report = Lanlavik.PV.Common.Printing.Report.Report;
     /// <summary>
     /// Static data access for printable documents. Each public write method runs in one session and
     /// commits only when the merged result is still a success, so any violation rolls back every

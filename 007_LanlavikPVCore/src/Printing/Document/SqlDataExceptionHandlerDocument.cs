@@ -30,9 +30,9 @@ namespace Lanlavik.PV.Core.Printing.Document
 				if (entity != null)
 				{
 					businessResult.EntitiesRef[entity]
-						            .PropertiesRef[nameof(PlotCropPV.PlotCrop)]
+						            .PropertiesRef["PlotCrop"] // names of the property path, as nameof(PlotCropPV.PlotCrop) gave them
 						            .EntityChildRef[entity.Reports]
-						            .PropertiesRef[nameof(DocumentCollection.Reports)]
+						            .PropertiesRef["Reports"]
 						            .Violations
 						            .Add(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Detected, "Core.Printing.Document.Message.DocumentDalFKReport");
 				}

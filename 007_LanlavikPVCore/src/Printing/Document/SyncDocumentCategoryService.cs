@@ -12,6 +12,7 @@ using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
   /// <summary>
   /// Exchanges document categories between databases: loads local changes to send out and applies
   /// incoming ones, skipping categories whose documents no longer exist.

@@ -11,6 +11,7 @@ using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
   /// <summary>
   /// Synchronization service for document category visibility rows. A row is identified by its
   /// DocumentCategoryId, so every existence check below uses that column rather than a separate row

@@ -13,6 +13,11 @@ namespace Lanlavik.IC.Core.Geometries
         Rectangle = 7,
         Circle = 8,
         Ellipse = 9,
-        Raster = 10
+        Raster = 10,
+        Surface = 11,
+        Triangle = 12,
+        Ring = 13,
+        SegmentedPolygon = 14,
+        CurvedPolygon = 15
     }
 }

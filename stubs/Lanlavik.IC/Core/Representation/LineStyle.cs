@@ -20,5 +20,8 @@ namespace Lanlavik.IC.Core.Representation
         Outrim,
         ShadowedLline,
         DoubleLine,
+        /// <summary>No line drawn.</summary>
+        None,
+        Transparent = None
     }
 }

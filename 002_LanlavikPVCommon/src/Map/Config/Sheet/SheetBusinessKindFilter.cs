@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
     /// <summary>Filter of the sheet business kinds.</summary>
     public class SheetBusinessKindFilter : FilterBase
     {
-        public bool ApplyRights { get; set; }
 
         public SheetBusinessKindInfoLevels SheetBusinessKindInfoLevel { get; set; }
     }

@@ -24,5 +24,7 @@ namespace Lanlavik.PV.Common.Map.Config.SheetDataSource
         public string Login { get; set; }
 
         public string Password { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -21,6 +21,10 @@ namespace Lanlavik.PV.Common.Map
         VectorRemotePoint,
         VectorMapObjectPolygon,
         VectorMapObjectLine,
-        VectorMapObjectPoint
+        VectorMapObjectPoint,
+        /// <summary>A raster image.</summary>
+        Raster,
+        /// <summary>An object drawn on a trace sheet (its copies generate traces).</summary>
+        TraceSheet
     }
 }

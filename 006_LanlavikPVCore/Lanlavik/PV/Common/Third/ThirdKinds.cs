@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common.Third
         AnimalBreedingSupplier = 32,
         FodderSupplier = 64,
         MilkCollector = 128,
-        ExternalThird = 256
+        ExternalThird = 256,
+        /// <summary>A producer and receiver of effluents (a land lender of spreading units); bit chosen.</summary>
+        is_effluent_producer_receiver = 512
     }
 }

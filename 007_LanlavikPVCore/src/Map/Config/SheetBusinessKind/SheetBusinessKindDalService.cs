@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
     using Lanlavik.PV.Core.Map.Representation;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.Rights;
+    using SheetBusinessKindInfoLevel = Lanlavik.PV.Common.Map.Config.Sheet.SheetBusinessKindInfoLevels;
 
     /// <summary>
     /// Service d'accès aux donnés: SheetBusinessKind

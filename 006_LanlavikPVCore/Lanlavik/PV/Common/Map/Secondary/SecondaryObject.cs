@@ -12,5 +12,9 @@ namespace Lanlavik.PV.Common.Map.Secondary
         public Guid? FarmGroupId { get; set; }
 
         public Guid? MapObjectId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Comment { get; set; }
     }
 }

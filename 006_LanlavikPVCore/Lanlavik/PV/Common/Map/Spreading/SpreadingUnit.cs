@@ -30,5 +30,18 @@ namespace Lanlavik.PV.Common.Map.Spreading
 
         /// <summary>Third lending the land of the unit; null when none.</summary>
         public Guid? LandLenderId { get; set; }
+
+        /// <summary>Code of the city (INSEE) the unit lies in.</summary>
+        public string CityId { get; set; }
+
+        public string IsletReference { get; set; }
+
+        public string CadastralReferences { get; set; }
+
+        public int CulturalPracticeId { get; set; }
+
+        public Guid ObjectBusinessKindId { get; set; }
+
+        public List<Lanlavik.PV.Common.Characteristic.DataCharacteristic> DataCharacteristics { get; set; }
     }
 }

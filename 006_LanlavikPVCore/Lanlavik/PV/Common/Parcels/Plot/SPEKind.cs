@@ -4,5 +4,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     public class SPEKind
     {
         public SPEKinds Kind { get; set; }
+
+        public System.Guid SPEKindId { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -12,6 +12,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SPE_OTHER = OtherSPE,
         Manure = 4,
         LiquidManure = 5,
-        Other = 6
+        Other = 6,
+        // The names the spreading unit DAL gives the kinds.
+        SPE = ManureSPE,
+        LiquidSPE = LiquidManureSPE
     }
 }

@@ -11,5 +11,8 @@ namespace Lanlavik.PV.Common.Printing.Document
         public DocumentDescription DocumentDescription { get; set; }
 
         public List<Lanlavik.PV.Common.Printing.Report.Report> Reports { get; set; }
+
+        /// <summary>Place of the document in its category.</summary>
+        public int Order { get; set; }
     }
 }

@@ -22,5 +22,13 @@ namespace Lanlavik.PV.Common.Printing.Document
         public Guid? PlanificationHarvestYearId { get; set; }
 
         public DateTime PlanificationHour { get; set; }
+
+        /// <summary>Code of the category (the publisher's categories are found by it).</summary>
+        public string Code { get; set; }
+
+        /// <summary>Id of the computed right a user needs to see the category; null when it needs none.</summary>
+        public int? ComputedRightId { get; set; }
+
+        public int DomainId { get; set; }
     }
 }

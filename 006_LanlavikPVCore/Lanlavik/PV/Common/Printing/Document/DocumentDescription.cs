@@ -15,5 +15,13 @@ namespace Lanlavik.PV.Common.Printing.Document
         public int DocumentKindId { get; set; }
 
         public PrintingDataKind PrintingDataKind { get; set; }
+
+        /// <summary>Id of the computed right a user needs to print the document; null when it needs none.</summary>
+        public int? ComputedRightId { get; set; }
+
+        /// <summary>Concept of the document's kind (PV_System.DocumentKind.ConceptId).</summary>
+        public int DocumentKindConceptId { get; set; }
+
+        public short IsVisible { get; set; }
     }
 }

@@ -5,6 +5,15 @@ namespace Lanlavik.PV.Common.Printing.Report
     {
         None = 0,
         STANDARD = 1,
-        CUSTOMIZED = 2
+        CUSTOMIZED = 2,
+
+        // The names the printing DALs give the two kinds: the publisher's reports, and those of the customer.
+        System = STANDARD,
+        Lanlavik = STANDARD,
+        Customer = CUSTOMIZED,
+        Custumer = CUSTOMIZED,
+        Customized = CUSTOMIZED,
+        CurrentUser = CUSTOMIZED,
+        Imported = CUSTOMIZED
     }
 }

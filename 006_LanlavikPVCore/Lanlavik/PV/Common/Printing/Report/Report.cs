@@ -24,5 +24,8 @@ namespace Lanlavik.PV.Common.Printing.Report
         public string FileName { get; set; }
 
         public PrintingDataKind PrintingDataKind { get; set; }
+
+        /// <summary>Id of the computed right a user needs to print the report; null when it needs none.</summary>
+        public int? ComputedRightId { get; set; }
     }
 }

@@ -27,5 +27,15 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
         public System.Guid? AssociatedExclusionCauseId { get; set; }
 
         public Representation.Aspect Aspect { get; set; }
+
+        /// <summary>Resource of the name of the publisher's kinds (their Name is null).</summary>
+        public string ResourceId { get; set; }
+
+        /// <summary>True when the input form opens once an object of the kind is drawn.</summary>
+        public bool OpenModalAfterCreated { get; set; }
+
+        public System.Guid? ParentObjectBusinessKindId { get; set; }
+
+        public ObjectBusinessKind Clone() => (ObjectBusinessKind)MemberwiseClone();
     }
 }

@@ -33,5 +33,23 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
         public string Icon { get; set; }
 
         public ObjectBusinessKindCollection ObjectBusinessKinds { get; set; }
+
+        /// <summary>The domain the kind belongs to (the Lanlavik domain for the shared kinds).</summary>
+        public int? DomainId { get; set; }
+
+        /// <summary>1 when the kind belongs to the current domain, 0 when it is one of the shared Lanlavik domain's.</summary>
+        public short IsUser { get; set; }
+
+        /// <summary>Id of the function (right) needed to add a sheet of this kind (PV_System.SheetBusinessKindKind).</summary>
+        public int FunctionnalRightId { get; set; }
+
+        /// <summary>Id of the function needed when the sheet is linked at the domain level, if any.</summary>
+        public int? DomainRightId { get; set; }
+
+        /// <summary>Id of the function needed when the sheet is linked at the farm-group level, if any.</summary>
+        public int? FarmGroupRightId { get; set; }
+
+        /// <summary>Id of the function needed when the sheet is linked at the farm level, if any.</summary>
+        public int? FarmRightId { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace Lanlavik.PV.Common.Map.Config.SheetCategory
         public int DomainId { get; set; }
 
         public string Name { get; set; }
+
+        public short IsSystem { get; set; }
     }
 }

@@ -16,5 +16,10 @@ namespace Lanlavik.PV.Common.Settings
         public ScheduledTaskSetting ScheduledTaskSetting { get; set; }
 
         public List<AsyncPrintingSettingsConcept> Concepts { get; set; }
+
+        /// <summary>Hour the scheduled printing starts (1:00 when no task is scheduled).</summary>
+        public DateTime LaunchTime { get; set; }
+
+        public Lanlavik.PV.Common.Printing.Document.DocumentCollection Documents { get; set; }
     }
 }
