@@ -51,6 +51,9 @@ namespace Lanlavik.PV.Common
         MultiUser = 28,
         Unkwown = Undefined,
         InternalProduct = 32,
-        Vine = 33
+        Vine = 33,
+        FarmAndFarmGroup = FarmOrGroup,
+        Multi = 34,
+        WineOrchards = 35
     }
 }

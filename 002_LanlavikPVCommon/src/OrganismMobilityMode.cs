@@ -21,6 +21,9 @@ namespace Lanlavik.PV.Common
         Farm = 11,
         ClientServer = 12,
         Transfer = 13,
-        ByFarmerRight = 14
+        ByFarmerRight = 14,
+        Multisite = Multi,
+        FarmGroupChange = 15,
+        Min = 16
     }
 }

@@ -57,6 +57,17 @@ namespace Lanlavik.PV.Common
         DryMineralFertilizer = 61,
         SolidMineralCompostedFertilizer = 62,
         LiquidMineralPlantProtectionProduct = 63,
-        DryMineralPlantProtectionProduct = 64
+        DryMineralPlantProtectionProduct = 64,
+        // The kinds the fertilizing, supply and effluent services name; their ids are not in the first commit, the numbers are chosen here (Mineral is the mineral fertilizer kind, OtherSupply the other supplies' generic kind).
+        Mineral = MineralFertilizer,
+        MineralNitrogen = FERTILIZER_NITROGEN_INORGANIC,
+        OtherSupply = Generic,
+        AdvancedWorkOrganicFertilizer = 65,
+        Digestate = 66,
+        EffluentArgo = 67,
+        EffluentArgoNoPC = 68,
+        HarvestSeed = 69,
+        NationalSupply = 70,
+        OrganicCommercial = 71
     }
 }

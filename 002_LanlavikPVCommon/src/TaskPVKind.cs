@@ -18,6 +18,13 @@ namespace Lanlavik.PV.Common
         UpdateScanReferentialCropVariety = 12,
         Mobility = 13,
         Mobile = 14,
-        SYNC = Synchronization
+        SYNC = Synchronization,
+        // The tasks of the supply and fertilizing synchronisations; numbers chosen.
+        DeleteSeedAtCenter = 15,
+        SynchronizationProFree = 16,
+        SynchronizationProTFI = 17,
+        SynchronizationReferentialUpdate = 18,
+        SynchronizationSuperUserAwayUser = 19,
+        SynchronizationUserAway = 20
     }
 }

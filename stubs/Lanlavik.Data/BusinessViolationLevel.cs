@@ -34,6 +34,11 @@ namespace Lanlavik.Data
         /// <summary>A severe error (fails the result).</summary>
         severe = 26,
         /// <summary>The lower-case name of <see cref="Error"/>.</summary>
-        error = Error
+        error = Error,
+        BlockingError = Error,
+        ELEVEL_ERROR = Error,
+        Major = Error,
+        Serious = Error,
+        Validation = Error
     }
 }

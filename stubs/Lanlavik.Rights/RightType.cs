@@ -64,6 +64,9 @@ namespace Lanlavik.Rights
         ActivationAndConfiguration = Write,
         /// <summary>The right of administering a function (SettingsService: a user who administers the domain settings
         /// function saves the domain settings only at the domain level).</summary>
-        DANGEROUS = Manage
+        DANGEROUS = Manage,
+        Nothing = None,
+        Unauthorized = None,
+        RightActivationWithWrite = Write
     }
 }

@@ -24,6 +24,8 @@ namespace Lanlavik
         /// <summary>Both dates are truncated to their date part: only the calendar day is compared.</summary>
         TruncateBoth = DateOnly,
         /// <summary>Date and time of day are compared, and equal dates count: IsLessThan and IsGreaterThan hold for them too.</summary>
-        LessThanOrEqual = 4
+        LessThanOrEqual = 4,
+        Date = DateOnly,
+        Year = 5
     }
 }

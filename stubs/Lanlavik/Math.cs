@@ -24,8 +24,10 @@ namespace Lanlavik
             /// <summary>Half away from zero (the Nearest rounding).</summary>
             AwayFromZero = Nearest,
             /// <summary>Half away from zero, the same on both sides of zero (the Nearest rounding).</summary>
-            Symmetric = Nearest
-        }
+            Symmetric = Nearest,
+        ToEven = 4,
+        Library = ToEven
+    }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>
         public static decimal Round(RoundKind kind, decimal value, int decimals)

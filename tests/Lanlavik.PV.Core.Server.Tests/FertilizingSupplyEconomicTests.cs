@@ -1,4 +1,6 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Economic.Operation;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Wanaka;
@@ -58,5 +60,16 @@ public class FertilizingSupplyEconomicTests
 
         Assert.True(message.IsSuccess);
         Assert.Equal("Core.Economic.Operation.Message.SyncOperationPriceMessage", message.Value);
+    }
+
+    [Fact]
+    public void The_elements_computed_for_every_plot_are_N_P_K_Mg_and_Ca_once_each_after_None()
+    {
+        // FertiService.CalcAndSave walks these members and skips None.
+        FertiElements elements = FertiElements.TotalNitrogenEncounter | FertiElements.Phytosanitary | FertiElements.Potassium | FertiElements.AnalyticalAmendment | FertiElements.Phosphorus;
+
+        List<FertiElements> walked = elements.GetAllSelectedItems();
+
+        Assert.Equal(new[] { FertiElements.None, FertiElements.N, FertiElements.P, FertiElements.K, FertiElements.Mg, FertiElements.Ca }, walked);
     }
 }

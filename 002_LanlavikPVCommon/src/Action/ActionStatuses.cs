@@ -67,6 +67,18 @@ namespace Lanlavik.PV.Common.Action
         Future = Planned,
         Standin = Advised,
         /// <summary>The real (realized) status, as the delivery note loads name it.</summary>
-        REAL = Realized
+        REAL = Realized,
+        // The names the fertilizing and supply services give the statuses.
+        Achieved = Realized,
+        ActionExecuted = Realized,
+        Realised = Realized,
+        ActionInPlanted = Planned,
+        ActionToBeExecuted = Planned,
+        NotRealized = Planned,
+        Recommended = Advised,
+        PreventionAction = Advised,
+        Current = ONGOING,
+        IN_PROGRESS = ONGOING,
+        All = Realized | Planned | Advised
     }
 }

@@ -9,6 +9,7 @@ namespace Lanlavik.PV.Common.Advice
         Other = 3,
         Unknown = 4,
         Spreading = 5,
-        Ferti = FertiPlot
+        Ferti = FertiPlot,
+        Real = 6
     }
 }

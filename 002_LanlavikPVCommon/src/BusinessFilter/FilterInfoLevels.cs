@@ -104,6 +104,40 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
-        CharacteristicValueDetail = DetailLevel1
+        CharacteristicValueDetail = DetailLevel1,
+        // The fertilizing, supply, economic and Wanaka loads: each sync service sets the level its DAL checks (CheckSyncNullParameter) under another name, so those names are the synchronisation block; the effluent stock sync and the ferti plot loader's action load share the complete block (Standard, MaxDetail); Full is the full load, Normal none.
+        AllFilterInfos = Synchronization,
+        BusinessViolationsRule = Synchronization,
+        ConnectionsOnly = Synchronization,
+        Light = Synchronization,
+        CurrentCampaignHarvestAndDomainData = Synchronization,
+        DescriptiveData = Synchronization,
+        EntityInfo = Synchronization,
+        FertiPlotDescriptionFilterOnly = Synchronization,
+        FilterTable = Synchronization,
+        HarvestYear = Synchronization,
+        IncludeDeleted = Synchronization,
+        InfoLevel2 = Synchronization,
+        InfoSynchro = Synchronization,
+        OperationPrice = Synchronization,
+        Required = Synchronization,
+        SyncAllData = Synchronization,
+        SyncEntityLight = Synchronization,
+        SyncFilter = Synchronization,
+        SyncFull = Synchronization,
+        SyncSession = Synchronization,
+        Messages = Synchronization,
+        SynchronizationConsolidated = Synchronization,
+        Tenant = Synchronization,
+        Translate = Synchronization,
+        WithSyncInfo = Synchronization,
+        Lightweight = Synchronization,
+        OnlyId = Synchronization,
+        OtherFilter = FilterInfoIds,
+        MaxDetail = Complete,
+        Standard = Complete,
+        Full = FullLoading,
+        Normal = None,
+        CityInfo = CompleteInfo
     }
 }

@@ -35,9 +35,9 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         /// <summary>Organic nitrogen: the nitrogen result row.</summary>
         NOrganicO = 1,
-        Phosphorus = 64,
-        Potassium = 128,
-        Nitrogen = 256,
+        Phosphorus = P,
+        Potassium = K,
+        Nitrogen = N,
         K20 = K,
 
         // The names the fertilizing engine gives the elements.
@@ -55,6 +55,25 @@ namespace Lanlavik.PV.Common.Fertilizing
         KOrganic = 2048,
         POrganic = 4096,
         /// <summary>Every element of a dose.</summary>
-        All = N | P | K | Mg | S | Ca | Na
+        All = N | P | K | Mg | S | Ca | Na,
+        // The names the fertilizing services give the elements (FertiService computes TotalNitrogenEncounter, Phosphorus, Potassium, Phytosanitary and AnalyticalAmendment for every plot: N, P, K, Mg and Ca; the Ik* names are the mineral intakes of the previous inputs).
+        P2O5 = P,
+        K2O = K,
+        MgO = Mg,
+        Phosphor = P,
+        Calcium = Ca,
+        CalciumMgO = Ca,
+        Sulphur = S,
+        SO = S,
+        TotalNitrogenEncounter = N,
+        Phytosanitary = Mg,
+        AnalyticalAmendment = Ca,
+        EColiAndMethyl = N,
+        Ikn = N,
+        Ikp = P,
+        Ikk = K,
+        Ikmg = Mg,
+        Iks = S,
+        Ikca = Ca
     }
 }

@@ -9,5 +9,36 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         /// <summary>Id of the previous input line (PV.PreviousInputFertilizer).</summary>
         public Guid PreviousInputFertilizerId { get; set; }
+
+        /// <summary>Doses of the fertilizer in the previous years (N-1 to N-5).</summary>
+        public decimal? PreviousDose { get; set; }
+
+        public decimal? PenultimateDose { get; set; }
+
+        public decimal? AntePenultimateDose { get; set; }
+
+        public decimal? Minus3Dose { get; set; }
+
+        public decimal? Minus4Dose { get; set; }
+
+        public decimal? Minus5Dose { get; set; }
+
+        public short PreviousDoseInjected { get; set; }
+
+        public DateTime? PreviousIntakeDate { get; set; }
+
+        public int? PreviousOrganicSupplyNumber { get; set; }
+
+        public int? PenultimateOrganicSupplyNumber { get; set; }
+
+        public int? AntePenultimateOrganicSupplyNumber { get; set; }
+
+        public Guid? BRETOrganicIntakeFreqId { get; set; }
+
+        public Guid? GBRETOrganicIntakeFreqId { get; set; }
+
+        public int? GBRETGCOrganicIntakeFreq { get; set; }
+
+        public Guid? NumberOfYearsOfOrgaIntakesId { get; set; }
     }
 }

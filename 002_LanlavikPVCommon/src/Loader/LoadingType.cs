@@ -8,6 +8,7 @@ namespace Lanlavik.PV.Common.Loader
         WholeBlock,
         TopBySortByBlock,
         /// <summary>Block by block, asked for explicitly: the first block's query also counts the rows, checked against the input threshold.</summary>
-        Explicit
+        Explicit,
+        All = WholeBlock
     }
 }

@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common.Mobility
     public enum DeviceSyncKind
     {
         Undefined = 0,
-        Smartphone = 1
+        Smartphone = 1,
+        Json = 2,
+        JsonOut = 3
     }
 }

@@ -25,6 +25,15 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface unit of spreading (SPE) plots and the like.</summary>
         SpePlot = 11,
         /// <summary>The surface unit of the plots (the plot kind's).</summary>
-        PlotSurfaceUnit = Plot
+        PlotSurfaceUnit = Plot,
+        // The surface unit of the plots' settings, under the names the economic, fertilizing and supply DALs give it when they express a value per surface unit.
+        ReferenceUnit = Plot,
+        Reference = Plot,
+        SurfaceUnit = Plot,
+        Ha = Plot,
+        Denominator = Plot,
+        CropManagement = Plot,
+        UserCropInformation = Plot,
+        Beech = Plot
     }
 }

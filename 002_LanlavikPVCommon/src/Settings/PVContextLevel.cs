@@ -71,6 +71,9 @@ namespace Lanlavik.PV.Common.Settings
         Session = User,
         Service = User,
         Region = User,
-        NotContextual = User
+        NotContextual = User,
+        PVCluster = Lanlavik,
+        Account = User,
+        Primary = Domain
     }
 }

@@ -23,6 +23,8 @@ namespace Lanlavik.PV.Common.Supply
         Ferti = Fertilizer,
         Seeds = Seed,
         Others = OtherSupply,
-        ProtectFluid = 32
+        ProtectFluid = 32,
+        FertilizerSupply = Fertilizer,
+        Phytosanitary = Phyto
     }
 }

@@ -8,6 +8,25 @@ namespace Lanlavik.PV.Common.Supply
         Toxicity = 2,
         RiskPhrase = 4,
         SafetyPhrase = 8,
-        Base = 16
+        Base = 16,
+        // The names the supply DALs give the blocks; the numbers past Base are chosen here.
+        Descriptions = Description,
+        SupplyDescription = Description,
+        InfoMainEntity = Base,
+        Nothing = None,
+        RiskPhrases = RiskPhrase,
+        RiskPhrasesDescription = RiskPhrase,
+        SafetyPhrases = SafetyPhrase,
+        SafetyPhrasesDescription = SafetyPhrase,
+        RiskAndSafetyPhrases = RiskPhrase | SafetyPhrase,
+        RiskAndSafetyPhrasesDescription = RiskPhrase | SafetyPhrase,
+        Safenesses = Toxicity,
+        ToxicityDescription = Toxicity,
+        MinMax = 32,
+        Permissions = 64,
+        ReferentialComplement = 128,
+        RgiGroup = 256,
+        SupplyQuotation = 512,
+        Unit = 1024
     }
 }

@@ -37,6 +37,23 @@ namespace Lanlavik.PV.Common.Sync
         ReferentialData = 28,
         NewOnly = 29,
         NormalSyncMode = 30,
-        ReferencedEntityId = 31
+        ReferencedEntityId = 31,
+        // The modes the fertilizing and supply services set around a load by ids outside the changes of the synchronisation (all elements), and the other modes they name (numbers chosen).
+        Universal = AllElements,
+        Full = AllElements,
+        Light = AllElements,
+        LoadConflictedData = AllElements,
+        ViolatedRules = AllElements,
+        OnlyLoad = AllElements,
+        WithReference = AllElements,
+        ByPrimaryKey = AllElements,
+        CrossCallLoad = 32,
+        SyncCenter = 33,
+        ByLine = 34,
+        BySchema = 35,
+        ByCritera = 36,
+        FullMetadata = 37,
+        Mobilty = 38,
+        Undefined = 39
     }
 }

@@ -84,6 +84,25 @@ namespace Lanlavik.PV.Common.Sync
         Edit = Update,
         Patch = Update,
         ModifiedBaseOnly = Update,
-        ClientToServer = Update
+        ClientToServer = Update,
+        // The names the fertilizing and supply DALs and services give the passes: the deleted pass (only ids are read), the added and updated ones, none; the loads by ids whatever the change (All, Select, Load), a save's full read (Save) and the ids-only read of a full synchronisation.
+        D = Delete,
+        LoadDeleted = Delete,
+        OnReferenceDelete = Delete,
+        Forget = Delete,
+        DeletedRecordSimple = Delete,
+        UpdateLevelZero = Delete,
+        SelectLastEntityId = Delete,
+        DataChangesUndone_PreSynchronization = Delete,
+        IncrementDeletedEntities = Delete,
+        IncrementNewEntities = Create,
+        SyncInit = Create,
+        IncrementUpdatedEntities = Update,
+        NoSync = None,
+        Save = Write,
+        GetServerFullSynchronizationData = IdsSync,
+        All = 61,
+        Select = All,
+        Load = All
     }
 }

@@ -31,6 +31,30 @@ namespace Lanlavik.PV.Common.Threshold
         /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
         SynchronizationSendingCounter = 22,
         /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
-        Characteristic = 23
+        Characteristic = 23,
+        // The thresholds of the fertilizing, supply and economic loads; numbers chosen.
+        ASYNCHRONOUS_DELETED_PHYTO = 24,
+        AddedUpdatedSyncRecordSimple = 25,
+        AlgoOn1000000 = 26,
+        AverageLivestock = 27,
+        Cropping = 28,
+        Default = 29,
+        EffluentStock = 30,
+        FertiDefaultValuesLoadQuantity = 31,
+        FertilizerDataSet = 32,
+        FertilizerSupply = 33,
+        FertilizingCalculLimitPlotsNumber = 34,
+        GeneralThreshold = 35,
+        HarvestAndActiveSubstances = 36,
+        MaxNumberOfLinesInExtract = 37,
+        NombreMaximumDeTiersLiesParEcran = 38,
+        NumberOfOtherSupply = 39,
+        OADValidating_Load = 40,
+        OtherCreditCost = 41,
+        PhytoUse_List = 42,
+        Seed = 43,
+        Stocks = 44,
+        SupplyEntryStock = 45,
+        SupplyQuantityLoaded = 46
     }
 }

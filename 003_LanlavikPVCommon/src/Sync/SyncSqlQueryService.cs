@@ -1191,5 +1191,9 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
             AddContextParameter(querySyncConcept, command);
         }
         #endregion
+
+        /// <summary>The level of information of a synchronisation's loads (the synchronisation block); a DAL tests it to know it
+        /// loads for a synchronisation.</summary>
+        public static Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels SyncInfoLevel => Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.Synchronization;
     }
 }

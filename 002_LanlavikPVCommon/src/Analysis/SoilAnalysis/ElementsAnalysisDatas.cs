@@ -45,6 +45,9 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         OrganicMatter = 121,
 
-        NTotal = 122
+        NTotal = 122,
+        P2O5Assimilable = Phosphorus,
+        K2OAssimilable = Potassium,
+        MgOAssimilable = Magnesium
     }
 }

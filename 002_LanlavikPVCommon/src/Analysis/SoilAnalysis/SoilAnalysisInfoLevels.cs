@@ -11,6 +11,11 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         Description = 4,
         Sample = 8,
         Lines = 16,
-        Values = 32
+        Values = 32,
+        CommonNecessary = Description,
+        ElementsInformations = Elements,
+        Value = Values,
+        CropInfo = 64,
+        Unit = 128
     }
 }

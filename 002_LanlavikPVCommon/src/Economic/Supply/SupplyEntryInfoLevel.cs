@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         InfoLevelItem = 2,
         Common = InfoLevelDescription,
         Items = InfoLevelItem,
-        All = InfoLevelDescription | InfoLevelItem
+        All = InfoLevelDescription | InfoLevelItem,
+        ItemSupplyEntry = InfoLevelItem,
+        AllInformations = All
     }
 }

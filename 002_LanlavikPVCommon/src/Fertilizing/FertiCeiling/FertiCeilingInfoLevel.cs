@@ -9,6 +9,7 @@ namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
         Details = 4,
         All = General | CropGroup | Details,
         /// <summary>The ceiling's description (its calculation mode, pasture returns and crop flag).</summary>
-        Description = 8
+        Description = 8,
+        Full = All
     }
 }

@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDelivery
     {
         None = 0,
         Light = 1,
-        IncludeSpreadings = 2
+        IncludeSpreadings = 2,
+        WithUpdatedOnlyCoreLinkedData = 4
     }
 }

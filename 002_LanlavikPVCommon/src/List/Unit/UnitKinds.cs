@@ -27,6 +27,9 @@ namespace Lanlavik.PV.Common.List.Unit
         Liquid = Volume,
         Pack = Package,
         /// <summary>A unit per volume (the engine's injected inputs are per volume).</summary>
-        PerVolume = 4096
+        PerVolume = 4096,
+        SingleUnit = Unit,
+        Unknown = Undefined,
+        Supply = 8192
     }
 }

@@ -14,6 +14,18 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         Characteristics = 128,
         TrackingDocumentAccountingData = 256,
         Cost = 512,
-        ComponentsLight = 1024
+        ComponentsLight = 1024,
+        // The names the fertilizer DALs and services give the blocks; the numbers past ComponentsLight are chosen here.
+        BasicInfo = SupplyDescription,
+        FertilizerInfo = SupplyDescription,
+        General = SupplyDescription,
+        Supplies = SupplyDescription,
+        FarmGroup = FarmGroupId,
+        BurryingInfo = 2048,
+        FertiFertilizerInfo = 4096,
+        UnicityCheck = 8192,
+        Create = 16384,
+        Global = 32768,
+        AllFertilizerInfos = SupplyDescription | ToxicityDescription | RiskAndSafetyPhrasesDescription | Components | FarmGroupId | Additional | Characteristics | TrackingDocumentAccountingData | Cost
     }
 }

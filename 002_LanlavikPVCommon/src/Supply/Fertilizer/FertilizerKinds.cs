@@ -23,5 +23,6 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         /// <summary>The ferti diagnoses' names of the mineral and organic fertilizers.</summary>
         MineralFertilizer = Mineral,
         OrganicFertilizer = Organic,
+        OrganicAndMineral = Mineral | Organic
     }
 }

@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         SupplyDescription = 16,
         Specific = 32,
         History = 64,
-        HistoryView = 128
+        HistoryView = 128,
+        Description = Information,
+        Nothing = None,
+        FarmGroup = 256
     }
 }

@@ -14,6 +14,23 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         All = Description | Uses | Compositions | Toxicity | RiskPhrase | SafetyPhrase | Supply,
         Names = 128,
         Specific = 256,
-        History = 512
+        History = 512,
+        // The names the phyto DALs give the blocks; the numbers past History are chosen here.
+        General = Description,
+        PhytoDescription = Description,
+        Composition = Compositions,
+        PhytoComposition = Compositions,
+        PhytoUse = Uses,
+        Supplies = Supply,
+        Safenesses = Toxicity,
+        PhytoPhrases = RiskPhrase | SafetyPhrase,
+        RiskAndSafetyPhrases = RiskPhrase | SafetyPhrase,
+        Common = 1024,
+        DosageUnit = 2048,
+        Permissions = 4096,
+        Quotations = 8192,
+        ReferentialComplement = 16384,
+        RgiGroups = 32768,
+        SyncPhytoReto = 65536
     }
 }

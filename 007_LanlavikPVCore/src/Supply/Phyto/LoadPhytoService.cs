@@ -15,7 +15,7 @@ SELECT
     PV.Supply.IsVisible AS IsVisible,
     PV.Supply.PurchaseUnitConversion AS PurchaseUnitConversion,
     PV.Supply.DomainId,
-    {(int)Common.Supply.SupplyCategory.Phyto} AS SupplyCategoryId, 
+    {(int)Common.Supply.SupplyCategories.Phyto} AS SupplyCategoryId, 
     0 AS DoseSeedNumber,
     NULL AS PurchaseDoseSeedNumber,
     PV.NEWEMPTYID() AS FarmGroupId,

@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Common
         PGI = MainPlot,
         PGS = Undersownplot,
         PGIEtALRARIX = PVPlotKinds.Generic,
-        Trace = PVPlotKinds.Trace
+        Trace = PVPlotKinds.Trace,
+        PreviousUndersownPlot = Undersownplot
     }
 }

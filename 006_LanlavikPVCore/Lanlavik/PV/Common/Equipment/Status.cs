@@ -8,6 +8,7 @@ namespace Lanlavik.PV.Common.Equipment
         Confirm = Done,
         // The engine reads the maintenances of status 1 (its SQL names the number) for their supply consumption.
         Planned = Draft,
-        Started = Draft
+        Started = Draft,
+        Complete = Done
     }
 }

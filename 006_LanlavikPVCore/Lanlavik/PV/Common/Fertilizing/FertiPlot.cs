@@ -21,5 +21,9 @@ namespace Lanlavik.PV.Common.Fertilizing
         public Lanlavik.PV.Common.Action.ActionCollection Actions { get; set; }
 
         public System.Collections.Generic.List<Lanlavik.PV.Common.Parcels.Plot.PlotSpecification> PlotSpecifications { get; set; }
+
+        public Guid MapObjectId { get; set; }
+
+        public Guid ObjectBusinessKindId { get; set; }
     }
 }

@@ -4,5 +4,7 @@ namespace Lanlavik.PV.Common.Fertilizing
     public class FertiPlotCaOResult : FertiPlotResult
     {
         public LimingKind? LimingKind { get; set; }
+
+        public decimal? RecommendedDose { get; set; }
     }
 }

@@ -393,5 +393,45 @@ namespace Lanlavik.PV.Common.Fertilizing
         public Guid? YieldUnitId { get; set; }
 
         #endregion
+
+        public Guid? BRETOrganicIntakeFreqId { get; set; }
+
+        public string CropName { get; set; }
+
+        public bool? IsSensitiveArea { get; set; }
+
+        public Guid? IsletId { get; set; }
+
+        public Guid? MarchCropStateId { get; set; }
+
+        public Guid? MeadowDestrEffectSeasonKindId { get; set; }
+
+        public Guid? MeadowFarmingModeAppCoeffUseId { get; set; }
+
+        public int? MineralIntakeCount { get; set; }
+
+        public Guid? NitrogenDoseComputeKindId { get; set; }
+
+        public Guid? OldCropId { get; set; }
+
+        public Guid? OldSoilKindId { get; set; }
+
+        public int? OrganicIntakeCount { get; set; }
+
+        public Lanlavik.PV.Common.Parcels.Plot.PVPlotKinds PVPlotKind { get; set; }
+
+        public Guid? PenultimatePlotId { get; set; }
+
+        public Guid? PreviousCropKindId { get; set; }
+
+        public Guid? PreviousPlotId { get; set; }
+
+        public Guid? SeasonKindId { get; set; }
+
+        public Guid? SoilTextureKindId { get; set; }
+
+        public decimal? Surface { get; set; }
+
+        public Guid? UndersownCropKindId { get; set; }
     }
 }

@@ -28,5 +28,29 @@ namespace Lanlavik.PV.Common.Fertilizing
         public decimal? Greater3xImpassEMC { get; set; }
 
         public decimal? NullEMC { get; set; }
+
+        public decimal? CropMajorFertiContent { get; set; }
+
+        public decimal? EMC { get; set; }
+
+        public decimal? PreviousResiduesOffset { get; set; }
+
+        public decimal? MinTotalDose { get; set; }
+
+        public decimal? MaxTotalDose { get; set; }
+
+        public decimal? TotalDose { get; set; }
+
+        public decimal? PreviousPostponement { get; set; }
+
+        public bool IsCropNeedsKindFixed { get; set; }
+
+        public decimal? CropSkipThresoldContent { get; set; }
+
+        public decimal? ReinforcementTreshContent { get; set; }
+
+        public decimal? MainOffset { get; set; }
+
+        public decimal? IrrigationIntakes { get; set; }
     }
 }

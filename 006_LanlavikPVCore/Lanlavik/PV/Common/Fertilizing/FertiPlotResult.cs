@@ -14,5 +14,14 @@ namespace Lanlavik.PV.Common.Fertilizing
         public decimal? InclusiveDoseBeforeIntakeCrop { get; set; }
 
         public bool IsToBeInitialized { get; set; }
+
+        /// <summary>The method of the element's computation.</summary>
+        public Guid FertiMethodId { get; set; }
+
+        public bool HasMethodChanged { get; set; }
+
+        public decimal? MineralIntakeDose { get; set; }
+
+        public decimal? OrganicIntakeDose { get; set; }
     }
 }

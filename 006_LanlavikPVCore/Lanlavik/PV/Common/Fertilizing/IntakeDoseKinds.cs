@@ -22,5 +22,10 @@ namespace Lanlavik.PV.Common.Fertilizing
         FertilizerQuantity = Mineral,
         /// <summary>The mineral part brought (quantity times content).</summary>
         MineralPart = Mineral,
+        fIMineralIntakeDose = Mineral,
+        fIOrganicIntakeDose = Organic,
+        FertilizerMineralNitrogenApports = Mineral,
+        FertilizerOrganicNitrogenApports = Organic,
+        Total = Organic | Mineral
     }
 }

@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Fertilizing
         Drainage,
         NotEnoughData,
         Correction,
-        Maintenance
+        Maintenance,
+        // The kinds the liming results are stored under.
+        NONE = Impasse,
+        NONE_BY_VERY_SLOW_DRAINING = Drainage,
+        DATA_MISSING = NotEnoughData,
+        RESTORATION = Correction,
+        MAINTENANCE = Maintenance
     }
 }

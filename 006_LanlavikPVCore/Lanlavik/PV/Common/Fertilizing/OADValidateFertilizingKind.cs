@@ -15,6 +15,9 @@ namespace Lanlavik.PV.Common.Fertilizing
         [EnumValueDescription("Abelio", "00000000-0000-0000-0000-000000000002")]
         Abelio = 2,
         [EnumValueDescription("SettingMachine", "00000000-0000-0000-0000-000000000003")]
-        SettingMachine = 3
+        SettingMachine = 3,
+        FarmStar = Farmstar,
+        Liquid = 4,
+        OrgaSoil = 5
     }
 }

@@ -25,6 +25,7 @@ namespace Lanlavik.PV.Common.Supply
         Toxic = 32768,
         Irritant = 65536,
         HealthHazard = 131072,
-        AquaticEnvironmentHazard = 262144
+        AquaticEnvironmentHazard = 262144,
+        Nothing = None
     }
 }

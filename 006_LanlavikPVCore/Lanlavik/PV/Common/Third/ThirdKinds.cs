@@ -17,6 +17,7 @@ namespace Lanlavik.PV.Common.Third
         AnimalBreedingSupplier = 32,
         FodderSupplier = 64,
         MilkCollector = 128,
-        ExternalThird = 256
+        ExternalThird = 256,
+        Farm = 512
     }
 }

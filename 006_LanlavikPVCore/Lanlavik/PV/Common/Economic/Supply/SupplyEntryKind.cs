@@ -13,6 +13,11 @@ namespace Lanlavik.PV.Common.Economic.Supply
         Output = 102,
         /// <summary>An entry at a given price that draws on the stock (the supply price computer prices it as an output).</summary>
         VirtualInput = 103,
-        Production = 104
+        Production = 104,
+        // The kinds the supply entry DAL names; numbers chosen past the others.
+        PurchaseInvoice = Purchase,
+        Inventory = StockTake,
+        Delivery = 105,
+        SelfMade = Production
     }
 }

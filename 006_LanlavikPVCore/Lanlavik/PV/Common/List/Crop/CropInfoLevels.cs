@@ -20,6 +20,9 @@ namespace Lanlavik.PV.Common.List.Crop
         PurchasingErp = 1024,
         CropMainYieldHarvestRules = 2048,
         CropExport = 4096,
-        Default = Description
+        Default = Description,
+        Crop = Description,
+        CropDescriptionData = Description,
+        CropDescriptionFertilizerValue = FertiInfoOnly
     }
 }

@@ -25,6 +25,8 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>An application on the soil.</summary>
         OnSoil = 12,
         /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
-        ManualAction = 13
+        ManualAction = 13,
+        MineralDispersion = SupplyApplication,
+        OrganicDispersion = SupplyApplication
     }
 }

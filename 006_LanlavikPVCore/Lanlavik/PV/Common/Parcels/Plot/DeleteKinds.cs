@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         DetailedPropagation = 1,
         SupportId = 2,
         Sheet = 4,
-        DeleteAsSoonAsPossible = 8
+        DeleteAsSoonAsPossible = 8,
+        Classic = DetailedPropagation
     }
 }

@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Plant = LookupPhytoUseSupportCrop,
         SupportProductDefaultDose = 4,
         Treatment = 5,
-        Generic = 6
+        Generic = 6,
+        Undefined = 7,
+        NonSpecified = Undefined
     }
 }

@@ -5,6 +5,11 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     {
         Target = 1,
         Global = 2,
-        Default = 3
+        Default = 3,
+        // The target kinds the phyto use loads name; numbers chosen.
+        None = 0,
+        NonSpecified = 4,
+        ExceptionalUse = 5,
+        Target_50WP = 6
     }
 }

@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Common.Third.Farm
         FarmGroupInformations = 2,
         CompanyInfo = 4,
         Specifications = 8,
-        Localisation = 16
+        Localisation = 16,
+        Generalities = Farm
     }
 }
