@@ -18,13 +18,15 @@ namespace Lanlavik.PV.Common
         UpdateScanReferentialCropVariety = 12,
         Mobility = 13,
         Mobile = 14,
+        Year = 15,
+        Declarative = 16,
         SYNC = Synchronization,
         // The tasks of the supply and fertilizing synchronisations; numbers chosen.
-        DeleteSeedAtCenter = 15,
-        SynchronizationProFree = 16,
-        SynchronizationProTFI = 17,
-        SynchronizationReferentialUpdate = 18,
-        SynchronizationSuperUserAwayUser = 19,
-        SynchronizationUserAway = 20
+        DeleteSeedAtCenter = 17,
+        SynchronizationProFree = 18,
+        SynchronizationProTFI = 19,
+        SynchronizationReferentialUpdate = 20,
+        SynchronizationSuperUserAwayUser = 21,
+        SynchronizationUserAway = 22
     }
 }

@@ -68,6 +68,8 @@ namespace Lanlavik.PV.Common.Action
         Standin = Advised,
         /// <summary>The real (realized) status, as the delivery note loads name it.</summary>
         REAL = Realized,
+        /// <summary>Taken into account: an operation counts as used by the realised actions.</summary>
+        Prise = Realized,
         // The names the fertilizing and supply services give the statuses.
         Achieved = Realized,
         ActionExecuted = Realized,

@@ -26,6 +26,8 @@ namespace Lanlavik.PV.Common.Parcels
         SpePlot = 11,
         /// <summary>The surface unit of the plots (the plot kind's).</summary>
         PlotSurfaceUnit = Plot,
+        OperationReferenced = 12,
+        ParcelUnit = 13,
         // The surface unit of the plots' settings, under the names the economic, fertilizing and supply DALs give it when they express a value per surface unit.
         ReferenceUnit = Plot,
         Reference = Plot,

@@ -38,6 +38,7 @@ namespace Lanlavik.PV.Common.Sync
         NewOnly = 29,
         NormalSyncMode = 30,
         ReferencedEntityId = 31,
+        OneShot = 32,
         // The modes the fertilizing and supply services set around a load by ids outside the changes of the synchronisation (all elements), and the other modes they name (numbers chosen).
         Universal = AllElements,
         Full = AllElements,
@@ -47,13 +48,13 @@ namespace Lanlavik.PV.Common.Sync
         OnlyLoad = AllElements,
         WithReference = AllElements,
         ByPrimaryKey = AllElements,
-        CrossCallLoad = 32,
-        SyncCenter = 33,
-        ByLine = 34,
-        BySchema = 35,
-        ByCritera = 36,
-        FullMetadata = 37,
-        Mobilty = 38,
-        Undefined = 39
+        CrossCallLoad = 33,
+        SyncCenter = 34,
+        ByLine = 35,
+        BySchema = 36,
+        ByCritera = 37,
+        FullMetadata = 38,
+        Mobilty = 39,
+        Undefined = 40
     }
 }

@@ -8,12 +8,17 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         National = 2,
         FromPhyto = 3,
         Synchronization = 4,
+        Crop = 5,
+        Global = 6,
+        FromTarget = 7,
+        FromSupply = 8,
+        FromPhytoUse = 9,
+        FromCrop = 10,
         // The sources the phyto use loads name: the referential's crops, phytos and targets, and the user's; numbers chosen.
         Phyto = FromPhyto,
-        Crop = 5,
-        Target = 6,
-        UserCrops = 7,
-        UserSupplies = 8,
-        UserTargets = 9
+        Target = 11,
+        UserCrops = 12,
+        UserSupplies = 13,
+        UserTargets = 14
     }
 }

@@ -21,6 +21,13 @@ namespace Lanlavik.PV.Common.List.Crop
         CropMainYieldHarvestRules = 2048,
         CropExport = 4096,
         Default = Description,
+        Reference = 8192,
+        CatalogModificationVerification = 16384,
+        // Names the crop deletion and the crop lookups of the prints give: the species and aspect come with the default
+        // level, the information of the prints with the additional one.
+        BotanicalSpeciesId = Default,
+        AspectId = Default,
+        LOAD_VATINFO = AdditionalInfoCropLevel,
         Crop = Description,
         CropDescriptionData = Description,
         CropDescriptionFertilizerValue = FertiInfoOnly

@@ -11,7 +11,9 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         SupportProductDefaultDose = 4,
         Treatment = 5,
         Generic = 6,
-        Undefined = 7,
+        AnyCrops = 7,
+        AllCrops = 8,
+        Undefined = 9,
         NonSpecified = Undefined
     }
 }
