@@ -36,6 +36,11 @@ namespace Lanlavik.Data
         /// <summary>An information (shown, does not fail the result).</summary>
         Information = 27,
         /// <summary>The lower-case name of <see cref="Error"/>.</summary>
-        error = Error
+        error = Error,
+        BlockingError = Error,
+        ELEVEL_ERROR = Error,
+        Major = Error,
+        Serious = Error,
+        Validation = Error
     }
 }

@@ -27,6 +27,15 @@ namespace Lanlavik.PV.Common.Parcels
         /// <summary>The surface unit of the plots (the plot kind's).</summary>
         PlotSurfaceUnit = Plot,
         OperationReferenced = 12,
-        ParcelUnit = 13
+        ParcelUnit = 13,
+        // The surface unit of the plots' settings, under the names the economic, fertilizing and supply DALs give it when they express a value per surface unit.
+        ReferenceUnit = Plot,
+        Reference = Plot,
+        SurfaceUnit = Plot,
+        Ha = Plot,
+        Denominator = Plot,
+        CropManagement = Plot,
+        UserCropInformation = Plot,
+        Beech = Plot
     }
 }

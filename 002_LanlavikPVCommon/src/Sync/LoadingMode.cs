@@ -38,6 +38,23 @@ namespace Lanlavik.PV.Common.Sync
         NewOnly = 29,
         NormalSyncMode = 30,
         ReferencedEntityId = 31,
-        OneShot = 32
+        OneShot = 32,
+        // The modes the fertilizing and supply services set around a load by ids outside the changes of the synchronisation (all elements), and the other modes they name (numbers chosen).
+        Universal = AllElements,
+        Full = AllElements,
+        Light = AllElements,
+        LoadConflictedData = AllElements,
+        ViolatedRules = AllElements,
+        OnlyLoad = AllElements,
+        WithReference = AllElements,
+        ByPrimaryKey = AllElements,
+        CrossCallLoad = 33,
+        SyncCenter = 34,
+        ByLine = 35,
+        BySchema = 36,
+        ByCritera = 37,
+        FullMetadata = 38,
+        Mobilty = 39,
+        Undefined = 40
     }
 }

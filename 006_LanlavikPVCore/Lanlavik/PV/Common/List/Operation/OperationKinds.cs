@@ -26,6 +26,8 @@ namespace Lanlavik.PV.Common.List.Operation
         OnSoil = 12,
         Fertilisation = 14,
         /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
-        ManualAction = 13
+        ManualAction = 13,
+        MineralDispersion = SupplyApplication,
+        OrganicDispersion = SupplyApplication
     }
 }
