@@ -69,6 +69,10 @@ namespace Lanlavik
         public static bool IsGreaterThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
             => ComparesDates(first, second, comparisonType) >= 0;
 
+        /// <summary>True when the first date is the second or after it (any date is after no date).</summary>
+        public static bool IsGreaterThanOrEqualTo(DateTime? first, DateTime? second)
+            => ComparesDates(first, second, DateComparisonType.IncludingDate) >= 0;
+
         /// <summary>True when the first date is after the second (any date is after no date).</summary>
         public static bool IsGreaterThan(DateTime? first, DateTime? second)
             => ComparesDates(first, second, DateComparisonType.IncludingDate) > 0;

@@ -4,6 +4,9 @@ namespace Lanlavik.PV.Common.Mobility
     public enum DeviceSyncKind
     {
         Undefined = 0,
-        Smartphone = 1
+        Smartphone = 1,
+
+        /// <summary>A synchronisation through an exchange file (PC format); the server records every device synchronisation as one.</summary>
+        File = 2
     }
 }

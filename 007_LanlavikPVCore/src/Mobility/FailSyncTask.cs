@@ -1,5 +1,5 @@
 using System.Linq;
-using Lanlavik.ApplicationResources;
+using static Lanlavik.ApplicationResources;
 using Lanlavik.Data.Task;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;

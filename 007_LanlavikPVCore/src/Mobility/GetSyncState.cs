@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Lanlavik.ApplicationResources;
+using static Lanlavik.ApplicationResources;
 using Lanlavik.Data.Task;
 using Lanlavik.PV.Common.Mobility.SmartSync;
 using Lanlavik.Progiciel.Task;

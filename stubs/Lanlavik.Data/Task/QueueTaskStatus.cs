@@ -17,6 +17,11 @@ namespace Lanlavik.Data.Task
         [EnumValueDescription("Schedule", "Schedule")]
         Schedule,
         [EnumValueDescription("Cancelled", "Cancelled")]
-        Cancelled
+        Cancelled,
+        /// <summary>The task is queued and can be taken by the task manager.</summary>
+        [EnumValueDescription("Ready", "Ready")]
+        Ready,
+        [EnumValueDescription("Failed", "Failed")]
+        Failed
     }
 }

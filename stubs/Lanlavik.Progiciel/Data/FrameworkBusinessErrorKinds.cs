@@ -32,6 +32,9 @@ namespace Lanlavik.Progiciel.Data
 
             /// <summary>No planned maintenance has the given id.</summary>
             public const int MaintenanceNotFound = 2002;
+
+            /// <summary>No queued task has the given id.</summary>
+            public const int QueueTaskNotFound = 2003;
         }
     }
 }

@@ -51,6 +51,31 @@ namespace Lanlavik.Progiciel.Task
             return result;
         }
 
+        /// <summary>
+        /// The status of a queued task: the one the task manager last recorded for it, else Waiting while it is queued; an
+        /// error (QueueTaskNotFound) for an id never queued.
+        /// </summary>
+        public static BusinessResult<QueueTaskStatus> GetQueueTaskStatus(Guid queueTaskId)
+        {
+            var result = new BusinessResult<QueueTaskStatus>();
+            (QueueTaskStatus Status, string Cause)? recorded = TaskManagerService.GetStatus(queueTaskId);
+            if (recorded.HasValue)
+            {
+                result.Value = recorded.Value.Status;
+                return result;
+            }
+            lock (_inQueue)
+            {
+                if (_inQueue.ContainsKey(queueTaskId))
+                {
+                    result.Value = QueueTaskStatus.Waiting;
+                    return result;
+                }
+            }
+            result.AddError(FrameworkBusinessErrorKinds.TaskRef.QueueTaskNotFound, "Task.QueueTaskNotFound");
+            return result;
+        }
+
         /// <summary>Records (or replaces) the schedule of a task with the given priority.</summary>
         public static BusinessResult AddScheduledTaskSetting(ScheduledTaskSetting scheduledTask, TaskPriority priority, ConnectBase connect)
         {

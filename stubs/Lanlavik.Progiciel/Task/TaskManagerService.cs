@@ -35,6 +35,12 @@ namespace Lanlavik.Progiciel.Task
             return new BusinessResult();
         }
 
+        /// <summary>Records the status of the queued tasks (the connection of the caller's transaction is not needed by the record).</summary>
+        public BusinessResult UpdateQueueTasksStatus(IEnumerable<Guid> queueTasksIds, QueueTaskStatus status, string updateCause, ConnectBase connect)
+        {
+            return UpdateQueueTasksStatus(queueTasksIds, status, updateCause);
+        }
+
         public BusinessResult UpdateTasksTreatmentReport(IEnumerable<Guid> queueTaskIds, string reportComment, TreatmentState treatmentState, ConnectBase connect)
         {
             ArgumentNullException.ThrowIfNull(queueTaskIds);

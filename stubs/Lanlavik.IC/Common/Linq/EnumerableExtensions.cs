@@ -27,5 +27,11 @@ namespace Lanlavik.IC.Common.Linq
         {
             return Enumerable.Zip(first, second, (a, b) => new KeyValuePair<string, string>(a, b));
         }
+
+        /// <summary>The items in blocks of the given size, in order (the last block holds what is left).</summary>
+        public static IEnumerable<IEnumerable<T>> Batch<T>(this IEnumerable<T> items, int size)
+        {
+            return items.Chunk(size);
+        }
     }
 }

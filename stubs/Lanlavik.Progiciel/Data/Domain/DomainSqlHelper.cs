@@ -52,5 +52,28 @@ namespace Lanlavik.Progiciel.Data.Domain
                 return DatabaseStatus.NotCompliantVersion;
             return DatabaseStatus.Compliant;
         }
+
+        /// <summary>
+        /// How the database version (as the database's Version property gives it) stands against the deployed application:
+        /// New at its highest database version, Old below it, OldRuleNotUpdated below the lowest it reads (or no version),
+        /// OverVersion above the highest.
+        /// </summary>
+        public static DatabaseStatus GetDomainStatus(Lanlavik.ServiceModel.Configuration.ApplicationInformations application, string databaseVersion)
+        {
+            if (string.IsNullOrEmpty(databaseVersion))
+                return DatabaseStatus.OldRuleNotUpdated;
+            var version = new Version(databaseVersion);
+            if (!string.IsNullOrEmpty(application?.VersionBaseMax))
+            {
+                int compared = version.CompareTo(new Version(application.VersionBaseMax));
+                if (compared > 0)
+                    return DatabaseStatus.OverVersion;
+                if (compared == 0)
+                    return DatabaseStatus.New;
+            }
+            if (!string.IsNullOrEmpty(application?.VersionBaseMin) && version < new Version(application.VersionBaseMin))
+                return DatabaseStatus.OldRuleNotUpdated;
+            return string.IsNullOrEmpty(application?.VersionBaseMax) ? DatabaseStatus.New : DatabaseStatus.Old;
+        }
     }
 }
