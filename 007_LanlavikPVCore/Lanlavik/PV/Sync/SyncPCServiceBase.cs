@@ -194,7 +194,7 @@ namespace Lanlavik.PV.Sync
             return loaded.Value ?? new TCollection();
         }
 
-        protected override BusinessResult<UpdateDataResult<TCollection, TKey>> UpdateData(TFilter filter, TCollection addedEntities, TCollection updatedEntities, List<TKey> deletedEntityIds, Dictionary<TKey, TKey> switchedEntityIds)
+        public override BusinessResult<UpdateDataResult<TCollection, TKey>> UpdateData(TFilter filter, TCollection addedEntities, TCollection updatedEntities, List<TKey> deletedEntityIds, Dictionary<TKey, TKey> switchedEntityIds)
         {
             var br = new BusinessResult<UpdateDataResult<TCollection, TKey>>
             {

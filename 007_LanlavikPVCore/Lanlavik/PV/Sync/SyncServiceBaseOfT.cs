@@ -24,14 +24,26 @@ namespace Lanlavik.PV.Sync
 
         protected abstract BusinessResult<LoadDataResult<TCollection, TKey>> LoadData(TLoadDataFilter filter);
 
-        protected abstract BusinessResult<UpdateDataResult<TCollection, TKey>> UpdateData(TUpdateDataFilter filter, TCollection addedEntities, TCollection updatedEntities, List<TKey> deletedEntityIds, Dictionary<TKey, TKey> switchedEntityIds);
+        public abstract BusinessResult<UpdateDataResult<TCollection, TKey>> UpdateData(TUpdateDataFilter filter, TCollection addedEntities, TCollection updatedEntities, List<TKey> deletedEntityIds, Dictionary<TKey, TKey> switchedEntityIds);
+
+        /// <summary>Filtre de chargement portant les paramètres de la synchro ; un service le complète en le redéfinissant.</summary>
+        protected virtual TLoadDataFilter GetLoadDataFilter(TSyncFilter syncFilter)
+        {
+            return new TLoadDataFilter { SyncFilter = syncFilter };
+        }
+
+        /// <summary>Filtre de mise à jour portant les paramètres de la synchro ; un service le complète en le redéfinissant.</summary>
+        protected virtual TUpdateDataFilter GetUpdateDataFilter(TSyncFilter syncFilter)
+        {
+            return new TUpdateDataFilter { SyncFilter = syncFilter };
+        }
 
         public override SyncContext LoadData(SyncContext syncContext, out IEnumerable addedEntities, out IEnumerable updatedEntities, out IEnumerable deletedEntityIds, out BusinessResult businessResult)
         {
             SyncContext = syncContext;
             SyncSqlQueryService.CurrentSyncContext = syncContext;
 
-            var filter = new TLoadDataFilter { SyncFilter = syncContext?.Parameters as TSyncFilter };
+            TLoadDataFilter filter = GetLoadDataFilter(syncContext?.Parameters as TSyncFilter);
             BusinessResult<LoadDataResult<TCollection, TKey>> result = LoadData(filter);
 
             LoadDataResult<TCollection, TKey> value = result.Value;
@@ -47,7 +59,7 @@ namespace Lanlavik.PV.Sync
             SyncContext = syncContext;
             SyncSqlQueryService.CurrentSyncContext = syncContext;
 
-            var filter = new TUpdateDataFilter { SyncFilter = syncContext?.Parameters as TSyncFilter };
+            TUpdateDataFilter filter = GetUpdateDataFilter(syncContext?.Parameters as TSyncFilter);
             BusinessResult<UpdateDataResult<TCollection, TKey>> result = UpdateData(
                 filter,
                 ToCollection(addedEntities),
