@@ -80,6 +80,11 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Shared = BaseData,
         Referential = BaseData,
         RelationFamillyAspect = CompleteInfo,
+        // Levels the list DALs (operations, growth stages, treatment kinds) test for their synchronisation load: other
+        // names of the sync blocks. A delete that only reports its violations loads no block.
+        MinLevel = Sync,
+        Synchronisation = Synchronization,
+        Violation = None,
         // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
         // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
         // synchronisation block.
@@ -100,6 +105,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         ByContextId = Synchronization,
         Descending = Synchronization,
         SynchroBaseOnly = Synchronization,
-        SYNC_DETECT_ADD = Synchronization
+        SYNC_DETECT_ADD = Synchronization,
+        /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
+        KeepAllData = WithLastEntityId,
+        /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
+        CharacteristicValueDetail = DetailLevel1
     }
 }

@@ -74,6 +74,8 @@ namespace Lanlavik.PV.Common.Sync
         RetreiveNewId = Delete,
         DeleteSafe = Delete,
         Inserted = Create,
+        SynchroSimpleDownload = 61,
+        AskingDelete = 62,
 
         // The names the 007 settings DALs and their synchronisation give the two passes: the added entities (the
         // server's to the client) and the updated ones (the client's to the server).
