@@ -6,6 +6,9 @@ namespace Lanlavik.PV.Common.Mobility
         Undefined = 0,
         Smartphone = 1,
         Json = 2,
-        JsonOut = 3
+        JsonOut = 3,
+
+        /// <summary>A synchronisation through an exchange file (PC format); the server records every device synchronisation as one.</summary>
+        File = 4
     }
 }
