@@ -9,15 +9,12 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public abstract class UpdatablePropertyBase<TEntity, TView, TValue> : IInputPropertyDescriptor<TValue> where TEntity : class
+    public abstract class UpdatablePropertyBase<TEntity, TView, TValue> : InputPropertyDescriptor, IInputPropertyDescriptor<TValue> where TEntity : class
     {
-        protected UpdatablePropertyBase(string name)
+        protected UpdatablePropertyBase(string name) : base(name)
         {
-            Name = name;
             ChangeNotificationOnSameValueIsSupported = false;
         }
-
-        public string Name { get; }
 
         public event EventHandler<UpdatablePropertyChangingEventArgs<TEntity, TView, TValue>> Changing;
 
@@ -55,7 +52,7 @@ namespace Lanlavik.Windows.Data.PropertyDescription
 
         public TValue GetValue(IView view) => Read(view);
 
-        object IPropertyDescriptor.GetValue(object view) => Read((IView)view);
+        public override object GetValue(object view) => Read((IView)view);
 
         public void SetValue(IView view, TValue value, PropertyChangeTrigger trigger)
         {

@@ -1,0 +1,68 @@
+// Stand-in for the maker's framework class Lanlavik.Windows.Input.DelegateCommand: a command running a method, enabled as
+// another method says (always, when none is given); it may carry a name and the type owning it, as routed commands do.
+// Refresh asks the controls bound to it to check again whether it can run.
+using System;
+using System.Windows.Input;
+
+namespace Lanlavik.Windows.Input
+{
+    public class DelegateCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<object, bool> _canExecute;
+
+        public DelegateCommand(Action<object> execute) : this(null, null, execute, null)
+        {
+        }
+
+        public DelegateCommand(Action<object> execute, Func<object, bool> canExecute) : this(null, null, execute, canExecute)
+        {
+        }
+
+        public DelegateCommand(string name, Type ownerType, Action<object> execute) : this(name, ownerType, execute, null)
+        {
+        }
+
+        public DelegateCommand(string name, Type ownerType, Action<object> execute, Func<object, bool> canExecute)
+        {
+            Name = name;
+            OwnerType = ownerType;
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _canExecute = canExecute;
+        }
+
+        public string Name { get; }
+
+        public Type OwnerType { get; }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
+
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+
+        public void Execute(object parameter)
+        {
+            if (CanExecute(parameter))
+                _execute(parameter);
+        }
+
+        /// <summary>Asks the controls bound to the command to check again whether it can run.</summary>
+        public void Refresh() => CommandManager.InvalidateRequerySuggested();
+    }
+
+    /// <summary>A delegate command of the user interface (a button's or a menu's), with the same behaviour.</summary>
+    public class UIDelegateCommand : DelegateCommand
+    {
+        public UIDelegateCommand(string name, Type ownerType, Action<object> execute) : base(name, ownerType, execute)
+        {
+        }
+
+        public UIDelegateCommand(string name, Type ownerType, Action<object> execute, Func<object, bool> canExecute)
+            : base(name, ownerType, execute, canExecute)
+        {
+        }
+    }
+}
