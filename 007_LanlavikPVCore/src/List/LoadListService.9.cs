@@ -15,11 +15,11 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Operation;
+using Lanlavik.PV.Common.Action.Support;
 
 using Lanlavik.PV.Core.List.Operation;
 
 using OperationThird = Lanlavik.PV.Common.List.Operation.OperationThird;
-using WorkOrganization = Lanlavik.PV.Common.List.Settings.WorkOrganization;
 
 namespace Lanlavik.PV.Core.List
 {

@@ -56,11 +56,23 @@ namespace Lanlavik.PV.Sync
 
         #region Accès aux données
 
-        protected abstract BusinessResult<TCollection> LoadEntities(TFilter filter);
+        /// <summary>Entités à envoyer au poste ; un service qui ne fait que recevoir (les inventaires d'appro) n'en envoie aucune.</summary>
+        protected virtual BusinessResult<TCollection> LoadEntities(TFilter filter)
+        {
+            return new BusinessResult<TCollection> { Value = new TCollection() };
+        }
 
-        protected abstract BusinessResult AddEntities(TCollection addedEntities, TFilter filter);
+        /// <summary>Writes the added entities; a download-only sync (the farming practices) writes none.</summary>
+        protected virtual BusinessResult AddEntities(TCollection addedEntities, TFilter filter)
+        {
+            return new BusinessResult();
+        }
 
-        protected abstract BusinessResult UpdateEntities(TCollection updatedEntities, TFilter filter);
+        /// <summary>Writes the updated entities; a download-only sync writes none.</summary>
+        protected virtual BusinessResult UpdateEntities(TCollection updatedEntities, TFilter filter)
+        {
+            return new BusinessResult();
+        }
 
         protected virtual BusinessResult DeleteEntities(List<TKey> deletedEntityIds, TFilter filter)
         {

@@ -10,6 +10,9 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.List.SupplyBatchNumber;
 
+using SupplyBatchNumber = Lanlavik.PV.Common.List.SupplyBatchNumber.SupplyBatchNumber;
+using Threshold = Lanlavik.PV.Common.Threshold;
+
 public static class SupplyBatchNumberDalService
 {
     /// <summary>

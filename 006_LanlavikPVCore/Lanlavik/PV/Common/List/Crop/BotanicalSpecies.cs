@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Parcels.Plot;
 using System;
 
 namespace Lanlavik.PV.Common.List.Crop
@@ -19,5 +20,10 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>Code of the species in electronic data interchange.</summary>
         public string EDIBotanicalSpeciesCode { get; set; }
+
+        /// <summary>What the Spanish field notebook adds to the species.</summary>
+        public BotanicalSpeciesCuadernoInfo CuadernoInfo { get; set; }
+
+        public AttachmentKind AttachmentKind { get; set; }
     }
 }

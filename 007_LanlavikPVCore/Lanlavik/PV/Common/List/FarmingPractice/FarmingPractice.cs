@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.FarmingPractice
+{
+    public class FarmingPractice
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.List.SupplyBatchNumber
+{
+    public class LookupSupplyBatchNumberFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public Guid SupplyId { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+    }
+}

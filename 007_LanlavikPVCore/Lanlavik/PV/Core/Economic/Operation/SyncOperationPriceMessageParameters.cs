@@ -1,9 +1,0 @@
-using Lanlavik.PV.Common.Sync;
-
-namespace Lanlavik.PV.Core.Economic.Operation
-{
-    /// <summary>Sync message parameters specific to operation prices.</summary>
-    public class SyncOperationPriceMessageParameters : SyncMessageParameters
-    {
-    }
-}
