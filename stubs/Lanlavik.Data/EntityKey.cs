@@ -27,6 +27,21 @@ namespace Lanlavik.Data
             return key;
         }
 
+        /// <summary>The key value of an entity: its one property marked [Key] (an EntityKey when several are), else its Id.</summary>
+        public static object GetKey(object entity)
+        {
+            if (entity == null)
+                throw new ArgumentNullException(nameof(entity));
+            PropertyInfo[] keys = entity.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                                       .Where(p => p.GetCustomAttribute<KeyAttribute>() != null).ToArray();
+            if (keys.Length > 1)
+                return Create(entity);
+            PropertyInfo key = keys.Length == 1 ? keys[0] : entity.GetType().GetProperty("Id");
+            if (key == null)
+                throw new NotSupportedException(entity.GetType().FullName + " has no key.");
+            return key.GetValue(entity);
+        }
+
         /// <summary>The value of the key part of that name.</summary>
         public object this[string name]
         {

@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Loader
         WholeBlock,
         TopBySortByBlock,
         /// <summary>Block by block, asked for explicitly: the first block's query also counts the rows, checked against the input threshold.</summary>
-        Explicit
+        Explicit,
+        /// <summary>Block by block with no threshold on the rows, up to the number of blocks the input threshold allows
+        /// (its BlockValue).</summary>
+        Unlimited
     }
 }
