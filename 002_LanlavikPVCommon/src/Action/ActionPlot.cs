@@ -3,13 +3,8 @@ using System;
 namespace Lanlavik.PV.Common.Action
 {
     /// <summary>A plot an action works on (PV.ActionSupport joined with its plot).</summary>
-    public class ActionPlot
+    public class ActionPlot : ActionSupport
     {
-        public Guid ActionId { get; set; }
-
-        /// <summary>Support of the plot, which the production factors' shares refer to.</summary>
-        public Guid SupportId { get; set; }
-
         public Guid PlotId { get; set; }
 
         public Guid FarmId { get; set; }

@@ -7,7 +7,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Activity;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.List.Operation;
@@ -16,10 +15,7 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Threshold;
-using Lanlavik.PV.Common.TransfertWork;
-using Lanlavik.PV.Core.Activity;
 using Lanlavik.PV.Core.Action.Cuaderno;
-using Lanlavik.PV.Core.Equipments;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Action

@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Harvest;
-using Lanlavik.PV.Common.Parcels.Support;
 using Lanlavik.PV.Common.Parcels.Plot;
 
 namespace Lanlavik.PV.Core.Action

@@ -9,35 +9,16 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Siort.Action;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Engine.Action;
-using Lanlavik.PV.Core.CultivationActions;
 
-using PV.Common.Entities.Operator;
-using Lanlavik.PV.Common.Stock;
-using Lanlavik.PV.Common.Siort;
-using Lanlavik.PV.Common.Parcels.Fertiplot;
-using Lanlavik.PV.Core.Biostimulants;
-using PV.Common.Entities.Parcels.Fertiplot;
-using Lanlavik.PV.Core.ProdFacts;
-using PV.Core.Parcels;
-using Lanlavik.PV.Core.Certification;
 using Microsoft.Data.SqlClient;
-using PV.Common;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using System.Transactions;
-using PV.Common.Entities;
-using PV.Common.Entities.Recommendation;
-using PV.Common.Entities.Fertilizing;
 using Fertilizing = Lanlavik.PV.Common.Fertilizing;
-using PV.Core.Core.RecommendationHelper;
-using PV.Core.Core;
-using PV.Common.Entities.Siort.FertiPlot;
 
 #endregion
 

@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.IC.Common.Log;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Action

@@ -7,6 +7,7 @@ using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.Helpers;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -9,13 +9,11 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.Action.Cuaderno;
-using Lanlavik.PV.Core.Action.Optimisation;
 using Lanlavik.ServiceModel;
 using System.Globalization;
 using Lanlavik.Data.SqlClient;
 using System.Linq;
 using Lanlavik.PV.Common.Harvest;
-using Lanlavik.PV.Common.Crop;
 
 namespace Lanlavik.PV.Core.Action
 {

@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Resources;
@@ -8,7 +7,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Base = Lanlavik.Progiciel.Data;
 using Lanlavik.Data;
 using System.Data;
-using Lanlavik.Progiciel.Services;
 using Lanlavik.PV.Common.Weather;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Data.SqlClient;

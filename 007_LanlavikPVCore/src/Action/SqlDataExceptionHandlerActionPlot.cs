@@ -1,8 +1,6 @@
 using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.ActionPlot.Resource;
-using Lanlavik.PV.Common.ActionPlot;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.Data.SqlClient;

@@ -4,7 +4,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DatabaseConstraint;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.ActionSupport;
+using ActionSupply = Lanlavik.PV.Common.Action.ActionSupply;
 
 namespace Lanlavik.PV.Core.Action
 {
@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Action
                 action.ActionSupplies = new ActionSupplyCollection();
                 action.ActionSupplies.Add(entity);
                 // Constraint names not handled here add no violation at all.
-                if (err.ConstraintName.Equals(ActionSupply.FK_ActionSupply_Supply_SupplyId))
+                if (err.ConstraintName.Equals(Common.DatabaseConstraint.ActionSupply.FK_ActionSupply_Supply_SupplyId))
                 {
                     // The supply id violation is filed under the ProdFactId property of
                     // ActionSupport_ProdFact, not a property named after the supply.
@@ -32,13 +32,13 @@ namespace Lanlavik.PV.Core.Action
                         .EntityChildRef[entity].PropertiesRef[PV.ActionSupport_ProdFact.Properties.ProdFactId].Violations
                         .Add(new BusinessViolation(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, Core.Action.Label.Message.ActionSupplyFKSupplyId));
                 }
-                else if (err.ConstraintName.Equals(ActionSupply.FK_ActionSupply_Target_TargetId))
+                else if (err.ConstraintName.Equals(Common.DatabaseConstraint.ActionSupply.FK_ActionSupply_Target_TargetId))
                 {
                     businessResult.EntitiesRef[action].PropertiesRef[PV.Action.Properties.ActionSupplies]
                         .EntityChildRef[entity].PropertiesRef[PV.ActionSupport_ProdFact.Properties.ActionSupplyTargetId].Violations
                         .Add(new BusinessViolation(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, Core.Action.Label.Message.ActionSupplyFKTargetId));
                 }
-                else if (err.ConstraintName.Equals(ActionSupply.FK_ActionSupply_TreatmentKind_TreatmentKindId))
+                else if (err.ConstraintName.Equals(Common.DatabaseConstraint.ActionSupply.FK_ActionSupply_TreatmentKind_TreatmentKindId))
                 {
                     businessResult.EntitiesRef[action].PropertiesRef[PV.Action.Properties.ActionSupplies]
                         .EntityChildRef[entity].PropertiesRef[PV.ActionSupport_ProdFact.Properties.ActionSupplyTreatmentKindId].Violations
@@ -47,17 +47,17 @@ namespace Lanlavik.PV.Core.Action
             }
             else
             {
-                if (err.ConstraintName.Equals(ActionSupply.FK_ActionSupply_Supply_SupplyId))
+                if (err.ConstraintName.Equals(Common.DatabaseConstraint.ActionSupply.FK_ActionSupply_Supply_SupplyId))
                 {
                     businessResult.Violations
                         .Add(new BusinessViolation(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, Core.Action.Label.Message.ActionSupplyFKSupplyId));
                 }
-                else if (err.ConstraintName.Equals(ActionSupply.FK_ActionSupply_Target_TargetId))
+                else if (err.ConstraintName.Equals(Common.DatabaseConstraint.ActionSupply.FK_ActionSupply_Target_TargetId))
                 {
                     businessResult.Violations
                         .Add(new BusinessViolation(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, Core.Action.Label.Message.ActionSupplyFKTargetId));
                 }
-                else if (err.ConstraintName.Equals(ActionSupply.FK_ActionSupply_TreatmentKind_TreatmentKindId))
+                else if (err.ConstraintName.Equals(Common.DatabaseConstraint.ActionSupply.FK_ActionSupply_TreatmentKind_TreatmentKindId))
                 {
                     businessResult.Violations
                         .Add(new BusinessViolation(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, Core.Action.Label.Message.ActionSupplyFKTreatmentKindId));

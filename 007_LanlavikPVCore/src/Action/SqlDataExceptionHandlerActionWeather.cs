@@ -5,6 +5,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DatabaseConstraint;
 using Lanlavik.PV.Common.DalTools;
+using ActionWeather = Lanlavik.PV.Common.Action.ActionWeather;
 
 namespace Lanlavik.PV.Core.Action
 {
@@ -16,7 +17,7 @@ namespace Lanlavik.PV.Core.Action
         /// </summary>
         public override void ForeignKeyAnalysis(SqlBusinessViolation err, ActionWeather entity, BusinessResult businessResult)
         {
-            if (err.ConstraintName == ActionWeather.FK_ActionWeather_Action_ActionId)
+            if (err.ConstraintName == Common.DatabaseConstraint.ActionWeather.FK_ActionWeather_Action_ActionId)
             {
                 businessResult.Violations
                     .Add(new BusinessViolation(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, Core.Action.Label.Message.ActionWeatherFKAction));

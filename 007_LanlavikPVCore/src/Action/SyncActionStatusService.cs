@@ -5,7 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Log;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;
 

@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.PV.Common.Sync;
-using Lanlavik.PV.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.RSH;
 using Newtonsoft.Json;
-using RecognitionSoapAdapter;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.RSH;
 using Lanlavik.Progiciel.Data;
-using LanlavikPV.Core.Services.Configurations;
 
 namespace Lanlavik.PV.Core.RSH
 {

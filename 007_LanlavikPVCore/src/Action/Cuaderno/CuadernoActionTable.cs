@@ -43,7 +43,7 @@ namespace Lanlavik.PV.Core.Action.Cuaderno
         /// Null optional values are written as DBNull so the server stores SQL NULL; the three
         /// flags are always written, so a missing value cannot reach them.
         /// </summary>
-        public static void Insert(DataTable tbl, Guid actionId, int domainId, CuadernoAction cuadernoAction)
+        public static void Insert(DataTable tbl, Guid actionId, int domainId, Common.Action.Cuaderno.CuadernoAction cuadernoAction)
         {
             var row = tbl.NewRow();
             row["ActionId"] = actionId;

@@ -47,9 +47,9 @@ namespace Lanlavik.PV.Core.Action.Document
     /// <param name="tbl">The data table to insert the documents.</param>
     /// <param name="domainId">The domain identifier.</param>
     /// <param name="documents">The documents.</param>
-    public static void Insert(DataTable tbl, int domainId, IEnumerable<Document> documents)
+    public static void Insert(DataTable tbl, int domainId, IEnumerable<Common.Document.Document> documents)
     {
-      foreach (Document document in documents)
+      foreach (Common.Document.Document document in documents)
       {
         // Column names must match those added in Create; a missing column makes the row indexer
         // throw.

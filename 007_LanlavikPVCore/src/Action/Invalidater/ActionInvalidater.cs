@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Formatting;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -13,7 +12,6 @@ using Lanlavik.PV.Core.Economic.Invalidater;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Data.Extended;
 using Microsoft.Data.SqlClient;
 using ActionSupply = Lanlavik.PV.Common.Action.ActionSupply;
 

@@ -6,7 +6,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parcels.Plot.PlotObserverRule;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Plot;

@@ -17,7 +17,6 @@ using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
-using MC = Lanlavik.PV.Common.MapCommon;
 using SqlClientDataAccessExceptionHandler = Lanlavik.Progiciel.Data.SqlClient.DataAccessExceptionHandler;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -18,7 +18,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using Microsoft.Data.SqlClient;
 using static Lanlavik.PV.Common.DalTools.SqlQueryService;
-using PVSync = Lanlavik.PV.Sync.Entities.Plot;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

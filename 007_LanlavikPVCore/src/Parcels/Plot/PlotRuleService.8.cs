@@ -4,16 +4,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IC.Core;
-using IC.Projection;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
-using Lanlavik.PV.Common.Parcels.Criteria;
-using Lanlavik.PV.Common.Parcels.Models.BusinessRules;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parcels.Rotation;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Characteristic;
@@ -23,7 +19,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Characteristic;
-using Lanlavik.PV.Common.Parcels.BusinessRules;
 using Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot.WebService;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

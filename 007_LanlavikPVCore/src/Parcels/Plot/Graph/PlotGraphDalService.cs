@@ -108,7 +108,7 @@ AND P.Id=@PlotId";
                 // Create data access command
                 using (DataAccessCommand command = session.CreateSqlCommand(sql))
                 {
-                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.Actions.ActionStatus.Closed));
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.ActionStatus.Closed));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@PlotId", plotId));
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                     // The element ids go in as a table parameter, parsed from each enum's data
@@ -164,7 +164,7 @@ AND FP.PlotId = @PlotId
                 // Create data access command
                 using (DataAccessCommand command = session.CreateSqlCommand(sql))
                 {
-                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.Actions.ActionStatus.Closed));
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.ActionStatus.Closed));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@PlotId", plotId));
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                     command.Parameters.Add(SqlQueryService.CreateTableParameter<Int32>("@FertiElementIds", new List<Int32> { Int32.Parse(Lanlavik.Data.EnumHelper.GetDataValue(FertiElements.N), System.Globalization.CultureInfo.InvariantCulture), Int32.Parse(Lanlavik.Data.EnumHelper.GetDataValue(FertiElements.P), System.Globalization.CultureInfo.InvariantCulture), Int32.Parse(Lanlavik.Data.EnumHelper.GetDataValue(FertiElements.K), System.Globalization.CultureInfo.InvariantCulture) }));
@@ -447,7 +447,7 @@ WHERE LastAction.Number = 1;";
                 {
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SupportId", supportId));
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@OperationKindId", Int32.Parse(Lanlavik.Data.EnumHelper.GetDataValue(OperationKinds.Harvesting), CultureInfo.InvariantCulture)));
-                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.Actions.ActionStatus.Closed));
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.ActionStatus.Closed));
                     // The domain parameter is used only by the progress query. The other
                     // statements filter by support id alone.
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());

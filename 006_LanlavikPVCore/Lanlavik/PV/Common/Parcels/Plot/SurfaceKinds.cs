@@ -1,0 +1,19 @@
+using System;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Kinds of the surfaces of a plot an action or a lookup works on: the whole plot, a block or a network, a
+    /// spreading surface (SPE), the total surface, or a ZNT kind's surface (the loads name it Others, the screens ZNT).</summary>
+    [Flags]
+    public enum SurfaceKinds
+    {
+        None = 0,
+        Plot = 1,
+        Block = 2,
+        Network = 4,
+        SPE = 8,
+        Total = 16,
+        Others = 32,
+        ZNT = Others
+    }
+}

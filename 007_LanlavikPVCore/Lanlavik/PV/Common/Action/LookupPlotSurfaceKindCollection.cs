@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Action
+{
+    public class LookupPlotSurfaceKindCollection : List<LookupPlotSurfaceKind>
+    {
+    }
+}
