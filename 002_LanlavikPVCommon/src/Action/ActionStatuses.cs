@@ -69,6 +69,18 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>The real (realized) status, as the delivery note loads name it.</summary>
         REAL = Realized,
         /// <summary>Taken into account: an operation counts as used by the realised actions.</summary>
-        Prise = Realized
+        Prise = Realized,
+        // The names the fertilizing and supply services give the statuses.
+        Achieved = Realized,
+        ActionExecuted = Realized,
+        Realised = Realized,
+        ActionInPlanted = Planned,
+        ActionToBeExecuted = Planned,
+        NotRealized = Planned,
+        Recommended = Advised,
+        PreventionAction = Advised,
+        Current = ONGOING,
+        IN_PROGRESS = ONGOING,
+        All = Realized | Planned | Advised
     }
 }

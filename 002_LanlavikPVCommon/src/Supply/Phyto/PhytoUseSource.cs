@@ -13,6 +13,12 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         FromTarget = 7,
         FromSupply = 8,
         FromPhytoUse = 9,
-        FromCrop = 10
+        FromCrop = 10,
+        // The sources the phyto use loads name: the referential's crops, phytos and targets, and the user's; numbers chosen.
+        Phyto = FromPhyto,
+        Target = 11,
+        UserCrops = 12,
+        UserSupplies = 13,
+        UserTargets = 14
     }
 }

@@ -27,6 +27,9 @@ namespace Lanlavik.PV.Common.List.Crop
         // level, the information of the prints with the additional one.
         BotanicalSpeciesId = Default,
         AspectId = Default,
-        LOAD_VATINFO = AdditionalInfoCropLevel
+        LOAD_VATINFO = AdditionalInfoCropLevel,
+        Crop = Description,
+        CropDescriptionData = Description,
+        CropDescriptionFertilizerValue = FertiInfoOnly
     }
 }

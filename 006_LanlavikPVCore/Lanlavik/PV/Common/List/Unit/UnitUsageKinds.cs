@@ -19,6 +19,22 @@ namespace Lanlavik.PV.Common.List.Unit
         Standard = 10,
         OptimisationUnit = 11,
         VolumeUnit = 12,
-        OperationAndProduct = 13
+        OperationAndProduct = 13,
+        // The usages the supply, fertilizing and economic DALs name; the numbers past Phyto are chosen here.
+        Reference = ReferenceProductUnit,
+        PhytoApplication = Phyto,
+        PhytoUnitUseUsage = Phyto,
+        Supply = 14,
+        Supplies = Supply,
+        Fertilizer = Ferti,
+        FertiUnits = Fertilizer,
+        FertilizerStock = 16,
+        Denominator = 17,
+        Surface = 18,
+        Purchase = 19,
+        EconomicKind = 20,
+        EquipmentCostPrice = 21,
+        PlotMaintenanceUnit = 22,
+        All = 23
     }
 }
