@@ -43,6 +43,9 @@ namespace Lanlavik.Data
         /// <summary>True when the result holds a violation of that error kind.</summary>
         public bool HasViolations(int errorKind) => AllViolations(errorKind).Count > 0;
 
+        /// <summary>True when a violation of that level is held (on the result or its entities).</summary>
+        public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(violation => violation.Level == level);
+
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
         /// <summary>Adds an error whose message is looked up in the given resources.</summary>

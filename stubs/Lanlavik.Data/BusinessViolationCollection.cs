@@ -20,6 +20,9 @@ namespace Lanlavik.Data
         public string PropertyName { get; set; }
 
         /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
+        /// <summary>Adds an error of that kind.</summary>
+        public BusinessViolation Add(int errorKind) => Add(errorKind, BusinessViolationLevel.Error);
+
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
         {
             return Add(errorKind, level, ResourceTypes.None, null);

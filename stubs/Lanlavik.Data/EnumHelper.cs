@@ -58,7 +58,7 @@ namespace Lanlavik.Data
         }
 
         /// <summary>The number of the member.</summary>
-        public static int GetNumericValue(Enum value)
+        public static int GetNumericValue(this Enum value)
         {
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }

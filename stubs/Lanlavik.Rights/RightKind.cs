@@ -53,6 +53,11 @@ namespace Lanlavik.Rights
         ReadAccess = 1 << 25,
         ReadWriteAccess = 1 << 26,
         ManageAccess = 1 << 27,
+        // A right granted or not as a whole (the parent rights of a role): granted is the lowest access, and a right with
+        // no value is one not granted.
+        Allowed = ReadOnlyAccess,
+        Denied = NoAccess,
+        Undefined = NoRight,
         Right_Create = 128
     }
 }

@@ -16,6 +16,9 @@ namespace Lanlavik.Data
         {
             /// <summary>The request sent to the database is not valid.</summary>
             public const int BadRequest = 3004;
+
+            /// <summary>An update changed no row (the entity was not found).</summary>
+            public const int NobodyUpdated = 3005;
         }
 
         public static partial class Sync

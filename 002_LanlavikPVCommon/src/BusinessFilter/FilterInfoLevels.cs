@@ -85,6 +85,12 @@ namespace Lanlavik.PV.Common.BusinessFilter
         MinLevel = Sync,
         Synchronisation = Synchronization,
         Violation = None,
+        // The variety sync rule loads the simple fields with the basic properties; the farming practices are deleted
+        // only by a synchronisation.
+        BasicProperties = Simple,
+        DeleteOnly = Synchronization,
+        // The target kinds of the referential: their base data.
+        IsReferential = BaseData,
         // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
         // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
         // synchronisation block.

@@ -1,11 +1,9 @@
 namespace Lanlavik.PV.Common.Right
 {
-    /// <summary>What a load of rights takes into account, as flags (RightFilter.LoadingLevel).</summary>
-    [System.Flags]
-    public enum LoadingLevels
+    /// <summary>The loading levels a load of rights tests on RightFilter.LoadingLevel: WithIds, only the rights of
+    /// RightFilter.Ids (the ids list level).</summary>
+    public static class LoadingLevels
     {
-        None = 0,
-        /// <summary>Only the rights whose ids are given (RightFilter.Ids).</summary>
-        WithIds = 1
+        public const LoadingLevel WithIds = LoadingLevel.IdsList;
     }
 }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Right
 {
-    /// <summary>Filter of a load of the rights of a user.</summary>
-    public class RightFilter
+    /// <summary>Filter of a load of the rights of a user (its loading level: LoadingLevels.WithIds for the rights of Ids only).</summary>
+    public class RightFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
         public UserRoleKinds RoleKind { get; set; }
 
@@ -14,7 +14,8 @@ namespace Lanlavik.PV.Common.Right
 
         public List<Guid> RoleIds { get; set; }
 
-        public List<Guid> Ids { get; set; }
+        /// <summary>Ids of the rights (or instance rights) asked for.</summary>
+        public new HashSet<Guid> Ids { get; set; }
 
         public OrganismMobilityMode OrganismMobilityMode { get; set; }
 
@@ -30,8 +31,5 @@ namespace Lanlavik.PV.Common.Right
 
         /// <summary>The licence gives a limited read-only access.</summary>
         public bool IsLimitedReadOnly { get; set; }
-
-        /// <summary>What the load takes into account (WithIds: only the rights of RightFilter.Ids).</summary>
-        public LoadingLevels LoadingLevel { get; set; }
     }
 }

@@ -56,5 +56,12 @@ namespace Lanlavik.PV.Common.Right
 
         /// <summary>Every kind: no filter on the kind of the rights loaded.</summary>
         public const RightKind AllRights = (RightKind)~0;
+        public const RightKind All = AllRights;
+
+        /// <summary>The rights that are parents of others in the rights graph (granted as a whole).</summary>
+        public const RightKind ParentRight = (RightKind)(1 << 31);
+
+        /// <summary>The variable rights under a right: its context values.</summary>
+        public const RightKind Variable = ContextValue;
     }
 }

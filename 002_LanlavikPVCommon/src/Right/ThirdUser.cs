@@ -12,5 +12,7 @@ namespace Lanlavik.PV.Common.Right
         public string FirstName { get; set; }
 
         public string LastName { get; set; }
+
+        public string Login { get; set; }
     }
 }

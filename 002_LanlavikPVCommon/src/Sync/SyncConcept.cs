@@ -323,6 +323,8 @@ namespace Lanlavik.PV.Common.Sync
         Plot = SyncPlot,
         MileosTechnician = 411,
         /// <summary>The user-defined characteristics.</summary>
-        Characteristic = 412
+        Characteristic = 412,
+        /// <summary>The targets of the lists.</summary>
+        Target = 413
     }
 }

@@ -33,6 +33,8 @@ namespace Lanlavik.PV.Common.Threshold
         Operation = 24,
         Concept1 = 25,
         /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
-        Characteristic = 23
+        Characteristic = 23,
+        /// <summary>How many supply batch numbers a synchronisation sends at once; number chosen.</summary>
+        KnockOutLimit = 26
     }
 }

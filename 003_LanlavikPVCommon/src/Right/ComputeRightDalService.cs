@@ -1228,7 +1228,7 @@ where t.DomainId = @DomainId and fl.IsVisible = 1 and t.userId is not null
         /// equals the RightCacheId stored on the user's PV.Users row, so writing a new id with
         /// UpdateRightCacheId makes the next call rebuild the rights.
         /// </summary>
-        public static FunctionManager GetFunctions(Data.ConnectBase connect, BusinessResult businessResult, bool clone = false)
+        public static FunctionManager GetFunctions(Data.ConnectBase connect = null, BusinessResult businessResult = null, bool clone = false)
         {
             ParameterHelper.CheckNullParameter(businessResult, nameof(businessResult));
 

@@ -318,7 +318,7 @@ namespace Lanlavik.PV.Core.List
                 // Rights filtering runs after the connection has been disposed. It keeps entities
                 // according to their FunctionnalRightId and the functions returned for the current
                 // user.
-                RightRuleService.FilterEntities(lookupMotivations, item => item.FunctionnalRightId, ComputeRightDalService.GetFunctions(businessResultError: businessResult));
+                RightRuleService.FilterEntities(lookupMotivations, item => item.FunctionnalRightId, ComputeRightDalService.GetFunctions(businessResult: businessResult));
             }
 
             return lookupMotivations;

@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
+using Lanlavik.Rights;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,6 +15,7 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.PV.Core.Third;
 using Acl = Lanlavik.Rights;
+using RightKind = Lanlavik.Rights.RightKind;
 
 namespace Lanlavik.PV.Core.Right
 {

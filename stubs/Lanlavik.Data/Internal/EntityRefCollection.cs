@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Data.Internal.EntityRefCollection: the entity references of a result, created on first access.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Lanlavik.Data.Internal
 {
@@ -18,6 +19,12 @@ namespace Lanlavik.Data.Internal
 
                 return entityRef;
             }
+        }
+
+        /// <summary>The violations of that kind on the entities referenced.</summary>
+        public BusinessViolationCollection AllViolations(int errorKind)
+        {
+            return new BusinessViolationCollection(this.SelectMany(entityRef => entityRef.AllViolations()).Where(violation => violation.ErrorKind == errorKind));
         }
     }
 }

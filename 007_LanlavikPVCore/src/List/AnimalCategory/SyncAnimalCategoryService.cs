@@ -5,6 +5,7 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Sync;

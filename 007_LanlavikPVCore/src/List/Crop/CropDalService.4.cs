@@ -130,10 +130,10 @@ namespace Lanlavik.PV.Core.List.Crop
             {
                 var harvests = new HarvestCollection();
 
-                Harvest harvest = null;
+                Common.Harvest.Harvest harvest = null;
                 foreach (var variety in existingVarieties)
                 {
-                    harvest = new Harvest();
+                    harvest = new Common.Harvest.Harvest();
                     harvest.Id = variety.Id;
                     harvest.HarvestDescription.Name = variety.Name;
                     harvest.HarvestDescription.IsVisible = variety.IsVisible;

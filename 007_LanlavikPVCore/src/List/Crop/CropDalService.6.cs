@@ -118,7 +118,7 @@ namespace Lanlavik.PV.Core.List.Crop
 					cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", id));
 					// The sync context of the Parcel concept is attached to the query, so the
 					// change is tracked for synchronisation.
-					cmd.UseContextInQuery(SyncConcept.Parcel);
+					SyncSqlQueryService.UseContextInQuery(SyncConcept.Parcel, cmd);
 					cmd.ExecuteNonQuery();
 				}
 
@@ -260,7 +260,7 @@ namespace Lanlavik.PV.Core.List.Crop
 					cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 					// The sync context of the Parcel concept is attached, like the harvest custom
 					// flag, so visibility changes of crops are tracked.
-					cmd.UseContextInQuery(SyncConcept.Parcel);
+					SyncSqlQueryService.UseContextInQuery(SyncConcept.Parcel, cmd);
 
 					cmd.ExecuteNonQuery();
 				}

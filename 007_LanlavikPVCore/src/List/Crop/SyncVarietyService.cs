@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Core.List.Crop
             SyncSqlQueryService.CurrentSyncContext = syncContext;
 
             SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Add;
-            addedEntities = new CropDalService().LoadVarieties(varietyFilter, callBusinessResult: businessResult);
+            addedEntities = new CropDalService().LoadVarieties(varietyFilter, connect: null, businessResult: businessResult);
             // The DAL advances the last id on the shared context; copying it back keeps the
             // caller's context in step for the next pass.
             syncContext.LastAddedEntityId = SyncSqlQueryService.CurrentSyncContext.LastAddedEntityId;
@@ -62,14 +62,14 @@ namespace Lanlavik.PV.Core.List.Crop
             if (!businessResult.HasViolations())
             {
                 SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Update;
-                updatedEntities = new CropDalService().LoadVarieties(varietyFilter, callBusinessResult: businessResult);
+                updatedEntities = new CropDalService().LoadVarieties(varietyFilter, connect: null, businessResult: businessResult);
                 syncContext.LastUpdatedEntityId = SyncSqlQueryService.CurrentSyncContext.LastUpdatedEntityId;
             }
 
             if (!businessResult.HasViolations())
             {
                 SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Delete;
-                deletedVarieties = new CropDalService().LoadVarieties(varietyFilter, callBusinessResult: businessResult);
+                deletedVarieties = new CropDalService().LoadVarieties(varietyFilter, connect: null, businessResult: businessResult);
                 // The Select runs lazily, so the ids are read from the loaded collection only when
                 // the caller enumerates them.
                 deletedEntityIds = deletedVarieties.Select(variety => variety.Id);
@@ -132,7 +132,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 // A copy is passed so the DAL cannot change the list that is trimmed and counted
                 // below.
                 cropDalService.DeleteVarieties(new List<Guid>(varietyIdsToDelete), varietyFilter,
-                                               callBusinessResult: resultDelete);
+                                               connect: null, businessResult: resultDelete);
                 // A deletion blocked only because the variety is still in use is not a failure.
                 // Any other violation is merged, with the in-use entries cleared first.
                 if (resultDelete.AllViolationsExcept(BusinessErrorKindsPV.EntityRef.UsingError) != null &&
@@ -167,7 +167,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     };
 
                     resultDelete = new BusinessResult();
-                    updatedVarietiesToReturn.AddRange(cropDalService.LoadVarieties(recreateVarietyFilter, callBusinessResult: resultDelete));
+                    updatedVarietiesToReturn.AddRange(cropDalService.LoadVarieties(recreateVarietyFilter, connect: null, businessResult: resultDelete));
                     businessResult.Merge(resultDelete);
                     if (varietyIdsToDelete.IsNotNullOrEmpty())
                     {
@@ -271,7 +271,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                             MessageId = "Core.List.Crop.Message.SyncVarietyMessage",
                                             ErrorKind =
                                                 BusinessErrorKindsPV.Sync.VarietyRef.DeletedExistingVarietyCode
-                                        }, callBusinessResult: businessResult);
+                                        }, connect: null, businessResult: businessResult);
                             }
                         }
 
@@ -298,7 +298,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                             ErrorKind =
                                                 BusinessErrorKindsPV.Sync.VarietyRef
                                                                     .DeletedExistingVarietyCode
-                                        }, callBusinessResult: businessResult);
+                                        }, connect: null, businessResult: businessResult);
                             }
                         }
                     }
@@ -315,7 +315,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 if (businessResult.IsSuccess && updatedVarieties.IsNotNullOrEmpty())
                 {
                     BusinessResult resultUpdate = new BusinessResult();
-                    cropDalService.UpdateVarieties(updatedVarieties, varietyFilter, callBusinessResult: resultUpdate);
+                    cropDalService.UpdateVarieties(updatedVarieties, varietyFilter, connect: null, businessResult: resultUpdate);
                     businessResult.Merge(resultUpdate);
                 }
 
@@ -359,7 +359,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     varietyFilter = new VarietyFilter();
                     varietyFilter.FilterInfoLevels = FilterInfoLevels.All;
 
-                    cropDalService.DeleteVarieties(varietyIdsToSwitchToMerge.Keys.ToList(), varietyFilter, callBusinessResult: businessResult);
+                    cropDalService.DeleteVarieties(varietyIdsToSwitchToMerge.Keys.ToList(), varietyFilter, connect: null, businessResult: businessResult);
                 }
             }
 

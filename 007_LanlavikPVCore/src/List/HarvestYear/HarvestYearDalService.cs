@@ -1160,7 +1160,7 @@ WHERE id IN (SELECT HarvestYearId FROM HarvestYearReferences);";
         /// <param name="harvestYearId">L'id de l'HarvestYear pour lquelle il faut retourner l'HarvestYear +1.</param>
         /// <param name="connect">connection pour la requete</param>
         /// <returns>HarvestYears +1</returns>
-        public static BusinessResult<Guid?> GetNextHarvestYearId(Guid harvestYearId, Lanlavik.Progiciel.Data.Connect connect)
+        public static BusinessResult<Guid?> GetNextHarvestYearId(Guid harvestYearId, Lanlavik.Progiciel.Data.Connect connect = null)
         {
             string queryString = @"SELECT
                                 TOP 1 Id      

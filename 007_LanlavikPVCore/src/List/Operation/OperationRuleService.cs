@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List.Operation;
+using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Progiciel.Data;

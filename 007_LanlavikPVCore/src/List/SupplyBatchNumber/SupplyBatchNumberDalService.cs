@@ -19,7 +19,7 @@ public static class SupplyBatchNumberDalService
     /// Loads lookup rows of the current domain, ordered by code. Every mode requires a filter and a
     /// loading level. ByIds also requires IdsToLoad, and ByFilterValue requires FilterValue.
     /// </summary>
-    public static BusinessResult<List<LookupSupplyBatchNumber>> LoadSupplyBatchNumbers(LookupSupplyBatchNumberFilter filter, ConnectBase connect)
+    public static BusinessResult<List<LookupSupplyBatchNumber>> LoadSupplyBatchNumbers(LookupSupplyBatchNumberFilter filter, ConnectBase connect = null)
     {
         ParameterHelper.CheckNullParameter(filter, "LookupSupplyBatchNumberFilter");
         ParameterHelper.CheckNullParameter(filter.LoadingLevel, "loadingLevel");
@@ -129,7 +129,7 @@ public static class SupplyBatchNumberDalService
     /// table-valued parameter of type PV.SupplyBatchNumberTableType. No sync context is attached,
     /// unlike AddSync.
     /// </summary>
-    public static BusinessResult Add(List<LookupSupplyBatchNumber> supplyBatchNumbers, ConnectBase connect)
+    public static BusinessResult Add(List<LookupSupplyBatchNumber> supplyBatchNumbers, ConnectBase connect = null)
     {
         var result = new BusinessResult();
         if (supplyBatchNumbers.Any())
@@ -178,7 +178,7 @@ public static class SupplyBatchNumberDalService
     /// Loads full batch numbers, either for statistics by farm group or for synchronisation. Sync
     /// requests are checked for their required sync data before anything runs.
     /// </summary>
-    public static BusinessResult<List<SupplyBatchNumber>> Load(FilterBase filter, ConnectBase connect)
+    public static BusinessResult<List<SupplyBatchNumber>> Load(FilterBase filter, ConnectBase connect = null)
     {
         ParameterHelper.CheckNullParameter(filter, "SupplyBatchNumberFilter");
         SyncSqlQueryService.CheckSyncNullParameter((filter.FilterInfoLevels & FilterInfoLevels.Sync) == FilterInfoLevels.Sync);
@@ -435,7 +435,7 @@ public static class SupplyBatchNumberDalService
 
         return result;
     }
-    public static BusinessResult<bool> Delete(Guid farmGroupId, Guid supplyId, string code, ConnectBase connect)
+    public static BusinessResult<bool> Delete(Guid farmGroupId, Guid supplyId, string code, ConnectBase connect = null)
     {
         var result = new BusinessResult<bool>();
         using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, result))
@@ -568,7 +568,7 @@ ELSE
     /// supply, code and farm group, that row is kept. The links to the incoming row are moved to
     /// it, and the incoming row is deleted.
     /// </summary>
-    public static BusinessResult Merge(List<SupplyBatchNumber> supplyBatchNumbers, ConnectBase connect)
+    public static BusinessResult Merge(List<SupplyBatchNumber> supplyBatchNumbers, ConnectBase connect = null)
     {
         var result = new BusinessResult();
         if (supplyBatchNumbers.Any())

@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Core.List.Target
     using System.Collections.Generic;
     using Lanlavik.Data;
     using Lanlavik.PV.Common;
+    using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.List.Target;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Core.List.Target;

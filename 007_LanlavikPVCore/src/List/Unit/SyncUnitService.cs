@@ -125,7 +125,7 @@ namespace Lanlavik.PV.Core.List.Unit
       // businessResult is always fresh at this point, so only a non-empty id list decides whether
       // the delete runs.
       if (!businessResult.HasViolations() && guidList.Any<Guid>())
-        new UnitDalService().DeleteUnits((IEnumerable<Guid>) guidList, unitFilter, deleteBr);
+        new UnitDalService().DeleteUnits(guidList, unitFilter, deleteBr);
       List<Guid> unitIdsToRecreate = new List<Guid>();
       if (deleteBr.HasViolations())
       {
@@ -140,7 +140,7 @@ namespace Lanlavik.PV.Core.List.Unit
         SyncFilter parameters = syncContext.Parameters;
         // This writes IdsToLoad onto the caller's own syncContext.Parameters object, not onto a
         // copy.
-        parameters.IdsToLoad = (IList<Guid>) unitIdsToRecreate;
+        parameters.IdsToLoad = unitIdsToRecreate;
         UnitFilter filter = new UnitFilter()
         {
           FilterInfoLevels = FilterInfoLevels.Level2,
@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.List.Unit
       {
         // Incoming "added" units whose Id already exists in PV.Unit are moved to the update list.
         // This lets a replayed or duplicate insert become an update instead of a key clash.
-        existingUnitIds = new CommonRuleService().GetExistingIds<Guid>((IList<Guid>) properties, "PV.Unit", "Id", (Connect) null, existingIdsBr);
+        existingUnitIds = new CommonRuleService().GetExistingIds<Guid>(properties, "PV.Unit", "Id", (Connect) null, existingIdsBr);
         businessResult.Merge(existingIdsBr);
       }
       if (businessResult.IsSuccess && existingUnitIds != null && existingUnitIds.Any<Guid>())

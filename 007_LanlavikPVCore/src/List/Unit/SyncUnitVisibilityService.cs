@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Core.List.Unit
       {
         // Existence is checked on the UnitId column of PV.UnitVisibility, so an incoming
         // visibility for a unit that already has one becomes an update.
-        existingUnitVisibilityIds = new CommonRuleService().GetExistingIds<Guid>((IList<Guid>) properties, "PV.UnitVisibility", "UnitId", (Connect) null, existingIdsBr);
+        existingUnitVisibilityIds = new CommonRuleService().GetExistingIds<Guid>(properties, "PV.UnitVisibility", "UnitId", (Connect) null, existingIdsBr);
         businessResult.Merge(existingIdsBr);
       }
       if (businessResult.IsSuccess && existingUnitVisibilityIds != null && existingUnitVisibilityIds.Any<Guid>())

@@ -12,11 +12,11 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public string Code { get; set; }
 
-        public Guid? UnitId { get; set; }
+        public Guid UnitId { get; set; }
 
         public Guid? ImageId { get; set; }
 
-        public int? SupplyKindId { get; set; }
+        public int SupplyKindId { get; set; }
 
         /// <summary>Code of the species in electronic data interchange.</summary>
         public string EDIBotanicalSpeciesCode { get; set; }

@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public bool DisplayOnlyVisibleInList { get; set; }
 
-        public List<Guid> NoCheckedHarvestIds { get; set; }
+        public HashSet<Guid> NoCheckedHarvestIds { get; set; }
 
         public bool LoadFromReferential { get; set; }
     }

@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.List.Rootstock
         public string Name { get; set; }
 
         /// <summary>Identifier in the national referential; null for a farm's own item.</summary>
-        public string NationalId { get; set; }
+        public Guid? NationalId { get; set; }
 
         /// <summary>1 when the item is offered in the lists, 0 when hidden.</summary>
         public short IsVisible { get; set; }

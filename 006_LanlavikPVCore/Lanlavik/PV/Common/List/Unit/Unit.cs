@@ -33,6 +33,6 @@ namespace Lanlavik.PV.Common.List.Unit
         public UnitSystemKind UnitSystemKind { get; set; }
 
         /// <summary>What the unit is used for.</summary>
-        public UnitUsage UnitUsage { get; set; }
+        public UnitUsageKinds UnitUsage { get; set; }
     }
 }

@@ -7,12 +7,12 @@ namespace Lanlavik.PV.Common.List.Unit
     {
         public Guid UnitId { get; set; }
 
-        public bool IsSupplyUsed { get; set; }
+        public int IsSupplyUsed { get; set; }
 
-        public bool IsHarvestUsed { get; set; }
+        public int IsHarvestUsed { get; set; }
 
-        public bool IsEquipmentUsed { get; set; }
+        public int IsEquipmentUsed { get; set; }
 
-        public bool IsPlotUsed { get; set; }
+        public int IsPlotUsed { get; set; }
     }
 }

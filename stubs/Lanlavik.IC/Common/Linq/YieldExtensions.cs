@@ -1,7 +1,7 @@
-// Stand-in for the maker's framework extension Lanlavik.IC.Common Yield: a sequence of one item.
+// Stand-in for the maker's framework extension Lanlavik.IC.Common.Linq.YieldExtensions.Yield: a sequence of one item.
 using System.Collections.Generic;
 
-namespace Lanlavik.IC.Common
+namespace Lanlavik.IC.Common.Linq
 {
     public static class YieldExtensions
     {
