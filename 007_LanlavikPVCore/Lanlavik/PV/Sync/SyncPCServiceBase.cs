@@ -56,7 +56,11 @@ namespace Lanlavik.PV.Sync
 
         #region Accès aux données
 
-        protected abstract BusinessResult<TCollection> LoadEntities(TFilter filter);
+        /// <summary>Entités à envoyer au poste ; un service qui ne fait que recevoir (les inventaires d'appro) n'en envoie aucune.</summary>
+        protected virtual BusinessResult<TCollection> LoadEntities(TFilter filter)
+        {
+            return new BusinessResult<TCollection> { Value = new TCollection() };
+        }
 
         /// <summary>Writes the added entities; a download-only sync (the farming practices) writes none.</summary>
         protected virtual BusinessResult AddEntities(TCollection addedEntities, TFilter filter)
@@ -194,7 +198,7 @@ namespace Lanlavik.PV.Sync
             return loaded.Value ?? new TCollection();
         }
 
-        protected override BusinessResult<UpdateDataResult<TCollection, TKey>> UpdateData(TFilter filter, TCollection addedEntities, TCollection updatedEntities, List<TKey> deletedEntityIds, Dictionary<TKey, TKey> switchedEntityIds)
+        public override BusinessResult<UpdateDataResult<TCollection, TKey>> UpdateData(TFilter filter, TCollection addedEntities, TCollection updatedEntities, List<TKey> deletedEntityIds, Dictionary<TKey, TKey> switchedEntityIds)
         {
             var br = new BusinessResult<UpdateDataResult<TCollection, TKey>>
             {
