@@ -9,7 +9,7 @@ using System.Text.Json.Serialization;
 #else
 using Newtonsoft.Json;
 #endif
-using Iop.Common;
+using Lanlavik.Progiciel.Data;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.Rights;
@@ -19,7 +19,6 @@ using System.Transactions;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Mobility.Json;
 using Lanlavik.PV.Common.Task;
-using Iop.Sync;
 using System.Diagnostics;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.Right;

@@ -18,9 +18,6 @@ using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config.Sheet;
 using Newtonsoft.Json;
 using Task = System.Threading.Tasks.Task;
-using PV.Core.Services.Mobility;
-using PV.Core.Rules.Mobility;
-using PV.Core.Services.License;
 using Path = System.IO.Path;
 
 

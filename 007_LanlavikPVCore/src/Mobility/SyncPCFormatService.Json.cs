@@ -32,7 +32,6 @@ namespace Lanlavik.PV.Core.Mobility
     using System.Data.Common;
     using System.Globalization;
     using System.Linq;
-    using Lanlavik.PV.Core.Rules.Mobility;
     using Lanlavik.PV.Common.List.Target;
     using Lanlavik.PV.Core.List.Target;
 

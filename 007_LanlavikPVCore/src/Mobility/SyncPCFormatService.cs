@@ -25,7 +25,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Common.DalTools;
 using Newtonsoft.Json.Linq;
-using Org.BouncyCastle.Utilities;
 using Newtonsoft.Json;
 #endregion
 namespace Lanlavik.PV.Core.Mobility

@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Mobility
+{
+    /// <summary>Attributes of the equipment nodes of the PC format, each written under its name (the members the code names).</summary>
+    public enum PCFormatEquipmentProperty
+    {
+        Id,
+        Max
+    }
+}

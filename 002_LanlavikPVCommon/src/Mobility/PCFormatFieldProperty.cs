@@ -1,0 +1,11 @@
+namespace Lanlavik.PV.Common.Mobility
+{
+    /// <summary>Attributes of the field nodes of the PC format, each written under its name (the members the code names).</summary>
+    public enum PCFormatFieldProperty
+    {
+        CropType,
+        DefaultPlotId,
+        GroupId,
+        Type
+    }
+}

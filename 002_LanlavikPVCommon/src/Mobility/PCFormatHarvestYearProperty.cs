@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Mobility
+{
+    /// <summary>Attributes of the harvest year nodes of the PC format, each written under its name (the members the code names).</summary>
+    public enum PCFormatHarvestYearProperty
+    {
+        IsCurrent,
+        Name
+    }
+}

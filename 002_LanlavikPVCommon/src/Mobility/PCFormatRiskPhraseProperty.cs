@@ -1,0 +1,8 @@
+namespace Lanlavik.PV.Common.Mobility
+{
+    /// <summary>Attributes of the risk phrase nodes of the PC format, each written under its name (the members the code names).</summary>
+    public enum PCFormatRiskPhraseProperty
+    {
+        Id
+    }
+}

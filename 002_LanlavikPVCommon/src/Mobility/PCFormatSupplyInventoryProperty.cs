@@ -1,0 +1,9 @@
+namespace Lanlavik.PV.Common.Mobility
+{
+    /// <summary>Attributes of the supply inventory nodes of the PC format, each written under its name (the members the code names).</summary>
+    public enum PCFormatSupplyInventoryProperty
+    {
+        EntryId,
+        Id
+    }
+}

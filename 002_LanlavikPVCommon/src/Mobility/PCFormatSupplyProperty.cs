@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Mobility
+{
+    /// <summary>Attributes of the supply nodes of the PC format, each written under its name (the members the code names).</summary>
+    public enum PCFormatSupplyProperty
+    {
+        Guid,
+        Id,
+        SupplyCategoryId,
+        SupplyId,
+        SupplyKind,
+        SupplyKindId
+    }
+}
