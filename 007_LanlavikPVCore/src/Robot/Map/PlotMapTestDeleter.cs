@@ -60,7 +60,7 @@ namespace Lanlavik.PV.Core.Robot.Map
 
             // PlotCrop is not loaded here, so deletion does not filter on plot kind, unlike the
             // copier.
-            PlotInfoLevels infoLevels = OpeningDate | OwnershipDate | PlotDescription | Area | LandStatute | OperationalStatus | OwnershipStatute | MapObjectId;
+            PlotInfoLevels infoLevels = OpeningDate | OwnershipDate | PlotInfoLevels.PlotDescription | Area | LandStatute | OperationalStatus | OwnershipStatute | MapObjectId;
 
             PlotFilter filter = new PlotFilter();
             filter.RespectThreshold = false;

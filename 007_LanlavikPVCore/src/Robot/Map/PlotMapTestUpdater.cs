@@ -58,14 +58,14 @@ namespace Lanlavik.PV.Core.Robot.Map
             PlotInfoLevels infoLevels =
                 OpeningDate |
                 OwnershipDate |
-                PlotDescription |
+                PlotInfoLevels.PlotDescription |
                 Area |
                 LandStatute |
                 OperationalStatus |
                 OwnershipStatute |
                 CropLocation |
                 MapObjectId |
-                PlotCrop;
+                PlotInfoLevels.PlotCrop;
 
             PlotFilter filter = new PlotFilter();
             filter.RespectThreshold = false;
