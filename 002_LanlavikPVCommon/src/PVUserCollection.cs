@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Third;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common

@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Core.Third.FarmLabor;
 using Xunit;

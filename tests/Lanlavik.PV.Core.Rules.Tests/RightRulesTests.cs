@@ -6,7 +6,7 @@ using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Spotifarm;
 using Xunit;
 using DirectoryUser = Lanlavik.Progiciel.Data.Domain.User;
-using PVUser = Lanlavik.PV.Common.PVUser;
+using PVUser = Lanlavik.PV.Common.Third.PVUser;
 using ThirdEntity = Lanlavik.PV.Common.Third.Third;
 
 namespace Lanlavik.PV.Core.Rules.Tests;

@@ -35,6 +35,21 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>The input threshold of the load: rows of a block (Value) and blocks allowed (BlockValue); null when the load has none.</summary>
         public Lanlavik.PV.Common.Threshold.Threshold InputThreshold { get; set; }
 
+        /// <summary>How quantities are converted between units as they are loaded.</summary>
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
+
+        /// <summary>How the data is taken when farm groups are merged.</summary>
+        public Lanlavik.PV.Common.Third.MergeFarmGroup.MergeLevel MergeLevel { get; set; }
+
+        /// <summary>Whether the user's rights restrict what is loaded.</summary>
+        public bool? ApplyRights { get; set; }
+
+        /// <summary>Whether only the data in use is loaded.</summary>
+        public bool? OnlyLoadUsed { get; set; }
+
+        /// <summary>The kinds of data loaded (referential, user...).</summary>
+        public DataKinds DataKinds { get; set; }
+
         /// <summary>A copy of the filter: its own loading type, threshold and last loaded id, the same settings and ids.</summary>
         public virtual object Clone() => MemberwiseClone();
     }

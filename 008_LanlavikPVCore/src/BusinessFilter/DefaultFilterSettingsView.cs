@@ -2,20 +2,10 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Events;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.PropertyDescription.Interface;
 using System.Collections;
-using Lanlavik.Windows.Data.Advanced;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.Configurations;
-using Lanlavik.PV.Core.Rules.Settings.Configurations;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Common.Rules.Core;
-using Lanlavik.PV.Core.Rules.Core;
-using Lanlavik.PV.Common.Core;
-using Lanlavik.PV.Common.Settings.Services;
-using Lanlavik.PV.Core.Rules.Settings.Services;
 
 namespace Lanlavik.PV.Core.BusinessFilter
 {

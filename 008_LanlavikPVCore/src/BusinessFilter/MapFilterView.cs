@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.BusinessFilter

@@ -20,6 +20,18 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public string Code { get; set; }
 
+        public string FarmGroupName { get; set; }
+
+        public string PACIdentification { get; set; }
+
+        public string NationalIdentification { get; set; }
+
+        /// <summary>How the search uses the harvest year (or searches names that start with the text).</summary>
+        public ContainsOperatorKind ContainsKind { get; set; }
+
+        /// <summary>How the farms found are deleted.</summary>
+        public FarmDeleteKind FarmDeleteKind { get; set; }
+
         public List<Guid> PlotIds { get; set; }
 
         public List<Guid> SpecificationIds { get; set; }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Progiciel.Windows.Dialog;
 using Lanlavik.PV.Core.BusinessFilter;
 using Lanlavik.PV.Common.Third.Farm;
 

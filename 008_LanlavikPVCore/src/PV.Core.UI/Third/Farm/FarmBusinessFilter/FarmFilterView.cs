@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Client.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.BusinessFilter;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Right;
 
-namespace Lanlavik.PV.Common
+namespace Lanlavik.PV.Common.Third
 {
     /// <summary>A user of the PV application: a user of the directory, with the roles of the application it holds.</summary>
     public class PVUser : Lanlavik.Progiciel.Data.Domain.User
