@@ -6,6 +6,11 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Target = 1,
         Global = 2,
         Default = 3,
-        AllTargets = 4
+        AllTargets = 4,
+        // The target kinds the phyto use loads name; numbers chosen.
+        None = 0,
+        NonSpecified = 5,
+        ExceptionalUse = 6,
+        Target_50WP = 7
     }
 }
