@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGrid (assembly IW.Windows): the
 // framework's data grid; Sorted is raised once a column has been sorted. When the user leaves a cell of a new row, the
 // grid copies into it the value the row above holds in that column, unless a PreviousDataValueCopying handler says it
-// handled the copy.
+// handled the copy. Its rows are the items of its Source.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -12,7 +12,18 @@ namespace Lanlavik.Windows.Controls
 {
     public class ExtendedDataGrid : DataGrid
     {
+        public static readonly System.Windows.DependencyProperty SourceProperty =
+            System.Windows.DependencyProperty.Register("Source", typeof(object), typeof(ExtendedDataGrid),
+                new System.Windows.PropertyMetadata(null, (d, e) => ((ExtendedDataGrid)d).ItemsSource = e.NewValue as IEnumerable));
+
         private DataGridCellInfo _previousCell;
+
+        /// <summary>The list the grid shows (a list view of the module).</summary>
+        public object Source
+        {
+            get => GetValue(SourceProperty);
+            set => SetValue(SourceProperty, value);
+        }
 
         /// <summary>Raised after the rows have been sorted on a column.</summary>
         public event EventHandler<DataGridColumnEventArgs> Sorted;

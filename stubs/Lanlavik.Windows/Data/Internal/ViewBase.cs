@@ -154,6 +154,30 @@ namespace Lanlavik.Windows.Data.Internal
             return businessResult.IsSuccess;
         }
 
+        /// <summary>Records a warning on a member of the view (shown, not blocking). True when the view holds no error.</summary>
+        public bool CheckBusinessWarning<T>(System.Linq.Expressions.Expression<Func<T>> member, int errorKind, string message, params object[] args)
+        {
+            var result = new BusinessResult();
+            result.AddWarning(member, errorKind, message, args);
+            return CheckBusinessResult(result) && BusinessResult.IsSuccess;
+        }
+
+        /// <summary>Records an error on a member of the view. Always false: the view holds an error.</summary>
+        public bool CheckBusinessError<T>(System.Linq.Expressions.Expression<Func<T>> member, int errorKind, string message, params object[] args)
+        {
+            var result = new BusinessResult();
+            result.AddError(member, errorKind, message, args);
+            return CheckBusinessResult(result);
+        }
+
+        /// <summary>Records an error on the view. Always false: the view holds an error.</summary>
+        public bool CheckBusinessError(int errorKind, string message)
+        {
+            var result = new BusinessResult();
+            result.AddError(errorKind, message);
+            return CheckBusinessResult(result);
+        }
+
         public void ClearBusinessResult()
         {
             BusinessResult.Clear();

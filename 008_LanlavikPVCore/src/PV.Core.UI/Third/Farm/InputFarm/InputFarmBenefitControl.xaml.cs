@@ -4,16 +4,11 @@ using System.Linq.Expressions;
 using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.PV.Common.Lib;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Linq;
-using Lanlavik.Windows.Data.Linq.Expressions;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Linq.Expressions;
-using Lanlavik.Windows.UIRights;
 
 namespace Lanlavik.PV.Core.Third.Farm.InputFarm
 {
