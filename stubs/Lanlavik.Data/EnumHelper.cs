@@ -33,7 +33,7 @@ namespace Lanlavik.Data
                         break;
                 }
             }
-            if (attribute != null)
+            if (attribute?.DataValue != null)
                 return attribute.DataValue;
 
             return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);

@@ -7,6 +7,12 @@ namespace Lanlavik.Data
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class EnumValueDescriptionAttribute : Attribute
     {
+        /// <summary>A member with its resource key only: it is stored as its number.</summary>
+        public EnumValueDescriptionAttribute(string resourceKey)
+        {
+            ResourceKey = resourceKey;
+        }
+
         public EnumValueDescriptionAttribute(string resourceKey, object dataValue)
         {
             ResourceKey = resourceKey;
@@ -15,7 +21,7 @@ namespace Lanlavik.Data
 
         public string ResourceKey { get; }
 
-        /// <summary>The value stored for the member, as text.</summary>
+        /// <summary>The value stored for the member, as text (null when it is stored as its number).</summary>
         public string DataValue { get; }
     }
 }

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Map.Config.SheetCategory;
-using Lanlavik.PV.Core.Framework;
 using Lanlavik.PV.Core.Map.InputSheetCategory;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.ServiceModel;

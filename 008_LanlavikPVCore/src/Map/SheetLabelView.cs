@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.ComponentModel;
-using Lanlavik.Windows.Utilities;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common.Map;

@@ -12,20 +12,20 @@ namespace Lanlavik.PV.Core.Map
     /// </summary>
     public class SheetDataChangedNotifierEventArgs : EventArgs
     {
-        public List<Sheet> Added { get; private set; }
+        public List<global::Lanlavik.PV.Common.Map.Config.Sheet.Sheet> Added { get; private set; }
 
-        public List<Sheet> Updated { get; private set; }
+        public List<global::Lanlavik.PV.Common.Map.Config.Sheet.Sheet> Updated { get; private set; }
 
-        public List<Sheet> Deleted { get; private set; }
+        public List<global::Lanlavik.PV.Common.Map.Config.Sheet.Sheet> Deleted { get; private set; }
 
         /// <summary>
         /// The lists are stored as they are passed in, without copying; callers must not change
         /// them afterwards.
         /// </summary>
         public SheetDataChangedNotifierEventArgs(
-            List<Sheet> added,
-            List<Sheet> updated,
-            List<Sheet> deleted)
+            List<global::Lanlavik.PV.Common.Map.Config.Sheet.Sheet> added,
+            List<global::Lanlavik.PV.Common.Map.Config.Sheet.Sheet> updated,
+            List<global::Lanlavik.PV.Common.Map.Config.Sheet.Sheet> deleted)
         {
             Added = added;
             Updated = updated;

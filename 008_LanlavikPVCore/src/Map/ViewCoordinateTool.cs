@@ -5,7 +5,6 @@ using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.IC.Core.Serialization;
 using Lanlavik.IC.Core.Styles.Aspects;
 using Lanlavik.IC.Core.Styles.Labels;
 using Lanlavik.IC.Core.Tools;

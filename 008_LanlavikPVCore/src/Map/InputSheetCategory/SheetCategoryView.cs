@@ -4,10 +4,8 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.ExtendedProperties;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Map.Config.SheetCategory;
-using Lanlavik.Windows.Data.Rules;
 
 namespace Lanlavik.PV.Core.Map.InputSheetCategory
 {

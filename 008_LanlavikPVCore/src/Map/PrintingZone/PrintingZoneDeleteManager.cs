@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.PrintingZone;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Right.ObjectType;
 using Lanlavik.PV.Core.Map.PrintingZone.InputPrintingZone;
 using Lanlavik.Data;
 using Lanlavik.Rights;

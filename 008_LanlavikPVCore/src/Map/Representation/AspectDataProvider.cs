@@ -6,7 +6,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Core.Map.Cache;
 
 namespace Lanlavik.PV.Core.Map.Representation
 {

@@ -1,10 +1,6 @@
 using Lanlavik.IC.Common;
-using Lanlavik.ImageResources;
 using Lanlavik.PV.Common.Map.Labels;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.WebService.Common.Map;
-using Lanlavik.Windows.Controls.CustomButtons;
-using Lanlavik.Windows.Controls.LabelControl;
 using System;
 using System.Windows.Data;
 

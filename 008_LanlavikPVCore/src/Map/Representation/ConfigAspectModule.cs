@@ -5,7 +5,6 @@ using Lanlavik.Rights;
 using Lanlavik.PV.Core.Map.Representation.ConfigAspect;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.Tasks;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Map;
 using System.Windows;

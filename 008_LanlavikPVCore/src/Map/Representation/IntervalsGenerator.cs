@@ -4,15 +4,8 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.IC.Common;
-using Lanlavik.PV.Common.Products;
-using Lanlavik.PV.Common.ProductManagement;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.List.Device;
-using Lanlavik.PV.Core.List.Tillage;
-using Lanlavik.PV.Common.List.Input;
-using Lanlavik.PV.Core.List.Input;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Core.Reference;
 using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Map.Representation

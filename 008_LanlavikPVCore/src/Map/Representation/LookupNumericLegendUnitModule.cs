@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.ComponentModel;
-using Lanlavik.Support.Runtime.Publishing;
 using Lanlavik.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;

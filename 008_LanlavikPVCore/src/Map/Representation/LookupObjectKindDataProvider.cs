@@ -34,9 +34,8 @@ namespace Lanlavik.PV.Core.Map.Representation
         protected override IEnumerable<LookupObjectKind> LoadData(LookupObjectKindFilter query,
             out BusinessResult businessResult)
         {
-            // LoadObjectKind takes the result by ref, so it must be created before the call.
             businessResult = new BusinessResult();
-            return ServiceProviderHelper<ILoadListService>.Instance.LoadObjectKind(ref businessResult);
+            return ServiceProviderHelper<ILoadListService>.Instance.LoadObjectKind(out businessResult);
         }
 	}
 }

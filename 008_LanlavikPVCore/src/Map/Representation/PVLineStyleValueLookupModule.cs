@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.ComponentModel;
-using Lanlavik.Support.Runtime.Publishing;
 using Lanlavik.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.Windows.Controls.Lookup;
 
 namespace Lanlavik.PV.Core.Map.Representation
 {

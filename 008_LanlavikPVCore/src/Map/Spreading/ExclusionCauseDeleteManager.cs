@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.BusinessFilter;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.ServiceModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Session;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.ServiceModel;
 

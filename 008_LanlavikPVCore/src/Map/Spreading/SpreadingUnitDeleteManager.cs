@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.Windows;
 using Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit;
-using Lanlavik.PV.Core.Map.Spreading.SPEUnionTrace;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Common;

@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Map.Znt {
     using Lanlavik.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.ComponentModel;
-    using Lanlavik.Data.Entities.PropertyDescription;
     using Lanlavik.PV.Common.Map.Znt;
     
     

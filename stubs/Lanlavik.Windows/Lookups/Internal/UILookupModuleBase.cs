@@ -95,8 +95,11 @@ namespace Lanlavik.Windows.Lookups.Internal
         public TKey SelectEntity(TEntity entity)
         {
             TEntity selected = OnEntitySelected(entity);
-            return selected == null ? default(TKey) : EntityToKey(selected);
+            return selected == null ? (DefaultKey is TKey key ? key : default(TKey)) : EntityToKey(selected);
         }
+
+        /// <summary>The key the lookup takes when no entity is picked (null: the key type's default).</summary>
+        protected virtual object DefaultKey => null;
 
         /// <summary>The entity the lookup takes for the one the user picked (itself by default).</summary>
         protected virtual TEntity OnEntitySelected(TEntity entity) => entity;

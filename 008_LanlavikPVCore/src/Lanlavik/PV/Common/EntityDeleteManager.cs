@@ -78,9 +78,20 @@ namespace Lanlavik.PV.Common
         /// <summary>The keys of the deleted views' entities (their property marked [Key], else Id).</summary>
         protected List<TKey> GetEntityIds()
         {
+            return GetEntityIds(DeletedViews);
+        }
+
+        private static List<TKey> GetEntityIds(IEnumerable<TEntityView> views)
+        {
             PropertyInfo key = typeof(TEntity).GetProperties().FirstOrDefault(p => p.GetCustomAttribute<KeyAttribute>() != null)
                                ?? typeof(TEntity).GetProperty("Id");
-            return DeletedViews.Select(v => (TKey)key.GetValue(((ViewBase<TEntity>)(object)v).Entity)).ToList();
+            return views.Select(v => (TKey)key.GetValue(((ViewBase<TEntity>)(object)v).Entity)).ToList();
+        }
+
+        /// <summary>The views whose entities may be deleted, among those asked (by default all of them).</summary>
+        protected virtual List<TEntityView> FilterItemsToDelete(List<TEntityView> deletedItems)
+        {
+            return deletedItems;
         }
 
         public string GetDeleteRequestMessage()
@@ -107,10 +118,11 @@ namespace Lanlavik.PV.Common
             IsDeleting = true;
             try
             {
-                businessResult = DeleteEntities(GetEntityIds());
+                List<TEntityView> views = FilterItemsToDelete(DeletedViews.ToList());
+                businessResult = DeleteEntities(GetEntityIds(views));
                 if (!businessResult.IsSuccess)
                     return false;
-                foreach (TEntityView view in DeletedViews.ToList())
+                foreach (TEntityView view in views)
                     UpdateEntityView(view);
                 return true;
             }

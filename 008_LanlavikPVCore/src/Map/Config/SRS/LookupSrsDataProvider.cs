@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Map.Config.SRS;
-using Lanlavik.PV.Common.Map.Rendering;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.Reporting.Data;
 using Lanlavik.ServiceModel;

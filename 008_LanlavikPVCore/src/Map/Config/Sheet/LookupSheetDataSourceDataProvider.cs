@@ -16,6 +16,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet
 {
+    using SheetBusinessKind = Lanlavik.PV.Common.Map.Config.Sheet.SheetBusinessKind;
     /// <summary>
     /// Loads and caches a complete sheet data source dictionary.
     /// Only one instance should be created for the entire application.

@@ -3,7 +3,6 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Base.Node;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;

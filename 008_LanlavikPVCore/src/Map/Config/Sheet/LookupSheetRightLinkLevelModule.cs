@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Base.Node;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.Windows;
-using Lanlavik.Windows.ComponentModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 

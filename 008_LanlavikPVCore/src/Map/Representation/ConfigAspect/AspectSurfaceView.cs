@@ -3,27 +3,13 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
     using System;
     using System.Windows.Controls;
     using Lanlavik.Data;
-    using Lanlavik.Entities;
-    using Lanlavik.IC.Core.Localization;
     using Lanlavik.IC.Core.UI;
-    using Lanlavik.PV.Core.Map.Representation.Layer;
     using Lanlavik.IC.Core.Representation;
     using Lanlavik.PV.Common.Map.Representation;
     using Lanlavik.PV.Common.Map;
-    using Lanlavik.Drawing;
-    using Lanlavik.PV.Common.Controls;
     using Lanlavik.PV.Common.Localization;
-    using Lanlavik.PV.Common.MainFramework;
-    using Lanlavik.PV.Common.Map.Representation.Layer;
-    using Lanlavik.PV.Common.SupervisionAspect;
     using Lanlavik.PV.Core.UI;
-    using Lanlavik.PV.Common.Map.Representation.ConfigAspect;
-    using Lanlavik.PV.Core.Map.Representation.ConfigLayer;
     using Lanlavik.PV.Engine;
-    using Lanlavik.PV.Engine.ConfigMap.Representation;
-    using Lanlavik.PV.Engine.ConfigMap.Representation.Layer;
-    using Lanlavik.PV.Engine.ConfigMap.Representation.Layer.Annotation;
-    using Lanlavik.IC.Core.Storage;
 
     /// <summary>
     /// Visual representation of a <see cref="AspectSurface"/>.

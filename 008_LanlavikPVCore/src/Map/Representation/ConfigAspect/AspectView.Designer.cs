@@ -7,19 +7,10 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
     using Lanlavik.IC.Core.Representation;
     using Lanlavik.PV.Core.Map;
     using Lanlavik.PV.Core.Map.Representation;
-    using Lanlavik.PV.Core.Map.Representation.Layer;
     using Lanlavik.PV.Core.Map.Representation.ConfigAspect;
-    using Lanlavik.PV.Core.Map.Representation.ConfigLayer;
-    using Lanlavik.PV.Core.Map.Representation.ConfigLayer.Specifics;
     using Lanlavik.PV.Engine;
-    using Lanlavik.PV.Engine.ConfigMap;
-    using Lanlavik.PV.Engine.ConfigMap.Space;
-    using Lanlavik.PV.Engine.ConfigMap.Representation;
-    using Lanlavik.PV.Engine.ConfigMap.Representation.Layer;
-    using Lanlavik.PV.Engine.ConfigMap.Representation.Layer.Annotation;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Map.Representation;
-    using Lanlavik.PV.Common.Map.Representation.Layer;
     
     /// <summary>
     /// Visual representation of a 'Aspect'.

@@ -1,9 +1,7 @@
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.Data;
-using Lanlavik.Windows.Controls.Lookup;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Windows.Lookups.Managers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.Common.Map.Representation.Converter;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -5,7 +5,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
 using Lanlavik.PV.Core.Map.Config.ConfigMap.ConfigMap;
 using Lanlavik.PV.Common.Map.Config;
-using Lanlavik.Windows.Data.Rules;
 using Lanlavik.PV.Common.Map;
 
 namespace Lanlavik.PV.Core.Map.Sheet.SheetManager

@@ -3,7 +3,6 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Core.Map.Copy;
-using Lanlavik.PV.Core.Map.Logic.Identify;
 
 namespace Lanlavik.PV.Core.Map.SideBar.Copy
 {

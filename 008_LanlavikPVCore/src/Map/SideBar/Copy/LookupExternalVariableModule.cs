@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.PV.Core.Map.Copy;
-using Lanlavik.PV.Core.Map.Logic.Identify;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 

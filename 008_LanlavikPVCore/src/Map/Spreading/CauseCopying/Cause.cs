@@ -1,10 +1,6 @@
 using System;
 
-using Lanlavik.IC.Core.DTO.Geometries;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.IP.Common;
-using Lanlavik.PV.Common.Contracts.DTO;
-using Lanlavik.PV.Common.Entities.Interfaces;
 
 namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying;
 

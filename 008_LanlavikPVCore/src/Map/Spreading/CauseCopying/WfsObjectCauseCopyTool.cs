@@ -8,7 +8,6 @@ using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Web.Wfs;
 using Lanlavik.IC.Projections;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Map.Client;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Loading;
 using Lanlavik.ServiceModel;

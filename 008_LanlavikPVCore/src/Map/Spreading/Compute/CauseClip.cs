@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.IC.Common;
-using Lanlavik.IC.Common.OutlineAlgorithms;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
 

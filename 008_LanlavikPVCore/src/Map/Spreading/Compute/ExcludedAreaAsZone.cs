@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Core.Tree;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.List.Tree;
 
 namespace Lanlavik.PV.Core.Map.Spreading.Compute
 {

@@ -1,10 +1,8 @@
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Algorithms;
 using Lanlavik.IC.Common.Collections.RTrees;
-using Lanlavik.IC.Common.Drawing;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
-using Lanlavik.IC.Core.Drawing;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.IC.Projections;

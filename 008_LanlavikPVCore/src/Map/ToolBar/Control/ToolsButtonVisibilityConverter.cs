@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Data;
 using System.Windows;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.UI;
 
 namespace Lanlavik.PV.Core.Map.ToolBar.Control
 {

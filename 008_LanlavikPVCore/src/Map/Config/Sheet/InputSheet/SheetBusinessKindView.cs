@@ -3,8 +3,6 @@ using System.CodeDom.Compiler;
 using System.Text;
 using System.Windows;
 
-using Lanlavik.Analytics.Framework;
-using Lanlavik.Analytics.Framework.Common;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
@@ -17,6 +15,7 @@ using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet.InputSheet
 {
+    using SheetBusinessKind = Lanlavik.PV.Common.Map.Config.Sheet.SheetBusinessKind;
     /// <summary>
     /// Type de planche vue.
     /// </summary>

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Data;
 using Lanlavik.Data;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;

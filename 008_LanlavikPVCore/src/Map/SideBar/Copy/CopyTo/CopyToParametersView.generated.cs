@@ -9,9 +9,7 @@ namespace Lanlavik.PV.Core.Map.SideBar.Copy.CopyTo
     using Lanlavik.PV.Common.Map.Copy;
     using Lanlavik.PV.Common.Import;
     using Lanlavik.PV.Common.Map;
-    using Lanlavik.Windows.Data.Rules;
     using Lanlavik.IC.Core.Geometries;
-    using Lanlavik.Rules.Linq;
     
     
     /// <summary>

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Map.Copy;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Rules;
 
 namespace Lanlavik.PV.Core.Map.SideBar.Copy.CopyTo;
 

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Map.Representation
+namespace Lanlavik.PV.Common.Map
 {
     /// <summary>How a point aspect is displayed (PV.PointAspect.DisplayMode).</summary>
     public enum Aspect2D3D

@@ -1,0 +1,40 @@
+namespace Lanlavik.PV.Common.Map
+{
+    /// <summary>The mode a map screen is in (consulting, drawing, a tool running...), which decides the tools its tool bar offers. The numbers are not stored.</summary>
+    public enum MapMode
+    {
+        Action,
+        Consultation,
+        ConsultationList,
+        CreateAndModify,
+        Creation,
+        Default,
+        Direct,
+        Dynamic,
+        Edit,
+        EditingOverlap,
+        InputPrinting,
+        Library,
+        Manager,
+        Manipulation,
+        Map,
+        Merge,
+        Modeling,
+        Modification,
+        ModifyMapObject,
+        Move,
+        MoveLabel,
+        Normal,
+        Reporting,
+        Select,
+        SelectZone,
+        Selection,
+        Standard,
+        Text,
+        Tool,
+        Trace,
+        View,
+        ViewOnlyWithoutCreate,
+        WFS
+    }
+}
