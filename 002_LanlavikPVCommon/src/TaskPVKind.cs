@@ -20,6 +20,13 @@ namespace Lanlavik.PV.Common
         Mobile = 14,
         Year = 15,
         Declarative = 16,
-        SYNC = Synchronization
+        SYNC = Synchronization,
+        // The tasks of the supply and fertilizing synchronisations; numbers chosen.
+        DeleteSeedAtCenter = 17,
+        SynchronizationProFree = 18,
+        SynchronizationProTFI = 19,
+        SynchronizationReferentialUpdate = 20,
+        SynchronizationSuperUserAwayUser = 21,
+        SynchronizationUserAway = 22
     }
 }

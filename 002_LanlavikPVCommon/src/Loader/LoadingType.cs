@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Common.Loader
         Explicit,
         /// <summary>Block by block with no threshold on the rows, up to the number of blocks the input threshold allows
         /// (its BlockValue).</summary>
-        Unlimited
+        Unlimited,
+        All = WholeBlock
     }
 }

@@ -4,6 +4,11 @@ namespace Lanlavik.PV.Common.Mobility
     public enum DeviceSyncKind
     {
         Undefined = 0,
-        Smartphone = 1
+        Smartphone = 1,
+        Json = 2,
+        JsonOut = 3,
+
+        /// <summary>A synchronisation through an exchange file (PC format); the server records every device synchronisation as one.</summary>
+        File = 4
     }
 }
