@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Common.Lookup
         public string FilterValue { get; set; }
 
         public DataKinds DataKinds { get; set; }
+
+        /// <summary>Length the typed text must reach before the lookup shows an error for it.</summary>
+        public int FilterValueMinLength { get; set; }
     }
 }

@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.List.PACList;
 using Lanlavik.PV.Common.Parcels.Plot;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
+using Lanlavik.PV.Common.List.PACList;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.ServiceModel;
 

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
-    public class LookupInterplantingCover
+    /// <summary>A regrowth kind of a crop.</summary>
+    public class LookupRegrowth
     {
-        public short Id { get; set; }
+        public int Id { get; set; }
 
         public string Name { get; set; }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Common.Parcels.Plot
+namespace Lanlavik.PV.Common.List.PACList
 {
     public class LookupInterplantingCoverFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {

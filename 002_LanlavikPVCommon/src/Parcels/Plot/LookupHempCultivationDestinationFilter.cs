@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>Filter of the hemp cultivation destination lookup.</summary>
+    public class LookupHempCultivationDestinationFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<short>
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>A PAC specification as the lookup lists show it.</summary>
+    public class LookupPACSpecification
+    {
+        public Guid Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

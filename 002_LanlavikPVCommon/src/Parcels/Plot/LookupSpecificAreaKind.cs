@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>A kind of specific area of a plot.</summary>
+    public class LookupSpecificAreaKind
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}
