@@ -48,8 +48,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public PlotGeolocationPoint GeolocationPoint { get; set; }
 
-        /// <summary>Date of the last change of one of the plot's actions.</summary>
-        public DateTime? LastActionModification { get; set; }
+        /// <summary>The last change of one of the plot's actions: when, by whom and from where.</summary>
+        public LastActionModification LastActionModification { get; set; }
 
         public ManureDeposit ManureDeposit { get; set; }
 

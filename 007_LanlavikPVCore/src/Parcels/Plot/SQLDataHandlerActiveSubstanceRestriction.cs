@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     // The entity is wrapped in a one-item Specification so the error path points
                     // at ActiveSubstanceRestrictions[0].ActiveSubstanceIds, the property the
                     // message is shown against.
-                    var specification = new Specification();
+                    var specification = new Lanlavik.PV.Common.Parcels.Plot.Specification.Specification();
                     specification.Id = entity.Id;
                     specification.ActiveSubstanceRestrictions = new ActiveSubstanceRestrictionCollection();
                     specification.ActiveSubstanceRestrictions.Add(entity);
@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 {
                     // Unlike the crop case, the specification Id is left unset here; only the path
                     // through the collection is used.
-                    var specification = new Specification();
+                    var specification = new Lanlavik.PV.Common.Parcels.Plot.Specification.Specification();
                     specification.ActiveSubstanceRestrictions = new ActiveSubstanceRestrictionCollection();
                     specification.ActiveSubstanceRestrictions.Add(entity);
 

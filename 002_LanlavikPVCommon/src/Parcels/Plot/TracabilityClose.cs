@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Parcels.Plot
+{
+    /// <summary>The closing of a plot's traceability: whether it is closed, when (UTC), when it was synchronised and by whom.</summary>
+    public class TracabilityClose
+    {
+        public bool? IsClosed { get; set; }
+
+        public DateTime? SyncDateUtc { get; set; }
+
+        public DateTime? UTCDate { get; set; }
+
+        public Guid? UserId { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using Lanlavik.PV.Common.Parcels.Plot;
+
+namespace Lanlavik.PV.Common.Parcels.Plot.OAD
+{
+    /// <summary>Filter of the crop-protection advice validations: the advice tool, the harvest year and the farms.</summary>
+    public class OADPhytoValidatingFilter
+    {
+        public List<Guid> FarmIds { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public OADPhytoKind? OADPhytoKind { get; set; }
+    }
+}
