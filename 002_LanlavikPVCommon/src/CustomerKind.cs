@@ -53,6 +53,9 @@ namespace Lanlavik.PV.Common
         InternalProduct = 32,
         Vine = 33,
         /// <summary>The organisms (the map services name them Orga).</summary>
-        Orga = Organism
+        Orga = Organism,
+        FarmAndFarmGroup = FarmOrGroup,
+        Multi = 34,
+        WineOrchards = 35
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common
         Transfer = 13,
         ByFarmerRight = 14,
         /// <summary>No mobility.</summary>
-        Disabled = Undefined
+        Disabled = Undefined,
+        Multisite = Multi,
+        FarmGroupChange = 15,
+        Min = 16
     }
 }

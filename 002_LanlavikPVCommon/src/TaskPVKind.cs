@@ -22,6 +22,13 @@ namespace Lanlavik.PV.Common
         Declarative = 16,
         SYNC = Synchronization,
         /// <summary>The task of a printed document (its visibility keys on it); number chosen.</summary>
-        Document = 15
+        Document = 23,
+        // The tasks of the supply and fertilizing synchronisations; numbers chosen.
+        DeleteSeedAtCenter = 17,
+        SynchronizationProFree = 18,
+        SynchronizationProTFI = 19,
+        SynchronizationReferentialUpdate = 20,
+        SynchronizationSuperUserAwayUser = 21,
+        SynchronizationUserAway = 22
     }
 }

@@ -38,6 +38,11 @@ namespace Lanlavik.Data
         /// <summary>The lower-case name of <see cref="Error"/>.</summary>
         error = Error,
         /// <summary>A violation detected (an error: fails the result).</summary>
-        Detected = Error
+        Detected = Error,
+        BlockingError = Error,
+        ELEVEL_ERROR = Error,
+        Major = Error,
+        Serious = Error,
+        Validation = Error
     }
 }

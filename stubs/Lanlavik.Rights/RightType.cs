@@ -66,6 +66,9 @@ namespace Lanlavik.Rights
         /// function saves the domain settings only at the domain level).</summary>
         DANGEROUS = Manage,
         Reading = Read,
-        Writing = Write
+        Writing = Write,
+        Nothing = None,
+        Unauthorized = None,
+        RightActivationWithWrite = Write
     }
 }

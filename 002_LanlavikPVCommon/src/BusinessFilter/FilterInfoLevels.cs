@@ -85,6 +85,12 @@ namespace Lanlavik.PV.Common.BusinessFilter
         MinLevel = Sync,
         Synchronisation = Synchronization,
         Violation = None,
+        // The variety sync rule loads the simple fields with the basic properties; the farming practices are deleted
+        // only by a synchronisation.
+        BasicProperties = Simple,
+        DeleteOnly = Synchronization,
+        // The target kinds of the referential: their base data.
+        IsReferential = BaseData,
         // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
         // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
         // synchronisation block.
@@ -143,17 +149,48 @@ namespace Lanlavik.PV.Common.BusinessFilter
         SynchroPatches = Sync,
         Dependancies = Sync,
         SyncFilterInfo = Sync,
-        Full = Sync,
         OnlyForSynchronizationAspect = Sync,
         SyncApp = Sync,
         DomainData = Sync,
         Detail = BaseData,
-        InfoLevel2 = None,
         // Levels the non-synchronising callers of those DALs pass (any block but the synchronisation ones).
         HeaderDetail = Complete,
         Level4 = Complete,
         Basic = Simple,
         /// <summary>The sheets of the administrator's data (a map configuration loaded whatever the rights).</summary>
-        DataAdm = Internal
+        DataAdm = Internal,
+        // The fertilizing, supply, economic and Wanaka loads: each sync service sets the level its DAL checks (CheckSyncNullParameter) under another name, so those names are the synchronisation block; the effluent stock sync and the ferti plot loader's action load share the complete block (Standard, MaxDetail); Normal is none. Full is Sync, the level that the document visibility and used-concept sync DALs test.
+        AllFilterInfos = Synchronization,
+        BusinessViolationsRule = Synchronization,
+        ConnectionsOnly = Synchronization,
+        Light = Synchronization,
+        CurrentCampaignHarvestAndDomainData = Synchronization,
+        DescriptiveData = Synchronization,
+        EntityInfo = Synchronization,
+        FertiPlotDescriptionFilterOnly = Synchronization,
+        FilterTable = Synchronization,
+        HarvestYear = Synchronization,
+        IncludeDeleted = Synchronization,
+        InfoLevel2 = Synchronization,
+        InfoSynchro = Synchronization,
+        OperationPrice = Synchronization,
+        Required = Synchronization,
+        SyncAllData = Synchronization,
+        SyncEntityLight = Synchronization,
+        SyncFull = Synchronization,
+        SyncSession = Synchronization,
+        Messages = Synchronization,
+        SynchronizationConsolidated = Synchronization,
+        Tenant = Synchronization,
+        Translate = Synchronization,
+        WithSyncInfo = Synchronization,
+        Lightweight = Synchronization,
+        OnlyId = Synchronization,
+        OtherFilter = FilterInfoIds,
+        MaxDetail = Complete,
+        Standard = Complete,
+        Full = Sync,
+        Normal = None,
+        CityInfo = CompleteInfo
     }
 }

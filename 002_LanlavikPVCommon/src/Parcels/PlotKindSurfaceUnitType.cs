@@ -34,11 +34,19 @@ namespace Lanlavik.PV.Common.Parcels
         // plots' hectares are converted).
         Surface = SIE,
         Surface1 = Area,
-        Ha = Area,
         CadastralPlotSurface = CadastralPlot,
         Hectare = SpePlot,
         TechnicalHectare = Plot,
         LegalHectare = Islet,
-        CadastralHectare = CadastralPlot
+        CadastralHectare = CadastralPlot,
+        // The surface unit of the plots' settings, under the names the economic, fertilizing and supply DALs give it when they express a value per surface unit.
+        ReferenceUnit = Plot,
+        Reference = Plot,
+        SurfaceUnit = Plot,
+        Ha = Plot,
+        Denominator = Plot,
+        CropManagement = Plot,
+        UserCropInformation = Plot,
+        Beech = Plot
     }
 }

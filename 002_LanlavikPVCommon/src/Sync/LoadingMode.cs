@@ -46,6 +46,23 @@ namespace Lanlavik.PV.Common.Sync
         Deleted = Changes,
         LastEntitySent = Changes,
         FromOrigin = Changes,
-        Initialisation = AllElements
+        Initialisation = AllElements,
+        // The modes the fertilizing and supply services set around a load by ids outside the changes of the synchronisation (all elements), and the other modes they name (numbers chosen).
+        Universal = AllElements,
+        Full = AllElements,
+        Light = AllElements,
+        LoadConflictedData = AllElements,
+        ViolatedRules = AllElements,
+        OnlyLoad = AllElements,
+        WithReference = AllElements,
+        ByPrimaryKey = AllElements,
+        CrossCallLoad = 33,
+        SyncCenter = 34,
+        ByLine = 35,
+        BySchema = 36,
+        ByCritera = 37,
+        FullMetadata = 38,
+        Mobilty = 39,
+        Undefined = 40
     }
 }

@@ -106,7 +106,6 @@ namespace Lanlavik.PV.Common.Sync
         Incremental = Update,
         ChangesWithoutId = Update,
         ElementsDeleted = Delete,
-        LoadDeleted = Delete,
         DeletedEntities = Delete,
         SYNC_DELETE = Delete,
         DeleteSyncEntity = Delete,
@@ -123,6 +122,25 @@ namespace Lanlavik.PV.Common.Sync
         /// <summary>Everything loaded, out of change tracking.</summary>
         FullLoad = 65,
         /// <summary>A full synchronisation of reports (their document links are replaced).</summary>
-        InsertOrUpdateOrDelete = 66
+        InsertOrUpdateOrDelete = 66,
+        // The names the fertilizing and supply DALs and services give the passes: the deleted pass (only ids are read), the added and updated ones, none; the loads by ids whatever the change (All, Select, Load), a save's full read (Save) and the ids-only read of a full synchronisation.
+        D = Delete,
+        LoadDeleted = Delete,
+        OnReferenceDelete = Delete,
+        Forget = Delete,
+        DeletedRecordSimple = Delete,
+        UpdateLevelZero = Delete,
+        SelectLastEntityId = Delete,
+        DataChangesUndone_PreSynchronization = Delete,
+        IncrementDeletedEntities = Delete,
+        IncrementNewEntities = Create,
+        SyncInit = Create,
+        IncrementUpdatedEntities = Update,
+        NoSync = None,
+        Save = Write,
+        GetServerFullSynchronizationData = IdsSync,
+        All = 61,
+        Select = All,
+        Load = All
     }
 }

@@ -50,6 +50,9 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         // The names the secondary-object service gives these data; CECSaturation's number is chosen.
         AmmoniaN = AmmoniacalN,
         TotalNitrogen = NTotal,
-        CECSaturation = 123
+        CECSaturation = 123,
+        P2O5Assimilable = Phosphorus,
+        K2OAssimilable = Potassium,
+        MgOAssimilable = Magnesium
     }
 }

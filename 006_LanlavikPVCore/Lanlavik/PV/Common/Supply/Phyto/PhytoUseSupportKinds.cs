@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Treatment = 5,
         Generic = 6,
         AnyCrops = 7,
-        AllCrops = 8
+        AllCrops = 8,
+        Undefined = 9,
+        NonSpecified = Undefined
     }
 }
