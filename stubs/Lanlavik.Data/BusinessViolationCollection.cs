@@ -19,21 +19,14 @@ namespace Lanlavik.Data
         /// <summary>The property the violations are set on, when the collection is that of a property.</summary>
         public string PropertyName { get; set; }
 
-        /// <summary>Adds an error with no message of its own (its error kind tells it).</summary>
-        public BusinessViolation Add(int errorKind)
-        {
-            return Add(errorKind, BusinessViolationLevel.Error);
-        }
-
-        /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
         /// <summary>Adds an error of that kind.</summary>
         public BusinessViolation Add(int errorKind) => Add(errorKind, BusinessViolationLevel.Error);
 
+        /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
         {
             return Add(errorKind, level, ResourceTypes.None, null);
         }
-
 
         public new BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
         {

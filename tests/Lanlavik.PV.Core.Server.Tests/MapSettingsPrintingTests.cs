@@ -132,9 +132,9 @@ public class MapSettingsPrintingTests
     }
 
     [Fact]
-    public void Batch_cuts_a_sequence_in_blocks_of_the_size_asked_and_refuses_an_empty_block()
+    public void Batch_cuts_a_sequence_in_blocks_of_the_size_asked_and_refuses_an_empty_block_and_Yield_gives_one_item()
     {
-        List<IReadOnlyList<int>> blocks = Enumerable.Range(1, 7).Batch(3).ToList();
+        List<List<int>> blocks = Enumerable.Range(1, 7).Batch(3).Select(b => b.ToList()).ToList();
 
         Assert.Equal(new[] { 3, 3, 1 }, blocks.Select(b => b.Count));
         Assert.Equal(new[] { 7 }, blocks[2]);
