@@ -103,9 +103,9 @@ namespace Lanlavik.PV.Common
             List<T> ids,
             string tableName,
             string tableConceptId,
-            DataKinds dataKinds,
-            Connect connect,
-            BusinessResult businessResult) where T : struct
+            DataKinds dataKinds = DataKinds.Database,
+            Connect connect = null,
+            BusinessResult businessResult = null) where T : struct
         {
             List<T> existingIds = null;
             // The id column is passed as both the key and the value, so GetValues maps each
@@ -150,9 +150,9 @@ namespace Lanlavik.PV.Common
             List<T> ids,
             string tableName,
             string tableConceptId,
-            DataKinds dataKinds,
-            Connect connect,
-            BusinessResult businessResult) where T : struct
+            DataKinds dataKinds = DataKinds.Database,
+            Connect connect = null,
+            BusinessResult businessResult = null) where T : struct
         {
             ParameterHelper.CheckNullParameter(ids, "ids");
             ParameterHelper.CheckNullParameter(tableName, "tableName");
@@ -193,6 +193,19 @@ namespace Lanlavik.PV.Common
         {
             // Defaults to the current domain only.
             return this.GetUnexistingIds(ids, tableName, tableConceptId, DataKinds.Database, connect, businessResult);
+        }
+
+        /// <summary>The ids found in the table's field, the data being of the kind given (the names the document sync
+        /// services give the arguments: documentIds, fieldName, validationKind, result).</summary>
+        public List<T> GetExistingIds<T>(List<T> documentIds, string tableName, string fieldName, DataKinds validationKind, BusinessResult result) where T : struct
+        {
+            return GetExistingIds(documentIds, tableName, fieldName, validationKind, null, result);
+        }
+
+        /// <summary>The ids not found in the table's field (the document sync services' names of the arguments).</summary>
+        public List<T> GetUnexistingIds<T>(List<T> ids, string tableName, string fieldName, DataKinds validationKind, BusinessResult result) where T : struct
+        {
+            return GetUnexistingIds(ids, tableName, fieldName, validationKind, null, result);
         }
 
         /// <summary>

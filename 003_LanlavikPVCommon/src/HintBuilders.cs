@@ -46,7 +46,7 @@ namespace Lanlavik.PV.Common
         /// <param name="table">Table à locker.</param>
         /// <param name="lockType">Type de lock à appliquer sur la table.</param>
         /// <param name="forceSeek">Force l'utilisation d'indexes.</param>
-        public TableHint(string table, LockType lockType, bool forceSeek)
+        public TableHint(string table, LockType lockType = LockType.None, bool forceSeek = false)
         {
             this.Table = table;
             this.LockType = lockType;

@@ -26,6 +26,9 @@ namespace Lanlavik.Data
         public static class Lookup
         {
             public const int LookupBase = 5000;
+
+            /// <summary>A lookup found more items than it may show (its threshold).</summary>
+            public const int HasTooManyItems = LookupBase + 1;
         }
 
         public static class Message

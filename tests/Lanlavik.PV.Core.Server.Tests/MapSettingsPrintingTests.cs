@@ -79,7 +79,7 @@ public class MapSettingsPrintingTests
     public void ForeignKeyAnalysis_of_a_document_reports_a_missing_report_under_its_reports()
     {
         var handler = new SqlDataExceptionHandlerDocument();
-        var document = new Document { Id = Guid.NewGuid(), Reports = new List<Lanlavik.PV.Common.Printing.Report.Report>() };
+        var document = new Document { Id = Guid.NewGuid(), Reports = new Lanlavik.PV.Common.Printing.Report.ReportCollection() };
         var report = new SqlBusinessViolation { ConstraintName = "FK_Document_Report_Report_ReportId" };
 
         var onEntity = new BusinessResult();

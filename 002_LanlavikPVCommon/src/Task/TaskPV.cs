@@ -23,5 +23,8 @@ namespace Lanlavik.PV.Common.Task
         public Guid TaskPVSettingId { get; set; }
 
         public string LaunchingParameters { get; set; }
+
+        /// <summary>How the task is run.</summary>
+        public Lanlavik.PV.Common.TaskPVExecutionKind ExecutionKind { get; set; }
     }
 }

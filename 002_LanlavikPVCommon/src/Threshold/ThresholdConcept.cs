@@ -46,6 +46,8 @@ namespace Lanlavik.PV.Common.Threshold
         ExclusionZonesLoadingPerPackage = 50,
         /// <summary>Most legend variables of a sheet business kind; number chosen.</summary>
         LegendBusinessKind = 51,
+        /// <summary>Most cities a city lookup returns; number chosen.</summary>
+        CityLookup_MaxResults = 52,
         // The thresholds of the fertilizing, supply and economic loads; numbers chosen.
         ASYNCHRONOUS_DELETED_PHYTO = 24,
         AddedUpdatedSyncRecordSimple = 25,

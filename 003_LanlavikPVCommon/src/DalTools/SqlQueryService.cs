@@ -727,7 +727,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="parameterName">Le nom du paramétre</param>
         /// <param name="value">La valeur</param>
         /// <returns>Le SqlParameter</returns>
-        public static SqlParameter CreateNullableDecimalParameter(string parameterName, decimal? value)
+        public static SqlParameter CreateNullableDecimalParameter(string parameterName, decimal? value = null)
         {
             return SqlParameterHelper.GetParameter(parameterName, value);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
@@ -89,7 +90,7 @@ namespace Lanlavik.PV.Common.Sync
         /// <param name="syncMessageParameters"></param>
         /// <param name="connect"></param>
         /// <param name="businessResult"></param>
-        public void AddBusinessSyncMessage(TEntity entity, TSyncMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult)
+        public void AddBusinessSyncMessage(TEntity entity, TSyncMessageParameters syncMessageParameters, Connect connect = null, BusinessResult businessResult = null)
         {
             ParameterHelper.CheckNullParameter(businessResult, "businessResult");
             ParameterHelper.CheckNullParameter(syncMessageParameters, "syncMessageParameters");
@@ -188,6 +189,24 @@ namespace Lanlavik.PV.Common.Sync
         /// </summary>
         /// <typeparam name="TLookupEntity"></typeparam>
         /// <returns></returns>
+        /// <summary>The check of <see cref="CheckExistingData(List{TEntity}, Func{TEntity, Guid?}, TSyncMessageParameters, string, string, DataKinds, Connect, BusinessResult)"/>
+        /// on entities given as a type derived from (or equal to) the service's entity.</summary>
+        public void CheckExistingData<TData>(List<TData> entities, Func<TData, Guid?> selector, TSyncMessageParameters syncMessageParameters, string tableName, string tableId, DataKinds dataKinds, Connect connect = null, BusinessResult businessResult = null)
+            where TData : TEntity
+        {
+            ParameterHelper.CheckNullParameter(entities, "entities");
+            ParameterHelper.CheckNullParameter(selector, "selector");
+            CheckExistingData(entities.Cast<TEntity>().ToList(), entity => selector((TData)entity), syncMessageParameters, tableName, tableId, dataKinds, connect, businessResult);
+        }
+
+        /// <summary>The check of the 8-argument CheckExistingData under the names the document sync services give the
+        /// arguments (documents, getIdFunction, fieldName, validationKind, result), on any sequence of entities.</summary>
+        public void CheckExistingData(IEnumerable<TEntity> documents, Func<TEntity, Guid?> getIdFunction, TSyncMessageParameters syncMessageParameters, string tableName, string fieldName, DataKinds validationKind, BusinessResult result)
+        {
+            ParameterHelper.CheckNullParameter(documents, "documents");
+            CheckExistingData(documents.ToList(), getIdFunction, syncMessageParameters, tableName, fieldName, validationKind, null, result);
+        }
+
         public Dictionary<Guid, TLookupEntity> GetLookupCache<TLookupEntity>() where TLookupEntity : LookupEntity
         {
             // Each call builds a new CommonRule, but the backing dictionary is this instance's, so

@@ -333,7 +333,7 @@ namespace Lanlavik.PV.Common.Sync
         /// </summary>
         /// <param name="contextIdSuffix">Contexte de l'appareil : domaine applicatif ou numéro de site</param>
         /// <returns>texte sql de préfixe</returns>
-        public static string GetContextSetAndWith(string contextIdSuffix)
+        public static string GetContextSetAndWith(string contextIdSuffix = null)
         {
             // SQL Server change tracking records @originator_id as the context of the next DML
             // statement, which lets the sync tell changes it wrote from changes made by
@@ -609,7 +609,7 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
         /// <param name="tableAliasName">Alias de la table</param>
         /// <param name="tableIdName">Clef primaire</param>
         /// <returns>requete sql</returns>
-        public static string GetJoinChangeTableQueryPart(string tableName, string tableAliasName, string tableIdName)
+        public static string GetJoinChangeTableQueryPart(string tableName, string tableAliasName = null, string tableIdName = "Id")
         {
             ParameterHelper.CheckNullParameter(tableName, tableName);
             ParameterHelper.CheckNullParameter(tableIdName, tableIdName);

@@ -5,6 +5,7 @@ using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.City;
+using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List;

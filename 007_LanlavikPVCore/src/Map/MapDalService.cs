@@ -1203,7 +1203,7 @@ WHERE PV.MapSheetSettings.Id = @MapSheetSettingsId
         /// This finds the settings row for a sheet on a given map, in one domain and at user or
         /// domain level. A null thirdId means domain level.
         /// </summary>
-        public static Guid? GetMapSheetSettings(ConnectBase connect, BusinessResult br, SheetIdMapId sheetIdMapId, int domainId, Guid? thirdId)
+        public static Guid? GetMapSheetSettings(ConnectBase connect, BusinessResult br, SheetIdMapId sheetIdMapId, int domainId, Guid? thirdId = null)
         {
             StringBuilder query = new StringBuilder();
             List<SqlParameter> parameters = new List<SqlParameter>();

@@ -358,7 +358,7 @@ WHERE DomainId = @DomainId
         /// Updates geometry, bounds, area and SRS by id within the domain. The business kind is
         /// only changed when the object has one set.
         /// </summary>
-        public void UpdateMapObjects(List<PVMapObject> mapObjects, Guid sheetId, bool addMapObjectIfNotExist, ConnectBase connect, BusinessResult businessResult, MapObjectTables tbl, bool deleteLabelPos)
+        public void UpdateMapObjects(List<PVMapObject> mapObjects, Guid sheetId, bool addMapObjectIfNotExist, ConnectBase connect, BusinessResult businessResult, MapObjectTables tbl, bool deleteLabelPos = false)
         {
             ParameterHelper.CheckNullParameter(mapObjects, "mapObjects");
             ParameterHelper.CheckNullParameter(connect, "connect");
@@ -1217,7 +1217,7 @@ WHERE PV.MapObject.DomainId = @DomainId
         /// This only has an effect inside an open transaction. Outside one, the lock is released as
         /// soon as the statement finishes.
         /// </summary>
-        public static void LockMapObjectTable<TExceptHandler>(DataAccessSession<TExceptHandler> session, MapObjectTables tbl) where TExceptHandler : DataAccessExceptionHandler, new()
+        public static void LockMapObjectTable<TExceptHandler>(DataAccessSession<TExceptHandler> session, MapObjectTables tbl = MapObjectTables.MapObject) where TExceptHandler : DataAccessExceptionHandler, new()
         {
             // TABLOCKX holds an exclusive table lock until the session's transaction ends. The
             // SELECT only exists to take the lock, and it serialises writers on this table for the

@@ -5,6 +5,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Source;
 
 namespace Lanlavik.PV.Core.Source
 {

@@ -9,5 +9,11 @@ namespace Lanlavik.PV.Engine.Printing
     public class PrintingConfigParametersBase
     {
         public PVContextLevel Level { get; set; }
+
+        /// <summary>The printing configuration to save (the printer's settings, as a stream).</summary>
+        public System.IO.Stream InStream { get; set; }
+
+        /// <summary>The printing settings saved with the configuration.</summary>
+        public PrintingSettings PrintingSettings { get; set; }
     }
 }

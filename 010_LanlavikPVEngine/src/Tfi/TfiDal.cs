@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Engine.Tfi
         /// query starts from the last-sync threshold, and after reading the order of the last row
         /// is saved as the new sync position.
         /// </summary>
-        public static BusinessResult<List<ActionSupportSupplyTfi>> LoadActionSupportSupplyTfi(FilterBase filter, ConnectBase connect)
+        public static BusinessResult<List<ActionSupportSupplyTfi>> LoadActionSupportSupplyTfi(FilterBase filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(filter, "ActionSupportSupplyTfiFilter");
             SyncSqlQueryService.CheckSyncNullParameter((filter.FilterInfoLevels & FilterInfoLevels.CaptureSync) == FilterInfoLevels.CaptureSync);
@@ -243,7 +243,7 @@ namespace Lanlavik.PV.Engine.Tfi
         /// context. TfiComputedStateId is set to 0 only because the table type needs a value; the
         /// join ignores it.
         /// </summary>
-        public static BusinessResult DeleteSyncActionSupportSupplyTfis(IEnumerable<TfiKey> toDelete, ConnectBase connect)
+        public static BusinessResult DeleteSyncActionSupportSupplyTfis(IEnumerable<TfiKey> toDelete, ConnectBase connect = null)
         {
             BusinessResult br = new BusinessResult();
 
@@ -649,7 +649,7 @@ WHERE IFT.DomainId = @DomainId
         /// same key cannot both take the INSERT branch. An empty list returns success without
         /// touching the database.
         /// </summary>
-        public static BusinessResult MergeActionSupportSupplyTfi(List<ActionSupportSupplyTfi> entities, ConnectBase connect)
+        public static BusinessResult MergeActionSupportSupplyTfi(List<ActionSupportSupplyTfi> entities, ConnectBase connect = null)
         {
             var br = new BusinessResult();
             if (entities.Any())

@@ -27,6 +27,13 @@ namespace Lanlavik.IC.Common
             }
         }
 
+        /// <summary>Sets a key (replacing the value it had) and returns the builder, so that calls chain.</summary>
+        public ConnectionStringBuilder Add(string key, string value)
+        {
+            AddRange(new[] { new KeyValue(key, value) });
+            return this;
+        }
+
         public ConnectionString ToConnectionString() => new ConnectionString(_items.Select(item => new ConnectionString.KeyValue(item.Key, item.Value)));
 
         /// <summary>One pair to add.</summary>

@@ -155,7 +155,7 @@ namespace Lanlavik.PV.Common.Map.SIE
         /// Every filter property is cleared first, so a builder reused across calls keeps nothing
         /// from the previous filter. A null filter leaves only the sheet restriction.
         /// </summary>
-        public static void SetFilter(SIEQueryBuilder qb, SIEFilter filter, System.Guid? sheetId)
+        public static void SetFilter(SIEQueryBuilder qb, SIEFilter filter, System.Guid? sheetId = null)
         {
             qb.FarmIds = null;
             qb.FarmGroupIds = null;

@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Map.SNA
         /// Clears the builder's filters before applying the new ones; with a null filter, all
         /// filters apart from SheetId end up cleared.
         /// </summary>
-        public static void SetFilter(SnaQueryBuilder qb, SnaFilter filter, System.Guid? sheetId)
+        public static void SetFilter(SnaQueryBuilder qb, SnaFilter filter, System.Guid? sheetId = null)
         {
             // Reset
             qb.Ids = null;

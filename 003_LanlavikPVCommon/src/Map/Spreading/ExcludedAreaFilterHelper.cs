@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
             qb.MinMapObjectId = null;
         }
         
-        public static void SetFilter(ExcludedAreaQueryBuilder qb, ExcludedAreaFilter filter, Guid? sheetId)
+        public static void SetFilter(ExcludedAreaQueryBuilder qb, ExcludedAreaFilter filter, Guid? sheetId = null)
         {
             ClearFilter(qb);
             // The sheet id is applied before the null-filter return, so a sheet restriction holds

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
         /// Resets the list filters first so a null filter yields an unfiltered query; SheetId is
         /// kept in that case.
         /// </summary>
-        public static void SetFilter(ExclusionSPZoneQueryBuilder qb, ExclusionSPZoneFilter filter, Guid? sheetId)
+        public static void SetFilter(ExclusionSPZoneQueryBuilder qb, ExclusionSPZoneFilter filter, Guid? sheetId = null)
         {
             qb.ExclusionCauseIds = null;
             qb.FarmIds = null;

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
 {
     public static class ExclusionZoneFilterHelper
     {
-        public static void SetFilter(ExclusionZoneQueryBuilder qb, ExclusionZoneFilter filter, Guid? sheetId)
+        public static void SetFilter(ExclusionZoneQueryBuilder qb, ExclusionZoneFilter filter, Guid? sheetId = null)
         {
             qb.ExclusionCauseIds = null;
             qb.FarmGroupIds = null;

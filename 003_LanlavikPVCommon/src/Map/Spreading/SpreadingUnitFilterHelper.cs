@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
         /// Every builder filter is cleared first, so values left over from an earlier call never
         /// survive when the new filter omits them.
         /// </summary>
-        public static void SetFilter(SpreadingUnitQueryBuilder qb, SpreadingUnitFilter filter, Guid? sheetId)
+        public static void SetFilter(SpreadingUnitQueryBuilder qb, SpreadingUnitFilter filter, Guid? sheetId = null)
         {
             qb.CityIds = null;
             qb.FarmGroupIds = null;

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Map.ZDH
 {
     public static class ZdhFilterHelper
     {
-        public static void SetFilter(ZDHQueryBuilder qb, FilterBase filter, System.Guid? sheetId)
+        public static void SetFilter(ZDHQueryBuilder qb, FilterBase filter, System.Guid? sheetId = null)
         {
             // Only farm and id filters are reset; MapObjectIds, FarmGroupIds and HarvestYearIds
             // keep values from an earlier call, even when filter is null.

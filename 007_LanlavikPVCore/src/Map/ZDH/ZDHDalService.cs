@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Core.Map.ZDH
         /// <param name="filter">The filter.</param>
         /// <param name="connect">The connection.</param>
         /// <returns>The business result.</returns>
-        public static BusinessResult<ZDHCollection> Load(FilterBase filter, ConnectBase connect)
+        public static BusinessResult<ZDHCollection> Load(FilterBase filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(filter, "filter");
             // A LocalId filter is only meaningful inside a sync context, so that combination is

@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Third.Farm.PLVH;
 
 namespace Lanlavik.PV.Core.Third.Farm.PLVH
 {

@@ -28,7 +28,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// <returns>Résultat métier contenant la collection des catégories d'éditions.</returns>
         public static BusinessResult<DocumentCategoryCollection> LoadDocumentCategories(
                 DocumentCategoryFilter documentCategoryFilter,
-                Connect connect)
+                Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(documentCategoryFilter, nameof(documentCategoryFilter));
             SyncSqlQueryService.CheckSyncNullParameter(documentCategoryFilter.FilterInfoLevels.HasFlag(FilterInfoLevels.SynchronizationMode));
@@ -242,7 +242,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// <param name="id">Id de la catégorie d'editions</param>
         /// <param name="connect">Connexion</param>
         /// <returns>Résultat métier de la plannification de la category.</returns>
-        public static BusinessResult<Common.Printing.Document.DocumentCategory> LoadDocumentCategoryWithPlanification(System.Guid id, Connect connect)
+        public static BusinessResult<Common.Printing.Document.DocumentCategory> LoadDocumentCategoryWithPlanification(System.Guid id, Connect connect = null)
         {
             var result = new BusinessResult<Common.Printing.Document.DocumentCategory>();
             // This method gets the Lanlavik domain id from SqlQueryService, not from the context,
@@ -489,7 +489,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         public static BusinessResult AddDocumentCategories(
             DocumentCategoryCollection categories,
             DocumentCategoryFilter documentCategoryFilter,
-            Connect connect)
+            Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(categories, "catégories d'éditions");
             ParameterHelper.CheckNullParameter(documentCategoryFilter, nameof(documentCategoryFilter));
@@ -666,7 +666,7 @@ WHERE
         public static BusinessResult UpdateDocumentCategories(
             DocumentCategoryCollection categories,
             DocumentCategoryFilter documentCategoryFilter,
-            Connect connect)
+            Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(categories, nameof(categories));
             ParameterHelper.CheckNullParameter(documentCategoryFilter, nameof(documentCategoryFilter));

@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// <param name="documentCategoryVisibilityFilter">A filter to restrict the data retrieval.</param>
         /// <param name="connect">The connection.</param>
         /// <returns>A newly allocated document category visibility collection.</returns>
-        public BusinessResult<DocumentCategoryVisibilityCollection> LoadDocumentCategoryVisibilities(DocumentCategoryVisibilityFilter documentCategoryVisibilityFilter, ConnectBase connect)
+        public BusinessResult<DocumentCategoryVisibilityCollection> LoadDocumentCategoryVisibilities(DocumentCategoryVisibilityFilter documentCategoryVisibilityFilter, ConnectBase connect = null)
         {
             // Check parameters
             ParameterHelper.CheckNullParameter(documentCategoryVisibilityFilter, "documentCategoryVisibilityFilter");
@@ -115,7 +115,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// <param name="documentCategoryVisibilityFilter">A filter to restrict the data saving.</param>
         /// <param name="connect">The connection.</param>
         /// <returns>A instance of businessResult.</returns>
-        public BusinessResult AddDocumentCategoryVisibilities(DocumentCategoryVisibilityCollection documentCategoryVisibilities, DocumentCategoryVisibilityFilter documentCategoryVisibilityFilter, ConnectBase connect)
+        public BusinessResult AddDocumentCategoryVisibilities(DocumentCategoryVisibilityCollection documentCategoryVisibilities, DocumentCategoryVisibilityFilter documentCategoryVisibilityFilter, ConnectBase connect = null)
         {
             // Check parameters
             ParameterHelper.CheckNullParameter(documentCategoryVisibilities, "documentCategoryVisibilities");
@@ -181,7 +181,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// <param name="documentCategoryVisibilityFilter">A filter to restrict the data saving.</param>
         /// <param name="connect">The connection.</param>
         /// <returns>A instance of businessResult.</returns>
-        public BusinessResult UpdateDocumentCategoryVisibilities(DocumentCategoryVisibilityCollection documentCategoryVisibilities, DocumentCategoryVisibilityFilter documentCategoryVisibilityFilter, ConnectBase connect)
+        public BusinessResult UpdateDocumentCategoryVisibilities(DocumentCategoryVisibilityCollection documentCategoryVisibilities, DocumentCategoryVisibilityFilter documentCategoryVisibilityFilter, ConnectBase connect = null)
         {
             // Check parameters
             ParameterHelper.CheckNullParameter(documentCategoryVisibilities, "documentCategoryVisibilities");

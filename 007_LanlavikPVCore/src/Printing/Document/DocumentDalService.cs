@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// </summary>
         /// <param name="documents">les documents</param>
         /// <param name="connect">The connection</param>
-        public static BusinessResult AddDocuments(DocumentCollection documents, DocumentFilter documentFilter, Lanlavik.Progiciel.Data.Connect connect)
+        public static BusinessResult AddDocuments(DocumentCollection documents, DocumentFilter documentFilter, Lanlavik.Progiciel.Data.Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(documents, "documents");
             ParameterHelper.CheckNullParameter(documentFilter, "documentFilter");
@@ -261,7 +261,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// </summary>
         /// <param name="documentFilter">filtre des documents</param>
         /// <param name="connect">The connection</param>
-        public static BusinessResult<DocumentCollection> LoadDocuments(DocumentFilter documentFilter, Lanlavik.Progiciel.Data.Connect connect)
+        public static BusinessResult<DocumentCollection> LoadDocuments(DocumentFilter documentFilter, Lanlavik.Progiciel.Data.Connect connect = null)
         {
             BusinessResult<DocumentCollection> businessResult = new BusinessResult<DocumentCollection>();
             // The loader writes its outcome into businessResult, so the method returns that object
@@ -278,7 +278,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// </summary>
         /// <param name="documentIds">ids des documents à supprimer</param>
         /// <param name="connect">The connection</param>
-        public static BusinessResult DeleteDocuments(List<Guid> documentIds, Lanlavik.Progiciel.Data.Connect connect)
+        public static BusinessResult DeleteDocuments(List<Guid> documentIds, Lanlavik.Progiciel.Data.Connect connect = null)
         {
             // A null list fails the parameter check; an empty list returns success without opening
             // a session.
@@ -431,7 +431,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         /// </summary>
         /// <param name="documents">documents à mettre à jour</param>
         /// <param name="connect">The connection</param>
-        public static BusinessResult UpdateDocuments(DocumentCollection documents, ConnectBase connect)
+        public static BusinessResult UpdateDocuments(DocumentCollection documents, ConnectBase connect = null)
         {
             // Unlike AddDocuments, this receives the connection as is and does not resolve a local
             // one.

@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Core.Printing.Document
 		/// <param name="connect">ConnectBase.</param>
 		/// <returns>BusinessResult&lt;DocumentVisibilityCollection&gt;.</returns>
 		public BusinessResult<DocumentVisibilityCollection> LoadDocumentVisibilities(DocumentVisibilityFilter documentVisibilityFilter
-			                                                                           , ConnectBase connect)
+			                                                                           , ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(documentVisibilityFilter, "documentVisibilityFilter");
 			SyncSqlQueryService.CheckSyncNullParameter(documentVisibilityFilter.FilterInfoLevels.HasFlag(FilterInfoLevels.SyncAll));
@@ -81,7 +81,7 @@ namespace Lanlavik.PV.Core.Printing.Document
 							{
 								documentVisibility = new DocumentVisibility();
 
-								documentVisibility.DocumentTaskPVId = (int)SyncSqlQueryService.GetEntityId(dataReader, "DocumentTaskPVId");
+								documentVisibility.DocumentTaskPVId = SyncSqlQueryService.GetEntityId(dataReader, "DocumentTaskPVId");
 								// Rows loaded for a deletion sync carry only the key; IsVisible
 								// stays at its default.
 								if (currentAction != SyncAction.Deletion)
@@ -112,7 +112,7 @@ namespace Lanlavik.PV.Core.Printing.Document
 
 		public BusinessResult AddDocumentVisibilities(DocumentVisibilityCollection documentVisibilities
 																							  , DocumentVisibilityFilter documentVisibilityFilter
-																							  , ConnectBase connect)
+																							  , ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(documentVisibilities, "documentVisibilities");
 			ParameterHelper.CheckNullParameter(documentVisibilityFilter, "documentVisibilityFilter");
@@ -164,7 +164,7 @@ namespace Lanlavik.PV.Core.Printing.Document
 		}
 
 		public BusinessResult UpdateDocumentVisibilities(DocumentVisibilityCollection documentVisibilities, DocumentVisibilityFilter documentVisibilityFilter
-					                                             , ConnectBase connect)
+					                                             , ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(documentVisibilities, "documentVisibilities");
 			ParameterHelper.CheckNullParameter(documentVisibilityFilter, "documentVisibilityFilter");

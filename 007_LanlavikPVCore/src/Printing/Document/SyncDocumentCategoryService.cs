@@ -108,7 +108,7 @@ namespace Lanlavik.PV.Core.Printing.Document
       // Deletes run first, so an incoming update for a category deleted here is then found missing
       // and reported.
       if (!businessResult.HasViolations() && deletedDocumentCategoryIds.Any<Guid>())
-        businessResult = DocumentCategoryDalService.DeleteDocumentCategories((IEnumerable<Guid>) deletedDocumentCategoryIds, documentCategoryFilter);
+        businessResult = DocumentCategoryDalService.DeleteDocumentCategories(deletedDocumentCategoryIds, documentCategoryFilter);
       // An "added" category that already exists here is moved to the update list; otherwise adding
       // it again would duplicate its id.
       if (addedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())

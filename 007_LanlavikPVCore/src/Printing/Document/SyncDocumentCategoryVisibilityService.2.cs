@@ -311,14 +311,14 @@ namespace Lanlavik.PV.Core.Printing.Document
               upDocumentCategoryVisibilitys.First(item => item.DocumentCategoryId == unExistingDocumentCategoryId);
 
             new SyncDocumentCategoryVisibilityRuleService().AddBusinessSyncMessage(
-              businessDocument: unExistingDocumentCategoryVisibility,
+              entity: unExistingDocumentCategoryVisibility,
               syncMessageParameters: new SyncDocumentCategoryVisibilityMessageParameters
               {
                 MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryVisibilityMessage",
                 ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DeletedModified
               },
               connect: null,
-              result: businessResult);
+              businessResult: businessResult);
           }
 
           upDocumentCategoryVisibilitys.RemoveAll(

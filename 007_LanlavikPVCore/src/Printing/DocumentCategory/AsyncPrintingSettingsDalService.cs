@@ -30,10 +30,10 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
         /// </summary>
         private const TaskPriority _taskPriority = TaskPriority.Lowest;
 
-        public static BusinessResult<AsyncPrintingSettings> Load(Guid? asyncPrintingSettingsId,
-                                                                Guid? documentCategoryId,
-                                                                Guid? scheduledTaskSettingId,
-                                                                ConnectBase connect)
+        public static BusinessResult<AsyncPrintingSettings> Load(Guid? asyncPrintingSettingsId = null,
+                                                                Guid? documentCategoryId = null,
+                                                                Guid? scheduledTaskSettingId = null,
+                                                                ConnectBase connect = null)
         {
             var businessResult = new BusinessResult<AsyncPrintingSettings>();
 
@@ -196,7 +196,7 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
         /// The scheduled task is registered before the row is inserted, so the row never points to
         /// a task that doesn't exist. Concepts are added afterwards.
         /// </summary>
-        public static BusinessResult Add(AsyncPrintingSettings asyncPrintingSettings, ConnectBase connect)
+        public static BusinessResult Add(AsyncPrintingSettings asyncPrintingSettings, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(asyncPrintingSettings, "Paramétrage des éditions asynchrones");
 
@@ -248,7 +248,7 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
         /// Saves the task setting first, then rewrites the row. Concepts are replaced wholesale:
         /// all are deleted, then re-added.
         /// </summary>
-        public static BusinessResult Update(AsyncPrintingSettings asyncPrintingSettings, ConnectBase connect)
+        public static BusinessResult Update(AsyncPrintingSettings asyncPrintingSettings, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(asyncPrintingSettings, "Paramétrage des éditions asynchrones");
 
@@ -336,7 +336,7 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
         /// removed first. The scheduled task is deleted after the session, even if the SQL delete
         /// failed.
         /// </summary>
-        public static BusinessResult Delete(AsyncPrintingSettings asyncPrintingSettings, ConnectBase connect)
+        public static BusinessResult Delete(AsyncPrintingSettings asyncPrintingSettings, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(asyncPrintingSettings, "Paramétrage des éditions asynchrones");
 

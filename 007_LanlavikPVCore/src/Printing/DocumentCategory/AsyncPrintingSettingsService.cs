@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
             {
                 return result;
             }
-            var documentCollectionResult = DocumentCategoryDalService.LoadDocumentsFromDocumentCategory(result.Value.DocumentCategoryId, filterInfoLevel: FilterInfoLevels.All);
+            var documentCollectionResult = DocumentCategoryDalService.LoadDocumentsFromDocumentCategory(result.Value.DocumentCategoryId, null, FilterInfoLevels.All);
             result.Merge(documentCollectionResult);
             if (!result.IsSuccess)
             {

@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Core.Printing.Report
 	using Lanlavik.PV.Common.Sync; 
 
 	using Lanlavik.PV.Common;
+	using Lanlavik.PV.Common.BusinessFilter;
 	using Lanlavik.ServiceModel.Streaming;
 
 	/// <summary>
@@ -28,7 +29,7 @@ namespace Lanlavik.PV.Core.Printing.Report
 		/// <param name="reportInfoLevel">niveau d'informations</param>
 		/// <param name="connect">connexion</param>
 		/// <returns>Reports</returns>
-		public static BusinessResult<ReportCollection> LoadReports(ReportFilter reportFilter, ReportInfoLevel reportInfoLevel, Connect connect)
+		public static BusinessResult<ReportCollection> LoadReports(ReportFilter reportFilter, ReportInfoLevel reportInfoLevel, Connect connect = null)
 		{
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reportInfoLevel, "reportInfoLevel");
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reportFilter, "reportFilter");
@@ -222,7 +223,7 @@ namespace Lanlavik.PV.Core.Printing.Report
 		/// <param name="reportFilter">filtre</param>
 		/// <param name="connect">connexion</param>
 		/// <returns>stream response</returns>
-		public static StreamResponse AddReports(ReportCollection reports, ReportFilter reportFilter, Connect connect)
+		public static StreamResponse AddReports(ReportCollection reports, ReportFilter reportFilter, Connect connect = null)
 		{
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reports, "reports");
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reportFilter, "reportFilter");
@@ -351,7 +352,7 @@ namespace Lanlavik.PV.Core.Printing.Report
 		/// <param name="reportFilter">filtre</param>
 		/// <param name="connect">connexion</param>
 		/// <returns>stream response</returns>
-		public static StreamResponse DeleteReports(ReportIdsParametersBases reportIdsParametersBases, ReportFilter reportFilter, Connect connect)
+		public static StreamResponse DeleteReports(ReportIdsParametersBases reportIdsParametersBases, ReportFilter reportFilter, Connect connect = null)
 		{
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reportIdsParametersBases, "reportIdsreportIdsParametersBases");
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reportFilter, "reportFilter");
@@ -445,7 +446,7 @@ namespace Lanlavik.PV.Core.Printing.Report
 		/// <param name="reportFilter">filtre</param>
 		/// <param name="connect">connexion</param>
 		/// <returns>stream response</returns>
-		public static StreamResponse UpdateReports(ReportCollection reports, ReportFilter reportFilter, Connect connect)
+		public static StreamResponse UpdateReports(ReportCollection reports, ReportFilter reportFilter, Connect connect = null)
 		{
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reports, "reports");
 			Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(reportFilter, "reportFilter");

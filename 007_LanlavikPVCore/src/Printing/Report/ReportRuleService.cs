@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Printing.Report
         /// <param name="deletedIds">Liste des identifiants des rapports à vérifier.</param>
         /// <param name="connect">Objet de connexion à la base de données.</param>
         /// <returns>BusinessResult contenant la liste des erreurs bloquant la sauvegarde.</returns>
-        public BusinessResult CheckReportUsed(List<Guid> deletedIds, Connect connect)
+        public BusinessResult CheckReportUsed(List<Guid> deletedIds, Connect connect = null)
         {
             BusinessResult businessResult = new BusinessResult();
             Report report;

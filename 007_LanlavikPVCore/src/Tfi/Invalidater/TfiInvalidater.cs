@@ -14,6 +14,8 @@ using Lanlavik.PV.Engine.Tfi;
 
 namespace Lanlavik.PV.Core.Tfi.Invalidater
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+    using Supply = Lanlavik.PV.Common.Supply.Supply;
     /// <summary>
     /// Clears cached TFI values on treatment rows whose inputs changed, so they are computed again
     /// later.

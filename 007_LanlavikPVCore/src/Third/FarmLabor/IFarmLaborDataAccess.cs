@@ -16,6 +16,6 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
     /// <param name="farmIds">Liste des identifiants des exploitations à rechercher.</param>
     /// <param name="connect">Connection.</param>
     /// <returns>Le dictionnaire des RA possèdant au moins un code et initialisé avec la liste des codes des main d'œuvre pour chacun des RA des exploitations.</returns>
-    BusinessResult<Dictionary<System.Guid, List<FarmerIdentification>>> GetFarmerIdentifications(IEnumerable<System.Guid> farmIds, ConnectBase connect);
+    BusinessResult<Dictionary<System.Guid, List<FarmerIdentification>>> GetFarmerIdentifications(IEnumerable<System.Guid> farmIds, ConnectBase connect = null);
   }
 }

@@ -5,6 +5,9 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
     /// <summary>Filter of the sheet business kinds.</summary>
     public class SheetBusinessKindFilter : FilterBase
     {
+        /// <summary>True when only what the user's rights let him see is loaded (the filter's own flag; FilterBase's is nullable).</summary>
+        public new bool ApplyRights { get; set; }
+
 
         public SheetBusinessKindInfoLevels SheetBusinessKindInfoLevel { get; set; }
     }

@@ -19,5 +19,12 @@ namespace Lanlavik.PV.Common.Assistance
         public int? LanlavikProdFactCount { get; set; }
 
         public long? LanlavikTotalSize { get; set; }
+
+        /// <summary>The current domain's thresholds as stored (null when the domain has none).</summary>
+        public int? CurrentDomainPlotCount { get; set; }
+
+        public int? CurrentDomainProdFactCount { get; set; }
+
+        public long? CurrentDomainTotalSize { get; set; }
     }
 }

@@ -27,5 +27,11 @@ namespace Lanlavik.PV.Common.Supply
 
         /// <summary>National (referential) id of the supply the user's supply comes from; null when none.</summary>
         public string ReferentialSupplyId { get; set; }
+
+        /// <summary>Code of the supply (the publisher's reference code for the referential supplies).</summary>
+        public string Code { get; set; }
+
+        /// <summary>1 when the supply is locked (its data can no longer be changed), else 0.</summary>
+        public short IsLocked { get; set; }
     }
 }

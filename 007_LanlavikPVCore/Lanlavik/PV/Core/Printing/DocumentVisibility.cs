@@ -1,9 +1,11 @@
 namespace Lanlavik.PV.Core.Printing
 {
-    /// <summary>Whether a document is shown to a user (PV.DocumentVisibility, by the document's task id).</summary>
+    /// <summary>Whether a document is shown (PV.DocumentVisibility, by the id of the document's task: the sync checks it as a
+    /// document id).</summary>
     public class DocumentVisibility
     {
-        public int DocumentTaskPVId { get; set; }
+        [Lanlavik.Data.Key]
+        public System.Guid DocumentTaskPVId { get; set; }
 
         public int IsVisible { get; set; }
     }

@@ -8,6 +8,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Core.Map.Config.Sheet;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet

@@ -667,7 +667,7 @@ WHERE OBK.DomainId = @DomainId
         /// are hidden by setting Visible to 0, and a used violation is reported for each of them.
         /// An empty id list returns a successful result without opening a session.
         /// </summary>
-        public static BusinessResult DeleteObjectBusinessKinds(List<Guid> ids, ConnectBase connect)
+        public static BusinessResult DeleteObjectBusinessKinds(List<Guid> ids, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(ids, nameof(ids));
 

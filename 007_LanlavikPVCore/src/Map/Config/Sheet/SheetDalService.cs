@@ -529,7 +529,7 @@ ORDER BY
         /// because several steps look sheets up through Sheet_Domain or MapCategorySheet before
         /// those rows disappear.
         /// </summary>
-        public static void DeleteSheets(SheetFilter sheetFilter, System.Collections.Generic.List<Guid> sheetIds, BusinessResult businessResult, ConnectBase connect)
+        public static void DeleteSheets(SheetFilter sheetFilter, System.Collections.Generic.List<Guid> sheetIds, BusinessResult businessResult, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(sheetIds, nameof(sheetIds));
             ParameterHelper.CheckNullParameter(sheetFilter, nameof(sheetFilter));

@@ -50,7 +50,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
         /// <param name="idsToLoad">liste des ids à charger</param>
         /// <param name="connect">La connexion</param>
         /// <returns>Un résultat de récupération de données de projet</returns>
-        public static BusinessResult<SheetBusinessKindCollection> LoadSheetBusinessKinds(SheetBusinessKindFilter filter, LoadingLevel loadingLevel, List<Guid> idsToLoad, ConnectBase connect)
+        public static BusinessResult<SheetBusinessKindCollection> LoadSheetBusinessKinds(SheetBusinessKindFilter filter, LoadingLevel loadingLevel, List<Guid> idsToLoad = null, ConnectBase connect = null)
         {
             if (loadingLevel == LoadingLevel.ById)
             {
@@ -456,7 +456,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
         /// <param name="addObjectBusinessKinds">Determine if the ObjectBusinessKind should be added</param>
         /// <param name="connect">The connect to use</param>
         /// <returns>The BusinessResult</returns>
-        public static BusinessResult AddSheetBusinessKinds(FilterBase filter, SheetBusinessKindCollection sheetBusinessKinds, bool addObjectBusinessKinds, ConnectBase connect)
+        public static BusinessResult AddSheetBusinessKinds(FilterBase filter, SheetBusinessKindCollection sheetBusinessKinds, bool addObjectBusinessKinds = false, ConnectBase connect = null)
         {
             // Null entries in the collection are skipped below, but a null collection is rejected.
             ParameterHelper.CheckNullParameter(sheetBusinessKinds, "SheetBusinessKinds");
@@ -735,7 +735,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
         /// <param name="deletedObjectBusinessKindIds">the object business kinds to remove<</param>
         /// <param name="connect">The connect to use</param>
         /// <returns>The BusinessResult</returns>
-        public static BusinessResult UpdateSheetBusinessKinds(SheetBusinessKindFilter filter, SheetBusinessKindCollection sheetBusinessKinds, ObjectBusinessKindCollection addedObjectBusinessKinds, ObjectBusinessKindCollection updatedObjectBusinessKinds, List<Guid> deletedObjectBusinessKindIds, ConnectBase connect)
+        public static BusinessResult UpdateSheetBusinessKinds(SheetBusinessKindFilter filter, SheetBusinessKindCollection sheetBusinessKinds, ObjectBusinessKindCollection addedObjectBusinessKinds = null, ObjectBusinessKindCollection updatedObjectBusinessKinds = null, List<Guid> deletedObjectBusinessKindIds = null, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(sheetBusinessKinds, "sheetBusinessKinds");
             ParameterHelper.CheckNullParameter(filter, "filter");
@@ -917,7 +917,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
         /// <param name="sheetBusinessKindIds">the Ids of the SheetBusinessKinds to delete.</param>
         /// <param name="connect">the connect to use.</param>
         /// <returns>The BusinessResult</returns>
-        public static BusinessResult DeleteSheetBusinessKinds(FilterBase filter, List<Guid> sheetBusinessKindIds, ConnectBase connect)
+        public static BusinessResult DeleteSheetBusinessKinds(FilterBase filter, List<Guid> sheetBusinessKindIds, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(sheetBusinessKindIds, "sheetBusinessKindIds");
             ParameterHelper.CheckNullParameter(filter, "filter");

@@ -22,7 +22,7 @@ namespace Lanlavik.IC.Core.Operations.BoundingBoxes
         /// The box holding every vertex of the geometry once moved into the target system; the given box (when any) is
         /// widened to hold them.
         /// </summary>
-        public Rectangle2d Compute(GeometryBase geometry, Rectangle2d? initial)
+        public Rectangle2d Compute(GeometryBase geometry, Rectangle2d? initial = null)
         {
             ICoordinateTransformation transformation = _transformations.Get(geometry.SrsId, _targetSrsId);
             double left = double.PositiveInfinity, bottom = double.PositiveInfinity;

@@ -36,5 +36,11 @@ namespace Lanlavik.PV.Common.List.City
 
         /// <summary>Aspect the item is drawn with on the maps; null when none.</summary>
         public Lanlavik.PV.Common.Map.Representation.Aspect Aspect { get; set; }
+
+        /// <summary>Name of the city's level 2 region (department), in the user's language.</summary>
+        public string RegionLevel2LocationName { get; set; }
+
+        /// <summary>The city's outline on the map, if any.</summary>
+        public Guid? MapObjectId { get; set; }
     }
 }

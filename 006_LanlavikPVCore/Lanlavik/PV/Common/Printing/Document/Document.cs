@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Printing.Document
 
         public DocumentDescription DocumentDescription { get; set; }
 
-        public List<Lanlavik.PV.Common.Printing.Report.Report> Reports { get; set; }
+        public Lanlavik.PV.Common.Printing.Report.ReportCollection Reports { get; set; }
 
         /// <summary>Place of the document in its category.</summary>
         public int Order { get; set; }

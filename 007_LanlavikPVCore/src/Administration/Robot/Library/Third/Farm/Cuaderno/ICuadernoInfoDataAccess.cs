@@ -15,6 +15,6 @@ namespace Lanlavik.PV.Core.Third.Farm.Cuaderno
         /// <param name="farmIds">Liste des identifiants des exploitations à rechercher.</param>
         /// <param name="connect">connexion base de données.</param>
         /// <returns>Le dictionnaire des RA possèdant au moins un code et initialisé avec les codes des unités de gestion.</returns>
-        BusinessResult<Dictionary<System.Guid, string>> GetManagementUnits(IEnumerable<System.Guid> farmIds, ConnectBase connect);
+        BusinessResult<Dictionary<System.Guid, string>> GetManagementUnits(IEnumerable<System.Guid> farmIds, ConnectBase connect = null);
     }
 }

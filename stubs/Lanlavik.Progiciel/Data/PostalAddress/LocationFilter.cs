@@ -1,0 +1,24 @@
+// Stand-in for the framework's filter of a postal address lookup (Lanlavik.Progiciel.Data.PostalAddress.LocationFilter):
+// the parts of an address a city is looked up by. Codes and names are matched from their start, the region codes and
+// the country exactly; an empty part does not filter.
+namespace Lanlavik.Progiciel.Data.PostalAddress
+{
+    public class LocationFilter
+    {
+        public string CityCode { get; set; }
+
+        /// <summary>The start of the city's name.</summary>
+        public string City { get; set; }
+
+        public string PostalCode { get; set; }
+
+        public string RegionLevel1Code { get; set; }
+
+        public string RegionLevel2Code { get; set; }
+
+        /// <summary>The start of the level 2 region's name, or its exact code.</summary>
+        public string RegionLevel2 { get; set; }
+
+        public string CountryCodeISO { get; set; }
+    }
+}
