@@ -264,6 +264,10 @@ namespace Lanlavik.PV.Common
         WithMatchingIds = 258,
         WithObjectsLoaded = 259,
         WithObjectsLoadedAndFiltered = 260,
-        WithReferenceAndIds = 261
+        WithReferenceAndIds = 261,
+        /// <summary>What any user may see of the items (the map sheet lookups).</summary>
+        Public = 262,
+        /// <summary>The whole item.</summary>
+        FullEntity = 263
     }
 }

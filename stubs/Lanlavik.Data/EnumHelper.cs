@@ -11,7 +11,7 @@ namespace Lanlavik.Data
         /// The data value of the member: the one its EnumValueDescription (on any of its names) gives, else its number as text.
         /// </summary>
         /// <summary>The text of the enum member in the application's resources (key "EnumType.Member").</summary>
-        public static string GetResourceString(Enum value)
+        public static string GetResourceString(this Enum value)
         {
             return value == null ? null : ApplicationResources.Instance.GetString(value.GetType().Name + "." + value);
         }

@@ -67,6 +67,28 @@ namespace Lanlavik.Rights
         DANGEROUS = Manage,
         Nothing = None,
         Unauthorized = None,
-        RightActivationWithWrite = Write
+        RightActivationWithWrite = Write,
+        // Names the map screens give the same levels: hidden or refused (None), shown read only (Read), usable (Write);
+        // a tool button is Assigned (usable) or Unassigned, an add button Override or Overridable when it may add.
+        Invisible = None,
+        Hide = None,
+        MasterHidden = None,
+        Mask = None,
+        Unassigned = None,
+        View = Read,
+        Reading = Read,
+        Readonly = Read,
+        Show = Read,
+        ReadWrite = Write,
+        Writing = Write,
+        Edit = Write,
+        Update = Write,
+        SelectInsert = Write,
+        SelectInsertDelete = Write,
+        ViewModifyDelete = Write,
+        ViewAndCreation = Write,
+        Assigned = Write,
+        Override = Write,
+        Overridable = Write
     }
 }

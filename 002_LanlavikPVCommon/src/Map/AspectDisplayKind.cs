@@ -4,6 +4,10 @@ namespace Lanlavik.PV.Common.Map
     public enum AspectDisplayKind
     {
         Fill = 0,
-        AreaPercent = 1
+        AreaPercent = 1,
+        Bullets = 2,
+        Filled = 3,
+        Hollow = 4,
+        Selected = 5
     }
 }

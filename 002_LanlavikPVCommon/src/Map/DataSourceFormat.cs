@@ -12,6 +12,12 @@ namespace Lanlavik.PV.Common.Map
         /// <summary>Web Map Tile Service: tiles of one layer.</summary>
         Wmts,
         /// <summary>Web Feature Service: the features of one feature type.</summary>
-        Wfs
+        Wfs,
+        CSV = 4,
+        FileGeoDataBase = 5,
+        Geobases = 6,
+        Secondary = 7,
+        Shapefile = 8,
+        WMS = 9
     }
 }

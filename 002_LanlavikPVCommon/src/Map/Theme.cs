@@ -97,5 +97,8 @@ namespace Lanlavik.PV.Common.Map
         ValidationStatus,
         Variety,
         VarietyPlanted,
+        CULTURAL_ZONE_DENSITY = 94,
+        CULTURAL_ZONE_FARM = 95,
+        OBJECTS_REPRESENTATION = 96
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.Progiciel.ServiceModel.ClientContext: what the client passes to
-// the services with each call (its client id and signed-in user).
+// the services with each call (its client id, domain and signed-in user).
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.Progiciel.ServiceModel
@@ -10,6 +10,9 @@ namespace Lanlavik.Progiciel.ServiceModel
         public static ClientContext Current { get; set; } = new ClientContext();
 
         public string ClientId { get; set; }
+
+        /// <summary>The domain the client works in (set at sign-in).</summary>
+        public int DomainId { get; set; }
 
         /// <summary>The user signed in, null before sign-in.</summary>
         public Lanlavik.Progiciel.Data.Domain.User AuthenticatedUser { get; set; }

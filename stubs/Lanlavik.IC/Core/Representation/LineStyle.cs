@@ -20,5 +20,17 @@ namespace Lanlavik.IC.Core.Representation
         Outrim,
         ShadowedLline,
         DoubleLine,
+        DashAndDot = 17,
+        LINESTYLE_MIXED = 18,
+        LINESTYLE_NULL = 19,
+        STerretilhFlowerbed = 20,
+        STerretilhGrapevine = 21,
+        STerretilhGrid = 22,
+        STerretilhOliveTree = 23,
+        STerretilhOrchard = 24,
+        STerretilhParcel = 25,
+        STerretilhPlot = 26,
+        STerretilhPreexisting = 27,
+        STerretilhSurfacePlot = 28
     }
 }

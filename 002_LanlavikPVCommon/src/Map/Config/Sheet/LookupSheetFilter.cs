@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Lanlavik.PV.Common.Lookup;
 
 namespace Lanlavik.PV.Common.Map.Config.Sheet
@@ -8,5 +9,11 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
     {
         /// <summary>The sheets the user has no right on are left out.</summary>
         public bool ApplyRights { get; set; }
+
+        /// <summary>Sheets not offered (those already chosen).</summary>
+        public HashSet<Guid> SheetsToHideIds { get; set; }
+
+        /// <summary>Only the sheets shown on this map (a MapKind number).</summary>
+        public int? MapId { get; set; }
     }
 }

@@ -36,6 +36,6 @@ namespace Lanlavik.PV.Common.Map
         Keywords,
         LegalDocuments,
         OrthoPhotos,
-        OTHER
+        OTHER,
     }
 }

@@ -32,6 +32,16 @@ namespace Lanlavik.PV.Common.Map.Config.Sheet
 
         public string Icon { get; set; }
 
+        /// <summary>The functional right needed on sheets of this kind.</summary>
+        public int FunctionnalRightId { get; set; }
+
+        /// <summary>The right needed at each level a sheet of this kind may be shared at (domain, farm group, farm).</summary>
+        public int? DomainRightId { get; set; }
+
+        public int? FarmGroupRightId { get; set; }
+
+        public int? FarmRightId { get; set; }
+
         public ObjectBusinessKindCollection ObjectBusinessKinds { get; set; }
     }
 }
