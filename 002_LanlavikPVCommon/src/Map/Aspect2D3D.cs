@@ -7,5 +7,7 @@ namespace Lanlavik.PV.Common.Map
         Mode3d = 1,
         /// <summary>Drawn flat, as in 2D.</summary>
         Flat2D = Mode2d,
+        _2D = Mode2d,
+        _3D = Mode3d,
     }
 }
