@@ -7,6 +7,24 @@ namespace Lanlavik.PV.Common.Map.Representation
     /// <summary>Surface part of an aspect (PV.SurfaceAspect): a brush (fill and pattern) and a pen (outline).</summary>
     public class AspectSurface
     {
+        public AspectSurface()
+        {
+        }
+
+        /// <summary>A copy of another surface's style (brush, pen, colours), for the aspect of this id.</summary>
+        public AspectSurface(AspectSurface source, Guid id)
+        {
+            Id = id;
+            BrushId = source.BrushId;
+            PenId = source.PenId;
+            BrushPattern = source.BrushPattern;
+            FillColor = source.FillColor;
+            PatternColor = source.PatternColor;
+            LineColor = source.LineColor;
+            LineStyle = source.LineStyle;
+            LineWidth = source.LineWidth;
+        }
+
         /// <summary>Id of the aspect it belongs to.</summary>
         public Guid Id { get; set; }
 

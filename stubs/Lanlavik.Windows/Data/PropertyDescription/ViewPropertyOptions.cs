@@ -9,6 +9,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
     {
         None = 0,
         /// <summary>A change of the value runs the view's validation.</summary>
-        CausesValidation = 1
+        CausesValidation = 1,
+        /// <summary>The value is shown only: the view does not write it to its entity.</summary>
+        ViewOnly = 2,
+        /// <summary>The value is computed by the view and stored by none.</summary>
+        Virtual = 4
     }
 }

@@ -1,0 +1,81 @@
+using System.Drawing;
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Map;
+using Lanlavik.PV.Common.Map.Config.Sheet;
+using Lanlavik.PV.Common.Map.Representation;
+using Lanlavik.PV.Core.Map;
+using Lanlavik.PV.Core.Map.Config;
+using Lanlavik.PV.Core.Map.Representation;
+using Lanlavik.ServiceModel;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Client.Tests;
+
+public class MapClientTests
+{
+    private static LookupSheet Sheet(string name, SheetBusinessKindKind kind) => new LookupSheet
+    {
+        Id = Guid.NewGuid(),
+        Name = name,
+        SheetBusinessKind = new SheetBusinessKind { SheetBusinessKindKind = kind }
+    };
+
+    [Fact]
+    public void SheetLookup_LoadsEverySheetOnce_ThenFiltersAccentsMapAndHiddenSheets_SortedByName()
+    {
+        LookupSheet orchard = Sheet("Verger", SheetBusinessKindKind.CropPlot);
+        LookupSheet softWheat = Sheet("blé tendre", SheetBusinessKindKind.CropPlot);
+        LookupSheet durum = Sheet("Blé dur", SheetBusinessKindKind.CropPlot);
+        LookupSheet planning = Sheet("Blé planning", SheetBusinessKindKind.PlanningRea);
+        var (service, fake) = ServiceFake<ILoadMapService>.Create();
+        fake.Answer(nameof(ILoadMapService.LoadSheets), args =>
+        {
+            args[1] = new BusinessResult();
+            return new LookupSheetCollection { orchard, softWheat, durum, planning };
+        });
+        ServiceProvider.Instance.Register(service);
+        var provider = new LookupSheetDataProvider();
+
+        List<LookupSheet> wheat = provider.GetEntities(new LookupSheetFilter { FilterValue = "ble", MapId = (int)MapKind.GeoSituation }, out BusinessResult br).ToList();
+        List<LookupSheet> notHidden = provider.GetEntities(new LookupSheetFilter { SheetsToHideIds = new HashSet<Guid> { orchard.Id } }, out _).ToList();
+
+        Assert.True(br.IsSuccess);
+        // Accents and case are ignored; the planning sheet shows on the planning map only; the names are sorted.
+        Assert.Equal(new[] { "Blé dur", "blé tendre" }, wheat.Select(s => s.Name));
+        Assert.Equal(new[] { "Blé dur", "Blé planning", "blé tendre" }, notHidden.Select(s => s.Name));
+        Assert.Equal(1, fake.Calls[nameof(ILoadMapService.LoadSheets)]);
+        Assert.Same(durum, provider[durum.Id]);
+    }
+
+    [Fact]
+    public void NumericLegendIntervals_SplitTheRangeByTheIncrement_WithColoursBetweenTheEnds()
+    {
+        var generator = new IntervalsGenerator
+        {
+            MinValue = 0m,
+            MaxValue = 10m,
+            Increment = 4m,
+            MinAspect = new Aspect { AspectSurface = new AspectSurface { FillColor = Color.FromArgb(255, 0, 0), LineColor = Color.Black } },
+            MaxAspect = new Aspect { AspectSurface = new AspectSurface { FillColor = Color.FromArgb(255, 255, 0), LineColor = Color.Black } }
+        };
+
+        generator.Execute();
+
+        // 10 / 4 rounds to 3 bands; the last one stops at the maximum.
+        Assert.Equal(new decimal?[] { 0m, 4m, 8m }, generator.Intervals.Select(i => i.Min));
+        Assert.Equal(new decimal?[] { 4m, 8m, 10m }, generator.Intervals.Select(i => i.Max));
+        // The fill colours go from red towards yellow, each band its own aspect.
+        Assert.Equal(new[] { 64, 128, 191 }, generator.Intervals.Select(i => (int)i.Aspect.AspectSurface.FillColor.G));
+        Assert.All(generator.Intervals, i => Assert.Equal(i.Aspect.Id, i.Aspect.AspectSurface.Id));
+        Assert.Equal(3, generator.Intervals.Select(i => i.Aspect.Id).Distinct().Count());
+
+        // An increment larger than the range, or an inverted range, gives no intervals.
+        generator.Increment = 11m;
+        generator.Execute();
+        Assert.Null(generator.Intervals);
+        generator.Increment = 4m;
+        generator.MinValue = 12m;
+        generator.Execute();
+        Assert.Null(generator.Intervals);
+    }
+}
