@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
+using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot;
 
