@@ -1,8 +1,0 @@
-using System.Collections.Generic;
-
-namespace Lanlavik.PV.Common.Parcels.Plot.Graph
-{
-    public class PlotGraphFertiItemCollection : List<PlotGraphFertiItem>
-    {
-    }
-}
