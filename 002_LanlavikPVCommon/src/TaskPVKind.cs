@@ -21,6 +21,8 @@ namespace Lanlavik.PV.Common
         Year = 15,
         Declarative = 16,
         SYNC = Synchronization,
+        /// <summary>The task of a printed document (its visibility keys on it); number chosen.</summary>
+        Document = 23,
         // The tasks of the supply and fertilizing synchronisations; numbers chosen.
         DeleteSeedAtCenter = 17,
         SynchronizationProFree = 18,

@@ -65,6 +65,8 @@ namespace Lanlavik.Rights
         /// <summary>The right of administering a function (SettingsService: a user who administers the domain settings
         /// function saves the domain settings only at the domain level).</summary>
         DANGEROUS = Manage,
+        Reading = Read,
+        Writing = Write,
         Nothing = None,
         Unauthorized = None,
         RightActivationWithWrite = Write,
@@ -76,11 +78,9 @@ namespace Lanlavik.Rights
         Mask = None,
         Unassigned = None,
         View = Read,
-        Reading = Read,
         Readonly = Read,
         Show = Read,
         ReadWrite = Write,
-        Writing = Write,
         Edit = Write,
         Update = Write,
         SelectInsert = Write,

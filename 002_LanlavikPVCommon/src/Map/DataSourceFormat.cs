@@ -13,11 +13,16 @@ namespace Lanlavik.PV.Common.Map
         Wmts,
         /// <summary>Web Feature Service: the features of one feature type.</summary>
         Wfs,
-        CSV = 4,
-        FileGeoDataBase = 5,
-        Geobases = 6,
-        Secondary = 7,
-        Shapefile = 8,
-        WMS = 9
+
+        // Files a sheet is read from; numbers chosen.
+        Jpg = 4,
+        Png = 5,
+        Shp = 6,
+        CSV = 7,
+        FileGeoDataBase = 8,
+        Geobases = 9,
+        Secondary = 10,
+        Shapefile = 11,
+        WMS = 12
     }
 }

@@ -20,17 +20,20 @@ namespace Lanlavik.IC.Core.Representation
         Outrim,
         ShadowedLline,
         DoubleLine,
-        DashAndDot = 17,
-        LINESTYLE_MIXED = 18,
-        LINESTYLE_NULL = 19,
-        STerretilhFlowerbed = 20,
-        STerretilhGrapevine = 21,
-        STerretilhGrid = 22,
-        STerretilhOliveTree = 23,
-        STerretilhOrchard = 24,
-        STerretilhParcel = 25,
-        STerretilhPlot = 26,
-        STerretilhPreexisting = 27,
-        STerretilhSurfacePlot = 28
+        /// <summary>No line drawn.</summary>
+        None,
+        Transparent = None,
+        DashAndDot = 18,
+        LINESTYLE_MIXED = 19,
+        LINESTYLE_NULL = 20,
+        STerretilhFlowerbed = 21,
+        STerretilhGrapevine = 22,
+        STerretilhGrid = 23,
+        STerretilhOliveTree = 24,
+        STerretilhOrchard = 25,
+        STerretilhParcel = 26,
+        STerretilhPlot = 27,
+        STerretilhPreexisting = 28,
+        STerretilhSurfacePlot = 29
     }
 }
