@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common
         Validated = Realized,
         Closed = Realized,
         ValidAction = Realized,
-        Valid = Realized
+        Valid = Realized,
+        /// <summary>Advised (recommended), the id of <see cref="Lanlavik.PV.Common.Action.ActionStatuses.Advised"/>.</summary>
+        Advised = 4
     }
 }

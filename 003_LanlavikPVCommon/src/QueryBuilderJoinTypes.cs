@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Common
         LeftOuterJoin = LeftOuter,
         INNER_JOIN = Inner,
         LEFT_OUTER_JOIN = LeftOuter,
-        EquijoinInner = Inner
+        EquijoinInner = Inner,
+        Left = LeftOuter
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Math: rounding by kind, and the members of System.Math it stands beside
 // (code in the Lanlavik.* namespaces that writes Math.X binds to this class before System.Math).
 using System;
+using System.Linq;
 
 namespace Lanlavik
 {
@@ -68,6 +69,8 @@ namespace Lanlavik
         public static short Clamp(short value, short min, short max) => System.Math.Clamp(value, min, max);
         public static double Max(double first, double second) => System.Math.Max(first, second);
         public static double Min(double first, double second) => System.Math.Min(first, second);
+        /// <summary>The smallest of several values.</summary>
+        public static decimal Min(decimal first, decimal second, params decimal[] others) => others.Aggregate(System.Math.Min(first, second), System.Math.Min);
         public static double Abs(double value) => System.Math.Abs(value);
         public static int Sign(double value) => System.Math.Sign(value);
         public static double Clamp(double value, double min, double max) => System.Math.Clamp(value, min, max);

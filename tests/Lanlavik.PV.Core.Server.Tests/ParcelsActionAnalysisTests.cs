@@ -47,6 +47,56 @@ public class ParcelsActionAnalysisTests
         Assert.Empty(unknown.Violations);
     }
 
+    [Fact]
+    public void Action_dependency_query_reads_the_table_of_its_builder_for_the_actions_asked()
+    {
+        var actionId = Guid.NewGuid();
+        var builder = new Lanlavik.PV.Core.Action.ActionThirdQueryBuilder { ActionIds = new List<Guid> { actionId } };
+        builder.Fields.Add("PV.ActionSupport_Third.ThirdId");
+        builder.SortingFields.Add("PV.ActionSupport_Third.ActionId");
+        builder.Build();
+
+        string query = builder.Query.ToString();
+        Assert.Contains("PV.ActionSupport_Third.ThirdId", query);
+        Assert.Contains("FROM PV.ActionSupport_Third", query);
+        Assert.Contains("PV.ActionSupport_Third.ActionId", query);
+        Assert.Contains("ORDER BY", query);
+        Assert.Contains(builder.Params, parameter => query.Contains(parameter.ParameterName));
+    }
+
+    [Fact]
+    public void Cuaderno_action_row_writes_its_flags_and_nulls_for_the_dates_and_comment_not_given()
+    {
+        var actionId = Guid.NewGuid();
+        using var table = Lanlavik.PV.Core.Action.Cuaderno.CuadernoActionTable.Create();
+        Lanlavik.PV.Core.Action.Cuaderno.CuadernoActionTable.Insert(table, actionId, 7,
+            new Lanlavik.PV.Common.Action.Cuaderno.CuadernoAction { Validation = true, DryingDate = new DateTime(2026, 5, 2) });
+
+        var row = Assert.Single(table.Rows.Cast<System.Data.DataRow>());
+        Assert.Equal(actionId, row["ActionId"]);
+        Assert.Equal(7, row["DomainId"]);
+        Assert.Equal(true, row["Validation"]);
+        Assert.Equal(false, row["ContractValidation"]);
+        Assert.Equal(new DateTime(2026, 5, 2), row["DryingDate"]);
+        Assert.Equal(DBNull.Value, row["ValidationDate"]);
+        Assert.Equal(DBNull.Value, row["ValidationComment"]);
+        Assert.Equal(DBNull.Value, row["FloodingDate"]);
+    }
+
+    [Fact]
+    public void Harvest_finalities_give_a_row_each_and_none_without_finality()
+    {
+        var harvest = new Lanlavik.PV.Common.Action.ActionHarvest { ActionId = Guid.NewGuid(), ProdFactId = Guid.NewGuid(), FinalityIds = new List<short> { 3, 5 } };
+        using var table = Lanlavik.PV.Core.Action.Cuaderno.ActionHarvestFinalityTable.Create();
+
+        Lanlavik.PV.Core.Action.Cuaderno.ActionHarvestFinalityTable.Insert(table, harvest, 7);
+        Lanlavik.PV.Core.Action.Cuaderno.ActionHarvestFinalityTable.Insert(table, new Lanlavik.PV.Common.Action.ActionHarvest { FinalityIds = new List<short>() }, 7);
+        Lanlavik.PV.Core.Action.Cuaderno.ActionHarvestFinalityTable.Insert(table, null, 7);
+
+        Assert.Equal(new short[] { 3, 5 }, table.Rows.Cast<System.Data.DataRow>().Select(row => (short)row["HarvestFinalityId"]));
+        Assert.All(table.Rows.Cast<System.Data.DataRow>(), row => Assert.Equal(harvest.ProdFactId, row["HarvestId"]));
+    }
+
     /// <summary>Answers each request to 127.0.0.1 with the status and body given, then stops.</summary>
     private static (string Url, System.Threading.Tasks.Task Served) ServeOnce(int status, string body)
     {

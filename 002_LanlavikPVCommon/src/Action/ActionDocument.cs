@@ -14,5 +14,10 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>Size of the file in bytes.</summary>
         public long Size { get; set; }
+
+        /// <summary>Id of the document on the platform it comes from.</summary>
+        public string PlateformId { get; set; }
+
+        public DateTime UtcDate { get; set; }
     }
 }

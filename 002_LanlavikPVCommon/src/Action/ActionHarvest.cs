@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Action
 {
@@ -7,5 +8,8 @@ namespace Lanlavik.PV.Common.Action
     {
         /// <summary>Default unit of the harvest, given to its supports and movements.</summary>
         public Guid UnitId { get; set; }
+
+        /// <summary>Harvest finalities of the Spanish field notebook (PV.ActionHarvestFinality).</summary>
+        public List<short> FinalityIds { get; set; }
     }
 }

@@ -15,7 +15,13 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>Worked surface, in the plot unit.</summary>
         public decimal WorkedSurface { get; set; }
 
-        public Guid? SurfaceKindId { get; set; }
+        public Guid SurfaceKindId { get; set; }
+
+        /// <summary>Key of the surface of the plot the action works on (kind and plot), as the surface lookups key it.</summary>
+        public Lanlavik.Data.EntityKey PlotSurfaceId { get; set; }
+
+        /// <summary>Order of the plot among the action's supports; null: after the others.</summary>
+        public int? SupportOrder { get; set; }
 
         public Guid? SPEKindId { get; set; }
 

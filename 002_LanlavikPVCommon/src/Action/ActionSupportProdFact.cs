@@ -13,5 +13,8 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>Quantity on the support (for a third, its duration).</summary>
         public decimal Quantity { get; set; }
+
+        /// <summary>Id of this share (of the production factor on the support), as the diagnoses name it.</summary>
+        public Guid ActionSupportProdFactId { get; set; }
     }
 }

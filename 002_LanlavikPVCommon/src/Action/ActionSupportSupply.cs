@@ -71,8 +71,5 @@ namespace Lanlavik.PV.Common.Action
         public decimal? ActionOrganicIntakeDoseMG { get; set; }
 
         public decimal? ActionOrganicIntakeDoseS { get; set; }
-
-        /// <summary>The plot (support) this share of the supply is on, as the diagnoses name it.</summary>
-        public Guid ActionSupportProdFactId { get; set; }
     }
 }

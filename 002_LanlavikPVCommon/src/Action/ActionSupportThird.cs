@@ -5,5 +5,8 @@ namespace Lanlavik.PV.Common.Action
     {
         /// <summary>Quantity worked when paid by the piece.</summary>
         public decimal PieceWorkQuantity { get; set; }
+
+        /// <summary>Order of the share among the action's supports; null: after the others.</summary>
+        public int? Order { get; set; }
     }
 }

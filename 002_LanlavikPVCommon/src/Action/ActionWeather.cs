@@ -6,5 +6,18 @@ namespace Lanlavik.PV.Common.Action
     public class ActionWeather
     {
         public Guid Id { get; set; }
+
+        public decimal? Hygrometry { get; set; }
+
+        public decimal? Temperature { get; set; }
+
+        public decimal? ThreeDaysPrecipitation { get; set; }
+
+        public int? WeatherKindId { get; set; }
+
+        public decimal? WindDirection { get; set; }
+
+        /// <summary>Wind speed, in the unit the loader converted it to (the reference unit when no conversion is given).</summary>
+        public decimal? WindSpeed { get; set; }
     }
 }

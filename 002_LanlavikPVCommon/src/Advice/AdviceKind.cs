@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Advice
         Unknown = 4,
         Spreading = 5,
         Ferti = FertiPlot,
-        Real = 6
+        Real = 6,
+        /// <summary>The advice computed for the fertilizing plots (the ferti plots' advice the actions' queries join).</summary>
+        Computation = FertiPlot
     }
 }

@@ -35,6 +35,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>The input threshold of the load: rows of a block (Value) and blocks allowed (BlockValue); null when the load has none.</summary>
         public Lanlavik.PV.Common.Threshold.Threshold InputThreshold { get; set; }
 
+        /// <summary>How the quantities read or written are converted between units.</summary>
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
+
         /// <summary>A copy of the filter: its own loading type, threshold and last loaded id, the same settings and ids.</summary>
         public virtual object Clone() => MemberwiseClone();
     }

@@ -185,6 +185,11 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Standard = Complete,
         Full = Sync,
         Normal = None,
-        CityInfo = CompleteInfo
+        CityInfo = CompleteInfo,
+        // The action status synchronisation: its service sets LightLevel2, its DAL tests ActionSupports.
+        ActionSupports = Synchronization,
+        LightLevel2 = Synchronization,
+        /// <summary>The harvest movements of actions without their characteristic values.</summary>
+        Summary = 1L << 62
     }
 }

@@ -36,6 +36,7 @@ namespace Lanlavik.PV.Common.Parcels
         Denominator = Plot,
         CropManagement = Plot,
         UserCropInformation = Plot,
-        Beech = Plot
+        Beech = Plot,
+        ConvertToDefaultCurrentLanguageDefaultUnit = Plot
     }
 }

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.DalTools;
 using Microsoft.Data.SqlClient;
 using Lanlavik.IC.Common.Linq;

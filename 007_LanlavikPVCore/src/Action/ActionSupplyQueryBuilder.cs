@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Action
             _helper.Join(2, Common.QueryBuilderJoinTypes.Inner, "PV.ActionSupport_Supply", new List<string>() {"SupplyId", "ActionId"}, "PV.ActionSupply", new List<string>() {"SupplyId", "ActionId"});
             _helper.InnerJoin(2, "PV.ActionSupport_Supply", "SupplyId", "PV.Supply", "Id");
             // The supply kind join is limited to the current domain id.
-            _helper.InnerJoin(2, "PV.Supply", "SupplyKindId", "PV_System.SupplyKind", "Id", lanlavikDomainId: SqlQueryService.GetLanlavikDomainId());
+            _helper.InnerJoin(2, "PV.Supply", "SupplyKindId", "PV_System.SupplyKind", "Id", domainId: SqlQueryService.GetLanlavikDomainId());
         }
     }
 }

@@ -315,7 +315,7 @@ ORDER BY PV.Plot.Id, PV.ZNTKindVisibility.ZNTKindOrder
         {
             var res = new LookupPlotSurfaceKind
                 {
-                    SurfaceKind = Plot.SurfaceKinds.Others,
+                    SurfaceKind = Common.Parcels.Plot.SurfaceKinds.Others,
                     Id = r.GetGuidFromDataReader("Id"),
                     SurfaceKindCode = r.GetStringFromDataReader("Code"),
                     PlotId = r.GetGuidFromDataReader("PlotId"),
@@ -348,27 +348,27 @@ ORDER BY PV.Plot.Id, PV.ZNTKindVisibility.ZNTKindOrder
             switch (resultSurfaceKind.SurfaceKindCode)
             {
                 case st_MANURE:
-                    resultSurfaceKind.SurfaceKind = Plot.SurfaceKinds.SPE;
+                    resultSurfaceKind.SurfaceKind = Common.Parcels.Plot.SurfaceKinds.SPE;
                     resultSurfaceKind.Surface = r.GetDecimalFromDataReader("SPEManureSurface");
                     break;
 
                 case st_LIQMANURE:
-                    resultSurfaceKind.SurfaceKind = Plot.SurfaceKinds.SPE;
+                    resultSurfaceKind.SurfaceKind = Common.Parcels.Plot.SurfaceKinds.SPE;
                     resultSurfaceKind.Surface = r.GetDecimalFromDataReader("SPELiquidManureSurface");
                     break;
 
                 case st_OTHER:
-                    resultSurfaceKind.SurfaceKind = Plot.SurfaceKinds.SPE;
+                    resultSurfaceKind.SurfaceKind = Common.Parcels.Plot.SurfaceKinds.SPE;
                     resultSurfaceKind.Surface = r.GetDecimalFromDataReader("SPEOtherSurface");
                     break;
 
                 case st_TOTAREA:
-                    resultSurfaceKind.SurfaceKind = Plot.SurfaceKinds.Total;
+                    resultSurfaceKind.SurfaceKind = Common.Parcels.Plot.SurfaceKinds.Total;
                     resultSurfaceKind.Surface = r.GetDecimalFromDataReader("TotalSurface");
                     break;
 
                 case st_NOSPREAD:
-                    resultSurfaceKind.SurfaceKind = Plot.SurfaceKinds.SPE;
+                    resultSurfaceKind.SurfaceKind = Common.Parcels.Plot.SurfaceKinds.SPE;
                     // NOSPREAD is the smallest non-spread area among the managed spreading kinds
                     // only; an unmanaged kind contributes -1 to the Math.Min. Example: surface 10,
                     // manure 6, liquid 8, only manure and liquid managed gives Min(4, 2, -1) = -1,

@@ -2,6 +2,7 @@ using Lanlavik.PV.Common.Action;
 using System;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.DatabaseConstraint;
 using Lanlavik.PV.Common.DalTools;
 using ActionSupply = Lanlavik.PV.Common.Action.ActionSupply;

@@ -3,6 +3,7 @@ using System;
 
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.DatabaseConstraint;
 using Lanlavik.PV.Common.DalTools;
 using ActionWeather = Lanlavik.PV.Common.Action.ActionWeather;

@@ -10,6 +10,11 @@ namespace Lanlavik.Data.Internal
         {
         }
 
+        public BusinessViolation(int errorKind, BusinessViolationLevel level, string message)
+            : this(errorKind, level, ResourceTypes.None, message)
+        {
+        }
+
         public BusinessViolation(int errorKind, BusinessViolationLevel level, ResourceTypes resourceType, string message)
         {
             ErrorKind = errorKind;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Action.Cuaderno
@@ -6,5 +7,19 @@ namespace Lanlavik.PV.Common.Action.Cuaderno
     public class CuadernoAction
     {
         public List<short> GoodPracticeIds { get; set; }
+
+        public DateTime? ValidationDate { get; set; }
+
+        public string ValidationComment { get; set; }
+
+        public bool ValidationConfirmation { get; set; }
+
+        public bool ContractValidation { get; set; }
+
+        public bool Validation { get; set; }
+
+        public DateTime? DryingDate { get; set; }
+
+        public DateTime? FloodingDate { get; set; }
     }
 }

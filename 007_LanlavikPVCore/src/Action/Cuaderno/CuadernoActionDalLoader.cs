@@ -40,7 +40,7 @@ namespace Lanlavik.PV.Core.Action.Cuaderno
                 // The query yields one row per good practice, so the same action appears several
                 // times; the object is created once and the scalar fields are simply rewritten
                 // with identical values.
-                action.CuadernoAction ??= new CuadernoAction();
+                action.CuadernoAction ??= new Common.Action.Cuaderno.CuadernoAction();
 
                 action.CuadernoAction.ValidationDate = reader.GetNullableValue<DateTime>("ValidationDate");
                 action.CuadernoAction.ValidationComment = reader.GetStringValue("ValidationComment");

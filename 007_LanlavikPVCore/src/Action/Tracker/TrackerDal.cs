@@ -1,3 +1,4 @@
+using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;

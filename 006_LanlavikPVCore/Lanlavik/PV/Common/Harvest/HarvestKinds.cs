@@ -15,6 +15,9 @@ namespace Lanlavik.PV.Common.Harvest
         /// <summary>A movement of harvested product (the harvest prints count the quantities moved).</summary>
         Movement = 8,
         /// <summary>The harvest of a plot (the harvest unit of the delivery notes is the plot harvest's).</summary>
-        PLOT = Plot
+        PLOT = Plot,
+        /// <summary>The main harvest of a plot, whose quantity is its realized yield.</summary>
+        Harvest = Main,
+        Principal = Main
     }
 }

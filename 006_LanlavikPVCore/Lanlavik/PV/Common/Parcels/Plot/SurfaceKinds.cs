@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SPE = 8,
         Total = 16,
         Others = 32,
-        ZNT = Others
+        ZNT = Others,
+        /// <summary>Not known yet (a surface kind the lookup has not resolved).</summary>
+        Unknow = 64
     }
 }

@@ -6,5 +6,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
     public class CollabPlatform
     {
         public Guid Id { get; set; }
+
+        public Guid SpecificationId { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+
+        public Guid SubscriptionId { get; set; }
     }
 }

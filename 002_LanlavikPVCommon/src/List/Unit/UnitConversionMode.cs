@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common
+namespace Lanlavik.PV.Common.List.Unit
 {
     /// <summary>How quantities and doses are converted between units when they are loaded or stored: none, to the reference unit, to the user's unit...</summary>
     public enum UnitConversionMode
