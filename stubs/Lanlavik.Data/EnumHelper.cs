@@ -33,7 +33,7 @@ namespace Lanlavik.Data
                         break;
                 }
             }
-            if (attribute != null)
+            if (attribute?.DataValue != null)
                 return attribute.DataValue;
 
             return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
@@ -58,7 +58,7 @@ namespace Lanlavik.Data
         }
 
         /// <summary>The number of the member.</summary>
-        public static int GetNumericValue(Enum value)
+        public static int GetNumericValue(this Enum value)
         {
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }

@@ -30,8 +30,8 @@ namespace Lanlavik.PV.Common.Threshold
         Load_ZDH = 21,
         /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
         SynchronizationSendingCounter = 22,
-        Operation = 24,
-        Concept1 = 25,
+        Operation = 47,
+        Concept1 = 48,
         /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
         Characteristic = 23,
         // The thresholds of the fertilizing, supply and economic loads; numbers chosen.
@@ -57,6 +57,8 @@ namespace Lanlavik.PV.Common.Threshold
         Seed = 43,
         Stocks = 44,
         SupplyEntryStock = 45,
-        SupplyQuantityLoaded = 46
+        SupplyQuantityLoaded = 46,
+        /// <summary>How many supply batch numbers a synchronisation sends at once; number chosen.</summary>
+        KnockOutLimit = 49
     }
 }
