@@ -17,6 +17,8 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using EquipmentMaintenance = Lanlavik.PV.Common.Equipment.EquipmentMaintenance;
+using EquipmentMaintenanceFarmLabor = Lanlavik.PV.Common.Equipment.EquipmentMaintenanceFarmLabor;
+using EquipmentMaintenanceSupply = Lanlavik.PV.Common.Equipment.EquipmentMaintenanceSupply;
 
 namespace Lanlavik.PV.Core.Equipment
 {

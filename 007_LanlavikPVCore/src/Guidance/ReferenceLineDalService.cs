@@ -1,5 +1,3 @@
-using IC.Projection;
-using IC.Projection.Annotations;
 using Lanlavik.Data;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
-using Lanlavik.PV.Common.Spotifarm.Biomass.MeasureOption;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
 using System;

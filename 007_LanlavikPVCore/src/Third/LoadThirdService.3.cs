@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Farm;
 using Lanlavik.PV.Common.Lookup;
@@ -16,7 +17,6 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using PVThird = Lanlavik.PV.BasicConcept.DataAccess.Third;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Third

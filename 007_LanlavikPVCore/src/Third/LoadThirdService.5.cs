@@ -21,8 +21,6 @@ using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Third.Farm;
-using Interfaces = PV.Core.Contracts;
-using GuidHelper = Lanlavik.PV.Common.DalTools.GuidHelper;
 
 namespace Lanlavik.PV.Core.Third
 {

@@ -31,7 +31,7 @@ using Lanlavik.PV.Core.Third;
 
 namespace Lanlavik.PV.Core.Third
 {
-	public class LoadThirdService : ServiceBase, ILoadThirdService
+	public partial class LoadThirdService : ServiceBase, ILoadThirdService
 	{
         #region Companies
 

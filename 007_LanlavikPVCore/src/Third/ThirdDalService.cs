@@ -336,7 +336,7 @@ AND PV.Third.DomainId = @DomainId;";
         /// this contact. The outer join keeps roles the contact lacks, so their ThirdId reads as
         /// Guid.Empty. A SQL error is reported in businessResult and gives null.
         /// </summary>
-        public static List<UserRole> LoadUserRoles(Guid thirdId, Common.Right.DirectoryKind directoryKind, BusinessResult businessResult)
+        public static List<UserRole> LoadUserRoles(Guid thirdId, Common.DirectoryKind directoryKind, BusinessResult businessResult)
         {
             //----- Vérification des données en entrée -----
             ParameterHelper.CheckNullParameter(thirdId, "thirdId");

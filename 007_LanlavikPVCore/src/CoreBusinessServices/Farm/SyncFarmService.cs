@@ -17,7 +17,6 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.Third.Farm;
 using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Third.Farm

@@ -8,7 +8,6 @@ using Lanlavik.Progiciel.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Lanlavik.PV.Core.Eoc.EocDalService;
 
 namespace Lanlavik.PV.Core.Equipment.Invalidater
 {

@@ -3,7 +3,6 @@ using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.Progiciel.Data;
-using static Lanlavik.PV.Core.Eoc.EocDalService;
 
 namespace Lanlavik.PV.Core.Equipment.Invalidater
 {

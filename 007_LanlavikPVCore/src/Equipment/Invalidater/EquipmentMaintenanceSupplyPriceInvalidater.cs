@@ -4,7 +4,6 @@ using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.Progiciel.Data;
 using System;
-using static Lanlavik.PV.Core.Eoc.EocDalService;
 
 namespace Lanlavik.PV.Core.Equipment.Invalidater
 {

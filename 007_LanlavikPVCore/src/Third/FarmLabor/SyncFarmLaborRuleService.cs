@@ -1,3 +1,4 @@
+using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Equipment
+{
+    public class LookupEquipmentFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public object UsedActionOnly { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+    }
+}

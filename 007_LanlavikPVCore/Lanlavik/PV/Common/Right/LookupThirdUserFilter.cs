@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Right
+{
+    public class LookupThirdUserFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public UserRoleKinds UserRoleKind { get; set; }
+
+        public List<Guid> CompanyIds { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public Guid UserRoleId { get; set; }
+
+        public object RespectThreshold { get; set; }
+    }
+}

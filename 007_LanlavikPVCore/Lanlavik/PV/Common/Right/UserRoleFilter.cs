@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Right
+{
+    public class UserRoleFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    {
+        public object Directory { get; set; }
+    }
+}

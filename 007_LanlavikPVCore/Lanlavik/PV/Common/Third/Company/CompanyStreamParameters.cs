@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.Company
+{
+    public class CompanyStreamParameters
+    {
+        public object Stream { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.Company
+{
+    public class LookupCompanyCollection : List<LookupCompany>
+    {
+    }
+}

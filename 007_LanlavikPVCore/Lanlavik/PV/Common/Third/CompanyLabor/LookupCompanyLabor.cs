@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.CompanyLabor
+{
+    public class LookupCompanyLabor
+    {
+        public Guid Id { get; set; }
+
+        public string FirstName { get; set; }
+
+        public string Name { get; set; }
+
+        public short IsVisible { get; set; }
+
+        public Guid CompanyId { get; set; }
+
+        public bool IsAdmin { get; set; }
+    }
+}

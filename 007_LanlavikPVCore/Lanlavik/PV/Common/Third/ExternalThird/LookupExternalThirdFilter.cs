@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.ExternalThird
+{
+    public class LookupExternalThirdFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    {
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+
+        public Guid CompanyId { get; set; }
+
+        public string NeedsNoneLabel { get; set; }
+
+        public Lanlavik.PV.Common.Third.ThirdKinds ThirdKinds { get; set; }
+
+        public bool IsUsedSpreadingUnitOnly { get; set; }
+
+        public bool IsCompanyIncluded { get; set; }
+
+        public bool IsFarmIncluded { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    public class FarmChange
+    {
+        public bool SpecificationsChanged { get; set; }
+    }
+}

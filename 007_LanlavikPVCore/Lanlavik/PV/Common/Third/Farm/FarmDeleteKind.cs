@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    /// <summary>How farms are deleted: the standard delete, with their linked concepts, by a synchronisation, keeping the
+    /// supplies (only the supplies are deleted otherwise), or by id only (SupId: the linked data are left to the caller).</summary>
+    public enum FarmDeleteKind
+    {
+        Standard = 0,
+        WithConcepts = 1,
+        Sync = 2,
+        SuppliesDelete = 3,
+        SupId = 4
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Third.Farm
+{
+    public class LookupJuridicalStatus
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Guidance
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatReferenceLineService
+    /// </summary>
+    public interface ISyncPCFormatReferenceLineService : ISyncService
+    {
+    }
+}
