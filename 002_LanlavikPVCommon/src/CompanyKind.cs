@@ -8,6 +8,13 @@ namespace Lanlavik.PV.Common
         Creator = 1,
         /// <summary>A structure (a customer).</summary>
         Structure = 2,
-        Owner = 3
+        Owner = 3,
+        Unit = 4,
+        CTA = 5,
+        CUMA = 6,
+        Organization = 7,
+        Farm = 8,
+        MyCompany = 9,
+        COOPERATIVE = 10
     }
 }

@@ -54,6 +54,14 @@ namespace Lanlavik.PV.Common
         Vine = 33,
         FarmAndFarmGroup = FarmOrGroup,
         Multi = 34,
-        WineOrchards = 35
+        WineOrchards = 35,
+        Polyvalence = 36,
+        PrestaCover = 37,
+        Coop = 38,
+        Industry = 39,
+        Ccpta = 40,
+        Ip = 41,
+        Production = 42,
+        COOP = 43
     }
 }

@@ -55,6 +55,11 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>The data values of the flags set in the value, joined by commas, each quoted when asked (for a SQL IN list).</summary>
+        public static string StringValuesOf<TEnum>(TEnum value, bool quoted = false) where TEnum : struct, Enum
+        {
+            return StringValuesOf((Enum)value, quoted);
+        }
+
         public static string StringValuesOf(Enum value, bool quoted = false)
         {
             return string.Join(",", StringListValuesOf(value, quoted));

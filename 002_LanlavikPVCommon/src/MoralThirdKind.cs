@@ -8,6 +8,14 @@ namespace Lanlavik.PV.Common
         BackOffice = 2,
         Customer = 3,
         None = 4,
-        Partner = 5
+        Partner = 5,
+        Distributer = 6,
+        Company = 7,
+        Labor = 8,
+        Organism = 9,
+        CompanyLabor = 10,
+        FarmLabor = 11,
+        PrivatePerson = 12,
+        Person = 13
     }
 }

@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common
         NotSpecific = 10,
         Unknown = 11,
         Siret = 12,
-        User = 13
+        User = 13,
+        CompanyUser = 14,
+        MANAGER = 15,
+        USER = 16
     }
 }

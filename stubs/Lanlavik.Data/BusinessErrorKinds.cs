@@ -26,6 +26,9 @@ namespace Lanlavik.Data
         public static class Lookup
         {
             public const int LookupBase = 5000;
+
+            /// <summary>A lookup list holds more items than it may show: only the first are loaded.</summary>
+            public const int HasTooManyItems = 5001;
         }
 
         public static class Message

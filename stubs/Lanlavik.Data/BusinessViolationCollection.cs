@@ -28,9 +28,9 @@ namespace Lanlavik.Data
             return Add(errorKind, level, ResourceTypes.None, null);
         }
 
-        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
+        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string messageCode)
         {
-            return Add(errorKind, level, ResourceTypes.None, message);
+            return Add(errorKind, level, ResourceTypes.None, messageCode);
         }
 
         /// <summary>Adds a violation whose <paramref name="args"/> fill the {0}, {1}... of the message when it is shown.</summary>

@@ -52,6 +52,9 @@ namespace Lanlavik.Rights
         Domain = 8,
         Professional = 9,
         Denied = None,
+        NoRight = None,
+        NotDisplayble = None,
+        Modify = Write,
         AllowedAndEditable = Write,
         /// <summary>Data entered by hand (a field the user fills).</summary>
         Field = 10,

@@ -82,5 +82,7 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>The actions are updated, not added.</summary>
         public bool IsUpdating { get; set; }
+
+        public UnitConversionMode UnitConversionMode { get; set; }
     }
 }

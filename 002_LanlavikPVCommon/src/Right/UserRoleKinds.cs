@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Right
         ThirdFarm = 16,
         ExternalUser = 32,
         InternalUser = 64,
-        Farm = 128
+        Farm = 128,
+        Company = 256,
+        FarmGroup = 512
     }
 }

@@ -74,6 +74,9 @@ namespace Lanlavik.PV.Common.Settings
         NotContextual = User,
         PVCluster = Lanlavik,
         Account = User,
-        Primary = Domain
+        Primary = Domain,
+        backoffice = 18,
+        globalRule = 19,
+        computingRule = 20
     }
 }

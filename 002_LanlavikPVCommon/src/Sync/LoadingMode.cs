@@ -55,6 +55,16 @@ namespace Lanlavik.PV.Common.Sync
         ByCritera = 37,
         FullMetadata = 38,
         Mobilty = 39,
-        Undefined = 40
+        Undefined = 40,
+        None = 41,
+        Ids = 42,
+        AllEntities = 43,
+        FromInternalSync = 44,
+        FromExternalSync = 45,
+        Merge = 46,
+        Synchro = 47,
+        DataLoading = 48,
+        SyncFoundationToPowerVision = 49,
+        PowerVision = 50
     }
 }

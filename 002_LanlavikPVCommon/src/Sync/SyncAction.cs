@@ -105,6 +105,8 @@ namespace Lanlavik.PV.Common.Sync
         GetServerFullSynchronizationData = IdsSync,
         All = 61,
         Select = All,
-        Load = All
+        Load = All,
+        SynchronizeDelete = 63,
+        DeleteEntity = 64
     }
 }

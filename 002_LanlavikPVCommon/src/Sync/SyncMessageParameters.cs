@@ -27,5 +27,9 @@ namespace Lanlavik.PV.Common.Sync
         public List<Guid> ThirdUserIds { get; set; }
 
         public Lanlavik.PV.Common.Action.Support.SupportKinds OperationSupportKinds { get; set; }
+
+        public Lanlavik.PV.Common.Equipment.EquipmentInfoLevels EquipmentInfoLevels { get; set; }
+
+        public Lanlavik.PV.Common.Third.CompanyLabor.CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
     }
 }

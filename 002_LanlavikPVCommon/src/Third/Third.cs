@@ -14,5 +14,7 @@ namespace Lanlavik.PV.Common.Third
 
         /// <summary>The user of the application attached to the third; null when none.</summary>
         public PVUser AttachedUser { get; set; }
+
+        public ThirdFarmGroupRightCollection FarmGroupRights { get; set; }
     }
 }

@@ -59,6 +59,18 @@ namespace Lanlavik.PV.Common.Threshold
         SupplyEntryStock = 45,
         SupplyQuantityLoaded = 46,
         /// <summary>How many supply batch numbers a synchronisation sends at once; number chosen.</summary>
-        KnockOutLimit = 49
+        KnockOutLimit = 49,
+        Equipment = 50,
+        Equipments = 51,
+        Guidance = 52,
+        ReferenceLine = 53,
+        ReferencePoint = 54,
+        SyncOrder = 55,
+        SearchSalariedFarmer = 56,
+        ExternalThird = 57,
+        FarmLabor = 58,
+        LookupSize = 59,
+        MaxLookupFarm = 60,
+        LoadCompanyOrFarmUser = 61
     }
 }

@@ -76,7 +76,7 @@ AND PV.Third.DomainId = @DomainId;";
         /// one matching row is enough to set it, and rows with unknown kind ids are ignored. A
         /// contact with no rows yields a ThirdKind with every flag false, not null.
         /// </summary>
-        public static ThirdKind LoadThirdKinds(Guid thirdId, BusinessResult businessResult, Progiciel.Data.Connect connect)
+        public static ThirdKind LoadThirdKinds(Guid thirdId, BusinessResult businessResult, Progiciel.Data.Connect connect = null)
         {
             //----- Vérification des données en entrée -----
             ParameterHelper.CheckNullParameter(thirdId, "thirdId");

@@ -66,6 +66,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The undersown plot sown before the main crop and attached to it (MainPlotId); stored as 4.</summary>
         Undersown = PreviousUndersown,
         /// <summary>The trace left by an abandoned plot.</summary>
-        AbandonedTrace = Trace
+        AbandonedTrace = Trace,
+        /// <summary>The plots the Karnott and WelmeTo exchanges send: the land (main) plots and their daughter
+        /// (secondary) plots, which WelmeTo names its commercial plots and islets.</summary>
+        LandPlot = Main,
+        DaughterPlot = Secondary,
+        Commercial = Main,
+        Ilot = Secondary
     }
 }

@@ -46,5 +46,7 @@ namespace Lanlavik.PV.Common.Third.Farm
         public bool? ShowFilter { get; set; }
 
         public RightType? CompanyOverrideRightType { get; set; }
+
+        public bool RespectThreshold { get; set; }
     }
 }

@@ -14,5 +14,9 @@ namespace Lanlavik.PV.Common.Third.Farm
         public string NationalIdentification { get; set; }
 
         public string CityName { get; set; }
+
+        public OrganismClientKinds OrganismClientKind { get; set; }
+
+        public string CustomerId { get; set; }
     }
 }

@@ -13,5 +13,7 @@ namespace Lanlavik.PV.Common.Equipment
         public Guid? HarvestYearId { get; set; }
 
         public List<Guid> EquipmentIds { get; set; }
+
+        public UnitConversionMode UnitConversionMode { get; set; }
     }
 }

@@ -31,5 +31,13 @@ namespace Lanlavik.PV.Common.Karnott
         public DateTime InternalSowingDate { get; set; }
 
         public DateTime InternalHarvestingDate { get; set; }
+
+        public Guid SupportId { get; set; }
+
+        public Guid HarvestYearId { get; set; }
+
+        public Guid FarmGroupId { get; set; }
+
+        public int? BotanicalSpeciesId { get; set; }
     }
 }

@@ -21,6 +21,13 @@ namespace Lanlavik.PV.Common.Map
         VectorRemotePoint,
         VectorMapObjectPolygon,
         VectorMapObjectLine,
-        VectorMapObjectPoint
+        VectorMapObjectPoint,
+        Outline = 18,
+        TrackPolygone = 19,
+        WorkedHeadLandPolygone = 20,
+        NotWorkedHeadLandPolygone = 21,
+        GuidancePoint = 22,
+        ReferenceLine = 23,
+        ReferencePoint = 24
     }
 }

@@ -7,6 +7,14 @@ namespace Lanlavik.PV.Common.Third
     public enum ThirdInfoLevels
     {
         None = 0,
-        ThirdDescription = 1
+        ThirdDescription = 1,
+        FarmGroupRights = 2,
+        AttachedUser = 4,
+        Description = 8,
+        Synchronization = 16,
+        Contact = 32,
+        UserInfos = 64,
+        ThirdCoreInfos = 128,
+        ThirdFarmGroupRightInfos = 256
     }
 }

@@ -13,6 +13,6 @@ namespace Lanlavik.PV.Common.Right
 
         public Guid UserRoleId { get; set; }
 
-        public object RespectThreshold { get; set; }
+        public bool RespectThreshold { get; set; }
     }
 }

@@ -5,6 +5,6 @@ namespace Lanlavik.PV.Common.Right
 {
     public class UserRoleFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public object Directory { get; set; }
+        public DirectoryKind Directory { get; set; }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Third
 {
-    public class LookupServiceProviderFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    public class LookupServiceProviderFilter : Lanlavik.PV.Common.Third.ExternalThird.LookupExternalThirdFilter
     {
         public ThirdKinds ThirdKinds { get; set; }
 

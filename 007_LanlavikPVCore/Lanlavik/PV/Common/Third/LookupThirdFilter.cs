@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Third
     {
         public ThirdCategories ThirdCategories { get; set; }
 
-        public object FarmerMode { get; set; }
+        public bool FarmerMode { get; set; }
 
         public Guid CompanyId { get; set; }
 
@@ -17,22 +17,22 @@ namespace Lanlavik.PV.Common.Third
 
         public List<Guid> FarmGroupIds { get; set; }
 
-        public object UsedActionOnly { get; set; }
+        public bool UsedActionOnly { get; set; }
 
         public ThirdKinds ThirdKinds { get; set; }
 
-        public object LoadMobilePhone { get; set; }
+        public bool LoadMobilePhone { get; set; }
 
-        public object UsedInCadastralPlotOnly { get; set; }
+        public bool UsedInCadastralPlotOnly { get; set; }
 
         public List<Guid> FarmIds { get; set; }
 
         public bool IsUsedSpreadingUnitOnly { get; set; }
 
-        public object FarmExternalThird { get; set; }
+        public bool FarmExternalThird { get; set; }
 
         public Guid HarvestYearId { get; set; }
 
-        public string NeedsNoneLabel { get; set; }
+        public bool NeedsNoneLabel { get; set; }
     }
 }

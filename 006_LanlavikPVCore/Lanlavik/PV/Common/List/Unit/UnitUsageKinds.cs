@@ -35,6 +35,9 @@ namespace Lanlavik.PV.Common.List.Unit
         EconomicKind = 20,
         EquipmentCostPrice = 21,
         PlotMaintenanceUnit = 22,
-        All = 23
+        All = 23,
+        Commercial = 24,
+        Consumption = 25,
+        Operation = 26
     }
 }

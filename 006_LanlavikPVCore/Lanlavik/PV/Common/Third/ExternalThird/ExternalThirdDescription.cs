@@ -15,5 +15,9 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
 
         /// <summary>Spanish foreigner flag; null outside France.</summary>
         public bool? ExtranjeroId { get; set; }
+
+        public string PoliceNumber { get; set; }
+
+        public string ApprovalNumber { get; set; }
     }
 }

@@ -9,6 +9,7 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         None = 0,
         Description = 1,
         Base = 2,
-        Aspect = 4
+        Aspect = 4,
+        Common = 8
     }
 }

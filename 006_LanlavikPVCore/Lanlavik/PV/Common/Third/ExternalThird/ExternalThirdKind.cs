@@ -4,6 +4,9 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
     public enum ExternalThirdKind
     {
         CompanyThird = 1,
-        FarmGroupThird = 2
+        FarmGroupThird = 2,
+        Unit = 3,
+        Company = 4,
+        FarmGroup = 5
     }
 }

@@ -5,6 +5,8 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
     {
         CompanyExternalThird = 1,
         FarmGroupExternalThird = 2,
-        ExternalThird = 3
+        ExternalThird = 3,
+        ForCompany = 4,
+        ForFarmGroup = 5
     }
 }

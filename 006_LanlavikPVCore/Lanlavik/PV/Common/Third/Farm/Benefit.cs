@@ -22,5 +22,9 @@ namespace Lanlavik.PV.Common.Third.Farm
         public DateTime? EndDate { get; set; }
 
         public Guid? EndCompanyLaborId { get; set; }
+
+        public int Duration { get; set; }
+
+        public string Comment { get; set; }
     }
 }

@@ -12,6 +12,12 @@ namespace Lanlavik.PV.Common.Third.Farm
         CompanyInfo = 4,
         Specifications = 8,
         Localisation = 16,
-        Generalities = Farm
+        Generalities = Farm,
+        GroupingEffectifSirenAspect = 32,
+        ThirdFirmUnicity = 64,
+        Land = 128,
+        ExternalSystemCode = 256,
+        Aspects = 512,
+        All = 1024
     }
 }

@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         NotSpecified = 0,
         Adviser = 1,
         Supplier = 2,
-        Labour = 3
+        Labour = 3,
+        IsOwner = 4,
+        Farmer = 5
     }
 }

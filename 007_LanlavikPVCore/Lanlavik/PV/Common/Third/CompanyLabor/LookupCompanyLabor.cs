@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
 
         public string Name { get; set; }
 
-        public short IsVisible { get; set; }
+        public bool IsVisible { get; set; }
 
         public Guid CompanyId { get; set; }
 

@@ -9,11 +9,11 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
 
         public bool IsAssociatedToFertiAdviceClosed { get; set; }
 
-        public Guid HarvestYearId { get; set; }
+        public Guid? HarvestYearId { get; set; }
 
-        public object UsersOnly { get; set; }
+        public bool UsersOnly { get; set; }
 
-        public object OrganizationIncluded { get; set; }
+        public bool OrganizationIncluded { get; set; }
 
         public bool DisplayOnlyVisibleInList { get; set; }
     }

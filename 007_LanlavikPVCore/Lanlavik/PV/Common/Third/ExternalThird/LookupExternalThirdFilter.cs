@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
 
         public Guid CompanyId { get; set; }
 
-        public string NeedsNoneLabel { get; set; }
+        public bool NeedsNoneLabel { get; set; }
 
         public Lanlavik.PV.Common.Third.ThirdKinds ThirdKinds { get; set; }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Third.ExternalThird
 {
-    public class LookupWorkProviderFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
+    public class LookupWorkProviderFilter : LookupExternalThirdFilter
     {
         public ThirdKinds ThirdKinds { get; set; }
 

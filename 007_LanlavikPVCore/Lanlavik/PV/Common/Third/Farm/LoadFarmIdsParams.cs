@@ -25,6 +25,6 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public List<Guid> BuryingDelayIds { get; set; }
 
-        public object RequestWithAnd { get; set; }
+        public bool RequestWithAnd { get; set; }
     }
 }

@@ -5,5 +5,9 @@ namespace Lanlavik.PV.Common.Third.Farm
 {
     public class LookupEnvironmentalCertification
     {
+
+        public short Id { get; set; }
+
+        public string Name { get; set; }
     }
 }

@@ -10,5 +10,9 @@ namespace Lanlavik.PV.Common.Third.Farm.OAD
         public Guid? ContractId { get; set; }
 
         public Guid? MainTechnicianId { get; set; }
+
+        public string Comment { get; set; }
+
+        public Guid? SecondTechnicianId { get; set; }
     }
 }

@@ -13,6 +13,10 @@ namespace Lanlavik.PV.Common.Equipment
         FarmGroup = 8,
         Log = 16,
         Class = 32,
-        Project = 64
+        Project = 64,
+        Equipment = 128,
+        EquipmentGuidance = 256,
+        EquipmentRepartitions = 512,
+        Base = 1024
     }
 }

@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         InfosPVComplementary = 8,
         FarmGroupRights = 16,
         Base = 32,
-        Users = 64
+        Users = 64,
+        EntityRef = 128,
+        AttachedUser = 256
     }
 }

@@ -6,5 +6,7 @@ namespace Lanlavik.PV.Common.Third
     public class ThirdFarmGroupRight
     {
         public Guid FarmGroupId { get; set; }
+
+        public Guid Id { get; set; }
     }
 }

@@ -1,0 +1,41 @@
+using System;
+
+namespace Lanlavik.PV.Common.Third
+{
+    /// <summary>Roles an external third can hold (flags).</summary>
+    [Flags]
+    public enum ThirdKinds
+    {
+        None = 0,
+        Customer = 1,
+        Supplier = 2,
+        PriceProvider = 4,
+
+        // The roles the farm printings list thirds by (010 Printing).
+        InputsSupplier = 8,
+        LivestockBuyer = 16,
+        AnimalBreedingSupplier = 32,
+        FodderSupplier = 64,
+        MilkCollector = 128,
+        ExternalThird = 256,
+        Farm = 512,
+
+        // The roles the third lists and DALs filter by (ThirdKindId, the member's number); no filter is None.
+        NoFilter = None,
+        Client = Customer,
+        Owner = 1024,
+        WorkProvider = 2048,
+        ServiceProvider = 4096,
+        Laboratory = 8192,
+        EquipmentSupplier = 16384,
+        ProducerReceiverManure = 32768,
+        CLIENT = Customer,
+        SUPPLIER = Supplier,
+        OWNER = Owner,
+        WORK_PROVIDER = WorkProvider,
+        SERVICE_PROVIDER = ServiceProvider,
+        LABORATORY = Laboratory,
+        EQUIPMENT_SUPPLIER = EquipmentSupplier,
+        EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure
+    }
+}
