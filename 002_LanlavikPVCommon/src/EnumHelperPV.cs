@@ -165,5 +165,41 @@ namespace Lanlavik.PV.Common
             }
             return bits;
         }
+
+        /// <summary>How many members' data values the value stands for (see <see cref="StringListValuesOf"/>).</summary>
+        public static int CountValuesOf(Enum value)
+        {
+            return StringListValuesOf(value).Count;
+        }
+
+        /// <summary>The master members of the detail members set in the value, each once, in the order of the master enum.</summary>
+        public static TMaster[] MasterEnumValuesOf<TMaster, TEnum>(TEnum value) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            return MasterLongEnumValuesOf<TMaster, TEnum>(value);
+        }
+
+        /// <summary>The detail members of one master member put together.</summary>
+        public static TEnum EnumValuesOfMaster<TMaster, TEnum>(TMaster master) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            return (TEnum)Enum.ToObject(typeof(TEnum), LongEnumValuesOfMaster<TMaster, TEnum>(master));
+        }
+
+        /// <summary>The detail members of one master member, in declaration order.</summary>
+        public static System.Collections.Generic.List<TEnum> GetEnumsForMasterDataValue<TMaster, TEnum>(TMaster master) where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            var details = new System.Collections.Generic.List<TEnum>();
+            foreach (FieldInfo field in typeof(TEnum).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                foreach (MasterEnumValueAttribute attribute in field.GetCustomAttributes<MasterEnumValueAttribute>())
+                {
+                    if (attribute.Master is TMaster value && value.Equals(master))
+                    {
+                        details.Add((TEnum)field.GetValue(null));
+                        break;
+                    }
+                }
+            }
+            return details;
+        }
     }
 }

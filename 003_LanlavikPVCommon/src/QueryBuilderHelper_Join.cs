@@ -113,5 +113,17 @@ namespace Lanlavik.PV.Common
         {
             Join(indent, QueryBuilderJoinTypes.Inner, "PV.MapObject", "SpatialReferenceSystemId", "PV_System.SpatialReferenceSystem", "Id", null, SqlQueryService.GetLanlavikDomainId());
         }
+
+        /// <summary>The JOIN line of a join of several columns, at no indent, as the stock query builder names its arguments.</summary>
+        public void Join(QueryBuilderJoinTypes joinType, string leftTableName, IEnumerable<string> leftColNames, string rightTableName, IEnumerable<string> rightColNames)
+        {
+            Join(0, joinType, leftTableName, leftColNames, rightTableName, rightColNames);
+        }
+
+        /// <summary>An inner JOIN line at no indent (the supply entry query builder's form).</summary>
+        public void InnerJoin(JoinType joinType, string leftTbl, string leftCol, string rightTbl, string rightCol)
+        {
+            InnerJoin(0, leftTbl, leftCol, rightTbl, rightCol);
+        }
     }
 }

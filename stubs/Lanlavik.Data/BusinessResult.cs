@@ -43,6 +43,9 @@ namespace Lanlavik.Data
         /// <summary>True when the result holds a violation of that error kind.</summary>
         public bool HasViolations(int errorKind) => AllViolations(errorKind).Count > 0;
 
+        /// <summary>True when the result holds a violation of that level.</summary>
+        public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(v => v.Level == level);
+
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
         /// <summary>Adds an error whose message is looked up in the given resources.</summary>

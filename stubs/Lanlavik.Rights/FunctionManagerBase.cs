@@ -17,7 +17,7 @@ namespace Lanlavik.Rights
         }
 
         /// <summary>The function of that id; null when there is none.</summary>
-        public IFunction GetFunction(string id) => id != null && _functions.TryGetValue(id, out IFunction function) ? function : null;
+        public Function GetFunction(string id) => id != null && _functions.TryGetValue(id, out IFunction function) ? function as Function : null;
 
         public bool ContainFunctionById(string id) => id != null && _functions.ContainsKey(id);
 

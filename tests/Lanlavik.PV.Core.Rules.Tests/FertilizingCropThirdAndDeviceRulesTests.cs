@@ -51,7 +51,7 @@ public class FertilizingCropThirdAndDeviceRulesTests
             CanolaNBalanceStartNAbsKind = FertiDataSourceKind.Tool,
             NAbsorbedCanola = 40m,
             NAbsorbedCereals = 12m,
-            LinNBalanceStartDevelopmentId = 3,
+            LinNBalanceStartDevelopmentId = Guid.NewGuid(),
         };
 
         Assert.True(NFertilizingRule.ShouldInitializeDefaultDataAndBalanceStartAbs(new FertiPlot { FertiPlotDescription = description }, "MAIZE"));

@@ -4,7 +4,9 @@ using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Economic.Operation;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Wanaka;
+using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Core.Economic.Operation;
+using Lanlavik.PV.Core.Economic.Supply;
 using Lanlavik.PV.Core.Wanaka;
 using Microsoft.Data.SqlClient;
 using Xunit;
@@ -71,5 +73,32 @@ public class FertilizingSupplyEconomicTests
         List<FertiElements> walked = elements.GetAllSelectedItems();
 
         Assert.Equal(new[] { FertiElements.None, FertiElements.N, FertiElements.P, FertiElements.K, FertiElements.Mg, FertiElements.Ca }, walked);
+    }
+
+    [Fact]
+    public void Supply_entries_query_filters_farms_and_kinds_by_their_ids_and_joins_the_farm_only_for_a_farm_field()
+    {
+        SupplyEntryQueryBuilder Built(params string[] fields)
+        {
+            var builder = new SupplyEntryQueryBuilder
+            {
+                FarmIds = new List<Guid> { Guid.NewGuid() },
+                SupplyEntryKinds = new List<SupplyEntryKind> { SupplyEntryKind.Inventory, SupplyEntryKind.PurchaseInvoice }
+            };
+            builder.Fields.Add(fields);
+            builder.Build();
+            return builder;
+        }
+
+        SupplyEntryQueryBuilder withoutFarm = Built("PV.SupplyEntry.Id");
+        SupplyEntryQueryBuilder withFarm = Built("PV.SupplyEntry.Id", "PV.Farm.FarmGroupId");
+        var parameters = new System.Collections.ArrayList();
+        withoutFarm.CopyParams(parameters);
+
+        Assert.DoesNotContain("PV.Farm", withoutFarm.From);
+        Assert.Contains("PV.Farm", withFarm.From);
+        Assert.Contains("PV.SupplyEntry.FarmId", withoutFarm.Where);
+        Assert.Contains("PV.SupplyEntry.SupplyEntryKindId", withoutFarm.Where);
+        Assert.NotEmpty(parameters);
     }
 }

@@ -34,5 +34,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         /// <summary>The input threshold of the load: rows of a block (Value) and blocks allowed (BlockValue); null when the load has none.</summary>
         public Lanlavik.PV.Common.Threshold.Threshold InputThreshold { get; set; }
+
+        /// <summary>Only the entities the user has the rights on are kept.</summary>
+        public bool ApplyRights { get; set; }
     }
 }

@@ -143,6 +143,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Standard = Complete,
         Full = FullLoading,
         Normal = None,
-        CityInfo = CompleteInfo
+        CityInfo = CompleteInfo,
+        SyncInfo = Synchronization
     }
 }

@@ -20,6 +20,16 @@ namespace Lanlavik.PV.Common.BusinessFilter
             get { return FarmGroupIds != null && FarmGroupIds.Count > 0; }
         }
 
+        public bool HaveHarvestYearIds
+        {
+            get { return HarvestYearIds != null && HarvestYearIds.Count > 0; }
+        }
+
+        public bool HaveLastHarvestYearId
+        {
+            get { return LastHarvestYearId != Guid.Empty; }
+        }
+
         /// <summary>The map aspects of the entities are loaded too.</summary>
         public bool LoadAspect { get; set; }
 
@@ -37,5 +47,12 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public bool LoadOperationEquipments { get; set; }
 
         public bool LoadOperationThirds { get; set; }
+
+        /// <summary>The blocks of supply entries a synchronisation writes.</summary>
+        public Lanlavik.PV.Common.Economic.Supply.SupplyEntryInfoLevel SupplyEntryInfoLevels { get; set; }
+
+        public Guid LastHarvestYearId { get; set; }
+
+        public bool RecognizeReferentialAssociation { get; set; }
     }
 }

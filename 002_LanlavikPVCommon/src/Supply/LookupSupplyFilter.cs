@@ -17,10 +17,10 @@ namespace Lanlavik.PV.Common.Supply
         public SupplyCategories SupplyCategoriesToDisplay { get; set; }
 
         /// <summary>Ids of the supply kinds asked for; null for all.</summary>
-        public List<int> SupplyKinds { get; set; }
+        public SupplyKinds SupplyKinds { get; set; }
 
         /// <summary>Supply kinds for which only the seed treatments are shown.</summary>
-        public List<int> SupplyKindsWithDisplayOnlySeedTreatment { get; set; }
+        public SupplyKinds SupplyKindsWithDisplayOnlySeedTreatment { get; set; }
 
         public HashSet<Guid> IdsToLoad { get; set; }
 
@@ -67,5 +67,15 @@ namespace Lanlavik.PV.Common.Supply
         public bool CanCreateUserDataFromReferential { get; set; }
 
         public bool DisplayBioTreatmentPhytos { get; set; }
+
+        public bool LoadNoVisible { get; set; }
+
+        public UnitConversionMode UnitConversionMode { get; set; }
+
+        public bool IsOpenFromAction { get; set; }
+
+        public bool MustAddTextToWaterSupplies { get; set; }
+
+        public bool FilterContains { get; set; }
     }
 }

@@ -3,7 +3,7 @@ namespace Lanlavik.PV.Common.Supply
     /// <summary>A toxicity class of the referential (PV.Toxicity).</summary>
     public class Toxicity
     {
-        public System.Guid Id { get; set; }
+        public int Id { get; set; }
 
         public string Code { get; set; }
 

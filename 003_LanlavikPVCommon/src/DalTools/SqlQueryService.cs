@@ -682,7 +682,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="parameterName">Le nom du paramétre</param>
         /// <param name="value">La valeur</param>
         /// <returns>Le SqlParameter</returns>
-        public static SqlParameter CreateNullableIntParameter(string parameterName, int? value)
+        public static SqlParameter CreateNullableIntParameter(string parameterName, int? value = null)
         {
             return SqlParameterHelper.GetParameter(parameterName, value);
         }
@@ -727,7 +727,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="parameterName">Le nom du paramétre</param>
         /// <param name="value">La valeur</param>
         /// <returns>Le SqlParameter</returns>
-        public static SqlParameter CreateNullableDecimalParameter(string parameterName, decimal? value)
+        public static SqlParameter CreateNullableDecimalParameter(string parameterName, decimal? value = null)
         {
             return SqlParameterHelper.GetParameter(parameterName, value);
         }
@@ -749,7 +749,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="parameterName">Le nom du paramétre</param>
         /// <param name="value">La valeur</param>
         /// <returns>Le SqlParameter</returns>
-        public static SqlParameter CreateNullableSmallIntParameter(string parameterName, Int16? value)
+        public static SqlParameter CreateNullableSmallIntParameter(string parameterName, Int16? value = null)
         {
             // The short is lifted to int?, so the helper receives an int-typed value. A null stays
             // null.
@@ -761,7 +761,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="parameterName">Le nom du paramétre</param>
         /// <param name="value">La valeur</param>
         /// <returns>Le SqlParameter</returns>
-        public static SqlParameter CreateNullableBoolParameter(string parameterName, bool? value)
+        public static SqlParameter CreateNullableBoolParameter(string parameterName, bool? value = null)
         {
             return SqlParameterHelper.GetParameter(parameterName, value);
         }
@@ -2291,7 +2291,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// <param name="columnName">Le nom de la colonne</param>
         /// <param name="defaultvalue">permet de spécifer la valeur par défaut à retourner</param>
         /// <returns>Une chaîne de caractère ou null</returns>
-        public static decimal GetDecimalFromDataReaderOrDefault(IDataReader dataReader, string columnName, decimal defaultvalue)
+        public static decimal GetDecimalFromDataReaderOrDefault(IDataReader dataReader, string columnName, decimal defaultvalue = 0)
         {
             return dataReader.GetValue<decimal>(columnName, defaultvalue);
         }

@@ -55,7 +55,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <param name="code"></param>
         /// <param name="br"></param>
         /// <returns></returns>
-        public Guid GetFertiListDataId(FertiListDataKind fertiListDataKind, string code, BusinessResult br)
+        public Guid GetFertiListDataId(FertiListDataKind fertiListDataKind, string code, BusinessResult br = null)
         {
             // A null result is replaced by a local one, so violations raised during the lookup are
             // then not returned to the caller.
@@ -93,7 +93,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <param name="fertiListDataKind"></param>
         /// <param name="br"></param>
         /// <returns></returns>
-        public Guid GetFertiListDataDefaultId(FertiListDataKind fertiListDataKind, BusinessResult br)
+        public Guid GetFertiListDataDefaultId(FertiListDataKind fertiListDataKind, BusinessResult br = null)
         {
             br ??= new BusinessResult();
 

@@ -43,7 +43,7 @@ namespace Lanlavik.PV.Core.Settings
         /// <param name="plotKind">Culture</param>
         /// <param name="connect">Connection à la base de données</param>
         /// <returns>Paramètres d'Unités d'une culture donnée</returns>
-        public static BusinessResult<PlotKindSurfaceUnit> GetPlotKindSurfaceUnitSettings(PlotKindSurfaceUnitType plotKind, ConnectBase connect)
+        public static BusinessResult<PlotKindSurfaceUnit> GetPlotKindSurfaceUnitSettings(PlotKindSurfaceUnitType plotKind, ConnectBase connect = null)
         {
             BusinessResult<UnitSettings> oUnitSettings = null;
             BusinessResult<PlotKindSurfaceUnit> oBrPlotKindSurfaceUnit = new BusinessResult<PlotKindSurfaceUnit>();

@@ -786,7 +786,7 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
         /// <param name="functionManager">Niveaux de droits</param>
         /// <param name="connect"> Connexion</param>
         /// <returns>Collection d'appros</returns>
-        public BusinessResult<LookupSupplyCollection> LoadSupplies(LookupSupplyFilter lookupSupplyFilter, FunctionManagerBase functionManager, Connect connect)
+        public BusinessResult<LookupSupplyCollection> LoadSupplies(LookupSupplyFilter lookupSupplyFilter, FunctionManagerBase functionManager, Connect connect = null)
         {
             // Sorting used supplies first needs a farm group to define "used". Without one, the
             // list falls back to plain alphabetical order.

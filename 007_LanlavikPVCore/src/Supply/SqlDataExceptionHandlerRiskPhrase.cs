@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Core.Supply
     using Lanlavik.Data.SqlClient;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
+    using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
     /// <summary>
     /// Represent a  Sql Exceptions Handler to manage Supply Phrases SQL errors.

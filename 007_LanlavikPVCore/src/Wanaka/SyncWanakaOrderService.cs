@@ -39,7 +39,7 @@ namespace Lanlavik.PV.Core.Wanaka
         {
             // Orders are filtered through the joined PV.Farm table, so the farm-group restrictions
             // apply to them; this relies on the join above.
-            return SyncHelper.GetFarmGroupFilterQueries(syncContext, "PV.Farm");
+            return SyncHelper.GetFarmGroupFilterQueries(syncContext, "PV.Farm", false);
         }
 
         /// <summary>

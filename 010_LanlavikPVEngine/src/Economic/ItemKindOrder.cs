@@ -41,5 +41,37 @@ namespace Lanlavik.PV.Engine.Economic
                     return 9;
             }
         }
+
+        /// <summary>Order of the harvest stock movements of one day: what comes into the harvest stock before what goes out
+        /// of it (sales, withdrawals, losses).</summary>
+        public static int GetOrder(Lanlavik.PV.Common.Economic.Harvest.ItemKind itemKind)
+        {
+            switch (itemKind)
+            {
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.BeginStock:
+                    return 0;
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.Harvest:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.WoodyHarvest:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.Commercial:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.CommercialVariety:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.StockedAction:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.DeliveredAction:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.HarvestMovement_Input:
+                    return 1;
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.HarvestInvoice_Sale:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.DeliveredInvoice:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.StockgedInvoice:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.PickedInvoice:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.AutoConsumedInvoice:
+                    return 2;
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.HarvestMovement_Output:
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.HarvestMovement_Withdrawal:
+                    return 3;
+                case Lanlavik.PV.Common.Economic.Harvest.ItemKind.HarvestMovement_Loss:
+                    return 4;
+                default:
+                    return 9;
+            }
+        }
     }
 }

@@ -32,7 +32,7 @@ public abstract class FertiEngineBase
     public abstract void Calc(Guid fertiPlotId, FertiElements fertiElement, FertiEngineData fertiEngineData,
         List<string> fertiVariables);
 
-    public abstract FertiMethod GetFertiMethod(FertiMainFormulaParameters fertiMainFormulaParameters, Connect connect);
+    public abstract FertiMethod GetFertiMethod(FertiMainFormulaParameters fertiMainFormulaParameters, Connect connect = null);
 
     /// <summary>
     /// Get Method

@@ -25,5 +25,15 @@ namespace Lanlavik.PV.Common.Economic.Equipment
         public string EquipmentKindName { get; set; }
 
         public string FarmGroupName { get; set; }
+
+        public decimal? PurchaseDepreciation { get; set; }
+
+        public decimal? MaintenanceDepreciation { get; set; }
+
+        public decimal? MaintenanceCost { get; set; }
+
+        public decimal? WorkedSurface { get; set; }
+
+        public decimal? Duration { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Economic.Harvest
     {
         public Guid SupplyId { get; set; }
 
-        public Guid? FarmId { get; set; }
+        public Guid FarmId { get; set; }
 
         public Guid? UnitId { get; set; }
 

@@ -11,13 +11,13 @@ namespace Lanlavik.PV.Common.Economic.Harvest
 
         public DateTime? DateItem { get; set; }
 
-        public decimal? Quantity { get; set; }
+        public decimal Quantity { get; set; }
 
         public decimal? Price { get; set; }
 
         public string Code { get; set; }
 
-        public decimal? Stock { get; set; }
+        public decimal Stock { get; set; }
 
         public decimal? WorkedSurface { get; set; }
     }

@@ -13,11 +13,11 @@ namespace Lanlavik.PV.Common.Economic.Harvest
 
         public decimal? Price { get; set; }
 
-        public ItemStockPriceHarvestCollection Items { get; set; } = new ItemStockPriceHarvestCollection();
+        public System.Collections.Generic.List<ItemStockPriceHarvest> Items { get; set; } = new System.Collections.Generic.List<ItemStockPriceHarvest>();
 
-        public decimal? BeginStock { get; set; }
+        public decimal BeginStock { get; set; }
 
-        public decimal? EndingStock { get; set; }
+        public decimal EndingStock { get; set; }
 
         public decimal? Production { get; set; }
 

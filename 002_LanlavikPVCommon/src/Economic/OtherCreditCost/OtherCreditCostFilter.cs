@@ -23,6 +23,6 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
 
         public DateTime? EndingFilterDate { get; set; }
 
-        public int? ForNumberDays { get; set; }
+        public int ForNumberDays { get; set; }
     }
 }

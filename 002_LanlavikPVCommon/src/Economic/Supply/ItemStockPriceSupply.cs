@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Economic.Supply
 
         public DateTime? DateItem { get; set; }
 
-        public decimal? Quantity { get; set; }
+        public decimal Quantity { get; set; }
 
         public decimal? Price { get; set; }
 

@@ -15,8 +15,36 @@ namespace Lanlavik.PV.Common.Economic.Supply
 
         public ItemStockPriceSupplyCollection ItemStockPriceSupplies { get; set; } = new ItemStockPriceSupplyCollection();
 
-        public decimal? EndingStockPrevious { get; set; }
+        public decimal EndingStockPrevious { get; set; }
 
-        public decimal? EndingStock { get; set; }
+        public decimal EndingStock { get; set; }
+
+        public decimal? WeightedAveragePrice { get; set; }
+
+        public decimal EndingStockPrice { get; set; }
+
+        public decimal TotalConsumption { get; set; }
+
+        public decimal TotalInvoice { get; set; }
+
+        public decimal TotalGapInventory { get; set; }
+
+        public decimal TotalPicked { get; set; }
+
+        public bool IsSupplyUsed { get; set; }
+
+        public string FarmName { get; set; }
+
+        public string SupplyKindName { get; set; }
+
+        public string SupplyName { get; set; }
+
+        public string UnitSupply { get; set; }
+
+        public decimal Conversion { get; set; }
+
+        public string BotanicalSpeciesName { get; set; }
+
+        public DateTime? LastDateForUse { get; set; }
     }
 }

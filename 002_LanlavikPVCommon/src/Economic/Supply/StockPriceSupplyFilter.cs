@@ -12,5 +12,14 @@ namespace Lanlavik.PV.Common.Economic.Supply
 
         /// <summary>The categories of supplies whose stock is loaded (one query a category).</summary>
         public List<Category> Categories { get; set; }
+
+        /// <summary>How quantities are converted between the user's units and the reference units.</summary>
+        public UnitConversionMode UnitConversionMode { get; set; }
+
+        /// <summary>The prices of the stocks are loaded too.</summary>
+        public bool NeedPrice { get; set; }
+
+        /// <summary>The farms a purchase farm manages are loaded with it.</summary>
+        public bool LoadManagedFarm { get; set; }
     }
 }

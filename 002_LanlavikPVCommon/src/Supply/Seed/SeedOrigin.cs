@@ -3,7 +3,7 @@ namespace Lanlavik.PV.Common.Supply.Seed
     /// <summary>An origin of seeds (PV.SeedOrigin).</summary>
     public class SeedOrigin
     {
-        public System.Guid Id { get; set; }
+        public int Id { get; set; }
 
         public string Name { get; set; }
     }

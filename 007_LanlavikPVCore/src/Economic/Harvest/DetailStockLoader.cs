@@ -1,6 +1,8 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic.Harvest;
+using Lanlavik.PV.Engine.Economic;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Data.SqlClient;
 using System;

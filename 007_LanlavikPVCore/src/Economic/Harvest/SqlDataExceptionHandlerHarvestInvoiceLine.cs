@@ -4,6 +4,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Harvest;
 using System;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Economic.Harvest
 {

@@ -220,7 +220,7 @@ namespace Lanlavik.PV.Core.Economic.Operation
         /// to the sync harvest years. Rows with a null PieceWorkPayement are excluded. For a delete
         /// sync action, only the Id is filled.
         /// </summary>
-        public static BusinessResult<OperationPriceCollection> SyncLoadOperationsWithPrices(FilterBase filter, ConnectBase connect)
+        public static BusinessResult<OperationPriceCollection> SyncLoadOperationsWithPrices(FilterBase filter, ConnectBase connect = null)
         {
             BusinessResult<OperationPriceCollection> br = new BusinessResult<OperationPriceCollection>();
             br.Value = new OperationPriceCollection();
@@ -555,7 +555,7 @@ VALUES (@Id,@FarmGroupId,@DomainId,@OperationId,@EconomicItemId,@HarvestYearId,@
         /// Economic results for every farm group and harvest year passed in are marked outdated,
         /// and everything commits in one session only if all steps succeed.
         /// </summary>
-        public static BusinessResult Update(OperationPriceCollection operationPrices, ConnectBase connect)
+        public static BusinessResult Update(OperationPriceCollection operationPrices, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(operationPrices, "operationPrices");
            
@@ -784,7 +784,7 @@ WHERE PV.OperationPrice.DomainId = @DomainId AND PV.OperationPrice.Id IN (SELECT
             EconomicDalService.InvalidateEconomicFarmGroups(sql, true, parameters, conn, br);
         }
 
-        public static BusinessResult Delete(List<Guid> operationPriceIds, ConnectBase connect)
+        public static BusinessResult Delete(List<Guid> operationPriceIds, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(operationPriceIds, "operationPriceIds");
 

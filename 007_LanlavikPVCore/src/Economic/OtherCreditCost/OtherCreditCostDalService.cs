@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost
 	{
 		#region service methods
 
-		public static BusinessResult AddOtherCreditCosts(OtherCreditCostCollection otherCreditCosts, ConnectBase connect)
+		public static BusinessResult AddOtherCreditCosts(OtherCreditCostCollection otherCreditCosts, ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(otherCreditCosts, "OtherCreditCosts");
 			BusinessResult br = new BusinessResult();
@@ -177,7 +177,7 @@ VALUES (
 		/// <summary>
 		/// An empty id list does nothing and returns a successful result.
 		/// </summary>
-		public static BusinessResult DeleteOtherCreditCosts(List<Guid> otherCreditCostIds, ConnectBase connect)
+		public static BusinessResult DeleteOtherCreditCosts(List<Guid> otherCreditCostIds, ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(otherCreditCostIds, "otherCreditCostIds");
 			BusinessResult br = new BusinessResult();
@@ -227,7 +227,7 @@ VALUES (
 		/// the cost rows, then re-insert the supports. Each step runs only if the previous ones
 		/// succeeded.
 		/// </summary>
-		public static BusinessResult UpdateOtherCreditCosts(OtherCreditCostCollection otherCreditCosts, ConnectBase connect)
+		public static BusinessResult UpdateOtherCreditCosts(OtherCreditCostCollection otherCreditCosts, ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(otherCreditCosts, "otherCreditCosts");
 
@@ -307,7 +307,7 @@ VALUES (
 		/// level the ids are required and the filter only affects the threshold check.
 		/// </summary>
 		public static BusinessResult<OtherCreditCostCollection> LoadOtherCreditCosts(List<Guid> otherCreditCostIds,
-			LoadingLevel loadingLevel, OtherCreditCostFilter filter, ConnectBase connect)
+			LoadingLevel loadingLevel, OtherCreditCostFilter filter, ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(loadingLevel, "loadingLevel");
 

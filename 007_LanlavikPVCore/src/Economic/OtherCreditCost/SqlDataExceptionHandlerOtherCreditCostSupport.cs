@@ -4,6 +4,7 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.OtherCreditCost;
+using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
 namespace Lanlavik.PV.Core.Economic.OtherCreditCost
 {

@@ -3,6 +3,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Equipment;
+using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Equipments;
 using Lanlavik.PV.Engine.Economic.Utility;
 using Lanlavik.Progiciel.Data;

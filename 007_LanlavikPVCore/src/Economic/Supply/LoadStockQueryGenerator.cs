@@ -1,5 +1,6 @@
 namespace Lanlavik.PV.Core.Economic.Supply
 {
+    using Lanlavik.Data;
     using Lanlavik.PV.Common.Economic.Supply;
     using Lanlavik.PV.Common.Supply;
     using System;

@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Economic.Supply;
+    using DatabaseConstraint = Lanlavik.PV.Common.DatabaseConstraint;
 
     /// <summary>
     /// Turns key violations on supply entry lines into business errors, attaching them to the

@@ -16,6 +16,7 @@ using System;
 
 namespace Lanlavik.PV.Core.Economic.Supply
 {
+    using Supply = Lanlavik.PV.Engine.Economic.Utility.Supply;
     /// <summary>
     /// Builds the stock and price list for every selected farm and the filter's harvest year.
     /// Results from all farms are added to BusinessResult.Value. The first violation stops the

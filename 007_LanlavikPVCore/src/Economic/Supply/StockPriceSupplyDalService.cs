@@ -13,6 +13,7 @@ using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Trace = Lanlavik.Diagnostics.Trace;
 using System.Globalization;
 using System.Linq;
 using System.Transactions;

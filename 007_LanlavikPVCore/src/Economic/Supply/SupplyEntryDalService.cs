@@ -94,7 +94,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         public static void Add(
             SupplyEntryCollection supplyEntries,
             BusinessResult businessResult,
-            ConnectBase connect)
+            ConnectBase connect = null)
         {
             // Every entry is stored under the current domain, and the sync context is attached to
             // the command so the insert is recorded for synchronisation.
@@ -207,7 +207,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <param name="supplyEntryIds">The collection of supplyEntry's identifiers</param>
         /// <param name="businessResult">The business result</param>
         /// <param name="connect">The connection</param>
-        public static void Delete(List<System.Guid> supplyEntryIds, BusinessResult businessResult, ConnectBase connect)
+        public static void Delete(List<System.Guid> supplyEntryIds, BusinessResult businessResult, ConnectBase connect = null)
         {
             // A null or empty id list does nothing and opens no session.
             if (supplyEntryIds.IsNullOrEmpty())
@@ -383,7 +383,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <param name="harvestYearId">The id harvest year</param>
         /// <param name="businessResult">The business result</param>
         /// <param name="connect">The connection</param>
-        public static void TransferToAnotherHarvestYear(SupplyEntryCollection supplyEntries, System.Guid harvestYearId, BusinessResult businessResult, ConnectBase connect)
+        public static void TransferToAnotherHarvestYear(SupplyEntryCollection supplyEntries, System.Guid harvestYearId, BusinessResult businessResult, ConnectBase connect = null)
         {
             // An empty collection does nothing. A null collection is not handled here.
             if (!supplyEntries.Any())

@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <param name="supplyEntryInfoLevel"></param>
         /// <param name="businessResult"></param>
         /// <param name="connect"></param>
-        public static void Update(SupplyEntryCollection currentSupplyEntries, SupplyEntryInfoLevel supplyEntryInfoLevel, BusinessResult businessResult, ConnectBase connect)
+        public static void Update(SupplyEntryCollection currentSupplyEntries, SupplyEntryInfoLevel supplyEntryInfoLevel, BusinessResult businessResult, ConnectBase connect = null)
         {
             if (currentSupplyEntries.IsNullOrEmpty())
             {

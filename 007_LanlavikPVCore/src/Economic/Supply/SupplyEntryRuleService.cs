@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <param name="supplyEntries">Liste des saisies</param>
         /// <param name="businessResult">Conteneur de résultats</param>
         /// <param name="connect">Connexion à la base</param>
-        public static void CheckSupplyEntry(SupplyEntryCollection supplyEntries, BusinessResult businessResult, ConnectBase connect)
+        public static void CheckSupplyEntry(SupplyEntryCollection supplyEntries, BusinessResult businessResult, ConnectBase connect = null)
         {
             // Works on a local connection built from the one passed in, and closes it at the end.
             // This assumes the caller's connection is a Progiciel.Data.Connect, otherwise the cast
@@ -345,7 +345,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <param name="supplyEntry">informations d'entête</param>
         /// <param name="connect">Informations de connexion</param>
         /// <returns>Conteneur de résultats</returns>
-        public static BusinessResult<bool> CheckSupplyInvoiceAlreadyExists(SupplyEntry supplyEntry, ConnectBase connect)
+        public static BusinessResult<bool> CheckSupplyInvoiceAlreadyExists(SupplyEntry supplyEntry, ConnectBase connect = null)
         {
             var businessResult = new BusinessResult<bool>();
             // Net amount per entry is the sum of quantity times price minus line discount, with

@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
 
     using Lanlavik.Data;
     using Lanlavik.PV.Common.DalTools;
+    using Lanlavik.PV.Common.Economic.Supply;
     using Lanlavik.PV.Engine.Economic.Utility;
     using Progiciel.Data;
 

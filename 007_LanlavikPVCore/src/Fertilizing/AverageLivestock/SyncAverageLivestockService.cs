@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Fertilizing.AverageLivestock;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;

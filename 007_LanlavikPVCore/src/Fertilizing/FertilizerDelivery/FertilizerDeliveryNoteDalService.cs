@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
         /// <param name="filter">The filter.</param>
         /// <param name="connect">The connect.</param>
         /// <returns>Result.</returns>
-        public static Lanlavik.Data.BusinessResult<FertilizerDeliveryNoteCollection> LoadFertilizerDeliveryNotes(FertilizerDeliveryNoteFilter filter, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult<FertilizerDeliveryNoteCollection> LoadFertilizerDeliveryNotes(FertilizerDeliveryNoteFilter filter, Lanlavik.Data.ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(filter, "filter");
             // Passes whether the filter asks for deleted rows, so the sync layer can check that
@@ -360,7 +360,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
         /// <param name="fertilizerDeliveryNote">The fertilizer delivery note.</param>
         /// <param name="connect">The connect.</param>
         /// <returns><see cref="Lanlavik.Data.BusinessResult"/> with delivery note id or error type.</returns>
-        public static Lanlavik.Data.BusinessResult AddFertilizerDeliveryNote(FertilizerDeliveryNote fertilizerDeliveryNote, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult AddFertilizerDeliveryNote(FertilizerDeliveryNote fertilizerDeliveryNote, Lanlavik.Data.ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(fertilizerDeliveryNote, "fertilizerDeliveryNote");
             // Id is a Guid, so this check fails only on whatever the helper treats as missing for
@@ -555,7 +555,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
         /// <param name="fertilizerDeliveryNote">The fertilizer delivery note.</param>
         /// <param name="connect">The connect.</param>
         /// <returns><see cref="Lanlavik.Data.BusinessResult"/> with success or error type.</returns>
-        public static Lanlavik.Data.BusinessResult UpdateFertilizerDeliveryNote(FertilizerDeliveryNote fertilizerDeliveryNote, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult UpdateFertilizerDeliveryNote(FertilizerDeliveryNote fertilizerDeliveryNote, Lanlavik.Data.ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(fertilizerDeliveryNote, "fertilizerDeliveryNote");
             ParameterHelper.CheckNullParameter(fertilizerDeliveryNote.Id, "fertilizerDeliveryNoteId");
@@ -643,7 +643,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
         /// <param name="fertilizerDeliveryNoteIds">The fertilizer delivery notes to delete.</param>
         /// <param name="connect">The connection.</param>
         /// <returns>The result of the operation.</returns>
-        public static Lanlavik.Data.BusinessResult DeleteFertilizerDeliveryNotes(List<Guid> fertilizerDeliveryNoteIds, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult DeleteFertilizerDeliveryNotes(List<Guid> fertilizerDeliveryNoteIds, Lanlavik.Data.ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(fertilizerDeliveryNoteIds, "FertilizerDeliveryNoteIds");
 

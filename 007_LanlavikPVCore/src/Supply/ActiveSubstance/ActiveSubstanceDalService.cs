@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         /// <param name="filter">Filtre sur le résultat</param>
         /// <param name="connect">Connexion sur laquelle doit s'exécuter la méthode</param>
         /// <returns>Liste des substances actives en session</returns>
-        public static BusinessResult<ActiveSubstanceCollection> LoadActiveSubstances(ActiveSubstanceFilter filter, ConnectBase connect)
+        public static BusinessResult<ActiveSubstanceCollection> LoadActiveSubstances(ActiveSubstanceFilter filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(filter, "filter");
 
@@ -239,7 +239,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         /// <param name="filter">Filtre pour les plafonds d'emploi</param>
         /// <param name="connect">Connexion sur laquelle doit s'exécuter la méthode</param>
         /// <returns>Données métiers</returns>
-        public static BusinessResult AddActiveSubstances(ActiveSubstanceCollection activeSubstances, ActiveSubstanceFilter filter, ConnectBase connect)
+        public static BusinessResult AddActiveSubstances(ActiveSubstanceCollection activeSubstances, ActiveSubstanceFilter filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(activeSubstances, "activeSubstances");
             ParameterHelper.CheckNullParameter(filter, "filter");
@@ -324,7 +324,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         /// <param name="filter">Filtre pour les plafonds d'emploi</param>
         /// <param name="connect">Connexion sur laquelle doit s'exécuter la méthode</param>
         /// <returns>Données métiers</returns>
-        public static BusinessResult UpdateActiveSubstances(ActiveSubstanceCollection activeSubstances, ActiveSubstanceFilter filter, ConnectBase connect)
+        public static BusinessResult UpdateActiveSubstances(ActiveSubstanceCollection activeSubstances, ActiveSubstanceFilter filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(activeSubstances, "activeSubstances");
             ParameterHelper.CheckNullParameter(filter, "filter");
@@ -426,7 +426,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         /// <param name="filter">Filtre pour les plafonds d'emploi</param>
         /// <param name="connect">Connexion sur laquelle doit s'exécuter la méthode</param>
         /// <returns>Données métiers</returns>
-        public static BusinessResult DeleteActiveSubstances(List<Guid> activeSubstanceIds, ActiveSubstanceFilter filter, ConnectBase connect)
+        public static BusinessResult DeleteActiveSubstances(List<Guid> activeSubstanceIds, ActiveSubstanceFilter filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(activeSubstanceIds, "activeSubstanceIds");
             ParameterHelper.CheckNullParameter(filter, "filter");
@@ -974,7 +974,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         /// <param name="switchedActiveSubstanceIds">Dictionnaire des identifiants de substances actives qui seront remplacés</param>
         /// <param name="connect">Connexion à la base de données</param>
         /// <returns>Résultat métier</returns>
-        public static BusinessResult SwitchActiveSubstances(Dictionary<Guid, Guid> switchedActiveSubstanceIds, ConnectBase connect)
+        public static BusinessResult SwitchActiveSubstances(Dictionary<Guid, Guid> switchedActiveSubstanceIds, ConnectBase connect = null)
         {
             BusinessResult businessResult = new BusinessResult();
 

@@ -1,6 +1,7 @@
 namespace Lanlavik.PV.Core.Supply.OtherSupply
 {
     using System.Linq;
+    using Lanlavik.PV.Common;
 
     using Lanlavik.PV.Common.Lookup;
     using Lanlavik.PV.Common.Right;

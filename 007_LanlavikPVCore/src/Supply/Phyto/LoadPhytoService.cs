@@ -186,11 +186,11 @@ $@"
 
             // Both the enum check and the value count are required; a kind list with no countable
             // values adds no filter.
-            if (lookupSupplyFilter.SupplyKinds != Common.Supply.SupplyKinds.None && Common.EnumHelperPV.CountValuesOf(lookupSupplyFilter.SupplyKinds) > 0)
+            if (lookupSupplyFilter.SupplyKinds != Common.SupplyKinds.None && Common.EnumHelperPV.CountValuesOf(lookupSupplyFilter.SupplyKinds) > 0)
             {
                 // Products are kept if their kind is in @SupplyKindIds, or if their kind is in
                 // @SupplyKindPhytoIds and they are seed-treatment products.
-                if (lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment != Common.Supply.SupplyKinds.None && Common.EnumHelperPV.CountValuesOf(lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment) > 0)
+                if (lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment != Common.SupplyKinds.None && Common.EnumHelperPV.CountValuesOf(lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment) > 0)
                 {
                     supplyKindsSql += @"
     AND (
@@ -205,7 +205,7 @@ $@"
                 }
             }
             else
-            if (lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment != Common.Supply.SupplyKinds.None && Common.EnumHelperPV.CountValuesOf(lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment) > 0)
+            if (lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment != Common.SupplyKinds.None && Common.EnumHelperPV.CountValuesOf(lookupSupplyFilter.SupplyKindsWithDisplayOnlySeedTreatment) > 0)
             {
                 supplyKindsSql += @" 
     AND (PV.Supply.SupplyKindId IN (SELECT Id FROM @SupplyKindPhytoIds) AND PV.Phyto.IsForSeedTreatment = 1 ) ";

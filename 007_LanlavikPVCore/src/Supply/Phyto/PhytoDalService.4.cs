@@ -275,7 +275,7 @@ WHERE S.DomainId = @DomainId ";
         /// <param name="phytoUseFilter">Filtre de recherche</param>
         /// <param name="connect">Connexion à la base de données</param>
         /// <returns>Liste des usages qui existent déjà dans la base de données</returns>
-        public static BusinessResult<List<Guid>> GetExistingPhytoUse(PhytoUseCollection phytoUses, PhytoUseFilter phytoUseFilter, Connect connect)
+        public static BusinessResult<List<Guid>> GetExistingPhytoUse(PhytoUseCollection phytoUses, PhytoUseFilter phytoUseFilter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(phytoUses, "phytoUses");
             ParameterHelper.CheckNullParameter(phytoUseFilter, "phytoUseFilter");

@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
             {
                 {
                     Common.Mobility.PCFormatSupplyProperty.SupplyKind,
-                    PV.Common.EnumHelperPV.GetEnumsForMasterDataValue<Common.Supply.SupplyCategories, Common.Supply.SupplyKinds>(Common.Supply.SupplyCategories.Phytosanitary).Select(item => Lanlavik.Data.EnumHelper.GetDataValue<PV.Common.Supply.SupplyKinds>(item)).ToList()
+                    PV.Common.EnumHelperPV.GetEnumsForMasterDataValue<Common.Supply.SupplyCategories, Common.SupplyKinds>(Common.Supply.SupplyCategories.Phytosanitary).Select(item => Lanlavik.Data.EnumHelper.GetDataValue<PV.Common.SupplyKinds>(item)).ToList()
                 }
             };
 

@@ -328,7 +328,7 @@ namespace Lanlavik.PV.Core.Supply.Seed
         /// </summary>
         /// <param name="seeds">liste de semences</param>
         /// <returns>résultats</returns>
-        public BusinessResult CheckSeedUnicity(PVCe.Supply.Seed.SeedCollection seeds, bool isWarningTestNeeded, Lanlavik.Progiciel.Data.Connect connect)
+        public BusinessResult CheckSeedUnicity(PVCe.Supply.Seed.SeedCollection seeds, bool isWarningTestNeeded, Lanlavik.Progiciel.Data.Connect connect = null)
         {
             Lanlavik.PV.Common.ParameterHelper.CheckNullParameter(seeds, "seeds");
             BusinessResult resultAll = new BusinessResult();

@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Core.Supply.Seed
     using System.Collections.Generic;
     using Lanlavik.Data;
     using Lanlavik.PV.Common;
+    using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Sync;
     using Lanlavik.PV.Common.Supply.Seed;

@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public decimal? NAbsorbedLin { get; set; }
 
-        public int? LinNBalanceStartDevelopmentId { get; set; }
+        public Guid? LinNBalanceStartDevelopmentId { get; set; }
 
         #endregion
 

@@ -51,5 +51,33 @@ namespace Lanlavik.PV.Common.Supply
         public System.Collections.Generic.IList<RiskPhrase> RiskPhrases { get; set; } = new System.Collections.Generic.List<RiskPhrase>();
 
         public System.Collections.Generic.IList<SafetyPhrase> SafetyPhrases { get; set; } = new System.Collections.Generic.List<SafetyPhrase>();
+
+        public short IsUsed { get; set; }
+
+        public Guid? SeedNationalVarietyId { get; set; }
+
+        public Guid? SeedVarietyId { get; set; }
+
+        public string UnitSymbol { get; set; }
+
+        public string UnitName { get; set; }
+
+        public string PurchaseUnitSymbol { get; set; }
+
+        public decimal? Stock { get; set; }
+
+        public Guid ImageIconeId { get; set; }
+
+        public int? PurchaseDoseSeedNumber { get; set; }
+
+        public bool IsOpenFromAction { get; set; }
+
+        public short? CuadernoFertilizerMaterialId { get; set; }
+
+        public string FertilizerMaterialSiexCode { get; set; }
+
+        public int? DelayAfterApplication { get; set; }
+
+        public SupplyWithdrawalDateState WithdrawalDateState { get; set; }
     }
 }

@@ -26,6 +26,16 @@ namespace Lanlavik.PV.Common.Supply
         public enum VisibilityKinds { Hidden = 0, Visible = 1 }
 
         /// <summary>National (referential) id of the supply the user's supply comes from; null when none.</summary>
-        public string ReferentialSupplyId { get; set; }
+        public Guid? ReferentialSupplyId { get; set; }
+
+        public string Code { get; set; }
+
+        public string CodeII { get; set; }
+
+        public string Comment { get; set; }
+
+        public short IsLocked { get; set; }
+
+        public short IsMainProduct { get; set; }
     }
 }

@@ -82,7 +82,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
       var dal = new TransferInvoiceDAL();
       // A null first argument loads every transfer invoice with no restriction; only the requested
       // info levels narrow what is read.
-      var full = dal.Load(null, InfoLevels: filter.FilterInfoLevels);
+      var full = dal.Load(null, null, filter.FilterInfoLevels);
       // The DAL result is merged before Value is set, so errors from the load travel with the
       // list, which may still be returned.
       ret.Merge(dal.BR);

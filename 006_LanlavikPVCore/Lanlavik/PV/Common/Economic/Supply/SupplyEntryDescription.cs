@@ -21,5 +21,9 @@ namespace Lanlavik.PV.Common.Economic.Supply
         public string Description { get; set; }
 
         public decimal? DiscountAmount { get; set; }
+
+        public string Comment { get; set; }
+
+        public string BellatroComptaCode { get; set; }
     }
 }

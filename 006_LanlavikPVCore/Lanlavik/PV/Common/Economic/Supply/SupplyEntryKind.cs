@@ -18,6 +18,11 @@ namespace Lanlavik.PV.Common.Economic.Supply
         PurchaseInvoice = Purchase,
         Inventory = StockTake,
         Delivery = 105,
-        SelfMade = Production
+        SelfMade = Production,
+        StockSetOff = StockTake,
+        TransferOut = Transfer,
+        DirectOut = Output,
+        SupplyInvoice = Purchase,
+        CreditNote = 106
     }
 }

@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Common.Fertilizing.Fodder
 
         public decimal? P { get; set; }
 
-        public decimal? StandardYield { get; set; }
+        public int? StandardYield { get; set; }
 
         public Guid FodderKindId { get; set; }
     }

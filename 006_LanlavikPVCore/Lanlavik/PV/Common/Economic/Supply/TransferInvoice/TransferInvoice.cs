@@ -12,9 +12,9 @@ namespace Lanlavik.PV.Common.Economic.Supply.TransferInvoice
 
         public Guid HarvestYearId { get; set; }
 
-        public Guid? SourceFarmId { get; set; }
+        public Guid SourceFarmId { get; set; }
 
-        public Guid? DestinationFarmId { get; set; }
+        public Guid DestinationFarmId { get; set; }
 
         public List<TransferInvoiceItem> TransferInvoiceItems { get; set; }
 

@@ -1,0 +1,12 @@
+namespace Lanlavik.PV.Common.Economic.Supply
+{
+    /// <summary>Which kinds of supply entries a load takes: all, the third-party ones (purchases and self-made), the inventories, or the inventories and deliveries deleted.</summary>
+    public enum SupplyEntryKindInfoLevel
+    {
+        All = 0,
+        AllInformations = All,
+        Third = 1,
+        Inventory = 2,
+        DeletedInventoryDelivery = 3
+    }
+}
