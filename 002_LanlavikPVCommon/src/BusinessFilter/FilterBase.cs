@@ -37,5 +37,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         /// <summary>Only the entities the user has the rights on are kept.</summary>
         public bool ApplyRights { get; set; }
+
+        /// <summary>A copy of the filter: its own loading type, threshold and last loaded id, the same settings and ids.</summary>
+        public virtual object Clone() => MemberwiseClone();
     }
 }
