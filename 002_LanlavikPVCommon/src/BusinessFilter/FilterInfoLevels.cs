@@ -191,6 +191,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Standard = Complete,
         Full = Sync,
         Normal = None,
-        CityInfo = CompleteInfo
+        CityInfo = CompleteInfo,
+        SyncInfo = Synchronization
     }
 }
