@@ -118,6 +118,14 @@ namespace Lanlavik.PV.Common.Map
         WaterInnerIslet = 110,
         WaterOuterIslet = 111,
         WaterPlots = 112,
-        YoungTrees = 113
+        YoungTrees = 113,
+        // Guidance objects, numbered past the map's.
+        Outline = 114,
+        TrackPolygone = 115,
+        WorkedHeadLandPolygone = 116,
+        NotWorkedHeadLandPolygone = 117,
+        GuidancePoint = 118,
+        ReferenceLine = 119,
+        ReferencePoint = 120
     }
 }
