@@ -48,6 +48,9 @@ namespace Lanlavik.Data
 
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
+        /// <summary>Adds an error with no message of its own (its error kind tells it).</summary>
+        public void AddError(int code) => Violations.Add(code, BusinessViolationLevel.Error);
+
         /// <summary>Adds an error whose message is looked up in the given resources.</summary>
         public void AddError(int code, Internal.ResourceTypes resourceType, string message) => Violations.Add(code, BusinessViolationLevel.Error, resourceType, message);
 

@@ -3498,6 +3498,18 @@ ORDER BY R.N
 
         /// <summary>Column name (and SQL alias) of a farm labourer's national (INSEE) number in the export tables.</summary>
         public const string KEY_FARMLABOR_NUM_INSEE = "FARMLABOR_NUM_INSEE";
+
+        /// <summary>A bit parameter of a nullable flag (NULL when the flag has no value).</summary>
+        public static SqlParameter CreateBoolParameter(string parameterName, bool? value)
+        {
+            return value.HasValue ? CreateBoolParameter(parameterName, value.Value) : CreateNullableBoolParameter(parameterName, null);
+        }
+
+        /// <summary>A smallint 0/1 parameter of a nullable flag (NULL when the flag has no value).</summary>
+        public static SqlParameter CreateShortWithBoolParameter(string parameterName, bool? value)
+        {
+            return value.HasValue ? CreateShortWithBoolParameter(parameterName, value.Value) : CreateNullableSmallIntParameter(parameterName, null);
+        }
     }
 
 }

@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Core.Supply
     using System.Transactions;
 
     using global::Lanlavik.Data;
+    using global::Lanlavik.Data.SqlClient;
     using global::Lanlavik.PV.Common;
     using global::Lanlavik.PV.Common.DalTools;
     using global::Lanlavik.PV.Common.Sync;

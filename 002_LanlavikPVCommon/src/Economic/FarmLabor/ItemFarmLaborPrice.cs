@@ -12,5 +12,11 @@ namespace Lanlavik.PV.Common.Economic.FarmLabor
         public DateTime? StartingDate { get; set; }
 
         public DateTime? EndingDate { get; set; }
+
+        /// <summary>True when the other price stores the same values (price and period).</summary>
+        public bool IsEqual(ItemFarmLaborPrice other, Lanlavik.Data.ComparisonType comparisonType)
+        {
+            return other != null && Price == other.Price && StartingDate == other.StartingDate && EndingDate == other.EndingDate;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Common.Economic.Harvest
     {
         public List<Guid> HarvestIds { get; set; }
 
-        public List<Guid> BotanicalSpeciesIds { get; set; }
+        public List<int> BotanicalSpeciesIds { get; set; }
 
         /// <summary>Only the harvests with a stock movement in the harvest year.</summary>
         public bool IsOnlyHarvestUsed { get; set; }

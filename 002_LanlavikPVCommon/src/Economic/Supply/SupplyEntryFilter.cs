@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Common.Economic.Supply
     {
         public SupplyEntryInfoLevel SupplyEntryInfoLevel { get; set; }
 
-        public HashSet<Guid> IdsToLoad { get; set; }
+        public List<Guid> IdsToLoad { get; set; }
 
         public Lanlavik.PV.Common.Economic.Supply.SupplyEntryKindInfoLevel SupplyEntryKindInfoLevel { get; set; }
     }

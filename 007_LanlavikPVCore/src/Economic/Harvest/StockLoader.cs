@@ -17,6 +17,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Economic.Harvest
 {
+    using Harvest = Lanlavik.PV.Engine.Economic.Utility.Harvest;
     /// <summary>
     /// Builds stock and price rows per farm and harvest for one harvest year; the connection may be
     /// supplied or taken from the session.

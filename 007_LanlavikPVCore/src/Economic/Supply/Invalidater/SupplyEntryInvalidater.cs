@@ -1,4 +1,5 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Core.Economic.Invalidater;
 using Lanlavik.PV.Engine.Economic.Stock;

@@ -30,6 +30,11 @@ namespace Lanlavik.PV.Common.List.Crop
         LOAD_VATINFO = AdditionalInfoCropLevel,
         Crop = Description,
         CropDescriptionData = Description,
-        CropDescriptionFertilizerValue = FertiInfoOnly
+        CropDescriptionFertilizerValue = FertiInfoOnly,
+        // The levels the fertilizing loads ask of the crop lookups (their LookupCropInfoLevels): the description (kind, list data), the fertilizing data and elements.
+        CropKind = Description,
+        BasicInfoForList = Description,
+        FertilizerData = FertiInfoOnly,
+        Element = FertiInfoOnly
     }
 }
