@@ -19,7 +19,7 @@ using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.IC.Core.Rasters;
 using Lanlavik.IC.Projections;
-using Lanlavik.PV.Common.List.City.CityPV;
+using static Lanlavik.PV.Common.List.City.CityPV;
 using Lanlavik.PV.Common.Mobility.SmartSync;
 using Lanlavik.PV.Common.Map;
 using EnumerableExt = System.Linq.Enumerable;

@@ -18,10 +18,11 @@ using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.Data;
 using Lanlavik.Rights;
-using Right = Lanlavik.PV.Common.Mobility.SmartSync.Right;
 
 namespace Lanlavik.PV.Core.Mobility
 {
+    using Right = Lanlavik.PV.Common.Mobility.SmartSync.Right;
+
     /// <summary>
     /// Service de chargement des référentiel produits (utilisé par la syncho smartphone).
     /// A n'utiliser que par la syncho smartphone (utilise l'objet Right Smartphone)

@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Mobility
     using Lanlavik.PV.Common.UserDirectory;
     using Lanlavik.PV.Core.Sync;
     using Lanlavik.PV.Engine.Diagnosis;
-    using Lanlavik.Progiciel.Data.Connect;
+    using static Lanlavik.Progiciel.Data.Connect;
     using Lanlavik.Progiciel.ServiceModel;
     using Lanlavik.ServiceModel;
     using Lanlavik.ServiceModel.Streaming;

@@ -269,7 +269,7 @@ namespace Lanlavik.PV.Core.Mobility
 		/// The node list is built for every entity, even after a failed merge, and is passed to
 		/// AddNodes in one call. An empty list writes nothing and returns a success result.
 		/// </summary>
-		public BusinessResult AddPCFormatFromEntities<TEntity>(PCFormatFromEntityParameters param, List<TEntity> entities, Connect connect) where TEntity : class
+		public BusinessResult AddPCFormatFromEntities<TEntity>(PCFormatFromEntityParameters param, List<TEntity> entities, Connect connect = null) where TEntity : class
 		{
 			var businessResult = new BusinessResult();
 			var nodes = new List<string>();
@@ -300,7 +300,7 @@ namespace Lanlavik.PV.Core.Mobility
 		/// IsSyncStatusNeeded set. It works on a deep copy so the caller's parameters are never
 		/// changed.
 		/// </summary>
-		public BusinessResult AddPCFormatFromEntities<TEntity, TParentEntity, TKey>(PCFormatFromEntityParameters<TEntity, TParentEntity, TKey> param, List<TEntity> entities, Connect connect) where TEntity : class, new() where TParentEntity : class, new()
+		public BusinessResult AddPCFormatFromEntities<TEntity, TParentEntity, TKey>(PCFormatFromEntityParameters<TEntity, TParentEntity, TKey> param, List<TEntity> entities, Connect connect = null) where TEntity : class, new() where TParentEntity : class, new()
 		{
 			var businessResult = new BusinessResult();
 			var paramCopy = CloneableManager.DeepCopy(param);

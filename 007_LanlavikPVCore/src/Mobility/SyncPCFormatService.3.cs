@@ -470,7 +470,7 @@ namespace Lanlavik.PV.Core.Mobility
             PCFormatNode pcFormatNode, ThresholdConcept thresholdConcept, Func<TEntity, TKey> idSelector, SyncMobilityDirection syncDirection, object idAttributeName,
             Dictionary<System.Enum, List<string>> criterias,
             out IEnumerable withoutStatusEntities, out IEnumerable addedEntities, out IEnumerable updatedEntities,
-            out IEnumerable deletedEntityIds, Connect connect)
+            out IEnumerable deletedEntityIds, Connect connect = null)
             where TEntity : class, new()
             where TKey : struct
         {
@@ -500,7 +500,7 @@ namespace Lanlavik.PV.Core.Mobility
         public BusinessResult GetEntitiesFromPCFormat<TEntity, TKey>(EntityKind entityKind, DeviceSyncFilter deviceSyncFilter, PCFormatNode pcFormatNode,
             ThresholdConcept thresholdConcept, Func<TEntity, TKey> idSelector, SyncMobilityDirection syncDirection, object idAttributeName,
             out IEnumerable withoutStatusEntities, out IEnumerable addedEntities, out IEnumerable updatedEntities, out IEnumerable deletedEntityIds,
-            Connect connect)
+            Connect connect = null)
             where TEntity : class, new()
             where TKey : struct
         {

@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Core.Mobility
             out IEnumerable addedEntities,
             out IEnumerable updatedEntities,
             out IEnumerable deletedEntityIds,
-            Connect connect)
+            Connect connect = null)
             where TChildEntity : class, new()
             where TParentEntity : class, new()
             where TKey : struct

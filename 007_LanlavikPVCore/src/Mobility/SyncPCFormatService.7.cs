@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Core.Mobility
 
 		#region RIGHTS VERSION 2
 
-		private BusinessResult<long> GetNodePosition(Guid syncDeviceHistoryId, PCFormatNode pcFormatNode, XmlCondition xmlCondition, SyncMobilityDirection syncDirection, Connect connect)
+		private BusinessResult<long> GetNodePosition(Guid syncDeviceHistoryId, PCFormatNode pcFormatNode, XmlCondition xmlCondition, SyncMobilityDirection syncDirection, Connect connect = null)
 		{
 			GetQueryParameters getQueryParameters = PrepareQueryParameters(syncDeviceHistoryId, syncDirection, pcFormatNode, SyncPCFormatRule.GetNodePath(pcFormatNode, true));
 			getQueryParameters.GetRowNumber = true;
@@ -210,7 +210,7 @@ namespace Lanlavik.PV.Core.Mobility
 		}
 
 		#region Supply
-		internal BusinessResult GetJsonSupplies(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect)
+		internal BusinessResult GetJsonSupplies(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect = null)
 		{
 			BusinessResult businessResult = new BusinessResult();
 			BusinessResult<List<JsonSupply>> businessResultJsonSupplies;
@@ -245,7 +245,7 @@ namespace Lanlavik.PV.Core.Mobility
 
 		#region Intervention
 
-		internal BusinessResult GetJsonInterventions(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect)
+		internal BusinessResult GetJsonInterventions(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect = null)
 		{
 			BusinessResult businessResult;
 			IEnumerable interventionAdd, interventionUpdate, interventionDeleted, interventionJsonDeleted;

@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Core.Mobility
 																						Func<TEntity, TKey> idSelector,
 																						SyncMobilityDirection syncDirection,
 																						object idAttributeName,
-																						Lanlavik.Progiciel.Data.Connect connect)
+																						Lanlavik.Progiciel.Data.Connect connect = null)
 where TEntity : class, new() where TKey : struct
 		{
 			BusinessResult<List<TEntity>> businessResult = new BusinessResult<List<TEntity>>();

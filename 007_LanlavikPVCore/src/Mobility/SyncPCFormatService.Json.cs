@@ -219,7 +219,7 @@ namespace Lanlavik.PV.Core.Mobility
         /// <param name="smartphoneFolderDataExchange">JsonFolderDataExchange</param>
         /// <param name="syncDirection">SyncMobilityDirection</param>
         /// <returns>Success OR Failed</returns>
-        internal BusinessResult GetJsonCropLists(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect)
+        internal BusinessResult GetJsonCropLists(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect = null)
         {
             #region Load all global lists
 
@@ -266,7 +266,7 @@ namespace Lanlavik.PV.Core.Mobility
             return businessResult;
         }
 
-        internal BusinessResult GetJsonSupplyList(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect)
+        internal BusinessResult GetJsonSupplyList(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect = null)
         {
             #region Get Supply list
             
@@ -324,7 +324,7 @@ namespace Lanlavik.PV.Core.Mobility
             return businessResult;
         }
 
-        internal BusinessResult GetJsonOperationLists(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect)
+        internal BusinessResult GetJsonOperationLists(DeviceSyncFilter deviceSyncFilter, JsonFolderDataExchange smartphoneFolderDataExchange, SyncMobilityDirection syncDirection, Connect connect = null)
         {
             #region Load data
 

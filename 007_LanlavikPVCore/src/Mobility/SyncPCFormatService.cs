@@ -473,7 +473,7 @@ namespace Lanlavik.PV.Core.Mobility
 		/// <param name="syncDirection">Direction de la synchronisation</param>
 		/// <param name="connect">Connexion à la base</param>
 		/// <returns>Le résultat des informations associée ex name,version...</returns>
-		public BusinessResult<Dictionary<PCFormatFolderProperty, object>> GetFolderAttributes(Guid syncDeviceHistoryId, SyncMobilityDirection syncDirection, Connect connect)
+		public BusinessResult<Dictionary<PCFormatFolderProperty, object>> GetFolderAttributes(Guid syncDeviceHistoryId, SyncMobilityDirection syncDirection, Connect connect = null)
 		{
 			Dictionary<PCFormatFolderProperty, object> folderAttributes;
 			BusinessResult<Dictionary<PCFormatFolderProperty, object>> result = new BusinessResult<Dictionary<PCFormatFolderProperty, object>>();

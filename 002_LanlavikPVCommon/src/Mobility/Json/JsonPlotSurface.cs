@@ -1,0 +1,8 @@
+namespace Lanlavik.PV.Common.Mobility.Json
+{
+    /// <summary>A plot surface as the mobile synchronisation JSON carries it.</summary>
+    public class JsonPlotSurface
+    {
+        public string Surface { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Lanlavik.PV.Common.Mobility.Json
+{
+    /// <summary>A seed as the mobile synchronisation JSON carries it.</summary>
+    public class JsonSeed
+    {
+        public string BotanicalSpeciesId { get; set; }
+
+        public int DoseGrainCount { get; set; }
+
+        public string SeedOriginId { get; set; }
+
+        public string SupplyId { get; set; }
+    }
+}
