@@ -21,6 +21,11 @@ namespace Lanlavik.PV.Common
         Farm = 11,
         ClientServer = 12,
         Transfer = 13,
-        ByFarmerRight = 14
+        ByFarmerRight = 14,
+        /// <summary>No mobility.</summary>
+        Disabled = Undefined,
+        Multisite = Multi,
+        FarmGroupChange = 15,
+        Min = 16
     }
 }

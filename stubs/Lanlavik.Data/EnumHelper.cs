@@ -11,7 +11,7 @@ namespace Lanlavik.Data
         /// The data value of the member: the one its EnumValueDescription (on any of its names) gives, else its number as text.
         /// </summary>
         /// <summary>The text of the enum member in the application's resources (key "EnumType.Member").</summary>
-        public static string GetResourceString(Enum value)
+        public static string GetResourceString(this Enum value)
         {
             return value == null ? null : ApplicationResources.Instance.GetString(value.GetType().Name + "." + value);
         }
@@ -33,7 +33,7 @@ namespace Lanlavik.Data
                         break;
                 }
             }
-            if (attribute != null)
+            if (attribute?.DataValue != null)
                 return attribute.DataValue;
 
             return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
@@ -58,7 +58,7 @@ namespace Lanlavik.Data
         }
 
         /// <summary>The number of the member.</summary>
-        public static int GetNumericValue(Enum value)
+        public static int GetNumericValue(this Enum value)
         {
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }

@@ -9,6 +9,9 @@ namespace Lanlavik.PV.Common.Advice
         Other = 3,
         Unknown = 4,
         Spreading = 5,
-        Ferti = FertiPlot
+        Ferti = FertiPlot,
+        Real = 6,
+        /// <summary>The advice computed for the fertilizing plots (the ferti plots' advice the actions' queries join).</summary>
+        Computation = FertiPlot
     }
 }

@@ -85,6 +85,12 @@ namespace Lanlavik.PV.Common.BusinessFilter
         MinLevel = Sync,
         Synchronisation = Synchronization,
         Violation = None,
+        // The variety sync rule loads the simple fields with the basic properties; the farming practices are deleted
+        // only by a synchronisation.
+        BasicProperties = Simple,
+        DeleteOnly = Synchronization,
+        // The target kinds of the referential: their base data.
+        IsReferential = BaseData,
         // The settings synchronisation (SyncSettingsService) loads every kind of settings with one filter whose level
         // it sets as LevelClientSettings; each settings DAL reads that level under a name of its own: all are the
         // synchronisation block.
@@ -109,6 +115,87 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
-        CharacteristicValueDetail = DetailLevel1
+        CharacteristicValueDetail = DetailLevel1,
+        // Each map and printing synchronisation service sets its filter's level under one name and the DAL it loads
+        // through tests it under another, as the sign of a synchronisation load: each pair is one value. Most are the
+        // synchronisation block; the DALs that test Sync, BaseData or None get theirs.
+        SyncNew = Synchronization,
+        Level3 = Synchronization,
+        ConfigSheetWithoutNameableFilter = Synchronization,
+        ObjectBusinessKindAspectCollection = Synchronization,
+        OnlyForSS_SSPV = Synchronization,
+        ParameterEntity = Synchronization,
+        StructureCreationDate = Synchronization,
+        OneLevel = Synchronization,
+        SyncFromSOTAndNotify = Synchronization,
+        WithSyncFilter = Synchronization,
+        SyncLevel = Synchronization,
+        IncludeChildren = Synchronization,
+        MapElement = Synchronization,
+        MapFilter = Synchronization,
+        ForSynchronization = Synchronization,
+        NoFilterInfo = Synchronization,
+        GeneralFilterInfoLevel = Synchronization,
+        SynchronizationMode = Synchronization,
+        Minimum = Synchronization,
+        SyncAll = Synchronization,
+        Node = Synchronization,
+        SyncFilter = Synchronization,
+        PocketWindowsSync = Synchronization,
+        objects_datas = Synchronization,
+        GrassingKindAspect = Synchronization,
+        SyncProviderSender = Synchronization,
+        ChangesOnly = Synchronization,
+        SynchroPatches = Sync,
+        Dependancies = Sync,
+        SyncFilterInfo = Sync,
+        OnlyForSynchronizationAspect = Sync,
+        SyncApp = Sync,
+        DomainData = Sync,
+        Detail = BaseData,
+        // Levels the non-synchronising callers of those DALs pass (any block but the synchronisation ones).
+        HeaderDetail = Complete,
+        Level4 = Complete,
+        Basic = Simple,
+        /// <summary>The sheets of the administrator's data (a map configuration loaded whatever the rights).</summary>
+        DataAdm = Internal,
+        // The fertilizing, supply, economic and Wanaka loads: each sync service sets the level its DAL checks (CheckSyncNullParameter) under another name, so those names are the synchronisation block; the effluent stock sync and the ferti plot loader's action load share the complete block (Standard, MaxDetail); Normal is none. Full is Sync, the level that the document visibility and used-concept sync DALs test.
+        AllFilterInfos = Synchronization,
+        BusinessViolationsRule = Synchronization,
+        ConnectionsOnly = Synchronization,
+        Light = Synchronization,
+        CurrentCampaignHarvestAndDomainData = Synchronization,
+        DescriptiveData = Synchronization,
+        EntityInfo = Synchronization,
+        FertiPlotDescriptionFilterOnly = Synchronization,
+        FilterTable = Synchronization,
+        HarvestYear = Synchronization,
+        IncludeDeleted = Synchronization,
+        InfoLevel2 = Synchronization,
+        InfoSynchro = Synchronization,
+        OperationPrice = Synchronization,
+        Required = Synchronization,
+        SyncAllData = Synchronization,
+        SyncEntityLight = Synchronization,
+        SyncFull = Synchronization,
+        SyncSession = Synchronization,
+        Messages = Synchronization,
+        SynchronizationConsolidated = Synchronization,
+        Tenant = Synchronization,
+        Translate = Synchronization,
+        WithSyncInfo = Synchronization,
+        Lightweight = Synchronization,
+        OnlyId = Synchronization,
+        OtherFilter = FilterInfoIds,
+        MaxDetail = Complete,
+        Standard = Complete,
+        Full = Sync,
+        Normal = None,
+        CityInfo = CompleteInfo,
+        // The action status synchronisation: its service sets LightLevel2, its DAL tests ActionSupports.
+        ActionSupports = Synchronization,
+        LightLevel2 = Synchronization,
+        /// <summary>The harvest movements of actions without their characteristic values.</summary>
+        Summary = 1L << 62
     }
 }

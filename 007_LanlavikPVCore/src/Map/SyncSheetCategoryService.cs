@@ -32,7 +32,7 @@ public class SyncSheetCategoryService : SyncServiceBase, ISyncSheetCategoryServi
 
         // Passing syncContext.Parameters as SyncFilter narrows every load in this method to the
         // requesting client's sync scope.
-        SheetCategoryFilter filter = new SheetCategoryFilter() { FilterInfoLevels = Common.BusinessFilter.FilterInfoLevels.InfoLevel2, SyncFilter = syncContext.Parameters };
+        SheetCategoryFilter filter = new SheetCategoryFilter() { FilterInfoLevels = Common.BusinessFilter.FilterInfoLevels.None, SyncFilter = syncContext.Parameters };
         var sheetCategoryDalService = new SheetCategoryDalService();
 
         // The data layer reads the sync context from this static property, so it must be set
@@ -81,7 +81,7 @@ public class SyncSheetCategoryService : SyncServiceBase, ISyncSheetCategoryServi
         List<Guid> deletedSheetCategoryIds = deletedEntityIds.Cast<Guid>().ToList();
 
         UpdateDataResult updateDataResult = new UpdateDataResult();
-        var filter = new SheetCategoryFilter() { FilterInfoLevels = Common.BusinessFilter.FilterInfoLevels.InfoLevel2 };
+        var filter = new SheetCategoryFilter() { FilterInfoLevels = Common.BusinessFilter.FilterInfoLevels.None };
         var sheetCategoryDalService = new SheetCategoryDalService();
         var commonRuleService = new CommonRuleService();
         BusinessResult unexistingIdsBusinessResult = new BusinessResult();

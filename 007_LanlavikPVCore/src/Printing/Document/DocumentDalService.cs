@@ -1,6 +1,5 @@
 using IW;
 using Lanlavik;
-using IP;
 using IC;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
@@ -19,6 +18,7 @@ using System.Globalization;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using Report = Lanlavik.PV.Common.Printing.Report.Report;
     /// <summary>
     /// Static data access for printable documents. Each public write method runs in one session and
     /// commits only when the merged result is still a success, so any violation rolls back every

@@ -17,6 +17,9 @@ namespace Lanlavik.PV.Common.Third
         AnimalBreedingSupplier = 32,
         FodderSupplier = 64,
         MilkCollector = 128,
-        ExternalThird = 256
+        ExternalThird = 256,
+        Farm = 512,
+        /// <summary>A producer and receiver of effluents (a land lender of spreading units); bit chosen (512 is Farm).</summary>
+        is_effluent_producer_receiver = 1024
     }
 }

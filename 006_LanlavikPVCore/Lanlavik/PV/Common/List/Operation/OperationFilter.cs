@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Common.List.Operation
 {
@@ -11,8 +12,6 @@ namespace Lanlavik.PV.Common.List.Operation
         public bool OnlyLoadUsed { get; set; }
 
         public DataKinds DataKinds { get; set; }
-
-        public UnitConversionMode UnitConversionMode { get; set; }
 
         public Lanlavik.PV.Common.Action.Support.SupportKinds ExcludedSupportKinds { get; set; }
     }
