@@ -34,7 +34,8 @@ namespace Lanlavik.Progiciel.Windows
 
         /// <summary>
         /// Starts: signs in with the information of the start's by-code provider (through the token issuer), opens the domain
-        /// it names (which must be one of the client's, unless the domain choice is forced), and checks the licence.
+        /// it names (which must be one of the client's, unless the domain choice is forced), checks the licence, and hands
+        /// on to the application (OnStartingProcessCompleted).
         /// </summary>
         public BusinessResult<AfterDomainIsSelectedResult> LaunchStartingProcess(ForcingMode mode, bool showWindows)
         {
@@ -64,7 +65,15 @@ namespace Lanlavik.Progiciel.Windows
                                                                             startup.LicenceInputProvider, null, ClientContext.Current.AuthenticatedUser, out BusinessResult licenceResult);
             result.Merge(licenceResult);
             ClientContext.Current.InstalledLicence = licence;
+            if (result.IsSuccess)
+                OnStartingProcessCompleted(result);
             return result;
+        }
+
+        /// <summary>What the application does once the user is signed in, the domain open and the licence checked (the
+        /// result takes its violations; one that is an error stops the start).</summary>
+        protected virtual void OnStartingProcessCompleted(BusinessResult<AfterDomainIsSelectedResult> result)
+        {
         }
 
         private sealed class Owner : DescriptableObjectContextOwnerBase
