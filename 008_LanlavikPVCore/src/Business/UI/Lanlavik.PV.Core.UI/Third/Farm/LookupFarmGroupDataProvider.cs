@@ -16,6 +16,7 @@ using Lanlavik.Data.Query;
 using Lanlavik.Diagnostics;
 using Lanlavik.Security;
 using Lanlavik.ServiceModel;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Third;
