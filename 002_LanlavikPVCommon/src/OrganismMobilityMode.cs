@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Common
         ClientServer = 12,
         Transfer = 13,
         ByFarmerRight = 14,
+        /// <summary>No mobility.</summary>
+        Disabled = Undefined,
         Multisite = Multi,
         FarmGroupChange = 15,
         Min = 16

@@ -37,6 +37,8 @@ namespace Lanlavik.Data
         Information = 27,
         /// <summary>The lower-case name of <see cref="Error"/>.</summary>
         error = Error,
+        /// <summary>A violation detected (an error: fails the result).</summary>
+        Detected = Error,
         BlockingError = Error,
         ELEVEL_ERROR = Error,
         Major = Error,
