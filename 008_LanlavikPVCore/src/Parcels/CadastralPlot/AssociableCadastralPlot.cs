@@ -1,6 +1,5 @@
 using Lanlavik.Windows;
 using Lanlavik.Data;
-using Lanlavik.Windows.Internal;
 
 namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 {

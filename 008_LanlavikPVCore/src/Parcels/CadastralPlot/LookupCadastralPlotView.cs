@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Rules;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.Data.Rules;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Rules;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Data.CommandClient;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.Rules;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.PV.Common.Parcels;

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.List.ReferentialList;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.ServiceModel;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List.PACList;
-using Lanlavik.PV.Common.Validation;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 

@@ -4,20 +4,11 @@ using System.Windows;
 using System.Windows.Media;
 using Lanlavik;
 using Lanlavik.Data;
-using Lanlavik.Services;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Browser;
-using Lanlavik.Windows.Controls.DynamicContentArea.ObjectCommanding;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.UserCommanding;
-using Lanlavik.Windows.UserCommanding.ApplyStrategy;
-using Lanlavik.Windows.ViewInterfaces;
-using Lanlavik.PV.Common.Annotations;
-using Lanlavik.PV.Common.DomainTypes.Annotations;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot.Graph;
-using Lanlavik.PV.Core.DialogUtils;
 using Lanlavik.PV.Core.UI;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Graph

@@ -3,19 +3,11 @@ using System.CodeDom.Compiler;
 using System.Globalization;
 using System.Windows;
 using Lanlavik;
-using Lanlavik.Services;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Browser;
-using Lanlavik.Windows.Controls.DynamicContentArea.ObjectCommanding;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.UserCommanding;
-using Lanlavik.Windows.ViewInterfaces;
-using Lanlavik.PV.Common.Annotations;
-using Lanlavik.PV.Common.DomainTypes.Annotations;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Graph;
-using Lanlavik.PV.Core.DialogUtils;
 using Lanlavik.PV.Core.UI;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Graph

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Rules.Parcels;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Edit;
 using Lanlavik.PV.Common.Parcels.Plot;
 using System.Windows;
 

@@ -2,7 +2,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
 using Lanlavik.PV.Common;
-using Lanlavik.Utilities;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis
 {
