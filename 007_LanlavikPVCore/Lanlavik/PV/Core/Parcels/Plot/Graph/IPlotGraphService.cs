@@ -4,9 +4,7 @@ using Lanlavik.PV.Common.Parcels.Plot.Graph;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Graph
 {
-    /// <summary>
-    /// Contrat du service PlotGraphService
-    /// </summary>
+    /// <summary>Contract of the service PlotGraphService.</summary>
     public interface IPlotGraphService
     {
         BusinessResult<PlotGraphFertiItemCollection> LoadFerti(Guid plotId, Boolean fertiRight);
