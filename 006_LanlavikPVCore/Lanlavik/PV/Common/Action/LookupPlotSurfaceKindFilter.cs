@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Lookup;
+using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.Plot;
 
 namespace Lanlavik.PV.Common.Action
