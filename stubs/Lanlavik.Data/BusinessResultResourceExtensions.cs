@@ -4,7 +4,7 @@ namespace Lanlavik.Data
 {
     public static class BusinessResultResourceExtensions
     {
-        public static void AddError(this BusinessResult businessResult, int code, string messageKey, object[] args)
+        public static void AddError(this BusinessResult businessResult, int code, string messageKey, params object[] args)
         {
             businessResult.AddError(code, ApplicationResources.Instance.GetString(messageKey, args));
         }

@@ -26,6 +26,8 @@ namespace Lanlavik
             AwayFromZero = Nearest,
             /// <summary>Half away from zero, the same on both sides of zero (the Nearest rounding).</summary>
             Symmetric = Nearest,
+            /// <summary>Half up, away from zero (the Nearest rounding).</summary>
+            ROUND_HALF_UP = Nearest,
         ToEven = 4,
         Library = ToEven
     }

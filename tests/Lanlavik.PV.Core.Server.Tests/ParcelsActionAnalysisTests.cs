@@ -97,6 +97,88 @@ public class ParcelsActionAnalysisTests
         Assert.All(table.Rows.Cast<System.Data.DataRow>(), row => Assert.Equal(harvest.ProdFactId, row["HarvestId"]));
     }
 
+    /// <summary>The plots and the Cynebex API address an RSH computation is given (the plots' load is T-SQL).</summary>
+    private sealed class RshInputs : Lanlavik.PV.Core.RSH.IRshApiService
+    {
+        public string Url { get; init; }
+        public List<Lanlavik.PV.Common.RSH.CynebexQualityRshInputPlot> Plots { get; init; }
+        public BusinessResult<List<Lanlavik.PV.Common.RSH.CynebexQualityRshInputPlot>> LoadPlots(HashSet<Guid> plotIds) => new() { Value = Plots };
+        public BusinessResult<Lanlavik.PV.Common.RSH.CynebexQualityRshApiAuthenticate> LoadAuthenticate() => new() { Value = new() { Url = Url, Login = "user", Password = "secret" } };
+    }
+
+    /// <summary>Answers the requests to 127.0.0.1 in turn with the statuses and bodies given, keeping what was posted.</summary>
+    private static (string Url, List<string> Posted, System.Threading.Tasks.Task Served) Serve(params (int Status, string Body)[] answers)
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var http = new System.Net.HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{port}/");
+        http.Start();
+        var posted = new List<string>();
+        var served = System.Threading.Tasks.Task.Run(async () =>
+        {
+            foreach (var (status, body) in answers)
+            {
+                var context = await http.GetContextAsync();
+                using (var reader = new StreamReader(context.Request.InputStream))
+                {
+                    posted.Add(context.Request.Url.AbsolutePath + " " + await reader.ReadToEndAsync());
+                }
+                context.Response.StatusCode = status;
+                var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                await context.Response.OutputStream.WriteAsync(bytes);
+                context.Response.Close();
+            }
+            http.Stop();
+        });
+        return ($"http://127.0.0.1:{port}/", posted, served);
+    }
+
+    [Fact]
+    public void Rsh_of_plots_comes_rounded_from_the_Cynebex_API_with_the_reasons_of_those_it_could_not_compute()
+    {
+        Guid computed = Guid.NewGuid(), refused = Guid.NewGuid();
+        var (url, posted, served) = Serve((200, "\"token\""),
+            (200, "{\"Code\":201,\"Data\":[{\"PlotId\":\"" + computed + "\",\"Rsh\":12.5},{\"PlotId\":\"" + refused + "\",\"Rsh\":null,\"Details\":[{\"Message\":\"Unknown soil\"}]}]}"));
+        var inputs = new RshInputs
+        {
+            Url = url,
+            Plots = new() { new() { PlotId = computed, PlotName = "North" }, new() { PlotId = refused, PlotName = "South" } }
+        };
+        var manager = new Lanlavik.PV.Core.RSH.CynebexQualityRshManagerService(new Lanlavik.PV.Core.RSH.CynebexQualityRshApiClient(), inputs);
+
+        var result = manager.GetRshData(new HashSet<Guid> { computed, refused });
+        served.Wait(TimeSpan.FromSeconds(10));
+        manager.Dispose();
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(13, Assert.Single(result.Value.RshData).Value);
+        Assert.Equal(computed, result.Value.RshData.Keys.Single());
+        Assert.Equal(new[] { "Unknown soil (parcelle South)" }, result.Value.Errors);
+        Assert.StartsWith("/api/login ", posted[0]);
+        Assert.Contains("\"UserName\":\"user\"", posted[0]);
+        Assert.StartsWith("/api/plots/getrsh ", posted[1]);
+        Assert.Contains(computed.ToString(), posted[1]);
+    }
+
+    [Fact]
+    public void Rsh_sign_in_refused_stops_before_the_plots_are_sent()
+    {
+        var (url, posted, served) = Serve((401, ""));
+        var manager = new Lanlavik.PV.Core.RSH.CynebexQualityRshManagerService(new Lanlavik.PV.Core.RSH.CynebexQualityRshApiClient(),
+            new RshInputs { Url = url, Plots = new() { new() { PlotId = Guid.NewGuid() } } });
+
+        var result = manager.GetRshData(new HashSet<Guid>());
+        served.Wait(TimeSpan.FromSeconds(10));
+        manager.Dispose();
+
+        Assert.False(result.IsSuccess);
+        Assert.Equal(Lanlavik.PV.Common.RSH.RshApi.ApiKeyError, Assert.Single(result.Violations).ErrorKind);
+        Assert.Single(posted);
+    }
+
     /// <summary>Answers each request to 127.0.0.1 with the status and body given, then stops.</summary>
     private static (string Url, System.Threading.Tasks.Task Served) ServeOnce(int status, string body)
     {

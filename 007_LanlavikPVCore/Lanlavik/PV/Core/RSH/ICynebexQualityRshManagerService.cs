@@ -1,17 +1,14 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.RSH;
-using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Lanlavik.PV.Core.RSH
 {
-    /// <summary>
-    /// Contrat du service CynebexQualityRshManagerService
-    /// </summary>
+    /// <summary>Contract of the service CynebexQualityRshManagerService.</summary>
     public interface ICynebexQualityRshManagerService
     {
+        BusinessResult<(Dictionary<Guid, int> RshData, string[] Errors)> GetRshData(HashSet<Guid> plotIds);
+
         void Dispose();
     }
 }
