@@ -28,6 +28,17 @@ namespace Lanlavik.PV.Common.Parcels
         PlotSurfaceUnit = Plot,
         OperationReferenced = 12,
         ParcelUnit = 13,
+
+        // The names the map services give the surface units they read: of the SIE, of other drawn areas, of the
+        // cadastral plots, of the spreading units (into which the plots' technical, the islets' legal and the cadastral
+        // plots' hectares are converted).
+        Surface = SIE,
+        Surface1 = Area,
+        CadastralPlotSurface = CadastralPlot,
+        Hectare = SpePlot,
+        TechnicalHectare = Plot,
+        LegalHectare = Islet,
+        CadastralHectare = CadastralPlot,
         // The surface unit of the plots' settings, under the names the economic, fertilizing and supply DALs give it when they express a value per surface unit.
         ReferenceUnit = Plot,
         Reference = Plot,
