@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.List.Unit;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Equipment
