@@ -27,8 +27,8 @@ namespace Lanlavik.Data
         {
             public const int LookupBase = 5000;
 
-            /// <summary>A lookup found more items than it may show (its threshold).</summary>
-            public const int HasTooManyItems = LookupBase + 1;
+            /// <summary>A lookup list holds more items than it may show: only the first are loaded.</summary>
+            public const int HasTooManyItems = 5001;
         }
 
         public static class Message

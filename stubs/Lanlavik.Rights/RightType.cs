@@ -52,6 +52,9 @@ namespace Lanlavik.Rights
         Domain = 8,
         Professional = 9,
         Denied = None,
+        NoRight = None,
+        NotDisplayble = None,
+        Modify = Write,
         AllowedAndEditable = Write,
         /// <summary>Data entered by hand (a field the user fills).</summary>
         Field = 10,
@@ -69,6 +72,26 @@ namespace Lanlavik.Rights
         Writing = Write,
         Nothing = None,
         Unauthorized = None,
-        RightActivationWithWrite = Write
+        RightActivationWithWrite = Write,
+        // Names the map screens give the same levels: hidden or refused (None), shown read only (Read), usable (Write);
+        // a tool button is Assigned (usable) or Unassigned, an add button Override or Overridable when it may add.
+        Invisible = None,
+        Hide = None,
+        MasterHidden = None,
+        Mask = None,
+        Unassigned = None,
+        View = Read,
+        Readonly = Read,
+        Show = Read,
+        ReadWrite = Write,
+        Edit = Write,
+        Update = Write,
+        SelectInsert = Write,
+        SelectInsertDelete = Write,
+        ViewModifyDelete = Write,
+        ViewAndCreation = Write,
+        Assigned = Write,
+        Override = Write,
+        Overridable = Write
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Supply;
 
@@ -82,5 +83,7 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>The actions are updated, not added.</summary>
         public bool IsUpdating { get; set; }
+
+        public UnitConversionMode UnitConversionMode { get; set; }
     }
 }

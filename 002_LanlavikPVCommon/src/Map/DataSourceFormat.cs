@@ -17,6 +17,12 @@ namespace Lanlavik.PV.Common.Map
         // Files a sheet is read from; numbers chosen.
         Jpg = 4,
         Png = 5,
-        Shp = 6
+        Shp = 6,
+        CSV = 7,
+        FileGeoDataBase = 8,
+        Geobases = 9,
+        Secondary = 10,
+        Shapefile = 11,
+        WMS = 12
     }
 }

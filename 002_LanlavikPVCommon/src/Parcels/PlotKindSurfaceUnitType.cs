@@ -47,6 +47,7 @@ namespace Lanlavik.PV.Common.Parcels
         Denominator = Plot,
         CropManagement = Plot,
         UserCropInformation = Plot,
-        Beech = Plot
+        Beech = Plot,
+        ConvertToDefaultCurrentLanguageDefaultUnit = Plot
     }
 }

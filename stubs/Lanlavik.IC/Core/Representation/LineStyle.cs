@@ -22,6 +22,18 @@ namespace Lanlavik.IC.Core.Representation
         DoubleLine,
         /// <summary>No line drawn.</summary>
         None,
-        Transparent = None
+        Transparent = None,
+        DashAndDot = 18,
+        LINESTYLE_MIXED = 19,
+        LINESTYLE_NULL = 20,
+        STerretilhFlowerbed = 21,
+        STerretilhGrapevine = 22,
+        STerretilhGrid = 23,
+        STerretilhOliveTree = 24,
+        STerretilhOrchard = 25,
+        STerretilhParcel = 26,
+        STerretilhPlot = 27,
+        STerretilhPreexisting = 28,
+        STerretilhSurfacePlot = 29
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.List.Unit;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Equipment
@@ -13,5 +14,7 @@ namespace Lanlavik.PV.Common.Equipment
         public Guid? HarvestYearId { get; set; }
 
         public List<Guid> EquipmentIds { get; set; }
+
+        public UnitConversionMode UnitConversionMode { get; set; }
     }
 }
