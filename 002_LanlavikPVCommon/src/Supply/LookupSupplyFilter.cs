@@ -70,7 +70,7 @@ namespace Lanlavik.PV.Common.Supply
 
         public bool LoadNoVisible { get; set; }
 
-        public UnitConversionMode UnitConversionMode { get; set; }
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
 
         public bool IsOpenFromAction { get; set; }
 

@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common.Economic.Supply
         public List<Category> Categories { get; set; }
 
         /// <summary>How quantities are converted between the user's units and the reference units.</summary>
-        public UnitConversionMode UnitConversionMode { get; set; }
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
 
         /// <summary>The prices of the stocks are loaded too.</summary>
         public bool NeedPrice { get; set; }

@@ -352,7 +352,7 @@ public class ExternalThirdDalService : ThirdDalService
 								// MergeLevel ForCompany suppresses this recursion. The recursive
 								// call uses ForCompany mode, so it cannot come back into this
 								// farm-group branch.
-								if (companyIds != null && companyIds.Count > 0 && externalThirdFilter.MergeLevel != MergeFarmGroup.MergeLevel.ForCompany)
+								if (companyIds != null && companyIds.Count > 0 && externalThirdFilter.MergeLevel != Common.Third.MergeFarmGroup.MergeLevel.ForCompany)
 								{
 									ExternalThirdFilter companyFilter = CloneableManager.DeepCopy(externalThirdFilter);
 									companyFilter.Mode = ExternalThirdMode.ForCompany;

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Common.Action
 
         public SurfaceKinds SurfaceKinds { get; set; }
 
-        public UnitConversionMode UnitConversionMode { get; set; }
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
 
         public bool IsSPEManaged { get; set; }
 

@@ -14,6 +14,6 @@ namespace Lanlavik.PV.Common.Equipment
 
         public List<Guid> EquipmentIds { get; set; }
 
-        public UnitConversionMode UnitConversionMode { get; set; }
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public DataKinds DataKinds { get; set; }
 
-        public UnitConversionMode UnitConversionMode { get; set; }
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
 
         public Lanlavik.PV.Common.Action.Support.SupportKinds ExcludedSupportKinds { get; set; }
     }

@@ -8,6 +8,5 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         /// <summary>The parts of the external thirds loaded.</summary>
         public ExternalThirdInfoLevels ExternalThirdInfoLevel { get; set; }
 
-        public Lanlavik.PV.Core.Third.MergeFarmGroup.MergeLevel MergeLevel { get; set; }
     }
 }
