@@ -52,6 +52,8 @@ namespace Lanlavik.PV.Common
         Unkwown = Undefined,
         InternalProduct = 32,
         Vine = 33,
+        /// <summary>The organisms (the map services name them Orga).</summary>
+        Orga = Organism,
         FarmAndFarmGroup = FarmOrGroup,
         Multi = 34,
         WineOrchards = 35,

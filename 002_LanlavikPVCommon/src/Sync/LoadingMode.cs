@@ -39,6 +39,14 @@ namespace Lanlavik.PV.Common.Sync
         NormalSyncMode = 30,
         ReferencedEntityId = 31,
         OneShot = 32,
+
+        // The names the map synchronisations give the two modes: following the change tracking (the added, updated or
+        // deleted rows since the last sync, read from the last entity sent), or all the elements (a first loading).
+        Added = Changes,
+        Deleted = Changes,
+        LastEntitySent = Changes,
+        FromOrigin = Changes,
+        Initialisation = AllElements,
         // The modes the fertilizing and supply services set around a load by ids outside the changes of the synchronisation (all elements), and the other modes they name (numbers chosen).
         Universal = AllElements,
         Full = AllElements,

@@ -36,6 +36,8 @@ namespace Lanlavik.PV.Common.Third
         SERVICE_PROVIDER = ServiceProvider,
         LABORATORY = Laboratory,
         EQUIPMENT_SUPPLIER = EquipmentSupplier,
-        EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure
+        EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure,
+        /// <summary>A producer and receiver of effluents (a land lender of spreading units).</summary>
+        is_effluent_producer_receiver = ProducerReceiverManure
     }
 }

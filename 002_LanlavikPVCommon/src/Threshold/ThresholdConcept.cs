@@ -34,6 +34,18 @@ namespace Lanlavik.PV.Common.Threshold
         Concept1 = 48,
         /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
         Characteristic = 23,
+
+        // The names the map services give the concepts whose thresholds they read.
+        Sync = SyncEntity,
+        SyncLabel45 = SyncEntity,
+        SpreadingUnitBook = SpreadingUnit,
+        SpreadingPlotsAmount = Plot,
+        /// <summary>Most exclusion causes drawn on the map at once.</summary>
+        MapPVEditMaxNumberOfExclusionCauseForDisplay = MaxRendering,
+        /// <summary>Exclusion zones loaded at once by a synchronisation; number chosen.</summary>
+        ExclusionZonesLoadingPerPackage = 50,
+        /// <summary>Most legend variables of a sheet business kind; number chosen.</summary>
+        LegendBusinessKind = 51,
         // The thresholds of the fertilizing, supply and economic loads; numbers chosen.
         ASYNCHRONOUS_DELETED_PHYTO = 24,
         AddedUpdatedSyncRecordSimple = 25,

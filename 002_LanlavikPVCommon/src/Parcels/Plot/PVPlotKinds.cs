@@ -67,6 +67,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Undersown = PreviousUndersown,
         /// <summary>The trace left by an abandoned plot.</summary>
         AbandonedTrace = Trace,
+
+        // The kinds of plot the plot labels are drawn for (PlotQueryBuilder.Kinds), the active plot kinds; which name
+        // stands for which kind is chosen.
+        Registered = Main,
+        Macro = Secondary,
+        Micro = PreviousUndersown,
+        Hexagon = NextUndersown,
+        BlockingPaperwork = CIP,
         /// <summary>The plots the Karnott and WelmeTo exchanges send: the land (main) plots and their daughter
         /// (secondary) plots, which WelmeTo names its commercial plots and islets.</summary>
         LandPlot = Main,
