@@ -65,8 +65,30 @@ namespace Lanlavik.Rights
         /// <summary>The right of administering a function (SettingsService: a user who administers the domain settings
         /// function saves the domain settings only at the domain level).</summary>
         DANGEROUS = Manage,
+        Reading = Read,
+        Writing = Write,
         Nothing = None,
         Unauthorized = None,
-        RightActivationWithWrite = Write
+        RightActivationWithWrite = Write,
+        // Names the map screens give the same levels: hidden or refused (None), shown read only (Read), usable (Write);
+        // a tool button is Assigned (usable) or Unassigned, an add button Override or Overridable when it may add.
+        Invisible = None,
+        Hide = None,
+        MasterHidden = None,
+        Mask = None,
+        Unassigned = None,
+        View = Read,
+        Readonly = Read,
+        Show = Read,
+        ReadWrite = Write,
+        Edit = Write,
+        Update = Write,
+        SelectInsert = Write,
+        SelectInsertDelete = Write,
+        ViewModifyDelete = Write,
+        ViewAndCreation = Write,
+        Assigned = Write,
+        Override = Write,
+        Overridable = Write
     }
 }

@@ -30,10 +30,22 @@ namespace Lanlavik.PV.Common.Threshold
         Load_ZDH = 21,
         /// <summary>How many items a synchronisation sends at once (Mileos sends its plots in batches of it).</summary>
         SynchronizationSendingCounter = 22,
-        Operation = 24,
-        Concept1 = 25,
+        Operation = 47,
+        Concept1 = 48,
         /// <summary>The characteristics read at once by a synchronisation; number chosen.</summary>
         Characteristic = 23,
+
+        // The names the map services give the concepts whose thresholds they read.
+        Sync = SyncEntity,
+        SyncLabel45 = SyncEntity,
+        SpreadingUnitBook = SpreadingUnit,
+        SpreadingPlotsAmount = Plot,
+        /// <summary>Most exclusion causes drawn on the map at once.</summary>
+        MapPVEditMaxNumberOfExclusionCauseForDisplay = MaxRendering,
+        /// <summary>Exclusion zones loaded at once by a synchronisation; number chosen.</summary>
+        ExclusionZonesLoadingPerPackage = 50,
+        /// <summary>Most legend variables of a sheet business kind; number chosen.</summary>
+        LegendBusinessKind = 51,
         // The thresholds of the fertilizing, supply and economic loads; numbers chosen.
         ASYNCHRONOUS_DELETED_PHYTO = 24,
         AddedUpdatedSyncRecordSimple = 25,
@@ -57,6 +69,8 @@ namespace Lanlavik.PV.Common.Threshold
         Seed = 43,
         Stocks = 44,
         SupplyEntryStock = 45,
-        SupplyQuantityLoaded = 46
+        SupplyQuantityLoaded = 46,
+        /// <summary>How many supply batch numbers a synchronisation sends at once; number chosen.</summary>
+        KnockOutLimit = 49
     }
 }

@@ -20,5 +20,20 @@ namespace Lanlavik.IC.Core.Representation
         Outrim,
         ShadowedLline,
         DoubleLine,
+        /// <summary>No line drawn.</summary>
+        None,
+        Transparent = None,
+        DashAndDot = 18,
+        LINESTYLE_MIXED = 19,
+        LINESTYLE_NULL = 20,
+        STerretilhFlowerbed = 21,
+        STerretilhGrapevine = 22,
+        STerretilhGrid = 23,
+        STerretilhOliveTree = 24,
+        STerretilhOrchard = 25,
+        STerretilhParcel = 26,
+        STerretilhPlot = 27,
+        STerretilhPreexisting = 28,
+        STerretilhSurfacePlot = 29
     }
 }

@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common.Third
         FodderSupplier = 64,
         MilkCollector = 128,
         ExternalThird = 256,
-        Farm = 512
+        Farm = 512,
+        /// <summary>A producer and receiver of effluents (a land lender of spreading units); bit chosen (512 is Farm).</summary>
+        is_effluent_producer_receiver = 1024
     }
 }
