@@ -48,11 +48,6 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public bool LoadOperationThirds { get; set; }
 
-        public bool HaveHarvestYearIds
-        {
-            get { return HarvestYearIds != null && HarvestYearIds.Count > 0; }
-        }
-
         public Lanlavik.PV.Common.Equipment.EquipmentInfoLevels EquipmentInfoLevels { get; set; }
 
         public Lanlavik.PV.Common.Third.ThirdKinds ThirdKinds { get; set; }

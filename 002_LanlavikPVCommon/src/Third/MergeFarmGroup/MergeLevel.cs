@@ -1,9 +1,10 @@
 namespace Lanlavik.PV.Common.Third.MergeFarmGroup
 {
     /// <summary>
-    /// How the data a filter loads is taken when farm groups are merged: not at all, the source group's data, by farm
-    /// (one farm, all farms, the company's), by plot keeping the parcels, or by day. The first commit names the levels and
-    /// gives no numbers: they are chosen.
+    /// How the data a business filter loads is taken when farm groups are merged: not at all, the source group's data, by
+    /// farm, by plot keeping the parcels, or by day (the merge's own levels, all farms or a company's thirds, are
+    /// Lanlavik.PV.Core.Third.MergeFarmGroup.MergeLevel). The first commit names the levels and gives no numbers: they are
+    /// chosen.
     /// </summary>
     public enum MergeLevel
     {
@@ -11,8 +12,6 @@ namespace Lanlavik.PV.Common.Third.MergeFarmGroup
         NO_MERGE = None,
         MergeSource = 1,
         IndividualFarm = 2,
-        AllFarms = 3,
-        ForCompany = 4,
         Plot = 5,
         PreservingParcel = 6,
         Day = 7

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Common.Equipment
 {
