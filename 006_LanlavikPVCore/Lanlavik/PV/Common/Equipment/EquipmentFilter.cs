@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.List.Unit;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.List.Unit;
 
