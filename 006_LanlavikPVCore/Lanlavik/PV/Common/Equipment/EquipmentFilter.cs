@@ -1,6 +1,7 @@
 using System;
 using Lanlavik.PV.Common.List.Unit;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Common.Equipment
 {
