@@ -189,6 +189,19 @@ namespace Lanlavik.PV.Common
             return (TEnum)Enum.ToObject(typeof(TEnum), LongEnumValuesOfMaster<TMaster, TEnum>(master));
         }
 
+        /// <summary>Each member of the master enum with its detail members (those whose <see cref="MasterEnumValueAttribute"/>
+        /// names it), in declaration order; a master member no detail names has an empty list.</summary>
+        public static System.Collections.Generic.Dictionary<TMaster, System.Collections.Generic.List<TEnum>> GetEnumsForMasterDataValues<TMaster, TEnum>() where TMaster : struct, Enum where TEnum : struct, Enum
+        {
+            var details = new System.Collections.Generic.Dictionary<TMaster, System.Collections.Generic.List<TEnum>>();
+            foreach (TMaster master in Enum.GetValues(typeof(TMaster)))
+            {
+                if (!details.ContainsKey(master))
+                    details.Add(master, GetEnumsForMasterDataValue<TMaster, TEnum>(master));
+            }
+            return details;
+        }
+
         /// <summary>The detail members of one master member, in declaration order.</summary>
         public static System.Collections.Generic.List<TEnum> GetEnumsForMasterDataValue<TMaster, TEnum>(TMaster master) where TMaster : struct, Enum where TEnum : struct, Enum
         {

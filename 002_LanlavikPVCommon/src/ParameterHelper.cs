@@ -56,6 +56,15 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>
+        /// Checks the argument of a method that does not name it (the user rules' form).
+        /// </summary>
+        /// <param name="parameter">variable to check.</param>
+        public static void CheckNullParameter(object parameter)
+        {
+            CheckNullParameter(parameter, nameof(parameter));
+        }
+
+        /// <summary>
         /// Check all parameters are not null or empty.
         /// </summary>
         /// <param name="parameter1">First parameter to check.</param>

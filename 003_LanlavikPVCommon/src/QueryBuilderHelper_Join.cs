@@ -125,5 +125,22 @@ namespace Lanlavik.PV.Common
         {
             InnerJoin(0, leftTbl, leftCol, rightTbl, rightCol);
         }
+
+        /// <summary>A JOIN line at no indent whose kind the guidance query builders give as a queried expression's join type.</summary>
+        public void InnerJoin(QueriedExpression.EJoinTypes joinType, string leftTbl, string leftCol, string rightTbl, string rightCol)
+        {
+            Join(0, ToJoinType(joinType), leftTbl, leftCol, rightTbl, rightCol);
+        }
+
+        /// <summary>The spatial reference system join of the map object at no indent, of the given kind.</summary>
+        public void MapObjectToSrsJoin(QueriedExpression.EJoinTypes joinType)
+        {
+            Join(0, ToJoinType(joinType), "PV.MapObject", "SpatialReferenceSystemId", "PV_System.SpatialReferenceSystem", "Id", null, SqlQueryService.GetLanlavikDomainId());
+        }
+
+        static QueryBuilderJoinTypes ToJoinType(QueriedExpression.EJoinTypes joinType)
+        {
+            return joinType == QueriedExpression.EJoinTypes.LEFT ? QueryBuilderJoinTypes.LeftOuter : QueryBuilderJoinTypes.Inner;
+        }
     }
 }

@@ -195,6 +195,15 @@ namespace Lanlavik.PV.Common
     public class QueriedExpression
     {
         /// <summary>
+        /// Kinds of join the guidance query builders ask of the helper (an inner join, or a left outer join).
+        /// </summary>
+        public enum EJoinTypes
+        {
+            INNER,
+            LEFT
+        }
+
+        /// <summary>
         /// Expression.
         /// </summary>
         public string Expression

@@ -43,6 +43,12 @@ namespace Lanlavik.Data
         ELEVEL_ERROR = Error,
         Major = Error,
         Serious = Error,
-        Validation = Error
+        Validation = Error,
+        /// <summary>An entity whose use forbids the change (an error: fails the result).</summary>
+        Denied = Error,
+        /// <summary>An error that stops the save (fails the result).</summary>
+        Stop = Error,
+        /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
+        NonBlocking = NotBlocking
     }
 }

@@ -63,6 +63,12 @@ namespace Lanlavik.Data
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The number of the member, the enum named (the equipment guidance writes).</summary>
+        public static int GetNumericValue<TEnum>(TEnum value) where TEnum : struct, Enum
+        {
+            return GetNumericValue((Enum)value);
+        }
+
         public static string GetDataValue<TEnum>(this TEnum value) where TEnum : struct, Enum
         {
             return GetDataValue((Enum)value);

@@ -101,6 +101,36 @@ namespace Lanlavik.Data
             }
 
             /// <summary>Conflicts of the synchronisation of varieties.</summary>
+            /// <summary>Errors of the synchronisation of the thirds.</summary>
+            public static class ThirdRef
+            {
+                /// <summary>A third kind the device changed is used by data of the server (work, service, maintenance).</summary>
+                public const int UsedThirdKind = 6801;
+            }
+
+            /// <summary>Errors of the synchronisation of the farms.</summary>
+            public static class FarmRef
+            {
+                /// <summary>A deleted farm's code is that of an existing farm.</summary>
+                public const int DeletedExistingFarmCode = 6901;
+
+                /// <summary>A deleted farm's PACAGE number is that of an existing farm.</summary>
+                public const int DeletedExistingPacage = 6902;
+
+                /// <summary>A deleted farm's SIRET number is that of an existing farm.</summary>
+                public const int DeletedExistingSiret = 6903;
+            }
+
+            /// <summary>Errors of the synchronisation of the equipments.</summary>
+            public static class EquipmentRef
+            {
+                /// <summary>An equipment of the farm group is used.</summary>
+                public const int UsedFarmGroupEquipment = 7001;
+
+                /// <summary>An equipment of the company is used.</summary>
+                public const int UsedCompanyEquipment = 7002;
+            }
+
             public static class VarietyRef
             {
                 /// <summary>A deleted variety had the code of an existing one.</summary>

@@ -197,6 +197,24 @@ namespace Lanlavik.PV.Common.BusinessFilter
         LightLevel2 = Synchronization,
         /// <summary>The harvest movements of actions without their characteristic values.</summary>
         Summary = 1L << 62,
-        SyncInfo = Synchronization
+        SyncInfo = Synchronization,
+        // The third, equipment and guidance loads: each sync service sets its filter's level under one name and its DAL
+        // tests another (company labors: All; equipments and equipment kinds: Log; guidances: Synchro; reference lines:
+        // Synchronization; reference points: Level4): each DAL name is the value its sync service sets. Equipment
+        // maintenances and farm benefits take a threshold only in a synchronisation. The guidance deletes of the
+        // input services (Sheet), the maintenances an invalidater reloads (Supplies) and the actions the Karnott and
+        // WelmeTo exchanges add are no synchronisation: blocks the sync tests do not read.
+        SynchronizationData = Sync,
+        SynchronisationInfo = Log,
+        Excalibur = Log,
+        ForSynchronisation = Synchronization,
+        FilterWorkplacesSessionSecurity = Synchronization,
+        SynchronizeLevel = Level4,
+        BellatroSoft = Synchronization,
+        Threshold = Synchronization,
+        Sheet = Simple,
+        Supplies = Complete,
+        UnitPackaging = Complete,
+        AllActionExternalContent = Complete
     }
 }

@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Core.Guidance
             GuidanceDalService service = new GuidanceDalService();
             // The delete filter is limited to sheet-level info; the trailing null is passed
             // through to the data-access call as it stands.
-            return service.DeleteGuidances(new GuidanceFilter() { FilterInfoLevels = BusinessFilter.FilterInfoLevels.Sheet }, guidanceIds, null);
+            return service.DeleteGuidances(new GuidanceFilter() { FilterInfoLevels = PV.Common.BusinessFilter.FilterInfoLevels.Sheet }, guidanceIds, null);
         }
 
         public Lanlavik.Data.BusinessResult<PV.Common.Guidance.GuidanceCollection> LoadGuidance(PV.Common.LoadingLevel level, System.Collections.Generic.List<System.Guid> ids, PV.Common.Guidance.GuidanceFilter filter)

@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Core.Guidance
             ReferenceLineDalService guidanceService = new ReferenceLineDalService();
             // DeleteReferenceLinesMode.ReferenceLineIds makes the ids list the selector, which is
             // why the argument before it is null.
-            return guidanceService.DeleteReferenceLines(new ReferenceLineFilter() { FilterInfoLevels = BusinessFilter.FilterInfoLevels.Sheet }, null, referenceLineIds, DeleteReferenceLinesMode.ReferenceLineIds, null);
+            return guidanceService.DeleteReferenceLines(new ReferenceLineFilter() { FilterInfoLevels = PV.Common.BusinessFilter.FilterInfoLevels.Sheet }, null, referenceLineIds, DeleteReferenceLinesMode.ReferenceLineIds, null);
         }
 
         public Lanlavik.Data.BusinessResult<PV.Common.Guidance.ReferenceLineCollection> LoadReferenceLine(PV.Common.LoadingLevel level, System.Collections.Generic.List<System.Guid> ids, PV.Common.Guidance.ReferenceLineFilter filter)

@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Core.Guidance
             ReferencePointDalService service = new ReferencePointDalService();
             // Deletion uses a filter limited to sheet-level info, the same as the other delete
             // methods.
-            return service.DeleteReferencePoints(new ReferencePointFilter() { FilterInfoLevels = BusinessFilter.FilterInfoLevels.Sheet }, referencePointIds);
+            return service.DeleteReferencePoints(new ReferencePointFilter() { FilterInfoLevels = PV.Common.BusinessFilter.FilterInfoLevels.Sheet }, referencePointIds);
         }
 
         public Lanlavik.Data.BusinessResult<PV.Common.Guidance.ReferencePointCollection> LoadReferencePoint(PV.Common.LoadingLevel level, System.Collections.Generic.List<System.Guid> ids, PV.Common.Guidance.ReferencePointFilter filter)

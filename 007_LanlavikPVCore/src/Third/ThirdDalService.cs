@@ -2391,17 +2391,17 @@ AND PV.Third.DomainId = @DomainId;";
             if (customerKind != CustomerKind.COOP)
             {
                 string query = string.Empty;
-                if (third is FarmLabor)
+                if (third is Common.Third.FarmLabor.FarmLabor)
                 {
-                    farmGroupId = (third as FarmLabor).Description.FarmGroupId;
+                    farmGroupId = (third as Common.Third.FarmLabor.FarmLabor).Description.FarmGroupId;
                     query = @"SELECT PV.FarmGroup.CompanyId as CompanyId
                                                     FROM PV.FarmGroup 
                                                     WHERE PV.FarmGroup.Id = @FarmGroupId
                                                     AND PV.FarmGroup.DomainId = @DomainId;";
                 }
-                if (third is CompanyLabor)
+                if (third is Common.Third.CompanyLabor.CompanyLabor)
                 {
-                    companyId = (third as CompanyLabor).Description.CompanyId;
+                    companyId = (third as Common.Third.CompanyLabor.CompanyLabor).Description.CompanyId;
                     // When the company is a cooperative, the filter lists every non-cooperative
                     // company in the domain. Otherwise it lists only this company.
                     query = @" IF EXISTS (SELECT PV.Company.CompanyId 
@@ -2463,7 +2463,7 @@ AND PV.Third.DomainId = @DomainId;";
             // all rights, a farm-labor contact contributes its own farm group.
             if (third.ThirdDescription.HasAllFarmGroupRights == 0)
             {
-                if (third is FarmLabor && third.FarmGroupRights != null)
+                if (third is Common.Third.FarmLabor.FarmLabor && third.FarmGroupRights != null)
                 {
                     foreach (ThirdFarmGroupRight farmGroupRight in third.FarmGroupRights)
                     {
@@ -2473,9 +2473,9 @@ AND PV.Third.DomainId = @DomainId;";
             }
             else if (third.ThirdDescription.HasAllFarmGroupRights == 1)
             {
-                if (third is FarmLabor)
+                if (third is Common.Third.FarmLabor.FarmLabor)
                 {
-                    farmGroupIds.Add((third as FarmLabor).Description.FarmGroupId);
+                    farmGroupIds.Add((third as Common.Third.FarmLabor.FarmLabor).Description.FarmGroupId);
                 }
             }
 

@@ -23,6 +23,12 @@ namespace Lanlavik.Data.Internal
             return Add(errorKind, BusinessViolationLevel.Error);
         }
 
+        /// <summary>Adds an error whose message is the resource of <paramref name="messageCode"/>.</summary>
+        public BusinessViolation Add(int errorKind, string messageCode)
+        {
+            return Add(errorKind, BusinessViolationLevel.Error, ResourceTypes.None, messageCode);
+        }
+
         /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
         public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
         {

@@ -23,6 +23,14 @@ namespace Lanlavik.Progiciel.Data
             public const int TermsOfUseRefused = 1016;
             public const int UserAlreadyExists = 1017;
             public const int DomainIdAlreadyExists = 1018;
+            public const int ClientIdLengthError = 1019;
+            public const int ClientIdNotFound = 1020;
+            public const int DomainNameAlreadyExists = 1021;
+            public const int DomainNameNotFound = 1022;
+            public const int InvalidDomainName = 1023;
+            public const int InvalidMail = 1024;
+            public const int UserIsNotRoot = 1025;
+            public const int DomainBase = 1026;
         }
 
         public static class TaskRef

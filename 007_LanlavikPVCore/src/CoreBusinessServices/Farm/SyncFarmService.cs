@@ -21,6 +21,7 @@ using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Third.Farm
 {
+    using Farm = Lanlavik.PV.Common.Third.Farm.Farm;
     /// <summary>
     /// Service(2022) permettant la synchronisation avec le module nomade des exploitations.
     /// </summary>

@@ -21,6 +21,7 @@ using System.Transactions;
 
 namespace Lanlavik.PV.Core.Third.CompanyLabor
 {
+    using CompanyLabor = Lanlavik.PV.Common.Third.CompanyLabor.CompanyLabor;
     /// <summary>
     /// Couche base de donnees pour la table CompanyLabor.
     /// </summary>

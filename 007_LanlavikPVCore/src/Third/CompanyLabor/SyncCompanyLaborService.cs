@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
       var companyLaborFilter = new CompanyLaborFilter
       {
         SyncFilter = syncContext.Parameters,
-        FilterInfoLevels = BusinessFilter.FilterInfoLevels.All,
+        FilterInfoLevels = PV.Common.BusinessFilter.FilterInfoLevels.All,
         LoadingLevel = LoadingLevel.Full,
         CompanyLaborInfoLevels = syncContext.Parameters.CompanyLaborInfoLevels
       };
@@ -95,7 +95,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
       var companyLaborFilter = new CompanyLaborFilter
       {
         SyncFilter = syncContext.Parameters,
-        FilterInfoLevels = BusinessFilter.FilterInfoLevels.All,
+        FilterInfoLevels = PV.Common.BusinessFilter.FilterInfoLevels.All,
         LoadingLevel = LoadingLevel.Full,
         CompanyLaborInfoLevels = syncContext.Parameters.CompanyLaborInfoLevels
       };
@@ -148,7 +148,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
           var localCompanyLaborFilter = new CompanyLaborFilter
           {
             LoadingLevel = LoadingLevel.Master,
-            FilterInfoLevels = BusinessFilter.FilterInfoLevels.All,
+            FilterInfoLevels = PV.Common.BusinessFilter.FilterInfoLevels.All,
             CompanyLaborInfoLevels = CompanyLaborInfoLevels.Base | CompanyLaborInfoLevels.Users,
             SyncFilter = localSyncFilter
           };

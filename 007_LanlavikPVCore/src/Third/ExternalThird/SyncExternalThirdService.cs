@@ -1,4 +1,5 @@
 using Lanlavik.Data;
+using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Settings;

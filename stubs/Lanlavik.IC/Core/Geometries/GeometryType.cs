@@ -18,6 +18,8 @@ namespace Lanlavik.IC.Core.Geometries
         Triangle = 12,
         Ring = 13,
         SegmentedPolygon = 14,
-        CurvedPolygon = 15
+        CurvedPolygon = 15,
+        /// <summary>The upper-case name of <see cref="Polygon"/>.</summary>
+        POLYGON = Polygon
     }
 }

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Equipment
 {
-    public class LookupEquipment
+    public class LookupEquipment : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
-
         public string Name { get; set; }
 
         public EquipmentKindKinds EquipmentKindKind { get; set; }

@@ -3,10 +3,8 @@ using System;
 namespace Lanlavik.PV.Common.List.Operation
 {
     /// <summary>An operation as listed in lookups.</summary>
-    public class LookupOperation
+    public class LookupOperation : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
-
         public string Name { get; set; }
 
         public string Code { get; set; }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Third.Company
 {
-    public class LookupCompany
+    public class LookupCompany : Lanlavik.PV.Common.Lookup.LookupEntity
     {
         public string Name { get; set; }
-
-        public Guid Id { get; set; }
 
         public CompanyKind CompanyKind { get; set; }
     }

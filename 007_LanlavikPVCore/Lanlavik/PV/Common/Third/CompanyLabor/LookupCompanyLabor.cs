@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Third.CompanyLabor
 {
-    public class LookupCompanyLabor
+    public class LookupCompanyLabor : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
-
         public string FirstName { get; set; }
 
         public string Name { get; set; }
