@@ -165,7 +165,7 @@ namespace Lanlavik.PV.Sync
         /// <param name="farmGroupTable">La table portant l'exploitation groupe</param>
         /// <param name="isFarmGroupNullable">Indique si l'exploitation groupe peut être nulle</param>
         /// <returns>Collection des SyncVersion à filtrés suivant les exploitations groupes</returns>
-        public static Dictionary<SyncVersion, string> GetFarmGroupFilterQueries(this SyncContext syncContext, string farmGroupTable, bool isFarmGroupNullable)
+        public static Dictionary<SyncVersion, string> GetFarmGroupFilterQueries(this SyncContext syncContext, string farmGroupTable, bool isFarmGroupNullable = false)
         {
             // on associe à chaque version la requête correspondant à la table à traiter
             Dictionary<SyncVersion, string> filterQueries = new Dictionary<SyncVersion, string>();

@@ -100,7 +100,6 @@ namespace Lanlavik.Data
                 public const int ActionUsedSupply = 6501;
             }
 
-            /// <summary>Conflicts of the synchronisation of varieties.</summary>
             /// <summary>Errors of the synchronisation of the thirds.</summary>
             public static class ThirdRef
             {
@@ -131,6 +130,7 @@ namespace Lanlavik.Data
                 public const int UsedCompanyEquipment = 7002;
             }
 
+            /// <summary>Conflicts of the synchronisation of varieties.</summary>
             public static class VarietyRef
             {
                 /// <summary>A deleted variety had the code of an existing one.</summary>

@@ -41,8 +41,8 @@ namespace Lanlavik.PV.Common.DalTools
         /// <summary>
         /// Initialise une nouvelle instance de la classe <see cref="DataAccessSession{TDataAccessExceptionHandler}" />
         /// </summary>
-        /// <param name="br">Résultat métier</param>
-        public DataAccessSession(BusinessResult br) : this(null, br) { }
+        /// <param name="businessResult">Résultat métier</param>
+        public DataAccessSession(BusinessResult businessResult) : this(null, businessResult) { }
 
         /// <summary>
         /// Initialise une nouvelle instance de la classe <see cref="DataAccessSession{TDataAccessExceptionHandler}" />

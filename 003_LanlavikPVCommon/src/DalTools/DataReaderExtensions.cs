@@ -42,6 +42,12 @@ namespace Lanlavik.PV.Common.DalTools
             return SqlQueryService.GetSmallIntFromDataReader(dataReader, columnName);
         }
 
+        /// <summary>The smallint of the column read as a flag (1 true).</summary>
+        public static bool GetShortAsBoolFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetShortAsBoolFromDataReader(dataReader, columnName);
+        }
+
         /// <summary>The decimal of the column.</summary>
         public static decimal GetDecimalFromDataReader(this IDataReader dataReader, string columnName)
         {

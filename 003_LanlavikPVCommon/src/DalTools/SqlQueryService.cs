@@ -1237,6 +1237,12 @@ namespace Lanlavik.PV.Common.DalTools
         #region Ensemble de create nlist
 
         #region SQL Guids
+        /// <summary>The list parameter of the values' type, as a call naming the type argument asks it.</summary>
+        public static SqlParameter CreateNListParameter<T>(string parameterName, IEnumerable<T> values)
+        {
+            return CreateNListParameter(parameterName, (dynamic)values);
+        }
+
         public static SqlParameter CreateNListParameter(string parameterName, IEnumerable<Guid> values)
         {
             // Non-nullable ids are widened so they go through the nullable path, which writes the

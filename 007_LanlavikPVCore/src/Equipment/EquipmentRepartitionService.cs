@@ -88,7 +88,7 @@ namespace Lanlavik.PV.Core.Equipment
         /// <param name="harvestYears">Récoltes.</param>
         /// <param name="connect">Connexion.</param>
         /// <returns>Résultat des créations.</returns>
-        public static BusinessResult CreateFromHarvestYears(IEnumerable<HarvestYear> harvestYears, ConnectBase connect)
+        public static BusinessResult CreateFromHarvestYears(IEnumerable<HarvestYear> harvestYears, ConnectBase connect = null)
         {
             var businessResult = new BusinessResult();
             using (var session = new Common.DalTools.DataAccessSession<SqlDataExceptionHandlerEquipmentRepartition>(connect, businessResult))

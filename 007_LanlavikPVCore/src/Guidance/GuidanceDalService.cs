@@ -679,7 +679,7 @@ namespace Lanlavik.PV.Core.Guidance
       return businessResult;
     }
 
-    public BusinessResult DeleteGuidances(FilterBase guidanceFilter, List<Guid> guidanceIds, ConnectBase connect)
+    public BusinessResult DeleteGuidances(FilterBase guidanceFilter, List<Guid> guidanceIds, ConnectBase connect = null)
     {        
       BusinessResult businessResult = new BusinessResult();
 

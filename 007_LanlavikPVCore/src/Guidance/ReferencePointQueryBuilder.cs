@@ -187,7 +187,7 @@ namespace Lanlavik.PV.Core.Guidance
 			// coordinate system join needs it as a stepping stone.
 			if (NeedMapObjectJoin)
 			{
-				_impl.InnerJoin(2, "PV.ReferencePoint", $"{nameof(ReferencePointCollection.MapObjectId)}", "PV.MapObject", "Id");
+				_impl.InnerJoin(2, "PV.ReferencePoint", $"{nameof(PV.Common.Guidance.ReferencePoint.MapObjectId)}", "PV.MapObject", "Id");
 				// The coordinate system table is reached through map objects, so this join is
 				// nested inside the map object one and never added alone.
 				if (NeedSpatialReferenceSystemJoin)
@@ -203,14 +203,14 @@ namespace Lanlavik.PV.Core.Guidance
 
 			// Min filters are passed as nullable values; the nulls set by the constructor are
 			// expected to produce no condition.
-			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(ReferencePointCollection.Id)}", MinId, QueryBuilderCompOperators.Superior, "@MinId");
-			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(ReferencePointCollection.MapObjectId)}", MinMapObjectId, QueryBuilderCompOperators.Superior, "@MinMapObjectId");
+			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(PV.Common.Guidance.ReferencePoint.Id)}", MinId, QueryBuilderCompOperators.Superior, "@MinId");
+			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(PV.Common.Guidance.ReferencePoint.MapObjectId)}", MinMapObjectId, QueryBuilderCompOperators.Superior, "@MinMapObjectId");
 
 			// List criteria follow the documented rule that a null or empty list applies no
 			// filter, so an empty Ids list returns everything rather than nothing.
-			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(ReferencePointCollection.Id)}", Ids, false);
-			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(ReferencePointCollection.FarmGroupId)}", FarmGroupIds, false);
-			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(ReferencePointCollection.MapObjectId)}", MapObjectIds, false);
+			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(PV.Common.Guidance.ReferencePoint.Id)}", Ids, false);
+			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(PV.Common.Guidance.ReferencePoint.FarmGroupId)}", FarmGroupIds, false);
+			_impl.WhereCondition("PV.ReferencePoint", $"{nameof(PV.Common.Guidance.ReferencePoint.MapObjectId)}", MapObjectIds, false);
 		}
 
 		private void BuildOrderBy()

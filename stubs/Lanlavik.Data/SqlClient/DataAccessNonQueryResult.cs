@@ -12,6 +12,9 @@ namespace Lanlavik.Data.SqlClient
 
         public int CommandResult { get; set; }
 
+        /// <summary>The constraint violations of the command left to the caller: none, a SQL error goes to the session's handler.</summary>
+        public System.Collections.ObjectModel.Collection<DataAccessViolation> Violations { get; } = new System.Collections.ObjectModel.Collection<DataAccessViolation>();
+
         /// <summary>Nothing to release: the command has run when the result is made.</summary>
         public void Dispose()
         {

@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Core.Equipment.Invalidater
         /// of the others and to the batch methods.
         /// </summary>
         private readonly BusinessResult _businessResult;
-        private readonly Connect _connect;
+        private readonly ConnectBase _connect;
 
         private readonly EquipmentMaintenanceSupplyPriceInvalidater _priceInvalidater;
         private readonly EquipmentMaintenanceStockInvalidater _stockInvalidater;
@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Core.Equipment.Invalidater
         /// <summary>
         /// Constructor
         /// </summary>
-        public EquipmentMaintenanceInvalidater(BusinessResult br, Connect connection)
+        public EquipmentMaintenanceInvalidater(BusinessResult br, ConnectBase connection)
         {
             _businessResult = br;
             _connect = connection;

@@ -371,7 +371,7 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
         public static Dictionary<SyncVersion, string> AddFilterCTTable(SyncContext syncContext)
         {
             // The farm group filter queries on the PV.ExternalThird change-tracking table.
-            return GetFarmGroupFilterQueries(syncContext, "PV.ExternalThird", true);
+            return SyncHelper.GetFarmGroupFilterQueries(syncContext, "PV.ExternalThird", true);
         }
 
         #endregion Public method

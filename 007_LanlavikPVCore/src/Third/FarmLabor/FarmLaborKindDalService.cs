@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
         /// <param name="connect">La connexion utilisée (avec possibilité d'utiliser une transaction).</param>
         /// <returns>La liste des types de main d'oeuvre, résultat de type <see cref="BusinessResult"/>.</returns>
         /// <since>V3.0.13.0</since>
-        public BusinessResult<FarmLaborKindCollection> LoadFarmLaborKinds(FarmLaborKindFilter farmLaborKindFilter, Connect connect)
+        public BusinessResult<FarmLaborKindCollection> LoadFarmLaborKinds(FarmLaborKindFilter farmLaborKindFilter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(farmLaborKindFilter, "farmLaborKindFilter");
             // Equipment-level filters go through the sync null-parameter check before any data is

@@ -53,7 +53,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
             BusinessResult datesResult = new BusinessResult();
             this.CheckFarmLaborsDates(farmLabors, datesResult);
             BusinessResult farmGroupChangingResult = new BusinessResult();
-            this.CheckFarmLaborsFarmGroupChanging(farmLabors, farmGroupChangingResult);
+            CheckFarmLaborsFarmGroupChanging(farmLabors, farmGroupChangingResult);
             BusinessResult userResult = new BusinessResult();
             this.CheckFarmLaborsUserData(farmLabors, userResult);
 

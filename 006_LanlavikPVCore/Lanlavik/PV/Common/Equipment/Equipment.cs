@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Equipment
 {
@@ -48,7 +49,7 @@ namespace Lanlavik.PV.Common.Equipment
 
         public bool? ManualApplication { get; set; }
 
-        public Guid CapacityUnitId { get; set; }
+        public Guid? CapacityUnitId { get; set; }
 
         public decimal? Capacity { get; set; }
 
@@ -57,5 +58,11 @@ namespace Lanlavik.PV.Common.Equipment
         public int? DepreciationHarvestYearCount { get; set; }
 
         public Guid? PurchaseHarvestYearId { get; set; }
+
+        /// <summary>The maintenances saved with the equipment (none when null).</summary>
+        public List<EquipmentMaintenance> EquipmentMaintenances { get; set; }
+
+        /// <summary>The spreading of the equipment over farm groups (loaded with EquipmentInfoLevels.EquipmentRepartitions).</summary>
+        public List<EquipmentRepartition> EquipmentRepartitions { get; set; }
     }
 }

@@ -6,13 +6,16 @@ namespace Lanlavik.PV.Common.Equipment
     /// <summary>A maintenance of an equipment: operation, dates, status, supplies, farm labors and supplier.</summary>
     public class EquipmentMaintenance
     {
+        /// <summary>The table of the maintenances (schema PV).</summary>
+        public const string DatabaseTableName = "EquipmentMaintenance";
+
         public Guid Id { get; set; }
 
         public Guid EquipmentId { get; set; }
 
         public Guid HarvestYearId { get; set; }
 
-        public Guid? OperationId { get; set; }
+        public Guid OperationId { get; set; }
 
         public DateTime StartingDate { get; set; }
 
@@ -32,5 +35,7 @@ namespace Lanlavik.PV.Common.Equipment
 
         /// <summary>The spreading of the maintenance's cost over several harvest years; null when it is not spread.</summary>
         public EquipmentMaintenanceDepreciation Depreciation { get; set; }
+
+        public string Comment { get; set; }
     }
 }

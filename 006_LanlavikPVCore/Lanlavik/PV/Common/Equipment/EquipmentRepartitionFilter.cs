@@ -8,6 +8,6 @@ namespace Lanlavik.PV.Common.Equipment
     {
         public List<Guid> EquipmentIds { get; set; }
 
-        public Guid? HarvestYearId { get; set; }
+        public Guid HarvestYearId { get; set; }
     }
 }

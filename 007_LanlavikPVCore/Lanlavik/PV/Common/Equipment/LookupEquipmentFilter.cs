@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Equipment
     {
         public List<Guid> FarmGroupIds { get; set; }
 
-        public object UsedActionOnly { get; set; }
+        public bool UsedActionOnly { get; set; }
 
         public Guid HarvestYearId { get; set; }
     }

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         public FarmLaborKinds FarmLaborKind { get; set; }
 
         /// <summary>The farm group the farm labor belongs to.</summary>
-        public Guid? FarmGroupId { get; set; }
+        public Guid FarmGroupId { get; set; }
 
         public short IsVisible { get; set; }
 

@@ -1,0 +1,79 @@
+using Lanlavik.PV.Core.Guidance;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+/// <summary>
+/// The guidance query builders (Guidance folder of 007): the T-SQL and parameters the guidance and reference-line DALs run.
+/// </summary>
+public class ListThirdEquipmentGuidanceTests
+{
+    [Fact]
+    public void GuidanceQueryBuilder_joins_each_geometry_to_its_map_object_for_a_sheet_and_leaves_free_guidances_out()
+    {
+        var sheetId = Guid.NewGuid();
+        var builder = new GuidanceQueryBuilder { SheetId = sheetId };
+        builder.Fields.Add("PV.Guidance.Id");
+        builder.Build();
+
+        Assert.Contains("INNER JOIN PV.MapObject ON (PV.Guidance.DomainId = PV.MapObject.DomainId AND PV.Guidance.OutLineMapObjectId = PV.MapObject.Id)", builder.FromGuidance);
+        Assert.Contains("INNER JOIN PV.Guidance_TrackPoly", builder.FromTrackPoly);
+        Assert.Contains("PV.Guidance_TrackPoly.MapObjectId = PV.MapObject.Id", builder.FromTrackPoly);
+        Assert.Contains("PV.MapObject.SheetId", builder.Where);
+        Assert.Contains("AND NOT EXISTS (SELECT PV.FreeGuidance.FreeGuideId FROM PV.FreeGuidance WHERE PV.FreeGuidance.FreeGuideId = PV.Guidance.Id)", builder.Where);
+        Assert.Contains(builder.Params, p => Equals(p.Value, sheetId));
+    }
+
+    [Fact]
+    public void GuidanceQueryBuilder_without_sheet_or_map_field_joins_no_map_object()
+    {
+        var builder = new GuidanceQueryBuilder();
+        builder.Fields.Add("PV.Guidance.Id");
+        builder.Build();
+
+        Assert.DoesNotContain("PV.MapObject", builder.FromGuidance);
+        Assert.DoesNotContain("PV.MapObject", builder.FromReferenceLine);
+        Assert.Contains("INNER JOIN PV.ReferenceLine", builder.FromReferenceLine);
+    }
+
+    [Fact]
+    public void ReferenceLineQueryBuilder_pages_on_the_last_id_and_filters_farm_groups_by_plot_or_guidance()
+    {
+        var lastId = Guid.NewGuid();
+        var builder = new ReferenceLineQueryBuilder { MinId = lastId, FarmGroupIds = new List<Guid> { Guid.NewGuid() } };
+        builder.Fields.Add("PV.ReferenceLine.Id", "PV.MapObject.Id");
+        builder.Build();
+
+        Assert.Contains("INNER JOIN PV.MapObject", builder.From);
+        Assert.Contains("@MinId", builder.Where);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@MinId" && Equals(p.Value, lastId));
+        Assert.Contains("PV.ReferenceLine.PlotId IN (", builder.Where);
+        Assert.Contains("PV.ReferenceLine.GuidanceId IN (", builder.Where);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@FarmGroupIds");
+    }
+
+    [Fact]
+    public void ReferenceLineQueryBuilder_with_an_empty_farm_group_list_filters_no_farm_group()
+    {
+        var builder = new ReferenceLineQueryBuilder { FarmGroupIds = new List<Guid>() };
+        builder.Fields.Add("PV.ReferenceLine.Id");
+        builder.Build();
+
+        Assert.DoesNotContain("@FarmGroupIds", builder.Where);
+        Assert.DoesNotContain("PV.MapObject", builder.From);
+    }
+
+    [Fact]
+    public void ReferencePointQueryBuilder_names_the_reference_point_columns_in_its_join_and_paging()
+    {
+        var lastMapObjectId = Guid.NewGuid();
+        var builder = new ReferencePointQueryBuilder { MinMapObjectId = lastMapObjectId, MapObjectIds = new List<Guid> { Guid.NewGuid() } };
+        builder.Fields.Add("PV.ReferencePoint.Id", "PV.MapObject.Id");
+        builder.Build();
+
+        Assert.Contains("INNER JOIN PV.MapObject", builder.From);
+        Assert.Contains("PV.ReferencePoint.MapObjectId = PV.MapObject.Id", builder.From);
+        Assert.Contains("PV.ReferencePoint.MapObjectId", builder.Where);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@MinMapObjectId" && Equals(p.Value, lastMapObjectId));
+    }
+}
