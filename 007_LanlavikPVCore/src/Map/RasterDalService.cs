@@ -3,6 +3,7 @@ using Lanlavik.Data.Internal;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Core.Rasters;
+using Lanlavik.ServiceModel.Streaming;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Core.Initialization;

@@ -5,6 +5,12 @@ namespace Lanlavik.IC.Common
 {
     public static class ListExtensions
     {
+        /// <summary>On a sorted list: the first index in [first, last) whose item is not less than the value (as <see cref="Std.LowerBound"/>).</summary>
+        public static int LowerBound<T>(this IList<T> list, T value, int first, int last, IComparer<T> comparer)
+        {
+            return Std.LowerBound(list, value, first, last, comparer);
+        }
+
         /// <summary>
         /// On a sorted list: moves the first item of each run of equal items to the front, in order, and gives their count
         /// (the items after that count are left as they are).

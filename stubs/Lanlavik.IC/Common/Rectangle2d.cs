@@ -26,6 +26,10 @@ namespace Lanlavik.IC.Common
 
         public double Height => Top - Bottom;
 
+        public Point2d TopLeft => new Point2d(Left, Top);
+
+        public Point2d BottomRight => new Point2d(Right, Bottom);
+
         /// <summary>True when the two rectangles share at least a point (edges touching count).</summary>
         public bool IsIntersecting(Rectangle2d other)
         {

@@ -34,5 +34,20 @@ namespace Lanlavik.IC.Common.Linq
                 }
             }
         }
+    
+
+        /// <summary>Each root in order, each after the nodes under it: the children of a node (each after its own
+        /// children) come before the node, depth first.</summary>
+        public static IEnumerable<T> DepthFirstPostOrder<T>(this IEnumerable<T> roots, Func<T, IEnumerable<T>> children)
+        {
+            foreach (T root in roots ?? Array.Empty<T>())
+            {
+                foreach (T node in (children(root) ?? Array.Empty<T>()).DepthFirstPostOrder(children))
+                {
+                    yield return node;
+                }
+                yield return root;
+            }
+        }
     }
 }

@@ -1,0 +1,191 @@
+// Stand-in for the maker's framework renderer Lanlavik.IC.Core.DrawBitmap: draws the sheets of a map on a bitmap of
+// a given size, each object filled with the colour of its aspect, over the zoomed extent.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Lanlavik.IC.Common;
+using Lanlavik.IC.Core.Representation;
+using NetTopologySuite.Geometries;
+
+namespace Lanlavik.IC.Core
+{
+    public class DrawBitmap : IDisposable
+    {
+        private readonly Bitmap _bitmap;
+
+        public DrawBitmap(Size size)
+        {
+            _bitmap = new Bitmap(size.Width, size.Height);
+            Engine = new MapEngine(size);
+        }
+
+        public MapEngine Engine { get; }
+
+        /// <summary>Draws the background, then the objects of each sheet in the zoomed extent.</summary>
+        public void Draw()
+        {
+            using (Graphics graphics = Graphics.FromImage(_bitmap))
+            {
+                graphics.Clear(Engine.Content.Settings.BackgroundColor);
+                Rectangle2d view = Engine.ToolManager.Zoom.View;
+                if (view.Width <= 0 || view.Height <= 0)
+                    return;
+                double scaleX = _bitmap.Width / view.Width, scaleY = _bitmap.Height / view.Height;
+                PointF ToPixel(Coordinate c) => new PointF((float)((c.X - view.Left) * scaleX), (float)((view.Top - c.Y) * scaleY));
+                foreach (SheetRef sheet in Engine.Content.Map.Sheets)
+                {
+                    foreach (GeoObject geoObject in sheet.Search(view, GeometryOrder.NotOrdered))
+                    {
+                        AspectRef aspect = Engine.Content.Aspects.Find(geoObject.IdAspect);
+                        Color fill = aspect?.Surface?.FillColor ?? Color.Black;
+                        for (int i = 0; i < geoObject.Geometry.Geometry.NumGeometries; i++)
+                        {
+                            if (geoObject.Geometry.Geometry.GetGeometryN(i) is NetTopologySuite.Geometries.Polygon polygon)
+                            {
+                                using (var path = new System.Drawing.Drawing2D.GraphicsPath(System.Drawing.Drawing2D.FillMode.Alternate))
+                                {
+                                    path.AddPolygon(polygon.ExteriorRing.Coordinates.Select(ToPixel).ToArray());
+                                    foreach (LineString hole in polygon.InteriorRings)
+                                        path.AddPolygon(hole.Coordinates.Select(ToPixel).ToArray());
+                                    using (var brush = new SolidBrush(fill))
+                                        graphics.FillPath(brush, path);
+                                    if (aspect?.Surface != null && aspect.Surface.LineStyle != LineStyle.None)
+                                        using (var pen = new Pen(fill))
+                                            graphics.DrawPath(pen, path);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>A copy of the bitmap as last drawn; the caller disposes it.</summary>
+        public Bitmap GetBitmap()
+        {
+            return new Bitmap(_bitmap);
+        }
+
+        public void Dispose()
+        {
+            _bitmap.Dispose();
+        }
+    }
+
+    /// <summary>The content and the tools of a drawn map.</summary>
+    public class MapEngine
+    {
+        public MapEngine(Size size)
+        {
+            ToolManager = new ToolManager(size);
+        }
+
+        public MapContent Content { get; } = new MapContent();
+
+        public ToolManager ToolManager { get; }
+    }
+
+    /// <summary>What a map draws: its settings, its sheets and the aspects its objects name.</summary>
+    public class MapContent
+    {
+        public MapSettings Settings { get; } = new MapSettings();
+
+        public MapRef Map { get; } = new MapRef();
+
+        public AspectRefCollection Aspects { get; } = new AspectRefCollection();
+    }
+
+    public class MapRef
+    {
+        public SheetRefCollection Sheets { get; } = new SheetRefCollection();
+    }
+
+    /// <summary>The look of a drawn map: the background colour, and whether the scale bar and the grid are drawn (the
+    /// stand-in draws neither).</summary>
+    public class MapSettings
+    {
+        public Color BackgroundColor { get; set; } = Color.White;
+
+        public VisibleSetting ScaleBar { get; } = new VisibleSetting();
+
+        public VisibleSetting Grid { get; } = new VisibleSetting();
+    }
+
+    public class VisibleSetting
+    {
+        public bool Visible { get; set; } = true;
+    }
+
+    public class ToolManager
+    {
+        public ToolManager(Size size)
+        {
+            Zoom = new ZoomTool(size);
+        }
+
+        public ZoomTool Zoom { get; }
+    }
+
+    /// <summary>The extent a map shows: the rectangle zoomed to, widened by <see cref="ZoomToFitAdjust"/> (1: exactly) and
+    /// to the bitmap's proportions around its centre.</summary>
+    public class ZoomTool
+    {
+        private readonly Size _size;
+
+        public ZoomTool(Size size)
+        {
+            _size = size;
+        }
+
+        public double ZoomToFitAdjust { get; set; } = 1;
+
+        public Rectangle2d View { get; private set; }
+
+        public void ZoomToFit(Rectangle2d rect)
+        {
+            double width = rect.Width * ZoomToFitAdjust, height = rect.Height * ZoomToFitAdjust;
+            double ratio = (double)_size.Width / _size.Height;
+            if (width / ratio > height)
+                height = width / ratio;
+            else
+                width = height * ratio;
+            double centreX = (rect.Left + rect.Right) / 2, centreY = (rect.Bottom + rect.Top) / 2;
+            View = new Rectangle2d(centreX - width / 2, centreY - height / 2, width, height);
+        }
+    }
+
+    /// <summary>How the objects of a drawn map naming an aspect are drawn.</summary>
+    public class AspectRef
+    {
+        public AspectRef(Guid id)
+        {
+            Id = id;
+        }
+
+        public Guid Id { get; }
+
+        public AspectSurfaceRef Surface { get; set; }
+    }
+
+    public class AspectSurfaceRef
+    {
+        public Color FillColor { get; set; }
+
+        public LineStyle LineStyle { get; set; }
+    }
+
+    public class AspectRefCollection : List<AspectRef>
+    {
+        public bool Contains(Guid id) => this.Any(item => item.Id == id);
+
+        public AspectRef Find(Guid id) => this.FirstOrDefault(item => item.Id == id);
+
+        public AspectRef Add(Guid id)
+        {
+            var aspect = new AspectRef(id);
+            Add(aspect);
+            return aspect;
+        }
+    }
+}
