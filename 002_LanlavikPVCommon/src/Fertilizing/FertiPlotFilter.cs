@@ -15,11 +15,17 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public List<Guid> OADFertilizingIds { get; set; }
 
-        public List<Guid> PlotIds { get; set; }
+        public HashSet<Guid> PlotIds { get; set; }
 
         /// <summary>True when the fertilisation plots are being created (from their plots) rather than loaded.</summary>
         public bool IsFertiPlotCreating { get; set; }
 
         public FertiPlotInfoLevels FertiPlotInfoLevels { get; set; }
+
+        /// <summary>Which advices the plots are loaded with.</summary>
+        public FertiPlotAdviceKind FertiPlotAdviceKind { get; set; }
+
+        /// <summary>1 when the plots of a closed advice are loaded.</summary>
+        public short? IsClosedAdvice { get; set; }
     }
 }

@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public List<FertiGroupKind> FertiGroupKinds { get; set; }
 
-        public List<Guid> IdsToLoad { get; set; }
+        public HashSet<Guid> IdsToLoad { get; set; }
 
         public string FilterValue { get; set; }
     }

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public FertiListInfoLevel FertiListInfoLevel { get; set; }
 
-        public List<Guid> IdsToLoad { get; set; }
+        public HashSet<Guid> IdsToLoad { get; set; }
 
         public string FilterValue { get; set; }
     }

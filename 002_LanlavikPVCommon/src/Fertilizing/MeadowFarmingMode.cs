@@ -18,5 +18,10 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         /// <summary>Yield taken by this mode.</summary>
         public decimal? MeadowFarmingModeYield { get; set; }
+
+        /// <summary>Livestock units and days of presence of the grazing mode.</summary>
+        public decimal? LivestockUnit { get; set; }
+
+        public decimal? MeadowDaysFarmingMode { get; set; }
     }
 }

@@ -40,5 +40,8 @@ namespace Lanlavik.PV.Common.Fertilizing
         public int? GBRETGCOrganicIntakeFreq { get; set; }
 
         public Guid? NumberOfYearsOfOrgaIntakesId { get; set; }
+
+        /// <summary>The order of the fertilizer among the previous inputs.</summary>
+        public int FertilizerOrder { get; set; }
     }
 }

@@ -75,6 +75,20 @@ namespace Lanlavik.PV.Common.DalTools
             return SqlParameterHelper.GetParameter(parameterName, value);
         }
 
+        /// <summary>A string parameter whose IsNullable says whether the column takes nulls.</summary>
+        public static SqlParameter CreateStringParameter(string parameterName, string value, bool isNullable, bool replaceEmptyToNull = false)
+        {
+            SqlParameter parameter = CreateStringParameter(parameterName, value, replaceEmptyToNull);
+            parameter.IsNullable = isNullable;
+            return parameter;
+        }
+
+        /// <summary>A decimal parameter with no value yet (the prepared command sets it row by row).</summary>
+        public static SqlParameter CreateDecimalParameter(string parameterName)
+        {
+            return new SqlParameter(parameterName, System.Data.SqlDbType.Decimal) { Precision = 18, Scale = 7, Value = System.DBNull.Value };
+        }
+
         /// <summary>
         /// Permet de créer un paramètre de type string avec % devant et % derrrière pour des 'Like'
         /// </summary>

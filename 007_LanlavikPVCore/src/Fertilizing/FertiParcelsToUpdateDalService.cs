@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Fertilizing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SqlDataExceptionHandler = Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -5,6 +5,7 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing.Methanation;
+using SqlDataExceptionHandler = Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<object>;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

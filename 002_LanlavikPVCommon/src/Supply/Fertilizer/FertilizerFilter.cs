@@ -13,7 +13,5 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         /// <summary>Only the fertilizers used in an action.</summary>
         public bool OnlyLoadUsed { get; set; }
-
-        public MergeLevel MergeLevel { get; set; }
     }
 }

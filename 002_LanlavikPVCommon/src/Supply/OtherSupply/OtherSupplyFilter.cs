@@ -10,7 +10,5 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         public DataKinds DataKinds { get; set; }
 
         public bool OnlyLoadUsed { get; set; }
-
-        public MergeLevel MergeLevel { get; set; }
     }
 }

@@ -17,7 +17,5 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         public List<string> NationalSupplyIds { get; set; }
 
         public string Name { get; set; }
-
-        public MergeLevel MergeLevel { get; set; }
     }
 }

@@ -12,7 +12,5 @@ namespace Lanlavik.PV.Common.Supply.Seed
         public Guid? VarietyId { get; set; }
 
         public bool OnlyLoadUsed { get; set; }
-
-        public MergeLevel MergeLevel { get; set; }
     }
 }

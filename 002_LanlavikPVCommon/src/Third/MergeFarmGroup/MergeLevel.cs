@@ -15,6 +15,10 @@ namespace Lanlavik.PV.Common.Third.MergeFarmGroup
         ForCompany = 4,
         Plot = 5,
         PreservingParcel = 6,
-        Day = 7
+        Day = 7,
+        /// <summary>The supplies' processing farm by farm (seed thousand-grain weights are kept).</summary>
+        Farm = IndividualFarm,
+        /// <summary>The supplies merged at the level of the farm group (their descriptions are not rewritten).</summary>
+        FarmGroup = 8
     }
 }

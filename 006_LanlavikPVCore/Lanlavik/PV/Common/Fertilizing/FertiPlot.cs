@@ -25,5 +25,8 @@ namespace Lanlavik.PV.Common.Fertilizing
         public Guid MapObjectId { get; set; }
 
         public Guid ObjectBusinessKindId { get; set; }
+
+        /// <summary>The ferti plots grouped into this one when several are entered together (a property the rules name).</summary>
+        public FertiPlotCollection GroupedFertiPlot { get; set; }
     }
 }

@@ -433,5 +433,8 @@ namespace Lanlavik.PV.Common.Fertilizing
         public decimal? Surface { get; set; }
 
         public Guid? UndersownCropKindId { get; set; }
+
+        /// <summary>The variety of the plot's crop (the ferti plot's VarietyId when loaded).</summary>
+        public Guid? PlotVarietyId { get; set; }
     }
 }

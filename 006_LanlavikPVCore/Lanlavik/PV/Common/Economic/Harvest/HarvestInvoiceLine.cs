@@ -29,5 +29,8 @@ namespace Lanlavik.PV.Common.Economic.Harvest
             return other != null && HarvestMovementId == other.HarvestMovementId && Order == other.Order && Destination == other.Destination
                 && Quantity == other.Quantity && Price == other.Price;
         }
+
+        /// <summary>Conversion factor of the line's unit to the reference unit.</summary>
+        public decimal Conversion { get; set; }
     }
 }

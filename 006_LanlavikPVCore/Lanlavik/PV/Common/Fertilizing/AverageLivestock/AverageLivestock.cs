@@ -131,5 +131,10 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
         public decimal? SummeringNumber { get; set; }
 
         public decimal? SummeringDays { get; set; }
+
+        /// <summary>Concentrate eaten during the summering.</summary>
+        public decimal? SummeringConcentrate { get; set; }
+
+        public FertilizerProductionKind FertilizerProduction { get; set; }
     }
 }

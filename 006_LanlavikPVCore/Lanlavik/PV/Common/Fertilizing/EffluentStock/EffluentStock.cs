@@ -28,5 +28,23 @@ namespace Lanlavik.PV.Common.Fertilizing.EffluentStock
         public decimal EstimatedProduction { get; set; }
 
         public decimal ImportedQuantity { get; set; }
+
+        /// <summary>The ending stock of the previous harvest year.</summary>
+        public decimal PreviousHarvestYearStock { get; set; }
+
+        /// <summary>The production computed from the average livestock.</summary>
+        public decimal CalculatedProduction { get; set; }
+
+        public decimal ExportedQuantity { get; set; }
+
+        /// <summary>The quantities the fertilizer delivery notes take out and bring in (null when none).</summary>
+        public decimal? FertilizerDeliveryNoteExportQuantity { get; set; }
+
+        public decimal? FertilizerDeliveryNoteImportQuantity { get; set; }
+
+        /// <summary>Nitrogen content of the effluent, per unit.</summary>
+        public decimal? N { get; set; }
+
+        public FertilizerProductionKind FertilizerProduction { get; set; }
     }
 }

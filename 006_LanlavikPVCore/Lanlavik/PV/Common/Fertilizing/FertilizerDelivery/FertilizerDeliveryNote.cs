@@ -24,5 +24,10 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDelivery
         public Guid? ReceiverId { get; set; }
 
         public FertilizerDeliveryNoteSpreadingCollection SpreadingCollection { get; set; }
+
+        public int? DomainId { get; set; }
+
+        /// <summary>The quantity delivered, in the fertilizer's unit.</summary>
+        public decimal? Quantity { get; set; }
     }
 }

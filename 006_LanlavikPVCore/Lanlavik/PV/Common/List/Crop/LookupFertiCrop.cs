@@ -79,5 +79,12 @@ namespace Lanlavik.PV.Common.List.Crop
         public decimal? ExportedStrawsK { get; set; }
 
         public string Code { get; set; }
+
+        public short IsVisible { get; set; }
+
+        /// <summary>The category the crop counts in for the feed balance, and its coefficient there.</summary>
+        public FeedBalanceCategory FeedBalanceCategory { get; set; }
+
+        public decimal? FeedBalanceCoefficient { get; set; }
     }
 }

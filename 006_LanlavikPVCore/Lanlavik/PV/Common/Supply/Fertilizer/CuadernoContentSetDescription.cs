@@ -12,5 +12,16 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         public decimal SolubleP2O5 { get; set; }
 
         public decimal COT { get; set; }
+
+        /// <summary>The heavy metals the notebook asks for: cadmium, chromium, mercury, nickel, lead.</summary>
+        public decimal Cd { get; set; }
+
+        public decimal Cr { get; set; }
+
+        public decimal Hg { get; set; }
+
+        public decimal Ni { get; set; }
+
+        public decimal Pb { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         /// <summary>The contents of the set.</summary>
         public FertilizerComponentDataSetDescription Description { get; set; } = new FertilizerComponentDataSetDescription();
+
+        /// <summary>The contents the Spanish field notebook asks for.</summary>
+        public CuadernoContentSetDescription CuadernoDescription { get; set; } = new CuadernoContentSetDescription();
     }
 }

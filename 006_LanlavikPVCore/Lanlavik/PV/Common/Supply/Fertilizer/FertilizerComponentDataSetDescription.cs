@@ -43,5 +43,8 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         public decimal Zn { get; set; }
 
         public decimal? LivestockOrigin { get; set; }
+
+        /// <summary>The fertilizer of the set is standardized or approved (the lookups read it with the set).</summary>
+        public bool IsStandardizedOrApproved { get; set; }
     }
 }

@@ -4,5 +4,11 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
     public class FertilizerCuadernoInfo
     {
         public int? FertilizerMaterialId { get; set; }
+
+        /// <summary>The fertilizer's code in the SIEX (the Spanish farm register).</summary>
+        public string SiexCode { get; set; }
+
+        /// <summary>The SIEX code of its fertilizing material.</summary>
+        public string FertilizerMaterialSiexCode { get; set; }
     }
 }

@@ -6,5 +6,10 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     public class PhytoComposition
     {
         public Guid Id { get; set; }
+
+        public Guid ActiveSubstanceId { get; set; }
+
+        /// <summary>Concentration of the substance, in the reference unit of the composition unit's denominator.</summary>
+        public decimal Concentration { get; set; }
     }
 }

@@ -14,5 +14,15 @@ namespace Lanlavik.PV.Common.Supply.Seed
         public decimal? DoseSeedNumber { get; set; }
 
         public Lanlavik.PV.Common.List.Crop.BotanicalSpecies BotanicalSpecies { get; set; }
+
+        /// <summary>The variety the seed is of: its name and code (a variety is created from them when missing).</summary>
+        public string VarietyName { get; set; }
+
+        public string VarietyCode { get; set; }
+
+        public SeedOrigins SeedOrigin { get; set; }
+
+        /// <summary>Number of seeds a purchase dose holds.</summary>
+        public int? PurchaseDoseSeedNumber { get; set; }
     }
 }
