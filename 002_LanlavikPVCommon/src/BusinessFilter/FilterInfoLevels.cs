@@ -192,11 +192,11 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Full = Sync,
         Normal = None,
         CityInfo = CompleteInfo,
-        SyncInfo = Synchronization,
         // The action status synchronisation: its service sets LightLevel2, its DAL tests ActionSupports.
         ActionSupports = Synchronization,
         LightLevel2 = Synchronization,
         /// <summary>The harvest movements of actions without their characteristic values.</summary>
-        Summary = 1L << 62
+        Summary = 1L << 62,
+        SyncInfo = Synchronization
     }
 }

@@ -48,6 +48,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public bool LoadOperationThirds { get; set; }
 
+        public Lanlavik.PV.Common.Equipment.EquipmentInfoLevels EquipmentInfoLevels { get; set; }
+
+        public Lanlavik.PV.Common.Third.ThirdKinds ThirdKinds { get; set; }
+
         /// <summary>The blocks of supply entries a synchronisation writes.</summary>
         public Lanlavik.PV.Common.Economic.Supply.SupplyEntryInfoLevel SupplyEntryInfoLevels { get; set; }
 

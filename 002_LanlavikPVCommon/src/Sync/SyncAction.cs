@@ -141,6 +141,8 @@ namespace Lanlavik.PV.Common.Sync
         GetServerFullSynchronizationData = IdsSync,
         All = 61,
         Select = All,
-        Load = All
+        Load = All,
+        SynchronizeDelete = 63,
+        DeleteEntity = 64
     }
 }

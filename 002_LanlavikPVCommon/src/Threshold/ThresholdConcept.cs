@@ -46,6 +46,8 @@ namespace Lanlavik.PV.Common.Threshold
         ExclusionZonesLoadingPerPackage = 50,
         /// <summary>Most legend variables of a sheet business kind; number chosen.</summary>
         LegendBusinessKind = 51,
+        /// <summary>Most cities a city lookup returns; number chosen.</summary>
+        CityLookup_MaxResults = 52,
         // The thresholds of the fertilizing, supply and economic loads; numbers chosen.
         ASYNCHRONOUS_DELETED_PHYTO = 24,
         AddedUpdatedSyncRecordSimple = 25,
@@ -71,6 +73,18 @@ namespace Lanlavik.PV.Common.Threshold
         SupplyEntryStock = 45,
         SupplyQuantityLoaded = 46,
         /// <summary>How many supply batch numbers a synchronisation sends at once; number chosen.</summary>
-        KnockOutLimit = 49
+        KnockOutLimit = 49,
+        Equipment = 50,
+        Equipments = 51,
+        Guidance = 52,
+        ReferenceLine = 53,
+        ReferencePoint = 54,
+        SyncOrder = 55,
+        SearchSalariedFarmer = 56,
+        ExternalThird = 57,
+        FarmLabor = 58,
+        LookupSize = 59,
+        MaxLookupFarm = 60,
+        LoadCompanyOrFarmUser = 61
     }
 }

@@ -74,6 +74,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Macro = Secondary,
         Micro = PreviousUndersown,
         Hexagon = NextUndersown,
-        BlockingPaperwork = CIP
+        BlockingPaperwork = CIP,
+        /// <summary>The plots the Karnott and WelmeTo exchanges send: the land (main) plots and their daughter
+        /// (secondary) plots, which WelmeTo names its commercial plots and islets.</summary>
+        LandPlot = Main,
+        DaughterPlot = Secondary,
+        Commercial = Main,
+        Ilot = Secondary
     }
 }

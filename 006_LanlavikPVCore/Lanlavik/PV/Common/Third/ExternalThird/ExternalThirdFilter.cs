@@ -7,5 +7,6 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
 
         /// <summary>The parts of the external thirds loaded.</summary>
         public ExternalThirdInfoLevels ExternalThirdInfoLevel { get; set; }
+
     }
 }
