@@ -34,6 +34,33 @@ namespace Lanlavik.PV.Common
             }
         }
 
+        /// <summary>The object from its JSON; isOk false (with the reader's message) and the type's default when the JSON cannot be read.</summary>
+        public static T Deserialize<T>(string json, out bool isOk, out string errorMessage)
+        {
+            try
+            {
+                T value = JsonConvert.DeserializeObject<T>(json);
+                isOk = true;
+                errorMessage = null;
+                return value;
+            }
+            catch (JsonException e)
+            {
+                isOk = false;
+                errorMessage = e.Message;
+                return default(T);
+            }
+        }
+
+        /// <summary>The object written (not indented) in a new stream, flushed and set back to its start.</summary>
+        public static Stream SerializeFlushAtPos0(object data, JsonSerializerSettings settings)
+        {
+            var stream = new MemoryStream();
+            Serialize(data, stream, false, settings);
+            stream.Position = 0;
+            return stream;
+        }
+
         public static string SerializeToString(object data)
         {
             return JsonConvert.SerializeObject(data);

@@ -29,6 +29,8 @@ namespace Lanlavik.PV.Common
         SynchronizationProTFI = 19,
         SynchronizationReferentialUpdate = 20,
         SynchronizationSuperUserAwayUser = 21,
-        SynchronizationUserAway = 22
+        SynchronizationUserAway = 22,
+        /// <summary>The task of the treatment tools of a device synchronisation; number chosen.</summary>
+        TreatmentTools = 24
     }
 }

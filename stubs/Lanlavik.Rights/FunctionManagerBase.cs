@@ -16,6 +16,13 @@ namespace Lanlavik.Rights
             _functions[function.Id] = function;
         }
 
+        /// <summary>Removes the function (by its id); nothing when it is not held.</summary>
+        public void RemoveFunction(IFunction function)
+        {
+            if (function?.Id != null)
+                _functions.Remove(function.Id);
+        }
+
         /// <summary>The function of that id; null when there is none.</summary>
         public IFunction GetFunction(string id) => id != null && _functions.TryGetValue(id, out IFunction function) ? function : null;
 

@@ -89,6 +89,12 @@ namespace Lanlavik.Rights
         ViewAndCreation = Write,
         Assigned = Write,
         Override = Write,
-        Overridable = Write
+        Overridable = Write,
+        // Names of the smartphone settings: no right; the function granted by the licence (usable); any level of right
+        // (compared as at least Read).
+        NoRight = None,
+        NO = None,
+        Licence = Write,
+        LevelOfRight = Read
     }
 }

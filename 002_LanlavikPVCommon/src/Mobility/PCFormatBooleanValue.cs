@@ -4,6 +4,8 @@ namespace Lanlavik.PV.Common.Mobility
     public enum PCFormatBooleanValue
     {
         No = 0,
-        Yes = 1
+        Yes = 1,
+        False = No,
+        True = Yes
     }
 }

@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common.Sync
         /// <summary>The same task is already in the queue.</summary>
         Conflicting = 1,
         /// <summary>The queue holds as many of these tasks as allowed.</summary>
-        Limited = 2
+        Limited = 2,
+        // The names the device synchronisation gives the same answers.
+        NoDecline = None,
+        DuplicateSyncLogTask = Conflicting,
+        TooMuchSyncLogTask = Limited
     }
 }

@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Core.Mobility
         {
             this.AfterTokenAuthentication();
 
-            byte[] file = SyncDeviceHistoryStreamingService.GetCompressJsonOutFromTaskPVInstanceId(param.TaskPVInstanceId, param.PackageNumber, param.ConceptName);
+            var file = SyncDeviceHistoryStreamingService.GetCompressJsonOutFromTaskPVInstanceId(param.TaskPVInstanceId, param.PackageNumber, param.ConceptName);
             // CheckBr maps the result to the ProdFactNotCreated error code when the compressed
             // data was not produced.
             return file.CheckBr(SmartphoneErrorCode.ProdFactNotCreated);

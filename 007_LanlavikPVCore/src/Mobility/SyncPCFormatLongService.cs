@@ -68,7 +68,7 @@ namespace Lanlavik.PV.Core.Mobility
 				syncStreamParameters.Direction = jsonFileDirection;
 				syncStreamParameters.FileKind = SyncFileKind.Json;
 				syncStreamParameters.SyncId = syncDeviceHistoryId;
-				using SyncStreamResponse syncStreamResponse = SyncDeviceHistoryStreamingService.GetSyncFile(syncStreamParameters, addLogEntry: false);
+				using SyncStreamResponse syncStreamResponse = SyncDeviceHistoryStreamingService.GetSyncFile(syncStreamParameters, tryUseSyncContext: false);
 
 				// If the file is missing or the read fails, no node is written. The result then
 				// holds only the messages merged so far.
@@ -175,7 +175,7 @@ namespace Lanlavik.PV.Core.Mobility
                                where item.Wkb != null
                                select item)
 				{
-					n.Wkb = SyncPCFormatService.ConvertWgs84DegToWkb(n.Wkb, projectionSystemId: projectionSystemId);
+					n.Wkb = SyncPCFormatService.ConvertWgs84DegToWkb(n.Wkb, srsId: projectionSystemId);
 				}
 
         pcFormatFromEntityParameters.PCFormatNode = PCFormatNode.FolderPlots;
@@ -241,7 +241,7 @@ namespace Lanlavik.PV.Core.Mobility
                                        where item.Wkb != null
                                        select item)
 				{
-					l.Wkb = SyncPCFormatService.ConvertWgs84DegToWkb(l.Wkb, projectionSystemId: projectionSystemId);
+					l.Wkb = SyncPCFormatService.ConvertWgs84DegToWkb(l.Wkb, srsId: projectionSystemId);
 				}
 
 				// The plot surface unit is looked up once for the whole list. If the lookup fails,

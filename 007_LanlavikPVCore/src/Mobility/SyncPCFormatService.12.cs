@@ -120,19 +120,19 @@ namespace Lanlavik.PV.Core.Mobility
                     rs = new BusinessResult();
                     // The first insert passes null for the concept name and only gives the
                     // Parameter node.
-                    rs.Merge( this.AddSyncDevicePCFormatConcept( syncDeviceHistoryId,
+                    rs.Merge( AddSyncDevicePCFormatConcept( syncDeviceHistoryId,
                                                                  null,
                                                                  PCFormatNode.Parameter.ToString(),
                                                                  connectLocal ) );
 
                     // Création du jeu d'enregistrements synchronisés pour l'instance courante
-                    rs.Merge( this.AddSyncDevicePCFormatConcept( syncDeviceHistoryId,
+                    rs.Merge( AddSyncDevicePCFormatConcept( syncDeviceHistoryId,
                                                                  PCFormatNode.InstanceParameter.ToString(),
                                                                  PCFormatNode.ApplicationSetting.ToString(),
                                                                  connectLocal ) );
 
                     // Création du jeu d'enregistrements synchronisés pour l'instance courante
-                    rs.Merge( this.AddSyncDevicePCFormatConcept( syncDeviceHistoryId,
+                    rs.Merge( AddSyncDevicePCFormatConcept( syncDeviceHistoryId,
                                                                  PCFormatNode.ParameterWeather.ToString(),
                                                                  PCFormatNode.Weather.ToString(),
                                                                  connectLocal ) );

@@ -126,8 +126,8 @@ namespace Lanlavik.PV.Core.Mobility
 
                 // The merge is done with the parent lists captured before the child query, using
                 // the comparator supplied by the caller.
-                syncPCFormatRule.MergeEntities(entitiesTemp, addedParentEntities, entityFromPCFormatParameters.Comparator, entityFromPCFormatParameters.EntityKind);
-                syncPCFormatRule.MergeEntities(updatedEntitiesTemp, updatedParentEntities, entityFromPCFormatParameters.Comparator, entityFromPCFormatParameters.EntityKind);
+                syncPCFormatRule.MergeEntities(entitiesTemp, addedParentEntities, entityFromPCFormatParameters.Comparator, entityFromPCFormatParameters.EntityKind, entityFromPCFormatParameters.ParentPCFormatNode);
+                syncPCFormatRule.MergeEntities(updatedEntitiesTemp, updatedParentEntities, entityFromPCFormatParameters.Comparator, entityFromPCFormatParameters.EntityKind, entityFromPCFormatParameters.ParentPCFormatNode);
             }
 
             // Remet les collections typées dans les out parameters, sinon sérialisation incompatible et plantage
@@ -625,7 +625,7 @@ namespace Lanlavik.PV.Core.Mobility
             if (syncDirection == SyncMobilityDirection.Server)
             {
                 // get last version pcformat columns
-                nodeExistResult = this.IsPCFormatEntityExisting(deviceSyncFilter.SyncDeviceHistoryId, new List<PCFormatNode>() { PCFormatNode.Folder }, connect);
+                nodeExistResult = IsPCFormatEntityExisting(deviceSyncFilter.SyncDeviceHistoryId, new List<PCFormatNode>() { PCFormatNode.Folder }, connect);
 
                 returnResult.Merge(nodeExistResult);
 
@@ -690,7 +690,7 @@ namespace Lanlavik.PV.Core.Mobility
                                 // The new node is added under the path without its last segment,
                                 // which is the parent just checked or created in the previous
                                 // pass.
-                                returnResult.Merge(this.AddNode(deviceSyncFilter.SyncDeviceHistoryId, nodeValue, parentNodeName.Substring(0, parentNodeName.LastIndexOf('/')), syncDirection, node, connect));
+                                returnResult.Merge(AddNode(deviceSyncFilter.SyncDeviceHistoryId, nodeValue, parentNodeName.Substring(0, parentNodeName.LastIndexOf('/')), syncDirection, node, connect));
                             }
 
                             pcFormatNodeNumber += 1;

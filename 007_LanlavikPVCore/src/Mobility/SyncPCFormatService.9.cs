@@ -143,7 +143,7 @@ namespace Lanlavik.PV.Core.Mobility
 			string nodePath = this.SyncPCFormatRule.GetNodePath(PCFormatNode.Field, false);
 			BusinessResult<string> selectQuery = null;
 			BusinessResult<string> selectedNodes = null;
-			selectQuery = XmlDalService.GetSelectQuery(this.PrepareQueryParameters(deviceSyncFilter.SyncDeviceHistoryId, syncDirection, PCFormatNode.Field, nodePath));
+			selectQuery = XmlDalService.GetSelectQuery(PrepareQueryParameters(deviceSyncFilter.SyncDeviceHistoryId, syncDirection, PCFormatNode.Field, nodePath));
 			if (selectQuery != null && selectQuery.IsSuccess)
 			{
 				selectedNodes = this.GetNodes(connect, selectQuery.Value);
@@ -242,7 +242,7 @@ namespace Lanlavik.PV.Core.Mobility
 				}
 				// The path is used as a composite format string with the main node position as
 				// argument 0. Any literal brace in the path would therefore break the formatting.
-				BusinessResult<string> selectQueryBr = XmlDalService.GetSelectQuery(this.PrepareQueryParameters(deviceSyncFilter.SyncDeviceHistoryId, syncDirection, pcFormatNode, String.Format(CultureInfo.InvariantCulture, localNodePathWithPosition.Value, guidanceSoilAnalysisNodePosition.Value)));
+				BusinessResult<string> selectQueryBr = XmlDalService.GetSelectQuery(PrepareQueryParameters(deviceSyncFilter.SyncDeviceHistoryId, syncDirection, pcFormatNode, String.Format(CultureInfo.InvariantCulture, localNodePathWithPosition.Value, guidanceSoilAnalysisNodePosition.Value)));
 				businessResult.Merge(selectQueryBr);
 				// Once any merged step has failed, no further node queries run for the remaining
 				// linked kinds.

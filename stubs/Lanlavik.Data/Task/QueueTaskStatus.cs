@@ -22,6 +22,9 @@ namespace Lanlavik.Data.Task
         [EnumValueDescription("Ready", "Ready")]
         Ready,
         [EnumValueDescription("Failed", "Failed")]
-        Failed
+        Failed,
+        /// <summary>A stop of the running task was requested (the task stops at its next step).</summary>
+        [EnumValueDescription("ResquestedStop", "ResquestedStop")]
+        ResquestedStop
     }
 }

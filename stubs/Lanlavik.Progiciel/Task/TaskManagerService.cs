@@ -17,6 +17,12 @@ namespace Lanlavik.Progiciel.Task
         /// <summary>The status last given to a queued task, and why; null when none was given.</summary>
         public static (QueueTaskStatus Status, string Cause)? GetStatus(Guid queueTaskId) => _statuses.TryGetValue(queueTaskId, out var status) ? status : null;
 
+        /// <summary>The status of the queued task (see TaskManagerHelper.GetQueueTaskStatus).</summary>
+        public BusinessResult<QueueTaskStatus> GetQueueTaskStatus(Guid queueTaskId)
+        {
+            return TaskManagerHelper.GetQueueTaskStatus(queueTaskId);
+        }
+
         public BusinessResult UpdateQueueTaskStatus(Guid queueTaskId, QueueTaskStatus status)
         {
             return UpdateQueueTasksStatus(new[] { queueTaskId }, status, null);

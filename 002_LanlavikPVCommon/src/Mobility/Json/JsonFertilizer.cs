@@ -3,17 +3,17 @@ namespace Lanlavik.PV.Common.Mobility.Json
     /// <summary>A fertilizer as the mobile synchronisation JSON carries it.</summary>
     public class JsonFertilizer
     {
-        public string CaContent { get; set; }
+        public decimal CaContent { get; set; }
 
-        public string KContent { get; set; }
+        public decimal KContent { get; set; }
 
-        public string MgContent { get; set; }
+        public decimal MgContent { get; set; }
 
-        public string NContent { get; set; }
+        public decimal NContent { get; set; }
 
-        public string PContent { get; set; }
+        public decimal PContent { get; set; }
 
-        public string SContent { get; set; }
+        public decimal SContent { get; set; }
 
         public string SupplyId { get; set; }
     }

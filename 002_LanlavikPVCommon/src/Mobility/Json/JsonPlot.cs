@@ -15,15 +15,15 @@ namespace Lanlavik.PV.Common.Mobility.Json
 
         public List<JsonPlotMileosRainCorrection> MileosRainCorrections { get; set; }
 
-        public string PlanSurface { get; set; }
+        public decimal? PlanSurface { get; set; }
 
-        public string PlotSurfaces { get; set; }
+        public List<JsonPlotSurface> PlotSurfaces { get; set; }
 
         public string SowingDate { get; set; }
 
-        public string SowingWeek { get; set; }
+        public int SowingWeek { get; set; }
 
-        public string Surface { get; set; }
+        public decimal Surface { get; set; }
 
         public string Wkb { get; set; }
 

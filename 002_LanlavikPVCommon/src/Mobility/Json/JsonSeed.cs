@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Mobility.Json
     {
         public string BotanicalSpeciesId { get; set; }
 
-        public int DoseGrainCount { get; set; }
+        public decimal DoseGrainCount { get; set; }
 
         public string SeedOriginId { get; set; }
 

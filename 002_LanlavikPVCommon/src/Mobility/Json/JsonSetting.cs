@@ -13,19 +13,19 @@ namespace Lanlavik.PV.Common.Mobility.Json
 
         public bool CompleteRealizedWithPlanned { get; set; }
 
-        public string EasyTrackRight { get; set; }
+        public bool EasyTrackRight { get; set; }
 
         public string EndingActionFilterDate { get; set; }
 
         public bool EndingDateInput { get; set; }
 
-        public string EquipmentDisplay { get; set; }
+        public bool EquipmentDisplay { get; set; }
 
-        public string FarmLaborDisplay { get; set; }
+        public bool FarmLaborDisplay { get; set; }
 
-        public string FertiRight { get; set; }
+        public SmartSync.Right FertiRight { get; set; }
 
-        public string Fertilizing { get; set; }
+        public bool Fertilizing { get; set; }
 
         public bool HasMileosRight { get; set; }
 
@@ -71,13 +71,13 @@ namespace Lanlavik.PV.Common.Mobility.Json
 
         public bool IsZntDiagnosisEnabled { get; set; }
 
-        public string IsletRight { get; set; }
+        public bool IsletRight { get; set; }
 
-        public string ManageLabourEquipRight { get; set; }
+        public bool ManageLabourEquipRight { get; set; }
 
-        public string ManageWeatherRight { get; set; }
+        public bool ManageWeatherRight { get; set; }
 
-        public string MapRight { get; set; }
+        public bool MapRight { get; set; }
 
         public string MeteusEmail { get; set; }
 
@@ -85,23 +85,23 @@ namespace Lanlavik.PV.Common.Mobility.Json
 
         public string MeteusPasswordEncoding { get; set; }
 
-        public string MeteusRight { get; set; }
+        public bool MeteusRight { get; set; }
 
         public string MixtureDisplay { get; set; }
 
-        public string MobileOnlyRight { get; set; }
+        public bool MobileOnlyRight { get; set; }
 
-        public string OtherSupplyRight { get; set; }
+        public SmartSync.Right OtherSupplyRight { get; set; }
 
         public string PasswordExpirationDate { get; set; }
 
-        public string PhytoRight { get; set; }
+        public SmartSync.Right PhytoRight { get; set; }
 
-        public string PlotRight { get; set; }
+        public bool PlotRight { get; set; }
 
-        public string PlotTraceabilityClosureRight { get; set; }
+        public bool PlotTraceabilityClosureRight { get; set; }
 
-        public string SeedRight { get; set; }
+        public SmartSync.Right SeedRight { get; set; }
 
         public bool ShowHiddenEquipment { get; set; }
 
@@ -115,20 +115,20 @@ namespace Lanlavik.PV.Common.Mobility.Json
 
         public bool ShowSecondaryCrop { get; set; }
 
-        public string SmartphoneMapRight { get; set; }
+        public bool SmartphoneMapRight { get; set; }
 
-        public string SpotifarmRight { get; set; }
+        public bool SpotifarmRight { get; set; }
 
         public string StartingActionFilterDate { get; set; }
 
-        public string SupplyDisplay { get; set; }
+        public bool SupplyDisplay { get; set; }
 
-        public string SupplyStockRight { get; set; }
+        public bool SupplyStockRight { get; set; }
 
-        public string TargetDisplay { get; set; }
+        public bool TargetDisplay { get; set; }
 
-        public string UsedElementsRight { get; set; }
+        public bool UsedElementsRight { get; set; }
 
-        public string UsedLimitedRight { get; set; }
+        public bool UsedLimitedRight { get; set; }
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.Progiciel.Data.Licence
 
         public ModuleCollection Modules { get; set; } = new ModuleCollection();
 
+        /// <summary>True for a demonstration licence.</summary>
+        public bool IsDemo { get; set; }
+
         /// <summary>Moment the licence expires; null for a licence that never expires.</summary>
         public System.DateTime? ExpirationDate { get; set; }
     }
