@@ -196,6 +196,7 @@ namespace Lanlavik.PV.Common.BusinessFilter
         ActionSupports = Synchronization,
         LightLevel2 = Synchronization,
         /// <summary>The harvest movements of actions without their characteristic values.</summary>
-        Summary = 1L << 62
+        Summary = 1L << 62,
+        SyncInfo = Synchronization
     }
 }

@@ -14,18 +14,39 @@ namespace Lanlavik.Data.Internal
         {
         }
 
-        /// <summary>Adds a violation of that kind and level with its message (a resource key).</summary>
-        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message)
+        /// <summary>The property the violations are set on, when the collection is that of a property.</summary>
+        public string PropertyName { get; set; }
+
+        /// <summary>Adds an error with no message of its own (its error kind tells it).</summary>
+        public BusinessViolation Add(int errorKind)
         {
-            BusinessViolation violation = CreateViolation(errorKind, level, ResourceTypes.None, message);
-            Add(violation);
+            return Add(errorKind, BusinessViolationLevel.Error);
+        }
+
+        /// <summary>Adds a violation with no message of its own (its error kind tells it).</summary>
+        public BusinessViolation Add(int errorKind, BusinessViolationLevel level)
+        {
+            return Add(errorKind, level, ResourceTypes.None, null);
+        }
+
+        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string messageCode)
+        {
+            return Add(errorKind, level, ResourceTypes.None, messageCode);
+        }
+
+        /// <summary>Adds a violation whose <paramref name="args"/> fill the {0}, {1}... of the message when it is shown.</summary>
+        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, string message, params object[] args)
+        {
+            BusinessViolation violation = Add(errorKind, level, ResourceTypes.None, message);
+            violation.MessageArgs = args ?? System.Array.Empty<object>();
             return violation;
         }
 
-        /// <summary>The violation the Add methods add; the property collections set their property on it.</summary>
-        protected virtual BusinessViolation CreateViolation(int errorKind, BusinessViolationLevel level, ResourceTypes resourceType, string message)
+        public BusinessViolation Add(int errorKind, BusinessViolationLevel level, ResourceTypes resourceType, string message)
         {
-            return new BusinessViolation(errorKind, level, resourceType, message);
+            BusinessViolation violation = new BusinessViolation(errorKind, level, resourceType, message) { PropertyName = PropertyName };
+            Add(violation);
+            return violation;
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using Lanlavik.PV.Common.List.Unit;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Common.Equipment
 {
@@ -13,5 +15,7 @@ namespace Lanlavik.PV.Common.Equipment
         public Guid? HarvestYearId { get; set; }
 
         public List<Guid> EquipmentIds { get; set; }
+
+        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
     }
 }

@@ -1,0 +1,20 @@
+using System;
+
+namespace Lanlavik.PV.Common.Third.CompanyLabor
+{
+    /// <summary>The parts of a company labor loaded with it.</summary>
+    [Flags]
+    public enum CompanyLaborInfoLevels
+    {
+        None = 0,
+        Description = 1,
+        Associations = 2,
+        UserRoleSet = 4,
+        InfosPVComplementary = 8,
+        FarmGroupRights = 16,
+        Base = 32,
+        Users = 64,
+        EntityRef = 128,
+        AttachedUser = 256
+    }
+}
