@@ -93,9 +93,8 @@ namespace Lanlavik.Rights
         Assigned = Write,
         Override = Write,
         Overridable = Write,
-        // Names of the smartphone settings: no right; the function granted by the licence (usable); any level of right
+        // Names of the smartphone settings: no right (NO, and NoRight above); the function granted by the licence (usable); any level of right
         // (compared as at least Read).
-        NoRight = None,
         NO = None,
         Licence = Write,
         LevelOfRight = Read
