@@ -25,9 +25,6 @@ namespace Lanlavik.PV.Client
     /// </summary>
     public class PVClientApplication : Lanlavik.Progiciel.Windows.Application
     {
-        /// <summary>The server's application (007), loaded by name as the service host loads it.</summary>
-        public const string ServerApplicationTypeName = "Lanlavik.PV.Core.PVServiceApplication";
-
         /// <summary>The module the host opens first: the farms, the starting screen of a new domain.</summary>
         public const string FirstModuleTypeName = "Lanlavik.PV.Core.Third.Farm.InputFarmModule";
 
@@ -50,7 +47,7 @@ namespace Lanlavik.PV.Client
             ShutdownMode = ShutdownMode.OnMainWindowClose;
 
             DynamicDeploymentManager.LoadLocalConfig();
-            StartServerInProcess();
+            LocalServer.Start(LocalServer.CreateServerApplication());
 
             var signIn = new ByCodeAuthenticationInfo
             {
@@ -86,19 +83,6 @@ namespace Lanlavik.PV.Client
                 .LoadDefaultFilter(PVContextManager.CurrentSettingMode, out BusinessResult settingsResult);
             result.Merge(settingsResult);
             PVContextManager.CanCompleteStartingProcess = result.IsSuccess;
-        }
-
-        /// <summary>
-        /// The Local configuration serves the server's services in this process, as the server's host does: it starts the
-        /// server's application, then its contract search registers each service for its contract with
-        /// ServiceProvider.Instance, where ServiceProviderHelper&lt;I...&gt;.Instance finds them.
-        /// </summary>
-        private static void StartServerInProcess()
-        {
-            Type serverType = typeof(ISettingsService).Assembly.GetType(ServerApplicationTypeName, true);
-            var server = (ServiceApplication)Activator.CreateInstance(serverType);
-            server.Run();
-            server.RegisterServices();
         }
 
         /// <summary>The form of the first module: the module, made and set up by the framework's module factory.</summary>
