@@ -92,6 +92,11 @@ namespace Lanlavik.Rights
         ViewAndCreation = Write,
         Assigned = Write,
         Override = Write,
-        Overridable = Write
+        Overridable = Write,
+        // Names of the smartphone settings: no right (NO, and NoRight above); the function granted by the licence (usable); any level of right
+        // (compared as at least Read).
+        NO = None,
+        Licence = Write,
+        LevelOfRight = Read
     }
 }
