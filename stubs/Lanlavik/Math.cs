@@ -28,6 +28,8 @@ namespace Lanlavik
             Symmetric = Nearest,
             /// <summary>Half up, away from zero (the Nearest rounding).</summary>
             ROUND_HALF_UP = Nearest,
+            /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
+            Standard = Nearest,
         ToEven = 4,
         Library = ToEven
     }

@@ -80,6 +80,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         LandPlot = Main,
         DaughterPlot = Secondary,
         Commercial = Main,
-        Ilot = Secondary
+        Ilot = Secondary,
+        /// <summary>The farm's own (PV) plots the PER norm crops count in the cropped area: the main plots.</summary>
+        Pv = Main
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map;

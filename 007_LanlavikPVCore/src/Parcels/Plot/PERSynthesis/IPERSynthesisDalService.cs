@@ -23,8 +23,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis
     BusinessResult<PERSynthesisTechEpand> LoadTechEpand(Guid harvestYearId, Guid farmId);
     BusinessResult<int> LoadFruitTreeNumber(Guid harvestYearId, Guid farmId);
     /// <summary>
-    /// Returns a named tuple that callers can deconstruct as (meadowYield, meadowUnit).
+    /// Returns a named tuple that callers can deconstruct as (ymin, ymax): the meadow yield range.
     /// </summary>
-    BusinessResult<(int meadowYield, int meadowUnit)> LoadMeadowYieldValues(int altitude, string normCropCode);
+    BusinessResult<(int ymin, int ymax)> LoadMeadowYieldValues(int altitude, string normCropCode);
   }
 }
