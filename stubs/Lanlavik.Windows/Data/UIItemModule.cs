@@ -17,6 +17,10 @@ namespace Lanlavik.Windows.Data
         {
         }
 
+        protected UIItemModule(params UIModuleOption[] moduleOptions) : this(UIModuleOption.BaseOptions(moduleOptions))
+        {
+        }
+
         public TEntity CurrentEntity
         {
             get { return Entity; }

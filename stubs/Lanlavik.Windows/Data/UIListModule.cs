@@ -22,6 +22,14 @@ namespace Lanlavik.Windows.Data
             Entity = new ListOfEntities<TEntity>();
         }
 
+        protected UIListModule(params UIModuleOption[] moduleOptions) : this(UIModuleOption.BaseOptions(moduleOptions))
+        {
+            ListOptions = UIModuleOption.ListOptions(moduleOptions);
+        }
+
+        /// <summary>The options of the list module given to its constructor.</summary>
+        public UIListModuleOptions ListOptions { get; }
+
         /// <summary>The views of the module's entities.</summary>
         public ListView<TEntityView> CurrentItems => GetValue(CurrentItemsProperty);
 
@@ -35,13 +43,19 @@ namespace Lanlavik.Windows.Data
             RaisePropertyChanged(nameof(CurrentItem));
         }
 
-        /// <summary>Ends the edits of the items, validating each; stops at none, reports all.</summary>
+        /// <summary>
+        /// Ends the edits of the items, validating each; stops at none, reports all. In item save mode the save takes the
+        /// current item alone.
+        /// </summary>
         protected override BusinessResult SaveDefault()
         {
             var result = new BusinessResult();
             if (IsReadOnly || CurrentItems == null)
                 return result;
-            foreach (ViewBase<TEntity> item in CurrentItems.Cast<ViewBase<TEntity>>().Where(v => v.IsEditing))
+            IEnumerable<ViewBase<TEntity>> saved = (ListOptions & UIListModuleOptions.ItemSaveMode) != 0
+                ? new[] { CurrentItem as ViewBase<TEntity> }.Where(v => v != null)
+                : CurrentItems.Cast<ViewBase<TEntity>>();
+            foreach (ViewBase<TEntity> item in saved.Where(v => v.IsEditing))
                 result.Merge(item.EndEdit());
             return result;
         }

@@ -41,20 +41,36 @@ namespace Lanlavik.Windows.Data
             RaisePropertyChanged(nameof(PropertiesViolations));
         }
 
+        /// <summary>The properties announced by the running RaisePropertyChanged (each once).</summary>
+        private HashSet<string> _raising;
+
         public virtual void RaisePropertyChanged(string propertyName)
         {
-            RaisePropertyChanged(propertyName, new HashSet<string>());
+            bool outermost = _raising == null;
+            if (outermost)
+                _raising = new HashSet<string>();
+            try
+            {
+                if (!_raising.Add(propertyName ?? string.Empty))
+                    return;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+                if (propertyName != null)
+                    RaiseDependOn(propertyName);
+            }
+            finally
+            {
+                if (outermost)
+                    _raising = null;
+            }
         }
 
-        private void RaisePropertyChanged(string propertyName, HashSet<string> raised)
+        /// <summary>Announces the properties marked DependOn this one.</summary>
+        protected virtual void RaiseDependOn(string propertyName)
         {
-            if (!raised.Add(propertyName ?? string.Empty))
-                return;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            if (propertyName != null && Dependents.TryGetValue(propertyName, out string[] dependents))
+            if (Dependents.TryGetValue(propertyName, out string[] dependents))
             {
                 foreach (string dependent in dependents)
-                    RaisePropertyChanged(dependent, raised);
+                    RaisePropertyChanged(dependent);
             }
         }
 

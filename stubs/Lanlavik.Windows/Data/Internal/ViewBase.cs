@@ -4,6 +4,7 @@
 // command properties give the view's commands; every change is announced for binding, with the computed properties that
 // DependOn it. It keeps the violations of its last checks for display.
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -109,10 +110,7 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Validates the entity under edit and, when valid, commits it. Returns the violations found.</summary>
         public BusinessResult EndEdit()
         {
-            var result = new BusinessResult();
-            foreach (IEntityInstanceProperty instance in InstanceProperties)
-                instance.Validate(this, result);
-            CheckBusinessResult(result);
+            BusinessResult result = ValidateEntity();
             if (!result.IsSuccess)
                 return result;
 
@@ -129,11 +127,32 @@ namespace Lanlavik.Windows.Data.Internal
             return result;
         }
 
+        /// <summary>Checks the entity under edit, keeping the violations for display; true when it holds no error.</summary>
+        public bool Validate(CultureInfo cultureInfo) => ValidateInternal(cultureInfo);
+
+        /// <summary>The check of Validate: the entity's validations (of its instance properties).</summary>
+        protected virtual bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
+
+        private BusinessResult ValidateEntity()
+        {
+            var result = new BusinessResult();
+            foreach (IEntityInstanceProperty instance in InstanceProperties)
+                instance.Validate(this, result);
+            CheckBusinessResult(result);
+            return result;
+        }
+
         /// <summary>Drops the changes of the open edit.</summary>
         public void CancelEdit()
         {
             if (!IsEditing)
                 return;
+            CancelEditInternal();
+        }
+
+        /// <summary>What CancelEdit does: the copy under edit is dropped with its violations.</summary>
+        protected virtual void CancelEditInternal()
+        {
             IsCancelingEdit = true;
             _updatingEntity = null;
             IsModifying = false;
