@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Lanlavik.PV.Common.Settings
 {
@@ -45,6 +46,16 @@ namespace Lanlavik.PV.Common.Settings
         public bool HaveFarmGroups
         {
             get { return FarmGroupIds != null && FarmGroupIds.Count > 0; }
+        }
+
+        /// <summary>A copy of the filter, with lists of its own (a filter built from it changes them freely).</summary>
+        public DefaultFilterSettings Clone()
+        {
+            DefaultFilterSettings clone = (DefaultFilterSettings)MemberwiseClone();
+            clone.FarmIds = FarmIds?.ToList();
+            clone.FarmGroupIds = FarmGroupIds?.ToList();
+            clone.CompanyIds = CompanyIds?.ToList();
+            return clone;
         }
     }
 }

@@ -74,6 +74,7 @@ namespace Lanlavik.PV.Common.Settings
         NotContextual = User,
         PVCluster = Lanlavik,
         Account = User,
+        Profile = User,
         Primary = Domain,
         backoffice = 18,
         globalRule = 19,

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Tools;
-using Lanlavik.IC.Service;
 
 namespace Lanlavik.PV.Core.Map
 {
@@ -27,6 +26,36 @@ namespace Lanlavik.PV.Core.Map
         /// Arrete l'outil
         /// </summary>
         public abstract void Stop();
+
+        /// <summary>
+        /// Whether the tool's last action can be cancelled (none by default)
+        /// </summary>
+        public virtual bool CanCancel()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Cancels the tool's last action
+        /// </summary>
+        public virtual void Cancel()
+        {
+        }
+
+        /// <summary>
+        /// Cancels all the tool's actions
+        /// </summary>
+        public virtual void CancelAll()
+        {
+        }
+
+        /// <summary>
+        /// Whether what the tool made can be validated (nothing by default)
+        /// </summary>
+        public virtual bool CanValidate()
+        {
+            return false;
+        }
 
         ~ToolBase()
         {

@@ -15,6 +15,13 @@ namespace Lanlavik.IC.Core
             Bounding = bounding;
         }
 
+        /// <summary>The object as a sheet holds it.</summary>
+        public GeometryRef(GeoObject geoObject)
+            : this(geoObject.Id, geoObject.Geometry, geoObject.IdAspect, geoObject.Geometry?.Bounding)
+        {
+            Label = geoObject.Label;
+        }
+
         public Guid Id { get; }
 
         public GeometryBase Geometry { get; }
@@ -22,5 +29,11 @@ namespace Lanlavik.IC.Core
         public Guid IdAspect { get; }
 
         public Bounding Bounding { get; }
+
+        /// <summary>The label shown on the object; null when none.</summary>
+        public GeoLabel Label { get; }
+
+        /// <summary>A copy of the object held (its id, geometry, aspect and label).</summary>
+        public GeoObject Get() => new GeoObject(Id, Geometry, IdAspect) { Label = Label };
     }
 }

@@ -1,13 +1,17 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.ListViewBase<TView>: the views of a list of entities,
-// with a current item and the sort shown; changes are announced for binding.
+// with a current item, the items selected and the sort shown; changes are announced for binding.
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 
 namespace Lanlavik.Windows.Data
 {
     public class ListViewBase<TView> : ObservableCollection<TView>
     {
         private int _currentPosition = -1;
+        private readonly List<TView> _selectedItems = new List<TView>();
 
         public SortDescriptionCollection SortDescriptions { get; } = new SortDescriptionCollection();
 
@@ -40,8 +44,45 @@ namespace Lanlavik.Windows.Data
             set { CurrentPosition = value == null ? -1 : IndexOf(value); }
         }
 
+        /// <summary>The items selected, in the order they were selected.</summary>
+        public ReadOnlyCollection<TView> SelectedItems => _selectedItems.AsReadOnly();
+
+        /// <summary>Raised when items are selected (NewItems) or unselected (OldItems).</summary>
+        public event NotifyCollectionChangedEventHandler SelectionChanged;
+
+        /// <summary>
+        /// Selects <paramref name="select"/> and unselects <paramref name="unselect"/>; items already in that state are passed
+        /// over, and <see cref="SelectionChanged"/> is raised once when the selection changed.
+        /// </summary>
+        public void UpdateSelection(IEnumerable<TView> select, IEnumerable<TView> unselect)
+        {
+            var unselected = new List<TView>();
+            foreach (TView item in unselect)
+            {
+                if (_selectedItems.Remove(item))
+                    unselected.Add(item);
+            }
+            var selected = new List<TView>();
+            foreach (TView item in select)
+            {
+                if (!_selectedItems.Contains(item))
+                {
+                    _selectedItems.Add(item);
+                    selected.Add(item);
+                }
+            }
+            if (selected.Count != 0 || unselected.Count != 0)
+                SelectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, selected, unselected));
+        }
+
+        public void SelectAll() => UpdateSelection(this.ToList(), Enumerable.Empty<TView>());
+
+        public void UnselectAll() => UpdateSelection(Enumerable.Empty<TView>(), _selectedItems.ToList());
+
         protected override void RemoveItem(int index)
         {
+            TView removed = this[index];
+            UpdateSelection(Enumerable.Empty<TView>(), new[] { removed });
             base.RemoveItem(index);
             if (_currentPosition >= Count)
                 CurrentPosition = Count - 1;
@@ -49,6 +90,7 @@ namespace Lanlavik.Windows.Data
 
         protected override void ClearItems()
         {
+            UnselectAll();
             base.ClearItems();
             CurrentPosition = -1;
         }

@@ -1,0 +1,69 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.SheetRef: a sheet of a map, the geometries it holds by id,
+// in the order they were added (which is also the order they are drawn in).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanlavik.IC.Core
+{
+    public class SheetRef : IEnumerable<GeometryRef>
+    {
+        private readonly Dictionary<Guid, GeometryRef> _geometries = new Dictionary<Guid, GeometryRef>();
+        private readonly List<Guid> _order = new List<Guid>();
+
+        public SheetRef(Guid id)
+        {
+            Id = id;
+        }
+
+        public Guid Id { get; }
+
+        public bool IsVisible { get; set; } = true;
+
+        public int Count => _order.Count;
+
+        /// <summary>Adds the object, or replaces the one of the same id.</summary>
+        public GeometryRef Add(GeoObject geoObject)
+        {
+            var geometryRef = new GeometryRef(geoObject);
+            if (!_geometries.ContainsKey(geoObject.Id))
+                _order.Add(geoObject.Id);
+            _geometries[geoObject.Id] = geometryRef;
+            return geometryRef;
+        }
+
+        public void AddRange(IEnumerable<GeoObject> geoObjects)
+        {
+            foreach (GeoObject geoObject in geoObjects)
+                Add(geoObject);
+        }
+
+        /// <summary>The geometry of that id; null when the sheet has none.</summary>
+        public GeometryRef Get(Guid id) => _geometries.TryGetValue(id, out GeometryRef geometryRef) ? geometryRef : null;
+
+        public bool Contains(Guid id) => _geometries.ContainsKey(id);
+
+        /// <summary>Takes the geometries of those ids out; the ids the sheet does not hold are passed over.</summary>
+        public void Remove(IEnumerable<Guid> ids)
+        {
+            foreach (Guid id in ids.ToList())
+            {
+                if (_geometries.Remove(id))
+                    _order.Remove(id);
+            }
+        }
+
+        public void Clear()
+        {
+            _geometries.Clear();
+            _order.Clear();
+        }
+
+        public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order) => _order.Select(id => _geometries[id]);
+
+        public IEnumerator<GeometryRef> GetEnumerator() => GetGeometries(GeometryOrder.StorageId).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

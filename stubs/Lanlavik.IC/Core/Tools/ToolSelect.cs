@@ -1,0 +1,75 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolSelect: selects geometries of the active sheet
+// (by the user's clicks on the map, or by the code), keeps them in the content's selection and tells what changed.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanlavik.IC.Core.Tools
+{
+    public class ToolSelect
+    {
+        private readonly MapContent _content;
+
+        public ToolSelect(MapContent content)
+        {
+            _content = content;
+        }
+
+        /// <summary>The geometries under a click on the map, and how many clicks it took.</summary>
+        public class ClickEventArgs : EventArgs
+        {
+            public ClickEventArgs(List<Guid> ids, int clickCount)
+            {
+                Ids = ids;
+                ClickCount = clickCount;
+            }
+
+            public List<Guid> Ids { get; }
+
+            public int ClickCount { get; }
+        }
+
+        /// <summary>Whether clicks on the map select.</summary>
+        public bool Active { get; set; } = true;
+
+        /// <summary>Raised when geometries are selected or unselected.</summary>
+        public event EventHandler<SelectEventArgs> SelectionChanged;
+
+        /// <summary>Raised when the user clicks on the map while the tool is active.</summary>
+        public event EventHandler<ClickEventArgs> Click;
+
+        public IEnumerable<Guid> GetSelectedGeometriesId() => _content.Selection.Select(item => item.Id).ToList();
+
+        public bool IsSelected(Guid id) => _content.Selection.Contains(id);
+
+        public void Select(Guid id) => Update(new[] { id }, Enumerable.Empty<Guid>(), true);
+
+        public void Select(IEnumerable<Guid> ids) => Update(ids, Enumerable.Empty<Guid>(), true);
+
+        public void Unselect(IEnumerable<Guid> ids) => Update(Enumerable.Empty<Guid>(), ids, true);
+
+        public void UnselectAll() => Update(Enumerable.Empty<Guid>(), GetSelectedGeometriesId(), true);
+
+        /// <summary>
+        /// Selects <paramref name="select"/> and unselects <paramref name="unselect"/>, ids of geometries of the active
+        /// sheet (ids it does not hold are passed over); <see cref="SelectionChanged"/> is raised when
+        /// <paramref name="raiseEvent"/> is true and the selection changed.
+        /// </summary>
+        public void Update(IEnumerable<Guid> select, IEnumerable<Guid> unselect, bool raiseEvent)
+        {
+            SheetRef sheet = _content.Map.ActiveSheet;
+            List<GeometryRef> toSelect = sheet == null ? new List<GeometryRef>() : select.Select(sheet.Get).Where(item => item != null).ToList();
+            List<GeometryRef> toUnselect = unselect.Select(id => _content.Selection.FirstOrDefault(item => item.Id == id)).Where(item => item != null).ToList();
+            (List<Guid> selected, List<Guid> unselected) = _content.Selection.Update(toSelect, toUnselect);
+            if (raiseEvent && (selected.Count != 0 || unselected.Count != 0))
+                SelectionChanged?.Invoke(this, new SelectEventArgs(selected, unselected));
+        }
+
+        /// <summary>A click of the user on the geometries of those ids.</summary>
+        public void OnClick(List<Guid> ids, int clickCount)
+        {
+            if (Active)
+                Click?.Invoke(this, new ClickEventArgs(ids, clickCount));
+        }
+    }
+}

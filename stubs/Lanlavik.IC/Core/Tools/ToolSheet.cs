@@ -1,0 +1,55 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolSheet: the sheets of the map, and which one is
+// active (the one the tools work on).
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+
+namespace Lanlavik.IC.Core.Tools
+{
+    public class ToolSheet : INotifyPropertyChanged
+    {
+        private readonly MapContent _content;
+
+        public ToolSheet(MapContent content)
+        {
+            _content = content;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Id of the active sheet; changing it clears the selection, which holds geometries of one sheet.</summary>
+        public Guid ActiveSheetId
+        {
+            get => _content.Map.ActiveSheetId;
+            set
+            {
+                if (_content.Map.ActiveSheetId == value)
+                    return;
+                _content.Selection.Update(Enumerable.Empty<GeometryRef>(), _content.Selection.ToList());
+                _content.Map.ActiveSheetId = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ActiveSheetId)));
+            }
+        }
+
+        /// <summary>Whether the active sheet is drawn over the others.</summary>
+        public bool ActiveSheetAlwaysOnTop { get; set; }
+
+        public IEnumerable<Guid> GetSheetsIds() => _content.Map.Sheets.Select(sheet => sheet.Id).ToList();
+
+        /// <summary>Takes the sheet out of the map; when it was the active one, no sheet is active.</summary>
+        public void Delete(Guid id)
+        {
+            if (ActiveSheetId == id)
+                ActiveSheetId = Guid.Empty;
+            _content.Map.Sheets.Delete(id);
+        }
+
+        public void SetVisible(Guid id, bool isVisible)
+        {
+            SheetRef sheet = _content.Map.Sheets.Get(id);
+            if (sheet != null)
+                sheet.IsVisible = isVisible;
+        }
+    }
+}
