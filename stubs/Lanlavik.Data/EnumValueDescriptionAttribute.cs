@@ -13,6 +13,13 @@ namespace Lanlavik.Data
             ResourceKey = resourceKey;
         }
 
+        /// <summary>A member with its resource key, read from the given resources: it is stored as its number.</summary>
+        public EnumValueDescriptionAttribute(string resourceKey, Lanlavik.Resources.ResourcesSource resourcesSource)
+        {
+            ResourceKey = resourceKey;
+            ResourcesSource = resourcesSource;
+        }
+
         public EnumValueDescriptionAttribute(string resourceKey, object dataValue)
         {
             ResourceKey = resourceKey;
@@ -20,6 +27,9 @@ namespace Lanlavik.Data
         }
 
         public string ResourceKey { get; }
+
+        /// <summary>The resources the key is read from.</summary>
+        public Lanlavik.Resources.ResourcesSource ResourcesSource { get; }
 
         /// <summary>The value stored for the member, as text (null when it is stored as its number).</summary>
         public string DataValue { get; }

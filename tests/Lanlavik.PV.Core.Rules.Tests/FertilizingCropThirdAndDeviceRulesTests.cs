@@ -24,6 +24,7 @@ using Lanlavik.Rights;
 using Xunit;
 using CompanyEntity = Lanlavik.PV.Common.Third.Company.Company;
 using CropEntity = Lanlavik.PV.Common.List.Crop.Crop;
+using OADPhytoCategory = Lanlavik.PV.Common.Parcels.Plot.OADPhytoCategory;
 
 namespace Lanlavik.PV.Core.Rules.Tests;
 

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.Fertiliser;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map.Representation;

@@ -4,7 +4,7 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data
 {
-    public class EntityViewBase<TEntity> : ViewBase<TEntity> where TEntity : class
+    public class EntityViewBase<TEntity> : ViewBase<TEntity>, IEntityViewBase, ISelectableObject where TEntity : class
     {
     }
 }

@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Parcels.PAC
     using System.Collections.Generic;
     using Lanlavik.PV.Common.Fertilizing;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.Fertiliser;
 
     /// <summary>
     /// PAC rules

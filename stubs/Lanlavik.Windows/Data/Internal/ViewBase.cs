@@ -205,6 +205,11 @@ namespace Lanlavik.Windows.Data.Internal
             }
         }
 
+        /// <summary>The view class as a whole, for the view's own entity (see the two-argument EntityInstanceProperty).</summary>
+        public class EntityInstanceProperty<TView> : Lanlavik.Windows.Data.PropertyDescription.EntityInstanceProperty<TEntity, TView>
+        {
+        }
+
         /// <summary>Reads and writes the entity property of the same name.</summary>
         public class EntityValueProperty<TView, TValue> : ValuePropertyDescriptor<TEntity, TView, TValue>
         {

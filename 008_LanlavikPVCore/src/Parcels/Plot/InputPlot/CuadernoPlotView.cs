@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Properties;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 

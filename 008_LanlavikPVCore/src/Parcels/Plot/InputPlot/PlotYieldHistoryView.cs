@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Progiciel.UI.Controls.Annotations;
     using System;
     using System.CodeDom.Compiler;
 

@@ -1,19 +1,11 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Services;
-using Lanlavik.Windows.Data.Security;
-using Lanlavik.Windows.Data.Converter;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.Build.Core.CodeGeneration;
-using Lanlavik.Build.Core.CodeGeneration.Gap;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Data.Formatter;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Telerik.Windows.Controls;
 using System.CodeDom.Compiler;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
-using Lanlavik.PV.Core.Contracts.Parcels.Plot.PERSynthesis;
 
 
 namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis

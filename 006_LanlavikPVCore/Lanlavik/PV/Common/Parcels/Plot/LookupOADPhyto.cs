@@ -10,6 +10,6 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public string Name { get; set; }
 
-        public Lanlavik.PV.Common.Parcels.Plot.OAD.OADPhytoCategory OADPhytoCategory { get; set; }
+        public OADPhytoCategory OADPhytoCategory { get; set; }
     }
 }

@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public Guid? PACSpecificationKindId { get; set; }
 
-        public Lanlavik.PV.Common.List.Fertiliser.AgriculturalSurfaceCategory AgriculturalSurfaceCategory { get; set; }
+        public AgriculturalSurfaceCategory AgriculturalSurfaceCategory { get; set; }
 
         public short NeedAdditionalData { get; set; }
 

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Parcels.Plot
+namespace Lanlavik.PV.Common.Parcels
 {
     /// <summary>Kind of crop of a plot in the Cuaderno (Spanish field notebook).</summary>
     public enum CuadernoCropKind

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Parcels.Plot.OAD
+namespace Lanlavik.PV.Common.Parcels.Plot
 {
     /// <summary>Category of a crop-protection advice tool (PV_System.OADPhytoKind.OADPhytoCategoryId).</summary>
     public enum OADPhytoCategory

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Common.List.Fertiliser
+namespace Lanlavik.PV.Common.List.Crop
 {
     /// <summary>Category of an agricultural surface of the PAC declaration.</summary>
     public enum AgriculturalSurfaceCategory
