@@ -76,4 +76,47 @@ public class ListThirdEquipmentGuidanceTests
         Assert.Contains("PV.ReferencePoint.MapObjectId", builder.Where);
         Assert.Contains(builder.Params, p => p.ParameterName == "@MinMapObjectId" && Equals(p.Value, lastMapObjectId));
     }
+
+    [Fact]
+    public void FarmLaborTeamQueryBuilder_writes_sync_changes_under_one_change_tracking_context_and_application_changes_without()
+    {
+        string syncDelete = PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().WithContext(Guid.NewGuid(), 3).DeleteQuery();
+        string plainDelete = PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().DeleteQuery();
+
+        // The compositions go before the teams they reference, each statement under the context, declared once.
+        Assert.True(syncDelete.IndexOf("WHERE FarmLaborTeamId IN", StringComparison.Ordinal) < syncDelete.IndexOf("WHERE Id IN", StringComparison.Ordinal));
+        Assert.Equal(1, CountOf(syncDelete, "DECLARE @originator_id"));
+        Assert.Equal(2, CountOf(syncDelete, "WITH CHANGE_TRACKING_CONTEXT (@originator_id)"));
+        Assert.Contains("@FarmLaborTeamIds", syncDelete);
+        Assert.DoesNotContain("@ContextId", plainDelete);
+        Assert.Contains("@ContextId", PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().WithContext(Guid.NewGuid(), 3).InsertQuery());
+    }
+
+    [Fact]
+    public void FarmLaborTeamRuleService_keeps_each_composition_s_farm_labors_through_the_storage_model()
+    {
+        var farmLaborId = Guid.NewGuid();
+        var harvestYearId = Guid.NewGuid();
+        var team = new Common.Third.FarmLaborTeam.FarmLaborTeam
+        {
+            Id = Guid.NewGuid(), Name = "Team", Comment = "Morning", IsVisible = true, FarmGroupId = Guid.NewGuid(),
+            Compositions = { new Common.Third.FarmLaborTeam.FarmLaborTeamComposition { HarvestYearId = harvestYearId, FarmLabors = new() { new() { Id = farmLaborId } } } },
+        };
+
+        var stored = Third.FarmLaborTeam.FarmLaborTeamRuleService.Convert(new Common.Third.FarmLaborTeam.FarmLaborTeamCollection { team });
+        var back = Third.FarmLaborTeam.FarmLaborTeamRuleService.Convert(stored).Single();
+
+        Assert.Equal(new[] { farmLaborId }, stored.Single().Compositions.Single().ThirdIds);
+        Assert.Equal("Morning", back.Comment);
+        Assert.Equal(harvestYearId, back.Compositions.Single().HarvestYearId);
+        Assert.Equal(farmLaborId, back.Compositions.Single().FarmLabors.Single().Id);
+        Assert.Empty(Third.FarmLaborTeam.FarmLaborTeamRuleService.Convert((Common.Third.FarmLaborTeam.FarmLaborTeamCollection)null));
+    }
+
+    private static int CountOf(string text, string part)
+    {
+        int count = 0;
+        for (int index = text.IndexOf(part, StringComparison.Ordinal); index >= 0; index = text.IndexOf(part, index + part.Length, StringComparison.Ordinal)) count++;
+        return count;
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace Lanlavik.PV.APISoapAdapter
@@ -22,5 +23,17 @@ namespace Lanlavik.PV.APISoapAdapter
                 throw new InvalidOperationException(error);
             return partner;
         }
+
+        /// <summary>The user linked to a partner (GET {Urls:ACL:PartnerUsers}/{partnerId}), or the error the API gave.</summary>
+        public Task<(UserPartnerLinkDTO value, string error)> GetUserPartnerLinkFromPartnerId(Guid partnerId)
+            => _apiClientHelper.GetAsync<UserPartnerLinkDTO>("ACL:PartnerUsers", partnerId.ToString());
+
+        /// <summary>Links a user to a partner (POST {Urls:ACL:PartnerUsers}/{partnerId} with the user's id).</summary>
+        public Task<(bool success, string error)> PostUserPartnerLinkAsync(Guid partnerId, Guid userId)
+            => _apiClientHelper.SendAsync(HttpMethod.Post, "ACL:PartnerUsers", partnerId.ToString(), new UserPartnerLinkDTO { PartnerId = partnerId, UserId = userId });
+
+        /// <summary>Removes the link of a user to a partner (DELETE {Urls:ACL:PartnerUsers}/{partnerId}/{userId}).</summary>
+        public Task<(bool success, string error)> DeleteUserPartnerLinkAsync(Guid partnerId, Guid userId)
+            => _apiClientHelper.SendAsync(HttpMethod.Delete, "ACL:PartnerUsers", $"{partnerId}/{userId}");
     }
 }

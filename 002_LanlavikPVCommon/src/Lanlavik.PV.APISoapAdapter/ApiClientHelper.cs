@@ -29,6 +29,27 @@ namespace Lanlavik.PV.APISoapAdapter
             if (response.IsSuccessStatusCode)
                 return (string.IsNullOrEmpty(content) ? default : JsonConvert.DeserializeObject<T>(content), null);
 
+            return (default, ReadError(content, response));
+        }
+
+        /// <summary>POST or DELETE {api}/{relativePath} (with <paramref name="body"/> as JSON when given): whether the API
+        /// accepted it, or the error it gave.</summary>
+        public async Task<(bool success, string error)> SendAsync(HttpMethod method, string apiUrlKey, string relativePath, object body = null)
+        {
+            using var request = new HttpRequestMessage(method, new Uri(_httpRequestHelper.GetApiUrl(apiUrlKey), relativePath));
+            if (body != null)
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
+            _httpRequestHelper.Authorize(request);
+            using HttpResponseMessage response = await _httpClient.SendAsync(request).ConfigureAwait(false);
+            if (response.IsSuccessStatusCode)
+                return (true, null);
+            string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            return (false, ReadError(content, response));
+        }
+
+        /// <summary>The message of the API's first error, else the status.</summary>
+        private static string ReadError(string content, HttpResponseMessage response)
+        {
             string error = null;
             try
             {
@@ -37,7 +58,7 @@ namespace Lanlavik.PV.APISoapAdapter
             catch (JsonException)
             {
             }
-            return (default, error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}");
+            return error ?? $"{(int)response.StatusCode} {response.ReasonPhrase}";
         }
     }
 }

@@ -5,6 +5,12 @@ namespace Lanlavik.PV.Common.Third.Farm
     {
         None = 0,
         ClientOad,
-        ClientWithoutOad
+        ClientWithoutOad,
+
+        /// <summary>A client of the advice tool (the farm group's customer id is an OAD customer's).</summary>
+        OAD = ClientOad,
+
+        /// <summary>A client of the smartphone tools only.</summary>
+        Mobile = ClientWithoutOad
     }
 }

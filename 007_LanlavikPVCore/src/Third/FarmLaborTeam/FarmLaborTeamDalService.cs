@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.BasicConcept.FarmLaborTeam;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.FarmLaborTeam;

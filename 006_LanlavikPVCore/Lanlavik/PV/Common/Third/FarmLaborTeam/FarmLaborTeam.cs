@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Third.FarmLaborTeam
 
         public string Name { get; set; }
 
+        public string Comment { get; set; }
+
         public bool IsVisible { get; set; }
 
         /// <summary>The members of the team, one composition per harvest year (none for a new team, as a deleted one is sent).</summary>

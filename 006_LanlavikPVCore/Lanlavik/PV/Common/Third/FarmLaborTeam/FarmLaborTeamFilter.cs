@@ -8,6 +8,6 @@ namespace Lanlavik.PV.Common.Third.FarmLaborTeam
     {
         public Guid? Id { get; set; }
 
-        public List<Guid> FarmGroupIds { get; set; }
+        public ICollection<Guid> FarmGroupIds { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Third.Company
 {
     public class RequestCompanyParameters
     {
-        public object InfoLevel { get; set; }
+        public CompanyInfoLevels InfoLevel { get; set; }
 
         public CompanyKind CompanyKind { get; set; }
 

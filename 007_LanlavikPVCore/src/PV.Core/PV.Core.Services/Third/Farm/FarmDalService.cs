@@ -368,8 +368,8 @@ namespace Lanlavik.PV.Core.Third.Farm
                                                                                         SqlQueryService.CreateStringParameter("@newCustomerId", mobileOnlyOADCustomerId, false));
                     // The kind depends on whether mobileOnlyCustomerId is null, not on which id
                     // fed @newCustomerId, so an empty but non-null mobile id still selects
-                    // FarmKind.Mobile.
-                    cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@organismClientKindId", mobileOnlyCustomerId != null ? (int)FarmKind.Mobile : (int)FarmKind.OAD));
+                    // OrganismClientKinds.Mobile.
+                    cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@organismClientKindId", mobileOnlyCustomerId != null ? (int)OrganismClientKinds.Mobile : (int)OrganismClientKinds.OAD));
 
                     // The reader is only closed on the success path, since it is not wrapped in a
                     // using block.
