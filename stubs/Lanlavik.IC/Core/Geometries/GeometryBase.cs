@@ -64,6 +64,39 @@ namespace Lanlavik.IC.Core.Geometries
             Geometry.GeometryChanged();
         }
 
+        /// <summary>Reprojects every coordinate of the geometry into the system toSrsId, which it is then expressed in.</summary>
+        public void Transform(string toSrsId, Lanlavik.IC.Projections.TransformationCache transformations)
+        {
+            if (Geometry != null)
+            {
+                Geometry = Geometry.Copy();
+                Geometry.Apply(new TransformationFilter(transformations.Get(SrsId, toSrsId)));
+                Geometry.GeometryChanged();
+            }
+            SrsId = toSrsId;
+        }
+
+        private sealed class TransformationFilter : ICoordinateSequenceFilter
+        {
+            private readonly Lanlavik.IC.Projections.ICoordinateTransformation _transformation;
+
+            public TransformationFilter(Lanlavik.IC.Projections.ICoordinateTransformation transformation)
+            {
+                _transformation = transformation;
+            }
+
+            public bool Done => false;
+
+            public bool GeometryChanged => true;
+
+            public void Filter(CoordinateSequence seq, int i)
+            {
+                Lanlavik.IC.Common.Point2d moved = _transformation.Forward(new Lanlavik.IC.Common.Point2d(seq.GetX(i), seq.GetY(i)));
+                seq.SetX(i, moved.X);
+                seq.SetY(i, moved.Y);
+            }
+        }
+
         private sealed class MatrixFilter : ICoordinateSequenceFilter
         {
             private readonly Lanlavik.IC.Common.Matrix2Dd _matrix;

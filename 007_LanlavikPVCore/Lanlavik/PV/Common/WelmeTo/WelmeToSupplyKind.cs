@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.WelmeTo
 {
     public class WelmeToSupplyKind
     {
-        public Guid DomainId { get; set; }
+        public int DomainId { get; set; }
 
         public int Id { get; set; }
 

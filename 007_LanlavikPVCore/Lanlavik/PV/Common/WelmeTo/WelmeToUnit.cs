@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.WelmeTo
 {
     public class WelmeToUnit
     {
-        public Guid DomainId { get; set; }
+        public int DomainId { get; set; }
 
         public Guid Id { get; set; }
 
