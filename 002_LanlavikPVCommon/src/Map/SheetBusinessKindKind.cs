@@ -397,6 +397,16 @@ namespace Lanlavik.PV.Common.Map
         ZntExclusionZone = 348,
         Zonal = 349,
         ZoneOfInterest = 350,
-        Zoning = 351
+        Zoning = 351,
+        // The sheet kinds of a device's synchronisation (guidance maps, soil samples, work templates, observations, spaces,
+        // tourneys), numbered past the others.
+        GuidanceMap = 352,
+        MapGuidance = 353,
+        GuidanceForage = 354,
+        SoilSample = 355,
+        WorkTemplate = 356,
+        Observations = 357,
+        Spaces = 358,
+        Tourney = 359
     }
 }

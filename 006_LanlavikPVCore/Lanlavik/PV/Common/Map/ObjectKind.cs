@@ -126,6 +126,26 @@ namespace Lanlavik.PV.Common.Map
         NotWorkedHeadLandPolygone = 117,
         GuidancePoint = 118,
         ReferenceLine = 119,
-        ReferencePoint = 120
+        ReferencePoint = 120,
+        // The objects a device synchronises (free and plot guidances, crop, planted-grape and soil sheets), numbered past the
+        // guidance ones.
+        FreeGuidance = 121,
+        FreePoint = 122,
+        FreeZone = 123,
+        FreeLine = 124,
+        GuidanceLine = 125,
+        GuidanceRefPolygon = 126,
+        GuidancePoints = 127,
+        GuidanceForage = 128,
+        PartitionLine = 129,
+        Culture = 130,
+        SugarcanePlanting = 131,
+        SugarcaneCutting = 132,
+        PPF = 133,
+        PlantedGrape = 134,
+        SoilSample = 135,
+        SoilAnalysis = 136,
+        SoilAnalysisAttributes = 137,
+        SoilAnalysisClasses = 138
     }
 }
