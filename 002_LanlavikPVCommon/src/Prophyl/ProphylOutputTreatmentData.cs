@@ -16,6 +16,10 @@ namespace Lanlavik.PV.Common.Prophyl
 
         public string CityCode { get; set; }
 
+        public int? IsletCode { get; set; }
+
+        public int? PlotPacCode { get; set; }
+
         public Guid PlotId { get; set; }
 
         public decimal Surface { get; set; }
@@ -28,7 +32,7 @@ namespace Lanlavik.PV.Common.Prophyl
 
         public string DrivingCode { get; set; }
 
-        public DateTime HarvestDate { get; set; }
+        public DateTime? HarvestDate { get; set; }
 
         public bool InputComplete { get; set; }
 

@@ -9,11 +9,11 @@ namespace Lanlavik.PV.Common.Prophyl
 
         public Guid ActionId { get; set; }
 
-        public DateTime ActionDate { get; set; }
+        public DateTime? ActionDate { get; set; }
 
         public string TreatmentKindCode { get; set; }
 
-        public int TargetCode { get; set; }
+        public int? TargetCode { get; set; }
 
         public string SupplyCode { get; set; }
 
@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Common.Prophyl
 
         public string DoseUnitSymbol { get; set; }
 
-        public decimal DrenchVolume { get; set; }
+        public decimal? DrenchVolume { get; set; }
 
         public decimal RatioSurface { get; set; }
 

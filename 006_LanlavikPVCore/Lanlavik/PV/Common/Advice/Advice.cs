@@ -28,5 +28,8 @@ namespace Lanlavik.PV.Common.Advice
 
         /// <summary>The user is told the advice was initialized.</summary>
         public bool NeedShowInitializationMessage { get; set; }
+
+        /// <summary>The fertilizing part of the advice (its pasture data), when it was loaded or initialized.</summary>
+        public Fertilizing.FertiAdvice FertiAdvice { get; set; }
     }
 }

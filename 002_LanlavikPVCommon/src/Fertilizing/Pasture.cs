@@ -1,0 +1,29 @@
+using System;
+
+namespace Lanlavik.PV.Common.Fertilizing
+{
+    /// <summary>
+    /// The grassland data of an advice (PV.GrasslandData), in display units: surfaces in hectares, yields and the other feed
+    /// as the advice shows them, livestock in UGB.
+    /// </summary>
+    public class Pasture
+    {
+        public Guid Id { get; set; }
+
+        public decimal AverageYieldCorn { get; set; }
+
+        public decimal FeedCornSurface { get; set; }
+
+        public decimal AverageYieldOtherFeeds { get; set; }
+
+        public decimal OtherFeedsSurface { get; set; }
+
+        public decimal GrasslandSurface { get; set; }
+
+        public decimal GrazingUGBAmount { get; set; }
+
+        public decimal OtherFeed { get; set; }
+
+        public decimal UGBAmount { get; set; }
+    }
+}
