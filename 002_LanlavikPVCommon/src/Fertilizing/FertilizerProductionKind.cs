@@ -1,6 +1,9 @@
 namespace Lanlavik.PV.Common.Fertilizing
 {
-    /// <summary>How a herd's farm fertilizer is produced (its fertilizer production kind id; Undefined: none given).</summary>
+    /// <summary>
+    /// How a farm effluent is produced (PV_System.FertilizerProductionKind; a null column is Undefined). The first
+    /// commit names Undefined, Solid01 and Solid02 and gives no numbers: they are chosen.
+    /// </summary>
     public enum FertilizerProductionKind
     {
         Undefined = 0,
