@@ -42,6 +42,13 @@ namespace Lanlavik.ServiceModel
             CurrentConfigurationType = configurationType;
         }
 
+        /// <summary>Takes again the client configuration of the shared instance (a caller on another thread than the one
+        /// that set it up does so before calling a service).</summary>
+        public void ChangeConfigWithCurrentConfigOfMainSingleton()
+        {
+            ChangeConfig(Instance.CurrentClientConfiguration, Instance.CurrentConfigurationType, false);
+        }
+
         /// <summary>Registers the service serving the contract T.</summary>
         public void Register<T>(T service) where T : class
         {

@@ -1,6 +1,12 @@
+using Lanlavik.Data;
 using Lanlavik.IC.Core;
 using Lanlavik.PV.Common.Map;
+using Lanlavik.PV.Common.Map.Config;
+using Lanlavik.PV.Common.Map.Config.Sheet;
+using Lanlavik.PV.Common.Map.Loading;
 using Lanlavik.PV.Core.Map;
+using Lanlavik.PV.Core.Map.Loading;
+using Lanlavik.ServiceModel;
 using NetTopologySuite.IO;
 using Xunit;
 
@@ -70,5 +76,50 @@ public class MapEngineClientTests
         Assert.Null(engine.Content.Map.Sheets.Get(sheetId).Get(field.Id));
         Assert.Equal(new[] { field.Id }, unselected);
         Assert.Equal(1, engine.Selection.TotalCount);
+    }
+
+    [Fact]
+    public void VectorSheetLoader_StreamsTheSheetsObjects_SortedByTheComparer_AndNoneOnViolations()
+    {
+        var sheet = new MapCategorySheet
+        {
+            SheetId = Guid.NewGuid(),
+            SheetBusinessKindKind = SheetBusinessKindKind.CropPlot,
+            MapSheetSettings = new MapSheetSettings { Id = Guid.NewGuid(), ThemeVariableId = Guid.NewGuid() }
+        };
+        PVMapObject large = MapObject("POLYGON((0 0, 10 0, 0 10, 0 0))");
+        large.Area = 50;
+        PVMapObject small = MapObject("POLYGON((0 0, 2 0, 0 2, 0 0))");
+        small.Area = 2;
+        var serializer = new PVMapObjectSerializer();
+        RequestDataMapParameters? asked = null;
+        BusinessResult answer = new BusinessResult();
+        var (service, fake) = ServiceFake<IMapStreamingService>.Create();
+        fake.Answer(nameof(IMapStreamingService.LoadMapObjects), args =>
+        {
+            asked = (RequestDataMapParameters)args[0]!;
+            var stream = new MemoryStream(serializer.Serialize(large).Concat(serializer.Serialize(small)).ToArray());
+            return new ResponseDataMap { Br = answer, HasData = true, Stream = stream };
+        });
+        ServiceProvider.Instance.Register(service);
+        var loader = new VectorSheetMapObjectsLoader(sheet, Comparer<PVMapObject>.Create((x, y) => x.Area.CompareTo(y.Area)));
+
+        loader.Load();
+        loader.Sort();
+
+        Assert.Equal(sheet.SheetId, asked!.SheetId);
+        Assert.Equal(sheet.MapSheetSettings.Id, asked.MapSheetSettingsId);
+        Assert.Equal(sheet.MapSheetSettings.ThemeVariableId, asked.ThemeId);
+        Assert.Equal(new[] { small.Id, large.Id }, loader.MapObjectsResult.Select(o => o.Id));
+        Assert.Equal(large.Wkb, loader.MapObjectsResult[1].Wkb);
+
+        // A load the service refuses brings no object, and its violations are kept.
+        answer = new BusinessResult();
+        answer.AddError(1, "The sheet cannot be read.");
+        loader.Clear();
+        loader.Load();
+
+        Assert.Empty(loader.MapObjectsResult);
+        Assert.True(loader.BusinessResult.HasViolations());
     }
 }

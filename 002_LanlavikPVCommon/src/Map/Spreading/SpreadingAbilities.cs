@@ -1,8 +1,15 @@
 namespace Lanlavik.PV.Common.Map.Spreading
 {
-    /// <summary>Whether a spreading unit can receive spreading.</summary>
+    /// <summary>
+    /// How well a spreading unit can receive spreading: bad, medium or good, each one step above the other
+    /// (the ability lookup finds its item by the step from Good).
+    /// </summary>
     public enum SpreadingAbilities
     {
-        Enabled = 0
+        Bad = 0,
+        Medium = 1,
+        Good = 2,
+        /// <summary>The ability a new spreading unit gets: it can receive spreading.</summary>
+        Enabled = Good
     }
 }

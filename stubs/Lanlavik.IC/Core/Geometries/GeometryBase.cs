@@ -111,6 +111,9 @@ namespace Lanlavik.IC.Core.Geometries
             }
         }
 
+        /// <summary>Whether the two geometries share at least a point.</summary>
+        public bool Intersects(GeometryBase other) => Geometry != null && other?.Geometry != null && Geometry.Intersects(other.Geometry);
+
         /// <summary>True when the geometry is valid in the OGC sense (no self-intersection, closed rings...).</summary>
         public bool IsValid() => Geometry != null && Geometry.IsValid;
 

@@ -6,5 +6,10 @@ namespace Lanlavik.IC.Core.Geometries
         public MultiPolygon(NetTopologySuite.Geometries.MultiPolygon multiPolygon, string srsId) : base(multiPolygon, srsId)
         {
         }
+
+        /// <summary>An empty multi-polygon in that system.</summary>
+        public MultiPolygon(string srsId) : this(NetTopologySuite.Geometries.MultiPolygon.Empty, srsId)
+        {
+        }
     }
 }
