@@ -111,6 +111,7 @@ namespace Lanlavik.PV.Common
         /// <returns>a string without accent chars.</returns>
         public string RemoveAccents(string myString)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); // code page 1251 is not built into .NET: its provider brings it
             Encoding encod = Encoding.GetEncoding(1251); // convert to encoded
 
             byte[] convert = encod.GetBytes(myString); // convert to byte

@@ -1,3 +1,4 @@
+using Lanlavik.IC.Core.Geometries;
 using System.Drawing;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Map;
@@ -77,5 +78,36 @@ public class MapClientTests
         generator.MinValue = 12m;
         generator.Execute();
         Assert.Null(generator.Intervals);
+    }
+
+    [Fact]
+    public void ObjectBusinessKindLookup_KeepsTheSheetKindsObjectsOfTheGeometriesAsked_AndTheNamesStartingAsTyped()
+    {
+        Guid sheetKindId = Guid.NewGuid();
+        LookupObjectBusinessKind Kind(string name, GeometryType geometry, Guid? sheetKind = null) =>
+            new() { Id = Guid.NewGuid(), Name = name, GeometryType = geometry, SheetBusinessKindId = sheetKind ?? sheetKindId };
+        LookupObjectBusinessKind meadow = Kind("Prairie", GeometryType.Polygon);
+        LookupObjectBusinessKind field = Kind("Parcelle", GeometryType.Polygon);
+        LookupObjectBusinessKind well = Kind("Puits", GeometryType.Point);
+        LookupObjectBusinessKind otherSheet = Kind("Prairie voisine", GeometryType.Polygon, Guid.NewGuid());
+        var (service, fake) = ServiceFake<ILoadMapService>.Create();
+        fake.Answer(nameof(ILoadMapService.LoadObjectBusinessKinds), _ =>
+            new BusinessResult<LookupObjectBusinessKindCollection>(new LookupObjectBusinessKindCollection { meadow, field, well, otherSheet }));
+        ServiceProvider.Instance.Register(service);
+        var provider = new LookupObjectBusinessKindDataProvider();
+
+        List<LookupObjectBusinessKind> surfaces = provider.GetEntities(new LookupObjectBusinessKindFilter
+        {
+            SheetBusinessKindId = sheetKindId, OnlyAssociated = true, ObjectKinds = new List<GeometryType> { GeometryType.Polygon }
+        }, out BusinessResult br).ToList();
+        // The typed text loses its accents; the names are compared from their start, whatever the case.
+        List<LookupObjectBusinessKind> typed = provider.GetEntities(new LookupObjectBusinessKindFilter
+        {
+            SheetBusinessKindId = sheetKindId, OnlyAssociated = true, FilterValue = "prâ"
+        }, out _).ToList();
+
+        Assert.True(br.IsSuccess);
+        Assert.Equal(new[] { meadow, field }, surfaces);
+        Assert.Equal(new[] { meadow, otherSheet }, typed);
     }
 }

@@ -14,6 +14,18 @@ namespace Lanlavik.IC.Projections
             return new Point2d(point.X * Math.PI / 180d, point.Y * Math.PI / 180d);
         }
 
+        /// <summary>An angle in degrees, turned into radians.</summary>
+        public static double DegToRad(double degrees)
+        {
+            return degrees * Math.PI / 180d;
+        }
+
+        /// <summary>An angle in radians, turned into degrees.</summary>
+        public static double RadToDeg(double radians)
+        {
+            return radians * 180d / Math.PI;
+        }
+
         /// <summary>An angle in radians written as degrees, minutes and seconds (seconds with <paramref name="precision"/>
         /// decimals) followed by its hemisphere: N/S for a latitude, E/W for a longitude.</summary>
         public static string RadToSexagesimal(double radians, bool isLatitude, int precision, IFormatProvider provider)

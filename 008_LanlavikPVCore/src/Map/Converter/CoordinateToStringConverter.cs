@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Lanlavik.IC.Common;
+using Lanlavik.IC.Projections;
 using System.Diagnostics.CodeAnalysis;
 using Lanlavik.PV.Core.Map.SideBar.Create;
 
