@@ -6,6 +6,8 @@ namespace Lanlavik.IC.Core
         /// <summary>In the order they were stored (loaded or added).</summary>
         StorageId,
         /// <summary>In the order they are drawn.</summary>
-        RenderingList
+        RenderingList,
+        /// <summary>In no order asked for (the stand-in gives the order they were added in).</summary>
+        NotOrdered
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Core.MapContent: what a map engine shows, its map (sheets of
-// geometries) and the selection of geometries.
+// geometries), the selection of geometries, its drawing settings and the aspects its objects name.
 namespace Lanlavik.IC.Core
 {
     public class MapContent
@@ -13,5 +13,9 @@ namespace Lanlavik.IC.Core
         public Map Map { get; }
 
         public Selection Selection { get; }
+
+        public MapSettings Settings { get; } = new MapSettings();
+
+        public AspectRefCollection Aspects { get; } = new AspectRefCollection();
     }
 }

@@ -2,6 +2,7 @@
 // content (sheets of geometries, selection) and the tool manager that acts on it. It draws nothing: the content is kept
 // in memory, as the product's code reads and changes it.
 using System;
+using System.Drawing;
 using Lanlavik.IC.Core.Tools;
 
 namespace Lanlavik.IC.Core
@@ -9,9 +10,15 @@ namespace Lanlavik.IC.Core
     public class MapEngine : IDisposable
     {
         public MapEngine()
+            : this(Size.Empty)
+        {
+        }
+
+        /// <summary>An engine drawing on a surface of that size (its zoom keeps the surface's proportions).</summary>
+        public MapEngine(Size size)
         {
             Content = new MapContent();
-            ToolManager = new ToolManager(Content);
+            ToolManager = new ToolManager(Content, size);
         }
 
         public MapContent Content { get; }

@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.IC.Common;
+using NetTopologySuite.Geometries;
 
 namespace Lanlavik.IC.Core
 {
@@ -61,6 +63,29 @@ namespace Lanlavik.IC.Core
         }
 
         public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order) => _order.Select(id => _geometries[id]);
+
+        /// <summary>The box around every geometry of the sheet (an empty box when it has none).</summary>
+        public Bounding Bounding
+        {
+            get
+            {
+                var envelope = new Envelope();
+                foreach (GeometryRef geometryRef in this.Where(item => item.Geometry?.Geometry != null))
+                {
+                    envelope.ExpandToInclude(geometryRef.Geometry.Geometry.EnvelopeInternal);
+                }
+                return new Bounding(envelope.IsNull
+                    ? new Rectangle2d()
+                    : new Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY });
+            }
+        }
+
+        /// <summary>The objects whose geometry meets the rectangle.</summary>
+        public IEnumerable<GeoObject> Search(Rectangle2d extent, GeometryOrder order)
+        {
+            Geometry box = new GeometryFactory().ToGeometry(new Envelope(extent.Left, extent.Right, extent.Bottom, extent.Top));
+            return GetGeometries(order).Where(item => item.Geometry?.Geometry != null && item.Geometry.Geometry.Intersects(box)).Select(item => item.Get());
+        }
 
         public IEnumerator<GeometryRef> GetEnumerator() => GetGeometries(GeometryOrder.StorageId).GetEnumerator();
 
