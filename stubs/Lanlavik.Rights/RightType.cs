@@ -97,6 +97,8 @@ namespace Lanlavik.Rights
         // (compared as at least Read).
         NO = None,
         Licence = Write,
-        LevelOfRight = Read
+        LevelOfRight = Read,
+        // A search button of the specification screens: usable (Write) or not (None).
+        Use = Write
     }
 }

@@ -21,6 +21,11 @@ namespace Lanlavik.Windows
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);
         }
 
+        public static MessageBoxResult Error(string message)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
         public static MessageBoxResult Warning(string message)
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);

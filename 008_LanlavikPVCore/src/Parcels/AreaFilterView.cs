@@ -2,15 +2,8 @@ using System;
 using System.CodeDom.Compiler;
 using System.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.DefaultActions;
-using Lanlavik.Windows.Controls.DefaultFilters;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.BindableDescription;
-using Lanlavik.Windows.Data.EditArgs;
-using Lanlavik.Windows.Data.EntityViewComparers;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Events.EventArgs;
-using Lanlavik.Windows.ModelView;
 using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Core.Parcels

@@ -59,6 +59,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public bool IsFertiPlotRequired { get; set; }
 
+        /// <summary>The last plot of the page already loaded: the next load starts after it (empty: from the first).</summary>
+        public Guid LastLoadedId { get; set; }
+
+        /// <summary>The plot under edit: shown even when it is among the affected ones.</summary>
+        public Guid CurrentPlotId { get; set; }
+
+        /// <summary>Only the plots that have a geometry.</summary>
+        public bool OnlyWithGeometry { get; set; }
+
         public bool IsPrintingWithoutUndersownCrop { get; set; }
 
         public bool KeepPVPlotKindIds { get; set; }

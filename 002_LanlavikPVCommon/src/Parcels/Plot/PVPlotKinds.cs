@@ -80,6 +80,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         LandPlot = Main,
         DaughterPlot = Secondary,
         Commercial = Main,
-        Ilot = Secondary
+        Ilot = Secondary,
+
+        // The names the plot-kind label converter of the client gives (008 PVPlotKindIdToNameConverter): no kind, the
+        // main and secondary fields, and the two undersown kinds, which it labels alike (which stands for which is chosen).
+        NoPlotKind = Undefined,
+        MainField = Main,
+        SecondaryField = Secondary,
+        UndersownPrecedent = PreviousUndersown,
+        NonUndersownPrecedent = NextUndersown
     }
 }

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     {
         public Guid PlotId { get; set; }
 
-        public Guid? SpecificationId { get; set; }
+        public Guid SpecificationId { get; set; }
 
         /// <summary>Number of the contract; at most 20 characters.</summary>
         public string ContractNumber { get; set; }

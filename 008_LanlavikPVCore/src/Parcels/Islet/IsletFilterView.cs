@@ -1,27 +1,16 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Core.BusinessFilter;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Converters;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Islet;
 using System.Collections.Generic;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Parcels;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.Progiciel.Data.PostalAddress;
-using Lanlavik.Windows.Client.Tools.GeoData;
-using Lanlavik.Windows.GeoData;
-using Lanlavik.Windows.GeoData.Edit;
 using System.Windows.Controls;
-using Lanlavik.Windows.Client.Tools.SelectionArea;
-using Lanlavik.PV.Common.List.PlotKind;
-using Lanlavik.PV.Core.List.PlotKind;
-using Lanlavik.PV.Common.TypeList;
-using Lanlavik.PV.Core.List.MeansOfProductionGrouping;
 using System.Collections.ObjectModel;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.UI.Sample.LabelConversion.LabelListCareInterventions;
 using Lanlavik.Windows.Lookups;
 using System.Windows;
 

@@ -6,6 +6,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
     {
         SetEntity = 0,
         NewEntity = 1,
-        CopyEntity = 2
+        CopyEntity = 2,
+        /// <summary>The view's entity was loaded again.</summary>
+        Refresh = 3
     }
 }

@@ -13,6 +13,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The value is shown only: the view does not write it to its entity.</summary>
         ViewOnly = 2,
         /// <summary>The value is computed by the view and stored by none.</summary>
-        Virtual = 4
+        Virtual = 4,
+        /// <summary>The value is the view's own: no entity property of that name is read or written.</summary>
+        Unmapped = 8
     }
 }

@@ -95,8 +95,16 @@ namespace Lanlavik.Windows.Lookups.Internal
         public TKey SelectEntity(TEntity entity)
         {
             TEntity selected = OnEntitySelected(entity);
-            return selected == null ? (DefaultKey is TKey key ? key : default(TKey)) : EntityToKey(selected);
+            if (selected == null)
+                return DefaultKey is TKey key ? key : default(TKey);
+            TKey selectedKey = EntityToKey(selected);
+            if (!SelectedKeys.Contains(selectedKey))
+                SelectedKeys.Add(selectedKey);
+            return selectedKey;
         }
+
+        /// <summary>The keys of the entities the user picked in the lookup.</summary>
+        public IList<TKey> SelectedKeys { get; } = new List<TKey>();
 
         /// <summary>The key the lookup takes when no entity is picked (null: the key type's default).</summary>
         protected virtual object DefaultKey => null;

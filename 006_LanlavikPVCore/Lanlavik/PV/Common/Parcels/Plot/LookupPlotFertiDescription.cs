@@ -22,6 +22,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Apparent use coefficient of the nitrogen.</summary>
         public decimal? AppCoeffUse { get; set; }
 
-        public Guid? FertiPlotCropId { get; set; }
+        /// <summary>The plot's fertilizing plan, empty when it has none.</summary>
+        public Guid FertiPlotId { get; set; }
+
+        public Guid FertiPlotCropId { get; set; }
+
+        public Guid FertiPlotVarietyId { get; set; }
     }
 }

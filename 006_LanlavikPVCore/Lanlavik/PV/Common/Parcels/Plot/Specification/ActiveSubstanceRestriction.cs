@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
 
         public Guid SpecificationId { get; set; }
 
+        /// <summary>The crop the restriction is on (the active substances are chosen among those used on it).</summary>
+        public Guid CropId { get; set; }
+
         public List<Guid> ActiveSubstanceIds { get; set; }
 
         public string ActiveSubstanceNames { get; set; }
