@@ -1,0 +1,94 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.SheetRef: a sheet of a map, the geometries it holds by id,
+// in the order they were added (which is also the order they are drawn in).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.IC.Common;
+using NetTopologySuite.Geometries;
+
+namespace Lanlavik.IC.Core
+{
+    public class SheetRef : IEnumerable<GeometryRef>
+    {
+        private readonly Dictionary<Guid, GeometryRef> _geometries = new Dictionary<Guid, GeometryRef>();
+        private readonly List<Guid> _order = new List<Guid>();
+
+        public SheetRef(Guid id)
+        {
+            Id = id;
+        }
+
+        public Guid Id { get; }
+
+        public bool IsVisible { get; set; } = true;
+
+        public int Count => _order.Count;
+
+        /// <summary>Adds the object, or replaces the one of the same id.</summary>
+        public GeometryRef Add(GeoObject geoObject)
+        {
+            var geometryRef = new GeometryRef(geoObject);
+            if (!_geometries.ContainsKey(geoObject.Id))
+                _order.Add(geoObject.Id);
+            _geometries[geoObject.Id] = geometryRef;
+            return geometryRef;
+        }
+
+        public void AddRange(IEnumerable<GeoObject> geoObjects)
+        {
+            foreach (GeoObject geoObject in geoObjects)
+                Add(geoObject);
+        }
+
+        /// <summary>The geometry of that id; null when the sheet has none.</summary>
+        public GeometryRef Get(Guid id) => _geometries.TryGetValue(id, out GeometryRef geometryRef) ? geometryRef : null;
+
+        public bool Contains(Guid id) => _geometries.ContainsKey(id);
+
+        /// <summary>Takes the geometries of those ids out; the ids the sheet does not hold are passed over.</summary>
+        public void Remove(IEnumerable<Guid> ids)
+        {
+            foreach (Guid id in ids.ToList())
+            {
+                if (_geometries.Remove(id))
+                    _order.Remove(id);
+            }
+        }
+
+        public void Clear()
+        {
+            _geometries.Clear();
+            _order.Clear();
+        }
+
+        public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order) => _order.Select(id => _geometries[id]);
+
+        /// <summary>The box around every geometry of the sheet (an empty box when it has none).</summary>
+        public Bounding Bounding
+        {
+            get
+            {
+                var envelope = new Envelope();
+                foreach (GeometryRef geometryRef in this.Where(item => item.Geometry?.Geometry != null))
+                {
+                    envelope.ExpandToInclude(geometryRef.Geometry.Geometry.EnvelopeInternal);
+                }
+                return new Bounding(envelope.IsNull
+                    ? new Rectangle2d()
+                    : new Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY });
+            }
+        }
+
+        /// <summary>The objects whose geometry meets the rectangle.</summary>
+        public IEnumerable<GeoObject> Search(Rectangle2d extent, GeometryOrder order)
+        {
+            Geometry box = new GeometryFactory().ToGeometry(new Envelope(extent.Left, extent.Right, extent.Bottom, extent.Top));
+            return GetGeometries(order).Where(item => item.Geometry?.Geometry != null && item.Geometry.Geometry.Intersects(box)).Select(item => item.Get());
+        }
+
+        public IEnumerator<GeometryRef> GetEnumerator() => GetGeometries(GeometryOrder.StorageId).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
