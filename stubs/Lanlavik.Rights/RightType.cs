@@ -69,6 +69,7 @@ namespace Lanlavik.Rights
         /// function saves the domain settings only at the domain level).</summary>
         DANGEROUS = Manage,
         Reading = Read,
+        Visibility = Read,
         Writing = Write,
         Nothing = None,
         Unauthorized = None,

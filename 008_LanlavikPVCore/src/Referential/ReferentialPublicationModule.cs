@@ -1,8 +1,6 @@
 using System;
 using Lanlavik.PV.Common.Referential;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Linq;
-using Lanlavik.Windows.Controls.Extensions;
 using System.Windows;
 using System.Linq;
 using Lanlavik.ServiceModel.Configuration;

@@ -1,25 +1,10 @@
-using Lanlavik.ApplicationModel.Popup;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.ActionManager.Actions;
-using Lanlavik.Windows.Data.EntityViewNavigation;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Lookups.Views;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using System.CodeDom.Compiler;
-using Lanlavik.Utilities;
 using Lanlavik.ServiceModel;
-using Lanlavik.Windows.ApplicationModel.Popup;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Phyto.StockProduct;
-using Lanlavik.Windows.Lookups.Views.Popups;
-using Lanlavik.Utilities.Messaging.Interfaces;
-using Lanlavik.ApplicationModel;
-using Lanlavik.Utilities.Messaging;
-using Lanlavik.Processor.Arguments;
-using Lanlavik.Windows.Data.ActionManager.UICustomization;
-using Lanlavik.PV.Common.UIContracts;
-using Lanlavik.Processor.Services;
 using System.Windows;
 using Lanlavik.Data;
 

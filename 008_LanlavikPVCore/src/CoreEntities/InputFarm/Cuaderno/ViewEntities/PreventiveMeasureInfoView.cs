@@ -1,10 +1,7 @@
 using System;
-using Lanlavik.ApplicationModel.Popup;
 using Lanlavik.Data;
-using Lanlavik.Data.Notification;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.ActionManager.Actions;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using System.CodeDom.Compiler;
