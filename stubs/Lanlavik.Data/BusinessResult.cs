@@ -46,6 +46,9 @@ namespace Lanlavik.Data
         /// <summary>True when a violation of that level is held (on the result or its entities).</summary>
         public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(violation => violation.Level == level);
 
+        /// <summary>Adds an error with no message of its own (its error kind tells it).</summary>
+        public void AddError(int code) => Violations.Add(code);
+
         public void AddError(int code, string message) => Violations.Add(code, BusinessViolationLevel.Error, message);
 
         /// <summary>Adds an error whose message is looked up in the given resources.</summary>

@@ -1,4 +1,5 @@
-// Stand-in for the maker's framework extensions of Lanlavik.Data on strings and sequences (IsNullOrEmpty, IsNotNullOrEmpty, IsEmpty).
+// Stand-in for the maker's framework extensions of Lanlavik.Data on sequences (IsNullOrEmpty, IsNotNullOrEmpty, IsEmpty; a string is a sequence of
+// characters, and those on string alone are Lanlavik.NullOrEmptyExtensions').
 using System.Collections;
 using System.Linq;
 
@@ -6,10 +7,6 @@ namespace Lanlavik.Data
 {
     public static class CollectionExtensions
     {
-        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
-
-        public static bool IsNotNullOrEmpty(this string value) => !string.IsNullOrEmpty(value);
-
         public static bool IsNullOrEmpty(this IEnumerable items) => items == null || !items.Cast<object>().Any();
 
         public static bool IsNotNullOrEmpty(this IEnumerable items) => !items.IsNullOrEmpty();

@@ -44,9 +44,17 @@ namespace Lanlavik
                     return System.Math.Floor(value * factor) / factor;
                 case RoundKind.OutInfinity:
                     return (value < 0 ? System.Math.Floor(value * factor) : System.Math.Ceiling(value * factor)) / factor;
+                case RoundKind.ToEven:
+                    return System.Math.Round(value, decimals, MidpointRounding.ToEven);
                 default:
                     return System.Math.Round(value, decimals, MidpointRounding.AwayFromZero);
             }
+        }
+
+        /// <summary>Rounds to a whole number by the given kind.</summary>
+        public static decimal Round(RoundKind kind, decimal value)
+        {
+            return Round(kind, value, 0);
         }
 
         public static double Round(RoundKind kind, double value, int decimals)

@@ -98,6 +98,12 @@ namespace Lanlavik.Data
             {
                 /// <summary>The supply is used by actions.</summary>
                 public const int ActionUsedSupply = 6501;
+
+                /// <summary>The synchronised supply was associated with a supply of the referential.</summary>
+                public const int AssociatedReferentialSupply = 6502;
+
+                /// <summary>The synchronised supply could not be associated with a supply of the referential.</summary>
+                public const int NotAssociatedReferentialSupply = 6503;
             }
 
             /// <summary>Conflicts of the synchronisation of varieties.</summary>

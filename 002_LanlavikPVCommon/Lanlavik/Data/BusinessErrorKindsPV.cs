@@ -19,6 +19,9 @@ namespace Lanlavik.Data
 
             /// <summary>An entity with the same key already exists.</summary>
             public const int Unicity = 1005;
+
+            /// <summary>The entity may be being changed by another user at the same time.</summary>
+            public const int MultiUserPotentialError = 1006;
         }
 
         /// <summary>Violations on the value of a field.</summary>
@@ -37,6 +40,9 @@ namespace Lanlavik.Data
 
             /// <summary>A field's value is already taken by another entity.</summary>
             public const int Unicity = 2004;
+
+            /// <summary>The user has not the right to give the field that value.</summary>
+            public const int Right = 2006;
         }
 
         /// <summary>Errors raised by the database.</summary>

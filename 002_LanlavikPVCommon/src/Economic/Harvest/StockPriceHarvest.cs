@@ -36,7 +36,7 @@ namespace Lanlavik.PV.Common.Economic.Harvest
 
         public string HarvestName { get; set; }
 
-        public Guid? VegetalProductId { get; set; }
+        public short? VegetalProductId { get; set; }
 
         public Guid UnitId { get; set; }
 

@@ -30,6 +30,19 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? YieldUnitId { get; set; }
 
+        /// <summary>The botanical species of the plot's crop (PV_System.BotanicalSpecies id).</summary>
+        public int? BotanicalSpeciesId { get; set; }
+
+        /// <summary>The ferti crop of the plot's crop, which gives its fertilizing formulas.</summary>
+        public System.Guid? FertiCropId { get; set; }
+
+        /// <summary>Residues left on the plot and their unit; whether the grape stalks are taken away.</summary>
+        public decimal? ResidueYield { get; set; }
+
+        public System.Guid? ResidueYieldUnitId { get; set; }
+
+        public bool IsExportedGrapeStalks { get; set; }
+
         public AttachmentKind AttachmentKind { get; set; }
 
         public System.DateTime? SowingDate { get; set; }

@@ -20,6 +20,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public bool IsDrained { get; set; }
 
+        /// <summary>The plot lies in a sensitive area (column SensitiveAreaId).</summary>
+        public bool IsSensitiveArea { get; set; }
+
+        /// <summary>The plot's irrigation kind (Lanlavik.PV.Common.Parcels.Plot.IrrigationKind as a number).</summary>
+        public int? IrrigationKindId { get; set; }
+
+        /// <summary>The group the plot belongs to, as the user names it.</summary>
+        public string PlotsGroup { get; set; }
+
         public int? SpecificAreaKindId { get; set; }
 
         public decimal? WaterPointDistance { get; set; }

@@ -4,9 +4,8 @@ using Lanlavik.PV.Common.Map.Representation;
 namespace Lanlavik.PV.Common.Third.Farm
 {
     /// <summary>A farm as lookup lists show it: its group and company, identifiers, city and map aspect.</summary>
-    public class LookupFarm
+    public class LookupFarm : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
 
         public string Name { get; set; }
 

@@ -3,9 +3,8 @@ using System;
 namespace Lanlavik.PV.Common.Third.Farm
 {
     /// <summary>A farm group as lookup lists show it.</summary>
-    public class LookupFarmGroup
+    public class LookupFarmGroup : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
 
         public string Name { get; set; }
 

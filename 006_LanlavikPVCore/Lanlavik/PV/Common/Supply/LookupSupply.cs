@@ -4,9 +4,8 @@ using Lanlavik.PV.Common.Supply.Fertilizer;
 namespace Lanlavik.PV.Common.Supply
 {
     /// <summary>A supply as a lookup list shows it: its description, its category and, for a fertilizer, its component data set.</summary>
-    public class LookupSupply
+    public class LookupSupply : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
 
         public string Name { get; set; }
 
@@ -50,7 +49,7 @@ namespace Lanlavik.PV.Common.Supply
 
         public System.Collections.Generic.IList<RiskPhrase> RiskPhrases { get; set; } = new System.Collections.Generic.List<RiskPhrase>();
 
-        public System.Collections.Generic.IList<SafetyPhrase> SafetyPhrases { get; set; } = new System.Collections.Generic.List<SafetyPhrase>();
+        public SafetyPhraseCollection SafetyPhrases { get; set; } = new SafetyPhraseCollection();
 
         public short IsUsed { get; set; }
 

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Supply
     {
         public System.Collections.Generic.IList<RiskPhrase> RiskPhrases { get; set; } = new RiskPhraseCollection();
 
-        public System.Collections.Generic.IList<SafetyPhrase> SafetyPhrases { get; set; } = new SafetyPhraseCollection();
+        public SafetyPhraseCollection SafetyPhrases { get; set; } = new SafetyPhraseCollection();
 
         /// <summary>The codification the phrases are written in (R and S phrases, or H and P statements).</summary>
         public Lanlavik.PV.Core.Supply.RiskAndSecurityPhraseVersions? RiskAndSafetyPhrasesVersion { get; set; }

@@ -3,9 +3,8 @@ using System;
 namespace Lanlavik.PV.Common.List.HarvestYear
 {
     /// <summary>A harvest year as listed in lookups.</summary>
-    public class LookupHarvestYear
+    public class LookupHarvestYear : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
 
         /// <summary>The year, e.g. 2025.</summary>
         public int YearId { get; set; }

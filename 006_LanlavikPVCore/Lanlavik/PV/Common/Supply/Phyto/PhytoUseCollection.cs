@@ -5,5 +5,12 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     /// <summary>The uses of a phyto product.</summary>
     public class PhytoUseCollection : List<PhytoUse>
     {
+        public PhytoUseCollection()
+        {
+        }
+
+        public PhytoUseCollection(IEnumerable<PhytoUse> phytoUses) : base(phytoUses)
+        {
+        }
     }
 }

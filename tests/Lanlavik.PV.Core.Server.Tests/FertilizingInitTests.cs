@@ -1,0 +1,66 @@
+using System;
+using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Common.Parcels.Plot;
+using Lanlavik.PV.Core.Fertilizing;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Server.Tests;
+
+using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+
+/// <summary>
+/// The fertilization's initialisation of a plot from the years before: the destruction date of a grassland or fallow
+/// crop taken as the previous (or penultimate) destruction date, within the harvest's window and outside the
+/// grassland-break formula.
+/// </summary>
+public class FertilizingInitTests
+{
+    private static Plot PlotDestroyedOn(DateTime? destructionDate)
+    {
+        return new Plot { PlotCrop = new PlotCrop { DestructionDate = destructionDate } };
+    }
+
+    private static LookupCrop Crop(string fertiCropCode)
+    {
+        return new LookupCrop { FertiCropCode = fertiCropCode };
+    }
+
+    [Fact]
+    public void A_grassland_destroyed_within_the_harvest_window_gives_its_destruction_date()
+    {
+        var destructionDate = new DateTime(2023, 10, 15);
+
+        DateTime? previous = FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(destructionDate), 2024, Crop("PTEMP"), "F_X_BILAN");
+
+        Assert.Equal(destructionDate, previous);
+    }
+
+    [Fact]
+    public void The_previous_destruction_date_keeps_the_window_bounds_and_leaves_out_other_crops_and_the_grassland_break_formula()
+    {
+        // Harvest 2024: from 1 September 2021 to 31 August 2025, both days included.
+        Assert.Equal(new DateTime(2021, 9, 1), FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2021, 9, 1)), 2024, Crop("PPERM"), "F_X_BILAN"));
+        Assert.Equal(new DateTime(2025, 8, 31, 18, 0, 0), FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2025, 8, 31, 18, 0, 0)), 2024, Crop("JACH1"), "F_X_BILAN"));
+        Assert.Null(FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2021, 8, 31)), 2024, Crop("PPERM"), "F_X_BILAN"));
+        Assert.Null(FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2025, 9, 1)), 2024, Crop("PPERM"), "F_X_BILAN"));
+
+        Assert.Null(FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2023, 10, 15)), 2024, Crop("BLE"), "F_X_BILAN"));
+        Assert.Null(FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2023, 10, 15)), 2024, Crop("PPERM"), FertiMainFormulaCode.F_X_GBRET_PRAIRIE));
+        Assert.Null(FertiInitHelperService.GetPreviousDestructionDate(null, 2024, Crop("PPERM"), "F_X_BILAN"));
+        Assert.Null(FertiInitHelperService.GetPreviousDestructionDate(PlotDestroyedOn(new DateTime(2023, 10, 15)), 2024, null, "F_X_BILAN"));
+    }
+
+    [Fact]
+    public void The_penultimate_destruction_date_is_the_stored_one_of_last_year_s_ferti_plot_before_the_plot_s_own()
+    {
+        var penultimatePlot = PlotDestroyedOn(new DateTime(2019, 3, 1));
+        var previousFertiPlot = new FertiPlot { FertiPlotDescription = new FertiPlotDescription { PreviousDestructionDate = null } };
+
+        // Last year's ferti plot wins, even when its stored date is empty; no date window applies.
+        Assert.Null(FertiInitHelperService.GetPenultimateDestructionDate(previousFertiPlot, penultimatePlot, Crop("PPERM"), "F_X_BILAN"));
+        Assert.Equal(new DateTime(2019, 3, 1), FertiInitHelperService.GetPenultimateDestructionDate(null, penultimatePlot, Crop("PPERM"), "F_X_BILAN"));
+        Assert.Null(FertiInitHelperService.GetPenultimateDestructionDate(null, penultimatePlot, Crop("MAIS"), "F_X_BILAN"));
+        Assert.Null(FertiInitHelperService.GetPenultimateDestructionDate(null, penultimatePlot, Crop("PPERM"), FertiMainFormulaCode.F_X_GBRET_PRAIRIE));
+    }
+}
