@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Common.Third.Farm
     /// <summary>A farm as lookup lists show it: its group and company, identifiers, city and map aspect.</summary>
     public class LookupFarm : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-
         public string Name { get; set; }
 
         public Guid FarmGroupId { get; set; }

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Common.Third.Farm
     /// <summary>A farm group as lookup lists show it.</summary>
     public class LookupFarmGroup : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-
         public string Name { get; set; }
 
         public Guid CompanyId { get; set; }
