@@ -11,15 +11,15 @@ namespace Lanlavik.PV.Common.Supply.Phyto
 
         public PhytoUseSupportKinds PhytoUseSupportKind { get; set; }
 
-        public Guid? PhytoUseSupportId { get; set; }
+        public Guid PhytoUseSupportId { get; set; }
 
         public PhytoUseTargetKinds PhytoUseTargetKind { get; set; }
 
-        public Guid? PhytoUseTargetId { get; set; }
+        public Guid PhytoUseTargetId { get; set; }
 
         public Guid? TreatmentKindId { get; set; }
 
-        public Guid? DenominatorUnitId { get; set; }
+        public Guid DenominatorUnitId { get; set; }
 
         public decimal? ApprovedDose { get; set; }
 
@@ -50,7 +50,7 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         /// <summary>Id of the use in the national referential; null for a use of the user.</summary>
         public Guid? NationalId { get; set; }
 
-        public Guid? NumeratorUnitId { get; set; }
+        public Guid NumeratorUnitId { get; set; }
 
         public string MinistryTargetCode { get; set; }
 
