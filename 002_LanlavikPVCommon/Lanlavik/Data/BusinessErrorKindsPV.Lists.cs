@@ -106,7 +106,6 @@ namespace Lanlavik.Data
                 public const int NotAssociatedReferentialSupply = 6503;
             }
 
-            /// <summary>Conflicts of the synchronisation of varieties.</summary>
             /// <summary>Errors of the synchronisation of the thirds.</summary>
             public static class ThirdRef
             {
@@ -137,6 +136,7 @@ namespace Lanlavik.Data
                 public const int UsedCompanyEquipment = 7002;
             }
 
+            /// <summary>Conflicts of the synchronisation of varieties.</summary>
             public static class VarietyRef
             {
                 /// <summary>A deleted variety had the code of an existing one.</summary>

@@ -1,6 +1,7 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Core.SheetRef: a sheet (layer) of a drawn map, the objects on
-// it and the search of those in a rectangle.
+// Stand-in for the maker's framework class Lanlavik.IC.Core.SheetRef: a sheet of a map, the geometries it holds by id,
+// in the order they were added (which is also the order they are drawn in).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.IC.Common;
@@ -8,9 +9,10 @@ using NetTopologySuite.Geometries;
 
 namespace Lanlavik.IC.Core
 {
-    public class SheetRef
+    public class SheetRef : IEnumerable<GeometryRef>
     {
-        private readonly List<GeoObject> _objects = new List<GeoObject>();
+        private readonly Dictionary<Guid, GeometryRef> _geometries = new Dictionary<Guid, GeometryRef>();
+        private readonly List<Guid> _order = new List<Guid>();
 
         public SheetRef(Guid id)
         {
@@ -19,22 +21,58 @@ namespace Lanlavik.IC.Core
 
         public Guid Id { get; }
 
-        public IReadOnlyList<GeoObject> Objects => _objects;
+        public bool IsVisible { get; set; } = true;
 
-        public void AddRange(IEnumerable<GeoObject> objects)
+        public int Count => _order.Count;
+
+        /// <summary>Adds the object, or replaces the one of the same id.</summary>
+        public GeometryRef Add(GeoObject geoObject)
         {
-            _objects.AddRange(objects);
+            var geometryRef = new GeometryRef(geoObject);
+            if (!_geometries.ContainsKey(geoObject.Id))
+                _order.Add(geoObject.Id);
+            _geometries[geoObject.Id] = geometryRef;
+            return geometryRef;
         }
 
-        /// <summary>The box around every object of the sheet (an empty box when it has none).</summary>
+        public void AddRange(IEnumerable<GeoObject> geoObjects)
+        {
+            foreach (GeoObject geoObject in geoObjects)
+                Add(geoObject);
+        }
+
+        /// <summary>The geometry of that id; null when the sheet has none.</summary>
+        public GeometryRef Get(Guid id) => _geometries.TryGetValue(id, out GeometryRef geometryRef) ? geometryRef : null;
+
+        public bool Contains(Guid id) => _geometries.ContainsKey(id);
+
+        /// <summary>Takes the geometries of those ids out; the ids the sheet does not hold are passed over.</summary>
+        public void Remove(IEnumerable<Guid> ids)
+        {
+            foreach (Guid id in ids.ToList())
+            {
+                if (_geometries.Remove(id))
+                    _order.Remove(id);
+            }
+        }
+
+        public void Clear()
+        {
+            _geometries.Clear();
+            _order.Clear();
+        }
+
+        public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order) => _order.Select(id => _geometries[id]);
+
+        /// <summary>The box around every geometry of the sheet (an empty box when it has none).</summary>
         public Bounding Bounding
         {
             get
             {
                 var envelope = new Envelope();
-                foreach (GeoObject geoObject in _objects.Where(item => item.Geometry?.Geometry != null))
+                foreach (GeometryRef geometryRef in this.Where(item => item.Geometry?.Geometry != null))
                 {
-                    envelope.ExpandToInclude(geoObject.Geometry.Geometry.EnvelopeInternal);
+                    envelope.ExpandToInclude(geometryRef.Geometry.Geometry.EnvelopeInternal);
                 }
                 return new Bounding(envelope.IsNull
                     ? new Rectangle2d()
@@ -46,18 +84,11 @@ namespace Lanlavik.IC.Core
         public IEnumerable<GeoObject> Search(Rectangle2d extent, GeometryOrder order)
         {
             Geometry box = new GeometryFactory().ToGeometry(new Envelope(extent.Left, extent.Right, extent.Bottom, extent.Top));
-            return _objects.Where(item => item.Geometry?.Geometry != null && item.Geometry.Geometry.Intersects(box));
+            return GetGeometries(order).Where(item => item.Geometry?.Geometry != null && item.Geometry.Geometry.Intersects(box)).Select(item => item.Get());
         }
-    }
 
-    /// <summary>The sheets of a drawn map.</summary>
-    public class SheetRefCollection : List<SheetRef>
-    {
-        public SheetRef Add(Guid id)
-        {
-            var sheet = new SheetRef(id);
-            Add(sheet);
-            return sheet;
-        }
+        public IEnumerator<GeometryRef> GetEnumerator() => GetGeometries(GeometryOrder.StorageId).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
