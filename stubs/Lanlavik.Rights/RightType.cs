@@ -69,6 +69,7 @@ namespace Lanlavik.Rights
         /// function saves the domain settings only at the domain level).</summary>
         DANGEROUS = Manage,
         Reading = Read,
+        Visibility = Read,
         Writing = Write,
         Nothing = None,
         Unauthorized = None,
@@ -97,6 +98,8 @@ namespace Lanlavik.Rights
         // (compared as at least Read).
         NO = None,
         Licence = Write,
-        LevelOfRight = Read
+        LevelOfRight = Read,
+        // A search button of the specification screens: usable (Write) or not (None).
+        Use = Write
     }
 }
