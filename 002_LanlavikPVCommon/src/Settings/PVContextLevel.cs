@@ -78,6 +78,12 @@ namespace Lanlavik.PV.Common.Settings
         Primary = Domain,
         backoffice = 18,
         globalRule = 19,
-        computingRule = 20
+        computingRule = 20,
+        // Names the device sync (007 Mobility) gives: the current third's default filter (Activity, Context) and the
+        // map settings, read from the domain's row whatever the level (DeclarantFarm, FarmGroup).
+        Activity = User,
+        Context = User,
+        DeclarantFarm = Domain,
+        FarmGroup = Domain
     }
 }

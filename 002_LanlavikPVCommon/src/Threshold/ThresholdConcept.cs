@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Threshold
     public enum ThresholdConcept
     {
         Unknown = 0,
+        /// <summary>No threshold: the device sync loads these entities in one go.</summary>
+        None = Unknown,
+        Undefined = Unknown,
         Plot = 1,
         Islet = 2,
         Phyto = 3,

@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common.Supply
         Irritant = 65536,
         HealthHazard = 131072,
         AquaticEnvironmentHazard = 262144,
-        Nothing = None
+        Nothing = None,
+        // The names the device sync gives the empty value: never sent as a hazard.
+        Undefined = None,
+        UNKNOWN = None
     }
 }

@@ -15,6 +15,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Other = 6,
         // The names the spreading unit DAL gives the kinds.
         SPE = ManureSPE,
-        LiquidSPE = LiquidManureSPE
+        LiquidSPE = LiquidManureSPE,
+        // The surface kinds the device sync sorts and sends (PV.SurfaceKind.Code, the number as text).
+        OverallSPESurface = 7,
+        HTHighGlassArea = 8,
+        HTHighNonGlassArea = 9,
+        Residential = 10,
+        SPE_kind_soil = 11,
+        SPE_kind_area = 12,
+        SPE_kind_walking_generator = 13
     }
 }
