@@ -82,6 +82,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Commercial = Main,
         Ilot = Secondary,
         /// <summary>The farm's own (PV) plots the PER norm crops count in the cropped area: the main plots.</summary>
-        Pv = Main
+        Pv = Main,
+
+        // The names the plot-kind label converter of the client gives (008 PVPlotKindIdToNameConverter): no kind, the
+        // main and secondary fields, and the two undersown kinds, which it labels alike (which stands for which is chosen).
+        NoPlotKind = Undefined,
+        MainField = Main,
+        SecondaryField = Secondary,
+        UndersownPrecedent = PreviousUndersown,
+        NonUndersownPrecedent = NextUndersown
     }
 }
