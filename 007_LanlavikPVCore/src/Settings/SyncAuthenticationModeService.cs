@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Sync;
 using Lanlavik.IC.Common.Linq;
+using Lanlavik.Progiciel.Authentication;
 
 namespace Lanlavik.PV.Core.Settings
 {
