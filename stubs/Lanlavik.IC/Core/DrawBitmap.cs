@@ -73,34 +73,6 @@ namespace Lanlavik.IC.Core
         }
     }
 
-    /// <summary>The content and the tools of a drawn map.</summary>
-    public class MapEngine
-    {
-        public MapEngine(Size size)
-        {
-            ToolManager = new ToolManager(size);
-        }
-
-        public MapContent Content { get; } = new MapContent();
-
-        public ToolManager ToolManager { get; }
-    }
-
-    /// <summary>What a map draws: its settings, its sheets and the aspects its objects name.</summary>
-    public class MapContent
-    {
-        public MapSettings Settings { get; } = new MapSettings();
-
-        public MapRef Map { get; } = new MapRef();
-
-        public AspectRefCollection Aspects { get; } = new AspectRefCollection();
-    }
-
-    public class MapRef
-    {
-        public SheetRefCollection Sheets { get; } = new SheetRefCollection();
-    }
-
     /// <summary>The look of a drawn map: the background colour, and whether the scale bar and the grid are drawn (the
     /// stand-in draws neither).</summary>
     public class MapSettings
@@ -115,16 +87,6 @@ namespace Lanlavik.IC.Core
     public class VisibleSetting
     {
         public bool Visible { get; set; } = true;
-    }
-
-    public class ToolManager
-    {
-        public ToolManager(Size size)
-        {
-            Zoom = new ZoomTool(size);
-        }
-
-        public ZoomTool Zoom { get; }
     }
 
     /// <summary>The extent a map shows: the rectangle zoomed to, widened by <see cref="ZoomToFitAdjust"/> (1: exactly) and
