@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Core.Server.Start;
+using Microsoft.Extensions.Configuration;
 
 namespace Lanlavik.PV.Client
 {
@@ -19,9 +20,14 @@ namespace Lanlavik.PV.Client
                 ?? throw new TypeLoadException(ServerStart.ApplicationTypeName + " is not in the server's services library.");
         }
 
-        /// <summary>Runs the server's application, then registers its services for their contracts.</summary>
+        /// <summary>Hands the server's settings (its appsettings.json, beside the program) on to the services that read
+        /// them, runs the server's application, then registers its services for their contracts.</summary>
         public static ServiceRegistration Start(ServiceApplication server)
         {
+            ServerStart.Configure(new ConfigurationBuilder()
+                .SetBasePath(AppContext.BaseDirectory)
+                .AddJsonFile("appsettings.json", optional: false)
+                .Build());
             return ServerStart.Start(server, TextWriter.Null);
         }
     }

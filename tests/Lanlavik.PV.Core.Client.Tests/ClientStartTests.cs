@@ -5,6 +5,7 @@ using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Client;
 using Lanlavik.PV.Core;
+using Lanlavik.PV.Core.RSH;
 using Lanlavik.PV.Core.Third.Farm.PLVH;
 using Lanlavik.ServiceModel;
 using Xunit;
@@ -26,6 +27,8 @@ public class ClientStartTests
         // What the client's community lookup (LookupCommunityDataProvider) calls is the server's service, in this process.
         Assert.IsType<LoadPLVHService>(ServiceProviderHelper<ILoadPLVHService>.Instance);
         Assert.Same(ServiceProviderHelper<ILoadPLVHService>.Instance, ServiceProviderHelper<ILoadPLVHService>.Instance);
+        // The server's settings reach its services in the client's process too.
+        Assert.Equal("http://127.0.0.1:5196", ServiceProviderHelper<IRshApiService>.Instance.LoadAuthenticate().Value.Url);
     }
 
     /// <summary>
