@@ -8,7 +8,7 @@ using Lanlavik.Data;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations where TEntity : class
+    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations, IHandlersRepository where TEntity : class
     {
         private readonly ObjectStore _objects = new ObjectStore();
 
@@ -27,6 +27,9 @@ namespace Lanlavik.Windows.Data.Internal
         public UIModuleBaseOptions Options { get; }
 
         public UIModuleManager Manager { get; }
+
+        /// <summary>Where the module's handlers are looked up: the module itself unless a hosted module names its parent.</summary>
+        protected virtual IHandlersRepository ParentHandlersRepository => this;
 
         /// <summary>Whether the module is still open.</summary>
         public virtual bool IsAlive => true;

@@ -15,7 +15,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class ViewBase<TEntity> : UpdatableObjectBase, IView, Lanlavik.Data.IEditableObject where TEntity : class
+    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, Lanlavik.Data.IEditableObject where TEntity : class
     {
         private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         private TEntity _entity;
@@ -24,7 +24,7 @@ namespace Lanlavik.Windows.Data.Internal
         public IDictionary<string, object> ViewValues { get; } = new Dictionary<string, object>();
 
         /// <summary>The entity as last committed.</summary>
-        public TEntity Entity
+        public override TEntity Entity
         {
             get { return _entity; }
             set
@@ -38,7 +38,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>The entity under edit: the copy made by BeginEdit, else the entity itself.</summary>
-        public TEntity UpdatingEntity => _updatingEntity ?? _entity;
+        public override TEntity UpdatingEntity => _updatingEntity ?? _entity;
 
         /// <summary>The entity committed by the last EndEdit.</summary>
         public TEntity UpdatedEntity { get; private set; }
