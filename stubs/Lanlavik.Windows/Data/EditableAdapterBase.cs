@@ -11,6 +11,7 @@ namespace Lanlavik.Data
         public abstract object EntityObject { get; }
 
         /// <summary>Where the edit stands: a new entity under its first edit, an existing one under edit, or none.</summary>
+        [DependOn(nameof(IsEditing))]
         public EditState EditState
         {
             get
