@@ -83,7 +83,5 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>The actions are updated, not added.</summary>
         public bool IsUpdating { get; set; }
-
-        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
     }
 }

@@ -15,7 +15,5 @@ namespace Lanlavik.PV.Common.Equipment
         public Guid? HarvestYearId { get; set; }
 
         public List<Guid> EquipmentIds { get; set; }
-
-        public Lanlavik.PV.Common.List.Unit.UnitConversionMode UnitConversionMode { get; set; }
     }
 }
