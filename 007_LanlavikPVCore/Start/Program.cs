@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Progiciel.ServiceModel;
-using Microsoft.Extensions.Configuration;
 
 namespace Lanlavik.PV.Core.Server.Start
 {
@@ -12,11 +11,7 @@ namespace Lanlavik.PV.Core.Server.Start
         /// </summary>
         public static int Main()
         {
-            IConfiguration configuration = new ConfigurationBuilder()
-                .SetBasePath(AppContext.BaseDirectory)
-                .AddJsonFile("appsettings.json", optional: false)
-                .Build();
-            ServerStart.Configure(configuration);
+            ServerStart.Configure(ServerStart.LoadSettings());
 
             ServiceApplication application = ServerStart.CreateApplication();
             if (application == null)

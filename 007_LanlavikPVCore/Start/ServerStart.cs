@@ -18,6 +18,15 @@ namespace Lanlavik.PV.Core.Server.Start
         /// <summary>The application the host loads, by name (it is in the services' library).</summary>
         public const string ApplicationTypeName = "Lanlavik.PV.Core.PVServiceApplication";
 
+        /// <summary>The settings of appsettings.json beside the program.</summary>
+        public static IConfiguration LoadSettings()
+        {
+            return new ConfigurationBuilder()
+                .SetBasePath(AppContext.BaseDirectory)
+                .AddJsonFile("appsettings.json", optional: false)
+                .Build();
+        }
+
         /// <summary>The settings handed on to the services that read them (key vault, platform, Cynebex quality RSH API).</summary>
         public static void Configure(IConfiguration configuration)
         {

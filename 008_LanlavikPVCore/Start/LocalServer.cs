@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Core.Server.Start;
-using Microsoft.Extensions.Configuration;
 
 namespace Lanlavik.PV.Client
 {
@@ -24,10 +23,7 @@ namespace Lanlavik.PV.Client
         /// them, runs the server's application, then registers its services for their contracts.</summary>
         public static ServiceRegistration Start(ServiceApplication server)
         {
-            ServerStart.Configure(new ConfigurationBuilder()
-                .SetBasePath(AppContext.BaseDirectory)
-                .AddJsonFile("appsettings.json", optional: false)
-                .Build());
+            ServerStart.Configure(ServerStart.LoadSettings());
             return ServerStart.Start(server, TextWriter.Null);
         }
     }
