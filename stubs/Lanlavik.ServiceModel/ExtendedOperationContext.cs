@@ -1,4 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.ServiceModel.ExtendedOperationContext: properties carried by the current service call.
+using System;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -16,5 +17,8 @@ namespace Lanlavik.ServiceModel
         }
 
         public IDictionary<string, object> IncomingMessageProperties { get; } = new Dictionary<string, object>();
+
+        /// <summary>Raised once the service operation has ended (its response sent), by the host running the call.</summary>
+        public event EventHandler OperationCompleted;
     }
 }

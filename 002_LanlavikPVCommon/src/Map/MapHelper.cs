@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Lanlavik.IC.Common;
+
 namespace Lanlavik.PV.Common.Map
 {
     /// <summary>Helpers of the maps shared by the map prints (010) and the map screens (008).</summary>
@@ -39,5 +44,87 @@ namespace Lanlavik.PV.Common.Map
                     return SheetBusinessKindKind.Undefined;
             }
         }
+
+        /// <summary>
+        /// The theme of a legend variable from its stored code (PV.Variable.Code), which is the theme's name; a code no
+        /// theme has (or none) gives the standard theme.
+        /// </summary>
+        public static Theme GetThemeFromCode(string code)
+        {
+            return Enum.TryParse(code, false, out Theme theme) && Enum.IsDefined(typeof(Theme), theme) && !int.TryParse(code, out _)
+                ? theme
+                : Theme.Standard;
+        }
+
+        /// <summary>
+        /// The tile levels the intra-plot rasters are made and shown at, in ascending order: the first is the top level
+        /// (coarser requests show nothing), the last the deepest; a level between two of them is not made. Chosen here
+        /// (the product's own list is not in the code): 14 (a Sentinel pixel of 10 m spans about one screen pixel), 16,
+        /// and 18 (the plot's edges to the metre).
+        /// </summary>
+        public static int[] GetIntraPlotTileLevels()
+        {
+            return new[] { 14, 16, 18 };
+        }
+
+        /// <summary>
+        /// The lines of the Sentinel NDVI legend, in order: the fill colour of each NDVI class and the resource key of its
+        /// label, from bare soil (red) to dense vegetation (dark green). Chosen here (the product's own classes are not
+        /// in the code): five classes of 0.2; a key no resource holds is shown as it is.
+        /// </summary>
+        public static List<Tuple<Color, string>> GetSentinelLegendItems()
+        {
+            return new List<Tuple<Color, string>>
+            {
+                Tuple.Create(Color.FromArgb(215, 25, 28), "NDVI < 0.2"),
+                Tuple.Create(Color.FromArgb(253, 174, 97), "NDVI 0.2 - 0.4"),
+                Tuple.Create(Color.FromArgb(255, 255, 191), "NDVI 0.4 - 0.6"),
+                Tuple.Create(Color.FromArgb(166, 217, 106), "NDVI 0.6 - 0.8"),
+                Tuple.Create(Color.FromArgb(26, 150, 65), "NDVI > 0.8"),
+            };
+        }
+
+        private const string PasswordKey = "Password";
+
+        /// <summary>
+        /// The connection string with its password encrypted as the framework keeps stored passwords (AESEncodingHelper);
+        /// one without a password as it is.
+        /// </summary>
+        public static ConnectionString EncryptPwd(ConnectionString connectionString)
+        {
+            return TransformPwd(connectionString, Encrypt);
+        }
+
+        /// <summary>The stored connection string with its password decrypted; one without a password as it is.</summary>
+        public static ConnectionString DecryptPwd(ConnectionString connectionString)
+        {
+            return TransformPwd(connectionString, Decrypt);
+        }
+
+        /// <summary>The text form of <see cref="DecryptPwd"/>: null or empty as it is.</summary>
+        public static string DecryptCsPwd(string connectionString)
+        {
+            return string.IsNullOrEmpty(connectionString) ? connectionString : DecryptPwd(new ConnectionString(connectionString)).ToString();
+        }
+
+        private static ConnectionString TransformPwd(ConnectionString connectionString, Func<string, string> transform)
+        {
+            if (connectionString == null || string.IsNullOrEmpty(connectionString.TryGetValue(PasswordKey)?.Value))
+            {
+                return connectionString;
+            }
+
+            var builder = new ConnectionStringBuilder();
+            foreach (ConnectionString.KeyValue item in connectionString)
+            {
+                builder.Add(item.Key, string.Equals(item.Key, PasswordKey, StringComparison.OrdinalIgnoreCase) ? transform(item.Value) : item.Value);
+            }
+
+            return builder.ToConnectionString();
+        }
+
+        private static string Encrypt(string password) => new AESEncodingHelper().EncryptToString(password);
+
+        private static string Decrypt(string storedPassword) => new AESEncodingHelper().DecryptString(storedPassword);
     }
 }

@@ -46,7 +46,7 @@ namespace Lanlavik.PV.Core.Map
         /// <returns>LookupSheetBusinessKindCollection</returns>
         public LookupSheetBusinessKindCollection LoadSheetBusinessKinds(out BusinessResult businessResult)
         {
-            const string query = @"
+            string query = @"
 SELECT 
     PV.SheetBusinessKind.Id as Id,
     PV.SheetBusinessKind.MinScale as MinScale,

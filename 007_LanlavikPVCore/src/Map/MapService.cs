@@ -479,7 +479,7 @@ namespace Lanlavik.PV.Core.Map
         public BusinessResult DeleteIntraPLotRasterWithTiles(Guid thirdId, Guid themeVariableId)
         {
             BusinessResult businessResult = new BusinessResult();
-            IntraPlotRasterDalService.DeleteRasterWithTilesFromThirdIdandThemeVariableId(thirdId, themeVariableId, businessResult);
+            IntraPlotRasterDalService.DeleteRasterWithTilesFromThirdIdandThemeVariableId(thirdId, themeVariableId, businessResult, null);
             return businessResult;
         }
         #endregion

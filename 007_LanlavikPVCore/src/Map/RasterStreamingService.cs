@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Core.Map
             ResponseDataRaster response = new ResponseDataRaster();
             response.Br = new BusinessResult();
             BusinessResult businessResult = response.Br;
-            response.Stream = IntraPlotRasterDalService.LoadRasterTile(parameters, businessResult);
+            response.Stream = IntraPlotRasterDalService.LoadRasterTile(parameters, businessResult, null);
             return response;
         }
 

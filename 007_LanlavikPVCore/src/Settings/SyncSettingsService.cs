@@ -141,7 +141,7 @@ namespace Lanlavik.PV.Core.Settings
 
 					// Value is read without a null check, so this relies on GetCurrentThird giving
 					// a third whenever it reports success.
-					defaultFilterSettingsDalService.Delete(new System.Collections.Generic.List<System.Guid>() { currentThirdId.Value }, DalHelper.GetConnectLocal(), businessResult);
+					defaultFilterSettingsDalService.Delete(new System.Collections.Generic.List<System.Guid>() { currentThirdId.Value }, null, businessResult);
 				}
 			}
 

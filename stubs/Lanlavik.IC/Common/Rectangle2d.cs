@@ -26,6 +26,9 @@ namespace Lanlavik.IC.Common
 
         public double Height => Top - Bottom;
 
+        /// <summary>The length of the rectangle's outline (0 for an empty one or a point).</summary>
+        public double Perimeter() => 2 * (Width + Height);
+
         public Point2d TopLeft => new Point2d(Left, Top);
 
         public Point2d BottomRight => new Point2d(Right, Bottom);

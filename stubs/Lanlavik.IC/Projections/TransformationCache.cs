@@ -9,10 +9,13 @@ namespace Lanlavik.IC.Projections
 {
     public class TransformationCache : IDisposable
     {
-        private readonly ConcurrentDictionary<(string From, string To), ICoordinateTransformation> _transformations = new();
+        private readonly ConcurrentDictionary<(string From, string To), Transformation> _transformations = new();
 
-        public ICoordinateTransformation Get(string fromSrsId, string toSrsId)
-            => _transformations.GetOrAdd((Normalize(fromSrsId), Normalize(toSrsId)), Create);
+        public Transformation Get(string fromSrsId, string toSrsId)
+            => _transformations.GetOrAdd((Normalize(fromSrsId), Normalize(toSrsId)), pair => new Transformation(Create(pair)));
+
+        /// <summary>The spatial reference system of the code (isSrsCode: the text is an SRS code such as "EPSG:4326").</summary>
+        public Projection Get(string srsId, bool isSrsCode) => new Projection(Normalize(srsId));
 
         private static string Normalize(string srsId) => (srsId ?? string.Empty).Trim().ToUpperInvariant();
 

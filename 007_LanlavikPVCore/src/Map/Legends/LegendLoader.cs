@@ -133,11 +133,11 @@ WHERE SD.DomainId = @DomainId AND SD.SheetId IN (SELECT Id FROM @SheetIds)
          switch (_sheet.Kind)
          {
             case SheetBusinessKindKind.Lots:
-               result.Assign(LoadBlocPlot((Parcels.Plot.PlotFilter)filter));
+               result.Assign(LoadBlocPlot((PlotFilter)filter));
                break;
 
             case SheetBusinessKindKind.PlantedGrapes:
-               result.Assign(LoadBlocPlantedGrape((Parcels.Plot.PlantedGrapeFilter)filter));
+               result.Assign(LoadBlocPlantedGrape((PlantedGrapeFilter)filter));
                break;
 
             case SheetBusinessKindKind.Islets:

@@ -145,7 +145,7 @@ namespace Lanlavik.PV.Core.Map.Representation
         {
             var legendVariables = new List<LegendVariable>();
 
-            const string q = @"
+            string q = @"
 SELECT 
     LV.VariableId, 
     LV.BDDAspectIdPath, 

@@ -76,6 +76,15 @@ namespace Lanlavik.IC.Core.Geometries
             SrsId = toSrsId;
         }
 
+        /// <summary>Reprojects the geometry into the system toSrsId through a cache of its own.</summary>
+        public void Transform(string toSrsId)
+        {
+            using (var transformations = new Lanlavik.IC.Projections.TransformationCache())
+            {
+                Transform(toSrsId, transformations);
+            }
+        }
+
         private sealed class TransformationFilter : ICoordinateSequenceFilter
         {
             private readonly Lanlavik.IC.Projections.ICoordinateTransformation _transformation;
@@ -162,6 +171,12 @@ namespace Lanlavik.IC.Core.Geometries
                 Geometry part = Geometry.GetGeometryN(i);
                 yield return part is NetTopologySuite.Geometries.Polygon polygon ? new Polygon(polygon, SrsId) : new GeometryBase(part, SrsId);
             }
+        }
+
+        /// <summary>Reverses the direction of the geometry's lines and rings, in place.</summary>
+        public void Reverse()
+        {
+            Geometry = Geometry?.Reverse();
         }
 
         /// <summary>A deep copy: the same kind of geometry, with its own copy of the coordinates.</summary>

@@ -326,5 +326,86 @@ namespace Lanlavik.PV.Core.Wanaka
                     con.Complete();
             }
         }
+
+        /// <summary>The growth stages a Wanaka order can be made at (a list of the system, the same for every domain).</summary>
+        public static BusinessResult<List<WanakaStageGrowth>> LoadWanakaStageGrowths(ConnectBase connect)
+        {
+            return LoadLookups(@"SELECT Id, Name FROM PV_System.WanakaStageGrowth;", connect,
+                               reader => new WanakaStageGrowth { Id = reader.GetValue<int>("Id"), Name = reader.GetStringValue("Name") });
+        }
+
+        /// <summary>The organic intake frequencies a Wanaka order can give (a list of the system).</summary>
+        public static BusinessResult<List<WanakaOrganicIntakeFreq>> LoadWanakaOrganicIntakeFreqs(ConnectBase connect)
+        {
+            return LoadLookups(@"SELECT Id, Name FROM PV_System.WanakaOrganicIntakeFreq;", connect,
+                               reader => new WanakaOrganicIntakeFreq { Id = reader.GetValue<int>("Id"), Name = reader.GetStringValue("Name") });
+        }
+
+        /// <summary>
+        /// The organic fertilizers a Wanaka order can name (a list of the system), each with the offers of the current
+        /// domain it can be ordered with: the links are the Lanlavik domain's (as the offers' botanical species), and a
+        /// domain's offer takes the fertilizers of the national offer it copies.
+        /// </summary>
+        public static BusinessResult<List<WanakaOrganicFertilizer>> LoadWanakaOrganicFertilizers(ConnectBase connect)
+        {
+            BusinessResult<List<WanakaOrganicFertilizer>> br = LoadLookups(@"SELECT Id, Name FROM PV_System.WanakaOrganicFertilizer;", connect,
+                reader => new WanakaOrganicFertilizer { Id = reader.GetValue<int>("Id"), Name = reader.GetStringValue("Name"), WanakaOfferIds = new List<Guid>() });
+            if (!br.IsSuccess)
+            {
+                return br;
+            }
+
+            Dictionary<int, WanakaOrganicFertilizer> fertilizersById = br.Value.ToDictionary(fertilizer => fertilizer.Id);
+            const string query = @"SELECT PV.WanakaOffer.Id AS WanakaOfferId, WO_F.WanakaOrganicFertilizerId
+                                     FROM PV.WanakaOffer
+                                          INNER JOIN PV.WanakaOffer_WanakaOrganicFertilizer WO_F
+                                                  ON WO_F.WanakaOfferId = ISNULL(PV.WanakaOffer.NationalId, PV.WanakaOffer.Id)
+                                                 AND WO_F.DomainId = @LanlavikDomainId
+                                    WHERE PV.WanakaOffer.DomainId IN (@DomainId, @LanlavikDomainId);";
+            using (var con = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
+            {
+                using (DataAccessCommand cmd = con.CreateSqlCommand(query))
+                {
+                    cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    cmd.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            if (fertilizersById.TryGetValue(reader.GetValue<int>("WanakaOrganicFertilizerId"), out WanakaOrganicFertilizer fertilizer))
+                            {
+                                fertilizer.WanakaOfferIds.Add(reader.GetGuidValue("WanakaOfferId"));
+                            }
+                        }
+                    }
+                }
+                if (br.IsSuccess)
+                    con.Complete();
+            }
+
+            return br;
+        }
+
+        private static BusinessResult<List<T>> LoadLookups<T>(string query, ConnectBase connect, Func<DataAccessReaderResult, T> read)
+        {
+            var br = new BusinessResult<List<T>> { Value = new List<T>() };
+            using (var con = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
+            {
+                using (DataAccessCommand cmd = con.CreateSqlCommand(query))
+                {
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            br.Value.Add(read(reader));
+                        }
+                    }
+                }
+                if (br.IsSuccess)
+                    con.Complete();
+            }
+
+            return br;
+        }
     }
 }
