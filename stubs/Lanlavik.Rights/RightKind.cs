@@ -21,6 +21,9 @@ namespace Lanlavik.Rights
         Reversal = 32,
         All = Consultation | LogicalDeletion | AddFromReferential | Creation,
 
+        /// <summary>No right (a role's right value that grants nothing).</summary>
+        NONE = NoRight,
+
         // Aliases for "has the function at all" (read access is enough).
         Display = Consultation,
         VisualisationConsultation = Consultation,

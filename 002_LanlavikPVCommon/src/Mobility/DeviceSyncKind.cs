@@ -9,6 +9,13 @@ namespace Lanlavik.PV.Common.Mobility
         JsonOut = 3,
 
         /// <summary>A synchronisation through an exchange file (PC format); the server records every device synchronisation as one.</summary>
-        File = 4
+        File = 4,
+
+        /// <summary>The Mobility Intrant application: a smartphone, whose synchronisation serializer it takes.</summary>
+        MobilityIntrant = Smartphone,
+
+        /// <summary>A Bellatro 360 device synchronising fully (what its database holds is merged with the server's) or one way.</summary>
+        Full = 5,
+        OneWay = 6
     }
 }

@@ -73,6 +73,8 @@ namespace Lanlavik.PV.Common.Sync
         Synchro = 47,
         DataLoading = 48,
         SyncFoundationToPowerVision = 49,
-        PowerVision = 50
+        PowerVision = 50,
+        /// <summary>A load pushed back from the PC to a device (the farm labour teams sent to the mobile); number chosen.</summary>
+        Backward = 51
     }
 }

@@ -88,6 +88,9 @@ namespace Lanlavik.PV.Common.Threshold
         FarmLabor = 58,
         LookupSize = 59,
         MaxLookupFarm = 60,
-        LoadCompanyOrFarmUser = 61
+        LoadCompanyOrFarmUser = 61,
+        /// <summary>How many free guidances and equipments a PC-format synchronisation reads at once; numbers chosen.</summary>
+        FreeGuidance = 62,
+        EquipmentSyncPCFormat = 63
     }
 }

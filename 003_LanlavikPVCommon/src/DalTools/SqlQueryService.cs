@@ -2814,7 +2814,7 @@ namespace Lanlavik.PV.Common.DalTools
             return String.Format(CultureInfo.InvariantCulture, "ContextInfo : UserId [{0}] ClientId [{1}]", ServiceContext.Current.UserId, ServiceContext.Current.ClientId);
         }
 
-        public static void CompleteQuery(SqlCommand sqlCommand, string tableName, string tableIdName)
+        public static void CompleteQuery(this SqlCommand sqlCommand, string tableName, string tableIdName)
         {
             CompleteQuery(sqlCommand, tableName, null, tableIdName, null, null);
         }
@@ -2870,7 +2870,7 @@ namespace Lanlavik.PV.Common.DalTools
             CompleteQuery(sqlCommand, tableName, null, tableIdName, threshold, filter);
         }
 
-        public static void CompleteQuery(SqlCommand sqlCommand, string tableName, string tableIdName, int? threshold)
+        public static void CompleteQuery(this SqlCommand sqlCommand, string tableName, string tableIdName, int? threshold)
         {
             CompleteQuery(sqlCommand, tableName, null, tableIdName, threshold, null);
         }

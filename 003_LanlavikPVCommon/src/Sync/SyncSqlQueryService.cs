@@ -820,7 +820,7 @@ WITH CHANGE_TRACKING_CONTEXT (@originator_id) ", contextIdSuffix);
         /// <param name="dataReader">Résultat de DataReader</param>
         /// <param name="tableIdName">Nom de la colonne id de la table SQL de l'entité à récupérer</param>
         /// <returns>Valeur d'Id</returns>
-        public static TValue GetEntityId<TValue>(SqlDataReader dataReader, string tableIdName)
+        public static TValue GetEntityId<TValue>(this SqlDataReader dataReader, string tableIdName)
             where TValue : struct
         {
             ParameterHelper.CheckNullParameter(dataReader, "dataReader");

@@ -15,6 +15,8 @@ using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.PV.Common.Action.Support;
+using Lanlavik.PV.Core.Economic.Equipment;
 using Lanlavik.Progiciel;
 using Lanlavik.Rights;
 using System.Data;

@@ -358,7 +358,7 @@ WHERE DomainId = @DomainId
         /// Updates geometry, bounds, area and SRS by id within the domain. The business kind is
         /// only changed when the object has one set.
         /// </summary>
-        public void UpdateMapObjects(List<PVMapObject> mapObjects, Guid sheetId, bool addMapObjectIfNotExist, ConnectBase connect, BusinessResult businessResult, MapObjectTables tbl, bool deleteLabelPos = false)
+        public void UpdateMapObjects(List<PVMapObject> mapObjects, Guid sheetId, bool addMapObjectIfNotExist, ConnectBase connect, BusinessResult businessResult, MapObjectTables tbl = MapObjectTables.MapObject, bool deleteLabelPos = false)
         {
             ParameterHelper.CheckNullParameter(mapObjects, "mapObjects");
             ParameterHelper.CheckNullParameter(connect, "connect");

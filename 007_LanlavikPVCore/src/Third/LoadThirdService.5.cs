@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.Parcels.Plot.OAD;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Third.Farm;
 

@@ -120,7 +120,7 @@ namespace Lanlavik.PV.Core.Third
 
         // Regles de validation
         // controle d'existance du dernier administrateur en retournant une violation
-        public BusinessResult CheckLastAdministrator(List<Guid> thirdIds, ConnectBase connect)
+        public BusinessResult CheckLastAdministrator(List<Guid> thirdIds, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(thirdIds);
 

@@ -22,10 +22,16 @@ namespace Lanlavik.PV.Engine.Economic
         /// Marks the economic validation of every farm in the farm groups returned by the caller's
         /// query as stale (IsUpdated=0) within the current domain.
         /// </summary>
-        public static void InvalidateEconomicFarmGroups(string query, bool haveHarvestYearIdColumn, IList<SqlParameter> queryParameters, ConnectBase conn, BusinessResult br)
+        public static void InvalidateEconomicFarmGroups(string query, IList<SqlParameter> parameters, ConnectBase conn, BusinessResult br)
+        {
+            // Without the flag, the query returns HarvestYearId with FarmGroupId (the farm group and harvest year pairs).
+            InvalidateEconomicFarmGroups(query, true, parameters, conn, br);
+        }
+
+        public static void InvalidateEconomicFarmGroups(string query, bool whereOnlyOnHarvestYearId, IList<SqlParameter> parameters, ConnectBase conn, BusinessResult br)
         {
             // The caller's query becomes the CTE T, so it must return a FarmGroupId column, plus
-            // HarvestYearId when haveHarvestYearIdColumn is true. Its parameters are added after
+            // HarvestYearId when whereOnlyOnHarvestYearId is true. Its parameters are added after
             // @DomainId, so the query must not declare @DomainId itself.
             string EconomicFarmGroupValidationUpdateQuery = string.Format(CultureInfo.InvariantCulture, @"
 WITH T AS (
@@ -40,13 +46,13 @@ WHERE
     PV.EconomicValidation.DomainId = @DomainId
 ",
                 query,
-                haveHarvestYearIdColumn ? "AND PV.EconomicValidation.HarvestYearId = T.HarvestYearId" : string.Empty
+                whereOnlyOnHarvestYearId ? "AND PV.EconomicValidation.HarvestYearId = T.HarvestYearId" : string.Empty
             );
             using (DataAccessSession<SqlDataExceptionHandler<object>> session = new(conn, br))
             using (DataAccessCommand cmdSql = session.CreateSqlCommand(EconomicFarmGroupValidationUpdateQuery))
             {
                 cmdSql.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                foreach (SqlParameter queryParameter in queryParameters)
+                foreach (SqlParameter queryParameter in parameters)
                 {
                     cmdSql.Parameters.Add(queryParameter);
                 }

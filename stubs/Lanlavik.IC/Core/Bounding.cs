@@ -12,6 +12,9 @@ namespace Lanlavik.IC.Core
 
         public Rectangle2d Rect { get; }
 
+        /// <summary>True for the box of an empty geometry (a point's box is not empty).</summary>
+        public bool Empty { get; init; }
+
         public double Left => Rect.Left;
 
         public double Right => Rect.Right;

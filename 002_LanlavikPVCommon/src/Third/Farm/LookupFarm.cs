@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Lanlavik.PV.Common.Map.Representation;
 
 namespace Lanlavik.PV.Common.Third.Farm
@@ -35,5 +36,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         public DateTime? PurchaseFarmIdLastChange { get; set; }
 
         public Aspect Aspect { get; set; }
+
+        /// <summary>The addresses of the crop-protection advice tools the farm uses (empty when none).</summary>
+        public List<OADPhytoKindFarm> OADPhytoUrls { get; set; }
     }
 }

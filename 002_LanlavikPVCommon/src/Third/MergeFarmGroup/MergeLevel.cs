@@ -2,9 +2,8 @@ namespace Lanlavik.PV.Common.Third.MergeFarmGroup
 {
     /// <summary>
     /// How the data a business filter loads is taken when farm groups are merged: not at all, the source group's data, by
-    /// farm, by plot keeping the parcels, or by day (the merge's own levels, all farms or a company's thirds, are
-    /// Lanlavik.PV.Core.Third.MergeFarmGroup.MergeLevel). The first commit names the levels and gives no numbers: they are
-    /// chosen.
+    /// farm, by plot keeping the parcels, or by day; all the farms (a farm labour tied to every selected farm) or a
+    /// company's thirds. The first commit names the levels and gives no numbers: they are chosen.
     /// </summary>
     public enum MergeLevel
     {
@@ -18,6 +17,10 @@ namespace Lanlavik.PV.Common.Third.MergeFarmGroup
         /// <summary>The supplies' processing farm by farm (seed thousand-grain weights are kept).</summary>
         Farm = IndividualFarm,
         /// <summary>The supplies merged at the level of the farm group (their descriptions are not rewritten).</summary>
-        FarmGroup = 8
+        FarmGroup = 8,
+        /// <summary>Every selected farm: a farm labour's farmers are tied to all of them.</summary>
+        AllFarms = 9,
+        /// <summary>The thirds of a company (its units shown as external thirds), which loads no further company.</summary>
+        ForCompany = 10
     }
 }

@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Equipment;
+using Lanlavik.PV.Core.Economic.Invalidater;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Engine.Economic;

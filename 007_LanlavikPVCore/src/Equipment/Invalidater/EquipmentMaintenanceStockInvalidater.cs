@@ -12,12 +12,12 @@ namespace Lanlavik.PV.Core.Equipment.Invalidater
     public class EquipmentMaintenanceStockInvalidater
     {
         private readonly BusinessResult _businessResult;
-        private readonly Connect _connect;
+        private readonly ConnectBase _connect;
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public EquipmentMaintenanceStockInvalidater(BusinessResult br, Connect connection)
+        public EquipmentMaintenanceStockInvalidater(BusinessResult br, ConnectBase connection)
         {
             _businessResult = br;
             _connect = connection;

@@ -13,12 +13,12 @@ namespace Lanlavik.PV.Core.Equipment.Invalidater
     public class EquipmentMaintenanceSupplyPriceInvalidater
     {
         private readonly BusinessResult _businessResult;
-        private readonly Connect _connect;
+        private readonly ConnectBase _connect;
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public EquipmentMaintenanceSupplyPriceInvalidater(BusinessResult br, Connect connection)
+        public EquipmentMaintenanceSupplyPriceInvalidater(BusinessResult br, ConnectBase connection)
         {
             _businessResult = br;
             _connect = connection;

@@ -21,6 +21,8 @@ using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Engine;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Printing;
+using PrintingSettingsService = Lanlavik.PV.Engine.Printing.PrintingSettingsService;
+using Lanlavik.PV.Core.Economic.FarmLabor;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Threshold;
@@ -185,7 +187,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
             }
 
             //On traite la gestion des AGs dans le cas où on est dans le filtre qui ramène toutes les infos et que cette main d'oeuvre doit être rattachée aux exploitations sélectionnées
-            if (farmLaborFilter.MergeLevel == MergeFarmGroup.MergeLevel.AllFarms)
+            if (farmLaborFilter.MergeLevel == Common.Third.MergeFarmGroup.MergeLevel.AllFarms)
             {
                 //On cherche d'abord à supprimer tous les agriculteurs
                 if (wasFarmerBeforeUpdate && farmLaborFilter.FilterInfoLevels.HasFlag(FilterInfoLevels.Synchronization))

@@ -140,12 +140,18 @@ namespace Lanlavik.IC.Core.Geometries
                 Envelope envelope = Geometry?.EnvelopeInternal ?? new Envelope();
                 return new Bounding(envelope.IsNull
                     ? new Lanlavik.IC.Common.Rectangle2d()
-                    : new Lanlavik.IC.Common.Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY });
+                    : new Lanlavik.IC.Common.Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY })
+                {
+                    Empty = envelope.IsNull
+                };
             }
         }
 
         /// <summary>Whether the two geometries share at least a point.</summary>
         public bool Intersects(GeometryBase other) => Geometry != null && other?.Geometry != null && Geometry.Intersects(other.Geometry);
+
+        /// <summary>The points the two geometries share, in the SRS of this one (an empty geometry when they share none).</summary>
+        public GeometryBase Intersection(GeometryBase other) => new GeometryBase(Geometry == null || other?.Geometry == null ? null : Geometry.Intersection(other.Geometry), SrsId);
 
         /// <summary>True when the geometry is valid in the OGC sense (no self-intersection, closed rings...).</summary>
         public bool IsValid() => Geometry != null && Geometry.IsValid;

@@ -1,10 +1,17 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 
 namespace Lanlavik.PV.Common.Third.Company
 {
-    public class CompanyStreamParameters
+    /// <summary>The companies sent to the company service to add or update, serialized in a stream (CompanyStream); disposing it releases the stream.</summary>
+    public class CompanyStreamParameters : IDisposable
     {
-        public object Stream { get; set; }
+        public Stream Stream { get; set; }
+
+        public void Dispose()
+        {
+            Stream?.Dispose();
+            Stream = null;
+        }
     }
 }
