@@ -5,6 +5,9 @@ namespace Lanlavik.Data
     {
         public static partial class Sync
         {
+            /// <summary>An entity sent cannot be synchronised on this site (the label position of a sheet whose settings it lacks).</summary>
+            public const int ImpossibleSynchronization = 6003;
+
             /// <summary>Conflicts of the synchronisation of guidances.</summary>
             public static class GuidanceRef
             {

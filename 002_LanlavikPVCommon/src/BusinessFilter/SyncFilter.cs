@@ -58,5 +58,17 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public Guid LastHarvestYearId { get; set; }
 
         public bool RecognizeReferentialAssociation { get; set; }
+
+        /// <summary>A copy of the filter with lists of its own.</summary>
+        public SyncFilter Clone()
+        {
+            var clone = (SyncFilter)MemberwiseClone();
+            clone.IdsToLoad = IdsToLoad == null ? null : new List<Guid>(IdsToLoad);
+            clone.FarmGroupIds = FarmGroupIds == null ? null : new List<Guid>(FarmGroupIds);
+            clone.CompanyIds = CompanyIds == null ? null : new List<Guid>(CompanyIds);
+            clone.CompanyLaborIds = CompanyLaborIds == null ? null : new List<Guid>(CompanyLaborIds);
+            clone.HarvestYearIds = HarvestYearIds == null ? null : new List<Guid>(HarvestYearIds);
+            return clone;
+        }
     }
 }

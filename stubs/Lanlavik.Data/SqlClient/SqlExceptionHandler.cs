@@ -26,6 +26,12 @@ namespace Lanlavik.Data.SqlClient
             return handler;
         }
 
+        /// <summary>As <see cref="Analyze(SqlException, BusinessResult)"/>, for the entity the command was run for (none when null).</summary>
+        public static SqlExceptionHandler Analyze(SqlException e, BusinessResult businessResult, object entity)
+        {
+            return Analyze(e, businessResult);
+        }
+
         /// <summary>Reads one error: 547 is a FOREIGN KEY or CHECK conflict, 2627/2601 a key violation, 50000 and above a RAISERROR of the product.</summary>
         public static SqlBusinessViolation Read(int number, string message)
         {

@@ -50,5 +50,31 @@ namespace Lanlavik.IC.Projections
             string seconds = s.ToString("F" + precision.ToString(CultureInfo.InvariantCulture), provider);
             return string.Format(provider, "{0}°{1:00}'{2}\"{3}", d, m, seconds, hemisphere);
         }
+
+        /// <summary>An angle in radians split into signed degrees, minutes and seconds (seconds rounded to
+        /// <paramref name="precision"/> decimals).</summary>
+        public static void RadToSexagesimal(double radians, int precision, out int degrees, out int minutes, out double seconds)
+        {
+            double value = radians * 180d / Math.PI;
+            double abs = Math.Abs(value);
+            degrees = (int)Math.Floor(abs);
+            double minutesTotal = (abs - degrees) * 60d;
+            minutes = (int)Math.Floor(minutesTotal);
+            seconds = Math.Round((minutesTotal - minutes) * 60d, precision);
+            if (seconds >= 60d)
+            {
+                seconds -= 60d;
+                minutes++;
+            }
+            if (minutes >= 60)
+            {
+                minutes -= 60;
+                degrees++;
+            }
+            if (value < 0)
+            {
+                degrees = -degrees;
+            }
+        }
     }
 }

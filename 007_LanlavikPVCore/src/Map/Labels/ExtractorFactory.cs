@@ -575,8 +575,8 @@ namespace Lanlavik.PV.Core.Map.Labels
         {
           FindVariables.Execute(
             node,
-            variable: null,
-            table: tbl => { res.Add(tbl.Name); } );
+            null,
+            tbl => { res.Add(tbl.Name); } );
         }
       }
 

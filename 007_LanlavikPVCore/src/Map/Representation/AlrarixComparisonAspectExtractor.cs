@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Collections;
+using Lanlavik.IC.Common.Collections.RTrees;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.Progiciel.Data;

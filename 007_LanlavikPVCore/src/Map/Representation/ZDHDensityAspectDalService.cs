@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
+    using Microsoft.Data.SqlClient;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;

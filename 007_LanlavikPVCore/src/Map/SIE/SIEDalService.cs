@@ -87,7 +87,7 @@ public class SIEDalService
             // The surface unit is fetched once per load; on failure the empty collection is
             // returned and the session is not completed.
             var unitBr = UnitHelperService.GetUnit(PlotKindSurfaceUnitType.Surface, ctx.Connection);
-            UnitHelper helper = unitBr.Value;
+            var helper = unitBr.Value;
             this.Br.Merge(unitBr);
             if (Br.HasViolations())
             {
@@ -165,7 +165,7 @@ public class SIEDalService
         {
             var thresholdValue = ThresholdService.GetThresholdValue(ThresholdConcept.Sync, ctx.Connection as Lanlavik.Progiciel.Data.Connect, this.Br);
             var unitBr = UnitHelperService.GetUnit(PlotKindSurfaceUnitType.Surface, ctx.Connection);
-            UnitHelper helper = unitBr.Value;
+            var helper = unitBr.Value;
             this.Br.Merge(unitBr);
             if (Br.HasViolations())
             {
@@ -454,7 +454,7 @@ public class SIEDalService
             if (mapObjectList.Any())
             {
                 MapObjectDalService mapObjectDal = new MapObjectDalService();
-                mapObjectDal.UpdateMapObjects(mapObjectList.ToList(), mapObjectList[0].SheetId, false, ctx.Connection, this.Br, MapObjectTables.Base, canSimplify: true);
+                mapObjectDal.UpdateMapObjects(mapObjectList.ToList(), mapObjectList[0].SheetId, false, ctx.Connection, this.Br, MapObjectTables.Base);
             }
 
             // A second instance shares this session's connection and result, so its updates belong

@@ -393,7 +393,7 @@ WHERE " + PVExclusionZone.ColumnId + @" = @" + PVExclusionZone.ColumnId + @" AND
 
             if (mapobjects.Any())
             {
-                new MapObjectDalService().UpdateMapObjects(mapobjects.ToList(), mapobjects[0].SheetId, false, Connect, Br, computeIsValid: true);
+                new MapObjectDalService().UpdateMapObjects(mapobjects.ToList(), mapobjects[0].SheetId, false, Connect, Br);
             }
 
             // Items without a zone are skipped, so only their map object is updated.

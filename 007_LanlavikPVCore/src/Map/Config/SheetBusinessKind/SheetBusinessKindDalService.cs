@@ -18,6 +18,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
     using Lanlavik.PV.Common.Right;
     using Lanlavik.PV.Common.Sync;
     using Lanlavik.PV.Common.Threshold;
+    using Lanlavik.PV.Core.Map.Config.Sheet;
     using Lanlavik.PV.Core.Map.Representation;
     using Lanlavik.Progiciel.Data;
     using Lanlavik.Rights;

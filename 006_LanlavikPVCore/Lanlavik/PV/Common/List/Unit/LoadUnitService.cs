@@ -92,5 +92,45 @@ WHERE PV.Unit.DomainId = @LanlavikDomainId
 
             return result;
         }
+
+        /// <summary>The unit of the id, of the Lanlavik domain or the current one; a null value when none has it.</summary>
+        public static BusinessResult<Unit> GetUnit(Guid unitId, ConnectBase connect)
+        {
+            BusinessResult<Unit> result = new BusinessResult<Unit>();
+            const string sql = @"
+SELECT TOP 1 PV.Unit.Id, PV.Unit.Name, PV.Unit.Symbol, PV.Unit.Conversion, PV.Unit.Code
+FROM PV.Unit
+WHERE PV.Unit.Id = @UnitId
+    AND PV.Unit.DomainId IN (@LanlavikDomainId, @DomainId)
+";
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, result))
+            using (var command = session.CreateSqlCommand(sql))
+            {
+                command.Parameters.Add(SqlQueryService.CreateGuidParameter("@UnitId", unitId));
+                command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
+                command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                using (var reader = command.ExecuteReader())
+                {
+                    if (reader.Read())
+                    {
+                        result.Value = new Unit
+                        {
+                            Id = reader.GetGuidValue("Id"),
+                            Name = reader.GetStringValue("Name"),
+                            Symbol = reader.GetStringValue("Symbol"),
+                            Conversion = reader.GetValue("Conversion", 0m),
+                            Code = reader.GetStringValue("Code"),
+                        };
+                    }
+                }
+
+                if (result.IsSuccess)
+                {
+                    session.Complete();
+                }
+            }
+
+            return result;
+        }
     }
 }
