@@ -10,8 +10,6 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 
         public List<Guid> CropIds { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public bool SaveCeilings { get; set; }
     }
 }

@@ -10,8 +10,6 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 
         public List<Guid> CropIds { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         /// <summary>The ceilings of the substances are saved with them.</summary>
         public bool SaveCeilings { get; set; }
     }

@@ -2,6 +2,5 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 {
     public class FertilizerDataSetFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public DataKinds DataKinds { get; set; }
     }
 }

@@ -7,8 +7,6 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         public FertilizerFilterSettings FertilizerFilterSettings { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public SupplyDataKinds FertilizerDataKinds { get; set; }
 
         /// <summary>Only the fertilizers used in an action.</summary>

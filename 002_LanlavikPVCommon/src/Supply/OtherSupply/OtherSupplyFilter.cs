@@ -7,8 +7,6 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
 
         public OtherFilterSettings OtherFilterSettings { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public bool OnlyLoadUsed { get; set; }
     }
 }

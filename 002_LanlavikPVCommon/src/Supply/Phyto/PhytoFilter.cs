@@ -9,8 +9,6 @@ namespace Lanlavik.PV.Common.Supply.Phyto
 
         public PhytoFilterSettings PhytoFilterSettings { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         /// <summary>National (referential) id of the phyto asked for.</summary>
         public string NationalSupplyId { get; set; }
 

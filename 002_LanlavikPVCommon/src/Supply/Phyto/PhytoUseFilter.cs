@@ -10,8 +10,6 @@ namespace Lanlavik.PV.Common.Supply.Phyto
 
         public List<Guid> PhytoIds { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public bool IsLockedOnly { get; set; }
 
         /// <summary>The data domain of the context is used to read the uses.</summary>

@@ -7,8 +7,6 @@ namespace Lanlavik.PV.Common.Supply.Seed
     {
         public SeedFilterSettings SeedFilterSettings { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public Guid? VarietyId { get; set; }
 
         public bool OnlyLoadUsed { get; set; }

@@ -6,9 +6,6 @@ namespace Lanlavik.PV.Common.Characteristic
     /// <summary>Filter of the characteristics: of a concept, of botanical species, only those of species in use, only the visible ones.</summary>
     public class CharacteristicFilter : FilterBase
     {
-        /// <summary>The data of the domain, or the shared (Global) data.</summary>
-        public DataKinds DataKinds { get; set; }
-
         /// <summary>None for every concept.</summary>
         public Concept Concept { get; set; }
 

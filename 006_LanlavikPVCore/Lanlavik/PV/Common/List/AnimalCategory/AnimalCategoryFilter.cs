@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
     /// <summary>Filter of the animal categories.</summary>
     public class AnimalCategoryFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public DataKinds DataKinds { get; set; }
-
         public bool DisplayOnlyVisibleInList { get; set; }
     }
 }

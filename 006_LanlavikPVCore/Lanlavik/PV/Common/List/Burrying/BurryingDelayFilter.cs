@@ -6,6 +6,5 @@ namespace Lanlavik.PV.Common.List.Burrying
     /// <summary>Filter of the burying delays.</summary>
     public class BurryingDelayFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
     {
-        public DataKinds DataKinds { get; set; }
     }
 }

@@ -21,7 +21,5 @@ namespace Lanlavik.PV.Common.List.Crop
         public List<Guid> SelectedPlotsId { get; set; }
 
         public bool DisplayOnlyVisibleInList { get; set; }
-
-        public DataKinds DataKinds { get; set; }
     }
 }

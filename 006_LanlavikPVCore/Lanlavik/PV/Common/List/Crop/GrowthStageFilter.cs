@@ -8,8 +8,6 @@ namespace Lanlavik.PV.Common.List.Crop
     {
         public int? BotanicalSpeciesId { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public bool IsSynchronizing { get; set; }
     }
 }

@@ -11,8 +11,6 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public bool OnlyLoadUsed { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public Lanlavik.PV.Common.Action.Support.SupportKinds ExcludedSupportKinds { get; set; }
     }
 }

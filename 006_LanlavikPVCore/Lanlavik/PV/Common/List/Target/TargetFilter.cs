@@ -12,8 +12,6 @@ namespace Lanlavik.PV.Common.List.Target
 
         public List<Guid> NationalIds { get; set; }
 
-        public DataKinds DataKinds { get; set; }
-
         public bool SkipDomainPhytoUsesUpdate { get; set; }
 
         public Lanlavik.PV.Common.Supply.Phyto.PhytoUseSource PhytoUseSource { get; set; }
