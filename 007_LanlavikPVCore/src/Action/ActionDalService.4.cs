@@ -7,13 +7,11 @@ namespace Lanlavik.PV.Core.Action
     using Lanlavik.Data;
     using Lanlavik.Data.SqlClient;
     using Lanlavik.Diagnostics.Tracing;
-    using Lanlavik.Entities;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.DalTools;
     using Lanlavik.PV.Common.Guidance;
-    using Lanlavik.PV.Common.List.ActionDetail;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Rules;
     using Lanlavik.PV.Common.Third;
@@ -22,9 +20,7 @@ namespace Lanlavik.PV.Core.Action
     using Lanlavik.PV.Core.Action.Invalidater;
     using Lanlavik.PV.Core.Fertilizing;
     using Lanlavik.PV.Core.Guidance;
-    using Lanlavik.PV.Core.Third.Plot;
     using Lanlavik.PV.Core.Tfi.Invalidater;
-    using Lanlavik.PV.Core.Third.Rule;
     using Lanlavik.PV.Engine.Entities;
 
     /// <summary>

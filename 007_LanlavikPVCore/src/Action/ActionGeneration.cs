@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Action.Cuaderno;
-using Lanlavik.PV.Common.Data.Entities;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Common.Third;
@@ -24,6 +23,7 @@ using Lanlavik.PV.Core.Settings;
 namespace Lanlavik.PV.Core.Action
 {
     using Action = Lanlavik.PV.Common.Action.Action;
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
 
     /// <summary>
     /// Action generation service.

@@ -18,7 +18,6 @@ using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Entities;
 using System;
 using System.Collections;
 using System.Collections.Generic;

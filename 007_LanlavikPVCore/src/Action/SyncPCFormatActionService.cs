@@ -1,6 +1,6 @@
 using System.Collections;
 using Lanlavik.Data;
-using Lanlavik.Progiciel.Data.Connect;
+using static Lanlavik.Progiciel.Data.Connect;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;

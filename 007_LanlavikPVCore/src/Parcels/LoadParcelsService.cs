@@ -34,6 +34,7 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.ZDH;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Action.Generation;
 using Lanlavik.PV.Common.Parcels.Plot.Cuaderno;
 using Lanlavik.PV.Core.Parcels.Plot.Cuaderno;
 using Lanlavik.PV.Core.Map.SIE;

@@ -89,7 +89,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public decimal? ObjectiveYield { get; set; }
 
-        public Guid? OrganicAgricultureConductId { get; set; }
+        public Lanlavik.PV.Common.Parcels.OrganicAgricultureConduct? OrganicAgricultureConductId { get; set; }
 
         public string PhytoDiaryComment { get; set; }
 

@@ -28,5 +28,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public List<Guid> PlotSpecificationIds { get; set; }
 
         public List<Guid> PlotSupportIds { get; set; }
+
+        public PlantedGrapeInfoLevels PlantedGrapeInfoLevels { get; set; }
     }
 }

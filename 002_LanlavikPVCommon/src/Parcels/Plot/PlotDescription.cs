@@ -39,6 +39,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public FarmingPractice? FarmingPracticeId { get; set; }
 
+        public Lanlavik.PV.Common.Parcels.OrganicAgricultureConduct? OrganicAgricultureConductId { get; set; }
+
         // Fertilizing results of the plot per element (intakes of its actions).
         public Lanlavik.PV.Common.Fertilizing.PlotResult PlotNResult { get; set; }
 

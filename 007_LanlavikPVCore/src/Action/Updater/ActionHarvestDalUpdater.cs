@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lanlavik.Common.Extensions;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Core.Economic.Harvest;
-using Lanlavik.PV.Common.QueryFilter;
 using Lanlavik.PV.Core.Action.Cuaderno;
-using Lanlavik.PV.Common.Action.Facturation;
-using Lanlavik.PV.Common.Operation;
 using Lanlavik;
 
 namespace Lanlavik.PV.Core.Action.Updater

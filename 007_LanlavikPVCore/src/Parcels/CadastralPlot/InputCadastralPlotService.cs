@@ -16,7 +16,6 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Map.Config.Sheet;
-using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Core.List.ZNT;

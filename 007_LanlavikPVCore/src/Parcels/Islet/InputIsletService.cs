@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.Map.Secondary;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.Parcels.PAC;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Secondary;

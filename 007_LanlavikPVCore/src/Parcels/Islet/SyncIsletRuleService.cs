@@ -4,7 +4,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.Parcels.Islet.Sync;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.List;

@@ -11,7 +11,6 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
 	/// <summary>
 	/// Attaches contract specifications to plots, either to those matched by a filter or to each
 	/// plot from its farm, skipping specifications that exclude the plot's crop.
@@ -158,7 +157,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 		private static List<Common.Parcels.Plot.Plot> Update(
 			IEnumerable<Common.Parcels.Plot.Plot> plots,
 			List<PlotSpecification> toAffect,
-			IReadOnlyCollection<Specification> specifications)
+			IReadOnlyCollection<Common.Parcels.Plot.Specification.Specification> specifications)
 		{
 			var updated = new List<Common.Parcels.Plot.Plot>();
 

@@ -1,3 +1,4 @@
+using Lanlavik.IC.Common.Collections.RTrees;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.PV.Common.BusinessFilter;

@@ -14,7 +14,6 @@ using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 

@@ -14,9 +14,9 @@ using Lanlavik.Data.Internal;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Parcels.Cycle;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.Map;
+using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

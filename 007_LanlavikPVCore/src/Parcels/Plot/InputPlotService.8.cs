@@ -23,12 +23,8 @@ using System.Data.Common;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.PV.Common.Import;
 using LanlavikRight = Lanlavik.PV.Common.Right;
-using LanlavikWarning = Lanlavik.IC.Warning;
-using Lot = Lanlavik.PV.Common.Parcels.Lot.Lot;
-using CropGroup = Lanlavik.PV.Common.Plant.CropGroup;
 using Lanlavik.ServiceModel;
 using Microsoft.Data.SqlClient;
-using V11 = Lanlavik.PV.Common.Reports.Parcels.V11;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Parcels.Plot;
 

@@ -1,7 +1,6 @@
 namespace Lanlavik.PV.Core.Parcels.Plot;
 
 using System.Globalization;
-using ApplicationActivation;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
@@ -11,7 +10,6 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Copy;
-using Lanlavik.PV.Common.Map.Subdivision;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Parcels.Islet;
@@ -29,10 +27,6 @@ using Lanlavik.PV.Core.Third;
 using Lanlavik.Rights;
 using Lanlavik.PV.Core.Parcels;
 using IOPath = System.IO.Path;
-using FarmBaseWebAddon = Lanlavik.PV.Common.FarmBase.FarmBaseWebAddon;
-using PlotBaseWebAddon = Lanlavik.PV.Common.Parcels.PlotBase.PlotBaseWebAddon;
-using UnitBaseWebAddon = Lanlavik.PV.Common.List.UnitBase.UnitBaseWebAddon;
-using ThirdOrganizationBaseWebAddon = Lanlavik.PV.Common.Third.ThirdOrganizationBase.ThirdOrganizationBaseWebAddon;
 
 public partial class InputPlotService : ServiceBase, IInputPlotService
 {

@@ -23,7 +23,6 @@ using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
     /// <summary>
     /// Service permettant de gérer les spécifications
     /// </summary>
@@ -222,7 +221,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 return;
             }
 
-            foreach (Specification specification in businessResult.Value)
+            foreach (Common.Parcels.Plot.Specification.Specification specification in businessResult.Value)
             {
                 // Every specification gets a non-null, empty CollabPlatform, even one without a
                 // subscription code, so callers can read it without a null check.
@@ -280,7 +279,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// <param name="specification">la spécification</param>
         /// <param name="farmGroupId">l'id de l'exploitation</param>
         /// <returns>le résultat du business</returns>
-        private static BusinessResult LoadConsent(Specification specification, Guid farmGroupId) {
+        private static BusinessResult LoadConsent(Common.Parcels.Plot.Specification.Specification specification, Guid farmGroupId) {
             FunctionManager functionManager = new FunctionManager();
             BusinessResult businessResult = new BusinessResult();
             UserKind userKind = FunctionManagerServerHelper.GetUserKind(functionManager, null, businessResult);
@@ -325,7 +324,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         /// <param name="specification">la spécification</param>
         /// <param name="subscriptionCode">le code de souscriptionCode</param>
-        public BusinessResult RemoveCollabPlatformLink(Specification specification, string subscriptionCode)
+        public BusinessResult RemoveCollabPlatformLink(Common.Parcels.Plot.Specification.Specification specification, string subscriptionCode)
         {
             if (_subscriptionApiService == null)
             {
@@ -355,7 +354,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// <param name="specification">la spécification</param>
         /// <param name="subscriptionCode">le code de souscription</param>
         /// <returns>Les informations CollabPlatform</returns>
-        public BusinessResult<CollabPlatform> LinkToCollabPlatform(Specification specification, string subscriptionCode)
+        public BusinessResult<CollabPlatform> LinkToCollabPlatform(Common.Parcels.Plot.Specification.Specification specification, string subscriptionCode)
         {
             BusinessResult<CollabPlatform> businessResult = new BusinessResult<CollabPlatform>();
 

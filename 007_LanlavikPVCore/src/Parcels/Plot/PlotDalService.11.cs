@@ -14,7 +14,7 @@ using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    public class PlotDalService
+    public partial class PlotDalService
     {
         public static bool IsPlotInAMPFarmGroup(Guid plotId, ConnectBase connect)
         {

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Parcels;
-using Lanlavik.PV.Common.Parcels.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.List.Crop;
 using System;

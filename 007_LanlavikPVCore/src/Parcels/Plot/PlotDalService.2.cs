@@ -15,7 +15,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parcels.WhereSearchTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Sync;

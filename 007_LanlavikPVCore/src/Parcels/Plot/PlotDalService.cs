@@ -12,7 +12,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parcels.Plot.Phyto;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Sync;

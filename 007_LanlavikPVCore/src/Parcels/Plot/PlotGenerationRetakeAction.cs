@@ -16,7 +16,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 	using global::Lanlavik.PV.Core.Action;
 	using global::Lanlavik.PV.Core.Fertilizing;
 	using global::Lanlavik.PV.Core.Third.FarmLabor;
-	using global::Lanlavik.Streams;
 	using Action = global::Lanlavik.PV.Common.Action.Action;
 
 	/// <summary>

@@ -14,7 +14,6 @@ using System.Linq.Expressions;
 using static Lanlavik.PV.Common.BusinessFilter.FilterBase;
 using static Lanlavik.PV.Common.Parcels.Plot.Plot;
 using static Lanlavik.PV.Common.ResourcesString;
-using IsolatedSection = Lanlavik.Data.ConnectBase.IsolatedSection;
 
 namespace Lanlavik.PV.Core.Parcels.Plot;
 

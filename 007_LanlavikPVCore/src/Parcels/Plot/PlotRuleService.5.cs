@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.List.Unit;
+using Lanlavik.PV.Common.List.Crop;
 using System;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Right;

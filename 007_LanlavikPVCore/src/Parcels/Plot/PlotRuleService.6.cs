@@ -13,10 +13,8 @@ using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-	public class PlotRuleService
+	public partial class PlotRuleService
 	{
-		public SyncPlotRuleService SyncPlotRuleService { get; }
-
 		public static List<Common.Parcels.Plot.Plot> GetDuplicateUndersownPlot(IEnumerable<Common.Parcels.Plot.Plot> plots, ConnectBase conn, BusinessResult businessResult)
 		{
 			var duplicatePlots = new List<Common.Parcels.Plot.Plot>();

@@ -19,7 +19,6 @@ using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Characteristic;
-using Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot.WebService;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -18,7 +18,7 @@ using System.Linq.Expressions;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    public class PlotRuleService
+    public partial class PlotRuleService
     {
         private SyncPlotRuleService _syncPlotRuleService;
 

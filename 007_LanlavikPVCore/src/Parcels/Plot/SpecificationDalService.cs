@@ -25,7 +25,6 @@ using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
     public static class SpecificationDalService
     {
         #region Add Update
@@ -44,7 +43,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 DateTime now = DateTime.UtcNow;
 
-                foreach (Specification specification in specificationCollection)
+                foreach (Common.Parcels.Plot.Specification.Specification specification in specificationCollection)
                 {
                     using (DataAccessCommand command = session.CreateSqlCommand(query))
                     {
@@ -125,7 +124,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 }
 
                 DateTime now = DateTime.UtcNow;
-                foreach (Specification specification in specificationCollection)
+                foreach (Common.Parcels.Plot.Specification.Specification specification in specificationCollection)
                 {
                     if (specificationInfoLevel.HasFlag(SpecificationInfoLevel.Basic))
                     {
@@ -401,7 +400,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                         while (dataReader.Read())
                         {
-                            Specification specification;
+                            Common.Parcels.Plot.Specification.Specification specification;
 
                             if (syncAction != SyncAction.DELETION)
                             {
@@ -409,7 +408,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                             }
                             else
                             {
-                                specification = new Specification();
+                                specification = new Common.Parcels.Plot.Specification.Specification();
                                 // Deleted rows are read through the sync helper rather than
                                 // ReadSpecification, because the other columns are not selected in
                                 // this mode.
@@ -492,7 +491,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                         while (dataReader.Read())
                         {
-                            Specification specification = ReadSpecification(specificationInfoLevel, dataReader);
+                            Common.Parcels.Plot.Specification.Specification specification = ReadSpecification(specificationInfoLevel, dataReader);
 
                             result.Value.Add(specification);
                         }
@@ -542,7 +541,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             if (result.IsSuccess)
             {
-                foreach (Specification specification in specifications)
+                foreach (Common.Parcels.Plot.Specification.Specification specification in specifications)
                 {
                     // An empty ceiling Id is skipped. This leaves a placeholder ceiling as it is
                     // instead of looking it up.
@@ -598,7 +597,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             // ToDictionary requires the ids in the collection to be unique. A duplicate id throws
             // before any query runs.
-            Dictionary<Guid, Specification> mapping = specifications.ToDictionary(item => item.Id);
+            Dictionary<Guid, Common.Parcels.Plot.Specification.Specification> mapping = specifications.ToDictionary(item => item.Id);
 
             using (DataAccessSession<SqlDataExceptionHandlerSpecification> session = new DataAccessSession<SqlDataExceptionHandlerSpecification>(connect, result))
             {
@@ -640,7 +639,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// <param name="specifications">Collection de spécification.</param>
         /// <param name="connect">Informations de connexion à la base de donnée.</param>
         /// <returns>Le résultat des opérations effectuées au cours l'exécution de la méthode.</returns>
-        private static BusinessResult MergeExcludedCrops(IReadOnlyCollection<Specification> specifications, ConnectBase connect)
+        private static BusinessResult MergeExcludedCrops(IReadOnlyCollection<Common.Parcels.Plot.Specification.Specification> specifications, ConnectBase connect)
         {
             BusinessResult result = new BusinessResult();
             const string query = @"
@@ -667,7 +666,7 @@ WHERE DEST.SpecificationId IN (SELECT Id FROM @SpecificationIds) AND SRC.Specifi
             // example, specification A with crops {c1, c2} and specification B with an empty list
             // give @SpecificationIds = {A, B} and pairs {(A,c1), (A,c2)}. B's stored rows are all
             // deleted.
-            foreach (Specification specification in specifications)
+            foreach (Common.Parcels.Plot.Specification.Specification specification in specifications)
             {
                 if (specification.ExcludedCrops != null)
                 {
@@ -714,13 +713,13 @@ WHERE DEST.SpecificationId IN (SELECT Id FROM @SpecificationIds) AND SRC.Specifi
         /// <param name="specificationInfoLevel"> Les informations supplémentaires à rechercher dans les tables liées aux spécifications. </param>
         /// <param name="dataReader"> Résultat de la requête en cours  </param>
         /// <returns> Une spécification remplit avec les informations liées à l'<paramref name="specificationInfoLevel"/>. </returns>
-        private static Specification ReadSpecification(SpecificationInfoLevel specificationInfoLevel, DataAccessReaderResult dataReader)
+        private static Common.Parcels.Plot.Specification.Specification ReadSpecification(SpecificationInfoLevel specificationInfoLevel, DataAccessReaderResult dataReader)
         {
             // An empty or null CompanyId column leaves the default CompanyId of the new object in
             // place instead of overwriting it.
             Guid companyId = SqlQueryService.GetGuidFromDataReader(dataReader, "CompanyId");
 
-            Specification specification = new Specification();
+            Common.Parcels.Plot.Specification.Specification specification = new Common.Parcels.Plot.Specification.Specification();
             specification.Id = SqlQueryService.GetGuidFromDataReader(dataReader, "Id");
             specification.Name = SqlQueryService.GetStringFromDataReader(dataReader, "Name");
             if (!GuidHelper.IsNullOrEmpty(companyId))
@@ -869,7 +868,7 @@ WHERE DomainId = @DomainId
 
             using (DataAccessSession<SqlDataExceptionHandlerSpecification> session = new DataAccessSession<SqlDataExceptionHandlerSpecification>(connect, result))
             {
-                foreach (Specification specification in specifications)
+                foreach (Common.Parcels.Plot.Specification.Specification specification in specifications)
                 {
                     using (DataAccessCommand command = session.CreateSqlCommand(query))
                     {

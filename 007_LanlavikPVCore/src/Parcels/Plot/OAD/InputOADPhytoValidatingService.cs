@@ -4,6 +4,7 @@ using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.OAD;
+using Lanlavik.PV.Common.Export.OADPhyto;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Parcels.Plot.OAD;
 

@@ -14,6 +14,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
     public class SyncOADPhytoValidatingRuleService : SyncRuleService<OADPhytoValidating, SyncOADPhytoValidatingMessageParameters>
     {
         /// <summary>
+        /// The message of a record's sync error: the resource text of its message id (these messages name no value of the
+        /// record).
+        /// </summary>
+        protected override string GetSyncMessage(OADPhytoValidating entity, SyncOADPhytoValidatingMessageParameters syncMessageParameters, Lanlavik.Progiciel.Data.Connect connect, BusinessResult businessResult)
+        {
+            return ApplicationResources.Instance.GetString(syncMessageParameters.MessageId);
+        }
+
+        /// <summary>
         /// Returns the Id of another record in the current domain with the same farm, harvest year
         /// and kind, or leaves Value unset when there is none.
         /// </summary>

@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.Plot;
 
 namespace Lanlavik.PV.Common.Parcels.Plot.OAD
 {
     /// <summary>Filter of the crop-protection advice validations: the advice tool, the harvest year and the farms.</summary>
-    public class OADPhytoValidatingFilter
+    public class OADPhytoValidatingFilter : FilterBase
     {
         public List<Guid> FarmIds { get; set; }
 

@@ -1,17 +1,10 @@
-using System;
-using System.Collections.Generic;
-using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Common.Parcels.Plot.Specification
 {
-    /// <summary>Filter of the specifications: the ones asked for, how much to load and the user's default filter (its
-    /// farms and harvest year).</summary>
-    public class SpecificationFilter
+    /// <summary>Filter of the specifications: the ones asked for (Ids), how much to load and the user's default filter (its
+    /// farms and harvest year), all held by <see cref="FilterBase"/>, which the specification sync filters by.</summary>
+    public class SpecificationFilter : FilterBase
     {
-        public HashSet<Guid> Ids { get; set; }
-
-        public LoadingLevel LoadingLevel { get; set; }
-
-        public DefaultFilterSettings DefaultFilterSettings { get; set; }
     }
 }

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Parcels.Plot
+{
+    /// <summary>
+    /// Contrat du service SyncPlantedGrapeService
+    /// </summary>
+    public interface ISyncPlantedGrapeService : ISyncService
+    {
+    }
+}
