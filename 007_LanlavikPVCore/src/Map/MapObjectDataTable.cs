@@ -46,9 +46,8 @@ public static class MapObjectDataTable {
         foreach (PVMapObject mo in mos) {
             DataRow row = tbl.NewRow();
             row["Id"] = mo.Id;
-            // A null sheet id is passed straight to the row, so objects may be stored without a
-            // sheet.
-            row["SheetId"] = sheetId;
+            // A null sheet id is stored as NULL, so objects may be stored without a sheet.
+            row["SheetId"] = (object)sheetId ?? System.DBNull.Value;
             row["ObjectBusinessKindId"] = mo.ObjectBusinessKindId;
             // Only recomputes the projection when the SRS id changes; a first object with a null
             // SrsId matches the initial null and keeps projection 0.
