@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Sync;
 using Lanlavik.Data;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.List.Crop
 {

@@ -15,6 +15,8 @@ using Lanlavik.PV.Core.Map;
 
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Guidance;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
+using DalTools = Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Core.Map.Loading
 {

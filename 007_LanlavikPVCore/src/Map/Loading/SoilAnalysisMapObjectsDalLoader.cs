@@ -16,6 +16,7 @@ using Lanlavik.PV.Common.Right;
 
 
 using Lanlavik.PV.Common.Sync;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Map.Loading
 {

@@ -14,6 +14,7 @@ using Lanlavik.PV.Core.Map;
 
 
 using Lanlavik.PV.Common.Sync;
+using DalTools = Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Core.Map.Loading
 {

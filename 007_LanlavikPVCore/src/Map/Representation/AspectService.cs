@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 			// Unlike the other operations, the result object comes from the data layer here
 			// instead of being created first.
 			AspectDalService aspectDalService = new AspectDalService();
-			businessResult = aspectDalService.AddAspects(aspects);
+			businessResult = aspectDalService.AddAspects(aspects, null);
 		}
 
 		/// <summary>
@@ -40,7 +40,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 			AspectDalService aspectDalService = new AspectDalService();
 			// The update runs with isTest set to true and no connection, so each call opens its
 			// own data access rather than joining a caller's transaction.
-			aspectDalService.UpdateAspects(isTest: true, aspects, connection: null, businessResult);
+			aspectDalService.UpdateAspects(true, aspects, null, businessResult);
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 
 			// Deletion goes through a static data-layer call, so no data-layer instance is needed
 			// here.
-			AspectDalService.DeleteAspects(aspectIds, connection: null, businessResult);
+			AspectDalService.DeleteAspects(aspectIds, null, businessResult);
 		}
 
 		/// <summary>
@@ -68,7 +68,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 
 			// Errors from the load are reported in businessResult; the returned collection should
 			// be used only once it signals success.
-			return new AspectDalService().LoadAspects(connection: null, aspectIds, businessResult);
+			return new AspectDalService().LoadAspects(null, aspectIds, businessResult);
 		}
 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 			businessResult = new BusinessResult();
 
 			// Called with no connection, so the lookup runs outside any caller transaction.
-			return AspectDalService.GetDefaultAspectId(connection: null, themeVariableId, businessResult);
+			return AspectDalService.GetDefaultAspectId(null, themeVariableId, businessResult);
 		}
 
 		/// <summary>
@@ -95,7 +95,7 @@ namespace Lanlavik.PV.Core.Map.Representation
 
 			var dalSvc = new AspectDalService();
 			// Takes no input; the data layer decides what is duplicated.
-			dalSvc.DuplicateObjectBusinessKind(connection: null, businessResult);
+			dalSvc.DuplicateObjectBusinessKind(null, businessResult);
 		}
 	}
 }

@@ -287,7 +287,7 @@ public static class GrassingKindAspectDalService
         SyncSqlQueryService.CheckSyncNullParameter(filter.FilterInfoLevels == FilterInfoLevels.objects_datas);
         BusinessResult businessResult = new BusinessResult();
         AspectCollection aspectCollection = new AspectCollection(aspectsToUpdate.Select(item => item.Aspect));
-        new AspectDalService(SyncConcept).UpdateAspects(forceSave: false, aspectCollection, null, businessResult);
+        new AspectDalService(SyncConcept).UpdateAspects(false, aspectCollection, null, businessResult);
         return businessResult;
     }
 }

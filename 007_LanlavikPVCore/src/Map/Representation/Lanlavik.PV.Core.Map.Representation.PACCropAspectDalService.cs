@@ -261,7 +261,7 @@ VALUES
             BusinessResult result = new BusinessResult();
             BusinessResult internalResult;
 
-            using (DataAccessSession<SqlDataExceptionHandler<PACCropAspect>> session = new DataAccessSession<SqlDataExceptionHandler<PACCropAspect>>(connect: null, result))
+            using (DataAccessSession<SqlDataExceptionHandler<PACCropAspect>> session = new DataAccessSession<SqlDataExceptionHandler<PACCropAspect>>(null, result))
             {
                 const string pACCropAspectInsertCommandText = @"INSERT INTO PV.PACCrop_Aspect
                                                                     (

@@ -114,7 +114,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
 				// rows with Id after LastLoadedId, sorted by Id, so repeated calls page through
 				// the whole set.
 				qb.MaxRecord = ThresholdService.GetThresholdValue(ThresholdConcept.MapPVEditMaxNumberOfExclusionCauseForDisplay, this.Connect, this.Br);
-				qb.MinId = new Guid?(filter.LastLoadedId);
+				qb.MinId = filter.LastLoadedId;
 				qb.SortingFields.Add("PV.ExclusionCause.Id");
 			}
 		}

@@ -8,6 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Map.Config.Sheet
 {

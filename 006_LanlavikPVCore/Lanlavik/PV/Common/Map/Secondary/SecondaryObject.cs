@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Map.Secondary
 
         public Guid? FarmGroupId { get; set; }
 
-        public Guid? MapObjectId { get; set; }
+        public Guid MapObjectId { get; set; }
 
         public string Name { get; set; }
 

@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
 
         public Guid MapObjectId { get; set; }
 
-        /// <summary>Cause this one was copied from; null when it is an original.</summary>
-        public Guid? SourceId { get; set; }
+        /// <summary>The id of the cause in the source it was imported from; null when it is an original.</summary>
+        public string SourceId { get; set; }
     }
 }
