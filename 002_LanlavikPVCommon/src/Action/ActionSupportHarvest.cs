@@ -7,6 +7,9 @@ namespace Lanlavik.PV.Common.Action
     {
         public Guid UnitId { get; set; }
 
+        /// <summary>Order of the harvest among the action's supports; null: its position in the action.</summary>
+        public int? SupportOrder { get; set; }
+
         public HarvestMovementCollection HarvestMovements { get; set; } = new HarvestMovementCollection();
     }
 }

@@ -35,6 +35,8 @@ namespace Lanlavik.PV.Common.Parcels
         Surface = SIE,
         Surface1 = Area,
         CadastralPlotSurface = CadastralPlot,
+        /// <summary>The part of a cadastral plot a plot works, in the cadastral plots' unit.</summary>
+        PlotCadastralPlotWorkedSurface = CadastralPlot,
         Hectare = SpePlot,
         TechnicalHectare = Plot,
         LegalHectare = Islet,

@@ -181,7 +181,7 @@ namespace Lanlavik.PV.Engine.Economic
         /// Runs one price computation per (farm, harvest year) key. All keys share one result, and
         /// a failure does not stop the later keys.
         /// </summary>
-        public static BusinessResult ComputeSupplyPrices(IReadOnlyCollection<Guid> supportIds, ConnectBase connect)
+        public static BusinessResult ComputeSupplyPrices(IReadOnlyCollection<Guid> supportIds, ConnectBase connect = null)
         {
             var businessResult = new BusinessResult();
 

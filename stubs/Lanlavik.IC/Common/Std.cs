@@ -29,6 +29,29 @@ namespace Lanlavik.IC.Common
         }
 
         /// <summary>
+        /// The first index in [first, last) of the sorted list whose item is greater than the value (last when none is).
+        /// </summary>
+        public static int UpperBound<T>(IList<T> list, T value, int first, int last, IComparer<T> comparer)
+        {
+            int count = last - first;
+            while (count > 0)
+            {
+                int step = count / 2;
+                int middle = first + step;
+                if (comparer.Compare(value, list[middle]) >= 0)
+                {
+                    first = middle + 1;
+                    count -= step + 1;
+                }
+                else
+                {
+                    count = step;
+                }
+            }
+            return first;
+        }
+
+        /// <summary>
         /// Moves the first item of each run of equal consecutive items to the front of the list, in order, and returns
         /// how many there are (the items past that index are left as they are).
         /// </summary>

@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public CuadernoCropKind CuadernoCropKind { get; set; }
 
         public bool SustainableManagement { get; set; }
+
+        /// <summary>The cover kinds of the plot in the notebook (PV.Plot_CoverKind).</summary>
+        public System.Collections.Generic.List<short> CoverKindIds { get; set; }
     }
 }

@@ -15,6 +15,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Part of the cadastral plot's surface the plot works.</summary>
         public decimal WorkedArea { get; set; }
 
+        /// <summary>The start date of the crop the Spanish land registry (DGC) gives the link.</summary>
+        public DateTime? DGCCropBeginDate { get; set; }
+
+        /// <summary>The crop identifier (identificador de cultivo) of the link in the Spanish notebook.</summary>
+        public string IdentificadorCultivo { get; set; }
+
         /// <summary>A copy of the link that shares nothing with this one (the cadastral plot is copied too).</summary>
         public PlotCadastralPlot DeepCopy()
         {

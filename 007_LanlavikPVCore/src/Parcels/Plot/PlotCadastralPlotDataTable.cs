@@ -51,9 +51,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             r["DomainId"] = domainId;
             // Optional values go through GetDataTableParameter so that missing ones can be stored
             // as database nulls and the whole table sent in one batch.
-            r["WorkedArea"] = workedArea.GetDataTableParameter();
-            r["DGCCropBeginDate"] = dGCCropBeginDate.GetDataTableParameter();
-            r["IdentificadorCultivo"] = identificadorCultivo.GetDataTableParameter();
+            r["WorkedArea"] = SqlQueryService.GetDataTableParameter(workedArea);
+            r["DGCCropBeginDate"] = SqlQueryService.GetDataTableParameter(dGCCropBeginDate);
+            r["IdentificadorCultivo"] = SqlQueryService.GetDataTableParameter(identificadorCultivo);
             // NewRow only builds a row with this schema; it is not part of the table until added
             // here.
             tbl.Rows.Add(r);

@@ -63,7 +63,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             return isAMPPlot;
         }
         
-        public List<Guid> LoadPlotIds(LoadPlotIdsParams parameters, Progiciel.Data.Connect connect, BusinessResult businessResult)
+        public List<Guid> LoadPlotIds(LoadPlotIdsParams parameters, Progiciel.Data.Connect connect = null, BusinessResult businessResult = null)
         {
             ParameterHelper.CheckNullParameter(parameters, nameof(parameters));
 

@@ -59,12 +59,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 			row["PlotId"] = plotId;
 			row["DomainId"] = domainId;
 			// Longitude is stored as X and latitude as Y.
-			row["XCoordinate"] = plotDescription.Longitude.GetDataTableParameter();
-			row["YCoordinate"] = plotDescription.Latitude.GetDataTableParameter();
-			row["FarmingPracticeId"] = PlotDescriptionDataTable.GetFarmingPractice(plotDescription.FarmingPracticeId).GetDataTableParameter();
+			row["XCoordinate"] = SqlQueryService.GetDataTableParameter(plotDescription.Longitude);
+			row["YCoordinate"] = SqlQueryService.GetDataTableParameter(plotDescription.Latitude);
+			row["FarmingPracticeId"] = SqlQueryService.GetDataTableParameter(PlotDescriptionDataTable.GetFarmingPractice(plotDescription.FarmingPracticeId));
 			// The enum is cast through int before short because the column is typed short; values
 			// outside the short range would wrap.
-			row["OrganicAgricultureConductId"] = PlotDescriptionDataTable.GetOrganicAgricultureConduct(plotDescription.OrganicAgricultureConductId).GetDataTableParameter();
+			row["OrganicAgricultureConductId"] = SqlQueryService.GetDataTableParameter(PlotDescriptionDataTable.GetOrganicAgricultureConduct(plotDescription.OrganicAgricultureConductId));
 			tbl.Rows.Add(row);
 		}
 

@@ -14,6 +14,7 @@ using System.Linq.Expressions;
 using static Lanlavik.PV.Common.BusinessFilter.FilterBase;
 using static Lanlavik.PV.Common.Parcels.Plot.Plot;
 using static Lanlavik.PV.Common.ResourcesString;
+using Lanlavik.PV.Common.List.Crop;
 
 namespace Lanlavik.PV.Core.Parcels.Plot;
 

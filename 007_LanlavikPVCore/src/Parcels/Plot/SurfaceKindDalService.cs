@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// <param name="surfaceKindFilter">Filtre sur le type des surfaces</param>
         /// <param name="connect">Objet de connexion externe, nul si connexion intrne </param>
         /// <returns>Collection de type <see cref="SurfaceKind"/></returns>
-        public BusinessResult<SurfaceKindCollection> LoadSurfaceKinds(SurfaceKindFilter surfaceKindFilter, Connect connect)
+        public BusinessResult<SurfaceKindCollection> LoadSurfaceKinds(SurfaceKindFilter surfaceKindFilter, Connect connect = null)
         {
             // A null filter is rejected before anything else, since the sync check on the next
             // line reads its FilterInfoLevels.

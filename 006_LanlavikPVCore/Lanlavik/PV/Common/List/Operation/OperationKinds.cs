@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Common.List.Operation
         Treatment = TreatmentApplication,
         Phyto = TreatmentApplication,
         Harvest = 5,
+        Harvesting = Harvest,
         Maintenance = 6,
         Other = 7,
         SurfaceByFarmLabor = 8,

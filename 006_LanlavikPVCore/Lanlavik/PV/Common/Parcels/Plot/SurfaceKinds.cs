@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Total = 16,
         Others = 32,
         ZNT = Others,
+        /// <summary>The name the surface kind DAL gives the ZNT surfaces (ZNT or MAP rows).</summary>
+        MAP = Others,
         /// <summary>Not known yet (a surface kind the lookup has not resolved).</summary>
         Unknow = 64
     }
