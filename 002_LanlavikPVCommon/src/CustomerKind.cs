@@ -64,6 +64,9 @@ namespace Lanlavik.PV.Common
         Ccpta = 40,
         Ip = 41,
         Production = 42,
-        COOP = 43
+        COOP = 43,
+
+        /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
+        MAE = 32
     }
 }

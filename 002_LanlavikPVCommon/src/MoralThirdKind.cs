@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common
         CompanyLabor = 10,
         FarmLabor = 11,
         PrivatePerson = 12,
-        Person = 13
+        Person = 13,
+
+        /// <summary>The farm loads' name of a user of a customer structure (a cooperative): its company's farms.</summary>
+        Coop = Customer
     }
 }

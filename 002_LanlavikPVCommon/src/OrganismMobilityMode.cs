@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common
         Disabled = Undefined,
         Multisite = Multi,
         FarmGroupChange = 15,
-        Min = 16
+        Min = 16,
+
+        /// <summary>The farm loads' name of the mobile mode, whose farms are filtered by the synchronisation baskets.</summary>
+        Syncable = Mobile
     }
 }

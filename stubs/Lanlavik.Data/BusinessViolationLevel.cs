@@ -49,6 +49,8 @@ namespace Lanlavik.Data
         /// <summary>An error that stops the save (fails the result).</summary>
         Stop = Error,
         /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
-        NonBlocking = NotBlocking
+        NonBlocking = NotBlocking,
+
+        JustWarn = WarningOnly
     }
 }

@@ -8,7 +8,7 @@ namespace Lanlavik.Data
         /// <summary>True when the entity has every property of the key (an entity reference's IdEntity) with the key's value.</summary>
         public static bool Match(this Dictionary<string, object> key, object entity)
         {
-            if (key == null || entity == null)
+            if (key == null || key.Count == 0 || entity == null)
                 return false;
             foreach (KeyValuePair<string, object> keyValue in key)
             {
@@ -17,6 +17,12 @@ namespace Lanlavik.Data
                     return false;
             }
             return true;
+        }
+
+        /// <summary>Sets a value of the key (the key of the entity a violation is about).</summary>
+        public static void AddValue(this Dictionary<string, object> key, string name, object value)
+        {
+            key[name] = value;
         }
     }
 }

@@ -215,6 +215,13 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Sheet = Simple,
         Supplies = Complete,
         UnitPackaging = Complete,
-        AllActionExternalContent = Complete
+        AllActionExternalContent = Complete,
+        // The farm synchronisation sets SyncFilter: its loads (AgroSmartPower), deletes (LIAI_REPEID_PERS) and adds (Update)
+        // test it. A farm update
+        // merging the farmers and leaving the benefits (FORCE_THIRD_UPDATE_WITH_MERGE) takes the last bit.
+        AgroSmartPower = SyncFilter,
+        LIAI_REPEID_PERS = SyncFilter,
+        Update = SyncFilter,
+        FORCE_THIRD_UPDATE_WITH_MERGE = 1L << 63
     }
 }

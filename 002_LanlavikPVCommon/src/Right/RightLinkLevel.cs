@@ -36,6 +36,9 @@ namespace Lanlavik.PV.Common.Right
         Islet = 9,
         AlrarixIslet = 10,
         Tour = 11,
-        ByOwner = 12
+        ByOwner = 12,
+
+        /// <summary>The secondary objects a farm deletion removes: those of the farm groups the filter names.</summary>
+        ManagerRight = FarmGroup
     }
 }

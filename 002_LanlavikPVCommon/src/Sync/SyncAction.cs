@@ -143,6 +143,8 @@ namespace Lanlavik.PV.Common.Sync
         Select = All,
         Load = All,
         SynchronizeDelete = 63,
-        DeleteEntity = 64
+        DeleteEntity = 64,
+        /// <summary>The farm loads' name of the deletes a synchronisation reads (only the ids are filled).</summary>
+        Synchronize = Delete
     }
 }

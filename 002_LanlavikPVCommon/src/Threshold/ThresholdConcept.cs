@@ -91,6 +91,9 @@ namespace Lanlavik.PV.Common.Threshold
         LoadCompanyOrFarmUser = 61,
         /// <summary>How many free guidances and equipments a PC-format synchronisation reads at once; numbers chosen.</summary>
         FreeGuidance = 62,
-        EquipmentSyncPCFormat = 63
+        EquipmentSyncPCFormat = 63,
+
+        /// <summary>How many farms a load returns before it warns of too many; number chosen.</summary>
+        SizeForAttachedObjectList = 64
     }
 }

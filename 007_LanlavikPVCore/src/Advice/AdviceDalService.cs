@@ -1230,7 +1230,7 @@ VALUES (
         /// <param name="harvestYearIds">Ids des campagnes en cours d'utilisation</param>
         /// <param name="connect">La connexion.</param>
         /// <returns>BusinessResult</returns>
-        public static BusinessResult DeleteAdvices(FilterBase adviceFilter, List<Guid> adviceIds, List<Guid> harvestYearIds, ConnectBase connect)
+        public static BusinessResult DeleteAdvices(FilterBase adviceFilter, List<Guid> adviceIds, List<Guid> harvestYearIds = null, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(adviceFilter, nameof(adviceFilter));
             SyncSqlQueryService.CheckSyncNullParameter(adviceFilter.FilterInfoLevels.HasFlag(FilterInfoLevels.Sync));

@@ -2207,7 +2207,7 @@ namespace Lanlavik.PV.Core.Export
         /// <param name="farmsId">the farm IDs</param>
         /// <param name="usersIds">the user IDs</param>
         /// <param name="connect">connection data</param>
-        public static BusinessResult DeleteInforeport(List<Guid> farmsId, List<Guid> usersIds, ConnectBase connect)
+        public static BusinessResult DeleteInforeport(List<Guid> farmsId, List<Guid> usersIds = null, ConnectBase connect = null)
         {
             BusinessResult br = new();
             string sqlQuery;

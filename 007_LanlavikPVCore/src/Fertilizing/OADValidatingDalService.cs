@@ -346,7 +346,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <param name="oADValidatingIds">The OAD Validatings Ids.</param>
         /// <param name="connect">The connect.</param>
         /// <returns></returns>
-        public static BusinessResult DeleteOADValidatings(List<Guid> oADValidatingIds, ConnectBase connect)
+        public static BusinessResult DeleteOADValidatings(List<Guid> oADValidatingIds, ConnectBase connect = null)
         {
             BusinessResult businessResult = new BusinessResult();
             string sql;

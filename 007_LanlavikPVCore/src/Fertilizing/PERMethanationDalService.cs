@@ -218,7 +218,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 		/// Removes every methanation row of the given farms in the current domain, whatever the
 		/// harvest year; null throws.
 		/// </summary>
-		public static BusinessResult DeletePERMethanationsFromFarmIds(IEnumerable<Guid> farmIds, ConnectBase connect)
+		public static BusinessResult DeletePERMethanationsFromFarmIds(IEnumerable<Guid> farmIds, ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(farmIds, "farmIds");
 

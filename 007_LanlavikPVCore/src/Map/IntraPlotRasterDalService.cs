@@ -451,7 +451,7 @@ namespace Lanlavik.PV.Core.Map
             }
         }
 
-        public static void DeleteIntraPLotRasterFromFarmIds(IList<Guid> farmIds, BusinessResult businessResult, ConnectBase connect)
+        public static void DeleteIntraPLotRasterFromFarmIds(IList<Guid> farmIds, BusinessResult businessResult, ConnectBase connect = null)
         {
             using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, businessResult))
             {

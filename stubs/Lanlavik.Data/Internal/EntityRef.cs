@@ -14,13 +14,20 @@ namespace Lanlavik.Data.Internal
 
         public object Entity { get; }
 
-        /// <summary>The key values of the entity (its Id property), or null when the entity has no Id.</summary>
+        private Dictionary<string, object> _idEntity;
+
+        /// <summary>The key values of the entity (its Id property; none when it has no Id), to which the code may add the key
+        /// of the entity a violation is about (AddValue).</summary>
         public Dictionary<string, object> IdEntity
         {
             get
             {
-                var idProperty = Entity?.GetType().GetProperty("Id");
-                return idProperty == null ? null : new Dictionary<string, object> { { "Id", idProperty.GetValue(Entity) } };
+                if (_idEntity == null)
+                {
+                    var idProperty = Entity?.GetType().GetProperty("Id");
+                    _idEntity = idProperty == null ? new Dictionary<string, object>() : new Dictionary<string, object> { { "Id", idProperty.GetValue(Entity) } };
+                }
+                return _idEntity;
             }
         }
 

@@ -14,6 +14,9 @@ namespace Lanlavik.PV.Common.Action.Support
         Plot = Parcelle,
 
         /// <summary>Made on equipment, with no plot.</summary>
-        Equipment = 2
+        Equipment = 2,
+
+        /// <summary>The support of a farm (its land); number chosen.</summary>
+        Terrestrial = 4
     }
 }

@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Third.Farm
         OAD = ClientOad,
 
         /// <summary>A client of the smartphone tools only.</summary>
-        Mobile = ClientWithoutOad
+        Mobile = ClientWithoutOad,
+
+        /// <summary>No client kind read (the column is null).</summary>
+        N = None
     }
 }

@@ -126,7 +126,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest
             command.Parameters.Add(SqlQueryService.CreateDecimalParameter("@Price", stockPriceHarvest.Price));
         }
 
-        public static BusinessResult DeletePriceHarvests(List<Guid> harvestPriceIds, Connect connect)
+        public static BusinessResult DeletePriceHarvests(List<Guid> harvestPriceIds, Connect connect = null)
         {
             BusinessResult businessResult = new BusinessResult();
             Connect newConnect = null;

@@ -829,7 +829,7 @@ WHERE PV.OperationPrice.DomainId = @DomainId AND PV.OperationPrice.Id IN (SELECT
         /// name cannot be a parameter, so it is bracket-quoted with any ']' doubled to keep it a
         /// single identifier. Economic results are not invalidated here.
         /// </summary>
-        public static BusinessResult DeleteFromConcept(List<Guid> conceptIds, string concept, ConnectBase connect)
+        public static BusinessResult DeleteFromConcept(List<Guid> conceptIds, string concept = "Id", ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(conceptIds, "conceptIds");
 

@@ -237,7 +237,7 @@ FROM @FarmHarvestYearIds Ids
             return businessResult;
         }
 
-        public static BusinessResult DeleteSupplyPricesFromConcept(List<Guid> conceptIds, string concept, Connect connect)
+        public static BusinessResult DeleteSupplyPricesFromConcept(List<Guid> conceptIds, string concept, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(conceptIds, "conceptIds");
             var businessResult = new BusinessResult();

@@ -1132,7 +1132,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
         /// <param name="thirdIds">The third ids.</param>
         /// <param name="connect">The connect.</param>
         /// <returns>Result.</returns>
-        public static Lanlavik.Data.BusinessResult DeleteFertilizerDeliveryNotesFromThirdIds(List<Guid> thirdIds, Lanlavik.Data.ConnectBase connect)
+        public static Lanlavik.Data.BusinessResult DeleteFertilizerDeliveryNotesFromThirdIds(List<Guid> thirdIds, Lanlavik.Data.ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(thirdIds, "thirdIds");
 

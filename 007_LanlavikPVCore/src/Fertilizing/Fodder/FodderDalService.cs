@@ -243,7 +243,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Fodder
         /// Deletes the listed fodders within the current domain; ids from another domain are
         /// silently ignored. An empty list deletes nothing.
         /// </summary>
-        public static BusinessResult DeleteFodders(IEnumerable<Guid> fodderIds, ConnectBase connect)
+        public static BusinessResult DeleteFodders(IEnumerable<Guid> fodderIds, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(fodderIds, nameof(fodderIds));
 

@@ -534,7 +534,7 @@ ELSE
     /// Removes every batch number of the listed farm groups in the current domain. An empty list
     /// does nothing.
     /// </summary>
-    public static BusinessResult DeleteFromFarmGroupIds(List<Guid> farmGroupIds, ConnectBase connect)
+    public static BusinessResult DeleteFromFarmGroupIds(List<Guid> farmGroupIds, ConnectBase connect = null)
     {
         var result = new BusinessResult();
         if (farmGroupIds.Any())

@@ -674,7 +674,7 @@ FROM @islets
         /// Deletes blocks and everything tied to them. Plots are detached, SIE links and the block
         /// rows are removed, then styles and, when map info is requested, map objects.
         /// </summary>
-        public BusinessResult DeleteIslets(List<Guid> isletIds, IsletFilter isletFilter, Progiciel.Connect connect)
+        public BusinessResult DeleteIslets(List<Guid> isletIds, IsletFilter isletFilter, Progiciel.Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(isletIds, "isletIds");
             ParameterHelper.CheckNullParameter(isletFilter, "isletFilter");

@@ -985,7 +985,7 @@ namespace Lanlavik.PV.Core.Supply.Seed
         /// <param name="seedFilter">Filter</param>
         /// <param name="connect">Connect</param>
         /// <returns>Return object of class BusinessResult, can contains violation</returns>
-        public BusinessResult DeleteSeeds(List<Guid> seedIds, DeleteScope deleteScope, SeedFilter seedFilter, Connect connect)
+        public BusinessResult DeleteSeeds(List<Guid> seedIds, DeleteScope deleteScope, SeedFilter seedFilter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(seedIds, "seedIds");
             ParameterHelper.CheckNullParameter(seedFilter, "seedFilter");

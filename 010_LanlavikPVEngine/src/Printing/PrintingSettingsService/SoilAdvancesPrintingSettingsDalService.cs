@@ -291,7 +291,7 @@ VALUES(@Id, @ThirdId, @DomainId, @DocumentId, @AmountKindId, @FarmId, @EconomicE
         /// <param name="farmIds">Farms ids.</param>
         /// <param name="connect">Connection parameters.</param>
         /// <returns>Business result.</returns>
-        public static BusinessResult DeleteSettingsFromFarm(List<Guid> farmIds, ConnectBase connect)
+        public static BusinessResult DeleteSettingsFromFarm(List<Guid> farmIds, ConnectBase connect = null)
         {
             var businessResult = new BusinessResult();
             // The domain is taken from the context parameter, not from a caller-supplied value.

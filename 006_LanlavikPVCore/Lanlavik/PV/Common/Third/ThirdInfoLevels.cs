@@ -15,6 +15,9 @@ namespace Lanlavik.PV.Common.Third
         Contact = 32,
         UserInfos = 64,
         ThirdCoreInfos = 128,
-        ThirdFarmGroupRightInfos = 256
+        ThirdFarmGroupRightInfos = 256,
+
+        /// <summary>The farm saves' name of the third's own row.</summary>
+        Third = ThirdCoreInfos
     }
 }

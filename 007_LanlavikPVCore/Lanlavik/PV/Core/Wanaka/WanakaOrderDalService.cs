@@ -265,6 +265,44 @@ namespace Lanlavik.PV.Core.Wanaka
             return br;
         }
 
+        /// <summary>Deletes the orders of the given farms (a farm deletion), their plots first.</summary>
+        public static BusinessResult DeleteOrdersFromFarmIds(List<Guid> farmIds, ConnectBase connect = null)
+        {
+            var br = new BusinessResult();
+            if (farmIds == null || farmIds.Count == 0)
+            {
+                return br;
+            }
+
+            var orderIds = new List<Guid>();
+            const string query = @"SELECT PV.WanakaOrder.Id
+                                     FROM PV.WanakaOrder
+                                    WHERE PV.WanakaOrder.FarmId IN (SELECT Id FROM @FarmIds)
+                                      AND PV.WanakaOrder.DomainId = @DomainId;";
+            using (var con = new DataAccessSession<SqlDataExceptionHandlerOrder>(connect, br))
+            {
+                using (DataAccessCommand cmd = con.CreateSqlCommand(query))
+                {
+                    cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds.Distinct()));
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            orderIds.Add(reader.GetGuidValue("Id"));
+                        }
+                    }
+                }
+                if (br.IsSuccess)
+                {
+                    br.Merge(DeleteOrders(orderIds, con.Connection));
+                }
+                if (br.IsSuccess)
+                    con.Complete();
+            }
+            return br;
+        }
+
         private static void SetCmdParameters(WanakaOrder order, DataAccessCommand cmd)
         {
             cmd.SetParam("@Id", order.Id);

@@ -445,7 +445,7 @@ AND BenefitKindId = @BenefitKindId
         /// table-valued parameter, so a single statement deletes every benefit of those farms in
         /// the current domain.
         /// </summary>
-        internal static BusinessResult DeleteFarmBenefitsFromFarm(List<Guid> farmIds, ConnectBase connect)
+        internal static BusinessResult DeleteFarmBenefitsFromFarm(List<Guid> farmIds, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(farmIds, "farmIds");
 

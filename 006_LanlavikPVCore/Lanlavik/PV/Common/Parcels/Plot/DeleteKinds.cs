@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SupportId = 2,
         Sheet = 4,
         DeleteAsSoonAsPossible = 8,
-        Classic = DetailedPropagation
+        Classic = DetailedPropagation,
+
+        /// <summary>The plots of deleted farms, removed with no check of what uses them; number chosen.</summary>
+        DeleteWithoutChecking = 16
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
     /// <summary>Description of a company labor: the company it works for.</summary>
     public class CompanyLaborDescription
     {
-        public Guid? CompanyId { get; set; }
+        public Guid CompanyId { get; set; }
 
         public short IsVisible { get; set; }
     }

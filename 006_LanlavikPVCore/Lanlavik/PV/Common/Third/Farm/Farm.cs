@@ -20,5 +20,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         public List<Lanlavik.PV.Common.Characteristic.DataCharacteristic> DataCharacteristics { get; set; }
 
         public Cuaderno.CuadernoInfo CuadernoInfo { get; set; }
+
+        /// <summary>The specifications (contracts) the farm takes part in, with its contract numbers.</summary>
+        public List<FarmSpecification> Specifications { get; set; }
     }
 }

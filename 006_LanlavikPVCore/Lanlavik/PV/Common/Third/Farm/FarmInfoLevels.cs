@@ -2,7 +2,7 @@ using System;
 
 namespace Lanlavik.PV.Common.Third.Farm
 {
-    /// <summary>The parts of a farm loaded with it.</summary>
+    /// <summary>The parts of a farm loaded or saved with it (All: every part).</summary>
     [Flags]
     public enum FarmInfoLevels
     {
@@ -18,6 +18,31 @@ namespace Lanlavik.PV.Common.Third.Farm
         Land = 128,
         ExternalSystemCode = 256,
         Aspects = 512,
-        All = 1024
+        /// <summary>The farm's third columns (identification, telephone...).</summary>
+        FarmThird = 2048,
+        /// <summary>The farmers of the farm (FarmerIds).</summary>
+        Labor = 4096,
+        /// <summary>The PER data of the farm by harvest year (FarmPERs).</summary>
+        Crop = 8192,
+        /// <summary>The plant and livestock health data (FarmPLVH).</summary>
+        PLVH = 16384,
+        /// <summary>How many synchronisation baskets hold each farm (loaded with the right of function 154).</summary>
+        Benefit = 32768,
+        FarmBenefit = 65536,
+        FarmCharacteristics = 131072,
+        FarmOAD = 262144,
+        CuadernoInfo = 524288,
+        All = Farm | FarmGroupInformations | CompanyInfo | Specifications | Localisation | GroupingEffectifSirenAspect | ThirdFirmUnicity
+            | Land | ExternalSystemCode | Aspects | 1024 | FarmThird | Labor | Crop | PLVH | Benefit | FarmBenefit | FarmCharacteristics
+            | FarmOAD | CuadernoInfo,
+
+        // The names the saves and the client give the same parts.
+        Specification = Specifications,
+        ThirdFarmer = Labor,
+        FarmerIds = Labor,
+        FarmPERs = Crop,
+        FarmBenefits = FarmBenefit,
+        FarmCharacteristic = FarmCharacteristics,
+        FarmOADs = FarmOAD
     }
 }

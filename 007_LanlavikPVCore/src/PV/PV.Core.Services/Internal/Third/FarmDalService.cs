@@ -25,7 +25,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Data.SqlClient;
-using NoteVersion = Lanlavik.PV.Common.Concepts._Holding.FarmGroup.NoteVersion;
 using Lanlavik.Progiciel.Data;
 
 namespace Lanlavik.PV.Core.Third.Farm
@@ -61,7 +60,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 				{
 					command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 					command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@farmGroupIds", farmGroupIds));
-					using (DataAccessReaderResult reader = command.ExecuteNonQuery())
+					using (DataAccessNonQueryResult reader = command.ExecuteNonQuery())
 					{
 					}
 				}
@@ -337,7 +336,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 		/// <param name="bddTableName">Name of the concept table.</param>
 		/// <param name="connect">Is instance of the Connection.</param>
 		/// <returns>BusinessResult</returns>
-		private static BusinessResult DeleteLinkedConceptWithMapObject(List<Guid> farmIds, string bddTableName, ConnectBase connect)
+		private static BusinessResult DeleteLinkedConceptWithMapObject(List<Guid> farmIds, string bddTableName, ConnectBase connect = null)
 		{
 			// farmIds may be empty. Both lists are then empty and the two deletes affect no rows.
 			ParameterHelper.CheckNullParameter(farmIds, "farmIds");

@@ -12,6 +12,7 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Representation;
+using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
 using Lanlavik.PV.Core.Third.FarmLabor;
@@ -32,7 +33,7 @@ namespace Lanlavik.PV.Core.Third.Farm
     /// <summary>
     /// Provides the database services of access to the farms
     /// </summary>
-    public partial class FarmDalService : ThirdDalService, Common.Third.Farm.IFarmDataAccess
+    public partial class FarmDalService : ThirdDalService, IFarmDataAccess
     {
         /// <summary>
         /// Add the given Farm PER
@@ -141,7 +142,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                         // The result of GetFarmGroup is assigned to a local that is not used after
                         // this block. Any effect comes from the call itself.
-                        if (farmFilter.MergeLevel != MergeFarmGroup.MergeLevel.NO_MERGE)
+                        if (farmFilter.MergeLevel != Common.Third.MergeFarmGroup.MergeLevel.NO_MERGE)
                         {
                             // Ajout ou update du FARMGROUP dans la liste
                             var farmGroup = new Common.Third.Farm.FarmGroup();

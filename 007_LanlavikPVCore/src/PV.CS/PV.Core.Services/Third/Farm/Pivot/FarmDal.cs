@@ -1,8 +1,3 @@
-using IP.ServiceModel.MWC;
-using IP.ServiceModel.MWC.Cost;
-using IP.ServiceModel.MWC.Storage;
-using IPC.Common.MWC.Cost;
-using IPT.Common.Cost;
 using IW;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
@@ -40,8 +35,7 @@ using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.PV.Engine.Fertilizing;
 using Lanlavik.PV.Engine.Printing;
-using IP.Data;
-using IP.Data.MWC;
+using PrintingSettingsService = Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
@@ -206,7 +200,7 @@ SELECT Id AS FarmGroupId FROM @Ids
         /// </summary>
         /// <param name="farmIds"></param>
         /// <param name="connect"></param>
-        public static BusinessResult<Dictionary<Guid, Guid>> LoadFarmGroupIdsFromFarmIds(IEnumerable<Guid> farmIds, ConnectBase connect)
+        public static BusinessResult<Dictionary<Guid, Guid>> LoadFarmGroupIdsFromFarmIds(IEnumerable<Guid> farmIds, ConnectBase connect = null)
         {
             var br = new BusinessResult<Dictionary<Guid, Guid>>();
             br.Value = new Dictionary<Guid, Guid>();
@@ -242,7 +236,7 @@ SELECT Id AS FarmGroupId FROM @Ids
         /// </summary>
         /// <param name="farmIds"></param>
         /// <param name="connect"></param>
-        public static BusinessResult<Dictionary<Guid, Guid>> LoadSupportIdsFromFarmIds(IEnumerable<Guid> farmIds, ConnectBase connect)
+        public static BusinessResult<Dictionary<Guid, Guid>> LoadSupportIdsFromFarmIds(IEnumerable<Guid> farmIds, ConnectBase connect = null)
         {
             var br = new BusinessResult<Dictionary<Guid, Guid>>();
             br.Value = new Dictionary<Guid, Guid>();
@@ -278,7 +272,7 @@ SELECT Id AS FarmGroupId FROM @Ids
         /// <param name="farmIds">farmids qui contienne les concernées</param>
         /// <param name="farmGroupIds">farmGroupids qui contienne les concernées</param>
         /// <param name="connect"></param>
-        public static BusinessResult<List<Guid>> LoadRemainingFarmGroupIds(IEnumerable<Guid> farmIds, IEnumerable<Guid> farmGroupIds, ConnectBase connect)
+        public static BusinessResult<List<Guid>> LoadRemainingFarmGroupIds(IEnumerable<Guid> farmIds, IEnumerable<Guid> farmGroupIds, ConnectBase connect = null)
         {
             var br = new BusinessResult<List<Guid>>();
             br.Value = new List<Guid>();

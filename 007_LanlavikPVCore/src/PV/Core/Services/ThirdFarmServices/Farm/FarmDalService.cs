@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Right;
