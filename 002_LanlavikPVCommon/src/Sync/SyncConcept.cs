@@ -325,6 +325,8 @@ namespace Lanlavik.PV.Common.Sync
         /// <summary>The user-defined characteristics.</summary>
         Characteristic = 412,
         /// <summary>The targets of the lists.</summary>
-        Target = 413
+        Target = 413,
+        /// <summary>The fertilizers (the fertilizer DAL's sync base).</summary>
+        Fertilizer = 414
     }
 }

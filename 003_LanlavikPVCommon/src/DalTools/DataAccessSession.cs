@@ -48,8 +48,8 @@ namespace Lanlavik.PV.Common.DalTools
         /// Initialise une nouvelle instance de la classe <see cref="DataAccessSession{TDataAccessExceptionHandler}" />
         /// </summary>
         /// <param name="conn">Connexion à la base de données</param>
-        /// <param name="br">Résultat métier</param>
-        public DataAccessSession(ConnectBase conn, BusinessResult br) : this(conn, TransactionScopeOption.Required, br) { }
+        /// <param name="businessResult">Résultat métier</param>
+        public DataAccessSession(ConnectBase conn, BusinessResult businessResult) : this(conn, TransactionScopeOption.Required, businessResult) { }
 
         /// <summary>
         /// Initialise une nouvelle instance de la classe <see cref="DataAccessSession{TDataAccessExceptionHandler}" />

@@ -11,10 +11,17 @@ namespace Lanlavik.Data.SqlClient
         private readonly BusinessResult _businessResult;
 
         public DataAccessCommand(SqlCommand command, DataAccessExceptionHandlerBase exceptionHandler, BusinessResult businessResult)
+            : this(command, exceptionHandler, businessResult, null)
+        {
+        }
+
+        /// <summary>A command of a session over the given connection, which <see cref="Connection"/> hands on.</summary>
+        public DataAccessCommand(SqlCommand command, DataAccessExceptionHandlerBase exceptionHandler, BusinessResult businessResult, ConnectBase connection)
         {
             SqlCommand = command ?? throw new ArgumentNullException(nameof(command));
             _exceptionHandler = exceptionHandler;
             _businessResult = businessResult;
+            Connection = connection;
         }
 
         /// <summary>The underlying command.</summary>
@@ -30,7 +37,8 @@ namespace Lanlavik.Data.SqlClient
 
         public int TimeOut { get => SqlCommand.CommandTimeout; set => SqlCommand.CommandTimeout = value; }
 
-        public SqlConnection Connection => SqlCommand.Connection;
+        /// <summary>The connection of the session the command was made in (callers run their next queries on it).</summary>
+        public ConnectBase Connection { get; }
 
         public static implicit operator SqlCommand(DataAccessCommand command) => command?.SqlCommand;
 

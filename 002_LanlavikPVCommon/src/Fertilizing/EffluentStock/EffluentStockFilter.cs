@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Fertilizing.EffluentStock
 
         public Guid? SourceHarvestYearId { get; set; }
 
-        public Guid? SourceFertilizerId { get; set; }
+        public Guid SourceFertilizerId { get; set; }
 
         /// <summary>The effluent stocks used by an action are checked.</summary>
         public bool CheckUsedEffluentStocks { get; set; }

@@ -90,6 +90,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         MainField = Main,
         SecondaryField = Secondary,
         UndersownPrecedent = PreviousUndersown,
-        NonUndersownPrecedent = NextUndersown
+        NonUndersownPrecedent = NextUndersown,
+
+        /// <summary>The plots whose surface is the farm's utilised agricultural area (the effluent stocks' farm surface): the main plots.</summary>
+        UtilizedAgriculturalArea = Main
     }
 }

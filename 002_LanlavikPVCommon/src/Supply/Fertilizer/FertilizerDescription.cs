@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         public Guid? FertiFertilizerId { get; set; }
 
-        public int? FertilizerTypeId { get; set; }
+        public short? FertilizerTypeId { get; set; }
 
         /// <summary>The fertilizer is standardized or approved.</summary>
         public bool IsStandardizedOrApproved { get; set; }

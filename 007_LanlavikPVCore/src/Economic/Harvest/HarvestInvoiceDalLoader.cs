@@ -270,7 +270,7 @@ WHERE
             // consumer below.
             var harvestMovementIds = businessResult.Value.SelectMany(item => item.Lines).Select(line => line.HarvestMovementId).Distinct();
 
-            var harvestMovementDalLoader = new Action.HarvestMovementDalLoader(businessResult, connection);
+            var harvestMovementDalLoader = new Core.Action.HarvestMovementDalLoader(businessResult, connection);
             // The second argument is true only when the call is not part of a synchronisation.
             var characteristicValuesByMovement = harvestMovementDalLoader.LoadCharacteristicValues(new HashSet<Guid>(harvestMovementIds), !SqlQueryService.IsSynchronizing());
 

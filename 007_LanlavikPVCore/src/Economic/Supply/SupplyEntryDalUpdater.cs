@@ -213,7 +213,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 var concatQuery = sqlQueryFormat;
                 // For a delivery, every line's IsUpdatedStock is cleared in the same batch, so
                 // stock is recomputed after the header changes.
-                if (currentSupplyEntry.SupplyEntryDescription.SupplyEntryKind == PV.Common.Economic.Supply.SupplyEntryKind.Delivery)
+                if (currentSupplyEntry.SupplyEntryDescription.SupplyEntryKind == (int)PV.Common.Economic.Supply.SupplyEntryKind.Delivery)
                 {
 
                     // Both statements are filtered by DomainId, so rows from another domain are

@@ -199,7 +199,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
                         if ((int?)command.ExecuteScalar().CommandResultAsInt > 0)
                         {
                             businessResult.AddError(() => supplyEntry.SupplyEntryDescription.FarmId,
-                                BusinessErrorKindsPV.FieldRef.Consistency, supplyEntry.SupplyEntryDescription.SupplyEntryKind == SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry
+                                BusinessErrorKindsPV.FieldRef.Consistency, supplyEntry.SupplyEntryDescription.SupplyEntryKind == (int)SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry
                                 ? "Core.Economic.Supply.Inventory.Message.SupplyEntryFarmGroupConsistencyError"
                                 : "Core.Economic.Supply.Message.SupplyEntryFarmGroupConsistencyError");
                             businessResult.Value.Add(supplyEntry.Id);
@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
             // Inventory result entries and entries with no third party are skipped, since only
             // invoices and credit notes carry a supplier.
             foreach (SupplyEntry supplyEntry in new SupplyEntryCollection(supplyEntries.Where(item => !item.SupplyEntryDescription.ThirdId.IsNullOrEmpty()
-                                                                                                        && item.SupplyEntryDescription.SupplyEntryKind != SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry)))
+                                                                                                        && item.SupplyEntryDescription.SupplyEntryKind != (int)SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry)))
             {
                 // The third party kinds are loaded once per entry, so repeated third parties are
                 // queried again each time.
@@ -253,7 +253,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         {
             var businessResult = new BusinessResult();
             var fillableSupplyEntries = new SupplyEntryCollection(supplyEntries.Where(item => !item.SupplyEntryDescription.ThirdId.IsNullOrEmpty()
-                                                                && item.SupplyEntryDescription.SupplyEntryKind != SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry));
+                                                                && item.SupplyEntryDescription.SupplyEntryKind != (int)SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry));
             if (fillableSupplyEntries.IsNullOrEmpty())
             {
                 return businessResult;
@@ -328,7 +328,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
             {
                 // Inventories are blocked with an error, while invoices and credit notes only get
                 // a warning. Both messages include the purchasing farm name.
-                if (entry.SupplyEntryDescription.SupplyEntryKind == SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry)
+                if (entry.SupplyEntryDescription.SupplyEntryKind == (int)SupplyEntryRef.SupplyEntryKinds.InventoryResultEntry)
                 {
                     businessResult.AddError(() => entry.SupplyEntryDescription.FarmId, BusinessErrorKindsPV.FieldRef.Consistency, "Core.Economic.Supply.Inventory.Message.PurchaseFarmInventory", farm.PurchaseFarm.Name);
                 }
@@ -403,7 +403,7 @@ GROUP BY SE.Id, SE.ThirdId, SE.Description;";
                             // this comparison treats the entered gross of a credit note as the
                             // opposite sign of the line sum. For example, lines summing to 80
                             // compare as -80.
-                            if (supplyEntry.SupplyEntryDescription.SupplyEntryKind == SupplyEntryRef.SupplyEntryKinds.CreditNoteEntry)
+                            if (supplyEntry.SupplyEntryDescription.SupplyEntryKind == (int)SupplyEntryRef.SupplyEntryKinds.CreditNoteEntry)
                             {
                                 supplyEntryNetAmount = -supplyEntryNetAmount;
                             }

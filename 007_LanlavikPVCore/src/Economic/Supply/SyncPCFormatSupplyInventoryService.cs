@@ -53,7 +53,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
 			// inventory kind and its amounts and comment are cleared.
 			foreach (var entry in entities)
 			{
-				entry.SupplyEntryDescription.SupplyEntryKind = SupplyEntryKind.Inventory;
+				entry.SupplyEntryDescription.SupplyEntryKind = (int)SupplyEntryKind.Inventory;
 				entry.SupplyEntryDescription.DiscountAmount = null;
 				entry.SupplyEntryDescription.Comment = null;
 				entry.SupplyEntryDescription.GrossAmount = null;

@@ -1063,7 +1063,7 @@ VALUES (@AverageLivestockId,
 
 											//Create EffluentStock
 											effluentStockToAdd = new EffluentStock();
-											EffluentStockRule.InitializeDefaultValues(effluentStockToAdd, harvestYearId, farmId);
+											EffluentStockRule.InitializeDefaultValues(effluentStockToAdd, harvestYearId, farmId, 0m);
 											effluentStockToAdd.FertilizerId = averageLivestockFertilizer.FertilizerId;
 											// The opening stock is carried over from the previous
 											// harvest year of the same farm and fertilizer before

@@ -652,7 +652,7 @@ WHERE PV.Plot.DomainId = @DomainId
                                 sqlCommand.Parameters.Clear();
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", effluentStockItem.FarmId));
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", effluentStockItem.HarvestYearId));
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", (int)PVPlotKinds.UtilizedAgriculturalArea));
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PVPlotKindId", (int)Common.Parcels.Plot.PVPlotKinds.UtilizedAgriculturalArea));
                                 // Plots whose national crop has this code are left out of the
                                 // area.
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@CodeRNtoExclude", "001", false));

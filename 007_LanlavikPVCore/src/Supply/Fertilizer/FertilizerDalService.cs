@@ -11,6 +11,7 @@ using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.Progiciel.Data;
+using Lanlavik.Rights;
 using Lanlavik.PV.Core.Fertilizing.EffluentStock;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;

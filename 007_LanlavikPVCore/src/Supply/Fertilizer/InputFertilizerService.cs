@@ -285,7 +285,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
             // --------------------------------------------------------------------
 
             // Check equality
-            BusinessResult businessResultEquality = FertilizerRuleService.CheckUnicity(new PV.Common.Supply.Fertilizer.FertilizerCollection(entities));
+            BusinessResult businessResultEquality = FertilizerRuleService.CheckUnicity(new PV.Common.Supply.Fertilizer.FertilizerCollection(entities), false);
 
             // When the only violations are unicity conflicts, those entities are matched to
             // existing ones rather than rejected.

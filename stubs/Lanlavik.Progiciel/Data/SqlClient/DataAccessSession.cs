@@ -53,7 +53,7 @@ namespace Lanlavik.Progiciel.Data.SqlClient
         public DataAccessCommand CreateSqlCommand(string commandText)
         {
             Connection.Open();
-            return new DataAccessCommand(Connection.CreateSqlCommand(commandText), Handler, BusinessResult);
+            return new DataAccessCommand(Connection.CreateSqlCommand(commandText), Handler, BusinessResult, Connection);
         }
 
         /// <summary>A command whose text is formatted with the arguments.</summary>

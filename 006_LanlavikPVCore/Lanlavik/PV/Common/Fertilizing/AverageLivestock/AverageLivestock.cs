@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
             AttendanceTime = attendanceTime;
             CourseTime = courseTime;
             NManageable = nManageable;
-            FreeStall = freeStall;
+            FreeStall = freeStall ? (short)1 : (short)0;
             N = n;
             P = p;
             AverageDailyGain = averageDailyGain;
@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
             TotalConcentrate = totalConcentrate;
             GrassConsumption = grassConsumption;
             LiveWeight = liveWeight;
-            PotatoOrBeetFodder = potatoOrBeetFodder;
+            PotatoOrBeetFodder = (short)potatoOrBeetFodder;
             CustomFodderConsumption = customFodderConsumption;
             TimeStamp = timeStamp;
             AverageLivestockFertilizers = averageLivestockFertilizers ?? new AverageLivestockFertilizerCollection();
@@ -84,27 +84,27 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
 
         public short IsLocked { get; set; }
 
-        public bool FreeStall { get; set; }
+        public short FreeStall { get; set; }
 
         public decimal N { get; set; }
 
-        public decimal P { get; set; }
+        public decimal? P { get; set; }
 
-        public decimal K { get; set; }
+        public decimal? K { get; set; }
 
-        public int MilkProduction { get; set; }
+        public int? MilkProduction { get; set; }
 
-        public int AverageDailyGain { get; set; }
+        public int? AverageDailyGain { get; set; }
 
-        public int LiveWeight { get; set; }
+        public int? LiveWeight { get; set; }
 
         public decimal? TotalConcentrate { get; set; }
 
-        public decimal GrassConsumption { get; set; }
+        public decimal? GrassConsumption { get; set; }
 
-        public decimal PotatoOrBeetFodder { get; set; }
+        public short PotatoOrBeetFodder { get; set; }
 
-        public decimal CustomFodderConsumption { get; set; }
+        public decimal? CustomFodderConsumption { get; set; }
 
         public superTimeStamp TimeStamp { get; set; }
 

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDelivery
 
         public string Comment { get; set; }
 
-        public DateTime DeliveryDate { get; set; }
+        public DateTime? DeliveryDate { get; set; }
 
         public Guid? FarmGroupId { get; set; }
 

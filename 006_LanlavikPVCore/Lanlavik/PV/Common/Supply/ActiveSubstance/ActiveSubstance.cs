@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 
         public decimal? MaxPlotQuantity { get; set; }
 
-        public Guid? MaxPlotQuantityUnitId { get; set; }
+        public Guid MaxPlotQuantityUnitId { get; set; }
 
         public ActiveSubstanceCeilingCollection Ceilings { get; set; }
 

@@ -3,7 +3,7 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
     /// <summary>Spanish field-notebook (cuaderno) data of a fertilizer.</summary>
     public class FertilizerCuadernoInfo
     {
-        public int? FertilizerMaterialId { get; set; }
+        public short? FertilizerMaterialId { get; set; }
 
         /// <summary>The fertilizer's code in the SIEX (the Spanish farm register).</summary>
         public string SiexCode { get; set; }
