@@ -19,6 +19,8 @@ using Lanlavik.PV.Core.Settings;
 
 namespace Lanlavik.PV.Core.Sync;
 
+using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+
 /// <summary>
 /// Merge entity service for ixrivia synchronization.
 /// </summary>

@@ -14,12 +14,14 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.PV.Common.ConsistencyRule;
+using static Lanlavik.PV.Common.ConsistencyRule;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Action;
 
 namespace Lanlavik.PV.Core.Sync
 {
+    using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+
     public class SyncSmartPhonePlotMerger
     {
         #region Properties
