@@ -55,15 +55,6 @@ using Lanlavik.PV.Core.Map.Config.SheetDataSource;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.Domain;
-using Lanlavik.PV.Core.Rules.Initialization;
-using Lanlavik.PV.Core.Rules.Right;
-using Lanlavik.PV.Core.Rules.Supply.Phyto;
-using Lanlavik.PV.Core.Rules.Supply.Phyto.InputDoseManager;
-using Lanlavik.PV.Core.Rules.Supply.Phyto.InputPhytoManager;
-using Lanlavik.PV.Core.Rules.Supply.Phyto.OADMileos;
-using Lanlavik.PV.Core.Rules.Third;
-using Lanlavik.PV.Core.Rules.Third.Trader;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Supply.Phyto;
 using Lanlavik.PV.Core.Sync;
@@ -75,7 +66,6 @@ using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Core.Upgrade;
 using Lanlavik.PV.Core.Characteristic;
-using Charte.Component.Entities;
 
 
 namespace Lanlavik.PV.Core.Initialization

@@ -1,6 +1,6 @@
-// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Domain.ApplicationDescription: the application
+// Stand-in for the maker's framework class Lanlavik.Data.ApplicationDescription: the application
 // starting (name, version and the database versions it runs on).
-namespace Lanlavik.Progiciel.Data.Domain
+namespace Lanlavik.Data
 {
     public class ApplicationDescription
     {
