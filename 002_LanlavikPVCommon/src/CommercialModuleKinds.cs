@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("PURCHFARM", "PurchFarm")]
         PURCHFARM = 128,
         [EnumValueDescription("MAINTEQUIP", "MaintEquip")]
-        MAINTEQUIP = 256
+        MAINTEQUIP = 256,
+        /// <summary>The agricultural thirds (the initialisation gives the main company its companies with it); number and code chosen.</summary>
+        [EnumValueDescription("AGRITHIRD", "AgriThird")]
+        AGRITHIRD = 512
     }
 }

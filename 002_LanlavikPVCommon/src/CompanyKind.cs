@@ -15,6 +15,11 @@ namespace Lanlavik.PV.Common
         Organization = 7,
         Farm = 8,
         MyCompany = 9,
-        COOPERATIVE = 10
+        COOPERATIVE = 10,
+        /// <summary>The main company of a domain (the organism's own company; the T-SQL joins the organisation's company on
+        /// CompanyKindId 2).</summary>
+        MainCompany = Structure,
+        /// <summary>Another company of the domain, as the initialisation creates one beside the main company.</summary>
+        Company = Creator
     }
 }

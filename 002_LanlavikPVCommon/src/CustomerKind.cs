@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common
         Individual = FarmOrGroup,
         Organisme = Organism,
         Supplier = 21,
+        /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>
+        Provider = Supplier,
         MonoPlant = 22,
         MultiSite = 23,
         OA = 24,

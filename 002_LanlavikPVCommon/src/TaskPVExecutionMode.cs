@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common
         /// <summary>No mode stored at the level read: the setting of the level above applies.</summary>
         NOT_AUTHORIZED = None,
         /// <summary>After the task it follows has succeeded (the document tasks); number chosen.</summary>
-        AfterSuccess = 4
+        AfterSuccess = 4,
+        /// <summary>Once at the first synchronisation, then at each launch (the referential tasks a new domain is given); number chosen.</summary>
+        SynchronizationOnceAndAfterEachNextLaunch = 5
     }
 }

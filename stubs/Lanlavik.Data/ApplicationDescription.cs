@@ -6,6 +6,13 @@ namespace Lanlavik.Data
     {
         public string Name { get; set; }
 
+        /// <summary>The name the application's domains are registered under: its name.</summary>
+        public string ApplicationName
+        {
+            get => Name;
+            set => Name = value;
+        }
+
         public string Version { get; set; }
 
         public string VersionBaseMin { get; set; }

@@ -11,5 +11,19 @@ namespace Lanlavik.IO
             source.CopyTo(destination);
             destination.Flush();
         }
+
+        /// <summary>Copies at most the given number of bytes of the source, from its current position, to the destination.</summary>
+        public static void CopyStream(Stream source, Stream destination, long length)
+        {
+            var buffer = new byte[81920];
+            long left = length;
+            int read;
+            while (left > 0 && (read = source.Read(buffer, 0, (int)System.Math.Min(buffer.Length, left))) > 0)
+            {
+                destination.Write(buffer, 0, read);
+                left -= read;
+            }
+            destination.Flush();
+        }
     }
 }

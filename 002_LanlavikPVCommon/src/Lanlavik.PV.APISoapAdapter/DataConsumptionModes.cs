@@ -8,6 +8,9 @@ namespace Lanlavik.PV.APISoapAdapter
         [EnumValueDescription("Undefined", "")]
         Undefined = 0,
         [EnumValueDescription("Third", "THIRD-PARTY")]
-        Third = 1
+        Third = 1,
+        /// <summary>The user consumes the data of his own domain (the owner's mode, as 022 names it).</summary>
+        [EnumValueDescription("UserConsumptionMode", "OWNER")]
+        UserConsumptionMode = 2
     }
 }

@@ -24,6 +24,8 @@ namespace Lanlavik.PV.Common.Right
         public static explicit operator RightKinds(int rightsKindId) => new RightKinds((RightKind)rightsKindId);
 
         public const RightKind Display = RightKind.Consultation;
+        /// <summary>Seeing a function (the initialisation gives the roles the visibility of the functions): its consultation.</summary>
+        public const RightKind Visibility = RightKind.Consultation;
         public const RightKind identity = RightKind.Consultation;
         public const RightKind Write = RightKind.Consultation | RightKind.Creation;
         public const RightKind Edition = RightKind.Consultation | RightKind.Creation | (RightKind)(1 << 8);

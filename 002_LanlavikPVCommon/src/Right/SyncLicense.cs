@@ -8,7 +8,8 @@ namespace Lanlavik.PV.Common.Right
     {
         public string ClientId { get; set; }
 
-        public string SecondaryLicense { get; set; }
+        /// <summary>The secondary licence file, as a stream (the framework reads and installs it so).</summary>
+        public System.IO.Stream SecondaryLicense { get; set; }
 
         public Dictionary<string, short> LicenseCommercialModules { get; set; }
     }

@@ -15,6 +15,10 @@ namespace Lanlavik.PV.Common.Right
         TransmitOnly = 128,
         PersonalLicence = 256,
         PersonalInitialization = 512,
-        FromPersonalLicenceActivity = 1024
+        FromPersonalLicenceActivity = 1024,
+        /// <summary>A limit on the data a role loads, and on the data it modifies (technical role rights with a value and a
+        /// maximum); numbers chosen.</summary>
+        LoadLimit = 2048,
+        ModificationLimit = 4096
     }
 }

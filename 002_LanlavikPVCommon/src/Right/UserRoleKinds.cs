@@ -14,6 +14,10 @@ namespace Lanlavik.PV.Common.Right
         InternalUser = 64,
         Farm = 128,
         Company = 256,
-        FarmGroup = 512
+        FarmGroup = 512,
+        /// <summary>A role the initialisation gives to users (the administrator, the driver...); numbers chosen.</summary>
+        Assigned = 1024,
+        /// <summary>A role the initialisation creates with no user.</summary>
+        NotAssigned = 2048
     }
 }

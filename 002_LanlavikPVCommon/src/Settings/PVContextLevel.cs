@@ -54,6 +54,8 @@ namespace Lanlavik.PV.Common.Settings
         // Names the 007 settings DALs give the same levels.
         USER = User,
         DOMAIN = Domain,
+        /// <summary>The settings of the database: the domain's.</summary>
+        DataBase = Domain,
         GLOBAL = Global,
         NONE = None,
         Labor = User,

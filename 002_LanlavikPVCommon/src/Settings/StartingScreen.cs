@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common.Settings
         Farms = 8,
         SamplingMap = 9,
         CropMap = 10,
-        Scouting = 11
+        Scouting = 11,
+        /// <summary>The farm screen (the initialisation's default settings open on it).</summary>
+        Farm = Farms
     }
 }

@@ -28,6 +28,7 @@ using Lanlavik.PV.Common.Credential;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Initialization;
 using Lanlavik.PV.Common.List.HarvestYear;
+using Lanlavik.PV.Common.List.TreatmentKind;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Map.Config.Sheet;
@@ -70,6 +71,8 @@ using Lanlavik.PV.Core.Characteristic;
 
 namespace Lanlavik.PV.Core.Initialization
 {
+    using Map = Lanlavik.PV.Common.Map;
+
     /// <summary>
     /// Classe du service d'initialisation
     /// </summary>
@@ -1869,7 +1872,7 @@ namespace Lanlavik.PV.Core.Initialization
             ParameterHelper.CheckNullParameter(businessResult, "businessResult");
             CompanyInitializationInfo initInfos = new CompanyInitializationInfo();
             StreamResponse response = new InputCompanyStreamingService().LoadCompanies(new RequestCompanyParameters { CompanyKind = CompanyKind.MainCompany, InfoLevel = CompanyInfoLevels.ThirdDescription | CompanyInfoLevels.Description, LoadAspect = true });
-            initInfos.Companies = ((CompanyStream)response.Stream).Companies;
+            initInfos.Companies = new CompanyCollection(((CompanyStream)response.Stream).Companies);
             businessResult.Merge(response.Br);
             if (businessResult.HasViolations())
             {

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Data.SqlClient.SqlHelper: server-level SQL work (data sources, stored procedures).
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Data.SqlClient;
 
 namespace Lanlavik.Data.SqlClient
@@ -16,7 +17,7 @@ namespace Lanlavik.Data.SqlClient
         public string DataSource { get; }
 
         /// <summary>The data sources of the settings' connection strings.</summary>
-        public static List<string> GetDataSources()
+        public static string[] GetDataSources()
         {
             var sources = new List<string>();
             foreach (string connectionString in new[] { ConnectBase.DefaultConnectionString, ConnectBase.AdministrationConnectionString })
@@ -27,7 +28,7 @@ namespace Lanlavik.Data.SqlClient
                 if (!string.IsNullOrEmpty(source) && !sources.Contains(source))
                     sources.Add(source);
             }
-            return sources;
+            return sources.ToArray();
         }
 
         /// <summary>Runs a stored procedure in the given database with an administration connection.</summary>
@@ -170,6 +171,90 @@ namespace Lanlavik.Data.SqlClient
             return new[] { file };
         }
 
+        /// <summary>Backs the database up into the folder, in a file named after the database ({DatabaseName}.bak).</summary>
+        public string[] BackupDatabase(string databaseName, string path)
+        {
+            return BackupDatabase(databaseName, path, "{DatabaseName}.{FileExtension}");
+        }
+
+        /// <summary>The full path of the data file (the first one) of the database.</summary>
+        public string GetDatabaseFile(string databaseName)
+        {
+            return ExecuteOnMaster(command =>
+            {
+                command.CommandText = "SELECT TOP 1 physical_name FROM sys.master_files WHERE database_id = DB_ID(@name) AND type = 0 ORDER BY file_id";
+                command.Parameters.AddWithValue("@name", databaseName);
+                object value = command.ExecuteScalar();
+                return value == null || value == System.DBNull.Value ? null : (string)value;
+            });
+        }
+
+        /// <summary>The server's default folder of database log files.</summary>
+        public string DatabaseDirectoryLogPath
+        {
+            get
+            {
+                return ExecuteOnMaster(command =>
+                {
+                    command.CommandText = "SELECT CAST(SERVERPROPERTY('InstanceDefaultLogPath') AS NVARCHAR(4000))";
+                    object value = command.ExecuteScalar();
+                    return value == null || value == System.DBNull.Value ? null : ((string)value).TrimEnd('\\');
+                });
+            }
+        }
+
+        /// <summary>
+        /// Deletes the rows of the table matching the condition (a T-SQL predicate on its columns, given by the caller) and,
+        /// before them, the rows of every table that references them through a foreign key, down the references; each
+        /// statement waits up to the timeout (seconds).
+        /// </summary>
+        public void DeleteCascade(ConnectBase connect, string tableName, string whereClause, int commandTimeout)
+        {
+            DeleteCascade(connect, tableName, "SELECT * FROM " + tableName + " WHERE " + whereClause, commandTimeout, new HashSet<string>(System.StringComparer.OrdinalIgnoreCase));
+        }
+
+        private static void DeleteCascade(ConnectBase connect, string tableName, string rowsQuery, int commandTimeout, HashSet<string> visited)
+        {
+            if (!visited.Add(tableName))
+                return;
+
+            // The foreign keys of other tables onto this one, a column pair a row.
+            var references = new List<(string ConstraintName, string ChildTable, string ChildColumn, string ParentColumn)>();
+            using (SqlCommand command = connect.CreateSqlCommand(
+                @"SELECT fk.name, QUOTENAME(OBJECT_SCHEMA_NAME(fk.parent_object_id)) + '.' + QUOTENAME(OBJECT_NAME(fk.parent_object_id)),
+                         QUOTENAME(COL_NAME(fkc.parent_object_id, fkc.parent_column_id)), QUOTENAME(COL_NAME(fkc.referenced_object_id, fkc.referenced_column_id))
+                  FROM sys.foreign_keys fk
+                  INNER JOIN sys.foreign_key_columns fkc ON fkc.constraint_object_id = fk.object_id
+                  WHERE fk.referenced_object_id = OBJECT_ID(@table)
+                  ORDER BY fk.name, fkc.constraint_column_id"))
+            {
+                command.Parameters.AddWithValue("@table", tableName);
+                command.CommandTimeout = commandTimeout;
+                using (SqlDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                        references.Add((reader.GetString(0), reader.GetString(1), reader.GetString(2), reader.GetString(3)));
+                }
+            }
+
+            foreach (var foreignKey in references.GroupBy(reference => reference.ConstraintName))
+            {
+                string childTable = foreignKey.First().ChildTable;
+                string join = string.Join(" AND ", foreignKey.Select(reference => "c." + reference.ChildColumn + " = p." + reference.ParentColumn));
+                DeleteCascade(connect, childTable,
+                    "SELECT c.* FROM " + childTable + " c WHERE EXISTS (SELECT 1 FROM (" + rowsQuery + ") p WHERE " + join + ")", commandTimeout, visited);
+            }
+
+            // The rows of this table that the query selects: matched on all their columns.
+            using (SqlCommand command = connect.CreateSqlCommand("DELETE t FROM " + tableName + " t WHERE EXISTS (SELECT 1 FROM (" + rowsQuery
+                + ") r WHERE (SELECT t.* FOR XML RAW, BINARY BASE64) = (SELECT r.* FOR XML RAW, BINARY BASE64))"))
+            {
+                command.CommandTimeout = commandTimeout;
+                command.ExecuteNonQuery();
+            }
+            visited.Remove(tableName);
+        }
+
         /// <summary>Runs a stored procedure in the given database with an administration connection, waiting up to the timeout (seconds).</summary>
         public int ExecuteStoredProcedure(string databaseName, string storedProcedureName, SqlParameter[] parameters, int commandTimeout)
         {
@@ -211,6 +296,56 @@ namespace Lanlavik.Data.SqlClient
                     + " ON (FILENAME = ' + QUOTENAME(@data, '''') + N'), (FILENAME = ' + QUOTENAME(@log, '''') + N') FOR ATTACH'; EXEC (@sql)";
                 command.Parameters.AddWithValue("@data", directoryPath + "\\" + dataFileName + ".mdf");
                 command.Parameters.AddWithValue("@log", directoryPath + "\\" + logFileName + ".ldf");
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>Attaches the database from its data file ({name}.mdf of the folder) alone, the log being rebuilt.</summary>
+        public void AttachBase(string databaseName, string dataFileName, string directoryPath)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "DECLARE @sql NVARCHAR(MAX) = N'CREATE DATABASE " + name.Replace("'", "''")
+                    + " ON (FILENAME = ' + QUOTENAME(@data, '''') + N') FOR ATTACH_REBUILD_LOG'; EXEC (@sql)";
+                command.Parameters.AddWithValue("@data", directoryPath + "\\" + dataFileName + ".mdf");
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>
+        /// Attaches the database from its data file ({name}.mdf of its folder), its log file ({name}.ldf of the log folder) and
+        /// the other files given (full paths; none when null).
+        /// </summary>
+        public void AttachBase(string databaseName, string dataFileName, string directoryPath, string logDirectoryPath, string logFileName, string[] otherFilePaths)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            var files = new List<string> { directoryPath + "\\" + dataFileName + ".mdf", logDirectoryPath + "\\" + logFileName + ".ldf" };
+            if (otherFilePaths != null)
+                files.AddRange(otherFilePaths);
+            ExecuteOnMaster(command =>
+            {
+                var fileClauses = new List<string>();
+                for (int index = 0; index < files.Count; index++)
+                {
+                    fileClauses.Add("(FILENAME = ' + QUOTENAME(@file" + index + ", '''') + N')");
+                    command.Parameters.AddWithValue("@file" + index, files[index]);
+                }
+                command.CommandText = "DECLARE @sql NVARCHAR(MAX) = N'CREATE DATABASE " + name.Replace("'", "''")
+                    + " ON " + string.Join(", ", fileClauses) + " FOR ATTACH'; EXEC (@sql)";
+                return command.ExecuteNonQuery();
+            });
+        }
+
+        /// <summary>Detaches the database, closing the connections still open on it; with skipChecks, no statistics update before.</summary>
+        public void DetachDataBase(string databaseName, bool skipChecks)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "ALTER DATABASE " + name + " SET SINGLE_USER WITH ROLLBACK IMMEDIATE; EXEC master.dbo.sp_detach_db @dbname = @name, @skipchecks = @skipChecks";
+                command.Parameters.AddWithValue("@name", databaseName);
+                command.Parameters.AddWithValue("@skipChecks", skipChecks ? "true" : "false");
                 return command.ExecuteNonQuery();
             });
         }

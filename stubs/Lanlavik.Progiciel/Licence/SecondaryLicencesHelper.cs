@@ -8,14 +8,14 @@ namespace Lanlavik.Progiciel.Licence
 {
     public static class SecondaryLicencesHelper
     {
-        /// <summary>The secondary licence installed for the product; null when none is.</summary>
-        public static string GetSecondaryLicence(int productId)
+        /// <summary>The file of the secondary licence installed for the product; null when none is.</summary>
+        public static System.IO.Stream GetSecondaryLicence(int productId)
         {
             return null;
         }
 
         /// <summary>Installs a secondary licence: always refused.</summary>
-        public static BusinessResult InstallSecondaryLicence(string secondaryLicence)
+        public static BusinessResult InstallSecondaryLicence(System.IO.Stream secondaryLicence)
         {
             var businessResult = new BusinessResult();
             businessResult.AddError(FrameworkBusinessErrorKinds.DomainRef.LicenceNotFound, "Startup.Licence.NotFound");

@@ -4,7 +4,7 @@ using Lanlavik.ServiceModel;
 
 namespace Lanlavik.Progiciel.ServiceModel
 {
-    public class ClientContext : ClientContextBase
+    public class ClientContext : ClientContextBase, System.IDisposable
     {
         /// <summary>The context of the running client.</summary>
         public static ClientContext Current { get; set; } = new ClientContext();
@@ -19,5 +19,16 @@ namespace Lanlavik.Progiciel.ServiceModel
 
         /// <summary>The licence installed for the client, null before it is checked.</summary>
         public Lanlavik.Progiciel.Data.Licence.InstalledLicence InstalledLicence { get; set; }
+
+        /// <summary>The language of the calls.</summary>
+        public System.Globalization.CultureInfo Language { get; set; }
+
+        /// <summary>The application (product line) the calls are made for, by name.</summary>
+        public string RadicalApplication { get; set; }
+
+        /// <summary>A context made for a call holds nothing to release.</summary>
+        public void Dispose()
+        {
+        }
     }
 }

@@ -5,18 +5,14 @@ using Lanlavik.Progiciel.Data.Licence;
 
 namespace Lanlavik.Progiciel.ServiceModel
 {
-    public class ServiceContext
+    public class ServiceContext : Lanlavik.ServiceModel.ServiceContextBase
     {
-        private static readonly AsyncLocal<ServiceContext> _current = new AsyncLocal<ServiceContext>();
-
         /// <summary>The context of the current call flow; the host sets it for each call.</summary>
-        public static ServiceContext Current
+        public static new ServiceContext Current
         {
-            get => _current.Value;
-            set => _current.Value = value;
+            get => Lanlavik.ServiceModel.ServiceContextBase.Current as ServiceContext;
+            set => Lanlavik.ServiceModel.ServiceContextBase.Current = value;
         }
-
-        public string UserId { get; set; }
 
         public string ClientId { get; set; }
 
@@ -32,5 +28,22 @@ namespace Lanlavik.Progiciel.ServiceModel
 
         /// <summary>The application (product line) the call is made for.</summary>
         public RadicalApplication RadicalApplication { get; set; }
+
+        /// <summary>Takes on the values a client passes with its call: its language and application, and for the product's
+        /// client context its client id and domain.</summary>
+        public void CopyFrom<T>(T clientContext) where T : Lanlavik.ServiceModel.ClientContextBase
+        {
+            if (clientContext is ClientContext context)
+            {
+                if (context.Language != null)
+                    Language = context.Language;
+                if (!string.IsNullOrEmpty(context.RadicalApplication) && System.Enum.TryParse(context.RadicalApplication, out RadicalApplication application))
+                    RadicalApplication = application;
+                if (!string.IsNullOrEmpty(context.ClientId))
+                    ClientId = context.ClientId;
+                if (context.DomainId != 0)
+                    DomainId = context.DomainId;
+            }
+        }
     }
 }

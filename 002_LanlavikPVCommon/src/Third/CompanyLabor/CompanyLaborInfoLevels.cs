@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         Base = 32,
         Users = 64,
         EntityRef = 128,
-        AttachedUser = 256
+        AttachedUser = 256,
+        /// <summary>The third's description (name, address...), which the Description block loads from PV.Third.</summary>
+        ThirdDescription = Description
     }
 }

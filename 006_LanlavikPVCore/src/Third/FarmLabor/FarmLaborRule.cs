@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
 		/// <summary>
 		/// An empty farm group id or empty country code leaves the existing value in place.
 		/// </summary>
-		public static void InitializeDefaultValues(Lanlavik.PV.Common.Third.FarmLabor.FarmLabor newFarmLabor, Guid farmGroupId, FarmLaborKinds farmLaborKind, string countryCode)
+		public static void InitializeDefaultValues(Lanlavik.PV.Common.Third.FarmLabor.FarmLabor newFarmLabor, Guid farmGroupId, FarmLaborKinds farmLaborKind, string countryCode = null)
 		{
 			ParameterHelper.CheckNullParameter(newFarmLabor, "newFarmLabor");
 			if (farmGroupId != Guid.Empty)

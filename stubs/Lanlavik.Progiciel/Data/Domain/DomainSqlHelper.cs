@@ -43,6 +43,31 @@ namespace Lanlavik.Progiciel.Data.Domain
             return new[] { new DomainLocation { DomainId = Lanlavik.Progiciel.ServiceModel.ServiceContext.Current?.DomainId ?? 0, DataSource = builder.DataSource, DataBaseName = builder.InitialCatalog } };
         }
 
+        /// <summary>
+        /// Creates a database on the data source from the application's reference files (found in the server's folder of
+        /// database files): the data file is copied to the path given, the log beside it ({name}_log.ldf), and the copy is
+        /// attached under the name given. A file or SQL error is added to the result.
+        /// </summary>
+        public static void CreateApplicationDataBaseByCopy(string dataSource, string databaseName, string dataFilePath, DataBaseFiles referenceFiles,
+            ApplicationDescription application, ref BusinessResult businessResult)
+        {
+            businessResult ??= new BusinessResult();
+            try
+            {
+                var sqlHelper = new Lanlavik.Data.SqlClient.SqlHelper(dataSource);
+                string referenceDirectory = sqlHelper.DatabaseDirectoryPath;
+                string directory = System.IO.Path.GetDirectoryName(dataFilePath);
+                string logFileName = databaseName + "_log";
+                System.IO.File.Copy(System.IO.Path.Combine(referenceDirectory, referenceFiles.DataFileName), dataFilePath);
+                System.IO.File.Copy(System.IO.Path.Combine(referenceDirectory, referenceFiles.LogFileName), System.IO.Path.Combine(directory, logFileName + ".ldf"));
+                sqlHelper.AttachBase(databaseName, System.IO.Path.GetFileNameWithoutExtension(dataFilePath), directory, logFileName);
+            }
+            catch (Exception exception) when (exception is SqlException || exception is System.IO.IOException || exception is UnauthorizedAccessException)
+            {
+                businessResult.AddError(BusinessErrorKinds.DatabaseRef.SqlExecutionError, exception.Message);
+            }
+        }
+
         /// <summary>How the database version stands against the versions the application runs on (bounds unset are not checked).</summary>
         public static DatabaseStatus GetDomainStatus(ApplicationDescription application, Version databaseVersion)
         {

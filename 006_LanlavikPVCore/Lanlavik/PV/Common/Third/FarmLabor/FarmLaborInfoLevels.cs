@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         MainLabor = 256,
         RoleRef = 512,
         Synchronization = 1024,
-        ThirdProperty = 2048
+        ThirdProperty = 2048,
+        /// <summary>The basic load: the description.</summary>
+        Basic = Description
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         Supplier = 2,
         Labour = 3,
         IsOwner = 4,
-        Farmer = 5
+        Farmer = 5,
+        /// <summary>The labor doing the field operations (the user's own farm labor the initialisation creates).</summary>
+        FieldOperation = Labour
     }
 }
