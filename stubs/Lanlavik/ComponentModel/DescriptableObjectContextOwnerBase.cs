@@ -1,28 +1,14 @@
 // Stand-in for the maker's framework class Lanlavik.ComponentModel.DescriptableObjectContextOwnerBase: a context owner
-// that makes and keeps the objects of descriptions (its own ones; application-, session-, global- and workstation-scoped ones are shared by all owners).
-using System.Collections.Generic;
-
+// that makes and keeps the objects of descriptions in its object context (application-, session-, global- and
+// workstation-scoped ones are shared by all owners).
 namespace Lanlavik.ComponentModel
 {
-    public abstract class DescriptableObjectContextOwnerBase : IObjectProvider
+    public abstract class DescriptableObjectContextOwnerBase : IObjectProvider, IObjectProviderOwner
     {
-        private readonly Dictionary<object, object> _instances = new Dictionary<object, object>();
+        private readonly ObjectContext _context = new ObjectContext();
 
-        public T InstanceFor<T>(ObjectDescription<T> description) where T : class
-        {
-            if (description.Scope == ObjectScope.Application || description.Scope == ObjectScope.Session
-                || description.Scope == ObjectScope.Global || description.Scope == ObjectScope.Workstation)
-                return description.ApplicationInstance;
+        ObjectContext IObjectProviderOwner.Context => _context;
 
-            lock (_instances)
-            {
-                if (!_instances.TryGetValue(description, out object instance))
-                {
-                    instance = description.Factory();
-                    _instances.Add(description, instance);
-                }
-                return (T)instance;
-            }
-        }
+        public T InstanceFor<T>(ObjectDescription<T> description) where T : class => _context.InstanceFor(description);
     }
 }

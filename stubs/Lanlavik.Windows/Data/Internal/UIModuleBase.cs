@@ -8,9 +8,9 @@ using Lanlavik.Data;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations, IHandlersRepository where TEntity : class
+    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations, IHandlersRepository, IObjectProviderOwner where TEntity : class
     {
-        private readonly ObjectStore _objects = new ObjectStore();
+        private readonly ObjectContext _objects = new ObjectContext();
 
         protected UIModuleBase() : this(UIModuleBaseOptions.None)
         {
@@ -27,6 +27,9 @@ namespace Lanlavik.Windows.Data.Internal
         public UIModuleBaseOptions Options { get; }
 
         public UIModuleManager Manager { get; }
+
+        /// <summary>The module's objects (data providers, caches), which its helpers ask for.</summary>
+        public ObjectContext Context => _objects;
 
         /// <summary>Where the module's handlers are looked up: the module itself unless a hosted module names its parent.</summary>
         protected virtual IHandlersRepository ParentHandlersRepository => this;
@@ -71,10 +74,6 @@ namespace Lanlavik.Windows.Data.Internal
         {
             CancelEdit();
             return new BusinessResult();
-        }
-
-        private sealed class ObjectStore : DescriptableObjectContextOwnerBase
-        {
         }
 
         private static class ContextDescription<T> where T : class
