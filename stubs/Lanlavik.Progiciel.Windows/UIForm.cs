@@ -1,7 +1,8 @@
 // Stand-in for the maker's framework class Lanlavik.Progiciel.Windows.UIForm (assembly IP.Windows): a screen (form) of a
 // module, shown by the host: in a content presenter of another screen (UIContentPresenter), or as a dialog in its own
 // window (DialogHost) with the host's buttons. Closing may be cancelled; the contextual tabs it brings to the ribbon are
-// its ContextualTabs.
+// its ContextualTabs. A form shown with a parameter sets itself up from it (PrepareParamChanged, before it shows) and
+// acts on it once its dialog is open (ParamChanged).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -39,6 +40,15 @@ namespace Lanlavik.Progiciel.Windows
 
         public event EventHandler Closed;
 
+        /// <summary>The parameter the form was last shown with.</summary>
+        public object Param { get; private set; }
+
+        /// <summary>Raised when the form is given its parameter, before it shows.</summary>
+        public event EventHandler<ParamChangeEventArgs> PrepareParamChanged;
+
+        /// <summary>Raised once the form's dialog is open, with its parameter.</summary>
+        public event EventHandler<ParamChangeEventArgs> ParamChanged;
+
         /// <summary>Raised when a button of the dialog is clicked.</summary>
         public event EventHandler<DialogHostButtonClickEventArgs> DialogButtonClick;
 
@@ -60,6 +70,14 @@ namespace Lanlavik.Progiciel.Windows
         {
             _dialogHost = new DialogHost(this, buttons);
             return ShowHost();
+        }
+
+        /// <summary>Shows the form as a dialog with the default buttons, with that parameter.</summary>
+        public DialogResult ShowDialog(object param)
+        {
+            Param = param;
+            PrepareParamChanged?.Invoke(this, new ParamChangeEventArgs(param));
+            return ShowDialog(DefaultDialogHostButton);
         }
 
         /// <summary>Shows the form in a window of its own, without waiting for it.</summary>
@@ -98,6 +116,7 @@ namespace Lanlavik.Progiciel.Windows
 
         private DialogResult ShowHost()
         {
+            _dialogHost.Loaded += (sender, e) => ParamChanged?.Invoke(this, new ParamChangeEventArgs(Param));
             _dialogHost.ShowDialog();
             DialogResult result = _dialogHost.Result;
             _dialogHost = null;

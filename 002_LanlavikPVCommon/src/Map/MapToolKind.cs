@@ -18,7 +18,6 @@ namespace Lanlavik.PV.Common.Map
         AutomaticModeLegend,
         BackgroundMapModification,
         BaseMap,
-        Billon,
         Burnt,
         CalculateSurfaceSeedable,
         CauseCopyTool,
@@ -72,7 +71,6 @@ namespace Lanlavik.PV.Common.Map
         Gap2023,
         GeoZoneUpdating,
         GetPlots,
-        Gravier,
         HarvestedCropPlan,
         Harvester,
         HelpCompatibility,
@@ -143,14 +141,19 @@ namespace Lanlavik.PV.Common.Map
         TraceBarrage,
         TraceBarreau,
         TraceSimple,
-        TraceTerrain,
         UnionGeometry,
         UpdateIslet,
         UpdatePlotSpe,
         ViewCoordinate,
         Vineyard,
         ZNTDrawing,
-        Zone,
-        Zoom
+        Zoom,
+
+        // The creation tools' names of the map screens' commands share the values of the tools they start: a zone
+        // (polygon), gravel (a point), a ridge (a line), a field trace.
+        Zone = AddZone,
+        Gravier = AddPoint,
+        Billon = AddLine,
+        TraceTerrain = AddTrace
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.ListViewBase<TView>: the views of a list of entities,
-// with a current item, the items selected and the sort shown; changes are announced for binding.
+// with a current item, the items selected and the sort and grouping shown; changes are announced for binding.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -14,6 +14,9 @@ namespace Lanlavik.Windows.Data
         private readonly List<TView> _selectedItems = new List<TView>();
 
         public SortDescriptionCollection SortDescriptions { get; } = new SortDescriptionCollection();
+
+        /// <summary>The grouping shown, outermost first.</summary>
+        public ObservableCollection<GroupDescription> GroupDescriptions { get; } = new ObservableCollection<GroupDescription>();
 
         /// <summary>Raised before the current item changes; Cancel keeps it.</summary>
         public event System.EventHandler<CancelEventArgs> CurrentChanging;

@@ -1,11 +1,11 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.UIItemModule<TEntity, TEntityView>: a module showing one
-// entity (CurrentEntity) through its view (CurrentItem).
+// entity (CurrentEntity, held in its ItemOfEntity) through its view (CurrentItem).
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data
 {
-    public abstract class UIItemModule<TEntity, TEntityView> : UIModuleBase<TEntity> where TEntity : class
+    public abstract class UIItemModule<TEntity, TEntityView> : UIModuleBase<ItemOfEntity<TEntity>> where TEntity : class
     {
         private TEntityView _currentItem;
 
@@ -23,10 +23,10 @@ namespace Lanlavik.Windows.Data
 
         public TEntity CurrentEntity
         {
-            get { return Entity; }
+            get { return Entity?.CurrentItem; }
             set
             {
-                Entity = value;
+                Entity = new ItemOfEntity<TEntity>(value);
                 _currentItem = default(TEntityView);
                 RaisePropertyChanged(nameof(CurrentEntity));
                 RaisePropertyChanged(nameof(CurrentItem));
@@ -38,12 +38,12 @@ namespace Lanlavik.Windows.Data
         {
             get
             {
-                if (_currentItem == null && Entity != null)
+                if (_currentItem == null && CurrentEntity != null)
                 {
                     var view = (ViewBase<TEntity>)(object)System.Activator.CreateInstance<TEntityView>();
                     view.Module = this;
                     view.ParentView = this;
-                    view.Entity = Entity;
+                    view.Entity = CurrentEntity;
                     _currentItem = (TEntityView)(object)view;
                 }
                 return _currentItem;
@@ -56,7 +56,7 @@ namespace Lanlavik.Windows.Data
                 return new BusinessResult();
             BusinessResult result = ((ViewBase<TEntity>)(object)CurrentItem).EndEdit();
             if (result.IsSuccess)
-                Entity = ((ViewBase<TEntity>)(object)CurrentItem).Entity;
+                Entity = new ItemOfEntity<TEntity>(((ViewBase<TEntity>)(object)CurrentItem).Entity);
             return result;
         }
 

@@ -2,7 +2,8 @@
 // an entity property holding a list of entities, shown as a list of item views (made on first read). Items added to or
 // removed from the list view are added to or removed from the entity's list (removed ones are remembered); deleting
 // through Delete asks PreviewDeleteItems and the DeleteRequestMessage confirmation first; the current item's changes
-// raise PreviewCurrentItemChange and CurrentItemChange.
+// raise PreviewCurrentItemChange and CurrentItemChange; a change of its sort or grouping raises SortDescriptionsChanged or
+// GroupDescriptionsChanged.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -41,6 +42,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         public event EventHandler<PreviewCurrentItemChangeEventArgs<TItemView>> PreviewCurrentItemChange;
 
         public event EventHandler<CurrentItemChangeEventArgs<TItemView>> CurrentItemChange;
+
+        public event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> SortDescriptionsChanged;
+
+        public event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> GroupDescriptionsChanged;
 
         private PropertyInfo EntityProperty(object entity) =>
             entity.GetType().GetProperty(Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -182,6 +187,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             };
             listView.CurrentChanged += (sender, e) =>
                 CurrentItemChange?.Invoke(owner, new CurrentItemChangeEventArgs<TItemView>(owner, listView, previous, listView.CurrentItem));
+
+            ((INotifyCollectionChanged)listView.SortDescriptions).CollectionChanged += (sender, e) =>
+                SortDescriptionsChanged?.Invoke(owner, new NotifyCollectionChangedEventArgs<TItemView>(owner, listView));
+            listView.GroupDescriptions.CollectionChanged += (sender, e) =>
+                GroupDescriptionsChanged?.Invoke(owner, new NotifyCollectionChangedEventArgs<TItemView>(owner, listView));
 
             Created?.Invoke(owner, new ListPropertyEventArgs<TItemView>(owner, listView));
             return listView;

@@ -1,0 +1,13 @@
+namespace Lanlavik.PV.Common
+{
+    /// <summary>
+    /// Which neighbour a navigation goes to from the current item (harvest year, selected concept): the item itself,
+    /// the one before or the one after.
+    /// </summary>
+    public enum NavigationMode
+    {
+        None,
+        Previous,
+        Next
+    }
+}
