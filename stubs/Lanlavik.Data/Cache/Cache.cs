@@ -46,6 +46,22 @@ namespace Lanlavik.Data
             return key != null && _values.TryGetValue(key, out value);
         }
 
+        /// <summary>Splits the keys into the entities held under them and the keys under which none is held.</summary>
+        public void GetByTechnicalKeys(IEnumerable<TKey> keys, out IEnumerable<TValue> found, out IEnumerable<TKey> missing)
+        {
+            List<TValue> foundValues = new List<TValue>();
+            List<TKey> missingKeys = new List<TKey>();
+            foreach (TKey key in keys)
+            {
+                if (TryGetValue(key, out TValue value))
+                    foundValues.Add(value);
+                else
+                    missingKeys.Add(key);
+            }
+            found = foundValues;
+            missing = missingKeys;
+        }
+
         /// <summary>The entity of the key, or null.</summary>
         public TValue Get(TKey key) => TryGetValue(key, out TValue value) ? value : null;
 

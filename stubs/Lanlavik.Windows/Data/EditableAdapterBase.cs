@@ -5,10 +5,12 @@ using Lanlavik.Windows.Data;
 
 namespace Lanlavik.Data
 {
-    public abstract class EditableAdapterBase : UpdatableObjectBase
+    public abstract class EditableAdapterBase : UpdatableObjectBase, IEditableAdapter
     {
         /// <summary>The entity adapted, as an object.</summary>
         public abstract object EntityObject { get; }
+
+        object IEditableAdapter.Entity => EntityObject;
 
         /// <summary>Where the edit stands: a new entity under its first edit, an existing one under edit, or none.</summary>
         [DependOn(nameof(IsEditing))]

@@ -13,6 +13,7 @@ using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.Data.FormatState;
 
 namespace Lanlavik.PV.Core.Map.UIMapForm
 {
