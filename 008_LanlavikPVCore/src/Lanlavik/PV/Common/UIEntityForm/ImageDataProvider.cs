@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.ComponentModel;
@@ -9,94 +8,79 @@ using Lanlavik.ServiceModel;
 namespace Lanlavik.PV.Common.UIEntityForm
 {
     /// <summary>
-    /// The library images a module shows (entity pictures, map point aspects), kept by id: each is loaded from the image
-    /// library service once (LoadImages), then read by key (KeyToImage gives null for an image not loaded). The map
-    /// engine reads them as its image provider.
+    /// Provider of the images of the image library the screens and the map show (entity icons, point aspects), kept in a
+    /// cache shared by the whole client context: an image is asked of the server once, then read from the cache.
     /// </summary>
     public class ImageDataProvider : BusinessDataProviderBase, IImageProvider
     {
-        public static readonly ObjectDescription<ImageDataProvider> ContextDescription = new ObjectDescription<ImageDataProvider>(ObjectScope.Context);
+        /// <summary>One provider per context, so every module of a context shares its images.</summary>
+        public static BusinessDataProviderDescription<ImageDataProvider> ContextDescription = new BusinessDataProviderDescription<ImageDataProvider>(ObjectScope.Context);
 
-        private readonly Dictionary<Guid, Image> _images = new Dictionary<Guid, Image>();
+        private static readonly CacheDescription<Guid, Image> _imageCacheDescription = new CacheDescription<Guid, Image>(ObjectScope.Context);
 
-        /// <summary>The image of the id, if it was loaded (else null).</summary>
-        public Image KeyToImage(Guid imageId)
+        public Cache<Guid, Image> ImageCache => base.InstanceFor<Cache<Guid, Image>>(_imageCacheDescription);
+
+        /// <summary>The image of that id, asked of the server when the cache lacks it; null for an empty id or an image the server has not.</summary>
+        public Image KeyToImage(Guid id)
         {
-            lock (_images)
-            {
-                _images.TryGetValue(imageId, out Image image);
+            if (id == Guid.Empty)
+                return null;
+            if (ImageCache.TryGetByTechnicalKey(id, out Image image))
                 return image;
-            }
+            return LoadImages(new List<Guid> { id }, out BusinessResult _).FirstOrDefault();
         }
 
         /// <summary>
-        /// The images of the ids: those not kept yet are asked of the service (once), and kept when it answers without
-        /// error. Ids the service does not know are left out.
+        /// The images of those ids: the cached ones, and the others asked of the server (and cached); the server's
+        /// violations are given in <paramref name="businessResult"/>.
         /// </summary>
         public ImageCollection LoadImages(IEnumerable<Guid> imageIds, out BusinessResult businessResult)
         {
-            List<Guid> ids = (imageIds ?? Enumerable.Empty<Guid>()).Distinct().ToList();
-            List<Guid> idsToLoad;
-            lock (_images)
-                idsToLoad = ids.Where(id => !_images.ContainsKey(id)).ToList();
             businessResult = new BusinessResult();
-            if (idsToLoad.Count > 0)
+            ImageCache.GetByTechnicalKeys(imageIds.Where(id => id != Guid.Empty).Distinct(), out IEnumerable<Image> cachedImages, out IEnumerable<Guid> imageIdsToLoad);
+            ImageCollection images = new ImageCollection();
+            if (imageIdsToLoad.Any())
             {
-                ImageCollection loaded = InstanceOf<IImageLibraryService>().LoadImages(idsToLoad, out businessResult);
-                if (loaded != null && (businessResult == null || businessResult.IsSuccess))
+                ImageCollection loadedImages = ServiceProviderHelper<IImageLibraryService>.Instance.LoadImages(imageIdsToLoad.ToList(), out businessResult);
+                if (loadedImages != null)
                 {
-                    lock (_images)
-                    {
-                        foreach (Image image in loaded)
-                            _images[image.Id] = image;
-                    }
+                    foreach (Image image in loadedImages.Where(image => image != null && !ImageCache.ContainsByTechnicalKey(image.Id)))
+                        ImageCache.Add(image);
+                    images.AddRange(loadedImages);
                 }
-                businessResult = businessResult ?? new BusinessResult();
             }
-            var images = new ImageCollection();
-            lock (_images)
-                images.AddRange(ids.Where(_images.ContainsKey).Select(id => _images[id]));
+            images.AddRange(cachedImages);
             return images;
         }
 
         #region IImageProvider
-
-        public void Load(IEnumerable<Guid> ids, out BusinessResult br) => LoadImages(ids, out br);
-
-        public Image this[Guid key] => KeyToImage(key);
-
-        public IEnumerable<Guid> Keys
+        public void Load(IEnumerable<Guid> ids, out BusinessResult br)
         {
-            get { lock (_images) return _images.Keys.ToList(); }
+            LoadImages(ids, out br);
         }
 
-        public IEnumerable<Image> Values
+        public Image this[Guid key]
         {
-            get { lock (_images) return _images.Values.ToList(); }
+            get
+            {
+                TryGetValue(key, out Image image);
+                return image;
+            }
         }
 
-        public int Count
-        {
-            get { lock (_images) return _images.Count; }
-        }
+        public IEnumerable<Guid> Keys => ImageCache.TechnicalKeys;
 
-        public bool ContainsKey(Guid key)
-        {
-            lock (_images) return _images.ContainsKey(key);
-        }
+        public IEnumerable<Image> Values => ImageCache.Values;
 
-        public bool TryGetValue(Guid key, out Image value)
-        {
-            lock (_images) return _images.TryGetValue(key, out value);
-        }
+        public int Count => ImageCache.Values.Count();
 
-        public IEnumerator<KeyValuePair<Guid, Image>> GetEnumerator()
-        {
-            lock (_images) return _images.ToList().GetEnumerator();
-        }
+        public bool ContainsKey(Guid key) => ImageCache.ContainsByTechnicalKey(key);
 
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public bool TryGetValue(Guid key, out Image value) => ImageCache.TryGetByTechnicalKey(key, out value);
 
+        public IEnumerator<KeyValuePair<Guid, Image>> GetEnumerator() => ImageCache.Values.Select(image => new KeyValuePair<Guid, Image>(image.Id, image)).GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         #endregion
     }
 }
