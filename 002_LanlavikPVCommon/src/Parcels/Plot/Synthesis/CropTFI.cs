@@ -12,9 +12,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         /// <summary>The area of the crop, in hectares.</summary>
         public decimal Area { get; set; }
 
-        public decimal DoseIFTHerbicide { get; set; }
+        public decimal? DoseIFTHerbicide { get; set; }
 
-        public decimal DoseIFTNoHerbicide { get; set; }
+        public decimal? DoseIFTNoHerbicide { get; set; }
 
         /// <summary>True when the TFI of every support of the crop is computed.</summary>
         public bool IsComplete { get; set; }
