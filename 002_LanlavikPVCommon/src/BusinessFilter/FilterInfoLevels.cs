@@ -188,6 +188,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         OnlyId = Synchronization,
         OtherFilter = FilterInfoIds,
         MaxDetail = Complete,
+        /// <summary>Every block of the entity: the PC-format syncs load their crops and growth stages so.</summary>
+        FullInfo = Complete,
         Standard = Complete,
         Full = Sync,
         Normal = None,

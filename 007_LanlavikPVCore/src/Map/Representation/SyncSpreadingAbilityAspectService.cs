@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Sync;
+using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Sync;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.ServiceModel;
