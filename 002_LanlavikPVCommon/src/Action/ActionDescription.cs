@@ -84,5 +84,17 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>How long after spreading it is buried (PV_System.BurryingDelay).</summary>
         public System.Guid? BurryingDelayId { get; set; }
+
+        public int? ActionOrder { get; set; }
+
+        public int? EfficiencyId { get; set; }
+
+        public decimal? InitialTotalWorkedSurface { get; set; }
+
+        public DateTime? LastModificationDate { get; set; }
+
+        public Guid? LastUserModificationUserId { get; set; }
+
+        public string MotivationComment { get; set; }
     }
 }

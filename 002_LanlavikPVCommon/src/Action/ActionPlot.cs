@@ -34,5 +34,7 @@ namespace Lanlavik.PV.Common.Action
         public short? PhenologicalStageId { get; set; }
 
         public string Comment { get; set; }
+
+        public Guid? DuplicateGuidanceId { get; set; }
     }
 }

@@ -43,5 +43,7 @@ namespace Lanlavik.PV.Common.Action
             get { return ActionSupportProdFacts; }
             set { ActionSupportProdFacts = value; }
         }
+
+        public int? SupportOrder { get; set; }
     }
 }

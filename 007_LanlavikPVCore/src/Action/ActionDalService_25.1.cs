@@ -18,12 +18,13 @@ using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Printing.DalFilters;
 using System.Transactions;
-using Fertilizing = Lanlavik.PV.Common.Fertilizing;
 
 #endregion
 
 namespace Lanlavik.PV.Core.Action
 {
+    using Fertilizing = Lanlavik.PV.Common.Fertilizing;
+
     public partial class ActionDalService
     {
         /// <summary>

@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public bool IsSpecificationDeleted { get; set; }
 
-        public bool? IsWaterPointIncluded { get; set; }
+        public BooleanResponse? IsWaterPointIncluded { get; set; }
 
         public Guid? IsletId { get; set; }
 

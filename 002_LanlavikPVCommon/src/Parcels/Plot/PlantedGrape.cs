@@ -1,3 +1,4 @@
+using System;
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
     /// <summary>A planted grape (vine plot, PV.PlantedGrape) as the queries name its columns.</summary>
@@ -49,5 +50,31 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public bool PFI { get; set; }
 
         public Cuaderno.CuadernoPlantedGrape CuadernoPlantedGrape { get; set; }
+
+        public string CloneData { get; set; }
+
+        public string Comment { get; set; }
+
+        public int? CutKind { get; set; }
+
+        public int? DeadVineFeetNumber { get; set; }
+
+        public int? Density { get; set; }
+
+        public string ManagementKind { get; set; }
+
+        public Guid MapObjectId { get; set; }
+
+        public string Name { get; set; }
+
+        public int? RealVineFeetNumber { get; set; }
+
+        public int? SpaceBetweenFeet { get; set; }
+
+        public int? TrellisingKind { get; set; }
+
+        public Guid? VarietyId { get; set; }
+
+        public string VarietyName { get; set; }
     }
 }

@@ -85,6 +85,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public TracabilityValidation TracabilityValidation { get; set; }
 
+        public TracabilityClose TracabilityClose { get; set; }
+
         /// <summary>Id of the plot's map object (its geometry); empty when the plot is not drawn.</summary>
         public Guid MapObjectId { get; set; }
     }

@@ -30,6 +30,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? YieldUnitId { get; set; }
 
+        /// <summary>The yield the plot gave, in its realized-yield unit.</summary>
+        public decimal? RealizedYield { get; set; }
+
+        public System.Guid? RealizedYieldUnitId { get; set; }
+
         /// <summary>The botanical species of the plot's crop (PV_System.BotanicalSpecies id).</summary>
         public int? BotanicalSpeciesId { get; set; }
 
@@ -66,5 +71,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public bool IsGrazedByDairyCows { get; set; }
 
         public System.Guid? VarietyId { get; set; }
+
+        public string CropName { get; set; }
+
+        public short IsRealizedYieldLocked { get; set; }
     }
 }

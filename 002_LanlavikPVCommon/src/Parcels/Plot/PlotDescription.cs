@@ -66,5 +66,60 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public decimal? Longitude { get; set; }
 
         public System.Guid? SoilAnalysisId { get; set; }
+    
+
+        public int? AdviceModeId { get; set; }
+
+        public string BlockNumber { get; set; }
+
+        public System.DateTime? BloomingDate { get; set; }
+
+        public string EDICode { get; set; }
+
+        public string ExternalId { get; set; }
+
+        public string FertilizerDiaryComment { get; set; }
+
+        public string HoldingReference { get; set; }
+
+        public bool? IsPlowing { get; set; }
+
+        public BooleanResponse? IsWaterPointIncluded { get; set; }
+
+        public decimal? NCropNeed { get; set; }
+
+        public decimal? NFarmLaborMineralisation { get; set; }
+
+        public decimal? NGreenFertilizer { get; set; }
+
+        public decimal? NIrrigation { get; set; }
+
+        public System.Guid? OADFertilizingId { get; set; }
+
+        public System.Collections.Generic.IList<int> OADPhytoKindIds { get; set; }
+
+        public string ParentPlotCode { get; set; }
+
+        public System.Guid? ParentPlotId { get; set; }
+
+        public string PhytoDiaryComment { get; set; }
+
+        public string PhytoPreventiveMeasure { get; set; }
+
+        public string PlannedRotation { get; set; }
+
+        public int? ProductionKindId { get; set; }
+
+        public int? ProtectionKindId { get; set; }
+
+        public string RegionLevel2Code { get; set; }
+
+        public string SoilConservation { get; set; }
+
+        public short? SourceId { get; set; }
+
+        public string TraceabilityCode { get; set; }
+
+        public string WaterPointName { get; set; }
     }
 }

@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public int Order { get; set; }
 
         public decimal SpreadingSurface { get; set; }
+
+        /// <summary>Where the surface comes from: computed or entered by the user (the plot's IsSPE...SurfaceCalcul columns).</summary>
+        public SpeCalculationOrigin IsSurfaceCalculated { get; set; }
     }
 }

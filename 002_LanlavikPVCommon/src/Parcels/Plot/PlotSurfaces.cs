@@ -19,5 +19,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public ZNTReductionResident ZntReductionResident { get; set; }
 
         public ZNTReductionAqua ZntReductionAqua { get; set; }
+
+        public bool ZNTComputedWithSnas { get; set; }
     }
 }

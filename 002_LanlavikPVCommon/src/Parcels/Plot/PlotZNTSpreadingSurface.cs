@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public int Order { get; set; }
 
         public decimal SpreadingSurface { get; set; }
+
+        /// <summary>The surface was computed (PV.Plot_ZNTKind.IsCalculated), not entered.</summary>
+        public bool IsCalculated { get; set; }
     }
 }

@@ -6,12 +6,18 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     /// <summary>The closing of a plot's traceability: whether it is closed, when (UTC), when it was synchronised and by whom.</summary>
     public class TracabilityClose
     {
-        public bool? IsClosed { get; set; }
+        public bool IsClosed { get; set; }
 
         public DateTime? SyncDateUtc { get; set; }
 
         public DateTime? UTCDate { get; set; }
 
         public Guid? UserId { get; set; }
+
+        /// <summary>A copy of the closing, for the plot cut or merged from this one.</summary>
+        public TracabilityClose Clone()
+        {
+            return (TracabilityClose)MemberwiseClone();
+        }
     }
 }

@@ -8,5 +8,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public System.Guid SPEKindId { get; set; }
 
         public string Name { get; set; }
+
+        public string Code { get; set; }
     }
 }

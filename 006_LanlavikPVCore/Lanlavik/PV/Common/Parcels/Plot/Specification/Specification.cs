@@ -23,5 +23,13 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
         public SpecificationParcelCreateMode SpecificationParcelCreateMode { get; set; }
 
         public List<ExcludedCrop> ExcludedCrops { get; set; }
+
+        public System.Collections.Generic.IList<Guid> ConsentedFarmGroupIds { get; set; }
+
+        public DateTime? PlatformLinkingUTCDate { get; set; }
+
+        public string SubscriptionCode { get; set; }
+
+        public Guid? SubscriptionId { get; set; }
     }
 }
