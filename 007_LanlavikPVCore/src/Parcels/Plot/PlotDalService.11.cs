@@ -14,7 +14,7 @@ using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    public class PlotDalService
+    public partial class PlotDalService
     {
         public static bool IsPlotInAMPFarmGroup(Guid plotId, ConnectBase connect)
         {
@@ -63,7 +63,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             return isAMPPlot;
         }
         
-        public List<Guid> LoadPlotIds(LoadPlotIdsParams parameters, Progiciel.Data.Connect connect, BusinessResult businessResult)
+        public List<Guid> LoadPlotIds(LoadPlotIdsParams parameters, Progiciel.Data.Connect connect = null, BusinessResult businessResult = null)
         {
             ParameterHelper.CheckNullParameter(parameters, nameof(parameters));
 
