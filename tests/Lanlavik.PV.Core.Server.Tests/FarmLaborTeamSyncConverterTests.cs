@@ -1,4 +1,6 @@
+using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Mobility.SmartSync;
+using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third.FarmLaborTeam;
 using Lanlavik.PV.Core.Third.FarmLaborTeam;
 using Xunit;
@@ -41,5 +43,22 @@ public class FarmLaborTeamSyncConverterTests
         Assert.Equal(deletedId.ToString("B"), teams[2].Id);
         Assert.Equal(Guid.Empty.ToString("B"), teams[2].FarmGroupId);
         Assert.Empty(teams[2].Compositions);
+    }
+
+    [Fact]
+    public void Teams_pushed_to_the_Mobility_Intrant_device_are_written_as_the_smartphone_JSON()
+    {
+        // The push (SyncPCFormatFarmLaborTeamService) handles only this device kind and serializes with the serializer
+        // the selector gives it for the kind.
+        var team = new FarmLaborTeam { Id = Guid.NewGuid(), FarmGroupId = Guid.NewGuid(), Name = "Pruning", IsVisible = true };
+        var teams = SyncFarmLaborTeamConverter.Convert(new[] { team }, Array.Empty<FarmLaborTeam>(), Array.Empty<Guid>());
+
+        ISyncSerializer serializer = new SyncDeviceSerializerSelector { DeviceSyncKind = DeviceSyncKind.MobilityIntrant }.Select();
+        using var stream = new MemoryStream();
+        serializer.Serialize(teams, stream);
+        string json = System.Text.Encoding.UTF8.GetString(stream.ToArray());
+
+        Assert.Contains(team.Id.ToString("B"), json);
+        Assert.Contains("Pruning", json);
     }
 }
