@@ -74,6 +74,9 @@ namespace Lanlavik.PV.Common
         /// <summary>The images of the islets drawn on the map.</summary>
         SIG_Islet = 43,
         /// <summary>The images of the soil analyses drawn on the map.</summary>
-        SIG_SoilAnalysis = 44
+        SIG_SoilAnalysis = 44,
+
+        /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
+        FarmWorker = Farm
     }
 }

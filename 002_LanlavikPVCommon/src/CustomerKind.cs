@@ -69,6 +69,10 @@ namespace Lanlavik.PV.Common
         COOP = 43,
 
         /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
-        MAE = 32
+        MAE = 32,
+
+        /// <summary>Solutions whose farm rules restrict a farm's company (TBP, for a user of a company; CDI always); numbers chosen.</summary>
+        TBP = 33,
+        CDI = 34
     }
 }

@@ -20,6 +20,9 @@ namespace Lanlavik.PV.Common
         GERMANY,
         FRANCE = FR,
         Undefined = 15,
-        Spain = ES
+        Spain = ES,
+
+        /// <summary>The United States (number chosen).</summary>
+        USA = 16
     }
 }

@@ -19,6 +19,9 @@ namespace Lanlavik.PV.Common
         NFluxAdvisor = 8,
         Salesman = 9,
         Siberien = 10,
-        Enterprise = 11
+        Enterprise = 11,
+
+        /// <summary>A user who is a company's labourer (number chosen).</summary>
+        Labor = 12
     }
 }

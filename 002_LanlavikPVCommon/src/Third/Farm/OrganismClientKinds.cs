@@ -14,6 +14,10 @@ namespace Lanlavik.PV.Common.Third.Farm
         Mobile = ClientWithoutOad,
 
         /// <summary>No client kind read (the column is null).</summary>
-        N = None
+        N = None,
+
+        /// <summary>The farm rules' names: a CAST client (number chosen) and an advice-tool client, both free to share a customer id.</summary>
+        Cast = 3,
+        Oad = ClientOad
     }
 }

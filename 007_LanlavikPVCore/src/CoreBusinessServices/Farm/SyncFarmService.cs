@@ -256,7 +256,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                 innerResult = new BusinessResult();
                 // Rights are loaded without the edit-right check, and CheckFarms receives them.
-                FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect: null, result: innerResult, checkEditRight: false);
+                FunctionManager functionManager = ComputeRightDalService.GetFunctions(null, innerResult, false);
                 businessResult.Merge(innerResult);
 
                 innerResult = new BusinessResult();

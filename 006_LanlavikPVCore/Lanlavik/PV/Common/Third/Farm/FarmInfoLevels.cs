@@ -43,6 +43,13 @@ namespace Lanlavik.PV.Common.Third.Farm
         FarmPERs = Crop,
         FarmBenefits = FarmBenefit,
         FarmCharacteristic = FarmCharacteristics,
-        FarmOADs = FarmOAD
+        FarmOADs = FarmOAD,
+        /// <summary>The farm's third identification the farm rules check (SIRET and PAC numbers).</summary>
+        NationalIdentification = FarmThird,
+        WithCharacteristic = FarmCharacteristics,
+        /// <summary>The customer code of the farm's group, which the import checks with the group.</summary>
+        CustomeCode = FarmGroupInformations,
+        /// <summary>The farm row alone (its farm group, which an import asks for).</summary>
+        Parent = Farm
     }
 }

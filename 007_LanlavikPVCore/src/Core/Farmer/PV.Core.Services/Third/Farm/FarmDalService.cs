@@ -151,7 +151,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                             farmGroup.CompanyId = farm.Description.CompanyId;
                             farmGroup.CustomerId = farm.Description.FarmGroupCustomerId;
                             farmGroup.OrganismClientKind = farm.Description.FarmGroupOrganismClientKind;
-                            farmGroup = FarmDalService.GetFarmGroup(farmGroup, session.Connection as Connect, br);
+                            farmGroup = GetFarmGroup(farmGroup, session.Connection as Connect, br);
                         }
 
                         ThirdInfoLevels thirdInfoLevels = ThirdInfoLevels.None;

@@ -249,7 +249,7 @@ AND PV.Support.DomainId = @DomainId;";
         /// <param name="connect">connect of database</param>
         /// <param name="businessResult">business result</param>
         /// <returns>The corresponding farm group (may be new)</returns>
-        public static FarmGroup GetFarmGroup(FarmGroup proposedFarmGroup, Connect connect, BusinessResult businessResult)
+        public FarmGroup GetFarmGroup(FarmGroup proposedFarmGroup, Connect connect, BusinessResult businessResult)
         {
             if (businessResult == null)
             {
