@@ -58,6 +58,9 @@ namespace Lanlavik.Data
         public BusinessViolation AddWarning(int code, string message, params string[] args)
             => Violations.Add(code, BusinessViolationLevel.Warning, args is { Length: > 0 } ? string.Format(message, args) : message);
 
+        /// <summary>Adds a warning of the error kinds of <typeparamref name="TErrorKinds"/> (the class holding the code), as the overload above.</summary>
+        public BusinessViolation AddWarning<TErrorKinds>(int code, string message, params string[] args) => AddWarning(code, message, args);
+
         /// <summary>Runs the next step only while the result holds no error, and merges what it returns; the result itself is returned.</summary>
         public BusinessResult ContinueIfSuccess(Func<BusinessResult> next)
         {

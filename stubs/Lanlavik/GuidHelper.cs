@@ -9,6 +9,8 @@ namespace Lanlavik
 
         public static bool IsNullOrEmpty(this Guid? value) => !value.HasValue || value.Value == Guid.Empty;
 
+        public static bool IsNotNullOrEmpty(this Guid? value) => !IsNullOrEmpty(value);
+
         public static bool IsEqual(this Guid first, Guid second) => first == second;
 
         public static bool IsEqual(this Guid? first, Guid? second) => Nullable.Equals(first, second);

@@ -21,5 +21,13 @@ namespace Lanlavik
 
         public static bool IsLessThanOrEqualTo(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
             => DateHelper.ComparesDates(value, other, comparisonType) <= 0;
+
+        // Without a comparison type, as DateHelper's two-date forms compare: a missing date is before no date and after
+        // none (IsLessThan), any date is after a missing one (IsGreaterThan, IsGreaterThanOrEqualTo).
+        public static bool IsLessThan(this DateTime? value, DateTime? other) => DateHelper.IsLessThan(value, other);
+
+        public static bool IsGreaterThan(this DateTime? value, DateTime? other) => DateHelper.IsGreaterThan(value, other);
+
+        public static bool IsGreaterThanOrEqualTo(this DateTime? value, DateTime? other) => DateHelper.IsGreaterThanOrEqualTo(value, other);
     }
 }

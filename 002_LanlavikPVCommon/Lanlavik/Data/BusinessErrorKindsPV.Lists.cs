@@ -63,7 +63,7 @@ namespace Lanlavik.Data
             }
 
             /// <summary>Fertilisation calculations the synchronisation makes necessary.</summary>
-            public static class FertiRef
+            public class FertiRef
             {
                 /// <summary>A burying delay changed: the fertilisation is to be calculated again.</summary>
                 public const int FertiCalcForBurryingDelay = 6401;

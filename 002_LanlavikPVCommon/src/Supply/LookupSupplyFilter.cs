@@ -33,11 +33,11 @@ namespace Lanlavik.PV.Common.Supply
 
         public List<Guid> FarmIds { get; set; }
 
-        public Guid? CurrentHarvestYearId { get; set; }
+        public Guid CurrentHarvestYearId { get; set; }
 
         public List<Guid> CropHarvestIds { get; set; }
 
-        public List<Guid> BotanicalSpeciesIds { get; set; }
+        public List<int> BotanicalSpeciesIds { get; set; }
 
         /// <summary>Only the supplies used in an action.</summary>
         public bool UsedActionOnly { get; set; }

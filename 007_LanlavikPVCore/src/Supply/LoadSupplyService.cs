@@ -829,9 +829,8 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
             if (functionManager == null)
             {
                 businessResult = new BusinessResult();
-                // throwIfComputeInitialStockDateIsNull: false lets rights be computed even when
-                // that date is not set.
-                functionManager = ComputeRightDalService.GetFunctions(null, businessResult, throwIfComputeInitialStockDateIsNull: false);
+                // Rights are computed even when the initial stock date is not set.
+                functionManager = ComputeRightDalService.GetFunctions(null, businessResult);
                 businessResultLoadSupplies.Merge(businessResult);
             }
 
@@ -1119,12 +1118,12 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
             {
                 // units.Get is used without a null check, so every UnitId and PurchaseUnitId must
                 // exist among the loaded units.
-                Unit unit = units.Get(supply.UnitId);
+                var unit = units.Get(supply.UnitId);
                 supply.UnitSymbol = unit.Symbol;
                 supply.UnitName = unit.Name;
                 if (supply.PurchaseUnitId.HasValue)
                 {
-                    Unit purchaseUnit = units.Get(supply.PurchaseUnitId.Value);
+                    var purchaseUnit = units.Get(supply.PurchaseUnitId.Value);
                     supply.PurchaseUnitSymbol = purchaseUnit.Symbol;
                 }
             }
@@ -2045,7 +2044,7 @@ AND PV.Action.FarmGroupId IS NULL";
                     connect.Open();
                     // Rights are needed to decide which "undefined" supports are flagged as
                     // referential below.
-                    FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect, businessResult, throwIfComputeInitialStockDateIsNull: false);
+                    FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect, businessResult);
 
                     string query;
                     // With referential data, the user's crops are read first, only to collect the
@@ -2329,7 +2328,7 @@ AND PV.Action.FarmGroupId IS NULL";
                 using (Connect connect = new Connect())
                 {
                     connect.Open();
-                    FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect, businessResult, throwIfComputeInitialStockDateIsNull: false);
+                    FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect, businessResult);
 
                     string query;
 
@@ -2720,7 +2719,7 @@ AND PV.Action.FarmGroupId IS NULL";
                     DataKinds = DataKinds.Both,
                     SupplyCategories = SupplyCategories.Fertilizer | SupplyCategories.OtherSupply | SupplyCategories.Phyto | SupplyCategories.Seed
                 };
-                FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect, businessResult, throwIfComputeInitialStockDateIsNull: false);
+                FunctionManager functionManager = ComputeRightDalService.GetFunctions(connect, businessResult);
                 BusinessResult<LookupSupplyCollection> suppliesResult = this.LoadSupplies(lookupSupplyFilter, functionManager, connect);
                 // A supply that is not found is not cached, so the next call queries again.
                 if (businessResult.IsSuccess && suppliesResult.Value != null && suppliesResult.Value.Any())

@@ -31,5 +31,8 @@ namespace Lanlavik.Data.Internal
         /// <summary>The violations of the entity followed by those of its properties and of their child entities.</summary>
         public IEnumerable<BusinessViolation> AllViolations()
             => Violations.Concat(PropertiesRef.SelectMany(p => p.Violations.Concat(p.EntityChildRef.SelectMany(c => c.AllViolations()))));
+
+        /// <summary>True when the entity, one of its properties or one of their child entities holds a violation of that level.</summary>
+        public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(violation => violation.Level == level);
     }
 }

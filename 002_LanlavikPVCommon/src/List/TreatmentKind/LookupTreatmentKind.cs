@@ -4,10 +4,8 @@ using System.Collections.Generic;
 namespace Lanlavik.PV.Common.List.TreatmentKind
 {
     /// <summary>A treatment kind of the domain as a lookup lists it.</summary>
-    public class LookupTreatmentKind
+    public class LookupTreatmentKind : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
-
         public string Name { get; set; }
 
         public string Code { get; set; }

@@ -9,8 +9,8 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
 
         public Guid FertilizerId { get; set; }
 
-        public Guid HarvestYearId { get; set; }
+        public Guid? HarvestYearId { get; set; }
 
-        public FertilizerDataSetDescription Description { get; set; } = new FertilizerDataSetDescription();
+        public FertilizerComponentDataSetDescription Description { get; set; } = new FertilizerComponentDataSetDescription();
     }
 }

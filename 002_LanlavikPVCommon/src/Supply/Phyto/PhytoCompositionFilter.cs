@@ -8,10 +8,10 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     {
         public List<Guid> PhytoIds { get; set; }
 
-        public Guid? UnitId { get; set; }
+        public Guid UnitId { get; set; }
 
-        public bool IsLocked { get; set; }
+        public bool? IsLocked { get; set; }
 
-        public string NationalSupplyId { get; set; }
+        public System.Guid? NationalSupplyId { get; set; }
     }
 }

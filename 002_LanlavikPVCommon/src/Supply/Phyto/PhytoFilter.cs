@@ -10,9 +10,9 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         public PhytoFilterSettings PhytoFilterSettings { get; set; }
 
         /// <summary>National (referential) id of the phyto asked for.</summary>
-        public string NationalSupplyId { get; set; }
+        public System.Guid? NationalSupplyId { get; set; }
 
-        public List<string> NationalSupplyIds { get; set; }
+        public List<System.Guid> NationalSupplyIds { get; set; }
 
         public string Name { get; set; }
     }

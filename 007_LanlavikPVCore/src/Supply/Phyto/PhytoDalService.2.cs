@@ -79,7 +79,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
             SqlCommand commandDB;
             var isNotDeleted = new List<Guid>();
-            foreach (Phyto phyto in phytos)
+            foreach (Common.Supply.Phyto.Phyto phyto in phytos)
             {
                 try
                 {

@@ -14,6 +14,8 @@ using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.Progiciel.Data;
 using Microsoft.Data.SqlClient;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Sync;
 
 #endregion
 
@@ -251,7 +253,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                         phyto,
                         new PhytoCompositionFilter
                         {
-                            IsLocked = phyto.SupplyDescription.IsLocked,
+                            IsLocked = phyto.SupplyDescription.IsLocked != 0,
                             NationalSupplyId = phyto.SupplyDescription.ReferentialSupplyId,
                             UnitId = phyto.SupplyDescription.UnitId,
                             UnitConversionMode = phytoFilter.UnitConversionMode
@@ -512,7 +514,7 @@ FROM PV.Phyto
                     // use absolute unit conversion.
                     PhytoCompositionFilter compositionFilter = new PhytoCompositionFilter 
                     {
-                        IsLocked = IsLocked,
+                        IsLocked = IsLocked != 0,
                         NationalSupplyId = default(Guid?),
                         UnitId = phyto.SupplyDescription.UnitId,
                         UnitConversionMode = UnitConversionMode.Absolute

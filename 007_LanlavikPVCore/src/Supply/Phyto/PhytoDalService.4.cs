@@ -356,7 +356,7 @@ WHERE S.DomainId = @DomainId ";
         /// <param name="phytoUseFilter">Filtre de recherche</param>
         /// <param name="connect">Connexion à la base de données</param>
         /// <returns>Resultat de l'action avec les erreurs si besoin</returns>
-        public BusinessResult AddPhytoUses(PhytoUseCollection phytoUses, PhytoUseFilter phytoUseFilter, Connect connect)
+        public BusinessResult AddPhytoUses(PhytoUseCollection phytoUses, PhytoUseFilter phytoUseFilter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(phytoUses, "phytoUses");
             ParameterHelper.CheckNullParameter(phytoUseFilter, "phytoUseFilter");
@@ -441,7 +441,7 @@ WHERE S.DomainId = @DomainId ";
         /// <param name="filter">Filtre</param>
         /// <param name="connect">Connexion SQL, une recherche un besoin d'être saisit</param>
         /// <returns>Resultat de l'action avec les erreurs si besoin</returns>
-        public BusinessResult DeletePhytoUses(List<Guid> ids, PhytoUseFilter filter, Connect connect)
+        public BusinessResult DeletePhytoUses(List<Guid> ids, PhytoUseFilter filter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(filter, "filter");
             ParameterHelper.CheckNullParameter(ids, "ids");
@@ -560,7 +560,7 @@ WHERE S.DomainId = @DomainId ";
         /// <param name="phytoUseFilter">Filtre de récupération de données</param>
         /// <param name="connect">Connexion SQL</param>
         /// <returns>Resultat de l'action avec les défauts si nécessaire</returns>
-        public BusinessResult UpdatePhytoUses(PhytoUseCollection phytoUses, PhytoUseFilter phytoUseFilter, Connect connect)
+        public BusinessResult UpdatePhytoUses(PhytoUseCollection phytoUses, PhytoUseFilter phytoUseFilter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(phytoUses, "phytoUses");
             ParameterHelper.CheckNullParameter(phytoUseFilter, "phytoUseFilter");

@@ -148,7 +148,7 @@ WHERE User_S.IsLocked = 1);";
                     // A product taken from the national catalogue gets its description, phrases,
                     // uses and compositions copied from the reference. Values the caller set for
                     // those fields are overwritten, and lists are appended to.
-                    if (phyto.SupplyDescription.SupplyKindId == SupplyKinds.NationalSupply)
+                    if (phyto.SupplyDescription.SupplyKindId == (int)SupplyKinds.NationalSupply)
                     {
                         // Only Value is read here. A product without ReferentialSupplyId would
                         // throw at this call.

@@ -154,7 +154,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		/// <returns>Résultat métier</returns>
 		public BusinessResult DuplicateTreatmentKind()
 		{
-			return new PhytoDalService().DuplicateTreatmentKind((Lanlavik.Data.ConnectBase)null);
+			return new PhytoDalService().DuplicateTreatmentKind((Lanlavik.Progiciel.Data.Connect)null);
 		}
 
 		/// <summary>

@@ -28,13 +28,13 @@ namespace Lanlavik.PV.Common.Supply
 
         public short IsVisible { get; set; }
 
-        public string NationalSupplyId { get; set; }
+        public Guid? NationalSupplyId { get; set; }
 
         public int? NitrogenFertilizerKindId { get; set; }
 
         public Guid? FertiFertilizerId { get; set; }
 
-        public decimal? DoseSeedNumber { get; set; }
+        public int? DoseSeedNumber { get; set; }
 
         public DateTime? LastDateForUse { get; set; }
 

@@ -4,10 +4,8 @@ using Lanlavik.PV.Common.Parcels.Plot;
 namespace Lanlavik.PV.Common.List.Crop
 {
     /// <summary>A crop as listed in lookups.</summary>
-    public class LookupCrop
+    public class LookupCrop : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
-
         public string Name { get; set; }
 
         /// <summary>1 for a perennial crop (orchard, vineyard, meadow...).</summary>

@@ -5,6 +5,10 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     {
         public int Id { get; set; }
 
+        public string Code { get; set; }
+
+        public string Name { get; set; }
+
         public decimal Distance { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Supply.Seed
         public Guid VarietyHarvestId { get; set; }
 
         /// <summary>Number of seeds a dose holds.</summary>
-        public decimal? DoseSeedNumber { get; set; }
+        public int? DoseSeedNumber { get; set; }
 
         public Lanlavik.PV.Common.List.Crop.BotanicalSpecies BotanicalSpecies { get; set; }
 

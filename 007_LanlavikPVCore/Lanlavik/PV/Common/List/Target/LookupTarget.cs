@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.List.Target
 {
-    public class LookupTarget
+    public class LookupTarget : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public Guid Id { get; set; }
-
         public int TargetKindId { get; set; }
 
         public string KindName { get; set; }
