@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common
         Individual = FarmOrGroup,
         Organisme = Organism,
         Supplier = 21,
+        /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>
+        Provider = Supplier,
         MonoPlant = 22,
         MultiSite = 23,
         OA = 24,
@@ -64,6 +66,9 @@ namespace Lanlavik.PV.Common
         Ccpta = 40,
         Ip = 41,
         Production = 42,
-        COOP = 43
+        COOP = 43,
+
+        /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
+        MAE = 32
     }
 }
