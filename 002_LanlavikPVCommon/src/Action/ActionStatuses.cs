@@ -81,6 +81,8 @@ namespace Lanlavik.PV.Common.Action
         PreventionAction = Advised,
         Current = ONGOING,
         IN_PROGRESS = ONGOING,
-        All = Realized | Planned | Advised
+        All = Realized | Planned | Advised,
+        /// <summary>The closed (done) actions the ferti plots to update are narrowed to when no plan is calculated.</summary>
+        Closed = Realized
     }
 }

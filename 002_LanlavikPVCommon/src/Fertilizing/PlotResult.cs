@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public Guid FertiMethodId { get; set; }
 
-        public bool? HasMethodChanged { get; set; }
+        public bool HasMethodChanged { get; set; }
 
         public string MethodCode { get; set; }
 

@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public decimal? Minus5Dose { get; set; }
 
-        public short PreviousDoseInjected { get; set; }
+        public short? PreviousDoseInjected { get; set; }
 
         public DateTime? PreviousIntakeDate { get; set; }
 

@@ -50,6 +50,8 @@ namespace Lanlavik.PV.Common.Sync
         // The modes the fertilizing and supply services set around a load by ids outside the changes of the synchronisation (all elements), and the other modes they name (numbers chosen).
         Universal = AllElements,
         Full = AllElements,
+        /// <summary>A synchronisation that loads all elements (the ferti plot load reads its threshold-bound pages otherwise).</summary>
+        FullSync = AllElements,
         Light = AllElements,
         LoadConflictedData = AllElements,
         ViolatedRules = AllElements,

@@ -94,6 +94,9 @@ namespace Lanlavik.PV.Common.Threshold
         EquipmentSyncPCFormat = 63,
 
         /// <summary>How many farms a load returns before it warns of too many; number chosen.</summary>
-        SizeForAttachedObjectList = 64
+        SizeForAttachedObjectList = 64,
+
+        /// <summary>How many ferti plots the ferti plot load reads at once in a synchronisation; number chosen.</summary>
+        FertiPlot = 65
     }
 }

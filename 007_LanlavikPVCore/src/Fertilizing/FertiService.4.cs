@@ -375,7 +375,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             else if (fertiPlot.FertiPlotDescription.UnknownMethodCause != UnknownMethodCause.DEFAULT)
             {
                 // Si la culture n'a pas de code de formule on arrête là.
-                this.EmptyFertiPlot(fertiPlot);
+                EmptyFertiPlot(fertiPlot);
                 return;
             }
 

@@ -247,7 +247,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// </summary>
         /// <param name="businessResult">Business result</param>
         /// <returns> La liste des unités.</returns>
-        private static UnitCollection GetUnits(BusinessResult businessResult)
+        private static UnitCollection GetUnits(BusinessResult businessResult = null)
         {
             // When no result is passed, errors from loading the units go into a local instance
             // that the caller never sees.

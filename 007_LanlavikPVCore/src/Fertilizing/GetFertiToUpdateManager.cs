@@ -460,7 +460,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         private FunctionManager GetFunctionManager()
         {
-            return ComputeRightDalService.GetFunctions(currentBusinessResult: _currentBusinessResult);
+            return ComputeRightDalService.GetFunctions(businessResult: _currentBusinessResult);
         }
 
         #endregion

@@ -22,5 +22,21 @@ namespace Lanlavik.Progiciel.Data
             : base(DomainConnectionStringRule.CurrentConnectDataSource, DomainConnectionStringRule.CurrentConnectDataBase, connectionType)
         {
         }
+
+        /// <summary>A new connection to the current domain's database, opened.</summary>
+        public static Connect OpenNew()
+        {
+            var connect = new Connect();
+            try
+            {
+                connect.Open();
+            }
+            catch
+            {
+                connect.Dispose();
+                throw;
+            }
+            return connect;
+        }
     }
 }

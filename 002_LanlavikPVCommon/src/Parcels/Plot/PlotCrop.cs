@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? RegrowthId { get; set; }
 
-        public System.Guid? ResiduesId { get; set; }
+        public int? ResiduesId { get; set; }
 
         public decimal? ObjectiveYield { get; set; }
 

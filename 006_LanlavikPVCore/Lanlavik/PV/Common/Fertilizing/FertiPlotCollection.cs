@@ -12,5 +12,10 @@ namespace Lanlavik.PV.Common.Fertilizing
             : base(fertiPlots)
         {
         }
+
+        public FertiPlotCollection(int capacity)
+            : base(capacity)
+        {
+        }
     }
 }

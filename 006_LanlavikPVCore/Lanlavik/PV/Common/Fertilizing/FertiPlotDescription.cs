@@ -182,7 +182,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public bool? IsChecked { get; set; }
 
-        public bool? IsDrained { get; set; }
+        public bool IsDrained { get; set; }
 
         public bool IsExportedGrapeStalks { get; set; }
 

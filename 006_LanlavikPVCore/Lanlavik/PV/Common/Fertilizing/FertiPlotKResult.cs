@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public decimal? PreviousPostponement { get; set; }
 
-        public bool IsCropNeedsKindFixed { get; set; }
+        public bool? IsCropNeedsKindFixed { get; set; }
 
         public decimal? CropSkipThresoldContent { get; set; }
 

@@ -12,5 +12,10 @@ namespace Lanlavik.PV.Common.Fertilizing
             : base(capacity)
         {
         }
+
+        public IntakeDoseCollection(IEnumerable<IntakeDose> intakeDoses)
+            : base(intakeDoses)
+        {
+        }
     }
 }

@@ -38,6 +38,8 @@ namespace Lanlavik.PV.Common.List.Unit
         All = 23,
         Commercial = 24,
         Consumption = 25,
-        Operation = 26
+        Operation = 26,
+        /// <summary>The units of the fertilizing (the ferti plot load's conversions), as the ferti loaders name them.</summary>
+        Fertilisation = Ferti
     }
 }
