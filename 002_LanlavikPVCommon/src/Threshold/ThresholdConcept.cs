@@ -97,6 +97,9 @@ namespace Lanlavik.PV.Common.Threshold
         SizeForAttachedObjectList = 64,
 
         /// <summary>How many farms a company may hold; number chosen.</summary>
-        FarmByCompanyCount = 65
+        FarmByCompanyCount = 65,
+
+        /// <summary>How many ferti plots the ferti plot load reads at once in a synchronisation; number chosen.</summary>
+        FertiPlot = 66
     }
 }
