@@ -116,7 +116,7 @@ namespace Lanlavik.PV.Core.Import
             if (businessResult.IsSuccess && converters.Any())
             {
                 tempResult = new BusinessResult();
-                existingIds = new CommonRuleService().GetExistingIds<Guid>(converters.Select(item => item.Id).ToList(), "PV.IEConverter", "Id", br: tempResult);
+                existingIds = new CommonRuleService().GetExistingIds<Guid>(converters.Select(item => item.Id).ToList(), "PV.IEConverter", "Id", businessResult: tempResult);
                 businessResult.Merge(tempResult);
                 if (tempResult.IsSuccess && existingIds.IsNotNullOrEmpty())
                 {
@@ -129,7 +129,7 @@ namespace Lanlavik.PV.Core.Import
             if (businessResult.IsSuccess && convertersToUpdate.Any())
             {
                 tempResult = new BusinessResult();
-                unExistingIds = commonRuleService.GetUnexistingIds<Guid>(convertersToUpdate.Select(g => g.Id).ToList(), "PV.IEConverter", "Id", br: tempResult);
+                unExistingIds = commonRuleService.GetUnexistingIds<Guid>(convertersToUpdate.Select(g => g.Id).ToList(), "PV.IEConverter", "Id", businessResult: tempResult);
                 businessResult.Merge(tempResult);
                 if (tempResult.IsSuccess && unExistingIds.IsNotNullOrEmpty())
                 {
