@@ -54,6 +54,7 @@ using Lanlavik.PV.Core.Map.Config.Sheet;
 using Lanlavik.PV.Core.Map.Config.SheetBusinessKind;
 using Lanlavik.PV.Core.Map.Config.SheetDataSource;
 using Lanlavik.PV.Core.Map.Representation;
+using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Settings;
