@@ -40,6 +40,33 @@ namespace Lanlavik.Data
 
         public bool HasViolations() => AllViolations().Count > 0;
 
+        /// <summary>Removes the violations of the level given, from the result and from its entities and their properties at every depth.</summary>
+        public void CleanBusinessResultViolations(BusinessViolationLevel level)
+        {
+            RemoveLevel(Violations, level);
+            CleanEntities(EntitiesRef, level);
+        }
+
+        private static void CleanEntities(EntityRefCollection entities, BusinessViolationLevel level)
+        {
+            foreach (EntityRef entity in entities)
+            {
+                RemoveLevel(entity.Violations, level);
+                foreach (PropertyRef property in entity.PropertiesRef)
+                {
+                    if (property.Violations != null)
+                        RemoveLevel(property.Violations, level);
+                    CleanEntities(property.EntityChildRef, level);
+                }
+            }
+        }
+
+        private static void RemoveLevel(BusinessViolationCollection violations, BusinessViolationLevel level)
+        {
+            foreach (BusinessViolation violation in violations.Where(item => item.Level == level).ToList())
+                violations.Remove(violation);
+        }
+
         /// <summary>True when the result holds a violation of that error kind.</summary>
         public bool HasViolations(int errorKind) => AllViolations(errorKind).Count > 0;
 

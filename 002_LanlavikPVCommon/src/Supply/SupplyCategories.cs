@@ -25,6 +25,8 @@ namespace Lanlavik.PV.Common.Supply
         Others = OtherSupply,
         ProtectFluid = 32,
         FertilizerSupply = Fertilizer,
-        Phytosanitary = Phyto
+        Phytosanitary = Phyto,
+        /// <summary>The planting supplies (seeds and plants), as the ferti upgrade loads the sowing actions.</summary>
+        Planting = Seed
     }
 }

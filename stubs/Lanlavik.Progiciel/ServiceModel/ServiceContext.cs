@@ -24,10 +24,29 @@ namespace Lanlavik.Progiciel.ServiceModel
 
         public string DataBaseName { get; set; }
 
+        /// <summary>The label of the data set (the domain's database) the call works on.</summary>
+        public string DataSetLabel { get; set; }
+
         public InstalledLicence InstalledLicence { get; set; } = new InstalledLicence();
 
         /// <summary>The application (product line) the call is made for.</summary>
         public RadicalApplication RadicalApplication { get; set; }
+
+        /// <summary>Takes on the identity an external context gives (domain, client, user, data set, language, application):
+        /// the calls that follow work for it.</summary>
+        public void CopyFromExternalContext(ExternalContextV1 externalContext)
+        {
+            if (externalContext == null)
+                throw new System.ArgumentNullException(nameof(externalContext));
+            DomainId = externalContext.DomainId;
+            ClientId = externalContext.ClientId;
+            UserId = externalContext.UserId;
+            DataSetLabel = externalContext.DataSetLabel;
+            if (!string.IsNullOrEmpty(externalContext.Language))
+                Language = CultureInfo.GetCultureInfo(externalContext.Language);
+            if (!string.IsNullOrEmpty(externalContext.RadicalApplication) && System.Enum.TryParse(externalContext.RadicalApplication, out RadicalApplication application))
+                RadicalApplication = application;
+        }
 
         /// <summary>Takes on the values a client passes with its call: its language and application, and for the product's
         /// client context its client id and domain.</summary>
