@@ -1,11 +1,28 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Data.UIItemModule<TEntity, TEntityView>: a module showing one
-// entity (CurrentEntity, held in its ItemOfEntity) through its view (CurrentItem).
+// Stand-in for the maker's framework classes Lanlavik.Windows.Data.UIItemModule<TEntity, TEntityView, TModuleManager> and
+// UIItemModule<TEntity, TEntityView>: a module showing one entity (CurrentEntity, held in its ItemOfEntity) through its view
+// (CurrentItem), its commands run by a manager of TModuleManager (a UIItemModuleManager unless named).
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data
 {
-    public abstract class UIItemModule<TEntity, TEntityView> : UIModuleBase<ItemOfEntity<TEntity>> where TEntity : class
+    public abstract class UIItemModule<TEntity, TEntityView> : UIItemModule<TEntity, TEntityView, UIItemModuleManager> where TEntity : class
+    {
+        protected UIItemModule()
+        {
+        }
+
+        protected UIItemModule(UIModuleBaseOptions options) : base(options)
+        {
+        }
+
+        protected UIItemModule(params UIModuleOption[] moduleOptions) : base(moduleOptions)
+        {
+        }
+    }
+
+    public abstract class UIItemModule<TEntity, TEntityView, TModuleManager> : UIModuleBase<ItemOfEntity<TEntity>>
+        where TEntity : class where TModuleManager : UIModuleManager, new()
     {
         private TEntityView _currentItem;
 
@@ -19,6 +36,13 @@ namespace Lanlavik.Windows.Data
 
         protected UIItemModule(params UIModuleOption[] moduleOptions) : this(UIModuleOption.BaseOptions(moduleOptions))
         {
+        }
+
+        internal override UIModuleManager CreateManager()
+        {
+            var manager = new TModuleManager();
+            manager.Attach(this);
+            return manager;
         }
 
         public TEntity CurrentEntity

@@ -1,5 +1,6 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Data.UIListModule<TEntity, TEntityView>: a module showing a list
-// of entities (its entity, a ListOfEntities) through the views of CurrentItems, one of them current.
+// Stand-in for the maker's framework classes Lanlavik.Windows.Data.UIListModule<TEntity, TEntityView, TModuleManager> and
+// UIListModule<TEntity, TEntityView>: a module showing a list of entities (its entity, a ListOfEntities) through the views of
+// CurrentItems, one of them current, its commands run by a manager of TModuleManager (a UIListModuleManager unless named).
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
@@ -8,10 +9,26 @@ using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.Windows.Data
 {
-    public abstract class UIListModule<TEntity, TEntityView> : UIModuleBase<ListOfEntities<TEntity>> where TEntity : class
+    public abstract class UIListModule<TEntity, TEntityView> : UIListModule<TEntity, TEntityView, UIListModuleManager> where TEntity : class
     {
-        public static readonly EntityListProperty<ListOfEntities<TEntity>, UIListModule<TEntity, TEntityView>, TEntity, TEntityView> CurrentItemsProperty =
-            new EntityListProperty<ListOfEntities<TEntity>, UIListModule<TEntity, TEntityView>, TEntity, TEntityView>("CurrentItems");
+        protected UIListModule()
+        {
+        }
+
+        protected UIListModule(UIModuleBaseOptions options) : base(options)
+        {
+        }
+
+        protected UIListModule(params UIModuleOption[] moduleOptions) : base(moduleOptions)
+        {
+        }
+    }
+
+    public abstract class UIListModule<TEntity, TEntityView, TModuleManager> : UIModuleBase<ListOfEntities<TEntity>>
+        where TEntity : class where TModuleManager : UIModuleManager, new()
+    {
+        public static readonly EntityListProperty<ListOfEntities<TEntity>, UIListModule<TEntity, TEntityView, TModuleManager>, TEntity, TEntityView> CurrentItemsProperty =
+            new EntityListProperty<ListOfEntities<TEntity>, UIListModule<TEntity, TEntityView, TModuleManager>, TEntity, TEntityView>("CurrentItems");
 
         protected UIListModule() : this(UIModuleBaseOptions.None)
         {
@@ -25,6 +42,13 @@ namespace Lanlavik.Windows.Data
         protected UIListModule(params UIModuleOption[] moduleOptions) : this(UIModuleOption.BaseOptions(moduleOptions))
         {
             ListOptions = UIModuleOption.ListOptions(moduleOptions);
+        }
+
+        internal override UIModuleManager CreateManager()
+        {
+            var manager = new TModuleManager();
+            manager.Attach(this);
+            return manager;
         }
 
         /// <summary>The options of the list module given to its constructor.</summary>

@@ -20,12 +20,20 @@ namespace Lanlavik.Windows.Data
         public static readonly RoutedUICommand CancelCommand = new RoutedUICommand("Cancel", "Cancel", typeof(UIModuleManager));
         public static readonly RoutedUICommand RefreshCommand = new RoutedUICommand("Refresh", "Refresh", typeof(UIModuleManager));
 
-        private readonly IModuleOperations _module;
+        private IModuleOperations _module;
 
         internal UIModuleManager(IModuleOperations module)
         {
             _module = module;
         }
+
+        /// <summary>A manager made before its module (a list or item module's own kind of manager), which the module
+        /// then takes.</summary>
+        protected UIModuleManager()
+        {
+        }
+
+        internal void Attach(IModuleOperations module) => _module = module;
 
         public event EventHandler<ExecutedEventArgs> SaveExecuted;
 

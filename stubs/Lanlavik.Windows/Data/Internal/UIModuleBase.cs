@@ -20,13 +20,16 @@ namespace Lanlavik.Windows.Data.Internal
         {
             Options = options;
             Module = this;
-            Manager = new UIModuleManager(this);
+            Manager = CreateManager();
             IsReadOnly = (options & UIModuleBaseOptions.ReadOnly) != 0;
         }
 
         public UIModuleBaseOptions Options { get; }
 
         public UIModuleManager Manager { get; }
+
+        /// <summary>The manager running the module's commands (a list or item module makes its own kind).</summary>
+        internal virtual UIModuleManager CreateManager() => new UIModuleManager(this);
 
         /// <summary>The module's objects (data providers, caches), which its helpers ask for.</summary>
         public ObjectContext Context => _objects;

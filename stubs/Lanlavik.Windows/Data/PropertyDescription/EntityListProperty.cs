@@ -9,15 +9,18 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public class EntityListProperty<TEntity, TView, TItemEntity, TItemView> : IPropertyDescriptor<ListView<TItemView>>
+    public class EntityListProperty<TEntity, TView, TItemEntity, TItemView> : ListPropertyDescriptor<TEntity, TView, TItemEntity, TItemView, ListView<TItemView>>,
+        IPropertyDescriptor<ListView<TItemView>>
         where TEntity : class where TItemEntity : class
     {
         private readonly string _removedKey;
+        private readonly ConditionalWeakTable<ListView<TItemView>, List<TItemEntity>> _removedByList = new ConditionalWeakTable<ListView<TItemView>, List<TItemEntity>>();
 
         public EntityListProperty(string name)
         {
@@ -27,25 +30,25 @@ namespace Lanlavik.Windows.Data.PropertyDescription
 
         public string Name { get; }
 
-        public event EventHandler<ListPropertyEventArgs<TItemView>> Created;
+        public override event EventHandler<ListPropertyEventArgs<TItemView>> Created;
 
-        public event EventHandler<PreviewAddItemEventArgs<TItemView>> PreviewAddItem;
+        public override event EventHandler<PreviewAddItemEventArgs<TItemView>> PreviewAddItem;
 
-        public event EventHandler<AddItemEventArgs<TItemView>> AddItem;
+        public override event EventHandler<AddItemEventArgs<TItemView>> AddItem;
 
-        public event EventHandler<PreviewDeleteItemsEventArgs<TItemView>> PreviewDeleteItems;
+        public override event EventHandler<PreviewDeleteItemsEventArgs<TItemView>> PreviewDeleteItems;
 
-        public event EventHandler<DeleteRequestMessageEventArgs<TItemView>> DeleteRequestMessage;
+        public override event EventHandler<DeleteRequestMessageEventArgs<TItemView>> DeleteRequestMessage;
 
-        public event EventHandler<DeleteItemsEventArgs<TItemView>> DeleteItems;
+        public override event EventHandler<DeleteItemsEventArgs<TItemView>> DeleteItems;
 
-        public event EventHandler<PreviewCurrentItemChangeEventArgs<TItemView>> PreviewCurrentItemChange;
+        public override event EventHandler<PreviewCurrentItemChangeEventArgs<TItemView>> PreviewCurrentItemChange;
 
-        public event EventHandler<CurrentItemChangeEventArgs<TItemView>> CurrentItemChange;
+        public override event EventHandler<CurrentItemChangeEventArgs<TItemView>> CurrentItemChange;
 
-        public event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> SortDescriptionsChanged;
+        public override event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> SortDescriptionsChanged;
 
-        public event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> GroupDescriptionsChanged;
+        public override event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> GroupDescriptionsChanged;
 
         private PropertyInfo EntityProperty(object entity) =>
             entity.GetType().GetProperty(Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -105,6 +108,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             return ((IView)view).ViewValues.TryGetValue(_removedKey, out object removed) ? (IList<TItemEntity>)removed : new List<TItemEntity>();
         }
 
+        public override IList<TItemEntity> GetRemovedItems(ListView<TItemView> listView)
+        {
+            return listView != null && _removedByList.TryGetValue(listView, out List<TItemEntity> removed) ? removed : new List<TItemEntity>();
+        }
+
         /// <summary>Adds a new entity to the list, as the user does: PreviewAddItem may stop it; the item view starts adding.</summary>
         public TItemView Add(TView view, TItemEntity newEntity)
         {
@@ -159,6 +167,7 @@ namespace Lanlavik.Windows.Data.PropertyDescription
                 listView.Add(MakeItemView(owner, itemEntity));
             var removed = new List<TItemEntity>();
             owner.ViewValues[_removedKey] = removed;
+            _removedByList.AddOrUpdate(listView, removed);
             owner.ViewValues[Name] = listView;
 
             listView.CollectionChanged += (sender, e) =>
