@@ -28,6 +28,7 @@ using Lanlavik.PV.Common.Credential;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Initialization;
 using Lanlavik.PV.Common.List.HarvestYear;
+using Lanlavik.PV.Common.List.TreatmentKind;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Map.Config.Sheet;
@@ -55,15 +56,6 @@ using Lanlavik.PV.Core.Map.Config.SheetDataSource;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.Domain;
-using Lanlavik.PV.Core.Rules.Initialization;
-using Lanlavik.PV.Core.Rules.Right;
-using Lanlavik.PV.Core.Rules.Supply.Phyto;
-using Lanlavik.PV.Core.Rules.Supply.Phyto.InputDoseManager;
-using Lanlavik.PV.Core.Rules.Supply.Phyto.InputPhytoManager;
-using Lanlavik.PV.Core.Rules.Supply.Phyto.OADMileos;
-using Lanlavik.PV.Core.Rules.Third;
-using Lanlavik.PV.Core.Rules.Third.Trader;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Supply.Phyto;
 using Lanlavik.PV.Core.Sync;
@@ -75,11 +67,12 @@ using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.PV.Sync;
 using Lanlavik.PV.Core.Upgrade;
 using Lanlavik.PV.Core.Characteristic;
-using Charte.Component.Entities;
 
 
 namespace Lanlavik.PV.Core.Initialization
 {
+    using Map = Lanlavik.PV.Common.Map;
+
     /// <summary>
     /// Classe du service d'initialisation
     /// </summary>
@@ -1879,7 +1872,7 @@ namespace Lanlavik.PV.Core.Initialization
             ParameterHelper.CheckNullParameter(businessResult, "businessResult");
             CompanyInitializationInfo initInfos = new CompanyInitializationInfo();
             StreamResponse response = new InputCompanyStreamingService().LoadCompanies(new RequestCompanyParameters { CompanyKind = CompanyKind.MainCompany, InfoLevel = CompanyInfoLevels.ThirdDescription | CompanyInfoLevels.Description, LoadAspect = true });
-            initInfos.Companies = ((CompanyStream)response.Stream).Companies;
+            initInfos.Companies = new CompanyCollection(((CompanyStream)response.Stream).Companies);
             businessResult.Merge(response.Br);
             if (businessResult.HasViolations())
             {
