@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Core.UI.MapControl (assembly IC.Core.UI): the control a map is drawn
 // in, at the resolution of the screen it is shown on (Dpi); while it resizes statically the map keeps its scale and
-// shows more or less of it. The map engine, its renderers and its tools are the GIS framework's (Lanlavik.IC), which the
-// map screens set up.
+// shows more or less of it. It holds the GIS framework's map engine (Lanlavik.IC) it shows, with its tools, and the
+// renderers it draws with, which the map screens set up.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -32,11 +32,20 @@ namespace Lanlavik.IC.Core.UI
 
         public bool IsDisposed { get; private set; }
 
+        /// <summary>The map engine the control shows.</summary>
+        public MapEngine MapEngine { get; } = new MapEngine();
+
+        public Lanlavik.IC.Core.Tools.ToolManager ToolManager => MapEngine.ToolManager;
+
+        /// <summary>The renderers the control draws with.</summary>
+        public RendererCollection Renderers { get; } = new RendererCollection();
+
         /// <summary>Releases what the map holds; the control draws nothing more.</summary>
         public void Dispose()
         {
             IsDisposed = true;
             Visibility = Visibility.Collapsed;
+            MapEngine.Dispose();
             GC.SuppressFinalize(this);
         }
     }

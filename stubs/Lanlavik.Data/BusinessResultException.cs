@@ -12,5 +12,13 @@ namespace Lanlavik.Data
         public BusinessResultException(string message) : base(message)
         {
         }
+
+        /// <summary>The business result thrown, its violations as the message.</summary>
+        public BusinessResultException(BusinessResult businessResult) : base(businessResult.ToString())
+        {
+            BusinessResult = businessResult;
+        }
+
+        public BusinessResult BusinessResult { get; }
     }
 }

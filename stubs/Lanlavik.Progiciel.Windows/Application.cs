@@ -17,6 +17,9 @@ namespace Lanlavik.Progiciel.Windows
         public static new Application Current => System.Windows.Application.Current as Application;
 
         /// <summary>Version of the application (the entry assembly's by default).</summary>
+        /// <summary>The folder the application runs from.</summary>
+        public string ApplicationPath { get; set; } = AppContext.BaseDirectory;
+
         public Version ApplicationVersion { get; set; } = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version;
 
         public RadicalApplication RadicalApplication { get; set; }

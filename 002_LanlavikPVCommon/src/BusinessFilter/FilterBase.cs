@@ -51,6 +51,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         public DataKinds DataKinds { get; set; }
 
         /// <summary>A copy of the filter: its own loading type, threshold and last loaded id, the same settings and ids.</summary>
-        public virtual object Clone() => MemberwiseClone();
+        public virtual FilterBase Clone() => (FilterBase)MemberwiseClone();
+
+        /// <summary>A new filter of the same kind, with nothing set.</summary>
+        public FilterBase CreateEmpty() => (FilterBase)System.Activator.CreateInstance(GetType());
     }
 }

@@ -39,5 +39,52 @@ namespace Lanlavik.PV.Common.Map
                     return SheetBusinessKindKind.Undefined;
             }
         }
+
+        /// <summary>
+        /// The map whose objects a sheet of that kind holds (the main sheet of its map screen); None for a sheet that is
+        /// no map's main sheet.
+        /// </summary>
+        public static MapKind GetMapKind(SheetBusinessKindKind sheetBusinessKindKind)
+        {
+            switch (sheetBusinessKindKind)
+            {
+                case SheetBusinessKindKind.CropPlot:
+                    return MapKind.Plot;
+                case SheetBusinessKindKind.FertilizingPlot:
+                    return MapKind.FertiPlot;
+                case SheetBusinessKindKind.SPEPlot:
+                    return MapKind.SpreadingMap;
+                case SheetBusinessKindKind.SIE:
+                    return MapKind.SIEPlot;
+                case SheetBusinessKindKind.ParcelsALRARIX:
+                    return MapKind.ALRARIXIslet;
+                case SheetBusinessKindKind.Islet:
+                    return MapKind.Islet;
+                case SheetBusinessKindKind.CadastralPlots:
+                    return MapKind.CadastralPlot;
+                case SheetBusinessKindKind.SoilAnalysis:
+                    return MapKind.SoilAnalysis;
+                case SheetBusinessKindKind.Sna:
+                    return MapKind.SnaPlot;
+                case SheetBusinessKindKind.ZDH:
+                    return MapKind.ZDHPlot;
+                case SheetBusinessKindKind.PlantedGrape:
+                    return MapKind.PlantedGrapeField;
+                case SheetBusinessKindKind.PrintingZone:
+                    return MapKind.PrintingZonePlot;
+                case SheetBusinessKindKind.ExcludedArea:
+                    return MapKind.ExcludedArea;
+                case SheetBusinessKindKind.ExcludedZNTArea:
+                    return MapKind.ExcludedZntArea;
+                case SheetBusinessKindKind.ExclusionCause:
+                    return MapKind.ExclusionCause;
+                case SheetBusinessKindKind.ExclusionZNTZone:
+                    return MapKind.ExclusionZntZone;
+                case SheetBusinessKindKind.ExclusionZone:
+                    return MapKind.ExclusionZone;
+                default:
+                    return MapKind.None;
+            }
+        }
     }
 }

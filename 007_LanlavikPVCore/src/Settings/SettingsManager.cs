@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Core.Settings
     /// <summary>
     /// Centralise les traitements concernant les paramétres métier à charger/enregistrer
     /// </summary>               
-    public static class SettingsManager     
+    public static partial class SettingsManager     
     {
         #region Methods
 

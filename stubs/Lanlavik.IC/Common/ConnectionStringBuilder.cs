@@ -18,6 +18,17 @@ namespace Lanlavik.IC.Common
             AddRange(items);
         }
 
+        /// <summary>A builder holding the pairs of that connection string.</summary>
+        public ConnectionStringBuilder(string connectionString)
+        {
+            AddRange(new ConnectionString(connectionString).Select(item => new KeyValue(item.Key, item.Value)));
+        }
+
+        public bool ContainsKey(string key) => _items.Any(item => string.Equals(item.Key, key, System.StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>The value of the key; throws when the builder has none.</summary>
+        public string this[string key] => (_items.FirstOrDefault(item => string.Equals(item.Key, key, System.StringComparison.OrdinalIgnoreCase)) ?? throw new KeyNotFoundException("Connection string has no key '" + key + "'.")).Value;
+
         public void AddRange(IEnumerable<KeyValue> items)
         {
             foreach (KeyValue item in items)

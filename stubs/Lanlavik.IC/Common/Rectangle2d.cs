@@ -30,6 +30,12 @@ namespace Lanlavik.IC.Common
 
         public Point2d BottomRight => new Point2d(Right, Bottom);
 
+        /// <summary>The corners, from the bottom left, counter-clockwise.</summary>
+        public System.Collections.Generic.List<Point2d> GetPoints() => new System.Collections.Generic.List<Point2d>
+        {
+            new Point2d(Left, Bottom), new Point2d(Right, Bottom), new Point2d(Right, Top), new Point2d(Left, Top)
+        };
+
         /// <summary>True when the two rectangles share at least a point (edges touching count).</summary>
         public bool IsIntersecting(Rectangle2d other)
         {

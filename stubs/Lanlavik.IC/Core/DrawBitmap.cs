@@ -75,7 +75,7 @@ namespace Lanlavik.IC.Core
 
     /// <summary>The look of a drawn map: the background colour, and whether the scale bar and the grid are drawn (the
     /// stand-in draws neither).</summary>
-    public class MapSettings
+    public class ContentSettings
     {
         public Color BackgroundColor { get; set; } = Color.White;
 
@@ -94,15 +94,26 @@ namespace Lanlavik.IC.Core
     public class ZoomTool
     {
         private readonly Size _size;
+        private readonly MapEngineRef _content;
 
-        public ZoomTool(Size size)
+        public ZoomTool(Size size, MapEngineRef content = null)
         {
             _size = size;
+            _content = content;
         }
 
         public double ZoomToFitAdjust { get; set; } = 1;
 
         public Rectangle2d View { get; private set; }
+
+        /// <summary>Zooms to the box around the geometries of the visible sheets (nothing changes when they hold none).</summary>
+        public void ZoomToFitMap()
+        {
+            List<Rectangle2d> boxes = _content == null ? new List<Rectangle2d>() : _content.Map.Sheets.Where(sheet => sheet.IsVisible && sheet.Count != 0).Select(sheet => sheet.Bounding.Rect).ToList();
+            if (boxes.Count == 0)
+                return;
+            ZoomToFit(new Rectangle2d { Left = boxes.Min(box => box.Left), Right = boxes.Max(box => box.Right), Bottom = boxes.Min(box => box.Bottom), Top = boxes.Max(box => box.Top) });
+        }
 
         public void ZoomToFit(Rectangle2d rect)
         {

@@ -31,7 +31,10 @@ namespace Lanlavik.IC.Core
         public Bounding Bounding { get; }
 
         /// <summary>The label shown on the object; null when none.</summary>
-        public GeoLabel Label { get; }
+        public Label Label { get; }
+
+        /// <summary>Whether the geometry is drawn.</summary>
+        public bool Visible { get; set; } = true;
 
         /// <summary>A copy of the object held (its id, geometry, aspect and label).</summary>
         public GeoObject Get() => new GeoObject(Id, Geometry, IdAspect) { Label = Label };

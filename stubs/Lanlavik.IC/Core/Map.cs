@@ -12,6 +12,10 @@ namespace Lanlavik.IC.Core
         public Guid ActiveSheetId { get; set; }
 
         /// <summary>The active sheet; null when none is active or it is not in the map.</summary>
-        public SheetRef ActiveSheet => Sheets.Get(ActiveSheetId);
+        public SheetRef ActiveSheet
+        {
+            get => Sheets.Get(ActiveSheetId);
+            set => ActiveSheetId = value?.Id ?? Guid.Empty;
+        }
     }
 }

@@ -17,11 +17,11 @@ namespace Lanlavik.IC.Core
         /// <summary>An engine drawing on a surface of that size (its zoom keeps the surface's proportions).</summary>
         public MapEngine(Size size)
         {
-            Content = new MapContent();
+            Content = new MapEngineRef();
             ToolManager = new ToolManager(Content, size);
         }
 
-        public MapContent Content { get; }
+        public MapEngineRef Content { get; }
 
         /// <summary>The map of the content: its sheets and the active one.</summary>
         public Map Map => Content.Map;

@@ -32,6 +32,19 @@ namespace Lanlavik.IC.Core
         /// <summary>Takes the sheet of that id out of the map; false when the map has none.</summary>
         public bool Delete(Guid id) => _sheets.RemoveAll(sheet => sheet.Id == id) > 0;
 
+        /// <summary>Empties the map of its sheets.</summary>
+        public void Clear() => _sheets.Clear();
+
+        /// <summary>Moves the sheet of that id to that place in the drawing order (kept within the list).</summary>
+        public void Move(Guid id, int index)
+        {
+            SheetRef sheet = Get(id);
+            if (sheet == null)
+                return;
+            _sheets.Remove(sheet);
+            _sheets.Insert(Math.Max(0, Math.Min(index, _sheets.Count)), sheet);
+        }
+
         public IEnumerator<SheetRef> GetEnumerator() => _sheets.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -23,6 +23,20 @@ namespace Lanlavik.IC.Core
 
         public bool IsVisible { get; set; } = true;
 
+        /// <summary>How opaque the sheet is drawn, 0 (not seen) to 255 (opaque).</summary>
+        public byte Opacity { get; set; } = 255;
+
+        /// <summary>The scales between which the sheet is drawn; null where it has no bound.</summary>
+        public int? MinScale { get; set; }
+
+        public int? MaxScale { get; set; }
+
+        /// <summary>An aspect drawn over the whole sheet (its objects' own aspects under it); null when none.</summary>
+        public AspectOverRef AspectOver { get; set; }
+
+        /// <summary>The source that feeds a virtual sheet zone by zone; null for a sheet holding its geometries.</summary>
+        public Lanlavik.IC.Core.VirtualSheets.VirtualSheetSource VirtualSource { get; set; }
+
         public int Count => _order.Count;
 
         /// <summary>Adds the object, or replaces the one of the same id.</summary>

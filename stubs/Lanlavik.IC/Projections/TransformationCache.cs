@@ -14,6 +14,22 @@ namespace Lanlavik.IC.Projections
         public ICoordinateTransformation Get(string fromSrsId, string toSrsId)
             => _transformations.GetOrAdd((Normalize(fromSrsId), Normalize(toSrsId)), Create);
 
+        /// <summary>
+        /// The transformation of that system to WGS 84 longitude/latitude (EPSG:4326), with the area the system is defined
+        /// over (in degrees); <paramref name="toGeographic"/> false gives the system to itself.
+        /// </summary>
+        public SrsTransformation Get(string srsId, bool toGeographic)
+        {
+            ICoordinateTransformation transformation = Get(srsId, toGeographic ? "EPSG:4326" : srsId);
+            Rectangle2d areaOfUse = Normalize(srsId) switch
+            {
+                "EPSG:2154" => new Rectangle2d { Left = -9.86, Right = 10.38, Bottom = 41.15, Top = 51.56 },
+                "EPSG:3857" => new Rectangle2d { Left = -180, Right = 180, Bottom = -85.06, Top = 85.06 },
+                _ => new Rectangle2d { Left = -180, Right = 180, Bottom = -90, Top = 90 }
+            };
+            return new SrsTransformation(transformation, areaOfUse);
+        }
+
         private static string Normalize(string srsId) => (srsId ?? string.Empty).Trim().ToUpperInvariant();
 
         private static ICoordinateTransformation Create((string From, string To) pair)

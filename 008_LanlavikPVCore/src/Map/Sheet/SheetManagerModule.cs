@@ -132,12 +132,12 @@ namespace Lanlavik.PV.Core.Map.Sheet
                     select item.LookupSheet.SheetBusinessKind.SheetBusinessKindKind).ToList();
         }
         /// <summary>
-        /// Returns false to cancel the switch when the main sheet is active and saving it locally
+        /// Returns false to cancel the switch when the main sheet is active and saving it
         /// fails, so unsaved edits are not lost by changing layers.
         /// </summary>
         private bool ActiveSheet_Changing()
         {
-            if (MapModule.IsMainSheetActive && !MapModule.Save(saveToServer: false))
+            if (MapModule.IsMainSheetActive && !MapModule.Save(suppressValidateMap: false))
             {
                 return false;
             }

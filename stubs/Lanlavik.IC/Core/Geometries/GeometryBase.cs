@@ -51,6 +51,8 @@ namespace Lanlavik.IC.Core.Geometries
             LineString => GeometryType.LineString,
             NetTopologySuite.Geometries.Polygon => GeometryType.Polygon,
             NetTopologySuite.Geometries.MultiPolygon => GeometryType.MultiPolygon,
+            NetTopologySuite.Geometries.MultiPoint => GeometryType.MultiPoint,
+            MultiLineString => GeometryType.MultiLine,
             _ => GeometryType.None
         };
 

@@ -19,6 +19,9 @@ namespace Lanlavik.IC.Core.Geometries
         Ring = 13,
         SegmentedPolygon = 14,
         CurvedPolygon = 15,
+        MultiPoint = 16,
+        MultiLine = 17,
+        CurvePolygon = 18,
         /// <summary>The upper-case name of <see cref="Polygon"/>.</summary>
         POLYGON = Polygon
     }

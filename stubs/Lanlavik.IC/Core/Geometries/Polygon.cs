@@ -6,10 +6,48 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>An empty polygon in that system.</summary>
         public Polygon(string srsId) : base(NetTopologySuite.Geometries.Polygon.Empty, srsId)
         {
+            Points = new PointCollection(this);
+        }
+
+        /// <summary>The points of the outer ring (the ring closes by itself); changing them makes the polygon anew, without holes.</summary>
+        public PointCollection Points { get; }
+
+        public class PointCollection : System.Collections.Generic.IEnumerable<Lanlavik.IC.Common.Point2d>
+        {
+            private readonly Polygon _owner;
+            private readonly System.Collections.Generic.List<Lanlavik.IC.Common.Point2d> _points = new System.Collections.Generic.List<Lanlavik.IC.Common.Point2d>();
+
+            internal PointCollection(Polygon owner)
+            {
+                _owner = owner;
+            }
+
+            public int Count => _points.Count;
+
+            public Lanlavik.IC.Common.Point2d this[int index] => _points[index];
+
+            public void Add(Lanlavik.IC.Common.Point2d point) => AddRange(new[] { point });
+
+            public void AddRange(System.Collections.Generic.IEnumerable<Lanlavik.IC.Common.Point2d> points)
+            {
+                _points.AddRange(points);
+                if (_points.Count < 3)
+                    return;
+                var coordinates = new System.Collections.Generic.List<NetTopologySuite.Geometries.Coordinate>();
+                foreach (Lanlavik.IC.Common.Point2d point in _points)
+                    coordinates.Add(new NetTopologySuite.Geometries.Coordinate(point.X, point.Y));
+                coordinates.Add(coordinates[0].Copy());
+                _owner.Geometry = new NetTopologySuite.Geometries.GeometryFactory().CreatePolygon(coordinates.ToArray());
+            }
+
+            public System.Collections.Generic.IEnumerator<Lanlavik.IC.Common.Point2d> GetEnumerator() => _points.GetEnumerator();
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         public Polygon(NetTopologySuite.Geometries.Polygon polygon, string srsId) : base(polygon, srsId)
         {
+            Points = new PointCollection(this);
         }
     }
 }

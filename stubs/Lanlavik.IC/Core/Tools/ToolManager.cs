@@ -6,11 +6,12 @@ namespace Lanlavik.IC.Core.Tools
 {
     public class ToolManager
     {
-        public ToolManager(MapContent content, Size size = default)
+        public ToolManager(MapEngineRef content, Size size = default)
         {
-            Zoom = new ZoomTool(size);
+            Zoom = new ZoomTool(size, content);
             Select = new ToolSelect(content);
             Sheet = new ToolSheet(content);
+            IO = new ToolIO(content);
         }
 
         /// <summary>Selects and unselects geometries of the active sheet.</summary>
@@ -18,6 +19,12 @@ namespace Lanlavik.IC.Core.Tools
 
         /// <summary>The sheets of the map and the active one.</summary>
         public ToolSheet Sheet { get; }
+
+        /// <summary>The engine's general settings.</summary>
+        public ToolGeneral General { get; } = new ToolGeneral();
+
+        /// <summary>The icons and geometries of the engine.</summary>
+        public ToolIO IO { get; }
 
         /// <summary>The extent the map shows.</summary>
         public ZoomTool Zoom { get; }

@@ -8,9 +8,9 @@ namespace Lanlavik.IC.Core.Tools
 {
     public class ToolSelect
     {
-        private readonly MapContent _content;
+        private readonly MapEngineRef _content;
 
-        public ToolSelect(MapContent content)
+        public ToolSelect(MapEngineRef content)
         {
             _content = content;
         }

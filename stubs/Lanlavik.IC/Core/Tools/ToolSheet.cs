@@ -9,9 +9,9 @@ namespace Lanlavik.IC.Core.Tools
 {
     public class ToolSheet : INotifyPropertyChanged
     {
-        private readonly MapContent _content;
+        private readonly MapEngineRef _content;
 
-        public ToolSheet(MapContent content)
+        public ToolSheet(MapEngineRef content)
         {
             _content = content;
         }
@@ -43,6 +43,17 @@ namespace Lanlavik.IC.Core.Tools
             if (ActiveSheetId == id)
                 ActiveSheetId = Guid.Empty;
             _content.Map.Sheets.Delete(id);
+        }
+
+        /// <summary>Moves the sheet to that place in the drawing order.</summary>
+        public void MoveSheet(Guid id, int index) => _content.Map.Sheets.Move(id, index);
+
+        /// <summary>How opaque the sheet is drawn, 0 (not seen) to 255 (opaque).</summary>
+        public void SetOpacity(Guid id, byte opacity)
+        {
+            SheetRef sheet = _content.Map.Sheets.Get(id);
+            if (sheet != null)
+                sheet.Opacity = opacity;
         }
 
         public void SetVisible(Guid id, bool isVisible)

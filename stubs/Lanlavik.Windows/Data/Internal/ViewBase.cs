@@ -322,7 +322,7 @@ namespace Lanlavik.Windows.Data.Internal
             {
             }
 
-            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, IExtendedInputGesture[] gestures)
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, params IExtendedInputGesture[] gestures)
                 : this(name, executed, null, CanExecuteTrigger.Default)
             {
                 Gestures = gestures;
@@ -333,7 +333,7 @@ namespace Lanlavik.Windows.Data.Internal
             {
             }
 
-            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, EventHandler<ViewCommandCanExecuteEventArgs<TView>> canExecute, IExtendedInputGesture[] gestures)
+            public ViewCommandProperty(string name, EventHandler<ViewCommandExecutedEventArgs<TView>> executed, EventHandler<ViewCommandCanExecuteEventArgs<TView>> canExecute, params IExtendedInputGesture[] gestures)
                 : this(name, executed, canExecute, CanExecuteTrigger.Default)
             {
                 Gestures = gestures;

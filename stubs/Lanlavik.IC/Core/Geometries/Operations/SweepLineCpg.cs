@@ -22,6 +22,12 @@ namespace Lanlavik.IC.Core.Geometries.Operations
         /// <summary>False: faces are taken as the surfaces they are, without the checks of the OGC model.</summary>
         public bool OgcConformant { get; set; }
 
+        /// <summary>
+        /// Which points a geometry covers: NonZero (its surface as it stands), or EvenOdd (the points inside an odd number of
+        /// its rings, so that parts of one polygon overlapping each other cancel out).
+        /// </summary>
+        public WindingRules WindingRule { get; set; } = WindingRules.NonZero;
+
         /// <summary>The empty set of indexes, to build the sets compared with.</summary>
         public TreeSet<int> EmptySet => TreeSet<int>.Empty;
 
@@ -49,16 +55,39 @@ namespace Lanlavik.IC.Core.Geometries.Operations
                 TreeSet<int> cover = EmptySet;
                 for (int i = 0; i < surfaces.Count; i++)
                 {
-                    if (surfaces[i] is IPolygonal && !surfaces[i].IsEmpty && surfaces[i].Covers(inside))
+                    if (surfaces[i] is IPolygonal && !surfaces[i].IsEmpty && Covers(surfaces[i], inside))
                     {
                         cover = cover.Add(i);
                     }
                 }
-                _faces.Add(Tuple.Create(face, cover));
+                // A face no surface covers (a hole, or a part cancelled out) is outside all of them: never extracted.
+                if (cover.Count != 0)
+                {
+                    _faces.Add(Tuple.Create(face, cover));
+                }
             }
         }
 
         /// <summary>The union of the faces whose covering set passes the test (an empty geometry when none does).</summary>
+        private bool Covers(Geometry surface, NetTopologySuite.Geometries.Point inside)
+        {
+            if (WindingRule != WindingRules.EvenOdd)
+                return surface.Covers(inside);
+            int rings = 0;
+            for (int i = 0; i < surface.NumGeometries; i++)
+            {
+                if (surface.GetGeometryN(i) is NetTopologySuite.Geometries.Polygon polygon)
+                {
+                    foreach (LinearRing ring in new[] { polygon.Shell }.Concat(polygon.Holes))
+                    {
+                        if (NetTopologySuite.Algorithm.PointLocation.IsInRing(inside.Coordinate, ring.Coordinates))
+                            rings++;
+                    }
+                }
+            }
+            return rings % 2 == 1;
+        }
+
         public GeometryBase Extract(Func<TreeSet<int>, bool> predicate)
         {
             string srsId = Geometries.Count > 0 ? Geometries[0].SrsId : null;
@@ -71,5 +100,12 @@ namespace Lanlavik.IC.Core.Geometries.Operations
                 _ => new GeometryBase(result, srsId)
             };
         }
+    }
+
+    /// <summary>How the points a geometry covers are told (see <see cref="SweepLineCpg.WindingRule"/>).</summary>
+    public enum WindingRules
+    {
+        NonZero,
+        EvenOdd
     }
 }

@@ -6,6 +6,7 @@ using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Tools;
 using Lanlavik.PV.Common.Map;
+using Lanlavik.PV.Common.Map.Labels;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.Representation;
 
@@ -29,7 +30,7 @@ namespace Lanlavik.PV.Core.Map
         /// <summary>The map engine wrapped.</summary>
         public MapEngine Engine { get; }
 
-        public MapContent Content => Engine.Content;
+        public MapEngineRef Content => Engine.Content;
 
         public ToolManager ToolManager => Engine.ToolManager;
 
@@ -78,6 +79,16 @@ namespace Lanlavik.PV.Core.Map
         {
             return Content.Map.Sheets.Add(sheetId);
         }
+
+        /// <summary>The label style of each sheet (by sheet id), kept by the map as the style of the labels of its objects.</summary>
+        public void UpdateLabelStyles(IEnumerable<KeyValuePair<Guid, LabelAspect>> labelAspects)
+        {
+            foreach (KeyValuePair<Guid, LabelAspect> labelAspect in labelAspects)
+                LabelStyles[labelAspect.Key] = labelAspect.Value;
+        }
+
+        /// <summary>The label style of the sheets, by sheet id.</summary>
+        public Dictionary<Guid, LabelAspect> LabelStyles { get; } = new Dictionary<Guid, LabelAspect>();
 
         /// <summary>Takes the sheet and its objects out of the map.</summary>
         public void RemoveSheet(Guid sheetId)
@@ -143,7 +154,7 @@ namespace Lanlavik.PV.Core.Map
             GeometryBase geometry = GeometryBase.FromWKB(mapObject.Wkb, mapObject.SrsId);
             return new GeoObject(mapObject.Id, geometry, mapObject.IdAspect)
             {
-                Label = mapObject.Label != null ? new GeoLabel(mapObject.Label) : null
+                Label = mapObject.Label != null ? new Label(mapObject.Label) : null
             };
         }
 

@@ -12,9 +12,9 @@ namespace Lanlavik.PV.Core.Map
     /// </summary>
     public class PVMapEngineSelection
     {
-        private readonly MapContent _content;
+        private readonly MapEngineRef _content;
 
-        public PVMapEngineSelection(MapContent content, ToolSelect tool)
+        public PVMapEngineSelection(MapEngineRef content, ToolSelect tool)
         {
             _content = content;
             Tool = tool;

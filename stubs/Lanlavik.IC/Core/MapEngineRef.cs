@@ -1,10 +1,10 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Core.MapContent: what a map engine shows, its map (sheets of
+// Stand-in for the maker's framework class Lanlavik.IC.Core.MapEngineRef: what a map engine shows, its map (sheets of
 // geometries), the selection of geometries, its drawing settings and the aspects its objects name.
 namespace Lanlavik.IC.Core
 {
-    public class MapContent
+    public class MapEngineRef
     {
-        public MapContent()
+        public MapEngineRef()
         {
             Map = new Map();
             Selection = new Selection();
@@ -14,7 +14,7 @@ namespace Lanlavik.IC.Core
 
         public Selection Selection { get; }
 
-        public MapSettings Settings { get; } = new MapSettings();
+        public ContentSettings Settings { get; } = new ContentSettings();
 
         public AspectRefCollection Aspects { get; } = new AspectRefCollection();
     }
