@@ -78,6 +78,15 @@ namespace Lanlavik.IC.Core.Geometries
             SrsId = toSrsId;
         }
 
+        /// <summary>Reprojects the geometry into the system toSrsId through a cache of its own.</summary>
+        public void Transform(string toSrsId)
+        {
+            using (var transformations = new Lanlavik.IC.Projections.TransformationCache())
+            {
+                Transform(toSrsId, transformations);
+            }
+        }
+
         private sealed class TransformationFilter : ICoordinateSequenceFilter
         {
             private readonly Lanlavik.IC.Projections.ICoordinateTransformation _transformation;
@@ -142,12 +151,18 @@ namespace Lanlavik.IC.Core.Geometries
                 Envelope envelope = Geometry?.EnvelopeInternal ?? new Envelope();
                 return new Bounding(envelope.IsNull
                     ? new Lanlavik.IC.Common.Rectangle2d()
-                    : new Lanlavik.IC.Common.Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY });
+                    : new Lanlavik.IC.Common.Rectangle2d { Left = envelope.MinX, Bottom = envelope.MinY, Right = envelope.MaxX, Top = envelope.MaxY })
+                {
+                    Empty = envelope.IsNull
+                };
             }
         }
 
         /// <summary>Whether the two geometries share at least a point.</summary>
         public bool Intersects(GeometryBase other) => Geometry != null && other?.Geometry != null && Geometry.Intersects(other.Geometry);
+
+        /// <summary>The points the two geometries share, in the SRS of this one (an empty geometry when they share none).</summary>
+        public GeometryBase Intersection(GeometryBase other) => new GeometryBase(Geometry == null || other?.Geometry == null ? null : Geometry.Intersection(other.Geometry), SrsId);
 
         /// <summary>True when the geometry is valid in the OGC sense (no self-intersection, closed rings...).</summary>
         public bool IsValid() => Geometry != null && Geometry.IsValid;
@@ -164,6 +179,12 @@ namespace Lanlavik.IC.Core.Geometries
                 Geometry part = Geometry.GetGeometryN(i);
                 yield return part is NetTopologySuite.Geometries.Polygon polygon ? new Polygon(polygon, SrsId) : new GeometryBase(part, SrsId);
             }
+        }
+
+        /// <summary>Reverses the direction of the geometry's lines and rings, in place.</summary>
+        public void Reverse()
+        {
+            Geometry = Geometry?.Reverse();
         }
 
         /// <summary>A deep copy: the same kind of geometry, with its own copy of the coordinates.</summary>

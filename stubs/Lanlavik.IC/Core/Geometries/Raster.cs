@@ -1,5 +1,6 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Core.Geometries.Raster: an image laid on the map, the rectangle it
-// covers (its geometry) and the connection string of the tiles it is drawn from.
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Geometries.Raster: an image laid on the map, known by the
+// rectangle it covers and the connection string of its tiles. Its geometry (what its well-known binary form holds) is
+// that rectangle.
 using Lanlavik.IC.Common;
 using NetTopologySuite.Geometries;
 
@@ -9,12 +10,10 @@ namespace Lanlavik.IC.Core.Geometries
     {
         private Rectangle2d _coordinates;
 
-        public Raster(string srsId) : base(NetTopologySuite.Geometries.Polygon.Empty, srsId)
+        public Raster(string srsId)
+            : base(srsId)
         {
         }
-
-        /// <summary>Where the tiles are read from.</summary>
-        public ConnectionString ConnectionString { get; set; }
 
         /// <summary>The rectangle the image covers.</summary>
         public Rectangle2d Coordinates
@@ -26,5 +25,8 @@ namespace Lanlavik.IC.Core.Geometries
                 Geometry = new GeometryFactory().ToGeometry(new Envelope(value.Left, value.Right, value.Bottom, value.Top));
             }
         }
+
+        /// <summary>Where the image's tiles are read from.</summary>
+        public ConnectionString ConnectionString { get; set; }
     }
 }
