@@ -40,6 +40,13 @@ namespace Lanlavik.PV.Common
             return Enum.ToObject(enumType, value);
         }
 
+        /// <summary>The part of a resource key that names the enum member (its name): the screens build their labels' keys
+        /// with it.</summary>
+        public static string ResourceValueOf(this Enum value)
+        {
+            return value?.ToString();
+        }
+
         /// <summary>The data value of the enum member (its code).</summary>
         public static string StringValueOf(this Enum value)
         {

@@ -268,6 +268,8 @@ namespace Lanlavik.PV.Common
         /// <summary>What any user may see of the items (the map sheet lookups).</summary>
         Public = 262,
         /// <summary>The whole item.</summary>
-        FullEntity = 263
+        FullEntity = 263,
+        /// <summary>The fields a cached lookup list shows.</summary>
+        Concise = 264
     }
 }

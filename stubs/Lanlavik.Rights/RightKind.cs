@@ -33,6 +33,7 @@ namespace Lanlavik.Rights
         UserNativeRight = Consultation,
         identity = Consultation,
         Access = Consultation,
+        Enable = Consultation,
 
         // Aliases for "may modify or delete".
         Suppression = LogicalDeletion,

@@ -39,6 +39,7 @@ namespace Lanlavik.Rights
         Hidden = None,
         ReadOnly = Read,
         Enabled = Write,
+        Granted = Write,
         Yes = Write,
         Normal = Write,
         Function = 4,
@@ -54,6 +55,7 @@ namespace Lanlavik.Rights
         Denied = None,
         NoRight = None,
         NotDisplayble = None,
+        NotAccessible = None,
         Modify = Write,
         AllowedAndEditable = Write,
         /// <summary>Data entered by hand (a field the user fills).</summary>

@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Common.Diagnosis
     {
         public string SpecificationCode { get; set; }
 
-        public bool? IsSpecificationCodeKnown { get; set; }
+        public bool IsSpecificationCodeKnown { get; set; }
 
         public string Url { get; set; }
     }

@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
         SowingCropsPlot = 8,
         All = Plot | Trace | StockFarmingPlot | SowingCropsPlot,
         /// <summary>A standard cadastral plot (not a trace): the plot kind.</summary>
-        CadastralPlotStandard = Plot
+        CadastralPlotStandard = Plot,
+        /// <summary>The cadastral plots themselves (not the traces), as the cadastral plot filter names them.</summary>
+        CadastralPlot = Plot
     }
 }

@@ -9,5 +9,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public string Name { get; set; }
 
         public Guid PlotId { get; set; }
+
+        public Guid FarmId { get; set; }
     }
 }

@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public Guid Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>The short name the lookup lists show.</summary>
+        public string ShortName { get; set; }
     }
 }

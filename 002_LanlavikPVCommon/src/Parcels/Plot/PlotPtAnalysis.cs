@@ -3,5 +3,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     /// <summary>The soil analysis data (pt analysis) attached to a plot; a new plot starts with an empty one.</summary>
     public class PlotPtAnalysis
     {
+        public System.Guid? LeafAnalysisId { get; set; }
+
+        public System.Guid? IrrigationWaterAnalysisId { get; set; }
     }
 }

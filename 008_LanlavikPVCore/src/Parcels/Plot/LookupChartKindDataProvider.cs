@@ -4,8 +4,8 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.Parcels;
-using Lanlavik.Geodata;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.Rights;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common;
 

@@ -1,10 +1,7 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.List.Product;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Product;
 using Lanlavik.PV.Core.List.PACList;
-using Lanlavik.PV.Core.Products.Varieties;
 using Lanlavik.ServiceModel;
 using System.Collections.Generic;
 

@@ -1,9 +1,6 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.List.Product;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Product;
 using Lanlavik.PV.Core.List.PACList;
-using Lanlavik.PV.Core.Products.Varieties;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;

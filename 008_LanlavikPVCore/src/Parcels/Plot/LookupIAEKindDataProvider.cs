@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Validation;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Validation;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 

@@ -3,7 +3,7 @@
 // controls read (see UpdatablePropertyBase).
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public abstract class ValuePropertyDescriptor<TEntity, TView, TValue> : UpdatablePropertyBase<TEntity, TView, TValue> where TEntity : class
+    public abstract class ValuePropertyDescriptor<TEntity, TView, TValue> : UpdatablePropertyDescriptor<TEntity, TView, TValue> where TEntity : class
     {
         protected ValuePropertyDescriptor(string name) : base(name)
         {

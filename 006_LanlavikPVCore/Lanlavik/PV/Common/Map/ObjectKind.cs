@@ -5,6 +5,8 @@ namespace Lanlavik.PV.Common.Map
     {
         /// <summary>No kind (a filter that does not restrict on the kind).</summary>
         Undefined = 0,
+        /// <summary>No kind asked for (the lookups' filters leave the kind out).</summary>
+        None = Undefined,
         SIEZone,
         SIEBuilding,
         SIELine,

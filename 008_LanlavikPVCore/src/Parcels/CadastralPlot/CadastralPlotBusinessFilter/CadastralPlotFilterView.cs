@@ -6,7 +6,6 @@ using Lanlavik.PV.Core.BusinessFilter;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
-using Lanlavik.PV.Common.Exceptions;
 
 namespace Lanlavik.PV.Core.Parcels.CadastralPlot.CadastralPlotBusinessFilter
 {

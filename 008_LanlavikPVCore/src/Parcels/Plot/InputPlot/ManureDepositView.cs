@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Tools;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 {

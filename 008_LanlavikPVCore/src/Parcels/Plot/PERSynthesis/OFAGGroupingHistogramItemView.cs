@@ -4,7 +4,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
 using Lanlavik.PV.Common.List.Crop;
 using System.Windows.Media;
-using Lanlavik.PV.Core.Translations;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lanlavik.Build.Core.DataAnnotations;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Common.Contracts;

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Economic
     {
         Undefined = 0,
         PurchasePrice = 1,
-        WEIGHTED_AVERAGE_CONTRACT = 2
+        WEIGHTED_AVERAGE_CONTRACT = 2,
+        /// <summary>The purchase price, as the plot synthesis names it.</summary>
+        Price = PurchasePrice
     }
 }

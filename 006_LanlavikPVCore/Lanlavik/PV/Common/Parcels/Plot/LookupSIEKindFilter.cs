@@ -21,5 +21,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public bool ShowHidden { get; set; }
 
         public bool ShowVisible { get; set; }
+
+        /// <summary>The year of the harvest year the kinds are listed for (the kinds valid from 2023 on differ).</summary>
+        public int YearId { get; set; }
     }
 }
