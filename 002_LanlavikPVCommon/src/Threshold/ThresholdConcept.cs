@@ -88,6 +88,12 @@ namespace Lanlavik.PV.Common.Threshold
         FarmLabor = 58,
         LookupSize = 59,
         MaxLookupFarm = 60,
-        LoadCompanyOrFarmUser = 61
+        LoadCompanyOrFarmUser = 61,
+        /// <summary>How many free guidances and equipments a PC-format synchronisation reads at once; numbers chosen.</summary>
+        FreeGuidance = 62,
+        EquipmentSyncPCFormat = 63,
+
+        /// <summary>How many farms a load returns before it warns of too many; number chosen.</summary>
+        SizeForAttachedObjectList = 64
     }
 }
