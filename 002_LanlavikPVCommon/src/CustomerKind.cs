@@ -67,6 +67,10 @@ namespace Lanlavik.PV.Common
         Ip = 41,
         Production = 42,
         COOP = 43,
+        /// <summary>A farm (the collaborative platform's name of a farm customer).</summary>
+        Exploitation = FarmOrGroup,
+        /// <summary>A soil science (pedology) customer; number chosen.</summary>
+        Pedology = 44,
 
         /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
         MAE = 32

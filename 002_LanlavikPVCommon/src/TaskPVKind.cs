@@ -31,6 +31,9 @@ namespace Lanlavik.PV.Common
         SynchronizationSuperUserAwayUser = 21,
         SynchronizationUserAway = 22,
         /// <summary>The task of the treatment tools of a device synchronisation; number chosen.</summary>
-        TreatmentTools = 24
+        TreatmentTools = 24,
+        /// <summary>The collaborative platform's names of the export and import tasks.</summary>
+        TaskPVExport = Export,
+        TaskPVImport = Import
     }
 }

@@ -19,6 +19,8 @@ namespace Lanlavik.PV.Common
         NFluxAdvisor = 8,
         Salesman = 9,
         Siberien = 10,
-        Enterprise = 11
+        Enterprise = 11,
+        /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
+        Patrimony = 12
     }
 }

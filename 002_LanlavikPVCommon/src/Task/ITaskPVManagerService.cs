@@ -21,5 +21,7 @@ namespace Lanlavik.PV.Common.Task
         BusinessResult<TaskPVTechnicalLoggingCollection> LoadTaskPVTechnicalLogs(Guid taskPVLogId);
 
         BusinessResult<List<TaskPVBusinessLogging>> LoadTaskPVBusinessLogs(Guid taskPVLogId, ConnectBase connect = null);
+
+        BusinessResult<TaskPV> GetTaskPV(Guid taskPVId);
     }
 }

@@ -65,6 +65,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         GrowingDuringWintering = CIP,
         /// <summary>The undersown plot sown before the main crop and attached to it (MainPlotId); stored as 4.</summary>
         Undersown = PreviousUndersown,
+        /// <summary>The plot lookup filter's kinds: main, secondary and undersown (previous or next) crops.</summary>
+        MainCrop = Main,
+        SecondaryCrop = Secondary,
+        UndersownCrop = PreviousUndersown | NextUndersown,
         /// <summary>The trace left by an abandoned plot.</summary>
         AbandonedTrace = Trace,
 

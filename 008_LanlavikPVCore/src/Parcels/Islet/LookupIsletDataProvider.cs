@@ -272,7 +272,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
         public void UpdateIsletSurface(Guid isletId, decimal addsurface, LookupUnit fieldUnit, LookupUnit isletUnit)
         {
             Common.Parcels.Islet.LookupIslet islet;
-            decimal isletSurface;
+            decimal? isletSurface;
             if (this._itemsCache.TryGetValue(isletId, out islet))
             {
                 isletSurface = islet.SurfaceValue;

@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using global::Lanlavik.Rights;
     using global::Lanlavik.ServiceModel;
     using global::Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
     using System.Collections.Generic;
     using System.Linq;
 
