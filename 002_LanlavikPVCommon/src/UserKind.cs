@@ -22,6 +22,9 @@ namespace Lanlavik.PV.Common
         Enterprise = 11,
 
         /// <summary>A user who is a company's labourer (number chosen).</summary>
-        Labor = 12
+        Labor = 12,
+
+        /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
+        Patrimony = 13
     }
 }

@@ -36,6 +36,7 @@ namespace Lanlavik.Rights
         UserNativeRight = Consultation,
         identity = Consultation,
         Access = Consultation,
+        Enable = Consultation,
 
         // Aliases for "may modify or delete".
         Suppression = LogicalDeletion,

@@ -88,6 +88,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Specification = PlotSpecification,
         Specifications = PlotSpecification,
         ON23 = PlotSpecification,
+        ON = PlotSpecification,
         ZNT = ZNTedSurfaces,
         Mileos = MileosPlotData,
         MileosTelepac = MileosPlotData,
