@@ -339,7 +339,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 				// variety null.
 				if (businessResult.IsSuccess && plots.Count == 1)
 				{
-					Plot plot = plots[0];
+					PV.Common.Parcels.Plot.Plot plot = plots[0];
 
 					if (plot.PlotCrop.CropId.HasValue && plot.PlotCrop.CropId.Value == fertiPlot.FertiPlotDescription.CropId.Value)
 					{

@@ -22,6 +22,7 @@ using IPConnect = Lanlavik.Progiciel.Data.Connect;
 using IP = Lanlavik.Progiciel;
 using Lanlavik.Data.MWC;
 using Lanlavik.PV.Common.Rules;
+using Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -167,7 +167,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
             // the method returns before this point.
             Result = new FertiEngineDataCollection(plots.Count);
 
-            foreach (Plot plot in plots)
+            foreach (PV.Common.Parcels.Plot.Plot plot in plots)
             {                
                 if (!Cache.Exists(plot.Id))
                 {
@@ -182,7 +182,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
                 return result;
             }
 
-            foreach (Plot plot in plots)
+            foreach (PV.Common.Parcels.Plot.Plot plot in plots)
             {
                 FertiEngineData fertiEngineData;
 
@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
             // Sized for one record per plot per supply.
             Result = new FertiEngineDataCollection(plots.Count * action.ActionSupplies.Count);
 
-            foreach (Plot plot in plots)
+            foreach (PV.Common.Parcels.Plot.Plot plot in plots)
             {
                 foreach (ActionSupply actionSupply in action.ActionSupplies)
                 {
