@@ -96,7 +96,10 @@ namespace Lanlavik.PV.Common.Threshold
         /// <summary>How many farms a load returns before it warns of too many; number chosen.</summary>
         SizeForAttachedObjectList = 64,
 
+        /// <summary>How many farms a company may hold; number chosen.</summary>
+        FarmByCompanyCount = 65,
+
         /// <summary>How many ferti plots the ferti plot load reads at once in a synchronisation; number chosen.</summary>
-        FertiPlot = 65
+        FertiPlot = 66
     }
 }
