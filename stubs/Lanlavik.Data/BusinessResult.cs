@@ -40,6 +40,33 @@ namespace Lanlavik.Data
 
         public bool HasViolations() => AllViolations().Count > 0;
 
+        /// <summary>Removes the violations of the level given, from the result and from its entities and their properties at every depth.</summary>
+        public void CleanBusinessResultViolations(BusinessViolationLevel level)
+        {
+            RemoveLevel(Violations, level);
+            CleanEntities(EntitiesRef, level);
+        }
+
+        private static void CleanEntities(EntityRefCollection entities, BusinessViolationLevel level)
+        {
+            foreach (EntityRef entity in entities)
+            {
+                RemoveLevel(entity.Violations, level);
+                foreach (PropertyRef property in entity.PropertiesRef)
+                {
+                    if (property.Violations != null)
+                        RemoveLevel(property.Violations, level);
+                    CleanEntities(property.EntityChildRef, level);
+                }
+            }
+        }
+
+        private static void RemoveLevel(BusinessViolationCollection violations, BusinessViolationLevel level)
+        {
+            foreach (BusinessViolation violation in violations.Where(item => item.Level == level).ToList())
+                violations.Remove(violation);
+        }
+
         /// <summary>True when the result holds a violation of that error kind.</summary>
         public bool HasViolations(int errorKind) => AllViolations(errorKind).Count > 0;
 
@@ -57,6 +84,9 @@ namespace Lanlavik.Data
         /// <summary>Adds a warning; <paramref name="args"/> fill the {0}, {1}... of the message.</summary>
         public BusinessViolation AddWarning(int code, string message, params string[] args)
             => Violations.Add(code, BusinessViolationLevel.Warning, args is { Length: > 0 } ? string.Format(message, args) : message);
+
+        /// <summary>Adds a warning of the error kinds of <typeparamref name="TErrorKinds"/> (the class holding the code), as the overload above.</summary>
+        public BusinessViolation AddWarning<TErrorKinds>(int code, string message, params string[] args) => AddWarning(code, message, args);
 
         /// <summary>Runs the next step only while the result holds no error, and merges what it returns; the result itself is returned.</summary>
         public BusinessResult ContinueIfSuccess(Func<BusinessResult> next)
