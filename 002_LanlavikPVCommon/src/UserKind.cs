@@ -20,7 +20,10 @@ namespace Lanlavik.PV.Common
         Salesman = 9,
         Siberien = 10,
         Enterprise = 11,
+
+        /// <summary>A user who is a company's labourer (number chosen).</summary>
+        Labor = 12,
         /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
-        Patrimony = 12
+        Patrimony = 13
     }
 }
