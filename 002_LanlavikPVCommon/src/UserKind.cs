@@ -23,6 +23,7 @@ namespace Lanlavik.PV.Common
 
         /// <summary>A user who is a company's labourer (number chosen).</summary>
         Labor = 12,
+
         /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
         Patrimony = 13
     }
