@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.ServiceModel.Streaming.DataContainer: the rows of a data reader written
-// to a stream, as the streamed services send them (read back with DataContainerReader).
+// to a stream, as the streamed services send them (read back with DataContainerReader); or rows written one by one into a
+// container made from column descriptions (Append, the values by column, Post).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,24 +9,134 @@ using System.Text;
 
 namespace Lanlavik.ServiceModel.Streaming
 {
-    public static class DataContainer
+    public class DataContainer
     {
+        private const int ObjectTypeCode = 12;
+        private readonly BinaryWriter _writer;
+        private readonly int[] _typeCodes;
+        private readonly string[] _names;
+        private object?[]? _row;
+        private bool _posted;
+
         // Layout: version byte; column count; for each column its name and type code; then, for each row, a 1 byte, and for
         // each column a null flag and the value; a 0 byte ends the rows.
         internal static readonly Type[] Types =
         {
             typeof(string), typeof(Guid), typeof(int), typeof(short), typeof(long), typeof(byte), typeof(bool), typeof(decimal),
-            typeof(double), typeof(float), typeof(DateTime), typeof(byte[])
+            typeof(double), typeof(float), typeof(DateTime), typeof(byte[]), typeof(object)
         };
 
-        /// <summary>Writes every row of the reader to the stream, in the newest layout; the stream is left open.</summary>
-        public static void CreateFrom(IDataReader reader, Stream stream)
+        /// <summary>Starts a container with these columns on the stream (left open); rows are added with Append, ended with Post.</summary>
+        public DataContainer(Stream stream, IList<ColumnDescription> columns)
         {
-            CreateFrom(reader, stream, DataContainerVersion.Latest);
+            if (stream == null) throw new ArgumentNullException(nameof(stream));
+            if (columns == null) throw new ArgumentNullException(nameof(columns));
+            _writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true);
+            _writer.Write((byte)DataContainerVersion.Latest);
+            _writer.Write(columns.Count);
+            _typeCodes = new int[columns.Count];
+            _names = new string[columns.Count];
+            for (int index = 0; index < columns.Count; index++)
+            {
+                _typeCodes[index] = ToTypeCode(columns[index].ColumnType);
+                _names[index] = columns[index].ColumnName;
+                _writer.Write(columns[index].ColumnName);
+                _writer.Write((byte)_typeCodes[index]);
+            }
+        }
+
+        // A container over rows already written with their end (CreateFrom): rows posted go after them.
+        private DataContainer(Stream stream, string[] names, int[] typeCodes)
+        {
+            _writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true);
+            _names = names;
+            _typeCodes = typeCodes;
+            _posted = true;
+        }
+
+        /// <summary>The value of a column of the row being filled (null until set).</summary>
+        public object? this[int index]
+        {
+            get => CurrentRow[index];
+            set => CurrentRow[index] = value;
+        }
+
+        /// <summary>The value of a column, by its name (case ignored), of the row being filled.</summary>
+        public object? this[string columnName]
+        {
+            get => CurrentRow[GetOrdinal(columnName)];
+            set => CurrentRow[GetOrdinal(columnName)] = value;
+        }
+
+        /// <summary>Starts a new row, every value null (a row not posted is dropped).</summary>
+        public void Append()
+        {
+            _row = new object[_typeCodes.Length];
+        }
+
+        /// <summary>
+        /// Writes the row being filled after the rows posted before, then the end of the rows (written over by the next row
+        /// posted), so that the stream always holds a whole container.
+        /// </summary>
+        public void Post()
+        {
+            if (_posted)
+                _writer.Seek(-1, SeekOrigin.Current);
+            WriteRow();
+            _writer.Write((byte)0);
+            _writer.Flush();
+            _posted = true;
+        }
+
+        private int GetOrdinal(string columnName)
+        {
+            int ordinal = Array.FindIndex(_names, item => string.Equals(item, columnName, StringComparison.OrdinalIgnoreCase));
+            if (ordinal < 0)
+                throw new IndexOutOfRangeException("No column " + columnName + " in the data container.");
+            return ordinal;
+        }
+
+        private object?[] CurrentRow => _row ?? throw new InvalidOperationException("No row: call Append first.");
+
+        private void WriteRow()
+        {
+            object?[] row = CurrentRow;
+            _writer.Write((byte)1);
+            for (int index = 0; index < row.Length; index++)
+            {
+                object? value = row[index];
+                bool isNull = value == null || value == DBNull.Value;
+                _writer.Write(isNull);
+                if (!isNull)
+                    WriteValue(_writer, _typeCodes[index], value!);
+            }
+        }
+
+        private static int ToTypeCode(ColumnType columnType)
+        {
+            switch (columnType)
+            {
+                case ColumnType.String: return 0;
+                case ColumnType.UniqueIdentifier: return 1;
+                case ColumnType.Int32: return 2;
+                case ColumnType.Decimal: return 7;
+                case ColumnType.Double: return 8;
+                case ColumnType.ByteArray: return 11;
+                default: return ObjectTypeCode;
+            }
+        }
+
+        /// <summary>
+        /// Writes every row of the reader to the stream, in the newest layout; the stream is left open. The container returned
+        /// has the reader's columns: rows posted to it go after the reader's.
+        /// </summary>
+        public static DataContainer CreateFrom(IDataReader reader, Stream stream)
+        {
+            return CreateFrom(reader, stream, DataContainerVersion.Latest);
         }
 
         /// <summary>Writes every row of the reader to the stream, in the layout given; the stream is left open.</summary>
-        public static void CreateFrom(IDataReader reader, Stream stream, DataContainerVersion version)
+        public static DataContainer CreateFrom(IDataReader reader, Stream stream, DataContainerVersion version)
         {
             if (reader == null) throw new ArgumentNullException(nameof(reader));
             if (stream == null) throw new ArgumentNullException(nameof(stream));
@@ -33,13 +144,15 @@ namespace Lanlavik.ServiceModel.Streaming
             {
                 writer.Write((byte)version);
                 var typeCodes = new List<int>();
+                var names = new List<string>();
                 writer.Write(reader.FieldCount);
                 for (int index = 0; index < reader.FieldCount; index++)
                 {
                     int typeCode = Array.IndexOf(Types, reader.GetFieldType(index));
-                    if (typeCode < 0)
+                    if (typeCode < 0 || typeCode == ObjectTypeCode)
                         throw new NotSupportedException("A data container holds no column of type " + reader.GetFieldType(index) + ".");
                     typeCodes.Add(typeCode);
+                    names.Add(reader.GetName(index));
                     writer.Write(reader.GetName(index));
                     writer.Write((byte)typeCode);
                 }
@@ -56,11 +169,14 @@ namespace Lanlavik.ServiceModel.Streaming
                     }
                 }
                 writer.Write((byte)0);
+                return new DataContainer(stream, names.ToArray(), typeCodes.ToArray());
             }
         }
 
         private static void WriteValue(BinaryWriter writer, int typeCode, object value)
         {
+            if (typeCode == ObjectTypeCode)
+                throw new NotSupportedException("A data container writes no value in a column of type Object.");
             switch (value)
             {
                 case string text: writer.Write(text); break;
