@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Lanlavik.ServiceModel.Streaming
 {
-    public class DataContainer
+    public class DataContainer : IDisposable
     {
         private const int ObjectTypeCode = 12;
         private readonly BinaryWriter _writer;
@@ -86,6 +86,12 @@ namespace Lanlavik.ServiceModel.Streaming
             _writer.Write((byte)0);
             _writer.Flush();
             _posted = true;
+        }
+
+        /// <summary>Flushes what was written; the stream stays open (a row not posted is dropped).</summary>
+        public void Dispose()
+        {
+            _writer.Dispose();
         }
 
         private int GetOrdinal(string columnName)
