@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         // Numbers chosen (the list table is not in the first commit).
         Gravel = 6,
 
-        Pebble = 7
+        Pebble = 7,
+
+        // The name the soil analysis DAL and its granulometry give pebbles.
+        Cobble = Pebble
     }
 }

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 
 namespace Lanlavik.PV.Engine.DataAccess

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
+namespace Lanlavik.PV.Common.Analysis
 {
     /// <summary>Trace-element and heavy-metal analysis data; the number of each member is the Id of its analysis data (PV_System.AnalysisData).</summary>
     public enum MicronutrientsAnalysisDatas
@@ -29,6 +29,12 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         Lead = 213,
 
-        Selenium = 214
+        Selenium = 214,
+
+        // The name the soil analysis DAL gives aluminum.
+        Aluminium = Aluminum,
+
+        // The boron of an irrigation water analysis, numbered as Engine's IrrigationWaterAnalysisDataEnum.B.
+        Bore = 31
     }
 }

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
+namespace Lanlavik.PV.Common.Analysis
 {
     /// <summary>Element and soil-characteristic analysis data; the number of each member is the Id of its analysis data (PV_System.AnalysisData).</summary>
     public enum ElementsAnalysisDatas
@@ -53,6 +53,28 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         CECSaturation = 123,
         P2O5Assimilable = Phosphorus,
         K2OAssimilable = Potassium,
-        MgOAssimilable = Magnesium
+        MgOAssimilable = Magnesium,
+
+        // The names the soil analysis DAL gives these data.
+        CationExchangeCapacity = CEC,
+        CationExchangeCapacitySaturation = CECSaturation,
+        InorganicPartOfClay = IPC,
+
+        // The boron the leaf analysis DAL loads beside MicronutrientsAnalysisDatas.Boron, outside both of its
+        // default-unit groups; its number is chosen.
+        Boron = 124,
+
+        // Irrigation water analysis data, numbered as Engine's IrrigationWaterAnalysisDataEnum.
+        EchPhosphorus = 8,
+        EchPotassium = 9,
+        EchCalcium = 10,
+        EchMagnesium = 11,
+        EchSodium = 12,
+        EchpH = 16,
+        EchTotalNitrogen = 24,
+        EchChlorides = 41,
+        EchBicarbonates = 42,
+        EchElectricalConductivity = 43,
+        EchSodiumAbsorptionRatio = 44
     }
 }
