@@ -60,6 +60,13 @@ namespace Lanlavik.PV.Common.Analysis
         CationExchangeCapacitySaturation = CECSaturation,
         InorganicPartOfClay = IPC,
 
+        // The names the client's leaf analysis and fertilizing screens give these data.
+        CalciumOxyde = Calcium,
+        MagnesiumOxyde = Magnesium,
+        P2O5Soil = Phosphorus,
+        K2OSoil = Potassium,
+        MgOSoil = Magnesium,
+
         // The boron the leaf analysis DAL loads beside MicronutrientsAnalysisDatas.Boron, outside both of its
         // default-unit groups; its number is chosen.
         Boron = 124,
