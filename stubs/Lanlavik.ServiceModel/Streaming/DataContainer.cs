@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Lanlavik.ServiceModel.Streaming
@@ -28,30 +29,26 @@ namespace Lanlavik.ServiceModel.Streaming
 
         /// <summary>Starts a container with these columns on the stream (left open); rows are added with Append, ended with Post.</summary>
         public DataContainer(Stream stream, IList<ColumnDescription> columns)
+            : this(stream, DataContainerVersion.Latest,
+                   (columns ?? throw new ArgumentNullException(nameof(columns))).Select(column => column.ColumnName).ToArray(),
+                   columns.Select(column => ToTypeCode(column.ColumnType)).ToArray())
         {
-            if (stream == null) throw new ArgumentNullException(nameof(stream));
-            if (columns == null) throw new ArgumentNullException(nameof(columns));
-            _writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true);
-            _writer.Write((byte)DataContainerVersion.Latest);
-            _writer.Write(columns.Count);
-            _typeCodes = new int[columns.Count];
-            _names = new string[columns.Count];
-            for (int index = 0; index < columns.Count; index++)
-            {
-                _typeCodes[index] = ToTypeCode(columns[index].ColumnType);
-                _names[index] = columns[index].ColumnName;
-                _writer.Write(columns[index].ColumnName);
-                _writer.Write((byte)_typeCodes[index]);
-            }
         }
 
-        // A container over rows already written with their end (CreateFrom): rows posted go after them.
-        private DataContainer(Stream stream, string[] names, int[] typeCodes)
+        // Writes the header: the version, the column count, and each column's name and type code.
+        private DataContainer(Stream stream, DataContainerVersion version, string[] names, int[] typeCodes)
         {
+            if (stream == null) throw new ArgumentNullException(nameof(stream));
             _writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true);
             _names = names;
             _typeCodes = typeCodes;
-            _posted = true;
+            _writer.Write((byte)version);
+            _writer.Write(names.Length);
+            for (int index = 0; index < names.Length; index++)
+            {
+                _writer.Write(names[index]);
+                _writer.Write((byte)typeCodes[index]);
+            }
         }
 
         /// <summary>The value of a column of the row being filled (null until set).</summary>
@@ -145,38 +142,28 @@ namespace Lanlavik.ServiceModel.Streaming
         public static DataContainer CreateFrom(IDataReader reader, Stream stream, DataContainerVersion version)
         {
             if (reader == null) throw new ArgumentNullException(nameof(reader));
-            if (stream == null) throw new ArgumentNullException(nameof(stream));
-            using (var writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true))
+            var typeCodes = new int[reader.FieldCount];
+            var names = new string[reader.FieldCount];
+            for (int index = 0; index < reader.FieldCount; index++)
             {
-                writer.Write((byte)version);
-                var typeCodes = new List<int>();
-                var names = new List<string>();
-                writer.Write(reader.FieldCount);
-                for (int index = 0; index < reader.FieldCount; index++)
-                {
-                    int typeCode = Array.IndexOf(Types, reader.GetFieldType(index));
-                    if (typeCode < 0 || typeCode == ObjectTypeCode)
-                        throw new NotSupportedException("A data container holds no column of type " + reader.GetFieldType(index) + ".");
-                    typeCodes.Add(typeCode);
-                    names.Add(reader.GetName(index));
-                    writer.Write(reader.GetName(index));
-                    writer.Write((byte)typeCode);
-                }
-
-                while (reader.Read())
-                {
-                    writer.Write((byte)1);
-                    for (int index = 0; index < typeCodes.Count; index++)
-                    {
-                        bool isNull = reader.IsDBNull(index);
-                        writer.Write(isNull);
-                        if (!isNull)
-                            WriteValue(writer, typeCodes[index], reader.GetValue(index));
-                    }
-                }
-                writer.Write((byte)0);
-                return new DataContainer(stream, names.ToArray(), typeCodes.ToArray());
+                typeCodes[index] = Array.IndexOf(Types, reader.GetFieldType(index));
+                if (typeCodes[index] < 0 || typeCodes[index] == ObjectTypeCode)
+                    throw new NotSupportedException("A data container holds no column of type " + reader.GetFieldType(index) + ".");
+                names[index] = reader.GetName(index);
             }
+
+            var container = new DataContainer(stream, version, names, typeCodes);
+            while (reader.Read())
+            {
+                container._row = new object[reader.FieldCount];
+                reader.GetValues(container._row!);
+                container.WriteRow();
+            }
+            container._row = null;
+            container._writer.Write((byte)0);
+            container._writer.Flush();
+            container._posted = true;
+            return container;
         }
 
         private static void WriteValue(BinaryWriter writer, int typeCode, object value)
