@@ -72,6 +72,9 @@ namespace Lanlavik.PV.Common
         /// <summary>A soil science (pedology) customer; number chosen.</summary>
         Pedology = 44,
 
+        /// <summary>An advice (consultant) solution: advices created there by consultants are published; number chosen.</summary>
+        CustomerAdvice = 45,
+
         /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
         MAE = 32,
 

@@ -15,6 +15,7 @@ namespace Lanlavik.PV.Common
         Internal = 5,
         Adviser = 6,
         Advisor = Adviser,
+        Consultant = Adviser,
         Agriculturer = 7,
         NFluxAdvisor = 8,
         Salesman = 9,

@@ -48,6 +48,8 @@ namespace Lanlavik.Data
         Denied = Error,
         /// <summary>An error that stops the save (fails the result).</summary>
         Stop = Error,
+        /// <summary>A violation of high level (an error: fails the result).</summary>
+        High = Error,
         /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
         NonBlocking = NotBlocking,
 

@@ -5,6 +5,7 @@ namespace Lanlavik.PV.Common.Advice
     {
         None = 0,
         Opened = 1,
-        Closed = 2
+        Closed = 2,
+        NotClosed = Opened
     }
 }

@@ -12,6 +12,9 @@ namespace Lanlavik.PV.Common.Advice
         Ferti = FertiPlot,
         Real = 6,
         /// <summary>The advice computed for the fertilizing plots (the ferti plots' advice the actions' queries join).</summary>
-        Computation = FertiPlot
+        Computation = FertiPlot,
+        /// <summary>The directive and forecast advices sent to devices (numbers chosen).</summary>
+        Directive = 7,
+        Forecast = 8
     }
 }

@@ -112,6 +112,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Descending = Synchronization,
         SynchroBaseOnly = Synchronization,
         SYNC_DETECT_ADD = Synchronization,
+        /// <summary>The advice sync load: the advice DAL pages a sync load (== Sync) by its threshold.</summary>
+        AdviceDetailInfoLevel = Sync,
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>

@@ -41,6 +41,8 @@ namespace Lanlavik.PV.Common.Map
         ReferenceLine = 34,
         ReferencePoint = 35,
         SoilAnalysis = 36,
+        /// <summary>The soil analyses' sheet, as the soil analysis DAL names it.</summary>
+        Plot_Analysis = SoilAnalysis,
         ExclusionCause = 37,
         ExclusionZone = 38,
         ExcludedArea = 39,

@@ -27,5 +27,8 @@ namespace Lanlavik.PV.Common.Mobility
         public short? IsSyncNextHarvestYear { get; set; }
 
         public bool SyncReferentialUnit { get; set; }
+
+        /// <summary>Parts of the advices the device reads.</summary>
+        public Advice.AdviceInfoLevel AdviceInfoLevel { get; set; }
     }
 }

@@ -77,6 +77,11 @@ namespace Lanlavik.PV.Common.Sync
         SyncFoundationToPowerVision = 49,
         PowerVision = 50,
         /// <summary>A load pushed back from the PC to a device (the farm labour teams sent to the mobile); number chosen.</summary>
-        Backward = 51
+        Backward = 51,
+        // The names the soil analysis synchronisation and DAL give the modes: a load by the listed ids inside a
+        // synchronisation (as the sync rules' simple mode), and back to the change-tracking load.
+        PartialSync = Simple,
+        UsingClause = Simple,
+        Sql = Changes
     }
 }

@@ -100,6 +100,13 @@ namespace Lanlavik.PV.Common.Threshold
         FarmByCompanyCount = 65,
 
         /// <summary>How many ferti plots the ferti plot load reads at once in a synchronisation; number chosen.</summary>
-        FertiPlot = 66
+        FertiPlot = 66,
+
+        /// <summary>How many advices a synchronisation, and the advice list of the farms, read at once; numbers chosen.</summary>
+        HealthRecordSynchronisation = 67,
+        AdvicesFarmListDisplay = 68,
+        Advice = 69,
+        /// <summary>How many soil analyses a load reads at once; number chosen.</summary>
+        SoilAnalysis = 70
     }
 }

@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.Advice
             }
             // Only the first farm of the filter is used; any other selected farms are ignored.
             advice.FarmId = defaultFilterSettings.FarmIds.First();
-            advice.ThirdId = PVContextService.GetCurrentThird(businessResult: businessResult);
+            advice.ThirdId = PVContextService.GetCurrentThird(null, businessResult: businessResult);
             // A new advice starts open and flagged as updated, with no closing date.
             advice.IsClosed = 0;
             advice.IsUpdated = 1;

@@ -77,7 +77,7 @@ namespace Lanlavik.PV.Core.Advice
         /// <param name="filter">The configuration of the advices to retrieve.</param>
         public BusinessResult<AdviceCollection> LoadAdvicesWithCalculatedProperties(AdviceFilter filter)
         {
-            return AdviceDalService.LoadAdvicesWithCalculatedProperties(filter);
+            return AdviceDalService.LoadAdvicesWithCalculatedProperties(filter, null);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Lanlavik.PV.Core.Advice
         {
             // Call this before validating an OAD, so earlier validations for these thirds and this
             // year are cleared first.
-            return AdviceDalService.InvalidateOAD(commandOad, thirdIds, harvestYearId);
+            return AdviceDalService.InvalidateOAD(commandOad, thirdIds, harvestYearId, null);
         }
     }
 }

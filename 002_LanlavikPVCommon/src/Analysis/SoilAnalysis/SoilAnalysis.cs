@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         /// <summary>Map object of the sampling place; empty when it has none.</summary>
         public Guid MapObjectId { get; set; }
 
+        /// <summary>Business kind of the map object of the sampling place.</summary>
+        public Guid ObjectBusinessKindId { get; set; }
+
         public SoilAnalysisDescription Description { get; set; } = new SoilAnalysisDescription();
 
         public SoilAnalysisGranulometry Granulometry { get; set; }

@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         public Guid FarmGroupId { get; set; }
 
-        public Guid LaboratoryId { get; set; }
+        public Guid? LaboratoryId { get; set; }
 
         /// <summary>Date of the analysis.</summary>
         public DateTime? Date { get; set; }

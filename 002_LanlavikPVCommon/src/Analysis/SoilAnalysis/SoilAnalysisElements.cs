@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         public decimal? CEC { get; set; }
 
+        /// <summary>Saturation of the cation exchange capacity.</summary>
+        public decimal? CECSaturation { get; set; }
+
         public Guid CECSaturationUnitId { get; set; }
 
         public Guid CECUnitId { get; set; }
@@ -59,9 +62,12 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         public decimal? Phosphorus { get; set; }
 
+        /// <summary>The stored correction of the phosphorus content (PV.SoilAnalysis_AnalysisDataCorrection).</summary>
+        public decimal? PhosphorusCorrection { get; set; }
+
         public int? PhosphorusElementClassId { get; set; }
 
-        public int? PhosphorusMethodId { get; set; }
+        public int PhosphorusMethodId { get; set; }
 
         public Guid PhosphorusUnitId { get; set; }
 
@@ -88,6 +94,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         public decimal? TotalCarbon { get; set; }
 
         public Guid TotalCarbonUnitId { get; set; }
+
+        public decimal? TotalNitrogen { get; set; }
 
         public int? TotalNitrogenElementClassId { get; set; }
 

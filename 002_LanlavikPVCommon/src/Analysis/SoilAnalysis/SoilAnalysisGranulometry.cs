@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         public Guid CoarseSiltUnitId { get; set; }
 
+        public decimal? Cobble { get; set; }
+
         public Guid CobbleUnitId { get; set; }
 
         public decimal? FineSand { get; set; }
@@ -26,6 +28,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         public decimal? FineSilt { get; set; }
 
         public Guid FineSiltUnitId { get; set; }
+
+        public decimal? Gravel { get; set; }
 
         public Guid GravelUnitId { get; set; }
     }

@@ -1,21 +1,36 @@
 namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 {
-    /// <summary>The part of a soil analysis a value belongs to (where its violations are written).</summary>
+    /// <summary>
+    /// The parts of a soil analysis, one bit each: the parts a load reads (the DAL tests them as flags, the screens
+    /// combine Elements, Granulometry and Micronutrients) and the part a value belongs to (where its violations are
+    /// written).
+    /// </summary>
+    [System.Flags]
     public enum SoilAnalysisInfoLevels
     {
-        Granulometry,
-
-        Elements,
-
-        Micronutrients,
+        None = 0,
         Description = 4,
         Sample = 8,
         Lines = 16,
         Values = 32,
+        CropInfo = 64,
+        Unit = 128,
+        Granulometry = 256,
+        Elements = 512,
+        Micronutrients = 1024,
+        /// <summary>The interpretation of the measures (their element classes): no block of its own is read.</summary>
+        Interpretations = 2048,
+        /// <summary>The attached documents: no block of its own is read.</summary>
+        Attachments = 4096,
         CommonNecessary = Description,
         ElementsInformations = Elements,
         Value = Values,
-        CropInfo = 64,
-        Unit = 128
+        // The names the soil analysis DAL and its synchronisation give the parts: the common fields are the
+        // description, the results are the three groups of measures.
+        Common = Description,
+        GranulometricData = Granulometry,
+        ElementAnalysisData = Elements,
+        MicroNutrient = Micronutrients,
+        Results = Granulometry | Elements | Micronutrients
     }
 }

@@ -89,7 +89,7 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
 
         public int? PhosphorusElementClassId { get; set; }
 
-        public int? PhosphorusMethodId { get; set; }
+        public int PhosphorusMethodId { get; set; }
 
         public Guid PhosphorusUnitId { get; set; }
 

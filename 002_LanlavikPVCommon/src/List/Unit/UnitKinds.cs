@@ -30,6 +30,12 @@ namespace Lanlavik.PV.Common.List.Unit
         PerVolume = 4096,
         SingleUnit = Unit,
         Unknown = Undefined,
-        Supply = 8192
+        Supply = 8192,
+        // The kinds the analysis DALs pick their default units by (with the unit's conversion): a concentration
+        // (mg/l) is a per-volume unit, milliequivalents per 100 g a meq unit, mg/kg a weight ratio, ppm a ratio.
+        Concentration = PerVolume,
+        MillieqPer100g = Meq,
+        MilligramPerKilogram = WRatio,
+        PartsPerMillion = Ratio
     }
 }

@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.Analysis.Leaf;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.List.Unit;
+using UnitUsages = Lanlavik.PV.Common.List.Unit.UnitUsageKinds;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.List;
 using Microsoft.Data.SqlClient;

@@ -20,6 +20,10 @@ namespace Lanlavik.PV.Common
         PGS = Undersownplot,
         PGIEtALRARIX = PVPlotKinds.Generic,
         Trace = PVPlotKinds.Trace,
-        PreviousUndersownPlot = Undersownplot
+        PreviousUndersownPlot = Undersownplot,
+        /// <summary>The plots the advice list of the farms counts: the main plots and the secondary plots (a pasture
+        /// kind is not in the first commit: the secondary plot is chosen).</summary>
+        Parcel = MainPlot,
+        Pasture = Undersownplot
     }
 }

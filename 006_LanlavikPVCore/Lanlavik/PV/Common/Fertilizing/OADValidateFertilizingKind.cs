@@ -18,6 +18,11 @@ namespace Lanlavik.PV.Common.Fertilizing
         SettingMachine = 3,
         FarmStar = Farmstar,
         Liquid = 4,
-        OrgaSoil = 5
+        OrgaSoil = 5,
+        // The names the advice list gives the validated tools.
+        FS = Farmstar,
+        Abellio = Abelio,
+        [EnumValueDescription("Airinov", "00000000-0000-0000-0000-000000000006")]
+        Airinov = 6
     }
 }

@@ -40,6 +40,11 @@ namespace Lanlavik.PV.Common.List.Unit
         Consumption = 25,
         Operation = 26,
         /// <summary>The units of the fertilizing (the ferti plot load's conversions), as the ferti loaders name them.</summary>
-        Fertilisation = Ferti
+        Fertilisation = Ferti,
+        /// <summary>The units of the analyses and the planning, and those the short analysis area module offers
+        /// (the irrigation-water and leaf analyses' default units): the analysis DALs test them as bits, so their
+        /// numbers (chosen) are bits past the other codes.</summary>
+        AnalysisOrPlanning = 32,
+        UsableInShortAnalysisAreaModule = 64
     }
 }

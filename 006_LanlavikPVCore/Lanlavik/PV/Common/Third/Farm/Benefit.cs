@@ -17,11 +17,16 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public Guid? StartCompanyLaborId { get; set; }
 
+        /// <summary>Name of the company labourer who started the benefit, as the advice list shows it.</summary>
+        public string StartCompanyLaborName { get; set; }
+
         public bool IsFinished { get; set; }
 
         public DateTime? EndDate { get; set; }
 
         public Guid? EndCompanyLaborId { get; set; }
+
+        public string EndCompanyLaborName { get; set; }
 
         public int Duration { get; set; }
 
