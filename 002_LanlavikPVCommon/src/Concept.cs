@@ -77,6 +77,13 @@ namespace Lanlavik.PV.Common
         SIG_SoilAnalysis = 44,
 
         /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
-        FarmWorker = Farm
+        FarmWorker = Farm,
+
+        // The concepts the action services read ids and switched ids of; numbers chosen.
+        Guidance = 45,
+        ActionGuidance = 46,
+        Advice = 47,
+        ActionSupply = 48,
+        StockBatchNumber = 49
     }
 }

@@ -50,6 +50,8 @@ namespace Lanlavik.Data
         Stop = Error,
         /// <summary>A violation of high level (an error: fails the result).</summary>
         High = Error,
+        /// <summary>The first level: the errors.</summary>
+        Level_1 = Error,
         /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
         NonBlocking = NotBlocking,
 

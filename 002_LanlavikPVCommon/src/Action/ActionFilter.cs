@@ -43,6 +43,9 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>Only the actions using supplies of these categories (none: any).</summary>
         public SupplyCategories SupplyCategories { get; set; }
 
+        /// <summary>The kinds of operation of the actions loaded; None: every kind.</summary>
+        public Lanlavik.PV.Common.List.Operation.OperationKinds OperationKinds { get; set; }
+
         /// <summary>Only the actions that are visible.</summary>
         public bool LoadOnlyVisibleActions { get; set; }
 

@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Action
     public enum ActionOrigins
     {
         None = 0,
-        Pv = 1
+        Pv = 1,
+        // Where an action's last change came from (ActionDescription.LastUserModificationOrigin); numbers chosen.
+        User = 2,
+        Staff = 3,
+        Import = 4,
+        Manual = 5,
+        Phone = 6
     }
 }

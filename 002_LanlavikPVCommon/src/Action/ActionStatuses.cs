@@ -83,6 +83,19 @@ namespace Lanlavik.PV.Common.Action
         IN_PROGRESS = ONGOING,
         All = Realized | Planned | Advised,
         /// <summary>The closed (done) actions the ferti plots to update are narrowed to when no plan is calculated.</summary>
-        Closed = Realized
+        Closed = Realized,
+        // The names the action services give the statuses: the executed and rule-checked actions are the realised ones,
+        // the current advised and the suggestions the advised ones.
+        Executed = Realized,
+        RuleChecked = Realized,
+        CurrentAdvised = Advised,
+        Suggestion = Advised,
+        // The groups of statuses an action filter shows (the action load reads the status ids of the flags set): the
+        // active actions (realised and planned), the advised actions of advices still open, and those of closed advices
+        // (a flag of its own, which users without the fertilizing right lose, whose status id is the advised one).
+        ActiveActions = Realized | Planned,
+        UnclosedAdvisedActions = Advised,
+        [Lanlavik.Data.EnumValueDescription("ClosedActions", "4")]
+        ClosedActions = 4096
     }
 }

@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.Advice
         Computation = FertiPlot,
         /// <summary>The directive and forecast advices sent to devices (numbers chosen).</summary>
         Directive = 7,
-        Forecast = 8
+        Forecast = 8,
+        /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
+        Application = FertiPlot
     }
 }

@@ -114,6 +114,16 @@ namespace Lanlavik.PV.Common.BusinessFilter
         SYNC_DETECT_ADD = Synchronization,
         /// <summary>The advice sync load: the advice DAL pages a sync load (== Sync) by its threshold.</summary>
         AdviceDetailInfoLevel = Sync,
+        /// <summary>The action sync load: the synchronisation sets DenormalizedData, the action DALs test WithGuidance
+        /// and FilterHeaderOnly as the sign of it.</summary>
+        DenormalizedData = Synchronization,
+        WithGuidance = Synchronization,
+        FilterHeaderOnly = Synchronization,
+        /// <summary>The input action service's saves: no block of their own (not a synchronisation).</summary>
+        RuleCheckedStatus = None,
+        /// <summary>An action update that reads and deletes nothing beside the database rows (no guidances): the block
+        /// of DataBaseSettingsOnly.</summary>
+        OnlyUseDatabase = DataBaseSettingsOnly,
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>

@@ -39,6 +39,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>The companies whose entities are loaded; null for all.</summary>
         public List<Guid> CompanyIds { get; set; }
 
+        /// <summary>The statuses of the actions a synchronisation sends.</summary>
+        public Lanlavik.PV.Common.Action.ActionStatuses ActionStatuses { get; set; }
+
         /// <summary>The company labors whose entities are loaded; null for all.</summary>
         public List<Guid> CompanyLaborIds { get; set; }
 

@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Loader
         /// <summary>Block by block with no threshold on the rows, up to the number of blocks the input threshold allows
         /// (its BlockValue).</summary>
         Unlimited,
-        All = WholeBlock
+        All = WholeBlock,
+        /// <summary>Page by page from the last loaded id (the action load's threshold).</summary>
+        Paginated
     }
 }

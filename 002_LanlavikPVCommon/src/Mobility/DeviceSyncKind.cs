@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Mobility
 
         /// <summary>A Bellatro 360 device synchronising fully (what its database holds is merged with the server's) or one way.</summary>
         Full = 5,
-        OneWay = 6
+        OneWay = 6,
+        /// <summary>The SIEX and Bellatro 360 exchanges; numbers chosen.</summary>
+        Siex = 7,
+        Bellatro360 = 8
     }
 }

@@ -50,6 +50,9 @@ namespace Lanlavik.PV.Common.Parcels
         CropManagement = Plot,
         UserCropInformation = Plot,
         Beech = Plot,
-        ConvertToDefaultCurrentLanguageDefaultUnit = Plot
+        ConvertToDefaultCurrentLanguageDefaultUnit = Plot,
+        // The names the action DAL gives the surface unit of the plots (their hectares).
+        PlotData = Plot,
+        HA = Plot
     }
 }

@@ -86,6 +86,9 @@ namespace Lanlavik.PV.Common.Settings
         Activity = User,
         Context = User,
         DeclarantFarm = Domain,
-        FarmGroup = Domain
+        FarmGroup = Domain,
+        // The levels the action services read the action domain settings at: the domain's.
+        ConnectId = Domain,
+        Unit = Domain
     }
 }

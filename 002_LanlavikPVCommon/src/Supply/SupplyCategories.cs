@@ -27,6 +27,13 @@ namespace Lanlavik.PV.Common.Supply
         FertilizerSupply = Fertilizer,
         Phytosanitary = Phyto,
         /// <summary>The planting supplies (seeds and plants), as the ferti upgrade loads the sowing actions.</summary>
-        Planting = Seed
+        Planting = Seed,
+        // The names the action DALs give the categories: every supply, and the Spanish notebook's (Cuaderno)
+        // fertilizers, plant protection products, amendments and substrates (the last two bits of their own).
+        Supply = All,
+        Fertilizers = Fertilizer,
+        PlantProtection = Phyto,
+        Amendments = 64,
+        Substrate = 128
     }
 }

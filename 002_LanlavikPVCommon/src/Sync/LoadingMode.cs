@@ -82,6 +82,15 @@ namespace Lanlavik.PV.Common.Sync
         // synchronisation (as the sync rules' simple mode), and back to the change-tracking load.
         PartialSync = Simple,
         UsingClause = Simple,
-        Sql = Changes
+        Sql = Changes,
+        // The modes the action services set around their loads inside a synchronisation: a local load by ids (as the
+        // sync rules' simple mode), a first full device synchronisation, and the loads reusing the sync context's ids
+        // (Minimal, KeepContext: numbers chosen).
+        UI = Simple,
+        Temp = Simple,
+        OnlyOldData = Simple,
+        FirstTime = AllElements,
+        Minimal = 52,
+        KeepContext = 53
     }
 }

@@ -31,5 +31,10 @@ namespace Lanlavik.PV.Common.Sync
         public Lanlavik.PV.Common.Equipment.EquipmentInfoLevels EquipmentInfoLevels { get; set; }
 
         public Lanlavik.PV.Common.Third.CompanyLabor.CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
+
+        /// <summary>The parts of the actions a synchronisation sends, and whether their times are left out.</summary>
+        public Lanlavik.PV.Common.Action.ActionInfoLevels ActionInfoLevels { get; set; }
+
+        public bool IsActionTimeExcluded { get; set; }
     }
 }

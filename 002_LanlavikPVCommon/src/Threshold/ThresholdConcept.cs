@@ -107,6 +107,8 @@ namespace Lanlavik.PV.Common.Threshold
         AdvicesFarmListDisplay = 68,
         Advice = 69,
         /// <summary>How many soil analyses a load reads at once; number chosen.</summary>
-        SoilAnalysis = 70
+        SoilAnalysis = 70,
+        /// <summary>How many actions a paginated load reads at once; number chosen.</summary>
+        Action = 71
     }
 }

@@ -42,6 +42,18 @@ namespace Lanlavik.PV.Common.DalTools
             return SqlQueryService.GetSmallIntFromDataReader(dataReader, columnName);
         }
 
+        /// <summary>The smallint of the column; null for DBNull.</summary>
+        public static short? GetNullableSmallIntFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetNullableSmallIntFromDataReader(dataReader, columnName);
+        }
+
+        /// <summary>The bit of the column.</summary>
+        public static bool GetBoolFromDataReader(this IDataReader dataReader, string columnName)
+        {
+            return SqlQueryService.GetBoolFromDataReader(dataReader, columnName);
+        }
+
         /// <summary>The smallint of the column read as a flag (1 true).</summary>
         public static bool GetShortAsBoolFromDataReader(this IDataReader dataReader, string columnName)
         {

@@ -14,6 +14,7 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third;
+using MergeFarmGroup = Lanlavik.PV.Common.Third.MergeFarmGroup;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Action.Cuaderno;
 using Microsoft.Data.SqlClient;

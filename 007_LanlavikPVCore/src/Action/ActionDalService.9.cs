@@ -473,7 +473,7 @@ WHERE PV.ActionSupport.ActionId IN (SELECT Id FROM @ActionIds)
                     // can return the same id more than once.
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", actionIds));
                     command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@AdviceKindId", (int)AdviceKinds.Application));
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@AdviceKindId", (int)Lanlavik.PV.Common.Advice.AdviceKind.Application));
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@AdvisedStatusId", (int)ActionStatuses.Advised));
 
                     using (SqlDataReader dataReader = command.ExecuteReader())

@@ -14,6 +14,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Classic = DetailedPropagation,
 
         /// <summary>The plots of deleted farms, removed with no check of what uses them; number chosen.</summary>
-        DeleteWithoutChecking = 16
+        DeleteWithoutChecking = 16,
+        /// <summary>Part of the supports removed (an action keeps its other supports); the removal a synchronisation
+        /// makes of deleted plots; numbers chosen.</summary>
+        Partial = 32,
+        Sync = 64
     }
 }

@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         AnyCrops = 7,
         AllCrops = 8,
         Undefined = 9,
-        NonSpecified = Undefined
+        NonSpecified = Undefined,
+        /// <summary>A use with no support (the generated actions' supplies); number chosen.</summary>
+        NoSupport = 10
     }
 }

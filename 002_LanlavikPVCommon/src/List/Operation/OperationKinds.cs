@@ -5,6 +5,8 @@ namespace Lanlavik.PV.Common.List.Operation
     /// <summary>Kinds of operation (stored as OperationKindId).</summary>
     public enum OperationKinds
     {
+        /// <summary>No kind chosen (an action filter on every kind).</summary>
+        None = 0,
         Tillage = 1,
         Seeding = 2,
         Sowing = Seeding,
