@@ -22,6 +22,14 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         Islet = Main,
         AllIsletCodeKinds = All,
         NoIsletCode = 8,
-        Alrarix = 16
+        Alrarix = 16,
+
+        /// <summary>A plant islet (PV.Islet.PVIsletKindId 32, number chosen): synchronised as its own concept.</summary>
+        Plant = 32,
+        // The islets a plot copy looks up or makes in the destination year: the islets holding plots, or traces when
+        // the copy generates traces.
+        Block = Main,
+        Plot = Main,
+        WithoutCrop = Trace
     }
 }

@@ -97,6 +97,97 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NonUndersownPrecedent = NextUndersown,
 
         /// <summary>The plots whose surface is the farm's utilised agricultural area (the effluent stocks' farm surface): the main plots.</summary>
-        UtilizedAgriculturalArea = Main
+        UtilizedAgriculturalArea = Main,
+
+        // The names 007's plot services give the stored kinds (numbers as the plot DAL's own code counts them: 1 main,
+        // 2 secondary, 4 and 8 the undersown plots, 16 the trace it leaves out). Where the code tells no number, which
+        // kind a name stands for is chosen, kept distinct where the code tells the names apart (switches, pairs).
+        Normal = Main,
+        MainMaster = Secondary,
+        FieldPreparation = PreviousUndersown,
+        MainOfPreparation = NextUndersown,
+        LongGrazing = Trace,
+        /// <summary>The boards (traces) the sync leaves out unless it loads the traces; every other kind.</summary>
+        ProductionBoard = Trace,
+        AllExceptProductionBoard = ActivePlot,
+        // The plot history: the cycle rows that give the previous crops, the lines it leaves out.
+        CultureCycle = Main,
+        HistoricCycle = Secondary,
+        Line = Trace,
+        Previous = PreviousUndersown,
+        Next = NextUndersown,
+        PreviousUndersownField = PreviousUndersown,
+        NextUndersownField = NextUndersown,
+        PreviousUndersownPlot = PreviousUndersown,
+        /// <summary>The plots recorded on a main plot (the secondary and undersown ones).</summary>
+        RecordedOnPrincipal = Secondary | PreviousUndersown | NextUndersown,
+        Lot = Secondary,
+        P = Main,
+        PC = Secondary,
+        Ordinary = Main,
+        SubPlot_Ungrass = Secondary,
+        SubPlot_Undersown = PreviousUndersown,
+        SubPlot_UndersownAreaSubstitution = NextUndersown,
+        // The parcels generation (one year to the next): a main plot, its intercrop (next undersown, main the year
+        // after) and its assistant (previous undersown, main the year before); no plot is a copy left out.
+        PlotMain = Main,
+        PlotIntercrop = NextUndersown,
+        PlotAssistant = PreviousUndersown,
+        NoPlot = Undefined,
+        CropYear = Main,
+        // Plots copied to another farm or year: cultivated or wild, fallow or cleared, linked to a main plot, or a
+        // trace without crop; Other is the trace the plot loads leave out ("$" in its EDI code), Fallow the "#" one.
+        Cultivated = Main,
+        Wild = Generic,
+        Fallow = SetAside,
+        Cleared = Tract,
+        LinkedCulture = Secondary,
+        LinkedFallow = PreviousUndersown,
+        LinkedDefinitiveFallow = NextUndersown,
+        WithoutCrop = Trace,
+        Other = Trace,
+        Intercrop = CIP,
+        Field = Plot,
+        Within = Fallow,
+        PlantAssociationSecondary = Secondary,
+        // The plot codes: main, sown and dirty plots are numbered; direct-seeded and undersown plots take their main
+        // plot's code.
+        Sown = Secondary,
+        Dirty = Trace,
+        Directseed = NextUndersown,
+        UndersownPlot = PreviousUndersown,
+        AquaCropPlot = CIP,
+        ReplacementPlot = Secondary,
+        IPErrorLinked = Trace,
+        CadastralPlot = Tract,
+        Dpouille = Trace,
+        GroupTract = Tract,
+        Clot = Tract,
+        Nursery = Seeding,
+        // The map object kinds of plots.
+        Group = Tract,
+        Family = Generic,
+        Intermediate = CIP,
+        Crop = Main,
+        // The sync concepts of plots: main, combined and the farmer's virtual plots.
+        Combined = Secondary,
+        Auto = Generic,
+        // The crop dates: annual, perennial and vine plots have them, ligneous and tree-farm plots not.
+        Annual = Main,
+        Perennial = PTG,
+        Vine = AA,
+        Ligneous = TP,
+        TreeFarm = Seeding,
+        /// <summary>The perennial plots the plot input adds first.</summary>
+        Groundwork = PTG,
+        // The kinds a specification is valid for.
+        Reversed = Main,
+        SeedCulture = Seeding,
+        // The islet and cadastral-plot copies: a standard plot, or a trace when the copy generates traces; the
+        // parcel loads' labourless plots.
+        Standard = Main,
+        WithoutAgronomists = Trace,
+        BMP = Trace,
+        Labourless = PreviousUndersown
     }
 }

@@ -24,45 +24,49 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public SeedDestination SeedDestination { get; set; }
 
-        public bool IsAnnualCropsManaged { get; set; }
+        public OrganicFarmingInvolve OrganicFarmingInvolve { get; set; }
 
-        public bool IsCertifiedSeed { get; set; }
+        public Agroforestry Agroforestry { get; set; }
 
-        public bool IsCropForDehydratation { get; set; }
+        public bool? IsAnnualCropsManaged { get; set; }
 
-        public bool IsDeclaredAsIAE { get; set; }
+        public bool? IsCertifiedSeed { get; set; }
 
-        public bool IsFarmerSeed { get; set; }
+        public bool? IsCropForDehydratation { get; set; }
 
-        public bool IsGrassSystemMeasureTargetArea { get; set; }
+        public bool? IsDeclaredAsIAE { get; set; }
 
-        public bool IsOrganicFarmingManaged { get; set; }
+        public bool? IsFarmerSeed { get; set; }
 
-        public bool IsOrganicMarketManaged { get; set; }
+        public bool? IsGrassSystemMeasureTargetArea { get; set; }
 
-        public bool IsSeedDestination { get; set; }
+        public bool? IsOrganicFarmingManaged { get; set; }
 
-        public bool IsUkraineExemption { get; set; }
+        public bool? IsOrganicMarketManaged { get; set; }
 
-        public bool IsUnderCoverAllYearCultivated { get; set; }
+        public bool? IsSeedDestination { get; set; }
 
-        public bool IsUnderCoverPartYearCultivated { get; set; }
+        public bool? IsUkraineExemption { get; set; }
 
-        public bool IsUnderForestCover { get; set; }
+        public bool? IsUnderCoverAllYearCultivated { get; set; }
 
-        public bool MAECTarget1 { get; set; }
+        public bool? IsUnderCoverPartYearCultivated { get; set; }
 
-        public bool MAECTarget2 { get; set; }
+        public bool? IsUnderForestCover { get; set; }
 
-        public bool MAECTarget3 { get; set; }
+        public bool? MAECTarget1 { get; set; }
 
-        public bool MandatoryReimplantation { get; set; }
+        public bool? MAECTarget2 { get; set; }
 
-        public bool NonUseOfPhyto { get; set; }
+        public bool? MAECTarget3 { get; set; }
 
-        public bool PPConversion { get; set; }
+        public bool? MandatoryReimplantation { get; set; }
 
-        public bool PPPlowing { get; set; }
+        public bool? NonUseOfPhyto { get; set; }
+
+        public bool? PPConversion { get; set; }
+
+        public bool? PPPlowing { get; set; }
 
         public System.Guid? PACCropId { get; set; }
 
