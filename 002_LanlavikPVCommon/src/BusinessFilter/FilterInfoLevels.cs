@@ -224,6 +224,16 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AgroSmartPower = SyncFilter,
         LIAI_REPEID_PERS = SyncFilter,
         Update = SyncFilter,
-        FORCE_THIRD_UPDATE_WITH_MERGE = 1L << 63
+        FORCE_THIRD_UPDATE_WITH_MERGE = 1L << 63,
+        // The plot synchronisation sets _3_Technical, which the plot update tests as Sync, and deletes its linked data
+        // under _11_LinkedData, which the plot delete tests as OnlyId (the plots' map objects kept); the main-plot update
+        // and the OAD phyto validations' sync load test ContextChange and Production: the synchronisation block. A plot
+        // generation adding back its actions (Actions, Dependencies) is no synchronisation: blocks the sync tests do not read.
+        _3_Technical = Sync,
+        _11_LinkedData = OnlyId,
+        ContextChange = Synchronization,
+        Production = Synchronization,
+        Actions = PlotActions,
+        Dependencies = Complete
     }
 }
