@@ -15,6 +15,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -16,6 +16,7 @@ using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Common;
 
 #endregion
 

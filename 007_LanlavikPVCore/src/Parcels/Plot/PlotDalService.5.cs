@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Lanlavik.PV.Common.Entities;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

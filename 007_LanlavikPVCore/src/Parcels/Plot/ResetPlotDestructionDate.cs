@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Common.Entities;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -20,6 +20,9 @@ namespace Lanlavik.PV.Common
         PGS = Undersownplot,
         PGIEtALRARIX = PVPlotKinds.Generic,
         Trace = PVPlotKinds.Trace,
-        PreviousUndersownPlot = Undersownplot
+        PreviousUndersownPlot = Undersownplot,
+        /// <summary>The plots whose crops run past a date (the plot DAL's crop and intercrop plots).</summary>
+        Crop = MainPlot,
+        InterCrop = PVPlotKinds.CIP
     }
 }

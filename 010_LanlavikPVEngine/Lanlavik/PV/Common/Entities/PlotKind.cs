@@ -11,6 +11,11 @@ namespace Lanlavik.PV.Common.Entities
     {
         PlotPAC = PVPlotKinds.Main,
         NextUndersown = PVPlotKinds.NextUndersown,
-        TRACE = PVPlotKinds.Trace
+        TRACE = PVPlotKinds.Trace,
+        /// <summary>The untreated-zone (ZNT) plots attached to a main plot, which take its specifications.</summary>
+        ZNTPlot = PVPlotKinds.Secondary,
+        // The kinds whose destruction date a plot update keeps (ticket #2182): temporary crops and seed-culture plots.
+        TemporaryCrop = PVPlotKinds.TP,
+        SeedCultureSchool = PVPlotKinds.Seeding
     }
 }
