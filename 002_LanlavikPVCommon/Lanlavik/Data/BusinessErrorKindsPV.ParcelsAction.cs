@@ -31,6 +31,23 @@ namespace Lanlavik.Data
                 public const int UnavailableFarmLabor = 7208;
                 public const int UnavailableProdFact = 7209;
             }
+
+            /// <summary>Conflicts met by the synchronisation of islets.</summary>
+            public static class IsletRef
+            {
+                /// <summary>A deleted islet is still used (by plots).</summary>
+                public const int UsedIslet = 7301;
+
+                /// <summary>An islet was deleted whose code another islet now takes.</summary>
+                public const int DeletedExistingIsletCode = 7302;
+            }
+
+            /// <summary>Conflicts met by the synchronisation of cadastral plots.</summary>
+            public static class CadastralPlotRef
+            {
+                /// <summary>A cadastral plot of another farm group is used.</summary>
+                public const int UsedFarmGroupCadastralPlot = 7401;
+            }
         }
     }
 }

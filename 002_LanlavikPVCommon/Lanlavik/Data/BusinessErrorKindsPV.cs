@@ -22,6 +22,9 @@ namespace Lanlavik.Data
 
             /// <summary>The entity may be being changed by another user at the same time.</summary>
             public const int MultiUserPotentialError = 1006;
+
+            /// <summary>The user has not the right to do that on the entity (delete the last farms he may see).</summary>
+            public const int ViolationRight = 1007;
         }
 
         /// <summary>Violations on the value of a field.</summary>

@@ -224,6 +224,17 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AgroSmartPower = SyncFilter,
         LIAI_REPEID_PERS = SyncFilter,
         Update = SyncFilter,
+        /// <summary>The farms the PC-format settings sync loads (a synchronisation load of the farm DAL).</summary>
+        ActiveNoHidden = SyncFilter,
+        // The islet and cadastral plot syncs set LandUnits and Leaf; their DALs test NoMapInfo (an islet delete that
+        // keeps the shapes, synced apart) and Synchronization. The input services' loads and deletes (Right,
+        // DefaultFilter, Needs) are no synchronisation: blocks the sync tests do not read.
+        NoMapInfo = Synchronization,
+        LandUnits = Synchronization,
+        Leaf = Synchronization,
+        Right = Rights,
+        DefaultFilter = Complete,
+        Needs = Complete,
         FORCE_THIRD_UPDATE_WITH_MERGE = 1L << 63
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map;
 
@@ -15,5 +17,21 @@ namespace Lanlavik.PV.Common.Parcels.Islet
 
         /// <summary>Either by default: callers setting only ids expect every islet.</summary>
         public GeometryFilter GeometryFilter { get; set; } = GeometryFilter.Dont_Care;
+
+        /// <summary>The islets of these ids, of every kind.</summary>
+        public static IsletFilter CreateFromIds(IEnumerable<Guid> ids)
+        {
+            return new IsletFilter { Ids = new HashSet<Guid>(ids) };
+        }
+
+        /// <summary>The islets of these kinds of the farms in a harvest year.</summary>
+        public static IsletFilter CreateFromFarmsHarvestYear(IEnumerable<Guid> farmIds, Guid harvestYearId, PVIsletKinds kinds)
+        {
+            return new IsletFilter
+            {
+                DefaultFilterSettings = new Settings.DefaultFilterSettings { FarmIds = farmIds.ToList(), HarvestYearId = harvestYearId },
+                PVIsletKinds = kinds
+            };
+        }
     }
 }

@@ -22,6 +22,26 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         Islet = Main,
         AllIsletCodeKinds = All,
         NoIsletCode = 8,
-        Alrarix = 16
+        Alrarix = 16,
+        ALRARIX = Alrarix,
+
+        // The names the 007 islet services give: the field islet is the standard (PAC) islet that holds the planted
+        // plots, the unit islet the secondary one; a trace (BMP) is an islet without crop. The plant (a farming
+        // establishment, synced as SyncConcept.Plant) takes the next bit; the islet sync works on the field and unit
+        // islets (Chai), the establishment sync on the plants (Etablissement).
+        Field = Main,
+        Unit = Secondary,
+        Standard = Main,
+        PAC = Main,
+        Planted = Main,
+        Normal = Main,
+        PVIslet = Main,
+        Plot = Main,
+        Block = Main,
+        BMP = Trace,
+        WithoutCrop = Trace,
+        Plant = 32,
+        Etablissement = Plant,
+        Chai = Field | Unit
     }
 }

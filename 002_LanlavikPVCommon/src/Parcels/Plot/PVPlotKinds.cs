@@ -97,6 +97,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NonUndersownPrecedent = NextUndersown,
 
         /// <summary>The plots whose surface is the farm's utilised agricultural area (the effluent stocks' farm surface): the main plots.</summary>
-        UtilizedAgriculturalArea = Main
+        UtilizedAgriculturalArea = Main,
+
+        // The names the 007 parcels services give: a standard plot is a main plot; a copy generating a trace makes a
+        // plot without agronomists (BMP), and the plot loads pass the trace kind as Other; the plot lookup filter's
+        // third stored kind, the labourless (undersown) plot, is the previous undersown kind (chosen).
+        Standard = Main,
+        WithoutAgronomists = Trace,
+        BMP = Trace,
+        Other = Trace,
+        Labourless = PreviousUndersown
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Copy;

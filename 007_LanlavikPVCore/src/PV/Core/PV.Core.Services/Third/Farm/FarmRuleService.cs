@@ -56,7 +56,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                     > 9)
                 {
                     businessResult.EntitiesRef[farm].PropertiesRef["ThirdDescription"].EntityChildRef[farm.ThirdDescription].PropertiesRef["NationalIdentification"]
-                    .Violations.Add(BusinessErrorKindsPV.Field.InputFormat, BusinessViolationLevel.Error, "Core.Third.Farm.Message.InvalidData", farm.ThirdDescription.Name);
+                    .Violations.Add(BusinessErrorKindsPV.FieldRef.InputFormat, BusinessViolationLevel.Error, "Core.Third.Farm.Message.InvalidData", farm.ThirdDescription.Name);
                 }
                 if ((farmInfoLevel & Lanlavik.PV.Common.Third.Farm.FarmInfoLevels.NationalIdentification) == Lanlavik.PV.Common.Third.Farm.FarmInfoLevels.NationalIdentification)
                 {
@@ -154,7 +154,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                                     Common.Third.Farm.Farm farm = new Common.Third.Farm.Farm { Id = farmId };
                                     // Only the id is set on this farm object, so the warning
                                     // points at the id alone.
-                                    result.AddWarning(() => farm, BusinessErrorKindsPV.Entity.UsingError, string.Empty);
+                                    result.AddWarning(() => farm, BusinessErrorKindsPV.EntityRef.UsingError, string.Empty);
                                     continue;
                                 }
                             }
@@ -382,7 +382,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                         if (queryCode == 0)
                         {
-                            businessResult.EntitiesRef[farm].Violations.Add(BusinessErrorKindsPV.Entity.NotExistError, BusinessViolationLevel.Error, "Common.Message.ErrorEntityNotExist");
+                            businessResult.EntitiesRef[farm].Violations.Add(BusinessErrorKindsPV.EntityRef.NotExistError, BusinessViolationLevel.Error, "Common.Message.ErrorEntityNotExist");
                             return;
                         }
 
@@ -470,13 +470,13 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                                 object[] farmGroupNameValues = new object[] { companyName, farmGroupName };
 
-                                businessResult.AddError(() => farm.Description.CompanyId, BusinessErrorKindsPV.Entity.UsingError, "Core.Third.Farm.Message.CompanyUpdatedFarmGroup", farmGroupNameValues);
+                                businessResult.AddError(() => farm.Description.CompanyId, BusinessErrorKindsPV.EntityRef.UsingError, "Core.Third.Farm.Message.CompanyUpdatedFarmGroup", farmGroupNameValues);
                             }
                             else
                             {
                                 object[] companyNameValues = new object[] { companyName, farm.ThirdDescription.Name };
 
-                                businessResult.AddError(() => farm.Description.CompanyId, BusinessErrorKindsPV.Entity.UsingError, "Core.Third.Farm.Message.CompanyUpdatedFarmGroup", companyNameValues);
+                                businessResult.AddError(() => farm.Description.CompanyId, BusinessErrorKindsPV.EntityRef.UsingError, "Core.Third.Farm.Message.CompanyUpdatedFarmGroup", companyNameValues);
                             }
                         }
                     }
@@ -654,7 +654,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                         if (int.Parse(command.ExecuteScalar().ToString(), CultureInfo.InvariantCulture) > 0)
                         {
-                            result.AddError(() => farmInfoExport.Pacage, BusinessErrorKindsPV.Field.Unicity, "Core.Third.Farm.Message.FarmPacageUnicity", farmInfoExport.Pacage);
+                            result.AddError(() => farmInfoExport.Pacage, BusinessErrorKindsPV.FieldRef.Unicity, "Core.Third.Farm.Message.FarmPacageUnicity", farmInfoExport.Pacage);
                         }
                     }
                 }
@@ -751,7 +751,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                         // The query returns exactly 0 or 1.
                         if ((int)command.ExecuteScalar() == 1)
                         {
-                            businessResult.EntitiesRef[farm].PropertiesRef["ThirdDescription"].EntityChildRef[farm.ThirdDescription].PropertiesRef["NationalIdentification"].Violations.Add(BusinessErrorKindsPV.Field.Unicity, BusinessViolationLevel.Error, resourceContext + ".NationalIdentificationUnicityError", farm.ThirdDescription.NationalIdentification);
+                            businessResult.EntitiesRef[farm].PropertiesRef["ThirdDescription"].EntityChildRef[farm.ThirdDescription].PropertiesRef["NationalIdentification"].Violations.Add(BusinessErrorKindsPV.FieldRef.Unicity, BusinessViolationLevel.Error, resourceContext + ".NationalIdentificationUnicityError", farm.ThirdDescription.NationalIdentification);
                         }
                     }
                     catch (SqlException ex)
@@ -864,7 +864,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                         if ((int)command.ExecuteScalar() == 1)
                         {
-                            result.AddError(() => farmInfoExport.Siret, BusinessErrorKindsPV.Field.Unicity, resourceContext + ".NationalIdentificationUnicityError", farmInfoExport.Siret);
+                            result.AddError(() => farmInfoExport.Siret, BusinessErrorKindsPV.FieldRef.Unicity, resourceContext + ".NationalIdentificationUnicityError", farmInfoExport.Siret);
                         }
                     }
                     catch (SqlException ex)
@@ -952,7 +952,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                                     // only A fails at once.
                                     if (farmGroupsIds.Count == 0)
                                     {
-                                        businessResult.Violations.Add(BusinessErrorKindsPV.Entity.ViolationRight, BusinessViolationLevel.Error, "Core.Third.Farm.Message.CantDeleteAllFarms");
+                                        businessResult.Violations.Add(BusinessErrorKindsPV.EntityRef.ViolationRight, BusinessViolationLevel.Error, "Core.Third.Farm.Message.CantDeleteAllFarms");
                                         return;
                                     }
                                     else
@@ -971,7 +971,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                                         }
                                         if (!result)
                                         {
-                                            businessResult.Violations.Add(BusinessErrorKindsPV.Entity.ViolationRight, BusinessViolationLevel.Error, "Core.Third.Farm.Message.CantDeleteAllFarms");
+                                            businessResult.Violations.Add(BusinessErrorKindsPV.EntityRef.ViolationRight, BusinessViolationLevel.Error, "Core.Third.Farm.Message.CantDeleteAllFarms");
                                         }
                                     }
                                     // The loop stops at the first violation, so at most one
@@ -1007,7 +1007,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                 syncFarmRuleService.CheckExistingData(farms, farm => farm.Description.CompanyId, new SyncFarmMessageParameters
                 {
                     MessageId = "Core.Third.Farm.Message.SyncFarmDeletedCompanyError",
-                    ErrorKind = BusinessErrorKindsPV.Sync.Common.DeletedModified
+                    ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DeletedModified
                 }, "PV.Company", "CompanyId", businessResult);
 
                 // Each farm needs a PostalAddress whose CityId parses as a Guid, or the Guid
@@ -1015,7 +1015,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                 syncFarmRuleService.CheckExistingData(farms, farm => new Guid(farm.ThirdDescription.PostalAddress.CityId), new SyncFarmMessageParameters
                 {
                     MessageId = "Core.Third.Farm.Message.SyncFarmDeletedCityError",
-                    ErrorKind = BusinessErrorKindsPV.Sync.Common.DeletedModified
+                    ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DeletedModified
                 }, "PV.City", "Id", businessResult);
             }
         }
@@ -1118,7 +1118,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                     {
                         if (reader.Read())
                         {
-                            businessResult.AddError(() => farm.Description.PurchaseFarmId, BusinessErrorKindsPV.Field.Unicity, "Core.Third.Farm.Message.SelectPurchaseUnicityError",
+                            businessResult.AddError(() => farm.Description.PurchaseFarmId, BusinessErrorKindsPV.FieldRef.Unicity, "Core.Third.Farm.Message.SelectPurchaseUnicityError",
                                 SqlQueryService.GetStringFromDataReader(reader, "Name"));
                         }
                     }
@@ -1144,7 +1144,7 @@ namespace Lanlavik.PV.Core.Third.Farm
             // A farm cannot be its own purchase farm.
             if (GuidHelper.IsEqual(farm.Id, farm.Description.PurchaseFarmId))
             {
-                businessResult.AddError(() => farm.Description.PurchaseFarmId, BusinessErrorKindsPV.Field.Unicity, "Core.Third.Farm.Message.SelectPurchaseOnPurchaseError",
+                businessResult.AddError(() => farm.Description.PurchaseFarmId, BusinessErrorKindsPV.FieldRef.Unicity, "Core.Third.Farm.Message.SelectPurchaseOnPurchaseError",
                         farm.ThirdDescription.Name);
                 return businessResult;
             }
@@ -1170,7 +1170,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                     {
                         if (reader.Read())
                         {
-                            businessResult.AddError(() => farm.Description.PurchaseFarmId, BusinessErrorKindsPV.Field.Unicity, "Core.Third.Farm.Message.SelectPurchaseOnPurchaseError",
+                            businessResult.AddError(() => farm.Description.PurchaseFarmId, BusinessErrorKindsPV.FieldRef.Unicity, "Core.Third.Farm.Message.SelectPurchaseOnPurchaseError",
                                 farm.ThirdDescription.Name);
                         }
                     }
@@ -1243,7 +1243,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                         {
                             object[] values = new object[] { farm.Description.FarmCode };
                             businessResult.EntitiesRef[farm].PropertiesRef["Description"].EntityChildRef[farm.Description].PropertiesRef["FarmCode"].Violations.Add(
-                                BusinessErrorKindsPV.Entity.Unicity, BusinessViolationLevel.Error, "Core.Third.Farm.Message.FarmCodeUnicity", values);
+                                BusinessErrorKindsPV.EntityRef.Unicity, BusinessViolationLevel.Error, "Core.Third.Farm.Message.FarmCodeUnicity", values);
                         }
                     }
 
@@ -1268,7 +1268,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                         {
                             object[] values = new object[] { farm.Description.PACIdentification };
                             businessResult.EntitiesRef[farm].PropertiesRef["Description"].EntityChildRef[farm.Description].PropertiesRef["PACIdentification"].Violations.Add(
-                                BusinessErrorKindsPV.Entity.Unicity, BusinessViolationLevel.Error, "Core.Third.Farm.Message.FarmPacageUnicity", values);
+                                BusinessErrorKindsPV.EntityRef.Unicity, BusinessViolationLevel.Error, "Core.Third.Farm.Message.FarmPacageUnicity", values);
                         }
                     }
 
@@ -1304,7 +1304,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                         {
                             object[] values = new object[] { farm.Description.FarmGroupCustomerId };
                             businessResult.EntitiesRef[farm].PropertiesRef["Description"].EntityChildRef[farm.Description].PropertiesRef["FarmGroupCustomerId"].Violations.Add(
-                                BusinessErrorKindsPV.Entity.Unicity, BusinessViolationLevel.Error, "Core.Third.Farm.Message.FarmCustomerIdUnicity", values);
+                                BusinessErrorKindsPV.EntityRef.Unicity, BusinessViolationLevel.Error, "Core.Third.Farm.Message.FarmCustomerIdUnicity", values);
                         }
                     }
                 }
@@ -1469,7 +1469,7 @@ GROUP BY PV.FarmGroup.Name";
                 if (characteristic != null)
                 {
                     result.EntitiesRef[farm].PropertiesRef["DataCharacteristics"].EntityChildRef[characteristic].PropertiesRef["Value"].Violations.
-                        Add(BusinessErrorKindsPV.Field.FieldBase, BusinessViolationLevel.Error, "Core.Characteristic.Supplement.Message.ExistingErrorMessage", characteristic.Name);
+                        Add(BusinessErrorKindsPV.FieldRef.FieldRefBase, BusinessViolationLevel.Error, "Core.Characteristic.Supplement.Message.ExistingErrorMessage", characteristic.Name);
                 }
             }
 
@@ -1507,7 +1507,7 @@ GROUP BY PV.FarmGroup.Name";
                 if (characteristic != null)
                 {
                     result.EntitiesRef[farm].PropertiesRef["DataCharacteristics"].EntityChildRef[characteristic].PropertiesRef["Value"].Violations.
-                        Add(BusinessErrorKindsPV.Field.FieldBase, BusinessViolationLevel.Error, "Core.Characteristic.Supplement.Message.ItemListExistingErrorMessage", characteristic.Name);
+                        Add(BusinessErrorKindsPV.FieldRef.FieldRefBase, BusinessViolationLevel.Error, "Core.Characteristic.Supplement.Message.ItemListExistingErrorMessage", characteristic.Name);
                 }
             }
 
