@@ -77,6 +77,10 @@ namespace Lanlavik.PV.Common
         SIG_SoilAnalysis = 44,
 
         /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
-        FarmWorker = Farm
+        FarmWorker = Farm,
+        /// <summary>The islet sheet's concept (the ALRARIX islet updater loads it): the islets drawn on the map.</summary>
+        Islet = SIG_Islet,
+        /// <summary>The images of the plots a cadastral plot copy makes: the plots drawn on the map.</summary>
+        SP = SIG_Plot
     }
 }

@@ -51,6 +51,9 @@ namespace Lanlavik.Data
         /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
         NonBlocking = NotBlocking,
 
-        JustWarn = WarningOnly
+        JustWarn = WarningOnly,
+        /// <summary>The cadastral plot and islet DALs' names of an error (fails the result).</summary>
+        Violation = Error,
+        MajorError = Error
     }
 }

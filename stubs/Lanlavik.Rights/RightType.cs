@@ -102,6 +102,10 @@ namespace Lanlavik.Rights
         Licence = Write,
         LevelOfRight = Read,
         // A search button of the specification screens: usable (Write) or not (None).
-        Use = Write
+        Use = Write,
+        // The islet and cadastral plot services' names of no right.
+        Forbidden = None,
+        DeniedAccess = None,
+        AccessDenied = None
     }
 }

@@ -11,6 +11,8 @@ namespace Lanlavik
 
         public static bool IsNotNullOrEmpty(this Guid? value) => !IsNullOrEmpty(value);
 
+        public static bool IsNotNullOrEmpty(this Guid value) => !IsNullOrEmpty(value);
+
         public static bool IsEqual(this Guid first, Guid second) => first == second;
 
         public static bool IsEqual(this Guid? first, Guid? second) => Nullable.Equals(first, second);

@@ -20,6 +20,8 @@ namespace Lanlavik
             OutInfinity,
 
             Normal = Nearest,
+            /// <summary>The plot lookup's name of the usual rounding (half away from zero).</summary>
+            Natural = Nearest,
             /// <summary>Commercial rounding: half away from zero.</summary>
             Commercial = Nearest,
             /// <summary>Half away from zero (the Nearest rounding).</summary>

@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Map
         On = With,
         WithGeometry = With,
         Polygon = With,
-        Normalized = With
+        Normalized = With,
+        /// <summary>The plant islets a geometry is searched among: those with a geometry.</summary>
+        Intersects = With
     }
 }

@@ -407,6 +407,15 @@ namespace Lanlavik.PV.Common.Map
         WorkTemplate = 356,
         Observations = 357,
         Spaces = 358,
-        Tourney = 359
+        Tourney = 359,
+        // The parcels services' names: the islets' map data sheet (field and unit islets) and its system sheet (IDU), the
+        // plant islets' sheet (the plantations), the cadastral plots' parcel plan; a cadastral plot copy reads the
+        // cadastral plots' sheet (BACKGROUND) and writes the plots it makes in the plot sheet (DEFAULT).
+        MapData = Islet,
+        IDU = Islet,
+        Permaculture = Plantations,
+        ParcelPlan = CadastralPlots,
+        BACKGROUND = CadastralPlots,
+        DEFAULT = CropPlot
     }
 }

@@ -50,6 +50,11 @@ namespace Lanlavik.PV.Common.Parcels
         CropManagement = Plot,
         UserCropInformation = Plot,
         Beech = Plot,
-        ConvertToDefaultCurrentLanguageDefaultUnit = Plot
+        ConvertToDefaultCurrentLanguageDefaultUnit = Plot,
+        // The parcels services' names: the cadastral plots' unit (PlotKindUnit); the unit of the plots a cadastral plot or
+        // islet copy creates (their estimated or eligible surface).
+        PlotKindUnit = CadastralPlot,
+        EstimatedSurface = Plot,
+        Eligible = Plot
     }
 }

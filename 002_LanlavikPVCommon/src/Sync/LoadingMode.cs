@@ -77,6 +77,11 @@ namespace Lanlavik.PV.Common.Sync
         SyncFoundationToPowerVision = 49,
         PowerVision = 50,
         /// <summary>A load pushed back from the PC to a device (the farm labour teams sent to the mobile); number chosen.</summary>
-        Backward = 51
+        Backward = 51,
+        // The cadastral plot sync loads the plots it updates at the logical level (every owner and farmer linked: all the
+        // elements), then puts back the physical level (the changes); the PC-format settings sync loads its farms fully.
+        Logical = AllElements,
+        Physical = Changes,
+        FullLoading = AllElements
     }
 }

@@ -145,6 +145,8 @@ namespace Lanlavik.PV.Common.Sync
         SynchronizeDelete = 63,
         DeleteEntity = 64,
         /// <summary>The farm loads' name of the deletes a synchronisation reads (only the ids are filled).</summary>
-        Synchronize = Delete
+        Synchronize = Delete,
+        /// <summary>No step: the cadastral plot sync clears it around a load outside the change tracking.</summary>
+        Unknown = None
     }
 }

@@ -100,6 +100,13 @@ namespace Lanlavik.PV.Common.Threshold
         FarmByCompanyCount = 65,
 
         /// <summary>How many ferti plots the ferti plot load reads at once in a synchronisation; number chosen.</summary>
-        FertiPlot = 66
+        FertiPlot = 66,
+        /// <summary>How many harvests a synchronisation reads at once; number chosen.</summary>
+        HarvestThresholdConcept = 67,
+        /// <summary>How many cadastral plots a load reads at once (the cadastral plot DAL names it PlotKind); number chosen.</summary>
+        PlotKind = 68,
+        /// <summary>The most plots the plot lookup loads (Plot).</summary>
+        IlotSansParcellaire = Plot,
+        General = GeneralThreshold
     }
 }

@@ -507,7 +507,7 @@ WHERE DomainId = @DomainId
                 .FirstOrDefault();
         }
 
-        public static List<PVMapObject> LoadMapObjects(IReadOnlyCollection<Guid> mapObjectIds, Guid sheetId, BusinessResult businessResult, MapObjectTables tbl = MapObjectTables.MapObject)
+        public static List<PVMapObject> LoadMapObjects(IReadOnlyCollection<Guid> mapObjectIds, Guid sheetId, BusinessResult businessResult = null, MapObjectTables tbl = MapObjectTables.MapObject)
         {
             return LoadMapObjects(mapObjectIds, sheetId, null, businessResult, tbl);
         }

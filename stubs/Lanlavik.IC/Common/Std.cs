@@ -52,6 +52,19 @@ namespace Lanlavik.IC.Common
         }
 
         /// <summary>
+        /// The items in [first, last) of the sorted list equal to the value (between its lower and upper bounds), in order.
+        /// </summary>
+        public static List<T> EqualRange<T>(IList<T> list, T value, int first, int last, IComparer<T> comparer)
+        {
+            int lower = LowerBound(list, value, first, last, comparer);
+            int upper = UpperBound(list, value, lower, last, comparer);
+            var range = new List<T>(upper - lower);
+            for (int i = lower; i < upper; i++)
+                range.Add(list[i]);
+            return range;
+        }
+
+        /// <summary>
         /// Moves the first item of each run of equal consecutive items to the front of the list, in order, and returns
         /// how many there are (the items past that index are left as they are).
         /// </summary>

@@ -60,9 +60,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public bool NonUseOfPhyto { get; set; }
 
-        public bool PPConversion { get; set; }
+        public bool? PPConversion { get; set; }
 
-        public bool PPPlowing { get; set; }
+        public bool? PPPlowing { get; set; }
 
         public System.Guid? PACCropId { get; set; }
 

@@ -338,7 +338,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 			harvestYearDestination = new LookupHarvestYear();
 
 			// load source sheet
-			copyToSettings.SourceSheetId = SheetDalService.GetSystemSheetId((int)SheetBusinessKindKind.BACKGROUND, null, externalBr);
+			copyToSettings.SourceSheetId = SheetDalService.GetSystemSheetId(SheetBusinessKindKind.BACKGROUND, null, externalBr);
 			result.Merge(externalBr);
 			if (result.HasViolations())
 			{
@@ -346,7 +346,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 			}
 
 			// load destination sheet
-			copyToSettings.DestinationSheetId = SheetDalService.GetSystemSheetId((int)SheetBusinessKindKind.DEFAULT, null, externalBr);
+			copyToSettings.DestinationSheetId = SheetDalService.GetSystemSheetId(SheetBusinessKindKind.DEFAULT, null, externalBr);
 			result.Merge(externalBr);
 			if (result.HasViolations())
 			{

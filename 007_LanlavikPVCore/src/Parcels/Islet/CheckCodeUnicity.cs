@@ -98,7 +98,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
         {
             // Read per group, so the loaded column, the message code and the property blamed all
             // follow the same choice.
-            _useAnCode = Fcts.GetFunction("239").RightType != RightTypeEnum.NoAccess;
+            _useAnCode = Fcts.GetFunction("239").RightType != RightType.NoAccess;
             using (var session = new DataAccessSession<SqlDataExceptionHandlerIslet>(Conn, br))
             {
                 // Charge les ilôts enregistres et écrase les enregistrés avec les valeurs actuelles.
@@ -205,7 +205,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
             var isTrace = errors.First().PVIsletKind == PVIsletKinds.Trace;
             // The farm name is left out while synchronizing or without right "10229"; the message
             // code suffix then becomes "WithoutFarmName".
-            var withFarmName = !new SyncIsletRuleService().IsSynchronizing && Fcts.GetFunction("10229").RightType != RightTypeEnum.NoAccess;
+            var withFarmName = !new SyncIsletRuleService().IsSynchronizing && Fcts.GetFunction("10229").RightType != RightType.NoAccess;
 
             var msgCode = string.Format(
                 CultureInfo.InvariantCulture,

@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 
             // Function "239" decides whether ANCode is part of the unified code and whether
             // ANCodes are handled at all.
-            bool useANCode = Functions.GetFunction("239")!.RightType != Lanlavik.Rights.RightBaseType.None;
+            bool useANCode = Functions.GetFunction("239")!.RightType != Lanlavik.Rights.RightType.None;
             // ToDictionary throws if two target islets share a unified code.
             Dictionary<string, Common.Parcels.Islet.Islet> existingIslets = LoadIslets(dstHarvestYearId, dstFarmId).ToDictionary((Common.Parcels.Islet.Islet item) => IsletRule.GetUnifiedCode(item, useANCode), (Common.Parcels.Islet.Islet item) => item);
             if (Br.HasViolations())

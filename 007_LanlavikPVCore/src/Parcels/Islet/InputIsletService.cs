@@ -4,6 +4,7 @@ using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Map;
@@ -961,7 +962,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
             }
 
             // PAC numbers are generated for the whole batch once every plot has passed its checks.
-            PlotRuleService.GeneratePACNumber(plotCollection, null, businessResult);
+            PlotRuleService.GeneratePACNumber(plotCollection, null, businessResult, false);
 
             List<PVMapObject> mapObjects = new List<PVMapObject>();
             if (mapObjectIdsToCopy.Any())

@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
         /// </summary>
         public BusinessResult Br { get; set; }
 
-        public BusinessResult AddIslets(IReadOnlyCollection<Common.Parcels.Islet.Islet> islets, IReadOnlyCollection<PVMapObject> mapObjects, Guid sheetId, ConnectBase connect)
+        public BusinessResult AddIslets(IReadOnlyCollection<Common.Parcels.Islet.Islet> islets, IReadOnlyCollection<PVMapObject> mapObjects, Guid sheetId = default, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(islets, "islets");
 

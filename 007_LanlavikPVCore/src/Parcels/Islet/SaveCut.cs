@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
         {
             // Old islets and their ecological-area records must be loaded before the delete below,
             // or they could no longer be read.
-            _useAnCode = Fcts.GetFunction("239").RightType != RightTypeEnum.NoAccess;
+            _useAnCode = Fcts.GetFunction("239").RightType != RightType.NoAccess;
 
             var dal = new IsletDalService { Connect = Connect, Br = Br };
             LoadCuttedIslets(cuttedIds);

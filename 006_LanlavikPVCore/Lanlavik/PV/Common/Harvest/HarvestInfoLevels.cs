@@ -11,6 +11,11 @@ namespace Lanlavik.PV.Common.Harvest
         All = Description,
         HarvestDescription = 2,
         Unit = 4,
-        HarvestCropMainHarvestRule_LoadCropMainUnitDescription = 8
+        HarvestCropMainHarvestRule_LoadCropMainUnitDescription = 8,
+        // The columns a harvest update writes besides its name (HarvestDalService).
+        HarvestKind = 16,
+        BotanicalSpeciesId = 32,
+        UnitId = 64,
+        VegetalProductId = 128
     }
 }

@@ -148,6 +148,13 @@ namespace Lanlavik.PV.Common.Map
         SoilSample = 135,
         SoilAnalysis = 136,
         SoilAnalysisAttributes = 137,
-        SoilAnalysisClasses = 138
+        SoilAnalysisClasses = 138,
+        // The business kinds of the islets' map objects (field islets are islets; unit and plant islets numbered past the
+        // last) and of the cadastral plots' (pasture: meadows; other kinds: crops).
+        Field = Islet,
+        Unit = 139,
+        Plant = 140,
+        PastureObject = Meadows,
+        CropsObject = Crops
     }
 }

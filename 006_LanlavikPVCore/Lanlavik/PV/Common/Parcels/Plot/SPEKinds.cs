@@ -23,6 +23,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Residential = 10,
         SPE_kind_soil = 11,
         SPE_kind_area = 12,
-        SPE_kind_walking_generator = 13
+        SPE_kind_walking_generator = 13,
+        // The kinds the surface lookup asks for as flags (PV_System.SPEKind.Code, one bit each, past the numbers above):
+        // the prohibited-spreading kinds (Ie, lines, points, plots), both at once, and the spreading one; numbers chosen.
+        Ie = 16,
+        IeLine = 32,
+        IePonctual = 64,
+        IePlot = 128,
+        IeSpe = 256,
+        Spe = 512
     }
 }

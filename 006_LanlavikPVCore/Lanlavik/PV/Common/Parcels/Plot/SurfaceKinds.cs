@@ -18,6 +18,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The name the surface kind DAL gives the ZNT surfaces (ZNT or MAP rows).</summary>
         MAP = Others,
         /// <summary>Not known yet (a surface kind the lookup has not resolved).</summary>
-        Unknow = 64
+        Unknow = 64,
+        // The plot lookups' names: the spreading (Spe) and the other prohibited-spreading (Ie) surfaces, the ZNT ones (Zht).
+        Spe = SPE,
+        Ie = 128,
+        Zht = Others
     }
 }
