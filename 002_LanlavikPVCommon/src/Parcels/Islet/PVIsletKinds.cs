@@ -40,6 +40,7 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         Block = Main,
         BMP = Trace,
         WithoutCrop = Trace,
+        /// <summary>A plant islet (PV.Islet.PVIsletKindId 32, number chosen): synchronised as its own concept.</summary>
         Plant = 32,
         Etablissement = Plant,
         Chai = Field | Unit
