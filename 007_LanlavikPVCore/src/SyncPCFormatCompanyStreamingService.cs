@@ -7,6 +7,7 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Mobility;
+using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common.Third.FarmLabor;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Sync;
 
 namespace Lanlavik.PV.Sync
 {
@@ -8,6 +9,11 @@ namespace Lanlavik.PV.Sync
     public class SyncTask
     {
         public Guid Id { get; set; }
+
+        /// <summary>The concept the task synchronises.</summary>
+        public SyncConcept Concept { get; set; }
+
+        public SyncTaskExecutionOptions ExecutionOptions { get; set; }
 
         public DataKinds DataKind { get; set; }
 

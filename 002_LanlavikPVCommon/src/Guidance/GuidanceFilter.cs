@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.Guidance
 
         /// <summary>The map objects of the free guidances are loaded with those of the guidances.</summary>
         public bool LoadGuidanceAndFreeGuidanceMapObjects { get; set; }
+
+        /// <summary>Whether the guidances on a reference line or the free ones are loaded.</summary>
+        public GuidanceKind GuidanceKind { get; set; }
     }
 }

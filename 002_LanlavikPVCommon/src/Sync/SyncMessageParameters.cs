@@ -30,6 +30,9 @@ namespace Lanlavik.PV.Common.Sync
 
         public Lanlavik.PV.Common.Equipment.EquipmentInfoLevels EquipmentInfoLevels { get; set; }
 
+        /// <summary>The blocks of the actions a synchronisation loads and writes.</summary>
+        public Lanlavik.PV.Common.Action.ActionInfoLevels ActionInfoLevels { get; set; }
+
         public Lanlavik.PV.Common.Third.CompanyLabor.CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
     }
 }

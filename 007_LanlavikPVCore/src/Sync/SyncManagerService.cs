@@ -990,7 +990,7 @@ namespace Lanlavik.PV.Core.Sync
                                 syncContext.ContextId = contextIdResult.Value;
                                 syncContext.CurrentVersion = currentVersionResult.Value;
                                 syncContext.TempId = tempId;
-                                syncContext.Parameters = new SyncFilter();
+                                syncContext.Parameters = new SyncMessageParameters();
                                 // Indexing by task id throws KeyNotFoundException if no versions
                                 // were loaded for that task.
                                 syncContext.LastVersions = SyncHelper.GetSyncVersion(syncVersionsResult.Value[task.Id], item => new LastAndEndVersion()

@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.Sync
 
                 // Only tasks that pull data add their concept to the server query; push-only tasks
                 // keep their default true.
-                if ((task.ExecutionOptions  & MobilityExecutionOption.PullData) == MobilityExecutionOption.PullData)
+                if ((task.ExecutionOptions  & SyncTaskExecutionOptions.PullData) == SyncTaskExecutionOptions.PullData)
                 { 
                     // The mapped concept is added once, so several tasks on one concept share a
                     // single server lookup.
