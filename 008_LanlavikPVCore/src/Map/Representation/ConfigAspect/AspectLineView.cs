@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 		{
 			Lanlavik.Data.BusinessResult validationResult = new Lanlavik.Data.BusinessResult ();
 
-			var rule = new Rules.AspectRule ();
+			var rule = new AspectRule ();
 			rule.CheckAspectLine (e.EntityView.UpdatingEntity, validationResult);
 
 			e.BusinessResult.Merge (validationResult);
@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 			{
 				// Comparison with a null LineWidth is false, so an empty width allows increasing.
 				// Example: with a maximum of 10, a width of 9 still allows it and 9.5 does not.
-				return LineWidth > Lanlavik.PV.Core.Map.Representation.Rules.AspectRule.MaxLineWidth - 1 ? false : true;
+				return LineWidth > Lanlavik.PV.Core.Map.Representation.AspectRule.MaxLineWidth - 1 ? false : true;
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 		{
 			Lanlavik.Data.BusinessResult validationResult = new Lanlavik.Data.BusinessResult ();
 
-			var rule = new Rules.AspectRule ();
+			var rule = new AspectRule ();
 			rule.CheckAspectPoint (e.EntityView.UpdatingEntity, validationResult);
 
 			e.BusinessResult.Merge (validationResult);
@@ -44,7 +44,7 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 			{
 				// A null Size allows increasing. Example: with a maximum of 20, a size of 19
 				// allows it and 19.5 does not.
-				return Size > Lanlavik.PV.Core.Map.Representation.Rules.AspectRule.MaxPointSize - 1 ? false : true;
+				return Size > Lanlavik.PV.Core.Map.Representation.AspectRule.MaxPointSize - 1 ? false : true;
 			}
 		}
 
