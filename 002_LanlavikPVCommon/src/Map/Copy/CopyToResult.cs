@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.Map.Copy
 
         /// <summary>True when the copies were given generated names (the names of the sources were taken).</summary>
         public bool NameGenerated { get; set; }
+
+        /// <summary>What the user is told of the copy (a concurrent change, the objects not copied); null when nothing.</summary>
+        public string Message { get; set; }
     }
 }

@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.Map.Spreading
         public List<Guid> SpeKindIds { get; set; }
 
         public List<Guid> SpreadingUnitIds { get; set; }
+
+        /// <summary>The zone kinds the filter screen offers, ticked or not (SpeKindIds holds the ticked ones).</summary>
+        public List<SpeKindFilter> SpeKinds { get; set; }
     }
 }

@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Filter
             return new ExcludedAreaFilter()
             {
                 SpeKindIds = (from item in view.SpeKinds
-                              where item.IsChecked
+                              where item.IsChecked == true
                               select item.SpeKindId).ToList(),
                 DefaultFilterSettings = defaultFilter
             };
@@ -72,7 +72,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Filter
             return new ExcludedSPAreaFilter()
             {
                 SpeKindIds = (from item in view.SpeKinds
-                              where item.IsChecked
+                              where item.IsChecked == true
                               select item.SpeKindId).ToList(),
                 DefaultFilterSettings = defaultFilter
             };

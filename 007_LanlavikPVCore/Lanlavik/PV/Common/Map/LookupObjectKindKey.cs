@@ -1,6 +1,4 @@
-using Lanlavik.PV.Common.Map;
-
-namespace Lanlavik.PV.Common.Map.Representation
+namespace Lanlavik.PV.Common.Map
 {
     /// <summary>Key of a lookup object kind: one object kind appears once per sheet business kind it is linked to.</summary>
     public class LookupObjectKindKey

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Common.Map.Representation
+namespace Lanlavik.PV.Common.Map
 {
     public class LookupObjectKind
     {
