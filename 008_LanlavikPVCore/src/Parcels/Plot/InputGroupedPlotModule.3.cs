@@ -48,8 +48,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     {
         #region Proprietes
 
-        private List<Guid> _soilKinds;
-
         /// <summary>
         /// Every lookup reads its farm, harvest year, municipality and farm group from this filter.
         /// It must be set before any lookup opens, or the handlers fail on null.

@@ -84,10 +84,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
         #endregion
 
-        #region GroupedPlotFilter
-        public GroupedPlotFilter GroupedPlotFilter { get; set; }
-        #endregion
-
         #region Ajout Plot List
 
         /// <summary>
