@@ -24,5 +24,23 @@ namespace Lanlavik
             service(true);
             dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => service(false)));
         }
+
+        private static int _enabledCount;
+
+        /// <summary>Shows the wait status until as many <see cref="DisableWaitStatus"/> calls have been made.</summary>
+        public static void EnableWaitStatus()
+        {
+            if (_enabledCount++ == 0)
+                DefaultWaitService?.Invoke(true);
+        }
+
+        /// <summary>Ends an <see cref="EnableWaitStatus"/>; the last one ends the wait status.</summary>
+        public static void DisableWaitStatus()
+        {
+            if (_enabledCount == 0)
+                return;
+            if (--_enabledCount == 0)
+                DefaultWaitService?.Invoke(false);
+        }
     }
 }

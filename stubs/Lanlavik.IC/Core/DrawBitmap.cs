@@ -107,13 +107,48 @@ namespace Lanlavik.IC.Core
         public Rectangle2d View { get; private set; }
 
         /// <summary>Zooms to the box around the geometries of the visible sheets (nothing changes when they hold none).</summary>
-        public void ZoomToFitMap()
+        public void ZoomToFitMap() => ZoomToFitSheets(_content == null ? Enumerable.Empty<SheetRef>() : _content.Map.Sheets.Where(sheet => sheet.IsVisible));
+
+        /// <summary>Zooms to the box around the geometries of those sheets (nothing changes when they hold none).</summary>
+        public void ZoomToFitSheets(IEnumerable<Guid> sheetIds) => ZoomToFitSheets(_content == null ? Enumerable.Empty<SheetRef>() : sheetIds.Select(_content.Map.Sheets.Get).Where(sheet => sheet != null));
+
+        private void ZoomToFitSheets(IEnumerable<SheetRef> sheets)
         {
-            List<Rectangle2d> boxes = _content == null ? new List<Rectangle2d>() : _content.Map.Sheets.Where(sheet => sheet.IsVisible && sheet.Count != 0).Select(sheet => sheet.Bounding.Rect).ToList();
+            List<Rectangle2d> boxes = sheets.Where(sheet => sheet.Count != 0).Select(sheet => sheet.Bounding.Rect).ToList();
             if (boxes.Count == 0)
                 return;
             ZoomToFit(new Rectangle2d { Left = boxes.Min(box => box.Left), Right = boxes.Max(box => box.Right), Bottom = boxes.Min(box => box.Bottom), Top = boxes.Max(box => box.Top) });
         }
+
+        /// <summary>Metres of the map a metre of the screen (96 dots an inch) shows; setting it widens or narrows the view around its centre.</summary>
+        public double Scale
+        {
+            get => _size.Width <= 0 || View.Width <= 0 ? _scale : View.Width / (_size.Width / 96.0 * 0.0254);
+            set
+            {
+                _scale = value;
+                if (_size.Width <= 0 || View.Width <= 0)
+                    return;
+                double width = value * _size.Width / 96.0 * 0.0254, height = width * _size.Height / _size.Width;
+                double centreX = (View.Left + View.Right) / 2, centreY = (View.Bottom + View.Top) / 2;
+                View = new Rectangle2d(centreX - width / 2, centreY - height / 2, width, height);
+            }
+        }
+
+        private double _scale;
+
+        /// <summary>The character zooming to the whole map; null: none.</summary>
+        public char? ZoomToFitKeyChar { get; set; } = '*';
+
+        /// <summary>A character typed on the map: the zoom-to-fit one zooms to the whole map.</summary>
+        public void OnKeyChar(char keyChar)
+        {
+            if (ZoomToFitKeyChar == keyChar)
+                ZoomToFitMap();
+        }
+
+        /// <summary>Whether a zoom keeps the scale between the bounds of the active sheet.</summary>
+        public bool CoerceActiveSheetScale { get; set; } = true;
 
         public void ZoomToFit(Rectangle2d rect)
         {
@@ -125,6 +160,11 @@ namespace Lanlavik.IC.Core
                 width = height * ratio;
             double centreX = (rect.Left + rect.Right) / 2, centreY = (rect.Bottom + rect.Top) / 2;
             View = new Rectangle2d(centreX - width / 2, centreY - height / 2, width, height);
+            SheetRef active = CoerceActiveSheetScale ? _content?.Map.ActiveSheet : null;
+            if (active?.MinScale != null && Scale < active.MinScale.Value)
+                Scale = active.MinScale.Value;
+            else if (active?.MaxScale != null && Scale > active.MaxScale.Value)
+                Scale = active.MaxScale.Value;
         }
     }
 

@@ -8,6 +8,17 @@ namespace Lanlavik.IC.Core
         /// <summary>In the order they are drawn.</summary>
         RenderingList,
         /// <summary>In no order asked for (the stand-in gives the order they were added in).</summary>
-        NotOrdered
+        NotOrdered,
+        /// <summary>As <see cref="NotOrdered"/>.</summary>
+        Arbitrary = NotOrdered,
+        /// <summary>The one drawn on top first (the reverse of the drawing order).</summary>
+        Top,
+        /// <summary>As <see cref="Top"/>.</summary>
+        Descending = Top,
+        /// <summary>In the order they are drawn (as <see cref="RenderingList"/>).</summary>
+        ZOrder = RenderingList,
+        ByDrawIndex = RenderingList,
+        /// <summary>By id.</summary>
+        ById
     }
 }

@@ -76,7 +76,11 @@ namespace Lanlavik.IC.Core
             _order.Clear();
         }
 
-        public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order) => _order.Select(id => _geometries[id]);
+        public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order)
+        {
+            IEnumerable<GeometryRef> geometries = _order.Select(id => _geometries[id]);
+            return order == GeometryOrder.Top ? geometries.Reverse() : order == GeometryOrder.ById ? geometries.OrderBy(item => item.Id) : geometries;
+        }
 
         /// <summary>The box around every geometry of the sheet (an empty box when it has none).</summary>
         public Bounding Bounding

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 
 namespace Lanlavik.IC.Core.Tools
 {
@@ -29,5 +30,50 @@ namespace Lanlavik.IC.Core.Tools
 
         /// <summary>The geometry of that id on that sheet; null when the sheet or the geometry is not there.</summary>
         public GeometryRef GetGeometryRef(Guid sheetId, Guid id) => _content.Map.Sheets.Get(sheetId)?.Get(id);
+
+        /// <summary>Ids of the geometries that sheet holds (none when the map has no such sheet).</summary>
+        public IEnumerable<Guid> GetIdGeometriesLoaded(Guid sheetId) => Sheet(sheetId).Select(item => item.Id).ToList();
+
+        /// <summary>Copies of the objects of that sheet, in that order.</summary>
+        public IEnumerable<GeoObject> GetGeometriesRef(Guid sheetId, GeometryOrder order) => Sheet(sheetId).GetGeometries(order).Select(item => item.Get()).ToList();
+
+        /// <summary>Copies of the objects of those ids the sheet holds.</summary>
+        public IEnumerable<GeoObject> GetGeometriesRef(Guid sheetId, IEnumerable<Guid> ids) => GetGeometries(sheetId, ids);
+
+        /// <summary>A copy of the object of that id on that sheet; null when the sheet does not hold it.</summary>
+        public GeoObject GetGeometry(Guid sheetId, Guid id) => GetGeometryRef(sheetId, id)?.Get();
+
+        /// <summary>Copies of the objects of those ids the sheet holds.</summary>
+        public IEnumerable<GeoObject> GetGeometries(Guid sheetId, IEnumerable<Guid> ids) => ids.Select(id => GetGeometry(sheetId, id)).Where(item => item != null).ToList();
+
+        /// <summary>Puts the object on the sheet (replacing the one of the same id).</summary>
+        public void LoadGeometry(Guid sheetId, GeoObject geoObject) => _content.Map.Sheets.Get(sheetId)?.Add(geoObject);
+
+        /// <summary>Takes the objects of those ids off the sheet.</summary>
+        public void UnloadGeometries(Guid sheetId, IEnumerable<Guid> ids) => _content.Map.Sheets.Get(sheetId)?.Remove(ids);
+
+        public bool Contain(Guid sheetId, Guid id) => Sheet(sheetId).Contains(id);
+
+        /// <summary>Whether the object of that id is drawn (false when the sheet does not hold it).</summary>
+        public bool GetVisible(Guid sheetId, Guid id) => GetGeometryRef(sheetId, id)?.Visible ?? false;
+
+        public void SetVisible(Guid sheetId, Guid id, bool visible) => SetVisible(sheetId, new[] { id }, visible);
+
+        public void SetVisible(Guid sheetId, IEnumerable<Guid> ids, bool visible)
+        {
+            foreach (GeometryRef geometryRef in ids.Select(id => GetGeometryRef(sheetId, id)).Where(item => item != null))
+                geometryRef.Visible = visible;
+        }
+
+        /// <summary>Id of the sheet holding the object of that id; Guid.Empty when none does.</summary>
+        public Guid FindSheet(Guid id) => _content.Map.Sheets.FirstOrDefault(sheet => sheet.Contains(id))?.Id ?? Guid.Empty;
+
+        /// <summary>Drops what was drawn of a raster object of that sheet, to draw it anew; this stand-in draws no raster
+        /// ahead and keeps nothing to drop.</summary>
+        public void ResetRasterCache(Guid sheetId, Guid id)
+        {
+        }
+
+        private SheetRef Sheet(Guid sheetId) => _content.Map.Sheets.Get(sheetId) ?? new SheetRef(sheetId);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolManager: the tools a map engine always has, each
 // acting on the engine's content (the selection tool, the sheet tool, the zoom).
+using System.Collections.Generic;
 using System.Drawing;
 
 namespace Lanlavik.IC.Core.Tools
@@ -12,7 +13,33 @@ namespace Lanlavik.IC.Core.Tools
             Select = new ToolSelect(content);
             Sheet = new ToolSheet(content);
             IO = new ToolIO(content);
+            Tools = new List<Tool> { Pan, AngleChange, Attraction, Measure };
         }
+
+        /// <summary>The tools of the manager that act on the map (those added with <see cref="Add"/> too).</summary>
+        public List<Tool> Tools { get; }
+
+        /// <summary>The centre of the view.</summary>
+        public ToolPan Pan { get; } = new ToolPan { Active = true };
+
+        /// <summary>The angles the map is viewed under.</summary>
+        public ToolAngleChange AngleChange { get; } = new ToolAngleChange();
+
+        /// <summary>The snapping of the drawing tools.</summary>
+        public ToolAttraction Attraction { get; } = new ToolAttraction();
+
+        /// <summary>The measure of distances and surfaces.</summary>
+        public ToolMeasure Measure { get; } = new ToolMeasure();
+
+        /// <summary>Adds a tool of the caller's to those of the manager.</summary>
+        public void Add(Tool tool)
+        {
+            if (!Tools.Contains(tool))
+                Tools.Add(tool);
+        }
+
+        /// <summary>Takes a tool added with <see cref="Add"/> out of the manager.</summary>
+        public void Remove(Tool tool) => Tools.Remove(tool);
 
         /// <summary>Selects and unselects geometries of the active sheet.</summary>
         public ToolSelect Select { get; }

@@ -29,6 +29,16 @@ namespace Lanlavik.IC.Core.Tools
             public int ClickCount { get; }
         }
 
+        /// <summary>The key selecting every geometry of the active sheet; <see cref="Keys.None"/>: none.</summary>
+        public Keys SelectAllKey { get; set; } = Keys.A;
+
+        /// <summary>A key pressed on the map: the select-all key selects every geometry of the active sheet.</summary>
+        public void OnKeyDown(Keys key)
+        {
+            if (Active && key != Keys.None && key == SelectAllKey && _content.Map.ActiveSheet != null)
+                Select(_content.Map.ActiveSheet.Select(item => item.Id).ToList());
+        }
+
         /// <summary>Whether clicks on the map select.</summary>
         public bool Active { get; set; } = true;
 

@@ -1,0 +1,28 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolAttraction: the snapping of the drawing tools, how
+// near (in pixels) a point is drawn to the points or segments of which geometries.
+namespace Lanlavik.IC.Core.Tools
+{
+    public class ToolAttraction : Tool
+    {
+        /// <summary>The geometries a drawn point is snapped to.</summary>
+        public enum Targets
+        {
+            OnDataStore,
+            OnSheetPlot,
+            OnSheetPlanning,
+            OnSheetIrrigation,
+            Field,
+            Fields,
+            KeyPoint,
+            FixedPoint
+        }
+
+        public int AttractionSize { get; set; }
+
+        public bool AttractOnPoints { get; set; }
+
+        public bool AttractOnSegments { get; set; }
+
+        public Targets Target { get; set; }
+    }
+}
