@@ -234,6 +234,17 @@ namespace Lanlavik.PV.Common.BusinessFilter
         ContextChange = Synchronization,
         Production = Synchronization,
         Actions = PlotActions,
-        Dependencies = Complete
+        Dependencies = Complete,
+        /// <summary>The farms the PC-format settings sync loads (a synchronisation load of the farm DAL).</summary>
+        ActiveNoHidden = SyncFilter,
+        // The islet and cadastral plot syncs set LandUnits and Leaf; their DALs test NoMapInfo (an islet delete that
+        // keeps the shapes, synced apart) and Synchronization. The input services' loads and deletes (Right,
+        // DefaultFilter, Needs) are no synchronisation: blocks the sync tests do not read.
+        NoMapInfo = Synchronization,
+        LandUnits = Synchronization,
+        Leaf = Synchronization,
+        Right = Rights,
+        DefaultFilter = Complete,
+        Needs = Complete
     }
 }

@@ -23,13 +23,26 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         AllIsletCodeKinds = All,
         NoIsletCode = 8,
         Alrarix = 16,
+        ALRARIX = Alrarix,
 
+        // The names the 007 islet services give: the field islet is the standard (PAC) islet that holds the planted
+        // plots, the unit islet the secondary one; a trace (BMP) is an islet without crop. The plant (a farming
+        // establishment, synced as SyncConcept.Plant) takes the next bit; the islet sync works on the field and unit
+        // islets (Chai), the establishment sync on the plants (Etablissement).
+        Field = Main,
+        Unit = Secondary,
+        Standard = Main,
+        PAC = Main,
+        Planted = Main,
+        Normal = Main,
+        PVIslet = Main,
+        Plot = Main,
+        Block = Main,
+        BMP = Trace,
+        WithoutCrop = Trace,
         /// <summary>A plant islet (PV.Islet.PVIsletKindId 32, number chosen): synchronised as its own concept.</summary>
         Plant = 32,
-        // The islets a plot copy looks up or makes in the destination year: the islets holding plots, or traces when
-        // the copy generates traces.
-        Block = Main,
-        Plot = Main,
-        WithoutCrop = Trace
+        Etablissement = Plant,
+        Chai = Field | Unit
     }
 }
