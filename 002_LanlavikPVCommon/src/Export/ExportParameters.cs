@@ -5,5 +5,7 @@ namespace Lanlavik.PV.Common.Export
     /// <summary>Parameters of an export: its description, file layout and transport.</summary>
     public class ExportParameters : IEParametersBase
     {
+        /// <summary>The date filter of the export.</summary>
+        public ExportFilterDatas ExportFilterDatas { get; set; } = new ExportFilterDatas();
     }
 }

@@ -2032,7 +2032,7 @@ namespace Lanlavik.PV.Core.Export
             var id = PVContextService.GetCurrentThird(null, result);
             if (result.IsSuccess)
             {
-                new IESettingsDalService().SaveSettings(PVContextLevel.Domain, idExport, id, ServiceContext.Current.DomainId, settings, businessResult: out businessResult);
+                new IESettingsDalService().SaveSettings(PVContextLevel.Domain, idExport, id, ServiceContext.Current.DomainId, settings, connect: null, businessResult: out businessResult);
                 result = businessResult;
             }
 
@@ -2129,7 +2129,7 @@ namespace Lanlavik.PV.Core.Export
 
         public BusinessResult<List<Guid>> GetFarmIdsSorted(List<Guid> selectedIds)
         {
-            return FarmDalService.GetFarmIdsSortedByFarmGroupName(selectedIds);
+            return FarmDalService.GetFarmIdsSortedByFarmGroupName(selectedIds, null);
         }
 
 
@@ -2306,7 +2306,7 @@ namespace Lanlavik.PV.Core.Export
         /// <returns>BusinessResult</returns>
         public BusinessResult SaveExportPlanificationParameters(ExportParameters exportParameters)
         {
-            return IEDalService.SaveIEPlanificationParameters(exportParameters, new IEFilter());
+            return IEDalService.SaveIEPlanificationParameters(exportParameters, new IEFilter(), null);
         }
 
         /// <summary>
@@ -2315,9 +2315,9 @@ namespace Lanlavik.PV.Core.Export
         /// <param name="exportHistoryId">Export history id</param>
         /// <param name="connect">connection data</param>
         /// <returns>BusinessResult</returns>
-        public BusinessResult<ExportHistory> LoadExportHistory(Guid exportHistoryId, Connect connect)
+        public BusinessResult<Lanlavik.PV.Common.Export.ExportHistory> LoadExportHistory(Guid exportHistoryId, Connect connect)
         {
-            var br = new BusinessResult<ExportHistory>();
+            var br = new BusinessResult<Lanlavik.PV.Common.Export.ExportHistory>();
             const string sqlQuery = @"
                     SELECT EH.Id, EH.Date, EH.ExportKindId, EH.HarvestYearId, EH.ThirdId, EH_F.FarmId
                     FROM PV.ExportHistory EH
@@ -2333,7 +2333,7 @@ namespace Lanlavik.PV.Core.Export
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ExportHistoryId", exportHistoryId));
                     using (DataAccessReaderResult dataReader = command.ExecuteReader())
                     {
-                        ExportHistory exportHistory = new ExportHistory();
+                        Lanlavik.PV.Common.Export.ExportHistory exportHistory = new Lanlavik.PV.Common.Export.ExportHistory();
                         exportHistory.FarmIds = new HashSet<Guid>();
                         exportHistory.Id = exportHistoryId;
                         // Without a matching row, only Id and an empty FarmIds set are returned.
@@ -2371,10 +2371,10 @@ namespace Lanlavik.PV.Core.Export
         {
             BusinessResult<int> ok;
             ConfigurationType deplMode = DeploymentMode.ConfigType;
-            ok = IEDalService.GetIEThresholds(exportId, conceptId, deplMode, true);
+            ok = IEDalService.GetIEThresholds(exportId, conceptId, deplMode, true, null);
             // A result of 0 from the first lookup triggers the second lookup with the flag false.
             if (ok.Value == 0)
-                ok = IEDalService.GetIEThresholds(exportId, conceptId, deplMode, false);
+                ok = IEDalService.GetIEThresholds(exportId, conceptId, deplMode, false, null);
 
             return ok;
         }

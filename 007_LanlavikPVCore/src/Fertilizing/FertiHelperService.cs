@@ -5,6 +5,7 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.Location;

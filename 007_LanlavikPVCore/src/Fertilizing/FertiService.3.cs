@@ -226,7 +226,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                         // Dates take the year before the harvest year, so HarvestYear must have a
                         // value.
                         fertiPlot.FertiPlotDescription.UndersownCropSowingDate = PlotRule.ConvertDate(
-                            fertiEngineData.FertiEngineDataIn.HarvestYear.Value - 1,
+                            (int)fertiEngineData.FertiEngineDataIn.HarvestYear.Value - 1,
                             undersownCrop.CropDescription.EstimatedSowingDate.Value.Month,
                             undersownCrop.CropDescription.EstimatedSowingDate.Value.Day);
                     }
@@ -238,7 +238,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                     if (undersownCrop.CropDescription.EstimatedHarvestDate != null)
                     {
                         fertiPlot.FertiPlotDescription.UndersownCropDestructionDate = PlotRule.ConvertDate(
-                            fertiEngineData.FertiEngineDataIn.HarvestYear.Value - 1,
+                            (int)fertiEngineData.FertiEngineDataIn.HarvestYear.Value - 1,
                             undersownCrop.CropDescription.EstimatedHarvestDate.Value.Month,
                             undersownCrop.CropDescription.EstimatedHarvestDate.Value.Day);
                     }

@@ -38,14 +38,14 @@ namespace Lanlavik.PV.Core.Fertilizing
                 // previous one. HarvestYear must have a value whenever a default date exists.
                 if (crop.CropDescription.EstimatedSowingDate != null)
                     fertiPlot.FertiPlotDescription.SowingDate = PlotRule.ConvertDate(
-                        fertiEngineData.FertiEngineDataIn.HarvestYear.Value,
+                        (int)fertiEngineData.FertiEngineDataIn.HarvestYear.Value,
                         crop.CropDescription.EstimatedSowingDate.Value.Month,
                         crop.CropDescription.EstimatedSowingDate.Value.Day);
                 else
                     fertiPlot.FertiPlotDescription.SowingDate = null;
                 if (crop.CropDescription.EstimatedHarvestDate != null)
                     fertiPlot.FertiPlotDescription.HarvestingDate =
-                        PlotRule.ConvertDate(fertiEngineData.FertiEngineDataIn.HarvestYear.Value,
+                        PlotRule.ConvertDate((int)fertiEngineData.FertiEngineDataIn.HarvestYear.Value,
                             crop.CropDescription.EstimatedHarvestDate.Value.Month,
                             crop.CropDescription.EstimatedHarvestDate.Value.Day);
                 else

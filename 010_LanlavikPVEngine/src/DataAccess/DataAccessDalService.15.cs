@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         /// Returns an open reader over the actions of a field, with supply and fertilizer data. The
         /// caller disposes the reader, which also closes the connection.
         /// </summary>
-        public static IDataReader LoadPlotAction(PlotActionPrintingFilter filter, string orderBy, Connect connect, Lanlavik.Data.BusinessResult businessResult)
+        public static IDataReader LoadPlotAction(PlotActionPrintingFilter filter, string orderBy, Connect connect = null, Lanlavik.Data.BusinessResult businessResult = null)
         {
             // check parameters
             ParameterHelper.CheckNullParameter(filter, "filter");
@@ -109,7 +109,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         /// reader. The caller owns the reader; disposing it also closes the connection, because of
         /// CommandBehavior.CloseConnection.
         /// </summary>
-        public static IDataReader LoadPlotActionSupportHarvest(PlotActionSupportHarvestPrintingFilter filter, string orderBy, Connect connect, Lanlavik.Data.BusinessResult businessResult)
+        public static IDataReader LoadPlotActionSupportHarvest(PlotActionSupportHarvestPrintingFilter filter, string orderBy, Connect connect = null, Lanlavik.Data.BusinessResult businessResult = null)
         {
             // check parameters
             ParameterHelper.CheckNullParameter(filter, "filter");

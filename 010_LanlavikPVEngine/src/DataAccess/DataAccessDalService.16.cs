@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Engine.DataAccess
     {
         #region EquipmentLinkage
 
-        public IDataReader LoadPlotActionSupportEquipment(PlotActionSupportEquipmentFilter filter, string orderBy, Progiciel.Data.Connect connect, BusinessResult businessResult)
+        public IDataReader LoadPlotActionSupportEquipment(PlotActionSupportEquipmentFilter filter, string orderBy, Progiciel.Data.Connect connect = null, BusinessResult businessResult = null)
         {
             ParameterHelper.CheckNullParameter(filter, nameof(filter));
             if (businessResult == null)
@@ -193,7 +193,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         #endregion
         #region ThirdLinkage
 
-        public IDataReader LoadPlotActionSupportThird(PlotActionSupportThirdFilter filter, string orderBy, Progiciel.Data.Connect connect, BusinessResult businessResult)
+        public IDataReader LoadPlotActionSupportThird(PlotActionSupportThirdFilter filter, string orderBy, Progiciel.Data.Connect connect = null, BusinessResult businessResult = null)
         {
             ParameterHelper.CheckNullParameter(filter, nameof(filter));
             if (businessResult == null)

@@ -34,7 +34,7 @@ public partial class DataAccessDalService
     /// <returns>
     /// La liste des réceptions de récoltes filtrées.
     /// </returns>
-    public static IDataReader LoadPlotActionSupportHarvestMovement(ActionSupportHarvestMovementPrintingFilter filter, string orderBy, Connect? connect, BusinessResult businessResult)
+    public static IDataReader LoadPlotActionSupportHarvestMovement(ActionSupportHarvestMovementPrintingFilter filter, string orderBy, Connect? connect = null, BusinessResult businessResult = null)
     {
         // Only the filter is checked; a null connect falls back to a local connection and a null
         // businessResult is replaced below.

@@ -366,7 +366,7 @@ WHERE PV.Plot.DomainId = @DomainId
         /// Loads the EquipmentMaintenanceDescription data.
         /// </summary>
         /// <param name="functionManager">Right functions list</param>
-        public static IDataReader LoadEquipmentMaintenanceDescription(EquipmentMaintenanceFilter filter, BusinessResult businessResult, Connect connect, FunctionManager functionManager)
+        public static IDataReader LoadEquipmentMaintenanceDescription(EquipmentMaintenanceFilter filter, BusinessResult businessResult, Connect connect, FunctionManager functionManager = null)
         {
             if (filter == null)
             {
@@ -458,7 +458,7 @@ WHERE PV.Plot.DomainId = @DomainId
         /// Loads the EquipmentMaintenanceFarmLabor data.
         /// </summary>
         /// <param name="functionManager">Right functions list</param>
-        public static IDataReader LoadEquipmentMaintenanceFarmLabor(EquipmentMaintenanceFilter filter, BusinessResult businessResult, Connect connect, FunctionManager functionManager)
+        public static IDataReader LoadEquipmentMaintenanceFarmLabor(EquipmentMaintenanceFilter filter, BusinessResult businessResult, Connect connect, FunctionManager functionManager = null)
         {
             if (filter == null)
             {
@@ -547,7 +547,7 @@ WHERE PV.Plot.DomainId = @DomainId
         /// Loads the EquipmentMaintenanceSupplier data.
         /// </summary>
         /// <param name="functionManager">Right functions list</param>
-        public static IDataReader LoadEquipmentMaintenanceSupplier(EquipmentMaintenanceFilter filter, BusinessResult businessResult, Connect connect, FunctionManager functionManager)
+        public static IDataReader LoadEquipmentMaintenanceSupplier(EquipmentMaintenanceFilter filter, BusinessResult businessResult, Connect connect, FunctionManager functionManager = null)
         {
             if (filter == null)
             {

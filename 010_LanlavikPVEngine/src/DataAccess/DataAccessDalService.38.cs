@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         /// Charge les produits/fournitures des entretiens de matériels en vue de leur export
         /// </summary>
         public static IDataReader LoadEquipmentMaintenanceSupply(EquipmentMaintenanceFilter filter, BusinessResult businessResult,
-                                                            Connect connect, FunctionManager functionManager)
+                                                            Connect connect, FunctionManager functionManager = null)
         {
             // When there is no filter, the result is null rather than an empty reader, so callers
             // have to test for null.

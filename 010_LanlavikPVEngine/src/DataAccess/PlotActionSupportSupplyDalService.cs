@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Engine.DataAccess
         /// <param name="connect">The connect.</param>
         /// <param name="businessResult">The business result.</param>
         /// <returns></returns>
-        public static IDataReader Load(PlotActionSupportSupplyPrintingFilter filter, string orderBy, Progiciel.Data.Connect connect, BusinessResult businessResult)
+        public static IDataReader Load(PlotActionSupportSupplyPrintingFilter filter, string orderBy, Progiciel.Data.Connect connect = null, BusinessResult businessResult = null)
         {
 
             ParameterHelper.CheckNullParameter(filter, "filter");

@@ -81,7 +81,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
             // if that input is null, so callers must fill it for these formulas.
             if (FertiMethodRule.IsInclusiveDoseMainFormula(fertiPlot.FertiPlotDescription.FertiPlotNResult.MainFormulaCode))
             {
-                fertiPlot.FertiPlotDescription.FertiPlotNResult.InclusiveDoseBeforeIntakeCrop = fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherN.Value;
+                fertiPlot.FertiPlotDescription.FertiPlotNResult.InclusiveDoseBeforeIntakeCrop = (decimal?)fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherN.Value;
             }
             else
             {
@@ -191,7 +191,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
 
             if (FertiMethodRule.IsInclusiveDoseMainFormula(fertiPlot.FertiPlotDescription.FertiPlotMGResult.MainFormulaCode))
             {
-                fertiPlot.FertiPlotDescription.FertiPlotMGResult.InclusiveDoseBeforeIntakeCrop = fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherMG.Value;
+                fertiPlot.FertiPlotDescription.FertiPlotMGResult.InclusiveDoseBeforeIntakeCrop = (decimal?)fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherMG.Value;
             }
             else
             {
@@ -213,7 +213,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
 
             if (FertiMethodRule.IsInclusiveDoseMainFormula(fertiPlot.FertiPlotDescription.FertiPlotSResult.MainFormulaCode))
             {
-                fertiPlot.FertiPlotDescription.FertiPlotSResult.InclusiveDoseBeforeIntakeCrop = fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherS.Value;
+                fertiPlot.FertiPlotDescription.FertiPlotSResult.InclusiveDoseBeforeIntakeCrop = (decimal?)fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherS.Value;
             }
             else
             {
@@ -241,7 +241,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
                 // On inclusive-dose formulas the dose comes from the engine input, not the output.
                 // Both the inclusive dose and DoseBeforeIntake take that value, and .Value throws
                 // if the input value is null.
-                fertiPlot.FertiPlotDescription.FertiPlotCaOResult.InclusiveDoseBeforeIntakeCrop = fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherCa.Value;
+                fertiPlot.FertiPlotDescription.FertiPlotCaOResult.InclusiveDoseBeforeIntakeCrop = (decimal?)fertiEngineData.FertiEngineDataIn.InclusiveDoseBeforeIntakeOtherCa.Value;
                 // The ?? 0 keeps DoseBeforeIntake non-null even though it is copied from a
                 // nullable field.
                 fertiPlot.FertiPlotDescription.FertiPlotCaOResult.DoseBeforeIntake = fertiPlot.FertiPlotDescription.FertiPlotCaOResult.InclusiveDoseBeforeIntakeCrop ?? 0;

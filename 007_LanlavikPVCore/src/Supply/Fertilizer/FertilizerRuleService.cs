@@ -140,7 +140,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 {
                     // Any fertilizer with a nitrogen kind set must have the Nitrogen supply kind.
                     // The supply kind id is turned into a string and parsed back into the enum.
-                    if (EnumHelperPV.EnumValueOf<Lanlavik.PV.Common.Supply.SupplyKinds>(fertilizer.SupplyDescription.SupplyKindId.ToString(CultureInfo.CurrentCulture)) != Lanlavik.PV.Common.Supply.SupplyKinds.Nitrogen)
+                    if (EnumHelperPV.EnumValueOf<Lanlavik.PV.Common.SupplyKinds>(fertilizer.SupplyDescription.SupplyKindId.ToString(CultureInfo.CurrentCulture)) != Lanlavik.PV.Common.SupplyKinds.Nitrogen)
                     {
                         alertsViolations.AddError(() => fertilizer.Id, BusinessErrorKindsPV.FieldRef.Consistency, "Core.Fertilizing.Message.FertilizerNitrogenKindError", fertilizer.SupplyDescription.Name);
                     }
