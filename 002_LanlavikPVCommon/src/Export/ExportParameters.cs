@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Lanlavik.PV.Common.Import;
 
 namespace Lanlavik.PV.Common.Export
@@ -5,5 +6,7 @@ namespace Lanlavik.PV.Common.Export
     /// <summary>Parameters of an export: its description, file layout and transport.</summary>
     public class ExportParameters : IEParametersBase
     {
+        /// <summary>The exported concepts, in their order, each with its variables.</summary>
+        public List<ExportConcept> ExportConcepts { get; set; }
     }
 }

@@ -5,6 +5,18 @@ namespace Lanlavik.PV.Common.Import
     /// <summary>The associations of an import: for each kind, the file's labels and the items they stand for.</summary>
     public class IEAssociations
     {
+        public List<AnimalCategoryRecognition> RecoAnimalCategories { get; set; } = new List<AnimalCategoryRecognition>();
+
+        public List<ExternalThirdRecognition> RecoExternalThirds { get; set; } = new List<ExternalThirdRecognition>();
+
+        public List<LaboratoryRecognition> RecoLaboratories { get; set; } = new List<LaboratoryRecognition>();
+
+        public List<PlotRecognition> RecoPlots { get; set; } = new List<PlotRecognition>();
+
+        public List<ExternalThirdRecognition> RecoSuppliers { get; set; } = new List<ExternalThirdRecognition>();
+
+        public List<SupplyRecognition> RecoSupplies { get; set; } = new List<SupplyRecognition>();
+
         public List<CropRecognition> RecoCrops { get; set; } = new List<CropRecognition>();
 
         public List<DestructionModeRecognition> RecoDestructionModes { get; set; } = new List<DestructionModeRecognition>();

@@ -9,6 +9,16 @@ namespace Lanlavik.PV.Common.Import
 
         public CharSystem CharSys { get; set; }
 
+        public StringSeparator StringSep { get; set; }
+
+        public bool IsFirstRowHeader { get; set; }
+
+        /// <summary>True when the converter calls a web service (PV.IEFormat.NeedCallWebService).</summary>
+        public bool NeedCallWS { get; set; }
+
+        /// <summary>The country the solution is managed for (its ManagedCountry number).</summary>
+        public int Country { get; set; }
+
         /// <summary>How dates are written in the file; Undefined leaves it for the user to choose.</summary>
         public FormatDate FileFormatDate { get; set; }
     }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Right.InstanceRight;
 
 namespace Lanlavik.PV.Common.Import
 {
@@ -16,6 +17,23 @@ namespace Lanlavik.PV.Common.Import
         public int CategoryId { get; set; }
 
         public bool IsSpecific { get; set; }
+
+        /// <summary>Resource of the format's name (PV.IEFormat.NameResourceId).</summary>
+        public string IEFormatNameResourceId { get; set; }
+
+        /// <summary>Extension of the format's files (TXT, CSV...).</summary>
+        public string IEFormatExtension { get; set; }
+
+        public string Comment { get; set; }
+
+        /// <summary>The computed right the user must hold to run it; null: none.</summary>
+        public int? ComputedRightId { get; set; }
+
+        /// <summary>The instance right of the task (its first item), as the roles hold it.</summary>
+        public RoleInstanceRightCollection RoleInstanceRights { get; set; }
+
+        /// <summary>The converter the format is read or written with; null when the format has none.</summary>
+        public IEConverter IEConverter { get; set; }
 
         public bool IsSchedulable { get; set; }
 

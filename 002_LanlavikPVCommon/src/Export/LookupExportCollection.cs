@@ -1,0 +1,6 @@
+namespace Lanlavik.PV.Common.Export
+{
+    public class LookupExportCollection : System.Collections.Generic.List<LookupExport>
+    {
+    }
+}
