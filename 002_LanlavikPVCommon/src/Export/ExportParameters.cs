@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Lanlavik.PV.Common.Import;
 
 namespace Lanlavik.PV.Common.Export
@@ -7,5 +8,8 @@ namespace Lanlavik.PV.Common.Export
     {
         /// <summary>The date filter of the export.</summary>
         public ExportFilterDatas ExportFilterDatas { get; set; } = new ExportFilterDatas();
+
+        /// <summary>The exported concepts, in their order, each with its variables.</summary>
+        public List<ExportConcept> ExportConcepts { get; set; }
     }
 }
