@@ -126,6 +126,13 @@ namespace Lanlavik.PV.Common
         MapPlotSheet = 73,
         MapSoilAnalysisSheet = 74,
         SheetSNA = 75,
-        SheetZDH = 76
+        SheetZDH = 76,
+
+        // The names the export gives the concepts it exports (the farms, their equipment, the phyto and seed supplies);
+        // Seed's number is chosen.
+        Exploitation = Farm,
+        ExploiteMachine = Equipment,
+        Phytosanitary = Phyto,
+        Seed = 77
     }
 }

@@ -68,6 +68,12 @@ namespace Lanlavik.PV.Common
         EffluentArgoNoPC = 68,
         HarvestSeed = 69,
         NationalSupply = 70,
-        OrganicCommercial = 71
+        OrganicCommercial = 71,
+        /// <summary>The nitrogen kind the fertilizer rule checks the coefficient of.</summary>
+        Nitrogen = Nitrogenous,
+        // The organic kinds the fertilizing helper counts as organic supplies; numbers chosen.
+        PrimaryOrganicSupply = 72,
+        SecondaryOrganicSupply = 73,
+        OrganicNSupply = 74
     }
 }

@@ -15,6 +15,9 @@ namespace Lanlavik.PV.Common.Advice
         Computation = FertiPlot,
         /// <summary>The directive and forecast advices sent to devices (numbers chosen).</summary>
         Directive = 7,
-        Forecast = 8
+        Forecast = 8,
+        /// <summary>The fertilization advices the ferti upgrade reads and FertiDalService counts (those of the ferti plots).</summary>
+        Fertilization = FertiPlot,
+        Fertiliser = FertiPlot
     }
 }

@@ -30,5 +30,8 @@ namespace Lanlavik.PV.Common.Mobility
 
         /// <summary>Parts of the advices the device reads.</summary>
         public Advice.AdviceInfoLevel AdviceInfoLevel { get; set; }
+
+        /// <summary>The used concepts the device asks for.</summary>
+        public UsedConcept.SyncUsedConcept UsedConceptToSync { get; set; }
     }
 }

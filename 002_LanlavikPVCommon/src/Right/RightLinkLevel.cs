@@ -39,6 +39,11 @@ namespace Lanlavik.PV.Common.Right
         ByOwner = 12,
 
         /// <summary>The secondary objects a farm deletion removes: those of the farm groups the filter names.</summary>
-        ManagerRight = FarmGroup
+        ManagerRight = FarmGroup,
+
+        // The export's names of where a sheet's secondary objects stand: with the farm group's map objects (PV.MapObject)
+        // or with the domain's (PV.MapObjectSecondaryDomain).
+        ParcelRelation = FarmGroup,
+        DomainRelation = Domain
     }
 }

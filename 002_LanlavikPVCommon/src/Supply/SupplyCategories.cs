@@ -27,6 +27,8 @@ namespace Lanlavik.PV.Common.Supply
         FertilizerSupply = Fertilizer,
         Phytosanitary = Phyto,
         /// <summary>The planting supplies (seeds and plants), as the ferti upgrade loads the sowing actions.</summary>
-        Planting = Seed
+        Planting = Seed,
+        /// <summary>The equipment the export's right check names beside the supplies (it never asks for it); number chosen.</summary>
+        Equipment = 64
     }
 }

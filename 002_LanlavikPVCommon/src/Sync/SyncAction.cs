@@ -145,6 +145,8 @@ namespace Lanlavik.PV.Common.Sync
         SynchronizeDelete = 63,
         DeleteEntity = 64,
         /// <summary>The farm loads' name of the deletes a synchronisation reads (only the ids are filled).</summary>
-        Synchronize = Delete
+        Synchronize = Delete,
+        /// <summary>The used concepts a device asks for, read whole whatever the changes (the used-concept sync).</summary>
+        Read = 67
     }
 }

@@ -107,6 +107,10 @@ namespace Lanlavik.PV.Common.Threshold
         AdvicesFarmListDisplay = 68,
         Advice = 69,
         /// <summary>How many soil analyses a load reads at once; number chosen.</summary>
-        SoilAnalysis = 70
+        SoilAnalysis = 70,
+
+        // The names the PC-format supply inventory and invoice syncs give: the supply entries (stock), and no threshold.
+        SupplyEntry = SupplyEntryStock,
+        Unknow = Unknown
     }
 }

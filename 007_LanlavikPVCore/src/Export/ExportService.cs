@@ -330,7 +330,7 @@ namespace Lanlavik.PV.Core.Export
                     OADHarvestYear = harvestYearId,
                     HarvestYearId = harvestYearId,
                     OADFertilizing = oADFertilizing,
-                    OADPhyto = oADPhyto,
+                    OADPhyto = (int)oADPhyto,
                     IsExport = true
                 };
                 var dataResult = new BusinessResult();

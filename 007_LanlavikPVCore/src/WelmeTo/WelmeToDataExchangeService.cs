@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;

@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;

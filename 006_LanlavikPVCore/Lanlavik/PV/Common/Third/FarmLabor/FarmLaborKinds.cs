@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         IsOwner = 4,
         Farmer = 5,
         /// <summary>The labor doing the field operations (the user's own farm labor the initialisation creates).</summary>
-        FieldOperation = Labour
+        FieldOperation = Labour,
+        /// <summary>The farm's administrator, the labor the export writes as the farm's manager; number chosen.</summary>
+        Administrator = 6
     }
 }

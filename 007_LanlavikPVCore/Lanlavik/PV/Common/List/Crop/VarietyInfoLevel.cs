@@ -7,6 +7,9 @@ namespace Lanlavik.PV.Common.List.Crop
     public enum VarietyInfoLevel
     {
         None = 0,
-        Minimum = 1
+        Minimum = 1,
+        // The varieties with their catalogue data and species link, or whole (everything is read, as for None).
+        CatalogDatasSpeciesLink = 2,
+        Variety = 4
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.List.SoilKind
     {
         None = 0,
         Id = 1,
-        OnlyIdCode = 2
+        OnlyIdCode = 2,
+        /// <summary>The soil kinds with their fertilizer kind (everything is read, as for None).</summary>
+        FertilizerKind = 4
     }
 }
