@@ -114,6 +114,10 @@ namespace Lanlavik.PV.Common.Threshold
         AdvicesFarmListDisplay = 70,
         Advice = 71,
         /// <summary>How many soil analyses a load reads at once; number chosen.</summary>
-        SoilAnalysis = 72
+        SoilAnalysis = 72,
+
+        // The names the PC-format supply inventory and invoice syncs give: the supply entries (stock), and no threshold.
+        SupplyEntry = SupplyEntryStock,
+        Unknow = Unknown
     }
 }
