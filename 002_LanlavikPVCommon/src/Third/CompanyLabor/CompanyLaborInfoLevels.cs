@@ -17,6 +17,17 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         EntityRef = 128,
         AttachedUser = 256,
         /// <summary>The third's description (name, address...), which the Description block loads from PV.Third.</summary>
-        ThirdDescription = Description
+        ThirdDescription = Description,
+        // The levels the import services ask for; bits chosen.
+        Contract = 512,
+        ParentName = 1024,
+        FarmGroupName = 2048,
+        SendingSales = 4096,
+        /// <summary>Only the company labors that are farm labors.</summary>
+        FarmLaborOnly = 8192,
+        /// <summary>The import's simple load: the description.</summary>
+        Simple = Description,
+        /// <summary>The user attached to the labor.</summary>
+        User = AttachedUser
     }
 }

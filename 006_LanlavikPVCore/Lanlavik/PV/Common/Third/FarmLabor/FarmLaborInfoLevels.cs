@@ -20,6 +20,20 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         Synchronization = 1024,
         ThirdProperty = 2048,
         /// <summary>The basic load: the description.</summary>
-        Basic = Description
+        Basic = Description,
+        // The levels the import services ask for; bits chosen.
+        /// <summary>The farm labor's contract.</summary>
+        Contract = 4096,
+        /// <summary>Name of the parent (the company or farm group the labor belongs to).</summary>
+        ParentName = 8192,
+        FarmGroupName = 16384,
+        /// <summary>Whether the labor sends sales.</summary>
+        SendingSales = 32768,
+        /// <summary>The import's simple load: the description.</summary>
+        Simple = Description,
+        /// <summary>The user attached to the labor.</summary>
+        User = AttachedUser,
+        /// <summary>Every part.</summary>
+        Complete = Description | FarmLaborDescription | Address | Contact | AttachedUser | FarmGroupRights | Definition | Infos | MainLabor | RoleRef | Synchronization | ThirdProperty | Contract | ParentName | FarmGroupName | SendingSales
     }
 }
