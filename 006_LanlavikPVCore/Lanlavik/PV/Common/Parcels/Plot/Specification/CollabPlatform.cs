@@ -12,5 +12,17 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
         public Guid FarmGroupId { get; set; }
 
         public Guid SubscriptionId { get; set; }
+
+        /// <summary>Code of the platform subscription the specification is linked to.</summary>
+        public string SubscriptionCode { get; set; }
+
+        /// <summary>The farm group has consented to share its data with the platform.</summary>
+        public bool Consent { get; set; }
+
+        /// <summary>The AMP subscribers of the specification, as text.</summary>
+        public string AMPSubscribed { get; set; }
+
+        /// <summary>How many AMP subscribers have consented.</summary>
+        public int? AMPConsentCount { get; set; }
     }
 }
