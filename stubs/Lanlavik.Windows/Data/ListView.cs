@@ -1,13 +1,118 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.ListView<TView>: the views of a list property of a view
-// (see ListViewBase).
+// (see ListViewBase), with navigation of its current item, the filter it shows its items through, the views made for
+// entities added to it, and the totals shown under it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using Lanlavik.Data.Totalization;
+
 namespace Lanlavik.Windows.Data
 {
     public class ListView<TView> : ListViewBase<TView>
     {
+        private int _deferredRefreshes;
+
         /// <summary>Whether an edit of the list is open (its items added and removed are then part of the owner's edit).</summary>
         public bool IsEditing { get; private set; }
 
         /// <summary>Opens an edit of the list, before items are added to or removed from it.</summary>
         public void BeginEdit() => IsEditing = true;
+
+        /// <summary>Makes the view of an entity added to the list (set by the list property that made the list).</summary>
+        internal Func<object, TView> ViewFactory { get; set; }
+
+        /// <summary>The filter the items are shown through while <see cref="Filtered"/>; null shows them all.</summary>
+        public Predicate<TView> Filter { get; set; }
+
+        /// <summary>Whether the items are shown through <see cref="Filter"/>.</summary>
+        public bool Filtered { get; set; } = true;
+
+        private IEnumerable<TView> Shown => Filtered && Filter != null ? this.Where(item => Filter(item)) : this;
+
+        /// <summary>How many items are shown.</summary>
+        public int FilteredCount => Shown.Count();
+
+        /// <summary>The item shown at that position.</summary>
+        public TView GetItemView(int index) => Shown.ElementAt(index);
+
+        public bool MoveCurrentTo(TView item)
+        {
+            CurrentItem = item;
+            return CurrentPosition >= 0;
+        }
+
+        public bool MoveCurrentToPosition(int position)
+        {
+            CurrentPosition = position >= 0 && position < Count ? position : -1;
+            return CurrentPosition >= 0;
+        }
+
+        public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
+
+        public bool MoveCurrentToLast() => MoveCurrentToPosition(Count - 1);
+
+        /// <summary>Adds the view of the entity and gives its position; with <see cref="ListViewAddState.MovePosition"/> it becomes the current item.</summary>
+        public int AddEntity(object entity, ListViewAddState state = ListViewAddState.None)
+        {
+            if (ViewFactory == null)
+                throw new InvalidOperationException("The list view makes no view of an entity: it was not made by a list property.");
+            Add(ViewFactory(entity));
+            if (state == ListViewAddState.MovePosition)
+                MoveCurrentToLast();
+            return Count - 1;
+        }
+
+        /// <summary>Adds the views of the entities.</summary>
+        public void AddRangeEntity(IEnumerable entities)
+        {
+            foreach (object entity in entities.Cast<object>().ToList())
+                AddEntity(entity);
+        }
+
+        /// <summary>Shows the items again (their filter, sort and grouping applied anew); held while a <see cref="DeferRefresh"/> is open.</summary>
+        public void Refresh()
+        {
+            if (_deferredRefreshes == 0)
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>Holds the refreshes until the object given is disposed, then refreshes once.</summary>
+        public IDisposable DeferRefresh()
+        {
+            _deferredRefreshes++;
+            return new DeferredRefresh(this);
+        }
+
+        private sealed class DeferredRefresh : IDisposable
+        {
+            private ListView<TView> _list;
+
+            public DeferredRefresh(ListView<TView> list)
+            {
+                _list = list;
+            }
+
+            public void Dispose()
+            {
+                if (_list == null)
+                    return;
+                _list._deferredRefreshes--;
+                _list.Refresh();
+                _list = null;
+            }
+        }
+
+        /// <summary>The sums shown under the list.</summary>
+        public DataTotal DataTotal { get; } = new DataTotal();
+
+        /// <summary>Whether sums are shown under the list.</summary>
+        public bool HasDataTotal => DataTotal.IsInitialized;
+
+        /// <summary>Computes the sums over the items.</summary>
+        public void InitTotals() => DataTotal.InitTotals(this);
+
+        public void RemoveDataTotal() => DataTotal.Clear();
     }
 }

@@ -163,6 +163,7 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         private ListView<TItemView> Build(IView owner, IList<TItemEntity> entities)
         {
             var listView = new ListView<TItemView>();
+            listView.ViewFactory = entity => MakeItemView(owner, (TItemEntity)entity);
             foreach (TItemEntity itemEntity in (entities ?? Enumerable.Empty<TItemEntity>()).ToList())
                 listView.Add(MakeItemView(owner, itemEntity));
             var removed = new List<TItemEntity>();
