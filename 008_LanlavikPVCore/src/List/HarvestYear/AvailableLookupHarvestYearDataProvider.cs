@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.List.HarvestYear
             // callers must handle.
             if (loadingKind == LoadingKind.Last)
             {
-                return ServiceProviderHelper<ILoadListService>.Instance.GetAvailableLookupHarvestYears(parameters, ref businessResult);
+                return ServiceProviderHelper<ILoadListService>.Instance.GetAvailableLookupHarvestYears(parameters, out businessResult);
             }
 
             return null;
