@@ -12,5 +12,13 @@ namespace Lanlavik.IC.Common
         public double X { get; set; }
 
         public double Y { get; set; }
+
+        public static bool operator ==(Point2d left, Point2d right) => left.X == right.X && left.Y == right.Y;
+
+        public static bool operator !=(Point2d left, Point2d right) => !(left == right);
+
+        public override bool Equals(object obj) => obj is Point2d other && this == other;
+
+        public override int GetHashCode() => System.HashCode.Combine(X, Y);
     }
 }

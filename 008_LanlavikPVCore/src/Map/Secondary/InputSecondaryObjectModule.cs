@@ -964,8 +964,8 @@ namespace Lanlavik.PV.Core.Map.Secondary
         /// <returns>L'id del a nouvel objet</returns>
         private Guid CheckMergeGeoConstraints(BusinessResult businessResult)
         {
-            Guid mapObjectId;
-            ToolUnion.Results res = ToolManager.Union.Execute(out mapObjectId);
+            Guid mapObjectId = Guid.Empty;
+            ToolUnion.Results res = ToolManager.Union.Execute(ref mapObjectId);
             
             // Any other union result leaves businessResult unchanged and the returned id is used
             // as is.

@@ -76,7 +76,6 @@ using Lanlavik.IC.Core.Serialization;
 using System.Windows.Media;
 using Lanlavik.IC.Core.Projection;
 using Lanlavik.IC.Core.Tools;
-using Lanlavik.IC.Core.Tools.ToolUnion;
 using Lanlavik.PV.Common.Phytosanitary;
 using Lanlavik.PV.Common.List.Campaign;
 using Lanlavik.PV.Core.List.Campaign;

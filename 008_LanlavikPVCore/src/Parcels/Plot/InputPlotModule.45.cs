@@ -129,7 +129,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
          if (!IsMapMode)
              return plotIds;
 
-         var result = ToolManager.Union.Execute(out plotIds.Item2);
+         var result = ToolManager.Union.Execute(ref plotIds.Item2);
          if (result == ToolUnion.Results.None)
              return plotIds;
          string messageViolation = string.Empty;

@@ -5,7 +5,7 @@ using System.Drawing;
 
 namespace Lanlavik.IC.Core.Tools
 {
-    public class ToolManager
+    public partial class ToolManager
     {
         public ToolManager(MapEngineRef content, Size size = default)
         {

@@ -1,0 +1,118 @@
+// Stand-ins for the maker's framework classes of Lanlavik.IC.Core.Tools.DistanceHelper: the sources of the distance
+// helper's points of reference (the line, polygon or hole being drawn, the snapping tool), its setup command, and the
+// map commands and triggers that bind a tool's changes to a command (a launcher runs the command each time its trigger
+// fires, until disposed).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.IC.Common;
+using Lanlavik.IC.Core.Tools.Creation;
+
+namespace Lanlavik.IC.Core.Tools.DistanceHelper
+{
+    /// <summary>A source of points of reference for the distance helper.</summary>
+    public abstract class SetupCommandSource
+    {
+        public abstract IEnumerable<Point2d> GetPoints();
+    }
+
+    /// <summary>The snapping tool: it gives no point of its own (the snapped points come through the drawing tools).</summary>
+    public class SetupCommandSourceAttraction : SetupCommandSource
+    {
+        public ToolAttraction Attraction { get; set; }
+
+        public override IEnumerable<Point2d> GetPoints() => Enumerable.Empty<Point2d>();
+    }
+
+    /// <summary>The points of the line being drawn.</summary>
+    public class SetupCommandSourceLine : SetupCommandSource
+    {
+        public ToolLine Line { get; set; }
+
+        public override IEnumerable<Point2d> GetPoints() => Line?.Points ?? Enumerable.Empty<Point2d>();
+    }
+
+    /// <summary>The points of the polygon being drawn.</summary>
+    public class SetupCommandSourcePolygon : SetupCommandSource
+    {
+        public ToolPolygon Polygon { get; set; }
+
+        public override IEnumerable<Point2d> GetPoints() => Polygon?.Points ?? Enumerable.Empty<Point2d>();
+    }
+
+    /// <summary>The points of the hole being drawn.</summary>
+    public class SetupCommandSourceHole : SetupCommandSource
+    {
+        public ToolHole Hole { get; set; }
+
+        public override IEnumerable<Point2d> GetPoints() => Hole?.Points ?? Enumerable.Empty<Point2d>();
+    }
+
+    /// <summary>The distance helper's setup: its sources.</summary>
+    public class SetupCommand
+    {
+        public List<SetupCommandSource> Sources { get; } = new List<SetupCommandSource>();
+    }
+
+    /// <summary>A command of the map engine.</summary>
+    public class MapCommand
+    {
+        private readonly Action _execute;
+
+        public MapCommand(Action execute)
+        {
+            _execute = execute;
+        }
+
+        public void Execute() => _execute();
+    }
+
+    /// <summary>Something that happens on the map (a tool's change), that a launcher listens to.</summary>
+    public class MapTrigger
+    {
+        private readonly Action<EventHandler> _subscribe;
+        private readonly Action<EventHandler> _unsubscribe;
+
+        public MapTrigger(Action<EventHandler> subscribe, Action<EventHandler> unsubscribe)
+        {
+            _subscribe = subscribe;
+            _unsubscribe = unsubscribe;
+        }
+
+        internal void Subscribe(EventHandler handler) => _subscribe(handler);
+
+        internal void Unsubscribe(EventHandler handler) => _unsubscribe(handler);
+    }
+
+    /// <summary>The triggers of the drawing tools' changes.</summary>
+    public static class MapTriggerBuilder
+    {
+        public static MapTrigger LineUpdated(ToolLine line) => Updated(line);
+
+        public static MapTrigger PolygonUpdated(ToolPolygon polygon) => Updated(polygon);
+
+        public static MapTrigger HoleUpdated(ToolHole hole) => Updated(hole);
+
+        public static MapTrigger PointUpdated(ToolPoint point) => new MapTrigger(handler => point.Updated += handler, handler => point.Updated -= handler);
+
+        private static MapTrigger Updated(ToolPointsCreation tool) => new MapTrigger(handler => tool.Updated += handler, handler => tool.Updated -= handler);
+    }
+
+    /// <summary>Runs a command each time a trigger fires, until disposed.</summary>
+    public class MapCommandLauncher : IDisposable
+    {
+        private readonly MapTrigger _trigger;
+        private readonly MapCommand _command;
+
+        public MapCommandLauncher(MapTrigger trigger, MapCommand command)
+        {
+            _trigger = trigger;
+            _command = command;
+            _trigger.Subscribe(OnTriggered);
+        }
+
+        private void OnTriggered(object sender, EventArgs e) => _command.Execute();
+
+        public void Dispose() => _trigger.Unsubscribe(OnTriggered);
+    }
+}

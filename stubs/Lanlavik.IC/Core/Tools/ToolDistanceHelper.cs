@@ -1,0 +1,31 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolDistanceHelper: shows the distances from the points
+// of reference its sources give (the geometry being drawn, the snapping); its reset command takes those points anew.
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.IC.Common;
+using Lanlavik.IC.Core.Tools.DistanceHelper;
+
+namespace Lanlavik.IC.Core.Tools
+{
+    public class ToolDistanceHelper : Tool
+    {
+        public ToolDistanceHelper()
+        {
+            ResetCommand = new MapCommand(Reset);
+        }
+
+        /// <summary>Where the helper takes its points of reference from.</summary>
+        public SetupCommand SetupCommand { get; } = new SetupCommand();
+
+        /// <summary>Takes the points of reference anew from the sources.</summary>
+        public MapCommand ResetCommand { get; }
+
+        /// <summary>The points the distances are shown from.</summary>
+        public IReadOnlyList<Point2d> ReferencePoints { get; private set; } = new List<Point2d>();
+
+        private void Reset()
+        {
+            ReferencePoints = SetupCommand.Sources.SelectMany(source => source.GetPoints()).ToList();
+        }
+    }
+}
