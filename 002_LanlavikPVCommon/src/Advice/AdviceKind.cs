@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Advice
         /// <summary>The directive and forecast advices sent to devices (numbers chosen).</summary>
         Directive = 7,
         Forecast = 8,
+        /// <summary>The fertilization advices the ferti upgrade reads and FertiDalService counts (those of the ferti plots).</summary>
+        Fertilization = FertiPlot,
+        Fertiliser = FertiPlot,
         /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
         Application = FertiPlot
     }

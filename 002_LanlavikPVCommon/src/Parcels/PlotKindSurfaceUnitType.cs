@@ -51,6 +51,11 @@ namespace Lanlavik.PV.Common.Parcels
         UserCropInformation = Plot,
         Beech = Plot,
         ConvertToDefaultCurrentLanguageDefaultUnit = Plot,
+        // The parcels services' names: the cadastral plots' unit (PlotKindUnit); the unit of the plots a cadastral plot or
+        // islet copy creates (their estimated or eligible surface).
+        PlotKindUnit = CadastralPlot,
+        EstimatedSurface = Plot,
+        Eligible = Plot,
         // The names the action DAL gives the surface unit of the plots (their hectares).
         PlotData = Plot,
         HA = Plot
