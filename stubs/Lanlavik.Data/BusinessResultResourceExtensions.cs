@@ -9,7 +9,7 @@ namespace Lanlavik.Data
             businessResult.AddError(code, ApplicationResources.Instance.GetString(messageKey, args));
         }
 
-        public static Internal.BusinessViolation AddWarning(this BusinessResult businessResult, int code, string messageKey, object[] args)
+        public static Internal.BusinessViolation AddWarning(this BusinessResult businessResult, int code, string messageKey, params object[] args)
         {
             return businessResult.AddWarning(code, ApplicationResources.Instance.GetString(messageKey, args));
         }

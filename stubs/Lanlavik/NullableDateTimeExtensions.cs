@@ -7,6 +7,9 @@ namespace Lanlavik
     /// makes them (no date comes before any date; two missing dates are equal).</summary>
     public static class NullableDateTimeExtensions
     {
+        /// <summary>The two dates are equal to the default precision (date and time of day), or both are null.</summary>
+        public static bool IsEqualTo(this DateTime? value, DateTime? other) => IsEqualTo(value, other, DateComparisonType.IncludingDate);
+
         public static bool IsEqualTo(this DateTime? value, DateTime? other, DateComparisonType comparisonType)
             => DateHelper.ComparesDates(value, other, comparisonType) == 0;
 

@@ -58,6 +58,9 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>Source the action was entered from; null when entered by hand.</summary>
         public short? SourceId { get; set; }
 
+        /// <summary>The action this one was made from (its origin), as the device synchronisation maps them.</summary>
+        public Guid OriginId { get; set; }
+
         /// <summary>1 when the action is an early one computed by the fertilizing engine.</summary>
         public short IsBellatroPreco { get; set; }
 

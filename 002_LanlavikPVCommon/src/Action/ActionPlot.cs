@@ -5,6 +5,12 @@ namespace Lanlavik.PV.Common.Action
     /// <summary>A plot an action works on (PV.ActionSupport joined with its plot).</summary>
     public class ActionPlot : ActionSupport
     {
+        /// <summary>A deep copy (as the action's own), for a generated or split action.</summary>
+        public ActionPlot Clone()
+        {
+            return Lanlavik.Data.CloneableManager.DeepCopy(this);
+        }
+
         public Guid PlotId { get; set; }
 
         public Guid FarmId { get; set; }

@@ -5,6 +5,12 @@ namespace Lanlavik.PV.Common.Action
     /// <summary>Quantity of a supply applied on one plot of an action, with its fertilizing coefficients.</summary>
     public class ActionSupportSupply : ActionSupportProdFact
     {
+        /// <summary>A deep copy (as the action's own), for a generated or split action.</summary>
+        public ActionSupportSupply Clone()
+        {
+            return Lanlavik.Data.CloneableManager.DeepCopy(this);
+        }
+
         public Guid UnitId { get; set; }
 
         public decimal? UseApparentCoeffN { get; set; }

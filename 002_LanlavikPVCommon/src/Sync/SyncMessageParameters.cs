@@ -35,9 +35,7 @@ namespace Lanlavik.PV.Common.Sync
 
         public Lanlavik.PV.Common.Third.CompanyLabor.CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
 
-        /// <summary>The parts of the actions a synchronisation sends, and whether their times are left out.</summary>
-        public Lanlavik.PV.Common.Action.ActionInfoLevels ActionInfoLevels { get; set; }
-
+        /// <summary>The action times are left out of the synchronisation.</summary>
         public bool IsActionTimeExcluded { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using Lanlavik.PV.Core.Action.Updater;
+using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Action;
@@ -392,10 +394,10 @@ WHERE  PV.Action.DomainId = @DomainId
             var actionFor3dPlot = new ActionCollection(actions.Where(a => a.ActionDescription.ActionStatusId != (short)ActionStatus.Planned));
             if (br.IsSuccess && actionFor3dPlot.IsNotNullOrEmpty())
             {
-                br.Merge(UpdateActionPlotDependency(actionFor3dPlot));
+                br.Merge(UpdateActionPlotDependency(actionFor3dPlot, connect));
                 if (br.IsSuccess)
                 {
-                    br.Merge(UpdatePlots(actionFor3dPlot, filter));
+                    br.Merge(UpdatePlots(actionFor3dPlot, filter, connect));
                 }
             }
             SendUnexistingSupportIdErrorTrace(actions.FirstOrDefault(), ActionInfoLevels.Empty);

@@ -1,3 +1,5 @@
+using Lanlavik.PV.Core.Action.Updater;
+using Lanlavik.PV.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

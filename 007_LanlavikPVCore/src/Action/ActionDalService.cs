@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.BusinessFilter;
 using System;
 using System.Collections.Generic;
 using System.Data;

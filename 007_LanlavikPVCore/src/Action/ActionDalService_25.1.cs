@@ -71,7 +71,7 @@ namespace Lanlavik.PV.Core.Action
                     {
                         // Every nested crop, description and nutrient result object is created up
                         // front, so the plot update can read them without null checks.
-                        var plot = new Plot();
+                        var plot = new Common.Parcels.Plot.Plot();
                         plot.PlotCrop = new PlotCrop();
                         plot.PlotCrop.YieldHistory = new PlotYieldHistory();
                         plot.PlotDescription = new PlotDescription();
@@ -136,7 +136,7 @@ namespace Lanlavik.PV.Core.Action
                                 cropsBotanicalSpecies.TryGetValue(actionPlotSowing.BotanicalSpeciesId, out HashSet<(Guid CropId, Guid FertiCropId)> crop) &&
                                 crop.Any(c => c.CropId == cropId))
                                 {
-                                    var plot = new Plot();
+                                    var plot = new Common.Parcels.Plot.Plot();
                                     plot.PlotCrop = new PlotCrop();
                                     plot.PlotCrop.YieldHistory = new PlotYieldHistory();
                                     plot.PlotDescription = new PlotDescription();

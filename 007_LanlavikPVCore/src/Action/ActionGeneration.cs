@@ -125,8 +125,8 @@ namespace Lanlavik.PV.Core.Action
             using (var session = new DataAccessSession<SqlDataExceptionHandler<object>>(br))
             {
                 plotLoader.Br = br;
-                plotLoader.Connect = session.Connection;
-                plotLoader.FunctionManager = this.GetFunctionManager(session.Connection, br);
+                plotLoader.Connect = session.Connection as Connect;
+                plotLoader.FunctionManager = this.GetFunctionManager(session.Connection as Connect, br);
                 plotLoader.LoadNoSync(new PlotFilter() { RespectThreshold = false, Ids = new HashSet<Guid> (plotIds), LoadingLevel = LoadingLevel.Full }, PlotInfoLevels.PlotId | PlotInfoLevels.Surface | PlotInfoLevels.PlotSPESpreadingSurface | PlotInfoLevels.PlotZNTSpreadingSurface, plots);
                 plotLoader.LoadNoSync(new PlotFilter() { RespectThreshold = false, Ids = new HashSet<Guid>() { refPlotId }, LoadingLevel = LoadingLevel.Full }, PlotInfoLevels.PlotId, referencePlot);
             }
@@ -348,7 +348,7 @@ namespace Lanlavik.PV.Core.Action
             // is none, none is created.
             if (action.CuadernoAction != null)
             {
-                action.CuadernoAction = new CuadernoAction();
+                action.CuadernoAction = new Common.Action.Cuaderno.CuadernoAction();
             }
 
             action.ActionDescription.AgronomistThirdId = null;

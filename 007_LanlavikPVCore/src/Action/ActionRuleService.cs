@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Core.Action
         /// Tells whether the supply is already linked to the action (a PV.ActionSupply row of the current domain), so
         /// that a save repeated does not insert it twice.
         /// </summary>
-        public static BusinessResult<bool> CheckLinkedActionSupply(Guid actionId, Guid supplyId, Connect connect)
+        public static BusinessResult<bool> CheckLinkedActionSupply(Guid actionId, Guid supplyId, ConnectBase connect)
         {
             BusinessResult<bool> businessResult = new BusinessResult<bool>();
             using (var session = new DataAccessSession<SqlDataExceptionHandler<ActionSupply>>(connect, businessResult))

@@ -231,7 +231,7 @@ namespace Lanlavik.PV.Core.Action
           {
             ActionFilter.IsCompleteDelete = false;
           }
-          actionDalService.DeleteActions(actionIds, deleteActionSupports: true, ActionDeleteMode.DeleteSupports, ActionFilter, Connect, BusinessResult);
+          actionDalService.DeleteActions(actionIds, isPlotDeleted: true, ActionDeleteMode.DeleteSupports, ActionFilter, Connect, BusinessResult);
         }
       }
     }
@@ -279,7 +279,7 @@ namespace Lanlavik.PV.Core.Action
         Common.Supply.LookupSupplyCollection lookupSupplyCollection = lookupSupplyCollectionByHarvestYear[action.ActionDescription.HarvestYearId];
         int actionYear = harvestYearCollection.First(hy => hy.Id == action.ActionDescription.HarvestYearId).YearId;
         action = _actionRule.UpdateIntakeDose(action, lookupSupplyCollection, lookupUnit, lookupUnitCollection, actionYear,
-                                              isSupplyYieldKept: false, lookupSupplyKindCollection: null);
+                                              false, null);
       }
     }
 

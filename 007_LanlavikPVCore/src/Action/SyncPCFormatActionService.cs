@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections;
 using Lanlavik.Data;
 using static Lanlavik.Progiciel.Data.Connect;

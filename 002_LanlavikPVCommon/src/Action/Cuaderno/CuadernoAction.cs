@@ -6,6 +6,12 @@ namespace Lanlavik.PV.Common.Action.Cuaderno
     /// <summary>Spanish field-notebook (cuaderno) data of an action: the good practices followed.</summary>
     public class CuadernoAction
     {
+        /// <summary>A deep copy (as the action's own), for a generated or split action.</summary>
+        public CuadernoAction Clone()
+        {
+            return Lanlavik.Data.CloneableManager.DeepCopy(this);
+        }
+
         public List<short> GoodPracticeIds { get; set; }
 
         public DateTime? ValidationDate { get; set; }

@@ -17,6 +17,5 @@ namespace Lanlavik.PV.Common.Mobility.Json
 
         public List<JsonCompleteInterventionSupply> JsonInterventionSupplies { get; set; }
 
-        public string LastUserModificationUserLogin { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;

@@ -44,6 +44,14 @@ namespace Lanlavik.PV.Common.List.Unit
         /// <summary>The units of the analyses and the planning, and those the short analysis area module offers
         /// (the irrigation-water and leaf analyses' default units): the analysis DALs test them as bits, so their
         /// numbers (chosen) are bits past the other codes.</summary>
+        // The usages whose conversions the action DALs read: the quantities of the actions' supports, supplies and
+        // weather, and the realised harvest yields (kg/ha); numbers chosen below the bits of the analysis usages.
+        ActionSupport = 27,
+        InterventionQuantity = 28,
+        InterventionSupply = 29,
+        InterventionWeather = 30,
+        HarvestRealizedYieldKgHa = 31,
+        question = ActionSupport,
         AnalysisOrPlanning = 32,
         UsableInShortAnalysisAreaModule = 64
     }
