@@ -124,6 +124,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         /// <summary>An action update that reads and deletes nothing beside the database rows (no guidances): the block
         /// of DataBaseSettingsOnly.</summary>
         OnlyUseDatabase = DataBaseSettingsOnly,
+        /// <summary>An action update that writes no traceability (modification stamps): the block of NoManagementDates.</summary>
+        RemoveTraceabilityLog = NoManagementDates,
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>

@@ -1,3 +1,4 @@
+using Lanlavik.PV.Core.Document;
 using Lanlavik.PV.Core.Action.Updater;
 using Lanlavik.PV.Common;
 using System;

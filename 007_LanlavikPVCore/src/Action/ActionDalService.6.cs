@@ -5,7 +5,6 @@ using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common.Sync;
 using Microsoft.Data.SqlClient;
 
-using IC = Lanlavik.PV.Common;
 using ICD = Lanlavik.PV.Common.DalTools;
 using ICA = Lanlavik.PV.Common.Action;
 using ICPU = Lanlavik.PV.Common.List.Unit;
@@ -13,6 +12,9 @@ using IDS = Lanlavik.Data.SqlClient;
 
 namespace Lanlavik.PV.Core.Action
 {
+	// Inside the namespace, so that IC names Lanlavik.PV.Common and not the namespace Lanlavik.IC.
+	using IC = Lanlavik.PV.Common;
+
 	/// <summary>
 	/// Service d'accès aux données des actions.
 	/// </summary>

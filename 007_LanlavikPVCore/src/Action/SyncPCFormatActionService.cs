@@ -374,7 +374,7 @@ namespace Lanlavik.PV.Core.Action
                                                     ErrorKind = BusinessErrorKindsPV.Sync.ActionRef.HarvestAndPlotsInconsistency,
                                                     ActionParts = ActionParts.None,
                                                 },
-                                                br: br);
+                                                businessResult: br);
 
                 if (!br.IsSuccess)
                 {
