@@ -14,25 +14,25 @@ namespace Lanlavik.PV.Common.Parcels.Plot.PERSynthesis
 
         public DateTime? HarvestingDatePreviousYear { get; set; }
 
-        public bool? HasCIP { get; set; }
+        public bool HasCIP { get; set; }
 
-        public bool? IsSAU { get; set; }
+        public bool IsSAU { get; set; }
 
         public bool? IsSFE { get; set; }
 
-        public bool? IsSPB { get; set; }
+        public bool IsSPB { get; set; }
 
-        public bool? IsSpecial { get; set; }
+        public bool IsSpecial { get; set; }
 
-        public bool? IsTA { get; set; }
+        public bool IsTA { get; set; }
 
-        public bool? IsTO { get; set; }
+        public bool IsTO { get; set; }
 
         public Guid MainPlotId { get; set; }
 
         public SowingKinds MainSowingKind { get; set; }
 
-        public decimal? MinSPESurface { get; set; }
+        public decimal MinSPESurface { get; set; }
 
         public string Name { get; set; }
 
@@ -46,9 +46,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot.PERSynthesis
 
         public DateTime? SowingDate { get; set; }
 
-        public decimal? Surface { get; set; }
+        public decimal Surface { get; set; }
 
-        public decimal? SurfaceCH { get; set; }
+        public decimal SurfaceCH { get; set; }
 
         public int? Threshold { get; set; }
 
