@@ -77,6 +77,10 @@ namespace Lanlavik.PV.Common
 
         /// <summary>Solutions whose farm rules restrict a farm's company (TBP, for a user of a company; CDI always); numbers chosen.</summary>
         TBP = 33,
-        CDI = 34
+        CDI = 34,
+        /// <summary>A grain exporter, whose users may manage specifications as farmers do; number chosen.</summary>
+        GrainExporter = 45,
+        /// <summary>The AMP organism the collaborative platform's specifications are shared with; number chosen.</summary>
+        AMP = 46
     }
 }

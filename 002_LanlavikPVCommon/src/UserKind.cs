@@ -25,6 +25,8 @@ namespace Lanlavik.PV.Common
         Labor = 12,
 
         /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
-        Patrimony = 13
+        Patrimony = 13,
+        /// <summary>A farmer (the specification service's name of the agriculturer).</summary>
+        Farmer = Agriculturer
     }
 }

@@ -55,6 +55,15 @@ namespace Lanlavik.PV.Common.Parcels
         // islet copy creates (their estimated or eligible surface).
         PlotKindUnit = CadastralPlot,
         EstimatedSurface = Plot,
-        Eligible = Plot
+        Eligible = Plot,
+        // The plot services' names of the plots' unit: of new and linked plots, of the planted grapes (entered, planned,
+        // converted for the PC sync) and of the plot DAL's hectares.
+        AgriculturalAndNaturalSurfaces = Plot,
+        Thumb = Plot,
+        PlannedPlot = Plot,
+        TraitementPlanSaisie = Plot,
+        Conversion = Plot,
+        HA = Plot,
+        Ares = Plot
     }
 }

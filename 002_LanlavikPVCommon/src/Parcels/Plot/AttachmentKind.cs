@@ -15,6 +15,25 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Crop list filter: the crops of organic farming, with no filter on the attachment either.</summary>
         Organic = 6,
         Undefined = 7,
-        Forest = 8
+        Forest = 8,
+
+        // The names the 007 plot services give: the vine attachments whose plots carry planted grapes (cadastre,
+        // plantation plan, mixed...) are the planting; a plot is attached to the farmland (linked to its main plot) or not
+        // (not visible); a harvested crop is the other kind the crop consistency check opposes to planting; none is
+        // specified on a new plot. Which name stands for which kind is chosen.
+        Cadastre = Planting,
+        Ped = Planting,
+        AgriculturalCulture = Planting,
+        Mixed = Planting,
+        PlantationPlanMapObject = Planting,
+        Rignola = Planting,
+        Atlas = Planting,
+        Attached = FarmlandOrFarm,
+        LinkedToPlot = FarmlandOrFarm,
+        NotAttached = NotVisible,
+        Harvesting = Other,
+        NotSpecified = None,
+        NoPlotLinked = None,
+        NotApplicable = None
     }
 }

@@ -10,6 +10,11 @@ namespace Lanlavik.PV.Common.List.Crop
         DT = 2,
         SPR = 3,
         PP = 4,
-        PT = 5
+        PT = 5,
+        // The plot input's names, as the PAC rules tell the categories apart: the grass system (its PP conversion
+        // editable, as for DT), the annual crops and market gardening (their PP plowing editable, as for AS and SPR).
+        GrassSystem = DT,
+        Annual = AS,
+        MarketGardening = SPR
     }
 }

@@ -35,6 +35,12 @@ namespace Lanlavik.PV.Common.List.Crop
         CropKind = Description,
         BasicInfoForList = Description,
         FertilizerData = FertiInfoOnly,
-        Element = FertiInfoOnly
+        Element = FertiInfoOnly,
+        // The plot services' crop lookups: the description (basic, simple: no associations), the label (the reference
+        // crop's name), or nothing.
+        BasicData = Description,
+        Simple = Description,
+        ReferenceCultureName = Label,
+        Nothing = None
     }
 }
