@@ -82,6 +82,11 @@ namespace Lanlavik.PV.Common.Sync
         // elements), then puts back the physical level (the changes); the PC-format settings sync loads its farms fully.
         Logical = AllElements,
         Physical = Changes,
-        FullLoading = AllElements
+        FullLoading = AllElements,
+        // The names the soil analysis synchronisation and DAL give the modes: a load by the listed ids inside a
+        // synchronisation (as the sync rules' simple mode), and back to the change-tracking load.
+        PartialSync = Simple,
+        UsingClause = Simple,
+        Sql = Changes
     }
 }

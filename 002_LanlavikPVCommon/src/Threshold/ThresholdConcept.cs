@@ -107,6 +107,17 @@ namespace Lanlavik.PV.Common.Threshold
         PlotKind = 68,
         /// <summary>The most plots the plot lookup loads (Plot).</summary>
         IlotSansParcellaire = Plot,
-        General = GeneralThreshold
+        General = GeneralThreshold,
+
+        /// <summary>How many advices a synchronisation, and the advice list of the farms, read at once; numbers chosen.</summary>
+        HealthRecordSynchronisation = 69,
+        AdvicesFarmListDisplay = 70,
+        Advice = 71,
+        /// <summary>How many soil analyses a load reads at once; number chosen.</summary>
+        SoilAnalysis = 72,
+
+        // The names the PC-format supply inventory and invoice syncs give: the supply entries (stock), and no threshold.
+        SupplyEntry = SupplyEntryStock,
+        Unknow = Unknown
     }
 }
