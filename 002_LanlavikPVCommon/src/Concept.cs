@@ -63,6 +63,8 @@ namespace Lanlavik.PV.Common
         PlotInput = CultivatedPlot,
         Spreading = 38,
         SpreadingInput = Spreading,
+        /// <summary>The concept the spreading units' characteristic values are kept under (PV.SpreadingUnit).</summary>
+        SpreadingUnitDataCharacteristic = Spreading,
         Intake = 39,
         // Concepts the map and printing services name; numbers chosen.
         /// <summary>The harvest year a scheduled printing prints.</summary>

@@ -173,5 +173,14 @@ namespace Lanlavik.PV.Common.Map
         private static string Encrypt(string password) => new AESEncodingHelper().EncryptToString(password);
 
         private static string Decrypt(string storedPassword) => new AESEncodingHelper().DecryptString(storedPassword);
+
+        /// <summary>
+        /// The printing format of a map report's page: its dimension, portrait or landscape, with or without the legends, in
+        /// the order the formats are numbered (A4 portrait 1, A4 landscape 2, with legends 3 and 4, then A3...).
+        /// </summary>
+        public static PredefinedPrintingFormats GetPredefinedPrintingFormats(PageDimensions pageDimension, PageOrientations pageOrientation, bool hasLegends)
+        {
+            return (PredefinedPrintingFormats)(1 + (int)pageDimension * 4 + (int)pageOrientation + (hasLegends ? 2 : 0));
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Common.Parcel
         /// "#,###,##0.###" otherwise, which drops trailing zeros. It returns an empty string when
         /// no unit is configured, and First throws if the kind is absent.
         /// </summary>
-        public static string SurfaceFormat(UnitSettings unitSettings, PlotKindSurfaceUnitType plotKindSurfaceUnitType, bool allDecimals)
+        public static string SurfaceFormat(this UnitSettings unitSettings, PlotKindSurfaceUnitType plotKindSurfaceUnitType, bool allDecimals)
         {
             string retour = string.Empty;
             ParameterHelper.CheckNullParameter(plotKindSurfaceUnitType, "plotKindSurfaceUnitType");

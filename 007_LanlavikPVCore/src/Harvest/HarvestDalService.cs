@@ -142,7 +142,7 @@ namespace Lanlavik.PV.Core.Harvest
         /// <param name="harvestFilter">the harvest filter</param>
         /// <param name="connect">The Connect</param>
         /// <returns>The business result.</returns>
-        public BusinessResult DeleteHarvests(List<Guid> harvestIds, bool deleteCustomHarvest, HarvestFilter harvestFilter, Connect connect)
+        public BusinessResult DeleteHarvests(List<Guid> harvestIds, bool deleteCustomHarvest, HarvestFilter harvestFilter, Connect connect = null)
         {
             ParameterHelper.CheckNullParameter(harvestIds, "harvestIds");
             ParameterHelper.CheckNullParameter(harvestFilter, "harvestFilter");
@@ -380,7 +380,7 @@ namespace Lanlavik.PV.Core.Harvest
         /// <param name="harvestFilter">The harvest filter</param>
         /// <param name="connect">The connect</param>
         /// <returns>The harvest collection.</returns>
-        public static BusinessResult<HarvestCollection> LoadHarvests(HarvestFilter harvestFilter, Connect connect)
+        public static BusinessResult<HarvestCollection> LoadHarvests(HarvestFilter harvestFilter, Connect connect = null)
         {
             var businessResult = new BusinessResult<HarvestCollection>();
             Harvest harvest;
@@ -429,7 +429,7 @@ namespace Lanlavik.PV.Core.Harvest
                     {
                         thresholdToUse = true;
                         BusinessResult thresholdBusinessResult = new BusinessResult();
-                        thresholdValue = ThresholdService.GetThresholdValue(ThresholdConceptPV.HarvestThresholdConcept, connectLocal, thresholdBusinessResult);
+                        thresholdValue = ThresholdService.GetThresholdValue(ThresholdConcept.HarvestThresholdConcept, connectLocal, thresholdBusinessResult);
                         businessResult.Merge(thresholdBusinessResult);
                         SqlQueryService.CompleteQuery(sqlCommand, "PV.Harvest", "Id", thresholdValue, harvestFilter);
                     }
@@ -583,7 +583,7 @@ namespace Lanlavik.PV.Core.Harvest
         /// <param name="harvestFilter">The harvest filter.</param>
         /// <param name="connect">The connect.</param>
         /// <returns>The business result.</returns>
-        public static BusinessResult UpdateHarvests(HarvestCollection harvests, HarvestFilter harvestFilter, Connect connect)
+        public static BusinessResult UpdateHarvests(HarvestCollection harvests, HarvestFilter harvestFilter, Connect connect = null)
         {
             // The query and its parameters are built from the same info levels, so both always
             // include the same columns.

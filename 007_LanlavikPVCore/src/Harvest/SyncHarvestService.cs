@@ -351,7 +351,7 @@ namespace Lanlavik.PV.Core.Harvest
             {
                 entityCheckBusinessResult = new BusinessResult();
                 HarvestDalService.AddHarvests(addedHarvests
-                   , syncFilter: filter, businessResult: entityCheckBusinessResult);
+                   , filter, null, entityCheckBusinessResult);
                 businessResult.Merge(entityCheckBusinessResult);
             }
 

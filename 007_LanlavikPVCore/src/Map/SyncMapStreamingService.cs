@@ -547,7 +547,7 @@ namespace Lanlavik.PV.Core.Map
         /// </summary>
         private static void DeleteExclusionCause(List<Guid> mapObjectIds, ConnectBase connect, BusinessResult br)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<ExclusionCause>>(connect, br))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<ExclusionCause>>(connect, br))
             {
                 ExclusionCauseDalService svc = new ExclusionCauseDalService();
                 svc.Connect = commandSession.Connection as Progiciel.Data.Connect;
@@ -569,7 +569,7 @@ namespace Lanlavik.PV.Core.Map
 
         private static void DeleteExcludedArea(List<Guid> mapObjectIds, ConnectBase connect, BusinessResult br)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<ExcludedArea>>(connect, br))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<ExcludedArea>>(connect, br))
             {
                 ExcludedAreaDalService svc = new ExcludedAreaDalService();
                 svc.Connect = commandSession.Connection as Progiciel.Data.Connect;
@@ -586,7 +586,7 @@ namespace Lanlavik.PV.Core.Map
 
         private static void DeleteExcludedSPArea(List<Guid> mapObjectIds, ConnectBase connect, BusinessResult br)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<ExcludedArea>>(connect, br))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<ExcludedArea>>(connect, br))
             {
                 ExcludedSPAreaDalService svc = new ExcludedSPAreaDalService();
                 svc.Connect = commandSession.Connection as Progiciel.Data.Connect;
@@ -603,7 +603,7 @@ namespace Lanlavik.PV.Core.Map
 
         private static void DeleteExcludedZntArea(List<Guid> mapObjectIds, ConnectBase connect, BusinessResult br)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
             {
                 ExcludedZntAreaDalService svc = new ExcludedZntAreaDalService();
                 // The connection is assigned without a cast here, unlike the sibling methods.
@@ -621,7 +621,7 @@ namespace Lanlavik.PV.Core.Map
 
         private static void DeleteSpreadingUnit(List<Guid> mapObjectIds, ConnectBase connect, BusinessResult br)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<ExcludedArea>>(connect, br))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<ExcludedArea>>(connect, br))
             {
                 SpreadingUnitDalService svc = new SpreadingUnitDalService();
                 svc.Connect = commandSession.Connection as Progiciel.Data.Connect;
@@ -644,7 +644,7 @@ namespace Lanlavik.PV.Core.Map
         /// </summary>
         private static void DeleteSIE(List<PVMapObject> entitiesToDelete, BusinessResult deleteBusinessResult)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<Lanlavik.PV.Common.Map.SIE.SIE>>(deleteBusinessResult))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<Lanlavik.PV.Common.Map.SIE.SIE>>(deleteBusinessResult))
             {
                 SIEFilter filter = new SIEFilter();
                 filter.MapFilter = new MapFilter {MapObjectIds = entitiesToDelete.Select(mo => mo.Id).ToList()};
@@ -659,7 +659,7 @@ namespace Lanlavik.PV.Core.Map
 
         private static void DeleteZDH(List<PVMapObject> entitiesToDelete, BusinessResult deleteBusinessResult)
         {
-            using (DataAccessSession commandSession = new DataAccessSession<SqlDataExceptionHandler<Lanlavik.PV.Common.Map.ZDH.ZDH>>(deleteBusinessResult))
+            using (var commandSession = new DataAccessSession<SqlDataExceptionHandler<Lanlavik.PV.Common.Map.ZDH.ZDH>>(deleteBusinessResult))
             {
                 FilterBase filter = new FilterBase();
                 filter.MapFilter = new MapFilter {MapObjectIds = entitiesToDelete.Select(mo => mo.Id).ToList()};

@@ -216,7 +216,7 @@ namespace Lanlavik.PV.Core.Mobility
             System.Guid syncDeviceHistoryId,
             string idAttributeName,
             SyncMobilityDirection syncDirection,
-            Connect connect)
+            Connect connect = null)
             where TKey : struct
         {
             ParameterHelper.CheckNullParameter(entityIds, "entityIds");

@@ -102,7 +102,7 @@ namespace Lanlavik.PV.Core.Mobility
         /// <param name="connect">Connect</param>
         /// <returns>BusinessResult</returns>
         public BusinessResult AddPCFormatActionSettings(SettingsBaseCollection addedSettings, SettingsBaseCollection updatedSettings,
-                                                        DeviceSyncFilter deviceSyncFilter, SyncMobilityDirection syncDirection, Connect connect)
+                                                        DeviceSyncFilter deviceSyncFilter, SyncMobilityDirection syncDirection, Connect connect = null)
         {
             // Setting nodes are only built and added once the parent nodes have been created
             // successfully.

@@ -38,9 +38,14 @@ using Lanlavik.PV.Common.Action.Generation;
 using Lanlavik.PV.Common.Parcels.Plot.Cuaderno;
 using Lanlavik.PV.Core.Parcels.Plot.Cuaderno;
 using Lanlavik.PV.Core.Map.SIE;
+using Lanlavik.PV.Common.List.Crop;
+using Lanlavik.PV.Common.List.ZNT;
+using Lanlavik.PV.Engine.DataAccess;
 
 namespace Lanlavik.PV.Core.Parcels
 {
+    using Supply = Lanlavik.PV.Common.Action.Generation.Supply;
+
     /// <summary>
     /// Class of the service implementation for the IParcelService contract
     /// </summary>
@@ -1025,7 +1030,7 @@ WHERE PV.BotanicalSpec_CropDest.DomainId = @DomainId
 
             if ((parameters.PlotInfoLevels & PlotInfoLevels.FertiDescription) == PlotInfoLevels.FertiDescription)
             {
-                plot.FertiDescription = new FertiDescription();
+                plot.FertiDescription = new LookupPlotFertiDescription();
                 plot.FertiDescription.FertiPlotId = SqlQueryService.GetGuidFromDataReader(dataReader, @"FertiPlotId");
                 plot.FertiDescription.FertiPlotCropId = SqlQueryService.GetGuidFromDataReader(dataReader, @"FertiPlotCropId");
                 plot.FertiDescription.FertiPlotCropName = SqlQueryService.GetStringFromDataReader(dataReader, @"FertiPlotCropName");
@@ -1991,7 +1996,7 @@ WHERE PV.Plot.DomainId = @DomainId
                             {
                                 result = new LookupMainPlotCollection();
 
-                                var unitFormat = UnitSettingsDalService.Load(businessResult: businessResult).SurfaceFormat(PlotKindSurfaceUnitType.Plot, true);
+                                var unitFormat = UnitSettingsDalService.Load(null, businessResult).SurfaceFormat(PlotKindSurfaceUnitType.Plot, true);
 
                                 while (dr.Read())
                                 {

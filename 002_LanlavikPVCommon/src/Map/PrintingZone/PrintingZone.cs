@@ -26,5 +26,8 @@ namespace Lanlavik.PV.Common.Map.PrintingZone
         public double? Scale { get; set; }
 
         public int? PageNumber { get; set; }
+
+        /// <summary>A copy of the zone (all its values are plain: a shallow copy is whole).</summary>
+        public PrintingZone Clone() => (PrintingZone)MemberwiseClone();
     }
 }

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
     {
         public List<Guid> SpeKindIds { get; set; }
 
-        public List<Guid> PlotIds { get; set; }
+        public HashSet<Guid> PlotIds { get; set; }
 
         /// <summary>The zone kinds the filter screen offers, ticked or not (SpeKindIds holds the ticked ones).</summary>
         public List<SpeKindFilter> SpeKinds { get; set; }

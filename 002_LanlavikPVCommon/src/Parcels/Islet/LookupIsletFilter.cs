@@ -14,5 +14,13 @@ namespace Lanlavik.PV.Common.Parcels.Islet
 
         /// <summary>Whether the islets loaded by id bring every islet of their farms with them.</summary>
         public bool ExtendToAllIsletsSameFarms { get; set; }
+
+        /// <summary>Only the islets holding plots, or holding SIE (the islet lookup skips the others after reading them).</summary>
+        public bool UsedPlotOnly { get; set; }
+
+        public bool UsedSIEOnly { get; set; }
+
+        /// <summary>Only the islets with a geometry.</summary>
+        public bool OnlyWithGeometry { get; set; }
     }
 }

@@ -5,5 +5,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 {
     public class LookupCropDestinationCollection : List<LookupCropDestination>
     {
+        public LookupCropDestinationCollection()
+        {
+        }
+
+        public LookupCropDestinationCollection(IEnumerable<LookupCropDestination> items) : base(items)
+        {
+        }
     }
 }

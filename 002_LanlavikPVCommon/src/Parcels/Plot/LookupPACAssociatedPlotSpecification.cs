@@ -16,6 +16,6 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public int? PACNumber { get; set; }
 
-        public decimal? Surface { get; set; }
+        public string Surface { get; set; }
     }
 }

@@ -284,7 +284,7 @@ namespace Lanlavik.PV.Core.List.Crop
                         if (aspectIds != null && aspectIds.Any() && businessResult.AllViolationsExcept(BusinessErrorKindsPV.EntityRef.UsingError).Count == 0)
                         {
                             var aspectResult = new BusinessResult();
-                            AspectDalService.DeleteAspects(aspectIds, localConnect, aspectResult);
+                            AspectDalService.DeleteAspects(aspectIds.ToList(), localConnect, aspectResult);
                             businessResult.Merge(aspectResult);
                         }
                     }

@@ -137,13 +137,13 @@ namespace Lanlavik.PV.Core.List.Crop
                             BotanicalSpeciesId = botanicalSpeciesId,
                             DisplayOnlyVisibleInList = false,
                             FilterInfoLevels = filter.FilterInfoLevels
-                        }, connect, BR);
+                        }, connect as Progiciel.Data.Connect, BR);
                         GrowthStageCollection lookupGrowthStages = cropDal.LoadGrowthStages(new GrowthStageFilter()
                         {
                             BotanicalSpeciesId = botanicalSpeciesId,
                             DataKinds = DataKinds.Global,
                             FilterInfoLevels = filter.FilterInfoLevels
-                        }, connect, BR);
+                        }, connect as Progiciel.Data.Connect, BR);
 
                         foreach (Variety v in lookupVarieties)
                         {
@@ -200,7 +200,7 @@ namespace Lanlavik.PV.Core.List.Crop
             // The lookup level is forced; see the comment on the filter. The crops are loaded
             // before any delete, because the botanical species ids and aspect ids are needed after
             // the crop rows are gone.
-            LookupCropCollection lookupCrops = loadService.LoadCrops(lookupFilter, connect, out BusinessResult loadBR);
+            LookupCropCollection lookupCrops = loadService.LoadCrops(lookupFilter, connect as Progiciel.Data.Connect, out BusinessResult loadBR);
             BR.Merge(loadBR);
 
             if (!BR.IsSuccess)
@@ -216,7 +216,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 IsLockedOnly = false,
                 FilterInfoLevels = filter.FilterInfoLevels
             };
-            BR.Merge(phytoDal.DeletePhytoUses(cropIds, phytoFilter, connect));
+            BR.Merge(phytoDal.DeletePhytoUses(cropIds, phytoFilter, connect as Progiciel.Data.Connect));
             if (!BR.IsSuccess)
             {
                 return;
@@ -282,7 +282,7 @@ namespace Lanlavik.PV.Core.List.Crop
             {
                 FilterInfoLevels = filter.FilterInfoLevels
             };
-            BR.Merge(new HarvestDalService().DeleteHarvests(cropIds, applyUnityRules: true, harvestFilter, connect));
+            BR.Merge(new HarvestDalService().DeleteHarvests(cropIds, deleteCustomHarvest: true, harvestFilter, connect as Progiciel.Data.Connect));
             if (!BR.IsSuccess)
             {
                 return;
@@ -296,7 +296,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 BusinessResult webMappingBR = new BusinessResult();
                 AspectDalService.DeleteAspects(lookupCrops.Where(lookupCrop => lookupCrop.AspectId.HasValue)
                                                        .Select(lookupCrop => lookupCrop.AspectId.Value).ToList(),
-                                               connect, webMappingBR);
+                                               connect as Progiciel.Data.Connect, webMappingBR);
                 BR.Merge(webMappingBR);
             }
 

@@ -66,12 +66,12 @@ namespace Lanlavik.PV.Core.List.Crop
 
 
 				// LoadCrops
-				var cropById = LoadCrops( crops.Select( i => i.Id.Value ), ctx.Connection );
+				var cropById = LoadCrops( crops.Select( i => i.Id.Value ), ctx.Connection as Progiciel.Data.Connect );
 
 
 				// Runs before any update, because it compares the incoming crops with the copies
 				// loaded just above.
-				DeleteIECropAssociations( crops, cropById, ctx.Connection );
+				DeleteIECropAssociations( crops, cropById, ctx.Connection as Progiciel.Data.Connect );
 
 
 				foreach ( var curCrop in crops )
@@ -89,12 +89,12 @@ namespace Lanlavik.PV.Core.List.Crop
 						// being matched by its id from before the swap.
 						fertiCropId = curCrop.Id;
 						var aspectDs = new AspectDalService( SyncConcept.Phyto );
-						aspectDs.UpdateAspects( false, new AspectCollection { curCrop.CropDescription.Aspect }, ctx.Connection, BR );
+						aspectDs.UpdateAspects( false, new AspectCollection { curCrop.CropDescription.Aspect }, ctx.Connection as Progiciel.Data.Connect, BR );
 
 						// When the crop is missing, this either records a not-exist error or
 						// inserts the crop. The continue then also skips UpdateExportInfo for that
 						// crop.
-						var isBotaSpeChanged = IsBotaSpeChanged( curCrop, cropFilter, ctx.Connection, out var isOKToContinue );
+						var isBotaSpeChanged = IsBotaSpeChanged( curCrop, cropFilter, ctx.Connection as Progiciel.Data.Connect, out var isOKToContinue );
 						if ( !isOKToContinue )
 							continue;
 
@@ -246,7 +246,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
 			var levels = HarvestInfoLevels.Description;
 
-			new HarvestRuleService().CheckHarvestUnicity( harvest, true, session.Connection, BR );
+			new HarvestRuleService().CheckHarvestUnicity( harvest, true, session.Connection as Progiciel.Data.Connect, BR );
 
 			if ( BR.AllViolations( BusinessErrorKindsPV.EntityRef.Unicity ) is { Count: > 0 } )
 			{
@@ -304,7 +304,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
 			BR.Merge( HarvestDalService.UpdateHarvests( new HarvestCollection { harvest }
 				, new HarvestFilter { InfoLevels = levels, FilterInfoLevels = cropFilter.FilterInfoLevels }
-				, session.Connection ) );
+				, session.Connection as Progiciel.Data.Connect ) );
 		}
 
 		private void DeleteIECropAssociations( IEnumerable<Common.List.Crop.Crop> currentCrops, Dictionary<Guid, Common.List.Crop.Crop> prevCrops, Connect connect )
@@ -344,19 +344,19 @@ namespace Lanlavik.PV.Core.List.Crop
 					}
 				};
 
-				new HarvestRuleService().CheckHarvestUnit( harvest, session.Connection, brTemp );
+				new HarvestRuleService().CheckHarvestUnit( harvest, session.Connection as Progiciel.Data.Connect, brTemp );
 				// The harvest is rewritten with the crop's yield unit only when CheckHarvestUnit
 				// reports an error-level violation.
 				if( brTemp.HasViolations(BusinessViolationLevel.Error)) 
 					BR.Merge( HarvestDalService.UpdateHarvests( new HarvestCollection { harvest }
 						, new HarvestFilter { InfoLevels = HarvestInfoLevels.HarvestCropMainHarvestRule_LoadCropMainUnitDescription, FilterInfoLevels = cropFilter.FilterInfoLevels }
-						, session.Connection ) );
+						, session.Connection as Progiciel.Data.Connect ) );
 
 				// Plots are loaded with no default filter settings, so only the crop id and the
 				// plot kind restrict the result.
-				var idsPlot = PlotDalService.LoadPlotIds( new PlotFilter { DefaultFilterSettings = null, CropIds = crop.Id.Value.Yield().ToList() }, PVPlotKinds.AnyDefinedNotDeleted, session.Connection, BR );
-				PlotDalService.ClearVariety( idsPlot, session.Connection, BR );
-				PlotDalService.ClearInvalidCropDestination( idsPlot, session.Connection, BR );
+				var idsPlot = PlotDalService.LoadPlotIds( new PlotFilter { DefaultFilterSettings = null, CropIds = crop.Id.Value.Yield().ToList() }, PVPlotKinds.AnyDefinedNotDeleted, session.Connection as Progiciel.Data.Connect, BR );
+				PlotDalService.ClearVariety( idsPlot, session.Connection as Progiciel.Data.Connect, BR );
+				PlotDalService.ClearInvalidCropDestination( idsPlot, session.Connection as Progiciel.Data.Connect, BR );
 				BR.Merge( WanakaOrderDalService.DeleteOrderPlotIfBotanicalSpeciesChanged( idsPlot, crop.CropDescription.BotanicalSpecies.Id, session.Connection ) );
 			}
 

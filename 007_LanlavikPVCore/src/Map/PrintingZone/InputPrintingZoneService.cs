@@ -305,7 +305,7 @@ namespace Lanlavik.PV.Core.Map.PrintingZone
                     mapPaperSize.Size = mapReport.ImagePaperSize;
                     // The printing format is derived from the report's page dimension, orientation
                     // and legend flag.
-                    mapPaperSize.PrintingFormat = Common.MapHelper.GetPredefinedPrintingFormats(mapReport.PageDimension, mapReport.PageOrientation, mapReport.HasLegends);
+                    mapPaperSize.PrintingFormat = Common.Map.MapHelper.GetPredefinedPrintingFormats(mapReport.PageDimension, mapReport.PageOrientation, mapReport.HasLegends);
                     result.Value.Add(mapPaperSize);
                 }
 

@@ -274,7 +274,7 @@ namespace Lanlavik.PV.Core.Map.ZDH
         /// <param name="zdhs">The ZDHs.</param>
         /// <param name="connect">The connection.</param>
         /// <returns>The business result.</returns>
-        public static BusinessResult Add(ZDHCollection zdhs, ConnectBase connect)
+        public static BusinessResult Add(ZDHCollection zdhs, ConnectBase connect = null)
         {
             BusinessResult result = new BusinessResult();
 
@@ -409,7 +409,7 @@ namespace Lanlavik.PV.Core.Map.ZDH
         /// <param name="filter">The filter.</param>
         /// <param name="connect">The connect parameter.</param>
         /// <returns>Business result.</returns>
-        public static BusinessResult Delete(FilterBase filter, ConnectBase connect)
+        public static BusinessResult Delete(FilterBase filter, ConnectBase connect = null)
         {
             ParameterHelper.CheckNullParameter(filter, "filter");
 

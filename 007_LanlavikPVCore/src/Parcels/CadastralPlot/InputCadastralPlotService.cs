@@ -190,20 +190,20 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 				return result;
 			}
 			List<FunctionPV> functions = new List<FunctionPV>();
-			FunctionPV pvFunction = manager.GetFunction(((int)Lanlavik.PV.Common.Function.FunctionId.ParcelleSIEX).ToString()) as FunctionPV;
+			FunctionPV pvFunction = manager.GetFunction(((int)Lanlavik.PV.Common.Entities.Function.FunctionId.ParcelleSIEX).ToString()) as FunctionPV;
 			if (pvFunction != null)
 			{
 				functions.Add(pvFunction);
 			}
-			pvFunction = manager.GetFunction(((int)Lanlavik.PV.Common.Function.FunctionId.PARGene).ToString()) as FunctionPV;
+			pvFunction = manager.GetFunction(((int)Lanlavik.PV.Common.Entities.Function.FunctionId.PARGene).ToString()) as FunctionPV;
 			if (pvFunction != null)
 			{
 				functions.Add(pvFunction);
 			}
 			// True when the user may either create cities or add them from the referential for the
 			// Cities function; passed on to city resolution for each copied plot.
-			bool canAddFromReferential = FunctionManagerServerHelper.IsRightTypeCreation(manager, ((int)PVFunctionId.Cities).ToString())
-				|| FunctionManagerServerHelper.IsRightTypeAddFromReferential(manager, ((int)PVFunctionId.Cities).ToString());
+			bool canAddFromReferential = FunctionManagerServerHelper.IsRightTypeCreation(manager, ((int)Lanlavik.PV.Common.Entities.Function.FunctionId.Cities).ToString())
+				|| FunctionManagerServerHelper.IsRightTypeAddFromReferential(manager, ((int)Lanlavik.PV.Common.Entities.Function.FunctionId.Cities).ToString());
 			// Always true for this copy, whatever code each plot ends up with.
 			result.Value.NameGenerated = true;
 			foreach (var cadastralPlot in initPlotsResult.Value)
@@ -425,9 +425,9 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 
 			// Initialize the plot
 			InitPlotParameters initPlotParameters = new InitPlotParameters();
-			Function functionSaisieSIEX = FunctionManagerHelper.GetFunction(functions, ((int)Lanlavik.PV.Common.Function.FunctionId.ParcelleSIEX).ToString());
-			Function functionPARGene = FunctionManagerHelper.GetFunction(functions, ((int)Lanlavik.PV.Common.Function.FunctionId.PARGene).ToString());
-			Function functionSPEManaged = FunctionManagerHelper.GetFunction(functions, ((int)Lanlavik.PV.Common.Function.FunctionId.SPE).ToString());
+			Function functionSaisieSIEX = FunctionManagerHelper.GetFunction(functions, ((int)Lanlavik.PV.Common.Entities.Function.FunctionId.ParcelleSIEX).ToString());
+			Function functionPARGene = FunctionManagerHelper.GetFunction(functions, ((int)Lanlavik.PV.Common.Entities.Function.FunctionId.PARGene).ToString());
+			Function functionSPEManaged = FunctionManagerHelper.GetFunction(functions, ((int)Lanlavik.PV.Common.Entities.Function.FunctionId.SPE).ToString());
 
 			// The SIEX area kind is set only when that function is present and not forbidden.
 			if (functionSaisieSIEX != null && functionSaisieSIEX.RightType != RightType.Forbidden)
@@ -714,7 +714,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 				// load makes this lookup throw.
 				secondaryObjectMapObject.MapObject = pvMapObjectDictionary[cadastralPlot.MapObjectId];
 				secondaryObjectMapObject.MapObject.Id = secondaryObjectMapObject.SecondaryObject.MapObjectId;
-				secondaryObjectMapObject.MapObject.ObjectBusinessKindId = (int)copyToSettings.DestinationObjectBusinessKindId;
+				secondaryObjectMapObject.MapObject.ObjectBusinessKindId = copyToSettings.DestinationObjectBusinessKindId;
 				secondaryObjectMapObject.MapObject.SheetId = copyToSettings.DestinationSheetId;
 
 				secondaryObjects.Add(secondaryObjectMapObject);

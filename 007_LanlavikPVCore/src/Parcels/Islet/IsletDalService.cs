@@ -302,7 +302,7 @@ FROM @islets
                             // The plots' surface is converted the same way. A block with no plots,
                             // or a zero factor, shows a surface of 0 rather than null.
                             if (calculateSurface != null && calculateSurface > 0 && unitConversionValue != decimal.Zero)
-                                item.Surface = calculateSurface / unitConversionValue;
+                                item.Surface = calculateSurface.Value / unitConversionValue;
                             else
                                 item.Surface = 0.0M;
 
@@ -585,7 +585,7 @@ FROM @islets
                 {
                     var businessResultMapObject = new BusinessResult();
                     var mapObjectDal = new MapObjectDalService();
-                    mapObjectDal.UpdateMapObjects(mapObjects, sheetId, optimizeQuery: true, connectLocal: connect, br: businessResultMapObject, syncOperation: true);
+                    mapObjectDal.UpdateMapObjects(mapObjects, sheetId, true, connect, businessResultMapObject);
                     // Map object violations are merged only when there are some. Other results
                     // from the map object update are not propagated.
                     if (businessResultMapObject.HasViolations())
@@ -628,10 +628,10 @@ FROM @islets
                             cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@IsletId", islet.Id));
                             cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", islet.HarvestYearId));
                             cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", islet.FarmId));
-                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@Name", islet.Name, autoRTrim: false));
+                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@Name", islet.Name));
                             cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@Code", islet.Code));
-                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@Comment", islet.Comment, autoRTrim: false));
-                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@ANCode", islet.ANCode, autoRTrim: false));
+                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@Comment", islet.Comment));
+                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@ANCode", islet.ANCode));
                             // An empty or null CityId string is stored as NULL. Any other value
                             // must parse as a Guid, or new Guid throws a FormatException.
                             cmd.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@CityId", islet.CityId.IsNullOrEmpty() ? null : (Guid?)new Guid(islet.CityId)));
@@ -639,8 +639,8 @@ FROM @islets
                             cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@PVIsletKindId", (int)islet.PVIsletKind));
                             cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@MapObjectId", islet.MapObjectId));
 
-                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@PACMotivationJustification", islet.PACMotivationJustification, autoRTrim: false));
-                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@PACReferenceIsletNumber", islet.PACReferenceIsletNumber, autoRTrim: false));
+                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@PACMotivationJustification", islet.PACMotivationJustification));
+                            cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@PACReferenceIsletNumber", islet.PACReferenceIsletNumber));
                             cmd.Parameters.Add(SqlQueryService.CreateNullableIntParameter("@IsletPACMotivationId", islet.PACMotivationId));
                             cmd.Parameters.Add(SqlQueryService.CreateNullableBoolParameter("@IsModifiedToExportOnTelepac", islet.IsModifiedToExportOnTelepac));
 
@@ -1350,7 +1350,7 @@ WHERE PV.Islet.DomainId = @DomainId
                     .Where(it1 => it1.SourceMoId.HasValue && !it1.SourceMoId.Value.IsNullOrEmpty() && it1.DuplicatedMoId.HasValue && !it1.DuplicatedMoId.Value.IsNullOrEmpty())
                     .Select(it => new Tuple<Guid, Guid>(it.SourceMoId.Value, it.DuplicatedMoId.Value)).ToList(),
 
-                                   connectLocal: session.Connection as Progiciel.Connect,
+                                   sheetId: null, obkId: null, connect: session.Connection as Progiciel.Connect,
                                    br: Br);
 
                 // The temp table maps each source block to its new block, map object and aspect

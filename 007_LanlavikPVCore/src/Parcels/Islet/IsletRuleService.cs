@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 		/// <param name="islet"></param>
 		/// <param name="businessResult"></param>
 		/// <param name="connect"></param>
-		public void CheckAllowedUpdateFarm(Common.Parcels.Islet.Islet islet, BusinessResult businessResult, ConnectBase connect)
+		public void CheckAllowedUpdateFarm(Common.Parcels.Islet.Islet islet, BusinessResult businessResult, ConnectBase connect = null)
 		{
 			ParameterHelper.CheckNullParameter(islet, "islet");
 			CheckIsletUsed(islet.Id, out BusinessResult myBusinessResult, connect);
@@ -195,7 +195,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 						cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", islet.FarmId));
 						cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
-						DataAccessCommandResult res = cmd.ExecuteScalar();
+						DataAccessScalarResult res = cmd.ExecuteScalar();
 						int value = res.CommandResultAsInt.Value;
 						// 0 means the stored farm differs from the one on the islet, i.e. the farm
 						// is being changed.
@@ -286,7 +286,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 					cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", isletId));
 					cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
-					DataAccessCommandResult res = cmd.ExecuteScalar();
+					DataAccessScalarResult res = cmd.ExecuteScalar();
 					int value = res.CommandResultAsInt.Value;
 					if (value == 1)
 					{

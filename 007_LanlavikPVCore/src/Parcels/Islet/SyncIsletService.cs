@@ -124,7 +124,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
                 // Second narrowing: only ids that still exist and match the islet kind of the
                 // current sync concept (Etablissement for PrincipalFarmingPlace, otherwise Chai)
                 // are deleted, so this count is what gets reported as deleted.
-                deletedEntityIdsList = IsletDalService.LoadNoSync(loadFilter, businessResult: businessResult).Select(item => item.Id).ToList();
+                deletedEntityIdsList = IsletDalService.LoadNoSync(loadFilter, null, businessResult).Select(item => item.Id).ToList();
 
                 if (businessResult.IsSuccess && deletedEntityIdsList.Count > 0)
                 {
@@ -240,7 +240,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
             foreach (Islet islet in allEntities)
             {
                 tmpBusinessResult = new BusinessResult();
-                CheckCodeUnicity.Run(islet.Yield().ToList(), businessResult: tmpBusinessResult, functionManager: functionManager);
+                CheckCodeUnicity.Run(islet.Yield().ToList(), null, tmpBusinessResult, functionManager);
                 // On a code clash the code is reassigned among incoming islets with the same farm
                 // and harvest year; the old code is kept for the sync message and the islet is
                 // returned so the source receives its new code.
@@ -276,7 +276,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
                 filter.DefaultFilterSettings.FarmGroupIds = isletFilter.SyncFilter.FarmGroupIds;
                 filter.PVIsletKinds = syncContext.SyncConcept == SyncConcept.PrincipalFarmingPlace ? PVIsletKinds.Etablissement : PVIsletKinds.Chai;
 
-                IsletCollection loadedIslets = IsletDalService.LoadNoSync(filter, businessResult: businessResult);
+                IsletCollection loadedIslets = IsletDalService.LoadNoSync(filter, null, businessResult);
                 if (businessResult.IsSuccess && EnumerableHelper.IsNotNullOrEmpty(loadedIslets))
                 {
                     // A reloaded local copy replaces any renumbered incoming copy of the same

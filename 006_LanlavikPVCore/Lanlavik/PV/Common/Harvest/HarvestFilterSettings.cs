@@ -6,6 +6,6 @@ namespace Lanlavik.PV.Common.Harvest
     /// <summary>What the user filters the harvests on.</summary>
     public class HarvestFilterSettings
     {
-        public List<Guid> BotanicalSpeciesIds { get; set; }
+        public List<int> BotanicalSpeciesIds { get; set; }
     }
 }

@@ -365,6 +365,47 @@ namespace Lanlavik.PV.Core.Wanaka
             }
         }
 
+        /// <summary>
+        /// Takes the plots out of the Wanaka orders whose offer does not cover the botanical species their crop now has (a
+        /// crop's species changed): the species of an offer are those of PV.WanakaOffer_BotanicalSpecies, linked to the offer
+        /// or to its national offer.
+        /// </summary>
+        public static BusinessResult DeleteOrderPlotIfBotanicalSpeciesChanged(IReadOnlyCollection<Guid> plotIds, int botanicalSpeciesId, ConnectBase connect = null)
+        {
+            var br = new BusinessResult();
+            if (plotIds == null || plotIds.Count == 0)
+            {
+                return br;
+            }
+
+            const string query = @"DELETE PV.WanakaOrder_Plot
+                                    FROM PV.WanakaOrder_Plot
+                                    INNER JOIN PV.WanakaOrder ON PV.WanakaOrder.Id = PV.WanakaOrder_Plot.WanakaOrderId
+                                                             AND PV.WanakaOrder.DomainId = PV.WanakaOrder_Plot.DomainId
+                                    INNER JOIN PV.WanakaOffer ON PV.WanakaOffer.Id = PV.WanakaOrder.WanakaOfferId
+                                    WHERE PV.WanakaOrder_Plot.DomainId = @DomainId
+                                      AND PV.WanakaOrder_Plot.PlotId IN (SELECT Id FROM @PlotIds)
+                                      AND NOT EXISTS (SELECT 1 FROM PV.WanakaOffer_BotanicalSpecies
+                                                       WHERE PV.WanakaOffer_BotanicalSpecies.DomainId = @LanlavikDomainId
+                                                         AND PV.WanakaOffer_BotanicalSpecies.BotanicalSpeciesId = @BotanicalSpeciesId
+                                                         AND PV.WanakaOffer_BotanicalSpecies.WanakaOfferId IN (PV.WanakaOffer.Id, PV.WanakaOffer.NationalId));";
+            using (var con = new DataAccessSession<SqlDataExceptionHandlerWanakaOrderPlot>(connect, br))
+            {
+                using (DataAccessCommand cmd = con.CreateSqlCommand(query))
+                {
+                    cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    cmd.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds.Distinct()));
+                    cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@BotanicalSpeciesId", botanicalSpeciesId));
+                    SyncSqlQueryService.UseContextInQuery(SyncConcept, cmd);
+                    cmd.ExecuteNonQuery();
+                }
+                if (br.IsSuccess)
+                    con.Complete();
+            }
+            return br;
+        }
+
         /// <summary>The growth stages a Wanaka order can be made at (a list of the system, the same for every domain).</summary>
         public static BusinessResult<List<WanakaStageGrowth>> LoadWanakaStageGrowths(ConnectBase connect)
         {

@@ -16,5 +16,8 @@ namespace Lanlavik.PV.Engine.DataAccess
         public const ActionStatuses INPROCESS = ActionStatuses.ONGOING;
 
         public const ActionStatuses ALL = GIVEN | RETURNED | INPROCESS;
+
+        /// <summary>The confirmed (done) actions the plot's action summary reads (LoadParcelsService): the realized ones.</summary>
+        public const ActionStatuses Confirmed = ActionStatuses.Realized;
     }
 }

@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
 
         public string CadastralReferences { get; set; }
 
-        public int CulturalPracticeId { get; set; }
+        public int? CulturalPracticeId { get; set; }
 
         public Guid ObjectBusinessKindId { get; set; }
 

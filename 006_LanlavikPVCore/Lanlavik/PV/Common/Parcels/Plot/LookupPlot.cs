@@ -57,5 +57,49 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>The specifications the plot follows.</summary>
         public List<PlotSpecification> PlotSpecifications { get; set; }
+
+        // What the plot lookup (LoadParcelsService.ReadPlot) reads besides: the plot's support (its crop cycle), code,
+        // islet, crop, variety, farm and city names, year, surfaces in hectares and of its main plot, attachment,
+        // whether it is in the farm's utilised area, its kind's image, dates, destruction mode, main plot, soil kind,
+        // whether it comes from Mileos and its realized yield.
+        public Guid SupportId { get; set; }
+
+        public string Code { get; set; }
+
+        public string IsletName { get; set; }
+
+        public string CropName { get; set; }
+
+        public string VarietyName { get; set; }
+
+        public string FarmName { get; set; }
+
+        public string CityName { get; set; }
+
+        public int YearId { get; set; }
+
+        public decimal SurfaceHa { get; set; }
+
+        public decimal MainPlotSurface { get; set; }
+
+        public AttachmentKind AttachmentKind { get; set; }
+
+        public bool IsInSAU { get; set; }
+
+        public string PVPlotKindImageResourceId { get; set; }
+
+        public DateTime? SowingDate { get; set; }
+
+        public DateTime? DestructionDate { get; set; }
+
+        public int? DestructionModeId { get; set; }
+
+        public Guid MainPlotId { get; set; }
+
+        public Guid? SoilKindId { get; set; }
+
+        public bool IsMileos { get; set; }
+
+        public decimal? RealizedYield { get; set; }
     }
 }

@@ -28,5 +28,13 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public Guid FertiPlotCropId { get; set; }
 
         public Guid FertiPlotVarietyId { get; set; }
+
+        public string FertiPlotCropName { get; set; }
+
+        public string FertiPlotVarietyName { get; set; }
+
+        public int FertiPlotBotanicalSpeciesId { get; set; }
+
+        public DateTime? SowingDate { get; set; }
     }
 }

@@ -50,6 +50,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         /// <summary>The customer code of the farm's group, which the import checks with the group.</summary>
         CustomeCode = FarmGroupInformations,
         /// <summary>The farm row alone (its farm group, which an import asks for).</summary>
-        Parent = Farm
+        Parent = Farm,
+        /// <summary>The farms the PC-format settings sync sends with their commercial relation (their company).</summary>
+        CommercialRelationService = CompanyInfo
     }
 }

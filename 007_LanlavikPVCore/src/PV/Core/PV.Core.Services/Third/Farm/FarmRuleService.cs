@@ -141,9 +141,9 @@ namespace Lanlavik.PV.Core.Third.Farm
                                 // would be sent.
                                 command.Parameters.Clear();
                                 command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PlotTrace", (int)PlotKind.Trace));
-                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@IsletTrace", (int)IsletKind.Trace));
-                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@CadastralPlotTrace", (int)CadastralPlotKind.Trace));
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@PlotTrace", (int)Lanlavik.PV.Common.Parcels.Plot.PVPlotKinds.Trace));
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@IsletTrace", (int)Lanlavik.PV.Common.Parcels.Islet.PVIsletKinds.Trace));
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@CadastralPlotTrace", (int)Lanlavik.PV.Common.Parcels.CadastralPlot.PVCadastralPlotKind.Trace));
                                 command.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", farmId));
 
                                 int? commandResult = command.ExecuteScalar().CommandResultAsInt;

@@ -1,0 +1,11 @@
+using Lanlavik.PV.Sync;
+
+namespace Lanlavik.PV.Core.Map
+{
+    /// <summary>
+    /// Contrat du service SyncPCFormatMapStreamingService
+    /// </summary>
+    public interface ISyncPCFormatMapStreamingService : ISyncService
+    {
+    }
+}
