@@ -139,14 +139,16 @@ namespace Lanlavik.PV.Common.Sync
         NoSync = None,
         Save = Write,
         GetServerFullSynchronizationData = IdsSync,
-        All = 61,
+        All = 68,
         Select = All,
         Load = All,
-        SynchronizeDelete = 63,
-        DeleteEntity = 64,
+        SynchronizeDelete = 69,
+        DeleteEntity = 70,
         /// <summary>The farm loads' name of the deletes a synchronisation reads (only the ids are filled).</summary>
         Synchronize = Delete,
         /// <summary>No step: the cadastral plot sync clears it around a load outside the change tracking.</summary>
-        Unknown = None
+        Unknown = None,
+        /// <summary>The used concepts a device asks for, read whole whatever the changes (the used-concept sync).</summary>
+        Read = 67
     }
 }
