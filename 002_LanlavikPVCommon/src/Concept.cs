@@ -138,6 +138,13 @@ namespace Lanlavik.PV.Common
         Exploitation = Farm,
         ExploiteMachine = Equipment,
         Phytosanitary = Phyto,
-        Seed = 77
+        Seed = 77,
+
+        // The concepts the action services read ids and switched ids of; numbers chosen.
+        Guidance = 78,
+        ActionGuidance = 79,
+        Advice = 80,
+        ActionSupply = 81,
+        StockBatchNumber = 82
     }
 }

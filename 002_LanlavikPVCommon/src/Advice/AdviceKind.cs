@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common.Advice
         Forecast = 8,
         /// <summary>The fertilization advices the ferti upgrade reads and FertiDalService counts (those of the ferti plots).</summary>
         Fertilization = FertiPlot,
-        Fertiliser = FertiPlot
+        Fertiliser = FertiPlot,
+        /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
+        Application = FertiPlot
     }
 }

@@ -55,6 +55,9 @@ namespace Lanlavik.PV.Common.Parcels
         // islet copy creates (their estimated or eligible surface).
         PlotKindUnit = CadastralPlot,
         EstimatedSurface = Plot,
-        Eligible = Plot
+        Eligible = Plot,
+        // The names the action DAL gives the surface unit of the plots (their hectares).
+        PlotData = Plot,
+        HA = Plot
     }
 }
