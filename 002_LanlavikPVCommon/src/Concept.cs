@@ -78,6 +78,10 @@ namespace Lanlavik.PV.Common
 
         /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
         FarmWorker = Farm,
+        /// <summary>The islet sheet's concept (the ALRARIX islet updater loads it): the islets drawn on the map.</summary>
+        Islet = SIG_Islet,
+        /// <summary>The images of the plots a cadastral plot copy makes: the plots drawn on the map.</summary>
+        SP = SIG_Plot,
 
         // The import/export concepts (PV.IE_Concept.ConceptId, the association keys' concepts, the sheets the imports
         // draw on); the upper-case names are those the association savers give the concepts above. Numbers chosen.
@@ -101,7 +105,6 @@ namespace Lanlavik.PV.Common
         ThirdFarm = 49,
         Contact = 50,
         ImportFarmGroup = 51,
-        Islet = 52,
         Ilot = Islet,
         Lot = 53,
         CadastralPlot = 54,
@@ -126,6 +129,13 @@ namespace Lanlavik.PV.Common
         MapPlotSheet = 73,
         MapSoilAnalysisSheet = 74,
         SheetSNA = 75,
-        SheetZDH = 76
+        SheetZDH = 76,
+
+        // The names the export gives the concepts it exports (the farms, their equipment, the phyto and seed supplies);
+        // Seed's number is chosen.
+        Exploitation = Farm,
+        ExploiteMachine = Equipment,
+        Phytosanitary = Phyto,
+        Seed = 77
     }
 }
