@@ -77,6 +77,9 @@ namespace Lanlavik.PV.Common
         SIG_SoilAnalysis = 44,
 
         /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
-        FarmWorker = Farm
+        FarmWorker = Farm,
+
+        /// <summary>The organisms synchronised with the AgroServer task (the concept id of its server sync version); number chosen.</summary>
+        Organism = 45
     }
 }

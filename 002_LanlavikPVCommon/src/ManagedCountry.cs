@@ -33,6 +33,14 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("UnitedKingdom", "GB")]
         UnitedKingdom,
         /// <summary>No country (no filter on the country).</summary>
-        None = Undefined
+        None = Undefined,
+        [EnumValueDescription("Portugal", "PT")]
+        Portugal = 13,
+        [EnumValueDescription("Hungary", "HU")]
+        Hungary = 14,
+        /// <summary>The names the smartphone plot map load gives France, Italy and mainland Spain.</summary>
+        FR = France,
+        Italia = Italy,
+        MainlandSpain = Spain
     }
 }

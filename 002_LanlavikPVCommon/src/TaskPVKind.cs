@@ -34,6 +34,8 @@ namespace Lanlavik.PV.Common
         TreatmentTools = 24,
         /// <summary>The collaborative platform's names of the export and import tasks.</summary>
         TaskPVExport = Export,
-        TaskPVImport = Import
+        TaskPVImport = Import,
+        /// <summary>The domain's synchronisation with the organisms' server (number chosen).</summary>
+        AgroServer = 25
     }
 }

@@ -17,6 +17,11 @@ namespace Lanlavik.Diagnostics
             System.Diagnostics.Trace.WriteLine(message, level.ToString());
         }
 
+        public static void Write(string message)
+        {
+            Write(message, TraceLevel.Info);
+        }
+
         public static void Write(string message, TraceLevel level)
         {
             System.Diagnostics.Trace.Write(message, level.ToString());

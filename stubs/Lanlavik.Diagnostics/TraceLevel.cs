@@ -11,6 +11,7 @@ namespace Lanlavik.Diagnostics
         Debug = 5,
         Critical = 6,
         High = 7,
-        Variable = 8
+        Variable = 8,
+        Fatal = Critical
     }
 }

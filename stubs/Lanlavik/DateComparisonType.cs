@@ -26,6 +26,8 @@ namespace Lanlavik
         /// <summary>Date and time of day are compared, and equal dates count: IsLessThan and IsGreaterThan hold for them too.</summary>
         LessThanOrEqual = 4,
         Date = DateOnly,
-        Year = 5
+        Year = 5,
+        /// <summary>The first date is strictly before the second.</summary>
+        Inferior = Before
     }
 }

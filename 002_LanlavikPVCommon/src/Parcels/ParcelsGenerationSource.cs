@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common.Parcels
         Island = 1,
 
         /// <summary>From the plots of the source year.</summary>
-        PlotUsage = 2
+        PlotUsage = 2,
+
+        /// <summary>The names the smartphone plot generation gives the two sources.</summary>
+        IsletsOnly = Island,
+        PlotsOnly = PlotUsage
     }
 }

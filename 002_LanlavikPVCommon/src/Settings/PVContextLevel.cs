@@ -86,6 +86,14 @@ namespace Lanlavik.PV.Common.Settings
         Activity = User,
         Context = User,
         DeclarantFarm = Domain,
-        FarmGroup = Domain
+        FarmGroup = Domain,
+        // Names the customer migration, the plot generation, the plot map load and the device sync trace give: the
+        // current third's (ThirdParty, UserCompany) or the domain's row (CompanyDomain, BasicConceptSettings for the map
+        // settings, GroupSetter for a debug parameter switched for the whole domain).
+        ThirdParty = User,
+        UserCompany = User,
+        CompanyDomain = Domain,
+        BasicConceptSettings = Domain,
+        GroupSetter = Domain
     }
 }

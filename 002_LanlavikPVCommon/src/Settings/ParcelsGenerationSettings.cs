@@ -21,5 +21,14 @@ namespace Lanlavik.PV.Common.Settings
         public short IsSIEKept { get; set; }
 
         public bool IsRetakeRealizedActions { get; set; }
+
+        /// <summary>The harvest year the plots are generated from.</summary>
+        public Guid PlotSourceHarvestYearId { get; set; }
+
+        /// <summary>The harvest year the islets are generated from.</summary>
+        public Guid IsletSourceHarvestYearId { get; set; }
+
+        /// <summary>The harvest year generated.</summary>
+        public Guid DestinationHarvestYearId { get; set; }
     }
 }

@@ -77,6 +77,10 @@ namespace Lanlavik.PV.Common.Sync
         SyncFoundationToPowerVision = 49,
         PowerVision = 50,
         /// <summary>A load pushed back from the PC to a device (the farm labour teams sent to the mobile); number chosen.</summary>
-        Backward = 51
+        Backward = 51,
+        // The modes the smartphone and console merges set around a load of the stored rows by ids, outside the changes
+        // of the synchronisation (all elements).
+        OnlyUpdateData = AllElements,
+        NoSync = AllElements
     }
 }

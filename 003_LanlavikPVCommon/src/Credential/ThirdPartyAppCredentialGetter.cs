@@ -39,6 +39,17 @@ namespace Lanlavik.PV.Common.Credential
             return GetSecret(KeyVaultConstants.ASSISTANCE_ACTION_USER_ACCESS_KEY);
         }
 
+        /// <summary>
+        /// The clear login and password of a third-party application (<see cref="ThirdPartyAppCredentialDal"/> names
+        /// them), read from the vault's secrets "code-LOGIN" and "code-ACCESS-KEY"; null when the vault cannot give them.
+        /// </summary>
+        public void GetDecryptedCredential(string code, out string login, out string password)
+        {
+            ParameterHelper.CheckNullParameter(code, nameof(code));
+            login = GetSecret(code + "-LOGIN");
+            password = login == null ? null : GetSecret(code + "-ACCESS-KEY");
+        }
+
         private string GetSecret(string secretName)
         {
             try

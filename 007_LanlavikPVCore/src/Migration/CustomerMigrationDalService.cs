@@ -1,6 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
-using IP.Data.MWC;
+using Lanlavik.PV.Common.Migration;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

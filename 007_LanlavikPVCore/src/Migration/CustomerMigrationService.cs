@@ -10,6 +10,7 @@ using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using Microsoft.Data.SqlClient;
 using Lanlavik.PV.Common.Credential;
+using Lanlavik.PV.Common.Migration;
 using System.Data.Common;
 
 
@@ -318,7 +319,7 @@ namespace Lanlavik.PV.Core.Migration
         /// </summary>
         public BusinessResult<int> GetDefaultProjectionSystemCode(string countryIsoCode3)
         {
-            return CustomerMigrationDalService.GetDefaultProjectionSystemCode(countryIsoCode3);
+            return CustomerMigrationDalService.GetDefaultProjectionSystemCode(countryIsoCode3, null);
         }
 
         /// <summary>

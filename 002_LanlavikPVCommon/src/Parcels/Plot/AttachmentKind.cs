@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Crop list filter: the crops of organic farming, with no filter on the attachment either.</summary>
         Organic = 6,
         Undefined = 7,
-        Forest = 8
+        Forest = 8,
+        /// <summary>The name the smartphone plot merge gives the crops attached to plantings (their planted grapes).</summary>
+        Group = Planting
     }
 }

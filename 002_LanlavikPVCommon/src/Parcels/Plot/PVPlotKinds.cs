@@ -97,6 +97,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NonUndersownPrecedent = NextUndersown,
 
         /// <summary>The plots whose surface is the farm's utilised agricultural area (the effluent stocks' farm surface): the main plots.</summary>
-        UtilizedAgriculturalArea = Main
+        UtilizedAgriculturalArea = Main,
+
+        /// <summary>The name the smartphone plot merge gives the undersown plot sown before the main crop (beside MainPlot, SecondaryPlot).</summary>
+        PreviousUndersownPlot = PreviousUndersown
     }
 }

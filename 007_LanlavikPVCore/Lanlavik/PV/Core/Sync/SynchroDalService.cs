@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Core.Sync
     /// <summary>
     /// Accès aux données de la synchro
     /// </summary>
-    public class SynchroDalService
+    public partial class SynchroDalService
     {
         /// <summary>
         /// Version "sync" courante de la base (version du suivi des modifications)
