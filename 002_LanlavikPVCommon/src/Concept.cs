@@ -145,6 +145,9 @@ namespace Lanlavik.PV.Common
         ActionGuidance = 79,
         Advice = 80,
         ActionSupply = 81,
-        StockBatchNumber = 82
+        StockBatchNumber = 82,
+
+        /// <summary>The organisms synchronised with the AgroServer task (the concept id of its server sync version); number chosen.</summary>
+        Organism = 83
     }
 }
