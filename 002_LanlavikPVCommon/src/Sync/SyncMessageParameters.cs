@@ -30,14 +30,12 @@ namespace Lanlavik.PV.Common.Sync
 
         public Lanlavik.PV.Common.Equipment.EquipmentInfoLevels EquipmentInfoLevels { get; set; }
 
-        /// <summary>The blocks of the actions a synchronisation loads and writes.</summary>
+        /// <summary>The blocks of the actions a synchronisation loads, writes and sends.</summary>
         public Lanlavik.PV.Common.Action.ActionInfoLevels ActionInfoLevels { get; set; }
 
         public Lanlavik.PV.Common.Third.CompanyLabor.CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
 
-        /// <summary>The parts of the actions a synchronisation sends, and whether their times are left out.</summary>
-        public Lanlavik.PV.Common.Action.ActionInfoLevels ActionInfoLevels { get; set; }
-
+        /// <summary>Whether the actions a synchronisation sends leave out their times.</summary>
         public bool IsActionTimeExcluded { get; set; }
     }
 }
