@@ -36,6 +36,8 @@ namespace Lanlavik.PV.Common
         TaskPVExport = Export,
         TaskPVImport = Import,
         /// <summary>The synchronisation of the actions (its code names it); number chosen.</summary>
-        Action = 25
+        Action = 25,
+        /// <summary>The domain's synchronisation with the organisms' server (number chosen).</summary>
+        AgroServer = 26
     }
 }

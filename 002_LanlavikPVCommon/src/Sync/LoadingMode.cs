@@ -96,6 +96,10 @@ namespace Lanlavik.PV.Common.Sync
         OnlyOldData = Simple,
         FirstTime = AllElements,
         Minimal = 52,
-        KeepContext = 53
+        KeepContext = 53,
+        // The modes the smartphone and console merges set around a load of the stored rows by ids, outside the changes
+        // of the synchronisation (all elements).
+        OnlyUpdateData = AllElements,
+        NoSync = AllElements
     }
 }

@@ -34,6 +34,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Harvesting = Other,
         NotSpecified = None,
         NoPlotLinked = None,
-        NotApplicable = None
+        NotApplicable = None,
+        /// <summary>The name the smartphone plot merge gives the crops attached to plantings (their planted grapes).</summary>
+        Group = Planting
     }
 }
