@@ -1,5 +1,7 @@
 // Stand-in for Lanlavik.Data.CloneableManager: deep copies of objects and lists (through a JSON round trip of their public properties).
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text.Json;
 
 namespace Lanlavik.Data
@@ -14,6 +16,36 @@ namespace Lanlavik.Data
                 return default(T);
             }
             return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(source));
+        }
+
+        /// <summary>
+        /// Gives the destination a deep copy of the source's public properties (a destination list gets a deep copy of each
+        /// item of the source added, as the list form does).
+        /// </summary>
+        public static void DeepCopy<T>(T source, T destination) where T : class
+        {
+            if (source == null || destination == null)
+            {
+                return;
+            }
+            if (source is IEnumerable items && destination is IList list)
+            {
+                foreach (object item in items)
+                {
+                    list.Add(item == null ? null : JsonSerializer.Deserialize(JsonSerializer.Serialize(item, item.GetType()), item.GetType()));
+                }
+                return;
+            }
+            object copy = JsonSerializer.Deserialize(JsonSerializer.Serialize(source, source.GetType()), source.GetType());
+            foreach (PropertyInfo property in destination.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                PropertyInfo sourceProperty = copy.GetType().GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance);
+                if (property.CanWrite && property.GetIndexParameters().Length == 0 && sourceProperty != null && sourceProperty.CanRead
+                    && sourceProperty.GetIndexParameters().Length == 0 && property.PropertyType.IsAssignableFrom(sourceProperty.PropertyType))
+                {
+                    property.SetValue(destination, sourceProperty.GetValue(copy));
+                }
+            }
         }
 
         /// <summary>Adds to the destination a deep copy of each item of the source.</summary>

@@ -39,6 +39,17 @@ namespace Lanlavik.Data
             return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The resource key of the member: the one its EnumValueDescription gives, else "EnumType.Member" (the key
+        /// GetResourceString reads).</summary>
+        public static string GetResourceId(this Enum value)
+        {
+            if (value == null)
+                return null;
+
+            EnumValueDescriptionAttribute attribute = value.GetType().GetField(value.ToString())?.GetCustomAttribute<EnumValueDescriptionAttribute>();
+            return attribute?.ResourceKey ?? value.GetType().Name + "." + value;
+        }
+
         /// <summary>The data values of the single-bit members set in a flags value (aliases of one bit counted once); "0" for
         /// a value with no bit set.</summary>
         public static System.Collections.Generic.IEnumerable<string> GetFlagedDataValues<TEnum>(TEnum value) where TEnum : struct, Enum

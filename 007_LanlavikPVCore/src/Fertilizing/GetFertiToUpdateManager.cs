@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 loadPlotIdsParams.CropIds = _currentParameters.CropIds;
                 loadPlotIdsParams.VarietyIds = _currentParameters.VarietyIds;
 
-                _plotToComputeIds.UnionWith(PlotDalService.LoadPlotIdsFromPlot(loadPlotIdsParams, currentBusinessResult: _currentBusinessResult));
+                _plotToComputeIds.UnionWith(PlotDalService.LoadPlotIdsFromPlot(loadPlotIdsParams, null, _currentBusinessResult));
                 if (!_currentBusinessResult.IsSuccess) return;
             }
             if(_currentParameters.PlotIds.IsNotNullOrEmpty())
@@ -193,7 +193,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             loadPlotIdsParams.OnlyFertiCropToReinitialize = true;
 
             _changingCropPlotIds = new HashSet<Guid>();
-            _changingCropPlotIds.UnionWith(PlotDalService.LoadPlotIdsFromFertiPlot(loadPlotIdsParams, currentBusinessResult: _currentBusinessResult));
+            _changingCropPlotIds.UnionWith(PlotDalService.LoadPlotIdsFromFertiPlot(loadPlotIdsParams, null, _currentBusinessResult));
         }
 
         private void GetChangingAllPlotIds()
@@ -205,7 +205,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 LoadPlotIdsParams loadPlotsByCrop = GetLoadPlotIdsParams();
                 loadPlotsByCrop.CropIds = _currentParameters.CropIds;
 
-                _changingAllPlotIds.UnionWith(PlotDalService.LoadPlotIdsFromFertiPlot(loadPlotsByCrop, currentBusinessResult: _currentBusinessResult));
+                _changingAllPlotIds.UnionWith(PlotDalService.LoadPlotIdsFromFertiPlot(loadPlotsByCrop, null, _currentBusinessResult));
                 if (!_currentBusinessResult.IsSuccess) return;
 
                 // Plots whose crop plan is to be reset are taken out here, so a plot is either
@@ -220,7 +220,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 loadPlotsByVariety.VarietyIds = _currentParameters.VarietyIds;
                 loadPlotsByVariety.FertiPlotFertilizerIds = _currentParameters.FertilizerIds;
 
-                _changingAllPlotIds.UnionWith(PlotDalService.LoadPlotIdsFromFertiPlot(loadPlotsByVariety, currentBusinessResult: _currentBusinessResult));
+                _changingAllPlotIds.UnionWith(PlotDalService.LoadPlotIdsFromFertiPlot(loadPlotsByVariety, null, _currentBusinessResult));
             }
         }
 
@@ -367,7 +367,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         private void LoadActions(ActionFilter actionFilter)
         {
-            BusinessResult<Dictionary<Guid, HashSet<Guid>>> loadActionIdsWithDependencyResult = ActionDalService.LoadActionIdsWithDependency(actionFilter);
+            BusinessResult<Dictionary<Guid, HashSet<Guid>>> loadActionIdsWithDependencyResult = ActionDalService.LoadActionIdsWithDependency(actionFilter, null);
             _currentBusinessResult.Merge(loadActionIdsWithDependencyResult);
             if (!_currentBusinessResult.IsSuccess || loadActionIdsWithDependencyResult.Value.IsNullOrEmpty()) return;
 

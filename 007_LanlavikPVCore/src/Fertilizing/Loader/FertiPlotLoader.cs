@@ -236,7 +236,7 @@ AND PV.FertiPlot.Id IN (SELECT Id FROM @Ids)";
 		/// creating, missing fertilisation plots are created in memory with new ids. Otherwise the
 		/// plot id is reported through uninitializedPlotIds.
 		/// </summary>
-		public FertiPlots Load(FertiPlotFilter filter, List<Guid> uninitializedPlotIds)
+		public FertiPlots Load(FertiPlotFilter filter, List<Guid> uninitializedPlotIds = null)
 		{
 			_fertiPlots = new FertiPlots();
 			_filter = filter;
