@@ -101,13 +101,20 @@ namespace Lanlavik.PV.Common.Threshold
 
         /// <summary>How many ferti plots the ferti plot load reads at once in a synchronisation; number chosen.</summary>
         FertiPlot = 66,
+        /// <summary>How many harvests a synchronisation reads at once; number chosen.</summary>
+        HarvestThresholdConcept = 67,
+        /// <summary>How many cadastral plots a load reads at once (the cadastral plot DAL names it PlotKind); number chosen.</summary>
+        PlotKind = 68,
+        /// <summary>The most plots the plot lookup loads (Plot).</summary>
+        IlotSansParcellaire = Plot,
+        General = GeneralThreshold,
 
         /// <summary>How many advices a synchronisation, and the advice list of the farms, read at once; numbers chosen.</summary>
-        HealthRecordSynchronisation = 67,
-        AdvicesFarmListDisplay = 68,
-        Advice = 69,
+        HealthRecordSynchronisation = 69,
+        AdvicesFarmListDisplay = 70,
+        Advice = 71,
         /// <summary>How many soil analyses a load reads at once; number chosen.</summary>
-        SoilAnalysis = 70,
+        SoilAnalysis = 72,
 
         // The names the PC-format supply inventory and invoice syncs give: the supply entries (stock), and no threshold.
         SupplyEntry = SupplyEntryStock,

@@ -21,6 +21,9 @@ namespace Lanlavik.PV.Common
         PGIEtALRARIX = PVPlotKinds.Generic,
         Trace = PVPlotKinds.Trace,
         PreviousUndersownPlot = Undersownplot,
+        /// <summary>The plots whose crops run past a date (the plot DAL's crop and intercrop plots).</summary>
+        Crop = MainPlot,
+        InterCrop = PVPlotKinds.CIP,
         /// <summary>The plots the advice list of the farms counts: the main plots and the secondary plots (a pasture
         /// kind is not in the first commit: the secondary plot is chosen).</summary>
         Parcel = MainPlot,
