@@ -1010,7 +1010,7 @@ namespace Lanlavik.PV.Core.Export
             // The settings are loaded by a fixed settings id at domain level. A load that is not
             // the expected type leaves spsPlot null.
             var spsPlot = new EconomicMarginPrintingSettingsDalService().LoadSettings(PVContextLevel.Domain, new Guid("138268B7-E803-4793-BB47-1607036A4B0E"), null, out businessResult) as EconomicMarginPrintingSettings;
-            spsPlot.EconomicUserSettings = new EconomicUserSettingsDalService().LoadSettings(PVContextLevel.Domain, out BusinessResult br);
+            spsPlot.EconomicUserSettings = (EconomicUserSettings)new EconomicUserSettingsDalService().LoadSettings(PVContextLevel.Domain, out BusinessResult br);
             businessResult.Merge(br);
 
             // Uses the support linked to the plot, not the plot id itself.
@@ -1610,7 +1610,7 @@ namespace Lanlavik.PV.Core.Export
             const string CONST_ORDER_SUPPLY = " ORDER BY PINTERVAPPRO_CODECIBLE DESC";
             BusinessResult brFromGetUnitPreference;
             EconomicMarginPrintingSettings spsSupply = new();
-            spsSupply.EconomicUserSettings = new EconomicUserSettingsDalService().LoadSettings(PVContextLevel.Domain, out brFromGetUnitPreference);
+            spsSupply.EconomicUserSettings = (EconomicUserSettings)new EconomicUserSettingsDalService().LoadSettings(PVContextLevel.Domain, out brFromGetUnitPreference);
             successBR.Merge(other: brFromGetUnitPreference);
 
             var plotSupplyFilter = new PlotActionSupportSupplyPrintingFilter
@@ -2922,7 +2922,7 @@ namespace Lanlavik.PV.Core.Export
                 return result;
             }
 
-            var businessResultBlockedByCountry = _siexRuleService.GetManagementUnits(new() { sIEXExportCUEParameters.FarmId });
+            var businessResultBlockedByCountry = _siexRuleService.GetManagementUnits(new List<Guid> { sIEXExportCUEParameters.FarmId });
             result.Br.Merge(businessResultBlockedByCountry);
 
             if (!result.Br.IsSuccess)

@@ -324,7 +324,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         /// only the listed variables are evaluated. All results end up in
         /// fertiEngineData.FertiEngineDataOut.
         /// </summary>
-        public override void Calc(Guid fertiPlotId, FertiElements fertiElement, FertiEngineData fertiEngineData, List<string> fertiVariables)
+        public override void Calc(Guid fertiPlotId, FertiElements fertiElement, FertiEngineData fertiEngineData, List<string> fertiVariables = null)
         {
             var boDalService = new BOFertiDalService();
             BusinessResult businessResult = new BusinessResult();

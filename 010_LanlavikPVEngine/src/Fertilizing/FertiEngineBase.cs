@@ -30,7 +30,7 @@ public abstract class FertiEngineBase
     /// Méthode de calcul de la fumure
     /// </summary>
     public abstract void Calc(Guid fertiPlotId, FertiElements fertiElement, FertiEngineData fertiEngineData,
-        List<string> fertiVariables);
+        List<string> fertiVariables = null);
 
     public abstract FertiMethod GetFertiMethod(FertiMainFormulaParameters fertiMainFormulaParameters, Connect connect = null);
 

@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
+using Lanlavik.PV.Core.Analysis.SoilAnalysis;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Engine.Fertilizing;

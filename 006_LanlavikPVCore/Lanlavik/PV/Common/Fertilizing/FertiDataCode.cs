@@ -16,5 +16,11 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         /// <summary>Ferti crops of pastures, whose fertilization follows the pasture rules.</summary>
         public static readonly HashSet<string> PasturedFertiCropCodes = new HashSet<string>();
+
+        /// <summary>Ferti crops of canola, which the Farmstar N advice leaves out.</summary>
+        public static readonly HashSet<string> CanolaCodes = new HashSet<string>();
+
+        /// <summary>Ferti crops the Farmstar tool handles.</summary>
+        public static readonly HashSet<string> FarmstarCompatibleCropCodes = new HashSet<string>();
     }
 }

@@ -67,5 +67,12 @@ namespace Lanlavik.PV.Common.Fertilizing
         public const string F_X_PCN = "F_X_PCN";
 
         public const string F_X_S = "F_X_S";
+
+        /// <summary>True when the code is one of the main formulas above (a method whose formula the engine can run).</summary>
+        public static bool IsAvailable(string code)
+        {
+            return code != null && typeof(FertiMainFormulaCode).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                .Any(field => field.IsLiteral && code.Equals(field.GetRawConstantValue()));
+        }
     }
 }
