@@ -40,6 +40,8 @@ namespace Lanlavik.PV.Common
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,
+        /// <summary>The import's name of the organism customers.</summary>
+        Organization = Organism,
         Organisme = Organism,
         Supplier = 21,
         /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>

@@ -12,6 +12,9 @@ namespace Lanlavik.PV.Common
         /// <summary>After the task it follows has succeeded (the document tasks); number chosen.</summary>
         AfterSuccess = 4,
         /// <summary>Once at the first synchronisation, then at each launch (the referential tasks a new domain is given); number chosen.</summary>
-        SynchronizationOnceAndAfterEachNextLaunch = 5
+        SynchronizationOnceAndAfterEachNextLaunch = 5,
+        /// <summary>The import task run by the user (Manual) or by itself on its schedule (Automatic); numbers chosen.</summary>
+        Manual = 6,
+        Automatic = 7
     }
 }

@@ -26,6 +26,8 @@ namespace Lanlavik.PV.Common
         Labor = 12,
 
         /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
-        Patrimony = 13
+        Patrimony = 13,
+        /// <summary>A user of the vendor's own domain (the import hides the farm group variables from it); number chosen.</summary>
+        Lanlavik = 14
     }
 }

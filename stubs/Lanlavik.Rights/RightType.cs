@@ -106,6 +106,11 @@ namespace Lanlavik.Rights
         // The islet and cadastral plot services' names of no right.
         Forbidden = None,
         DeniedAccess = None,
-        AccessDenied = None
+        AccessDenied = None,
+        // The import's names: no right, a right left undefined (none held), and the navigation-only right (the user may
+        // reach the function's screens but neither read nor write its data: a level of its own, below Read, number chosen).
+        NoRights = None,
+        Undefined = None,
+        Navigation = -1
     }
 }

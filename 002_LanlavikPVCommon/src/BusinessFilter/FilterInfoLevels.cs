@@ -201,6 +201,23 @@ namespace Lanlavik.PV.Common.BusinessFilter
         LightLevel2 = Synchronization,
         /// <summary>The harvest movements of actions without their characteristic values.</summary>
         Summary = 1L << 62,
+        // The import's levels. The import DAL compares an IEFilter's level whole (==, !=), so each of these stands on a bit
+        // no other import level shares: Computed loads the imports with their computed rights only, Storage saves the
+        // parameters alone, MonitoringAutomatique is the scheduled runs' monitoring, KnownVariables keeps every configured
+        // variable, ImportData saves the associations of an import's data, EntitiesWithoutPeriod takes entities with no
+        // harvest year. The levels it hands to the list and action DALs are their full loads and saves.
+        Computed = Summary,
+        Storage = DataBaseSettingsOnly,
+        MonitoringAutomatique = SynchronizationInformation,
+        KnownVariables = Data,
+        ImportData = BaseData,
+        EntitiesWithoutPeriod = LocalId,
+        Id = Ids,
+        Specification = Complete,
+        AddOrModify = Complete,
+        Remove = Complete,
+        Plots = Complete,
+        FarmGroupRight = Rights,
         SyncInfo = Synchronization,
         // The third, equipment and guidance loads: each sync service sets its filter's level under one name and its DAL
         // tests another (company labors: All; equipments and equipment kinds: Log; guidances: Synchro; reference lines:

@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Common.Import
         public string AssociationLabel { get; set; }
 
         /// <summary>The association row that ties the label to the item (a new id for a label not yet associated).</summary>
-        public Guid? AssociationId { get; set; }
+        public Guid AssociationId { get; set; }
 
         /// <summary>How the label was matched.</summary>
         public RecognitionState State { get; set; }

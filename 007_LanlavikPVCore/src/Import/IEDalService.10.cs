@@ -10,6 +10,7 @@ using Lanlavik.Data.Task;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Import.BusinessParameters;
 using Lanlavik.PV.Common.Rules;

@@ -547,7 +547,7 @@ namespace Lanlavik.PV.Core.Import
 
         #region IEDalService
 
-        public static BusinessResult InjectImport(string query, ConnectBase connect)
+        public static BusinessResult InjectImport(string query, ConnectBase connect = null)
         {
             BusinessResult br = new BusinessResult();
 
@@ -568,7 +568,7 @@ namespace Lanlavik.PV.Core.Import
             return br;
         }
 
-        public static BusinessResult<bool> CheckImportAlreadyExists(Guid importId, ConnectBase connect)
+        public static BusinessResult<bool> CheckImportAlreadyExists(Guid importId, ConnectBase connect = null)
         {
             BusinessResult<bool> br = new BusinessResult<bool>();
 

@@ -5,6 +5,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Entities;
+using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Settings;
@@ -136,9 +137,9 @@ namespace Lanlavik.PV.Core.Import
                             ieParameters.IESettings.TransportKindId = reader.GetValue<int>("TransportKindId");
 
                             // Only the SFTP kind fills the SFTP parameters. Every other transport
-                            // kind, including values not listed in TransportKinds, falls back to
+                            // kind, including values not listed in TransportKind, falls back to
                             // the FTP parameters.
-                            if (reader.GetValue<int>("TransportKindId") == (int)TransportKinds.SFTP)
+                            if (reader.GetValue<int>("TransportKindId") == (int)TransportKind.SFTP)
                             {
                                 SetSFTPParameters(ieParameters, port, reader, disabledArchive);
                             }

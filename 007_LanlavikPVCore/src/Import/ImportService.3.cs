@@ -43,6 +43,7 @@ using System.Transactions;
 namespace Lanlavik.PV.Core.Import
 {
     using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+    using Variety = Lanlavik.PV.Common.List.Crop.Variety;
 	public partial class ImportService : ServiceBase, IImportService
 	{
 		#region Import plot cadastral plot

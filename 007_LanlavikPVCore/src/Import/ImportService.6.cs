@@ -110,7 +110,7 @@ namespace Lanlavik.PV.Core.Import
                 {
                     //Chargement de la quantité de MO brute en fonction de la culture
                     //Le chargement de l'unité de la quantité MO brute doit etre géré coté IHM car la couche ne connait l'unité kt/ha
-                    dsBr.Merge(this.ManageDefaultResidueYieldAndResidueYieldUnit(plotToUpdate, ref lookupCrops));
+                    dsBr.Merge(ManageDefaultResidueYieldAndResidueYieldUnit(plotToUpdate, ref lookupCrops));
                 }
 
 
@@ -135,7 +135,7 @@ namespace Lanlavik.PV.Core.Import
                 var checkCropYieldKindplots = new PlotCollection();
                 checkCropYieldKindplots.Add(updatedPlots[i]);
                 PlotRuleService.CheckCropYieldUnitKind(checkCropYieldKindplots, fertiBr);
-                this.CheckSoilKind(updatedPlots[i], fertiBr);
+                CheckSoilKind(updatedPlots[i], fertiBr);
 
                 // A plot that fails any check is logged and dropped here, before anything for it
                 // is written: no islet, no linked plots, no fertilisation figures, no save.
@@ -144,7 +144,7 @@ namespace Lanlavik.PV.Core.Import
                     // On garde les infos sur la parcelle qui a fait foirée l'upload pour laisser la possibilité 
                     // de corriger la parcelle et de la réimporter
                     // On écrit les violations dans un fichier temporaire
-                    this.ViolationTreatmentForLoggingReport(fertiBr.AllViolations(), plotToUpdate);
+                    ViolationTreatmentForLoggingReport(fertiBr.AllViolations(), plotToUpdate);
                     // On enleve la parcelle des paracelles a mettre à jour afin de ne pas l'integrer en base avec d'éventuelles erreurs
                     updatedPlots.Remove(plotToUpdate);
                     // Remove shifts the following plots down by one. Stepping the index back makes
@@ -234,7 +234,7 @@ namespace Lanlavik.PV.Core.Import
                         // On garde les infos sur la parcelle qui a fait foirée l'upload pour laisser la possibilité 
                         // de corriger la parcelle et de la réimporter
                         // On écrit les violations dans un fichier temporaire
-                        this.ViolationTreatmentForLoggingReport(dsBr.AllViolations(), plotToUpdate);
+                        ViolationTreatmentForLoggingReport(dsBr.AllViolations(), plotToUpdate);
                         // On enleve la parcelle des paracelles a mettre à jour afin de ne pas l'integrer en base avec d'éventuelles erreurs
                         updatedPlots.Remove(plotToUpdate);
                         // Same index step-back as above, because a plot whose save failed is taken

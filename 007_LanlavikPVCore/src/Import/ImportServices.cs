@@ -55,7 +55,7 @@ namespace Lanlavik.PV.Core.Import
                     if (association.BusinessId == null) continue;
                     // The farming kind is stored as the integer value of its BusinessId, formatted
                     // with the current culture.
-                    IEDalService.SaveAssociation(new Dictionary<string, string> { { "VAR_FARMINGKIND_NAME", association.Name } }, association.AssociationId, ((int)association.BusinessId.Value).ToString(System.Globalization.CultureInfo.CurrentCulture), Concept.FarmingKind, importId, businessResult);
+                    IEDalService.SaveAssociation(new Dictionary<string, string> { { "VAR_FARMINGKIND_NAME", association.Name } }, association.AssociationId, ((int)association.BusinessId.Value).ToString(System.Globalization.CultureInfo.CurrentCulture), Concept.FarmingKind, importId, businessResult, new IEFilter());
                 }
             }
         }
@@ -378,7 +378,7 @@ namespace Lanlavik.PV.Core.Import
                             // Key, constraint and invalid operation errors get the localised
                             // import message with the plot name. Any other exception reports its
                             // raw message.
-                            if ((exception is PrimaryKeyException) || (exception is ConstraintException) || (exception is InvalidOperationException))
+                            if ((exception is PrimaryKeyException) || (exception is Lanlavik.PV.Common.DalTools.ConstraintException) || (exception is InvalidOperationException))
                             {
                                 businessResultOtherChecks.EntitiesRef[plotToAdd].PropertiesRef["Id"].Violations.Add(BusinessErrorKindsPV.SQL.FKViolation, BusinessViolationLevel.Error, "Core.Import.WizardImportForm.LogPlotError", plotToAdd.PlotDescription.Name);
                             }

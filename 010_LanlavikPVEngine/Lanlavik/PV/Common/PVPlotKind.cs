@@ -27,6 +27,10 @@ namespace Lanlavik.PV.Common
         /// <summary>The plots the advice list of the farms counts: the main plots and the secondary plots (a pasture
         /// kind is not in the first commit: the secondary plot is chosen).</summary>
         Parcel = MainPlot,
-        Pasture = Undersownplot
+        Pasture = Undersownplot,
+        /// <summary>The import's names of the stored kinds of the plots a subscription holds.</summary>
+        Main = PVPlotKinds.Main,
+        Secondary = PVPlotKinds.Secondary,
+        PreviousUndersown = PVPlotKinds.PreviousUndersown
     }
 }
