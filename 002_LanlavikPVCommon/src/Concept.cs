@@ -78,8 +78,67 @@ namespace Lanlavik.PV.Common
 
         /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
         FarmWorker = Farm,
+        /// <summary>The islet sheet's concept (the ALRARIX islet updater loads it): the islets drawn on the map.</summary>
+        Islet = SIG_Islet,
+        /// <summary>The images of the plots a cadastral plot copy makes: the plots drawn on the map.</summary>
+        SP = SIG_Plot,
+
+        // The import/export concepts (PV.IE_Concept.ConceptId, the association keys' concepts, the sheets the imports
+        // draw on); the upper-case names are those the association savers give the concepts above. Numbers chosen.
+        UNIT = Unit,
+        OPERATION = Operation,
+        SUPPLY = Supply,
+        TARGET = Target,
+        RESIDUE = Residue,
+        DESTRUCTIONMODE = DestructionMode,
+        FARMINGKIND = FarmingKind,
+        JURIDICALSTATUS = JuridicalStatus,
+        EXTERNALTHIRD = ExternalThird,
+        ANIMALCATEGORY = AnimalCategory,
+        Laboratory = PVLaboratory,
+        LABORATORY = PVLaboratory,
+        FarmLaborKind = 45,
+        FARMLABORKIND = FarmLaborKind,
+        SUPPLIER = 46,
+        Partner = 47,
+        Third = 48,
+        ThirdFarm = 49,
+        Contact = 50,
+        ImportFarmGroup = 51,
+        Ilot = Islet,
+        Lot = 53,
+        CadastralPlot = 54,
+        Field = 55,
+        BusinessSite = 56,
+        PvPlot = 57,
+        EnvironmentPlot = 58,
+        PvMainPlot = 59,
+        PurchaseOrder = 60,
+        SaleOrder = 61,
+        SupplyOrder = 62,
+        SupplyInvoice = 63,
+        DelivreTitreRestaurent = 64,
+        Sheet = 65,
+        SecondarySheet = 66,
+        AccessAlrarix = 67,
+        AccessPlor = 68,
+        ExclusionCausesSheet = 69,
+        IslandMap = 70,
+        ParcellaryMap = 71,
+        MapCadastralPlotSheet = 72,
+        MapPlotSheet = 73,
+        MapSoilAnalysisSheet = 74,
+        SheetSNA = 75,
+        SheetZDH = 76,
+
+        // The names the export gives the concepts it exports (the farms, their equipment, the phyto and seed supplies);
+        // Seed's number is chosen.
+        Exploitation = Farm,
+        ExploiteMachine = Equipment,
+        Phytosanitary = Phyto,
+        Seed = 77,
 
         /// <summary>The organisms synchronised with the AgroServer task (the concept id of its server sync version); number chosen.</summary>
-        Organism = 45
+        Organism = 78
     }
 }

@@ -27,5 +27,11 @@ namespace Lanlavik.PV.Common.Mobility
         public short? IsSyncNextHarvestYear { get; set; }
 
         public bool SyncReferentialUnit { get; set; }
+
+        /// <summary>Parts of the advices the device reads.</summary>
+        public Advice.AdviceInfoLevel AdviceInfoLevel { get; set; }
+
+        /// <summary>The used concepts the device asks for.</summary>
+        public UsedConcept.SyncUsedConcept UsedConceptToSync { get; set; }
     }
 }

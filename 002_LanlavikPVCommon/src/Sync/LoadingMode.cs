@@ -81,6 +81,16 @@ namespace Lanlavik.PV.Common.Sync
         // The modes the smartphone and console merges set around a load of the stored rows by ids, outside the changes
         // of the synchronisation (all elements).
         OnlyUpdateData = AllElements,
-        NoSync = AllElements
+        NoSync = AllElements,
+        // The cadastral plot sync loads the plots it updates at the logical level (every owner and farmer linked: all the
+        // elements), then puts back the physical level (the changes); the PC-format settings sync loads its farms fully.
+        Logical = AllElements,
+        Physical = Changes,
+        FullLoading = AllElements,
+        // The names the soil analysis synchronisation and DAL give the modes: a load by the listed ids inside a
+        // synchronisation (as the sync rules' simple mode), and back to the change-tracking load.
+        PartialSync = Simple,
+        UsingClause = Simple,
+        Sql = Changes
     }
 }
