@@ -17,5 +17,17 @@ namespace Lanlavik
         {
             return key != null && _texts.TryGetValue(key, out string text) ? text : key;
         }
+
+        /// <summary>The text of a key in a language (the texts registered here are not kept per language).</summary>
+        public string GetStringByLanguage(string key, System.Globalization.CultureInfo culture)
+        {
+            return GetString(key);
+        }
+
+        /// <summary>The text of a key, formatted with the values given.</summary>
+        public string GetString(string key, params object[] args)
+        {
+            return string.Format(System.Globalization.CultureInfo.CurrentCulture, GetString(key), args);
+        }
     }
 }

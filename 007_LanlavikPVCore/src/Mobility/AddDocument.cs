@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Mobility
 
             BusinessResult brSave = new BusinessResult();
             // The single document is wrapped in a list because the data layer saves in batches.
-            DocumentDalService.Save(new List<Common.Document.Document> { document }, connection: null, businessResult: brSave);
+            DocumentDalService.Save(new List<Common.Document.Document> { document }, connect: null, br: brSave);
             // CheckBr turns a failed save into an error for the mobile client, so reaching the
             // return means the save succeeded.
             MobileServiceExt.CheckBr(brSave);

@@ -264,7 +264,7 @@ namespace Lanlavik.PV.Core.Mobility
                 treatmentReport.Comment = ApplicationResources.Instance.GetString("Sync.Message.LaunchTaskToolsUnauthorized").ToCharArray();
             }
 
-            var brTaskPVType = TaskPVDalService.GetTaskId(TaskPVKind.TreatmentTools, true);
+            var brTaskPVType = TaskPVDalService.GetTaskId(TaskPVKind.TreatmentTools, true, null);
             Guid taskPVTypeId = brTaskPVType.Value;
             // Grouping stays unset when the task type lookup fails or returns an empty id.
             if (brTaskPVType.IsSuccess && !taskPVTypeId.IsNullOrEmpty())

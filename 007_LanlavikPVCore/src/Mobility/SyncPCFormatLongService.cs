@@ -247,7 +247,7 @@ namespace Lanlavik.PV.Core.Mobility
 				// The plot surface unit is looked up once for the whole list. If the lookup fails,
 				// surfaces stay in the reference unit, and the failure merged into the result
 				// stops the status batches below.
-				BusinessResult<Lanlavik.PV.Common.List.Unit.Unit> unit = UnitHelperService.GetUnit(PlotKindSurfaceUnitType.Plot);
+				BusinessResult<Lanlavik.PV.Common.List.Unit.Unit> unit = UnitHelperService.GetUnit(PlotKindSurfaceUnitType.Plot, null);
 				businessResult.Merge(unit);
 				if (unit.IsSuccess)
 				{

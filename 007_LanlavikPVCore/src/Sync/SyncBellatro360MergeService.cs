@@ -275,13 +275,13 @@ public static class SyncBellatro360MergeService
         var result = new BusinessResult<bool>();
         SettingsBaseCollection? tempResult = null;
 
-        var currentThirdId = PVContextService.GetCurrentThird(businessResult: result);
+        var currentThirdId = PVContextService.GetCurrentThird(null, businessResult: result);
         if (result.IsSuccess)
         {
             // The settings are read in update-only loading mode. The mode is then set to All
             // rather than back to its earlier value.
             SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.OnlyUpdateData;
-            tempResult = new ActionDomainSettingsDalService().LoadAllClientLevelsSettings(new FilterBase(), currentThirdId, result: out var businessResult);
+            tempResult = new ActionDomainSettingsDalService().LoadAllClientLevelsSettings(new FilterBase(), currentThirdId, null, out var businessResult);
             result.Merge(businessResult);
             SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.All;
         }

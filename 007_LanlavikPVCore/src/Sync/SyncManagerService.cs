@@ -1551,7 +1551,7 @@ namespace Lanlavik.PV.Core.Sync
         /// </returns>
         public BusinessResult DeleteFarmGroupSyncBasket(Guid farmGroupId)
         {
-            return SyncSettingsDalService.DeleteFromFarmGroupIds(new List<Guid> { farmGroupId });
+            return SyncSettingsDalService.DeleteFromFarmGroupIds(new List<Guid> { farmGroupId }, null);
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Core.Sync
             return syncService.GetLastSyncServerVersions(
                 syncFilterInternal.SyncDeviceHistoryId,
                 syncFilterInternal.FarmGroupIds[0],
-                synchronization);
+                synchronization, null);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace Lanlavik.PV.Core.Sync
                 }
             }
 
-            BusinessResult<Dictionary<SyncPCFormatConcept, bool>> serverTablesStateResult = syncService.GetSyncPCFormatTablesState(syncFilterInternal.SyncDeviceHistoryId, syncConcepts);
+            BusinessResult<Dictionary<SyncPCFormatConcept, bool>> serverTablesStateResult = syncService.GetSyncPCFormatTablesState(syncFilterInternal.SyncDeviceHistoryId, syncConcepts, null);
 
             businessResult.Merge(serverTablesStateResult);
 
@@ -209,7 +209,7 @@ namespace Lanlavik.PV.Core.Sync
             SyncPCFormatService syncService = new SyncPCFormatService();
 
             // Harvest years are always read for the server-to-device direction only.
-            return syncService.GetFilterHarvestYearIds(syncFilterInternal.SyncDeviceHistoryId, SyncMobilityDirection.ServerToDevice);
+            return syncService.GetFilterHarvestYearIds(syncFilterInternal.SyncDeviceHistoryId, SyncMobilityDirection.ServerToDevice, null);
         }
 
         /// <summary>

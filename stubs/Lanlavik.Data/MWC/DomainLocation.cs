@@ -14,6 +14,9 @@ namespace Lanlavik.Data.MWC
 
         public string DataSetLabel { get; set; }
 
+        /// <summary>The name the domain is shown under.</summary>
+        public string Name { get; set; }
+
         /// <summary>Version of the domain's database.</summary>
         public string VersionBase { get; set; }
     }

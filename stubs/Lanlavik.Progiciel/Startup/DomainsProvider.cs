@@ -44,7 +44,8 @@ namespace Lanlavik.Progiciel.Startup
                         };
                         domain.DomainLocation.DomainId = domain.DomainId;
                         domain.DomainLocation.DataSetLabel = domain.DataSetLabel;
-                        _domains.Add((item.TryGetProperty("ClientId", out JsonElement client) ? client.GetString() : null, domain));
+                        domain.ClientId = item.TryGetProperty("ClientId", out JsonElement client) ? client.GetString() : null;
+                        _domains.Add((domain.ClientId, domain));
                     }
                 }
             }

@@ -14,6 +14,13 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Crawler = 8,
         /// <summary>The fungus and pest (late blight) advice tool: Mileos, as its DAL selects its plots' validations.</summary>
         FungusPest = Mileos,
-        Milleos = Mileos
+        Milleos = Mileos,
+        /// <summary>The names the smartphone services give the Previlis OAD (its validation, and the plot settings' kind the
+        /// Previlis right asks for).</summary>
+        Prevision = Previlis,
+        Mildiou = Previlis,
+        /// <summary>The light and NDV versions of Mileos, which the smartphone plot merge keeps with it (numbers chosen).</summary>
+        MileosLight = 9,
+        MileosNDV = 10
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Transactions;
 using Lanlavik.Data;
+using Lanlavik.Data.SqlClient;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;

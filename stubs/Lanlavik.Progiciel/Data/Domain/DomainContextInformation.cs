@@ -10,6 +10,9 @@ namespace Lanlavik.Progiciel.Data.Domain
 
         public string DataSetLabel { get; set; }
 
+        /// <summary>The client the domain is given to (null: any client).</summary>
+        public string ClientId { get; set; }
+
         public DomainLocation DomainLocation { get; set; }
     }
 }
