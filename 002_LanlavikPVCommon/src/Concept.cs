@@ -77,6 +77,11 @@ namespace Lanlavik.PV.Common
         SIG_SoilAnalysis = 44,
 
         /// <summary>The farm rules' name of the farms' characteristics (the concept the farm characteristics are kept under).</summary>
-        FarmWorker = Farm
+        FarmWorker = Farm,
+        // The searches of the map module (by polygon, by point, by place) and no search; the numbers are chosen.
+        Nothing = None,
+        Polygon = 45,
+        Point = 46,
+        Localize = 47
     }
 }

@@ -51,6 +51,7 @@ namespace Lanlavik.Data
         /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
         NonBlocking = NotBlocking,
 
-        JustWarn = WarningOnly
+        JustWarn = WarningOnly,
+        Message = Information
     }
 }

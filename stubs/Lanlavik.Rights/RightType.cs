@@ -102,6 +102,9 @@ namespace Lanlavik.Rights
         Licence = Write,
         LevelOfRight = Read,
         // A search button of the specification screens: usable (Write) or not (None).
-        Use = Write
+        Use = Write,
+        // A button of the map module shown (Write) or not (None).
+        Authorized = Write,
+        NotAuthorized = None
     }
 }

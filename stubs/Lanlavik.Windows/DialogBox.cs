@@ -26,6 +26,24 @@ namespace Lanlavik.Windows
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
+        /// <summary>Asks to confirm (OK or Cancel) the message, a resource key or a text, with its format arguments.</summary>
+        public static MessageBoxResult Confirm(string message, params object[] args)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OKCancel, MessageBoxImage.Question);
+        }
+
+        /// <summary>Warns that something will be deleted and asks to go on (Yes or No).</summary>
+        public static MessageBoxResult ShowDeletingWarning(string message)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+        }
+
+        /// <summary>Warns that the changes will be dropped and asks to go on (Yes or No); without a message, the framework's own.</summary>
+        public static MessageBoxResult ShowCancelingWarning(string message = null)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message ?? "Lanlavik.Windows.DialogBox.CancelingWarning"), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+        }
+
         public static MessageBoxResult Warning(string message)
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);

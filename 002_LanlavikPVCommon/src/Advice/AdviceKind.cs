@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.Advice
         Ferti = FertiPlot,
         Real = 6,
         /// <summary>The advice computed for the fertilizing plots (the ferti plots' advice the actions' queries join).</summary>
-        Computation = FertiPlot
+        Computation = FertiPlot,
+        /// <summary>An advice of the harvest (the map module's copy of objects to a harvest sheet).</summary>
+        Harvest = 7
     }
 }

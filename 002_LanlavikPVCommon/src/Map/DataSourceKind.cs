@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common.Map
         ExternalRaster = 3,
 
         /// <summary>A free source, open to every user.</summary>
-        Free = 4
+        Free = 4,
+        /// <summary>A file imported by the user (number chosen).</summary>
+        File = 5
     }
 }

@@ -407,6 +407,34 @@ namespace Lanlavik.PV.Common.Map
         WorkTemplate = 356,
         Observations = 357,
         Spaces = 358,
-        Tourney = 359
+        Tourney = 359,
+        // Kinds the client's map module (PVModule) names; the numbers are chosen.
+        Debris = 360,
+        Pulverization = 361,
+        Padock = 362,
+        Campaign = 363,
+        LocalizeConnect = 364,
+        SampleSoilPoint = 365,
+        TreatmentUnit = 366,
+        TreatmentLevel = 367,
+        SampleLocation = 368,
+        DigestiveTrap = 369,
+        Wind = 370,
+        Weather = 371,
+        Alert = 372,
+        ZoneCulturale = 373,
+        Harvesting = 374,
+        Logistics = 375,
+        Tracking = 376,
+        // Other names the client gives the kinds above: the plot, ferti-plot, ALRARIX islet, spreading excluded-area,
+        // soil-analysis and NDVI sheets.
+        PlotMark = CropPlot,
+        Main = CropPlot,
+        Fertiliz = FertilizingPlot,
+        ALRARIX = ALRARIXIslet,
+        SpExcludedArea = ExcludedSPArea,
+        SoilAnalysisMap = SoilAnalysis,
+        Ndvi = SentinelNdvi,
+        Unknown = Undefined
     }
 }

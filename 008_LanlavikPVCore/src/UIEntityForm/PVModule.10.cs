@@ -482,7 +482,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 							{
 								var filter = new LookupFarmFilter();
 								filter.FarmGroupIds = copyToSettings.DestinationFarmGroupId.Yield().ToList();
-								filter.LoadingLevel = LoadingLevel.Meduim;
+								filter.LoadingLevel = LoadingLevel.Medium;
 								var result2 = InstanceFor(LookupFarmDataProvider.Description).GetEntities(filter);
 								CheckBusinessResult(result2);
 

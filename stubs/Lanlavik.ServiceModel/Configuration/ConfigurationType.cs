@@ -17,6 +17,8 @@ namespace Lanlavik.ServiceModel.Configuration
         Local = 6,
         Network = 7,
         /// <summary>Services reached over the internet (https).</summary>
-        Net = 8
+        Net = 8,
+        /// <summary>The generic installation (no after-sales code asked).</summary>
+        Generic = 9
     }
 }

@@ -30,5 +30,8 @@ namespace Lanlavik.Windows.Input
         }
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>Has the controls bound to the command ask again whether it can run.</summary>
+        public void Refresh() => RaiseCanExecuteChanged();
     }
 }

@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         ElementsInformations = Elements,
         Value = Values,
         CropInfo = 64,
-        Unit = 128
+        Unit = 128,
+        /// <summary>The analyses as the map shows them (their description).</summary>
+        SoilAnalysis = Description
     }
 }

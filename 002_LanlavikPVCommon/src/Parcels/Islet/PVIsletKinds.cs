@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         Islet = Main,
         AllIsletCodeKinds = All,
         NoIsletCode = 8,
-        Alrarix = 16
+        Alrarix = 16,
+        /// <summary>The islets declared for aid (the map module's islet filter when none is asked for; number chosen).</summary>
+        IsletWithAid = 32
     }
 }

@@ -23,6 +23,8 @@ namespace Lanlavik.IC.Core.Geometries
         MultiLine = 17,
         CurvePolygon = 18,
         /// <summary>The upper-case name of <see cref="Polygon"/>.</summary>
-        POLYGON = Polygon
+        POLYGON = Polygon,
+        /// <summary>A surface (a polygon).</summary>
+        Area = Polygon
     }
 }

@@ -148,6 +148,15 @@ namespace Lanlavik.PV.Common.Map
         SoilSample = 135,
         SoilAnalysis = 136,
         SoilAnalysisAttributes = 137,
-        SoilAnalysisClasses = 138
+        SoilAnalysisClasses = 138,
+        // Kinds the client's map module (PVModule) adds objects of; the numbers are chosen.
+        Trace = 139,
+        SecondaryPlot = 140,
+        PreviousUndersownPlot = 141,
+        ClassifiedStream = 142,
+        ALRARIXFlow = 143,
+        PrintingZone = 144,
+        Pond = 145,
+        SmallPond = 146
     }
 }

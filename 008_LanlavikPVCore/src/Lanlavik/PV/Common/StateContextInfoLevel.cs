@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common
         Modified = 6,
         Delete = 7,
         Deleted = 8,
-        Save = 9
+        Save = 9,
+        /// <summary>Shown (the map module's copy of objects, viewed).</summary>
+        View = 10
     }
 }
