@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Lanlavik.Windows;
@@ -21,6 +22,35 @@ namespace Lanlavik.Progiciel.Windows
 
         /// <summary>The ribbon tabs the form shows while it is active.</summary>
         public Collection<ToolBarTabAction> ContextualTabs { get; } = new Collection<ToolBarTabAction>();
+
+        /// <summary>The way the form shows its data (as text by default); a change asked for is announced first by
+        /// <see cref="DisplayDataModeChanging"/>, whose handlers may cancel it (the mode before is then kept).</summary>
+        public static readonly DependencyProperty CurrentDisplayDataModeProperty = DependencyProperty.Register(
+            nameof(CurrentDisplayDataMode), typeof(DisplayDataMode), typeof(UIForm),
+            new FrameworkPropertyMetadata(Lanlavik.Progiciel.Windows.Input.DisplayDataModesAvailables.Text, null, CoerceCurrentDisplayDataMode));
+
+        public DisplayDataMode CurrentDisplayDataMode
+        {
+            get => (DisplayDataMode)GetValue(CurrentDisplayDataModeProperty);
+            set => SetValue(CurrentDisplayDataModeProperty, value);
+        }
+
+        /// <summary>The ways the form may show its data.</summary>
+        public ObservableCollection<DisplayDataMode> AllowedDisplayDataModes { get; } = new ObservableCollection<DisplayDataMode> { Lanlavik.Progiciel.Windows.Input.DisplayDataModesAvailables.Text };
+
+        /// <summary>Raised before the display mode changes; setting Cancel keeps the mode before.</summary>
+        public event EventHandler<Lanlavik.ValueChangingCancelEventArgs> DisplayDataModeChanging;
+
+        private static object CoerceCurrentDisplayDataMode(DependencyObject d, object value)
+        {
+            var form = (UIForm)d;
+            object old = form.GetValue(CurrentDisplayDataModeProperty);
+            if (Equals(old, value) || form.DisplayDataModeChanging == null)
+                return value;
+            var changing = new Lanlavik.ValueChangingCancelEventArgs(old, value);
+            form.DisplayDataModeChanging(form, changing);
+            return changing.Cancel ? old : value;
+        }
 
         /// <summary>The module behind the form.</summary>
         public object InternalModule { get; set; }

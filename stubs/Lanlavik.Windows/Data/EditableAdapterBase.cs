@@ -10,6 +10,9 @@ namespace Lanlavik.Data
         /// <summary>The entity adapted, as an object.</summary>
         public abstract object EntityObject { get; }
 
+        /// <summary>What the entity is known by: the entity itself, whose [Key] properties make its key (EntityKey.Create).</summary>
+        public object KeyOfEntity => EntityObject;
+
         object IEditableAdapter.Entity => EntityObject;
 
         /// <summary>Where the edit stands: a new entity under its first edit, an existing one under edit, or none.</summary>

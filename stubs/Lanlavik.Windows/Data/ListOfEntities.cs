@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.ListOfEntities<TEntity>: the entities a list module
-// shows, the entity of its view.
+// shows, the entity of its view; LoadFrom replaces them all and tells the module, which makes their views again.
+using System;
 using System.Collections.Generic;
 
 namespace Lanlavik.Windows.Data
@@ -12,6 +13,18 @@ namespace Lanlavik.Windows.Data
 
         public ListOfEntities(IEnumerable<TEntity> entities) : base(entities)
         {
+        }
+
+        /// <summary>Raised once <see cref="LoadFrom"/> has replaced the entities.</summary>
+        public event EventHandler Loaded;
+
+        /// <summary>Replaces the entities by those given (none when null).</summary>
+        public void LoadFrom(IEnumerable<TEntity> entities)
+        {
+            List<TEntity> loaded = entities == null ? new List<TEntity>() : new List<TEntity>(entities);
+            Clear();
+            AddRange(loaded);
+            Loaded?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -59,6 +59,37 @@ namespace Lanlavik.Windows.Data
 
         public TEntityView CurrentItem => CurrentItems == null ? default(TEntityView) : CurrentItems.CurrentItem;
 
+        private ListOfEntities<TEntity> _hookedEntities;
+
+        /// <summary>The entities the module shows (its entity); their views are made again when they are loaded (LoadFrom).</summary>
+        public ListOfEntities<TEntity> CurrentEntities
+        {
+            get
+            {
+                if (!ReferenceEquals(_hookedEntities, Entity))
+                {
+                    if (_hookedEntities != null)
+                        _hookedEntities.Loaded -= CurrentEntities_Loaded;
+                    _hookedEntities = Entity;
+                    if (_hookedEntities != null)
+                        _hookedEntities.Loaded += CurrentEntities_Loaded;
+                }
+                return Entity;
+            }
+        }
+
+        private void CurrentEntities_Loaded(object sender, System.EventArgs e)
+        {
+            if (!ReferenceEquals(sender, Entity))
+                return;
+            CurrentItemsProperty.CreateViewFromEntity(this, Entity);
+            RaisePropertyChanged(nameof(CurrentItems));
+            RaisePropertyChanged(nameof(CurrentItem));
+        }
+
+        /// <summary>The entities taken out of the list since its views were made.</summary>
+        public IList<TEntity> DeletedEntities => CurrentItemsProperty.GetRemovedItems(CurrentItems);
+
         /// <summary>Shows these entities (the views are made again).</summary>
         public void SetEntities(IEnumerable<TEntity> entities)
         {
