@@ -148,6 +148,11 @@ namespace Lanlavik.PV.Common
         StockBatchNumber = 82,
 
         /// <summary>The organisms synchronised with the AgroServer task (the concept id of its server sync version); number chosen.</summary>
-        Organism = 83
+        Organism = 83,
+        // The searches of the map module (by polygon, by point, by place) and no search; the numbers are chosen.
+        Nothing = None,
+        Polygon = 84,
+        Point = 85,
+        Localize = 86
     }
 }

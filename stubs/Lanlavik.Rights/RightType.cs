@@ -111,6 +111,9 @@ namespace Lanlavik.Rights
         // reach the function's screens but neither read nor write its data: a level of its own, below Read, number chosen).
         NoRights = None,
         Undefined = None,
-        Navigation = -1
+        Navigation = -1,
+        // A button of the map module shown (Write) or not (None).
+        Authorized = Write,
+        NotAuthorized = None
     }
 }
