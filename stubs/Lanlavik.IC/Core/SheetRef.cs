@@ -76,6 +76,22 @@ namespace Lanlavik.IC.Core
             _order.Clear();
         }
 
+        /// <summary>Moves those geometries (in their drawing order) to that place of the order, 0 the first drawn.</summary>
+        public void MoveInOrder(IEnumerable<Guid> ids, int index)
+        {
+            List<Guid> moved = _order.Intersect(ids).ToList();
+            _order.RemoveAll(moved.Contains);
+            _order.InsertRange(Math.Min(Math.Max(index, 0), _order.Count), moved);
+        }
+
+        /// <summary>Moves those geometries (in their drawing order) just before the reference one.</summary>
+        public void MoveInOrder(IEnumerable<Guid> ids, Guid referenceId)
+        {
+            List<Guid> moved = _order.Intersect(ids).Where(id => id != referenceId).ToList();
+            _order.RemoveAll(moved.Contains);
+            _order.InsertRange(_order.IndexOf(referenceId), moved);
+        }
+
         public IEnumerable<GeometryRef> GetGeometries(GeometryOrder order)
         {
             IEnumerable<GeometryRef> geometries = _order.Select(id => _geometries[id]);

@@ -14,6 +14,9 @@ namespace Lanlavik.IC.Core.Tools
             ResetCommand = new MapCommand(Reset);
         }
 
+        /// <summary>The distance (map units) the helper shows its guides at.</summary>
+        public double Distance { get; set; }
+
         /// <summary>Where the helper takes its points of reference from.</summary>
         public SetupCommand SetupCommand { get; } = new SetupCommand();
 

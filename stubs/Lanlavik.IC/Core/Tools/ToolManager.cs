@@ -9,6 +9,7 @@ namespace Lanlavik.IC.Core.Tools
     {
         public ToolManager(MapEngineRef content, Size size = default)
         {
+            _content = content;
             Zoom = new ZoomTool(size, content);
             Select = new ToolSelect(content);
             Sheet = new ToolSheet(content);

@@ -48,6 +48,17 @@ namespace Lanlavik.IC.Core.Tools.DistanceHelper
         public override IEnumerable<Point2d> GetPoints() => Hole?.Points ?? Enumerable.Empty<Point2d>();
     }
 
+    /// <summary>The vertices of the geometries being modified.</summary>
+    public class SetupCommandSourceModification : SetupCommandSource
+    {
+        public Lanlavik.IC.Core.Tools.Modification.ToolModification Modification { get; set; }
+
+        public override IEnumerable<Point2d> GetPoints() => Modification == null
+            ? Enumerable.Empty<Point2d>()
+            : Modification.Tools.Select(item => item.GetCurrentRef()?.Geometry).Where(item => item != null)
+                .SelectMany(item => item.Coordinates).Select(item => new Point2d(item.X, item.Y));
+    }
+
     /// <summary>The distance helper's setup: its sources.</summary>
     public class SetupCommand
     {
@@ -92,6 +103,9 @@ namespace Lanlavik.IC.Core.Tools.DistanceHelper
         public static MapTrigger PolygonUpdated(ToolPolygon polygon) => Updated(polygon);
 
         public static MapTrigger HoleUpdated(ToolHole hole) => Updated(hole);
+
+        public static MapTrigger ModificationUpdated(Lanlavik.IC.Core.Tools.Modification.ToolModification modification) =>
+            new MapTrigger(handler => modification.Updated += handler, handler => modification.Updated -= handler);
 
         public static MapTrigger PointUpdated(ToolPoint point) => new MapTrigger(handler => point.Updated += handler, handler => point.Updated -= handler);
 

@@ -10,6 +10,8 @@ namespace Lanlavik.IC.Core.Tools.Modification
     public class ToolModificationGeometry : INotifyPropertyChanged
     {
         private GeometryBase _current;
+        private GeometryBase _original;
+        private readonly System.Collections.Generic.Stack<GeometryBase> _history = new System.Collections.Generic.Stack<GeometryBase>();
 
         public ToolModificationGeometry()
         {
@@ -19,6 +21,7 @@ namespace Lanlavik.IC.Core.Tools.Modification
         {
             GeometryId = geometryId;
             _current = geometry;
+            _original = geometry;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -39,11 +42,40 @@ namespace Lanlavik.IC.Core.Tools.Modification
         /// <summary>The edited shape as it stands (the tool's own instance: clone it to keep it).</summary>
         public GeometryBase GetCurrentRef() => _current;
 
-        /// <summary>Replaces the edited shape and tells the listeners.</summary>
+        /// <summary>Whether the shape differs from the one the edit began with.</summary>
+        public bool IsModified => !ReferenceEquals(_current, _original);
+
+        /// <summary>Replaces the edited shape (the former one kept for <see cref="Undo"/>) and tells the listeners.</summary>
         public void SetCurrent(GeometryBase geometry)
         {
+            _history.Push(_current);
             _current = geometry;
             GeometryUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Takes the last change back; false when there is none.</summary>
+        public bool Undo()
+        {
+            if (_history.Count == 0)
+                return false;
+            _current = _history.Pop();
+            GeometryUpdated?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>Goes back to the shape the edit began with.</summary>
+        public void Reset()
+        {
+            _history.Clear();
+            _current = _original;
+            GeometryUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Takes the shape as it stands as the one the edit begins with.</summary>
+        public void Commit()
+        {
+            _history.Clear();
+            _original = _current;
         }
 
         protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

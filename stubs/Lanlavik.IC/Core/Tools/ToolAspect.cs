@@ -1,0 +1,36 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolAspect: gives geometries of a sheet another aspect
+// (their shape, label and place in the drawing order kept).
+using System;
+using System.Collections.Generic;
+
+namespace Lanlavik.IC.Core.Tools
+{
+    public class ToolAspect : Tool
+    {
+        private readonly MapEngineRef _content;
+
+        public ToolAspect(MapEngineRef content)
+        {
+            _content = content;
+        }
+
+        /// <summary>Gives the geometries of those ids on that sheet the aspect; ids the sheet does not hold are passed over.</summary>
+        public void Affect(Guid sheetId, IEnumerable<Guid> ids, Guid aspectId)
+        {
+            SheetRef sheet = _content.Map.Sheets.Get(sheetId);
+            if (sheet == null)
+                return;
+            foreach (Guid id in ids)
+            {
+                GeometryRef geometry = sheet.Get(id);
+                if (geometry == null)
+                    continue;
+                GeoObject geoObject = geometry.Get();
+                geoObject.IdAspect = aspectId;
+                sheet.Add(geoObject);
+            }
+        }
+
+        public void Affect(Guid sheetId, Guid id, Guid aspectId) => Affect(sheetId, new[] { id }, aspectId);
+    }
+}
