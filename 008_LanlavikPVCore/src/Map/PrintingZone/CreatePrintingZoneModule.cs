@@ -17,6 +17,7 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.PrintingZone.InputPrintingZone;
 using Lanlavik.PV.Core.Map.Representation;
+using Lanlavik.PV.Core.Right.APISecret;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Tools;
 using Lanlavik.Rights;
@@ -711,7 +712,7 @@ namespace Lanlavik.PV.Core.Map.PrintingZone
                 Tool = new ToolFreePrintZone(_hostModule.ToolManager);
                 _toolFreePrintZone = (ToolFreePrintZone)Tool;
                 _toolFreePrintZone.ValidateDblClick = false;
-                _toolFreePrintZone.ValidateKey = IC.Core.Keys.None;
+                _toolFreePrintZone.ValidateKey = Keys.None;
                 _toolFreePrintZone.IsNorthOriented = IsNorthOriented;
                 _toolFreePrintZone.PropertyChanged += new PropertyChangedEventHandler(CreateFreePrintingZoneModule_PropertyChanged);
             }

@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.IC.Core;
     using Lanlavik.IC.Core.Tools;
-    using Lanlavik.IC.Core.Tools.ToolSelect;
     using Lanlavik.IC.Projection;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List.Unit;

@@ -3,7 +3,7 @@ using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Map.Representation;
-using Lanlavik.IC.Core.Tools.ToolSelect;
+using static Lanlavik.IC.Core.Tools.ToolSelect;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Common;

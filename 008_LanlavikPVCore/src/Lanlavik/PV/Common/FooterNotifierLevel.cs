@@ -29,6 +29,33 @@ namespace Lanlavik.PV.Common
         /// <summary>The entity is added without a parent.</summary>
         WithoutParent = 11,
         /// <summary>Save.</summary>
-        Save = 12
+        Save = 12,
+
+        // The map configuration's lookups and the screens listening to them (numbers chosen past the others; the names
+        // each side gives to one step stand for one value).
+        /// <summary>May the lookup's footer add? (a listener's CanExecute false withdraws the add right).</summary>
+        Remove = 13,
+        /// <summary>May the lookup's add command run? (the sheet lookup asks; the map configuration answers Confirm).</summary>
+        InternalValidation = 14,
+        /// <summary>An entity is about to be added from the lookup (a listener may set CancelAdd).</summary>
+        InternalNotifier = 15,
+        /// <summary>The lookup's add dialog is opening.</summary>
+        Refresh = 16,
+        /// <summary>The sheet screen's name of <see cref="Remove"/> (the data source lookup's question).</summary>
+        QuerySubFunction = Remove,
+        /// <summary>The sheet screen's name of <see cref="Add"/> (the data source lookup's added source, AddedEntityId).</summary>
+        ModificationLevel = Add,
+        /// <summary>The map configuration's name of <see cref="InternalValidation"/>.</summary>
+        Confirm = InternalValidation,
+        /// <summary>The map configuration's name of <see cref="InternalNotifier"/> (which it lets through).</summary>
+        FooterChanging = InternalNotifier,
+        /// <summary>The sheet category lookup's name of <see cref="InternalNotifier"/>.</summary>
+        LevelNew = InternalNotifier,
+        /// <summary>The sheet lookup's name of <see cref="EntityAdded"/>.</summary>
+        EntityCreated = EntityAdded,
+        /// <summary>The sheet category lookup's name of <see cref="EntityAdded"/>.</summary>
+        Saved = EntityAdded,
+        /// <summary>The map configuration's name of <see cref="EntityAdded"/>.</summary>
+        OtherEntityChanged = EntityAdded
     }
 }

@@ -1,7 +1,9 @@
-// Stand-ins for the maker's framework classes Lanlavik.IC.Core.Tools.Modification.ToolModificationFreePrintZone and
+// Stand-ins for the maker's framework classes Lanlavik.IC.Core.Tools.PV.ToolModificationFreePrintZone and
 // ToolModificationPredefPrintZone: the edit of a print zone, a rectangle (a parallelogram with a right angle at B), and
 // the part of it the pointer is over.
-namespace Lanlavik.IC.Core.Tools.Modification
+using Lanlavik.IC.Core.Tools.Modification;
+
+namespace Lanlavik.IC.Core.Tools.PV
 {
     public class ToolModificationFreePrintZone : ToolModificationParallelogram
     {

@@ -1,11 +1,12 @@
-// Stand-ins for the maker's framework classes Lanlavik.IC.Core.Tools.Creation.ToolFreePrintZone and ToolPredefPrintZone:
-// draw the zone of the map to print, a rectangle (upright when north-oriented) around the point the user places; a free
+// Stand-ins for the maker's framework classes Lanlavik.IC.Core.Tools.PV.ToolFreePrintZone and ToolPredefPrintZone: draw
+// the zone of the map to print, a rectangle (upright when north-oriented) around the point the user places; a free
 // zone takes the width and height given (metres on the map), a predefined one the paper's size (metres) times the scale.
 using System;
 using Lanlavik.IC.Core.Geometries;
+using Lanlavik.IC.Core.Tools.Creation;
 using Lanlavik.IC.Core.Tools.Modification;
 
-namespace Lanlavik.IC.Core.Tools.Creation
+namespace Lanlavik.IC.Core.Tools.PV
 {
     public class ToolFreePrintZone : ToolShapeCreation<ToolModificationFreePrintZone>
     {
