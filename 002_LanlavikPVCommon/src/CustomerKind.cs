@@ -84,8 +84,8 @@ namespace Lanlavik.PV.Common
         TBP = 33,
         CDI = 34,
         /// <summary>A grain exporter, whose users may manage specifications as farmers do; number chosen.</summary>
-        GrainExporter = 45,
+        GrainExporter = 47,
         /// <summary>The AMP organism the collaborative platform's specifications are shared with; number chosen.</summary>
-        AMP = 46
+        AMP = 48
     }
 }
