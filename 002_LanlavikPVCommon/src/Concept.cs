@@ -63,6 +63,8 @@ namespace Lanlavik.PV.Common
         PlotInput = CultivatedPlot,
         Spreading = 38,
         SpreadingInput = Spreading,
+        /// <summary>The concept the spreading units' characteristic values are kept under (PV.SpreadingUnit).</summary>
+        SpreadingUnitDataCharacteristic = Spreading,
         Intake = 39,
         // Concepts the map and printing services name; numbers chosen.
         /// <summary>The harvest year a scheduled printing prints.</summary>
@@ -143,6 +145,14 @@ namespace Lanlavik.PV.Common
         ActionGuidance = 79,
         Advice = 80,
         ActionSupply = 81,
-        StockBatchNumber = 82
+        StockBatchNumber = 82,
+
+        /// <summary>The organisms synchronised with the AgroServer task (the concept id of its server sync version); number chosen.</summary>
+        Organism = 83,
+        // The searches of the map module (by polygon, by point, by place) and no search; the numbers are chosen.
+        Nothing = None,
+        Polygon = 84,
+        Point = 85,
+        Localize = 86
     }
 }

@@ -58,6 +58,7 @@ namespace Lanlavik.Data
         JustWarn = WarningOnly,
         /// <summary>The cadastral plot and islet DALs' names of an error (fails the result).</summary>
         Violation = Error,
-        MajorError = Error
+        MajorError = Error,
+        Message = Information
     }
 }

@@ -31,6 +31,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         GranulometricData = Granulometry,
         ElementAnalysisData = Elements,
         MicroNutrient = Micronutrients,
-        Results = Granulometry | Elements | Micronutrients
+        Results = Granulometry | Elements | Micronutrients,
+        /// <summary>The analyses as the map shows them (their description).</summary>
+        SoilAnalysis = Description
     }
 }
