@@ -63,6 +63,8 @@ namespace Lanlavik.PV.Common
         PlotInput = CultivatedPlot,
         Spreading = 38,
         SpreadingInput = Spreading,
+        /// <summary>The concept the spreading units' characteristic values are kept under (PV.SpreadingUnit).</summary>
+        SpreadingUnitDataCharacteristic = Spreading,
         Intake = 39,
         // Concepts the map and printing services name; numbers chosen.
         /// <summary>The harvest year a scheduled printing prints.</summary>
@@ -136,6 +138,16 @@ namespace Lanlavik.PV.Common
         Exploitation = Farm,
         ExploiteMachine = Equipment,
         Phytosanitary = Phyto,
-        Seed = 77
+        Seed = 77,
+
+        // The concepts the action services read ids and switched ids of; numbers chosen.
+        Guidance = 78,
+        ActionGuidance = 79,
+        Advice = 80,
+        ActionSupply = 81,
+        StockBatchNumber = 82,
+
+        /// <summary>The organisms synchronised with the AgroServer task (the concept id of its server sync version); number chosen.</summary>
+        Organism = 83
     }
 }

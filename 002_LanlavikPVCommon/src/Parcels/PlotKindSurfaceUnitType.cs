@@ -57,13 +57,15 @@ namespace Lanlavik.PV.Common.Parcels
         EstimatedSurface = Plot,
         Eligible = Plot,
         // The plot services' names of the plots' unit: of new and linked plots, of the planted grapes (entered, planned,
-        // converted for the PC sync) and of the plot DAL's hectares.
+        // converted for the PC sync); HA below is the plot DAL's hectares too.
         AgriculturalAndNaturalSurfaces = Plot,
         Thumb = Plot,
         PlannedPlot = Plot,
         TraitementPlanSaisie = Plot,
         Conversion = Plot,
-        HA = Plot,
-        Ares = Plot
+        Ares = Plot,
+        // The names the action DAL gives the surface unit of the plots (their hectares).
+        PlotData = Plot,
+        HA = Plot
     }
 }
