@@ -17,6 +17,9 @@ namespace Lanlavik.PV.Common
         ValidAction = Realized,
         Valid = Realized,
         /// <summary>Advised (recommended), the id of <see cref="Lanlavik.PV.Common.Action.ActionStatuses.Advised"/>.</summary>
-        Advised = 4
+        Advised = 4,
+        /// <summary>An action under way (the crop dates read sowings and harvests in progress or completed): the id of
+        /// <see cref="Lanlavik.PV.Common.Action.ActionStatuses.ONGOING"/>.</summary>
+        InProgress = 16
     }
 }

@@ -58,6 +58,11 @@ namespace Lanlavik.Data
         JustWarn = WarningOnly,
         /// <summary>The cadastral plot and islet DALs' names of an error (fails the result).</summary>
         Violation = Error,
-        MajorError = Error
+        MajorError = Error,
+        /// <summary>The plot services' names: a critical error (a parcels generation made twice), an update that found no
+        /// row (an error), an alert shown when the user validates.</summary>
+        Critic = Error,
+        Update = Error,
+        AlertOnValidate = Alert
     }
 }

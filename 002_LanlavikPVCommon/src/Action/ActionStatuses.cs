@@ -96,6 +96,15 @@ namespace Lanlavik.PV.Common.Action
         ActiveActions = Realized | Planned,
         UnclosedAdvisedActions = Advised,
         [Lanlavik.Data.EnumValueDescription("ClosedActions", "4")]
-        ClosedActions = 4096
+        ClosedActions = 4096,
+        // The plot services' names: the status bits (1, 2, 4) the plot use check ORs over a plot's actions (performed,
+        // planned, and the third as the cancelled one); a plot cut recomputes its posted (realised) and calculated
+        // (planned) ferti actions; a plot moved to another farm loses its actions of every status.
+        WithPerformedAction = Realized,
+        WithActionPlanned = Planned,
+        WithCanceledAction = Advised,
+        Posted = Realized,
+        Calculated = Planned,
+        Updated = All
     }
 }

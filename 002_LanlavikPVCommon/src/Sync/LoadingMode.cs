@@ -100,6 +100,13 @@ namespace Lanlavik.PV.Common.Sync
         // The modes the smartphone and console merges set around a load of the stored rows by ids, outside the changes
         // of the synchronisation (all elements).
         OnlyUpdateData = AllElements,
-        NoSync = AllElements
+        NoSync = AllElements,
+        // The plot DALs' names: a load out of the change tracking (NoSynchro, as NoSync), the incremental load that reads
+        // the plots' characteristics (the changes), the planted-grape sync's unit lookup reading all data, and the plot
+        // sync's delete of linked data.
+        NoSynchro = NoSync,
+        Incrementality = Changes,
+        LoadAllData = AllElements,
+        LinkedData = LOAD_LINKED_ENTITIES_MODE
     }
 }

@@ -149,6 +149,19 @@ namespace Lanlavik.PV.Common.Sync
         /// <summary>No step: the cadastral plot sync clears it around a load outside the change tracking.</summary>
         Unknown = None,
         /// <summary>The used concepts a device asks for, read whole whatever the changes (the used-concept sync).</summary>
-        Read = 67
+        Read = 67,
+        // The passes the plot, planted-grape, specification and OAD DALs and the plot aspect syncs name: the added (got,
+        // added or updated, added locally) and updated (got changed, no action for the entities, updated locally) rows,
+        // and the deleted ones, of which only the ids are read (DELETION, UpdateDatabase).
+        Get = Create,
+        AddedOrUpdated = Create,
+        ActionAdd = Create,
+        AddedLocal = Create,
+        GetChanged = Update,
+        NoActionForEntities = Update,
+        ActionUpdate = Update,
+        UpdatedLocal = Update,
+        DELETION = Delete,
+        UpdateDatabase = Delete
     }
 }

@@ -120,6 +120,8 @@ namespace Lanlavik.PV.Common.Threshold
         SupplyEntry = SupplyEntryStock,
         Unknow = Unknown,
         /// <summary>How many actions a paginated load reads at once; number chosen.</summary>
-        Action = 73
+        Action = 73,
+        /// <summary>How many planted grapes a load reads at once; number chosen.</summary>
+        PlantedGrape = 74
     }
 }

@@ -8,6 +8,8 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Rights;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Engine.DataAccess;
 
 namespace Lanlavik.PV.Core.Parcels.Plot;
 

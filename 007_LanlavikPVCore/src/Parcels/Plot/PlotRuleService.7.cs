@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Engine.DataAccess
     public enum OperationKind
     {
         /// <summary>A treatment (crop protection) operation.</summary>
-        Traitement = OperationKinds.Treatment
+        Traitement = OperationKinds.Treatment,
+        /// <summary>A sowing operation (the crop dates take a plot's sowing date from it).</summary>
+        Sowing = OperationKinds.Sowing
     }
 }

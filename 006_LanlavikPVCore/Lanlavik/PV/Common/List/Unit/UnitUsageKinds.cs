@@ -45,6 +45,10 @@ namespace Lanlavik.PV.Common.List.Unit
         /// (the irrigation-water and leaf analyses' default units): the analysis DALs test them as bits, so their
         /// numbers (chosen) are bits past the other codes.</summary>
         AnalysisOrPlanning = 32,
-        UsableInShortAnalysisAreaModule = 64
+        UsableInShortAnalysisAreaModule = 64,
+        // The plot services' usages: the yields of plots (their products' units) and the plots' own units (the fields').
+        PlotPlantProduction = ReferenceProductUnit,
+        UsedUnit = ReferenceProductUnit,
+        Plot = Field
     }
 }

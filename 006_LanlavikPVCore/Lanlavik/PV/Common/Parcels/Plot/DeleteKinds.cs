@@ -18,6 +18,16 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Part of the supports removed (an action keeps its other supports); the removal a synchronisation
         /// makes of deleted plots; numbers chosen.</summary>
         Partial = 32,
-        Sync = 64
+        Sync = 64,
+        // The plot services' deletes of whole plots (physical, cut, merged, a plot's dependants) spread the quantities
+        // as a classic delete does; the plot sync's delete of linked data is a synchronisation's. The fertilizing
+        // actions' supports and a moved plot's supports with their actions are deleted without propagation.
+        Physical = Classic,
+        Cut = Classic,
+        UCode = Classic,
+        Plot = Classic,
+        LinkedData = Sync,
+        Fertilizing = SupportId,
+        DeleteSupportIncludingActions = SupportId
     }
 }
