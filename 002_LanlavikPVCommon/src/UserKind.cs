@@ -28,6 +28,8 @@ namespace Lanlavik.PV.Common
         /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
         Patrimony = 13,
         /// <summary>A farmer (the specification service's name of the agriculturer).</summary>
-        Farmer = Agriculturer
+        Farmer = Agriculturer,
+        /// <summary>A user of the vendor's own domain (the import hides the farm group variables from it); number chosen.</summary>
+        Lanlavik = 14
     }
 }

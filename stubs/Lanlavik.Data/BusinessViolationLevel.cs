@@ -63,6 +63,7 @@ namespace Lanlavik.Data
         /// row (an error), an alert shown when the user validates.</summary>
         Critic = Error,
         Update = Error,
-        AlertOnValidate = Alert
+        AlertOnValidate = Alert,
+        Message = Information
     }
 }

@@ -20,6 +20,8 @@ namespace Lanlavik.PV.Common.Advice
         Fertilization = FertiPlot,
         Fertiliser = FertiPlot,
         /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
-        Application = FertiPlot
+        Application = FertiPlot,
+        /// <summary>An advice of the harvest (the map module's copy of objects to a harvest sheet).</summary>
+        Harvest = 9
     }
 }

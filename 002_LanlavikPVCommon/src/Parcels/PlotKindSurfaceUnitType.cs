@@ -56,16 +56,16 @@ namespace Lanlavik.PV.Common.Parcels
         PlotKindUnit = CadastralPlot,
         EstimatedSurface = Plot,
         Eligible = Plot,
+        // The names the action DAL gives the surface unit of the plots (their hectares).
+        PlotData = Plot,
         // The plot services' names of the plots' unit: of new and linked plots, of the planted grapes (entered, planned,
-        // converted for the PC sync); HA below is the plot DAL's hectares too.
+        // converted for the PC sync) and of the plot DAL's hectares.
         AgriculturalAndNaturalSurfaces = Plot,
         Thumb = Plot,
         PlannedPlot = Plot,
         TraitementPlanSaisie = Plot,
         Conversion = Plot,
-        Ares = Plot,
-        // The names the action DAL gives the surface unit of the plots (their hectares).
-        PlotData = Plot,
-        HA = Plot
+        HA = Plot,
+        Ares = Plot
     }
 }

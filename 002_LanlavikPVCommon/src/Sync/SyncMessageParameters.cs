@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Common.Sync
 
         public Lanlavik.PV.Common.Third.CompanyLabor.CompanyLaborInfoLevels CompanyLaborInfoLevels { get; set; }
 
-        /// <summary>Whether the actions a synchronisation sends leave out their times.</summary>
+        /// <summary>The action times are left out of the synchronisation.</summary>
         public bool IsActionTimeExcluded { get; set; }
     }
 }
