@@ -53,6 +53,10 @@ namespace Lanlavik.PV.Common.List.Unit
         HarvestRealizedYieldKgHa = 31,
         question = ActionSupport,
         AnalysisOrPlanning = 32,
-        UsableInShortAnalysisAreaModule = 64
+        UsableInShortAnalysisAreaModule = 64,
+        // The plot services' usages: the yields of plots (their products' units) and the plots' own units (the fields').
+        PlotPlantProduction = ReferenceProductUnit,
+        UsedUnit = ReferenceProductUnit,
+        Plot = Field
     }
 }
