@@ -437,7 +437,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
             BusinessResult<FertilizerCollection> fertilizerResult = new InputFertilizerService().LoadFertilizers(new FertilizerFilter
             {
                 Ids = new HashSet<Guid>(fertilizerIds),
-                FilterInfoLevels = BusinessFilter.FilterInfoLevels.FarmPrioritizedByGroupId,
+                FilterInfoLevels = Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.FarmPrioritizedByGroupId,
                 FertilizerInfoLevels = FertilizerInfoLevels.Global,
                 // attention pas de remplacement d'un fertilisant par un substitut pour ce plateau d'historique
                 LoadingLevel = LoadingLevel.Simple

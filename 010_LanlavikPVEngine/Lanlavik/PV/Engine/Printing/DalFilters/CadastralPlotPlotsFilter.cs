@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Engine.Printing.DalFilters
 
         public List<Guid> PlotIds { get; set; }
 
+        /// <summary>The plots the export selected (it loads their cadastral plots).</summary>
+        public List<Guid> Ids { get; set; }
+
     }
 }

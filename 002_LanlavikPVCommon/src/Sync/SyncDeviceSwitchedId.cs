@@ -1,6 +1,6 @@
 using System;
 
-namespace Lanlavik.PV.Common.Mobility
+namespace Lanlavik.PV.Common.Sync
 {
     /// <summary>
     /// During a device synchronisation, an id of a concept that was swept and replaced by the one kept
