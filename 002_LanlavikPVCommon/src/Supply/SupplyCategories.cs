@@ -29,6 +29,13 @@ namespace Lanlavik.PV.Common.Supply
         /// <summary>The planting supplies (seeds and plants), as the ferti upgrade loads the sowing actions.</summary>
         Planting = Seed,
         /// <summary>The equipment the export's right check names beside the supplies (it never asks for it); number chosen.</summary>
-        Equipment = 64
+        Equipment = 64,
+        // The names the action DALs give the categories: every supply, and the Spanish notebook's (Cuaderno)
+        // fertilizers, plant protection products, amendments and substrates (the last two bits of their own).
+        Supply = All,
+        Fertilizers = Fertilizer,
+        PlantProtection = Phyto,
+        Amendments = 256,
+        Substrate = 128
     }
 }

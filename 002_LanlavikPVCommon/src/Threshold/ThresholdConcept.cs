@@ -118,6 +118,8 @@ namespace Lanlavik.PV.Common.Threshold
 
         // The names the PC-format supply inventory and invoice syncs give: the supply entries (stock), and no threshold.
         SupplyEntry = SupplyEntryStock,
-        Unknow = Unknown
+        Unknow = Unknown,
+        /// <summary>How many actions a paginated load reads at once; number chosen.</summary>
+        Action = 73
     }
 }

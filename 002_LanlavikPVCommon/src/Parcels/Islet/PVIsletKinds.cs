@@ -43,6 +43,8 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         /// <summary>A plant islet (PV.Islet.PVIsletKindId 32, number chosen): synchronised as its own concept.</summary>
         Plant = 32,
         Etablissement = Plant,
-        Chai = Field | Unit
+        Chai = Field | Unit,
+        /// <summary>The islets declared for aid (the map module's islet filter when none is asked for; number chosen).</summary>
+        IsletWithAid = 64
     }
 }

@@ -25,6 +25,8 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>The upper-case name of <see cref="Polygon"/>.</summary>
         POLYGON = Polygon,
         /// <summary>The OGC name of <see cref="MultiLine"/>.</summary>
-        MultiLineString = MultiLine
+        MultiLineString = MultiLine,
+        /// <summary>A surface (a polygon).</summary>
+        Area = Polygon
     }
 }
