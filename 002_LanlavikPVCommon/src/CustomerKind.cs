@@ -86,6 +86,12 @@ namespace Lanlavik.PV.Common
         /// <summary>A grain exporter, whose users may manage specifications as farmers do; number chosen.</summary>
         GrainExporter = 47,
         /// <summary>The AMP organism the collaborative platform's specifications are shared with; number chosen.</summary>
-        AMP = 48
+        AMP = 48,
+        // The import's customer kinds (the exports and the thresholds it applies to them); numbers chosen.
+        AMO = 49,
+        AMA = 50,
+        API = 51,
+        SI = 52,
+        CompagnieAssurance = 53
     }
 }

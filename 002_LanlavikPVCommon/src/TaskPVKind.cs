@@ -38,6 +38,8 @@ namespace Lanlavik.PV.Common
         /// <summary>The synchronisation of the actions (its code names it); number chosen.</summary>
         Action = 25,
         /// <summary>The domain's synchronisation with the organisms' server (number chosen).</summary>
-        AgroServer = 26
+        AgroServer = 26,
+        /// <summary>The import tasks the import DAL creates (its comment gives the value 6).</summary>
+        ingestion = 6
     }
 }

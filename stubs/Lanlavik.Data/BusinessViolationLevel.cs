@@ -59,6 +59,10 @@ namespace Lanlavik.Data
         /// <summary>The cadastral plot and islet DALs' names of an error (fails the result).</summary>
         Violation = Error,
         MajorError = Error,
-        Message = Information
+        Message = Information,
+        // The import's names: a rule's violation, a strong (blocking) one, an alarm.
+        Rule = ErrorInRule,
+        Strong = Error,
+        Alarm = Alert
     }
 }

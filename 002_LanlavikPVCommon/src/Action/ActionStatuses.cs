@@ -96,6 +96,8 @@ namespace Lanlavik.PV.Common.Action
         ActiveActions = Realized | Planned,
         UnclosedAdvisedActions = Advised,
         [Lanlavik.Data.EnumValueDescription("ClosedActions", "4")]
-        ClosedActions = 4096
+        ClosedActions = 4096,
+        /// <summary>The export's name of the actions under way.</summary>
+        InProgress = ONGOING
     }
 }

@@ -97,6 +97,9 @@ namespace Lanlavik.PV.Common.Settings
         UserCompany = User,
         CompanyDomain = Domain,
         BasicConceptSettings = Domain,
-        GroupSetter = Domain
+        GroupSetter = Domain,
+        /// <summary>The import's names: the user level, and the level of an import/export task's own settings (number chosen).</summary>
+        user = User,
+        IE = 21
     }
 }

@@ -149,6 +149,8 @@ namespace Lanlavik.PV.Common.Sync
         /// <summary>No step: the cadastral plot sync clears it around a load outside the change tracking.</summary>
         Unknown = None,
         /// <summary>The used concepts a device asks for, read whole whatever the changes (the used-concept sync).</summary>
-        Read = 67
+        Read = 67,
+        /// <summary>The imports' download from the central base to the local one (number chosen).</summary>
+        LocalToCentralDownload = 71
     }
 }

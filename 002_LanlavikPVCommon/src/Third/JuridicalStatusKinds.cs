@@ -6,6 +6,9 @@ namespace Lanlavik.PV.Common.Third
         None = 0,
 
         /// <summary>No juridical status read (the column is null).</summary>
-        N = None
+        N = None,
+        /// <summary>The import's names of no juridical status (an association to none is not saved).</summary>
+        Unknown = None,
+        Undefined = None
     }
 }

@@ -120,6 +120,9 @@ namespace Lanlavik.PV.Common.Threshold
         SupplyEntry = SupplyEntryStock,
         Unknow = Unknown,
         /// <summary>How many actions a paginated load reads at once; number chosen.</summary>
-        Action = 73
+        Action = 73,
+        /// <summary>The most imports, and the most exports, loaded at once (the import DAL's thresholds); numbers chosen.</summary>
+        ImportNbMax = 74,
+        ExportList = 75
     }
 }

@@ -62,10 +62,10 @@ namespace Lanlavik.PV.Core.Import
                 List<Guid> IEAssociatedItem = null;
                 try
                 {
-                    // In ConceptId mode the ids are business ids and are first translated into
+                    // In FromBusinessIds mode the ids are business ids and are first translated into
                     // association item ids for this domain and concept. In any other mode they are
                     // taken to be association item ids already.
-                    if (deleteMode == DeleteMode.ConceptId)
+                    if (deleteMode == DeleteMode.FromBusinessIds)
                     {
                         using (command = connectLocal.CreateSqlCommand(selectQueryCode))
                         {

@@ -31,6 +31,8 @@ namespace Lanlavik.PV.Common
         /// <summary>The import's names of the stored kinds of the plots a subscription holds.</summary>
         Main = PVPlotKinds.Main,
         Secondary = PVPlotKinds.Secondary,
-        PreviousUndersown = PVPlotKinds.PreviousUndersown
+        PreviousUndersown = PVPlotKinds.PreviousUndersown,
+        /// <summary>The stored kind of the islets' plots.</summary>
+        Islet = PVPlotKinds.Generic
     }
 }

@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>Part of the supports removed (an action keeps its other supports); the removal a synchronisation
         /// makes of deleted plots; numbers chosen.</summary>
         Partial = 32,
-        Sync = 64
+        Sync = 64,
+        /// <summary>The plots an unsubscription withdraws are deleted for good (bit chosen).</summary>
+        Permanent = 128
     }
 }
