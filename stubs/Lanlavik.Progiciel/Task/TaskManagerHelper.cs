@@ -88,6 +88,27 @@ namespace Lanlavik.Progiciel.Task
             return new BusinessResult();
         }
 
+        /// <summary>
+        /// The schedules recorded for a domain: those of one task when a task id is given, of one token when a token is given
+        /// (Guid.Empty and an empty token: all of the domain's).
+        /// </summary>
+        public static BusinessResult<List<ScheduledTaskSetting>> LoadScheduledTaskSettings(int domainId, Guid taskId, string token, Connect connect)
+        {
+            return new BusinessResult<List<ScheduledTaskSetting>>
+            {
+                Value = _schedules.Values.Where(s => s.DomainId == domainId && (taskId == Guid.Empty || s.TaskId == taskId)
+                                                     && (string.IsNullOrEmpty(token) || s.Token == token)).ToList()
+            };
+        }
+
+        /// <summary>Removes a recorded schedule; an id never recorded removes nothing.</summary>
+        public static BusinessResult DeleteScheduledTaskSetting(Guid scheduledTaskSettingId, Connect connect)
+        {
+            _schedules.TryRemove(scheduledTaskSettingId, out _);
+            _maintenance.TryRemove(scheduledTaskSettingId, out _);
+            return new BusinessResult();
+        }
+
         /// <summary>Records the schedules, each with its own priority; gives the tasks scheduled.</summary>
         public static BusinessResult<IEnumerable<ScheduledTask>> ScheduleTasks(IEnumerable<ScheduledTaskSetting> scheduledTasks)
         {
