@@ -64,6 +64,10 @@ namespace Lanlavik.Data
         Critic = Error,
         Update = Error,
         AlertOnValidate = Alert,
-        Message = Information
+        Message = Information,
+        // The import's names: a rule's violation, a strong (blocking) one, an alarm.
+        Rule = ErrorInRule,
+        Strong = Error,
+        Alarm = Alert
     }
 }

@@ -105,6 +105,8 @@ namespace Lanlavik.PV.Common.Action
         WithCanceledAction = Advised,
         Posted = Realized,
         Calculated = Planned,
-        Updated = All
+        Updated = All,
+        /// <summary>The export's name of the actions under way.</summary>
+        InProgress = ONGOING
     }
 }

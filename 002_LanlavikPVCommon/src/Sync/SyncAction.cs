@@ -162,6 +162,8 @@ namespace Lanlavik.PV.Common.Sync
         ActionUpdate = Update,
         UpdatedLocal = Update,
         DELETION = Delete,
-        UpdateDatabase = Delete
+        UpdateDatabase = Delete,
+        /// <summary>The imports' download from the central base to the local one (number chosen).</summary>
+        LocalToCentralDownload = 71
     }
 }

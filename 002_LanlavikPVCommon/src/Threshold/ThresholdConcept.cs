@@ -77,9 +77,9 @@ namespace Lanlavik.PV.Common.Threshold
         SupplyQuantityLoaded = 46,
         /// <summary>How many supply batch numbers a synchronisation sends at once; number chosen.</summary>
         KnockOutLimit = 49,
-        Equipment = 50,
-        Equipments = 51,
-        Guidance = 52,
+        Equipment = 77,
+        Equipments = 78,
+        Guidance = 79,
         ReferenceLine = 53,
         ReferencePoint = 54,
         SyncOrder = 55,
@@ -122,6 +122,9 @@ namespace Lanlavik.PV.Common.Threshold
         /// <summary>How many actions a paginated load reads at once; number chosen.</summary>
         Action = 73,
         /// <summary>How many planted grapes a load reads at once; number chosen.</summary>
-        PlantedGrape = 74
+        PlantedGrape = 74,
+        /// <summary>The most imports, and the most exports, loaded at once (the import DAL's thresholds); numbers chosen.</summary>
+        ImportNbMax = 75,
+        ExportList = 76
     }
 }

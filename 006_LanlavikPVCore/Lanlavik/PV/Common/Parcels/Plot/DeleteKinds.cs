@@ -28,6 +28,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Plot = Classic,
         LinkedData = Sync,
         Fertilizing = SupportId,
-        DeleteSupportIncludingActions = SupportId
+        DeleteSupportIncludingActions = SupportId,
+        /// <summary>The plots an unsubscription withdraws are deleted for good (bit chosen).</summary>
+        Permanent = 128
     }
 }
