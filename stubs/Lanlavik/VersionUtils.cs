@@ -14,6 +14,12 @@ namespace Lanlavik
             return first.CompareTo(second);
         }
 
+        /// <summary>Reads a version ("1.2.3.4"); false when the text is none.</summary>
+        public static bool TryParse(string text, out Version version)
+        {
+            return Version.TryParse(text, out version);
+        }
+
         /// <summary>Whether both are the same version (both null included).</summary>
         public static bool IsEquals(Version first, Version second)
         {

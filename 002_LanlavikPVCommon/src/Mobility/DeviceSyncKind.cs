@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common.Mobility
 
         /// <summary>A Bellatro 360 device synchronising fully (what its database holds is merged with the server's) or one way.</summary>
         Full = 5,
-        OneWay = 6
+        OneWay = 6,
+        /// <summary>A device's folder sent to the data server (number chosen).</summary>
+        Exchange = 7
     }
 }

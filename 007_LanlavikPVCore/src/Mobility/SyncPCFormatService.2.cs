@@ -15,6 +15,10 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Mobility
 {
+	using Guidance = Lanlavik.PV.Common.Guidance.Guidance;
+	using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+	using Supply = Lanlavik.PV.Common.Supply.Supply;
+
 	public partial class SyncPCFormatService : ISyncPCFormatService
 	{
 		#region Add PC Format from Entities
