@@ -40,6 +40,8 @@ namespace Lanlavik.PV.Common
 
         // Names the client side (001) gives to kinds above: a licence without provider, one with a provider.
         Individual = FarmOrGroup,
+        /// <summary>The import's name of the organism customers.</summary>
+        Organization = Organism,
         Organisme = Organism,
         Supplier = 21,
         /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>
@@ -80,6 +82,10 @@ namespace Lanlavik.PV.Common
 
         /// <summary>Solutions whose farm rules restrict a farm's company (TBP, for a user of a company; CDI always); numbers chosen.</summary>
         TBP = 33,
-        CDI = 34
+        CDI = 34,
+        /// <summary>A grain exporter, whose users may manage specifications as farmers do; number chosen.</summary>
+        GrainExporter = 47,
+        /// <summary>The AMP organism the collaborative platform's specifications are shared with; number chosen.</summary>
+        AMP = 48
     }
 }

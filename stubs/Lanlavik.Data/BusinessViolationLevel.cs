@@ -50,12 +50,15 @@ namespace Lanlavik.Data
         Stop = Error,
         /// <summary>A violation of high level (an error: fails the result).</summary>
         High = Error,
+        /// <summary>The first level: the errors.</summary>
+        Level_1 = Error,
         /// <summary>The other name of <see cref="NotBlocking"/>.</summary>
         NonBlocking = NotBlocking,
 
         JustWarn = WarningOnly,
         /// <summary>The cadastral plot and islet DALs' names of an error (fails the result).</summary>
         Violation = Error,
-        MajorError = Error
+        MajorError = Error,
+        Message = Information
     }
 }

@@ -1,12 +1,10 @@
-// Stand-in for the maker's framework type Lanlavik.Rights.RightTypes: the right levels a function's right type is
-// compared with, as the right types they stand for.
+// Stand-in for the maker's framework constants Lanlavik.Rights.RightTypes.
 namespace Lanlavik.Rights
 {
+    /// <summary>The right types a function's right is compared with: none, and a right not set (no right either).</summary>
     public static class RightTypes
     {
         public const RightType None = RightType.None;
-
-        /// <summary>No right given to the function.</summary>
         public const RightType NotSet = RightType.None;
     }
 }

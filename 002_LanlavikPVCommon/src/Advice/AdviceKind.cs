@@ -18,6 +18,10 @@ namespace Lanlavik.PV.Common.Advice
         Forecast = 8,
         /// <summary>The fertilization advices the ferti upgrade reads and FertiDalService counts (those of the ferti plots).</summary>
         Fertilization = FertiPlot,
-        Fertiliser = FertiPlot
+        Fertiliser = FertiPlot,
+        /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
+        Application = FertiPlot,
+        /// <summary>An advice of the harvest (the map module's copy of objects to a harvest sheet).</summary>
+        Harvest = 9
     }
 }

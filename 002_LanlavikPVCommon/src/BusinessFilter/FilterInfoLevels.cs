@@ -114,6 +114,16 @@ namespace Lanlavik.PV.Common.BusinessFilter
         SYNC_DETECT_ADD = Synchronization,
         /// <summary>The advice sync load: the advice DAL pages a sync load (== Sync) by its threshold.</summary>
         AdviceDetailInfoLevel = Sync,
+        /// <summary>The action sync load: the synchronisation sets DenormalizedData, the action DALs test WithGuidance
+        /// and FilterHeaderOnly as the sign of it.</summary>
+        DenormalizedData = Synchronization,
+        WithGuidance = Synchronization,
+        FilterHeaderOnly = Synchronization,
+        /// <summary>The input action service's saves: no block of their own (not a synchronisation).</summary>
+        RuleCheckedStatus = None,
+        /// <summary>An action update that reads and deletes nothing beside the database rows (no guidances): the block
+        /// of DataBaseSettingsOnly.</summary>
+        OnlyUseDatabase = DataBaseSettingsOnly,
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
@@ -201,6 +211,23 @@ namespace Lanlavik.PV.Common.BusinessFilter
         LightLevel2 = Synchronization,
         /// <summary>The harvest movements of actions without their characteristic values.</summary>
         Summary = 1L << 62,
+        // The import's levels. The import DAL compares an IEFilter's level whole (==, !=), so each of these stands on a bit
+        // no other import level shares: Computed loads the imports with their computed rights only, Storage saves the
+        // parameters alone, MonitoringAutomatique is the scheduled runs' monitoring, KnownVariables keeps every configured
+        // variable, ImportData saves the associations of an import's data, EntitiesWithoutPeriod takes entities with no
+        // harvest year. The levels it hands to the list and action DALs are their full loads and saves.
+        Computed = Summary,
+        Storage = DataBaseSettingsOnly,
+        MonitoringAutomatique = SynchronizationInformation,
+        KnownVariables = Data,
+        ImportData = BaseData,
+        EntitiesWithoutPeriod = LocalId,
+        Id = Ids,
+        Specification = Complete,
+        AddOrModify = Complete,
+        Remove = Complete,
+        Plots = Complete,
+        FarmGroupRight = Rights,
         SyncInfo = Synchronization,
         // The third, equipment and guidance loads: each sync service sets its filter's level under one name and its DAL
         // tests another (company labors: All; equipments and equipment kinds: Log; guidances: Synchro; reference lines:

@@ -78,10 +78,6 @@ namespace Lanlavik.PV.Common.Sync
         PowerVision = 50,
         /// <summary>A load pushed back from the PC to a device (the farm labour teams sent to the mobile); number chosen.</summary>
         Backward = 51,
-        // The modes the smartphone and console merges set around a load of the stored rows by ids, outside the changes
-        // of the synchronisation (all elements).
-        OnlyUpdateData = AllElements,
-        NoSync = AllElements,
         // The cadastral plot sync loads the plots it updates at the logical level (every owner and farmer linked: all the
         // elements), then puts back the physical level (the changes); the PC-format settings sync loads its farms fully.
         Logical = AllElements,
@@ -91,6 +87,19 @@ namespace Lanlavik.PV.Common.Sync
         // synchronisation (as the sync rules' simple mode), and back to the change-tracking load.
         PartialSync = Simple,
         UsingClause = Simple,
-        Sql = Changes
+        Sql = Changes,
+        // The modes the action services set around their loads inside a synchronisation: a local load by ids (as the
+        // sync rules' simple mode), a first full device synchronisation, and the loads reusing the sync context's ids
+        // (Minimal, KeepContext: numbers chosen).
+        UI = Simple,
+        Temp = Simple,
+        OnlyOldData = Simple,
+        FirstTime = AllElements,
+        Minimal = 52,
+        KeepContext = 53,
+        // The modes the smartphone and console merges set around a load of the stored rows by ids, outside the changes
+        // of the synchronisation (all elements).
+        OnlyUpdateData = AllElements,
+        NoSync = AllElements
     }
 }

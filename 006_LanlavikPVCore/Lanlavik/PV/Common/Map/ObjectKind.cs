@@ -155,6 +155,15 @@ namespace Lanlavik.PV.Common.Map
         Unit = 139,
         Plant = 140,
         PastureObject = Meadows,
-        CropsObject = Crops
+        CropsObject = Crops,
+        // Kinds the client's map module (PVModule) adds objects of; the numbers are chosen.
+        Trace = 141,
+        SecondaryPlot = 142,
+        PreviousUndersownPlot = 143,
+        ClassifiedStream = 144,
+        ALRARIXFlow = 145,
+        PrintingZone = 146,
+        Pond = 147,
+        SmallPond = 148
     }
 }
