@@ -19,6 +19,8 @@ namespace Lanlavik.PV.Common.Mobility
         OneWay = 6,
         /// <summary>The SIEX and Bellatro 360 exchanges; numbers chosen.</summary>
         Siex = 7,
-        Bellatro360 = 8
+        Bellatro360 = 8,
+        /// <summary>A device's folder sent to the data server (number chosen).</summary>
+        Exchange = 9
     }
 }
