@@ -26,6 +26,9 @@ namespace Lanlavik.Windows.Data.Internal
 
         public UIModuleBaseOptions Options { get; }
 
+        /// <summary>The states the module is in.</summary>
+        public Lanlavik.StateCollection States { get; } = new Lanlavik.StateCollection();
+
         public UIModuleManager Manager { get; }
 
         /// <summary>The manager running the module's commands (a list or item module makes its own kind).</summary>
