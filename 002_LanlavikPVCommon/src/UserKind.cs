@@ -15,6 +15,7 @@ namespace Lanlavik.PV.Common
         Internal = 5,
         Adviser = 6,
         Advisor = Adviser,
+        Consultant = Adviser,
         Agriculturer = 7,
         NFluxAdvisor = 8,
         Salesman = 9,
@@ -25,6 +26,10 @@ namespace Lanlavik.PV.Common
         Labor = 12,
 
         /// <summary>A user managing the soil heritage (patrimony) of a pedology customer; number chosen.</summary>
-        Patrimony = 13
+        Patrimony = 13,
+        /// <summary>A farmer (the specification service's name of the agriculturer).</summary>
+        Farmer = Agriculturer,
+        /// <summary>A user of the vendor's own domain (the import hides the farm group variables from it); number chosen.</summary>
+        Lanlavik = 14
     }
 }

@@ -13,7 +13,15 @@ namespace Lanlavik.PV.Common.Advice
         Real = 6,
         /// <summary>The advice computed for the fertilizing plots (the ferti plots' advice the actions' queries join).</summary>
         Computation = FertiPlot,
+        /// <summary>The directive and forecast advices sent to devices (numbers chosen).</summary>
+        Directive = 7,
+        Forecast = 8,
+        /// <summary>The fertilization advices the ferti upgrade reads and FertiDalService counts (those of the ferti plots).</summary>
+        Fertilization = FertiPlot,
+        Fertiliser = FertiPlot,
+        /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
+        Application = FertiPlot,
         /// <summary>An advice of the harvest (the map module's copy of objects to a harvest sheet).</summary>
-        Harvest = 7
+        Harvest = 9
     }
 }

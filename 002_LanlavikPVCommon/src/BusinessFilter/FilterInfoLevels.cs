@@ -112,6 +112,18 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Descending = Synchronization,
         SynchroBaseOnly = Synchronization,
         SYNC_DETECT_ADD = Synchronization,
+        /// <summary>The advice sync load: the advice DAL pages a sync load (== Sync) by its threshold.</summary>
+        AdviceDetailInfoLevel = Sync,
+        /// <summary>The action sync load: the synchronisation sets DenormalizedData, the action DALs test WithGuidance
+        /// and FilterHeaderOnly as the sign of it.</summary>
+        DenormalizedData = Synchronization,
+        WithGuidance = Synchronization,
+        FilterHeaderOnly = Synchronization,
+        /// <summary>The input action service's saves: no block of their own (not a synchronisation).</summary>
+        RuleCheckedStatus = None,
+        /// <summary>An action update that reads and deletes nothing beside the database rows (no guidances): the block
+        /// of DataBaseSettingsOnly.</summary>
+        OnlyUseDatabase = DataBaseSettingsOnly,
         /// <summary>The whole data, read block by block from the stored threshold, saving the last id read: the block of WithLastEntityId.</summary>
         KeepAllData = WithLastEntityId,
         /// <summary>The harvest movements with all their characteristic values, hidden ones too: the block of DetailLevel1.</summary>
@@ -199,6 +211,23 @@ namespace Lanlavik.PV.Common.BusinessFilter
         LightLevel2 = Synchronization,
         /// <summary>The harvest movements of actions without their characteristic values.</summary>
         Summary = 1L << 62,
+        // The import's levels. The import DAL compares an IEFilter's level whole (==, !=), so each of these stands on a bit
+        // no other import level shares: Computed loads the imports with their computed rights only, Storage saves the
+        // parameters alone, MonitoringAutomatique is the scheduled runs' monitoring, KnownVariables keeps every configured
+        // variable, ImportData saves the associations of an import's data, EntitiesWithoutPeriod takes entities with no
+        // harvest year. The levels it hands to the list and action DALs are their full loads and saves.
+        Computed = Summary,
+        Storage = DataBaseSettingsOnly,
+        MonitoringAutomatique = SynchronizationInformation,
+        KnownVariables = Data,
+        ImportData = BaseData,
+        EntitiesWithoutPeriod = LocalId,
+        Id = Ids,
+        Specification = Complete,
+        AddOrModify = Complete,
+        Remove = Complete,
+        Plots = Complete,
+        FarmGroupRight = Rights,
         SyncInfo = Synchronization,
         // The third, equipment and guidance loads: each sync service sets its filter's level under one name and its DAL
         // tests another (company labors: All; equipments and equipment kinds: Log; guidances: Synchro; reference lines:
@@ -224,6 +253,27 @@ namespace Lanlavik.PV.Common.BusinessFilter
         AgroSmartPower = SyncFilter,
         LIAI_REPEID_PERS = SyncFilter,
         Update = SyncFilter,
-        FORCE_THIRD_UPDATE_WITH_MERGE = 1L << 63
+        FORCE_THIRD_UPDATE_WITH_MERGE = 1L << 63,
+        // The plot synchronisation sets _3_Technical, which the plot update tests as Sync, and deletes its linked data
+        // under _11_LinkedData, which the plot delete tests as OnlyId (the plots' map objects kept); the main-plot update
+        // and the OAD phyto validations' sync load test ContextChange and Production: the synchronisation block. A plot
+        // generation adding back its actions (Actions, Dependencies) is no synchronisation: blocks the sync tests do not read.
+        _3_Technical = Sync,
+        _11_LinkedData = OnlyId,
+        ContextChange = Synchronization,
+        Production = Synchronization,
+        Actions = PlotActions,
+        Dependencies = Complete,
+        /// <summary>The farms the PC-format settings sync loads (a synchronisation load of the farm DAL).</summary>
+        ActiveNoHidden = SyncFilter,
+        // The islet and cadastral plot syncs set LandUnits and Leaf; their DALs test NoMapInfo (an islet delete that
+        // keeps the shapes, synced apart) and Synchronization. The input services' loads and deletes (Right,
+        // DefaultFilter, Needs) are no synchronisation: blocks the sync tests do not read.
+        NoMapInfo = Synchronization,
+        LandUnits = Synchronization,
+        Leaf = Synchronization,
+        Right = Rights,
+        DefaultFilter = Complete,
+        Needs = Complete
     }
 }

@@ -50,6 +50,22 @@ namespace Lanlavik.PV.Common.Parcels
         CropManagement = Plot,
         UserCropInformation = Plot,
         Beech = Plot,
-        ConvertToDefaultCurrentLanguageDefaultUnit = Plot
+        ConvertToDefaultCurrentLanguageDefaultUnit = Plot,
+        // The parcels services' names: the cadastral plots' unit (PlotKindUnit); the unit of the plots a cadastral plot or
+        // islet copy creates (their estimated or eligible surface).
+        PlotKindUnit = CadastralPlot,
+        EstimatedSurface = Plot,
+        Eligible = Plot,
+        // The names the action DAL gives the surface unit of the plots (their hectares).
+        PlotData = Plot,
+        // The plot services' names of the plots' unit: of new and linked plots, of the planted grapes (entered, planned,
+        // converted for the PC sync) and of the plot DAL's hectares.
+        AgriculturalAndNaturalSurfaces = Plot,
+        Thumb = Plot,
+        PlannedPlot = Plot,
+        TraitementPlanSaisie = Plot,
+        Conversion = Plot,
+        HA = Plot,
+        Ares = Plot
     }
 }

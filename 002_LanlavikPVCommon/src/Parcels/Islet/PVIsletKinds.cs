@@ -23,7 +23,28 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         AllIsletCodeKinds = All,
         NoIsletCode = 8,
         Alrarix = 16,
+        ALRARIX = Alrarix,
+
+        // The names the 007 islet services give: the field islet is the standard (PAC) islet that holds the planted
+        // plots, the unit islet the secondary one; a trace (BMP) is an islet without crop. The plant (a farming
+        // establishment, synced as SyncConcept.Plant) takes the next bit; the islet sync works on the field and unit
+        // islets (Chai), the establishment sync on the plants (Etablissement).
+        Field = Main,
+        Unit = Secondary,
+        Standard = Main,
+        PAC = Main,
+        Planted = Main,
+        Normal = Main,
+        PVIslet = Main,
+        Plot = Main,
+        Block = Main,
+        BMP = Trace,
+        WithoutCrop = Trace,
+        /// <summary>A plant islet (PV.Islet.PVIsletKindId 32, number chosen): synchronised as its own concept.</summary>
+        Plant = 32,
+        Etablissement = Plant,
+        Chai = Field | Unit,
         /// <summary>The islets declared for aid (the map module's islet filter when none is asked for; number chosen).</summary>
-        IsletWithAid = 32
+        IsletWithAid = 64
     }
 }

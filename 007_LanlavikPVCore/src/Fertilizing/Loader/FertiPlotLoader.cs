@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
@@ -235,7 +236,7 @@ AND PV.FertiPlot.Id IN (SELECT Id FROM @Ids)";
 		/// creating, missing fertilisation plots are created in memory with new ids. Otherwise the
 		/// plot id is reported through uninitializedPlotIds.
 		/// </summary>
-		public FertiPlots Load(FertiPlotFilter filter, List<Guid> uninitializedPlotIds)
+		public FertiPlots Load(FertiPlotFilter filter, List<Guid> uninitializedPlotIds = null)
 		{
 			_fertiPlots = new FertiPlots();
 			_filter = filter;

@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.IC.Core;
     using Lanlavik.IC.Core.Tools;
-    using Lanlavik.IC.Core.Tools.ToolSelect;
     using Lanlavik.IC.Projection;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List.Unit;
@@ -964,8 +963,8 @@ namespace Lanlavik.PV.Core.Map.Secondary
         /// <returns>L'id del a nouvel objet</returns>
         private Guid CheckMergeGeoConstraints(BusinessResult businessResult)
         {
-            Guid mapObjectId;
-            ToolUnion.Results res = ToolManager.Union.Execute(out mapObjectId);
+            Guid mapObjectId = Guid.Empty;
+            ToolUnion.Results res = ToolManager.Union.Execute(ref mapObjectId);
             
             // Any other union result leaves businessResult unchanged and the returned id is used
             // as is.

@@ -5,10 +5,11 @@ using System.Drawing;
 
 namespace Lanlavik.IC.Core.Tools
 {
-    public class ToolManager
+    public partial class ToolManager
     {
         public ToolManager(MapEngineRef content, Size size = default)
         {
+            _content = content;
             Zoom = new ZoomTool(size, content);
             Select = new ToolSelect(content);
             Sheet = new ToolSheet(content);

@@ -149,14 +149,21 @@ namespace Lanlavik.PV.Common.Map
         SoilAnalysis = 136,
         SoilAnalysisAttributes = 137,
         SoilAnalysisClasses = 138,
+        // The business kinds of the islets' map objects (field islets are islets; unit and plant islets numbered past the
+        // last) and of the cadastral plots' (pasture: meadows; other kinds: crops).
+        Field = Islet,
+        Unit = 139,
+        Plant = 140,
+        PastureObject = Meadows,
+        CropsObject = Crops,
         // Kinds the client's map module (PVModule) adds objects of; the numbers are chosen.
-        Trace = 139,
-        SecondaryPlot = 140,
-        PreviousUndersownPlot = 141,
-        ClassifiedStream = 142,
-        ALRARIXFlow = 143,
-        PrintingZone = 144,
-        Pond = 145,
-        SmallPond = 146
+        Trace = 141,
+        SecondaryPlot = 142,
+        PreviousUndersownPlot = 143,
+        ClassifiedStream = 144,
+        ALRARIXFlow = 145,
+        PrintingZone = 146,
+        Pond = 147,
+        SmallPond = 148
     }
 }
