@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Core.Map.Representation.Surface
     protected override System.Collections.Generic.IEnumerable<BrushPattern> LoadData(BrushPatternFilter query, out BusinessResult businessResult)
     {
       businessResult = new BusinessResult();
-      return ServiceProviderHelper<ILoadListService>.Instance.LoadBrushPattern(ref businessResult);
+      return ServiceProviderHelper<ILoadListService>.Instance.LoadBrushPattern(out businessResult);
     }
   }
 }
