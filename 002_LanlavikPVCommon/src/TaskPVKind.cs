@@ -9,7 +9,8 @@ namespace Lanlavik.PV.Common
         Synchronization = 3,
         SyncReceive = 4,
         AsynReceive = 5,
-        Web = 6,
+        /// <summary>A web task (number chosen: 6 is the import tasks' value, which the import DAL's comment gives).</summary>
+        Web = 27,
         WebWorkOrder = 7,
         InstallApplication = 8,
         MAJ = 9,
