@@ -32,7 +32,7 @@ IF EXISTS (SELECT 1 FROM PV.FirebaseId WHERE DomainId = @DomainId AND FarmGroupI
 ELSE
     INSERT INTO PV.FirebaseId (DomainId, FarmGroupId, FirebaseId, ClientId)
     VALUES (@DomainId, @FarmGroupId, @FirebaseId, @ClientId);";
-            Execute(query, connect, br,
+            SqlQueryService.ExecuteNonQuery(query, connect, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidParameter("@FarmGroupId", farmGroupId),
                 SqlQueryService.CreateStringParameter("@FirebaseId", firebaseId),
@@ -43,7 +43,7 @@ ELSE
         public static void DeleteFirebaseId(string firebaseId, Guid farmGroupId, ConnectBase connect, BusinessResult br)
         {
             const string query = @"DELETE FROM PV.FirebaseId WHERE DomainId = @DomainId AND FarmGroupId = @FarmGroupId AND FirebaseId = @FirebaseId;";
-            Execute(query, connect, br,
+            SqlQueryService.ExecuteNonQuery(query, connect, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidParameter("@FarmGroupId", farmGroupId),
                 SqlQueryService.CreateStringParameter("@FirebaseId", firebaseId));
@@ -57,7 +57,7 @@ ELSE
                 return;
             }
             const string query = @"DELETE FROM PV.FirebaseId WHERE DomainId = @DomainId AND FarmGroupId IN (SELECT Id FROM @FarmGroupIds);";
-            Execute(query, connect, br,
+            SqlQueryService.ExecuteNonQuery(query, connect, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateGuidTableParameter("@FarmGroupIds", farmGroupIds));
         }
@@ -70,7 +70,7 @@ ELSE
                 return;
             }
             const string query = @"DELETE FROM PV.FirebaseId WHERE DomainId = @DomainId AND FirebaseId IN (SELECT Code FROM @FirebaseIds);";
-            Execute(query, connect, br,
+            SqlQueryService.ExecuteNonQuery(query, connect, br,
                 SqlQueryService.CreateDomainIdParameter(),
                 SqlQueryService.CreateStringTableParameter("@FirebaseIds", firebaseIds));
         }
@@ -78,32 +78,14 @@ ELSE
         /// <summary>The ids of the devices following farm groups, each once.</summary>
         public static List<string> LoadFirebaseIds(List<Guid> farmGroupIds, ConnectBase connect, BusinessResult br)
         {
-            List<string> firebaseIds = new List<string>();
             if (farmGroupIds == null || farmGroupIds.Count == 0)
             {
-                return firebaseIds;
+                return new List<string>();
             }
-            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
-            {
-                const string query = @"SELECT DISTINCT FirebaseId FROM PV.FirebaseId WHERE DomainId = @DomainId AND FarmGroupId IN (SELECT Id FROM @FarmGroupIds);";
-                using (DataAccessCommand command = session.CreateSqlCommand(query))
-                {
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmGroupIds", farmGroupIds));
-                    using (DataAccessReaderResult reader = command.ExecuteReader())
-                    {
-                        while (reader.Read())
-                        {
-                            firebaseIds.Add(SqlQueryService.GetStringFromDataReader(reader, "FirebaseId"));
-                        }
-                    }
-                }
-                if (br.IsSuccess)
-                {
-                    session.Complete();
-                }
-            }
-            return firebaseIds;
+            const string query = @"SELECT DISTINCT FirebaseId FROM PV.FirebaseId WHERE DomainId = @DomainId AND FarmGroupId IN (SELECT Id FROM @FarmGroupIds);";
+            return SqlQueryService.ExecuteReader<string>(query, "FirebaseId", connect, br,
+                SqlQueryService.CreateDomainIdParameter(),
+                SqlQueryService.CreateGuidTableParameter("@FarmGroupIds", farmGroupIds));
         }
 
         /// <summary>
@@ -119,22 +101,6 @@ ELSE
                 }
             }
             return System.Threading.Tasks.Task.FromResult(new List<string>());
-        }
-
-        private static void Execute(string query, ConnectBase connect, BusinessResult br, params Microsoft.Data.SqlClient.SqlParameter[] parameters)
-        {
-            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
-            {
-                using (DataAccessCommand command = session.CreateSqlCommand(query))
-                {
-                    command.Parameters.AddRange(parameters);
-                    command.ExecuteNonQuery();
-                }
-                if (br.IsSuccess)
-                {
-                    session.Complete();
-                }
-            }
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Globalization;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
@@ -110,20 +108,10 @@ VALUES (@SyncServerId, @DomainId, @ConceptId, @FarmGroupId, @LastClientSyncVersi
         public BusinessResult UpdateContextId(Guid syncServerId, Guid contextId)
         {
             BusinessResult result = new BusinessResult();
-            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(null, result))
-            {
-                using (DataAccessCommand command = session.CreateSqlCommand("UPDATE PV.SyncServer SET ContextId = @ContextId WHERE Id = @SyncServerId AND DomainId = @DomainId;"))
-                {
-                    command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ContextId", contextId));
-                    command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SyncServerId", syncServerId));
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.ExecuteNonQuery();
-                }
-                if (result.IsSuccess)
-                {
-                    session.Complete();
-                }
-            }
+            SqlQueryService.ExecuteNonQuery("UPDATE PV.SyncServer SET ContextId = @ContextId WHERE Id = @SyncServerId AND DomainId = @DomainId;", null, result,
+                SqlQueryService.CreateGuidParameter("@ContextId", contextId),
+                SqlQueryService.CreateGuidParameter("@SyncServerId", syncServerId),
+                SqlQueryService.CreateDomainIdParameter());
             return result;
         }
 
@@ -212,20 +200,11 @@ INNER JOIN PV.TaskPV T ON (T.Id = S.Id AND T.DomainId = S.DomainId)";
         private static BusinessResult ExecuteForTaskKind(string query, string taskPVKindCode, ConnectBase connect, params SqlParameter[] parameters)
         {
             BusinessResult result = new BusinessResult();
-            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, result))
+            SqlQueryService.ExecuteNonQuery(query, connect, result, new[]
             {
-                using (DataAccessCommand command = session.CreateSqlCommand(query))
-                {
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    command.Parameters.Add(SqlQueryService.CreateStringParameter("@TaskPVKindCode", taskPVKindCode));
-                    command.Parameters.AddRange(parameters);
-                    command.ExecuteNonQuery();
-                }
-                if (result.IsSuccess)
-                {
-                    session.Complete();
-                }
-            }
+                SqlQueryService.CreateDomainIdParameter(),
+                SqlQueryService.CreateStringParameter("@TaskPVKindCode", taskPVKindCode)
+            }.Concat(parameters).ToArray());
             return result;
         }
 
@@ -248,10 +227,10 @@ WHERE SyncServerId = @SyncServerId AND DomainId = @SyncDomainId AND ConceptId = 
                             versions.Add(new SyncVersions
                             {
                                 FarmGroupId = reader.GetNullableGuidFromDataReader("FarmGroupId"),
-                                LastClientSyncVersion = ReadLong(reader, "LastClientSyncVersion"),
-                                EndClientSyncVersion = ReadLong(reader, "EndClientSyncVersion"),
-                                LastServerSyncVersion = ReadLong(reader, "LastServerSyncVersion"),
-                                EndServerSyncVersion = ReadLong(reader, "EndServerSyncVersion")
+                                LastClientSyncVersion = reader.GetValue<long>("LastClientSyncVersion"),
+                                EndClientSyncVersion = reader.GetValue<long>("EndClientSyncVersion"),
+                                LastServerSyncVersion = reader.GetValue<long>("LastServerSyncVersion"),
+                                EndServerSyncVersion = reader.GetValue<long>("EndServerSyncVersion")
                             });
                         }
                     }
@@ -294,12 +273,6 @@ WHERE SyncServerId = @SyncServerId AND DomainId = @SyncDomainId AND ConceptId = 
                 }
             }
             return result;
-        }
-
-        private static long ReadLong(IDataReader reader, string columnName)
-        {
-            object value = SqlQueryService.GetObjectFromDataReader(reader, columnName);
-            return value == null || value == DBNull.Value ? 0 : Convert.ToInt64(value, CultureInfo.InvariantCulture);
         }
     }
 }
