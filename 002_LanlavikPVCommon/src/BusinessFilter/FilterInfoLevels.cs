@@ -276,6 +276,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Leaf = Synchronization,
         Right = Rights,
         DefaultFilter = Complete,
-        Needs = Complete
+        Needs = Complete,
+        // The import's adds (Cache) and its load of a farm's external thirds by id (ExcludeFarmGroupIds) are no
+        // synchronisation either.
+        Cache = Complete,
+        ExcludeFarmGroupIds = Complete
     }
 }

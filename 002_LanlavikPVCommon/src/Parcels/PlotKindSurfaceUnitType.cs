@@ -66,6 +66,8 @@ namespace Lanlavik.PV.Common.Parcels
         TraitementPlanSaisie = Plot,
         Conversion = Plot,
         HA = Plot,
-        Ares = Plot
+        Ares = Plot,
+        /// <summary>The reference surface unit the import converts the worked areas with: the plots'.</summary>
+        PlotKindCalcul = Plot
     }
 }

@@ -100,6 +100,10 @@ namespace Lanlavik.PV.Common.Settings
         GroupSetter = Domain,
         /// <summary>The import's names: the user level, and the level of an import/export task's own settings (number chosen).</summary>
         user = User,
-        IE = 21
+        IE = 21,
+        /// <summary>The import's settings in force (the user's, falling back to the domain's and the publisher's).</summary>
+        Full = User,
+        /// <summary>The level of the raster import parameter's own settings, keyed by the parameter as an import task's are.</summary>
+        Parameter = IE
     }
 }

@@ -5,6 +5,8 @@ namespace Lanlavik.PV.Common.Supply
     {
         None = 0,
         Undefined = None,
+        /// <summary>No category known: a supply lookup by ids that restricts no category.</summary>
+        Unknown = None,
         Phyto = 1,
         Seed = 2,
         Fertilizer = 4,

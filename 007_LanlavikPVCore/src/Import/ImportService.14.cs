@@ -33,6 +33,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Import
 {

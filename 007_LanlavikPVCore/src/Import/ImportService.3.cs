@@ -39,6 +39,7 @@ using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Third.ExternalThird;
 using System.Transactions;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Import
 {

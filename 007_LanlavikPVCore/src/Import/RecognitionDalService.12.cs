@@ -15,6 +15,7 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Burrying;
 using Microsoft.Data.SqlClient;

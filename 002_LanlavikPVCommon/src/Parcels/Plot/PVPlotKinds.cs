@@ -188,6 +188,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Standard = Main,
         WithoutAgronomists = Trace,
         BMP = Trace,
-        Labourless = PreviousUndersown
+        Labourless = PreviousUndersown,
+        // The plot import's names: the main crop, the linked crop (the secondary plot of its cycle, which follows the
+        // main plot's changes) and the cover crop (the intermediate crop), which both get a copy of the main plot's
+        // shape; the residue yield defaults go to the main and secondary crops (SET_PARTY and SET_SLIP, which stands
+        // for which is chosen).
+        MAIN_CROP = Main,
+        LINKED_CROP = Secondary,
+        COVER_CROP = CIP,
+        SET_PARTY = Main,
+        SET_SLIP = Secondary
     }
 }

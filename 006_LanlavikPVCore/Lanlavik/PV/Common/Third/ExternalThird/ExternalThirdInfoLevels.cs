@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         Description = 1,
         Base = 2,
         Aspect = 4,
-        Common = 8
+        Common = 8,
+        /// <summary>The external third's parent (its company or farm group), as the import loads a farm's thirds.</summary>
+        Parent = 16
     }
 }

@@ -1,12 +1,17 @@
 namespace Lanlavik.PV.Common.Third.ExternalThird
 {
-    /// <summary>Whose external thirds are handled: those of a company or those of a farm group.</summary>
+    /// <summary>
+    /// Whose external thirds are handled: those of a company or those of a farm group. The import adds its thirds
+    /// (Import) and loads a farm's thirds by id (OnlyFromApi) without restricting them to a company or a farm group.
+    /// </summary>
     public enum ExternalThirdMode
     {
         CompanyExternalThird = 1,
         FarmGroupExternalThird = 2,
         ExternalThird = 3,
         ForCompany = 4,
-        ForFarmGroup = 5
+        ForFarmGroup = 5,
+        Import = 6,
+        OnlyFromApi = 7
     }
 }
