@@ -19,6 +19,8 @@ namespace Lanlavik.PV.Common
         Person = 13,
 
         /// <summary>The farm loads' name of a user of a customer structure (a cooperative): its company's farms.</summary>
-        Coop = Customer
+        Coop = Customer,
+        /// <summary>A member or adherent of a CETA (a farmers' technical study group); number chosen.</summary>
+        CetaAdherentOrMember = 14
     }
 }

@@ -107,6 +107,8 @@ namespace Lanlavik.PV.Common.Action
         Calculated = Planned,
         Updated = All,
         /// <summary>The export's name of the actions under way.</summary>
-        InProgress = ONGOING
+        InProgress = ONGOING,
+        /// <summary>The planned actions confirmed as done: the import recomputes the ferti calendar of realised actions.</summary>
+        PlanificationConfirmedDone = Realized
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Right
         FarmGroup = 2,
         Farm = 3,
         Group = 4,
-        Collaborator = 5
+        Collaborator = 5,
+        /// <summary>The farm labors an import synchronises from an external third (its own "required" message); number chosen.</summary>
+        FarmGroupResourceSynchExternalThird = 6
     }
 }

@@ -44,6 +44,9 @@ namespace Lanlavik.PV.Common.Right
         // The export's names of where a sheet's secondary objects stand: with the farm group's map objects (PV.MapObject)
         // or with the domain's (PV.MapObjectSecondaryDomain).
         ParcelRelation = FarmGroup,
-        DomainRelation = Domain
+        DomainRelation = Domain,
+        /// <summary>The import's level of the exclusion causes: the module's, over every farm group (neither the
+        /// multi-farm nor the super-administrator check); number chosen.</summary>
+        ModuleAll = 13
     }
 }

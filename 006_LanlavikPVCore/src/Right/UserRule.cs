@@ -26,7 +26,8 @@ namespace Lanlavik.PV.Core.Right
         /// <param name="user">L'urilisateurs à vérifier</param>
         /// <param name="isFAHDeployment">True si on est en déploiement FAH</param>
         /// <param name="businessResult">BusinessResult pour la remontée des messages d'erreur</param>
-        public void CheckRequiredFields(PVUser user, bool isFAHDeployment, BusinessResult businessResult, string readablePassword)
+        /// <param name="readablePassword">The password as typed on the user screen; null (an imported user) checks the stored password.</param>
+        public void CheckRequiredFields(PVUser user, bool isFAHDeployment, BusinessResult businessResult, string readablePassword = null)
         {
             //Appel de la règle commune à l'identification Windows et l'identification applicative
             new PVUserDirectoryRule().CheckUserRequiredFields(user, isFAHDeployment, businessResult, readablePassword);

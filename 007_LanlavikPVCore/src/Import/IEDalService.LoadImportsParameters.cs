@@ -16,7 +16,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.DalTools;
-using Lanlavik.PV.Common.Mail;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Right.InstanceRight;
 

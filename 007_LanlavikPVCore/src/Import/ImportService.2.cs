@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.List.Target;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.Parcels.Islet.Composition;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Burrying;

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common.Document;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Parcels.Island;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
@@ -21,8 +20,6 @@ using Lanlavik.Progiciel.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Version = Lanlavik.PV.Common.Version;
-using DefaultPlotsInformations = Lanlavik.PV.Common.CropManagementPlan.Import.DefaultPlotsInformations;
 using Lanlavik.PV.Core.Fertilizing;
 
 namespace Lanlavik.PV.Core.Import

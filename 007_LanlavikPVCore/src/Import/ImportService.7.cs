@@ -13,7 +13,6 @@ using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.ServiceModel;
 using Microsoft.Data.SqlClient;
-using Projection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -22,8 +22,6 @@ using System.Data;
 using System.Linq;
 using System.Collections.Generic;
 using System.Transactions;
-using Lanlavik.PV.Common.Parcels.Islet.Island;
-using Lanlavik.PV.Common.Map.Config.FeatureType;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Third.Farm;

@@ -24,6 +24,20 @@ namespace Lanlavik.Data.Internal
             EntityRefKey = new Dictionary<string, object>();
         }
 
+        /// <summary>A violation set on a property of an entity: the entity's key values (none when null) and the property's name.</summary>
+        public BusinessViolation(int errorKind, string message, Dictionary<string, object> entityRefKey, string propertyName, BusinessViolationLevel level)
+            : this(errorKind, level, ResourceTypes.None, message)
+        {
+            PropertyName = propertyName;
+            if (entityRefKey != null)
+            {
+                foreach (KeyValuePair<string, object> key in entityRefKey)
+                {
+                    EntityRefKey[key.Key] = key.Value;
+                }
+            }
+        }
+
         public int ErrorKind { get; }
 
         /// <summary>The property the violation is set on; null for a violation of an entity or of the result.</summary>

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
         Fertilizers = 2,
         FortnightMeadowPresences = 4,
         Distribution = 8,
-        Quantity = 16
+        Quantity = 16,
+        /// <summary>The import's name of the livestock's basic information: its common references.</summary>
+        BasicInfo = CommonRefs
     }
 }

@@ -26,6 +26,17 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         UnicityCheck = 8192,
         Create = 16384,
         Global = 32768,
+        // The import's names: the description, the components' data sets and the ferti fertilizer are the blocks above;
+        // the chemical referent of a prescription, the associated phosphorus types, the Farmstar codes, the source
+        // and the translated name take the next bits.
+        Description = SupplyDescription,
+        ComponentDataSets = Components,
+        FertiFertilizer = FertiFertilizerInfo,
+        PrescriptionChemicalReferent = 65536,
+        AssociatedPhosphorusTypes = 131072,
+        FarmstarCodes = 262144,
+        Source = 524288,
+        TranslatedName = 1048576,
         AllFertilizerInfos = SupplyDescription | ToxicityDescription | RiskAndSafetyPhrasesDescription | Components | FarmGroupId | Additional | Characteristics | TrackingDocumentAccountingData | Cost
     }
 }

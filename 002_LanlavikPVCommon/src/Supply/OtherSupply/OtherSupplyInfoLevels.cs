@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         HistoryView = 128,
         Description = Information,
         Nothing = None,
-        FarmGroup = 256
+        FarmGroup = 256,
+        /// <summary>The import's check of an other supply: its own description and name (no farm group check).</summary>
+        SupplyDescription_Own_Name = SupplyDescription
     }
 }

@@ -19,6 +19,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Target = 11,
         UserCrops = 12,
         UserSupplies = 13,
-        UserTargets = 14
+        UserTargets = 14,
+        /// <summary>The uses an import brings from outside; number chosen.</summary>
+        External = 15
     }
 }

@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common.Harvest
         PLOT = Plot,
         /// <summary>The main harvest of a plot, whose quantity is its realized yield.</summary>
         Harvest = Main,
-        Principal = Main
+        Principal = Main,
+        /// <summary>The harvest of a pasture (grazing), whose botanical species the import checks; number chosen.</summary>
+        Pasture = 9
     }
 }

@@ -41,6 +41,16 @@ namespace Lanlavik.PV.Common.List.Crop
         BasicData = Description,
         Simple = Description,
         ReferenceCultureName = Label,
-        Nothing = None
+        Nothing = None,
+        // The import's crop lookups: the crop's key and label and its units (the description), its usage (the species
+        // and aspect of the default level), the reference crop's information, its ferti crop, and its residue yield
+        // unit (the additional information).
+        IdLabelImportKey = Description,
+        Instances = Description,
+        Unit = Description,
+        CropUsage = Default,
+        ReferentialInformations = Reference,
+        FertiCrop = FertiIdsOnly,
+        ResidueYieldUnit = AdditionalInfoCropLevel
     }
 }

@@ -30,6 +30,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Fertilizing = SupportId,
         DeleteSupportIncludingActions = SupportId,
         /// <summary>The plots an unsubscription withdraws are deleted for good (bit chosen).</summary>
-        Permanent = 128
+        Permanent = 128,
+        /// <summary>The import's delete of a plot it replaces, as the user's delete of a plot spreads the quantities.</summary>
+        User = Classic
     }
 }

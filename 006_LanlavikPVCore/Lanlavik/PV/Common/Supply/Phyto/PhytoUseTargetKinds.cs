@@ -11,6 +11,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         None = 0,
         NonSpecified = 5,
         ExceptionalUse = 6,
-        Target_50WP = 7
+        Target_50WP = 7,
+        /// <summary>The weeds, the kind of the import's default target; number chosen.</summary>
+        Weed = 8
     }
 }
