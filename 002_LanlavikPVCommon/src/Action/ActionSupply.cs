@@ -45,5 +45,12 @@ namespace Lanlavik.PV.Common.Action
         }
 
         public int? SupportOrder { get; set; }
+
+        /// <summary>A deep copy of the supply with its shares on the plots, as the import fills the treatment kinds of
+        /// the copies and leaves the given supplies as they are.</summary>
+        public object Clone()
+        {
+            return Lanlavik.Data.CloneableManager.DeepCopy(this);
+        }
     }
 }

@@ -11,6 +11,14 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public SyncFilter SyncFilter { get; set; }
 
+        /// <summary>Copies this filter's default settings, levels and synchronisation filter into the filter of a child
+        /// entity (<see cref="CommonRule.CopyFilterBase{TFilterBase}"/>) and returns that filter.</summary>
+        public TFilterBase CopyFilterBase<TFilterBase>(TFilterBase destinationFilterBase)
+            where TFilterBase : FilterBase
+        {
+            return CommonRule.CopyFilterBase(this, destinationFilterBase);
+        }
+
         /// <summary>Ids of the entities asked for.</summary>
         public System.Collections.Generic.HashSet<System.Guid> Ids { get; set; }
 

@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Common.Import
         public bool IsSchedulable { get; set; }
 
         /// <summary>Time of day the scheduled run starts; only the time part counts.</summary>
-        public DateTime? ScheduleTaskSettingHour { get; set; }
+        public DateTime ScheduleTaskSettingHour { get; set; }
 
         /// <summary>Layout of the file: separators, character set, date format.</summary>
         public IEFormatTxtCsvV1 IEFormat { get; set; }

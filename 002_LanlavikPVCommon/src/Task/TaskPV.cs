@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Common.Task
 
         public string LaunchingParameters { get; set; }
 
+        /// <summary>The instance right of the task (PV.TaskPV.InstanceRightId), removed with it.</summary>
+        public Guid? InstanceRightId { get; set; }
+
         /// <summary>How the task is run.</summary>
         public Lanlavik.PV.Common.TaskPVExecutionKind ExecutionKind { get; set; }
     }

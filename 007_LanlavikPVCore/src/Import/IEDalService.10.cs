@@ -12,8 +12,8 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Import.BusinessParameters;
 using Lanlavik.PV.Common.Rules;
+using Lanlavik.PV.Common.Task;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Task;
 

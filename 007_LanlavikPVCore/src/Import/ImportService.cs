@@ -19,6 +19,7 @@ using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.CompanyLabor;
+using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.PV.Common.List.City;
 using Lanlavik.Rights;
 using Lanlavik.Progiciel.Data;

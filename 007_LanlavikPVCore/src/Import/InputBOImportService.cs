@@ -2,6 +2,7 @@ using System;
 using Lanlavik.Data;
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel;
 using Lanlavik.Data.Task;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Import;

@@ -3,10 +3,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Common
 {
-    /// <summary>Formatting rules of the services: text made fit for a file name, text without accents. The PC-format
+    /// <summary>Formatting rules of the services: text made fit for a file name, text without accents, the format of a
+    /// third's national identification. The PC-format
     /// conversions of the mobile synchronisation add their rules to the same class (partial, in this assembly).</summary>
     public partial class FormatRule
     {
@@ -22,6 +24,44 @@ namespace Lanlavik.PV.Common
             foreach (char c in fileName)
                 sanitized.Append(char.IsControl(c) || Array.IndexOf(invalid, c) >= 0 ? '_' : c);
             return sanitized.ToString();
+        }
+
+        /// <summary>
+        /// Checks the format of a national identification for the country of the third's postal address: in France
+        /// (FR) a SIRET, 14 digits whose Luhn key is right. An empty identification, or one of a country whose format
+        /// is not known here, is not checked. A wrong one adds the InputFormat error
+        /// "Common.Message.NationalIdentificationFormatError" on NationalIdentification.
+        /// </summary>
+        public void CheckIdentificationFormat(string nationalIdentification, string countryCodeISO, BusinessResult businessResult)
+        {
+            if (string.IsNullOrWhiteSpace(nationalIdentification) || !string.Equals(countryCodeISO, "FR", StringComparison.OrdinalIgnoreCase))
+                return;
+
+            string siret = nationalIdentification.Replace(" ", string.Empty);
+            bool isValid = siret.Length == 14 && siret.All(c => c >= '0' && c <= '9');
+            if (isValid)
+            {
+                // Luhn: from the right, every second digit is doubled (less 9 past 9); the sum is a multiple of 10.
+                int sum = 0;
+                for (int i = 0; i < 14; i++)
+                {
+                    int digit = siret[13 - i] - '0';
+                    if (i % 2 == 1)
+                    {
+                        digit *= 2;
+                        if (digit > 9)
+                            digit -= 9;
+                    }
+                    sum += digit;
+                }
+                isValid = sum % 10 == 0;
+            }
+
+            if (!isValid)
+            {
+                businessResult.Violations.Add(new Lanlavik.Data.Internal.BusinessViolation(BusinessErrorKindsPV.FieldRef.InputFormat,
+                    "Common.Message.NationalIdentificationFormatError", null, "NationalIdentification", BusinessViolationLevel.Error));
+            }
         }
 
         /// <summary>The text without its accents and other diacritics (é gives e, ç gives c); null stays null.</summary>
