@@ -17,11 +17,13 @@ namespace Lanlavik.PV.Common.Import
 
         public decimal? Cu { get; set; }
 
-        public Guid? FarmGroupId { get; set; }
+        /// <summary>The farm group whose fertilizers are searched first.</summary>
+        public Guid FarmGroupId { get; set; }
 
         public decimal? Fe { get; set; }
 
-        public Guid? FertilizerId { get; set; }
+        /// <summary>The fertilizer recognised (Guid.Empty: none).</summary>
+        public Guid FertilizerId { get; set; }
 
         public Guid? FertilizerRecognitionId { get; set; }
 
@@ -49,7 +51,8 @@ namespace Lanlavik.PV.Common.Import
 
         public decimal? SO3 { get; set; }
 
-        public int SupplyKindId { get; set; }
+        /// <summary>The supply kind the recognition searches the fertilizers of (its data value is the kind's id).</summary>
+        public Lanlavik.PV.Common.SupplyKinds SupplyKindId { get; set; }
 
         public int UnitKindId { get; set; }
 

@@ -19,7 +19,8 @@ namespace Lanlavik.PV.Common.Import
 
         public string ExternalId { get; set; }
 
-        public Guid? FarmId { get; set; }
+        /// <summary>The farm of the plot (Guid.Empty: not given; the association then takes the plot's).</summary>
+        public Guid FarmId { get; set; }
 
         public Guid? HarvestYearId { get; set; }
 

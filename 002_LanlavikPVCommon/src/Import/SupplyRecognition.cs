@@ -11,7 +11,8 @@ namespace Lanlavik.PV.Common.Import
 
         public string Code { get; set; }
 
-        public Guid? FarmGroupId { get; set; }
+        /// <summary>The farm group whose supplies are searched first.</summary>
+        public Guid FarmGroupId { get; set; }
 
         public string Name { get; set; }
 

@@ -13,6 +13,15 @@ namespace Lanlavik.PV.Common.Map
 
         public Guid Id { get; set; }
 
+        /// <summary>A copy of the map object with a geometry (WKB) of its own, as a plot linked to another gets a map
+        /// object of its own drawn as the other's.</summary>
+        public PVMapObject Clone()
+        {
+            var copy = (PVMapObject)MemberwiseClone();
+            copy.Wkb = Wkb == null ? null : (byte[])Wkb.Clone();
+            return copy;
+        }
+
         public byte[] Wkb { get; set; }
 
         public GeometryType GeometryType { get; set; }

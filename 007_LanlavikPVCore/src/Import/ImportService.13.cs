@@ -430,7 +430,7 @@ namespace Lanlavik.PV.Core.Import
 
                         if (!checkBusinessResult.HasViolations() && actionSupply.ActionSupportProdFacts.Count > 0)
                         {
-                            unitKindChangedResult = supplyRuleService.CheckUnitKindChanged(new Supply
+                            unitKindChangedResult = supplyRuleService.CheckUnitKindChanged(new Common.Supply.Supply
                                                                                                         {
                                                                                                             Id = actionSupply.ProdFactId,
                                                                                                             SupplyDescription =

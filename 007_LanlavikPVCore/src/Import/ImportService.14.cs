@@ -67,10 +67,10 @@ namespace Lanlavik.PV.Core.Import
                     {
                         otherSupplyRuleService = new OtherSupplyRuleService();
                     }
-                    // The threshold is ignored here on purpose. The rule-service check and the
+                    // The warning checks are left out here. The rule-service check and the
                     // rule check both run, and their violations are merged before the save is
                     // decided.
-                    Lanlavik.Data.BusinessResult businessResult3 = otherSupplyRuleService.CheckOtherSupply(otherSupply, OtherSupplyInfoLevels.SupplyDescription_Own_Name, respectThreshold: false);
+                    Lanlavik.Data.BusinessResult businessResult3 = otherSupplyRuleService.CheckOtherSupply(otherSupply, OtherSupplyInfoLevels.SupplyDescription_Own_Name, isWarningTestNeeded: false);
                     businessResult2.Merge(businessResult3);
                     if (otherSupplyRule == null)
                     {

@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Core.Import
                     {
                         FarmstarCodeCollection code = new FarmstarCodeCollection();
                         code.Add(added);
-                        result.Merge(OADDalService.AddFarmstarCodes(code));
+                        result.Merge(OADDalService.AddFarmstarCodes(code, null));
                         if (result.IsSuccess)
                         {
                             reallyImported++;

@@ -362,7 +362,7 @@ namespace Lanlavik.PV.Core.Import
 
                 cropToAdd.CropDescription.BotanicalSpecies.Id = cropLookUpCol.First().BotanicalSpeciesId;
 
-                var businessCropExport = new CropDalService().LoadCropExport(cropToAdd.CropDescription.NationalId, cropLookUpCol.First().YieldUnitId, cropLookUpCol.First().ResidueYieldUnitId, cropLookUpCol.First().BotanicalSpeciesId);
+                var businessCropExport = new CropDalService().LoadCropExport(cropToAdd.CropDescription.NationalId, cropLookUpCol.First().YieldUnitId, cropLookUpCol.First().ResidueYieldUnitId, cropLookUpCol.First().BotanicalSpeciesId, null, null);
                 cropToAdd.CropExport = businessCropExport.Value;
 
                 // Overwrites the export just loaded; the loaded value is only an input to the

@@ -216,7 +216,7 @@ namespace Lanlavik.PV.Core.Import
 
                             // The whole map object list goes with each add. br collects the add's
                             // violations, so only plots that were really stored are counted.
-                            PlotDalService.AddPlots(plotsToImport, addedMapObjects, sheetId, Common.List.Unit.UnitConversionMode.Unknown, null, br);
+                            PlotDalService.AddPlots(plotsToImport, addedMapObjects, sheetId, Common.List.Unit.UnitConversionMode.Unknown, null, br, true);
 
                             if (!br.HasViolations())
                                 reallyImported++;

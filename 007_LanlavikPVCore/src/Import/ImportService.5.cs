@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.List.City;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
+using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Core.Location;
 using Lanlavik.PV.Core.List.City;
 using Lanlavik.PV.Core.Right;

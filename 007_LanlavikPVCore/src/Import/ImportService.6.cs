@@ -210,7 +210,7 @@ namespace Lanlavik.PV.Core.Import
                     // The fertilisation figures are computed from the before/after pairs and the
                     // whole updated list before the save below. The pairs are then cleared so the
                     // next plot starts empty.
-                    result.Merge(fertiService.FertiComputationPlots(initialPlots, updatedPlots));
+                    result.Merge(fertiService.FertiComputationPlots(initialPlots, updatedPlots, null));
                     initialPlots.Clear();
 
                     dsBr.Merge(plotDalService.UpdatePlots(plotFilter, new PlotCollection(plotsToUpdate), updatedMapObjects, plotSheetId,
@@ -219,7 +219,7 @@ namespace Lanlavik.PV.Core.Import
                         | PlotInfoLevels.PlotSurface
                         | PlotInfoLevels.IdPlotKind
                         | PlotInfoLevels.PlotCrop
-                        | PlotInfoLevels.NitrogenFertiVar));
+                        | PlotInfoLevels.NitrogenFertiVar, null, null));
 
                     // The count goes up once per edited plot, whatever the number of attached
                     // plots saved with it.
@@ -308,7 +308,7 @@ namespace Lanlavik.PV.Core.Import
             }
 
             // Plots queued for deletion are excluded, so one plot is never both deleted and added.
-            result.Merge(Lanlavik.PV.Core.Parcels.Plot.PlotDalService.AddPlotMileos(plotsChangedCrop.Where(p => !plotIdsForDeletePlotMileos.Contains(p.Id)).Where(item => item.PlotMileos != null).Select(item => Tuple.Create(item.Id, item.PlotMileos)).ToList()));
+            result.Merge(Lanlavik.PV.Core.Parcels.Plot.PlotDalService.AddPlotMileos(plotsChangedCrop.Where(p => !plotIdsForDeletePlotMileos.Contains(p.Id)).Where(item => item.PlotMileos != null).Select(item => Tuple.Create(item.Id, item.PlotMileos)).ToList(), null));
 
             return result;
         }

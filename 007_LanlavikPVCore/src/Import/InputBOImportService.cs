@@ -105,7 +105,7 @@ namespace Lanlavik.PV.Core.Import
         public BusinessResult<Guid> LaunchImport(ImportParameters importParameters)
         {
             BusinessResult<Guid> businessResult = new BusinessResult<Guid>();
-            var resultUserId = IEDalService.GetUserIdFromThirdId((Int32)importParameters.IESettings.LaunchingThirdId, null);
+            var resultUserId = IEDalService.GetUserIdFromThirdId((Guid)importParameters.IESettings.LaunchingThirdId, null);
             businessResult.Merge(resultUserId);
             if (!businessResult.HasViolations())
             {

@@ -615,7 +615,7 @@ namespace Lanlavik.PV.Core.Import
                     // "VAR_SUPPLY_NAME".
                     searchKeys.Add("VAR_SUPPLY_NAME", dataToRecognized.AssociationLabel);
 
-                    FindedAssociation finded = SearchValuesInAssociation(searchKeys, Concept.Supply, importId, dataAccessSession.Connection, result);
+                    FindedAssociation finded = SearchValuesInAssociation(searchKeys, Concept.Supply, importId, (Connect)dataAccessSession.Connection, result);
 
                     if (finded != null)
                     {

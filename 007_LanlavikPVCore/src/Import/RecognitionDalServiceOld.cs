@@ -547,7 +547,7 @@ namespace Lanlavik.PV.Core.Import
         {
             ParameterHelper.CheckNullParameter(animalCategories, "animalCategories");
 
-            Lanlavik.Progiciel.Data.Connect conn1 = DalHelper.GetConnectLocal();
+            Lanlavik.Progiciel.Data.Connect conn1 = DalHelper.GetConnectLocal(null);
             BusinessResult<List<AnimalCategoryRecognition>> res = new BusinessResult<List<AnimalCategoryRecognition>>();
             FindedAssociation association;
             Dictionary<string, string> values;
@@ -561,7 +561,7 @@ namespace Lanlavik.PV.Core.Import
                 {
                     values = new Dictionary<string, string>();
                     values.Add("VAR_ANIMALCATEGORY_NAME", animalCategory.AssociationLabel);
-                    association = this.SearchValuesInAssociation(values, Concept.AnimalCategory, importId, currentSession.Connection, res);
+                    association = this.SearchValuesInAssociation(values, Concept.AnimalCategory, importId, (Lanlavik.Progiciel.Data.Connect)currentSession.Connection, res);
 
                     if (association != null)
                     {

@@ -28,6 +28,8 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         /// <summary>The import's simple load: the description.</summary>
         Simple = Description,
         /// <summary>The user attached to the labor.</summary>
-        User = AttachedUser
+        User = AttachedUser,
+        /// <summary>The import's update of a labor's farm group rights (the FarmGroupRights block).</summary>
+        FarmGroupRight = FarmGroupRights
     }
 }

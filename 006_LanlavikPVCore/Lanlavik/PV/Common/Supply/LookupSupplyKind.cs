@@ -16,7 +16,8 @@ namespace Lanlavik.PV.Common.Supply
         /// <summary>Address of the kind's default web page.</summary>
         public string DefaultUrl { get; set; }
 
-        /// <summary>Unit of the component data of the supplies of this kind; null when it has none.</summary>
-        public Guid? ComponentDataUnitId { get; set; }
+        /// <summary>Unit of the component data of the supplies of this kind (the supply lookup reads it as a Guid; its
+        /// view holds a Guid).</summary>
+        public Guid ComponentDataUnitId { get; set; }
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public Guid? SPEKindId { get; set; }
 
+        /// <summary>The kind of surface (PV.SurfaceKind) the operation's quantities are given per.</summary>
+        public Guid SurfaceKindId { get; set; }
+
         public Guid? ZNTKindId { get; set; }
 
         public short IsHarvestVisible { get; set; }

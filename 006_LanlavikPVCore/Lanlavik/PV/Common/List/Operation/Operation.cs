@@ -47,6 +47,9 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public Guid? SPEKindId { get; set; }
 
+        /// <summary>The kind of surface (PV.SurfaceKind) the operation's quantities are given per.</summary>
+        public Guid SurfaceKindId { get; set; }
+
         public Guid? MotivationId { get; set; }
 
         public Guid? BurryingModeId { get; set; }

@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     {
         public Guid Id { get; set; }
 
+        /// <summary>The phyto product the composition belongs to (PV.PhytoComposition.PhytoId); the import adds the
+        /// compositions product by product.</summary>
+        public Guid PhytoId { get; set; }
+
         public Guid ActiveSubstanceId { get; set; }
 
         /// <summary>Concentration of the substance, in the reference unit of the composition unit's denominator.</summary>
