@@ -6,5 +6,8 @@ namespace Lanlavik.PV.Common.Import
     public class NitrogenFertilizerKindRecognition : RecognitionBase
     {
         public Guid? BusinessId { get; set; }
+
+        /// <summary>The nitrogen fertilizer kind recognised (PV_System.NitrogenFertilizerKind.Id; 0: none).</summary>
+        public int Id { get; set; }
     }
 }

@@ -14,6 +14,7 @@ using Lanlavik.PV.Common.Notification;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Core.Action;
+using Lanlavik.PV.Common.Action.Tracker;
 using Lanlavik.PV.Core.Action.Tracker;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing.AverageLivestock;
