@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
+using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Supply.Fertilizer;
@@ -12,9 +14,9 @@ using Lanlavik.PV.Core.Supply;
 namespace Lanlavik.PV.Core.Import
 {
     /// <summary>
-    /// Recognitions of RecognitionDalService its parts call and no part defines, of referential lists: the nitrogen
-    /// fertilizer kinds by their name (spelling) and the botanical species by the referential's keys. The lists are
-    /// read through their lookups; a row matching one item is Found, none NotFound, several Multiple.
+    /// Recognitions of RecognitionDalService its parts call and no part defines: the nitrogen fertilizer kinds by their
+    /// name (spelling) and the botanical species by the referential's keys, read through their lookups; the action plots
+    /// by their recognition id. A row matching one item is Found, none NotFound, several Multiple.
     /// </summary>
     public partial class RecognitionDalService
     {
@@ -82,6 +84,56 @@ namespace Lanlavik.PV.Core.Import
                 }
                 List<LookupBotanicalSpecies> found = candidates.ToList();
                 SetRecognitionState(data, found.Count, () => data.Id = found[0].Id, () => data.Id = 0);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Recognises the action plots already saved by their recognition id (PV.ActionSupport.RecognitionId, the
+        /// ActionSupportId the import gives each action plot and checks unique in an action): the row's label is that
+        /// id. A label that is no id is NotFound.
+        /// </summary>
+        public BusinessResult<List<ActionPlotRecognition>> ActionPlotsRecognitionOrtho(List<ActionPlotRecognition> datas, List<string> keys)
+        {
+            ParameterHelper.CheckNullParameter(datas, "datas");
+            var result = new BusinessResult<List<ActionPlotRecognition>> { Value = datas };
+            const string query = @"SELECT DISTINCT PV.ActionSupport.RecognitionId
+                                   FROM PV.ActionSupport
+                                   WHERE PV.ActionSupport.DomainId = @DomainId
+                                     AND PV.ActionSupport.RecognitionId = @RecognitionId;";
+
+            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
+            using (DataAccessCommand command = session.CreateSqlCommand(query))
+            {
+                foreach (ActionPlotRecognition data in datas)
+                {
+                    if (!result.IsSuccess)
+                    {
+                        break;
+                    }
+                    if (!Guid.TryParse(data.AssociationLabel?.Trim(), out Guid recognitionId))
+                    {
+                        SetRecognitionState(data, 0, null, () => data.BusinessId = null);
+                        continue;
+                    }
+
+                    command.Parameters.Clear();
+                    command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                    command.SetParam("@RecognitionId", recognitionId);
+                    int matches = 0;
+                    using (DataAccessReaderResult reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            matches++;
+                        }
+                    }
+                    SetRecognitionState(data, matches, () => data.BusinessId = recognitionId, () => data.BusinessId = null);
+                }
+                if (result.IsSuccess)
+                {
+                    session.Complete();
+                }
             }
             return result;
         }
