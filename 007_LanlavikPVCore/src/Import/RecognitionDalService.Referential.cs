@@ -15,8 +15,9 @@ namespace Lanlavik.PV.Core.Import
 {
     /// <summary>
     /// Recognitions of RecognitionDalService its parts call and no part defines: the nitrogen fertilizer kinds by their
-    /// name (spelling) and the botanical species by the referential's keys, read through their lookups; the action plots
-    /// by their recognition id. A row matching one item is Found, none NotFound, several Multiple.
+    /// name (spelling) and the botanical species by the referential's keys, read through their lookups; the harvests by
+    /// their name; the actions by their id and the action plots by their recognition id. A row matching one item is
+    /// Found, none NotFound, several Multiple.
     /// </summary>
     public partial class RecognitionDalService
     {
@@ -129,6 +130,91 @@ namespace Lanlavik.PV.Core.Import
                         }
                     }
                     SetRecognitionState(data, matches, () => data.BusinessId = recognitionId, () => data.BusinessId = null);
+                }
+                if (result.IsSuccess)
+                {
+                    session.Complete();
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Recognises the harvests (products) by their label, compared with the names of the domain's harvests and of
+        /// the referential's (PV.Harvest.Name).
+        /// </summary>
+        public BusinessResult<List<HarvestRecognition>> HarvestsRecognitionOrtho(List<HarvestRecognition> datas, List<string> keys)
+        {
+            ParameterHelper.CheckNullParameter(datas, "datas");
+            const string query = @"SELECT PV.Harvest.Id AS ItemId
+                                   FROM PV.Harvest
+                                   WHERE PV.Harvest.DomainId IN (@DomainId, @LanlavikDomainId)
+                                     AND PV.Harvest.Name = @Name ";
+            return RecognizeByQuery(datas, query + SqlQueryService.GetCollate() + ";",
+                data => data.AssociationLabel?.Trim(),
+                (command, label) =>
+                {
+                    command.SetParam("@LanlavikDomainId", SqlQueryService.GetLanlavikDomainId());
+                    command.SetParam("@Name", label);
+                },
+                (data, id) => data.BusinessId = id);
+        }
+
+        /// <summary>
+        /// Recognises the actions already saved by their id (PV.Action.Id), which the row's label gives, as the action
+        /// plots are by their recognition id. A label that is no id is NotFound.
+        /// </summary>
+        public BusinessResult<List<ActionRecognition>> ActionsRecognitionOrtho(List<ActionRecognition> datas, List<string> keys)
+        {
+            ParameterHelper.CheckNullParameter(datas, "datas");
+            const string query = @"SELECT PV.Action.Id AS ItemId
+                                   FROM PV.Action
+                                   WHERE PV.Action.DomainId = @DomainId
+                                     AND PV.Action.Id = @Id;";
+            return RecognizeByQuery(datas, query,
+                data => Guid.TryParse(data.AssociationLabel?.Trim(), out Guid id) ? id.ToString() : null,
+                (command, label) => command.SetParam("@Id", Guid.Parse(label)),
+                (data, id) => data.BusinessId = id);
+        }
+
+        /// <summary>
+        /// Runs the query once per row whose key (from the row) is given, with the current domain (@DomainId) and the
+        /// row's parameters, and sets the row's state from the ids (ItemId) it reads: one, Found with that id; none or no
+        /// key, NotFound; several, Multiple. The reads stop at the first error of the session.
+        /// </summary>
+        private static BusinessResult<List<T>> RecognizeByQuery<T>(List<T> datas, string query, Func<T, string> key,
+            System.Action<DataAccessCommand, string> setParams, System.Action<T, Guid?> setId)
+            where T : RecognitionBase
+        {
+            var result = new BusinessResult<List<T>> { Value = datas };
+            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
+            using (DataAccessCommand command = session.CreateSqlCommand(query))
+            {
+                foreach (T data in datas)
+                {
+                    if (!result.IsSuccess)
+                    {
+                        break;
+                    }
+                    string label = key(data);
+                    if (string.IsNullOrEmpty(label))
+                    {
+                        SetRecognitionState(data, 0, null, () => setId(data, null));
+                        continue;
+                    }
+
+                    command.Parameters.Clear();
+                    command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                    setParams(command, label);
+                    var ids = new HashSet<Guid>();
+                    using (DataAccessReaderResult reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            ids.Add(reader.GetGuidValue("ItemId"));
+                        }
+                    }
+                    SetRecognitionState(data, ids.Count, () => setId(data, ids.First()), () => setId(data, null));
                 }
                 if (result.IsSuccess)
                 {
