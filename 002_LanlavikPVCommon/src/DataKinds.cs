@@ -127,6 +127,9 @@ namespace Lanlavik.PV.Common
         WithoutEmpty = 241,
         Work = 242,
         /// <summary>The referential's varieties, read beside the database's (Database): the variety load tests it as a bit.</summary>
-        ReferentialDatabase = 256
+        ReferentialDatabase = 256,
+        /// <summary>The supplies used in operations: a supply lookup asked for them is not restricted to the farm groups
+        /// (Lookup.InformationKind.UsedInOperation); the next free bit.</summary>
+        UsedInOperation = 512
     }
 }

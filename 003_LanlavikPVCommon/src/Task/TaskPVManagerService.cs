@@ -11,7 +11,6 @@ using Lanlavik.Data.MWC;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Data.Design;
 using Lanlavik.Progiciel.Data.Domain;
-using Lanlavik.Progiciel.Data.Task;
 using Lanlavik.Progiciel.Data.Treatment;
 using Lanlavik.Progiciel.Task;
 using Lanlavik.Progiciel.ServiceModel;

@@ -1797,7 +1797,7 @@ namespace Lanlavik.PV.Core.Export
             try
             {
                 decimal? conversionUnit = null;
-                var dataTable = DataAccessDalService.LoadPlotActionSupportSupplyCalculatedProperties(calculatedFilter, businessResult: successBR);
+                var dataTable = DataAccessDalService.LoadPlotActionSupportSupplyCalculatedProperties(calculatedFilter, null, PlotActionSupportSupplyCalculatedPlotInfoLevel.Density, successBR);
                 // The separator is set after the first load, so the density query runs without it
                 // and the list queries below run with it.
                 calculatedFilter.SeparatorField = ";";

@@ -6,7 +6,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.Task;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Data.Task;
 
 namespace Lanlavik.Progiciel.Task
 {

@@ -116,6 +116,14 @@ namespace Lanlavik.Progiciel.Task
             return result;
         }
 
+        /// <summary>Puts the task in the queue at the priority its parameters give (see TaskManagerHelper.AddTaskInQueue); the id
+        /// of the queued task.</summary>
+        public BusinessResult<Guid> AddTaskInQueue(AddTaskInQueueParameters parameters)
+        {
+            ArgumentNullException.ThrowIfNull(parameters);
+            return TaskManagerHelper.AddTaskInQueue(parameters, parameters.Priority);
+        }
+
         /// <summary>The scheduled task settings of a domain an owner (a user) has, for a client.</summary>
         public BusinessResult<List<ScheduledTaskSetting>> LoadScheduledTaskSettings(int domainId, Guid ownerId, string clientId)
         {

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.Map.POI
     /// <summary>
     /// Sync service for PieceOfInformation.
     /// </summary>
-    public class SyncPieceOfInformationService : SyncServiceBase, ISyncPieceOfInformationService
+    public partial class SyncPieceOfInformationService : SyncServiceBase, ISyncPieceOfInformationService
     {
         /// <summary>
         /// Load entities to be synchronized from the local site.

@@ -154,10 +154,11 @@ namespace Lanlavik.PV.Core.Map.Spreading
             {
                 foreach (TrafficabilitySync area in plotArea.Areas)
                 {
-                    // PlotId is not copied onto Trafficability, unlike the excluded area mapping.
+                    // Each area takes its PlotId from the enclosing group.
                     yield return new Trafficability
                     {
                         Id = area.Id,
+                        PlotId = plotArea.PlotId,
                         Causes = area.Causes,
                         TrafficabilityByStatus = area.TrafficabilityByStatus,
                         MapObjectId = area.MapObjectId

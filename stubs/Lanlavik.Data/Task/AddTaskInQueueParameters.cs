@@ -1,9 +1,8 @@
-// Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Task.AddTaskInQueueParameters: a task to put in the task queue:
+// Stand-in for the maker's framework class Lanlavik.Data.Task.AddTaskInQueueParameters: a task to put in the task queue:
 // which task, for which domain and owner, how it is launched and with which token.
 using System;
-using Lanlavik.Data.Task;
 
-namespace Lanlavik.Progiciel.Data.Task
+namespace Lanlavik.Data.Task
 {
     public class AddTaskInQueueParameters
     {
