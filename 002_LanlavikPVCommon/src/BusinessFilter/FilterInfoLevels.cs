@@ -207,6 +207,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Standard = Complete,
         Full = Sync,
         Normal = None,
+        /// <summary>The ferti plot loader pages (TOP n) the load the ferti plot sync asks for (Required): the synchronisation block.</summary>
+        BasicSync = Synchronization,
+        /// <summary>The ferti history's load of its fertilizers by id, no synchronisation (the fertilizer DAL tests LoadForSync only): no block.</summary>
+        FarmPrioritizedByGroupId = None,
         CityInfo = CompleteInfo,
         // The action status synchronisation: its service sets LightLevel2, its DAL tests ActionSupports.
         ActionSupports = Synchronization,

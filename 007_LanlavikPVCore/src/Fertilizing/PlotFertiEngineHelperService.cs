@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Fertilizing;
+using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Common;
 using Lanlavik.Diagnostics;

@@ -172,6 +172,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // The sync concepts of plots: main, combined and the farmer's virtual plots.
         Combined = Secondary,
         Auto = Generic,
+        /// <summary>The plots the ferti plot loader loads: the main plots and the farmer's virtual plots.</summary>
+        Classic = Main,
+        Virtual = Generic,
         // The crop dates: annual, perennial and vine plots have them, ligneous and tree-farm plots not.
         Annual = Main,
         Perennial = PTG,

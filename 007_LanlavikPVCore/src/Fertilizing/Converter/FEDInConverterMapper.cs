@@ -337,7 +337,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
                 parameters.SetProperty("FertilizerId", fertilizer.Id.ToString());
                 parameters.SetProperty("FertilizerName", fertilizer.SupplyDescription.Name);
                 parameters.SetProperty("SupplyKind",
-                    fertilizer.SupplyDescription.SupplyKindId.IsMineralSupply()
+                    FertilizerRule.IsMineralSupply(fertilizer.SupplyDescription.SupplyKindId)
                         ? "Mineral"
                         : "Organique");
                 parameters.SetProperty("HarvestYearId", this._currentFertiEngineData.FertiEngineDataIn.HarvestYear.Id.ToString());   

@@ -12,6 +12,8 @@ namespace Lanlavik.PV.Common.List.Unit
         EquipmentUnitUsed = 2,
         HarvestUnitUsed = 4,
         SupplyUnitUsed = 8,
-        PlotUnitUsed = 16
+        PlotUnitUsed = 16,
+        /// <summary>No visibility asked for: the units whatever their visibility (the ferti initialisation's seed units).</summary>
+        Simple = None
     }
 }
