@@ -153,6 +153,17 @@ namespace Lanlavik.PV.Common
         Nothing = None,
         Polygon = 84,
         Point = 85,
-        Localize = 86
+        Localize = 86,
+
+        // The parcels services' concepts: the plot zones' characteristics, the combined and the farmer's virtual plots,
+        // the planted grapes' sheet, the image libraries of the production locations and of the containers; numbers
+        // chosen. The parcel plan is the plot map sheet.
+        PlotZone = 87,
+        PlotCombined = 88,
+        PlotFarmerVirtual = 89,
+        PlantationSheet = 90,
+        CompanyProductionLocation = 91,
+        PVContainer = 92,
+        PlanParcellaire = MapPlotSheet
     }
 }

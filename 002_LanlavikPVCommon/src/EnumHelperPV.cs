@@ -54,10 +54,15 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>The member of TEnum whose data value or name is the text; TEnum's default when none is
-        /// (001 clears an alias on an unknown code, 003 compares an unknown country with ManagedCountry.Undefined).</summary>
-        public static TEnum EnumValueOf<TEnum>(this string value) where TEnum : struct, Enum
+        /// (001 clears an alias on an unknown code, 003 compares an unknown country with ManagedCountry.Undefined). TEnum
+        /// may be a nullable enum (the plot loader reads an optional answer so): null when no member is found.</summary>
+        public static TEnum EnumValueOf<TEnum>(this string value)
         {
-            object member = GetValueOfEnum(typeof(TEnum), value);
+            Type enumType = Nullable.GetUnderlyingType(typeof(TEnum)) ?? typeof(TEnum);
+            if (!enumType.IsEnum)
+                throw new ArgumentException("The type " + typeof(TEnum).Name + " is not an enum.", nameof(TEnum));
+
+            object member = GetValueOfEnum(enumType, value);
             return member == null ? default : (TEnum)member;
         }
 

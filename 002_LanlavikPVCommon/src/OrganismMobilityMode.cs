@@ -29,6 +29,9 @@ namespace Lanlavik.PV.Common
         Min = 16,
 
         /// <summary>The farm loads' name of the mobile mode, whose farms are filtered by the synchronisation baskets.</summary>
-        Syncable = Mobile
+        Syncable = Mobile,
+
+        /// <summary>Working in the field, where the Mileos cloud is not reached (number chosen).</summary>
+        Terrain = 17
     }
 }

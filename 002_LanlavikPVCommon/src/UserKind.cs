@@ -29,6 +29,8 @@ namespace Lanlavik.PV.Common
         Patrimony = 13,
         /// <summary>A farmer (the specification service's name of the agriculturer).</summary>
         Farmer = Agriculturer,
+        /// <summary>The administrator (the specification lookup's name).</summary>
+        ADMIN = Administrator,
         /// <summary>A user of the vendor's own domain (the import hides the farm group variables from it); number chosen.</summary>
         Lanlavik = 14
     }

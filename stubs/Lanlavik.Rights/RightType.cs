@@ -114,6 +114,8 @@ namespace Lanlavik.Rights
         Navigation = -1,
         // A button of the map module shown (Write) or not (None).
         Authorized = Write,
-        NotAuthorized = None
+        NotAuthorized = None,
+        // The plot merge's name of no right.
+        Null = None
     }
 }

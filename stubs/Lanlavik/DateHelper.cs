@@ -61,6 +61,11 @@ namespace Lanlavik
         public static bool IsLessThan(DateTime? first, DateTime? second)
             => first.HasValue && second.HasValue && first.Value < second.Value;
 
+        /// <summary>True when the date lies between the two bounds, both included, compared as <see cref="ComparesDates"/>
+        /// does; no date is between nothing.</summary>
+        public static bool IsBetween(this DateTime? value, DateTime? start, DateTime? end, DateComparisonType comparisonType)
+            => value.HasValue && ComparesDates(value, start, comparisonType) >= 0 && ComparesDates(value, end, comparisonType) <= 0;
+
         /// <summary>True when the first date is on or before the second, compared as <see cref="ComparesDates"/> does (no date comes first).</summary>
         public static bool IsLessThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
             => ComparesDates(first, second, comparisonType) <= 0;

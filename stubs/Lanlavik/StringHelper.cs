@@ -7,5 +7,15 @@ namespace Lanlavik
 
         /// <summary>True when both texts are the same but for case (two nulls are the same).</summary>
         public static bool EqualsIgnoreCase(this string value, string other) => string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>The text with the last occurrence of a part replaced (the text as it is when the part is not in it).</summary>
+        public static string ReplaceLast(this string value, string oldValue, string newValue)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(oldValue))
+                return value;
+
+            int index = value.LastIndexOf(oldValue, System.StringComparison.Ordinal);
+            return index < 0 ? value : value.Substring(0, index) + newValue + value.Substring(index + oldValue.Length);
+        }
     }
 }

@@ -62,6 +62,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public bool RecognizeReferentialAssociation { get; set; }
 
+        /// <summary>The trace plots are loaded too.</summary>
+        public bool LoadTrace { get; set; }
+
         /// <summary>A copy of the filter with lists of its own.</summary>
         public SyncFilter Clone()
         {

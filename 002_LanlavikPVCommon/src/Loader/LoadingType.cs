@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common.Loader
         Unlimited,
         All = WholeBlock,
         /// <summary>Page by page from the last loaded id (the action load's threshold).</summary>
-        Paginated
+        Paginated,
+        /// <summary>The actions' own loading (the plot generation's retake of the actions); number past the others.</summary>
+        Action = 5
     }
 }

@@ -446,6 +446,18 @@ namespace Lanlavik.PV.Common.Map
         SpExcludedArea = ExcludedSPArea,
         SoilAnalysisMap = SoilAnalysis,
         Ndvi = SentinelNdvi,
-        Unknown = Undefined
+        Unknown = Undefined,
+        // The plot services' names: the plot sheet whose business kinds the plots' map objects take (a plot attached,
+        // linked or re-kinded there), the planted grapes' sheet (the vine variety surfaces), the cadastral plots'
+        // sheet; the destination sheets a plot copy makes secondary objects in (numbers chosen).
+        Link = CropPlot,
+        Map = CropPlot,
+        MapSheetBusinessKind = CropPlot,
+        AttachedPlot = CropPlot,
+        CepageSurface = PlantedGrape,
+        CadastrialPlot = CadastralPlots,
+        Basket = 377,
+        StructureElement = 378,
+        Connection = 379
     }
 }

@@ -21,6 +21,8 @@ namespace Lanlavik.PV.Common.Mobility
         Siex = 7,
         Bellatro360 = 8,
         /// <summary>A device's folder sent to the data server (number chosen).</summary>
-        Exchange = 9
+        Exchange = 9,
+        /// <summary>A Cyclofarm device (number chosen).</summary>
+        Cyclofarm = 10
     }
 }

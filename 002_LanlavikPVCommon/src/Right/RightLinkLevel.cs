@@ -44,6 +44,9 @@ namespace Lanlavik.PV.Common.Right
         // The export's names of where a sheet's secondary objects stand: with the farm group's map objects (PV.MapObject)
         // or with the domain's (PV.MapObjectSecondaryDomain).
         ParcelRelation = FarmGroup,
-        DomainRelation = Domain
+        DomainRelation = Domain,
+
+        /// <summary>The plot copy's name of the administrator's level: the domain's, with no farm group.</summary>
+        Admin = Domain
     }
 }

@@ -100,6 +100,12 @@ namespace Lanlavik.PV.Common.Settings
         GroupSetter = Domain,
         /// <summary>The import's names: the user level, and the level of an import/export task's own settings (number chosen).</summary>
         user = User,
+        /// <summary>The plot loader's name: the settings in force for the user.</summary>
+        Production = User,
+        /// <summary>The plot generation saves its settings for the user (the farm and year it generates on are in them).</summary>
+        FarmYear = User,
+        /// <summary>The plot synthesis settings of the current account ("compte général"): the third's row, else the shared one.</summary>
+        General = User,
         IE = 21
     }
 }

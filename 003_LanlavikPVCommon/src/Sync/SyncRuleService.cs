@@ -207,6 +207,15 @@ namespace Lanlavik.PV.Common.Sync
             CheckExistingData(documents.ToList(), getIdFunction, syncMessageParameters, tableName, fieldName, validationKind, null, result);
         }
 
+        /// <summary>The check of <see cref="CheckExistingData(List{TEntity}, Func{TEntity, Guid?}, TSyncMessageParameters, string, string, BusinessResult)"/>
+        /// (synchronized data, no connection) under the names the plot sync rules give the arguments: the table
+        /// (schemaName) and the column (columnName) the value of each plot must be found in.</summary>
+        public void CheckExistingData(IEnumerable<TEntity> plots, Func<TEntity, Guid?> columnValueGetter, TSyncMessageParameters syncPlotMessageParameters, string schemaName, string columnName, BusinessResult businessResult)
+        {
+            ParameterHelper.CheckNullParameter(plots, "plots");
+            CheckExistingData(plots.ToList(), columnValueGetter, syncPlotMessageParameters, schemaName, columnName, DataKinds.Synchronized, null, businessResult);
+        }
+
         public Dictionary<Guid, TLookupEntity> GetLookupCache<TLookupEntity>() where TLookupEntity : LookupEntity
         {
             // Each call builds a new CommonRule, but the backing dictionary is this instance's, so

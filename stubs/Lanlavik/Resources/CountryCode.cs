@@ -8,6 +8,8 @@ namespace Lanlavik.Resources
         CH,
         ES,
         PT,
-        CA
+        CA,
+        /// <summary>A licence of any other country (the foreign solutions).</summary>
+        OTHER
     }
 }

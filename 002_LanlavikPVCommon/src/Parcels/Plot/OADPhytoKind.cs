@@ -21,6 +21,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Mildiou = Previlis,
         /// <summary>The light and NDV versions of Mileos, which the smartphone plot merge keeps with it (numbers chosen).</summary>
         MileosLight = 9,
-        MileosNDV = 10
+        MileosNDV = 10,
+        /// <summary>The tools whose validations feed the scheduled regulatory exports (the farm OAD, the list OAD and the
+        /// untreated zones; numbers chosen).</summary>
+        FOADPhyto = 11,
+        LOADPhyto = 12,
+        ZNT = 13
     }
 }

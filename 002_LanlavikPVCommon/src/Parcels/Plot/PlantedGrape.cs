@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? NamingId { get; set; }
 
-        public System.Guid? PlotId { get; set; }
+        public System.Guid PlotId { get; set; }
 
         public System.Guid? RootstockId { get; set; }
 

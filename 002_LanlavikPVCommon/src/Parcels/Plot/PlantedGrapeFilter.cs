@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     /// <summary>Filter of the planted grapes, on themselves and on their plots.</summary>
     public class PlantedGrapeFilter : FilterBase
     {
-        public List<Guid> PlotIds { get; set; }
+        public HashSet<Guid> PlotIds { get; set; }
 
         public AreaFilter PlotArea { get; set; }
 

@@ -18,11 +18,17 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? NextCropId { get; set; }
 
-        public System.Guid? CropDestinationId { get; set; }
+        /// <summary>Id of the crop destination (PV_System.CropDestination).</summary>
+        public int? CropDestinationId { get; set; }
 
-        public System.Guid? DestructionModeId { get; set; }
+        /// <summary>Id of the destruction mode (PV_System.DestructionMode).</summary>
+        public int? DestructionModeId { get; set; }
 
-        public System.Guid? RegrowthId { get; set; }
+        /// <summary>Id of the regrowth (PV_System.Regrowth).</summary>
+        public int? RegrowthId { get; set; }
+
+        /// <summary>Id of the aspect the crop is drawn with on the map.</summary>
+        public System.Guid? AspectId { get; set; }
 
         public int? ResiduesId { get; set; }
 

@@ -96,7 +96,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? OADFertilizingId { get; set; }
 
-        public System.Collections.Generic.IList<int> OADPhytoKindIds { get; set; }
+        public System.Collections.Generic.List<int> OADPhytoKindIds { get; set; }
 
         public string ParentPlotCode { get; set; }
 

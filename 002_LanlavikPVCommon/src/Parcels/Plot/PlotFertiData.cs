@@ -5,6 +5,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     {
         public decimal? NDoseBeforeIntake { get; set; }
 
+        /// <summary>The theoretical N dose before intakes, as the fertilizing plan computed it (TheoricDoseBeforeIntake).</summary>
+        public decimal? NTheoricDoseBeforeIntake { get; set; }
+
+        /// <summary>The apparent use coefficient of the fertilizing plan (UseApparentCoeff).</summary>
+        public decimal? AppCoeffUse { get; set; }
+
         public decimal? NRealizedOrganicIntakeDose { get; set; }
 
         public decimal? NRealizedMineralIntakeDose { get; set; }

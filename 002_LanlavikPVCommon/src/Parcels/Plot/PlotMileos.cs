@@ -24,5 +24,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public DateTime? ObservationDate { get; set; }
 
         public Guid? MileosTechnicianId { get; set; }
+
+        /// <summary>The rain corrections of the plot (PV.PlotMileosRainCorrection), newest first.</summary>
+        public System.Collections.Generic.List<PlotMileosRainCorrection> RainCorrections { get; set; } = new System.Collections.Generic.List<PlotMileosRainCorrection>();
     }
 }

@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Where the surface comes from: computed or entered by the user (the plot's IsSPE...SurfaceCalcul columns).</summary>
         public SpeCalculationOrigin IsSurfaceCalculated { get; set; }
+
+        /// <summary>Whether the plot settings manage this kind of spreading surface (the settings' IsSPE...Managed value).</summary>
+        public short? IsManaged { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Number of the contract; at most 20 characters.</summary>
         public string ContractNumber { get; set; }
+
+        /// <summary>Whether the specification has a fertilisation ceiling.</summary>
+        public bool HasFertiCeiling { get; set; }
     }
 }

@@ -14,6 +14,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public Guid? UserId { get; set; }
 
+        /// <summary>True when the closing holds nothing: not closed, no date, no synchronisation date and no user.</summary>
+        public bool IsEmpty()
+        {
+            return !IsClosed && UTCDate == null && SyncDateUtc == null && UserId == null;
+        }
+
         /// <summary>A copy of the closing, for the plot cut or merged from this one.</summary>
         public TracabilityClose Clone()
         {

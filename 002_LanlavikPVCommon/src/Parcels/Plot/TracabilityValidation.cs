@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public DateTime? ValidationDate { get; set; }
 
         public Guid? UserId { get; set; }
+
+        /// <summary>True when the validation holds nothing: not valid, no date and no user.</summary>
+        public bool IsEmpty()
+        {
+            return !IsValid && ValidationDate == null && UserId == null;
+        }
     }
 }

@@ -207,7 +207,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             if (!functionManager.IsRightTypeNone("238"))
                 infoLevels |= PlotInfoLevels.CatchVentilation;
             // PAC data is loaded only when the solution country is France, whatever the rights.
-            if (FunctionManagerServerHelper.GetSolutionCountryCode() == CountryCode.France.ToString())
+            if (FunctionManagerServerHelper.GetSolutionCountryCode() == CountryCode.FR.ToString())
                 infoLevels |= PlotInfoLevels.Pac;
 
             return infoLevels;

@@ -75,13 +75,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             BusinessResult businessResult = new BusinessResult();
 
-            SpecificationRuleService.CheckSpecificationUnicity(specifications, businessResult: businessResult);
+            SpecificationRuleService.CheckSpecificationUnicity(specifications, connect: null, businessResult: businessResult);
 
 
             //Insertion des spécifications
             if (businessResult.IsSuccess)
             {
-                businessResult.Merge(SpecificationDalService.Add(specifications));
+                businessResult.Merge(SpecificationDalService.Add(specifications, true, null));
             }
 
             return businessResult;
@@ -104,11 +104,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 // Every database step below shares this scope. It is disposed without completing
                 // when any violation other than a UsingError is present, which rolls back the
                 // hiding and the deletes.
-                using (TransactionScope ts = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption()))
+                using (TransactionScope ts = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(null)))
                 {
                     // On vérifie toutes les violations de suppression des specifications avant de les supprimer, afin de remonter leurs liste
                     // à l'utilisateur
-                    SpecificationRuleService.CheckSpecificationsUsed(specificationIds, businessResult: businessResult);
+                    SpecificationRuleService.CheckSpecificationsUsed(specificationIds, connect: null, businessResult: businessResult);
 
                     if (businessResult.EntitiesRef != null && businessResult.EntitiesRef.Count > 0)
                     {
@@ -128,18 +128,18 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                     if (EnumerableHelper.IsNotNullOrEmpty(specificationIdsUsed))
                     {
-                        businessResult.Merge(SpecificationDalService.UpdateIsVisible(specificationIdsUsed, false));
+                        businessResult.Merge(SpecificationDalService.UpdateIsVisible(specificationIdsUsed, false, null));
                     }
 
                     if (EnumerableHelper.IsNotNullOrEmpty(specificationIdsUnused))
                     {
-                        BusinessResult<SpecificationCollection> brSpecification = SpecificationDalService.Load(new SpecificationFilter { Ids = specificationIdsUnused }, SpecificationInfoLevel.None);
+                        BusinessResult<SpecificationCollection> brSpecification = SpecificationDalService.Load(new SpecificationFilter { Ids = specificationIdsUnused }, SpecificationInfoLevel.None, null);
                         businessResult.Merge(brSpecification);
 
                         // On supprime les souscripteurs de GéoFolinK des spécifications qui vont être supprimées
                         DeleteGeofolinkSubscribers(businessResult, specificationIdsUnused, brSpecification);
 
-                        businessResult.Merge(SpecificationDalService.Delete(specificationIdsUnused));
+                        businessResult.Merge(SpecificationDalService.Delete(specificationIdsUnused, null));
 
                     }
 
@@ -196,7 +196,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 ParameterHelper.CheckNullParameter(specificationFilter.Ids, "specificationFilter.Ids");
             }
 
-            BusinessResult<SpecificationCollection> businessResult = SpecificationDalService.Load(specificationFilter, infoLevel);
+            BusinessResult<SpecificationCollection> businessResult = SpecificationDalService.Load(specificationFilter, infoLevel, null);
             if (!businessResult.IsSuccess)
             {
                 return businessResult;
@@ -260,13 +260,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     else if (businessResult.IsSuccess)
                     {
                         // On ne détecte pas de souscription liée au parcellaire en base geofolink, on supprime donc le lien
-                        businessResult.Merge(CollabPlatformDalService.DeleteFromSpecificationIds(new HashSet<Guid> { specification.Id }));
+                        businessResult.Merge(CollabPlatformDalService.DeleteFromSpecificationIds(new HashSet<Guid> { specification.Id }, null));
                         if (businessResult.IsSuccess)
                         {
                             specification.SubscriptionCode = null;
                             specification.SubscriptionId = null;
                             specification.PlatformLinkingUTCDate = null;
-                            businessResult.Merge(SpecificationDalService.Update(new SpecificationCollection { specification }, SpecificationInfoLevel.NoCache));
+                            businessResult.Merge(SpecificationDalService.Update(new SpecificationCollection { specification }, SpecificationInfoLevel.NoCache, null));
                         }
                     }
                 }
@@ -289,7 +289,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             var userRoleCheck = userKind == UserKind.Farmer && customerKind == CustomerKind.Farmer || customerKind == CustomerKind.GrainExporter;
             if (userRoleCheck) {
                 specification.CollabPlatform.FarmGroupId = farmGroupId;
-                BusinessResult<bool> brConsent = CollabPlatformDalService.CheckConsentCollabPlatform(specification.Id, new List<Guid> { specification.CollabPlatform.FarmGroupId });
+                BusinessResult<bool> brConsent = CollabPlatformDalService.CheckConsentCollabPlatform(specification.Id, new List<Guid> { specification.CollabPlatform.FarmGroupId }, null);
                 businessResult.Merge(brConsent);
                 if (businessResult.IsSuccess) {
                     specification.CollabPlatform.Consent = brConsent.Value;
@@ -309,11 +309,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             BusinessResult businessResult = new BusinessResult();
 
-            SpecificationRuleService.CheckSpecificationUnicity(specifications, businessResult: businessResult);
+            SpecificationRuleService.CheckSpecificationUnicity(specifications, connect: null, businessResult: businessResult);
 
             if (businessResult.IsSuccess)
             {
-                businessResult.Merge(SpecificationDalService.Update(specifications, infoLevel));
+                businessResult.Merge(SpecificationDalService.Update(specifications, infoLevel, null));
             }
 
             return businessResult;
@@ -341,8 +341,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 specification.PlatformLinkingUTCDate = null;
                 // The specification row is updated before the link rows are deleted. Neither step
                 // runs unless the platform deletion succeeded.
-                businessResult.Merge(SpecificationDalService.Update(new SpecificationCollection { specification }, SpecificationInfoLevel.NoCache));
-                businessResult.Merge(CollabPlatformDalService.DeleteFromSpecificationIds(new HashSet<Guid> { specification.Id }));
+                businessResult.Merge(SpecificationDalService.Update(new SpecificationCollection { specification }, SpecificationInfoLevel.NoCache, null));
+                businessResult.Merge(CollabPlatformDalService.DeleteFromSpecificationIds(new HashSet<Guid> { specification.Id }, null));
             }
 
             return businessResult;
@@ -389,7 +389,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 specification.SubscriptionCode = collabPlatform.SubscriptionCode;
                 specification.SubscriptionId = collabPlatform.SubscriptionId;
                 // PlatformLinkingUTCDate is not set here. Only the code and id are persisted.
-                businessResult.Merge(SpecificationDalService.Update(new SpecificationCollection { specification }, SpecificationInfoLevel.NoCache));
+                businessResult.Merge(SpecificationDalService.Update(new SpecificationCollection { specification }, SpecificationInfoLevel.NoCache, null));
 
                 collabPlatform.SpecificationId = specification.Id;
 
@@ -587,7 +587,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             BusinessResult businessResult = new BusinessResult();
             foreach (Guid farmGroupId in farmGroupsIdsSource)
             {
-                BusinessResult<CollabPlatformCollection> brConsentedCollabPlatform = CollabPlatformDalService.GetConsentedSubscriptionsFromFarmGroup(farmGroupId);
+                BusinessResult<CollabPlatformCollection> brConsentedCollabPlatform = CollabPlatformDalService.GetConsentedSubscriptionsFromFarmGroup(farmGroupId, null);
                 businessResult.Merge(brConsentedCollabPlatform);
                 if (businessResult.IsSuccess && brConsentedCollabPlatform.Value.Count > 0)
                 {
@@ -600,7 +600,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             // The destination's consented subscriptions are also withdrawn, with each one's
             // platform subscribers updated under the destination group.
-            BusinessResult<CollabPlatformCollection> brConsentedCollabPlatformDest = CollabPlatformDalService.GetConsentedSubscriptionsFromFarmGroup(farmGroupIdDest);
+            BusinessResult<CollabPlatformCollection> brConsentedCollabPlatformDest = CollabPlatformDalService.GetConsentedSubscriptionsFromFarmGroup(farmGroupIdDest, null);
             businessResult.Merge(brConsentedCollabPlatformDest);
             if (businessResult.IsSuccess && brConsentedCollabPlatformDest.Value.Count > 0)
             {

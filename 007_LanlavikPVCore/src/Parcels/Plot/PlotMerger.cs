@@ -224,7 +224,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             CropDatesUpdater cropDatesUpdater = new CropDatesUpdater(_connect, BusinessResult){Functions = FunctionManager};
             // Only the plots whose dates the updater actually changed are returned, and only those
             // are recorded in Changes.
-            PlotCollection updatedPlots = cropDatesUpdater.Execute(MergedPlots);
+            List<Plot> updatedPlots = cropDatesUpdater.Execute(MergedPlots);
 
             if (Changes != null)
             {
@@ -981,7 +981,7 @@ AND SupportId IN (  SELECT PV.Plot.SupportId
                 infoLevels |= PlotInfoLevels.Options;
 
             // Borders are written only when the solution country is France.
-            if (FunctionManagerServerHelper.GetSolutionCountryCode() == CountryCode.FRA.ToString())
+            if (FunctionManagerServerHelper.GetSolutionCountryCode() == CountryCode.FR.ToString())
             {
                 infoLevels |= PlotInfoLevels.Borders;
             }

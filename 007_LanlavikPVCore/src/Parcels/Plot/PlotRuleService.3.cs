@@ -276,7 +276,7 @@ ELSE
             initPlotParameters.FarmId = mainPlot.PlotDescription.FarmId;
             initPlotParameters.HarvestYear = harvestYear.YearId;
             initPlotParameters.SurfaceUnitId = mainPlot.PlotSurfaces.SurfaceUnitId;
-            initPlotParameters.IsSIEXManaged = FunctionManagerServerHelper.GetSolutionCountryCode() == CountryCode.France.ToString();
+            initPlotParameters.IsSIEXManaged = FunctionManagerServerHelper.GetSolutionCountryCode() == Lanlavik.Resources.CountryCode.FR.ToString();
 
             // The defaults are set first, and the main plot's values are copied afterwards. Doing
             // it the other way round would let the defaults overwrite the inherited islet, soil,

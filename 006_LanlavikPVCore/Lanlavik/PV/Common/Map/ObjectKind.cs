@@ -164,6 +164,12 @@ namespace Lanlavik.PV.Common.Map
         ALRARIXFlow = 145,
         PrintingZone = 146,
         Pond = 147,
-        SmallPond = 148
+        SmallPond = 148,
+        // The map objects of the plot kinds the plot DAL maps (group, family, intermediate support); numbers chosen. A
+        // crop plot's object is a culture.
+        GroupOfPlots = 149,
+        ProductArea = 150,
+        IntermediateSupport = 151,
+        Crop = Culture
     }
 }

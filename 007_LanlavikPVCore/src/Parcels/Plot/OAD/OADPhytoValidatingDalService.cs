@@ -595,7 +595,7 @@ SELECT	Tech.Id,Tech.Name as NomTechnicien,Tech.FirstName as PrenomTechnicien,
             parameters.Value.IsAutoLaunch = isActive;
 
             // On recupere le téchnicien admin id 1
-            var firstAdmin = PVUserDirectoryService.GetFirstAdminUserId(connect);
+            var firstAdmin = PVUserDirectoryService.GetFirstAdminUserId(connect, null);
             parameters.Merge(firstAdmin);
             // Indexes the returned dictionary without checking the merged result, so this line
             // throws when no admin is found.

@@ -137,7 +137,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
 
             SyncOADPhytoValidatingRuleService rule = new SyncOADPhytoValidatingRuleService();
 
-            // Violations are written straight into result through innerResult, so the return value
+            // Violations are written straight into result, so the return value
             // of the call is not needed.
             rule.CheckExistingData(
                 entities,
@@ -149,7 +149,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
                 },
                 tableName: "PV.Farm",
                 "FarmId",
-                innerResult: result
+                businessResult: result
                 );
 
             result.Value = new CommonRule().GetViolatedEntityIds(result, "Id", BusinessErrorKindsPV.Sync.CommonRef.FarmDeleted);

@@ -31,6 +31,13 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         IePonctual = 64,
         IePlot = 128,
         IeSpe = 256,
-        Spe = 512
+        Spe = 512,
+        // The spreading kinds the plot surface load reads (PV_System.SPEKind.Code): the three index kinds, and with the
+        // extended rules the localisation and the suitable soil; numbers chosen, past the bits above.
+        Index1 = 1024,
+        Index2 = 2048,
+        Index3 = 4096,
+        Localization = 8192,
+        SuitableSoil = 16384
     }
 }

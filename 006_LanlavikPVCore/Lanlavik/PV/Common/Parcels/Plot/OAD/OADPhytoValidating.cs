@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot.OAD
 
         public string MileosOrganismName { get; set; }
 
+        /// <summary>Whether the tool is validated for the farm and year (stored as IsValidated).</summary>
+        public bool IsOADValidated { get; set; }
+
         public DateTime? ValidationDate { get; set; }
 
         public string MeteusEmail { get; set; }

@@ -10,7 +10,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot.OAD
     {
         public List<Guid> FarmIds { get; set; }
 
-        public Guid HarvestYearId { get; set; }
+        /// <summary>The harvest year; none for every year.</summary>
+        public Guid? HarvestYearId { get; set; }
 
         public OADPhytoKind? OADPhytoKind { get; set; }
     }

@@ -17,5 +17,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
         public bool HasFertiCeiling { get; set; }
 
         public string SubscriptionCode { get; set; }
+
+        /// <summary>Key of the icon telling whether the subscribed specification is consented on the collaborative
+        /// platform; null when not subscribed.</summary>
+        public string Icon { get; set; }
+
+        /// <summary>Text telling whether the subscribed specification is consented on the collaborative platform.</summary>
+        public string ToolTip { get; set; }
     }
 }

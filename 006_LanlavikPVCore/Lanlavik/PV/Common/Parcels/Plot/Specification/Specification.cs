@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
 
         public List<ExcludedCrop> ExcludedCrops { get; set; }
 
-        public System.Collections.Generic.IList<Guid> ConsentedFarmGroupIds { get; set; }
+        public System.Collections.Generic.List<Guid> ConsentedFarmGroupIds { get; set; }
 
         public DateTime? PlatformLinkingUTCDate { get; set; }
 
