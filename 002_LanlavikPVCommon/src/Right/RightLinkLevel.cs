@@ -47,6 +47,9 @@ namespace Lanlavik.PV.Common.Right
         DomainRelation = Domain,
         /// <summary>The import's level of the exclusion causes: the module's, over every farm group (neither the
         /// multi-farm nor the super-administrator check); number chosen.</summary>
-        ModuleAll = 13
+        ModuleAll = 13,
+
+        /// <summary>The plot copy's name of the administrator's level: the domain's, with no farm group.</summary>
+        Admin = Domain
     }
 }
