@@ -33,7 +33,16 @@ namespace Lanlavik.PV.Core.Action
     /// </summary> 
     public partial class ActionDalService
     {
-        public void UpdateActions(ActionCollection actions, ActionInfoLevels actionInfoLevels, ActionFilter actionFilter, Connect connect, BusinessResult businessResult, bool doCheckActionPlotsFerti = true)
+        /// <summary>
+        /// Updates the actions: their plots, equipments, thirds, harvests, supplies, weathers, descriptions, TFIs,
+        /// Cuaderno rows and documents, as the info levels ask.
+        /// </summary>
+        /// <param name="doCheckActionPlotsFerti">Runs the fertilization check of the action plots after the save.</param>
+        /// <param name="onlyCuadernoRelatedInfos">Writes only what the Cuaderno (Spanish field notebook) information of the
+        /// actions rests on: their descriptions (the comment carrying the SIEX ids) and Cuaderno rows, with their
+        /// modification date; the other parts, the invalidations, the plot updates and the fertilization check are
+        /// left as they are.</param>
+        public void UpdateActions(ActionCollection actions, ActionInfoLevels actionInfoLevels, ActionFilter actionFilter, Connect connect, BusinessResult businessResult, bool doCheckActionPlotsFerti = true, bool onlyCuadernoRelatedInfos = false)
         {
             businessResult = businessResult ?? new BusinessResult();
             Connect connectLocal;
@@ -72,7 +81,10 @@ namespace Lanlavik.PV.Core.Action
 
             // Invalidation runs before the transaction scope is opened, so it is not rolled back
             // when a later step fails.
-            businessResult.ContinueIfSuccess(() => InvalidateActions(actionFilter, actions, connect));
+            if (!onlyCuadernoRelatedInfos)
+            {
+                businessResult.ContinueIfSuccess(() => InvalidateActions(actionFilter, actions, connect));
+            }
 
             // si réussi on enregistre les actions balayées
             if (businessResult.IsSuccess)
@@ -92,6 +104,14 @@ namespace Lanlavik.PV.Core.Action
                             // work on rows that other writers cannot change during the
                             // transaction.
                             businessResult.ContinueIfSuccess(() => LockActionPages(new HashSet<Guid>(actionIds), connectLocal));
+                            if (onlyCuadernoRelatedInfos)
+                            {
+                                businessResult.ContinueIfSuccess(() => UpdateActionDescriptions(actions, actionInfoLevels, actionFilter, connectLocal, unitConversions, drenchVolumeUnitId));
+                                UpdateLastModificationUTCDateAction(actionIds, connectLocal, businessResult);
+                                UpdateCuadernoActions(actions, businessResult, connectLocal);
+                            }
+                            else
+                            {
                             businessResult.ContinueIfSuccess(() => UpdateProdFactsInMultiUsers(actions, ref actionInfoLevels, actionFilter, connectLocal));
                             // New and changed plots are merged before equipment, contractors,
                             // harvests and supplies are rewritten, and plots that no longer exist
@@ -127,6 +147,7 @@ namespace Lanlavik.PV.Core.Action
                                 // succeeded.
                                 MergeDocuments(actions, connectLocal, businessResult);
                             }
+                            }
                         }
 
                         // The transaction is committed only when no violation was recorded.
@@ -144,7 +165,7 @@ namespace Lanlavik.PV.Core.Action
             }
 
             // met à jour les dépendances nécessaires si pas de mergelevel on ne met pas à jour la dépendance car elle suit les regroupements d'exploitation
-            if (actionFilter.MergeLevel == MergeLevel.Plot && !actionFilter.NoInvalidation && businessResult.IsSuccess)
+            if (!onlyCuadernoRelatedInfos && actionFilter.MergeLevel == MergeLevel.Plot && !actionFilter.NoInvalidation && businessResult.IsSuccess)
             {
                 businessResult.ContinueIfSuccess(() => UpdateActionPlotDependency(actions, connect));
                 // currentActions holds the interventions as they were before saving, so plots they
@@ -153,7 +174,7 @@ namespace Lanlavik.PV.Core.Action
             }
 
             SendUnexistingSupportIdErrorTrace(actions.FirstOrDefault(), actionInfoLevels);
-            if (doCheckActionPlotsFerti)
+            if (doCheckActionPlotsFerti && !onlyCuadernoRelatedInfos)
             {
                 businessResult.Merge(ActionRuleService.CheckActionPlotsFerti(actions, connect));
             }

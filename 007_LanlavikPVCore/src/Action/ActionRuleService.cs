@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Core.Action
     /// Business checks of the actions the server runs before saving them (the checks of the action rule,
     /// <see cref="ActionRule"/>, on each action and its parts), and the stamps and lookups the action saves rest on.
     /// </summary>
-    public class ActionRuleService
+    public partial class ActionRuleService
     {
         /// <summary>
         /// Checks each action with the action rule: its required fields and dates, its plots, and its thirds, supplies,

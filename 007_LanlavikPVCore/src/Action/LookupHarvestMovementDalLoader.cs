@@ -9,6 +9,8 @@ using Lanlavik.PV.Common.DalTools;
 
 namespace Lanlavik.PV.Core.Action
 {
+    using PV = global::Lanlavik.PV.Core.Action.PVSchema;
+
     /// <summary>
     /// Loads harvest movements for a lookup and works out, for each one, how much quantity is still
     /// left to invoice.

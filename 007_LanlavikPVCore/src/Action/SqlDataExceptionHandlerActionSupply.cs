@@ -9,6 +9,8 @@ using ActionSupply = Lanlavik.PV.Common.Action.ActionSupply;
 
 namespace Lanlavik.PV.Core.Action
 {
+    using PV = global::Lanlavik.PV.Core.Action.PVSchema;
+
     /// <summary>
     /// Turns foreign-key violations raised while saving an ActionSupply into business messages for
     /// the user.

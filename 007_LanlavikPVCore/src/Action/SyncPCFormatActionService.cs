@@ -56,7 +56,7 @@ namespace Lanlavik.PV.Core.Action
             // during loading use this sync.
             SyncSqlQueryService.CurrentSyncContext = syncContext;
 
-            businessResult.Merge(service.GetEntitiesFromPCFormat(
+            businessResult.Merge(service.GetEntitiesFromPCFormat<Common.Action.Action, Guid>(
                 EntityKind.ActionAgro,
                 deviceSyncFilter,
                 PCFormatNode.FarmXMLExecuteSavedLastYearCaseN42,

@@ -170,7 +170,7 @@ AND PV.FertiPlot.DomainId = @DomainId";
                 }
             }
             //On met a jour l'indicateur d'avertissement de la sauvegarde des parcelles de fertilisation des actions 
-            Dictionary<Guid, bool> warningActionPlots = ActionRuleService.CheckActionPlotsFerti(plotSupportIds, connect);
+            BusinessResult<Dictionary<Guid, bool>> warningActionPlots = ActionRuleService.CheckActionPlotsFerti(plotSupportIds, connect);
             businessResult.Merge(warningActionPlots);
         }
 

@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Core.Action.Cuaderno
                     DataKinds = DataKinds.Main,
                     SupplyCategories = SupplyCategories.Amendments | SupplyCategories.Fertilizers | SupplyCategories.PlantProtection | SupplyCategories.Substrate
                 };
-                var supplies = loadSupplyService.LoadSupplies(supplyFilter, userEvent: null, options: null);
+                var supplies = loadSupplyService.LoadSupplies(supplyFilter, null, null);
                 // Merging makes a failed supply load stop the update that follows.
                 BR.Merge(supplies);
 
