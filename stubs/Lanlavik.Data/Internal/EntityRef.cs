@@ -35,9 +35,24 @@ namespace Lanlavik.Data.Internal
 
         public PropertyRefCollection PropertiesRef { get; }
 
-        /// <summary>The violations of the entity followed by those of its properties and of their child entities.</summary>
+        /// <summary>The violations of the entity followed by those of its properties and of their child entities; those of the
+        /// entity and of its properties carry the entity's key values (EntityRefKey), by which the callers find the entities
+        /// violated.</summary>
         public IEnumerable<BusinessViolation> AllViolations()
-            => Violations.Concat(PropertiesRef.SelectMany(p => p.Violations.Concat(p.EntityChildRef.SelectMany(c => c.AllViolations()))));
+            => Violations.Select(WithEntityKey).Concat(PropertiesRef.SelectMany(p => p.Violations.Select(WithEntityKey).Concat(p.EntityChildRef.SelectMany(c => c.AllViolations()))));
+
+        /// <summary>Gives the violation the key values of the entity it is set on (a key it already holds is kept).</summary>
+        private BusinessViolation WithEntityKey(BusinessViolation violation)
+        {
+            foreach (KeyValuePair<string, object> key in IdEntity)
+            {
+                if (!violation.EntityRefKey.ContainsKey(key.Key))
+                {
+                    violation.EntityRefKey[key.Key] = key.Value;
+                }
+            }
+            return violation;
+        }
 
         /// <summary>True when the entity, one of its properties or one of their child entities holds a violation of that level.</summary>
         public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(violation => violation.Level == level);
