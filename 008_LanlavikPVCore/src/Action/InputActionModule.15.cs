@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Core.Action
     /// <summary>
     /// Classe du module de saisie des actions.
     /// </summary>
-    public partial class InputActionModule : PVModule<Action, InputAction.ActionView>, ICropProvider
+    public partial class InputActionModule : PVModule<Common.Action.Action, InputAction.ActionView>, ICropProvider
     {
         #region Event handlers
 

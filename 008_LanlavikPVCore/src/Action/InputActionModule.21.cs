@@ -41,7 +41,7 @@ namespace Lanlavik.PV.Core.Action
   /// Activité dédiée à la gestion des modules d’action.
   /// Remarque : module PvActionX au moins
   /// </summary>
-  public class InputActionModule : PVModule<Common.Action.Action, ActionView>, ICropProvider
+  public partial class InputActionModule : PVModule<Common.Action.Action, ActionView>, ICropProvider
   {
     /// <summary>
     /// Gets or sets the filter to use to restrain the perimeter to use for loading actions for any day in the list

@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Core.Action
     /// <summary>
     /// Module de l'action
     /// </summary>
-    public partial class InputActionModule : PVModule<Action, ActionView>, ICropProvider
+    public partial class InputActionModule : PVModule<Common.Action.Action, ActionView>, ICropProvider
     {
         #region Init events
 
