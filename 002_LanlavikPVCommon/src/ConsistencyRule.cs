@@ -10,6 +10,23 @@ namespace Lanlavik.PV.Common
     /// </summary>
     public static class ConsistencyRule
     {
+        /// <summary>The months, numbered as <see cref="DateTime.Month"/> counts them (the date checks build their bounds with them).</summary>
+        public enum Month
+        {
+            January = 1,
+            February = 2,
+            March = 3,
+            April = 4,
+            May = 5,
+            June = 6,
+            July = 7,
+            August = 8,
+            September = 9,
+            October = 10,
+            November = 11,
+            December = 12
+        }
+
         public static void CheckNumberRange(decimal value, decimal minValue, decimal maxValue, object entity, string propertyName, BusinessResult businessResult)
         {
             CheckNumberRange(value, minValue, maxValue, entity, propertyName, businessResult, BusinessViolationLevel.Error);

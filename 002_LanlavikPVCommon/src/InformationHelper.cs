@@ -24,6 +24,15 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>
+        /// Retrieve the standard name of the application (its code, as the mobile exchange files give it)
+        /// </summary>
+        /// <returns>application standard name</returns>
+        public static string GetApplicationStandardName()
+        {
+            return ApplicationResources.Instance.GetString("Core.Third.Information.ApplicationStandardName");
+        }
+
+        /// <summary>
         /// Retrieve the long application name
         /// </summary>
         /// <returns>application name</returns>

@@ -10,5 +10,54 @@ namespace Lanlavik.PV.Common
                 return value;
             return value.Substring(0, maxLength);
         }
+
+        /// <summary>True when the text holds a character XML 1.0 does not allow (control characters, lone surrogates).</summary>
+        public static bool HasXmlProhibitedChar(this string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return false;
+            for (int index = 0; index < value.Length; index++)
+            {
+                if (IsProhibitedAt(value, index, out bool isPair))
+                    return true;
+                if (isPair)
+                    index++;
+            }
+            return false;
+        }
+
+        /// <summary>The text with each character XML 1.0 does not allow replaced by a space; null stays null.</summary>
+        public static string ReplaceXmlProhibitedChars(string value)
+        {
+            if (!HasXmlProhibitedChar(value))
+                return value;
+            var builder = new System.Text.StringBuilder(value.Length);
+            for (int index = 0; index < value.Length; index++)
+            {
+                if (IsProhibitedAt(value, index, out bool isPair))
+                {
+                    builder.Append(' ');
+                    continue;
+                }
+                builder.Append(value[index]);
+                if (isPair)
+                {
+                    builder.Append(value[++index]);
+                }
+            }
+            return builder.ToString();
+        }
+
+        private static bool IsProhibitedAt(string value, int index, out bool isPair)
+        {
+            isPair = false;
+            char current = value[index];
+            if (char.IsHighSurrogate(current))
+            {
+                isPair = index + 1 < value.Length && char.IsLowSurrogate(value[index + 1]);
+                return !isPair;
+            }
+            return !System.Xml.XmlConvert.IsXmlChar(current);
+        }
     }
 }

@@ -74,6 +74,9 @@ namespace Lanlavik.PV.Common
         // The organic kinds the fertilizing helper counts as organic supplies; numbers chosen.
         PrimaryOrganicSupply = 72,
         SecondaryOrganicSupply = 73,
-        OrganicNSupply = 74
+        OrganicNSupply = 74,
+        // The other fuel kinds a PC-format supply kind is current for (with Fuel); numbers chosen.
+        FuelSpecificity = 75,
+        MobileFuel = 76
     }
 }

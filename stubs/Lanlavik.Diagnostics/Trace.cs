@@ -32,6 +32,12 @@ namespace Lanlavik.Diagnostics
             WriteLine(exception?.ToString(), level);
         }
 
+        /// <summary>Writes an exception with how much it touches the user.</summary>
+        public static void Write(Exception exception, TraceLevel level, ExceptionUserImpact userImpact)
+        {
+            WriteLine("[" + userImpact + "] " + exception, level);
+        }
+
         /// <summary>Writes a named event with its properties.</summary>
         public static void TrackEvent(string eventName, TraceEventParameters parameters)
         {

@@ -13,6 +13,12 @@ namespace Lanlavik
 
         public string EncryptToString(string value)
         {
+            return Convert.ToBase64String(Encrypt(value));
+        }
+
+        /// <summary>The value encrypted: IV + cipher text (EncryptToString gives it in base64).</summary>
+        public byte[] Encrypt(string value)
+        {
             using (Aes aes = Aes.Create())
             {
                 aes.Key = Key;
@@ -21,7 +27,7 @@ namespace Lanlavik
                 byte[] data = new byte[aes.IV.Length + cipher.Length];
                 aes.IV.CopyTo(data, 0);
                 cipher.CopyTo(data, aes.IV.Length);
-                return Convert.ToBase64String(data);
+                return data;
             }
         }
 

@@ -170,6 +170,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // Levels the non-synchronising callers of those DALs pass (any block but the synchronisation ones).
         HeaderDetail = Complete,
         Level4 = Complete,
+        // The smartphone and console merges load whole actions to compare them (their SIEX waste management data, their
+        // production facts): no synchronisation block.
+        WasteManagementInfo = Complete,
+        ProdFacts = Complete,
         Basic = Simple,
         /// <summary>The sheets of the administrator's data (a map configuration loaded whatever the rights).</summary>
         DataAdm = Internal,

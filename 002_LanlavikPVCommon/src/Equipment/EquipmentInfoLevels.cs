@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common.Equipment
         Equipment = 128,
         EquipmentGuidance = 256,
         EquipmentRepartitions = 512,
-        Base = 1024
+        Base = 1024,
+        /// <summary>The console merge's name of the equipment rows (with their referential labels).</summary>
+        ReferentialLabels = Equipment
     }
 }

@@ -33,6 +33,9 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public List<Guid> BuryingModeIds { get; set; }
 
+        /// <summary>The advices whose farms and harvest years are computed again; they are marked updated once done.</summary>
+        public IEnumerable<IFertiDataAdvice> Advices { get; set; }
+
         /// <summary>The fertilization plans may be computed.</summary>
         public bool IsCalcFertiPlotsEnable { get; set; }
     }

@@ -7,6 +7,16 @@ namespace Lanlavik.PV.Common.Sync
     /// <summary>The state of a synchronisation in progress: the concept synchronised and the version ranges to read.</summary>
     public class SyncContext
     {
+        public SyncContext()
+        {
+        }
+
+        /// <summary>A context for the parameters of a sync message (null: none given yet).</summary>
+        public SyncContext(SyncMessageParameters parameters)
+        {
+            Parameters = parameters;
+        }
+
         public SyncConcept SyncConcept { get; set; }
 
         public HashSet<SyncVersion> LastVersions { get; set; }

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
+
 namespace Lanlavik.PV.Common.Sync
 {
-    /// <summary>The threshold parameters of the synchronisation (the sync services hand them on; no caller reads a member).</summary>
-    public class SyncThresholdParameterCollection
+    /// <summary>The threshold parameters of the synchronisation: per concept, the count of unsynchronised rows allowed.</summary>
+    public class SyncThresholdParameterCollection : List<SyncThresholdParameter>
     {
     }
 }

@@ -23,5 +23,8 @@ namespace Lanlavik.PV.Common.Sync
         public long EndVersion { get; set; }
 
         public List<Guid?> FarmGroupIds { get; set; }
+
+        /// <summary>The concept the range is of, where a range is one concept's (the versions a farm group lacks).</summary>
+        public SyncConcept Concept { get; set; }
     }
 }

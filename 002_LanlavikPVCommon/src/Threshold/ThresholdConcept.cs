@@ -80,6 +80,8 @@ namespace Lanlavik.PV.Common.Threshold
         Equipment = 77,
         Equipments = 78,
         Guidance = 79,
+        /// <summary>How many device synchronisations may wait in the task queue at once; number chosen.</summary>
+        Synchronisation = 80,
         ReferenceLine = 53,
         ReferencePoint = 54,
         SyncOrder = 55,

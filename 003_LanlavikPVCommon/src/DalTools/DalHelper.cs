@@ -72,7 +72,7 @@ namespace Lanlavik.PV.Common.DalTools
         /// </summary>
         /// <param name="connectLocal">Connection to dispose.</param>
         /// <param name="connectParam">Connection parameter.</param>
-        public static void DisposeConnectLocal(ConnectBase connectLocal, ConnectBase connectParam)
+        public static void DisposeConnectLocal(this ConnectBase connectLocal, ConnectBase connectParam)
         {
             // Only a connection this helper created, which is when the caller's parameter was
             // null, is disposed, so a connection passed in by the caller stays open.

@@ -987,7 +987,7 @@ WHERE
         /// None, and returns a dictionary. An object kind linked to several business kinds makes
         /// Add throw ArgumentException, which the SqlException catch does not handle.
         /// </summary>
-        public static BusinessResult<Dictionary<ObjectKind, Guid>> GetObjectBusinessKindIds(List<ObjectKind> objectKinds, SheetBusinessKindKind sheetBusinessKindKind, Connect connect)
+        public static BusinessResult<Dictionary<ObjectKind, Guid>> GetObjectBusinessKindIds(List<ObjectKind> objectKinds, SheetBusinessKindKind sheetBusinessKindKind, Connect connect = null)
         {
             var objectBusinessKindIds = new BusinessResult<Dictionary<ObjectKind, Guid>>();
             objectBusinessKindIds.Value = new Dictionary<ObjectKind, Guid>();

@@ -207,7 +207,7 @@ namespace Lanlavik.PV.Core.Mobility
                 this.Settings.MeteusEmail = string.IsNullOrEmpty(this._actionUserSettings.MeteusSettings.Email) ? string.Empty : this._actionUserSettings.MeteusSettings.Email;
                 // The password is AES-encrypted and Base64-encoded; a null password is encrypted
                 // as an empty string so the app always gets a value.
-                this.Settings.MeteusPassword = Convert.ToBase64String(new Common.AESEncodingHelper().Encrypt(this._actionUserSettings.MeteusSettings.Password
+                this.Settings.MeteusPassword = Convert.ToBase64String(new AESEncodingHelper().Encrypt(this._actionUserSettings.MeteusSettings.Password
                     ?? string.Empty));
                 // Tells the app how to read MeteusPassword, so this label must stay in step with
                 // the encryption above.

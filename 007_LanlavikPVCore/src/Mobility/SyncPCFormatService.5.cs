@@ -123,7 +123,7 @@ public partial class SyncPCFormatService
         else if (CommonRule.TryParseEntity(entity, out Lanlavik.PV.Common.Supply.SupplyKind supplyKind))
         {
             // A supply kind is flagged current only for the three fuel kinds.
-            attributes = SyncPCFormatRule.AddAttribut(attributes, PCFormatSupplyKindProperty.IsCurrent, EnumHelper.GetDataValue(supplyKind.Id == (int)Lanlavik.PV.Common.Supply.SupplyKinds.Fuel || supplyKind.Id == (int)Lanlavik.PV.Common.Supply.SupplyKinds.FuelSpecificity || supplyKind.Id == (int)Lanlavik.PV.Common.Supply.SupplyKinds.MobileFuel ? PCFormatBooleanValue.True : PCFormatBooleanValue.False));
+            attributes = SyncPCFormatRule.AddAttribut(attributes, PCFormatSupplyKindProperty.IsCurrent, EnumHelper.GetDataValue(supplyKind.Id == (int)Lanlavik.PV.Common.SupplyKinds.Fuel || supplyKind.Id == (int)Lanlavik.PV.Common.SupplyKinds.FuelSpecificity || supplyKind.Id == (int)Lanlavik.PV.Common.SupplyKinds.MobileFuel ? PCFormatBooleanValue.True : PCFormatBooleanValue.False));
         }
         else if (CommonRule.TryParseEntity(entity, out PVSurfaceKind surfaceKind))
         {

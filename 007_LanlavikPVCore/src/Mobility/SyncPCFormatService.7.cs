@@ -23,6 +23,7 @@ using System.Diagnostics;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Mobility;
+using Lanlavik.PV.Common.Threshold;
 using System.Security.Authentication;
 
 namespace Lanlavik.PV.Core.Mobility

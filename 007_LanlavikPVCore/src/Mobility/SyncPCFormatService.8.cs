@@ -14,6 +14,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Farm;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;
+using Lanlavik.PV.Common.Map.Config.SRS;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Right;

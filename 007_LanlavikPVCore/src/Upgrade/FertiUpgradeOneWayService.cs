@@ -359,7 +359,7 @@ namespace Lanlavik.PV.Core.Upgrade
 					// Only this farm's advices are marked as updated and saved. When an earlier
 					// step fails, the farm returns before this point, so its advices stay not
 					// updated and are loaded again by a later run.
-					var adviceCollection = new AdviceCollection(updateFertiDataParams.Advices.Where(item => item.FarmId == farmId));
+					var adviceCollection = new AdviceCollection(updateFertiDataParams.Advices.Where(item => item.FarmId == farmId).Cast<Advice>());
 					foreach (Advice advice in adviceCollection)
 					{
 						advice.IsUpdated = 1;

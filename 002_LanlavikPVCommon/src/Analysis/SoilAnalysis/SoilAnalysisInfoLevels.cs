@@ -33,6 +33,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         MicroNutrient = Micronutrients,
         Results = Granulometry | Elements | Micronutrients,
         /// <summary>The analyses as the map shows them (their description).</summary>
-        SoilAnalysis = Description
+        SoilAnalysis = Description,
+        /// <summary>The analyses the console merge loads to save them again: their description and their measures.</summary>
+        Doses = Description | Results
     }
 }

@@ -5,7 +5,8 @@ namespace Lanlavik.PV.Common.Mobility.Json
     {
         public string Id { get; set; }
 
-        public string Surface { get; set; }
+        /// <summary>The surface, in the plot surface unit on the device (the reference unit once converted).</summary>
+        public decimal? Surface { get; set; }
 
         public string Wkb { get; set; }
 

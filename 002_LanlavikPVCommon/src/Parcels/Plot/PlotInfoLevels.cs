@@ -69,6 +69,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // Crops of the plot.
         PlotCrop = 1L << 2,
         PlotCrops = PlotCrop,
+        /// <summary>The smartphone merge's name of the crop of a looked-up plot.</summary>
+        CropPlot = PlotCrop,
         Crop = PlotCrop,
         CultCrop = PlotCrop,
         Cult = PlotCrop,

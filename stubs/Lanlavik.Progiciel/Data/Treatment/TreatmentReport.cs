@@ -28,5 +28,8 @@ namespace Lanlavik.Progiciel.Data.Treatment
 
         /// <summary>The comment lines (stored as a text column).</summary>
         public char[] Comment { get; set; }
+
+        /// <summary>What the report is grouped under (the id of the task type it reports on).</summary>
+        public string Grouping { get; set; }
     }
 }

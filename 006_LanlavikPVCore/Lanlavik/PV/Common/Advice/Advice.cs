@@ -4,7 +4,7 @@ namespace Lanlavik.PV.Common.Advice
 {
     /// <summary>An advice given to a farm: its closing and publication state (1 = yes, the smallint columns the DAL reads)
     /// and the third who closed it; the farm list of the advices adds the farm's figures, states and benefits.</summary>
-    public class Advice
+    public class Advice : Lanlavik.PV.Common.Fertilizing.IFertiDataAdvice
     {
         public Guid Id { get; set; }
 

@@ -55,6 +55,8 @@ namespace Lanlavik.PV.Core.Mobility
 
         BusinessResult<string> AddPCFormatFromEntity<TEntity>(PCFormatFromEntityParameters param, TEntity entity, bool checkParentNode, bool isRecordingNeeded, Connect connect) where TEntity : class;
 
+        BusinessResult<string> AddPCFormatFromEntity<TEntity>(PCFormatFromEntityParameters param, TEntity entity) where TEntity : class;
+
         BusinessResult AddConflictedEntityIds(Guid syncDeviceHistoryId, SyncConcept syncConcept, List<Guid> conflictedEntityIds, Connect connect);
 
         BusinessResult AddConflictedEntityIds(Guid syncDeviceHistoryId, SyncConcept syncConcept, List<Guid> conflictedEntityIds);

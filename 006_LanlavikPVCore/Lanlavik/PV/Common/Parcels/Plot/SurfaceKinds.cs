@@ -21,7 +21,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Unknow = 64,
         // The plot lookups' names: the spreading (Spe) and the other prohibited-spreading (Ie) surfaces, the ZNT ones (Zht).
         Spe = SPE,
+        // The console merge's names: the spreading plan's surfaces (Spe) and the parcel-level prohibited spreading ones
+        // (Ie); a cadastral surface is a kind of its own (number chosen). Declared before Ie so that the kinds' names
+        // (ToString, whose first letter is the PC format's identifier code) stay Spe, Ie and Zht.
+        Plan = Spe,
+        Parcellary = 128,
+        Cadastral = 512,
         Ie = 128,
-        Zht = Others
+        Zht = Others,
+        /// <summary>A surface kind under a special rule (code 100: the agreed insurance surface); number chosen.</summary>
+        SpecialRule = 256
     }
 }
