@@ -6,5 +6,11 @@ namespace Lanlavik.PV.Common.Lookup
         public LookupFilterBase Filter { get; set; }
 
         public LookupEntityCollection Entities { get; set; }
+
+        /// <summary>The lookup the entry's list is of.</summary>
+        public LookupEntityType Type { get; set; }
+
+        /// <summary>Whether the entry's list is loaded (the client caches a batch once every entry of it is).</summary>
+        public bool Loaded { get; set; }
     }
 }

@@ -407,5 +407,19 @@ namespace Lanlavik.PV.Core.UIManager
                 }
             }
         }
+
+        /// <summary>
+        /// The objects of the application (its data providers, whose caches every screen reads): the lists loaded
+        /// in a batch are cached there.
+        /// </summary>
+        private static readonly ObjectContext ApplicationObjects = new ObjectContext();
+
+        /// <summary>
+        /// Hands the object provider of the application to the action that caches a list.
+        /// </summary>
+        private static void GetModule(Action<IObjectProvider> action)
+        {
+            action(ApplicationObjects);
+        }
     }
 }

@@ -70,6 +70,92 @@ namespace Lanlavik.Data
             return entities.FirstOrDefault(e => KeyEquals(e, key));
         }
 
+        /// <summary>The entity of the key (a cached one, else the one its load gives).</summary>
+        public TEntity KeyToEntity(TKey key) => GetEntity(key);
+
+        /// <summary>The cached entities of the keys; the keys of none cached go to notInCache (to load).</summary>
+        public List<TEntity> GetEntitiesInCache(IEnumerable<TKey> keys, out List<TKey> notInCache)
+        {
+            var found = new List<TEntity>();
+            notInCache = new List<TKey>();
+            lock (Entries)
+            {
+                Dictionary<TKey, TEntity> cached = new Dictionary<TKey, TEntity>();
+                foreach (TEntity entity in Entries.SelectMany(e => e.Entities))
+                {
+                    TKey entityKey = EntityToKey(entity);
+                    if (entityKey != null && !cached.ContainsKey(entityKey))
+                        cached.Add(entityKey, entity);
+                }
+                foreach (TKey key in keys ?? Enumerable.Empty<TKey>())
+                {
+                    if (key != null && cached.TryGetValue(key, out TEntity entity))
+                        found.Add(entity);
+                    else
+                        notInCache.Add(key);
+                }
+            }
+            return found;
+        }
+
+        /// <summary>Keeps the entities as those of the query (loaded elsewhere, as the loading lists do): a later
+        /// query matching it is answered from them.</summary>
+        public void AddToCache(TPublicQuery query, IEnumerable<TEntity> entities) => AddToCache(query, entities, AddToCacheMode.Replace);
+
+        public void AddToCache(TPublicQuery query, IEnumerable<TEntity> entities, AddToCacheMode mode)
+        {
+            TCachedQuery cachedQuery = ConvertToCachedQuery(query);
+            List<TEntity> list = (entities ?? Enumerable.Empty<TEntity>()).ToList();
+            lock (Entries)
+            {
+                QueryCacheEntry<TCachedQuery, TEntity> entry = Entries.FirstOrDefault(e => Matches(query, cachedQuery, e.Query));
+                if (entry != null)
+                    Entries.Remove(entry);
+                Entries.Add(new QueryCacheEntry<TCachedQuery, TEntity>(cachedQuery, list));
+            }
+        }
+
+        /// <summary>Adds an entity (a new or saved one) to the cached queries: in place of the one of its key where
+        /// one is cached, else to each of them (each query then shows it or not as it filters).</summary>
+        public void AddEntity(TEntity entity)
+        {
+            if (entity == null)
+                return;
+            TKey key = EntityToKey(entity);
+            lock (Entries)
+            {
+                List<QueryCacheEntry<TCachedQuery, TEntity>> holding = Entries.Where(e => e.Entities.Any(x => KeyEquals(x, key))).ToList();
+                foreach (QueryCacheEntry<TCachedQuery, TEntity> entry in holding.Count > 0 ? holding : Entries)
+                    Put(entry.Entities, entity);
+            }
+        }
+
+        public void AddEntities(IEnumerable<TEntity> entities)
+        {
+            foreach (TEntity entity in entities ?? Enumerable.Empty<TEntity>())
+                AddEntity(entity);
+        }
+
+        /// <summary>Takes the entity of the key out of every cached query.</summary>
+        public void RemoveEntity(TKey key)
+        {
+            lock (Entries)
+            {
+                foreach (QueryCacheEntry<TCachedQuery, TEntity> entry in Entries)
+                    entry.Entities.RemoveAll(e => KeyEquals(e, key));
+            }
+        }
+
+        /// <summary>Forgets the cached queries the query matches (loaded again when asked for).</summary>
+        public void ClearCacheByQuery(TPublicQuery query)
+        {
+            TCachedQuery cachedQuery = ConvertToCachedQuery(query);
+            lock (Entries)
+                Entries.RemoveAll(e => Matches(query, cachedQuery, e.Query));
+        }
+
+        public void ClearCache() => Clear();
+
         /// <summary>Forgets every cached query (the entities are loaded again when asked for).</summary>
         public void Clear()
         {
@@ -155,6 +241,17 @@ namespace Lanlavik.Data
             return QueryComparer.PropertiesEqual(converted, cached);
         }
 
+        /// <summary>Puts the entity in the list, in place of the one of the same key.</summary>
+        private void Put(List<TEntity> entities, TEntity entity)
+        {
+            TKey key = EntityToKey(entity);
+            int index = entities.FindIndex(e => KeyEquals(e, key));
+            if (index >= 0)
+                entities[index] = entity;
+            else
+                entities.Add(entity);
+        }
+
         private bool KeyEquals(TEntity entity, TKey key) => EqualityComparer<TKey>.Default.Equals(EntityToKey(entity), key);
 
         private static readonly MethodInfo MemberwiseCloneMethod =
@@ -203,5 +300,15 @@ namespace Lanlavik.Data
             }
             return true;
         }
+    }
+}
+
+namespace Lanlavik.Data
+{
+    /// <summary>How entities given to a query data provider's cache join what it holds for that query.</summary>
+    public enum AddToCacheMode
+    {
+        /// <summary>They become the query's entities.</summary>
+        Replace = 0
     }
 }

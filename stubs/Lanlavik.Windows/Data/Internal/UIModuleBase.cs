@@ -48,7 +48,8 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The object of T's own description (its static ObjectDescription field, Description first).</summary>
         public T InstanceFor<T>() where T : class => _objects.InstanceFor(DefaultDescription<T>());
 
-        public T InstanceOf<T>() where T : class => InstanceFor<T>();
+        /// <summary>The service of a contract (an interface), else the module's object of that type.</summary>
+        public T InstanceOf<T>() where T : class => typeof(T).IsInterface ? Lanlavik.ServiceModel.ServiceProviderHelper<T>.Instance : InstanceFor<T>();
 
         internal static ObjectDescription<T> DefaultDescription<T>() where T : class
         {

@@ -109,6 +109,39 @@ namespace Lanlavik.PV.Common.DataProvider
             }
         }
 
+        /// <summary>Puts the new entity in place of the old one (a referential entity replaced by the user's copy of it),
+        /// in the entities kept and in each filter that showed the old one.</summary>
+        public void UpdateEntities(TEntity newEntity, TEntity oldEntity)
+        {
+            if (newEntity == null)
+                return;
+            TKey newKey = EntityToKey(newEntity);
+            lock (_entities)
+            {
+                if (oldEntity != null)
+                {
+                    TKey oldKey = EntityToKey(oldEntity);
+                    _entities.Remove(oldKey);
+                    foreach (KeyValuePair<TFilter, List<TKey>> query in _queries)
+                    {
+                        int index = query.Value.IndexOf(oldKey);
+                        if (index >= 0 && !query.Value.Contains(newKey))
+                            query.Value[index] = newKey;
+                        else if (index >= 0)
+                            query.Value.RemoveAt(index);
+                    }
+                }
+                _entities[newKey] = newEntity;
+            }
+        }
+
+        /// <summary>Valid while entities are kept (loaded or added since the last Clear), else Default.</summary>
+        public CacheState GetCacheState()
+        {
+            lock (_entities)
+                return _entities.Count > 0 || _queries.Count > 0 || _allLoaded ? CacheState.Valid : CacheState.Default;
+        }
+
         /// <summary>Forgets every entity and filter kept.</summary>
         public void Clear()
         {

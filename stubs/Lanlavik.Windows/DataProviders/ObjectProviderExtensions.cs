@@ -1,0 +1,19 @@
+// Stand-in for the maker's framework extension IObjectProvider.InstanceOf<T>: what a module or context provides of a type:
+// the service of a contract (an interface), else its object of that type.
+using Lanlavik.ServiceModel;
+
+namespace Lanlavik.ComponentModel
+{
+    public static class ObjectProviderExtensions
+    {
+        public static T InstanceOf<T>(this IObjectProvider provider) where T : class
+        {
+            return typeof(T).IsInterface ? ServiceProviderHelper<T>.Instance : provider.InstanceFor(ObjectDescriptions<T>.Context);
+        }
+
+        private static class ObjectDescriptions<T> where T : class
+        {
+            internal static readonly ObjectDescription<T> Context = new ObjectDescription<T>(ObjectScope.Context);
+        }
+    }
+}
