@@ -71,6 +71,9 @@ namespace Lanlavik.PV.Common
         COOP = 43,
         /// <summary>A farm (the collaborative platform's name of a farm customer).</summary>
         Exploitation = FarmOrGroup,
+        /// <summary>A group of farms (the farm delete manager's name of the farm-or-group customer: its manager deletes
+        /// the group's farms).</summary>
+        Group = FarmOrGroup,
         /// <summary>A soil science (pedology) customer; number chosen.</summary>
         Pedology = 44,
 

@@ -270,6 +270,16 @@ namespace Lanlavik.PV.Common
         /// <summary>The whole item.</summary>
         FullEntity = 263,
         /// <summary>The fields a cached lookup list shows.</summary>
-        Concise = 264
+        Concise = 264,
+        /// <summary>The farms' names and addresses (the farm lookup's level of its items).</summary>
+        NameAndAdress = 265,
+        /// <summary>What a search by typed text shows of the items.</summary>
+        SearchResult = 266,
+        /// <summary>The fields a grid of the items shows.</summary>
+        Grid = 267,
+        /// <summary>What is displayed alone, nothing to edit.</summary>
+        DisplayOnly = 268,
+        /// <summary>The items the user's permissions reach (the available harvest years: every one of them).</summary>
+        Permissions = 269
     }
 }

@@ -30,6 +30,8 @@ namespace Lanlavik.PV.Common
         /// <summary>A farmer (the specification service's name of the agriculturer).</summary>
         Farmer = Agriculturer,
         /// <summary>A user of the vendor's own domain (the import hides the farm group variables from it); number chosen.</summary>
-        Lanlavik = 14
+        Lanlavik = 14,
+        /// <summary>The manager of a customer's farms (of a group customer, the farm group); number chosen.</summary>
+        Manager = 15
     }
 }

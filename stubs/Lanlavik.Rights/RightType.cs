@@ -114,6 +114,55 @@ namespace Lanlavik.Rights
         Navigation = -1,
         // A button of the map module shown (Write) or not (None).
         Authorized = Write,
-        NotAuthorized = None
+        NotAuthorized = None,
+        // The ferti, action, plot PAC, cadastral plot and farm screens' names of the same levels: not given (Unavailable,
+        // NotAvailable, H for hidden, Forbid, NotAllowed, NotAuthorize, DenyAction, HiddenPermanent), shown read only
+        // (Visible, Browse, Consult, OverridedReadable, Blocked, Locked, DisplayOnly, READ_ONLY, ReadOnlyAccess, L),
+        // usable (E, Required, Mandatory, IsReadWrite, All, Writable, Allow, Modifiable, WriteOverride, WriteOrExecute,
+        // ModificationOrCreation, Enable, ReadWriteRight, ReadAndWrite, WriteAndCreate, FullControl, EnabledWrite,
+        // Edition, Authorize); Disable is Disabled.
+        Unavailable = None,
+        NotAvailable = None,
+        H = None,
+        Forbid = None,
+        NotAllowed = None,
+        NotAuthorize = None,
+        DenyAction = None,
+        HiddenPermanent = None,
+        Visible = Read,
+        Browse = Read,
+        Consult = Read,
+        OverridedReadable = Read,
+        Blocked = Read,
+        Locked = Read,
+        DisplayOnly = Read,
+        READ_ONLY = Read,
+        ReadOnlyAccess = Read,
+        L = Read,
+        E = Write,
+        Required = Write,
+        Mandatory = Write,
+        IsReadWrite = Write,
+        All = Write,
+        Writable = Write,
+        Allow = Write,
+        Modifiable = Write,
+        WriteOverride = Write,
+        WriteOrExecute = Write,
+        ModificationOrCreation = Write,
+        Enable = Write,
+        ReadWriteRight = Write,
+        ReadAndWrite = Write,
+        WriteAndCreate = Write,
+        FullControl = Write,
+        EnabledWrite = Write,
+        Edition = Write,
+        Authorize = Write,
+        Disable = Disabled,
+        /// <summary>A right not known (shown by its name); number chosen past the others.</summary>
+        Unknown = 33,
+        /// <summary>A function only the system uses (the user holds no right on it; an absent function counts as
+        /// one); number chosen past the others.</summary>
+        System = 34
     }
 }

@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Common.Third.Farm
 {
     /// <summary>Filter of the farms a lookup list offers: by ids, groups, companies, cities, identifiers, specifications, or
     /// what the user typed.</summary>
-    public class LookupFarmFilter
+    public class LookupFarmFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
         public LoadingLevel LoadingLevel { get; set; }
 
@@ -48,5 +48,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         public RightType? CompanyOverrideRightType { get; set; }
 
         public bool RespectThreshold { get; set; }
+
+        /// <summary>A farm the list leaves out (the farm being edited).</summary>
+        public Guid? ExcludedFarmId { get; set; }
     }
 }

@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Common.Third.Farm
 {
     /// <summary>Filter of the farm groups a lookup list offers: by ids, farms, companies, cities, the farms' identifiers, or
     /// what the user typed; groups already chosen elsewhere (AffectedFarmGroupIds) are not offered.</summary>
-    public class LookupFarmGroupFilter
+    public class LookupFarmGroupFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
         public LoadingLevel LoadingLevel { get; set; }
 

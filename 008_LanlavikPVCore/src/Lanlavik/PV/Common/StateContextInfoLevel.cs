@@ -16,6 +16,10 @@ namespace Lanlavik.PV.Common
         Deleted = 8,
         Save = 9,
         /// <summary>Shown (the map module's copy of objects, viewed).</summary>
-        View = 10
+        View = 10,
+        /// <summary>Nothing happened (None).</summary>
+        Nothing = None,
+        /// <summary>The company changed (the farm lookups start again from the server).</summary>
+        CompanyChange = 11
     }
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.List.HarvestYear
 {
-    public class AvailableLookupHarvestYearFilter
+    public class AvailableLookupHarvestYearFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
         public HarvestYearUsage HarvestYearUsage { get; set; }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Collections;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
