@@ -9,5 +9,11 @@ namespace Lanlavik.Data
         BusinessResult EndEdit();
 
         void CancelEdit();
+
+        /// <summary>Whether an edit (an addition or a modification) is under way.</summary>
+        bool IsEditing { get; }
+
+        /// <summary>Whether a modification of the object is under way.</summary>
+        bool IsModifying { get; }
     }
 }

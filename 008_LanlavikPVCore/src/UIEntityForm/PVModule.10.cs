@@ -59,6 +59,16 @@ namespace Lanlavik.PV.Core.UIEntityForm
 	{
 		#region Properties
 
+		/// <summary>
+		/// Resource key of the map form's title while an object is added (none: the modification title is kept).
+		/// </summary>
+		public virtual string TitleAddId { get; set; }
+
+		/// <summary>
+		/// Resource key of the map form's title while an object is modified.
+		/// </summary>
+		public virtual string TitleModificationId { get; set; }
+
 		private List<LegendItem> GetLegendByObjectBusinessKind()
 		{
 			var dicLegend = new Dictionary<ObjectBusinessKind, LegendItem>();
@@ -492,7 +502,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 					RefreshData(isDefaultFilterNeedToBeRefresh ? defaultFilter : null, isDefaultFilterNeedToBeRefresh ? null : destinationLookupSheet.Yield().ToList(), true, true, true);
 					if (ActiveSheetId == copyToSettings.DestinationSheetId)
 					{
-						System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() =>
+						System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((System.Action)(() =>
 						{
 							ToolManager.Select.UnselectAll();
 							ToolManager.Select.Select(result.CopiedMapObjectIds);

@@ -155,7 +155,7 @@ using Lanlavik.PV.Core.Int.PerformanceControl;
 using Lanlavik.PV.Core.Map.Mbts.MbtsVisitors;
 using Lanlavik.PV.Core.CropYear;
 using Lanlavik.Windows.Input.ViewCommand;
-using SidebarControlFormatState = Lanlavik.PV.Core.Map.SidebarControlFormatState;
+using SidebarControlFormatState = Lanlavik.Data.FormatState.SidebarControlFormatState;
 using Lanlavik.PV.Core.Environments;
 using Lanlavik.PV.Core.Map.FloatingPanel.WeighingSchedules;
 using Lanlavik.PV.Core.Map.InspectPoint;

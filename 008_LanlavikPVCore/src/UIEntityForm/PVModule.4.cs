@@ -226,7 +226,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// <summary>
         /// A null sheets argument means every sheet currently on the map.
         /// </summary>
-        public void RefreshMap(IEnumerable<LookupSheet> sheets)
+        public void RefreshMap(IEnumerable<LookupSheet> sheets = null)
         {
             // The executed default is saved before any sheet is unloaded.
             SheetModule.Manager.SaveExecutedDefault(this);

@@ -4,7 +4,7 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core.Tools;
-using Lanlavik.IC.Core.Tools.ToolSelect;
+using static Lanlavik.IC.Core.Tools.ToolSelect;
 using Lanlavik.IC.Core.Tools.ToolTP;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Fertilizing;
@@ -817,7 +817,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
                 // time the posted action runs.
                 bool showDoubleClickOverlapPopupOpen = isDblClick && CanOpenModale;
                 Dispatcher.CurrentDispatcher
-                  .BeginInvoke(new Action(() =>
+                  .BeginInvoke(new System.Action(() =>
                   {
                       OverlapMapObjectSelecteds = GetIMapObjectViews(e.Ids).ToList();
                       IsDoubleClickOverlapPopupOpen = IsOverlapPopupOpen = false;

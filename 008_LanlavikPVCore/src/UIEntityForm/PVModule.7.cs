@@ -20,6 +20,7 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.ServiceModel;
 using Lanlavik.ComponentModel;
 using Lanlavik.IC.Core;
+using Lanlavik.IC.Core.Tools;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.IC.Common.Linq;
@@ -97,12 +98,12 @@ namespace Lanlavik.PV.Core.UIEntityForm
 			}
 			// User label positions for the modified objects are dropped so that labels are placed
 			// again on the new geometry.
-			PVModule<TEntity, TEntityView>.PVMapEngine.DeleteUserLabelPosition(this.LookupActiveSheet.Id, this._modifiedMapObjectIds);
+			this.PVMapEngine.DeleteUserLabelPosition(this.LookupActiveSheet.Id, this._modifiedMapObjectIds);
 			this.SwitchPointAspect3d();
 
 			// Read before Save so that recursive hole creation still knows which tool was running
 			// once the tool has been stopped.
-			bool createHole = PVModule<TEntity, TEntityView>.PVMapEngine.ActiveTool is CreateHoleTool;
+			bool createHole = this.PVMapEngine.ActiveTool is CreateHoleTool;
 
 			// The hole tool is captured before saving because the save branch below stops the
 			// active tool; checking it afterwards would miss the recursive hole restart.
@@ -111,16 +112,16 @@ namespace Lanlavik.PV.Core.UIEntityForm
 				this._modifiedMapObjectIds.Clear();
 
 				//si je fais un save sur un outil de modif
-				if (PVModule<TEntity, TEntityView>.PVMapEngine.ActiveTool is ModificationTool)
-					PVModule<TEntity, TEntityView>.PVMapEngine.StopActiveTool();
+				if (this.PVMapEngine.ActiveTool is ModificationTool)
+					this.PVMapEngine.StopActiveTool();
 				//si je fais un save sur un outil de trou
-				else if (PVModule<TEntity, TEntityView>.PVMapEngine.ActiveTool is CreateHoleTool)
-					PVModule<TEntity, TEntityView>.PVMapEngine.StopActiveTool();
+				else if (this.PVMapEngine.ActiveTool is CreateHoleTool)
+					this.PVMapEngine.StopActiveTool();
 				//si je fais un save sur l'outil de suppression de trou
-				else if (PVModule<TEntity, TEntityView>.PVMapEngine.ActiveTool is DeleteHoleTool)
-					PVModule<TEntity, TEntityView>.PVMapEngine.StopActiveTool();
+				else if (this.PVMapEngine.ActiveTool is DeleteHoleTool)
+					this.PVMapEngine.StopActiveTool();
 				else if (this.MoveTool != null)
-					PVModule<TEntity, TEntityView>.PVMapEngine.StopActiveTool();
+					this.PVMapEngine.StopActiveTool();
 			}
 
 			//Créer un autre trou après la validation du précédent

@@ -313,7 +313,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// </summary>
         /// <param name="tool">Le type d'outil à exécuter</param>
         /// <param name="param">Le paramètre nécessaire à l'exécution de l'outil</param>
-        public virtual void ExecuteTool(MapToolKind tool, object param)
+        public virtual void ExecuteTool(MapToolKind tool, object param = null)
         {
             switch (tool)
             {

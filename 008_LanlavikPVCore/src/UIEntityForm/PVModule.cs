@@ -669,12 +669,12 @@ namespace Lanlavik.PV.Core.UIEntityForm
                 // application resources.
                 return LookupActiveSheet is null ? null :
                     string.IsNullOrEmpty(LookupActiveSheet.SheetBusinessKind.Icon) ? GetDefaultSheetIcon() :
-                    (ImageSource)Application.Current.FindResource(LookupActiveSheet.SheetBusinessKind.Icon);
+                    (ImageSource)System.Windows.Application.Current.FindResource(LookupActiveSheet.SheetBusinessKind.Icon);
 
                 ImageSource GetDefaultSheetIcon() =>
                     LookupActiveSheet.SheetBusinessKind.SheetBusinessKindType == SheetBusinessKindType.SoilAnalysis
-                        ? (ImageSource)Application.Current.FindResource("Icone-24C4E309")
-                        : (ImageSource)Application.Current.FindResource("IconeVecteursAutres");
+                        ? (ImageSource)System.Windows.Application.Current.FindResource("Icone-24C4E309")
+                        : (ImageSource)System.Windows.Application.Current.FindResource("IconeVecteursAutres");
             }
         }
 

@@ -12,6 +12,7 @@ namespace Lanlavik.Windows.Data
             MainFormatState = mainFormatState;
         }
 
-        public MainFormatState MainFormatState { get; }
+        /// <summary>The layout loaded; a handler may give the one to apply instead.</summary>
+        public MainFormatState MainFormatState { get; set; }
     }
 }

@@ -87,6 +87,15 @@ namespace Lanlavik.Windows.Data
             RaisePropertyChanged(nameof(CurrentItem));
         }
 
+        /// <summary>The view of the entity of that key among the module's views (null when none).</summary>
+        public TEntityView GetViewFromEntityKey(EntityKey key)
+        {
+            if (key == null || CurrentItems == null)
+                return default(TEntityView);
+            return CurrentItems.FirstOrDefault(view => view is ViewBase<TEntity> entityView && entityView.Entity != null
+                                                        && key.Equals(EntityKey.Create(entityView.Entity)));
+        }
+
         /// <summary>The entities taken out of the list since its views were made.</summary>
         public IList<TEntity> DeletedEntities => CurrentItemsProperty.GetRemovedItems(CurrentItems);
 

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Map.Representation
 
         public string Label { get; set; }
 
-        public int Count { get; set; }
+        public int? Count { get; set; }
 
         public decimal? Measure { get; set; }
 

@@ -107,6 +107,18 @@ namespace Lanlavik.PV.Core.Map.Representation
         /// </summary>
         /// <param name="id">Id de l'aspect</param>
         /// <returns>Objet aspect correspondant a l'Id</returns>
+        public Aspect AspectFromId(Guid id)
+        {
+            // The aspects are loaded beforehand (LoadAspects): only the cache is read.
+            return AspectFromId(id, false);
+        }
+
+        /// <summary>
+        /// Recuperation de l'aspect a partir de son Id
+        /// </summary>
+        /// <param name="id">Id de l'aspect</param>
+        /// <param name="loadIfAbsent">Whether an aspect not in the cache is loaded from the server</param>
+        /// <returns>Objet aspect correspondant a l'Id</returns>
         public Aspect AspectFromId(Guid id, bool loadIfAbsent)
         {
             Aspect aspect = null;

@@ -148,7 +148,7 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
 		void MapObjectCreated( Guid sheetId, List<Guid> mapObjectIds );
 		void ApplyMapObjectModifications( List<Guid> modifiedMapObjectIds, UpdateInputMode updateInputMode );
 		bool CanExecuteTool( MapToolKind tool );
-		void ExecuteTool( MapToolKind tool, object param );
+		void ExecuteTool( MapToolKind tool, object param = null );
 		void ValidateTool();
 		/// <summary>
 		/// When askConfirmation is true, the user may be asked before the tool is cancelled.
