@@ -270,6 +270,8 @@ namespace Lanlavik.PV.Common
         /// <summary>The whole item.</summary>
         FullEntity = 263,
         /// <summary>The fields a cached lookup list shows.</summary>
-        Concise = 264
+        Concise = 264,
+        /// <summary>The items' geometries (the plots a spreading computation works on).</summary>
+        Geometry = 265
     }
 }

@@ -29,6 +29,9 @@ namespace Lanlavik.PV.Common
         Min = 16,
 
         /// <summary>The farm loads' name of the mobile mode, whose farms are filtered by the synchronisation baskets.</summary>
-        Syncable = Mobile
+        Syncable = Mobile,
+
+        /// <summary>The mode in which the map's splitting tool is withheld (the map tool bar does not offer it).</summary>
+        CuttingLine = 17
     }
 }

@@ -42,12 +42,18 @@ namespace Lanlavik.Rights
         Suppression = LogicalDeletion,
         CreateUPDATE = LogicalDeletion,
         action = LogicalDeletion,
+        Modification = LogicalDeletion,
 
         // Aliases for "may create".
         Write = Creation,
         Edition = Creation,
         Management = Creation,
         CreateINSERT = Creation,
+
+        // The map tool bars' names of the rights on the objects of others (the function's consultation, and its creation,
+        // which includes updating).
+        ConsultationOthers = Consultation,
+        UpdateAndCreateOthers = Creation,
         Array = 256,
         Reverse = 64,
 

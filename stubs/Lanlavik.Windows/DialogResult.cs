@@ -11,6 +11,7 @@ namespace Lanlavik.Windows
         Close = 3,
         Abort = 4,
         Yes = 5,
+        YES = Yes,
         No = 6
     }
 }

@@ -66,6 +66,13 @@ namespace Lanlavik.PV.Common.Parcels
         TraitementPlanSaisie = Plot,
         Conversion = Plot,
         HA = Plot,
-        Ares = Plot
+        Ares = Plot,
+        // The map legends' names: the plot legend's unit (the plot kind's), the ferti plots' own unit (a ferti plot is
+        // a plot kind of its own, whose surfaces the ferti legends and prints show with their decimals), the SIE's
+        // cultural surface (the crop plots' unit) and the spreading usage surface of the excluded SP areas.
+        PlotKind = Plot,
+        Ferti = 14,
+        Cultural = Crop,
+        Utilisation = SpePlot
     }
 }

@@ -28,5 +28,11 @@ namespace Lanlavik.IC.Common
             }
             return count;
         }
+
+        /// <summary>As <see cref="Unique{T}(List{T})"/>, items compared by the comparer (as <see cref="Std.Unique{T}(IList{T}, IEqualityComparer{T})"/>).</summary>
+        public static int Unique<T>(this List<T> list, IEqualityComparer<T> comparer)
+        {
+            return Std.Unique(list, comparer);
+        }
     }
 }

@@ -45,6 +45,27 @@ namespace Lanlavik.IC.Common
             return Left <= other.Right && other.Left <= Right && Bottom <= other.Top && other.Bottom <= Top;
         }
 
+        /// <summary>The smallest rectangle holding all the rectangles (an empty rectangle when there are none).</summary>
+        public static Rectangle2d Union(System.Collections.Generic.IEnumerable<Rectangle2d> rectangles)
+        {
+            bool any = false;
+            var result = new Rectangle2d();
+            foreach (var rectangle in rectangles)
+            {
+                if (!any)
+                {
+                    result = rectangle;
+                    any = true;
+                    continue;
+                }
+                result.Left = System.Math.Min(result.Left, rectangle.Left);
+                result.Right = System.Math.Max(result.Right, rectangle.Right);
+                result.Bottom = System.Math.Min(result.Bottom, rectangle.Bottom);
+                result.Top = System.Math.Max(result.Top, rectangle.Top);
+            }
+            return result;
+        }
+
         public static bool operator ==(Rectangle2d left, Rectangle2d right)
         {
             return left.Left == right.Left && left.Right == right.Right && left.Bottom == right.Bottom && left.Top == right.Top;

@@ -11,6 +11,8 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The characters are the only ones accepted.</summary>
         IncludesAsAuthorized = 2,
         Authorized = IncludesAsAuthorized,
+        AllowFilter = IncludesAsAuthorized,
+        ValidateAllowed = IncludesAsAuthorized,
         /// <summary>The (ASCII) characters are accepted besides the ones the input kind accepts.</summary>
         Ascii = Include,
         /// <summary>The characters are refused.</summary>

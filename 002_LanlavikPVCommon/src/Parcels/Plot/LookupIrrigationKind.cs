@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public int? FunctionnalRightId { get; set; }
 
+        /// <summary>The aspect the map gives the plots of this irrigation kind.</summary>
+        public Lanlavik.PV.Common.Map.Representation.Aspect Aspect { get; set; }
+
         public string Name { get; set; }
     }
 }

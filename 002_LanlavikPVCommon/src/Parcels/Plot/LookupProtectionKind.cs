@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
     {
         public int Id { get; set; }
 
+        /// <summary>The aspect the map gives the plots of this protection kind.</summary>
+        public Lanlavik.PV.Common.Map.Representation.Aspect Aspect { get; set; }
+
         public string Name { get; set; }
     }
 }

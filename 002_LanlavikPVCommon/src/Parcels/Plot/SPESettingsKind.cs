@@ -9,5 +9,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SpeSettings = 1,
         /// <summary>Settings of the spreading plan.</summary>
         SpreadingPlanSettings = 2,
+        /// <summary>Settings of the ZNT tool (the no-treatment zones along the water of the plots a product is spread on).</summary>
+        PlotAmendment = 3,
     }
 }

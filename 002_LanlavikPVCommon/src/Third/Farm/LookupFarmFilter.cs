@@ -8,6 +8,17 @@ namespace Lanlavik.PV.Common.Third.Farm
     /// what the user typed.</summary>
     public class LookupFarmFilter
     {
+        public LookupFarmFilter()
+        {
+        }
+
+        /// <summary>A filter of the farms whose ids are given (the farms of the spreading units, print zones or causes
+        /// a map legend or tool shows).</summary>
+        public LookupFarmFilter(IEnumerable<Guid> farmIds)
+        {
+            IdsToLoad = new HashSet<Guid>(farmIds);
+        }
+
         public LoadingLevel LoadingLevel { get; set; }
 
         public HashSet<Guid> IdsToLoad { get; set; }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
+using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.IC.Core.Representation;
 using Lanlavik.Rights;

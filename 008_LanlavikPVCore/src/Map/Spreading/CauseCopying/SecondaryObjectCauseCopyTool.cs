@@ -91,7 +91,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
                             // Map objects are fetched 100 ids per call.
                             foreach (var batch in businessResult.Value.Select(item => item.MapObjectId).Batch(packageSize))
                             {
-                                var businessResultGetObjects = ServiceProviderHelper<IMapService>.Instance.LoadMapObjects(batch.ToList(), sheet.Id);
+                                var businessResultGetObjects = ServiceProviderHelper<IMapService>.Instance.LoadMapObjects(batch.ToList(), sheet.Id, PV.Common.Map.SheetBusinessKindKind.SecondaryObject);
                                 result.Merge(businessResultGetObjects);
                                 mapObjects.AddRange(businessResultGetObjects.Value);
                             }

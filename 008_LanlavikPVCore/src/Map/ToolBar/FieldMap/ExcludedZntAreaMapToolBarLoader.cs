@@ -207,8 +207,8 @@ namespace Lanlavik.PV.Core.Map.ToolBar.FieldMap
             String idFonction = UIMapForm.UIMapHelper.GetFunctionId(this.Sheet);
             // These rights are read with HasRight by RightKind, not with the IsRightType helpers
             // used by the other loaders. Both are read after the mode check.
-            bool modificationRight = FunctionManagerClientHelper.HasRight(FunctionManager.Instance, idFonction, Lanlavik.PV.Common.Right.RightKind.Modification);
-            bool creationRight = FunctionManagerClientHelper.HasRight(FunctionManager.Instance, idFonction, Lanlavik.PV.Common.Right.RightKind.Creation);
+            bool modificationRight = FunctionManagerClientHelper.HasRight(FunctionManager.Instance, idFonction, Lanlavik.Rights.RightKind.Modification);
+            bool creationRight = FunctionManagerClientHelper.HasRight(FunctionManager.Instance, idFonction, Lanlavik.Rights.RightKind.Creation);
 
             // Offered to every user in direct mode.
             this.Result.Add( MapToolKind.DeselectionPoint );

@@ -1,6 +1,7 @@
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.Rights;
 using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using System;

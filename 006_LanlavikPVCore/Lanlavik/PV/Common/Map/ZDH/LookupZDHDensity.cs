@@ -9,6 +9,7 @@ namespace Lanlavik.PV.Common.Map.ZDH
 
         public string Name { get; set; }
 
-        public Guid AspectId { get; set; }
+        /// <summary>The aspect of the density on the map; none where the domain gives the density no aspect (its zones are then drawn in the default aspect).</summary>
+        public Guid? AspectId { get; set; }
     }
 }

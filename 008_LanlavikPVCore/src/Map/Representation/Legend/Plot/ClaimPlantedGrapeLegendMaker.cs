@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.PV.Common.Parcels.Plot.PlantedGrape;
 using Lanlavik.PV.Common.List.Claim;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;
 

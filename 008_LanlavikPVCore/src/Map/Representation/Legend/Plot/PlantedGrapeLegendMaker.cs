@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.PV.Common.Parcels.Plot.PlantedGrape;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;
 
 namespace Lanlavik.PV.Core.Map.Representation.Legend.Plot
