@@ -280,6 +280,8 @@ namespace Lanlavik.PV.Common
         /// <summary>What is displayed alone, nothing to edit.</summary>
         DisplayOnly = 268,
         /// <summary>The items the user's permissions reach (the available harvest years: every one of them).</summary>
-        Permissions = 269
+        Permissions = 269,
+        /// <summary>The items' geometries (the plots a spreading computation works on).</summary>
+        Geometry = 270
     }
 }

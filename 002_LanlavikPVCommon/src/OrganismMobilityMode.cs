@@ -32,6 +32,8 @@ namespace Lanlavik.PV.Common
         Syncable = Mobile,
 
         /// <summary>Working in the field, where the Mileos cloud is not reached (number chosen).</summary>
-        Terrain = 17
+        Terrain = 17,
+        /// <summary>The mode in which the map's splitting tool is withheld (the map tool bar does not offer it).</summary>
+        CuttingLine = 18
     }
 }
