@@ -114,6 +114,19 @@ namespace Lanlavik.Rights
         Navigation = -1,
         // A button of the map module shown (Write) or not (None).
         Authorized = Write,
-        NotAuthorized = None
+        NotAuthorized = None,
+        // The plot, islet and cadastral plot screens' names: a field or button usable (Editable, Creatable, Activable,
+        // Allowed, Enabled_Request, True, WRITE, input), shown read only (Enabled_Read_Only, READ) or not given (Null).
+        Editable = Write,
+        Creatable = Write,
+        Activable = Write,
+        Allowed = Write,
+        Enabled_Request = Write,
+        True = Write,
+        WRITE = Write,
+        input = Write,
+        Enabled_Read_Only = Read,
+        READ = Read,
+        Null = None
     }
 }

@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Parcels
     using Lanlavik.Windows.Data;
     using Lanlavik.PV.Common.Parcels.Plot;
     using Lanlavik.PV.Core.Parcels.Plot.PlotBusinessFilter;
-    using Lanlavik.Data.Criteria;
 
     /// <summary>
     /// Classe représentant le module UI d'une parcelle

@@ -6,7 +6,6 @@ using Lanlavik.Data;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Progiciel.Data.PostalAddress;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;

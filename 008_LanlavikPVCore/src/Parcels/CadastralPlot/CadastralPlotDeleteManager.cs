@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.List;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 

@@ -1,22 +1,13 @@
 namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 {
-    using Lanlavik.Base.PostalAddress;
     using Lanlavik.ComponentModel;
-    using Lanlavik.ComponentModel.ContextList;
     using Lanlavik.Data;
-    using Lanlavik.Data.PropertyDescription;
-    using Lanlavik.Data.Query.Internal;
     using Lanlavik.Diagnostics;
     using Lanlavik.Diagnostics.Tracing;
-    using Lanlavik.Globalization.Culture;
     using Lanlavik.IC.Core;
-    using Lanlavik.IC.Core.GeoTools;
-    using Lanlavik.MWC.PositioningSystem;
     using Lanlavik.Progiciel.Data.PostalAddress;
-    using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;
-    using Lanlavik.PV.Common.Groupinput;
     using Lanlavik.PV.Common.List.City;
     using Lanlavik.PV.Common.List.HarvestYear;
     using Lanlavik.PV.Common.List.Unit;
@@ -24,7 +15,6 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
     using Lanlavik.PV.Common.Lookup;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Map.Config.Sheet;
-    using Lanlavik.PV.Common.Map.MapObject.Internal;
     using Lanlavik.PV.Common.Map.Representation;
     using Lanlavik.PV.Common.Parcel;
     using Lanlavik.PV.Common.Parcels;
@@ -48,20 +38,14 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
     using Lanlavik.PV.Core.Location;
     using Lanlavik.PV.Core.Parcels;
     using Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot;
-    using Lanlavik.PV.Core.Parcels.GroupingList.CadastralPlot;
     using Lanlavik.PV.Core.Third;
     using Lanlavik.PV.Core.Third.Farm;
     using Lanlavik.PV.Core.Third.Farm.InputFarm;
     using Lanlavik.PV.Core.Third.ExternalThird;
     using Lanlavik.PV.Core.UIEntityForm;
     using Lanlavik.PV.Core.UIManager;
-    using Lanlavik.PV.Core.UIObjectGrouping;
-    using Lanlavik.PV.UIContracts.UIObjectGrouping;
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
-    using Lanlavik.Services.Interop;
-    using Lanlavik.Unit;
-    using Lanlavik.UnitOfSurface;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Data;

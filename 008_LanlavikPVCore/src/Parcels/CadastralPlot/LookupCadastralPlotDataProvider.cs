@@ -5,11 +5,9 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
-using Lanlavik.PV.Common.Exceptions.BusinessRules;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Parcels.Plot.CadastralPlot;
-using Lanlavik.PV.Core.Common;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.CadastralPlot

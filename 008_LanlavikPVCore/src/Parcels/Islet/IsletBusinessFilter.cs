@@ -3,7 +3,6 @@ using System.Globalization;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data.PostalAddress;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Location;

@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Extensions;
 using Lanlavik.Windows.Lookups;
 using System.Collections.Generic;
 

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Common.UI.VirtualizationManager;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Presentation;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -1,6 +1,5 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Dynamic;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.SoilKind;

@@ -12,11 +12,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Query;
-using Lanlavik.Windows.Data.Query.ComponentModel.Internal;
-using Lanlavik.Windows.Data.Query.Internal;
-using Lanlavik.Windows.Presentation.Data;
-using Telerik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -4,34 +4,21 @@ using System;
 using System.Linq;
 
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.Data.Query;
-using Lanlavik.PV.Common.Agriculture;
-using Lanlavik.PV.Common.Agroenvironmental;
-using Lanlavik.PV.Common.Jobs;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Agriculture.ProtectionProduct.Input;
-using Lanlavik.PV.Core.Agriculture.Sector.Actions;
-using Lanlavik.PV.Core.Agriculture.Sector.List.Sector;
-using Lanlavik.PV.Core.Jobs;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
-using Lanlavik.PV.Core.Parcels.Plot.InputSpecifications;
-using Lanlavik.PV.Core.Parcels.Plot.List.Plot;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Authorization;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.ManagedObjects;
-using Lanlavik.Windows.UIServices;
 
 #endregion
 

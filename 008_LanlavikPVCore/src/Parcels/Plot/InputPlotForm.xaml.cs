@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.InputOutput;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core;
@@ -8,7 +7,6 @@ using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.Goniometry;
 using Lanlavik.Progiciel.Windows.Input;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

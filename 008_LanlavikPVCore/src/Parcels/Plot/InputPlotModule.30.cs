@@ -7,33 +7,21 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Parcels.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parameters.Crop;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.DerInfo.DERTools;
 using Lanlavik.PV.Core.Fertilizing.FertiCeiling;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.Utils;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Internal.View;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.Serialization;
-using Lanlavik.Windows.Utils;
 using ApplicationException = System.ApplicationException;
 using NullReferenceException = System.NullReferenceException;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Logging;
-using Lanlavik.PV.Core.Actions;
-using Lanlavik.PV.Core.Fertilizing.FertiCeiling.Project;
-using Lanlavik.Rights.Extension;
 using PAC=Lanlavik.PV.Common.PlugArCorrespondence;
-using Lanlavik.PV.Common.Plot;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Crops;
-using Lanlavik.PV.Common.Entities.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.Common;
 using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Parcels.Plot.InputPlot;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Mvvm;
 using Lanlavik.Windows.Input;
-using Lanlavik.PV.Common.Parcels.Phytosanitary;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.DesignPattern;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
@@ -13,13 +11,10 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.WCFExtension;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.AdapterKey;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
-using NBEntity.Client;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -5,12 +5,10 @@ using System.Windows;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.List.Farm;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcel;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
-using Lanlavik.PV.Common.Parcels.IO;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Action;
@@ -18,19 +16,12 @@ using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.Map.Znt;
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
-using Lanlavik.PV.Core.Parcels.Plot.LocateParcelByGPS;
-using Lanlavik.PV.Core.Parcels.Plot.WPF.Converters;
-using Lanlavik.PV.Core.Parcels.Plot.WPF.Menu;
-using Lanlavik.PV.Core.Parcels.Plot.WPF.Tools;
-using Lanlavik.PV.Core.Parcels.WPF.Forms;
 using Lanlavik.PV.Core.UI;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
-using Lanlavik.Windows.Addin;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Validation;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

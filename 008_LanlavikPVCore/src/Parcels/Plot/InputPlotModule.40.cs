@@ -14,27 +14,21 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.UI.PlotSelection.Filter;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.ActionModalHelper;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Action.Xaml;
 using Lanlavik.PV.Core.Economic.Supply;
-using Lanlavik.PV.Core.Environment;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Engine.Diagnosis;
-using Lanlavik.PV.GuiVariableServices;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Host;
-using Lanlavik.Windows.Layout;
-using Lanlavik.Windows.Xaml;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -24,7 +24,6 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
-using Telerik.Windows.Controls;
 using Lanlavik.PV.Core.Action.ActionModalHelper;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

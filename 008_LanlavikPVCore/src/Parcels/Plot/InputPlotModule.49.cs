@@ -7,7 +7,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.SoilMeasure;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;

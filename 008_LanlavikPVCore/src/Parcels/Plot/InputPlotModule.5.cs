@@ -1,18 +1,13 @@
 using System;
-using Lanlavik.PV.Common.Parcels.Location;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Parcels.Location.InputLocation;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DefaultValueManager;
-using IP.Data;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.Windows.Utilities;
 using System.Windows;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

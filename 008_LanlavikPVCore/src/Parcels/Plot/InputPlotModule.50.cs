@@ -1,6 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Context;
-using Lanlavik.PV.Common.Contexts;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Rules;

@@ -18,18 +18,14 @@ using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.ComponentModel;
 using Lanlavik.Rights;
-using Lanlavik.PV.BusinessFilter;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Prophyl;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.UserPreferences.ScheduleView;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Engine.Diagnosis;
-using Lanlavik.PV.Engine.Parcels.CropRotationStandardTools;
 
 #endregion Usings declarations
 

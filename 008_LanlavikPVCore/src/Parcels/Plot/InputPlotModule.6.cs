@@ -8,30 +8,14 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using Lanlavik.PV.Common.Analysis.Leaf;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.Export;
-    using Lanlavik.PV.Common.List.Area;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.EntityBase;
-    using Lanlavik.PV.Common.List.Estimation;
-    using Lanlavik.PV.Common.List.Fertilization;
-    using Lanlavik.PV.Common.List.GrazingAnimalType;
-    using Lanlavik.PV.Common.List.IngredientElement;
-    using Lanlavik.PV.Common.List.Region;
-    using Lanlavik.PV.Common.List.Soil;
-    using Lanlavik.PV.Common.List.StockingRateIndicator;
-    using Lanlavik.PV.Common.List.Tillage;
-    using Lanlavik.PV.Common.List.ToolDescription;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Parcels.Plot;
-    using Lanlavik.PV.Common.Parcels.Plot.Descriptions;
-    using Lanlavik.PV.Common.Parcels.Plot.Intervention;
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Common.Third.Farm;
-    using Lanlavik.PV.Common.Third.Pedologic;
     using Lanlavik.PV.Core.UIEntityForm;
-    using Lanlavik.PV.Core.UIEntityList;
     using Lanlavik.PV.Core.Third.Farm;
     using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
-    using Lanlavik.Windows.Configurations;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Lookups;
@@ -39,11 +23,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using Lanlavik.PV.Common.Right;
     using Action = Lanlavik.PV.Core.Action;
     using Lanlavik.PV.Common.Localization;
-    using Lanlavik.PV.Core.Parcels.Storage;
-    using Lanlavik.PV.Common.Parcels.Storage;
-    using Lanlavik.PV.Common.Parcels.Silo;
-    using Lanlavik.PV.Core.Parcels.Silo;
-    using Lanlavik.Progiciel.Windows.Controls.HelpVideos;
 
     ///<summary>
     /// Lookups management.

@@ -5,10 +5,8 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Contracts;
-using Lanlavik.PV.Contracts.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.UIContracts;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data.PropertyDescription;
 

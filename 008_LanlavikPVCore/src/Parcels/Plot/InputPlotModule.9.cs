@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.Progiciel.Common.Operation;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
@@ -20,7 +18,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
-using Lanlavik.PV.Common.Parcels.Plant;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action;
@@ -30,18 +27,15 @@ using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Location;
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
 using Lanlavik.PV.Core.Parcels.Islet;
-using Lanlavik.PV.Core.Parcels.Plant;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.PV.Core.List.SoilKind;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.UIFramework;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

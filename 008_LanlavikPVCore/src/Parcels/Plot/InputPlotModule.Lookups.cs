@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Progiciel.Data.PostalAddress;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Analysis.Leaf;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;

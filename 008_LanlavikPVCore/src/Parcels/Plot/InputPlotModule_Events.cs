@@ -1,27 +1,21 @@
 using System;
 using System.Linq;
-using System.ComponentModel.Composition;
 using System.Windows.Controls.Primitives;
 
 using IC.Core;
-using IC.Core.UI;
 
 using Lanlavik.Data;
-using Lanlavik.Data.Expressions;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.Action.Setup;
 using Lanlavik.PV.Core.UIEntityForm;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Entities.Security;
 using Lanlavik.PV.Core.Parcels.Parcel;    // needed because of PVModule usage
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
-using Lanlavik.PV.Core.Entities.SituRef;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -2,7 +2,6 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Net;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.OAD;
@@ -13,7 +12,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Input;
-using Synchyptography_client;
 using Lanlavik.PV.Common.Third.Farm;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

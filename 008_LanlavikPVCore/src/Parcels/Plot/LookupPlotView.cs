@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Support;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 

@@ -5,9 +5,7 @@ using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Common.Localization;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.Localization;
 using Lanlavik.PV.Core.Parcels.Plot.PERSynthesis;
-using Lanlavik.PV.Core.PropertyDescription;
 using Lanlavik.PV.Core.Settings;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -11,13 +11,11 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Parcels.Plot.Comment;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Parcels.Plot.PERSynthesis;
 using Lanlavik.PV.Core.Printing.PER;
-using Lanlavik.PV.Core.PropertyDescription;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -31,7 +29,6 @@ using Lanlavik.PV.Core.Fertilizing.Methanation;
 using Lanlavik.PV.Common.Settings;
 using System.Linq;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.PropertyDescription.Action;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -17,7 +17,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Map.Config;
-using Lanlavik.PV.Core.Parcels.Plot.ParcelsGeneration;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.Data;

@@ -1,19 +1,12 @@
 using Lanlavik.Data;
-using Lanlavik.Linq;
-using Lanlavik.PV.Common.Client.Selections;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Contracts.IData.List.CropData;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
-using Lanlavik.PV.Core.Parcels.Plot.PlotList;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.ViewData;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Filtering;
-using Lanlavik.Windows.Task;
 using System;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Client.Met.Service;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;

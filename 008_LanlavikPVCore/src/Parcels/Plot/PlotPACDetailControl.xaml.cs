@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.Windows;
-using Lanlavik.PV.Core.PAC.Entities;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

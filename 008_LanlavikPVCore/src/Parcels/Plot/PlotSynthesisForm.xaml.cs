@@ -25,7 +25,6 @@ using Lanlavik.Windows.Data;
 
 using Lanlavik.Windows.Input;
 
-using Lanlavik.Windows.Ribbon;
 
 using Lanlavik.ComponentModel;
 
@@ -35,7 +34,6 @@ using Lanlavik.PV.Core.BusinessFilter;
 
 using Lanlavik.PV.Core.Settings;
 
-using Lanlavik.PV.Common.Analytics;
 
 using Lanlavik.PV.Common.Parcels.Plot;
 

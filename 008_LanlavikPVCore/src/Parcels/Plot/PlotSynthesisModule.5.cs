@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Windows.Forms;
 using IOW = Lanlavik.Open.Websitory;
 using PO = Lanlavik.Open;
 using POC = Lanlavik.Open.Collections;
@@ -15,16 +14,12 @@ using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Common.Parcels.Plot.Synthesis.Rules;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Core.UIEntityForm;
 using System.Windows;
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.UIMapForm;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Map.Hosting;
-using Lanlavik.Geodata;
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
     public partial class PlotSynthesisModule

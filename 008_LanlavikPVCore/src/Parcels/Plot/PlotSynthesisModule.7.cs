@@ -8,33 +8,23 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.List.Theme;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.List.Config.Day;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.List.Theme;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Core.Map.Internal;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Core.Services.Map.VectorialMapObject;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Settings.Thematic;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.UIEntityForm.Report;
-using Lanlavik.PV.Core.Util;
-using Lanlavik.PV.Core.WeatherStation;
 using Lanlavik.PV.Engine.Tfi;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Rights.Mobility;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

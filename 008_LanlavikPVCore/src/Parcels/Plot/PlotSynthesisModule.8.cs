@@ -21,20 +21,13 @@ using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.CopyToModalForm;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Map.Sheet;
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.Map.UserControls;
-using Lanlavik.PV.Core.MapExport;
-using Lanlavik.PV.Core.MapExport.UserControls;
-using Lanlavik.PV.Core.MergeApply;
 using Lanlavik.PV.Core.Parcels.Plot.PlotBusinessFilter;
-using Lanlavik.PV.Core.Parcels.Plot.PlotDetailForm;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.UserControls;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -2,35 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Lanlavik.Data;
-using Lanlavik.Data.Entity;
-using Lanlavik.Data.EntityMetadata;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Common;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.Dialog;
-using Lanlavik.Windows.Controls.Input;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Input;
-using Lanlavik.PV.Common.Products;
-using Lanlavik.PV.Common.Parcels.Analysis;
-using Lanlavik.PV.Common.Statistics;
-using Lanlavik.PV.Common.Parcels.Crop.ProcessWork;
-using Lanlavik.PV.Common.Parcels.Economic.Marge;
-using Lanlavik.PV.Common.Parcels.Management;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Parcels.Plot.JobCard;
-using Lanlavik.PV.Common.Parcels.Plot.Report;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Common.Regulation;
-using Lanlavik.PV.Common.Yearly;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Core.Rules.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Core.Statistics.Parcels.Economic;
-using Lanlavik.PV.Core.UI.Parcels.Crop.ProcessWork;
-using Lanlavik.PV.Core.UI.Yearly;
-using Lanlavik.PV.UIContracts.Parcels.Analysis;
-using Lanlavik.PV.UIContracts.Parcels.Crop;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

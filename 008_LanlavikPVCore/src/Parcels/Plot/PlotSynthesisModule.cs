@@ -15,15 +15,11 @@ using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using System.Windows;
-using Lanlavik.PV.Common.ApplicationContext;
 using Lanlavik.PV.Common.Parcel;
-using Lanlavik.PV.Common.Plugin.PrintingHost;
-using Lanlavik.PV.Common.Plugin.Unit;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Rights;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.Logging;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Harvest;
 using System.ComponentModel;
@@ -38,11 +34,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.PV.Core.Printing.IFT;
 using Lanlavik.PV.Core.BusinessFilter;
 using System.Linq;
-using Lanlavik.PV.Core.Entity;
-using Lanlavik.PV.Core.Plugin.PrintingHost;
-using Lanlavik.PV.Core.Plugin.Document;
-using Lanlavik.Printing;
-using Lanlavik.PV.Common.SupplyEvent;
 using System.Globalization;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

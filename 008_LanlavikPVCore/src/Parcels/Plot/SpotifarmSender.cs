@@ -6,7 +6,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Spotifarm;
-using Lanlavik.PV.Core.Spotifarm.Detail;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

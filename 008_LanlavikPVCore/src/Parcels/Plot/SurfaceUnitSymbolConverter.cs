@@ -2,18 +2,11 @@ using System;
 using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Lanlavik.ComponentModel.Mapping;
 using Lanlavik.ComponentModel;
-using Lanlavik.Windows.UI;
 using Lanlavik.Windows.ViewModel;
-using Lanlavik.PV.Core.List.AlertCriteria;
-using Lanlavik.PV.Common.List.AlertCriteria;
-using Lanlavik.PV.Core.Map.Converter.MapMethod;
 using Lanlavik.PV.Core.Map.Converter;
-using Lanlavik.PV.Common.Map.Symbol;
 using System.Windows.Controls.Primitives;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.PropertyDescription.ValueConverter;
 using Lanlavik.Data;
 using System.Windows;
 

@@ -8,10 +8,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot
     using Lanlavik.Rights;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Data;
-    using Lanlavik.Windows.Data.Constraints;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.Validation;
-    using Lanlavik.Windows.Data.Validation.BusinessResults;
     using Lanlavik.PV.Common.Map.Config.Sheet;
     using Lanlavik.PV.Common.Parcels;
     using Lanlavik.PV.Common.Third.Farm;

@@ -2,7 +2,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System.Runtime.CompilerServices;
 using Lanlavik.PV.Common.Parcels.Islet;
-using IP.Entity;
 
 namespace Lanlavik.PV.Core.Parcels.Islet.InputIslet
 {

@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot.ActionGeneration
     using System;
     using System.Collections.Generic;
     using Lanlavik.ComponentModel;
-    using Lanlavik.Entities;
     using Lanlavik.PV.Common.Action.Generation;
     using Lanlavik.PV.Common.Parcels.Plot;
     using Lanlavik.PV.Common.Rules;

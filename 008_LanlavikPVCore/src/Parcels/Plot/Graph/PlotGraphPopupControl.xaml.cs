@@ -8,12 +8,8 @@ using System.Windows.Shapes;
 using Lanlavik.Data;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Base.Reporting;
-using Lanlavik.Windows.Reporting;
-using Lanlavik.Windows.Base.Controls;
 using Lanlavik.Windows.Controls;
 using Lanlavik.ServiceModel;
-using Lanlavik.Windows.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Graph
 {

@@ -1,8 +1,6 @@
 using Lanlavik.IC.Core.UI;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.UI.CommonResources;
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.UI.Resources;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;

@@ -6,12 +6,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape
 	using System.Linq;
 	using System.Text;
 	using Lanlavik;
-	using Lanlavik.Collections.Generic;
 	using Lanlavik.ComponentModel;
 	using Lanlavik.Data;
 	using Lanlavik.Rights;
-	using Lanlavik.Rights.Internal;
-	using Lanlavik.Web;
 	using Lanlavik.Windows;
 	using Lanlavik.Windows.Data;
 	using Lanlavik.PV.Common;

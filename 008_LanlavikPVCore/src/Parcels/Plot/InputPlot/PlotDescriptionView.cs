@@ -16,18 +16,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
     using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
     using Lanlavik.PV.Core.Settings;
     using Lanlavik.PV.Core.Third.Farm;
-    using Lanlavik.QualityTools.Framework;
     using Lanlavik.Rights;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.Serialization;
-    using Lanlavik.Windows.Data.Serialization.ObjectGraph;
-    using Lanlavik.Windows.Globalization;
     using Lanlavik.Windows.Rights;
-    using Lanlavik.Windows.UI;
-    using Lanlavik.Windows.UI.InputForm;
-    using Lanlavik.Windows.UI.InputForm.Edition;
 
     /// <summary>
     /// Input Plot.

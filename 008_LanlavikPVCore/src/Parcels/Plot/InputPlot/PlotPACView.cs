@@ -13,22 +13,15 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.Options;
 using Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot;
 using Lanlavik.PV.Core.Parcels.PAC;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.Options;
-using Lanlavik.PV.Core.ParcelMaintenance.PACFastInput;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Microsoft.Win32;
-using Lanlavik.PV.Common.Constant;
 using System.Windows.Baml2006;
-using Lanlavik.PV.Core.Parcels.Plot.SurroundingOccupancyList.PlotOccupancyMode;
-using Lanlavik.PV.Common.Parcels.Plot.Occupancy.PlotOccupancyModeSearch;
-using Lanlavik.PV.Core.Parcels.Plot.Occupancy.PlotOccupancyModeSearch;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 {

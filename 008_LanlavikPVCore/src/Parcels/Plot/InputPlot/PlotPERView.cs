@@ -9,7 +9,6 @@ using Lanlavik.Data;
 
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.Parcels.Plot.PlotLegumeTypeList;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.HarvestYear;

@@ -1,6 +1,5 @@
 namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 {
-    using Progiciel.UI.Controls.Annotations;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;

@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.PV.Common.Parcels.Islet;
     using Lanlavik.PV.Common.Parcels.Plot;
-    using Lanlavik.PV.Common.Parcels.Plot.PAC;
     using Lanlavik.PV.Core.Location;
     using Lanlavik.PV.Core.Parcels.Islet;
     using System.Diagnostics.CodeAnalysis;

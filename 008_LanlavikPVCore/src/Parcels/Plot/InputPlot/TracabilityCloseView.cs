@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Edit;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action.InputAction;
 

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
-    using Lanlavik.Windows.Data.Validation;
     using PV.Common.Fertilizing.FertiCeiling;
     using PV.Core.Fertilizing.FertiCeiling;
 

@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.PV.Core.Entities;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Service;
-using Lanlavik.Windows.Validation;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 {

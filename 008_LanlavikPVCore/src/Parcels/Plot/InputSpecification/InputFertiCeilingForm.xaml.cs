@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;
 

@@ -12,7 +12,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Parcels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

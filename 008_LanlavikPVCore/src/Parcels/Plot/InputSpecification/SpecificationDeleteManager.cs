@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
-using Lanlavik.PV.Core.Properties;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using System;

@@ -7,11 +7,9 @@ using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Market.Offers;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;
 using System.ComponentModel.DataAnnotations;
-using Lanlavik.Business.Validation;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 {

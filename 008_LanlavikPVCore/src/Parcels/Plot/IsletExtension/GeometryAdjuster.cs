@@ -6,7 +6,6 @@ using Lanlavik.IC.Core.Geometries.Operations;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Core;
-using Lanlavik.IC.Core.Geometries.Utilities;
 using Lanlavik.IC.Common.Collections;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension

@@ -1,5 +1,4 @@
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.Map.UIMapForm.Layers;
 using System.Windows;
 using System.Windows.Controls;
 

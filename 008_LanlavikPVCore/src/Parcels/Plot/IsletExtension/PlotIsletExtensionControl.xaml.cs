@@ -1,4 +1,3 @@
-using Lanlavik.PV.Core.BusinessObjects;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using Lanlavik.Data;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Tools;
-using Lanlavik.PV.Common.Geometries;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Map;

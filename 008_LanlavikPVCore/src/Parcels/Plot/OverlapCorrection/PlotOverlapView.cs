@@ -1,7 +1,6 @@
 using System;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.PV.Common.Geometries;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.Windows;

@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using Lanlavik.PV.Common.Parcels.Plot.PERSynthesis;
 using Lanlavik.PV.Common;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Manipulation;
-using Lanlavik.Windows.Data.Builder;
 using Lanlavik.Windows.Controls;
-using Lanlavik.PV.Common.List.Indicator;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis
 {

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Media;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.UI;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Common;

@@ -9,7 +9,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.Windows.Presentation;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common;
 

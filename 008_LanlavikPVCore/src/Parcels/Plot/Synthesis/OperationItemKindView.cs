@@ -1,9 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Contracts;
-using Lanlavik.PV.Common.Contracts.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Core.List.CropOrVariety;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.Windows.Data;

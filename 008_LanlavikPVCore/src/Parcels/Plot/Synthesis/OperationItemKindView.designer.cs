@@ -1,4 +1,3 @@
-using Lanlavik.Build.Core.DataAnnotations;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;

@@ -10,7 +10,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.List.Variety;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 

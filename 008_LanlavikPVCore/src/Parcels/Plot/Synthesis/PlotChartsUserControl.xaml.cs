@@ -2,22 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.ComponentModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.PV.Core.List.Variety;
-using Lanlavik.UI.Controls;
 using System.Security.AccessControl;
-using Lanlavik.Windows.Media;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.PlotSynthesis.RuleCategories;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.UI.Shared;
-using Lanlavik.PV.Core.PVCommonProxy;
-using Lanlavik.Windows.Services;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Parcels.Plot.Synthesis.Harvest;
 using System.Windows.Threading;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis

@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Contacts;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;

@@ -1,13 +1,10 @@
 using System.ComponentModel;
 using System.Windows;
-using Lanlavik.PV.Common.Parcels.Clients;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Core.Parcels.Clients;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Localization;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using TabItem = Lanlavik.Windows.Data.Internal.DataTabItem;
