@@ -45,6 +45,10 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         Etablissement = Plant,
         Chai = Field | Unit,
         /// <summary>The islets declared for aid (the map module's islet filter when none is asked for; number chosen).</summary>
-        IsletWithAid = 64
+        IsletWithAid = 64,
+        /// <summary>The islet screen's names: an ALRARIX islet, and an islet drawn on the map without a code (whose
+        /// deletion speaks the map screen's messages; chosen).</summary>
+        ALRARIXIslet = Alrarix,
+        Map = NoIsletCode
     }
 }

@@ -36,6 +36,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NoPlotLinked = None,
         NotApplicable = None,
         /// <summary>The name the smartphone plot merge gives the crops attached to plantings (their planted grapes).</summary>
-        Group = Planting
+        Group = Planting,
+        // The plot input's names (008 Parcels): the planted rows whose plots carry planted grapes (Rowed, PlantedGrape)
+        // are the planting; an orchard's regrowth is read only, its trees the forest kind (chosen). A crop sown under
+        // the main crop (Undersown) or before it (PreviousUndersown), which the grouped plot filter tells apart, takes
+        // the next numbers.
+        Rowed = Planting,
+        PlantedGrape = Planting,
+        Orchard = Forest,
+        Undersown = 9,
+        PreviousUndersown = 10
     }
 }

@@ -188,6 +188,26 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Standard = Main,
         WithoutAgronomists = Trace,
         BMP = Trace,
-        Labourless = PreviousUndersown
+        Labourless = PreviousUndersown,
+        // The plot input's names (008 Parcels): the main plot (Principale, the physical unit its intra plots hang on),
+        // the undersown plot sown before the crop (UndersownCropPlot, Precedent: the "previous" icon) and the next one
+        // (NextCrop: the "next" icon), the trace whose surface is checked as a trace surface; the grouped plot input's
+        // PER (OFAG, biodiversity) and OAD phyto kind is the customer plot, the one OADPhytoRule shows the OAD for.
+        Principale = Main,
+        PhysicalUnit = Main,
+        UndersownCropPlot = PreviousUndersown,
+        Precedent = PreviousUndersown,
+        NextCrop = NextUndersown,
+        WITH_TREE_SURFACE = Trace,
+        PEROrAGRI = Customer,
+        /// <summary>An environment area: a plot drawn behind the other shapes of the map, whose kind changes pass
+        /// without the main plot's checks (number chosen: the next free bit).</summary>
+        EnvironmentArea = 134217728,
+        /// <summary>A non-speculative crop plot: it keeps its own surface when values are copied onto several plots
+        /// (number chosen: the next free bit).</summary>
+        NonSpeculativeCrop = 268435456,
+        /// <summary>A plot of a PAC specification, associated with the plot of its islet it specifies (number chosen:
+        /// the next free bit).</summary>
+        Specification = 536870912
     }
 }

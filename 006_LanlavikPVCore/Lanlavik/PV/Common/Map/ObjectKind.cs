@@ -164,6 +164,14 @@ namespace Lanlavik.PV.Common.Map
         ALRARIXFlow = 145,
         PrintingZone = 146,
         Pond = 147,
-        SmallPond = 148
+        SmallPond = 148,
+        // The plot and islet input's kinds (008 Parcels): a plot's trace is the trace kind, a plot sown before the crop
+        // the previous undersown plot; the main plot drawn on the map, the next crop's plot and the ALRARIX islet take
+        // the next numbers (chosen).
+        ParcelTrace = Trace,
+        UndersownCropPlot = PreviousUndersownPlot,
+        MainPlot = 149,
+        NextCrop = 150,
+        ALRARIXIslet = 151
     }
 }
