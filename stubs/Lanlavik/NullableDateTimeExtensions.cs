@@ -32,5 +32,8 @@ namespace Lanlavik
         public static bool IsGreaterThan(this DateTime? value, DateTime? other) => DateHelper.IsGreaterThan(value, other);
 
         public static bool IsGreaterThanOrEqualTo(this DateTime? value, DateTime? other) => DateHelper.IsGreaterThanOrEqualTo(value, other);
+
+        /// <summary>The date is the other or before it, to the default precision (no date comes first).</summary>
+        public static bool IsLessThanOrEqualTo(this DateTime? value, DateTime? other) => IsLessThanOrEqualTo(value, other, DateComparisonType.IncludingDate);
     }
 }

@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
 
         /// <summary>Only the cadastral plots with a map object.</summary>
         public bool OnlyWithGeometry { get; set; }
+
+        /// <summary>The cadastral plots already affected elsewhere, left out of the lookup unless selected (null: none left out).</summary>
+        public List<Guid> AffectedIds { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Data.ListView;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels;
 

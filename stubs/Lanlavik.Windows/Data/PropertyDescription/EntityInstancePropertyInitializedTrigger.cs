@@ -8,6 +8,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         NewEntity = 1,
         CopyEntity = 2,
         /// <summary>The view's entity was loaded again.</summary>
-        Refresh = 3
+        Refresh = 3,
+        /// <summary>The specification screens' name of a view set again on its reloaded entity.</summary>
+        Reset = Refresh
     }
 }

@@ -6,6 +6,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
     {
         None = 0,
         UserInput = 1,
-        EntityChanged = 2
+        EntityChanged = 2,
+        /// <summary>The plot screens' name of a value the user entered.</summary>
+        UserModification = UserInput
     }
 }

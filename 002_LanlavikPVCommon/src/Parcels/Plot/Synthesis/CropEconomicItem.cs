@@ -44,5 +44,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         public decimal CurrentHarvestYearEconomicItemPhyto { get; set; }
 
         public decimal CurrentHarvestYearEconomicItemSeedPlant { get; set; }
+
+        /// <summary>The crop's margin the harvest year before, which the synthesis sums beside the current one.</summary>
+        public decimal PreviousHarvestYearEconomicItemMargin { get; set; }
     }
 }
