@@ -165,6 +165,18 @@ namespace Lanlavik.Rights
         Unknown = 33,
         /// <summary>A function only the system uses (the user holds no right on it; an absent function counts as
         /// one); number chosen past the others.</summary>
-        System = 34
+        System = 34,
+        // The plot, islet and cadastral plot screens' names: a field or button usable (Editable, Creatable, Activable,
+        // Allowed, Enabled_Request, True, WRITE, input), shown read only (Enabled_Read_Only, READ); Null is None.
+        Editable = Write,
+        Creatable = Write,
+        Activable = Write,
+        Allowed = Write,
+        Enabled_Request = Write,
+        True = Write,
+        WRITE = Write,
+        input = Write,
+        Enabled_Read_Only = Read,
+        READ = Read
     }
 }
