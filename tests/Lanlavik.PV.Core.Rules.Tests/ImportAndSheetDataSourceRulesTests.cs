@@ -57,7 +57,7 @@ public class BORuleTests
         Assert.Equal(22, import.IESettings.SFTPTransportParameters.Port);
         Assert.NotNull(import.IESettings.FTPTransportParameters.FileTransportParameters);
         Assert.True(Assert.Single(import.ImportConcepts).IsMain);
-        Assert.Equal(1, import.ScheduleTaskSettingHour!.Value.Hour);
+        Assert.Equal(1, import.ScheduleTaskSettingHour.Hour);
 
         Assert.Equal(new[] { "Core.Import.Message.MandotoryFileFormat", "Core.Import.Message.MandotoryName" }, Keys(BORule.CheckRequiredFieldsBOImportDescription(import)));
         Assert.Empty(Keys(BORule.CheckRequiredFieldsBOImportDatas(import, isLanlavikDomain: true)));
