@@ -34,6 +34,13 @@ namespace Lanlavik.PV.Common
         /// <summary>Working in the field, where the Mileos cloud is not reached (number chosen).</summary>
         Terrain = 17,
         /// <summary>The mode in which the map's splitting tool is withheld (the map tool bar does not offer it).</summary>
-        CuttingLine = 18
+        CuttingLine = 18,
+        /// <summary>The client not in any mobility (idle): the one mode where the farm's organism kind may be written.</summary>
+        Idle = Undefined,
+        /// <summary>The mobile application of an advisor, of a farmer: the farm's organism kind is shown read only (numbers chosen).</summary>
+        ApplicationAdvisor = 19,
+        ApplicationFarmer = 20,
+        /// <summary>The default filter's name of the mobile mode: its farm groups are those of the synchronisation basket.</summary>
+        Organic = Mobile
     }
 }

@@ -17,11 +17,15 @@ using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Core.Action;
+using Lanlavik.PV.Core.Action.Cuaderno;
 using Lanlavik.PV.Core.Economic.Operation;
 using Lanlavik.PV.Core.Economic.Supply;
+using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing.FertiCeiling;
+using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.Supply.ActiveSubstance;
 using Lanlavik.PV.Core.Supply.Phyto;
 
 namespace Lanlavik.PV.Core.UIManager

@@ -18,6 +18,13 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         /// <summary>The farm rules' names: a CAST client (number chosen) and an advice-tool client, both free to share a customer id.</summary>
         Cast = 3,
-        Oad = ClientOad
+        Oad = ClientOad,
+
+        /// <summary>The farm view's kinds of an organism client: fixed and floating (complete, fixed, organism: the kind
+        /// may be changed) or standard fixed (shown read only); numbers chosen.</summary>
+        Complete_Fixed_Floating_Organism = 4,
+        Fixed_Floating_Fixed = 5,
+        Fixed_Floating_Organism = 6,
+        Standard_Fixed = 7
     }
 }
