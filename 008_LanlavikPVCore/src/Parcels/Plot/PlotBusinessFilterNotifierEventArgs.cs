@@ -1,9 +1,9 @@
 using Lanlavik.PV.Common;
 
-namespace Lanlavik.PV.Core.Parcels
+namespace Lanlavik.PV.Core.Parcels.Plot
 {
     /// <summary>
-    /// Arguments de notification des filtres des parcelles : ce qui a changé dans les listes que le filtre propose
+    /// Arguments of the notification of the plot filters: which of the lists the filters offer changed.
     /// </summary>
     public class PlotBusinessFilterNotifierEventArgs : BusinessFilterNotifierEventArgs
     {
@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Core.Parcels
         public bool IsSpecificationChanged { get; set; }
 
         /// <summary>
-        /// Arguments telling that every list of the filter changed (the plots were saved or deleted)
+        /// Arguments telling that every list of the filters changed (the plots were saved or deleted)
         /// </summary>
         public static PlotBusinessFilterNotifierEventArgs Full()
         {
