@@ -49,6 +49,9 @@ namespace Lanlavik.Windows.Data
 
         public event EventHandler<FormatStateEventArgs> LoadFormatState;
 
+        /// <summary>The layout of the module's form is being saved: a handler may change it or give another.</summary>
+        public event EventHandler<FormatStateEventArgs> SaveFormatState;
+
         /// <summary>The violations of the last default save or load.</summary>
         public BusinessResult LastBusinessResult { get; private set; } = new BusinessResult();
 
@@ -101,6 +104,14 @@ namespace Lanlavik.Windows.Data
         public void RaiseLoadFormatState(MainFormatState mainFormatState)
         {
             LoadFormatState?.Invoke(this, new FormatStateEventArgs(mainFormatState));
+        }
+
+        /// <summary>The layout of the module's form to save, as the SaveFormatState handlers leave it.</summary>
+        public MainFormatState RaiseSaveFormatState(MainFormatState mainFormatState)
+        {
+            var e = new FormatStateEventArgs(mainFormatState);
+            SaveFormatState?.Invoke(this, e);
+            return e.MainFormatState;
         }
 
         private bool Raise(EventHandler<ExecutedEventArgs> handlers, Func<bool> byDefault)
