@@ -17,10 +17,11 @@ namespace Lanlavik.PV.Core.Third.Farm
         /// Get a farm group.
         /// </summary>
         /// <param name="farmId">The farm id</param>
-        /// <param name="connect">connect of database (null: a connection of its own)</param>
+        /// <param name="connect">connect of database (null: a connection of its own); any connection, the callers pass
+        /// the service's Connect</param>
         /// <param name="businessResult">business result (null: SQL errors are only reported by the Guid.Empty answer)</param>
         /// <returns>Farm group Id; Guid.Empty when the farm is not in the current domain or the query fails</returns>
-        public static Guid GetFarmGroupId(Guid farmId, Connect connect = null, BusinessResult businessResult = null)
+        public static Guid GetFarmGroupId(Guid farmId, ConnectBase connect = null, BusinessResult businessResult = null)
         {
             ParameterHelper.CheckNullParameter(farmId, "farmId");
 
@@ -37,7 +38,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                                     WHERE PV.Farm.DomainId = @DomainId
                                     AND PV.Farm.FarmId = @FarmId;";
 
-            Connect connection = null;
+            ConnectBase connection = null;
             try
             {
                 connection = DalHelper.GetConnectLocal(connect);
