@@ -170,6 +170,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // Levels the non-synchronising callers of those DALs pass (any block but the synchronisation ones).
         HeaderDetail = Complete,
         Level4 = Complete,
+        // The smartphone and console merges load whole actions to compare them (their SIEX waste management data, their
+        // production facts): no synchronisation block.
+        WasteManagementInfo = Complete,
+        ProdFacts = Complete,
         Basic = Simple,
         /// <summary>The sheets of the administrator's data (a map configuration loaded whatever the rights).</summary>
         DataAdm = Internal,
@@ -280,6 +284,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Leaf = Synchronization,
         Right = Rights,
         DefaultFilter = Complete,
-        Needs = Complete
+        Needs = Complete,
+        // The import's adds (Cache) and its load of a farm's external thirds by id (ExcludeFarmGroupIds) are no
+        // synchronisation either.
+        Cache = Complete,
+        ExcludeFarmGroupIds = Complete
     }
 }

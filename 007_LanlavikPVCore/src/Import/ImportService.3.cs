@@ -12,12 +12,10 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
-using Lanlavik.PV.Common.Analysis.Vegetation;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
-using Lanlavik.PV.Common.Parcels.CadastralPlotSheet;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Third;
@@ -39,6 +37,7 @@ using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Third.ExternalThird;
 using System.Transactions;
+using BusinessFilter = Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Import
 {

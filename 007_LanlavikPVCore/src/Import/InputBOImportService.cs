@@ -2,6 +2,7 @@ using System;
 using Lanlavik.Data;
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel;
 using Lanlavik.Data.Task;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Import;
@@ -104,7 +105,7 @@ namespace Lanlavik.PV.Core.Import
         public BusinessResult<Guid> LaunchImport(ImportParameters importParameters)
         {
             BusinessResult<Guid> businessResult = new BusinessResult<Guid>();
-            var resultUserId = IEDalService.GetUserIdFromThirdId((Int32)importParameters.IESettings.LaunchingThirdId, null);
+            var resultUserId = IEDalService.GetUserIdFromThirdId((Guid)importParameters.IESettings.LaunchingThirdId, null);
             businessResult.Merge(resultUserId);
             if (!businessResult.HasViolations())
             {
