@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Data.BusinessResult: collects the violations of a business call.
 using System;
+using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Linq;
 using Lanlavik.Data.Internal;
@@ -30,6 +31,13 @@ namespace Lanlavik.Data
         public BusinessViolationCollection AllViolationsExcept(int errorKind)
         {
             return new BusinessViolationCollection(AllViolations().Where(v => v.ErrorKind != errorKind));
+        }
+
+        /// <summary>All the violations but those of the error kinds given.</summary>
+        public BusinessViolationCollection AllViolationsExcept(IEnumerable<int> errorKinds)
+        {
+            var kinds = new HashSet<int>(errorKinds ?? Enumerable.Empty<int>());
+            return new BusinessViolationCollection(AllViolations().Where(v => !kinds.Contains(v.ErrorKind)));
         }
 
         public BusinessViolationCollection AllErrors() => AllViolations().Errors();

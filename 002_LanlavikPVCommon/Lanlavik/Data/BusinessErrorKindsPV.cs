@@ -25,6 +25,9 @@ namespace Lanlavik.Data
 
             /// <summary>The user has not the right to do that on the entity (delete the last farms he may see).</summary>
             public const int ViolationRight = 1007;
+
+            /// <summary>The entity is still used by others: a warning only (the plot services warn so and go on).</summary>
+            public const int UsingWarning = 1008;
         }
 
         /// <summary>Violations on the value of a field.</summary>
@@ -80,6 +83,15 @@ namespace Lanlavik.Data
             public const int AppVersionBadFormat = 5008;
             public const int PlatformVersionGreaterThanAppVersion = 5009;
             public const int UpgradeDatabaseRunning = 5010;
+
+            // The collaborative platform's subscriptions (007 InputSpecificationService): no code given, a code already
+            // linked in the domain, a code the platform does not know, a consent the platform refused, the platform not
+            // reached.
+            public const int SubscriptionCodeEmpty = 5011;
+            public const int SubscriptionAlreadyLinked = 5012;
+            public const int SubscriptionIncorrectCode = 5013;
+            public const int SubscriptionErrorConsent = 5014;
+            public const int PlatformUnreachable = 5015;
         }
     }
 }

@@ -22,6 +22,10 @@ namespace Lanlavik.PV.Common.Advice
         /// <summary>The advice whose actions are applied (the action DAL's advised actions): the ferti plots' one.</summary>
         Application = FertiPlot,
         /// <summary>An advice of the harvest (the map module's copy of objects to a harvest sheet).</summary>
-        Harvest = 9
+        Harvest = 9,
+        /// <summary>The electronic fertilizing plan (the plot DAL's burying-mode filter on the ferti plots' advice).</summary>
+        Electronic = FertiPlot,
+        /// <summary>The fertilizing advice the plot merge checks closed before it saves the merged ferti plots.</summary>
+        Commontools = FertiPlot
     }
 }

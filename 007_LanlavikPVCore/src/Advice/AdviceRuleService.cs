@@ -95,6 +95,30 @@ namespace Lanlavik.PV.Core.Advice
         }
 
         /// <summary>
+        /// Determines if the fertilizing advice (the ferti plots') is closed.
+        /// </summary>
+        /// <param name="connect">Connect.</param>
+        /// <param name="defaultFilter">Default filter settings.</param>
+        /// <param name="businessResult">Tells if the operation succeeded.</param>
+        /// <returns>True if the advice is closed.</returns>
+        public static bool IsAdviceClosed(Connect connect, DefaultFilterSettings defaultFilter, BusinessResult businessResult)
+        {
+            return IsAdviceClosed(connect, defaultFilter, businessResult, AdviceKind.FertiPlot);
+        }
+
+        /// <summary>
+        /// Determines if the advice of the kind is closed, on a connection of its own.
+        /// </summary>
+        /// <param name="defaultFilter">Default filter settings.</param>
+        /// <param name="businessResult">Tells if the operation succeeded.</param>
+        /// <param name="adviceKind">Advice kind.</param>
+        /// <returns>True if the advice is closed.</returns>
+        public static bool IsAdviceClosed(DefaultFilterSettings defaultFilter, BusinessResult businessResult, AdviceKind adviceKind)
+        {
+            return IsAdviceClosed(null, defaultFilter, businessResult, adviceKind);
+        }
+
+        /// <summary>
         /// Determines if the advice is closed.
         /// </summary>
         /// <param name="connect">Connect.</param>

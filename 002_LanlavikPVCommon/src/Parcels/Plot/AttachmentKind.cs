@@ -36,6 +36,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NoPlotLinked = None,
         NotApplicable = None,
         /// <summary>The name the smartphone plot merge gives the crops attached to plantings (their planted grapes).</summary>
-        Group = Planting
+        Group = Planting,
+        /// <summary>A main plot no daughter plot covers (PV.Plot.AttachmentKindId 1, as the plot adder's comment gives it;
+        /// the covered ones are 3).</summary>
+        Free = NotVisible
     }
 }

@@ -121,7 +121,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public Guid? ResidueYieldUnitId { get; set; }
 
-        public Guid? ResiduesId { get; set; }
+        /// <summary>Id of the residues (an int, as the plot crop's).</summary>
+        public int? ResiduesId { get; set; }
 
         public Guid? SoilAnalysisId { get; set; }
 

@@ -76,5 +76,23 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public Guid? VarietyId { get; set; }
 
         public string VarietyName { get; set; }
+
+        /// <summary>A copy of the planted grape (a copied or cut vine plot); its notebook data is a copy too.</summary>
+        public PlantedGrape Clone()
+        {
+            var clone = (PlantedGrape)MemberwiseClone();
+            if (CuadernoPlantedGrape != null)
+            {
+                clone.CuadernoPlantedGrape = new Cuaderno.CuadernoPlantedGrape
+                {
+                    GrassCoverActivityIds = CuadernoPlantedGrape.GrassCoverActivityIds == null ? null : new System.Collections.Generic.List<short>(CuadernoPlantedGrape.GrassCoverActivityIds),
+                    CoverageWidth = CuadernoPlantedGrape.CoverageWidth,
+                    FreeProjectionWidth = CuadernoPlantedGrape.FreeProjectionWidth,
+                    CoveredDate = CuadernoPlantedGrape.CoveredDate,
+                    InertCoveredDate = CuadernoPlantedGrape.InertCoveredDate
+                };
+            }
+            return clone;
+        }
     }
 }

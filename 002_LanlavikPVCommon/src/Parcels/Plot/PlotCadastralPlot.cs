@@ -21,6 +21,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The crop identifier (identificador de cultivo) of the link in the Spanish notebook.</summary>
         public string IdentificadorCultivo { get; set; }
 
+        /// <summary>A copy of the link (the cadastral plot it names is shared), for another plot to hold.</summary>
+        public PlotCadastralPlot Clone()
+        {
+            return (PlotCadastralPlot)MemberwiseClone();
+        }
+
         /// <summary>A copy of the link that shares nothing with this one (the cadastral plot is copied too).</summary>
         public PlotCadastralPlot DeepCopy()
         {

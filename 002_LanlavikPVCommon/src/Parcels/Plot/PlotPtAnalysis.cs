@@ -8,5 +8,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public System.Guid? IrrigationWaterAnalysisId { get; set; }
 
         public System.Guid? LeafAnalysisId { get; set; }
+
+        /// <summary>A copy of the analysis data, for a plot copied from this one's.</summary>
+        public PlotPtAnalysis Clone()
+        {
+            return (PlotPtAnalysis)MemberwiseClone();
+        }
     }
 }

@@ -21,5 +21,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public ZNTReductionAqua ZntReductionAqua { get; set; }
 
         public bool ZNTComputedWithSnas { get; set; }
+
+        /// <summary>A copy of the surfaces that shares nothing with them: its SPE and ZNT entries are copies too, so a
+        /// linked plot's entries may change without touching these.</summary>
+        public PlotSurfaces Clone()
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<PlotSurfaces>(Newtonsoft.Json.JsonConvert.SerializeObject(this));
+        }
     }
 }

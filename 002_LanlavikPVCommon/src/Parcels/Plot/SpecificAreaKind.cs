@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Forbidden,
         Injected,
         EnFait,
-        HVE
+        HVE,
+        /// <summary>No specific area (the plot copy resets the kind to it); number chosen.</summary>
+        None = 4
     }
 }

@@ -630,6 +630,17 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         }
 
         /// <summary>
+        /// Contrôle toutes les valeurs de la parcelle, sans fonctions PV (as the grouped-plot updates check the plots they
+        /// change), the dates of the interventions included.
+        /// </summary>
+        /// <param name="plot">Parcelle.</param>
+        /// <returns>Résultat de la vérification.</returns>
+        public BusinessResult CheckPlot(Common.Parcels.Plot.Plot plot)
+        {
+            return this.CheckPlot(plot, null);
+        }
+
+        /// <summary>
         /// Vérifie les valeurs liées aux zones d'épandage
         /// </summary>
         /// <param name="plot">parcelle à tester</param>

@@ -213,7 +213,7 @@ public class InputPlantedGrapeService : ServiceBase, IInputPlantedGrapeService
                 // still reports into the earlier one; the session is completed according to the
                 // replacement. Other destination kinds copy nothing and return an empty
                 // CopyToResult.
-                br = CopyToSecondaryObjects(plantedGrapeService.Connect, plantedGrapes, copyToSettings);
+                br = CopyToSecondaryObjects(plantedGrapeService.Connect as Progiciel.Data.Connect, plantedGrapes, copyToSettings);
             }
         }
 

@@ -369,7 +369,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 filter.DataKinds = DataKinds.Actives;
                 // Only active crops are loaded, so plots whose crop is inactive get no match.
                 // Errors from this load are not passed on to the caller.
-                return serv.LoadCrops(filter, out BusinessResult br);
+                return serv.LoadCrops(filter, null, out BusinessResult br);
             }
             return new LookupCropCollection();
         }

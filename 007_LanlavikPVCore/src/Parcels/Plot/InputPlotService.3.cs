@@ -388,7 +388,7 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
         if (plotCollectionToUpdate.Any())
         {
             PlotDalService plotDalService = new PlotDalService();
-            businessResult.Merge(plotDalService.UpdatePlots(new Common.Parcels.Plot.PlotFilter(), plotCollectionToUpdate, new List<Common.Map.PVMapObject>(), Guid.Empty));
+            businessResult.Merge(plotDalService.UpdatePlots(new Common.Parcels.Plot.PlotFilter(), plotCollectionToUpdate, new List<Common.Map.PVMapObject>(), Guid.Empty, Common.Parcels.Plot.PlotInfoLevels.PlotDescription, null, null));
         }
     }
 

@@ -132,11 +132,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     // Only actions with Planned status are removed; actions in other statuses stay attached to
     // their supports.
     actionService.DeleteActionSupports(fertiPlots.Select(item => item.FertiPlotDescription.PlotSupportId).ToList(),
-     actionKind: DeleteKinds.Fertilizing, statusFilters: ActionStatuses.Planned, businessResult: out var deleteResult);
+     null, DeleteKinds.Fertilizing, Lanlavik.PV.Common.Action.ActionStatuses.Planned, out var deleteResult);
     businessResult.Merge(deleteResult);
     if(!businessResult.HasViolations())
     {
-     fertiService.UpdateFertilizingActions(plots: mergedPlots,filter: null,idActionSelection2:ActionStatuses.None, out var updateSupportResult);
+     fertiService.UpdateFertilizingActions(mergedPlots, null, Lanlavik.PV.Common.Action.ActionStatuses.None, out var updateSupportResult);
      businessResult.Merge(updateSupportResult);
     }
    }

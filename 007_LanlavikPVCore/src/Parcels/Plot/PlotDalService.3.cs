@@ -547,7 +547,7 @@ AND Id = @PlotId;";
             // BeforeDATE conversion. Only then is the stored plot unit conversion value applied,
             // and only to environment values.
             decimal coefficient = 1;
-            if (plotFilter == null || plotFilter.UnitConversionMode == UnitConversionMode.BeforeDATE)
+            if (plotFilter == null || plotFilter.UnitConversionMode == Lanlavik.PV.Common.List.Unit.UnitConversionMode.BeforeDATE)
             {
                 coefficient = PlotUnitConversionValue(connect as Progiciel.Data.Connect, businessResult);
             }

@@ -104,7 +104,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 // The timing covers only ExecCalc, so the reported metric does not include loading
                 // the plots and harvests.
                 var sendDiagnostic = Stopwatch.StartNew();
-                var result = ExecCalc(plotFilter.DefaultFilterSettings.HarvestYearId, farmId, harvests, plotIds, workedSurfaces, session.Connection, br);
+                var result = ExecCalc(plotFilter.DefaultFilterSettings.HarvestYearId, farmId, harvests, plotIds, workedSurfaces, session.Connection as Progiciel.Data.Connect, br);
                 sendDiagnostic.Stop();
                 // The metric is sent even when the computation failed. HarvestCount is the number
                 // of distinct harvest ids found on the plots.

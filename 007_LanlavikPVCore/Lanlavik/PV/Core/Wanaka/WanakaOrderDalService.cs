@@ -406,6 +406,127 @@ namespace Lanlavik.PV.Core.Wanaka
             return br;
         }
 
+        /// <summary>
+        /// A cut plot's orders go to the plots cut from it: each order of the cut plot gets the new plots, and the cut plot
+        /// leaves its orders.
+        /// </summary>
+        public static BusinessResult UpdateCuttedOrderPlots(Guid cuttedPlotId, List<Lanlavik.PV.Common.Parcels.Plot.Plot> newPlots, ConnectBase connect = null)
+        {
+            var br = new BusinessResult();
+            if (newPlots == null || newPlots.Count == 0)
+            {
+                return br;
+            }
+
+            MoveOrderPlots(new[] { cuttedPlotId }, newPlots.Select(plot => plot.Id), connect, br);
+            return br;
+        }
+
+        /// <summary>
+        /// The orders of the plots merged into a plot go to that plot (once per order), and the merged plots leave them.
+        /// </summary>
+        public static BusinessResult UpdateMergedOrderPlots(Lanlavik.PV.Common.Parcels.Plot.Plot mergedPlot, List<Guid> deletedPlotIds, ConnectBase connect = null)
+        {
+            var br = new BusinessResult();
+            if (mergedPlot == null || deletedPlotIds == null || deletedPlotIds.Count == 0)
+            {
+                return br;
+            }
+
+            MoveOrderPlots(deletedPlotIds, new[] { mergedPlot.Id }, connect, br);
+            return br;
+        }
+
+        /// <summary>
+        /// Takes the plots out of the orders (a plot deletion): out of the given orders only, or of every order when none
+        /// is given.
+        /// </summary>
+        public static void DeleteOrderPlotsFromPlotIds(IEnumerable<Guid> plotIds, IEnumerable<Guid> orderIds, ConnectBase connect, BusinessResult businessResult)
+        {
+            List<Guid> ids = plotIds?.Distinct().ToList();
+            if (ids == null || ids.Count == 0)
+            {
+                return;
+            }
+
+            string query = @"DELETE FROM PV.WanakaOrder_Plot
+                              WHERE PV.WanakaOrder_Plot.PlotId IN (SELECT Id FROM @PlotIds)
+                                AND PV.WanakaOrder_Plot.DomainId = @DomainId";
+            if (orderIds != null)
+            {
+                query += " AND PV.WanakaOrder_Plot.WanakaOrderId IN (SELECT Id FROM @OrderIds)";
+            }
+
+            using (var con = new DataAccessSession<SqlDataExceptionHandlerWanakaOrderPlot>(connect, businessResult))
+            {
+                using (DataAccessCommand cmd = con.CreateSqlCommand(query + ";"))
+                {
+                    cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", ids));
+                    if (orderIds != null)
+                    {
+                        cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@OrderIds", orderIds.Distinct()));
+                    }
+                    SyncSqlQueryService.UseContextInQuery(SyncConcept, cmd);
+                    cmd.ExecuteNonQuery();
+                }
+                if (businessResult.IsSuccess)
+                    con.Complete();
+            }
+        }
+
+        /// <summary>
+        /// When the update changes the plot's crop, the plot leaves the orders whose offer does not cover the botanical
+        /// species of its new crop (see <see cref="DeleteOrderPlotIfBotanicalSpeciesChanged"/>); a plot with no crop now
+        /// leaves every order.
+        /// </summary>
+        public static BusinessResult DeleteOrderPlotIfPlotCropChanged(Lanlavik.PV.Common.Parcels.Plot.Plot plot, Lanlavik.PV.Common.Parcels.Plot.Plot oldPlot, ConnectBase connect = null)
+        {
+            var br = new BusinessResult();
+            if (plot?.PlotCrop == null || oldPlot?.PlotCrop == null || plot.PlotCrop.CropId == oldPlot.PlotCrop.CropId)
+            {
+                return br;
+            }
+
+            if (plot.PlotCrop.CropId == null || plot.PlotCrop.BotanicalSpeciesId == null)
+            {
+                DeleteOrderPlotsFromPlotIds(new[] { plot.Id }, null, connect, br);
+                return br;
+            }
+
+            return DeleteOrderPlotIfBotanicalSpeciesChanged(new[] { plot.Id }, plot.PlotCrop.BotanicalSpeciesId.Value, connect);
+        }
+
+        private static void MoveOrderPlots(IEnumerable<Guid> sourcePlotIds, IEnumerable<Guid> destinationPlotIds, ConnectBase connect, BusinessResult br)
+        {
+            const string query = @"INSERT INTO PV.WanakaOrder_Plot (WanakaOrderId, PlotId, DomainId)
+                                   SELECT DISTINCT Src.WanakaOrderId, Dst.Id, @DomainId
+                                     FROM PV.WanakaOrder_Plot Src
+                                          CROSS JOIN @DestinationPlotIds Dst
+                                    WHERE Src.DomainId = @DomainId
+                                      AND Src.PlotId IN (SELECT Id FROM @SourcePlotIds)
+                                      AND NOT EXISTS (SELECT 1 FROM PV.WanakaOrder_Plot Existing
+                                                       WHERE Existing.WanakaOrderId = Src.WanakaOrderId
+                                                         AND Existing.PlotId = Dst.Id
+                                                         AND Existing.DomainId = @DomainId);
+                                   DELETE FROM PV.WanakaOrder_Plot
+                                    WHERE PV.WanakaOrder_Plot.PlotId IN (SELECT Id FROM @SourcePlotIds)
+                                      AND PV.WanakaOrder_Plot.DomainId = @DomainId;";
+            using (var con = new DataAccessSession<SqlDataExceptionHandlerWanakaOrderPlot>(connect, br))
+            {
+                using (DataAccessCommand cmd = con.CreateSqlCommand(query))
+                {
+                    cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@SourcePlotIds", sourcePlotIds.Distinct()));
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@DestinationPlotIds", destinationPlotIds.Distinct()));
+                    SyncSqlQueryService.UseContextInQuery(SyncConcept, cmd);
+                    cmd.ExecuteNonQuery();
+                }
+                if (br.IsSuccess)
+                    con.Complete();
+            }
+        }
+
         /// <summary>The growth stages a Wanaka order can be made at (a list of the system, the same for every domain).</summary>
         public static BusinessResult<List<WanakaStageGrowth>> LoadWanakaStageGrowths(ConnectBase connect)
         {

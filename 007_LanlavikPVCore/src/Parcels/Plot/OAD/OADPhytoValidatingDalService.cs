@@ -546,7 +546,7 @@ SELECT	Tech.Id,Tech.Name as NomTechnicien,Tech.FirstName as PrenomTechnicien,
 
                     if (exportKind != Common.Export.IeExportKind.Empty)
                     {
-                        CompleteAndSaveExportParameter(exportKind, isActive, br, dataAccessSession.Connection);
+                        CompleteAndSaveExportParameter(exportKind, isActive, br, dataAccessSession.Connection as Lanlavik.Progiciel.Data.Connect);
                         // The first failure stops the loop. The session is not completed, so the
                         // export parameters saved earlier in this transaction roll back.
                         if (!br.IsSuccess)
