@@ -183,6 +183,12 @@ namespace Lanlavik.Data
             return violation;
         }
 
+        /// <summary>Adds a warning with no message on what <paramref name="member"/> names (see the overload above).</summary>
+        public BusinessViolation AddWarning<T>(Expression<Func<T>> member, int errorKind)
+        {
+            return AddWarning(member, errorKind, null);
+        }
+
         /// <summary>The most severe level of all the violations of the result; None when it has none.</summary>
         public BusinessViolationLevel GlobalLevel
         {

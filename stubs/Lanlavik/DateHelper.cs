@@ -30,6 +30,12 @@ namespace Lanlavik
             return first.HasValue && first.Value == second;
         }
 
+        /// <summary>Whether two optional dates are the same, time included; two missing dates are the same.</summary>
+        public static bool IsEqualTo(DateTime? first, DateTime? second)
+        {
+            return Nullable.Equals(first, second);
+        }
+
         /// <summary>Compares two dates, time included (see the overload below).</summary>
         public static int ComparesDates(DateTime? first, DateTime? second)
         {
@@ -65,6 +71,10 @@ namespace Lanlavik
         /// does; no date is between nothing.</summary>
         public static bool IsBetween(this DateTime? value, DateTime? start, DateTime? end, DateComparisonType comparisonType)
             => value.HasValue && ComparesDates(value, start, comparisonType) >= 0 && ComparesDates(value, end, comparisonType) <= 0;
+
+        /// <summary>True when the first date is on or before the second, time included (no date comes first).</summary>
+        public static bool IsLessThanOrEqualTo(DateTime? first, DateTime? second)
+            => ComparesDates(first, second, DateComparisonType.IncludingDate) <= 0;
 
         /// <summary>True when the first date is on or before the second, compared as <see cref="ComparesDates"/> does (no date comes first).</summary>
         public static bool IsLessThanOrEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)

@@ -62,6 +62,9 @@ namespace Lanlavik.PV.Common.BusinessFilter
 
         public bool RecognizeReferentialAssociation { get; set; }
 
+        /// <summary>The blocks of the plots a synchronisation loads and writes.</summary>
+        public Lanlavik.PV.Common.Parcels.Plot.PlotInfoLevels PlotInfoLevels { get; set; }
+
         /// <summary>The trace plots are loaded too.</summary>
         public bool LoadTrace { get; set; }
 

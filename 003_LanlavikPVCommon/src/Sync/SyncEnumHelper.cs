@@ -20,5 +20,29 @@ namespace Lanlavik.PV.Common.Sync
         {
             return null;
         }
+
+        /// <summary>
+        /// How a synchronisation writes what it receives, from what its message asks for: only additions is an add-only
+        /// synchronisation, additions and updates with no deletion an edit, anything else a normal one.
+        /// </summary>
+        public static SyncTypes GetSyncTypes(SyncMessageParameters parameters)
+        {
+            if (parameters == null)
+            {
+                return SyncTypes.Normal;
+            }
+
+            if (parameters.LoadAddedEntities && !parameters.LoadUpdatedEntities && !parameters.LoadDeletedEntities)
+            {
+                return SyncTypes.AddOnly;
+            }
+
+            if (parameters.LoadAddedEntities && parameters.LoadUpdatedEntities && !parameters.LoadDeletedEntities)
+            {
+                return SyncTypes.EditMode;
+            }
+
+            return SyncTypes.Normal;
+        }
     }
 }

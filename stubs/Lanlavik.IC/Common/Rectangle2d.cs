@@ -31,6 +31,9 @@ namespace Lanlavik.IC.Common
 
         public Point2d TopLeft => new Point2d(Left, Top);
 
+        /// <summary>The centre of the rectangle.</summary>
+        public Point2d Center() => new Point2d((Left + Right) / 2, (Bottom + Top) / 2);
+
         public Point2d BottomRight => new Point2d(Right, Bottom);
 
         /// <summary>The corners, from the bottom left, counter-clockwise.</summary>

@@ -8,6 +8,12 @@ namespace Lanlavik.IC.Projections
     {
         public abstract Point2d Forward(Point2d point);
 
+        /// <summary>The points transformed, in the same order and number.</summary>
+        public System.Collections.Generic.List<Point2d> Forward(System.Collections.Generic.List<Point2d> points)
+        {
+            return points.ConvertAll(Forward);
+        }
+
         /// <summary>Transforms the count points of the array from index on, in place.</summary>
         public void Forward(Point2d[] points, int index, int count)
         {

@@ -1,6 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Projections.TransformationCache: the transformations between
 // spatial reference systems, built once per pair. Known here: a system to itself, and Lambert-93 (EPSG:2154) to WGS 84
-// longitude/latitude (EPSG:4326), and both to spherical (web) Mercator (EPSG:3857).
+// longitude/latitude (EPSG:4326), both to spherical (web) Mercator (EPSG:3857), and Mercator back to WGS 84.
 using System;
 using System.Collections.Concurrent;
 using Lanlavik.IC.Common;
@@ -13,6 +13,10 @@ namespace Lanlavik.IC.Projections
 
         public Transformation Get(string fromSrsId, string toSrsId)
             => _transformations.GetOrAdd((Normalize(fromSrsId), Normalize(toSrsId)), pair => new Transformation(Create(pair)));
+
+        /// <summary>The transformation between two systems given by their codes (isFromSrsCode, isToSrsCode: the texts are
+        /// SRS codes such as "EPSG:4326").</summary>
+        public Transformation Get(string fromSrsId, bool isFromSrsCode, string toSrsId, bool isToSrsCode) => Get(fromSrsId, toSrsId);
 
         /// <summary>The spatial reference system of the code (isSrsCode: the text is an SRS code such as "EPSG:4326").</summary>
         public Projection Get(string srsId, bool isSrsCode) => new Projection(Normalize(srsId));
@@ -34,6 +38,11 @@ namespace Lanlavik.IC.Projections
             if (pair.From == "EPSG:4326" && pair.To == "EPSG:3857")
             {
                 return new Wgs84ToWebMercator();
+            }
+
+            if (pair.From == "EPSG:3857" && pair.To == "EPSG:4326")
+            {
+                return new WebMercatorToWgs84();
             }
 
             if (pair.From == "EPSG:2154" && pair.To == "EPSG:3857")
@@ -74,6 +83,19 @@ namespace Lanlavik.IC.Projections
                 double x = Radius * point.X * Math.PI / 180.0;
                 double y = Radius * Math.Log(Math.Tan(Math.PI / 4.0 + point.Y * Math.PI / 360.0));
                 return new Point2d(x, y);
+            }
+        }
+
+        /// <summary>Spherical Mercator metres (radius 6378137 m) to longitude/latitude in degrees.</summary>
+        private sealed class WebMercatorToWgs84 : ICoordinateTransformation
+        {
+            private const double Radius = 6378137.0;
+
+            public Point2d Forward(Point2d point)
+            {
+                double longitude = point.X / Radius * 180.0 / Math.PI;
+                double latitude = (2.0 * Math.Atan(Math.Exp(point.Y / Radius)) - Math.PI / 2.0) * 180.0 / Math.PI;
+                return new Point2d(longitude, latitude);
             }
         }
 

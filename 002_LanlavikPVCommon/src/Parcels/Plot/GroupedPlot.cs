@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public string Comment { get; set; }
 
-        public decimal? CorrectedRemains { get; set; }
+        public int? CorrectedRemains { get; set; }
 
         public List<short> CoverKindIds { get; set; }
 
@@ -31,11 +31,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public CuadernoCropKind CuadernoCropKind { get; set; }
 
-        public Guid? DestinationId { get; set; }
+        public int? DestinationId { get; set; }
 
         public DateTime? DestructionDate { get; set; }
 
-        public Guid? DestructionModeId { get; set; }
+        public int? DestructionModeId { get; set; }
 
         public FarmingPractice? FarmingPracticeId { get; set; }
 
@@ -113,7 +113,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public Guid? RealizedYieldUnitId { get; set; }
 
-        public Guid? RegrowthId { get; set; }
+        public int? RegrowthId { get; set; }
 
         public DateTime? RemainsAnalysisDate { get; set; }
 

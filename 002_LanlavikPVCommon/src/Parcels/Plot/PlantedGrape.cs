@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? RootstockId { get; set; }
 
-        public System.Guid? SituationId { get; set; }
+        public Situation? SituationId { get; set; }
 
         public System.Guid? TrellisingKindId { get; set; }
 

@@ -18,6 +18,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid? VarietyId { get; set; }
 
+        /// <summary>The plant treatment the field is numbered in (null: none).</summary>
+        public System.Guid? PlantTreatmentId { get; set; }
+
         public PlotDescription PlotDescription { get; set; } = new PlotDescription();
 
         /// <summary>Cuaderno (Spanish field notebook) data; null when the plot has none.</summary>

@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public decimal? WaterPointDistance { get; set; }
 
-        public decimal? CorrectedRemains { get; set; }
+        public int? CorrectedRemains { get; set; }
 
         public System.DateTime? RemainsAnalysisDate { get; set; }
 

@@ -310,7 +310,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
             }
             if (this.NeedSituationJoin)
             {
-                this._impl.LeftOuterJoin(1, "PV.PlantedGrape", nameof(PlantedGrape.SituationId), "PV_System.Situation", nameof(Situation.Id), domainId: lanlavikDomainId);
+                this._impl.LeftOuterJoin(1, "PV.PlantedGrape", nameof(PlantedGrape.SituationId), "PV_System.Situation", nameof(Model.Situation.Id), domainId: lanlavikDomainId);
             }
         }
 

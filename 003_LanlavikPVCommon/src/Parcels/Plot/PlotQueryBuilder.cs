@@ -214,6 +214,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public void SetDomainId(int? domainId) => DomainId = domainId;
 
+        /// <summary>Applies the filter to the query, outside a synchronisation (see <see cref="PlotFilterHelper.SetFilterNoSync"/>).</summary>
+        public void SetFilterNoSync(Lanlavik.PV.Common.BusinessFilter.FilterBase filter) => PlotFilterHelper.SetFilterNoSync(this, filter);
+
         public void CopyParams(IList dst) => _impl.CopyParams(dst);
 
         /// <summary>

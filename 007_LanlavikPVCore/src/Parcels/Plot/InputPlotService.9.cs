@@ -340,7 +340,7 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
 
 		if (!copyToSettings.GenerateTrace)
 		{
-			CopyPlantedGrapes(copyPlotsDictionnary, transaction: null, businessResult);
+			CopyPlantedGrapes(copyPlotsDictionnary, null, businessResult);
 		}
 
 		return copyToResult;

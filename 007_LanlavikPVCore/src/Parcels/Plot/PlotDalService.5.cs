@@ -134,7 +134,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // The ZNTComputedWithSnas flag travels with the surfaces so the surface update knows
             // how they were computed.
             UpdatePlotZNTSpreadingSurfaces(
-                YieldExtensions.Yield(Tuple.Create(plot.Id, plot.PlotSurfaces.ZNTComputedWithSnas, plot.PlotSurfaces.PlotZNTSpreadingSurfaces)).ToList(),
+                YieldExtensions.Yield(Tuple.Create(plot.Id, plot.PlotSurfaces.ZNTComputedWithSnas, (IList<PlotZNTSpreadingSurface>)plot.PlotSurfaces.PlotZNTSpreadingSurfaces)).ToList(),
                 plotFilter.UnitConversionMode,
                 connect,
                 businessResult

@@ -636,6 +636,12 @@ AND PV.Plot.Id NOT IN (SELECT Id FROM @PlotIds)";
 
         #region Map Functions
         
+        /// <summary>Adds the plots and their map objects, with the planted grapes the adder generates by default.</summary>
+        public static void AddPlots(IReadOnlyCollection<Lanlavik.PV.Common.Parcels.Plot.Plot> plots, IReadOnlyCollection<PVMapObject> mapObjects, Guid sheetId, UnitConversionMode convMode, ConnectBase connect, BusinessResult businessResult)
+        {
+            AddPlots(plots, mapObjects, sheetId, convMode, connect, businessResult, true);
+        }
+
         public static void AddPlots(IReadOnlyCollection<Lanlavik.PV.Common.Parcels.Plot.Plot> plots, IReadOnlyCollection<PVMapObject> mapObjects, Guid sheetId, UnitConversionMode convMode, ConnectBase connect, BusinessResult businessResult, bool canAddPlantedGrapes)
         {
             var adder = new PlotAdder(connect, businessResult)

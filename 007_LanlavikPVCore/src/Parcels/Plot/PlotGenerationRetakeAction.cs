@@ -120,7 +120,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				actionsWithSupply.Add(action);
 			}
 
-			BusinessResult<FertiPlotCollection> fertiPlotresult = fertiService.UpdateFertilizingActions(actionsWithSupply, null, null);
+			BusinessResult<FertiPlotCollection> fertiPlotresult = fertiService.UpdateFertilizingActions(actionsWithSupply, null, null, ActionModes.Calc);
 			this.Br.Merge(fertiPlotresult);
 		}
 

@@ -1010,14 +1010,14 @@ AND SupportId IN (  SELECT PV.Plot.SupportId
                 // Plantings are not generated for merged plots. They are moved or created later by
                 // MergePlantedGrapes and CreateNewPlantedGrapes.
                 plotAdder.GeneratePlantedGrapes = false;
-                plotAdder.Execute(MergedPlots);
+                plotAdder.Execute(MergedPlots, NewMapObjects);
             }
 
             //Ajout des parcelles à crée
             if (AddedPlots.Any())
             {
                 plotAdder.GeneratePlantedGrapes = true;
-                plotAdder.Execute(AddedPlots);
+                plotAdder.Execute(AddedPlots, NewMapObjects);
             }
         }
 
@@ -1106,7 +1106,7 @@ AND SupportId IN (  SELECT PV.Plot.SupportId
         private void MergeOtherCreditCostFromPlot()
         {
             // Only producer-indemnity credits and costs attached to the source plots are moved.
-            var otherCreditCostsResult = OtherCreditCostDalService.LoadOtherCreditCosts(filter: new OtherCreditCostFilter
+            var otherCreditCostsResult = OtherCreditCostDalService.LoadOtherCreditCosts(null, LoadingLevel.Filter, filter: new OtherCreditCostFilter
             {
                 OtherCreditCostCategoryKind = OtherCreditCostCategoryKind.IndemnityProducers,
                 PlotIds = _deletedPlots.Select(plot => plot.Id).ToList(),

@@ -345,7 +345,7 @@ ELSE
             PlotCollection linkedPlots = new PlotDalService().LoadCyclePlotsLinked(new HashSet<Guid>()
             {
                 mainPlot.Id
-            }, businessResult: businessResult);
+            }, infoLevels: PlotInfoLevels.PlotCrop, businessResult: businessResult);
             if (businessResult.HasViolations())
             {
                 return;

@@ -358,7 +358,7 @@ WHERE
                         // Only plots with both a species and a yield unit are checked; the species
                         // id is passed as text in the Value column, formatted with the invariant
                         // culture so the SQL side compares a stable representation.
-                        tempTable.Add(new Tuple<Guid, Guid, string>(plot.Id, (Guid)plot.PlotCrop.YieldUnitId, ((Guid)plot.PlotCrop.BotanicalSpeciesId).ToString(CultureInfo.InvariantCulture)));
+                        tempTable.Add(new Tuple<Guid, Guid, string>(plot.Id, (Guid)plot.PlotCrop.YieldUnitId, ((int)plot.PlotCrop.BotanicalSpeciesId).ToString(CultureInfo.InvariantCulture)));
                     }
                 }
             }

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         public string MethodCode { get; set; }
 
         /// <summary>Corrected remains of the plot (Plot.CorrectedRemains).</summary>
-        public decimal? CorrectedRemains { get; set; }
+        public int? CorrectedRemains { get; set; }
 
         /// <summary>Remains after winter of the plan (FertiPlotResult.RemainsAfterWinter).</summary>
         public decimal? RemainsAfterWinter { get; set; }

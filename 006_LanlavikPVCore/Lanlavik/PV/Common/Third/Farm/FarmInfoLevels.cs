@@ -52,6 +52,11 @@ namespace Lanlavik.PV.Common.Third.Farm
         /// <summary>The farm row alone (its farm group, which an import asks for).</summary>
         Parent = Farm,
         /// <summary>The farms the PC-format settings sync sends with their commercial relation (their company).</summary>
-        CommercialRelationService = CompanyInfo
+        CommercialRelationService = CompanyInfo,
+        // The specification services' names: the farms' specifications, and the farm's third (name, national
+        // identification) with its description (the farm row and its farm group).
+        SpecificationDetails = Specifications,
+        ThirdCommon = FarmThird,
+        Description = Farm
     }
 }

@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     {
         public Guid PlotId { get; set; }
 
-        public Guid? SupportId { get; set; }
+        public Guid SupportId { get; set; }
 
         public bool Equals(PlotKey other) => other != null && PlotId == other.PlotId && SupportId == other.SupportId;
 
