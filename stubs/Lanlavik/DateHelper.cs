@@ -72,6 +72,10 @@ namespace Lanlavik
         public static bool IsBetween(this DateTime? value, DateTime? start, DateTime? end, DateComparisonType comparisonType)
             => value.HasValue && ComparesDates(value, start, comparisonType) >= 0 && ComparesDates(value, end, comparisonType) <= 0;
 
+        /// <summary>True when the date lies between the two bounds, both included (see the overload above).</summary>
+        public static bool IsBetween(this DateTime value, DateTime? start, DateTime? end, DateComparisonType comparisonType)
+            => IsBetween((DateTime?)value, start, end, comparisonType);
+
         /// <summary>True when the first date is on or before the second, time included (no date comes first).</summary>
         public static bool IsLessThanOrEqualTo(DateTime? first, DateTime? second)
             => ComparesDates(first, second, DateComparisonType.IncludingDate) <= 0;
