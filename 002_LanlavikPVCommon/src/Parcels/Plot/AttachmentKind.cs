@@ -45,6 +45,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PlantedGrape = Planting,
         Orchard = Forest,
         Undersown = 9,
-        PreviousUndersown = 10
+        PreviousUndersown = 10,
+        /// <summary>A main plot no daughter plot covers (PV.Plot.AttachmentKindId 1, as the plot adder's comment gives it;
+        /// the covered ones are 3).</summary>
+        Free = NotVisible
     }
 }
