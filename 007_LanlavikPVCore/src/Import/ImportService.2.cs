@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.List.Target;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Parcels.Islet;
-using Lanlavik.PV.Common.Parcels.Islet.Composition;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Burrying;
@@ -363,7 +362,7 @@ namespace Lanlavik.PV.Core.Import
 
                 cropToAdd.CropDescription.BotanicalSpecies.Id = cropLookUpCol.First().BotanicalSpeciesId;
 
-                var businessCropExport = new CropDalService().LoadCropExport(cropToAdd.CropDescription.NationalId, cropLookUpCol.First().YieldUnitId, cropLookUpCol.First().ResidueYieldUnitId, cropLookUpCol.First().BotanicalSpeciesId);
+                var businessCropExport = new CropDalService().LoadCropExport(cropToAdd.CropDescription.NationalId, cropLookUpCol.First().YieldUnitId, cropLookUpCol.First().ResidueYieldUnitId, cropLookUpCol.First().BotanicalSpeciesId, null, null);
                 cropToAdd.CropExport = businessCropExport.Value;
 
                 // Overwrites the export just loaded; the loaded value is only an input to the

@@ -164,6 +164,20 @@ namespace Lanlavik.PV.Common.Map
         ALRARIXFlow = 145,
         PrintingZone = 146,
         Pond = 147,
-        SmallPond = 148
+        SmallPond = 148,
+        // The map objects of the plot kinds the plot DAL maps (group, family, intermediate support); numbers chosen. A
+        // crop plot's object is a culture.
+        GroupOfPlots = 149,
+        ProductArea = 150,
+        IntermediateSupport = 151,
+        Crop = Culture,
+        // The plot and islet input's kinds (008 Parcels): a plot's trace is the trace kind, a plot sown before the crop
+        // the previous undersown plot; the main plot drawn on the map, the next crop's plot and the ALRARIX islet take
+        // the next numbers (chosen).
+        ParcelTrace = Trace,
+        UndersownCropPlot = PreviousUndersownPlot,
+        MainPlot = 152,
+        NextCrop = 153,
+        ALRARIXIslet = 154
     }
 }
