@@ -106,11 +106,10 @@ FROM @actionsTable
 
                             // In reference mode the drench volume is converted through the
                             // reference unit id loaded from the unit settings, using the given
-                            // unitConversions map. Otherwise it is stored exactly as entered. No
-                            // volume is stored as 0, the value the action load reads a NULL as.
+                            // unitConversions map. Otherwise it is stored exactly as entered.
                             actionData.DrenchVolume = isReferenceUnit
-                                      ? CommonUnitRuleDalService.ConvertToReferenceUnit(referenceWindSpeedUnit, action.ActionDescription.DrenchVolume.GetValueOrDefault(), unitConversions).Value
-                                      : action.ActionDescription.DrenchVolume.GetValueOrDefault();
+                                      ? CommonUnitRuleDalService.ConvertToReferenceUnit(referenceWindSpeedUnit, action.ActionDescription.DrenchVolume, unitConversions).Value
+                                      : action.ActionDescription.DrenchVolume;
 
                             actionData.BurryingModeId = action.ActionDescription.BurryingModeId;
                             actionData.BurryingDelayId = action.ActionDescription.BurryingDelayId;

@@ -156,7 +156,7 @@ WHERE PV.Action.Id = @Id
 								// so callers without a filter must pass the drench volume in the
 								// unit identified by drenchVolumeUnitId and a matching
 								// unitConversions dictionary.
-								decimal drenchVolume = action.ActionDescription.DrenchVolume.GetValueOrDefault();
+								decimal drenchVolume = action.ActionDescription.DrenchVolume;
 								if (actionFilter == null || actionFilter.UnitConversionMode == IC.List.Unit.UnitConversionMode.StandardUnitConversion)
 								{
 									// Conversion en unité de référence.

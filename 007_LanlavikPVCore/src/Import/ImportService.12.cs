@@ -529,7 +529,7 @@ namespace Lanlavik.PV.Core.Import
                 // The drench volume is stored per unit of worked surface. For example, a volume of
                 // 100 over plots of 2 and 3 gives 20. Plots with a total surface of zero make the
                 // divisor zero.
-                IEDalService.UpdateDrenchVolume(actionToUpdate.Id, actionToUpdate.ActionDescription.DrenchVolume.GetValueOrDefault() / actionToUpdate.ActionPlots.Select(item => item.WorkedSurface).Sum());
+                IEDalService.UpdateDrenchVolume(actionToUpdate.Id, actionToUpdate.ActionDescription.DrenchVolume / actionToUpdate.ActionPlots.Select(item => item.WorkedSurface).Sum());
 
                 reallyImported.AddRange(ComputeActionUpdateMessageViolation(br, actionToUpdate));
                 bigBr.Merge(br);

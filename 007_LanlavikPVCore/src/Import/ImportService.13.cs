@@ -420,7 +420,7 @@ namespace Lanlavik.PV.Core.Import
                         // configured spray volume unit, e.g. 200 with a factor of 100 becomes 2.
                         // This runs once per supply, so an action with two supplies is divided
                         // twice.
-                        drenchVolume = actionToCheck.ActionDescription.DrenchVolume.Value / conversionValue;
+                        drenchVolume = actionToCheck.ActionDescription.DrenchVolume / conversionValue;
                         actionToCheck.ActionDescription.DrenchVolume = drenchVolume;
                     }
 
