@@ -12,6 +12,21 @@ namespace Lanlavik.PV.Common.Diagnosis
         /// <summary>The service made diagnoses, each with its page.</summary>
         DiagnosesCreated = 3,
         /// <summary>The service did not answer, or answered with an error.</summary>
-        APIHasError = 4
+        APIHasError = 4,
+        // The states the action screen gives an action and each of its plots (its alert icon and tooltip).
+        /// <summary>The service answered with a specification violation (a known code with its page).</summary>
+        Ok = 5,
+        /// <summary>No diagnosis for the plot (the service is off, simulated, or the plot is outside any specification).</summary>
+        NotAvailablePlot = 6,
+        /// <summary>The service answered and found no violation.</summary>
+        SpecificationOk = 7,
+        /// <summary>The call to the service failed.</summary>
+        NotAvailable = 8,
+        /// <summary>Shown as an alert (its icon and tooltip).</summary>
+        Alert = 9,
+        /// <summary>Shown as compliant (its icon).</summary>
+        Compliant = 10,
+        /// <summary>Shown as a problem of the service (its icon and tooltip).</summary>
+        APIProblem = 11
     }
 }

@@ -136,6 +136,14 @@ namespace Lanlavik.PV.Core.Action.InputAction
         public RightType WorkedSurfaceRefreshRightType
             => HasZNTWarning.GetValueOrDefault() && WorkableSurfaceZNTWarning.HasValue ? RightType.FullAccess : RightType.None;
 
+        /// <summary>The specification diagnosis state of the plot (as the action's, per plot).</summary>
+        public Lanlavik.PV.Common.Diagnosis.SpecificationAPIResult SpecificationAlertKind
+        {
+            get { return GetValue(SpecificationAlertKindProperty); }
+            set { SetValue(SpecificationAlertKindProperty, value); }
+        }
+        public static readonly ViewValueProperty<ActionPlotView, Lanlavik.PV.Common.Diagnosis.SpecificationAPIResult> SpecificationAlertKindProperty = new ViewValueProperty<ActionPlotView, Lanlavik.PV.Common.Diagnosis.SpecificationAPIResult>("SpecificationAlertKind");
+
         #endregion
 
         #region Shown values
@@ -212,7 +220,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
             {
                 return false;
             }
-            Common.List.Operation.LookupOperation lookupOperation = Module.InstanceFor(List.Operation.LookupOperationDataProvider.Description).GetEntity(actionView.ActionDescription.OperationId);
+            Lanlavik.PV.Common.List.Operation.LookupOperation lookupOperation = Module.InstanceFor(List.Operation.LookupOperationDataProvider.Description).GetEntity(actionView.ActionDescription.OperationId);
             return lookupOperation != null && lookupOperation.SurfaceKindId != Guid.Empty;
         }
 
