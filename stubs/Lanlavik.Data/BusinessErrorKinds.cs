@@ -47,6 +47,15 @@ namespace Lanlavik.Data
 
             /// <summary>A SQL statement failed to run.</summary>
             public const int SqlExecutionError = 3002;
+
+            /// <summary>The database server could not be reached (network, server down, time-out).</summary>
+            public const int ServerUnreachable = 3003;
+
+            /// <summary>The server refused the login.</summary>
+            public const int LoginFailed = 3004;
+
+            /// <summary>The database could not be opened (missing, offline or not granted).</summary>
+            public const int DatabaseUnavailable = 3005;
         }
 
         /// <summary>An error of the application's own rules.</summary>

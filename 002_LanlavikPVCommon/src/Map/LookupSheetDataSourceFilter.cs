@@ -13,5 +13,8 @@ namespace Lanlavik.PV.Common.Map
         public DataSourceFormat DataSourceFormat { get; set; }
 
         public DataSourceKind DataSourceKind { get; set; }
+
+        /// <summary>Whether the user's rights narrow the sources (the smartphone's plot search reads them all).</summary>
+        public bool ApplyRights { get; set; }
     }
 }

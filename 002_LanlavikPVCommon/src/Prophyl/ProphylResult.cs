@@ -9,6 +9,13 @@ namespace Lanlavik.PV.Common.Prophyl
     /// </summary>
     public class ProphylResult
     {
+        /// <summary>The error codes of a result beside the check (ProphylCheck) and API (ProphylAPI) ones.</summary>
+        public static class ProphylError
+        {
+            /// <summary>The plot was checked or sent without error (number chosen: no check or API code is 0).</summary>
+            public const int Ok = 0;
+        }
+
         public Guid? PlotId { get; set; }
 
         public int? Error { get; set; }

@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Common.Right
             return functions.GetFunction(functionId).GetRightType();
         }
 
-        public static RightKind GetRightKind(FunctionPV function)
+        public static RightKind GetRightKind(this FunctionPV function)
         {
             // Order matters: a Write function with Modification set would also fail the creation
             // test, so creation is checked first and the Modification flag then maps to

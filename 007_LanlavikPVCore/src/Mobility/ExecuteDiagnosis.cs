@@ -17,6 +17,9 @@ using Lanlavik.PV.Engine.Diagnosis.Specification;
 using Lanlavik.PV.Engine.Diagnosis.Supply;
 using Lanlavik.PV.Engine.SpecificationDiagnosis.APIJsonEntities;
 using Lanlavik.PV.Core.Settings;
+using Lanlavik.PV.Common.Diagnosis;
+using Lanlavik.PV.Engine.Entities;
+using Lanlavik.Rights;
 
 #endregion
 
@@ -67,7 +70,7 @@ namespace Lanlavik.PV.Core.Mobility
             BusinessResult br;
             //Chargement des parametres du service
             _diagDomainSettings =
-                projSettingsService.LoadSettings(PVContextLevel.Domain, conn as Progiciel.Data.Connect, out br);
+                (DiagnosisDomainSettings)projSettingsService.LoadSettings(PVContextLevel.Domain, conn as Progiciel.Data.Connect, out br);
             MobileServiceExt.CheckBr(br);
         }
 

@@ -39,6 +39,9 @@ namespace Lanlavik.Data.Internal
         public IEnumerable<BusinessViolation> AllViolations()
             => Violations.Concat(PropertiesRef.SelectMany(p => p.Violations.Concat(p.EntityChildRef.SelectMany(c => c.AllViolations()))));
 
+        /// <summary>The violations of the entity, its properties and their child entities that are errors (no warning).</summary>
+        public BusinessViolationCollection Errors() => new BusinessViolationCollection(AllViolations()).Errors();
+
         /// <summary>True when the entity, one of its properties or one of their child entities holds a violation of that level.</summary>
         public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(violation => violation.Level == level);
     }

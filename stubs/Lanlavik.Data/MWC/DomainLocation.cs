@@ -17,6 +17,9 @@ namespace Lanlavik.Data.MWC
         /// <summary>The name the domain is shown under.</summary>
         public string Name { get; set; }
 
+        /// <summary>A connection (not opened) to the domain's database, for the user (a new one at each read).</summary>
+        public ConnectBase Connect => new ConnectBase(DataSource, DataBaseName, ConnectionType.User);
+
         /// <summary>Version of the domain's database.</summary>
         public string VersionBase { get; set; }
     }

@@ -22,6 +22,34 @@ namespace Lanlavik.IC.Common
 
         public double Top { get; set; }
 
+        /// <summary>The left edge (the corner's abscissa, as the constructor takes it).</summary>
+        public double X => Left;
+
+        /// <summary>The bottom edge (the corner's ordinate, as the constructor takes it).</summary>
+        public double Y => Bottom;
+
+        /// <summary>The smallest rectangle holding the points (an empty rectangle for none).</summary>
+        public static Rectangle2d GetBounding(System.Collections.Generic.IEnumerable<Point2d> points)
+        {
+            bool any = false;
+            double left = 0, right = 0, bottom = 0, top = 0;
+            foreach (Point2d point in points)
+            {
+                if (!any)
+                {
+                    left = right = point.X;
+                    bottom = top = point.Y;
+                    any = true;
+                    continue;
+                }
+                left = System.Math.Min(left, point.X);
+                right = System.Math.Max(right, point.X);
+                bottom = System.Math.Min(bottom, point.Y);
+                top = System.Math.Max(top, point.Y);
+            }
+            return new Rectangle2d { Left = left, Right = right, Bottom = bottom, Top = top };
+        }
+
         public double Width => Right - Left;
 
         public double Height => Top - Bottom;

@@ -7,11 +7,14 @@ namespace Lanlavik.PV.Common.Mobility.SmartSync
 
         public decimal Surface { get; set; }
 
-        public double GeolocationLongitudePoint { get; set; }
+        public decimal GeolocationLongitudePoint { get; set; }
 
-        public double GeolocationLatitudePoint { get; set; }
+        public decimal GeolocationLatitudePoint { get; set; }
 
         public string RegionLevel2Code { get; set; }
+
+        /// <summary>True when the outline is a plot found on a map source (false: the default square).</summary>
+        public bool IsRecoveryMap { get; set; }
 
         /// <summary>True when the map service could not be read.</summary>
         public bool IsWfsServerError { get; set; }

@@ -7,5 +7,11 @@ namespace Lanlavik.PV.Engine.SpecificationDiagnosis.APIJsonEntities
     public class SpecificationDiagnosisResultControl
     {
         public string Code { get; set; }
+
+        /// <summary>The message of the control.</summary>
+        public string Message { get; set; }
+
+        /// <summary>The details the service gives with the message, as it sends them; null when it gives none.</summary>
+        public object Details { get; set; }
     }
 }

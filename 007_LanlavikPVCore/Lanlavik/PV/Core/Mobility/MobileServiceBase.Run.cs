@@ -13,7 +13,21 @@ namespace Lanlavik.PV.Core.Mobility
 		/// </summary>
 		/// <param name="param">Paramètres du service.</param>
 		/// <returns>Résultat du service.</returns>
-		public abstract TResult Run(TParams param);
+		/// <remarks>A service that runs asynchronously overrides <see cref="RunAsync"/> instead; this waits for it.</remarks>
+		public virtual TResult Run(TParams param)
+		{
+			return RunAsync(param).GetAwaiter().GetResult();
+		}
+
+		/// <summary>
+		/// Exécution asynchrone du service (par défaut, <see cref="Run"/>) : un service en surcharge l'une ou l'autre.
+		/// </summary>
+		/// <param name="param">Paramètres du service.</param>
+		/// <returns>Résultat du service.</returns>
+		public virtual System.Threading.Tasks.Task<TResult> RunAsync(TParams param)
+		{
+			return System.Threading.Tasks.Task.FromResult(Run(param));
+		}
 
 		/// <summary>
 		/// Throws when the business result is not a success.

@@ -199,10 +199,10 @@ WHERE MFGH.DomainId = @DomainId
         #region Tables and rights of the concepts
 
         /// <summary>The tables each concept reads, described (columns, change tracking); null: every concept's.</summary>
-        public static BusinessResult<Dictionary<SyncConcept, TableDescriptionCollection>> GetSyncConceptLinkedTable(List<SyncConcept> syncConcepts)
+        public static BusinessResult<Dictionary<SyncConcept, TableDescriptionCollection>> GetSyncConceptLinkedTable(List<SyncConcept> syncConcepts, ConnectBase connect = null)
         {
             BusinessResult<Dictionary<SyncConcept, TableDescriptionCollection>> result = new BusinessResult<Dictionary<SyncConcept, TableDescriptionCollection>>();
-            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(null, result))
+            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, result))
             {
                 string query = "SELECT ConceptId, TableName FROM PV.SyncConceptLinkedTable";
                 List<SqlParameter> parameters = new List<SqlParameter>();

@@ -106,6 +106,8 @@ namespace Lanlavik.IC.Core.Geometries.Operations
     public enum WindingRules
     {
         NonZero,
-        EvenOdd
+        EvenOdd,
+        /// <summary>A point is covered when its winding number is positive or negative: the non-zero rule.</summary>
+        PositiveNegative = NonZero
     }
 }

@@ -1,0 +1,22 @@
+// Stand-in for the maker's framework struct Lanlavik.IC.Common.Vector2d: a displacement of the plane, added to a point.
+namespace Lanlavik.IC.Common
+{
+    public struct Vector2d
+    {
+        public Vector2d(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; set; }
+
+        public double Y { get; set; }
+
+        /// <summary>The point moved by the vector.</summary>
+        public static Point2d operator +(Vector2d vector, Point2d point) => new Point2d(point.X + vector.X, point.Y + vector.Y);
+
+        /// <summary>The point moved by the vector.</summary>
+        public static Point2d operator +(Point2d point, Vector2d vector) => vector + point;
+    }
+}
