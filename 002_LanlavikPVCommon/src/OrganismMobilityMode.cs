@@ -29,6 +29,11 @@ namespace Lanlavik.PV.Common
         Min = 16,
 
         /// <summary>The farm loads' name of the mobile mode, whose farms are filtered by the synchronisation baskets.</summary>
-        Syncable = Mobile
+        Syncable = Mobile,
+
+        /// <summary>Working in the field, where the Mileos cloud is not reached (number chosen).</summary>
+        Terrain = 17,
+        /// <summary>The mode in which the map's splitting tool is withheld (the map tool bar does not offer it).</summary>
+        CuttingLine = 18
     }
 }

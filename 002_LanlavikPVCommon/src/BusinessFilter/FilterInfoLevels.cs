@@ -211,6 +211,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Standard = Complete,
         Full = Sync,
         Normal = None,
+        /// <summary>The ferti plot loader pages (TOP n) the load the ferti plot sync asks for (Required): the synchronisation block.</summary>
+        BasicSync = Synchronization,
+        /// <summary>The ferti history's load of its fertilizers by id, no synchronisation (the fertilizer DAL tests LoadForSync only): no block.</summary>
+        FarmPrioritizedByGroupId = None,
         CityInfo = CompleteInfo,
         // The action status synchronisation: its service sets LightLevel2, its DAL tests ActionSupports.
         ActionSupports = Synchronization,
@@ -280,6 +284,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Leaf = Synchronization,
         Right = Rights,
         DefaultFilter = Complete,
-        Needs = Complete
+        Needs = Complete,
+        // The import's adds (Cache) and its load of a farm's external thirds by id (ExcludeFarmGroupIds) are no
+        // synchronisation either.
+        Cache = Complete,
+        ExcludeFarmGroupIds = Complete
     }
 }

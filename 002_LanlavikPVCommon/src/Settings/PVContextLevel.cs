@@ -100,6 +100,16 @@ namespace Lanlavik.PV.Common.Settings
         GroupSetter = Domain,
         /// <summary>The import's names: the user level, and the level of an import/export task's own settings (number chosen).</summary>
         user = User,
-        IE = 21
+        IE = 21,
+        /// <summary>The import's settings in force (the user's, falling back to the domain's and the publisher's).</summary>
+        Full = User,
+        /// <summary>The level of the raster import parameter's own settings, keyed by the parameter as an import task's are.</summary>
+        Parameter = IE,
+        /// <summary>The plot loader's name: the settings in force for the user.</summary>
+        Production = User,
+        /// <summary>The plot generation saves its settings for the user (the farm and year it generates on are in them).</summary>
+        FarmYear = User,
+        /// <summary>The plot synthesis settings of the current account ("compte général"): the third's row, else the shared one.</summary>
+        General = User
     }
 }

@@ -1,117 +1,48 @@
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
 	using Lanlavik.ComponentModel;
-	using Lanlavik.ComponentModel.MachiningTime;
-	using Lanlavik.Contracts.MWC.Common;
-	using Lanlavik.Controls;
 	using Lanlavik.Data;
-	using Lanlavik.Data.BusinessMessage;
 	using Lanlavik.Data.MWC;
 	using Lanlavik.PV;
-	using Lanlavik.PV.Admin.UserProfile;
-	using Lanlavik.PV.ApiSoapAdapter.Basket;
 	using Lanlavik.PV.Common;
 	using Lanlavik.PV.Common.BusinessFilter;
-	using Lanlavik.PV.Common.Currency;
-	using Lanlavik.PV.Common.Errors;
-	using Lanlavik.PV.Common.List.Campaign;
-	using Lanlavik.PV.Common.List.ConditionAppliedDoses;
-	using Lanlavik.PV.Common.List.CropAppliedDoseUser;
-	using Lanlavik.PV.Common.List.Duplicate;
 	using Lanlavik.PV.Common.List.HarvestYear;
-	using Lanlavik.PV.Common.List.Material;
-	using Lanlavik.PV.Common.List.MaterialGroup;
-	using Lanlavik.PV.Common.List.MaterialPart;
-	using Lanlavik.PV.Common.List.OADFamily;
-	using Lanlavik.PV.Common.List.OADPhyto;
 	using Lanlavik.PV.Common.List.Operation;
-	using Lanlavik.PV.Common.List.Supplier;
-	using Lanlavik.PV.Common.List.TechnicianUser;
 	using Lanlavik.PV.Common.List.Unit;
-	using Lanlavik.PV.Common.List.WaterStress;
-	using Lanlavik.PV.Common.List.Worker;
 	using Lanlavik.PV.Common.Map;
 	using Lanlavik.PV.Common.Parcel;
 	using Lanlavik.PV.Common.Parcels;
 	using Lanlavik.PV.Common.Parcels.Plot;
 	using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
-	using Lanlavik.PV.Common.Renderer;
 	using Lanlavik.PV.Common.Settings;
-	using Lanlavik.PV.Common.TimeUnit;
 	using Lanlavik.PV.Core;
 	using Lanlavik.PV.Core.Action;
-	using Lanlavik.PV.Core.ApiSoapAdapter.Basket;
-	using Lanlavik.PV.Core.ApiSoapAdapter.Sync;
-	using Lanlavik.PV.Core.Basket;
-	using Lanlavik.PV.Core.List.Campaign;
-	using Lanlavik.PV.Core.List.ConditionAppliedDoses;
-	using Lanlavik.PV.Core.List.CropCycleUser;
-	using Lanlavik.PV.Core.List.CropEnvironment;
-	using Lanlavik.PV.Core.List.CropFamily;
-	using Lanlavik.PV.Core.List.Duplicate;
 	using Lanlavik.PV.Core.List.HarvestYear;
-	using Lanlavik.PV.Core.List.Material;
-	using Lanlavik.PV.Core.List.MaterialGroup;
-	using Lanlavik.PV.Core.List.MaterialNature;
-	using Lanlavik.PV.Core.List.MaterialPart;
 	using Lanlavik.PV.Core.List.Operation;
-	using Lanlavik.PV.Core.List.Supplier;
-	using Lanlavik.PV.Core.List.TechnicianUser;
 	using Lanlavik.PV.Core.List.Unit;
-	using Lanlavik.PV.Core.List.WaterStress;
-	using Lanlavik.PV.Core.List.Worker;
 	using Lanlavik.PV.Core.Map;
-	using Lanlavik.PV.Core.Map.Actions;
-	using Lanlavik.PV.Core.Map.Engine;
-	using Lanlavik.PV.Core.Map.Href;
-	using Lanlavik.PV.Core.Map.Soil;
 	using Lanlavik.PV.Core.Map.Spreading;
-	using Lanlavik.PV.Core.Map.Threshold;
 	using Lanlavik.PV.Core.Map.Znt;
-	using Lanlavik.PV.Core.MasterDetails;
-	using Lanlavik.PV.Core.Messages;
 	using Lanlavik.PV.Core.Mileos;
-	using Lanlavik.PV.Core.Parcel.Spreading;
-	using Lanlavik.PV.Core.Parcels.BreedPlot;
-	using Lanlavik.PV.Core.Parcels.Dispatching.Technicians;
 	using Lanlavik.PV.Core.Parcels.Islet;
-	using Lanlavik.PV.Core.Parcels.LoadPlan;
 	using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;
 	using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 	using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
-	using Lanlavik.PV.Core.Parcels.WorkCalendar;
-	using Lanlavik.PV.Core.Reporting;
 	using Lanlavik.PV.Core.Settings;
-	using Lanlavik.PV.Core.SignalR;
-	using Lanlavik.PV.Core.Tasks;
 	using Lanlavik.PV.Core.UIEntityForm;
-	using Lanlavik.PV.Core.ViewTimeManager;
-	using Lanlavik.PV.Core.Workflows;
-	using Lanlavik.PV.Rules;
-	using Lanlavik.PV.Rules.WorkCalendar;
-	using Lanlavik.PV.Shell;
-	using Lanlavik.PV.Shell.UI;
 	using Lanlavik.Resources;
 	using Lanlavik.Rights;
 	using Lanlavik.ServiceModel;
 	using Lanlavik.Windows;
-	using Lanlavik.Windows.PageBlocking;
 	using Lanlavik.PV.Common.Authentication;
 	using Lanlavik.Windows.Controls;
-	using Lanlavik.Windows.Controls.V40.RadGridView;
-	using Lanlavik.Windows.ExtendedControls;
 	using Lanlavik.Progiciel;
 	using Lanlavik.Progiciel.ServiceModel;
 	using Lanlavik.IC.Core;
-	using Lanlavik.Recommendations;
-	using Lanlavik.Synchronizing;
 	using Lanlavik.Windows.Data;
 	using Lanlavik.Windows.Data.PropertyDescription;
 	using Lanlavik.Windows.Input;
 	using Lanlavik.Windows.Rights;
-	using Lanlavik.Windows.Telerik;
-	using Lanlavik.Windows.Validation;
-	using Lanlavik.Windows.WorkSpace;
 	using Microsoft.Win32;
 	using System;
 	using System.Collections.Generic;
@@ -137,54 +68,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     [System.Runtime.InteropServices.GuidAttribute("60578A12-DF04-46DC-B499-9B0D34C3A8DD")]
 	public partial class InputPlotModule : PVModule<Common.Parcels.Plot.Plot, Core.Parcels.Plot.InputPlot.PlotView>, IEnvironmentInfo, Lanlavik.PV.Core.Action.IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, Lanlavik.PV.Core.Parcels.Plot.InputPlot.PlotView>
 	{
-		private Lanlavik.PV.Core.Mileos.MileosUIHelper _mileosUIHelper = null;
-		private int _countMainPlotSelected = 0;
-		private int _countSecondaryPlotSelected = 0;
-		private int _countPreviousPlotSelected = 0;
-		private bool _isFilterLoaded;
-		private Common.List.Unit.LookupUnit _surfaceLookupUnit = null;
-		private Dictionary<Guid, BusinessResult> _dicMileosBRByPlot = null;
-		private SpeSpreadingSurface _speSpreadingSurface;
-		private ZntSpreadingSurface _zntSpreadingSurface;
-		/// <summary>
-		/// <para>Suivi des changements à appliquer après la sauvegarde</para>
-		/// </summary>
-		private List<PlotChange> _changesToApplyAfterSave;
-		/// <summary>
-		/// <para>Garde en référence les PAC supprimées de la connexion en cours pour les supprimer des zones paysages au moment de la sauvegarde.</para>
-		/// </summary>
-		private List<Guid> _plotPACIdsToDelete;
-        /// <summary>
-        /// <para>Tous les pacs dont les actions ou les fonctionnements ont été modifiés, y compris les successeurs.</para>
-        /// </summary>
-        private Dictionary<Guid, Common.Parcels.Plot.Plot> _additionalModifiedPlots;
-
 		#region Propriétés
-
-        /// <summary>
-        ///     Gets the harvest year lookup data provider.
-        /// </summary>
-        /// <value>The harvest year lookup data provider.</value>
-        public Core.List.HarvestYear.LookupHarvestYearDataProvider LookupHarvestYearDataProvider
-        { get; private set; }
-
-		/// <summary>
-		/// Ref a la collection des domaines Plots. 
-		/// </summary>
-		public Lanlavik.PV.Core.Parcels.Plot.LookupPlotDataProvider LookupPlotDataProvider
-        { get; private set; }
-
-        /// <summary>
-        /// LookupUnitDataProvider -> Unité de surface du domaine plot
-        /// </summary>
-        public Lanlavik.PV.Core.List.Unit.LookupUnitDataProvider LookupUnitDataProvider
-        { get; private set; }
-
-        /// <summary>
-        /// LookupOADPhytoDataProvider -> les données OAD phyto
-        /// </summary>
-        public LookupOADPhytoDataProvider LookupOADPhytoDataProvider
-        { get; private set; }
 
         /// <summary>
         ///     <para>Droit sur le message invitant à effectuer un filtrage sur les surfaces définies.</para>
@@ -246,117 +130,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         ///     <para>Gets or sets a nullable <see cref="DateTime"/> used to filter the plot list.</para>
         /// </summary>
         public DateTime? FilterDate
-        { get; set; }
-
-        public override Common.List.Unit.LookupUnit SurfaceLookupUnit
-        {
-            get
-            {
-                if (_surfaceLookupUnit == null)
-                {
-                    PlotKindSurfaceUnit surfaceUnit = ParcelRule.GetPlotKindSurfaceUnit(UnitSettings, PlotKindSurfaceUnitType.Plot);
-                    _surfaceLookupUnit = new LookupUnit() { Label = surfaceUnit.Unit.Name, Value = new Magnitude(1, surfaceUnit.Unit.Symbol), Id = surfaceUnit.UnitId };
-                }
-                return _surfaceLookupUnit;
-            }
-        }
-
-        /// <summary>
-        ///     <para>the graph manager</para>
-        /// </summary>
-        public GraphManager GraphManager
-        { get; set; }
-
-        /// <summary>
-        ///     <para>Gets or sets the display diagnosis column.</para>
-        /// </summary>
-        /// <value>The display diagnosis column.</value>
-        public Lanlavik.Rights.RightType DisplayDiagnosisColumn
-        { get; set; }
-
-        public string DateFilterLabel
-        { get; set; }
-
-        /// <summary>
-        /// True if too many items are download from database
-        /// </summary>
-        public bool HasToManyItems
-        { get; set; }
-
-        /// <summary>
-        /// Filter used to define which Plot are loaded from database
-        /// </summary>
-        public PlotFilter PlotFilter
-        { get; set; }
-
-        /// <summary>
-        ///     <para>Nombre de plots et d'îlots dans le domaine selon le filtre. Pas de filtre dynamique</para>
-        /// </summary>
-        public int PlotAndIsletDomainCount
-        { get; set; }
-
-        /// <summary>
-        ///     <para>The unfiltered plot count.</para>
-        /// </summary>
-        public int UnfilteredPlotsCount
-        { get; set; }
-
-        public ExtendedListCollectionView CurrentPlots
-        { get; set; }
-
-        /// <summary>
-        /// <para>is a new undersown to be added ?</para>
-        /// </summary>
-        public bool IsNextUndersownPlotAdded
-        { get; set; }
-
-        /// <summary>
-        /// <para>is a new undersown is about to be deleted ?</para>
-        /// </summary>
-        public bool IsUndersownPlotDeleting { get; set; }
-
-        public string ActionStartingDateHeader
-        { get; set; }
-
-        /// <summary>
-        /// <para>EndingDateActionRightType</para>
-        /// </summary>
-        public RightType EndingDateActionRightType
-        { get; set; }
-
-        /// <summary>
-        ///     <para>Gets the plot settings</para>
-        /// </summary>
-        public PlotSettings PlotSettings
-        {
-            get
-            {
-                return SettingsManager.GetSettings<PlotSettings>();
-            }
-        }
-
-        /// <summary>
-        ///     <para>Gets the action settings</para>
-        /// </summary>
-        public ActionSettings ActionSettings
-        {
-            get
-            {
-                return SettingsManager.GetSettings<ActionSettings>();
-            }
-        }
-
-        /// <summary>
-        /// <para>Kind of amount to display</para>
-        /// </summary>
-        public AmountKind AmountKind
-        { get; set; }
-
-        /// <summary>
-        ///     <para>Allow selection of a pac to be the parent of a rotation or a duplicated pac.</para>
-        ///     <para>That also toggles the visibility of associated commands (Duplicate_01 and Rotation commands).</para>
-        /// </summary>
-        public PlantingPlotOperations PlantingPlotOperations
         { get; set; }
 
         #endregion
