@@ -61,6 +61,9 @@ namespace Lanlavik.IC.Common
             }
         }
 
+        /// <summary>The tiles of a level that a rectangle meets (a point's tile for an empty rectangle).</summary>
+        public TileRange GetRange(Rectangle2d rectangle, int level) => new TileRange(this, rectangle, level);
+
         private static int Clamp(int value, int count) => Math.Max(0, Math.Min(count - 1, value));
 
         private static string ToQuadKey(int column, int row, int level)
@@ -73,6 +76,30 @@ namespace Lanlavik.IC.Common
                 quadKey.Append(digit.ToString(CultureInfo.InvariantCulture));
             }
             return quadKey.ToString();
+        }
+    }
+
+    /// <summary>The tiles of a level that a rectangle meets.</summary>
+    public class TileRange
+    {
+        private readonly TileSchema _schema;
+
+        public TileRange(TileSchema schema, Rectangle2d rectangle, int level)
+        {
+            _schema = schema;
+            Rectangle = rectangle;
+            Level = level;
+        }
+
+        public Rectangle2d Rectangle { get; }
+
+        public int Level { get; }
+
+        /// <summary>The tiles, row by row from the top left.</summary>
+        public IEnumerable<TileIndex> GetTileIndexes()
+        {
+            foreach (TileInView tile in _schema.GetTilesInView(Rectangle, Level))
+                yield return tile.Tile;
         }
     }
 

@@ -1,0 +1,10 @@
+// Stand-in for the maker's framework class Lanlavik.IC.Core.Web.Wfs.FeatureCollection: the features a map service gave.
+using System.Collections.Generic;
+
+namespace Lanlavik.IC.Core.Web.Wfs
+{
+    public class FeatureCollection
+    {
+        public List<Feature> Members { get; } = new List<Feature>();
+    }
+}
