@@ -54,6 +54,9 @@ namespace Lanlavik.Data.Internal
             return violation;
         }
 
+        /// <summary>The violations of the entity, its properties and their child entities that are errors (no warning).</summary>
+        public BusinessViolationCollection Errors() => new BusinessViolationCollection(AllViolations()).Errors();
+
         /// <summary>True when the entity, one of its properties or one of their child entities holds a violation of that level.</summary>
         public bool HasViolations(BusinessViolationLevel level) => AllViolations().Any(violation => violation.Level == level);
     }
