@@ -282,6 +282,12 @@ namespace Lanlavik.PV.Common
         /// <summary>The items the user's permissions reach (the available harvest years: every one of them).</summary>
         Permissions = 269,
         /// <summary>The items' geometries (the plots a spreading computation works on).</summary>
-        Geometry = 270
+        Geometry = 270,
+        /// <summary>The items whose ids are asked, as the lookups keep them once loaded (the map configuration's categories).</summary>
+        Initialized = 271,
+        /// <summary>A lookup's first load: the items in use and the expired ones (the map configuration's sheets and categories).</summary>
+        InitAndExpiration = 272,
+        /// <summary>The items matching what the user typed, by id (the map configuration's lookups).</summary>
+        WithId = WithIds
     }
 }

@@ -215,6 +215,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         BasicSync = Synchronization,
         /// <summary>The ferti history's load of its fertilizers by id, no synchronisation (the fertilizer DAL tests LoadForSync only): no block.</summary>
         FarmPrioritizedByGroupId = None,
+        /// <summary>The map configuration's categories with the sheets the user may see (rights applied).</summary>
+        AboutMapCategory = None,
         CityInfo = CompleteInfo,
         // The action status synchronisation: its service sets LightLevel2, its DAL tests ActionSupports.
         ActionSupports = Synchronization,

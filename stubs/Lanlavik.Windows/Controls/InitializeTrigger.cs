@@ -8,6 +8,7 @@ namespace Lanlavik.Windows.Controls
         Custom = 0,
         /// <summary>The module of the lookup starts.</summary>
         Startup = 1,
+        Init = Startup,
         /// <summary>The lookup loads its entities.</summary>
         Load = 2,
         /// <summary>The lookup control was loaded in its view.</summary>

@@ -51,6 +51,18 @@ namespace Lanlavik.Windows.Data
 
         public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
 
+        /// <summary>Validates every item's view (each shows its own violations); true when all are valid.</summary>
+        public bool Validate(System.Globalization.CultureInfo cultureInfo)
+        {
+            bool valid = true;
+            foreach (var item in this)
+            {
+                if (item is Internal.IView view && !view.Validate(cultureInfo))
+                    valid = false;
+            }
+            return valid;
+        }
+
         public bool MoveCurrentToLast() => MoveCurrentToPosition(Count - 1);
 
         /// <summary>Adds the view of the entity and gives its position; with <see cref="ListViewAddState.MovePosition"/> it becomes the current item.</summary>

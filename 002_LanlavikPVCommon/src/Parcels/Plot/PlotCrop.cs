@@ -80,9 +80,6 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public string CropName { get; set; }
 
-        /// <summary>The map aspect of the plot's crop (the crop's aspect), which the previous-crop legend draws.</summary>
-        public System.Guid? AspectId { get; set; }
-
         public short IsRealizedYieldLocked { get; set; }
     }
 }

@@ -43,6 +43,13 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
     public interface IMapModule : IUIModule, IEditableAdapter, IDistanceProvider, ISurfaceProvider
     {
         bool IsAlive { get; }
+
+        /// <summary>Takes back the edits of the current items (a map tool cancelled).</summary>
+        void CancelEdit();
+
+        /// <summary>Shows the result's violations; true when it holds no error.</summary>
+        bool CheckBusinessResult(BusinessResult businessResult);
+
 		/// <summary>
 		/// When suppressValidateMap is true, the save skips map validation.
 		/// </summary>

@@ -14,5 +14,8 @@ namespace Lanlavik.Windows.Data.Internal
         IDictionary<string, object> ViewValues { get; }
 
         void RaisePropertyChanged(string propertyName);
+
+        /// <summary>Validates the view's entity (its violations shown); true when it is valid.</summary>
+        bool Validate(System.Globalization.CultureInfo cultureInfo);
     }
 }

@@ -9,15 +9,12 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Common.Map.Config.ConfigMap;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.Config.ConfigMap.ConfigMap;
 using Lanlavik.PV.Common.Map.Config.Sheet;
-using Lanlavik.PV.Common.ConstantesAutres;
 using Lanlavik.PV.Common.Map.Config.SheetCategory;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ComponentModel;
@@ -238,7 +235,7 @@ namespace Lanlavik.PV.Core.Map.Config.ConfigMap
 			InstanceFor(LookupSheetCategoryDataProvider.Description).InitEntities(new LookupSheetCategoryFilter()
 			{
 				IdsToLoad = sheetCategoryIds,
-				LoadingLevel = Lanlavik.PV.Common.LoadingLevel.Initalized,
+				LoadingLevel = Lanlavik.PV.Common.LoadingLevel.Initialized,
 
 			}, out result);
 
@@ -453,7 +450,7 @@ namespace Lanlavik.PV.Core.Map.Config.ConfigMap
 				InstanceFor(LookupSheetCategoryDataProvider.Description).InitEntities(new LookupSheetCategoryFilter()
 				{
 					IdsToLoad = sheetCategoryIds,
-					LoadingLevel = Common.LoadingLevel.Initalized,
+					LoadingLevel = Common.LoadingLevel.Initialized,
 				}, out result);
 
 
