@@ -88,6 +88,9 @@ namespace Lanlavik.Rights
         Show = Read,
         ReadWrite = Write,
         Edit = Write,
+        // The map screens' names: a field editable (Control, Free).
+        Control = Write,
+        Free = Write,
         Update = Write,
         SelectInsert = Write,
         SelectInsertDelete = Write,
@@ -160,7 +163,6 @@ namespace Lanlavik.Rights
         EnabledWrite = Write,
         Edition = Write,
         Authorize = Write,
-        Disable = Disabled,
         /// <summary>A right not known (shown by its name); number chosen past the others.</summary>
         Unknown = 33,
         /// <summary>A function only the system uses (the user holds no right on it; an absent function counts as

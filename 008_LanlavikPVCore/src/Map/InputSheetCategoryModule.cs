@@ -89,11 +89,13 @@ namespace Lanlavik.PV.Core.Map
             {
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
-                    ServiceProviderHelper<IInputSheetCategoryService>.Instance.AddSheetCategory(CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceProviderHelper<IInputSheetCategoryService>.Instance.AddSheetCategory(CurrentItems.CurrentItem.Entity, out BusinessResult saveResult);
+                    businessResult.Merge(saveResult);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputSheetCategoryService>.Instance.UpdateSheetCategory(CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceProviderHelper<IInputSheetCategoryService>.Instance.UpdateSheetCategory(CurrentItems.CurrentItem.Entity, out BusinessResult saveResult);
+                    businessResult.Merge(saveResult);
                 }
             }
             if (businessResult.HasViolations())

@@ -10,6 +10,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The view's entity was loaded again.</summary>
         Refresh = 3,
         /// <summary>The specification screens' name of a view set again on its reloaded entity.</summary>
-        Reset = Refresh
+        Reset = Refresh,
+        /// <summary>The initialization only spreads from the view's naming container (its own entity is unchanged).</summary>
+        NamingContainerPropagation = 4
     }
 }

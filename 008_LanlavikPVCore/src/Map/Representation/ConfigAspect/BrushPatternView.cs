@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 			// An empty or null key clears ResourceId without asking the provider.
 			if (!Lanlavik.GuidHelper.IsNullOrEmpty (e.CurrentValue))
 			{
-				var brushPattern = Module.InstanceFor<Lanlavik.PV.Core.Map.Representation.Surface.BrushPatternDataProvider>().KeyToEntity(e.CurrentValue);
+				var brushPattern = Module.InstanceFor(Lanlavik.PV.Core.Map.Representation.Surface.BrushPatternDataProvider.Description).KeyToEntity(e.CurrentValue);
 				// A key with no matching pattern also clears ResourceId, so a stale resource never
 				// stays attached to another pattern.
 				if (brushPattern != null)
