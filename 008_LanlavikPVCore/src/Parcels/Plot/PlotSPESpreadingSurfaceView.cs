@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Data;
 using System.CodeDom.Compiler;
 using System.Linq;
 using System.Windows;

@@ -14,10 +14,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
 
         public HarvestCockpitItemStockDetail Stock { get; set; }
 
-        public decimal? TotalWorkedSurface { get; set; }
+        public decimal TotalWorkedSurface { get; set; }
 
         public Guid UnitId { get; set; }
 
-        public int? YearId { get; set; }
+        public int YearId { get; set; }
     }
 }

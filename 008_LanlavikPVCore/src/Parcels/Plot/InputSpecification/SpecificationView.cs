@@ -13,6 +13,9 @@ using System.ComponentModel.DataAnnotations;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 {
+	// The entity, which 007's namespace Lanlavik.PV.Core.Parcels.Plot.Specification hides from this namespace.
+	using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
+
 	/// <summary>
 	/// Application layer view for <see cref="Specification"/> entities
 	/// </summary>

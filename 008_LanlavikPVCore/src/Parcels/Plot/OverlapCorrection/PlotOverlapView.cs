@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Data;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Core.Map;
