@@ -14,5 +14,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         Global = 8,
         YieldUnit = 9,
         PlotSurfaceUnit = 10,
+
+        // The plot graph's names: the amounts by surface unit (divided by the plot's area) or by quintal (by its yield),
+        // and, when the synthesis settings cannot be read, the amounts as they are (the farm's).
+        AmountByUnit = PerPlotSurface,
+        AmountByQuintal = PerYieldUnit,
+        Forecasted = PerExploitation,
     }
 }
