@@ -2198,6 +2198,57 @@ WHERE PV.Plot.DomainId = @DomainId
         }
 
         /// <summary>
+        /// Returns the PAC specifications (of the Lanlavik domain, the referential ones the PAC crops join), with the
+        /// category and kind of PAC crop they go with and the harvest years they are valid; the lookup narrows them by
+        /// the filter's category, kind and harvest year.
+        /// </summary>
+        /// <param name="filter">LookupPACSpecificationFilter</param>
+        /// <returns>Returns a collection of PAC specifications</returns>
+        public BusinessResult<LookupPACSpecificationCollection> LoadPACSpecifications(LookupPACSpecificationFilter filter)
+        {
+            var br = new BusinessResult<LookupPACSpecificationCollection>();
+            var result = new LookupPACSpecificationCollection();
+            br.Value = result;
+            using (var session = new DataAccessSession<SqlDataExceptionHandler<LookupPACSpecification>>(br))
+            {
+                var query = @"SELECT PV.PACSpecification.Id,
+                                    PV.PACSpecification.Name,
+                                    PV.PACSpecification.ShortName,
+                                    PV.PACSpecification.PACSpecificationCategoryId,
+                                    PV.PACSpecification.PACSpecificationKindId,
+                                    PV.PACSpecification.StartingYear,
+                                    PV.PACSpecification.EndingYear
+                            FROM PV.PACSpecification
+                            WHERE PV.PACSpecification.DomainId = @LanlavikDomainId";
+
+                using (var cmd = session.CreateSqlCommand(query))
+                {
+                    cmd.SetParam("@LanlavikDomainId", SqlQueryService.GetLanlavikDomainId());
+
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            result.Add(new LookupPACSpecification
+                            {
+                                Id = reader.GetValue<Guid>("Id"),
+                                Name = reader.GetStringValue("Name"),
+                                ShortName = reader.GetStringValue("ShortName"),
+                                PACSpecificationCategory = (PACSpecificationCategory)reader.GetValue<int>("PACSpecificationCategoryId"),
+                                PACSpecificationKindId = SqlQueryService.GetNullableIntFromDataReader(reader, "PACSpecificationKindId"),
+                                StartingYear = SqlQueryService.GetNullableIntFromDataReader(reader, "StartingYear"),
+                                EndingYear = SqlQueryService.GetNullableIntFromDataReader(reader, "EndingYear"),
+                            });
+                        }
+                    }
+                }
+                if (br.IsSuccess)
+                    session.Complete();
+            }
+            return br;
+        }
+
+        /// <summary>
         /// Returns a collection of OAD phyto
         /// </summary>
         /// <param name="filter">LookupOADPhytoFilter</param>

@@ -46,6 +46,8 @@ namespace Lanlavik.PV.Core.Parcels
 
         BusinessResult<LookupOADPhytoCollection> LoadOADPhyto(LookupOADPhytoFilter filter);
 
+        BusinessResult<LookupPACSpecificationCollection> LoadPACSpecifications(LookupPACSpecificationFilter filter);
+
         Dictionary<KeyValuePair<Guid, Guid>, List<Guid>> GetPlotIdsSortedByHarvestYearFarm(List<Guid> plotIds, Connect connect, BusinessResult businessResult);
 
         BusinessResult<LookupCadastralPlotCollection> LoadCadastralPlots(LookupCadastralPlotFilter lookupCadastralPlotFilter);
