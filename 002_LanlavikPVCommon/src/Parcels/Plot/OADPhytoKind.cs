@@ -26,6 +26,22 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// untreated zones; numbers chosen).</summary>
         FOADPhyto = 11,
         LOADPhyto = 12,
-        ZNT = 13
+        ZNT = 13,
+        /// <summary>The plot screens' names of the Mileos (of metropolitan France), Previlis and Rimpro tools.</summary>
+        OADMileos = Mileos,
+        MileosFranceMetro = Mileos,
+        OADPrevilis = Previlis,
+        OADRimPro = Rimpro,
+        // The tools the plot and OAD validation screens tell apart besides (numbers chosen, past the others): the full and
+        // light tools of the OADPhyto category, the organic farming, Meteus, MesPhyto, Cushion and OTGU tools, and the
+        // count of phyto treatments the plot settings may offer.
+        OADPhytoFull = 14,
+        OADPhytoLight = 15,
+        Bio = 16,
+        Meteus = 17,
+        MesPhyto = 18,
+        Cushion = 19,
+        OTGU = 20,
+        PhytoTreatmentNumber = 21
     }
 }
