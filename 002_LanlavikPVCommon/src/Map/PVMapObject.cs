@@ -43,13 +43,5 @@ namespace Lanlavik.PV.Common.Map
         public Guid ObjectBusinessKindId { get; set; }
 
         public Guid OwnerId { get; set; }
-
-        /// <summary>A copy of the map object (its geometry bytes copied), for another object of the same shape.</summary>
-        public PVMapObject Clone()
-        {
-            var clone = (PVMapObject)MemberwiseClone();
-            clone.Wkb = (byte[])Wkb?.Clone();
-            return clone;
-        }
     }
 }
