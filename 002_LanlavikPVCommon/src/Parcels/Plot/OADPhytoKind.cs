@@ -22,6 +22,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The light and NDV versions of Mileos, which the smartphone plot merge keeps with it (numbers chosen).</summary>
         MileosLight = 9,
         MileosNDV = 10,
+        /// <summary>The tools whose validations feed the scheduled regulatory exports (the farm OAD, the list OAD and the
+        /// untreated zones; numbers chosen).</summary>
+        FOADPhyto = 11,
+        LOADPhyto = 12,
+        ZNT = 13,
         /// <summary>The plot screens' names of the Mileos (of metropolitan France), Previlis and Rimpro tools.</summary>
         OADMileos = Mileos,
         MileosFranceMetro = Mileos,
@@ -30,13 +35,13 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // The tools the plot and OAD validation screens tell apart besides (numbers chosen, past the others): the full and
         // light tools of the OADPhyto category, the organic farming, Meteus, MesPhyto, Cushion and OTGU tools, and the
         // count of phyto treatments the plot settings may offer.
-        OADPhytoFull = 11,
-        OADPhytoLight = 12,
-        Bio = 13,
-        Meteus = 14,
-        MesPhyto = 15,
-        Cushion = 16,
-        OTGU = 17,
-        PhytoTreatmentNumber = 18
+        OADPhytoFull = 14,
+        OADPhytoLight = 15,
+        Bio = 16,
+        Meteus = 17,
+        MesPhyto = 18,
+        Cushion = 19,
+        OTGU = 20,
+        PhytoTreatmentNumber = 21
     }
 }

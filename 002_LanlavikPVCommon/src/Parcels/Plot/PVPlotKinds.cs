@@ -172,6 +172,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // The sync concepts of plots: main, combined and the farmer's virtual plots.
         Combined = Secondary,
         Auto = Generic,
+        /// <summary>The plots the ferti plot loader loads: the main plots and the farmer's virtual plots.</summary>
+        Classic = Main,
+        Virtual = Generic,
         // The crop dates: annual, perennial and vine plots have them, ligneous and tree-farm plots not.
         Annual = Main,
         Perennial = PTG,
@@ -189,6 +192,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         WithoutAgronomists = Trace,
         BMP = Trace,
         Labourless = PreviousUndersown,
+        // The plot import's names: the main crop, the linked crop (the secondary plot of its cycle, which follows the
+        // main plot's changes) and the cover crop (the intermediate crop), which both get a copy of the main plot's
+        // shape; the residue yield defaults go to the main and secondary crops (SET_PARTY and SET_SLIP, which stands
+        // for which is chosen).
+        MAIN_CROP = Main,
+        LINKED_CROP = Secondary,
+        COVER_CROP = CIP,
+        SET_PARTY = Main,
+        SET_SLIP = Secondary,
         // The plot input's names (008 Parcels): the main plot (Principale, the physical unit its intra plots hang on),
         // the undersown plot sown before the crop (UndersownCropPlot, Precedent: the "previous" icon) and the next one
         // (NextCrop: the "next" icon), the trace whose surface is checked as a trace surface; the grouped plot input's
