@@ -45,6 +45,9 @@ namespace Lanlavik.PV.Common.Right
         // or with the domain's (PV.MapObjectSecondaryDomain).
         ParcelRelation = FarmGroup,
         DomainRelation = Domain,
+        /// <summary>The import's level of the exclusion causes: the module's, over every farm group (neither the
+        /// multi-farm nor the super-administrator check); number chosen.</summary>
+        ModuleAll = 13,
 
         /// <summary>The plot copy's name of the administrator's level: the domain's, with no farm group.</summary>
         Admin = Domain

@@ -420,7 +420,7 @@ namespace Lanlavik.PV.Core.Import
                         // configured spray volume unit, e.g. 200 with a factor of 100 becomes 2.
                         // This runs once per supply, so an action with two supplies is divided
                         // twice.
-                        drenchVolume = actionToCheck.ActionDescription.DrenchVolume / conversionValue;
+                        drenchVolume = actionToCheck.ActionDescription.DrenchVolume.Value / conversionValue;
                         actionToCheck.ActionDescription.DrenchVolume = drenchVolume;
                     }
 
@@ -430,7 +430,7 @@ namespace Lanlavik.PV.Core.Import
 
                         if (!checkBusinessResult.HasViolations() && actionSupply.ActionSupportProdFacts.Count > 0)
                         {
-                            unitKindChangedResult = supplyRuleService.CheckUnitKindChanged(new Supply
+                            unitKindChangedResult = supplyRuleService.CheckUnitKindChanged(new Common.Supply.Supply
                                                                                                         {
                                                                                                             Id = actionSupply.ProdFactId,
                                                                                                             SupplyDescription =

@@ -39,6 +39,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Group = Planting,
         /// <summary>A main plot no daughter plot covers (PV.Plot.AttachmentKindId 1, as the plot adder's comment gives it;
         /// the covered ones are 3).</summary>
-        Free = NotVisible
+        Free = NotVisible,
+        // The plot input's names (008 Parcels): the planted rows whose plots carry planted grapes (Rowed, PlantedGrape)
+        // are the planting; an orchard's regrowth is read only, its trees the forest kind (chosen). A crop sown under
+        // the main crop (Undersown) or before it (PreviousUndersown), which the grouped plot filter tells apart, takes
+        // the next numbers.
+        Rowed = Planting,
+        PlantedGrape = Planting,
+        Orchard = Forest,
+        Undersown = 9,
+        PreviousUndersown = 10
     }
 }

@@ -6,8 +6,19 @@ namespace Lanlavik.PV.Common.Third.Farm
 {
     /// <summary>Filter of the farms a lookup list offers: by ids, groups, companies, cities, identifiers, specifications, or
     /// what the user typed.</summary>
-    public class LookupFarmFilter
+    public class LookupFarmFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
+        public LookupFarmFilter()
+        {
+        }
+
+        /// <summary>A filter of the farms whose ids are given (the farms of the spreading units, print zones or causes
+        /// a map legend or tool shows).</summary>
+        public LookupFarmFilter(IEnumerable<Guid> farmIds)
+        {
+            IdsToLoad = new HashSet<Guid>(farmIds);
+        }
+
         public LoadingLevel LoadingLevel { get; set; }
 
         public HashSet<Guid> IdsToLoad { get; set; }
@@ -48,5 +59,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         public RightType? CompanyOverrideRightType { get; set; }
 
         public bool RespectThreshold { get; set; }
+
+        /// <summary>A farm the list leaves out (the farm being edited).</summary>
+        public Guid? ExcludedFarmId { get; set; }
     }
 }

@@ -170,6 +170,14 @@ namespace Lanlavik.PV.Common.Map
         GroupOfPlots = 149,
         ProductArea = 150,
         IntermediateSupport = 151,
-        Crop = Culture
+        Crop = Culture,
+        // The plot and islet input's kinds (008 Parcels): a plot's trace is the trace kind, a plot sown before the crop
+        // the previous undersown plot; the main plot drawn on the map, the next crop's plot and the ALRARIX islet take
+        // the next numbers (chosen).
+        ParcelTrace = Trace,
+        UndersownCropPlot = PreviousUndersownPlot,
+        MainPlot = 152,
+        NextCrop = 153,
+        ALRARIXIslet = 154
     }
 }
