@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Core.List.City
         protected override void DeleteEntities(List<Guid> ids, out BusinessResult businessResult)
         {
             businessResult = new BusinessResult();
-            ServiceProviderHelper<IInputCityPVService>.Instance.DeleteCities(ids, ref businessResult);
+            ServiceProviderHelper<IInputCityPVService>.Instance.DeleteCities(ids, out businessResult);
         }
         /// <summary>
         /// Récupère le nom à afficher dans la fenêtre de confirmation si nécessaire

@@ -40,7 +40,7 @@ namespace Lanlavik.PV.Core.List.Crop
         {
             businessResult = new BusinessResult();
 
-            ServiceProviderHelper<IInputCropService>.Instance.DeleteGrowthStages(ids, ref businessResult);
+            ServiceProviderHelper<IInputCropService>.Instance.DeleteGrowthStages(ids, out businessResult);
         }
 
         protected override string GetName(GrowthStageView view)

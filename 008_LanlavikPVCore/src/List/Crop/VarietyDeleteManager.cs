@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Core.List.Crop
         protected override void DeleteEntities(List<System.Guid> ids, out BusinessResult businessResult)
         {
             businessResult = new BusinessResult();
-            ServiceProviderHelper<IInputCropService>.Instance.DeleteVarieties(ids, ref businessResult);
+            ServiceProviderHelper<IInputCropService>.Instance.DeleteVarieties(ids, out businessResult);
         }
 
         protected override string GetName(VarietyView view)

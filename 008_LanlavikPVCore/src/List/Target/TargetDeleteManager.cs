@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Core.List.Target
             // into this deletion.
             businessResult = new Lanlavik.Data.BusinessResult();
             // Call service for delete :
-            ServiceModel.ServiceProviderHelper<IInputTargetService>.Instance.DeleteTargets(ids, ref businessResult);
+            ServiceModel.ServiceProviderHelper<IInputTargetService>.Instance.DeleteTargets(ids, out businessResult);
         }
 
         /// <summary>

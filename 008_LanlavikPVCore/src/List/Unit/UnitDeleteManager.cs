@@ -60,7 +60,7 @@ namespace Lanlavik.PV.Core.List.Unit
             // result.
             if (ids.Count > 0)
             {
-                ServiceProviderHelper<IInputUnitService>.Instance.DeleteUnits(ids, ref businessResult);
+                ServiceProviderHelper<IInputUnitService>.Instance.DeleteUnits(ids, out businessResult);
             }
         }
 
