@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Common.Action
         public int? Duration { get; set; }
 
         /// <summary>Drench (spray) volume of the whole action.</summary>
-        public decimal? DrenchVolume { get; set; }
+        public decimal DrenchVolume { get; set; }
 
         /// <summary>Drench volume per area unit.</summary>
         public decimal? DrenchVolumeByHa { get; set; }

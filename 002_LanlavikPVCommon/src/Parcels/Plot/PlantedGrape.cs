@@ -77,6 +77,19 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public string VarietyName { get; set; }
 
+        /// <summary>Copies every value of this planted grape onto the given one (the smartphone merge keeps the server's
+        /// stored fields on the phone's object).</summary>
+        public void CopyTo(PlantedGrape destination)
+        {
+            foreach (var property in typeof(PlantedGrape).GetProperties())
+            {
+                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                {
+                    property.SetValue(destination, property.GetValue(this));
+                }
+            }
+        }
+
         /// <summary>A copy of the planted grape (a copied or cut vine plot); its notebook data is a copy too.</summary>
         public PlantedGrape Clone()
         {
