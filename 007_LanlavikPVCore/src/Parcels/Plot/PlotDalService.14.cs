@@ -253,10 +253,10 @@ AND PV.Plot.Id in (Select Id From @PlotIds);";
 
                 foreach(var sourcePlot in sourcePlots)
                 {
-                    // Only lines created in the source plot's harvest year are copied.
-                    // Destinations are matched by FarmId, so a source plot never feeds a plot on
-                    // another farm.
-                    List<Guid> refeLIneIds = referenceLines.Where(r => r.CreationYearId == sourcePlot.HarvestYear).Select(r => r.Id).ToList();
+                    // Only the source plot's own lines are copied (the lines were loaded by the
+                    // ids of all source plots). Destinations are matched by FarmId, so a source plot
+                    // never feeds a plot on another farm.
+                    List<Guid> refeLIneIds = referenceLines.Where(r => r.PlotId == sourcePlot.Id).Select(r => r.Id).ToList();
 
                     if(refeLIneIds.Count > 0)
                     {
