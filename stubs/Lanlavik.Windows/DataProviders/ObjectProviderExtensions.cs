@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework extension IObjectProvider.InstanceOf<T>: what a module or context provides of a type:
-// the service of a contract (an interface), else its object of that type.
+// the service of a contract (an interface), else its object of T's own description, as a module's InstanceOf gives it.
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.ComponentModel
@@ -8,12 +8,7 @@ namespace Lanlavik.ComponentModel
     {
         public static T InstanceOf<T>(this IObjectProvider provider) where T : class
         {
-            return typeof(T).IsInterface ? ServiceProviderHelper<T>.Instance : provider.InstanceFor(ObjectDescriptions<T>.Context);
-        }
-
-        private static class ObjectDescriptions<T> where T : class
-        {
-            internal static readonly ObjectDescription<T> Context = new ObjectDescription<T>(ObjectScope.Context);
+            return typeof(T).IsInterface ? ServiceProviderHelper<T>.Instance : provider.InstanceFor<T>();
         }
     }
 }
