@@ -103,4 +103,17 @@ public class ListAndMapRulesTests
         Assert.Equal((keyed.Id, "Core.Printing.Plots", (string)null), (reports[1].Id, reports[1].NameResourceId, reports[1].Name));
         Assert.Null(reports[1].IfmBinary);
     }
+
+    [Fact]
+    public void A_new_islet_aspect_is_completed_with_its_outline_and_keeps_its_surface()
+    {
+        var aspect = Lanlavik.PV.Core.Map.Representation.AspectRule.GetRandomAspect(Guid.NewGuid(), Lanlavik.IC.Core.Geometries.GeometryType.Polygon);
+        var surface = aspect.AspectSurface;
+
+        Lanlavik.PV.Core.Map.Representation.AspectRule.CompleteAspect(aspect, Lanlavik.PV.Common.Map.Representation.AspectType.MapObject, Lanlavik.PV.Common.Map.Representation.AspectType.Shadow);
+
+        Assert.Same(surface, aspect.AspectSurface);
+        Assert.NotNull(aspect.AspectLine);
+        Assert.Null(aspect.AspectPoint);
+    }
 }

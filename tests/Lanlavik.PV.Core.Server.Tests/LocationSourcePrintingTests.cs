@@ -11,7 +11,6 @@ using Lanlavik.PV.Core.Location;
 using Lanlavik.PV.Core.Printing;
 using Lanlavik.PV.Core.Source;
 using Xunit;
-using Document = Lanlavik.PV.Common.Printing.Document.Document;
 
 namespace Lanlavik.PV.Core.Server.Tests;
 
@@ -74,7 +73,7 @@ public class LocationSourcePrintingTests
     public void TableMetaData_names_the_PV_table_and_the_marked_key_or_Id()
     {
         TableMetaData visibility = TableMetaData.Create<DocumentVisibility>();
-        TableMetaData document = TableMetaData.Create<Document>();
+        TableMetaData document = TableMetaData.Create<Lanlavik.PV.Common.Printing.Document.Document>();
 
         Assert.Equal("PV.DocumentVisibility", visibility.TableName);
         Assert.Equal("DocumentTaskPVId", Assert.Single(visibility.PrimaryKeyDefinitions).DataBaseFieldName);

@@ -12,7 +12,6 @@ using Lanlavik.PV.Core.Printing.Document;
 using Lanlavik.Rights;
 using Xunit;
 using AsyncPrintingSettings = Lanlavik.PV.Common.Settings.AsyncPrintingSettings;
-using Document = Lanlavik.PV.Common.Printing.Document.Document;
 using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
 using SqlDataExceptionHandlerAsyncPrintingSettings = Lanlavik.PV.Core.Printing.DocumentCategory.SqlDataExceptionHandlerAsyncPrintingSettings;
 
@@ -79,7 +78,7 @@ public class MapSettingsPrintingTests
     public void ForeignKeyAnalysis_of_a_document_reports_a_missing_report_under_its_reports()
     {
         var handler = new SqlDataExceptionHandlerDocument();
-        var document = new Document { Id = Guid.NewGuid(), Reports = new Lanlavik.PV.Common.Printing.Report.ReportCollection() };
+        var document = new Lanlavik.PV.Common.Printing.Document.Document { Id = Guid.NewGuid(), Reports = new Lanlavik.PV.Common.Printing.Report.ReportCollection() };
         var report = new SqlBusinessViolation { ConstraintName = "FK_Document_Report_Report_ReportId" };
 
         var onEntity = new BusinessResult();

@@ -14,6 +14,7 @@ using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Lookup;
+using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis;
@@ -384,7 +385,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                             if (reader.Read())
                             {
                                 cropName = SqlQueryService.GetStringFromDataReader(reader, "Name");
-                                isValid = !SqlQueryService.GetGuidFromDataReader(reader, TypeHelper.GetMemberName<Crop, Guid?>(p => p.FertiCropId)).IsNullOrEmpty();
+                                isValid = !SqlQueryService.GetGuidFromDataReader(reader, TypeHelper.GetMemberName<CropDescription, Guid?>(p => p.FertiCropId)).IsNullOrEmpty();
                             }
                         }
                     }

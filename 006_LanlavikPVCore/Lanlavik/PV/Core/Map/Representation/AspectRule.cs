@@ -71,6 +71,21 @@ namespace Lanlavik.PV.Core.Map.Representation
             return aspect;
         }
 
+        /// <summary>
+        /// Completes an aspect with the parts named (point, line, surface) that it lacks, each with random colours seeded
+        /// by the aspect's id, as <see cref="GetRandomAspect"/> gives them; the parts it has stay as they are.
+        /// </summary>
+        public static void CompleteAspect(Aspect aspect, AspectType parts, AspectType otherParts)
+        {
+            AspectType wanted = parts | otherParts;
+            if (wanted.HasFlag(AspectType.Surface))
+                aspect.AspectSurface ??= GetRandomAspect(aspect.Id, GeometryType.Polygon).AspectSurface;
+            if (wanted.HasFlag(AspectType.Line))
+                aspect.AspectLine ??= GetRandomAspect(aspect.Id, GeometryType.Line).AspectLine;
+            if (wanted.HasFlag(AspectType.Point))
+                aspect.AspectPoint ??= GetRandomAspect(aspect.Id, GeometryType.Point).AspectPoint;
+        }
+
         /// <summary>Gives each object business kind a random aspect by its geometry type, seeded by its id.</summary>
         public static void GenerateVectorRemoteAspects(ObjectBusinessKindCollection objectBusinessKinds)
         {
