@@ -27,5 +27,15 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         /// <summary>1 when the plots of a closed advice are loaded.</summary>
         public short? IsClosedAdvice { get; set; }
+
+        /// <summary>True when no criterion of the business filter is set (no crop, variety, city or advice tool): the
+        /// fertilisation plots are then kept by the default filter alone.</summary>
+        public bool IsEmpty()
+        {
+            return (CropIds == null || CropIds.Count == 0)
+                && (VarietyIds == null || VarietyIds.Count == 0)
+                && (CityIds == null || CityIds.Count == 0)
+                && (OADFertilizingIds == null || OADFertilizingIds.Count == 0);
+        }
     }
 }

@@ -57,5 +57,22 @@ namespace Lanlavik.PV.Common.Settings
             clone.CompanyIds = CompanyIds?.ToList();
             return clone;
         }
+
+        /// <summary>True when both filters keep the same data: the same harvest year and the same farms, farm groups and
+        /// companies (in any order; a null list is an empty one). Two nulls are equal, a null and a filter are not.</summary>
+        public static bool AreEquals(DefaultFilterSettings first, DefaultFilterSettings second)
+        {
+            if (ReferenceEquals(first, second)) return true;
+            if (first == null || second == null) return false;
+            return first.HarvestYearId == second.HarvestYearId
+                && SameIds(first.FarmIds, second.FarmIds)
+                && SameIds(first.FarmGroupIds, second.FarmGroupIds)
+                && SameIds(first.CompanyIds, second.CompanyIds);
+        }
+
+        private static bool SameIds(List<Guid> first, List<Guid> second)
+        {
+            return new HashSet<Guid>(first ?? new List<Guid>()).SetEquals(second ?? new List<Guid>());
+        }
     }
 }

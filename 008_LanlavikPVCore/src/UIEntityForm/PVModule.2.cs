@@ -195,7 +195,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 
         readonly Dictionary<Guid, IMapObjectView> _dicMapObjectView = new Dictionary<Guid, IMapObjectView>();
 
-        readonly Representation.Legends _legends = new Representation.Legends();
+        readonly Map.Representation.Legends _legends = new Map.Representation.Legends();
 
         private LocalizeStep _localizeStep = LocalizeStep.Stop;
 

@@ -530,7 +530,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
                 // The Toolbox tab needs the sheet kind to list it as a flag and the mode to be
                 // Manipulation or Manager; it is never accessible in Consultation mode.
                 return LookupActiveSheet != null && 
-                    ((LookupActiveSheet.SheetBusinessKind.AvailableSideBarTabs & AvailableSideBarTabs.Toolbox) == AvailableSideBarTabs.Toolbox) &&
+                    ((LookupActiveSheet.SheetBusinessKind.AvailableSideBarTabs & SideBarTabs.Toolbox) == SideBarTabs.Toolbox) &&
                     (MapMode == Common.Map.MapMode.Manipulation || MapMode == Common.Map.MapMode.Manager); 
             }
         }
@@ -541,7 +541,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
             // The flag test is a bitwise AND against the enum value, so other tab flags on the
             // sheet kind do not affect the result.
             get { return LookupActiveSheet != null &&
-                    ((LookupActiveSheet.SheetBusinessKind.AvailableSideBarTabs & AvailableSideBarTabs.Sheets) == AvailableSideBarTabs.Sheets); 
+                    ((LookupActiveSheet.SheetBusinessKind.AvailableSideBarTabs & SideBarTabs.Sheets) == SideBarTabs.Sheets); 
             }
         }
 

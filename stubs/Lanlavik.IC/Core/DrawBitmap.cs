@@ -150,6 +150,9 @@ namespace Lanlavik.IC.Core
         /// <summary>Whether a zoom keeps the scale between the bounds of the active sheet.</summary>
         public bool CoerceActiveSheetScale { get; set; } = true;
 
+        /// <summary>Zooms to the whole map: the box around the geometries of the visible sheets.</summary>
+        public void ZoomToFit() => ZoomToFitMap();
+
         public void ZoomToFit(Rectangle2d rect)
         {
             double width = rect.Width * ZoomToFitAdjust, height = rect.Height * ZoomToFitAdjust;

@@ -10,7 +10,7 @@ using Lanlavik.Data.Totalization;
 
 namespace Lanlavik.Windows.Data
 {
-    public class ListView<TView> : ListViewBase<TView>
+    public class ListView<TView> : UIItemCollection<TView>, IEditableListView
     {
         private int _deferredRefreshes;
 
@@ -37,18 +37,6 @@ namespace Lanlavik.Windows.Data
         /// <summary>The item shown at that position.</summary>
         public TView GetItemView(int index) => Shown.ElementAt(index);
 
-        public bool MoveCurrentTo(TView item)
-        {
-            CurrentItem = item;
-            return CurrentPosition >= 0;
-        }
-
-        public bool MoveCurrentToPosition(int position)
-        {
-            CurrentPosition = position >= 0 && position < Count ? position : -1;
-            return CurrentPosition >= 0;
-        }
-
         public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
 
         /// <summary>Validates every item's view (each shows its own violations); true when all are valid.</summary>
@@ -74,6 +62,31 @@ namespace Lanlavik.Windows.Data
             if (state == ListViewAddState.MovePosition)
                 MoveCurrentToLast();
             return Count - 1;
+        }
+
+        /// <summary>Makes the view of a new entity being added (set by the list property that made the list).</summary>
+        internal Func<TView> NewItemFactory { get; set; }
+
+        /// <summary>Adds the view of a new entity, its edit begun as an addition, makes it the current item and gives it.</summary>
+        public TView Add()
+        {
+            if (NewItemFactory == null)
+                throw new InvalidOperationException("The list view makes no new item: it was not made by a list property.");
+            TView view = NewItemFactory();
+            Add(view);
+            MoveCurrentTo(view);
+            return view;
+        }
+
+        object IEditableListView.AddNew() => Add();
+
+        /// <summary>Removes the selected items (the current one when none is selected); true when one was removed.</summary>
+        bool IEditableListView.RemoveSelected()
+        {
+            List<TView> removed = SelectedItems.Count != 0 ? SelectedItems.ToList() : CurrentItem == null ? new List<TView>() : new List<TView> { CurrentItem };
+            foreach (TView item in removed)
+                Remove(item);
+            return removed.Count != 0;
         }
 
         /// <summary>Adds the views of the entities.</summary>

@@ -69,6 +69,22 @@ namespace Lanlavik.Windows.Data
             return LastBusinessResult.IsSuccess;
         }
 
+        /// <summary>The default append: adds a new item to the list view given (its edit begun as an addition) and makes it
+        /// current. True when an item was added.</summary>
+        public bool AppendExecutedDefault(object list)
+        {
+            if (!(list is IEditableListView listView))
+                return false;
+            return listView.AddNew() != null;
+        }
+
+        /// <summary>The default delete: removes from the list view given its selected items (the current one when none is
+        /// selected); the module's save then deletes their entities. True when an item was removed.</summary>
+        public bool DeleteExecutedDefault(object list)
+        {
+            return list is IEditableListView listView && listView.RemoveSelected();
+        }
+
         public bool CanExecute(ICommand command, object parameter)
         {
             var e = new PreviewCommandEventArgs(command, parameter);

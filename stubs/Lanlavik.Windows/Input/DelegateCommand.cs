@@ -6,7 +6,7 @@ using System.Windows.Input;
 
 namespace Lanlavik.Windows.Input
 {
-    public class DelegateCommand : ICommand
+    public class DelegateCommand : ExtendedCommand
     {
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
@@ -35,22 +35,22 @@ namespace Lanlavik.Windows.Input
 
         public Type OwnerType { get; }
 
-        public event EventHandler CanExecuteChanged
+        public override event EventHandler CanExecuteChanged
         {
             add => CommandManager.RequerySuggested += value;
             remove => CommandManager.RequerySuggested -= value;
         }
 
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+        public override bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
-        public void Execute(object parameter)
+        public override void Execute(object parameter)
         {
             if (CanExecute(parameter))
                 _execute(parameter);
         }
 
         /// <summary>Asks the controls bound to the command to check again whether it can run.</summary>
-        public void Refresh() => CommandManager.InvalidateRequerySuggested();
+        public override void Refresh() => CommandManager.InvalidateRequerySuggested();
     }
 
     /// <summary>A delegate command of the user interface (a button's or a menu's), with the same behaviour.</summary>
@@ -64,5 +64,15 @@ namespace Lanlavik.Windows.Input
             : base(name, ownerType, execute, canExecute)
         {
         }
+
+        /// <summary>A command also run by the gestures given (a key, a mouse action).</summary>
+        public UIDelegateCommand(string name, Type ownerType, Action<object> execute, Func<object, bool> canExecute, params IExtendedInputGesture[] gestures)
+            : base(name, ownerType, execute, canExecute)
+        {
+            Gestures = gestures ?? new IExtendedInputGesture[0];
+        }
+
+        /// <summary>The gestures that run the command.</summary>
+        public IExtendedInputGesture[] Gestures { get; } = new IExtendedInputGesture[0];
     }
 }

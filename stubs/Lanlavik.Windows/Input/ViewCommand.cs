@@ -5,25 +5,35 @@ using System.Windows.Input;
 
 namespace Lanlavik.Windows.Input
 {
-    public class ViewCommand : ICommand
+    public class ViewCommand : ExtendedCommand
     {
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
 
         public ViewCommand(string name, Action<object> execute, Func<object, bool> canExecute)
+            : this(name, null, execute, canExecute)
+        {
+        }
+
+        /// <summary>The command of a view.</summary>
+        public ViewCommand(string name, object view, Action<object> execute, Func<object, bool> canExecute)
         {
             Name = name;
+            View = view;
             _execute = execute;
             _canExecute = canExecute;
         }
 
         public string Name { get; }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>The view the command runs on; null for a command of no view.</summary>
+        public object View { get; }
 
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+        public override event EventHandler CanExecuteChanged;
 
-        public void Execute(object parameter)
+        public override bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+
+        public override void Execute(object parameter)
         {
             if (CanExecute(parameter))
                 _execute(parameter);
@@ -32,6 +42,6 @@ namespace Lanlavik.Windows.Input
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         /// <summary>Has the controls bound to the command ask again whether it can run.</summary>
-        public void Refresh() => RaiseCanExecuteChanged();
+        public override void Refresh() => RaiseCanExecuteChanged();
     }
 }

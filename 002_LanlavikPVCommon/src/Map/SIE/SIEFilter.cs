@@ -14,5 +14,13 @@ namespace Lanlavik.PV.Common.Map.SIE
         public List<int> IAEKindIds { get; set; }
 
         public Guid? SheetId { get; set; }
+
+        /// <summary>True when no criterion of the business filter is set: no islet, SIE kind or IAE kind.</summary>
+        public bool IsEmpty()
+        {
+            return (IsletIds == null || IsletIds.Count == 0)
+                && (SIEKindIds == null || SIEKindIds.Count == 0)
+                && (IAEKindIds == null || IAEKindIds.Count == 0);
+        }
     }
 }

@@ -33,5 +33,23 @@ namespace Lanlavik.PV.Common.Parcels.Islet
                 PVIsletKinds = kinds
             };
         }
+
+        /// <summary>True when no criterion of the business filter is set: no city, no islet kind and no area bound.</summary>
+        public bool IsEmpty()
+        {
+            return IsEmptyExceptKinds() && PVIsletKinds == PVIsletKinds.None;
+        }
+
+        /// <summary>True when the filter of the ALRARIX islets sets no criterion: its kind is the ALRARIX one it starts and
+        /// is cleared with, and it has no city and no area bound.</summary>
+        public bool IsEmptyALRARIX()
+        {
+            return IsEmptyExceptKinds() && (PVIsletKinds == PVIsletKinds.None || PVIsletKinds == PVIsletKinds.Alrarix);
+        }
+
+        private bool IsEmptyExceptKinds()
+        {
+            return (CityIds == null || CityIds.Count == 0) && (Area == null || Area.IsEmpty);
+        }
     }
 }

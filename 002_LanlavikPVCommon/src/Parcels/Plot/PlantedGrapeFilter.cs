@@ -30,5 +30,25 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public List<Guid> PlotSupportIds { get; set; }
 
         public PlantedGrapeInfoLevels PlantedGrapeInfoLevels { get; set; }
+
+        /// <summary>The filter of the planted grapes of the plots a plot filter keeps: its default settings, levels and
+        /// synchronisation filter, and its plot criteria as criteria on the grapes' plots (the plot date is the filter
+        /// date of its settings).</summary>
+        public static PlantedGrapeFilter CreateFrom(PlotFilter plotFilter)
+        {
+            PlantedGrapeFilter filter = plotFilter.CopyFilterBase(new PlantedGrapeFilter());
+            filter.PlotIds = plotFilter.Ids == null ? null : new HashSet<Guid>(plotFilter.Ids);
+            filter.PlotArea = plotFilter.Area;
+            filter.PlotIsletIds = plotFilter.IsletIds;
+            filter.PlotCityIds = plotFilter.CityIds;
+            filter.PlotDate = plotFilter.PlotFilterSettings?.FilterDate;
+            filter.PlotCropIds = plotFilter.CropIds;
+            filter.PlotPACCropIds = plotFilter.PACCropIds;
+            filter.PlotVarietyIds = plotFilter.VarietyIds;
+            filter.PlotOADFertilizingIds = plotFilter.OADFertilizingIds;
+            filter.PlotSpecificationIds = plotFilter.SpecificationIds;
+            filter.PlotSupportIds = plotFilter.SupportIds;
+            return filter;
+        }
     }
 }

@@ -24,5 +24,8 @@ namespace Lanlavik.IC.Core.Tools
         public bool AttractOnSegments { get; set; }
 
         public Targets Target { get; set; }
+
+        /// <summary>Whether the mouse cursor itself is drawn to the targets while it moves (not only the points clicked).</summary>
+        public bool MouseAttractionActive { get; set; }
     }
 }

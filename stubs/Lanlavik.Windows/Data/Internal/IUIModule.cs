@@ -4,7 +4,7 @@ using Lanlavik.ComponentModel;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public interface IUIModule : IObjectProvider
+    public interface IUIModule : IObjectProvider, IHandlersRepository
     {
         UIModuleManager Manager { get; }
     }

@@ -15,7 +15,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, Lanlavik.Data.IEditableObject where TEntity : class
+    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, Lanlavik.Data.IEditableObject, IIsAliveProvider where TEntity : class
     {
         private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         private TEntity _entity;
@@ -47,13 +47,16 @@ namespace Lanlavik.Windows.Data.Internal
 
         public IUIModule Module { get; set; }
 
+        /// <summary>Whether the view is still in use (a module overrides it: whether it is still open).</summary>
+        public virtual bool IsAlive => true;
+
         public object Parent { get; set; }
 
         public object ParentView { get; set; }
 
         public bool IsReadOnly { get; set; }
 
-        public bool IsSelected { get; set; }
+        public virtual bool IsSelected { get; set; }
 
         /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
         public BusinessResult BusinessResult { get; } = new BusinessResult();
@@ -359,7 +362,7 @@ namespace Lanlavik.Windows.Data.Internal
                 if (!view.ViewValues.TryGetValue(Name, out object command))
                 {
                     TView entityView = (TView)view;
-                    command = new ViewCommand(Name,
+                    command = new ViewCommand(Name, entityView,
                         parameter => _executed?.Invoke(entityView, new ViewCommandExecutedEventArgs<TView>(entityView, parameter)),
                         _canExecute == null ? (Func<object, bool>)null : parameter =>
                         {

@@ -164,6 +164,12 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         {
             var listView = new ListView<TItemView>();
             listView.ViewFactory = entity => MakeItemView(owner, (TItemEntity)entity);
+            listView.NewItemFactory = () =>
+            {
+                TItemView itemView = MakeItemView(owner, null);
+                ((ViewBase<TItemEntity>)(object)itemView).BeginAdd(Activator.CreateInstance<TItemEntity>());
+                return itemView;
+            };
             foreach (TItemEntity itemEntity in (entities ?? Enumerable.Empty<TItemEntity>()).ToList())
                 listView.Add(MakeItemView(owner, itemEntity));
             var removed = new List<TItemEntity>();

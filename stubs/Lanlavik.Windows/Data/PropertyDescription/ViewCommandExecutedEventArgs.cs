@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.ViewCommandExecutedEventArgs: a
 // view command runs on a view.
 using System;
+using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
@@ -10,6 +11,12 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         {
             EntityView = entityView;
             Parameter = parameter;
+        }
+
+        /// <summary>The arguments of a view's command run by the code: the view is the command's own.</summary>
+        public ViewCommandExecutedEventArgs(ViewCommand command, object parameter)
+            : this((TView)command.View, parameter)
+        {
         }
 
         public TView EntityView { get; }

@@ -96,6 +96,21 @@ namespace Lanlavik.IC.Core.Tools.Creation
                 Position = position;
         }
 
+        /// <summary>Raised when the point placed is validated, before it is taken back: the listeners take it from
+        /// <see cref="Position"/>.</summary>
+        public event EventHandler Validated;
+
+        /// <summary>Validates the point placed (the user's validate key or the host's command): tells the listeners and starts
+        /// a new placing. False when no point is placed.</summary>
+        public bool Validate()
+        {
+            if (!IsValid)
+                return false;
+            Validated?.Invoke(this, EventArgs.Empty);
+            CancelAll();
+            return true;
+        }
+
         /// <summary>Takes the point back.</summary>
         public void Cancel() => CancelAll();
 

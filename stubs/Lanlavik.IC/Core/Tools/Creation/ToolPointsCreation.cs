@@ -60,6 +60,22 @@ namespace Lanlavik.IC.Core.Tools.Creation
             OnUpdated();
         }
 
+        /// <summary>Raised when the drawing is validated, before its points are dropped: the listeners take the geometry
+        /// drawn from <see cref="Points"/>.</summary>
+        public event EventHandler Validated;
+
+        /// <summary>Validates the drawing (the user's validate key or the host's command): when its points make a valid
+        /// geometry, tells the listeners and starts a new drawing. False when the drawing is not valid (it is kept).</summary>
+        public bool Validate()
+        {
+            if (!IsValid)
+                return false;
+            Validated?.Invoke(this, EventArgs.Empty);
+            _points.Clear();
+            OnUpdated();
+            return true;
+        }
+
         /// <summary>Drops every point.</summary>
         public void CancelAll()
         {
