@@ -16,6 +16,9 @@ namespace Lanlavik.Progiciel.Windows
     {
         public static new Application Current => System.Windows.Application.Current as Application;
 
+        /// <summary>The main window's content: the ribbon and the screen opened.</summary>
+        public Controls.ApplicationControl ApplicationControl { get; set; } = new Controls.ApplicationControl();
+
         /// <summary>Version of the application (the entry assembly's by default).</summary>
         /// <summary>The folder the application runs from.</summary>
         public string ApplicationPath { get; set; } = AppContext.BaseDirectory;

@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.Settings
         Organism = 2,
         /// <summary>Settings of the administrator's master data.</summary>
         AdministratorMData = 3,
+        /// <summary>The administrator's session: the screens then save no filter as the user's.</summary>
+        Administrator = AdministratorMData,
         /// <summary>Settings of the user.</summary>
         User = 4,
         Collection = 5,

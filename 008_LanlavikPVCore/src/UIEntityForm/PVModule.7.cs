@@ -269,7 +269,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 
 			// Only views that are still being added are collected; views whose geometry is not on
 			// the sheet yet are skipped.
-			foreach (IMapObjectView view in this.CurrentItems.Where(o => (o as IMapObjectView).IsAdding))
+			foreach (IMapObjectView view in this.CurrentItems.Where(o => (o as UpdatableObjectBase).IsAdding))
 			{
 				GeometryRef geo = sheet.Get(view.MapObjectId);
 				if (geo != null)

@@ -78,6 +78,13 @@ namespace Lanlavik.Windows.Data
                 SelectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, selected, unselected));
         }
 
+        /// <summary>The same, for items given as another type (the map's views of the items): those that are not items of
+        /// the list's type are passed over.</summary>
+        public void UpdateSelection(System.Collections.IEnumerable select, System.Collections.IEnumerable unselect)
+        {
+            UpdateSelection(select.OfType<TView>().ToList(), unselect.OfType<TView>().ToList());
+        }
+
         public void SelectAll() => UpdateSelection(this.ToList(), Enumerable.Empty<TView>());
 
         public void UnselectAll() => UpdateSelection(Enumerable.Empty<TView>(), _selectedItems.ToList());

@@ -136,6 +136,37 @@ namespace Lanlavik.Data
                 AddEntity(entity);
         }
 
+        /// <summary>Keeps the entities as those of the query that sets nothing (all the provider gives, loaded elsewhere as the
+        /// loading lists do).</summary>
+        public void AddToCache(IEnumerable<TEntity> entities) => AddToCache(Activator.CreateInstance<TPublicQuery>(), entities);
+
+        /// <summary>Adds the entities to those kept for the query (its cached list made when it has none), each in place of
+        /// the one of its key.</summary>
+        public void AddEntities(TPublicQuery query, IEnumerable<TEntity> entities)
+        {
+            TCachedQuery cachedQuery = ConvertToCachedQuery(query);
+            lock (Entries)
+            {
+                QueryCacheEntry<TCachedQuery, TEntity> entry = Entries.FirstOrDefault(e => Matches(query, cachedQuery, e.Query));
+                if (entry == null)
+                {
+                    entry = new QueryCacheEntry<TCachedQuery, TEntity>(cachedQuery, new List<TEntity>());
+                    Entries.Add(entry);
+                }
+                foreach (TEntity entity in entities ?? Enumerable.Empty<TEntity>())
+                    Put(entry.Entities, entity);
+            }
+        }
+
+        /// <summary>The entities are all those there are: they update the cached queries (as AddEntities does) and become
+        /// those of the query that sets nothing, so that a query of every entity is answered without a load.</summary>
+        public void AddAllEntities(IEnumerable<TEntity> entities)
+        {
+            List<TEntity> list = (entities ?? Enumerable.Empty<TEntity>()).ToList();
+            AddEntities(list);
+            AddToCache(list);
+        }
+
         /// <summary>Takes the entity of the key out of every cached query.</summary>
         public void RemoveEntity(TKey key)
         {

@@ -1,10 +1,11 @@
 // Stand-in for the maker's framework interface Lanlavik.Windows.Data.Internal.IUIModule: a module of the client, the
-// provider of the objects (data providers, caches) its views ask for, its commands run by its manager.
+// provider of the objects (data providers, caches) its views ask for, its commands run by its manager; it announces the
+// changes of its properties, as every view does.
 using Lanlavik.ComponentModel;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public interface IUIModule : IObjectProvider, IHandlersRepository
+    public interface IUIModule : IObjectProvider, IHandlersRepository, System.ComponentModel.INotifyPropertyChanged
     {
         UIModuleManager Manager { get; }
     }

@@ -53,6 +53,20 @@ namespace Lanlavik.PV.Core.Settings
             }
         }
 
+        /// <summary>
+        /// Saves the default filter at that level through the settings service, its violations added to
+        /// <paramref name="result"/>; once saved it is the client's default filter. <paramref name="changedFilters"/> tells
+        /// which parts of it the change touches (farms, departments, harvest year...).
+        /// </summary>
+        public static void SaveDefaultFilterSettings(DefaultFilterSettings filter, PVContextLevel level, ChangedFilters changedFilters, BusinessResult result)
+        {
+            ServiceProviderHelper<ISettingsService>.Instance.SaveDefaultFilter(filter, level, out BusinessResult saveResult);
+            if (saveResult != null)
+                result.Merge(saveResult);
+            if (saveResult == null || !saveResult.HasViolations())
+                UpdateSettings(filter);
+        }
+
         /// <summary>Forgets the settings held: the next need reads them again from the service.</summary>
         public static void ResetSettings()
         {

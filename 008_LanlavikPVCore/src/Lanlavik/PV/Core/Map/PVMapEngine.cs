@@ -7,6 +7,8 @@ using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Tools;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Labels;
+using Lanlavik.PV.Common.Map.Representation;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.Representation;
 
@@ -89,6 +91,59 @@ namespace Lanlavik.PV.Core.Map
 
         /// <summary>The label style of the sheets, by sheet id.</summary>
         public Dictionary<Guid, LabelAspect> LabelStyles { get; } = new Dictionary<Guid, LabelAspect>();
+
+        /// <summary>The aspects the map's objects are drawn with, by id: those set on the objects, as their provider gives
+        /// them or as updated since.</summary>
+        public Dictionary<Guid, Aspect> Aspects { get; } = new Dictionary<Guid, Aspect>();
+
+        /// <summary>The images the point aspects are drawn with; null until an aspect is set.</summary>
+        public IImageProvider Images { get; private set; }
+
+        /// <summary>The user's map settings the map is drawn with (compass, grid, points, labels, traces...); null until set.</summary>
+        public MapUserSettings UserSettings { get; private set; }
+
+        /// <summary>Draws the map with the user's settings from now on.</summary>
+        public void UpdateSettings(MapUserSettings settings)
+        {
+            UserSettings = settings;
+            OnPropertyChanged(nameof(UserSettings));
+        }
+
+        /// <summary>An aspect was modified: the objects drawn with it are drawn with its new state.</summary>
+        public void UpdateAspect(Aspect aspect, IImageProvider images)
+        {
+            if (aspect == null)
+                return;
+            Aspects[aspect.Id] = aspect;
+            Images = images;
+            OnPropertyChanged(nameof(Aspects));
+        }
+
+        /// <summary>
+        /// Sets the aspect of objects of the sheet (object id, aspect id; an empty aspect id: the sheet's default), the
+        /// aspects not yet known read through <paramref name="aspects"/>. The objects the sheet does not hold are passed over.
+        /// </summary>
+        public void SetAspects(Guid sheetId, IAspectProvider aspects, IImageProvider images, List<KeyValuePair<Guid, Guid>> objectAspects)
+        {
+            SheetRef sheet = Content.Map.Sheets.Get(sheetId);
+            if (sheet == null)
+                return;
+            List<Guid> unknown = objectAspects.Select(item => item.Value).Where(id => id != Guid.Empty && !aspects.ContainsKey(id)).Distinct().ToList();
+            if (unknown.Count != 0)
+                aspects.Load(unknown, out Lanlavik.Data.BusinessResult _);
+            Images = images;
+            foreach (KeyValuePair<Guid, Guid> objectAspect in objectAspects)
+            {
+                GeometryRef geometry = sheet.Get(objectAspect.Key);
+                if (geometry == null)
+                    continue;
+                GeoObject geoObject = geometry.Get();
+                geoObject.IdAspect = objectAspect.Value;
+                sheet.Add(geoObject);
+                if (objectAspect.Value != Guid.Empty && aspects.TryGetValue(objectAspect.Value, out Aspect aspect))
+                    Aspects[objectAspect.Value] = aspect;
+            }
+        }
 
         /// <summary>Takes the sheet and its objects out of the map.</summary>
         public void RemoveSheet(Guid sheetId)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
@@ -27,6 +28,22 @@ namespace Lanlavik.PV.Core.Map
         public Func<Guid, string> GetMapObjectLabel { get; set; }
 
         public int TotalCount => _content.Selection.Count;
+
+        /// <summary>Brings the selection up to date with the map: the selected objects no longer on any sheet of the map
+        /// (unloaded, deleted) are unselected, and the selected ones are read again as their sheets hold them now.</summary>
+        public void Update()
+        {
+            List<GeometryRef> selected = _content.Selection.ToList();
+            var current = new List<GeometryRef>();
+            foreach (GeometryRef item in selected)
+            {
+                GeometryRef held = _content.Map.Sheets.Select(sheet => sheet.Get(item.Id)).FirstOrDefault(geometry => geometry != null);
+                if (held != null)
+                    current.Add(held);
+            }
+            _content.Selection.Update(Enumerable.Empty<GeometryRef>(), selected);
+            _content.Selection.Update(current, Enumerable.Empty<GeometryRef>());
+        }
 
         public int SelectedPointsCount => _content.Selection.Count(item => item.Geometry?.GeometryType == GeometryType.Point);
 
