@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common
         public static void StartWait()
         {
             if (Interlocked.Increment(ref _depth) == 1)
-                Wait.DefaultWaitService?.Invoke(true);
+                Wait.DefaultWaitService?.EnableWaitStatus();
         }
 
         public static void StopWait()
@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Common
                 return;
             }
             if (depth == 0)
-                Wait.DefaultWaitService?.Invoke(false);
+                Wait.DefaultWaitService?.DisableWaitStatus();
         }
     }
 }

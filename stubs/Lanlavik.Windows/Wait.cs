@@ -1,46 +1,104 @@
-// Stand-in for the maker's framework class Lanlavik.Wait: the wait status (busy cursor) of the client while a long job
-// runs. The wait service is what shows it; with none (silent mode) nothing is shown.
+// Stand-in for the maker's framework class Lanlavik.Wait: the wait status (busy cursor) and progress of the client while a
+// long job runs, through the wait service that shows it (DefaultWaitService; with none, silent mode, nothing is shown).
+// An instance is one wait with its steps: started on creation (or by Start), ended by Stop or Dispose.
 using System;
-using System.Windows.Input;
 
 namespace Lanlavik
 {
-    public static class Wait
+    public class Wait : IDisposable
     {
-        /// <summary>What shows the wait status; null shows nothing.</summary>
-        public static Action<bool> DefaultWaitService { get; set; } = busy => Mouse.OverrideCursor = busy ? Cursors.Wait : null;
+        /// <summary>What shows the wait status and progress; null shows nothing.</summary>
+        public static IWaitService DefaultWaitService { get; set; } = new WaitService();
 
         /// <summary>Shows the wait status until the dispatcher is idle again.</summary>
-        public static void ShowWaitStatus()
-        {
-            Action<bool> service = DefaultWaitService;
-            if (service == null)
-                return;
-
-            var dispatcher = System.Windows.Threading.Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
-            if (dispatcher == null)
-                return;
-
-            service(true);
-            dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => service(false)));
-        }
-
-        private static int _enabledCount;
+        public static void ShowWaitStatus() => DefaultWaitService?.ShowWaitStatus();
 
         /// <summary>Shows the wait status until as many <see cref="DisableWaitStatus"/> calls have been made.</summary>
-        public static void EnableWaitStatus()
-        {
-            if (_enabledCount++ == 0)
-                DefaultWaitService?.Invoke(true);
-        }
+        public static void EnableWaitStatus() => DefaultWaitService?.EnableWaitStatus();
 
         /// <summary>Ends an <see cref="EnableWaitStatus"/>; the last one ends the wait status.</summary>
-        public static void DisableWaitStatus()
+        public static void DisableWaitStatus() => DefaultWaitService?.DisableWaitStatus();
+
+        private readonly IWaitService _service;
+        private bool _started;
+
+        /// <summary>A wait not started yet (see <see cref="Start"/>), on the default wait service.</summary>
+        public Wait()
         {
-            if (_enabledCount == 0)
-                return;
-            if (--_enabledCount == 0)
-                DefaultWaitService?.Invoke(false);
+            _service = DefaultWaitService;
+        }
+
+        /// <summary>A wait of stepCount steps started at once with that status (with no progress bar when showProgressBar is false: the wait status alone).</summary>
+        public Wait(int stepCount, object status, bool showProgressBar = true)
+            : this()
+        {
+            if (showProgressBar)
+            {
+                _service?.Start(WaitDialogMode.Standard, WaitOptions.None, stepCount, string.Empty, status);
+                _started = true;
+            }
+            else
+            {
+                _service?.EnableWaitStatus();
+            }
+        }
+
+        /// <summary>Starts the wait: maximumStep steps, under that title, with that status.</summary>
+        public void Start(WaitOptions options, int maximumStep, string title, object status)
+        {
+            _service?.Start(WaitDialogMode.Standard, options, maximumStep, title, status);
+            _started = true;
+        }
+
+        /// <summary>Ends the wait.</summary>
+        public void Stop()
+        {
+            if (_started)
+            {
+                _started = false;
+                _service?.Stop();
+            }
+        }
+
+        /// <summary>What the wait tells the user.</summary>
+        public object Status
+        {
+            get => _service?.Status;
+            set
+            {
+                if (_service != null)
+                    _service.Status = value;
+            }
+        }
+
+        /// <summary>The steps done.</summary>
+        public int Position
+        {
+            get => _service?.Position ?? 0;
+            set
+            {
+                if (_service != null)
+                    _service.Position = value;
+            }
+        }
+
+        /// <summary>Moves on count steps.</summary>
+        public void Progress(int count) => _service?.Progress(count);
+
+        /// <summary>Whether the user asked to stop the job.</summary>
+        public bool CheckCancel() => _service?.CheckCancel() ?? false;
+
+        public void Dispose()
+        {
+            if (_started)
+            {
+                Stop();
+            }
+            else
+            {
+                _service?.DisableWaitStatus();
+            }
+            GC.SuppressFinalize(this);
         }
     }
 }

@@ -32,6 +32,12 @@ namespace Lanlavik
             ROUND_HALF_UP = Nearest,
             /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
             Standard = Nearest,
+            /// <summary>The first kind, the usual rounding (the Nearest rounding).</summary>
+            FIRST = Nearest,
+            /// <summary>The default rounding (the Nearest rounding).</summary>
+            Default = Nearest,
+            /// <summary>Towards the nearest value, half away from zero (the Nearest rounding).</summary>
+            TowardsNearest = Nearest,
         ToEven = 4,
         Library = ToEven
     }
@@ -65,6 +71,9 @@ namespace Lanlavik
         {
             return (double)Round(kind, (decimal)value, decimals);
         }
+
+        /// <summary>Whether the two values differ by no more than epsilon.</summary>
+        public static bool AreClose(double first, double second, double epsilon) => System.Math.Abs(first - second) <= epsilon;
 
         public static int Max(int first, int second) => System.Math.Max(first, second);
         public static int Min(int first, int second) => System.Math.Min(first, second);

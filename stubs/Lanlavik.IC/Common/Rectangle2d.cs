@@ -59,6 +59,16 @@ namespace Lanlavik.IC.Common
 
         public Point2d TopLeft => new Point2d(Left, Top);
 
+        public Point2d TopRight => new Point2d(Right, Top);
+
+        public Point2d BottomLeft => new Point2d(Left, Bottom);
+
+        /// <summary>The area of the rectangle (0 for an empty one).</summary>
+        public double Area() => Width * Height;
+
+        /// <summary>The rectangle widened by that distance on each side (narrowed when it is negative).</summary>
+        public Rectangle2d Inflate(double distance) => new Rectangle2d { Left = Left - distance, Right = Right + distance, Bottom = Bottom - distance, Top = Top + distance };
+
         /// <summary>The centre of the rectangle.</summary>
         public Point2d Center() => new Point2d((Left + Right) / 2, (Bottom + Top) / 2);
 

@@ -5,6 +5,14 @@ namespace Lanlavik.IC.Common
 {
     public static class Std
     {
+        /// <summary>Exchanges the two values.</summary>
+        public static void Swap<T>(ref T first, ref T second)
+        {
+            T kept = first;
+            first = second;
+            second = kept;
+        }
+
         /// <summary>
         /// The first index in [first, last) of the sorted list whose item is not less than the value (last when none is).
         /// </summary>

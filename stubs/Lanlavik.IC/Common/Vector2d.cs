@@ -13,6 +13,9 @@ namespace Lanlavik.IC.Common
 
         public double Y { get; set; }
 
+        /// <summary>The angle of the vector with the X axis, in radians, counter-clockwise (-pi to pi).</summary>
+        public double Angle() => System.Math.Atan2(Y, X);
+
         /// <summary>The point moved by the vector.</summary>
         public static Point2d operator +(Vector2d vector, Point2d point) => new Point2d(point.X + vector.X, point.Y + vector.Y);
 

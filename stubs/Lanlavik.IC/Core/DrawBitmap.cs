@@ -104,6 +104,15 @@ namespace Lanlavik.IC.Core
 
         public double ZoomToFitAdjust { get; set; } = 1;
 
+        /// <summary>Whether the user's zooms (wheel, keys) act on the map.</summary>
+        public bool Active { get; set; }
+
+        /// <summary>The smallest scale the user may zoom to; 0: no bound.</summary>
+        public double ScaleMin { get; set; }
+
+        /// <summary>The size of the surface the map is drawn on, in pixels.</summary>
+        public Size DeviceSize => _size;
+
         public Rectangle2d View { get; private set; }
 
         /// <summary>Zooms to the box around the geometries of the visible sheets (nothing changes when they hold none).</summary>

@@ -1,42 +1,33 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Core.GeometryRef: a geometry held by a map sheet, with its id,
-// its aspect and its bounding box.
+// Stand-in for the maker's framework class Lanlavik.IC.Core.GeometryRef: a geometry held by a map sheet (the object as the
+// sheet holds it, with its id, aspect and label), with its bounding box and its visibility.
 using System;
 using Lanlavik.IC.Core.Geometries;
 
 namespace Lanlavik.IC.Core
 {
-    public class GeometryRef
+    public class GeometryRef : GeoObject
     {
         public GeometryRef(Guid id, GeometryBase geometry, Guid idAspect, Bounding bounding)
+            : base(id, geometry, idAspect)
         {
-            Id = id;
-            Geometry = geometry;
-            IdAspect = idAspect;
-            Bounding = bounding;
+            _bounding = bounding;
         }
 
         /// <summary>The object as a sheet holds it.</summary>
         public GeometryRef(GeoObject geoObject)
-            : this(geoObject.Id, geoObject.Geometry, geoObject.IdAspect, geoObject.Geometry?.Bounding)
+            : base(geoObject.Id, geoObject.Geometry, geoObject.IdAspect, geoObject.IdLabelStyle, geoObject.LabelVisible, geoObject.Label, geoObject.LabelPosition)
         {
-            Label = geoObject.Label;
         }
 
-        public Guid Id { get; }
+        private readonly Bounding _bounding;
 
-        public GeometryBase Geometry { get; }
-
-        public Guid IdAspect { get; }
-
-        public Bounding Bounding { get; }
-
-        /// <summary>The label shown on the object; null when none.</summary>
-        public Label Label { get; }
+        /// <summary>The box around the geometry (the one given when the reference was made with one).</summary>
+        public Bounding Bounding => _bounding ?? Geometry?.Bounding;
 
         /// <summary>Whether the geometry is drawn.</summary>
         public bool Visible { get; set; } = true;
 
         /// <summary>A copy of the object held (its id, geometry, aspect and label).</summary>
-        public GeoObject Get() => new GeoObject(Id, Geometry, IdAspect) { Label = Label };
+        public GeoObject Get() => new GeoObject(Id, Geometry, IdAspect, IdLabelStyle, LabelVisible, Label, LabelPosition);
     }
 }

@@ -20,6 +20,20 @@ namespace Lanlavik.IC.Projections
             return degrees * Math.PI / 180d;
         }
 
+        /// <summary>Both coordinates of a point in radians, turned into degrees.</summary>
+        public static Point2d RadToDeg(Point2d point)
+        {
+            return new Point2d(point.X * 180d / Math.PI, point.Y * 180d / Math.PI);
+        }
+
+        /// <summary>An angle written in degrees, minutes and seconds, in radians; negative for the southern or western
+        /// hemisphere.</summary>
+        public static double SexagesimalToRad(double degrees, double minutes, double seconds, bool negative)
+        {
+            double value = DegToRad(Math.Abs(degrees) + minutes / 60d + seconds / 3600d);
+            return negative ? -value : value;
+        }
+
         /// <summary>An angle in radians, turned into degrees.</summary>
         public static double RadToDeg(double radians)
         {

@@ -1,11 +1,8 @@
 using System.Windows;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Windows.Resources;
 using Lanlavik.Windows.Data;
 using Lanlavik.Data;
 using Lanlavik.Windows.Controls;
-using Lanlavik.PV.Common.Abstract;
-using Lanlavik.Windows.Guard;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Map;
 

@@ -1,9 +1,7 @@
-using Lanlavik.ApplicationConfiguration;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.List.Labels;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Labels;
@@ -14,7 +12,6 @@ using Lanlavik.PV.Core.Map.Config.ConfigMap;
 using Lanlavik.PV.Core.Map.Labels;
 using Lanlavik.PV.Core.Map.Representation.ConfigTheme;
 using Lanlavik.PV.Core.Mobility;
-using Lanlavik.PV.Core.Products;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Controls;
@@ -31,26 +28,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Lanlavik.PV.Core.Map.Representation;
-using Lanlavik.PV.Core.VegetativeStage;
-using Lanlavik.PV.Core.List.DecisionTree;
-using Lanlavik.PV.Core.List.PerformanceIndicator;
-using Lanlavik.PV.Core.UIContainers;
-using Lanlavik.PV.Core.List.LegalDegree;
 using Lanlavik.IC.Common;
-using Lanlavik.PV.WebService.Common.Map;
-using Lanlavik.Windows.Controls.CustomButtons;
-using Lanlavik.ImageResources;
-using Lanlavik.Windows.Controls.LabelControl;
-
-using Lanlavik.PV.Core.List.PrecisionLevelFerti;
-using Lanlavik.PV.Core.List.Holdings;
 
 
-using Lanlavik.PV.Core.Products.Production;
 
-using Lanlavik.PV.Core.List.MobilityMap;
-using Lanlavik.MMC;
-using Lanlavik.PV.Core.List.Route;
+
 
 namespace Lanlavik.PV.Core.Map.Representation
 {

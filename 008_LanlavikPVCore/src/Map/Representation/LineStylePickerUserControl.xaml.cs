@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using Lanlavik.Windows.Resources;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Controls;

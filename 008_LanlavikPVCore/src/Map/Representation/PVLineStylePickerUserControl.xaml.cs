@@ -9,7 +9,6 @@ namespace Lanlavik.PV.Core.Map.Representation
     using Lanlavik.Windows;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Lookups;
-    using Lanlavik.Windows.Markup;
     using Lanlavik.Windows.Data;
     using Lanlavik.PV.Common.Map.Representation;
 

@@ -7,10 +7,8 @@ using Lanlavik.Windows.Input;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Engine.Enum;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Map;
@@ -44,15 +42,9 @@ using System.Linq;
 using System.Windows;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.Map.UIMapForm.MapAspect;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.Popup;
 using Lanlavik.PV.Core.List;
-using Lanlavik.PV.Common.Pedology.Description;
-using Lanlavik.PV.Common.Pedology.Layer;
-using Lanlavik.PV.Core.Parcels.Pedology.Layer;
-using Lanlavik.PV.Core.Parcels.Pedology.Description.DescriptionPop;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Map.SIE

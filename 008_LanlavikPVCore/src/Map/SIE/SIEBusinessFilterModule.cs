@@ -5,7 +5,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Geodata.Locality;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map.SIE;
 using Lanlavik.PV.Common.Parcels;
@@ -14,7 +13,6 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.Geodata.Locality;
 using Lanlavik.PV.Core.Map.SIE.InputSIE;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Parcels.Islet;
@@ -22,13 +20,11 @@ using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
-using Lanlavik.Settings;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
-using PV.Common.Contracts.Services;
 
 namespace Lanlavik.PV.Core.Map.SIE
 {

@@ -2,7 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Exceptions;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Representation;

@@ -28,13 +28,11 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.PV.Core.Map.UIMapForm;
     using Lanlavik.PV.Core.Third.Farm;
     using Lanlavik.PV.Core.UIEntityForm;
-    using Lanlavik.PV.Core.UIMap;
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.Query;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Rights;
 

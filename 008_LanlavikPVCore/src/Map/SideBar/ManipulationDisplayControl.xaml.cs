@@ -4,7 +4,6 @@ using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Parcels.Plot.Justification;
 using Lanlavik.Windows.Rights;
 
 namespace Lanlavik.PV.Core.Map.SideBar

@@ -7,7 +7,6 @@ using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Map.SideBar.Localize;
 using Lanlavik.PV.Core.Map.SideBar.Cut;
 using Lanlavik.PV.Core.Map.SideBar.Create;
-using Lanlavik.PV.Core.Map.SideBar.Measure;
 using Lanlavik.PV.Core.Map.SideBar.Hole;
 using Lanlavik.PV.Core.Map.SideBar.Trace;
 using Lanlavik.PV.Core.Map.SideBar.Modify;

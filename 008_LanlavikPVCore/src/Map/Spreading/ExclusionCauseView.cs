@@ -4,17 +4,12 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.Windows.Data.PropertyDescription.Validation;
-using Lanlavik.PV.Common.Map.Extension;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Business;
 using Lanlavik.Rights;
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.CoreMessages;
 using Lanlavik.PV.Core.Map.Spreading;
-using Lanlavik.PV.Common.Data.Domain;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 
 

@@ -7,8 +7,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Map.Spreading;
-    using Lanlavik.PV.Common.Tool;
-    using Lanlavik.PV.Common.Tool.IO;
     using Lanlavik.PV.Core.Map.UIMapForm;
     using Lanlavik.PV.Core.Third.Farm;
     using Lanlavik.Windows.Data;

@@ -7,11 +7,9 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.UIManager;
-using Lanlavik.PV.Core.UIManager.Column;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Validation;
 
 namespace Lanlavik.PV.Core.Map.Spreading
 {

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Map.Spreading.PandalVToProduction;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Third.Farm;

@@ -1,15 +1,8 @@
 using System.Windows;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Core.Client;
 using Lanlavik.PV.Core.Contracts;
-using Lanlavik.PV.Core.Entities;
-using Lanlavik.PV.Core.Map.Spreading.ViewModel;
 using Lanlavik.PV.Engine.Contracts;
-using Lanlavik.PV.Sync.Client.Base;
-using Lanlavik.PV.Sync.Client.Interface;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Resources;
 using IWDDataModel = Lanlavik.Windows.Data;
 
 namespace Lanlavik.PV.Core.Map.Spreading

@@ -9,8 +9,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.Assets.Models;
-    using Lanlavik.PV.Common.Assets.Producers;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Map.Config.Sheet;

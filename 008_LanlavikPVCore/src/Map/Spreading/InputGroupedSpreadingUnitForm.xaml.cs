@@ -1,16 +1,12 @@
 namespace Lanlavik.PV.Core.Map.Spreading
 {
     using Lanlavik.PV.Common.Map.Config.Sheet;
-    using Lanlavik.PV.Common.Tool;
-    using Lanlavik.PV.Core.Third.Agriculturalstakeholder;
     using Lanlavik.PV.Common.Map.Spreading;
     using Lanlavik.PV.Core.Map.UIMapForm;
     using Lanlavik.Progiciel.Windows;
     using Lanlavik.Windows.Data;
-    using Lanlavik.Windows.Data.DataProvider;
     using Lanlavik.Windows.Data.Internal;
     using Lanlavik.Windows.Controls;
-    using Lanlavik.PV.Common.Third.CommunistManagement;
     using System.Windows.Controls;
     using System.Windows;
 

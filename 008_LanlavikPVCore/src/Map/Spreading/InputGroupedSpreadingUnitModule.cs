@@ -15,7 +15,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using PV.Common.Third.Farm;
     using Windows;
     using Lanlavik.Windows.Rights;
-    using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
     using Common.Map.Spreading;
     using InputGroupedSpreadingUnit;
     using Common.Right;

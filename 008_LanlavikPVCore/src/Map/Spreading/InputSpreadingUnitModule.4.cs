@@ -23,7 +23,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.PV.Core.Third.Farm;
     using Lanlavik.PV.Core.UIEntityForm;
     using Lanlavik.Progiciel.Data.PostalAddress;
-    using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows.Lookups;

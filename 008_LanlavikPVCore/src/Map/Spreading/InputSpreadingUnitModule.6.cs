@@ -8,24 +8,13 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using System.Windows;
     using System.Windows.Threading;
     using Lanlavik;
-    using Lanlavik.Annotations;
     using Lanlavik.Data;
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Advice;
     using Lanlavik.PV.Common.BusinessFilter;
-    using Lanlavik.PV.Common.EntityCommon;
-    using Lanlavik.PV.Common.List.Cadastre.City;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.FarmActivity;
-    using Lanlavik.PV.Common.List.Map.Config.Parcel;
-    using Lanlavik.PV.Common.List.Map.Config.Parcel.Color;
-    using Lanlavik.PV.Common.List.Map.Config.Parcel.Kind;
-    using Lanlavik.PV.Common.List.Map.Config.Parcel.Pattern;
-    using Lanlavik.PV.Common.List.Map.Config.Parcel.Sheet;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Common.List.Variety;
-    using Lanlavik.PV.Common.Map.Config.Parcel;
     using Lanlavik.PV.Common.Map.Config.Sheet;
     using Lanlavik.PV.Common.Map.Spreading;
     using Lanlavik.PV.Common.Parcels;
@@ -34,22 +23,9 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Common.Third.Farm;
     using Lanlavik.PV.Core.Advice;
-    using Lanlavik.PV.Core.Config;
     using Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit;
     using Lanlavik.PV.Core.Map.UIMapForm;
     using Lanlavik.PV.Core.Parcels.Plot;
-    using Lanlavik.PV.Core.Rules.Cadastre.City;
-    using Lanlavik.PV.Core.Rules.List.Cadastre.Department;
-    using Lanlavik.PV.Core.Rules.List.Cadastre.State;
-    using Lanlavik.PV.Core.Rules.List.Crop;
-    using Lanlavik.PV.Core.Rules.List.Map.Config.Parcel.Color;
-    using Lanlavik.PV.Core.Rules.List.Map.Config.Parcel.Kind;
-    using Lanlavik.PV.Core.Rules.List.Map.Config.Parcel.Pattern;
-    using Lanlavik.PV.Core.Rules.List.Map.Config.Parcel.Sheet;
-    using Lanlavik.PV.Core.Rules.List.Variety;
-    using Lanlavik.PV.Core.Rules.Map.Config.Sheet;
-    using Lanlavik.PV.Core.Rules.Map.Spreading;
-    using Lanlavik.PV.Core.Rules.Parcels;
     using Lanlavik.PV.Core.Settings;
     using Lanlavik.PV.Core.UIEntityForm;
     using Lanlavik.Rights;
@@ -57,10 +33,8 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.WeakEventManagers;
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Rights;
-    using Lanlavik.Windows.SmartReportBase.Wizards.Rendering.SpecialValues;
 
     /// <summary>
     /// Input form of <see cref = "Lanlavik.PV.Common.Map.Spreading.SpreadingUnit"/>.

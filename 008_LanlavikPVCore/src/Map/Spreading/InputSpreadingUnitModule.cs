@@ -9,7 +9,6 @@ using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.UIEntityForm;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Characteristic;
@@ -21,7 +20,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Advice;
-using Lanlavik.PV.Common.Referential.City.Service;
 using Lanlavik.PV.Core.Characteristic.InputCharacteristic;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Location;
@@ -29,7 +27,6 @@ using Lanlavik.PV.Core.Map.Spreading.Filter;
 using Lanlavik.PV.Core.Map.Spreading.Filter.SpreadingUnitBusinessFilter;
 using Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Referential.City;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Right;
 

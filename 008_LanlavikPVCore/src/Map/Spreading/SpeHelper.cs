@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lanlavik.PV.Core.SPEDeclaration;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.List.Unit;

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Windows.Documents;
 using System.Windows;
 using System.Windows.Markup;
 

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Unit;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Settings.InputSpeSettings;

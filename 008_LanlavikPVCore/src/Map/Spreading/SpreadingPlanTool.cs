@@ -21,7 +21,6 @@ using Lanlavik.PV.Core.Map.Config;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
 using Lanlavik.PV.Core.Map.Spreading.Compute;
 using Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit;
-using Lanlavik.PV.Core.Parameter;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Third.Farm;
 

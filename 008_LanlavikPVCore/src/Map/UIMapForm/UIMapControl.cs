@@ -59,11 +59,8 @@ using Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis;
 using Lanlavik.PV.Core.Map.Secondary.InputSecondaryObject;
 using Lanlavik.PV.Core.Map.PrintingZone.InputPrintingZone;
 using Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit;
-using Lanlavik.PV.Core.Map.Znt.InputExclusionZntZone;
-using Lanlavik.PV.Core.Map.Znt.InputExcludedZntArea;
 using Lanlavik.PV.Core.Map.SIE.InputSIE;
 using Lanlavik.PV.Core.Map.ZDH.InputZDH;
-using Lanlavik.PV.Core.Map.SNA.InputSNA;
 
 using Lanlavik.IC.Core.UI;
 using Lanlavik.Windows;

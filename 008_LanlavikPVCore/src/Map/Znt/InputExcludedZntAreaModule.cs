@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Map.Znt
     using Lanlavik.Data;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.BusinessFilter;
-    using Lanlavik.PV.Core.ClientServices;
     using Lanlavik.PV.Core.Map.UIMapForm;
     using Lanlavik.PV.Core.Map.Znt.Filter;
     using Lanlavik.Windows.Data;

@@ -4,7 +4,6 @@ using Lanlavik.IC.Common.Linq;
 using static Lanlavik.Math;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.CacheOfList;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 

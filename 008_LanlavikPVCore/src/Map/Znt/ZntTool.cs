@@ -168,7 +168,7 @@ namespace Lanlavik.PV.Core.Map.Znt
             seq.Add(SaveZnts(), 10);
 
             // All steps run as one progress sequence behind a wait screen.
-            Wait.Run(seq.Flush(), ApplicationResources.Instance.GetString("Core.Map.Znt.ZntTool.Computing"));
+            Spreading.Wait.Run(seq.Flush(), ApplicationResources.Instance.GetString("Core.Map.Znt.ZntTool.Computing"));
         }
 
         /// <summary>

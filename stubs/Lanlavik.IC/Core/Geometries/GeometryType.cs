@@ -22,6 +22,18 @@ namespace Lanlavik.IC.Core.Geometries
         MultiPoint = 16,
         MultiLine = 17,
         CurvePolygon = 18,
+        /// <summary>A raster cut in tiles (a grid of images).</summary>
+        Grid = 19,
+        /// <summary>A raster of one image, with no grid.</summary>
+        GridelessImage = 20,
+        /// <summary>A rectangle whose corners were moved.</summary>
+        ModifiedRectangle = 21,
+        /// <summary>A raster read from a source of its own (an image file, a tile service).</summary>
+        RasterEx = 22,
+        /// <summary>A rectangle drawn from its top left corner.</summary>
+        RectangleFromTopLeftPoint = 23,
+        /// <summary>The rectangle of a zoom box.</summary>
+        RectangleZoomBox = 24,
         /// <summary>The upper-case name of <see cref="Polygon"/>.</summary>
         POLYGON = Polygon,
         /// <summary>The OGC name of <see cref="MultiLine"/>.</summary>

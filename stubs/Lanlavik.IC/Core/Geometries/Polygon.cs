@@ -9,6 +9,26 @@ namespace Lanlavik.IC.Core.Geometries
             Points = new PointCollection(this);
         }
 
+        /// <summary>The holes of the polygon, each ring's points without the point that closes it (none for an empty polygon).</summary>
+        public System.Collections.Generic.List<System.Collections.Generic.List<Lanlavik.IC.Common.Point2d>> Holes
+        {
+            get
+            {
+                var holes = new System.Collections.Generic.List<System.Collections.Generic.List<Lanlavik.IC.Common.Point2d>>();
+                if (Geometry is NetTopologySuite.Geometries.Polygon polygon)
+                {
+                    foreach (NetTopologySuite.Geometries.LinearRing hole in polygon.Holes)
+                    {
+                        var points = new System.Collections.Generic.List<Lanlavik.IC.Common.Point2d>();
+                        for (int i = 0; i < hole.Coordinates.Length - 1; i++)
+                            points.Add(new Lanlavik.IC.Common.Point2d(hole.Coordinates[i].X, hole.Coordinates[i].Y));
+                        holes.Add(points);
+                    }
+                }
+                return holes;
+            }
+        }
+
         /// <summary>The points of the outer ring (the ring closes by itself); changing them makes the polygon anew, without holes.</summary>
         public PointCollection Points { get; }
 

@@ -11,6 +11,7 @@ namespace Lanlavik.IC.Core.Tools
         private ToolLine _line;
         private ToolPolygon _polygon;
         private ToolHole _hole;
+        private Modification.ToolDeleteHole _deleteHole;
         private ToolDistanceHelper _distanceHelper;
         private ToolUnion _union;
         private ToolAspect _aspect;
@@ -32,6 +33,9 @@ namespace Lanlavik.IC.Core.Tools
         public ToolPolygon Polygon => _polygon ??= Kept(new ToolPolygon(this));
 
         public ToolHole Hole => _hole ??= Kept(new ToolHole(this));
+
+        /// <summary>Takes holes out of the polygon selected on the active sheet.</summary>
+        public Modification.ToolDeleteHole DeleteHole => _deleteHole ??= Kept(new Modification.ToolDeleteHole(this));
 
         /// <summary>The distances shown while drawing.</summary>
         public ToolDistanceHelper DistanceHelper => _distanceHelper ??= Kept(new ToolDistanceHelper());

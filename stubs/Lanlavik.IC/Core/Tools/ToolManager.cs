@@ -14,6 +14,7 @@ namespace Lanlavik.IC.Core.Tools
             Select = new ToolSelect(content);
             Sheet = new ToolSheet(content);
             IO = new ToolIO(content);
+            General = new ToolGeneral(Zoom, size);
             Tools = new List<Tool> { Pan, AngleChange, Attraction, Measure };
         }
 
@@ -49,7 +50,7 @@ namespace Lanlavik.IC.Core.Tools
         public ToolSheet Sheet { get; }
 
         /// <summary>The engine's general settings.</summary>
-        public ToolGeneral General { get; } = new ToolGeneral();
+        public ToolGeneral General { get; }
 
         /// <summary>The icons and geometries of the engine.</summary>
         public ToolIO IO { get; }

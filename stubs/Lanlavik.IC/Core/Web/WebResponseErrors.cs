@@ -10,6 +10,12 @@ namespace Lanlavik.IC.Core.Web
         /// <summary>The service could not be reached (no address, network, time-out, server error).</summary>
         Unreachable = 2,
         /// <summary>The service answered something that could not be read.</summary>
-        InvalidAnswer = 3
+        InvalidAnswer = 3,
+        /// <summary>The service did not answer in time.</summary>
+        Timeout = 4,
+        /// <summary>The service answered (the name of <see cref="None"/> the callers test).</summary>
+        Ok = None,
+        /// <summary>The service answered (the name of <see cref="None"/> the callers test).</summary>
+        Success = None
     }
 }

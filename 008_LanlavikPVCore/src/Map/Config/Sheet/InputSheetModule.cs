@@ -4,11 +4,9 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
     using Lanlavik.Data;
     using Lanlavik.Data.Internal;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.Collections;
     using Lanlavik.PV.Common.Lookup;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Map.Config.Sheet;
-    using Lanlavik.PV.Common.Map.Config.SheetBusinessKind;
     using Lanlavik.PV.Common.Right;
     using Lanlavik.PV.Core.Map.Config.Sheet.InputSheet;
     using Lanlavik.PV.Core.Map.Config.SheetBusinessKind;

@@ -1,7 +1,6 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Events;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Core.Map;
@@ -9,7 +8,6 @@ using Lanlavik.PV.Core.Map.Config.SheetDataSource;
 using Lanlavik.PV.Core.Map.Config.SheetDataSource.InputSheetDataSource;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.UIEntityList;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

@@ -1,7 +1,5 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;

@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Map;
     using Lanlavik.PV.Common.Right;
-    using Lanlavik.PV.Core.Client.FieldProducts.Map.Config.SheetBusinessKind;
     using Lanlavik.Progiciel.Windows;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Rights;

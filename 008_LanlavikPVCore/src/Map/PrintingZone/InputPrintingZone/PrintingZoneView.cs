@@ -10,8 +10,6 @@ using Lanlavik.PV.Core.Map.Converter;
 using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Printing;
-using Lanlavik.PV.Core.Printing.ReportPageNumberManager;
-using Lanlavik.PV.Core.Printing.ReportPageNumberManager.ViewModels;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.Data;
 using Lanlavik.IC.Core;

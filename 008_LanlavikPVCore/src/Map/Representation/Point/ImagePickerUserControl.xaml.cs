@@ -9,7 +9,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Lookups.Managers;
 
 namespace Lanlavik.PV.Core.Map.Representation.Point {
     /// <summary>

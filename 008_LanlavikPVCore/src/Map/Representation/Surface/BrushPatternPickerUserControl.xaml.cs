@@ -9,7 +9,6 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.Core.Map.Representation.MapObjectEditor.LookupProjections;
 
 namespace Lanlavik.PV.Core.Map.Representation.Surface
 {

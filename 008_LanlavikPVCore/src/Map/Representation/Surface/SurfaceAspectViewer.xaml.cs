@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using PV.Common.Map.Representation;
 using Lanlavik.IC.Core.Representation;
 using Lanlavik.PV.Common.Map.Representation;
 

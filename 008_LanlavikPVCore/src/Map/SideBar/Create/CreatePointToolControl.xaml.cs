@@ -1,8 +1,6 @@
 using Lanlavik.Windows;
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.SidebarControl;
-using Lanlavik.PV.Core.Map.Maplink;
-using Lanlavik.PV.Core.Map.SideBar.Shared;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using System.Text;
 using System.Windows;

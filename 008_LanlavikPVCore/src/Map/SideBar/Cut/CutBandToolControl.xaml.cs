@@ -1,5 +1,4 @@
 using Lanlavik.IC.Core.Tools.Cut;
-using Lanlavik.PV.Common.Tools;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Windows;
 using System;

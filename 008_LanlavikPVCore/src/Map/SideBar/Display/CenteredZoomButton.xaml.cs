@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Entities.Settings;
-using Lanlavik.PV.Core.Entities.Display;
 using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.Map.SideBar.Display

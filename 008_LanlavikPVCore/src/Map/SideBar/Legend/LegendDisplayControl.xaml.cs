@@ -1,23 +1,18 @@
 using System.Windows.Controls;
 using Lanlavik.IC.Common;
-using Lanlavik.PV.Common.Representation;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows;
-using Lanlavik.PV.Core.Map.Maplink;
 using Lanlavik.IC.Geodata.Datasets;
 using Lanlavik.IC.Geodata.Styling;
 using Lanlavik;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.Windows.Util;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using System;
-using Lanlavik.PV.Core.Map.SideBar.Shared;
-using Lanlavik.PV.Core.Map.Representation.Helpers;
 
 namespace Lanlavik.PV.Core.Map.SideBar.Legend
 {

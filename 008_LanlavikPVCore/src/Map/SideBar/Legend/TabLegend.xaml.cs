@@ -1,5 +1,3 @@
-using Lanlavik.PV.Core.Map.Maplink;
-using Lanlavik.PV.Common.Representation;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;

@@ -2,11 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.IP.Common;
-using Lanlavik.PV.Common.Contracts.DTO.UI;
-using Lanlavik.PV.Core.Contracts.DTO.Agronomic;
-using Lanlavik.PV.Core.Contracts.DTO.FarmGroup;
-using Lanlavik.PV.Core.Contracts.DTO.Spreading;
 using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying;

@@ -5,7 +5,6 @@ using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Core.Map.Spreading.Filter.SpreadingUnitBusinessFilter;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.Windows.Data;
-using Lanlavik.PV.Common.Third.CommonThird;
 
 namespace Lanlavik.PV.Core.Map.Spreading.Filter
 {

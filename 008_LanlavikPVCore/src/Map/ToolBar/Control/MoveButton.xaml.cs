@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Windows;
 using System.Windows;

@@ -12,13 +12,10 @@ using Lanlavik.PV.Common.Map.Znt;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.BusinessFilter.UCInputExcludedZntZone;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.UIContracts;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Toolbox;
 
 namespace Lanlavik.PV.Core.Map.Znt.Filter
 {

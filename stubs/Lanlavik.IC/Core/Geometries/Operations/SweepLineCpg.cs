@@ -107,6 +107,8 @@ namespace Lanlavik.IC.Core.Geometries.Operations
     {
         NonZero,
         EvenOdd,
+        /// <summary>A point is covered when its winding number is odd: the even-odd rule.</summary>
+        Even = EvenOdd,
         /// <summary>A point is covered when its winding number is positive or negative: the non-zero rule.</summary>
         PositiveNegative = NonZero
     }

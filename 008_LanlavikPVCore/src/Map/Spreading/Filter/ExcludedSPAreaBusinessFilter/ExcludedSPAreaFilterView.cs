@@ -1,11 +1,8 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using Lanlavik.PV.Common.Map.List;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Map.List.Soil;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.Tree;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 

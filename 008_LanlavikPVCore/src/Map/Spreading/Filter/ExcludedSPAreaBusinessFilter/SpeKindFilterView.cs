@@ -1,8 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
-using Lanlavik.PV.Common.Map.List;
 using Lanlavik.PV.Common.Map.Spreading;
-using Lanlavik.PV.Common.Map.List.Soil;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 
