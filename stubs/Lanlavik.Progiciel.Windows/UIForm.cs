@@ -16,7 +16,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Progiciel.Windows
 {
-    public class UIForm : UserControl
+    public class UIForm : UserControl, IDisposable
     {
         private DialogHost _dialogHost;
 
@@ -143,6 +143,23 @@ namespace Lanlavik.Progiciel.Windows
         }
 
         internal void RaiseClosed() => Closed?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>Closes the form if it is still shown; the form is not shown again.</summary>
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>Releases what the form holds (a form of the product's releases its own there).</summary>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing && _dialogHost != null)
+            {
+                _dialogHost.Close();
+                _dialogHost = null;
+            }
+        }
 
         private DialogResult ShowHost()
         {

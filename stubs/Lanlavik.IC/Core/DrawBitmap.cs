@@ -188,6 +188,30 @@ namespace Lanlavik.IC.Core
         public Guid Id { get; }
 
         public AspectSurfaceRef Surface { get; set; }
+
+        /// <summary>How points are drawn (an icon or a mark); null when the aspect draws none.</summary>
+        public AspectPointRef Point { get; set; }
+    }
+
+    /// <summary>How the points of an aspect are drawn: the icon (by id in the engine's images) laid with its relative
+    /// position on the point, blended with a colour, or a mark of that colour; sizes in tenths of a millimetre (a width
+    /// of 0 keeps the icon's proportions from its height).</summary>
+    public class AspectPointRef
+    {
+        public Color Color { get; set; }
+
+        /// <summary>Id of the icon in the engine's images; empty for none.</summary>
+        public string IconId { get; set; } = string.Empty;
+
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+
+        /// <summary>The colour the icon is blended with (white: as it is).</summary>
+        public Color IconBlendColor { get; set; } = Color.White;
+
+        /// <summary>The point of the icon laid on the point, from its bottom left (0, 0) to its top right (1, 1).</summary>
+        public Point2d IconRelativePos { get; set; } = new Point2d(0.5, 0.5);
     }
 
     public class AspectSurfaceRef
@@ -195,6 +219,16 @@ namespace Lanlavik.IC.Core
         public Color FillColor { get; set; }
 
         public LineStyle LineStyle { get; set; }
+
+        public Color LineColor { get; set; }
+
+        /// <summary>Width of the outline, in tenths of a millimetre.</summary>
+        public double LineWidth { get; set; }
+
+        public Color PatternColor { get; set; }
+
+        /// <summary>Id of the icon the surface is hatched with; empty for none.</summary>
+        public string PatternIconId { get; set; } = string.Empty;
     }
 
     public class AspectRefCollection : List<AspectRef>
@@ -202,6 +236,9 @@ namespace Lanlavik.IC.Core
         public bool Contains(Guid id) => this.Any(item => item.Id == id);
 
         public AspectRef Find(Guid id) => this.FirstOrDefault(item => item.Id == id);
+
+        /// <summary>Takes the aspect of that id out; false when there is none.</summary>
+        public bool Remove(Guid id) => RemoveAll(item => item.Id == id) != 0;
 
         public AspectRef Add(Guid id)
         {

@@ -24,6 +24,19 @@ namespace Lanlavik.IC.Core
         /// <summary>The box around the geometry (the one given when the reference was made with one).</summary>
         public Bounding Bounding => _bounding ?? Geometry?.Bounding;
 
+        /// <summary>The style the label is drawn in (its id is <see cref="GeoObject.IdLabelStyle"/>); null when none was given.</summary>
+        public LabelStyleRef LabelStyle
+        {
+            get => _labelStyle != null && _labelStyle.Id == IdLabelStyle ? _labelStyle : null;
+            set
+            {
+                _labelStyle = value;
+                IdLabelStyle = value?.Id ?? Guid.Empty;
+            }
+        }
+
+        private LabelStyleRef _labelStyle;
+
         /// <summary>Whether the geometry is drawn.</summary>
         public bool Visible { get; set; } = true;
 

@@ -17,5 +17,11 @@ namespace Lanlavik.IC.Core
         public ContentSettings Settings { get; } = new ContentSettings();
 
         public AspectRefCollection Aspects { get; } = new AspectRefCollection();
+
+        /// <summary>The label styles its objects name.</summary>
+        public LabelStyleRefCollection LabelStyles { get; } = new LabelStyleRefCollection();
+
+        /// <summary>The images (icons) its aspects name, by id.</summary>
+        public ImageRefCollection Images { get; } = new ImageRefCollection();
     }
 }

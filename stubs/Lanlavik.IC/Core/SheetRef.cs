@@ -39,6 +39,9 @@ namespace Lanlavik.IC.Core
 
         public int Count => _order.Count;
 
+        /// <summary>Ids of the label styles whose labels the sheet draws.</summary>
+        public HashSet<Guid> VisibleLabelStyles { get; } = new HashSet<Guid>();
+
         /// <summary>Adds the object, or replaces the one of the same id.</summary>
         public GeometryRef Add(GeoObject geoObject)
         {

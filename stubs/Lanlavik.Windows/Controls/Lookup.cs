@@ -1,4 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Controls.Lookup (assembly IW.Windows): the field choosing a value among a list.
+// The content of its list (a picker of the screen's own) commits the values chosen and closes the list through the
+// lookup's commands, given itself as parameter: the commands act on the lookup holding it.
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -9,6 +11,59 @@ namespace Lanlavik.Windows.Controls
     {
         /// <summary>Opens the list of the lookup given as parameter.</summary>
         public static ICommand ShowLookupCommand { get; } = new ShowCommand();
+
+        /// <summary>Takes the values chosen in the list of the lookup holding the parameter (raises <see cref="SelectionCommitted"/>).</summary>
+        public static ICommand CommitSelectionCommand { get; } = new HolderCommand(lookup => lookup.SelectionCommitted?.Invoke(lookup, EventArgs.Empty));
+
+        /// <summary>Closes the list of the lookup holding the parameter.</summary>
+        public static ICommand CloseLookupCommand { get; } = new HolderCommand(lookup => lookup.IsDropDownOpen = false);
+
+        /// <summary>Raised when the content of the list commits the values chosen.</summary>
+        public event EventHandler SelectionCommitted;
+
+        /// <summary>The lookup the element is in (the element itself when it is one); null when none holds it.</summary>
+        public static Lookup FindHolder(object element)
+        {
+            var current = element as System.Windows.DependencyObject;
+            while (current != null)
+            {
+                if (current is Lookup lookup)
+                    return lookup;
+                System.Windows.DependencyObject parent = System.Windows.LogicalTreeHelper.GetParent(current);
+                if (parent == null && (current is System.Windows.Media.Visual || current is System.Windows.Media.Media3D.Visual3D))
+                    parent = System.Windows.Media.VisualTreeHelper.GetParent(current);
+                if (parent == null && current is System.Windows.FrameworkElement element2)
+                    parent = element2.TemplatedParent ?? (element2.Parent as System.Windows.Controls.Primitives.Popup)?.PlacementTarget;
+                current = parent;
+            }
+            return null;
+        }
+
+        /// <summary>A command acting on the lookup holding its parameter.</summary>
+        private sealed class HolderCommand : ICommand
+        {
+            private readonly Action<Lookup> _action;
+
+            public HolderCommand(Action<Lookup> action)
+            {
+                _action = action;
+            }
+
+            public event EventHandler CanExecuteChanged
+            {
+                add { CommandManager.RequerySuggested += value; }
+                remove { CommandManager.RequerySuggested -= value; }
+            }
+
+            public bool CanExecute(object parameter) => FindHolder(parameter) != null;
+
+            public void Execute(object parameter)
+            {
+                Lookup lookup = FindHolder(parameter);
+                if (lookup != null)
+                    _action(lookup);
+            }
+        }
 
         private sealed class ShowCommand : ICommand
         {

@@ -167,19 +167,54 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>True when the geometry is valid in the OGC sense (no self-intersection, closed rings...).</summary>
         public bool IsValid() => Geometry != null && Geometry.IsValid;
 
-        /// <summary>The simple parts of the geometry (the polygons of a multi-polygon, the members of a collection).</summary>
-        public IEnumerable<GeometryBase> AsCollectionables()
+        /// <summary>The simple parts of the geometry (the polygons of a multi-polygon, the lines of a multi-line, the members
+        /// of a collection); a simple geometry is its own part. Empty parts are left out.</summary>
+        public virtual IEnumerable<CollectionableGeometryBase> AsCollectionables()
         {
-            if (Geometry == null)
+            if (Geometry == null || Geometry.IsEmpty)
             {
                 yield break;
             }
-            for (int i = 0; i < Geometry.NumGeometries; i++)
+            if (this is CollectionableGeometryBase self && Geometry.NumGeometries == 1 && !(Geometry is GeometryCollection))
             {
-                Geometry part = Geometry.GetGeometryN(i);
-                yield return part is NetTopologySuite.Geometries.Polygon polygon ? new Polygon(polygon, SrsId) : new GeometryBase(part, SrsId);
+                yield return self;
+                yield break;
+            }
+            foreach (CollectionableGeometryBase part in Parts(Geometry, SrsId))
+            {
+                yield return part;
             }
         }
+
+        private static IEnumerable<CollectionableGeometryBase> Parts(Geometry geometry, string srsId)
+        {
+            for (int i = 0; i < geometry.NumGeometries; i++)
+            {
+                Geometry part = geometry.GetGeometryN(i);
+                if (part.IsEmpty)
+                    continue;
+                if (part is GeometryCollection collection)
+                {
+                    foreach (CollectionableGeometryBase inner in Parts(collection, srsId))
+                        yield return inner;
+                    continue;
+                }
+                yield return (CollectionableGeometryBase)FromGeometry(part, srsId);
+            }
+        }
+
+        /// <summary>The map geometry of that kind holding the geometry: a polygon, multi-polygon, line, multi-line, point
+        /// or collection (a bare geometry for the others).</summary>
+        public static GeometryBase FromGeometry(Geometry geometry, string srsId) => geometry switch
+        {
+            NetTopologySuite.Geometries.Polygon polygon => new Polygon(polygon, srsId),
+            NetTopologySuite.Geometries.MultiPolygon multiPolygon => new MultiPolygon(multiPolygon, srsId),
+            LineString lineString => new Line(lineString, srsId),
+            MultiLineString multiLineString => new MultiLine(multiLineString, srsId),
+            NetTopologySuite.Geometries.Point point => new Point(point, srsId),
+            GeometryCollection collection => new MultiGeometry(collection, srsId),
+            _ => new GeometryBase(geometry, srsId)
+        };
 
         /// <summary>Reverses the direction of the geometry's lines and rings, in place.</summary>
         public void Reverse()

@@ -3,12 +3,18 @@ using Lanlavik.IC.Common;
 
 namespace Lanlavik.IC.Core.Geometries
 {
-    public class Point : GeometryBase
+    public class Point : CollectionableGeometryBase
     {
         private Point2d _position;
 
         public Point(string srsId) : base(srsId)
         {
+        }
+
+        /// <summary>The point of that geometry.</summary>
+        public Point(NetTopologySuite.Geometries.Point point, string srsId) : base(point, srsId)
+        {
+            _position = point.IsEmpty ? default : new Point2d(point.X, point.Y);
         }
 
         public Point2d Position

@@ -6,7 +6,7 @@ using NetTopologySuite.Geometries;
 
 namespace Lanlavik.IC.Core.Geometries
 {
-    public class Raster : GeometryBase
+    public class Raster : CollectionableGeometryBase
     {
         private Rectangle2d _coordinates;
 

@@ -4,7 +4,7 @@ using Lanlavik.IC.Common;
 
 namespace Lanlavik.IC.Core.Geometries
 {
-    public abstract class Surface : GeometryBase
+    public abstract class Surface : CollectionableGeometryBase
     {
         protected Surface(NetTopologySuite.Geometries.Geometry geometry, string srsId) : base(geometry, srsId)
         {

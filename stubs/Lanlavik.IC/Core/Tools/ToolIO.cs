@@ -10,7 +10,6 @@ namespace Lanlavik.IC.Core.Tools
     public class ToolIO
     {
         private readonly MapEngineRef _content;
-        private readonly Dictionary<string, Bitmap> _icons = new Dictionary<string, Bitmap>();
 
         public ToolIO(MapEngineRef content)
         {
@@ -20,13 +19,11 @@ namespace Lanlavik.IC.Core.Tools
         /// <summary>Keeps a copy of the bitmap as the icon of that id (replacing the one it had).</summary>
         public void LoadIcon(string id, Bitmap bitmap)
         {
-            if (_icons.TryGetValue(id, out Bitmap old))
-                old.Dispose();
-            _icons[id] = new Bitmap(bitmap);
+            _content.Images.Add(id, bitmap);
         }
 
         /// <summary>The icon of that id; null when none is loaded.</summary>
-        public Bitmap GetIcon(string id) => _icons.TryGetValue(id, out Bitmap icon) ? icon : null;
+        public Bitmap GetIcon(string id) => _content.Images.Get(id);
 
         /// <summary>The geometry of that id on that sheet; null when the sheet or the geometry is not there.</summary>
         public GeometryRef GetGeometryRef(Guid sheetId, Guid id) => _content.Map.Sheets.Get(sheetId)?.Get(id);
