@@ -19,5 +19,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// the code the parcels rules give the direct-seeded (next undersown) plot.
         /// </summary>
         public const int TemporaryGrassLand = (int)PVPlotKinds.NextUndersown;
+
+        /// <summary>
+        /// The agricultural parcel, the main plot: with the atypical surfaces, the plots classified by fertilisation method.
+        /// </summary>
+        public const int AgriculturalParcel = (int)PVPlotKinds.Main;
+
+        /// <summary>
+        /// The atypical surface, the farmer's own (virtual) plot, which the ferti plots load beside the main plots.
+        /// </summary>
+        public const int AtypicalSurface = (int)PVPlotKinds.Generic;
     }
 }

@@ -51,6 +51,24 @@ namespace Lanlavik.PV.Common.List.Crop
         CropUsage = Default,
         ReferentialInformations = Reference,
         FertiCrop = FertiIdsOnly,
-        ResidueYieldUnit = AdditionalInfoCropLevel
+        ResidueYieldUnit = AdditionalInfoCropLevel,
+        // The plot, grouped plot and specification screens' crop lookups (008 Parcels): the description (the crop's
+        // kind, species and family, the crops in use), the crop's PAC information, its picture (additional
+        // information), or every level (the specification's crops).
+        Base = Description,
+        BaseInfo = Description,
+        Essential = Description,
+        Type = Description,
+        Specie = Description,
+        CropFamily = Description,
+        Enterprise = Description,
+        UsedCrop = Description,
+        Minimal = Description,
+        SimpleWithShowHiddenAndPreference = Description,
+        InCropInformation = PACSpecification,
+        Picture = AdditionalInfoCropLevel,
+        All = Description | Assosiations | FertiCompleteInfo | FertiBotanicalSpeciesTreatment | CodeFertiCropCropLevel
+            | AdditionalInfoCropLevel | Label | PACSpecification | PurchasingErp | CropMainYieldHarvestRules | CropExport
+            | Reference
     }
 }
