@@ -95,6 +95,14 @@ namespace Lanlavik.PV.Common
         AMA = 50,
         API = 51,
         SI = 52,
-        CompagnieAssurance = 53
+        CompagnieAssurance = 53,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        CENTER = 54,
+        Edu = 55,
+        Portugal = 56,
+        REVHO = 57,
+        RURAL = 58,
+        Referential = 59,
+        Vinfolio = 60
     }
 }

@@ -130,6 +130,32 @@ namespace Lanlavik.PV.Common
         ReferentialDatabase = 256,
         /// <summary>The supplies used in operations: a supply lookup asked for them is not restricted to the farm groups
         /// (Lookup.InformationKind.UsedInOperation); the next free bit.</summary>
-        UsedInOperation = 512
+        UsedInOperation = 512,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        Active = 513,
+        Archive = 514,
+        Atoutvert = 515,
+        Available = 516,
+        AvailableData = 517,
+        Client = 518,
+        Current = 519,
+        Development = 520,
+        DomTom = 521,
+        Evaluable = 522,
+        FR = 523,
+        InUse = 524,
+        IsisProject = 525,
+        Management = 526,
+        MultiCustomer = 527,
+        OnlyCurrentVersion = 528,
+        PVPER = 529,
+        Public = 530,
+        ReadOnly = 531,
+        ReferentialOrUserCreation = 532,
+        SingleCustomer = 533,
+        TNational = 534,
+        Usable = 535,
+        UserAndReferential = 536,
+        UserCreation = 537
     }
 }

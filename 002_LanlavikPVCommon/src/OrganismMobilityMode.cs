@@ -41,6 +41,14 @@ namespace Lanlavik.PV.Common
         ApplicationAdvisor = 19,
         ApplicationFarmer = 20,
         /// <summary>The default filter's name of the mobile mode: its farm groups are those of the synchronisation basket.</summary>
-        Organic = Mobile
+        Organic = Mobile,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        Direct = 21,
+        ExternalMobility = 22,
+        PrescriptionCreationAtHome = 23,
+        READONLY = ReadOnly,
+        ReadOnly = 24,
+        TransitionOff = 25,
+        TransitionOn = 26
     }
 }

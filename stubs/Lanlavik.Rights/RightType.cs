@@ -179,6 +179,23 @@ namespace Lanlavik.Rights
         WRITE = Write,
         input = Write,
         Enabled_Read_Only = Read,
-        READ = Read
+        READ = Read,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        Ask = 35,
+        Change = 36,
+        DenyEdit = 37,
+        Display = 38,
+        Fulfilled = 39,
+        GrantedAccess = 40,
+        Impossible = 41,
+        LimitedWrite = 42,
+        List = 43,
+        Never = 44,
+        Total = 45,
+        U = 46,
+        Unchecked = 47,
+        ViewAndWrite = 48,
+        VisibleNotModifiable = 49,
+        Visualization = 50
     }
 }

@@ -75,5 +75,21 @@ namespace Lanlavik.PV.Common.Fertilizing
         public const string PCN = "PCN";
 
         public const string UnknownMethod = "UnknownMethod";
+
+        /// <summary>
+        /// The label of a method code shown with the ferti results: the application's text of the key
+        /// "Core.Fertilizing.FertiMethod." followed by the code (none without a code); where the inclusive (flat) dose
+        /// was modified by the user, the text of "Core.Fertilizing.FertiMethod.InclusiveDoseModified" follows it.
+        /// </summary>
+        public static string GetFertiMethodName(string methodCode, bool? isInclusiveDoseModified = null)
+        {
+            if (string.IsNullOrEmpty(methodCode))
+                return string.Empty;
+
+            string name = Lanlavik.ApplicationResources.Instance.GetString("Core.Fertilizing.FertiMethod." + methodCode);
+            if (isInclusiveDoseModified == true)
+                name += " " + Lanlavik.ApplicationResources.Instance.GetString("Core.Fertilizing.FertiMethod.InclusiveDoseModified");
+            return name;
+        }
     }
 }

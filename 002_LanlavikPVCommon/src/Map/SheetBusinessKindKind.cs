@@ -458,6 +458,28 @@ namespace Lanlavik.PV.Common.Map
         CadastrialPlot = CadastralPlots,
         Basket = 377,
         StructureElement = 378,
-        Connection = 379
+        Connection = 379,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        CausesExclusion = 380,
+        DigitalSoil = 381,
+        FarmSolEpandage = 382,
+        FarmSolSpotZnt = 383,
+        IslesDomaineParcelles = 384,
+        IslesPPAC = 385,
+        Landmark = 386,
+        ObjetsLineaires = 387,
+        ObjetsSurfaciques = 388,
+        Parcel = 389,
+        Parcellaire = 390,
+        PartsCadastrales = 391,
+        PennaSpreaDetails = 392,
+        SSP = 393,
+        SecondarySheetWithGeometry = 394,
+        SecondarySheetWithProjectedGeometry = 395,
+        WalkingRotationModule = 396,
+        Waste = 397,
+        Watercourse = 398,
+        ZntDetail = 399,
+        Zone = 400
     }
 }

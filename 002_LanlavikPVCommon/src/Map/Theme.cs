@@ -99,6 +99,15 @@ namespace Lanlavik.PV.Common.Map
         VarietyPlanted,
         CULTURAL_ZONE_DENSITY = 94,
         CULTURAL_ZONE_FARM = 95,
-        OBJECTS_REPRESENTATION = 96
+        OBJECTS_REPRESENTATION = 96,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        FutureProductions = 97,
+        ParcelPlantedGrapeClaim = 98,
+        ParcelPlantedGrapeGrassingKinds = 99,
+        ParcelPlantedGrapeNaming = 100,
+        ParcelPlantedGrapeRootstock = 101,
+        ParcelPlantedGrapeVariety = 102,
+        PastProductions = 103,
+        ProductionSituation = 104
     }
 }

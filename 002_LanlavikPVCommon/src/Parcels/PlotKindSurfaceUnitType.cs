@@ -75,6 +75,15 @@ namespace Lanlavik.PV.Common.Parcels
         PlotKind = Plot,
         Ferti = 14,
         Cultural = Crop,
-        Utilisation = SpePlot
+        Utilisation = SpePlot,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        Cadastral = 15,
+        Domain = 16,
+        Farmland = 17,
+        GapDifferenceSurface = 18,
+        Grape = 19,
+        PlotSurface = 20,
+        Treated = 21,
+        WorkProvision = 22
     }
 }

@@ -13,6 +13,7 @@ namespace Lanlavik.Windows.Controls
         Authorized = IncludesAsAuthorized,
         AllowFilter = IncludesAsAuthorized,
         ValidateAllowed = IncludesAsAuthorized,
+        AllowedCharacters = IncludesAsAuthorized,
         /// <summary>The (ASCII) characters are accepted besides the ones the input kind accepts.</summary>
         Ascii = Include,
         /// <summary>The characters are refused.</summary>

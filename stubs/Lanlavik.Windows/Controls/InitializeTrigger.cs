@@ -26,6 +26,14 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The lookup module is activated for the first time.</summary>
         FirstActivation = 9,
         /// <summary>A module was opened from the lookup.</summary>
-        AfterOpenOneUIModule = 10
+        AfterOpenOneUIModule = 10,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        ActiveOnceAtStartup = 11,
+        Autocomplete = 12,
+        Initialized = 13,
+        Insert = 14,
+        OnEditing = 15,
+        Show = 16,
+        UserClick = 17
     }
 }

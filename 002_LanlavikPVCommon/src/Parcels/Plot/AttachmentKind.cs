@@ -48,6 +48,27 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PreviousUndersown = 10,
         /// <summary>A main plot no daughter plot covers (PV.Plot.AttachmentKindId 1, as the plot adder's comment gives it;
         /// the covered ones are 3).</summary>
-        Free = NotVisible
+        Free = NotVisible,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        AttachmentOnly = 11,
+        CROP = 12,
+        Classic = 13,
+        Dropped = 14,
+        Ground = 15,
+        Intermediate = 16,
+        ItemIsMotherPlant = 17,
+        ItemWithMotherPlant = 18,
+        LikeMainCrop = 19,
+        Main = 20,
+        Nothing = 21,
+        Pac = 22,
+        PermanentGrass = 23,
+        Plot = 24,
+        Species = 25,
+        Standalone = 26,
+        TREE = 27,
+        UnderShipping = 28,
+        Undetached = 29,
+        Vine = 30
     }
 }

@@ -56,6 +56,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Lookups.Internal;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;

@@ -23,6 +23,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 	using Lanlavik.Windows.Data;
 	using Lanlavik.Windows.Lookups;
 	using Lanlavik.Windows.Rights;
+	using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
 
 	public class LookupIsletModule : LookupModuleBase<LookupIsletModule, LookupIslet, LookupIsletView, Guid, LookupIsletQuery, EntityViewBase<LookupIsletQuery>>
 	{

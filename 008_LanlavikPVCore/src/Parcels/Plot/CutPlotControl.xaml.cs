@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     using global::Lanlavik.Rights;
     using global::Lanlavik.Windows;
     using global::Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
     using global::Lanlavik.Windows.Scaling;
     using System;
     using System.Globalization;

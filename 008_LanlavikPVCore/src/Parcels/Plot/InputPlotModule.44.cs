@@ -18,6 +18,7 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
+using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -7,7 +7,8 @@ namespace Lanlavik.Windows.Data.Internal
 {
     internal interface IEntityInstanceProperty
     {
-        void SetDefaultValues(object view, object newEntity);
+        /// <summary>Sets the default values of a new entity; true when a handler made it recordable as it stands.</summary>
+        bool SetDefaultValues(object view, object newEntity);
 
         void Initialize(object view, EntityInstancePropertyInitializedTrigger trigger);
 

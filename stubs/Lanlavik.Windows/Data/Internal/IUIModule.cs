@@ -7,5 +7,12 @@ namespace Lanlavik.Windows.Data.Internal
     public interface IUIModule : IObjectProvider
     {
         UIModuleManager Manager { get; }
+
+        /// <summary>The states the module is in (the grouped input...).</summary>
+        Lanlavik.StateCollection States { get; }
+
+        /// <summary>The module's object of T's own description (as the InstanceFor&lt;T&gt;() extension gives it), asked by a
+        /// view of its Module.</summary>
+        T InstanceFor<T>() where T : class => this.InstanceFor(UIModuleBase<object>.DefaultDescription<T>());
     }
 }

@@ -97,13 +97,16 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Starts the edit of a new entity, after its default values are set.</summary>
         public void BeginAdd(TEntity newEntity)
         {
+            bool isRecordable = false;
             foreach (IEntityInstanceProperty instance in InstanceProperties)
-                instance.SetDefaultValues(this, newEntity);
+                isRecordable |= instance.SetDefaultValues(this, newEntity);
             _entity = newEntity;
             _updatingEntity = null;
             BeginEdit();
             IsAdding = true;
             IsAdded = true;
+            if (isRecordable)
+                IsModified = true;
             OnEntitySet(EntityInstancePropertyInitializedTrigger.NewEntity);
         }
 

@@ -35,9 +35,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             (view as ViewBase<TEntity>)?.ClearBusinessResult();
         }
 
-        void IEntityInstanceProperty.SetDefaultValues(object view, object newEntity)
+        bool IEntityInstanceProperty.SetDefaultValues(object view, object newEntity)
         {
-            SetDefaultValues?.Invoke(view, new EntityInstancePropertySetDefaultValuesEventArgs<TEntity, TView>((TView)view, (TEntity)newEntity));
+            var e = new EntityInstancePropertySetDefaultValuesEventArgs<TEntity, TView>((TView)view, (TEntity)newEntity);
+            SetDefaultValues?.Invoke(view, e);
+            return e.IsRecordable;
         }
 
         void IEntityInstanceProperty.Initialize(object view, EntityInstancePropertyInitializedTrigger trigger)

@@ -4,14 +4,11 @@ using System;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public class EntityInstancePropertyBaseEventArgs<TEntity, TView> : EventArgs
+    public class EntityInstancePropertyBaseEventArgs<TEntity, TView> : InputPropertyDescriptorEventArgs<TEntity, TView>
     {
-        public EntityInstancePropertyBaseEventArgs(TView entityView)
+        public EntityInstancePropertyBaseEventArgs(TView entityView) : base(entityView)
         {
-            EntityView = entityView;
         }
-
-        public TView EntityView { get; }
 
         public bool Handled { get; set; }
     }

@@ -10,5 +10,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         }
 
         public TEntity NewEntity { get; }
+
+        /// <summary>Set by a handler when the new entity, with its default values, is to be saved as it stands (the view
+        /// counts as modified without any change of the user).</summary>
+        public bool IsRecordable { get; set; }
     }
 }

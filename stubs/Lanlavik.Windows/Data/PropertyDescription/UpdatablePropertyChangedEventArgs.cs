@@ -5,24 +5,19 @@ using Lanlavik.Data;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public class UpdatablePropertyChangedEventArgs<TEntity, TView, TValue> : EventArgs
+    public class UpdatablePropertyChangedEventArgs<TEntity, TView, TValue> : InputPropertyDescriptorEventArgs<TEntity, TView, TValue>
     {
         public UpdatablePropertyChangedEventArgs(IPropertyDescriptor property, TView entityView, TValue oldValue, TValue currentValue, PropertyChangeTrigger trigger)
+            : base(entityView, currentValue)
         {
             Property = property;
-            EntityView = entityView;
             OldValue = oldValue;
-            CurrentValue = currentValue;
             PropertyChangeTrigger = trigger;
         }
 
         public IPropertyDescriptor Property { get; }
 
-        public TView EntityView { get; }
-
         public TValue OldValue { get; }
-
-        public TValue CurrentValue { get; }
 
         /// <summary>The value that was proposed (the value now held).</summary>
         public TValue ProposedValue => CurrentValue;

@@ -5,22 +5,17 @@ using Lanlavik.Data;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public class UpdatablePropertyChangingEventArgs<TEntity, TView, TValue> : EventArgs
+    public class UpdatablePropertyChangingEventArgs<TEntity, TView, TValue> : InputPropertyDescriptorEventArgs<TEntity, TView, TValue>
     {
         public UpdatablePropertyChangingEventArgs(IPropertyDescriptor property, TView entityView, TValue currentValue, TValue proposedValue, PropertyChangeTrigger trigger)
+            : base(entityView, currentValue)
         {
             Property = property;
-            EntityView = entityView;
-            CurrentValue = currentValue;
             ProposedValue = proposedValue;
             PropertyChangeTrigger = trigger;
         }
 
         public IPropertyDescriptor Property { get; }
-
-        public TView EntityView { get; }
-
-        public TValue CurrentValue { get; }
 
         public TValue ProposedValue { get; set; }
 

@@ -178,6 +178,8 @@ namespace Lanlavik.PV.Common.Map
         UndersownCropPlot = PreviousUndersownPlot,
         MainPlot = 152,
         NextCrop = 153,
-        ALRARIXIslet = 154
+        ALRARIXIslet = 154,
+        /// <summary>The trace of a cadastral plot (any cadastral plot kind but a plot), an object kind of its own (number chosen).</summary>
+        CadastralPlotTrace = 155
     }
 }

@@ -56,6 +56,18 @@ namespace Lanlavik.PV.Common
         /// <summary>The sheet category lookup's name of <see cref="EntityAdded"/>.</summary>
         Saved = EntityAdded,
         /// <summary>The map configuration's name of <see cref="EntityAdded"/>.</summary>
-        OtherEntityChanged = EntityAdded
+        OtherEntityChanged = EntityAdded,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        AfterAdd = 17,
+        BeforeAdd = 18,
+        BeforeDeleteWithPossibleAbort = 19,
+        Cascade = 20,
+        Creation = 21,
+        Detail = 22,
+        EndAction = 23,
+        Exploitation = 24,
+        Master = 25,
+        Read = 26,
+        Workplace = 27
     }
 }

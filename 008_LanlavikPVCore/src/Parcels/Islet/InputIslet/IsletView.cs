@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using Lanlavik.PV.Common.Parcels.Islet;
+using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;

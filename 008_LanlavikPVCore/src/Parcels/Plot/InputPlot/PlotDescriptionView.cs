@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Input Plot.
