@@ -288,6 +288,8 @@ namespace Lanlavik.PV.Common
         /// <summary>A lookup's first load: the items in use and the expired ones (the map configuration's sheets and categories).</summary>
         InitAndExpiration = 272,
         /// <summary>The items matching what the user typed, by id (the map configuration's lookups).</summary>
-        WithId = WithIds
+        WithId = WithIds,
+        /// <summary>The ids and codes alone (the document lookup finding a document by its code).</summary>
+        CodeOnly = Code
     }
 }

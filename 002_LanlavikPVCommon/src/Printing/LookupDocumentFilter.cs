@@ -18,5 +18,11 @@ namespace Lanlavik.PV.Common.Printing
         public bool GetVisibleDocument { get; set; }
 
         public bool NeedsNoneLabel { get; set; }
+
+        /// <summary>The documents already in the document category edited: the lookup does not offer them again.</summary>
+        public List<Guid> DocumentIds { get; set; }
+
+        /// <summary>The document chosen in the document category edited: offered even when in <see cref="DocumentIds"/> or hidden.</summary>
+        public Guid? CurrentDocumentId { get; set; }
     }
 }

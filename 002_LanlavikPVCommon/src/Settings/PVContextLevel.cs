@@ -110,6 +110,39 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>The plot generation saves its settings for the user (the farm and year it generates on are in them).</summary>
         FarmYear = User,
         /// <summary>The plot synthesis settings of the current account ("compte général"): the third's row, else the shared one.</summary>
-        General = User
+        General = User,
+        // Names the printing screens and the settings screens give (008 Printing, Settings): the settings in force for the
+        // user, which the printing settings DALs read from the user's row (the customer's), else the domain's.
+        /// <summary>The level a printing form opens its read-only default filter at, and reads a document's print settings at.</summary>
+        AgroAssociation = User,
+        ByUser = User,
+        Campaign = User,
+        ClientFarm = User,
+        Common = User,
+        Company = User,
+        DebugTesting = User,
+        Document = User,
+        Enterprise = User,
+        Farms = User,
+        Future = User,
+        GlobalFilter = User,
+        Input = User,
+        MySelf = User,
+        Personal = User,
+        Plot = User,
+        PrintingFilter = User,
+        PVApplication = User,
+        Register = User,
+        Report = User,
+        Sector = User,
+        Station = User,
+        Task = User,
+        Tenant = User,
+        /// <summary>The default filter module's own level when none is given: the user's.</summary>
+        Local = User,
+        /// <summary>An asynchronous group print reads its printing settings from the domain's row.</summary>
+        Base = Domain,
+        /// <summary>The settings mode of an administrator editing the default filter given to the users (number chosen).</summary>
+        FromAdmin = 22
     }
 }

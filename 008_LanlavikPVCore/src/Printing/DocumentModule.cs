@@ -8,6 +8,8 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.PV.Core.Printing
 {
+    using Document = Lanlavik.PV.Common.Printing.Document.Document;
+
     /// <summary>
     /// Binds the print document entity to its view through the common module base; no behaviour of
     /// its own.

@@ -7,6 +7,8 @@ using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Printing.Document
 {
+    using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
+
     /// <summary>
     /// Manager de suppression des catégories de documents.
     /// </summary>

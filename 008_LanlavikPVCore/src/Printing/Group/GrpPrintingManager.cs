@@ -34,6 +34,9 @@ using Lanlavik.PV.Engine.Printing;
 
 namespace Lanlavik.PV.Core.Printing.Group
 {
+	using Document = Lanlavik.PV.Common.Printing.Document.Document;
+	using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
+
 	public class GrpPrintingManager
 	{
 		private readonly ObjectContext _context;

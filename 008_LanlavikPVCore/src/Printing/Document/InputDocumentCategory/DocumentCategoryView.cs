@@ -10,6 +10,8 @@ using Lanlavik.PV.Common.Printing.Document;
 
 namespace Lanlavik.PV.Core.Printing.Document.InputDocumentCategory
 {
+    using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
+
 #region DocumentCategoryView
 public partial class DocumentCategoryView : EntityViewBase<DocumentCategory>
 {

@@ -7,6 +7,9 @@ using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Printing.Group.GrpPrinting
 {
+    using Document = Lanlavik.PV.Common.Printing.Document.Document;
+    using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
+
     /// <summary>
     /// EntityView DocumentCategoryView
     /// <para>Généré par _Templates/_Models/ClassView.vm</para> 

@@ -8,6 +8,8 @@ using System.CodeDom.Compiler;
 
 namespace Lanlavik.PV.Core.Printing.Group.GrpPrinting
 {
+	using Document = Lanlavik.PV.Common.Printing.Document.Document;
+
 	public class DocumentView : EntityViewBase<Document> 
 	{
         public bool IsChecked
