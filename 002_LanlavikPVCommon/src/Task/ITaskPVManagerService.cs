@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
+using Lanlavik.Data.Task;
+using Lanlavik.Progiciel.Data.Treatment;
 
 namespace Lanlavik.PV.Common.Task
 {
     /// <summary>
     /// Contract of the task service (TaskPVManagerService): the task log ("tableau de suivi") and its technical,
-    /// business and synthetic entries.
+    /// business and synthetic entries; the status and report of the queued tasks.
     /// </summary>
     public interface ITaskPVManagerService
     {
@@ -23,5 +25,17 @@ namespace Lanlavik.PV.Common.Task
         BusinessResult<List<TaskPVBusinessLogging>> LoadTaskPVBusinessLogs(Guid taskPVLogId, ConnectBase connect = null);
 
         BusinessResult<TaskPV> GetTaskPV(Guid taskPVId);
+
+        /// <summary>Sets the status of a queued task.</summary>
+        BusinessResult UpdateQueueTaskStatus(Guid queueTaskId, QueueTaskStatus status);
+
+        /// <summary>Sets the status of queued tasks.</summary>
+        BusinessResult UpdateQueueTasksStatus(IEnumerable<Guid> queueTasksIds, QueueTaskStatus status);
+
+        /// <summary>Sets the status of queued tasks, with the cause of the change.</summary>
+        BusinessResult UpdateQueueTasksStatus(IEnumerable<Guid> queueTasksIds, QueueTaskStatus status, string updateCause);
+
+        /// <summary>Writes a report and a final state in the execution records of queued tasks.</summary>
+        BusinessResult UpdateTasksTreatmentReport(IEnumerable<Guid> queueTaskIds, string reportComment, TreatmentState treatmentState);
     }
 }

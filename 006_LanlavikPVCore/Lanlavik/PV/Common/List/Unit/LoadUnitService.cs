@@ -6,7 +6,7 @@ using Lanlavik.PV.Common.Parcels;
 namespace Lanlavik.PV.Common.List.Unit
 {
     /// <summary>Reads units the settings point at.</summary>
-    public partial class LoadUnitService
+    public partial class LoadUnitService : ILoadUnitService
     {
         /// <summary>The surface unit set for the plot kind in the domain's unit settings (PV.PlotKindSurfaceUnit); null when none is set.</summary>
         public static Unit LoadPlotKindSurfaceUnit(PlotKindSurfaceUnitType plotKind, ConnectBase connect, out BusinessResult businessResult)
