@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Lanlavik.Windows;
+using Lanlavik.Progiciel.Windows.Host;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Input;
 

@@ -1,10 +1,10 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Host.UIContentPresenter: shows forms inside a content presenter
+// Stand-in for the maker's framework class Lanlavik.Progiciel.Windows.Host.UIContentPresenter: shows forms inside a content presenter
 // of a screen (one at a time, the last shown on top) and closes them.
 using System.Collections.Generic;
 using System.Windows.Controls;
 using Lanlavik.Progiciel.Windows;
 
-namespace Lanlavik.Windows.Host
+namespace Lanlavik.Progiciel.Windows.Host
 {
     public class UIContentPresenter
     {
@@ -37,11 +37,16 @@ namespace Lanlavik.Windows.Host
             return true;
         }
 
-        /// <summary>Closes every form shown, the last first.</summary>
-        public void CloseAll()
+        /// <summary>Closes every form shown, the last first; false when one of them refuses to close (it stays shown,
+        /// with the forms shown before it).</summary>
+        public bool CloseAll()
         {
             for (int i = _forms.Count - 1; i >= 0; i--)
-                Close(_forms[i]);
+            {
+                if (!Close(_forms[i]))
+                    return false;
+            }
+            return true;
         }
     }
 }
