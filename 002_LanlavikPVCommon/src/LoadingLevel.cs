@@ -337,6 +337,8 @@ namespace Lanlavik.PV.Common
         WithLookups = 315,
         WithTranslations = 316,
         WithoutLookup = 317,
-        WithoutReference = 318
+        WithoutReference = 318,
+        /// <summary>The ids and codes alone (the document lookup finding a document by its code).</summary>
+        CodeOnly = Code
     }
 }
