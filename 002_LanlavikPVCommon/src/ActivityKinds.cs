@@ -40,6 +40,8 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("FarmCount", "8192")]
         FarmCount = 8192,
         [EnumValueDescription("ActionOrder", "16384")]
-        ActionOrder = 16384
+        ActionOrder = 16384,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Fertilizing = 32768
     }
 }

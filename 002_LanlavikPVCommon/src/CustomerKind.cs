@@ -95,6 +95,14 @@ namespace Lanlavik.PV.Common
         AMA = 50,
         API = 51,
         SI = 52,
-        CompagnieAssurance = 53
+        CompagnieAssurance = 53,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Admin = 54,
+        Analyse = 55,
+        EndUserOnline = 56,
+        External = 57,
+        NordeDor = 58,
+        StandardHosting = 59,
+        Technical = 60
     }
 }

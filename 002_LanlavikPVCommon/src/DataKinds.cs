@@ -130,6 +130,38 @@ namespace Lanlavik.PV.Common
         ReferentialDatabase = 256,
         /// <summary>The supplies used in operations: a supply lookup asked for them is not restricted to the farm groups
         /// (Lookup.InformationKind.UsedInOperation); the next free bit.</summary>
-        UsedInOperation = 512
+        UsedInOperation = 512,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Agricultural = 513,
+        Alive = 514,
+        ApplicationDb = 515,
+        Association = 516,
+        COMMON = 517,
+        Constant = 518,
+        Culture = 519,
+        Dynamic = 520,
+        Essential = 521,
+        External = 522,
+        File = 523,
+        General = 524,
+        IsBranded = 525,
+        LoadedOnly = 526,
+        Name = 527,
+        NationalCrops = 528,
+        Normal = 529,
+        NotHidden = 530,
+        NotReferential = 531,
+        OADData = 532,
+        Operational = 533,
+        OriginalData = 534,
+        PersonalData = 535,
+        Public = 536,
+        ReferenceOrRuleTables = 537,
+        Simplified = 538,
+        SystemExtract = 539,
+        Technical = 540,
+        Theoretical = 541,
+        Used = 542,
+        UsedOnly = 543
     }
 }

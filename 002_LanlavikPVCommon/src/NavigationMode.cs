@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common
     {
         None,
         Previous,
-        Next
+        Next,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        HarvestYear = 3
     }
 }

@@ -41,6 +41,8 @@ namespace Lanlavik.PV.Common
         ApplicationAdvisor = 19,
         ApplicationFarmer = 20,
         /// <summary>The default filter's name of the mobile mode: its farm groups are those of the synchronisation basket.</summary>
-        Organic = Mobile
+        Organic = Mobile,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Client = 21
     }
 }

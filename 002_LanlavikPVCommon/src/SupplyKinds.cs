@@ -77,6 +77,31 @@ namespace Lanlavik.PV.Common
         OrganicNSupply = 74,
         // The other fuel kinds a PC-format supply kind is current for (with Fuel); numbers chosen.
         FuelSpecificity = 75,
-        MobileFuel = 76
+        MobileFuel = 76,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Adjuvant = Admixture,
+        All = 77,
+        Amendment = 78,
+        Azote = Nitrogenous,
+        Boue = EpurationSludge,
+        EntryLevelSeed = 79,
+        FarmProduct = 80,
+        Fertilizer = 81,
+        FertilizerOAD = 82,
+        FertilizerOADAuto = 83,
+        FertilizerPesticide = 84,
+        Manure = SpreadableManure,
+        OrganicFarmingBiocontrolSubstance = 85,
+        OtherFertilizer = 86,
+        PharmaceuticalProtect = 87,
+        Protect = 88,
+        Seed = 89,
+        SeedFeed = 90,
+        Slurry = LiquidManure,
+        Special = 91,
+        Toxic = 92,
+        Unspecified = None,
+        VeryToxic = 93,
+        WaterMix = 94
     }
 }

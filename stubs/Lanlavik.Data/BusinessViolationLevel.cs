@@ -68,6 +68,8 @@ namespace Lanlavik.Data
         // The import's names: a rule's violation, a strong (blocking) one, an alarm.
         Rule = ErrorInRule,
         Strong = Error,
-        Alarm = Alert
+        Alarm = Alert,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        RequireUserValidate = 28
     }
 }

@@ -71,6 +71,8 @@ namespace Lanlavik.Rights
         Allowed = ReadOnlyAccess,
         Denied = NoAccess,
         Undefined = NoRight,
-        Right_Create = 128
+        Right_Create = 128,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Invoicing = 268435456
     }
 }

@@ -12,6 +12,13 @@ namespace Lanlavik.Windows
         Abort = 4,
         Yes = 5,
         YES = Yes,
-        No = 6
+        No = 6,
+        // The ferti, equipment and farm-labour dialogs' results: validated (Valid, ClickOk_UpdateResult) and their own.
+        ClickOk_UpdateResult = OK,
+        Duplication = 7,
+        Error = 8,
+        Retry = 9,
+        Valid = OK,
+        YesToAll = 10
     }
 }

@@ -33,7 +33,12 @@ namespace Lanlavik
             /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
             Standard = Nearest,
         ToEven = 4,
-        Library = ToEven
+        Library = ToEven,
+            // The ferti result views' names of the usual rounding (half away from zero).
+            Default = Nearest,
+            HalfUp = Nearest,
+            MidpointRounding = Nearest,
+            ToNearest = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

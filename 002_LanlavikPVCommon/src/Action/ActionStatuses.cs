@@ -109,6 +109,12 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>The export's name of the actions under way.</summary>
         InProgress = ONGOING,
         /// <summary>The planned actions confirmed as done: the import recomputes the ferti calendar of realised actions.</summary>
-        PlanificationConfirmedDone = Realized
+        PlanificationConfirmedDone = Realized,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Computed = 8192,
+        Initialized = 16384,
+        NotYetTaken = 32768,
+        Predicted = 65536,
+        SupplyCount = 131072
     }
 }

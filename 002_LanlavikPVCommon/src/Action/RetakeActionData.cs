@@ -10,6 +10,10 @@ namespace Lanlavik.PV.Common.Action
         KeepExistingAction = 1,
 
         /// <summary>Actions of an operation are converted to advised actions.</summary>
-        Operation = 2
+        Operation = 2,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        FertiBlock = 3,
+        PreviousIntake = 4,
+        RealizedIntake = 5
     }
 }

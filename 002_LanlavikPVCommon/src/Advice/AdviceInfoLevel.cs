@@ -9,6 +9,11 @@ namespace Lanlavik.PV.Common.Advice
         Pasture = 4,
         SpeciesInfo = 8,
         PreviousHarvestYear = 16,
-        Light = Basic
+        Light = Basic,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Advice = 32,
+        All = 64,
+        LightLoading = 128,
+        WithAll = 256
     }
 }

@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common.Advice
         /// <summary>The electronic fertilizing plan (the plot DAL's burying-mode filter on the ferti plots' advice).</summary>
         Electronic = FertiPlot,
         /// <summary>The fertilizing advice the plot merge checks closed before it saves the merged ferti plots.</summary>
-        Commontools = FertiPlot
+        Commontools = FertiPlot,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        OperationRated = 10,
+        Standard = 11
     }
 }

@@ -290,6 +290,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // The import's adds (Cache) and its load of a farm's external thirds by id (ExcludeFarmGroupIds) are no
         // synchronisation either.
         Cache = Complete,
-        ExcludeFarmGroupIds = Complete
+        ExcludeFarmGroupIds = Complete,
+        /// <summary>A botanical species loaded whole, its supply kind with it (the seed lookup's new seed).</summary>
+        LoadSupplyKind = Complete
     }
 }

@@ -15,6 +15,10 @@ namespace Lanlavik.PV.Common.Characteristic
         Alphanumeric = AlphaNumeric,
         Boolean = Logical,
         /// <summary>A quality chosen in the list of the characteristic (the item id is stored).</summary>
-        Quality = List
+        Quality = List,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        ItemList = 8,
+        Number = 9,
+        String = 10
     }
 }

@@ -27,6 +27,12 @@ namespace Lanlavik.PV.Common.Diagnosis
         /// <summary>Shown as compliant (its icon).</summary>
         Compliant = 10,
         /// <summary>Shown as a problem of the service (its icon and tooltip).</summary>
-        APIProblem = 11
+        APIProblem = 11,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Error = 12,
+        NoSettings = 13,
+        OK = 14,
+        TooManyRequests = 15,
+        Unauthorized = 16
     }
 }

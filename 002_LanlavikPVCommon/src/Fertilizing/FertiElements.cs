@@ -74,6 +74,8 @@ namespace Lanlavik.PV.Common.Fertilizing
         Ikk = K,
         Ikmg = Mg,
         Iks = S,
-        Ikca = Ca
+        Ikca = Ca,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        SO3 = 8192
     }
 }

@@ -17,6 +17,15 @@ namespace Lanlavik.PV.Common.Fertilizing
         PrairieAgeGP = 11,
         PrairieAgeGPRET = 12,
         PreviousPastureAge = 13,
-        ShootStop = 14
+        ShootStop = 14,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        CoeffAdjustment = 15,
+        CropList = 16,
+        GroupCut = 17,
+        GroupGrazing = 18,
+        PenultimateCropGroupGrazing = 19,
+        PreviousCropGroupGrazing = 20,
+        Region = 21,
+        Soil = 22
     }
 }

@@ -218,6 +218,15 @@ namespace Lanlavik.PV.Common.Fertilizing
         Waterlogging = 213,
         WinterPluviometry = 214,
         WinterPluviometryId = 215,
-        WinterRainfalls = 216
+        WinterRainfalls = 216,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        EfficiencyInhibitor = 217,
+        FertiCropInCondition = 218,
+        FertiNitrogenDiagnostic = 219,
+        LimeOrganicIntakeFreqGrazingBovines = 220,
+        LimeOrganicIntakeFreqGrazingOvines = 221,
+        LimeOrganicIntakeFreqGrazingPigs = 222,
+        None = 223,
+        NumberOfYearsOfOrgaIntakes = 224
     }
 }

@@ -20,6 +20,17 @@ namespace Lanlavik.PV.Common.Fertilizing
         SimulationTest = 4096,
         UpdatePlotCrop = 8192,
         WS = 16384,
-        WithSowing = 32768
+        WithSowing = 32768,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Any = 65536,
+        Company = 131072,
+        Compute = 262144,
+        Constant = 524288,
+        Element = 1048576,
+        Gap = 2097152,
+        Order = 4194304,
+        Recommendation = 8388608,
+        Save = 16777216,
+        WineList = 33554432
     }
 }

@@ -16,6 +16,10 @@ namespace Lanlavik.PV.Common.Loader
         /// <summary>Page by page from the last loaded id (the action load's threshold).</summary>
         Paginated,
         /// <summary>The actions' own loading (the plot generation's retake of the actions); number past the others.</summary>
-        Action = 5
+        Action = 5,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        AllDatas = 6,
+        ByPage = 7,
+        View = 8
     }
 }

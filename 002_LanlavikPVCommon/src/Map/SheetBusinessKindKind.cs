@@ -458,6 +458,9 @@ namespace Lanlavik.PV.Common.Map
         CadastrialPlot = CadastralPlots,
         Basket = 377,
         StructureElement = 378,
-        Connection = 379
+        Connection = 379,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        F_DEFINE_PLOT = 380,
+        FertiAgro = 381
     }
 }

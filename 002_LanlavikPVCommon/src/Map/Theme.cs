@@ -99,6 +99,9 @@ namespace Lanlavik.PV.Common.Map
         VarietyPlanted,
         CULTURAL_ZONE_DENSITY = 94,
         CULTURAL_ZONE_FARM = 95,
-        OBJECTS_REPRESENTATION = 96
+        OBJECTS_REPRESENTATION = 96,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        CropHistory = 97,
+        Group = 98
     }
 }

@@ -75,6 +75,18 @@ namespace Lanlavik.PV.Common.Parcels
         PlotKind = Plot,
         Ferti = 14,
         Cultural = Crop,
-        Utilisation = SpePlot
+        Utilisation = SpePlot,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Api = 15,
+        Conventional = 16,
+        DefaultRefPlotKindId = 17,
+        DoseSurface = 18,
+        MainPlot = 19,
+        MainSurface = 20,
+        PlotKindSurface = 21,
+        PlotUnit = 22,
+        Silo = 23,
+        SurfaceTotalAgricole = 24,
+        Vineyard = 25
     }
 }

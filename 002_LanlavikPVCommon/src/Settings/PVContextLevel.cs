@@ -110,6 +110,10 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>The plot generation saves its settings for the user (the farm and year it generates on are in them).</summary>
         FarmYear = User,
         /// <summary>The plot synthesis settings of the current account ("compte général"): the third's row, else the shared one.</summary>
-        General = User
+        General = User,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        OtherApplicationContext = 22,
+        Technical = 23,
+        UserProfil = 24
     }
 }

@@ -38,6 +38,26 @@ namespace Lanlavik.PV.Common.Supply
         Fertilizers = Fertilizer,
         PlantProtection = Phyto,
         Amendments = 256,
-        Substrate = 128
+        Substrate = 128,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        AgriSuplly = 512,
+        Agricultural = 1024,
+        Disinfectant = 2048,
+        Fertilize = 4096,
+        FertilizerTreatment = 8192,
+        Fertilizing = 16384,
+        Item = 32768,
+        Liquid = 65536,
+        Pharmaceutical = 131072,
+        Residue = 262144,
+        Robot = 524288,
+        SansPrincipe = 1048576,
+        SeedTreatment = 2097152,
+        Soil = 4194304,
+        SupplyOther = 8388608,
+        VegetalProducts = 16777216,
+        Water = 33554432,
+        WaterFertilizer = 67108864,
+        Waterway = 134217728
     }
 }

@@ -38,6 +38,8 @@ namespace Lanlavik.PV.Common.Third
         EQUIPMENT_SUPPLIER = EquipmentSupplier,
         EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure,
         /// <summary>A producer and receiver of effluents (a land lender of spreading units).</summary>
-        is_effluent_producer_receiver = ProducerReceiverManure
+        is_effluent_producer_receiver = ProducerReceiverManure,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Undefined = 65536
     }
 }

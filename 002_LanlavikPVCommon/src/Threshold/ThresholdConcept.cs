@@ -127,6 +127,12 @@ namespace Lanlavik.PV.Common.Threshold
         PlantedGrape = 74,
         /// <summary>The most imports, and the most exports, loaded at once (the import DAL's thresholds); numbers chosen.</summary>
         ImportNbMax = 75,
-        ExportList = 76
+        ExportList = 76,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        CountAndSumStock = 81,
+        InputActiveSubstanceLookup = 82,
+        LookupSupplyMaximumValue = 83,
+        PhytoCompositionsFromNationalPhytosCreationNumberPerRound = 84,
+        PhytoInput = 85
     }
 }

@@ -26,6 +26,7 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
+using Lanlavik.PV.Engine.Contracts;
 
 namespace Lanlavik.PV.Core.Economic
 {

@@ -3,26 +3,14 @@ using Lanlavik.PV.Common.Fertilizing;
 using System;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.ServiceModel.Configuration;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.ServiceModel;
-using Lanlavik.Projection.ServiceModel.MWC;
-using Lanlavik.Projection.Advice;
-using Lanlavik.Projection.Fertilization;
-using Lanlavik.Metrics;
-using Lanlavik.Projection;
 using System.Windows;
 using Lanlavik.PV.Common.Advice;
-using Lanlavik.Projection.Common;
-using Lanlavik.PV.Common.Settings.Ferti;
 using Lanlavik.PV.Common.Fertilizing.EffluentStock;
-using Lanlavik.Projection.Data;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.PV.Common.Plant;
-using Lanlavik.PV.Common.Plant.PlantRotationPlan;
 using System.Net.Http;
 using HtmlAgilityPack;
-using Lanlavik.PV.Common.Lookups;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

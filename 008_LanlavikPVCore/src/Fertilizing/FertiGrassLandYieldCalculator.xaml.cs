@@ -3,26 +3,22 @@ using System.Windows;
 
 using Lanlavik;
 using Lanlavik.PV.Common.Advice;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Core.Validation;
-using Lanlavik.Settings.Registry;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Fertilizing.EffluentStock;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Reporting;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Plant.PlantRotationPlan;
 using Lanlavik.PV.Common.Parcels.Plot;
 using System.Windows.Controls;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Data.Core;
+using Lanlavik.Rights;
+using Lanlavik.Windows.Host;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Windows.Media;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Engine.Contracts;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -1,5 +1,4 @@
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.Windows.Layout;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.PV.Core.Fertilizing

@@ -23,6 +23,7 @@ using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.SoilKind;
 using Lanlavik.PV.Common.List.SoilKind;
+using Lanlavik.PV.Common;
 using FertiPlotView = Lanlavik.PV.Core.Fertilizing.InputFerti.FertiPlotView;
 
 namespace Lanlavik.PV.Core.Fertilizing

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.BusinessFilters;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.Map.Representation.Legend;
 using Lanlavik.Windows.Data;
 using Lanlavik.Rights;
-using Lanlavik.Windows.Data.Filter;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

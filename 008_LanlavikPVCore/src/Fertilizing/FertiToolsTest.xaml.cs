@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
+using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -15,7 +15,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 
 using Lanlavik.Windows.Lookups;
 
-using Lanlavik.Windows.Resources;
 using Lanlavik.Windows.Host;
 
 using Lanlavik.PV.Common.Settings;
@@ -23,28 +22,24 @@ using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Configuration;
 
 using Lanlavik.PV.Common.Advice;
-using Lanlavik.PV.Common.Settings.Ferti;
-using Lanlavik.PV.Common.Lookups;
 
 using Lanlavik.PV.Common.Fertilizing;
 using System.Windows.Media.Animation;
 using Microsoft.Windows.Controls;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Journey;
-using Lanlavik.PV.Common.Journey.Project;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Core.Action.InputAction;
 using System.ServiceModel;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Fertilizing.EffluentStock;
 using Lanlavik.PV.Core.Fertilizing.Action;
-using Lanlavik.PV.Common.Plant;
 using Lanlavik.PV.Common.Parcels;
 
 using Microsoft.Win32;
 using Lanlavik.Data;
 using Lanlavik.Rights;
+using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

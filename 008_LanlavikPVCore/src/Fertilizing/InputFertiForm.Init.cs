@@ -1,30 +1,14 @@
 namespace Lanlavik.PV.Core.Fertilizing
 {
-    using Lanlavik.PV.Common.Compost;
     using Lanlavik.PV.Common.Fertilizing;
-    using Lanlavik.PV.Common.List.Compound;
-    using Lanlavik.PV.Common.List.CompoundSpecification;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.FertiMethod;
-    using Lanlavik.PV.Common.List.Identificator;
-    using Lanlavik.PV.Common.List.Identificator.PlotProduction;
-    using Lanlavik.PV.Common.List.OpportunityApplicationDate;
-    using Lanlavik.PV.Common.List.SoilAnalysis;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Common.List.Variety;
     using Lanlavik.PV.Common.Location;
     using Lanlavik.PV.Common.Parcels.Islet;
     using Lanlavik.PV.Common.Parcels.Plot;
-    using Lanlavik.PV.Core.Compost;
-    using Lanlavik.PV.Core.Data;
-    using Lanlavik.PV.Core.Identificator;
-    using Lanlavik.PV.Core.Identificator.Primitives;
     using Lanlavik.PV.Core.Location;
-    using Lanlavik.PV.Core.Organic;
     using Lanlavik.PV.Core.Parcels.Islet;
     using Lanlavik.PV.Core.Parcels.Plot;
-    using Lanlavik.PV.Core.Sync.Fertilizing;
-    using Lanlavik.PV.Core.Zoning;
     using Lanlavik.Windows.Data;
 
     /// <summary>

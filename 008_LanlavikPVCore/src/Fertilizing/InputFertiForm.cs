@@ -13,9 +13,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     using Lanlavik.Diagnostics.Tracing;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Fertilizing;
-    using Lanlavik.PV.Common.List.Compound;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.SoilAnalysis;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Location;
     using Lanlavik.PV.Common.Lookup;
@@ -23,26 +21,18 @@ namespace Lanlavik.PV.Core.Fertilizing
     using Lanlavik.PV.Common.Printing;
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Core.BusinessFilter;
-    using Lanlavik.PV.Core.Configurations;
-    using Lanlavik.PV.Core.Fertilizing.CompoundRatio;
     using Lanlavik.PV.Core.Fertilizing.InputFerti;
     using Lanlavik.PV.Core.Fertilizing.Printing;
     using Lanlavik.PV.Core.Location;
     using Lanlavik.PV.Core.Parcels.Islet;
     using Lanlavik.PV.Core.Parcels.Plot;
-    using Lanlavik.PV.Core.Rotation;
-    using Lanlavik.PV.Core.Rotation.RotationSequence;
     using Lanlavik.PV.Core.Settings;
     using Lanlavik.PV.Core.Video;
     using Lanlavik.Progiciel.Windows.Input;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Data;
-    using Lanlavik.Windows.Data.Primitives;
-    using Lanlavik.Windows.Displays;
-    using Lanlavik.Windows.Displays.Primitives;
     using Lanlavik.Windows.Input;
-    using Lanlavik.Windows.Input.Primitives;
     using Lanlavik.Windows.Rights;
 
     /// <summary>

@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Core.Fertilizing
     using Lanlavik.PV.Common.Fertilizing;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Printing;
-    using Lanlavik.PV.Core.Data;
-    using Lanlavik.PV.Core.Fertilizing.InputFertiPlotSelection;
     using Lanlavik.PV.Core.Parcels.Islet;
     using Lanlavik.PV.Core.Parcels.Plot;
     using Lanlavik.Windows.Input;

@@ -21,9 +21,7 @@ using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Operation;
-using Lanlavik.PV.Core.UIControl;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Action.InputFertiAction;
 using Lanlavik.Windows;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Right;
@@ -31,8 +29,6 @@ using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Engine.Diagnosis;
-using Lanlavik.PV.UIContracts.Action.InputAction;
-using Lanlavik.PV.Common.Nutrient.Residues;
 
 
 #pragma warning disable CS1591

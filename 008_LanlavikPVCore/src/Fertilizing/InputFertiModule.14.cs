@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.DialogBox;
-using Lanlavik.PV.Core.Fertilizing.FertilizingRuleService.FertilizingSoilAnalysisRuleService;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Input;
 using System;
@@ -17,12 +16,13 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.ServiceModel;
 using System.Globalization;
 using System.Collections.Generic;
-using Lanlavik.PV.Data.List.Crop;
 using Lanlavik.PV.Core.Fertilizing.EffluentStock;
-using Lanlavik.SparesParts.Commands;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.Windows.Host;
+using Lanlavik.PV.Core.Analysis.SoilAnalysis;
+using Lanlavik.PV.Core.List.Unit;
+using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

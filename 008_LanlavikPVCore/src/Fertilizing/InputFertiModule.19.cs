@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Data;
-using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Lanlavik.Test;
 using Lanlavik.Windows;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
@@ -16,16 +14,11 @@ using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Dictionaries;
-using Lanlavik.PV.Core.Dictionaries.Region;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Holdings;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
-using Lanlavik.PV.Common.TestUtils;
 using Lanlavik.PV.Engine.Diagnosis;
-using Lanlavik.PV.Core.Holdings;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

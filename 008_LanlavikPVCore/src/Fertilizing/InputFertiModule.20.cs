@@ -1,15 +1,12 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
-using Lanlavik.HelpIds;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Diagnosis;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action;

@@ -5,23 +5,16 @@ using System.Linq;
 
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Linq;
-using Lanlavik.Linq.Expressions;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Activity;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Parcels.Footprint;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Weather;
 
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.EntityForm;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
-using Lanlavik.PV.Core.Fertilizing.InputFerti.Navigation;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.Diagnostics;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.ServiceModel;

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Lanlavik.AcceptReject;
-using Lanlavik.Client.Common;
 using Lanlavik.ComponentModel;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.PV.Common;
@@ -13,7 +11,6 @@ using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Model;
-using Lanlavik.PV.Common.Planning;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.List.Crop;
@@ -22,10 +19,9 @@ using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Controls.DataGridView;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.KnowledgeBase;
+using Lanlavik.PV.Engine.Economic.Price;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

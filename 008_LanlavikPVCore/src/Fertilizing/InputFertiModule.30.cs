@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.ParcelsAndCrops.Crop;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.Location;

@@ -1,17 +1,8 @@
 #region Usings
 using Lanlavik.Data;
-using Lanlavik.PV.Client.MoneyWiseControls.Attributes;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Cultivation;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.List.Yield;
-using Lanlavik.PV.Common.OSE;
-using Lanlavik.PV.Common.Parameters;
-using Lanlavik.PV.Common.PersonalParcel;
-using Lanlavik.PV.Common.PopUp;
-using Lanlavik.PV.Common.SupplierProduct;
-using Lanlavik.PV.Core.Cultivation;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;

@@ -3,11 +3,9 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Farm;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Interventions;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.SoilKind;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Logging.UI;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Islet;
@@ -17,18 +15,15 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;
-using Lanlavik.PV.Core.Fertilizing.Standard;
-using Lanlavik.PV.Core.Lookup;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.UIManager;
-using Telerik.Windows.Controls.ScheduleView;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Common.Location;
-using Lanlavik.PV.Common.Settings.UserSettings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -8,11 +8,7 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Core.Flooring;
-using Lanlavik.PV.Common.Rules.Right;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Common.Rules.Common.RightsAction;
-using Lanlavik.PV.Common.Rules.Analysis;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis;
 using Lanlavik.PV.Core.List;
@@ -20,6 +16,10 @@ using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.List.Unit;
+using Lanlavik.PV.Core.Supply;
+using Lanlavik.PV.Core.Third.Farm;
+using System.Windows;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -5,6 +5,7 @@ using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Common.Fertilizing.Fodder;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -4,6 +4,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Common.Fertilizing.Fodder;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Logging;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Fertilizing.Methanation;
 using Lanlavik.PV.Common.Lookup;

@@ -6,7 +6,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.Data.Query;
 
 namespace Lanlavik.PV.Core.Supply

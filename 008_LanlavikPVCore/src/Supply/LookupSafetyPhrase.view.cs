@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DependencyInjection;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Lookup;
 using System;

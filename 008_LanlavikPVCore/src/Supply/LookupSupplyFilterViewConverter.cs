@@ -2,6 +2,7 @@ using Lanlavik.PV.Common.Supply;
 using System;
 using System.Globalization;
 using System.Windows.Data;
+using Lanlavik.PV.Common;
 
  
 namespace Lanlavik.PV.Core.Supply

@@ -6,30 +6,9 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.List.TreatmentKind;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.PV.Common.Parameters;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Common.UIElements;
-using Lanlavik.PV.Common.Exercise;
-using Lanlavik.PV.Common.List.Exercise;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.List.Output;
-using Lanlavik.PV.Common.Specific.InputSpecific;
-using Lanlavik.PV.Common.Specific.OutputSpecific;
-using Lanlavik.PV.Common.List.Specific.InputSpecific;
-using Lanlavik.PV.Common.List.Specific.OutputSpecific;
-using Lanlavik.PV.Common.List.BlockForecast;
-using Lanlavik.PV.Common.BlockForecast;
 using Lanlavik.PV.Core.List;
-using Lanlavik.PV.Core.List.Exercise;
-using Lanlavik.PV.Core.List.Specific.InputSpecific;
-using Lanlavik.PV.Core.List.Specific.OutputSpecific;
-using Lanlavik.PV.Core.List.Output;
-using Lanlavik.PV.Core.List.BlockForecast;
-using Lanlavik.PV.Core.Specific.InputSpecific;
-using Lanlavik.PV.Core.Specific.OutputSpecific;
-using Lanlavik.PV.Core.BlockForecast;
-using Lanlavik.PV.Core.Cooperative;
-using Lanlavik.LoadBalancing;
 
 namespace Lanlavik.PV.Core.Supply
 {

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Core;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System.CodeDom.Compiler;
 using System.Linq;

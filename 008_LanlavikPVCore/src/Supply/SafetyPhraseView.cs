@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Core;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Supply

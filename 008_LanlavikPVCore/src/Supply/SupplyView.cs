@@ -6,7 +6,6 @@ using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.MWC.DataVisual;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 using System.CodeDom.Compiler;

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DependencyInjection;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Supply

@@ -19,6 +19,15 @@ namespace Lanlavik.ServiceModel.Configuration
         /// <summary>Services reached over the internet (https).</summary>
         Net = 8,
         /// <summary>The generic installation (no after-sales code asked).</summary>
-        Generic = 9
+        Generic = 9,
+        // The ferti and other-cost screens' names: none, stand-alone (local), online (internet), the generic base configuration, and their own.
+        Admin = 10,
+        BaseConfig = Generic,
+        Custom = 11,
+        Json = 12,
+        None = Undefined,
+        OnlineService = Net,
+        Stand_alone = Local,
+        V5 = 13
     }
 }

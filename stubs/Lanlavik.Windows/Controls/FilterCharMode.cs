@@ -16,6 +16,8 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The (ASCII) characters are accepted besides the ones the input kind accepts.</summary>
         Ascii = Include,
         /// <summary>The characters are refused.</summary>
-        Reject = 3
+        Reject = 3,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        ReplaceByPlusMinusChar = 4
     }
 }

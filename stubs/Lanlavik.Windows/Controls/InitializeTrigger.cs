@@ -26,6 +26,25 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The lookup module is activated for the first time.</summary>
         FirstActivation = 9,
         /// <summary>A module was opened from the lookup.</summary>
-        AfterOpenOneUIModule = 10
+        AfterOpenOneUIModule = 10,
+        // The supply, fertilizing and economic screens' names: the lookup loading (Loading), the module starting (Launch, ColdStart, Initialization), the control shown (Show, LoadVisualContext), editing entered (BeginEdit), the current item chosen (Select), asked by the code or a button (the others).
+        BeginEdit = EditingEntering,
+        ButtonClick = Custom,
+        ColdStart = Startup,
+        DataClear = 11,
+        Externally = Custom,
+        Force = Custom,
+        FormatModelRestored = 12,
+        Formatting = 13,
+        Initialization = Startup,
+        Launch = Startup,
+        LoadVisualContext = Loaded,
+        Loading = Load,
+        LookUp = Custom,
+        Lookup = Custom,
+        Select = Current,
+        Show = Loaded,
+        TriggerDropDownOpened = Custom,
+        UserInterface = Custom
     }
 }

@@ -21,6 +21,15 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         DeliveredInvoice = 14,
         StockgedInvoice = 15,
         PickedInvoice = 16,
-        AutoConsumedInvoice = 17
+        AutoConsumedInvoice = 17,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Action = 18,
+        DeliveredHarvest = 19,
+        Disposal = 20,
+        PickingAutoConsumption = 21,
+        PickingDelivery = 22,
+        SelfConsumption = 23,
+        StockedHarvest = 24,
+        Throughput = 25
     }
 }

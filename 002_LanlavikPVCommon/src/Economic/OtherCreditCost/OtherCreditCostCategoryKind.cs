@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         OtherCredit = 2,
         Operation = 3,
         ReceiptAndCropOrder = 4,
-        IndemnityProducers = 5
+        IndemnityProducers = 5,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Credit = 6
     }
 }

@@ -6,6 +6,13 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         None = 0,
         Date = 1,
         ForNumberDays = 2,
-        LastOtherCreditCost = 3
+        LastOtherCreditCost = 3,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        BetweenTwoDates = 4,
+        DateIntervalPeriod = 5,
+        LastDays = 6,
+        LastOtherCreaditCost = 7,
+        Month = 8,
+        OtherDates = 9
     }
 }

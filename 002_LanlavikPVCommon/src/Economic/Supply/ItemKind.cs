@@ -50,6 +50,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         InternalTransfertSupplyInput = 27,
         InternalTransfertSupplyOutput = 28,
         MaintenanceOutput = 29,
-        ActionOutput = 30
+        ActionOutput = 30,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        EntryOutput = 31
     }
 }

@@ -16,6 +16,14 @@ namespace Lanlavik.PV.Common.Economic.Supply
         AllInformations = All,
         Full = All,
         IncludingItemSupplyEntries = All,
-        CurrentPlanningActivity = 4
+        CurrentPlanningActivity = 4,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        DistributionAndInventoryDetail = 8,
+        ItemlLevel = 16,
+        ItemsAndPersons = 32,
+        ModuleLevel = 64,
+        SupplyEntryDescription = 128,
+        SupplyItemSupplyEntries = 256,
+        WithResDistInformations = 512
     }
 }

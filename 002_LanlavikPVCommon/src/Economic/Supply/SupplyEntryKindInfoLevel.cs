@@ -7,6 +7,9 @@ namespace Lanlavik.PV.Common.Economic.Supply
         AllInformations = All,
         Third = 1,
         Inventory = 2,
-        DeletedInventoryDelivery = 3
+        DeletedInventoryDelivery = 3,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        WithSupplyEntryKindInfoLevel = 4,
+        WithSupplyEntryKindInvInfoLevel = 5
     }
 }

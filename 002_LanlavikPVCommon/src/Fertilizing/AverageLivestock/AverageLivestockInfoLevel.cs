@@ -10,6 +10,11 @@ namespace Lanlavik.PV.Common.Fertilizing.AverageLivestock
         Distribution = 8,
         Quantity = 16,
         /// <summary>The import's name of the livestock's basic information: its common references.</summary>
-        BasicInfo = CommonRefs
+        BasicInfo = CommonRefs,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Complete = 32,
+        Details = 64,
+        ElementOffline = 128,
+        Full = 256
     }
 }

@@ -31,6 +31,9 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
         ManualAction = 13,
         MineralDispersion = SupplyApplication,
-        OrganicDispersion = SupplyApplication
+        OrganicDispersion = SupplyApplication,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Action = 15,
+        Intake = 16
     }
 }

@@ -36,6 +36,18 @@ namespace Lanlavik.PV.Common.List.Unit
         Concentration = PerVolume,
         MillieqPer100g = Meq,
         MilligramPerKilogram = WRatio,
-        PartsPerMillion = Ratio
+        PartsPerMillion = Ratio,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Absolute = 16384,
+        All = 32768,
+        ContentHectare = 65536,
+        Harvest = 131072,
+        NONE = 262144,
+        Number = 524288,
+        PerHectare = 1048576,
+        Radioactivity = 2097152,
+        Third = 4194304,
+        VolumePerSurface = 8388608,
+        Yield = 16777216
     }
 }

@@ -220,6 +220,20 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NonSpeculativeCrop = 268435456,
         /// <summary>A plot of a PAC specification, associated with the plot of its islet it specifies (number chosen:
         /// the next free bit).</summary>
-        Specification = 536870912
+        Specification = 536870912,
+        // The ferti screens' names: the plot entered and the farm's plots (its utilised agricultural area, SAU) are main
+        // plots, MAIN/PRINCIPAL, SECONDARY, PREVIOUS and NEXT the kinds above, a stubble mowing (FauchageChaumes) a
+        // secondary plot; a meadow and an organic crop take the last two bits.
+        EnterPlot = Main,
+        FarmPlot = Main,
+        FauchageChaumes = Secondary,
+        MAIN = Main,
+        Meadow = 1073741824,
+        NEXT = NextUndersown,
+        Organic = unchecked((int)0x80000000),
+        PREVIOUS = PreviousUndersown,
+        Principal = Main,
+        SAU = Main,
+        SECONDARY = Secondary
     }
 }

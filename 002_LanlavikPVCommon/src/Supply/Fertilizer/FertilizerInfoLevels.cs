@@ -37,6 +37,20 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         FarmstarCodes = 262144,
         Source = 524288,
         TranslatedName = 1048576,
-        AllFertilizerInfos = SupplyDescription | ToxicityDescription | RiskAndSafetyPhrasesDescription | Components | FarmGroupId | Additional | Characteristics | TrackingDocumentAccountingData | Cost
+        AllFertilizerInfos = SupplyDescription | ToxicityDescription | RiskAndSafetyPhrasesDescription | Components | FarmGroupId | Additional | Characteristics | TrackingDocumentAccountingData | Cost,
+        // The fertilizer screen's names: every block (All, AllStandardInfo, Full), the description (Default, Identification),
+        // the toxicity, the risk and safety phrases, the components (ContentDescription) and the costs (GastosDescription,
+        // the Spanish notebook's); the application description and the calibration data take the next bits.
+        All = AllFertilizerInfos,
+        AllStandardInfo = AllFertilizerInfos,
+        ApplicationDescription = 2097152,
+        BaseCalibrationInformationLevel = 4194304,
+        ContentDescription = Components,
+        Default = SupplyDescription,
+        Full = AllFertilizerInfos,
+        GastosDescription = Cost,
+        Identification = SupplyDescription,
+        RiskAndSafetyPhrases = RiskAndSafetyPhrasesDescription,
+        Toxicity = ToxicityDescription
     }
 }

@@ -31,6 +31,11 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Quotations = 8192,
         ReferentialComplement = 16384,
         RgiGroups = 32768,
-        SyncPhytoReto = 65536
+        SyncPhytoReto = 65536,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Article = 131072,
+        Default = 262144,
+        EPhy = 524288,
+        Label = 1048576
     }
 }

@@ -17,7 +17,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.List.Unit;
-using Lanlavik.PV.Core.Parcels.Plot.ActionSynthesis;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

@@ -1,8 +1,6 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Business.Synthesis;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.Windows.Layout;
 using System;
 using System.Windows.Controls;
 

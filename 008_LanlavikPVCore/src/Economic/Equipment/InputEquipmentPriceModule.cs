@@ -4,7 +4,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Economic.Equipment;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Internal;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.Rights;
 using Lanlavik.Windows;

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor
     using System.Windows.Controls.Primitives;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Core.Contracts;
-    using Lanlavik.PV.Engine.Client;
 
     /// <summary>
     /// Interaction logic for InputFarmLaborPriceDetailControl.xaml

@@ -4,22 +4,16 @@ namespace Lanlavik.PV.Core.Economic.Harvest
 	using System.Collections.Generic;
 	using System.Linq;
     using System.Windows;
-	using Lanlavik.Common.Description;
-    using Lanlavik.Common.Entities;
 	using Lanlavik.ComponentModel;
     using Lanlavik.Data;
 	using Lanlavik.IC.Common.Linq;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.Economic.Harvest;
-    using Lanlavik.PV.Contracts.Economic.Harvest;
     using Lanlavik.PV.Core.Action;
-    using Lanlavik.PV.Core.Contracts.Economic.Harvest;
     using Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice;
     using Lanlavik.PV.Core.Economic.Supply;
     using Lanlavik.PV.Core.Harvest;
     using Lanlavik.PV.Core.List.Unit;
-    using Lanlavik.PV.Core.Property;
-    using Lanlavik.PV.Core.Structure.Farm;
     using Lanlavik.PV.Core.Third;
     using Lanlavik.PV.Common.Economic.Supply;
     using Lanlavik.PV.Common.Harvest;
@@ -30,8 +24,6 @@ namespace Lanlavik.PV.Core.Economic.Harvest
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Lookups;
-    using Lanlavik.PV.Common.Structure.Farm;
-    using Lanlavik.Windows.Internal;
 
 	/// <summary>
 	/// User logic for <see cref="InputHarvestInvoiceModule"/>.

@@ -1,6 +1,3 @@
-using Lanlavik.Data.Rules;
-using Lanlavik.PV.Common.Economic.Harvest.InputHarvestInvoice;
-using Lanlavik.PV.Common.List.Seal;
 using Lanlavik.Data;
 using Microsoft.Windows.Controls;
 using Lanlavik.ServiceModel;

@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice;
 using Lanlavik.PV.Core.Economic.Supply;
-using Lanlavik.PV.Core.ExplorerTools;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Core.Third;
@@ -20,7 +19,6 @@ using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.ElementModels;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Economic.Harvest

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.ComponentModel.Composition;
 using System.Linq;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common;
@@ -11,22 +10,13 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice;
-using Lanlavik.PV.Core.Economic.HarvestInvoiceKind;
 using Lanlavik.PV.Core.Economic.Supply;
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.Windows.Behaviors;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.ViewServices;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Supply;
-using Lanlavik.IC.Common.UI.Services;
-using Lanlavik.Data.Query.Expressions;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Data.Query.Path;
-using Lanlavik.PV.Core.Sync.Job;
-using Lanlavik.PV.Common.Supplier;
 
 namespace Lanlavik.PV.Core.Economic.Harvest
 {

@@ -5,8 +5,6 @@ using Lanlavik.IC.Common.Linq;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Harvest.Characteristic;
-using Lanlavik.PV.Common.Harvest.Movement;
-using Lanlavik.PV.Common.List.Supply;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice;

@@ -9,7 +9,6 @@ using Lanlavik.Data;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.ObjectExpert;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Economic;

@@ -8,17 +8,12 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.UIEntityForm;
-using Lanlavik.PV.Common.Internal.Lookup;
-using Lanlavik.PV.Core.Settings.SettingsUI;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Core.Economic.Harvest.InputStockPriceHarvest;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.PV.Core.Classification.Cultures.InputFurnitures.InputActions;
-using Lanlavik.PV.Core.Furniture.VegetalProductList;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.Settings.SettingsUI.DefaultFilterSettings;
 using Lanlavik.PV.Core.Settings.InputDefaultFilterSettings;
 using Lanlavik.Windows.Rights;
 namespace Lanlavik.PV.Core.Economic.Harvest

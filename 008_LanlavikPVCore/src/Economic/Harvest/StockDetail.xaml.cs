@@ -2,7 +2,6 @@ using System.Windows.Input;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.MVC;
 using Lanlavik.PV.Core.Economic.Harvest.InputStockPriceHarvest;
 
 namespace Lanlavik.PV.Core.Economic.Harvest

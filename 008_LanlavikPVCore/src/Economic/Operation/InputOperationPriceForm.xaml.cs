@@ -3,9 +3,7 @@ using System.Windows;
 
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Entitybrowser;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.RelationPropertyDescription;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Rights;
 using BF= Lanlavik.PV.Core.BusinessFilter;

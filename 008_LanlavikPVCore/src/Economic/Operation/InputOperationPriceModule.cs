@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Economic.Enterprise;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.UIManager;

@@ -1,9 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Operation;
 using Lanlavik.PV.Common.DataProvider;
-using Lanlavik.PV.Common.LoadingMode;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.List;
+using Lanlavik.PV.Common.Economic.OtherCreditCost;
 
 namespace Lanlavik.PV.Core.Economic.Operation
 {

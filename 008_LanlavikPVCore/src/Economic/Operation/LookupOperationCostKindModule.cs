@@ -4,6 +4,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Operation;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
+using Lanlavik.PV.Common.Economic.OtherCreditCost;
 
 namespace Lanlavik.PV.Core.Economic.Operation
 {

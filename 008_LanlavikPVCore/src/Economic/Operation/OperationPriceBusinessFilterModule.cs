@@ -9,6 +9,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Globalization;
 using System.Xml.Serialization;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Economic.Operation
 {

@@ -7,7 +7,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Core.Warnings;
 using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
@@ -33,22 +32,12 @@ using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.RowsLayout;
-using Lanlavik.Windows.Controls.SheetGrid;
-using Lanlavik.Windows.Controls.Warnings;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.PropertyDescription.Collections;
-using Lanlavik.Windows.Forms;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Windows.Resources;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Rights.Core;
-using Lanlavik.Windows.Services.Data.Desktop.ServiceHosting;
-using Lanlavik.Windows.Settings;
-using Lanlavik.ExceptionManagement;
 
 namespace Lanlavik.PV.Core.Economic.OtherCreditCost
 {

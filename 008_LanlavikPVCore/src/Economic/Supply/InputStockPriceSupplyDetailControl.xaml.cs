@@ -1,12 +1,9 @@
 using Lanlavik.Windows;
-using Lanlavik.Windows.Commands;
 using Lanlavik.Windows.Input;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Forms.DataGridColumns;
-using Lanlavik.Windows.Behaviours;
 using Lanlavik.PV.Core.Economic.Supply.InputStockPriceSupply;
 
 namespace Lanlavik.PV.Core.Economic.Supply

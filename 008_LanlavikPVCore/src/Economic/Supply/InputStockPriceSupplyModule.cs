@@ -29,7 +29,6 @@ namespace Lanlavik.PV.Core.Economic.Supply
     using Lanlavik.PV.Core.Economic.Supply.InputStockPriceSupply;
     using Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice;
     using Lanlavik.PV.Core.Economic.Supply.Inventory;
-    using Lanlavik.PV.Core.Economic.Supply.SupplyEntry;
     using Lanlavik.PV.Core.Economic.Supply.TransferInvoice;
     using Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice;
     using Lanlavik.PV.Core.Equipment;

@@ -1,3 +1,8 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data;
+using System;
 namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using Lanlavik.Progiciel.Windows;
+using Lanlavik.PV.Common.Settings;
 namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock;
 
 public partial class AverageLivestocksGenerationForm : UIForm

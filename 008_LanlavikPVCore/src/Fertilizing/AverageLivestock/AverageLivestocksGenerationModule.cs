@@ -1,3 +1,13 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Settings;
+using PVCommon = Lanlavik.PV.Common;
+using Lanlavik.Windows.Controls;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.Lookups;
+using System;
+using System.Collections.Generic;
 namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock;
 
 /// <summary>

@@ -1,3 +1,9 @@
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.BusinessFilter;
+using Lanlavik.PV.Common.Lookup;
+using Lanlavik.Windows.Input;
+using System;
+using System.Windows;
 namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock;
 
 public partial class InputAverageLivestockForm : UIEntityForm.UIEntityForm

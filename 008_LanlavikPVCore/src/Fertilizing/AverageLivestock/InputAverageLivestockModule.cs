@@ -22,7 +22,6 @@ using Lanlavik.PV.Common.Settings;
 using System.Windows;
 using Lanlavik.PV.Core.Supply.Fertilizer;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Third.Operator;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.ServiceModel;
 using Lanlavik.ComponentModel;

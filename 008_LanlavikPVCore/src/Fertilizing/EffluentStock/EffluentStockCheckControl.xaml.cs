@@ -2,11 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Lanlavik.Windows;
-using Lanlavik.Windows.UI;
 using rights = Lanlavik.Rights;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
-using Lanlavik.Client;
 using utils = Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Fertilizing.EffluentStock

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Printing.EffluentStock;
 using Lanlavik.PV.Core.Printing.EffluentStock;
 using Lanlavik.PV.Core.Printing.EnvironmentalIndicators;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Reporting.Windows.Viewer;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.UIPVControls;
 using Lanlavik.PV.Core.Printing.NFluxDeclaration;
 
 

@@ -6,6 +6,7 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Core.Parcels.Plot.InputSpecification;
 
 namespace Lanlavik.PV.Core.Fertilizing.FertiCeiling
 {

@@ -5,7 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;
-using Lanlavik.PV.Common.LibMesu.Unit;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List.Unit;

@@ -1,6 +1,5 @@
 using System.Windows;
 using Lanlavik.Windows;
-using Lanlavik.Windows.UI;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

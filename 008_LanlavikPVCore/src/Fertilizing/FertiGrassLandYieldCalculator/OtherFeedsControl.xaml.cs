@@ -1,6 +1,5 @@
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.Primitives;
 
 namespace Lanlavik.PV.Core.Fertilizing.FertiGrassLandYieldCalculator
 {

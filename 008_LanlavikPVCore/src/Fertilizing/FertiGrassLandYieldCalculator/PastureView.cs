@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Lanlavik.Windows;
-using Lanlavik.Windows.UI;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using Lanlavik.PV.Common.Contracts;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Common.UI.UICommonUnitDisplayForm;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.Windows.Data;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote;

@@ -8,8 +8,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote;
-using Lanlavik.Windows.Resources;
-using Lanlavik.Windows.Data.ValueComparability;
 
 namespace Lanlavik.PV.Core.Fertilizing.FertilizerDeliveryNote
 {

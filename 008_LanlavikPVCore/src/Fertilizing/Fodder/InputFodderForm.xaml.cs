@@ -3,24 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Client;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Common.Fodder;
-using Lanlavik.PV.Common.Company;
-using Lanlavik.PV.Common.Administration;
-using Lanlavik.PV.Common.Region;
-using Lanlavik.PV.Common.Animal;
 using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Parcel;
-using Lanlavik.PV.Common.MachineryGroup;
-using Lanlavik.PV.Common.Machinery;
-using Lanlavik.PV.Common.Labor;
-using Lanlavik.PV.Common.Stock;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Core;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.UI;
-using Lanlavik.Windows.UI.UIEntity;
 
 namespace Lanlavik.PV.Core.Fertilizing.Fodder
 {

@@ -1,14 +1,9 @@
 using System;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.FertilizingConstants;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.CustomView;
-using Lanlavik.Windows.Data.Graph;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Framework;
-using Lanlavik.Windows.Rules;
 
 namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 {

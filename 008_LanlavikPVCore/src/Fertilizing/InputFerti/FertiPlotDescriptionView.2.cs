@@ -8,7 +8,6 @@ using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
 using System.Collections.Generic;
-using Lanlavik.PV.Common.Fertilizing.Domain.Abstractions;
 
 namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 {

@@ -5,13 +5,8 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Lanlavik.ApplicationFramework;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.GlobalUserSettings;
-using Lanlavik.GlobalUserSettings.ComponentModel;
-using Lanlavik.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.ConsistencyRule;
 using Lanlavik.PV.Common.Fertilizing;
@@ -23,6 +18,7 @@ using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 {

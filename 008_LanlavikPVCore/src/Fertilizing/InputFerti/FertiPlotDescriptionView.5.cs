@@ -1,10 +1,5 @@
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Common.Data.ViewSharedValidation;
-using Lanlavik.PV.Core.Common.UIControl;
-using Lanlavik.PV.Core.Fertilizing.AsyncTasks;
-using Lanlavik.PV.Core.Fertilizing.ParcelAgriResume;
-using Lanlavik.PV.Rules.Fertilizing.Calcul;
 using Lanlavik.Windows.Data;
 using System;
 

@@ -17,7 +17,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
     // PV.Core.Parcels.Islet
     using Lanlavik.PV.Core.Parcels.Islet;
     // Windows.Data.Context
-    using Lanlavik.Windows.Data.Context;
     // Rights
     using Lanlavik.Rights;
     // Windows.Rights

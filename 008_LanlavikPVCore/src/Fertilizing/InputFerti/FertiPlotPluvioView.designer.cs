@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Core.Model;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;

@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 	using Lanlavik.Windows.Data;
 	using Lanlavik.Windows.Data.PropertyDescription;
 	using Lanlavik.PV.Common.Fertilizing;
-	using Lanlavik.PV.Common.Fertilizing.Parcel.SRV_Engrais;
 	
 	/// <summary>
 	/// Entity view associated with the PreviousInputDescription entity definition.

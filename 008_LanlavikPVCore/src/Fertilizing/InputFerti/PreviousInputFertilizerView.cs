@@ -2,7 +2,6 @@ using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Core.Fertilizing.Resources;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;

@@ -1,7 +1,5 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Data.Query.Options;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

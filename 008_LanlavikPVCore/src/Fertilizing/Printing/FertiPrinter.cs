@@ -1,7 +1,6 @@
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.Printing.Fertilizing;
 
 namespace Lanlavik.PV.Core.Fertilizing.Printing
 {

@@ -6,7 +6,9 @@ namespace Lanlavik.PV.Core.Map.Representation
     public enum LegendValueTypes
 	{
 		String,
-		Integer
+		Integer,
+		// Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+		DateTime = 2
 	}
 	
 	/// <summary>

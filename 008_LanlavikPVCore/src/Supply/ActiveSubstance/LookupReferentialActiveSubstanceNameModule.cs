@@ -1,13 +1,10 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Persistence;
-using Lanlavik.ContractExecutionContext;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Data.Search;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.Supply.ActiveSubstance

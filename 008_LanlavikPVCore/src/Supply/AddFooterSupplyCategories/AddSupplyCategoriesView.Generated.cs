@@ -6,12 +6,8 @@ namespace Lanlavik.PV.Core.Supply.AddFooterSupplyCategories
 
     using Lanlavik.ComponentModel;
     using Lanlavik.Data.Query;
-    using Lanlavik.Data.Query.CodeDom;
-    using Lanlavik.Data.Query.Dom;
-    using Lanlavik.Data.Query.Dom.Criteria;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
-    using Lanlavik.Windows.Data.Input;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Input;
     using Lanlavik.PV.Common.Supply;

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.PV.Core.Orders.Fertilizers;
-using Lanlavik.PV.Core.SynthesisControl;
 using Lanlavik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer

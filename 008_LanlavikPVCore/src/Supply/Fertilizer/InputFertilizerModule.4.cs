@@ -2,21 +2,17 @@ using System;
 using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Crop;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.PV.Common.Supply.Input;
-using Lanlavik.PV.Common.Supply.Packaging;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Supply.Fertilizer.InputFertilizer;
-using Lanlavik.PV.Core.Supply.Packaging.PackingRate;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.DialogBox;
-using Lanlavik.Windows.Formatters;
 using Lanlavik.Windows.Rights;
+using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {

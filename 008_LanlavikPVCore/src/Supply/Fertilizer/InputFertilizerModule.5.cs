@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
     using System.Windows;
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
-    using Lanlavik.Data.Query.Internal;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Lookup;

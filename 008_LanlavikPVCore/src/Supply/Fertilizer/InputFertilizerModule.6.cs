@@ -9,35 +9,23 @@ using System.Windows.Controls;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
-using Lanlavik.PV.Core.Supply.Fertilizer.Supply;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Services;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.UIEntityForm;
-using Lanlavik.PV.Core.EntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Reporting;
-using Lanlavik.Windows.Reporting.BusinessView;
-using Lanlavik.Windows.Services;
-using Lanlavik.Windows.Services.Data;
 using Lanlavik.PV.Core.List;
-using Lanlavik.PV.Core.EntityList;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.List.HarvestYear.ListView;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.Inventory;
-using Lanlavik.PV.Core.Manuring;
-using Lanlavik.PV.Core.Export.Order;
-using Lanlavik.PV.Common.Services.Core;
 using System.Windows;
 using Lanlavik.PV.Core.Supply.Fertilizer.InputFertilizer;
+using Lanlavik.PV.Core.UIEntityForm;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {

@@ -18,6 +18,7 @@ using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.DialogBox;
 using Lanlavik.Windows.Rights;
+using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {

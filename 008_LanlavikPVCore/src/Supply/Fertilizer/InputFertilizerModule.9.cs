@@ -17,6 +17,7 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
+using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer {
     public partial class InputFertilizerModule : PVModule<global::Lanlavik.PV.Common.Supply.Fertilizer.Fertilizer, global::Lanlavik.PV.Core.Supply.Fertilizer.InputFertilizer.FertilizerView> {

@@ -4,10 +4,10 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
-using Lanlavik.PV.Common.List.Interfaces;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Fertilizer;
+using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer {
     public class LookupFertiFertilizerDataProvider : QueryPVDataProviderBase<LookupFertiFertilizerDataProvider, Guid, LookupFertiFertilizer, LookupFertiFertilizerFilter> {

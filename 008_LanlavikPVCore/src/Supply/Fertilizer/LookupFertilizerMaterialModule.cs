@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.Windows.CodeGeneration;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using Lanlavik.ServiceModel;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using Lanlavik.ComponentModel;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {

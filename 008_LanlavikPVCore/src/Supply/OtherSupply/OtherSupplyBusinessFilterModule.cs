@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.OtherSupply;
-using Lanlavik.PV.Common.Supply.Packaging;
 using Lanlavik.PV.Core.BusinessFilter;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Supply.OtherSupply.OtherSupplyBusinessFilter;

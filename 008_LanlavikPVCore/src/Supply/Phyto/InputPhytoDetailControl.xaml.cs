@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.SynthesisControl;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Rights;

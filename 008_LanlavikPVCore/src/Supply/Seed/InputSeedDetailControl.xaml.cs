@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.PV.Core.SynthesisControl;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Input;
 

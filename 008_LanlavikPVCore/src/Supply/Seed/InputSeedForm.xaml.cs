@@ -1,5 +1,4 @@
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.Services;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows;
 

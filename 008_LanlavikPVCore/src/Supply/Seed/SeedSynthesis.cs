@@ -1,4 +1,3 @@
-using Lanlavik.PV.Common.Values;
 
 using System.Windows;
 

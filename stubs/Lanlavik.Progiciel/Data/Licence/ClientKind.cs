@@ -18,6 +18,9 @@ namespace Lanlavik.Progiciel.Data.Licence
         ClientSpecialized = 11,
         ClientSuperAdmin = 12,
         Community = 13,
-        Agricultural = 14
+        Agricultural = 14,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        DemoIndividuel = 15,
+        Individuel = 16
     }
 }

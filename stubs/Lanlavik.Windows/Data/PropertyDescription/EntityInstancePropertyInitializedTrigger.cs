@@ -12,6 +12,19 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The specification screens' name of a view set again on its reloaded entity.</summary>
         Reset = Refresh,
         /// <summary>The initialization only spreads from the view's naming container (its own entity is unchanged).</summary>
-        NamingContainerPropagation = 4
+        NamingContainerPropagation = 4,
+        // The supply, fertilizing and economic screens' names: a new entity (Create, CallCreate, InstanceCreation, NewInstance), an entity set (EntityInstanceSet, Default, Unknown, Item, DocumentView), reloaded (Restore, CollectionChanged).
+        CallCreate = NewEntity,
+        CollectionChanged = Refresh,
+        Create = NewEntity,
+        Default = SetEntity,
+        DocumentView = SetEntity,
+        EntityInstanceSet = SetEntity,
+        InstanceCreation = NewEntity,
+        Item = SetEntity,
+        NewInstance = NewEntity,
+        OutOfRange = 5,
+        Restore = Refresh,
+        Unknown = SetEntity
     }
 }

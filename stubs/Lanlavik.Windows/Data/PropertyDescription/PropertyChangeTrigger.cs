@@ -8,6 +8,15 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         UserInput = 1,
         EntityChanged = 2,
         /// <summary>The plot screens' name of a value the user entered.</summary>
-        UserModification = UserInput
+        UserModification = UserInput,
+        // The supply, fertilizing and economic screens' names: a value the user entered (User, UserInteraction, View, EditedValueUI), set by the code (Setter, Programmatic), or by a reloaded entity (Server, InitializationOfEntityView).
+        EditedValueUI = UserInput,
+        InitializationOfEntityView = EntityChanged,
+        Programmatic = None,
+        Server = EntityChanged,
+        Setter = None,
+        User = UserInput,
+        UserInteraction = UserInput,
+        View = UserInput
     }
 }

@@ -15,6 +15,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The value is computed by the view and stored by none.</summary>
         Virtual = 4,
         /// <summary>The value is the view's own: no entity property of that name is read or written.</summary>
-        Unmapped = 8
+        Unmapped = 8,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Updatable = 16
     }
 }

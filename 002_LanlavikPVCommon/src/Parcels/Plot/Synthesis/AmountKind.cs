@@ -20,5 +20,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         AmountByUnit = PerPlotSurface,
         AmountByQuintal = PerYieldUnit,
         Forecasted = PerExploitation,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Plot = 11,
+        ThousandFoot = 12,
+        Total = 13,
+        Yield = 14
     }
 }

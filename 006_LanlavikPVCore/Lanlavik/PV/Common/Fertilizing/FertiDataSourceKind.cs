@@ -23,6 +23,19 @@ namespace Lanlavik.PV.Common.Fertilizing
         RefTable,
         SoilAnalysisRealised,
         UndefinedSource,
-        UserInput
+        UserInput,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        ANALYZE = 21,
+        CALC = 22,
+        Calculated = 23,
+        Custom = 24,
+        Default = 25,
+        ESTIMATED = 26,
+        Estimate = 27,
+        Estimated = 28,
+        FullMeasured = 29,
+        Measurement = 30,
+        OldSoilAnalysis = 31,
+        SoilAnalysis = 32
     }
 }

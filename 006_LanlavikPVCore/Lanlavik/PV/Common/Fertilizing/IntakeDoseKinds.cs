@@ -26,6 +26,8 @@ namespace Lanlavik.PV.Common.Fertilizing
         fIOrganicIntakeDose = Organic,
         FertilizerMineralNitrogenApports = Mineral,
         FertilizerOrganicNitrogenApports = Organic,
-        Total = Organic | Mineral
+        Total = Organic | Mineral,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        PerAction = 16
     }
 }

@@ -23,6 +23,18 @@ namespace Lanlavik.PV.Common.Fertilizing
         FS = Farmstar,
         Abellio = Abelio,
         [EnumValueDescription("Airinov", "00000000-0000-0000-0000-000000000006")]
-        Airinov = 6
+        Airinov = 6,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        CommandFarmstar = 7,
+        FarmfirstWithDRA = 8,
+        FertiPlot = 9,
+        From_OAD = 10,
+        Irrigation = 11,
+        OADValidateFertilizingKindFertiHiver = 12,
+        V3 = 13,
+        ValidateWithOAD = 14,
+        WithDRA = 15,
+        WithDRAGeneralisation = 16,
+        WithoutDRA = 17
     }
 }

@@ -29,6 +29,26 @@ namespace Lanlavik.PV.Common.Supply
         Nothing = None,
         // The names the device sync gives the empty value: never sent as a hazard.
         Undefined = None,
-        UNKNOWN = None
+        UNKNOWN = None,
+        // The supply screens' French names: the former symbols (Comburant, Corrosif, DangereuxPourEnv, ExtremementInflammable,
+        // FacilementInflammable, Nocif, Toxique, TresToxique) and the CLP (SGH) pictograms.
+        Comburant = OldOxidizing,
+        ComburantCLP = Oxidizing,
+        Corrosif = OldCorrosive,
+        CorrosifCLP = Corrosive,
+        DangereuxPourEnv = OldDangerous,
+        ExplosifCLP = Explosive,
+        ExplosifSGH = Explosive,
+        ExtremementInflammable = OldXFlammable,
+        FacilementInflammable = OldFlammable,
+        GazCLP = Gas,
+        InflammableCLP = Flammable,
+        IrritantCLP = Irritant,
+        MilAquatiqueCLP = AquaticEnvironmentHazard,
+        Nocif = OldHarmful,
+        SantePayCLP = HealthHazard,
+        ToxicCLP = Toxic,
+        Toxique = OldToxic,
+        TresToxique = OldVeryToxic
     }
 }

@@ -17,5 +17,11 @@ namespace Lanlavik.PV.Common.Action
         Stocked,
         /// <summary>Not yet oriented (no third).</summary>
         Unoriented,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        DirectToPlace = 6,
+        PlotOfFarm = 7,
+        Stock = 8,
+        Supply = 9,
+        ThirdDelivery = 10
     }
 }

@@ -1,6 +1,5 @@
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Validation;
 using System;
 using System.CodeDom.Compiler;
 

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.FarmLabor;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.CustomExpression.Function;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 

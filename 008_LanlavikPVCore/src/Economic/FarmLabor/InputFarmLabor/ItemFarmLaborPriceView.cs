@@ -5,9 +5,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.FarmLabor;
 using Lanlavik.PV.Common.Economic.Equipment;
 using Lanlavik.PV.Common.Parcels;
-using Lanlavik.PV.Common.Animals.HerdParameters;
 using Lanlavik.Rights;
-using Lanlavik.PV.Common.IC.Entities.List.Positions;
 
 namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
 {

@@ -6,17 +6,12 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic.FarmLabor;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.EconomicSettings.Printing;
-using Lanlavik.PV.Core.EconomicSettings.Printing.Analysis;
 using Lanlavik.PV.Core.Printing.Third;
 using Lanlavik.PV.Core.Printing.Third.FarmLaborReport;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Core.Third.Printing.FarmLaborReport;
-using Lanlavik.PV.Core.Thirds;
 using Lanlavik.PV.Engine.Contracts;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Rights;
-using Lanlavik.Settings.Local;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Progiciel.Windows;
 

@@ -6,26 +6,16 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
 	using System.Globalization;
 	using Lanlavik.Windows.Data;
 	using Lanlavik.Data;
-	using Lanlavik.Messaging;
-	using Lanlavik.Rights.Security;
 	using Lanlavik.Windows.Data.PropertyDescription;
 	using Lanlavik.ComponentModel;
-	using Lanlavik.Messaging.Client;
-	using Lanlavik.Windows.Telecommunication;
-	using Lanlavik.Data.Filter;
-	using Lanlavik.Windows.Data.Serialization;
-	using Lanlavik.Windows.Telecommunication.Client;
 	using Lanlavik.PV.Core.List.Unit;
 	using Lanlavik.PV.Common;
 	using Lanlavik.PV.Common.List.Unit;
 	using Lanlavik.PV.Common.Harvest.Characteristic;
 	using Lanlavik.PV.Core.Harvest.Characteristic.InputCharacteristic;
-	using Lanlavik.PV.Core.Article;
-	using Lanlavik.PV.Core.Per;
 	using Lanlavik.PV.Core.Action;
 	using Lanlavik.PV.Core.Harvest;
 	using Lanlavik.PV.Core.Supply;
-	using Lanlavik.PV.Core.List.Warehouse;
 	using Lanlavik.Rights;
 	using System.ComponentModel;
 

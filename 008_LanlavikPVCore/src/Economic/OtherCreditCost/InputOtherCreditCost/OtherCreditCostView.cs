@@ -3,11 +3,8 @@ using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System.Windows;
-using Lanlavik.Currency;
 using Lanlavik.Data;
-using Lanlavik.Net.MWCClient;
 using Lanlavik.Rights;
-using Lanlavik.Windows.Components;
 
 namespace Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost
 {

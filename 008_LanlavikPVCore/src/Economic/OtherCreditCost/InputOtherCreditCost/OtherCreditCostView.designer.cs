@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost
     using System;
     using System.Linq;
     using Lanlavik.Windows;
-    using Lanlavik.PV.Common.Business.Generic;
     using Lanlavik.Windows.Data;
     using Lanlavik.Data;
 

@@ -1,10 +1,7 @@
 using System;
 using Lanlavik.Rights;
-using Lanlavik.PV.Common.Entities.Enumerations;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Currency;
-using Lanlavik.Net.MWCClient;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -1,8 +1,6 @@
 using Lanlavik.Windows.Data;
 using System;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.PV.Common.Farming;
-using Lanlavik.PV.Common.Farming.Supply;
 using Lanlavik.PV.Common.Economic.Supply;
 
 namespace Lanlavik.PV.Core.Economic.Supply.InputComputeSupplyPrice

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Parcel;
 using Lanlavik.PV.Common.Parcels;
-using Lanlavik.Windows.Forms;
 using System.Windows.Controls;
 using Lanlavik.Windows.Rights;
 

@@ -8,6 +8,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.PV.Engine.DataAccess.Stock;
 
 namespace Lanlavik.PV.Core.Economic.Supply.InputStockPriceSupply {
     public class StockPriceSupplyView : EntityViewBase<StockPriceSupply> {

@@ -1,9 +1,6 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.BusinessDataProvider;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Campaign;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.List.SupplyBatchNumber;
 using Lanlavik.PV.Common.Settings;
@@ -19,9 +16,7 @@ using Lanlavik.PV.Core.UI.Economic.Supply;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Data.BusinessDataProvider;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Query;
 using Lanlavik.Windows.Lookups;
 using System;
 using System.Collections.Generic;
@@ -31,16 +26,11 @@ using System.Text;
 using System.Threading;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Rights;
-using Lanlavik.Windows.Controls.Internal;
 
 namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
 {
     using Lanlavik.PV.Core.Third;
-    using Lanlavik.Data.Query.Linq;
     using System.Data;
-    using System.Data.Linq;
-    using Lanlavik.PV.Common.Lab;
-    using Lanlavik.PV.Core.Lab;
     /// <summary>
     /// Représente le module d'une liste de factures
     /// </summary>

@@ -9,48 +9,18 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
     using System.Windows.Controls;
     using Lanlavik;
     using Lanlavik.ComponentModel;
-    using Lanlavik.Core.UI;
     using Lanlavik.Data;
     using Lanlavik.PV.Common.Economic.Supply;
     using Lanlavik.PV.Common.Location;
     using Lanlavik.PV.Common.Third;
     using Lanlavik.PV.Common.Third.ExternalThird;
-    using Lanlavik.PV.Common.Third.SubContract;
-    using Lanlavik.PV.Common.Third.Veterinarian;
-    using Lanlavik.PV.Common.WarehouseManagement.Warehouse;
-    using Lanlavik.PV.Common.Work;
-    using Lanlavik.PV.Core.Cat;
-    using Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice.Client;
     using Lanlavik.PV.Core.Location;
-    using Lanlavik.PV.Core.Location.MovablePlace;
     using Lanlavik.PV.Core.Third;
     using Lanlavik.PV.Core.Third.ExternalThird;
     using Lanlavik.PV.Core.Third.Farm;
-    using Lanlavik.PV.Core.Third.SubContract;
-    using Lanlavik.PV.Core.Third.Veterinarian;
     using Lanlavik.PV.Core.UI.Economic.Supply;
-    using Lanlavik.PV.Core.WarehouseManagement.Warehouse;
-    using Lanlavik.PV.Core.Windows.Work;
-    using Lanlavik.PV.UIContracts.Attributes;
-    using Lanlavik.PV.UIContracts.Economic.Supply;
-    using Lanlavik.PV.UIContracts.Global;
-    using Lanlavik.PV.UIContracts.Location;
-    using Lanlavik.PV.UIContracts.Third;
-    using Lanlavik.PV.UIContracts.Third.Farm;
-    using Lanlavik.PV.UIContracts.Third.ThirdAddress;
-    using Lanlavik.PV.UIContracts.Third.Veterinarian;
-    using Lanlavik.PV.UIContracts.WarehouseManagement.Localization;
-    using Lanlavik.PV.UIContracts.WarehouseManagement.MaterielNeed;
-    using Lanlavik.PV.UIContracts.WarehouseManagement.QuantityDetail;
-    using Lanlavik.PV.UIContracts.WarehouseManagement.Warehouse;
-    using Lanlavik.PV.UIContracts.Work.Activity;
-    using Lanlavik.PV.UIContracts.Work.Labor;
-    using Lanlavik.PV.UIContracts.Work.WorkAreaGrp;
-    using Lanlavik.Windows.Core;
-    using Lanlavik.Windows.Core.Input;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Presentation;
 
     public class SupplyEntryView : EntityViewBase<SupplyEntry>
     {

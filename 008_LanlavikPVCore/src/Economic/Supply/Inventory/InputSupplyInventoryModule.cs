@@ -13,17 +13,15 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Core.Economic.Invoice;
 using Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.EntityValue;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.UI;
+using Lanlavik.PV.Engine.Contracts;
 
 namespace Lanlavik.PV.Core.Economic.Supply.Inventory
 {

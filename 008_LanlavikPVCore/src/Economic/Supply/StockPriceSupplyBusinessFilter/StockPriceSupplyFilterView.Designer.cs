@@ -3,7 +3,6 @@ namespace Lanlavik.PV.Core.Economic.Supply.StockPriceSupplyBusinessFilter
   using Lanlavik.Windows.Data;
   using Lanlavik.Windows.Data.PropertyDescription;
   using Lanlavik.Data;
-  using Lanlavik.Data.Validation;
   using System;
   using System.Collections;
   using System.Collections.Generic;
@@ -134,7 +133,6 @@ namespace Lanlavik.PV.Core.Economic.Supply.StockPriceSupplyBusinessFilter
 	using Lanlavik.Windows.Data;
 	using Lanlavik.Windows.Data.PropertyDescription;
 	using Lanlavik.Data;
-	using Lanlavik.Data.Validation;
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;

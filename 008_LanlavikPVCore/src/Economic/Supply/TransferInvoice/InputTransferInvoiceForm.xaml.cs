@@ -10,15 +10,10 @@ using Lanlavik.Windows.Controls;
 
 using Lanlavik.Windows.Input;
 
-using Lanlavik.Windows.Security;
 
 using Lanlavik.PV.Common;
 
-using Lanlavik.Reflection;
-using Lanlavik.PV.Common.Entity.Settings;
 using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
-using Lanlavik.PV.Common.ApplicationParameter;
-using Lanlavik.PV.Common.Interfaces;
 using Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Common.Printing;

@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Text;
 using System.Windows.Media;
-using Lanlavik.Windows.RightsBinding;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Fertilizing;

@@ -1,4 +1,3 @@
-using Lanlavik.PV.Common.Fertilizing.UI;
 using Lanlavik.Progiciel.Windows;
 
 namespace Lanlavik.PV.Core.Fertilizing.EffluentStock.TransfertStock

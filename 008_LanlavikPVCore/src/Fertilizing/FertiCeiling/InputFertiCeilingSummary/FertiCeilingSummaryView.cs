@@ -6,7 +6,6 @@ using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.InputSpecification;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Presentation;
 using System.CodeDom.Compiler;
 using System.Linq;
 using System.Windows;

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Presentation;
 using System.CodeDom.Compiler;
 
 namespace Lanlavik.PV.Core.Fertilizing.FertiCeiling.InputFertiCeilingSummary;

@@ -20,6 +20,12 @@ namespace Lanlavik.PV.Common
         /// <summary>Nothing happened (None).</summary>
         Nothing = None,
         /// <summary>The company changed (the farm lookups start again from the server).</summary>
-        CompanyChange = 11
+        CompanyChange = 11,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        All = 12,
+        Create = 13,
+        Creation = 14,
+        Input = 15,
+        Modification = 16
     }
 }

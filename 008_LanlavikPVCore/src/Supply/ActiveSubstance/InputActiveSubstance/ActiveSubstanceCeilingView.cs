@@ -16,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using Lanlavik.PV.Core.Supply.ActiveSubstance;
-using Lanlavik.PV.UIContracts.Menus;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Supply.ActiveSubstance.InputActiveSubstance

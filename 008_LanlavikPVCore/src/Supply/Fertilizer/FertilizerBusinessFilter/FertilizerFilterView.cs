@@ -1,15 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
-using Lanlavik.Build.Core.Entities.Resources;
-using Lanlavik.Build.Core.Entities;
-using Lanlavik.Build.Core.Entities.MetaData.Attributes;
-using Lanlavik.Build.Core.Entities.Security;
 using System.Text.Json.Serialization;
-using Lanlavik.Build.Core.Entities.CoreResources;
-using Lanlavik.Build.Core.Entities.Sync;
-using Lanlavik.Build.Core.Entities.MetaData;
-using Lanlavik.Build.Core.CodeGeneration.Contract;
-using Lanlavik.Build.Core.CodeGeneration.Contract.Attributes;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Core.BusinessFilter;

@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 
 using Lanlavik.PV.Common.Supply.Fertilizer;
-using Lanlavik.PV.Supply.Fertilizer.InputFertilizer;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 

@@ -3,7 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.OtherSupply;
 using Lanlavik.PV.Core.Supply.Fertilizer.InputFertilizer;
-using Lanlavik.PV.Core.Supply.SupplySection;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;

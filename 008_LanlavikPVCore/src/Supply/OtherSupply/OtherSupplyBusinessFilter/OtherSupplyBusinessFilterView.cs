@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Supply.OtherSupply;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Core.Supply.OtherSupply.OtherSupplyBusinessFilter
 {

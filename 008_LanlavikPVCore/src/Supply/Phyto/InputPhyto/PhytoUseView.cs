@@ -5,10 +5,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Core.List.Unit;
-using Lanlavik.PV.List.Unit;
-using Lanlavik.PV.Parcels.Plot;
-using Lanlavik.PV.Supply.Phyto;
-using Lanlavik.PV.Supply;
 using System;
 using Lanlavik.PV.Core.Parcels.Plot;
 using System.Collections.Generic;
@@ -16,6 +12,7 @@ using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.Windows.Input;
+using Lanlavik.PV.Common.List.Unit;
 namespace Lanlavik.PV.Core.Supply.Phyto.InputPhyto
 {
        /// <summary>

@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.Supply.Seed;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
 using Lanlavik.PV.Core.List.Unit;
-using Lanlavik.PV.Core.Supply.ApplicationZone;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;

@@ -4,10 +4,8 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Settings.PropertyDescription;
 
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.SchemaObject;
 
 namespace Lanlavik.PV.Core.Supply.Seed.SeedBusinessFilter
 {

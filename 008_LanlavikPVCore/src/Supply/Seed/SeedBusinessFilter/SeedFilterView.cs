@@ -3,10 +3,8 @@ using Lanlavik.Windows.Data.PropertyDescription;
 
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.Settings.PropertyDescription;
 
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.SchemaObject;
 
 namespace Lanlavik.PV.Core.Supply.Seed.SeedBusinessFilter
 {

@@ -20,6 +20,11 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>The fertilizing diagnoses (the category's other name).</summary>
         Ferti = Fertilizing,
         /// <summary>The phyto diagnoses of the decision tools (OAD).</summary>
-        OADPhyto = OAD
+        OADPhyto = OAD,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        BalanceSheets = 64,
+        NManureSpecifications = 128,
+        QuickActionAccountingPanel = 256,
+        WarningError = 512
     }
 }

@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>A PAC finding shown as an informative alert.</summary>
         InformativeAlert = 8,
         /// <summary>A decision-tool finding on the farm rather than on a plot field.</summary>
-        Farm = 9
+        Farm = 9,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        None = 10
     }
 }

@@ -126,6 +126,15 @@ namespace Lanlavik.PV.Engine.Diagnosis
         [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
         SupplyOnActionConsistency = 1L << 52,
         [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
-        Supply = 1L << 53
+        Supply = 1L << 53,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Empty = 18014398509481984,
+        ExportEgaFarmstar = 36028797018963968,
+        F_FERTI_OAD_INVALID = 72057594037927936,
+        NManureSpecifications = 144115188075855872,
+        Nf = 288230376151711744,
+        Oad = 576460752303423488,
+        Specification = 1152921504606846976,
+        SpecificationByFertiplot = 2305843009213693952
     }
 }

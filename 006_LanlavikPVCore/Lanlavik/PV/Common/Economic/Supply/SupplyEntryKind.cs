@@ -23,6 +23,10 @@ namespace Lanlavik.PV.Common.Economic.Supply
         TransferOut = Transfer,
         DirectOut = Output,
         SupplyInvoice = Purchase,
-        CreditNote = 106
+        CreditNote = 106,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        OutputSupplyEntry = 107,
+        ReturnToSupplier = 108,
+        StockUpdate = 109
     }
 }

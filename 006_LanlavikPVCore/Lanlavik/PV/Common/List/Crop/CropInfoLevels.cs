@@ -51,6 +51,8 @@ namespace Lanlavik.PV.Common.List.Crop
         CropUsage = Default,
         ReferentialInformations = Reference,
         FertiCrop = FertiIdsOnly,
-        ResidueYieldUnit = AdditionalInfoCropLevel
+        ResidueYieldUnit = AdditionalInfoCropLevel,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        ReadOnly = 32768
     }
 }

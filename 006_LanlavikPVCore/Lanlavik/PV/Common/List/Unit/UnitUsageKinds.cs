@@ -57,6 +57,19 @@ namespace Lanlavik.PV.Common.List.Unit
         // The plot services' usages: the yields of plots (their products' units) and the plots' own units (the fields').
         PlotPlantProduction = ReferenceProductUnit,
         UsedUnit = ReferenceProductUnit,
-        Plot = Field
+        Plot = Field,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Analysis = 65,
+        AnalysisUnit = 66,
+        Crops = 67,
+        Dose = 68,
+        FOR_SURFACE = 69,
+        Harvest = 70,
+        Manual = 71,
+        MissionBook = 72,
+        Other = 73,
+        OtherSupply = 74,
+        UnitWTGroup = 75,
+        unitPercent = 76
     }
 }

@@ -32,6 +32,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The plots an unsubscription withdraws are deleted for good (bit chosen).</summary>
         Permanent = 128,
         /// <summary>The import's delete of a plot it replaces, as the user's delete of a plot spreads the quantities.</summary>
-        User = Classic
+        User = Classic,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        ActionBeforeDate = 129,
+        ChildrenOnly = 130
     }
 }

@@ -30,6 +30,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Ie = 128,
         Zht = Others,
         /// <summary>A surface kind under a special rule (code 100: the agreed insurance surface); number chosen.</summary>
-        SpecialRule = 256
+        SpecialRule = 256,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        MinSurface = 1024,
+        Speading = 2048,
+        TotalPlot = 4096,
+        Vergee = 8192,
+        Zones = 16384
     }
 }

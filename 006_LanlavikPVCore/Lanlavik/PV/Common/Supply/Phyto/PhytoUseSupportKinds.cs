@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Undefined = 9,
         NonSpecified = Undefined,
         /// <summary>A use with no support (the generated actions' supplies); number chosen.</summary>
-        NoSupport = 10
+        NoSupport = 10,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Other = 11
     }
 }

@@ -13,6 +13,11 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         ExceptionalUse = 6,
         Target_50WP = 7,
         /// <summary>The weeds, the kind of the import's default target; number chosen.</summary>
-        Weed = 8
+        Weed = 8,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Bystander = 9,
+        NationalTarget = 10,
+        PNU = 11,
+        UserCode = 12
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.List.HarvestYear
         ActionSynthesis = 1,
         AverageLivestockCopy = 2,
         AddHarvestYear = 3,
-        OutputHarvestYear = 4
+        OutputHarvestYear = 4,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Management = 5
     }
 }

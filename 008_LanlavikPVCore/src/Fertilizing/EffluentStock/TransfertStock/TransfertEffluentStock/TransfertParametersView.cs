@@ -1,6 +1,4 @@
-using Lanlavik.PV.Common.Fertilizing.EffluentStock.TransfertStock;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.ToolKitExtension;
 using System;
 
 namespace Lanlavik.PV.Core.Fertilizing.EffluentStock.TransfertStock.TransfertEffluentStock
