@@ -81,11 +81,11 @@ namespace Lanlavik.PV.Common
         CustomerAdvice = 45,
 
         /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
-        MAE = 32,
+        MAE = 61,
 
         /// <summary>Solutions whose farm rules restrict a farm's company (TBP, for a user of a company; CDI always); numbers chosen.</summary>
-        TBP = 33,
-        CDI = 34,
+        TBP = 62,
+        CDI = 63,
         /// <summary>A grain exporter, whose users may manage specifications as farmers do; number chosen.</summary>
         GrainExporter = 47,
         /// <summary>The AMP organism the collaborative platform's specifications are shared with; number chosen.</summary>
@@ -103,6 +103,14 @@ namespace Lanlavik.PV.Common
         REVHO = 57,
         RURAL = 58,
         Referential = 59,
-        Vinfolio = 60
+        Vinfolio = 60,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Admin = 64,
+        Analyse = 65,
+        EndUserOnline = 66,
+        External = 67,
+        NordeDor = 68,
+        StandardHosting = 69,
+        Technical = 70
     }
 }

@@ -49,6 +49,8 @@ namespace Lanlavik.PV.Common
         READONLY = ReadOnly,
         ReadOnly = 24,
         TransitionOff = 25,
-        TransitionOn = 26
+        TransitionOn = 26,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Client = 27
     }
 }

@@ -480,6 +480,9 @@ namespace Lanlavik.PV.Common.Map
         Waste = 397,
         Watercourse = 398,
         ZntDetail = 399,
-        Zone = 400
+        Zone = 400,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        F_DEFINE_PLOT = 401,
+        FertiAgro = 402
     }
 }

@@ -145,6 +145,10 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>An asynchronous group print reads its printing settings from the domain's row.</summary>
         Base = Domain,
         /// <summary>The settings mode of an administrator editing the default filter given to the users (number chosen).</summary>
-        FromAdmin = 22
+        FromAdmin = 22,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        OtherApplicationContext = 25,
+        Technical = 23,
+        UserProfil = 24
     }
 }
