@@ -75,6 +75,8 @@ namespace Lanlavik.PV.Common.Parcels
         PlotKind = Plot,
         Ferti = 14,
         Cultural = Crop,
-        Utilisation = SpePlot
+        Utilisation = SpePlot,
+        /// <summary>The unit the plot surface kind lookup shows its surfaces in (hectares of 10,000 m²): the plots'.</summary>
+        Surface10000 = Plot
     }
 }

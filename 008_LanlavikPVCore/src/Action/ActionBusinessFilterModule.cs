@@ -44,7 +44,6 @@ using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.Collections;
 using Lanlavik.ComponentModel;
-using Lanlavik.ComponentModel.Validations;
 using Lanlavik.PV.Common.Source;
 using Lanlavik.PV.Core.Source;
 using Lanlavik.ServiceModel;

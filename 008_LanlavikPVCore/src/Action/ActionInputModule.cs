@@ -1,19 +1,9 @@
 using System;
-using Telerik.Windows.Controls;
 
 using Lanlavik.IC.Common;
-using Lanlavik.IC.Common.UI;
-using Lanlavik.IC.Windows.Controls;
-using Lanlavik.IC.Windows.Controls.Adorners;
-using Lanlavik.IC.Windows.Trace;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Fertilization;
 using Lanlavik.PV.Common.Parcel;
-using Lanlavik.PV.Common.Product;
-using Lanlavik.PV.Common.Trace;
-using Lanlavik.PV.Common.Unit;
-using Lanlavik.PV.Core.Service.MasterPlot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Lookups;

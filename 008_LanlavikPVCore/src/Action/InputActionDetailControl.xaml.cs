@@ -18,7 +18,6 @@ using Microsoft.Windows.Controls;
 using System.Windows.Input;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.Windows.Lookups.Managers;
 using Host = Lanlavik.Windows.Host;
 
 namespace Lanlavik.PV.Core.Action

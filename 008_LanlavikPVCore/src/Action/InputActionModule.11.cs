@@ -11,25 +11,14 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.MotherPlot;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.PlotDestination;
-using Lanlavik.PV.Common.List.ProductCategory;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Application;
-using Lanlavik.Windows.ComponentModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Linq.PropertyDescription;
-using Lanlavik.Windows.Data.Linq.Navigation.Domain;
-using Lanlavik.Windows.Linq.Navigation;
-using Lanlavik.Windows.Linq.Navigation.Domain;
 using EntityList = Lanlavik.Windows.Data.EntityList<Lanlavik.PV.Common.Action.ActionSupply, Lanlavik.PV.Core.Action.InputAction.ActionSupplyView>;
 using Lanlavik.PV.Core.Action.HarvestMovement.InputHarvestMovement;
-using Lanlavik.PV.Common.List.UsableProd;
-using Lanlavik.PV.Common.List.Natura2000;
 using Lanlavik.PV.Common.Action.Cuaderno;
 
 namespace Lanlavik.PV.Core.Action

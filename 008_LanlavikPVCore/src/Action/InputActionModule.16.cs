@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.UIProjection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

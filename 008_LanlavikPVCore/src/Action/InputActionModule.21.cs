@@ -1,38 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.Windows.Aspect;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
-using Lanlavik.Windows.Data.ViewModel;
-using Lanlavik.Windows.UI.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Crop;
-using Lanlavik.PV.Common.Internal.Session;
-using Lanlavik.PV.Common.Service;
 using Lanlavik.PV.Core.UI;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Common.Internal;
-using Lanlavik.PV.Common.Internal.Collections;
-using Lanlavik.ComponentModel.Discovery;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.Windows.Aspect.Errors;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Data.Validation;
-using Lanlavik.PV.Common.Plot;
 using IViewBase = Lanlavik.Windows.Data.Internal.IViewBase;
-using Lanlavik.Windows.UI;
 using Lanlavik.Rights;
 using ListAction = System.Collections.Generic.List<Lanlavik.PV.Common.Action.Action>;
-using Lanlavik.PV.Core.Action.InputAction.ActionList;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Core.Farming;
-using Lanlavik.Windows.Navigation;
-using Lanlavik.PV.Common.Service.Internal;
 using Lanlavik.PV.Common.BusinessFilter;
 
 namespace Lanlavik.PV.Core.Action

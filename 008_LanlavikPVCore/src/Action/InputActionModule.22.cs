@@ -1,6 +1,5 @@
 #nullable enable
 using Lanlavik.ComponentModel;
-using Lanlavik.Context;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
@@ -21,7 +20,6 @@ using Lanlavik.PV.Common.Source;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Third.ExternalThird;
 using Lanlavik.PV.Core.UIManager;

@@ -1,58 +1,27 @@
 namespace Lanlavik.PV.Core.Action
 {
-    using Lanlavik.Application;
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
-    using Lanlavik.Data.PropertyDescription.ComponentModelBinding;
     using Lanlavik.Diagnostics;
     using Lanlavik.Diagnostics.Tracing;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.Activity;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.Advice;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.Contracts;
-    using Lanlavik.PV.Common.Crops;
-    using Lanlavik.PV.Common.Cuaderno;
     using Lanlavik.PV.Common.Diagnosis;
-    using Lanlavik.PV.Common.List.Behavior;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.Equipment;
-    using Lanlavik.PV.Common.List.General;
     using Lanlavik.PV.Common.List.HarvestYear;
-    using Lanlavik.PV.Common.List.Harvester;
-    using Lanlavik.PV.Common.List.Irrigation;
-    using Lanlavik.PV.Common.List.Irrigation.Filters;
     using Lanlavik.PV.Common.List.Motivation;
     using Lanlavik.PV.Common.List.Operation;
-    using Lanlavik.PV.Common.List.Operation.Contracts;
-    using Lanlavik.PV.Common.List.Plainsman;
-    using Lanlavik.PV.Common.List.Plot;
-    using Lanlavik.PV.Common.List.Soil;
-    using Lanlavik.PV.Common.List.Supply;
-    using Lanlavik.PV.Common.List.UserPreference;
-    using Lanlavik.PV.Common.Messages;
-    using Lanlavik.PV.Common.Methods.Quantify;
-    using Lanlavik.PV.Common.Parameters;
-    using Lanlavik.PV.Common.RightsAccess;
-    using Lanlavik.PV.Common.Service.Crop;
-    using Lanlavik.PV.Common.Service.Operation;
-    using Lanlavik.PV.Common.Service.Plainsman;
-    using Lanlavik.PV.Common.Service.Supply;
     using Lanlavik.PV.Core.Action.InputAction;
     using Lanlavik.PV.Core.List.Operation;
     using Lanlavik.PV.Core.UI;
     using Lanlavik.PV.Core.UIEntityForm;
     using Lanlavik.PV.Engine.Diagnosis;
-    using Lanlavik.UI;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
-    using Lanlavik.Windows.Data.Contracts;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.PropertyDescription.MVVM;
-    using Lanlavik.Windows.Data.Selection;
-    using Lanlavik.Windows.Designer;
-    using Lanlavik.Windows.Forms;
     using Lanlavik.Windows.Rights;
     using System;
     using System.Collections.Generic;
@@ -60,8 +29,6 @@ namespace Lanlavik.PV.Core.Action
     using System.Diagnostics;
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
-    using System.Windows.Forms;
-    using Lanlavik.PV.Common.List.Lead;
 
     /// <summary>
     /// Implements the Action input module.

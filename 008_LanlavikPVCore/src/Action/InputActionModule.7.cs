@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Lanlavik.Data;
-using Lanlavik.Data.BusinessFilter;
-using Lanlavik.Modules;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data.PropertyDescription;
 using static Lanlavik.Math;

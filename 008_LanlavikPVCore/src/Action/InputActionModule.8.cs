@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.DefaultFilterSettings;
 using Lanlavik.PV.Common.Economic.Operation;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.Right;
@@ -28,7 +27,6 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Data.MWC;
 
 namespace Lanlavik.PV.Core.Action
 {

@@ -4,44 +4,26 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lanlavik.Config;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
-using Lanlavik.TraceManagement;
 using Lanlavik.Windows.Rights;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.IndicatorView;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.List.Farm;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.OrganismGroup;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Setup;
-using Lanlavik.PV.Common.TechnicalMessage;
-using Lanlavik.PV.Common.UIComponents.Views;
 
 using Lanlavik.PV.Core.Action.CuadernoAction;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.Client;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Operation;
-using Lanlavik.PV.Core.List.OrganismGroup;
-using Lanlavik.PV.Core.List.PesticideDriftClass;
 using Lanlavik.PV.Core.Mobility;
-using Lanlavik.PV.Core.Rights;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Setup;
-using Lanlavik.PV.Core.Task;
-using Lanlavik.PV.Core.Technical;
-using Lanlavik.PV.Core.TreatmentCriteria;
-using Lanlavik.PV.Core.TreatmentCriteria.TreatmentCriteriaCreation;
-using Lanlavik.PV.Core.TreatmentCriteria.View;
-using Lanlavik.PV.Core.Utils;
 
 using Lanlavik.PV.Core.UIEntityForm;
 

@@ -4,16 +4,12 @@ using System.Threading;
 using System.Windows;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Action.Cuaderno;
-using Lanlavik.PV.Common.Action.Watercress;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Common.Rules.Action.Cuaderno;
 using Lanlavik.PV.Core.Action.Cuaderno;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Rules.Action;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Rule;
 using Action = Lanlavik.PV.Common.Action.Action;
 
 namespace Lanlavik.PV.Core.Action

@@ -1,18 +1,13 @@
 using Lanlavik.Data;
 
-using Lanlavik.Data.Criteria;
-using Lanlavik.Data.Query.Internal;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Action.Cuaderno;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Geodata;
 using Lanlavik.PV.Common.Farm;
-using Lanlavik.PV.Common.Ground;
 using Lanlavik.PV.Common.List.Motivation;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.AllUsage;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;

@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Core.Action
         public LookupHarvestMovementModule()
         {
             // Configures the nested species lookup that opens from this filter field.
-            LookupEvents[LookupHarvestMovementFilterView.BotanicalSpeciesIdProperty].Initialize += LookupHarvestMovementModule_Initialize;
+            LookupBotanicalSpeciesModule.LookupEvents[LookupHarvestMovementFilterView.BotanicalSpeciesIdProperty].Initialize += LookupHarvestMovementModule_Initialize;
         }
 
         private void LookupHarvestMovementModule_Initialize(object? sender, InitializeLookupModuleEventArgs<LookupBotanicalSpeciesFilter> e)

@@ -10,13 +10,11 @@ using Lanlavik.Data;
 using System.Web.Script.Serialization;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Weather.WSMeteusJsonTypes;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Diagnostics;
 using System.Threading;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Wait;
 using System.Globalization;
 
 namespace Lanlavik.PV.Core.Action

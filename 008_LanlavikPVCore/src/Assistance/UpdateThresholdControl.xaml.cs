@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.UI.Data.UIForms;
 using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Assistance

@@ -1,15 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.Windows.Data.PropertyEditing.Attributes;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Data.Entities;
 using Lanlavik.PV.Common;
-using Lanlavik.Windows.Lib;
 using Lanlavik.PV.Core.Export;
 
 namespace Lanlavik.PV.Core.Export

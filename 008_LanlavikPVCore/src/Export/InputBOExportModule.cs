@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.BusinessRules;
 using Lanlavik.PV.Common.Export;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Printing;

@@ -1,10 +1,6 @@
-using Lanlavik.Runtime.InteropServices;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Host;
-using Lanlavik.Windows.Localization;
-using Lanlavik.Windows.Localization.GenericStep;
-using Lanlavik.Windows.Windows;
 using System;
 using System.Windows;
 

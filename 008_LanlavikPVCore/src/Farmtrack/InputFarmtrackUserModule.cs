@@ -3,7 +3,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Data;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Core.Third.FarmtrackUser;
 
 namespace Lanlavik.PV.Core.Farmtrack
 {

@@ -1,4 +1,3 @@
-using Lanlavik.PV.Client.Process.Window;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Host;

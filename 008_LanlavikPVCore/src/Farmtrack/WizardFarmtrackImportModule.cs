@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Third.Farm;
 using System.Threading;
 using Lanlavik.PV.Common.Wizard;
-using System.Windows.Forms;
 using Lanlavik.PV.Common.List;
 using System.Globalization;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -1,13 +1,9 @@
 using System.Windows.Controls;
 using Microsoft.Windows.Controls;
-using Lanlavik.ApplicationBuilder.Office;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using System.Windows;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Import;
-using Lanlavik.Windows.DevTools.Debug;
-using Lanlavik.ExcelToXML.Tool.Common;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Import;
 

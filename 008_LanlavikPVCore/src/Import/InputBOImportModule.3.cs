@@ -30,7 +30,6 @@ using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.ViewModel;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Rights;
 

@@ -7,23 +7,16 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Core.Import.WizardImport;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.UI.Client.Modules.Import;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Messaging.Internal;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Ribbon;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.Third.CompanyLabor;
-using Lanlavik.Windows.Messaging.Implementation;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third.CompanyLabor;
-using Lanlavik.Windows.Data.Implementation;
-using Lanlavik.Windows.Services.Internal.DataLoading;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.ComponentModel;
-using Lanlavik.Data.Serialization;
 
 namespace Lanlavik.PV.Core.Import
 {

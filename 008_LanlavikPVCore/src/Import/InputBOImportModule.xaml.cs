@@ -10,15 +10,12 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
-using Lanlavik.Data.MWC.Instances;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.Windows.Controls.MWC;
-using Lanlavik.Windows.Objects.MWC;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common;
@@ -26,8 +23,6 @@ using Lanlavik.PV.Core.Import.WizardImport;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.PV.Common.Rules.Business;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.PV.Core.List.Target;
 using Lanlavik.PV.Common.Third.FarmLabor;
@@ -35,10 +30,6 @@ using Lanlavik.PV.Core.List.AnimalCategory;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Core.List.Product;
-using Lanlavik.PV.Common.EntityInterfaces;
-using Lanlavik.PV.Common.UI.PvWorkSpace;
-using Lanlavik.PV.Core.Rules.Business.Import;
 
 
 namespace Lanlavik.PV.Core.Import

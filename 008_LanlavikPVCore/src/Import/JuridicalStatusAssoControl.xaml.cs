@@ -1,4 +1,3 @@
-using Lanlavik.ApplicationResources;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Import

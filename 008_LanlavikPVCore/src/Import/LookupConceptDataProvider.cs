@@ -1,13 +1,10 @@
 using System.Globalization;
 using System.Collections.Generic;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Recording;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Common.UIContracts;
-using Lanlavik.PV.Common.Restrictions;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
 

@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Import;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Rights;
-using Lanlavik.Windows.DevTools.Debug;
 
 namespace Lanlavik.PV.Core.Import
 {

@@ -2,7 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.RetrievalFilter;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Recording;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;

@@ -1,4 +1,3 @@
-using Lanlavik.ApplicationResources;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;

@@ -1,10 +1,8 @@
-using Lanlavik.ApplicationResources;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Translation;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Core.Export;
 using Lanlavik.PV.Core.Import.WizardImport;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Runtime.InteropServices;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;

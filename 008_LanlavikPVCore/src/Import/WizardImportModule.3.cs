@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Import.ImportWizardHelpers;
-using Lanlavik.PV.Core.Contracts.Import;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.ObjectInformations;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.AnimalCategory;
 using Lanlavik.PV.Core.List.Target;
@@ -34,9 +31,7 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows;
-using Lanlavik.PV.Common.Environment.ConceptConfiguration;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Results;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Import

@@ -7,24 +7,18 @@ using System.Text;
 using System.Threading;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Association;
-using Lanlavik.PV.Common.Entity;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Manager;
 using Lanlavik.PV.Common.Map.Config.SRS;
-using Lanlavik.PV.Common.Optional;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.Import.WizardImport;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Unit;
@@ -33,13 +27,11 @@ using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Third.ExternalThird;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Converters;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Taxonomy;
 
 namespace Lanlavik.PV.Core.Import
 {

@@ -24,7 +24,6 @@ using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Core.Configuration.Services;
 
 namespace Lanlavik.PV.Core.Import
 {

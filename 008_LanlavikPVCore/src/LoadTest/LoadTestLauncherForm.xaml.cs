@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.Control;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Localization;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlTypes;

@@ -1,12 +1,10 @@
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.TestUtils;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Localization;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

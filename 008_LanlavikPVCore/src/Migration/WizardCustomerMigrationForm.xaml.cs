@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Lanlavik.Runtime.InteropServices;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 

@@ -1,11 +1,5 @@
-using Lanlavik.PV.Common.List.Camping;
-using Lanlavik.PV.Common.List.Device;
-using Lanlavik.PV.Common.List.Parameters;
-using Lanlavik.PV.Common.List.ReferentialType;
 using Lanlavik.PV.Common.Report;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Utilities;
-using Lanlavik.PV.Core.Utilities;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Windows.Rights;
 using System;

@@ -1,12 +1,9 @@
 using Lanlavik.Data;
-using Lanlavik.MRC;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Report;
-using Lanlavik.PV.Common.Utilities;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.PV.Engine.Printing;
-using Lanlavik.PV.Report;
 using Lanlavik.Windows.Input;
 using System;
 using System.Collections.Generic;

@@ -8,24 +8,14 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.UI.Settings;
-using Lanlavik.PV.Contracts.Third;
-using Lanlavik.PV.Core.Contracts.Third;
-using Lanlavik.PV.Core.Rules.Mobility;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Sync.Entities;
-using Lanlavik.PV.UIContracts.Menus;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Progiciel.Licence.InternalProtection;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Rights;
 using Lanlavik.ServiceModel.Configuration;
 using System.Linq;
-using Lanlavik.ServiceModel.Name;
-using Lanlavik.PV.Common.Entities.Third.WorkingUnits;
-using Lanlavik.PV.Sync.UI;
 using Application = Lanlavik.Progiciel.Windows.Application;
 
 namespace Lanlavik.PV.Core.Mobility

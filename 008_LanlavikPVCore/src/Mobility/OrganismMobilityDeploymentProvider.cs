@@ -1,10 +1,8 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Deployment;
 using Lanlavik.Diagnostics;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Domain;
-using Lanlavik.Progiciel.Windows.Deployment;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Configuration;
 

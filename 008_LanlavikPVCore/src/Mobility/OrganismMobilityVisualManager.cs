@@ -8,8 +8,6 @@ using Lanlavik.PV.Core.Sync;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
-using Lanlavik.Windows.DialogBox;
-using Lanlavik.IC.Common.IO;
 using Lanlavik.PV.Common;
 using System.Xml;
 

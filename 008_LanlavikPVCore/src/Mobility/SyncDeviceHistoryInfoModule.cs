@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Report;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.UIManager;
@@ -20,7 +19,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
-using Lanlavik.Progiciel.Windows.Controls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -33,7 +31,6 @@ using System.Windows;
 using Lanlavik.IO;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.IO.Ionic.Zip;
-using System.Windows.Forms;
 using System.Net.Http;
 
 namespace Lanlavik.PV.Core.Mobility

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.Model;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Rights;
@@ -14,8 +13,6 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Engine;
-using Lanlavik.PV.Core.Settings.ThirdStatusTracking;
 using Lanlavik.PV.Core.SIEX.SiexDiagnosisInit;
 using Lanlavik.PV.Core.List.HarvestYear;
 

@@ -15,7 +15,6 @@ using Lanlavik.Windows.Data;
 using System.Windows.Controls.Primitives;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Spotifarm;
-using Lanlavik.PV.UIContracts.Menus;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Spotifarm

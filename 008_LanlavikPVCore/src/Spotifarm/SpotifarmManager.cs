@@ -8,7 +8,6 @@ using Lanlavik.Progiciel;
 using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.PV.Core.Spotifarm.Authentification;
 using ClientContext = Lanlavik.Progiciel.ServiceModel.ClientContext;
-using Lanlavik.PV.Core.Spotifarm.Detail;
 using Lanlavik.ServiceModel;
 using IAuthenticationService = Lanlavik.Progiciel.Domain.IAuthenticationService;
 

@@ -5,24 +5,18 @@ namespace Lanlavik.PV.Core.Upgrade
 {
   using Lanlavik.PV.Common;
   using Lanlavik.PV.Common.Upgrade;
-  using Lanlavik.PV.Engine.Contracts.Services;
   using Lanlavik.PV.Sync;
-  using Lanlavik.PV.UIContracts.Menus;
   using Lanlavik.Rights;
   using Lanlavik.ServiceModel;
   using Lanlavik.ServiceModel.Configuration;
   using Lanlavik.Windows;
   using Lanlavik.Windows.Host;
   using Lanlavik.Windows.Rights;
-  using Lanlavik.Windows.Services;
   using System;
   using System.Windows;
   using Lanlavik.Progiciel;
-  using Lanlavik.Progiciel.RestClients;
-  using Lanlavik.Progiciel.Windows.Startup.UI.Authentication;
   using Application = Lanlavik.Progiciel.Windows.Application;
   using DataSet = Lanlavik.PV.Common.DataSet;
-  using Lanlavik.Progiciel.Rights;
   using Lanlavik.Progiciel.ServiceModel;
 
   public class UpgradeDatabaseForm : UIForm

@@ -5,14 +5,6 @@ namespace Lanlavik.PV.Core.Upgrade
   using Lanlavik.PV.Common;
   using Lanlavik.PV.Common.Right;
   using Lanlavik.PV.Common.Upgrade;
-  using Lanlavik.PV.Entities;
-  using Lanlavik.PV.Entities.Rules;
-  using Lanlavik.PV.Entities.Speciflans;
-  using Lanlavik.PV.Resources.Extensions;
-  using Lanlavik.PV.Rules.Licences;
-  using Lanlavik.PV.Rules.Servers;
-  using Lanlavik.PV.Rules.Speciflans;
-  using Lanlavik.PV.Rules.ZonesEnvironnementales;
   using Lanlavik.Progiciel.Windows;
   using Lanlavik.ServiceModel;
   using Lanlavik.ServiceModel.Configuration;

@@ -3,12 +3,9 @@ namespace Lanlavik.PV.Core.Video
   using System.Collections.ObjectModel;
   using System.Linq;
   using Lanlavik.Data;
-  using Lanlavik.Data.Client;
   using Lanlavik.PV.Common;
   using Lanlavik.PV.Common.Settings;
   using Lanlavik.PV.Core.Settings;
-  using Lanlavik.Progiciel.Data.HelpVideos;
-  using Lanlavik.Progiciel.Windows.Controls.HelpVideos;
   using ServiceModel;
 
   /// <summary>

@@ -5,8 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Wanaka;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.IO.StandardFileOption;
-using Lanlavik.PV.Core.IO.WanakaOffer;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.Wanaka.InputWanakaOffer;

@@ -9,7 +9,6 @@ using Lanlavik.Windows.Input;
 using Lanlavik.PV.Core.BusinessFilter;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Rules.Wanaka;
 using Lanlavik.PV.Core.Wanaka.WanakaOrderBusinessFilter;
 using Lanlavik.Windows.Data.PropertyDescription;
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.MVVM;
 using IWC = Lanlavik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Wanaka

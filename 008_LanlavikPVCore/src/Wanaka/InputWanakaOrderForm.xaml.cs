@@ -1,16 +1,9 @@
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.Msg;
-using Lanlavik.PV.Core.Quality;
-using Lanlavik.PV.Core.Rights;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.LogsViewer;
-using Lanlavik.Windows.Security;
-using Lanlavik.Windows.Security.Internal;
 using System.Windows.Controls;
-using IP.Windows.HtmlHelp;
 
 namespace Lanlavik.PV.Core.Wanaka
 {

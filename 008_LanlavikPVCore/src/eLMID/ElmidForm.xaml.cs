@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.UI;
 
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls ;

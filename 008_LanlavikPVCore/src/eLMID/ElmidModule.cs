@@ -9,8 +9,6 @@ using Lanlavik.Windows;
 using Lanlavik.PV.Common.Wizard;
 using System.ComponentModel;
 using Lanlavik.ComponentModel;
-using Lanlavik.PV.Engine.eLMID.Contracts;
-using Lanlavik.PV.Engine.eLMID;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.PV.Core.eLMID.InputElmidUser;
 

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using Lanlavik.Data;
 using Lanlavik.Data.Totalization;
 
 namespace Lanlavik.Windows.Data
@@ -70,10 +71,37 @@ namespace Lanlavik.Windows.Data
         {
             if (ViewFactory == null)
                 throw new InvalidOperationException("The list view makes no view of an entity: it was not made by a list property.");
-            Add(ViewFactory(entity));
+            TView view = ViewFactory(entity);
+            Add(view);
             if (state == ListViewAddState.MovePosition)
                 MoveCurrentToLast();
+            if (state == ListViewAddState.Adding && view is IEditableObject editable)
+            {
+                editable.BeginEdit();
+                _adding.Add(editable);
+            }
             return Count - 1;
+        }
+
+        private readonly List<IEditableObject> _adding = new List<IEditableObject>();
+
+        /// <summary>Ends the adding edit of the items added with <see cref="ListViewAddState.Adding"/>.</summary>
+        public void ForceEndEditOnAdding()
+        {
+            List<IEditableObject> adding = _adding.ToList();
+            _adding.Clear();
+            foreach (IEditableObject editable in adding)
+            {
+                if (editable.IsEditing)
+                    editable.EndEdit();
+            }
+        }
+
+        /// <summary>Removes the current item, if there is one.</summary>
+        public void RemoveCurrentItem()
+        {
+            if (CurrentPosition >= 0 && CurrentPosition < Count)
+                RemoveAt(CurrentPosition);
         }
 
         /// <summary>Adds the views of the entities.</summary>

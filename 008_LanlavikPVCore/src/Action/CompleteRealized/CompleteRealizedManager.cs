@@ -6,21 +6,16 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Biomass;
-using Lanlavik.PV.Core.Services;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Spreading;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Input;
 using Lanlavik.Data;
-using Lanlavik.IC.Common.Lang;
 using SortedIdSet = System.Collections.Generic.SortedSet<System.Guid>;
 using System.Linq;
 using Lanlavik.Windows;
 using System;
-using Lanlavik.IC.Common.ServiceModel;
 using System.Windows.Threading;
 
 namespace Lanlavik.PV.Core.Action.CompleteRealized

@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.Characteristic;
     using Lanlavik.PV.Common.Harvest;
-    using Lanlavik.PV.Common.Thirds;
     using Lanlavik.PV.Core.Characteristic;
     using Lanlavik.PV.Core.Harvest;
     using Lanlavik.Rights;

@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
         {
             // Both handlers are attached per instance; ProdFactIdProperty is static, so its
             // Changed event holds every view created.
-            this.ActionProdFactViewInstance.Validating += this.ActionHarvestViewInstance_Validating;
+            ActionProdFactViewInstance.Validating += this.ActionHarvestViewInstance_Validating;
             ProdFactIdProperty.Changed += this.ProdFactIdProperty_Changed;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Contracts.Text;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 

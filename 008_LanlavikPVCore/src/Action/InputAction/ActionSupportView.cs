@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Support;
 using Lanlavik.Windows.Data;
 using System;
 using System.CodeDom.Compiler;

@@ -1,12 +1,10 @@
 using System;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Core.List.LookupRight;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.ComponentModel;
 using Lanlavik.Windows.Rights;
-using Lanlavik.ComponentModel.ObjectManagement;
 
 namespace Lanlavik.PV.Core.Action.InputAction
 {

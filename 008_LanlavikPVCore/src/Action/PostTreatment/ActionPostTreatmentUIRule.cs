@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.Data;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.CoreBase;
 using System;
 
 namespace Lanlavik.PV.Core.Action.PostTreatment;

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Action.OperationGrowthStage;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.Windows.Data;
 using System;

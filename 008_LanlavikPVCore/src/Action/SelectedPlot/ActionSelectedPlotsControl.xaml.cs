@@ -2,15 +2,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.Client;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using PV.Common.UI.Components.Entities.General;
-using Lanlavik.Client.Controls;
-using Lanlavik.Client.Primitive;
-using Lanlavik.Windows.Helpers;
 using Action = Lanlavik.PV.Common.Entities.Action;
-using IW.WPFToolkit.Common.Controls;
 #endregion
 
 namespace Lanlavik.PV.Core.Action.SelectedPlot

@@ -15,7 +15,6 @@ using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.ProgressManager;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIManager;
 

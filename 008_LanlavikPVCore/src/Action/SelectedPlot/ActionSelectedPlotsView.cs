@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Action.OperationGrowthStage;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.List.Unit;

@@ -1,4 +1,3 @@
-using Lanlavik.ApplicationConstants.Common;
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
@@ -7,9 +6,6 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action.SelectedPlot;
 using Lanlavik.PV.Core.Settings.InputDefaultFilterSettings;
-using Lanlavik.PV.UIContracts;
-using Lanlavik.PV.Common.Plot;
-using Lanlavik.PV.ServiceModel.Action;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

@@ -12,7 +12,6 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.Action.SelectedPlot;
-using Lanlavik.PV.Core.Crop.Variety;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.ServiceModel;

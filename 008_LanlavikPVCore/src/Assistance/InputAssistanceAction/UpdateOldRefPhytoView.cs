@@ -7,12 +7,10 @@ using Lanlavik.PV.Common.Assistance;
 using Lanlavik.PV.Common.Supply.Phyto;
 using Lanlavik.PV.Core.Supply.Phyto;
 using Lanlavik.PV.Core.Supply.Phyto.InputPhyto;
-using Lanlavik.PV.Sync.Commuter;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.IconDecorationTags;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 

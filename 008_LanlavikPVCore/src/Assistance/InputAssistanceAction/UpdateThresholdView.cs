@@ -2,7 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Assistance;
-using Lanlavik.PV.Common.Interface;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.Resources;
 using Lanlavik.Rights;

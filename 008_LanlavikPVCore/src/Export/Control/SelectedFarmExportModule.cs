@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Core.Controls;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
 using Lanlavik.PV.Core.UI;

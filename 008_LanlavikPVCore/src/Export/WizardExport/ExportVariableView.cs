@@ -2,8 +2,6 @@ namespace Lanlavik.PV.Core.Export.WizardExport {
 
 	using Lanlavik.Windows.Data;
 	using Lanlavik.Windows.Data.PropertyDescription;
-	using Lanlavik.Windows.Data.PropertyDescription.Collection;
-	using Lanlavik.Windows.Data.PropertyDescription.MetaData;
 	using Lanlavik.PV.Common;
 
 	/// <summary>

@@ -1,10 +1,6 @@
 using System;
-using Lanlavik.PV.Common.Day;
-using Lanlavik.PV.Common.Document.JournalCSB;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.Third.Account;
-using Lanlavik.PV.Common.Unit;
 namespace Lanlavik.PV.Core.Import.Raster
 {
     /// <summary>

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 
-using Lanlavik.PV.Common.Contracts.Import_Export;
-using Lanlavik.Windows.Resources;
-using Lanlavik.PV.Common.Rules.Import.Raster;
 
 namespace Lanlavik.PV.Core.Import.Raster {
     /// <summary>

@@ -3,25 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;
-using Lanlavik.PV.Common.Map.Layers;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Contracts.Enum;
-using Lanlavik.PV.Common.Map.Styling;
-using Lanlavik.PV.Common.Contracts.Map;
 using System.Xml.Serialization;
 using Lanlavik.Windows.Controls;
-using Lanlavik.PV.Common.Contracts.Import_Export;
-using Lanlavik.Windows.Resources;
-using Lanlavik.Windows.Controls.Export;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Log;
-using Lanlavik.Windows.Log;
-using Lanlavik.PV.Common.Rules.Import.Raster;
-using Lanlavik.PV.Common.Map.Geometry;
-using Lanlavik.PV.Common.Internal.Client;
-using Lanlavik.PV.Core.Map.Layers;
-using Lanlavik.PV.Core.Map.Raster;
-using Lanlavik.Windows.Data.Tool;
 
 namespace Lanlavik.PV.Core.Import.Raster {
     /// <summary>

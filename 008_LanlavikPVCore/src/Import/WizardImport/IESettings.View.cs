@@ -1,22 +1,12 @@
 using System;
 using System.CodeDom.Compiler;
 
-using Lanlavik.Windows.Types;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Toolbars;
-using Lanlavik.Windows.Toolbars.Controls;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Data.Tabular;
-using Lanlavik.Windows.Commands;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Common.ColorStyle;
-using Lanlavik.PV.Common.Security;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.Core.Common.ServiceModel;
-using Lanlavik.Core.Common.ServiceModel.Exceptions;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Parcels.Islet;
 

@@ -3,13 +3,10 @@ using Lanlavik.PV.Common.Import;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.Rights;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Right;
 
-using Lanlavik.Core.Caribou.Views;
-using Lanlavik.PV.Common.Locks;
 using Lanlavik.PV.Common.Parcels.Islet;
 
 

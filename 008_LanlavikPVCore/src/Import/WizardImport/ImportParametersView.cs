@@ -2,22 +2,15 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Globalization;
-using Lanlavik.ApplicationResources;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.Scheduling;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Scheduling;
-using Lanlavik.PV.Core.Client.Import;
-using Lanlavik.PV.UIContracts.Menus;
-using Lanlavik.PV.Core.Wizard;
-using Lanlavik.PV.Core.Contracts.Import;
 using System.Windows.Documents;
 
 namespace Lanlavik.PV.Core.Import.WizardImport

@@ -1,7 +1,6 @@
 using System;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Core.Client.Queries;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Data;

@@ -3,11 +3,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Data;
 using Lanlavik.Rights;
-using Lanlavik.Rights.Services;
 using Lanlavik.PV.Common.Import;
-using Lanlavik.PV.Common.CorbadSI;
-using Lanlavik.PV.Common.Services;
-using Lanlavik.PV.Core.Common;
 
 
 namespace Lanlavik.PV.Core.Import.WizardImport

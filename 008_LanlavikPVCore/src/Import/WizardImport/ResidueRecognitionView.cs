@@ -1,12 +1,7 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Linq;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Rights;
-using Lanlavik.Rights.Services;
-using Lanlavik.PV.Common.Services;
-using Lanlavik.PV.Common.CorbadSI;
-using Lanlavik.PV.Core.Common;
 
 
 namespace Lanlavik.PV.Core.Import.WizardImport

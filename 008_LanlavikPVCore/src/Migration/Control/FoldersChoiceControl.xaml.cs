@@ -1,8 +1,6 @@
 using Lanlavik.PV.Core.Migration.WizardCustomerMigration;
 using Lanlavik.Rights;
-using Lanlavik.Runtime.InteropServices;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Mvvm;
 using Microsoft.Windows.Controls;
 using System.Windows.Input;
 

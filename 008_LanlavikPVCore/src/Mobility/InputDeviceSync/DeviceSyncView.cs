@@ -5,7 +5,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DataCollectionPropertyDescription;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Mobility.InputDeviceSync

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.PV.Core.Mobility.MobileDevice.WizardMobileDevice;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Runtime.InteropServices;
 
 namespace Lanlavik.PV.Core.Mobility.MobileDevice
 {

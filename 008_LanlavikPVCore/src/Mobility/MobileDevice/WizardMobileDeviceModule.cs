@@ -20,7 +20,6 @@ using Lanlavik.PV.Core.Mobility.MobileDevice.WizardMobileDevice;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Engine.Printing;
-using Lanlavik.PV.Engine.Reporting;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;

@@ -2,8 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Mobility.Test.SynchronizationTest;
-using Lanlavik.PV.Sync.Entities;
-using Lanlavik.PV.Sync.Test;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;

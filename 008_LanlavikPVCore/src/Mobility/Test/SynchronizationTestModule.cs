@@ -20,7 +20,6 @@ using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Sync;
-using Lanlavik.PV.Sync.Test;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Rights;

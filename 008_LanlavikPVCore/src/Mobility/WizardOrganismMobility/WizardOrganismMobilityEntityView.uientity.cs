@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Behaviors.Validation;
 using Lanlavik.PV.Common.Mobility;
 
 namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility

@@ -3,22 +3,10 @@ using System;
 using System.CodeDom.Compiler;
 
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Parameters;
-using Lanlavik.Windows.Data.Tools;
-using Lanlavik.Windows.Data.Updates;
 using Lanlavik.Data;
-using Lanlavik.Data.Tools;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Windows;
-using Lanlavik.Windows.Windows.Controls;
-using Lanlavik.Windows.Navigation;
-using Lanlavik.Windows.Actions;
-using Lanlavik.Windows.Shortcuts;
-using Lanlavik.Windows.Shortcuts.Linking;
-using Lanlavik.Windows.Shortcuts.Linking.Converters.DataEntry;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Navigation;
 
 namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
 {

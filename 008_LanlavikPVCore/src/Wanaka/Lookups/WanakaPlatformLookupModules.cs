@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
-using Lanlavik.PV.Common.Kernel;
 using Lanlavik.PV.Common.Wanaka;
 using Lanlavik.PV.Common.Wanaka.Device;
 using Lanlavik.PV.Core.Wanaka.Lookups;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.UI;
 
 namespace Lanlavik.PV.Core.Wanaka.Lookups
 {

@@ -8,7 +8,6 @@ using Lanlavik.PV.Core.BusinessFilter;
 using Lanlavik.PV.Common.Wanaka;
 using Lanlavik.PV.Core.Wanaka;
 using System.Collections.Generic;
-using Lanlavik.Windows.Input.BusinessFilterView.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Wanaka.WanakaOrderBusinessFilter
 {

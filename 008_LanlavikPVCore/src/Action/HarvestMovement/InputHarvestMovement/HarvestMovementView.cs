@@ -4,12 +4,9 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement.InputHarvestMovement
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.Characteristic;
     using Lanlavik.PV.Common.List;
-    using Lanlavik.PV.Common.Thirds;
     using Lanlavik.PV.Core.Characteristic.InputCharacteristic;
     using Lanlavik.PV.Core.Harvest;
     using Lanlavik.PV.Core.List.Unit;
-    using Lanlavik.PV.Core.Thirds;
-    using Lanlavik.PV.Core.Thirds.QuickCreation;
     using Lanlavik.Rights;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;

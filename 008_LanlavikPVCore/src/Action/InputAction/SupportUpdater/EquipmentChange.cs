@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Support;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.Windows.Data;
 using System;

@@ -25,16 +25,19 @@ namespace Lanlavik.PV.Common
             List<TEntityView> views = module.CurrentItems == null ? new List<TEntityView>() : module.CurrentItems.Where(v => (object)v is ViewBase<TEntity> view && view.IsSelected).ToList();
             if (views.Count == 0 && module.CurrentItem != null)
                 views.Add(module.CurrentItem);
-            DeletedViews = views;
+            _deletedItems = views;
         }
 
         protected EntityDeleteManager(IList<TEntityView> views)
         {
-            DeletedViews = views == null ? new List<TEntityView>() : views.ToList();
+            _deletedItems = views == null ? new List<TEntityView>() : views.ToList();
         }
 
+        /// <summary>The views whose entities are deleted (the delete managers' messages count and name them).</summary>
+        protected readonly IList<TEntityView> _deletedItems;
+
         /// <summary>The views whose entities are deleted.</summary>
-        public IList<TEntityView> DeletedViews { get; }
+        public IList<TEntityView> DeletedViews => _deletedItems;
 
         /// <summary>The resource path of the delete messages (e.g. "Core.Wanaka").</summary>
         public string DeleteMessagesPath { get; set; }

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DataCollectionPropertyDescription;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Mobility.MobileDevice.WizardMobileDevice

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Mobility.MobileDevice;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DataCollectionPropertyDescription;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Mobility.MobileDevice.WizardMobileDevice

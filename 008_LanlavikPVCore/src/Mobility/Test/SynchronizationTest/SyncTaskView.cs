@@ -1,8 +1,5 @@
 #region auto generated
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Entities;
-using Lanlavik.Windows.Data.Services;
-using Lanlavik.Windows.Data.Transaction;
 using Lanlavik.Windows.Data.PropertyDescription;
 namespace Lanlavik.PV.Core.Mobility.Test.SynchronizationTest
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.CoreResources;
-using Lanlavik.Windows.Exceptions;
 using Lanlavik.Windows.Lookups;
 
 namespace Lanlavik.PV.Core.Third.Farm

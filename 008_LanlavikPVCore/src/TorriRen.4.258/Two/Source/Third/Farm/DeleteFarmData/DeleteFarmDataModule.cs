@@ -9,7 +9,6 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Third.Farm.DeleteFarmData;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
-using Lanlavik.PV.CoreResources;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;

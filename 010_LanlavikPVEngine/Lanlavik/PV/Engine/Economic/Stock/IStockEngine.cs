@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 
-namespace Lanlavik.PV.Engine.Contracts
+namespace Lanlavik.PV.Engine.Economic.Stock
 {
     /// <summary>Supply stock of the farms (StockEngine): the stock at a date and the invalidation of stored stocks.</summary>
     public interface IStockEngine
