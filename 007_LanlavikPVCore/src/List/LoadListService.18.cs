@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Resources;
 using Lanlavik.PV.Common.Wanaka;
+using Lanlavik.PV.Common.Wanaka.Device;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.List.Device;
 using Lanlavik.PV.Core.List.Operation;

@@ -10,6 +10,8 @@ using Lanlavik.PV.Common.Wizard;
 using System.ComponentModel;
 using Lanlavik.ComponentModel;
 using Lanlavik.Progiciel.Windows;
+using Lanlavik.PV.Engine.eLMID.Contracts;
+using Lanlavik.PV.Engine.eLMID;
 using Lanlavik.PV.Core.eLMID.InputElmidUser;
 
 namespace Lanlavik.PV.Core.eLMID

@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Wanaka.Device;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.List.Device

@@ -72,6 +72,7 @@ using Lanlavik.PV.Common.Resources;
 using Lanlavik.PV.Common.Wanaka;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.List.Device;
+using Lanlavik.PV.Common.Wanaka.Device;
 using Lanlavik.PV.Core.Wanaka;
 using Lanlavik.PV.Core.Fertilizing;
 using System.Text;

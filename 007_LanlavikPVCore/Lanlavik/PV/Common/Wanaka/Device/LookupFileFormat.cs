@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Core.List.Device
+namespace Lanlavik.PV.Common.Wanaka.Device
 {
     public class LookupFileFormat
     {
