@@ -29,6 +29,7 @@ namespace Lanlavik.PV.Common
         MAINTEQUIP = 256,
         /// <summary>The agricultural thirds (the initialisation gives the main company its companies with it); number and code chosen.</summary>
         [EnumValueDescription("AGRITHIRD", "AgriThird")]
-        AGRITHIRD = 512
+        AGRITHIRD = 512,
+        ServerEngine = 1024
     }
 }

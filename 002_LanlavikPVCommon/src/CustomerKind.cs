@@ -95,6 +95,9 @@ namespace Lanlavik.PV.Common
         AMA = 50,
         API = 51,
         SI = 52,
-        CompagnieAssurance = 53
+        CompagnieAssurance = 53,
+        Farming = 54,
+        InformaticProvider = 55,
+        Poultry = 56
     }
 }

@@ -130,6 +130,30 @@ namespace Lanlavik.PV.Common
         ReferentialDatabase = 256,
         /// <summary>The supplies used in operations: a supply lookup asked for them is not restricted to the farm groups
         /// (Lookup.InformationKind.UsedInOperation); the next free bit.</summary>
-        UsedInOperation = 512
+        UsedInOperation = 512,
+        Active = 513,
+        Admin = 514,
+        AllItems = 515,
+        Authorized = 516,
+        Base = 517,
+        BuiltIn = 518,
+        Business = 519,
+        BusinessData = 520,
+        Collaborative = 521,
+        Customized = 522,
+        Exterior = 523,
+        IntervenTypeAction = 524,
+        OnlyReferential = 525,
+        People = 526,
+        Phyto = 527,
+        Plot = 528,
+        Pro = 529,
+        Production = 530,
+        Public = 531,
+        Sandbox = 532,
+        Self = 533,
+        Simple = 534,
+        Simulation = 535,
+        SoilAnalysis = 536
     }
 }

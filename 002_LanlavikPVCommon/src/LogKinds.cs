@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common
         Business = 1,
         SynthBusiness = 2,
         /// <summary>The synthetic log, each line with its technical state.</summary>
-        Synthetic = 4
+        Synthetic = 4,
+        TaskLog = 8,
+        TraceByTaskPV = 16
     }
 }

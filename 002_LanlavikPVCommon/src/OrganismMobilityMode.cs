@@ -41,6 +41,12 @@ namespace Lanlavik.PV.Common
         ApplicationAdvisor = 19,
         ApplicationFarmer = 20,
         /// <summary>The default filter's name of the mobile mode: its farm groups are those of the synchronisation basket.</summary>
-        Organic = Mobile
+        Organic = Mobile,
+        EndConsumerToESN = 21,
+        ExportFarm = 22,
+        InResynchronization = 23,
+        Local = 24,
+        Manager = 25,
+        MobilityTempVol = 26
     }
 }

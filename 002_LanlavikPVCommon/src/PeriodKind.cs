@@ -24,6 +24,8 @@ namespace Lanlavik.PV.Common
         ServicePeriod = Period,
         Range = Period,
         UserDefined = Period,
-        Date = Period
+        Date = Period,
+        DateToDate = 3,
+        Harvest = 4
     }
 }

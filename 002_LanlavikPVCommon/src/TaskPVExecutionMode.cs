@@ -15,6 +15,9 @@ namespace Lanlavik.PV.Common
         SynchronizationOnceAndAfterEachNextLaunch = 5,
         /// <summary>The import task run by the user (Manual) or by itself on its schedule (Automatic); numbers chosen.</summary>
         Manual = 6,
-        Automatic = 7
+        Automatic = 7,
+        Complete = 8,
+        Continuous = 9,
+        Local = 10
     }
 }

@@ -41,6 +41,18 @@ namespace Lanlavik.PV.Common
         /// <summary>The domain's synchronisation with the organisms' server (number chosen).</summary>
         AgroServer = 26,
         /// <summary>The import tasks the import DAL creates (its comment gives the value 6).</summary>
-        ingestion = 6
+        ingestion = 6,
+        DataConsultationReferential = 28,
+        DataEcophyto = 29,
+        DataExtractUserOrganizationCenters = 30,
+        DataPCFDataExchange = 31,
+        DataPublication = 32,
+        DataSmartSync = 33,
+        DataUpdateReferential = 34,
+        FileSynchro = 35,
+        ImportHistory = 36,
+        InputUpload = 37,
+        OutputDownload = 38,
+        Sync = 39
     }
 }

@@ -19,6 +19,10 @@ namespace Lanlavik.PV.Common
         User = 13,
         CompanyUser = 14,
         MANAGER = 15,
-        USER = 16
+        USER = 16,
+        FarmServiceContext = 17,
+        Farmer = 18,
+        MAIN = 19,
+        Provider = 20
     }
 }

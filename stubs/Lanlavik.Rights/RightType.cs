@@ -179,6 +179,41 @@ namespace Lanlavik.Rights
         WRITE = Write,
         input = Write,
         Enabled_Read_Only = Read,
-        READ = Read
+        READ = Read,
+        // The action, import, upgrade, smartphone and Spotifarm screens' names: no right (Aucun, UndefinedHidden,
+        // NotActive), read only (EntityRead, ToRead, ViewOnly, Inquire, SELECT), usable (AccessAllowed, Active, AllRights,
+        // AllowModification, AllowedVisibleFullAccess, Available, EntryCreateModify, Execute, ExecuteOverride,
+        // FULL_ACCESS, Modifying, Tous, UpdateInput, WriteData, Common), administering (Administration); Disable is
+        // Disabled. The rights some functions hold of their own (function 150: Segmentation or Content; 241:
+        // Validation; 118: Ignore) take numbers past the others.
+        Aucun = None,
+        UndefinedHidden = None,
+        NotActive = None,
+        EntityRead = Read,
+        ToRead = Read,
+        ViewOnly = Read,
+        Inquire = Read,
+        SELECT = Read,
+        AccessAllowed = Write,
+        Active = Write,
+        AllRights = Write,
+        AllowModification = Write,
+        AllowedVisibleFullAccess = Write,
+        Available = Write,
+        EntryCreateModify = Write,
+        Execute = Write,
+        ExecuteOverride = Write,
+        FULL_ACCESS = Write,
+        Modifying = Write,
+        Tous = Write,
+        UpdateInput = Write,
+        WriteData = Write,
+        Common = Write,
+        Administration = Manage,
+        Disable = Disabled,
+        Segmentation = 35,
+        Content = 36,
+        Validation = 37,
+        Ignore = 38
     }
 }

@@ -12,6 +12,7 @@ namespace Lanlavik.Windows
         Abort = 4,
         Yes = 5,
         YES = Yes,
-        No = 6
+        No = 6,
+        Custom = 7
     }
 }

@@ -28,6 +28,7 @@ namespace Lanlavik
         Date = DateOnly,
         Year = 5,
         /// <summary>The first date is strictly before the second.</summary>
-        Inferior = Before
+        Inferior = Before,
+        DateTime = 6
     }
 }

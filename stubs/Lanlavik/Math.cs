@@ -32,6 +32,12 @@ namespace Lanlavik
             ROUND_HALF_UP = Nearest,
             /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
             Standard = Nearest,
+            /// <summary>To the closest value, half away from zero (the Nearest rounding).</summary>
+            Closest = Nearest,
+            /// <summary>The usual rounding everywhere: half away from zero (the Nearest rounding).</summary>
+            Universal = Nearest,
+            /// <summary>The default rounding the quantities of an action's supports are compared with (the Nearest rounding).</summary>
+            Initial = Nearest,
         ToEven = 4,
         Library = ToEven
     }

@@ -13,6 +13,9 @@ namespace Lanlavik.PV.Common.Action
         Staff = 3,
         Import = 4,
         Manual = 5,
-        Phone = 6
+        Phone = 6,
+        AdviceModel = 7,
+        Pocket = 8,
+        Unknown = 9
     }
 }

@@ -109,6 +109,20 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>The export's name of the actions under way.</summary>
         InProgress = ONGOING,
         /// <summary>The planned actions confirmed as done: the import recomputes the ferti calendar of realised actions.</summary>
-        PlanificationConfirmedDone = Realized
+        PlanificationConfirmedDone = Realized,
+        Abandon = 8192,
+        Advice = 16384,
+        COMPLETED_REALIZED = 32768,
+        Conseille = 65536,
+        Demand = 131072,
+        New = 262144,
+        NonRealise = 524288,
+        NotAdvised = 1048576,
+        NotStarted = 2097152,
+        OnGoing = 4194304,
+        Prevu = 8388608,
+        Realise = 16777216,
+        Realisee = 33554432,
+        ToConfirm = 67108864
     }
 }

@@ -26,6 +26,7 @@ namespace Lanlavik.PV.Common.Advice
         /// <summary>The electronic fertilizing plan (the plot DAL's burying-mode filter on the ferti plots' advice).</summary>
         Electronic = FertiPlot,
         /// <summary>The fertilizing advice the plot merge checks closed before it saves the merged ferti plots.</summary>
-        Commontools = FertiPlot
+        Commontools = FertiPlot,
+        Miscellaneous = 10
     }
 }

@@ -9,6 +9,8 @@ namespace Lanlavik.PV.Common.Export
         HTTP = 3,
         SFTP = 4,
         /// <summary>Through the platform's API (003 PlatformRuleService); no stored number seen, the next free one.</summary>
-        Api = 5
+        Api = 5,
+        DEMesh = 6,
+        IEMesh = 7
     }
 }

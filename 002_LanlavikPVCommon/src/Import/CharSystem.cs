@@ -3,6 +3,8 @@ namespace Lanlavik.PV.Common.Import
     /// <summary>Character set of a text/CSV file.</summary>
     public enum CharSystem
     {
-        Ansi
+        Ansi,
+        UTF8 = 1,
+        Unicode = 2
     }
 }

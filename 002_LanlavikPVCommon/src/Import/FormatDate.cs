@@ -32,6 +32,8 @@ namespace Lanlavik.PV.Common.Import
         MMSlashDDSlashYY,
         DDDashMMDashYY,
         MMDashDDDashYY,
-        YYSlashMMSlashDD
+        YYSlashMMSlashDD,
+        MMddyyyy = 25,
+        ddMMyyyy = 26
     }
 }

@@ -1,7 +1,7 @@
 namespace Lanlavik.PV.Common.Import
 {
     /// <summary>Layout of a text/CSV import or export file (version 1): separators, character set and date format.</summary>
-    public class IEFormatTxtCsvV1
+    public class IEFormatTxtCsvV1 : IEParameterConverterBase
     {
         public ColumnSeparator ColumnSep { get; set; }
 

@@ -62,5 +62,6 @@ namespace Lanlavik.PV.Common.Import
         VALID = 56,
         Validated = 57,
         WAITING = 58,
+        AutomaticallyBuild = 59
     }
 }

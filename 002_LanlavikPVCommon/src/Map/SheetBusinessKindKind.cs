@@ -458,6 +458,12 @@ namespace Lanlavik.PV.Common.Map
         CadastrialPlot = CadastralPlots,
         Basket = 377,
         StructureElement = 378,
-        Connection = 379
+        Connection = 379,
+        Foncier = 380,
+        FromTrigramme = 381,
+        Inventory = 382,
+        ModeleDeTransport = 383,
+        PostInventory = 384,
+        Transport = 385
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.Mobility
         /// <summary>A device's folder sent to the data server (number chosen).</summary>
         Exchange = 9,
         /// <summary>A Cyclofarm device (number chosen).</summary>
-        Cyclofarm = 10
+        Cyclofarm = 10,
+        DataExchange = 11,
+        SmartMobility = 12,
+        SmartSynchro = 13
     }
 }

@@ -98,6 +98,10 @@ namespace Lanlavik.PV.Common.Printing
         SoilMovement = SoilAdvancesReportPrintDocument,
         RiskExposureReport = RiskExposurePrintDocument,
         TechnicalItineraryExternal = ExternalTechnicalItineraryDocument,
-        OngoingWorks = OngoingWorkDocument
+        OngoingWorks = OngoingWorkDocument,
+        Grid = 70,
+        LayoutDesigner = 71,
+        MigrationTrace = 72,
+        Result = 73
     }
 }

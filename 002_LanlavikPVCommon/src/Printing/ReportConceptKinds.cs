@@ -43,6 +43,16 @@ namespace Lanlavik.PV.Common.Printing
         SupplyActionPlot = 32,
         Support = 33,
         TaskPVLog = 34,
-        Variety = 35
+        Variety = 35,
+        Category = 36,
+        EditionHistoryOneSdh = 37,
+        Export = 38,
+        ExportLogError = 39,
+        Import = 40,
+        ImportRaster = 41,
+        MobileDeviceResult = 42,
+        SyncTraceReport = 43,
+        TaskPVWithManyTaskPVLog = 44,
+        TaskPvInstance = 45
     }
 }

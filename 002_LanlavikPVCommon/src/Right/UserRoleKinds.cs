@@ -18,6 +18,7 @@ namespace Lanlavik.PV.Common.Right
         /// <summary>A role the initialisation gives to users (the administrator, the driver...); numbers chosen.</summary>
         Assigned = 1024,
         /// <summary>A role the initialisation creates with no user.</summary>
-        NotAssigned = 2048
+        NotAssigned = 2048,
+        Exploitation = 4096
     }
 }

@@ -110,6 +110,7 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>The plot generation saves its settings for the user (the farm and year it generates on are in them).</summary>
         FarmYear = User,
         /// <summary>The plot synthesis settings of the current account ("compte général"): the third's row, else the shared one.</summary>
-        General = User
+        General = User,
+        All = 22
     }
 }

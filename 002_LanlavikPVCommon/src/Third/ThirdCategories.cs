@@ -12,6 +12,20 @@ namespace Lanlavik.PV.Common.Third
         Employee = FarmLabor,
         CompanyLabor = 2,
         ExternalThird = 4,
-        All = FarmLabor | CompanyLabor | ExternalThird
+        All = FarmLabor | CompanyLabor | ExternalThird,
+        Client = 8,
+        Customer = 16,
+        Farm = 32,
+        Farmer = 64,
+        Intermediate = 128,
+        Main = 256,
+        ManPower = 512,
+        Recipient = 1024,
+        Self = 2048,
+        Service = 4096,
+        ServiceProvider = 8192,
+        TechnicianSpecialist = 16384,
+        Third = 32768,
+        Transporter = 65536
     }
 }

@@ -38,6 +38,16 @@ namespace Lanlavik.PV.Common.Third
         EQUIPMENT_SUPPLIER = EquipmentSupplier,
         EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure,
         /// <summary>A producer and receiver of effluents (a land lender of spreading units).</summary>
-        is_effluent_producer_receiver = ProducerReceiverManure
+        is_effluent_producer_receiver = ProducerReceiverManure,
+        Agent = 65536,
+        ExternalContact = 131072,
+        IsLaboratory = 262144,
+        IsOwner = 524288,
+        IsSupplier = 1048576,
+        LookupOthers = 2097152,
+        LookupSupplier = 4194304,
+        Partner = 8388608,
+        Producer = 16777216,
+        ProducerCompany = 33554432
     }
 }

@@ -127,6 +127,8 @@ namespace Lanlavik.PV.Common.Threshold
         PlantedGrape = 74,
         /// <summary>The most imports, and the most exports, loaded at once (the import DAL's thresholds); numbers chosen.</summary>
         ImportNbMax = 75,
-        ExportList = 76
+        ExportList = 76,
+        DataSync = 81,
+        PV = 82
     }
 }

@@ -9,6 +9,7 @@ namespace Lanlavik.PV.Core.Action
 		/// Default is 0, which is also the value of an unset field.
 		/// </summary>
 		Default = 0,
-		Tracker = 1
+		Tracker = 1,
+		Normal = 2
 	}
 }

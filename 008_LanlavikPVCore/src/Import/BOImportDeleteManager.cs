@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Core.Import.WizardImport;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
+using Lanlavik.PV.Contracts.Core.Import;
 
 namespace Lanlavik.PV.Core.Import
 {
@@ -30,7 +31,7 @@ namespace Lanlavik.PV.Core.Import
         /// </summary>
         protected override BusinessResult DeleteEntities(List<System.Guid> ids)
         {
-            return ServiceProviderHelper<IInputBOImportService>.Instance.DeleteImportsParameters(ids);
+            return ServiceProviderHelper<IInputBOImportService>.Instance.DeleteImportsParameters(ids, null);
         }
         protected override string GetName(ImportParametersView view)
         {

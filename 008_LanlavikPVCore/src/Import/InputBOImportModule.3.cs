@@ -32,6 +32,7 @@ using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Rights;
+using Lanlavik.PV.Contracts.Core.Import;
 
 namespace Lanlavik.PV.Core.Import
 {

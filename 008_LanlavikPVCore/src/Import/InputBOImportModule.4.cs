@@ -17,6 +17,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.ComponentModel;
+using Lanlavik.PV.Contracts.Core.Import;
 
 namespace Lanlavik.PV.Core.Import
 {

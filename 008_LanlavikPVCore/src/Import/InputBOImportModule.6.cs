@@ -23,6 +23,7 @@ using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
 using System.Runtime.CompilerServices;
+using Lanlavik.PV.Contracts.Core.Import;
 namespace Lanlavik.PV.Core.Import
 {
 	public partial class InputBOImportModule : PVModule<ImportParameters,ImportParametersView>

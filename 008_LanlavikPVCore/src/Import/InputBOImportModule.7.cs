@@ -19,6 +19,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections;
 using System.Reflection;
+using Lanlavik.PV.Contracts.Core.Import;
 
 namespace Lanlavik.PV.Core.Import
 {

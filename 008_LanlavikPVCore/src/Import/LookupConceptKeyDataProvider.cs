@@ -7,6 +7,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
+using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Import
 {

@@ -25,6 +25,9 @@ namespace Lanlavik.Data.Task
         Failed,
         /// <summary>A stop of the running task was requested (the task stops at its next step).</summary>
         [EnumValueDescription("ResquestedStop", "ResquestedStop")]
-        ResquestedStop
+        ResquestedStop,
+        Error = 10,
+        WaitingRun = 11,
+        Working = 12
     }
 }

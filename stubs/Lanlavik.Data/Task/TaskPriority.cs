@@ -5,6 +5,7 @@ namespace Lanlavik.Data.Task
     {
         Lowest,
         Normal,
-        High
+        High,
+        Low = 3
     }
 }

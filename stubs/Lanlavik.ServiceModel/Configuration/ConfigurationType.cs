@@ -19,6 +19,12 @@ namespace Lanlavik.ServiceModel.Configuration
         /// <summary>Services reached over the internet (https).</summary>
         Net = 8,
         /// <summary>The generic installation (no after-sales code asked).</summary>
-        Generic = 9
+        Generic = 9,
+        FAH = 10,
+        FonctionnementNormal = 11,
+        Isaplus = 12,
+        None = 13,
+        Offline = 14,
+        WcfFile = 15
     }
 }

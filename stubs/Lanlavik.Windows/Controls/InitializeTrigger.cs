@@ -26,6 +26,14 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The lookup module is activated for the first time.</summary>
         FirstActivation = 9,
         /// <summary>A module was opened from the lookup.</summary>
-        AfterOpenOneUIModule = 10
+        AfterOpenOneUIModule = 10,
+        DisplayList = 11,
+        FromSelectedKeys = 12,
+        Initialization = 13,
+        Opening = 14,
+        Reference = 15,
+        SelectedItemChanged = 16,
+        StaticLookupItemsSource = 17,
+        ValueDirectlySet = 18
     }
 }

@@ -5,6 +5,8 @@ namespace Lanlavik.PV.Common.Action.Cuaderno
     {
         None = 0,
         Good,
-        Wrong
+        Wrong,
+        GoodPracticeKindFertilizing = 3,
+        GoodPracticeKindIrrigation = 4
     }
 }

@@ -17,6 +17,8 @@ namespace Lanlavik.PV.Common.Action.Support
         Equipment = 2,
 
         /// <summary>The support of a farm (its land); number chosen.</summary>
-        Terrestrial = 4
+        Terrestrial = 4,
+        Mechanization = 8,
+        Reel = 16
     }
 }

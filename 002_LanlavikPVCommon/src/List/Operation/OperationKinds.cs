@@ -31,6 +31,29 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
         ManualAction = 13,
         MineralDispersion = SupplyApplication,
-        OrganicDispersion = SupplyApplication
+        OrganicDispersion = SupplyApplication,
+        APD = 15,
+        ApplyFertilizerProduct = 16,
+        ApplySoilMulcher = 17,
+        Chaulage = 18,
+        Chopping = 19,
+        CompleteExport = 20,
+        Destruction = 21,
+        Epandage = 22,
+        Irrigation = 23,
+        Modified = 24,
+        New = 25,
+        Nitrogen = 26,
+        PartialExport = 27,
+        PhytosanitaryTreatment = 28,
+        Planting = 29,
+        PostTreatments = 30,
+        Preparation = 31,
+        PriseEnCompteDuNDP = 32,
+        Pulverisation = 33,
+        Realization = 34,
+        Ressuyage = 35,
+        WastewaterSpreading = 36,
+        Water = 37
     }
 }

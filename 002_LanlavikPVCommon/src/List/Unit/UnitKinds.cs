@@ -36,6 +36,10 @@ namespace Lanlavik.PV.Common.List.Unit
         Concentration = PerVolume,
         MillieqPer100g = Meq,
         MilligramPerKilogram = WRatio,
-        PartsPerMillion = Ratio
+        PartsPerMillion = Ratio,
+        DoseVolumicMass = 16384,
+        MassPerthousandSeeds = 32768,
+        UnitPerL = 65536,
+        Weights = 131072
     }
 }

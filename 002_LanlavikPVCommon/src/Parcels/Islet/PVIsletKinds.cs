@@ -49,6 +49,8 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         /// <summary>The islet screen's names: an ALRARIX islet, and an islet drawn on the map without a code (whose
         /// deletion speaks the map screen's messages; chosen).</summary>
         ALRARIXIslet = Alrarix,
-        Map = NoIsletCode
+        Map = NoIsletCode,
+        Deleted = 128,
+        PVPasDilot = 256
     }
 }

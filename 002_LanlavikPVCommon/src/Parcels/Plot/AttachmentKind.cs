@@ -48,6 +48,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PreviousUndersown = 10,
         /// <summary>A main plot no daughter plot covers (PV.Plot.AttachmentKindId 1, as the plot adder's comment gives it;
         /// the covered ones are 3).</summary>
-        Free = NotVisible
+        Free = NotVisible,
+        AllOrNone = 11
     }
 }

@@ -31,6 +31,10 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Quotations = 8192,
         ReferentialComplement = 16384,
         RgiGroups = 32768,
-        SyncPhytoReto = 65536
+        SyncPhytoReto = 65536,
+        Codes = 131072,
+        PhytoUsages = 262144,
+        PhytoWarnings = 524288,
+        SupplyDescription = 1048576
     }
 }

@@ -1,5 +1,6 @@
 namespace Lanlavik.PV.Core.Import.WizardImport
 {
+    using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Import;
     using Lanlavik.PV.Common.Right;
     using Lanlavik.Windows.Data;

@@ -44,7 +44,7 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOffer
       if (view != null)
       {
         // Deleted offers are hidden rather than removed from the list.
-        if (view.Entity.IsVisible)
+        if (view.Entity.IsVisible == true)
         {
           view.Entity.IsVisible = false;
         }

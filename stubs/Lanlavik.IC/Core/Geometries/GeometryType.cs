@@ -27,6 +27,9 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>The OGC name of <see cref="MultiLine"/>.</summary>
         MultiLineString = MultiLine,
         /// <summary>A surface (a polygon).</summary>
-        Area = Polygon
+        Area = Polygon,
+        LineArea = 19,
+        PointArea = 20,
+        PolygonArea = 21
     }
 }

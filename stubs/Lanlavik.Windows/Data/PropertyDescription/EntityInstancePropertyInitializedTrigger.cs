@@ -12,6 +12,13 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The specification screens' name of a view set again on its reloaded entity.</summary>
         Reset = Refresh,
         /// <summary>The initialization only spreads from the view's naming container (its own entity is unchanged).</summary>
-        NamingContainerPropagation = 4
+        NamingContainerPropagation = 4,
+        AfterMatching = 5,
+        Cancel = 6,
+        DebugSnapshot = 7,
+        EntityClone = 8,
+        EntityMappingEnded = 9,
+        Inserted = 10,
+        SetCalculatedValue = 11
     }
 }

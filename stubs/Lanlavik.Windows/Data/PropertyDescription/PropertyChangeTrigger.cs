@@ -8,6 +8,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         UserInput = 1,
         EntityChanged = 2,
         /// <summary>The plot screens' name of a value the user entered.</summary>
-        UserModification = UserInput
+        UserModification = UserInput,
+        Code = 3,
+        InitialValueCached = 4
     }
 }

@@ -15,6 +15,13 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The value is computed by the view and stored by none.</summary>
         Virtual = 4,
         /// <summary>The value is the view's own: no entity property of that name is read or written.</summary>
-        Unmapped = 8
+        Unmapped = 8,
+        BackupAndRestore = 16,
+        CalculatedUpdatable = 32,
+        Default = 64,
+        DoNotAutoLoadValue = 128,
+        MutablePropertyForBusinessActivist = 256,
+        Updatable = 512,
+        UpdatableOnly = 1024
     }
 }

@@ -23,6 +23,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         RefTable,
         SoilAnalysisRealised,
         UndefinedSource,
-        UserInput
+        UserInput,
+        Biomass = 21
     }
 }

@@ -20,6 +20,7 @@ namespace Lanlavik.PV.Common.Harvest
         Harvest = Main,
         Principal = Main,
         /// <summary>The harvest of a pasture (grazing), whose botanical species the import checks; number chosen.</summary>
-        Pasture = 9
+        Pasture = 9,
+        MainHarvestYield = 10
     }
 }

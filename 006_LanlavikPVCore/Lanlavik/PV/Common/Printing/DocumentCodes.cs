@@ -24,6 +24,16 @@ namespace Lanlavik.PV.Common.Printing
         PlotSelection,
         PlotSelectionPrinting,
         PlotSelectionWithAction,
-        RapportDetailCulture
+        RapportDetailCulture,
+        ConsulterHistoriqueImports = 22,
+        CustomerMigrationDocument = 23,
+        DocumentReportingImport = 24,
+        EditionHistory = 25,
+        ExportReport = 26,
+        Import = 27,
+        MobileDeviceResult = 28,
+        REP_Export = 29,
+        SyncTraceReport = 30,
+        SynchronizationReport = 31
     }
 }

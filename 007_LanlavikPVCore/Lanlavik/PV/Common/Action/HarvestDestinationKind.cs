@@ -17,5 +17,7 @@ namespace Lanlavik.PV.Common.Action
         Stocked,
         /// <summary>Not yet oriented (no third).</summary>
         Unoriented,
+        ExternalHarvest = 6,
+        InternalHarvest = 7
     }
 }

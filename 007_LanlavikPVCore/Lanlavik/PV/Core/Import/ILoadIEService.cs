@@ -22,11 +22,11 @@ using Microsoft.Data.SqlClient;
 namespace Lanlavik.PV.Core.Import
 {
     /// <summary>
-    /// Contrat du service LoadIEService
+    /// Contrat du service LoadIEService (the client calls it without a connection: the service opens its own)
     /// </summary>
     public interface ILoadIEService
     {
-        BusinessResult<LookupIEFormatCollection> LoadIEFormat(LookupIEFormatFilter filter, ConnectBase connect);
+        BusinessResult<LookupIEFormatCollection> LoadIEFormat(LookupIEFormatFilter filter, ConnectBase connect = null);
 
         LookupImportCollection LoadImport(LookupImportFilter filter, out BusinessResult businessResult);
 
@@ -34,9 +34,9 @@ namespace Lanlavik.PV.Core.Import
 
         BusinessResult<IEnumerable<LookupAssociableConcept>> LoadAssociation(LookupAssociableConceptFilter filter);
 
-        BusinessResult<List<LookupConcept>> LoadIECustomConcepts(LookupConceptFilter filter, ConnectBase connect);
+        BusinessResult<List<LookupConcept>> LoadIECustomConcepts(LookupConceptFilter filter, ConnectBase connect = null);
 
-        BusinessResult<List<LookupConceptKey>> LoadIEConceptKeys(LookupConceptKeyFilter lookupConceptKeyFilter, ConnectBase connect);
+        BusinessResult<List<LookupConceptKey>> LoadIEConceptKeys(LookupConceptKeyFilter lookupConceptKeyFilter, ConnectBase connect = null);
 
         BusinessResult<List<LookupIEVariable>> LoadIEVariables(DefaultFilterSettings defaultFilterSettings, LookupIEVariableFilter lookupIEVariableFilter, ConnectBase connect);
     }

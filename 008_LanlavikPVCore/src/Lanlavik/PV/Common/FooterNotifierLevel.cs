@@ -56,6 +56,26 @@ namespace Lanlavik.PV.Common
         /// <summary>The sheet category lookup's name of <see cref="EntityAdded"/>.</summary>
         Saved = EntityAdded,
         /// <summary>The map configuration's name of <see cref="EntityAdded"/>.</summary>
-        OtherEntityChanged = EntityAdded
+        OtherEntityChanged = EntityAdded,
+        AddBusinessObject = 17,
+        AddedThirdKind = 18,
+        AfterExecute = 19,
+        ExternalThirdInsert = 20,
+        ExternalThirdList = 21,
+        Fitting = 22,
+        ForBeginAddItem = 23,
+        ForEndAddItem = 24,
+        ForEndEditItem = 25,
+        LoadedObject = 26,
+        LockedThirdKind = 27,
+        NoCompanyDeactivated = 28,
+        NotLoadedObject = 29,
+        Nothing = 30,
+        OpenAdd = 31,
+        OpenFooter = 32,
+        Permissions = 33,
+        ShowWindow = 34,
+        Test = 35,
+        ThirdKind = 36
     }
 }

@@ -20,6 +20,14 @@ namespace Lanlavik.PV.Common
         /// <summary>Nothing happened (None).</summary>
         Nothing = None,
         /// <summary>The company changed (the farm lookups start again from the server).</summary>
-        CompanyChange = 11
+        CompanyChange = 11,
+        ActionDeleted = 12,
+        Change = 13,
+        EntityAdd = 14,
+        EntityChange = 15,
+        Local = 16,
+        New = 17,
+        Refresh = 18,
+        Reset = 19
     }
 }

@@ -20,6 +20,12 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>The fertilizing diagnoses (the category's other name).</summary>
         Ferti = Fertilizing,
         /// <summary>The phyto diagnoses of the decision tools (OAD).</summary>
-        OADPhyto = OAD
+        OADPhyto = OAD,
+        FertilizingAgents = 64,
+        FolderException = 128,
+        FolderStock = 256,
+        FolderWarning = 512,
+        Supply = 1024,
+        Unspecified = 2048
     }
 }

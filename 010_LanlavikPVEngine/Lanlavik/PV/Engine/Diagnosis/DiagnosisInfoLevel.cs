@@ -16,6 +16,11 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>A PAC finding shown as an informative alert.</summary>
         InformativeAlert = 8,
         /// <summary>A decision-tool finding on the farm rather than on a plot field.</summary>
-        Farm = 9
+        Farm = 9,
+        Attention = 10,
+        DiagnosticVisitUnAchieved = 11,
+        DiagnosticVisitUnvalidated = 12,
+        None = 13,
+        True = 14
     }
 }

@@ -57,6 +57,10 @@ namespace Lanlavik.PV.Common.List.Unit
         // The plot services' usages: the yields of plots (their products' units) and the plots' own units (the fields').
         PlotPlantProduction = ReferenceProductUnit,
         UsedUnit = ReferenceProductUnit,
-        Plot = Field
+        Plot = Field,
+        Physical = 65,
+        Products = 66,
+        ProgramimmedCost = 67,
+        WorkingUnit = 68
     }
 }

@@ -14,6 +14,9 @@ namespace Lanlavik.PV.Common.List.Unit
         SupplyUnitUsed = 8,
         PlotUnitUsed = 16,
         /// <summary>No visibility asked for: the units whatever their visibility (the ferti initialisation's seed units).</summary>
-        Simple = None
+        Simple = None,
+        UnitVisibilityInApplications = 32,
+        Visible = 64,
+        VisibleWorkingUnit = 128
     }
 }

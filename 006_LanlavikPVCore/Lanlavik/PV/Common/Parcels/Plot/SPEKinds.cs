@@ -38,6 +38,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Index2 = 2048,
         Index3 = 4096,
         Localization = 8192,
-        SuitableSoil = 16384
+        SuitableSoil = 16384,
+        Backing = 16385
     }
 }

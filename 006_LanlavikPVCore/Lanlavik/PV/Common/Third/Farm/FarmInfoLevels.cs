@@ -57,6 +57,12 @@ namespace Lanlavik.PV.Common.Third.Farm
         // identification) with its description (the farm row and its farm group).
         SpecificationDetails = Specifications,
         ThirdCommon = FarmThird,
-        Description = Farm
+        Description = Farm,
+        ArableAreas = 1048576,
+        Characteristics = 2097152,
+        Contacts = 4194304,
+        Details = 8388608,
+        Managers = 16777216,
+        WaterUsePermits = 33554432
     }
 }
