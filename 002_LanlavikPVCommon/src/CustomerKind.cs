@@ -111,6 +111,9 @@ namespace Lanlavik.PV.Common
         External = 67,
         NordeDor = 68,
         StandardHosting = 69,
-        Technical = 70
+        Technical = 70,
+        Farming = 71,
+        InformaticProvider = 72,
+        Poultry = 73
     }
 }

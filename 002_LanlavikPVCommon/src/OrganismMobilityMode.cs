@@ -51,6 +51,12 @@ namespace Lanlavik.PV.Common
         TransitionOff = 25,
         TransitionOn = 26,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        Client = 27
+        Client = 27,
+        EndConsumerToESN = 28,
+        ExportFarm = 29,
+        InResynchronization = 30,
+        Local = 31,
+        Manager = 32,
+        MobilityTempVol = 33
     }
 }

@@ -19,6 +19,7 @@ namespace Lanlavik.Windows
         Error = 8,
         Retry = 9,
         Valid = OK,
-        YesToAll = 10
+        YesToAll = 10,
+        Custom = 11
     }
 }

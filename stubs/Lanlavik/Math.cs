@@ -38,10 +38,15 @@ namespace Lanlavik
             Default = Nearest,
             /// <summary>Towards the nearest value, half away from zero (the Nearest rounding).</summary>
             TowardsNearest = Nearest,
+            /// <summary>To the closest value, half away from zero (the Nearest rounding).</summary>
+            Closest = Nearest,
+            /// <summary>The usual rounding everywhere: half away from zero (the Nearest rounding).</summary>
+            Universal = Nearest,
+            /// <summary>The default rounding the quantities of an action's supports are compared with (the Nearest rounding).</summary>
+            Initial = Nearest,
         ToEven = 4,
         Library = ToEven,
             // The ferti result views' names of the usual rounding (half away from zero).
-            Default = Nearest,
             HalfUp = Nearest,
             MidpointRounding = Nearest,
             ToNearest = Nearest

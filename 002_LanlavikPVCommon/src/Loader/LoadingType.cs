@@ -20,6 +20,7 @@ namespace Lanlavik.PV.Common.Loader
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         AllDatas = 6,
         ByPage = 7,
-        View = 8
+        View = 8,
+        Synchronous = 9
     }
 }

@@ -483,6 +483,12 @@ namespace Lanlavik.PV.Common.Map
         Zone = 400,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         F_DEFINE_PLOT = 401,
-        FertiAgro = 402
+        FertiAgro = 402,
+        Foncier = 403,
+        FromTrigramme = 404,
+        Inventory = 405,
+        ModeleDeTransport = 406,
+        PostInventory = 407,
+        Transport = 408
     }
 }

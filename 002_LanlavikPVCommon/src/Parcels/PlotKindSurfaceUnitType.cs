@@ -96,6 +96,8 @@ namespace Lanlavik.PV.Common.Parcels
         PlotUnit = 33,
         Silo = 23,
         SurfaceTotalAgricole = 24,
-        Vineyard = 25
+        Vineyard = 25,
+        /// <summary>The unit the plot surface kind lookup shows its surfaces in (hectares of 10,000 m²): the plots'.</summary>
+        Surface10000 = Plot
     }
 }

@@ -149,6 +149,7 @@ namespace Lanlavik.PV.Common.Settings
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         OtherApplicationContext = 25,
         Technical = 23,
-        UserProfil = 24
+        UserProfil = 24,
+        All = 26
     }
 }

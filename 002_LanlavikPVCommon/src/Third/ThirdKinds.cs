@@ -40,6 +40,16 @@ namespace Lanlavik.PV.Common.Third
         /// <summary>A producer and receiver of effluents (a land lender of spreading units).</summary>
         is_effluent_producer_receiver = ProducerReceiverManure,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        Undefined = 65536
+        Undefined = 65536,
+        Agent = 67108864,
+        ExternalContact = 131072,
+        IsLaboratory = 262144,
+        IsOwner = 524288,
+        IsSupplier = 1048576,
+        LookupOthers = 2097152,
+        LookupSupplier = 4194304,
+        Partner = 8388608,
+        Producer = 16777216,
+        ProducerCompany = 33554432
     }
 }

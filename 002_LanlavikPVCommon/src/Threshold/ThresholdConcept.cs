@@ -133,6 +133,8 @@ namespace Lanlavik.PV.Common.Threshold
         InputActiveSubstanceLookup = 82,
         LookupSupplyMaximumValue = 83,
         PhytoCompositionsFromNationalPhytosCreationNumberPerRound = 84,
-        PhytoInput = 85
+        PhytoInput = 85,
+        DataSync = 86,
+        PV = 87
     }
 }

@@ -10,10 +10,8 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using System.Windows;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.BORule;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Utils;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Core.List.Crop;
@@ -25,6 +23,7 @@ using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
 using System.Runtime.CompilerServices;
+using Lanlavik.PV.Contracts.Core.Import;
 namespace Lanlavik.PV.Core.Import
 {
 	public partial class InputBOImportModule : PVModule<ImportParameters,ImportParametersView>

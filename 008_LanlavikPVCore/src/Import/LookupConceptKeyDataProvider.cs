@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Recording;
 using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
+using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Import
 {

@@ -28,6 +28,11 @@ namespace Lanlavik.ServiceModel.Configuration
         None = Undefined,
         OnlineService = Net,
         Stand_alone = Local,
-        V5 = 13
+        V5 = 13,
+        FAH = 16,
+        FonctionnementNormal = 17,
+        Isaplus = 18,
+        Offline = 14,
+        WcfFile = 15
     }
 }

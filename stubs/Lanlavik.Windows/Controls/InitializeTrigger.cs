@@ -52,6 +52,13 @@ namespace Lanlavik.Windows.Controls
         Lookup = Custom,
         Select = Current,
         TriggerDropDownOpened = Custom,
-        UserInterface = Custom
+        UserInterface = Custom,
+        DisplayList = 21,
+        FromSelectedKeys = 22,
+        Opening = 23,
+        Reference = 24,
+        SelectedItemChanged = 25,
+        StaticLookupItemsSource = 26,
+        ValueDirectlySet = 27
     }
 }

@@ -48,6 +48,10 @@ namespace Lanlavik.PV.Common.List.Unit
         Radioactivity = 2097152,
         Third = 4194304,
         VolumePerSurface = 8388608,
-        Yield = 16777216
+        Yield = 16777216,
+        DoseVolumicMass = 33554432,
+        MassPerthousandSeeds = 67108864,
+        UnitPerL = 134217728,
+        Weights = 268435456
     }
 }

@@ -72,6 +72,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Vine = 30,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         Combined = 31,
-        Interculture = 32
+        Interculture = 32,
+        AllOrNone = 33
     }
 }

@@ -36,6 +36,10 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Article = 131072,
         Default = 262144,
         EPhy = 524288,
-        Label = 1048576
+        Label = 1048576,
+        Codes = 2097152,
+        PhytoUsages = 4194304,
+        PhytoWarnings = 8388608,
+        SupplyDescription = 16777216
     }
 }

@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Common.Action
         PlotOfFarm = 7,
         Stock = 8,
         Supply = 9,
-        ThirdDelivery = 10
+        ThirdDelivery = 10,
+        ExternalHarvest = 11,
+        InternalHarvest = 12
     }
 }

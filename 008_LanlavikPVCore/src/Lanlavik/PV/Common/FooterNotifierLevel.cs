@@ -109,6 +109,26 @@ namespace Lanlavik.PV.Common
         Unknown = 54,
         ValidateNotifier = 55,
         View = 56,
-        VisibilityNotifier = 57
+        VisibilityNotifier = 57,
+        AddBusinessObject = 68,
+        AddedThirdKind = 69,
+        AfterExecute = 70,
+        ExternalThirdInsert = 71,
+        ExternalThirdList = 72,
+        Fitting = 73,
+        ForBeginAddItem = 74,
+        ForEndAddItem = 75,
+        ForEndEditItem = 76,
+        LoadedObject = 77,
+        LockedThirdKind = 78,
+        NoCompanyDeactivated = 79,
+        NotLoadedObject = 80,
+        Nothing = 81,
+        OpenAdd = 82,
+        OpenFooter = 83,
+        Permissions = 84,
+        ShowWindow = 85,
+        Test = 86,
+        ThirdKind = 87
     }
 }

@@ -26,6 +26,14 @@ namespace Lanlavik.PV.Common
         Create = 13,
         Creation = 14,
         Input = 15,
-        Modification = 16
+        Modification = 16,
+        ActionDeleted = 20,
+        Change = 21,
+        EntityAdd = 22,
+        EntityChange = 23,
+        Local = 24,
+        New = 17,
+        Refresh = 18,
+        Reset = 19
     }
 }

@@ -25,6 +25,12 @@ namespace Lanlavik.PV.Engine.Diagnosis
         BalanceSheets = 64,
         NManureSpecifications = 128,
         QuickActionAccountingPanel = 256,
-        WarningError = 512
+        WarningError = 512,
+        FertilizingAgents = 4096,
+        FolderException = 8192,
+        FolderStock = 16384,
+        FolderWarning = 32768,
+        Supply = 1024,
+        Unspecified = 2048
     }
 }

@@ -18,6 +18,10 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>A decision-tool finding on the farm rather than on a plot field.</summary>
         Farm = 9,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        None = 10
+        None = 10,
+        Attention = 15,
+        DiagnosticVisitUnAchieved = 11,
+        DiagnosticVisitUnvalidated = 12,
+        True = 14
     }
 }

@@ -31,6 +31,8 @@ namespace Lanlavik.PV.Common.List.Unit
         VISIBLE = 131072,
         Visible = 262144,
         VisibleForCurrentCompany = 524288,
-        VisibleUnit = 1048576
+        VisibleUnit = 1048576,
+        UnitVisibilityInApplications = 2097152,
+        VisibleWorkingUnit = 4194304
     }
 }
