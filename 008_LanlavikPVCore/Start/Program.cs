@@ -13,6 +13,7 @@ using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Host;
+using Lanlavik.Progiciel.Windows.Host;
 using UIForm = Lanlavik.Progiciel.Windows.UIForm;
 
 namespace Lanlavik.PV.Client
