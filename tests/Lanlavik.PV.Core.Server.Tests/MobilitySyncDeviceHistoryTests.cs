@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.PV.Common.Mobility;
@@ -9,6 +10,7 @@ namespace Lanlavik.PV.Core.Server.Tests;
 /// <summary>
 /// A foreign key violation on saving a device synchronisation is put on the property the constraint stands for
 /// (the folder for the farm group, the task log for the task run, the third), or on the result without an entity.
+/// The exchange file of a device synchronisation is read from the history row of its direction.
 /// </summary>
 public class MobilitySyncDeviceHistoryTests
 {
@@ -39,5 +41,23 @@ public class MobilitySyncDeviceHistoryTests
         new SqlDataExceptionHandlerSyncDeviceHistory().ForeignKeyAnalysis(new SqlBusinessViolation { ConstraintName = "FK_Plot_Crop_CropId" }, null, result);
 
         Assert.True(result.IsSuccess);
+    }
+
+    [Fact]
+    public void The_exchange_file_is_read_from_the_source_of_an_upload_and_from_the_node_of_a_download()
+    {
+        var historyId = Guid.Parse("6f1d0c2e-93a4-4c55-9d7e-0b8a3c1f2e44");
+
+        GetQueryParameters upload = SyncPCFormatService.PrepareQueryParameters(historyId, SyncMobilityDirection.MobilityToDesktop, PCFormatNode.CropList, "/PV/Crops");
+        GetQueryParameters download = SyncPCFormatService.PrepareQueryParameters(historyId, SyncMobilityDirection.DesktopToMobility, PCFormatNode.CropList, "/PV/Crops");
+
+        Assert.Equal(("PV.SyncDeviceHistory", "Source", "/PV/Crops"), (upload.TableName, upload.ColumnName, upload.NodePath));
+        Assert.Equal(" PV.SyncDeviceHistory.Id = '6f1d0c2e-93a4-4c55-9d7e-0b8a3c1f2e44'", Assert.Single(upload.MainQueryConditions));
+        Assert.Equal(("PV.SyncDeviceHistoryPCFormatConcept", "Destination"), (download.TableName, download.ColumnName));
+        Assert.Equal(new[]
+        {
+            " PV.SyncDeviceHistoryPCFormatConcept.SyncDeviceHistoryId = '6f1d0c2e-93a4-4c55-9d7e-0b8a3c1f2e44'",
+            " PV.SyncDeviceHistoryPCFormatConcept.PCFormatConcept = 'CropList'",
+        }, download.MainQueryConditions);
     }
 }
