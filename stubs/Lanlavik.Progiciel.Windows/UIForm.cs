@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -20,8 +21,47 @@ namespace Lanlavik.Progiciel.Windows
     {
         private DialogHost _dialogHost;
 
+        /// <summary>The layout of the form's elements, read, applied and saved.</summary>
+        public FormatStateManager FormatStateManager => _formatStateManager ?? (_formatStateManager = new FormatStateManager(this));
+
+        private FormatStateManager _formatStateManager;
+
         /// <summary>The ribbon tabs the form shows while it is active.</summary>
         public Collection<ToolBarTabAction> ContextualTabs { get; } = new Collection<ToolBarTabAction>();
+
+        /// <summary>The contextual tab group the form builds (its tabs, groups and actions).</summary>
+        public ToolBarContextualTabGroupAction ContextualTabGroupSource { get; set; }
+
+        /// <summary>The contextual tab group the ribbon shows while the form is active.</summary>
+        public ToolBarContextualTabGroupAction EffectiveContextualTabGroup { get; set; }
+
+        /// <summary>The group the ribbon is to show: the form's source group (a new one when it has none) with the form's
+        /// own contextual tabs after its tabs.</summary>
+        protected ToolBarContextualTabGroupAction CreateContextualTabGroupSource()
+        {
+            ToolBarContextualTabGroupAction group = ContextualTabGroupSource ?? new ToolBarContextualTabGroupAction();
+            foreach (ToolBarTabAction tab in ContextualTabs)
+            {
+                if (!group.Tabs.Contains(tab))
+                    group.Tabs.Add(tab);
+            }
+            return group;
+        }
+
+        /// <summary>Gives the form the context menu of its ribbon actions: an entry for each button of the effective group's
+        /// tabs, running the button's command.</summary>
+        protected void UpdateContextMenuBinding()
+        {
+            var menu = new ContextMenu();
+            if (EffectiveContextualTabGroup != null)
+            {
+                foreach (ToolBarTabAction tab in EffectiveContextualTabGroup.Tabs)
+                    foreach (ToolBarGroupAction group in tab.Groups)
+                        foreach (ToolBarButtonAction button in group.Controls.OfType<ToolBarButtonAction>())
+                            menu.Items.Add(new MenuItem { Header = button.Header, Command = button.Command, CommandParameter = button.CommandParameter });
+            }
+            ContextMenu = menu.Items.Count == 0 ? null : menu;
+        }
 
         /// <summary>The way the form shows its data (as text by default); a change asked for is announced first by
         /// <see cref="DisplayDataModeChanging"/>, whose handlers may cancel it (the mode before is then kept).</summary>
@@ -53,7 +93,10 @@ namespace Lanlavik.Progiciel.Windows
         }
 
         /// <summary>The module behind the form.</summary>
-        public object InternalModule { get; set; }
+        public Lanlavik.Windows.Data.Internal.IUIModule InternalModule { get; set; }
+
+        /// <summary>Whether the host shows the form in a scroll viewer (a form laying out its own scrolling says no).</summary>
+        public virtual bool IsScrollableDefault => true;
 
         public string Title { get; set; }
 

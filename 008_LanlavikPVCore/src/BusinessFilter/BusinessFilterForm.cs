@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.BusinessFilter
         public IBusinessFilterModule Module
         {
             get => (IBusinessFilterModule) InternalModule;
-            set => InternalModule = value;
+            set => InternalModule = (Lanlavik.Windows.Data.Internal.IUIModule)value;
         }
 
         /// <summary>

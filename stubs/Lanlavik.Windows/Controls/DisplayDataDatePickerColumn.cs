@@ -6,8 +6,11 @@ using System.Windows.Data;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class DisplayDataDatePickerColumn : DataGridBoundColumn
+    public class DisplayDataDatePickerColumn : DataGridBoundColumn, IDisplayDataColumn
     {
+        /// <summary>The name the column is known by (its saved layout's key); empty until given one.</summary>
+        public string Name { get; set; } = string.Empty;
+
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             var textBlock = new TextBlock();

@@ -3,7 +3,9 @@ using System.Windows.Controls;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class DisplayDataTextColumn : DataGridTextColumn
+    public class DisplayDataTextColumn : DataGridTextColumn, IDisplayDataColumn
     {
+        /// <summary>The name the column is known by (its saved layout's key); empty until given one.</summary>
+        public string Name { get; set; } = string.Empty;
     }
 }

@@ -16,7 +16,17 @@ namespace Lanlavik.Windows.Controls
             System.Windows.DependencyProperty.Register("Source", typeof(object), typeof(ExtendedDataGrid),
                 new System.Windows.PropertyMetadata(null, (d, e) => ((ExtendedDataGrid)d).ItemsSource = e.NewValue as IEnumerable));
 
+        /// <summary>The display mode the grid shows its rows in (as text, as images...), the screen's.</summary>
+        public static readonly System.Windows.DependencyProperty ViewModeProperty =
+            System.Windows.DependencyProperty.Register("ViewMode", typeof(Lanlavik.Windows.Input.DisplayDataMode), typeof(ExtendedDataGrid), new System.Windows.PropertyMetadata(null));
+
         private DataGridCellInfo _previousCell;
+
+        public Lanlavik.Windows.Input.DisplayDataMode ViewMode
+        {
+            get => (Lanlavik.Windows.Input.DisplayDataMode)GetValue(ViewModeProperty);
+            set => SetValue(ViewModeProperty, value);
+        }
 
         /// <summary>The list the grid shows (a list view of the module).</summary>
         public object Source

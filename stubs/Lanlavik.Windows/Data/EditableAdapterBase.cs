@@ -13,6 +13,9 @@ namespace Lanlavik.Data
         /// <summary>What the entity is known by: the entity itself, whose [Key] properties make its key (EntityKey.Create).</summary>
         public object KeyOfEntity => EntityObject;
 
+        /// <summary>Whether the entity may only be read (its views' inputs are then locked).</summary>
+        public bool IsReadOnly { get; set; }
+
         object IEditableAdapter.Entity => EntityObject;
 
         /// <summary>Where the edit stands: a new entity under its first edit, an existing one under edit, or none.</summary>

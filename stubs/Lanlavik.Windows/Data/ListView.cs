@@ -10,7 +10,7 @@ using Lanlavik.Data.Totalization;
 
 namespace Lanlavik.Windows.Data
 {
-    public class ListView<TView> : UIItemCollection<TView>, IEditableListView
+    public class ListView<TView> : UIItemCollection<TView>, IEditableListView, Lanlavik.Data.IListViewBase
     {
         private int _deferredRefreshes;
 
@@ -79,6 +79,8 @@ namespace Lanlavik.Windows.Data
         }
 
         object IEditableListView.AddNew() => Add();
+
+        object Lanlavik.Data.IListViewBase.Add() => Add();
 
         /// <summary>Removes the selected items (the current one when none is selected); true when one was removed.</summary>
         bool IEditableListView.RemoveSelected()

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Lanlavik.Windows.Data
 {
-    public class ListViewBase<TView> : ObservableCollection<TView>
+    public class ListViewBase<TView> : ObservableCollection<TView>, IListView
     {
         private int _currentPosition = -1;
         private readonly List<TView> _selectedItems = new List<TView>();
@@ -49,6 +49,8 @@ namespace Lanlavik.Windows.Data
 
         /// <summary>The items selected, in the order they were selected.</summary>
         public ReadOnlyCollection<TView> SelectedItems => _selectedItems.AsReadOnly();
+
+        System.Collections.IList IListView.SelectedItems => SelectedItems;
 
         /// <summary>Raised when items are selected (NewItems) or unselected (OldItems).</summary>
         public event NotifyCollectionChangedEventHandler SelectionChanged;

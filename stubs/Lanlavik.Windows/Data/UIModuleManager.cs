@@ -13,12 +13,12 @@ namespace Lanlavik.Windows.Data
 {
     public class UIModuleManager
     {
-        public static readonly RoutedUICommand SaveCommand = new RoutedUICommand("Save", "Save", typeof(UIModuleManager));
-        public static readonly RoutedUICommand LoadCommand = new RoutedUICommand("Load", "Load", typeof(UIModuleManager));
-        public static readonly RoutedUICommand AppendCommand = new RoutedUICommand("Append", "Append", typeof(UIModuleManager));
-        public static readonly RoutedUICommand DeleteCommand = new RoutedUICommand("Delete", "Delete", typeof(UIModuleManager));
-        public static readonly RoutedUICommand CancelCommand = new RoutedUICommand("Cancel", "Cancel", typeof(UIModuleManager));
-        public static readonly RoutedUICommand RefreshCommand = new RoutedUICommand("Refresh", "Refresh", typeof(UIModuleManager));
+        public static readonly UIModuleCommand SaveCommand = new UIModuleCommand("Save", "Save", typeof(UIModuleManager));
+        public static readonly UIModuleCommand LoadCommand = new UIModuleCommand("Load", "Load", typeof(UIModuleManager));
+        public static readonly UIModuleCommand AppendCommand = new UIModuleCommand("Append", "Append", typeof(UIModuleManager));
+        public static readonly UIModuleCommand DeleteCommand = new UIModuleCommand("Delete", "Delete", typeof(UIModuleManager));
+        public static readonly UIModuleCommand CancelCommand = new UIModuleCommand("Cancel", "Cancel", typeof(UIModuleManager));
+        public static readonly UIModuleCommand RefreshCommand = new UIModuleCommand("Refresh", "Refresh", typeof(UIModuleManager));
 
         private IModuleOperations _module;
 
@@ -67,6 +67,27 @@ namespace Lanlavik.Windows.Data
         {
             LastBusinessResult = _module.LoadDefault();
             return LastBusinessResult.IsSuccess;
+        }
+
+        private readonly System.Collections.Generic.List<System.WeakReference<System.Windows.FrameworkElement>> _userInterfaces =
+            new System.Collections.Generic.List<System.WeakReference<System.Windows.FrameworkElement>>();
+
+        /// <summary>Registers a control showing the module beside its form (a filter in the ribbon...).</summary>
+        public void RegisterUserInterface(System.Windows.FrameworkElement userInterface)
+        {
+            if (userInterface != null)
+                _userInterfaces.Add(new System.WeakReference<System.Windows.FrameworkElement>(userInterface));
+        }
+
+        /// <summary>The controls registered that are still alive.</summary>
+        public System.Collections.Generic.IEnumerable<System.Windows.FrameworkElement> UserInterfaces
+        {
+            get
+            {
+                foreach (System.WeakReference<System.Windows.FrameworkElement> reference in _userInterfaces)
+                    if (reference.TryGetTarget(out System.Windows.FrameworkElement element))
+                        yield return element;
+            }
         }
 
         /// <summary>The default append: adds a new item to the list view given (its edit begun as an addition) and makes it
@@ -138,5 +159,16 @@ namespace Lanlavik.Windows.Data
             handlers(this, e);
             return e.Success;
         }
+    }
+
+    /// <summary>A standard command of the modules, run on the element that has the focus when no target is given.</summary>
+    public class UIModuleCommand : RoutedUICommand
+    {
+        public UIModuleCommand(string text, string name, Type ownerType) : base(text, name, ownerType)
+        {
+        }
+
+        /// <summary>Runs the command with that parameter on the element that has the keyboard focus.</summary>
+        public void Execute(object parameter) => Execute(parameter, Keyboard.FocusedElement);
     }
 }

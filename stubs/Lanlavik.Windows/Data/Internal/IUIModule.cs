@@ -8,5 +8,8 @@ namespace Lanlavik.Windows.Data.Internal
     public interface IUIModule : IObjectProvider, IHandlersRepository, System.ComponentModel.INotifyPropertyChanged
     {
         UIModuleManager Manager { get; }
+
+        /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
+        void ThrowBusinessResult(Lanlavik.Data.BusinessResult businessResult);
     }
 }

@@ -60,7 +60,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
-        protected void ThrowBusinessResult(BusinessResult businessResult)
+        public void ThrowBusinessResult(BusinessResult businessResult)
         {
             if (!CheckBusinessResult(businessResult))
                 throw new BusinessResultException(businessResult.GetAllViolationMessages());

@@ -54,8 +54,6 @@ namespace Lanlavik.Windows.Data.Internal
 
         public object ParentView { get; set; }
 
-        public bool IsReadOnly { get; set; }
-
         public virtual bool IsSelected { get; set; }
 
         /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
@@ -165,6 +163,9 @@ namespace Lanlavik.Windows.Data.Internal
             RaisePropertyChanged(null);
             IsCancelingEdit = false;
         }
+
+        /// <summary>Announces every property of the view again (the controls bound to it read them anew).</summary>
+        public void Refresh() => RaisePropertyChanged(null);
 
         /// <summary>Keeps the violations of a check for display. True when it holds no error.</summary>
         public bool CheckBusinessResult(BusinessResult businessResult)
