@@ -109,6 +109,28 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>The export's name of the actions under way.</summary>
         InProgress = ONGOING,
         /// <summary>The planned actions confirmed as done: the import recomputes the ferti calendar of realised actions.</summary>
-        PlanificationConfirmedDone = Realized
+        PlanificationConfirmedDone = Realized,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Computed = 8192,
+        Initialized = 16384,
+        NotYetTaken = 32768,
+        Predicted = 65536,
+        SupplyCount = 131072,
+        // The import, action and mobility screens' names of the same statuses (Abandon the lost one, Demand, New and
+        // NotAdvised states of their own: the next free bits).
+        Abandon = Lost,
+        Advice = Advised,
+        COMPLETED_REALIZED = Realized,
+        Conseille = Advised,
+        Demand = 262144,
+        New = 524288,
+        NonRealise = Planned,
+        NotAdvised = 1048576,
+        NotStarted = Planned,
+        OnGoing = ONGOING,
+        Prevu = Planned,
+        Realise = Realized,
+        Realisee = Realized,
+        ToConfirm = ToBeConfirmed
     }
 }

@@ -13,9 +13,12 @@ namespace Lanlavik.Windows.Controls
         Authorized = IncludesAsAuthorized,
         AllowFilter = IncludesAsAuthorized,
         ValidateAllowed = IncludesAsAuthorized,
+        AllowedCharacters = IncludesAsAuthorized,
         /// <summary>The (ASCII) characters are accepted besides the ones the input kind accepts.</summary>
         Ascii = Include,
         /// <summary>The characters are refused.</summary>
-        Reject = 3
+        Reject = 3,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        ReplaceByPlusMinusChar = 4
     }
 }

@@ -11,5 +11,12 @@ namespace Lanlavik.Windows.Data.Internal
 
         /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
         void ThrowBusinessResult(Lanlavik.Data.BusinessResult businessResult);
+
+        /// <summary>The states the module is in (the grouped input...).</summary>
+        Lanlavik.StateCollection States { get; }
+
+        /// <summary>The module's object of T's own description (as the InstanceFor&lt;T&gt;() extension gives it), asked by a
+        /// view of its Module.</summary>
+        T InstanceFor<T>() where T : class => this.InstanceFor(UIModuleBase<object>.DefaultDescription<T>());
     }
 }
