@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Core
 			PlotGraphPopupControl hostWindow = null;
 			// The popup is opened later through the dispatcher, so the test of the plot kind and
 			// the current item happen when the queued action runs, not when this method is called.
-			Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+			Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
 			{
 				// Kind is a flag set: a plot carrying either the Grass or the Forage bit gets a
 				// popup, any other kind is ignored.

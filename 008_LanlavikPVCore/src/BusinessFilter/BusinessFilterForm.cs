@@ -195,7 +195,7 @@ namespace Lanlavik.PV.Core.BusinessFilter
                               {
                                   Width = 30,
                                   Height = 30,
-                                  Source = (ImageSource) Application.Current.FindResource("IconeAvertissement")
+                                  Source = (ImageSource) System.Windows.Application.Current.FindResource("IconeAvertissement")
                               };
             noFilterRow.Add(iconImage);
             ExtendedTextBlock textMessage = new ExtendedTextBlock
