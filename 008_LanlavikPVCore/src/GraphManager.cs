@@ -1,15 +1,11 @@
 using IW;
-using Lanlavik.ComponentBase.Data;
-using Lanlavik.ComponentBase.Resources;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.LookupEntities;
 using Lanlavik.PV.Common.Parcels.Plot.Graph;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.Graph;
-using Lanlavik.PV.PlotGraphService.Entities;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Lanlavik.Windows.Controls;
 using System.Windows.Controls;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Controls.Extensions;
 using Lanlavik.PV.Common.Referential;
 
 namespace Lanlavik.PV.Core.Referential

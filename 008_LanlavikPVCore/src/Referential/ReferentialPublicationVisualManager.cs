@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Diagnostics;
-using Lanlavik.Runtime.InteropServices;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Core.Sync;

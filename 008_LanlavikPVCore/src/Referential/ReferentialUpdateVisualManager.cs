@@ -14,7 +14,6 @@ using Lanlavik.PV.Core.Sync;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Sync;
-using Lanlavik.Runtime.InteropServices;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;

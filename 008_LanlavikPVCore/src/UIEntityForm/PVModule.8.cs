@@ -3,45 +3,19 @@ namespace Lanlavik.PV.Core.UIEntityForm
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
     using Lanlavik.IC.Core;
-    using Lanlavik.IC.Core.UI.Framework;
-    using Lanlavik.IP.Windows.Help;
-    using Lanlavik.IW;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.Client.SynchroniseProxy;
     using Lanlavik.PV.Common.Entities;
-    using Lanlavik.PV.Common.Enums;
-    using Lanlavik.PV.Common.JSonSerializable.ManualMap;
     using Lanlavik.PV.Common.Map;
-    using Lanlavik.PV.Common.Map.MapObjects;
     using Lanlavik.PV.Common.Rules;
-    using Lanlavik.PV.Core.Cad.Printing;
-    using Lanlavik.PV.Core.Entities;
-    using Lanlavik.PV.Core.Entities.ExportData;
     using Lanlavik.PV.Core.Map;
     using Lanlavik.PV.Core.Map.Labels;
-    using Lanlavik.PV.Core.Map.MapContentUI;
     using Lanlavik.PV.Core.Map.SideBar.Localize;
     using Lanlavik.PV.Core.Map.UIMapForm;
-    using Lanlavik.PV.Core.SharingData;
-    using Lanlavik.PV.Core.SharingData.Core.UI.Import;
-    using Lanlavik.PV.Core.Snapshot;
-    using Lanlavik.PV.Core.State;
-    using Lanlavik.PV.Core.TreeDataQuery;
-    using Lanlavik.PV.Core.UI.Import.IED;
-    using Lanlavik.PV.Core.Universe;
-    using Lanlavik.PV.Core.Universe.Inversion;
-    using Lanlavik.PV.Core.Windows;
     using Lanlavik.PV.Engine.Entities;
-    using Lanlavik.PV.Engine.Entities.DAO;
-    using Lanlavik.PV.Engine.Entities.Derivations.Group;
-    using Lanlavik.PV.Engine.Entities.Derivations.Map.Label;
-    using Lanlavik.PV.Engine.Entities.Derivations.Map.TablesCorrespondance;
-    using Lanlavik.PV.Engine.Entities.Derivations.Transform;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.Internal;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Forms;
     using Lanlavik.Windows.Input;
     using HtmlAgilityPack;
     using Microsoft.Win32;
@@ -60,7 +34,6 @@ namespace Lanlavik.PV.Core.UIEntityForm
     using System.Windows.Input;
     using System.Windows.Threading;
     using System.Xml.Serialization;
-    using NewClientCallingRoutines;
 
     /// <summary>
     /// Module de gestion des objets de type <see cref="UIMapForm.IMapObject"/>.

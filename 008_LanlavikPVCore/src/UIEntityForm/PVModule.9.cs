@@ -25,7 +25,6 @@ using Lanlavik.PV.Core.Map.Legends;
 using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Map.Representation.Legend;
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.Rule;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;

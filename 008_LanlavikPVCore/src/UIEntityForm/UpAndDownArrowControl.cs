@@ -14,7 +14,6 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Data;
 using Lanlavik.Data;
-using Lanlavik.Windows.Media;
 
 using Application = Lanlavik.Progiciel.Windows.Application;
 

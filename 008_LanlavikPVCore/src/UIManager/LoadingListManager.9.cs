@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Lanlavik.Data;
-using Lanlavik.Data.Filter;
 using Lanlavik.ComponentModel;
 
-using Lanlavik.PV.Data;
 
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common;

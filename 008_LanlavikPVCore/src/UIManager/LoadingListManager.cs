@@ -1,4 +1,3 @@
-using Lanlavik.ComponentBase.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Loader;
 using Lanlavik.PV.Common.Lookup;
@@ -6,15 +5,11 @@ using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Global;
-using Lanlavik.Windows.Lookup;
-using Lanlavik.Windows.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.View;
 using UIListModuleManager = Lanlavik.Windows.Data.UIListModuleManager;
 
 namespace Lanlavik.PV.Core.UIManager

@@ -8,8 +8,6 @@ using System.Linq;
 
 using System.Security.Principal;
 using System.Runtime.Remoting;
-using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Lanlavik.PV.Common.TestUtils;
 
 namespace Lanlavik.PV.Common.UITestUtils
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Lanlavik.Collections;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.IC.Common.Linq;

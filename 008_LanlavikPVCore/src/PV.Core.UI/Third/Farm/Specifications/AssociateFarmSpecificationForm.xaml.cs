@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Context;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Telerik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Third.Farm.Specifications
 {

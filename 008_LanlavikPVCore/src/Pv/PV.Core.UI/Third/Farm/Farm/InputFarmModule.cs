@@ -7,38 +7,14 @@ using System.Windows.Controls;
 
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.Query.Linq;
-using Lanlavik.Data.Readonly;
-using Lanlavik.Data.Session;
-using Lanlavik.Extensions;
-using Lanlavik.PV.Apiculture.Entities.Input.Beekeeper;
-using Lanlavik.PV.Apiculture.Entities.Input.Beekeeping;
-using Lanlavik.PV.Apiculture.Entities.Input.Hives;
-using Lanlavik.PV.Apiculture.Entities.Input.Location;
-using Lanlavik.PV.Apiculture.Entities.Input.PlantProtection;
-using Lanlavik.PV.Apiculture.Entities.LookupReadOnly.Beekeeping;
-using Lanlavik.PV.Apiculture.Entities.LookupReadOnly.PlantProtection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Characteristic;
-using Lanlavik.PV.Common.Contact;
-using Lanlavik.PV.Common.LaboratoryAnalysis;
-using Lanlavik.PV.Common.List.CadastralParcel;
-using Lanlavik.PV.Common.List.CadastralSection;
-using Lanlavik.PV.Common.List.FarmList;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.List.Lot;
-using Lanlavik.PV.Common.List.Productivity;
 using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Core.List.FarmList.InputFarmList;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
-using Lanlavik.PV.Core.Third.Farm.InputFarm.Characteristics;
 using Lanlavik.PV.Core.Third.Farm.InputFarm.Cuaderno;
-using Lanlavik.PV.Core.Third.Farm.InputFarm.FarmDescription;
-using Lanlavik.PV.Core.Third.Farm.InputFarm.FertilizerPlotFarm;
-using Lanlavik.PV.Core.Third.Farm.InputFarm.Lot;
-using Lanlavik.PV.Core.Third.Farm.Report.PreventionPlan;
 using Lanlavik.PV.Core.Third.Farm.Specifications;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
@@ -46,7 +22,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.Input.Internal;
 
 namespace Lanlavik.PV.Core.Third.Farm
 {
