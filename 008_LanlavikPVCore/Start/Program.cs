@@ -91,7 +91,7 @@ namespace Lanlavik.PV.Client
         {
             Type moduleType = typeof(Lanlavik.PV.Core.UIFormatExtensions).Assembly.GetType(FirstModuleTypeName, true);
             object module = UIModuleFactory.CreateModule(moduleType);
-            return new UIForm { InternalModule = module, DataContext = module, Title = moduleType.Name };
+            return new UIForm { InternalModule = (Lanlavik.Windows.Data.Internal.IUIModule)module, DataContext = module, Title = moduleType.Name };
         }
 
         /// <summary>The value of a /PV.Name=value argument of the command line (null when absent).</summary>
