@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework interface Lanlavik.Windows.Data.IListView: a list of views, whatever their type, with
-// its selected items.
+// its selected items and its sorts.
 using System.Collections;
 
 namespace Lanlavik.Windows.Data
@@ -7,5 +7,8 @@ namespace Lanlavik.Windows.Data
     public interface IListView : IEnumerable
     {
         IList SelectedItems { get; }
+
+        /// <summary>The sorts the items are shown in.</summary>
+        System.ComponentModel.SortDescriptionCollection SortDescriptions { get; }
     }
 }

@@ -10,5 +10,8 @@ namespace Lanlavik.Windows.Input
     {
         /// <summary>The actions of the drop-down list, in order.</summary>
         public ObservableCollection<FrameworkElement> Controls { get; } = new ObservableCollection<FrameworkElement>();
+
+        /// <summary>The action of the list last chosen (the one the button shows).</summary>
+        public FrameworkElement LastSelectedAction { get; set; }
     }
 }
