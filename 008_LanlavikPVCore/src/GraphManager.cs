@@ -1,15 +1,11 @@
 using IW;
-using Lanlavik.ComponentBase.Data;
-using Lanlavik.ComponentBase.Resources;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.LookupEntities;
 using Lanlavik.PV.Common.Parcels.Plot.Graph;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.Graph;
-using Lanlavik.PV.PlotGraphService.Entities;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;
@@ -76,7 +72,7 @@ namespace Lanlavik.PV.Core
 			PlotGraphPopupControl hostWindow = null;
 			// The popup is opened later through the dispatcher, so the test of the plot kind and
 			// the current item happen when the queued action runs, not when this method is called.
-			Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+			Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
 			{
 				// Kind is a flag set: a plot carrying either the Grass or the Forage bit gets a
 				// popup, any other kind is ignored.

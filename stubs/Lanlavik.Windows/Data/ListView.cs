@@ -11,7 +11,7 @@ using Lanlavik.Data.Totalization;
 
 namespace Lanlavik.Windows.Data
 {
-    public class ListView<TView> : UIItemCollection<TView>, IEditableListView
+    public class ListView<TView> : UIItemCollection<TView>, IEditableListView, Lanlavik.Data.IListViewBase
     {
         private int _deferredRefreshes;
 
@@ -86,6 +86,8 @@ namespace Lanlavik.Windows.Data
         }
 
         object IEditableListView.AddNew() => Add();
+
+        object Lanlavik.Data.IListViewBase.Add() => Add();
 
         /// <summary>Removes the selected items (the current one when none is selected); true when one was removed.</summary>
         bool IEditableListView.RemoveSelected()

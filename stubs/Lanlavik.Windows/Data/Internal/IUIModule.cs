@@ -9,6 +9,9 @@ namespace Lanlavik.Windows.Data.Internal
     {
         UIModuleManager Manager { get; }
 
+        /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
+        void ThrowBusinessResult(Lanlavik.Data.BusinessResult businessResult);
+
         /// <summary>The states the module is in (the grouped input...).</summary>
         Lanlavik.StateCollection States { get; }
 
