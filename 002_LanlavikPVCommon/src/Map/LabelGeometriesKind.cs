@@ -12,6 +12,9 @@ namespace Lanlavik.PV.Common.Map
 
         Lines = 2,
 
-        Polygons = 4
+        Polygons = 4,
+
+        /// <summary>Every kind of geometry.</summary>
+        Geometry = Points | Lines | Polygons
     }
 }

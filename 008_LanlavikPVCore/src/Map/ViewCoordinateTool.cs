@@ -6,7 +6,6 @@ using Lanlavik.IC.Common;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Styles.Aspects;
-using Lanlavik.IC.Core.Styles.Labels;
 using Lanlavik.IC.Core.Tools;
 using Lanlavik.IC.Core.Tools.Creation;
 using Lanlavik.IC.Projections;

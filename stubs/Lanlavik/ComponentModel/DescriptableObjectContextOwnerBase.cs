@@ -9,6 +9,6 @@ namespace Lanlavik.ComponentModel
 
         ObjectContext IObjectProviderOwner.Context => _context;
 
-        public T InstanceFor<T>(ObjectDescription<T> description) where T : class => _context.InstanceFor(description);
+        public T InstanceFor<T>(IObjectDescription<T> description) where T : class => _context.InstanceFor(description);
     }
 }

@@ -3,6 +3,6 @@ namespace Lanlavik.ComponentModel
 {
     public interface IObjectProvider
     {
-        T InstanceFor<T>(ObjectDescription<T> description) where T : class;
+        T InstanceFor<T>(IObjectDescription<T> description) where T : class;
     }
 }

@@ -9,11 +9,26 @@ namespace Lanlavik.ComponentModel
     {
         private readonly Dictionary<object, object> _instances = new Dictionary<object, object>();
 
-        public T InstanceFor<T>(ObjectDescription<T> description) where T : class
+        /// <summary>The shared objects of the descriptions other than ObjectDescription (which keeps its own).</summary>
+        private static readonly Dictionary<object, object> SharedInstances = new Dictionary<object, object>();
+
+        public T InstanceFor<T>(IObjectDescription<T> description) where T : class
         {
             if (description.Scope == ObjectScope.Application || description.Scope == ObjectScope.Session
                 || description.Scope == ObjectScope.Global || description.Scope == ObjectScope.Workstation)
-                return description.ApplicationInstance;
+            {
+                if (description is ObjectDescription<T> objectDescription)
+                    return objectDescription.ApplicationInstance;
+                lock (SharedInstances)
+                {
+                    if (!SharedInstances.TryGetValue(description, out object shared))
+                    {
+                        shared = description.Factory();
+                        SharedInstances.Add(description, shared);
+                    }
+                    return (T)shared;
+                }
+            }
 
             lock (_instances)
             {

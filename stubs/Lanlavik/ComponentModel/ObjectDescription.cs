@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace Lanlavik.ComponentModel
 {
-    public class ObjectDescription<T> where T : class
+    public class ObjectDescription<T> : IObjectDescription<T> where T : class
     {
         private readonly Lazy<T> _applicationInstance;
 

@@ -35,6 +35,7 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Le module de la saisie des objets secondaires.

@@ -27,6 +27,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Entry point for core "Input Spreading Unit"

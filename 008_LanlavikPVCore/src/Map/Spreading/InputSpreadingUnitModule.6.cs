@@ -35,6 +35,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Input form of <see cref = "Lanlavik.PV.Common.Map.Spreading.SpreadingUnit"/>.

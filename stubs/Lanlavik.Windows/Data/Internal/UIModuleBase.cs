@@ -43,7 +43,7 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Whether the module is still open.</summary>
         public virtual bool IsAlive => true;
 
-        public T InstanceFor<T>(ObjectDescription<T> description) where T : class => _objects.InstanceFor(description);
+        public T InstanceFor<T>(IObjectDescription<T> description) where T : class => _objects.InstanceFor(description);
 
         /// <summary>The object of T's own description (its static ObjectDescription field, Description first).</summary>
         public T InstanceFor<T>() where T : class => _objects.InstanceFor(DefaultDescription<T>());

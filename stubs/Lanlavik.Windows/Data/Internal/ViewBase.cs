@@ -58,7 +58,7 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
         public BusinessResult BusinessResult { get; } = new BusinessResult();
 
-        public T InstanceFor<T>(ObjectDescription<T> description) where T : class => Module.InstanceFor(description);
+        public T InstanceFor<T>(IObjectDescription<T> description) where T : class => Module.InstanceFor(description);
 
         public T GetValue<T>(IPropertyDescriptor<T> property) => property.GetValue(this);
 

@@ -40,6 +40,7 @@ namespace Lanlavik.PV.Core.Map.SideBar.Copy
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     public class CopyToModule : UIItemModule<CopyToSettings,
         CopyToSettingsView>

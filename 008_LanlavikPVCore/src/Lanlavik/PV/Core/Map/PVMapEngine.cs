@@ -6,6 +6,7 @@ using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Tools;
 using Lanlavik.PV.Common.Map;
+using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Map.Labels;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.Representation;
@@ -89,6 +90,146 @@ namespace Lanlavik.PV.Core.Map
 
         /// <summary>The label style of the sheets, by sheet id.</summary>
         public Dictionary<Guid, LabelAspect> LabelStyles { get; } = new Dictionary<Guid, LabelAspect>();
+
+        /// <summary>Whether the map shows where the cursor is (its coordinates in the status bar).</summary>
+        public bool ShowCursorPosition
+        {
+            get => _showCursorPosition;
+            set
+            {
+                if (_showCursorPosition == value)
+                    return;
+                _showCursorPosition = value;
+                OnPropertyChanged(nameof(ShowCursorPosition));
+            }
+        }
+
+        private bool _showCursorPosition;
+
+        /// <summary>The size on the map, in millimetres, of a label font of that size in points (at the labels' scale).</summary>
+        public double GetDefaultLabelSize(double fontSize)
+        {
+            return fontSize * 25.4d / 72d * LabelScaleFactor;
+        }
+
+        /// <summary>The label style of the sheet (the map's default when the sheet has none) as the label renderer draws it.</summary>
+        public LabelSheetStyles GetLabelSheetStyles(Guid sheetId)
+        {
+            LabelStyles.TryGetValue(sheetId, out LabelAspect labelAspect);
+            var attribs = new LabelAspectRendererAttribs();
+            if (labelAspect != null)
+            {
+                attribs.FontName = labelAspect.FontName.ToString();
+                attribs.FontSize = labelAspect.FontSize;
+                attribs.FontColor = labelAspect.FontColor;
+                attribs.IsBold = labelAspect.IsBold;
+                attribs.BackColor = labelAspect.BackGroundColor;
+                attribs.Opacity = labelAspect.Opacity;
+            }
+            attribs.FontSizeMm = GetDefaultLabelSize(attribs.FontSize);
+            return new LabelSheetStyles(sheetId, attribs);
+        }
+
+        /// <summary>How the labels of the map are shown, whatever their style (None hides them all).</summary>
+        public LabelVisibility LabelVisibilityType { get; private set; } = LabelVisibility.Normal;
+
+        /// <summary>Shows the labels of every label style of the map that way.</summary>
+        public void SetLabelVisibilityType(LabelVisibility visibility)
+        {
+            LabelVisibilityType = visibility;
+            foreach (LabelStyleRef style in Content.LabelStyles)
+                style.Visibility = visibility;
+        }
+
+        /// <summary>
+        /// Gives those objects of the sheet the sheet's own label style again (made from the sheet's label aspect, under
+        /// the sheet's id, when the map has none yet).
+        /// </summary>
+        public void SetGeometryLabelStyle(Guid sheetId, IEnumerable<Guid> mapObjectIds)
+        {
+            SheetRef sheet = Content.Map.Sheets.Get(sheetId);
+            if (sheet == null)
+                return;
+            LabelStyleRef style = Content.LabelStyles.Get(sheetId);
+            if (style == null)
+            {
+                LabelAspectRendererAttribs attribs = GetLabelSheetStyles(sheetId).AspectAttribs;
+                style = Content.LabelStyles.Add(sheetId);
+                style.SizeMode = LabelSizeMode.Fit;
+                style.Visibility = LabelVisibilityType;
+                style.Size = attribs.FontSizeMm;
+                style.Tag = attribs;
+            }
+            sheet.VisibleLabelStyles.Add(style.Id);
+            foreach (Guid id in mapObjectIds)
+            {
+                GeometryRef geometry = sheet.Get(id);
+                if (geometry != null)
+                    geometry.LabelStyle = style;
+            }
+        }
+
+        /// <summary>Which sheets' labels are shown (the tools' kinds hide the sheets' own).</summary>
+        public DisplayLabelKind LabelKind { get; private set; } = DisplayLabelKind.ActiveSheet;
+
+        /// <summary>Whether the sheets' labels are shown.</summary>
+        public bool IsLabelVisible { get; private set; }
+
+        /// <summary>The kinds of geometries whose labels are shown.</summary>
+        public LabelGeometriesKind LabelGeometries { get; private set; } = LabelGeometriesKind.Geometry;
+
+        /// <summary>
+        /// Shows the labels of the objects of the active sheet only, or of every sheet, as <paramref name="kind"/> says, of
+        /// the kinds of geometries given, when <paramref name="visible"/>; hides every other label (all of them when not
+        /// visible, or when a tool shows labels of its own).
+        /// </summary>
+        public void UpdateLabelVisibilitySettings(DisplayLabelKind kind, bool visible, LabelGeometriesKind geometries)
+        {
+            LabelKind = kind;
+            IsLabelVisible = visible;
+            LabelGeometries = geometries;
+            bool sheetsLabels = visible && (kind == DisplayLabelKind.ActiveSheet || kind == DisplayLabelKind.AllSheet);
+            Guid activeSheetId = ActiveSheetId;
+            foreach (SheetRef sheet in Content.Map.Sheets)
+            {
+                bool sheetShown = sheetsLabels && (kind == DisplayLabelKind.AllSheet || sheet.Id == activeSheetId);
+                foreach (GeometryRef geometry in sheet)
+                    geometry.LabelVisible = sheetShown && (geometries & GeometryKind(geometry.Geometry)) != 0;
+            }
+            OnPropertyChanged(nameof(IsLabelVisible));
+        }
+
+        /// <summary>The kind of the geometry as the label settings name it (none for an empty one).</summary>
+        private static LabelGeometriesKind GeometryKind(GeometryBase geometry)
+        {
+            switch (geometry?.Geometry)
+            {
+                case NetTopologySuite.Geometries.IPuntal _:
+                    return LabelGeometriesKind.Points;
+                case NetTopologySuite.Geometries.ILineal _:
+                    return LabelGeometriesKind.Lines;
+                case NetTopologySuite.Geometries.IPolygonal _:
+                    return LabelGeometriesKind.Polygons;
+                default:
+                    return LabelGeometriesKind.Nothing;
+            }
+        }
+
+        /// <summary>
+        /// Draws the sheet as its settings say: shown or hidden, with its opacity (0 to 1), its label style and aspect
+        /// display as they are.
+        /// </summary>
+        public void UpdateSheetSettings(MapCategorySheet mapCategorySheet)
+        {
+            SheetRef sheet = Content.Map.Sheets.Get(mapCategorySheet.SheetId);
+            MapSheetSettings settings = mapCategorySheet.MapSheetSettings;
+            if (sheet == null || settings == null)
+                return;
+            sheet.IsVisible = settings.IsVisible;
+            sheet.Opacity = (byte)(Math.Max(0d, Math.Min(1d, settings.Opacity)) * 255d);
+            if (settings.LabelAspect != null)
+                LabelStyles[mapCategorySheet.SheetId] = settings.LabelAspect;
+        }
 
         /// <summary>Takes the sheet and its objects out of the map.</summary>
         public void RemoveSheet(Guid sheetId)

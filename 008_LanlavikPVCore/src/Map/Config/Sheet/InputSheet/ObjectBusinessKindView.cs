@@ -16,6 +16,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet.InputSheet
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     public class ObjectBusinessKindView : EntityViewBase<ObjectBusinessKind>
     {
