@@ -38,8 +38,18 @@ namespace Lanlavik
             Default = Nearest,
             /// <summary>Towards the nearest value, half away from zero (the Nearest rounding).</summary>
             TowardsNearest = Nearest,
+            /// <summary>To the closest value, half away from zero (the Nearest rounding).</summary>
+            Closest = Nearest,
+            /// <summary>The usual rounding everywhere: half away from zero (the Nearest rounding).</summary>
+            Universal = Nearest,
+            /// <summary>The default rounding the quantities of an action's supports are compared with (the Nearest rounding).</summary>
+            Initial = Nearest,
         ToEven = 4,
-        Library = ToEven
+        Library = ToEven,
+            // The ferti result views' names of the usual rounding (half away from zero).
+            HalfUp = Nearest,
+            MidpointRounding = Nearest,
+            ToNearest = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -26,6 +26,39 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The lookup module is activated for the first time.</summary>
         FirstActivation = 9,
         /// <summary>A module was opened from the lookup.</summary>
-        AfterOpenOneUIModule = 10
+        AfterOpenOneUIModule = 10,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        ActiveOnceAtStartup = 11,
+        Autocomplete = 12,
+        Initialized = 13,
+        Insert = 14,
+        OnEditing = 15,
+        Show = 16,
+        UserClick = 17,
+        // The supply, fertilizing and economic screens' names: the lookup loading (Loading), the module starting (Launch, ColdStart, Initialization), the control shown (Show, LoadVisualContext), editing entered (BeginEdit), the current item chosen (Select), asked by the code or a button (the others).
+        BeginEdit = EditingEntering,
+        ButtonClick = Custom,
+        ColdStart = Startup,
+        DataClear = 18,
+        Externally = Custom,
+        Force = Custom,
+        FormatModelRestored = 19,
+        Formatting = 20,
+        Initialization = Startup,
+        Launch = Startup,
+        LoadVisualContext = Loaded,
+        Loading = Load,
+        LookUp = Custom,
+        Lookup = Custom,
+        Select = Current,
+        TriggerDropDownOpened = Custom,
+        UserInterface = Custom,
+        DisplayList = 21,
+        FromSelectedKeys = 22,
+        Opening = 23,
+        Reference = 24,
+        SelectedItemChanged = 25,
+        StaticLookupItemsSource = 26,
+        ValueDirectlySet = 27
     }
 }
