@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using Lanlavik.ApplicationResources;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
@@ -20,6 +19,7 @@ using Lanlavik.PV.Core.Right.APISecret;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 

@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Markup;
-using Lanlavik.ApplicationResources;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;

@@ -18,6 +18,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         User = UserInput,
         UserInteraction = UserInput,
         View = UserInput,
+        /// <summary>The printing-zone screen's name of a value the user set directly.</summary>
+        Set = UserInput,
         Code = 3,
         InitialValueCached = 4
     }
