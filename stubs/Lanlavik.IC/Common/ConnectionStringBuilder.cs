@@ -26,8 +26,12 @@ namespace Lanlavik.IC.Common
 
         public bool ContainsKey(string key) => _items.Any(item => string.Equals(item.Key, key, System.StringComparison.OrdinalIgnoreCase));
 
-        /// <summary>The value of the key; throws when the builder has none.</summary>
-        public string this[string key] => (_items.FirstOrDefault(item => string.Equals(item.Key, key, System.StringComparison.OrdinalIgnoreCase)) ?? throw new KeyNotFoundException("Connection string has no key '" + key + "'.")).Value;
+        /// <summary>The value of the key (throws when the builder has none); setting it replaces the value the key had.</summary>
+        public string this[string key]
+        {
+            get => (_items.FirstOrDefault(item => string.Equals(item.Key, key, System.StringComparison.OrdinalIgnoreCase)) ?? throw new KeyNotFoundException("Connection string has no key '" + key + "'.")).Value;
+            set => Add(key, value);
+        }
 
         public void AddRange(IEnumerable<KeyValue> items)
         {

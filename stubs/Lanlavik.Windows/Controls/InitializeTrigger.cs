@@ -59,6 +59,15 @@ namespace Lanlavik.Windows.Controls
         Reference = 24,
         SelectedItemChanged = 25,
         StaticLookupItemsSource = 26,
-        ValueDirectlySet = 27
+        ValueDirectlySet = 27,
+        // The map screens' names: the list of the lookup opened (DropDown, Open), the module starting (ModuleEntering,
+        // Initial), a click (Click), a filter's lookup behind another (FilterBehind), a new item the user creates.
+        DropDown = TriggerDropDownOpened,
+        Open = Opening,
+        ModuleEntering = Startup,
+        Initial = Startup,
+        Click = UserClick,
+        FilterBehind = Custom,
+        NewItemCreationByUser = 28
     }
 }

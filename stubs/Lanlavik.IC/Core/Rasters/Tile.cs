@@ -13,6 +13,16 @@ namespace Lanlavik.IC.Core.Rasters
             Alpha = alpha;
         }
 
+        /// <summary>A tile given as an encoded image (PNG, JPEG...): its bytes are kept as they came.</summary>
+        public Tile(TileIndex index, byte[] image)
+        {
+            Index = index;
+            Image = image;
+        }
+
+        /// <summary>The encoded image of the tile; null for a tile given as colour and transparency bytes.</summary>
+        public byte[] Image { get; }
+
         public TileIndex Index { get; }
 
         /// <summary>The colour bytes; null when the tile carries none.</summary>

@@ -5,9 +5,6 @@ using System.Threading.Tasks;
 
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Collections.RTrees;
-using Lanlavik.IC.Common.Extensions;
-using Lanlavik.IC.Common.Projection;
-using Lanlavik.IC.Common.Projection.Impl.EPSG_2154;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Web;
 using Lanlavik.IC.Core.Web.Wfs;

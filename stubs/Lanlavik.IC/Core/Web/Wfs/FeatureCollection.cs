@@ -6,5 +6,11 @@ namespace Lanlavik.IC.Core.Web.Wfs
     public class FeatureCollection
     {
         public List<Feature> Members { get; } = new List<Feature>();
+
+        /// <summary>How many features the request matched on the service.</summary>
+        public int NumberMatched { get; set; }
+
+        /// <summary>How many features the service gave.</summary>
+        public int NumberReturned { get; set; }
     }
 }

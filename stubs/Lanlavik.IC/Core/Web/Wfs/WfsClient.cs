@@ -20,6 +20,35 @@ namespace Lanlavik.IC.Core.Web.Wfs
 
         private string _typeName;
 
+        /// <summary>The answer of a GetFeature request: how it ended (with the error message), the box asked and the
+        /// features given.</summary>
+        public class Response
+        {
+            public Response(WebResponseErrors status, string errorMsg, Rectangle2d zone, FeatureCollection featureCollection)
+            {
+                Status = status;
+                ErrorMsg = errorMsg;
+                Zone = zone;
+                FeatureCollection = featureCollection ?? new FeatureCollection();
+            }
+
+            public WebResponseErrors Status { get; }
+
+            public string ErrorMsg { get; }
+
+            /// <summary>The message of the answer (<see cref="ErrorMsg"/>).</summary>
+            public string Message => ErrorMsg;
+
+            /// <summary>The box asked.</summary>
+            public Rectangle2d Zone { get; }
+
+            public FeatureCollection FeatureCollection { get; }
+        }
+
+        /// <summary>The box the feature type's features lie in, in <see cref="SrsId"/> (from the capabilities' WGS 84 box;
+        /// the whole world when they give none); known once the client is opened.</summary>
+        public Rectangle2d Extent { get; private set; }
+
         /// <summary>The system the features are asked and given in (EPSG:nnnn); known once the client is opened.</summary>
         public string SrsId { get; private set; }
 
@@ -50,16 +79,17 @@ namespace Lanlavik.IC.Core.Web.Wfs
             string srs = _cs.TryGetValue("SrsId")?.Value
                          ?? CapabilitiesRequest.Text(type, "DefaultSRS") ?? CapabilitiesRequest.Text(type, "DefaultCRS") ?? CapabilitiesRequest.Text(type, "SRS");
             SrsId = NormalizeSrs(srs);
+            Extent = ReadExtent(type, SrsId);
             return true;
         }
 
         /// <summary>The features of the opened type within the box (in <see cref="SrsId"/>), asked as GeoJSON.</summary>
-        public async Task<FeatureResponse> DownloadAsync(Rectangle2d box)
+        public async Task<Response> DownloadAsync(Rectangle2d box)
         {
             string baseUrl = _cs?.TryGetValue("BaseUrl")?.Value;
             if (string.IsNullOrEmpty(baseUrl) || _typeName == null || !Uri.TryCreate(baseUrl, UriKind.Absolute, out Uri _))
             {
-                return new FeatureResponse(WebResponseErrors.Unreachable, "The WFS service is not opened.", null);
+                return new Response(WebResponseErrors.Unreachable, "The WFS service is not opened.", box, null);
             }
             string url = baseUrl + (baseUrl.Contains('?') ? (baseUrl.EndsWith("?") || baseUrl.EndsWith("&") ? string.Empty : "&") : "?")
                          + "SERVICE=WFS&VERSION=1.1.0&REQUEST=GetFeature&OUTPUTFORMAT=application%2Fjson"
@@ -81,27 +111,50 @@ namespace Lanlavik.IC.Core.Web.Wfs
                     {
                         if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
                         {
-                            return new FeatureResponse(WebResponseErrors.NotFound, response.ReasonPhrase, null);
+                            return new Response(WebResponseErrors.NotFound, response.ReasonPhrase, box, null);
                         }
                         if (!response.IsSuccessStatusCode)
                         {
-                            return new FeatureResponse(WebResponseErrors.Unreachable, response.ReasonPhrase, null);
+                            return new Response(WebResponseErrors.Unreachable, response.ReasonPhrase, box, null);
                         }
                         string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                         var features = GeoJsonFeatureReader.Read(body, SrsId);
                         if (features == null)
                         {
-                            return new FeatureResponse(WebResponseErrors.InvalidAnswer, "The answer is no GeoJSON feature collection.", null);
+                            return new Response(WebResponseErrors.InvalidAnswer, "The answer is no GeoJSON feature collection.", box, null);
                         }
                         var collection = new FeatureCollection();
                         collection.Members.AddRange(features);
-                        return new FeatureResponse(WebResponseErrors.None, string.Empty, collection);
+                        return new Response(WebResponseErrors.None, string.Empty, box, collection);
                     }
                 }
             }
             catch (Exception exception) when (exception is HttpRequestException || exception is TaskCanceledException)
             {
-                return new FeatureResponse(WebResponseErrors.Unreachable, exception.Message, null);
+                // A request the client gave up waiting for is a time-out (the caller may ask again).
+                return new Response(exception is TaskCanceledException ? WebResponseErrors.Timeout : WebResponseErrors.Unreachable, exception.Message, box, null);
+            }
+        }
+
+        /// <summary>The feature type's WGS 84 box (lower and upper corners: longitude, latitude) in that system.</summary>
+        private static Rectangle2d ReadExtent(System.Xml.Linq.XElement type, string srsId)
+        {
+            double[] Corner(string name)
+            {
+                System.Xml.Linq.XElement box = CapabilitiesRequest.Children(type, "WGS84BoundingBox").FirstOrDefault();
+                string text = box == null ? null : CapabilitiesRequest.Text(box, name);
+                double[] values = text?.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(v => double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : double.NaN).ToArray();
+                return values != null && values.Length == 2 && !values.Any(double.IsNaN) ? values : null;
+            }
+            double[] lower = Corner("LowerCorner") ?? new[] { -180d, -85d };
+            double[] upper = Corner("UpperCorner") ?? new[] { 180d, 85d };
+            var wgs84 = new Rectangle2d { Left = lower[0], Bottom = lower[1], Right = upper[0], Top = upper[1] };
+            if (srsId == "EPSG:4326")
+                return wgs84;
+            using (var transformations = new Lanlavik.IC.Projections.TransformationCache())
+            {
+                return Lanlavik.IC.Projections.CoordinateTransformationExtensions.Forward(transformations.Get("EPSG:4326", srsId), wgs84);
             }
         }
 

@@ -6,5 +6,7 @@ namespace Lanlavik.IC.Core.Web.Wmts
     public class Contents
     {
         public List<Layer> Layers { get; set; } = new List<Layer>();
+
+        public List<TileMatrixSet> TileMatrixSets { get; set; } = new List<TileMatrixSet>();
     }
 }

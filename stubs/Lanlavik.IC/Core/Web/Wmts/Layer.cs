@@ -9,5 +9,8 @@ namespace Lanlavik.IC.Core.Web.Wmts
         public string Title { get; set; }
 
         public string Abstract { get; set; }
+
+        /// <summary>The tile matrix sets the layer is offered in.</summary>
+        public System.Collections.Generic.List<TileMatrixSetLink> TileMatrixSetLinks { get; set; } = new System.Collections.Generic.List<TileMatrixSetLink>();
     }
 }
