@@ -164,6 +164,8 @@ namespace Lanlavik.PV.Common
         PlantationSheet = 90,
         CompanyProductionLocation = 91,
         PVContainer = 92,
-        PlanParcellaire = MapPlotSheet
+        PlanParcellaire = MapPlotSheet,
+        // The soil characteristics a plot's characteristics are loaded for (008 PlotView): the next number.
+        SoilCharacteristic = 93
     }
 }

@@ -68,6 +68,8 @@ namespace Lanlavik.Data
         // The import's names: a rule's violation, a strong (blocking) one, an alarm.
         Rule = ErrorInRule,
         Strong = Error,
-        Alarm = Alert
+        Alarm = Alert,
+        /// <summary>The planted grape view's name: a value that keeps the view from being saved (a blocking error).</summary>
+        ViewMustNotSaved = BlockingSave
     }
 }

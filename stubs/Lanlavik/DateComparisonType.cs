@@ -28,6 +28,10 @@ namespace Lanlavik
         Date = DateOnly,
         Year = 5,
         /// <summary>The first date is strictly before the second.</summary>
-        Inferior = Before
+        Inferior = Before,
+        /// <summary>The plot screens' names: date and time of day (DateTime, Exact), or the days only (Days).</summary>
+        DateTime = IncludingDate,
+        Exact = IncludingDate,
+        Days = DateOnly
     }
 }

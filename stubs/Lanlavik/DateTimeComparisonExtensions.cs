@@ -13,5 +13,12 @@ namespace Lanlavik
 
         /// <summary>True when the date is after the other one (any date is after no date).</summary>
         public static bool IsGreaterThan(this DateTime value, DateTime? other) => DateHelper.IsGreaterThan(value, other);
+
+        /// <summary>True when the date is after the other one to the precision asked (any date is after no date).</summary>
+        public static bool IsGreaterThan(this DateTime value, DateTime? other, DateComparisonType comparisonType)
+            => NullableDateTimeExtensions.IsGreaterThan(value, other, comparisonType);
+
+        /// <summary>True when the date equals the other one to the default precision (date and time of day).</summary>
+        public static bool IsEqualTo(this DateTime value, DateTime? other) => NullableDateTimeExtensions.IsEqualTo(value, other);
     }
 }

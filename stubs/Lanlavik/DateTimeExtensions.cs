@@ -9,5 +9,11 @@ namespace Lanlavik
         {
             return value <= other;
         }
+
+        /// <summary>The week of the year of the date, by the culture's calendar and week rules.</summary>
+        public static int GetWeekOfYear(this DateTime value, System.Globalization.CultureInfo culture)
+        {
+            return culture.Calendar.GetWeekOfYear(value, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);
+        }
     }
 }

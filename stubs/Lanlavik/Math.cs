@@ -32,6 +32,8 @@ namespace Lanlavik
             ROUND_HALF_UP = Nearest,
             /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
             Standard = Nearest,
+            /// <summary>The default rounding: half away from zero (the Nearest rounding).</summary>
+            Default = Nearest,
         ToEven = 4,
         Library = ToEven
     }

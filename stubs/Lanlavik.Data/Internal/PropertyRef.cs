@@ -6,12 +6,12 @@ namespace Lanlavik.Data.Internal
         public PropertyRef(string propertyName)
         {
             PropertyName = propertyName;
-            Violations = new BusinessViolationCollection { PropertyName = propertyName };
+            Violations = new TranslatableBusinessViolationCollection { PropertyName = propertyName };
         }
 
         public string PropertyName { get; }
 
-        public BusinessViolationCollection Violations { get; }
+        public TranslatableBusinessViolationCollection Violations { get; }
 
         /// <summary>Violations set on the child entities held by this property (a collection of children).</summary>
         public EntityRefCollection EntityChildRef { get; } = new EntityRefCollection();

@@ -8,10 +8,21 @@ using System.Linq;
 
 namespace Lanlavik.Windows.Data
 {
-    public class ListViewBase<TView> : ObservableCollection<TView>
+    public class ListViewBase<TView> : ObservableCollection<TView>, IListView
     {
         private int _currentPosition = -1;
         private readonly List<TView> _selectedItems = new List<TView>();
+
+        /// <summary>The view whose property the list is (set when the list property makes the list).</summary>
+        public object Owner { get; set; }
+
+        private bool _hasRemovedItems;
+
+        /// <summary>True while one of the item views is under edit.</summary>
+        public bool IsModifying => this.OfType<UpdatableObjectBase>().Any(item => item.IsModifying);
+
+        /// <summary>True when an item view was modified or added, or an item removed, since the list was made.</summary>
+        public bool IsModified => _hasRemovedItems || this.OfType<UpdatableObjectBase>().Any(item => item.IsModified || item.IsAdded);
 
         public SortDescriptionCollection SortDescriptions { get; } = new SortDescriptionCollection();
 
@@ -85,6 +96,7 @@ namespace Lanlavik.Windows.Data
         protected override void RemoveItem(int index)
         {
             TView removed = this[index];
+            _hasRemovedItems = true;
             UpdateSelection(Enumerable.Empty<TView>(), new[] { removed });
             base.RemoveItem(index);
             if (_currentPosition >= Count)
@@ -94,6 +106,7 @@ namespace Lanlavik.Windows.Data
         protected override void ClearItems()
         {
             UnselectAll();
+            _hasRemovedItems |= Count > 0;
             base.ClearItems();
             CurrentPosition = -1;
         }

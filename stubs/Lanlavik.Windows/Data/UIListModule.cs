@@ -99,6 +99,19 @@ namespace Lanlavik.Windows.Data
         /// <summary>The entities taken out of the list since its views were made.</summary>
         public IList<TEntity> DeletedEntities => CurrentItemsProperty.GetRemovedItems(CurrentItems);
 
+        /// <summary>The entities of the views added to the list (the entities to create).</summary>
+        public IList<TEntity> AddedEntities => ItemEntities(view => view.IsAdded);
+
+        /// <summary>The entities of the views modified and not added (the entities to update).</summary>
+        public IList<TEntity> ModifiedEntities => ItemEntities(view => view.IsModified && !view.IsAdded);
+
+        private IList<TEntity> ItemEntities(System.Func<ViewBase<TEntity>, bool> predicate)
+        {
+            if (CurrentItems == null)
+                return new List<TEntity>();
+            return CurrentItems.OfType<ViewBase<TEntity>>().Where(view => view.Entity != null && predicate(view)).Select(view => view.Entity).ToList();
+        }
+
         /// <summary>Shows these entities (the views are made again).</summary>
         public void SetEntities(IEnumerable<TEntity> entities)
         {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Parcels.Islet
 {
-    /// <summary>A PAC motivation of an islet.</summary>
-    public class LookupIsletPACMotivation
+    /// <summary>A PAC motivation of an islet, an item of the motivation lookup (keyed by its number, not by a Guid).</summary>
+    public class LookupIsletPACMotivation : Lanlavik.PV.Common.Lookup.LookupEntity
     {
-        public int Id { get; set; }
+        public new int Id { get; set; }
 
         public string MotivationType { get; set; }
 

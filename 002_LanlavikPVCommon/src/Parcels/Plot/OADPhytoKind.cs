@@ -42,6 +42,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         MesPhyto = 18,
         Cushion = 19,
         OTGU = 20,
-        PhytoTreatmentNumber = 21
+        PhytoTreatmentNumber = 21,
+        /// <summary>The plot description's names (KindOADPhyto): the OAD the OADPhyto right governs (Mileos) and its sibling
+        /// under the same right (chosen: the NDV version), and the Previlis phyto tool.</summary>
+        Oad = Mileos,
+        OadNag = MileosNDV,
+        PrevilisPhyto = Previlis
     }
 }

@@ -14,6 +14,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // The crop, its kind and its dates (real, estimated, locked) as the plot rule sets and checks them.
         public int PVPlotKindId { get; set; }
 
+        /// <summary>The resource id of the image the plot's kind is shown with.</summary>
+        public string PVPlotKindImageResourceId { get; set; }
+
         public System.Guid? CropId { get; set; }
 
         public System.Guid? NextCropId { get; set; }

@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Manual = 2,
         UserDefined = Manual,
         UserInput = Manual,
-        ORIGIN_USER = Manual
+        ORIGIN_USER = Manual,
+        // The spreading surface view's origins: a surface taken from the excluded areas, and one from the spreading plan (numbers past the last).
+        Exclusion = 3,
+        PlanSat = 4
     }
 }

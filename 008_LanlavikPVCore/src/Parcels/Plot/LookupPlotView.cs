@@ -14,6 +14,7 @@ using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
+using FertiDescription = Lanlavik.PV.Common.Parcels.Plot.LookupPlotFertiDescription;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

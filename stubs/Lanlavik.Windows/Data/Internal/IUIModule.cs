@@ -8,6 +8,9 @@ namespace Lanlavik.Windows.Data.Internal
     {
         UIModuleManager Manager { get; }
 
+        /// <summary>The question asked before the module's entities are deleted.</summary>
+        string DeleteRequestMessage { get; }
+
         /// <summary>The states the module is in (the grouped input...).</summary>
         Lanlavik.StateCollection States { get; }
 

@@ -41,7 +41,7 @@ namespace Lanlavik.Windows.Data.Internal
         protected virtual IHandlersRepository ParentHandlersRepository => this;
 
         /// <summary>Whether the module is still open.</summary>
-        public virtual bool IsAlive => true;
+        public override bool IsAlive => true;
 
         public T InstanceFor<T>(ObjectDescription<T> description) where T : class => _objects.InstanceFor(description);
 

@@ -47,6 +47,18 @@ namespace Lanlavik.Windows.Data.Internal
 
         public IUIModule Module { get; set; }
 
+        /// <summary>The list holding the view (null for a view in no list).</summary>
+        public IListView Owner { get; set; }
+
+        /// <summary>Whether the view is still in use: held by its list, or in no list.</summary>
+        public virtual bool IsAlive => Owner == null || ((System.Collections.IList)Owner).Contains(this);
+
+        /// <summary>Announces every property of the view again.</summary>
+        public void Refresh() => RaisePropertyChanged(null);
+
+        /// <summary>The question asked before the view's entity is deleted (none: the list's own question).</summary>
+        public virtual string DeleteRequestMessage => null;
+
         public object Parent { get; set; }
 
         public object ParentView { get; set; }
@@ -66,6 +78,22 @@ namespace Lanlavik.Windows.Data.Internal
         public void SetValue<T>(IInputPropertyDescriptor<T> property, T value)
         {
             property.SetValue(this, value, PropertyChangeTrigger.None);
+        }
+
+        /// <summary>Sets the entity a reference property holds on the entity as it stands, opening no edit (its child
+        /// view is made again on the next read).</summary>
+        public void SetValueWithoutEdit<TView, TRefEntity, TRefView>(EntityReferenceProperty<TEntity, TView, TRefEntity, TRefView> property, TRefEntity value)
+            where TRefEntity : class
+        {
+            property.SetEntityWithoutEdit(this, value);
+        }
+
+        /// <summary>Gives the entity as it stands the list of a list property, opening no edit, and makes its list view
+        /// again.</summary>
+        public void SetValueWithoutEdit<TView, TItemEntity, TItemView>(EntityListProperty<TEntity, TView, TItemEntity, TItemView> property, IList<TItemEntity> value)
+            where TItemEntity : class
+        {
+            property.CreateViewFromEntity((TView)(object)this, value);
         }
 
         /// <summary>Sets the value on the entity as it stands, opening no edit.</summary>

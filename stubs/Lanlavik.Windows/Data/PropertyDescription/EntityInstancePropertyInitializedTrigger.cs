@@ -12,6 +12,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The specification screens' name of a view set again on its reloaded entity.</summary>
         Reset = Refresh,
         /// <summary>The initialization only spreads from the view's naming container (its own entity is unchanged).</summary>
-        NamingContainerPropagation = 4
+        NamingContainerPropagation = 4,
+        /// <summary>The view is initialized only to check whether its entity can be deleted.</summary>
+        CanDelete = 5
     }
 }

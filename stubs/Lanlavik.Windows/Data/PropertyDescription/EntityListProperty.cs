@@ -16,7 +16,7 @@ using Lanlavik.Windows.Data.Internal;
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
     public class EntityListProperty<TEntity, TView, TItemEntity, TItemView> : ListPropertyDescriptor<TEntity, TView, TItemEntity, TItemView, ListView<TItemView>>,
-        IPropertyDescriptor<ListView<TItemView>>
+        IInputPropertyDescriptor<ListView<TItemView>>
         where TEntity : class where TItemEntity : class
     {
         private readonly string _removedKey;
@@ -102,6 +102,16 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             return listView;
         }
 
+        /// <summary>Gives the view's entity the entities of the list view's items (none for no list view) and makes its
+        /// list view again.</summary>
+        public void SetValue(IView view, ListView<TItemView> value, PropertyChangeTrigger trigger)
+        {
+            List<TItemEntity> entities = value == null
+                ? new List<TItemEntity>()
+                : value.Select(item => ((ViewBase<TItemEntity>)(object)item).Entity).ToList();
+            CreateViewFromEntity((TView)view, entities);
+        }
+
         /// <summary>The entities removed from the view's list since it was made.</summary>
         public IList<TItemEntity> GetRemovedItems(TView view)
         {
@@ -163,9 +173,14 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         private ListView<TItemView> Build(IView owner, IList<TItemEntity> entities)
         {
             var listView = new ListView<TItemView>();
+            listView.Owner = owner;
             listView.ViewFactory = entity => MakeItemView(owner, (TItemEntity)entity);
             foreach (TItemEntity itemEntity in (entities ?? Enumerable.Empty<TItemEntity>()).ToList())
-                listView.Add(MakeItemView(owner, itemEntity));
+            {
+                TItemView itemView = MakeItemView(owner, itemEntity);
+                ((ViewBase<TItemEntity>)(object)itemView).Owner = listView;
+                listView.Add(itemView);
+            }
             var removed = new List<TItemEntity>();
             owner.ViewValues[_removedKey] = removed;
             _removedByList.AddOrUpdate(listView, removed);
@@ -173,6 +188,13 @@ namespace Lanlavik.Windows.Data.PropertyDescription
 
             listView.CollectionChanged += (sender, e) =>
             {
+                if (e.NewItems != null)
+                    foreach (ViewBase<TItemEntity> added in e.NewItems)
+                        added.Owner = listView;
+                if (e.OldItems != null)
+                    foreach (ViewBase<TItemEntity> gone in e.OldItems)
+                        if (ReferenceEquals(gone.Owner, listView))
+                            gone.Owner = null;
                 object entity = owner.UpdatingEntityObject;
                 IList<TItemEntity> list = GetList(entity);
                 if (list == null)

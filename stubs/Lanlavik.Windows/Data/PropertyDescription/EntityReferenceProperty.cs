@@ -54,6 +54,18 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             view.RaisePropertyChanged(Name);
         }
 
+        /// <summary>Sets the entity held on the view's entity as it stands, opening no edit; the child view is made again
+        /// on the next read.</summary>
+        public void SetEntityWithoutEdit(IView view, TRefEntity reference)
+        {
+            TRefView old = GetValue(view);
+            object entity = view.UpdatingEntityObject;
+            EntityProperty(entity).SetValue(entity, reference);
+            view.ViewValues.Remove(Name);
+            Changed?.Invoke(view, new UpdatablePropertyChangedEventArgs<TEntity, TView, TRefView>(this, (TView)view, old, GetValue(view), PropertyChangeTrigger.None));
+            view.RaisePropertyChanged(Name);
+        }
+
         object IPropertyDescriptor.GetValue(object view) => GetValue((IView)view);
 
         /// <summary>Announces the property's value again on the view.</summary>

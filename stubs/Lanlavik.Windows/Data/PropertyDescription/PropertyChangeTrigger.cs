@@ -8,6 +8,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         UserInput = 1,
         EntityChanged = 2,
         /// <summary>The plot screens' name of a value the user entered.</summary>
-        UserModification = UserInput
+        UserModification = UserInput,
+        /// <summary>The names of a value the user entered in the screen (UserInterface, User).</summary>
+        UserInterface = UserInput,
+        User = UserInput
     }
 }

@@ -25,5 +25,11 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool DisplayAllOnList { get; set; }
 
         public bool IsFertiPlotCrop { get; set; }
+
+        /// <summary>True when a referential crop picked may be added to the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The crops the lookup does not show (those already chosen elsewhere).</summary>
+        public List<Guid> NotDisplayedCropIds { get; set; }
     }
 }

@@ -14,5 +14,9 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool UsedInPlotOnly { get; set; }
 
         public List<Guid> FarmIds { get; set; }
+
+        /// <summary>The PAC crops left out of the list (the interplanting crops already chosen), unless only the
+        /// secondary PAC crops are asked for; a selected crop stays listed.</summary>
+        public List<Guid> ExcludedPACCropIds { get; set; }
     }
 }
