@@ -49,6 +49,14 @@ namespace Lanlavik.PV.Common
         READONLY = ReadOnly,
         ReadOnly = 24,
         TransitionOff = 25,
-        TransitionOn = 26
+        TransitionOn = 26,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Client = 27,
+        EndConsumerToESN = 28,
+        ExportFarm = 29,
+        InResynchronization = 30,
+        Local = 31,
+        Manager = 32,
+        MobilityTempVol = 33
     }
 }

@@ -69,6 +69,8 @@ namespace Lanlavik.Data
         Rule = ErrorInRule,
         Strong = Error,
         Alarm = Alert,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        RequireUserValidate = 28,
         /// <summary>The planted grape view's name: a value that keeps the view from being saved (a blocking error).</summary>
         ViewMustNotSaved = BlockingSave
     }

@@ -29,8 +29,8 @@ namespace Lanlavik
         Year = 5,
         /// <summary>The first date is strictly before the second.</summary>
         Inferior = Before,
-        /// <summary>The plot screens' names: date and time of day (DateTime, Exact), or the days only (Days).</summary>
-        DateTime = IncludingDate,
+        DateTime = 6,
+        /// <summary>The plot screens' names: date and time of day (Exact), or the days only (Days).</summary>
         Exact = IncludingDate,
         Days = DateOnly
     }

@@ -108,6 +108,9 @@ namespace Lanlavik.PV.Common.Map
         ParcelPlantedGrapeRootstock = 101,
         ParcelPlantedGrapeVariety = 102,
         PastProductions = 103,
-        ProductionSituation = 104
+        ProductionSituation = 104,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        CropHistory = 105,
+        Group = 106
     }
 }

@@ -84,6 +84,20 @@ namespace Lanlavik.PV.Common.Parcels
         Grape = 19,
         PlotSurface = 20,
         Treated = 21,
-        WorkProvision = 22
+        WorkProvision = 22,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Api = 26,
+        Conventional = 27,
+        DefaultRefPlotKindId = 28,
+        DoseSurface = 29,
+        MainPlot = 30,
+        MainSurface = 31,
+        PlotKindSurface = 32,
+        PlotUnit = 33,
+        Silo = 23,
+        SurfaceTotalAgricole = 24,
+        Vineyard = 25,
+        /// <summary>The unit the plot surface kind lookup shows its surfaces in (hectares of 10,000 m²): the plots'.</summary>
+        Surface10000 = Plot
     }
 }

@@ -69,6 +69,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         TREE = 27,
         UnderShipping = 28,
         Undetached = 29,
-        Vine = 30
+        Vine = 30,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Combined = 31,
+        Interculture = 32,
+        AllOrNone = 33
     }
 }

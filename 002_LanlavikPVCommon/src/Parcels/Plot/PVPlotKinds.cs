@@ -297,6 +297,19 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         NotDefined = Undefined,
         ForeignIsland = External,
         CropPrevious = PreviousPlot,
-        Contract = Customer
+        Contract = Customer,
+        // The ferti screens' names: the plot entered and the farm's plots (its utilised agricultural area, SAU) are main
+        // plots, MAIN/PRINCIPAL, SECONDARY, PREVIOUS and NEXT the kinds above, a stubble mowing (FauchageChaumes) a
+        // secondary plot; a meadow and an organic crop take the last two bits.
+        EnterPlot = Main,
+        FarmPlot = Main,
+        FauchageChaumes = Secondary,
+        Meadow = 1073741824,
+        NEXT = NextUndersown,
+        Organic = unchecked((int)0x80000000),
+        PREVIOUS = PreviousUndersown,
+        Principal = Main,
+        SAU = Main,
+        SECONDARY = Secondary
     }
 }

@@ -13,7 +13,27 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         Reset = Refresh,
         /// <summary>The initialization only spreads from the view's naming container (its own entity is unchanged).</summary>
         NamingContainerPropagation = 4,
+        // The supply, fertilizing and economic screens' names: a new entity (Create, CallCreate, InstanceCreation, NewInstance), an entity set (EntityInstanceSet, Default, Unknown, Item, DocumentView), reloaded (Restore, CollectionChanged).
+        CallCreate = NewEntity,
+        CollectionChanged = Refresh,
+        Create = NewEntity,
+        Default = SetEntity,
+        DocumentView = SetEntity,
+        EntityInstanceSet = SetEntity,
+        InstanceCreation = NewEntity,
+        Item = SetEntity,
+        NewInstance = NewEntity,
+        OutOfRange = 5,
+        Restore = Refresh,
+        Unknown = SetEntity,
+        AfterMatching = 12,
+        Cancel = 6,
+        DebugSnapshot = 7,
+        EntityClone = 8,
+        EntityMappingEnded = 9,
+        Inserted = 10,
+        SetCalculatedValue = 11,
         /// <summary>The view is initialized only to check whether its entity can be deleted.</summary>
-        CanDelete = 5
+        CanDelete = 13
     }
 }

@@ -9,8 +9,18 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         EntityChanged = 2,
         /// <summary>The plot screens' name of a value the user entered.</summary>
         UserModification = UserInput,
-        /// <summary>The names of a value the user entered in the screen (UserInterface, User).</summary>
-        UserInterface = UserInput,
-        User = UserInput
+        // The supply, fertilizing and economic screens' names: a value the user entered (User, UserInteraction, View, EditedValueUI), set by the code (Setter, Programmatic), or by a reloaded entity (Server, InitializationOfEntityView).
+        EditedValueUI = UserInput,
+        InitializationOfEntityView = EntityChanged,
+        Programmatic = None,
+        Server = EntityChanged,
+        Setter = None,
+        User = UserInput,
+        UserInteraction = UserInput,
+        View = UserInput,
+        Code = 3,
+        InitialValueCached = 4,
+        /// <summary>The plot screens' name of a value the user entered in the screen.</summary>
+        UserInterface = UserInput
     }
 }

@@ -70,5 +70,7 @@ namespace Lanlavik.PV.Common.List.Crop
         All = Description | Assosiations | FertiCompleteInfo | FertiBotanicalSpeciesTreatment | CodeFertiCropCropLevel
             | AdditionalInfoCropLevel | Label | PACSpecification | PurchasingErp | CropMainYieldHarvestRules | CropExport
             | Reference
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        ReadOnly = 32768
     }
 }
