@@ -94,6 +94,8 @@ namespace Lanlavik.Windows.Data
             foreach (TView item in removed)
                 Remove(item);
             return removed.Count != 0;
+        }
+
         private readonly List<IEditableObject> _adding = new List<IEditableObject>();
 
         /// <summary>Ends the adding edit of the items added with <see cref="ListViewAddState.Adding"/>.</summary>

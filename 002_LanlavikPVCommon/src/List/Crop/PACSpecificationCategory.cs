@@ -7,6 +7,14 @@ namespace Lanlavik.PV.Common.List.Crop
         None = 0,
         PacPlot = 1,
         CSP = 2,
-        AssociatedPlot = 3
+        AssociatedPlot = 3,
+        /// <summary>The PAC view's names: the associated plot's specification, the crops (crop rotation) specification and
+        /// its different mixed management, and the variety specification (numbers chosen past the others).</summary>
+        AssociatedPlotSpecification = AssociatedPlot,
+        Crops = 4,
+        DifferentMixedManagement = 5,
+        Variety = 6,
+        // The grouped plot input's names (008 src/Parcels): numbers past the last.
+        InFieldDiagnosis = 7
     }
 }

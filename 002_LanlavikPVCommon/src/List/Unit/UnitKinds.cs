@@ -52,6 +52,9 @@ namespace Lanlavik.PV.Common.List.Unit
         DoseVolumicMass = 33554432,
         MassPerthousandSeeds = 67108864,
         UnitPerL = 134217728,
-        Weights = 268435456
+        Weights = 268435456,
+        /// <summary>The grouped plot input's yield units of a plot with no crop: cereal and forage units (the next free bits).</summary>
+        Cereal = 536870912,
+        Forage = 1073741824
     }
 }

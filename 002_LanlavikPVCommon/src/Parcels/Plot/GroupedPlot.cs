@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public PlotYieldHistory YieldHistory { get; set; }
 
-        public Guid? YieldUnitId { get; set; }
+        public Guid YieldUnitId { get; set; }
 
         public ZNTReductionAqua ZntReductionAqua { get; set; }
 

@@ -5,7 +5,7 @@ using System.ComponentModel;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public interface IView : INotifyPropertyChanged
+    public interface IView : INotifyPropertyChanged, IEntityView
     {
         /// <summary>The entity the view's entity properties read and write (the copy under edit while editing).</summary>
         object UpdatingEntityObject { get; }

@@ -61,7 +61,7 @@ namespace Lanlavik.Windows.Data.Internal
 
         public object Parent { get; set; }
 
-        public object ParentView { get; set; }
+        public IEntityView ParentView { get; set; }
 
         public bool IsReadOnly { get; set; }
 

@@ -113,9 +113,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot
             set { SetValue(CuadernoCropKindProperty, value); }
         }
 
-        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?> DestinationIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?>("DestinationId");
+        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, int?> DestinationIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, int?>("DestinationId");
 
-        public Guid? DestinationId
+        public int? DestinationId
         {
             get { return GetValue(DestinationIdProperty); }
             set { SetValue(DestinationIdProperty, value); }
@@ -129,9 +129,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot
             set { SetValue(DestructionDateProperty, value); }
         }
 
-        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?> DestructionModeIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?>("DestructionModeId");
+        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, int?> DestructionModeIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, int?>("DestructionModeId");
 
-        public Guid? DestructionModeId
+        public int? DestructionModeId
         {
             get { return GetValue(DestructionModeIdProperty); }
             set { SetValue(DestructionModeIdProperty, value); }
@@ -438,9 +438,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot
             set { SetValue(RealizedYieldUnitIdProperty, value); }
         }
 
-        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?> RegrowthIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?>("RegrowthId");
+        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, int?> RegrowthIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, int?>("RegrowthId");
 
-        public Guid? RegrowthId
+        public int? RegrowthId
         {
             get { return GetValue(RegrowthIdProperty); }
             set { SetValue(RegrowthIdProperty, value); }
@@ -564,9 +564,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot
             get { return GetValue(YieldHistoryProperty); }
         }
 
-        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?> YieldUnitIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?>("YieldUnitId");
+        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid> YieldUnitIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid>("YieldUnitId");
 
-        public Guid? YieldUnitId
+        public Guid YieldUnitId
         {
             get { return GetValue(YieldUnitIdProperty); }
             set { SetValue(YieldUnitIdProperty, value); }

@@ -42,6 +42,8 @@ using System.Windows;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 {
+    using Specification = Lanlavik.PV.Common.Parcels.Plot.Specification.Specification;
+
     public class InputSpecificationModule : PVModule<Specification, SpecificationView>
     {
         #region Constructors

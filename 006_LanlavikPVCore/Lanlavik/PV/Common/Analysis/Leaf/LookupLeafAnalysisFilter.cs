@@ -16,5 +16,8 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
 
         /// <summary>Text the name contains; null for any.</summary>
         public string FilterValue { get; set; }
+
+        /// <summary>How much of each analysis is loaded (its key, a few or many columns).</summary>
+        public LoadingLevel LoadingLevel { get; set; }
     }
 }

@@ -15,6 +15,16 @@ namespace Lanlavik.PV.Common.List.Crop
         // editable, as for DT), the annual crops and market gardening (their PP plowing editable, as for AS and SPR).
         GrassSystem = DT,
         Annual = AS,
-        MarketGardening = SPR
+        MarketGardening = SPR,
+        // The PAC view's names: no category; the grass system managed by years (DT, whose measure target area is kept);
+        // the temporary and permanent cultivated surfaces (AS and SPR, whose PP plowing is kept); a border of a producing
+        // agricultural field (a category of its own, number chosen).
+        None = Undefined,
+        GrasslandYearsManaged = DT,
+        CultivatedTemporary = AS,
+        CultivatedPermanent = SPR,
+        BorderOfAProducingAgriculturalField = 6,
+        // The grouped plot input's names (008 src/Parcels): numbers past the last.
+        MixedForageArea = 7
     }
 }

@@ -69,7 +69,7 @@ namespace Lanlavik.PV.Common.List.Crop
         Picture = AdditionalInfoCropLevel,
         All = Description | Assosiations | FertiCompleteInfo | FertiBotanicalSpeciesTreatment | CodeFertiCropCropLevel
             | AdditionalInfoCropLevel | Label | PACSpecification | PurchasingErp | CropMainYieldHarvestRules | CropExport
-            | Reference
+            | Reference,
         // Names the supply, fertilizing and economic screens use; the next free bits.
         ReadOnly = 32768
     }

@@ -74,6 +74,8 @@ namespace Lanlavik.PV.Common.List.Unit
         Physical = 77,
         Products = 78,
         ProgramimmedCost = 79,
-        WorkingUnit = 80
+        WorkingUnit = 80,
+        // The grouped plot input's names (008 src/Parcels): numbers past the last.
+        Yield = 81
     }
 }

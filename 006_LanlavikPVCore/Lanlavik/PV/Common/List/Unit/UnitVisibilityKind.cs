@@ -33,6 +33,8 @@ namespace Lanlavik.PV.Common.List.Unit
         VisibleForCurrentCompany = 524288,
         VisibleUnit = 1048576,
         UnitVisibilityInApplications = 2097152,
-        VisibleWorkingUnit = 4194304
+        VisibleWorkingUnit = 4194304,
+        /// <summary>The grouped plot input's yield units: the principal units and the hidden ones (the next free bit).</summary>
+        PrincipalAndHidden = 8388608
     }
 }

@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>Only the kinds of this category (None: every category).</summary>
         public OADPhytoCategory OADPhytoCategory { get; set; }
+
+        /// <summary>The farm whose OAD pages the lookup's links open.</summary>
+        public Guid FarmId { get; set; }
     }
 }

@@ -8,6 +8,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         OADPhyto,
         OADPrevilis,
         Phyto,
-        Unknown
+        Unknown,
+        // The grouped plot input's names (008 src/Parcels): numbers past the last.
+        notprescribed = 6
     }
 }

@@ -7,6 +7,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SIE = 1,
         Plot = 2,
         SieToPlot = 3,
-        SIEKind = 4
+        SIEKind = 4,
+        // The grouped plot input's names (008 src/Parcels): numbers past the last.
+        GroupeParcelle = 5
     }
 }

@@ -18,5 +18,8 @@ namespace Lanlavik.PV.Common.List.Crop
         /// <summary>The PAC crops left out of the list (the interplanting crops already chosen), unless only the
         /// secondary PAC crops are asked for; a selected crop stays listed.</summary>
         public List<Guid> ExcludedPACCropIds { get; set; }
+
+        /// <summary>The botanical species of the crop the PAC crops are offered for (0: no crop).</summary>
+        public int? BotanicalSpeciesId { get; set; }
     }
 }

@@ -22,5 +22,20 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool IsVisible { get; set; }
 
         public bool IsUsedSorted { get; set; }
+
+        // The grouped plot input's variety lookup: the species may not be changed (its override right), seeds are
+        // offered, the varieties of one crop (its right), of the farm groups filtered, and a referential variety
+        // picked may be added to the user's data.
+        public Lanlavik.Rights.RightType BotanicalSpeciesOverrideRightType { get; set; }
+
+        public bool AddSeed { get; set; }
+
+        public Guid? CropId { get; set; }
+
+        public Lanlavik.Rights.RightType CropRightType { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        public bool CanCreateUserDataFromReferential { get; set; }
     }
 }

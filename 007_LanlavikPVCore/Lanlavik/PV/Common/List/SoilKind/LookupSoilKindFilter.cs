@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common.List.SoilKind
         public string CityId { get; set; }
 
         public string RegionLevel2Code { get; set; }
+
+        /// <summary>Whether the EDI soil kinds may be chosen (not for a city overseas).</summary>
+        public Lanlavik.Rights.RightType EDISoilKindRightType { get; set; }
     }
 }

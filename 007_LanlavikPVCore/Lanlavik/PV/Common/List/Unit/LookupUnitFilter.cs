@@ -12,5 +12,8 @@ namespace Lanlavik.PV.Common.List.Unit
         public object UnitVisibility { get; set; }
 
         public UnitKinds UnitKinds { get; set; }
+
+        /// <summary>True when the lookup shows its footer's notifier (the add-a-unit link).</summary>
+        public bool HasFooterNotifier { get; set; }
     }
 }
