@@ -213,6 +213,8 @@ namespace Lanlavik.PV.Common
         StatsProject = 138,
         Supplier = 139,
         Unite = 140,
-        Weather = 141
+        Weather = 141,
+        // The soil characteristics a plot's characteristics are loaded for (008 PlotView): the next number.
+        SoilCharacteristic = 142
     }
 }

@@ -29,6 +29,9 @@ namespace Lanlavik
         Year = 5,
         /// <summary>The first date is strictly before the second.</summary>
         Inferior = Before,
-        DateTime = 6
+        DateTime = 6,
+        /// <summary>The plot screens' names: date and time of day (Exact), or the days only (Days).</summary>
+        Exact = IncludingDate,
+        Days = DateOnly
     }
 }

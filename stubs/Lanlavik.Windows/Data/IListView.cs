@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework interface Lanlavik.Windows.Data.IListView: a list of views, whatever their type, with
-// its selected items and its sorts.
+// its selected items and its sorts, held by a view (its owner).
 using System.Collections;
 
 namespace Lanlavik.Windows.Data
@@ -10,5 +10,8 @@ namespace Lanlavik.Windows.Data
 
         /// <summary>The sorts the items are shown in.</summary>
         System.ComponentModel.SortDescriptionCollection SortDescriptions { get; }
+
+        /// <summary>The view whose property the list is.</summary>
+        object Owner { get; }
     }
 }

@@ -11,6 +11,8 @@ namespace Lanlavik.Windows.Data.Internal
 
         /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
         void ThrowBusinessResult(Lanlavik.Data.BusinessResult businessResult);
+        /// <summary>The question asked before the module's entities are deleted.</summary>
+        string DeleteRequestMessage { get; }
 
         /// <summary>The states the module is in (the grouped input...).</summary>
         Lanlavik.StateCollection States { get; }

@@ -32,6 +32,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         EntityClone = 8,
         EntityMappingEnded = 9,
         Inserted = 10,
-        SetCalculatedValue = 11
+        SetCalculatedValue = 11,
+        /// <summary>The view is initialized only to check whether its entity can be deleted.</summary>
+        CanDelete = 13
     }
 }

@@ -21,6 +21,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The printing-zone screen's name of a value the user set directly.</summary>
         Set = UserInput,
         Code = 3,
-        InitialValueCached = 4
+        InitialValueCached = 4,
+        /// <summary>The plot screens' name of a value the user entered in the screen.</summary>
+        UserInterface = UserInput
     }
 }
