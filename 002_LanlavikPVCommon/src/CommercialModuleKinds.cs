@@ -29,6 +29,10 @@ namespace Lanlavik.PV.Common
         MAINTEQUIP = 256,
         /// <summary>The agricultural thirds (the initialisation gives the main company its companies with it); number and code chosen.</summary>
         [EnumValueDescription("AGRITHIRD", "AgriThird")]
-        AGRITHIRD = 512
+        AGRITHIRD = 512,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        OffLineMode = 1024,
+        SynchroMode = 2048
     }
 }

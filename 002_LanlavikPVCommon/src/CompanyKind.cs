@@ -20,6 +20,12 @@ namespace Lanlavik.PV.Common
         /// CompanyKindId 2).</summary>
         MainCompany = Structure,
         /// <summary>Another company of the domain, as the initialisation creates one beside the main company.</summary>
-        Company = Creator
+        Company = Creator,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AllCompany = 11,
+        CarrierCompany = 12,
+        SimpleCompany = 13,
+        Society = Creator
     }
 }

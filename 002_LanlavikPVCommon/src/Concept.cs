@@ -164,6 +164,18 @@ namespace Lanlavik.PV.Common
         PlantationSheet = 90,
         CompanyProductionLocation = 91,
         PVContainer = 92,
-        PlanParcellaire = MapPlotSheet
+        PlanParcellaire = MapPlotSheet,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Characteristic = 93,
+        CropProductionDocument = 94,
+        CropZone = 95,
+        InvoiceDocument = 96,
+        Machinery = 97,
+        NationalBurryingDelay = 98,
+        Parcel = 99,
+        PlotDivision = 100,
+        ProductDestination = 101,
+        TreatmentManagement = 102
     }
 }

@@ -95,6 +95,26 @@ namespace Lanlavik.PV.Common
         AMA = 50,
         API = 51,
         SI = 52,
-        CompagnieAssurance = 53
+        CompagnieAssurance = 53,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Cirrus = 54,
+        Concern = 55,
+        CustomerMode = 56,
+        Demo = 57,
+        DoubleRight = 58,
+        Dummy = 59,
+        Farm = FarmOrGroup,
+        Laboratory = 60,
+        MO = 61,
+        MONOSITE = 62,
+        Matiere = 63,
+        Mixed = 64,
+        OrganismMobileOnly = 65,
+        Producer = Farmer,
+        RunHost = 66,
+        Solution = 67,
+        SynchroAndOffline = 68,
+        ZdpInstallation = 69
     }
 }

@@ -130,6 +130,37 @@ namespace Lanlavik.PV.Common
         ReferentialDatabase = 256,
         /// <summary>The supplies used in operations: a supply lookup asked for them is not restricted to the farm groups
         /// (Lookup.InformationKind.UsedInOperation); the next free bit.</summary>
-        UsedInOperation = 512
+        UsedInOperation = 512,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Actual = 513,
+        BaseData = 514,
+        COMMON_REFERENTIAL = 515,
+        Client = 516,
+        Community = 517,
+        Creation = 518,
+        DefaultData = 519,
+        DontSearchOnSourceDataAndComments = 520,
+        FactoryReminder = 521,
+        Farm = 522,
+        Fertilizing = 523,
+        FromDB = 524,
+        FromRefSiteStandardReferential = 525,
+        Incubeasy = 526,
+        Measure = 527,
+        NATIONAL = National,
+        Natioanl = National,
+        NoReferential = NonReferential,
+        Non23 = 528,
+        Normal = Standard,
+        NotDeleted = 529,
+        ParameterData = 530,
+        Public = Standard,
+        PublicData = 531,
+        PublicOrSystem = 532,
+        Record = 533,
+        Speccies = 534,
+        Target = 535,
+        Visible = 536
     }
 }

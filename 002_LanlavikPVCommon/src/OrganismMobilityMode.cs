@@ -41,6 +41,9 @@ namespace Lanlavik.PV.Common
         ApplicationAdvisor = 19,
         ApplicationFarmer = 20,
         /// <summary>The default filter's name of the mobile mode: its farm groups are those of the synchronisation basket.</summary>
-        Organic = Mobile
+        Organic = Mobile,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        ArchiveFromSite = 21
     }
 }

@@ -77,6 +77,12 @@ namespace Lanlavik.PV.Common
         OrganicNSupply = 74,
         // The other fuel kinds a PC-format supply kind is current for (with Fuel); numbers chosen.
         FuelSpecificity = 75,
-        MobileFuel = 76
+        MobileFuel = 76,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Commercial = 77,
+        Common = 78,
+        Fuel1 = 79,
+        Fuel2 = 80
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common
         Spain = ES,
 
         /// <summary>The United States (number chosen).</summary>
-        USA = 16
+        USA = 16,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        ES_MI = 17
     }
 }

@@ -19,6 +19,11 @@ namespace Lanlavik.PV.Common
         User = 13,
         CompanyUser = 14,
         MANAGER = 15,
-        USER = 16
+        USER = 16,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Advisor = 17,
+        Realizer = 18,
+        SolutionCustomerAdminUser = 19
     }
 }

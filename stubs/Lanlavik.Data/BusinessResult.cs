@@ -7,7 +7,7 @@ using Lanlavik.Data.Internal;
 
 namespace Lanlavik.Data
 {
-    public class BusinessResult
+    public class BusinessResult : IBusinessResult
     {
         /// <summary>Violations on the result itself.</summary>
         public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();

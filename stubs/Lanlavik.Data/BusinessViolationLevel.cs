@@ -68,6 +68,9 @@ namespace Lanlavik.Data
         // The import's names: a rule's violation, a strong (blocking) one, an alarm.
         Rule = ErrorInRule,
         Strong = Error,
-        Alarm = Alert
+        Alarm = Alert,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        FunctionalError = 28
     }
 }

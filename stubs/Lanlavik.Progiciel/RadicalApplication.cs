@@ -6,6 +6,9 @@ namespace Lanlavik.Progiciel
         Undefined = 0,
         LanlavikPV = 1,
         CRM = 2,
-        PerformanceVous = 3
+        PerformanceVous = 3,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        CRM_CLOUD = 4
     }
 }

@@ -179,6 +179,37 @@ namespace Lanlavik.Rights
         WRITE = Write,
         input = Write,
         Enabled_Read_Only = Read,
-        READ = Read
+        READ = Read,
+        // The List, Third, Analysis, Equipment, Right and Harvest screens' names: a field or button usable (LocalWrite,
+        // Acces, Access, AllowAction, READ_WRITE, AddRead, Basic, CreateUpdateDelete, CreationAccess, WriteEnabled,
+        // ViewAndChange, Local: the referential written locally; ManageWithoutOverrideRestriction: a password field
+        // still empty, edited freely), shown read only (NoWrite, Lecture, DisabledWrite, Exist, GRANTED_READONLY,
+        // ReadEnabled, ReadOnlyRight, ViewAccess), not given (No, LockedAndHiden, UnAuthorized, NotConcerned: a function
+        // the user is not concerned by).
+        LocalWrite = Write,
+        Acces = Write,
+        Access = Write,
+        AllowAction = Write,
+        READ_WRITE = Write,
+        AddRead = Write,
+        Basic = Write,
+        CreateUpdateDelete = Write,
+        CreationAccess = Write,
+        WriteEnabled = Write,
+        ViewAndChange = Write,
+        Local = Write,
+        ManageWithoutOverrideRestriction = Write,
+        NoWrite = Read,
+        Lecture = Read,
+        DisabledWrite = Read,
+        Exist = Read,
+        GRANTED_READONLY = Read,
+        ReadEnabled = Read,
+        ReadOnlyRight = Read,
+        ViewAccess = Read,
+        No = None,
+        LockedAndHiden = None,
+        UnAuthorized = None,
+        NotConcerned = None
     }
 }

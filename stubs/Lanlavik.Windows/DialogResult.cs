@@ -12,6 +12,8 @@ namespace Lanlavik.Windows
         Abort = 4,
         Yes = 5,
         YES = Yes,
-        No = 6
+        No = 6,
+        /// <summary>The add harvest year dialog's name of its validation (OK).</summary>
+        Valid = OK
     }
 }

@@ -3,6 +3,7 @@
 // a key with no text is answered by the key itself (no text is written in place of the missing resources).
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Lanlavik
 {
@@ -34,6 +35,19 @@ namespace Lanlavik
                 return text;
 
             return string.Format(CultureInfo.CurrentCulture, text, args);
+        }
+
+        /// <summary>The resource id with each %Alias% placeholder replaced by the alias' value; a placeholder whose alias has
+        /// no value is dropped with the dot before it ("IconeSeed.%Activity%" gives "IconeSeed").</summary>
+        public string ConvertIdWithResourcesAlias(string id)
+        {
+            if (id == null)
+                return null;
+            return Regex.Replace(id, @"(\.?)%(\w+)%", match =>
+            {
+                string value = GetResourcesAliasValue(match.Groups[2].Value);
+                return string.IsNullOrEmpty(value) ? string.Empty : match.Groups[1].Value + value;
+            });
         }
 
         /// <summary>The value of a resource alias, or null when none is registered.</summary>

@@ -33,7 +33,11 @@ namespace Lanlavik
             /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
             Standard = Nearest,
         ToEven = 4,
-        Library = ToEven
+        Library = ToEven,
+            // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+            Arithmetic = Nearest,
+            ToNearest = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -15,6 +15,16 @@ namespace Lanlavik.PV.Common.Characteristic
         Alphanumeric = AlphaNumeric,
         Boolean = Logical,
         /// <summary>A quality chosen in the list of the characteristic (the item id is stored).</summary>
-        Quality = List
+        Quality = List,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        ALPHANUMERIC_ANSWER = AlphaNumeric,
+        CHOICE_LIST = List,
+        ChoicesList = List,
+        DecimalNumber = 8,
+        ItemList = List,
+        ListVariable = List,
+        NUMERIC = Numeric,
+        YesNo = Logical
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Characteristic
 {
@@ -34,5 +35,8 @@ namespace Lanlavik.PV.Common.Characteristic
         public bool IsVisible { get; set; }
 
         public bool IsVisibleInMaster { get; set; }
+
+        /// <summary>The items a value of a characteristic of kind List is chosen among.</summary>
+        public List<ItemListVariable> ItemLists { get; set; } = new List<ItemListVariable>();
     }
 }

@@ -19,6 +19,9 @@ namespace Lanlavik.PV.Common.Equipment
         EquipmentRepartitions = 512,
         Base = 1024,
         /// <summary>The console merge's name of the equipment rows (with their referential labels).</summary>
-        ReferentialLabels = Equipment
+        ReferentialLabels = Equipment,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Header = 2048
     }
 }

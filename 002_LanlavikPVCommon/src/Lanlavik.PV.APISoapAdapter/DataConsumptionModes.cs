@@ -11,6 +11,9 @@ namespace Lanlavik.PV.APISoapAdapter
         Third = 1,
         /// <summary>The user consumes the data of his own domain (the owner's mode, as 022 names it).</summary>
         [EnumValueDescription("UserConsumptionMode", "OWNER")]
-        UserConsumptionMode = 2
+        UserConsumptionMode = 2,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        PartnerOwner = 3
     }
 }

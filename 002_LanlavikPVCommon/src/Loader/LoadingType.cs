@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Loader
         /// <summary>Page by page from the last loaded id (the action load's threshold).</summary>
         Paginated,
         /// <summary>The actions' own loading (the plot generation's retake of the actions); number past the others.</summary>
-        Action = 5
+        Action = 5,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Synchronous = 6
     }
 }

@@ -75,6 +75,9 @@ namespace Lanlavik.PV.Common.Parcels
         PlotKind = Plot,
         Ferti = 14,
         Cultural = Crop,
-        Utilisation = SpePlot
+        Utilisation = SpePlot,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        PlotKindSurfaceUnitType_Ha = 15
     }
 }

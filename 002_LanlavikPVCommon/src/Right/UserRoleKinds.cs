@@ -18,6 +18,13 @@ namespace Lanlavik.PV.Common.Right
         /// <summary>A role the initialisation gives to users (the administrator, the driver...); numbers chosen.</summary>
         Assigned = 1024,
         /// <summary>A role the initialisation creates with no user.</summary>
-        NotAssigned = 2048
+        NotAssigned = 2048,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Admin = Super,
+        Administrator = Super,
+        AllRoleKinds = 4096,
+        Extender = 8192,
+        Owner = ChefExploitation
     }
 }

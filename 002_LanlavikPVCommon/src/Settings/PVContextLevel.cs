@@ -110,6 +110,9 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>The plot generation saves its settings for the user (the farm and year it generates on are in them).</summary>
         FarmYear = User,
         /// <summary>The plot synthesis settings of the current account ("compte général"): the third's row, else the shared one.</summary>
-        General = User
+        General = User,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Category = 22
     }
 }

@@ -38,6 +38,14 @@ namespace Lanlavik.PV.Common.Supply
         Fertilizers = Fertilizer,
         PlantProtection = Phyto,
         Amendments = 256,
-        Substrate = 128
+        Substrate = 128,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Consumable = OtherSupply,
+        Default = None,
+        OrganicFertilizer = Fertilizer,
+        OtherProduct = OtherSupply,
+        Product = All,
+        WaterElement = 512
     }
 }

@@ -12,6 +12,16 @@ namespace Lanlavik.PV.Common.Third
         Employee = FarmLabor,
         CompanyLabor = 2,
         ExternalThird = 4,
-        All = FarmLabor | CompanyLabor | ExternalThird
+        All = FarmLabor | CompanyLabor | ExternalThird,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        External = ExternalThird,
+        Individual = FarmLabor,
+        Intern = FarmLabor,
+        LaborCompany = CompanyLabor,
+        LaborExternal = ExternalThird,
+        Organization = 8,
+        Role = 16,
+        WorkProvider = CompanyLabor
     }
 }

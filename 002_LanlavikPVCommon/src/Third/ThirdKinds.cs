@@ -38,6 +38,12 @@ namespace Lanlavik.PV.Common.Third
         EQUIPMENT_SUPPLIER = EquipmentSupplier,
         EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure,
         /// <summary>A producer and receiver of effluents (a land lender of spreading units).</summary>
-        is_effluent_producer_receiver = ProducerReceiverManure
+        is_effluent_producer_receiver = ProducerReceiverManure,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        EffluentProducerReceiver = ProducerReceiverManure,
+        LaboratoryThird = Laboratory,
+        Natural = 65536,
+        Unspecified = None
     }
 }

@@ -127,6 +127,16 @@ namespace Lanlavik.PV.Common.Threshold
         PlantedGrape = 74,
         /// <summary>The most imports, and the most exports, loaded at once (the import DAL's thresholds); numbers chosen.</summary>
         ImportNbMax = 75,
-        ExportList = 76
+        ExportList = 76,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        CityPV = 81,
+        ExclusionCause = 82,
+        Farm = 83,
+        Fertilizer = 84,
+        IrrigationWaterAnalysis = 85,
+        LeafAnalysis = 86,
+        OtherSupply = 87,
+        SecondaryObject = 88
     }
 }

@@ -3,8 +3,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.DataProvider;
-using Lanlavik.PV.Common.LeafAnalysisTypeLogics;
-using Lanlavik.PV.Engine.Entities.Soil;
 using Lanlavik.ServiceModel;
 using System.Collections.Generic;
 

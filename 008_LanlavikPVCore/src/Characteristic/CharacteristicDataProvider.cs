@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Lanlavik.Data.MWC;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.ServiceModel.Client;
 
 namespace Lanlavik.PV.Core.Characteristic
 {

@@ -1,6 +1,5 @@
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.PV.Core.Ribbons;
 using Lanlavik.PV.Core.Rules;
 using System;
 using Lanlavik.Windows.Rights;

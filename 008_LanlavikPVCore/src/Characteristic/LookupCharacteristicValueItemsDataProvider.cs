@@ -90,7 +90,7 @@ namespace Lanlavik.PV.Core.Characteristic
             {
                 var itemFilter = new LookupCharacteristicValueFilter
                 {
-                    IdsToLoad = new HashSet<Guid> { id },
+                    IdsToLoad = new List<Guid> { id },
                     LoadingLevel = LoadingLevel.Full,
                 };
                 var res = LoadInternal(itemFilter);

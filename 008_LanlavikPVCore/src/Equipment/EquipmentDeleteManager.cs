@@ -5,7 +5,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Core.Equipment.InputEquipment;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Core.Controls;
 
 namespace Lanlavik.PV.Core.Equipment
 {

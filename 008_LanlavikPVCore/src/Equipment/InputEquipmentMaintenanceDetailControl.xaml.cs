@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Common.Entities;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Sync.Rules;
-using Lanlavik.Windows.DataGrid.Columns;
 
 namespace Lanlavik.PV.Core.Equipment
 {

@@ -5,16 +5,12 @@ using System.Threading;
 using System.Windows;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Entities;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Action.Support;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.List.AssociatedAction;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.Support;
 using Lanlavik.PV.Common.List.SupplyBatchNumber;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;
@@ -26,7 +22,6 @@ using Lanlavik.PV.Core.Economic.Supply;
 using Lanlavik.PV.Core.Equipment.InputEquipment;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Operation;
-using Lanlavik.PV.Core.List.Support;
 using Lanlavik.PV.Core.List.SupplyBatchNumber;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Supply;
@@ -138,11 +133,11 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeConsultation(Rights.FunctionManager.Instance, "285"))
+                if (FunctionManagerClientHelper.IsRightTypeConsultation(FunctionManager.Instance, "285"))
                 {
                     return RightType.Consultation;
                 }
-                else if (FunctionManagerClientHelper.IsRightTypeModification(Rights.FunctionManager.Instance, "285") || FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "285"))
+                else if (FunctionManagerClientHelper.IsRightTypeModification(FunctionManager.Instance, "285") || FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "285"))
                 {
                     return RightType.Modification;
                 }
@@ -159,12 +154,12 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeConsultation(Rights.FunctionManager.Instance, "111") ||
-                    FunctionManagerClientHelper.IsRightTypeModification(Rights.FunctionManager.Instance, "111") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "111") ||
-                    FunctionManagerClientHelper.IsRightTypeConsultation(Rights.FunctionManager.Instance, "112") ||
-                    FunctionManagerClientHelper.IsRightTypeModification(Rights.FunctionManager.Instance, "112") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "112")
+                if (FunctionManagerClientHelper.IsRightTypeConsultation(FunctionManager.Instance, "111") ||
+                    FunctionManagerClientHelper.IsRightTypeModification(FunctionManager.Instance, "111") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "111") ||
+                    FunctionManagerClientHelper.IsRightTypeConsultation(FunctionManager.Instance, "112") ||
+                    FunctionManagerClientHelper.IsRightTypeModification(FunctionManager.Instance, "112") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "112")
                     )
                 {
                     return RightType.Modification;
@@ -181,8 +176,8 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "111") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "112"))
+                if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "111") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "112"))
                 {
                     return RightType.Modification;
                 }
@@ -198,9 +193,9 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeConsultation(Rights.FunctionManager.Instance, "21") ||
-                    FunctionManagerClientHelper.IsRightTypeModification(Rights.FunctionManager.Instance, "21") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "21")
+                if (FunctionManagerClientHelper.IsRightTypeConsultation(FunctionManager.Instance, "21") ||
+                    FunctionManagerClientHelper.IsRightTypeModification(FunctionManager.Instance, "21") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "21")
                     )
                 {
                     return RightType.Modification;
@@ -214,7 +209,7 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "21"))
+                if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "21"))
                 {
                     return RightType.Modification;
                 }
@@ -230,12 +225,12 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeConsultation(Rights.FunctionManager.Instance, "22") ||
-                    FunctionManagerClientHelper.IsRightTypeModification(Rights.FunctionManager.Instance, "22") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "22") ||
-                    FunctionManagerClientHelper.IsRightTypeConsultation(Rights.FunctionManager.Instance, "23") ||
-                    FunctionManagerClientHelper.IsRightTypeModification(Rights.FunctionManager.Instance, "23") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "23")
+                if (FunctionManagerClientHelper.IsRightTypeConsultation(FunctionManager.Instance, "22") ||
+                    FunctionManagerClientHelper.IsRightTypeModification(FunctionManager.Instance, "22") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "22") ||
+                    FunctionManagerClientHelper.IsRightTypeConsultation(FunctionManager.Instance, "23") ||
+                    FunctionManagerClientHelper.IsRightTypeModification(FunctionManager.Instance, "23") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "23")
                     )
                 {
                     return RightType.Modification;
@@ -252,7 +247,7 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "23"))
+                if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "23"))
                 {
                     return RightType.Modification;
                 }
@@ -265,7 +260,7 @@ namespace Lanlavik.PV.Core.Equipment
         {
             get
             {
-                if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "33"))
+                if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "33"))
                 {
                     return RightType.Modification;
                 }
@@ -279,7 +274,7 @@ namespace Lanlavik.PV.Core.Equipment
         /// </summary>
         public static string CurrencySymbol
         {
-            get { return FunctionManagerClientHelper.GetSolutionMainCurrencySymbol(Rights.FunctionManager.Instance).CurrencySymbol; }
+            get { return FunctionManagerClientHelper.GetSolutionMainCurrencySymbol(FunctionManager.Instance).CurrencySymbol; }
         }
 
         /// <summary>
@@ -618,10 +613,10 @@ namespace Lanlavik.PV.Core.Equipment
                 // Typing in the list may also offer referential supplies, which are turned into
                 // user data when picked. This needs creation or add-from-referential right on 111
                 // or 112; otherwise only user data is searched.
-                if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "111") ||
-                    FunctionManagerClientHelper.IsRightTypeAddFromReferential(Rights.FunctionManager.Instance, "111") ||
-                    FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "112") ||
-                    FunctionManagerClientHelper.IsRightTypeAddFromReferential(Rights.FunctionManager.Instance, "112")
+                if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "111") ||
+                    FunctionManagerClientHelper.IsRightTypeAddFromReferential(FunctionManager.Instance, "111") ||
+                    FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "112") ||
+                    FunctionManagerClientHelper.IsRightTypeAddFromReferential(FunctionManager.Instance, "112")
                     )
                 {
                     e.Params.DataKinds = DataKinds.Referential | DataKinds.User;
@@ -653,8 +648,8 @@ namespace Lanlavik.PV.Core.Equipment
             {
                 e.Params.LoadingLevel = LoadingLevel.WithAllChildren;
                 e.Params.FilterValue = e.FilterParams.Criteria.ToString();
-                if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "33") ||
-                    FunctionManagerClientHelper.IsRightTypeAddFromReferential(Rights.FunctionManager.Instance, "33"))
+                if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "33") ||
+                    FunctionManagerClientHelper.IsRightTypeAddFromReferential(FunctionManager.Instance, "33"))
                 {
                     e.Params.DataKinds = DataKinds.Referential | DataKinds.User;
                     e.Params.CanCreateUserDataFromReferential = true;

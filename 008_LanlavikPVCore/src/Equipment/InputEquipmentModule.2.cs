@@ -7,10 +7,8 @@ namespace Lanlavik.PV.Core.Equipment
     using System.Linq;
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
-    using Lanlavik.PropertyDescription;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Equipment;
-    using Lanlavik.PV.Common.ExternalSoftwareTransferSystem;
     using Lanlavik.PV.Common.List.Operation;
     using Lanlavik.PV.Common.Supply;
     using Lanlavik.PV.Common.Third;

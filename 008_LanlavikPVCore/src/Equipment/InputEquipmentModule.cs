@@ -1,35 +1,25 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Client;
-using Lanlavik.Data.Repositories;
-using Lanlavik.PV.Common.Client;
 using Lanlavik.PV.Common.Document;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Economic.Budget.Distribution;
-using Lanlavik.PV.Core.Equipment.InputEquipment.Repositories;
-using Lanlavik.PV.Core.Global;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Third.Company;
 using Lanlavik.PV.Core.Third.Farm;
-using Lanlavik.PV.Core.Third.Supplier;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.Work.WorkTask;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Office;
 using Lanlavik.Windows.Rights;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Telerik.Windows.Controls.ScheduleView;
 
 namespace Lanlavik.PV.Core.Equipment
 {

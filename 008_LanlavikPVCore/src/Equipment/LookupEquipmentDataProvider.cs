@@ -1,7 +1,6 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Lookup;

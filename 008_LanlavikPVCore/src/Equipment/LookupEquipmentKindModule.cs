@@ -7,9 +7,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.Common;
 using Lanlavik.Windows.Data;
-using Lanlavik.PV.UI.Common;
 
 namespace Lanlavik.PV.Core.Equipment {
 	/// <summary>

@@ -5,13 +5,10 @@ using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Messages;
-using Lanlavik.PV.Common.Third.Account;
 using Lanlavik.PV.Core.List;
 
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.EntityProvider;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Equipment

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.Windows.Data;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Rights;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.Lookup;

@@ -1,15 +1,11 @@
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.Data.Schema;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Windows.MessageBoxes;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 
@@ -22,14 +18,10 @@ using Lanlavik.PV.Core.Economic;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Unit;
-using Lanlavik.PV.Core.PVNotifier;
 using Lanlavik.PV.Common.Harvest;
 using Lanlavik.PV.Core.Harvest.VegetalProduct;
 using Lanlavik.PV.Common.Harvest.VegetalProduct;
-using Lanlavik.PV.Common.Rule;
-using Lanlavik.PV.Common.UIEntityForm.PVNotifier;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Common.List.Unit.Rule;
 using Lanlavik.PV.Core.Harvest.InputHarvest;
 using Lanlavik.PV.Core.Harvest;
 using Lanlavik.PV.Core.Right;
@@ -38,7 +30,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Lanlavik.Data.Query;
-using Lanlavik.PV.Core.Environment;
 
 namespace Lanlavik.PV.Core.Harvest
 {
@@ -676,7 +667,7 @@ namespace Lanlavik.PV.Core.Harvest
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
                     // La récolte est nouvelle, on l'envoie
-                    ServiceProviderHelper<IInputHarvestService>.Instance.AddHarvest(CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceProviderHelper<IInputHarvestService>.Instance.AddHarvest(CurrentItems.CurrentItem.Entity, out businessResult);
                     // EntityRefBase means the unit kind does not match the species. The service's
                     // references are replaced by errors on UnitId and HarvestKind, which name the
                     // species and the unit kind it requires. The cast throws if the species id is
@@ -720,7 +711,7 @@ namespace Lanlavik.PV.Core.Harvest
                         {
                             // Nouvelle unité -> on update "normalement" la quantité selon le new unit
                             businessResult.Clear(BusinessErrorKindsPV.EntityRef.UsingError);
-                            ServiceProviderHelper<IInputHarvestService>.Instance.UpdateHarvestQuantity(CurrentItems.CurrentItem.UpdatingEntity, _harvestInfoLevels ,ref businessResult);
+                            ServiceProviderHelper<IInputHarvestService>.Instance.UpdateHarvestQuantity(CurrentItems.CurrentItem.UpdatingEntity, _harvestInfoLevels ,out businessResult);
                         }
                     }
                     // Cas d'unité qui ne correspond pas à la plage liée à l'espece botanique

@@ -1,15 +1,11 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Caching;
-using Lanlavik.Data.Entities;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Harvest;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.Rights;
-using Lanlavik.Threading;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Core.List
         /// <summary>
         /// Récupère la nouvel campagne créée dans le module
         /// </summary>
-        public HarvestYear CreatedHarvestYear
+        public Lanlavik.PV.Common.List.HarvestYear.HarvestYear CreatedHarvestYear
         {
             // Filled once a harvest year has been created in the module. It stays null otherwise.
             get;

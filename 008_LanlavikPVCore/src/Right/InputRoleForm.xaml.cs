@@ -1,6 +1,5 @@
 namespace Lanlavik.PV.Core.Right
 {
-  using Lanlavik.Data.Context;
   using Lanlavik.PV.Common;
   using Lanlavik.PV.Common.Right;
   using Lanlavik.PV.Core.UIEntityForm;

@@ -422,20 +422,20 @@ namespace Lanlavik.PV.Core.Right
 					{
 						if (CurrentItems.CurrentItem.IsAdded)
 						{
-							ServiceProviderHelper<IInputRoleService>.Instance.AddRole(CurrentItems.CurrentItem.UpdatingEntity, ref businessResult);
+							ServiceProviderHelper<IInputRoleService>.Instance.AddRole(CurrentItems.CurrentItem.UpdatingEntity, out businessResult);
 						}
 						// Both blocks may run for one item when it reports added and modified at
 						// once.
 						if (CurrentItems.CurrentItem.IsModified)
 						{
-							ServiceProviderHelper<IInputRoleService>.Instance.UpdateRole(CurrentItems.CurrentItem.UpdatingEntity, ref businessResult);
+							ServiceProviderHelper<IInputRoleService>.Instance.UpdateRole(CurrentItems.CurrentItem.UpdatingEntity, out businessResult);
 							if (_roleKindModified)
 							{
 								var filter = new RightFilter();
 								filter.RoleKind = UserRoleKinds.Admin;
 								// Technical rights are rebuilt from the saved kind code and the
 								// system flag, after the role update itself.
-								ServiceProviderHelper<IRightRuleService>.Instance.UpdateTechnicalRoleRightsForRole(CurrentItems.CurrentItem.UpdatingEntity.Id, CurrentItems.CurrentItem.UpdatingEntity.UserRoleKindCode.StringValueOf(), CurrentItems.CurrentItem.UpdatingEntity.IsSystem == 1, ref businessResult);
+								ServiceProviderHelper<IRightRuleService>.Instance.UpdateTechnicalRoleRightsForRole(CurrentItems.CurrentItem.UpdatingEntity.Id, CurrentItems.CurrentItem.UpdatingEntity.UserRoleKindCode.StringValueOf(), CurrentItems.CurrentItem.UpdatingEntity.IsSystem == 1, out businessResult);
 								_roleKindModified = false;
 							}
 						}

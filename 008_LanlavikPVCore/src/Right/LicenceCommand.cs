@@ -4,7 +4,6 @@ using Lanlavik.Data.Internal;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Licence;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.PV.UIContracts.Menus;
 using Lanlavik.Windows;
 
 namespace Lanlavik.PV.Core.Right

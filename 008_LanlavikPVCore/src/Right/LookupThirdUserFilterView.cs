@@ -1,11 +1,9 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.Data.Filter;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;
 
-using Lanlavik.Policy;
 using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.Right

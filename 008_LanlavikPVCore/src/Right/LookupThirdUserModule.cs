@@ -3,8 +3,6 @@ namespace Lanlavik.PV.Core.Right
   using System;
   using System.Collections.Generic;
   using Lanlavik.Data;
-  using Lanlavik.Data.Context;
-  using Lanlavik.Data.PropertyDescription;
   using Lanlavik.PV.Common;
   using Lanlavik.PV.Common.Right;
   using Lanlavik.PV.Common.Third.Company;
@@ -16,6 +14,7 @@ namespace Lanlavik.PV.Core.Right
   using Lanlavik.Windows.Data;
   using Lanlavik.Windows.Lookups;
   using Lanlavik.Windows.Rights;
+  using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
   /// <summary>
   /// View module.

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Lanlavik.Data;
-using Lanlavik.Policy;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;

@@ -1,3 +1,4 @@
+using Lanlavik.Rights;
 using Lanlavik.Windows.Rights;
 
 namespace Lanlavik.PV.Core.Right

@@ -1,7 +1,6 @@
 using System.Windows;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.ComponentModel;
 using Lanlavik.Windows;
 using Lanlavik.Rights;
 

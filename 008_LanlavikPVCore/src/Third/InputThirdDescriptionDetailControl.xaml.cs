@@ -2,7 +2,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Location;
 using Lanlavik.Progiciel.Data;
-using Lanlavik.Progiciel.Windows.Controls;
 using Lanlavik.Windows.Controls;
 using System.Windows;
 

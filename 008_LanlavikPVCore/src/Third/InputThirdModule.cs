@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
-using Lanlavik.Binding;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IO;
@@ -18,12 +17,10 @@ using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Third.FarmLabor;
-using Lanlavik.PV.Core.Contract.Third;
 using Lanlavik.PV.Core.Location;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.UIManager;
 using Lanlavik.Rights;
-using Lanlavik.System;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
@@ -32,7 +29,6 @@ using Lanlavik.Windows.Rights;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using LocationFilter = Lanlavik.Progiciel.Data.PostalAddress.LocationFilter;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.City;
@@ -870,12 +866,12 @@ namespace Lanlavik.PV.Core.Third
                         new DataChangedNotifierEventArgs { Action = StateContextInfoLevel.Suppression, Ids = ids };
                     // Only the notifier matching the concrete partner type is fired. Any other
                     // TThird sends no notification.
-                    if (typeof(TThird) == typeof(FarmLabor))
+                    if (typeof(TThird) == typeof(Lanlavik.PV.Common.Third.FarmLabor.FarmLabor))
                     {
                         this.InstanceFor<UINotifier<DataChangedNotifierEventArgs>>(ThirdDataChangedNotifierDescriptions.FarmLaborDataNotifierChangedDescription).Notify(e);
                     }
 
-                    if (typeof(TThird) == typeof(Company))
+                    if (typeof(TThird) == typeof(Lanlavik.PV.Common.Third.Company.Company))
                     {
                         this.InstanceFor<UINotifier<DataChangedNotifierEventArgs>>(ThirdDataChangedNotifierDescriptions.CompanyDataNotifierChangedDescription).Notify(e);
                     }
@@ -885,7 +881,7 @@ namespace Lanlavik.PV.Core.Third
                         this.InstanceFor<UINotifier<DataChangedNotifierEventArgs>>(ThirdDataChangedNotifierDescriptions.FarmDataNotifierChangedDescription).Notify(e);
                     }
 
-                    if (typeof(TThird) == typeof(ExternalThird))
+                    if (typeof(TThird) == typeof(Lanlavik.PV.Common.Third.ExternalThird.ExternalThird))
                     {
                         this.InstanceFor<UINotifier<DataChangedNotifierEventArgs>>(ThirdDataChangedNotifierDescriptions.ExternalThirdDataNotifierChangedDescription).Notify(e);
                     }

@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Data.UIModuleManagers;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Common.Third.FarmLaborTeam;
-using Lanlavik.PV.Common.Third.ThirdUtils;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.PV.Core.Third.FarmLaborTeam;

@@ -5,7 +5,6 @@ using Lanlavik;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Data;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;

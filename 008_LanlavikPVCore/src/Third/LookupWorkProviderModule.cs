@@ -4,10 +4,7 @@ using Lanlavik;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Data;
-using Lanlavik.PV.Common.FormatState;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
@@ -165,8 +162,8 @@ namespace Lanlavik.PV.Core.Third
 		
 		private void Manager_LoadFormatState(object sender, FormatStateEventArgs e)
 		{
-			BusinessResult ambiguousError;
-			FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, out ambiguousError);
+			BusinessResult ambiguousError = null;
+			FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, ref ambiguousError);
 			
 			// A sort state that cannot be applied unambiguously is reported as a business error.
 			if (ambiguousError.HasViolations())

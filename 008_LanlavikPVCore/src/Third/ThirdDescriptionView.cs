@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Core.Map.Representation.ConfigAspect;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Rights;
-using Lanlavik.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Third
 {
@@ -353,7 +352,7 @@ namespace Lanlavik.PV.Core.Third
         /// <param name="e">The <see cref="Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertySetDefaultValuesEventArgs&lt;Lanlavik.PV.Common.Third.ThirdDescription, Lanlavik.PV.Core.Third.ThirdDescriptionView&gt;"/> instance containing the event data.</param>
         private void ThirdDescriptionViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ThirdDescription, ThirdDescriptionView> e)
         {
-            Lanlavik.PV.Common.Third.ThirdRule.InitializeDefaultValues(e.NewEntity);
+            Lanlavik.PV.Core.Third.ThirdRule.InitializeDefaultValues(e.NewEntity);
         }        
 
         /// <summary>

@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.ComponentModel;
 
 namespace Lanlavik.PV.Core.Third
 {

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Right;
-using Lanlavik.PV.UIContracts;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;

@@ -19,6 +19,9 @@ namespace Lanlavik.ServiceModel.Configuration
         /// <summary>Services reached over the internet (https).</summary>
         Net = 8,
         /// <summary>The generic installation (no after-sales code asked).</summary>
-        Generic = 9
+        Generic = 9,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Online = 10
     }
 }

@@ -16,6 +16,9 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The (ASCII) characters are accepted besides the ones the input kind accepts.</summary>
         Ascii = Include,
         /// <summary>The characters are refused.</summary>
-        Reject = 3
+        Reject = 3,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AllowFilterChar = 4
     }
 }

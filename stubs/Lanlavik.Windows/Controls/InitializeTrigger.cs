@@ -26,6 +26,30 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The lookup module is activated for the first time.</summary>
         FirstActivation = 9,
         /// <summary>A module was opened from the lookup.</summary>
-        AfterOpenOneUIModule = 10
+        AfterOpenOneUIModule = 10,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AfterInitialization = 11,
+        Begin = 12,
+        Cleared = 13,
+        CurrentItemChanged = 14,
+        Declaration = 15,
+        DropDownButton = 16,
+        EditInitialized = 17,
+        EditRow = 18,
+        EditableLookupLoaded = 19,
+        FillCombo = 20,
+        InitialLoading = Startup,
+        Initialize = Init,
+        InitializeModuleLookup = 21,
+        List = 22,
+        LoadData = Load,
+        Lookup = 23,
+        NewFilter = 24,
+        Search = 25,
+        SetValueCalled = 26,
+        Show = 27,
+        SmartLoad = 28,
+        TextChanged = 29
     }
 }

@@ -76,6 +76,26 @@ namespace Lanlavik.Windows.Data
             return Count - 1;
         }
 
+        /// <summary>Adds the view of a new entity of the list (its default values set and its edit open, as
+        /// <see cref="Internal.ViewBase{TEntity}.BeginAdd"/> does) and makes it the current item.</summary>
+        public TView Add()
+        {
+            Type viewType = typeof(TView);
+            while (viewType != null && !(viewType.IsGenericType && viewType.GetGenericTypeDefinition() == typeof(Internal.ViewBase<>)))
+                viewType = viewType.BaseType;
+            if (viewType == null)
+                throw new InvalidOperationException(typeof(TView).FullName + " is no view of an entity: the list cannot make a new one.");
+            object newEntity = Activator.CreateInstance(viewType.GetGenericArguments()[0]);
+            TView view = ViewFactory != null ? ViewFactory(null) : Activator.CreateInstance<TView>();
+            viewType.GetMethod("BeginAdd").Invoke(view, new[] { newEntity });
+            Add(view);
+            MoveCurrentToLast();
+            return view;
+        }
+
+        /// <summary>Adds the view of the entity without changing the current item.</summary>
+        public int AddEntityWithoutMove(object entity) => AddEntity(entity, ListViewAddState.None);
+
         /// <summary>Adds the views of the entities.</summary>
         public void AddRangeEntity(IEnumerable entities)
         {

@@ -11,6 +11,11 @@ namespace Lanlavik.Data
 
     public class QueryCacheDescription<TKey, TEntity, TCachedQuery> where TEntity : class where TCachedQuery : class
     {
+        /// <summary>A cache of the provider's own (context scope: not shared with other providers).</summary>
+        public QueryCacheDescription() : this(ObjectScope.Context)
+        {
+        }
+
         public QueryCacheDescription(ObjectScope scope)
         {
             Scope = scope;

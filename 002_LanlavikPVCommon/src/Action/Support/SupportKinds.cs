@@ -17,6 +17,10 @@ namespace Lanlavik.PV.Common.Action.Support
         Equipment = 2,
 
         /// <summary>The support of a farm (its land); number chosen.</summary>
-        Terrestrial = 4
+        Terrestrial = 4,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Ground = Terrestrial,
+        Preparation = 8
     }
 }

@@ -35,6 +35,9 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         /// <summary>The analyses as the map shows them (their description).</summary>
         SoilAnalysis = Description,
         /// <summary>The analyses the console merge loads to save them again: their description and their measures.</summary>
-        Doses = Description | Results
+        Doses = Description | Results,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        File = 1
     }
 }

@@ -7,6 +7,22 @@ namespace Lanlavik.PV.Common.List.Crop
         None = 0,
         PacPlot = 1,
         CSP = 2,
-        AssociatedPlot = 3
+        AssociatedPlot = 3,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AssociatedCrop = 4,
+        BeetSpecification = 5,
+        CataplasmSpecification = 6,
+        Crop = 7,
+        FallowSpecification = 8,
+        FiberPlantSpecification = 9,
+        FruitVegetableSpecification = 10,
+        GreenhouseSpecification = 11,
+        LandCoveringSpecification = 12,
+        MainSpeciesSpecification = 13,
+        MeadowSpecification = 14,
+        MeadowTypology = 15,
+        SorghumSpecification = 16,
+        Unknown = 17
     }
 }

@@ -31,6 +31,15 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>An action entered by hand with no operation of the list (left out of the operation legend); number chosen.</summary>
         ManualAction = 13,
         MineralDispersion = SupplyApplication,
-        OrganicDispersion = SupplyApplication
+        OrganicDispersion = SupplyApplication,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Application = 15,
+        AssolementChange = 16,
+        DraftOperation = 17,
+        Fertilization = 18,
+        FertilizingMaterialSpreading = 19,
+        LinkedConcept256 = 20,
+        Work = 21
     }
 }

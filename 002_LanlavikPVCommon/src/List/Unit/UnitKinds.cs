@@ -36,6 +36,22 @@ namespace Lanlavik.PV.Common.List.Unit
         Concentration = PerVolume,
         MillieqPer100g = Meq,
         MilligramPerKilogram = WRatio,
-        PartsPerMillion = Ratio
+        PartsPerMillion = Ratio,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AnalysisContent = 16384,
+        Distance = Length,
+        LinearWorkMeasure = 32768,
+        NoRatio = 65536,
+        PlotSurface = 131072,
+        SURFACE = Surface,
+        Undefine = Undefined,
+        VolumicBiomassLinearYield = 262144,
+        VolumicBiomassSurfaceYield = 524288,
+        VolumicFlatYield = 1048576,
+        VolumicLinearYield = 2097152,
+        VolumicSurfaceYield = 4194304,
+        VolumicSurfaceYieldInverse = 8388608,
+        WorkMeasure = 16777216
     }
 }

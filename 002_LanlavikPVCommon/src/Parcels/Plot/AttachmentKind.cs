@@ -48,6 +48,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PreviousUndersown = 10,
         /// <summary>A main plot no daughter plot covers (PV.Plot.AttachmentKindId 1, as the plot adder's comment gives it;
         /// the covered ones are 3).</summary>
-        Free = NotVisible
+        Free = NotVisible,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Automatic = 11
     }
 }

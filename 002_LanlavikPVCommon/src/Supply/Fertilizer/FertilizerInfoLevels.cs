@@ -37,6 +37,9 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         FarmstarCodes = 262144,
         Source = 524288,
         TranslatedName = 1048576,
-        AllFertilizerInfos = SupplyDescription | ToxicityDescription | RiskAndSafetyPhrasesDescription | Components | FarmGroupId | Additional | Characteristics | TrackingDocumentAccountingData | Cost
+        AllFertilizerInfos = SupplyDescription | ToxicityDescription | RiskAndSafetyPhrasesDescription | Components | FarmGroupId | Additional | Characteristics | TrackingDocumentAccountingData | Cost,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Description_Supplier = 2097152
     }
 }

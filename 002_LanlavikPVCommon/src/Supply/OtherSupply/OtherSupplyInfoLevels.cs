@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         Nothing = None,
         FarmGroup = 256,
         /// <summary>The import's check of an other supply: its own description and name (no farm group check).</summary>
-        SupplyDescription_Own_Name = SupplyDescription
+        SupplyDescription_Own_Name = SupplyDescription,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Description_Supplier = 512
     }
 }

@@ -30,6 +30,10 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         /// <summary>The user attached to the labor.</summary>
         User = AttachedUser,
         /// <summary>The import's update of a labor's farm group rights (the FarmGroupRights block).</summary>
-        FarmGroupRight = FarmGroupRights
+        FarmGroupRight = FarmGroupRights,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        InfoLevels4 = 16384,
+        Third = ThirdDescription
     }
 }

@@ -4,7 +4,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Controls;
 
-using Lanlavik.PV.Entities;
 using Lanlavik.PV.Core.Analysis;
 
 namespace Lanlavik.PV.Core.Analysis.Leaf

@@ -7,16 +7,12 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.IO;
 
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Common.UI.TemporaryGrids;
 
 using Lanlavik.PV.Core.Analysis.Leaf.InputLeafAnalysis;
-using Lanlavik.PV.Entities;
 using IFW = Lanlavik.Windows;
 using Lanlavik.Diagnostics;
 using static Lanlavik.Diagnostics.Tracing.TraceEntity;

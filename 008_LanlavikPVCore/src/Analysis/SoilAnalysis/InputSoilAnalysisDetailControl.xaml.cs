@@ -1,9 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using Lanlavik.PV.Common.CultureSizing;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
-using Lanlavik.Windows.CultureSizing;
 using Lanlavik.Windows.Rights;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis

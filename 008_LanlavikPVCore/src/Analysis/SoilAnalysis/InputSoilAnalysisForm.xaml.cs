@@ -4,17 +4,10 @@ using System.Windows.Controls;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Engine.Entities.Analysis.AccessLayer;
-using Lanlavik.PV.Common.Analysis.FertilizationPlan;
-using Lanlavik.PV.Common.Analysis.FertilizationPlan.DataBusinessDescriptor;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Input;
-using Lanlavik.Progiciel.Windows.Input.Buttons;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis;
-using Lanlavik.Windows.Data.ViewModels.Bindings;
-using Lanlavik.PV.Core.UI.Analysis.FertilizationPlan;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Analysis.Entities.Analysis.DataBusinessDescriptor;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {

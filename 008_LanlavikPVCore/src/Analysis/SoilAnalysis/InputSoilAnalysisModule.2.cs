@@ -23,7 +23,7 @@ using ThirdKinds = Lanlavik.PV.Common.Third.ThirdKinds;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {
-	public partial class InputSoilAnalysisModule : PVModule<SoilAnalysis, SoilAnalysisView>
+	public partial class InputSoilAnalysisModule : PVModule<Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysis, SoilAnalysisView>
 	{
 		#region Events
 

@@ -6,7 +6,7 @@ using System;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {
-    public partial class InputSoilAnalysisModule : PVModule<SoilAnalysis, SoilAnalysisView>
+    public partial class InputSoilAnalysisModule : PVModule<Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysis, SoilAnalysisView>
     {
         /// <summary> Déclenche lrorsque la valeur d'une zone de micronutrients est modifiée </summary>
         /// <param name="sender"> L'entité </param>

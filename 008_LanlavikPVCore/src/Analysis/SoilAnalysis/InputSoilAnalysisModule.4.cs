@@ -1,11 +1,8 @@
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Analysis;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
-using Lanlavik.PV.Common.Formatter;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Units;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.UIEntityForm;

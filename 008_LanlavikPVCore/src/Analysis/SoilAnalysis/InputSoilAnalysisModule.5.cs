@@ -49,7 +49,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
             {
                 // An empty SoilAnalysisId together with DefaultFilter asks for every analysis
                 // within the filter, not for a single one.
-                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Common.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = System.Guid.Empty, LoadingLevel = Common.LoadingLevel.ChildEntities, DefaultFilterSettings = DefaultFilter, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Description });
+                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = System.Guid.Empty, LoadingLevel = Common.LoadingLevel.ChildEntities, DefaultFilterSettings = DefaultFilter, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Description });
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
                 if (soilAnalysis == null)
@@ -105,7 +105,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 // Granulometry, Elements and Micronutrients load by CurrentItems.CurrentItem.Id,
                 // so a current item must already be selected when any of these levels is
                 // requested.
-                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Common.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Granulometry });
+                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Granulometry });
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
 
@@ -130,7 +130,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 
             if ((infoLevels & Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Elements) == Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Elements)
             {
-                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Common.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Elements });
+                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Elements });
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
                 if (soilAnalysis.Any())
@@ -148,7 +148,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 
             if ((infoLevels & Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Micronutrients) == Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Micronutrients)
             {
-                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Common.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Micronutrients });
+                var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Micronutrients });
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
                 if (soilAnalysis.Any())
@@ -228,7 +228,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 
                 if (!businessResult.HasViolations() && addedCollection.Any())
                 {
-                    Lanlavik.ServiceModel.ServiceProviderHelper<Common.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance
+                    Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance
                         .AddSoilAnalyses(addedCollection, GetAddedMapObjects(), ActiveSheetId, ref businessResult);
 
                     // Filter defaults and the last dates and laboratory are taken from the current
@@ -287,7 +287,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 {
                     // Added map objects are passed to the update as well, so geometry created for
                     // new analyses is included with the update.
-                    Lanlavik.ServiceModel.ServiceProviderHelper<Common.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.UpdateSoilAnalyses(modifiedCollection, soilAnalysisInfoLevel, GetModifiedMapObjects(), GetAddedMapObjects(), GetActiveSheetId(), ref businessResult);
+                    Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.UpdateSoilAnalyses(modifiedCollection, soilAnalysisInfoLevel, GetModifiedMapObjects(), GetAddedMapObjects(), GetActiveSheetId(), ref businessResult);
                 }
             }
             // A violation throws here, which leaves the success flag unset and skips the map

@@ -16,30 +16,15 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis;
-using Lanlavik.PV.Core.Legend;
-using Lanlavik.PV.Core.Lookups.ExternalThird;
-using Lanlavik.PV.Core.Lookups.Farm;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.Core.UI.Helpers.SettingsFilter;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.Map;
-using Lanlavik.PV.Core.Map.Expressions;
-using Lanlavik.PV.Core.Map.Immortel;
 using Lanlavik.PV.Core.Map.Representation;
-using Lanlavik.PV.Core.Map.Topology;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Core.Map.Generation;
-using Lanlavik.PV.Core.UI.Plots.Water;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.PV.Common.Plots.PlotHeritage;
-using Lanlavik.PV.Core.Plots.Helpers;
 using Lanlavik.PV.Core.Analysis;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common.Map;
-using Lanlavik.PV.Common.Fertilization.Temporal.Purchase;
-using Lanlavik.Windows.Forms;
-using Lanlavik.PV.Common.EnumHelper;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {

@@ -107,10 +107,10 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
     private void Manager_LoadFormatState(object sender, Windows.Data.FormatStateEventArgs e)
     {
 
-      Data.BusinessResult businessResult;
+      Data.BusinessResult businessResult = null;
 
       // _sortColumns is passed by ref and may be replaced by the stored sort.
-      FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, out businessResult);
+      FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, ref businessResult);
 
       // Violations are thrown only when present, so a clean sort load goes on silently.
       if (businessResult.HasViolations())

@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
       {
         // Only the entity flag is cleared here, and only when set, so an already hidden analysis
         // is left unchanged.
-        if (view.Entity.Description.IsVisible)
+        if (view.Entity.Description.IsVisible == true)
         {
           view.Entity.Description.IsVisible = false;
         }

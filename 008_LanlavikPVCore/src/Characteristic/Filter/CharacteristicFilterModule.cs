@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.BusinessFilter;
-using Lanlavik.PV.Core.Filter;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;

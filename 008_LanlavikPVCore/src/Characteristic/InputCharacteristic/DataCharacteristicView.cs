@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Lookups;
-    using Lanlavik.Windows.Lookups.LookupKinds;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Windows.Data;
-using Lanlavik.WCF.Data;
 using Lanlavik.Windows;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

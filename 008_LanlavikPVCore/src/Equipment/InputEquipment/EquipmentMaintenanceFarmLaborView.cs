@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Windows.Data;
-using Lanlavik.WCF.Data;
 using Lanlavik.Windows;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
@@ -11,8 +10,6 @@ using System.Windows;
 using System.Windows.Markup;
 
 using Lanlavik.PV.Common.Equipment; 
-using Lanlavik.PV.Core.List.Various;
-using Lanlavik.PV.Entities;
 
 namespace Lanlavik.PV.Core.Equipment.InputEquipment
 {

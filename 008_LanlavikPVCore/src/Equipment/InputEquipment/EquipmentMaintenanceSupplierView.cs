@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Windows.Data;
-using Lanlavik.WCF.Data;
 using Lanlavik.Windows;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
@@ -10,12 +9,9 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Markup;
 using Lanlavik.PV.Common.Equipment; 
-using Lanlavik.PV.Core.Supplier;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Common.Supplier;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Common.Cropping.FarmWorks;
 
 namespace Lanlavik.PV.Core.Equipment.InputEquipment
 {

@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Windows.Data;
-using Lanlavik.WCF.Data;
 using Lanlavik.Windows;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
@@ -15,7 +14,6 @@ using System.Reflection;
 using Lanlavik.PV.Common.Equipment; 
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Core.Stock;
 
 namespace Lanlavik.PV.Core.Equipment.InputEquipment
 {

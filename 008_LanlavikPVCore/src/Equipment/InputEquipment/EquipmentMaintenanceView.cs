@@ -13,31 +13,25 @@ namespace Lanlavik.PV.Core.Equipment.InputEquipment
     using Lanlavik.ComponentModel;
     using Lanlavik.Data;
     using Lanlavik.IC.Common.Linq;
-    using Lanlavik.Measurement;
-    using Lanlavik.PV.Client.UI;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Equipment;
     using Lanlavik.PV.Common.List.Operation;
-    using Lanlavik.PV.Common.PictoLink;
     using Lanlavik.PV.Common.Right;
     using Lanlavik.PV.Common.Supply;
     using Lanlavik.PV.Common.Third;
     using Lanlavik.PV.Common.Third.ExternalThird;
-    using Lanlavik.PV.Common.TrainingCredit;
     using Lanlavik.PV.Core.List.Operation;
     using Lanlavik.PV.Core.Supply;
     using Lanlavik.PV.Core.Third;
     using Lanlavik.PV.Core.Third.ExternalThird;
-    using Lanlavik.PV.ServiceModel;
     using Lanlavik.Rights;
-    using Lanlavik.ScheduleView;
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Rights;
-    using Lanlavik.Windows.Threading;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
 
     public class EquipmentMaintenanceView : EntityViewBase<EquipmentMaintenance>

@@ -12,6 +12,7 @@ namespace Lanlavik.PV.Core.Equipment.InputEquipment
     using Lanlavik.Resources;
     using Lanlavik.Windows.Rights;
     using Lanlavik.PV.Common.UIEntityForm;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     public class EquipmentView : Lanlavik.Windows.Data.EntityViewBase<Lanlavik.PV.Common.Equipment.Equipment>
     {

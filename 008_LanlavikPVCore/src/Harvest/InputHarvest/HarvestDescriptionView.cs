@@ -1,7 +1,6 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.PV.Common.Administration.Printer;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Harvest;
 using Lanlavik.PV.Common.List.Unit;

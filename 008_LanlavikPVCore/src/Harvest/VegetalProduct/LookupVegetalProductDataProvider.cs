@@ -1,11 +1,9 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Harvest.VegetalProduct;
-using Lanlavik.PV.Common.Services.Contracts;
 using Lanlavik.ServiceModel;
 using System.Linq;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Administration.Printer;
 
 namespace Lanlavik.PV.Core.Harvest.VegetalProduct
 {

@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Harvest.VegetalProduct;
-using Lanlavik.PV.Common.Services.Contracts;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using System.Collections.Generic;

@@ -1,13 +1,8 @@
 using Lanlavik.Data;
-using Lanlavik.Data.BusinessError;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.GlobalDefinitions;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Context;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.TransverseManagement;
 using Lanlavik.PV.Core.List.AnimalCategory.InputAnimalCategory;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
@@ -16,10 +11,8 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.Input.Internal;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Windows.TransverseManagement;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -336,11 +329,11 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
                     // The kind is remembered before the service call and whatever its outcome, so
                     // the next new category picks it up as its default.
                     _lastAnimalCategoryKindId = CurrentItems.CurrentItem.AnimalCategoryKindId;
-                    ServiceProviderHelper<IInputAnimalCategoryService>.Instance.AddAnimalCategory(CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceProviderHelper<IInputAnimalCategoryService>.Instance.AddAnimalCategory(CurrentItems.CurrentItem.Entity, out businessResult);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputAnimalCategoryService>.Instance.UpdateAnimalCategory(CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceProviderHelper<IInputAnimalCategoryService>.Instance.UpdateAnimalCategory(CurrentItems.CurrentItem.Entity, out businessResult);
 
                     // Listeners are notified only after a successful update. An add does not raise
                     // the notification here.

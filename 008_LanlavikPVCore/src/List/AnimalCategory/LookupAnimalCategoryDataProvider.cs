@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Entity;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;

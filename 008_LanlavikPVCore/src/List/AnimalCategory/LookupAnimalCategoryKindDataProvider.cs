@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Entity;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.List.AnimalCategory;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.Entity;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.Windows;

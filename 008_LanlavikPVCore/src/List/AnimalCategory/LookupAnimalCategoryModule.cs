@@ -237,7 +237,7 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
                 BusinessResult saveBusinessResult = null;
                 // The service is expected to fill newAnimalCategory.Id, which the cached copy
                 // reuses.
-                ServiceProviderHelper<IInputAnimalCategoryService>.Instance.AddAnimalCategory(newAnimalCategory, ref saveBusinessResult);
+                ServiceProviderHelper<IInputAnimalCategoryService>.Instance.AddAnimalCategory(newAnimalCategory, out saveBusinessResult);
                 if (!saveBusinessResult.HasViolations())
                 {
                     // New user added, copy referential entity and remove referential entity from referential list cache

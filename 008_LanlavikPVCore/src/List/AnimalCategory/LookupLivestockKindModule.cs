@@ -9,7 +9,6 @@ using Lanlavik.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
-using Lanlavik.Data.Query.Internal;
 
 namespace Lanlavik.PV.Core.List.AnimalCategory
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Client;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.PV.Core.List.Burrying.InputBurrying;
 using Lanlavik.ServiceModel;

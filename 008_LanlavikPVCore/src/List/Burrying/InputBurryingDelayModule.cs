@@ -187,11 +187,11 @@ namespace Lanlavik.PV.Core.List.Burrying
                 // Only the current item is saved, as the module works in item save mode.
                 if (this.CurrentItems.CurrentItem.IsAdded)
                 {
-                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.AddBurryingDelay(this.CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.AddBurryingDelay(this.CurrentItems.CurrentItem.Entity, out businessResult);
                 }
                 else if (this.CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.UpdateBurryingDelay(this.CurrentItems.CurrentItem.Entity, ref businessResult);
+                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.UpdateBurryingDelay(this.CurrentItems.CurrentItem.Entity, out businessResult);
                 }
             }
 

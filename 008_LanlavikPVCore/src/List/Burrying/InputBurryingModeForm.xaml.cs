@@ -6,7 +6,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Data;
 using Lanlavik.Windows.DialogBox;
 using Lanlavik.Windows.Data;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Core.List.Burrying.InputBurrying;
 using Lanlavik.ServiceModel;

@@ -2,7 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Input.Burrying;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.List.Burrying.InputBurrying;
@@ -179,7 +178,7 @@ namespace Lanlavik.PV.Core.List.Burrying
                 BusinessResult methodResult = null;
                 // methodResult starts as null and is filled by the service; its violations are
                 // merged into the caller's result only on failure.
-                ServiceProviderHelper<IInputBurryingDelayService>.Instance.AddBurryingDelay(newBurryingDelay, ref methodResult);
+                ServiceProviderHelper<IInputBurryingDelayService>.Instance.AddBurryingDelay(newBurryingDelay, out methodResult);
                 if (!methodResult.HasViolations())
                 {
                     //Mise à jour du contexte si l'ajout a fonctionné

@@ -2,7 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Input.Burrying;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.List.Burrying.InputBurrying;
@@ -167,7 +166,7 @@ namespace Lanlavik.PV.Core.List.Burrying
                 BusinessResult methodResult = null;
                 // The service fills methodResult; on failure it is merged so the caller sees the
                 // service's violations.
-                ServiceProviderHelper<IInputBurryingModeService>.Instance.AddBurryingMode(newBurryingMode, ref methodResult);
+                ServiceProviderHelper<IInputBurryingModeService>.Instance.AddBurryingMode(newBurryingMode, out methodResult);
                 if (!methodResult.HasViolations())
                 {
                     //Mise à jour du contexte si l'ajout a fonctionné

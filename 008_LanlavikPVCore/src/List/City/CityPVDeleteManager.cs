@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lanlavik.Core;
 using Lanlavik.Data;
 using Lanlavik.PV;
 using Lanlavik.PV.Common;

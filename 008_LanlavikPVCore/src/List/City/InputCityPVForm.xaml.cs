@@ -3,13 +3,11 @@ using System.ComponentModel;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Core.List.City.InputCityPV;
-using Lanlavik.PV.Core.List.Region;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.List.City;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Menus;
 
 namespace Lanlavik.PV.Core.List.City
 {

@@ -4,10 +4,8 @@ using System.ComponentModel;
 
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Entity;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
-using Lanlavik.PV.Core.ListModule;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 

@@ -5,7 +5,6 @@ using System.ComponentModel;
 
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Entity;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
 using Lanlavik.ServiceModel;

@@ -2,38 +2,23 @@ using System;
 using System.Collections.Generic;
 
 using Lanlavik.Data;
-using Lanlavik.Data.ComponentModel;
-using Lanlavik.Data.Controls;
 using Lanlavik.Data.Internal;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Data.Validation;
-using Lanlavik.Data.Validation.RuleExecution;
-using Lanlavik.Message;
 using Lanlavik.Rights;
-using Lanlavik.Rights.Client;
 using Lanlavik.ServiceModel;
-using Lanlavik.Tools;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.PageHelper;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.Windows.Threading;
-using Lanlavik.Windows.Wizard;
-using Lanlavik.Windows.UI.Controls.HeaderedControls;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
-using Lanlavik.PV.Core.Lookup;
-using Lanlavik.PV.Core.Client.Tools;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Rules.List.Crop;
 
 namespace Lanlavik.PV.Core.List.Crop
 {

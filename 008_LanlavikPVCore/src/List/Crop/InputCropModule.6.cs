@@ -10,7 +10,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows;
 using PVList = Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Core.LinkedData;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.Map.Representation;
@@ -200,7 +199,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                                                                                 editedGrowthStages,
                                                                                                 deletedGrowthStages,
                                                                                                 cropInformationLevel,
-                                                                                                ref varietiesIds);
+                                                                                                out varietiesIds);
 
                     result.Merge(businessResult);
                     // Value may be null or Guid.Empty. Both are ignored when the id is copied back
@@ -364,7 +363,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                                                                                     editedGrowthStages,
                                                                                                     deletedGrowthStages,
                                                                                                     cropInformationLevel,
-                                                                                                    ref varietiesIds);
+                                                                                                    out varietiesIds);
 
                     result.Merge(businessResult);
                     newCropId = businessResult.Value;
@@ -450,7 +449,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                                                                                     editedGrowthStages,
                                                                                                     deletedGrowthStages,
                                                                                                     cropInformationLevel,
-                                                                                                    ref varietiesIds);
+                                                                                                    out varietiesIds);
 
                             result.Merge(businessResult);
                             newCropId = businessResult.Value;

@@ -3,30 +3,21 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using Lanlavik.Data;
-using Lanlavik.Data.Entities;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
-using Lanlavik.PV.Core.PlatformServices;
-using Lanlavik.PV.Core.UIControl;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.UIMap;
-using Lanlavik.PV.Core.UIMap.Command;
-using Lanlavik.PV.Core.UIMap.Topics;
 using Lanlavik.PV.Core.UIManager;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.PlatformServices;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.List.Sowing;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Core.Fertilizing;
 using System.Linq;
-using Lanlavik.PV.Core.List.Crop.PACCrop;
 
 namespace Lanlavik.PV.Core.List.Crop
 {
@@ -102,7 +93,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     DisplayOnlyVisibleInList = PVContextManager.DefaultFilterSettings.DisplayOnlyVisibleInList,
                     CropInfoLevels = cropInfoLevels,
                 };
-                var crops = Lanlavik.ServiceModel.ServiceProviderHelper<IInputCropService>.Instance.LoadCrops(cropFilter, ref businessResult);
+                var crops = Lanlavik.ServiceModel.ServiceProviderHelper<IInputCropService>.Instance.LoadCrops(cropFilter, out businessResult);
                 // An empty or null crop list leaves CurrentEntities as it was and throws nothing.
                 if (!crops.IsNullOrEmpty())
                 {
@@ -150,7 +141,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     {
                         // For Admin solution, growthStages are loaded from fertilizing data first
                         growthStages = ServiceModel.ServiceProviderHelper<IInputCropService>.Instance.LoadGrowthStages(CurrentItems.CurrentItem.CropDescription.BotanicalSpecies.Id.Value,
-                            DataKinds.Fertilizing, ref businessResult);
+                            DataKinds.Fertilizing, out businessResult);
 
                         if (!businessResult.HasViolations())
                         {
@@ -158,7 +149,7 @@ namespace Lanlavik.PV.Core.List.Crop
                             if (growthStages.Count == 0)
                             {
                                 growthStages = ServiceModel.ServiceProviderHelper<IInputCropService>.Instance.LoadGrowthStages(CurrentItems.CurrentItem.CropDescription.BotanicalSpecies.Id.Value,
-                                    DataKinds.Referential, ref businessResult);
+                                    DataKinds.Referential, out businessResult);
 
                                 if (!businessResult.HasViolations())
                                 {
@@ -220,7 +211,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     {
                         // For Cirrus solution, growthStages come from national data
                         growthStages = ServiceModel.ServiceProviderHelper<IInputCropService>.Instance.LoadGrowthStages(CurrentItems.CurrentItem.CropDescription.BotanicalSpecies.Id.Value,
-                            DataKinds.Referential, ref businessResult);
+                            DataKinds.Referential, out businessResult);
 
                         if (businessResult.HasViolations())
                         {
@@ -268,7 +259,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     // Load only variety for this crop
                     var varieties = ServiceModel.ServiceProviderHelper<IInputCropService>.Instance.LoadVarieties(CurrentItems.CurrentItem.CropDescription.BotanicalSpecies.Id.Value,
                         PVContextManager.DefaultFilterSettings.DisplayOnlyVisibleInList,
-                        ref businessResult);
+                        out businessResult);
 
                     if (!businessResult.HasViolations())
                     {

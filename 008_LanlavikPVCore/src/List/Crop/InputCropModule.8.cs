@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
-using Lanlavik.PV.Common.Lang;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot;
@@ -10,7 +9,6 @@ using Lanlavik.PV.Contracts;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Core.UIHelpers;
 using Lanlavik.PV.Core.UIManager;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;

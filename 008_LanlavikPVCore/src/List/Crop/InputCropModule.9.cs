@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data.Internal;
-using Lanlavik.Data.Localization.Internal;
-using Lanlavik.IC.Common.Wpf.EventArgument;
-using Lanlavik.Runtime;
-using Lanlavik.Data.Internal.Constraints;
 
 using Activity = Lanlavik.Data.Activity;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.UI.Activation;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
 using Lanlavik.PV.Core.UIEntityForm;
 

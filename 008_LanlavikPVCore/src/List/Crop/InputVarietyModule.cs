@@ -344,7 +344,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
             // AddSeed decides whether the variety is also added to the crop. CropId.Value throws
             // InvalidOperationException if no crop has been chosen.
-            ServiceProviderHelper<IInputCropService>.Instance.AddVariety(CurrentItem.Entity, AddSeed, CropId.Value, null, ref result);
+            ServiceProviderHelper<IInputCropService>.Instance.AddVariety(CurrentItem.Entity, AddSeed, CropId.Value, null, out result);
             // When violations are found the save is reported as failed through e.Success.
             if (result.HasViolations() == true)
             {

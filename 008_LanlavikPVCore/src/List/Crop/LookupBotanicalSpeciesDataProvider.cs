@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Ado.Internal;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;

@@ -1,4 +1,3 @@
-using Lanlavik.Base.WebServicesClientProxies;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

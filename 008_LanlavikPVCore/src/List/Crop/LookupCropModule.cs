@@ -2,13 +2,10 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Batch;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Map.Representation;
-using Lanlavik.PV.Common.Rights;
-using Lanlavik.PV.Core.DataModel;
 using Lanlavik.PV.Core.List.Crop.InputCrop;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Map.Representation;
@@ -471,8 +468,8 @@ namespace Lanlavik.PV.Core.List.Crop
         /// </summary>
         private void Manager_LoadFormatState(object sender, FormatStateEventArgs e)
         {
-            BusinessResult result;
-            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, out result);
+            BusinessResult result = null;
+            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, ref result);
             if (result.HasViolations())
             {
                 ThrowBusinessResult(result);

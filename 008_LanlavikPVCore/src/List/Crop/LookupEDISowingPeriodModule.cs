@@ -3,7 +3,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;

@@ -3,8 +3,6 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Data.QueryableCollections;
 using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.ComponentModel;
-using Lanlavik.Data.Helpers;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Lookup;

@@ -64,7 +64,7 @@ namespace Lanlavik.PV.Core.List.Crop
             if (!businessResult.HasViolations())
             {
                 BusinessResult businessResultAccrued = null;
-                ServiceProviderHelper<IInputCropService>.Instance.AddGrowthStage(growthStage, ref businessResultAccrued);
+                ServiceProviderHelper<IInputCropService>.Instance.AddGrowthStage(growthStage, out businessResultAccrued);
                 if (!businessResultAccrued.HasViolations())
                 {
                     // The cached stage is swapped out: the referential entry is removed and a copy

@@ -5,7 +5,6 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.Cache;
-using Lanlavik.Data.Entity;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common;

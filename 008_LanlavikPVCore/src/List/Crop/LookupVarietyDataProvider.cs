@@ -8,7 +8,6 @@ using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Contract.Common;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Lookup;

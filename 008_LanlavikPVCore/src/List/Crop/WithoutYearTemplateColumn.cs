@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Entity;
 using Lanlavik.Windows.Controls;
 using Microsoft.Windows.Controls;
 

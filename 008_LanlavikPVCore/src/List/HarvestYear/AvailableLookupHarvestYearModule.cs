@@ -10,6 +10,7 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
+using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 
 namespace Lanlavik.PV.Core.List.HarvestYear
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Lanlavik.PV.Common;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
+using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 
 namespace Lanlavik.PV.Core.List.HarvestYear
 {
@@ -17,12 +18,12 @@ namespace Lanlavik.PV.Core.List.HarvestYear
 
     /// <summary>
     /// A fresh BusinessResult per call stops violations from an earlier delete leaking in. The
-    /// service fills it by ref.
+    /// service gives it out.
     /// </summary>
     protected override void DeleteEntities(System.Collections.Generic.List<Guid> ids, out Lanlavik.Data.BusinessResult businessResult)
     {
       businessResult = new Lanlavik.Data.BusinessResult();
-      ServiceProviderHelper<IInputHarvestYearService>.Instance.DeleteHarvestYears(ids, ref businessResult);
+      ServiceProviderHelper<IInputHarvestYearService>.Instance.DeleteHarvestYears(ids, out businessResult);
     }
 
     protected override void UpdateEntityView(HarvestYearView view)

@@ -37,9 +37,9 @@ namespace Lanlavik.PV.Core.List.HarvestYear
         /// <summary>
         /// The id of the harvest year before (<see cref="NavigationMode.Previous"/>) or after (<see cref="NavigationMode.Next"/>)
         /// the one of <paramref name="harvestYearId"/>, among every harvest year (or the visible ones); the id given when
-        /// there is none there or with <see cref="NavigationMode.None"/>.
+        /// there is none there or with <see cref="NavigationMode.None"/> (the mode when none is given).
         /// </summary>
-        public Guid GetHarvestYear(Guid harvestYearId, NavigationMode navigationMode, bool onlyVisible = false)
+        public Guid GetHarvestYear(Guid harvestYearId, NavigationMode navigationMode = NavigationMode.None, bool onlyVisible = false)
         {
             List<LookupHarvestYear> harvestYears = GetOrderedHarvestYears(onlyVisible);
             LookupHarvestYear current = GetEntity(harvestYearId);

@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Core.List.HarvestYear
     using Lanlavik.Rights;
     using Lanlavik.PV.Common.List.HarvestYear;
     using Lanlavik.PV.Common;
+    using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 
     /// <summary>
     /// Module Lookup LookupHarvestYear

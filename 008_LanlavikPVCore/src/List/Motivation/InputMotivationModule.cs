@@ -4,7 +4,6 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common.List.Motivation;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Types;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
 using LanlavikDataQuery = Lanlavik.Data.Query;
@@ -157,11 +156,11 @@ namespace Lanlavik.PV.Core.List.Motivation
             {
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
-                    ServiceProviderHelper<IInputMotivationService>.Instance.AddMotivation(CurrentItems.CurrentItem.Entity, ref result);
+                    ServiceProviderHelper<IInputMotivationService>.Instance.AddMotivation(CurrentItems.CurrentItem.Entity, out result);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputMotivationService>.Instance.UpdateMotivation(CurrentItems.CurrentItem.Entity, ref result);
+                    ServiceProviderHelper<IInputMotivationService>.Instance.UpdateMotivation(CurrentItems.CurrentItem.Entity, out result);
                 }
                 else
                 {
@@ -277,7 +276,7 @@ namespace Lanlavik.PV.Core.List.Motivation
             // The threshold is turned off so the whole list is returned.
             motivationFilter.RespectThreshold = false;
             motivationFilter.ApplyRights = true;
-            MotivationCollection motivationCollection = ServiceProviderHelper<IInputMotivationService>.Instance.LoadMotivations(LoadingLevel.WithIdAndNameAndVisibleOrSelected, filter: motivationFilter, businessResult: out bRes);
+            MotivationCollection motivationCollection = ServiceProviderHelper<IInputMotivationService>.Instance.LoadMotivations(LoadingLevel.WithIdAndNameAndVisibleOrSelected, new List<Guid>(), motivationFilter, out bRes);
             if (motivationCollection != null)
             {
                 foreach (Motivation motivation in motivationCollection)

@@ -8,15 +8,11 @@ using Lanlavik.Windows.Rights;
 using Lanlavik.Rights;
 using System.Linq;
 using Lanlavik.ServiceModel;
-using Lanlavik.Core;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
 using System.Collections.Generic;
-using Lanlavik.PV.Factories;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Core.List.Motivation.InputMotivation;
-using Lanlavik.PV.Rules;
-using Lanlavik.PV.Core.List.EC;
 
 namespace Lanlavik.PV.Core.List.Motivation
 {
@@ -205,7 +201,7 @@ namespace Lanlavik.PV.Core.List.Motivation
             if (!businessResult.HasViolations())
             {
                 BusinessResult entityBusinessResult = new BusinessResult();
-                ServiceProviderHelper<IInputMotivationService>.Instance.AddMotivation(newMotivation, ref entityBusinessResult);
+                ServiceProviderHelper<IInputMotivationService>.Instance.AddMotivation(newMotivation, out entityBusinessResult);
                 if (!entityBusinessResult.HasViolations())
                 {
                     newEntity = new LookupMotivation();

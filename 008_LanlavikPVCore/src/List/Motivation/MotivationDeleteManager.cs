@@ -1,4 +1,3 @@
-using Lanlavik.Core;
 using Lanlavik.Data;
 using Lanlavik.PV;
 using Lanlavik.PV.Common;
@@ -15,13 +14,13 @@ namespace Lanlavik.PV.Core.List.Motivation
     /// <summary>
     /// Gestionnaire de suppression pour les motifs
     /// </summary>
-    public class MotivationDeleteManager : EntityDeleteManager<Motivation, MotivationView, Guid>
+    public class MotivationDeleteManager : EntityDeleteManager<Lanlavik.PV.Common.List.Motivation.Motivation, MotivationView, Guid>
     {
         /// <summary>
         /// Constructeur
         /// </summary>
         /// <param name="module">Module associé au motif</param>
-        public MotivationDeleteManager(UIListModule<Motivation, MotivationView> module)
+        public MotivationDeleteManager(UIListModule<Lanlavik.PV.Common.List.Motivation.Motivation, MotivationView> module)
             : base(module)
         {
             // Prefix for the resource keys that the base delete manager uses for reason
@@ -51,7 +50,7 @@ namespace Lanlavik.PV.Core.List.Motivation
             businessResult = new BusinessResult();
             // The wait cursor is shown only while the service deletes the selected ids.
             Hourglass.StartWait();
-            ServiceProviderHelper<IInputMotivationService>.Instance.DeleteMotivations(ids, ref businessResult);
+            ServiceProviderHelper<IInputMotivationService>.Instance.DeleteMotivations(ids, out businessResult);
             Hourglass.StopWait();
         }
     }

@@ -5,15 +5,10 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.Core.Presentation;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Core.List.Parcel.Lookup;
-using Lanlavik.PV.Core.List.Parcel.Lookup.Display;
 using Lanlavik.PV.Core.UI;
-using Lanlavik.PV.Core.UI.CustomFields;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Controls;
@@ -22,7 +17,6 @@ using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
-using PropertyHelper;
 
 namespace Lanlavik.PV.Core.List.Naming
 {

@@ -5,9 +5,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Core.List.Naming.InputNaming;
-using Lanlavik.PV.Core.List.Parcel.Lookup;
-using Lanlavik.PV.Core.List.Parcel.Lookup.Display;
-using Lanlavik.PV.Core.Lookup;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Rights;
 

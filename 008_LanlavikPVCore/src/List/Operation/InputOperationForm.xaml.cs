@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.ExtensionMethods;
 using Lanlavik.Windows.Controls;
 
 

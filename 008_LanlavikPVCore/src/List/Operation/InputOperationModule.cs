@@ -15,7 +15,6 @@ using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.PV.Common.List.Motivation;
 using Lanlavik.PV.Common.List.Operation;
-using Lanlavik.PV.Common.List.Operation.Cuaderno;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels;
@@ -24,7 +23,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.ThirdGroup;
 using Lanlavik.PV.Core.Economic;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.List.Burrying;
@@ -42,7 +40,6 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Query;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
@@ -1585,7 +1582,7 @@ namespace Lanlavik.PV.Core.List.Operation
         {
           // The kind is remembered so the next new row defaults to it.
           _lastOperationKindId = CurrentItems.CurrentItem.Entity.OperationKindId;
-          ServiceProviderHelper<IInputOperationService>.Instance.AddOperation(CurrentItems.CurrentItem.Entity, ref businessResult);
+          ServiceProviderHelper<IInputOperationService>.Instance.AddOperation(CurrentItems.CurrentItem.Entity, out businessResult);
           if (!businessResult.HasViolations())
           {
             CurrentItems.CurrentItem.Entity.IsMovable = true;
@@ -1593,7 +1590,7 @@ namespace Lanlavik.PV.Core.List.Operation
         }
         else if (CurrentItems.CurrentItem.IsModified)
         {
-          ServiceProviderHelper<IInputOperationService>.Instance.UpdateOperation(operationFilter, CurrentItems.CurrentItem.Entity, ref businessResult);
+          ServiceProviderHelper<IInputOperationService>.Instance.UpdateOperation(operationFilter, CurrentItems.CurrentItem.Entity, out businessResult);
         }
         else
         {

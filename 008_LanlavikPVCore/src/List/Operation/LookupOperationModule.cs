@@ -6,14 +6,11 @@ namespace Lanlavik.PV.Core.List.Operation
     using Lanlavik.Data.FormatState;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List;
-    using Lanlavik.PV.Common.List.LookupRules;
     using Lanlavik.PV.Common.List.Operation;
-    using Lanlavik.PV.Common.List.Operation.RuleElements;
     using Lanlavik.PV.Common.Parcels.Plot;
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Core.Parcels.Plot;
     using Lanlavik.PV.Core.Settings;
-    using Lanlavik.PV.Uicontracts;
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows;
@@ -284,7 +281,7 @@ namespace Lanlavik.PV.Core.List.Operation
             if (!businessResult.HasViolations() == true)
             {
                 BusinessResult resultCode = null;
-                Lanlavik.ServiceModel.ServiceProviderHelper<IInputOperationService>.Instance.AddOperation(operationToInsert, ref resultCode);
+                Lanlavik.ServiceModel.ServiceProviderHelper<IInputOperationService>.Instance.AddOperation(operationToInsert, out resultCode);
                 if (!resultCode.HasViolations())
                 {
                     // The cached list is updated in place. The referential entry is swapped for a

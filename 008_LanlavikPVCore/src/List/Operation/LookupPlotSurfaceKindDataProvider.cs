@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.List.Operation {
             Function znt = FunctionManager.Instance.GetFunction("95");
             // ZNT kinds can only be shown when function "95" exists and its right type is other
             // than NotConcerned; this is read once, so a rights change needs a new provider.
-            _isZntManaged = znt != null && znt.RightType != RightTypes.NotConcerned;
+            _isZntManaged = znt != null && znt.RightType != RightType.NotConcerned;
         }
 
         /// <summary>

@@ -1,14 +1,8 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Rootstock;
-using Lanlavik.PV.Common.PropertyEditor;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.Theme;
-using Lanlavik.PV.Common.Types;
-using Lanlavik.PV.Core.Contracts.ViewModel.UIListEntity;
-using Lanlavik.PV.UI.EntityEditor;
 using Lanlavik.Windows.Data;
 using System.Collections.Generic;
-using Lanlavik.Windows.Components;
 using Lanlavik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.List.Rootstock

@@ -43,8 +43,8 @@ namespace Lanlavik.PV.Core.List.Rootstock
 
         private void Manager_LoadFormatState(object sender, FormatStateEventArgs e)
         {
-            BusinessResult businessResult;
-            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, out businessResult);
+            BusinessResult businessResult = null;
+            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, ref businessResult);
             if (businessResult.HasViolations())
                 ThrowBusinessResult(businessResult);
         }

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.List.Rootstock;
 using System.Collections.Generic;
-using Lanlavik.PV.Common.UI;
 
 namespace Lanlavik.PV.Core.List.Rootstock
 {

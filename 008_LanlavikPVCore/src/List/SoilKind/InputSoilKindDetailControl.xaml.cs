@@ -2,15 +2,10 @@ using System.Collections.Generic;
 using System.Windows;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.UIContracts;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Control;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Resource;
-using Lanlavik.Windows.Utility;
 
 namespace Lanlavik.PV.Core.List.SoilKind
 {

@@ -2,11 +2,8 @@ using System.Windows;
 using System.Windows.Documents;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.UIControls;
-using Lanlavik.PV.Core.ControlForm;
 using Lanlavik.PV.Core.List.SoilKind.InputSoilKind;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.Website.Visual;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 

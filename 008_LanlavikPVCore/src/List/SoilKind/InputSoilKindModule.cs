@@ -1,6 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Criteria;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.SoilKind;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.UIEntity;
 using Lanlavik.PV.Common.List.SoilKind;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Core.List.SupplyBatchNumber
     using Lanlavik.PV.Common.List.SupplyBatchNumber;
     using Lanlavik.ServiceModel;
     using Lanlavik.PV.Common.DataProvider;
-    using Lanlavik.Queries;
     using Lanlavik.ComponentModel;
 
     /// <summary>

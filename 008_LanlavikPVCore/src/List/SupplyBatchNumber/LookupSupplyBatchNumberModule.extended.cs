@@ -4,14 +4,9 @@ using System.Linq;
 using Lanlavik.PV.Common.List.SupplyBatchNumber;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
-using Lanlavik.Windows.Attributes;
-using Lanlavik.Windows.Components;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Traits;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Data.Query;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.ServiceModel.MWC;
 
 namespace Lanlavik.PV.Core.List.SupplyBatchNumber
 {

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Data.XPQuery;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Target;
-using Lanlavik.PV.Common.List.TargetKind;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.List.Target.InputTarget;
 using Lanlavik.Rights;
@@ -19,7 +16,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Security;
 
 namespace Lanlavik.PV.Core.List.Target
 {
@@ -190,12 +186,12 @@ namespace Lanlavik.PV.Core.List.Target
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
                     ServiceProviderHelper<IInputTargetService>.Instance
-                        .AddTarget(CurrentItems.CurrentItem.Entity, ref result);
+                        .AddTarget(CurrentItems.CurrentItem.Entity, out result);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
                     ServiceProviderHelper<IInputTargetService>.Instance
-                        .UpdateTarget(CurrentItems.CurrentItem.Entity, ref result);
+                        .UpdateTarget(CurrentItems.CurrentItem.Entity, out result);
                 }
             }
 

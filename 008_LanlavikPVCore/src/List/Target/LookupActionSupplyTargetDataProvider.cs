@@ -128,7 +128,7 @@ namespace Lanlavik.PV.Core.List.Target
                     tmpFilter.DataKinds = query.DataKinds;
                     IEnumerable<LookupActionSupplyTarget> org =
                         ServiceProviderHelper<ILoadListService>.Instance.LoadActionSupplyTargetsFromIds(tmpFilter,
-                                                                                                        ref businessResult);
+                                                                                                        out businessResult);
                     if (org.IsNotNullOrEmpty())
                     {
                         // Rows fetched by id go into the entity cache, not into a query entry, so
@@ -196,7 +196,7 @@ namespace Lanlavik.PV.Core.List.Target
                     if (tmpFilter.CropIds.Count > 0)
                     {
                         // Appel du service
-                        var tmpResult = ServiceProviderHelper<ILoadListService>.Instance.LoadActionSupplyTargets(query, ref businessResult);
+                        var tmpResult = ServiceProviderHelper<ILoadListService>.Instance.LoadActionSupplyTargets(query, out businessResult);
 
                         // stockage dans le cache
                         if (tmpResult != null)
@@ -376,7 +376,7 @@ namespace Lanlavik.PV.Core.List.Target
                     else
                     {
                         // Les résultats ne sont pas en cache, on récupère les à partir du service
-                        tmpResult = this.InstanceOf<ILoadListService>().LoadUnapprouvedActionSupplyTargets(ref businessResult);
+                        tmpResult = this.InstanceOf<ILoadListService>().LoadUnapprouvedActionSupplyTargets(out businessResult);
                         // résultats récupérés, mise en cache
                         if (tmpResult != null)
                         {

@@ -2,9 +2,7 @@ namespace Lanlavik.PV.Core.List.Target
 {
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List.Crop;
-    using Lanlavik.PV.Common.List.Sector;
     using Lanlavik.PV.Common.List.Target;
-    using Lanlavik.PV.Common.List.TargetKind;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
 

@@ -6,12 +6,7 @@ namespace Lanlavik.PV.Core.List.Target
     using Lanlavik.Data;
     using Lanlavik.Data.Query;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.List.CropType;
-    using Lanlavik.PV.Common.List.Sector;
     using Lanlavik.PV.Common.List.Target;
-    using Lanlavik.PV.Core.List.CropType;
-    using Lanlavik.PV.Core.List.Sector;
-    using Lanlavik.Windows.Data.Query;
     using Lanlavik.Windows.Lookups;
 
     /// <summary>Custom lookup module: cible</summary>

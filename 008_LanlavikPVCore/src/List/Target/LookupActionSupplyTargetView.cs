@@ -6,7 +6,6 @@ namespace Lanlavik.PV.Core.List.Target
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.PV.Common.List.Target;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Common.List.Usage;
     using Lanlavik.PV.Core.List.Crop;
     using Lanlavik.PV.Core.List.Unit;
     using Lanlavik.Windows.Data;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IF = Lanlavik.PV.Common.Lookup.LookupHelper;
-using Lanlavik.Windows.Applicatif;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
@@ -220,7 +218,7 @@ namespace Lanlavik.PV.Core.List.Target
             if (!businessResult.HasViolations())
             {
                 Data.BusinessResult result = null;
-                ServiceModel.ServiceProviderHelper<IInputTargetService>.Instance.AddTarget(target, ref result);
+                ServiceModel.ServiceProviderHelper<IInputTargetService>.Instance.AddTarget(target, out result);
                 // The cache is updated only on success. The reference entry is replaced by a local
                 // copy that carries the new Id and IsReferential 0, so the same entry cannot be
                 // copied twice.

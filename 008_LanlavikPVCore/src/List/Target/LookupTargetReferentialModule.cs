@@ -1,4 +1,3 @@
-using IF = Lanlavik.PV.Common.Lookup.LookupHelper;
 using System.Collections.Generic;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common;

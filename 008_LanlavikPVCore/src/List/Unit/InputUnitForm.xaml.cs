@@ -7,11 +7,8 @@ using System.Windows.Markup;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Core.List.Unit.InputUnit;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Controls.Behaviors;
-using Lanlavik.Windows.Controls.Primitives;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Data.Mapping;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 

@@ -4,17 +4,12 @@ using System.Linq;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.List.UnitConversion;
-using Lanlavik.PV.Common.MessageLogging;
 using Lanlavik.PV.Core.List.Unit.InputUnit;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Memory;
-using Lanlavik.Windows.Data.Mapping;
-using Lanlavik.Windows.Forms;
 using Lanlavik.Data;
 using Lanlavik.Windows.Lookups;
 

@@ -175,11 +175,11 @@ namespace Lanlavik.PV.Core.List.ZNT
 			{
 				if (CurrentItems.CurrentItem.IsAdded)
 				{
-					ServiceProviderHelper<IInputZNTKindService>.Instance.AddZNTKind(CurrentItems.CurrentItem.Entity, ref businessResult);
+					ServiceProviderHelper<IInputZNTKindService>.Instance.AddZNTKind(CurrentItems.CurrentItem.Entity, out businessResult);
 				}
 				else if (CurrentItems.CurrentItem.IsModified)
 				{
-					ServiceProviderHelper<IInputZNTKindService>.Instance.UpdateZNTKind(CurrentItems.CurrentItem.Entity, ref businessResult);
+					ServiceProviderHelper<IInputZNTKindService>.Instance.UpdateZNTKind(CurrentItems.CurrentItem.Entity, out businessResult);
 				}
 			}
 

@@ -151,7 +151,7 @@ namespace Lanlavik.PV.Core.Right.InputRole
         [global::System.Diagnostics.DebuggerNonUserCode()]
         private static void RoleViewInstance_SetDefaultValues(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertySetDefaultValuesEventArgs<Lanlavik.PV.Common.Right.Role, RoleView> e)
         {
-            new Lanlavik.PV.Core.Right.InputRole.RoleRule().InitializeDefaultValues(e.NewEntity);
+            new Lanlavik.PV.Core.Right.RoleRule().InitializeDefaultValues(e.NewEntity);
         }
     }
 }

@@ -11,8 +11,6 @@ using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.DialogBox;
-using Lanlavik.PV.Common.Module;
-using Lanlavik.PV.Common.Permission;
 using Lanlavik.PV.Core.Third.Company.InputCompany;
 
 namespace Lanlavik.PV.Core.Third.Company

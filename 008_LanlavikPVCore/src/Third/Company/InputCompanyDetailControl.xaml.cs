@@ -1,13 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.PV.Common.Log;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.Tools;
-using Lanlavik.PV.Common.Declaration;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.PV.Common.UI;
 
 namespace Lanlavik.PV.Core.Third.Company
 {

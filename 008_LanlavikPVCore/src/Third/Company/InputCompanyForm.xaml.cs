@@ -4,7 +4,6 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.Third.Company.InputCompany;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Services.ConfigurationFormModule;
 
 namespace Lanlavik.PV.Core.Third.Company
 {

@@ -6,28 +6,22 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows;
-using System.Windows.Forms;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Third.Company.CompanyCorporateGroup;
-using Lanlavik.PV.Core.Third.Company.CompanyThirdKinds;
 using Lanlavik.PV.Core.Third.Company.InputCompany;
-using Lanlavik.PV.Core.Third.Company.InputThird;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Streaming;
-using Lanlavik.ServiceProviderBase;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Core.Third.Theme;
 
 namespace Lanlavik.PV.Core.Third.Company
 {

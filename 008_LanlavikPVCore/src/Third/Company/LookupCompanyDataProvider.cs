@@ -10,7 +10,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Permission;
 using Lanlavik.ServiceModel.Streaming;
 
 namespace Lanlavik.PV.Core.Third.Company

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.Data.Query;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.Permission;
 
 namespace Lanlavik.PV.Core.Third.Company
 {

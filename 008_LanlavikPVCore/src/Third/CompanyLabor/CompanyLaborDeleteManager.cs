@@ -5,14 +5,11 @@ using System.Text;
 using System.Windows;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Logging;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.DataFixer;
-using Lanlavik.Windows.Views;
 
 namespace Lanlavik.PV.Core.Third.CompanyLabor
 {

@@ -2,12 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Core.Third;
-using Lanlavik.PV.UIContracts.Third.CompanyLabor;
 using Lanlavik.PV.Common.Third.CompanyLabor;
-using Lanlavik.PV.Common.Contracts.Third.CompanyLabor;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Lanlavik.PV.UIContracts.Third.CompanyLabor.InputCompanyLabor;
 
 
 namespace Lanlavik.PV.Core.Third.CompanyLabor

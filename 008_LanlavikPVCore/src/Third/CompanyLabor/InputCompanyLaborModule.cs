@@ -1,8 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.PV.APISoapAdapter;
-using Lanlavik.PV.APISoapAdapter.Adapter.ACLAdapter.Entities;
-using Lanlavik.PV.APISoapAdapter.Adapter.GeofoliaConsent;
-using Lanlavik.PV.APISoapAdapter.Adapter.GeofoliaConsent.Entities;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;
@@ -18,7 +15,6 @@ using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Startup;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Progiciel.Windows.Startup.UI.Authentication;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
@@ -717,7 +713,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
             {
                 if (effectiveInfoLevels.HasFlag(CompanyLaborInfoLevels.Third))
                 {
-                    collection = ServiceProviderHelper<IInputCompanyLaborService>.Instance.LoadCompanyLabors(Filter, ref businessResult);
+                    collection = ServiceProviderHelper<IInputCompanyLaborService>.Instance.LoadCompanyLabors(Filter, out businessResult);
 
                     ACLAdapter aclAdapter = new ACLAdapter(new ApiClientHelper(new InternalClientSideHttpRequestHelper(), client));
                     // The owner-partner lookup runs on the first load; when the domain has no
@@ -754,7 +750,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
                     // rights; a value of 1 gives an empty list.
                     if (CurrentItems.CurrentItem.ThirdDescription.HasAllFarmGroupRights == 0)
                     {
-                        CompanyLabor companyLaborComplemented = ServiceProviderHelper<IInputCompanyLaborService>.Instance.LoadCompanyLabor(CurrentItems.CurrentItem.Id, CompanyLaborInfoLevels.FarmGroupRights, ref businessResult);
+                        CompanyLabor companyLaborComplemented = ServiceProviderHelper<IInputCompanyLaborService>.Instance.LoadCompanyLabor(CurrentItems.CurrentItem.Id, CompanyLaborInfoLevels.FarmGroupRights, out businessResult);
                         if (companyLaborComplemented != null)
                         {
                             CurrentItems.CurrentItem.Entity.FarmGroupRights = companyLaborComplemented.FarmGroupRights;
@@ -816,7 +812,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
             companyLabor.Description = CurrentItems.CurrentItem.Entity.Description;
             if (CurrentItems.CurrentItem.IsAdded)
             {
-                ServiceProviderHelper<IInputCompanyLaborService>.Instance.AddCompanyLabor(companyLabor, ref businessResult);
+                ServiceProviderHelper<IInputCompanyLaborService>.Instance.AddCompanyLabor(companyLabor, out businessResult);
 
                 // Sauvegarde du setting
                 DefaultFilterSettingsHelper.SetDefaultCompanyId(Filter, CurrentItems.CurrentItem.Description.CompanyId);
@@ -827,7 +823,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
                 // A modified item with no changed parts sends no update.
                 if (updatedInfoLevel != CompanyLaborInfoLevels.None)
                 {
-                    ServiceProviderHelper<IInputCompanyLaborService>.Instance.UpdateCompanyLabor(companyLabor, updatedInfoLevel, ref businessResult);
+                    ServiceProviderHelper<IInputCompanyLaborService>.Instance.UpdateCompanyLabor(companyLabor, updatedInfoLevel, out businessResult);
 
                     // When the logged-in user edits their own account, the session user is
                     // replaced so later checks see the new data.

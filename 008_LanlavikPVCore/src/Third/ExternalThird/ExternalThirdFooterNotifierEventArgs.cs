@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.Third;
 using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.UIContracts.Constants.Third;
 using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Third.ExternalThird

@@ -2,7 +2,6 @@ namespace Lanlavik.PV.Core.Third.ExternalThird {
     using Lanlavik.PV.Common.Lookup;
     using Lanlavik.ComponentModel;
     using Lanlavik.PV.Common;
-    using Lanlavik.PV.Common.Mark;
     using Lanlavik.PV.Common.Third.ExternalThird;
     using Lanlavik.Windows.Rights;
     using Lanlavik.Rights;

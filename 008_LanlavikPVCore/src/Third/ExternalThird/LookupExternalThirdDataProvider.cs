@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lanlavik.PV.Common.Cache;
 
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
@@ -10,7 +9,6 @@ using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common;
-using Lanlavik.ServiceContracts.Common.File.PAG;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;

@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Core.Third.ExternalThird {
     using Lanlavik.Rights;
     using Lanlavik.Data;
     using Lanlavik.Data.Query;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Module de recherche d'un tiers non partenaire.

@@ -10,7 +10,6 @@ namespace Lanlavik.PV.Core.Third.FarmLabor {
     using System.Windows.Media.Animation;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Input;
-    using Telerik.Windows.Controls;
     
     
     /// <summary>

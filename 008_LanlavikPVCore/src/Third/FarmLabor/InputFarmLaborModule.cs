@@ -7,8 +7,6 @@ using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Data.Messaging;
-using Lanlavik.Data.Query.Internal;
-using Lanlavik.Net;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.Lookup;
@@ -26,7 +24,6 @@ using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Data.Startup;
 using Lanlavik.Progiciel.Licence;
 using Lanlavik.Progiciel.ServiceModel;
-using Lanlavik.Progiciel.Windows.Startup.UI.Authentication;
 using Lanlavik.Resources;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
@@ -695,7 +692,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
             if ((fLIL & Common.Third.FarmLabor.FarmLaborInfoLevels.FarmGroups) == Common.Third.FarmLabor.FarmLaborInfoLevels.FarmGroups)
             {
                 var thirdWithFarmGroups = ServiceProviderHelper<IInputFarmLaborService>.Instance.LoadFarmLabor(CurrentItems.CurrentItem.Id,
-                    Common.Third.FarmLabor.FarmLaborInfoLevels.FarmGroups, ref businessResult);
+                    Common.Third.FarmLabor.FarmLaborInfoLevels.FarmGroups, out businessResult);
                 CurrentItems.CurrentItem.Entity.FarmGroupRights = thirdWithFarmGroups.FarmGroupRights;
             }
             ThrowBusinessResult(businessResult);
@@ -721,7 +718,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
 				updatedThird.Description = CurrentItems.CurrentItem.Entity.Description;
 				if (CurrentItems.CurrentItem.IsAdded)
 				{
-					ServiceProviderHelper<IInputFarmLaborService>.Instance.AddFarmLabor(updatedThird, ref businessResult);
+					ServiceProviderHelper<IInputFarmLaborService>.Instance.AddFarmLabor(updatedThird, out businessResult);
                     DefaultFilterSettingsHelper.SetDefaultFarmGroupId(Filter, CurrentItems.CurrentItem.Description.FarmGroupId);
 					dataChangedNotifierEventArgs.Action = StateContextInfoLevel.Add;
 					dataChangedNotifierEventArgs.Ids = new List<Guid>();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.PropertyCollection;
 using Lanlavik.Windows.Lookups;
 
 namespace Lanlavik.PV.Core.Third.FarmLabor

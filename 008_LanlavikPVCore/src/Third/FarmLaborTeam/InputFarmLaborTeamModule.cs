@@ -1,6 +1,5 @@
 namespace Lanlavik.PV.Core.Third.FarmLaborTeam;
 
-using Lanlavik.PV.UIContracts.Client;
 
 using Lanlavik.PV.Common.Settings;
 
@@ -31,6 +30,7 @@ using Lanlavik.PV.Common.Third.FarmLaborTeam;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Common.List.HarvestYear;
+using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
 /// <summary>
 /// Module liste des équipes de travaux des champs.

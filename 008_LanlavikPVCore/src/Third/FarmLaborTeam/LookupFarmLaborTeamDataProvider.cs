@@ -3,8 +3,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Third.FarmLaborTeam;
-using Lanlavik.PV.Common.Third.FarmLeader;
-using Lanlavik.PV.Common.Third.Plot;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,10 +3,8 @@ using Lanlavik.PV.Core.Third.MergeFarmGroup.MergeFarmGroup;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Binding;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.UI;
 
 namespace Lanlavik.PV.Core.Third.MergeFarmGroup
 {

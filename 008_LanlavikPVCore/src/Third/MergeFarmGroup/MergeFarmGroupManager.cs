@@ -5,7 +5,6 @@ using System.Linq;
 
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data.Treatment;
-using Lanlavik.Progiciel.Treatment;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Streaming;
 using Lanlavik.PV.Common;

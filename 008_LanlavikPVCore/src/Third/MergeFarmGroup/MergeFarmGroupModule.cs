@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Third.MergeFarmGroup;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.MergeFarmGroup.MergeFarmGroup;
-using Lanlavik.PV.CoreResources;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

@@ -34,6 +34,9 @@ namespace Lanlavik.IC.Core.Representation
         STerretilhParcel = 26,
         STerretilhPlot = 27,
         STerretilhPreexisting = 28,
-        STerretilhSurfacePlot = 29
+        STerretilhSurfacePlot = 29,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Custom = 30
     }
 }

@@ -7,5 +7,8 @@ namespace Lanlavik.Windows.Data.Internal
     public interface IUIModule : IObjectProvider
     {
         UIModuleManager Manager { get; }
+
+        /// <summary>Keeps the violations of a result for display; true when it holds no error.</summary>
+        bool CheckBusinessResult(Lanlavik.Data.BusinessResult businessResult);
     }
 }

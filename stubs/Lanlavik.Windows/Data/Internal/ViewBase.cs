@@ -173,6 +173,14 @@ namespace Lanlavik.Windows.Data.Internal
             return businessResult.IsSuccess;
         }
 
+        /// <summary>Keeps the violations of a result for display (as <see cref="CheckBusinessResult"/>) and, when it holds an
+        /// error, stops the running work, as a module's ThrowBusinessResult does.</summary>
+        public void ThrowBusinessResult(BusinessResult businessResult)
+        {
+            if (!CheckBusinessResult(businessResult))
+                throw new BusinessResultException(businessResult.GetAllViolationMessages());
+        }
+
         /// <summary>Records a warning on a member of the view (shown, not blocking). True when the view holds no error.</summary>
         public bool CheckBusinessWarning<T>(System.Linq.Expressions.Expression<Func<T>> member, int errorKind, string message, params object[] args)
         {

@@ -12,6 +12,16 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The specification screens' name of a view set again on its reloaded entity.</summary>
         Reset = Refresh,
         /// <summary>The initialization only spreads from the view's naming container (its own entity is unchanged).</summary>
-        NamingContainerPropagation = 4
+        NamingContainerPropagation = 4,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        CallerInitialization = 5,
+        Clone = CopyEntity,
+        EntityUpdated = 6,
+        Loading = 7,
+        PropertyValueSave = 8,
+        Relationship = 9,
+        SetFromEntity = SetEntity,
+        SetValueWithoutEdit = 10
     }
 }

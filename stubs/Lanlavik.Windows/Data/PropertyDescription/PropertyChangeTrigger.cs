@@ -8,6 +8,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         UserInput = 1,
         EntityChanged = 2,
         /// <summary>The plot screens' name of a value the user entered.</summary>
-        UserModification = UserInput
+        UserModification = UserInput,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        UpdateSourceTrigger = 3
     }
 }

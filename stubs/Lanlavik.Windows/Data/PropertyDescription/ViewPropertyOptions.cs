@@ -15,6 +15,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The value is computed by the view and stored by none.</summary>
         Virtual = 4,
         /// <summary>The value is the view's own: no entity property of that name is read or written.</summary>
-        Unmapped = 8
+        Unmapped = 8,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        IsReadOnly = 16,
+        Notify = 32
     }
 }

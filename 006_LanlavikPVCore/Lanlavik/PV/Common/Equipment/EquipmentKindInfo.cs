@@ -67,6 +67,12 @@ namespace Lanlavik.PV.Common.Equipment
         Brand,
         FuelConsumption,
         Height,
-        Length
+        Length,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        NumberMatriculation = 65,
+        Sprayer = 66,
+        Spreader = 67,
+        Tractor = 68
     }
 }

@@ -16,6 +16,12 @@ namespace Lanlavik.PV.Common.Harvest
         HarvestKind = 16,
         BotanicalSpeciesId = 32,
         UnitId = 64,
-        VegetalProductId = 128
+        VegetalProductId = 128,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        BotanicalSpecies = BotanicalSpeciesId,
+        HarvestCuadernoInfo = 256,
+        SiexHarvest = 512,
+        UnitChanged = 1024
     }
 }

@@ -20,6 +20,12 @@ namespace Lanlavik.PV.Common.Harvest
         Harvest = Main,
         Principal = Main,
         /// <summary>The harvest of a pasture (grazing), whose botanical species the import checks; number chosen.</summary>
-        Pasture = 9
+        Pasture = 9,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        EstimateYield = 10,
+        Real = 11,
+        // The harvest lookup filter's other harvests (number chosen past the others)
+        Other = 12
     }
 }

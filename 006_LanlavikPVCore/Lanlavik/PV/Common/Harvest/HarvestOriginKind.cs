@@ -9,6 +9,12 @@ namespace Lanlavik.PV.Common.Harvest
         /// <summary>From the referential, for a crop.</summary>
         StandardCrop = 2,
         /// <summary>From the referential, for a variety.</summary>
-        StandardVariety = 3
+        StandardVariety = 3,
+        // The harvest screens' names of the same origins (a coded harvest is the user's own one, shown with the inventory icon)
+        CodedHarvest = Custom,
+        CropSpecies = StandardCrop,
+        Crop = StandardCrop,
+        BotanicalVariety = StandardVariety,
+        VarietalTypology = StandardVariety
     }
 }

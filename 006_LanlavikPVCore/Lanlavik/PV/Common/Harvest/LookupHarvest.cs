@@ -29,5 +29,8 @@ namespace Lanlavik.PV.Common.Harvest
         public string VegetalProductName { get; set; }
 
         public HarvestOriginKind HarvestOriginKind { get; set; }
+
+        /// <summary>1 when the harvest is used by the farm group shown (its name is shown bold), else 0.</summary>
+        public short IsUsed { get; set; }
     }
 }

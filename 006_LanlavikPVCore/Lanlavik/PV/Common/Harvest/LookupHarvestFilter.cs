@@ -5,18 +5,8 @@ namespace Lanlavik.PV.Common.Harvest
 {
     /// <summary>Filter of the harvests a lookup list offers: ids, a text in the name, the harvests used by the actions of
     /// a harvest year and farm groups, botanical species, kinds, visible and hidden ones (both shown by default).</summary>
-    public class LookupHarvestFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    public class LookupHarvestFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
-        public DataKinds DataKinds { get; set; }
-
-        /// <summary>Ids of the harvests asked for; null for all.</summary>
-        public HashSet<Guid> IdsToLoad { get; set; }
-
-        /// <summary>Text the name contains; null for any.</summary>
-        public string FilterValue { get; set; }
-
         /// <summary>Only the harvests of the actions of the harvest year and farm groups.</summary>
         public bool UsedActionOnly { get; set; }
 
@@ -33,5 +23,12 @@ namespace Lanlavik.PV.Common.Harvest
         public bool ShowVisible { get; set; } = true;
 
         public bool ShowHidden { get; set; } = true;
+
+        /// <summary>Harvests never shown.</summary>
+        public HashSet<Guid> ToHide { get; set; }
+
+        /// <summary>The farm group whose use of the harvests is shown (the harvests it uses are marked used); null: no use
+        /// marked.</summary>
+        public Guid? ShowUsageFarmGroupId { get; set; }
     }
 }

@@ -4,6 +4,9 @@ namespace Lanlavik.PV.Common.Supply
     public enum SupplyUnitKind
     {
         SupplyUnit = 1,
-        PurchaseUnit = 2
+        PurchaseUnit = 2,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        NONE = 3
     }
 }

@@ -18,6 +18,10 @@ namespace Lanlavik.PV.Common.Third
         ThirdFarmGroupRightInfos = 256,
 
         /// <summary>The farm saves' name of the third's own row.</summary>
-        Third = ThirdCoreInfos
+        Third = ThirdCoreInfos,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        FarmGroups = FarmGroupRights,
+        User = AttachedUser
     }
 }

@@ -14,5 +14,8 @@ namespace Lanlavik.PV.Common.Right
         public Guid UserRoleId { get; set; }
 
         public bool RespectThreshold { get; set; }
+
+        /// <summary>The thirds users are attached to (only their users are shown).</summary>
+        public HashSet<Guid> AttachedThirdIds { get; set; }
     }
 }

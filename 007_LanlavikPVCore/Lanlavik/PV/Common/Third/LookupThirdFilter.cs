@@ -34,5 +34,41 @@ namespace Lanlavik.PV.Common.Third
         public Guid HarvestYearId { get; set; }
 
         public bool NeedsNoneLabel { get; set; }
+
+        /// <summary>The thirds already chosen (kept out of the choices offered).</summary>
+        public HashSet<Guid> AffectedThirds { get; set; }
+
+        /// <summary>The start of the action the thirds are chosen for (the thirds active then).</summary>
+        public DateTime? ActionStartingDate { get; set; }
+
+        /// <summary>The end of the action the thirds are chosen for.</summary>
+        public DateTime? ActionEndingDate { get; set; }
+
+        /// <summary>The third being edited (Guid.Empty when none).</summary>
+        public Guid CurrentThirdId { get; set; }
+
+        /// <summary>The farm labors of the team chosen (null: no team filter).</summary>
+        public ICollection<Guid> FarmLaborIds { get; set; }
+
+        /// <summary>The kinds of farm labor shown (none: every kind).</summary>
+        public Lanlavik.PV.Common.Third.FarmLabor.FarmLaborKinds FarmLaborKinds { get; set; }
+
+        /// <summary>The start of the harvest year the thirds are chosen for.</summary>
+        public DateTime? HarvestYearStartingDate { get; set; }
+
+        /// <summary>The end of the harvest year the thirds are chosen for.</summary>
+        public DateTime? HarvestYearEndingDate { get; set; }
+
+        /// <summary>The thirds are filtered on the farm labor team chosen.</summary>
+        public bool HasFarmLaborTeamFilter { get; set; }
+
+        /// <summary>How the lookup is used (a lookup, the farmer's or a team member's input...).</summary>
+        public Lanlavik.PV.Common.Lookup.InputKinds InputKind { get; set; }
+
+        /// <summary>The lookup's filter panel is shown.</summary>
+        public bool? IsFilterShown { get; set; }
+
+        /// <summary>The number of thirds loaded is limited by the threshold.</summary>
+        public bool RespectThreshold { get; set; }
     }
 }

@@ -5,24 +5,12 @@ namespace Lanlavik.PV.Core.Analysis.Leaf.InputLeafAnalysis
 	using System.Windows;
 	using System.Windows.Controls;
 	using Lanlavik.Windows.Data;
-	using Lanlavik.Windows.Data.Linq;
-	using Lanlavik.Windows.Data.Converters;
 	using Lanlavik.Data;
 	using Lanlavik.PV.Common;
 	using Lanlavik.PV.Common.Analysis;
-	using Lanlavik.PV.Common.Analysis.Measures;
 	using Lanlavik.Windows.Data.PropertyDescription;
-	using Lanlavik.Windows.Data.PropertyDescription.Rules;
-	using Lanlavik.Data.Linq;
-	using Lanlavik.PV.Core.Common.UI;
-	using Lanlavik.PV.Core.Common;
 	using Lanlavik.PV.Common.Analysis.Leaf;
 	using Lanlavik.PV.Core.Analysis;
-	using Lanlavik.PV.Core.Common.UI.GlobalResources;
-	using Lanlavik.PV.Core.Common.Contracts;
-	using Lanlavik.PV.Core.Common.Client.Properties;
-	using Lanlavik.PV.Core.Contracts.Data;
-	using Lanlavik.Data.PropertyDescription;
 	
 	/// <summary>
 	/// Détail d'une analyse foliaires - Onglet micro-éléments

@@ -3,25 +3,21 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis
     using System;
 	using System.Windows;
     
-    using Lanlavik.Core.Instrumentation;
     using Lanlavik.Data;
     using Lanlavik.PV.Common.Analysis.SoilAnalysis;
     using Lanlavik.PV.Core.List.Unit;
     using Lanlavik.Rights;
-    using Lanlavik.UI.Internal;
 	using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.Internal;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.Validation.Rules;
 	using Lanlavik.Windows.Rights;
-    using Lanlavik.PV.Core.DataAccessControl;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Common.Application;
     using Lanlavik.PV.Common.Right;
 
     using Lanlavik.PV;
     using System.Linq;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Facades view over the <see cref="SoilAnalysisElements"/> entity, providing user-relevant members.

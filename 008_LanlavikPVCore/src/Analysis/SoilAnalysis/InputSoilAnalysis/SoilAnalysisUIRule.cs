@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Media;
-using Lanlavik.Data.PropertyDescription;
-using Lanlavik.PV.Common.Analysis.Horizon;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Common.Settings;

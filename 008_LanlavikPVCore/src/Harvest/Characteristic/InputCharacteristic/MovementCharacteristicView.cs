@@ -9,7 +9,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using Lanlavik.Windows.Lookups.LookupKinds;
 
 namespace Lanlavik.PV.Core.Harvest.Characteristic.InputCharacteristic
 {

@@ -99,17 +99,33 @@ namespace Lanlavik.PV.Common
             return GetDeleteRequestMessage(false);
         }
 
-        /// <summary>The confirmation asked before the deletion.</summary>
+        /// <summary>The views the confirmation names, among those asked (by default all of them).</summary>
+        protected virtual List<TEntityView> FilterItemsToDeleteRequestMessage(List<TEntityView> deletedItems)
+        {
+            return deletedItems;
+        }
+
+        /// <summary>Takes the view of that entity out of those to delete (it stays in the list).</summary>
+        protected void RemoveEntityFromDeletedEntities(TEntity entity)
+        {
+            TEntityView view = DeletedViews.FirstOrDefault(v => (object)v is ViewBase<TEntity> item && ReferenceEquals(item.Entity, entity));
+            if (view != null)
+                DeletedViews.Remove(view);
+        }
+
+        /// <summary>The confirmation asked before the deletion (naming the views <see cref="FilterItemsToDeleteRequestMessage"/>
+        /// keeps).</summary>
         public virtual string GetDeleteRequestMessage(bool withReadOnlyItems)
         {
-            if (DeletedViews.Count == 1)
-                return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteOneEntity", GetName(DeletedViews[0]));
-            if (DeletedViews.Count <= 5)
+            List<TEntityView> views = FilterItemsToDeleteRequestMessage(DeletedViews.ToList());
+            if (views.Count == 1)
+                return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteOneEntity", GetName(views[0]));
+            if (views.Count <= 5)
             {
-                string names = "\n - " + string.Join("\n - ", DeletedViews.Select(GetName)) + "\n";
+                string names = "\n - " + string.Join("\n - ", views.Select(GetName)) + "\n";
                 return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteSmallList", names);
             }
-            return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteLargeList", DeletedViews.Count);
+            return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteLargeList", views.Count);
         }
 
         /// <summary>Deletes the entities; when the service accepts, updates their views. True when they were deleted.</summary>

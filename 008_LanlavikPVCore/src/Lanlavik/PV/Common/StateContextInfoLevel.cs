@@ -20,6 +20,18 @@ namespace Lanlavik.PV.Common
         /// <summary>Nothing happened (None).</summary>
         Nothing = None,
         /// <summary>The company changed (the farm lookups start again from the server).</summary>
-        CompanyChange = 11
+        CompanyChange = 11,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Change = Modify,
+        Creation = Add,
+        DeleteAction = Delete,
+        DeleteObject = Delete,
+        DontSaveObject = 12,
+        Insertion = Add,
+        NoChange = None,
+        Suppression = Delete,
+        none = None,
+        user = 13
     }
 }

@@ -5,7 +5,6 @@ using System.Security.Permissions;
 using System.Windows;
 using Lanlavik.PV.Common.List.AnimalCategory;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Rules;
 namespace Lanlavik.PV.Core.List.AnimalCategory.InputAnimalCategory {
     /// <summary>
     /// View of the <see cref="T:Lanlavik.PV.Common.List.AnimalCategory.LookupAnimalCategory" /> Entity

@@ -10,7 +10,6 @@ using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.Progiciel;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.Windows.Data.Selection;
 
 namespace Lanlavik.PV.Core.List.Burrying.InputBurrying
 {

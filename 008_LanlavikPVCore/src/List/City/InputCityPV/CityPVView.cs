@@ -1,11 +1,9 @@
-using Lanlavik.PV.Common.Client;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.List.City;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Location;
-using Lanlavik.PV.Core.Location.ViewController;
 using Lanlavik.Rights;
 using System;
 using System.Collections.Generic;
@@ -14,11 +12,6 @@ using Lanlavik.PV.Common.List.Burrying;
 using System.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Rules;
-using Lanlavik.Windows.Data.VC;
-using Lanlavik.Windows.ComponentModel;
-using Lanlavik.Msg;
-using Lanlavik.PV.Common.Tools.Geoloc;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.List.City.InputCityPV

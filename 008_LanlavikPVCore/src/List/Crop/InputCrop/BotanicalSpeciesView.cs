@@ -15,7 +15,6 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Data;
-    using Lanlavik.Windows.Data.Data;
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
     public class BotanicalSpeciesView : Lanlavik.Windows.Data.EntityViewBase<Lanlavik.PV.Common.List.Crop.BotanicalSpecies>

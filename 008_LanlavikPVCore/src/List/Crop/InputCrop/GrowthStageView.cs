@@ -10,7 +10,7 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common;
 using Lanlavik.Data;
 using Lanlavik;
-using Lanlavik.PV.Common.MandatoryFields;
+using Lanlavik.ComponentModel;
 namespace Lanlavik.PV.Core.List.Crop.InputCrop
 {
 	/// <summary>

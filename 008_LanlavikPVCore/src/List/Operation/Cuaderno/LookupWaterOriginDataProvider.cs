@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
-using Lanlavik.PV.Common.List.Operation.Cuaderno;
 
 namespace Lanlavik.PV.Core.List.Operation.Cuaderno
 {

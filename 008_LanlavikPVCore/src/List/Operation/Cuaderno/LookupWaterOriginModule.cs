@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List;
-using Lanlavik.PV.Common.List.Operation.Cuaderno;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;

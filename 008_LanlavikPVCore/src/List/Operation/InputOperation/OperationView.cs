@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 	using Lanlavik.PV.Common.List.Unit;
 	using System.Collections.Generic;
 	using System.Linq;
+	using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
 	public class OperationView : EntityViewBase<Operation>
 	{

@@ -1,11 +1,7 @@
-using Lanlavik.Common.Localization;
 using Lanlavik.Data;
-using Lanlavik.Data.Criteria;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common.List.SoilKind;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.Rules.SoilKind;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;

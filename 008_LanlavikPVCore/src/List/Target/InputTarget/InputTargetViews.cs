@@ -85,7 +85,7 @@ namespace Lanlavik.PV.Core.List.Target.InputTarget
                 if (NationalId != null)
                 {
                     target =
-                        Module.InstanceFor(PV.Common.List.Target.LookupTargetDataProvider.Description).GetEntity(NationalId.Value);
+                        Module.InstanceFor(PV.Core.List.Target.LookupTargetDataProvider.Description).GetEntity(NationalId.Value);
                 }
 
                 return target != null ? PVLookupHelper.GetForeground(target.IsReferential, target.IsVisible) : "Black";

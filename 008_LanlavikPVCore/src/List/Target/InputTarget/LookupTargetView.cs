@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.List.Target.InputTarget
     using Lanlavik.PV.Common.Lookup;
     using Lanlavik.PV.Common.List;
     using Lanlavik.PV.Common.List.Target;
-    using Lanlavik.PV.Core.Crops;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using System;

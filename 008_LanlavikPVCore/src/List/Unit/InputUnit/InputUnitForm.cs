@@ -2,14 +2,12 @@ using System.Windows;
 using Lanlavik.Data;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Input;
-using Lanlavik.Windows.Tools;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.Rights;
 using System.Collections.Generic;
-using Lanlavik.PV.Common.List.Plot;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
-using Lanlavik.Data.Utils;
 using Lanlavik.PV.Common;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Controls;

@@ -7,7 +7,6 @@ using System.Data.Common;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Third.Company;
-using Lanlavik.Logging;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using System.Globalization;

@@ -2,31 +2,16 @@ using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.PV.Core.BurgAPI.BC;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.LandPlot;
-using Lanlavik.PV.Core.Land.SearchLandPlot;
-using Lanlavik.PV.Common.Exploitation;
-using Lanlavik.PV.Core.Exploitation;
-using Lanlavik.PV.Common.UAA;
-using Lanlavik.Windows.Data.PropertyCollection;
 using Lanlavik.Windows.Lookups;
-using Lanlavik.PV.Core.Exploitation.InputExploitationDescription;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Core.UAA.InputUAA;
 using System.Windows;
-using Lanlavik.PV.Core.VM;
 using Lanlavik.Windows.Data;
 using Lanlavik.Rights;
-using Lanlavik.PV.Core.Services.WebClient;
-using Lanlavik.PV.Core.Helpers;
 using Lanlavik.Windows;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.ThermalUnit;
-using Lanlavik.PV.Common.BurgAPI;
-using Lanlavik.PV.Core.SubThirdKinds.SearchLSubThirdKind;
 
 namespace Lanlavik.PV.Core.Third.ExternalThird.InputExternalThird
 {

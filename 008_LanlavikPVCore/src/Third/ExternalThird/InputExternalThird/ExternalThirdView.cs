@@ -1,40 +1,19 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Validation;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Navigation;
-using Lanlavik.Windows.Validation;
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using Lanlavik.PV.Core.Outlook;
-using Lanlavik.PV.Common.Helper;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Core.Third.InputThird;
-using Lanlavik.PV.Core.Exploitation.InputExploitationDescription;
-using Lanlavik.PV.Common.Exploitation;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Services.WebClient;
-using Lanlavik.PV.Core.Farm;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.EntityLabel;
-using Lanlavik.PV.Common.Animal;
-using Lanlavik.PV.Core.Entity;
 using Lanlavik.ComponentModel;
-using Lanlavik.PV.Core.Extension;
-using Lanlavik.Reporting.Windows;
-using Lanlavik.PV.Core.ReportsWin;
-using Lanlavik.Reporting.Rendering;
-using Lanlavik.Windows.Dialogs;
-using Lanlavik.PV.Core.Services;
 using IEntity = Lanlavik.PV.Common.IEntity;
-using Lanlavik.PV.Core.UAA.UAAListe;
-using Lanlavik.PV.Core.Helpers;
 
 namespace Lanlavik.PV.Core.Third.ExternalThird.InputExternalThird
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Core.Third;

@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Core.Third.FarmLaborTeam.InputFarmLaborTeam
 {
     public static class ApiFarmLaborTeamHelper
     {
-        public static string Serialize(FarmLaborTeam farmLaborTeam)
+        public static string Serialize(Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam farmLaborTeam)
         {
             if (farmLaborTeam == null)
             {
@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Third.FarmLaborTeam.InputFarmLaborTeam
 
             foreach (ApiFarmLaborTeam apiFarmLaborTeam in apiFarmLaborTeams)
             {
-                FarmLaborTeam farmLaborTeam = new FarmLaborTeam
+                Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam farmLaborTeam = new Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam
                 {
                     Id = apiFarmLaborTeam.Id,
                     Name = apiFarmLaborTeam.Name,
@@ -96,7 +96,7 @@ namespace Lanlavik.PV.Core.Third.FarmLaborTeam.InputFarmLaborTeam
         /// the list are dropped, and for a repeated year only the first is kept. Example: JSON
         /// years {B} with all years [A, B, C] gives A empty, B from JSON, C empty.
         /// </summary>
-        private static void EnsureAllHarvestYearCompositionsAndSortByYear(FarmLaborTeam farmLaborTeam, IEnumerable<Guid> allHarvestYearIds)
+        private static void EnsureAllHarvestYearCompositionsAndSortByYear(Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam farmLaborTeam, IEnumerable<Guid> allHarvestYearIds)
         {
             List<FarmLaborTeamComposition> tmpCompositions = farmLaborTeam.Compositions.ToList();
             foreach (Guid harvestYearId in allHarvestYearIds)

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.Third.FarmLaborTeam.InputFarmLaborTeam
 {
-    public class FarmLaborTeamView : EntityViewBase<FarmLaborTeam>
+    public class FarmLaborTeamView : EntityViewBase<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam>
     {
         #region Property descriptors
 
@@ -18,38 +18,38 @@ namespace Lanlavik.PV.Core.Third.FarmLaborTeam.InputFarmLaborTeam
         /// The description for the FarmLaborTeamView <see cref="IEntityInstanceProperty"/>
         /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityInstanceProperty<FarmLaborTeam, FarmLaborTeamView> FarmLaborTeamViewInstance = new EntityInstanceProperty<FarmLaborTeam, FarmLaborTeamView>();/// <summary>
+        public static readonly EntityInstanceProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView> FarmLaborTeamViewInstance = new EntityInstanceProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView>();/// <summary>
                                                                                                                                                                                              /// The description for the Id <see cref="IEntityValueProperty{Guid}"/>
                                                                                                                                                                                              /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.Guid> IdProperty = new EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.Guid>("Id");/// <summary>
+        public static readonly EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.Guid> IdProperty = new EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.Guid>("Id");/// <summary>
                                                                                                                                                                                                   /// The description for the Name <see cref="IEntityValueProperty{String}"/>
                                                                                                                                                                                                   /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.String> NameProperty = new EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.String>("Name");/// <summary>
+        public static readonly EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.String> NameProperty = new EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.String>("Name");/// <summary>
                                                                                                                                                                                                                   /// The description for the Comment <see cref="IEntityValueProperty{String}"/>
                                                                                                                                                                                                                   /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.String> CommentProperty = new EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.String>("Comment");/// <summary>
+        public static readonly EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.String> CommentProperty = new EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.String>("Comment");/// <summary>
                                                                                                                                                                                                              /// The description for the IsVisible <see cref="IEntityValueProperty{Nullable Boolean}"/>
                                                                                                                                                                                                              /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.Nullable<bool>> IsVisibleProperty = new EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.Nullable<bool>>("IsVisible");/// <summary>
+        public static readonly EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.Nullable<bool>> IsVisibleProperty = new EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.Nullable<bool>>("IsVisible");/// <summary>
                                                                                                                                                                                                                                         /// The description for the FarmGroupId <see cref="IEntityValueProperty{Guid}"/>
                                                                                                                                                                                                                                         /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.Guid> FarmGroupIdProperty = new EntityValueProperty<FarmLaborTeam, FarmLaborTeamView, System.Guid>("FarmGroupId");/// <summary>
+        public static readonly EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.Guid> FarmGroupIdProperty = new EntityValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, System.Guid>("FarmGroupId");/// <summary>
                                                                                                                                                                                                                        /// The description for the Compositions <see cref="IListProperty{List FarmLaborTeamCompositionView}"/>
                                                                                                                                                                                                                        /// </summary>
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-        public static readonly EntityListProperty<FarmLaborTeam, FarmLaborTeamView, FarmLaborTeamComposition, FarmLaborTeamCompositionView> CompositionsProperty = new EntityListProperty<FarmLaborTeam, FarmLaborTeamView, FarmLaborTeamComposition, FarmLaborTeamCompositionView>("Compositions");
+        public static readonly EntityListProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, FarmLaborTeamComposition, FarmLaborTeamCompositionView> CompositionsProperty = new EntityListProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, FarmLaborTeamComposition, FarmLaborTeamCompositionView>("Compositions");
         #endregion
 
 
         /// <summary>
         /// The description for the CurrentHarvestYearId <see cref="IViewValueProperty{Guid}"/>
         /// </summary>
-        public static readonly ViewValueProperty<FarmLaborTeam, FarmLaborTeamView, Guid> CurrentHarvestYearIdProperty = new ViewValueProperty<FarmLaborTeam, FarmLaborTeamView, Guid>(nameof(CurrentHarvestYearId));
+        public static readonly ViewValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, Guid> CurrentHarvestYearIdProperty = new ViewValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, Guid>(nameof(CurrentHarvestYearId));
 
         public FarmLaborTeamView()
         {

@@ -1,5 +1,4 @@
 using System;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common.Third.MergeFarmGroup;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

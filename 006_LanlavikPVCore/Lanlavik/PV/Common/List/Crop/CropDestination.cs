@@ -26,6 +26,16 @@ namespace Lanlavik.PV.Common.List.Crop
         Hey = 17,
         LatePasture = 18,
         ExclusiveMowedMeadow = 19,
-        Grazing = 20
+        Grazing = 20,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Ensiled = ExploitationInSilage,
+        EnsiledExportedGrass = 21,
+        Grazed = ExploitationByGrazing,
+        GreenCut = ExploitationByGreenMowing,
+        Ground = 22,
+        IntensiveGrazing = ExploitationByIntensiveGrazing,
+        MungEarly = 23,
+        MungLate = 24
     }
 }

@@ -51,6 +51,27 @@ namespace Lanlavik.PV.Common.List.Crop
         CropUsage = Default,
         ReferentialInformations = Reference,
         FertiCrop = FertiIdsOnly,
-        ResidueYieldUnit = AdditionalInfoCropLevel
+        ResidueYieldUnit = AdditionalInfoCropLevel,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        BOTANICAL_SPECIES = Description,
+        Base = Description,
+        BaseData = Description,
+        CROP_NAME = Label,
+        ChangeBotanicalSpecies = 32768,
+        EXPORTS = CropExport,
+        GrowthStages = 65536,
+        GROWTH_STAGES = GrowthStages,
+        GrossGrowthStage = 131072,
+        GrowthStage = GrowthStages,
+        LookupCrop = Description,
+        NAMES = Label,
+        NONE = None,
+        OFAG_PERCODE_NORM = 262144,
+        ObligationHarvest = 524288,
+        PAC_CROP_ID = PACSpecification,
+        Varieties = 1048576,
+        VARIETIES = Varieties,
+        Variety = Varieties
     }
 }

@@ -14,6 +14,11 @@ namespace Lanlavik.PV.Common.List.Crop
         GrainLeaf = 8,
         Residus = 9,
         Void = 10,
-        Ingested = 11
+        Ingested = 11,
+        // Names the crop screens give: the residue row (Residue, Stray: its residue value and straw exports), the straw row and the exported straw one (numbers chosen past the others)
+        Residue = 12,
+        Stray = Residue,
+        Straw = 13,
+        StrawExported = 14
     }
 }

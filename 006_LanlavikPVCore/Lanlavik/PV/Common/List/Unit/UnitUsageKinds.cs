@@ -57,6 +57,18 @@ namespace Lanlavik.PV.Common.List.Unit
         // The plot services' usages: the yields of plots (their products' units) and the plots' own units (the fields').
         PlotPlantProduction = ReferenceProductUnit,
         UsedUnit = ReferenceProductUnit,
-        Plot = Field
+        Plot = Field,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Activity = 65,
+        Analyis = 66,
+        DataUnitKind = 67,
+        Default = None,
+        Fertilizing = Ferti,
+        InputUnitKind = 68,
+        IrrigationWaterAnalysis = 69,
+        OperationTreatment = 70,
+        Processed = 71,
+        Technical = 72
     }
 }

@@ -14,6 +14,17 @@ namespace Lanlavik.PV.Common.List.Unit
         SupplyUnitUsed = 8,
         PlotUnitUsed = 16,
         /// <summary>No visibility asked for: the units whatever their visibility (the ferti initialisation's seed units).</summary>
-        Simple = None
+        Simple = None,
+        // Names the List, Unit settings and crop screens give: a unit shown at all (Visible, VisibleOnly, Enabled,
+        // ActiveMarked, VisibleOnConsultationAndDataEntry), any visibility (All, as None); a unit offered for adding and
+        // one of limited visibility have numbers chosen past the others.
+        ActiveMarked = UnitUsed,
+        AddNew = 32,
+        All = None,
+        Enabled = UnitUsed,
+        LimitedVisibility = 64,
+        Visible = UnitUsed,
+        VisibleOnConsultationAndDataEntry = UnitUsed,
+        VisibleOnly = UnitUsed
     }
 }

@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common.List.Unit
         UnitDistance = 1,
         UnitSurface = 2,
         Medium = 4,
-        Results = 8
+        Results = 8,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Identification = 16
     }
 }

@@ -9,5 +9,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public SurfaceKinds SurfaceKinds { get; set; }
 
         public bool IsOnlyNameDisplayed { get; set; }
+
+        /// <summary>A referential item may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

@@ -38,6 +38,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Index2 = 2048,
         Index3 = 4096,
         Localization = 8192,
-        SuitableSoil = 16384
+        SuitableSoil = 16384,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Liquid = LiquidManure,
+        SPELiquidManure = LiquidManureSPE,
+        SPEManure = ManureSPE,
+        SPEOther = OtherSPE,
+        SPESolidMineral = 16385,
+        Solid = Manure
     }
 }

@@ -30,6 +30,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Ie = 128,
         Zht = Others,
         /// <summary>A surface kind under a special rule (code 100: the agreed insurance surface); number chosen.</summary>
-        SpecialRule = 256
+        SpecialRule = 256,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AgriculturalArea = 1024,
+        ApplicationLocation = 2048,
+        Area = 4096,
+        PrimaryProductionSurface = 8192,
+        System = 16384,
+        User = 32768,
+        WindProtection = 65536
     }
 }

@@ -12,6 +12,13 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         Aspect = 4,
         Common = 8,
         /// <summary>The external third's parent (its company or farm group), as the import loads a farm's thirds.</summary>
-        Parent = 16
+        Parent = 16,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        EXTERNAL_THIRD_CITIES = 32,
+        EXTERNAL_THIRD_COLLECTION = 64,
+        EXTERNAL_THIRD_STANDARD_INFORMATION = 128,
+        Jacket = 256,
+        Minimum = Base
     }
 }

@@ -7,6 +7,10 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         FarmGroupThird = 2,
         Unit = 3,
         Company = 4,
-        FarmGroup = 5
+        FarmGroup = 5,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        SilotageSite = 6,
+        UnitType = 7
     }
 }

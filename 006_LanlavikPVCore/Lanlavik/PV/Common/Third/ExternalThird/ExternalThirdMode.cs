@@ -12,6 +12,17 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         ForCompany = 4,
         ForFarmGroup = 5,
         Import = 6,
-        OnlyFromApi = 7
+        OnlyFromApi = 7,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AddComp = ForCompany,
+        Company = CompanyExternalThird,
+        CompanyThird = CompanyExternalThird,
+        Farm = FarmGroupExternalThird,
+        FarmThird = FarmGroupExternalThird,
+        LookupExternalThird = ExternalThird,
+        None = 0,
+        SearchByDefaultFilterSettings = 9,
+        Undefined = None
     }
 }

@@ -57,6 +57,9 @@ namespace Lanlavik.PV.Common.Third.Farm
         // identification) with its description (the farm row and its farm group).
         SpecificationDetails = Specifications,
         ThirdCommon = FarmThird,
-        Description = Farm
+        Description = Farm,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Plot = 1024
     }
 }

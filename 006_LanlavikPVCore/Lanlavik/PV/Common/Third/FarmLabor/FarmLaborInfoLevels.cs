@@ -34,6 +34,13 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         /// <summary>The user attached to the labor.</summary>
         User = AttachedUser,
         /// <summary>Every part.</summary>
-        Complete = Description | FarmLaborDescription | Address | Contact | AttachedUser | FarmGroupRights | Definition | Infos | MainLabor | RoleRef | Synchronization | ThirdProperty | Contract | ParentName | FarmGroupName | SendingSales
+        Complete = Description | FarmLaborDescription | Address | Contact | AttachedUser | FarmGroupRights | Definition | Infos | MainLabor | RoleRef | Synchronization | ThirdProperty | Contract | ParentName | FarmGroupName | SendingSales,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        ExecutionTaskMaster = 65536,
+        FarmGroups = FarmGroupRights,
+        Header = Description,
+        Supplier = 131072,
+        UserRight = AttachedUser
     }
 }

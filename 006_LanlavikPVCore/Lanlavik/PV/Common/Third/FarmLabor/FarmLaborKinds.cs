@@ -12,6 +12,10 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         /// <summary>The labor doing the field operations (the user's own farm labor the initialisation creates).</summary>
         FieldOperation = Labour,
         /// <summary>The farm's administrator, the labor the export writes as the farm's manager; number chosen.</summary>
-        Administrator = 6
+        Administrator = 6,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        None = NotSpecified,
+        Undefined = NotSpecified
     }
 }

@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
 {
     public class LookupAnimalCategoryFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
+        /// <summary>The kinds of animal categories shown (none: every kind).</summary>
+        public Lanlavik.PV.Common.List.AnimalCategory.AnimalCategoryKinds AnimalCategoryKinds { get; set; }
+
+        /// <summary>The animal categories already chosen.</summary>
+        public HashSet<Guid> AffectedAnimalCategoryIds { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

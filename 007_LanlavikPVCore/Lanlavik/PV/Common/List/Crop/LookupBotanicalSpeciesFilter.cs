@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common.List.Crop
         public List<Guid> FarmGroupIds { get; set; }
 
         public bool IsOnlyBotanicalSpeciesUsed { get; set; }
+
+        /// <summary>The botanical species already chosen (left out of the choices offered).</summary>
+        public HashSet<int> AffectedBotaSpeIds { get; set; }
     }
 }

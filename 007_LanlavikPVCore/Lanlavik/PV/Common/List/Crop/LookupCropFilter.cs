@@ -25,5 +25,14 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool DisplayAllOnList { get; set; }
 
         public bool IsFertiPlotCrop { get; set; }
+
+        /// <summary>Crops left out of the choices offered.</summary>
+        public HashSet<Guid> NotDisplayedCropIds { get; set; }
+
+        /// <summary>A referential item may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

@@ -14,5 +14,11 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool UsedInPlotOnly { get; set; }
 
         public List<Guid> FarmIds { get; set; }
+
+        /// <summary>PAC crops left out of the choices offered.</summary>
+        public HashSet<Guid> ExcludedPACCropIds { get; set; }
+
+        /// <summary>The botanical species whose PAC crops are shown (null: every species).</summary>
+        public int? BotanicalSpeciesId { get; set; }
     }
 }

@@ -27,5 +27,8 @@ namespace Lanlavik.PV.Common.List.Crop
         public short IsReferential { get; set; }
 
         public Aspect Aspect { get; set; }
+
+        /// <summary>1 when the variety is used (its name is shown bold), else 0.</summary>
+        public short IsUsed { get; set; }
     }
 }

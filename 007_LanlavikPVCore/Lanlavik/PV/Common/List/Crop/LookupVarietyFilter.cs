@@ -22,5 +22,20 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool IsVisible { get; set; }
 
         public bool IsUsedSorted { get; set; }
+
+        /// <summary>The crop whose varieties are shown.</summary>
+        public Guid? CropId { get; set; }
+
+        /// <summary>The farm groups whose varieties are shown.</summary>
+        public List<Guid> FarmGroupIds { get; set; }
+
+        /// <summary>A seed may be added from the lookup.</summary>
+        public bool AddSeed { get; set; }
+
+        /// <summary>The right on the botanical species column of the lookup.</summary>
+        public Lanlavik.Rights.RightType BotanicalSpeciesOverrideRightType { get; set; }
+
+        /// <summary>The right on the crop column of the lookup.</summary>
+        public Lanlavik.Rights.RightType CropRightType { get; set; }
     }
 }

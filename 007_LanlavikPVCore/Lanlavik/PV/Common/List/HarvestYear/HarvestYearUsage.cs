@@ -8,6 +8,9 @@ namespace Lanlavik.PV.Common.List.HarvestYear
         ActionSynthesis = 1,
         AverageLivestockCopy = 2,
         AddHarvestYear = 3,
-        OutputHarvestYear = 4
+        OutputHarvestYear = 4,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Work = 5
     }
 }

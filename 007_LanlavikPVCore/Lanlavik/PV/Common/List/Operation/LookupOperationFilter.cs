@@ -16,5 +16,20 @@ namespace Lanlavik.PV.Common.List.Operation
         public Guid HarvestYearId { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }
+
+        /// <summary>The kinds of operation shown (none: every kind).</summary>
+        public Lanlavik.PV.Common.List.Operation.OperationKinds OperationKinds { get; set; }
+
+        /// <summary>The operation kinds are chosen in the lookup's filter.</summary>
+        public bool IsOperationKindsFilterMode { get; set; }
+
+        /// <summary>The number of items loaded is limited by the threshold.</summary>
+        public bool RespectThreshold { get; set; }
+
+        /// <summary>A referential item may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

@@ -5,5 +5,10 @@ namespace Lanlavik.PV.Common.List.Rootstock
 {
     public class LookupRootstockFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
+        /// <summary>A referential item may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.List.SupplyBatchNumber
         public Guid SupplyId { get; set; }
 
         public Guid FarmGroupId { get; set; }
+
+        /// <summary>The number of items loaded is limited by the threshold.</summary>
+        public bool RespectThreshold { get; set; }
     }
 }

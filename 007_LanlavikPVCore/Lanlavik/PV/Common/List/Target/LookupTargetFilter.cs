@@ -5,5 +5,19 @@ namespace Lanlavik.PV.Common.List.Target
 {
     public class LookupTargetFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
+        /// <summary>The families of targets shown (none: every target).</summary>
+        public TargetKinds Families { get; set; }
+
+        /// <summary>The target kind of the target being edited (0 when none): a name typed is looked for in that kind.</summary>
+        public int CurrentTargetKindId { get; set; }
+
+        /// <summary>The targets already chosen.</summary>
+        public HashSet<Guid> SelectedLookupTargetIds { get; set; }
+
+        /// <summary>A target of the referential may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

@@ -9,8 +9,27 @@ namespace Lanlavik.PV.Common.List.Unit
 
         public UnitUsageKinds UnitUsageKinds { get; set; }
 
-        public object UnitVisibility { get; set; }
+        /// <summary>The visibility flags a unit must all hold to be shown (All: any unit).</summary>
+        public UnitVisibilityKind UnitVisibility { get; set; }
 
         public UnitKinds UnitKinds { get; set; }
+
+        /// <summary>The analysis datum whose units are asked (with the DataUnitKind usage: the units of that datum).</summary>
+        public int AnalysisDataId { get; set; }
+
+        /// <summary>Units shown whatever the other criteria (a unit already chosen that the criteria would hide).</summary>
+        public HashSet<Guid> IdsToDisplay { get; set; }
+
+        /// <summary>The lookup's footer (its add button) asks the screen through a notifier.</summary>
+        public bool HasFooterNotifier { get; set; }
+
+        /// <summary>The units used by plots are shown read only.</summary>
+        public bool IsPlotUsedIsReadOnly { get; set; }
+
+        /// <summary>Which field of the screen opened the lookup (told apart by the screen).</summary>
+        public int SenderId { get; set; }
+
+        /// <summary>The kind of supply unit asked (purchase, supply, unit).</summary>
+        public Lanlavik.PV.Common.Supply.SupplyUnitKind SupplyUnitKind { get; set; }
     }
 }

@@ -20,5 +20,11 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         public bool IsCompanyIncluded { get; set; }
 
         public bool IsFarmIncluded { get; set; }
+
+        /// <summary>The external thirds already chosen (kept out of the choices offered).</summary>
+        public HashSet<Guid> AffectedIds { get; set; }
+
+        /// <summary>The number of items loaded is limited by the threshold.</summary>
+        public bool RespectThreshold { get; set; }
     }
 }

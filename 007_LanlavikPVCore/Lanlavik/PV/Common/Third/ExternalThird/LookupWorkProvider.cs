@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
 
         public string FirstName { get; set; }
 
-        public object ThirdKind { get; set; }
+        public ThirdKinds ThirdKind { get; set; }
 
         public Guid? FarmGroupId { get; set; }
 

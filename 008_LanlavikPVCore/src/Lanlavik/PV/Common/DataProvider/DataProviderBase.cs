@@ -62,6 +62,26 @@ namespace Lanlavik.PV.Common.DataProvider
             return loaded?.FirstOrDefault(e => KeyEquals(e, key));
         }
 
+        /// <summary>The kept entity of that name (as the provider's <see cref="GetEntityByName(string, IEnumerable{TEntity})"/>
+        /// matches names; null when none).</summary>
+        public TEntity GetEntityByName(string name)
+        {
+            List<TEntity> values;
+            lock (_entities)
+                values = _entities.Values.ToList();
+            return GetEntityByName(name, values);
+        }
+
+        /// <summary>The entities kept (whatever filter loaded them).</summary>
+        public IEnumerable<TEntity> GetEntities()
+        {
+            lock (_entities)
+                return _entities.Values.ToList();
+        }
+
+        /// <summary>The entities kept, for a provider that reloads them (taken before it clears its cache).</summary>
+        protected IEnumerable<TEntity> GetCacheValues() => GetEntities();
+
         /// <summary>Keeps the entities (replacing those of the same key).</summary>
         public void AddEntities(IEnumerable<TEntity> entities)
         {

@@ -1,0 +1,15 @@
+using Lanlavik.Windows.Data;
+
+namespace Lanlavik.PV.Common.Lookup
+{
+    /// <summary>
+    /// Base of the views of the lookup filters whose items are keyed by <typeparamref name="TKey"/>: the filter's own
+    /// properties (level, keys, typed text, kinds of data) are read and written through the view.
+    /// </summary>
+    /// <typeparam name="TFilter">The lookup's filter.</typeparam>
+    /// <typeparam name="TKey">The key of the lookup's items.</typeparam>
+    public class LookupFilterBaseView<TFilter, TKey> : EntityViewBase<TFilter>
+        where TFilter : LookupFilterBase<TKey>
+    {
+    }
+}
