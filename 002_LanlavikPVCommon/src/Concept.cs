@@ -176,6 +176,11 @@ namespace Lanlavik.PV.Common
         Parcel = 99,
         PlotDivision = 100,
         ProductDestination = 101,
-        TreatmentManagement = 102
+        TreatmentManagement = 102,
+        // The characteristic screens' concepts whose characteristics are delivered with the product (lectionary, item, referential plot kind: numbers chosen past the others); Unknown is None
+        LECTIONARY = 103,
+        ITEM = 104,
+        TYPE_PARCELLAIRE_REFERENTIEL = 105,
+        Unknown = None
     }
 }

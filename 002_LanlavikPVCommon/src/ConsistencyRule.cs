@@ -41,6 +41,25 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>
+        /// A number within bounds that may be missing (a null bound sets no limit), as a characteristic's value is checked:
+        /// the result holds, when the value is out of them, a violation on the entity's property, of kind InvalidNumber, whose
+        /// arguments are the bounds written with the numeric format (the characteristic's digits).
+        /// </summary>
+        public static BusinessResult CheckNumberRange(decimal value, decimal? minValue, decimal? maxValue, object entity, string propertyName, string numericFormat)
+        {
+            BusinessResult businessResult = new BusinessResult();
+            if ((minValue.HasValue && value < minValue.Value) || (maxValue.HasValue && value > maxValue.Value))
+            {
+                businessResult.EntitiesRef[entity].PropertiesRef[propertyName].Violations.Add(BusinessErrorKinds.Rule.InvalidNumber, BusinessViolationLevel.Error,
+                    "Core.Characteristic.Message.NumberOutOfRange",
+                    minValue?.ToString(numericFormat, System.Globalization.CultureInfo.CurrentCulture),
+                    maxValue?.ToString(numericFormat, System.Globalization.CultureInfo.CurrentCulture));
+            }
+
+            return businessResult;
+        }
+
+        /// <summary>
         /// Two dates in order: when both are given and the end comes before the start (on the date only; for Before, an
         /// end not after the start), the end date's property gets the message at Error level.
         /// </summary>

@@ -26,6 +26,10 @@ namespace Lanlavik.PV.Common
         USA = 16,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        ES_MI = 17
+        ES_MI = 17,
+        /// <summary>Italy (number chosen), and the soil and analysis screens' names of Italy and Canada.</summary>
+        IT = 18,
+        Italy = IT,
+        CA_Canada = CA
     }
 }

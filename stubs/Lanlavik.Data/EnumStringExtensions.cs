@@ -9,5 +9,11 @@ namespace Lanlavik.Data
         {
             return EnumHelper.GetValueOfEnum<TEnum>(dataValue);
         }
+
+        /// <summary>The enum member of a data value stored as a number.</summary>
+        public static TEnum GetValueOfEnum<TEnum>(this int dataValue) where TEnum : struct, Enum
+        {
+            return EnumHelper.GetValueOfEnum<TEnum>(dataValue);
+        }
     }
 }

@@ -44,7 +44,8 @@ namespace Lanlavik.Rights
         action = LogicalDeletion,
         Modification = LogicalDeletion,
 
-        // Aliases for "may create".
+        // Aliases for "may create" (DataEntry: entering data).
+        DataEntry = Creation,
         Write = Creation,
         Edition = Creation,
         Management = Creation,

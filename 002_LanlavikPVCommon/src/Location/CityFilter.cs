@@ -38,5 +38,8 @@ namespace Lanlavik.PV.Common.Location
         public string CountryCodeISO { get; set; }
 
         public List<string> RegionsLevel1Codes { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

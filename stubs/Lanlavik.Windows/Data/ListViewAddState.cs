@@ -7,6 +7,9 @@ namespace Lanlavik.Windows.Data
         None = 0,
         New = 1,
         Added = 2,
-        MovePosition = 3
+        MovePosition = 3,
+        // An item added as the copy of another, an item added while the list is updated (numbers chosen past the others)
+        Duplicate = 4,
+        Updating = 5
     }
 }

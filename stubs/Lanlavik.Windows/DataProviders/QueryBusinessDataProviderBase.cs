@@ -70,6 +70,23 @@ namespace Lanlavik.Data
             return entities.FirstOrDefault(e => KeyEquals(e, key));
         }
 
+        /// <summary>The entities cached, whatever query loaded them (each once).</summary>
+        public IEnumerable<TEntity> GetEntities()
+        {
+            lock (Entries)
+            {
+                var entities = new List<TEntity>();
+                var keys = new HashSet<TKey>();
+                foreach (TEntity entity in Entries.SelectMany(e => e.Entities))
+                {
+                    TKey entityKey = EntityToKey(entity);
+                    if (entityKey == null || keys.Add(entityKey))
+                        entities.Add(entity);
+                }
+                return entities;
+            }
+        }
+
         /// <summary>The entity of the key (a cached one, else the one its load gives).</summary>
         public TEntity KeyToEntity(TKey key) => GetEntity(key);
 

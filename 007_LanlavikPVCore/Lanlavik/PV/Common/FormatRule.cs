@@ -8,7 +8,7 @@ using Lanlavik.Data;
 namespace Lanlavik.PV.Common
 {
     /// <summary>Formatting rules of the services: text made fit for a file name, text without accents, the format of a
-    /// third's national identification. The PC-format
+    /// third's national identification or of a person's INSEE number. The PC-format
     /// conversions of the mobile synchronisation add their rules to the same class (partial, in this assembly).</summary>
     public partial class FormatRule
     {
@@ -61,6 +61,41 @@ namespace Lanlavik.PV.Common
             {
                 businessResult.Violations.Add(new Lanlavik.Data.Internal.BusinessViolation(BusinessErrorKindsPV.FieldRef.InputFormat,
                     "Common.Message.NationalIdentificationFormatError", null, "NationalIdentification", BusinessViolationLevel.Error));
+            }
+        }
+
+        /// <summary>
+        /// Checks the format of an INSEE number (a French person's registration number) for the country of the postal
+        /// address: in France (FR) 13 digits (the department may be 2A or 2B, Corsica) and their two-digit key, 97 less
+        /// the number modulo 97 (2A counted as 19, 2B as 18); the key may be left out. An empty number, or one of
+        /// another country, is not checked. A wrong one adds the InputFormat error "Common.Message.InseeFormatError".
+        /// </summary>
+        public void CheckInseeFormat(string insee, string countryCodeISO, BusinessResult businessResult)
+        {
+            if (string.IsNullOrWhiteSpace(insee) || !string.Equals(countryCodeISO, "FR", StringComparison.OrdinalIgnoreCase))
+                return;
+
+            string number = insee.Replace(" ", string.Empty).ToUpperInvariant();
+            bool isValid = number.Length == 13 || number.Length == 15;
+            if (isValid)
+            {
+                string department = number.Substring(5, 2);
+                string body = number.Substring(0, 13);
+                if (department == "2A" || department == "2B")
+                    body = body.Substring(0, 5) + (department == "2A" ? "19" : "18") + body.Substring(7);
+                isValid = body.All(c => c >= '0' && c <= '9') && number.Substring(13).All(c => c >= '0' && c <= '9');
+                if (isValid && number.Length == 15)
+                {
+                    long value = long.Parse(body, CultureInfo.InvariantCulture);
+                    int key = int.Parse(number.Substring(13), CultureInfo.InvariantCulture);
+                    isValid = key == 97 - (int)(value % 97);
+                }
+            }
+
+            if (!isValid)
+            {
+                businessResult.Violations.Add(new Lanlavik.Data.Internal.BusinessViolation(BusinessErrorKindsPV.FieldRef.InputFormat,
+                    "Common.Message.InseeFormatError", null, "Identification", BusinessViolationLevel.Error));
             }
         }
 

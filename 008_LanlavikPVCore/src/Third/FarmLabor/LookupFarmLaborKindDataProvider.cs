@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.Windows.Data;

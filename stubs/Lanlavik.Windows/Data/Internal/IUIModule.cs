@@ -10,5 +10,8 @@ namespace Lanlavik.Windows.Data.Internal
 
         /// <summary>Keeps the violations of a result for display; true when it holds no error.</summary>
         bool CheckBusinessResult(Lanlavik.Data.BusinessResult businessResult);
+
+        /// <summary>The confirmation asked before an item of the module is deleted.</summary>
+        string DeleteRequestMessage { get; }
     }
 }

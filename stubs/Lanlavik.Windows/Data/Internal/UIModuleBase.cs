@@ -59,6 +59,10 @@ namespace Lanlavik.Windows.Data.Internal
             return field != null ? (ObjectDescription<T>)field.GetValue(null) : ContextDescription<T>.Instance;
         }
 
+        /// <summary>The module's confirmation before an item is deleted (the framework's text of the key
+        /// "Lanlavik.Windows.Data.Message.ConfirmDelete").</summary>
+        public override string DeleteRequestMessage => ApplicationResources.Instance.GetString("Lanlavik.Windows.Data.Message.ConfirmDelete");
+
         /// <summary>Shows the violations of a result and, when it holds an error, stops the running work.</summary>
         protected void ThrowBusinessResult(BusinessResult businessResult)
         {

@@ -47,6 +47,9 @@ namespace Lanlavik.Windows.Data.Internal
 
         public IUIModule Module { get; set; }
 
+        /// <summary>The confirmation asked before the view's entity is deleted: its module's by default.</summary>
+        public virtual string DeleteRequestMessage => Module?.DeleteRequestMessage;
+
         public object Parent { get; set; }
 
         public object ParentView { get; set; }

@@ -37,5 +37,14 @@ namespace Lanlavik.PV.Common.Equipment
         public EquipmentMaintenanceDepreciation Depreciation { get; set; }
 
         public string Comment { get; set; }
+
+        /// <summary>A copy of the maintenance whose lists are lists of their own (their items shared).</summary>
+        public EquipmentMaintenance Clone()
+        {
+            var clone = (EquipmentMaintenance)MemberwiseClone();
+            clone.Supplies = Supplies == null ? null : new List<EquipmentMaintenanceSupply>(Supplies);
+            clone.FarmLabors = FarmLabors == null ? null : new List<EquipmentMaintenanceFarmLabor>(FarmLabors);
+            return clone;
+        }
     }
 }

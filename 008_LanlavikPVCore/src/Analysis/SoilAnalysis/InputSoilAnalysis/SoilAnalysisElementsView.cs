@@ -793,7 +793,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis
             // country code, so the code must equal that member name exactly apart from letter
             // case. This is evaluated on every access and is not cached, and all the static right
             // types below call it on every read.
-            get { return string.Equals(FunctionManagerClientHelper.GetSolutionCountryCode().ToUpperInvariant(), Lanlavik.Progiciel.Data.PostalAddress.TargetCountries.CA_Canada.ToString(), StringComparison.Ordinal); }
+            get { return string.Equals(FunctionManagerClientHelper.GetSolutionCountryCode().ToUpperInvariant(), Lanlavik.PV.Common.TargetCountries.CA_Canada.ToString(), StringComparison.Ordinal); }
         }
 
         /// <summary>

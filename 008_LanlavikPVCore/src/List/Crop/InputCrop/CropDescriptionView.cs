@@ -596,7 +596,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
                 // Falls back to "Black" when no crop matches, for example when NationalId is
                 // Guid.Empty. Otherwise the colour comes from the crop's referential and
                 // visibility flags.
-                return crop == null ? "Black" : Lookup.PVLookupHelper.GetForeground(crop.IsReferential, crop.IsVisible);
+                return crop == null ? "Black" : Common.Lookup.PVLookupHelper.GetForeground(crop.IsReferential, crop.IsVisible);
             }
         }
 

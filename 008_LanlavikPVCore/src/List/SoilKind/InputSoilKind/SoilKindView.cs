@@ -1,4 +1,5 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.SoilKind;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Rules;

@@ -72,6 +72,15 @@ namespace Lanlavik.PV.Common.List.Crop
         PAC_CROP_ID = PACSpecification,
         Varieties = 1048576,
         VARIETIES = Varieties,
-        Variety = Varieties
+        Variety = Varieties,
+        // The crop screens' names: every level (All), the description (CropInfo1, General), the label alone (Minimal),
+        // the OFAG and norm crops (IsOFAG, NORM, OFAG_PERCODE).
+        All = ~None,
+        CropInfo1 = Description,
+        General = Description,
+        IsOFAG = OFAG_PERCODE_NORM,
+        Minimal = Label,
+        NORM = OFAG_PERCODE_NORM,
+        OFAG_PERCODE = OFAG_PERCODE_NORM
     }
 }

@@ -15,5 +15,20 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
         public bool IsFilterEnable { get; set; }
+
+        /// <summary>The solid manure SPE surfaces are managed (the plot settings say so).</summary>
+        public bool IsSPEManureManaged { get; set; }
+
+        /// <summary>The liquid manure SPE surfaces are managed.</summary>
+        public bool IsSPELiquidManureManaged { get; set; }
+
+        /// <summary>The other SPE surfaces are managed.</summary>
+        public bool IsSPEOtherManaged { get; set; }
+
+        /// <summary>The ZNT surfaces along water are managed.</summary>
+        public bool IsZntAquaManaged { get; set; }
+
+        /// <summary>The ZNT surfaces along dwellings are managed.</summary>
+        public bool IsZntResidentManaged { get; set; }
     }
 }

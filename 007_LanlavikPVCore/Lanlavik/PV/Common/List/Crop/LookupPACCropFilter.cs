@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common.List.Crop
         /// <summary>PAC crops left out of the choices offered.</summary>
         public HashSet<Guid> ExcludedPACCropIds { get; set; }
 
-        /// <summary>The botanical species whose PAC crops are shown (null: every species).</summary>
-        public int? BotanicalSpeciesId { get; set; }
+        /// <summary>The botanical species whose PAC crops are shown (0: none asked).</summary>
+        public int BotanicalSpeciesId { get; set; }
     }
 }
