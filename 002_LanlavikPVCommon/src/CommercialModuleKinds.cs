@@ -32,6 +32,10 @@ namespace Lanlavik.PV.Common
         AGRITHIRD = 512,
         // Names the supply, fertilizing and economic screens use; the next free bits.
         EquipmentModule = 1024,
-        ServerEngine = 2048
+        ServerEngine = 2048,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        OffLineMode = 4096,
+        SynchroMode = 8192
     }
 }

@@ -215,6 +215,22 @@ namespace Lanlavik.PV.Common
         Unite = 140,
         Weather = 141,
         // The soil characteristics a plot's characteristics are loaded for (008 PlotView): the next number.
-        SoilCharacteristic = 142
+        SoilCharacteristic = 142,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Characteristic = 143,
+        CropProductionDocument = 144,
+        CropZone = 145,
+        InvoiceDocument = 146,
+        Machinery = 147,
+        NationalBurryingDelay = 148,
+        PlotDivision = 149,
+        ProductDestination = 150,
+        TreatmentManagement = 151,
+        // The characteristic screens' concepts whose characteristics are delivered with the product (lectionary, item, referential plot kind: numbers chosen past the others); Unknown is None
+        LECTIONARY = 152,
+        ITEM = 153,
+        TYPE_PARCELLAIRE_REFERENTIEL = 154,
+        Unknown = None
     }
 }

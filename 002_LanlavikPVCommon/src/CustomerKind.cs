@@ -114,6 +114,26 @@ namespace Lanlavik.PV.Common
         Technical = 70,
         Farming = 71,
         InformaticProvider = 72,
-        Poultry = 73
+        Poultry = 73,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Cirrus = 74,
+        Concern = 75,
+        CustomerMode = 76,
+        Demo = 77,
+        DoubleRight = 78,
+        Dummy = 79,
+        Farm = FarmOrGroup,
+        Laboratory = 80,
+        MO = 81,
+        MONOSITE = 82,
+        Matiere = 83,
+        Mixed = 84,
+        OrganismMobileOnly = 85,
+        Producer = Farmer,
+        RunHost = 86,
+        Solution = 87,
+        SynchroAndOffline = 88,
+        ZdpInstallation = 89
     }
 }

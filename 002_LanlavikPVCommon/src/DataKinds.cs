@@ -209,6 +209,34 @@ namespace Lanlavik.PV.Common
         Self = 586,
         Simple = 587,
         Simulation = 588,
-        SoilAnalysis = 589
+        SoilAnalysis = 589,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Actual = 590,
+        BaseData = 591,
+        COMMON_REFERENTIAL = 592,
+        Community = 593,
+        Creation = 594,
+        DefaultData = 595,
+        DontSearchOnSourceDataAndComments = 596,
+        FactoryReminder = 597,
+        Farm = 598,
+        Fertilizing = 599,
+        FromDB = 600,
+        FromRefSiteStandardReferential = 601,
+        Incubeasy = 602,
+        Measure = 603,
+        NATIONAL = National,
+        Natioanl = National,
+        NoReferential = NonReferential,
+        Non23 = 604,
+        NotDeleted = 605,
+        ParameterData = 606,
+        PublicData = 607,
+        PublicOrSystem = 608,
+        Record = 609,
+        Speccies = 610,
+        Target = 611,
+        Visible = 612
     }
 }

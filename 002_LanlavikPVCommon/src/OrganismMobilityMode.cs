@@ -57,6 +57,9 @@ namespace Lanlavik.PV.Common
         InResynchronization = 30,
         Local = 31,
         Manager = 32,
-        MobilityTempVol = 33
+        MobilityTempVol = 33,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        ArchiveFromSite = 34
     }
 }

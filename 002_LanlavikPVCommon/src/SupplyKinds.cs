@@ -143,6 +143,12 @@ namespace Lanlavik.PV.Common
         TraceElement = 114,
         Trateros = 115,
         VegetableExtracts = 116,
-        WaterSupply = 117
+        WaterSupply = 117,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Commercial = 136,
+        Common = 137,
+        Fuel1 = 138,
+        Fuel2 = 139
     }
 }

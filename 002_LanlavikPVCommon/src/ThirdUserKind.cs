@@ -23,6 +23,11 @@ namespace Lanlavik.PV.Common
         FarmServiceContext = 17,
         Farmer = 18,
         MAIN = 19,
-        Provider = 20
+        Provider = 20,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Advisor = 21,
+        Realizer = 22,
+        SolutionCustomerAdminUser = 23
     }
 }

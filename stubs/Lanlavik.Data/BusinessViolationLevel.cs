@@ -72,6 +72,9 @@ namespace Lanlavik.Data
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         RequireUserValidate = 28,
         /// <summary>The planted grape view's name: a value that keeps the view from being saved (a blocking error).</summary>
-        ViewMustNotSaved = BlockingSave
+        ViewMustNotSaved = BlockingSave,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        FunctionalError = 29
     }
 }

@@ -257,6 +257,37 @@ namespace Lanlavik.Rights
         Segmentation = 35,
         Content = 36,
         Validation = 37,
-        Ignore = 38
+        Ignore = 38,
+        // The List, Third, Analysis, Equipment, Right and Harvest screens' names: a field or button usable (LocalWrite,
+        // Acces, Access, AllowAction, READ_WRITE, AddRead, Basic, CreateUpdateDelete, CreationAccess, WriteEnabled,
+        // ViewAndChange, Local: the referential written locally; ManageWithoutOverrideRestriction: a password field
+        // still empty, edited freely), shown read only (NoWrite, Lecture, DisabledWrite, Exist, GRANTED_READONLY,
+        // ReadEnabled, ReadOnlyRight, ViewAccess), not given (No, LockedAndHiden, UnAuthorized, NotConcerned: a function
+        // the user is not concerned by).
+        LocalWrite = Write,
+        Acces = Write,
+        Access = Write,
+        AllowAction = Write,
+        READ_WRITE = Write,
+        AddRead = Write,
+        Basic = Write,
+        CreateUpdateDelete = Write,
+        CreationAccess = Write,
+        WriteEnabled = Write,
+        ViewAndChange = Write,
+        Local = Write,
+        ManageWithoutOverrideRestriction = Write,
+        NoWrite = Read,
+        Lecture = Read,
+        DisabledWrite = Read,
+        Exist = Read,
+        GRANTED_READONLY = Read,
+        ReadEnabled = Read,
+        ReadOnlyRight = Read,
+        ViewAccess = Read,
+        No = None,
+        LockedAndHiden = None,
+        UnAuthorized = None,
+        NotConcerned = None
     }
 }

@@ -20,6 +20,7 @@ namespace Lanlavik.Windows
         Retry = 9,
         Valid = OK,
         YesToAll = 10,
-        Custom = 11
+        Custom = 11,
+        /// <summary>The add harvest year dialog's name of its validation (OK).</summary>
     }
 }

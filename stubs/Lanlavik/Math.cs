@@ -49,6 +49,9 @@ namespace Lanlavik
             // The ferti result views' names of the usual rounding (half away from zero).
             HalfUp = Nearest,
             MidpointRounding = Nearest,
+            // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+            Arithmetic = Nearest,
             ToNearest = Nearest
     }
 

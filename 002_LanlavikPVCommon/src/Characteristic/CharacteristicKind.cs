@@ -19,6 +19,15 @@ namespace Lanlavik.PV.Common.Characteristic
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         ItemList = 8,
         Number = 9,
-        String = 10
+        String = 10,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        ALPHANUMERIC_ANSWER = AlphaNumeric,
+        CHOICE_LIST = List,
+        ChoicesList = List,
+        DecimalNumber = 11,
+        ListVariable = List,
+        NUMERIC = Numeric,
+        YesNo = Logical
     }
 }

@@ -21,6 +21,8 @@ namespace Lanlavik.PV.Common.Loader
         AllDatas = 6,
         ByPage = 7,
         View = 8,
-        Synchronous = 9
+        Synchronous = 9,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
     }
 }

@@ -98,6 +98,9 @@ namespace Lanlavik.PV.Common.Parcels
         SurfaceTotalAgricole = 24,
         Vineyard = 25,
         /// <summary>The unit the plot surface kind lookup shows its surfaces in (hectares of 10,000 m²): the plots'.</summary>
-        Surface10000 = Plot
+        Surface10000 = Plot,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        PlotKindSurfaceUnitType_Ha = 34
     }
 }

@@ -19,6 +19,13 @@ namespace Lanlavik.PV.Common.Right
         Assigned = 1024,
         /// <summary>A role the initialisation creates with no user.</summary>
         NotAssigned = 2048,
-        Exploitation = 4096
+        Exploitation = 4096,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Admin = Super,
+        Administrator = Super,
+        AllRoleKinds = 16384,
+        Extender = 8192,
+        Owner = ChefExploitation
     }
 }

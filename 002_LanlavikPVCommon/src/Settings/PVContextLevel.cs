@@ -150,6 +150,9 @@ namespace Lanlavik.PV.Common.Settings
         OtherApplicationContext = 25,
         Technical = 23,
         UserProfil = 24,
-        All = 26
+        All = 26,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Category = 27
     }
 }

@@ -79,6 +79,14 @@ namespace Lanlavik.PV.Common.Supply
         RawMaterial = 281474976710656,
         UniqueCost = 268435456,
         UnstoredSupplyOrStoredFunctionsAndThirds = 536870912,
-        Variety = 1073741824
+        Variety = 1073741824,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Consumable = OtherSupply,
+        Default = None,
+        OrganicFertilizer = Fertilizer,
+        OtherProduct = OtherSupply,
+        Product = All,
+        WaterElement = 562949953421312
     }
 }

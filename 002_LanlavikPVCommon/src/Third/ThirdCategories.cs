@@ -26,6 +26,16 @@ namespace Lanlavik.PV.Common.Third
         ServiceProvider = 8192,
         TechnicianSpecialist = 16384,
         Third = 32768,
-        Transporter = 65536
+        Transporter = 65536,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        External = ExternalThird,
+        Individual = FarmLabor,
+        Intern = FarmLabor,
+        LaborCompany = CompanyLabor,
+        LaborExternal = ExternalThird,
+        Organization = 131072,
+        Role = 262144,
+        WorkProvider = CompanyLabor
     }
 }

@@ -50,6 +50,12 @@ namespace Lanlavik.PV.Common.Third
         LookupSupplier = 4194304,
         Partner = 8388608,
         Producer = 16777216,
-        ProducerCompany = 33554432
+        ProducerCompany = 33554432,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        EffluentProducerReceiver = ProducerReceiverManure,
+        LaboratoryThird = Laboratory,
+        Natural = 134217728,
+        Unspecified = None
     }
 }

@@ -135,6 +135,16 @@ namespace Lanlavik.PV.Common.Threshold
         PhytoCompositionsFromNationalPhytosCreationNumberPerRound = 84,
         PhytoInput = 85,
         DataSync = 86,
-        PV = 87
+        PV = 87,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        CityPV = 89,
+        ExclusionCause = 90,
+        Farm = 91,
+        Fertilizer = 92,
+        IrrigationWaterAnalysis = 93,
+        LeafAnalysis = 94,
+        OtherSupply = 95,
+        SecondaryObject = 88
     }
 }

@@ -33,6 +33,9 @@ namespace Lanlavik.ServiceModel.Configuration
         FonctionnementNormal = 17,
         Isaplus = 18,
         Offline = 14,
-        WcfFile = 15
+        WcfFile = 15,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Online = 19
     }
 }

@@ -19,6 +19,9 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The characters are refused.</summary>
         Reject = 3,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        ReplaceByPlusMinusChar = 4
+        ReplaceByPlusMinusChar = 4,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AllowFilterChar = 5
     }
 }

@@ -68,6 +68,28 @@ namespace Lanlavik.Windows.Controls
         Initial = Startup,
         Click = UserClick,
         FilterBehind = Custom,
-        NewItemCreationByUser = 28
+        NewItemCreationByUser = 28,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AfterInitialization = 30,
+        Begin = 31,
+        Cleared = 32,
+        CurrentItemChanged = 33,
+        Declaration = 34,
+        DropDownButton = 35,
+        EditInitialized = 36,
+        EditRow = 37,
+        EditableLookupLoaded = 38,
+        FillCombo = 39,
+        InitialLoading = Startup,
+        Initialize = Init,
+        InitializeModuleLookup = 40,
+        List = 41,
+        LoadData = Load,
+        NewFilter = 42,
+        Search = 43,
+        SetValueCalled = 44,
+        SmartLoad = 45,
+        TextChanged = 29
     }
 }

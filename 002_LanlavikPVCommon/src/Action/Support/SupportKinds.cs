@@ -19,6 +19,10 @@ namespace Lanlavik.PV.Common.Action.Support
         /// <summary>The support of a farm (its land); number chosen.</summary>
         Terrestrial = 4,
         Mechanization = 8,
-        Reel = 16
+        Reel = 16,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Ground = Terrestrial,
+        Preparation = 32
     }
 }

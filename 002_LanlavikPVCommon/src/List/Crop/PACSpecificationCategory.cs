@@ -15,6 +15,22 @@ namespace Lanlavik.PV.Common.List.Crop
         DifferentMixedManagement = 5,
         Variety = 6,
         // The grouped plot input's names (008 src/Parcels): numbers past the last.
-        InFieldDiagnosis = 7
+        InFieldDiagnosis = 7,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AssociatedCrop = 18,
+        BeetSpecification = 19,
+        CataplasmSpecification = 20,
+        Crop = 21,
+        FallowSpecification = 8,
+        FiberPlantSpecification = 9,
+        FruitVegetableSpecification = 10,
+        GreenhouseSpecification = 11,
+        LandCoveringSpecification = 12,
+        MainSpeciesSpecification = 13,
+        MeadowSpecification = 14,
+        MeadowTypology = 15,
+        SorghumSpecification = 16,
+        Unknown = 17
     }
 }

@@ -57,6 +57,15 @@ namespace Lanlavik.PV.Common.List.Operation
         Realization = 34,
         Ressuyage = 35,
         WastewaterSpreading = 36,
-        Water = 37
+        Water = 37,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Application = 40,
+        AssolementChange = 41,
+        DraftOperation = 42,
+        Fertilization = 43,
+        FertilizingMaterialSpreading = 44,
+        LinkedConcept256 = 45,
+        Work = 46
     }
 }

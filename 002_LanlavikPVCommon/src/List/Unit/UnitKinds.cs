@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.List.Unit
     /// I is the unit count (Unit), Package is added here.
     /// </summary>
     [Flags]
-    public enum UnitKinds
+    public enum UnitKinds : long
     {
         Undefined = 0,
         None = 1,
@@ -55,6 +55,22 @@ namespace Lanlavik.PV.Common.List.Unit
         Weights = 268435456,
         /// <summary>The grouped plot input's yield units of a plot with no crop: cereal and forage units (the next free bits).</summary>
         Cereal = 536870912,
-        Forage = 1073741824
+        Forage = 1073741824,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AnalysisContent = 2147483648,
+        Distance = Length,
+        LinearWorkMeasure = 4294967296,
+        NoRatio = 8589934592,
+        PlotSurface = 17179869184,
+        SURFACE = Surface,
+        Undefine = Undefined,
+        VolumicBiomassLinearYield = 34359738368,
+        VolumicBiomassSurfaceYield = 68719476736,
+        VolumicFlatYield = 137438953472,
+        VolumicLinearYield = 274877906944,
+        VolumicSurfaceYield = 549755813888,
+        VolumicSurfaceYieldInverse = 1099511627776,
+        WorkMeasure = 2199023255552
     }
 }

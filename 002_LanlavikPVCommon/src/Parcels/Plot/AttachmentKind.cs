@@ -73,6 +73,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         Combined = 31,
         Interculture = 32,
-        AllOrNone = 33
+        AllOrNone = 33,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Automatic = 34
     }
 }

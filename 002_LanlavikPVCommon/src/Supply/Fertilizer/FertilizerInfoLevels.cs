@@ -51,6 +51,9 @@ namespace Lanlavik.PV.Common.Supply.Fertilizer
         GastosDescription = Cost,
         Identification = SupplyDescription,
         RiskAndSafetyPhrases = RiskAndSafetyPhrasesDescription,
-        Toxicity = ToxicityDescription
+        Toxicity = ToxicityDescription,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Description_Supplier = 8388608
     }
 }

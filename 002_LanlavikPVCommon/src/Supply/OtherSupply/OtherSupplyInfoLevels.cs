@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         RiskAndSafetyPhrasesDescriptionOfRisk = 16384,
         RiskAndSafetyPhrasesDescriptionOfSafety = 32768,
         Supply = 65536,
-        ToxicityDescription = 131072
+        ToxicityDescription = 131072,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Description_Supplier = 262144
     }
 }

@@ -20,5 +20,7 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The module's object of T's own description (as the InstanceFor&lt;T&gt;() extension gives it), asked by a
         /// view of its Module.</summary>
         T InstanceFor<T>() where T : class => this.InstanceFor(UIModuleBase<object>.DefaultDescription<T>());
+        /// <summary>Keeps the violations of a result for display; true when it holds no error.</summary>
+        bool CheckBusinessResult(Lanlavik.Data.BusinessResult businessResult);
     }
 }

@@ -34,6 +34,16 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         Inserted = 10,
         SetCalculatedValue = 11,
         /// <summary>The view is initialized only to check whether its entity can be deleted.</summary>
-        CanDelete = 13
+        CanDelete = 13,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        CallerInitialization = 14,
+        Clone = CopyEntity,
+        EntityUpdated = 15,
+        Loading = 16,
+        PropertyValueSave = 17,
+        Relationship = 18,
+        SetFromEntity = SetEntity,
+        SetValueWithoutEdit = 19
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         Code = 3,
         InitialValueCached = 4,
         /// <summary>The plot screens' name of a value the user entered in the screen.</summary>
-        UserInterface = UserInput
+        UserInterface = UserInput,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        UpdateSourceTrigger = 5
     }
 }

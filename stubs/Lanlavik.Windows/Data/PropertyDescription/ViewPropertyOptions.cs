@@ -23,6 +23,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         Default = 64,
         DoNotAutoLoadValue = 128,
         MutablePropertyForBusinessActivist = 256,
-        UpdatableOnly = 1024
+        UpdatableOnly = 1024,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        IsReadOnly = 4096,
+        Notify = 8192
     }
 }

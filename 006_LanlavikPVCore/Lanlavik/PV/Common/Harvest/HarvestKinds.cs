@@ -21,6 +21,12 @@ namespace Lanlavik.PV.Common.Harvest
         Principal = Main,
         /// <summary>The harvest of a pasture (grazing), whose botanical species the import checks; number chosen.</summary>
         Pasture = 9,
-        MainHarvestYield = 10
+        MainHarvestYield = 10,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        EstimateYield = 13,
+        Real = 11,
+        // The harvest lookup filter's other harvests (number chosen past the others)
+        Other = 12
     }
 }

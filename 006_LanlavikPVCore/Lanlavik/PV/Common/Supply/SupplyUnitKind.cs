@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Supply
         Purchasing = 5,
         Stocking = 6,
         Supply = 7,
-        Unit = 8
+        Unit = 8,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        NONE = 9
     }
 }

@@ -3,25 +3,21 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis
     using System;
 	using System.Windows;
     
-    using Lanlavik.Core.Instrumentation;
     using Lanlavik.Data;
     using Lanlavik.PV.Common.Analysis.SoilAnalysis;
     using Lanlavik.PV.Core.List.Unit;
     using Lanlavik.Rights;
-    using Lanlavik.UI.Internal;
 	using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.Internal;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Data.Validation.Rules;
 	using Lanlavik.Windows.Rights;
-    using Lanlavik.PV.Core.DataAccessControl;
     using Lanlavik.PV.Common.List.Unit;
-    using Lanlavik.PV.Common.Application;
     using Lanlavik.PV.Common.Right;
 
     using Lanlavik.PV;
     using System.Linq;
+    using FunctionManager = global::Lanlavik.Windows.Rights.FunctionManager;
 
     /// <summary>
     /// Facades view over the <see cref="SoilAnalysisElements"/> entity, providing user-relevant members.
@@ -797,7 +793,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis
             // country code, so the code must equal that member name exactly apart from letter
             // case. This is evaluated on every access and is not cached, and all the static right
             // types below call it on every read.
-            get { return string.Equals(FunctionManagerClientHelper.GetSolutionCountryCode().ToUpperInvariant(), Lanlavik.Progiciel.Data.PostalAddress.TargetCountries.CA_Canada.ToString(), StringComparison.Ordinal); }
+            get { return string.Equals(FunctionManagerClientHelper.GetSolutionCountryCode().ToUpperInvariant(), Lanlavik.PV.Common.TargetCountries.CA_Canada.ToString(), StringComparison.Ordinal); }
         }
 
         /// <summary>

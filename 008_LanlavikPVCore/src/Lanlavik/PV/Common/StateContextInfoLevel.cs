@@ -34,6 +34,16 @@ namespace Lanlavik.PV.Common
         Local = 24,
         New = 17,
         Refresh = 18,
-        Reset = 19
+        Reset = 19,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        DeleteAction = Delete,
+        DeleteObject = Delete,
+        DontSaveObject = 25,
+        Insertion = Add,
+        NoChange = None,
+        Suppression = Delete,
+        none = None,
+        user = 26
     }
 }

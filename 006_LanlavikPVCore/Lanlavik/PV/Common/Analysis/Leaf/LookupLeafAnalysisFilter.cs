@@ -19,5 +19,10 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
 
         /// <summary>How much of each analysis is loaded (its key, a few or many columns).</summary>
         public LoadingLevel LoadingLevel { get; set; }
+        /// <summary>Analyses never shown.</summary>
+        public HashSet<Guid> ToHide { get; set; }
+
+        /// <summary>Analyses shown whatever the other criteria.</summary>
+        public HashSet<Guid> ToShow { get; set; }
     }
 }

@@ -71,6 +71,33 @@ namespace Lanlavik.PV.Common.List.Crop
             | AdditionalInfoCropLevel | Label | PACSpecification | PurchasingErp | CropMainYieldHarvestRules | CropExport
             | Reference,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        ReadOnly = 32768
+        ReadOnly = 32768,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        BOTANICAL_SPECIES = Description,
+        BaseData = Description,
+        CROP_NAME = Label,
+        ChangeBotanicalSpecies = 2097152,
+        EXPORTS = CropExport,
+        GrowthStages = 65536,
+        GROWTH_STAGES = GrowthStages,
+        GrossGrowthStage = 131072,
+        GrowthStage = GrowthStages,
+        LookupCrop = Description,
+        NAMES = Label,
+        NONE = None,
+        OFAG_PERCODE_NORM = 262144,
+        ObligationHarvest = 524288,
+        PAC_CROP_ID = PACSpecification,
+        Varieties = 1048576,
+        VARIETIES = Varieties,
+        Variety = Varieties,
+        // The crop screens' names: every level (All), the description (CropInfo1, General), the label alone (Minimal),
+        // the OFAG and norm crops (IsOFAG, NORM, OFAG_PERCODE).
+        CropInfo1 = Description,
+        General = Description,
+        IsOFAG = OFAG_PERCODE_NORM,
+        NORM = OFAG_PERCODE_NORM,
+        OFAG_PERCODE = OFAG_PERCODE_NORM
     }
 }

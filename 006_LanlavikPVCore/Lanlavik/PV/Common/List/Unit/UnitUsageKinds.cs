@@ -76,6 +76,18 @@ namespace Lanlavik.PV.Common.List.Unit
         ProgramimmedCost = 79,
         WorkingUnit = 80,
         // The grouped plot input's names (008 src/Parcels): numbers past the last.
-        Yield = 81
+        Yield = 81,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Activity = 82,
+        Analyis = 83,
+        DataUnitKind = 84,
+        Default = None,
+        Fertilizing = Ferti,
+        InputUnitKind = 85,
+        IrrigationWaterAnalysis = 86,
+        OperationTreatment = 87,
+        Processed = 88,
+        Technical = 89
     }
 }

@@ -35,6 +35,15 @@ namespace Lanlavik.PV.Common.List.Unit
         UnitVisibilityInApplications = 2097152,
         VisibleWorkingUnit = 4194304,
         /// <summary>The grouped plot input's yield units: the principal units and the hidden ones (the next free bit).</summary>
-        PrincipalAndHidden = 8388608
+        PrincipalAndHidden = 8388608,
+        // Names the List, Unit settings and crop screens give: a unit shown at all (Visible, VisibleOnly, Enabled,
+        // ActiveMarked, VisibleOnConsultationAndDataEntry), any visibility (All, as None); a unit offered for adding and
+        // one of limited visibility have numbers chosen past the others.
+        ActiveMarked = UnitUsed,
+        AddNew = 16777216,
+        Enabled = UnitUsed,
+        LimitedVisibility = 33554432,
+        VisibleOnConsultationAndDataEntry = UnitUsed,
+        VisibleOnly = UnitUsed
     }
 }

@@ -9,5 +9,26 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public SurfaceKinds SurfaceKinds { get; set; }
 
         public bool IsOnlyNameDisplayed { get; set; }
+
+        /// <summary>A referential item may be copied into the user's data.</summary>
+        public bool CanCreateUserDataFromReferential { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
+
+        /// <summary>The solid manure SPE surfaces are managed (the plot settings say so).</summary>
+        public bool IsSPEManureManaged { get; set; }
+
+        /// <summary>The liquid manure SPE surfaces are managed.</summary>
+        public bool IsSPELiquidManureManaged { get; set; }
+
+        /// <summary>The other SPE surfaces are managed.</summary>
+        public bool IsSPEOtherManaged { get; set; }
+
+        /// <summary>The ZNT surfaces along water are managed.</summary>
+        public bool IsZntAquaManaged { get; set; }
+
+        /// <summary>The ZNT surfaces along dwellings are managed.</summary>
+        public bool IsZntResidentManaged { get; set; }
     }
 }

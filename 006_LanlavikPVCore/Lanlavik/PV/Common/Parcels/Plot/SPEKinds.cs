@@ -39,6 +39,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Index3 = 4096,
         Localization = 8192,
         SuitableSoil = 16384,
-        Backing = 16385
+        Backing = 16385,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Liquid = LiquidManure,
+        SPELiquidManure = LiquidManureSPE,
+        SPEManure = ManureSPE,
+        SPEOther = OtherSPE,
+        SPESolidMineral = 16386,
+        Solid = Manure
     }
 }

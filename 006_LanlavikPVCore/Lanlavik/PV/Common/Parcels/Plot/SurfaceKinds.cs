@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Plan = Spe,
         Parcellary = 128,
         Cadastral = 512,
-        Ie = 128,
+        Ie = 131072,
         Zht = Others,
         /// <summary>A surface kind under a special rule (code 100: the agreed insurance surface); number chosen.</summary>
         SpecialRule = 256,
@@ -36,6 +36,15 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Speading = 2048,
         TotalPlot = 4096,
         Vergee = 8192,
-        Zones = 16384
+        Zones = 16384,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        AgriculturalArea = 262144,
+        ApplicationLocation = 524288,
+        Area = 1048576,
+        PrimaryProductionSurface = 2097152,
+        System = 4194304,
+        User = 32768,
+        WindProtection = 65536
     }
 }

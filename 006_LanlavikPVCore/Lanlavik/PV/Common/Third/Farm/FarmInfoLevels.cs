@@ -63,6 +63,9 @@ namespace Lanlavik.PV.Common.Third.Farm
         Contacts = 4194304,
         Details = 8388608,
         Managers = 16777216,
-        WaterUsePermits = 33554432
+        WaterUsePermits = 33554432,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Plot = 1024
     }
 }

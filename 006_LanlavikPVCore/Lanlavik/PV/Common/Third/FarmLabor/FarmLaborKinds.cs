@@ -13,6 +13,9 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         FieldOperation = Labour,
         /// <summary>The farm's administrator, the labor the export writes as the farm's manager; number chosen.</summary>
         Administrator = 6,
-        None = 7
+        None = 7,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Undefined = NotSpecified
     }
 }

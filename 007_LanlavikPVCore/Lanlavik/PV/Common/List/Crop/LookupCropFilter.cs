@@ -31,5 +31,8 @@ namespace Lanlavik.PV.Common.List.Crop
 
         /// <summary>The crops the lookup does not show (those already chosen elsewhere).</summary>
         public List<Guid> NotDisplayedCropIds { get; set; }
+
+        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
+        public bool IsFilterEnable { get; set; }
     }
 }

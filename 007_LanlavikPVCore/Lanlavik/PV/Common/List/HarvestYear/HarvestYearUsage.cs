@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Common.List.HarvestYear
         AddHarvestYear = 3,
         OutputHarvestYear = 4,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        Management = 5
+        Management = 5,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
+        // they mean, or numbers chosen past the others)
+        Work = 6
     }
 }
