@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using OverrideVisibility = System.Windows.Visibility;
 
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
