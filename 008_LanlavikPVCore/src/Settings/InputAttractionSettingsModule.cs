@@ -8,12 +8,9 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings.InputAttractionSettings;
 using Lanlavik.PV.Core.UI;
-using Lanlavik.PV.UIBase;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Commands;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Commands;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.PV.Core.Settings

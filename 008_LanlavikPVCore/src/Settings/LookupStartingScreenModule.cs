@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Rights;
 using System.Collections.Generic;
 using Lanlavik.Windows.Rights;
 

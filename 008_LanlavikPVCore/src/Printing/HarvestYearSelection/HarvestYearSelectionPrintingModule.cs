@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Printing.HarvestYearSelection
     using Lanlavik.PV.Common.Printing;
     using Lanlavik.PV.Core;
     using Lanlavik.PV.Engine.Printing;
-    using Lanlavik.PV.Entities;
     using Lanlavik.Windows;
     using System;
     using System.Collections.Generic;

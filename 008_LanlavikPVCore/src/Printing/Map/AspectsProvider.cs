@@ -1,5 +1,4 @@
 using System.Linq;
-using Lanlavik.ApplicationComponents;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Core.Map.Representation;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.ApplicationComponents;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.ServiceModel;

@@ -1,8 +1,5 @@
 using System.CodeDom.Compiler;
-using Lanlavik.PV.Common.Printing.Business;
 using Lanlavik.PV.Common.Printing.Report;
-using Lanlavik.PV.Common.Warning;
-using Lanlavik.PV.Core.Printing.Health;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -5,7 +5,6 @@ namespace Lanlavik.PV.Core.Settings.InputDiagnosisSettings
     using Lanlavik.PV.Engine.SpecificationDiagnosis;
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using Lanlavik.Windows.Presentation;
     using System;
     using System.CodeDom.Compiler;
 

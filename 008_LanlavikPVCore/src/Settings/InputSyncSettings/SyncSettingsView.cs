@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.ComponentModel;
 using System.Data;
-using Lanlavik.Windows.Presentation;
 using Lanlavik.Windows;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

@@ -1,12 +1,8 @@
 using System;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Validation;
 using System.ComponentModel;
-using ISRuleTag = Lanlavik.Rules.RuleTag;
 
-using I18N_PVCore = Lanlavik.PV.Core.I18N.Core;
-using I18N_IPCore = Lanlavik.Internet.Presentation.I18N.Core;
 using Lanlavik.PV.Common.Printing.Document;
 
 namespace Lanlavik.PV.Core.Printing.Document.InputDocumentCategory

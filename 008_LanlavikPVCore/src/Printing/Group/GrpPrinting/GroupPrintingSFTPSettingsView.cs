@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Data.EntityEvents;
 using System.CodeDom.Compiler;
 using System.ComponentModel.Design;
 
