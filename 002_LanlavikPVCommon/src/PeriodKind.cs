@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Common
         ServicePeriod = Period,
         Range = Period,
         UserDefined = Period,
-        Date = Period
+        Date = Period,
+        /// <summary>The comparison of operations' names: a date to a date, or the harvest year.</summary>
+        DateToDate = Period,
+        Harvest = Campaign
     }
 }

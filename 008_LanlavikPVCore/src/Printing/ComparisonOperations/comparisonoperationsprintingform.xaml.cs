@@ -13,6 +13,7 @@ using System.Globalization;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.ServiceModel;
+using PeriodKindComparisonOperations = Lanlavik.PV.Common.PeriodKind;
 
 
 

@@ -14,6 +14,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System.Collections.Generic;
+using PagebreakKind = Lanlavik.PV.Engine.Printing.EquipmentReportPageBreak;
 
 namespace Lanlavik.PV.Core.Printing.Equipment
 {

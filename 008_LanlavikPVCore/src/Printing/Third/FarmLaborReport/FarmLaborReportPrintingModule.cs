@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Core.Printing.Third.FarmLaborReport
     using PrintingSettingsService = Engine.Printing.PrintingSettingsService;
     using PVPrintingTaskPVParameters = Engine.Printing.PrintingTaskPVParameters;
     using ThirdPrintingTaskPVParameters = Engine.Printing.PrintingTaskPVParameters;
+    using PageBreakKind = Lanlavik.PV.Engine.Printing.LaborReportPageBreakKind;
 
     /// <summary>
     /// Print-setup module for the farm-labour report. It loads and saves the per-user period, date
