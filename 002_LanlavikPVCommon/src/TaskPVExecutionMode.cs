@@ -15,6 +15,12 @@ namespace Lanlavik.PV.Common
         SynchronizationOnceAndAfterEachNextLaunch = 5,
         /// <summary>The import task run by the user (Manual) or by itself on its schedule (Automatic); numbers chosen.</summary>
         Manual = 6,
-        Automatic = 7
+        Automatic = 7,
+        /// <summary>The names the synchronisation settings screen gives: no synchronisation at logon or logoff (Device),
+        /// at logon (Console), at logoff (Both), at both (BothWithLogOnSync).</summary>
+        Device = None,
+        Console = OnLogon,
+        Both = OnLogoff,
+        BothWithLogOnSync = OnLogonAndLogoff
     }
 }

@@ -40,6 +40,8 @@ namespace Lanlavik.PV.Common.Printing
         PlotSelection = 29,
         PlotSupport = 30,
         SpreadingUnitSelection = 31,
+        /// <summary>The spreading units chosen, as the spreading unit print screens and the group printing name them.</summary>
+        SpreadingUnit = SpreadingUnitSelection,
         SupplyActionPlot = 32,
         Support = 33,
         TaskPVLog = 34,

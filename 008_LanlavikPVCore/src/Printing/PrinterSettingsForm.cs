@@ -28,7 +28,7 @@ namespace Lanlavik.PV.Core.Printing
             // Closing is queued at render priority instead of being done inside Loaded, so the
             // window finishes showing before it closes.
             System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(
-                new Action(() =>
+                new System.Action(() =>
                 {
                     this.Close();
                 }), System.Windows.Threading.DispatcherPriority.Render);

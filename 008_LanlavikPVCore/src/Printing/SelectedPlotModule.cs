@@ -120,7 +120,7 @@ namespace Lanlavik.PV.Core.Printing
                 DefaultFilterSettings = defaultFilterSettings;
             }
 
-            CurrentItems.SortDescriptions.CollectionChanged += SelectedPlotModule_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)CurrentItems.SortDescriptions).CollectionChanged += SelectedPlotModule_CollectionChanged;
         }
 
         #endregion

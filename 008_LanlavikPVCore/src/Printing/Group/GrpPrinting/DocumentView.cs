@@ -9,6 +9,7 @@ using System.CodeDom.Compiler;
 namespace Lanlavik.PV.Core.Printing.Group.GrpPrinting
 {
 	using Document = Lanlavik.PV.Common.Printing.Document.Document;
+	using Report = Lanlavik.PV.Common.Printing.Report.Report;
 
 	public class DocumentView : EntityViewBase<Document> 
 	{
