@@ -5,20 +5,15 @@ using OverrideVisibility = System.Windows.Visibility;
 
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.Collections.ObjectModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Data.Serialization;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.Installation;
-using Lanlavik.PV.Core.Installation.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
 
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Counting;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.ComponentModel;

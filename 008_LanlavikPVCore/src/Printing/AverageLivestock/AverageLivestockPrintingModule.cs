@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.Printing.PrintingParameterSets;
 
 namespace Lanlavik.PV.Core.Printing.AverageLivestock
 {

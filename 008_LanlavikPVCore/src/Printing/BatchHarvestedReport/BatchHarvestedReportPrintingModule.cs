@@ -1,5 +1,4 @@
 using Lanlavik.Data.FormatState;
-using Lanlavik.Engine.Entities;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Windows;

@@ -1,6 +1,4 @@
 using Lanlavik.PV.Core.Printing.FertilizerDeliveryNoteSelection;
-using Lanlavik.PV.Core.Bordereau;
-using Lanlavik.PV.Core.Setup;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common.Printing;
 

@@ -3,8 +3,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Core.Printing;
-using Lanlavik.PV.Common.Lookup.Predicates;
-using Lanlavik.PV.Core.List.Farm;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Engine.Contracts;

@@ -6,7 +6,6 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.Printing.Description;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.ServiceModel;

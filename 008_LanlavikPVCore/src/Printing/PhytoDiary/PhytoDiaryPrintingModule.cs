@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.Printing.SelectionByPlot;
 using Lanlavik.Windows.Data;
 
 namespace Lanlavik.PV.Core.Printing.PhytoDiary

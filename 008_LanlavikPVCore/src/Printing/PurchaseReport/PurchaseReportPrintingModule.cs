@@ -6,7 +6,6 @@ using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.Rights;
-using Lanlavik.Rights.ServiceModel;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 

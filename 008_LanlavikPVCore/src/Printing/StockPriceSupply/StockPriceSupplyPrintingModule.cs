@@ -4,26 +4,16 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Business;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.StockPriceSupply;
-using Lanlavik.PV.Common.Warning;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Printing.SupplySelection;
-using Lanlavik.PV.Core.Report;
-using Lanlavik.PV.Core.Warning;
-using Lanlavik.PV.CoreRules;
 using Lanlavik.PV.Engine;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.PV.Engine.Printing.StockOnHandDate;
-using Lanlavik.PV.Engine.Printing.StockPriceSupply;
-using Lanlavik.Reporting.Engine;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
-using Lanlavik.Windows.MVVM;
 using Lanlavik.Rights;
 
 

@@ -1,14 +1,11 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.DAO;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.Entities.PrintingRules;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 
-using PV.Core.UI.Printing.PlotSelection;
 
 
 namespace Lanlavik.PV.Core.Printing.TotalNBalance
