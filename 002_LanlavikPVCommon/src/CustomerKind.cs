@@ -81,11 +81,11 @@ namespace Lanlavik.PV.Common
         CustomerAdvice = 45,
 
         /// <summary>A solution for agri-environmental measures (MAE): its farm loads read every farm group of the domain; number chosen.</summary>
-        MAE = 32,
+        MAE = 61,
 
         /// <summary>Solutions whose farm rules restrict a farm's company (TBP, for a user of a company; CDI always); numbers chosen.</summary>
-        TBP = 33,
-        CDI = 34,
+        TBP = 62,
+        CDI = 63,
         /// <summary>A grain exporter, whose users may manage specifications as farmers do; number chosen.</summary>
         GrainExporter = 47,
         /// <summary>The AMP organism the collaborative platform's specifications are shared with; number chosen.</summary>
@@ -95,6 +95,25 @@ namespace Lanlavik.PV.Common
         AMA = 50,
         API = 51,
         SI = 52,
-        CompagnieAssurance = 53
+        CompagnieAssurance = 53,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        CENTER = 54,
+        Edu = 55,
+        Portugal = 56,
+        REVHO = 57,
+        RURAL = 58,
+        Referential = 59,
+        Vinfolio = 60,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Admin = 64,
+        Analyse = 65,
+        EndUserOnline = 66,
+        External = 67,
+        NordeDor = 68,
+        StandardHosting = 69,
+        Technical = 70,
+        Farming = 71,
+        InformaticProvider = 72,
+        Poultry = 73
     }
 }

@@ -25,8 +25,7 @@ namespace Lanlavik.PV.Common
         Range = Period,
         UserDefined = Period,
         Date = Period,
-        /// <summary>The comparison of operations' names: a date to a date, or the harvest year.</summary>
-        DateToDate = Period,
-        Harvest = Campaign
+        DateToDate = 3,
+        Harvest = 4
     }
 }

@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Common
         /// <summary>The import task run by the user (Manual) or by itself on its schedule (Automatic); numbers chosen.</summary>
         Manual = 6,
         Automatic = 7,
+        Complete = 8,
+        Continuous = 9,
+        Local = 10,
         /// <summary>The names the synchronisation settings screen gives: no synchronisation at logon or logoff (Device),
         /// at logon (Console), at logoff (Both), at both (BothWithLogOnSync).</summary>
         Device = None,

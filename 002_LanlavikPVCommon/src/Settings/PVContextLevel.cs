@@ -15,6 +15,8 @@ namespace Lanlavik.PV.Common.Settings
         Organism = 2,
         /// <summary>Settings of the administrator's master data.</summary>
         AdministratorMData = 3,
+        /// <summary>The administrator's session: the screens then save no filter as the user's.</summary>
+        Administrator = AdministratorMData,
         /// <summary>Settings of the user.</summary>
         User = 4,
         Collection = 5,
@@ -143,6 +145,11 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>An asynchronous group print reads its printing settings from the domain's row.</summary>
         Base = Domain,
         /// <summary>The settings mode of an administrator editing the default filter given to the users (number chosen).</summary>
-        FromAdmin = 22
+        FromAdmin = 22,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        OtherApplicationContext = 25,
+        Technical = 23,
+        UserProfil = 24,
+        All = 26
     }
 }

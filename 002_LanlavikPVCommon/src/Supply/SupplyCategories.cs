@@ -1,7 +1,7 @@
 namespace Lanlavik.PV.Common.Supply
 {
     /// <summary>Categories of supplies (one type for 002 and 006: Undefined and Other name None and OtherSupply); powers of two so that categories combine (as in the parcel activity part: Phyto 1, Seed 2, Fertilizer 4, Other 8).</summary>
-    [System.Flags] public enum SupplyCategories
+    [System.Flags] public enum SupplyCategories : long
     {
         None = 0,
         Undefined = None,
@@ -38,6 +38,47 @@ namespace Lanlavik.PV.Common.Supply
         Fertilizers = Fertilizer,
         PlantProtection = Phyto,
         Amendments = 256,
-        Substrate = 128
+        Substrate = 128,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        AgriSuplly = 512,
+        Agricultural = 1024,
+        Disinfectant = 2048,
+        Fertilize = 4096,
+        FertilizerTreatment = 8192,
+        Fertilizing = 16384,
+        Item = 32768,
+        Liquid = 65536,
+        Pharmaceutical = 131072,
+        Residue = 262144,
+        Robot = 524288,
+        SansPrincipe = 1048576,
+        SeedTreatment = 2097152,
+        Soil = 4194304,
+        SupplyOther = 8388608,
+        VegetalProducts = 16777216,
+        Water = 33554432,
+        WaterFertilizer = 67108864,
+        Waterway = 134217728,
+        Animal = 2147483648,
+        AnimalFood = 4294967296,
+        Apport = 8589934592,
+        Effluent = 17179869184,
+        Elt = 34359738368,
+        ExogenousOrganicMatters = 68719476736,
+        FR_MINERALE = 137438953472,
+        Input = 274877906944,
+        MTEffluent = 549755813888,
+        MineralFertilizer = 1099511627776,
+        OtherSupplies = 2199023255552,
+        Packaging = 4398046511104,
+        PhytoTreatment = 8796093022208,
+        Plant = 17592186044416,
+        ProductFertilizer = 35184372088832,
+        ProductionInput = 70368744177664,
+        RAC = 140737488355328,
+        RawMaterial = 281474976710656,
+        UniqueCost = 268435456,
+        UnstoredSupplyOrStoredFunctionsAndThirds = 536870912,
+        Variety = 1073741824
     }
 }

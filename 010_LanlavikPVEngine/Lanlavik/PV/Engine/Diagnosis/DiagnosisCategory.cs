@@ -20,6 +20,17 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>The fertilizing diagnoses (the category's other name).</summary>
         Ferti = Fertilizing,
         /// <summary>The phyto diagnoses of the decision tools (OAD).</summary>
-        OADPhyto = OAD
+        OADPhyto = OAD,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        BalanceSheets = 64,
+        NManureSpecifications = 128,
+        QuickActionAccountingPanel = 256,
+        WarningError = 512,
+        FertilizingAgents = 4096,
+        FolderException = 8192,
+        FolderStock = 16384,
+        FolderWarning = 32768,
+        Supply = 1024,
+        Unspecified = 2048
     }
 }
