@@ -18,6 +18,12 @@ namespace Lanlavik.PV.Common
         Automatic = 7,
         Complete = 8,
         Continuous = 9,
-        Local = 10
+        Local = 10,
+        /// <summary>The names the synchronisation settings screen gives: no synchronisation at logon or logoff (Device),
+        /// at logon (Console), at logoff (Both), at both (BothWithLogOnSync).</summary>
+        Device = None,
+        Console = OnLogon,
+        Both = OnLogoff,
+        BothWithLogOnSync = OnLogonAndLogoff
     }
 }
