@@ -38,7 +38,8 @@ namespace Lanlavik
             Default = Nearest,
             HalfUp = Nearest,
             MidpointRounding = Nearest,
-            ToNearest = Nearest
+            ToNearest = Nearest,
+            Round = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

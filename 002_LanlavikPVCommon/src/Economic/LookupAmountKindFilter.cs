@@ -5,8 +5,6 @@ namespace Lanlavik.PV.Common.Economic
     /// <summary>Filter of the amount kinds of a lookup list.</summary>
     public class LookupAmountKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public List<int> IdsToLoad { get; set; }
     }
 }

@@ -5,8 +5,6 @@ namespace Lanlavik.PV.Common.Fertilizing
 {
     public class LookupFertiBotanicalSpeciesFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public List<string> Codes { get; set; }
 
         public List<Guid> IdsToLoad { get; set; }

@@ -6,12 +6,9 @@ namespace Lanlavik.PV.Common.Fertilizing
     /// <summary>Filter of the fertilization groups of a lookup list.</summary>
     public class LookupFertiGroupFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public List<FertiGroupKind> FertiGroupKinds { get; set; }
 
         public HashSet<Guid> IdsToLoad { get; set; }
 
-        public string FilterValue { get; set; }
     }
 }

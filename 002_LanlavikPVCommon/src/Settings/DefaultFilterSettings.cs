@@ -57,5 +57,48 @@ namespace Lanlavik.PV.Common.Settings
             clone.CompanyIds = CompanyIds?.ToList();
             return clone;
         }
+    
+
+        /// <summary>Exactly one farm group is selected.</summary>
+        public bool HaveOnlyOneFarmGroup
+        {
+            get { return FarmGroupIds != null && FarmGroupIds.Count == 1; }
+        }
+
+        /// <summary>The farm of the filter when exactly one is chosen; Guid.Empty otherwise.</summary>
+        public Guid GetDefaultFarmId()
+        {
+            return DefaultFilterSettingsHelper.GetDefaultFarmId(this);
+        }
+
+        /// <summary>Makes the farm the only one of the filter (nothing done for an empty id).</summary>
+        public void SetDefaultFarmId(Guid farmId)
+        {
+            if (farmId != Guid.Empty)
+            {
+                FarmIds = new List<Guid> { farmId };
+            }
+        }
+
+        /// <summary>Takes the values of another filter (lists of its own); nothing done from no filter.</summary>
+        public void Copy(DefaultFilterSettings source)
+        {
+            if (source == null)
+            {
+                return;
+            }
+
+            ThirdId = source.ThirdId;
+            IsShowOnLoad = source.IsShowOnLoad;
+            IsSettingsAlwaysUpdated = source.IsSettingsAlwaysUpdated;
+            StartingScreen = source.StartingScreen;
+            HarvestYearId = source.HarvestYearId;
+            FarmIds = source.FarmIds?.ToList();
+            FarmGroupIds = source.FarmGroupIds?.ToList();
+            CompanyIds = source.CompanyIds?.ToList();
+            MobileOnlyOADCustomerId = source.MobileOnlyOADCustomerId;
+            MobileOnlyCustomerId = source.MobileOnlyCustomerId;
+            DisplayOnlyVisibleInList = source.DisplayOnlyVisibleInList;
+        }
     }
 }

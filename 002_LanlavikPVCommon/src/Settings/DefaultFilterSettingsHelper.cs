@@ -17,5 +17,21 @@ namespace Lanlavik.PV.Common.Settings
         {
             return defaultFilterSettings?.FarmIds?.Count == 1 ? defaultFilterSettings.FarmIds[0] : Guid.Empty;
         }
+    
+
+        /// <summary>The company of the default filter (the first one chosen); Guid.Empty when there is none.</summary>
+        public static Guid GetDefaultCompanyId(DefaultFilterSettings defaultFilterSettings)
+        {
+            return defaultFilterSettings?.CompanyIds?.FirstOrDefault() ?? Guid.Empty;
+        }
+
+        /// <summary>Makes the farm group the one of the default filter (nothing done without a filter or a farm group).</summary>
+        public static void SetDefaultFarmGroupId(DefaultFilterSettings defaultFilterSettings, Guid? farmGroupId)
+        {
+            if (defaultFilterSettings != null && farmGroupId.HasValue && farmGroupId.Value != Guid.Empty)
+            {
+                defaultFilterSettings.FarmGroupIds = new System.Collections.Generic.List<Guid> { farmGroupId.Value };
+            }
+        }
     }
 }

@@ -8,8 +8,6 @@ namespace Lanlavik.PV.Common.Supply
     /// <summary>Filter of the supplies a lookup list offers: categories and kinds, farm groups and farms, the action they are chosen for.</summary>
     public class LookupSupplyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public DataKinds DataKinds { get; set; }
 
         public SupplyCategories SupplyCategories { get; set; }
@@ -55,17 +53,12 @@ namespace Lanlavik.PV.Common.Supply
 
         public ActionStatuses ActionStatus { get; set; }
 
-        public string FilterValue { get; set; }
-
         public int? UnitKindId { get; set; }
 
         /// <summary>Id of the last entity of the previous block; null for the first block.</summary>
         public Guid? LastLoadedId { get; set; }
 
         public bool RespectThreshold { get; set; }
-
-        /// <summary>A supply of the referential may be copied into the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
 
         public bool DisplayBioTreatmentPhytos { get; set; }
 
@@ -78,5 +71,30 @@ namespace Lanlavik.PV.Common.Supply
         public bool MustAddTextToWaterSupplies { get; set; }
 
         public bool FilterContains { get; set; }
+    
+
+        /// <summary>The lookup is opened from a combo box (not from its own window).</summary>
+        public bool IsOpenFromCombobox { get; set; }
+
+        /// <summary>The kinds of data the lookup shows (referential, user...).</summary>
+        public DataKinds DataKindsToDisplay { get; set; }
+
+        /// <summary>The supply kinds the lookup shows.</summary>
+        public SupplyKinds SupplyKindsToDisplay { get; set; }
+
+        /// <summary>Whether unapproved phytos may be shown (the user may then turn them on).</summary>
+        public bool AllowDisplayUnapprovedPhytos { get; set; }
+
+        /// <summary>Whether the bio-treatment phytos may be shown (the user may then turn them on).</summary>
+        public bool AllowDisplayBioTreatmentPhytos { get; set; }
+
+        /// <summary>Whether the seeds' botanical species are shown beside their names.</summary>
+        public bool IsBotanicalSpeciesDisplayed { get; set; }
+
+        /// <summary>The supplies already used by the entity being edited: left out of the list.</summary>
+        public List<Guid> AffectedSupplyIds { get; set; }
+
+        /// <summary>The categories and their supply kinds the lookup's tree shows; null for every one.</summary>
+        public List<LookupSupplyCategory> SupplyCategoriesForTreeView { get; set; }
     }
 }

@@ -6,8 +6,6 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote
     /// <summary>Filter of the fertilizer delivery notes of a lookup list: of farm groups or farms, for a harvest year.</summary>
     public class LookupFertilizerDeliveryNoteFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public List<Guid> IdsToLoad { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }
@@ -15,5 +13,9 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote
         public List<Guid> FarmIds { get; set; }
 
         public Guid HarvestYearId { get; set; }
+    
+
+        /// <summary>The delivery notes asked for; null for every one.</summary>
+        public List<Guid> FertilizerDeliveryNoteIds { get; set; }
     }
 }

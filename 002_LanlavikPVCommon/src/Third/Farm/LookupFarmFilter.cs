@@ -19,13 +19,9 @@ namespace Lanlavik.PV.Common.Third.Farm
             IdsToLoad = new HashSet<Guid>(farmIds);
         }
 
-        public LoadingLevel LoadingLevel { get; set; }
-
         public HashSet<Guid> IdsToLoad { get; set; }
 
         public HashSet<Guid> SelectedKeys { get; set; }
-
-        public string FilterValue { get; set; }
 
         public List<Guid> FarmIds { get; set; }
 
@@ -62,5 +58,9 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         /// <summary>A farm the list leaves out (the farm being edited).</summary>
         public Guid? ExcludedFarmId { get; set; }
+    
+
+        /// <summary>Most items the lookup's extended selection may hold; null for no limit.</summary>
+        public int? FilterExtendedSelectionCountMax { get; set; }
     }
 }

@@ -8,16 +8,9 @@ namespace Lanlavik.PV.Common.Third.Farm
     /// what the user typed; groups already chosen elsewhere (AffectedFarmGroupIds) are not offered.</summary>
     public class LookupFarmGroupFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public HashSet<Guid> IdsToLoad { get; set; }
 
         public HashSet<Guid> SelectedKeys { get; set; }
-
-        public string FilterValue { get; set; }
-
-        /// <summary>The number of characters typed before the list is searched.</summary>
-        public int FilterValueMinLength { get; set; }
 
         public List<Guid> FarmIds { get; set; }
 

@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Core.Economic.Operation
         DataProviderBase<System.Guid, LookupOperationCostKind, LookupOperationCostKindFilter>
     {
         public static readonly BusinessDataProviderDescription<LookupOperationCostKindDataProvider> ContextDescription
-            = new BusinessDataProviderDescription<LookupOperationCostKindDataProvider>(objectScope: Lanlavik.ComponentModel.ObjectScope.Context);
+            = new BusinessDataProviderDescription<LookupOperationCostKindDataProvider>(scope: Lanlavik.ComponentModel.ObjectScope.Context);
 
         protected override BusinessResult<System.Collections.Generic.IEnumerable<LookupOperationCostKind>> LoadEntities(LookupOperationCostKindFilter parameters, Common.LoadingKind loadingKind)
         {

@@ -305,8 +305,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            // DryMatter is reported under the MO element, not under a dry-matter element of its
-            // own.
+            // DryMatter is reported under MO, the report's name of the dry matter element.
             base.SetReportComponentFertiElementValue(AllFertiElements.MO, e.CurrentValue.Value);
         }
 

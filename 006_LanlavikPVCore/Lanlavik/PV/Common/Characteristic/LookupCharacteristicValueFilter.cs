@@ -9,8 +9,6 @@ namespace Lanlavik.PV.Common.Characteristic
     /// </summary>
     public class LookupCharacteristicValueFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public List<Guid> IdsToLoad { get; set; }
 
         public Guid CharacteristicId { get; set; }

@@ -7,15 +7,10 @@ namespace Lanlavik.PV.Common.Harvest
     /// a harvest year and farm groups, botanical species, kinds, visible and hidden ones (both shown by default).</summary>
     public class LookupHarvestFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public DataKinds DataKinds { get; set; }
 
         /// <summary>Ids of the harvests asked for; null for all.</summary>
         public HashSet<Guid> IdsToLoad { get; set; }
-
-        /// <summary>Text the name contains; null for any.</summary>
-        public string FilterValue { get; set; }
 
         /// <summary>Only the harvests of the actions of the harvest year and farm groups.</summary>
         public bool UsedActionOnly { get; set; }

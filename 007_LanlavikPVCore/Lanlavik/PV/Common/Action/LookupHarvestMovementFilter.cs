@@ -20,5 +20,12 @@ namespace Lanlavik.PV.Common.Action
         public HarvestDestinationKind HarvestDestinationKind { get; set; }
 
         public bool ExtendToAllSameFarms { get; set; }
+    
+
+        /// <summary>Only the movements with a quantity left are listed.</summary>
+        public bool HaveRemainingQuantity { get; set; }
+
+        /// <summary>The movements left out of the list (already chosen elsewhere); null for none.</summary>
+        public HashSet<Guid> ToHide { get; set; }
     }
 }

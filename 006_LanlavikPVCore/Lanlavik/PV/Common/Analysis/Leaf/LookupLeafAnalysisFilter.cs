@@ -13,8 +13,5 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
         public bool ShowVisible { get; set; } = true;
 
         public bool ShowHidden { get; set; } = true;
-
-        /// <summary>Text the name contains; null for any.</summary>
-        public string FilterValue { get; set; }
     }
 }

@@ -9,5 +9,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public SurfaceKinds SurfaceKinds { get; set; }
 
         public bool IsOnlyNameDisplayed { get; set; }
+    
+
+        /// <summary>The untreated zones near water are managed (their surfaces are listed).</summary>
+        public bool IsZntAquaManaged { get; set; }
+
+        /// <summary>The untreated zones near homes are managed (their surfaces are listed).</summary>
+        public bool IsZntResidentManaged { get; set; }
     }
 }

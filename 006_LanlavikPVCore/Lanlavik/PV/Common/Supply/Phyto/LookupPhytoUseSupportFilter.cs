@@ -6,14 +6,11 @@ namespace Lanlavik.PV.Common.Supply.Phyto
     /// <summary>Filter of the phyto use supports: referential or user data, by ids, a code or a text.</summary>
     public class LookupPhytoUseSupportFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public DataKinds DataKinds { get; set; }
 
         public HashSet<Guid> IdsToLoad { get; set; }
 
         public string CodeToLoad { get; set; }
 
-        public string FilterValue { get; set; }
     }
 }

@@ -5,5 +5,9 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
 {
     public class LookupAnimalCategoryFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
+    
+
+        /// <summary>The categories already used by the livestock rows: left out of the list.</summary>
+        public List<Guid> AffectedAnimalCategoryIds { get; set; }
     }
 }

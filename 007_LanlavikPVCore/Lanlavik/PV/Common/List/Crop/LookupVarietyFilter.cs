@@ -22,5 +22,20 @@ namespace Lanlavik.PV.Common.List.Crop
         public bool IsVisible { get; set; }
 
         public bool IsUsedSorted { get; set; }
+    
+
+        /// <summary>The right the lookup gives on the botanical species column.</summary>
+        public Lanlavik.Rights.RightType BotanicalSpeciesOverrideRightType { get; set; }
+
+        /// <summary>The right the lookup gives on the crop column.</summary>
+        public Lanlavik.Rights.RightType CropRightType { get; set; }
+
+        /// <summary>A variety chosen is also added as a seed.</summary>
+        public bool AddSeed { get; set; }
+
+        public List<Guid> FarmGroupIds { get; set; }
+
+        /// <summary>The crop whose varieties are asked for.</summary>
+        public Guid? CropId { get; set; }
     }
 }

@@ -15,6 +15,5 @@ namespace Lanlavik.PV.Common.List.HarvestYear
 
         public bool ShowOnlyLastHarvestYear { get; set; }
 
-        public LoadingLevel LoadingLevel { get; set; }
     }
 }

@@ -10,5 +10,9 @@ namespace Lanlavik.PV.Common.List.SoilKind
         public string CityId { get; set; }
 
         public string RegionLevel2Code { get; set; }
+    
+
+        /// <summary>The right on the EDI soil kinds (the overseas departments').</summary>
+        public Lanlavik.Rights.RightType EDISoilKindRightType { get; set; }
     }
 }

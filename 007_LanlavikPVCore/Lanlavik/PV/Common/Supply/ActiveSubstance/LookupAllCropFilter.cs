@@ -5,5 +5,9 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
 {
     public class LookupAllCropFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
+    
+
+        /// <summary>The crops left out of the list (chosen already).</summary>
+        public List<Guid?> NotDisplayedCropIds { get; set; }
     }
 }

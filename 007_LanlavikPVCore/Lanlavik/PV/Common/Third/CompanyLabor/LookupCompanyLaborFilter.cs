@@ -16,5 +16,8 @@ namespace Lanlavik.PV.Common.Third.CompanyLabor
         public bool OrganizationIncluded { get; set; }
 
         public bool DisplayOnlyVisibleInList { get; set; }
+    
+
+        public List<Guid> FarmGroupIds { get; set; }
     }
 }
