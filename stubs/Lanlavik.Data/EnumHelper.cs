@@ -52,7 +52,7 @@ namespace Lanlavik.Data
 
         /// <summary>The data values of the single-bit members set in a flags value (aliases of one bit counted once); "0" for
         /// a value with no bit set.</summary>
-        public static System.Collections.Generic.IEnumerable<string> GetFlagedDataValues<TEnum>(TEnum value) where TEnum : struct, Enum
+        public static System.Collections.Generic.IEnumerable<string> GetFlagedDataValues<TEnum>(this TEnum value) where TEnum : struct, Enum
         {
             long bits = Convert.ToInt64(value, CultureInfo.InvariantCulture);
             if (bits == 0)

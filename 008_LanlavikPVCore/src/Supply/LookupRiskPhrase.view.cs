@@ -28,7 +28,6 @@ namespace Lanlavik.PV.Core.Supply
 		public static readonly EntityValueProperty<global::Lanlavik.PV.Common.Supply.LookupRiskPhrase, LookupRiskPhraseView, global::System.Nullable<RiskAndSecurityPhraseVersions>> VersionProperty = new EntityValueProperty<global::Lanlavik.PV.Common.Supply.LookupRiskPhrase, LookupRiskPhraseView, System.Nullable<RiskAndSecurityPhraseVersions>>("Version");
 	}
 	
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 	public partial class LookupRiskPhraseView
     {	
         /// <summary>

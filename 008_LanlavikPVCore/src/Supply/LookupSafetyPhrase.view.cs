@@ -28,7 +28,6 @@ namespace Lanlavik.PV.Core.Supply
 		public static readonly EntityValueProperty<global::Lanlavik.PV.Common.Supply.LookupSafetyPhrase, LookupSafetyPhraseView, global::System.Nullable<RiskAndSecurityPhraseVersions>> VersionProperty = new EntityValueProperty<global::Lanlavik.PV.Common.Supply.LookupSafetyPhrase, LookupSafetyPhraseView, System.Nullable<RiskAndSecurityPhraseVersions>>("Version");
 	}
 	
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 	public partial class LookupSafetyPhraseView
     {	
         /// <summary>

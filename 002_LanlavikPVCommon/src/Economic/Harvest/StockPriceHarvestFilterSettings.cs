@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.Settings;
 
 namespace Lanlavik.PV.Common.Economic.Harvest
 {
-    /// <summary>What the user filters the harvest stocks on.</summary>
-    public class StockPriceHarvestFilterSettings
+    /// <summary>What the user filters the harvest stocks on (kept with the user's settings).</summary>
+    public class StockPriceHarvestFilterSettings : SettingsBase
     {
         public List<Guid> HarvestIds { get; set; }
 

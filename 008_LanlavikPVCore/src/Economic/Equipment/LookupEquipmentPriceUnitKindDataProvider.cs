@@ -32,7 +32,7 @@ namespace Lanlavik.PV.Core.Economic.Equipment
 
             // Reads the silo plot surface unit setting, so the Area symbol follows that setting
             // rather than a fixed unit.
-            PlotKindSurfaceUnit plotKindSurfaceUnit = SettingsManager.GetPlotKindSurfaceUnitSettings(PlotKindSurfaceUnitType.Silo);
+            PlotKindSurfaceUnit plotKindSurfaceUnit = SettingsManager.GetPlotKindSurfaceUnitSettings(PlotKindSurfaceUnitType.Silo).Value;
 
             return new List<LookupEquipmentPriceUnitKind>()
             {

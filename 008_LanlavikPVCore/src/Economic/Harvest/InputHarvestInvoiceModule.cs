@@ -22,7 +22,6 @@ namespace Lanlavik.PV.Core.Economic.Harvest
         private List<StockHarvestInvoiceLine> _stockLinesDeleting;
         private readonly HashSet<System.Guid> _usedHarvestMovementIds;
         private readonly HashSet<System.Guid> _updatedPickedSupplyIds;
-        private DelegateCommand _openMovementCaractsCommand;
         private bool _skipUpdateRemaining = false;
         /// <summary>
         /// These labels insert the solution's main currency symbol into the resource text and are

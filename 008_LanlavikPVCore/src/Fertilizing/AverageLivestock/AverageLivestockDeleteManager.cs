@@ -23,7 +23,7 @@ public class AverageLivestockDeleteManager : EntityDeleteManager<Common.Fertiliz
 
     #region Methods
 
-    protected override void DeleteEntities(List<Guid> ids, out BusinessResult businessResult)
+    protected override void DeleteEntities(System.Collections.Generic.List<Guid> ids, out BusinessResult businessResult)
     {
         // The service fills businessResult; the base class decides how to report it.
         ServiceProviderHelper<IInputAverageLivestockService>.Instance.DeleteAverageLivestocks(ids, out businessResult);

@@ -127,7 +127,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 if (x.FortnightOrder == y.FortnightOrder) return 0;
 
                 // On applique un décalage pour calculer la difference a cause de la plage horaire non classique (17h > 1h mais aussi 17h > 15h)
-                byte XDecal = x.FortnightOrder;
+                short XDecal = x.FortnightOrder;
                 if (XDecal - 17 >= 0)
                 {
                     XDecal = (byte)(XDecal - 17);
@@ -137,7 +137,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                     XDecal = (byte)(XDecal - 17 + 24);
                 }
 
-                byte YDecal = y.FortnightOrder;
+                short YDecal = y.FortnightOrder;
                 if (YDecal - 17 >= 0)
                 {
                     YDecal = (byte)(YDecal - 17);

@@ -66,7 +66,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
 			get
 			{
 				// [A04]3-0 #278088
-				var plotKindSurfaceUnitSetting = SettingsManager.GetPlotKindSurfaceUnitSettings(PlotKindSurfaceUnitType.DoseSurface);
+				var plotKindSurfaceUnitSetting = SettingsManager.GetPlotKindSurfaceUnitSettings(PlotKindSurfaceUnitType.DoseSurface).Value;
                 
                 // When the configured dose-surface unit is not found, the symbol falls back to an
                 // empty string.

@@ -60,6 +60,9 @@ namespace Lanlavik.Windows.Data.Internal
 
         public T InstanceFor<T>(ObjectDescription<T> description) where T : class => Module.InstanceFor(description);
 
+        /// <summary>The object of T's own description (its static description field), asked of the view's module.</summary>
+        public T InstanceFor<T>() where T : class => Module.InstanceFor(UIModuleBase<object>.DefaultDescription<T>());
+
         public T GetValue<T>(IPropertyDescriptor<T> property) => property.GetValue(this);
 
         /// <summary>Sets the value as the code does (an edit is opened on the entity when none is).</summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Windows.Media;
-using Lanlavik.ApplicationResources;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.Windows.Data;
