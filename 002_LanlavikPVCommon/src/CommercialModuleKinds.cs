@@ -31,6 +31,7 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("AGRITHIRD", "AgriThird")]
         AGRITHIRD = 512,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        EquipmentModule = 1024
+        EquipmentModule = 1024,
+        ServerEngine = 2048
     }
 }

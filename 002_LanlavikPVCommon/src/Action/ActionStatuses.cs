@@ -115,6 +115,22 @@ namespace Lanlavik.PV.Common.Action
         Initialized = 16384,
         NotYetTaken = 32768,
         Predicted = 65536,
-        SupplyCount = 131072
+        SupplyCount = 131072,
+        // The import, action and mobility screens' names of the same statuses (Abandon the lost one, Demand, New and
+        // NotAdvised states of their own: the next free bits).
+        Abandon = Lost,
+        Advice = Advised,
+        COMPLETED_REALIZED = Realized,
+        Conseille = Advised,
+        Demand = 262144,
+        New = 524288,
+        NonRealise = Planned,
+        NotAdvised = 1048576,
+        NotStarted = Planned,
+        OnGoing = ONGOING,
+        Prevu = Planned,
+        Realise = Realized,
+        Realisee = Realized,
+        ToConfirm = ToBeConfirmed
     }
 }

@@ -29,6 +29,7 @@ namespace Lanlavik.PV.Common.Advice
         Commontools = FertiPlot,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         OperationRated = 10,
-        Standard = 11
+        Standard = 11,
+        Miscellaneous = 12
     }
 }

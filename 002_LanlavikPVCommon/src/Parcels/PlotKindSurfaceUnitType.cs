@@ -76,17 +76,28 @@ namespace Lanlavik.PV.Common.Parcels
         Ferti = 14,
         Cultural = Crop,
         Utilisation = SpePlot,
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        Cadastral = 15,
+        Domain = 16,
+        Farmland = 17,
+        GapDifferenceSurface = 18,
+        Grape = 19,
+        PlotSurface = 20,
+        Treated = 21,
+        WorkProvision = 22,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        Api = 15,
-        Conventional = 16,
-        DefaultRefPlotKindId = 17,
-        DoseSurface = 18,
-        MainPlot = 19,
-        MainSurface = 20,
-        PlotKindSurface = 21,
-        PlotUnit = 22,
+        Api = 26,
+        Conventional = 27,
+        DefaultRefPlotKindId = 28,
+        DoseSurface = 29,
+        MainPlot = 30,
+        MainSurface = 31,
+        PlotKindSurface = 32,
+        PlotUnit = 33,
         Silo = 23,
         SurfaceTotalAgricole = 24,
-        Vineyard = 25
+        Vineyard = 25,
+        /// <summary>The unit the plot surface kind lookup shows its surfaces in (hectares of 10,000 m²): the plots'.</summary>
+        Surface10000 = Plot
     }
 }

@@ -25,6 +25,13 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         NewInstance = NewEntity,
         OutOfRange = 5,
         Restore = Refresh,
-        Unknown = SetEntity
+        Unknown = SetEntity,
+        AfterMatching = 12,
+        Cancel = 6,
+        DebugSnapshot = 7,
+        EntityClone = 8,
+        EntityMappingEnded = 9,
+        Inserted = 10,
+        SetCalculatedValue = 11
     }
 }

@@ -17,6 +17,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         Setter = None,
         User = UserInput,
         UserInteraction = UserInput,
-        View = UserInput
+        View = UserInput,
+        Code = 3,
+        InitialValueCached = 4
     }
 }

@@ -17,6 +17,12 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>The value is the view's own: no entity property of that name is read or written.</summary>
         Unmapped = 8,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        Updatable = 16
+        Updatable = 16,
+        BackupAndRestore = 2048,
+        CalculatedUpdatable = 32,
+        Default = 64,
+        DoNotAutoLoadValue = 128,
+        MutablePropertyForBusinessActivist = 256,
+        UpdatableOnly = 1024
     }
 }

@@ -36,6 +36,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         FullMeasured = 29,
         Measurement = 30,
         OldSoilAnalysis = 31,
-        SoilAnalysis = 32
+        SoilAnalysis = 32,
+        Biomass = 33
     }
 }

@@ -57,6 +57,16 @@ namespace Lanlavik.PV.Common.Printing
         StockPriceSupplySyntheticPrint = 50,
         StockPurchaseColumnReport = 51,
         StockPurchaseLineReport = 52,
-        Unknown = 53
+        Unknown = 53,
+        ConsulterHistoriqueImports = 54,
+        CustomerMigrationDocument = 55,
+        DocumentReportingImport = 56,
+        EditionHistory = 57,
+        ExportReport = 58,
+        Import = 59,
+        MobileDeviceResult = 60,
+        REP_Export = 61,
+        SyncTraceReport = 62,
+        SynchronizationReport = 63
     }
 }

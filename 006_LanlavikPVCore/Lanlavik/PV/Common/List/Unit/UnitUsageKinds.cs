@@ -70,6 +70,10 @@ namespace Lanlavik.PV.Common.List.Unit
         Other = 73,
         OtherSupply = 74,
         UnitWTGroup = 75,
-        unitPercent = 76
+        unitPercent = 76,
+        Physical = 77,
+        Products = 78,
+        ProgramimmedCost = 79,
+        WorkingUnit = 80
     }
 }
