@@ -40,6 +40,25 @@ namespace Lanlavik.PV.Common
             }
         }
 
+        /// <summary>A whole number within the range (bounds included); out of it, the property gets an invalid number error.</summary>
+        public static void CheckIntegerRange(int value, int minValue, int maxValue, object entity, string propertyName, BusinessResult businessResult)
+        {
+            CheckNumberRange(value, minValue, maxValue, entity, propertyName, businessResult);
+        }
+
+        /// <summary>A whole number within the range (bounds included): the result holds, out of it, the message on the
+        /// entity's property at Error level.</summary>
+        public static BusinessResult CheckIntegerRange(int value, int minValue, int maxValue, object entity, string propertyName, string message)
+        {
+            BusinessResult businessResult = new BusinessResult();
+            if (value < minValue || value > maxValue)
+            {
+                businessResult.EntitiesRef[entity].PropertiesRef[propertyName].Violations.Add(BusinessErrorKinds.Rule.InvalidNumber, BusinessViolationLevel.Error, message);
+            }
+
+            return businessResult;
+        }
+
         /// <summary>
         /// Two dates in order: when both are given and the end comes before the start (on the date only; for Before, an
         /// end not after the start), the end date's property gets the message at Error level.

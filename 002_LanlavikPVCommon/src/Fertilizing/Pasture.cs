@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Fertilizing
 {
@@ -17,6 +18,9 @@ namespace Lanlavik.PV.Common.Fertilizing
         public decimal AverageYieldOtherFeeds { get; set; }
 
         public decimal OtherFeedsSurface { get; set; }
+
+        /// <summary>The other feed crops, one by one (the calculator's list; their surfaces and yields make the totals).</summary>
+        public List<OtherFeed> OtherFeeds { get; set; }
 
         public decimal GrasslandSurface { get; set; }
 

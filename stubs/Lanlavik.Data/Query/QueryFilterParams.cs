@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.Data.Query.QueryFilterParams: what the user typed to filter a
-// lookup (the criteria).
+// lookup (the criteria) and the most items it returns.
 namespace Lanlavik.Data.Query
 {
     public class QueryFilterParams
@@ -15,5 +15,8 @@ namespace Lanlavik.Data.Query
         }
 
         public object Criteria { get; set; }
+
+        /// <summary>The most items the filter returns; 0 for no limit (a lookup choosing several items).</summary>
+        public int CountMax { get; set; }
     }
 }

@@ -30,6 +30,10 @@ namespace Lanlavik.Windows.Data
         /// <summary>Whether the items are shown through <see cref="Filter"/>.</summary>
         public bool Filtered { get; set; } = true;
 
+        /// <summary>Whether the current item may be left while its view holds violations (the user moves on and corrects
+        /// it later).</summary>
+        public bool CanNavigateOnError { get; set; }
+
         private IEnumerable<TView> Shown => Filtered && Filter != null ? this.Where(item => Filter(item)) : this;
 
         /// <summary>How many items are shown.</summary>
