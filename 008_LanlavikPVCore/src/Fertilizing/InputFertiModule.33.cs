@@ -32,6 +32,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 	using Lanlavik.Windows.Controls;
 	using Lanlavik.Windows.Lookups;
 	using Lanlavik.Windows.Rights;
+	using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
 
 	/// <summary>
 	/// Vue page d'apport PLObS.

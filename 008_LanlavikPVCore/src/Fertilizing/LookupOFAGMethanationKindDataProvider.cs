@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         protected override IEnumerable<LookupOFAGMethanationKind> LoadEntities(LookupOFAGMethanationKindFilter parameters, Common.LoadingKind loadingKind, out BusinessResult businessResult)
         {
-            var result = ILoadFertilizingServiceProvider.Instance.LoadOFAGMethanationKinds(parameters);
+            var result = Lanlavik.ServiceModel.ServiceProviderHelper<ILoadFertilizingService>.Instance.LoadOFAGMethanationKinds(parameters);
 
             businessResult = new BusinessResult();
             // The service result is merged so its errors reach the caller. The value is returned

@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Core.Supply
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
 
     public class LookupSupplyCategoryView : LookupEntityView<LookupSupplyCategory>
     {

@@ -18,5 +18,16 @@ namespace Lanlavik.PV.Common.Economic.Supply
 
         /// <summary>The farms a purchase farm manages are loaded with it.</summary>
         public bool LoadManagedFarm { get; set; }
+
+        /// <summary>Adds a category whose stock is loaded, with the kind of its supplies (national or the farm groups' own).</summary>
+        public void Add(Lanlavik.PV.Common.Supply.SupplyCategories supplyCategory, Lanlavik.PV.Common.Supply.SupplyDataKinds supplyDataKinds)
+        {
+            if (Categories == null)
+            {
+                Categories = new List<Category>();
+            }
+
+            Categories.Add(new Category { SupplyCategory = supplyCategory, SupplyDataKinds = supplyDataKinds });
+        }
     }
 }

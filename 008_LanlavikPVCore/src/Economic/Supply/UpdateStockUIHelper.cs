@@ -334,7 +334,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <summary>
         /// Refresh for new stock transfer invoices, reporting the supplies of their lines.
         /// </summary>
-        public static void AddedTransferInvoices(List<TransferInvoice> added, ObjectContext context)
+        public static void AddedTransferInvoices(List<Lanlavik.PV.Common.Economic.Supply.TransferInvoice.TransferInvoice> added, ObjectContext context)
         {
             if (!IsStockOpen)
                 return;
@@ -366,7 +366,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// <summary>
         /// Refresh for deleted transfer invoices; invoices with null lines add nothing.
         /// </summary>
-        internal static void DeletedTransferInvoices(IList<TransferInvoice> deletedEntities, ObjectContext context)
+        internal static void DeletedTransferInvoices(IList<Lanlavik.PV.Common.Economic.Supply.TransferInvoice.TransferInvoice> deletedEntities, ObjectContext context)
         {
             if (!IsStockOpen)
                 return;

@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
     using Lanlavik.Rights;
     // Windows.Rights
     using Lanlavik.Windows.Rights;
+    using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
     // PV.Common.Right
     using Lanlavik.PV.Common.Right;
     // PV.Common.Settings

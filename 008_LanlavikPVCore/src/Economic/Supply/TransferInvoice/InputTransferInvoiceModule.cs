@@ -30,6 +30,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Lookups.Internal;
     using Lanlavik.Windows.Rights;
+    using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
     using LookupFarmFilterView = Lanlavik.PV.Core.Third.Farm.InputFarm.LookupFarmFilterView;
     using LookupFarmView = Lanlavik.PV.Core.Third.Farm.InputFarm.LookupFarmView;
 
