@@ -40,6 +40,25 @@ namespace Lanlavik.PV.Common
             }
         }
 
+        /// <summary>A whole number within the range (bounds included); out of it, the property gets an invalid number error.</summary>
+        public static void CheckIntegerRange(int value, int minValue, int maxValue, object entity, string propertyName, BusinessResult businessResult)
+        {
+            CheckNumberRange(value, minValue, maxValue, entity, propertyName, businessResult);
+        }
+
+        /// <summary>A whole number within the range (bounds included): the result holds, out of it, the message on the
+        /// entity's property at Error level.</summary>
+        public static BusinessResult CheckIntegerRange(int value, int minValue, int maxValue, object entity, string propertyName, string message)
+        {
+            BusinessResult businessResult = new BusinessResult();
+            if (value < minValue || value > maxValue)
+            {
+                businessResult.EntitiesRef[entity].PropertiesRef[propertyName].Violations.Add(BusinessErrorKinds.Rule.InvalidNumber, BusinessViolationLevel.Error, message);
+            }
+
+            return businessResult;
+        }
+
         /// <summary>
         /// A number within bounds that may be missing (a null bound sets no limit), as a characteristic's value is checked:
         /// the result holds, when the value is out of them, a violation on the entity's property, of kind InvalidNumber, whose

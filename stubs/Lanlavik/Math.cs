@@ -53,6 +53,7 @@ namespace Lanlavik
         // they mean, or numbers chosen past the others)
             Arithmetic = Nearest,
             ToNearest = Nearest
+            Round = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -58,6 +58,48 @@ namespace Lanlavik.PV.Common.Settings
             return clone;
         }
 
+        /// <summary>Exactly one farm group is selected.</summary>
+        public bool HaveOnlyOneFarmGroup
+        {
+            get { return FarmGroupIds != null && FarmGroupIds.Count == 1; }
+        }
+
+        /// <summary>The farm of the filter when exactly one is chosen; Guid.Empty otherwise.</summary>
+        public Guid GetDefaultFarmId()
+        {
+            return DefaultFilterSettingsHelper.GetDefaultFarmId(this);
+        }
+
+        /// <summary>Makes the farm the only one of the filter (nothing done for an empty id).</summary>
+        public void SetDefaultFarmId(Guid farmId)
+        {
+            if (farmId != Guid.Empty)
+            {
+                FarmIds = new List<Guid> { farmId };
+            }
+        }
+
+        /// <summary>Takes the values of another filter (lists of its own); nothing done from no filter.</summary>
+        public void Copy(DefaultFilterSettings source)
+        {
+            if (source == null)
+            {
+                return;
+            }
+
+            ThirdId = source.ThirdId;
+            IsShowOnLoad = source.IsShowOnLoad;
+            IsSettingsAlwaysUpdated = source.IsSettingsAlwaysUpdated;
+            StartingScreen = source.StartingScreen;
+            HarvestYearId = source.HarvestYearId;
+            FarmIds = source.FarmIds?.ToList();
+            FarmGroupIds = source.FarmGroupIds?.ToList();
+            CompanyIds = source.CompanyIds?.ToList();
+            MobileOnlyOADCustomerId = source.MobileOnlyOADCustomerId;
+            MobileOnlyCustomerId = source.MobileOnlyCustomerId;
+            DisplayOnlyVisibleInList = source.DisplayOnlyVisibleInList;
+        }
+
         /// <summary>True when both filters keep the same data: the same harvest year and the same farms, farm groups and
         /// companies (in any order; a null list is an empty one). Two nulls are equal, a null and a filter are not.</summary>
         public static bool AreEquals(DefaultFilterSettings first, DefaultFilterSettings second)

@@ -7,6 +7,7 @@ namespace Lanlavik.PV.Common.Harvest
     /// a harvest year and farm groups, botanical species, kinds, visible and hidden ones (both shown by default).</summary>
     public class LookupHarvestFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
+
         /// <summary>Only the harvests of the actions of the harvest year and farm groups.</summary>
         public bool UsedActionOnly { get; set; }
 

@@ -26,8 +26,6 @@ namespace Lanlavik.PV.Common.Equipment
         /// <summary>How the lookup is used.</summary>
         public Lanlavik.PV.Common.Lookup.InputKinds InputKind { get; set; }
 
-        /// <summary>The lookup's filter may be used.</summary>
-        public bool IsFilterEnable { get; set; }
 
         /// <summary>The lookup's filter panel is shown.</summary>
         public bool? IsFilterShown { get; set; }

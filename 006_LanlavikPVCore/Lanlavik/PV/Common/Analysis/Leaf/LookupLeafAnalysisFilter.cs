@@ -14,11 +14,7 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
 
         public bool ShowHidden { get; set; } = true;
 
-        /// <summary>Text the name contains; null for any.</summary>
-        public string FilterValue { get; set; }
 
-        /// <summary>How much of each analysis is loaded (its key, a few or many columns).</summary>
-        public LoadingLevel LoadingLevel { get; set; }
         /// <summary>Analyses never shown.</summary>
         public HashSet<Guid> ToHide { get; set; }
 

@@ -10,11 +10,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public bool IsOnlyNameDisplayed { get; set; }
 
-        /// <summary>A referential item may be copied into the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
 
-        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
-        public bool IsFilterEnable { get; set; }
 
         /// <summary>The solid manure SPE surfaces are managed (the plot settings say so).</summary>
         public bool IsSPEManureManaged { get; set; }

@@ -11,7 +11,5 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
         /// <summary>The animal categories already chosen.</summary>
         public HashSet<Guid> AffectedAnimalCategoryIds { get; set; }
 
-        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
-        public bool IsFilterEnable { get; set; }
     }
 }

@@ -26,13 +26,9 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public bool IsFertiPlotCrop { get; set; }
 
-        /// <summary>True when a referential crop picked may be added to the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
 
         /// <summary>The crops the lookup does not show (those already chosen elsewhere).</summary>
         public List<Guid> NotDisplayedCropIds { get; set; }
 
-        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
-        public bool IsFilterEnable { get; set; }
     }
 }

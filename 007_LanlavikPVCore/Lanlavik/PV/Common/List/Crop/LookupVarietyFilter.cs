@@ -36,6 +36,5 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public List<Guid> FarmGroupIds { get; set; }
 
-        public bool CanCreateUserDataFromReferential { get; set; }
     }
 }

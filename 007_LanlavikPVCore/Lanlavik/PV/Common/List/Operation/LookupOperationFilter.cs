@@ -26,10 +26,6 @@ namespace Lanlavik.PV.Common.List.Operation
         /// <summary>The number of items loaded is limited by the threshold.</summary>
         public bool RespectThreshold { get; set; }
 
-        /// <summary>A referential item may be copied into the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
 
-        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
-        public bool IsFilterEnable { get; set; }
     }
 }

@@ -36,10 +36,6 @@ namespace Lanlavik.PV.Common.List.Target
         /// <summary>The lookup is opened in a modal window.</summary>
         public bool IsOpenInModalMode { get; set; }
 
-        /// <summary>The lookup's filter may be used.</summary>
-        public bool IsFilterEnable { get; set; }
 
-        /// <summary>A target of the referential may be copied into the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
     }
 }

@@ -14,10 +14,6 @@ namespace Lanlavik.PV.Common.List.Target
         /// <summary>The targets already chosen.</summary>
         public HashSet<Guid> SelectedLookupTargetIds { get; set; }
 
-        /// <summary>A target of the referential may be copied into the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
 
-        /// <summary>The lookup's filter may be used (the item edited is no national one).</summary>
-        public bool IsFilterEnable { get; set; }
     }
 }

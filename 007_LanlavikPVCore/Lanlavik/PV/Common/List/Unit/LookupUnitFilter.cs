@@ -30,5 +30,9 @@ namespace Lanlavik.PV.Common.List.Unit
 
         /// <summary>The kind of supply unit asked (purchase, supply, unit).</summary>
         public Lanlavik.PV.Common.Supply.SupplyUnitKind SupplyUnitKind { get; set; }
+    
+
+        /// <summary>Most items the lookup's extended selection may hold; null for no limit.</summary>
+        public int? FilterExtendedSelectionCountMax { get; set; }
     }
 }
