@@ -34,5 +34,9 @@ namespace Lanlavik.PV.Common.Import
         public List<TargetRecognition> RecoTargets { get; set; } = new List<TargetRecognition>();
 
         public List<UnitRecognition> RecoUnits { get; set; } = new List<UnitRecognition>();
+
+        public List<EquipmentRecognition> RecoEquipments { get; set; } = new List<EquipmentRecognition>();
+
+        public List<FarmLaborRecognition> RecoFarmLabors { get; set; } = new List<FarmLaborRecognition>();
     }
 }

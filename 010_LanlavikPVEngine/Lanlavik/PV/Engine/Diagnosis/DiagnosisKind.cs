@@ -126,6 +126,28 @@ namespace Lanlavik.PV.Engine.Diagnosis
         [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
         SupplyOnActionConsistency = 1L << 52,
         [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
-        Supply = 1L << 53
+        Supply = 1L << 53,
+        // The checks the export and the ferti screens name: the data a crop season's diagnosis needs (plots, islets, their
+        // geometries, the FarmStar data), the effective dose, the negative cut and the potassium stock.
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NoDataPlotCropSeasonForCropSeasonDiagnosed = 1L << 54,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NoDataPlotCropSeasonGeometryForCropSeasonDiagnosed = 1L << 55,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NoDataIsletCropSeasonForCropSeasonDiagnosed = 1L << 56,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NoDataIsletCropSeasonGeometryForCropSeasonDiagnosed = 1L << 57,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NoDataFarmStarForCropSeasonDiagnosed = 1L << 58,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        EffectiveDoseAndCoeff = 1L << 59,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NegativeCut = 1L << 60,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        StockPotassium = 1L << 61,
+        /// <summary>The supply check on an action (the supply screens' name of <see cref="SupplyOnActionConsistency"/>).</summary>
+        SupplyOnActionConsistencyCheck = SupplyOnActionConsistency,
+        /// <summary>No check named.</summary>
+        Unspecified = None
     }
 }
