@@ -30,6 +30,8 @@ namespace Lanlavik.PV.Common
         /// <summary>The agricultural thirds (the initialisation gives the main company its companies with it); number and code chosen.</summary>
         [EnumValueDescription("AGRITHIRD", "AgriThird")]
         AGRITHIRD = 512,
-        ServerEngine = 1024
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        EquipmentModule = 1024,
+        ServerEngine = 2048
     }
 }

@@ -42,11 +42,21 @@ namespace Lanlavik.PV.Common
         ApplicationFarmer = 20,
         /// <summary>The default filter's name of the mobile mode: its farm groups are those of the synchronisation basket.</summary>
         Organic = Mobile,
-        EndConsumerToESN = 21,
-        ExportFarm = 22,
-        InResynchronization = 23,
-        Local = 24,
-        Manager = 25,
-        MobilityTempVol = 26
+        // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
+        Direct = 21,
+        ExternalMobility = 22,
+        PrescriptionCreationAtHome = 23,
+        READONLY = ReadOnly,
+        ReadOnly = 24,
+        TransitionOff = 25,
+        TransitionOn = 26,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Client = 27,
+        EndConsumerToESN = 28,
+        ExportFarm = 29,
+        InResynchronization = 30,
+        Local = 31,
+        Manager = 32,
+        MobilityTempVol = 33
     }
 }

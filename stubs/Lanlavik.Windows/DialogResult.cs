@@ -13,6 +13,13 @@ namespace Lanlavik.Windows
         Yes = 5,
         YES = Yes,
         No = 6,
-        Custom = 7
+        // The ferti, equipment and farm-labour dialogs' results: validated (Valid, ClickOk_UpdateResult) and their own.
+        ClickOk_UpdateResult = OK,
+        Duplication = 7,
+        Error = 8,
+        Retry = 9,
+        Valid = OK,
+        YesToAll = 10,
+        Custom = 11
     }
 }

@@ -32,6 +32,12 @@ namespace Lanlavik
             ROUND_HALF_UP = Nearest,
             /// <summary>The standard rounding: half away from zero (the Nearest rounding).</summary>
             Standard = Nearest,
+            /// <summary>The first kind, the usual rounding (the Nearest rounding).</summary>
+            FIRST = Nearest,
+            /// <summary>The default rounding (the Nearest rounding).</summary>
+            Default = Nearest,
+            /// <summary>Towards the nearest value, half away from zero (the Nearest rounding).</summary>
+            TowardsNearest = Nearest,
             /// <summary>To the closest value, half away from zero (the Nearest rounding).</summary>
             Closest = Nearest,
             /// <summary>The usual rounding everywhere: half away from zero (the Nearest rounding).</summary>
@@ -39,7 +45,11 @@ namespace Lanlavik
             /// <summary>The default rounding the quantities of an action's supports are compared with (the Nearest rounding).</summary>
             Initial = Nearest,
         ToEven = 4,
-        Library = ToEven
+        Library = ToEven,
+            // The ferti result views' names of the usual rounding (half away from zero).
+            HalfUp = Nearest,
+            MidpointRounding = Nearest,
+            ToNearest = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>
@@ -71,6 +81,9 @@ namespace Lanlavik
         {
             return (double)Round(kind, (decimal)value, decimals);
         }
+
+        /// <summary>Whether the two values differ by no more than epsilon.</summary>
+        public static bool AreClose(double first, double second, double epsilon) => System.Math.Abs(first - second) <= epsilon;
 
         public static int Max(int first, int second) => System.Math.Max(first, second);
         public static int Min(int first, int second) => System.Math.Min(first, second);

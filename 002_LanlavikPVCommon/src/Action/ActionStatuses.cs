@@ -110,19 +110,27 @@ namespace Lanlavik.PV.Common.Action
         InProgress = ONGOING,
         /// <summary>The planned actions confirmed as done: the import recomputes the ferti calendar of realised actions.</summary>
         PlanificationConfirmedDone = Realized,
-        Abandon = 8192,
-        Advice = 16384,
-        COMPLETED_REALIZED = 32768,
-        Conseille = 65536,
-        Demand = 131072,
-        New = 262144,
-        NonRealise = 524288,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Computed = 8192,
+        Initialized = 16384,
+        NotYetTaken = 32768,
+        Predicted = 65536,
+        SupplyCount = 131072,
+        // The import, action and mobility screens' names of the same statuses (Abandon the lost one, Demand, New and
+        // NotAdvised states of their own: the next free bits).
+        Abandon = Lost,
+        Advice = Advised,
+        COMPLETED_REALIZED = Realized,
+        Conseille = Advised,
+        Demand = 262144,
+        New = 524288,
+        NonRealise = Planned,
         NotAdvised = 1048576,
-        NotStarted = 2097152,
-        OnGoing = 4194304,
-        Prevu = 8388608,
-        Realise = 16777216,
-        Realisee = 33554432,
-        ToConfirm = 67108864
+        NotStarted = Planned,
+        OnGoing = ONGOING,
+        Prevu = Planned,
+        Realise = Realized,
+        Realisee = Realized,
+        ToConfirm = ToBeConfirmed
     }
 }

@@ -27,6 +27,9 @@ namespace Lanlavik.PV.Common.Advice
         Electronic = FertiPlot,
         /// <summary>The fertilizing advice the plot merge checks closed before it saves the merged ferti plots.</summary>
         Commontools = FertiPlot,
-        Miscellaneous = 10
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        OperationRated = 10,
+        Standard = 11,
+        Miscellaneous = 12
     }
 }

@@ -17,6 +17,10 @@ namespace Lanlavik.PV.Common.Loader
         Paginated,
         /// <summary>The actions' own loading (the plot generation's retake of the actions); number past the others.</summary>
         Action = 5,
-        Synchronous = 6
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        AllDatas = 6,
+        ByPage = 7,
+        View = 8,
+        Synchronous = 9
     }
 }

@@ -39,7 +39,9 @@ namespace Lanlavik.PV.Common.Third
         EFFLUENT_PRODUCER_RECEIVER = ProducerReceiverManure,
         /// <summary>A producer and receiver of effluents (a land lender of spreading units).</summary>
         is_effluent_producer_receiver = ProducerReceiverManure,
-        Agent = 65536,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Undefined = 65536,
+        Agent = 67108864,
         ExternalContact = 131072,
         IsLaboratory = 262144,
         IsOwner = 524288,

@@ -128,7 +128,13 @@ namespace Lanlavik.PV.Common.Threshold
         /// <summary>The most imports, and the most exports, loaded at once (the import DAL's thresholds); numbers chosen.</summary>
         ImportNbMax = 75,
         ExportList = 76,
-        DataSync = 81,
-        PV = 82
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        CountAndSumStock = 81,
+        InputActiveSubstanceLookup = 82,
+        LookupSupplyMaximumValue = 83,
+        PhytoCompositionsFromNationalPhytosCreationNumberPerRound = 84,
+        PhytoInput = 85,
+        DataSync = 86,
+        PV = 87
     }
 }

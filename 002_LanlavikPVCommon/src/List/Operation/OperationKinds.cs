@@ -32,8 +32,11 @@ namespace Lanlavik.PV.Common.List.Operation
         ManualAction = 13,
         MineralDispersion = SupplyApplication,
         OrganicDispersion = SupplyApplication,
-        APD = 15,
-        ApplyFertilizerProduct = 16,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Action = 15,
+        Intake = 16,
+        APD = 38,
+        ApplyFertilizerProduct = 39,
         ApplySoilMulcher = 17,
         Chaulage = 18,
         Chopping = 19,

@@ -16,12 +16,13 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         Virtual = 4,
         /// <summary>The value is the view's own: no entity property of that name is read or written.</summary>
         Unmapped = 8,
-        BackupAndRestore = 16,
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Updatable = 16,
+        BackupAndRestore = 2048,
         CalculatedUpdatable = 32,
         Default = 64,
         DoNotAutoLoadValue = 128,
         MutablePropertyForBusinessActivist = 256,
-        Updatable = 512,
         UpdatableOnly = 1024
     }
 }

@@ -21,11 +21,17 @@ namespace Lanlavik.PV.Common
         Nothing = None,
         /// <summary>The company changed (the farm lookups start again from the server).</summary>
         CompanyChange = 11,
-        ActionDeleted = 12,
-        Change = 13,
-        EntityAdd = 14,
-        EntityChange = 15,
-        Local = 16,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        All = 12,
+        Create = 13,
+        Creation = 14,
+        Input = 15,
+        Modification = 16,
+        ActionDeleted = 20,
+        Change = 21,
+        EntityAdd = 22,
+        EntityChange = 23,
+        Local = 24,
         New = 17,
         Refresh = 18,
         Reset = 19

@@ -17,10 +17,11 @@ namespace Lanlavik.PV.Engine.Diagnosis
         InformativeAlert = 8,
         /// <summary>A decision-tool finding on the farm rather than on a plot field.</summary>
         Farm = 9,
-        Attention = 10,
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        None = 10,
+        Attention = 15,
         DiagnosticVisitUnAchieved = 11,
         DiagnosticVisitUnvalidated = 12,
-        None = 13,
         True = 14
     }
 }

@@ -127,24 +127,21 @@ namespace Lanlavik.PV.Engine.Diagnosis
         SupplyOnActionConsistency = 1L << 52,
         [MasterEnumValue(DiagnosisCategory.SupplyApproval)]
         Supply = 1L << 53,
-        // The checks the export and the ferti screens name: the data a crop season's diagnosis needs (plots, islets, their
-        // geometries, the FarmStar data), the effective dose, the negative cut and the potassium stock.
+        // Names the supply, fertilizing and economic screens use; the next free bits.
+        Empty = 18014398509481984,
+        ExportEgaFarmstar = 36028797018963968,
+        F_FERTI_OAD_INVALID = 72057594037927936,
+        NManureSpecifications = 144115188075855872,
+        Nf = 288230376151711744,
+        Oad = 576460752303423488,
+        Specification = 1152921504606846976,
+        SpecificationByFertiplot = 2305843009213693952,
+        // The ferti checks the action module names: the effective dose and the negative cut (the last two bits); the
+        // supply screens' name of the supply check on an action, and no check.
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        NoDataPlotCropSeasonForCropSeasonDiagnosed = 1L << 54,
+        EffectiveDoseAndCoeff = 1L << 62,
         [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        NoDataPlotCropSeasonGeometryForCropSeasonDiagnosed = 1L << 55,
-        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        NoDataIsletCropSeasonForCropSeasonDiagnosed = 1L << 56,
-        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        NoDataIsletCropSeasonGeometryForCropSeasonDiagnosed = 1L << 57,
-        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        NoDataFarmStarForCropSeasonDiagnosed = 1L << 58,
-        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        EffectiveDoseAndCoeff = 1L << 59,
-        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        NegativeCut = 1L << 60,
-        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
-        StockPotassium = 1L << 61,
+        NegativeCut = 1L << 63,
         /// <summary>The supply check on an action (the supply screens' name of <see cref="SupplyOnActionConsistency"/>).</summary>
         SupplyOnActionConsistencyCheck = SupplyOnActionConsistency,
         /// <summary>No check named.</summary>

@@ -58,9 +58,22 @@ namespace Lanlavik.PV.Common.List.Unit
         PlotPlantProduction = ReferenceProductUnit,
         UsedUnit = ReferenceProductUnit,
         Plot = Field,
-        Physical = 65,
-        Products = 66,
-        ProgramimmedCost = 67,
-        WorkingUnit = 68
+        // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
+        Analysis = 65,
+        AnalysisUnit = 66,
+        Crops = 67,
+        Dose = 68,
+        FOR_SURFACE = 69,
+        Harvest = 70,
+        Manual = 71,
+        MissionBook = 72,
+        Other = 73,
+        OtherSupply = 74,
+        UnitWTGroup = 75,
+        unitPercent = 76,
+        Physical = 77,
+        Products = 78,
+        ProgramimmedCost = 79,
+        WorkingUnit = 80
     }
 }
