@@ -131,6 +131,8 @@ namespace Lanlavik.PV.Common.Action
         Prevu = Planned,
         Realise = Realized,
         Realisee = Realized,
-        ToConfirm = ToBeConfirmed
+        ToConfirm = ToBeConfirmed,
+        /// <summary>The advised actions still to be carried out (the action filter's advised status).</summary>
+        Stillto_be_advise = Advised
     }
 }

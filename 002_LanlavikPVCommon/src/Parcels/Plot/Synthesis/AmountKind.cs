@@ -24,6 +24,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         Plot = 11,
         ThousandFoot = 12,
         Total = 13,
-        Yield = 14
+        Yield = 14,
+        None = Undefined,
+        TotalPerHa = 15,
+        TotalHarvestedPerHa = 16,
+        MaterialTotalCostPerHa = 17
     }
 }
