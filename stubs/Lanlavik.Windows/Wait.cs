@@ -50,6 +50,19 @@ namespace Lanlavik
             _started = true;
         }
 
+        /// <summary>Starts the wait shown in that mode: maximumStep steps, under that title, with that status.</summary>
+        public void Start(WaitDialogMode mode, WaitOptions options, int maximumStep, string title, object status)
+        {
+            _service?.Start(mode, options, maximumStep, title, status);
+            _started = true;
+        }
+
+        /// <summary>Whether this wait is under way (started and not stopped).</summary>
+        public bool Active => _started;
+
+        /// <summary>Moves on one step.</summary>
+        public void ProgressOne() => _service?.ProgressOne();
+
         /// <summary>Ends the wait.</summary>
         public void Stop()
         {

@@ -135,6 +135,16 @@ namespace Lanlavik.PV.Engine.Diagnosis
         Nf = 288230376151711744,
         Oad = 576460752303423488,
         Specification = 1152921504606846976,
-        SpecificationByFertiplot = 2305843009213693952
+        SpecificationByFertiplot = 2305843009213693952,
+        // The ferti checks the action module names: the effective dose and the negative cut (the last two bits); the
+        // supply screens' name of the supply check on an action, and no check.
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        EffectiveDoseAndCoeff = 1L << 62,
+        [MasterEnumValue(DiagnosisCategory.Fertilizing)]
+        NegativeCut = 1L << 63,
+        /// <summary>The supply check on an action (the supply screens' name of <see cref="SupplyOnActionConsistency"/>).</summary>
+        SupplyOnActionConsistencyCheck = SupplyOnActionConsistency,
+        /// <summary>No check named.</summary>
+        Unspecified = None
     }
 }
