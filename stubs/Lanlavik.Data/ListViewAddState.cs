@@ -10,6 +10,9 @@ namespace Lanlavik.Data
         MovePosition = 3,
         /// <summary>Added while the list is being filled: the item stays in its adding edit until the list's
         /// ForceEndEditOnAdding.</summary>
-        Adding = 4
+        Adding = 4,
+        // An item added as the copy of another, an item added while the list is updated (numbers chosen past the others)
+        Duplicate = 5,
+        Updating = 6
     }
 }

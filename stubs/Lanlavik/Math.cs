@@ -52,7 +52,7 @@ namespace Lanlavik
             // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
             Arithmetic = Nearest,
-            ToNearest = Nearest
+            ToNearest = Nearest,
             Round = Nearest
     }
 

@@ -122,14 +122,6 @@ namespace Lanlavik.Windows.Data
             if (CurrentPosition >= 0 && CurrentPosition < Count)
                 RemoveAt(CurrentPosition);
         }
-        {
-            Type viewType = typeof(TView);
-            while (viewType != null && !(viewType.IsGenericType && viewType.GetGenericTypeDefinition() == typeof(Internal.ViewBase<>)))
-                viewType = viewType.BaseType;
-            object newEntity = Activator.CreateInstance(viewType.GetGenericArguments()[0]);
-            viewType.GetMethod("BeginAdd").Invoke(view, new[] { newEntity });
-            MoveCurrentToLast();
-        }
 
         /// <summary>Adds the view of the entity without changing the current item.</summary>
         public int AddEntityWithoutMove(object entity) => AddEntity(entity, ListViewAddState.None);

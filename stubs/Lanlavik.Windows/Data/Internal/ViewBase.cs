@@ -195,9 +195,6 @@ namespace Lanlavik.Windows.Data.Internal
             IsCancelingEdit = false;
         }
 
-        /// <summary>Announces every property of the view again (the controls bound to it read them anew).</summary>
-        public void Refresh() => RaisePropertyChanged(null);
-
         /// <summary>Keeps the violations of a check for display. True when it holds no error.</summary>
         public bool CheckBusinessResult(BusinessResult businessResult)
         {

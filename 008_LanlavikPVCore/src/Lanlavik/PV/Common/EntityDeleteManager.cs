@@ -151,13 +151,6 @@ namespace Lanlavik.PV.Common
             }
         }
 
-        /// <summary>Keeps an entity out of the deletion (one the user may not delete): it leaves the module's deleted
-        /// entities, so the module saves it as it stands.</summary>
-        protected void RemoveEntityFromDeletedEntities(TEntity entity)
-        {
-            _module?.DeletedEntities.Remove(entity);
-        }
-
         protected T InstanceFor<T>(ObjectDescription<T> description) where T : class => _module.InstanceFor(description);
     }
 }
