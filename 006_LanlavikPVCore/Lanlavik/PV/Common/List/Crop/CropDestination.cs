@@ -27,14 +27,14 @@ namespace Lanlavik.PV.Common.List.Crop
         LatePasture = 18,
         ExclusiveMowedMeadow = 19,
         Grazing = 20,
-        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
-        // they mean, or numbers chosen past the others)
-        Ensiled = ExploitationInSilage,
+        // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (numbers chosen past
+        // the others: each destination is a value of its own, as the crop exports list one entry a value)
+        Ensiled = 25,
         EnsiledExportedGrass = 21,
-        Grazed = ExploitationByGrazing,
-        GreenCut = ExploitationByGreenMowing,
+        Grazed = 26,
+        GreenCut = 27,
         Ground = 22,
-        IntensiveGrazing = ExploitationByIntensiveGrazing,
+        IntensiveGrazing = 28,
         MungEarly = 23,
         MungLate = 24
     }

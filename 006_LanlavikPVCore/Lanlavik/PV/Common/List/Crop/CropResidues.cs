@@ -15,9 +15,9 @@ namespace Lanlavik.PV.Common.List.Crop
         Residus = 9,
         Void = 10,
         Ingested = 11,
-        // Names the crop screens give: the residue row (Residue, Stray: its residue value and straw exports), the straw row and the exported straw one (numbers chosen past the others)
+        // Names the crop screens give: the residue row (Residue; Stray, a value of its own, as the residues list one entry a value), the straw row and the exported straw one (numbers chosen past the others)
         Residue = 12,
-        Stray = Residue,
+        Stray = 15,
         Straw = 13,
         StrawExported = 14
     }
