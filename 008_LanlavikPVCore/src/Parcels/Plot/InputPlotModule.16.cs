@@ -21,11 +21,12 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
-using Right = Lanlavik.Rights.RightType;
 using Lanlavik.Progiciel.ServiceModel;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Right = Lanlavik.Rights.RightType;
+
     public partial class InputPlotModule : PVModule<Common.Parcels.Plot.Plot, InputPlot.PlotView>, IEnvironmentInfo, Lanlavik.PV.Core.Action.IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, Lanlavik.PV.Core.Parcels.Plot.InputPlot.PlotView>
     {
         private void PlotViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.Parcels.Plot.Plot, InputPlot.PlotView> e)

@@ -42,7 +42,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot {
 	/// <summary>
 	/// Lotissement
 	/// </summary>
-	[Guid("60578A12-DF04-46DC-B499-9B0D34C3A8DD")]
 	public partial class InputPlotModule : PVModule<Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>
 	{
 	

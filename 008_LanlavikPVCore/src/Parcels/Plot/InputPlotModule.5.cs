@@ -12,7 +12,6 @@ using System.Windows;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    [System.Runtime.InteropServices.Guid("60578A12-DF04-46DC-B499-9B0D34C3A8DD")]
 	public partial class InputPlotModule : PVModule<Common.Parcels.Plot.Plot, PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Common.Parcels.Plot.Plot, PlotView>
 	{
         /// <summary>
