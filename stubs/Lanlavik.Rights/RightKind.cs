@@ -74,6 +74,13 @@ namespace Lanlavik.Rights
         Undefined = NoRight,
         Right_Create = 128,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        Invoicing = 268435456
+        Invoicing = 268435456,
+        // The map and plot screens' names: exporting, importing and allocating the objects of a function (the next free
+        // bits), editing (modifying) them.
+        Export = 512,
+        Exporting = Export,
+        Import = 1024,
+        Allocate = 2048,
+        Editing = Modification
     }
 }

@@ -50,6 +50,13 @@ namespace Lanlavik.PV.Common.Right
         ModuleAll = 13,
 
         /// <summary>The plot copy's name of the administrator's level: the domain's, with no farm group.</summary>
-        Admin = Domain
+        Admin = Domain,
+
+        // The map screens' names of the sheets their objects' rights link to: the islets' (Island), the linear objects'
+        // and the cadastral plots' (numbers chosen), and the team's (the farm group's, where the transverse objects stand).
+        Island = Islet,
+        Linear = 14,
+        CadastralPlot = 15,
+        Team = FarmGroup
     }
 }

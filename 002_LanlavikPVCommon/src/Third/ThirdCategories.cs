@@ -36,6 +36,12 @@ namespace Lanlavik.PV.Common.Third
         LaborExternal = ExternalThird,
         Organization = 131072,
         Role = 262144,
-        WorkProvider = CompanyLabor
+        WorkProvider = CompanyLabor,
+        // The Parcels screens' names: every category (Tous), a natural person and an advisor (the next free bits), the
+        // agricultural technician (the technician specialist).
+        Tous = All,
+        Natural = 524288,
+        Advisor = 1048576,
+        AgriTechnician = TechnicianSpecialist
     }
 }

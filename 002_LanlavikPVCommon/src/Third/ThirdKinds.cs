@@ -56,6 +56,11 @@ namespace Lanlavik.PV.Common.Third
         EffluentProducerReceiver = ProducerReceiverManure,
         LaboratoryThird = Laboratory,
         Natural = 134217728,
-        Unspecified = None
+        Unspecified = None,
+        // The Parcels screens' names: the farmer who works a cadastral plot (Exploitant) and a kind the user picks
+        // (Custom), the next free bits; any third outside the farm (Third).
+        Exploitant = 268435456,
+        Custom = 536870912,
+        Third = ExternalThird
     }
 }

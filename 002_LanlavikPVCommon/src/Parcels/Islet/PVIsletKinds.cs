@@ -51,6 +51,12 @@ namespace Lanlavik.PV.Common.Parcels.Islet
         ALRARIXIslet = Alrarix,
         Map = NoIsletCode,
         Deleted = 128,
-        PVPasDilot = 256
+        PVPasDilot = 256,
+        // The islet screen's names: a core islet (the standard one), a sketch (a trace drawn by hand, not projected; the
+        // next bit), both of them (the widest filter), and the islet a plot's lookup creates (standard).
+        Core = Main,
+        Sketch = 512,
+        Both = Core | Sketch,
+        PlotIslet = Main
     }
 }

@@ -25,6 +25,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     public partial class InputPlotModule : PVModule<Common.Parcels.Plot.Plot, InputPlot.PlotView>, IEnvironmentInfo, Action.IActionModal<InputPlotModule, Common.Parcels.Plot.Plot, InputPlot.PlotView>
     {
         /// <summary>
+        /// Set while the module itself switches the kinds of a main and a secondary plot (the kind change checks are
+        /// then skipped).
+        /// </summary>
+        private bool IsPVPlotKindChanging { get; set; }
+
+        /// <summary>
         /// Rules for a kind change made through the editor: only a change to Main may go ahead, and
         /// the new main may not be smaller than the current main.
         /// </summary>

@@ -29,6 +29,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
     public partial class InputPlotModule : PVModule<Common.Parcels.Plot.Plot, InputPlot.PlotView>, IEnvironmentInfo, Lanlavik.PV.Core.Action.IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, Lanlavik.PV.Core.Parcels.Plot.InputPlot.PlotView>
     {
+        /// <summary>
+        /// The kind of plot the next add creates, set just before an add or insert and put back to None after it.
+        /// </summary>
+        private PVPlotKinds PVPlotKindToAdd { get; set; }
+
         private void PlotViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.Parcels.Plot.Plot, InputPlot.PlotView> e)
         {
             if (e.EntityView.PlotCrop != null)

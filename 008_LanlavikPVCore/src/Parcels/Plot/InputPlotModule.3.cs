@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.ComponentModel;
@@ -35,7 +37,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // would affect all open screens of this type.
             IsGroupedWithTotals = true;
             // Each key is a property path, built from the view's property names with nameof, so
-            // renaming a property on PlotSurfaces or PlotSPESpreadingSurface updates the path at
+            // renaming a property on PlotSurfacesView or PlotSPESpreadingSurfaceView updates the path at
             // compile time. For example, the first key is "PlotSurfaces.SurfaceForGroup" and the
             // fourth is "PlotSurfaces.PlotSPESpreadingSurfaces[0].SpreadingSurfaceForGroup". The
             // numeric indexes [0], [1] and [2] are plain text that the compiler does not check, so
@@ -47,16 +49,16 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // TypeInitializationException.
             GroupNameTotals = new()
             {
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.SurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlanSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.SurfaceUnitSymbolValue)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlotSPESpreadingSurfaces)}[0].{nameof(PlotSPESpreadingSurface.SpreadingSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlotSPESpreadingSurfaces)}[0].{nameof(PlotSPESpreadingSurface.ExcludedSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlotSPESpreadingSurfaces)}[1].{nameof(PlotSPESpreadingSurface.SpreadingSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlotSPESpreadingSurfaces)}[1].{nameof(PlotSPESpreadingSurface.ExcludedSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlotSPESpreadingSurfaces)}[2].{nameof(PlotSPESpreadingSurface.SpreadingSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.PlotSPESpreadingSurfaces)}[2].{nameof(PlotSPESpreadingSurface.ExcludedSurfaceForGroup)}", "" },
-                { $"{nameof(PlotSurfaces)}.{nameof(PlotSurfaces.NonSpreadingSurfaceForGroup)}", "" }
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.SurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlanSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.SurfaceUnitSymbolValue)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlotSPESpreadingSurfaces)}[0].{nameof(PlotSPESpreadingSurfaceView.SpreadingSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlotSPESpreadingSurfaces)}[0].{nameof(PlotSPESpreadingSurfaceView.ExcludedSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlotSPESpreadingSurfaces)}[1].{nameof(PlotSPESpreadingSurfaceView.SpreadingSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlotSPESpreadingSurfaces)}[1].{nameof(PlotSPESpreadingSurfaceView.ExcludedSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlotSPESpreadingSurfaces)}[2].{nameof(PlotSPESpreadingSurfaceView.SpreadingSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.PlotSPESpreadingSurfaces)}[2].{nameof(PlotSPESpreadingSurfaceView.ExcludedSurfaceForGroup)}", "" },
+                { $"{nameof(PlotSurfaces)}.{nameof(InputPlot.PlotSurfacesView.NonSpreadingSurfaceForGroup)}", "" }
             };
         }
 
@@ -122,6 +124,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, int?> TotalPlotsProperty = new ViewValueProperty<InputPlotModule, int?>(nameof(TotalPlots));
 
+        /// <summary>
+        /// The number of plots of the list.
+        /// </summary>
+        public int? TotalPlots
+        {
+            get { return GetValue(TotalPlotsProperty); }
+            set { SetValue(TotalPlotsProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalPlotsSelected
@@ -130,6 +141,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalPlotsSelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, int?> TotalPlotsSelectedProperty = new ViewValueProperty<InputPlotModule, int?>(nameof(TotalPlotsSelected));
+
+        /// <summary>
+        /// The number of selected plots.
+        /// </summary>
+        public int? TotalPlotsSelected
+        {
+            get { return GetValue(TotalPlotsSelectedProperty); }
+            set { SetValue(TotalPlotsSelectedProperty, value); }
+        }
 
         #endregion
 
@@ -140,6 +160,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?> TotalSurfaceProperty = new ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?>(nameof(TotalSurface));
 
+        /// <summary>
+        /// The total Surface of the plots of the list.
+        /// </summary>
+        public decimal? TotalSurface
+        {
+            get { return GetValue(TotalSurfaceProperty); }
+            set { SetValue(TotalSurfaceProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalSurfaceSelected
@@ -148,6 +177,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalSurfaceSelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, decimal?> TotalSurfaceSelectedProperty = new ViewValueProperty<InputPlotModule, decimal?>(nameof(TotalSurfaceSelected));
+
+        /// <summary>
+        /// The total Surface of the selected plots.
+        /// </summary>
+        public decimal? TotalSurfaceSelected
+        {
+            get { return GetValue(TotalSurfaceSelectedProperty); }
+            set { SetValue(TotalSurfaceSelectedProperty, value); }
+        }
 
         #endregion
 
@@ -158,6 +196,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?> TotalPlanSurfaceProperty = new ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?>(nameof(TotalPlanSurface));
 
+        /// <summary>
+        /// The total PlanSurface of the plots of the list.
+        /// </summary>
+        public decimal? TotalPlanSurface
+        {
+            get { return GetValue(TotalPlanSurfaceProperty); }
+            set { SetValue(TotalPlanSurfaceProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalPlanSurfaceSelected
@@ -166,6 +213,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalPlanSurfaceSelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, decimal?> TotalPlanSurfaceSelectedProperty = new ViewValueProperty<InputPlotModule, decimal?>(nameof(TotalPlanSurfaceSelected));
+
+        /// <summary>
+        /// The total PlanSurface of the selected plots.
+        /// </summary>
+        public decimal? TotalPlanSurfaceSelected
+        {
+            get { return GetValue(TotalPlanSurfaceSelectedProperty); }
+            set { SetValue(TotalPlanSurfaceSelectedProperty, value); }
+        }
 
         #endregion
 
@@ -176,6 +232,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?> TotalSPEManureProperty = new ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?>(nameof(TotalSPEManure));
 
+        /// <summary>
+        /// The total SPEManure of the plots of the list.
+        /// </summary>
+        public decimal? TotalSPEManure
+        {
+            get { return GetValue(TotalSPEManureProperty); }
+            set { SetValue(TotalSPEManureProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalSPEManureSelected
@@ -184,6 +249,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalSPEManureSelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, decimal?> TotalSPEManureSelectedProperty = new ViewValueProperty<InputPlotModule, decimal?>(nameof(TotalSPEManureSelected));
+
+        /// <summary>
+        /// The total SPEManure of the selected plots.
+        /// </summary>
+        public decimal? TotalSPEManureSelected
+        {
+            get { return GetValue(TotalSPEManureSelectedProperty); }
+            set { SetValue(TotalSPEManureSelectedProperty, value); }
+        }
 
         #endregion
 
@@ -194,6 +268,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?> TotalSPELiquidManureProperty = new ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?>(nameof(TotalSPELiquidManure));
 
+        /// <summary>
+        /// The total SPELiquidManure of the plots of the list.
+        /// </summary>
+        public decimal? TotalSPELiquidManure
+        {
+            get { return GetValue(TotalSPELiquidManureProperty); }
+            set { SetValue(TotalSPELiquidManureProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalSPELiquidManureSelected
@@ -202,6 +285,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalSPELiquidManureSelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, decimal?> TotalSPELiquidManureSelectedProperty = new ViewValueProperty<InputPlotModule, decimal?>(nameof(TotalSPELiquidManureSelected));
+
+        /// <summary>
+        /// The total SPELiquidManure of the selected plots.
+        /// </summary>
+        public decimal? TotalSPELiquidManureSelected
+        {
+            get { return GetValue(TotalSPELiquidManureSelectedProperty); }
+            set { SetValue(TotalSPELiquidManureSelectedProperty, value); }
+        }
 
         #endregion
 
@@ -212,6 +304,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?> TotalSPEOtherProperty = new ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?>(nameof(TotalSPEOther));
 
+        /// <summary>
+        /// The total SPEOther of the plots of the list.
+        /// </summary>
+        public decimal? TotalSPEOther
+        {
+            get { return GetValue(TotalSPEOtherProperty); }
+            set { SetValue(TotalSPEOtherProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalSPEOtherSelected
@@ -220,6 +321,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalSPEOtherSelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, decimal?> TotalSPEOtherSelectedProperty = new ViewValueProperty<InputPlotModule, decimal?>(nameof(TotalSPEOtherSelected));
+
+        /// <summary>
+        /// The total SPEOther of the selected plots.
+        /// </summary>
+        public decimal? TotalSPEOtherSelected
+        {
+            get { return GetValue(TotalSPEOtherSelectedProperty); }
+            set { SetValue(TotalSPEOtherSelectedProperty, value); }
+        }
 
         #endregion
 
@@ -230,6 +340,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         public static readonly ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?> TotalSNEProperty = new ViewValueProperty<ListOfEntities<Common.Parcels.Plot.Plot>, InputPlotModule, decimal?>(nameof(TotalSNE));
 
+        /// <summary>
+        /// The total SNE of the plots of the list.
+        /// </summary>
+        public decimal? TotalSNE
+        {
+            get { return GetValue(TotalSNEProperty); }
+            set { SetValue(TotalSNEProperty, value); }
+        }
+
         #endregion
 
         #region propriété TotalSNESelected
@@ -238,6 +357,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// Propriété représentant <see cref="TotalSNESelected"/>
         /// </summary>
         public static readonly ViewValueProperty<InputPlotModule, decimal?> TotalSNESelectedProperty = new ViewValueProperty<InputPlotModule, decimal?>(nameof(TotalSNESelected));
+
+        /// <summary>
+        /// The total SNE of the selected plots.
+        /// </summary>
+        public decimal? TotalSNESelected
+        {
+            get { return GetValue(TotalSNESelectedProperty); }
+            set { SetValue(TotalSNESelectedProperty, value); }
+        }
 
         #endregion
 
@@ -898,6 +1026,63 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         public static readonly ViewCommandProperty<InputPlotModule> UpdateRSHCommandProperty = new ViewCommandProperty<InputPlotModule>(nameof(UpdateRSHCommand), UpdateRSHCommandProperty_Execute);
 
         #endregion
+
+        #endregion
+            #region totals
+
+        /// <summary>
+        /// Recomputes the totals of the list from its plots, as the change handlers keep them: the number of plots, the
+        /// surface of the islets, the plan surface of the mono plots, the spreading surfaces of the crops by their order
+        /// (1 organic manure, 2 liquid manure, 3 other) and their non spreading surface; the totals of the selection follow.
+        /// </summary>
+        private void InitializeTotalSurfaces()
+        {
+            List<InputPlot.PlotView> plots = CurrentItems.ToList();
+            TotalPlots = plots.Count;
+            TotalSurface = SumSurfaces(plots, PVPlotKinds.Islet, surfaces => surfaces.Surface);
+            TotalPlanSurface = SumSurfaces(plots, PVPlotKinds.MonoPlot, surfaces => surfaces.PlanSurface);
+            TotalSPEManure = SumSpreadingSurfaces(plots, 1);
+            TotalSPELiquidManure = SumSpreadingSurfaces(plots, 2);
+            TotalSPEOther = SumSpreadingSurfaces(plots, 3);
+            TotalSNE = SumSurfaces(plots, PVPlotKinds.Crop, surfaces => surfaces.NonSpreadingSurface);
+            ComputeTotalSurfaceSelected();
+        }
+
+        /// <summary>
+        /// Recomputes the totals of the selected plots: their number, their surface and plan surface, their spreading
+        /// surfaces by order and their non spreading surface.
+        /// </summary>
+        private void ComputeTotalSurfaceSelected()
+        {
+            List<InputPlot.PlotView> plots = CurrentItems.SelectedItems.ToList();
+            TotalPlotsSelected = plots.Count;
+            TotalSurfaceSelected = SumSurfaces(plots, null, surfaces => surfaces.Surface);
+            TotalPlanSurfaceSelected = SumSurfaces(plots, null, surfaces => surfaces.PlanSurface);
+            TotalSPEManureSelected = SumSpreadingSurfaces(plots, 1);
+            TotalSPELiquidManureSelected = SumSpreadingSurfaces(plots, 2);
+            TotalSPEOtherSelected = SumSpreadingSurfaces(plots, 3);
+            TotalSNESelected = SumSurfaces(plots, null, surfaces => surfaces.NonSpreadingSurface);
+        }
+
+        /// <summary>
+        /// The sum of a surface of the plots of a kind (of every plot when no kind is given); a missing surface counts as zero.
+        /// </summary>
+        private static decimal SumSurfaces(IEnumerable<InputPlot.PlotView> plots, PVPlotKinds? kind, Func<InputPlot.PlotSurfacesView, decimal?> surface)
+        {
+            return plots.Where(plot => plot.PlotSurfaces != null && (kind == null || plot.PlotCrop?.PVPlotKind == kind))
+                        .Sum(plot => surface(plot.PlotSurfaces) ?? decimal.Zero);
+        }
+
+        /// <summary>
+        /// The sum of the spreading surfaces of the given order of the crops among the plots.
+        /// </summary>
+        private static decimal SumSpreadingSurfaces(IEnumerable<InputPlot.PlotView> plots, int order)
+        {
+            return plots.Where(plot => plot.PlotSurfaces != null && plot.PlotCrop?.PVPlotKind == PVPlotKinds.Crop)
+                        .SelectMany(plot => plot.PlotSurfaces.PlotSPESpreadingSurfaces)
+                        .Where(spreadingSurface => spreadingSurface.Order == order)
+                        .Sum(spreadingSurface => spreadingSurface.SpreadingSurface ?? decimal.Zero);
+        }
 
         #endregion
     }

@@ -10,6 +10,7 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Input;
+using static Lanlavik.PV.Core.Parcels.Plot.PlotRule;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

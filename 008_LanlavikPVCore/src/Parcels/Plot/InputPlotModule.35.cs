@@ -124,6 +124,31 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// </summary>
         private LookupCrop CurrentCrop { get; set; }
 
+        /// <summary>
+        /// Whether the plot's crop destination may stand: none is given, or it is one of the destinations of its crop's
+        /// botanical species (as the crop change keeps it). A failed destination lookup is thrown.
+        /// </summary>
+        private bool IsValidCropDestination(PV.Common.Parcels.Plot.Plot plot)
+        {
+            if (plot?.PlotCrop?.CropDestinationId == null)
+                return true;
+
+            LookupCrop lookupCrop = plot.PlotCrop.CropId.HasValue ? this.LookupCropDataProvider.GetEntity(plot.PlotCrop.CropId.Value) : null;
+            if (lookupCrop == null)
+                return false;
+
+            LookupCropDestinationFilter filter = new LookupCropDestinationFilter();
+            filter.LoadingLevel = LoadingLevel.Friendly;
+            filter.BotanicalSpeciesId = lookupCrop.BotanicalSpeciesId;
+            BusinessResult businessResult;
+            List<LookupCropDestination> cropDestinations = this.LookupCropDestinationDataProvider.GetEntities(filter, out businessResult).ToList();
+            if (businessResult.HasViolations())
+                this.ThrowBusinessResult(businessResult);
+
+            return cropDestinations.Any(cropDestination => cropDestination.Id == plot.PlotCrop.CropDestinationId
+                                                           && cropDestination.BotanicalSpeciesIds.Contains(lookupCrop.BotanicalSpeciesId));
+        }
+
         private void CropDestinationIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotCrop, PlotCropView, int?> e)
         {
             // The entity's CropDestinationId is synced first because IsValidCropDestination

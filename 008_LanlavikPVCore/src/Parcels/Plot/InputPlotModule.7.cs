@@ -14,6 +14,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 {
     public partial class InputPlotModule : PVModule<Common.Parcels.Plot.Plot, InputPlot.PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Common.Parcels.Plot.Plot, InputPlot.PlotView>
     {
+        /// <summary>
+        /// The plot whose traceability was just validated, to send by SFTP once the plots are saved (when the plot
+        /// settings ask for it); null when there is none to send.
+        /// </summary>
+        internal InputPlot.PlotView SftpPlot { get; set; }
+
         private void SubscribePlotDescriptionEvents()
         {
             // The farm and city fields get both Changing and Changed handlers, so they can react

@@ -14,8 +14,8 @@ using Lanlavik.PV.Core.UIEntityForm;
 
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Parcels.Parcel;    // needed because of PVModule usage
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
+using static Lanlavik.PV.Core.Parcels.Plot.PlotRule;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -31,6 +31,9 @@ namespace Lanlavik.PV.Engine.Diagnosis
         FolderStock = 16384,
         FolderWarning = 32768,
         Supply = 1024,
-        Unspecified = 2048
+        Unspecified = 2048,
+        // The plot and islet screens' names: the PAC diagnoses, and the specification (phyto specification) diagnosis.
+        Pac = PAC,
+        PhytoSpecification = Specification
     }
 }

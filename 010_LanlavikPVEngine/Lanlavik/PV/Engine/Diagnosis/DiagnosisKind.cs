@@ -145,6 +145,20 @@ namespace Lanlavik.PV.Engine.Diagnosis
         /// <summary>The supply check on an action (the supply screens' name of <see cref="SupplyOnActionConsistency"/>).</summary>
         SupplyOnActionConsistencyCheck = SupplyOnActionConsistency,
         /// <summary>No check named.</summary>
-        Unspecified = None
+        Unspecified = None,
+        // The plot and islet screens' names of the diagnosis they show: none; the PAC diagnoses of the plots' data
+        // (Pac, Data, with PAC data) and geometry (Map, with PAC geometry), of the islets' geometry and data; the
+        // specification diagnosis of the plots and the Mileos diagnosis of a plot.
+        NoDiagnosis = None,
+        Pac = PlotData,
+        Data = PlotData,
+        PACDiagnosticWithPACData = PlotData,
+        Map = PlotsGeometry,
+        PACDiagnosticWithPACGeometry = PlotsGeometry,
+        IsletMap = IsletsGeometry,
+        IsletPACDiagnosticWithPACGeometry = IsletsGeometry,
+        IsletPACDiagnosticWithPACData = IsletData,
+        SpecificationDiagnosis = SpecificationPlot,
+        Mileos = MileosPlot
     }
 }

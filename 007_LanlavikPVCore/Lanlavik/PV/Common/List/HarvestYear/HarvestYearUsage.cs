@@ -13,6 +13,12 @@ namespace Lanlavik.PV.Common.List.HarvestYear
         Management = 5,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Work = 6
+        Work = 6,
+        // The Parcels screens' names: the years of the cadastral plots, of a plot generation, of a partial campaign, and
+        // those with a pluriannual rate (numbers chosen past the others).
+        CadastralPlot = 7,
+        PlotGeneration = 8,
+        PartialCampaign = 9,
+        WithPluriannualRate = 10
     }
 }
