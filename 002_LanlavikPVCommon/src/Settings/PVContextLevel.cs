@@ -142,6 +142,8 @@ namespace Lanlavik.PV.Common.Settings
         Tenant = User,
         /// <summary>The default filter module's own level when none is given: the user's.</summary>
         Local = User,
+        /// <summary>The plot generation's name of the level it saves the default filter it switched to at: the module's own, the user's.</summary>
+        Module = Local,
         /// <summary>An asynchronous group print reads its printing settings from the domain's row.</summary>
         Base = Domain,
         /// <summary>The settings mode of an administrator editing the default filter given to the users (number chosen).</summary>

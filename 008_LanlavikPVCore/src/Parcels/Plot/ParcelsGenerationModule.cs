@@ -16,6 +16,7 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.HarvestYear;
+using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 using Lanlavik.PV.Core.Map.Config;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Third.Farm;
@@ -765,7 +766,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 					YearId = destinationHarvestYear.YearId,
 				};
 
-				var resultNewHarvestYState = Lanlavik.ServiceModel.ServiceProviderHelper<Core.List.HarvestYear.IInputHarvestYearService>.Instance.AddHarvestYear(newHarvestYear);
+				var resultNewHarvestYState = Lanlavik.ServiceModel.ServiceProviderHelper<IInputHarvestYearService>.Instance.AddHarvestYear(newHarvestYear);
 				CheckBusinessResult(resultNewHarvestYState);
 			}
 		}

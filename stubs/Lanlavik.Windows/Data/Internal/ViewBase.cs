@@ -56,6 +56,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Announces every property of the view again.</summary>
         public void Refresh() => RaisePropertyChanged(null);
 
+        /// <summary>Announces every property of the view again (the module's name of <see cref="Refresh"/>).</summary>
+        public void RaisePropertiesChanged() => RaisePropertyChanged(null);
+
         /// <summary>The question asked before the view's entity is deleted (none: the list's own question).</summary>
         public virtual string DeleteRequestMessage => null;
 

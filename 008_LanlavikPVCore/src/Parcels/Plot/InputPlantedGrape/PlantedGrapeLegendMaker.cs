@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Claim;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Naming;
@@ -104,7 +105,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape {
             
             // The right is checked only after a successful build, so a failed load keeps the
             // aspect read-only.
-            if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "201")) {
+            if (FunctionManagerClientHelper.IsRightTypeCreation(Lanlavik.Windows.Rights.FunctionManager.Instance, "201")) {
                 Result.AspectRightType = RightType.Creation;
             }
         }
@@ -142,7 +143,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape {
             }.GetItemLegends();
             Result.LegendHeader = ApplicationResources.Instance.GetString("Core.Parcels.Plot.InputPlantedGrapeForm.Claim");
 
-            if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "201")) {
+            if (FunctionManagerClientHelper.IsRightTypeCreation(Lanlavik.Windows.Rights.FunctionManager.Instance, "201")) {
                 Result.AspectRightType = RightType.Creation;
             }
         }
@@ -180,7 +181,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape {
             }.GetItemLegends();
             Result.LegendHeader = ApplicationResources.Instance.GetString("Core.Parcels.Plot.InputPlantedGrapeForm.Rootstock");
 
-            if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "201")) {
+            if (FunctionManagerClientHelper.IsRightTypeCreation(Lanlavik.Windows.Rights.FunctionManager.Instance, "201")) {
                 Result.AspectRightType = RightType.Creation;
             }
         }
@@ -237,7 +238,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape {
             Result.LegendHeader = ApplicationResources.Instance.GetString("Core.Parcels.Plot.%Activity%.InputPlantedGrapeForm.Variety");
 
             // Varieties use right "92", while naming, claim and rootstock use "201".
-            if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "92")) {
+            if (FunctionManagerClientHelper.IsRightTypeCreation(Lanlavik.Windows.Rights.FunctionManager.Instance, "92")) {
                 Result.AspectRightType = RightType.Creation;
             }
         }
@@ -274,7 +275,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape {
             }.GetItemLegends();
             Result.LegendHeader = ApplicationResources.Instance.GetString("Core.Parcels.Plot.InputPlantedGrapeForm.Grassing");
             
-            if (FunctionManagerClientHelper.IsRightTypeCreation(Rights.FunctionManager.Instance, "152")) {
+            if (FunctionManagerClientHelper.IsRightTypeCreation(Lanlavik.Windows.Rights.FunctionManager.Instance, "152")) {
                 Result.AspectRightType = RightType.Creation;
             }
         }
