@@ -853,7 +853,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
             {
                 // This is queued at Loaded priority so it runs after the current-item change has
                 // cleared the previous result.
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => { CheckBusinessResult(brPACDataDiag); }), DispatcherPriority.Loaded);
+                Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => { CheckBusinessResult(brPACDataDiag); }), DispatcherPriority.Loaded);
             }
         }
 
@@ -869,7 +869,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
         }
 
         public InputIsletModule()
-            : base(new[] { UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable })
+            : base(new UIModuleOption[] { UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable })
         {
             InitializeEvents();
             InitializeExternalEvents();
@@ -1641,7 +1641,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
                 // refreshed the grid. It checks CurrentDiagnosis again because the diagnosis can
                 // be closed before the callback runs.
                 Dispatcher.CurrentDispatcher.BeginInvoke(
-                    new Action(() =>
+                    new System.Action(() =>
                     {
                         if (CurrentDiagnosis != DiagnosisKind.None)
                         {

@@ -32,7 +32,6 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Mi = Lanlavik.PV.Common.Mileos.MileosInformation;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -13,7 +13,7 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using System.Collections.Specialized;
 using System.Linq;
 using System;
-using Lanlavik.Windows.DialogBox;
+using static Lanlavik.Windows.DialogBox;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -31,7 +31,6 @@ using Lanlavik.Progiciel.Windows;
 using Lanlavik.PV.Core.Mileos;
 using Lanlavik.PV.Common;
 using Lanlavik.Windows;
-using LanlavikWindowsMileos = Lanlavik.Progiciel.Windows.Mileos;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.Diagnostics.Tracing;
 
@@ -305,7 +304,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 					{
 						// Deferred to Loaded priority so the result is applied once the view has
 						// finished laying out.
-						Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => CheckBusinessResult(businessResult)), DispatcherPriority.Loaded);
+						Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => CheckBusinessResult(businessResult)), DispatcherPriority.Loaded);
 					}
 					else
 					{

@@ -18,12 +18,10 @@ using Lanlavik.Windows.Input;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Rights;
 using System.Windows;
-using FlowRestContracts = Lanlavik.PVJavaScript.Rest.Flow.RestContracts;
 using Lanlavik.PV.Engine.Mileos;
 using MethodBase = System.Reflection.MethodBase;
 using System.Net.Http;
 using System.Text.Json;
-using PVConnectorResponse = Lanlavik.PV.InterTools.Exchange.Contracts.PVConnectorResponse;
 
 #endregion
 

@@ -21,7 +21,6 @@ using Lanlavik.Windows.Input;
 using ApplicationException = System.ApplicationException;
 using NullReferenceException = System.NullReferenceException;
 using Lanlavik.Windows.Data.PropertyDescription;
-using PAC=Lanlavik.PV.Common.PlugArCorrespondence;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

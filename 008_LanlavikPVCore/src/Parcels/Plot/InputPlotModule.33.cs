@@ -21,7 +21,7 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.List.Crop;
-using Lanlavik.PV.Common.Parcels.ParcelType;
+using static Lanlavik.PV.Common.Parcels.ParcelType;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.List.Crop;

@@ -9,7 +9,7 @@ using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.ResourcesString;
+using static Lanlavik.PV.Common.ResourcesString;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Map;

@@ -22,7 +22,7 @@ using Lanlavik.PV.Core.Map.IntraPlot;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.Parcels.Plot.PlantedGrape;
+using static Lanlavik.PV.Common.Parcels.Plot.PlantedGrape;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Common.Parcel;
 using Lanlavik.Windows;

@@ -11,7 +11,7 @@ using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.Progiciel.Windows.Application;
+using static Lanlavik.Progiciel.Windows.Application;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;

@@ -23,7 +23,6 @@ using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using System.Threading;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;
-using MapPlot = Lanlavik.PV.Core.Map.Anchor.Plot.Plot;
 using Lanlavik.Rights;
 using Lanlavik.PV.Core.Parcels.Islet.InputIslet;
 using Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot;

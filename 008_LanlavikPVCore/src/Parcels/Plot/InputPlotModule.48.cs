@@ -10,7 +10,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PVCustomContracts = Lanlavik.PV.Common.CustomContracts;
 
 
 namespace Lanlavik.PV.Core.Parcels.Plot;

@@ -17,7 +17,7 @@ using Lanlavik.PV.Common.Resources;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Third.Third;
+using static Lanlavik.PV.Common.Third.Third;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Map;

@@ -39,7 +39,7 @@ using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Action.ActionFilter;
+using static Lanlavik.PV.Common.Action.ActionFilter;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.List;

@@ -38,13 +38,7 @@ using System.Reflection;
 using MethodBase = System.Reflection.MethodBase;
 using PlotFilter = Lanlavik.PV.Common.Parcels.Plot.PlotFilter;
 using AspectDataProvider = Lanlavik.PV.Core.Map.Representation.AspectDataProvider;
-using IAddDataFormModule = Lanlavik.Windows.UIEntity.Form.IAddDataFormModule;
-using TextGenerator = Lanlavik.PV.Core.Map.Representation.TextGenerator;
-using Description = Lanlavik.PV.Core.Map.Representation.Description;
 using LookupCropDataProvider = Lanlavik.PV.Core.List.Crop.LookupCropDataProvider;
-using PlantingLocationKinds = Lanlavik.PV.Common.Parcels.Plot.InputPlot.PlantingLocationKinds;
-using LookupSowingKindDataProvider = Lanlavik.PV.Core.Parcels.Plot.InputPlot.PlotCrop.LookupSowingKindDataProvider;
-using OwnerType = Lanlavik.PV.Common.Security.OwnerType;
 using AttachmentKind = Lanlavik.PV.Common.Parcels.Plot.AttachmentKind;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -195,7 +195,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // The reload is queued at Loaded priority rather than run inline, so it happens after
             // the filter change has finished propagating and after pending layout, and several
             // changes raised in a row each queue their own reload.
-            this.Dispatcher.BeginInvoke(new Action(() =>
+            this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 ApplyFilterOnData();
 

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Lanlavik.ComponentModel;
-using Lanlavik.Windows.ViewModel;
+using static Lanlavik.Windows.ViewModel;
 using Lanlavik.PV.Core.Map.Converter;
 using System.Windows.Controls.Primitives;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -302,7 +302,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet.OverlapCorrection
 
             // Deferred to the dispatcher so the popup opens after the tool has finished handling
             // the click and updating its selection.
-            Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() =>
+            Dispatcher.CurrentDispatcher.BeginInvoke((System.Action)(() =>
             {
                 List<IMapObjectView> selectedMapObjects = IsletModule.GetIMapObjectViews(e.Ids).ToList();
                 foreach (IMapObjectView mapObjectView in selectedMapObjects)

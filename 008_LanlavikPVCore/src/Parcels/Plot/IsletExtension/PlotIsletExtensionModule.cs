@@ -622,7 +622,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 
             // Deferred so the popup opens after the tool has finished handling the click and its
             // selection state is final.
-            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
             {
                 List<IMapObjectView> mapObjectViews = PlotModule.GetIMapObjectViews(e.Ids).ToList();
                 foreach (IMapObjectView view in mapObjectViews)

@@ -385,7 +385,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
 			}
 			// Deferred through the dispatcher so the popup opens after the click and its selection
 			// change are done.
-			Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+			Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
 			{
 				List<IMapObjectView> views = PlotModule.GetIMapObjectViews(e.Ids).ToList();
 				foreach (IMapObjectView view in views)

@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis
         {
             // Queued at Loaded priority rather than run inline. The reload then happens after the
             // filter-change handling and pending layout have finished.
-            Dispatcher.BeginInvoke(new Action(() => Module.LoadData()), DispatcherPriority.Loaded);
+            Dispatcher.BeginInvoke(new System.Action(() => Module.LoadData()), DispatcherPriority.Loaded);
         }
     }
 }
