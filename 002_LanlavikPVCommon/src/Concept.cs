@@ -231,6 +231,8 @@ namespace Lanlavik.PV.Common
         LECTIONARY = 152,
         ITEM = 153,
         TYPE_PARCELLAIRE_REFERENTIEL = 154,
-        Unknown = None
+        Unknown = None,
+        /// <summary>The islets' identification images (the islet screen loads them as the islet map's images).</summary>
+        Identification = SIG_Islet
     }
 }

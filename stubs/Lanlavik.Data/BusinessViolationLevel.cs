@@ -75,6 +75,9 @@ namespace Lanlavik.Data
         ViewMustNotSaved = BlockingSave,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        FunctionalError = 29
+        FunctionalError = 29,
+        /// <summary>The plot screen's names of an error (fails the result).</summary>
+        Full = Error,
+        HardError = Error
     }
 }

@@ -21,6 +21,18 @@ namespace Lanlavik.Windows
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);
         }
 
+        /// <summary>Shows the message (a resource key or a text) with an OK button.</summary>
+        public static MessageBoxResult ShowMessage(string message)
+        {
+            return ShowMessage(message, MessageBoxButton.OK);
+        }
+
+        /// <summary>Shows the message, a resource key or a text, with its format arguments.</summary>
+        public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons, params object[] args)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, buttons);
+        }
+
         public static MessageBoxResult Error(string message)
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);

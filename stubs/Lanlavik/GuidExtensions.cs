@@ -7,5 +7,8 @@ namespace Lanlavik
     {
         /// <summary>True when the id is not the empty Guid.</summary>
         public static bool IsNotEmpty(this Guid value) => value != Guid.Empty;
+
+        /// <summary>True when the id is given and is not the empty Guid.</summary>
+        public static bool IsNotEmpty(this Guid? value) => value.HasValue && value.Value != Guid.Empty;
     }
 }

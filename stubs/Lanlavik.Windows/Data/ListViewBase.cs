@@ -24,7 +24,9 @@ namespace Lanlavik.Windows.Data
         /// <summary>True when an item view was modified or added, or an item removed, since the list was made.</summary>
         public bool IsModified => _hasRemovedItems || this.OfType<UpdatableObjectBase>().Any(item => item.IsModified || item.IsAdded);
 
-        public SortDescriptionCollection SortDescriptions { get; } = new SortDescriptionCollection();
+        public ListSortDescriptionCollection SortDescriptions { get; } = new ListSortDescriptionCollection();
+
+        SortDescriptionCollection IListView.SortDescriptions => SortDescriptions;
 
         /// <summary>The grouping shown, outermost first.</summary>
         public ObservableCollection<GroupDescription> GroupDescriptions { get; } = new ObservableCollection<GroupDescription>();

@@ -32,6 +32,12 @@ namespace Lanlavik.Windows.Data
         /// <summary>The violations found when setting each property, by property name.</summary>
         public IDictionary<string, Lanlavik.Data.BusinessResult> PropertiesViolations { get; } = new Dictionary<string, Lanlavik.Data.BusinessResult>();
 
+        /// <summary>Whether a property of the object holds a violation of the level.</summary>
+        public bool HasPropertiesViolation(Lanlavik.Data.BusinessViolationLevel level)
+        {
+            return PropertiesViolations.Values.Any(result => result.Violations.Any(violation => violation.Level == level));
+        }
+
         internal void SetPropertyViolations(string propertyName, Lanlavik.Data.BusinessResult businessResult)
         {
             if (businessResult == null || !businessResult.HasViolations())

@@ -10,6 +10,10 @@ namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
         All = General | CropGroup | Details,
         /// <summary>The ceiling's description (its calculation mode, pasture returns and crop flag).</summary>
         Description = 8,
-        Full = All
+        Full = All,
+        /// <summary>The ceiling's own data (the ferti-ceiling screen's name of <see cref="General"/>).</summary>
+        SelfFertiCeiling = General,
+        /// <summary>The ceiling's crop groups (the ferti-ceiling screen's name of <see cref="CropGroup"/>).</summary>
+        FertiCeilingCropGroups = CropGroup
     }
 }

@@ -43,6 +43,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot {
 	/// </summary>
 	public partial class InputPlotModule : PVModule<Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>
 	{
+		/// <summary>
+		/// Whether the module drives its screen (set when the module is built for it): the master list then follows
+		/// the crop plot the detail moves to.
+		/// </summary>
+		public bool IsVisual { get; set; }
+
 	
 		#region Constructors
 
@@ -296,6 +302,310 @@ namespace Lanlavik.PV.Core.Parcels.Plot {
 			this.GroupedPlotMileosOverrideRightType = EvalGroupedPlotMileosRightType();
 			this.GroupedPlotUpdateRSHOverrideRightType = this.EvalGroupedPlotUpdateRSHOverrideRightType();
 		}
+
+		#region Grouped plot sections' override rights
+
+		/// <summary>
+		/// The right on the main crop section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotdMainCropOverrideRightType
+		{
+			get { return _groupedPlotMainCropRightType; }
+			private set
+			{
+				if (_groupedPlotMainCropRightType == value)
+					return;
+				_groupedPlotMainCropRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotdMainCropOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the secondary crop section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotSecondaryCropOverrideRightType
+		{
+			get { return _groupedPlotSecondaryCropRightType; }
+			private set
+			{
+				if (_groupedPlotSecondaryCropRightType == value)
+					return;
+				_groupedPlotSecondaryCropRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotSecondaryCropOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the previous undersown crop section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotPreviousUndersownCropOverrideRightType
+		{
+			get { return _groupedPlotPrevUndersownCropRightType; }
+			private set
+			{
+				if (_groupedPlotPrevUndersownCropRightType == value)
+					return;
+				_groupedPlotPrevUndersownCropRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotPreviousUndersownCropOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the next crop section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotNextCropOverrideRightType
+		{
+			get { return _groupedPlotNextCropOverrideRightType; }
+			private set
+			{
+				if (_groupedPlotNextCropOverrideRightType == value)
+					return;
+				_groupedPlotNextCropOverrideRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotNextCropOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the description section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotDescriptionOverrideRightType
+		{
+			get { return _groupedPlotDescriptionRightType; }
+			private set
+			{
+				if (_groupedPlotDescriptionRightType == value)
+					return;
+				_groupedPlotDescriptionRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotDescriptionOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the Cuaderno de campo section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotCuadernoDeCampoOverrideRightType
+		{
+			get { return _groupedPlotCuadernoDeCampoRightType; }
+			private set
+			{
+				if (_groupedPlotCuadernoDeCampoRightType == value)
+					return;
+				_groupedPlotCuadernoDeCampoRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotCuadernoDeCampoOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the farm book section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotFarmBookOverrideRightType
+		{
+			get { return _groupedPlotFarmBookRightType; }
+			private set
+			{
+				if (_groupedPlotFarmBookRightType == value)
+					return;
+				_groupedPlotFarmBookRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotFarmBookOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the fertilizing ceiling section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotFertiCeilingOverrideRightType
+		{
+			get { return _groupedPlotFertiCeilingRightType; }
+			private set
+			{
+				if (_groupedPlotFertiCeilingRightType == value)
+					return;
+				_groupedPlotFertiCeilingRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotFertiCeilingOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the additional information section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotAdditionalInfoOverrideRightType
+		{
+			get { return _groupedPlotAdditionalInfoRightType; }
+			private set
+			{
+				if (_groupedPlotAdditionalInfoRightType == value)
+					return;
+				_groupedPlotAdditionalInfoRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotAdditionalInfoOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the soil section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotSoilOverrideRightType
+		{
+			get { return _groupedPlotSoilRightType; }
+			private set
+			{
+				if (_groupedPlotSoilRightType == value)
+					return;
+				_groupedPlotSoilRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotSoilOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the Mileos section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotMileosOverrideRightType
+		{
+			get { return _groupedPlotMileosRightType; }
+			private set
+			{
+				if (_groupedPlotMileosRightType == value)
+					return;
+				_groupedPlotMileosRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotMileosOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The right on the RSH update section of the grouped plot input (raised only on a real change).
+		/// </summary>
+		public RightType GroupedPlotUpdateRSHOverrideRightType
+		{
+			get { return _groupedPlotUpdateRSHOverrideRightType; }
+			private set
+			{
+				if (_groupedPlotUpdateRSHOverrideRightType == value)
+					return;
+				_groupedPlotUpdateRSHOverrideRightType = value;
+				RaisePropertyChanged(nameof(GroupedPlotUpdateRSHOverrideRightType));
+			}
+		}
+
+		/// <summary>
+		/// The main crop section is read-write for a selection of main plots only (or no selection: new plots); a selection
+		/// holding other kinds gives read-only.
+		/// </summary>
+		private RightType EvalGroupedPlotMainCropRightType()
+		{
+			if (CurrentItems.SelectedItems.Count > 0 && _countMainPlotSelected != CurrentItems.SelectedItems.Count)
+				return RightType.Read;
+
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The secondary crop section is read-write for a selection of secondary plots only (or no selection: new plots); a selection
+		/// holding other kinds gives read-only.
+		/// </summary>
+		private RightType EvalGroupedPlotSecondaryCropRightType()
+		{
+			if (CurrentItems.SelectedItems.Count > 0 && _countSecondaryPlotSelected != CurrentItems.SelectedItems.Count)
+				return RightType.Read;
+
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The previous undersown crop section is read-write for a selection of previous undersown plots only (or no selection: new plots); a selection
+		/// holding other kinds gives read-only.
+		/// </summary>
+		private RightType EvalGroupedPlotPreviousUndersownCropRightType()
+		{
+			if (CurrentItems.SelectedItems.Count > 0 && _countPreviousPlotSelected != CurrentItems.SelectedItems.Count)
+				return RightType.Read;
+
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The next crop section is read-write for a selection of main plots only (or no selection: new plots); a selection
+		/// holding other kinds gives read-only.
+		/// </summary>
+		private RightType EvalGroupedPlotNextUndersownCropRightType()
+		{
+			if (CurrentItems.SelectedItems.Count > 0 && _countMainPlotSelected != CurrentItems.SelectedItems.Count)
+				return RightType.Read;
+
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The description section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotDescriptionRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The Cuaderno de campo section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotCuadernoDeCampoRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The farm book section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotFarmBookRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The fertilizing ceiling section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotFertiCeilingRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The additional information section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotAdditionalInfoRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The soil section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotSoilRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The Mileos section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotMileosRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		/// <summary>
+		/// The RSH update section is read-write whatever the selection (any kind of plot, or new plots when none is
+		/// selected), as the PAC section is with no selection.
+		/// </summary>
+		private RightType EvalGroupedPlotUpdateRSHOverrideRightType()
+		{
+			return RightType.ReadWrite;
+		}
+
+		#endregion
 
 		#endregion
 

@@ -406,8 +406,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
         #region Description
         /// <summary>
-        /// Right for the description section of the grouped plot input (none of the grouped-plot rights
-        /// below is read).
+        /// Right for the description section of the grouped plot input (the grouped-plot rights below are
+        /// the values of the module's GroupedPlot...OverrideRightType properties).
         /// </summary>
         private Rights.RightType _groupedPlotDescriptionRightType;
         #endregion

@@ -7,6 +7,7 @@ using Lanlavik.Data.FormatState;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.Printing;

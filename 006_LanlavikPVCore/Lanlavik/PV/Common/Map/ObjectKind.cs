@@ -180,6 +180,11 @@ namespace Lanlavik.PV.Common.Map
         NextCrop = 153,
         ALRARIXIslet = 154,
         /// <summary>The trace of a cadastral plot (any cadastral plot kind but a plot), an object kind of its own (number chosen).</summary>
-        CadastralPlotTrace = 155
+        CadastralPlotTrace = 155,
+        // The plot and islet screens' names: the islet (Island), an intra-plot zone and a projected islet trace
+        // (numbers chosen).
+        Island = Islet,
+        IntraPlot = 156,
+        ProjectedTraceIsland = 157
     }
 }
