@@ -134,6 +134,10 @@ namespace Lanlavik.PV.Common
         RunHost = 86,
         Solution = 87,
         SynchroAndOffline = 88,
-        ZdpInstallation = 89
+        ZdpInstallation = 89,
+        // The spreading unit module's names: the solutions whose cities are not checked against the referential
+        // (numbers chosen past the others).
+        MitaVik = 90,
+        International = 91
     }
 }

@@ -73,6 +73,8 @@ namespace Lanlavik.Rights
         Denied = NoAccess,
         Undefined = NoRight,
         Right_Create = 128,
+        /// <summary>The spreading unit module's name of the creation right it checks on the sheet rights 170 and 171.</summary>
+        Classic = Creation,
         // Names the supply, fertilizing and economic screens use; the next free bits.
         Invoicing = 268435456
     }

@@ -76,6 +76,11 @@ namespace Lanlavik.PV.Common.Parcels
         Ferti = 14,
         Cultural = Crop,
         Utilisation = SpePlot,
+        // The spreading screens' names: the spreading units' surface (their gross surface, rounded with its decimals)
+        // and the excluded areas' gross parcel surface, all in the spreading plots' unit.
+        Spreading = SpePlot,
+        Gross = SpePlot,
+        GrossSurfaceParcel = SpePlot,
         // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
         Cadastral = 15,
         Domain = 16,

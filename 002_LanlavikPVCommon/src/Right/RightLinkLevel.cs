@@ -50,6 +50,10 @@ namespace Lanlavik.PV.Common.Right
         ModuleAll = 13,
 
         /// <summary>The plot copy's name of the administrator's level: the domain's, with no farm group.</summary>
-        Admin = Domain
+        Admin = Domain,
+
+        /// <summary>The spreading unit module's name of the sheets of the company's farms (the farm group's), whose
+        /// objects right 170 lets import, where right 171 does it for the farm's own sheets.</summary>
+        CompanyFarm = FarmGroup
     }
 }

@@ -52,7 +52,19 @@ namespace Lanlavik.Windows.Data
         }
 
         /// <summary>The options of the list module given to its constructor.</summary>
-        public UIListModuleOptions ListOptions { get; }
+        public UIListModuleOptions ListOptions { get; private set; }
+
+        /// <summary>Turns a list option on (a cut takes the save mode off for its length, then puts it back).</summary>
+        protected void AddOption(UIListModuleOptions option)
+        {
+            ListOptions |= option;
+        }
+
+        /// <summary>Turns a list option off.</summary>
+        protected void RemoveOption(UIListModuleOptions option)
+        {
+            ListOptions &= ~option;
+        }
 
         /// <summary>The views of the module's entities.</summary>
         public ListView<TEntityView> CurrentItems => GetValue(CurrentItemsProperty);

@@ -71,6 +71,8 @@ namespace Lanlavik.PV.Common.List.Unit
         VolumicLinearYield = 274877906944,
         VolumicSurfaceYield = 549755813888,
         VolumicSurfaceYieldInverse = 1099511627776,
-        WorkMeasure = 2199023255552
+        WorkMeasure = 2199023255552,
+        /// <summary>A plain number with decimals (a coefficient): the IAE kinds whose unit is one are drawn as polygons (the next free bit).</summary>
+        Decimal = 4398046511104
     }
 }

@@ -22,5 +22,17 @@ namespace Lanlavik.PV.Common.Map.Spreading
         public HavingGrassingGaps? HavingGrassingGap { get; set; }
 
         public List<SpreadingAbilities> Abilities { get; set; }
+
+        /// <summary>True when no criterion of the business filter is set: no city, area, cultural practice, land lender,
+        /// grassing gap or ability.</summary>
+        public bool IsEmpty()
+        {
+            return (CityIds == null || CityIds.Count == 0)
+                && Area == null
+                && (CulturalPracticeIds == null || CulturalPracticeIds.Count == 0)
+                && (LandLenderIds == null || LandLenderIds.Count == 0)
+                && !HavingGrassingGap.HasValue
+                && (Abilities == null || Abilities.Count == 0);
+        }
     }
 }

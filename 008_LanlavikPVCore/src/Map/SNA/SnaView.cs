@@ -15,7 +15,6 @@ namespace Lanlavik.PV.Core.Map.SNA
     using Lanlavik.Windows;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using ISR = Lanlavik.Reporting.Windows;
 
     public class SnaView : EntityViewBase<Sna>, IMapObjectView
     {

@@ -51,6 +51,8 @@ using System.Windows.Threading;
 using LookupCropSeasonLocationYearFilter = Lanlavik.PV.Common.Crop.CropSeasonLocationYearKind.LookupCropSeasonLocationYearKindFilter;
 using LookupCropSeasonLocationYearView = Lanlavik.PV.Core.Crop.CropSeasonLocationYear.LookupCropSeasonLocationYearKindFilterView;
 
+using PlotKind = Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType;
+
 namespace Lanlavik.PV.Core.Map.Spreading
 {
     /// <summary>

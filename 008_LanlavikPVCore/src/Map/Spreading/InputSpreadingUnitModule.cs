@@ -30,8 +30,12 @@ using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Right;
 
+using PlotKind = Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType;
+
 namespace Lanlavik.PV.Core.Map.Spreading
 {
+    using Advice = Lanlavik.PV.Common.Advice.Advice;
+
     /// <summary>
     /// Module des unités d'épandage.
     /// </summary>

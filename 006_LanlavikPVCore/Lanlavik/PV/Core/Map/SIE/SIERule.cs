@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Parcels.Plot;
 
 namespace Lanlavik.PV.Core.Map.SIE
@@ -18,6 +20,23 @@ namespace Lanlavik.PV.Core.Map.SIE
                 {
                     sie.IAEKindId = null;
                 }
+            }
+        }
+    
+        /// <summary>
+        /// Checks an SIE before it is kept: it needs a kind (its coefficient gives its value), and one drawn as a surface
+        /// (a zone or a building) needs its surface, which the value is computed from.
+        /// </summary>
+        public static void CheckSIE(Common.Map.SIE.SIE sie, ObjectBusinessKind objectBusinessKind, BusinessResult businessResult)
+        {
+            if (sie.SIEKindId == 0)
+            {
+                businessResult.AddError(() => sie.SIEKindId, BusinessErrorKinds.FieldRef.Required, "Core.Map.SIE.Message.RequiredSIEKind");
+            }
+
+            if (objectBusinessKind != null && SIEHelper.IsPolygon(objectBusinessKind) && !sie.InputSurface.HasValue)
+            {
+                businessResult.AddError(() => sie.InputSurface, BusinessErrorKinds.FieldRef.Required, "Core.Map.SIE.Message.RequiredSIESurface");
             }
         }
     }
