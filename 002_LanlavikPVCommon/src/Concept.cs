@@ -65,6 +65,8 @@ namespace Lanlavik.PV.Common
         SpreadingInput = Spreading,
         /// <summary>The concept the spreading units' characteristic values are kept under (PV.SpreadingUnit).</summary>
         SpreadingUnitDataCharacteristic = Spreading,
+        /// <summary>The spreading unit screen's name of the concept its characteristics are loaded for.</summary>
+        SpreadingUnit = Spreading,
         Intake = 39,
         // Concepts the map and printing services name; numbers chosen.
         /// <summary>The harvest year a scheduled printing prints.</summary>

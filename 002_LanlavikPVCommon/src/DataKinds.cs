@@ -237,6 +237,9 @@ namespace Lanlavik.PV.Common
         Record = 609,
         Speccies = 610,
         Target = 611,
-        Visible = 612
+        Visible = 612,
+        /// <summary>The spreading unit screen's name of the country's referential cities (the Lanlavik domain's), the
+        /// record a local copy of a city is made from.</summary>
+        Country = Lanlavik
     }
 }

@@ -561,6 +561,10 @@ namespace Lanlavik.PV.Common
         WithIdAndNameAndVisibleOrSelected = 528,
         WithLanguages = 529,
         WithNoChildren = 530,
-        WithParentLabel = 531
+        WithParentLabel = 531,
+        // The spreading unit screens' names: the farms searched by name with their references, the land lenders and
+        // cities loaded for the legends with their hierarchy (numbers past the last).
+        NameAndReferences = 532,
+        EditionHierarchyList = 533
     }
 }

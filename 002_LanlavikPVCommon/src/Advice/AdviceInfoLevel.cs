@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common.Advice
         Advice = 32,
         All = 64,
         LightLoading = 128,
-        WithAll = 256
+        WithAll = 256,
+        /// <summary>The advice's row alone (the spreading unit module checks which farms' advices are open).</summary>
+        AdviceOnly = None
     }
 }

@@ -30,6 +30,8 @@ namespace Lanlavik.PV.Common.Advice
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         OperationRated = 10,
         Standard = 11,
-        Miscellaneous = 12
+        Miscellaneous = 12,
+        /// <summary>The spreading unit module's name of the spreading advice.</summary>
+        SpreadingAdvice = Spreading
     }
 }

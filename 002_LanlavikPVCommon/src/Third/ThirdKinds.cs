@@ -56,6 +56,10 @@ namespace Lanlavik.PV.Common.Third
         EffluentProducerReceiver = ProducerReceiverManure,
         LaboratoryThird = Laboratory,
         Natural = 134217728,
-        Unspecified = None
+        Unspecified = None,
+        /// <summary>The spreading units' names of their land lenders: the effluent producers and receivers (a third
+        /// created from their footer is one).</summary>
+        LandLender = ProducerReceiverManure,
+        Lessor = ProducerReceiverManure
     }
 }

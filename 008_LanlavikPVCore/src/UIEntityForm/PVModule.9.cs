@@ -231,7 +231,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// <param name="checkable">A bool.</param>
         /// <param name="totType">The totalisation type. <see cref="LegendTotalisationTypes"/>.</param>
         /// <param name="sauSurface">An optional value of SAU surface.</param>
-        protected void UpdateObjectKindLegend(bool checkable, LegendTotalisationTypes totType, decimal? sauSurface)
+        protected void UpdateObjectKindLegend(bool checkable, LegendTotalisationTypes totType, decimal? sauSurface = null)
         {
             string themeValueLegendHeader = ApplicationResources.Instance.GetString("Core.Map.UIMapForm.UIMapForm.ObjectKind");
             List<LegendItem> legendItems;
@@ -260,7 +260,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// <param name="totType">The type of totalization of lengths, measures and numbers.</param>  
         /// <param name="valueType">The kind of theme value.</param>
         /// <param name="sauSurface">An optional value of SAU surface.</param>
-        protected void UpdateLegend(List<LegendItem> items, string themeValueLegendHeader, bool checkable, bool sortable, LegendTotalisationTypes totType, LegendValueTypes valueType, decimal? sauSurface)
+        protected void UpdateLegend(List<LegendItem> items, string themeValueLegendHeader, bool checkable, bool sortable, LegendTotalisationTypes totType, LegendValueTypes valueType, decimal? sauSurface = null)
         {
             // Aspects are loaded in bulk before the legend is shown, so later lookups by aspect id
             // can be served from what was loaded.
@@ -308,7 +308,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// <param name="totType">The type of totalization of lengths, measures and numbers.</param>  
         /// <param name="valueType">The kind of theme value.</param>
         /// <param name="sauSurface">An optional value of SAU surface.</param>
-        protected void UpdateLegend(FilterBase filter, RightType aspectRightType, string themeValueLegendHeader, bool checkable, bool sortable, LegendTotalisationTypes totType, LegendValueTypes valueType, decimal? sauSurface)
+        protected void UpdateLegend(FilterBase filter, RightType aspectRightType, string themeValueLegendHeader, bool checkable, bool sortable, LegendTotalisationTypes totType, LegendValueTypes valueType, decimal? sauSurface = null)
         {
             // The legend is built on the server for the active sheet and current theme, filtered
             // by the given filter and the current setting mode. CheckBusinessResult runs before

@@ -21,6 +21,16 @@ namespace Lanlavik.Windows.Data
         /// <summary>Opens an edit of the list, before items are added to or removed from it.</summary>
         public void BeginEdit() => IsEditing = true;
 
+        /// <summary>The edit state of the list: that of its first item under an edit, none when no item is edited.</summary>
+        public Lanlavik.Data.EditState EditState
+        {
+            get
+            {
+                EditableAdapterBase edited = this.OfType<EditableAdapterBase>().FirstOrDefault(item => item.EditState != Lanlavik.Data.EditState.None);
+                return edited == null ? Lanlavik.Data.EditState.None : edited.EditState;
+            }
+        }
+
         /// <summary>Makes the view of an entity added to the list (set by the list property that made the list).</summary>
         internal Func<object, TView> ViewFactory { get; set; }
 

@@ -11,7 +11,7 @@ namespace Lanlavik.Windows.Data
     public class ListViewBase<TView> : ObservableCollection<TView>, IListView
     {
         private int _currentPosition = -1;
-        private readonly List<TView> _selectedItems = new List<TView>();
+        private readonly ObservableCollection<TView> _selectedItems = new ObservableCollection<TView>();
 
         /// <summary>The view whose property the list is (set when the list property makes the list).</summary>
         public object Owner { get; set; }
@@ -59,7 +59,10 @@ namespace Lanlavik.Windows.Data
         }
 
         /// <summary>The items selected, in the order they were selected.</summary>
-        public ReadOnlyCollection<TView> SelectedItems => _selectedItems.AsReadOnly();
+        private ReadOnlyObservableCollection<TView> _readOnlySelectedItems;
+
+        /// <summary>The selected items, read-only; they tell their changes (a read-only collection too, as the delete managers take them).</summary>
+        public ReadOnlyObservableCollection<TView> SelectedItems => _readOnlySelectedItems ??= new ReadOnlyObservableCollection<TView>(_selectedItems);
 
         System.Collections.IList IListView.SelectedItems => SelectedItems;
 

@@ -2,8 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.Core.Entities;
-using Lanlavik.IC.Core.Entities.Serialization;
 using Lanlavik.Progiciel.Data.PostalAddress;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Characteristic;
@@ -48,8 +46,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Threading;
-using LookupCropSeasonLocationYearFilter = Lanlavik.PV.Common.Crop.CropSeasonLocationYearKind.LookupCropSeasonLocationYearKindFilter;
-using LookupCropSeasonLocationYearView = Lanlavik.PV.Core.Crop.CropSeasonLocationYear.LookupCropSeasonLocationYearKindFilterView;
 
 using PlotKind = Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType;
 
@@ -330,14 +326,14 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
             if (_speSpreadingSurface.RefreshExcludedAreas)
             {
-                LookupSheetModule lookupSheetModule = null;
+                DefaultFilterSettings lookupSheetModule = null;
                 Config.ConfigMap.ConfigMap.MapCategorySheetView excludedAreaSheet = SheetModule.FindSheet(SheetBusinessKindKind.ExcludedArea);
 
                 if (excludedAreaSheet is not null)
                 {
                     // The excluded areas sheet reload is queued on the dispatcher, so it runs
                     // after the current save handling has finished.
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => RefreshData(lookupSheetModule, excludedAreaSheet.LookupSheet.Yield().ToList(), false, false, false)));
+                    Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => RefreshData(lookupSheetModule, excludedAreaSheet.LookupSheet.Yield().ToList(), false, false, false)));
                 }
             }
 

@@ -23,6 +23,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Common.Third.Farm;
     using Lanlavik.PV.Core.Advice;
+    using Advice = Lanlavik.PV.Common.Advice.Advice;
     using Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit;
     using Lanlavik.PV.Core.Map.UIMapForm;
     using Lanlavik.PV.Core.Parcels.Plot;

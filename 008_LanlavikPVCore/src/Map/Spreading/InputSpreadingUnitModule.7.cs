@@ -20,8 +20,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
-using utils = Lanlavik.PV.Common.BusinessFilter.DateTimeUtils;
-using PVControls = Lanlavik.PV.Client.Controls;
 using Data = System.Data;
 using System.Windows.Controls.Primitives;
 using Lanlavik.IO;

@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.DeleteItemsEventArgs<TItemView>:
 // items were deleted from a list property.
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
@@ -8,9 +9,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
     {
         public DeleteItemsEventArgs(object entityView, ListView<TItemView> listView, IList<TItemView> deleteItems) : base(entityView, listView)
         {
-            DeleteItems = deleteItems;
+            DeleteItems = deleteItems as ReadOnlyCollection<TItemView> ?? new ReadOnlyCollection<TItemView>(deleteItems ?? new List<TItemView>());
         }
 
-        public IList<TItemView> DeleteItems { get; }
+        /// <summary>The deleted items, read-only (the delete managers take them so).</summary>
+        public ReadOnlyCollection<TItemView> DeleteItems { get; }
     }
 }

@@ -26,6 +26,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         UserInterface = UserInput,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        UpdateSourceTrigger = 5
+        UpdateSourceTrigger = 5,
+        /// <summary>The spreading unit screen's name of a value the user entered in the screen.</summary>
+        UI = UserInput
     }
 }

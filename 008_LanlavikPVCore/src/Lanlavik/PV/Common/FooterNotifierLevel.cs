@@ -201,6 +201,11 @@ namespace Lanlavik.PV.Common
         UpdateUIState = 149,
         Valid = Confirm,
         Visibility = 150,
-        Write = 151
+        Write = 151,
+        // The spreading unit module's names of the steps of the external third lookup's footer it listens to: may the
+        // add command run, the context of the new third (its farm group), the third saved (its id).
+        AddButtonState = CanCommand,
+        FarmGroupId = Commands,
+        AddedEntityId = Save
     }
 }

@@ -47,6 +47,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SPEManure = ManureSPE,
         SPEOther = OtherSPE,
         SPESolidMineral = 16386,
-        Solid = Manure
+        Solid = Manure,
+        // The spreading unit module's French names of the three SPE kinds (manure, liquid manure, other), whose
+        // exclusion causes fill the unit's three SPE surfaces in that order.
+        Fumier = ManureSPE,
+        Liquide = LiquidManureSPE,
+        Autre = OtherSPE
     }
 }
