@@ -138,6 +138,12 @@ namespace Lanlavik.PV.Common
         // The spreading unit module's names: the solutions whose cities are not checked against the referential
         // (numbers chosen past the others).
         MitaVik = 90,
-        International = 91
+        International = 91,
+        // The map screens' names: the kinds of solution whose sheet kinds are hidden (CSR) or shown for the referential
+        // and system sheets (CSF), and the slurry transfer and recovery solutions whose farm groups share secondary
+        // objects (numbers chosen past the others).
+        CSR = 92,
+        CSF = 93,
+        TransferSlurryRecovery = 94
     }
 }

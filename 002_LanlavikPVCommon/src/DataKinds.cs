@@ -240,6 +240,8 @@ namespace Lanlavik.PV.Common
         Visible = 612,
         /// <summary>The spreading unit screen's name of the country's referential cities (the Lanlavik domain's), the
         /// record a local copy of a city is made from.</summary>
-        Country = Lanlavik
+        Country = Lanlavik,
+        /// <summary>The grouped spreading unit input's name of the PV data.</summary>
+        PVData = PVDatas
     }
 }

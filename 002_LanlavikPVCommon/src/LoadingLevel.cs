@@ -565,6 +565,17 @@ namespace Lanlavik.PV.Common
         // The spreading unit screens' names: the farms searched by name with their references, the land lenders and
         // cities loaded for the legends with their hierarchy (numbers past the last).
         NameAndReferences = 532,
-        EditionHierarchyList = 533
+        EditionHierarchyList = 533,
+        // The map modules' names (SIE, ZDH, SNA, printing zones): the case variants and the short loads are aliases of
+        // the levels they name; the lookups' first load and the load of a selected element take numbers past the last.
+        LIGHT = Light,
+        LOOKUP = Lookup,
+        Quick = Light,
+        Minimalist = Minimal,
+        Initializing = 534,
+        ElementSelected = 535,
+        DISPLAY = 536,
+        /// <summary>The spreading tool's load of every sheet of a kind with its groups and entries.</summary>
+        SheetAllWithGroupsAndEntries = 537
     }
 }

@@ -288,6 +288,9 @@ namespace Lanlavik.Rights
         No = None,
         LockedAndHiden = None,
         UnAuthorized = None,
-        NotConcerned = None
+        NotConcerned = None,
+        /// <summary>The grouped spreading unit input's right on its land lender: creation allowed without the promoted
+        /// right (the third is not created through the farm module).</summary>
+        Assistant = Write
     }
 }

@@ -15,6 +15,13 @@ namespace Lanlavik.PV.Common.Parcels
             Max = -1;
         }
 
+        /// <summary>Clears both bounds (no area filter).</summary>
+        public void Reset()
+        {
+            Min = -1;
+            Max = -1;
+        }
+
         /// <summary>True when neither bound is set.</summary>
         public bool IsEmpty
         {

@@ -81,6 +81,12 @@ namespace Lanlavik.PV.Common.Parcels
         Spreading = SpePlot,
         Gross = SpePlot,
         GrossSurfaceParcel = SpePlot,
+        /// <summary>The hectares of the spreading unit filter's area criterion, in the spreading plots' unit.</summary>
+        HectaresCanton = SpePlot,
+        /// <summary>The SIE module's name of its surface unit (the SIE's).</summary>
+        IAE = SIE,
+        /// <summary>The ZDH module's name of its surface unit (that of the areas drawn on the map).</summary>
+        PARCEL = Area,
         // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
         Cadastral = 15,
         Domain = 16,

@@ -33,5 +33,11 @@ namespace Lanlavik.PV.Common.Settings
                 defaultFilterSettings.FarmGroupIds = new System.Collections.Generic.List<Guid> { farmGroupId.Value };
             }
         }
+    
+        /// <summary>Makes the farm the only one of the filter (nothing done for no filter or an empty id).</summary>
+        public static void SetDefaultFarmId(DefaultFilterSettings defaultFilterSettings, Guid farmId)
+        {
+            defaultFilterSettings?.SetDefaultFarmId(farmId);
+        }
     }
 }

@@ -36,6 +36,8 @@ namespace Lanlavik.PV.Common.Third
         LaborExternal = ExternalThird,
         Organization = 131072,
         Role = 262144,
-        WorkProvider = CompanyLabor
+        WorkProvider = CompanyLabor,
+        /// <summary>The spreading unit filter's category of the land lenders: external thirds.</summary>
+        LandLender = ExternalThird
     }
 }

@@ -60,6 +60,10 @@ namespace Lanlavik.PV.Common.Third
         /// <summary>The spreading units' names of their land lenders: the effluent producers and receivers (a third
         /// created from their footer is one).</summary>
         LandLender = ProducerReceiverManure,
-        Lessor = ProducerReceiverManure
+        Lessor = ProducerReceiverManure,
+        Landlord = ProducerReceiverManure,
+        /// <summary>The thirds that are organisations (the land lender filter of the spreading units asks for them;
+        /// the next free bit).</summary>
+        ThirdTiersOrganisation = 268435456
     }
 }

@@ -45,5 +45,15 @@ namespace Lanlavik.PV.Common.Map.Copy
 
         /// <summary>External variables of the source mapped onto the internal variables of the destination.</summary>
         public List<ExternalVariableMapping> ExternalVarMappings { get; set; }
+
+        /// <summary>A copy of the settings, with lists of its own.</summary>
+        public CopyToSettings Clone()
+        {
+            var clone = (CopyToSettings)MemberwiseClone();
+            clone.SourceFarmIds = SourceFarmIds == null ? null : new List<Guid>(SourceFarmIds);
+            clone.SourceFarmGroupIds = SourceFarmGroupIds == null ? null : new List<Guid>(SourceFarmGroupIds);
+            clone.ExternalVarMappings = ExternalVarMappings == null ? null : new List<ExternalVariableMapping>(ExternalVarMappings);
+            return clone;
+        }
     }
 }

@@ -19,6 +19,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         ORIGIN_USER = Manual,
         // The spreading surface view's origins: a surface taken from the excluded areas, and one from the spreading plan (numbers past the last).
         Exclusion = 3,
-        PlanSat = 4
+        PlanSat = 4,
+        // The computed SPE tooltip's names of the same origins: the surface the crop uses as entered, the plot's
+        // restriction by its excluded areas, the spreading plan's.
+        CropUsage = Manual,
+        ParcelRestriction = Exclusion,
+        SpreadingPlan = PlanSat
     }
 }

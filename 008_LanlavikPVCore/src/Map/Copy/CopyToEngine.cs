@@ -810,11 +810,11 @@ namespace Lanlavik.PV.Core.Map.Copy
             switch (this.CopyToSettings.DestinationSheetKindKind)
             {
                 case SheetBusinessKindKind.Plot:
-                    copyToResult = isletService.CopyIsletsToPlots(isletIds, this.CopyToSettings, ref br);
+                    copyToResult = isletService.CopyIsletsToPlots(isletIds, this.CopyToSettings, out br);
                     break;
 
                 case SheetBusinessKindKind.Islet:
-                    copyToResult = isletService.CopyIsletsToIslets(isletIds, this.CopyToSettings, ref br);
+                    copyToResult = isletService.CopyIsletsToIslets(isletIds, this.CopyToSettings, out br);
                     break;
 
                 case SheetBusinessKindKind.SpreadingUnit:
@@ -822,7 +822,7 @@ namespace Lanlavik.PV.Core.Map.Copy
                     break;
 
                 default:
-                    copyToResult = isletService.CopyIsletsToSecondaryObjects(isletIds, this.CopyToSettings, ref br);
+                    copyToResult = isletService.CopyIsletsToSecondaryObjects(isletIds, this.CopyToSettings, out br);
                     break;
             }
 
@@ -883,7 +883,7 @@ namespace Lanlavik.PV.Core.Map.Copy
         private CopyToResult CopySoilAnalysis(HashSet<Guid> ids, BusinessResult br)
         {
             IInputSoilAnalysisService service = Lanlavik.ServiceModel.ServiceProviderHelper<IInputSoilAnalysisService>.Instance;
-            CopyToResult copyToResult = service.CopySoilAnalysisToSecondaryObjects(ids, this.CopyToSettings, ref br);
+            CopyToResult copyToResult = service.CopySoilAnalysisToSecondaryObjects(ids, this.CopyToSettings, out br);
             return copyToResult;
         }
     }

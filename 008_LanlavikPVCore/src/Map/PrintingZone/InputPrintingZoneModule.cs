@@ -38,6 +38,8 @@ using Lanlavik.Windows.Lookups.Internal;
 
 namespace Lanlavik.PV.Core.Map.PrintingZone
 {
+    using PrintingZone = Lanlavik.PV.Common.Map.PrintingZone.PrintingZone;
+
     /// <summary>
     /// Map module for print zones: loads the zones of the active sheet, drives the zone creation
     /// tool, and saves, deletes and renders them by theme.
@@ -82,7 +84,7 @@ namespace Lanlavik.PV.Core.Map.PrintingZone
             set { Filter.DefaultFilterSettings = value; }
         }
 
-        public override BusinessFilter.FilterBase GetBusinessFilter()
+        public override Common.BusinessFilter.FilterBase GetBusinessFilter()
         {
             return Filter;
         }

@@ -167,7 +167,7 @@ namespace Lanlavik.PV.Core.Map.SIE
 
         #region Methods
         public InputSIEModule()
-            : base(new [] {UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable})
+            : base(new UIModuleOption[] {UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable})
 		{
 			this.Manager.SaveExecuted += new EventHandler<ExecutedEventArgs>(this.Manager_SaveExecuted);
             CurrentItemsProperty.DeleteRequestMessage += new EventHandler<Windows.Data.PropertyDescription.DeleteRequestMessageEventArgs<SIEView>>(this.CurrentItemsProperty_DeleteRequestMessage);

@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Map.Spreading;
+using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Third.Farm;

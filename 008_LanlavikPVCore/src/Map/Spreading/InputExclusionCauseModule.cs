@@ -25,6 +25,7 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.Windows.Controls;
 using System.Windows;
 using Lanlavik.Windows.Rights;
+using Lanlavik.Rights;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -19,6 +19,7 @@ using Lanlavik.IC.Core.Geometries;
 using System.Collections.Generic;
 using System;
 using Lanlavik.PV.Core.Map.Config;
+using Sna = Lanlavik.PV.Core.Map.Spreading.Compute.Sna;
 
 namespace Lanlavik.PV.Core.Map.Spreading
 {

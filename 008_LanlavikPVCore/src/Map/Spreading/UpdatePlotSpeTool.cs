@@ -19,6 +19,8 @@ using Lanlavik.PV.Core.Map.Spreading.Compute;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.ServiceModel;
 
+using SurfaceKind = Lanlavik.PV.Core.Map.Spreading.Compute.SurfaceKind;
+
 namespace Lanlavik.PV.Core.Map.Spreading
 {
 	/// <summary>

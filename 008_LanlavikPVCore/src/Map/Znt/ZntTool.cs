@@ -24,6 +24,8 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using ConfigMapCategorySheetView = Lanlavik.PV.Core.Map.Config.ConfigMap.ConfigMap.MapCategorySheetView;
 
+using SurfaceKind = Lanlavik.PV.Core.Map.Spreading.Compute.SurfaceKind;
+
 namespace Lanlavik.PV.Core.Map.Znt
 {
     using Settings = Lanlavik.PV.Core.Map.Spreading.Compute.Settings;

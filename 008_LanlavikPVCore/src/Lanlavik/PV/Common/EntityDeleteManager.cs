@@ -131,6 +131,14 @@ namespace Lanlavik.PV.Common
             return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteLargeList", views.Count);
         }
 
+        /// <summary>Deletes the entities as <see cref="TryDeleteEntities(out BusinessResult)"/> does and gives the service's
+        /// answer (a module merges it into its save's result).</summary>
+        public BusinessResult TryDeleteEntities()
+        {
+            TryDeleteEntities(out BusinessResult businessResult);
+            return businessResult;
+        }
+
         /// <summary>Deletes the entities; when the service accepts, updates their views. True when they were deleted.</summary>
         public bool TryDeleteEntities(out BusinessResult businessResult)
         {

@@ -206,6 +206,10 @@ namespace Lanlavik.PV.Common
         // add command run, the context of the new third (its farm group), the third saved (its id).
         AddButtonState = CanCommand,
         FarmGroupId = Commands,
-        AddedEntityId = Save
+        AddedEntityId = Save,
+        // The grouped spreading unit input's names of the same steps.
+        RightRequest = CanCommand,
+        FooterInitialized = Commands,
+        NotifyEntityAdded = Save
     }
 }

@@ -44,6 +44,8 @@ namespace Lanlavik.PV.Common
         NoChange = None,
         Suppression = Delete,
         none = None,
-        user = 26
+        user = 26,
+        /// <summary>The spreading unit filter's name of a city added (its cache is then reloaded).</summary>
+        Created = Added
     }
 }

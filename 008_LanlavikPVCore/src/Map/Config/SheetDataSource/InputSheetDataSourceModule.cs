@@ -4,6 +4,7 @@ using Lanlavik.PV.Core.UIEntityForm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.PV.Common.Map.Config.SheetDataSource;
 
 namespace Lanlavik.PV.Core.Map.Config.SheetDataSource
 {

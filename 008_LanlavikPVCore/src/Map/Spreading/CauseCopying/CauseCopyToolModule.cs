@@ -445,7 +445,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
                     var serviceUpdtRows = 0;
                     // The service reports how many rows it added and how many it updated for each
                     // batch; both are summed for the final message.
-                    var result = ServiceProviderHelper<IInputExclusionCauseService>.Instance.AddFromSecondaryObjectCopying(causes, ref serviceAddedRows, ref serviceUpdtRows);
+                    var result = ServiceProviderHelper<IInputExclusionCauseService>.Instance.AddFromSecondaryObjectCopying(causes, out serviceAddedRows, out serviceUpdtRows);
                     CheckBusinessResult(result);
                     sent += causes.Count;
                     updtRows += serviceUpdtRows;

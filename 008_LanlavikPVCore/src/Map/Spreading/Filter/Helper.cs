@@ -189,17 +189,17 @@ namespace Lanlavik.PV.Core.Map.Spreading.Filter
         /// </summary>
         private static IEnumerable<SPEKinds> HandledSpeKinds(PlotSettings settings)
         {
-            if (settings.IsSPEManureManaged)
+            if (settings.IsSPEManureManaged != 0)
             {
                 yield return SPEKinds.Manure;
             }
 
-            if (settings.IsSPELiquidManureManaged)
+            if (settings.IsSPELiquidManureManaged != 0)
             {
                 yield return SPEKinds.LiquidManure;
             }
 
-            if (settings.IsSPEOtherManaged)
+            if (settings.IsSPEOtherManaged != 0)
             {
                 yield return SPEKinds.Other;
             }

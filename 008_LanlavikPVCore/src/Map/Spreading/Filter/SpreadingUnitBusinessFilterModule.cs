@@ -18,7 +18,7 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.List.City;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.PV.Common.Location;
-using Progiciel = Lanlavik.Progiciel.Data.PostalAddress;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
 using LocationPVFilter = Lanlavik.PV.Common.Location.LocationPVFilter;
 using Lanlavik.Data;
@@ -33,6 +33,8 @@ using Lanlavik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Map.Spreading.Filter
 {
+    using Progiciel = Lanlavik.Progiciel.Data.PostalAddress;
+
     /// <summary>
     /// Module behind the spreading unit filter. It filters by town, land lender, cultural practice,
     /// grassing gap, aptitude and area, and it reloads the town and lender lookups when they change
@@ -307,7 +309,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Filter
                 e.Params.FarmerMode = false;
                 e.Params.FarmGroupId = Guid.Empty;
 
-                e.Params.FarmIds = CurrentEntity.DefaultFilterSettings.FarmIds;
+                e.Params.FarmIds = CurrentEntity.DefaultFilterSettings.FarmIds?.ToHashSet();
 
                 e.Params.AffectedThirds = (new List<Guid>());
                 e.Params.IsUsedSpreadingUnitOnly = true;

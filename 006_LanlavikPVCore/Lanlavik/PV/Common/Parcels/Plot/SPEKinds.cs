@@ -52,6 +52,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // exclusion causes fill the unit's three SPE surfaces in that order.
         Fumier = ManureSPE,
         Liquide = LiquidManureSPE,
-        Autre = OtherSPE
+        Autre = OtherSPE,
+        // The spreading tool's kinds of the excluded areas and exclusion zones by their width (4, 6 and 20 metres);
+        // numbers chosen past the others.
+        Spe4m = 16387,
+        Spe6m = 16388,
+        Spe20m = 16389
     }
 }
