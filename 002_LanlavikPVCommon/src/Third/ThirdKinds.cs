@@ -61,6 +61,14 @@ namespace Lanlavik.PV.Common.Third
         // (Custom), the next free bits; any third outside the farm (Third).
         Exploitant = 268435456,
         Custom = 536870912,
-        Third = ExternalThird
+        Third = ExternalThird,
+        /// <summary>The spreading units' names of their land lenders: the effluent producers and receivers (a third
+        /// created from their footer is one).</summary>
+        LandLender = ProducerReceiverManure,
+        Lessor = ProducerReceiverManure,
+        Landlord = ProducerReceiverManure,
+        /// <summary>The thirds that are organisations (the land lender filter of the spreading units asks for them;
+        /// the next free bit).</summary>
+        ThirdTiersOrganisation = 1073741824
     }
 }

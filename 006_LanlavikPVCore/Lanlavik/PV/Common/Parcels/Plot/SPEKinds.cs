@@ -47,6 +47,16 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SPEManure = ManureSPE,
         SPEOther = OtherSPE,
         SPESolidMineral = 16386,
-        Solid = Manure
+        Solid = Manure,
+        // The spreading unit module's French names of the three SPE kinds (manure, liquid manure, other), whose
+        // exclusion causes fill the unit's three SPE surfaces in that order.
+        Fumier = ManureSPE,
+        Liquide = LiquidManureSPE,
+        Autre = OtherSPE,
+        // The spreading tool's kinds of the excluded areas and exclusion zones by their width (4, 6 and 20 metres);
+        // numbers chosen past the others.
+        Spe4m = 16387,
+        Spe6m = 16388,
+        Spe20m = 16389
     }
 }
