@@ -42,6 +42,11 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("ActionOrder", "16384")]
         ActionOrder = 16384,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        Fertilizing = 32768
+        Fertilizing = 32768,
+        CerealsSector = 65536,
+        LivestockAndCrop = 131072,
+        OiliferousSector = 262144,
+        DepartmentHealth = 524288,
+        PigSector = 1048576
     }
 }

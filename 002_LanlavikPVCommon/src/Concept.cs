@@ -231,6 +231,7 @@ namespace Lanlavik.PV.Common
         LECTIONARY = 152,
         ITEM = 153,
         TYPE_PARCELLAIRE_REFERENTIEL = 154,
-        Unknown = None
+        Unknown = None,
+        Campaign = 155
     }
 }

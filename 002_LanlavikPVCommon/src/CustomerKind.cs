@@ -134,6 +134,13 @@ namespace Lanlavik.PV.Common
         RunHost = 86,
         Solution = 87,
         SynchroAndOffline = 88,
-        ZdpInstallation = 89
+        ZdpInstallation = 89,
+        ASP = 90,
+        ExportDevice = 91,
+        NotRedistributed = 92,
+        PepiniereVignes = 93,
+        Pro = 94,
+        Professional = 95,
+        Standard = 96
     }
 }

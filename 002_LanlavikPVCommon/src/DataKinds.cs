@@ -237,6 +237,14 @@ namespace Lanlavik.PV.Common
         Record = 609,
         Speccies = 610,
         Target = 611,
-        Visible = 612
+        Visible = 612,
+        Cld = 613,
+        Columns = 614,
+        Common = 615,
+        CurrentPlanDataKind = 616,
+        FarmLocal = 617,
+        NotArchived = 618,
+        Runtime = 619,
+        Selectable = 620
     }
 }

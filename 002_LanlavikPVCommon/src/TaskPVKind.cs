@@ -53,6 +53,7 @@ namespace Lanlavik.PV.Common
         ImportHistory = 36,
         InputUpload = 37,
         OutputDownload = 38,
-        Sync = 39
+        Sync = 39,
+        PvTask = 40
     }
 }

@@ -288,6 +288,18 @@ namespace Lanlavik.Rights
         No = None,
         LockedAndHiden = None,
         UnAuthorized = None,
-        NotConcerned = None
+        NotConcerned = None,
+        ReadOnlyOwnLocations = Read,
+        EditReadOnly = Read,
+        MinimumAccess = Read,
+        EditUpdate = Write,
+        MandatoryAccess = Write,
+        ModifyOperation = Write,
+        AccessGranted = Write,
+        NotConfiguratedButAuthorized = Write,
+        MasterOnLine = Read,
+        DontManage = None,
+        DenyForMasters = None,
+        AccessInterdicted = None
     }
 }

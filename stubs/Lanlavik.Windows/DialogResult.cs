@@ -21,6 +21,8 @@ namespace Lanlavik.Windows
         Valid = OK,
         YesToAll = 10,
         Custom = 11,
-        /// <summary>The add harvest year dialog's name of its validation (OK).</summary>
+        /// <summary>The add harvest year dialog's name of its validation (OK).</summary>,
+        Save = 12,
+        Next = 13
     }
 }

@@ -133,6 +133,7 @@ namespace Lanlavik.PV.Common.Action
         Realisee = Realized,
         ToConfirm = ToBeConfirmed,
         /// <summary>The advised actions still to be carried out (the action filter's advised status).</summary>
-        Stillto_be_advise = Advised
+        Stillto_be_advise = Advised,
+        Forced = 2097152
     }
 }

@@ -76,6 +76,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         Iks = S,
         Ikca = Ca,
         // Names the supply, fertilizing and economic screens use; the next free bits.
-        SO3 = 8192
+        SO3 = 8192,
+        OrgN = 64
     }
 }

@@ -10,6 +10,10 @@ namespace Lanlavik.PV.Common.Map
         AllMarkers = 1,
         Selection = AllMarkers,
         PrintingZone = 2,
-        PrintingZones = PrintingZone
+        PrintingZones = PrintingZone,
+        CM = 3,
+        PlanPrinting = 4,
+        ScreenPrinting = 5,
+        Filter = 6
     }
 }

@@ -7,6 +7,13 @@ namespace Lanlavik.PV.Common.Map
         Point = 1,
         LineString = 2,
         Polygon = 3,
-        TwoDimensions = Polygon
+        TwoDimensions = Polygon,
+        GeoPoint = Point,
+        GeoLine = LineString,
+        GeoSurface = Polygon,
+        GeoArea = 4,
+        GeoEllipse = 5,
+        GeoPolyline = 6,
+        GeoRect = 7
     }
 }

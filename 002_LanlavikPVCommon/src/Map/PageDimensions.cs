@@ -7,6 +7,11 @@ namespace Lanlavik.PV.Common.Map
         A3 = 1,
         A2 = 2,
         A1 = 3,
-        A0 = 4
+        A0 = 4,
+        A3_L = 5,
+        A3_P = 6,
+        A4_L = 7,
+        A4_P = 8,
+        Custom = 9
     }
 }

@@ -489,6 +489,10 @@ namespace Lanlavik.PV.Common.Map
         Inventory = 405,
         ModeleDeTransport = 406,
         PostInventory = 407,
-        Transport = 408
+        Transport = 408,
+        Local = 409,
+        OtherVectorSheet = 410,
+        PlotsDomains = 411,
+        Screenshot = 412
     }
 }

@@ -101,6 +101,9 @@ namespace Lanlavik.PV.Common.Parcels
         Surface10000 = Plot,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        PlotKindSurfaceUnitType_Ha = 34
+        PlotKindSurfaceUnitType_Ha = 34,
+        MoweableArea = 35,
+        SpecificPrinting = 36,
+        Spreading = 37
     }
 }

@@ -87,6 +87,12 @@ namespace Lanlavik.PV.Common.Supply
         OrganicFertilizer = Fertilizer,
         OtherProduct = OtherSupply,
         Product = All,
-        WaterElement = 562949953421312
+        WaterElement = 562949953421312,
+        Care = 1125899906842624,
+        Feedingpart = 2251799813685248,
+        Feedstuff = 4503599627370496,
+        Manuring = 9007199254740992,
+        Mineral = 18014398509481984,
+        Pill = 36028797018963968
     }
 }

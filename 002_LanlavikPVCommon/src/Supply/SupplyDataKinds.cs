@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Common.Supply
         Lanlavik = Global,
         StoreSupply = Global,
         Farm = Specific,
-        AgriculturalSupply = Specific
+        AgriculturalSupply = Specific,
+        EconomicData = 16,
+        PhysicalData = 32
     }
 }

@@ -56,6 +56,7 @@ namespace Lanlavik.PV.Common.Third
         EffluentProducerReceiver = ProducerReceiverManure,
         LaboratoryThird = Laboratory,
         Natural = 134217728,
-        Unspecified = None
+        Unspecified = None,
+        BookBySupplier = 268435456
     }
 }

@@ -10,13 +10,8 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Installation;
-using Lanlavik.PV.Core.Installation.Printing;
 
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Counting;
-using Lanlavik.PV.Common.Parcels.Farm;
-using Lanlavik.PV.Core.Parcels.Farm;
 using Lanlavik.PV.Engine.Printing;
 using System.Windows.Input;
 using Lanlavik.PV.Common.Lookup;

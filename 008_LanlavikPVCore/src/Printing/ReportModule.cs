@@ -1,7 +1,6 @@
 using Lanlavik.PV.Core.Printing.Report;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Client;
-using Lanlavik.PV.Core.UIForm;
 using Lanlavik.PV.Common.Printing.Report;
 
 namespace Lanlavik.PV.Core.Printing

@@ -4,19 +4,13 @@ using System.Windows.Controls.Primitives;
 
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.Collections.ObjectModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Data.Serialization;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Core.Installation;
-using Lanlavik.PV.Core.Installation.Printing;
 
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Counting;
-using Lanlavik.PV.Common.Plant.CropAction;
 
 namespace Lanlavik.PV.Core.Printing
 {

@@ -4,7 +4,6 @@ namespace Lanlavik.PV.Core.Printing
 
     using System;
     using System.Windows;
-    using Lanlavik.PV.Core.Farms;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Controls;
     using Lanlavik.Progiciel.Windows;

@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Core.Printing
     using PV.Engine.Printing;
     using PV.Common.Printing;
     using Lanlavik.Data;
-    using PV.Core.SpreadingLogEvent;
     using Lanlavik.PV.Common.Settings;
     using Lanlavik.Progiciel.Windows;
 

@@ -10,7 +10,6 @@ using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.FormHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 namespace Lanlavik.PV.Core.Printing
 {
     using Lanlavik.Data.FormatState;
-    using Lanlavik.Data.Main;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Export;
     using Lanlavik.PV.Common.Settings;
@@ -18,17 +17,9 @@ namespace Lanlavik.PV.Core.Printing
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Lookups.Internal;
-    using Lanlavik.Windows.MetaUI;
     using Lanlavik.PV.Common.Harvest;
     using Lanlavik.PV.Core.Harvest;
-    using Lanlavik.PV.Common.Export.Rules;
-    using Lanlavik.PV.Core.ExportEntities;
-    using Lanlavik.PV.Common.Export.Rules.GenericTypeUserControl;
-    using Lanlavik.Data.Security;
     using System.Reflection;
-    using Lanlavik.PV.Common.Export.Enums;
-    using Lanlavik.PV.Common.Exploitation.StockZone;
-    using Lanlavik.PV.Common.Web.API.Rules;
 
     /// <summary>
     /// Interaction logic for SelectedHarvestForm.xaml

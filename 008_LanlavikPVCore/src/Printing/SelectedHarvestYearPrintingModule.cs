@@ -1,12 +1,8 @@
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Printing.Signature;
-using Lanlavik.PV.Common.Product;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.Rules.Printing;
-using Lanlavik.PV.Core.Rules.Printing.Signature;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Resources;
 using Lanlavik.Windows.Data;

@@ -5,8 +5,6 @@ using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.List.HarvestYear;
-using Lanlavik.PV.Core.List.Supply;
-using Lanlavik.PV.Core.Rules.Printing;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Progiciel.Windows;

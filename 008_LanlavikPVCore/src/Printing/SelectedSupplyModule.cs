@@ -1,17 +1,12 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic.Supply;
-using Lanlavik.PV.Common.Economic.Supply.Filter;
-using Lanlavik.PV.Common.List.Company;
-using Lanlavik.PV.Common.List.Farm;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply;
-using Lanlavik.PV.Common.Supply.Filter;
-using Lanlavik.PV.Core.Rights;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Engine.Printing;
@@ -21,20 +16,9 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.List.EquipmentType;
-using Lanlavik.PV.Common.List.FarmGroup;
-using Lanlavik.PV.Common.List.Manuring;
-using Lanlavik.PV.Common.Supply.FilterView;
-using Lanlavik.PV.Common.Supply.List;
-using Lanlavik.PV.Core.Common;
-using Lanlavik.PV.Core.List.EquipmentType;
-using Lanlavik.PV.Core.List.FarmGroup;
-using Lanlavik.PV.Core.List.Manuring;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Core.List.Company;
-using Lanlavik.PV.Core.List.Farm;
 
 namespace Lanlavik.PV.Core.Printing
 {

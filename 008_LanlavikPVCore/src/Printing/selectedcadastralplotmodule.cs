@@ -10,7 +10,6 @@ using System.Collections.Specialized;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Windows.Data;
-using Lanlavik.Modules;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -22,17 +21,13 @@ using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.Liaison;
 
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
 using Lanlavik.PV.Core.Printing;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.UI;
-using Lanlavik.PV.Common.Printing.WarningPageBreak;
-using Lanlavik.PV.Common.PV;
 using Lanlavik.PV.Engine.Printing;
-using Lanlavik.PV.Core.LookUp;
 
 
 namespace Lanlavik.PV.Core.Printing

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Lanlavik.PV.Common.Export;
-using Lanlavik.PV.Common.PV;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Printing;
 

@@ -6,6 +6,9 @@ namespace Lanlavik.Data.FormatState
         ASC,
         DESC,
         Ascending = ASC,
-        Descending = DESC
+        Descending = DESC,
+        Asc = ASC,
+        Desc = DESC,
+        Decending = DESC
     }
 }

@@ -28,6 +28,7 @@ namespace Lanlavik.Data.Task
         ResquestedStop,
         Error = 10,
         WaitingRun = 11,
-        Working = 12
+        Working = 12,
+        Finished = 13
     }
 }

@@ -36,6 +36,7 @@ namespace Lanlavik.ServiceModel.Configuration
         WcfFile = 15,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Online = 19
+        Online = 19,
+        Planification = 20
     }
 }

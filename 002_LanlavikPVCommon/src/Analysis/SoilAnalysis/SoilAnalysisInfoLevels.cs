@@ -38,6 +38,7 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         Doses = Description | Results,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        File = 1
+        File = 1,
+        Range = 2
     }
 }

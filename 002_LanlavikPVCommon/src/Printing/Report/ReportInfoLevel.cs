@@ -7,6 +7,12 @@ namespace Lanlavik.PV.Common.Printing.Report
     public enum ReportInfoLevel
     {
         Simple = 1,
-        WithIfmBinary = 2
+        WithIfmBinary = 2,
+        /// <summary>The description and the layout files.</summary>
+        All = Simple | WithIfmBinary,
+        /// <summary>The full data of the reports: as <see cref="All"/>.</summary>
+        Data = All,
+        /// <summary>The description alone.</summary>
+        Default = Simple
     }
 }

@@ -15,17 +15,13 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Printing.WorkPlan;
-using Lanlavik.PV.Common.Printing.WorkSheet;
 
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Action.Mapping;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.ModuleManager;
 
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Third.Person;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Printing.WorkSheet;
 using Lanlavik.PV.Core.Printing.WorkPlan;

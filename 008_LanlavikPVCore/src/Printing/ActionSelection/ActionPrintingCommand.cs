@@ -8,7 +8,6 @@ using Lanlavik.Windows.Input;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Printing.WorkPlan;
-using Lanlavik.PV.Common.Printing.WorkSheet;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.Action.Tracker;

@@ -6,23 +6,16 @@ using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.Data.Internal;
-using Lanlavik.PV.Common.Action.SelectedAction;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Engine;
-using Lanlavik.PV.Common.SelectedConcept;
 using Lanlavik.PV.Common;
 using System.Drawing.Printing;
-using Lanlavik.PV.Common.Chart;
 using Lanlavik.PV.Core.Action.SelectedAction;
-using Lanlavik.Labels;
 using System.Windows.Input;
 using Lanlavik.Windows;
-using Lanlavik.ComponentModel.Composition;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.Runtime;
-using Lanlavik.PV.Sync.Rules;
 
 namespace Lanlavik.PV.Core.Printing.ActionSelection
 {

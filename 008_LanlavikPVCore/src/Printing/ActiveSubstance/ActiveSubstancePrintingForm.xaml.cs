@@ -1,11 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 
-using Lanlavik.Data.Application.Exceptions;
 using Lanlavik.Data.FormatState;
-using Lanlavik.Engine.Contracts.MWC.Subscriptions;
-using Lanlavik.Engine.Entities;
-using Lanlavik.Engine.Entities.ResultTypes;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;

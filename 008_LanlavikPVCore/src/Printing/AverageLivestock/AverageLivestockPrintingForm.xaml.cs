@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.Printing.SelectedFarm;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Rights;

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Settings;

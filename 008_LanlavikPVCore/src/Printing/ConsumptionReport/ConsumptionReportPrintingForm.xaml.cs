@@ -2,8 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Printing;
-using Lanlavik.PV.Core.Printing.PlottingPhytosanitaryUseList;
-using Lanlavik.PV.Core.Printing.PlottingTasksList;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Printing;

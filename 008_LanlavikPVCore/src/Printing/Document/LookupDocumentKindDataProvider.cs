@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.PV.Common.Printing.Document;
-using Lanlavik.PV.Common.UI;
 using Lanlavik.ServiceModel;
 using System.Collections.Generic;
 using System.ComponentModel;

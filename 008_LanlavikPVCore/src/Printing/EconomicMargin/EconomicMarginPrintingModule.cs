@@ -1,16 +1,11 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.Data.PropertyDescription;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic;
-using Lanlavik.PV.Common.Exports;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Common.Quality;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Rights;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Utilities;
 using Lanlavik.PV.Core.Economic;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.Settings;

@@ -1,13 +1,10 @@
-using Lanlavik.PV.Core.Printing.SelectedPlot;
 using Lanlavik.Windows.Host;
 using System.ComponentModel;
 using Lanlavik.Progiciel.Windows.Host;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.Windows.ObjectSelection;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Progiciel;
 
 namespace Lanlavik.PV.Core.Printing.EconomicTechnicalItinerary
 {

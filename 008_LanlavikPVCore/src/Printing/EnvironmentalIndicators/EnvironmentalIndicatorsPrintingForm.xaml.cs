@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Printing.PlottingDoneList;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;

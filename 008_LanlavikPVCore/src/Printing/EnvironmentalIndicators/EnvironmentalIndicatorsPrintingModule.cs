@@ -1,5 +1,4 @@
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.Printing.PlottingDoneList;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;

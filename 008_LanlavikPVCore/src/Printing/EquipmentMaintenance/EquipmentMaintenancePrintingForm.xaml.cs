@@ -5,7 +5,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Core.ExplorerManagement;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;

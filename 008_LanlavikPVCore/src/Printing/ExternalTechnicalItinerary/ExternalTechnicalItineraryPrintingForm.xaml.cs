@@ -4,10 +4,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Rules;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.PageTitleManager;
-using Lanlavik.PV.Core.PageTitleManager.InputPlot;
 
-using Lanlavik.PV.Core.Printing.Audit;
 
 namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
 {

@@ -16,7 +16,6 @@ using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Printing.FertilizerDeliveryNoteSelection;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Setup;
 
 namespace Lanlavik.PV.Core.Printing.FertilizerDeliveryNote
 {

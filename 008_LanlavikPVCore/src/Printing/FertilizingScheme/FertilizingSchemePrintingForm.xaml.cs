@@ -17,10 +17,8 @@ namespace Lanlavik.PV.Core.Printing.FertilizingScheme
     using Lanlavik.Data.FormatState;
     using Lanlavik.PV.Core.Settings;
     using Lanlavik.PV.Engine.Printing;
-    using Lanlavik.PV.Entities;
     using Lanlavik.PV.Common.Printing;
     using Lanlavik.PV.Common.Settings;
-    using Lanlavik.Print.Wpf;
 
     /// <summary>
     /// Printing form for fertilizing scheme Document

@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Parcels.Plot;
-using Lanlavik.PV.Core.Setup;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.Printing.ActiveSubstance;
 using Lanlavik.PV.Core.Printing.AverageYield;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Lanlavik.PV.Common.Parcels.Plot.DataProvider;
-using Lanlavik.PV.Core.Setup;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;

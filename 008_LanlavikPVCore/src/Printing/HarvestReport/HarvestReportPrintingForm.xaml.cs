@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings.InputDefaultFilterSettings;
-using Lanlavik.PV.Core.Printing.Dialog;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Host;

@@ -3,7 +3,6 @@ using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
-using Lanlavik.IC.Core.Rendering;
 using Lanlavik.PV.Common.Entities;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanlavik.ApplicationComponents;
 using Lanlavik.Data;
 using Lanlavik.IC.Common;
 using Lanlavik.PV.Common;

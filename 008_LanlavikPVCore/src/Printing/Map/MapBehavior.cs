@@ -8,8 +8,6 @@ using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Core;
-using Lanlavik.IC.Core.Drawing;
-using Lanlavik.IC.Core.Drawing.Maps.Gl;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Projections;
 using Lanlavik.PV.Common;

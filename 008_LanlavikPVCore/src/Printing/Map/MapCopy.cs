@@ -1,6 +1,4 @@
 using Lanlavik.IC.Core.Tools;
-using Lanlavik.IC.Core.Tools.GeometryFilters;
-using Lanlavik.IC.Core.Tools.SheetFilters;
 using System;
 
 namespace Lanlavik.PV.Core.Printing.Map

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Common.Windows;
 using Lanlavik.PV.Core.Client;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
@@ -17,7 +16,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Common.Windows.Controls.Map;
 
 namespace Lanlavik.PV.Core.Printing.Map
 {

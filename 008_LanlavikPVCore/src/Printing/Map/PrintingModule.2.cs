@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 
-using IC.Standard;
 
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
@@ -17,10 +16,8 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config;
-using Lanlavik.PV.Core.Map.Config.LookupSheet;
 using Lanlavik.PV.Core.Map.Loading;
 using Lanlavik.PV.Core.Map.UIMapForm;
-using Lanlavik.PV.Core.Map.UIMapForm.MapViewContent;
 using Lanlavik.PV.Core.Parcels.CadastralPlot;
 using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Parcels.Plot;
@@ -29,7 +26,6 @@ using Lanlavik.PV.Core.Analysis.SoilAnalysis;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.PV.Engine.Printing.PrintService;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;

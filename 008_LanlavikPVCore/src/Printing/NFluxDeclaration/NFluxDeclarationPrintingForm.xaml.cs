@@ -1,7 +1,4 @@
-using Lanlavik.PV.Common.List.Plot;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.List.Plot;
-using Lanlavik.PV.Core.Printing.Description;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;

@@ -1,5 +1,4 @@
 using Lanlavik.Data;
-using Lanlavik.Data.Data;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
@@ -10,8 +9,6 @@ using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.List.Operation;
-using Lanlavik.PV.Core.Printing.PrintingSettingsService;
-using Lanlavik.PV.Core.List.DocumentParameters;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.Rights;
@@ -21,7 +18,6 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Validation;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Lookups;
 using System;
@@ -29,7 +25,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using PV.Common.Resources;
 using Lanlavik.PV.Engine.Printing;
 
 namespace Lanlavik.PV.Core.Printing.OngoingWork

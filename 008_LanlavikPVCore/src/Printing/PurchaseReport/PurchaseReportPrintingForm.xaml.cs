@@ -1,7 +1,6 @@
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Printing.Printing;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
 using Lanlavik.Windows;

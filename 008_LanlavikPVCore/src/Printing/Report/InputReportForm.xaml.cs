@@ -1,5 +1,4 @@
 using System.Windows;
-using Lanlavik.PV.Common.Rights;
 using Lanlavik.PV.Common.Printing.Report;
 using Lanlavik.PV.Core.UIEntityForm;
 

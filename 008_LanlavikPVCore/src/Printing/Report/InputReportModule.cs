@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing.Report;
-using Lanlavik.PV.Common.Rights;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;

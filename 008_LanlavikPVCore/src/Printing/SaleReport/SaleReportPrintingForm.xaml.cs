@@ -13,7 +13,6 @@ using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Host;
-using Lanlavik.Windows.Views.Properties;
 
 namespace Lanlavik.PV.Core.Printing.SaleReport
 {

@@ -8,7 +8,6 @@ using Lanlavik.PV.Core.Economic;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.PV.Printing.Printing;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;

@@ -1,14 +1,10 @@
 using System.ComponentModel;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.StockPriceSupply;
 using Lanlavik.PV.Core.Plot;
-using Lanlavik.PV.Core.Printing.Internal;
 using Lanlavik.PV.Core.Printing.SupplySelection;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Windows;
-using Lanlavik.Windows.MVVM;
-using Lanlavik.Windows.MVVM.Enums;
 using Lanlavik.Data;
 
     namespace Lanlavik.PV.Core.Printing.StockPriceSupply

@@ -6,8 +6,6 @@ using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Engine.Printing.TechnicalItinerary;
-using Lanlavik.PV.Protocol;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
 using Lanlavik.Windows;
@@ -16,7 +14,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Host;
 
-using PV.Core.UI.Printing.PlotSelection;
 
 
 namespace Lanlavik.PV.Core.Printing.TechnicalItinerary

@@ -2,15 +2,10 @@ using System;
 
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.PV.Core.DAO;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Engine.Synchronization;
 using Lanlavik.PV.Engine.Printing;
-using Lanlavik.PV.Engine.Printing.TechnicalItinerary;
-using Lanlavik.PV.Engine.Entities.PrintingRules;
 using Lanlavik.Windows.Data.PropertyDescription;
-using PV.Core.UI.Printing.PlotSelection;
 
 
 namespace Lanlavik.PV.Core.Printing.TechnicalItinerary

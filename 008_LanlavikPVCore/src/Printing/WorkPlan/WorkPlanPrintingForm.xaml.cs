@@ -1,16 +1,12 @@
 using Lanlavik.Data.FormatState;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
-using Lanlavik.PV.Core.List.DocumentParameters;
-using Lanlavik.PV.Core.WorkPlan;
-using Lanlavik.PV.Core.Printing.PrintingSettingsService;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.Data.Validation;
 using Lanlavik.Windows.Host;
 using System.ComponentModel;
 using System.Windows;

@@ -1,14 +1,12 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Internal;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Printing.WorkPlan;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.ExternalThird;
-using Lanlavik.PV.Core.Internal;
 using Lanlavik.PV.Core.Printing.ActionSelection;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Third.ExternalThird;

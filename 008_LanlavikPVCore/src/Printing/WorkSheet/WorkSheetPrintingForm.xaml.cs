@@ -7,14 +7,11 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Controls;
-using Lanlavik.Windows.Rule;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Controls;
 using Lanlavik.Progiciel.Windows.Host;
 
 using Lanlavik.PV.Common.Printing.Document;
-using Lanlavik.PV.Body;
-using Lanlavik.PV.Common.Printing.WorkSheet;
 using Lanlavik.PV.Common.Client;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Rights;

@@ -28,6 +28,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         None = Undefined,
         TotalPerHa = 15,
         TotalHarvestedPerHa = 16,
-        MaterialTotalCostPerHa = 17
+        MaterialTotalCostPerHa = 17,
+        EnergyPu = 18,
+        Fuel = 19,
+        WaterPu = 20
     }
 }

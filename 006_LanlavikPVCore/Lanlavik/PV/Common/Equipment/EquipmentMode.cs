@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Common.Equipment
         Company = 128,
         Creation = 256,
         Farm = 512,
-        SearchByFarmGroupIdsRepartitions = 1024
+        SearchByFarmGroupIdsRepartitions = 1024,
+        UnReported = 2048
     }
 }

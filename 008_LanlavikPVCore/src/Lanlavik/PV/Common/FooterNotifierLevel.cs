@@ -201,6 +201,14 @@ namespace Lanlavik.PV.Common
         UpdateUIState = 149,
         Valid = Confirm,
         Visibility = 150,
-        Write = 151
+        Write = 151,
+        AddCommandCanExecute = 152,
+        AddCommandExecuting = 153,
+        Company = 154,
+        Edit = 155,
+        ExternalThird = 156,
+        FooterAccess = 157,
+        List = 158,
+        Third = 159
     }
 }

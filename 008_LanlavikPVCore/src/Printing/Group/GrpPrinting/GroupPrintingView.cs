@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Printing.Document;
-using Lanlavik.PV.Common.Printing.Group;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Printing.Document;
 using Lanlavik.Windows.Data;

@@ -4,26 +4,17 @@ using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.Clients.Kernel.Printing;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Core.Printing.Third.FarmLaborReport;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Printing.Third;
-using Lanlavik.PV.Common.Printing.Annotation;
 using System.Collections.Generic;
-using Lanlavik.PV.Common.Client.Settings.Estimate;
-using Lanlavik.PV.Common.Client.Settings.Progress;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.Windows;
-using Lanlavik.Serialization;
-using Lanlavik.Serialization.DataContract;
-using Lanlavik.PV.Common.Client.Settings;
-using Lanlavik.PV.Common.Client.Settings.Assets;
 using Lanlavik.Data.FormatState;
 using Lanlavik.PV.Core.Printing.Third.RiskExposure;
-using Lanlavik.Compatibility;
 namespace Lanlavik.PV.Core.Printing.Third.FarmLaborSelection
 {
 	

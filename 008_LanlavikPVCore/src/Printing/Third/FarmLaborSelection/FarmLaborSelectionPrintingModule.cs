@@ -1,5 +1,4 @@
 using Lanlavik.ComponentModel;
-using Lanlavik.Data.Interaction;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;

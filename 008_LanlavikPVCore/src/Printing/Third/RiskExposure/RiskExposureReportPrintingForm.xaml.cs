@@ -12,13 +12,9 @@ using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
 using System.ComponentModel;
 using Lanlavik.Windows;
-using Lanlavik.Complementary.Windows;
-using Lanlavik.Clients.Kernel.Printing;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing;
-using Lanlavik.PV.Common.Settings.Application;
 using Lanlavik.ServiceModel;
-using Lanlavik.Compatibility;
 
 namespace Lanlavik.PV.Core.Printing.Third.RiskExposure
 {

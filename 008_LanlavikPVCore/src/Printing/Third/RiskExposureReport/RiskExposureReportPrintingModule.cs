@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Core.Printing.Third.RiskExposure;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
-using Lanlavik.Compatibility;
 namespace Lanlavik.PV.Core.Printing.Third.RiskExposureReport
 {
 	

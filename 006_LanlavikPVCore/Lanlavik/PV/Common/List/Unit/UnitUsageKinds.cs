@@ -88,6 +88,7 @@ namespace Lanlavik.PV.Common.List.Unit
         IrrigationWaterAnalysis = 86,
         OperationTreatment = 87,
         Processed = 88,
-        Technical = 89
+        Technical = 89,
+        General = 90
     }
 }

@@ -14,6 +14,13 @@ namespace Lanlavik.PV.Common.Printing.Report
         Custumer = CUSTOMIZED,
         Customized = CUSTOMIZED,
         CurrentUser = CUSTOMIZED,
-        Imported = CUSTOMIZED
+        Imported = CUSTOMIZED,
+        GenericPrintings = 3,
+        Input = 4,
+        Iw = 5,
+        Rdlc = 6,
+        Report = 7,
+        SpecificPrintings = 8,
+        SystemInput = 9
     }
 }

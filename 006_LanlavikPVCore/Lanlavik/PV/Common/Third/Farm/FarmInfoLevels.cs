@@ -66,6 +66,7 @@ namespace Lanlavik.PV.Common.Third.Farm
         WaterUsePermits = 33554432,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Plot = 1024
+        Plot = 1024,
+        Synthesis = 67108864
     }
 }
