@@ -1,23 +1,8 @@
 // Stand-in for the maker's framework class Lanlavik.ServiceModel.Streaming.StreamResponse: the answer of a streamed service call;
-// disposing it closes its stream.
-using System;
-
+// disposing it closes its stream (as any ResponseBase).
 namespace Lanlavik.ServiceModel.Streaming
 {
-    public class StreamResponse : ResponseBase, IDisposable
+    public class StreamResponse : ResponseBase
     {
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                Stream?.Dispose();
-            }
-        }
     }
 }

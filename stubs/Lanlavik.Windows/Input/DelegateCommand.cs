@@ -76,3 +76,22 @@ namespace Lanlavik.Windows.Input
         public IExtendedInputGesture[] Gestures { get; } = new IExtendedInputGesture[0];
     }
 }
+
+namespace Lanlavik.Windows.Input
+{
+    /// <summary>A delegate command whose parameter is of a given type (a parameter of another type runs it with the type's
+    /// default value).</summary>
+    public class DelegateCommand<T> : DelegateCommand
+    {
+        public DelegateCommand(Action<T> execute)
+            : base(parameter => execute(parameter is T value ? value : default(T)))
+        {
+        }
+
+        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute)
+            : base(parameter => execute(parameter is T value ? value : default(T)),
+                   parameter => canExecute == null || canExecute(parameter is T value ? value : default(T)))
+        {
+        }
+    }
+}
