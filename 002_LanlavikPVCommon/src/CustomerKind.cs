@@ -144,6 +144,13 @@ namespace Lanlavik.PV.Common
         // objects (numbers chosen past the others).
         CSR = 92,
         CSF = 93,
-        TransferSlurryRecovery = 94
+        TransferSlurryRecovery = 94,
+        ASP = 97,
+        ExportDevice = 98,
+        NotRedistributed = 99,
+        PepiniereVignes = 100,
+        Pro = 101,
+        Professional = 95,
+        Standard = 96
     }
 }

@@ -291,6 +291,18 @@ namespace Lanlavik.Rights
         NotConcerned = None,
         /// <summary>The grouped spreading unit input's right on its land lender: creation allowed without the promoted
         /// right (the third is not created through the farm module).</summary>
-        Assistant = Write
+        Assistant = Write,
+        ReadOnlyOwnLocations = Read,
+        EditReadOnly = Read,
+        MinimumAccess = Read,
+        EditUpdate = Write,
+        MandatoryAccess = Write,
+        ModifyOperation = Write,
+        AccessGranted = Write,
+        NotConfiguratedButAuthorized = Write,
+        MasterOnLine = Read,
+        DontManage = None,
+        DenyForMasters = None,
+        AccessInterdicted = None
     }
 }

@@ -4,7 +4,7 @@ namespace Lanlavik.PV.Common.Third
 {
     /// <summary>Roles an external third can hold (flags).</summary>
     [Flags]
-    public enum ThirdKinds
+    public enum ThirdKinds : long
     {
         None = 0,
         Customer = 1,
@@ -69,6 +69,8 @@ namespace Lanlavik.PV.Common.Third
         Landlord = ProducerReceiverManure,
         /// <summary>The thirds that are organisations (the land lender filter of the spreading units asks for them;
         /// the next free bit).</summary>
-        ThirdTiersOrganisation = 1073741824
+        ThirdTiersOrganisation = 1073741824,
+        /// <summary>The work sheet's kind of its contractors (the next free bit).</summary>
+        BookBySupplier = 2147483648
     }
 }

@@ -210,6 +210,14 @@ namespace Lanlavik.PV.Common
         // The grouped spreading unit input's names of the same steps.
         RightRequest = CanCommand,
         FooterInitialized = Commands,
-        NotifyEntityAdded = Save
+        NotifyEntityAdded = Save,
+        AddCommandCanExecute = 152,
+        AddCommandExecuting = 153,
+        Company = 154,
+        Edit = 155,
+        ExternalThird = 156,
+        FooterAccess = 157,
+        List = 158,
+        Third = 159
     }
 }
