@@ -3,10 +3,10 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Contracts;
-using Lanlavik.PV.Server;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 
 namespace Lanlavik.PV.Core.Settings

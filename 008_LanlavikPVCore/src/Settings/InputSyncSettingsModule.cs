@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Lanlavik.ApplicationResources;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Common.PVException;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List;
@@ -17,7 +15,6 @@ using System.Globalization;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common;
-using Lanlavik.Attributes;
 
 namespace Lanlavik.PV.Core.Settings
 {

@@ -17,7 +17,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Wanaka.Lookups;
-using Lanlavik.PV.Core.Parcels.Plot.LookupPlotFilterView;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Wanaka

@@ -22,6 +22,8 @@ namespace Lanlavik.Windows.Controls
         ReplaceByPlusMinusChar = 4,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        AllowFilterChar = 5
+        AllowFilterChar = 5,
+        /// <summary>The characters are kept besides the ones the input kind accepts (the settings screens' name).</summary>
+        Keep = Include
     }
 }

@@ -133,6 +133,17 @@ namespace Lanlavik.Windows.Data
                 AddEntity(entity);
         }
 
+        /// <summary>Puts the views of the entities in place of the items; with <paramref name="beginEdit"/> the list's edit is
+        /// opened first, so that the change is part of the owner's edit.</summary>
+        public void SetValues(IEnumerable entities, bool beginEdit)
+        {
+            if (beginEdit)
+                BeginEdit();
+            Clear();
+            if (entities != null)
+                AddRangeEntity(entities);
+        }
+
         /// <summary>Shows the items again (their filter, sort and grouping applied anew); held while a <see cref="DeferRefresh"/> is open.</summary>
         public void Refresh()
         {

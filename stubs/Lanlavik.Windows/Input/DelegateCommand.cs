@@ -33,6 +33,9 @@ namespace Lanlavik.Windows.Input
 
         public string Name { get; }
 
+        /// <summary>The command's name, as the screens compare it.</summary>
+        public string CommandName => Name;
+
         public Type OwnerType { get; }
 
         public override event EventHandler CanExecuteChanged

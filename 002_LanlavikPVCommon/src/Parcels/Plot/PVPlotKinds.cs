@@ -54,6 +54,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // The names the TFI and harvest prints of 010 give: an estate is a main plot, whose parcels are its secondary
         // plots; an ordinary parcel is a main plot, and a time-slot utilization a plot of its own stored kind.
         Estate = Main,
+        /// <summary>The production plots (the main ones), as the Wanaka order filter names them.</summary>
+        Prod = Main,
         Parcel = Secondary,
         Nothing = Undefined,
         UsualParcel = Main,

@@ -41,6 +41,10 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public bool RespectThreshold { get; set; }
 
+        /// <summary>Whether choosing groups in the lookup checks the farms' threshold (the number of farms allowed);
+        /// on unless the caller turns it off.</summary>
+        public bool CanApplyFarmThreshold { get; set; } = true;
+
         public bool ShowFilter { get; set; }
 
         public RightType? CompanyOverrideRightType { get; set; }

@@ -36,8 +36,8 @@ namespace Lanlavik.PV.Core.Export.Control
         /// </summary>
         private void Manager_LoadFormatState(object sender, FormatStateEventArgs e)
         {
-            BusinessResult businessResult;
-            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, out businessResult);
+            BusinessResult businessResult = null;
+            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, ref businessResult);
             if (businessResult.HasViolations())
             {
                 ThrowBusinessResult(businessResult);

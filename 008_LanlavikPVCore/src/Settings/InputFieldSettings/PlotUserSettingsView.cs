@@ -58,7 +58,6 @@ namespace Lanlavik.PV.Core.Settings.InputFieldSettings
 	
 	}
 	
-	[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 	public partial class PlotUserSettingsView
 	{
 		// Strong typed entity instance property get

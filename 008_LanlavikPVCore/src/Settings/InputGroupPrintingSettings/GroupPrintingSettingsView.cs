@@ -104,7 +104,6 @@ namespace Lanlavik.PV.Core.Settings.InputGroupPrintingSettings
 	
 	}
 	
-	[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 	public partial class GroupPrintingSettingsView
 	{
 		// Strong typed entity instance property get

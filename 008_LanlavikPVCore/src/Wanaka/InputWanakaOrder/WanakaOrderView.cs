@@ -103,8 +103,8 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
             }
 
             if (!e.OldValue.IsNullOrEmpty()
-                && this.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.OldValue).NeedOrganicIntakeFertilizingInfo
-                && currentOffer != null && !currentOffer.NeedOrganicIntakeFertilizingInfo)
+                && this.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.OldValue).NeedOrganicIntakeFertilizingInfo == true
+                && currentOffer != null && currentOffer.NeedOrganicIntakeFertilizingInfo != true)
             {
                 foreach (var orderPlot in e.EntityView.OrderPlots)
                 {

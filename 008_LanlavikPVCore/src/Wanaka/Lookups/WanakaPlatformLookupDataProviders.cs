@@ -189,7 +189,7 @@ namespace Lanlavik.PV.Core.Wanaka.Lookups
             }
 
             // Offers not flagged IsVisible are always dropped, whether or not any ids were hidden.
-            return values.Where(x => x.IsVisible).OrderBy(x => x.Name);
+            return values.Where(x => x.IsVisible == true).OrderBy(x => x.Name);
         }
     }
 }

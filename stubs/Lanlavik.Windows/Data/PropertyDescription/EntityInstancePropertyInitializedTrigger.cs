@@ -44,6 +44,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         PropertyValueSave = 17,
         Relationship = 18,
         SetFromEntity = SetEntity,
-        SetValueWithoutEdit = 19
+        SetValueWithoutEdit = 19,
+        // The settings screens' names: the view itself was set on its entity; the view was initialized again because
+        // its description (the property metadata) changed, its entity unchanged.
+        EntityViewSet = SetEntity,
+        DescriptionModification = 20
     }
 }

@@ -22,5 +22,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         public TView EntityView { get; }
 
         public object Parameter { get; }
+
+        /// <summary>Set by a handler that has dealt with the command (or stopped it), so that it is not taken as done.</summary>
+        public bool Handled { get; set; }
     }
 }
