@@ -134,6 +134,9 @@ namespace Lanlavik.PV.Common
         RunHost = 86,
         Solution = 87,
         SynchroAndOffline = 88,
-        ZdpInstallation = 89
+        ZdpInstallation = 89,
+        // The settings screens' names: a customer solution, a single-customer solution (numbers chosen past the others).
+        Customer = 90,
+        Unique = 91
     }
 }

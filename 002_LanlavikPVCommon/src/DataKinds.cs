@@ -237,6 +237,10 @@ namespace Lanlavik.PV.Common
         Record = 609,
         Speccies = 610,
         Target = 611,
-        Visible = 612
+        Visible = 612,
+        // The settings screens' names: the farms shown by name (the default filter), the parameter data (the unit
+        // settings); numbers chosen past the others.
+        Speaking = 613,
+        Parameter = 614
     }
 }

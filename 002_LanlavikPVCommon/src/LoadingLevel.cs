@@ -561,6 +561,12 @@ namespace Lanlavik.PV.Common
         WithIdAndNameAndVisibleOrSelected = 528,
         WithLanguages = 529,
         WithNoChildren = 530,
-        WithParentLabel = 531
+        WithParentLabel = 531,
+        // The settings screens' names (numbers chosen past the others).
+        Mask = 532,
+        Raw = 533,
+        Search = 534,
+        NumberAndName = 535,
+        Properties = 536
     }
 }

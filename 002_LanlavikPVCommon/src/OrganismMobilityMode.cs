@@ -60,6 +60,8 @@ namespace Lanlavik.PV.Common
         MobilityTempVol = 33,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        ArchiveFromSite = 34
+        ArchiveFromSite = 34,
+        /// <summary>The client running on the farm's own PC (the settings screens' name; number chosen).</summary>
+        OnExploitationPC = 35
     }
 }

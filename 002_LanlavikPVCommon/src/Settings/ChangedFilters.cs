@@ -22,6 +22,12 @@ namespace Lanlavik.PV.Common.Settings
         Sort = 8,
 
         /// <summary>The harvest years (of a module's own filter).</summary>
-        HarvestYearIds = HarvestYear
+        HarvestYearIds = HarvestYear,
+        // The default filter module's names: the harvest year, the farms; the farm groups and the companies, changed on
+        // their own (the next free bits).
+        HarvestYearId = HarvestYear,
+        FarmIds = Farms,
+        FarmGroupIds = 16,
+        CompanyIds = 32
     }
 }

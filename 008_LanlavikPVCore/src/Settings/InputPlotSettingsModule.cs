@@ -1,8 +1,5 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.Globals;
-using Lanlavik.Globals.Internal;
-using Lanlavik.GridSupport;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
@@ -216,8 +213,8 @@ namespace Lanlavik.PV.Core.Settings
             }
             else
             {
-                // The service reports its violations back through the same businessResult via ref.
-                ServiceProviderHelper<ISettingsService>.Instance.SavePlot(CurrentEntity, PVContextManager.CurrentSettingMode, ref businessResult);
+                // The service reports its violations in a new result (the load's had none).
+                ServiceProviderHelper<ISettingsService>.Instance.SavePlot(CurrentEntity, PVContextManager.CurrentSettingMode, out businessResult);
                 // The cached settings are replaced even when the service reports violations.
                 SettingsManager.UpdateSettings(CurrentEntity);
 

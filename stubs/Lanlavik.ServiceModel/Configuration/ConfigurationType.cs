@@ -36,6 +36,9 @@ namespace Lanlavik.ServiceModel.Configuration
         WcfFile = 15,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Online = 19
+        Online = 19,
+        // The settings screens' names: the installation of the Wanaka platform, a server installation (numbers chosen).
+        Wanaka = 20,
+        Server = 21
     }
 }

@@ -90,6 +90,11 @@ namespace Lanlavik.Windows.Controls
         Search = 43,
         SetValueCalled = 44,
         SmartLoad = 45,
-        TextChanged = 29
+        TextChanged = 29,
+        // The settings screens' names: the lookup control being set up (as loaded), the lookup module activated, the
+        // lookup's content filtered (numbers chosen past the others).
+        ControlInitializing = Loaded,
+        Activate = 46,
+        FilterContent = 47
     }
 }

@@ -28,7 +28,7 @@ namespace Lanlavik.PV.Common.Third.Farm
         public List<Guid> FarmGroupIds { get; set; }
 
         /// <summary>Groups of the synchronisation basket the farms are taken from.</summary>
-        public List<Guid> SyncBasketFarmGroupIds { get; set; }
+        public HashSet<Guid> SyncBasketFarmGroupIds { get; set; }
 
         public List<Guid> CompanyIds { get; set; }
 

@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public List<Guid> AffectedFarmGroupIds { get; set; }
 
-        public List<Guid> SyncBasketFarmGroupIds { get; set; }
+        public HashSet<Guid> SyncBasketFarmGroupIds { get; set; }
 
         public List<Guid> CompanyIds { get; set; }
 

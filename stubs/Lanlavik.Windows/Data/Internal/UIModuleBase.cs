@@ -48,8 +48,23 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The object of T's own description (its static ObjectDescription field, Description first).</summary>
         public T InstanceFor<T>() where T : class => _objects.InstanceFor(DefaultDescription<T>());
 
-        /// <summary>The service of a contract (an interface), else the module's object of that type.</summary>
-        public T InstanceOf<T>() where T : class => typeof(T).IsInterface ? Lanlavik.ServiceModel.ServiceProviderHelper<T>.Instance : InstanceFor<T>();
+        /// <summary>The object registered for T on the module (<see cref="RegisterOf{T}(T)"/>), else the service of a contract
+        /// (an interface), else the module's object of that type.</summary>
+        public T InstanceOf<T>() where T : class
+        {
+            if (_registered.TryGetValue(typeof(T), out object registered))
+                return (T)registered;
+            return typeof(T).IsInterface ? Lanlavik.ServiceModel.ServiceProviderHelper<T>.Instance : InstanceFor<T>();
+        }
+
+        private readonly System.Collections.Generic.Dictionary<System.Type, object> _registered = new System.Collections.Generic.Dictionary<System.Type, object>();
+
+        /// <summary>Registers the object the module's <see cref="InstanceOf{T}"/> gives for T (a service given to the module
+        /// in place of the application's one).</summary>
+        public void RegisterOf<T>(T instance) where T : class
+        {
+            _registered[typeof(T)] = instance;
+        }
 
         internal static ObjectDescription<T> DefaultDescription<T>() where T : class
         {

@@ -201,6 +201,13 @@ namespace Lanlavik.PV.Common
         UpdateUIState = 149,
         Valid = Confirm,
         Visibility = 150,
-        Write = 151
+        Write = 151,
+        // The settings screens' names (the harvest year and botanical species footers): an entity updated, deleted, added;
+        // the footer's buttons enabled, or not (numbers chosen past the others).
+        Update = 152,
+        Delete = 153,
+        AddedEntity = 154,
+        ButtonEnabled = 155,
+        ButtonSinEnabled = 156
     }
 }
