@@ -151,6 +151,9 @@ namespace Lanlavik.PV.Common
         PepiniereVignes = 100,
         Pro = 101,
         Professional = 95,
-        Standard = 96
+        Standard = 96,
+        // The settings screens' names: a customer solution, a single-customer solution (numbers chosen past the others).
+        Customer = 102,
+        Unique = 103
     }
 }

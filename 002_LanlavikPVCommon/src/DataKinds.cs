@@ -250,6 +250,10 @@ namespace Lanlavik.PV.Common
         FarmLocal = 617,
         NotArchived = 618,
         Runtime = 619,
-        Selectable = 620
+        Selectable = 620,
+        // The settings screens' names: the farms shown by name (the default filter), the parameter data (the unit
+        // settings); numbers chosen past the others.
+        Speaking = 621,
+        Parameter = 622
     }
 }

@@ -603,6 +603,12 @@ namespace Lanlavik.PV.Common
         ByType = 555,
         CodeAndLabel = 556,
         CommonReferential = 557,
-        ThirdParty = 558
+        ThirdParty = 558,
+        // The settings screens' names (numbers chosen past the others).
+        Mask = 565,
+        Raw = 566,
+        Search = 567,
+        NumberAndName = 568,
+        Properties = 569
     }
 }

@@ -218,6 +218,13 @@ namespace Lanlavik.PV.Common
         ExternalThird = 156,
         FooterAccess = 157,
         List = 158,
-        Third = 159
+        Third = 159,
+        // The settings screens' names (the harvest year and botanical species footers): an entity updated, deleted, added;
+        // the footer's buttons enabled, or not (numbers chosen past the others).
+        Update = 160,
+        Delete = 161,
+        AddedEntity = 162,
+        ButtonEnabled = 163,
+        ButtonSinEnabled = 164
     }
 }
