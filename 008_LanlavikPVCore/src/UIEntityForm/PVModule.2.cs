@@ -49,7 +49,6 @@ using Lanlavik.Windows;
 using Lanlavik.PV.Common.Map.SIE;
 using Lanlavik.PV.Common.Resources;
 using Lanlavik.IC.Core;
-using Lanlavik.Windows.Input.ViewCommand;
 using SidebarControlFormatState = Lanlavik.Data.FormatState.SidebarControlFormatState;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Core.Map.Representation;

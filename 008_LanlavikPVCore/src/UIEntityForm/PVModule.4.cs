@@ -18,7 +18,6 @@ using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Tools;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Core.Map.Representation;
-using Lanlavik.PV.Core.Map.Representation.AspectDataProvider;
 using Lanlavik.PV.Core.Map.ToolBar;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 

@@ -114,7 +114,7 @@ namespace Lanlavik.Windows.Data.Internal
         private bool _writingWithoutEdit;
 
         /// <summary>Opens an edit: later changes go to a copy of the entity until EndEdit or CancelEdit.</summary>
-        public void BeginEdit()
+        public override void BeginEdit()
         {
             if (IsEditing || _entity == null)
                 return;
@@ -140,7 +140,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>Validates the entity under edit and, when valid, commits it. Returns the violations found.</summary>
-        public BusinessResult EndEdit()
+        public override BusinessResult EndEdit()
         {
             BusinessResult result = ValidateEntity();
             if (!result.IsSuccess)
@@ -175,7 +175,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>Drops the changes of the open edit.</summary>
-        public void CancelEdit()
+        public override void CancelEdit()
         {
             if (!IsEditing)
                 return;

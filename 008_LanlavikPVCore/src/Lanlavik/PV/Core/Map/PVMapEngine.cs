@@ -171,6 +171,62 @@ namespace Lanlavik.PV.Core.Map
             }
         }
 
+        /// <summary>
+        /// Gives those objects of the sheet the label texts given (object id, text; a null text: no label). The objects
+        /// the sheet does not hold are passed over.
+        /// </summary>
+        public void SetGeometryLabelContent(Guid sheetId, IEnumerable<KeyValuePair<Guid, string>> labels)
+        {
+            SheetRef sheet = Content.Map.Sheets.Get(sheetId);
+            if (sheet == null)
+                return;
+            foreach (KeyValuePair<Guid, string> label in labels)
+            {
+                GeometryRef geometry = sheet.Get(label.Key);
+                if (geometry != null)
+                    geometry.Label = label.Value != null ? new Label(label.Value) : null;
+            }
+        }
+
+        /// <summary>
+        /// Drops the positions the user gave the labels of those objects of the sheet: the map places them again (on
+        /// their geometry as it now stands).
+        /// </summary>
+        public void DeleteUserLabelPosition(Guid sheetId, IEnumerable<Guid> mapObjectIds)
+        {
+            SheetRef sheet = Content.Map.Sheets.Get(sheetId);
+            if (sheet == null || mapObjectIds == null)
+                return;
+            foreach (Guid id in mapObjectIds)
+            {
+                GeometryRef geometry = sheet.Get(id);
+                if (geometry != null)
+                    geometry.LabelPosition = null;
+            }
+        }
+
+        /// <summary>Ids of the sheets whose points are drawn flat, at the size of their aspect on screen whatever the zoom
+        /// (2D), rather than at their size on the map (3D).</summary>
+        public HashSet<Guid> Point2dSheets { get; } = new HashSet<Guid>();
+
+        /// <summary>
+        /// Draws the points of the active sheet flat, at the size of their aspect on screen whatever the zoom (2D), when
+        /// <paramref name="preservezoom"/>, else at their size on the map (3D); the objects' aspects are set again, those
+        /// not yet known read through <paramref name="aspectsProvider"/>.
+        /// </summary>
+        public void SetAspectPoint2dOnActiveSheet(bool preservezoom, IAspectProvider aspectsProvider, IImageProvider imagesProvider)
+        {
+            SheetRef sheet = Content.Map.ActiveSheet;
+            if (sheet == null)
+                return;
+            if (preservezoom)
+                Point2dSheets.Add(sheet.Id);
+            else
+                Point2dSheets.Remove(sheet.Id);
+            SetAspects(sheet.Id, aspectsProvider, imagesProvider, sheet.Select(geometry => new KeyValuePair<Guid, Guid>(geometry.Id, geometry.IdAspect)).ToList());
+            OnPropertyChanged(nameof(Point2dSheets));
+        }
+
         /// <summary>Which sheets' labels are shown (the tools' kinds hide the sheets' own).</summary>
         public DisplayLabelKind LabelKind { get; private set; } = DisplayLabelKind.ActiveSheet;
 
