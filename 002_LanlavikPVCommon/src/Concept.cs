@@ -231,6 +231,10 @@ namespace Lanlavik.PV.Common
         LECTIONARY = 152,
         ITEM = 153,
         TYPE_PARCELLAIRE_REFERENTIEL = 154,
+        // The concepts of what is selected on the map (PVModule.GetSelectedConcept): map objects with no entity behind
+        // them, then the secondary objects listed; numbers chosen past the others.
+        MapObject = 155,
+        SecondaryObject = 156,
         Unknown = None
     }
 }

@@ -561,6 +561,10 @@ namespace Lanlavik.PV.Common
         WithIdAndNameAndVisibleOrSelected = 528,
         WithLanguages = 529,
         WithNoChildren = 530,
-        WithParentLabel = 531
+        WithParentLabel = 531,
+        // The default filter settings module's lookups: the text typed (Search), or the entities as they are stored, with no
+        // level of their own (Raw, number chosen past the others).
+        Search = FilterTextOnly,
+        Raw = 532
     }
 }

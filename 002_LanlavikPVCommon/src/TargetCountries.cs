@@ -30,6 +30,10 @@ namespace Lanlavik.PV.Common
         /// <summary>Italy (number chosen), and the soil and analysis screens' names of Italy and Canada.</summary>
         IT = 18,
         Italy = IT,
-        CA_Canada = CA
+        CA_Canada = CA,
+        /// <summary>The location provider's names: France, and Monaco (number chosen), whose addresses hold cities only.</summary>
+        France = FR,
+        MC = 19,
+        Monaco = MC
     }
 }

@@ -34,6 +34,10 @@ namespace Lanlavik.PV.Common
         /// <summary>A user of the vendor's own domain (the import hides the farm group variables from it); number chosen.</summary>
         Lanlavik = 14,
         /// <summary>The manager of a customer's farms (of a group customer, the farm group); number chosen.</summary>
-        Manager = 15
+        Manager = 15,
+        /// <summary>A member of the organization the installation serves (an Organization solution); number chosen.</summary>
+        OrganizationMember = 16,
+        /// <summary>A member of a distribution channel of the organization; number chosen.</summary>
+        ChannelMember = 17
     }
 }

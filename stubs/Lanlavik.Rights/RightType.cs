@@ -288,6 +288,8 @@ namespace Lanlavik.Rights
         No = None,
         LockedAndHiden = None,
         UnAuthorized = None,
-        NotConcerned = None
+        NotConcerned = None,
+        // The map filter form's harvest year: shown to a visitor, who may look and not change it.
+        Visitor = Read
     }
 }

@@ -39,5 +39,11 @@ namespace Lanlavik.PV.Common.Location
 
         public List<string> RegionsLevel1Codes { get; set; }
 
+        /// <summary>The names of the farms' cities (of a location lookup's product filter).</summary>
+        public List<string> FarmCityNames { get; set; }
+
+        /// <summary>The names of the plots' cities (of a location lookup's product filter).</summary>
+        public List<string> PlotCityNames { get; set; }
+
     }
 }

@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.Lookup;
 
 namespace Lanlavik.PV.Common.Location
 {
     /// <summary>The product's own filter of a postal address lookup (the CustomFilter of its LocationFilter): the kinds of
     /// cities asked for (referential, user...), and, as the city lookup's filter (CityFilter) has them, the cities used by
     /// the plots, islets, cadastral plots, fertilized plots or farms of a harvest year (of some farms or companies), the
-    /// cities already chosen, and whether a referential city picked may be added to the user's data.</summary>
-    public class LocationPVFilter
+    /// cities already chosen (SelectedKeys), and whether a referential city picked may be added to the user's data
+    /// (CanCreateUserDataFromReferential); how much to load and the typed text are the lookup filter's.</summary>
+    public class LocationPVFilter : LookupFilterBase<Guid>
     {
-        public DataKinds DataKinds { get; set; }
-
         /// <summary>True when the country code of the address restricts the cities.</summary>
         public bool IsFilteredByCountry { get; set; }
 
@@ -33,16 +33,10 @@ namespace Lanlavik.PV.Common.Location
         /// <summary>The companies whose farms the cities (and level 2 regions) are taken from; none for every company.</summary>
         public List<Guid> CompanyIds { get; set; }
 
-        /// <summary>The cities already chosen.</summary>
-        public HashSet<Guid> SelectedKeys { get; set; }
-
         /// <summary>The names of the farms' cities.</summary>
         public List<string> FarmCityNames { get; set; }
 
         /// <summary>The names of the plots' cities.</summary>
         public List<string> PlotCityNames { get; set; }
-
-        /// <summary>True when a referential city picked may be added to the user's data.</summary>
-        public bool CanCreateUserDataFromReferential { get; set; }
     }
 }

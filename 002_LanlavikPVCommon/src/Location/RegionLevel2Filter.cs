@@ -12,6 +12,6 @@ namespace Lanlavik.PV.Common.Location
 
         public List<string> RegionsLevel1Codes { get; set; }
 
-        public List<Guid> CompanyIds { get; set; }
+        public HashSet<Guid> CompanyIds { get; set; }
     }
 }

@@ -22,6 +22,13 @@ namespace Lanlavik.PV.Common.Settings
         Sort = 8,
 
         /// <summary>The harvest years (of a module's own filter).</summary>
-        HarvestYearIds = HarvestYear
+        HarvestYearIds = HarvestYear,
+
+        // The default filter settings module's names of the parts (its properties): the harvest year, and the farms, their
+        // groups and companies, which are one part.
+        HarvestYearId = HarvestYear,
+        FarmIds = Farms,
+        FarmGroupIds = Farms,
+        CompanyIds = Farms
     }
 }

@@ -20,7 +20,6 @@ using LocationFilter = Lanlavik.Progiciel.Data.PostalAddress.LocationFilter;
 using LocationKinds = Lanlavik.Progiciel.Data.PostalAddress.LocationKinds;
 using RegionLevel1 = Lanlavik.Progiciel.Data.PostalAddress.RegionLevel1;
 using RegionLevel2 = Lanlavik.Progiciel.Data.PostalAddress.RegionLevel2;
-using TargetCountries = Lanlavik.Progiciel.Data.PostalAddress.TargetCountries;
 
 namespace Lanlavik.PV.Core.Location
 {

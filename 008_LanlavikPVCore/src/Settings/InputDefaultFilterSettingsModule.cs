@@ -17,7 +17,6 @@ using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
 using Lanlavik.PV.Core.UIManager;
 using Lanlavik.Rights;
-using Lanlavik.Serialization;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;

@@ -52,5 +52,23 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         /// <summary>The supplies of the plots' actions are read in their order.</summary>
         public bool AddSupplyOrder { get; set; }
+
+        /// <summary>True when no criterion of the business filter is set (no crop, variety, islet, city, advice tool, PAC
+        /// crop, specification or support, no area bounds, no block number, objects with or without geometry): the plots
+        /// are then kept by the default filter alone.</summary>
+        public bool IsEmpty()
+        {
+            return (CropIds == null || CropIds.Count == 0)
+                && (VarietyIds == null || VarietyIds.Count == 0)
+                && (IsletIds == null || IsletIds.Count == 0)
+                && (CityIds == null || CityIds.Count == 0)
+                && (OADFertilizingIds == null || OADFertilizingIds.Count == 0)
+                && (PACCropIds == null || PACCropIds.Count == 0)
+                && (SpecificationIds == null || SpecificationIds.Count == 0)
+                && (SupportIds == null || SupportIds.Count == 0)
+                && (Area == null || Area.IsEmpty)
+                && string.IsNullOrEmpty(BlockNumber)
+                && !OnlyWithGeometry;
+        }
     }
 }

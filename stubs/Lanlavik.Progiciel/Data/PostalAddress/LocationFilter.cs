@@ -17,6 +17,9 @@ namespace Lanlavik.Progiciel.Data.PostalAddress
 
         public string RegionLevel1Code { get; set; }
 
+        /// <summary>The start of the first-level region's name.</summary>
+        public string RegionLevel1 { get; set; }
+
         public string RegionLevel2Code { get; set; }
 
         /// <summary>The start of the level 2 region's name, or its exact code.</summary>

@@ -48,8 +48,31 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The object of T's own description (its static ObjectDescription field, Description first).</summary>
         public T InstanceFor<T>() where T : class => _objects.InstanceFor(DefaultDescription<T>());
 
-        /// <summary>The service of a contract (an interface), else the module's object of that type.</summary>
-        public T InstanceOf<T>() where T : class => typeof(T).IsInterface ? Lanlavik.ServiceModel.ServiceProviderHelper<T>.Instance : InstanceFor<T>();
+        /// <summary>What the module gives of a type registered through RegisterOf, by type.</summary>
+        private readonly System.Collections.Generic.Dictionary<System.Type, System.Func<object>> _registered = new System.Collections.Generic.Dictionary<System.Type, System.Func<object>>();
+
+        /// <summary>The object registered for the type (RegisterOf), else the service of a contract (an interface), else the
+        /// module's object of that type.</summary>
+        public T InstanceOf<T>() where T : class
+        {
+            if (_registered.TryGetValue(typeof(T), out System.Func<object> registered))
+                return (T)registered();
+            return typeof(T).IsInterface ? Lanlavik.ServiceModel.ServiceProviderHelper<T>.Instance : InstanceFor<T>();
+        }
+
+        /// <summary>Registers the object as what the module gives of T (a contract's service given to the module in place of
+        /// the application's); a null object registers nothing.</summary>
+        public void RegisterOf<T>(T instance) where T : class
+        {
+            if (instance != null)
+                _registered[typeof(T)] = () => instance;
+        }
+
+        /// <summary>Registers the implementation as what the module gives of the contract: a new one each time it is asked.</summary>
+        public void RegisterOf<TContract, TImplementation>() where TContract : class where TImplementation : TContract, new()
+        {
+            _registered[typeof(TContract)] = () => new TImplementation();
+        }
 
         internal static ObjectDescription<T> DefaultDescription<T>() where T : class
         {

@@ -66,9 +66,13 @@ namespace Lanlavik.Windows.Lookups.Internal
         {
             object param = filterParams;
             OnInitialize(trigger, ref param);
+            FilterParams = param as QueryFilterParams;
             LookupEvents.RaiseInitialize(sourceProperty, this,
                 new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams));
         }
+
+        /// <summary>What the user typed when the lookup was last initialized; null when it was opened without a text.</summary>
+        public QueryFilterParams FilterParams { get; private set; }
 
         /// <summary>Whether the list may drop down: false when an OnShowing override cancels it.</summary>
         public bool Show()

@@ -201,6 +201,9 @@ namespace Lanlavik.PV.Common
         UpdateUIState = 149,
         Valid = Confirm,
         Visibility = 150,
-        Write = 151
+        Write = 151,
+        // The harvest year lookup's footer: an entity updated, or deleted (numbers chosen past the others).
+        Update = 152,
+        Delete = 153
     }
 }

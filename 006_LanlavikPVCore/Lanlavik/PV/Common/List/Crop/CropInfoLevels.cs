@@ -98,6 +98,8 @@ namespace Lanlavik.PV.Common.List.Crop
         General = Description,
         IsOFAG = OFAG_PERCODE_NORM,
         NORM = OFAG_PERCODE_NORM,
-        OFAG_PERCODE = OFAG_PERCODE_NORM
+        OFAG_PERCODE = OFAG_PERCODE_NORM,
+        // The business filters' crop lookups (plots, ferti plots): the crop alone, its description without associations.
+        OnlyCrop = Description
     }
 }

@@ -163,7 +163,7 @@ namespace Lanlavik.PV.Common.DataProvider
         }
 
         /// <summary>Forgets every entity and filter kept.</summary>
-        public void Clear()
+        public virtual void Clear()
         {
             lock (_entities)
             {
