@@ -234,6 +234,10 @@ namespace Lanlavik.PV.Common
         ITEM = 153,
         TYPE_PARCELLAIRE_REFERENTIEL = 154,
         Unknown = None,
-        Campaign = 155
+        Campaign = 155,
+        // The concepts of what is selected on the map (PVModule.GetSelectedConcept): map objects with no entity behind
+        // them, then the secondary objects listed; numbers chosen past the others.
+        MapObject = 157,
+        SecondaryObject = 156,
     }
 }

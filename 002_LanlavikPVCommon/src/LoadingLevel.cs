@@ -609,6 +609,8 @@ namespace Lanlavik.PV.Common
         Raw = 566,
         Search = 567,
         NumberAndName = 568,
-        Properties = 569
+        Properties = 569,
+        // The default filter settings module's lookups: the text typed (Search), or the entities as they are stored, with no
+        // level of their own (Raw, number chosen past the others).
     }
 }

@@ -38,6 +38,8 @@ namespace Lanlavik.PV.Common
         /// <summary>A member of the organization (the organism) itself, a member of its distribution channel (the default
         /// filter's names); numbers chosen.</summary>
         OrganizationMember = 16,
+        /// <summary>A member of the organization the installation serves (an Organization solution); number chosen.</summary>
+        /// <summary>A member of a distribution channel of the organization; number chosen.</summary>
         ChannelMember = 17
     }
 }

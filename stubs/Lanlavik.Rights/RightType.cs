@@ -303,6 +303,8 @@ namespace Lanlavik.Rights
         MasterOnLine = Read,
         DontManage = None,
         DenyForMasters = None,
-        AccessInterdicted = None
+        AccessInterdicted = None,
+        // The map filter form's harvest year: shown to a visitor, who may look and not change it.
+        Visitor = Read
     }
 }

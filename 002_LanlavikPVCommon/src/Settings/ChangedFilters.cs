@@ -28,6 +28,9 @@ namespace Lanlavik.PV.Common.Settings
         HarvestYearId = HarvestYear,
         FarmIds = Farms,
         FarmGroupIds = 16,
-        CompanyIds = 32
+        CompanyIds = 32,
+
+        // The default filter settings module's names of the parts (its properties): the harvest year, and the farms, their
+        // groups and companies, which are one part.
     }
 }

@@ -225,6 +225,7 @@ namespace Lanlavik.PV.Common
         Delete = 161,
         AddedEntity = 162,
         ButtonEnabled = 163,
-        ButtonSinEnabled = 164
+        ButtonSinEnabled = 164,
+        // The harvest year lookup's footer: an entity updated, or deleted (numbers chosen past the others).
     }
 }
