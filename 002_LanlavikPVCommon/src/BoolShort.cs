@@ -7,8 +7,16 @@ namespace Lanlavik.PV.Common
 
         public const short True = 1;
 
-        public const short IsFalse = False;
+        /// <summary>Whether the flag is set (True).</summary>
+        public static bool IsTrue(short value)
+        {
+            return value == True;
+        }
 
-        public const short IsTrue = True;
+        /// <summary>Whether the flag is not set (False).</summary>
+        public static bool IsFalse(short value)
+        {
+            return value == False;
+        }
     }
 }

@@ -292,6 +292,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         Cache = Complete,
         ExcludeFarmGroupIds = Complete,
         /// <summary>A botanical species loaded whole, its supply kind with it (the seed lookup's new seed).</summary>
-        LoadSupplyKind = Complete
+        LoadSupplyKind = Complete,
+        // The external third screens' loads (no synchronisation, the only level their DAL tests): the delete manager's
+        // check of the thirds still used (their identity), and the input module's whole load.
+        Identity = Ids,
+        PV_ALL = Complete
     }
 }

@@ -5,6 +5,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Equipment;
 using Lanlavik.PV.Core.Equipment.InputEquipment;
 using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data;
 
 namespace Lanlavik.PV.Core.Equipment
 {

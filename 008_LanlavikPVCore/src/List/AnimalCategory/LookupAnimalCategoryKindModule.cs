@@ -64,7 +64,7 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
         {
             // An error message is shown only once the typed criteria reach the minimum filter
             // length; shorter input fails silently.
-            options.WithErrorMessage = param.Criteria.ToString().Length >= Params.Entity.Entity.FilterValueMinLength;
+            options.WithErrorMessage = param.Criteria.ToString().Length >= Params.Entity.FilterValueMinLength;
 
             return base.Filter(param, options, out autocompletion);
         }

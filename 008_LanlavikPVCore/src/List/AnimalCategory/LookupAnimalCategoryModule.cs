@@ -161,7 +161,7 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
         {
             // Same rule as the kinds lookup: an error message only from the minimum filter length
             // upward.
-            options.WithErrorMessage = param.Criteria.ToString().Length >= Params.Entity.Entity.FilterValueMinLength;
+            options.WithErrorMessage = param.Criteria.ToString().Length >= Params.Entity.FilterValueMinLength;
 
             return base.Filter(param, options, out autocompletion);
         }

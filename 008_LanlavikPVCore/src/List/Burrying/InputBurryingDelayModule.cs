@@ -14,7 +14,7 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.DialogBox;
+using Lanlavik.Windows;
 using Lanlavik.Windows.Lookups;
 using Data = Lanlavik.Data;
 

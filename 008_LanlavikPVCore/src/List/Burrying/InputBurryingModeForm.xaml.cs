@@ -4,7 +4,7 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Data;
-using Lanlavik.Windows.DialogBox;
+using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Core.List.Burrying.InputBurrying;

@@ -9,7 +9,7 @@ using Lanlavik.PV.Core.List.Burrying.InputBurrying;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.List.Burrying;
 using Lanlavik.Data;
-using Lanlavik.Windows.DialogBox;
+using Lanlavik.Windows;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.List.Burrying

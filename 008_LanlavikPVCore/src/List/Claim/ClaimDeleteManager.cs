@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Claim;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;

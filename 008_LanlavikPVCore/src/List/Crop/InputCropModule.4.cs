@@ -19,7 +19,7 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.DialogBox;
+using Lanlavik.Windows;
 using Lanlavik.Windows.Lookups;
 using System.Windows.Media;
 using System.Windows.Markup;

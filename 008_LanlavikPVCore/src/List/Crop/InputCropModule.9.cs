@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lanlavik.Data.Internal;
 
-using Activity = Lanlavik.Data.Activity;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.Crop;

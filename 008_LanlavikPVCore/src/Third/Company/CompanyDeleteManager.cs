@@ -10,7 +10,6 @@ using Lanlavik.Data;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.DialogBox;
 using Lanlavik.PV.Core.Third.Company.InputCompany;
 
 namespace Lanlavik.PV.Core.Third.Company

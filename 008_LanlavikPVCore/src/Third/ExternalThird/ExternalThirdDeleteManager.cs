@@ -36,7 +36,7 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
         {
             // No current filter and an undefined mode, so the delete is not limited to company or
             // farm contacts; only identity-level data is requested.
-            ExternalThirdFilter _externalThirdFilter = new ExternalThirdRule().InitializeExternalThirdFilter(null, ExternalThirdMode.Undefined, BusinessFilter.FilterInfoLevels.Identity);
+            ExternalThirdFilter _externalThirdFilter = new ExternalThirdRule().InitializeExternalThirdFilter(null, ExternalThirdMode.Undefined, Common.BusinessFilter.FilterInfoLevels.Identity);
             ServiceProviderHelper<IInputExternalThirdService>.Instance.DeleteExternalThirds(ids, _externalThirdFilter, out businessResult);
         }
 

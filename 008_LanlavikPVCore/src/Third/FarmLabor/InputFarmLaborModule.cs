@@ -29,7 +29,6 @@ using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.DialogBox;
 using Lanlavik.Windows.Host;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;

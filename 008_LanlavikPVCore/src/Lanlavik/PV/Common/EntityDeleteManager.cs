@@ -54,6 +54,10 @@ namespace Lanlavik.PV.Common
         /// <summary>True while TryDeleteEntities runs.</summary>
         public bool IsDeleting { get; private set; }
 
+        /// <summary>Set by a manager's deletion to cancel it (the user declined, the service refused): the entities'
+        /// views stay as they are.</summary>
+        protected bool CancelDelete { get; set; }
+
         protected UIListModule<TEntity, TEntityView> Module => _module;
 
         /// <summary>The name of a view's entity in the messages.</summary>
@@ -135,11 +139,12 @@ namespace Lanlavik.PV.Common
         public bool TryDeleteEntities(out BusinessResult businessResult)
         {
             IsDeleting = true;
+            CancelDelete = false;
             try
             {
                 List<TEntityView> views = FilterItemsToDelete(DeletedViews.ToList());
                 businessResult = DeleteEntities(GetEntityIds(views));
-                if (!businessResult.IsSuccess)
+                if (!businessResult.IsSuccess || CancelDelete)
                     return false;
                 foreach (TEntityView view in views)
                     UpdateEntityView(view);

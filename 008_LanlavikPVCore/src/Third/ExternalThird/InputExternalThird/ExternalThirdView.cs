@@ -13,7 +13,6 @@ using Lanlavik.PV.Common.Right;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.ComponentModel;
-using IEntity = Lanlavik.PV.Common.IEntity;
 
 namespace Lanlavik.PV.Core.Third.ExternalThird.InputExternalThird
 {

@@ -3,7 +3,6 @@ using System;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common.Third;
-using Lanlavik.PV.Common.Third.ThirdKinds;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Common;
 
