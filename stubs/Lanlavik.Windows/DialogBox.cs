@@ -16,6 +16,11 @@ namespace Lanlavik.Windows
             return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
+        public static MessageBoxResult ShowMessage(string message)
+        {
+            return ShowMessage(message, MessageBoxButton.OK);
+        }
+
         public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons)
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);

@@ -314,6 +314,17 @@ namespace Lanlavik.PV.Core.Third
         /// Check if the Third is use in an action
         /// </summary>
         /// <param name="thirdId"></param>
+        /// <returns></returns>
+        public BusinessResult<bool> CheckThirdUseInAction(Guid thirdId)
+        {
+            // The client's call: the service opens its own connection.
+            return CheckThirdUseInAction(thirdId, null);
+        }
+
+        /// <summary>
+        /// Check if the Third is use in an action
+        /// </summary>
+        /// <param name="thirdId"></param>
         /// <param name="connect"></param>
         /// <returns></returns>
         public BusinessResult<bool> CheckThirdUseInAction(Guid thirdId, ConnectBase connect)

@@ -66,6 +66,17 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             view.RaisePropertyChanged(Name);
         }
 
+        /// <summary>Gives the view's entity this entity (null for none) and makes its child view again; returns it.</summary>
+        public TRefView CreateViewFromEntity(TView view, TRefEntity reference)
+        {
+            var owner = (IView)view;
+            object entity = owner.UpdatingEntityObject;
+            EntityProperty(entity).SetValue(entity, reference);
+            owner.ViewValues.Remove(Name);
+            owner.RaisePropertyChanged(Name);
+            return GetValue(owner);
+        }
+
         object IPropertyDescriptor.GetValue(object view) => GetValue((IView)view);
 
         /// <summary>Announces the property's value again on the view.</summary>

@@ -90,6 +90,8 @@ namespace Lanlavik.PV.Core.Third
 
         BusinessResult<bool> CheckThirdUseInAction(Guid thirdId, ConnectBase connect);
 
+        BusinessResult<bool> CheckThirdUseInAction(Guid thirdId);
+
         BusinessResult<Common.Third.Farm.LookupFarmBenefitKindCollection> LoadFarmBenefitKinds();
 
         BusinessResult<List<Common.Third.Farm.LookupEnvironmentalCertification>> LoadEnvironmentalCertifications();
