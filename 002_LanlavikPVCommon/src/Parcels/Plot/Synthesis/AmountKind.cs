@@ -28,6 +28,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
         None = Undefined,
         TotalPerHa = 15,
         TotalHarvestedPerHa = 16,
-        MaterialTotalCostPerHa = 17
+        MaterialTotalCostPerHa = 17,
+        // The action cost graph's names of the helper's kinds (ActionCostHelper): the costs by surface unit (per hectare
+        // where the unit is the hectare) and by thousand real vine feet.
+        PerSurfaceUnit = Plot,
+        PerHectare = Plot,
+        PerThousandRealFeet = ThousandFoot
     }
 }

@@ -26,5 +26,8 @@ namespace Lanlavik.PV.Common.Economic.Action
         public Dictionary<Guid, decimal> SelectionSupplyCostDetail { get; set; }
 
         public CostEconomicItemCollection GlobalCost { get; set; }
+
+        /// <summary>The support's costs without the action and with it (the cost graph's comparison).</summary>
+        public List<ActionCostHistory> ActionHistoryCosts { get; set; }
     }
 }
