@@ -380,7 +380,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 }
             }
 
-            Initialize_CurrentFertiList(FertiListKinds.CurrentAll, null, filterClosedPlots: true, result);
+            Initialize_CurrentFertiList(FertiListKinds.CurrentAll, null, true, result);
 
             // Lookups are rebuilt only when the method was unknown before the change.
             if (oldUnknownMethodCause != UnknownMethodCause.None)

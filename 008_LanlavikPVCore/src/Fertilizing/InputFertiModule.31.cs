@@ -178,7 +178,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 			{
 				FertiListDataKinds = new List<FertiListDataKind> { FertiListDataKind.FertiCropInCondition },
 				LoadingLevel = LoadingLevel.Development,
-				FertiListInfoLevel = FertiListInfoLevels.Simple
+				FertiListInfoLevel = FertiListInfoLevel.Simple
 			};
 			BusinessResult<IEnumerable<LookupFertiListData>> businessResult = LookupFertiListDataDataProvider.GetEntities(filter);
 			if (CheckBusinessResult(businessResult) && businessResult.Value.Any())

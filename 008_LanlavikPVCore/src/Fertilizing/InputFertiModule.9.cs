@@ -144,7 +144,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 					fertiPlots.Add(foundFertiPlot);
 					entityView.UpdateFertiPlots(fertiPlots, ServiceLevel.Company);
 				}
-				module.Initialize_CurrentFertiList(FertiListKinds.CurFerti, null, setIsEditableInfo: true, result);
+				module.Initialize_CurrentFertiList(FertiListKinds.CurFerti, null, true, result);
 				// Effluent stock data is reloaded only when right "120" is not of type None.
 				if (!FunctionManagerClientHelper.IsRightTypeNone(FunctionManager.Instance, "120"))
 				{

@@ -30,6 +30,16 @@ namespace Lanlavik.PV.Common.Economic.Harvest
         PickingDelivery = 22,
         SelfConsumption = 23,
         StockedHarvest = 24,
-        Throughput = 25
+        Throughput = 25,
+        // The harvest stock and price screen's names of the kinds (their labels: the begin and ending stocks, the
+        // delivered, stocked, picked and auto-consumed invoices, the delivered and stocked actions).
+        Begin = BeginStock,
+        End = EndingStock,
+        MovementFact = DeliveredInvoice,
+        RefundFact = StockgedInvoice,
+        RefundPicking = PickedInvoice,
+        RefundAuto = AutoConsumedInvoice,
+        OpMovement = DeliveredAction,
+        OpPhy = StockedAction
     }
 }

@@ -52,6 +52,23 @@ namespace Lanlavik.PV.Common.Economic.Supply
         MaintenanceOutput = 29,
         ActionOutput = 30,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        EntryOutput = 31
+        EntryOutput = 31,
+        // The supply stock and price screen's names of the kinds the stock detail loader gives: an action's use, an
+        // equipment maintenance, a harvest delivery's picking, a transfer into the farm and one out of it; the
+        // outgoing invoice and the previous year's ending stock are kinds of their own.
+        WorkPlanIntervention = Action,
+        EquipmentAction = Maintenance,
+        Pickings = ChargOfPicking,
+        TransferInvoice = TransferInvoiceToFarm,
+        ImportTransferInvoice = TransferInvoiceFromFarm,
+        InvoiceStock = 32,
+        EndingStockPrevious = 33,
+        // The same screen's module names: a reversal (an outgoing invoice, opened in the invoice form), the transfers in
+        // and out, and the initial stock and no kind, which open nothing.
+        Reversal = InvoiceStock,
+        InputTransfer = TransferInvoiceToFarm,
+        OutputTransfer = TransferInvoiceFromFarm,
+        InitialStock = BeginingStock,
+        None = Undefined
     }
 }

@@ -46,6 +46,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
     using Lanlavik.Windows.Host;
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Rights;
+    using ItemKind = Lanlavik.PV.Common.Economic.Supply.ItemKind;
 
     /// <summary>
     /// Module de la vue StockPriceSupplyView

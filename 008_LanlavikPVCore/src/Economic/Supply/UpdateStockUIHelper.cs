@@ -114,7 +114,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
 
             // Only ids are given here, so the actions are reloaded from the service at every info
             // level to reach their supply and harvest links.
-            var actions = ServiceProviderHelper<Action.IInputActionService>.Instance.LoadActions(concernedActionIds, LoadingLevel.Light, ActionInfoLevels.All, new ActionFilter { FilterInfoLevels = BusinessFilter.FilterInfoLevels.Description }, out _);
+            var actions = ServiceProviderHelper<Lanlavik.PV.Core.Action.IInputActionService>.Instance.LoadActions(concernedActionIds, LoadingLevel.Light, ActionInfoLevels.All, new ActionFilter { FilterInfoLevels = Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.Description }, out _);
 
             var eventArgs = new InvalidateActionStockEventArgs();
             eventArgs.SupplyIds.UnionWith(actions.Where(action => action.ActionSupplies != null).SelectMany(action => action.ActionSupplies.SelectMany((ActionSupply supply) => supply.ActionSupportProdFacts.Select(item => item.ProdFactId))).Distinct());
@@ -240,7 +240,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
             if (!actionsWithoutSupplies.Any())
                 return;
           
-            var result = ServiceProviderHelper<Action.IInputActionService>.Instance.LoadActions(actionsWithoutSupplies.Select(action => action.Id).ToList(), LoadingLevel.Light, ActionInfoLevels.Supply, new ActionFilter(), out var businessResult);
+            var result = ServiceProviderHelper<Lanlavik.PV.Core.Action.IInputActionService>.Instance.LoadActions(actionsWithoutSupplies.Select(action => action.Id).ToList(), LoadingLevel.Light, ActionInfoLevels.Supply, new ActionFilter(), out var businessResult);
             if (businessResult.HasViolations())
                 return;
 
@@ -269,7 +269,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
             if (!actionsWithoutHarvests.Any())
                 return;
 
-            var result = ServiceProviderHelper<Action.IInputActionService>.Instance.LoadActions(actionsWithoutHarvests.Select(action => action.Id).ToList(), LoadingLevel.Light, ActionInfoLevels.Harvest, new ActionFilter(), out var businessResult);
+            var result = ServiceProviderHelper<Lanlavik.PV.Core.Action.IInputActionService>.Instance.LoadActions(actionsWithoutHarvests.Select(action => action.Id).ToList(), LoadingLevel.Light, ActionInfoLevels.Harvest, new ActionFilter(), out var businessResult);
             if (businessResult.HasViolations())
                 return;
 
@@ -349,7 +349,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// Refresh for one edited transfer invoice: supplies on its current lines plus, when given,
         /// those on its lines before the edit.
         /// </summary>
-        public static void UpdatedTransferInvoice(TransferInvoice updated, HashSet<Guid> oldSupplyIds, ObjectContext context)
+        public static void UpdatedTransferInvoice(Lanlavik.PV.Common.Economic.Supply.TransferInvoice.TransferInvoice updated, HashSet<Guid> oldSupplyIds, ObjectContext context)
         {
             if (!IsStockOpen)
                 return;

@@ -135,7 +135,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
         {
             get
             {
-                var movement = Module.InstanceFor<Action.LookupHarvestMovementDataProvider>(Action.LookupHarvestMovementDataProvider.Description).GetEntity(HarvestMovementId);
+                var movement = Module.InstanceFor<Lanlavik.PV.Core.Action.LookupHarvestMovementDataProvider>(Lanlavik.PV.Core.Action.LookupHarvestMovementDataProvider.Description).GetEntity(HarvestMovementId);
                 if (movement != null)
                 {
                     return movement.DeliveryDate.ToShortDateString();
@@ -155,7 +155,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
         {
             get
             {
-                var harvestMovement = Module.InstanceFor<Action.LookupHarvestMovementDataProvider>(Action.LookupHarvestMovementDataProvider.Description).GetEntity(HarvestMovementId);
+                var harvestMovement = Module.InstanceFor<Lanlavik.PV.Core.Action.LookupHarvestMovementDataProvider>(Lanlavik.PV.Core.Action.LookupHarvestMovementDataProvider.Description).GetEntity(HarvestMovementId);
                 if (harvestMovement == null) return string.Empty;
 
                 // The unit lookup result is used without a null check, so the movement's unit is
@@ -171,7 +171,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
         {
             get
             {
-                var movement = Module.InstanceFor<Action.LookupHarvestMovementDataProvider>(Action.LookupHarvestMovementDataProvider.Description).GetEntity(HarvestMovementId);
+                var movement = Module.InstanceFor<Lanlavik.PV.Core.Action.LookupHarvestMovementDataProvider>(Lanlavik.PV.Core.Action.LookupHarvestMovementDataProvider.Description).GetEntity(HarvestMovementId);
                 if (movement != null)
                 {
                     return movement.Code;

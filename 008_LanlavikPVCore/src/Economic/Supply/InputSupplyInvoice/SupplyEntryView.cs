@@ -51,7 +51,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
             get
             {
                 var label = string.Format(CultureInfo.CurrentCulture, "{0:d}", SupplyEntryDescription.EntryDate);
-                if (SupplyEntryDescription.SupplyEntryKind == SupplyEntryKind.OutputSupplyEntry && !string.IsNullOrEmpty(SupplyEntryDescription.Description))
+                if (SupplyEntryDescription.SupplyEntryKind == (int)SupplyEntryKind.OutputSupplyEntry && !string.IsNullOrEmpty(SupplyEntryDescription.Description))
                 {
                     label = $"{label} - {SupplyEntryDescription.Description}";
                 }
@@ -87,7 +87,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
             {
                 if (SupplyEntryDescription.SupplyEntryKind.HasValue)
                 {
-                    if (SupplyEntryDescription.SupplyEntryKind.Value == SupplyEntryKind.OutputSupplyEntry)
+                    if (SupplyEntryDescription.SupplyEntryKind.Value == (int)SupplyEntryKind.OutputSupplyEntry)
                     {
                         if (SupplyEntryDescription.DiscountAmount.HasValue || SupplyEntryDescription.GrossAmount.HasValue)
                         {
@@ -111,7 +111,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
             {
                 if (SupplyEntryDescription.SupplyEntryKind.HasValue)
                 {
-                    if (SupplyEntryDescription.SupplyEntryKind.Value == SupplyEntryKind.OutputSupplyEntry)
+                    if (SupplyEntryDescription.SupplyEntryKind.Value == (int)SupplyEntryKind.OutputSupplyEntry)
                     {
                         return Visibility.Visible;
                     }

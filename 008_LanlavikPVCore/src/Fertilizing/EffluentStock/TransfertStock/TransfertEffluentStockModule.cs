@@ -2,6 +2,7 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Fertilizing.EffluentStock;
+using Lanlavik.PV.Common.Fertilizing.EffluentStock.TransfertStock;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.Economic.Supply;
 using Lanlavik.PV.Core.Fertilizing.EffluentStock.TransfertStock.TransfertEffluentStock;

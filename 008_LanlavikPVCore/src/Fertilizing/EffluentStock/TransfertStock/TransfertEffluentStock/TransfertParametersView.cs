@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Fertilizing.EffluentStock.TransfertStock;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 
