@@ -190,9 +190,9 @@ namespace Lanlavik.PV.Common
         }
 
         /// <summary>The master members of the detail members set in the value, each once, in the order of the master enum.</summary>
-        public static TMaster[] MasterEnumValuesOf<TMaster, TEnum>(TEnum value) where TMaster : struct, Enum where TEnum : struct, Enum
+        public static System.Collections.Generic.List<TMaster> MasterEnumValuesOf<TMaster, TEnum>(this TEnum value) where TMaster : struct, Enum where TEnum : struct, Enum
         {
-            return MasterLongEnumValuesOf<TMaster, TEnum>(value);
+            return MasterLongEnumValuesOf<TMaster, TEnum>(value).ToList();
         }
 
         /// <summary>The detail members of one master member put together.</summary>

@@ -273,7 +273,7 @@ namespace Lanlavik.PV.Core.Supply
 						item.IsReferential == 0
 						&& (item.IsVisible == 1 || parameters.UsedActionOnly)
 						&& (GuidHelper.IsNullOrEmpty(item.FarmGroupId) || GuidHelper.IsNullOrEmpty(parameters.FarmGroupId) || parameters.FarmGroupId == item.FarmGroupId.Value)
-						&& (parameters.SupplyKinds == SupplyKinds.None || ((Lanlavik.PV.Common.Supply.SupplyKinds)item.SupplyKindId & parameters.SupplyKinds) != 0);
+						&& (parameters.SupplyKinds == SupplyKinds.None || ((Lanlavik.PV.Common.SupplyKinds)item.SupplyKindId & parameters.SupplyKinds) != 0);
 					// Names are keyed by kind and name together, so a user seed and a referential
 					// fertilizer with the same name do not hide each other.
 					var userSupplyNames = new HashSet<Tuple<int, string>>(

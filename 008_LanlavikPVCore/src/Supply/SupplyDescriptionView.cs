@@ -5,7 +5,6 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Core.List.Unit;
-using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Common.UIEntityForm;

@@ -202,6 +202,15 @@ namespace Lanlavik.Data
                 Entries.RemoveAll(e => Matches(query, cachedQuery, e.Query));
         }
 
+        /// <summary>Takes the entities of the keys out of every cached query (loaded again when asked for).</summary>
+        public void ClearCacheByKeys(IEnumerable<TKey> keys)
+        {
+            if (keys == null)
+                return;
+            foreach (TKey key in keys.ToList())
+                RemoveEntity(key);
+        }
+
         public void ClearCache() => Clear();
 
         /// <summary>Forgets every cached query (the entities are loaded again when asked for).</summary>

@@ -14,5 +14,8 @@ namespace Lanlavik.PV.Common
 
         /// <summary>What happened to them.</summary>
         public StateContextInfoLevel Action { get; set; }
+
+        /// <summary>The harvest year the change belongs to (Guid.Empty when it belongs to none): the screens reload that year's data.</summary>
+        public Guid HarvestYearId { get; set; }
     }
 }

@@ -36,5 +36,8 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public List<Guid> FarmGroupIds { get; set; }
 
+        /// <summary>Whether the load stops at the lookup threshold; false loads every variety asked for.</summary>
+        public bool RespectThreshold { get; set; }
+
     }
 }
