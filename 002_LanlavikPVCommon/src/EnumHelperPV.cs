@@ -189,6 +189,12 @@ namespace Lanlavik.PV.Common
             return StringListValuesOf(value).Count;
         }
 
+        /// <summary>How many members' data values the value stands for (the extension form of <see cref="CountValuesOf(Enum)"/>).</summary>
+        public static int CountValuesOf<TEnum>(this TEnum value) where TEnum : struct, Enum
+        {
+            return CountValuesOf((Enum)value);
+        }
+
         /// <summary>The master members of the detail members set in the value, each once, in the order of the master enum.</summary>
         public static System.Collections.Generic.List<TMaster> MasterEnumValuesOf<TMaster, TEnum>(this TEnum value) where TMaster : struct, Enum where TEnum : struct, Enum
         {

@@ -42,6 +42,12 @@ namespace Lanlavik
             return ComparesDates(first, second, DateComparisonType.IncludingDate);
         }
 
+        /// <summary>Compares a date with another, time included (the extension form, on a date that is given).</summary>
+        public static int ComparesDates(this DateTime first, DateTime? second)
+        {
+            return ComparesDates((DateTime?)first, second, DateComparisonType.IncludingDate);
+        }
+
         /// <summary>
         /// Compares two dates as <see cref="Nullable.Compare{T}"/> does (-1, 0 or 1; no date comes before any date),
         /// on the date part only for <see cref="DateComparisonType.DateOnly"/>.

@@ -27,6 +27,9 @@ namespace Lanlavik.PV.Common.Action
         /// <summary>Harvests gathered by the action.</summary>
         public ActionHarvestCollection ActionHarvests { get; set; } = new ActionHarvestCollection();
 
+        /// <summary>The action's synthesis part: null until its details are loaded.</summary>
+        public ActionSummary ActionSummary { get; set; }
+
         /// <summary>Documents attached to the action.</summary>
         public List<ActionDocument> ActionDocuments { get; set; }
 

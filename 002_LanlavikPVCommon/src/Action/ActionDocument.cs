@@ -19,5 +19,11 @@ namespace Lanlavik.PV.Common.Action
         public string PlateformId { get; set; }
 
         public DateTime UtcDate { get; set; }
+
+        /// <summary>A copy of the document (its values; the copy is given its own id and action by the caller).</summary>
+        public ActionDocument Clone()
+        {
+            return (ActionDocument)MemberwiseClone();
+        }
     }
 }

@@ -12,6 +12,10 @@ namespace Lanlavik.PV.Common.Parcels
         CropPlots = 4,
         /// <summary>The surface worked by an action.</summary>
         Worked = 5,
+        /// <summary>The surface worked by an action (the action screens' name).</summary>
+        WorkedSurfaceKind = Worked,
+        /// <summary>The usual plots' unit (the action supplies' name).</summary>
+        Normal = Plot,
         /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
         SPIPBU = 6,
         /// <summary>Any area drawn on the map (ZDH...).</summary>

@@ -41,6 +41,7 @@ using Lanlavik.PV.Core.Map.SIE;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Engine.DataAccess;
+using ActionSummary = Lanlavik.PV.Common.Action.Generation.ActionSummary;
 
 namespace Lanlavik.PV.Core.Parcels
 {

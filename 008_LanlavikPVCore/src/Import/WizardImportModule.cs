@@ -296,7 +296,7 @@ namespace Lanlavik.PV.Core.Import
 							// The category is derived from the supply kind through its master
 							// enum; SupplyKind must have a value here, or .Value throws.
 							supplyRecoView.SupplyCategoryEnum=
-							EnumHelperPV.MasterEnumValueOf<Common.Supply.SupplyCategories, Common.Supply.SupplyKinds>(EnumHelperPV.EnumValueOf<Common.Supply.SupplyKinds>(supplyRecoView.SupplyKind.Value.ToString(CultureInfo.InvariantCulture)));
+							EnumHelperPV.MasterEnumValueOf<Common.Supply.SupplyCategories, Common.SupplyKinds>(EnumHelperPV.EnumValueOf<Common.SupplyKinds>(supplyRecoView.SupplyKind.Value.ToString(CultureInfo.InvariantCulture)));
 							supplyRecoView.EndEdit();
 							}
 						HashSet<Guid>

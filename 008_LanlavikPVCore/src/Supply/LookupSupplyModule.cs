@@ -525,7 +525,7 @@ namespace Lanlavik.PV.Core.Supply
                     if (!businessResult.HasViolations())
                     {
                         businessResult = ServiceProviderHelper<IInputSeedService>.Instance.
-                            AddSeed(seed, true, ref phytoSupplyId);
+                            AddSeed(seed, true, out phytoSupplyId);
 
                         if (!businessResult.HasViolations())
                         {
@@ -556,7 +556,7 @@ namespace Lanlavik.PV.Core.Supply
 					{
 						BusinessResult businessResultAddVariety = null;
 
-						ServiceProviderHelper<IInputCropService>.Instance.AddVariety(variety, false, Guid.Empty, null, ref businessResultAddVariety);
+						ServiceProviderHelper<IInputCropService>.Instance.AddVariety(variety, false, Guid.Empty, null, out businessResultAddVariety);
 
 						// A variety "in use" error is tolerated: every other violation must be
 						// absent for the variety to count as added. AllViolationsExcept can return
@@ -583,7 +583,7 @@ namespace Lanlavik.PV.Core.Supply
 					// The botanical species is loaded with its supply kind. That kind, together
 					// with the species unit and image, fills in the seed description below.
 					BotanicalSpecies localBotanicalSpecies = ServiceProviderHelper<ILoadListService>.Instance.LoadBotanicalSpeciesFromBotanicalSpeciesId(
-						new BotanicalSpeciesFilter { BotanicalSpeciesId = variety.BotanicalSpeciesId, FilterInfoLevels = FilterInfoLevels.LoadSupplyKind }, null, ref businessResult);
+						new BotanicalSpeciesFilter { BotanicalSpeciesId = variety.BotanicalSpeciesId, FilterInfoLevels = FilterInfoLevels.LoadSupplyKind }, null, out businessResult);
 						
 					var seed = new Lanlavik.PV.Common.Supply.Seed.Seed();
 					seed.Id = Guid.NewGuid();
@@ -614,7 +614,7 @@ namespace Lanlavik.PV.Core.Supply
 					if (!businessResult.HasViolations())
 					{
 							BusinessResult businessResultAddSeed = ServiceProviderHelper<IInputSeedService>.Instance.
-								AddSeed(seed, true, ref varietyHarvestId);
+								AddSeed(seed, true, out varietyHarvestId);
 
 							if (!businessResultAddSeed.HasViolations())
 							{

@@ -25,7 +25,14 @@ namespace Lanlavik.Windows.Host
             AddButton(buttonPanel, buttons, DialogHostButton.Cancel, DialogHostFlags.Cancel, "Cancel", Lanlavik.Windows.DialogResult.Cancel);
             AddButton(buttonPanel, buttons, DialogHostButton.Close, DialogHostFlags.Close, "Close", Lanlavik.Windows.DialogResult.Close);
             foreach (DialogButtonDescription description in form.SpecificButtonDescriptions)
-                buttonPanel.Children.Add(MakeButton(description.Button, description.Content, Lanlavik.Windows.DialogResult.None));
+            {
+                Lanlavik.Windows.DialogResult result = description.WindowDialogResult == null ? Lanlavik.Windows.DialogResult.None
+                    : description.WindowDialogResult.Value ? Lanlavik.Windows.DialogResult.OK : Lanlavik.Windows.DialogResult.Cancel;
+                Button button = MakeButton(description.Button, description.Content, result);
+                button.IsCancel = description.IsCancel;
+                button.IsDefault = description.IsDefault;
+                buttonPanel.Children.Add(button);
+            }
             if ((buttons & DialogHostButton.Halftone) != 0)
                 buttonPanel.Opacity = 0.5;
             var layout = new DockPanel();

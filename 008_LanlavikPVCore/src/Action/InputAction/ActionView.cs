@@ -83,8 +83,8 @@ namespace Lanlavik.PV.Core.Action.InputAction
         public ActionView()
         {
             HasWarningProperty.Changed += HasWarningProperty_Changed;
-            this.ActionViewInstance.Initialized += ActionViewInstance_Initialized;
-            this.ActionViewInstance.Validating += ActionViewInstance_Validating;
+            ActionViewInstance.Initialized += ActionViewInstance_Initialized;
+            ActionViewInstance.Validating += ActionViewInstance_Validating;
             ActionDescriptionView.StartTimeProperty.Changed += TimeProperty_Changed;
             ActionDescriptionView.FinishTimeProperty.Changed += TimeProperty_Changed;
             ActionDescriptionView.StartingDateProperty.Changed += DateProperty_Changed;

@@ -2,6 +2,7 @@ using Lanlavik.PV.Common.Action;
 using System;
 using System.Globalization;
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common;
 

@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.List;

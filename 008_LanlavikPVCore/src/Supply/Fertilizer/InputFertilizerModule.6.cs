@@ -79,9 +79,9 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 				if (this.CurrentItems.CurrentItem.IsAdded)
 				{
                     // Sowing/plan sowing/plot sowing are excluded : the quantity is not taken into account
-                    if (this.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId != System.Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyKinds.Seedling), CultureInfo.CurrentCulture)
-                        && this.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId != System.Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyKinds.ProductionData), CultureInfo.InvariantCulture)
-                        && this.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId != System.Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyKinds.PlanSowingSeedling), CultureInfo.InvariantCulture))
+                    if (this.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId != System.Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.Seedling), CultureInfo.CurrentCulture)
+                        && this.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId != System.Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.ProductionData), CultureInfo.InvariantCulture)
+                        && this.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId != System.Convert.ToInt32(EnumHelperPV.StringValueOf(Common.SupplyKinds.PlanSowingSeedling), CultureInfo.InvariantCulture))
                     {
                         // For a new non-seedling entry holding several component sets, only the
                         // set of the default filter harvest year is kept; with a single set
@@ -311,7 +311,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 
             if (_isFirstInput)
             {
-                if (_creatingSupplyKind != Common.Supply.SupplyKinds.Unknown)
+                if (_creatingSupplyKind != Common.SupplyKinds.Unknown)
                 {
                     // The first input uses the supply kind the creation was started with; Unknown
                     // leaves kind 0.

@@ -113,7 +113,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer {
         internal void NewFertilizer(SupplyFooterNotifierEventArgs eventArgs) {
             // Kind and farm group are only remembered when the requested kinds fall under exactly
             // one master category.
-            if (eventArgs.SupplyKinds != SupplyKinds.None && eventArgs.SupplyKinds.MasterEnumValuesOf<global::Lanlavik.PV.Common.Supply.SupplyCategories, global::Lanlavik.PV.Common.Supply.SupplyKinds>().Count == 1) {
+            if (eventArgs.SupplyKinds != SupplyKinds.None && eventArgs.SupplyKinds.MasterEnumValuesOf<global::Lanlavik.PV.Common.Supply.SupplyCategories, global::Lanlavik.PV.Common.SupplyKinds>().Count == 1) {
                 _supplyKinds = eventArgs.SupplyKinds;
                 _farmGroupIdsToDisplay = eventArgs.FarmGroupIds;
             }
@@ -122,10 +122,10 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer {
             // CurrentItems.CurrentItem.
             CurrentItems.Add();
 
-            if (eventArgs.SupplyKinds != SupplyKinds.None && eventArgs.SupplyKinds.MasterEnumValuesOf<global::Lanlavik.PV.Common.Supply.SupplyCategories, global::Lanlavik.PV.Common.Supply.SupplyKinds>().Count == 1) {
+            if (eventArgs.SupplyKinds != SupplyKinds.None && eventArgs.SupplyKinds.MasterEnumValuesOf<global::Lanlavik.PV.Common.Supply.SupplyCategories, global::Lanlavik.PV.Common.SupplyKinds>().Count == 1) {
                 // The kind is preset and locked only when exactly one kind was requested; a
                 // combination of kinds leaves it free.
-                if (eventArgs.SupplyKinds.CountValuesOf<global::Lanlavik.PV.Common.Supply.SupplyKinds>() == 1) {
+                if (eventArgs.SupplyKinds.CountValuesOf<global::Lanlavik.PV.Common.SupplyKinds>() == 1) {
                     _lockSupplyKind = true;
                     // BeginEdit is only called when no edit is open, so that a second call cannot
                     // nest or restart the current edit.

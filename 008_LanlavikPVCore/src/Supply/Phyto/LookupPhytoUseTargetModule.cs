@@ -213,7 +213,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 if (!businessResult.HasViolations())
                 {
                     BusinessResult bresultLocal = null;
-                    ServiceProviderHelper<IInputTargetService>.Instance.AddTarget(target, ref bresultLocal);
+                    ServiceProviderHelper<IInputTargetService>.Instance.AddTarget(target, out bresultLocal);
                     if (!bresultLocal.HasViolations())
                     {
                         //Ajout de la cible dans le ApplicationDb

@@ -68,6 +68,12 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
         public BusinessResult BusinessResult { get; } = new BusinessResult();
 
+        /// <summary>The violations of the checks made on the view so far.</summary>
+        public BusinessResult GetCurrentBusinessResult() => BusinessResult;
+
+        /// <summary>The violations the checks made on the view found (those of its BusinessResult).</summary>
+        public BusinessViolationCollection Violations => BusinessResult.Violations;
+
         public T InstanceFor<T>(IObjectDescription<T> description) where T : class => Module.InstanceFor(description);
 
         /// <summary>The object of T's own description (its static description field), asked of the view's module.</summary>
@@ -244,10 +250,14 @@ namespace Lanlavik.Windows.Data.Internal
             RaisePropertyChanged(nameof(BusinessResult));
         }
 
+        /// <summary>Whether the view was initialized on an entity (its instance properties' Initialized events ran).</summary>
+        public bool IsInitialized { get; private set; }
+
         private void OnEntitySet(EntityInstancePropertyInitializedTrigger trigger)
         {
             foreach (IEntityInstanceProperty instance in InstanceProperties)
                 instance.Initialize(this, trigger);
+            IsInitialized = true;
             RaisePropertyChanged(null);
         }
 

@@ -234,5 +234,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             Created?.Invoke(owner, new ListPropertyEventArgs<TItemView>(owner, listView));
             return listView;
         }
+
+        /// <summary>Announces the property's value again on the view.</summary>
+        public void RaiseProperty(TView view) => ((IView)view).RaisePropertyChanged(Name);
     }
 }

@@ -9,7 +9,7 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public abstract class UpdatablePropertyBase<TEntity, TView, TValue> : InputPropertyDescriptor, IInputPropertyDescriptor<TValue> where TEntity : class
+    public abstract class UpdatablePropertyBase<TEntity, TView, TValue> : InputPropertyDescriptor<TEntity, TView, TValue>, IInputPropertyDescriptor<TValue> where TEntity : class
     {
         protected UpdatablePropertyBase(string name) : base(name)
         {
@@ -77,12 +77,6 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             Write(view, changing.ProposedValue);
             Changed?.Invoke(view, new UpdatablePropertyChangedEventArgs<TEntity, TView, TValue>(this, (TView)view, current, changing.ProposedValue, trigger));
             view.RaisePropertyChanged(Name);
-        }
-
-        /// <summary>Announces the property's value again on the view.</summary>
-        public void RaiseProperty(TView view)
-        {
-            ((IView)view).RaisePropertyChanged(Name);
         }
 
         /// <summary>Removes the violations the view holds for this property.</summary>

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Common.Equipment
         public Guid HarvestYearId { get; set; }
 
         /// <summary>The equipments asked for (null: every equipment).</summary>
-        public HashSet<Guid> EquipmentIds { get; set; }
+        public List<Guid> EquipmentIds { get; set; }
 
         /// <summary>The kinds of equipment shown (none: every kind).</summary>
         public Lanlavik.PV.Common.Equipment.EquipmentKindKinds EquipmentKindKinds { get; set; }

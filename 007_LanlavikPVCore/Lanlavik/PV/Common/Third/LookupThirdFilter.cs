@@ -36,7 +36,7 @@ namespace Lanlavik.PV.Common.Third
         public bool NeedsNoneLabel { get; set; }
 
         /// <summary>The thirds already chosen (kept out of the choices offered).</summary>
-        public HashSet<Guid> AffectedThirds { get; set; }
+        public List<Guid> AffectedThirds { get; set; }
 
         /// <summary>The start of the action the thirds are chosen for (the thirds active then).</summary>
         public DateTime? ActionStartingDate { get; set; }

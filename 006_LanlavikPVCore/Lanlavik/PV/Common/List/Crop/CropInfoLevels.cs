@@ -67,6 +67,11 @@ namespace Lanlavik.PV.Common.List.Crop
         SimpleWithShowHiddenAndPreference = Description,
         InCropInformation = PACSpecification,
         Picture = AdditionalInfoCropLevel,
+        // The action screens' crop lookups: the crop's unit and species (the description), or the default level; the
+        // business object import's crop lookup also asks for the crop's label (the reference crop's name).
+        UnitAndBotSpecies = Description,
+        DefaultInfoLevels = Default,
+        Language = Label,
         All = Description | Assosiations | FertiCompleteInfo | FertiBotanicalSpeciesTreatment | CodeFertiCropCropLevel
             | AdditionalInfoCropLevel | Label | PACSpecification | PurchasingErp | CropMainYieldHarvestRules | CropExport
             | Reference,

@@ -1,6 +1,7 @@
 using System;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Parcel;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
@@ -202,6 +203,36 @@ namespace Lanlavik.PV.Core.Action.InputAction
                 return lookupPlot.FertiDescription == null ? string.Empty : lookupPlot.FertiDescription.FertiPlotCropName;
             }
         }
+
+        /// <summary>
+        /// The id of the crop of the plot: the plot's own, or for an advised action the crop of its fertilization plot
+        /// (empty when it has none, or when the plot is not known).
+        /// </summary>
+        [DependOn("PlotId")]
+        public Guid CropId
+        {
+            get
+            {
+                if (Module == null || PlotId == Guid.Empty)
+                {
+                    return Guid.Empty;
+                }
+                LookupPlot lookupPlot = Module.InstanceFor(Parcels.Plot.LookupPlotDataProvider.Description).GetEntity(PlotId);
+                if (lookupPlot == null)
+                {
+                    return Guid.Empty;
+                }
+                if (Parent == null || !Parent.IsAdvised)
+                {
+                    return lookupPlot.CropId;
+                }
+                return lookupPlot.FertiDescription == null ? Guid.Empty : lookupPlot.FertiDescription.FertiPlotCropId;
+            }
+        }
+
+        /// <summary>The format of a worked surface shown with all its decimals (the unit settings' worked surface kind).</summary>
+        public string AllDecimalsSurfaceFormat =>
+            Lanlavik.PV.Core.Settings.SettingsManager.GetSettings<Lanlavik.PV.Common.Settings.UnitSettings>().SurfaceFormat(Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType.WorkedSurfaceKind, true);
 
         /// <summary>Shows the crop again (after the action's status changed between advised and not).</summary>
         public void RefreshCropLabel()
