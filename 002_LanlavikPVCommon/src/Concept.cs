@@ -65,6 +65,8 @@ namespace Lanlavik.PV.Common
         SpreadingInput = Spreading,
         /// <summary>The concept the spreading units' characteristic values are kept under (PV.SpreadingUnit).</summary>
         SpreadingUnitDataCharacteristic = Spreading,
+        /// <summary>The spreading unit screen's name of the concept its characteristics are loaded for.</summary>
+        SpreadingUnit = Spreading,
         Intake = 39,
         // Concepts the map and printing services name; numbers chosen.
         /// <summary>The harvest year a scheduled printing prints.</summary>
@@ -232,6 +234,11 @@ namespace Lanlavik.PV.Common
         ITEM = 153,
         TYPE_PARCELLAIRE_REFERENTIEL = 154,
         Unknown = None,
+        Campaign = 155,
+        // The concepts of what is selected on the map (PVModule.GetSelectedConcept): map objects with no entity behind
+        // them, then the secondary objects listed; numbers chosen past the others.
+        MapObject = 157,
+        SecondaryObject = 156,
         /// <summary>The islets' identification images (the islet screen loads them as the islet map's images).</summary>
         Identification = SIG_Islet
     }

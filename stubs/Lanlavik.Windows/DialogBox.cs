@@ -16,15 +16,14 @@ namespace Lanlavik.Windows
             return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
-        public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons)
-        {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);
-        }
-
-        /// <summary>Shows the message (a resource key or a text) with an OK button.</summary>
         public static MessageBoxResult ShowMessage(string message)
         {
             return ShowMessage(message, MessageBoxButton.OK);
+        }
+
+        public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);
         }
 
         /// <summary>Shows the message, a resource key or a text, with its format arguments.</summary>

@@ -57,6 +57,9 @@ namespace Lanlavik.PV.Common.Right
         Island = Islet,
         Linear = 14,
         CadastralPlot = 15,
-        Team = FarmGroup
+        Team = FarmGroup,
+        /// <summary>The spreading unit module's name of the sheets of the company's farms (the farm group's), whose
+        /// objects right 170 lets import, where right 171 does it for the farm's own sheets.</summary>
+        CompanyFarm = FarmGroup
     }
 }

@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common.Third
         Tous = All,
         Natural = 524288,
         Advisor = 1048576,
-        AgriTechnician = TechnicianSpecialist
+        AgriTechnician = TechnicianSpecialist,
+        /// <summary>The spreading unit filter's category of the land lenders: external thirds.</summary>
+        LandLender = ExternalThird
     }
 }

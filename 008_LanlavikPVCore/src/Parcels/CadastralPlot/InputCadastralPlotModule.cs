@@ -1330,7 +1330,8 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 
             // The form is disposed before the data is refreshed. cadastralPlots is assigned before
             // the dialog is shown, so it is still readable afterwards.
-            using (InputGroupedCadastralPlotForm formToOpen = OpenInputGroupedCadastralPlotForm(e, out CadastralPlotCollection cadastralPlots))
+            CadastralPlotCollection cadastralPlots;
+            using (InputGroupedCadastralPlotForm formToOpen = OpenInputGroupedCadastralPlotForm(e, out cadastralPlots))
             {
                 if (formToOpen.ShowDialog() != DialogResult.OK)
                 {
@@ -1817,7 +1818,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             IEnumerable<Guid> cityIds = cadastralPlots.Where(plot => !string.IsNullOrEmpty(plot.CityId)).Select(plot => new Guid(plot.CityId)).Distinct();
             if (cityIds.Any())
             {
-                _ = loadingManager.GetEntities(new CityFilter { IdsToLoad = new HashSet<Guid>(cityIds), DataKinds = DataKinds.UserData, LoadingLevel = LoadingLevel.Map });
+                loadingManager.GetEntities(new CityFilter { IdsToLoad = new HashSet<Guid>(cityIds), DataKinds = DataKinds.UserData, LoadingLevel = LoadingLevel.Map });
             }
         }
 
@@ -1826,7 +1827,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             HashSet<Guid> ownerIds = new HashSet<Guid>(cadastralPlots.Where(plot => !GuidHelper.IsNullOrEmpty(plot.OwnerId)).Select(plot => plot.OwnerId.Value));
             if (ownerIds.Any())
             {
-                _ = loadingManager.GetEntities(new LookupExternalThirdFilter { IdsToLoad = ownerIds, LoadingLevel = LoadingLevel.Map });
+                loadingManager.GetEntities(new LookupExternalThirdFilter { IdsToLoad = ownerIds, LoadingLevel = LoadingLevel.Map });
             }
         }
 
@@ -1835,7 +1836,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             HashSet<Guid> farmIds = new HashSet<Guid>(cadastralPlots.Where(plot => !GuidHelper.IsNullOrEmpty(plot.FarmId)).Select(plot => plot.FarmId));
             if (farmIds.Any())
             {
-                _ = loadingManager.GetEntities(new LookupFarmFilter { IdsToLoad = farmIds, LoadingLevel = LoadingLevel.Full });
+                loadingManager.GetEntities(new LookupFarmFilter { IdsToLoad = farmIds, LoadingLevel = LoadingLevel.Full });
             }
         }
         #endregion

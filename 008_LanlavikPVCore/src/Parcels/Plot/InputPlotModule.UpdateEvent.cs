@@ -22,6 +22,8 @@ using Lanlavik.Windows.Rights;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
+    using Trace = Lanlavik.Diagnostics.Trace;
+
     public partial class InputPlotModule
     {
         /// <summary>

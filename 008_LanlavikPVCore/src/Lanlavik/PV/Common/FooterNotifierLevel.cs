@@ -201,6 +201,31 @@ namespace Lanlavik.PV.Common
         UpdateUIState = 149,
         Valid = Confirm,
         Visibility = 150,
-        Write = 151
+        Write = 151,
+        // The spreading unit module's names of the steps of the external third lookup's footer it listens to: may the
+        // add command run, the context of the new third (its farm group), the third saved (its id).
+        AddButtonState = CanCommand,
+        FarmGroupId = Commands,
+        AddedEntityId = Save,
+        // The grouped spreading unit input's names of the same steps.
+        RightRequest = CanCommand,
+        FooterInitialized = Commands,
+        NotifyEntityAdded = Save,
+        AddCommandCanExecute = 152,
+        AddCommandExecuting = 153,
+        Company = 154,
+        Edit = 155,
+        ExternalThird = 156,
+        FooterAccess = 157,
+        List = 158,
+        Third = 159,
+        // The settings screens' names (the harvest year and botanical species footers): an entity updated, deleted, added;
+        // the footer's buttons enabled, or not (numbers chosen past the others).
+        Update = 160,
+        Delete = 161,
+        AddedEntity = 162,
+        ButtonEnabled = 163,
+        ButtonSinEnabled = 164,
+        // The harvest year lookup's footer: an entity updated, or deleted (numbers chosen past the others).
     }
 }
