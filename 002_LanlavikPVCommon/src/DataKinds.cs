@@ -254,6 +254,8 @@ namespace Lanlavik.PV.Common
         // The settings screens' names: the farms shown by name (the default filter), the parameter data (the unit
         // settings); numbers chosen past the others.
         Speaking = 621,
-        Parameter = 622
+        Parameter = 622,
+        /// <summary>The planted grape legends' name: the entities themselves (number chosen past the others).</summary>
+        Entities = 623
     }
 }

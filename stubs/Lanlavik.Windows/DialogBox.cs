@@ -32,6 +32,18 @@ namespace Lanlavik.Windows
             return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, buttons);
         }
 
+        /// <summary>Shows the information (a resource key or a text) with the buttons given.</summary>
+        public static MessageBoxResult ShowInformation(string message, MessageBoxButton buttons)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Information);
+        }
+
+        /// <summary>Shows the error (a resource key or a text) with the buttons given.</summary>
+        public static MessageBoxResult Error(string message, MessageBoxButton buttons)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Error);
+        }
+
         public static MessageBoxResult Error(string message)
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);

@@ -59,6 +59,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Announces every property of the view again (the module's name of <see cref="Refresh"/>).</summary>
         public void RaisePropertiesChanged() => RaisePropertyChanged(null);
 
+        /// <summary>Whether the checks made on the view (its <see cref="BusinessResult"/>) hold a violation of the level.</summary>
+        public bool HasViolation(BusinessViolationLevel level) => BusinessResult.AllViolations().Any(violation => violation.Level == level);
+
         /// <summary>The question asked before the view's entity is deleted (none: the list's own question).</summary>
         public virtual string DeleteRequestMessage => null;
 

@@ -46,6 +46,11 @@ namespace Lanlavik.PV.Common
         none = None,
         user = 26,
         /// <summary>The spreading unit filter's name of a city added (its cache is then reloaded).</summary>
-        Created = Added
+        Created = Added,
+        // The plot screen's names: the new entities and the new crops a save made, told to the other screens apart
+        // (numbers chosen past the others), and plots deleted.
+        NewEntity = 27,
+        NewCrop = 28,
+        DeletePlots = Delete
     }
 }

@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
         public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid> IdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid>(nameof(Id));
         public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid> FarmIdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid>(nameof(FarmId));
         public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid> HarvestYearIdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid>(nameof(HarvestYearId));
-        public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, int> OADPhytoKindIdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, int>(nameof(OADPhytoKindId));
+        public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, int?> OADPhytoKindIdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, int?>(nameof(OADPhytoKindId));
         public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid?> PrescriberIdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid?>(nameof(PrescriberId));
         public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid?> TechnicianIdProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, Guid?>(nameof(TechnicianId));
         public static readonly EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, string> MileosOrganismNameProperty = new EntityValueProperty<OADPhytoValidating, OADPhytoValidatingView, string>(nameof(MileosOrganismName));
@@ -45,8 +45,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
             set { SetValue(HarvestYearIdProperty, value); }
         }
 
-        /// <summary>The kind of advice tool (an OADPhytoKind value).</summary>
-        public int OADPhytoKindId
+        /// <summary>The kind of advice tool (an OADPhytoKind value; none before the module sets it).</summary>
+        public int? OADPhytoKindId
         {
             get { return GetValue(OADPhytoKindIdProperty); }
             set { SetValue(OADPhytoKindIdProperty, value); }
