@@ -154,8 +154,7 @@ namespace Lanlavik.PV.Common
         Pro = 101,
         Professional = 95,
         Standard = 96,
-        // The settings screens' names: a customer solution (Customer, above), a single-customer solution (number chosen
-        // past the others).
+        // The settings screens' name of a single-customer solution (a number chosen past the others).
         Unique = 103
     }
 }
