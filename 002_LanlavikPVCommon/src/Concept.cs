@@ -233,6 +233,10 @@ namespace Lanlavik.PV.Common
         LECTIONARY = 152,
         ITEM = 153,
         TYPE_PARCELLAIRE_REFERENTIEL = 154,
-        Unknown = None
+        Unknown = None,
+        // The secondary object module's concepts: a map object (in map mode; number chosen past the others) and the
+        // secondary object of a secondary sheet.
+        MapObject = 155,
+        SecondaryObject = SecondarySheet
     }
 }

@@ -576,6 +576,16 @@ namespace Lanlavik.PV.Common
         ElementSelected = 535,
         DISPLAY = 536,
         /// <summary>The spreading tool's load of every sheet of a kind with its groups and entries.</summary>
-        SheetAllWithGroupsAndEntries = 537
+        SheetAllWithGroupsAndEntries = 537,
+        // The spreading, ZNT and sheet screens' names: the short loads of the farms and the farm groups behind a field
+        // (aliases), the farm groups intersecting a search, the ZNT zones' small load and the sheet kinds with their
+        // links (numbers past the last).
+        LoadAllData = All,
+        Simplified = Light,
+        ExtraLight = Light,
+        Fiche = Complete,
+        LoadIntersectedData = 538,
+        SmallComprehensive = 539,
+        SheetBusinessKindLinks = 540
     }
 }

@@ -28,6 +28,8 @@ namespace Lanlavik.PV.Common
         // they mean, or numbers chosen past the others)
         Advisor = 21,
         Realizer = 22,
-        SolutionCustomerAdminUser = 23
+        SolutionCustomerAdminUser = 23,
+        /// <summary>The secondary object module's name of the farmers (the producers of a slurry transfer solution).</summary>
+        FarmProducer = Farmer
     }
 }

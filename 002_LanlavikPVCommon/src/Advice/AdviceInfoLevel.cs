@@ -16,6 +16,8 @@ namespace Lanlavik.PV.Common.Advice
         LightLoading = 128,
         WithAll = 256,
         /// <summary>The advice's row alone (the spreading unit module checks which farms' advices are open).</summary>
-        AdviceOnly = None
+        AdviceOnly = None,
+        /// <summary>The spreading plan tool's name of the same: the advice's row alone, whose message it shows.</summary>
+        OnlyMessageLabel = None
     }
 }

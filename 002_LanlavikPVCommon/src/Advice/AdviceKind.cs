@@ -32,6 +32,8 @@ namespace Lanlavik.PV.Common.Advice
         Standard = 11,
         Miscellaneous = 12,
         /// <summary>The spreading unit module's name of the spreading advice.</summary>
-        SpreadingAdvice = Spreading
+        SpreadingAdvice = Spreading,
+        /// <summary>The spreading plan tool's simulation of the spreading abilities (number chosen past the others).</summary>
+        AbilitySimulation = 13
     }
 }

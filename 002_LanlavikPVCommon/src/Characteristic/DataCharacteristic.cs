@@ -38,5 +38,13 @@ namespace Lanlavik.PV.Common.Characteristic
 
         /// <summary>The items a value of a characteristic of kind List is chosen among.</summary>
         public List<ItemListVariable> ItemLists { get; set; } = new List<ItemListVariable>();
+
+        /// <summary>A copy of the value, with a list of items of its own (the items themselves are shared).</summary>
+        public DataCharacteristic Clone()
+        {
+            var clone = (DataCharacteristic)MemberwiseClone();
+            clone.ItemLists = ItemLists == null ? null : new List<ItemListVariable>(ItemLists);
+            return clone;
+        }
     }
 }

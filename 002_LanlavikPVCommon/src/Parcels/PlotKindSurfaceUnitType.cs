@@ -87,6 +87,10 @@ namespace Lanlavik.PV.Common.Parcels
         IAE = SIE,
         /// <summary>The ZDH module's name of its surface unit (that of the areas drawn on the map).</summary>
         PARCEL = Area,
+        /// <summary>The spreading exclusion zones' unit (the spreading plots').</summary>
+        ExclusionZone = SpePlot,
+        /// <summary>The ZNT excluded areas' unit (the agricultural plots').</summary>
+        Agricol = Plot,
         // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
         Cadastral = 15,
         Domain = 16,

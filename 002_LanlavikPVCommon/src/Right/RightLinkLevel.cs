@@ -54,6 +54,14 @@ namespace Lanlavik.PV.Common.Right
 
         /// <summary>The spreading unit module's name of the sheets of the company's farms (the farm group's), whose
         /// objects right 170 lets import, where right 171 does it for the farm's own sheets.</summary>
-        CompanyFarm = FarmGroup
+        CompanyFarm = FarmGroup,
+        /// <summary>The secondary objects' sheets shared by the farm groups of a slurry transfer and recovery solution.</summary>
+        FarmGroupTSR = FarmGroup,
+        /// <summary>The exclusion causes' sheets of the current farm.</summary>
+        RelatedToCurrentFarm = Farm,
+        /// <summary>The sheet input's levels it offers a new sheet: the plot's for a single-kind sheet (Parcelle), the
+        /// farm's (the organisation unit's property) for the others.</summary>
+        Parcelle = Plot,
+        OUProperty = Farm
     }
 }

@@ -7,12 +7,12 @@ namespace Lanlavik.IC.Core
         public MapEngineRef()
         {
             Map = new Map();
-            Selection = new Selection();
+            Selection = new SelectionRef();
         }
 
         public Map Map { get; }
 
-        public Selection Selection { get; }
+        public SelectionRef Selection { get; }
 
         public ContentSettings Settings { get; } = new ContentSettings();
 

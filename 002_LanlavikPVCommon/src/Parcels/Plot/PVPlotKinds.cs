@@ -310,6 +310,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PREVIOUS = PreviousUndersown,
         Principal = Main,
         SAU = Main,
-        SECONDARY = Secondary
+        SECONDARY = Secondary,
+        /// <summary>The ZNT tool's name of the crop plots.</summary>
+        Culture = Main
     }
 }

@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         // restriction by its excluded areas, the spreading plan's.
         CropUsage = Manual,
         ParcelRestriction = Exclusion,
-        SpreadingPlan = PlanSat
+        SpreadingPlan = PlanSat,
+        // The SPE tool's and the spreading plan tool's names of the surfaces they compute.
+        Spe = Calculated,
+        Simulation = PlanSat
     }
 }

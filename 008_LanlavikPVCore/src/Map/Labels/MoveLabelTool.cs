@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using LabelPosition = Lanlavik.PV.Common.Map.Labels.LabelPosition;
 
 namespace Lanlavik.PV.Core.Map.Labels
 {
@@ -212,7 +213,7 @@ namespace Lanlavik.PV.Core.Map.Labels
             // Point aspects are switched to 2D and saved before the positions, so the positions
             // stored are the ones shown.
             UpdateAspects2d();
-            ConfigMap.MapCategorySheetView sheet = _hostModule.SheetModule.GetMapCategorySheetView(_hostModule.LookupActiveSheet.Id);
+            Config.ConfigMap.ConfigMap.MapCategorySheetView sheet = _hostModule.SheetModule.GetMapCategorySheetView(_hostModule.LookupActiveSheet.Id);
 
             List<LabelPosition> positions = _tool!.GetCurrent().Select(item =>
                    new LabelPosition(item.LabelPosition, item.Id, sheet.MapSheetSettings.Id)).ToList();
@@ -274,7 +275,7 @@ namespace Lanlavik.PV.Core.Map.Labels
 
             // The business result of this update is not checked here; listeners are notified in
             // any case.
-            ServiceProviderHelper<Representation.IAspectService>.Instance.UpdateAspects(aspects, out BusinessResult businessResult);
+            ServiceProviderHelper<Common.Map.Representation.IAspectService>.Instance.UpdateAspects(aspects, out BusinessResult businessResult);
             _hostModule.AspectDataProvider.OnAspectsModified(_hostModule.AspectDataProvider, new AspectDataProvider.AspectsModifiedEventArgs(aspects));
         }
         #endregion

@@ -4,6 +4,15 @@ namespace Lanlavik.IC.Core.Tools
 {
     public class ToolAttraction : Tool
     {
+        public ToolAttraction()
+        {
+        }
+
+        /// <summary>An attraction of the caller's, on the manager's map (added to it with ToolManager.Add).</summary>
+        public ToolAttraction(ToolManager toolManager)
+        {
+        }
+
         /// <summary>The geometries a drawn point is snapped to.</summary>
         public enum Targets
         {
@@ -14,8 +23,13 @@ namespace Lanlavik.IC.Core.Tools
             Field,
             Fields,
             KeyPoint,
-            FixedPoint
+            FixedPoint,
+            /// <summary>The segments of the geometries (the cut band follows an edge).</summary>
+            Segment
         }
+
+        /// <summary>Whether the circle of the attraction's reach is drawn around the cursor.</summary>
+        public bool ShowCircle { get; set; } = true;
 
         public int AttractionSize { get; set; }
 

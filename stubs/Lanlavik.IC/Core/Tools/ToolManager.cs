@@ -2,6 +2,8 @@
 // acting on the engine's content (the selection tool, the sheet tool, the zoom).
 using System.Collections.Generic;
 using System.Drawing;
+using Lanlavik.IC.Core.Tools.Cut;
+using Lanlavik.IC.Core.Tools.Measure;
 
 namespace Lanlavik.IC.Core.Tools
 {
@@ -15,7 +17,9 @@ namespace Lanlavik.IC.Core.Tools
             Sheet = new ToolSheet(content);
             IO = new ToolIO(content);
             General = new ToolGeneral(Zoom, size);
-            Tools = new List<Tool> { Pan, AngleChange, Attraction, Measure };
+            CutLine = new ToolCutLine(content);
+            CutBand = new ToolCutBand(content);
+            Tools = new List<Tool> { Pan, AngleChange, Attraction, Measure, CutLine, CutBand };
         }
 
         /// <summary>The tools of the manager that act on the map (those added with <see cref="Add"/> too).</summary>
@@ -32,6 +36,12 @@ namespace Lanlavik.IC.Core.Tools
 
         /// <summary>The measure of distances and surfaces.</summary>
         public ToolMeasure Measure { get; } = new ToolMeasure();
+
+        /// <summary>The split of the selected polygons along a line.</summary>
+        public ToolCutLine CutLine { get; }
+
+        /// <summary>The cut of a band along an edge of the selected polygons.</summary>
+        public ToolCutBand CutBand { get; }
 
         /// <summary>Adds a tool of the caller's to those of the manager.</summary>
         public void Add(Tool tool)

@@ -59,6 +59,14 @@ namespace Lanlavik.IC.Core.Tools.DistanceHelper
                 .SelectMany(item => item.Coordinates).Select(item => new Point2d(item.X, item.Y));
     }
 
+    /// <summary>The points of the cut line or band being drawn.</summary>
+    public class SetupCommandSourceCutLine : SetupCommandSource
+    {
+        public Lanlavik.IC.Core.Tools.Cut.ToolCutBase CutLine { get; set; }
+
+        public override IEnumerable<Point2d> GetPoints() => CutLine?.Points ?? Enumerable.Empty<Point2d>();
+    }
+
     /// <summary>The distance helper's setup: its sources.</summary>
     public class SetupCommand
     {
@@ -106,6 +114,12 @@ namespace Lanlavik.IC.Core.Tools.DistanceHelper
 
         public static MapTrigger ModificationUpdated(Lanlavik.IC.Core.Tools.Modification.ToolModification modification) =>
             new MapTrigger(handler => modification.Updated += handler, handler => modification.Updated -= handler);
+
+        public static MapTrigger CutLineUpdated(Lanlavik.IC.Core.Tools.Cut.ToolCutLine cutLine) =>
+            new MapTrigger(handler => cutLine.Updated += handler, handler => cutLine.Updated -= handler);
+
+        public static MapTrigger CutBandUpdated(Lanlavik.IC.Core.Tools.Cut.ToolCutBand cutBand) =>
+            new MapTrigger(handler => cutBand.Updated += handler, handler => cutBand.Updated -= handler);
 
         public static MapTrigger PointUpdated(ToolPoint point) => new MapTrigger(handler => point.Updated += handler, handler => point.Updated -= handler);
 

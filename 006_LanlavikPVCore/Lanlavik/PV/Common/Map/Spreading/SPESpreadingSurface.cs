@@ -23,5 +23,8 @@ namespace Lanlavik.PV.Common.Map.Spreading
         public Lanlavik.PV.Common.Parcels.Plot.SpeCalculationOrigin IsSurfaceCalculated { get; set; }
 
         public short IsManaged { get; set; }
+
+        /// <summary>A copy of the surface (the copy of a spreading unit takes its own).</summary>
+        public SPESpreadingSurface Clone() => (SPESpreadingSurface)MemberwiseClone();
     }
 }

@@ -28,6 +28,9 @@ namespace Lanlavik.PV.Common.Map.Spreading
 
         public Guid MapObjectId { get; set; }
 
+        /// <summary>Whether the unit's map object may be edited on the map (null: not told), as its view shows it.</summary>
+        public bool? MapEditer { get; set; }
+
         /// <summary>Third lending the land of the unit; null when none.</summary>
         public Guid? LandLenderId { get; set; }
 

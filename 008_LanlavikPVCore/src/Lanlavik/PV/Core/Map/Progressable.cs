@@ -36,6 +36,50 @@ namespace Lanlavik.PV.Core.Map
             return new ForEachProgressable<T>(items, action);
         }
 
+        /// <summary>This job followed by <paramref name="next"/>, run once when this job has done its last step (it reads
+        /// what the job made).</summary>
+        public Progressable Then(System.Action next)
+        {
+            return new ThenProgressable(this, next);
+        }
+
+        /// <summary>A job run to its end, then an action.</summary>
+        private sealed class ThenProgressable : Progressable
+        {
+            private readonly Progressable _first;
+            private readonly System.Action _next;
+            private bool _firstDone;
+
+            public ThenProgressable(Progressable first, System.Action next)
+            {
+                _first = first;
+                _next = next;
+            }
+
+            public override bool MoveNext()
+            {
+                if (!_firstDone)
+                {
+                    bool more = _first.MoveNext();
+                    Position = _first.Position;
+                    if (more)
+                    {
+                        return true;
+                    }
+
+                    _firstDone = true;
+                }
+
+                if (_next != null)
+                {
+                    _next();
+                }
+
+                Position = 1d;
+                return false;
+            }
+        }
+
         /// <summary>A job doing an action on each item of a list, one item a step.</summary>
         private sealed class ForEachProgressable<T> : Progressable
         {

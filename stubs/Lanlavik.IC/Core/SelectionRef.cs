@@ -1,4 +1,4 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Core.Selection: the geometries selected on a map, each once, in
+// Stand-in for the maker's framework class Lanlavik.IC.Core.SelectionRef: the geometries selected on a map, each once, in
 // the order they were selected.
 using System;
 using System.Collections;
@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Lanlavik.IC.Core
 {
-    public class Selection : IEnumerable<GeometryRef>
+    public class SelectionRef : IEnumerable<GeometryRef>
     {
         private readonly List<GeometryRef> _items = new List<GeometryRef>();
 

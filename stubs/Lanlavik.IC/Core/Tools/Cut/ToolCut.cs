@@ -1,0 +1,181 @@
+// Stand-in for the maker's framework classes of Lanlavik.IC.Core.Tools.Cut: the cut tools of the polygons selected on the
+// active sheet. ToolCutLine splits them along the line the user draws; ToolCutBand cuts off the band of the given width
+// along the edge the user follows. Pieces under the area threshold are left out; Validate writes the first piece of each
+// polygon back in its place and adds the others as new geometries. The labels of the pieces come from the screen.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Lanlavik.IC.Common;
+using Lanlavik.IC.Core.Geometries;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Operation.Polygonize;
+
+namespace Lanlavik.IC.Core.Tools.Cut
+{
+    /// <summary>What the cut tools share: the line drawn, the pieces it makes, taking points back, and the writing.</summary>
+    public abstract class ToolCutBase : Tool, INotifyPropertyChanged
+    {
+        private readonly MapEngineRef _content;
+        private readonly List<Point2d> _points = new List<Point2d>();
+        private Func<double, int, Label> _labelGetter;
+
+        protected ToolCutBase(MapEngineRef content)
+        {
+            _content = content;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Raised each time the line drawn changes.</summary>
+        public event EventHandler Updated;
+
+        public Keys CancelKey { get; set; }
+
+        public Keys CancelAllKey { get; set; }
+
+        public Keys ValidateKey { get; set; }
+
+        /// <summary>The smallest area of a piece kept (map units).</summary>
+        public double AreaMinTreshold { get; set; }
+
+        /// <summary>The points of the line drawn.</summary>
+        public IReadOnlyList<Point2d> Points => _points;
+
+        public bool IsCancelPossible => _points.Count > 0;
+
+        /// <summary>Whether the line cuts at least one selected polygon into two pieces or more.</summary>
+        public bool IsValid => GetCuts().Any(item => item.Pieces.Count > 1);
+
+        /// <summary>The label of the piece of that area and rank (the screen's texts).</summary>
+        public void SetLabelGetter(Func<double, int, Label> getter) => _labelGetter = getter;
+
+        /// <summary>The label of a piece, from the screen's getter (none without one).</summary>
+        public Label GetLabel(double area, int index) => _labelGetter?.Invoke(area, index);
+
+        /// <summary>Adds a point to the line (the user's click).</summary>
+        public void AddPoint(Point2d point)
+        {
+            _points.Add(point);
+            OnChanged();
+        }
+
+        /// <summary>Takes the last point back.</summary>
+        public void Cancel()
+        {
+            if (_points.Count == 0)
+                return;
+            _points.RemoveAt(_points.Count - 1);
+            OnChanged();
+        }
+
+        /// <summary>Drops the line.</summary>
+        public void CancelAll()
+        {
+            if (_points.Count == 0)
+                return;
+            _points.Clear();
+            OnChanged();
+        }
+
+        /// <summary>Writes the pieces: the first in the place of its polygon, the others as new geometries.</summary>
+        public void Validate()
+        {
+            SheetRef sheet = _content.Map.ActiveSheet;
+            if (sheet == null)
+                return;
+            var modified = new List<Guid>();
+            var created = new List<Guid>();
+            foreach ((GeometryRef source, List<Geometry> pieces) in GetCuts().Where(item => item.Pieces.Count > 1).Select(item => (item.Source, item.Pieces)))
+            {
+                string srsId = source.Geometry.SrsId;
+                GeoObject first = source.Get();
+                first.Geometry = new GeometryBase(pieces[0], srsId);
+                sheet.Add(first);
+                modified.Add(source.Id);
+                foreach (Geometry piece in pieces.Skip(1))
+                {
+                    var geoObject = new GeoObject(Guid.NewGuid(), new GeometryBase(piece, srsId), source.IdAspect);
+                    sheet.Add(geoObject);
+                    created.Add(geoObject.Id);
+                }
+            }
+            _points.Clear();
+            if (modified.Count > 0)
+                OnModified(sheet.Id, modified);
+            if (created.Count > 0)
+                OnCreated(sheet.Id, created);
+            OnChanged();
+        }
+
+        /// <summary>The pieces of one polygon, the line drawn given (two points at least).</summary>
+        protected abstract List<Geometry> Cut(Geometry polygon, LineString line);
+
+        private IEnumerable<(GeometryRef Source, List<Geometry> Pieces)> GetCuts()
+        {
+            SheetRef sheet = _content.Map.ActiveSheet;
+            if (sheet == null || _points.Count < 2)
+                yield break;
+            var factory = new GeometryFactory();
+            LineString line = factory.CreateLineString(_points.Select(item => new Coordinate(item.X, item.Y)).ToArray());
+            foreach (GeometryRef geometry in _content.Selection.Where(item => sheet.Contains(item.Id)))
+            {
+                Geometry polygon = geometry.Geometry?.Geometry;
+                if (polygon is not NetTopologySuite.Geometries.Polygon && polygon is not NetTopologySuite.Geometries.MultiPolygon)
+                    continue;
+                List<Geometry> pieces = Cut(polygon, line).Where(item => item.Area >= AreaMinTreshold).ToList();
+                yield return (geometry, pieces);
+            }
+        }
+
+        private void OnChanged()
+        {
+            Updated?.Invoke(this, EventArgs.Empty);
+            foreach (string name in new[] { nameof(Points), nameof(IsCancelPossible), nameof(IsValid) })
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+
+    /// <summary>Splits the selected polygons along the line drawn.</summary>
+    public class ToolCutLine : ToolCutBase
+    {
+        public ToolCutLine(MapEngineRef content) : base(content)
+        {
+        }
+
+        protected override List<Geometry> Cut(Geometry polygon, LineString line)
+        {
+            var polygonizer = new Polygonizer();
+            polygonizer.Add(polygon.Boundary.Union(line));
+            return polygonizer.GetPolygons().Where(piece => polygon.Contains(piece.InteriorPoint)).ToList();
+        }
+    }
+
+    /// <summary>Cuts off the band of the given width along the edge the user follows.</summary>
+    public class ToolCutBand : ToolCutBase
+    {
+        public ToolCutBand(MapEngineRef content) : base(content)
+        {
+        }
+
+        /// <summary>The width of the band (map units).</summary>
+        public double Width { get; set; }
+
+        /// <summary>Whether the band lies on the clockwise side of the edge followed (its right), else on its left.</summary>
+        public bool ClockwiseEdge { get; set; }
+
+        /// <summary>Whether the band follows the whole outline of the polygon rather than the edge drawn.</summary>
+        public bool WholeOutline { get; set; }
+
+        protected override List<Geometry> Cut(Geometry polygon, LineString line)
+        {
+            if (Width <= 0)
+                return new List<Geometry> { polygon };
+            Geometry band = WholeOutline
+                ? polygon.Difference(polygon.Buffer(-Width))
+                : polygon.Intersection(NetTopologySuite.Operation.Buffer.BufferOp.Buffer(line, ClockwiseEdge ? -Width : Width, new NetTopologySuite.Operation.Buffer.BufferParameters { IsSingleSided = true, EndCapStyle = NetTopologySuite.Operation.Buffer.EndCapStyle.Flat }));
+            Geometry rest = polygon.Difference(band);
+            return new[] { rest, band }.Where(item => !item.IsEmpty).ToList();
+        }
+    }
+}
