@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common
         Individual = FarmOrGroup,
         /// <summary>The import's name of the organism customers.</summary>
         Organization = Organism,
+        /// <summary>A client's own installation (a Customer solution, as the default filter settings name it).</summary>
+        Customer = Client,
         Organisme = Organism,
         Supplier = 21,
         /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>
@@ -144,6 +146,16 @@ namespace Lanlavik.PV.Common
         // objects (numbers chosen past the others).
         CSR = 92,
         CSF = 93,
-        TransferSlurryRecovery = 94
+        TransferSlurryRecovery = 94,
+        ASP = 97,
+        ExportDevice = 98,
+        NotRedistributed = 99,
+        PepiniereVignes = 100,
+        Pro = 101,
+        Professional = 95,
+        Standard = 96,
+        // The settings screens' names: a single-customer solution (number chosen past the others; a customer solution is
+        // Customer above).
+        Unique = 103
     }
 }

@@ -577,6 +577,41 @@ namespace Lanlavik.PV.Common
         DISPLAY = 536,
         /// <summary>The spreading tool's load of every sheet of a kind with its groups and entries.</summary>
         SheetAllWithGroupsAndEntries = 537,
+        AllWithoutCultureGCValueCalendarPlan = 559,
+        CodeLibelleUniteCategorie = 560,
+        Committed = 561,
+        FASFA = 562,
+        Farm = 563,
+        FarmForLookup = 564,
+        FarmLabor = 538,
+        FullLoad = 539,
+        Identification = 540,
+        MandatoryLoading = 541,
+        ModalLookupLoading = 542,
+        NewView = 543,
+        NoPriorityDocumentLoading = 544,
+        NoProperty = 545,
+        NonAssignedEntity = 546,
+        OnlyIdsToLoad = 547,
+        PlotBase = 548,
+        Resume = 549,
+        SFASFA = 550,
+        SelectOnly = 551,
+        TargetedDocumentLoading = 552,
+        ToLoad = 553,
+        Yield = 554,
+        ByType = 555,
+        CodeAndLabel = 556,
+        CommonReferential = 557,
+        ThirdParty = 558,
+        // The settings screens' names (numbers chosen past the others).
+        Mask = 565,
+        Raw = 566,
+        Search = 567,
+        NumberAndName = 568,
+        Properties = 569,
+        // The default filter settings module's lookups: the text typed (Search), or the entities as they are stored, with no
+        // level of their own (Raw, number chosen past the others).
         // The spreading, ZNT and sheet screens' names: the short loads of the farms and the farm groups behind a field
         // (aliases), the farm groups intersecting a search, the ZNT zones' small load and the sheet kinds with their
         // links (numbers past the last).
@@ -584,8 +619,8 @@ namespace Lanlavik.PV.Common
         Simplified = Light,
         ExtraLight = Light,
         Fiche = Complete,
-        LoadIntersectedData = 538,
-        SmallComprehensive = 539,
-        SheetBusinessKindLinks = 540
+        LoadIntersectedData = 570,
+        SmallComprehensive = 571,
+        SheetBusinessKindLinks = 572
     }
 }

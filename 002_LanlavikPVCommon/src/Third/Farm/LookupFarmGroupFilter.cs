@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public List<Guid> AffectedFarmGroupIds { get; set; }
 
-        public List<Guid> SyncBasketFarmGroupIds { get; set; }
+        public HashSet<Guid> SyncBasketFarmGroupIds { get; set; }
 
         public List<Guid> CompanyIds { get; set; }
 
@@ -40,6 +40,10 @@ namespace Lanlavik.PV.Common.Third.Farm
         public bool GetAllFarmGroups { get; set; }
 
         public bool RespectThreshold { get; set; }
+
+        /// <summary>Whether choosing groups in the lookup checks the farms' threshold (the number of farms allowed);
+        /// on unless the caller turns it off.</summary>
+        public bool CanApplyFarmThreshold { get; set; } = true;
 
         public bool ShowFilter { get; set; }
 

@@ -210,6 +210,22 @@ namespace Lanlavik.PV.Common
         // The grouped spreading unit input's names of the same steps.
         RightRequest = CanCommand,
         FooterInitialized = Commands,
-        NotifyEntityAdded = Save
+        NotifyEntityAdded = Save,
+        AddCommandCanExecute = 152,
+        AddCommandExecuting = 153,
+        Company = 154,
+        Edit = 155,
+        ExternalThird = 156,
+        FooterAccess = 157,
+        List = 158,
+        Third = 159,
+        // The settings screens' names (the harvest year and botanical species footers): an entity updated, deleted, added;
+        // the footer's buttons enabled, or not (numbers chosen past the others).
+        Update = 160,
+        Delete = 161,
+        AddedEntity = 162,
+        ButtonEnabled = 163,
+        ButtonSinEnabled = 164,
+        // The harvest year lookup's footer: an entity updated, or deleted (numbers chosen past the others).
     }
 }
