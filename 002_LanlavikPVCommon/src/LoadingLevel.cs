@@ -612,5 +612,15 @@ namespace Lanlavik.PV.Common
         Properties = 569,
         // The default filter settings module's lookups: the text typed (Search), or the entities as they are stored, with no
         // level of their own (Raw, number chosen past the others).
+        // The spreading, ZNT and sheet screens' names: the short loads of the farms and the farm groups behind a field
+        // (aliases), the farm groups intersecting a search, the ZNT zones' small load and the sheet kinds with their
+        // links (numbers past the last).
+        LoadAllData = All,
+        Simplified = Light,
+        ExtraLight = Light,
+        Fiche = Complete,
+        LoadIntersectedData = 570,
+        SmallComprehensive = 571,
+        SheetBusinessKindLinks = 572
     }
 }
