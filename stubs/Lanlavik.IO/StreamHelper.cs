@@ -6,14 +6,14 @@ namespace Lanlavik.IO
     public static class StreamHelper
     {
         /// <summary>Copies the source from its current position to the destination.</summary>
-        public static void CopyStream(Stream source, Stream destination)
+        public static void CopyStream(this Stream source, Stream destination)
         {
             source.CopyTo(destination);
             destination.Flush();
         }
 
         /// <summary>Copies at most the given number of bytes of the source, from its current position, to the destination.</summary>
-        public static void CopyStream(Stream source, Stream destination, long length)
+        public static void CopyStream(this Stream source, Stream destination, long length)
         {
             var buffer = new byte[81920];
             long left = length;

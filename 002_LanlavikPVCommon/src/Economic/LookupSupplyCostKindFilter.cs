@@ -1,6 +1,7 @@
 namespace Lanlavik.PV.Common.Economic
 {
-    public class LookupSupplyCostKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    /// <summary>Filter of the supply cost kinds of a lookup list.</summary>
+    public class LookupSupplyCostKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
     }
 }

@@ -9,6 +9,12 @@ namespace Lanlavik.PV.Common.Map
     {
         Relative = 0,
         Absolute = 1,
-        ZoneScale = 2
+        ZoneScale = 2,
+        /// <summary>The scale the user typed (Absolute).</summary>
+        UserDefined = Absolute,
+        /// <summary>A fixed scale, editable (Absolute).</summary>
+        Fixed = Absolute,
+        /// <summary>The scale follows what is printed (Relative).</summary>
+        Global = Relative
     }
 }

@@ -42,6 +42,9 @@ namespace Lanlavik.PV.Common.Settings
         /// <summary>Only the items visible in the lists are shown.</summary>
         public bool DisplayOnlyVisibleInList { get; set; }
 
+        /// <summary>Only the farms of the farm groups chosen are offered; null when not said.</summary>
+        public bool? DisplayOnlyFarmsOfFarmGroups { get; set; }
+
         /// <summary>Farm groups are selected (the prints then filter on them).</summary>
         public bool HaveFarmGroups
         {
@@ -98,6 +101,7 @@ namespace Lanlavik.PV.Common.Settings
             MobileOnlyOADCustomerId = source.MobileOnlyOADCustomerId;
             MobileOnlyCustomerId = source.MobileOnlyCustomerId;
             DisplayOnlyVisibleInList = source.DisplayOnlyVisibleInList;
+            DisplayOnlyFarmsOfFarmGroups = source.DisplayOnlyFarmsOfFarmGroups;
         }
 
         /// <summary>True when both filters keep the same data: the same harvest year and the same farms, farm groups and

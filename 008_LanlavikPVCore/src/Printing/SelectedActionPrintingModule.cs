@@ -227,7 +227,7 @@ namespace Lanlavik.PV.Core.Printing
             // Every change to the view's sort list comes back through this handler. AddSort then
             // rewrites that list and sets _isSorting so its own edits are not recorded as user
             // choices.
-            CurrentItems.SortDescriptions.CollectionChanged += SelectedActionPrintingModule_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)CurrentItems.SortDescriptions).CollectionChanged += SelectedActionPrintingModule_CollectionChanged;
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.List.HarvestYear;
+using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 using Lanlavik.PV.Core.UI;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Resources;

@@ -51,7 +51,7 @@ namespace Lanlavik.PV.Core.Printing
             // Handlers are attached in the parameterless constructor so that every constructor
             // chaining to it follows format loading and grid sorting.
             Manager.LoadFormatState += Manager_LoadFormatState;
-            CurrentItems.SortDescriptions.CollectionChanged += SelectedFertilizerDeliveryNoteModule_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)CurrentItems.SortDescriptions).CollectionChanged += SelectedFertilizerDeliveryNoteModule_CollectionChanged;
         }
 
         /// <summary>

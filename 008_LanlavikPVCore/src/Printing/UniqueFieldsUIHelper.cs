@@ -27,6 +27,7 @@ using Lanlavik.PV.Core.Settings;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Engine.Printing;
+using PlotKinds = Lanlavik.PV.Core.Parcels.Plot.PlotKinds;
 using Lanlavik.PV.Common.Lookup;
 
 

@@ -176,7 +176,7 @@ namespace Lanlavik.PV.Core.Printing
             // Sorting is rebuilt from saved layouts each time the manager loads a format state,
             // and user sort changes are tracked so a refresh keeps them.
             this.Manager.LoadFormatState += new EventHandler<FormatStateEventArgs>(Manager_LoadFormatState);
-            CurrentItems.SortDescriptions.CollectionChanged += new NotifyCollectionChangedEventHandler(SelectedCadastralPlotModule_CollectionChanged);            
+            ((System.Collections.Specialized.INotifyCollectionChanged)CurrentItems.SortDescriptions).CollectionChanged += new NotifyCollectionChangedEventHandler(SelectedCadastralPlotModule_CollectionChanged);            
         }
         #endregion
 

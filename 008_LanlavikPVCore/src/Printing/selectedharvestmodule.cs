@@ -82,7 +82,7 @@ namespace Lanlavik.PV.Core.Printing
             }
 
             Manager.LoadFormatState += Manager_LoadFormatState;
-            CurrentItems.SortDescriptions.CollectionChanged += SelectedHarvestModule_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)CurrentItems.SortDescriptions).CollectionChanged += SelectedHarvestModule_CollectionChanged;
         }
         #endregion
 

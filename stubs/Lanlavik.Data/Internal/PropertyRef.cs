@@ -15,5 +15,16 @@ namespace Lanlavik.Data.Internal
 
         /// <summary>Violations set on the child entities held by this property (a collection of children).</summary>
         public EntityRefCollection EntityChildRef { get; } = new EntityRefCollection();
+
+        /// <summary>Whether a violation of that level is set on the property.</summary>
+        public bool HasViolations(BusinessViolationLevel level)
+        {
+            foreach (BusinessViolation violation in Violations)
+            {
+                if (violation.Level == level)
+                    return true;
+            }
+            return false;
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Common.Printing.Report
         /// <summary>True when only what the user's rights let him see is loaded (the filter's own flag; FilterBase's is nullable).</summary>
         public new bool ApplyRights { get; set; }
 
-        public HashSet<Guid> IdsToLoad { get; set; }
+        public List<Guid> IdsToLoad { get; set; }
 
         public bool OnlyLoadFromCustomerDomain { get; set; }
 

@@ -4,9 +4,9 @@ using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Common.Third.Farm
 {
-    /// <summary>Filter of the farms a lookup list offers: by ids, groups, companies, cities, identifiers, specifications, or
-    /// what the user typed.</summary>
-    public class LookupFarmFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    /// <summary>Filter of the farms a lookup list offers: by ids (the base's, with the keys selected and the kinds of data),
+    /// groups, companies, cities, identifiers, specifications, or what the user typed.</summary>
+    public class LookupFarmFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
         public LookupFarmFilter()
         {
@@ -18,10 +18,6 @@ namespace Lanlavik.PV.Common.Third.Farm
         {
             IdsToLoad = new HashSet<Guid>(farmIds);
         }
-
-        public HashSet<Guid> IdsToLoad { get; set; }
-
-        public HashSet<Guid> SelectedKeys { get; set; }
 
         public List<Guid> FarmIds { get; set; }
 

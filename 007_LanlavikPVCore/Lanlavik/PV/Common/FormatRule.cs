@@ -12,6 +12,13 @@ namespace Lanlavik.PV.Common
     /// conversions of the mobile synchronisation add their rules to the same class (partial, in this assembly).</summary>
     public partial class FormatRule
     {
+        /// <summary>The current local time as a time stamp a file name can hold: year to second, digits only
+        /// (yyyyMMddHHmmss), whatever the user's culture.</summary>
+        public static string GetStrTimeStamp()
+        {
+            return DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+        }
+
         /// <summary>The text with each character a file name cannot hold (on any of the systems the files go to:
         /// \ / : * ? " &lt; &gt; | and the control characters) replaced by an underscore; null stays null.</summary>
         public static string SanitizeFileName(string fileName)

@@ -4,7 +4,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Printing;
-using static Lanlavik.PV.Common.Rules.PrintingRules;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Economic;

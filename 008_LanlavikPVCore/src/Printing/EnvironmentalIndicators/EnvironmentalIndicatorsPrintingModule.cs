@@ -1,4 +1,5 @@
 using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;

@@ -65,6 +65,11 @@ public sealed class HarvestPrintingModule : PlotSelectionPrintingModule
 
     public string ActionGroupBoxHeader { get; set; }
 
+    /// <summary>
+    /// Ids of the statuses of the actions printed (1 realized, 2 planned), handed to the document parameters printed.
+    /// </summary>
+    public List<int> ActionStatusIds { get; set; }
+
     #endregion
 
     #region Constructeurs
@@ -138,6 +143,16 @@ public sealed class HarvestPrintingModule : PlotSelectionPrintingModule
             this.ClearBusinessResult();
         }
         this.CheckBusinessResult(businessResult);
+    }
+
+    /// <summary>
+    /// The print task's document parameters carry the action statuses chosen.
+    /// </summary>
+    protected override Lanlavik.PV.Engine.Printing.PrintingTaskPVParameters InitializePrintingTaskPVParameters()
+    {
+        Lanlavik.PV.Engine.Printing.PrintingTaskPVParameters printingTaskPVParameters = base.InitializePrintingTaskPVParameters();
+        printingTaskPVParameters.DocumentParameters.ActionStatusIds = new List<int>(this.ActionStatusIds);
+        return printingTaskPVParameters;
     }
 
     /// <summary>

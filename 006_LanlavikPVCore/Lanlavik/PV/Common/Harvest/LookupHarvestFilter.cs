@@ -25,6 +25,12 @@ namespace Lanlavik.PV.Common.Harvest
 
         public bool ShowHidden { get; set; } = true;
 
+        /// <summary>Whether the lookup shows its filter.</summary>
+        public bool IsFilterShown { get; set; }
+
+        /// <summary>The kind of input the lookup is opened from.</summary>
+        public Lanlavik.PV.Common.Lookup.InputKinds InputKind { get; set; }
+
         /// <summary>Harvests never shown.</summary>
         public HashSet<Guid> ToHide { get; set; }
 

@@ -39,7 +39,7 @@ namespace Lanlavik.PV.Core.Supply
 
         LookupSafetyPhraseCollection LoadSafetyPhrases(LookupSafetyPhraseFilter lookupSafetyPhraseFilter, out BusinessResult businessResult);
 
-        BusinessResult<LookupSupplyCollection> LoadSupplies(LookupSupplyFilter lookupSupplyFilter, FunctionManagerBase functionManager, Connect connect);
+        BusinessResult<LookupSupplyCollection> LoadSupplies(LookupSupplyFilter lookupSupplyFilter, FunctionManagerBase functionManager = null, Connect connect = null);
 
         LookupTreatmentKindCollection LoadTreatmentKinds(LookupTreatmentKindFilter lookupTreatmentKindFilter, out BusinessResult businessResult);
 

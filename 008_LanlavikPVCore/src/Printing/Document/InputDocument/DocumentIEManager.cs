@@ -5,6 +5,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Forms;
+using DialogResult = System.Windows.Forms.DialogResult;
 using System.Xml;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

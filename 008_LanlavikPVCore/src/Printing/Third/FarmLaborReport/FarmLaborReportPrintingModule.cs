@@ -4,6 +4,7 @@ namespace Lanlavik.PV.Core.Printing.Third.FarmLaborReport
     using Lanlavik.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.PV.Common;
+    using Lanlavik.PV.Common.Settings;
     using Lanlavik.PV.Common.List.HarvestYear;
     using Lanlavik.PV.Common.Printing;
     using Lanlavik.PV.Common.Third;

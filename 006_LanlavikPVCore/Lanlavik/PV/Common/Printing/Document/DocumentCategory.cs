@@ -30,5 +30,8 @@ namespace Lanlavik.PV.Common.Printing.Document
         public int? ComputedRightId { get; set; }
 
         public int DomainId { get; set; }
+
+        /// <summary>Whether the category may be moved in the group printing's tree; null when not said.</summary>
+        public bool? IsMovable { get; set; }
     }
 }

@@ -15,12 +15,16 @@ namespace Lanlavik.PV.Common.Printing.Report
         Customized = CUSTOMIZED,
         CurrentUser = CUSTOMIZED,
         Imported = CUSTOMIZED,
-        GenericPrintings = 3,
-        Input = 4,
-        Iw = 5,
-        Rdlc = 6,
-        Report = 7,
-        SpecificPrintings = 8,
-        SystemInput = 9
+        // The names the print screens give them: the publisher's documents and reports (generic, native, system, IW
+        // layouts), and the customer's (specific, custom, input, RDLC layouts, imported reports).
+        GenericPrintings = STANDARD,
+        NativeData = STANDARD,
+        SystemInput = STANDARD,
+        Iw = STANDARD,
+        SpecificPrintings = CUSTOMIZED,
+        CustomData = CUSTOMIZED,
+        Input = CUSTOMIZED,
+        Rdlc = CUSTOMIZED,
+        Report = CUSTOMIZED
     }
 }

@@ -41,6 +41,7 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         FarmGroups = FarmGroupRights,
         Header = Description,
         Supplier = 131072,
-        UserRight = AttachedUser
+        UserRight = AttachedUser,
+        MINIMAL = Description
     }
 }
