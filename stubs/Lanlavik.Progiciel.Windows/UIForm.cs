@@ -22,6 +22,16 @@ namespace Lanlavik.Progiciel.Windows
     {
         private DialogHost _dialogHost;
 
+        public UIForm()
+        {
+            // The host's current form is the one the keyboard focus entered last.
+            IsKeyboardFocusWithinChanged += (sender, e) =>
+            {
+                if ((bool)e.NewValue)
+                    UIManager.Instance.CurrentForm = this;
+            };
+        }
+
         /// <summary>The layout of the form's elements, read, applied and saved.</summary>
         public FormatStateManager FormatStateManager => _formatStateManager ?? (_formatStateManager = new FormatStateManager(this));
 
