@@ -289,6 +289,9 @@ namespace Lanlavik.Rights
         LockedAndHiden = None,
         UnAuthorized = None,
         NotConcerned = None,
+        /// <summary>The grouped spreading unit input's right on its land lender: creation allowed without the promoted
+        /// right (the third is not created through the farm module).</summary>
+        Assistant = Write,
         ReadOnlyOwnLocations = Read,
         EditReadOnly = Read,
         MinimumAccess = Read,
@@ -300,6 +303,8 @@ namespace Lanlavik.Rights
         MasterOnLine = Read,
         DontManage = None,
         DenyForMasters = None,
-        AccessInterdicted = None
+        AccessInterdicted = None,
+        // The map filter form's harvest year: shown to a visitor, who may look and not change it.
+        Visitor = Read
     }
 }

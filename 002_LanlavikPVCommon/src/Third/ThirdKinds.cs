@@ -4,7 +4,7 @@ namespace Lanlavik.PV.Common.Third
 {
     /// <summary>Roles an external third can hold (flags).</summary>
     [Flags]
-    public enum ThirdKinds
+    public enum ThirdKinds : long
     {
         None = 0,
         Customer = 1,
@@ -57,6 +57,20 @@ namespace Lanlavik.PV.Common.Third
         LaboratoryThird = Laboratory,
         Natural = 134217728,
         Unspecified = None,
-        BookBySupplier = 268435456
+        // The Parcels screens' names: the farmer who works a cadastral plot (Exploitant) and a kind the user picks
+        // (Custom), the next free bits; any third outside the farm (Third).
+        Exploitant = 268435456,
+        Custom = 536870912,
+        Third = ExternalThird,
+        /// <summary>The spreading units' names of their land lenders: the effluent producers and receivers (a third
+        /// created from their footer is one).</summary>
+        LandLender = ProducerReceiverManure,
+        Lessor = ProducerReceiverManure,
+        Landlord = ProducerReceiverManure,
+        /// <summary>The thirds that are organisations (the land lender filter of the spreading units asks for them;
+        /// the next free bit).</summary>
+        ThirdTiersOrganisation = 1073741824,
+        /// <summary>The work sheet's kind of its contractors (the next free bit).</summary>
+        BookBySupplier = 2147483648
     }
 }

@@ -23,7 +23,6 @@ using Lanlavik.Data;
 using Lanlavik.Windows.Data;
 using System.Threading;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape;
-using MapPlot = Lanlavik.PV.Core.Map.Anchor.Plot.Plot;
 using Lanlavik.Rights;
 using Lanlavik.PV.Core.Parcels.Islet.InputIslet;
 using Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot;
@@ -42,7 +41,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot {
 	/// <summary>
 	/// Lotissement
 	/// </summary>
-	[Guid("60578A12-DF04-46DC-B499-9B0D34C3A8DD")]
 	public partial class InputPlotModule : PVModule<Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Lanlavik.PV.Common.Parcels.Plot.Plot, PlotView>
 	{
 	
