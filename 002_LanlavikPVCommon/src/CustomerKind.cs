@@ -154,8 +154,8 @@ namespace Lanlavik.PV.Common
         Pro = 101,
         Professional = 95,
         Standard = 96,
-        // The settings screens' names: a customer solution, a single-customer solution (numbers chosen past the others).
-        Customer = 102,
+        // The settings screens' names: a single-customer solution (a customer solution is Customer, above; numbers chosen
+        // past the others).
         Unique = 103
     }
 }

@@ -93,9 +93,8 @@ namespace Lanlavik.Windows.Controls
         SetValueCalled = 44,
         SmartLoad = 45,
         TextChanged = 29,
-        // The settings screens' names: the lookup control being set up (as loaded), the lookup module activated, the
-        // lookup's content filtered (numbers chosen past the others).
-        ControlInitializing = Loaded,
+        // The settings screens' names: the lookup module activated, the lookup's content filtered (numbers chosen past
+        // the others; the lookup control being set up is ControlInitializing, above).
         Activate = 46,
         FilterContent = 47
     }
