@@ -16,7 +16,7 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
-using ISettingsService = Lanlavik.PV.Common.Settings.Contracts.ISettingsService;
+using InputCrop = Lanlavik.PV.Core.List.Crop.InputCrop;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,5 +13,7 @@ namespace Lanlavik.PV.Common.List.Unit
         public Guid UnitId { get; set; }
 
         public int DecimalNumber { get; set; }
+
+        public UnitDecimalNumberKinds DecimalNumberKinds { get; set; }
     }
 }

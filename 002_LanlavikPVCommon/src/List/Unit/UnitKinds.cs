@@ -71,6 +71,13 @@ namespace Lanlavik.PV.Common.List.Unit
         VolumicLinearYield = 274877906944,
         VolumicSurfaceYield = 549755813888,
         VolumicSurfaceYieldInverse = 1099511627776,
-        WorkMeasure = 2199023255552
+        WorkMeasure = 2199023255552,
+        // The settings screens' names: the kilogram (a weight), the weights per surface and per volume, the volumetric
+        // densities (of sowing), the stations' units (the next free bits).
+        Kg = Weight,
+        AreaKg = 4398046511104,
+        VolumeKg = 8796093022208,
+        VolumetricDensity = 17592186044416,
+        Station = 35184372088832
     }
 }

@@ -1,36 +1,12 @@
 using System;
 using System.CodeDom.Compiler;
-using System.Ext;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Common.UI;
-using Lanlavik.PV.Common.UI.Controls.Events;
-using Lanlavik.PV.Common.UI.Controls.MeasurementControl.MeasurementControl;
-using Lanlavik.PV.Common.UI.Adapters;
-using Lanlavik.PV.Common.UI.Rules;
-using Lanlavik.PV.Common.UI.Validations;
-using Lanlavik.PV.Common.UI.Validations.Dependencies;
-using Lanlavik.PV.Common.Validation;
-using Lanlavik.PV.Common.ValueConverters;
 using Lanlavik.PV.Common;
 using Lanlavik.Rights;
-using Lanlavik.Services.List;
-using Lanlavik.Services.Rules;
-using Lanlavik.Services.RulesDefinition;
-using Lanlavik.Services.RulesDefinition.ValidationRules;
-using Lanlavik.Windows.BubbleUp;
-using Lanlavik.Windows.ColorPalette;
-using Lanlavik.Windows.CommandLauncher;
-using Lanlavik.Windows.Controls.MeasurementControl;
-using Lanlavik.Windows.Controls.MultiSelectControl;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.DataRules;
-using Lanlavik.Windows.EventControl;
-using Lanlavik.Windows.Printing;
 using Lanlavik.Windows.Rights;
-using Lanlavik.Windows.Validation;
-using Telerik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Settings.InputUnitSettings
 {

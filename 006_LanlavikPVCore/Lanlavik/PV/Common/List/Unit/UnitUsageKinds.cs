@@ -88,6 +88,11 @@ namespace Lanlavik.PV.Common.List.Unit
         IrrigationWaterAnalysis = 86,
         OperationTreatment = 87,
         Processed = 88,
-        Technical = 89
+        Technical = 89,
+        // The settings screens' names: the imperial units only, the units of the application data (the botanical
+        // species'), the utilities' units (numbers chosen past the others).
+        ImperialOnly = 90,
+        ApplicationData = 91,
+        Utility = 92
     }
 }

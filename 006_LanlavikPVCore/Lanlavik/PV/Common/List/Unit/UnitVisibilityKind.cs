@@ -44,6 +44,11 @@ namespace Lanlavik.PV.Common.List.Unit
         Enabled = UnitUsed,
         LimitedVisibility = 33554432,
         VisibleOnConsultationAndDataEntry = UnitUsed,
-        VisibleOnly = UnitUsed
+        VisibleOnly = UnitUsed,
+        // The settings screens' names: the units offered to every company, those of the current company only, the
+        // disabled ones (the next free bits).
+        Public = 67108864,
+        Private = 134217728,
+        Disabled = 268435456
     }
 }
