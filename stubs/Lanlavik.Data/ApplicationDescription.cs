@@ -15,6 +15,9 @@ namespace Lanlavik.Data
 
         public string Version { get; set; }
 
+        /// <summary>The version of the mobile synchronisation the application speaks.</summary>
+        public string MobileSynchroVersion { get; set; }
+
         public string VersionBaseMin { get; set; }
 
         public string VersionBaseMax { get; set; }

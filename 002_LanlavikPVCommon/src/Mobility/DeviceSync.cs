@@ -7,11 +7,17 @@ namespace Lanlavik.PV.Common.Mobility
 
         public string ServiceAddress { get; set; }
 
-        public int ServicePort { get; set; }
+        public string ServicePort { get; set; }
 
         public string RadicalApplication { get; set; }
 
         public string TechnicalVersion { get; set; }
+
+        /// <summary>The version of the mobile synchronisation the application speaks.</summary>
+        public string MobileSyncVersion { get; set; }
+
+        /// <summary>The synchronisation settings shown and saved with the device's connection.</summary>
+        public Lanlavik.PV.Common.Settings.SyncSettings SyncSettings { get; set; }
 
         public string QrCodeText { get; set; }
     }

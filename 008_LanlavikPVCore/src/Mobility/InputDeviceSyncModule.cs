@@ -10,6 +10,7 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Mobility;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.Resources;
@@ -103,7 +104,7 @@ namespace Lanlavik.PV.Core.Mobility
             filter.LoadingLevel = Common.LoadingLevel.LevelLight;
 
             BusinessResult result;
-            IList<Common.List.HarvestYear.LookupHarvestYear> harvestYears = service.GetEntities(filter, out result);
+            IList<Common.List.HarvestYear.LookupHarvestYear> harvestYears = service.GetEntities(filter, out result).ToList();
 
             if (harvestYears.Select(a => a.YearId).Contains(harvestYearId))
             {
