@@ -73,7 +73,7 @@ public class SmallHelpersTests
     [Fact]
     public void BuildQrCodeText_leaves_machine_and_port_out_in_hosted_mode()
     {
-        DeviceSync device = new() { ServiceComputerName = "SRV", ServiceAddress = "10.0.0.1", ServicePort = 8080, RadicalApplication = "PV", TechnicalVersion = "26.1" };
+        DeviceSync device = new() { ServiceComputerName = "SRV", ServiceAddress = "10.0.0.1", ServicePort = "8080", RadicalApplication = "PV", TechnicalVersion = "26.1" };
 
         new InformationHelper().BuildQrCodeText(device, false);
         Assert.Equal("SRV;10.0.0.1;8080;PV;26.1", device.QrCodeText);
