@@ -73,6 +73,13 @@ namespace Lanlavik.PV.Common.List.Unit
         VolumicSurfaceYieldInverse = 1099511627776,
         WorkMeasure = 2199023255552,
         /// <summary>A plain number with decimals (a coefficient): the IAE kinds whose unit is one are drawn as polygons (the next free bit).</summary>
-        Decimal = 4398046511104
+        Decimal = 4398046511104,
+        // The settings screens' names: the kilogram (a weight), the weights per surface and per volume, the volumetric
+        // densities (of sowing), the stations' units (the next free bits).
+        Kg = Weight,
+        AreaKg = 8796093022208,
+        VolumeKg = 17592186044416,
+        VolumetricDensity = 35184372088832,
+        Station = 70368744177664
     }
 }

@@ -89,6 +89,11 @@ namespace Lanlavik.PV.Common.List.Unit
         OperationTreatment = 87,
         Processed = 88,
         Technical = 89,
-        General = 90
+        General = 90,
+        // The settings screens' names: the imperial units only, the units of the application data (the botanical
+        // species'), the utilities' units (numbers chosen past the others).
+        ImperialOnly = 91,
+        ApplicationData = 92,
+        Utility = 93
     }
 }
