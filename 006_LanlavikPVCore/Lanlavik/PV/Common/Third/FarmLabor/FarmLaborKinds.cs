@@ -16,6 +16,12 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         None = 7,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Undefined = NotSpecified
+        Undefined = NotSpecified,
+        // The third lookup's filter tests and sets these as flags of one value (farmer, permanent, casual, other
+        // labor): bits past the others.
+        IsFarmer = 8,
+        IsPermanent = 16,
+        IsCasual = 32,
+        IsOther = 64
     }
 }

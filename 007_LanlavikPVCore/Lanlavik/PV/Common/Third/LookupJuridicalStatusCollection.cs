@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Lanlavik.PV.Common.Third.Farm
+namespace Lanlavik.PV.Common.Third
 {
     public class LookupJuridicalStatusCollection : List<LookupJuridicalStatus>
     {
