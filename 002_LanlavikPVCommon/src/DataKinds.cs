@@ -237,6 +237,23 @@ namespace Lanlavik.PV.Common
         Record = 609,
         Speccies = 610,
         Target = 611,
-        Visible = 612
+        Visible = 612,
+        /// <summary>The spreading unit screen's name of the country's referential cities (the Lanlavik domain's), the
+        /// record a local copy of a city is made from.</summary>
+        Country = Lanlavik,
+        /// <summary>The grouped spreading unit input's name of the PV data.</summary>
+        PVData = PVDatas,
+        Cld = 613,
+        Columns = 614,
+        Common = 615,
+        CurrentPlanDataKind = 616,
+        FarmLocal = 617,
+        NotArchived = 618,
+        Runtime = 619,
+        Selectable = 620,
+        // The settings screens' names: the farms shown by name (the default filter), the parameter data (the unit
+        // settings); numbers chosen past the others.
+        Speaking = 621,
+        Parameter = 622
     }
 }

@@ -37,6 +37,8 @@ namespace Lanlavik.Windows.Controls
         UserClick = 17,
         // The supply, fertilizing and economic screens' names: the lookup loading (Loading), the module starting (Launch, ColdStart, Initialization), the control shown (Show, LoadVisualContext), editing entered (BeginEdit), the current item chosen (Select), asked by the code or a button (the others).
         BeginEdit = EditingEntering,
+        // The default filter settings module's name of the lookup control being set up in its view.
+        ControlInitializing = Loaded,
         ButtonClick = Custom,
         ColdStart = Startup,
         DataClear = 18,
@@ -90,6 +92,11 @@ namespace Lanlavik.Windows.Controls
         Search = 43,
         SetValueCalled = 44,
         SmartLoad = 45,
-        TextChanged = 29
+        TextChanged = 29,
+        // The settings screens' names: the lookup control being set up (as loaded), the lookup module activated, the
+        // lookup's content filtered (numbers chosen past the others).
+        ControlInitializing = Loaded,
+        Activate = 46,
+        FilterContent = 47
     }
 }

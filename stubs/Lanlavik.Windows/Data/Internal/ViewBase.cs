@@ -56,6 +56,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Announces every property of the view again.</summary>
         public void Refresh() => RaisePropertyChanged(null);
 
+        /// <summary>Announces every property of the view again (the module's name of <see cref="Refresh"/>).</summary>
+        public void RaisePropertiesChanged() => RaisePropertyChanged(null);
+
         /// <summary>The question asked before the view's entity is deleted (none: the list's own question).</summary>
         public virtual string DeleteRequestMessage => null;
 
@@ -67,6 +70,12 @@ namespace Lanlavik.Windows.Data.Internal
 
         /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
         public BusinessResult BusinessResult { get; } = new BusinessResult();
+
+        /// <summary>The violations of the checks made on the view so far.</summary>
+        public BusinessResult GetCurrentBusinessResult() => BusinessResult;
+
+        /// <summary>The violations the checks made on the view found (those of its BusinessResult).</summary>
+        public BusinessViolationCollection Violations => BusinessResult.Violations;
 
         public T InstanceFor<T>(IObjectDescription<T> description) where T : class => Module.InstanceFor(description);
 
@@ -114,7 +123,7 @@ namespace Lanlavik.Windows.Data.Internal
         private bool _writingWithoutEdit;
 
         /// <summary>Opens an edit: later changes go to a copy of the entity until EndEdit or CancelEdit.</summary>
-        public void BeginEdit()
+        public override void BeginEdit()
         {
             if (IsEditing || _entity == null)
                 return;
@@ -140,7 +149,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>Validates the entity under edit and, when valid, commits it. Returns the violations found.</summary>
-        public BusinessResult EndEdit()
+        public override BusinessResult EndEdit()
         {
             BusinessResult result = ValidateEntity();
             if (!result.IsSuccess)
@@ -175,7 +184,7 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         /// <summary>Drops the changes of the open edit.</summary>
-        public void CancelEdit()
+        public override void CancelEdit()
         {
             if (!IsEditing)
                 return;
@@ -244,10 +253,14 @@ namespace Lanlavik.Windows.Data.Internal
             RaisePropertyChanged(nameof(BusinessResult));
         }
 
+        /// <summary>Whether the view was initialized on an entity (its instance properties' Initialized events ran).</summary>
+        public bool IsInitialized { get; private set; }
+
         private void OnEntitySet(EntityInstancePropertyInitializedTrigger trigger)
         {
             foreach (IEntityInstanceProperty instance in InstanceProperties)
                 instance.Initialize(this, trigger);
+            IsInitialized = true;
             RaisePropertyChanged(null);
         }
 
