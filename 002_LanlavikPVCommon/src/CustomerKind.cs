@@ -155,7 +155,6 @@ namespace Lanlavik.PV.Common
         Professional = 95,
         Standard = 96,
         // The settings screens' names: a customer solution, a single-customer solution (numbers chosen past the others).
-        Customer = 102,
         Unique = 103
     }
 }

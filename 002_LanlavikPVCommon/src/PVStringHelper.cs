@@ -11,6 +11,22 @@ namespace Lanlavik.PV.Common
             return value.Substring(0, maxLength);
         }
 
+        /// <summary>The text without its accents and other diacritics (é gives e, ç gives c), as the lookups compare what
+        /// the user types with their items; null stays null.</summary>
+        public static string RemoveDiacritics(this string value)
+        {
+            if (value == null)
+                return null;
+            string decomposed = value.Normalize(System.Text.NormalizationForm.FormD);
+            var result = new System.Text.StringBuilder(decomposed.Length);
+            foreach (char c in decomposed)
+            {
+                if (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.NonSpacingMark)
+                    result.Append(c);
+            }
+            return result.ToString().Normalize(System.Text.NormalizationForm.FormC);
+        }
+
         /// <summary>True when the text holds a character XML 1.0 does not allow (control characters, lone surrogates).</summary>
         public static bool HasXmlProhibitedChar(this string value)
         {

@@ -119,6 +119,5 @@ namespace Lanlavik.PV.Common.Parcels
         PlotKindSurfaceUnitType_Ha = 34,
         MoweableArea = 35,
         SpecificPrinting = 36,
-        Spreading = 37
     }
 }

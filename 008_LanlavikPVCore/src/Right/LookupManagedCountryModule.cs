@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.Data;  
 

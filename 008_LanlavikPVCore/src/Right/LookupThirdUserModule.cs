@@ -154,9 +154,9 @@ namespace Lanlavik.PV.Core.Right
     /// <param name="e">The <see cref="FormatStateEventArgs"/> instance containing the event data.</param>
     private void Manager_LoadFormatState(object sender, FormatStateEventArgs e)
     {
-      BusinessResult businessResult;
+      BusinessResult businessResult = null;
       // The stored sort columns are updated in place through ref before any violation is raised.
-      FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref this._sortColumns, out businessResult);
+      FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref this._sortColumns, ref businessResult);
       if (businessResult.HasViolations())
       {
         this.ThrowBusinessResult(businessResult);

@@ -21,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Third;
 

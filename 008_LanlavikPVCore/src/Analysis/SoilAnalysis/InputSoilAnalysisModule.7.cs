@@ -25,6 +25,7 @@ using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.Analysis;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common.Map;
+using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 {

@@ -13,6 +13,7 @@ using Lanlavik.Windows.Data.Internal;
 using System.Collections.Generic;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Core.List.Motivation.InputMotivation;
+using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.List.Motivation
 {

@@ -15,6 +15,7 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
 

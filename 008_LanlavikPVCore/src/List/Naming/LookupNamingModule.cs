@@ -19,8 +19,6 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
-using GridViewForeground = Lanlavik.Windows.Grids.Internal.GridViewForeground;
-using PVGridViewForegroundBase = Lanlavik.PV.Common.UI.PVGridViewForegroundBase;
 
 namespace Lanlavik.PV.Core.List.Naming
 {

@@ -3,6 +3,7 @@ namespace Lanlavik.PV.Core.List.Operation
     using System.Collections.Generic;
     using System.Linq;
     using Lanlavik.Data;
+    using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Data.FormatState;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List;

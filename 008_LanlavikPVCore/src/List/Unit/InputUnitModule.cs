@@ -173,7 +173,7 @@ namespace Lanlavik.PV.Core.List.Unit
                 deleteManager.TryDeleteEntities(out businessResult);
             }
             if (this.CurrentItems.CurrentItem.IsAdded) {
-                businessResult = ServiceProviderHelper<IInputUnitService>.Instance.AddUnit(this.CurrentItems.CurrentItem.Entity);
+                ServiceProviderHelper<IInputUnitService>.Instance.AddUnit(this.CurrentItems.CurrentItem.Entity, out businessResult);
             }
             else if (this.CurrentItems.CurrentItem.IsModified) {
 
@@ -181,7 +181,7 @@ namespace Lanlavik.PV.Core.List.Unit
                 // restore if the unit is in use.
                 InputUnitInfoLevels infoLevel = this.CalculateInputUnitInfoLevel();
 
-                businessResult = ServiceProviderHelper<IInputUnitService>.Instance.UpdateUnit(this.CurrentItems.CurrentItem.Entity, infoLevel);
+                ServiceProviderHelper<IInputUnitService>.Instance.UpdateUnit(this.CurrentItems.CurrentItem.Entity, infoLevel, out businessResult);
 
                 if (infoLevel.HasFlag(InputUnitInfoLevels.VerifyUnitUsed) || infoLevel.HasFlag(InputUnitInfoLevels.UseSameConversionFactorAsConsistentUnit)) {
                     // In this case the service returns the usage error as the first entity

@@ -135,12 +135,15 @@ namespace Lanlavik.Windows.Lookups.Internal
         /// <summary>Loads the entities again.</summary>
         public void Load()
         {
-            _loaded = (LoadEntities() ?? Enumerable.Empty<TEntity>()).ToList();
+            _loaded = (LoadItems() ?? Enumerable.Empty<TEntity>()).ToList();
             Entity.Items = _loaded;
             RaisePropertyChanged(nameof(Items));
         }
 
         protected virtual IEnumerable<TEntity> LoadEntities() => Enumerable.Empty<TEntity>();
+
+        /// <summary>The entities Load keeps: by default those LoadEntities gives (a one-pass lookup reads its cache).</summary>
+        protected virtual IEnumerable<TEntity> LoadItems() => LoadEntities();
 
         /// <summary>The key of an entity: its property marked [Key], else its Id.</summary>
         protected virtual TKey EntityToKey(TEntity entity)

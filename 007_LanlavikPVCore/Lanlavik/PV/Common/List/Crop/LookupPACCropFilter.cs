@@ -20,6 +20,6 @@ namespace Lanlavik.PV.Common.List.Crop
         public List<Guid> ExcludedPACCropIds { get; set; }
 
         /// <summary>The botanical species of the crop the PAC crops are offered for (0: no crop).</summary>
-        public int? BotanicalSpeciesId { get; set; }
+        public int BotanicalSpeciesId { get; set; }
     }
 }
