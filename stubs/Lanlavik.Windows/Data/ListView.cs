@@ -112,6 +112,33 @@ namespace Lanlavik.Windows.Data
             return removed.Count != 0;
         }
 
+        /// <summary>Removes the selected items from the list.</summary>
+        public void RemoveSelectedItems()
+        {
+            foreach (TView item in SelectedItems.ToList())
+                Remove(item);
+        }
+
+        /// <summary>Cancels the list's edit: the items being added leave the list, the edits of the others are cancelled.</summary>
+        public void CancelEdit()
+        {
+            foreach (TView item in this.ToList())
+            {
+                if (item is UpdatableObjectBase updatable && updatable.IsAdding)
+                {
+                    if (item is IEditableObject adding)
+                        adding.CancelEdit();
+                    Remove(item);
+                }
+                else if (item is IEditableObject editable && editable.IsEditing)
+                {
+                    editable.CancelEdit();
+                }
+            }
+            _adding.Clear();
+            IsEditing = false;
+        }
+
         private readonly List<IEditableObject> _adding = new List<IEditableObject>();
 
         /// <summary>Ends the adding edit of the items added with <see cref="ListViewAddState.Adding"/>.</summary>

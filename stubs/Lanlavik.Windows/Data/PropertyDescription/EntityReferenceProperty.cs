@@ -17,6 +17,17 @@ namespace Lanlavik.Windows.Data.PropertyDescription
 
         public string Name { get; }
 
+        /// <summary>Raised when the control of this property, loaded only when shown, becomes visible: the handler
+        /// loads the value into the view.</summary>
+        public event EventHandler<LoadingOnVisibleEventArgs<TView>> LoadingValueOnVisible;
+
+        internal bool RaiseLoadingValueOnVisible(TView view)
+        {
+            var e = new LoadingOnVisibleEventArgs<TView>(view);
+            LoadingValueOnVisible?.Invoke(view, e);
+            return e.Handled;
+        }
+
         public event EventHandler<UpdatablePropertyChangedEventArgs<TEntity, TView, TRefView>> Changed;
 
         private PropertyInfo EntityProperty(object entity) =>

@@ -25,5 +25,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         public PropertyChangeTrigger PropertyChangeTrigger { get; }
 
         public BusinessResult BusinessResult { get; } = new BusinessResult();
+
+        /// <summary>Set by a handler that dealt with the change (the handlers after it may leave it).</summary>
+        public bool Handled { get; set; }
     }
 }
