@@ -46,5 +46,19 @@ namespace Lanlavik.PV.Common.Fertilizing.EffluentStock
         public decimal? N { get; set; }
 
         public FertilizerProductionKind FertilizerProduction { get; set; }
+
+        /// <summary>The names of the members (the views' DependOn name them).</summary>
+        public static class MemberNames
+        {
+            public const string FarmId = nameof(EffluentStock.FarmId);
+
+            public const string EstimatedProduction = nameof(EffluentStock.EstimatedProduction);
+
+            public const string ImportedQuantity = nameof(EffluentStock.ImportedQuantity);
+
+            public const string PreviousHarvestYearStock = nameof(EffluentStock.PreviousHarvestYearStock);
+
+            public const string ExportedQuantity = nameof(EffluentStock.ExportedQuantity);
+        }
     }
 }
