@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common
         Individual = FarmOrGroup,
         /// <summary>The import's name of the organism customers.</summary>
         Organization = Organism,
+        /// <summary>A client's own installation (a Customer solution, as the default filter settings name it).</summary>
+        Customer = Client,
         Organisme = Organism,
         Supplier = 21,
         /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>
@@ -134,6 +136,26 @@ namespace Lanlavik.PV.Common
         RunHost = 86,
         Solution = 87,
         SynchroAndOffline = 88,
-        ZdpInstallation = 89
+        ZdpInstallation = 89,
+        // The spreading unit module's names: the solutions whose cities are not checked against the referential
+        // (numbers chosen past the others).
+        MitaVik = 90,
+        International = 91,
+        // The map screens' names: the kinds of solution whose sheet kinds are hidden (CSR) or shown for the referential
+        // and system sheets (CSF), and the slurry transfer and recovery solutions whose farm groups share secondary
+        // objects (numbers chosen past the others).
+        CSR = 92,
+        CSF = 93,
+        TransferSlurryRecovery = 94,
+        ASP = 97,
+        ExportDevice = 98,
+        NotRedistributed = 99,
+        PepiniereVignes = 100,
+        Pro = 101,
+        Professional = 95,
+        Standard = 96,
+        // The settings screens' names: a customer solution, a single-customer solution (numbers chosen past the others).
+        Customer = 102,
+        Unique = 103
     }
 }

@@ -54,6 +54,10 @@ namespace Lanlavik.PV.Common
         /// <summary>True while TryDeleteEntities runs.</summary>
         public bool IsDeleting { get; private set; }
 
+        /// <summary>Set by a manager's deletion to cancel it (the user declined, the service refused): the entities'
+        /// views stay as they are.</summary>
+        protected bool CancelDelete { get; set; }
+
         protected UIListModule<TEntity, TEntityView> Module => _module;
 
         /// <summary>The name of a view's entity in the messages.</summary>
@@ -131,15 +135,24 @@ namespace Lanlavik.PV.Common
             return ApplicationResources.Instance.GetString(DeleteMessagesPath + ".Message.ConfirmDeleteLargeList", views.Count);
         }
 
+        /// <summary>Deletes the entities as <see cref="TryDeleteEntities(out BusinessResult)"/> does and gives the service's
+        /// answer (a module merges it into its save's result).</summary>
+        public BusinessResult TryDeleteEntities()
+        {
+            TryDeleteEntities(out BusinessResult businessResult);
+            return businessResult;
+        }
+
         /// <summary>Deletes the entities; when the service accepts, updates their views. True when they were deleted.</summary>
         public bool TryDeleteEntities(out BusinessResult businessResult)
         {
             IsDeleting = true;
+            CancelDelete = false;
             try
             {
                 List<TEntityView> views = FilterItemsToDelete(DeletedViews.ToList());
                 businessResult = DeleteEntities(GetEntityIds(views));
-                if (!businessResult.IsSuccess)
+                if (!businessResult.IsSuccess || CancelDelete)
                     return false;
                 foreach (TEntityView view in views)
                     UpdateEntityView(view);
