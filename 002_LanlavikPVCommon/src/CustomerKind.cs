@@ -154,8 +154,7 @@ namespace Lanlavik.PV.Common
         Pro = 101,
         Professional = 95,
         Standard = 96,
-        // The settings screens' names: a customer solution, a single-customer solution (numbers chosen past the others).
-        Customer = 102,
+        // The settings screens' name of a single-customer solution (a number chosen past the others; their customer solution is Customer).
         Unique = 103
     }
 }

@@ -95,7 +95,6 @@ namespace Lanlavik.Windows.Controls
         TextChanged = 29,
         // The settings screens' names: the lookup control being set up (as loaded), the lookup module activated, the
         // lookup's content filtered (numbers chosen past the others).
-        ControlInitializing = Loaded,
         Activate = 46,
         FilterContent = 47
     }
