@@ -27,14 +27,14 @@ namespace Lanlavik.PV.Common
             December = 12
         }
 
-        public static void CheckNumberRange(decimal value, decimal minValue, decimal maxValue, object entity, string propertyName, BusinessResult businessResult)
+        public static void CheckNumberRange(decimal value, decimal minimumValue, decimal maximumValue, object entity, string propertyName, BusinessResult businessResult)
         {
-            CheckNumberRange(value, minValue, maxValue, entity, propertyName, businessResult, BusinessViolationLevel.Error);
+            CheckNumberRange(value, minimumValue, maximumValue, entity, propertyName, businessResult, BusinessViolationLevel.Error);
         }
 
-        public static void CheckNumberRange(decimal value, decimal minValue, decimal maxValue, object entity, string propertyName, BusinessResult businessResult, BusinessViolationLevel violationLevel)
+        public static void CheckNumberRange(decimal value, decimal minimumValue, decimal maximumValue, object entity, string propertyName, BusinessResult businessResult, BusinessViolationLevel violationLevel)
         {
-            if (value < minValue || value > maxValue)
+            if (value < minimumValue || value > maximumValue)
             {
                 businessResult.EntitiesRef[entity].PropertiesRef[propertyName].Violations.Add(BusinessErrorKinds.Rule.InvalidNumber, violationLevel);
             }

@@ -53,5 +53,11 @@ namespace Lanlavik.Windows
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
+
+        /// <summary>Warns with the message (a resource key or a text) and the buttons asked for.</summary>
+        public static MessageBoxResult Warning(string message, MessageBoxButton buttons)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning);
+        }
     }
 }

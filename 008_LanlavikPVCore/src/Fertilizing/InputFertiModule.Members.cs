@@ -39,7 +39,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         private Dictionary<Guid, BusinessResult> _dicDiagnosticBRByFertiPlot;
 
         /// <summary>The advice of another harvest year (the previous one) among the active advices.</summary>
-        private Advice _previousAdvice;
+        private Lanlavik.PV.Common.Advice.Advice _previousAdvice;
 
         /// <summary>The action as it was before it was modified (its supplies are given back to the effluent stocks).</summary>
         private Lanlavik.PV.Common.Action.Action _actionBeforeUpdate;
@@ -98,6 +98,9 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <summary>The grouped input dialog box closed.</summary>
         public event EventHandler ClosedGroupedInputDialogBox;
 
+        /// <summary>A message about the generation of the fertilizing actions is to be shown.</summary>
+        public event EventHandler<DialogBoxEventArgs> ShowMessageGenerateFertilizingActionsDialogBox;
+
         #endregion
 
         #region Properties
@@ -115,7 +118,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         public ObservableCollection<EffluentStockView> EffluentStockViews { get; } = new ObservableCollection<EffluentStockView>();
 
         /// <summary>The advice of the current harvest year.</summary>
-        public Advice CurrentAdvice
+        public Lanlavik.PV.Common.Advice.Advice CurrentAdvice
         {
             get { return GetValue(CurrentAdviceProperty); }
             set { SetValue(CurrentAdviceProperty, value); }
