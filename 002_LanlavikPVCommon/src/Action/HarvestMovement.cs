@@ -27,5 +27,17 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>The values of the characteristics of the movement, in characteristic order.</summary>
         public System.Collections.Generic.List<Lanlavik.PV.Common.Characteristic.CharacteristicValue> CharacteristicValues { get; set; }
+
+        /// <summary>A copy of the movement (its values, and a list of its own of the same characteristic values); the
+        /// caller gives the copy its own id.</summary>
+        public HarvestMovement Clone()
+        {
+            var copy = (HarvestMovement)MemberwiseClone();
+            if (CharacteristicValues != null)
+            {
+                copy.CharacteristicValues = new System.Collections.Generic.List<Lanlavik.PV.Common.Characteristic.CharacteristicValue>(CharacteristicValues);
+            }
+            return copy;
+        }
     }
 }

@@ -361,6 +361,21 @@ namespace Lanlavik.Windows.Data.Internal
             }
         }
 
+        /// <summary>A command of the view class, registered with the handler that tells whether it can run on a view and
+        /// the one that runs it (both given the view).</summary>
+        public static ViewCommandProperty<TView> RegisterCommand<TView>(string name, Action<TView, ViewCommandPropertyEventArgs<TView>> canExecute,
+            Action<TView, ViewCommandExecutedEventArgs<TView>> executed)
+        {
+            return new ViewCommandProperty<TView>(name,
+                executed == null ? (EventHandler<ViewCommandExecutedEventArgs<TView>>)null : (sender, e) => executed((TView)sender, e),
+                canExecute == null ? (EventHandler<ViewCommandCanExecuteEventArgs<TView>>)null : (sender, e) =>
+                {
+                    var args = new ViewCommandPropertyEventArgs<TView>(e.EntityView, e.Parameter);
+                    canExecute((TView)sender, args);
+                    e.CanExecute = args.CanExecute;
+                });
+        }
+
         /// <summary>A command of the view: its handlers get the view it runs on.</summary>
         public class ViewCommandProperty<TView> : IPropertyDescriptor<ViewCommand>
         {

@@ -51,6 +51,14 @@ namespace Lanlavik.PV.Core.Action.InputAction
         }
         public static readonly EntityValueProperty<ActionPlot, ActionPlotView, Guid> PlotIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, Guid>("PlotId");
 
+        /// <summary>The farm of the plot.</summary>
+        public Guid FarmId
+        {
+            get { return GetValue(FarmIdProperty); }
+            set { SetValue(FarmIdProperty, value); }
+        }
+        public static readonly EntityValueProperty<ActionPlot, ActionPlotView, Guid> FarmIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, Guid>("FarmId");
+
         /// <summary>The worked surface, in the plot surface unit of the domain.</summary>
         public decimal? WorkedSurface
         {
