@@ -288,6 +288,23 @@ namespace Lanlavik.Rights
         No = None,
         LockedAndHiden = None,
         UnAuthorized = None,
-        NotConcerned = None
+        NotConcerned = None,
+        /// <summary>The grouped spreading unit input's right on its land lender: creation allowed without the promoted
+        /// right (the third is not created through the farm module).</summary>
+        Assistant = Write,
+        ReadOnlyOwnLocations = Read,
+        EditReadOnly = Read,
+        MinimumAccess = Read,
+        EditUpdate = Write,
+        MandatoryAccess = Write,
+        ModifyOperation = Write,
+        AccessGranted = Write,
+        NotConfiguratedButAuthorized = Write,
+        MasterOnLine = Read,
+        DontManage = None,
+        DenyForMasters = None,
+        AccessInterdicted = None,
+        // The map filter form's harvest year: shown to a visitor, who may look and not change it.
+        Visitor = Read
     }
 }

@@ -33,6 +33,9 @@ namespace Lanlavik.Windows.Input
 
         public string Name { get; }
 
+        /// <summary>The command's name, as the screens compare it.</summary>
+        public string CommandName => Name;
+
         public Type OwnerType { get; }
 
         public override event EventHandler CanExecuteChanged
@@ -74,5 +77,24 @@ namespace Lanlavik.Windows.Input
 
         /// <summary>The gestures that run the command.</summary>
         public IExtendedInputGesture[] Gestures { get; } = new IExtendedInputGesture[0];
+    }
+}
+
+namespace Lanlavik.Windows.Input
+{
+    /// <summary>A delegate command whose parameter is of a given type (a parameter of another type runs it with the type's
+    /// default value).</summary>
+    public class DelegateCommand<T> : DelegateCommand
+    {
+        public DelegateCommand(Action<T> execute)
+            : base(parameter => execute(parameter is T value ? value : default(T)))
+        {
+        }
+
+        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute)
+            : base(parameter => execute(parameter is T value ? value : default(T)),
+                   parameter => canExecute == null || canExecute(parameter is T value ? value : default(T)))
+        {
+        }
     }
 }
