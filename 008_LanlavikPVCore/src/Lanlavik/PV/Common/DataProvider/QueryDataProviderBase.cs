@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Lookup;
 
 namespace Lanlavik.PV.Common.DataProvider
 {
@@ -46,6 +48,39 @@ namespace Lanlavik.PV.Common.DataProvider
                 }
             }
             AddEntity(entity);
+        }
+
+        /// <summary>
+        /// The entities of the query key: those kept for it, else those the filter loads, kept for it from then on. A
+        /// filter searching a text typed (its FilterValue) is loaded each time and not kept. Null when the load gives
+        /// none.
+        /// </summary>
+        public IEnumerable<TEntity> GetEntitiesByQueryKey(TQueryKey queryKey, TFilter filter, out BusinessResult businessResult)
+        {
+            bool search = filter is LookupFilterBase lookupFilter && !string.IsNullOrEmpty(lookupFilter.FilterValue);
+            if (!search)
+            {
+                List<TEntity> kept = TryGetQueryKey(queryKey).ToList();
+                if (kept.Count > 0)
+                {
+                    businessResult = new BusinessResult();
+                    return GetDisplayableEntities(kept, filter).ToList();
+                }
+            }
+            IEnumerable<TEntity> loaded = LoadEntities(filter, search ? LoadingKind.Search : LoadingKind.QueryKeyValue, out businessResult);
+            if (loaded == null)
+            {
+                return null;
+            }
+            List<TEntity> entities = loaded.ToList();
+            if (!search && (businessResult == null || businessResult.IsSuccess))
+            {
+                foreach (TEntity entity in entities)
+                {
+                    AddEntityByQueryKey(queryKey, entity);
+                }
+            }
+            return GetDisplayableEntities(entities, filter).ToList();
         }
 
         /// <summary>Forgets every entity kept, by key and by query key.</summary>
