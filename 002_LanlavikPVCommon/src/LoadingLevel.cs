@@ -562,9 +562,55 @@ namespace Lanlavik.PV.Common
         WithLanguages = 529,
         WithNoChildren = 530,
         WithParentLabel = 531,
+        // The spreading unit screens' names: the farms searched by name with their references, the land lenders and
+        // cities loaded for the legends with their hierarchy (numbers past the last).
+        NameAndReferences = 532,
+        EditionHierarchyList = 533,
+        // The map modules' names (SIE, ZDH, SNA, printing zones): the case variants and the short loads are aliases of
+        // the levels they name; the lookups' first load and the load of a selected element take numbers past the last.
+        LIGHT = Light,
+        LOOKUP = Lookup,
+        Quick = Light,
+        Minimalist = Minimal,
+        Initializing = 534,
+        ElementSelected = 535,
+        DISPLAY = 536,
+        /// <summary>The spreading tool's load of every sheet of a kind with its groups and entries.</summary>
+        SheetAllWithGroupsAndEntries = 537,
+        AllWithoutCultureGCValueCalendarPlan = 559,
+        CodeLibelleUniteCategorie = 560,
+        Committed = 561,
+        FASFA = 562,
+        Farm = 563,
+        FarmForLookup = 564,
+        FarmLabor = 538,
+        FullLoad = 539,
+        Identification = 540,
+        MandatoryLoading = 541,
+        ModalLookupLoading = 542,
+        NewView = 543,
+        NoPriorityDocumentLoading = 544,
+        NoProperty = 545,
+        NonAssignedEntity = 546,
+        OnlyIdsToLoad = 547,
+        PlotBase = 548,
+        Resume = 549,
+        SFASFA = 550,
+        SelectOnly = 551,
+        TargetedDocumentLoading = 552,
+        ToLoad = 553,
+        Yield = 554,
+        ByType = 555,
+        CodeAndLabel = 556,
+        CommonReferential = 557,
+        ThirdParty = 558,
+        // The settings screens' names (numbers chosen past the others).
+        Mask = 565,
+        Raw = 566,
+        Search = 567,
+        NumberAndName = 568,
+        Properties = 569,
         // The default filter settings module's lookups: the text typed (Search), or the entities as they are stored, with no
         // level of their own (Raw, number chosen past the others).
-        Search = FilterTextOnly,
-        Raw = 532
     }
 }

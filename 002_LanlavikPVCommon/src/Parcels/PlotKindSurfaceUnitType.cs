@@ -12,6 +12,10 @@ namespace Lanlavik.PV.Common.Parcels
         CropPlots = 4,
         /// <summary>The surface worked by an action.</summary>
         Worked = 5,
+        /// <summary>The surface worked by an action (the action screens' name).</summary>
+        WorkedSurfaceKind = Worked,
+        /// <summary>The usual plots' unit (the action supplies' name).</summary>
+        Normal = Plot,
         /// <summary>The surface of a plot left for spraying outside its buffer zones (ZNT).</summary>
         SPIPBU = 6,
         /// <summary>Any area drawn on the map (ZDH...).</summary>
@@ -76,6 +80,17 @@ namespace Lanlavik.PV.Common.Parcels
         Ferti = 14,
         Cultural = Crop,
         Utilisation = SpePlot,
+        // The spreading screens' names: the spreading units' surface (their gross surface, rounded with its decimals)
+        // and the excluded areas' gross parcel surface, all in the spreading plots' unit.
+        Spreading = SpePlot,
+        Gross = SpePlot,
+        GrossSurfaceParcel = SpePlot,
+        /// <summary>The hectares of the spreading unit filter's area criterion, in the spreading plots' unit.</summary>
+        HectaresCanton = SpePlot,
+        /// <summary>The SIE module's name of its surface unit (the SIE's).</summary>
+        IAE = SIE,
+        /// <summary>The ZDH module's name of its surface unit (that of the areas drawn on the map).</summary>
+        PARCEL = Area,
         // The names the Parcels screens of the client give (008 src/Parcels): numbers past the last.
         Cadastral = 15,
         Domain = 16,
@@ -101,6 +116,9 @@ namespace Lanlavik.PV.Common.Parcels
         Surface10000 = Plot,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        PlotKindSurfaceUnitType_Ha = 34
+        PlotKindSurfaceUnitType_Ha = 34,
+        MoweableArea = 35,
+        SpecificPrinting = 36,
+        Spreading = 37
     }
 }
