@@ -42,8 +42,6 @@ namespace Lanlavik.PV.Common
         Individual = FarmOrGroup,
         /// <summary>The import's name of the organism customers.</summary>
         Organization = Organism,
-        /// <summary>A client's own installation (a Customer solution, as the default filter settings name it).</summary>
-        Customer = Client,
         Organisme = Organism,
         Supplier = 21,
         /// <summary>A licence with a provider (the initialisation names its default companies and roles for it).</summary>

@@ -118,7 +118,6 @@ namespace Lanlavik.PV.Common.Parcels
         // they mean, or numbers chosen past the others)
         PlotKindSurfaceUnitType_Ha = 34,
         MoweableArea = 35,
-        SpecificPrinting = 36,
-        Spreading = 37
+        SpecificPrinting = 36
     }
 }

@@ -37,8 +37,6 @@ namespace Lanlavik.Windows.Controls
         UserClick = 17,
         // The supply, fertilizing and economic screens' names: the lookup loading (Loading), the module starting (Launch, ColdStart, Initialization), the control shown (Show, LoadVisualContext), editing entered (BeginEdit), the current item chosen (Select), asked by the code or a button (the others).
         BeginEdit = EditingEntering,
-        // The default filter settings module's name of the lookup control being set up in its view.
-        ControlInitializing = Loaded,
         ButtonClick = Custom,
         ColdStart = Startup,
         DataClear = 18,
