@@ -6,6 +6,8 @@ namespace Lanlavik.PV.Core.Video
   using Lanlavik.PV.Common;
   using Lanlavik.PV.Common.Settings;
   using Lanlavik.PV.Core.Settings;
+  using Lanlavik.Progiciel.Data.HelpVideos;
+  using Lanlavik.Progiciel.Windows.Controls.HelpVideos;
   using ServiceModel;
 
   /// <summary>

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.Third.Farm
 
         public HashSet<Guid> SelectedKeys { get; set; }
 
+        /// <summary>The kinds of data of the farms asked for.</summary>
+        public DataKinds DataKinds { get; set; }
+
         public List<Guid> FarmIds { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }
