@@ -23,6 +23,7 @@ using Lanlavik.PV.Core.Fertilizing.OADValidating;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Engine.Diagnosis;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

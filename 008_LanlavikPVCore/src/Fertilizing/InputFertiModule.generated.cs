@@ -23,6 +23,7 @@ using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Core.UIEntityForm;
+using Lanlavik.Progiciel.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -35,6 +35,7 @@ using Lanlavik.PV.Client;
 using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Progiciel;
 using Lanlavik.Diagnostics.Tracing;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Import
 {

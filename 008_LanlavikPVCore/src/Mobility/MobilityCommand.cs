@@ -17,6 +17,7 @@ using Lanlavik.Windows.Rights;
 using Lanlavik.ServiceModel.Configuration;
 using System.Linq;
 using Application = Lanlavik.Progiciel.Windows.Application;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Mobility
 {

@@ -32,6 +32,7 @@ using Lanlavik.IO;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.IO.Ionic.Zip;
 using System.Net.Http;
+using Lanlavik.Progiciel.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Mobility
 {

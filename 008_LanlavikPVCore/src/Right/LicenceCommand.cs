@@ -5,6 +5,7 @@ using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Licence;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Windows;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Right
 {

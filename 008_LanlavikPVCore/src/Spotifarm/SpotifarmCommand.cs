@@ -14,6 +14,7 @@ using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Spotifarm
 {

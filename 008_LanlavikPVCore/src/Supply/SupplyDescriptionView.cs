@@ -13,6 +13,7 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Rights;
 using System.CodeDom.Compiler;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.PV.Core.UIEntityForm;
 
 namespace Lanlavik.PV.Core.Supply {
     /// <summary>

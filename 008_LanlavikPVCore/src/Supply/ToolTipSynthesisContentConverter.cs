@@ -28,6 +28,7 @@ using SeedEntity = Lanlavik.PV.Common.Supply.Seed.Seed;
 using OtherSupplyEntity = Lanlavik.PV.Common.Supply.OtherSupply.OtherSupply;
 using FertilizerEntity = Lanlavik.PV.Common.Supply.Fertilizer.Fertilizer;
 using PhytoEntity = Lanlavik.PV.Common.Supply.Phyto.Phyto;
+using Lanlavik.Windows.Themes;
 
 namespace Lanlavik.PV.Core.Supply
 {

@@ -24,6 +24,8 @@ using System.Globalization;
 using Lanlavik.Windows;
 
 using Application = Lanlavik.Progiciel.Windows.Application;
+using Lanlavik.Reporting.Rendering;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Sync
 {

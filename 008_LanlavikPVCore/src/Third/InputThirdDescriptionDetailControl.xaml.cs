@@ -4,6 +4,7 @@ using Lanlavik.PV.Common.Location;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Windows.Controls;
 using System.Windows;
+using Lanlavik.Progiciel.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Third
 {

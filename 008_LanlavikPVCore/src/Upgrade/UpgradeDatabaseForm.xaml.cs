@@ -1,5 +1,6 @@
 using Lanlavik.Progiciel.Windows;
 using System.Windows.Controls;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Upgrade
 {

@@ -8,6 +8,7 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Windows.Input;
 using Lanlavik.PV.Core.Printing.NFluxDeclaration;
+using Lanlavik.PV.Common.Printing.EffluentStock;
 
 
 namespace Lanlavik.PV.Core.Fertilizing.EffluentStock

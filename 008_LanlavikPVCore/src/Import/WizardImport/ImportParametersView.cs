@@ -12,6 +12,7 @@ using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
 using System.Windows.Documents;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Import.WizardImport
 {

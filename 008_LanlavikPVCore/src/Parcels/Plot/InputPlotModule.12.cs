@@ -34,6 +34,7 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Core.Mobility;
+using Lanlavik.Progiciel.Windows.Controls.HelpVideos;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

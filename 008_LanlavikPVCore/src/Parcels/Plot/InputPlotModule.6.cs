@@ -1,3 +1,4 @@
+using Lanlavik.Progiciel.Windows.Controls.HelpVideos;
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
     using System;

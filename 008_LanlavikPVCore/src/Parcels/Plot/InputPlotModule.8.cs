@@ -40,6 +40,7 @@ using PlotFilter = Lanlavik.PV.Common.Parcels.Plot.PlotFilter;
 using AspectDataProvider = Lanlavik.PV.Core.Map.Representation.AspectDataProvider;
 using LookupCropDataProvider = Lanlavik.PV.Core.List.Crop.LookupCropDataProvider;
 using AttachmentKind = Lanlavik.PV.Common.Parcels.Plot.AttachmentKind;
+using Lanlavik.Reporting.Rendering;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -12,6 +12,7 @@ using Lanlavik.PV.Core.Printing.Document;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System.CodeDom.Compiler;
+using Lanlavik.PV.Common.Printing.Group;
 
 namespace Lanlavik.PV.Core.Printing.Group.GrpPrinting {
     public class GroupPrintingView : EntityViewBase<GroupPrinting> {

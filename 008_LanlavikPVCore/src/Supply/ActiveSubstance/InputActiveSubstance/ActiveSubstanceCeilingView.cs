@@ -17,6 +17,7 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using Lanlavik.PV.Core.Supply.ActiveSubstance;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.PV.UIContracts.Menus;
 
 namespace Lanlavik.PV.Core.Supply.ActiveSubstance.InputActiveSubstance
 {

@@ -13,6 +13,7 @@ using Lanlavik.PV.Common.Right;
 using System.Windows.Controls;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.ComponentModel;
+using Lanlavik.Reporting.Rendering;
 
 namespace Lanlavik.PV.Core.Third.ExternalThird.InputExternalThird
 {
