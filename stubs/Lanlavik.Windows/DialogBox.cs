@@ -46,7 +46,7 @@ namespace Lanlavik.Windows
 
         public static MessageBoxResult Error(string message)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
+            return Error(message, MessageBoxButton.OK);
         }
 
         /// <summary>Asks to confirm (OK or Cancel) the message, a resource key or a text, with its format arguments.</summary>
@@ -69,7 +69,7 @@ namespace Lanlavik.Windows
 
         public static MessageBoxResult Warning(string message)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
+            return Warning(message, MessageBoxButton.OK);
         }
 
         /// <summary>Warns with the message (a resource key or a text) and the buttons asked for.</summary>

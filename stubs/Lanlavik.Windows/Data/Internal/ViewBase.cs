@@ -57,7 +57,7 @@ namespace Lanlavik.Windows.Data.Internal
         public void Refresh() => RaisePropertyChanged(null);
 
         /// <summary>Announces every property of the view again (the module's name of <see cref="Refresh"/>).</summary>
-        public void RaisePropertiesChanged() => RaisePropertyChanged(null);
+        public void RaisePropertiesChanged() => Refresh();
 
         /// <summary>Whether the checks made on the view (its <see cref="BusinessResult"/>) hold a violation of the level.</summary>
         public bool HasViolation(BusinessViolationLevel level) => BusinessResult.AllViolations().Any(violation => violation.Level == level);
