@@ -12,6 +12,44 @@ namespace Lanlavik.Data
     {
         private readonly SortedDictionary<string, object> values = new SortedDictionary<string, object>(StringComparer.Ordinal);
 
+        public EntityKey()
+        {
+        }
+
+        /// <summary>An empty key of an entity of that type, its values given by <see cref="AddValue"/>.</summary>
+        public EntityKey(Type entityType)
+        {
+            EntityType = entityType;
+        }
+
+        /// <summary>The type of the entity keyed, when the key was made for one.</summary>
+        public Type EntityType { get; }
+
+        /// <summary>Adds the value of the key part of that name (a property of the entity).</summary>
+        public void AddValue(string name, object value)
+        {
+            values[name] = value;
+        }
+
+        /// <summary>
+        /// Whether the entity is the one keyed: of the key's type (when it has one) and holding the key's values in the
+        /// properties they are named after.
+        /// </summary>
+        public bool Matches(object entity)
+        {
+            if (entity == null || (EntityType != null && !EntityType.IsInstanceOfType(entity)))
+                return false;
+            if (values.Count == 0)
+                return Equals(Create(entity));
+            foreach (var pair in values)
+            {
+                PropertyInfo property = entity.GetType().GetProperty(pair.Key, BindingFlags.Public | BindingFlags.Instance);
+                if (property == null || !Equals(property.GetValue(entity), pair.Value))
+                    return false;
+            }
+            return true;
+        }
+
         /// <summary>The key of the entity: the values of its properties marked [Key].</summary>
         public static EntityKey Create<TEntity>(TEntity entity) where TEntity : class
         {

@@ -53,7 +53,10 @@ namespace Lanlavik
         // they mean, or numbers chosen past the others)
             Arithmetic = Nearest,
             ToNearest = Nearest,
-            Round = Nearest
+            Round = Nearest,
+            // The plot and islet screens' names of the usual rounding of surfaces (half away from zero).
+            Roundoff = Nearest,
+            Average = Nearest
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

@@ -226,6 +226,19 @@ namespace Lanlavik.PV.Core.UIEntityForm
         }
 
         /// <summary>
+        /// Update le legend lié aux types d'objets (ObjectKind), checkable, totalled as the active sheet's objects
+        /// measure: lengths on a sheet of linear objects, surfaces on a sheet of surface objects, counts otherwise.
+        /// </summary>
+        protected void UpdateObjectKindLegend()
+        {
+            SheetBusinessKindKind? sheetKind = LookupActiveSheet?.SheetBusinessKind?.SheetBusinessKindKind;
+            LegendTotalisationTypes totType = sheetKind == SheetBusinessKindKind.ObjetsLineaires ? LegendTotalisationTypes.Length
+                : sheetKind == SheetBusinessKindKind.ObjetsSurfaciques ? LegendTotalisationTypes.Surface
+                : LegendTotalisationTypes.Count;
+            UpdateObjectKindLegend(true, totType);
+        }
+
+        /// <summary>
         /// Update le legend lié aux types d'objets (ObjectKind).
         /// </summary>
         /// <param name="checkable">A bool.</param>

@@ -96,6 +96,8 @@ namespace Lanlavik.Windows.Controls
         // The settings screens' names: the lookup module activated, the lookup's content filtered (numbers chosen past
         // the others).
         Activate = 46,
-        FilterContent = 47
+        FilterContent = 47,
+        // The map screens' name of a lookup loaded as its items are needed (the number past the others).
+        LoadOnDemand = 48
     }
 }

@@ -99,6 +99,30 @@ namespace Lanlavik.Windows.Data
             return view;
         }
 
+        /// <summary>Asked before a new item is inserted (set by the list property that made the list); false stops it.</summary>
+        internal Func<TView, int, bool> InsertingItem { get; set; }
+
+        /// <summary>Told once a new item was inserted (set by the list property that made the list).</summary>
+        internal Action<TView, int> ItemInserted { get; set; }
+
+        /// <summary>
+        /// Inserts the view of a new entity at the position (the end when past it), its edit begun as an addition, makes it
+        /// the current item and gives it; the default when the insertion was stopped.
+        /// </summary>
+        public TView Insert(int index)
+        {
+            if (NewItemFactory == null)
+                throw new InvalidOperationException("The list view makes no new item: it was not made by a list property.");
+            TView view = NewItemFactory();
+            index = Math.Max(0, Math.Min(index, Count));
+            if (InsertingItem != null && !InsertingItem(view, index))
+                return default(TView);
+            Insert(index, view);
+            MoveCurrentTo(view);
+            ItemInserted?.Invoke(view, index);
+            return view;
+        }
+
         object IEditableListView.AddNew() => Add();
 
         object Lanlavik.Data.IListViewBase.Add() => Add();
@@ -195,6 +219,17 @@ namespace Lanlavik.Windows.Data
             return new DeferredRefresh(this);
         }
 
+        /// <summary>Whether the refreshes are held (a <see cref="DeferRefresh"/> is open).</summary>
+        public bool IsDeferredRefresh => _deferredRefreshes > 0;
+
+        /// <summary>Ends the last <see cref="DeferRefresh"/> opened (as disposing it does): the held refresh is done.</summary>
+        public void EnableRefresh()
+        {
+            if (_deferredRefreshes > 0)
+                _deferredRefreshes--;
+            Refresh();
+        }
+
         private sealed class DeferredRefresh : IDisposable
         {
             private ListView<TView> _list;
@@ -208,10 +243,17 @@ namespace Lanlavik.Windows.Data
             {
                 if (_list == null)
                     return;
-                _list._deferredRefreshes--;
-                _list.Refresh();
+                _list.EnableRefresh();
                 _list = null;
             }
+        }
+
+        /// <summary>The view of the entity of that key among the items (null when none).</summary>
+        public TView GetViewFromEntityKey(Lanlavik.Data.EntityKey key)
+        {
+            if (key == null)
+                return default(TView);
+            return this.FirstOrDefault(view => view is Internal.IView entityView && key.Matches(entityView.UpdatingEntityObject));
         }
 
         /// <summary>The sums shown under the list.</summary>

@@ -104,8 +104,7 @@ namespace Lanlavik.Windows.Data
         {
             if (key == null || CurrentItems == null)
                 return default(TEntityView);
-            return CurrentItems.FirstOrDefault(view => view is ViewBase<TEntity> entityView && entityView.Entity != null
-                                                        && key.Equals(EntityKey.Create(entityView.Entity)));
+            return CurrentItems.FirstOrDefault(view => view is ViewBase<TEntity> entityView && key.Matches(entityView.Entity));
         }
 
         /// <summary>The entities taken out of the list since its views were made.</summary>

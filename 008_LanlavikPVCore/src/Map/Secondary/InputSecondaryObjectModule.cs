@@ -11,7 +11,6 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.IC.Common.Linq;
     using Lanlavik.IC.Core;
     using Lanlavik.IC.Core.Tools;
-    using Lanlavik.IC.Projection;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.List.Unit;
     using Lanlavik.PV.Common.Map;
@@ -31,7 +30,9 @@ namespace Lanlavik.PV.Core.Map.Secondary
     using Lanlavik.Rights;
     using Lanlavik.ServiceModel;
     using Lanlavik.Windows;
+    using Lanlavik.Windows.Controls;
     using Lanlavik.Windows.Data;
+    using Lanlavik.Windows.Data.Internal;
     using Lanlavik.Windows.Data.PropertyDescription;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Rights;

@@ -232,6 +232,11 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
 
         string LabelObjectKind { get; }
         bool IsCancelableSelected { get; set; }
+
+        /// <summary>
+        /// Commits the edit open on the object (the view's own EndEdit), with the result of its checks.
+        /// </summary>
+        BusinessResult EndEdit();
     }
 
     public interface ITraceView : IMapObjectView

@@ -19,6 +19,7 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
 using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
+using Math = Lanlavik.Math;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -13,5 +13,8 @@ namespace Lanlavik.Windows.Data.Internal
         void Initialize(object view, EntityInstancePropertyInitializedTrigger trigger);
 
         void Validate(object view, BusinessResult businessResult);
+
+        /// <summary>Tells the class that the view was deleted from its list.</summary>
+        void Delete(object view);
     }
 }

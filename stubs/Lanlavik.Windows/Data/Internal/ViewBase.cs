@@ -50,6 +50,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The list holding the view (null for a view in no list).</summary>
         public IListView Owner { get; set; }
 
+        /// <summary>Whether the view is held by a list (it was not taken out of the list it was made in).</summary>
+        public bool IsOwned => Owner != null;
+
         /// <summary>Whether the view is still in use: held by its list, or in no list.</summary>
         public virtual bool IsAlive => Owner == null || ((System.Collections.IList)Owner).Contains(this);
 

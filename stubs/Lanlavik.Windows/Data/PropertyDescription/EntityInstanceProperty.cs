@@ -23,6 +23,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
 
         public event EventHandler<EntityInstancePropertyValidatedEventArgs<TEntity, TView>> Validated;
 
+        /// <summary>Raised when a view of the class was deleted from its list (by the user or the code, as the list
+        /// deletes: <see cref="EntityListProperty{TEntity, TView, TItemEntity, TItemView}.Delete"/>).</summary>
+        public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> Delete;
+
         /// <summary>Announces every property of the view again.</summary>
         public void RaisePropertiesChanged(TView view)
         {
@@ -45,6 +49,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         void IEntityInstanceProperty.Initialize(object view, EntityInstancePropertyInitializedTrigger trigger)
         {
             Initialized?.Invoke(view, new EntityInstancePropertyInitializedEventArgs<TEntity, TView>((TView)view, trigger));
+        }
+
+        void IEntityInstanceProperty.Delete(object view)
+        {
+            Delete?.Invoke(view, new EntityInstancePropertyBaseEventArgs<TEntity, TView>((TView)view));
         }
 
         void IEntityInstanceProperty.Validate(object view, BusinessResult businessResult)

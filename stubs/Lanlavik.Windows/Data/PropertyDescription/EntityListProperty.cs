@@ -61,6 +61,15 @@ namespace Lanlavik.Windows.Data.PropertyDescription
 
         public override event EventHandler<NotifyCollectionChangedEventArgs<TItemView>> GroupDescriptionsChanged;
 
+        /// <summary>Raised before a new item is inserted at a position of the list (<see cref="ListView{TView}.Insert(int)"/>); Handled stops it.</summary>
+        public event EventHandler<PreviewInsertItemEventArgs<TItemView>> PreviewInsertItem;
+
+        /// <summary>Raised once a new item was inserted at a position of the list.</summary>
+        public event EventHandler<InsertItemEventArgs<TItemView>> InsertItem;
+
+        /// <summary>Raised for each item the list shows, whose handlers may hide it (Accept false).</summary>
+        public event EventHandler<PreviewFilterEventArgs<TItemView>> PreviewFilter;
+
         private PropertyInfo EntityProperty(object entity) =>
             entity.GetType().GetProperty(Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             ?? throw new MissingMemberException(entity.GetType().FullName, Name);
@@ -166,6 +175,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
                 return false;
             foreach (TItemView item in items.ToList())
                 listView.Remove(item);
+            if (EntityInstancePropertyRegistry.TryGet(typeof(TItemView), out IEntityInstanceProperty itemClass))
+                foreach (TItemView item in items.ToList())
+                    itemClass.Delete(item);
             DeleteItems?.Invoke(view, new DeleteItemsEventArgs<TItemView>(view, listView, items));
             return true;
         }
@@ -241,6 +253,20 @@ namespace Lanlavik.Windows.Data.PropertyDescription
                 SortDescriptionsChanged?.Invoke(owner, new NotifyCollectionChangedEventArgs<TItemView>(owner, listView));
             listView.GroupDescriptions.CollectionChanged += (sender, e) =>
                 GroupDescriptionsChanged?.Invoke(owner, new NotifyCollectionChangedEventArgs<TItemView>(owner, listView));
+
+            listView.InsertingItem = (item, index) =>
+            {
+                var preview = new PreviewInsertItemEventArgs<TItemView>(owner, listView, item, index);
+                PreviewInsertItem?.Invoke(owner, preview);
+                return !preview.Handled;
+            };
+            listView.ItemInserted = (item, index) => InsertItem?.Invoke(owner, new InsertItemEventArgs<TItemView>(owner, listView, item, index));
+            listView.Filter = item =>
+            {
+                var filter = new PreviewFilterEventArgs<TItemView>(item);
+                PreviewFilter?.Invoke(owner, filter);
+                return filter.Accept;
+            };
 
             Created?.Invoke(owner, new ListPropertyEventArgs<TItemView>(owner, listView));
             return listView;

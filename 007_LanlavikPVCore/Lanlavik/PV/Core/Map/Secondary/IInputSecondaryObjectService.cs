@@ -64,7 +64,7 @@ namespace Lanlavik.PV.Core.Map.Secondary
 
         BusinessResult Update(IList<SecondaryObjectMapObject> secObjects, RightLinkLevel level);
 
-        BusinessResult Delete(SecondaryObjectFilter filter, int? nbToDelete);
+        BusinessResult Delete(SecondaryObjectFilter filter, int? nbToDelete = null);
 
         BusinessResult<CopyToResult> CopySecondaryObjects(List<SecondaryObjectMapObject> source, List<string[]> externalVariables, CopyToSettings settings);
 

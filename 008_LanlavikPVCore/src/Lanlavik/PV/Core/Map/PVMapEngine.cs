@@ -189,6 +189,33 @@ namespace Lanlavik.PV.Core.Map
         }
 
         /// <summary>
+        /// The diagnoses shown beside the objects of each sheet (sheet id, then object id), as the diagnosis screens gave
+        /// them by <see cref="UpdateDiagnosisLabels"/>.
+        /// </summary>
+        public Dictionary<Guid, Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>> DiagnosisLabels { get; } = new Dictionary<Guid, Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>>();
+
+        /// <summary>
+        /// Shows those diagnoses beside those objects of the sheet (object id, diagnosis); a null diagnosis takes the
+        /// object's diagnosis away.
+        /// </summary>
+        public void UpdateDiagnosisLabels(Guid sheetId, IEnumerable<KeyValuePair<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>> diagnoses)
+        {
+            if (!DiagnosisLabels.TryGetValue(sheetId, out Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis> sheetDiagnoses))
+            {
+                sheetDiagnoses = new Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>();
+                DiagnosisLabels[sheetId] = sheetDiagnoses;
+            }
+            foreach (KeyValuePair<Guid, Lanlavik.PV.Core.Parcels.Diagnosis> diagnosis in diagnoses)
+            {
+                if (diagnosis.Value != null)
+                    sheetDiagnoses[diagnosis.Key] = diagnosis.Value;
+                else
+                    sheetDiagnoses.Remove(diagnosis.Key);
+            }
+            OnPropertyChanged(nameof(DiagnosisLabels));
+        }
+
+        /// <summary>
         /// Drops the positions the user gave the labels of those objects of the sheet: the map places them again (on
         /// their geometry as it now stands).
         /// </summary>
