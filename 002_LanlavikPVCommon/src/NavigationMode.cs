@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common
         Previous,
         Next,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        HarvestYear = 3
+        HarvestYear = 3,
+        /// <summary>The plot screen's name of the previous harvest year.</summary>
+        PreviousHarvestYear = Previous
     }
 }

@@ -40,6 +40,8 @@ namespace Lanlavik.PV.Common
         OrganizationMember = 16,
         /// <summary>A member of the organization the installation serves (an Organization solution); number chosen.</summary>
         /// <summary>A member of a distribution channel of the organization; number chosen.</summary>
-        ChannelMember = 17
+        ChannelMember = 17,
+        /// <summary>A student user (the plot screen's check: the number past the others).</summary>
+        Student = 18
     }
 }

@@ -134,6 +134,10 @@ namespace Lanlavik.PV.Common.Action
         ToConfirm = ToBeConfirmed,
         /// <summary>The advised actions still to be carried out (the action filter's advised status).</summary>
         Stillto_be_advise = Advised,
-        Forced = 2097152
+        Forced = 2097152,
+        // The plot screen's names: the distributed actions (sent out, which its action commands leave alone: the next free bit),
+        // and the status it proposes for the actions a split makes of advised ones (planned: chosen, the code gives none).
+        Black = 4194304,
+        Near = Planned
     }
 }

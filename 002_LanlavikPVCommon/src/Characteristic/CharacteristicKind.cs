@@ -28,6 +28,8 @@ namespace Lanlavik.PV.Common.Characteristic
         DecimalNumber = 11,
         ListVariable = List,
         NUMERIC = Numeric,
-        YesNo = Logical
+        YesNo = Logical,
+        /// <summary>The plot screen's name of the decimal number characteristics.</summary>
+        Float = DecimalNumber
     }
 }

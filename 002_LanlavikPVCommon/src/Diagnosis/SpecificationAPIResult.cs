@@ -33,6 +33,11 @@ namespace Lanlavik.PV.Common.Diagnosis
         NoSettings = 13,
         OK = 14,
         TooManyRequests = 15,
-        Unauthorized = 16
+        Unauthorized = 16,
+        // The plot screen's names of the diagnosis manager's answers: diagnoses made (the results to show), the service
+        // unavailable (an error from it), no settings to call it with.
+        Success = DiagnosesCreated,
+        ApiUnavailable = APIHasError,
+        NullParameter = ServiceHasNoSettings
     }
 }

@@ -24,5 +24,7 @@ namespace Lanlavik.PV.Common.Loader
         Synchronous = 9,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
+        /// <summary>Blocks loaded side by side (the plot screen's actions: the number past the others).</summary>
+        Parallel = 10
     }
 }

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Settings
     public static class DefaultFilterSettingsHelper
     {
         /// <summary>The farm group of the default filter (the first one chosen); Guid.Empty when there is none.</summary>
-        public static Guid GetDefaultFarmGroupId(DefaultFilterSettings defaultFilterSettings)
+        public static Guid GetDefaultFarmGroupId(this DefaultFilterSettings defaultFilterSettings)
         {
             return defaultFilterSettings?.FarmGroupIds?.FirstOrDefault() ?? Guid.Empty;
         }

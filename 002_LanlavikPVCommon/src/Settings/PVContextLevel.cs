@@ -155,6 +155,8 @@ namespace Lanlavik.PV.Common.Settings
         All = 26,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Category = 27
+        Category = 27,
+        /// <summary>The settings shared by the connected users (the plot screen's action filter: the number past the others).</summary>
+        ConnectedShared = 28
     }
 }

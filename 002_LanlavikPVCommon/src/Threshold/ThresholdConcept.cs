@@ -145,6 +145,8 @@ namespace Lanlavik.PV.Common.Threshold
         IrrigationWaterAnalysis = 93,
         LeafAnalysis = 94,
         OtherSupply = 95,
-        SecondaryObject = 88
+        SecondaryObject = 88,
+        /// <summary>The actions of the plots (the plot screen's loading of them: the number past the others).</summary>
+        ActionPlot = 96
     }
 }

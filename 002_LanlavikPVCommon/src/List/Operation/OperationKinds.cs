@@ -66,6 +66,8 @@ namespace Lanlavik.PV.Common.List.Operation
         Fertilization = 43,
         FertilizingMaterialSpreading = 44,
         LinkedConcept256 = 45,
-        Work = 46
+        Work = 46,
+        /// <summary>No operation kind (the plot screen's actions opened without one).</summary>
+        Undefined = None
     }
 }

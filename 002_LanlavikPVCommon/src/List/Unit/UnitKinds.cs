@@ -80,6 +80,9 @@ namespace Lanlavik.PV.Common.List.Unit
         AreaKg = 8796093022208,
         VolumeKg = 17592186044416,
         VolumetricDensity = 35184372088832,
-        Station = 70368744177664
+        Station = 70368744177664,
+        // The plot screen's names: the area units (the surface ones), and the calculation units (the next free bit).
+        Area = Surface,
+        Calculation = 140737488355328
     }
 }

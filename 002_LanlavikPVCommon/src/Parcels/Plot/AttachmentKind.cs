@@ -76,6 +76,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         AllOrNone = 33,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Automatic = 34
+        Automatic = 34,
+        /// <summary>An undersown crop attached outside the last technical year (the plot screen locks its next crop: the number past the others).</summary>
+        NotInLastTechnicalYear = 35
     }
 }

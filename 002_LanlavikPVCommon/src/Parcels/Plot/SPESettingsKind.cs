@@ -22,5 +22,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SpreadingPlan = SpreadingPlanSettings,
         Selectable = SpreadingPlanSettings,
         SpreadingUnit = SpreadingPlanSettings,
+        // The plot screen's names: the master settings of a farm's spreading plans, and the concrete ones chosen for a plan
+        // (numbers past the others).
+        Master = 4,
+        Concrete = 5
     }
 }

@@ -8,7 +8,9 @@ namespace Lanlavik.PV.Core.Map.Representation
 		String,
 		Integer,
 		// Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-		DateTime = 2
+		DateTime = 2,
+		// The plot screen's name of a long text value (the number past the others).
+		LongString = 3
 	}
 	
 	/// <summary>

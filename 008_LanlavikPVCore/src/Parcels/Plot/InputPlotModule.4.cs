@@ -100,8 +100,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot {
 			this.CurrentPlots.CurrentChanged += this.CurrentPlots_CurrentChanged;
 			this.CurrentPlots.CurrentChanging += this.CurrentPlots_CurrentChanging;
 			this.CurrentMainAndSecondaryPlots.CurrentChanging += this.CurrentMainAndSecondaryPlots_CurrentChanging;
-			this.CurrentHarvestYearProperty.Changed += this.CurrentHarvestYearProperty_Changed;
-			this.FilterDateProperty.Changed += FilterDateProperty_Changed;
+			CurrentHarvestYearProperty.Changed += this.CurrentHarvestYearProperty_Changed;
+			FilterDateProperty.Changed += FilterDateProperty_Changed;
 			// AddNotifier is posted to the synchronization context instead of being called here,
 			// so it runs after the constructor has returned and the object is fully built.
 			AsyncOperationManager.SynchronizationContext.Post(obj => AddNotifier(), null);

@@ -28,6 +28,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         // they mean, or numbers chosen past the others)
         UpdateSourceTrigger = 5,
         /// <summary>The spreading unit screen's name of a value the user entered in the screen.</summary>
-        UI = UserInput
+        UI = UserInput,
+        /// <summary>Set by the code (the plot screen's name of the change the views make without a user).</summary>
+        Method = None
     }
 }

@@ -34,6 +34,21 @@ namespace Lanlavik.PV.Engine.Diagnosis
         Unspecified = 2048,
         // The plot and islet screens' names: the PAC diagnoses, and the specification (phyto specification) diagnosis.
         Pac = PAC,
-        PhytoSpecification = Specification
+        PhytoSpecification = Specification,
+        // The plot screen's families of the diagnoses it shows (the next free bits): the plant protection products (drugs),
+        // pests, herbicides, the decision tools' errors, mineral and organic fertilizing, the regulatory, technical and rules
+        // checks, the pest and structure diagnostics, the yield diagnosis.
+        Drugs = 65536,
+        Pest = 131072,
+        Herbicide = 262144,
+        XoadErrorDiagnosis = 524288,
+        FertiMineral = 1048576,
+        FertiOrganic = 2097152,
+        Regulatory = 4194304,
+        Technical = 8388608,
+        Rules = 16777216,
+        PestDiagnostic = 33554432,
+        StructureDiagnostic = 67108864,
+        YieldDiagnosis = 134217728
     }
 }

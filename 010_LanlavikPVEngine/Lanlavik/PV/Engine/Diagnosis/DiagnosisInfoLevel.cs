@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Engine.Diagnosis
         Attention = 15,
         DiagnosticVisitUnAchieved = 11,
         DiagnosticVisitUnvalidated = 12,
-        True = 14
+        True = 14,
+        /// <summary>The plot's phyto diagnosis of an excluded use (the number past the others).</summary>
+        Exclusion = 16
     }
 }

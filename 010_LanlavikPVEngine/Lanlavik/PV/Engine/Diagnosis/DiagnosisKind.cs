@@ -159,6 +159,10 @@ namespace Lanlavik.PV.Engine.Diagnosis
         IsletPACDiagnosticWithPACGeometry = IsletsGeometry,
         IsletPACDiagnosticWithPACData = IsletData,
         SpecificationDiagnosis = SpecificationPlot,
-        Mileos = MileosPlot
+        Mileos = MileosPlot,
+        // The plot screen's names of kinds written above: the ceiling of the fertilizing, and the number of spray passes (the
+        // number of applications of a product).
+        FertiCeilingDiagnosis = FertiCeiling,
+        SprayNumberOfPasses = PhytoActionApplicationMaxNumber
     }
 }

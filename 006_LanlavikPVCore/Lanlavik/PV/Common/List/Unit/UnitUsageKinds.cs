@@ -94,6 +94,8 @@ namespace Lanlavik.PV.Common.List.Unit
         // species'), the utilities' units (numbers chosen past the others).
         ImperialOnly = 91,
         ApplicationData = 92,
-        Utility = 93
+        Utility = 93,
+        /// <summary>The units the plots use (the plot screen's surface and yield unit lookups).</summary>
+        IsPlotUsed = 94
     }
 }

@@ -49,6 +49,11 @@ namespace Lanlavik.PV.Common.List.Unit
         // disabled ones (the next free bits).
         Public = 67108864,
         Private = 134217728,
-        Disabled = 268435456
+        Disabled = 268435456,
+        // The plot screen's names: the visible units, the units visible in the plot parameters, and the calculation units of
+        // both the application and the technical data (the next free bits).
+        IsVisible = Visible,
+        IsVisibleInPlotParams = 536870912,
+        ApplicativeAndTechnical = 1073741824
     }
 }

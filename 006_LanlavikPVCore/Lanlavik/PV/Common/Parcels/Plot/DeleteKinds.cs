@@ -35,6 +35,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         User = Classic,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         ActionBeforeDate = 129,
-        ChildrenOnly = 130
+        ChildrenOnly = 130,
+        /// <summary>The plot screen's delete of the treated areas of actions (the number past the others).</summary>
+        TreatedArea = 131
     }
 }

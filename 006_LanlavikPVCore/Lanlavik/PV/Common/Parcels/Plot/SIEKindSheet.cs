@@ -9,6 +9,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SieToPlot = 3,
         SIEKind = 4,
         // The grouped plot input's names (008 src/Parcels): numbers past the last.
-        GroupeParcelle = 5
+        GroupeParcelle = 5,
+        /// <summary>The crop sheet (the plot screen's SIE kind lookup).</summary>
+        Crop = 6
     }
 }
