@@ -9,5 +9,8 @@ namespace Lanlavik.Windows.Data
 
         /// <summary>Removes the selected items (the current one when none is selected); true when one was removed.</summary>
         bool RemoveSelected();
+
+        /// <summary>Cancels the list's edit: the items being added leave it, the others' edits are cancelled.</summary>
+        void CancelEdit();
     }
 }

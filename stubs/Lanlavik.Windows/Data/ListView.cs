@@ -54,6 +54,31 @@ namespace Lanlavik.Windows.Data
 
         public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
 
+        /// <summary>Whether the list holds no item.</summary>
+        public bool IsEmpty => Count == 0;
+
+        /// <summary>The item whose entity has this key: a dictionary of key property names and values (a violation's
+        /// EntityRefKey), else the value of its Id; null when none has it.</summary>
+        public TView GetView(object key)
+        {
+            foreach (TView item in this)
+            {
+                object entity = item is Internal.IView view ? view.UpdatingEntityObject : (object)item;
+                if (entity == null)
+                    continue;
+                if (key is IDictionary<string, object> keys)
+                {
+                    if (keys.Count != 0 && keys.All(k => Equals(entity.GetType().GetProperty(k.Key)?.GetValue(entity), k.Value)))
+                        return item;
+                }
+                else if (Equals(entity.GetType().GetProperty("Id")?.GetValue(entity), key))
+                {
+                    return item;
+                }
+            }
+            return default(TView);
+        }
+
         /// <summary>Validates every item's view (each shows its own violations); true when all are valid.</summary>
         public bool Validate(System.Globalization.CultureInfo cultureInfo)
         {

@@ -106,6 +106,16 @@ namespace Lanlavik.Windows.Data
             return list is IEditableListView listView && listView.RemoveSelected();
         }
 
+        /// <summary>The default cancel: the list view given cancels its edit (the items being added leave it, the others'
+        /// edits are cancelled). True when it was a list view.</summary>
+        public bool CancelExecutedDefault(object list)
+        {
+            if (!(list is IEditableListView listView))
+                return false;
+            listView.CancelEdit();
+            return true;
+        }
+
         public bool CanExecute(ICommand command, object parameter)
         {
             var e = new PreviewCommandEventArgs(command, parameter);

@@ -1,4 +1,6 @@
 using System;
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.Rights;
 
@@ -34,6 +36,40 @@ namespace Lanlavik.PV.Common.Map
             };
 
             return !linkedRightId.HasValue || linkedRightId.Value <= 0 || HasRight(linkedRightId.Value, getFunction);
+        }
+
+        /// <summary>
+        /// Gives a new sheet its default values: an id, an empty business kind (chosen next in the sheet's form, which
+        /// then copies the kind's scales, data source and right level) and a user sheet, not a system one.
+        /// </summary>
+        public static void InitializeDefaultValues(Sheet sheet, BusinessResult businessResult)
+        {
+            if (sheet.Id == Guid.Empty)
+                sheet.Id = Guid.NewGuid();
+            if (sheet.SheetBusinessKind == null)
+                sheet.SheetBusinessKind = new SheetBusinessKind();
+            sheet.IsSystem = 0;
+        }
+
+        /// <summary>
+        /// Checks a sheet before it is kept: it needs a name and a business kind, and its minimum scale may not be
+        /// above its maximum scale when both are given.
+        /// </summary>
+        public static void CheckSheet(Sheet sheet, BusinessResult businessResult)
+        {
+            if (string.IsNullOrWhiteSpace(sheet.Name))
+            {
+                businessResult.AddError(() => sheet.Name, BusinessErrorKinds.FieldRef.Required, "Core.Map.Config.Sheet.Message.NameRequired");
+            }
+            if (sheet.SheetBusinessKind == null || sheet.SheetBusinessKind.Id == Guid.Empty)
+            {
+                businessResult.AddError(() => sheet.SheetBusinessKind, BusinessErrorKinds.FieldRef.Required, "Core.Map.Config.Sheet.Message.SheetBusinessKindRequired");
+            }
+            if (sheet.MinScale.HasValue && sheet.MaxScale.HasValue && sheet.MinScale.Value > sheet.MaxScale.Value)
+            {
+                businessResult.AddError(() => sheet.MinScale, BusinessErrorKinds.FieldRef.InputFormat, "Core.Map.Config.Sheet.Message.MinScaleGreaterThanMaxScale");
+                businessResult.AddError(() => sheet.MaxScale, BusinessErrorKinds.FieldRef.InputFormat, "Core.Map.Config.Sheet.Message.MinScaleGreaterThanMaxScale");
+            }
         }
 
         private static bool HasRight(int rightId, Func<string, IFunction> getFunction)

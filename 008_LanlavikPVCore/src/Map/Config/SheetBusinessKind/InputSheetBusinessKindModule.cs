@@ -1,5 +1,6 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
+using Lanlavik.Data.Internal;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
@@ -734,7 +735,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
 		public Boolean LoadData()
 		{
 			BusinessResult<SheetBusinessKindCollection> results = this.InstanceOf<IInputSheetBusinessKindService>().LoadSheetBusinessKinds(new SheetBusinessKindFilter { SheetBusinessKindInfoLevel = SheetBusinessKindInfoLevels.Header },
-				LoadingLevel.Full);
+				LoadingLevel.Full, null);
 			CheckBusinessResult(results);
 
 			List<Common.Map.Config.Sheet.SheetBusinessKind> filteredList;

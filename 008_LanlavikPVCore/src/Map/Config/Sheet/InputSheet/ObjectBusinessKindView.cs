@@ -27,11 +27,11 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet.InputSheet
         {
             get
             {
-                return this.GeometryType;
+                return (ObjectBusinessKindGeometryType)this.GeometryType;
             }
             set
             {
-                this.GeometryType = value;
+                this.GeometryType = (GeometryType)value;
             }
         }
 
