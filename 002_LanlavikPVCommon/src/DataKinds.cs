@@ -256,6 +256,10 @@ namespace Lanlavik.PV.Common
         Speaking = 621,
         Parameter = 622,
         /// <summary>The planted grape legends' name: the entities themselves (number chosen past the others).</summary>
-        Entities = 623
+        Entities = 623,
+        // The spreading unit module's names (its city lookup, as the third module's: the user's own data, and with the
+        // right to add from the referential the referential's too; its third load).
+        WithValueSet = Creation,
+        WithoutValueSet = Referential
     }
 }

@@ -621,6 +621,8 @@ namespace Lanlavik.PV.Common
         Fiche = Complete,
         LoadIntersectedData = 570,
         SmallComprehensive = 571,
-        SheetBusinessKindLinks = 572
+        SheetBusinessKindLinks = 572,
+        /// <summary>The numeric legends' units: the items with their translations.</summary>
+        LoadItemAndTransaltion = WithTranslations
     }
 }

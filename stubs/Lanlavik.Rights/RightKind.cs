@@ -83,6 +83,8 @@ namespace Lanlavik.Rights
         Exporting = Export,
         Import = 1024,
         Allocate = 2048,
-        Editing = Modification
+        Editing = Modification,
+        /// <summary>The printing zone view's name of the right on the zone-change action (as <see cref="action"/>).</summary>
+        Action = action
     }
 }

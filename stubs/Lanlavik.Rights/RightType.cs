@@ -305,6 +305,8 @@ namespace Lanlavik.Rights
         DenyForMasters = None,
         AccessInterdicted = None,
         // The map filter form's harvest year: shown to a visitor, who may look and not change it.
-        Visitor = Read
+        Visitor = Read,
+        /// <summary>The data source lookup's add button: it may add (as <see cref="Override"/>).</summary>
+        Add = Override
     }
 }

@@ -11,7 +11,7 @@ namespace Lanlavik.Windows
             return ShowInformation(message, null);
         }
 
-        public static MessageBoxResult ShowInformation(string message, object[] args)
+        public static MessageBoxResult ShowInformation(string message, params object[] args)
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
         }

@@ -68,6 +68,8 @@ namespace Lanlavik.PV.Common.Right
         /// <summary>The sheet input's levels it offers a new sheet: the plot's for a single-kind sheet (Parcelle), the
         /// farm's (the organisation unit's property) for the others.</summary>
         Parcelle = Plot,
-        OUProperty = Farm
+        OUProperty = Farm,
+        /// <summary>The copy's name of the organism's level (the domain's, where no farm group is carried over).</summary>
+        Organism = Domain
     }
 }

@@ -59,6 +59,17 @@ namespace Lanlavik.Progiciel.PostalAddress
 
         public abstract City GetCity(LocationFilter filter, out BusinessResult br);
 
+        /// <summary>The city the filter names, in a result holding the violations of its load.</summary>
+        public BusinessResult<City> GetCity(LocationFilter filter)
+        {
+            City city = GetCity(filter, out BusinessResult br);
+            var result = new BusinessResult<City>();
+            result.Merge(br);
+            if (result.IsSuccess)
+                result.Value = city;
+            return result;
+        }
+
         /// <summary>A second-level region the user typed, made by the provider; null when the provider makes none.</summary>
         public virtual RegionLevel2 CreateRegionLevel2(RegionLevel2 proposedRegionLevel2)
         {

@@ -80,6 +80,9 @@ namespace Lanlavik.PV.Common.List.Unit
         AreaKg = 8796093022208,
         VolumeKg = 17592186044416,
         VolumetricDensity = 35184372088832,
-        Station = 70368744177664
+        Station = 70368744177664,
+        // The numeric legends' units: a percentage (number chosen: the next free bit) and the surfaces.
+        Percentage = 140737488355328,
+        SurfaceArea = Surface
     }
 }

@@ -314,6 +314,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         SAU = Main,
         SECONDARY = Secondary,
         /// <summary>The ZNT tool's name of the crop plots.</summary>
-        Culture = Main
+        Culture = Main,
+        /// <summary>The ZNT tool's other kind of plot: a zone plot (as the diagnostic zones, a farmer's own plot; chosen).</summary>
+        Zd = Generic,
+        // The spreading (SPE) tool's kinds: row crops (main plots) and orchards (the ligneous plots; chosen).
+        Rowcrop = Main,
+        Orchard = TP
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Map.PrintingZone
 {
@@ -17,6 +18,26 @@ namespace Lanlavik.PV.Core.Map.PrintingZone
             printingZone.FarmId = farmId;
             printingZone.ObjectBusinessKindId = objectBusinessKindId;
             printingZone.Comment = string.Empty;
+        }
+
+        /// <summary>
+        /// Checks a printing zone before it is kept: it needs a name, and its scale and page number, when given, must be
+        /// above zero.
+        /// </summary>
+        public static void CheckPrintingZone(Common.Map.PrintingZone.PrintingZone printingZone, BusinessResult businessResult)
+        {
+            if (string.IsNullOrWhiteSpace(printingZone.Name))
+            {
+                businessResult.AddError(() => printingZone.Name, BusinessErrorKinds.FieldRef.Required, "Core.Map.PrintingZone.Message.NameRequired");
+            }
+            if (printingZone.Scale.HasValue && printingZone.Scale.Value <= 0)
+            {
+                businessResult.AddError(() => printingZone.Scale, BusinessErrorKinds.FieldRef.InputFormat, "Core.Map.PrintingZone.Message.ScaleNotPositive");
+            }
+            if (printingZone.PageNumber.HasValue && printingZone.PageNumber.Value <= 0)
+            {
+                businessResult.AddError(() => printingZone.PageNumber, BusinessErrorKinds.FieldRef.InputFormat, "Core.Map.PrintingZone.Message.PageNumberNotPositive");
+            }
         }
     }
 }

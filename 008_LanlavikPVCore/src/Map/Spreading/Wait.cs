@@ -13,6 +13,14 @@ namespace Lanlavik.PV.Core.Map.Spreading
     public class Wait : IDisposable
     {
         private readonly bool _showProgressBar;
+
+        /// <summary>
+        /// Affiche le statut d'attente du service d'attente par défaut (sans dialogue de progression).
+        /// </summary>
+        public static void ShowWaitStatus()
+        {
+            Lanlavik.Wait.ShowWaitStatus();
+        }
         public IWaitService WaitService { get; set; }
 
         /// <summary>

@@ -185,7 +185,7 @@ namespace Lanlavik.PV.Core.Map.Znt
             get
             {
                 ZntKindDataProvider dataProvider = Module.InstanceFor(ZntKindDataProvider.Description);
-                return dataProvider.Content[this.ZntKindId].Distance;
+                return (double)dataProvider.Content[this.ZntKindId].Distance;
             }
         }
 

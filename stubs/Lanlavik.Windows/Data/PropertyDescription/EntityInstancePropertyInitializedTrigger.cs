@@ -48,6 +48,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         // The settings screens' names: the view itself was set on its entity; the view was initialized again because
         // its description (the property metadata) changed, its entity unchanged.
         EntityViewSet = SetEntity,
-        DescriptionModification = 20
+        DescriptionModification = 20,
+        /// <summary>The view was set again on its entity once saved (the SIE filter keeps its counts then; number chosen
+        /// past the others).</summary>
+        Save = 21
     }
 }

@@ -227,5 +227,9 @@ namespace Lanlavik.PV.Common
         ButtonEnabled = 163,
         ButtonSinEnabled = 164,
         // The harvest year lookup's footer: an entity updated, or deleted (numbers chosen past the others).
+        // The map screens' names: the level of a sheet business kind's creation (which the sheet input leaves aside), a
+        // footer in error (the copy blocks its execution); numbers chosen past the others.
+        CreationLevel = 165,
+        Error = 166,
     }
 }

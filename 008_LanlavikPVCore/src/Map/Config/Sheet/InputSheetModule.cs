@@ -312,7 +312,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
         /// </summary>
         public void LoadData()
         {
-            SheetCollection sheets = ServiceProviderHelper<IInputSheetService>.Instance.LoadSheets(new SheetFilter { FilterInfoLevels = BusinessFilter.FilterInfoLevels.Basic }, out var businessResult);
+            SheetCollection sheets = ServiceProviderHelper<IInputSheetService>.Instance.LoadSheets(new SheetFilter { FilterInfoLevels = Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.Basic }, out var businessResult);
             businessResult = this.InitializeLookups(sheets);
             if (!businessResult.HasViolations())
             {

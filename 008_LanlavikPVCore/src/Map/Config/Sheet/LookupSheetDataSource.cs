@@ -73,7 +73,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
             InputSheetDataSourceModule detailModule = new InputSheetDataSourceModule();
             // Raster sheet kinds open the dialog in raster data source mode; every other kind
             // falls back to vector WMS.
-            var mapType = e.EntityView.Params.Entity.SheetBusinessKindKind.IsRasterSheet()
+            var mapType = UIMapHelper.IsRasterSheet(e.EntityView.Params.Entity.SheetBusinessKindKind)
                         ? SheetBusinessKindType.RasterDatasource
                         : SheetBusinessKindType.VectorWMS;
             detailModule.AddSheetDataSource(mapType);

@@ -47,11 +47,11 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigTheme
             e.Handled = BusinessResult.HasViolations();
         }
         #region Properties
-        public Lanlavik.Presentation.Aspects.AspectView AspectMin
+        public AspectView AspectMin
         {
             get { return Intervals.First(interval => interval.Min == null).Aspect; }
         }
-        public Lanlavik.Presentation.Aspects.AspectView AspectMax
+        public AspectView AspectMax
         {
             get { return Intervals.First(interval => interval.Max == null).Aspect; }
         }

@@ -243,22 +243,22 @@ namespace Lanlavik.PV.Core.Map.Spreading.SpeCalculated
         {
             // These formatters read the unit and format properties. Those must be set before any
             // formatting or entity creation, or a null unit throws.
-            return UnitHelper.Format(v, DistanceUnit.Conversion, DistanceFormat, null);
+            return UnitHelper.Format(v, (double)DistanceUnit.Conversion, DistanceFormat, null);
         }
 
         public string FormatDistanceSymbol(double v)
         {
-            return UnitHelper.Format(v, DistanceUnit.Conversion, DistanceFormat, DistanceUnit.Symbol);
+            return UnitHelper.Format(v, (double)DistanceUnit.Conversion, DistanceFormat, DistanceUnit.Symbol);
         }
 
         public string FormatSurface(double v)
         {
-            return UnitHelper.Format(v, SurfaceUnit.Conversion, SurfaceFormat, null);
+            return UnitHelper.Format(v, (double)SurfaceUnit.Conversion, SurfaceFormat, null);
         }
 
         public string FormatSurfaceSymbol(double v)
         {
-            return UnitHelper.Format(v, SurfaceUnit.Conversion, SurfaceFormat, SurfaceUnit.Symbol);
+            return UnitHelper.Format(v, (double)SurfaceUnit.Conversion, SurfaceFormat, SurfaceUnit.Symbol);
         }
 
         public SpeCalculatedModule()
@@ -385,7 +385,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.SpeCalculated
             CurrentEntity = new SpeCalculated
             {
                 Causes = causes,
-                Area = surface.ExcludedSurface * SurfaceUnit.Conversion,
+                Area = surface.ExcludedSurface * (double)SurfaceUnit.Conversion,
                 CalcOrigin = _calcOrigin
             };
         }

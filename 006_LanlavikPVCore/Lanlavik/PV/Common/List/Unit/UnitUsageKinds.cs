@@ -94,6 +94,8 @@ namespace Lanlavik.PV.Common.List.Unit
         // species'), the utilities' units (numbers chosen past the others).
         ImperialOnly = 91,
         ApplicationData = 92,
-        Utility = 93
+        Utility = 93,
+        /// <summary>The units the numeric legends offer (number chosen past the others).</summary>
+        Selectable = 94
     }
 }
