@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Core.Map
     /// objects, loaded from the product's <see cref="PVMapObject"/>s, the selection summary the status bar shows, and the
     /// product's tool running on the map (one at a time).
     /// </summary>
-    public class PVMapEngine : INotifyPropertyChanged
+    public partial class PVMapEngine : INotifyPropertyChanged
     {
         public PVMapEngine(MapEngine engine)
         {
@@ -370,6 +370,12 @@ namespace Lanlavik.PV.Core.Map
 
         /// <summary>Loads the objects into the sheet (added to the map when missing).</summary>
         public void LoadGeometries(Guid sheetId, IAspectProvider aspects, IImageProvider images, params GeoObject[] geoObjects)
+        {
+            AddSheet(sheetId).AddRange(geoObjects);
+        }
+
+        /// <summary>Loads the objects into the sheet (added to the map when missing).</summary>
+        public void LoadGeometries(Guid sheetId, IAspectProvider aspects, IImageProvider images, IEnumerable<GeoObject> geoObjects)
         {
             AddSheet(sheetId).AddRange(geoObjects);
         }
