@@ -83,6 +83,9 @@ namespace Lanlavik.PV.Common.List.Unit
         Station = 70368744177664,
         // The plot screen's names: the area units (the surface ones), and the calculation units (the next free bit).
         Area = Surface,
-        Calculation = 140737488355328
+        Calculation = 140737488355328,
+        // The numeric legends' units: a percentage (number chosen: the next free bit) and the surfaces.
+        Percentage = 281474976710656,
+        SurfaceArea = Surface
     }
 }
