@@ -56,6 +56,9 @@ namespace Lanlavik.Data
 
             /// <summary>The database could not be opened (missing, offline or not granted).</summary>
             public const int DatabaseUnavailable = 3005;
+
+            /// <summary>A statement ran past its time-out.</summary>
+            public const int Timeout = 3006;
         }
 
         /// <summary>An error of the application's own rules.</summary>

@@ -28,6 +28,8 @@ namespace Lanlavik.Data
                         kind = BusinessErrorKinds.DatabaseRef.DatabaseUnavailable;
                         break;
                     case -2: // Time-out
+                        kind = BusinessErrorKinds.DatabaseRef.Timeout;
+                        break;
                     case 2:
                     case 53:
                     case 40:

@@ -93,6 +93,9 @@ namespace Lanlavik.PV.Common.Supply
         Feedstuff = 4503599627370496,
         Manuring = 9007199254740992,
         Mineral = 18014398509481984,
-        Pill = 36028797018963968
+        Pill = 36028797018963968,
+        // The action generation's names: connection (brancement) supplies and fermented manure (the next free bits).
+        Brancement = 72057594037927936,
+        FermentedManure = 144115188075855872
     }
 }

@@ -121,9 +121,19 @@ namespace Lanlavik.IC.Core
         /// <summary>Zooms to the box around the geometries of those sheets (nothing changes when they hold none).</summary>
         public void ZoomToFitSheets(IEnumerable<Guid> sheetIds) => ZoomToFitSheets(_content == null ? Enumerable.Empty<SheetRef>() : sheetIds.Select(_content.Map.Sheets.Get).Where(sheet => sheet != null));
 
-        private void ZoomToFitSheets(IEnumerable<SheetRef> sheets)
+        private void ZoomToFitSheets(IEnumerable<SheetRef> sheets) => ZoomToFitBoxes(sheets.Where(sheet => sheet.Count != 0).Select(sheet => sheet.Bounding.Rect).ToList());
+
+        /// <summary>Zooms to the box around those geometries of that sheet (nothing changes when it holds none of them).</summary>
+        public void ZoomToFitGeometries(Guid sheetId, IEnumerable<Guid> ids)
         {
-            List<Rectangle2d> boxes = sheets.Where(sheet => sheet.Count != 0).Select(sheet => sheet.Bounding.Rect).ToList();
+            SheetRef sheet = _content?.Map.Sheets.Get(sheetId);
+            if (sheet == null)
+                return;
+            ZoomToFitBoxes(ids.Select(sheet.Get).Where(item => item?.Bounding != null && !item.Bounding.Empty).Select(item => item.Bounding.Rect).ToList());
+        }
+
+        private void ZoomToFitBoxes(List<Rectangle2d> boxes)
+        {
             if (boxes.Count == 0)
                 return;
             ZoomToFit(new Rectangle2d { Left = boxes.Min(box => box.Left), Right = boxes.Max(box => box.Right), Bottom = boxes.Min(box => box.Bottom), Top = boxes.Max(box => box.Top) });

@@ -80,6 +80,10 @@ namespace Lanlavik.PV.Common.List.Unit
         AreaKg = 8796093022208,
         VolumeKg = 17592186044416,
         VolumetricDensity = 35184372088832,
-        Station = 70368744177664
+        Station = 70368744177664,
+        // The plot synthesis' units of its quantities: dry matter, measuring and mixed absolute units (the next free bits).
+        Dry = 140737488355328,
+        Measuring = 281474976710656,
+        MixedAbsolute = 562949953421312
     }
 }

@@ -37,6 +37,8 @@ namespace Lanlavik.IC.Core.Representation
         STerretilhSurfacePlot = 29,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        Custom = 30
+        Custom = 30,
+        // Names the Parcels screens give (numbers chosen past the others); drawn solid
+        COLUMN_RESERV = 31
     }
 }

@@ -7,11 +7,15 @@ namespace Lanlavik.IC.Core.Tools
 {
     public class SelectEventArgs : EventArgs
     {
-        public SelectEventArgs(List<Guid> idsSelect, List<Guid> idsUnselect)
+        public SelectEventArgs(List<Guid> idsSelect, List<Guid> idsUnselect, bool isUserTriggered = false)
         {
             IdsSelect = idsSelect;
             IdsUnselect = idsUnselect;
+            IsUserTriggered = isUserTriggered;
         }
+
+        /// <summary>Whether the change comes from the user's picks on the map (false: from the code).</summary>
+        public bool IsUserTriggered { get; }
 
         /// <summary>Ids of the geometries the change selected.</summary>
         public List<Guid> IdsSelect { get; }

@@ -6,14 +6,37 @@ using System.Linq;
 
 namespace Lanlavik.IC.Core.Tools
 {
-    public class ToolSelect
+    public class ToolSelect : Tool, IDisposable
     {
         private readonly MapEngineRef _content;
 
         public ToolSelect(MapEngineRef content)
         {
             _content = content;
+            Active = true;
         }
+
+        /// <summary>A select tool of the caller's on the content of that manager (to add to it with <see cref="ToolManager.Add"/>).</summary>
+        public ToolSelect(ToolManager toolManager)
+            : this(toolManager.Content)
+        {
+        }
+
+        /// <summary>Which geometries the tool may select; null: all. The others are passed over by its selections and clicks.</summary>
+        public Func<GeometryRef, bool> Selectable { get; set; }
+
+        /// <summary>Whether the geometries the tool selects are drawn over the others.</summary>
+        public bool SelectAlwaysOnTop
+        {
+            get => _content.Selection.AlwaysOnTop;
+            set => _content.Selection.AlwaysOnTop = value;
+        }
+
+        /// <summary>Whether the geometry under the cursor is drawn over the others.</summary>
+        public bool FlyOverAlwaysOnTop { get; set; }
+
+        /// <summary>Whether a click selects only the topmost selectable geometry under the cursor.</summary>
+        public bool TopOnly { get; set; }
 
         /// <summary>The geometries under a click on the map, and how many clicks it took.</summary>
         public class ClickEventArgs : EventArgs
@@ -38,9 +61,6 @@ namespace Lanlavik.IC.Core.Tools
             if (Active && key != Keys.None && key == SelectAllKey && _content.Map.ActiveSheet != null)
                 Select(_content.Map.ActiveSheet.Select(item => item.Id).ToList());
         }
-
-        /// <summary>Whether clicks on the map select.</summary>
-        public bool Active { get; set; } = true;
 
         /// <summary>Raised when geometries are selected or unselected.</summary>
         public event EventHandler<SelectEventArgs> SelectionChanged;
@@ -68,18 +88,30 @@ namespace Lanlavik.IC.Core.Tools
         public void Update(IEnumerable<Guid> select, IEnumerable<Guid> unselect, bool raiseEvent)
         {
             SheetRef sheet = _content.Map.ActiveSheet;
-            List<GeometryRef> toSelect = sheet == null ? new List<GeometryRef>() : select.Select(sheet.Get).Where(item => item != null).ToList();
+            List<GeometryRef> toSelect = sheet == null ? new List<GeometryRef>() : select.Select(sheet.Get).Where(item => item != null && (Selectable == null || Selectable(item))).ToList();
             List<GeometryRef> toUnselect = unselect.Select(id => _content.Selection.FirstOrDefault(item => item.Id == id)).Where(item => item != null).ToList();
             (List<Guid> selected, List<Guid> unselected) = _content.Selection.Update(toSelect, toUnselect);
             if (raiseEvent && (selected.Count != 0 || unselected.Count != 0))
                 SelectionChanged?.Invoke(this, new SelectEventArgs(selected, unselected));
         }
 
-        /// <summary>A click of the user on the geometries of those ids.</summary>
+        /// <summary>A click of the user on the geometries of those ids (topmost first): those the tool may not select are
+        /// passed over.</summary>
         public void OnClick(List<Guid> ids, int clickCount)
         {
-            if (Active)
-                Click?.Invoke(this, new ClickEventArgs(ids, clickCount));
+            if (!Active)
+                return;
+            SheetRef sheet = _content.Map.ActiveSheet;
+            if (Selectable != null)
+                ids = ids.Where(id => sheet?.Get(id) is GeometryRef item && Selectable(item)).ToList();
+            Click?.Invoke(this, new ClickEventArgs(ids, clickCount));
+        }
+
+        /// <summary>The tool keeps nothing to release but its handlers, dropped here.</summary>
+        public void Dispose()
+        {
+            SelectionChanged = null;
+            Click = null;
         }
     }
 }

@@ -129,6 +129,12 @@ namespace Lanlavik.PV.Common.Printing
         TwoColumnRecap = 122,
         Undefined = 123,
         WorkSheet_Signs = 124,
-        ConsumptionReport = 125
+        ConsumptionReport = 125,
+        // The plot synthesis' documents (numbers chosen past the others).
+        IFTSheet = 126,
+        ComparisonOperationsReport = 127,
+        OngoingWorkPrinting = 128,
+        PlotSupplySignedIFTPrinting = 129,
+        EconomicMarginPlot = 130
     }
 }

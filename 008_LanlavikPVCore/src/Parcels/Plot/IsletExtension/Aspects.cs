@@ -15,16 +15,16 @@ namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 	public class Aspects
 	{
 		// Aspects
-		public IC.Representation.Aspect Uncorrected {
+		public IC.AspectRef Uncorrected {
 			get { return _overlapAspects.Uncorrected; }
 		}
-		public IC.Representation.Aspect Corrected {
+		public IC.AspectRef Corrected {
 			get { return _overlapAspects.Corrected; }
 		}
-		public IC.Representation.Aspect NotConcerned {
+		public IC.AspectRef NotConcerned {
 			get { return _overlapAspects.NotConcerned; }
 		}
-		public IC.Representation.Aspect Outside {
+		public IC.AspectRef Outside {
 			get;
 			private set;
 		}
@@ -42,8 +42,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 			// The outside border uses one colour for both line and hatch pattern; the fill stays
 			// transparent so the plot underneath remains visible.
 			var outsideColor = Color.FromArgb(-9436961);
-			Outside = new IC.Representation.Aspect(Guid.NewGuid());
-			Outside.Surface = new AspectSurface();
+			Outside = new IC.AspectRef(Guid.NewGuid());
+			Outside.Surface = new AspectSurfaceRef();
 			Outside.Surface.FillColor = Color.Transparent;
 			Outside.Surface.LineColor = outsideColor;
 			Outside.Surface.LineWidth = 2;
@@ -61,7 +61,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 		public void Create()
 		{
 			_overlapAspects.Create();
-			PVMapEngine.AddToolAspect(new Lanlavik.IC.Core.Representation.Aspect[] { Outside });
+			PVMapEngine.AddToolAspect(new Lanlavik.IC.Core.AspectRef[] { Outside });
 		}
 
 		/// <summary>

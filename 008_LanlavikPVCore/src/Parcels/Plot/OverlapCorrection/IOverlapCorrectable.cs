@@ -12,7 +12,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
     {
         Impossible,
         Uncorrected,
-        Corrected
+        Corrected,
+        /// <summary>Not yet decided (the islet extension leaves such plots out of its validation and save).</summary>
+        Undetermined
     }
 
     /// <summary>

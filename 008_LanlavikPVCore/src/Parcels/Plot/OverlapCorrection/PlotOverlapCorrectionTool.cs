@@ -16,22 +16,22 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
         /// <summary>
         /// Aspect si la parcelle n'a pas été corrigée
         /// </summary>
-        public IC.Core.Representation.Aspect Uncorrected { get; private set; }
+        public IC.Core.AspectRef Uncorrected { get; private set; }
 
         /// <summary>
         /// Aspect si la parcelle a été corrigée
         /// </summary>
-        public IC.Core.Representation.Aspect Corrected { get; private set; }
+        public IC.Core.AspectRef Corrected { get; private set; }
 
         /// <summary>
         /// Aspect si la parcelle n'est pas concernée par la superposition
         /// </summary>
-        public IC.Core.Representation.Aspect NotConcerned { get; private set; }
+        public IC.Core.AspectRef NotConcerned { get; private set; }
 
         /// <summary>
         /// Aspect si la parcelle est concernée par une superposition
         /// </summary>
-        public IC.Core.Representation.Aspect Overlap { get; private set; }
+        public IC.Core.AspectRef Overlap { get; private set; }
 
         /// <summary>
         /// Moteur de carte
@@ -52,10 +52,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
             // aspect.
             Color unCorrectedColor = Color.FromArgb(255, 215, 0);
             // Définition de l'aspect corrigé ----------------------------------
-            Corrected = new IC.Core.Representation.Aspect(Guid.NewGuid());
+            Corrected = new IC.Core.AspectRef(Guid.NewGuid());
             // Corrected and Uncorrected differ only in colour: a transparent fill with a hatched
             // pattern and an outline in the same colour, so the plot beneath stays visible.
-            Corrected.Surface = new AspectSurface();
+            Corrected.Surface = new IC.Core.AspectSurfaceRef();
             Corrected.Surface.FillColor = Color.Transparent;
             Corrected.Surface.LineColor = correctedColor;
             Corrected.Surface.LineWidth = 2;
@@ -63,8 +63,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
             Corrected.Surface.PatternColor = correctedColor;
             Corrected.Surface.PatternIconId = "PV.Res.Unlocalized.Map.Representation.I_TEXTURE_HACHURE_OG_EPAIS.png";
             // Définition du l'aspect non corrigé ------------------------------
-            Uncorrected = new IC.Core.Representation.Aspect(Guid.NewGuid());
-            Uncorrected.Surface = new AspectSurface();
+            Uncorrected = new IC.Core.AspectRef(Guid.NewGuid());
+            Uncorrected.Surface = new IC.Core.AspectSurfaceRef();
             Uncorrected.Surface.FillColor = Color.Transparent;
             Uncorrected.Surface.LineColor = unCorrectedColor;
             Uncorrected.Surface.LineWidth = 2;
@@ -72,8 +72,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
             Uncorrected.Surface.PatternColor = unCorrectedColor;
             Uncorrected.Surface.PatternIconId = "PV.Res.Unlocalized.Map.Representation.I_TEXTURE_HACHURE_OG_EPAIS.png";
             // Définition de l'aspect neutre -----------------------------------
-            NotConcerned = new IC.Core.Representation.Aspect(Guid.NewGuid());
-            NotConcerned.Surface = new AspectSurface();
+            NotConcerned = new IC.Core.AspectRef(Guid.NewGuid());
+            NotConcerned.Surface = new IC.Core.AspectSurfaceRef();
             // This is the only aspect with an opaque fill, so plots outside the overlap are drawn
             // as plain white shapes with a black outline.
             NotConcerned.Surface.FillColor = Color.White;
@@ -81,8 +81,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
             NotConcerned.Surface.LineWidth = 2;
             NotConcerned.Surface.LineStyle = LineStyle.Solid;
             // Définition de l'aspect superposé --------------------------------
-            Overlap = new IC.Core.Representation.Aspect(Guid.NewGuid());
-            Overlap.Surface = new AspectSurface();
+            Overlap = new IC.Core.AspectRef(Guid.NewGuid());
+            Overlap.Surface = new IC.Core.AspectSurfaceRef();
             // A transparent fill with a red outline and no pattern marks overlapping plots without
             // hiding what lies under them.
             Overlap.Surface.FillColor = Color.Transparent;

@@ -159,6 +159,12 @@ namespace Lanlavik.PV.Engine.Diagnosis
         IsletPACDiagnosticWithPACGeometry = IsletsGeometry,
         IsletPACDiagnosticWithPACData = IsletData,
         SpecificationDiagnosis = SpecificationPlot,
-        Mileos = MileosPlot
+        Mileos = MileosPlot,
+        // The OAD phyto validation's kinds of its MesPhyto, Cushion, Meteus and BIO tools: no bit is left, so each names
+        // the phyto OAD diagnosis (the one the OAD validity check runs).
+        OADMesPhyto = OADPhytoDiagnosis,
+        OADCushion = OADPhytoDiagnosis,
+        OADMeteus = OADPhytoDiagnosis,
+        OADBIO = OADPhytoDiagnosis
     }
 }

@@ -342,6 +342,27 @@ namespace Lanlavik.PV.Core.Map
             }
         }
 
+        /// <summary>
+        /// Gives the engine the aspects of a tool of the product's (their ids are those its objects name; an aspect of an id
+        /// already given replaces it).
+        /// </summary>
+        public void AddToolAspect(IEnumerable<AspectRef> aspects)
+        {
+            foreach (AspectRef aspect in aspects)
+            {
+                Content.Aspects.Remove(aspect.Id);
+                Content.Aspects.Add(aspect);
+            }
+            OnPropertyChanged(nameof(Aspects));
+        }
+
+        /// <summary>Takes the aspects of a tool (given with <see cref="AddToolAspect"/>) out of the engine.</summary>
+        public void DeleteToolAspect(IEnumerable<Guid> aspectIds)
+        {
+            foreach (Guid aspectId in aspectIds)
+                Content.Aspects.Remove(aspectId);
+            OnPropertyChanged(nameof(Aspects));
+        }
 
         /// <summary>Takes the sheet and its objects out of the map.</summary>
         public void RemoveSheet(Guid sheetId)
