@@ -89,9 +89,9 @@ namespace Lanlavik.PV.Core.Parcels
             // it back to the referential city.
             cityPv.Id = Guid.NewGuid();
             cityPv.Code = dataCity.Code;
-            cityPv.IsReferential = (short) Boolean.False;
+            cityPv.IsReferential = Convert.ToInt16(false);
             cityPv.CountryCode = FunctionManagerClientHelper.GetSolutionCountryCode();
-            cityPv.IsVisible = (short) Boolean.True;
+            cityPv.IsVisible = Convert.ToInt16(true);
             cityPv.Name = dataCity.Name;
             cityPv.NationalCityId = dataCity.Id;
             cityPv.PostalCode = dataCity.PostalCode;

@@ -81,9 +81,10 @@ namespace Lanlavik.PV.Common.List.Unit
         VolumeKg = 17592186044416,
         VolumetricDensity = 35184372088832,
         Station = 70368744177664,
-        // The plot synthesis' units of its quantities: dry matter, measuring and mixed absolute units (the next free bits).
-        Dry = 140737488355328,
-        Measuring = 281474976710656,
-        MixedAbsolute = 562949953421312
+        // The plot synthesis' units of its quantities: dry matter, measuring and mixed absolute units (the next free bits past the
+        // plot and legend screens' 2^47).
+        Dry = 281474976710656,
+        Measuring = 562949953421312,
+        MixedAbsolute = 1125899906842624
     }
 }

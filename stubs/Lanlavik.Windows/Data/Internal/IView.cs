@@ -15,6 +15,9 @@ namespace Lanlavik.Windows.Data.Internal
 
         void RaisePropertyChanged(string propertyName);
 
+        /// <summary>The module the view belongs to.</summary>
+        IUIModule Module { get; }
+
         /// <summary>Validates the view's entity (its violations shown); true when it is valid.</summary>
         bool Validate(System.Globalization.CultureInfo cultureInfo);
     }

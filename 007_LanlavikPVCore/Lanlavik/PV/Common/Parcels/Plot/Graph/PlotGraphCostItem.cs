@@ -9,6 +9,6 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Graph
 
         public string Label { get; set; }
 
-        public decimal? Value { get; set; }
+        public decimal Value { get; set; }
     }
 }
