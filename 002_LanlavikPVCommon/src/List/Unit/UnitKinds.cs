@@ -86,6 +86,11 @@ namespace Lanlavik.PV.Common.List.Unit
         Calculation = 140737488355328,
         // The numeric legends' units: a percentage (number chosen: the next free bit) and the surfaces.
         Percentage = 281474976710656,
-        SurfaceArea = Surface
+        SurfaceArea = Surface,
+        // The plot synthesis' units of its quantities: dry matter, measuring and mixed absolute units (the next free bits past the
+        // plot and legend screens' 2^47 and 2^48).
+        Dry = 562949953421312,
+        Measuring = 1125899906842624,
+        MixedAbsolute = 2251799813685248
     }
 }

@@ -163,6 +163,12 @@ namespace Lanlavik.PV.Engine.Diagnosis
         // The plot screen's names of kinds written above: the ceiling of the fertilizing, and the number of spray passes (the
         // number of applications of a product).
         FertiCeilingDiagnosis = FertiCeiling,
-        SprayNumberOfPasses = PhytoActionApplicationMaxNumber
+        SprayNumberOfPasses = PhytoActionApplicationMaxNumber,
+        // The OAD phyto validation's kinds of its MesPhyto, Cushion, Meteus and BIO tools: no bit is left, so each names
+        // the phyto OAD diagnosis (the one the OAD validity check runs).
+        OADMesPhyto = OADPhytoDiagnosis,
+        OADCushion = OADPhytoDiagnosis,
+        OADMeteus = OADPhytoDiagnosis,
+        OADBIO = OADPhytoDiagnosis
     }
 }
