@@ -38,7 +38,8 @@ namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
         Doses = Description | Results,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
-        File = 1,
+        /// <summary>The analyses as the input screen lists them on opening (their description).</summary>
+        File = Description,
         Range = 2
     }
 }

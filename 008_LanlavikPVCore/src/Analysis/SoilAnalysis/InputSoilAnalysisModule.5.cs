@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
             // Load filter settings to search last entered sample on FarmGroup
             if (!_isFilterLoaded)
             {
-                Windows.Analysis.SoilAnalysis.Filter.BusinessFilterModule.LoadFilter();
+                BusinessFilterModule.LoadFilter();
                 _isFilterLoaded = true;
             }
 
@@ -229,7 +229,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 if (!businessResult.HasViolations() && addedCollection.Any())
                 {
                     Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance
-                        .AddSoilAnalyses(addedCollection, GetAddedMapObjects(), ActiveSheetId, ref businessResult);
+                        .AddSoilAnalyses(addedCollection, GetAddedMapObjects(), ActiveSheetId, out businessResult);
 
                     // Filter defaults and the last dates and laboratory are taken from the current
                     // item, which is not always the last added analysis.
@@ -287,7 +287,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 {
                     // Added map objects are passed to the update as well, so geometry created for
                     // new analyses is included with the update.
-                    Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.UpdateSoilAnalyses(modifiedCollection, soilAnalysisInfoLevel, GetModifiedMapObjects(), GetAddedMapObjects(), GetActiveSheetId(), ref businessResult);
+                    Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.UpdateSoilAnalyses(modifiedCollection, soilAnalysisInfoLevel, GetModifiedMapObjects(), GetAddedMapObjects(), GetActiveSheetId(), out businessResult);
                 }
             }
             // A violation throws here, which leaves the success flag unset and skips the map

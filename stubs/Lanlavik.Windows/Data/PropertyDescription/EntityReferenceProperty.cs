@@ -7,25 +7,11 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public class EntityReferenceProperty<TEntity, TView, TRefEntity, TRefView> : IInputPropertyDescriptor<TRefView>
+    public class EntityReferenceProperty<TEntity, TView, TRefEntity, TRefView> : ReadOnlyPropertyDescriptor<TEntity, TView, TRefView>, IInputPropertyDescriptor<TRefView>
         where TEntity : class where TRefEntity : class
     {
-        public EntityReferenceProperty(string name)
+        public EntityReferenceProperty(string name) : base(name)
         {
-            Name = name;
-        }
-
-        public string Name { get; }
-
-        /// <summary>Raised when the control of this property, loaded only when shown, becomes visible: the handler
-        /// loads the value into the view.</summary>
-        public event EventHandler<LoadingOnVisibleEventArgs<TView>> LoadingValueOnVisible;
-
-        internal bool RaiseLoadingValueOnVisible(TView view)
-        {
-            var e = new LoadingOnVisibleEventArgs<TView>(view);
-            LoadingValueOnVisible?.Invoke(view, e);
-            return e.Handled;
         }
 
         public event EventHandler<UpdatablePropertyChangedEventArgs<TEntity, TView, TRefView>> Changed;

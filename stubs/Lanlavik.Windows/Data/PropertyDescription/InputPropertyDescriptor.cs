@@ -3,14 +3,11 @@
 // per such property.
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public abstract class InputPropertyDescriptor : IPropertyDescriptor
+    public abstract class InputPropertyDescriptor : InputPropertyDescriptorBase, IPropertyDescriptor
     {
-        protected InputPropertyDescriptor(string name)
+        protected InputPropertyDescriptor(string name) : base(name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
 
         public abstract object GetValue(object view);
     }

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lanlavik.PV.Common.Analysis.SoilAnalysis
+{
+    public class LookupAnalysisDataMethodCollection : List<LookupAnalysisDataMethod>
+    {
+    }
+}
