@@ -29,7 +29,6 @@ using AnalysisFooterNotifierDescriptions = Lanlavik.PV.Core.Analysis.AnalysisFoo
 using ThirdFooterNotifierDescriptions = Lanlavik.PV.Core.Third.ThirdFooterNotifierDescriptions;
 using System.Globalization;
 using ExternalThirdFooterNotifierEventArgs = Lanlavik.PV.Core.Third.ExternalThird.ExternalThirdFooterNotifierEventArgs;
-using ExternalThirdFooterNotifierDescriptions = Lanlavik.PV.Core.Third.ExternalThird.ExternalThirdFooterNotifierDescriptions;
 using LookupExternalThirdModule = Lanlavik.PV.Core.Third.ExternalThird.LookupExternalThirdModule;
 using LookupExternalThirdDataProvider = Lanlavik.PV.Core.Third.ExternalThird.LookupExternalThirdDataProvider;
 

@@ -1,6 +1,7 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Analysis.SoilAnalysis;
 using Lanlavik.PV.Common.List.HarvestYear;
+using Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

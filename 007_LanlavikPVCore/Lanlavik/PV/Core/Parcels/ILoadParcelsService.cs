@@ -32,6 +32,8 @@ namespace Lanlavik.PV.Core.Parcels
 
         LookupCropDestinationCollection LoadCropDestinations(LookupCropDestinationFilter filter, out BusinessResult br);
 
+        LookupSurfaceCollection LoadSurfaces(LookupSurfaceFilter filter, out BusinessResult br);
+
         BusinessResult<List<LookupPlot>> LoadPlotsBr(LookupPlotFilter parameters);
 
         LookupPlotCollection LoadPlots(LookupPlotFilter parameters, out BusinessResult businessResult);

@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
 
         public DateTime AnalysisDate { get; set; }
 
-        public Guid? FarmGroupId { get; set; }
+        public Guid FarmGroupId { get; set; }
 
         /// <summary>Laboratory that made the analysis; null when unknown.</summary>
         public Guid? LaboratoryId { get; set; }

@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common.Analysis.Leaf
         public LookupLeafAnalysis(LeafAnalysis analysis)
         {
             Id = analysis.Id;
-            FarmGroupId = analysis.Description.FarmGroupId ?? Guid.Empty;
+            FarmGroupId = analysis.Description.FarmGroupId;
             LaboratoryId = analysis.Description.LaboratoryId;
             CollectDate = analysis.Description.CollectDate;
             AnalysisDate = analysis.Description.AnalysisDate;

@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common.List.Unit
     {
         /// <summary>The surface unit the settings give to a kind of plot.</summary>
         Unit LoadPlotKindSurfaceUnit(PlotKindSurfaceUnitType plotKind, out BusinessResult businessResult);
+
+        /// <summary>The kinds of unit that have units of the usage given, in their order.</summary>
+        System.Collections.Generic.List<LookupUnitKind> LoadUnitKinds(UnitUsageKinds unitUsage, out BusinessResult businessResult);
     }
 }
