@@ -25,6 +25,9 @@ namespace Lanlavik.Data
                 ? Description.QueryCacheDescription.SharedEntries
                 : _entries;
 
+        /// <summary>The results the provider keeps, as its derived providers read them.</summary>
+        protected QueryCache<TKey, TEntity, TCachedQuery> QueriesCache => new QueryCache<TKey, TEntity, TCachedQuery>(Entries, EntityToKey);
+
         /// <summary>The entities the public query shows (loaded once per matching cached query).</summary>
         public IEnumerable<TEntity> GetEntities(TPublicQuery query, out BusinessResult businessResult)
         {

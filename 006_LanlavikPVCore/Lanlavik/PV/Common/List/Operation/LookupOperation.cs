@@ -9,6 +9,9 @@ namespace Lanlavik.PV.Common.List.Operation
 
         public string Code { get; set; }
 
+        /// <summary>Place of the operation in the lists (PV.Operation.Order: new visible operations go after the last one).</summary>
+        public int Order { get; set; }
+
         /// <summary>Value of <see cref="OperationKinds"/>.</summary>
         public int OperationKindId { get; set; }
 

@@ -21,6 +21,12 @@ namespace Lanlavik.PV.Common.List.Operation
         PMGandDensityUnitInfo = PmgAndOrDensityUnit,
         DisplayTarget = 64,
         Harvest = 128,
-        Operation = 256
+        Operation = 256,
+        // Levels the client's operation lookups ask for (the next free bits): the label alone, and, for operations
+        // loaded by id, their animal, plot and material information.
+        OperationLabel = 512,
+        Animal = 1024,
+        Plot = 2048,
+        Material = 4096
     }
 }
