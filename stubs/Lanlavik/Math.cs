@@ -53,7 +53,10 @@ namespace Lanlavik
         // they mean, or numbers chosen past the others)
             Arithmetic = Nearest,
             ToNearest = Nearest,
-            Round = Nearest
+            Round = Nearest,
+            // The map settings' names of the roundings towards - and + infinity.
+            Floor = Down,
+            Ceiling = Up
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

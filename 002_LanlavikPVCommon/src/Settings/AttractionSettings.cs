@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.PV.Common.Map;
 
 namespace Lanlavik.PV.Common.Settings
 {

@@ -1,6 +1,5 @@
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Printing.Document;
-using Lanlavik.PV.Common.Client;
 using Lanlavik.PV.Core.Printing.Document.InputDocument;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;

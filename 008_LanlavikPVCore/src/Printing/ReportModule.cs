@@ -1,6 +1,5 @@
 using Lanlavik.PV.Core.Printing.Report;
 using Lanlavik.PV.Core.UIEntityForm;
-using Lanlavik.PV.Common.Client;
 using Lanlavik.PV.Common.Printing.Report;
 
 namespace Lanlavik.PV.Core.Printing

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.List.HarvestYear;
-using Lanlavik.PV.Common.Rights;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Settings.InputDefaultFilterSettings;
@@ -16,7 +15,6 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
-using BG = Lanlavik.BG;
 
 namespace Lanlavik.PV.Core.Settings
 {

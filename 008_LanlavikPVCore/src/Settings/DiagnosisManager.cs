@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Engine.Diagnosis;
 using Lanlavik.Windows.Rights;
-using Lanlavik.PV.Data;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Settings

@@ -1,13 +1,9 @@
 using System.Windows;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.UIBase;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Diagnostics;
-using Lanlavik.Windows.Commands;
-using Lanlavik.Windows.Data.Commands;
 using Lanlavik.PV.Core.UI;
 using System.Windows.Controls;
 

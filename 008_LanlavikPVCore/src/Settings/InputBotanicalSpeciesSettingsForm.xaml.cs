@@ -1,19 +1,10 @@
 using System.Windows;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Measures;
-using Lanlavik.PV.Common.Phasage;
-using Lanlavik.PV.Common.PlotPoints;
-using Lanlavik.PV.Common.Security;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Tools;
-using Lanlavik.PV.UIBase;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data.Internal;
-using Lanlavik.Windows.Diagnostics;
-using Lanlavik.Windows.Commands;
-using Lanlavik.Windows.Data.Commands;
 using Lanlavik.PV.Core.UI;
 using System.Windows.Controls;
 

@@ -4,7 +4,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
-using Lanlavik.Windows.Config;
 using Lanlavik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Settings

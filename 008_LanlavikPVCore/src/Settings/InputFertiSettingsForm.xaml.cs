@@ -3,7 +3,6 @@ using Lanlavik.PV.Common.Right;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Data.Bind;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.PV.Core.Settings

@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanlavik.Windows.Data.Advanced.Internal;
 using Lanlavik.PV.Common;
-using System.Windows.Data.Advanced;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.Windows.Data.Advanced;
 using Lanlavik.Windows.Data;
-using Lanlavik.ApplicationResources;
 using Lanlavik.Rights;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Settings.InputGroupPrintingSettings;

@@ -1,7 +1,7 @@
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.Windows.Data;
-using Lanlavik.PV.Common.PropertyIdentifiers;
 using Lanlavik.PV.Common.List.Unit;
+using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common.Map.Config.SRS;
 using Lanlavik.ServiceModel;
@@ -119,7 +119,7 @@ namespace Lanlavik.PV.Core.Settings
                 // Conversion is taken as the number of metres per unit, which gives a limit of 1
                 // metre. Example: for a unit with Conversion 0.3048, the limit is 1 / 0.3048 ≈
                 // 3.28.
-                return (1 / this.DistanceLookupUnit.Conversion);
+                return (double)(1 / this.DistanceLookupUnit.Conversion);
             }
         }
 
@@ -132,7 +132,7 @@ namespace Lanlavik.PV.Core.Settings
             {
                 // The upper limit is 10000 metres expressed in the distance unit. Example: with
                 // Conversion 0.3048, the limit is ≈ 32808.4.
-                return (10000 / this.DistanceLookupUnit.Conversion);
+                return (double)(10000 / this.DistanceLookupUnit.Conversion);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Lanlavik.PV.Core.Settings
             // Grid size is checked only when the grid is visible, and it must lie inclusively
             // between the two converted bounds. IsGridVisible.Value throws if the flag has no
             // value.
-            if ((e.EntityView as MapSettingsView).MapUserSettings.IsGridVisible.Value != false && ((e.EntityView as MapSettingsView).MapUserSettings.GridSizeConvert < MinGridSizeConvert || (e.EntityView as MapSettingsView).MapUserSettings.GridSizeConvert > MaxGridSizeConvert))
+            if ((e.EntityView as MapSettingsView).MapUserSettings.IsGridVisible.Value != 0 && ((e.EntityView as MapSettingsView).MapUserSettings.GridSizeConvert < MinGridSizeConvert || (e.EntityView as MapSettingsView).MapUserSettings.GridSizeConvert > MaxGridSizeConvert))
             {
                 // The message bounds are floored and ceiled to whole numbers, so the displayed
                 // range never excludes a value that the check accepts.

@@ -3,7 +3,6 @@ using System.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.Globals.Windows;
 
 namespace Lanlavik.PV.Core.Settings
 {

@@ -11,17 +11,14 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.ServiceModel;
-using Lanlavik.Data.Query.Internal;
 using Lanlavik.PV.Core.Settings.InputUnitSettings;
 using System;
 using System.Linq;
-using Lanlavik.PV.Common.Result;
 using Lanlavik.PV.Core.Parcels;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ComponentModel;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Rights;
-using BG = Lanlavik.BG;
 
 namespace Lanlavik.PV.Core.Settings
 {

@@ -1,12 +1,9 @@
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Map.Config.SRS;
-using Lanlavik.PV.Common.Map.Other;
 
 using Lanlavik.PV.Common.List.Unit;
-using Lanlavik.PV.Common.PropertyIdentifiers;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Core.Map.Config.SRS;
-using Lanlavik.PV.Core.Map.Other;
 using Lanlavik.PV.Core.Settings.InputMapSettings;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Common.Right;

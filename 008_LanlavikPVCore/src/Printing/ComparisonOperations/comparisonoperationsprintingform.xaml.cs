@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using IP = Lanlavik.Progiciel;
 using UI = Lanlavik.Windows;
-using IC = Lanlavik.Core;
 using ICD = Lanlavik.ComponentModel;
 using ICDat = Lanlavik.Data;
 using ICDPD = Lanlavik.Windows.Data.PropertyDescription;

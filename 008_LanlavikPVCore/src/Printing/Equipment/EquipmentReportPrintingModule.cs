@@ -1,4 +1,3 @@
-using Lanlavik.ApplicationResources;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;

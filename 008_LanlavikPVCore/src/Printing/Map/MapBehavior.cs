@@ -26,7 +26,6 @@ using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.Map;
 using Lanlavik.Reporting.Data.Behaviors;
 using Lanlavik.Reporting.Data.Behaviors.Request;
-using Lanlavik.Reporting.ReportDescription;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Printing.Map

@@ -9,7 +9,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Right;
-using Lanlavik.PV.Core.Client;
 using Lanlavik.Progiciel.Windows;
 using Lanlavik.Progiciel.Windows.Host;
 using Lanlavik.Windows;

@@ -1,7 +1,6 @@
 #region Using
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;

@@ -12,7 +12,6 @@ using Lanlavik.Progiciel.Windows.Controls;
 using Lanlavik.Progiciel.Windows.Host;
 
 using Lanlavik.PV.Common.Printing.Document;
-using Lanlavik.PV.Common.Client;
 using Lanlavik.Data.FormatState;
 using Lanlavik.Rights;
 

@@ -1,5 +1,5 @@
 using Lanlavik.Data;
-using Lanlavik.IC.Core.Tools.ToolAttraction;
+using static Lanlavik.IC.Core.Tools.ToolAttraction;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;

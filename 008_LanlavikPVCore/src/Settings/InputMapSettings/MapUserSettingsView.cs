@@ -1,12 +1,10 @@
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.IW.Userinterface.Isadimes.Controls;
 using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 using Lanlavik.Data;
 using Lanlavik.IC.Core;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Common.FarmExplorer;
 using Lanlavik.PV.Common.List.Unit;
 
 namespace Lanlavik.PV.Core.Settings.InputMapSettings

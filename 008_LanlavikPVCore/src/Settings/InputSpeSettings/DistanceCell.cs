@@ -1,6 +1,5 @@
 using System;
 using Lanlavik.Data;
-using Lanlavik.PV.Common.UnitConversion;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Windows.Data;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Resources;
 using Lanlavik.Data;
-using Lanlavik.Windows.Converters;
 using Lanlavik.Windows.Data;
-using Lanlavik.Windows.Resources;
 
 namespace Lanlavik.PV.Core.Settings.InputSpeSettings
 {

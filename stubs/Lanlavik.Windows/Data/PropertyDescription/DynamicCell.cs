@@ -45,15 +45,4 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             return property?.GetValue(source);
         }
     }
-
-    /// <summary>The kind of data of a dynamic cell.</summary>
-    public enum DynamicDataType
-    {
-        Text = 0,
-        Decimal = 1,
-        Date = 2,
-        Boolean = 3,
-        List = 4,
-        Lookup = 5
-    }
 }

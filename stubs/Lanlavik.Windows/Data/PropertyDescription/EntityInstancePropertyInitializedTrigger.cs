@@ -48,6 +48,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         // The settings screens' names: the view itself was set on its entity; the view was initialized again because
         // its description (the property metadata) changed, its entity unchanged.
         EntityViewSet = SetEntity,
-        DescriptionModification = 20
+        DescriptionModification = 20,
+        /// <summary>The view was initialized because it became the current item of its list (its entity unchanged).</summary>
+        CurrentItemChanged = 21
     }
 }

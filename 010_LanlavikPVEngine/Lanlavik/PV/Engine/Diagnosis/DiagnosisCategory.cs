@@ -34,6 +34,9 @@ namespace Lanlavik.PV.Engine.Diagnosis
         Unspecified = 2048,
         // The plot and islet screens' names: the PAC diagnoses, and the specification (phyto specification) diagnosis.
         Pac = PAC,
-        PhytoSpecification = Specification
+        PhytoSpecification = Specification,
+        // The client's diagnosis manager's names: the phyto diagnoses, and the phyto and fertilizing ones together.
+        PhytoSanitary = Phyto,
+        Both = Phyto | Fertilizing
     }
 }

@@ -159,6 +159,20 @@ namespace Lanlavik.PV.Engine.Diagnosis
         IsletPACDiagnosticWithPACGeometry = IsletsGeometry,
         IsletPACDiagnosticWithPACData = IsletData,
         SpecificationDiagnosis = SpecificationPlot,
-        Mileos = MileosPlot
+        Mileos = MileosPlot,
+        // The settings' names of the diagnoses (the client's diagnosis manager turns the diagnosis settings into kinds
+        // with them; the mobile diagnosis ties the same settings to the same kinds): the phyto checks, the
+        // specification diagnosis, the minimal dose, and the spreading days check of the fertilizing applications.
+        ApplicationMaxNumber = PhytoActionApplicationMaxNumber,
+        ApprovedDose = PhytoApprovalDose,
+        DAR = PhytoActionAdvisedApplicationPeriod,
+        Mixtures = PhytoTankMixture,
+        ReentryDelay = PhytoReentryDelay,
+        SupplyAuthorization = PhytoSupplyAuthorization,
+        ZNT = PhytoActionZnt,
+        ActiveSubstance = PhytoActiveSubstance,
+        SpecificationDisgnostics = SpecificationPlot,
+        MinimalDose = MileoMinimalDose,
+        ApplicationFertilizingOrIrrigation = ActionSchedulingFertSpreadingDaysCheck
     }
 }

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Settings
+namespace Lanlavik.PV.Common.Map
 {
     /// <summary>What the mouse is attracted onto: the points, the segments (lines), or both; the other names are aliases.</summary>
     public enum AttractWhereKind

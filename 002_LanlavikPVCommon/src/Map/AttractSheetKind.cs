@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Settings
+namespace Lanlavik.PV.Common.Map
 {
     /// <summary>On which sheets (or elements) the mouse is attracted: the active sheet, the visible ones, the visible
     /// non-active ones, the selected elements (All), or the objects of a kind.</summary>
