@@ -599,8 +599,8 @@ namespace Lanlavik.PV.Core.Printing
                 _sortColumns = InitSortedColumns();
             }
 
-            BusinessResult businessResult;
-            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, out businessResult);
+            BusinessResult businessResult = null;
+            FormatStateHelperPV.ApplySortFormatState(e.MainFormatState, ref _sortColumns, ref businessResult);
         }
 
         /// <summary>

@@ -241,7 +241,7 @@ namespace Lanlavik.PV.Core.Printing
 
             // LoadUnit must return settings; SprayVolumeUnitId is read from it without a null
             // check.
-            var unitSettings = ServiceInstanceHelper.SettingsService.LoadUnit(ref businessResult);
+            var unitSettings = ServiceInstanceHelper.SettingsService.LoadUnit(out businessResult);
 
             var lookupUnitfilter = new LookupUnitFilter();
             lookupUnitfilter.UnitUsageKinds = UnitUsageKinds.General;

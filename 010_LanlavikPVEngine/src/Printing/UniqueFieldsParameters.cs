@@ -219,7 +219,7 @@ namespace Lanlavik.PV.Engine.Printing
         /// <summary>
         /// 1 when the selection holds one farm.
         /// </summary>
-        public short HasOneFarmSelected { get; set; }
+        public int HasOneFarmSelected { get; set; }
 
         /// <summary>
         /// Name of the farm when the selection holds one.
@@ -394,7 +394,7 @@ namespace Lanlavik.PV.Engine.Printing
         /// <summary>
         /// 1 when the actions selected belong to one farm.
         /// </summary>
-        public short IsActionSelectionHasOneFarm { get; set; }
+        public int IsActionSelectionHasOneFarm { get; set; }
 
         /// <summary>
         /// Name of that farm.

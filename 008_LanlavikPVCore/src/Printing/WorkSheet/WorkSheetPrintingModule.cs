@@ -498,7 +498,7 @@ namespace Lanlavik.PV.Core.Printing.WorkSheet
 
 			// The result starts as default and is not read after the call, so save violations are
 			// not reported here.
-			ServiceProviderHelper<IPrintingSettingsService>.Instance.SaveWorkSheetPrintingSettings(settings, ref businessResult);
+			ServiceProviderHelper<IPrintingSettingsService>.Instance.SaveWorkSheetPrintingSettings(settings, out businessResult);
 		}
 
 		protected override void InitSpecificParameters(DocumentPrintingParameters documentPrintingParameters)

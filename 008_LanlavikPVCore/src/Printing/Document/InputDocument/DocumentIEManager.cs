@@ -289,7 +289,7 @@ namespace Lanlavik.PV.Core.Printing.Document.InputDocument
             }
             // The check runs on a copy without layout binaries. description is filled by the
             // service and shown in the overwrite prompt.
-            businessResult = ServiceProviderHelper<IInputDocumentService>.Instance.CheckDocument(docClone, ref description);
+            businessResult = ServiceProviderHelper<IInputDocumentService>.Instance.CheckDocument(docClone, out description);
 
             // Un document avec le même code existe déjà
             if(!businessResult.IsSuccess)
