@@ -56,7 +56,10 @@ namespace Lanlavik
             Round = Nearest,
             // The plot and islet screens' names of the usual rounding of surfaces (half away from zero).
             Roundoff = Nearest,
-            Average = Nearest
+            Average = Nearest,
+            // The map settings' names of the roundings towards - and + infinity.
+            Floor = Down,
+            Ceiling = Up
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>

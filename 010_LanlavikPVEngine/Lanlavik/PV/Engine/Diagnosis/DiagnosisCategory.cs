@@ -49,6 +49,9 @@ namespace Lanlavik.PV.Engine.Diagnosis
         Rules = 16777216,
         PestDiagnostic = 33554432,
         StructureDiagnostic = 67108864,
-        YieldDiagnosis = 134217728
+        YieldDiagnosis = 134217728,
+        // The client's diagnosis manager's names: the phyto diagnoses, and the phyto and fertilizing ones together.
+        PhytoSanitary = Phyto,
+        Both = Phyto | Fertilizing
     }
 }

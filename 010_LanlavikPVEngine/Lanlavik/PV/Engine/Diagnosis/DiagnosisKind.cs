@@ -169,6 +169,20 @@ namespace Lanlavik.PV.Engine.Diagnosis
         OADMesPhyto = OADPhytoDiagnosis,
         OADCushion = OADPhytoDiagnosis,
         OADMeteus = OADPhytoDiagnosis,
-        OADBIO = OADPhytoDiagnosis
+        OADBIO = OADPhytoDiagnosis,
+        // The settings' names of the diagnoses (the client's diagnosis manager turns the diagnosis settings into kinds
+        // with them; the mobile diagnosis ties the same settings to the same kinds): the phyto checks, the
+        // specification diagnosis, the minimal dose, and the spreading days check of the fertilizing applications.
+        ApplicationMaxNumber = PhytoActionApplicationMaxNumber,
+        ApprovedDose = PhytoApprovalDose,
+        DAR = PhytoActionAdvisedApplicationPeriod,
+        Mixtures = PhytoTankMixture,
+        ReentryDelay = PhytoReentryDelay,
+        SupplyAuthorization = PhytoSupplyAuthorization,
+        ZNT = PhytoActionZnt,
+        ActiveSubstance = PhytoActiveSubstance,
+        SpecificationDisgnostics = SpecificationPlot,
+        MinimalDose = MileoMinimalDose,
+        ApplicationFertilizingOrIrrigation = ActionSchedulingFertSpreadingDaysCheck
     }
 }
