@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace Lanlavik
 {
-    public class ApplicationResources
+    public class ApplicationResources : Lanlavik.Resources.ResourceHelper
     {
         private readonly ConcurrentDictionary<string, string> texts = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> aliases = new ConcurrentDictionary<string, string>();
@@ -23,7 +23,7 @@ namespace Lanlavik
         /// <summary>The text of the key in the given language (the product's resource files are not in the checkout: the text registered for the key).</summary>
         public string GetStringByLanguage(string key, System.Globalization.CultureInfo language) => GetString(key);
 
-        public string GetString(string key)
+        public override string GetString(string key)
         {
             return key != null && texts.TryGetValue(key, out string text) ? text : key;
         }

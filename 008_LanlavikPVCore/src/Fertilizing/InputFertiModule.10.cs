@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// <summary>
     /// Module de saisie des fertilisations.
     /// </summary>
-    public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, Parcels.Plot.IEnvironmentInfo, Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
+    public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, Parcels.Plot.IEnvironmentInfo, Lanlavik.PV.Core.Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
     {
         #region Action commands
 

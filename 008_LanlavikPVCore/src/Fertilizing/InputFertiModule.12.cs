@@ -35,7 +35,6 @@ using Lanlavik.PV.Engine.Diagnosis;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
-    using Action = Lanlavik.PV.Common.Action.Action;
 
     public partial class InputFertiModule: PVModule<FertiPlot, FertiPlotView>, IEnvironmentInfo, IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
     {
@@ -87,7 +86,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             }
 
             Dictionary<Guid, HashSet<Guid>> retakedPlotIdsByActionId = new Dictionary<Guid, HashSet<Guid>>();
-            foreach (Action actionToCopy in selectedActions)
+            foreach (Common.Action.Action actionToCopy in selectedActions)
             {
                 var operation = inputFertiModule.LookupOperationDataProvider.KeyToEntity(actionToCopy.ActionDescription.OperationId);
                 // Attaches the chosen support to the action for every target plot. The operation
@@ -103,7 +102,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                                                                                                         retakedPlotIdsByActionId: null, retakedPlotIdsByActionIdForAction: retakedPlotIdsByActionId,
                                                                                                         actionDomainSettings: inputFertiModule.ActionSettings.ActionDomainSettings,
                                                                                                         retakeActionData: RetakeActionData.FertiBlock);
-            foreach (Action actionToUpdate in postRetakePreviousIntakesBusinessResult.Value)
+            foreach (Common.Action.Action actionToUpdate in postRetakePreviousIntakesBusinessResult.Value)
             {
                 foreach (ActionPlot actionPlot in actionToUpdate.ActionPlots)
                 {
@@ -168,7 +167,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             updateFertilizingActionByBlockBusinessResult.Value = new FertiPlotCollection();
             // Splits the actions into groups of the configured block size. Each group goes to the
             // service as a separate call, which keeps each request bounded.
-            foreach (ActionCollection actionsByBlock in new CommonRule().GetListOfEntitiesByBlock<Action, ActionCollection>(actions, inputFertiModule.FertiFormSettings.ActionCountByBlock))
+            foreach (ActionCollection actionsByBlock in new CommonRule().GetListOfEntitiesByBlock<Common.Action.Action, ActionCollection>(actions, inputFertiModule.FertiFormSettings.ActionCountByBlock))
             {
                 BusinessResult<FertiPlotCollection> fertiPlotsBusinessResult = ((IObjectProvider)inputFertiModule).InstanceOf<IFertiService>().UpdateFertilizingActions(actionsByBlock,
                                                                                                                                                 null, fertiPlots,

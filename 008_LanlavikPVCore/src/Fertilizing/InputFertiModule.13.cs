@@ -1,4 +1,3 @@
-using Lanlavik.ApplicationResources.IndexTag;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
@@ -397,9 +396,9 @@ namespace Lanlavik.PV.Core.Fertilizing
                 // appear more than once if several changed plots bring it in.
                 foreach (FertiPlotCollection otherFertiPlotBlock in new CommonRule().GetListOfEntitiesByBlock<FertiPlot, FertiPlotCollection>(fertiPlotOtherToCalc, module.FertiFormSettings.PlotCountByBlock))
                 {
-                    // businessResultOther is handed by ref and reused for each block, and each
+                    // businessResultOther is given back by the service for each block, and each
                     // block's value is merged right after its call.
-                    var fertiPlotOtherUpdated = module.InstanceOf<IFertiService>().CalcAndSave(otherFertiPlotBlock, ServiceLevel.Element, ref businessResultOther);
+                    var fertiPlotOtherUpdated = module.InstanceOf<IFertiService>().CalcAndSave(otherFertiPlotBlock, ServiceLevel.Element, out businessResultOther);
                     businessResult.Merge(businessResultOther);
                     module.UpdateFertiPlots(fertiPlotOtherUpdated, ServiceLevel.Element);
                 }
@@ -422,7 +421,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             // module's own settings for the block size.
             foreach (FertiPlotCollection fertiPlotBlock in new CommonRule().GetListOfEntitiesByBlock<FertiPlot, FertiPlotCollection>(module.GroupedFertiPlots, plotCountByBlock))
             {
-                ServiceProviderHelper<IFertiService>.Instance.UpdateFertilizingActions((PlotCollection)null, fertiPlotBlock, ActionStatuses.Computed, ref resultUpdateActions);
+                ServiceProviderHelper<IFertiService>.Instance.UpdateFertilizingActions((PlotCollection)null, fertiPlotBlock, ActionStatuses.Computed, out resultUpdateActions);
                 businessResult.Merge(resultUpdateActions);
             }
 

@@ -246,7 +246,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         }
 
         public DialogResult ActionModalExecute(ActionModes actionMode, ActionModalHelper<InputFertiModule, FertiPlot, FertiPlotView> actionModalHelper,
-                                               Action.Action duplicatedAction)
+                                               Common.Action.Action duplicatedAction)
         {
             // ActionModes is used as a flag set, so any mode that includes Update keeps a deep
             // copy of the action as it was before the edit.

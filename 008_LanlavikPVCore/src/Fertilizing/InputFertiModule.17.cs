@@ -236,7 +236,7 @@ public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnv
             AddSort();
             // This is queued at Loaded priority so it runs after the grid has bound the newly
             // loaded items.
-            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
             {
                 InitializeVisualCommonData();
                 MoveCurrentToFirstVisibleItem();

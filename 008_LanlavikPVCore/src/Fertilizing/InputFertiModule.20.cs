@@ -37,7 +37,7 @@ using System.Linq;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
-	public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnvironmentInfo, Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
+	public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnvironmentInfo, Lanlavik.PV.Core.Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
 	{
 		private Data.BusinessResult RunFertiDiagnosis(DiagnosisKind diagnosisKind, IEnumerable<FertiPlotView> fertiPlots, List<Guid> plotIds)
 		{

@@ -80,9 +80,9 @@ namespace Lanlavik.PV.Core.Fertilizing
                     toCompute = new FertiPlotCollection() { CurrentItems.CurrentItem.UpdatingEntity };
                 else
                     toCompute = part;
-                // partialBR is passed by ref and reused across blocks, so each block's result is
+                // partialBR is given back by the service for each block, and each block's result is
                 // merged right after its call.
-                partialFertiPlot = fertiService.CalcAndSave(toCompute, serviceLevel, ref partialBR);
+                partialFertiPlot = fertiService.CalcAndSave(toCompute, serviceLevel, out partialBR);
                 businessResult.Merge(partialBR);
                 // businessResult accumulates, so once a block fails, later blocks are still
                 // computed but none of their plots are added to the returned collection.

@@ -269,7 +269,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// </summary>
         /// <param name="fertiPlots">Fertilization plan plots</param>
         /// <param name="serviceLevel">ServiceLevel level</param>
-        private void UpdateFertiPlots(FertiPlotCollection fertiPlots, ServiceLevel serviceLevel)
+        private void UpdateFertiPlots(FertiPlotCollection fertiPlots, ServiceLevel serviceLevel = ServiceLevel.Normal)
         {
             if (fertiPlots.IsNullOrEmpty())
             {

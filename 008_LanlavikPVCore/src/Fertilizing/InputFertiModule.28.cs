@@ -12,7 +12,6 @@ using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Microsoft.Win32;
-using DayOfWeek=Lanlavik.PV.Common.Crops.DayOfWeek;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {

@@ -504,7 +504,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             }
         }
 
-        public void InitializeGroupedInput(FertiPlotCollection groupedFertiPlots, Advice advice)
+        public void InitializeGroupedInput(FertiPlotCollection groupedFertiPlots, Lanlavik.PV.Common.Advice.Advice advice)
         {
             // Sauvegarde le conseil en cours pour gérer l'affichage et le verrouillage des zones correspondantes
             CurrentAdvice = advice;

@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 	/// </summary>
 	public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>
 		, IEnvironmentInfo
-		, Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
+		, Lanlavik.PV.Core.Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
 	{
 		#region Private Methods
 		private void UpdateDataAllTabsExceptWeatherRightType()

@@ -57,7 +57,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 lookupCropFilter.IdsToLoad = cropsIds;
                 lookupCropFilter.DataKinds = DataKinds.Simplified;
                 lookupCropFilter.LoadingLevel = PV.Common.LoadingLevel.OneLevel;
-                lookupCropFilter.CropInfoLevels = Common.List.Crop.LookupCropInfoLevels.LegalReference;
+                lookupCropFilter.CropInfoLevels = LookupCropInfoLevels.LegalReference;
                 loadingListManager.GetEntities(lookupCropFilter);
             }
 

@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// <summary>
     /// Module de saisie d'interventions (Fertilisations ...)
     /// </summary>
-    public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnvironmentInfo, Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
+    public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnvironmentInfo, Lanlavik.PV.Core.Action.IActionModal<InputFertiModule, FertiPlot, FertiPlotView>
     {
         #region Methods
 

@@ -92,8 +92,8 @@ namespace Lanlavik.PV.Core.Fertilizing
 		/// <summary>
 		/// Last advice
 		/// </summary>
-		public static readonly Lanlavik.Windows.Data.PropertyDescription.ViewValueProperty<Lanlavik.Windows.Data.ListOfEntities<FertiPlot>, InputFertiModule, Advice> CurrentAdviceProperty =
-			new Lanlavik.Windows.Data.PropertyDescription.ViewValueProperty<Lanlavik.Windows.Data.ListOfEntities<FertiPlot>, InputFertiModule, Advice>("CurrentAdvice");
+		public static readonly Lanlavik.Windows.Data.PropertyDescription.ViewValueProperty<Lanlavik.Windows.Data.ListOfEntities<FertiPlot>, InputFertiModule, Lanlavik.PV.Common.Advice.Advice> CurrentAdviceProperty =
+			new Lanlavik.Windows.Data.PropertyDescription.ViewValueProperty<Lanlavik.Windows.Data.ListOfEntities<FertiPlot>, InputFertiModule, Lanlavik.PV.Common.Advice.Advice>("CurrentAdvice");
 
 		/// <summary>
 		/// Permission to close the current advice

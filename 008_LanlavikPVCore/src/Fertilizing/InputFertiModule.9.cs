@@ -92,11 +92,11 @@ namespace Lanlavik.PV.Core.Fertilizing
 				BusinessResult backResult = default;
 				foreach (FertiPlotCollection fertiPlotBlock in fertiPlotByBlock)
 				{
-					// backResult is passed by ref and reused across blocks, so each merge adds
-					// whatever the service left in it for this block; success of a block is judged
+					// backResult is given back by the service for each block and merged into the
+					// result; success of a block is judged
 					// on the accumulated result, so after one failing block later blocks are no
 					// longer added to the successful list.
-					FertiPlotCollection updatedFertiColl = module.InstanceOf<IFertiService>().CalcAndSave(fertiPlotBlock, ServiceLevel.Constant, ref backResult);
+					FertiPlotCollection updatedFertiColl = module.InstanceOf<IFertiService>().CalcAndSave(fertiPlotBlock, ServiceLevel.Constant, out backResult);
 					result.Merge(backResult);
 					if (result.IsSuccess && EnumerableHelper.IsNotNullOrEmpty(updatedFertiColl))
 					{
@@ -110,7 +110,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 				{
 					foreach (FertiPlotCollection otherFertiPlotBlock in new CommonRule().GetListOfEntitiesByBlock<FertiPlot, FertiPlotCollection>(fertiPlotToCalculated, module.FertiFormSettings.PlotCountByBlock))
 					{
-						FertiPlotCollection updatedFertiPlots = module.InstanceOf<IFertiService>().CalcAndSave(otherFertiPlotBlock, ServiceLevel.Company, ref otherBackResult);
+						FertiPlotCollection updatedFertiPlots = module.InstanceOf<IFertiService>().CalcAndSave(otherFertiPlotBlock, ServiceLevel.Company, out otherBackResult);
 						result.Merge(otherBackResult);
 						module.UpdateFertiPlots(updatedFertiPlots, ServiceLevel.Company);
 					}

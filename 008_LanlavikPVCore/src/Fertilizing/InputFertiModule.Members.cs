@@ -5,17 +5,21 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Advice;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis;
 using Lanlavik.PV.Core.Fertilizing.EffluentStock.InputEffluentStock;
+using Lanlavik.PV.Core.Fertilizing.InputFerti;
+using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.Rights;
+using Lanlavik.ComponentModel;
 using Lanlavik.Windows.Input;
 
 namespace Lanlavik.PV.Core.Fertilizing
@@ -66,6 +70,12 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         /// <summary>The operation of the last action entered, offered by default to the next one.</summary>
         private Guid? _lastActionOperationId;
+
+        /// <summary>The ferti crop codes whose plots Farmstar manages (those the OAD rules of the grouped input know).</summary>
+        private static readonly HashSet<string> _farmstarCropCodes = new HashSet<string> { "BTAH", "BDH", "BTH", "OHBR", "OH", "TRITIH", "COLZH" };
+
+        /// <summary>The element and plot description whose method's user data the weather tab shows.</summary>
+        private readonly MethodDataIdentifier _methodDataIdentifier = new MethodDataIdentifier();
 
         /// <summary>The kinds of list data already loaded.</summary>
         private List<FertiListDataKind> _loadedFertiListDataKinds = new List<FertiListDataKind>();
@@ -183,7 +193,74 @@ namespace Lanlavik.PV.Core.Fertilizing
             set { SetValue(UnclosePreviousAdviceProperty, value); }
         }
 
+        /// <summary>The kinds of diagnosis the fertilizing runs (those of the settings: the irrigation one when function
+        /// "241" is granted in modification).</summary>
+        public static Lanlavik.PV.Engine.Diagnosis.DiagnosisKind FertiDiagnosisKind
+        {
+            get
+            {
+                var diagKind = Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.AmendingCaCourbe | Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.AutoCv
+                               | Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.FertQuest | Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.FertDiagPot;
+
+                if (Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("241") != null
+                    && Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("241").RightType == RightType.Modify)
+                    diagKind ^= Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.Fertirrigation;
+
+                return diagKind;
+            }
+        }
+
+        /// <summary>The right on the crop data of the plots: writable but in a grouped input of plots of different crops.</summary>
+        [DependOn(nameof(GroupedFertiPlots))]
+        public RightType DataCropRightType
+        {
+            get
+            {
+                return GroupedFertiPlots != null && GroupedFertiPlots.Count != 0 && !FertilizingRule.CheckIfSameCrop(GroupedFertiPlots)
+                    ? RightType.Undefined
+                    : RightType.Writable;
+            }
+        }
+
+        /// <summary>The user data the method of the current element and plot uses (the weather tab shows them).</summary>
+        [DependOn(nameof(CurrentFertiElement))]
+        public List<string> DataUsedInCurrentMethod
+        {
+            get
+            {
+                _methodDataIdentifier.CurrentFertiElement = CurrentFertiElement;
+                return _methodDataIdentifier.DataUsedInCurrentMethod;
+            }
+        }
+
+        /// <summary>The header of the grid's diagnosis column (the kind of the diagnosis run).</summary>
+        public string HeaderDiagnosisColumn
+        {
+            get { return GetValue(HeaderDiagnosisColumnProperty); }
+            set { SetValue(HeaderDiagnosisColumnProperty, value); }
+        }
+
+        /// <summary>The label telling that the farms have no effluent stock: visible when no stock is shown.</summary>
+        public RightType NoEffluentStockLabelRightType
+        {
+            get { return GetValue(NoEffluentStockLabelRightTypeProperty); }
+            set { SetValue(NoEffluentStockLabelRightTypeProperty, value); }
+        }
+
+        /// <summary>Opens the pages the screen links to (the specification diagnosis' results).</summary>
+        public IProcessHelper ProcessHelper { get; set; } = new ProcessHelper();
+
         public LookupSoilAnalysisDataProvider LookupSoilAnalysisDataProvider => InstanceFor<LookupSoilAnalysisDataProvider>();
+
+        public LookupHarvestYearDataProvider LookupHarvestYearDataProvider => InstanceFor<LookupHarvestYearDataProvider>();
+
+        public Lanlavik.PV.Core.Supply.LookupSupplyDataProvider LookupSupplyDataProvider => InstanceFor<Lanlavik.PV.Core.Supply.LookupSupplyDataProvider>();
+
+        public LookupAnalysisDataMethodDataProvider LookupAnalysisDataMethodDataProvider => InstanceFor<LookupAnalysisDataMethodDataProvider>();
+
+        public Lanlavik.PV.Core.Parcels.Plot.LookupPlotDataProvider LookupPlotDataProvider => InstanceFor<Lanlavik.PV.Core.Parcels.Plot.LookupPlotDataProvider>();
+
+        public Lanlavik.PV.Core.Parcels.Plot.LookupSpecificationDataProvider LookupSpecificationDataProvider => InstanceFor<Lanlavik.PV.Core.Parcels.Plot.LookupSpecificationDataProvider>();
 
         public LookupFarmDataProvider LookupFarmDataProvider => InstanceFor<LookupFarmDataProvider>();
 

@@ -385,7 +385,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                     // plot has a crop set, or only one plot is selected. For example, two plots
                     // with different crops and one weather tab not enabled end up Disabled.
                     if (CheckWeatherAvailability(selectedFertiPlotViews)
-                        || Lanlavik.PV.Core.Fertilizing.Ferti.FertilizingRule.CheckIfSameCrop(groupedFertiPlots) //Meme culture
+                        || Lanlavik.PV.Core.Fertilizing.FertilizingRule.CheckIfSameCrop(groupedFertiPlots) //Meme culture
                         || Lanlavik.Data.EnumerableHelper.IsNullOrEmpty(selectedFertiPlotViews.Where(item => item.FertiPlotDescription.CropId != null)) // aucune parcelles n'a de culture 
                         || selectedFertiPlotViews.Count == 1)
                     {

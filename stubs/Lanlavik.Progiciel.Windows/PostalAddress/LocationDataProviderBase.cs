@@ -59,6 +59,16 @@ namespace Lanlavik.Progiciel.PostalAddress
 
         public abstract City GetCity(LocationFilter filter, out BusinessResult br);
 
+        /// <summary>The city of the filter, with the violations of its loading.</summary>
+        public BusinessResult<City> GetCity(LocationFilter filter)
+        {
+            City city = GetCity(filter, out BusinessResult br);
+            var result = new BusinessResult<City>(city);
+            if (br != null)
+                result.Merge(br);
+            return result;
+        }
+
         /// <summary>A second-level region the user typed, made by the provider; null when the provider makes none.</summary>
         public virtual RegionLevel2 CreateRegionLevel2(RegionLevel2 proposedRegionLevel2)
         {

@@ -105,6 +105,16 @@ namespace Lanlavik.PV.Common.List.Crop
         NORM = OFAG_PERCODE_NORM,
         OFAG_PERCODE = OFAG_PERCODE_NORM,
         // The business filters' crop lookups (plots, ferti plots): the crop alone, its description without associations.
-        OnlyCrop = Description
+        OnlyCrop = Description,
+        // The ferti screen's crop lookups: the active crops (not hidden) and the real ones (no generic crop), the
+        // base level (Level_0: the crop alone), the yield unit (the description), the feed balance category and the
+        // legal reference of the crop (the next free bits), the technical data (the fertilizing data).
+        Active = 4194304,
+        Real = 8388608,
+        Level_0 = None,
+        YieldUnit = Description,
+        FeedBalanceCategory = 16777216,
+        LegalReference = 33554432,
+        Technical = FertiInfoOnly
     }
 }
