@@ -47,6 +47,12 @@ namespace Lanlavik.Diagnostics
             WriteLine(eventName + " " + properties, TraceLevel.Info);
         }
 
+        /// <summary>Writes a named measure (a duration, a count...) with no properties.</summary>
+        public static void TrackMetric(string metricName, double value)
+        {
+            TrackMetric(metricName, value, null);
+        }
+
         /// <summary>Writes a named measure (a duration, a count...) with its properties.</summary>
         public static void TrackMetric(string metricName, double value, TraceMetricParameters parameters)
         {

@@ -51,6 +51,12 @@ namespace Lanlavik
 
         public void Progress(int count) => Position = _position + count;
 
+        /// <summary>Whether the wait shows no progress (its steps are not counted, only that the job runs).</summary>
+        public bool IsIndeterminated { get; set; }
+
+        /// <summary>Moves the progress to that step.</summary>
+        public void ProgressTo(int position) => Position = position;
+
         public void ProgressOne() => Progress(1);
 
         public bool CheckCancel() => false;

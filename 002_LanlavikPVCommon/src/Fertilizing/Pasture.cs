@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         public decimal GrasslandSurface { get; set; }
 
+        /// <summary>The average yield of the grassland the calculator gives (its objective quantity by hectare).</summary>
+        public decimal? InputPastureAverageYieldValue { get; set; }
+
         public decimal GrazingUGBAmount { get; set; }
 
         public decimal OtherFeed { get; set; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using Lanlavik.Data;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Supply;
@@ -467,7 +468,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 			{
 				foreach (var currentFertiPlotView in CurrentItems)
 				{
-					currentFertiPlotView.IsCommonFieldsVisible = Visibility.Visible;
+					currentFertiPlotView.IsCommonFieldsVisible = 1;
 				}
 			}
 			else
@@ -496,17 +497,17 @@ namespace Lanlavik.PV.Core.Fertilizing
 						// carries down a run of sub-plots.
 						if (current.FertiPlotDescription.PVPlotKind == PVPlotKinds.EnterPlot || i == 0)
 						{
-							current.IsCommonFieldsVisible = Visibility.Visible;
+							current.IsCommonFieldsVisible = 1;
 						}
 						else if (previous != null && current.FertiPlotDescription.MainPlotId == previous.FertiPlotDescription.MainPlotId
-							&& (previous.FertiPlotDescription.PVPlotKind == PVPlotKinds.EnterPlot || previous.IsCommonFieldsVisible == Visibility.Collapsed))
+							&& (previous.FertiPlotDescription.PVPlotKind == PVPlotKinds.EnterPlot || previous.IsCommonFieldsVisible == 0))
 						{
 							//On sauvegarde pour le coup suivant
-							current.IsCommonFieldsVisible = Visibility.Collapsed;
+							current.IsCommonFieldsVisible = 0;
 						}
 						else
 						{
-							current.IsCommonFieldsVisible = Visibility.Visible;
+							current.IsCommonFieldsVisible = 1;
 						}
 					}
 				}
@@ -514,7 +515,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 				{
 					foreach (var currentItem in this.CurrentItems)
 					{
-						currentItem.IsCommonFieldsVisible = Visibility.Visible;
+						currentItem.IsCommonFieldsVisible = 1;
 					}
 				}
 			}

@@ -193,20 +193,13 @@ namespace Lanlavik.PV.Core.Fertilizing
             set { SetValue(UnclosePreviousAdviceProperty, value); }
         }
 
-        /// <summary>The kinds of diagnosis the fertilizing runs (those of the settings: the irrigation one when function
-        /// "241" is granted in modification).</summary>
+        /// <summary>The kinds of diagnosis the fertilizing runs: those of the fertilizing category.</summary>
         public static Lanlavik.PV.Engine.Diagnosis.DiagnosisKind FertiDiagnosisKind
         {
             get
             {
-                var diagKind = Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.AmendingCaCourbe | Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.AutoCv
-                               | Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.FertQuest | Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.FertDiagPot;
-
-                if (Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("241") != null
-                    && Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("241").RightType == RightType.Modify)
-                    diagKind ^= Lanlavik.PV.Engine.Diagnosis.DiagnosisKind.Fertirrigation;
-
-                return diagKind;
+                return (Lanlavik.PV.Engine.Diagnosis.DiagnosisKind)EnumHelperPV.LongEnumValuesOfMaster<Lanlavik.PV.Engine.Diagnosis.DiagnosisCategory, Lanlavik.PV.Engine.Diagnosis.DiagnosisKind>(
+                    Lanlavik.PV.Engine.Diagnosis.DiagnosisCategory.Fertilizing);
             }
         }
 
@@ -245,6 +238,29 @@ namespace Lanlavik.PV.Core.Fertilizing
         {
             get { return GetValue(NoEffluentStockLabelRightTypeProperty); }
             set { SetValue(NoEffluentStockLabelRightTypeProperty, value); }
+        }
+
+        /// <summary>The headers of the plot's specification grid: its column headers while the specifications are
+        /// available.</summary>
+        public Microsoft.Windows.Controls.DataGridHeadersVisibility SpecificationHeadersVisibility
+        {
+            get
+            {
+                return SpecificationRightType == RightType.NotAvailable
+                    ? Microsoft.Windows.Controls.DataGridHeadersVisibility.None
+                    : Microsoft.Windows.Controls.DataGridHeadersVisibility.Column;
+            }
+        }
+
+        /// <summary>The headers of the plot's SPE grid: its column headers while the SPE are managed.</summary>
+        public Microsoft.Windows.Controls.DataGridHeadersVisibility SpeHeadersVisibility
+        {
+            get
+            {
+                return SPERightType == RightType.NotAvailable
+                    ? Microsoft.Windows.Controls.DataGridHeadersVisibility.None
+                    : Microsoft.Windows.Controls.DataGridHeadersVisibility.Column;
+            }
         }
 
         /// <summary>Opens the pages the screen links to (the specification diagnosis' results).</summary>

@@ -139,6 +139,18 @@ namespace Lanlavik.Windows.Data
             IsEditing = false;
         }
 
+        /// <summary>Ends the list's edit: the edits of its items are ended (the items being added stay in the list).</summary>
+        public void EndEdit()
+        {
+            foreach (TView item in this.ToList())
+            {
+                if (item is IEditableObject editable && editable.IsEditing)
+                    editable.EndEdit();
+            }
+            _adding.Clear();
+            IsEditing = false;
+        }
+
         private readonly List<IEditableObject> _adding = new List<IEditableObject>();
 
         /// <summary>Ends the adding edit of the items added with <see cref="ListViewAddState.Adding"/>.</summary>

@@ -68,6 +68,17 @@ namespace Lanlavik.Windows.Data
 
         System.Collections.IList IListView.SelectedItems => SelectedItems;
 
+        /// <summary>How many items are selected: none, one or several.</summary>
+        public ListSelectionState SelectionState
+        {
+            get
+            {
+                return _selectedItems.Count == 0 ? ListSelectionState.None
+                    : _selectedItems.Count == 1 ? ListSelectionState.Single
+                    : ListSelectionState.Multiple;
+            }
+        }
+
         /// <summary>Raised when items are selected (NewItems) or unselected (OldItems).</summary>
         public event NotifyCollectionChangedEventHandler SelectionChanged;
 
@@ -93,7 +104,10 @@ namespace Lanlavik.Windows.Data
                 }
             }
             if (selected.Count != 0 || unselected.Count != 0)
+            {
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(SelectionState)));
                 SelectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, selected, unselected));
+            }
         }
 
         /// <summary>The same, for items given as another type (the map's views of the items): those that are not items of

@@ -109,6 +109,16 @@ namespace Lanlavik.Windows.Data.Internal
             property.CreateViewFromEntity((TView)(object)this, value);
         }
 
+        /// <summary>The same, the list property named with the type of its list view (a null list makes the list view
+        /// again from the entity's list).</summary>
+        public void SetValueWithoutEdit<TView, TItemEntity, TItemView, TListView>(ListPropertyDescriptor<TEntity, TView, TItemEntity, TItemView, TListView> property, IList<TItemEntity> value)
+            where TItemEntity : class
+        {
+            if (!(property is EntityListProperty<TEntity, TView, TItemEntity, TItemView> listProperty))
+                throw new NotSupportedException("The list property " + property + " makes no list view of its entities.");
+            listProperty.CreateViewFromEntity((TView)(object)this, value);
+        }
+
         /// <summary>Sets the value on the entity as it stands, opening no edit.</summary>
         public void SetValueWithoutEdit<T>(IInputPropertyDescriptor<T> property, T value)
         {
