@@ -164,6 +164,27 @@ namespace Lanlavik.Progiciel.Windows
             return ShowDialog(DefaultDialogHostButton);
         }
 
+        /// <summary>Shows the form as a dialog with those buttons; showInTaskbar gives the dialog a button of its own in the
+        /// task bar.</summary>
+        public DialogResult ShowDialog(bool showInTaskbar, DialogHostButton buttons)
+        {
+            _dialogHost = new DialogHost(this, buttons) { ShowInTaskbar = showInTaskbar };
+            return ShowHost();
+        }
+
+        /// <summary>Shows the form as a dialog with those buttons, with that parameter; showInTaskbar gives the dialog a
+        /// button of its own in the task bar.</summary>
+        public DialogResult ShowDialog(bool showInTaskbar, object param, DialogHostButton buttons)
+        {
+            Param = param;
+            PrepareParamChanged?.Invoke(this, new ParamChangeEventArgs(param));
+            return ShowDialog(showInTaskbar, buttons);
+        }
+
+        /// <summary>Shows the form as a dialog with the default buttons, with that parameter; showInTaskbar gives the
+        /// dialog a button of its own in the task bar.</summary>
+        public DialogResult ShowDialog(bool showInTaskbar, object param) => ShowDialog(showInTaskbar, param, DefaultDialogHostButton);
+
         /// <summary>Shows the form in a window of its own, without waiting for it.</summary>
         public void Show()
         {

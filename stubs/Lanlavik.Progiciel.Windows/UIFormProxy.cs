@@ -4,6 +4,7 @@
 // parameter. A form that closes is let go: the next Show makes a new one.
 using System;
 using Lanlavik.Progiciel.Windows;
+using Lanlavik.Windows.Host;
 
 namespace Lanlavik.Windows
 {
@@ -42,6 +43,25 @@ namespace Lanlavik.Windows
         public DialogResult ShowDialog(object param)
         {
             return Form.ShowDialog(param);
+        }
+
+        /// <summary>Shows the screen's form as a dialog with those buttons and gives the result it was closed with.</summary>
+        public DialogResult ShowDialog(DialogHostButton buttons)
+        {
+            return Form.ShowDialog(buttons);
+        }
+
+        /// <summary>Shows the screen's form as a dialog with that parameter (showInTaskbar: with a button of its own in the
+        /// task bar) and gives the result it was closed with.</summary>
+        public DialogResult ShowDialog(bool showInTaskbar, object param)
+        {
+            return Form.ShowDialog(showInTaskbar, param);
+        }
+
+        /// <summary>The same, with those buttons.</summary>
+        public DialogResult ShowDialog(bool showInTaskbar, object param, DialogHostButton buttons)
+        {
+            return Form.ShowDialog(showInTaskbar, param, buttons);
         }
 
         private UIForm Form

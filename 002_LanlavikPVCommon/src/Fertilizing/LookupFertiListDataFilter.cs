@@ -6,6 +6,17 @@ namespace Lanlavik.PV.Common.Fertilizing
     /// <summary>Filter of the fertilization list data of a lookup list: the kinds of lists, the ids to load, a text.</summary>
     public class LookupFertiListDataFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
+        public LookupFertiListDataFilter()
+        {
+        }
+
+        /// <summary>A filter of the loading level and information level given.</summary>
+        public LookupFertiListDataFilter(LoadingLevel loadingLevel, FertiListInfoLevel fertiListInfoLevel)
+        {
+            LoadingLevel = loadingLevel;
+            FertiListInfoLevel = fertiListInfoLevel;
+        }
+
         public List<FertiListDataKind> FertiListDataKinds { get; set; }
 
         public FertiListInfoLevel FertiListInfoLevel { get; set; }

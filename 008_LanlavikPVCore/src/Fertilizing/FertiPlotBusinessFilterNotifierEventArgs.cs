@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Lanlavik.PV.Common;
 
 namespace Lanlavik.PV.Core.Fertilizing
@@ -26,5 +28,10 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// Get or Set whether the OAD fertilizings changed
         /// </summary>
         public bool IsOADFertilizingsChanged { get; set; }
+
+        /// <summary>
+        /// Get or Set the ids of the ferti plots concerned
+        /// </summary>
+        public List<Guid> Ids { get; set; }
     }
 }

@@ -313,7 +313,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                         // Each violation must carry a "PreviousInputFertilizerId" Guid, or the
                         // cast throws.
                         Guid previousInputFertilizerId = (Guid)customViolation.EntityRefKey["PreviousInputFertilizerId"];
-                        PreviousInputFertilizerView previousInputFertilizerView = fertiPlotView.PreviousInputDescription.PreviousInputFertilizers.FirstOrDefault(item => item.ID == previousInputFertilizerId);
+                        PreviousInputFertilizerView previousInputFertilizerView = fertiPlotView.PreviousInputDescription.PreviousInputFertilizers.FirstOrDefault(item => item.PreviousInputFertilizerId == previousInputFertilizerId);
                         if (previousInputFertilizerView == null)
                             continue;
 

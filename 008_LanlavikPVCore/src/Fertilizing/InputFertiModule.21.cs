@@ -157,7 +157,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 if (CurrentItems.CurrentItem.UpdatingEntity.FertiPlotDescription.YieldUnitId != null)
                 {
                     LookupUnit unitApplyToAll = LookupUnitDataProvider.GetEntity(CurrentItems.CurrentItem.UpdatingEntity.FertiPlotDescription.YieldUnitId.Value);
-                    var fertiListDataApplyToAllFilter = new LookupFertiListDataFilter(LoadingLevel.Entity, FertiListInfoLevels.None)
+                    var fertiListDataApplyToAllFilter = new LookupFertiListDataFilter(LoadingLevel.Entity, FertiListInfoLevel.None)
                     {
                         FertiListDataKinds = new List<FertiListDataKind>() { FertiListDataKind.MeadowFarmingMode }
                     };

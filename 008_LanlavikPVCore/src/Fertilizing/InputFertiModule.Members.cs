@@ -268,6 +268,8 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         public LookupSoilAnalysisDataProvider LookupSoilAnalysisDataProvider => InstanceFor<LookupSoilAnalysisDataProvider>();
 
+        public LookupVarietyOutletDataProvider LookupVarietyOutletDataProvider => InstanceFor<LookupVarietyOutletDataProvider>();
+
         public LookupHarvestYearDataProvider LookupHarvestYearDataProvider => InstanceFor<LookupHarvestYearDataProvider>();
 
         public Lanlavik.PV.Core.Supply.LookupSupplyDataProvider LookupSupplyDataProvider => InstanceFor<Lanlavik.PV.Core.Supply.LookupSupplyDataProvider>();

@@ -435,5 +435,27 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
             }
         }
         #endregion
+
+        /// <summary>Opens an edit of the result when none is open (the module edits it within the plot's edit).</summary>
+        public void CustomBeginEdit()
+        {
+            if (!this.IsEditing)
+            {
+                BeginEdit();
+            }
+        }
+
+        /// <summary>The right on the inclusive dose before the crop's intakes: read-write under a main formula of inclusive
+        /// dose, none otherwise.</summary>
+        [Lanlavik.Data.DependOn("MainFormulaCode")]
+        public Lanlavik.Rights.RightType InclusiveDoseBeforeIntakeCropRightType
+        {
+            get
+            {
+                return Lanlavik.PV.Core.Fertilizing.FertiMethodRule.IsInclusiveDoseMainFormula(MainFormulaCode)
+                    ? Lanlavik.Rights.RightType.IsReadWrite
+                    : Lanlavik.Rights.RightType.None;
+            }
+        }
     }
 }

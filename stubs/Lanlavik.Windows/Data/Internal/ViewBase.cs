@@ -119,6 +119,28 @@ namespace Lanlavik.Windows.Data.Internal
             listProperty.CreateViewFromEntity((TView)(object)this, value);
         }
 
+        /// <summary>Puts the values of the entity given in place of those of the view's entity (its public read-write
+        /// properties); unless <paramref name="silent"/> an edit is opened first. The child views are made again from the
+        /// new values on their next read, and every property is announced again.</summary>
+        public void SetValues(TEntity values, bool silent)
+        {
+            if (values == null)
+                throw new ArgumentNullException(nameof(values));
+            if (!silent)
+                BeginEdit();
+            TEntity target = UpdatingEntity;
+            if (target == null)
+                throw new InvalidOperationException("The view has no entity to set the values on.");
+            foreach (PropertyInfo property in typeof(TEntity).GetProperties(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(target, property.GetValue(values));
+            }
+            foreach (string key in ViewValues.Where(pair => pair.Value is IListView || pair.Value is IView).Select(pair => pair.Key).ToList())
+                ViewValues.Remove(key);
+            Refresh();
+        }
+
         /// <summary>Sets the value on the entity as it stands, opening no edit.</summary>
         public void SetValueWithoutEdit<T>(IInputPropertyDescriptor<T> property, T value)
         {
