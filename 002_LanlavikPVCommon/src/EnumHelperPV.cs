@@ -19,6 +19,18 @@ namespace Lanlavik.PV.Common
             return field?.GetCustomAttribute<TAttribute>();
         }
 
+        /// <summary>Whether the enum member is subject to a function's right (<see cref="EnumRightAttribute"/>).</summary>
+        public static bool HasEnumRightAttribute(Enum value)
+        {
+            return GetAttribute<EnumRightAttribute>(value) != null;
+        }
+
+        /// <summary>The number of the function whose right the enum member is subject to; 0 when it is subject to none.</summary>
+        public static int RightAttributeValueOf(Enum value)
+        {
+            return GetAttribute<EnumRightAttribute>(value)?.Function ?? 0;
+        }
+
         /// <summary>The member of the enum whose data value or name is the text; null when none is.</summary>
         public static object GetValueOfEnum(Type enumType, string value)
         {

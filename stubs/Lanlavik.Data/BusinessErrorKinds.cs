@@ -34,6 +34,9 @@ namespace Lanlavik.Data
         public static class Message
         {
             public const int MessageVoid = 6000;
+
+            /// <summary>A call to a web service failed (no token or key, an error answer, a network failure).</summary>
+            public const int SendMessageWSError = 6001;
         }
 
         public static class EntityRef

@@ -27,6 +27,12 @@ namespace Lanlavik.Diagnostics
             System.Diagnostics.Trace.Write(message, level.ToString());
         }
 
+        /// <summary>Writes an exception as an error.</summary>
+        public static void Write(Exception exception)
+        {
+            Write(exception, TraceLevel.Error);
+        }
+
         public static void Write(Exception exception, TraceLevel level)
         {
             WriteLine(exception?.ToString(), level);

@@ -52,6 +52,8 @@ namespace Lanlavik
             // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
             Arithmetic = Nearest,
+            /// <summary>The action supply view's name of the usual rounding: half away from zero.</summary>
+            Half = Nearest,
             ToNearest = Nearest,
             Round = Nearest
     }

@@ -11,5 +11,11 @@ namespace Lanlavik.PV.Common.Action
 
         /// <summary>Harvest finalities of the Spanish field notebook (PV.ActionHarvestFinality).</summary>
         public List<short> FinalityIds { get; set; }
+
+        /// <summary>A deep copy with its shares on the plots, for the untouched copy of an action.</summary>
+        public object Clone()
+        {
+            return Lanlavik.Data.CloneableManager.DeepCopy(this);
+        }
     }
 }

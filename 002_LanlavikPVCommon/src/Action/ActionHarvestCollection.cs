@@ -4,5 +4,14 @@ namespace Lanlavik.PV.Common.Action
 {
     public class ActionHarvestCollection : List<ActionHarvest>
     {
+        public ActionHarvestCollection()
+        {
+        }
+
+        /// <summary>A collection holding the given items.</summary>
+        public ActionHarvestCollection(IEnumerable<ActionHarvest> items)
+            : base(items)
+        {
+        }
     }
 }

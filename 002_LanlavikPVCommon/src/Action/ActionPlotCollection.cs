@@ -4,5 +4,14 @@ namespace Lanlavik.PV.Common.Action
 {
     public class ActionPlotCollection : List<ActionPlot>
     {
+        public ActionPlotCollection()
+        {
+        }
+
+        /// <summary>A collection holding the given items.</summary>
+        public ActionPlotCollection(IEnumerable<ActionPlot> items)
+            : base(items)
+        {
+        }
     }
 }

@@ -4,5 +4,14 @@ namespace Lanlavik.PV.Common.Action
 {
     public class ActionSupplyCollection : List<ActionSupply>
     {
+        public ActionSupplyCollection()
+        {
+        }
+
+        /// <summary>A collection holding the given items.</summary>
+        public ActionSupplyCollection(IEnumerable<ActionSupply> items)
+            : base(items)
+        {
+        }
     }
 }

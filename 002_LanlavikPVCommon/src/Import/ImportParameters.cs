@@ -13,5 +13,8 @@ namespace Lanlavik.PV.Common.Import
 
         /// <summary>The imported concepts; the first one is the main concept, whose variables the file's columns fill.</summary>
         public List<ImportConcept> ImportConcepts { get; set; }
+
+        /// <summary>The intra-plot options shown by the wizard.</summary>
+        public VisualImportOption VisualImportOpt { get; set; }
     }
 }

@@ -6,5 +6,8 @@ namespace Lanlavik.PV.Common.Import
     public class LookupAssociableConceptFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
         public Guid ImportId { get; set; }
+
+        /// <summary>The concepts shown among those loaded (null: all of them; empty: none).</summary>
+        public System.Collections.Generic.HashSet<int> IdsToDisplay { get; set; }
     }
 }

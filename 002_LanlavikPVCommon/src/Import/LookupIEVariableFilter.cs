@@ -10,5 +10,8 @@ namespace Lanlavik.PV.Common.Import
         public Guid ConceptKeyId { get; set; }
 
         public Guid IEId { get; set; }
+
+        /// <summary>The keys of the variables already used by the import concept, left out of the list.</summary>
+        public System.Collections.Generic.List<Lanlavik.Data.EntityKey> UsedVariableIds { get; set; }
     }
 }

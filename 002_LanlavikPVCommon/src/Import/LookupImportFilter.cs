@@ -6,5 +6,8 @@ namespace Lanlavik.PV.Common.Import
         public Concept ConceptId { get; set; }
 
         public bool ApplyRights { get; set; }
+
+        /// <summary>The file extension the imports must read, with its leading dot (".csv"; null: every format).</summary>
+        public string Extension { get; set; }
     }
 }

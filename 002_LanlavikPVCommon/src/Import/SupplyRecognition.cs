@@ -18,7 +18,11 @@ namespace Lanlavik.PV.Common.Import
 
         public int SupplyCategory { get; set; }
 
-        public int SupplyKind { get; set; }
+        /// <summary>The category as the wizard chooses it (derived from the supply kind; None: not chosen).</summary>
+        public Lanlavik.PV.Common.Supply.SupplyCategories SupplyCategoryEnum { get; set; }
+
+        /// <summary>The supply kind (null: not read).</summary>
+        public int? SupplyKind { get; set; }
 
         public Guid? UnitId { get; set; }
 

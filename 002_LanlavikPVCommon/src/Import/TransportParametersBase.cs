@@ -13,6 +13,9 @@ namespace Lanlavik.PV.Common.Import
 
         public TransportKind TransportKind { get; set; }
 
+        /// <summary>How the flow is cut.</summary>
+        public FlowCutKind FlowCutKind { get; set; }
+
         /// <summary>Folder settings: for remote transports, FilePath is the remote folder.</summary>
         public FileTransportParameters FileTransportParameters { get; set; }
 

@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Common.Supply
 
         public HashSet<Guid> IdsToLoad { get; set; }
 
-        public List<Guid> SelectedKeys { get; set; }
+        public HashSet<Guid> SelectedKeys { get; set; }
 
         public Guid? FarmGroupId { get; set; }
 

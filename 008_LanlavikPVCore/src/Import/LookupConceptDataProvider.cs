@@ -7,6 +7,7 @@ using Lanlavik.PV.Common.DataProvider;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
 using Lanlavik.ComponentModel;
+using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Import
 {

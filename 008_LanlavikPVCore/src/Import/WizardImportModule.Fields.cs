@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Import;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.Wizard;
 using Lanlavik.Windows.Input;
 
 namespace Lanlavik.PV.Core.Import
@@ -64,6 +65,15 @@ namespace Lanlavik.PV.Core.Import
 		/// The command that replaces the create item of the lookups by an empty item, made once
 		/// </summary>
 		private DelegateCommand _replaceCreateToEmptyItemCommand;
+
+		#endregion
+
+		#region Properties
+
+		/// <summary>
+		/// The wait step of the wizard, which runs the import in the background
+		/// </summary>
+		public WizardWaitManager WizardWaitManager { get; set; }
 
 		#endregion
 	}

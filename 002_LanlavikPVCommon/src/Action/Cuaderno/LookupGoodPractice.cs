@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.Action.Cuaderno
         public string ShortName { get; set; }
 
         public GoodPracticeKind GoodPracticeKind { get; set; }
+
+        /// <summary>The label of the kind, as the lookup shows it (set on load).</summary>
+        public string GoodPracticeKindLabel { get; set; }
     }
 }

@@ -9,6 +9,7 @@ using Lanlavik;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
+using RoundKind = Lanlavik.Math.RoundKind;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;

@@ -1,3 +1,4 @@
+using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.Operation;
@@ -7,6 +8,7 @@ using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Core.List.Unit;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 using System;
 using System.Linq;
 

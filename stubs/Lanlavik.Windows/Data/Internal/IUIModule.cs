@@ -20,6 +20,13 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The module's object of T's own description (as the InstanceFor&lt;T&gt;() extension gives it), asked by a
         /// view of its Module.</summary>
         T InstanceFor<T>() where T : class => this.InstanceFor(UIModuleBase<object>.DefaultDescription<T>());
+        /// <summary>The module's data provider of that type (of its own description, as <see cref="InstanceFor{T}()"/>
+        /// gives it).</summary>
+        object GetDataProvider(System.Type dataProviderType)
+        {
+            System.Reflection.MethodInfo instanceFor = typeof(IUIModule).GetMethod(nameof(InstanceFor), System.Type.EmptyTypes);
+            return instanceFor.MakeGenericMethod(dataProviderType).Invoke(this, null);
+        }
         /// <summary>Keeps the violations of a result for display; true when it holds no error.</summary>
         bool CheckBusinessResult(Lanlavik.Data.BusinessResult businessResult);
     }

@@ -1,6 +1,7 @@
 namespace Lanlavik.PV.Core.Action.HarvestMovement.InputHarvestMovement
 {
     using Lanlavik.ComponentModel;
+    using Lanlavik.Data;
     using Lanlavik.PV.Common.Action;
     using Lanlavik.PV.Common.Characteristic;
     using Lanlavik.PV.Common.List;

@@ -17,6 +17,7 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public BotanicalSpeciesCuadernoInfo CuadernoInfo { get; set; }
 
-        public Guid? UnitId { get; set; }
+        /// <summary>The unit of the species: the domain's preferred one, else the referential one (always set).</summary>
+        public Guid UnitId { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.List.Operation
     {
         public bool ApplyRights { get; set; }
 
-        public OperationInfoLevel OperationInfoLevels { get; set; }
+        public OperationInfoLevels OperationInfoLevels { get; set; }
 
         public int? SupportKindId { get; set; }
 

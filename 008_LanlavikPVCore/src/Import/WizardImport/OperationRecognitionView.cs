@@ -1,0 +1,130 @@
+using System;
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Import;
+using Lanlavik.Windows.Data.PropertyDescription;
+
+namespace Lanlavik.PV.Core.Import.WizardImport
+{
+	public class OperationRecognitionView : RecognitionBaseView<OperationRecognition>
+	{
+		#region Constructeur
+
+		static OperationRecognitionView()
+		{
+			BusinessIdProperty.Changed += BusinessIdProperty_Changed;
+		}
+
+		#endregion
+
+		/// <summary>
+		/// Modification de la propriété BusinessId : la ligne dont l'élément est choisi est reconnue, sinon non reconnue
+		/// </summary>
+		static void BusinessIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<OperationRecognition, OperationRecognitionView, Guid?> e)
+		{
+			OperationRecognitionView view = e.EntityView;
+			view.BeginEdit();
+			if (e.CurrentValue.HasValue && e.CurrentValue.Value != Guid.Empty)
+			{
+				view.State = RecognitionState.Recognized;
+			}
+			else
+			{
+				view.State = RecognitionState.NotRecognized;
+			}
+		}
+
+		#region BusinessId
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public Guid? BusinessId
+		{
+			get
+			{
+				return GetValue(BusinessIdProperty);
+			}
+			set
+			{
+				SetValue(BusinessIdProperty, value);
+			}
+		}
+
+		#endregion
+		#region Code
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public string Code
+		{
+			get
+			{
+				return GetValue(CodeProperty);
+			}
+			set
+			{
+				SetValue(CodeProperty, value);
+			}
+		}
+
+		#endregion
+		#region Name
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public string Name
+		{
+			get
+			{
+				return GetValue(NameProperty);
+			}
+			set
+			{
+				SetValue(NameProperty, value);
+			}
+		}
+
+		#endregion
+
+		#region Static elements
+
+		#region OperationRecognitionViewInstance
+
+		/// <summary>
+		/// Propriété statique de l'entité actuellement instanciée
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityInstanceProperty<OperationRecognition, OperationRecognitionView> OperationRecognitionViewInstance
+			= new EntityInstanceProperty<OperationRecognition, OperationRecognitionView>();
+
+		#endregion
+		#region BusinessId
+
+		/// <summary>
+		/// Propriété statique représentant la propriété BusinessId
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<OperationRecognition, OperationRecognitionView, Guid?> BusinessIdProperty
+			= new EntityValueProperty<OperationRecognition, OperationRecognitionView, Guid?>("BusinessId");
+
+		#endregion
+		#region Code
+
+		/// <summary>
+		/// Propriété statique représentant la propriété Code
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<OperationRecognition, OperationRecognitionView, string> CodeProperty
+			= new EntityValueProperty<OperationRecognition, OperationRecognitionView, string>("Code");
+
+		#endregion
+		#region Name
+
+		/// <summary>
+		/// Propriété statique représentant la propriété Name
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<OperationRecognition, OperationRecognitionView, string> NameProperty
+			= new EntityValueProperty<OperationRecognition, OperationRecognitionView, string>("Name");
+
+		#endregion
+
+		#endregion
+	}
+}
