@@ -10,15 +10,6 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.List.Target
 {
-    #region WPF EventArgs definition
-	public class TargetDataChangedNotifierEventArgs : DataChangedNotifierEventArgs
-    {
-        public TargetDataChangedNotifierEventArgs()
-            : base()
-        { }
-    }
-    #endregion WPF EventArgs definition
-
 	/// <summary>
 	/// WPF window call by InputTarget buildingBlock.
 	///	Input Target entity. 
