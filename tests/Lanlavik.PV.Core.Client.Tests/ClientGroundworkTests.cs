@@ -81,7 +81,7 @@ public class ClientGroundworkTests
         Assert.Equal(samePlot, Assert.Single(synthesis.UnchangedPlots).PlotId);
         PlotDataResult missing = Assert.Single(synthesis.PlotsWithErrors);
         Assert.Equal(missingPlot, missing.PlotId);
-        Assert.Equal(BiomassErrorCode.PlotNotFoundInResult, missing.ErrorCode.Code);
+        Assert.Equal(BiomassErrorCode.PlotNotFoundInResult, missing.ErrorCode.Error);
         Assert.Equal(1, synthesis.PlotsUpdatedWinterEntry);
         Assert.Equal(1, synthesis.PlotsUpdatedWinterExit);
     }

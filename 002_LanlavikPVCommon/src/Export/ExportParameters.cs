@@ -11,5 +11,14 @@ namespace Lanlavik.PV.Common.Export
 
         /// <summary>The exported concepts, in their order, each with its variables.</summary>
         public List<ExportConcept> ExportConcepts { get; set; }
+
+        /// <summary>The concept the export was opened on (the selection it was started from).</summary>
+        public Concept SelectedConcept { get; set; }
+
+        /// <summary>The farms the export covers.</summary>
+        public List<FarmInfoExport> FarmExports { get; set; }
+
+        /// <summary>The third the export is sent to, when the settings ask for one.</summary>
+        public FarmInfoExport RecipientThird { get; set; }
     }
 }

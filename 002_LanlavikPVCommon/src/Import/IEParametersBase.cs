@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Lanlavik.PV.Common.Right.InstanceRight;
 
 namespace Lanlavik.PV.Common.Import
@@ -47,5 +48,8 @@ namespace Lanlavik.PV.Common.Import
 
         /// <summary>True when the run starts by itself (from a task) instead of through the wizard.</summary>
         public bool IsAutoLaunch { get; set; }
+
+        /// <summary>The logs of the task's runs, loaded when the log tab is first shown (null until then).</summary>
+        public List<TaskPVLog> TaskPVLogs { get; set; }
     }
 }

@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Karnott
 
         public string Login { get; set; }
 
+        /// <summary>The password typed at sign-in, sent to the Karnott sign-in for the token; it is not stored.</summary>
+        public string Password { get; set; }
+
         public string Token { get; set; }
     }
 }

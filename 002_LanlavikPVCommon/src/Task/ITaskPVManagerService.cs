@@ -26,6 +26,24 @@ namespace Lanlavik.PV.Common.Task
 
         BusinessResult<TaskPV> GetTaskPV(Guid taskPVId);
 
+        BusinessResult<Guid> GetLastExecuteTaskId(TaskPVKind taskPVKind);
+
+        BusinessResult<Guid> AddTaskPVInstance(TaskPVInstance taskPVInstance);
+
+        BusinessResult<Guid> GetDomainTaskId(TaskPVKind taskPVKind);
+
+        BusinessResult<Guid> GetLanlavikDomainTaskId(TaskPVKind taskPVKind);
+
+        BusinessResult<List<Lanlavik.PV.Common.Import.TaskPVLog>> LoadTaskPVLogs(Guid taskPVId, ConnectBase connect = null);
+
+        BusinessResult<List<Guid>> LoadTaskPVLogIds(Guid taskPVId);
+
+        BusinessResult<Guid> AddTaskInQueue(int domainId, TaskPVInstance taskPVInstance, string dataSetLabel);
+
+        BusinessResult<Guid> AddTaskInQueue(int domainId, TaskPVInstance taskPVInstance, string dataSetLabel, TaskPriority taskPriority);
+
+        BusinessResult<int> KillSyncTask(bool onlyUser);
+
         /// <summary>Sets the status of a queued task.</summary>
         BusinessResult UpdateQueueTaskStatus(Guid queueTaskId, QueueTaskStatus status);
 

@@ -145,7 +145,7 @@ namespace Lanlavik.PV.Core.SIEX {
 
       // In the DEBUG runtime environment the access token is read and passed along. Otherwise no
       // token is passed.
-      var isDebug = PVWebPageHelper.GetRuntimeEnvironment().Equals("DEBUG");
+      var isDebug = PVWebPageHelper.GetRuntimeEnvironment(false).Equals("DEBUG");
 
       var aPVWebPageHelper = new PVWebPageHelper(null);
 

@@ -10,7 +10,7 @@ using Lanlavik.Progiciel.Data.Treatment;
 
 namespace Lanlavik.Progiciel.Task
 {
-    public class TaskManagerService
+    public class TaskManagerService : ITaskManagerService
     {
         private static readonly ConcurrentDictionary<Guid, (QueueTaskStatus Status, string Cause)> _statuses = new ConcurrentDictionary<Guid, (QueueTaskStatus, string)>();
         private static readonly ConcurrentDictionary<Guid, (string Comment, TreatmentState State)> _reports = new ConcurrentDictionary<Guid, (string, TreatmentState)>();

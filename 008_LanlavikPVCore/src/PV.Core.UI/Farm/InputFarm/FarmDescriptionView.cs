@@ -17,8 +17,6 @@ using Lanlavik.Windows.Controls;
 
 using Lanlavik.PV.Common.Right;
 
-using Lanlavik.Windows.DialogBox;
-
 using System.Windows;
 
 using Lanlavik.Windows.Rights;

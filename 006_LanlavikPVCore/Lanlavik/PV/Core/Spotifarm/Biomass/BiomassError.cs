@@ -5,10 +5,10 @@ namespace Lanlavik.PV.Core.Spotifarm.Biomass
     {
         public BiomassError(BiomassErrorCode code)
         {
-            Code = code;
+            Error = code;
         }
 
-        public BiomassErrorCode Code { get; }
+        public BiomassErrorCode Error { get; }
 
         public static implicit operator BiomassError(BiomassErrorCode code)
         {
