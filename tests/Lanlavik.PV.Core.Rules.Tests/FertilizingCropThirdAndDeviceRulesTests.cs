@@ -235,7 +235,7 @@ public class FertilizingCropThirdAndDeviceRulesTests
         var result = SpotifarmBiomassMapper.MapToSpotifarmData(new[] { answered, silent }, responses);
 
         Assert.Equal((0.6m, 1.4m, true), (result[0].WinterEntryWeight.Value, result[0].WinterExitWeight.Value, result[0].CanBeUpdated));
-        Assert.Equal(BiomassErrorCode.NoResponseFromAPI, result[1].Error.Code);
+        Assert.Equal(BiomassErrorCode.NoResponseFromAPI, result[1].Error.Error);
         Assert.False(result[1].CanBeUpdated);
     }
 
