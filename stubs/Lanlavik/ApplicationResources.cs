@@ -30,7 +30,8 @@ namespace Lanlavik
 
         public string GetString(string key, params object[] args)
         {
-            string text = GetString(key);
+            // Called through the base: in this class the params overload itself would be chosen for GetString(key).
+            string text = ((Lanlavik.Resources.ResourceHelper)this).GetString(key);
             if (args == null || args.Length == 0 || text == null)
                 return text;
 
