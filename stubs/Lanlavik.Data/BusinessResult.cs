@@ -10,7 +10,7 @@ namespace Lanlavik.Data
     public class BusinessResult : IBusinessResult
     {
         /// <summary>Violations on the result itself.</summary>
-        public BusinessViolationCollection Violations { get; } = new BusinessViolationCollection();
+        public BusinessViolationCollection Violations { get; set; } = new BusinessViolationCollection();
 
         /// <summary>Violations set on entities and their properties.</summary>
         public EntityRefCollection EntitiesRef { get; } = new EntityRefCollection();
@@ -181,6 +181,33 @@ namespace Lanlavik.Data
             BusinessViolation violation = violations.Add(errorKind, BusinessViolationLevel.Warning, message);
             violation.MessageArgs = args ?? Array.Empty<object>();
             return violation;
+        }
+
+        /// <summary>Adds a warning of that kind and message on what <paramref name="expression"/> names (the overload above,
+        /// its arguments named definitionID, message and expression by the plot screen).</summary>
+        public BusinessViolation AddWarning<T>(int definitionID, string message, Expression<Func<T>> expression)
+        {
+            return AddWarning(expression, definitionID, message);
+        }
+
+        /// <summary>
+        /// The values of that key (an id of the entity, "Id") of the entities that hold a violation of that error kind
+        /// (on themselves, their properties or their child entities).
+        /// </summary>
+        public IEnumerable<Guid> GetViolationEntityIds(int errorKind, string keyName)
+        {
+            return EntitiesRef.Where(entityRef => entityRef.AllViolations().Any(violation => violation.ErrorKind == errorKind)
+                                                  && entityRef.IdEntity.TryGetValue(keyName, out object id) && id is Guid)
+                              .Select(entityRef => (Guid)entityRef.IdEntity[keyName])
+                              .Distinct()
+                              .ToList();
+        }
+
+        /// <summary>Takes the violations of that error kind off the entities of the result (their properties and child entities too).</summary>
+        public void RemoveEntityViolations(int errorKind)
+        {
+            foreach (EntityRef entityRef in EntitiesRef)
+                entityRef.RemoveViolations(errorKind);
         }
 
         /// <summary>Adds a warning with no message on what <paramref name="member"/> names (see the overload above).</summary>

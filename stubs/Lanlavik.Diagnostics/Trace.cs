@@ -39,7 +39,7 @@ namespace Lanlavik.Diagnostics
         }
 
         /// <summary>Writes a named event with its properties.</summary>
-        public static void TrackEvent(string eventName, TraceEventParameters parameters)
+        public static void TrackEvent(string eventName, TraceEventParameters parameters = null)
         {
             string properties = parameters == null
                 ? string.Empty
@@ -48,7 +48,7 @@ namespace Lanlavik.Diagnostics
         }
 
         /// <summary>Writes a named measure (a duration, a count...) with its properties.</summary>
-        public static void TrackMetric(string metricName, double value, TraceMetricParameters parameters)
+        public static void TrackMetric(string metricName, double value, TraceMetricParameters parameters = null)
         {
             string properties = parameters == null
                 ? string.Empty

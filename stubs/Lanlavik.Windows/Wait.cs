@@ -20,6 +20,9 @@ namespace Lanlavik
         public static void DisableWaitStatus() => DefaultWaitService?.DisableWaitStatus();
 
         private readonly IWaitService _service;
+
+        /// <summary>The service that shows the wait (the default one when the wait was made).</summary>
+        public IWaitService WaitService => _service;
         private bool _started;
 
         /// <summary>A wait not started yet (see <see cref="Start"/>), on the default wait service.</summary>

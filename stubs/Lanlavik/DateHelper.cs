@@ -18,6 +18,19 @@ namespace Lanlavik
             return first.HasValue && IsLessThan(first.Value, second, comparisonType);
         }
 
+        /// <summary>Whether a date comes before another, as the overload above; both dates must be given.</summary>
+        public static bool IsLessThan(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+        {
+            return first.HasValue && second.HasValue && IsLessThan(first.Value, second.Value, comparisonType);
+        }
+
+        /// <summary>Whether two optional dates are the same to the precision asked (see <see cref="ComparesDates(DateTime?, DateTime?, DateComparisonType)"/>);
+        /// two missing dates are the same.</summary>
+        public static bool IsEqualTo(DateTime? first, DateTime? second, DateComparisonType comparisonType)
+        {
+            return ComparesDates(first, second, comparisonType) == 0;
+        }
+
         /// <summary>Whether two dates are the same, time included.</summary>
         public static bool IsEqualTo(DateTime first, DateTime second)
         {

@@ -18,6 +18,10 @@ namespace Lanlavik
         public static bool IsGreaterThan(this DateTime value, DateTime? other, DateComparisonType comparisonType)
             => NullableDateTimeExtensions.IsGreaterThan(value, other, comparisonType);
 
+        /// <summary>True when the date equals the other one to the precision asked.</summary>
+        public static bool IsEqualTo(this DateTime value, DateTime other, DateComparisonType comparisonType)
+            => DateHelper.ComparesDates(value, other, comparisonType) == 0;
+
         /// <summary>True when the date equals the other one to the default precision (date and time of day).</summary>
         public static bool IsEqualTo(this DateTime value, DateTime? other) => NullableDateTimeExtensions.IsEqualTo(value, other);
     }

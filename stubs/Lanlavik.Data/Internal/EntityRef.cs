@@ -54,6 +54,33 @@ namespace Lanlavik.Data.Internal
             return violation;
         }
 
+        /// <summary>
+        /// The violations of that error kind of the entity, its properties and their child entities; clearing the selection
+        /// takes them off the entity.
+        /// </summary>
+        public BusinessViolationSelection AllViolations(int errorKind)
+        {
+            return new BusinessViolationSelection(AllViolations().Where(violation => violation.ErrorKind == errorKind), RemoveViolation);
+        }
+
+        /// <summary>Takes the violations of that error kind off the entity, its properties and their child entities.</summary>
+        public void RemoveViolations(int errorKind)
+        {
+            AllViolations(errorKind).Clear();
+        }
+
+        /// <summary>Takes the violation off the entity, its properties and their child entities.</summary>
+        private void RemoveViolation(BusinessViolation violation)
+        {
+            Violations.Remove(violation);
+            foreach (PropertyRef property in PropertiesRef)
+            {
+                property.Violations.Remove(violation);
+                foreach (EntityRef child in property.EntityChildRef)
+                    child.RemoveViolation(violation);
+            }
+        }
+
         /// <summary>The violations of the entity, its properties and their child entities that are errors (no warning).</summary>
         public BusinessViolationCollection Errors() => new BusinessViolationCollection(AllViolations()).Errors();
 

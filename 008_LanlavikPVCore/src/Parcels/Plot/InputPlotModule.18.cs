@@ -2,7 +2,6 @@ using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core;
-using Lanlavik.IC.Core.Map.Representation;
 using static Lanlavik.IC.Core.Tools.ToolSelect;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.ServiceModel;

@@ -9,6 +9,7 @@ using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using static Lanlavik.PV.Core.Parcels.Plot.PlotRule;
 

@@ -30,7 +30,7 @@ using Lanlavik.Data.Internal;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
-    using InputPlotService = Lanlavik.ServiceModel.ServiceProviderHelper<IInputPlotService>;
+    using InputPlotServiceProvider = Lanlavik.ServiceModel.ServiceProviderHelper<IInputPlotService>;
 
     ///<summary>
     ///Classe de la fenêtre de saisie des parcelles
@@ -107,7 +107,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             filter.RespectThreshold = false;
 
             filter.LoadingLevel = LoadingLevel.AttributeSubProperty;
-            BusinessResult<List<Common.Parcels.Plot.Plot>> plotResults = InputPlotService.Instance.Load( filter, PlotInfoLevels.PlantedGrapes );
+            BusinessResult<List<Common.Parcels.Plot.Plot>> plotResults = InputPlotServiceProvider.Instance.Load( filter, PlotInfoLevels.PlantedGrapes );
             var plots = plotResults.Value;
             // The rootstock and claim lookups must be loaded before the grapes are attached to the
             // views, so that bindings which resolve those ids find them.
@@ -468,7 +468,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         this.CurrentItems.CurrentItem.Entity.PlotHistory.YearCode = year - 1;
                     }
 
-                    plotHistory = InputPlotService.Instance.LoadPlotHistory( this.CurrentItems.CurrentItem.Entity, out violations );
+                    plotHistory = InputPlotServiceProvider.Instance.LoadPlotHistory( this.CurrentItems.CurrentItem.Entity, out violations );
                     // If the load fails, an empty history with the same YearCode is shown instead.
                     // The flag stays invalidated so the load is tried again on the next display.
                     // The violations are cleared, so CheckBusinessResult shows no error for them.
@@ -516,7 +516,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 // The returned history is not kept here. This call only checks for business
                 // errors. The real load happens later, when the history tab becomes visible,
                 // because IsLoadHistoryInvalidated is set.
-                InputPlotService.Instance.LoadPlotHistory( this.CurrentItems.CurrentItem.Entity, out BusinessResult res );
+                InputPlotServiceProvider.Instance.LoadPlotHistory( this.CurrentItems.CurrentItem.Entity, out BusinessResult res );
 
                 if ( this.CheckBusinessResult( res ) )
                 {

@@ -14,6 +14,7 @@ using Lanlavik.PV.Common.Settings;
 using System.Windows;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Parcels;
+using Lanlavik.PV.Core.Parcels.Islet;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.HarvestYear;

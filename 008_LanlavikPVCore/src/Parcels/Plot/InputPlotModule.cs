@@ -55,7 +55,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     /// <summary>
     /// Module for editing plots.
     /// </summary>
-    [Guid("60578A12-DF04-46DC-B499-9B0D34C3A8DD")]
     public partial class InputPlotModule : PVModule<Plot, InputPlot.PlotView>, IEnvironmentInfo, IActionModal<InputPlotModule, Plot, InputPlot.PlotView>
     {
         /// <summary>

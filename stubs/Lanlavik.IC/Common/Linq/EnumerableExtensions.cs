@@ -28,6 +28,25 @@ namespace Lanlavik.IC.Common.Linq
             return Enumerable.Zip(first, second, (a, b) => new KeyValuePair<string, string>(a, b));
         }
 
+        /// <summary>The position of the first item that matches (-1 when none does).</summary>
+        public static int FindIndex<T>(this IList<T> items, System.Predicate<T> match)
+        {
+            for (int index = 0; index < items.Count; index++)
+            {
+                if (match(items[index]))
+                    return index;
+            }
+            return -1;
+        }
+
+        /// <summary>Whether both lists hold the same items in the same order (two missing lists are the same).</summary>
+        public static bool Compare<T>(this IList<T> first, IList<T> second)
+        {
+            if (first == null || second == null)
+                return first == null && second == null;
+            return first.SequenceEqual(second);
+        }
+
         /// <summary>The items in blocks of the given size, in order (the last block holds what is left).</summary>
         public static IEnumerable<IEnumerable<T>> Batch<T>(this IEnumerable<T> items, int size)
         {

@@ -112,6 +112,23 @@ namespace Lanlavik.Windows.Data.Internal
             property.CreateViewFromEntity((TView)(object)this, value);
         }
 
+        /// <summary>Sets the value of a value property on the entity as it stands, opening no edit (the overload below, its
+        /// view named).</summary>
+        public void SetValueWithoutEdit<TView, TValue>(ValuePropertyDescriptor<TEntity, TView, TValue> property, TValue value)
+        {
+            SetValueWithoutEdit<TValue>(property, value);
+        }
+
+        /// <summary>Gives the entity as it stands the list of a list property (an empty one for none), opening no edit,
+        /// and makes its list view again (the overload above, its list view named).</summary>
+        public void SetValueWithoutEdit<TView, TItemEntity, TItemView, TListView>(ListPropertyDescriptor<TEntity, TView, TItemEntity, TItemView, TListView> property, IList<TItemEntity> value)
+            where TItemEntity : class
+        {
+            if (!(property is EntityListProperty<TEntity, TView, TItemEntity, TItemView> listProperty))
+                throw new NotSupportedException("The list property " + property.GetType().FullName + " makes no list view of entities.");
+            listProperty.CreateViewFromEntity((TView)(object)this, value ?? new List<TItemEntity>());
+        }
+
         /// <summary>Sets the value on the entity as it stands, opening no edit.</summary>
         public void SetValueWithoutEdit<T>(IInputPropertyDescriptor<T> property, T value)
         {
