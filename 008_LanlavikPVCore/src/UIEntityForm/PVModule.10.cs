@@ -508,7 +508,12 @@ namespace Lanlavik.PV.Core.UIEntityForm
 		}
 
 		public event EventHandler<NeedDataRefreshedEventArgs> NeedDataRefreshed;
-		public void RefreshData(DefaultFilterSettings defaultFilter, List<LookupSheet> sheets, bool refreshModule, bool resetMapPosition, bool resetSelection)
+		/// <summary>
+		/// Asks for the data to be loaded again (by the parent module when there is one): with that default filter, on
+		/// those sheets; the module refreshed unless told otherwise, the map position and the selection kept unless told
+		/// otherwise (the callers' usual values).
+		/// </summary>
+		public void RefreshData(DefaultFilterSettings defaultFilter, List<LookupSheet> sheets, bool refreshModule = true, bool resetMapPosition = false, bool resetSelection = false)
 		{
             if (ParentModule != null)
             {

@@ -211,7 +211,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 		#endregion
 
 		#region Save
-		public bool Save(bool suppressValidateMap)
+		public bool Save(bool suppressValidateMap = false)
 		{
 			// The flag is set only for the duration of this save and is always reset afterwards,
 			// even if saving throws.

@@ -87,6 +87,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             PVMapEngine.UpdateDiagnosisLabels(MapCategorySheetView.SheetId, plots.Where(item => item.MapObjectId != Guid.Empty).Select(item => new KeyValuePair<Guid, Diagnosis>(item.MapObjectId, null)));
         }
 
+        /// <summary>Runs the diagnosis the module shows (<see cref="CurrentDiagnosis"/>) in that context.</summary>
+        public void RunDiagnosis(DiagnosisContext diagnosisContext)
+        {
+            RunDiagnosis(diagnosisContext, CurrentDiagnosis);
+        }
+
         public void RunDiagnosis(DiagnosisContext context, DiagnosisKind diagnoses, bool? isProdEnvironment = null)
         {
             var isActivateDiagnostics = true;

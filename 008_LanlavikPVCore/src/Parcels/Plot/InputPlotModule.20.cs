@@ -71,6 +71,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         /// <summary>
         /// Affiche le résultat des diagnostics dans la grille
         /// </summary>
+        /// <summary>Shows the results of the diagnosis the module shows (<see cref="CurrentDiagnosis"/>) in that context.</summary>
+        private void DisplayDiagnosisBusinessResult(DiagnosisContext context)
+        {
+            DisplayDiagnosisBusinessResult(context, CurrentDiagnosis);
+        }
+
         private void DisplayDiagnosisBusinessResult(DiagnosisContext context, DiagnosisKind diagnoses, bool isFromLoadActionData = false)
         {
             // Diagnostics

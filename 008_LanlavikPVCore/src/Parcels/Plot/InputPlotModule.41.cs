@@ -66,7 +66,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             ComputeActionCosts();
         }
 
-        public Lanlavik.Windows.DialogResult ActionModalExecute(ActionModes actionMode, ActionModalHelper<InputPlotModule, Common.Parcels.Plot.Plot, PlotView> actionModalHelper, OperationKinds operationKinds, Common.Action.Action duplicatedAction)
+        public Lanlavik.Windows.DialogResult ActionModalExecute(ActionModes actionMode, ActionModalHelper<InputPlotModule, Common.Parcels.Plot.Plot, PlotView> actionModalHelper, OperationKinds operationKinds, Common.Action.Action duplicatedAction = null)
         {
             // The modal parameters must be set on the helper before Execute opens the dialog.
             actionModalHelper.ActionModalParameter = PrepareActionModal(actionMode, operationKinds, duplicatedAction);

@@ -492,5 +492,211 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             e.Params.InterPlantingCropOnly = true;
         }
         #endregion
+
+        #region Notifications of the lookups' footers and of the other screens
+
+        /// <summary>
+        /// The soil analysis lookup's footer: a soil analysis may be added from the plot with the creation right on soil
+        /// analyses, for the farm group of the current plot (of the default filter without one); the one added becomes the
+        /// current plot's.
+        /// </summary>
+        private void InputPlotModule_Notified(object sender, SoilAnalysisFooterNotifierEventArgs e)
+        {
+            if (e == null || e.NotifierLevel == FooterNotifierLevel.None)
+                return;
+
+            switch (e.NotifierLevel)
+            {
+                case FooterNotifierLevel.AddCommandVisibility:
+                    e.CanExecute = FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, FunctionKeys.SOIL_ANALYSIS);
+                    break;
+
+                case FooterNotifierLevel.AddCommandAccess:
+                    e.FarmGroupId = GetFooterFarmGroupId();
+                    e.IsAddedFromPlot = true;
+                    break;
+
+                case FooterNotifierLevel.EntityAdded:
+                    if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotDescription != null)
+                    {
+                        CurrentItems.CurrentItem.PlotDescription.BeginEdit();
+                        CurrentItems.CurrentItem.PlotDescription.SoilAnalysisId = e.AddedEntityId;
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The leaf analysis lookup's footer: added from the plot with the creation right "238" (as the grouped plot screen
+        /// gives it), for the current plot's farm group; the one added becomes the current plot's.
+        /// </summary>
+        private void AddLeafAnalysisFooter_Notified(object sender, LeafAnalysisFooterNotifierEventArgs e)
+        {
+            if (e == null || e.NotifierLevel == FooterNotifierLevel.None)
+                return;
+
+            switch (e.NotifierLevel)
+            {
+                case FooterNotifierLevel.AddCommandVisibility:
+                    e.CanExecute = FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "238");
+                    break;
+
+                case FooterNotifierLevel.AddCommandAccess:
+                    e.FarmGroupId = GetFooterFarmGroupId();
+                    e.IsAddedFromPlot = true;
+                    break;
+
+                case FooterNotifierLevel.EntityAdded:
+                    if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotPtAnalysis != null)
+                    {
+                        CurrentItems.CurrentItem.PlotPtAnalysis.BeginEdit();
+                        CurrentItems.CurrentItem.PlotPtAnalysis.LeafAnalysisId = e.AddedEntityId;
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The irrigation water analysis lookup's footer: added from the plot with the creation right "238" (as the grouped
+        /// plot screen gives it), for the current plot's farm group; the one added becomes the current plot's.
+        /// </summary>
+        private void InputPlotModule_Notified(object sender, IrrigationWaterAnalysisFooterNotifierEventArgs e)
+        {
+            if (e == null || e.NotifierLevel == FooterNotifierLevel.None)
+                return;
+
+            switch (e.NotifierLevel)
+            {
+                case FooterNotifierLevel.AddCommandVisibility:
+                    e.CanExecute = FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "238");
+                    break;
+
+                case FooterNotifierLevel.AddCommandAccess:
+                    e.FarmGroupId = GetFooterFarmGroupId();
+                    e.IsAddedFromPlot = true;
+                    break;
+
+                case FooterNotifierLevel.EntityAdded:
+                    if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotPtAnalysis != null)
+                    {
+                        CurrentItems.CurrentItem.PlotPtAnalysis.BeginEdit();
+                        CurrentItems.CurrentItem.PlotPtAnalysis.IrrigationWaterAnalysisId = e.AddedEntityId;
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The unit lookups' footer: a unit may be added; the one added goes to the unit field whose lookup was opening
+        /// (the yield or the residue yield unit of the current plot's crop).
+        /// </summary>
+        private void InputPlotModule_Notified(object sender, UnitFooterNotifierEventArgs e)
+        {
+            if (e == null || e.NotifierLevel == FooterNotifierLevel.None)
+                return;
+
+            switch (e.NotifierLevel)
+            {
+                case FooterNotifierLevel.AddCommandVisibility:
+                    e.CanExecute = true;
+                    break;
+
+                case FooterNotifierLevel.EntityAdded:
+                    if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotCrop != null)
+                    {
+                        // The cache is dropped first, so the unit added is found.
+                        LookupUnitDataProvider.Invalidate();
+                        if (LookupUnitDataProvider.GetEntity(e.AddedEntityId) != null)
+                        {
+                            if (_isYieldUnitLookupOpening)
+                            {
+                                CurrentItems.CurrentItem.PlotCrop.BeginEdit();
+                                CurrentItems.CurrentItem.PlotCrop.YieldUnitId = e.AddedEntityId;
+                            }
+                            else if (_isResidueYieldUnitLookupOpening)
+                            {
+                                CurrentItems.CurrentItem.PlotCrop.BeginEdit();
+                                CurrentItems.CurrentItem.PlotCrop.ResidueYieldUnitId = e.AddedEntityId;
+                            }
+                        }
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>The soil kind lookup's footer: the soil kind added becomes the current plot's.</summary>
+        private void InputPlotModule_Notified(object sender, SoilKindFooterNotifierEventArgs e)
+        {
+            if (e == null || e.NotifierLevel != FooterNotifierLevel.EntityAdded)
+                return;
+
+            if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotDescription != null)
+            {
+                CurrentItems.CurrentItem.PlotDescription.BeginEdit();
+                CurrentItems.CurrentItem.PlotDescription.SoilKindId = e.AddedEntityId;
+            }
+        }
+
+        /// <summary>Islets changed on another screen: the plots of the islets updated or deleted are shown again.</summary>
+        private void InputPlotModule_Notified(object sender, IsletDataChangedNotifierEventArgs e)
+        {
+            if (e == null || CurrentItems == null)
+                return;
+
+            var isletIds = new HashSet<Guid>((e.Updated ?? new List<Common.Parcels.Islet.Islet>()).Concat(e.Deleted ?? new List<Common.Parcels.Islet.Islet>()).Select(islet => islet.Id));
+            foreach (PlotView plotView in CurrentItems.Where(view => view.PlotDescription != null && view.PlotDescription.IsletId.HasValue && isletIds.Contains(view.PlotDescription.IsletId.Value)))
+            {
+                plotView.PlotDescription.Refresh();
+            }
+        }
+
+        /// <summary>Plots changed (on this screen or another): those shown here are shown again.</summary>
+        private void InputPlotModule_Notified(object sender, PlotDataChangedNotifierEventArgs e)
+        {
+            if (e == null || CurrentItems == null || e.Updated == null)
+                return;
+
+            var plotIds = new HashSet<Guid>(e.Updated.Select(plot => plot.Id));
+            foreach (PlotView plotView in CurrentItems.Where(view => plotIds.Contains(view.Id)))
+            {
+                plotView.Refresh();
+            }
+        }
+
+        /// <summary>Actions changed on another screen: the plots they work on have their actions loaded again on the next save.</summary>
+        private void ActionDataChangedNotified(object sender, ActionDataChangedNotifierEventArgs e)
+        {
+            if (e == null || CurrentItems == null)
+                return;
+
+            var actions = new[] { e.Added, e.Updated, e.Deleted }.Where(list => list != null).SelectMany(list => list);
+            var plotIds = new HashSet<Guid>(actions.SelectMany(action => action.ActionPlots != null
+                ? action.ActionPlots.Select(actionPlot => actionPlot.PlotId)
+                : action.ActionDescription != null ? action.ActionDescription.InitialPlotsIds : Enumerable.Empty<Guid>()));
+            foreach (PlotView plotView in CurrentItems.Where(view => plotIds.Contains(view.Id)))
+            {
+                UpdateIsActionsNeedRefresh(plotView);
+            }
+        }
+
+        /// <summary>Planted grapes changed on another screen: the plots they belong to load them again.</summary>
+        private void PlantedGrapeDataChangedNotifier_Notified(object sender, PlantedGrapeDataChangedNotifierEventArgs e)
+        {
+            if (e == null || CurrentItems == null)
+                return;
+
+            var plotIds = new HashSet<Guid>(new[] { e.Added, e.Updated, e.Deleted }.Where(list => list != null).SelectMany(list => list).Select(plantedGrape => plantedGrape.PlotId));
+            foreach (PlotView plotView in CurrentItems.Where(view => plotIds.Contains(view.Id)))
+            {
+                plotView.NeedRefreshPlantedGrapes = true;
+            }
+        }
+
+        /// <summary>The farm group an analysis added from a footer goes to: the current plot's, else the default filter's.</summary>
+        private Guid GetFooterFarmGroupId()
+        {
+            return CurrentItems.CurrentItem != null ? CurrentItems.CurrentItem.FarmGroupId : PlotFilter.DefaultFilterSettings.GetDefaultFarmGroupId();
+        }
+        #endregion
     }
 }
