@@ -34,6 +34,9 @@ namespace Lanlavik.Data
         public static class Message
         {
             public const int MessageVoid = 6000;
+
+            /// <summary>A call to a web service failed (no token or key, an error answer, a network failure).</summary>
+            public const int SendMessageWSError = 6001;
         }
 
         public static class EntityRef
@@ -56,6 +59,9 @@ namespace Lanlavik.Data
 
             /// <summary>The database could not be opened (missing, offline or not granted).</summary>
             public const int DatabaseUnavailable = 3005;
+
+            /// <summary>A statement ran past its time-out.</summary>
+            public const int Timeout = 3006;
         }
 
         /// <summary>An error of the application's own rules.</summary>

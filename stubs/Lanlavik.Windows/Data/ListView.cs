@@ -54,6 +54,31 @@ namespace Lanlavik.Windows.Data
 
         public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
 
+        /// <summary>Whether the list holds no item.</summary>
+        public bool IsEmpty => Count == 0;
+
+        /// <summary>The item whose entity has this key: a dictionary of key property names and values (a violation's
+        /// EntityRefKey), else the value of its Id; null when none has it.</summary>
+        public TView GetView(object key)
+        {
+            foreach (TView item in this)
+            {
+                object entity = item is Internal.IView view ? view.UpdatingEntityObject : (object)item;
+                if (entity == null)
+                    continue;
+                if (key is IDictionary<string, object> keys)
+                {
+                    if (keys.Count != 0 && keys.All(k => Equals(entity.GetType().GetProperty(k.Key)?.GetValue(entity), k.Value)))
+                        return item;
+                }
+                else if (Equals(entity.GetType().GetProperty("Id")?.GetValue(entity), key))
+                {
+                    return item;
+                }
+            }
+            return default(TView);
+        }
+
         /// <summary>Validates every item's view (each shows its own violations); true when all are valid.</summary>
         public bool Validate(System.Globalization.CultureInfo cultureInfo)
         {
@@ -163,6 +188,18 @@ namespace Lanlavik.Windows.Data
             IsEditing = false;
         }
 
+        /// <summary>Ends the list's edit: the edits of its items are ended (the items being added stay in the list).</summary>
+        public void EndEdit()
+        {
+            foreach (TView item in this.ToList())
+            {
+                if (item is IEditableObject editable && editable.IsEditing)
+                    editable.EndEdit();
+            }
+            _adding.Clear();
+            IsEditing = false;
+        }
+
         private readonly List<IEditableObject> _adding = new List<IEditableObject>();
 
         /// <summary>Ends the adding edit of the items added with <see cref="ListViewAddState.Adding"/>.</summary>
@@ -266,5 +303,23 @@ namespace Lanlavik.Windows.Data
         public void InitTotals() => DataTotal.InitTotals(this);
 
         public void RemoveDataTotal() => DataTotal.Clear();
+
+        /// <summary>The module the list belongs to: its owner's (the owner itself when the owner is the module).</summary>
+        public Internal.IUIModule Module => Owner as Internal.IUIModule ?? (Owner as Internal.IView)?.Module;
+
+        /// <summary>The groups of the shown items by the list's group descriptions (the WPF collection view's groups, nested by
+        /// level); null when the list has no group description.</summary>
+        public System.Collections.ObjectModel.ReadOnlyObservableCollection<object> Groups
+        {
+            get
+            {
+                if (GroupDescriptions.Count == 0)
+                    return null;
+                var view = new System.Windows.Data.ListCollectionView(Shown.Cast<object>().ToList());
+                foreach (System.ComponentModel.GroupDescription groupDescription in GroupDescriptions)
+                    view.GroupDescriptions.Add(groupDescription);
+                return view.Groups;
+            }
+        }
     }
 }

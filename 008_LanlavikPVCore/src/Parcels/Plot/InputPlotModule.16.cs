@@ -7,6 +7,7 @@ using System.Windows;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Parcels.Plot;

@@ -215,7 +215,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 // by the kind allowed for the current plot.
                 if (e.Params.AttachmentKind == AttachmentKind.None)
                 {
-                    e.Params.AttachmentKind = this.GetAllowedAttachmentKind(this.CurrentItems.CurrentItem);
+                    e.Params.AttachmentKind = GetAllowedAttachmentKind(this.CurrentItems.CurrentItem);
                 }
             }
             else

@@ -163,6 +163,26 @@ namespace Lanlavik.PV.Engine.Diagnosis
         // The plot screen's names of kinds written above: the ceiling of the fertilizing, and the number of spray passes (the
         // number of applications of a product).
         FertiCeilingDiagnosis = FertiCeiling,
-        SprayNumberOfPasses = PhytoActionApplicationMaxNumber
+        SprayNumberOfPasses = PhytoActionApplicationMaxNumber,
+        // The OAD phyto validation's kinds of its MesPhyto, Cushion, Meteus and BIO tools: no bit is left, so each names
+        // the phyto OAD diagnosis (the one the OAD validity check runs).
+        OADMesPhyto = OADPhytoDiagnosis,
+        OADCushion = OADPhytoDiagnosis,
+        OADMeteus = OADPhytoDiagnosis,
+        OADBIO = OADPhytoDiagnosis,
+        // The settings' names of the diagnoses (the client's diagnosis manager turns the diagnosis settings into kinds
+        // with them; the mobile diagnosis ties the same settings to the same kinds): the phyto checks, the
+        // specification diagnosis, the minimal dose, and the spreading days check of the fertilizing applications.
+        ApplicationMaxNumber = PhytoActionApplicationMaxNumber,
+        ApprovedDose = PhytoApprovalDose,
+        DAR = PhytoActionAdvisedApplicationPeriod,
+        Mixtures = PhytoTankMixture,
+        ReentryDelay = PhytoReentryDelay,
+        SupplyAuthorization = PhytoSupplyAuthorization,
+        ZNT = PhytoActionZnt,
+        ActiveSubstance = PhytoActiveSubstance,
+        SpecificationDisgnostics = SpecificationPlot,
+        MinimalDose = MileoMinimalDose,
+        ApplicationFertilizingOrIrrigation = ActionSchedulingFertSpreadingDaysCheck
     }
 }
