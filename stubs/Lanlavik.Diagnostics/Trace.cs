@@ -45,7 +45,7 @@ namespace Lanlavik.Diagnostics
         }
 
         /// <summary>Writes a named event with its properties.</summary>
-        public static void TrackEvent(string eventName, TraceEventParameters parameters)
+        public static void TrackEvent(string eventName, TraceEventParameters parameters = null)
         {
             string properties = parameters == null
                 ? string.Empty

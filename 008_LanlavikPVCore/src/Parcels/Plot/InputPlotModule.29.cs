@@ -440,6 +440,14 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
 		#region SpecificationRightType
 
+		/// <summary>The column headers of the specifications grid: shown while the specifications may be seen.</summary>
+		public Microsoft.Windows.Controls.DataGridHeadersVisibility SpecificationHeadersVisibility
+			=> SpecificationRightType == RightType.None ? Microsoft.Windows.Controls.DataGridHeadersVisibility.None : Microsoft.Windows.Controls.DataGridHeadersVisibility.Column;
+
+		/// <summary>The column headers of the spreading plans (SPE) grid: shown while the SPE may be seen.</summary>
+		public Microsoft.Windows.Controls.DataGridHeadersVisibility SpeHeadersVisibility
+			=> SPERightType == RightType.None ? Microsoft.Windows.Controls.DataGridHeadersVisibility.None : Microsoft.Windows.Controls.DataGridHeadersVisibility.Column;
+
 		/// <summary>
 		/// Gets the specification right type
 		/// </summary>

@@ -112,6 +112,13 @@ namespace Lanlavik.Windows.Data.Internal
             property.CreateViewFromEntity((TView)(object)this, value);
         }
 
+        /// <summary>Sets the value of a value property on the entity as it stands, opening no edit (the overload below, its
+        /// view named).</summary>
+        public void SetValueWithoutEdit<TView, TValue>(ValuePropertyDescriptor<TEntity, TView, TValue> property, TValue value)
+        {
+            SetValueWithoutEdit<TValue>(property, value);
+        }
+
         /// <summary>The same, the list property named with the type of its list view (a null list makes the list view
         /// again from the entity's list).</summary>
         public void SetValueWithoutEdit<TView, TItemEntity, TItemView, TListView>(ListPropertyDescriptor<TEntity, TView, TItemEntity, TItemView, TListView> property, IList<TItemEntity> value)
