@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.List.Burrying
             LookupBurryingModeModule.LookupEvents[BurryingModeView.NationalIdProperty].Initialize += new EventHandler<InitializeLookupModuleEventArgs<LookupBurryingModeFilter>>(InputBurryingModeModule_Initialize);
 
             // Gestion des messages de suppression d'un item
-            this.CurrentItemsProperty.DeleteRequestMessage += new EventHandler<DeleteRequestMessageEventArgs<BurryingModeView>>(CurrentItemsProperty_DeleteRequestMessage);
+            CurrentItemsProperty.DeleteRequestMessage += new EventHandler<DeleteRequestMessageEventArgs<BurryingModeView>>(CurrentItemsProperty_DeleteRequestMessage);
 
             // Ajout du code synchrone pour le champ NationalId
             BurryingModeView.NationalIdProperty.Changing += new EventHandler<UpdatablePropertyChangingEventArgs<BurryingMode, BurryingModeView, Guid?>>(NationalIdProperty_Changing);

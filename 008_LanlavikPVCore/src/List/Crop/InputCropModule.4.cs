@@ -86,13 +86,13 @@ namespace Lanlavik.PV.Core.List.Crop
                     if (CurrentItems.CurrentItem.CropExport.MeadowExports != null)
                     {
                         //faire le calcul des rendements exportés
-                        this.CalcExports(this.GetMeadowExportsFromUserData(CurrentItems.CurrentItem.CropExport), conversionRatio);
+                        this.CalcExports(GetMeadowExportsFromUserData(CurrentItems.CurrentItem.CropExport), conversionRatio);
                     }
 
                     if (CurrentItems.CurrentItem.CropExport.Residues != null)
                     {
                         //faire le calcul des rendements exportés
-                        this.CalcResidues(this.GetResiduesFromUserData(CurrentItems.CurrentItem.CropExport), conversionRatio);
+                        this.CalcResidues(GetResiduesFromUserData(CurrentItems.CurrentItem.CropExport), conversionRatio);
                     }
                 }
             }
@@ -133,7 +133,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
             // Unlike the yield unit, a residue unit change rescales only the exported straws,
             // using the same new-to-old ratio.
-            this.CalcExportedStraws(this.GetResiduesFromUserData(CurrentItems.CurrentItem.CropExport), conversionRatio);
+            this.CalcExportedStraws(GetResiduesFromUserData(CurrentItems.CurrentItem.CropExport), conversionRatio);
 
         }
 

@@ -21,8 +21,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
-using VarietyBase = Lanlavik.PV.Common.List.Variety.Variety;
-using FertilizerBase = Lanlavik.PV.Common.List.Fertilizer.Fertilizer;
 
 namespace Lanlavik.PV.Core.List.Crop {
 	/// <summary>

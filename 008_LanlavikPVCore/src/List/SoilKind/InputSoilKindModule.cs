@@ -32,7 +32,7 @@ namespace Lanlavik.PV.Core.List.SoilKind
             this.Manager.SaveExecuted += this.Manager_SaveExecuted;
             this.Manager.PreviewCommandCanExecute += this.Manager_PreviewCommandCanExecute;
 
-            this.CurrentItemsProperty.DeleteRequestMessage += this.CurrentItemsProperty_DeleteRequestMessage;
+            CurrentItemsProperty.DeleteRequestMessage += this.CurrentItemsProperty_DeleteRequestMessage;
 
             // Default values for a newly added row come from SoilKindRule, so a row added through
             // CurrentItems.Add() is already initialised before the user edits it.

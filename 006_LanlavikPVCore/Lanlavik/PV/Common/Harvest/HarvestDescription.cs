@@ -21,6 +21,6 @@ namespace Lanlavik.PV.Common.Harvest
         /// <summary>0 when not chosen.</summary>
         public int BotanicalSpeciesId { get; set; }
 
-        public Guid? ImageId { get; set; }
+        public Guid ImageId { get; set; }
     }
 }

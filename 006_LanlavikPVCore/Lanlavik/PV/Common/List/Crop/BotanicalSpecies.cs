@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public Guid UnitId { get; set; }
 
-        public Guid? ImageId { get; set; }
+        public Guid ImageId { get; set; }
 
         public int SupplyKindId { get; set; }
 

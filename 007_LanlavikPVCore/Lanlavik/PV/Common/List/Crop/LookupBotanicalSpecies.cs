@@ -17,6 +17,6 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public BotanicalSpeciesCuadernoInfo CuadernoInfo { get; set; }
 
-        public Guid? UnitId { get; set; }
+        public Guid UnitId { get; set; }
     }
 }

@@ -5,5 +5,13 @@ namespace Lanlavik.PV.Common.List.Target
 {
     public class LookupActionSupplyTargetCollection : List<LookupActionSupplyTarget>
     {
+        public LookupActionSupplyTargetCollection()
+        {
+        }
+
+        /// <summary>A collection holding the targets given.</summary>
+        public LookupActionSupplyTargetCollection(IEnumerable<LookupActionSupplyTarget> targets) : base(targets)
+        {
+        }
     }
 }
