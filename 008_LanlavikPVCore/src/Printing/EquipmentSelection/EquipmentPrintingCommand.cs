@@ -1,3 +1,4 @@
+using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Input;
