@@ -50,6 +50,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>The list holding the view (null for a view in no list).</summary>
         public IListView Owner { get; set; }
 
+        /// <summary>Whether the view is held by a list (it was not taken out of the list it was made in).</summary>
+        public bool IsOwned => Owner != null;
+
         /// <summary>Whether the view is still in use: held by its list, or in no list.</summary>
         public virtual bool IsAlive => Owner == null || ((System.Collections.IList)Owner).Contains(this);
 
@@ -107,6 +110,38 @@ namespace Lanlavik.Windows.Data.Internal
             where TItemEntity : class
         {
             property.CreateViewFromEntity((TView)(object)this, value);
+        }
+
+        /// <summary>The same, the list property named with the type of its list view (a null list makes the list view
+        /// again from the entity's list).</summary>
+        public void SetValueWithoutEdit<TView, TItemEntity, TItemView, TListView>(ListPropertyDescriptor<TEntity, TView, TItemEntity, TItemView, TListView> property, IList<TItemEntity> value)
+            where TItemEntity : class
+        {
+            if (!(property is EntityListProperty<TEntity, TView, TItemEntity, TItemView> listProperty))
+                throw new NotSupportedException("The list property " + property + " makes no list view of its entities.");
+            listProperty.CreateViewFromEntity((TView)(object)this, value);
+        }
+
+        /// <summary>Puts the values of the entity given in place of those of the view's entity (its public read-write
+        /// properties); unless <paramref name="silent"/> an edit is opened first. The child views are made again from the
+        /// new values on their next read, and every property is announced again.</summary>
+        public void SetValues(TEntity values, bool silent)
+        {
+            if (values == null)
+                throw new ArgumentNullException(nameof(values));
+            if (!silent)
+                BeginEdit();
+            TEntity target = UpdatingEntity;
+            if (target == null)
+                throw new InvalidOperationException("The view has no entity to set the values on.");
+            foreach (PropertyInfo property in typeof(TEntity).GetProperties(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(target, property.GetValue(values));
+            }
+            foreach (string key in ViewValues.Where(pair => pair.Value is IListView || pair.Value is IView).Select(pair => pair.Key).ToList())
+                ViewValues.Remove(key);
+            Refresh();
         }
 
         /// <summary>Sets the value on the entity as it stands, opening no edit.</summary>

@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Core.Map
     /// objects, loaded from the product's <see cref="PVMapObject"/>s, the selection summary the status bar shows, and the
     /// product's tool running on the map (one at a time).
     /// </summary>
-    public class PVMapEngine : INotifyPropertyChanged
+    public partial class PVMapEngine : INotifyPropertyChanged
     {
         public PVMapEngine(MapEngine engine)
         {
@@ -189,6 +189,33 @@ namespace Lanlavik.PV.Core.Map
         }
 
         /// <summary>
+        /// The diagnoses shown beside the objects of each sheet (sheet id, then object id), as the diagnosis screens gave
+        /// them by <see cref="UpdateDiagnosisLabels"/>.
+        /// </summary>
+        public Dictionary<Guid, Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>> DiagnosisLabels { get; } = new Dictionary<Guid, Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>>();
+
+        /// <summary>
+        /// Shows those diagnoses beside those objects of the sheet (object id, diagnosis); a null diagnosis takes the
+        /// object's diagnosis away.
+        /// </summary>
+        public void UpdateDiagnosisLabels(Guid sheetId, IEnumerable<KeyValuePair<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>> diagnoses)
+        {
+            if (!DiagnosisLabels.TryGetValue(sheetId, out Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis> sheetDiagnoses))
+            {
+                sheetDiagnoses = new Dictionary<Guid, Lanlavik.PV.Core.Parcels.Diagnosis>();
+                DiagnosisLabels[sheetId] = sheetDiagnoses;
+            }
+            foreach (KeyValuePair<Guid, Lanlavik.PV.Core.Parcels.Diagnosis> diagnosis in diagnoses)
+            {
+                if (diagnosis.Value != null)
+                    sheetDiagnoses[diagnosis.Key] = diagnosis.Value;
+                else
+                    sheetDiagnoses.Remove(diagnosis.Key);
+            }
+            OnPropertyChanged(nameof(DiagnosisLabels));
+        }
+
+        /// <summary>
         /// Drops the positions the user gave the labels of those objects of the sheet: the map places them again (on
         /// their geometry as it now stands).
         /// </summary>
@@ -342,6 +369,27 @@ namespace Lanlavik.PV.Core.Map
             }
         }
 
+        /// <summary>
+        /// Gives the engine the aspects of a tool of the product's (their ids are those its objects name; an aspect of an id
+        /// already given replaces it).
+        /// </summary>
+        public void AddToolAspect(IEnumerable<AspectRef> aspects)
+        {
+            foreach (AspectRef aspect in aspects)
+            {
+                Content.Aspects.Remove(aspect.Id);
+                Content.Aspects.Add(aspect);
+            }
+            OnPropertyChanged(nameof(Aspects));
+        }
+
+        /// <summary>Takes the aspects of a tool (given with <see cref="AddToolAspect"/>) out of the engine.</summary>
+        public void DeleteToolAspect(IEnumerable<Guid> aspectIds)
+        {
+            foreach (Guid aspectId in aspectIds)
+                Content.Aspects.Remove(aspectId);
+            OnPropertyChanged(nameof(Aspects));
+        }
 
         /// <summary>Takes the sheet and its objects out of the map.</summary>
         public void RemoveSheet(Guid sheetId)
@@ -370,6 +418,12 @@ namespace Lanlavik.PV.Core.Map
 
         /// <summary>Loads the objects into the sheet (added to the map when missing).</summary>
         public void LoadGeometries(Guid sheetId, IAspectProvider aspects, IImageProvider images, params GeoObject[] geoObjects)
+        {
+            AddSheet(sheetId).AddRange(geoObjects);
+        }
+
+        /// <summary>Loads the objects into the sheet (added to the map when missing).</summary>
+        public void LoadGeometries(Guid sheetId, IAspectProvider aspects, IImageProvider images, IEnumerable<GeoObject> geoObjects)
         {
             AddSheet(sheetId).AddRange(geoObjects);
         }
