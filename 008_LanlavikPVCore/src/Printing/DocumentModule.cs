@@ -6,13 +6,11 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.PV.Core.Printing
 {
-    using Document = Lanlavik.PV.Common.Printing.Document.Document;
-
     /// <summary>
     /// Binds the print document entity to its view through the common module base; no behaviour of
     /// its own.
     /// </summary>
-    public class DocumentModule : PVModule<Document, DocumentView>
+    public class DocumentModule : PVModule<Lanlavik.PV.Common.Printing.Document.Document, DocumentView>
     {
         public DocumentModule() : base()
         {

@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Core.Printing
     /// <summary>
     /// Pairs the report entity with its view through the common module base, adding nothing.
     /// </summary>
-    public class ReportModule : PVModule<Report, ReportView>
+    public class ReportModule : PVModule<Lanlavik.PV.Common.Printing.Report.Report, ReportView>
     {
         public ReportModule() : base()
         {

@@ -12,6 +12,7 @@ using Lanlavik.PV.Core.Printing.Document.InputDocument;
 using Lanlavik.PV.Core.Printing.Report;
 using Lanlavik.PV.Core.Right;
 using Lanlavik.PV.Core.UIEntityForm;
+using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;

@@ -35,6 +35,8 @@ using Lanlavik.PV.Engine.Printing;
 namespace Lanlavik.PV.Core.Printing.Group
 {
 	using Document = Lanlavik.PV.Common.Printing.Document.Document;
+	// The entity, not the namespace Lanlavik.PV.Core.Printing.StockPriceSupply the name finds first from here.
+	using StockPriceSupply = Lanlavik.PV.Common.Economic.Supply.StockPriceSupply;
 	using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
 
 	public class GrpPrintingManager
@@ -109,7 +111,7 @@ namespace Lanlavik.PV.Core.Printing.Group
 			// Asynchronous runs read printing settings at base level, interactive runs at session
 			// level.
 			_param.DocumentParameters.PrintingSettingContextLevel = (_param.IsAsync ? PVContextLevel.Base : PVContextLevel.Session);
-			UniqueFieldsUIHelper.InitCommonUniqueParameters(_param, context, loadPlot: true, loadHerdCategory: _param.PrintingAssembly == PrintingAssembly.FarmAssembly);
+			UniqueFieldsUIHelper.InitCommonUniqueParameters(_param, context, isGroupPrintingSettings: true, isFarmPrintingAssembly: _param.PrintingAssembly == PrintingAssembly.FarmAssembly);
 			// Invariant culture keeps the harvest year part of file names independent of the
 			// user's locale.
 			_harvestYearCode = _param.DocumentParameters.UniqueFieldsParameters.HarvestYear.ToString(TS.InvariantCulture);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Printing.Report;
 using Lanlavik.PV.Core.Rules;
