@@ -1,4 +1,5 @@
 using Lanlavik.Data.FormatState;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Printing;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using IP = Lanlavik.Progiciel;
-using UI = Lanlavik.Windows;
 using ICD = Lanlavik.ComponentModel;
 using ICDat = Lanlavik.Data;
 using ICDPD = Lanlavik.Windows.Data.PropertyDescription;
@@ -18,6 +17,9 @@ using PeriodKindComparisonOperations = Lanlavik.PV.Common.PeriodKind;
 
 namespace Lanlavik.PV.Core.Printing.ComparisonOperations
 {
+    // Inside the namespace: the namespace Lanlavik.PV.Core.UI would hide an alias declared outside it.
+    using UI = Lanlavik.Windows;
+
     /// <summary>
     /// Formulaire de formulaire d'impression du relevé des opérations culturales comparées
     /// </summary>

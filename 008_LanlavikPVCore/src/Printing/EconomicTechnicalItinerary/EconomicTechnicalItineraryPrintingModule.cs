@@ -10,6 +10,7 @@ using Lanlavik.PV.Engine.Printing.DalFilters;
 using System.Collections.Generic;
 using Lanlavik.Windows.Rights;
 using System.Globalization;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.Windows.Data.PropertyDescription;

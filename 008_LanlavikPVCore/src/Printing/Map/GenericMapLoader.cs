@@ -18,6 +18,8 @@ using Lanlavik.PV.Core.Map.Loading;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
+// The printed sheet of the document parameters (Common.Map.Config.Sheet names the map configuration's).
+using Sheet = Lanlavik.PV.Engine.Printing.IterationParameters.Sheet;
 using Lanlavik.ServiceModel;
 using SheetRef = Lanlavik.IC.Core.SheetRef;
 

@@ -25,6 +25,8 @@ using Lanlavik.PV.Core.UI;
 using Lanlavik.PV.Core.Analysis.SoilAnalysis;
 using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.IterationParameters;
+// The printed sheet of the document parameters (Common.Map.Config.Sheet names the map configuration's).
+using Sheet = Lanlavik.PV.Engine.Printing.IterationParameters.Sheet;
 using Lanlavik.PV.Engine.Printing.PrintingSettingsService;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
