@@ -1,6 +1,7 @@
 namespace Lanlavik.PV.Common.Economic
 {
-    public class LookupHarvestPriceKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    /// <summary>Filter of the harvest price kinds of a lookup list (their ids are shorts).</summary>
+    public class LookupHarvestPriceKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<short>
     {
     }
 }
