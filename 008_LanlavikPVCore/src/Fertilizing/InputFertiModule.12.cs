@@ -97,9 +97,10 @@ namespace Lanlavik.PV.Core.Fertilizing
                 retakedPlotIdsByActionId.Add(actionToCopy.Id, new HashSet<Guid>(fertiPlots.Select(x => x.FertiPlotDescription.PlotSupportId)));
             }
             // The loaded actions are converted into advised copies for the current advice. The map
-            // goes into the ForAction slot, and the by-action slot is left null on purpose.
+            // gives the selected actions and their supports, and no supply filter is given on
+            // purpose (every supply is kept).
             postRetakePreviousIntakesBusinessResult.Value = ActionHelper.ConvertActionsToAdvizedActions(selectedActions, inputFertiModule.CurrentAdvice,
-                                                                                                        retakedPlotIdsByActionId: null, retakedPlotIdsByActionIdForAction: retakedPlotIdsByActionId,
+                                                                                                        suppliesIdsToKeep: null, selectedActionsAndSupportsIds: retakedPlotIdsByActionId,
                                                                                                         actionDomainSettings: inputFertiModule.ActionSettings.ActionDomainSettings,
                                                                                                         retakeActionData: RetakeActionData.FertiBlock);
             foreach (Common.Action.Action actionToUpdate in postRetakePreviousIntakesBusinessResult.Value)

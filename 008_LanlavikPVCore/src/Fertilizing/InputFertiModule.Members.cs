@@ -97,6 +97,40 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         #endregion
 
+        #region Constructors
+
+        /// <summary>
+        /// The screen's module on its business filter: built through the parameterless constructor first, so that every
+        /// subscription exists before the filter is attached; the filter module knows the module it filters.
+        /// </summary>
+        public InputFertiModule(FertiPlotBusinessFilterModule filterModule)
+            : this()
+        {
+            this.BusinessFilterModule = filterModule;
+            filterModule.HostModule = this;
+        }
+
+        /// <summary>
+        /// The module with the default business filter (the grouped input's): the lookups' initializations, the list
+        /// footers' notifications and the changes of the views' properties are subscribed to.
+        /// </summary>
+        public InputFertiModule()
+        {
+            InitLookups();
+            InitListFooters();
+            InitFertiPlotViewEvents();
+            InitFertiPlotDescriptionViewEvents();
+            InitFertiPlotResultViewEvents();
+            InitFertiPlotPluvioViewEvents();
+            InitResiduAnalysisDataViewEvents();
+            InitMeadowFarmingModeViewEvents();
+            InitPreviousInputDescriptionViewEvents();
+            InitPreviousInputFertilizerViewEvents();
+            InitOADDescriptionViewEvents();
+        }
+
+        #endregion
+
         #region Events
 
         /// <summary>A confirmation is to be asked (the form shows it and puts the answer in <see cref="MessageBoxResult"/>).</summary>

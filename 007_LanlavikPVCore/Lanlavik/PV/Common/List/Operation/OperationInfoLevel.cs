@@ -21,6 +21,9 @@ namespace Lanlavik.PV.Common.List.Operation
         PMGandDensityUnitInfo = PmgAndOrDensityUnit,
         DisplayTarget = 64,
         Harvest = 128,
-        Operation = 256
+        Operation = 256,
+        /// <summary>The crop groups of the operation (the fertilizing screen's retake of previous intakes; the next free
+        /// bit).</summary>
+        CropGroup = 512
     }
 }
