@@ -59,13 +59,14 @@ namespace Lanlavik.Progiciel.PostalAddress
 
         public abstract City GetCity(LocationFilter filter, out BusinessResult br);
 
-        /// <summary>The city of the filter, with the violations of its loading.</summary>
+        /// <summary>The city the filter names, in a result holding the violations of its load.</summary>
         public BusinessResult<City> GetCity(LocationFilter filter)
         {
             City city = GetCity(filter, out BusinessResult br);
-            var result = new BusinessResult<City>(city);
-            if (br != null)
-                result.Merge(br);
+            var result = new BusinessResult<City>();
+            result.Merge(br);
+            if (result.IsSuccess)
+                result.Value = city;
             return result;
         }
 
