@@ -22,23 +22,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         private readonly string _removedKey;
         private readonly ConditionalWeakTable<ListView<TItemView>, List<TItemEntity>> _removedByList = new ConditionalWeakTable<ListView<TItemView>, List<TItemEntity>>();
 
-        public EntityListProperty(string name)
+        public EntityListProperty(string name) : base(name)
         {
-            Name = name;
             _removedKey = name + "#removed";
-        }
-
-        public string Name { get; }
-
-        /// <summary>Raised when the control of this property, loaded only when shown, becomes visible: the handler
-        /// loads the value into the view.</summary>
-        public event EventHandler<LoadingOnVisibleEventArgs<TView>> LoadingValueOnVisible;
-
-        internal bool RaiseLoadingValueOnVisible(TView view)
-        {
-            var e = new LoadingOnVisibleEventArgs<TView>(view);
-            LoadingValueOnVisible?.Invoke(view, e);
-            return e.Handled;
         }
 
         public override event EventHandler<ListPropertyEventArgs<TItemView>> Created;
