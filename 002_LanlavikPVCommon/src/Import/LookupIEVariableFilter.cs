@@ -11,6 +11,9 @@ namespace Lanlavik.PV.Common.Import
 
         public Guid IEId { get; set; }
 
+        /// <summary>The kinds of data of the variables (PV's own, simple...).</summary>
+        public DataKinds DataKinds { get; set; }
+
         /// <summary>The keys of the variables already used by the import concept, left out of the list.</summary>
         public System.Collections.Generic.List<Lanlavik.Data.EntityKey> UsedVariableIds { get; set; }
     }

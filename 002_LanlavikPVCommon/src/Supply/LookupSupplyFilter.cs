@@ -25,6 +25,9 @@ namespace Lanlavik.PV.Common.Supply
 
         public HashSet<Guid> SelectedKeys { get; set; }
 
+        /// <summary>The lookup is opened from an import: the items show their kind and unit beside their name.</summary>
+        public bool IsOpenFromImport { get; set; }
+
         public Guid? FarmGroupId { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }

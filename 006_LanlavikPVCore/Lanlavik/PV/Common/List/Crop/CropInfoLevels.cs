@@ -115,6 +115,15 @@ namespace Lanlavik.PV.Common.List.Crop
         YieldUnit = Description,
         FeedBalanceCategory = 16777216,
         LegalReference = 33554432,
-        Technical = FertiInfoOnly
+        Technical = FertiInfoOnly,
+        // The action and import screens' crop lookups: the description (the action filter's crops of plots, the crops of
+        // the rotations of the action's plots, the list of crops, the crops offered to an import's association), or
+        // the default level with the crop's symbol and the usual map display (species and aspect).
+        Parcel = Description,
+        CurrentAllPlantRotation = Description,
+        BasicInfo = Description,
+        HasCropInfo = Description,
+        Symbol = Default,
+        DisplayUsalGISInfo = Default
     }
 }
