@@ -52,5 +52,21 @@ namespace Lanlavik.PV.Core
             }
             return dialog;
         }
+
+        /// <summary>
+        /// Lets the user choose a folder, opening on the given one; gives the folder chosen, or the given one when the
+        /// dialog is closed without a choice.
+        /// </summary>
+        public static string OpenDirectoryDialog(string initialDirectory)
+        {
+            using (var dialog = new FolderBrowserDialog())
+            {
+                if (!string.IsNullOrEmpty(initialDirectory))
+                {
+                    dialog.SelectedPath = initialDirectory;
+                }
+                return dialog.ShowDialog() == DialogResult.OK ? dialog.SelectedPath : initialDirectory;
+            }
+        }
     }
 }

@@ -58,6 +58,15 @@ namespace Lanlavik.Data
             public const int DatabaseUnavailable = 3005;
         }
 
+        /// <summary>Errors of input and output (files, folders, their names).</summary>
+        public static class IORef
+        {
+            public const int IORefBase = 8000;
+
+            /// <summary>A path or file name the system refuses (invalid characters...).</summary>
+            public const int ArgumentError = 8001;
+        }
+
         /// <summary>An error of the application's own rules.</summary>
         public const int ApplicationBase = 7000;
     }

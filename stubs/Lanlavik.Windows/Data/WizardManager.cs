@@ -28,7 +28,7 @@ namespace Lanlavik.Windows.Data
         /// <summary>Raised before a cancel; setting Cancel stops it.</summary>
         public event EventHandler<CancelEventArgs> PreviewCancelExecuted;
 
-        public event EventHandler CancelExecuted;
+        public event EventHandler<WizardFinishEventArgs> CancelExecuted;
 
         public event EventHandler<WizardFinishEventArgs> FinishExecuted;
 
@@ -64,7 +64,14 @@ namespace Lanlavik.Windows.Data
         /// <summary>Moves to the step, remembering the current one for Previous.</summary>
         public void GotoStep(WizardStepId stepId)
         {
-            if (_currentStep != null)
+            GotoStep(stepId, true);
+        }
+
+        /// <summary>Moves to the step; the current one is remembered for Previous only when asked (a wait step shown
+        /// again and again keeps the back stack as it is).</summary>
+        public void GotoStep(WizardStepId stepId, bool addToHistory)
+        {
+            if (addToHistory && _currentStep != null)
                 _previousSteps.Push(_currentStep);
             CurrentStep = new WizardStep(stepId);
         }
@@ -103,7 +110,7 @@ namespace Lanlavik.Windows.Data
             if (preview.Cancel)
                 return false;
             IsStopped = true;
-            CancelExecuted?.Invoke(this, EventArgs.Empty);
+            CancelExecuted?.Invoke(this, new WizardFinishEventArgs());
             return true;
         }
 
