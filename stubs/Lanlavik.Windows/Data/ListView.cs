@@ -52,15 +52,6 @@ namespace Lanlavik.Windows.Data
         /// <summary>The item shown at that position.</summary>
         public TView GetItemView(int index) => Shown.ElementAt(index);
 
-        /// <summary>The view of the entity of that key among the list's views (null when none).</summary>
-        public TView GetViewFromEntityKey(EntityKey key)
-        {
-            if (key == null)
-                return default(TView);
-            return this.FirstOrDefault(view => view is EditableAdapterBase adapter && adapter.EntityObject != null
-                                               && key.Equals(EntityKey.Create(adapter.EntityObject)));
-        }
-
         public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
 
         /// <summary>Whether the list holds no item.</summary>
