@@ -164,6 +164,16 @@ namespace Lanlavik.IC.Core.Geometries
         /// <summary>The points the two geometries share, in the SRS of this one (an empty geometry when they share none).</summary>
         public GeometryBase Intersection(GeometryBase other) => new GeometryBase(Geometry == null || other?.Geometry == null ? null : Geometry.Intersection(other.Geometry), SrsId);
 
+        /// <summary>The points of either geometry, in the SRS of this one, as the map geometry of its kind.</summary>
+        public GeometryBase Union(GeometryBase other)
+        {
+            if (other?.Geometry == null)
+                return Clone();
+            if (Geometry == null)
+                return FromGeometry(other.Geometry.Copy(), SrsId);
+            return FromGeometry(Geometry.Union(other.Geometry), SrsId);
+        }
+
         /// <summary>True when the geometry is valid in the OGC sense (no self-intersection, closed rings...).</summary>
         public bool IsValid() => Geometry != null && Geometry.IsValid;
 

@@ -1,5 +1,4 @@
 using System;
-using IC = Lanlavik.IC.Core;
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Representation;
@@ -8,6 +7,9 @@ using Lanlavik.PV.Core.Map;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 {
+	// Inside the namespace, so that IC names Lanlavik.IC.Core and not the Lanlavik.IC namespace the enclosing Lanlavik holds.
+	using IC = Lanlavik.IC.Core;
+
 	/// <summary>
 	/// Groups the overlap-correction aspects with an extra aspect for the outside borders, so the
 	/// islet tool can create and delete them together.

@@ -1,10 +1,12 @@
 using System;
-using IC = Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 {
+	// Inside the namespace, so that IC names Lanlavik.IC.Core and not the Lanlavik.IC namespace the enclosing Lanlavik holds.
+	using IC = Lanlavik.IC.Core;
+
 	/// <summary>
 	/// Object represents a parcel (plot) of the islet.
 	/// One islet may have several parcels ; 1 islet <-> n parcels

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IC = Lanlavik.IC.Core;
 using Lanlavik.IC.Common.Linq;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.IC.Core.Geometries.Operations;
@@ -9,6 +8,9 @@ using Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 {
+	// Inside the namespace, so that IC names Lanlavik.IC.Core and not the Lanlavik.IC namespace the enclosing Lanlavik holds.
+	using IC = Lanlavik.IC.Core;
+
 	/// <summary>
 	/// Object in charge of Correct or to Uncorrect parcels overlapping 
 	/// with other plots and outside the islet.

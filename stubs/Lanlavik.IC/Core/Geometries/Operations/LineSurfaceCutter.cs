@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.IC.Common;
 using NetTopologySuite.Geometries;
 
 namespace Lanlavik.IC.Core.Geometries.Operations

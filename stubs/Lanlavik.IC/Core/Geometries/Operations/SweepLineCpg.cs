@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Lanlavik.IC.Common;
 using Lanlavik.IC.Common.Collections;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Polygonize;
@@ -71,6 +72,8 @@ namespace Lanlavik.IC.Core.Geometries.Operations
         /// <summary>The union of the faces whose covering set passes the test (an empty geometry when none does).</summary>
         private bool Covers(Geometry surface, NetTopologySuite.Geometries.Point inside)
         {
+            if (WindingRule == WindingRules.Positive)
+                return Winding(surface, inside) > 0;
             if (WindingRule != WindingRules.EvenOdd)
                 return surface.Covers(inside);
             int rings = 0;
@@ -88,6 +91,27 @@ namespace Lanlavik.IC.Core.Geometries.Operations
             return rings % 2 == 1;
         }
 
+        /// <summary>The winding number of the point in the surface, its shells counting +1 and its holes -1 (as the OGC model
+        /// orients them).</summary>
+        private static int Winding(Geometry surface, NetTopologySuite.Geometries.Point inside)
+        {
+            int winding = 0;
+            for (int i = 0; i < surface.NumGeometries; i++)
+            {
+                if (surface.GetGeometryN(i) is NetTopologySuite.Geometries.Polygon polygon)
+                {
+                    if (NetTopologySuite.Algorithm.PointLocation.IsInRing(inside.Coordinate, polygon.Shell.Coordinates))
+                        winding++;
+                    foreach (LinearRing hole in polygon.Holes)
+                    {
+                        if (NetTopologySuite.Algorithm.PointLocation.IsInRing(inside.Coordinate, hole.Coordinates))
+                            winding--;
+                    }
+                }
+            }
+            return winding;
+        }
+
         public GeometryBase Extract(Func<TreeSet<int>, bool> predicate)
         {
             string srsId = Geometries.Count > 0 ? Geometries[0].SrsId : null;
@@ -100,16 +124,5 @@ namespace Lanlavik.IC.Core.Geometries.Operations
                 _ => new GeometryBase(result, srsId)
             };
         }
-    }
-
-    /// <summary>How the points a geometry covers are told (see <see cref="SweepLineCpg.WindingRule"/>).</summary>
-    public enum WindingRules
-    {
-        NonZero,
-        EvenOdd,
-        /// <summary>A point is covered when its winding number is odd: the even-odd rule.</summary>
-        Even = EvenOdd,
-        /// <summary>A point is covered when its winding number is positive or negative: the non-zero rule.</summary>
-        PositiveNegative = NonZero
     }
 }
