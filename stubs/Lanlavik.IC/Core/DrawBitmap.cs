@@ -37,7 +37,7 @@ namespace Lanlavik.IC.Core
                 {
                     foreach (GeoObject geoObject in sheet.Search(view, GeometryOrder.NotOrdered))
                     {
-                        AspectRef aspect = Engine.Content.Aspects.Find(geoObject.IdAspect);
+                        AspectRef aspect = Engine.Content.Aspects.Find(geoObject.IdAspect == Guid.Empty ? sheet.IdAspect : geoObject.IdAspect);
                         Color fill = aspect?.Surface?.FillColor ?? Color.Black;
                         for (int i = 0; i < geoObject.Geometry.Geometry.NumGeometries; i++)
                         {

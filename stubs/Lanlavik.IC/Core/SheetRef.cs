@@ -31,6 +31,9 @@ namespace Lanlavik.IC.Core
 
         public int? MaxScale { get; set; }
 
+        /// <summary>The aspect the sheet's objects naming none are drawn with; empty for none.</summary>
+        public Guid IdAspect { get; set; }
+
         /// <summary>An aspect drawn over the whole sheet (its objects' own aspects under it); null when none.</summary>
         public AspectOverRef AspectOver { get; set; }
 

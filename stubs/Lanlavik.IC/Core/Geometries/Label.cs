@@ -25,5 +25,8 @@ namespace Lanlavik.IC.Core.Geometries
         public string Text { get; set; }
 
         public StringAlignment Alignment { get; set; }
+
+        /// <summary>A copy of the label.</summary>
+        public object Clone() => MemberwiseClone();
     }
 }

@@ -49,6 +49,9 @@ namespace Lanlavik.IC.Core.Tools
         /// <summary>Takes the objects of those ids off the sheet.</summary>
         public void UnloadGeometries(Guid sheetId, IEnumerable<Guid> ids) => _content.Map.Sheets.Get(sheetId)?.Remove(ids);
 
+        /// <summary>Takes every object out of the sheet; the sheet stays in the map, empty.</summary>
+        public void UnloadSheet(Guid sheetId) => _content.Map.Sheets.Get(sheetId)?.Clear();
+
         public bool Contain(Guid sheetId, Guid id) => Sheet(sheetId).Contains(id);
 
         /// <summary>Whether the object of that id is drawn (false when the sheet does not hold it).</summary>

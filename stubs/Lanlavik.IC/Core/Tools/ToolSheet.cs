@@ -45,6 +45,23 @@ namespace Lanlavik.IC.Core.Tools
             _content.Map.Sheets.Delete(id);
         }
 
+        /// <summary>Adds an empty sheet of that id to the map (nothing changes when the map has it already).</summary>
+        public void Add(Guid id) => _content.Map.Sheets.Add(id);
+
+        /// <summary>The place of the sheet in the drawing order; -1 when the map has none of that id.</summary>
+        public int GetSheetIndex(Guid id) => _content.Map.Sheets.Select(sheet => sheet.Id).ToList().IndexOf(id);
+
+        /// <summary>The aspect the objects of the sheet naming none are drawn with (empty for none, or no such sheet).</summary>
+        public Guid GetAspect(Guid id) => _content.Map.Sheets.Get(id)?.IdAspect ?? Guid.Empty;
+
+        /// <summary>Draws the objects of the sheet naming no aspect with that one.</summary>
+        public void SetAspect(Guid id, Guid aspectId)
+        {
+            SheetRef sheet = _content.Map.Sheets.Get(id);
+            if (sheet != null)
+                sheet.IdAspect = aspectId;
+        }
+
         /// <summary>Moves the sheet to that place in the drawing order.</summary>
         public void MoveSheet(Guid id, int index) => _content.Map.Sheets.Move(id, index);
 
