@@ -27,6 +27,12 @@ namespace Lanlavik.Diagnostics
             System.Diagnostics.Trace.Write(message, level.ToString());
         }
 
+        /// <summary>Writes an exception as an error.</summary>
+        public static void Write(Exception exception)
+        {
+            Write(exception, TraceLevel.Error);
+        }
+
         public static void Write(Exception exception, TraceLevel level)
         {
             WriteLine(exception?.ToString(), level);
@@ -45,6 +51,12 @@ namespace Lanlavik.Diagnostics
                 ? string.Empty
                 : string.Join("; ", parameters.Properties.Select(p => p.Key + "=" + p.Value));
             WriteLine(eventName + " " + properties, TraceLevel.Info);
+        }
+
+        /// <summary>Writes a named measure (a duration, a count...) with no properties.</summary>
+        public static void TrackMetric(string metricName, double value)
+        {
+            TrackMetric(metricName, value, null);
         }
 
         /// <summary>Writes a named measure (a duration, a count...) with its properties.</summary>

@@ -52,8 +52,16 @@ namespace Lanlavik
             // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
             Arithmetic = Nearest,
+            /// <summary>The action supply view's name of the usual rounding: half away from zero.</summary>
+            Half = Nearest,
             ToNearest = Nearest,
-            Round = Nearest
+            Round = Nearest,
+            // The plot and islet screens' names of the usual rounding of surfaces (half away from zero).
+            Roundoff = Nearest,
+            Average = Nearest,
+            // The map settings' names of the roundings towards - and + infinity.
+            Floor = Down,
+            Ceiling = Up
     }
 
         /// <summary>Rounds to the given decimals: Nearest rounds half away from zero, Up and Down round towards +/- infinity.</summary>
