@@ -423,7 +423,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             // instance.
             CurrentEntity = new CadastralPlotFilter()
             {
-                DefaultFilterSettings = (DefaultFilterSettingsModule as UIItemModule<DefaultFilterSettings, DefaultFilterSettingsView, UIItemModuleManager>).CurrentEntity,
+                DefaultFilterSettings = (DefaultFilterSettingsModule as UIItemModule<DefaultFilterSettings, Lanlavik.PV.Core.Settings.InputDefaultFilterSettings.DefaultFilterSettingsView, UIItemModuleManager>).CurrentEntity,
                 Area = new AreaFilter()
             };
 

@@ -8,7 +8,7 @@ using Lanlavik.Data;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations, IHandlersRepository, IObjectProviderOwner where TEntity : class
+    public abstract class UIModuleBase<TEntity> : ViewBase<TEntity>, IUIModule, IModuleOperations, IHandlersRepository, IObjectProviderOwner, Lanlavik.Windows.Lookups.IModuleLookupEventsOwner where TEntity : class
     {
         private readonly ObjectContext _objects = new ObjectContext();
 
@@ -25,6 +25,10 @@ namespace Lanlavik.Windows.Data.Internal
         }
 
         public UIModuleBaseOptions Options { get; }
+
+        /// <summary>The Initialize handlers of the lookups of the module's views, per view property (a lookup raises them
+        /// after those of its own kind).</summary>
+        public Lanlavik.Windows.Lookups.ModuleLookupEvents LookupEvents { get; } = new Lanlavik.Windows.Lookups.ModuleLookupEvents();
 
         /// <summary>The states the module is in.</summary>
         public Lanlavik.StateCollection States { get; } = new Lanlavik.StateCollection();

@@ -29,8 +29,9 @@ namespace Lanlavik.Windows.Lookups.Internal
             Entity = new UILookupModuleEntity<TEntity, TFilter> { Filter = Activator.CreateInstance<TFilter>() };
         }
 
-        /// <summary>The Initialize events of this lookup kind, per view property it is bound to.</summary>
-        public static LookupEvents<TFilter> LookupEvents { get; } = new LookupEvents<TFilter>();
+        /// <summary>The Initialize events of this lookup kind, per view property it is bound to: the lookup module's, whatever
+        /// view types a caller names the base with.</summary>
+        public static new LookupEvents<TFilter> LookupEvents => LookupEventsOfModule<TModule, TFilter>.Events;
 
         /// <summary>The view of the filter entity the lookup loads with.</summary>
         public TFilterView Params
@@ -67,8 +68,10 @@ namespace Lanlavik.Windows.Lookups.Internal
             object param = filterParams;
             OnInitialize(trigger, ref param);
             FilterParams = param as QueryFilterParams;
-            LookupEvents.RaiseInitialize(sourceProperty, this,
-                new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams));
+            var e = new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams);
+            LookupEvents.RaiseInitialize(sourceProperty, this, e);
+            if ((entityView as IView)?.Module is IModuleLookupEventsOwner owner && !ReferenceEquals(owner, this))
+                owner.LookupEvents.RaiseInitialize(sourceProperty, this, e);
         }
 
         /// <summary>What the user typed when the lookup was last initialized; null when it was opened without a text.</summary>
@@ -188,5 +191,11 @@ namespace Lanlavik.Windows.Lookups.Internal
             _params = default(TFilterView);
             RaisePropertyChanged(nameof(Params));
         }
+    }
+
+    /// <summary>The lookup events of a lookup module kind.</summary>
+    internal static class LookupEventsOfModule<TModule, TFilter>
+    {
+        public static readonly LookupEvents<TFilter> Events = new LookupEvents<TFilter>();
     }
 }
