@@ -23,7 +23,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 	public enum SelectionMode
 	{
 		Individual,
-		Grouped
+		Grouped,
+		/// <summary>The objective yield calculator's name of the individual selection (one plot).</summary>
+		Single = Individual
 	}
   
     public interface IEnvironmentInfo

@@ -430,10 +430,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 					IsRetakeRealizedActions = CurrentItem.IsRetakeRealizedActions,
 				};
 
-                HarvestYear lastHarvestYearWithPlots = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Parcels.Plot.IInputPlotService>.Instance.GetLastHarvestYearWithPlots(ParcelsGenerationDefaultFilterSettings.FarmIds, ref result);
+                HarvestYear lastHarvestYearWithPlots = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Parcels.Plot.IInputPlotService>.Instance.GetLastHarvestYearWithPlots(ParcelsGenerationDefaultFilterSettings.FarmIds, out result);
 				if (result.IsSuccess)
 				{
-					HarvestYear lastHarvestYearWithIslets = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Parcels.Plot.IInputPlotService>.Instance.GetLastHarvestYearWithIslets(ParcelsGenerationDefaultFilterSettings.FarmIds, ref result);
+					HarvestYear lastHarvestYearWithIslets = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Parcels.Plot.IInputPlotService>.Instance.GetLastHarvestYearWithIslets(ParcelsGenerationDefaultFilterSettings.FarmIds, out result);
 
 					if (result.IsSuccess)
 					{

@@ -1,12 +1,8 @@
 // Stand-in for the maker's framework class Lanlavik.Progiciel.Data.Licence.InstalledLicence: the licence installed for the caller.
 namespace Lanlavik.Progiciel.Data.Licence
 {
-    public class InstalledLicence
+    public class InstalledLicence : InstalledLicenceBase
     {
-        public string Language { get; set; }
-
-        public string Country { get; set; }
-
         public string ClientId { get; set; }
 
         /// <summary>The domain the licence is installed on.</summary>

@@ -1,6 +1,7 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Common.Right;
