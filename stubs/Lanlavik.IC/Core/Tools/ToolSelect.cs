@@ -52,6 +52,16 @@ namespace Lanlavik.IC.Core.Tools
 
         public bool IsSelected(Guid id) => _content.Selection.Contains(id);
 
+        /// <summary>The aspect the selected geometries are drawn over with.</summary>
+        public Representation.AspectOver SelectAspect { get; private set; }
+
+        /// <summary>The aspect the geometry under the cursor is drawn over with.</summary>
+        public Representation.AspectOver FlyOverAspect { get; private set; }
+
+        public void SetSelectAspect(Representation.AspectOver aspect) => SelectAspect = aspect;
+
+        public void SetFlyOverAspect(Representation.AspectOver aspect) => FlyOverAspect = aspect;
+
         public void Select(Guid id) => Update(new[] { id }, Enumerable.Empty<Guid>(), true);
 
         public void Select(IEnumerable<Guid> ids) => Update(ids, Enumerable.Empty<Guid>(), true);
