@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Map
         /// </summary>
         /// <param name="geo">GeometryRef to convert to PVMapObject</param>
         /// <returns>The newly made PVMapObject</returns>
-        public static PVMapObject MakePVMapObject(GeometryRef geo)
+        public static PVMapObject MakePVMapObject(this GeometryRef geo)
         {
             var newPVMapObject = new PVMapObject()
             {

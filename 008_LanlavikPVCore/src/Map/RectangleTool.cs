@@ -8,7 +8,6 @@ using Lanlavik.IC.Core.Tools;
 using Lanlavik.IC.Core.Tools.Creation;
 using Lanlavik.IC.Core.Tools.Modification;
 using Lanlavik.IC.Projections;
-using Lanlavik.IC.Service;
 
 namespace Lanlavik.PV.Core.Map
 {

@@ -4,7 +4,6 @@ using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Tools;
 using Lanlavik.IC.Core.Tools.Creation;
 using Lanlavik.IC.Core.Tools.Modification;
-using Lanlavik.IC.Service;
 
 namespace Lanlavik.PV.Core.Map
 {

@@ -9,6 +9,12 @@ namespace Lanlavik.IC.Common
             Y = y;
         }
 
+        /// <summary>The vector from one point to another.</summary>
+        public Vector2d(Point2d from, Point2d to)
+            : this(to.X - from.X, to.Y - from.Y)
+        {
+        }
+
         public double X { get; set; }
 
         public double Y { get; set; }

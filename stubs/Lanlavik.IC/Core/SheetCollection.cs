@@ -32,6 +32,9 @@ namespace Lanlavik.IC.Core
         /// <summary>Takes the sheet of that id out of the map; false when the map has none.</summary>
         public bool Delete(Guid id) => _sheets.RemoveAll(sheet => sheet.Id == id) > 0;
 
+        /// <summary>Takes the sheet of that id out (as <see cref="Delete"/>); true when there was one.</summary>
+        public bool Remove(Guid id) => Delete(id);
+
         /// <summary>Empties the map of its sheets.</summary>
         public void Clear() => _sheets.Clear();
 

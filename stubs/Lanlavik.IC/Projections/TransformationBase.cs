@@ -8,6 +8,9 @@ namespace Lanlavik.IC.Projections
     {
         public abstract Point2d Forward(Point2d point);
 
+        /// <summary>The box around the rectangle moved (see CoordinateTransformationExtensions.Forward).</summary>
+        public Rectangle2d Forward(Rectangle2d rect) => CoordinateTransformationExtensions.Forward(this, rect);
+
         /// <summary>The points transformed, in the same order and number.</summary>
         public System.Collections.Generic.List<Point2d> Forward(System.Collections.Generic.List<Point2d> points)
         {

@@ -37,7 +37,7 @@ namespace Lanlavik.PV.Common.Map.Config
         /// <summary>Connection string of the data source (its password encrypted).</summary>
         public string ConnectionString { get; set; }
 
-        public DataSourceFormat UserDataSourceFormat { get; set; }
+        public DataSourceFormat? UserDataSourceFormat { get; set; }
 
         public MapSheetSettings MapSheetSettings { get; set; }
     }

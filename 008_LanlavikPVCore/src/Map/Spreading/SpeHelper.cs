@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
         public static bool HaveAnySpeCalculated(IEnumerable<ISPESpreadingSurfaceView> views)
         {
             // Any state other than No counts as calculated.
-            return views.Any(item => item.IsSurfaceCalculated != ISPEState.No);
+            return views.Any(item => item.IsSurfaceCalculated != Lanlavik.PV.Common.Parcels.Plot.SpeCalculationOrigin.Undefined);
         }
 
         /// <summary>

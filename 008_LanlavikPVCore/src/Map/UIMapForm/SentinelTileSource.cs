@@ -29,7 +29,7 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
 			Dictionary<string, TileMatrixSet> sets = cap.Contents.TileMatrixSets.ToDictionary((TileMatrixSet item) => item.Identifier);
 			// Prefers a linked Web Mercator matrix set, taking the one with the widest tiles at
 			// its first matrix.
-			TileMatrixSetLink tileMatrixSetLink = layer.TileMatrixSetLinks.Where((TileMatrixSetLink item) => sets.ContainsKey(item.TileMatrixSet)).Where((TileMatrixSetLink item) => WmtsHelper.IsWebMercatorCrs(sets[item.TileMatrixSet])).MaxBy((TileMatrixSetLink item) => sets[item.TileMatrixSet].TileMatrices[0].TileWidth);
+			TileMatrixSetLink tileMatrixSetLink = layer.TileMatrixSetLinks.Where((TileMatrixSetLink item) => sets.ContainsKey(item.TileMatrixSet)).Where((TileMatrixSetLink item) => WmtsHelper.IsWebMercatorCrs(sets[item.TileMatrixSet])).MaxBy((TileMatrixSetLink item) => sets[item.TileMatrixSet].TileMatrices[0].TileWidth, null);
 			if (tileMatrixSetLink == null)
 			{
 				// With no Web Mercator set it falls back to the helper's choice among the layer's

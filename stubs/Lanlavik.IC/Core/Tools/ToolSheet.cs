@@ -45,6 +45,9 @@ namespace Lanlavik.IC.Core.Tools
             _content.Map.Sheets.Delete(id);
         }
 
+        /// <summary>Adds an empty sheet of that id to the map (or gives the one it has).</summary>
+        public SheetRef Add(Guid id) => _content.Map.Sheets.Add(id);
+
         /// <summary>Moves the sheet to that place in the drawing order.</summary>
         public void MoveSheet(Guid id, int index) => _content.Map.Sheets.Move(id, index);
 

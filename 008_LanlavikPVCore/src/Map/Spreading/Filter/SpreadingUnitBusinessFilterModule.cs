@@ -309,7 +309,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Filter
                 e.Params.FarmerMode = false;
                 e.Params.FarmGroupId = Guid.Empty;
 
-                e.Params.FarmIds = CurrentEntity.DefaultFilterSettings.FarmIds?.ToHashSet();
+                e.Params.FarmIds = CurrentEntity.DefaultFilterSettings.FarmIds?.ToList();
 
                 e.Params.AffectedThirds = (new List<Guid>());
                 e.Params.IsUsedSpreadingUnitOnly = true;

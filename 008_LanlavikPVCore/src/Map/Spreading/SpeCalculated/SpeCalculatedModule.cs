@@ -385,7 +385,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.SpeCalculated
             CurrentEntity = new SpeCalculated
             {
                 Causes = causes,
-                Area = surface.ExcludedSurface * (double)SurfaceUnit.Conversion,
+                Area = (double)(surface.ExcludedSurface * SurfaceUnit.Conversion),
                 CalcOrigin = _calcOrigin
             };
         }

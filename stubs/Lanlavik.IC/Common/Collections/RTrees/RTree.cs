@@ -29,12 +29,17 @@ namespace Lanlavik.IC.Common.Collections.RTrees
         public void Clear()
         {
             _tree = new STRtree<Item>();
+            Count = 0;
         }
+
+        /// <summary>How many values the tree holds.</summary>
+        public int Count { get; private set; }
 
         /// <summary>Adds a value under its rectangle.</summary>
         public void Add(Rectangle2d rect, T value)
         {
             _tree.Insert(ToEnvelope(rect), new Item(rect, value));
+            Count++;
         }
 
         /// <summary>Replaces the content of the tree by these items.</summary>
@@ -44,6 +49,7 @@ namespace Lanlavik.IC.Common.Collections.RTrees
             foreach (Item item in items)
             {
                 _tree.Insert(ToEnvelope(item.Rect), item);
+                Count++;
             }
         }
 

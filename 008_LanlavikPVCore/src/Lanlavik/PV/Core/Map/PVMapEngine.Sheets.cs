@@ -9,7 +9,9 @@ using Lanlavik.PV.Common.Map.Config;
 using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.Config;
+using Lanlavik.PV.Common.Map.Loading;
 using Lanlavik.PV.Core.Map.Loading;
+using Lanlavik.PV.Core.Map.Representation;
 
 namespace Lanlavik.PV.Core.Map
 {
