@@ -81,8 +81,16 @@ namespace Lanlavik.PV.Common.List.Unit
         VolumeKg = 17592186044416,
         VolumetricDensity = 35184372088832,
         Station = 70368744177664,
+        // The plot screen's names: the area units (the surface ones), and the calculation units (the next free bit).
+        Area = Surface,
+        Calculation = 140737488355328,
         // The numeric legends' units: a percentage (number chosen: the next free bit) and the surfaces.
-        Percentage = 140737488355328,
-        SurfaceArea = Surface
+        Percentage = 281474976710656,
+        SurfaceArea = Surface,
+        // The plot synthesis' units of its quantities: dry matter, measuring and mixed absolute units (the next free bits past the
+        // plot and legend screens' 2^47 and 2^48).
+        Dry = 562949953421312,
+        Measuring = 1125899906842624,
+        MixedAbsolute = 2251799813685248
     }
 }

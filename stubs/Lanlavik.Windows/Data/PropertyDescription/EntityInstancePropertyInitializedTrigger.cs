@@ -51,6 +51,8 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         DescriptionModification = 20,
         /// <summary>The view was set again on its entity once saved (the SIE filter keeps its counts then; number chosen
         /// past the others).</summary>
-        Save = 21
+        Save = 21,
+        /// <summary>The view was initialized because it became the current item of its list (its entity unchanged).</summary>
+        CurrentItemChanged = 22
     }
 }

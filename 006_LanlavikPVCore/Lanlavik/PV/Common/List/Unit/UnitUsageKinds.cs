@@ -95,7 +95,9 @@ namespace Lanlavik.PV.Common.List.Unit
         ImperialOnly = 91,
         ApplicationData = 92,
         Utility = 93,
+        /// <summary>The units the plots use (the plot screen's surface and yield unit lookups).</summary>
+        IsPlotUsed = 94,
         /// <summary>The units the numeric legends offer (number chosen past the others).</summary>
-        Selectable = 94
+        Selectable = 95
     }
 }
