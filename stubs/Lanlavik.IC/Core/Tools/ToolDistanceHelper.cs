@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Core.Tools.ToolDistanceHelper: shows the distances from the points
-// of reference its sources give (the geometry being drawn, the snapping); its reset command takes those points anew.
+// of reference its sources give (the geometry being drawn, the snapping); its setup takes those points once its sources
+// give some, its reset command (once set up) takes them anew.
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.IC.Common;
@@ -11,8 +12,13 @@ namespace Lanlavik.IC.Core.Tools
     {
         public ToolDistanceHelper()
         {
-            ResetCommand = new MapCommand(Reset);
+            ResetCommand = new MapCommand(Reset, () => IsSetUp);
+            SetupCommand.ExecuteAction = Reset;
+            SetupCommand.CanExecuteFunc = () => !IsSetUp && SetupCommand.Sources.Any(source => source.GetPoints().Any());
         }
+
+        /// <summary>Whether the helper took its points of reference.</summary>
+        public bool IsSetUp { get; private set; }
 
         /// <summary>The distance (map units) the helper shows its guides at.</summary>
         public double Distance { get; set; }
@@ -29,6 +35,7 @@ namespace Lanlavik.IC.Core.Tools
         private void Reset()
         {
             ReferencePoints = SetupCommand.Sources.SelectMany(source => source.GetPoints()).ToList();
+            IsSetUp = ReferencePoints.Count != 0;
         }
     }
 }

@@ -67,21 +67,41 @@ namespace Lanlavik.IC.Core.Tools.DistanceHelper
         public override IEnumerable<Point2d> GetPoints() => CutLine?.Points ?? Enumerable.Empty<Point2d>();
     }
 
-    /// <summary>The distance helper's setup: its sources.</summary>
+    /// <summary>The distance helper's setup: its sources, and the command taking its points of reference from them (which
+    /// the helper gives it).</summary>
     public class SetupCommand
     {
         public List<SetupCommandSource> Sources { get; } = new List<SetupCommandSource>();
+
+        internal Action ExecuteAction { get; set; }
+
+        internal Func<bool> CanExecuteFunc { get; set; }
+
+        /// <summary>Whether the setup may run now.</summary>
+        public bool CanExecute => CanExecuteFunc == null || CanExecuteFunc();
+
+        public void Execute() => ExecuteAction?.Invoke();
     }
 
     /// <summary>A command of the map engine.</summary>
     public class MapCommand
     {
         private readonly Action _execute;
+        private readonly Func<bool> _canExecute;
 
         public MapCommand(Action execute)
+            : this(execute, null)
+        {
+        }
+
+        public MapCommand(Action execute, Func<bool> canExecute)
         {
             _execute = execute;
+            _canExecute = canExecute;
         }
+
+        /// <summary>Whether the command may run now (always, when it was given no condition).</summary>
+        public bool CanExecute => _canExecute == null || _canExecute();
 
         public void Execute() => _execute();
     }
