@@ -45,8 +45,8 @@ namespace Lanlavik.IC.Core.Tools
             _content.Map.Sheets.Delete(id);
         }
 
-        /// <summary>Adds an empty sheet of that id to the map (nothing changes when the map has it already).</summary>
-        public void Add(Guid id) => _content.Map.Sheets.Add(id);
+        /// <summary>Adds an empty sheet of that id to the map (or gives the one it has).</summary>
+        public SheetRef Add(Guid id) => _content.Map.Sheets.Add(id);
 
         /// <summary>The place of the sheet in the drawing order; -1 when the map has none of that id.</summary>
         public int GetSheetIndex(Guid id) => _content.Map.Sheets.Select(sheet => sheet.Id).ToList().IndexOf(id);
