@@ -9,6 +9,6 @@ namespace Lanlavik
         public static bool IsNotEmpty(this Guid value) => value != Guid.Empty;
 
         /// <summary>True when the id is given and is not the empty Guid.</summary>
-        public static bool IsNotEmpty(this Guid? value) => value.HasValue && value.Value != Guid.Empty;
+        public static bool IsNotEmpty(this Guid? value) => value.IsNotNullOrEmpty();
     }
 }

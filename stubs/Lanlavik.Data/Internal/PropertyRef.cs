@@ -1,4 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Data.Internal.PropertyRef: violations set on one property of an entity.
+using System.Linq;
+
 namespace Lanlavik.Data.Internal
 {
     public class PropertyRef
@@ -17,14 +19,6 @@ namespace Lanlavik.Data.Internal
         public EntityRefCollection EntityChildRef { get; } = new EntityRefCollection();
 
         /// <summary>Whether a violation of that level is set on the property.</summary>
-        public bool HasViolations(BusinessViolationLevel level)
-        {
-            foreach (BusinessViolation violation in Violations)
-            {
-                if (violation.Level == level)
-                    return true;
-            }
-            return false;
-        }
+        public bool HasViolations(BusinessViolationLevel level) => Violations.Any(violation => violation.Level == level);
     }
 }

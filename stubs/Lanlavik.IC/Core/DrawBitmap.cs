@@ -136,7 +136,7 @@ namespace Lanlavik.IC.Core
         {
             if (boxes.Count == 0)
                 return;
-            ZoomToFit(new Rectangle2d { Left = boxes.Min(box => box.Left), Right = boxes.Max(box => box.Right), Bottom = boxes.Min(box => box.Bottom), Top = boxes.Max(box => box.Top) });
+            ZoomToFit(Rectangle2d.Union(boxes));
         }
 
         /// <summary>Metres of the map a metre of the screen (96 dots an inch) shows; setting it widens or narrows the view around its centre.</summary>

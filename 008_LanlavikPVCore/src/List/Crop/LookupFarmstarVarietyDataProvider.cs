@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.List.Crop
         {
             return AreEqualsEvent(publicQuery, cachedQuery)
                 && publicQuery.BotanicalSpeciesId == cachedQuery.BotanicalSpeciesId
-                && (publicQuery.IdsToLoad == null ? cachedQuery.IdsToLoad == null : cachedQuery.IdsToLoad != null && publicQuery.IdsToLoad.SetEquals(cachedQuery.IdsToLoad));
+                && EqualsHelper<int>.AreEquals(publicQuery.IdsToLoad, cachedQuery.IdsToLoad);
         }
 
         /// <summary>Loads the Farmstar varieties of the filter.</summary>

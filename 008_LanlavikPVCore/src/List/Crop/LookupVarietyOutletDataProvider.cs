@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Core.List.Crop
         {
             return AreEqualsEvent(publicQuery, cachedQuery)
                 && publicQuery.FarmstarVarietyId == cachedQuery.FarmstarVarietyId
-                && (publicQuery.IdsToLoad == null ? cachedQuery.IdsToLoad == null : cachedQuery.IdsToLoad != null && publicQuery.IdsToLoad.SetEquals(cachedQuery.IdsToLoad));
+                && EqualsHelper<int>.AreEquals(publicQuery.IdsToLoad, cachedQuery.IdsToLoad);
         }
 
         /// <summary>Loads the variety outlets of the filter.</summary>

@@ -68,15 +68,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             return new Diagnosis(from item in bvs select MakeDiagnosisItem(item) into item orderby item.Level descending select item);
         }
 
-        /// <summary>
-        /// Affiche le résultat des diagnostics dans la grille
-        /// </summary>
         /// <summary>Shows the results of the diagnosis the module shows (<see cref="CurrentDiagnosis"/>) in that context.</summary>
         private void DisplayDiagnosisBusinessResult(DiagnosisContext context)
         {
             DisplayDiagnosisBusinessResult(context, CurrentDiagnosis);
         }
 
+        /// <summary>
+        /// Affiche le résultat des diagnostics dans la grille
+        /// </summary>
         private void DisplayDiagnosisBusinessResult(DiagnosisContext context, DiagnosisKind diagnoses, bool isFromLoadActionData = false)
         {
             // Diagnostics

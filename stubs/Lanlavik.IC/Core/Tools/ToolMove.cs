@@ -29,7 +29,7 @@ namespace Lanlavik.IC.Core.Tools
             var envelope = new NetTopologySuite.Geometries.Envelope();
             foreach (Guid id in _geometryIds)
             {
-                NetTopologySuite.Geometries.Geometry geometry = sheet.Get(id)?.Get()?.Geometry?.Geometry;
+                NetTopologySuite.Geometries.Geometry geometry = sheet.Get(id)?.Geometry?.Geometry;
                 if (geometry != null)
                     envelope.ExpandToInclude(geometry.EnvelopeInternal);
             }

@@ -63,7 +63,7 @@ namespace Lanlavik.Windows.Data.Internal
         public void RaisePropertiesChanged() => Refresh();
 
         /// <summary>Whether the checks made on the view (its <see cref="BusinessResult"/>) hold a violation of the level.</summary>
-        public bool HasViolation(BusinessViolationLevel level) => BusinessResult.AllViolations().Any(violation => violation.Level == level);
+        public bool HasViolation(BusinessViolationLevel level) => BusinessResult.HasViolations(level);
 
         /// <summary>The question asked before the view's entity is deleted (none: the list's own question).</summary>
         public virtual string DeleteRequestMessage => null;

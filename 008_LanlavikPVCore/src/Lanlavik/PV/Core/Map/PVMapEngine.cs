@@ -419,7 +419,7 @@ namespace Lanlavik.PV.Core.Map
         /// <summary>Loads the objects into the sheet (added to the map when missing).</summary>
         public void LoadGeometries(Guid sheetId, IAspectProvider aspects, IImageProvider images, params GeoObject[] geoObjects)
         {
-            AddSheet(sheetId).AddRange(geoObjects);
+            LoadGeometries(sheetId, aspects, images, (IEnumerable<GeoObject>)geoObjects);
         }
 
         /// <summary>Loads the objects into the sheet (added to the map when missing).</summary>

@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Map
         private sealed class ThenProgressable : Progressable
         {
             private readonly Progressable _first;
-            private readonly System.Action _next;
+            private System.Action _next;
             private bool _firstDone;
 
             public ThenProgressable(Progressable first, System.Action next)
@@ -70,10 +70,10 @@ namespace Lanlavik.PV.Core.Map
                     _firstDone = true;
                 }
 
-                if (_next != null)
-                {
-                    _next();
-                }
+                // The action runs once: a later step finds it done.
+                System.Action next = _next;
+                _next = null;
+                next?.Invoke();
 
                 Position = 1d;
                 return false;
