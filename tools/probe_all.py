@@ -22,6 +22,7 @@ line = next(l for l in log.splitlines() if re.search(r'/csc(\.dll)? ', l) and '/
 rsp = '/tmp/probe_all.%d.rsp' % os.getpid()
 open(rsp, 'w').write(line.strip())
 tool = os.path.join(root, 'tools', 'probe_all')
-subprocess.run(['dotnet', 'build', tool, '-nologo', '-v:q', '-o', '/tmp/probe_all_bin'], check=True, capture_output=True)
-subprocess.run(['dotnet', '/tmp/probe_all_bin/ProbeAll.dll', rsp, os.path.join(root, part) + '/'] + filters)
+out = '/tmp/probe_all_bin_' + os.path.basename(root)  # one per checkout: several may probe at once
+subprocess.run(['dotnet', 'build', tool, '-nologo', '-v:q', '-o', out], check=True, capture_output=True)
+subprocess.run(['dotnet', os.path.join(out, 'ProbeAll.dll'), rsp, os.path.join(root, part) + '/'] + filters)
 os.remove(rsp)
