@@ -7,8 +7,9 @@ namespace Lanlavik.PV.Common.Lookup
 
         public LookupEntityCollection Entities { get; set; }
 
-        /// <summary>The lookup the entry's list is of.</summary>
-        public LookupEntityType Type { get; set; }
+        /// <summary>What the entry's list is of: a <see cref="LookupEntityType"/> for the lookup lists (the client switches on
+        /// it), or the entity's <see cref="System.Type"/> for the object contexts (the client compares it with typeof).</summary>
+        public object Type { get; set; }
 
         /// <summary>Whether the entry's list is loaded (the client caches a batch once every entry of it is).</summary>
         public bool Loaded { get; set; }

@@ -1,5 +1,6 @@
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action.Cuaderno;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Analysis.Leaf;

@@ -5,6 +5,7 @@ using Lanlavik.ComponentModel;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Action.Cuaderno;
 using Lanlavik.PV.Common.Economic.Operation;
+using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertiCeiling;

@@ -37,6 +37,7 @@ using Lanlavik.PV.Core.List.Claim;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Naming;
 using Lanlavik.PV.Core.List.Operation.Cuaderno;
+using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Core.List.PACList;
 using Lanlavik.PV.Core.List.Rootstock;
 using Lanlavik.PV.Core.Map;

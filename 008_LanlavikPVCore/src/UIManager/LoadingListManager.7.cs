@@ -36,6 +36,7 @@ using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
 using Lanlavik.PV.Core.Third.Farm.PLVH;
 using Lanlavik.PV.Core.List.Operation.Cuaderno;
+using Lanlavik.PV.Core.List.Operation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
