@@ -40,6 +40,9 @@ namespace Lanlavik.ServiceModel.Configuration
         Planification = 20,
         // The settings screens' names: the installation of the Wanaka platform, a server installation (numbers chosen).
         Wanaka = 22,
-        Server = 21
+        Server = 21,
+        // The specification screen's name: the commercial-management (Gescom) installation, which links no specification to
+        // the collaboration platform (number chosen).
+        Gescom = 23
     }
 }

@@ -21,6 +21,13 @@ namespace Lanlavik.Windows.Controls
         /// <summary>Raised when the content of the list commits the values chosen.</summary>
         public event EventHandler SelectionCommitted;
 
+        /// <summary>The key of the value chosen (the list's selected value); null when none is chosen.</summary>
+        public object SelectedKey
+        {
+            get { return SelectedValue; }
+            set { SelectedValue = value; }
+        }
+
         /// <summary>The lookup the element is in (the element itself when it is one); null when none holds it.</summary>
         public static Lookup FindHolder(object element)
         {

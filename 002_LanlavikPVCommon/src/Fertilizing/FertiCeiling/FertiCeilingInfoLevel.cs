@@ -14,6 +14,8 @@ namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
         /// <summary>The ceiling's own data (the ferti-ceiling screen's name of <see cref="General"/>).</summary>
         SelfFertiCeiling = General,
         /// <summary>The ceiling's crop groups (the ferti-ceiling screen's name of <see cref="CropGroup"/>).</summary>
-        FertiCeilingCropGroups = CropGroup
+        FertiCeilingCropGroups = CropGroup,
+        /// <summary>What the ferti-ceiling screen loads first: the ceilings' own data (<see cref="SelfFertiCeiling"/>).</summary>
+        StandardInfo = SelfFertiCeiling
     }
 }

@@ -36,6 +36,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The plots of a complete crop cycle are returned together.</summary>
         public bool CropCycleComplete { get; set; }
 
+        /// <summary>The harvest year of the previous load (Guid.Empty before the first): the screens tell a refresh from a
+        /// change of harvest year by it.</summary>
+        public Guid OldHarvestYearId { get; set; }
+
         public PlotFilter()
         {
             PlotFilterSettings = new PlotFilterSettings();

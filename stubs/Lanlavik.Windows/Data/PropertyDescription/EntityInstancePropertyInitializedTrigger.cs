@@ -53,6 +53,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// past the others).</summary>
         Save = 21,
         /// <summary>The view was initialized because it became the current item of its list (its entity unchanged).</summary>
-        CurrentItemChanged = 22
+        CurrentItemChanged = 22,
+        /// <summary>The view was initialized because a child view of it changed (its entity unchanged; the specification
+        /// screen skips it; number chosen past the others).</summary>
+        ChildIsChanged = 23
     }
 }

@@ -47,5 +47,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Synthesis
 
         /// <summary>The crop's margin the harvest year before, which the synthesis sums beside the current one.</summary>
         public decimal PreviousHarvestYearEconomicItemMargin { get; set; }
+
+        /// <summary>The crop's main and secondary surfaces together the harvest year before (set by the synthesis screen).</summary>
+        public decimal PreviousHarvestYearQuantity { get; set; }
+
+        /// <summary>The crop's realized yield the harvest year before (set by the synthesis screen).</summary>
+        public decimal PreviousHarvestYearRealizedYield { get; set; }
     }
 }

@@ -121,5 +121,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         BusinessResult<bool> CheckPlotUsedInInvoiceHarvestMovement(Guid plotId);
 
         BusinessResult<Dictionary<PlotKey, PlotKey>> GenerateParcelsFromPlots(Guid farmId, Guid harvestYearSourceId, Guid harvestYearDestinationId, ParcelsGenerationSettings parcelsGenerationSettings, Dictionary<Guid, Guid> isletsDic);
+
+        List<Guid> UpdatePlotsWithGroupedPlot(HashSet<Guid> plotIds, GroupedPlot groupedPlotData, GroupedPlotInfoLevel infoLevel, out BusinessResult businessResult);
     }
 }

@@ -16,6 +16,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
         /// <summary>Code of the platform subscription the specification is linked to.</summary>
         public string SubscriptionCode { get; set; }
 
+        /// <summary>Name of the platform subscription (given by the platform when the code is linked).</summary>
+        public string SubscriptionName { get; set; }
+
+        /// <summary>Name of the partner holding the subscription (given by the platform when the code is linked).</summary>
+        public string PartnerName { get; set; }
+
         /// <summary>The farm group has consented to share its data with the platform.</summary>
         public bool Consent { get; set; }
 
