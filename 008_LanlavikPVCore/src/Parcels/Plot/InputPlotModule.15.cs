@@ -379,7 +379,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             parameters.HaveCropCyle = Windows.Rights.FunctionManager.Instance.GetFunction("305") != null && Windows.Rights.FunctionManager.Instance.GetFunction("305").RightType != (Lanlavik.Rights.RightType.None) && PVPlotKindToAdd != PVPlotKinds.EnvironmentArea;
 
             //Gestion des Sites IC Activée
-            parameters.IsSIEXManaged = (Progiciel.ServiceModel.ClientContext.Current.InstalledLicence.Country == Resources.CountryCode.FRANCE.ToString());
+            parameters.IsSIEXManaged = (Progiciel.ServiceModel.ClientContext.Current.InstalledLicence.Country == Resources.CountryCode.FR.ToString());
 
             // Attribute CityId
             parameters.CityId = GetCityId(parameters.FarmId.Value, String.Empty);

@@ -7,12 +7,14 @@ using Lanlavik.PV.Engine.Mileos.Entities;
 namespace Lanlavik.PV.Engine.Mileos
 {
     /// <summary>
-    /// Exchanges with the Mileos crop-monitoring service: plots and their data sent, plots deleted, stations and
-    /// varieties checked.
+    /// Exchanges with the Mileos crop-monitoring service: plots and their data sent, their indices fetched, plots
+    /// deleted, stations and varieties checked.
     /// </summary>
     public interface IMileosManagerService
     {
         BusinessResult SendDatas(Guid harvestYearId, HashSet<Guid> plotIds, bool isProdEnvironment);
+
+        BusinessResult<int> GetIndices(HashSet<Guid> plotsIdMileosEnabled);
 
         BusinessResult DeletePlots(HashSet<Guid> plotIds, ConnectBase connect);
 

@@ -91,6 +91,36 @@ namespace Lanlavik.PV.Engine.Mileos
         }
 
         /// <summary>
+        /// Fetches from the service the indices of the plots it knows (those with a service id) and stores them per plot
+        /// and result date; gives the number of plots the service answered with indices. Its per-plot messages come
+        /// back in the result.
+        /// </summary>
+        public BusinessResult<int> GetIndices(HashSet<Guid> plotsIdMileosEnabled)
+        {
+            BusinessResult<int> result = new();
+            if (plotsIdMileosEnabled == null || plotsIdMileosEnabled.Count == 0)
+                return result;
+
+            BusinessResult<Dictionary<Guid, int>> mileosPlotIds = CreateLoader(_conn).LoadMileosPlotsIds(plotsIdMileosEnabled);
+            result.Merge(mileosPlotIds);
+            if (!result.IsSuccess || mileosPlotIds.Value == null || mileosPlotIds.Value.Count == 0)
+                return result;
+
+            result.Merge(ApiClient.GenerateToken());
+            if (!result.IsSuccess)
+                return result;
+
+            BusinessResult<Dictionary<Guid, MileosIndicesResult>> indices = ApiClient.GetIndices(mileosPlotIds.Value, null, null);
+            result.Merge(indices);
+            Dictionary<Guid, List<MileosIndices>> indicesByPlot = (indices.Value ?? [])
+                .Where(item => item.Value?.Data != null && item.Value.Data.Count > 0)
+                .ToDictionary(item => item.Key, item => item.Value.Data);
+            result.Merge(MileosDalService.SaveMileosPlotResults(indicesByPlot));
+            result.Value = indicesByPlot.Count;
+            return result;
+        }
+
+        /// <summary>
         /// Deletes from the service the plots it knows (those with a service id); plots never sent need no call.
         /// </summary>
         public BusinessResult DeletePlots(HashSet<Guid> plotIds, ConnectBase connect)

@@ -1,7 +1,7 @@
-namespace Lanlavik.PV.Core.Resources
+namespace Lanlavik.PV.Core.Settings.Resources
 {
     /// <summary>
-    /// The server's messages (a resource file the first commit does not hold): each property gives the text of its
+    /// The settings DALs' messages (a resource file the first commit does not hold): each property gives the text of its
     /// key from the application's resources, which answer the key itself where no text is registered.
     /// </summary>
     public static class Message
