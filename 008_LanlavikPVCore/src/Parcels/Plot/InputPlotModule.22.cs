@@ -443,8 +443,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				// reload below, which read the farm's validated state.
 				module.Manager.SaveExecutedDefault(module);
 
-				// Value is safe to read here because both branches above set the flag.
-				if (module.CurrentItem.IsOADValidated.Value)
+				// The flag is read here after both branches above set it.
+				if (module.CurrentItem.IsOADValidated)
 				{
 					// The scheduled task is only updated outside online mode.
 					if (organismMobilityMode != OrganismMobilityMode.Online)

@@ -8,14 +8,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
     public class UpdatablePropertyChangedEventArgs<TEntity, TView, TValue> : InputPropertyDescriptorEventArgs<TEntity, TView, TValue>
     {
         public UpdatablePropertyChangedEventArgs(IPropertyDescriptor property, TView entityView, TValue oldValue, TValue currentValue, PropertyChangeTrigger trigger)
-            : base(entityView, currentValue)
+            : base(property, entityView, currentValue)
         {
-            Property = property;
             OldValue = oldValue;
             PropertyChangeTrigger = trigger;
         }
-
-        public IPropertyDescriptor Property { get; }
 
         public TValue OldValue { get; }
 

@@ -8,14 +8,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
     public class UpdatablePropertyChangingEventArgs<TEntity, TView, TValue> : InputPropertyDescriptorEventArgs<TEntity, TView, TValue>
     {
         public UpdatablePropertyChangingEventArgs(IPropertyDescriptor property, TView entityView, TValue currentValue, TValue proposedValue, PropertyChangeTrigger trigger)
-            : base(entityView, currentValue)
+            : base(property, entityView, currentValue)
         {
-            Property = property;
             ProposedValue = proposedValue;
             PropertyChangeTrigger = trigger;
         }
-
-        public IPropertyDescriptor Property { get; }
 
         public TValue ProposedValue { get; set; }
 
