@@ -28,8 +28,8 @@ namespace Lanlavik.PV.Common.DataProvider
             return Enumerable.Empty<TEntity>();
         }
 
-        /// <summary>Keeps the entity for the query key (and by its own key).</summary>
-        protected void AddEntityByQueryKey(TQueryKey queryKey, TEntity entity)
+        /// <summary>Keeps the entity for the query key (and by its own key); the loading lists fill the cache with it.</summary>
+        public void AddEntityByQueryKey(TQueryKey queryKey, TEntity entity)
         {
             if (queryKey == null || entity == null)
             {
