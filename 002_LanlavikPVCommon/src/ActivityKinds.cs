@@ -47,6 +47,11 @@ namespace Lanlavik.PV.Common
         LivestockAndCrop = 131072,
         OiliferousSector = 262144,
         DepartmentHealth = 524288,
-        PigSector = 1048576
+        PigSector = 1048576,
+        // Licence activities the economic technical itinerary print tells apart: a licence holding only these prints its costs without decimals.
+        [EnumValueDescription("GCVIC", "2097152")]
+        GCVIC = 2097152,
+        [EnumValueDescription("GCVPLUSIC", "4194304")]
+        GCVPLUSIC = 4194304
     }
 }

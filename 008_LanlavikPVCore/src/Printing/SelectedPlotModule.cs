@@ -226,6 +226,35 @@ namespace Lanlavik.PV.Core.Printing
         }
 
         /// <summary>
+        /// Loads the plots of the farm whose workable surfaces are changed up to the ending date (the soil advances the
+        /// plot service gives) and shows their list: the ids given stay selected where they are among them, with none
+        /// given every plot loaded is selected.
+        /// </summary>
+        public void LoadSoilAdvances(DateTime endingDate, Guid farmId, IEnumerable<Guid> selectedIds)
+        {
+            SwitchDisplay(isSelectionVisible: true);
+            BusinessResult<List<Guid>> plotIds = Lanlavik.ServiceModel.ServiceProviderHelper<IInputPlotService>.Instance.SoilAdvancesPlotIds(farmId, endingDate);
+            if (plotIds.HasViolations())
+            {
+                ThrowBusinessResult(plotIds);
+            }
+            if (plotIds.Value.IsNullOrEmpty())
+            {
+                CurrentEntities.LoadFrom(new List<LookupPlot>());
+                SelectedIds = new List<Guid>();
+                return;
+            }
+
+            LookupPlotFilter filter = NewFilter();
+            filter.IdsToLoad = new HashSet<Guid>(plotIds.Value);
+            LoadPlots(filter, selectAll: selectedIds == null);
+            if (selectedIds != null)
+            {
+                SelectedIds = selectedIds.Where(filter.IdsToLoad.Contains).ToList();
+            }
+        }
+
+        /// <summary>
         /// The selection was changed in the plot lookup: an empty selection shows the empty list without loading,
         /// otherwise the plots chosen are loaded.
         /// </summary>

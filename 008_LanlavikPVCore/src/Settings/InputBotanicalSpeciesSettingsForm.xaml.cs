@@ -2,6 +2,7 @@ using System.Windows;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.Progiciel.Windows;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data.Internal;

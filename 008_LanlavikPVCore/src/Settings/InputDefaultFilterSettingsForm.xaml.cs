@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Settings
         {
             // The module reads the current setting mode once here; a later change of level does
             // not rebuild it.
-            Module = new InputDefaultFilterSettingsModule(PVContextManager.CurrentSettingMode, null);
+            Module = new InputDefaultFilterSettingsModule(PVContextManager.CurrentSettingMode, (ISettingsService)null);
         }
         #endregion Override
 

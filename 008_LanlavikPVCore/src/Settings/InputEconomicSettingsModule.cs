@@ -26,8 +26,8 @@ namespace Lanlavik.PV.Core.Settings
         {
             // The supply cost kind lookup is widened to full data when opened, while the preload
             // in LoadData asks only for number and name.
-            LookupEvents[EconomicUserSettingsView.SupplyCostKindIdProperty].Initialize += new EventHandler<InitializeLookupModuleEventArgs<LookupSupplyCostKindFilter>>(InputEconomicSettingsModule_Initialize);
-            LookupEvents[EconomicUserSettingsView.HarvestPriceKindIdProperty].Initialize += new EventHandler<InitializeLookupModuleEventArgs<LookupHarvestPriceKindFilter>>(InputEconomicSettingsModule_Initialize_LookupHarvestPriceKind);
+            LookupEvents[InputEconomicSettings.EconomicUserSettingsView.SupplyCostKindIdProperty].Initialize += new EventHandler<InitializeLookupModuleEventArgs<LookupSupplyCostKindFilter>>(InputEconomicSettingsModule_Initialize);
+            LookupEvents[InputEconomicSettings.EconomicUserSettingsView.HarvestPriceKindIdProperty].Initialize += new EventHandler<InitializeLookupModuleEventArgs<LookupHarvestPriceKindFilter>>(InputEconomicSettingsModule_Initialize_LookupHarvestPriceKind);
             // Saving is handled here rather than by the base manager, so the settings service, the
             // shared cache and the notifiers are updated together.
             this.Manager.SaveExecuted += new EventHandler<ExecutedEventArgs>(Manager_SaveExecuted);
@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Core.Settings
 
                 var filterHarvestPriceKind = new LookupHarvestPriceKindFilter
                 {
-                    IdsToLoad = new System.Collections.Generic.HashSet<short>() { entity.HarvestPriceKindId },
+                    IdsToLoad = new System.Collections.Generic.HashSet<short>() { entity.HarvestPriceKindId.GetValueOrDefault() },
                     LoadingLevel = LoadingLevel.NumberAndName
                 };
                 InstanceFor<LookupHarvestPriceKindDataProvider>(LookupHarvestPriceKindDataProvider.Description).GetEntities(filterHarvestPriceKind, out innerBusinessResult);

@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Common.Fertilizing.FertilizerDeliveryNote
     /// <summary>Filter of the fertilizer delivery notes of a lookup list: of farm groups or farms, for a harvest year.</summary>
     public class LookupFertilizerDeliveryNoteFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
-        public List<Guid> IdsToLoad { get; set; }
+        public HashSet<Guid> IdsToLoad { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }
 

@@ -102,7 +102,7 @@ namespace Lanlavik.PV.Core.Printing.ActionSelection
         {
             bool commandsCanExecute = false;
             if (_selectedActionPrintingModule != null
-                && ((_selectedActionPrintingModule.SelectedEntitiesOverrideVisibility != SelectedIdsOverrideVisibility.No)
+                && ((_selectedActionPrintingModule.SelectedEntitiesOverrideVisibility != System.Windows.Visibility.Collapsed)
                     || this._selectedActionPrintingModule.CurrentItems.Count > 0))
             {
                 // An empty or null selection keeps the commands disabled even when items are
@@ -172,7 +172,7 @@ namespace Lanlavik.PV.Core.Printing.ActionSelection
             // When visibility is not overridden and the visible items differ in count from the
             // selection, the visible items' ids are printed instead. For example, 12 selected and
             // 5 visible prints those 5.
-            if (this.SelectedActionPrintingModule.SelectedEntitiesOverrideVisibility == SelectedIdsOverrideVisibility.No
+            if (this.SelectedActionPrintingModule.SelectedEntitiesOverrideVisibility == System.Windows.Visibility.Collapsed
                 && this._selectedActionPrintingModule.CurrentItems.Count != this.SelectedActionPrintingModule.SelectedIds.Count)
             {
                 inputIds = new List<Guid>();

@@ -122,13 +122,13 @@ namespace Lanlavik.PV.Core.Printing.EconomicMargin
                     if (userSettings != null)
                     {
                         this.SupplyCostKindId = userSettings.SupplyCostKindId;
-                        this.HarvestPriceKindId = userSettings.HarvestPriceKindId;
+                        this.HarvestPriceKindId = userSettings.HarvestPriceKindId.GetValueOrDefault();
                     }
                 }
                 else if (printingSettings != null)
                 {
                     this.SupplyCostKindId = printingSettings.EconomicUserSettings.SupplyCostKindId;
-                    this.HarvestPriceKindId = printingSettings.EconomicUserSettings.HarvestPriceKindId;
+                    this.HarvestPriceKindId = printingSettings.EconomicUserSettings.HarvestPriceKindId.GetValueOrDefault();
                 }
 
                 if (printingSettings != null)

@@ -128,7 +128,7 @@ namespace Lanlavik.PV.Core.Printing.EconomicTechnicalItinerary
         /// <param name="e">Paramètres de l'événement.</param>
         private void DefaultFilterModule_FilterChanged(object sender, DefaultFilterSettingsChangedEventArgs e)
         {
-            this.ExtendedRadioButton_1.Content = Module.GetHarvestLabelYear(e.ChangedFilters.HarvestYearId);
+            this.ExtendedRadioButton_1.Content = Module.GetHarvestLabelYear(e.ChangedFilters.HarvestYearId, false);
             this.ExtendedRadioButton_2.Content = Module.GetHarvestLabelYear(e.ChangedFilters.HarvestYearId, true);
         }
 

@@ -261,7 +261,7 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
                     if (economicSettings != null)
                     {
                         SupplyCostKindId = economicSettings.SupplyCostKindId;
-                        _harvestPriceKindId = economicSettings.HarvestPriceKindId;
+                        _harvestPriceKindId = economicSettings.HarvestPriceKindId.GetValueOrDefault();
                     }
                 }
             }

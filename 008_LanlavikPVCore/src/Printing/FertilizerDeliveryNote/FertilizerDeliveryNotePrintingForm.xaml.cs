@@ -173,7 +173,7 @@ namespace Lanlavik.PV.Core.Printing.FertilizerDeliveryNote
                 LoadingLevel = LoadingLevel.Minimal,
             };
 
-            var businessResult = Module.InstanceFor<Third.Farm.LookupFarmDataProvider>(Third.Farm.LookupFarmDataProvider.Description).GetEntities(lookupFarmFilter);
+            var businessResult = Module.InstanceFor<Core.Third.Farm.LookupFarmDataProvider>(Core.Third.Farm.LookupFarmDataProvider.Description).GetEntities(lookupFarmFilter);
             if (Module.CheckBusinessResult(businessResult))
             {
                 lstFarmIds.AddRange(businessResult.Value.Select(item => item.Id));

@@ -61,12 +61,12 @@ namespace Lanlavik.PV.Core.Printing.FertilizerDeliveryNoteSelection
             {
                 // Both branches require at least one current item; the override visibility value
                 // does not change the outcome.
-                if (_selectedFertilizerDeliveryNoteModule.SelectedEntitiesOverrideVisibility == SelectedEntitiesOverrideVisibility.None
+                if (_selectedFertilizerDeliveryNoteModule.SelectedEntitiesOverrideVisibility == System.Windows.Visibility.Collapsed
                     && _selectedFertilizerDeliveryNoteModule.CurrentItems.Count > 0)
                 {
                     return base.PrintingCommandsCanExecute();
                 }
-                else if (_selectedFertilizerDeliveryNoteModule.SelectedEntitiesOverrideVisibility != SelectedEntitiesOverrideVisibility.None
+                else if (_selectedFertilizerDeliveryNoteModule.SelectedEntitiesOverrideVisibility != System.Windows.Visibility.Collapsed
                     && _selectedFertilizerDeliveryNoteModule.CurrentItems.Count > 0)
                 {
                     return base.PrintingCommandsCanExecute();

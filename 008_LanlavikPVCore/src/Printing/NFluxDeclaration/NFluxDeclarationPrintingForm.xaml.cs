@@ -46,7 +46,7 @@ namespace Lanlavik.PV.Core.Printing.NFluxDeclaration
             SelectedFarmForm selectedFarmPrintingForm = InitializeSelectedFarmPrintingForm();
             InitializeModule(selectedFarmPrintingForm);
             // Cancel is the default dialog button.
-            DefaultDialogHostButton = DialogHostButton.Cancel;
+            DefaultDialogHostButton = Lanlavik.Windows.Host.DialogHostButton.Cancel;
 
             // Passed-in default filters are shown read-only at company level; without them an
             // editable filter module is created.

@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         public bool IsFarmIncluded { get; set; }
 
         /// <summary>The external thirds already chosen (kept out of the choices offered).</summary>
-        public HashSet<Guid> AffectedIds { get; set; }
+        public List<Guid> AffectedIds { get; set; }
 
         /// <summary>The number of items loaded is limited by the threshold.</summary>
         public bool RespectThreshold { get; set; }

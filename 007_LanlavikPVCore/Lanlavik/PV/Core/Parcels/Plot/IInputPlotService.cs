@@ -70,6 +70,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
         bool CodeIsUsed(string code, bool isTrace, Guid farmId, Guid harverstYearId, out BusinessResult businessResult);
 
+        bool HasActionsWithPieceWorkOperation(Lanlavik.PV.Engine.Printing.DalFilters.ActionsByPlotPrintingFilter filter, out BusinessResult businessResult);
+
         BusinessResult<PlotCadastralPlotCollection> LoadPlotCadastralPlots(Guid plotId);
 
         BusinessResult UpdateSurfaces(IList<Tuple<Guid, PlotSurfaces>> surfaces);

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Lanlavik.PV.Common.Third.ExternalThird;
 
-namespace Lanlavik.PV.Common.Third.ExternalThird
+namespace Lanlavik.PV.Common.Third
 {
     public class LookupWorkProviderFilter : LookupExternalThirdFilter
     {
