@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
-using Action = Lanlavik.PV.Common.Entities.Action;
 #endregion
 
 namespace Lanlavik.PV.Core.Action.SelectedPlot
