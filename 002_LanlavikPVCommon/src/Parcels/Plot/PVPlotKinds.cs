@@ -319,6 +319,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Zd = Generic,
         // The spreading (SPE) tool's kinds: row crops (main plots) and orchards (the ligneous plots; chosen).
         Rowcrop = Main,
-        Orchard = TP
+        Orchard = TP,
+        /// <summary>The current plots the assistance links to their plots of the year before: every kind but the traces.</summary>
+        Current = ActivePlot
     }
 }

@@ -20,6 +20,7 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.PV.Common;
+using AssociatePreviousPlot = Lanlavik.PV.Common.Assistance.AssociatePreviousPlot;
 
 namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
 {
