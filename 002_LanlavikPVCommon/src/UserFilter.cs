@@ -3,13 +3,25 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common
 {
-    /// <summary>Which users of the domain to load: at Id_And_Display level only the given ids; the users linked to ExcludeThirdId are left out.</summary>
+    /// <summary>
+    /// Which users of the domain to load: at Id_And_Display level only the given ids; the users linked to ExcludeThirdId are
+    /// left out. The client's user provider also keeps, of what it holds, the users of the first and last name, those whose
+    /// names hold the typed text, and shows the selected ones whatever the rest says.
+    /// </summary>
     public class UserFilter
     {
         public LoadingLevel LoadingLevel { get; set; }
 
-        public ICollection<Guid> IdsToLoad { get; set; }
+        public HashSet<Guid> IdsToLoad { get; set; }
 
         public Guid? ExcludeThirdId { get; set; }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
+
+        public string FilterValue { get; set; }
+
+        public HashSet<Guid> SelectedKeys { get; set; }
     }
 }

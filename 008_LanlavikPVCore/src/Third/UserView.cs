@@ -7,6 +7,7 @@ using Lanlavik.Windows;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Core.Right;
+using Lanlavik.PV.Common.Right;
 using Lanlavik.ServiceModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.UserDirectory;

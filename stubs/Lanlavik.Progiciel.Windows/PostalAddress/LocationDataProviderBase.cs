@@ -82,6 +82,18 @@ namespace Lanlavik.Progiciel.PostalAddress
             return null;
         }
 
+        /// <summary>Whether the city lookup of an address of the country is plain text: the country's places hold no city to pick.</summary>
+        public virtual bool IsCityLookupDisplayModeTextOnly(string countryCodeISO)
+        {
+            return (GetLocationKindsForCountry(countryCodeISO) & LocationKinds.City) == 0;
+        }
+
+        /// <summary>Whether the second-level region lookup of the country is plain text: the country's places hold no such region to pick.</summary>
+        public virtual bool IsRegionLevel2LookupDisplayModeTextOnly(string countryCodeISO)
+        {
+            return (GetLocationKindsForCountry(countryCodeISO) & LocationKinds.RegionLevel2) == 0;
+        }
+
         /// <summary>Whether the city is one the user made (not of the referential); none is by default.</summary>
         public virtual bool IsCustomCity(City city)
         {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.Data.Cache;
 using Lanlavik.Diagnostics;
 using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common;

@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.List.Operation
         public int Id { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>A copy of the kind, for another operation to hold.</summary>
+        public OperationSupplyKind Clone() => (OperationSupplyKind)MemberwiseClone();
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.List.Crop
 {
     public class LookupVarietyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public int? BotanicalSpeciesId { get; set; }
+        public int BotanicalSpeciesId { get; set; }
 
         public bool IsUsedInPlotOnly { get; set; }
 
