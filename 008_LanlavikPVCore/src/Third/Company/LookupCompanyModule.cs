@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.Data.Query;
 using Lanlavik.Data;
+using Lanlavik.Windows.Data;
 
 namespace Lanlavik.PV.Core.Third.Company
 {
