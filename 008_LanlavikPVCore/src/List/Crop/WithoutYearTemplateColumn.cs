@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Lanlavik.PV.Common;
 using Lanlavik.Windows.Controls;
 using Microsoft.Windows.Controls;
+using DataGridCell = System.Windows.Controls.DataGridCell;
 
 namespace Lanlavik.PV.Core.List.Crop
 {
