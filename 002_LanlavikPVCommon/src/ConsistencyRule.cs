@@ -78,6 +78,13 @@ namespace Lanlavik.PV.Common
             return businessResult;
         }
 
+        /// <summary>Whether the date lies between the bounds, bounds included (the ferti plot's destruction and harvest
+        /// dates are checked against the harvest year's span with it).</summary>
+        public static bool CheckDateBetween(DateTime date, DateTime minimumDate, DateTime maximumDate)
+        {
+            return date >= minimumDate && date <= maximumDate;
+        }
+
         /// <summary>
         /// Two dates in order: when both are given and the end comes before the start (on the date only; for Before, an
         /// end not after the start), the end date's property gets the message at Error level.

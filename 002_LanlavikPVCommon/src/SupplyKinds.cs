@@ -149,6 +149,10 @@ namespace Lanlavik.PV.Common
         Commercial = 136,
         Common = 137,
         Fuel1 = 138,
-        Fuel2 = 139
+        Fuel2 = 139,
+        // The supply lookups of the livestock and ferti screens: the supplies a farm's stock is managed in quantity of
+        // (the livestock's feeds and litters), the fertilizers of irrigation water (previous inputs); numbers chosen.
+        AvailableInQuantityManagement = 140,
+        WaterFertilizer = 141
     }
 }

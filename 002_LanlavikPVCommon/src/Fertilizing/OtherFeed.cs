@@ -8,8 +8,8 @@ namespace Lanlavik.PV.Common.Fertilizing
     {
         public string CropName { get; set; }
 
-        public decimal? Surface { get; set; }
+        public decimal Surface { get; set; }
 
-        public decimal? AverageYield { get; set; }
+        public decimal AverageYield { get; set; }
     }
 }

@@ -227,7 +227,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 						}
 
 						e.CanExecute = (Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("42") != null && Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("42").RightType == Lanlavik.Rights.RightType.Total) || e.CurrentFarmGroupId != null;
-						e.SupplyKinds = Common.Supply.SupplyKinds.WaterFertilizer;
+						e.SupplyKinds = Common.SupplyKinds.WaterFertilizer;
 						break;
 
 					case Lanlavik.PV.Common.FooterNotifierLevel.Execution:

@@ -100,7 +100,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
 
             BusinessResult getEntityResult;
-            FertiPlotCollection fertiPlots = Lanlavik.ServiceModel.ServiceProviderHelper<Lanlavik.PV.Common.Fertilizing.IFertiService>.Instance.GetFertiPlots(fertiPlotFilter, out getEntityResult);
+            FertiPlotCollection fertiPlots = Lanlavik.ServiceModel.ServiceProviderHelper<Lanlavik.PV.Core.Fertilizing.IFertiService>.Instance.GetFertiPlots(fertiPlotFilter, out getEntityResult);
 
             if (!this.CheckBusinessResult(getEntityResult))
             {

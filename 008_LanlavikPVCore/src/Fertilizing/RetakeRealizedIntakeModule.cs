@@ -30,6 +30,9 @@ using Lanlavik.PV.Common.List.Operation;
 
 namespace Lanlavik.PV.Core.Fertilizing
 {
+	// Inside the namespace, so that Plot names the entity and not the namespace Lanlavik.PV.Core.Plot.
+	using Plot = Lanlavik.PV.Common.Parcels.Plot.Plot;
+
 	/// <summary>
 	/// Object that contains logic to retake a realized intake.
 	/// </summary>

@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Common.Economic.Harvest
 
         public Guid FarmId { get; set; }
 
-        public Guid? UnitId { get; set; }
+        public Guid UnitId { get; set; }
 
         public decimal? Quantity { get; set; }
     }

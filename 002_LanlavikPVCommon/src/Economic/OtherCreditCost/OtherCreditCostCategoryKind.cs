@@ -10,6 +10,8 @@ namespace Lanlavik.PV.Common.Economic.OtherCreditCost
         ReceiptAndCropOrder = 4,
         IndemnityProducers = 5,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
-        Credit = 6
+        Credit = 6,
+        /// <summary>The other costs (the cost category, as the other credits are the credit one).</summary>
+        OtherCost = Cost
     }
 }

@@ -10,6 +10,11 @@ namespace Lanlavik.PV.Common.Economic.Supply
         DeletedInventoryDelivery = 3,
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         WithSupplyEntryKindInfoLevel = 4,
-        WithSupplyEntryKindInvInfoLevel = 5
+        WithSupplyEntryKindInvInfoLevel = 5,
+        // The supply invoice screen's entries (the third-party ones) and the inventory screen's (its supply prices and
+        // stocks: SupplyPrice | Stock is the inventories' level, which the entry loader takes).
+        Used = Third,
+        SupplyPrice = Inventory,
+        Stock = Inventory
     }
 }

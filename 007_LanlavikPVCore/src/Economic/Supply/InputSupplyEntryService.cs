@@ -183,7 +183,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
         /// Return True if supply invoice(s) already exist for the farm in current harvestyear or target harvestyear.<br />
         /// Return False if none of the supply invoice(s) already exist.
         /// </returns>
-        public BusinessResult<bool> CheckSupplyInvoiceAlreadyExists(SupplyEntryCollection supplyEntries, Guid? targetHarvestYearId)
+        public BusinessResult<bool> CheckSupplyInvoiceAlreadyExists(SupplyEntryCollection supplyEntries, Guid? targetHarvestYearId = null)
         {
             BusinessResult<bool> businessResult = new BusinessResult<bool>();
 

@@ -391,7 +391,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest
 			var inputStockPriceHarvestChangedNotifier = InstanceFor<UINotifier<EconomicNotifierEventArgs>>(EconomicDataChangedNotifierDescriptions.EconomicDataChangedNotifierDescription);
 			inputStockPriceHarvestChangedNotifier.Notified += InputStockPriceHarvestModule_Notified;
 
-			ItemsProperty.LoadingValueOnVisible += ItemsProperty_LoadingValueOnVisible;
+			StockPriceHarvestView.ItemsProperty.LoadingValueOnVisible += ItemsProperty_LoadingValueOnVisible;
 
 			var actionChangedNotifier = InstanceFor<UINotifier<InvalidateActionStockEventArgs>>(StockDataChangedNotifierDescriptions.ActionDataNotifierChangedDescription);
 			actionChangedNotifier.Notified += Action_Notified;
@@ -548,7 +548,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest
 
 			// The price kind comes from the user settings on each load, which overrides any value
 			// set earlier by the price kind notifier.
-			HarvestPriceKindId = userSettings.HarvestPriceKindId;
+			HarvestPriceKindId = (short)userSettings.HarvestPriceKindId;
 			var oldStockView = CurrentItems.CurrentItem;
 			// The current stock and detail row are kept before LoadFrom replaces every view, so
 			// the selection can be restored by key afterwards.

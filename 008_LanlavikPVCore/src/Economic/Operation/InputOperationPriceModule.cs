@@ -8,6 +8,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Economic.Operation;
+using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels;

@@ -134,7 +134,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 CurrentItems.CurrentItem.ItemSupplyEntries != null &&
                 CurrentItems.CurrentItem.ItemSupplyEntries.Any())
             {
-                if(CurrentItems.CurrentItem.SupplyEntryDescription.SupplyEntryKind == SupplyEntryKind.StockUpdate)
+                if(CurrentItems.CurrentItem.SupplyEntryDescription.SupplyEntryKind == (int)SupplyEntryKind.StockUpdate)
                 {
                     // On envoi la liste des supplies déja sélecté, pour qu'elle soit affichée en premier
                     List<Guid> itemSupplyEntries = CurrentItems.CurrentItem.ItemSupplyEntries.Where(item => !item.SupplyId.IsNullOrEmpty()).Select(item => item.SupplyId).ToList();
@@ -149,12 +149,12 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 if(CanCreateSupplyFromReferential)
                 {
                     e.Params.DataKinds = DataKinds.NotReferential;
-                    ((LookupReferentialFilterBase<Guid>)e.Params).CanCreateUserDataFromReferential = true;
+                    ((LookupFilterBase)e.Params).CanCreateUserDataFromReferential = true;
                 }
                 else
                 {
                     e.Params.DataKinds = DataKinds.UserData;
-                    ((LookupReferentialFilterBase<Guid>)e.Params).CanCreateUserDataFromReferential = false;
+                    ((LookupFilterBase)e.Params).CanCreateUserDataFromReferential = false;
                 }
                 e.Params.LoadingLevel = LoadingLevel.FKTab;
                 e.Params.FilterValue = e.FilterParams.Criteria.ToString();
@@ -196,7 +196,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
                     var lookupSupply = InstanceFor<LookupSupplyDataProvider>().GetEntity(CurrentItems.CurrentItem.ItemSupplyEntries.CurrentItem.SupplyId);
                     if(lookupSupply != null)
                     {
-                        if(CurrentItems.CurrentItem.SupplyEntryDescription.SupplyEntryKind == SupplyEntryKind.StockUpdate)
+                        if(CurrentItems.CurrentItem.SupplyEntryDescription.SupplyEntryKind == (int)SupplyEntryKind.StockUpdate)
                         {
                             InitUnitFilterForInventories(e, lookupSupply);
                         }
@@ -250,7 +250,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
 
         private static void InitUnitFilterForInventories(InitializeLookupModuleEventArgs<LookupUnitFilter> e, LookupSupply lookupSupply)
         {
-            e.Params.IdsToDisplay = new List<Guid> { lookupSupply.UnitId };
+            e.Params.IdsToDisplay = new HashSet<Guid> { lookupSupply.UnitId };
 
             if(!lookupSupply.PurchaseUnitId.IsNullOrEmpty())
             {
@@ -1208,12 +1208,12 @@ namespace Lanlavik.PV.Core.Economic.Supply
             if(CanCreateSupplyFromReferential)
             {
                 e.Params.DataKindsToDisplay = DataKinds.NotReferential;
-                ((LookupReferentialFilterBase<Guid>)e.Params).CanCreateUserDataFromReferential = true;
+                ((LookupFilterBase)e.Params).CanCreateUserDataFromReferential = true;
             }
             else
             {
                 e.Params.DataKindsToDisplay = DataKinds.UserData;
-                ((LookupReferentialFilterBase<Guid>)e.Params).CanCreateUserDataFromReferential = false;
+                ((LookupFilterBase)e.Params).CanCreateUserDataFromReferential = false;
             }
 
             e.Params.AllowDisplayUnapprovedPhytos = false;

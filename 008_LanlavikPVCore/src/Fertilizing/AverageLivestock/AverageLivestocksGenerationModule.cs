@@ -8,6 +8,7 @@ using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Lookups;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock;
 
 /// <summary>

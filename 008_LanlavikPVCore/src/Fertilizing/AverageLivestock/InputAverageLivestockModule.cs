@@ -217,7 +217,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                         ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter
                         {
                             AverageLivestockInfoLevel = AverageLivestockInfoLevel.Full
-                        }, averageLivestock.Entity, ref result);
+                        }, averageLivestock.Entity, out result);
                         e.EntityView.CheckBusinessResult(result);
                     }
                 }
@@ -873,7 +873,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
         {
             // The supply lookup lists products available in quantity management, within the
             // filter's farm groups.
-            e.Params.SupplyKinds = Common.Supply.SupplyKinds.AvailableInQuantityManagement;
+            e.Params.SupplyKinds = Common.SupplyKinds.AvailableInQuantityManagement;
             e.Params.FarmGroupIds = AverageLivestockDefaultFilterSettings.FarmGroupIds;
             // A row with a farm narrows the lookup to that farm's group. A row without one gets an
             // empty group id.
@@ -961,11 +961,11 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 {
                     // The farm of a newly added row becomes the default farm for the next new row.
                     AverageLivestockDefaultFilterSettings.SetDefaultFarmId(CurrentItems.CurrentItem.FarmId);
-                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.AddAverageLivestock(CurrentItems.CurrentItem.Entity, ref result);
+                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.AddAverageLivestock(CurrentItems.CurrentItem.Entity, out result);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter(), CurrentItems.CurrentItem.Entity, ref result);
+                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter(), CurrentItems.CurrentItem.Entity, out result);
                 }
             }
             if (result.HasViolations())
@@ -1419,7 +1419,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                             {
                                 e.CurrentFarmGroupId = null;
                             }
-                            e.SupplyKinds = Common.Supply.SupplyKinds.AvailableInQuantityManagement;
+                            e.SupplyKinds = Common.SupplyKinds.AvailableInQuantityManagement;
                             e.SupplyCategories = SupplyCategories.FertilizerTreatment;
                             break;
                         case FooterNotifierLevel.Execute:

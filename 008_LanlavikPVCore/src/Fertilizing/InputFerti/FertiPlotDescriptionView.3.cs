@@ -444,28 +444,28 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
         /// </summary>
         public FertiPlotDescriptionView()
         {
-            this.FertiPlotDescriptionViewInstance.Initialized += this.FertiPlotDescriptionViewInstance_Initialized;
-            this.CECProperty.Changing += this.CECProperty_Changing;
-            this.ClayContentProperty.Changing += this.AnalysisProperties_Changing;
-            this.CoarseSandProperty.Changing += this.AnalysisProperties_Changing;
-            this.CoarseSiltProperty.Changing += this.AnalysisProperties_Changing;
-            this.FineSandProperty.Changing += this.AnalysisProperties_Changing;
-            this.FineSiltProperty.Changing += this.AnalysisProperties_Changing;
-            this.H2OpHProperty.Changing += H2OpHProperty_Changing;
-            this.IrrigationConcentrationNO3Property.Changing += this.IrrigationConcentrationNO3Property_Changing;
-            this.IrrigationQuantityProperty.Changing += this.IrrigationQuantityProperty_Changing;
-            this.LittleStoneContentProperty.Changing += this.LittleStoneContentProperty_Changing;
-            this.ObjectiveYieldProperty.Changing += this.ObjectiveYieldProperty_Changing;
-            this.OrganicMatterProperty.Changing += this.AnalysisProperties_Changing;
-            this.PenultimateDestructionDateProperty.Changing += this.PenultimateDestructionDateProperty_Changing;
-            this.PreviousDestructionDateProperty.Changing += this.PreviousDestructionDateProperty_Changing;
-            this.TotalCaCO3ContentProperty.Changing += this.AnalysisProperties_Changing;
-            this.TotalCarbonProperty.Changing += this.AnalysisProperties_Changing;
-            this.UndersownCropDestructionDateProperty.Changing += this.UndersownCropDestructionDateProperty_Changing;
-            this.UsefulTankProperty.Changing += this.UsefulTankProperty_Changing;
-            this.HarvestingDateProperty.Changing += this.HarvestingDateProperty_Changing;
-            this.NBalanceStartingDateProperty.Changing += this.NBalanceStartingDateProperty_Changing;
-            this.ResiduAnalysisDateProperty.Changing += this.ResiduAnalysisDateProperty_Changing;
+            FertiPlotDescriptionViewInstance.Initialized += this.FertiPlotDescriptionViewInstance_Initialized;
+            CECProperty.Changing += this.CECProperty_Changing;
+            ClayContentProperty.Changing += this.AnalysisProperties_Changing;
+            CoarseSandProperty.Changing += this.AnalysisProperties_Changing;
+            CoarseSiltProperty.Changing += this.AnalysisProperties_Changing;
+            FineSandProperty.Changing += this.AnalysisProperties_Changing;
+            FineSiltProperty.Changing += this.AnalysisProperties_Changing;
+            H2OpHProperty.Changing += H2OpHProperty_Changing;
+            IrrigationConcentrationNO3Property.Changing += this.IrrigationConcentrationNO3Property_Changing;
+            IrrigationQuantityProperty.Changing += this.IrrigationQuantityProperty_Changing;
+            LittleStoneContentProperty.Changing += this.LittleStoneContentProperty_Changing;
+            ObjectiveYieldProperty.Changing += this.ObjectiveYieldProperty_Changing;
+            OrganicMatterProperty.Changing += this.AnalysisProperties_Changing;
+            PenultimateDestructionDateProperty.Changing += this.PenultimateDestructionDateProperty_Changing;
+            PreviousDestructionDateProperty.Changing += this.PreviousDestructionDateProperty_Changing;
+            TotalCaCO3ContentProperty.Changing += this.AnalysisProperties_Changing;
+            TotalCarbonProperty.Changing += this.AnalysisProperties_Changing;
+            UndersownCropDestructionDateProperty.Changing += this.UndersownCropDestructionDateProperty_Changing;
+            UsefulTankProperty.Changing += this.UsefulTankProperty_Changing;
+            HarvestingDateProperty.Changing += this.HarvestingDateProperty_Changing;
+            NBalanceStartingDateProperty.Changing += this.NBalanceStartingDateProperty_Changing;
+            ResiduAnalysisDateProperty.Changing += this.ResiduAnalysisDateProperty_Changing;
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using System.Text;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.ConsistencyRule;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Lookup;

@@ -9,10 +9,6 @@ using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using AttributeCategory = Lanlavik.Windows.Data.Attribute.AttributeCategory;
-using AttributeKind = Lanlavik.Windows.Data.Attribute.AttributeKind;
-using AttributeValue = Lanlavik.Windows.Data.Attribute.AttributeValue;
-using PropertyRule = Lanlavik.Windows.Data.Validation.PropertyRule;
 
 namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 {

@@ -80,7 +80,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
                     // Created only when the field is still null, so later reads reuse it. The
                     // cache is never cleared, so a changed Module is not picked up once this has
                     // run.
-                    this._lookupCropDataProvider = this.Module.InstanceFor <LookupCropDataProvider>(QueryBusinessDataProvider<LookupCropDataProvider, Guid, LookupCrop, LookupCropFilter, LookupCropFilter>.Description);
+                    this._lookupCropDataProvider = this.Module.InstanceFor <LookupCropDataProvider>(QueryBusinessDataProviderBase<LookupCropDataProvider, Guid, LookupCrop, LookupCropFilter, LookupCropFilter>.Description);
                 }
                 return this._lookupCropDataProvider;
             }
@@ -112,7 +112,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
             {
                 // Not cached: every read asks the Module for an instance again. Callers that need
                 // one instance across several calls should keep the result themselves.
-                return this.Module.InstanceFor <LookupFertiListDataDataProvider>(QueryBusinessDataProvider<LookupFertiListDataDataProvider, Guid, Lanlavik.PV.Common.Fertilizing.LookupFertiListData, LookupFertiListDataFilter, LookupFertiListDataFilter>.Description);
+                return this.Module.InstanceFor <LookupFertiListDataDataProvider>(QueryBusinessDataProviderBase<LookupFertiListDataDataProvider, Guid, Lanlavik.PV.Common.Fertilizing.LookupFertiListData, LookupFertiListDataFilter, LookupFertiListDataFilter>.Description);
             }
         }
         

@@ -20,6 +20,6 @@ namespace Lanlavik.PV.Common.Action
 
         public SurfaceKinds SurfaceKind { get; set; }
 
-        public decimal? Surface { get; set; }
+        public decimal Surface { get; set; }
     }
 }

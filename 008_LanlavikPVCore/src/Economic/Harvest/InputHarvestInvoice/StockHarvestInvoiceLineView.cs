@@ -41,6 +41,15 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
 
         /// <summary>The quantity the line's movements send to their destinations (in the destinations' units).</summary>
         public static readonly ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal?> DestinationQuantityProperty = new ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal?>("DestinationQuantity");
+
+        /// <summary>The quantity of the line's movements.</summary>
+        public static readonly ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal> TotalQuantityProperty = new ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal>("TotalQuantity");
+
+        /// <summary>The price of the line's movements.</summary>
+        public static readonly ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal> TotalPriceProperty = new ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal>("TotalPrice");
+
+        /// <summary>The unit price of the line's movements, weighted by their quantities (a movement given a quantity starts from it).</summary>
+        public static readonly ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal> AverageUnitPriceProperty = new ViewValueProperty<StockHarvestInvoiceLine, StockHarvestInvoiceLineView, decimal>("AverageUnitPrice");
         #endregion
 
         static StockHarvestInvoiceLineView()
@@ -52,6 +61,9 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
                 e.EntityView.UpdateDestinationUnit();
                 e.EntityView.UpdateDestinationFarm();
                 e.EntityView.UpdateDestinationQuantity();
+                e.EntityView.UpdateTotalQuantity();
+                e.EntityView.UpdateTotalPrice();
+                e.EntityView.UpdateAverageUnitPrice();
             };
         }
 
@@ -104,9 +116,49 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
             get { return GetValue(DestinationQuantityProperty); }
             set { SetValue(DestinationQuantityProperty, value); }
         }
+
+        public decimal TotalQuantity
+        {
+            get { return GetValue(TotalQuantityProperty); }
+            set { SetValue(TotalQuantityProperty, value); }
+        }
+
+        public decimal TotalPrice
+        {
+            get { return GetValue(TotalPriceProperty); }
+            set { SetValue(TotalPriceProperty, value); }
+        }
+
+        public decimal AverageUnitPrice
+        {
+            get { return GetValue(AverageUnitPriceProperty); }
+            set { SetValue(AverageUnitPriceProperty, value); }
+        }
         #endregion
 
         #region Methods
+        /// <summary>Brings <see cref="TotalQuantity"/> up to date with the movements' quantities.</summary>
+        public void UpdateTotalQuantity()
+        {
+            SetValueWithoutEdit(TotalQuantityProperty, Movements != null ? Movements.Sum(movement => movement.Quantity) : decimal.Zero);
+        }
+
+        /// <summary>Brings <see cref="TotalPrice"/> up to date with the movements' prices.</summary>
+        public void UpdateTotalPrice()
+        {
+            SetValueWithoutEdit(TotalPriceProperty, Movements != null ? Movements.Sum(movement => movement.TotalPrice) : decimal.Zero);
+        }
+
+        /// <summary>
+        /// Brings <see cref="AverageUnitPrice"/> up to date: the movements' price over their quantity (zero while they have
+        /// none). Example: 10 at 2 and 30 at 4 give 140 / 40 = 3.5.
+        /// </summary>
+        public void UpdateAverageUnitPrice()
+        {
+            decimal quantity = Movements != null ? Movements.Sum(movement => movement.Quantity) : decimal.Zero;
+            SetValueWithoutEdit(AverageUnitPriceProperty, quantity != decimal.Zero ? Movements.Sum(movement => movement.TotalPrice) / quantity : decimal.Zero);
+        }
+
         /// <summary>Brings <see cref="SupplyIds"/> and <see cref="FirstSupplyId"/> up to date with the destinations.</summary>
         public void UpdateDestinationSupply()
         {

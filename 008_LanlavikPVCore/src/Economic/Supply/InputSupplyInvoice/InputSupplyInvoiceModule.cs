@@ -479,7 +479,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
                 {
                     // Supplier returns are left out of this gross total so that the overall
                     // percentage is computed only against purchased amounts.
-                    if (v.SupplyEntryDescription.SupplyEntryKind != SupplyEntryKind.ReturnToSupplier)
+                    if (v.SupplyEntryDescription.SupplyEntryKind != (int)SupplyEntryKind.ReturnToSupplier)
                     {
                         if (v.SupplyEntryDescription.GrossAmount != null)
                         {

@@ -124,6 +124,11 @@ namespace Lanlavik.PV.Common.List.Crop
         BasicInfo = Description,
         HasCropInfo = Description,
         Symbol = Default,
-        DisplayUsalGISInfo = Default
+        DisplayUsalGISInfo = Default,
+        // The ferti screen's legend and previous intake retake: the crop's description (its range, aspect and yield
+        // unit for the cropping-plan legend; the crop itself for the retaken intakes).
+        Range = Description,
+        Yield = YieldUnit,
+        CROPDESCRIPTION = Description
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Economic.OtherCreditCost
 {
-    public class LookupOtherCreditCostKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    public class LookupOtherCreditCostKindFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
         public OtherCreditCostCategoryKind OtherCreditCostCategoryKind { get; set; }
     }

@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Common.List.AnimalCategory
         public Lanlavik.PV.Common.List.AnimalCategory.AnimalCategoryKinds AnimalCategoryKinds { get; set; }
 
         /// <summary>The animal categories already chosen.</summary>
-        public HashSet<Guid> AffectedAnimalCategoryIds { get; set; }
+        public List<Guid> AffectedAnimalCategoryIds { get; set; }
 
     }
 }

@@ -22,6 +22,6 @@ namespace Lanlavik.PV.Core.Economic.Supply
 
         BusinessResult<Dictionary<Guid, decimal?>> GetSuppliesNetPrice(List<Guid> supplyIds, Guid farmId, Guid harvestYearId);
 
-        BusinessResult<bool> CheckSupplyInvoiceAlreadyExists(SupplyEntryCollection supplyEntries, Guid? targetHarvestYearId);
+        BusinessResult<bool> CheckSupplyInvoiceAlreadyExists(SupplyEntryCollection supplyEntries, Guid? targetHarvestYearId = null);
     }
 }
