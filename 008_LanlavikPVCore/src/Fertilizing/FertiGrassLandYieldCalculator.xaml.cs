@@ -105,7 +105,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 {
                     // The advice is sent alone in a collection with the full info level, and a
                     // failed result goes through CheckBusinessResult.
-                    Module.CheckBusinessResult(ServiceProviderHelper<Lanlavik.PV.Core.Advice.IAdviceService>.Instance.UpdateAdvice(new AdviceCollection(Module.CurrentEntity), AdviceInfoLevel.WithAll));
+                    Module.CheckBusinessResult(ServiceProviderHelper<Lanlavik.PV.Core.IAdviceService>.Instance.UpdateAdvice(new AdviceCollection(Module.CurrentEntity), AdviceInfoLevel.WithAll));
                 }
             }
         }

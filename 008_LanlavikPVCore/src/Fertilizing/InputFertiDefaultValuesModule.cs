@@ -285,7 +285,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         {
             #region Declarations
 
-            BusinessResult<bool> deleteResult;
+            BusinessResult deleteResult;
             BusinessResult result;
             #endregion
 
@@ -298,14 +298,14 @@ namespace Lanlavik.PV.Core.Fertilizing
             }
             else if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.IsAdded)
             {
-                result = IFertiDefaultValuesServiceProvider.Instance.Add(new FertiDefaultValuesCollection(CurrentItems.CurrentItem.Entity));
+                result = ServiceProviderHelper<IFertiDefaultValuesService>.Instance.Add(new FertiDefaultValuesCollection(CurrentItems.CurrentItem.Entity));
                 CheckBusinessResult(result);
             }
             else
             {
                 // This branch also runs when there is no current item. It updates only the current
                 // item's entity, wrapped in a one-item collection.
-                result = IFertiDefaultValuesServiceProvider.Instance.Update(new FertiDefaultValuesCollection(CurrentItems.CurrentItem.Entity));
+                result = ServiceProviderHelper<IFertiDefaultValuesService>.Instance.Update(new FertiDefaultValuesCollection(CurrentItems.CurrentItem.Entity));
                 CheckBusinessResult(result);
             }
         }

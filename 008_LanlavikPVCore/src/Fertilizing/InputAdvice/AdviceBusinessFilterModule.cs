@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DateTimeRange = Lanlavik.PV.Common.DateTimeRange;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
 using Lanlavik.PV.Common;

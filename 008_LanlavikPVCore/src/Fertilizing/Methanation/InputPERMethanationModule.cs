@@ -65,7 +65,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Methanation
         /// Drops a freshly added row when every methanation kind is already used, so the grid never
         /// holds a row without a free kind.
         /// </summary>
-        private void CurrentItemsProperty_AddItem(object sender, PropertyDescription.AddItemEventArgs<InputPERMethanation.PERMethanationView> e)
+        private void CurrentItemsProperty_AddItem(object sender, AddItemEventArgs<InputPERMethanation.PERMethanationView> e)
         {
             #region Filter the lookup
 

@@ -12,5 +12,11 @@ namespace Lanlavik.PV.Common.Advice
         : base(advices)
         {
         }
+
+        /// <summary>A collection of the given advices (the grassland calculator saves its advice alone so).</summary>
+        public AdviceCollection(params Advice[] advices)
+        : base(advices)
+        {
+        }
     }
 }
