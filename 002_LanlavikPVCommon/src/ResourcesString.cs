@@ -129,7 +129,7 @@ namespace Lanlavik.PV.Common
         /// <summary>
         /// Same lookup rules as the one-key overload, with an argument array.
         /// </summary>
-        public static string GetString(string resourceKey, object[] args)
+        public static string GetString(string resourceKey, params object[] args)
         {
             var value = ApplicationResources.Instance.GetString(resourceKey, args);
             var indexToActivity = resourceKey.IndexOf(strActivity, System.StringComparison.OrdinalIgnoreCase);

@@ -7,13 +7,6 @@ namespace Lanlavik.Data
     public static class StringBuilderExtensions
     {
         /// <summary>Appends the message, on a line of its own when the builder already holds text; an empty message adds nothing.</summary>
-        public static StringBuilder AppendMessage(this StringBuilder builder, string message)
-        {
-            if (string.IsNullOrEmpty(message))
-                return builder;
-            if (builder.Length > 0)
-                builder.AppendLine();
-            return builder.Append(message);
-        }
+        public static StringBuilder AppendMessage(this StringBuilder builder, string message) => Lanlavik.StringHelper.AppendMessage(builder, message);
     }
 }

@@ -5,6 +5,16 @@ namespace Lanlavik
     {
         public static bool IsNullOrEmpty(string value) => string.IsNullOrEmpty(value);
 
+        /// <summary>Appends the message, on a line of its own when the builder already holds text; an empty message adds nothing.</summary>
+        public static System.Text.StringBuilder AppendMessage(System.Text.StringBuilder builder, string message)
+        {
+            if (string.IsNullOrEmpty(message))
+                return builder;
+            if (builder.Length > 0)
+                builder.AppendLine();
+            return builder.Append(message);
+        }
+
         /// <summary>True when both texts are the same but for case (two nulls are the same).</summary>
         public static bool EqualsIgnoreCase(this string value, string other) => string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);
 

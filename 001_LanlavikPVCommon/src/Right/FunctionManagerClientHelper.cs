@@ -569,7 +569,7 @@ namespace Lanlavik.PV.Common.Right
 			return countryInfoFunction.UnitSystemKind;
 		}
 
-		public static Currency GetSolutionMainCurrencySymbol(this FunctionManager functionManagerClient)
+		public static Currency GetSolutionMainCurrencySymbol(this IFunctionManager functionManagerClient)
 		{
 			CountryInfoFunction countryInfoFunction = functionManagerClient.GetFunction("CountrySolution") as CountryInfoFunction;
 			if (countryInfoFunction == null)

@@ -7,7 +7,7 @@ using Lanlavik.Rights;
 
 namespace Lanlavik.Windows.Rights
 {
-    public class FunctionManager
+    public class FunctionManager : IFunctionManager
     {
         private readonly ConcurrentDictionary<string, Function> _functions = new ConcurrentDictionary<string, Function>();
 

@@ -181,7 +181,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             }
             // Asks the service beforehand which plots are in use so the prompt can warn about
             // them.
-            BusinessResult businessResult = ServiceProviderHelper<IInputPlotService>.Instance.CheckPlotsUsed(GetEntityIds());
+            BusinessResult businessResult = ServiceProviderHelper<IInputPlotService>.Instance.CheckPlotsUsed(new HashSet<Guid>(GetEntityIds()));
             List<InputPlot.PlotView> plotviews=GetPlotViewsFromBR(businessResult,BusinessErrorKindsPV.EntityRef.UsingWarning);
             if (plotviews.IsEmpty())
                 return base.GetDeleteRequestMessage(withReadOnlyItems);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
+using Lanlavik.Data.Internal;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 
@@ -154,14 +155,33 @@ namespace Lanlavik.PV.Common
                 businessResult = DeleteEntities(GetEntityIds(views));
                 if (!businessResult.IsSuccess || CancelDelete)
                     return false;
+                BusinessViolationCollection undeletable = GetUndeletableEntityViolations(businessResult);
                 foreach (TEntityView view in views)
-                    UpdateEntityView(view);
+                {
+                    object entity = ((ViewBase<TEntity>)(object)view).Entity;
+                    if (!undeletable.Any(violation => IsViolationOf(violation, entity)))
+                        UpdateEntityView(view);
+                }
                 return true;
             }
             finally
             {
                 IsDeleting = false;
             }
+        }
+
+        /// <summary>The violations by which the service kept entities (by default the using errors it set on them): the views
+        /// of those entities stay as they are after the deletion.</summary>
+        protected virtual BusinessViolationCollection GetUndeletableEntityViolations(BusinessResult businessResult)
+        {
+            return new BusinessViolationCollection(businessResult.EntitiesRef.SelectMany(entityRef => entityRef.AllViolations(BusinessErrorKindsPV.EntityRef.UsingError)));
+        }
+
+        /// <summary>Whether the violation is about that entity: the entity holds the key values the violation carries.</summary>
+        private static bool IsViolationOf(BusinessViolation violation, object entity)
+        {
+            return violation.EntityRefKey.Count > 0
+                   && violation.EntityRefKey.All(key => Equals(typeof(TEntity).GetProperty(key.Key)?.GetValue(entity), key.Value));
         }
 
         protected T InstanceFor<T>(ObjectDescription<T> description) where T : class => _module.InstanceFor(description);

@@ -10,6 +10,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
     using Lanlavik.PV.Core.Parcels.Plot.PlotSynthesis.Crop;
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.PropertyDescription;
+    using Visifire.Charts;
 
     /// <summary>
     /// Represents the CropEconomicItemView entity view type.
