@@ -462,17 +462,17 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputGroupedPlot
             set { SetValue(ResidueYieldProperty, value); }
         }
 
-        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?> ResidueYieldUnitIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?>("ResidueYieldUnitId");
+        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid> ResidueYieldUnitIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid>("ResidueYieldUnitId");
 
-        public Guid? ResidueYieldUnitId
+        public Guid ResidueYieldUnitId
         {
             get { return GetValue(ResidueYieldUnitIdProperty); }
             set { SetValue(ResidueYieldUnitIdProperty, value); }
         }
 
-        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?> ResiduesIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, Guid?>("ResiduesId");
+        public static readonly EntityValueProperty<GroupedPlot, GroupedPlotView, int?> ResiduesIdProperty = new EntityValueProperty<GroupedPlot, GroupedPlotView, int?>("ResiduesId");
 
-        public Guid? ResiduesId
+        public int? ResiduesId
         {
             get { return GetValue(ResiduesIdProperty); }
             set { SetValue(ResiduesIdProperty, value); }

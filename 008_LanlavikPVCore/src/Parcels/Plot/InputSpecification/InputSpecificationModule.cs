@@ -757,7 +757,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 
             // The specification must pass its check and be saved before linking, because the
             // service receives the stored entity.
-            if (e.EntityView.CheckBusinessResult(Lanlavik.PV.Core.Parcels.Plot.SpecificationRule.CheckSpecification(e.EntityView.CurrentItems.CurrentItem.UpdatingEntity)) &&
+            if (e.EntityView.CheckBusinessResult(Lanlavik.PV.Core.Parcels.Plot.InputSpecification.SpecificationRule.CheckSpecification(e.EntityView.CurrentItems.CurrentItem.UpdatingEntity)) &&
                 // sauvegarde de la fiche s'il y a des données modifiées
                 e.EntityView.Manager.SaveExecutedDefault(e.EntityView))
             {
