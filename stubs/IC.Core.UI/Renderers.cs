@@ -6,11 +6,19 @@ namespace Lanlavik.IC.Core.UI
     public enum RenderingType
     {
         HARDWARE,
-        SOFTWARE
+        SOFTWARE,
+        // The names the plot and map screens give them.
+        Hardware = HARDWARE,
+        Software = SOFTWARE
+    }
+
+    /// <summary>Makes the renderers of a control.</summary>
+    public abstract class ControlRendererFactory
+    {
     }
 
     /// <summary>Makes the OpenGL 2 renderers of a control, in hardware or in software.</summary>
-    public class ControlRendererGl2Factory
+    public class ControlRendererGl2Factory : ControlRendererFactory
     {
         public ControlRendererGl2Factory(RenderingType renderingType)
         {
@@ -23,7 +31,7 @@ namespace Lanlavik.IC.Core.UI
     /// <summary>The renderers of a control: the default one and the fallback, changed between BeginUpdate and EndUpdate.</summary>
     public class RendererCollection
     {
-        public ControlRendererGl2Factory Default { get; private set; }
+        public ControlRendererFactory Default { get; private set; }
 
         public ControlRendererGl2Factory Fallback { get; private set; }
 
@@ -31,7 +39,7 @@ namespace Lanlavik.IC.Core.UI
 
         public void BeginUpdate() => IsUpdating = true;
 
-        public void SetDefault(ControlRendererGl2Factory factory) => Default = factory;
+        public void SetDefault(ControlRendererFactory factory) => Default = factory;
 
         public void SetFallback(ControlRendererGl2Factory factory) => Fallback = factory;
 
