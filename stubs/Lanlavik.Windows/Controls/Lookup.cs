@@ -21,9 +21,12 @@ namespace Lanlavik.Windows.Controls
         /// <summary>Raised when the content of the list commits the values chosen.</summary>
         public event EventHandler SelectionCommitted;
 
-        /// <summary>The lookup the element is in (the element itself when it is one); null when none holds it.</summary>
+        /// <summary>The lookup the element is in (the element itself when it is one, the field a manager links when it is one);
+        /// null when none holds it.</summary>
         public static Lookup FindHolder(object element)
         {
+            if (element is Lanlavik.Windows.Lookups.Managers.ILookupManagerProvider provider)
+                return provider.Manager?.Lookup;
             var current = element as System.Windows.DependencyObject;
             while (current != null)
             {

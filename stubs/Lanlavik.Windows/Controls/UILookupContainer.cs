@@ -5,5 +5,7 @@ namespace Lanlavik.Windows.Controls
 {
     public class UILookupContainer : UserControl
     {
+        /// <summary>How the lookup shows this content: dropped down under the field by default.</summary>
+        protected virtual Lanlavik.Windows.Lookups.LookupUIMode Mode => Lanlavik.Windows.Lookups.LookupUIMode.Open;
     }
 }

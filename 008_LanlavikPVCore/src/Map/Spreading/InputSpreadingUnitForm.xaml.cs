@@ -6,7 +6,6 @@ using System.Windows;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.IC.Common.Linq;
-using Lanlavik.IC.UICommon;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.Sheet;

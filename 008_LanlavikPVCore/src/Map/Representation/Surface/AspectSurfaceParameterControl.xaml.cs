@@ -4,7 +4,6 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using System.Windows;
 using Lanlavik.PV.Core.Map.Representation.ConfigAspect;
-using Lanlavik.IC.Common.Geometry;
 
 namespace Lanlavik.PV.Core.Map.Representation.Surface
 {

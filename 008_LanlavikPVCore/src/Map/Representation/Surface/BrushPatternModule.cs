@@ -2,6 +2,7 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.Data;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
+using Lanlavik.Windows.Lookups.Managers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,7 +86,7 @@ namespace Lanlavik.PV.Core.Map.Representation.Surface
       // Assigned before loading so a reentrant call returns early instead of loading twice.
       _dicPatterns = new Dictionary<Guid, BrushPattern>();
       BusinessResult businessResult;
-      foreach (var item in BrushPatternDataProvider.Instance.GetEntities(new BrushPatternFilter(), out businessResult))
+      foreach (var item in InstanceFor(BrushPatternDataProvider.Description).GetEntities(new BrushPatternFilter(), out businessResult))
       {
         // Indexer rather than Add so duplicate ids from the service keep the last one instead of
         // throwing.

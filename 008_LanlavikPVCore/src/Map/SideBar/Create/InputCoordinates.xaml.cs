@@ -1,6 +1,5 @@
 using Lanlavik.IC.Common;
 using Lanlavik.IC.Projections;
-using Lanlavik.IC.Projections.Defs;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using System;

@@ -4,8 +4,6 @@ using Lanlavik.PV.Core.Map.Representation;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows;
-using Lanlavik.IC.Geodata.Datasets;
-using Lanlavik.IC.Geodata.Styling;
 using Lanlavik;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Lookup;
