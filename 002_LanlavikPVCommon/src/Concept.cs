@@ -240,6 +240,13 @@ namespace Lanlavik.PV.Common
         MapObject = 157,
         SecondaryObject = 156,
         /// <summary>The islets' identification images (the islet screen loads them as the islet map's images).</summary>
-        Identification = SIG_Islet
+        Identification = SIG_Islet,
+        /// <summary>The spreading unit input form's name of the concept its characteristic columns are made for.</summary>
+        SpreadingUnitCharacteristic = SpreadingUnitDataCharacteristic,
+        // The searches the map tool bar's search button opens (find a plot, search by application, search by attribute
+        // information); numbers chosen past the others.
+        FindPlot = 158,
+        SearchApplication = 159,
+        SearchAttributeInformation = 160
     }
 }

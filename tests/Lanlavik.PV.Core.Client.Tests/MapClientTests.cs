@@ -110,4 +110,22 @@ public class MapClientTests
         Assert.Equal(new[] { meadow, field }, surfaces);
         Assert.Equal(new[] { meadow, otherSheet }, typed);
     }
+
+    [Fact]
+    public void CoordinateParser_ReadsDecimalPlanarAndSexagesimalCoordinates()
+    {
+        Assert.True(CoordinateParser.TryParse(" 45.5, -1.25 ", out var decimalPos, out var decimalKind));
+        Assert.Equal(Lanlavik.PV.Core.Map.SideBar.Create.ProjSystemType.GeographicDecimal, decimalKind);
+        Assert.Equal((-1.25, 45.5), (decimalPos.X, decimalPos.Y));
+
+        Assert.True(CoordinateParser.TryParse("652000 6862000", out var planarPos, out var planarKind));
+        Assert.Equal(Lanlavik.PV.Core.Map.SideBar.Create.ProjSystemType.Planar, planarKind);
+        Assert.Equal((652000d, 6862000d), (planarPos.X, planarPos.Y));
+
+        Assert.True(CoordinateParser.TryParse("3d 30' W, 45d N", out var dmsPos, out var dmsKind));
+        Assert.Equal(Lanlavik.PV.Core.Map.SideBar.Create.ProjSystemType.GeographicDms, dmsKind);
+        Assert.Equal((-3.5, 45d), (dmsPos.X, dmsPos.Y));
+
+        Assert.False(CoordinateParser.TryParse("45d 75' N, 3d E", out _, out _));
+    }
 }

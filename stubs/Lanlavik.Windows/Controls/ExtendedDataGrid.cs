@@ -38,6 +38,10 @@ namespace Lanlavik.Windows.Controls
         /// <summary>Raised after the rows have been sorted on a column.</summary>
         public event EventHandler<DataGridColumnEventArgs> Sorted;
 
+        /// <summary>The groups of columns shown under a common header.</summary>
+        public System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup> ColumnGroups { get; } =
+            new System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup>();
+
         /// <summary>Raised before the value of the row above is copied into the cell of a new row the user leaves.</summary>
         public event EventHandler<PreviousDataValueCopyingEventArgs> PreviousDataValueCopying;
 

@@ -16,6 +16,7 @@ namespace Lanlavik.IC.Common.Parsing
             => new FunctionParser<char>((ParseContext context, ref int first, ref char result) =>
             {
                 var ctx = (ParseContextString)context;
+                first = context.SkipFrom(first);
                 if (first >= ctx.Last || first >= ctx.Input.Length || !predicate(ctx.Input[first]))
                 {
                     context.SetError(first, null);
@@ -29,6 +30,7 @@ namespace Lanlavik.IC.Common.Parsing
             => new FunctionParser<string>((ParseContext context, ref int first, ref string result) =>
             {
                 var ctx = (ParseContextString)context;
+                first = context.SkipFrom(first);
                 if (first + text.Length > ctx.Last || string.CompareOrdinal(ctx.Input, first, text, 0, text.Length) != 0)
                 {
                     context.SetError(first, text);
@@ -43,6 +45,7 @@ namespace Lanlavik.IC.Common.Parsing
         public static Parser<string> Number { get; } = new FunctionParser<string>((ParseContext context, ref int first, ref string result) =>
         {
             var ctx = (ParseContextString)context;
+            first = context.SkipFrom(first);
             string s = ctx.Input;
             int last = Math.Min(ctx.Last, s.Length);
             int i = first;
@@ -68,6 +71,59 @@ namespace Lanlavik.IC.Common.Parsing
             first = i;
             return true;
         });
+
+        /// <summary>Blank characters (as a skipper: see DoParse).</summary>
+        public static Parser<char> WhiteSpace { get; } = Char(char.IsWhiteSpace);
+
+        /// <summary>Digits, as an unsigned integer.</summary>
+        public static Parser<int> UInt { get; } = new FunctionParser<int>((ParseContext context, ref int first, ref int result) =>
+        {
+            var ctx = (ParseContextString)context;
+            first = context.SkipFrom(first);
+            int digits = CountDigits(ctx.Input, first, Math.Min(ctx.Last, ctx.Input.Length));
+            if (digits == 0 || !int.TryParse(ctx.Input.Substring(first, digits), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out result))
+            {
+                context.SetError(first, "integer");
+                return false;
+            }
+            first += digits;
+            return true;
+        });
+
+        /// <summary>Runs the parser on the string from pos to last, skipping what skip reads before each element; on success
+        /// pos moves past what was read and result is set.</summary>
+        public static bool DoParse<T, TSkip>(Parser<T> parser, Parser<TSkip> skip, string input, ref int pos, int last, ref T result)
+        {
+            var context = new ParseContextString
+            {
+                Input = input,
+                Last = last,
+                Skipper = (ctx, position) =>
+                {
+                    TSkip ignored = default;
+                    while (true)
+                    {
+                        int before = position;
+                        if (!skip.Parse(ctx, ref position, ref ignored) || position == before)
+                            return position;
+                    }
+                }
+            };
+            return parser.Parse(context, ref pos, ref result);
+        }
+
+        /// <summary>The parser, then nothing more to read but what is skipped.</summary>
+        public static Parser<T> End<T>(Parser<T> parser)
+            => new FunctionParser<T>((ParseContext context, ref int first, ref T result) =>
+            {
+                if (!parser.Parse(context, ref first, ref result))
+                    return false;
+                first = context.SkipFrom(first);
+                if (first == context.Last)
+                    return true;
+                context.SetError(first, "end");
+                return false;
+            });
 
         private static int CountDigits(string s, int from, int last)
         {
@@ -158,6 +214,20 @@ namespace Lanlavik.IC.Common.Parsing
                 T value = default;
                 result = parser.Parse(context, ref first, ref value) ? new Option<T>(value) : default;
                 return true;
+            });
+
+        /// <summary>The parser, whose success the check may take back (setting Success to false) from the value read.</summary>
+        public static Parser<T> OnSuccess<T>(this Parser<T> parser, Action<ParseSuccessEventArgs<T>> check)
+            => new FunctionParser<T>((ParseContext context, ref int first, ref T result) =>
+            {
+                int start = first;
+                if (!parser.Parse(context, ref first, ref result))
+                    return false;
+                var e = new ParseSuccessEventArgs<T>(result);
+                check(e);
+                if (!e.Success)
+                    context.SetError(start, null);
+                return e.Success;
             });
 
         /// <summary>Zero or more characters, as a string.</summary>

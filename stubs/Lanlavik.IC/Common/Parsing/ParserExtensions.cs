@@ -12,6 +12,12 @@ namespace Lanlavik.IC.Common.Parsing
             return success;
         }
 
+        /// <summary>The parser, its value dropped (see Parse.Omit).</summary>
+        public static Parser<Unused> Omit<T>(this Parser<T> parser) => Parsing.Parse.Omit(parser);
+
+        /// <summary>The parser or nothing (see Parse.Optional).</summary>
+        public static Parser<Option<T>> Optional<T>(this Parser<T> parser) => Parsing.Parse.Optional(parser);
+
         public static bool Parse<T>(this Parser<T> parser, ParseContext context, ref int first)
         {
             parser.Run(context, ref first, out bool success);
