@@ -166,7 +166,7 @@ namespace Lanlavik.PV.Common
             List<TCollection> block = new List<TCollection>();
             if (entities.Any())
             {
-                int nbElem = (int)Lanlavik.Math.Round(Lanlavik.Math.RoundKind.Nearest, entities.Count / Convert.ToDecimal(entitiesByBlock), 0);
+                int nbElem = (int)Lanlavik.Math.Round(Lanlavik.Math.RoundKind.Up, entities.Count / Convert.ToDecimal(entitiesByBlock), 0);
                 TCollection tmpEntityCollection;
                 List<TEntity> tmpList;
 

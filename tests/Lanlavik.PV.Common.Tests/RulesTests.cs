@@ -149,6 +149,8 @@ public class CommonRulesTests
         List<List<int>> blocks = new CommonRule().GetListOfEntitiesByBlock<int, List<int>>([1, 2, 3, 4, 5], 2);
 
         Assert.Equal([[1, 2], [3, 4], [5]], blocks);
+        // a last block under half a block's size is kept too
+        Assert.Equal([[1, 2, 3, 4], [5]], new CommonRule().GetListOfEntitiesByBlock<int, List<int>>([1, 2, 3, 4, 5], 4));
     }
 
     [Fact]
