@@ -6,27 +6,16 @@ put back as it was.
 Usage: tools/probe_deps.py <part folder> [pending file...]   (e.g. 008_LanlavikPVCore src/UIEntityForm/PVModule.cs)
 Without files: prints the pending files that can come in now."""
 import collections, os, re, subprocess, sys
+from probe_all import compile_line, root
 
 part, targets = sys.argv[1].rstrip('/'), sys.argv[2:]
-root = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
-os.chdir(root)
-proj = os.path.join(part, [f for f in os.listdir(part) if f.endswith('.csproj')][0])
-props = os.path.join(part, 'pending.props')
-kept = open(props).read()
+kept = open(os.path.join(root, part, 'pending.props')).read()
 pending = re.findall(r'<Compile Remove="([^"]+)"', kept)
 work = '/tmp/probe_deps_' + os.path.basename(root)
 os.makedirs(work, exist_ok=True)
 open(os.path.join(work, 'pending.txt'), 'w').write('\n'.join(pending) + '\n')
-subprocess.run(['dotnet', 'build', proj, '-m:2', '-nologo', '-clp:NoSummary', '-v:q'], capture_output=True)  # the references
-try:
-    open(props, 'w').write(''.join(l for l in kept.splitlines(keepends=True) if 'Compile Remove' not in l))
-    log = subprocess.run(['dotnet', 'build', proj, '-nologo', '-v:n', '-p:BuildProjectReferences=false'],
-                         capture_output=True, text=True).stdout
-finally:
-    open(props, 'w').write(kept)
-line = next(l for l in log.splitlines() if re.search(r'/csc(\.dll)? ', l) and '/out:' in l)
 rsp = os.path.join(work, 'all.rsp')
-open(rsp, 'w').write(line.strip())
+open(rsp, 'w').write(compile_line(part))
 subprocess.run(['dotnet', 'build', os.path.join(root, 'tools', 'probe_deps'), '-nologo', '-v:q', '-o', os.path.join(work, 'bin')],
                check=True, capture_output=True)
 base = os.path.join(root, part) + '/'

@@ -24,7 +24,6 @@ void AddSym(HashSet<string> set, ISymbol s, string self) {
     IEnumerable<SyntaxReference> r = s.DeclaringSyntaxReferences;
     if (s is INamedTypeSymbol nt) {
         // a type counts on the part(s) that give it its base list / a first declaration
-        r = nt.DeclaringSyntaxReferences;
         bool anyNonPending = r.Any(x => !pending.Contains(x.SyntaxTree.FilePath));
         if (anyNonPending) return;
         var withBase = r.Where(x => x.GetSyntax() is TypeDeclarationSyntax td && td.BaseList != null).ToList();
