@@ -623,6 +623,17 @@ namespace Lanlavik.PV.Common
         SmallComprehensive = 571,
         SheetBusinessKindLinks = 572,
         /// <summary>The numeric legends' units: the items with their translations.</summary>
-        LoadItemAndTransaltion = WithTranslations
+        LoadItemAndTransaltion = WithTranslations,
+        /// <summary>The lookups of the farm screens and the farm group lookup: the lookup's own load when it opens
+        /// (NoData), its grid's load when a text is typed (WithData, GridLookup, as the harvest year lookups load
+        /// then), the companies' short load (Packed); the themes of the legend with what depends on them
+        /// (FullDependents, with their children); the farmers (physical thirds) with their farmer information
+        /// (WithFarmerInfo, number past the last).</summary>
+        NoData = Lookup,
+        WithData = BaseLookupGrid,
+        GridLookup = BaseLookupGrid,
+        Packed = Compact,
+        FullDependents = WithChildren,
+        WithFarmerInfo = 573
     }
 }

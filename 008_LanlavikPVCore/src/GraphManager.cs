@@ -1,6 +1,7 @@
 using IW;
 using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Graph;
 using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
@@ -76,8 +77,8 @@ namespace Lanlavik.PV.Core
 			{
 				// Kind is a flag set: a plot carrying either the Grass or the Forage bit gets a
 				// popup, any other kind is ignored.
-				if ((_hostModule.CurrentItems.CurrentItem.PlotCrop.PVPlotKind & PVPlotKind.Grass) == PVPlotKind.Grass
-					|| (_hostModule.CurrentItems.CurrentItem.PlotCrop.PVPlotKind & PVPlotKind.Forage) == PVPlotKind.Forage)
+				if ((_hostModule.CurrentItems.CurrentItem.PlotCrop.PVPlotKind & PVPlotKinds.Grass) == PVPlotKinds.Grass
+					|| (_hostModule.CurrentItems.CurrentItem.PlotCrop.PVPlotKind & PVPlotKinds.Forage) == PVPlotKinds.Forage)
 				{
 					if (_graphSupports.TryGetValue(_hostModule.CurrentItems.CurrentItem.Id, out hostWindow) == false)
 					{

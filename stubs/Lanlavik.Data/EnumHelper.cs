@@ -16,6 +16,12 @@ namespace Lanlavik.Data
             return value == null ? null : ApplicationResources.Instance.GetString(value.GetType().Name + "." + value);
         }
 
+        /// <summary>The text of the member of that enum in the application's resources (key "EnumType.Member").</summary>
+        public static string GetResourceString<T>(T value) where T : struct, Enum
+        {
+            return GetResourceString((Enum)value);
+        }
+
         public static string GetDataValue(this Enum value)
         {
             if (value == null)

@@ -122,6 +122,12 @@ namespace Lanlavik.PV.Common.Parcels
         // they mean, or numbers chosen past the others)
         PlotKindSurfaceUnitType_Ha = 34,
         MoweableArea = 35,
-        SpecificPrinting = 36
+        SpecificPrinting = 36,
+        // The unit settings screen's names of the four kinds it lists, each shown by the right of its objects: the plots
+        // ("4"), the islets ("24"), the cadastral plots ("181") and the spreading units ("261").
+        Parcel = Plot,
+        Input = Islet,
+        Yield = CadastralPlot,
+        SalesAndPurchase = SpePlot
     }
 }

@@ -19,5 +19,12 @@ namespace Lanlavik.PV.Common.Settings
         public Guid SowingDensityUnitId { get; set; }
 
         public List<PlotKindSurfaceUnit> PlotKindSurfaceUnitCollection { get; set; } = new List<PlotKindSurfaceUnit>();
+
+        /// <summary>A copy of the settings sharing their values (the unit settings screen edits a copy whose list of
+        /// plot kinds it replaces).</summary>
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
     }
 }

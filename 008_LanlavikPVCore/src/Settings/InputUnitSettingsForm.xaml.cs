@@ -1,7 +1,9 @@
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
+using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
+using Lanlavik.Windows.Controls;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
 using System.Collections.Generic;

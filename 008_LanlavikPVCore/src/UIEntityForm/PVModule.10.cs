@@ -524,5 +524,15 @@ namespace Lanlavik.PV.Core.UIEntityForm
 				OnNeedDataRefreshed(new NeedDataRefreshedEventArgs(defaultFilter, sheets, refreshModule, resetMapPosition, resetSelection));
 			}
         }
+
+		/// <summary>
+		/// Loads the data again on every sheet: isForceFilter applies the default filter being entered (as a change of
+		/// it does), isForceReload loads the module again with the filter it has; with neither, only the map is
+		/// refreshed.
+		/// </summary>
+		public void RefreshData(bool isForceFilter, bool isForceReload)
+		{
+			RefreshData(isForceFilter ? DefaultFilter : null, null, isForceFilter || isForceReload);
+		}
 	}
 }

@@ -211,19 +211,42 @@ namespace Lanlavik.PV.Core.UIEntityForm
 		#endregion
 
 		#region Save
-		public bool Save(bool suppressValidateMap = false)
+		/// <summary>
+		/// Saves the module (once <see cref="BeforeSaveExecuted"/> agrees); a module saved with refreshAfterSave loads its
+		/// data again after a successful save.
+		/// </summary>
+		public bool Save(bool suppressValidateMap = false, bool refreshAfterSave = false)
 		{
+			if (!BeforeSaveExecuted())
+			{
+				return false;
+			}
+
 			// The flag is set only for the duration of this save and is always reset afterwards,
 			// even if saving throws.
 			_suppressValidateMap = suppressValidateMap;
 			try	
 			{
-				return this.Manager.SaveExecutedDefault(this);
+				bool saved = this.Manager.SaveExecutedDefault(this);
+				if (saved && refreshAfterSave)
+				{
+					RefreshData(null, null);
+				}
+				return saved;
 			}
 			finally
 			{
 				_suppressValidateMap = false;
 			}
+		}
+
+		/// <summary>
+		/// Runs before the module is saved (by its save command or <see cref="Save"/>): a module checks or completes its
+		/// data there, and stops the save by returning false.
+		/// </summary>
+		protected virtual bool BeforeSaveExecuted()
+		{
+			return true;
 		}
 		#endregion
 
@@ -781,6 +804,12 @@ namespace Lanlavik.PV.Core.UIEntityForm
 			if (e.Command == Windows.Input.UICommands.Cancel)
 			{
 				ManagerPreviewCancelCommandExecuted(e);
+				return;
+			}
+
+			if (e.Command == UIModuleManager.SaveCommand && !BeforeSaveExecuted())
+			{
+				e.CanExecute = false;
 				return;
 			}
 

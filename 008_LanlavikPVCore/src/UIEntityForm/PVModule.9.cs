@@ -271,9 +271,9 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// <param name="checkable">A bool.</param>
         /// <param name="sortable">A bool.</param>
         /// <param name="totType">The type of totalization of lengths, measures and numbers.</param>  
-        /// <param name="valueType">The kind of theme value.</param>
-        /// <param name="sauSurface">An optional value of SAU surface.</param>
-        protected void UpdateLegend(List<LegendItem> items, string themeValueLegendHeader, bool checkable, bool sortable, LegendTotalisationTypes totType, LegendValueTypes valueType, decimal? sauSurface = null)
+        /// <param name="valueTypes">The kind of theme value (a text by default).</param>
+        /// <param name="surfaceReference">An optional value of SAU surface.</param>
+        protected void UpdateLegend(List<LegendItem> items, string themeValueLegendHeader, bool checkable, bool sortable = false, LegendTotalisationTypes totType = LegendTotalisationTypes.None, LegendValueTypes valueTypes = LegendValueTypes.String, decimal? surfaceReference = null)
         {
             // Aspects are loaded in bulk before the legend is shown, so later lookups by aspect id
             // can be served from what was loaded.
@@ -294,10 +294,10 @@ namespace Lanlavik.PV.Core.UIEntityForm
             Legend.Checkable = checkable;
             // A SAU surface is shown only when a value is passed. Otherwise the total is reset to
             // 0, so no value is left over from an earlier legend.
-            if (sauSurface.HasValue)
+            if (surfaceReference.HasValue)
             {
                 Legend.SauSurfaceVisibility = Visibility.Visible;
-                Legend.TotalSauSurface = sauSurface.Value;
+                Legend.TotalSauSurface = surfaceReference.Value;
             }
             else
             {
@@ -307,7 +307,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 
             Legend.Sortable = sortable;
             Legend.TotalisationType = totType;
-            Legend.ValueType = valueType;
+            Legend.ValueType = valueTypes;
         }
 
         /// <summary>
@@ -319,9 +319,9 @@ namespace Lanlavik.PV.Core.UIEntityForm
         /// <param name="checkable">A bool.</param>
         /// <param name="sortable">A bool.</param>
         /// <param name="totType">The type of totalization of lengths, measures and numbers.</param>  
-        /// <param name="valueType">The kind of theme value.</param>
-        /// <param name="sauSurface">An optional value of SAU surface.</param>
-        protected void UpdateLegend(FilterBase filter, RightType aspectRightType, string themeValueLegendHeader, bool checkable, bool sortable, LegendTotalisationTypes totType, LegendValueTypes valueType, decimal? sauSurface = null)
+        /// <param name="valueTypes">The kind of theme value (a text by default).</param>
+        /// <param name="surfaceReference">An optional value of SAU surface.</param>
+        protected void UpdateLegend(FilterBase filter, RightType aspectRightType, string themeValueLegendHeader, bool checkable, bool sortable = false, LegendTotalisationTypes totType = LegendTotalisationTypes.None, LegendValueTypes valueTypes = LegendValueTypes.String, decimal? surfaceReference = null)
         {
             // The legend is built on the server for the active sheet and current theme, filtered
             // by the given filter and the current setting mode. CheckBusinessResult runs before
@@ -384,10 +384,10 @@ namespace Lanlavik.PV.Core.UIEntityForm
             Legend.TotalLength = items.Sum(item => item.MapLegendItem.Length);
 
             Legend.Checkable = checkable;
-            if (sauSurface.HasValue)
+            if (surfaceReference.HasValue)
             {
                 Legend.SauSurfaceVisibility = Visibility.Visible;
-                Legend.TotalSauSurface = sauSurface.Value;
+                Legend.TotalSauSurface = surfaceReference.Value;
             }
             else
             {
@@ -397,7 +397,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 
             Legend.Sortable = sortable;
             Legend.TotalisationType = totType;
-            Legend.ValueType = valueType;
+            Legend.ValueType = valueTypes;
         }
 
         /// <summary>

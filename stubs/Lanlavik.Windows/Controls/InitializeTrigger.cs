@@ -98,6 +98,12 @@ namespace Lanlavik.Windows.Controls
         Activate = 46,
         FilterContent = 47,
         // The map screens' name of a lookup loaded as its items are needed (the number past the others).
-        LoadOnDemand = 48
+        LoadOnDemand = 48,
+        // The farm screens' names: no trigger of its own (the lookup asked by the code) and the lookup control loaded in
+        // its view.
+        None = Custom,
+        ControlLoad = Loaded,
+        /// <summary>The settings screens' name of the lookup module starting.</summary>
+        Instantiate = Startup
     }
 }

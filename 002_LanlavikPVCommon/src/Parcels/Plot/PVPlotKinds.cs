@@ -280,6 +280,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         PermanentMeadow = PTG,
         Pasture = PTG,
         Forage = PTG,
+        /// <summary>The grass plots the grass growth graphs are shown for, with the forage ones.</summary>
+        Grass = PTG,
         ParcourOFA = PTG,
         Forest = TP,
         Spinney = TP,

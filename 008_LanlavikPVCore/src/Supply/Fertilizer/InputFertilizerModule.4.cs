@@ -255,7 +255,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 
             // The .Value call throws when N was cleared to null, so every path here expects a
             // value.
-            base.SetReportComponentFertiElementValue(AllFertiElements.N, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.N, e.CurrentValue.Value);
         }
 
         private void NH4Property_Changed(object sender,
@@ -265,7 +265,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
             this.ManageUpdateFertiData();
             // Like every handler below, this one passes the new content on for reporting. A null
             // value makes .Value throw InvalidOperationException.
-            base.SetReportComponentFertiElementValue(AllFertiElements.NH4, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NH4, e.CurrentValue.Value);
         }
 
         private void P2O5Property_Changed(object sender,
@@ -273,7 +273,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            base.SetReportComponentFertiElementValue(AllFertiElements.P2O5, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.P2O5, e.CurrentValue.Value);
         }
 
         private void K2OProperty_Changed(object sender,
@@ -281,7 +281,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            base.SetReportComponentFertiElementValue(AllFertiElements.K2O, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.K2O, e.CurrentValue.Value);
         }
 
         private void MgOProperty_Changed(object sender,
@@ -289,7 +289,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            base.SetReportComponentFertiElementValue(AllFertiElements.MgO, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.MgO, e.CurrentValue.Value);
         }
 
         private void SO3Property_Changed(object sender,
@@ -297,7 +297,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            base.SetReportComponentFertiElementValue(AllFertiElements.SO3, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.SO3, e.CurrentValue.Value);
         }
 
         private void DryMatterProperty_Changed(object sender,
@@ -306,7 +306,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
         {
             this.ManageUpdateFertiData();
             // DryMatter is reported under MO, the report's name of the dry matter element.
-            base.SetReportComponentFertiElementValue(AllFertiElements.MO, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.MO, e.CurrentValue.Value);
         }
 
         private void SolubleP2O5Property_Changed(object sender,
@@ -315,70 +315,70 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
         {
             // The content-set handlers from here on do not call ManageUpdateFertiData. They only
             // pass the value on for reporting.
-            base.SetReportComponentFertiElementValue(AllFertiElements.PSoluble, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.PSoluble, e.CurrentValue.Value);
         }
 
         private void COTProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.COT, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.COT, e.CurrentValue.Value);
         }
 
         private void UreaNProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.NUree, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NUree, e.CurrentValue.Value);
         }
 
         private void NitricNProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.NNitrique, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NNitrique, e.CurrentValue.Value);
         }
 
         private void OrganicNProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.NOrganique, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NOrganique, e.CurrentValue.Value);
         }
 
         private void CrProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.Cr, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Cr, e.CurrentValue.Value);
         }
 
         private void HgProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.Hg, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Hg, e.CurrentValue.Value);
         }
 
         private void NiProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.Ni, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Ni, e.CurrentValue.Value);
         }
 
         private void PbProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.Pb, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Pb, e.CurrentValue.Value);
         }
 
         private void CdProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            base.SetReportComponentFertiElementValue(AllFertiElements.Cd, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Cd, e.CurrentValue.Value);
         }
     }
 }

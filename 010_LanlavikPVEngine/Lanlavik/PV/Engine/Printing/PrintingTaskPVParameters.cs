@@ -7,13 +7,10 @@ namespace Lanlavik.PV.Engine.Printing
     /// <summary>Parameters of a print task: the document parameters the print is made from (the fertilizing method
     /// rule raises its once-per-document flags in their <see cref="DocumentParametersBase.UniqueFieldsParameters"/>),
     /// the document printed, how it is output (preview, PDF, printer; one file or a file per sheet; where the files go)
-    /// and the printing the print screen asked for.</summary>
-    public class PrintingTaskPVParameters
+    /// and the printing the print screen asked for. The task runs under the printed document's id (<see cref="Lanlavik.PV.Common.Task.TaskPVParameters.TaskPVId"/>).</summary>
+    public class PrintingTaskPVParameters : Lanlavik.PV.Common.Task.TaskPVParameters
     {
         public DocumentParametersBase DocumentParameters { get; set; }
-
-        /// <summary>The id the task runs under: the printed document's.</summary>
-        public Guid TaskPVId { get; set; }
 
         /// <summary>The name of the printed document (the title of its preview).</summary>
         public string DocumentName { get; set; }
