@@ -155,6 +155,13 @@ namespace Lanlavik.PV.Common
         Professional = 95,
         Standard = 96,
         // The settings screens' name of a single-customer solution (a number chosen past the others).
-        Unique = 103
+        Unique = 103,
+        // The farm and farm group lookups' names: the dairy solution (the dairy manufacturers'), the rule monitoring,
+        // general public, V8Want and Branolor solutions (numbers past the last).
+        Dairy = DairyManufacturer,
+        RuleMonitoring = 104,
+        GeneralPublic = 105,
+        V8Want = 106,
+        Branolor = 107
     }
 }

@@ -260,6 +260,10 @@ namespace Lanlavik.PV.Common
         // The spreading unit module's names (its city lookup, as the third module's: the user's own data, and with the
         // right to add from the referential the referential's too; its third load).
         WithValueSet = Creation,
-        WithoutValueSet = Referential
+        WithoutValueSet = Referential,
+        // The farm lookup's city filter: the official locations of the first level (the cities); the printing's supply
+        // lookup: the supplies the user entered.
+        OfficialLocation = City,
+        Edited = UserData
     }
 }

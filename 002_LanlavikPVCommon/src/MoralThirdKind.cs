@@ -21,6 +21,11 @@ namespace Lanlavik.PV.Common
         /// <summary>The farm loads' name of a user of a customer structure (a cooperative): its company's farms.</summary>
         Coop = Customer,
         /// <summary>A member or adherent of a CETA (a farmers' technical study group); number chosen.</summary>
-        CetaAdherentOrMember = 14
+        CetaAdherentOrMember = 14,
+        // The farm and farm group lookups' names of the user's attachment: a company, a dealer (distributer), an
+        // agricultural organisation.
+        GeneralCompany = Company,
+        Dealer = Distributer,
+        AgriculturalOrganization = Organism
     }
 }

@@ -6,12 +6,11 @@ namespace Lanlavik.PV.Common
     /// <summary>
     /// Which users of the domain to load: at Id_And_Display level only the given ids; the users linked to ExcludeThirdId are
     /// left out. The client's user provider also keeps, of what it holds, the users of the first and last name, those whose
-    /// names hold the typed text, and shows the selected ones whatever the rest says.
+    /// names hold the typed text, and shows the selected ones whatever the rest says. A lookup filter (its level and typed
+    /// text are the base's): the loading list manager sends it in its batch with the others.
     /// </summary>
-    public class UserFilter
+    public class UserFilter : Lookup.LookupFilterBase
     {
-        public LoadingLevel LoadingLevel { get; set; }
-
         public HashSet<Guid> IdsToLoad { get; set; }
 
         public Guid? ExcludeThirdId { get; set; }
@@ -19,8 +18,6 @@ namespace Lanlavik.PV.Common
         public string FirstName { get; set; }
 
         public string LastName { get; set; }
-
-        public string FilterValue { get; set; }
 
         public HashSet<Guid> SelectedKeys { get; set; }
     }

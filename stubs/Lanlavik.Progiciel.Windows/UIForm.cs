@@ -124,6 +124,10 @@ namespace Lanlavik.Progiciel.Windows
 
         public event EventHandler Closed;
 
+        /// <summary>Raised when the form becomes the active one (its dialog's window activated, or the form shown in its
+        /// presenter).</summary>
+        public event EventHandler Activated;
+
         /// <summary>The parameter the form was last shown with.</summary>
         public object Param { get; private set; }
 
@@ -213,11 +217,20 @@ namespace Lanlavik.Progiciel.Windows
         internal bool RaiseClosing()
         {
             var e = new CancelEventArgs();
+            OnClosing(e);
             Closing?.Invoke(this, e);
             return !e.Cancel;
         }
 
+        /// <summary>The form is about to close: a form of the product may keep it open (Cancel), before the Closing
+        /// handlers are asked.</summary>
+        public virtual void OnClosing(CancelEventArgs e)
+        {
+        }
+
         internal void RaiseClosed() => Closed?.Invoke(this, EventArgs.Empty);
+
+        internal void RaiseActivated() => Activated?.Invoke(this, EventArgs.Empty);
 
         /// <summary>Closes the form if it is still shown; the form is not shown again.</summary>
         public void Dispose()

@@ -307,6 +307,8 @@ namespace Lanlavik.Rights
         // The map filter form's harvest year: shown to a visitor, who may look and not change it.
         Visitor = Read,
         /// <summary>The data source lookup's add button: it may add (as <see cref="Override"/>).</summary>
-        Add = Override
+        Add = Override,
+        /// <summary>The farm lookup's name of the company right that may also delete (as <see cref="CreationModificationDeletion"/>).</summary>
+        ModificationDeleting = Write
     }
 }

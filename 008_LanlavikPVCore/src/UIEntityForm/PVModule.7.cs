@@ -241,6 +241,14 @@ namespace Lanlavik.PV.Core.UIEntityForm
 		}
 
 		/// <summary>
+		/// The map's save of the module (without the refresh after it).
+		/// </summary>
+		bool IMapModule.Save(bool suppressValidateMap)
+		{
+			return Save(suppressValidateMap);
+		}
+
+		/// <summary>
 		/// Runs before the module is saved (by its save command or <see cref="Save"/>): a module checks or completes its
 		/// data there, and stops the save by returning false.
 		/// </summary>

@@ -175,7 +175,7 @@ namespace Lanlavik.PV.Core.UIManager
 				LookupFilter = filter,
 				AddToCache = delegate (IObjectProvider module, List<LookupLoadingEntity> lookupEntities)
 				{
-					List<Equipment> entities = LoadingListManagerHelper<Equipment>.GetEntities(lookupEntities[pos].Entities);
+					List<Common.Equipment.Equipment> entities = LoadingListManagerHelper<Common.Equipment.Equipment>.GetEntities(lookupEntities[pos].Entities);
 					if (entities != null)
 					{
 						module.InstanceFor<Lanlavik.PV.Core.Equipments.EquipmentDataProvider>(Lanlavik.PV.Core.Equipments.EquipmentDataProvider.ContextDescription).AddEntities(entities);

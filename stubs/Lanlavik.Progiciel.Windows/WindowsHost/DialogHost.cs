@@ -15,6 +15,7 @@ namespace Lanlavik.Windows.Host
         {
             _form = form;
             Title = form.Title;
+            Activated += (sender, e) => _form.RaiseActivated();
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             var buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };

@@ -23,6 +23,7 @@ namespace Lanlavik.Progiciel.Windows.Host
             _forms.Add(form);
             form.Presenter = this;
             _presenter.Content = form;
+            form.RaiseActivated();
         }
 
         /// <summary>Closes the form (when it agrees to close) and shows the one shown before it.</summary>

@@ -62,6 +62,12 @@ namespace Lanlavik.Windows.Data
             return LastBusinessResult.IsSuccess;
         }
 
+        /// <summary>The default save, asked without a sender.</summary>
+        public bool SaveExecutedDefault()
+        {
+            return SaveExecutedDefault(null);
+        }
+
         /// <summary>The default load: drops the open edits and loads the data again. True when it loaded.</summary>
         public bool LoadExecutedDefault(object sender)
         {

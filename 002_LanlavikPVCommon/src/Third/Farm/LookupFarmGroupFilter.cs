@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Common.Third.Farm
         /// on unless the caller turns it off.</summary>
         public bool CanApplyFarmThreshold { get; set; } = true;
 
-        public bool ShowFilter { get; set; }
+        public bool? ShowFilter { get; set; }
 
         public RightType? CompanyOverrideRightType { get; set; }
     }

@@ -59,17 +59,17 @@ namespace Lanlavik.PV.Core.Printing.Document
             ReportView.ReportViewInstance.SetDefaultValues += this.ReportViewInstance_SetDefaultValues;
             // After a row is deleted, the remaining rows are renumbered so Order again runs 1..n.
             ReportView.ReportViewInstance.Delete += this.ReportViewInstance_Delete;
-            LookupEventsManager[ReportView.IdProperty].Initialize += this.LookupEventsManager_Initialize;
+            LookupEvents[ReportView.IdProperty].Initialize += this.LookupEventsManager_Initialize;
 
             // DocumentDescription est éditable via la grille de sélection ou le lookup : il faut détecter le PrintKind
             CurrentItemsProperty.DeleteRequestMessage += this.CurrentItemsProperty_DeleteRequestMessage1;
-            LookupEventsManager[DocumentDescriptionView.ComputedRightIdProperty].Initialize += this.LookupComputedRightModule_Initialize;
+            LookupEvents[DocumentDescriptionView.ComputedRightIdProperty].Initialize += this.LookupComputedRightModule_Initialize;
 
             // Notification du footer d'ajout de report
             this.InstanceFor<UINotifier<ReportFooterNotifierEventArgs>>(ListFooterNotifierDescriptions.ReportFooterNotifierDescription).Notified +=this.UINotifier_Notified;
 
             // Validation précise
-            DocumentViewInstance.Validating += this.DocumentViewInstance_Validating;
+            InputDocument.DocumentView.DocumentViewInstance.Validating += this.DocumentViewInstance_Validating;
         }
         #endregion // Constructeurs
 

@@ -390,7 +390,7 @@ namespace Lanlavik.PV.Core.Printing.Equipment
                     harvestLabelYear = harvestYear.YearId.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
-            return Core.Resources.Instance.GetString("Core.Printing.Equipment.EquipmentPrintingForm.HarvestLabel", harvestLabelYear);
+            return ApplicationResources.Instance.GetString("Core.Printing.Equipment.EquipmentPrintingForm.HarvestLabel", harvestLabelYear);
         }
 
         #endregion

@@ -337,7 +337,7 @@ namespace Lanlavik.PV.Core.Printing.EquipmentMaintenance
                     //// gérage des droits dans le filtre
                     SelectedEquipmentModule.NotShowCompanyInfilter(equipmentFilter);
 
-                    var lookupEquipment = this.InstanceFor<Equipment.LookupEquipmentDataProvider>().GetEntities(equipmentFilter);
+                    var lookupEquipment = this.InstanceFor<Core.Equipment.LookupEquipmentDataProvider>().GetEntities(equipmentFilter);
                     if (this.CheckBusinessResult(lookupEquipment))
                     {
                         var lookupEquipmentEntities = lookupEquipment.Value.GetEnumerator();

@@ -58,22 +58,22 @@ namespace Lanlavik.PV.Core.Printing.EquipmentSelection
                 {
                     if (!isMaintenance)
                     {
-                        message = Resources.Instance.GetString("Core.Equipment.Message.EquipmentReportFarmGroupWarning");
+                        message = ApplicationResources.Instance.GetString("Core.Equipment.Message.EquipmentReportFarmGroupWarning");
                     }
                     else
                     {
-                        message = Resources.Instance.GetString("Core.Equipment.Maintenance.Message.EquipmentMaintenanceReportFarmGroupWarning");
+                        message = ApplicationResources.Instance.GetString("Core.Equipment.Maintenance.Message.EquipmentMaintenanceReportFarmGroupWarning");
                     }
                 }
                 else
                 {
                     if (!isMaintenance)
                     {
-                        message = Resources.Instance.GetString("Core.Equipment.Message.EquipmentReportFarmWarning");
+                        message = ApplicationResources.Instance.GetString("Core.Equipment.Message.EquipmentReportFarmWarning");
                     }
                     else
                     {
-                        message = Resources.Instance.GetString("Core.Equipment.Maintenance.Message.EquipmentMaintenanceReportFarmWarning");
+                        message = ApplicationResources.Instance.GetString("Core.Equipment.Maintenance.Message.EquipmentMaintenanceReportFarmWarning");
                     }
                 }
                 DialogBox.Warning(message);

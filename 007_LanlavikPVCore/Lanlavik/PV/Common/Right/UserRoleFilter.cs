@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Right
 {
-    public class UserRoleFilter : Lanlavik.PV.Common.BusinessFilter.FilterBase
+    public class UserRoleFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
     {
         public DirectoryKind Directory { get; set; }
     }

@@ -18,7 +18,6 @@ using Lanlavik.Configuration;
 using Lanlavik.Data;
 using Lanlavik.Data.Query;
 using Lanlavik.Diagnostics;
-using Lanlavik.Diagnostics.Trace;
 using Lanlavik.Rights;
 using Lanlavik.Security;
 using Lanlavik.ServiceModel;

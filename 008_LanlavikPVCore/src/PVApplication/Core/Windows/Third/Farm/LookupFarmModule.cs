@@ -23,7 +23,6 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
-using City = Lanlavik.PV.Common.Location.City;
 using LocationFilter = Lanlavik.Progiciel.Data.PostalAddress.LocationFilter;
 
 namespace Lanlavik.PV.Core.Third.Farm
