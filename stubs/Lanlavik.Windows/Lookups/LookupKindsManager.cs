@@ -21,6 +21,10 @@ namespace Lanlavik.Windows.Lookups
 
         public string Name { get; }
 
+        /// <summary>Shows the lookup of this kind modally for a helper (set by the host that declares the kind's module and
+        /// window); returns how it was closed, the keys chosen being left in the helper's SelectedKeys.</summary>
+        public System.Func<Controls.LookupHelper, DialogResult> ShowModal { get; set; }
+
         public override string ToString() => Name;
     }
 }
