@@ -80,6 +80,13 @@ namespace Lanlavik.Data
             return key.GetValue(entity);
         }
 
+        /// <summary>The key value of an entity as the usage asks it (read or written: both are its [Key] values, see
+        /// GetKey).</summary>
+        public static object GetKey(object entity, KeyUsage keyUsage)
+        {
+            return GetKey(entity);
+        }
+
         /// <summary>The value of the key part of that name.</summary>
         public object this[string name]
         {

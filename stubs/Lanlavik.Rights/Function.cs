@@ -1,8 +1,8 @@
 // Stand-in for the maker's framework class Lanlavik.Rights.Function: a function (right) of the user, held by the
-// function manager under its id, with the level of right held on it.
+// function manager under its id, with the level of right held on it (see BuiltInFunctionInfo).
 namespace Lanlavik.Rights
 {
-    public class Function : IFunction
+    public class Function : BuiltInFunctionInfo
     {
         public Function()
         {
@@ -13,12 +13,5 @@ namespace Lanlavik.Rights
             Id = id;
             RightType = rightType;
         }
-
-        public string Id { get; set; }
-
-        public string Label { get; set; }
-
-        /// <summary>The right the current user holds on the function.</summary>
-        public RightType RightType { get; set; }
     }
 }

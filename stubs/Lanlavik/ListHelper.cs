@@ -12,5 +12,13 @@ namespace Lanlavik
             var firstSet = new HashSet<T>(first ?? new List<T>());
             return firstSet.SetEquals(second ?? new List<T>());
         }
+
+        /// <summary>True when both sequences (lists of views...) hold the same items, whatever their order (null ones count as
+        /// empty).</summary>
+        public static bool Compare<T>(IEnumerable<T> first, IEnumerable<T> second)
+        {
+            var firstSet = new HashSet<T>(first ?? Enumerable.Empty<T>());
+            return firstSet.SetEquals(second ?? Enumerable.Empty<T>());
+        }
     }
 }

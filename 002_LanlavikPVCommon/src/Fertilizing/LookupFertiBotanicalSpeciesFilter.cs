@@ -7,6 +7,6 @@ namespace Lanlavik.PV.Common.Fertilizing
     {
         public List<string> Codes { get; set; }
 
-        public List<Guid> IdsToLoad { get; set; }
+        public HashSet<Guid> IdsToLoad { get; set; }
     }
 }

@@ -33,6 +33,15 @@ namespace Lanlavik.PV.Common.Settings
                 defaultFilterSettings.FarmGroupIds = new System.Collections.Generic.List<Guid> { farmGroupId.Value };
             }
         }
+
+        /// <summary>Makes the company the one of the default filter (nothing done without a filter or a company).</summary>
+        public static void SetDefaultCompanyId(DefaultFilterSettings defaultFilterSettings, Guid? companyId)
+        {
+            if (defaultFilterSettings != null && companyId.HasValue && companyId.Value != Guid.Empty)
+            {
+                defaultFilterSettings.CompanyIds = new System.Collections.Generic.List<Guid> { companyId.Value };
+            }
+        }
     
         /// <summary>Makes the farm the only one of the filter (nothing done for no filter or an empty id).</summary>
         public static void SetDefaultFarmId(DefaultFilterSettings defaultFilterSettings, Guid farmId)

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Rules;
-using Lanlavik.PV.Client;
 
 namespace Lanlavik.PV.Core.Equipment
 {

@@ -159,7 +159,7 @@ namespace Lanlavik.PV.Core.Equipment
                 {
                     // Stock is updated only after a successful delete. The null first argument
                     // passes no updated items, only the deleted ones.
-                    UpdateStockUIHelper.UpdatedMaintenances(null, _deletedItems, ((IObjectProviderOwner)this).Context);
+                    Economic.Supply.UpdateStockUIHelper.UpdatedMaintenances(null, _deletedItems, ((IObjectProviderOwner)this).Context);
                     ComputeMaintenanceFooter();
                 }
                 else

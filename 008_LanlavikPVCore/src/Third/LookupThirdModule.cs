@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;
+using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Common.Third.FarmLaborTeam;

@@ -15,7 +15,7 @@ namespace Lanlavik.Windows.Data
         {
         }
 
-        /// <summary>Raised once <see cref="LoadFrom"/> has replaced the entities.</summary>
+        /// <summary>Raised once <see cref="LoadFrom(IEnumerable{TEntity})"/> has replaced the entities.</summary>
         public event EventHandler Loaded;
 
         /// <summary>Replaces the entities by those given (none when null).</summary>
@@ -25,6 +25,12 @@ namespace Lanlavik.Windows.Data
             Clear();
             AddRange(loaded);
             Loaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Replaces the entities by those given, named by a type of theirs.</summary>
+        public void LoadFrom<T>(IEnumerable<T> entities) where T : TEntity
+        {
+            LoadFrom(entities == null ? null : System.Linq.Enumerable.Cast<TEntity>(entities));
         }
     }
 }

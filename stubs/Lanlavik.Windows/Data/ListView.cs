@@ -231,6 +231,13 @@ namespace Lanlavik.Windows.Data
                 AddEntity(entity);
         }
 
+        /// <summary>Loads the views of the entities, as loaded ones (no edit begun), after the items the list holds.</summary>
+        public void LoadEntities(IEnumerable entities)
+        {
+            if (entities != null)
+                AddRangeEntity(entities);
+        }
+
         /// <summary>Puts the views of the entities in place of the items; with <paramref name="beginEdit"/> the list's edit is
         /// opened first, so that the change is part of the owner's edit.</summary>
         public void SetValues(IEnumerable entities, bool beginEdit)

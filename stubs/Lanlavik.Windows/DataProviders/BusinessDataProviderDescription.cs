@@ -22,4 +22,14 @@ namespace Lanlavik.Data
         /// <summary>The cache of the query results (one per provider when none is set).</summary>
         public QueryCacheDescription<TKey, TEntity, TCachedQuery> QueryCacheDescription { get; set; }
     }
+
+    /// <summary>The description of a query data provider whose public queries are of their own type (kept as cached
+    /// queries of the other).</summary>
+    public class QueryBusinessDataProviderDescription<T, TKey, TEntity, TPublicQuery, TCachedQuery> : QueryBusinessDataProviderDescription<T, TKey, TEntity, TCachedQuery>
+        where T : class where TEntity : class where TPublicQuery : class where TCachedQuery : class
+    {
+        public QueryBusinessDataProviderDescription(ObjectScope scope) : base(scope)
+        {
+        }
+    }
 }

@@ -32,6 +32,9 @@ namespace Lanlavik.Windows.Lookups
         /// <summary>What the user typed, when the lookup is filtered; else null.</summary>
         public QueryFilterParams FilterParams { get; }
 
+        /// <summary>What the user typed (the same as FilterParams).</summary>
+        public QueryFilterParams QueryParams => FilterParams;
+
         public bool Handled { get; set; }
     }
 }

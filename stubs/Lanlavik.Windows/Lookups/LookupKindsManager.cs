@@ -21,6 +21,9 @@ namespace Lanlavik.Windows.Lookups
 
         public string Name { get; }
 
+        /// <summary>How the lookup of this kind shows its content (a list dropped down by default).</summary>
+        public LookupUIMode UIMode { get; set; }
+
         /// <summary>Shows the lookup of this kind modally for a helper (set by the host that declares the kind's module and
         /// window); returns how it was closed, the keys chosen being left in the helper's SelectedKeys.</summary>
         public System.Func<Controls.LookupHelper, DialogResult> ShowModal { get; set; }

@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Core.List.Burrying
         /// </summary>
         private void CurrentItemsProperty_DeleteRequestMessage(object sender, DeleteRequestMessageEventArgs<BurryingDelayView> e)
         {
-            e.Message = new BurryingDelayDeleteManager(this).GetDeleteRequestMessage(editMode: false);
+            e.Message = new BurryingDelayDeleteManager(this).GetDeleteRequestMessage(false);
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 // here skips both collections and also the service call below.
                 if (((cropInformationLevel & PVList.Crop.CropInfoLevels.GrowthStages) == PVList.Crop.CropInfoLevels.GrowthStages) || ((cropInformationLevel & PVList.Crop.CropInfoLevels.Varieties) == PVList.Crop.CropInfoLevels.Varieties))
                 {
-                    new Rule.CropRule().CheckVarietiesAndGrowthStagesUnicity(CurrentItems.CurrentItem.Entity, result);
+                    new CropRule().CheckVarietiesAndGrowthStagesUnicity(CurrentItems.CurrentItem.Entity, result);
 
                     if (!result.HasViolations())
                     {
@@ -259,7 +259,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
                 if (((cropInformationLevel & PVList.Crop.CropInfoLevels.GrowthStages) == PVList.Crop.CropInfoLevels.GrowthStages) || ((cropInformationLevel & PVList.Crop.CropInfoLevels.Varieties) == PVList.Crop.CropInfoLevels.Varieties))
                 {
-                    new Rule.CropRule().CheckVarietiesAndGrowthStagesUnicity(CurrentItems.CurrentItem.Entity, result);
+                    new CropRule().CheckVarietiesAndGrowthStagesUnicity(CurrentItems.CurrentItem.Entity, result);
 
                     if (!result.HasViolations())
                     {
@@ -628,7 +628,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
                 // Sent only on success, so listeners reload crop data after changes have been
                 // committed.
-                InstanceFor<IC.UINotifier<CropDataChangedNotifierEventArgs>>(ListDataChangedNotifierDescriptions.CropDataNotifierChangedDescription)
+                InstanceFor<Lanlavik.ComponentModel.UINotifier<CropDataChangedNotifierEventArgs>>(ListDataChangedNotifierDescriptions.CropDataNotifierChangedDescription)
                     .Notify(new CropDataChangedNotifierEventArgs());
             }
         }

@@ -192,7 +192,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     // list gives Guid.Empty because FirstOrDefault returns the default.
                     firstGroupId = Params.Entity.FarmGroupIds.FirstOrDefault();
                 }
-                Guid createdVarietyId = ServiceProviderHelper<IInputCropService>.Instance.AddVariety(variety, Params.Entity.AddSeed, Params.Entity.CropId, firstGroupId, ref treatmentBR);
+                Guid createdVarietyId = ServiceProviderHelper<IInputCropService>.Instance.AddVariety(variety, Params.Entity.AddSeed, Params.Entity.CropId.GetValueOrDefault(), firstGroupId, out treatmentBR);
                 // An empty id means nothing was created, so variety.Id keeps its previous value.
                 if (createdVarietyId != System.Guid.Empty)
                 {

@@ -624,7 +624,7 @@ namespace Lanlavik.PV.Core.List.Operation
 
       InputOperation.OperationView.OperationViewInstance.SetDefaultValues += OperationViewInstance_SetDefaultValues;
 
-      IsSelectedProperty.Changed += IsSelectedProperty_Changed;
+      InputOperation.OperationView.IsSelectedProperty.Changed += IsSelectedProperty_Changed;
       // Each lookup event is keyed on the property it edits, so the matching Initialize handler
       // configures that column's filter.
       LookupSurfaceModule.LookupEvents[InputOperation.OperationView.SurfaceKindIdProperty].Initialize += InitializeLookupSurface;

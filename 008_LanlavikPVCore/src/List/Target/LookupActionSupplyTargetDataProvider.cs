@@ -46,17 +46,17 @@ namespace Lanlavik.PV.Core.List.Target
             if (publicQuery.ActionDate == cachedQuery.ActionDate
                 && publicQuery.CanCreateUserDataFromReferential == cachedQuery.CanCreateUserDataFromReferential
                 && publicQuery.CropId == cachedQuery.CropId
-                && DataProvider.EqualsHelper<Guid>.AreEquals(publicQuery.CropIds, cachedQuery.CropIds)
+                && PV.Common.DataProvider.EqualsHelper<Guid>.AreEquals(publicQuery.CropIds, cachedQuery.CropIds)
                 && publicQuery.CurrentTargetKindId == cachedQuery.CurrentTargetKindId
                 && publicQuery.DataKinds == cachedQuery.DataKinds
                 && publicQuery.DisplayUnapprovedTargets == cachedQuery.DisplayUnapprovedTargets
                 && publicQuery.Families == cachedQuery.Families
                 && publicQuery.FilterValue == cachedQuery.FilterValue && publicQuery.FilterValueMinLength == cachedQuery.FilterValueMinLength
-                && DataProvider.EqualsHelper<EntityKey>.AreEquals(publicQuery.IdsToLoad, cachedQuery.IdsToLoad)
+                && PV.Common.DataProvider.EqualsHelper<EntityKey>.AreEquals(publicQuery.IdsToLoad, cachedQuery.IdsToLoad)
                 && publicQuery.IsFilterEnable == cachedQuery.IsFilterEnable && publicQuery.LoadingLevel == cachedQuery.LoadingLevel
                 && ReferenceEquals(publicQuery.LookupActionSupplyTargetQueryKey, cachedQuery.LookupActionSupplyTargetQueryKey)
                 && publicQuery.PhytoId == cachedQuery.PhytoId
-                && DataProvider.EqualsHelper<EntityKey>.AreEquals(publicQuery.SelectedKeys, cachedQuery.SelectedKeys)
+                && PV.Common.DataProvider.EqualsHelper<EntityKey>.AreEquals(publicQuery.SelectedKeys, cachedQuery.SelectedKeys)
                 && publicQuery.WithAllCrops == cachedQuery.WithAllCrops
                 && publicQuery.WithAllTargets == cachedQuery.WithAllTargets)
             {

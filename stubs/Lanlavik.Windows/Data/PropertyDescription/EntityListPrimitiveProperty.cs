@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityListPrimitiveProperty<TEntity, TView, T>:
 // an entity property holding a list of values (ids...). Setting it raises ItemsChanging (handlers may cancel or
-// replace the list), stores it on the entity and raises ItemsChanged.
+// replace the list), stores it on the entity and raises ItemsChanged. It is an input property (lookups picking its values
+// are initialized per such property).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -8,14 +9,11 @@ using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data.PropertyDescription
 {
-    public class EntityListPrimitiveProperty<TEntity, TView, T> : IInputPropertyDescriptor<IList<T>> where TEntity : class
+    public class EntityListPrimitiveProperty<TEntity, TView, T> : InputPropertyDescriptor, IInputPropertyDescriptor<IList<T>> where TEntity : class
     {
-        public EntityListPrimitiveProperty(string name)
+        public EntityListPrimitiveProperty(string name) : base(name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
 
         public event EventHandler<PrimitiveItemsChangingEventArgs<T>> ItemsChanging;
 
@@ -53,6 +51,6 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             view.RaisePropertyChanged(Name);
         }
 
-        object IPropertyDescriptor.GetValue(object view) => GetValue((IView)view);
+        public override object GetValue(object view) => GetValue((IView)view);
     }
 }

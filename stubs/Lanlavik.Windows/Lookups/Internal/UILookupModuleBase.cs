@@ -22,11 +22,15 @@ namespace Lanlavik.Windows.Lookups.Internal
         where TEntity : class where TFilter : class
     {
         private TFilterView _params;
-        private List<TEntity> _loaded;
+        private LookupItemList<TEntity> _loaded;
+
+        /// <summary>The list of the entities the lookup loaded, as a property of the module: Created is raised each time
+        /// it is made again (each load).</summary>
+        public static readonly LookupItemsProperty<TEntityView> ItemsProperty = new LookupItemsProperty<TEntityView>();
 
         protected UILookupModuleBase()
         {
-            Entity = new UILookupModuleEntity<TEntity, TFilter> { Filter = Activator.CreateInstance<TFilter>() };
+            Entity = new UILookupModuleEntity<TEntity, TFilter> { Filter = Activator.CreateInstance<TFilter>(), SelectedKeys = (System.Collections.IList)SelectedKeys };
         }
 
         /// <summary>The Initialize events of this lookup kind, per view property it is bound to: the lookup module's, whatever
@@ -50,8 +54,8 @@ namespace Lanlavik.Windows.Lookups.Internal
             }
         }
 
-        /// <summary>The entities loaded (loaded on first use).</summary>
-        public IList<TEntity> Items
+        /// <summary>The entities loaded (loaded on first use), with the one current in the list.</summary>
+        public LookupItemList<TEntity> Items
         {
             get
             {
@@ -73,6 +77,12 @@ namespace Lanlavik.Windows.Lookups.Internal
             if ((entityView as IView)?.Module is IModuleLookupEventsOwner owner && !ReferenceEquals(owner, this))
                 owner.LookupEvents.RaiseInitialize(sourceProperty, this, e);
         }
+
+        /// <summary>Whether one entity or several may be picked in the list (one by default).</summary>
+        public Microsoft.Windows.Controls.DataGridSelectionMode SelectionMode { get; set; } = Microsoft.Windows.Controls.DataGridSelectionMode.Single;
+
+        /// <summary>The kind of lookup the module is open for (by default the kind named after the module).</summary>
+        public LookupKind CurrentKind { get; set; } = LookupKindsManager.GetKind(typeof(TModule).Name);
 
         /// <summary>What the user typed when the lookup was last initialized; null when it was opened without a text.</summary>
         public QueryFilterParams FilterParams { get; private set; }
@@ -113,6 +123,18 @@ namespace Lanlavik.Windows.Lookups.Internal
         /// <summary>The keys of the entities the user picked in the lookup.</summary>
         public IList<TKey> SelectedKeys { get; } = new List<TKey>();
 
+        /// <summary>Confirms the selection: runs OnCommiting, which may change the selected keys before the lookup takes
+        /// them.</summary>
+        public void CommitSelection()
+        {
+            OnCommiting();
+        }
+
+        /// <summary>Called when the selection is confirmed, before the lookup takes the selected keys.</summary>
+        protected virtual void OnCommiting()
+        {
+        }
+
         /// <summary>The key the lookup takes when no entity is picked (null: the key type's default).</summary>
         protected virtual object DefaultKey => null;
 
@@ -138,9 +160,10 @@ namespace Lanlavik.Windows.Lookups.Internal
         /// <summary>Loads the entities again.</summary>
         public void Load()
         {
-            _loaded = (LoadItems() ?? Enumerable.Empty<TEntity>()).ToList();
+            _loaded = new LookupItemList<TEntity>(LoadItems() ?? Enumerable.Empty<TEntity>());
             Entity.Items = _loaded;
             RaisePropertyChanged(nameof(Items));
+            ItemsProperty.RaiseCreated(this);
         }
 
         protected virtual IEnumerable<TEntity> LoadEntities() => Enumerable.Empty<TEntity>();

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Right
 
         public Guid ThirdId { get; set; }
 
-        public object Login { get; set; }
+        public string Login { get; set; }
 
         public string CompanyName { get; set; }
 

@@ -16,6 +16,6 @@ namespace Lanlavik.PV.Common.Right
         public bool RespectThreshold { get; set; }
 
         /// <summary>The thirds users are attached to (only their users are shown).</summary>
-        public HashSet<Guid> AttachedThirdIds { get; set; }
+        public List<Guid> AttachedThirdIds { get; set; }
     }
 }

@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
         LookupExternalThird = ExternalThird,
         None = 0,
         SearchByDefaultFilterSettings = 9,
-        Undefined = None
+        Undefined = None,
+        // The third lookup's names of the new third it asks for: one of the company, one of a farm group.
+        AddCompanyThird = ForCompany,
+        AddFarmThird = ForFarmGroup
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Core.List.Operation
 {
-    public class LookupRenewableEnergyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
+    public class LookupRenewableEnergyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<short>
     {
     }
 }
