@@ -183,6 +183,22 @@ namespace Lanlavik.PV.Engine.Diagnosis
         ActiveSubstance = PhytoActiveSubstance,
         SpecificationDisgnostics = SpecificationPlot,
         MinimalDose = MileoMinimalDose,
-        ApplicationFertilizingOrIrrigation = ActionSchedulingFertSpreadingDaysCheck
+        ApplicationFertilizingOrIrrigation = ActionSchedulingFertSpreadingDaysCheck,
+        // The public holiday and eve-of-holiday days of that spreading days check (the diagnosis manager turns them on
+        // together with it, by OR).
+        EvePublicHoliday = ActionSchedulingFertSpreadingDaysCheck,
+        PublicHoliday = ActionSchedulingFertSpreadingDaysCheck,
+        // The plot screen's names: the OTGU tool's diagnosis of the OAD phyto validation (the phyto OAD diagnosis, as
+        // its other tools), and the Mileos diagnosis that moves the user to the result tab.
+        OTGU_FolderDiagnosisDone = OADPhytoDiagnosis,
+        MileosDiagnosticWithPACData = MileosPlot,
+        MileosDiagnosticWithPACGeometry = MileosPlot,
+        // The export's names of the diagnoses of the crop season it reports as failed: the PAC diagnoses of the plots'
+        // and islets' data and geometry, and the Farmstar diagnosis.
+        NoDataPlotCropSeasonForCropSeasonDiagnosed = PlotData,
+        NoDataPlotCropSeasonGeometryForCropSeasonDiagnosed = PlotsGeometry,
+        NoDataIsletCropSeasonForCropSeasonDiagnosed = IsletData,
+        NoDataIsletCropSeasonGeometryForCropSeasonDiagnosed = IsletsGeometry,
+        NoDataFarmStarForCropSeasonDiagnosed = OADFarmstar
     }
 }
