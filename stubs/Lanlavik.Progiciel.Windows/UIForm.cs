@@ -192,6 +192,14 @@ namespace Lanlavik.Progiciel.Windows
             _dialogHost.Show();
         }
 
+        /// <summary>Shows the form in a window of its own with that parameter, without waiting for it.</summary>
+        public void Show(object param)
+        {
+            Param = param;
+            PrepareParamChanged?.Invoke(this, new ParamChangeEventArgs(param));
+            Show();
+        }
+
         /// <summary>Closes the form (when no Closing handler cancels it).</summary>
         public void Close()
         {

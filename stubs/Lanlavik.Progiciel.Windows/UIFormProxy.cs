@@ -33,6 +33,12 @@ namespace Lanlavik.Windows
             Form.Show();
         }
 
+        /// <summary>Shows the screen's form in a window of its own with that parameter, without waiting for it.</summary>
+        public void Show(object param)
+        {
+            Form.Show(param);
+        }
+
         /// <summary>Shows the screen's form as a dialog and gives the result it was closed with.</summary>
         public DialogResult ShowDialog()
         {

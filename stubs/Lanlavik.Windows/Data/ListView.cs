@@ -242,6 +242,9 @@ namespace Lanlavik.Windows.Data
                 AddRangeEntity(entities);
         }
 
+        /// <summary>Puts the views of the entities given as an object (a collection of them) in place of the items.</summary>
+        public void SetValues(object entities, bool beginEdit) => SetValues((IEnumerable)entities, beginEdit);
+
         /// <summary>Shows the items again (their filter, sort and grouping applied anew); held while a <see cref="DeferRefresh"/> is open.</summary>
         public void Refresh()
         {

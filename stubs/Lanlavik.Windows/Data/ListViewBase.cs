@@ -121,6 +121,9 @@ namespace Lanlavik.Windows.Data
 
         public void UnselectAll() => UpdateSelection(Enumerable.Empty<TView>(), _selectedItems.ToList());
 
+        /// <summary>Removes the view given as an object (the list's non-generic remove); anything else is ignored.</summary>
+        public void Remove(object item) => ((System.Collections.IList)this).Remove(item);
+
         protected override void RemoveItem(int index)
         {
             TView removed = this[index];

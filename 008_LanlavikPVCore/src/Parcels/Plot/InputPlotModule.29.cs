@@ -511,7 +511,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
 				// SpecificationRightType is passed in, so this property also depends on function
 				// "223" and on the plot kind.
-				return EnvironmentUIHelper.GetSpecificationInformationRightType( CurrentItems, SpecificationRightType );
+				return EnvironmentUIHelper.GetSpecificationInformationRightType<Common.Parcels.Plot.Plot, PlotView>( CurrentItems, SpecificationRightType );
 			}
 		}
 

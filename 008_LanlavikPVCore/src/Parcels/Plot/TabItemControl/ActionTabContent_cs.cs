@@ -47,11 +47,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot.TabItemControl
             // to find the owning row; clicks on headers or empty space yield no row and do
             // nothing.
             var dataGridRow = VisualHelper.SearchInVisualTree<Microsoft.Windows.Controls.DataGridRow>(e.OriginalSource);
-            if (dataGridRow != null && dataGridRow.Item is InputAction.ActionView)
+            if (dataGridRow != null && dataGridRow.Item is Action.InputAction.ActionView)
             {
                 // The row's own module is used only when the control has no InputPlotModule as
                 // DataContext.
-                var module = Module ?? (dataGridRow.Item as InputAction.ActionView).Module as InputPlotModule;
+                var module = Module ?? (dataGridRow.Item as Action.InputAction.ActionView).Module as InputPlotModule;
                 // Opening needs some action right and a selected plot; otherwise the double-click
                 // is ignored.
                 if (module != null

@@ -6,6 +6,11 @@ namespace Lanlavik.PV.Common.Fertilizing.FertiCeiling
         {
         }
 
+        public FertiCeilingCollection(int capacity)
+            : base(capacity)
+        {
+        }
+
         public FertiCeilingCollection(System.Collections.Generic.IEnumerable<FertiCeiling> fertiCeilings)
             : base(fertiCeilings)
         {
