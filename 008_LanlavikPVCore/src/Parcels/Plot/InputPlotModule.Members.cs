@@ -15,9 +15,9 @@ using Lanlavik.Windows.Input;
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
 	/// <summary>
-	/// The members of the plot screen's module that its other parts use and declare nowhere: the symbol of the plot
-	/// unit, the process starter of the links, the delete request message, the bold font of the selected plots in
-	/// the list of associable plots, and the grouped entry command.
+	/// The members of the plot screen's module that its other parts and its form use and declare nowhere: the symbol
+	/// of the plot unit, the process starter of the links, how the screen was opened, the delete request message, the
+	/// bold font of the selected plots in the list of associable plots, and the grouped entry command.
 	/// </summary>
 	public partial class InputPlotModule
 	{
@@ -30,6 +30,16 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 		/// Starts the processes the screen opens (the links of the diagnoses' results).
 		/// </summary>
 		public IProcessHelper ProcessHelper { get; set; } = new ProcessHelper();
+
+		/// <summary>
+		/// True when the screen was opened from the PAC ribbon (on its PAC tab).
+		/// </summary>
+		public bool IsLaunchedFromRibbonPAC { get; set; }
+
+		/// <summary>
+		/// True while the plots are reloaded from the islet screen (no Spotifarm sender is made then).
+		/// </summary>
+		public bool IsReloadingFromIslet { get; set; }
 
 		/// <summary>
 		/// The grouped entry command of the selected plots (its parameter is the <see cref="GroupedPlotInfoLevel"/>).
