@@ -42,5 +42,11 @@ namespace Lanlavik.PV.Common.Action
         public string Comment { get; set; }
 
         public Guid? DuplicateGuidanceId { get; set; }
+
+        /// <summary>A flag the action screen flips to mark the plot modified without changing a value (not stored).</summary>
+        public bool SimulateEditing { get; set; }
+
+        /// <summary>The specification diagnosis results of the plot, as the action screen's diagnosis last gave them (not stored).</summary>
+        public System.Collections.Generic.List<Lanlavik.PV.Common.Diagnosis.SpecificationDiagnosisManagerResultUrl> SpecificationDiagnosisResults { get; set; }
     }
 }

@@ -238,7 +238,7 @@ namespace Lanlavik.PV.Core.Action
 					// Load realized yield per hectare converter
 					if (businessResult.Value?.Plots != null)
 					{
-						Plot plot = businessResult.Value.Plots.FirstOrDefault();
+						var plot = businessResult.Value.Plots.FirstOrDefault();
 						//On vérifie que le Plot existe, car non null dans le cas GetPhytoGrid
 						if (plot != null && !plot.RealizedYieldUnitId.IsNullOrEmpty())
 						{
@@ -279,7 +279,7 @@ namespace Lanlavik.PV.Core.Action
 			decimal parcelSurface = plotView.PlotSurfaces.Surface.Value;
 
 			decimal qte = 0;
-			Plot plotRendementReel = accv.Plots.FirstOrDefault(item => item.SupportId == plotView.SupportId);
+			var plotRendementReel = accv.Plots.FirstOrDefault(item => item.SupportId == plotView.SupportId);
 			if (plotRendementReel != null)
 			{
 				if (plotRendementReel.HarvestQuantity != null)

@@ -17,7 +17,6 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using EntityList = Lanlavik.Windows.Data.EntityList<Lanlavik.PV.Common.Action.ActionSupply, Lanlavik.PV.Core.Action.InputAction.ActionSupplyView>;
 using Lanlavik.PV.Core.Action.HarvestMovement.InputHarvestMovement;
 using Lanlavik.PV.Common.Action.Cuaderno;
 

@@ -1,6 +1,5 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.Operation;
 using Lanlavik.PV.Common.List.Unit;

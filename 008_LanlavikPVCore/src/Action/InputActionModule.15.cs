@@ -1,6 +1,5 @@
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.List;

@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Localization;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Supply;
+using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.Harvest;
 using Lanlavik.PV.Core.Parcels.Plot;

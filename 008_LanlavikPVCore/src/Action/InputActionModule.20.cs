@@ -26,7 +26,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Rights;
-using FertilizerDistributionMode = Lanlavik.PV.Common.Provider.FertilizerDistributionMode;
 
 namespace Lanlavik.PV.Core.Action
 {

@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Core.UI;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.Windows.Data.PropertyDescription;
-using IViewBase = Lanlavik.Windows.Data.Internal.IViewBase;
 using Lanlavik.Rights;
 using ListAction = System.Collections.Generic.List<Lanlavik.PV.Common.Action.Action>;
 using Lanlavik.PV.Common.Supply;
@@ -31,11 +30,6 @@ namespace Lanlavik.PV.Core.Action
     /// <value>The <see cref="ActionFilter"/> to use to restrain the perimeter to use for loading actions for any day in the list</value>
     public ActionFilter ActionFilter { get; set; }
 
-
-    /// <summary>
-    /// Gets or sets the Right to use when loading burrying mode delays on the supplies of the action view.
-    /// </summary>
-    public RightType SupplyBurryingOverrideRightType { get; set; }
 
     /// <summary>
     /// Permet le chargement de l'action

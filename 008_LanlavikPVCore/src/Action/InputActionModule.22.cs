@@ -427,7 +427,7 @@ namespace Lanlavik.PV.Core.Action
                     };
                     // The managed property must be set on the filter from the plot settings before
                     // the filter is registered, because registering only queues it for the batch.
-                    Plot.PlotRule.InitSurfaceKindFilterManagedProperty(lookupPlotSurfaceKindFilter, PlotSettings);
+                    Parcels.Plot.PlotRule.InitSurfaceKindFilterManagedProperty(lookupPlotSurfaceKindFilter, PlotSettings);
                     loadingListManager.GetEntities(lookupPlotSurfaceKindFilter);
                 }
             }

@@ -386,7 +386,7 @@ namespace Lanlavik.PV.Core.Action
                 // before any check or stamp.
                 if (e.EntityView.ActionDescription.IsBellatroPreco == 1 && e.EntityView.ActionDescription.ChangeIsBellatroPreco && e.EntityView.IsModifying)
                 {
-                    if (DialogBox.ShowMessage(ApplicationResources.Instance.GetString("Core.Action.InputActionForm.ConfirmIsBellatroPreco"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (Lanlavik.Windows.DialogBox.ShowMessage(ApplicationResources.Instance.GetString("Core.Action.InputActionForm.ConfirmIsBellatroPreco"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         e.EntityView.ActionDescription.IsBellatroPreco = 0;
                     }

@@ -6,6 +6,7 @@ namespace Lanlavik.PV.Core.Action
     using Lanlavik.Diagnostics.Tracing;
     using Lanlavik.PV.Common;
     using Lanlavik.PV.Common.Action;
+    using Lanlavik.PV.Common.Action.Support;
     using Lanlavik.PV.Common.Advice;
     using Lanlavik.PV.Common.BusinessFilter;
     using Lanlavik.PV.Common.Contracts;
@@ -130,7 +131,7 @@ namespace Lanlavik.PV.Core.Action
                 MotivationId = motivationId,
                 HarvestYearId = this.ActionFilter.DefaultFilterSettings.HarvestYearId,
                 AdviceId = adviceId,
-                HasCuadernoData = FunctionManager.Instance.GetFunction("303") != null && FunctionManager.Instance.GetFunction("303").RightType != RightTypes.None
+                HasCuadernoData = FunctionManager.Instance.GetFunction("303") != null && FunctionManager.Instance.GetFunction("303").RightType != Lanlavik.Rights.RightTypes.None
             };
             ActionRule.InitializeActionDefaultValues(e.NewEntity, actionInitializeDefaultValues);
 

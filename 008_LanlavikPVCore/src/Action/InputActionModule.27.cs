@@ -36,7 +36,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Rights;
 using System.Windows;
 using Lanlavik.PV.Common.Settings;
-using LogLevel = Lanlavik.Log4NetHelper.LogLevel;
 
 
 namespace Lanlavik.PV.Core.Action
@@ -606,7 +605,7 @@ namespace Lanlavik.PV.Core.Action
             }
         }
 
-        private void SearchLastInputActionDate(ActionCollection actions)
+        private void SearchLastInputActionDate(ActionCollection actions = null)
         {
             DateTime? date = null;
 

@@ -19,7 +19,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
-using Lanlavik.PV.Core.Client;
 
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Common.BusinessFilter;

@@ -168,7 +168,7 @@ namespace Lanlavik.PV.Core.Action
             MeteusSettings meteoSettings = SettingsManager.GetSettings<ActionSettings>().ActionUserSettings.MeteusSettings;
            
             // on vide les dernières valeurs de météo dans tous les cas
-            actionViewsToUpdate.ForEach(actionView => this.InitActionWeather(actionView));
+            actionViewsToUpdate.ForEach(actionView => InitActionWeather(actionView));
 
             //On a besoin d'un coordonnées de centroid pour savoir où chercher les 
             //valeurs de météo, si le centroid n'a pas de valeur donc on doit sortir

@@ -13,6 +13,7 @@ using Lanlavik.Data;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Progiciel.Windows.Input;
@@ -30,7 +31,6 @@ using Lanlavik.PV.Core.Map.Spreading;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Engine.Diagnosis;
 using Lanlavik.ServiceModel;
-using LanlavikShared = Lanlavik.Shared;
 
 namespace Lanlavik.PV.Core.Action
 {
@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Core.Action
             if (!actions.Any())
                 return false;
 
-            if (actions.Any(x => x.ActionDescription.ActionStatusId == (int)PVActionStatus.Validated))
+            if (actions.Any(x => x.ActionDescription.ActionStatusId == (int)ActionStatus.Validated))
                 return false;
 
             if (!actions.Any(x => x.ActionPlots.IsNotNullOrEmpty()))
@@ -197,7 +197,7 @@ namespace Lanlavik.PV.Core.Action
                 // First pass, for computing purpose :
                 if (brUpdateWeatherData.IsSuccess) //en erreur, on arrete le traitement, le message sera affiché après
                     brUpdateWeatherData.Merge(
-                        UpdateWeatherData(actions, firstPass: true));
+                        UpdateWeatherData(actions, deepRefresh: true));
 
                 CheckBusinessResult(brUpdateWeatherData);
             }
@@ -305,7 +305,7 @@ namespace Lanlavik.PV.Core.Action
                             }
                         }
 
-                        using (new Map.Spreading.Wait(0))
+                        using (new Map.Spreading.Wait(0, null))
                         {
                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                             actionPfdProxy.ClientId = ClientContext.Current.ClientId;
@@ -390,7 +390,7 @@ namespace Lanlavik.PV.Core.Action
                 String.Empty, 
                 String.Empty);
 
-            if (fileDialog.ShowDialog() != DialogResult.OK)
+            if (fileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 return;
             // With multiselect, an OK with no files is treated as cancelled.
             if (fileDialog.FileNames.Length == 0)

@@ -17,7 +17,6 @@ using Lanlavik.PV.Common.Supply.Seed;
 using Lanlavik.PV.Core.Action.CompleteRealized;
 using Lanlavik.PV.Core.Action.InputAction;
 using Lanlavik.PV.Core.Action.Split;
-using Lanlavik.PV.Core.Client;
 using Lanlavik.PV.Core.Farmtrack;
 using Lanlavik.PV.Core.List;
 using Lanlavik.PV.Core.List.Target;

@@ -9,7 +9,6 @@ using Lanlavik.Data.Internal;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.List.Operation;
-using Lanlavik.PV.Core.Resources;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common;
@@ -434,7 +433,7 @@ namespace Lanlavik.PV.Core.Action
             e.Params.DataKinds = Common.DataKinds.Production;
             e.Params.LoadingLevel = Common.LoadingLevel.Max;
             // The ferti selector is used only for operations whose status is Advised.
-            e.Params.IsFertiActionSelector = CurrentItems.CurrentItem.ActionDescription.ActionStatusId == (int)PVActionStatus.Advised;
+            e.Params.IsFertiActionSelector = CurrentItems.CurrentItem.ActionDescription.ActionStatusId == (int)ActionStatus.Advised;
             //In context with Farms, default filter farms used.
             if (ActionFilter.DefaultFilterSettings.FarmIds != null && ActionFilter.DefaultFilterSettings.FarmIds.Any())
                 e.Params.FarmIds = new List<Guid>(ActionFilter.DefaultFilterSettings.FarmIds);

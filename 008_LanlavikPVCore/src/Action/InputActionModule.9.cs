@@ -19,7 +19,6 @@ using Lanlavik.PV.Common.Settings;
 
 using Lanlavik.PV.Core.Action.CuadernoAction;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Client;
 using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Core.Mobility;

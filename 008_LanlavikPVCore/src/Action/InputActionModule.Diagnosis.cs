@@ -349,9 +349,9 @@ namespace Lanlavik.PV.Core.Action
                         // Stock diagnosis covers only actions whose description has a SourceId.
                         actions = actions.Where(ac => ac.ActionDescription.SourceId.HasValue).ToList();
                     }
-                    // The result is passed by ref, so the service can replace the field itself.
+                    // The result is passed out, so the service replaces the field itself.
                     ServiceProviderHelper<IDiagnosisManagerService>.Instance.ActionDiagnosis(
-                        context, kindOfDiagnoses, actions, this.UnitSettings, ref this._diagnosisBusinessResult);
+                        context, kindOfDiagnoses, actions, this.UnitSettings, out this._diagnosisBusinessResult);
                 }
 
                 // An error-level result is raised and the column is not shown. The finally block

@@ -49,14 +49,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Input;
-using LookupAdvancingStatuses = Lanlavik.PV.Core.List.AdvancingStatus.LookupAdvancingStatus;
-using LookupAdvancingStatusesFilter = Lanlavik.PV.Core.List.AdvancingStatus.LookupAdvancingStatusFilter;
-using LookupAdvancingStatuses2 = Lanlavik.PV.Core.List.AdvancingStatus.LookupAdvancingStatus2;
-using LookupAdvancingStatuses2Filter = Lanlavik.PV.Core.List.AdvancingStatus.LookupAdvancingStatus2Filter;
-using LookupAdvancingStatuses3 = Lanlavik.PV.Core.List.AdvancingStatus.LookupAdvancingStatus3;
-using LookupAdvancingStatuses3Filter = Lanlavik.PV.Core.List.AdvancingStatus.LookupAdvancingStatus3Filter;
 using Lanlavik.PV.Core.Settings;
-using PV.Core.Rules;
 using System.Linq.Expressions;
 using Unit = Lanlavik.PV.Common.List.Unit.Unit;
 using System.Windows.Input;
@@ -130,12 +123,6 @@ namespace Lanlavik.PV.Core.Action
 		private List<Guid> _lastUpdatedIds;
 
 		private List<Guid> _lastDeletedIds;
-
-		/// <summary>
-		/// Gets or sets the can user add action.
-		/// </summary>
-		/// <value>The can user add action.</value>
-		public bool CanUserAddAction { get; }
 
 		/// <summary>
 		/// Définie si la collection doit être triée par Colonne de diagnostic
@@ -468,7 +455,7 @@ namespace Lanlavik.PV.Core.Action
 			DiagnosisColumnCommandProperty_CanExecute(module, e);
 		}, delegate(InputActionModule module, ViewCommandExecutedEventArgs<InputActionModule> e)
 		{
-			DiagnosisColumnCommandProperty_Execute(module, e);
+			DiagnosisCommandProperty_Execute(module, e);
 		});
 
 		public static readonly ViewBase<ListOfEntities<Action>>.ViewCommandProperty<InputActionModule> ActionTrackerDiagnosisCommandProperty = RegisterCommand<InputActionModule>("ActionTrackerDiagnosisCommand", delegate (InputActionModule module, ViewCommandPropertyEventArgs<InputActionModule> e)
@@ -476,7 +463,7 @@ namespace Lanlavik.PV.Core.Action
 			ActionTrackerDiagnosisColumnCommandProperty_CanExecute(module, e);
 		}, delegate (InputActionModule module, ViewCommandExecutedEventArgs<InputActionModule> e)
 		{
-			ActionTrackerDiagnosisColumnCommandProperty_Execute(module, e);
+			ActionTrackerDiagnosisCommand_Execute(module, e);
 		});
 
 		public static readonly Lanlavik.Windows.Data.Internal.ViewBase<Lanlavik.Windows.Data.ListOfEntities<Lanlavik.PV.Common.Action.Action>>.ViewCommandProperty<InputActionModule> UpdateFertilizerEquivalenceCoeffCommandProperty = RegisterCommand<InputActionModule>("UpdateFertilizerEquivalenceCoeffCommand", delegate(InputActionModule module, ViewCommandPropertyEventArgs<InputActionModule> e)
@@ -568,7 +555,7 @@ namespace Lanlavik.PV.Core.Action
 		public static readonly ViewBase<ListOfEntities<Action>>.ViewCommandProperty<InputActionModule> CloseCurrentDiagnosisCommandProperty = RegisterCommand<InputActionModule>("CloseCurrentDiagnosis", delegate(InputActionModule module, ViewCommandPropertyEventArgs<InputActionModule> args)
 		{ CloseCurrentDiagnosisCommandProperty_CanExecute(module, args); },
 		delegate(InputActionModule module, ViewCommandExecutedEventArgs<InputActionModule> args)
-		{ CloseCurrentDiagnosisCommandProperty_Execute(module, args); });
+		{ CloseCurrentDiagnosisExecute(module, args); });
 
 		/// <summary>
 		/// These bounds delimit the timeline; the minimum and maximum are nullable, whereas the
@@ -616,7 +603,7 @@ namespace Lanlavik.PV.Core.Action
 		},
 		delegate (InputActionModule module, ViewCommandExecutedEventArgs<InputActionModule> e)
 		{
-			OpenInputActionFormCommandProperty_Execute(module, e);
+			OpenInputActionFormCommandPropertyExecute(module, e);
 		});
 
 		public static readonly ViewBase<ListOfEntities<Action>>.ViewCommandProperty<InputActionModule> OpenInputActionTrackerFormCommandProperty = RegisterCommand<InputActionModule>("OpenInputActionTrackerFormCommand", delegate (InputActionModule module, ViewCommandPropertyEventArgs<InputActionModule> e)
@@ -625,7 +612,7 @@ namespace Lanlavik.PV.Core.Action
 		},
 		delegate (InputActionModule module, ViewCommandExecutedEventArgs<InputActionModule> e)
 		{
-			OpenInputActionTrackerFormCommandProperty_Execute(module, e);
+			OpenInputActionTrackerFormCommandPropertyExecute(module, e);
 		});
 
 		#endregion
@@ -659,10 +646,9 @@ namespace Lanlavik.PV.Core.Action
 		#endregion
 
 		/// <summary>
-		/// Object description used for the rights check on this module, registered with the
-		/// RightAction.Reference action.
+		/// Object description of this module, one instance per use.
 		/// </summary>
-		internal static readonly ObjectDescription<InputActionModule> ModaleDescription = new ObjectDescription<InputActionModule>("InputActionModule", RightAction.Reference);
+		internal static readonly ObjectDescription<InputActionModule> ModaleDescription = new ObjectDescription<InputActionModule>(ObjectScope.Transient);
 
 		/// <summary>
 		/// bouton permettant de relancer le temps de travail par parcelle pour les actions cochées dans le module ProcessAction

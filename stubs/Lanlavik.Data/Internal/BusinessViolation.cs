@@ -38,6 +38,15 @@ namespace Lanlavik.Data.Internal
             }
         }
 
+        /// <summary>A violation made from the parts of another (to set it on another property): its resource keys (the
+        /// first is the message), the entity's key values, the property's name, its level, resource type and message values.</summary>
+        public BusinessViolation(int errorKind, string[] idResource, Dictionary<string, object> entityRefKey, string propertyName, BusinessViolationLevel level, ResourceTypes resourceType, object[] arguments)
+            : this(errorKind, idResource != null && idResource.Length > 0 ? idResource[0] : null, entityRefKey, propertyName, level)
+        {
+            ResourceType = resourceType;
+            Arguments = arguments;
+        }
+
         public int ErrorKind { get; }
 
         /// <summary>The property the violation is set on; null for a violation of an entity or of the result.</summary>

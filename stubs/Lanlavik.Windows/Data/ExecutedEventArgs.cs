@@ -9,5 +9,8 @@ namespace Lanlavik.Windows.Data
         public bool Success { get; set; } = true;
 
         public string Message { get; set; }
+
+        /// <summary>The parameter the command was run with (a module asking another to save gives itself), if any.</summary>
+        public object Parameter { get; set; }
     }
 }

@@ -135,15 +135,15 @@ namespace Lanlavik.Windows.Data
 
             if (command == SaveCommand)
             {
-                bool saved = Raise(SaveExecuted, () => SaveExecutedDefault(this));
+                bool saved = Raise(SaveExecuted, () => SaveExecutedDefault(this), parameter);
                 if (saved)
-                    AfterSaveExecuted?.Invoke(this, new ExecutedEventArgs());
+                    AfterSaveExecuted?.Invoke(this, new ExecutedEventArgs { Parameter = parameter });
                 return saved;
             }
             if (command == LoadCommand)
-                return Raise(LoadExecuted, () => LoadExecutedDefault(this));
+                return Raise(LoadExecuted, () => LoadExecutedDefault(this), parameter);
             if (command == RefreshCommand)
-                return Raise(RefreshExecuted, () => LoadExecutedDefault(this));
+                return Raise(RefreshExecuted, () => LoadExecutedDefault(this), parameter);
             return true;
         }
 
@@ -161,11 +161,11 @@ namespace Lanlavik.Windows.Data
             return e.MainFormatState;
         }
 
-        private bool Raise(EventHandler<ExecutedEventArgs> handlers, Func<bool> byDefault)
+        private bool Raise(EventHandler<ExecutedEventArgs> handlers, Func<bool> byDefault, object parameter)
         {
             if (handlers == null)
                 return byDefault();
-            var e = new ExecutedEventArgs();
+            var e = new ExecutedEventArgs { Parameter = parameter };
             handlers(this, e);
             return e.Success;
         }

@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
         {
             // Without any right on function "268", the grid keeps only its fixed columns and
             // neither the harvest nor the characteristics are loaded.
-            if (FunctionManager.Instance.GetFunction("268").RightType == RightType.None)
+            if (Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("268").RightType == RightType.None)
             {
                 return;
             }

@@ -2657,6 +2657,11 @@ namespace Lanlavik.PV.Core.Action.InputAction
 
         #endregion
 
+        /// <summary>
+        /// Whether the list holding the action defers its refresh (a batch of changes is under way on the actions).
+        /// </summary>
+        public bool IsDeferredRefresh => (Owner as ListView<ActionView>)?.IsDeferredRefresh == true;
+
         #region ISortable Members
 
         public bool IsSortable => false;

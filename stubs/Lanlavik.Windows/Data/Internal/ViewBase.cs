@@ -216,6 +216,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Checks the entity under edit, keeping the violations for display; true when it holds no error.</summary>
         public bool Validate(CultureInfo cultureInfo) => ValidateInternal(cultureInfo);
 
+        /// <summary>Checks the entity under edit in the culture of the screen (as <see cref="Validate(CultureInfo)"/>).</summary>
+        public bool Validate() => Validate(CultureInfo.CurrentCulture);
+
         /// <summary>The check of Validate: the entity's validations (of its instance properties).</summary>
         protected virtual bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
 
@@ -407,6 +410,12 @@ namespace Lanlavik.Windows.Data.Internal
                     entityView.SetPropertyViolations(Name, result);
                 }
             }
+        }
+
+        /// <summary>A value of the view class that the view keeps itself, registered under its name.</summary>
+        public static Lanlavik.Windows.Data.PropertyDescription.ViewValueProperty<TEntity, TView, TValue> RegisterValue<TView, TValue>(string name)
+        {
+            return new Lanlavik.Windows.Data.PropertyDescription.ViewValueProperty<TEntity, TView, TValue>(name);
         }
 
         /// <summary>A command of the view class, registered with the handler that tells whether it can run on a view and

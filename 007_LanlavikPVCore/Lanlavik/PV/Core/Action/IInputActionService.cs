@@ -15,9 +15,10 @@ namespace Lanlavik.PV.Core.Action
 
     /// <summary>
     /// The action input service (InputActionService) as the client calls it: actions added, loaded, updated, deleted
-    /// and generated from a reference plot's actions.
+    /// and generated from a reference plot's actions; it is the loader of the actions (<see cref="ILoader{TEntity,TFilter}.LoadData"/>)
+    /// that the action screen's loading manager calls.
     /// </summary>
-    public interface IInputActionService
+    public interface IInputActionService : ILoader<Action, ActionFilter>
     {
         void AddAction(Action action, DiagnosisKind diagnoses, out BusinessResult businessResult, out int actionOrder, UnitConversionMode unitConversionMode = UnitConversionMode.None);
 
@@ -30,8 +31,6 @@ namespace Lanlavik.PV.Core.Action
         void DeleteActions(List<Guid> actionIds, ActionDeleteMode actionDeleteMode, out BusinessResult businessResult);
 
         void DeleteActionSupports(List<Guid> supportIds, List<Guid> actionIds, DeleteKinds deleteKinds, ActionStatuses actionStatuses, out BusinessResult businessResult);
-
-        Lanlavik.Data.BusinessResult<List<Action>> LoadData(ActionFilter filter);
 
         BusinessResult MergeData(List<Action> entities, ActionFilter filter);
 

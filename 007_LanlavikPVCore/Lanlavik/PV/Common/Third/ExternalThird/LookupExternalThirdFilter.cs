@@ -21,6 +21,9 @@ namespace Lanlavik.PV.Common.Third.ExternalThird
 
         public bool IsFarmIncluded { get; set; }
 
+        /// <summary>The third kinds the farms included (<see cref="IsFarmIncluded"/>) are asked under.</summary>
+        public Lanlavik.PV.Common.Third.ThirdKinds FarmThirdKinds { get; set; }
+
         /// <summary>The external thirds already chosen (kept out of the choices offered).</summary>
         public List<Guid> AffectedIds { get; set; }
 

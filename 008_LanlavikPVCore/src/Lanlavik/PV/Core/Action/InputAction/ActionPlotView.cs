@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
     /// the action's surface unit), its growth stage, and the buffer zone (ZNT) warning the phyto diagnosis gives it,
     /// with the workable surface the worked surface may be brought back to.
     /// </summary>
-    public class ActionPlotView : EntityViewBase<ActionPlot>
+    public class ActionPlotView : ActionSupportView<ActionPlot>
     {
         /// <summary>The action this plot belongs to.</summary>
         public ActionView Parent => ParentView as ActionView;
@@ -29,20 +29,6 @@ namespace Lanlavik.PV.Core.Action.InputAction
             set { SetValue(ActionIdProperty, value); }
         }
         public static readonly EntityValueProperty<ActionPlot, ActionPlotView, Guid> ActionIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, Guid>("ActionId");
-
-        public Guid ActionSupportId
-        {
-            get { return GetValue(ActionSupportIdProperty); }
-            set { SetValue(ActionSupportIdProperty, value); }
-        }
-        public static readonly EntityValueProperty<ActionPlot, ActionPlotView, Guid> ActionSupportIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, Guid>("ActionSupportId");
-
-        public Guid SupportId
-        {
-            get { return GetValue(SupportIdProperty); }
-            set { SetValue(SupportIdProperty, value); }
-        }
-        public static readonly EntityValueProperty<ActionPlot, ActionPlotView, Guid> SupportIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, Guid>("SupportId");
 
         public Guid PlotId
         {
@@ -87,13 +73,6 @@ namespace Lanlavik.PV.Core.Action.InputAction
             set { SetValue(GrowthStageIdProperty, value); }
         }
         public static readonly EntityValueProperty<ActionPlot, ActionPlotView, Guid?> GrowthStageIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, Guid?>("GrowthStageId");
-
-        public short? PhenologicalStageId
-        {
-            get { return GetValue(PhenologicalStageIdProperty); }
-            set { SetValue(PhenologicalStageIdProperty, value); }
-        }
-        public static readonly EntityValueProperty<ActionPlot, ActionPlotView, short?> PhenologicalStageIdProperty = new EntityValueProperty<ActionPlot, ActionPlotView, short?>("PhenologicalStageId");
 
         public Guid? SPEKindId
         {
@@ -152,6 +131,33 @@ namespace Lanlavik.PV.Core.Action.InputAction
             set { SetValue(SpecificationAlertKindProperty, value); }
         }
         public static readonly ViewValueProperty<ActionPlotView, Lanlavik.PV.Common.Diagnosis.SpecificationAPIResult> SpecificationAlertKindProperty = new ViewValueProperty<ActionPlotView, Lanlavik.PV.Common.Diagnosis.SpecificationAPIResult>("SpecificationAlertKind");
+
+        /// <summary>
+        /// Whether the ferti ceiling cell of the plot is entered: mandatory for an irrigation or a spreading (as the
+        /// module's ferti ceiling column), forbidden otherwise; set by <see cref="CalcFertiCeilingCellRightType"/>.
+        /// </summary>
+        public RightType FertiCeilingCellRightType
+        {
+            get { return GetValue(FertiCeilingCellRightTypeProperty); }
+            set { SetValue(FertiCeilingCellRightTypeProperty, value); }
+        }
+        public static readonly ViewValueProperty<ActionPlotView, RightType> FertiCeilingCellRightTypeProperty = new ViewValueProperty<ActionPlotView, RightType>("FertiCeilingCellRightType", RightType.Forbidden);
+
+        /// <summary>Sets the ferti ceiling cell's right from the operation kinds of the action.</summary>
+        public void CalcFertiCeilingCellRightType(Lanlavik.PV.Common.List.Operation.OperationKinds operationKinds)
+        {
+            FertiCeilingCellRightType = operationKinds == Lanlavik.PV.Common.List.Operation.OperationKinds.Irrigation || operationKinds == Lanlavik.PV.Common.List.Operation.OperationKinds.Epandage
+                ? RightType.Mandatory
+                : RightType.Forbidden;
+        }
+
+        /// <summary>A flag flipped to mark the plot modified (and so its action) without changing a value.</summary>
+        public bool SimulateEditing
+        {
+            get { return GetValue(SimulateEditingProperty); }
+            set { SetValue(SimulateEditingProperty, value); }
+        }
+        public static readonly EntityValueProperty<ActionPlot, ActionPlotView, bool> SimulateEditingProperty = new EntityValueProperty<ActionPlot, ActionPlotView, bool>("SimulateEditing");
 
         #endregion
 
@@ -237,6 +243,24 @@ namespace Lanlavik.PV.Core.Action.InputAction
                 return lookupPlot.FertiDescription == null ? Guid.Empty : lookupPlot.FertiDescription.FertiPlotCropId;
             }
         }
+
+        /// <summary>The kind of the plot (undersowing...), from its lookup (none when the plot is not known).</summary>
+        [DependOn("PlotId")]
+        public PVPlotKinds PVPlotKind
+        {
+            get
+            {
+                if (Module == null || PlotId == Guid.Empty)
+                {
+                    return default(PVPlotKinds);
+                }
+                LookupPlot lookupPlot = Module.InstanceFor(Parcels.Plot.LookupPlotDataProvider.Description).GetEntity(PlotId);
+                return lookupPlot == null ? default(PVPlotKinds) : (PVPlotKinds)lookupPlot.PVPlotKindId;
+            }
+        }
+
+        /// <summary>The plot settings (which SPE and buffer zone surfaces are managed).</summary>
+        public Lanlavik.PV.Common.Settings.PlotSettings PlotSettings => Lanlavik.PV.Core.Settings.SettingsManager.GetSettings<Lanlavik.PV.Common.Settings.PlotSettings>();
 
         /// <summary>The format of a worked surface shown with all its decimals (the unit settings' worked surface kind).</summary>
         public string AllDecimalsSurfaceFormat =>
