@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Core.Spotifarm
                 {
                     // A silent attempt with the stored credentials comes first. A failure on that
                     // task ends Connect with false, and no dialog is shown.
-                    if (TaskAsyncHelper.RunAsync(() => Authenticate()) == SpotifarmClient.AuthentResult.Succeeded)
+                    if (TaskAsyncHelper.RunAsync(() => Authenticate()) == SpotifarmClient.AuthentResult.Success)
                     {
                         authenticate = true;
                     }

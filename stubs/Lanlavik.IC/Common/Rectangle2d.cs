@@ -80,6 +80,9 @@ namespace Lanlavik.IC.Common
             new Point2d(Left, Bottom), new Point2d(Right, Bottom), new Point2d(Right, Top), new Point2d(Left, Top)
         };
 
+        /// <summary>True when the point lies in the rectangle (its edges included).</summary>
+        public bool IsInside(Point2d point) => point.X >= Left && point.X <= Right && point.Y >= Bottom && point.Y <= Top;
+
         /// <summary>True when the two rectangles share at least a point (edges touching count).</summary>
         public bool IsIntersecting(Rectangle2d other)
         {

@@ -19,7 +19,7 @@ namespace Lanlavik.IC.Projections
         public Transformation Get(string fromSrsId, bool isFromSrsCode, string toSrsId, bool isToSrsCode) => Get(fromSrsId, toSrsId);
 
         /// <summary>The spatial reference system of the code (isSrsCode: the text is an SRS code such as "EPSG:4326").</summary>
-        public Projection Get(string srsId, bool isSrsCode) => new Projection(Normalize(srsId));
+        public Crs Get(string srsId, bool isSrsCode) => new Crs(Normalize(srsId));
 
         private static string Normalize(string srsId) => (srsId ?? string.Empty).Trim().ToUpperInvariant();
 

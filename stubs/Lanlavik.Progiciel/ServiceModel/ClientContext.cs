@@ -17,6 +17,9 @@ namespace Lanlavik.Progiciel.ServiceModel
         /// <summary>The domain the client works in (set at sign-in).</summary>
         public int DomainId { get; set; }
 
+        /// <summary>The data set of that domain (set at sign-in).</summary>
+        public string DataSetLabel { get; set; }
+
         /// <summary>The user signed in, null before sign-in.</summary>
         public Lanlavik.Progiciel.Data.Domain.User AuthenticatedUser { get; set; }
 

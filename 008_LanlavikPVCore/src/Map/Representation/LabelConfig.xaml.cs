@@ -9,6 +9,7 @@ using Lanlavik.PV.Common.Map.Representation;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.UIEntityForm;
 using Lanlavik.PV.Core.Map.Config.ConfigMap;
+using ConfigMap = Lanlavik.PV.Core.Map.Config.ConfigMap.ConfigMap;
 using Lanlavik.PV.Core.Map.Labels;
 using Lanlavik.PV.Core.Map.Representation.ConfigTheme;
 using Lanlavik.PV.Core.Mobility;

@@ -2,7 +2,7 @@ namespace Lanlavik.PV.Core.Spotifarm.Authentification
 {
   using Lanlavik.Windows.Data;
   using Lanlavik.Windows.Data.PropertyDescription;
-  using Lanlavik.PV.Common.Spotifarm.Authentification;
+  using Lanlavik.PV.Common.Spotifarm;
 
   /// <summary>
   /// View over an Account holding the login and password used to sign in.

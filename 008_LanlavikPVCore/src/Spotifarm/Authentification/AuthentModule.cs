@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Spotifarm.Authentification;
+using Lanlavik.PV.Common.Spotifarm;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;

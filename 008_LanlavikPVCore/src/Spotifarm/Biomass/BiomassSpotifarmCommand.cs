@@ -5,6 +5,7 @@ using Lanlavik.Diagnostics.Tracing;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Map.Config.Sheet;
+using static Lanlavik.PV.Common.ClientContextHelper;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing.InputFerti;

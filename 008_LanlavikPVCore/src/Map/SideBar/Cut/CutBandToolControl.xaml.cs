@@ -87,11 +87,11 @@ namespace Lanlavik.PV.Core.Map.SideBar.Cut {
                         // The model keeps area in its own base unit; dividing by the module's
                         // conversion gives the displayed value. For example, AreaMain 25000 with
                         // Conversion 10000 shows 2.5.
-                        var surface = Tool.CutBand.AreaMain / CurrentModule.SurfaceLookupUnit.Conversion;
+                        var surface = Tool.CutBand.AreaMain / (double)CurrentModule.SurfaceLookupUnit.Conversion;
                         // The write is deferred through the dispatcher. The flag is raised only
                         // around the assignment, so SurfaceChanged skips it and does not write the
                         // rounded-trip value back into the model.
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() => {
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((System.Action)(() => {
                             _lockSurface = true;
                             Surface = surface;
                             _lockSurface = false;
@@ -99,8 +99,8 @@ namespace Lanlavik.PV.Core.Map.SideBar.Cut {
                         break;
                     }
                 case "Distance": {
-                        var distance = Tool.CutBand.Distance / CurrentModule.DistanceLookupUnit.Conversion;
-                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() => {
+                        var distance = Tool.CutBand.Distance / (double)CurrentModule.DistanceLookupUnit.Conversion;
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke((System.Action)(() => {
                             _lockDistance = true;
                             Distance = distance;
                             _lockDistance = false;
@@ -122,7 +122,7 @@ namespace Lanlavik.PV.Core.Map.SideBar.Cut {
                 // This is the inverse of the display conversion: a display value of 2.5 with
                 // Conversion 10000 stores 25000. The flag blocks re-entry during the write. The
                 // model's echo comes back later through BeginInvoke.
-                Tool.CutBand.Distance = Distance * CurrentModule.DistanceLookupUnit.Conversion;
+                Tool.CutBand.Distance = Distance * (double)CurrentModule.DistanceLookupUnit.Conversion;
                 _lockDistance = false;
             }
         }
@@ -130,7 +130,7 @@ namespace Lanlavik.PV.Core.Map.SideBar.Cut {
         private void SurfaceChanged() {
             if (!_lockSurface) {
                 _lockSurface = true;
-                Tool.CutBand.AreaMain = Surface * CurrentModule.SurfaceLookupUnit.Conversion;
+                Tool.CutBand.AreaMain = Surface * (double)CurrentModule.SurfaceLookupUnit.Conversion;
                 _lockSurface = false;
             }
         }

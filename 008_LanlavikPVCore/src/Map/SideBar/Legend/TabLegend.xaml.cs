@@ -1,4 +1,5 @@
 using Lanlavik.PV.Core.Map.UIMapForm;
+using Lanlavik.Windows;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data;
 using System.Windows;

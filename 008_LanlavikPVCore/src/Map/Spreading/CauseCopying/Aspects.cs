@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using Lanlavik.IC.Common.Linq;
+using Lanlavik.IC.Core;
 using Lanlavik.IC.Core.Representation;
 using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Loading;
@@ -17,7 +18,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
         /// <summary>
         /// Aspect de la zone d'extension.
         /// </summary>
-        public Aspect ExtendedRetrievalZoneAspect { get; private set; }
+        public AspectRef ExtendedRetrievalZoneAspect { get; private set; }
 
         // Référence du moteur de calcul.
         public PVMapEngine PVMapEngine { get; set; }
@@ -25,8 +26,8 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
         public Aspects()
         {
             // A fresh id per instance, which Delete uses to remove exactly this aspect.
-            ExtendedRetrievalZoneAspect = new Aspect(Guid.NewGuid());
-            ExtendedRetrievalZoneAspect.Surface = new AspectSurface();
+            ExtendedRetrievalZoneAspect = new AspectRef(Guid.NewGuid());
+            ExtendedRetrievalZoneAspect.Surface = new AspectSurfaceRef();
             ExtendedRetrievalZoneAspect.Surface.FillColor = Color.Transparent;
             ExtendedRetrievalZoneAspect.Surface.LineColor = Color.Red;
             ExtendedRetrievalZoneAspect.Surface.LineWidth = 2;

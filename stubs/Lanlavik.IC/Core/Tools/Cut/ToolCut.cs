@@ -113,26 +113,41 @@ namespace Lanlavik.IC.Core.Tools.Cut
 
         private IEnumerable<(GeometryRef Source, List<Geometry> Pieces)> GetCuts()
         {
-            SheetRef sheet = _content.Map.ActiveSheet;
-            if (sheet == null || _points.Count < 2)
+            if (_points.Count < 2)
                 yield break;
             var factory = new GeometryFactory();
             LineString line = factory.CreateLineString(_points.Select(item => new Coordinate(item.X, item.Y)).ToArray());
-            foreach (GeometryRef geometry in _content.Selection.Where(item => sheet.Contains(item.Id)))
+            foreach ((GeometryRef geometry, Geometry polygon) in GetSelected())
             {
-                Geometry polygon = geometry.Geometry?.Geometry;
-                if (polygon is not NetTopologySuite.Geometries.Polygon && polygon is not NetTopologySuite.Geometries.MultiPolygon)
-                    continue;
                 List<Geometry> pieces = Cut(polygon, line).Where(item => item.Area >= AreaMinTreshold).ToList();
                 yield return (geometry, pieces);
             }
         }
 
-        private void OnChanged()
+        /// <summary>The polygons selected on the active sheet.</summary>
+        protected IEnumerable<Geometry> GetSelectedPolygons() => GetSelected().Select(item => item.Polygon);
+
+        private IEnumerable<(GeometryRef Source, Geometry Polygon)> GetSelected()
+        {
+            SheetRef sheet = _content.Map.ActiveSheet;
+            if (sheet == null)
+                yield break;
+            foreach (GeometryRef geometry in _content.Selection.Where(item => sheet.Contains(item.Id)))
+            {
+                Geometry polygon = geometry.Geometry?.Geometry;
+                if (polygon is not NetTopologySuite.Geometries.Polygon && polygon is not NetTopologySuite.Geometries.MultiPolygon)
+                    continue;
+                yield return (geometry, polygon);
+            }
+        }
+
+        protected void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
+        protected virtual void OnChanged()
         {
             Updated?.Invoke(this, EventArgs.Empty);
             foreach (string name in new[] { nameof(Points), nameof(IsCancelPossible), nameof(IsValid) })
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+                OnPropertyChanged(name);
         }
     }
 
@@ -151,31 +166,137 @@ namespace Lanlavik.IC.Core.Tools.Cut
         }
     }
 
-    /// <summary>Cuts off the band of the given width along the edge the user follows.</summary>
+    /// <summary>Cuts off the band of the given width along the edge the user follows, from a first point to a second one
+    /// (or along the whole outline). The width can be given, or the area of the band, from which the width is found.</summary>
     public class ToolCutBand : ToolCutBase
     {
+        /// <summary>Where the user stands: the two points of the edge to pick, then the band drawn (along the edge or the
+        /// whole outline, and just after its side was switched).</summary>
+        public enum States
+        {
+            SelectFirstPoint,
+            SelectSecondPoint,
+            Close,
+            Unclose,
+            ChangeClockwiseAndClose
+        }
+
+        private double _distance;
+        private bool _clockwiseEdge;
+        private bool _sideSwitched;
+
         public ToolCutBand(MapEngineRef content) : base(content)
         {
         }
 
         /// <summary>The width of the band (map units).</summary>
-        public double Width { get; set; }
+        public double Distance
+        {
+            get => _distance;
+            set
+            {
+                if (_distance == value)
+                    return;
+                _distance = value;
+                OnPropertyChanged(nameof(Distance));
+                OnPropertyChanged(nameof(AreaMain));
+            }
+        }
+
+        /// <summary>The area of the band (map units); set, the width that gives it is found (by halving, up to the
+        /// width that takes the whole polygon).</summary>
+        public double AreaMain
+        {
+            get => BandArea(_distance);
+            set
+            {
+                double low = 0, high = Math.Sqrt(Math.Max(GetSelectedArea(), 0d)) + 1d;
+                if (value <= 0 || high <= 1d)
+                {
+                    Distance = 0;
+                    return;
+                }
+                for (int i = 0; i < 50 && high - low > 1e-6; i++)
+                {
+                    double middle = (low + high) / 2;
+                    if (BandArea(middle) < value)
+                        low = middle;
+                    else
+                        high = middle;
+                }
+                Distance = (low + high) / 2;
+            }
+        }
 
         /// <summary>Whether the band lies on the clockwise side of the edge followed (its right), else on its left.</summary>
-        public bool ClockwiseEdge { get; set; }
+        public bool ClockwiseEdge
+        {
+            get => _clockwiseEdge;
+            set
+            {
+                if (_clockwiseEdge == value)
+                    return;
+                _clockwiseEdge = value;
+                _sideSwitched = Points.Count >= 2;
+                OnPropertyChanged(nameof(ClockwiseEdge));
+                OnPropertyChanged(nameof(State));
+                OnPropertyChanged(nameof(AreaMain));
+            }
+        }
 
         /// <summary>Whether the band follows the whole outline of the polygon rather than the edge drawn.</summary>
         public bool WholeOutline { get; set; }
 
-        protected override List<Geometry> Cut(Geometry polygon, LineString line)
+        /// <summary>Where the user stands, from the points given.</summary>
+        public States State
         {
-            if (Width <= 0)
+            get
+            {
+                if (Points.Count == 0)
+                    return States.SelectFirstPoint;
+                if (Points.Count == 1)
+                    return States.SelectSecondPoint;
+                if (_sideSwitched)
+                    return States.ChangeClockwiseAndClose;
+                return WholeOutline ? States.Close : States.Unclose;
+            }
+        }
+
+        protected override void OnChanged()
+        {
+            _sideSwitched = false;
+            base.OnChanged();
+            OnPropertyChanged(nameof(State));
+            OnPropertyChanged(nameof(AreaMain));
+        }
+
+        protected override List<Geometry> Cut(Geometry polygon, LineString line) => Cut(polygon, line, _distance);
+
+        private List<Geometry> Cut(Geometry polygon, LineString line, double width)
+        {
+            if (width <= 0)
                 return new List<Geometry> { polygon };
-            Geometry band = WholeOutline
-                ? polygon.Difference(polygon.Buffer(-Width))
-                : polygon.Intersection(NetTopologySuite.Operation.Buffer.BufferOp.Buffer(line, ClockwiseEdge ? -Width : Width, new NetTopologySuite.Operation.Buffer.BufferParameters { IsSingleSided = true, EndCapStyle = NetTopologySuite.Operation.Buffer.EndCapStyle.Flat }));
+            Geometry band = GetBand(polygon, line, width);
             Geometry rest = polygon.Difference(band);
             return new[] { rest, band }.Where(item => !item.IsEmpty).ToList();
         }
+
+        private Geometry GetBand(Geometry polygon, LineString line, double width)
+        {
+            return WholeOutline
+                ? polygon.Difference(polygon.Buffer(-width))
+                : polygon.Intersection(NetTopologySuite.Operation.Buffer.BufferOp.Buffer(line, ClockwiseEdge ? -width : width, new NetTopologySuite.Operation.Buffer.BufferParameters { IsSingleSided = true, EndCapStyle = NetTopologySuite.Operation.Buffer.EndCapStyle.Flat }));
+        }
+
+        /// <summary>The area of the bands of that width in the selected polygons (0 before two points).</summary>
+        private double BandArea(double width)
+        {
+            if (width <= 0 || Points.Count < 2)
+                return 0;
+            LineString line = new GeometryFactory().CreateLineString(Points.Select(item => new Coordinate(item.X, item.Y)).ToArray());
+            return GetSelectedPolygons().Sum(polygon => GetBand(polygon, line, width).Area);
+        }
+
+        private double GetSelectedArea() => GetSelectedPolygons().Sum(polygon => polygon.Area);
     }
 }

@@ -10,6 +10,9 @@ namespace Lanlavik.PV.Core.Spotifarm.Biomass
 
         public BiomassErrorCode Error { get; }
 
+        /// <summary>The code as a business error number.</summary>
+        public int ErrorCode => (int)Error;
+
         public static implicit operator BiomassError(BiomassErrorCode code)
         {
             return new BiomassError(code);

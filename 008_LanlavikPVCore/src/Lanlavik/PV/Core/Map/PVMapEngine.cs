@@ -91,7 +91,7 @@ namespace Lanlavik.PV.Core.Map
         }
 
         /// <summary>The label style of the sheets, by sheet id.</summary>
-        public Dictionary<Guid, LabelAspect> LabelStyles { get; } = new Dictionary<Guid, LabelAspect>();
+        public PVLabelStyles LabelStyles { get; } = new PVLabelStyles();
 
         /// <summary>Whether the map shows where the cursor is (its coordinates in the status bar).</summary>
         public bool ShowCursorPosition

@@ -1,12 +1,12 @@
-// Stand-in for the maker's framework class Lanlavik.IC.Projections.Projection: a spatial reference system known by its
+// Stand-in for the maker's framework class Lanlavik.IC.Projections.Crs: a spatial reference system known by its
 // code, and the area it is defined over. Of the systems known here, WGS 84 (EPSG:4326) is the one in longitude/latitude.
 using Lanlavik.IC.Common;
 
 namespace Lanlavik.IC.Projections
 {
-    public sealed class Projection
+    public sealed class Crs
     {
-        internal Projection(string srsId)
+        internal Crs(string srsId)
         {
             SrsId = srsId;
         }
