@@ -52,6 +52,8 @@ namespace Lanlavik.PV.Common
         [EnumValueDescription("GCVIC", "2097152")]
         GCVIC = 2097152,
         [EnumValueDescription("GCVPLUSIC", "4194304")]
-        GCVPLUSIC = 4194304
+        GCVPLUSIC = 4194304,
+        // Organic farming, whose units the map labels offer when the licence holds it (the next free bit).
+        Bio = 8388608
     }
 }

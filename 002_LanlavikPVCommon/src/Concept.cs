@@ -247,6 +247,8 @@ namespace Lanlavik.PV.Common
         // information); numbers chosen past the others.
         FindPlot = 158,
         SearchApplication = 159,
-        SearchAttributeInformation = 160
+        SearchAttributeInformation = 160,
+        /// <summary>The images of the map's point aspects (the image library opens on them and the map's); the next number.</summary>
+        Aspect = 161
     }
 }

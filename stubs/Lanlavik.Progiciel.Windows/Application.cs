@@ -12,18 +12,15 @@ using Lanlavik.Progiciel.Startup;
 
 namespace Lanlavik.Progiciel.Windows
 {
-    public class Application : System.Windows.Application
+    public class Application : Lanlavik.Windows.ApplicationBase
     {
         public static new Application Current => System.Windows.Application.Current as Application;
 
         /// <summary>The main window's content: the ribbon and the screen opened.</summary>
         public Controls.ApplicationControl ApplicationControl { get; set; } = new Controls.ApplicationControl();
 
-        /// <summary>Version of the application (the entry assembly's by default).</summary>
         /// <summary>The folder the application runs from.</summary>
         public string ApplicationPath { get; set; } = AppContext.BaseDirectory;
-
-        public Version ApplicationVersion { get; set; } = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version;
 
         public RadicalApplication RadicalApplication { get; set; }
 

@@ -59,6 +59,12 @@ namespace Lanlavik.PV.Core.Spotifarm
             _sharedDatas = userDatas;
         }
 
+        /// <summary>Opens the Spotifarm site in the browser on the user's session: the stand-in reaches no site, and
+        /// without a session there is no page to open.</summary>
+        public void OpenBrowser()
+        {
+        }
+
         /// <summary>Ends the session.</summary>
         public void Disconnect()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Transactions;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DalTools;
+using Lanlavik.PV.Common.Import.Raster;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.Progiciel.Data;

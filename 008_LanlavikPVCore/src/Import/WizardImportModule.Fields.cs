@@ -75,6 +75,16 @@ namespace Lanlavik.PV.Core.Import
 		/// </summary>
 		public WizardWaitManager WizardWaitManager { get; set; }
 
+		/// <summary>
+		/// The steps of the wizard and its commands (made by InitWizardManager)
+		/// </summary>
+		public Lanlavik.Windows.Data.WizardManager WizardManager { get; set; }
+
+		/// <summary>
+		/// The concept imported
+		/// </summary>
+		public Concept ConceptId { get; set; }
+
 		#endregion
 	}
 }

@@ -79,7 +79,7 @@ namespace Lanlavik.IC.Core
     {
         public Color BackgroundColor { get; set; } = Color.White;
 
-        public VisibleSetting ScaleBar { get; } = new VisibleSetting();
+        public ScaleBarSetting ScaleBar { get; } = new ScaleBarSetting();
 
         public VisibleSetting Grid { get; } = new VisibleSetting();
     }
@@ -87,6 +87,19 @@ namespace Lanlavik.IC.Core
     public class VisibleSetting
     {
         public bool Visible { get; set; } = true;
+    }
+
+    /// <summary>The units a scale bar measures in.</summary>
+    public enum UnitTypes
+    {
+        Metric,
+        Imperial
+    }
+
+    /// <summary>Whether the scale bar is drawn, and in which units.</summary>
+    public class ScaleBarSetting : VisibleSetting
+    {
+        public UnitTypes UnitType { get; set; } = UnitTypes.Metric;
     }
 
     /// <summary>The extent a map shows: the rectangle zoomed to, widened by <see cref="ZoomToFitAdjust"/> (1: exactly) and

@@ -12,9 +12,9 @@ namespace Lanlavik.IC.Projections
         public Rectangle2d Forward(Rectangle2d rect) => CoordinateTransformationExtensions.Forward(this, rect);
 
         /// <summary>The points transformed, in the same order and number.</summary>
-        public System.Collections.Generic.List<Point2d> Forward(System.Collections.Generic.List<Point2d> points)
+        public Points2d Forward(System.Collections.Generic.List<Point2d> points)
         {
-            return points.ConvertAll(Forward);
+            return new Points2d(points.ConvertAll(Forward));
         }
 
         /// <summary>Transforms the count points of the array from index on, in place.</summary>

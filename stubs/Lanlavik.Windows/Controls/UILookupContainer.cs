@@ -7,5 +7,8 @@ namespace Lanlavik.Windows.Controls
     {
         /// <summary>How the lookup shows this content: dropped down under the field by default.</summary>
         protected virtual Lanlavik.Windows.Lookups.LookupUIMode Mode => Lanlavik.Windows.Lookups.LookupUIMode.Open;
+
+        /// <summary>The lookup whose list holds this content; null while it is in none.</summary>
+        public Lookup Lookup => Lookup.FindHolder(this);
     }
 }

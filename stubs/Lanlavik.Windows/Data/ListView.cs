@@ -110,6 +110,16 @@ namespace Lanlavik.Windows.Data
             return Count - 1;
         }
 
+        /// <summary>Inserts the view of the entity at the position (the end when past it) and gives it.</summary>
+        public TView InsertEntity(int index, object entity)
+        {
+            if (ViewFactory == null)
+                throw new InvalidOperationException("The list view makes no view of an entity: it was not made by a list property.");
+            TView view = ViewFactory(entity);
+            Insert(Math.Max(0, Math.Min(index, Count)), view);
+            return view;
+        }
+
         /// <summary>Makes the view of a new entity being added (set by the list property that made the list).</summary>
         internal Func<TView> NewItemFactory { get; set; }
 

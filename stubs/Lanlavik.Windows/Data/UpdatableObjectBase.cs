@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace Lanlavik.Windows.Data
 {
-    public abstract class UpdatableObjectBase : INotifyPropertyChanged
+    public abstract class UpdatableObjectBase : INotifyPropertyChanged, Internal.IUpdatableObject
     {
         private static readonly ConcurrentDictionary<Type, Dictionary<string, string[]>> DependentsByType = new ConcurrentDictionary<Type, Dictionary<string, string[]>>();
 

@@ -91,6 +91,9 @@ namespace Lanlavik.PV.Common.List.Unit
         // plot and legend screens' 2^47 and 2^48).
         Dry = 562949953421312,
         Measuring = 1125899906842624,
-        MixedAbsolute = 2251799813685248
+        MixedAbsolute = 2251799813685248,
+        // The map labels' units of fertilisation results and of the yield structure (the next free bits).
+        Fertilization = 4503599627370496,
+        YieldStructure = 9007199254740992
     }
 }

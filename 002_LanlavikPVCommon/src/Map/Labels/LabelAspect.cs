@@ -16,5 +16,11 @@ namespace Lanlavik.PV.Common.Map.Labels
         public double Opacity { get; set; }
 
         public Color BackGroundColor { get; set; }
+
+        /// <summary>A copy of the label aspect, to edit apart.</summary>
+        public LabelAspect Clone()
+        {
+            return (LabelAspect)MemberwiseClone();
+        }
     }
 }

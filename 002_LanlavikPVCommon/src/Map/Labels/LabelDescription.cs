@@ -8,5 +8,11 @@ namespace Lanlavik.PV.Common.Map.Labels
         public ConcatMode ConcatMode { get; set; }
 
         public List<LabelVariable> Variables { get; set; }
+
+        /// <summary>A copy with its own list of the same variables.</summary>
+        public LabelDescription Clone()
+        {
+            return new LabelDescription { ConcatMode = ConcatMode, Variables = Variables != null ? new List<LabelVariable>(Variables) : null };
+        }
     }
 }

@@ -25,6 +25,12 @@ namespace Lanlavik.PV.Common.Map.Representation
 
         public Guid Id { get; set; }
 
+        /// <summary>A copy of the aspect (the same id, copies of its surface, point and line aspects), to edit apart.</summary>
+        public Aspect Clone()
+        {
+            return new Aspect(this) { Id = Id };
+        }
+
         /// <summary>How the object is drawn as a surface (null when it has none).</summary>
         public AspectSurface AspectSurface { get; set; }
 

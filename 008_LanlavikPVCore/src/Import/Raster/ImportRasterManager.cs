@@ -432,7 +432,7 @@ namespace Lanlavik.PV.Core.Import.Raster
         /// Event to move to the next step in the wizard.
         /// </summary>
         /// <param name="stepId">The step id</param>
-        private void NextStep(WizardStepId stepId)
+        private void NextStep(Lanlavik.Windows.Data.WizardStepId stepId)
         {
             OnStepChanged(stepId.Id);
         }
@@ -860,7 +860,7 @@ namespace Lanlavik.PV.Core.Import.Raster
         private void OnProgressBarChanged(float position)
         {
             // Refresh interface with TileGenerator.TilesComputed
-            _currentDispatcher.BeginInvoke(new Action(() =>
+            _currentDispatcher.BeginInvoke(new System.Action(() =>
             {
                 if (ProgressBarChanged != null)
                 {
@@ -912,9 +912,9 @@ namespace Lanlavik.PV.Core.Import.Raster
                 {
                     OnBusinessErrorCatched(addMapObjectsBusinessResult);
                     LogDataRaster.ImportCompleted = false;
-                    // When adding the object fails, CheckRasterMapObject is run with the same
-                    // result for the object whose tiles were already uploaded.
-                    ServiceInstanceHelper.MapService.CheckRasterMapObject(_rasterMapObject.Id, _lookupActiveSheet.Id, ref addMapObjectsBusinessResult);
+                    // When adding the object fails, CheckRasterMapObject is run, its result in the
+                    // same variable, for the object whose tiles were already uploaded.
+                    ServiceInstanceHelper.MapService.CheckRasterMapObject(_rasterMapObject.Id, _lookupActiveSheet.Id, out addMapObjectsBusinessResult);
                     ComputeNextStep();
                     return;
                 }

@@ -232,9 +232,9 @@ namespace Lanlavik.PV.Core.Import.Raster
                 e.EntityView.CurrentItem.RasterSettings.DirectoryPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             }
 
-            OpenFileDialog openFileDialog = OpenDialogHelper.GetOpenFileDialog(ApplicationResources.Instance.GetString("Core.Import.Raster.WizardImportRasterForm.OpenFileDialogTitle"), true, e.EntityView.CurrentItem.RasterSettings.RasterExtension.ToString(), rasterFilter, e.EntityView.CurrentItem.RasterSettings.DirectoryPath, string.Empty);
+            System.Windows.Forms.OpenFileDialog openFileDialog = OpenDialogHelper.GetOpenFileDialog(ApplicationResources.Instance.GetString("Core.Import.Raster.WizardImportRasterForm.OpenFileDialogTitle"), true, e.EntityView.CurrentItem.RasterSettings.RasterExtension.ToString(), rasterFilter, e.EntityView.CurrentItem.RasterSettings.DirectoryPath, string.Empty);
 
-            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // A single file shows its full path in normal text; several files show a localized
                 // count in italics instead of a path.

@@ -289,7 +289,7 @@ namespace Lanlavik.PV.Core.Map.Representation
             if (CurrentEntity.NumericLegendSettings != null)
             {
                 var data = CurrentEntity.NumericLegendSettings;
-                result = Lanlavik.ServiceModel.ServiceProviderHelper<Legends.INumericLegendService>.Instance.Save(new List<NumericLegendSettings> { data });
+                result = Lanlavik.ServiceModel.ServiceProviderHelper<Map.Legends.INumericLegendService>.Instance.Save(new List<NumericLegendSettings> { data });
                 CheckBusinessResult(result);
             }
 
@@ -345,7 +345,7 @@ namespace Lanlavik.PV.Core.Map.Representation
             // value stays null and the numeric tab is hidden.
             if (theme.ThemeKind == ThemeKind.Variable || theme.ThemeKind == ThemeKind.Numeric)
             {
-                numericLegendResult = ServiceModel.ServiceProviderHelper<Legends.INumericLegendService>.Instance.Load(_sheet.MapSheetSettings.ThemeVariableId, PVContextManager.CurrentSettingMode);
+                numericLegendResult = ServiceModel.ServiceProviderHelper<Map.Legends.INumericLegendService>.Instance.Load(_sheet.MapSheetSettings.ThemeVariableId, PVContextManager.CurrentSettingMode);
                 CheckBusinessResult(numericLegendResult);
 
                 // Recharger les resultats des unités

@@ -152,6 +152,14 @@ namespace Lanlavik.PV.Core.Map.SNA
             CheckBusinessResult(result);
         }
 
+        /// <summary>
+        /// Replaces the default save: the SNA are computed elsewhere, and this read-only module neither adds, deletes nor
+        /// edits one, so it has nothing to send.
+        /// </summary>
+        private void Manager_SaveExecuted(object sender, Windows.Data.ExecutedEventArgs e)
+        {
+        }
+
         private void Manager_LoadExecuted(object sender, Windows.Data.ExecutedEventArgs e)
         {
             BusinessResult result = new BusinessResult();

@@ -717,7 +717,7 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
                 // The focus is deferred to ApplicationIdle so it runs after the control has been
                 // laid out and shown. Focusing in the handler itself happens before the map is
                 // ready to take it.
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
                 {
                     xMapControl.Focus();
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);

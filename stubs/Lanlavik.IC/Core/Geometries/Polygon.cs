@@ -48,6 +48,9 @@ namespace Lanlavik.IC.Core.Geometries
 
             public void Add(Lanlavik.IC.Common.Point2d point) => AddRange(new[] { point });
 
+            /// <summary>Adds the first <paramref name="count"/> points of the sequence.</summary>
+            public void Add(System.Collections.Generic.IEnumerable<Lanlavik.IC.Common.Point2d> points, int count) => AddRange(System.Linq.Enumerable.Take(points, count));
+
             public void AddRange(System.Collections.Generic.IEnumerable<Lanlavik.IC.Common.Point2d> points)
             {
                 _points.AddRange(points);

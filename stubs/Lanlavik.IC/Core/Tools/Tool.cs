@@ -8,8 +8,23 @@ namespace Lanlavik.IC.Core.Tools
 {
     public abstract class Tool
     {
+        private bool _active;
+
         /// <summary>Whether the tool takes the user's actions on the map.</summary>
-        public bool Active { get; set; }
+        public bool Active
+        {
+            get => _active;
+            set
+            {
+                if (_active == value)
+                    return;
+                _active = value;
+                ActiveChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>Raised when the tool is switched on or off.</summary>
+        internal event EventHandler ActiveChanged;
 
         /// <summary>Raised when the tool has created geometries.</summary>
         public event EventHandler<IdsEventArgs> Created;
@@ -20,6 +35,17 @@ namespace Lanlavik.IC.Core.Tools
         protected void OnCreated(Guid idSheet, IEnumerable<Guid> ids) => Created?.Invoke(this, new IdsEventArgs(idSheet, ids));
 
         protected void OnModified(Guid idSheet, IEnumerable<Guid> ids) => Modified?.Invoke(this, new IdsEventArgs(idSheet, ids));
+    }
+
+    /// <summary>The tool an event of the tool manager is about.</summary>
+    public class ToolEventArgs : EventArgs
+    {
+        public ToolEventArgs(Tool tool)
+        {
+            Tool = tool;
+        }
+
+        public Tool Tool { get; }
     }
 
     /// <summary>The geometries of a sheet a tool acted on.</summary>

@@ -10,11 +10,36 @@ namespace Lanlavik.IC.Core.Tools
     public class ToolIO
     {
         private readonly MapEngineRef _content;
+        private readonly Dictionary<Guid, Lanlavik.IC.Common.Imaging.Filters.ImageFilter> _imageFilters = new Dictionary<Guid, Lanlavik.IC.Common.Imaging.Filters.ImageFilter>();
 
         public ToolIO(MapEngineRef content)
         {
             _content = content;
         }
+
+        /// <summary>Makes image filters of those ids (none applied until one is given with <see cref="UpdateImageFilter"/>).</summary>
+        public void CreateImageFilters(IEnumerable<Guid> ids)
+        {
+            foreach (Guid id in ids)
+            {
+                if (!_imageFilters.ContainsKey(id))
+                    _imageFilters.Add(id, null);
+            }
+        }
+
+        /// <summary>Gives the image filter of that id what it applies (the id must have been made).</summary>
+        public void UpdateImageFilter(Guid id, Lanlavik.IC.Common.Imaging.Filters.ImageFilter filter)
+        {
+            if (!_imageFilters.ContainsKey(id))
+                throw new ArgumentException("No image filter has that id.", nameof(id));
+            _imageFilters[id] = filter;
+        }
+
+        /// <summary>The ids of the image filters made.</summary>
+        public IEnumerable<Guid> GetImageFilterIds() => _imageFilters.Keys.ToList();
+
+        /// <summary>What the image filter of that id applies; null when it applies nothing yet or has not been made.</summary>
+        public Lanlavik.IC.Common.Imaging.Filters.ImageFilter GetImageFilter(Guid id) => _imageFilters.TryGetValue(id, out var filter) ? filter : null;
 
         /// <summary>Keeps a copy of the bitmap as the icon of that id (replacing the one it had).</summary>
         public void LoadIcon(string id, Bitmap bitmap)

@@ -20,6 +20,18 @@ namespace Lanlavik.IC.Core.Tools
             CutLine = new ToolCutLine(content);
             CutBand = new ToolCutBand(content);
             Tools = new List<Tool> { Pan, AngleChange, Attraction, Measure, CutLine, CutBand };
+            foreach (Tool tool in Tools)
+                tool.ActiveChanged += Tool_ActiveChanged;
+        }
+
+        /// <summary>Raised when a tool of the manager is switched on.</summary>
+        public event System.EventHandler<ToolEventArgs> ToolStarted;
+
+        private void Tool_ActiveChanged(object sender, System.EventArgs e)
+        {
+            var tool = (Tool)sender;
+            if (tool.Active && Tools.Contains(tool))
+                ToolStarted?.Invoke(this, new ToolEventArgs(tool));
         }
 
         /// <summary>The tools of the manager that act on the map (those added with <see cref="Add"/> too).</summary>
@@ -46,12 +58,18 @@ namespace Lanlavik.IC.Core.Tools
         /// <summary>Adds a tool of the caller's to those of the manager.</summary>
         public void Add(Tool tool)
         {
-            if (!Tools.Contains(tool))
-                Tools.Add(tool);
+            if (Tools.Contains(tool))
+                return;
+            Tools.Add(tool);
+            tool.ActiveChanged += Tool_ActiveChanged;
         }
 
         /// <summary>Takes a tool added with <see cref="Add"/> out of the manager.</summary>
-        public void Remove(Tool tool) => Tools.Remove(tool);
+        public void Remove(Tool tool)
+        {
+            if (Tools.Remove(tool))
+                tool.ActiveChanged -= Tool_ActiveChanged;
+        }
 
         /// <summary>Selects and unselects geometries of the active sheet.</summary>
         public ToolSelect Select { get; }

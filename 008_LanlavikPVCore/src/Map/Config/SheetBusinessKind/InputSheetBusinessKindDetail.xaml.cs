@@ -61,7 +61,7 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
             // The write-right check is made on the static ObjectBusinessKindView.AspectRightType,
             // so it applies to every row the same way; without write rights a double-click does
             // nothing.
-            if (ObjectBusinessKindView.AspectRightType == Rights.RightType.write)
+            if (ObjectBusinessKindView.AspectRightType == Rights.RightType.Write)
             {
                 Aspect aspect = objectBusinessKindView.UpdatingEntity.Aspect;
                 // An object kind with no aspect yet gets a new blank one, so the editor always

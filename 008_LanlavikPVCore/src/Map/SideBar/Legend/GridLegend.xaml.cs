@@ -25,6 +25,8 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Rights;
 using Microsoft.Windows.Controls;
+using DataGridColumn = System.Windows.Controls.DataGridColumn;
+using DataGridColumnEventArgs = System.Windows.Controls.DataGridColumnEventArgs;
 
 namespace Lanlavik.PV.Core.Map.SideBar.Legend
 {

@@ -20,7 +20,7 @@ using Lanlavik.PV.Common.Map.Labels;
 using Lanlavik.PV.Common.Resources;
 using Colors = System.Windows.Media.Colors;
 using Path = System.IO.Path;
-using Lanlavik.PV.Common.Constants;
+using static Lanlavik.PV.Common.Constants;
 
 namespace Lanlavik.PV.Core.Map.ToolBar.Control
 {

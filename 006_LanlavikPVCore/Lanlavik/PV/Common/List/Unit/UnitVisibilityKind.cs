@@ -54,6 +54,12 @@ namespace Lanlavik.PV.Common.List.Unit
         // both the application and the technical data (the next free bits).
         IsVisible = Visible,
         IsVisibleInPlotParams = 536870912,
-        ApplicativeAndTechnical = 1073741824
+        ApplicativeAndTechnical = 1073741824,
+        // The map labels' unit sets (the AP environment types, the crop, treatment and irrigation units, the states'):
+        // never combined with another kind, and no bit is left, so each is the top bit with a number of its own; such
+        // values are never a combination of the flag kinds.
+        TypeAPEnvironment = unchecked((int)0x80000000) | 1,
+        CultureTraitementIrrigation = unchecked((int)0x80000000) | 2,
+        States = unchecked((int)0x80000000) | 3
     }
 }

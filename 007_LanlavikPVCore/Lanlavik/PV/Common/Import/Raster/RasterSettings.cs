@@ -1,6 +1,7 @@
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core;
 
-namespace Lanlavik.PV.Common.Settings
+namespace Lanlavik.PV.Common.Import.Raster
 {
     /// <summary>Settings of the raster import (PV.RasterSettings): the directory the images are taken from and their format.</summary>
     public class RasterSettings : SettingsBase
