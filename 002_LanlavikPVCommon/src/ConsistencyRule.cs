@@ -40,6 +40,20 @@ namespace Lanlavik.PV.Common
             }
         }
 
+        /// <summary>
+        /// A number within its bounds (included), checked for a field the entity's properties do not name (the field is
+        /// named by the resource of its label): out of them, the entity gets an invalid number error whose message is the
+        /// value-in-range one, with the field's label and the bounds.
+        /// </summary>
+        public static void CheckNumberRange(decimal value, decimal minimumValue, decimal maximumValue, object entity, BusinessResult businessResult, string propertyNameResourceId)
+        {
+            if (value < minimumValue || value > maximumValue)
+            {
+                businessResult.EntitiesRef[entity].Violations.Add(BusinessErrorKinds.Rule.InvalidNumber, BusinessViolationLevel.Error,
+                    "Common.Message.ValueInRangeError", minimumValue, maximumValue, propertyNameResourceId);
+            }
+        }
+
         /// <summary>A whole number within the range (bounds included); out of it, the property gets an invalid number error.</summary>
         public static void CheckIntegerRange(int value, int minValue, int maxValue, object entity, string propertyName, BusinessResult businessResult)
         {

@@ -623,6 +623,9 @@ namespace Lanlavik.PV.Common
         SmallComprehensive = 571,
         SheetBusinessKindLinks = 572,
         /// <summary>The numeric legends' units: the items with their translations.</summary>
-        LoadItemAndTransaltion = WithTranslations
+        LoadItemAndTransaltion = WithTranslations,
+        /// <summary>The items whose text equals the one typed (the phyto screen's lookups, beside the auto-completion's
+        /// ForAutoComplete); number chosen past the others.</summary>
+        Equals = 573
     }
 }

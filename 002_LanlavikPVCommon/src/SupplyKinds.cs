@@ -153,6 +153,12 @@ namespace Lanlavik.PV.Common
         // The supply lookups of the livestock and ferti screens: the supplies a farm's stock is managed in quantity of
         // (the livestock's feeds and litters), the fertilizers of irrigation water (previous inputs); numbers chosen.
         AvailableInQuantityManagement = 140,
-        WaterFertilizer = 141
+        WaterFertilizer = 141,
+        // The kinds the fertilizer screen keeps out of its supply kind checks (seedlings, production data, the seedlings
+        // of a sowing plan) and the kind of a creation not started from a kind (Unknown); numbers chosen past the others.
+        Seedling = 142,
+        ProductionData = 143,
+        PlanSowingSeedling = 144,
+        Unknown = 145
     }
 }

@@ -48,13 +48,6 @@ namespace Microsoft.Windows.Controls
         }
     }
 
-    /// <summary>How many rows or cells the grid lets the user select.</summary>
-    public enum DataGridSelectionMode
-    {
-        Single = 0,
-        Extended = 1
-    }
-
     /// <summary>Which headers the grid shows.</summary>
     [System.Flags]
     public enum DataGridHeadersVisibility

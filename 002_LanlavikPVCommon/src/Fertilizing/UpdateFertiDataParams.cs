@@ -38,5 +38,8 @@ namespace Lanlavik.PV.Common.Fertilizing
 
         /// <summary>The fertilization plans may be computed.</summary>
         public bool IsCalcFertiPlotsEnable { get; set; }
+
+        /// <summary>The update is asked by a synchronization rather than by a screen of the client.</summary>
+        public bool IsSyncContext { get; set; }
     }
 }

@@ -6,10 +6,8 @@ using Lanlavik.PV.Common.Action;
 namespace Lanlavik.PV.Common.Supply
 {
     /// <summary>Filter of the supplies a lookup list offers: categories and kinds, farm groups and farms, the action they are chosen for.</summary>
-    public class LookupSupplyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    public class LookupSupplyFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public DataKinds DataKinds { get; set; }
-
         public SupplyCategories SupplyCategories { get; set; }
 
         /// <summary>Categories shown in the list (they may differ from those loaded).</summary>
@@ -20,10 +18,6 @@ namespace Lanlavik.PV.Common.Supply
 
         /// <summary>Supply kinds for which only the seed treatments are shown.</summary>
         public SupplyKinds SupplyKindsWithDisplayOnlySeedTreatment { get; set; }
-
-        public HashSet<Guid> IdsToLoad { get; set; }
-
-        public HashSet<Guid> SelectedKeys { get; set; }
 
         /// <summary>The lookup is opened from an import: the items show their kind and unit beside their name.</summary>
         public bool IsOpenFromImport { get; set; }

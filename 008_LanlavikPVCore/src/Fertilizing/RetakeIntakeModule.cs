@@ -46,13 +46,13 @@ namespace Lanlavik.PV.Core.Fertilizing
         {
             e.ListView.SortDescriptions.Add(new SortDescription
             {
-                PropertyName = $"{nameof(RetakePlotView.FertiPlotDescription)}.{nameof(RetakeFertiPlotDescriptionView.CropName)}",
+                PropertyName = $"{nameof(InputFerti.FertiPlotView.FertiPlotDescription)}.{nameof(InputFerti.FertiPlotDescriptionView.CropName)}",
                 Direction = ListSortDirection.Ascending
             });
 
             e.ListView.SortDescriptions.Add(new SortDescription
             {
-                PropertyName = $"{nameof(RetakePlotView.FertiPlotDescription)}.{nameof(RetakeFertiPlotDescriptionView.Name)}",
+                PropertyName = $"{nameof(InputFerti.FertiPlotView.FertiPlotDescription)}.{nameof(InputFerti.FertiPlotDescriptionView.Name)}",
                 Direction = ListSortDirection.Ascending
             });
         }

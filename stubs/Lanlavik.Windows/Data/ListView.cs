@@ -224,12 +224,22 @@ namespace Lanlavik.Windows.Data
         /// <summary>Adds the view of the entity without changing the current item.</summary>
         public int AddEntityWithoutMove(object entity) => AddEntity(entity, ListViewAddState.None);
 
+        /// <summary>Adds the views of the entities without changing the current item.</summary>
+        public void AddRangeEntityWithoutMove(IEnumerable entities)
+        {
+            foreach (object entity in entities.Cast<object>().ToList())
+                AddEntityWithoutMove(entity);
+        }
+
         /// <summary>Adds the views of the entities.</summary>
         public void AddRangeEntity(IEnumerable entities)
         {
             foreach (object entity in entities.Cast<object>().ToList())
                 AddEntity(entity);
         }
+
+        /// <summary>Puts the views of the entities in place of the items.</summary>
+        public void LoadEntities(IEnumerable entities) => SetValues(entities, false);
 
         /// <summary>Puts the views of the entities in place of the items; with <paramref name="beginEdit"/> the list's edit is
         /// opened first, so that the change is part of the owner's edit.</summary>

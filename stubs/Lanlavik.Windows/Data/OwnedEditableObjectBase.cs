@@ -26,6 +26,15 @@ namespace Lanlavik.Data
         /// <summary>Drops the changes of the open edit.</summary>
         public abstract void CancelEdit();
 
+        /// <summary>Checks the object under edit, keeping the violations for display; true when it holds no error.</summary>
+        public bool Validate(System.Globalization.CultureInfo cultureInfo) => ValidateInternal(cultureInfo);
+
+        /// <summary>Checks the object under edit in the current culture.</summary>
+        public bool Validate() => Validate(System.Globalization.CultureInfo.CurrentCulture);
+
+        /// <summary>The check of Validate; an object with no checks of its own holds no error.</summary>
+        protected virtual bool ValidateInternal(System.Globalization.CultureInfo cultureInfo) => true;
+
         /// <summary>Whether the object may only be read (its inputs are then locked).</summary>
         public bool IsReadOnly { get; set; }
 

@@ -33,5 +33,8 @@ namespace Lanlavik.Windows.Lookups
         public QueryFilterParams FilterParams { get; }
 
         public bool Handled { get; set; }
+
+        /// <summary>The manager linking the lookup with the field it is initialized for, with the keys chosen in it.</summary>
+        public LookupManagerBase Manager { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Lookups.LookupManagerBase: the link between a lookup field and
-// the module behind its list. The lookup's commands given a manager act on the field it links.
+// the module behind its list, with the keys chosen in the field. The lookup's commands given a manager act on the field it
+// links.
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Lookups.Managers;
 
@@ -18,6 +19,9 @@ namespace Lanlavik.Windows.Lookups
 
         /// <summary>The module behind the list of the field.</summary>
         public ILookupModule Module { get; }
+
+        /// <summary>The keys of the entities chosen in the field.</summary>
+        public System.Collections.IList SelectedKeys { get; set; } = new System.Collections.ArrayList();
 
         LookupManagerBase ILookupManagerProvider.Manager => this;
     }

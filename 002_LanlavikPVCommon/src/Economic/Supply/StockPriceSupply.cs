@@ -46,5 +46,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         public string BotanicalSpeciesName { get; set; }
 
         public DateTime? LastDateForUse { get; set; }
+
+        /// <summary>The ending stock cannot be: it is below zero (more consumed than held), which the stock screen warns of.</summary>
+        public bool IsStockNotConsistency => EndingStock < 0;
     }
 }

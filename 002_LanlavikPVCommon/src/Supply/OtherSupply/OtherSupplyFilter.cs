@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
     {
         public OtherSupplyInfoLevels InfoLevels { get; set; }
 
-        public OtherFilterSettings OtherFilterSettings { get; set; }
+        public Lanlavik.PV.Common.Settings.OtherSupplyFilterSettings OtherFilterSettings { get; set; }
 
         public bool OnlyLoadUsed { get; set; }
     }

@@ -15,5 +15,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         public List<System.Guid> NationalSupplyIds { get; set; }
 
         public string Name { get; set; }
+
+        /// <summary>The lock state of the phytos asked for (the lock of the product being saved); null for any.</summary>
+        public short? IsLocked { get; set; }
     }
 }

@@ -500,7 +500,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
             // narrows the filter to one farm.
             List<Guid> farmsInFilter = this.StockFilter.DefaultFilterSettings.FarmIds;
 
-            Int32? thresholdUsed = ServiceProviderHelper<IThresholdService>.Instance.GetThresholdValue(ThresholdConcept.CountAndSumStock);
+            Int32? thresholdUsed = ServiceProviderHelper<IThresholdService>.Instance.GetThresholdValue(ThresholdConcept.CountAndSumStock).Value;
             // The cast throws if the threshold service returns null.
             int threshold = (int)thresholdUsed;
 

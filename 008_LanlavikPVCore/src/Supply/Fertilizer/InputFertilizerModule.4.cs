@@ -10,7 +10,6 @@ using Lanlavik.PV.Core.Supply.Fertilizer.InputFertilizer;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Windows.DialogBox;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Windows;
 

@@ -390,7 +390,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
         /// use to copy the ComponentDataSet at the time when the item is new or when it is first modified.
         /// </summary>
         /// <param name="fertilizerView">The Fertilizer View.</param>
-        private static void CopyFertilizerComponentDataSet(FertilizerView fertilizerView)
+        private void CopyFertilizerComponentDataSet(FertilizerView fertilizerView)
         {
             ParameterHelper.CheckNullParameter(fertilizerView, "fertilizerView");
 

@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
             // the summary from ever loading.
             if(item != null && item.Content == null && item.Name == "xSynthesisTabItem")
             {
-                var control = new SynthesisControl();
+                var control = new SynthesisControl.SynthesisControl();
                 item.Content = control;
             }
         }

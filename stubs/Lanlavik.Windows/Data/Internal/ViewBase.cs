@@ -15,7 +15,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, Lanlavik.Data.IEditableObject, IIsAliveProvider where TEntity : class
+    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, IViewBase, Lanlavik.Data.IEditableObject, IIsAliveProvider where TEntity : class
     {
         private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         private TEntity _entity;
@@ -213,11 +213,8 @@ namespace Lanlavik.Windows.Data.Internal
             return result;
         }
 
-        /// <summary>Checks the entity under edit, keeping the violations for display; true when it holds no error.</summary>
-        public bool Validate(CultureInfo cultureInfo) => ValidateInternal(cultureInfo);
-
         /// <summary>The check of Validate: the entity's validations (of its instance properties).</summary>
-        protected virtual bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
+        protected override bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
 
         private BusinessResult ValidateEntity()
         {

@@ -56,6 +56,9 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         CurrentItemChanged = 22,
         /// <summary>The view was initialized because a child view of it changed (its entity unchanged; the specification
         /// screen skips it; number chosen past the others).</summary>
-        ChildIsChanged = 23
+        ChildIsChanged = 23,
+        /// <summary>The view was initialized because its entity was modified under edit (the other supply screen sets its
+        /// read-only state only on a load, not then; number chosen past the others).</summary>
+        Modification = 24
     }
 }

@@ -129,6 +129,22 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             return listView != null && _removedByList.TryGetValue(listView, out List<TItemEntity> removed) ? removed : new List<TItemEntity>();
         }
 
+        /// <summary>The entities of the list view's items added since it was made.</summary>
+        public IList<TItemEntity> GetAddedItems(ListView<TItemView> listView)
+        {
+            return listView == null
+                ? new List<TItemEntity>()
+                : listView.OfType<UpdatableObjectBase>().Where(item => item.IsAdded).Select(item => ((ViewBase<TItemEntity>)(object)item).Entity).ToList();
+        }
+
+        /// <summary>The entities of the list view's items modified since it was made (the added ones left out).</summary>
+        public IList<TItemEntity> GetModifiedItems(ListView<TItemView> listView)
+        {
+            return listView == null
+                ? new List<TItemEntity>()
+                : listView.OfType<UpdatableObjectBase>().Where(item => item.IsModified && !item.IsAdded).Select(item => ((ViewBase<TItemEntity>)(object)item).Entity).ToList();
+        }
+
         /// <summary>Adds a new entity to the list, as the user does: PreviewAddItem may stop it; the item view starts adding.</summary>
         public TItemView Add(TView view, TItemEntity newEntity)
         {

@@ -68,7 +68,10 @@ namespace Lanlavik.Windows.Lookups.Internal
             object param = filterParams;
             OnInitialize(trigger, ref param);
             FilterParams = param as QueryFilterParams;
-            var e = new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams);
+            var e = new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams)
+            {
+                Manager = new LookupManagerBase(null, this as ILookupModule) { SelectedKeys = (System.Collections.IList)SelectedKeys }
+            };
             LookupEvents.RaiseInitialize(sourceProperty, this, e);
             if ((entityView as IView)?.Module is IModuleLookupEventsOwner owner && !ReferenceEquals(owner, this))
                 owner.LookupEvents.RaiseInitialize(sourceProperty, this, e);
@@ -112,6 +115,9 @@ namespace Lanlavik.Windows.Lookups.Internal
 
         /// <summary>The keys of the entities the user picked in the lookup.</summary>
         public IList<TKey> SelectedKeys { get; } = new List<TKey>();
+
+        /// <summary>Whether the lookup's grid lets the user pick one entity or several (Extended).</summary>
+        public Microsoft.Windows.Controls.DataGridSelectionMode SelectionMode { get; set; }
 
         /// <summary>The key the lookup takes when no entity is picked (null: the key type's default).</summary>
         protected virtual object DefaultKey => null;

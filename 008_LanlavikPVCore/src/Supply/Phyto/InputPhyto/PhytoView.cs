@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto.InputPhyto
     /// View of a phyto product of the phyto input: its description, uses and composition; and, for the synthesis of a
     /// product in an action, the target, crops and treatment kind of that action.
     /// </summary>
-    public class PhytoView : SupplyView<PhytoEntity>
+    public partial class PhytoView : SupplyView<PhytoEntity>
     {
         #region Descripteurs de propriétés
 

@@ -129,6 +129,8 @@ namespace Lanlavik.PV.Common.List.Crop
         // unit for the cropping-plan legend; the crop itself for the retaken intakes).
         Range = Description,
         Yield = YieldUnit,
-        CROPDESCRIPTION = Description
+        CROPDESCRIPTION = Description,
+        /// <summary>The active substance screen's crop lookup: the crop with its botanical species (the description).</summary>
+        BotanicalSpecies = Description
     }
 }

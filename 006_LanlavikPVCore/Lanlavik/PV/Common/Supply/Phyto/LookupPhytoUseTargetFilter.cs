@@ -4,12 +4,8 @@ using System.Collections.Generic;
 namespace Lanlavik.PV.Common.Supply.Phyto
 {
     /// <summary>Filter of the phyto use targets: referential or user data, by ids, a code or a text.</summary>
-    public class LookupPhytoUseTargetFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    public class LookupPhytoUseTargetFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>
     {
-        public DataKinds DataKinds { get; set; }
-
-        public HashSet<Guid> IdsToLoad { get; set; }
-
         public string CodeToLoad { get; set; }
 
     }

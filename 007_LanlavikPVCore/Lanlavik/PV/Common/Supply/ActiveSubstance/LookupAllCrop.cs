@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Supply.ActiveSubstance
     {
         public short IsReferential { get; set; }
 
-        public Guid Id { get; set; }
+        public Guid? Id { get; set; }
 
         public string Name { get; set; }
 

@@ -7,8 +7,9 @@ using Lanlavik.ServiceModel;
 
 namespace Lanlavik.PV.Core.Supply.ActiveSubstance
 {
-    /// <summary>Contract of InputActiveSubstanceService: its public methods.</summary>
-    public interface IInputActiveSubstanceService
+    /// <summary>Contract of InputActiveSubstanceService: its public methods (its loading, LoadData, is the loader's the
+    /// screens hand to the loader manager).</summary>
+    public interface IInputActiveSubstanceService : ILoader<Common.Supply.ActiveSubstance.ActiveSubstance, ActiveSubstanceFilter>
     {
         BusinessResult<ActiveSubstanceCollection> LoadActiveSubstances(ActiveSubstanceFilter filter);
 
@@ -21,7 +22,5 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         BusinessResult<Common.Supply.ActiveSubstance.ActiveSubstance> LoadActiveSubstanceFromReferentialActiveSubstance(Guid referentialActiveSubstanceId);
 
         BusinessResult<HashSet<Guid>> GetActiveSubstanceIdsToCreate();
-
-        BusinessResult<List<Common.Supply.ActiveSubstance.ActiveSubstance>> LoadData(ActiveSubstanceFilter filter);
     }
 }

@@ -13,8 +13,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 {
     using Phyto = Lanlavik.PV.Common.Supply.Phyto.Phyto;
 
-    /// <summary>Contract of InputPhytoService: its public methods.</summary>
-    public interface IInputPhytoService
+    /// <summary>Contract of InputPhytoService: its public methods (its loading, LoadData, is the loader's the screens
+    /// hand to the loader manager).</summary>
+    public interface IInputPhytoService : ILoader<Phyto, PhytoFilter>
     {
         BusinessResult AddPhyto(Phyto phyto);
 
@@ -33,7 +34,5 @@ namespace Lanlavik.PV.Core.Supply.Phyto
         BusinessResult UpdateDomainPhytoUses(List<Guid> nationalIds, PhytoUseFilter filter);
 
         BusinessResult<Dictionary<Tuple<Guid, Guid, Guid, Guid>, bool>> HasUsage(IEnumerable<Tuple<Guid, Guid, Guid, Guid>> phytoTargetCropIds);
-
-        BusinessResult<List<Phyto>> LoadData(PhytoFilter filter);
     }
 }
