@@ -634,6 +634,10 @@ namespace Lanlavik.PV.Common
         GridLookup = BaseLookupGrid,
         Packed = Compact,
         FullDependents = WithChildren,
-        WithFarmerInfo = 573
+        WithFarmerInfo = 573,
+
+        /// <summary>The items whose text equals the one typed (the phyto screen's lookups, beside the auto-completion's
+        /// ForAutoComplete); number chosen past the others.</summary>
+        Equals = 574
     }
 }

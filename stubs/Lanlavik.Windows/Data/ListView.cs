@@ -234,6 +234,13 @@ namespace Lanlavik.Windows.Data
         /// <summary>Adds the view of the entity without changing the current item.</summary>
         public int AddEntityWithoutMove(object entity) => AddEntity(entity, ListViewAddState.None);
 
+        /// <summary>Adds the views of the entities without changing the current item.</summary>
+        public void AddRangeEntityWithoutMove(IEnumerable entities)
+        {
+            foreach (object entity in entities.Cast<object>().ToList())
+                AddEntityWithoutMove(entity);
+        }
+
         /// <summary>Adds the views of the entities.</summary>
         public void AddRangeEntity(IEnumerable entities)
         {

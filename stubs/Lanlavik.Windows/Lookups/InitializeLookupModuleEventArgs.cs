@@ -36,5 +36,8 @@ namespace Lanlavik.Windows.Lookups
         public QueryFilterParams QueryParams => FilterParams;
 
         public bool Handled { get; set; }
+
+        /// <summary>The manager linking the lookup with the field it is initialized for, with the keys chosen in it.</summary>
+        public LookupManagerBase Manager { get; set; }
     }
 }

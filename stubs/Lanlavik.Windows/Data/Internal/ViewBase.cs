@@ -15,7 +15,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Windows.Data.Internal
 {
-    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, Lanlavik.Data.IEditableObject, IIsAliveProvider where TEntity : class
+    public abstract class ViewBase<TEntity> : EditableAdapterBase<TEntity>, IView, IViewBase, Lanlavik.Data.IEditableObject, IIsAliveProvider where TEntity : class
     {
         private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         private TEntity _entity;
@@ -220,7 +220,7 @@ namespace Lanlavik.Windows.Data.Internal
         public bool Validate() => Validate(CultureInfo.CurrentCulture);
 
         /// <summary>The check of Validate: the entity's validations (of its instance properties).</summary>
-        protected virtual bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
+        protected override bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
 
         private BusinessResult ValidateEntity()
         {

@@ -72,7 +72,10 @@ namespace Lanlavik.Windows.Lookups.Internal
             object param = filterParams;
             OnInitialize(trigger, ref param);
             FilterParams = param as QueryFilterParams;
-            var e = new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams);
+            var e = new InitializeLookupModuleEventArgs<TFilter>(Entity.Filter, sourceProperty, entityView, trigger, param as QueryFilterParams)
+            {
+                Manager = new LookupManagerBase(null, this as ILookupModule) { SelectedKeys = (System.Collections.IList)SelectedKeys }
+            };
             LookupEvents.RaiseInitialize(sourceProperty, this, e);
             if ((entityView as IView)?.Module is IModuleLookupEventsOwner owner && !ReferenceEquals(owner, this))
                 owner.LookupEvents.RaiseInitialize(sourceProperty, this, e);
