@@ -540,7 +540,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 // The main crop is hidden, as RightType.None, only when a filter is present and
                 // explicitly turns the main plot off. In every other case, including a null
                 // filter, the main crop is shown with Change rights.
-                if (PlotFilter != null && PlotFilter.DefaultFilterSettings != null && PlotFilter.PlotFilterSettings.IsMainPlotVisible == false)
+                if (PlotFilter != null && PlotFilter.DefaultFilterSettings != null && PlotFilter.PlotFilterSettings.IsMainPlotVisible == 0)
                     return RightType.None;
                 return RightType.Change;
             }
@@ -557,7 +557,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 // The secondary crop uses the same rule as the main crop: it is hidden only when
                 // the filter explicitly turns the secondary plot off.
-                if (PlotFilter != null && PlotFilter.DefaultFilterSettings != null && PlotFilter.PlotFilterSettings.IsSecondaryPlotVisible == false)
+                if (PlotFilter != null && PlotFilter.DefaultFilterSettings != null && PlotFilter.PlotFilterSettings.IsSecondaryPlotVisible == 0)
                     return RightType.None;
                 return RightType.Change;
             }
