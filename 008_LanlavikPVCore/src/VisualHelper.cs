@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Core
         /// Returns the source itself or its nearest visual ancestor of type T, or null when the
         /// source is not a Visual or no ancestor matches.
         /// </summary>
-        public static T SearchInVisualTree<T>(object source) where T : class
+        public static T SearchInVisualTree<T>(this object source) where T : class
 	    {
 	        var element = source as DependencyObject;
             if (element is Visual)

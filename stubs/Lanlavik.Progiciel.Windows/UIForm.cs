@@ -139,6 +139,20 @@ namespace Lanlavik.Progiciel.Windows
         /// <summary>The presenter the form is shown in, if any.</summary>
         internal UIContentPresenter Presenter { get; set; }
 
+        /// <summary>The result the form's dialog is closed (or being closed, in a Closing handler) with; None before the
+        /// form was shown as a dialog. Setting it closes the dialog with that result.</summary>
+        public DialogResult DialogResult
+        {
+            get { return _dialogHost?.Result ?? _lastDialogResult; }
+            set
+            {
+                _lastDialogResult = value;
+                _dialogHost?.CloseWith(value);
+            }
+        }
+
+        private DialogResult _lastDialogResult;
+
         public DialogResult ShowDialog() => ShowDialog(DefaultDialogHostButton);
 
         /// <summary>Shows the form as a dialog with the default buttons; showInTaskbar gives the dialog a button of its
@@ -241,6 +255,7 @@ namespace Lanlavik.Progiciel.Windows
             _dialogHost.Loaded += (sender, e) => ParamChanged?.Invoke(this, new ParamChangeEventArgs(Param));
             _dialogHost.ShowDialog();
             DialogResult result = _dialogHost.Result;
+            _lastDialogResult = result;
             _dialogHost = null;
             return result;
         }

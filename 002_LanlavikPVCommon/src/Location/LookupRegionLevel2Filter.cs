@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.Location
     {
         /// <summary>The codes of the regions already used, which the lookup leaves out.</summary>
         public List<string> RegionLevel2CodesAlreadyUsed { get; set; } = new List<string>();
+
+        /// <summary>The code of the region of the row being edited, which is used by it and stays offered.</summary>
+        public List<string> CurrentRegionLevel2 { get; set; }
     }
 }

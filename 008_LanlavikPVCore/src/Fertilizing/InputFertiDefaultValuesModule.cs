@@ -13,7 +13,6 @@ using Lanlavik.PV.Core.Fertilizing.InputFerti;
 using Lanlavik.PV.Core.Fertilizing.Methanation;
 using Lanlavik.PV.Core.List.SoilKind;
 using Lanlavik.PV.Core.Location;
-using Lanlavik.PV.Core.Resources;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.UIManager;
 using Lanlavik.ServiceModel;

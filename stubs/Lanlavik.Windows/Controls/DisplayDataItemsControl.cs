@@ -16,8 +16,8 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The columns each row shows.</summary>
         public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
 
-        /// <summary>Raised before a key pressed in a row is handled.</summary>
-        public event KeyEventHandler BeginPreviewKeyDown;
+        /// <summary>Raised before a key pressed in a row is handled; a handler setting Handled stops the control's handling.</summary>
+        public event EventHandler<BeginPreviewKeyDownEventArgs> BeginPreviewKeyDown;
 
         /// <summary>Raised when an image of the image modes is double-clicked (the screen opens its item).</summary>
         public event EventHandler ImageDoubleClick;
@@ -60,7 +60,7 @@ namespace Lanlavik.Windows.Controls
 
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
-            this.BeginPreviewKeyDown?.Invoke(this, e);
+            this.BeginPreviewKeyDown?.Invoke(this, new BeginPreviewKeyDownEventArgs(e));
             base.OnPreviewKeyDown(e);
         }
     }

@@ -6,7 +6,7 @@ namespace Lanlavik.Windows.Input
 {
     public static class UICommands
     {
-        public static readonly ICommand Ok = new RoutedUICommand("OK", "Ok", typeof(UICommands));
+        public static readonly RoutedUICommand Ok = new RoutedUICommand("OK", "Ok", typeof(UICommands));
 
         public static readonly ICommand Cancel = new RoutedUICommand("Cancel", "Cancel", typeof(UICommands));
     }

@@ -39,6 +39,12 @@ namespace Lanlavik.Windows.Input
                 _execute(parameter);
         }
 
+        /// <summary>Whether the command may run, without a parameter.</summary>
+        public bool CanExecute() => CanExecute(null);
+
+        /// <summary>Runs the command without a parameter.</summary>
+        public void Execute() => Execute(null);
+
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         /// <summary>Has the controls bound to the command ask again whether it can run.</summary>

@@ -194,7 +194,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 var selectedItems = new HashSet<int>(e.EntityView.CurrentItems.SelectedItems.Select(item => item.LivestockKindId));
                 // Barn time is not recalculated as soon as any selected row is poultry, even when
                 // the other rows are not.
-                var recalculateTimeInBarn = !selectedItems.Contains((int)Common.List.AnimalCategory.LivestockKinds.Poultry);
+                var recalculateTimeInBarn = !selectedItems.Contains((int)Common.List.AnimalCategory.AnimalCategoryKinds.Poultry);
                 var dialogResult = inputDailyDurationMeadowPresenceForm.ShowModal(animalCategoryName, averageLivestockEntityId, meadowPresence, recalculateTimeInBarn);
                 if (dialogResult == DialogResult.OK)
                 {
@@ -1044,7 +1044,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 CurrentItems.CurrentItem.Name = animalCategory.Name;
                 CurrentItems.CurrentItem.AnimalCategoryKindId = animalCategory.AnimalCategoryKindId;
                 CurrentItems.CurrentItem.LivestockKindId = animalCategory.LivestockKindId;
-                if (animalCategory.LivestockKindId == (int)Common.List.AnimalCategory.LivestockKinds.Poultry)
+                if (animalCategory.LivestockKindId == (int)Common.List.AnimalCategory.AnimalCategoryKinds.Poultry)
                 {
                     CurrentItems.CurrentItem.AttendanceTime = orderHourAttandanceTime;
                 }

@@ -99,6 +99,16 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputStockPriceHarvest
         public static readonly EntityValueProperty<StockPriceHarvest, StockPriceHarvestView, string> BotanicalSpeciesNameProperty = new EntityValueProperty<StockPriceHarvest, StockPriceHarvestView, string>("BotanicalSpeciesName");
         #endregion
 
+        /// <summary>
+        /// The prices a row shows follow the module's harvest price kind, which is not a property of the row: the module
+        /// calls this when the kind changes, so that the prices are shown again.
+        /// </summary>
+        public void HarvestPriceKindChanged()
+        {
+            RaisePropertyChanged(nameof(Price));
+            RaisePropertyChanged(nameof(AveragePrice));
+        }
+
         #region Conversion
         /// <summary>
         /// A quantity in the harvest's unit: divided by the conversion (returned as it is when the conversion is zero, null

@@ -1,4 +1,4 @@
-using Lanlavik.Windows.Data;
+using Lanlavik.Data;
 
 namespace Lanlavik.PV.Core.Supply.Phyto.InputPhyto
 {

@@ -1,4 +1,5 @@
 using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Common.Lookup
 {
@@ -11,5 +12,14 @@ namespace Lanlavik.PV.Common.Lookup
     public class LookupFilterBaseView<TFilter, TKey> : EntityViewBase<TFilter>
         where TFilter : LookupFilterBase<TKey>
     {
+        /// <summary>Definition of the <see cref="DataKinds"/> property.</summary>
+        public static readonly EntityValueProperty<TFilter, LookupFilterBaseView<TFilter, TKey>, DataKinds> DataKindsProperty = new EntityValueProperty<TFilter, LookupFilterBaseView<TFilter, TKey>, DataKinds>("DataKinds");
+
+        /// <summary>The kinds of data (referential, user...) the lookup offers.</summary>
+        public DataKinds DataKinds
+        {
+            get { return GetValue(DataKindsProperty); }
+            set { SetValue(DataKindsProperty, value); }
+        }
     }
 }
