@@ -1,0 +1,51 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.Third.Farm;
+using Lanlavik.PV.Core.Fertilizing;
+using Lanlavik.PV.Core.Third;
+using Lanlavik.ServiceModel;
+using Xunit;
+
+namespace Lanlavik.PV.Core.Client.Tests;
+
+public class FertilizingClientTests
+{
+    [Fact]
+    public void UpdateFertiData_ComputesAndSavesThePlansOfEachFarmTheChangedSupplyTouches_OneFarmAtATime()
+    {
+        Guid supplyId = Guid.NewGuid(), farm1 = Guid.NewGuid(), farm2 = Guid.NewGuid();
+        LoadFarmIdsParams? farmsQuery = null;
+        var farmsAsked = new List<Guid>();
+        var (third, thirdFake) = ServiceFake<ILoadThirdService>.Create();
+        thirdFake.Answer(nameof(ILoadThirdService.LoadFarmIds), args =>
+        {
+            farmsQuery = (LoadFarmIdsParams)args[0]!;
+            return new BusinessResult<List<Guid>>(new List<Guid> { farm1, farm2 });
+        });
+        var (fertiLong, fertiLongFake) = ServiceFake<IFertiLongService>.Create();
+        fertiLongFake.Answer(nameof(IFertiLongService.GetFertiDataToUpdate), args =>
+        {
+            var parameters = (UpdateFertiDataParams)args[0]!;
+            Assert.True(parameters.IsCalcFertiPlotsEnable);
+            farmsAsked.Add(Assert.Single(parameters.FarmIds));
+            return new BusinessResult<UpdateFertiDataResult>(new UpdateFertiDataResult { CalcWithSavingFertiPlots = new FertiPlotCollection { new FertiPlot() } });
+        });
+        var (ferti, fertiFake) = ServiceFake<IFertiService>.Create();
+        fertiFake.Answer(nameof(IFertiService.CalcAndSave), args =>
+        {
+            args[2] = new BusinessResult();
+            return (FertiPlotCollection)args[0]!;
+        });
+        ServiceProvider.Instance.Register(third);
+        ServiceProvider.Instance.Register(fertiLong);
+        ServiceProvider.Instance.Register(ferti);
+        var result = new BusinessResult();
+
+        FertilizingManager.UpdateFertiData(new UpdateFertiDataParams { FertilizerIds = new List<Guid> { supplyId }, IsSyncContext = false }, true, result);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new[] { supplyId }, farmsQuery!.SupplyIds);
+        Assert.Equal(new[] { farm1, farm2 }, farmsAsked);
+        Assert.Equal(2, fertiFake.Calls[nameof(IFertiService.CalcAndSave)]);
+    }
+}
