@@ -5,6 +5,8 @@ using System;
 using System.Text;
 
 
+using Lanlavik.Windows;
+
 using Lanlavik.Windows.Data;
 
 using Lanlavik.Windows.Data.PropertyDescription;
