@@ -174,11 +174,11 @@ namespace Lanlavik.PV.Core.Third.Farm
         /// </summary>
         public LookupFarmModule()
         {
-            LookupEvents[LookupFarmFilterView.CompanyIdsProperty].Initialize += Initialize_LookupCompany;
-            LookupEvents[LookupFarmFilterView.CompanyLaborIdsProperty].Initialize += Initialize_LookupCompanyLabor;
-            LookupEvents[LookupFarmFilterView.CityIdsProperty].Initialize += Initialize_LookupCity;
+            Company.LookupCompanyModule.LookupEvents[LookupFarmFilterView.CompanyIdsProperty].Initialize += Initialize_LookupCompany;
+            LookupCompanyLaborModule.LookupEvents[LookupFarmFilterView.CompanyLaborIdsProperty].Initialize += Initialize_LookupCompanyLabor;
+            LookupCityModule.LookupEvents[LookupFarmFilterView.CityIdsProperty].Initialize += Initialize_LookupCity;
             //Le filtre est géré dans le module
-            LookupEvents[LookupFarmFilterView.SpecificationIdsProperty].Initialize += InitializeLookupSpecification;
+            LookupSpecificationModule.LookupEvents[LookupFarmFilterView.SpecificationIdsProperty].Initialize += InitializeLookupSpecification;
         }
 
         /// <summary>
