@@ -84,6 +84,17 @@ namespace Lanlavik.Windows.Data
             return result;
         }
 
+        /// <summary>Makes a new entity the current one, its view's edit begun as an addition (its default values set).</summary>
+        protected override bool AddDefault()
+        {
+            if (IsReadOnly)
+                return false;
+            TEntity newEntity = System.Activator.CreateInstance<TEntity>();
+            CurrentEntity = newEntity;
+            ((ViewBase<TEntity>)(object)CurrentItem).BeginAdd(newEntity);
+            return true;
+        }
+
         protected override BusinessResult LoadDefault()
         {
             if (CurrentItem != null)

@@ -90,6 +90,13 @@ namespace Lanlavik.Windows.Data
             }
         }
 
+        /// <summary>Adds a new item to the module (an item module's new current entity, its default values set and its edit
+        /// begun as an addition). True when one was added.</summary>
+        public bool Add()
+        {
+            return _module != null && _module.AddDefault();
+        }
+
         /// <summary>The default append: adds a new item to the list view given (its edit begun as an addition) and makes it
         /// current. True when an item was added.</summary>
         public bool AppendExecutedDefault(object list)

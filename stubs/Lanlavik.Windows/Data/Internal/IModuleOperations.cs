@@ -10,5 +10,8 @@ namespace Lanlavik.Windows.Data.Internal
 
         /// <summary>Drops the open edits and loads the data again.</summary>
         BusinessResult LoadDefault();
+
+        /// <summary>Adds a new item (false when the module adds none).</summary>
+        bool AddDefault();
     }
 }

@@ -106,6 +106,11 @@ namespace Lanlavik.Windows.Data.Internal
 
         BusinessResult IModuleOperations.LoadDefault() => LoadDefault();
 
+        bool IModuleOperations.AddDefault() => AddDefault();
+
+        /// <summary>Adds a new item to the module: none by default (an item module makes a new current entity).</summary>
+        protected virtual bool AddDefault() => false;
+
         protected virtual BusinessResult SaveDefault() => IsReadOnly ? new BusinessResult() : EndEdit();
 
         protected virtual BusinessResult LoadDefault()

@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Common.List.Crop
 
         public bool DisplayAllOnList { get; set; }
 
+        /// <summary>Whether a crop added from the lookup shows its visibility read only (set by the import's crop lookup).</summary>
+        public bool IsVisibleDisable { get; set; }
+
         public bool IsFertiPlotCrop { get; set; }
 
 
