@@ -73,5 +73,14 @@ namespace Lanlavik.PV.Common.Lookup
         {
             return item != null && (nationalId == null || nationalId.Value == Guid.Empty);
         }
+
+        /// <summary>
+        /// The same, for an item linked to its national entry by a code (a city): the filter is kept only while no
+        /// code is chosen.
+        /// </summary>
+        public static bool GetIsFilterEnable(object item, string nationalId)
+        {
+            return item != null && string.IsNullOrEmpty(nationalId);
+        }
     }
 }
