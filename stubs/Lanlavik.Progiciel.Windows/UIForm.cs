@@ -18,7 +18,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Progiciel.Windows
 {
-    public class UIForm : UserControl, IDisposable
+    public class UIForm : Lanlavik.Windows.UIFormBase, IDisposable
     {
         private DialogHost _dialogHost;
 
@@ -124,6 +124,20 @@ namespace Lanlavik.Progiciel.Windows
 
         public event EventHandler Closed;
 
+        private DialogResult _dialogResult;
+
+        /// <summary>The result the form's dialog closes with: set while the dialog is shown, it closes the dialog with that
+        /// result.</summary>
+        public DialogResult DialogResult
+        {
+            get => _dialogResult;
+            set
+            {
+                _dialogResult = value;
+                _dialogHost?.CloseWith(value);
+            }
+        }
+
         /// <summary>The parameter the form was last shown with.</summary>
         public object Param { get; private set; }
 
@@ -154,6 +168,13 @@ namespace Lanlavik.Progiciel.Windows
         {
             _dialogHost = new DialogHost(this, buttons);
             return ShowHost();
+        }
+
+        /// <summary>Gives the form its parameter (raises PrepareParamChanged), before it shows.</summary>
+        public override void SetParam(object param)
+        {
+            Param = param;
+            PrepareParamChanged?.Invoke(this, new ParamChangeEventArgs(param));
         }
 
         /// <summary>Shows the form as a dialog with the default buttons, with that parameter.</summary>

@@ -464,12 +464,12 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
                 detailImage.MinWidth = 1016.0d;
                 detailImage.DataContext = module;
             }
-            else if (module is InputFertiModule)
+            else if (module is Fertilizing.InputFertiModule)
             {
-                detailImage = new InputFertiDetailControl();
+                detailImage = new Fertilizing.InputFertiDetailControl();
                 detailImage.MinWidth = 1022.0d;
                 detailImage.MinHeight = 310.0d;
-                detailImage.DataContext = (module as InputFertiModule).CurrentItems.CurrentItem;
+                detailImage.DataContext = (module as Fertilizing.InputFertiModule).CurrentItems.CurrentItem;
             }
             else if (module is InputSoilAnalysisModule)
             {

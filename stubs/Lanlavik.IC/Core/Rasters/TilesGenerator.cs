@@ -95,6 +95,9 @@ namespace Lanlavik.IC.Core.Rasters
         /// <summary>The tiles made so far.</summary>
         public int TilesDone { get; private set; }
 
+        /// <summary>The rectangle the images that can be tiled cover, in the web map's system (EPSG:3857).</summary>
+        public Rectangle2d Zone { get; private set; }
+
         /// <summary>What stopped the making of the tiles; null when nothing did.</summary>
         public Exception ExceptionThrown { get; private set; }
 
@@ -152,6 +155,7 @@ namespace Lanlavik.IC.Core.Rasters
                 }
             }
             _tiles = tiles.Values.OrderBy(tile => tile.Level).ThenBy(tile => tile.QuadKey, StringComparer.Ordinal).ToList();
+            Zone = Rectangle2d.Union(_sources.Select(source => source.Extent));
             TilesDone = 0;
             return results;
         }
