@@ -18,7 +18,7 @@ using Lanlavik.Windows.Input;
 
 namespace Lanlavik.Progiciel.Windows
 {
-    public class UIForm : UserControl, IDisposable
+    public class UIForm : Lanlavik.Windows.UIFormBase, IDisposable
     {
         private DialogHost _dialogHost;
 
@@ -181,6 +181,13 @@ namespace Lanlavik.Progiciel.Windows
         {
             _dialogHost = new DialogHost(this, buttons);
             return ShowHost();
+        }
+
+        /// <summary>Gives the form its parameter (raises PrepareParamChanged), before it shows.</summary>
+        public override void SetParam(object param)
+        {
+            Param = param;
+            PrepareParamChanged?.Invoke(this, new ParamChangeEventArgs(param));
         }
 
         /// <summary>Shows the form as a dialog with the default buttons, with that parameter.</summary>
