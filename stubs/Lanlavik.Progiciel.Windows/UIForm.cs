@@ -78,7 +78,7 @@ namespace Lanlavik.Progiciel.Windows
         /// <see cref="DisplayDataModeChanging"/>, whose handlers may cancel it (the mode before is then kept).</summary>
         public static readonly DependencyProperty CurrentDisplayDataModeProperty = DependencyProperty.Register(
             nameof(CurrentDisplayDataMode), typeof(DisplayDataMode), typeof(UIForm),
-            new FrameworkPropertyMetadata(Lanlavik.Progiciel.Windows.Input.DisplayDataModesAvailables.Text, null, CoerceCurrentDisplayDataMode));
+            new FrameworkPropertyMetadata(Lanlavik.Progiciel.Windows.Input.DisplayDataModesAvailables.Text, OnCurrentDisplayDataModeChanged, CoerceCurrentDisplayDataMode));
 
         public DisplayDataMode CurrentDisplayDataMode
         {
@@ -91,6 +91,15 @@ namespace Lanlavik.Progiciel.Windows
 
         /// <summary>Raised before the display mode changes; setting Cancel keeps the mode before.</summary>
         public event EventHandler<Lanlavik.ValueChangingCancelEventArgs> DisplayDataModeChanging;
+
+        /// <summary>Raised once the display mode changed (with the mode before and the new one).</summary>
+        public event EventHandler<Lanlavik.ValueChangedEventArgs> DisplayDataModeChanged;
+
+        private static void OnCurrentDisplayDataModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var form = (UIForm)d;
+            form.DisplayDataModeChanged?.Invoke(form, new Lanlavik.ValueChangedEventArgs(e.OldValue, e.NewValue));
+        }
 
         private static object CoerceCurrentDisplayDataMode(DependencyObject d, object value)
         {

@@ -114,7 +114,7 @@ namespace Lanlavik.PV.Core.Action
             }
             else if (result == DialogResult.Custom)
             {
-                VideoUIHelper.LaunchVideo(VideoCode.SuppliesFertilizerCoeff);
+                VideoUIHelper.LaunchVideo(Lanlavik.PV.Common.Settings.VideoCode.SuppliesFertilizerCoeff);
             }
         }
 

@@ -1,4 +1,5 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Core.UIEntityForm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -246,7 +247,7 @@ namespace Lanlavik.PV.Core.Action
 			{
 				// Dose is a mass, so the grain count comes from the PMG. Otherwise the dose is
 				// taken as a seed count and DoseSeedNumber is used.
-				if (((Common.UnitKinds)lookupUnitPmgUnit.UnitKinds & Common.UnitKinds.Mass) == Common.UnitKinds.Mass)
+				if (((Common.List.Unit.UnitKinds)lookupUnitPmgUnit.UnitKinds & Common.List.Unit.UnitKinds.Mass) == Common.List.Unit.UnitKinds.Mass)
 				{
 					if (e.CurrentValue != null && e.CurrentValue != 0)
 					{

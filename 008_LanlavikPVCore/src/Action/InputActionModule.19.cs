@@ -1,4 +1,5 @@
 using Lanlavik.Data;
+using Lanlavik.Rights;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Harvest;
@@ -38,7 +39,7 @@ namespace Lanlavik.PV.Core.Action
     /// <summary>
     /// Classe <see cref="InputActionModule"/>
     /// </summary>
-    public partial class InputActionModule : PVModule<Common.Action.Action, InputAction.ActionView>, Common.Technique.ICropProvider
+    public partial class InputActionModule : PVModule<Common.Action.Action, InputAction.ActionView>, ICropProvider
     {
         #region Handlers
         #region Notified_SupplyFooter

@@ -121,7 +121,7 @@ namespace Lanlavik.PV.Core.Action
                 if (remove)
                 {
                     var plotToRemove = (from entry
-                                in actionView.ActionPlots.Where(ap => !selectedPlots.Contains(ap.PlotId.GetValueOrDefault()))
+                                in actionView.ActionPlots.Where(ap => !selectedPlots.Contains(ap.PlotId))
                                         select entry).ToList();
 
                     foreach (ActionPlotView actionplot in plotToRemove)
@@ -169,12 +169,12 @@ namespace Lanlavik.PV.Core.Action
 
                 var helper = e.EntityView.InitializeLookupHelper("EquipmentModalLookupKind", prodFactIdKeys);
 
-                LookupEquipmentModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupEquipment_Selector;
+                LookupEquipmentModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupEquipment;
                 // Applies the dialog result to the equipment list and its per-support rows. The
                 // handler is detached afterward without try/finally, so an exception here leaves
                 // it attached.
                 e.EntityView.UpdateFromModal<Common.Action.ActionEquipment, InputAction.ActionEquipmentView, Common.Action.ActionSupportEquipment, InputAction.ActionSupportEquipmentView>(helper, e.EntityView.CurrentItems.CurrentItem.ActionEquipments, prodFactIdKeys);
-                LookupEquipmentModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupEquipment_Selector;
+                LookupEquipmentModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupEquipment;
             }
         }
 
@@ -195,10 +195,10 @@ namespace Lanlavik.PV.Core.Action
 
                 var helper = e.EntityView.InitializeLookupHelper("FarmLaborModalLookupKind", prodFactIdKeys);
 
-                LookupThirdModule.LookupEvents[helper].Initialize += e.EntityView.InputActionModule_Initialize;
+                LookupThirdModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupThird;
                 // Same flow as equipment, for farm labour and its per-support rows.
                 e.EntityView.UpdateFromModal<Common.Action.ActionThird, InputAction.ActionThirdView, Common.Action.ActionSupportThird, InputAction.ActionSupportThirdView>(helper, e.EntityView.CurrentItems.CurrentItem.ActionThirds, prodFactIdKeys);
-                LookupThirdModule.LookupEvents[helper].Initialize -= e.EntityView.InputActionModule_Initialize;
+                LookupThirdModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupThird;
             }
         }
 
@@ -258,9 +258,9 @@ namespace Lanlavik.PV.Core.Action
                 // Pre-selects the products already on the operation so the dialog opens with the
                 // current state and the comparison below can detect changes.
                 helper.SelectedKeys = (IList)previousActionSupplies;
-                LookupSupplyModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupSupplyModal;
+                LookupSupplyModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupSupply;
                 helper.Show();
-                LookupSupplyModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupSupplyModal;
+                LookupSupplyModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupSupply;
 
                 // Selection changed, so only the difference is applied: new keys become new rows
                 // and rows whose key was dropped are removed. The lookup returns keys in selection
@@ -312,10 +312,10 @@ namespace Lanlavik.PV.Core.Action
 
                 var helper = e.EntityView.InitializeLookupHelper("HarvestModalLookupKind", prodFactIdKeys);
 
-                LookupHarvestModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupHarvest_Selector;
+                LookupHarvestModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupHarvest;
                 // Same flow as equipment, for harvests and their per-support rows.
                 e.EntityView.UpdateFromModal<Common.Action.ActionHarvest, InputAction.ActionHarvestView, Common.Action.ActionSupportHarvest, InputAction.ActionSupportHarvestView>(helper, e.EntityView.CurrentItems.CurrentItem.ActionHarvests, prodFactIdKeys);
-                LookupHarvestModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupHarvest_Selector;
+                LookupHarvestModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupHarvest;
             }
         }
         

@@ -179,7 +179,7 @@ namespace Lanlavik.PV.Core.Action
             }
         }
         
-        public bool LoadData(ActionInfoLevels actionInfoLevels, ActionCollection actions, ActionView workingActionView = null)
+        public bool LoadData(ActionInfoLevels actionInfoLevels, ActionCollection actions = null, ActionView workingActionView = null)
         {
             // The wait cursor is always stopped in the finally block, even when
             // ThrowBusinessResult raises.

@@ -269,7 +269,7 @@ namespace Lanlavik.PV.Core.Action
                     .EntitiesRef[view.Entity]
                     .PropertiesRef["ActionSupplies"]
                     .EntityChildRef[view.Entity.ActionSupplies[supplyIndex.Value]]
-                    .PropertiesRef[nameof(ActionSupply.TotalActionRatio)]
+                    .PropertiesRef[nameof(InputAction.ActionSupplyView.TotalActionRatio)]
                     .Violations.Add(violation);
 
                     // Missing-dose warnings go into the shown result only for the operation
@@ -441,7 +441,7 @@ namespace Lanlavik.PV.Core.Action
                 e.Params.FarmIds = new List<Guid>() { Guid.Empty };
             e.Params.IsFilterShown = true;
             e.Params.HarvestYearIds = new List<Guid>() { CurrentItems.CurrentItem.ActionDescription.HarvestYearId };
-            e.Params.InputKind = InputKinds.ActionDescription;
+            e.Params.InputKind = Lanlavik.PV.Common.Lookup.InputKinds.ActionDescription;
             // Plot kinds come from the stored plot filter settings; any error from loading them is
             // reported through CheckBusinessResult.
             BusinessResult coreBusinessResult = InitPVPlotKinds(e.Params);

@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Core.Mileos
 			if (CheckBusinessResult(Result))
 			{
 				// Only the organism names are kept, so the lookup's values are plain strings.
-				return UIValueLookupModule<LookupMileosOrganismModule, string, LookupMileosOrganismFilter, Windows.Data.EntityViewBase<LookupMileosOrganismFilter>>.GetValuesOf<LookupMileosOrganism>(Result.Value,
+				return GetValuesOf<LookupMileosOrganism>(Result.Value,
 					organism => organism.Name);
 			} 
 			else

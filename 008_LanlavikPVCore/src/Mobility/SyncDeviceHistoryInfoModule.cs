@@ -33,6 +33,8 @@ using Lanlavik.PV.Core.Sync;
 using Lanlavik.IO.Ionic.Zip;
 using System.Net.Http;
 using Lanlavik.Progiciel.Windows.Controls;
+using DialogResult = System.Windows.Forms.DialogResult;
+using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 
 namespace Lanlavik.PV.Core.Mobility
 {

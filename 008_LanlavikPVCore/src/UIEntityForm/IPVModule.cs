@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Core.UIEntityForm
     {
         bool IsModeMapAllowed { get; set; }
         EditableAdapterBase CurrentItem { get; }
+        /// <summary>Where the module's edit stands (the form cancels an open edit when it closes).</summary>
+        EditState EditState { get; }
         /// <summary>
         /// Detail display layout kept per mode, keyed by a mode name.
         /// </summary>

@@ -8,7 +8,7 @@ namespace Lanlavik.Windows.Controls
     public static class DataGridColumnHelper
     {
         /// <summary>The path the column is bound to ("" when it has none, or no column is given).</summary>
-        public static string GetBindingPath(DataGridColumn column)
+        public static string GetBindingPath(this DataGridColumn column)
         {
             if (column == null)
                 return string.Empty;

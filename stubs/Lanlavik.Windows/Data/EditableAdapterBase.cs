@@ -14,12 +14,15 @@ namespace Lanlavik.Data
         public object KeyOfEntity => EntityObject;
 
         object IEditableAdapter.Entity => EntityObject;
+
+        /// <summary>The entity adapted, for code that holds the adapter untyped (the typed adapter gives it typed).</summary>
+        public object Entity => EntityObject;
     }
 
     public abstract class EditableAdapterBase<TEntity> : EditableAdapterBase where TEntity : class
     {
         /// <summary>The entity as last committed.</summary>
-        public abstract TEntity Entity { get; set; }
+        public new abstract TEntity Entity { get; set; }
 
         /// <summary>The entity under edit (the entity itself when no edit is open).</summary>
         public abstract TEntity UpdatingEntity { get; }

@@ -28,6 +28,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public List<Guid> FertiVarietyIds { get; set; }
 
+        /// <summary>The surface unit the plots' surfaces are shown in (an action on an associated cultivation shows them
+        /// in its main plot's unit); empty: each plot's own.</summary>
+        public Guid SurfaceUnitId { get; set; }
+
         public List<Guid> HarvestYearIds { get; set; }
 
         public List<Guid> FertiPlotCropIds { get; set; }

@@ -480,7 +480,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
             change.UpdateHarvestData(addedSupportIds, updates, deletedSupportIds);
         }
 
-        public void UpdateActionSupportSupplyData(List<Guid> addedSupportIds, Dictionary<Guid, Guid> updatedSupportIds, List<Guid> deletedSupportIds)
+        public void UpdateActionSupportSupplyData(List<Guid> addedSupportIds, Dictionary<Guid, Guid> updatedSupportIds, List<Guid> deletedSupportIds = null)
         {
             var change = new SupplyChange { Action = this, IsQuantityKept = SettingsManager.GetSettings<ActionSettings>().ActionDomainSettings.IsSupplyYieldKept == 0 };
 
@@ -829,7 +829,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
             }
         }
 
-        public void RefreshFertiCoefficients(ActionModes updateCoefficientModes, List<Guid> supplyIds, List<Guid> supportIds, bool doKeepMemorizedMineralCoeff = false)
+        public void RefreshFertiCoefficients(ActionModes updateCoefficientModes, List<Guid> supplyIds, List<Guid> supportIds = null, bool doKeepMemorizedMineralCoeff = false)
         {
             if ((updateCoefficientModes & ActionModes.Compute) == ActionModes.Compute && GetCurrentConfiguration() != ConfigurationType.Offline)
             {

@@ -421,7 +421,7 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
                         LookupExternalThirdFilter lookUpExternalThirdfilter = new LookupExternalThirdFilter();
                         lookUpExternalThirdfilter.IdsToLoad = new HashSet<Guid>() { e.AddedEntityId };
                         lookUpExternalThirdfilter.LoadingLevel = LoadingLevel.Light;
-                        lookUpExternalThirdfilter.ThirdKinds = ThirdKinds.IsLaboratory;
+                        lookUpExternalThirdfilter.ThirdKinds = Lanlavik.PV.Common.Third.ThirdKinds.IsLaboratory;
                         // Reloading the new third with the laboratory filter both caches it for
                         // the lookup and confirms it is a lab before it is assigned to the
                         // analysis.
@@ -478,7 +478,7 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 
         private void InputIrrigationWaterAnalysisModule_Initialize(object sender, InitializeLookupModuleEventArgs<LookupExternalThirdFilter> e)
         {
-            e.Params.ThirdKinds = ThirdKinds.IsLaboratory;
+            e.Params.ThirdKinds = Lanlavik.PV.Common.Third.ThirdKinds.IsLaboratory;
             // Labs are narrowed to the current client and its company only when a client is set;
             // otherwise every laboratory is offered.
             if (CurrentItems.CurrentItem != null && !CurrentItems.CurrentItem.Description.FarmGroupId.IsNullOrEmpty())
@@ -599,7 +599,7 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
             {
                 FarmGroupId = farmGroupId,
                 CompanyId = GetCurrentCompanyId(),
-                ThirdKinds = ThirdKinds.IsLaboratory,
+                ThirdKinds = Lanlavik.PV.Common.Third.ThirdKinds.IsLaboratory,
                 LoadingLevel = LoadingLevel.Expanded
             };
             // Every laboratory of the client is loaded to test membership of one id, so this costs

@@ -15,7 +15,6 @@ using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.Analysis.Leaf.InputLeafAnalysis;
 using IFW = Lanlavik.Windows;
 using Lanlavik.Diagnostics;
-using static Lanlavik.Diagnostics.Tracing.TraceEntity;
 
 namespace Lanlavik.PV.Core.Analysis.Leaf {
   /// <summary>

@@ -237,7 +237,7 @@ namespace Lanlavik.PV.Core.Analysis.Leaf
 
         private void CurrentItemsProperty_DeleteRequestMessage(object sender, DeleteRequestMessageEventArgs<LeafAnalysisView> e)
         {
-            e.Message = new LeafAnalysisDeleteManager(this).GetDeleteRequestMessage(selfDelete: false);
+            e.Message = new LeafAnalysisDeleteManager(this).GetDeleteRequestMessage(false);
         }
 
         #endregion

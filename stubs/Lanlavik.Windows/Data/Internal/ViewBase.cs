@@ -172,6 +172,8 @@ namespace Lanlavik.Windows.Data.Internal
         {
             if (IsEditing || _entity == null)
                 return;
+            foreach (IEntityInstanceProperty instance in InstanceProperties)
+                instance.PreviewEdit(this);
             _updatingEntity = (TEntity)MemberwiseCloneMethod.Invoke(_entity, null);
             IsModifying = true;
             IsCancelingEdit = false;

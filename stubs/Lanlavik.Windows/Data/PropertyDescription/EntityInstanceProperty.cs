@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityInstanceProperty<TEntity, TView>:
 // the view class as a whole. Its events run for every view of the class: SetDefaultValues on a new entity, Initialized
 // when a view gets its entity, Validating when an edit ends (violations in e.BusinessResult keep the edit open),
-// Validated after it.
+// Validated after it, PreviewEdit when an edit begins.
 using System;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
@@ -26,6 +26,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>Raised when a view of the class was deleted from its list (by the user or the code, as the list
         /// deletes: <see cref="EntityListProperty{TEntity, TView, TItemEntity, TItemView}.Delete"/>).</summary>
         public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> Delete;
+
+        /// <summary>Raised when an edit of a view of the class begins, before its entity is copied for the edit (a
+        /// handler may load what the edit needs).</summary>
+        public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> PreviewEdit;
 
         /// <summary>Announces every property of the view again.</summary>
         public void RaisePropertiesChanged(TView view)
@@ -54,6 +58,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         void IEntityInstanceProperty.Delete(object view)
         {
             Delete?.Invoke(view, new EntityInstancePropertyBaseEventArgs<TEntity, TView>((TView)view));
+        }
+
+        void IEntityInstanceProperty.PreviewEdit(object view)
+        {
+            PreviewEdit?.Invoke(view, new EntityInstancePropertyBaseEventArgs<TEntity, TView>((TView)view));
         }
 
         void IEntityInstanceProperty.Validate(object view, BusinessResult businessResult)
