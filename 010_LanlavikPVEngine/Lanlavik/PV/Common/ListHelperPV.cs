@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Common
     public static class ListHelperPV
     {
         /// <summary>Cuts the list into consecutive pieces of at most <paramref name="size"/> items, in order.</summary>
-        public static IEnumerable<List<T>> CutList<T>(List<T> list, int size)
+        public static IEnumerable<List<T>> CutList<T>(this List<T> list, int size)
         {
             for (int i = 0; i < list.Count; i += size)
                 yield return list.GetRange(i, System.Math.Min(size, list.Count - i));

@@ -8,9 +8,9 @@ namespace Lanlavik.PV.Common.Mileos
     {
         public Guid HarvestYearId { get; set; }
 
-        public List<Guid> PlotIds { get; set; }
+        public HashSet<Guid> PlotIds { get; set; }
 
-        public List<Guid> FarmIds { get; set; }
+        public HashSet<Guid> FarmIds { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }
     }
