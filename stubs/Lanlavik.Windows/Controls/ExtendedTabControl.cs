@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedTabControl (assembly IW.Windows): the framework's tab control.
-// Before the selected tab changes it raises SelectionChanging (the tab being left in CurrentTabItem); a handler setting
-// Cancel keeps that tab selected.
+// Before it leaves a tab it raises SelectionChanging; a handler that cancels keeps the tab shown.
 using System;
 using System.Windows.Controls;
 
@@ -8,27 +7,27 @@ namespace Lanlavik.Windows.Controls
 {
     public class ExtendedTabControl : TabControl
     {
-        private bool _restoring;
+        private bool _isRestoringSelection;
 
-        /// <summary>Raised before the selected tab changes; Cancel keeps the tab being left.</summary>
+        /// <summary>Raised before the control leaves the tab shown for another.</summary>
         public event EventHandler<SelectionChangingEventArgs> SelectionChanging;
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
-            if (!_restoring && e.RemovedItems.Count > 0 && SelectionChanging != null)
+            if (!_isRestoringSelection && SelectionChanging != null && e.RemovedItems.Count > 0)
             {
-                var changing = new SelectionChangingEventArgs(e.RemovedItems[0] as TabItem);
+                var changing = new SelectionChangingEventArgs(e.RemovedItems[0], e.AddedItems.Count > 0 ? e.AddedItems[0] : null);
                 SelectionChanging(this, changing);
                 if (changing.Cancel)
                 {
-                    _restoring = true;
+                    _isRestoringSelection = true;
                     try
                     {
-                        SelectedItem = e.RemovedItems[0];
+                        SelectedItem = changing.CurrentTabItem;
                     }
                     finally
                     {
-                        _restoring = false;
+                        _isRestoringSelection = false;
                     }
                     e.Handled = true;
                     return;
@@ -36,17 +35,5 @@ namespace Lanlavik.Windows.Controls
             }
             base.OnSelectionChanged(e);
         }
-    }
-
-    /// <summary>The selected tab of an ExtendedTabControl is about to change.</summary>
-    public class SelectionChangingEventArgs : System.ComponentModel.CancelEventArgs
-    {
-        public SelectionChangingEventArgs(TabItem currentTabItem)
-        {
-            CurrentTabItem = currentTabItem;
-        }
-
-        /// <summary>The tab being left.</summary>
-        public TabItem CurrentTabItem { get; }
     }
 }
