@@ -7,7 +7,6 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Host;
 
-using BaseLookups = Lanlavik.Progiciel.Windows.Lookups;
 
 namespace Lanlavik.PV.Core.Right.APISecret
 {

@@ -368,19 +368,19 @@ namespace Lanlavik.PV.Core.Third.Farm.InputFarm
 
             // Suivant le pays, la longueur maximum de saisie est diff?rente pour l'identifiant PAC
 
-            switch (EnumHelperPV.EnumValueOf<Progiciel.Data.PostalAddress.TargetCountries>(FunctionManagerClientHelper.GetSolutionCountryCode()))
+            switch (EnumHelperPV.EnumValueOf<TargetCountries>(FunctionManagerClientHelper.GetSolutionCountryCode()))
 
             {
 
-                case Progiciel.Data.PostalAddress.TargetCountries.FR:
+                case TargetCountries.FR:
 
-                case Progiciel.Data.PostalAddress.TargetCountries.EG:
+                case TargetCountries.EG:
 
                     PACIdentificationProperty.MaxLength = 20;
 
                     break;
 
-                case Progiciel.Data.PostalAddress.TargetCountries.TZ:
+                case TargetCountries.TZ:
 
                     PACIdentificationProperty.MaxLength = 11;
 
