@@ -13,6 +13,7 @@ using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
+using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Data.PropertyDescription;
 
 namespace Lanlavik.PV.Core.Action

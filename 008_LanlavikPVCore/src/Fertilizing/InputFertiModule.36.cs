@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 switch (CurrentTheme.Theme)
                 {
                     case Theme.ObjectKind:
-                        UpdateObjectKindLegend(true, LegendTotalisationTypes.Surface, surfaceReference: sauSurface);
+                        UpdateObjectKindLegend(true, LegendTotalisationTypes.Surface, sauSurface: sauSurface);
                         break;
                     case Common.Map.Theme.Group:
                         // The crop legend stays read-only only when function "91" is read-only and
