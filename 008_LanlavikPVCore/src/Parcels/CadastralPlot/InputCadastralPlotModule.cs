@@ -1412,7 +1412,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             }
 
             RefreshData(null, sheetsToRecalculate, true, false, false);
-            SetSelection<Guid>(new HashSet<Guid>(selectedIds), currentItemIdSave, item => item.Id);
+            SetSelection(new HashSet<Guid>(selectedIds), currentItemIdSave, item => item.Id);
         }
 
         #endregion

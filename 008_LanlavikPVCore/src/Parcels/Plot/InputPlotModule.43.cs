@@ -164,7 +164,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 CompleteMergePlot(mergedPlot, selectedItemsBeforeMerge, plotGeometryResultId, surfaceComputed);
 
-                MergePlotViews(mergedPlot, selectedItemsBeforeMerge);
+                UpdatePlotView(mergedPlot, selectedItemsBeforeMerge);
 
                 if (mergedPlot.PlotCrop?.PVPlotKind == Common.Parcels.Plot.PVPlotKinds.Sowed)
                     CurrentPlots.MoveCurrentTo(mergedPlot);

@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             mergePlot.PlotCrop.CropDestinationId = plotViews.Select(item => item.PlotCrop.CropDestinationId).AllSameValueOrDefault();
             // Checked after the destination is merged, against the entity being updated. A
             // destination that is no longer valid for the merged crop is cleared.
-            if (!IsValidCropDestination(mergePlot.Entity.UpdatingEntity))
+            if (!IsValidCropDestination(mergePlot.UpdatingEntity))
             {
                 mergePlot.PlotCrop.CropDestinationId = null;
             }
