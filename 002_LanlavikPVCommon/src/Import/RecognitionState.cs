@@ -62,6 +62,11 @@ namespace Lanlavik.PV.Common.Import
         VALID = 56,
         Validated = 57,
         WAITING = 58,
-        AutomaticallyBuild = 59
+        AutomaticallyBuild = 59,
+        New = 60,
+        Existing = 61,
+        Substituted = 62,
+        OnlyName = 63,
+        NotAssociated = 64
     }
 }

@@ -35,7 +35,6 @@ using Lanlavik.Windows.Rights;
 
 namespace Lanlavik.PV.Core.Import
 {
-    using BellatroCompta = global::Lanlavik.PV.Common.Optional.BellatroCompta;
     using LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel;
     partial class WizardImportModule
     {

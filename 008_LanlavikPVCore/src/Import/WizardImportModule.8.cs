@@ -177,27 +177,27 @@ namespace Lanlavik.PV.Core.Import
             {
                 case "StepAssoJuridicalStatus":
                     //save association juridical status
-                    ServiceProviderHelper<IImportService>.Instance.SaveJuridicalStatusAssociations(CurrentEntity.IEAssociations.RecoJuridicalStatus, CurrentEntity.Id, ref businessResult);
+                    ServiceProviderHelper<IImportService>.Instance.SaveJuridicalStatusAssociations(CurrentEntity.IEAssociations.RecoJuridicalStatus, CurrentEntity.Id, out businessResult);
                     break;
                 case "StepAssoFarmLaborKind":
                     //Save association farm labor kind
                     if (CurrentEntity.IEAssociations.RecoFarmLaborKind != null)
                     {
-                        ServiceProviderHelper<IImportService>.Instance.SaveFarmLaborKindsAssociations(CurrentEntity.IEAssociations.RecoFarmLaborKind, CurrentEntity.Id, ref businessResult);
+                        ServiceProviderHelper<IImportService>.Instance.SaveFarmLaborKindsAssociations(CurrentEntity.IEAssociations.RecoFarmLaborKind, CurrentEntity.Id, out businessResult);
                     }
                     break;
                 case "StepAssoDestructionMode":
                     //Save association destruction mode
                     if (CurrentEntity.IEAssociations.RecoDestructionModes != null)
                     {
-                        ServiceProviderHelper<IImportService>.Instance.SaveDestructionModesAssociations(CurrentEntity.IEAssociations.RecoDestructionModes, CurrentEntity.Id, ref businessResult);
+                        ServiceProviderHelper<IImportService>.Instance.SaveDestructionModesAssociations(CurrentEntity.IEAssociations.RecoDestructionModes, CurrentEntity.Id, out businessResult);
                     }
                     break;
                 case "StepAssoUnit":
                     //Save association unit
                     if (CurrentEntity.IEAssociations.RecoUnits != null)
                     {
-                        ServiceProviderHelper<IImportService>.Instance.SaveUnitsAssociations(CurrentEntity.IEAssociations.RecoUnits, CurrentEntity.Id, ref businessResult);
+                        ServiceProviderHelper<IImportService>.Instance.SaveUnitsAssociations(CurrentEntity.IEAssociations.RecoUnits, CurrentEntity.Id, out businessResult);
                     }
                     break;
                 case "StepAssoCrop":
@@ -211,14 +211,14 @@ namespace Lanlavik.PV.Core.Import
                         List<List<ImportVariable>> listOfConceptVariables = importConceptWithVariables?.ConceptAndKeyVariables
                             .Where(item => item.Key == Concept.Crop).ToList().Select(item => item.Value).ToList();
                         string cropVariableCode = listOfConceptVariables?.FirstOrDefault()?.Select(item => item.VariablePVCode).FirstOrDefault();
-                        ServiceProviderHelper<IImportService>.Instance.SaveCropsAssociations(CurrentEntity.IEAssociations.RecoCrops, CurrentEntity.Id, ref businessResult, cropVariableCode);
+                        ServiceProviderHelper<IImportService>.Instance.SaveCropsAssociations(CurrentEntity.IEAssociations.RecoCrops, CurrentEntity.Id, out businessResult, cropVariableCode);
                     }
                     break;
                 case "StepAssoResidue":
                     //Save association residue
                     if (CurrentEntity.IEAssociations.RecoResidues != null)
                     {
-                        ServiceProviderHelper<IImportService>.Instance.SaveResiduesAssociations(CurrentEntity.IEAssociations.RecoResidues, CurrentEntity.Id, ref businessResult);
+                        ServiceProviderHelper<IImportService>.Instance.SaveResiduesAssociations(CurrentEntity.IEAssociations.RecoResidues, CurrentEntity.Id, out businessResult);
                     }
                     break;
                 case "StepAssoPlot":
@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Core.Import
                     if (CurrentEntity.IEAssociations.RecoLaboratories != null)
                     {
                         // Some services return a new result, while others fill the local one
-                        // through ref. Either way, the final check sees the result of the current
+                        // through out. Either way, the final check sees the result of the current
                         // step.
                         businessResult = ServiceProviderHelper<IImportService>.Instance.SaveLaboratoriesAssociations(CurrentEntity.IEAssociations.RecoLaboratories, CurrentEntity.Id);
                     }
@@ -255,7 +255,7 @@ namespace Lanlavik.PV.Core.Import
                     //Save association farming kind
                     if (CurrentEntity.IEAssociations.RecoFarmingKinds != null)
                     {
-                        ServiceProviderHelper<IImportService>.Instance.SaveFarmingKindsAssociations(CurrentEntity.IEAssociations.RecoFarmingKinds, CurrentEntity.Id, ref businessResult);
+                        ServiceProviderHelper<IImportService>.Instance.SaveFarmingKindsAssociations(CurrentEntity.IEAssociations.RecoFarmingKinds, CurrentEntity.Id, out businessResult);
                     }
                     break;
                 case "StepAssoSupply":

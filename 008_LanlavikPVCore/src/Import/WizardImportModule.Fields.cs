@@ -7,6 +7,9 @@ using Lanlavik.PV.Common.Map.Config.Sheet;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Wizard;
+using Lanlavik.Rights;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Input;
 
 namespace Lanlavik.PV.Core.Import
@@ -84,6 +87,100 @@ namespace Lanlavik.PV.Core.Import
 		/// The concept imported
 		/// </summary>
 		public Concept ConceptId { get; set; }
+
+		#endregion
+
+		#region Rights of the options
+
+		/// <summary>
+		/// The right on the geographic coordinate system options: write when the converter's coordinate system is a geographic one, none otherwise (set on its change)
+		/// </summary>
+		public RightType SrsGeoOverrideRightType
+		{
+			get { return base.GetValue(SrsGeoOverrideRightTypeProperty); }
+			private set { base.SetValue(SrsGeoOverrideRightTypeProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="SrsGeoOverrideRightType"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType> SrsGeoOverrideRightTypeProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType>("SrsGeoOverrideRightType");
+
+		/// <summary>
+		/// The right on the name column option (the column of the data file the plot and secondary object names are read from)
+		/// </summary>
+		public RightType DBFColumnOverrideRightType
+		{
+			get { return base.GetValue(DBFColumnOverrideRightTypeProperty); }
+			private set { base.SetValue(DBFColumnOverrideRightTypeProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="DBFColumnOverrideRightType"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType> DBFColumnOverrideRightTypeProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType>("DBFColumnOverrideRightType");
+
+		/// <summary>
+		/// The right on the object business kind option (the kind given to the objects imported)
+		/// </summary>
+		public RightType ObjectBusinessKindOverrideRightType
+		{
+			get { return base.GetValue(ObjectBusinessKindOverrideRightTypeProperty); }
+			private set { base.SetValue(ObjectBusinessKindOverrideRightTypeProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="ObjectBusinessKindOverrideRightType"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType> ObjectBusinessKindOverrideRightTypeProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType>("ObjectBusinessKindOverrideRightType");
+
+		/// <summary>
+		/// The right on the layer option (the layer of the drawing file read)
+		/// </summary>
+		public RightType LayersOverrideRightType
+		{
+			get { return base.GetValue(LayersOverrideRightTypeProperty); }
+			private set { base.SetValue(LayersOverrideRightTypeProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="LayersOverrideRightType"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType> LayersOverrideRightTypeProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType>("LayersOverrideRightType");
+
+		/// <summary>
+		/// The right on the intra-plot options (the kind of intra-plot data read and its columns)
+		/// </summary>
+		public RightType IntraPlotOptionsRightType
+		{
+			get { return base.GetValue(IntraPlotOptionsRightTypeProperty); }
+			private set { base.SetValue(IntraPlotOptionsRightTypeProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="IntraPlotOptionsRightType"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType> IntraPlotOptionsRightTypeProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType>("IntraPlotOptionsRightType");
+
+		/// <summary>
+		/// The right on the accounting options (the financial period and the accounts read)
+		/// </summary>
+		public RightType BellatroComptaOptionsRightType
+		{
+			get { return base.GetValue(BellatroComptaOptionsRightTypeProperty); }
+			private set { base.SetValue(BellatroComptaOptionsRightTypeProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="BellatroComptaOptionsRightType"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType> BellatroComptaOptionsRightTypeProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, RightType>("BellatroComptaOptionsRightType");
 
 		#endregion
 	}

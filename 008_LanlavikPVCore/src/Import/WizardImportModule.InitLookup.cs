@@ -17,6 +17,7 @@ using Lanlavik.PV.Core.Map;
 using Lanlavik.PV.Core.Map.Config.SRS;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Core.Third.Farm;
+using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.SRS;
 using Lanlavik.PV.Core.Map.Config;
 using Lanlavik.Rights;

@@ -89,6 +89,9 @@ namespace Lanlavik.IC.Common
             return Left <= other.Right && other.Left <= Right && Bottom <= other.Top && other.Bottom <= Top;
         }
 
+        /// <summary>The smallest rectangle holding this one and the other.</summary>
+        public Rectangle2d Union(Rectangle2d other) => Union(new[] { this, other });
+
         /// <summary>The smallest rectangle holding all the rectangles (an empty rectangle when there are none).</summary>
         public static Rectangle2d Union(System.Collections.Generic.IEnumerable<Rectangle2d> rectangles)
         {

@@ -15,8 +15,8 @@ namespace Lanlavik.PV.Common.Import
         /// <summary>The lines neither imported nor exported.</summary>
         public int NotIECount { get; set; }
 
-        /// <summary>The lines imported in part.</summary>
-        public int PartialIECount { get; set; }
+        /// <summary>The numbers of the lines imported in part (null or empty: none).</summary>
+        public List<int> PartialIECount { get; set; }
 
         /// <summary>The existing entities updated in part.</summary>
         public int PartialUpdatedCount { get; set; }
