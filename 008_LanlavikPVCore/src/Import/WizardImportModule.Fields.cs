@@ -88,6 +88,21 @@ namespace Lanlavik.PV.Core.Import
 		/// </summary>
 		public Concept ConceptId { get; set; }
 
+		/// <summary>
+		/// The title of the wizard's form (set when the wizard starts and when it comes back to the file choice)
+		/// </summary>
+		public string WizardFormTitle
+		{
+			get { return base.GetValue(WizardFormTitleProperty); }
+			set { base.SetValue(WizardFormTitleProperty, value); }
+		}
+
+		/// <summary>
+		/// The property of <see cref="WizardFormTitle"/>
+		/// </summary>
+		public static readonly ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, string> WizardFormTitleProperty =
+			new ViewBase<ItemOfEntity<ImportParameters>>.ViewValueProperty<WizardImportModule, string>("WizardFormTitle");
+
 		#endregion
 
 		#region Rights of the options
