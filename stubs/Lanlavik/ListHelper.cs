@@ -6,13 +6,6 @@ namespace Lanlavik
 {
     public static class ListHelper
     {
-        /// <summary>True when both lists hold the same items, whatever their order (null lists count as empty).</summary>
-        public static bool Compare<T>(List<T> first, List<T> second)
-        {
-            var firstSet = new HashSet<T>(first ?? new List<T>());
-            return firstSet.SetEquals(second ?? new List<T>());
-        }
-
         /// <summary>True when both sequences (lists of views...) hold the same items, whatever their order (null ones count as
         /// empty).</summary>
         public static bool Compare<T>(IEnumerable<T> first, IEnumerable<T> second)

@@ -215,13 +215,8 @@ namespace Lanlavik.Windows.Data.Internal
             return result;
         }
 
-        /// <summary>Checks the entity under edit, keeping the violations for display; true when it holds no error.</summary>
-        public bool Validate(CultureInfo cultureInfo) => ValidateInternal(cultureInfo);
-
-        /// <summary>Checks the entity under edit in the culture of the screen (as <see cref="Validate(CultureInfo)"/>).</summary>
-        public bool Validate() => Validate(CultureInfo.CurrentCulture);
-
-        /// <summary>The check of Validate: the entity's validations (of its instance properties).</summary>
+        /// <summary>The check of the base class's Validate: the entity's validations (of its instance
+        /// properties).</summary>
         protected override bool ValidateInternal(CultureInfo cultureInfo) => ValidateEntity().IsSuccess;
 
         private BusinessResult ValidateEntity()
