@@ -4,7 +4,6 @@
 // transformation, or its tie point and pixel scale), else pixels as map units (as GDAL does).
 using System;
 using System.IO;
-using System.Linq;
 using BitMiracle.LibTiff.Classic;
 using Lanlavik.IC.Common;
 
@@ -48,13 +47,7 @@ namespace Lanlavik.IC.Core.Rasters
                 Transform = transform ?? ReadGeoTiff(tiff) ?? new GdalGeoTransform(0, 1, 0, 0, 0, 1);
             }
             Point2d[] corners = { Transform.ToMap(0, 0), Transform.ToMap(Width, 0), Transform.ToMap(Width, Height), Transform.ToMap(0, Height) };
-            Extent = new Rectangle2d
-            {
-                Left = corners.Min(item => item.X),
-                Right = corners.Max(item => item.X),
-                Bottom = corners.Min(item => item.Y),
-                Top = corners.Max(item => item.Y)
-            };
+            Extent = Rectangle2d.GetBounding(corners);
             return true;
         }
 

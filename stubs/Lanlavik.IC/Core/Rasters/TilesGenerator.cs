@@ -234,13 +234,7 @@ namespace Lanlavik.IC.Core.Rasters
                 _det = _ux * _vy - _uy * _vx;
                 PixelSize = Math.Sqrt(Math.Abs(_det));
                 Point2d[] corners = { topLeft, topRight, bottomLeft, bottomRight };
-                Extent = new Rectangle2d
-                {
-                    Left = corners.Min(item => item.X),
-                    Right = corners.Max(item => item.X),
-                    Bottom = corners.Min(item => item.Y),
-                    Top = corners.Max(item => item.Y)
-                };
+                Extent = Rectangle2d.GetBounding(corners);
             }
 
             public GdalSource Image { get; }
