@@ -9,14 +9,16 @@ namespace Lanlavik.PV.Common
     /// <summary>Enum helpers of the product: attributes of a member and members from a text or a number.</summary>
     public static class EnumHelperPV
     {
-        /// <summary>The attribute of the given type set on the enum member, or null.</summary>
+        /// <summary>The attribute of the given type set on the enum member, or null; where several names give the member's
+        /// value, the first of them that carries the attribute.</summary>
         public static TAttribute GetAttribute<TAttribute>(Enum value) where TAttribute : Attribute
         {
             if (value == null)
                 return null;
 
-            FieldInfo field = value.GetType().GetField(value.ToString());
-            return field?.GetCustomAttribute<TAttribute>();
+            return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+                .Where(field => value.Equals(field.GetValue(null)))
+                .Select(field => field.GetCustomAttribute<TAttribute>()).FirstOrDefault(attribute => attribute != null);
         }
 
         /// <summary>Whether the enum member is subject to a function's right (<see cref="EnumRightAttribute"/>).</summary>

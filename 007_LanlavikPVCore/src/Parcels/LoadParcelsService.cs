@@ -2236,7 +2236,7 @@ WHERE PV.Plot.DomainId = @DomainId
                                 Name = reader.GetStringValue("Name"),
                                 ShortName = reader.GetStringValue("ShortName"),
                                 PACSpecificationCategory = (PACSpecificationCategory)reader.GetValue<int>("PACSpecificationCategoryId"),
-                                PACSpecificationKindId = SqlQueryService.GetNullableIntFromDataReader(reader, "PACSpecificationKindId"),
+                                PACSpecificationKindId = SqlQueryService.GetNullableGuidFromDataReader(reader, "PACSpecificationKindId"),
                                 StartingYear = SqlQueryService.GetNullableIntFromDataReader(reader, "StartingYear"),
                                 EndingYear = SqlQueryService.GetNullableIntFromDataReader(reader, "EndingYear"),
                             });

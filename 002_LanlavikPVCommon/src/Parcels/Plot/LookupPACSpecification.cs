@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public PACSpecificationCategory PACSpecificationCategory { get; set; }
 
         /// <summary>The kind of the PAC crops the specification goes with (PV.PACSpecification.PACSpecificationKindId).</summary>
-        public int? PACSpecificationKindId { get; set; }
+        public Guid? PACSpecificationKindId { get; set; }
 
         /// <summary>The first harvest year the specification is valid.</summary>
         public int? StartingYear { get; set; }

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public PACSpecificationCategory PACSpecificationCategory { get; set; }
 
         /// <summary>The kind of the PAC crop the specifications are offered for.</summary>
-        public int? PACSpecificationKindId { get; set; }
+        public Guid? PACSpecificationKindId { get; set; }
 
         /// <summary>The harvest year the specifications must be valid in (null: only those still valid).</summary>
         public int? HarvestYear { get; set; }

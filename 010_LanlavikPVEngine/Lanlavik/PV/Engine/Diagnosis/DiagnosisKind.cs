@@ -199,6 +199,44 @@ namespace Lanlavik.PV.Engine.Diagnosis
         NoDataPlotCropSeasonGeometryForCropSeasonDiagnosed = PlotsGeometry,
         NoDataIsletCropSeasonForCropSeasonDiagnosed = IsletData,
         NoDataIsletCropSeasonGeometryForCropSeasonDiagnosed = IsletsGeometry,
-        NoDataFarmStarForCropSeasonDiagnosed = OADFarmstar
+        NoDataFarmStarForCropSeasonDiagnosed = OADFarmstar,
+        // The kinds the client alone names (no service runs them). All 64 bits are given above, so they take the bits 54
+        // to 63 again, shared between screens whose values never meet: the ferti screen's names above; the action's
+        // fertilizing checks the diagnosis manager turns on (by XOR, so one bit each) and the folder stock check; the
+        // plot screen's fertilizing settings kinds (combined, so one bit each; the fertirrigation under its two spellings),
+        // its fertilizing diagnosis results (tested together: one bit), its OAD ferti diagnosis with or without warning,
+        // the workable land and the plot rotation. The plot screen's kinds it only compares carry bit 63 and a number
+        // in bits 54 to 57, which none of the plot screen's tests reads.
+        StadeMax = 1L << 54,
+        MaxApplicationNumber = 1L << 55,
+        NormalizedTotalNitrogen = 1L << 56,
+        SigleApp = 1L << 57,
+        FertiBiscuitCheck = 1L << 58,
+        MinimalDoseFerti = 1L << 59,
+        ServiceCultureAvailibility = 1L << 60,
+        StockPotassium = 1L << 61,
+        AmendingCaCourbe = 1L << 54,
+        AutoCv = 1L << 55,
+        FertQuest = 1L << 56,
+        FertDiagPot = 1L << 57,
+        Fertirrigation = 1L << 58,
+        FertiIrrigation = Fertirrigation,
+        FertiByAction = 1L << 59,
+        FertiParcelCrop = FertiByAction,
+        FertiParcelIntervention = FertiByAction,
+        FertiFertilization = FertiByAction,
+        OADFertiDiagnosis = 1L << 60,
+        OADFertiDiagnosisWithWarning = OADFertiDiagnosis,
+        WorkableLand = 1L << 61,
+        PlotRotationH00132 = 1L << 62,
+        Visibility = unchecked((long)0x8040000000000000),
+        RainProof_Possibility = unchecked((long)0x8080000000000000),
+        NExportedByPredecessorCrop = unchecked((long)0x80C0000000000000),
+        NExportedByPredecessorLegume = unchecked((long)0x8100000000000000),
+        NMinInSoilLate = unchecked((long)0x8140000000000000),
+        PrecedingCropActionTooLate = unchecked((long)0x8180000000000000),
+        PrecedingMasterActionNotDefinedCatchCrop = unchecked((long)0x81C0000000000000),
+        PrecedingMasterActionNotDefinedLastCrop = unchecked((long)0x8200000000000000),
+        YieldPlanned_Computed = unchecked((long)0x8240000000000000)
     }
 }
