@@ -56,4 +56,27 @@ public class ImportRecognitionTests
         Assert.Equal(BusinessErrorKindsPV.SQL.FKViolation, Assert.Single(withoutEntity.Violations).ErrorKind);
         Assert.True(other.IsSuccess);
     }
+
+    [Fact]
+    public void Plots_given_a_map_object_column_are_recognised_as_the_business_object_of_the_map_object_of_their_label()
+    {
+        Guid plotId = Guid.NewGuid();
+        var found = new PlotRecognition { AssociationLabel = "North field" };
+        var missing = new PlotRecognition { AssociationLabel = "South field" };
+        var mapObjects = new List<MapObjectRecognition>
+        {
+            new MapObjectRecognition { AssociationLabel = "north FIELD", BusinessId = plotId },
+            new MapObjectRecognition { AssociationLabel = "South field" },
+        };
+
+        var plots = new RecognitionService().RecognizePlots(new List<PlotRecognition> { found, missing }, mapObjects,
+            new List<string> { "VAR_MAPOBJECT" }, Guid.Empty, false, false, null, out BusinessResult br);
+
+        Assert.True(br.IsSuccess);
+        Assert.Equal(2, plots.Count);
+        Assert.Equal(plotId, found.PlotId);
+        Assert.Equal(RecognitionState.Validated, found.State);
+        Assert.Null(missing.PlotId);
+        Assert.Equal(RecognitionState.PartialValidated, missing.State);
+    }
 }

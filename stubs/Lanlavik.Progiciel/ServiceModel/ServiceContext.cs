@@ -16,6 +16,9 @@ namespace Lanlavik.Progiciel.ServiceModel
 
         public string ClientId { get; set; }
 
+        /// <summary>The password the user signed in with (the host sets it with the user).</summary>
+        public string Password { get; set; }
+
         public int DomainId { get; set; }
 
         public CultureInfo Language { get; set; } = CultureInfo.InvariantCulture;

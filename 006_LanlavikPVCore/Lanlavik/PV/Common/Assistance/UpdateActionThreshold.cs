@@ -12,19 +12,19 @@ namespace Lanlavik.PV.Common.Assistance
 
         public int? NewDomainProdFactCount { get; set; }
 
-        public long? NewDomainTotalSize { get; set; }
+        public int? NewDomainTotalSize { get; set; }
 
         public int? LanlavikPlotCount { get; set; }
 
         public int? LanlavikProdFactCount { get; set; }
 
-        public long? LanlavikTotalSize { get; set; }
+        public int? LanlavikTotalSize { get; set; }
 
         /// <summary>The current domain's thresholds as stored (null when the domain has none).</summary>
         public int? CurrentDomainPlotCount { get; set; }
 
         public int? CurrentDomainProdFactCount { get; set; }
 
-        public long? CurrentDomainTotalSize { get; set; }
+        public int? CurrentDomainTotalSize { get; set; }
     }
 }
