@@ -1,8 +1,10 @@
 // Stand-in for Lanlavik.Data.CloneableManager: deep copies of objects and lists (through a JSON round trip of their public properties).
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Serialization.Metadata;
 
 namespace Lanlavik.Data
 {
@@ -16,6 +18,31 @@ namespace Lanlavik.Data
                 return default(T);
             }
             return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(source));
+        }
+
+        /// <summary>
+        /// Returns a copy of the object sharing no reference with it, in which the properties the filter refuses (false) are
+        /// left at their default (not copied), at any depth.
+        /// </summary>
+        public static T DeepCopy<T>(T source, Func<CloneableProperty, bool> propertyFilter)
+        {
+            if (source == null)
+            {
+                return default(T);
+            }
+            var resolver = new DefaultJsonTypeInfoResolver();
+            resolver.Modifiers.Add(typeInfo =>
+            {
+                foreach (JsonPropertyInfo property in typeInfo.Properties)
+                {
+                    if (!propertyFilter(new CloneableProperty(typeInfo.Type, property.Name)))
+                    {
+                        property.ShouldSerialize = (holder, value) => false;
+                    }
+                }
+            });
+            var options = new JsonSerializerOptions { TypeInfoResolver = resolver };
+            return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(source, options), options);
         }
 
         /// <summary>

@@ -1,11 +1,76 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.DialogBox: message boxes of the client. A text that is a
-// resource key is shown through ApplicationResources (format arguments applied); shown with the WPF MessageBox.
+// resource key is shown through ApplicationResources (format arguments applied); shown with the WPF MessageBox, or, with
+// buttons described by the screen, in a small window of those buttons.
+using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls;
+using Lanlavik.Windows.Host;
 
 namespace Lanlavik.Windows
 {
     public static class DialogBox
     {
+        /// <summary>The message boxes as a service (handed to the checks that show them).</summary>
+        public static IDialogBoxService DialogBoxService { get; } = new MessageBoxService();
+
+        /// <summary>
+        /// Shows the message (a resource key or a text) with the buttons described, in their order, and gives the result of
+        /// the button clicked (Yes, No, OK/AcceptButton, AlternateButton, Cancel, Close); the default result when the box
+        /// is closed without a button or by one that gives no result of its own.
+        /// </summary>
+        public static DialogResult ShowMessage(string message, IList<DialogButtonDescription> buttons, DialogResult defaultResult = DialogResult.None)
+        {
+            var result = defaultResult;
+            var window = new Window { Title = string.Empty, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner, ResizeMode = ResizeMode.NoResize };
+            var buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            foreach (DialogButtonDescription description in buttons)
+            {
+                var content = new StackPanel { Orientation = Orientation.Horizontal };
+                if (description.Icon != null)
+                    content.Children.Add(new Image { Source = description.Icon, Width = 16, Height = 16, Margin = new Thickness(0, 0, 4, 0) });
+                content.Children.Add(new ContentPresenter { Content = description.Content });
+                var button = new Button { Content = content, Margin = new Thickness(4), MinWidth = 80, IsDefault = description.IsDefault, IsCancel = description.IsCancel };
+                DialogResult clicked = ResultOf(description.Button, defaultResult);
+                button.Click += (sender, e) =>
+                {
+                    result = clicked;
+                    window.Close();
+                };
+                buttonPanel.Children.Add(button);
+            }
+            var layout = new DockPanel();
+            DockPanel.SetDock(buttonPanel, Dock.Bottom);
+            layout.Children.Add(buttonPanel);
+            layout.Children.Add(new TextBlock { Text = ApplicationResources.Instance.GetString(message), Margin = new Thickness(8), TextWrapping = TextWrapping.Wrap, MaxWidth = 600 });
+            window.Content = layout;
+            if (Application.Current?.MainWindow != null && Application.Current.MainWindow.IsVisible)
+                window.Owner = Application.Current.MainWindow;
+            window.ShowDialog();
+            return result;
+        }
+
+        private static DialogResult ResultOf(DialogHostFlags button, DialogResult defaultResult)
+        {
+            switch (button)
+            {
+                case DialogHostFlags.OK: return DialogResult.OK;
+                case DialogHostFlags.Yes: return DialogResult.Yes;
+                case DialogHostFlags.No: return DialogResult.No;
+                case DialogHostFlags.Cancel: return DialogResult.Cancel;
+                case DialogHostFlags.Close: return DialogResult.Close;
+                case DialogHostFlags.AlternateButton: return DialogResult.AlternateButton;
+                default: return defaultResult;
+            }
+        }
+
+        /// <summary>The service of the message boxes: each hands on to DialogBox.</summary>
+        private sealed class MessageBoxService : IDialogBoxService
+        {
+            public MessageBoxResult Warning(string message) => DialogBox.Warning(message);
+
+            public MessageBoxResult Error(string message) => DialogBox.Error(message);
+        }
+
         public static MessageBoxResult ShowInformation(string message)
         {
             return ShowInformation(message, null);

@@ -23,6 +23,10 @@ namespace Lanlavik.Windows
         Custom = 11,
         /// <summary>The add harvest year dialog's name of its validation (OK).</summary>,
         Save = 12,
-        Next = 13
+        Next = 13,
+        /// <summary>The host's accept button (DialogHostFlags.AcceptButton, its OK button).</summary>
+        AcceptButton = OK,
+        /// <summary>The host's alternate button (DialogHostFlags.AlternateButton), a second choice beside the accept one.</summary>
+        AlternateButton = 14
     }
 }

@@ -35,5 +35,23 @@ namespace Lanlavik.PV.Common.Right
 
         /// <summary>The intra-plot data sources (the intra-plot right).</summary>
         public const string INTRA_PLOT_DATA_SOURCE = "228";
+
+        // The plot screen's generation of the plots of a year and the functions of the foreign islets' section (the
+        // location of the plot, the land lease detail, the farm premium refund, agroforestry): ids chosen past those used.
+
+        /// <summary>The generation of the plots of a year from another's.</summary>
+        public const string GENERATE_PLOTS = "340";
+
+        /// <summary>The location of a plot (of a foreign islet).</summary>
+        public const string PLOT_LOCATION = "341";
+
+        /// <summary>The detail of the land lease of a plot.</summary>
+        public const string LAND_LEASE_DETAIL = "342";
+
+        /// <summary>The refund of the farm premium of a plot.</summary>
+        public const string REFUND_FARM_PREMIUM = "343";
+
+        /// <summary>The agroforestry of a plot.</summary>
+        public const string AGROFORESTRY = "344";
     }
 }

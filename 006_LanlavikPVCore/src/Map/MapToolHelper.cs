@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Core.Map
         /// <summary>Converts a <see cref="GeoObject"/> into a <see cref="PVMapObject"/>.</summary>
         /// <param name="geoObject">The <see cref="GeoObject"/> to convert.</param>
         /// <returns>A new instance of <see cref="PVMapObject"/>.</returns>
-        public static PVMapObject GeoObjectToPVMapObject(GeoObject geoObject)
+        public static PVMapObject GeoObjectToPVMapObject(this GeoObject geoObject)
         {
             GeometryBase geometry = geoObject.Geometry;
             Rectangle2d boundingBox;

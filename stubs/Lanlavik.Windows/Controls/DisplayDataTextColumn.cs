@@ -1,4 +1,5 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Controls.DisplayDataTextColumn (assembly IW.Windows): a text column of a DisplayDataItemsControl.
+// Stand-in for the maker's framework class Lanlavik.Windows.Controls.DisplayDataTextColumn (assembly IW.Windows): a text column of a DisplayDataItemsControl
+// (a required one shows its header in bold).
 using System.Windows.Controls;
 
 namespace Lanlavik.Windows.Controls
@@ -7,5 +8,25 @@ namespace Lanlavik.Windows.Controls
     {
         /// <summary>The name the column is known by (its saved layout's key); empty until given one.</summary>
         public string Name { get; set; } = string.Empty;
+
+        /// <summary>Whether a value is required in the column's cells (its header shows it).</summary>
+        public bool IsRequired
+        {
+            get { return _isRequired; }
+            set
+            {
+                _isRequired = value;
+                HeaderStyle = value ? MakeRequiredHeaderStyle() : null;
+            }
+        }
+
+        private bool _isRequired;
+
+        private static System.Windows.Style MakeRequiredHeaderStyle()
+        {
+            var style = new System.Windows.Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader));
+            style.Setters.Add(new System.Windows.Setter(System.Windows.Controls.Control.FontWeightProperty, System.Windows.FontWeights.Bold));
+            return style;
+        }
     }
 }

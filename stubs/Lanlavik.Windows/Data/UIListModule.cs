@@ -51,6 +51,9 @@ namespace Lanlavik.Windows.Data
             return manager;
         }
 
+        /// <summary>Makes the views of entities for the module's lists (a view is then added by the caller).</summary>
+        protected AdapterFactory AdapterFactory { get; } = new AdapterFactory();
+
         /// <summary>The options of the list module given to its constructor.</summary>
         public UIListModuleOptions ListOptions { get; private set; }
 

@@ -47,6 +47,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// under the same right (chosen: the NDV version), and the Previlis phyto tool.</summary>
         Oad = Mileos,
         OadNag = MileosNDV,
-        PrevilisPhyto = Previlis
+        PrevilisPhyto = Previlis,
+        /// <summary>The tools an external organisation's plots may be opened in (the grouped plot screen's list): spot
+        /// treatments, the PSE Esco phyto tool, and the PSE Mileos tool when the Mileos right is held (numbers chosen).</summary>
+        SpotTreatments = 22,
+        PSEscoPhyto = 23,
+        PSEMileos = 24
     }
 }

@@ -76,6 +76,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
         public System.Guid ObjectBusinessKindId { get; set; }
 
+        /// <summary>The id of the plot this one comes from (its parent plot, PlotDescription.ParentPlotId); null for none.</summary>
+        [JsonIgnore]
+        public System.Guid? ParentId => PlotDescription?.ParentPlotId;
+
+        /// <summary>The plot this one comes from, when the client holds it beside it (null for a plot of its own).</summary>
+        [JsonIgnore]
+        public Plot Parent { get; set; }
+
         public CropCycle CropCycle { get; set; }
 
         public List<Lanlavik.PV.Common.Characteristic.DataCharacteristic> DataCharacteristics { get; set; }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace Lanlavik.PV.Common.Parcels.Plot
 {
-    /// <summary>What changed on one plot during an update (its crop, crop cycle, code, specifications, planted grapes),
-    /// sent back to the client to apply to the plots it shows.</summary>
+    /// <summary>What changed on one plot during an update (its crop, crop cycle, analyses, code, specifications, planted
+    /// grapes), sent back to the client to apply to the plots it shows.</summary>
     public class PlotChange
     {
         public Guid Id { get; set; }
@@ -12,6 +12,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public PlotCrop Crop { get; set; }
 
         public CropCycle CropCycle { get; set; }
+
+        /// <summary>The plot's analyses (leaf and irrigation water) when the update changed them.</summary>
+        public PlotPtAnalysis PlotPtAnalysis { get; set; }
 
         public string EdiCode { get; set; }
 
@@ -36,6 +39,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         {
             Crop = other.Crop ?? Crop;
             CropCycle = other.CropCycle ?? CropCycle;
+            PlotPtAnalysis = other.PlotPtAnalysis ?? PlotPtAnalysis;
             EdiCode = other.EdiCode ?? EdiCode;
             Specifications = other.Specifications ?? Specifications;
             PlantedGrapesChanged |= other.PlantedGrapesChanged;

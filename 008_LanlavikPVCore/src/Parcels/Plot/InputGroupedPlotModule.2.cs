@@ -265,10 +265,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // filter is left unrestricted.
             if (FunctionManagerClientHelper.IsExternalOrganisme(FunctionManager.Instance))
             {
-                e.Params.IdsToLoad = new HashSet<int>() { (int)PhytoOADKindValue.SpotTreatments, (int)PhytoOADKindValue.PSEscoPhyto };
+                e.Params.IdsToLoad = new HashSet<int>() { (int)OADPhytoKind.SpotTreatments, (int)OADPhytoKind.PSEscoPhyto };
                 if (InputPlotSettingsModule.HasOADMileosRightType)
                 {
-                    e.Params.IdsToLoad.Add((int)PhytoOADKindValue.PSEMileos);
+                    e.Params.IdsToLoad.Add((int)OADPhytoKind.PSEMileos);
                 }
             }
         }

@@ -121,7 +121,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
 			if (e.ProposedValue == null)
 			{
-				if (e.EntityView.ParentView.PlotCrop.PVPlotKind == PVPlotKinds.LANDCATCH || e.EntityView.ParentView.PlotCrop.PVPlotKind == PVPlotKinds.INTERCROP_UNDERSOW)
+				if (((PlotView)e.EntityView.ParentView).PlotCrop.PVPlotKind == PVPlotKinds.LANDCATCH || ((PlotView)e.EntityView.ParentView).PlotCrop.PVPlotKind == PVPlotKinds.INTERCROP_UNDERSOW)
 				{
 					if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "4") && !IsCutting)
 					{
@@ -178,7 +178,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 					// TFS 2463 : le libellé du message de pertes de données varie suivant si l'on a une culture boisée et une culture arable ou l'inverse
 					if (e.EntityView.AttachmentKind == AttachmentKind.TREE && newLookupCrop.AttachmentKind == AttachmentKind.CROP)
 					{
-						if (DialogBox.Confirm(ApplicationResources.Instance.GetString("Core.Parcels.Plot.%Activity%.Message.PlantedGrapeDataLossWarning", e.EntityView.ParentView.PlotDescription.Name, newLookupCrop.Name)) != MessageBoxResult.OK)
+						if (DialogBox.Confirm(ApplicationResources.Instance.GetString("Core.Parcels.Plot.%Activity%.Message.PlantedGrapeDataLossWarning", ((PlotView)e.EntityView.ParentView).PlotDescription.Name, newLookupCrop.Name)) != MessageBoxResult.OK)
 						{
 							e.CancelValue = true;
 						}
@@ -186,7 +186,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
 					if (e.EntityView.AttachmentKind == AttachmentKind.CROP && newLookupCrop.AttachmentKind == AttachmentKind.TREE)
 					{
-						if (DialogBox.Confirm(ApplicationResources.Instance.GetString("Core.Parcels.Plot.Message.OtherCropDataLossWarning", e.EntityView.ParentView.PlotDescription.Name, newLookupCrop.Name)) != MessageBoxResult.OK)
+						if (DialogBox.Confirm(ApplicationResources.Instance.GetString("Core.Parcels.Plot.Message.OtherCropDataLossWarning", ((PlotView)e.EntityView.ParentView).PlotDescription.Name, newLookupCrop.Name)) != MessageBoxResult.OK)
 						{
 							e.CancelValue = true;
 						}
@@ -213,7 +213,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
 					e.EntityView.VarietyId = null;
 
-					if (e.EntityView.ParentView.PlotCrop.PVPlotKind == PVPlotKinds.CULTURE || e.EntityView.ParentView.PlotCrop.PVPlotKind == PVPlotKinds.INTERCROP)
+					if (((PlotView)e.EntityView.ParentView).PlotCrop.PVPlotKind == PVPlotKinds.CULTURE || ((PlotView)e.EntityView.ParentView).PlotCrop.PVPlotKind == PVPlotKinds.INTERCROP)
 					{
 						LookupCropDestinationFilter filter = new LookupCropDestinationFilter();
 						filter.LoadingLevel = LoadingLevel.Friendly;

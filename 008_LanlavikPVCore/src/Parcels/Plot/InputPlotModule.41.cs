@@ -34,11 +34,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         {
             // Stock is updated from the deleted actions first, before the detail and plot data are
             // refreshed from them.
-            UpdateStockUIHelper.DeletedActions(deletedItems.Select(a => a.Action).ToList(), ((IObjectProviderOwner)this).Context);
+            UpdateStockUIHelper.DeletedActions(deletedItems.Select(a => a.Entity).ToList(), ((IObjectProviderOwner)this).Context);
             new ActionSupportUIHelper().UpdateActionDetail(deletedItems, CurrentItems);
             // One id per plot link; a plot linked by several deleted actions appears more than
             // once, which only repeats the Contains test.
-            List<Guid> actionplotIds = deletedItems.SelectMany(i => (IEnumerable<Common.Action.ActionPlot>)i.Action.ActionPlots, (i, j) => j.PlotId).ToList();
+            List<Guid> actionplotIds = deletedItems.SelectMany(i => (IEnumerable<Common.Action.ActionPlot>)i.Entity.ActionPlots, (i, j) => j.PlotId).ToList();
             foreach (PlotView item in CurrentItems.Where(x => actionplotIds.Contains(x.Id)).ToList())
             {
                 // A pest diagnosis is cleared only when the plot has no action left; a null

@@ -131,7 +131,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 			// Nothing is pushed to the views if any batch failed or no actions came back.
 			if (!businessResult.IsSuccess || !dicPlotActionCollection.Any())
 				return;
-			(new ActionSupportUIHelper()).LoadActionData(dicPlotActionCollection, DelegateRaiseActionsProperty, CurrentHarvestYearId, PlotInfoLevels.Fertilizations, this, businessResult);
+			(new ActionSupportUIHelper()).LoadActionData<Lanlavik.PV.Common.Parcels.Plot.Plot, InputPlot.PlotView, InputPlotModule>(dicPlotActionCollection, DelegateRaiseActionsProperty, CurrentHarvestYearId, PlotInfoLevels.Fertilizations, this, businessResult);
 
 			// Warning reset and diagnosis refresh happen only when the diagnosis column is
 			// allowed.

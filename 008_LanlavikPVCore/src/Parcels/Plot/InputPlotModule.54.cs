@@ -32,7 +32,6 @@ using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Client;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {
