@@ -30,6 +30,9 @@ namespace Lanlavik.PV.Common
         Realizer = 22,
         SolutionCustomerAdminUser = 23,
         /// <summary>The secondary object module's name of the farmers (the producers of a slurry transfer solution).</summary>
-        FarmProducer = Farmer
+        FarmProducer = Farmer,
+        /// <summary>The Spotifarm sender's name of a user attached to a company labor (who works for the farmers of several
+        /// domains and farm groups), as the rights service gives it.</summary>
+        LoggedByCompany = Company
     }
 }

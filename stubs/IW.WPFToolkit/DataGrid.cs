@@ -41,13 +41,6 @@ namespace Microsoft.Windows.Controls
     {
     }
 
-    public class DataGridColumnEventArgs : System.Windows.Controls.DataGridColumnEventArgs
-    {
-        public DataGridColumnEventArgs(System.Windows.Controls.DataGridColumn column) : base(column)
-        {
-        }
-    }
-
     /// <summary>Which headers the grid shows.</summary>
     [System.Flags]
     public enum DataGridHeadersVisibility

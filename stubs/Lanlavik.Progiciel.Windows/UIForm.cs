@@ -147,7 +147,7 @@ namespace Lanlavik.Progiciel.Windows
         public event EventHandler<ParamChangeEventArgs> ParamChanged;
 
         /// <summary>Raised when a button of the dialog is clicked.</summary>
-        public event EventHandler<DialogHostButtonClickEventArgs> DialogButtonClick;
+        public event DialogHostButtonClickEventHandler DialogButtonClick;
 
         /// <summary>The presenter the form is shown in, if any.</summary>
         internal UIContentPresenter Presenter { get; set; }

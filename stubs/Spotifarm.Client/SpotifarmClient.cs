@@ -1,7 +1,8 @@
 // Stand-in for the client of the Spotifarm web service (Lanlavik.PV.Core.Spotifarm.SpotifarmClient and ISpotifarmClient):
 // an outside service, not reachable from here. Its sign-in refuses (wrong login or password), so the client is never
 // authenticated; an account creation fails as an unreachable service does, and the biomass of plots is not given (the
-// user is not known to Spotifarm). The user data shared on connection are kept for the session.
+// user is not known to Spotifarm); the plot changes it is notified of are refused as by an unreachable service (the
+// client is never signed in). The user data shared on connection are kept for the session.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -72,6 +73,15 @@ namespace Lanlavik.PV.Core.Spotifarm
             _sharedDatas = null;
         }
 
+        /// <summary>Tells Spotifarm of the plots added, updated or deleted (for the farmer given, when a company sends for
+        /// several): the stand-in reaches no service, and the changes are not taken by a client that is not signed in.</summary>
+        public Task NotifyChangeOnPlots(Detail.ChangesOnPlots changes, Detail.FarmerIdentification farmer = null)
+        {
+            if (!IsAuthenticated)
+                return Task.FromException(new HttpRequestException("The Spotifarm service is not reachable."));
+            return Task.CompletedTask;
+        }
+
         public Task<(IReadOnlyCollection<SpotifarmPlotData>, BiomassError)> LoadBiomassOfPlotsAsync(PlotSelection selection)
         {
             IReadOnlyCollection<SpotifarmPlotData> none = Array.Empty<SpotifarmPlotData>();
@@ -110,5 +120,31 @@ namespace Lanlavik.PV.Core.Spotifarm.Detail
         public System.Security.SecureString Password { get; set; }
 
         public string Email { get; set; }
+    }
+
+    /// <summary>A plot added or updated, as Spotifarm knows it: its identity and the harvest year it belongs to.</summary>
+    public class PlotChange
+    {
+        public int HarvestYear { get; set; }
+
+        public string HarvestYearId { get; set; }
+
+        public PlotIdentification PlotIdentity { get; set; }
+    }
+
+    /// <summary>The plots added or updated and the ids of the plots deleted, sent in one notification.</summary>
+    public class ChangesOnPlots
+    {
+        public List<PlotChange> PlotsToAddOrUpdate { get; set; }
+
+        public List<Guid> PlotsDeletedIds { get; set; }
+    }
+
+    /// <summary>The farmer (domain and farm group) a company's notification is sent for.</summary>
+    public class FarmerIdentification
+    {
+        public int DomainId { get; set; }
+
+        public string FarmGroupId { get; set; }
     }
 }

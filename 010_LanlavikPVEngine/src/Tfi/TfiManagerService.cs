@@ -7,7 +7,6 @@ using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Tfi;
-using Lanlavik.PV.Engine.Manager;
 using Lanlavik.ServiceModel;
 using System;
 using System.Collections.Generic;

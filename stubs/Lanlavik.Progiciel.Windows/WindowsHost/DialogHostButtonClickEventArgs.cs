@@ -17,4 +17,7 @@ namespace Lanlavik.Windows.Host
 
         public DialogResult DialogResult { get; set; }
     }
+
+    /// <summary>Handles a click on a button of the host's dialog.</summary>
+    public delegate void DialogHostButtonClickEventHandler(object sender, DialogHostButtonClickEventArgs e);
 }

@@ -1,9 +1,10 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGrid (assembly IW.Windows): the
 // framework's data grid; Sorted is raised once a column has been sorted. When the user leaves a cell of a new row, the
 // grid copies into it the value the row above holds in that column, unless a PreviousDataValueCopying handler says it
-// handled the copy. Its rows are the items of its Source.
+// handled the copy. Its rows are the items of its Source. The user filters no column and opens no settings form here.
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -36,7 +37,11 @@ namespace Lanlavik.Windows.Controls
         }
 
         /// <summary>Raised after the rows have been sorted on a column.</summary>
-        public event EventHandler<DataGridColumnEventArgs> Sorted;
+        public event EventHandler<Microsoft.Windows.Controls.DataGridColumnEventArgs> Sorted;
+
+        /// <summary>Raised when the grid's settings form makes the group description of a column the user groups the rows
+        /// on.</summary>
+        public event EventHandler<SettingFormGeneratingGroupDescriptionEventArgs> SettingsFormGeneratingGroupDescription;
 
         /// <summary>The groups of columns shown under a common header.</summary>
         public System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup> ColumnGroups { get; } =
@@ -49,7 +54,20 @@ namespace Lanlavik.Windows.Controls
         {
             base.OnSorting(eventArgs);
             if (!eventArgs.Handled)
-                this.Sorted?.Invoke(this, new DataGridColumnEventArgs(eventArgs.Column));
+                this.Sorted?.Invoke(this, new Microsoft.Windows.Controls.DataGridColumnEventArgs(eventArgs.Column));
+        }
+
+        /// <summary>The column of the grid that its page names so (its x:Name), or null.</summary>
+        public DataGridColumn GetColumnByName(string name)
+        {
+            DataGridColumn column = FindName(name) as DataGridColumn;
+            return column != null && Columns.Contains(column) ? column : null;
+        }
+
+        /// <summary>Removes the filters the user set on the grid's columns, so that every row of the source shows again:
+        /// the stand-in grid gives the user no column filter, so there is none to remove.</summary>
+        public void ClearUserFilters()
+        {
         }
 
         protected override void OnCurrentCellChanged(EventArgs e)
@@ -84,6 +102,21 @@ namespace Lanlavik.Windows.Controls
                 return;
             property.SetValue(target, property.GetValue(source));
         }
+    }
+
+    /// <summary>The group description made for the column the user groups the grid's rows on, in the grid's settings form.</summary>
+    public class SettingFormGeneratingGroupDescriptionEventArgs : EventArgs
+    {
+        public SettingFormGeneratingGroupDescriptionEventArgs(DataGridColumn column, GroupDescription groupDescription)
+        {
+            Column = column;
+            GroupDescription = groupDescription;
+        }
+
+        public DataGridColumn Column { get; }
+
+        /// <summary>The description the rows are grouped by; a handler may replace it.</summary>
+        public GroupDescription GroupDescription { get; set; }
     }
 
     /// <summary>The cell of a new row the user leaves, and the row above whose value would be copied into it.</summary>

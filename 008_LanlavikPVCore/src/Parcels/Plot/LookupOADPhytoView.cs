@@ -12,6 +12,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Input;
+using Synchyptography_client;
 using Lanlavik.PV.Common.Third.Farm;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -8,7 +8,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot.Synthesis;
 using Lanlavik.PV.Core.Map.UIMapForm;
 using Lanlavik.PV.Core.Parcels.Plot.Synthesis;
-using Lanlavik.PV.Core.Resources;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;

@@ -6,6 +6,8 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Spotifarm;
+using Lanlavik.PV.Core.Spotifarm.Detail;
+using PlotChange = Lanlavik.PV.Core.Spotifarm.Detail.PlotChange;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

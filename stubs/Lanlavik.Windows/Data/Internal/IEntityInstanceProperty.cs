@@ -17,6 +17,9 @@ namespace Lanlavik.Windows.Data.Internal
         /// <summary>Tells the class that the view was deleted from its list.</summary>
         void Delete(object view);
 
+        /// <summary>Tells the class that the view is about to be deleted from its list.</summary>
+        void PreviewDelete(object view);
+
         /// <summary>Tells the class that an edit of the view begins (before its entity is copied for the edit).</summary>
         void PreviewEdit(object view);
     }

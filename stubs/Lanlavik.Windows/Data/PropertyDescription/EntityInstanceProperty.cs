@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityInstanceProperty<TEntity, TView>:
 // the view class as a whole. Its events run for every view of the class: SetDefaultValues on a new entity, Initialized
 // when a view gets its entity, Validating when an edit ends (violations in e.BusinessResult keep the edit open),
-// Validated after it, PreviewEdit when an edit begins.
+// Validated after it, PreviewEdit when an edit begins, PreviewDelete and Delete around a view's deletion from its list.
 using System;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
@@ -26,6 +26,10 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// <summary>Raised when a view of the class was deleted from its list (by the user or the code, as the list
         /// deletes: <see cref="EntityListProperty{TEntity, TView, TItemEntity, TItemView}.Delete"/>).</summary>
         public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> Delete;
+
+        /// <summary>Raised when a view of the class is about to be deleted from its list (the deletion confirmed), before
+        /// it is removed.</summary>
+        public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> PreviewDelete;
 
         /// <summary>Raised when an edit of a view of the class begins, before its entity is copied for the edit (a
         /// handler may load what the edit needs).</summary>
@@ -58,6 +62,11 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         void IEntityInstanceProperty.Delete(object view)
         {
             Delete?.Invoke(view, new EntityInstancePropertyBaseEventArgs<TEntity, TView>((TView)view));
+        }
+
+        void IEntityInstanceProperty.PreviewDelete(object view)
+        {
+            PreviewDelete?.Invoke(view, new EntityInstancePropertyBaseEventArgs<TEntity, TView>((TView)view));
         }
 
         void IEntityInstanceProperty.PreviewEdit(object view)

@@ -175,9 +175,13 @@ namespace Lanlavik.Windows.Data.PropertyDescription
             if (!string.IsNullOrEmpty(request.Message)
                 && MessageBox.Show(request.Message, string.Empty, MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
                 return false;
+            bool hasItemClass = EntityInstancePropertyRegistry.TryGet(typeof(TItemView), out IEntityInstanceProperty itemClass);
+            if (hasItemClass)
+                foreach (TItemView item in items.ToList())
+                    itemClass.PreviewDelete(item);
             foreach (TItemView item in items.ToList())
                 listView.Remove(item);
-            if (EntityInstancePropertyRegistry.TryGet(typeof(TItemView), out IEntityInstanceProperty itemClass))
+            if (hasItemClass)
                 foreach (TItemView item in items.ToList())
                     itemClass.Delete(item);
             DeleteItems?.Invoke(view, new DeleteItemsEventArgs<TItemView>(view, listView, items));

@@ -313,13 +313,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
             // null list leaves the lookup with no initial selection.
             if (e.EntityView.CurrentItems.CurrentItem.FertiCeilingCropGroups.CurrentItem.CropIds != null)
             {
-                helper.SelectedKeys = e.EntityView.CurrentItems.CurrentItem.FertiCeilingCropGroups.CurrentItem.CropIds;
+                helper.SelectedKeys = e.EntityView.CurrentItems.CurrentItem.FertiCeilingCropGroups.CurrentItem.CropIds.ToList();
             }
 
             // The handler is attached only for the time this dialog is open and is detached at the
             // end of the method. This keeps it from piling up across repeated clicks on the same
             // helper type.
-            helper.InitializeLookup += e.EntityView.InitializeLookupCropSelector;
+            LookupCropModule.LookupEvents[helper].Initialize += e.EntityView.InitializeLookupCropSelector;
 
             if (helper.ShowDialog() == DialogResult.OK)
             {
@@ -363,7 +363,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
                 }
             }
 
-            helper.InitializeLookup -= e.EntityView.InitializeLookupCropSelector;
+            LookupCropModule.LookupEvents[helper].Initialize -= e.EntityView.InitializeLookupCropSelector;
         }
         #endregion 
 

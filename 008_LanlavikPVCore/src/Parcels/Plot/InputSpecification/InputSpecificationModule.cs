@@ -574,7 +574,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
             lookupHelper.IsMultiSelection = true;
             if (e.EntityView.CurrentItems.CurrentItem.ActiveSubstanceRestrictions.CurrentItem.ActiveSubstanceIds != null)
             {
-                lookupHelper.SelectedKeys = e.EntityView.CurrentItems.CurrentItem.ActiveSubstanceRestrictions.CurrentItem.ActiveSubstanceIds;
+                lookupHelper.SelectedKeys = e.EntityView.CurrentItems.CurrentItem.ActiveSubstanceRestrictions.CurrentItem.ActiveSubstanceIds.ToList();
             }
 
             LookupActiveSubstanceModule.LookupEvents[lookupHelper].Initialize += InputSpecificationModule_InitializeLookupActiveSubstance;
@@ -907,7 +907,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
             lookupHelper.IsMultiSelection = true;
             if (e.EntityView.CurrentItems.CurrentItem.FertiCeiling.FertiCeilingCropGroups.CurrentItem.CropIds != null)
             {
-                lookupHelper.SelectedKeys = e.EntityView.CurrentItems.CurrentItem.FertiCeiling.FertiCeilingCropGroups.CurrentItem.CropIds;
+                lookupHelper.SelectedKeys = e.EntityView.CurrentItems.CurrentItem.FertiCeiling.FertiCeilingCropGroups.CurrentItem.CropIds.ToList();
             }
 
             LookupCropModule.LookupEvents[lookupHelper].Initialize += e.EntityView.InitializeLookupCropSelector;

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Engine.Tfi;
 
-namespace Lanlavik.PV.Engine.Manager
+namespace Lanlavik.PV.Engine.Tfi
 {
     /// <summary>
     /// Contract of the TFI (treatment frequency index) manager service: the public methods of <see cref="TfiManagerService"/>.
