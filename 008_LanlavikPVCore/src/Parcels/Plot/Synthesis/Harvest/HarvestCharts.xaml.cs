@@ -3,6 +3,7 @@ using Lanlavik.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
+using Visifire.Charts;
 
 namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis.Harvest
 {

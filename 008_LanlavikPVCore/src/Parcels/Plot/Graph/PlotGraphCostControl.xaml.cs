@@ -1,0 +1,16 @@
+using Lanlavik.Windows;
+
+namespace Lanlavik.PV.Core.Parcels.Plot.Graph
+{
+    /// <summary>
+    /// The chart of the plot graph popup showing the costs of the plot's crop; it shows the data of the popup's module, its data
+    /// context, loaded before it is made.
+    /// </summary>
+    public partial class PlotGraphCostControl : UIControl
+    {
+        public PlotGraphCostControl()
+        {
+            InitializeComponent();
+        }
+    }
+}
