@@ -6,7 +6,7 @@ namespace Lanlavik.PV.Core.Action
     /// <summary>
     /// Interaction logic for action business filter form.
     /// </summary>
-    public partial class ActionBusinessFilterForm
+    public partial class ActionBusinessFilterForm : BusinessFilterForm
     {
         #region private fields
         /// <summary>

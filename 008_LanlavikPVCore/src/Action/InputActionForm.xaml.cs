@@ -306,7 +306,7 @@ namespace Lanlavik.PV.Core.Action
 
             // The last column is taken by the highest DisplayIndex among visible, editable
             // columns, so a column reordered by the user or hidden is taken into account.
-            DataGridColumn lastColumn = actionForm.xInputActionMaster.Columns
+            var lastColumn = actionForm.xInputActionMaster.Columns
                     .Where(column => column.Visibility == Visibility.Visible && !column.IsReadOnly)
                     .OrderByDescending(column => column.DisplayIndex)
                     .First();

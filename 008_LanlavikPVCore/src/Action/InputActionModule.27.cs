@@ -268,7 +268,7 @@ namespace Lanlavik.PV.Core.Action
             {
                 LookupPlot mainPlot = null;
                 // For an associated cultivation, the specifications of the main plot also count.
-                if (plot.PVPlotKindId == (short)PlotTypeKind.AssociatedCultivation)
+                if (plot.PVPlotKindId == (short)PVPlotKinds.AssociatedCultivation)
                 {
                     var plotLookupProviderForMainPlot = LookupPlotDataProviderDescription;
                     var lookupFilterForMainPlot = new LookupPlotFilter

@@ -372,5 +372,23 @@ namespace Lanlavik.PV.Core.Action
         }
 
         #endregion
+
+        /// <summary>
+        /// Loads the detail of an action with no support selected before (a duplicated action); with
+        /// <paramref name="chargeSpecificParcelles"/> the specifications of its plots are loaded too.
+        /// </summary>
+        /// <param name="actionView">The view to fill</param>
+        /// <param name="actionInfoLevels">The parts of the action to load</param>
+        /// <param name="chargeSpecificParcelles">Whether the plots' specifications are loaded</param>
+        /// <param name="businessResult">The result of the service</param>
+        public void LoadActionDetail(ActionView actionView, ActionInfoLevels actionInfoLevels, bool chargeSpecificParcelles, BusinessResult businessResult)
+        {
+            if (chargeSpecificParcelles)
+            {
+                actionInfoLevels |= ActionInfoLevels.Specifications;
+            }
+
+            LoadActionDetail(actionView, actionInfoLevels, null, businessResult);
+        }
     }
 }

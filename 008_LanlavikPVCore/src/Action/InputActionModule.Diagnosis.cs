@@ -136,11 +136,11 @@ namespace Lanlavik.PV.Core.Action
                     IEnumerable<FertiElements> fertiElements = FertilizingHelper.GetAllFertiElements();
                     // First throws if the confirmed action is not among the current item's
                     // supplies. ToList loops over a copy of the collection.
-                    foreach (ActionSupportSupplyView actionSupportProdFact in this.CurrentItems.CurrentItem.ActionSupplies.First(a => a.Id == e.Action.Id).ActionSupportProdFacts.ToList())
+                    foreach (ActionSupportSupplyView actionSupportProdFact in this.CurrentItems.CurrentItem.ActionSupplies.First(a => a.ActionId == e.Action.Id).ActionSupportProdFacts.ToList())
                     {
                         // Matching always uses the first supply of the confirmed action, and
                         // throws if no support has the same Id.
-                        ActionSupportSupply actionSupportSupply = (e.Action.ActionSupplies[0] as ActionSupply).ActionSupportProdFacts.First(ass => ass.Id == actionSupportProdFact.Id);
+                        ActionSupportSupply actionSupportSupply = (e.Action.ActionSupplies[0] as ActionSupply).ActionSupportProdFacts.First(ass => ass.ActionSupportProdFactId == actionSupportProdFact.ActionSupportProdFactId);
                         foreach (FertiElements element in fertiElements)
                         {
                             decimal? fertiCoeff = actionSupportProdFact.GetFertilizerEquivalenceCoeff(element);

@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Equipment
     /// <summary>
     /// Interaction logic for InputEquipmentDetailControl.xaml
     /// </summary>
-    public partial class InputEquipmentDetailControl
+    public partial class InputEquipmentDetailControl : UIControl
     {
         /// <summary>
         /// Set on Loaded from the hosting ContentPresenter; the maintenance tab handler also fills

@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Core.Equipment
     /// <summary>
     /// Logique d'interaction pour InputEquipmentMaintenanceDetailControl.xaml
     /// </summary>
-    public partial class InputEquipmentMaintenanceDetailControl
+    public partial class InputEquipmentMaintenanceDetailControl : Lanlavik.Windows.UIControl
     {
         /// <summary>
         /// This class never sets Module, so it stays null until assigned from outside.

@@ -13,7 +13,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     /// <summary>
     /// Fenetre qui permet de gérer les apports Ferti en masse pour plusieurs parcelles
     /// </summary>
-    public partial class GroupedInputFertiForm
+    public partial class GroupedInputFertiForm : Lanlavik.Progiciel.Windows.UIForm
     {
         #region Private Methods
 

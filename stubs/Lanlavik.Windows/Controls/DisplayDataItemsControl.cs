@@ -16,6 +16,15 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The columns each row shows.</summary>
         public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
 
+        /// <summary>The cell the user is on (its row's item and its column); not valid while none.</summary>
+        public DataGridCellInfo CurrentCell { get; set; }
+
+        /// <summary>Drops the filter the user set on the rows, so every row shows again.</summary>
+        public void ClearUserFilters()
+        {
+            Items.Filter = null;
+        }
+
         /// <summary>Raised before a key pressed in a row is handled; a handler setting Handled stops the control's handling.</summary>
         public event EventHandler<BeginPreviewKeyDownEventArgs> BeginPreviewKeyDown;
 

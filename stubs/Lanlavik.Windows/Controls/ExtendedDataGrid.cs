@@ -45,6 +45,12 @@ namespace Lanlavik.Windows.Controls
         /// <summary>Raised before the value of the row above is copied into the cell of a new row the user leaves.</summary>
         public event EventHandler<PreviousDataValueCopyingEventArgs> PreviousDataValueCopying;
 
+        /// <summary>Drops the filter the user set on the rows, so every row shows again.</summary>
+        public void ClearUserFilters()
+        {
+            Items.Filter = null;
+        }
+
         protected override void OnSorting(DataGridSortingEventArgs eventArgs)
         {
             base.OnSorting(eventArgs);

@@ -5,8 +5,11 @@ using System.Windows.Controls;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class ExtendedDataGridImageColumn : DataGridBoundColumn
+    public class ExtendedDataGridImageColumn : DataGridBoundColumn, IExtendedDataGridColumn
     {
+        /// <summary>The name the column is known by; empty until given one.</summary>
+        public string Name { get; set; } = string.Empty;
+
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             var image = new Image();

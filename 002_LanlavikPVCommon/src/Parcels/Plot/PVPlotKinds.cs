@@ -67,6 +67,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         GrowingDuringWintering = CIP,
         /// <summary>The undersown plot sown before the main crop and attached to it (MainPlotId); stored as 4.</summary>
         Undersown = PreviousUndersown,
+        /// <summary>The crop associated with a main plot (MainPlotId), whose specifications count with the main plot's; the
+        /// engine's associated plot kind (PlotKind.Associated), stored as 8.</summary>
+        AssociatedCultivation = NextUndersown,
         /// <summary>The plot lookup filter's kinds: main, secondary and undersown (previous or next) crops.</summary>
         MainCrop = Main,
         SecondaryCrop = Secondary,

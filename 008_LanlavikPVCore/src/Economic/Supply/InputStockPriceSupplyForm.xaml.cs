@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
     /// <summary>
     /// Interaction logic for InputStockPriceSupplyForm.xaml
     /// </summary>
-    public partial class InputStockPriceSupplyForm
+    public partial class InputStockPriceSupplyForm : UIEntityForm.UIEntityForm
     {
         public InputStockPriceSupplyForm()
         {

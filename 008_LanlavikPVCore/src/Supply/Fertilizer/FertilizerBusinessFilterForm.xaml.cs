@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
     /// Logique d'interaction pour FertilizerBusinessFilterForm.xaml
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public partial class FertilizerBusinessFilterForm
+    public partial class FertilizerBusinessFilterForm : BusinessFilterForm
     {
         /// <summary>
         /// The field is set only in the constructor, so SaveFilter and ClearFilter depend on the

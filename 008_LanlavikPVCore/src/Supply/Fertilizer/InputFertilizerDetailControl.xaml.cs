@@ -5,7 +5,7 @@ using Lanlavik.Windows.Controls;
 
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {
-    public partial class InputFertilizerDetailControl
+    public partial class InputFertilizerDetailControl : Lanlavik.Windows.UIControl
     {
         /// <summary>
         /// Wires tab changes so the synthesis tab is built only when first selected, and hooks

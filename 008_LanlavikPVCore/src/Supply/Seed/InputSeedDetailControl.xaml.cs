@@ -8,7 +8,7 @@ namespace Lanlavik.PV.Core.Supply.Seed
 	/// <summary>
 	/// Logique d'interaction pour InputSeedDetailControl.xaml
 	/// </summary>
-	public partial class InputSeedDetailControl
+	public partial class InputSeedDetailControl : Lanlavik.Windows.UIControl
 	{
 		public InputSeedDetailControl()
 		{

@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Data.PropertyDescription.EntityInstanceProperty<TEntity, TView>:
 // the view class as a whole. Its events run for every view of the class: SetDefaultValues on a new entity, Initialized
 // when a view gets its entity, Validating when an edit ends (violations in e.BusinessResult keep the edit open),
-// Validated after it, PreviewEdit when an edit begins.
+// Validated after it, PreviewEdit when an edit begins, PropertiesChanged when a view's properties are announced again.
 using System;
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
@@ -31,10 +31,15 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         /// handler may load what the edit needs).</summary>
         public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> PreviewEdit;
 
+        /// <summary>Raised when every property of a view of the class was announced again
+        /// (<see cref="RaisePropertiesChanged"/>).</summary>
+        public event EventHandler<EntityInstancePropertyBaseEventArgs<TEntity, TView>> PropertiesChanged;
+
         /// <summary>Announces every property of the view again.</summary>
         public void RaisePropertiesChanged(TView view)
         {
             ((IView)view).RaisePropertyChanged(null);
+            PropertiesChanged?.Invoke(view, new EntityInstancePropertyBaseEventArgs<TEntity, TView>(view));
         }
 
         /// <summary>Removes every violation the view holds.</summary>
