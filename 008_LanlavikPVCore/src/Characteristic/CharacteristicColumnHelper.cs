@@ -10,7 +10,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.Internal;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Rights;
-using Microsoft.Windows.Controls;
+using System.Windows.Controls;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.Controls.DisplayDataItemsControl (assembly IW.Windows): the
-// items control showing the rows of a screen's data in the columns it is given (a grid, or images in the image modes, each
+// framework's grid (an ExtendedDataGrid) showing the rows of a screen's data in the columns it is given (a grid, or images in the image modes, each
 // image read through ImagePathBinding and titled through ImageTitleBinding); its current row is its selected item. What the
 // user may do with the rows (add, delete, resize, group) and how the Enter key moves are its settings.
 using System;
@@ -11,11 +11,8 @@ using System.Windows.Input;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class DisplayDataItemsControl : Selector
+    public class DisplayDataItemsControl : ExtendedDataGrid
     {
-        /// <summary>The columns each row shows.</summary>
-        public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
-
         /// <summary>Raised before a key pressed in a row is handled; a handler setting Handled stops the control's handling.</summary>
         public event EventHandler<BeginPreviewKeyDownEventArgs> BeginPreviewKeyDown;
 
@@ -24,12 +21,6 @@ namespace Lanlavik.Windows.Controls
 
         /// <summary>Raised when the image modes' adding item is clicked (the screen adds an item).</summary>
         public event EventHandler AddingItemClick;
-
-        public bool CanUserAddRows { get; set; } = true;
-
-        public bool CanUserDeleteRows { get; set; } = true;
-
-        public bool CanUserResizeRows { get; set; } = true;
 
         /// <summary>Whether the user may group the rows by a column.</summary>
         public bool CanUserGroupColumns { get; set; }

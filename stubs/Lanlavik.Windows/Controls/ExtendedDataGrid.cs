@@ -42,8 +42,21 @@ namespace Lanlavik.Windows.Controls
         public System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup> ColumnGroups { get; } =
             new System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup>();
 
+        /// <summary>The summary rows shown under the grid's rows.</summary>
+        public System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridInformationRow> InformationRows { get; } =
+            new System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridInformationRow>();
+
         /// <summary>Raised before the value of the row above is copied into the cell of a new row the user leaves.</summary>
         public event EventHandler<PreviousDataValueCopyingEventArgs> PreviousDataValueCopying;
+
+        /// <summary>Raised when the grid is given another list of rows (ItemsSource).</summary>
+        public event System.Windows.DependencyPropertyChangedEventHandler ItemsSourceChanged;
+
+        protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
+        {
+            base.OnItemsSourceChanged(oldValue, newValue);
+            ItemsSourceChanged?.Invoke(this, new System.Windows.DependencyPropertyChangedEventArgs(ItemsSourceProperty, oldValue, newValue));
+        }
 
         protected override void OnSorting(DataGridSortingEventArgs eventArgs)
         {

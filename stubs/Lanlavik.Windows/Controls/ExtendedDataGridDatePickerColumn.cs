@@ -3,11 +3,23 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Lanlavik.Windows.Data;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class ExtendedDataGridDatePickerColumn : DataGridBoundColumn
+    public class ExtendedDataGridDatePickerColumn : DataGridBoundColumn, IExtendedDataGridColumn
     {
+        public string Name { get; set; } = string.Empty;
+
+        public string LongHeader { get; set; }
+
+        public bool CanUserGroup { get; set; } = true;
+
+        public Binding CellOverrideRightTypeBinding { get; set; }
+
+        /// <summary>Binds the column's dates to the data link's path.</summary>
+        public void SetDataLink(DataLink dataLink) => Binding = dataLink;
+
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             var textBlock = new TextBlock();

@@ -3,11 +3,35 @@
 // set).
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using Lanlavik.Windows.Data;
+using Lanlavik.Windows.Lookups;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class ExtendedDataGridLookupColumn : DataGridBoundColumn
+    public class ExtendedDataGridLookupColumn : DataGridBoundColumn, IExtendedDataGridColumn
     {
+        public string Name { get; set; } = string.Empty;
+
+        public string LongHeader { get; set; }
+
+        public bool CanUserGroup { get; set; } = true;
+
+        public Binding CellOverrideRightTypeBinding { get; set; }
+
+        /// <summary>The kind of lookup the column's cells open.</summary>
+        public LookupKind Kind { get; set; }
+
+        /// <summary>Which value of the lookup the column's data link is bound to (the item chosen by default).</summary>
+        public LookupColumnPropertyBinding PropertyBinding { get; private set; }
+
+        /// <summary>Binds the column's cells to the data link's path, on the item chosen in the lookup or on its id.</summary>
+        public void SetDataLink(DataLink dataLink, LookupColumnPropertyBinding propertyBinding)
+        {
+            PropertyBinding = propertyBinding;
+            Binding = dataLink;
+        }
+
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(object), typeof(ExtendedDataGridLookupColumn), new PropertyMetadata(null));
 
@@ -32,7 +56,15 @@ namespace Lanlavik.Windows.Controls
             if (Content is System.Collections.IEnumerable items)
                 comboBox.ItemsSource = items;
             if (this.Binding != null)
-                comboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, this.Binding);
+            {
+                if (PropertyBinding == LookupColumnPropertyBinding.SelectedId)
+                {
+                    comboBox.SelectedValuePath = "Id";
+                    comboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedValueProperty, this.Binding);
+                }
+                else
+                    comboBox.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, this.Binding);
+            }
             return comboBox;
         }
     }

@@ -2,11 +2,35 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Lanlavik.Windows.Data;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class ExtendedDataGridTextColumn : DataGridTextColumn
+    public class ExtendedDataGridTextColumn : DataGridTextColumn, IExtendedDataGridColumn
     {
+        public string Name { get; set; } = string.Empty;
+
+        public string LongHeader { get; set; }
+
+        public bool CanUserGroup { get; set; } = true;
+
+        public Binding CellOverrideRightTypeBinding { get; set; }
+
+        /// <summary>What the column's cells hold: plain text, or a number in the column's FormatText.</summary>
+        public TextType TextType { get; set; }
+
+        /// <summary>Whether a number may hold no more integer digits than FormatText gives.</summary>
+        public bool FixedInteger { get; set; }
+
+        /// <summary>Whether a number may hold no more decimal digits than FormatText gives.</summary>
+        public bool FixedDecimal { get; set; }
+
+        /// <summary>The longest text a cell takes (0: no limit).</summary>
+        public int MaxLength { get; set; }
+
+        /// <summary>Binds the column's cells to the data link's path.</summary>
+        public void SetDataLink(DataLink dataLink) => Binding = dataLink;
+
         /// <summary>The format the column shows its values in (a .NET format such as "#,##0.00"; none: as they come).</summary>
         public string FormatText { get; set; }
 
@@ -24,6 +48,14 @@ namespace Lanlavik.Windows.Controls
                     StringFormat = "{0:" + FormatText + "}"
                 });
             }
+            return element;
+        }
+
+        protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
+        {
+            FrameworkElement element = base.GenerateEditingElement(cell, dataItem);
+            if (element is TextBox textBox)
+                textBox.MaxLength = MaxLength;
             return element;
         }
     }

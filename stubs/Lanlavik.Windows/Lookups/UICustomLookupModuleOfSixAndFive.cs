@@ -6,20 +6,20 @@ using Lanlavik.Windows.Lookups.Internal;
 namespace Lanlavik.Windows.Lookups
 {
     public abstract class UICustomLookupModule<TModule, TEntity, TEntityView, TKey, TFilter, TFilterView>
-        : UILookupModuleBase<TModule, TEntity, TEntityView, TKey, TFilter, TFilterView>
+        : LookupModule<TModule, TEntity, TEntityView, TKey, TFilter, TFilterView>
         where TEntity : class where TFilter : class
     {
     }
 
     public abstract class UICustomLookupModule<TModule, TEntity, TEntityView, TKey, TFilter>
-        : UILookupModuleBase<TModule, TEntity, TEntityView, TKey, TFilter, EntityViewBase<TFilter>>
+        : LookupModule<TModule, TEntity, TEntityView, TKey, TFilter, EntityViewBase<TFilter>>
         where TEntity : class where TFilter : class
     {
     }
 
     /// <summary>A lookup module loading its entities with no filter.</summary>
     public abstract class UICustomLookupModule<TModule, TEntity, TKey>
-        : UILookupModuleBase<TModule, TEntity, EntityViewBase<TEntity>, TKey, LookupParamsEmpty, EntityViewBase<LookupParamsEmpty>>
+        : LookupModule<TModule, TEntity, EntityViewBase<TEntity>, TKey, LookupParamsEmpty, EntityViewBase<LookupParamsEmpty>>
         where TEntity : class
     {
     }

@@ -24,8 +24,8 @@ namespace Lanlavik.PV.Core.Map.Config.SheetBusinessKind
         /// Gets an indication of the right of vector vs vector remote choice
         /// </summary>
         public static bool CanManageVectorRemoteRightType =>
-            FunctionManagerClientHelper.HasRight(FunctionManager.Instance, "286", RightKind.Write) &
-                FunctionManagerClientHelper.HasRight(FunctionManager.Instance, "279", RightKind.Write);
+            FunctionManagerClientHelper.HasRight(FunctionManager.Instance, "286", Lanlavik.Rights.RightKind.Write) &
+                FunctionManagerClientHelper.HasRight(FunctionManager.Instance, "279", Lanlavik.Rights.RightKind.Write);
 
         /// <summary>
         /// Show the modal
