@@ -945,7 +945,7 @@ namespace Lanlavik.PV.Core.Third
                 thirdToSend.ThirdDescription.Aspect.Id = this.CurrentItems.CurrentItem.ThirdDescription.Aspect.Id;
                 if (this.CurrentItems.CurrentItem.ThirdDescription.Aspect.AspectSurface != null)
                 {
-                    thirdToSend.ThirdDescription.Aspect.AspectSurface = new Common.Map.Representation.AspectSurface(this.CurrentItems.CurrentItem.ThirdDescription.Aspect.AspectSurface.Entity);
+                    thirdToSend.ThirdDescription.Aspect.AspectSurface = new Common.Map.Representation.AspectSurface(this.CurrentItems.CurrentItem.ThirdDescription.Aspect.AspectSurface.Entity, thirdToSend.ThirdDescription.Aspect.Id);
                     thirdToSend.ThirdDescription.Aspect.AspectSurface.Id = thirdToSend.ThirdDescription.Aspect.Id;
                 }
                 if (this.CurrentItems.CurrentItem.ThirdDescription.Aspect.AspectLine != null)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.Data.Messaging
 {
-    public class MessageExtended
+    public class MessageExtended : Message
     {
         public MessageExtended(Sender sender)
         {
@@ -13,12 +13,6 @@ namespace Lanlavik.Data.Messaging
 
         public Sender Sender { get; }
 
-        public List<Receiver> To { get; } = new List<Receiver>();
-
         public List<MessageAttachmentBinary> ExtendedAttachment { get; } = new List<MessageAttachmentBinary>();
-
-        public string Title { get; set; }
-
-        public string ContentText { get; set; }
     }
 }

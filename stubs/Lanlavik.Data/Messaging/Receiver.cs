@@ -4,5 +4,9 @@ namespace Lanlavik.Data.Messaging
     public class Receiver
     {
         public string EMail { get; set; }
+
+        public string FirstName { get; set; }
+
+        public string LastName { get; set; }
     }
 }

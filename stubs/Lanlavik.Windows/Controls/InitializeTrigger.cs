@@ -104,6 +104,8 @@ namespace Lanlavik.Windows.Controls
         None = Custom,
         ControlLoad = Loaded,
         /// <summary>The settings screens' name of the lookup module starting.</summary>
-        Instantiate = Startup
+        Instantiate = Startup,
+        /// <summary>The workers' screen's name of the lookup's entity shown for editing (the number past the others).</summary>
+        ShowEditEntity = 49
     }
 }

@@ -2,7 +2,8 @@
 // (save, load, append, delete, cancel, refresh). A command first goes through PreviewCommandCanExecute /
 // PreviewCommandExecuted (where handlers may refuse or take it over); save and load then raise SaveExecuted /
 // LoadExecuted when handlers are registered, else do the default work (SaveExecutedDefault / LoadExecutedDefault);
-// AfterSaveExecuted follows a successful save.
+// AfterSaveExecuted follows a successful save. A control registered as showing the module gets the command bindings
+// its handlers give (NeedCommandBindings).
 using System;
 using System.Windows.Input;
 using Lanlavik.Data;
@@ -52,6 +53,9 @@ namespace Lanlavik.Windows.Data
         /// <summary>The layout of the module's form is being saved: a handler may change it or give another.</summary>
         public event EventHandler<FormatStateEventArgs> SaveFormatState;
 
+        /// <summary>A control showing the module is registered: handlers add the command bindings it is to have.</summary>
+        public event EventHandler<GetCommandBindingsEventArgs> NeedCommandBindings;
+
         /// <summary>The violations of the last default save or load.</summary>
         public BusinessResult LastBusinessResult { get; private set; } = new BusinessResult();
 
@@ -81,8 +85,10 @@ namespace Lanlavik.Windows.Data
         /// <summary>Registers a control showing the module beside its form (a filter in the ribbon...).</summary>
         public void RegisterUserInterface(System.Windows.FrameworkElement userInterface)
         {
-            if (userInterface != null)
-                _userInterfaces.Add(new System.WeakReference<System.Windows.FrameworkElement>(userInterface));
+            if (userInterface == null)
+                return;
+            _userInterfaces.Add(new System.WeakReference<System.Windows.FrameworkElement>(userInterface));
+            NeedCommandBindings?.Invoke(this, new GetCommandBindingsEventArgs(userInterface.CommandBindings));
         }
 
         /// <summary>The controls registered that are still alive.</summary>

@@ -6,6 +6,21 @@ namespace Lanlavik.PV.Common.Map.Representation
     /// <summary>Line part of an aspect (PV.LineAspect): an inside line over an outside (background) one.</summary>
     public class AspectLine
     {
+        public AspectLine()
+        {
+        }
+
+        /// <summary>A copy of another line's style (pen, colours, width), for the aspect of this id.</summary>
+        public AspectLine(AspectLine source, Guid id)
+        {
+            Id = id;
+            PenId = source.PenId;
+            LineStyle = source.LineStyle;
+            LineColor = source.LineColor;
+            BackgroundColor = source.BackgroundColor;
+            LineWidth = source.LineWidth;
+        }
+
         /// <summary>Id of the aspect it belongs to.</summary>
         public Guid Id { get; set; }
 

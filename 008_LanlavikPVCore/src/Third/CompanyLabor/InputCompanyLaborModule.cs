@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Third.CompanyLabor.InputCompanyLabor;
 using Lanlavik.PV.Core.Third.Company;
 using Lanlavik.PV.Core.Third.Farm;
+using Lanlavik.Progiciel.Authentication;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Startup;
 using Lanlavik.Progiciel.ServiceModel;

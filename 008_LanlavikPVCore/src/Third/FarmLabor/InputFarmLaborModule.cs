@@ -19,6 +19,7 @@ using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Common.UserDirectory;
 using Lanlavik.ServiceModel;
 using Lanlavik.Progiciel.Data.Authentication;
+using Lanlavik.Progiciel.Authentication;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.Data.Startup;
@@ -430,7 +431,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                 e.Params.LoadingLevel = LoadingLevel.Id;
                 e.Params.FilterValue = e.FilterParams.Criteria.ToString();
             }
-            else if (e.CurrentTrigger == InitializeTrigger.ShowEditEntity)
+            else if (e.CurrentTrigger == Lanlavik.Windows.Controls.InitializeTrigger.ShowEditEntity)
             {
                 e.Params.LoadingLevel = LoadingLevel.Partial;
             }

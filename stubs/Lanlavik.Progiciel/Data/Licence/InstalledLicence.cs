@@ -5,6 +5,9 @@ namespace Lanlavik.Progiciel.Data.Licence
     {
         public string ClientId { get; set; }
 
+        /// <summary>The application the licence is for.</summary>
+        public string ApplicationName { get; set; }
+
         /// <summary>The domain the licence is installed on.</summary>
         public Lanlavik.Progiciel.Data.Domain.Domain Domain { get; set; }
 

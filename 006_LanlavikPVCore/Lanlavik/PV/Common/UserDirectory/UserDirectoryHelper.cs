@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Security.Cryptography;
 
 namespace Lanlavik.PV.Common.UserDirectory
 {
@@ -18,6 +19,14 @@ namespace Lanlavik.PV.Common.UserDirectory
             }
 
             return firstName.Replace(" ", string.Empty).ToLower(CultureInfo.CurrentCulture) + "." + login;
+        }
+
+        /// <summary>
+        /// A new password of that length, drawn at random from letters and digits.
+        /// </summary>
+        public static string GenerateUserPassword(int length)
+        {
+            return RandomNumberGenerator.GetString("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789", length);
         }
     }
 }
