@@ -83,12 +83,6 @@ namespace Lanlavik.Windows.Controls
             return column != null && Columns.Contains(column) ? column : null;
         }
 
-        /// <summary>Removes the filters the user set on the grid's columns, so that every row of the source shows again:
-        /// the stand-in grid gives the user no column filter, so there is none to remove.</summary>
-        public void ClearUserFilters()
-        {
-        }
-
         protected override void OnCurrentCellChanged(EventArgs e)
         {
             base.OnCurrentCellChanged(e);
