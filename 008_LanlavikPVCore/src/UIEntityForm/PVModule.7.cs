@@ -796,7 +796,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 		/// execution of Refresh command.
 		/// </summary>
 		/// ----------------------------------------------------------------------------
-		void Manager_PreviewCommandExecuted(object sender, PreviewCommandEventArgs e)
+		protected void Manager_PreviewCommandExecuted(object sender, PreviewCommandEventArgs e)
 		{
              // Appending in map mode with a list or module parameter creates a map object instead
              // of a plain row.

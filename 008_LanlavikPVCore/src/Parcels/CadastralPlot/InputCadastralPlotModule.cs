@@ -51,7 +51,6 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
     using Lanlavik.Windows.Data;
     using Lanlavik.Windows.Data.Internal;
     using Lanlavik.Windows.Data.PropertyDescription;
-    using static Lanlavik.Windows.DialogBox;
     using Lanlavik.Windows.Input;
     using Lanlavik.Windows.Lookups;
     using Lanlavik.Windows.Lookups.Internal;

@@ -97,6 +97,17 @@ namespace Lanlavik.Windows.Data.Internal
                 throw new BusinessResultException(businessResult.GetAllViolationMessages());
         }
 
+        /// <summary>How the business results of the module's work are gathered, from the last
+        /// <see cref="BeginAggregateBusinessResult"/> on (None before).</summary>
+        public AggregateBusinessResultMode AggregateMode { get; private set; }
+
+        /// <summary>Begins gathering the business results of the work that follows in that mode (NotifyImmediatly: each
+        /// result is shown as soon as it is thrown).</summary>
+        public void BeginAggregateBusinessResult(AggregateBusinessResultMode mode)
+        {
+            AggregateMode = mode;
+        }
+
         /// <summary>Called once the module is set up.</summary>
         public virtual void OnInitialized()
         {

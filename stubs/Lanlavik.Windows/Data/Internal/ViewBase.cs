@@ -72,6 +72,16 @@ namespace Lanlavik.Windows.Data.Internal
 
         public IEntityView ParentView { get; set; }
 
+        private UpdatesPendingState? _updatesPendingState;
+
+        /// <summary>The updates of the view not saved yet: the state the screen set (a recalculation by the user), else
+        /// Added for a view being added, Modified for a modified one, None otherwise.</summary>
+        public UpdatesPendingState UpdatesPendingState
+        {
+            get { return _updatesPendingState ?? (IsAdded ? UpdatesPendingState.Added : IsModified ? UpdatesPendingState.Modified : UpdatesPendingState.None); }
+            set { _updatesPendingState = value; }
+        }
+
         public virtual bool IsSelected { get; set; }
 
         /// <summary>The violations of the checks made on the view (CheckBusinessResult).</summary>
