@@ -1,5 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Contracts;
 using Lanlavik.PV.Common.Fertilizing;
@@ -9,6 +12,54 @@ namespace Lanlavik.PV.Core
 {
     public class LoadService : Lanlavik.ServiceModel.ServiceBase, ILoadService
     {
+        /// <summary>
+        /// Loads the lists of the client's loading lists in one call: for each filter, in their order, the list the
+        /// list service loads for a filter of that type (an empty list when it loads none), as one loading entry.
+        /// </summary>
+        public List<LookupLoadingEntity> LoadEntities(List<LookupFilterBase> filters, out BusinessResult businessResult)
+        {
+            businessResult = new BusinessResult();
+            var lookupLoadingEntities = new List<LookupLoadingEntity>();
+            var loadListService = new Lanlavik.PV.Core.List.LoadListService();
+            foreach (LookupFilterBase filter in filters)
+            {
+                lookupLoadingEntities.AddRange(AddBusinessEntities(filter, LoadList(loadListService, filter, businessResult)));
+            }
+            return lookupLoadingEntities;
+        }
+
+        /// <summary>
+        /// The list of the filter, loaded by the list service's method that takes a filter of its type (its other
+        /// parameters the business result), its violations merged; null when no method takes it.
+        /// </summary>
+        private static IList LoadList(object loadListService, LookupFilterBase filter, BusinessResult businessResult)
+        {
+            MethodInfo method = loadListService.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(item =>
+            {
+                ParameterInfo[] parameters = item.GetParameters();
+                return parameters.Length > 0 && parameters[0].ParameterType == filter.GetType()
+                    && parameters.Skip(1).All(parameter => parameter.IsOut && parameter.ParameterType.GetElementType() == typeof(BusinessResult));
+            });
+            if (method == null)
+            {
+                return null;
+            }
+
+            object[] arguments = new object[method.GetParameters().Length];
+            arguments[0] = filter;
+            object list = method.Invoke(loadListService, arguments);
+            foreach (BusinessResult result in arguments.Skip(1).OfType<BusinessResult>())
+            {
+                businessResult.Merge(result);
+            }
+            if (list is BusinessResult listResult)
+            {
+                businessResult.Merge(listResult);
+                list = list.GetType().GetProperty("Value")?.GetValue(list);
+            }
+            return list as IList;
+        }
+
 #pragma warning disable S1133 // Deprecated code should be removed
         /// <summary>
         /// Always returns exactly one loading entry for the filter; a null collection yields an

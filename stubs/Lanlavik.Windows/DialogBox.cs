@@ -77,5 +77,11 @@ namespace Lanlavik.Windows
         {
             return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning);
         }
+
+        /// <summary>Warns with the message (a resource key or a text), the buttons asked for and the one chosen at first.</summary>
+        public static MessageBoxResult Warning(string message, MessageBoxButton buttons, MessageBoxResult defaultResult)
+        {
+            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning, defaultResult);
+        }
     }
 }

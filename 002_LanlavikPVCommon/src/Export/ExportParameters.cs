@@ -20,5 +20,8 @@ namespace Lanlavik.PV.Common.Export
 
         /// <summary>The third the export is sent to, when the settings ask for one.</summary>
         public FarmInfoExport RecipientThird { get; set; }
+
+        /// <summary>The Farmstar offer the export is made for.</summary>
+        public FarmStarOfferKind FarmStarOfferKind { get; set; }
     }
 }

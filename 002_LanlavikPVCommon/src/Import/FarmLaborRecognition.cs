@@ -7,7 +7,7 @@ namespace Lanlavik.PV.Common.Import
     {
         public Guid? BusinessId { get; set; }
 
-        public Guid? FarmGroupId { get; set; }
+        public Guid FarmGroupId { get; set; }
 
         public string FirstName { get; set; }
 

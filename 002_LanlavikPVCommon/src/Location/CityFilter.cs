@@ -37,6 +37,9 @@ namespace Lanlavik.PV.Common.Location
 
         public string CountryCodeISO { get; set; }
 
+        /// <summary>The INSEE code of the city asked for (the city of a farm labor's birthplace...).</summary>
+        public string InseeCode { get; set; }
+
         public List<string> RegionsLevel1Codes { get; set; }
 
         /// <summary>The names of the farms' cities (of a location lookup's product filter).</summary>

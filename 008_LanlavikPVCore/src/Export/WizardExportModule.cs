@@ -41,6 +41,7 @@ using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Lookups;
 using Lanlavik.Windows.Lookups.Internal;
 using Lanlavik.Windows.Rights;
+using WizardImport = Lanlavik.PV.Core.Import.WizardImport;
 
 namespace Lanlavik.PV.Core.Export
 {

@@ -31,7 +31,6 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
 using Lanlavik.Data.FormatState;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Engine.Entities;
 using Lanlavik.Progiciel;
 using Lanlavik.Diagnostics.Tracing;
@@ -445,7 +444,7 @@ namespace Lanlavik.PV.Core.Import
 
                     if (IECommand.CheckFarmGroupsOnImport(filter))
                     {
-                        UIFormBase elmidFormUI = (UIFormBase)UIFormProxy<ElmidFormProxy>.Instance.GetInstance();
+                        UIForm elmidFormUI = (UIForm)UIFormProxy<ElmidFormProxy>.Instance.GetInstance();
 
                         if (elmidFormUI.ShowDialog(false, DialogHostButton.None) == Lanlavik.Windows.DialogResult.OK)
                         {

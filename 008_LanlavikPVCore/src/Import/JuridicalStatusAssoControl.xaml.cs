@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Core.Import
             InitializeComponent();
             // The column header embeds the running application's name, so it is built in code
             // instead of being fixed in XAML.
-            xLookupJuridicalStatusColumn.Header = Instance.GetString("Core.Import.WizardImportForm.AssoJuridicalStatusBellatroPVLabel", InformationHelper.GetApplicationName());
+            xLookupJuridicalStatusColumn.Header = ApplicationResources.Instance.GetString("Core.Import.WizardImportForm.AssoJuridicalStatusBellatroPVLabel", InformationHelper.GetApplicationName());
         }
     }
 }

@@ -36,6 +36,8 @@ using Lanlavik.Windows.Rights;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.IC.Core.Geometries;
 using Lanlavik.PV.Common.Task;
+using Lanlavik.PV.Common.Wizard;
+using TargetFooterNotifierEventArgs = Lanlavik.PV.Core.List.TargetFooterNotifierEventArgs;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Equipment;
 using Lanlavik.Progiciel.Windows;
@@ -170,9 +172,9 @@ namespace Lanlavik.PV.Core.Import
                 filePath = e.EntityView.CurrentItem.IESettings.FileTransportParameters.FilePath;
             }
 
-            OpenFileDialog openFileDialog = OpenDialogHelper.GetOpenFileDialog(false, filter, filePath);
+            System.Windows.Forms.OpenFileDialog openFileDialog = OpenDialogHelper.GetOpenFileDialog(false, filter, filePath);
             // Cancelling, or confirming with an empty name, leaves the current path untouched.
-            if (openFileDialog.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(openFileDialog.FileName))
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK && !string.IsNullOrEmpty(openFileDialog.FileName))
             {
                 // BeginEdit is called before the assignment so the new path is recorded as an edit
                 // of the transport parameters.

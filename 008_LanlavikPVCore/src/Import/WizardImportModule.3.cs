@@ -33,6 +33,7 @@ using Lanlavik.Windows.Data;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Rights;
+using TargetFooterNotifierEventArgs = Lanlavik.PV.Core.List.TargetFooterNotifierEventArgs;
 
 namespace Lanlavik.PV.Core.Import
 {

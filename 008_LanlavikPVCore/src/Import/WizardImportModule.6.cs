@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Core.Import
 				.LookupEvents[ WizardImport.UnitRecognitionView.BusinessIdProperty ].Initialize += this.WizardImportModule_Initialize;
 
 			// Plot
-			UILookupModuleBase<Core.Parcels.Plot.LookupMainPlotModule, Common.Import.LookupMainPlot, EntityViewBase<Common.Import.LookupMainPlot>, Guid, Common.Parcels.Plot.LookupPlotFilter, EntityViewBase<Common.Parcels.Plot.LookupPlotFilter>>
+			UILookupModuleBase<Core.Parcels.Plot.LookupMainPlotModule, Common.Parcels.Plot.LookupMainPlot, EntityViewBase<Common.Parcels.Plot.LookupMainPlot>, Guid, Common.Parcels.Plot.LookupPlotFilter, EntityViewBase<Common.Parcels.Plot.LookupPlotFilter>>
 				.LookupEvents[ WizardImport.PlotRecognitionView.PlotIdProperty ].Initialize += this.WizardImportModule_Initialize;
 
 			// Residue

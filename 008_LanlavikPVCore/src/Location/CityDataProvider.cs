@@ -45,6 +45,14 @@ namespace Lanlavik.PV.Core.Location
         #region PublicMethods
 
         /// <summary>
+        /// Keeps the city as the one of its INSEE code: a query of a city by that code (a filter of that InseeCode) finds it.
+        /// </summary>
+        public void AddEntityByQueryKey(string inseeCode, CityPV city)
+        {
+            AddToCache(new CityFilter { InseeCode = inseeCode }, new[] { city });
+        }
+
+        /// <summary>
         /// Génère la ville s'il elle n'est pas issue d'un référentiel national.
         /// </summary>
         /// <param name="customPostalCode">The customPostalCode.</param>

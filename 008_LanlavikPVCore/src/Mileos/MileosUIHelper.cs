@@ -7,6 +7,8 @@ using System.Linq;
 using System.Windows;
 using Lanlavik.Configuration;
 using Lanlavik.Data;
+using Lanlavik.Data.Internal;
+using Lanlavik.IC.Core.IO;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Mileos;

@@ -13,6 +13,7 @@ using Lanlavik.PV.Common.Location;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Map.Config.SheetCategory;
+using Lanlavik.PV.Common.OAD;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Parcels.Islet;
 using Lanlavik.PV.Common.Right;
@@ -337,7 +338,7 @@ namespace Lanlavik.PV.Core.UIManager
 				LookupFilter = filter,
 				AddToCache = delegate (IObjectProvider module, List<LookupLoadingEntity> lookupEntities)
 				{
-					List<Lanlavik.Progiciel.Data.PostalAddress.City> entities = LoadingListManagerHelper<Lanlavik.Progiciel.Data.PostalAddress.City>.GetEntities(lookupEntities[pos].Entities);
+					List<Lanlavik.PV.Common.List.City.CityPV> entities = LoadingListManagerHelper<Lanlavik.PV.Common.List.City.CityPV>.GetEntities(lookupEntities[pos].Entities);
 					if (entities != null)
 					{
 						// Cities are stored through the city provider reached from the location

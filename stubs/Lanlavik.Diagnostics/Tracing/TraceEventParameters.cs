@@ -11,5 +11,11 @@ namespace Lanlavik.Diagnostics.Tracing
         {
             Properties[name] = value;
         }
+
+        /// <summary>Sets the property to the values given, separated by commas.</summary>
+        public void SetProperty<T>(string name, System.Collections.Generic.IEnumerable<T> values)
+        {
+            Properties[name] = values == null ? null : string.Join(",", values);
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace Lanlavik.Windows.Data
         public event EventHandler AfterPrevious;
 
         /// <summary>Raised before a cancel; setting Cancel stops it.</summary>
-        public event EventHandler<CancelEventArgs> PreviewCancelExecuted;
+        public event CancelEventHandler PreviewCancelExecuted;
 
         public event EventHandler<WizardFinishEventArgs> CancelExecuted;
 

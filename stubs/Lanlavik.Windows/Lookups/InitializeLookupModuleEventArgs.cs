@@ -9,6 +9,12 @@ namespace Lanlavik.Windows.Lookups
 {
     public class InitializeLookupModuleEventArgs<TFilter> : EventArgs
     {
+        /// <summary>A lookup initialized by the module itself, not from a field: no filter given (the handler makes its
+        /// own), no property, no view, no text typed.</summary>
+        public InitializeLookupModuleEventArgs() : this(default(TFilter), null, null, default(InitializeTrigger), null)
+        {
+        }
+
         public InitializeLookupModuleEventArgs(TFilter parameters, IPropertyDescriptor sourceProperty, object entityView, InitializeTrigger currentTrigger, QueryFilterParams filterParams)
         {
             Params = parameters;

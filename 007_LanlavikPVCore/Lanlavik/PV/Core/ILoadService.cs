@@ -12,5 +12,6 @@ namespace Lanlavik.PV.Core
     /// </summary>
     public interface ILoadService
     {
+        List<LookupLoadingEntity> LoadEntities(List<LookupFilterBase> filters, out Lanlavik.Data.BusinessResult businessResult);
     }
 }

@@ -106,7 +106,7 @@ namespace Lanlavik.PV.Core.Export.Control
             // Opens the farm lookup in multi-selection mode, preselected with the ids currently
             // shown.
             LookupHelper lookupHelper = LookupHelper.CreateHelper(this.Module);
-            lookupHelper.KindId = nameof(LookupFarmModal);
+            lookupHelper.KindId = "LookupFarmModal";
             lookupHelper.IsMultiSelection = true;
             lookupHelper.SelectedKeys = Module.SelectedIds;
 

@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		#region FarmGroupId
 
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public Guid? FarmGroupId
+		public Guid FarmGroupId
 		{
 			get
 			{
@@ -110,8 +110,8 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		/// Propriété statique représentant la propriété FarmGroupId
 		/// </summary>
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public static readonly EntityValueProperty<EquipmentRecognition, EquipmentRecognitionView, Guid?> FarmGroupIdProperty
-			= new EntityValueProperty<EquipmentRecognition, EquipmentRecognitionView, Guid?>("FarmGroupId");
+		public static readonly EntityValueProperty<EquipmentRecognition, EquipmentRecognitionView, Guid> FarmGroupIdProperty
+			= new EntityValueProperty<EquipmentRecognition, EquipmentRecognitionView, Guid>("FarmGroupId");
 
 		#endregion
 		#region Name

@@ -53,7 +53,7 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		#region FarmGroupId
 
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public Guid? FarmGroupId
+		public Guid FarmGroupId
 		{
 			get
 			{
@@ -143,8 +143,8 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		/// Propriété statique représentant la propriété FarmGroupId
 		/// </summary>
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public static readonly EntityValueProperty<ExternalThirdRecognition, ExternalThirdRecognitionView, Guid?> FarmGroupIdProperty
-			= new EntityValueProperty<ExternalThirdRecognition, ExternalThirdRecognitionView, Guid?>("FarmGroupId");
+		public static readonly EntityValueProperty<ExternalThirdRecognition, ExternalThirdRecognitionView, Guid> FarmGroupIdProperty
+			= new EntityValueProperty<ExternalThirdRecognition, ExternalThirdRecognitionView, Guid>("FarmGroupId");
 
 		#endregion
 		#region FirstName

@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		#region FarmGroupId
 
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public Guid? FarmGroupId
+		public Guid FarmGroupId
 		{
 			get
 			{
@@ -126,8 +126,8 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		/// Propriété statique représentant la propriété FarmGroupId
 		/// </summary>
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public static readonly EntityValueProperty<FarmLaborRecognition, FarmLaborRecognitionView, Guid?> FarmGroupIdProperty
-			= new EntityValueProperty<FarmLaborRecognition, FarmLaborRecognitionView, Guid?>("FarmGroupId");
+		public static readonly EntityValueProperty<FarmLaborRecognition, FarmLaborRecognitionView, Guid> FarmGroupIdProperty
+			= new EntityValueProperty<FarmLaborRecognition, FarmLaborRecognitionView, Guid>("FarmGroupId");
 
 		#endregion
 		#region FirstName

@@ -23,6 +23,38 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		}
 
 		#endregion
+		#region FileDate
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public string FileDate
+		{
+			get
+			{
+				return GetValue(FileDateProperty);
+			}
+			set
+			{
+				SetValue(FileDateProperty, value);
+			}
+		}
+
+		#endregion
+		#region ExportDirectory
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public string ExportDirectory
+		{
+			get
+			{
+				return GetValue(ExportDirectoryProperty);
+			}
+			set
+			{
+				SetValue(ExportDirectoryProperty, value);
+			}
+		}
+
+		#endregion
 
 		#region Static elements
 
@@ -44,6 +76,26 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 		public static readonly EntityValueProperty<FileTransportParameters, FileTransportParametersView, string> FilePathProperty
 			= new EntityValueProperty<FileTransportParameters, FileTransportParametersView, string>("FilePath");
+
+		#endregion
+		#region FileDate
+
+		/// <summary>
+		/// Propriété statique représentant la propriété FileDate
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<FileTransportParameters, FileTransportParametersView, string> FileDateProperty
+			= new EntityValueProperty<FileTransportParameters, FileTransportParametersView, string>("FileDate");
+
+		#endregion
+		#region ExportDirectory
+
+		/// <summary>
+		/// Propriété statique représentant la propriété ExportDirectory
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<FileTransportParameters, FileTransportParametersView, string> ExportDirectoryProperty
+			= new EntityValueProperty<FileTransportParameters, FileTransportParametersView, string>("ExportDirectory");
 
 		#endregion
 

@@ -15,7 +15,7 @@ using Lanlavik.Windows.Rights;
 
 namespace Lanlavik.PV.Core.List.Crop
 {
-    public partial class InputCropForm : UIEntityForm
+    public partial class InputCropForm : UIEntityForm.UIEntityForm
     {
         public InputCropForm()
         {

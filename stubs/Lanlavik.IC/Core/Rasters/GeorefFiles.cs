@@ -1,7 +1,8 @@
 // Stand-in for the maker's framework classes of Lanlavik.IC.Core.Rasters reading the georeferencing files laid beside an
 // image: the world file (ESRI .wld, .tfw: six lines, the pixel's width, the two rotations, its height, then the map
 // coordinates of the centre of the top left pixel), the IGN one of the Scan 25 (a world file, .tfw) and the MapInfo
-// table (.tab: control points "(x,y) (column,row)", three at least, fitted by least squares).
+// table (.tab: control points "(x,y) (column,row)", three at least, fitted by least squares) and the GeoConcept one (.grf:
+// control points "x y column row", one a line, fitted the same way).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -49,6 +50,13 @@ namespace Lanlavik.IC.Core.Rasters
                     points.Add((Parse(match.Groups[1].Value), Parse(match.Groups[2].Value), Parse(match.Groups[3].Value), Parse(match.Groups[4].Value)));
                 }
             }
+            return Fit(points, ref transform);
+        }
+
+        /// <summary>Fits the transform to the control points by least squares; false (transform unchanged) with fewer than
+        /// three or points in a line.</summary>
+        internal static bool Fit(List<(double X, double Y, double Column, double Row)> points, ref GdalGeoTransform transform)
+        {
             if (points.Count < 3)
                 return false;
 
@@ -93,6 +101,35 @@ namespace Lanlavik.IC.Core.Rasters
 
         private static double Det(double a, double b, double c, double d, double e, double f, double g, double h, double i)
             => a * (e * i - f * h) - b * (d * i - f * g) + c * (d * h - e * g);
+    }
+
+    public static class GeoConceptGrfFile
+    {
+        private static readonly Regex Numbers = new Regex(@"[-+]?[0-9]*\.?[0-9]+(?:[eE][-+]?[0-9]+)?");
+
+        /// <summary>Reads the GeoConcept georeferencing file (.grf): its control points, one a line, the map coordinates
+        /// then the column and row of the pixel (four numbers), fitted by least squares; <paramref name="pixelCenter"/>: the
+        /// points name the centre of their pixels (else their top left corner). False (transform unchanged) with fewer than
+        /// three or points in a line.</summary>
+        public static bool Read(Stream stream, bool pixelCenter, ref GdalGeoTransform transform)
+        {
+            var points = new List<(double X, double Y, double Column, double Row)>();
+            double shift = pixelCenter ? 0.5 : 0;
+            using (var reader = new StreamReader(stream, leaveOpen: true))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    MatchCollection matches = Numbers.Matches(line);
+                    if (matches.Count != 4)
+                        continue;
+                    points.Add((Parse(matches[0].Value), Parse(matches[1].Value), Parse(matches[2].Value) + shift, Parse(matches[3].Value) + shift));
+                }
+            }
+            return MapInfoTabFile.Fit(points, ref transform);
+        }
+
+        private static double Parse(string value) => double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
     }
 
     internal static class WorldFileReader

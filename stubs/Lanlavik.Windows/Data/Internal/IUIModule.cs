@@ -29,5 +29,8 @@ namespace Lanlavik.Windows.Data.Internal
         }
         /// <summary>Keeps the violations of a result for display; true when it holds no error.</summary>
         bool CheckBusinessResult(Lanlavik.Data.BusinessResult businessResult);
+
+        /// <summary>Validates the module's item (its views' rules), in the culture given; true when it holds no error.</summary>
+        bool Validate(System.Globalization.CultureInfo cultureInfo);
     }
 }

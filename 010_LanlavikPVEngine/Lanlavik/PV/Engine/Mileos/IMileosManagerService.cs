@@ -25,5 +25,7 @@ namespace Lanlavik.PV.Engine.Mileos
         BusinessResult<List<DetailsByPlot>> LoadPlotDatasToSend(PlotForMileosFilter filter);
 
         BusinessResult<DateTime?> GetTechniciansLastUpdatedDate();
+        BusinessResult<DiagnosisAndSendDatasResult> ExecuteDiagnosisAndSendDatas(List<DetailsByPlot> detailsByPlots, Guid harvestYearId, bool isProdEnvironment);
+        BusinessResult GetAndSaveTechnicians();
     }
 }

@@ -177,5 +177,45 @@ namespace Lanlavik.PV.Engine.Mileos
         {
             return MileosDalService.GetTechniciansLastUpdatedDate();
         }
+
+        /// <summary>
+        /// Sends the plots given (a batch of those to send) with their data, as <see cref="SendDatas"/> does, and gives
+        /// back the plots and their actions for the report of the messages; fatal when an error came back.
+        /// </summary>
+        public BusinessResult<DiagnosisAndSendDatasResult> ExecuteDiagnosisAndSendDatas(List<DetailsByPlot> detailsByPlots, Guid harvestYearId, bool isProdEnvironment)
+        {
+            BusinessResult<DiagnosisAndSendDatasResult> result = new();
+            HashSet<Guid> plotIds = new HashSet<Guid>((detailsByPlots ?? []).Select(item => item.Id));
+
+            BusinessResult<List<DetailsByAction>> actions = MileosDalService.LoadActionDatasToSend(plotIds, _conn);
+            result.Merge(actions);
+            result.Merge(SendDatas(harvestYearId, plotIds, isProdEnvironment));
+
+            result.Value = new DiagnosisAndSendDatasResult
+            {
+                DetailsByPlots = detailsByPlots ?? [],
+                DetailsByActions = actions.Value ?? [],
+                HasFatalAlerts = !result.IsSuccess
+            };
+            return result;
+        }
+
+        /// <summary>
+        /// Fetches the technicians from the service and stores them (the list is the service's whole: those no longer
+        /// in it are hidden).
+        /// </summary>
+        public BusinessResult GetAndSaveTechnicians()
+        {
+            BusinessResult result = new();
+            result.Merge(ApiClient.GenerateToken());
+            if (!result.IsSuccess)
+                return result;
+
+            BusinessResult<MileosTechniciansResult> technicians = ApiClient.GetTechnicians();
+            result.Merge(technicians);
+            if (result.IsSuccess && technicians.Value?.Technicians != null)
+                result.Merge(MileosDalService.SaveTechnicians(technicians.Value.Technicians, true));
+            return result;
+        }
     }
 }

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.DataProvider;
+using Lanlavik.PV.Common.Lookup;
+using Lanlavik.ServiceModel;
+using Lanlavik.PV.Common.Equipment;
+
+namespace Lanlavik.PV.Core.Equipments
+{
+    /// <summary>
+    /// The equipments the screens loaded (the loading lists keep those an equipment lookup filter gives), by id.
+    /// </summary>
+    public class EquipmentDataProvider : DataProviderBase<Guid, Lanlavik.PV.Common.Equipment.Equipment, LookupEquipmentFilter>
+    {
+        /// <summary>
+        /// The description of the provider (of the Context scope).
+        /// </summary>
+        public static readonly BusinessDataProviderDescription<EquipmentDataProvider> ContextDescription = new BusinessDataProviderDescription<EquipmentDataProvider>(ComponentModel.ObjectScope.Context);
+
+        /// <summary>
+        /// Loads the entities of the filter through the loading lists' service (one list for the filter).
+        /// </summary>
+        protected override IEnumerable<Lanlavik.PV.Common.Equipment.Equipment> LoadEntities(LookupEquipmentFilter parameters, LoadingKind loadingKind, out BusinessResult businessResult)
+        {
+            List<LookupLoadingEntity> loaded = ServiceProviderHelper<Lanlavik.PV.Core.ILoadService>.Instance.LoadEntities(new List<LookupFilterBase> { parameters }, out businessResult);
+            return loaded == null ? null : loaded.Where(item => item.Entities != null).SelectMany(item => item.Entities.OfType<Lanlavik.PV.Common.Equipment.Equipment>()).ToList();
+        }
+    }
+}
