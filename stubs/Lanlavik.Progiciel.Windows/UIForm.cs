@@ -86,8 +86,8 @@ namespace Lanlavik.Progiciel.Windows
             set => SetValue(CurrentDisplayDataModeProperty, value);
         }
 
-        /// <summary>The ways the form may show its data.</summary>
-        public ObservableCollection<DisplayDataMode> AllowedDisplayDataModes { get; } = new ObservableCollection<DisplayDataMode> { Lanlavik.Progiciel.Windows.Input.DisplayDataModesAvailables.Text };
+        /// <summary>The ways the form may show its data (a form may drop the list: null).</summary>
+        public ObservableCollection<DisplayDataMode> AllowedDisplayDataModes { get; set; } = new ObservableCollection<DisplayDataMode> { Lanlavik.Progiciel.Windows.Input.DisplayDataModesAvailables.Text };
 
         /// <summary>Raised before the display mode changes; setting Cancel keeps the mode before.</summary>
         public event EventHandler<Lanlavik.ValueChangingCancelEventArgs> DisplayDataModeChanging;

@@ -18,6 +18,15 @@ namespace Lanlavik
         /// <summary>True when both texts are the same but for case (two nulls are the same).</summary>
         public static bool EqualsIgnoreCase(this string value, string other) => string.Equals(value, other, System.StringComparison.OrdinalIgnoreCase);
 
+        /// <summary>The text with every occurrence of a pattern removed (the text as it is when the pattern is empty).</summary>
+        public static string RemoveTextPatternOccurences(string value, string pattern)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(pattern))
+                return value;
+
+            return value.Replace(pattern, string.Empty, System.StringComparison.Ordinal);
+        }
+
         /// <summary>The text with the last occurrence of a part replaced (the text as it is when the part is not in it).</summary>
         public static string ReplaceLast(this string value, string oldValue, string newValue)
         {

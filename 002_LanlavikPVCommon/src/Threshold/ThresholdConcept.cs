@@ -147,6 +147,9 @@ namespace Lanlavik.PV.Common.Threshold
         OtherSupply = 95,
         SecondaryObject = 88,
         /// <summary>The actions of the plots (the plot screen's loading of them: the number past the others).</summary>
-        ActionPlot = 96
+        ActionPlot = 96,
+        /// <summary>The concept the assistance screen changes with no licence or domain value shown (the number past the
+        /// others).</summary>
+        SD = 97
     }
 }

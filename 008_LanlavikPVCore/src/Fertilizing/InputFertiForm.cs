@@ -493,7 +493,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             // Deferred to Loaded priority so the styles and the initialisation message run only
             // after the visual tree is built.
             Dispatcher.CurrentDispatcher.BeginInvoke(
-                new Action(() =>
+                new System.Action(() =>
                 {
                     this.xInputFertiDetailControl.UpdateFertiGridTextBoxStyle();
                     this.Module.ShowInitializationMessage();

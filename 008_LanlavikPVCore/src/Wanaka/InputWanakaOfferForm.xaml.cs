@@ -7,7 +7,7 @@ using System;
 
 namespace Lanlavik.PV.Core.Wanaka
 {
-    public partial class InputWanakaOfferForm
+    public partial class InputWanakaOfferForm : UIEntityForm.UIEntityForm
     {
         #region Méthodes privées
 

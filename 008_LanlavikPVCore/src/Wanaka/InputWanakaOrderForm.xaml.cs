@@ -10,7 +10,7 @@ namespace Lanlavik.PV.Core.Wanaka
     /// <summary>
     /// Interaction logic for InputWanakaOrderForm.xaml
     /// </summary>
-    public partial class InputWanakaOrderForm
+    public partial class InputWanakaOrderForm : UIEntityForm.UIEntityForm
     {
         private void InitializeModule()
         {

@@ -16,8 +16,33 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The columns each row shows.</summary>
         public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
 
-        /// <summary>The cell the user is on (its row's item and its column); not valid while none.</summary>
-        public DataGridCellInfo CurrentCell { get; set; }
+        private DataGridCellInfo _currentCell;
+
+        /// <summary>The cell the user is on (its row's item and its column); not valid while none. When the user leaves a
+        /// cell of the new (last) row, the value of the row above is copied into it unless a PreviousDataValueCopying
+        /// handler says it handled the copy, as the framework's grid does.</summary>
+        public DataGridCellInfo CurrentCell
+        {
+            get => _currentCell;
+            set
+            {
+                DataGridCellInfo left = _currentCell;
+                _currentCell = value;
+                if (left.Column == null || left.Item == null || Items.Count < 2)
+                    return;
+                int index = Items.IndexOf(left.Item);
+                if (index < 1 || index != Items.Count - 1)
+                    return;
+                object previousItem = Items[index - 1];
+                var args = new PreviousDataValueCopyingEventArgs(left.Column, value.Column, left.Item, previousItem);
+                PreviousDataValueCopying?.Invoke(this, args);
+                if (!args.Handled)
+                    ExtendedDataGrid.CopyValue(left.Column, previousItem, left.Item);
+            }
+        }
+
+        /// <summary>Raised before the value of the row above is copied into the cell of a new row the user leaves.</summary>
+        public event EventHandler<PreviousDataValueCopyingEventArgs> PreviousDataValueCopying;
 
         /// <summary>Drops the filter the user set on the rows, so every row shows again.</summary>
         public void ClearUserFilters()

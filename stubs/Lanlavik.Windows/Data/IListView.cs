@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework interface Lanlavik.Windows.Data.IListView: a list of views, whatever their type, with
-// its selected items and its sorts, held by a view (its owner).
+// its selected items and its sorts, held by a view (its owner) of a module.
 using System.Collections;
 
 namespace Lanlavik.Windows.Data
@@ -13,5 +13,8 @@ namespace Lanlavik.Windows.Data
 
         /// <summary>The view whose property the list is.</summary>
         object Owner { get; }
+
+        /// <summary>The module the list belongs to.</summary>
+        Internal.IUIModule Module { get; }
     }
 }

@@ -331,9 +331,6 @@ namespace Lanlavik.Windows.Data
 
         public void RemoveDataTotal() => DataTotal.Clear();
 
-        /// <summary>The module the list belongs to: its owner's (the owner itself when the owner is the module).</summary>
-        public Internal.IUIModule Module => Owner as Internal.IUIModule ?? (Owner as Internal.IView)?.Module;
-
         /// <summary>The groups of the shown items by the list's group descriptions (the WPF collection view's groups, nested by
         /// level); null when the list has no group description.</summary>
         public System.Collections.ObjectModel.ReadOnlyObservableCollection<object> Groups

@@ -16,6 +16,9 @@ namespace Lanlavik.Windows.Data
         /// <summary>The view whose property the list is (set when the list property makes the list).</summary>
         public object Owner { get; set; }
 
+        /// <summary>The module the list belongs to: its owner's (the owner itself when the owner is the module).</summary>
+        public Internal.IUIModule Module => Owner as Internal.IUIModule ?? (Owner as Internal.IView)?.Module;
+
         private bool _hasRemovedItems;
 
         /// <summary>True while one of the item views is under edit.</summary>

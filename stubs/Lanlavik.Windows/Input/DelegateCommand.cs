@@ -11,7 +11,7 @@ namespace Lanlavik.Windows.Input
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
 
-        public DelegateCommand(Action<object> execute) : this(null, null, execute, null)
+        public DelegateCommand(Action<object> execute) : this(null, null, execute, (Func<object, bool>)null)
         {
         }
 
@@ -19,7 +19,7 @@ namespace Lanlavik.Windows.Input
         {
         }
 
-        public DelegateCommand(string name, Type ownerType, Action<object> execute) : this(name, ownerType, execute, null)
+        public DelegateCommand(string name, Type ownerType, Action<object> execute) : this(name, ownerType, execute, (Func<object, bool>)null)
         {
         }
 
@@ -30,6 +30,16 @@ namespace Lanlavik.Windows.Input
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute;
         }
+
+        /// <summary>A command also run by the gestures given (a key, a mouse action), always enabled.</summary>
+        public DelegateCommand(string name, Type ownerType, Action<object> execute, IExtendedInputGesture[] gestures)
+            : this(name, ownerType, execute, (Func<object, bool>)null)
+        {
+            Gestures = gestures ?? new IExtendedInputGesture[0];
+        }
+
+        /// <summary>The gestures that run the command.</summary>
+        public IExtendedInputGesture[] Gestures { get; protected set; } = new IExtendedInputGesture[0];
 
         public string Name { get; }
 
@@ -74,9 +84,6 @@ namespace Lanlavik.Windows.Input
         {
             Gestures = gestures ?? new IExtendedInputGesture[0];
         }
-
-        /// <summary>The gestures that run the command.</summary>
-        public IExtendedInputGesture[] Gestures { get; } = new IExtendedInputGesture[0];
     }
 }
 

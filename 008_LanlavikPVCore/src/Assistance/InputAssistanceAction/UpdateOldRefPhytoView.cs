@@ -65,9 +65,9 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             {
                 // The step count equals the number of checked rows, so ProgressOne is called once
                 // per row saved.
-                wait.Start( default( WaitDialogMode ), default( WaitOptions ), UpdatingEntity.LanlavikPhytoToUpdate.Where( x => x.IsChecked ).Count(), string.Empty, "Chargement..." );
+                wait.Start( default( WaitDialogMode ), default( WaitOptions ), UpdatingEntity.LanlavikPhytoToUpdate.Where( x => x.IsChecked == true ).Count(), string.Empty, "Chargement..." );
 
-                foreach( var domainPhytoToUpdate in UpdatingEntity.LanlavikPhytoToUpdate.Where( x => x.IsChecked ) )
+                foreach( var domainPhytoToUpdate in UpdatingEntity.LanlavikPhytoToUpdate.Where( x => x.IsChecked == true ) )
                 {
                     // FindIndex gives -1 when the product did not come back from the load, and the
                     // lines below then act on that position.

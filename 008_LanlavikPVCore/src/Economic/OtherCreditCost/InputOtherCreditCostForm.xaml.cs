@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost
   /// <summary>
   /// Interaction logic for InputOtherCreditCostForm.xaml
   /// </summary>
-  public partial class InputOtherCreditCostForm
+  public partial class InputOtherCreditCostForm : UIEntityForm.UIEntityForm
   {
 
     #region Module

@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
     /// <summary>
     /// Logique d'interaction pour InputSupplyInvoiceForm.xaml
     /// </summary>
-    public partial class InputSupplyInvoiceForm
+    public partial class InputSupplyInvoiceForm : UIEntityForm.UIEntityForm
     {
         private void InitializeModule()
         {

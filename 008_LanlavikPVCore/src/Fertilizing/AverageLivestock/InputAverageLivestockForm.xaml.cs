@@ -1,6 +1,8 @@
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Lookup;
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.Progiciel.Windows;
 using Lanlavik.Windows.Input;
 using System;
 using System.Windows;
@@ -114,9 +116,9 @@ public partial class InputAverageLivestockForm : UIEntityForm.UIEntityForm
     /// <summary>
     /// Lance l'impression des effectifs moyens.
     /// </summary>
-    private static void LaunchPrinting(FilterBase filter, List<Guid> selectedFarmIds, InputKinds inputKind)
+    private static void LaunchPrinting(FilterBase filter, System.Collections.Generic.List<Guid> selectedFarmIds, InputKinds inputKind)
     {
-        var printingForm = new Printing.AverageLivestock.AverageLivestockPrintingForm(filter.DefaultFilterSettings);
+        var printingForm = new Core.Printing.AverageLivestock.AverageLivestockPrintingForm(filter.DefaultFilterSettings);
 
         printingForm.ShowDialog(new DocumentPrintingParameters
         {
@@ -181,7 +183,7 @@ public partial class InputAverageLivestockForm : UIEntityForm.UIEntityForm
         };
 
         // PER printing uses the farm input kind and needs no selection from this form.
-        UIFormProxy<Printing.PER.PERPrintingFormProxy>.Instance.ShowDialog(perPrintingParameters);
+        UIFormProxy<Core.Printing.PER.PERPrintingFormProxy>.Instance.ShowDialog(perPrintingParameters);
     }
 
     #endregion

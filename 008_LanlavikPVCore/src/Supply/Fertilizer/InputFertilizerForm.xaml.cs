@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
     /// Fertilizers catalog :<br/>
     /// <see cref="InputFertilizerForm"/>
     /// </summary>
-    public partial class InputFertilizerForm
+    public partial class InputFertilizerForm : UIEntityForm.UIEntityForm
     {
         /// <summary>
         /// Initializes the core module

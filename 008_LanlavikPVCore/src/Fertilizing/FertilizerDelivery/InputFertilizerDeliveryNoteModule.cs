@@ -1,0 +1,34 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
+using Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliveryNote;
+using Lanlavik.PV.Core.UIEntityForm;
+
+namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
+{
+    /// <summary>
+    /// The module of the screen 10418 (<see cref="InputFertilizerDeliveryNoteForm"/>): the fertilizer delivery notes of
+    /// the form's filter, with their spreadings.
+    /// </summary>
+    public class InputFertilizerDeliveryNoteModule : PVModule<FertilizerDeliveryNote, FertilizerDeliveryNoteView>
+    {
+        /// <summary>
+        /// Loads the delivery notes of the module's filter; false when the service reported an error.
+        /// </summary>
+        public bool LoadData()
+        {
+            var filter = new FertilizerDeliveryNoteFilter
+            {
+                DefaultFilterSettings = DefaultFilter,
+                FertilizerDeliveryNoteInfoLevels = FertilizerDeliveryNoteInfoLevels.IncludeSpreadings
+            };
+            BusinessResult<FertilizerDeliveryNoteCollection> result = InstanceOf<IInputFertilizerDeliveryNoteService>().LoadFertilizerDeliveryNotes(filter);
+            if (!CheckBusinessResult(result))
+            {
+                return false;
+            }
+
+            SetEntities(result.Value);
+            return true;
+        }
+    }
+}
