@@ -247,7 +247,7 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
 
             // The SD concept shows no vendor or current value. Both are cleared, even though both
             // loads above have already been checked.
-            if (e.CurrentValue == ThresholdConcept.SD)
+            if (e.CurrentValue == Common.Threshold.ThresholdConcept.SD)
             {
                 this.LanlavikThreshold = null;
                 this.CurrentDomainThreshold = null;

@@ -2,7 +2,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Printing;
-using Lanlavik.Progiciel.Windows;
+using Lanlavik.Windows;
 using Lanlavik.Windows.Input;
 using System;
 using System.Windows;

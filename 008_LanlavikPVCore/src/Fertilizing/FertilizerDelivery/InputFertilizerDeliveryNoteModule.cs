@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
     /// The module of the screen 10418 (<see cref="InputFertilizerDeliveryNoteForm"/>): the fertilizer delivery notes of
     /// the form's filter, with their spreadings.
     /// </summary>
-    public class InputFertilizerDeliveryNoteModule : PVModule<FertilizerDeliveryNote, FertilizerDeliveryNoteView>
+    public class InputFertilizerDeliveryNoteModule : PVModule<Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNote, FertilizerDeliveryNoteView>
     {
         /// <summary>
         /// Loads the delivery notes of the module's filter; false when the service reported an error.

@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InputAdvice
     /// The module of the advice screen (<see cref="InputAdviceForm"/>): the advices of the filter its business filter
     /// module holds.
     /// </summary>
-    public class InputAdviceModule : PVModule<Advice, AdviceView>
+    public class InputAdviceModule : PVModule<Lanlavik.PV.Common.Advice.Advice, AdviceView>
     {
         /// <summary>
         /// Creates the module on the business filter module whose filter its loads apply.
