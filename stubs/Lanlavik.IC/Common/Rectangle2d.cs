@@ -50,6 +50,11 @@ namespace Lanlavik.IC.Common
             return new Rectangle2d { Left = left, Right = right, Bottom = bottom, Top = top };
         }
 
+        /// <summary>Whether the rectangle is a real one: finite sides, its right past its left and its top over its bottom.</summary>
+        public bool IsValid => !double.IsNaN(Left) && !double.IsNaN(Right) && !double.IsNaN(Bottom) && !double.IsNaN(Top)
+            && !double.IsInfinity(Left) && !double.IsInfinity(Right) && !double.IsInfinity(Bottom) && !double.IsInfinity(Top)
+            && Right > Left && Top > Bottom;
+
         public double Width => Right - Left;
 
         public double Height => Top - Bottom;

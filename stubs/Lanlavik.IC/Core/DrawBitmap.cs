@@ -1,5 +1,7 @@
-// Stand-in for the maker's framework renderer Lanlavik.IC.Core.DrawBitmap: draws the sheets of a map on a bitmap of
-// a given size, each object filled with the colour of its aspect, over the zoomed extent.
+// Stand-in for the maker's framework renderer Lanlavik.IC.Core.DrawBitmap: draws the sheets of a map on a bitmap, each
+// object filled with the colour of its aspect, over the zoomed extent. The map covers the engine's device surface
+// (DeviceSize); a draw renders the part of it its ViewZone names, on a bitmap of the engine's ViewSize, at most the size
+// the renderer was made with (MaxViewSize): a large surface is drawn in tiles (see DrawBitmapTiled).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,27 +14,42 @@ namespace Lanlavik.IC.Core
 {
     public class DrawBitmap : IDisposable
     {
-        private readonly Bitmap _bitmap;
+        private Bitmap _bitmap;
 
         public DrawBitmap(Size size)
         {
+            MaxViewSize = size;
             _bitmap = new Bitmap(size.Width, size.Height);
             Engine = new MapEngine(size);
         }
 
         public MapEngine Engine { get; }
 
-        /// <summary>Draws the background, then the objects of each sheet in the zoomed extent.</summary>
+        /// <summary>The largest part of the surface drawn at once (the size the renderer was made with).</summary>
+        public Size MaxViewSize { get; }
+
+        /// <summary>The resolution the map is drawn at, in dots an inch.</summary>
+        public float Dpi { get; set; } = 96f;
+
+        /// <summary>Draws the background, then the objects of each sheet in the zoomed extent, in the engine's view zone.</summary>
         public void Draw()
         {
+            Size viewSize = Engine.ViewSize;
+            if (_bitmap.Width != viewSize.Width || _bitmap.Height != viewSize.Height)
+            {
+                _bitmap.Dispose();
+                _bitmap = new Bitmap(Math.Max(1, viewSize.Width), Math.Max(1, viewSize.Height));
+            }
+            Size device = Engine.DeviceSize;
+            Rectangle zone = Engine.ViewZone;
             using (Graphics graphics = Graphics.FromImage(_bitmap))
             {
                 graphics.Clear(Engine.Content.Settings.BackgroundColor);
                 Rectangle2d view = Engine.ToolManager.Zoom.View;
-                if (view.Width <= 0 || view.Height <= 0)
+                if (view.Width <= 0 || view.Height <= 0 || device.Width <= 0 || device.Height <= 0)
                     return;
-                double scaleX = _bitmap.Width / view.Width, scaleY = _bitmap.Height / view.Height;
-                PointF ToPixel(Coordinate c) => new PointF((float)((c.X - view.Left) * scaleX), (float)((view.Top - c.Y) * scaleY));
+                double scaleX = device.Width / view.Width, scaleY = device.Height / view.Height;
+                PointF ToPixel(Coordinate c) => new PointF((float)((c.X - view.Left) * scaleX - zone.X), (float)((view.Top - c.Y) * scaleY - zone.Y));
                 foreach (SheetRef sheet in Engine.Content.Map.Sheets)
                 {
                     foreach (GeoObject geoObject in sheet.Search(view, GeometryOrder.NotOrdered))
@@ -73,8 +90,8 @@ namespace Lanlavik.IC.Core
         }
     }
 
-    /// <summary>The look of a drawn map: the background colour, and whether the scale bar and the grid are drawn (the
-    /// stand-in draws neither).</summary>
+    /// <summary>The look of a drawn map: the background colour, and whether the scale bar, the grid and the compass are
+    /// drawn, and the size of the rasters' attribution text (the stand-in draws none of them).</summary>
     public class ContentSettings
     {
         public Color BackgroundColor { get; set; } = Color.White;
@@ -82,6 +99,22 @@ namespace Lanlavik.IC.Core
         public ScaleBarSetting ScaleBar { get; } = new ScaleBarSetting();
 
         public VisibleSetting Grid { get; } = new VisibleSetting();
+
+        public CompassSetting Compass { get; } = new CompassSetting { Visible = false };
+
+        public RasterAttributionSettings RasterAttributionSettings { get; } = new RasterAttributionSettings();
+    }
+
+    /// <summary>Whether the compass is drawn, and its margin from the right edge of the map (in millimetres).</summary>
+    public class CompassSetting : VisibleSetting
+    {
+        public double MarginRight { get; set; }
+    }
+
+    /// <summary>How the attribution texts of the rasters shown (their copyright) are written: their size, in millimetres.</summary>
+    public class RasterAttributionSettings
+    {
+        public double Size { get; set; }
     }
 
     public class VisibleSetting
@@ -100,13 +133,16 @@ namespace Lanlavik.IC.Core
     public class ScaleBarSetting : VisibleSetting
     {
         public UnitTypes UnitType { get; set; } = UnitTypes.Metric;
+
+        /// <summary>The height of the bar, in millimetres.</summary>
+        public double Height { get; set; }
     }
 
     /// <summary>The extent a map shows: the rectangle zoomed to, widened by <see cref="ZoomToFitAdjust"/> (1: exactly) and
     /// to the bitmap's proportions around its centre.</summary>
     public class ZoomTool
     {
-        private readonly Size _size;
+        private Size _size;
         private readonly MapEngineRef _content;
 
         public ZoomTool(Size size, MapEngineRef content = null)
@@ -124,7 +160,11 @@ namespace Lanlavik.IC.Core
         public double ScaleMin { get; set; }
 
         /// <summary>The size of the surface the map is drawn on, in pixels.</summary>
-        public Size DeviceSize => _size;
+        public Size DeviceSize
+        {
+            get => _size;
+            internal set => _size = value;
+        }
 
         public Rectangle2d View { get; private set; }
 
@@ -238,6 +278,8 @@ namespace Lanlavik.IC.Core
 
         /// <summary>The point of the icon laid on the point, from its bottom left (0, 0) to its top right (1, 1).</summary>
         public Point2d IconRelativePos { get; set; } = new Point2d(0.5, 0.5);
+
+        internal AspectPointRef Clone() => (AspectPointRef)MemberwiseClone();
     }
 
     public class AspectSurfaceRef
@@ -255,6 +297,8 @@ namespace Lanlavik.IC.Core
 
         /// <summary>Id of the icon the surface is hatched with; empty for none.</summary>
         public string PatternIconId { get; set; } = string.Empty;
+
+        internal AspectSurfaceRef Clone() => (AspectSurfaceRef)MemberwiseClone();
     }
 
     public class AspectRefCollection : List<AspectRef>

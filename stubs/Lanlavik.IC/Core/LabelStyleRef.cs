@@ -109,6 +109,9 @@ namespace Lanlavik.IC.Core
 
         public bool Contains(string id) => _images.ContainsKey(id);
 
+        /// <summary>The ids of the images held.</summary>
+        public IEnumerable<string> Ids => _images.Keys;
+
         public bool Remove(string id)
         {
             if (!_images.TryGetValue(id, out System.Drawing.Bitmap image))

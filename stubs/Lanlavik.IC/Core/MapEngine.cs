@@ -28,7 +28,37 @@ namespace Lanlavik.IC.Core
 
         public ToolManager ToolManager { get; }
 
+        private Size? _viewSize;
+        private Rectangle? _viewZone;
+
+        /// <summary>The size of the whole surface the map is drawn on, in pixels (the zoom keeps its proportions).</summary>
+        public Size DeviceSize
+        {
+            get => ToolManager.Zoom.DeviceSize;
+            set => ToolManager.Zoom.DeviceSize = value;
+        }
+
+        /// <summary>The size of the part of the surface a draw renders (the whole surface unless set).</summary>
+        public Size ViewSize
+        {
+            get => _viewSize ?? DeviceSize;
+            set => _viewSize = value;
+        }
+
+        /// <summary>The part of the surface a draw renders, in the surface's pixels (the whole surface unless set).</summary>
+        public Rectangle ViewZone
+        {
+            get => _viewZone ?? new Rectangle(Point.Empty, DeviceSize);
+            set => _viewZone = value;
+        }
+
         public bool IsDisposed { get; private set; }
+
+        /// <summary>Draws the rasters from the tiles the other engine has read (the stand-in reads no raster ahead and keeps
+        /// no tiles: there is nothing to share).</summary>
+        public void ShareRasterCache(MapEngine other)
+        {
+        }
 
         public void Dispose()
         {

@@ -42,6 +42,12 @@ namespace Lanlavik.IC.Core
 
         public int Count => _order.Count;
 
+        /// <summary>Whether the objects are drawn in the order they were added, whatever their kinds.</summary>
+        public bool DisplayKeepObjectOrder { get; set; }
+
+        /// <summary>Whether the sheet is a back sheet (drawn under the others, as a background).</summary>
+        public bool BackSheet { get; set; }
+
         /// <summary>Ids of the label styles whose labels the sheet draws.</summary>
         public HashSet<Guid> VisibleLabelStyles { get; } = new HashSet<Guid>();
 
@@ -75,6 +81,9 @@ namespace Lanlavik.IC.Core
                     _order.Remove(id);
             }
         }
+
+        /// <summary>Takes those geometries out of the sheet.</summary>
+        public void RemoveRange(IEnumerable<GeometryRef> geometries) => Remove(geometries.Select(geometry => geometry.Id).ToList());
 
         public void Clear()
         {

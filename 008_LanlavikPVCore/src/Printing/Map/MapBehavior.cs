@@ -26,7 +26,10 @@ using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Engine.Printing.Map;
 using Lanlavik.Reporting.Data.Behaviors;
 using Lanlavik.Reporting.Data.Behaviors.Request;
+using Lanlavik.Reporting.ReportDescription;
 using Lanlavik.ServiceModel;
+using Rectangle = System.Drawing.Rectangle;
+using Unit = Lanlavik.PV.Common.List.Unit.Unit;
 
 namespace Lanlavik.PV.Core.Printing.Map
 {

@@ -7,6 +7,11 @@ namespace Lanlavik.IC.Core.Geometries
     {
         private Point2d _position;
 
+        /// <summary>A point in no system (the engine's coordinates), placed by its Position.</summary>
+        public Point() : this((string)null)
+        {
+        }
+
         public Point(string srsId) : base(srsId)
         {
         }

@@ -9,6 +9,11 @@ namespace Lanlavik.IC.Core.Geometries
         private Point2d _pointA;
         private Point2d _pointB;
 
+        /// <summary>An empty square, in no system (the engine's coordinates).</summary>
+        public Square() : this(null)
+        {
+        }
+
         public Square(string srsId) : base(srsId)
         {
         }

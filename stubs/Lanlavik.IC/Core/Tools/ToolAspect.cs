@@ -2,6 +2,7 @@
 // (their shape, label and place in the drawing order kept).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Lanlavik.IC.Core.Tools
 {
@@ -32,5 +33,18 @@ namespace Lanlavik.IC.Core.Tools
         }
 
         public void Affect(Guid sheetId, Guid id, Guid aspectId) => Affect(sheetId, new[] { id }, aspectId);
+
+        /// <summary>The ids of the aspects of the map.</summary>
+        public IEnumerable<Guid> GetAspectIds() => _content.Aspects.Select(aspect => aspect.Id).ToList();
+
+        /// <summary>Adds an aspect of that id, with no look yet (or leaves the one there is).</summary>
+        public void Create(Guid id)
+        {
+            if (!_content.Aspects.Contains(id))
+                _content.Aspects.Add(id);
+        }
+
+        /// <summary>Walks the aspects of those ids the map has, in that order.</summary>
+        public AspectIterator GetAspectIterator(IEnumerable<Guid> ids) => new AspectIterator(ids.Select(_content.Aspects.Find).Where(aspect => aspect != null));
     }
 }

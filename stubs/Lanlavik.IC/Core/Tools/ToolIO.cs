@@ -47,8 +47,14 @@ namespace Lanlavik.IC.Core.Tools
             _content.Images.Add(id, bitmap);
         }
 
-        /// <summary>The icon of that id; null when none is loaded.</summary>
-        public Bitmap GetIcon(string id) => _content.Images.Get(id);
+        /// <summary>A copy of the icon of that id (the caller disposes it); null when none is loaded.</summary>
+        public Bitmap GetIcon(string id) => _content.Images.Get(id) is Bitmap icon ? new Bitmap(icon) : null;
+
+        /// <summary>The ids of the icons loaded.</summary>
+        public IEnumerable<string> GetIconIds() => _content.Images.Ids.ToList();
+
+        /// <summary>Walks the geometries the filter takes.</summary>
+        public GeometryIterator GetGeometryIterator(GeometryFilter filter) => new GeometryIterator(filter.Select(_content.Map));
 
         /// <summary>The geometry of that id on that sheet; null when the sheet or the geometry is not there.</summary>
         public GeometryRef GetGeometryRef(Guid sheetId, Guid id) => _content.Map.Sheets.Get(sheetId)?.Get(id);

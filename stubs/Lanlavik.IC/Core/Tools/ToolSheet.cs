@@ -35,6 +35,9 @@ namespace Lanlavik.IC.Core.Tools
         /// <summary>Whether the active sheet is drawn over the others.</summary>
         public bool ActiveSheetAlwaysOnTop { get; set; }
 
+        /// <summary>Walks the sheets the filter takes, in the drawing order.</summary>
+        public SheetIterator GetSheetIterator(SheetFilter filter) => new SheetIterator(_content.Map.Sheets.Where(filter.Accepts));
+
         public IEnumerable<Guid> GetSheetsIds() => _content.Map.Sheets.Select(sheet => sheet.Id).ToList();
 
         /// <summary>Takes the sheet out of the map; when it was the active one, no sheet is active.</summary>

@@ -9,5 +9,8 @@ namespace Lanlavik.Reporting.Data.ReportDescription
         }
 
         public string Name { get; set; }
+
+        /// <summary>What the field holds.</summary>
+        public Lanlavik.Reporting.ReportDescription.FieldType FieldType { get; set; }
     }
 }

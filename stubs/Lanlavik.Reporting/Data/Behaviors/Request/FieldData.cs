@@ -1,7 +1,8 @@
-// Stand-in for Lanlavik.Reporting.Data.FieldData: the value the application gives a report field printed once (a unique field).
+// Stand-in for Lanlavik.Reporting.Data.Behaviors.Request.FieldData (in the namespace of the request behaviours, as the
+// map printing behaviour and the reporting service both name it): the value the application gives a report field printed once (a unique field).
 using Lanlavik.Reporting.Data.ReportDescription;
 
-namespace Lanlavik.Reporting.Data
+namespace Lanlavik.Reporting.Data.Behaviors.Request
 {
     public class FieldData
     {
