@@ -26,6 +26,10 @@ namespace Lanlavik.PV.Common
         AllCompany = 11,
         CarrierCompany = 12,
         SimpleCompany = 13,
-        Society = Creator
+        Society = Creator,
+        // The farm screen's kinds of a company whose technicians are offered to every farm (public) or to its own
+        // (private); numbers past the last.
+        Public = 14,
+        Private = 15
     }
 }

@@ -249,6 +249,8 @@ namespace Lanlavik.PV.Common
         SearchApplication = 159,
         SearchAttributeInformation = 160,
         /// <summary>The images of the map's point aspects (the image library opens on them and the map's); the next number.</summary>
-        Aspect = 161
+        Aspect = 161,
+        /// <summary>The farm screen's name of the farms' characteristics (their description): the farm.</summary>
+        FarmDescription = Farm
     }
 }

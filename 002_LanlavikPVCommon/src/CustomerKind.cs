@@ -162,6 +162,10 @@ namespace Lanlavik.PV.Common
         RuleMonitoring = 104,
         GeneralPublic = 105,
         V8Want = 106,
-        Branolor = 107
+        Branolor = 107,
+        // The farm screen's names: the solution whose technicians are the company's labourers (ST), and the SAF V2
+        // solution, which has no farm characteristics (numbers past the last).
+        ST = 108,
+        SAFV2 = 109
     }
 }

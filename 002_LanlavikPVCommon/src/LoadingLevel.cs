@@ -638,6 +638,11 @@ namespace Lanlavik.PV.Common
 
         /// <summary>The items whose text equals the one typed (the phyto screen's lookups, beside the auto-completion's
         /// ForAutoComplete); number chosen past the others.</summary>
-        Equals = 574
+        Equals = 574,
+
+        /// <summary>The farm screen's names: the lookups' light load of the items their first view shows (the thirds and
+        /// company labors of the farm's benefits and OAD data), and the specifications by their name alone.</summary>
+        FirstViewLevel = Light,
+        SimpleName = Name
     }
 }

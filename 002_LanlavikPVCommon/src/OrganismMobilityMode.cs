@@ -62,6 +62,10 @@ namespace Lanlavik.PV.Common
         // they mean, or numbers chosen past the others)
         ArchiveFromSite = 34,
         /// <summary>The client running on the farm's own PC (the settings screens' name; number chosen).</summary>
-        OnExploitationPC = 35
+        OnExploitationPC = 35,
+        /// <summary>The farm screen's multi-site mobile modes: the sites synchronised with an external server or the
+        /// organism's own (numbers past the last).</summary>
+        ExternalMultisitesMobile = 36,
+        InternalMultisitesMobile = 37
     }
 }

@@ -42,6 +42,10 @@ namespace Lanlavik.PV.Common
         /// <summary>A member of a distribution channel of the organization; number chosen.</summary>
         ChannelMember = 17,
         /// <summary>A student user (the plot screen's check: the number past the others).</summary>
-        Student = 18
+        Student = 18,
+        /// <summary>The farm screen's users: a member of a cooperative of a group solution, an administrative employee of an
+        /// organism (numbers past the last).</summary>
+        Cooperative = 19,
+        Administratif = 20
     }
 }

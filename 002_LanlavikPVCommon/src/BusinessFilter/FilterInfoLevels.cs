@@ -296,6 +296,10 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // The external third screens' loads (no synchronisation, the only level their DAL tests): the delete manager's
         // check of the thirds still used (their identity), and the input module's whole load.
         Identity = Ids,
-        PV_ALL = Complete
+        PV_ALL = Complete,
+        // The farm groups' merge loads the fertilizers and other supplies of the groups merged whole (no
+        // synchronisation).
+        Fertilizer = Complete,
+        OtherSupply = Complete
     }
 }

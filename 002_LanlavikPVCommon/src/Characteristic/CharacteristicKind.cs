@@ -30,6 +30,8 @@ namespace Lanlavik.PV.Common.Characteristic
         NUMERIC = Numeric,
         YesNo = Logical,
         /// <summary>The plot screen's name of the decimal number characteristics.</summary>
-        Float = DecimalNumber
+        Float = DecimalNumber,
+        /// <summary>The farm screen's name of the decimal number characteristics.</summary>
+        Decimal = DecimalNumber
     }
 }

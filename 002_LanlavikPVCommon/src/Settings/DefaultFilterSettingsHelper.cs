@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Common.Settings
     
 
         /// <summary>The company of the default filter (the first one chosen); Guid.Empty when there is none.</summary>
-        public static Guid GetDefaultCompanyId(DefaultFilterSettings defaultFilterSettings)
+        public static Guid GetDefaultCompanyId(this DefaultFilterSettings defaultFilterSettings)
         {
             return defaultFilterSettings?.CompanyIds?.FirstOrDefault() ?? Guid.Empty;
         }
@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Common.Settings
         }
 
         /// <summary>Makes the company the one of the default filter (nothing done without a filter or a company).</summary>
-        public static void SetDefaultCompanyId(DefaultFilterSettings defaultFilterSettings, Guid? companyId)
+        public static void SetDefaultCompanyId(this DefaultFilterSettings defaultFilterSettings, Guid? companyId)
         {
             if (defaultFilterSettings != null && companyId.HasValue && companyId.Value != Guid.Empty)
             {

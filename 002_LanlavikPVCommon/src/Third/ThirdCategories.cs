@@ -44,6 +44,12 @@ namespace Lanlavik.PV.Common.Third
         Advisor = 1048576,
         AgriTechnician = TechnicianSpecialist,
         /// <summary>The spreading unit filter's category of the land lenders: external thirds.</summary>
-        LandLender = ExternalThird
+        LandLender = ExternalThird,
+        // The farm screen's names: the thirds outside the farm (Third), the companies' labourers, the technicians (the
+        // technician specialists), and the farm's physician (the next free bit).
+        ThirdParty = Third,
+        Company = CompanyLabor,
+        Technician = TechnicianSpecialist,
+        Physician = 2097152
     }
 }

@@ -71,6 +71,8 @@ namespace Lanlavik.PV.Common.Third
         /// the next free bit).</summary>
         ThirdTiersOrganisation = 1073741824,
         /// <summary>The work sheet's kind of its contractors (the next free bit).</summary>
-        BookBySupplier = 2147483648
+        BookBySupplier = 2147483648,
+        /// <summary>The farm screen's kind of the farm's technicians, advisors of its yearly records (the next free bit).</summary>
+        Technician = 4294967296
     }
 }

@@ -178,7 +178,7 @@ namespace Lanlavik.PV.Core.Third.Farm
             return defaultFilter;
         }
 
-        private void IsSelectedProperty_Farm_Changed(object sender, UpdatablePropertyChangedEventArgs<Common.Third.Farm.Farm, EntityViewBase<Common.Third.Farm.Farm>, bool> e)
+        private void IsSelectedProperty_Farm_Changed(object sender, UpdatablePropertyChangedEventArgs<Common.Third.Farm.Farm, Lanlavik.Windows.Data.EntityViewBase<Common.Third.Farm.Farm>, bool> e)
         {
             base.RaisePropertyChanged("NavigatorRightType");
         }
@@ -325,16 +325,16 @@ namespace Lanlavik.PV.Core.Third.Farm
 
         #region Collection Farmers events
 
-        private void IdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLabor, ThirdView<FarmLabor>, Guid> e)
+        private void IdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Common.Third.FarmLabor.FarmLabor, ThirdView<Common.Third.FarmLabor.FarmLabor>, Guid> e)
         {
             // An empty Id means no farmer was picked, so the row is left as it is.
-            if (((InputPropertyDescriptorEventArgs<FarmLabor, ThirdView<FarmLabor>, Guid>) e).CurrentValue != Guid.Empty)
+            if (((InputPropertyDescriptorEventArgs<Common.Third.FarmLabor.FarmLabor, ThirdView<Common.Third.FarmLabor.FarmLabor>, Guid>) e).CurrentValue != Guid.Empty)
             {
                 // The edit on the row is cancelled and the pick is added as a new farmer, so the
                 // selected row is kept rather than changed in place.
                 CurrentItems.CurrentItem.FarmerIds.CurrentItem.CancelEdit();
                 replaceCurrentFarmer = false;
-                AddFarmer(((InputPropertyDescriptorEventArgs<FarmLabor, ThirdView<FarmLabor>, Guid>)e).CurrentValue);
+                AddFarmer(((InputPropertyDescriptorEventArgs<Common.Third.FarmLabor.FarmLabor, ThirdView<Common.Third.FarmLabor.FarmLabor>, Guid>)e).CurrentValue);
             }
         }
 
@@ -412,7 +412,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                     // For individual customers, the service returns the single farm group and is
                     // given null as the template.
-                    farmGroup = this.InstanceOf<IInputFarmService>().GetIndividualFarmGroup(this.farmGroup, ref result);
+                    farmGroup = this.InstanceOf<IInputFarmService>().GetIndividualFarmGroup(this.farmGroup, out result);
 
                 }
                 else if (solutionCustomerKind == CustomerKind.Group && userKindValue == UserKind.Cooperative)
@@ -424,7 +424,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 
                     this.farmGroup.Id = this.FarmFilter.DefaultFilterSettings.GetDefaultFarmGroupId();
 
-                    farmGroup = ServiceProviderHelper<IInputFarmService>.Instance.GetIndividualFarmGroup(this.farmGroup, ref result);
+                    farmGroup = ServiceProviderHelper<IInputFarmService>.Instance.GetIndividualFarmGroup(this.farmGroup, out result);
                 }
 
                 // Other customer kinds, or a service that returns nothing, fall back to an empty

@@ -10,7 +10,7 @@ using Lanlavik.ServiceModel.Streaming;
 
 namespace Lanlavik.Progiciel.ServiceModel
 {
-    public class TreatmentReportService
+    public class TreatmentReportService : ITreatmentReportService
     {
         private static readonly ConcurrentDictionary<Guid, TreatmentReport> _reports = new ConcurrentDictionary<Guid, TreatmentReport>();
 

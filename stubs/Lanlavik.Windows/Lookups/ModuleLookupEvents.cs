@@ -71,6 +71,12 @@ namespace Lanlavik.Windows.Lookups
         }
     }
 
+    /// <summary>A view property holding the Initialize handlers of the lookups that edit it.</summary>
+    internal interface ILookupInitializeSource
+    {
+        LookupInitializeHandlers Initialize { get; }
+    }
+
     /// <summary>A module holding lookup events for the lookups of its views.</summary>
     public interface IModuleLookupEventsOwner
     {

@@ -8,5 +8,8 @@ namespace Lanlavik.PV.Common.Supply.OtherSupply
         public Lanlavik.PV.Common.Settings.OtherSupplyFilterSettings OtherFilterSettings { get; set; }
 
         public bool OnlyLoadUsed { get; set; }
+
+        /// <summary>Whether the warnings of the supplies are to be checked too (the farm groups' merge asks it).</summary>
+        public bool IsWarningTestNeeded { get; set; }
     }
 }

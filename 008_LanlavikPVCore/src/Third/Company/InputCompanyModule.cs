@@ -291,9 +291,9 @@ namespace Lanlavik.PV.Core.Third.Company
         {
             bool toInsertBitmap = false;
 
-            OpenFileDialog openFile = OpenDialogHelper.GetOpenFileDialog(false, " BMP |*.bmp", string.Empty);
+            System.Windows.Forms.OpenFileDialog openFile = OpenDialogHelper.GetOpenFileDialog(false, " BMP |*.bmp", string.Empty);
 
-            if (openFile.ShowDialog() == DialogResult.OK)
+            if (openFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 try
                 {
@@ -304,7 +304,7 @@ namespace Lanlavik.PV.Core.Third.Company
                 }
                 catch (OutOfMemoryException)
                 {
-                    CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItem.Entity.Description.TitlePageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
+                    CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItems.CurrentItem.Entity.Description.TitlePageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
                     // Returns early so the user is never asked to replace an existing logo with a
                     // file that cannot be decoded.
                     return;
@@ -360,14 +360,14 @@ namespace Lanlavik.PV.Core.Third.Company
                         }
                         else
                         {
-                            CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItem.Entity.Description.TitlePageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
+                            CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItems.CurrentItem.Entity.Description.TitlePageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
                         }
                     }
                     else
                     {
                         // Integer division: 2,097,152 / 1,048,576 = 2, so the message shows the
                         // limit in whole megabytes.
-                        CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItem.Entity.Description.TitlePageBitmapName, 0, string.Format(CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoTitleSizeError"), _sizeMaxTitleLogo / 1048576));
+                        CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItems.CurrentItem.Entity.Description.TitlePageBitmapName, 0, string.Format(CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoTitleSizeError"), _sizeMaxTitleLogo / 1048576));
                     }
                 }
             }
@@ -398,9 +398,9 @@ namespace Lanlavik.PV.Core.Third.Company
         {
             bool toInsertBitmap = false;
 
-            OpenFileDialog openFile = OpenDialogHelper.GetOpenFileDialog(false, " BMP |*.bmp", string.Empty);
+            System.Windows.Forms.OpenFileDialog openFile = OpenDialogHelper.GetOpenFileDialog(false, " BMP |*.bmp", string.Empty);
 
-            if (openFile.ShowDialog() == DialogResult.OK)
+            if (openFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 try
                 {
@@ -410,7 +410,7 @@ namespace Lanlavik.PV.Core.Third.Company
                 }
                 catch (OutOfMemoryException)
                 {
-                    CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItem.Entity.Description.HeaderPageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
+                    CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItems.CurrentItem.Entity.Description.HeaderPageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
                     return;
                 }
 
@@ -454,14 +454,14 @@ namespace Lanlavik.PV.Core.Third.Company
                         }
                         else
                         {
-                            CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItem.Entity.Description.HeaderPageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
+                            CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItems.CurrentItem.Entity.Description.HeaderPageBitmapName, 0, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoNotBMPImageError"));
                         }
                     }
                     else
                     {
                         // Integer division: 256,000 / 1,024 = 250, so the message shows 250
                         // (kilobytes). Any remainder is dropped.
-                        CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItem.Entity.Description.HeaderPageBitmapName, 0, string.Format(CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoHeaderSizeError"), _sizeMaxHeaderLogo / 1024));
+                        CurrentItems.CurrentItem.CheckBusinessError(() => CurrentItems.CurrentItem.Entity.Description.HeaderPageBitmapName, 0, string.Format(CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString("Core.Third.Company.Message.CompanyLogoHeaderSizeError"), _sizeMaxHeaderLogo / 1024));
                     }
                 }
             }

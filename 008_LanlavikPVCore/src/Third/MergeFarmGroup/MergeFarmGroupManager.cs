@@ -5,6 +5,7 @@ using System.Linq;
 
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data.Treatment;
+using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.ServiceModel;
 using Lanlavik.ServiceModel.Streaming;
 using Lanlavik.PV.Common;
@@ -22,6 +23,7 @@ using Lanlavik.PV.Common.Map.Secondary;
 using Lanlavik.PV.Common.Map.Spreading;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Common.Spotifarm;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Fertilizer;
 using Lanlavik.PV.Common.Supply.OtherSupply;
@@ -1033,7 +1035,7 @@ namespace Lanlavik.PV.Core.Third.MergeFarmGroup
         {
             // A new wait service is created on each run, and the stop and progress methods use
             // this instance.
-            _waitService = new Windows.WaitService();
+            _waitService = new WaitService();
 
             Wait.EnableWaitStatus();
             string label = ApplicationResources.Instance.GetString("Core.Third.Farm.InputFarmForm.MergeLabel");

@@ -65,8 +65,8 @@ namespace Lanlavik.Windows.Lookups.Internal
             }
         }
 
-        /// <summary>Runs the module's own initialization, then the Initialize handlers registered for the view property,
-        /// which set Params from the view.</summary>
+        /// <summary>Runs the module's own initialization, then the Initialize handlers registered for the view property
+        /// (the lookup kind's, the property's own, the view's module's), which set Params from the view.</summary>
         public void Initialize(IPropertyDescriptor sourceProperty, object entityView, InitializeTrigger trigger, QueryFilterParams filterParams)
         {
             object param = filterParams;
@@ -77,6 +77,7 @@ namespace Lanlavik.Windows.Lookups.Internal
                 Manager = new LookupManagerBase(null, this as ILookupModule) { SelectedKeys = (System.Collections.IList)SelectedKeys }
             };
             LookupEvents.RaiseInitialize(sourceProperty, this, e);
+            (sourceProperty as ILookupInitializeSource)?.Initialize?.Raise(this, e);
             if ((entityView as IView)?.Module is IModuleLookupEventsOwner owner && !ReferenceEquals(owner, this))
                 owner.LookupEvents.RaiseInitialize(sourceProperty, this, e);
         }

@@ -1,7 +1,7 @@
 namespace Lanlavik.PV.Common.Third.Farm.PLVH
 {
-    /// <summary>Filter of the lookup list: the loading level and what the user typed.</summary>
-    public class LookupFarmModeFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase
+    /// <summary>Filter of the lookup list: the loading level, what the user typed and the kinds already chosen.</summary>
+    public class LookupFarmModeFilter : Lanlavik.PV.Common.Lookup.LookupFilterBase<int>
     {
 
     }

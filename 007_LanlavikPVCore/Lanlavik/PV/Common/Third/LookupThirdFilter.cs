@@ -70,5 +70,8 @@ namespace Lanlavik.PV.Common.Third
 
         /// <summary>The number of thirds loaded is limited by the threshold.</summary>
         public bool RespectThreshold { get; set; }
+
+        /// <summary>The lookup's footer offers no add command (the farm's technician lookups).</summary>
+        public bool HideAddFooter { get; set; }
     }
 }

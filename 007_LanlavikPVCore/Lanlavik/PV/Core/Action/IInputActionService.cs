@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Action
     /// and generated from a reference plot's actions; it is the loader of the actions (<see cref="ILoader{TEntity,TFilter}.LoadData"/>)
     /// that the action screen's loading manager calls.
     /// </summary>
-    public interface IInputActionService : ILoader<Action, ActionFilter>
+    public interface IInputActionService : ILoader<Action, ActionFilter>, IMerger<Action, ActionFilter>
     {
         void AddAction(Action action, DiagnosisKind diagnoses, out BusinessResult businessResult, out int actionOrder, UnitConversionMode unitConversionMode = UnitConversionMode.None);
 
@@ -31,8 +31,6 @@ namespace Lanlavik.PV.Core.Action
         void DeleteActions(List<Guid> actionIds, ActionDeleteMode actionDeleteMode, out BusinessResult businessResult);
 
         void DeleteActionSupports(List<Guid> supportIds, List<Guid> actionIds, DeleteKinds deleteKinds, ActionStatuses actionStatuses, out BusinessResult businessResult);
-
-        BusinessResult MergeData(List<Action> entities, ActionFilter filter);
 
         BusinessResult<Dictionary<Guid, Point2d>> GetCentroidActions(Dictionary<Guid, List<Guid>> idActionsWithIdPlots);
 

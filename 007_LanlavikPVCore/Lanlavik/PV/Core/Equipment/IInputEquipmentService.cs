@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.Equipment
     /// <summary>
     /// Contrat du service InputEquipmentService
     /// </summary>
-    public interface IInputEquipmentService
+    public interface IInputEquipmentService : ILoader<Lanlavik.PV.Common.Equipment.Equipment, EquipmentFilter>, IMerger<Lanlavik.PV.Common.Equipment.Equipment, EquipmentFilter>
     {
         BusinessResult AddEquipment(Lanlavik.PV.Common.Equipment.Equipment equipment, bool isWarningTestNeeded);
 
@@ -25,10 +25,6 @@ namespace Lanlavik.PV.Core.Equipment
         BusinessResult UpdateEquipment(Lanlavik.PV.Common.Equipment.Equipment equipment, EquipmentInfoLevels infoLevels, bool withCheck);
 
         BusinessResult DeleteEquipments(List<Guid> equipmentIds);
-
-        BusinessResult<List<Lanlavik.PV.Common.Equipment.Equipment>> LoadData(EquipmentFilter filter);
-
-        BusinessResult MergeData(List<Lanlavik.PV.Common.Equipment.Equipment> entities, EquipmentFilter filter);
 
         BusinessResult ComputeRepartition(EquipmentRepartitionFilter filter);
     }

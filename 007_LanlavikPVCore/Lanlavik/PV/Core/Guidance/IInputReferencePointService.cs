@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Core.Guidance
     /// <summary>
     /// Contrat du service InputReferencePointService
     /// </summary>
-    public interface IInputReferencePointService
+    public interface IInputReferencePointService : ILoader<ReferencePoint, ReferencePointFilter>, IMerger<ReferencePoint, ReferencePointFilter>
     {
         Lanlavik.Data.BusinessResult DeleteReferencePoint(System.Collections.Generic.List<System.Guid> referencePointIds);
 
@@ -21,9 +21,5 @@ namespace Lanlavik.PV.Core.Guidance
         Lanlavik.Data.BusinessResult AddReferencePoint(PV.Common.Guidance.ReferencePointCollection referencePoints, PVMapObjectCollection mapObjects, Guid sheetId);
 
         Lanlavik.Data.BusinessResult UpdateReferencePoint(PV.Common.Guidance.ReferencePointCollection referencePoints, PVMapObjectCollection mapObjects, Guid sheetId);
-
-        BusinessResult<List<ReferencePoint>> LoadData(ReferencePointFilter filter);
-
-        BusinessResult MergeData(List<ReferencePoint> entities, ReferencePointFilter filter);
     }
 }

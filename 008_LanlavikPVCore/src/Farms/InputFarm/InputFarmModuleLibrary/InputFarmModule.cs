@@ -1,5 +1,3 @@
-using History = Lanlavik.PV.Common.Third.Farm.FarmHistory;
-using HistoryFilter = Lanlavik.PV.Common.Third.Farm.FarmHistoryFilter;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
@@ -23,15 +21,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Manager = Lanlavik.PV.Core.Third.Farm.Manager;
-using Manual = Lanlavik.PV.Common.Third.Farm.ManualAppliedPractice;
-using ManualFilter = Lanlavik.PV.Common.Third.Farm.ManualAppliedPracticeFilter;
-using Trace = Lanlavik.PV.Common.Third.Farm.TraceabilityAppliedPractice;
-using TraceFilter = Lanlavik.PV.Common.Third.Farm.TraceabilityAppliedPracticeFilter;
-using WaterUsePermit = Lanlavik.PV.Common.Third.Farm.WaterUsePermit.WaterUsePermit;
-using WaterUsePermitFilter = Lanlavik.PV.Common.Third.Farm.WaterUsePermit.WaterUsePermitFilter;
-using ArableArea = Lanlavik.PV.Common.Third.Farm.ArableArea;
-using ArableAreaFilter = Lanlavik.PV.Common.Third.Farm.ArableAreaFilter;
 
 namespace Lanlavik.PV.Core.Third.Farm
 {
@@ -90,7 +79,7 @@ namespace Lanlavik.PV.Core.Third.Farm
             if (farmInfoLevels.HasFlag(FarmInfoLevels.FarmerIds))
             {
                 this.CurrentItems.CurrentItem.Entity.FarmerIds = this.InstanceFor<IInputFarmService>()
-                    .LoadFarm(this.CurrentItems.CurrentItem.Id, FarmInfoLevels.FarmerIds, ref businessResult).FarmerIds;
+                    .LoadFarm(this.CurrentItems.CurrentItem.Id, FarmInfoLevels.FarmerIds, out businessResult).FarmerIds;
 
                 // Add farm labours and service providers ids if there are some farmers
                 if (this.CurrentItems.CurrentItem.Entity.FarmerIds != null && this.CurrentItems.CurrentItem.Entity.FarmerIds.Any())
@@ -104,7 +93,7 @@ namespace Lanlavik.PV.Core.Third.Farm
             if (farmInfoLevels.HasFlag(FarmInfoLevels.FarmPERs))
             {
                 this.CurrentItems.CurrentItem.Entity.FarmPERs = this.InstanceFor<IInputFarmService>()
-                    .LoadFarm(this.CurrentItems.CurrentItem.Id, FarmInfoLevels.FarmPERs, ref businessResult).FarmPERs;
+                    .LoadFarm(this.CurrentItems.CurrentItem.Id, FarmInfoLevels.FarmPERs, out businessResult).FarmPERs;
 
                 businessResult.Merge(AddFarmPERs());
 
@@ -408,7 +397,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                 // is neither leaves the notification args with no action and no ids.
                 if (this.CurrentItems.CurrentItem.IsAdded)
                 {
-                    this.InstanceFor<IInputFarmService>().AddFarm(updatedFarm, ref saveBusinessResult);
+                    this.InstanceFor<IInputFarmService>().AddFarm(updatedFarm, out saveBusinessResult);
                     // After a farm is added, its company becomes the default for the next new
                     // farm.
                     this.FarmFilter.DefaultFilterSettings.SetDefaultCompanyId(this.CurrentItems.CurrentItem.Description.CompanyId);
@@ -419,7 +408,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                 else if (this.CurrentItems.CurrentItem.IsModified)
                 {
                     this.InstanceFor<IInputFarmService>().UpdateFarm(updatedFarm,
-                        CalculateFarmInfoLevel(), ref saveBusinessResult);
+                        CalculateFarmInfoLevel(), out saveBusinessResult);
 
                     dataChangedNotifierEventArgs.Action = StateContextInfoLevel.Modify;
                     dataChangedNotifierEventArgs.Ids = new List<Guid> { updatedFarm.Id };

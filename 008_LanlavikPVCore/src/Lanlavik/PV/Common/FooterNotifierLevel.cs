@@ -231,5 +231,14 @@ namespace Lanlavik.PV.Common
         // footer in error (the copy blocks its execution); numbers chosen past the others.
         CreationLevel = 165,
         Error = 166,
+        // The farm screen's names: the external third footer's steps (the new third's context, the third saved: the
+        // external third lookup's Commands and Save), the farm labor footer's (the new labor's defaults asked, the labor
+        // added: the third lookup's Entity and Specific), and the opening of its dialog asked apart (the number past the
+        // others).
+        OpenInput = Commands,
+        EntityAddedFromOpen = Save,
+        ConfigureDialog = Entity,
+        FinishDialog = Specific,
+        OpenDialog = 167,
     }
 }

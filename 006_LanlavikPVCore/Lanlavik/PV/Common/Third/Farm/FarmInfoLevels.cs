@@ -67,6 +67,19 @@ namespace Lanlavik.PV.Common.Third.Farm
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
         Plot = 1024,
-        Synthesis = 67108864
+        Synthesis = 67108864,
+        // The farm screen's names of the parts its save sends (those modified) and its loads ask: the farm row, its
+        // third, its farmers (whose load the farmers' tab asks too), benefits, characteristics, Cuaderno and OAD data,
+        // and the Mileos data (the next free bit).
+        NONE = None,
+        FARM_DESCRIPTION = Farm,
+        FARM_THIRD_DESCRIPTION = FarmThird,
+        FARM_JOIN_ENTITIES = Labor,
+        GeographyAndBoundariesPlots = Labor,
+        FARM_BENEFIT = FarmBenefit,
+        FARM_CHARACTERISTIC = FarmCharacteristics,
+        CUADERNO_INFO = CuadernoInfo,
+        FARM_OAD = FarmOAD,
+        FARM_MILEOS = 134217728
     }
 }

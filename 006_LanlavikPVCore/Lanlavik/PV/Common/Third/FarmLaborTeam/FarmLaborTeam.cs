@@ -18,5 +18,8 @@ namespace Lanlavik.PV.Common.Third.FarmLaborTeam
 
         /// <summary>The members of the team, one composition per harvest year (none for a new team, as a deleted one is sent).</summary>
         public List<FarmLaborTeamComposition> Compositions { get; set; } = new List<FarmLaborTeamComposition>();
+
+        /// <summary>A copy of the team (its compositions shared).</summary>
+        public FarmLaborTeam Clone() => (FarmLaborTeam)MemberwiseClone();
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Lanlavik.PV.Common.Third.FarmLaborTeam
 {
@@ -12,6 +13,13 @@ namespace Lanlavik.PV.Common.Third.FarmLaborTeam
         public FarmLaborTeamCollection(IEnumerable<FarmLaborTeam> items)
             : base(items)
         {
+        }
+
+        /// <summary>A copy of the list with a copy of each team (their compositions shared), so that changing the teams
+        /// of one leaves the other's as they were.</summary>
+        public FarmLaborTeamCollection Clone()
+        {
+            return new FarmLaborTeamCollection(this.Select(team => team.Clone()));
         }
     }
 }

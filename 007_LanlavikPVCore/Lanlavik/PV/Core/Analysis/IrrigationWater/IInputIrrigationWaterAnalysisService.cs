@@ -10,7 +10,7 @@ using Lanlavik.ServiceModel;
 namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 {
     /// <summary>Contract of the service InputIrrigationWaterAnalysisService.</summary>
-    public interface IInputIrrigationWaterAnalysisService
+    public interface IInputIrrigationWaterAnalysisService : ILoader<IrrigationWaterAnalysis, IrrigationWaterAnalysisFilter>, IMerger<IrrigationWaterAnalysis, IrrigationWaterAnalysisFilter>
     {
         BusinessResult AddOrUpdateIrrigationWaterAnalyzes(List<IrrigationWaterAnalysis> irrigationWaterAnalyzes);
 
@@ -21,9 +21,5 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
         BusinessResult<List<AnalysisData>> LoadAnalysisDatas();
 
         BusinessResult<List<LookupIrrigationWaterAnalysis>> Load(LookupIrrigationWaterAnalysisFilter filter);
-
-        BusinessResult<List<IrrigationWaterAnalysis>> LoadData(IrrigationWaterAnalysisFilter filter);
-
-        BusinessResult MergeData(List<IrrigationWaterAnalysis> entities, IrrigationWaterAnalysisFilter filter);
     }
 }

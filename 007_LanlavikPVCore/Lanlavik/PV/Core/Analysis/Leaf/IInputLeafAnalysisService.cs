@@ -8,15 +8,11 @@ using Lanlavik.PV.Common.DalTools;
 namespace Lanlavik.PV.Core.Analysis.Leaf
 {
     /// <summary>Contract of the service InputLeafAnalysisService.</summary>
-    public interface IInputLeafAnalysisService
+    public interface IInputLeafAnalysisService : ILoader<LeafAnalysis, LeafAnalysisFilter>, IMerger<LeafAnalysis, LeafAnalysisFilter>
     {
         BusinessResult AddOrUpdateLeafAnalyzes(List<LeafAnalysis> items);
 
         BusinessResult<List<LeafAnalysis>> LoadLeafAnalyses(LeafAnalysisFilter filter);
-
-        BusinessResult<List<LeafAnalysis>> LoadData(LeafAnalysisFilter filter);
-
-        BusinessResult MergeData(List<LeafAnalysis> entities, LeafAnalysisFilter filter);
 
         BusinessResult DeleteLeafAnalyzes(IEnumerable<Guid> ids);
 

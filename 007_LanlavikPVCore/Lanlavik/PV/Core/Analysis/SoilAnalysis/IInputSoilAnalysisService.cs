@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
     /// <summary>
     /// Contrat du service InputSoilAnalysisService
     /// </summary>
-    public interface IInputSoilAnalysisService
+    public interface IInputSoilAnalysisService : ILoader<Common.Analysis.SoilAnalysis.SoilAnalysis, SoilAnalysisFilter>, IMerger<Common.Analysis.SoilAnalysis.SoilAnalysis, SoilAnalysisFilter>
     {
         void AddSoilAnalysis(Common.Analysis.SoilAnalysis.SoilAnalysis soilAnalysis, out Data.BusinessResult businessResult);
 
@@ -42,9 +42,5 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
         Guid DuplicateMapObjectSoilAnalysis(Guid idMapObject, out Data.BusinessResult br);
 
         CopyToResult CopySoilAnalysisToSecondaryObjects(HashSet<Guid> ids, CopyToSettings copyToSettings, out Data.BusinessResult businessResult);
-
-        Data.BusinessResult<List<Common.Analysis.SoilAnalysis.SoilAnalysis>> LoadData(SoilAnalysisFilter filter);
-
-        Data.BusinessResult MergeData(List<Common.Analysis.SoilAnalysis.SoilAnalysis> entities, SoilAnalysisFilter filter);
     }
 }

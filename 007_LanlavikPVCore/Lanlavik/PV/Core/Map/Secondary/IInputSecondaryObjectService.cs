@@ -50,7 +50,7 @@ namespace Lanlavik.PV.Core.Map.Secondary
     /// <summary>
     /// Contrat du service InputSecondaryObjectService
     /// </summary>
-    public interface IInputSecondaryObjectService
+    public interface IInputSecondaryObjectService : ILoader<SecondaryObject, SecondaryObjectFilter>, IMerger<SecondaryObject, SecondaryObjectFilter>
     {
         BusinessResult<int> Count(SecondaryObjectFilter filter);
 
@@ -69,9 +69,5 @@ namespace Lanlavik.PV.Core.Map.Secondary
         BusinessResult<CopyToResult> CopySecondaryObjects(List<SecondaryObjectMapObject> source, List<string[]> externalVariables, CopyToSettings settings);
 
         BusinessResult<CopyToResult> CopySecondaryObjects(HashSet<Guid> ids, CopyToSettings copyToSettings);
-
-        BusinessResult<List<SecondaryObject>> LoadData(SecondaryObjectFilter filter);
-
-        BusinessResult MergeData(List<SecondaryObject> entities, SecondaryObjectFilter filter);
     }
 }

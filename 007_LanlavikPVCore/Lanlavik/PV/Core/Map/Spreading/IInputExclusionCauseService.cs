@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
     /// <summary>
     /// Contrat du service InputExclusionCauseService
     /// </summary>
-    public interface IInputExclusionCauseService
+    public interface IInputExclusionCauseService : ILoader<ExclusionCause, ExclusionCauseFilter>, IMerger<ExclusionCause, ExclusionCauseFilter>
     {
         BusinessResult<int> Count(ExclusionCauseFilter filter);
 
@@ -37,9 +37,5 @@ namespace Lanlavik.PV.Core.Map.Spreading
         BusinessResult Delete(ExclusionCauseFilter filter);
 
         BusinessResult<CopyToResult> CopyExclusionCauses(HashSet<Guid> ids, CopyToSettings copyToSettings);
-
-        BusinessResult<List<ExclusionCause>> LoadData(ExclusionCauseFilter filter);
-
-        BusinessResult MergeData(List<ExclusionCause> entities, ExclusionCauseFilter filter);
     }
 }

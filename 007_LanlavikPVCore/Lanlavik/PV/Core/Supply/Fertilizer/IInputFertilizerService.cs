@@ -15,7 +15,7 @@ using Lanlavik.ServiceModel;
 namespace Lanlavik.PV.Core.Supply.Fertilizer
 {
     /// <summary>Contract of InputFertilizerService: its public methods.</summary>
-    public interface IInputFertilizerService
+    public interface IInputFertilizerService : ILoader<PV.Common.Supply.Fertilizer.Fertilizer, PV.Common.Supply.Fertilizer.FertilizerFilter>, IMerger<PV.Common.Supply.Fertilizer.Fertilizer, PV.Common.Supply.Fertilizer.FertilizerFilter>
     {
         BusinessResult AddFertilizer(PV.Common.Supply.Fertilizer.Fertilizer fertilizer, bool isWarningTestNeeded, Guid harvestYearId);
 
@@ -26,9 +26,5 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
         BusinessResult<PV.Common.Supply.Fertilizer.FertilizerCollection> LoadFertilizers(PV.Common.Supply.Fertilizer.FertilizerFilter fertilizerFilter);
 
         BusinessResult<PV.Common.Supply.Fertilizer.FertilizerComponentDataSetCollection> LoadFertilizerComponentDataSets(Guid fertilizerId, PV.Common.Supply.Fertilizer.FertilizerComponentDataSetInfoLevels fertilizerComponentDataSetInfoLevels, PV.Common.Supply.Fertilizer.FertilizerFilter fertilizerFilter);
-
-        BusinessResult<List<PV.Common.Supply.Fertilizer.Fertilizer>> LoadData(PV.Common.Supply.Fertilizer.FertilizerFilter filter);
-
-        BusinessResult MergeData(List<PV.Common.Supply.Fertilizer.Fertilizer> entities, PV.Common.Supply.Fertilizer.FertilizerFilter filter);
     }
 }

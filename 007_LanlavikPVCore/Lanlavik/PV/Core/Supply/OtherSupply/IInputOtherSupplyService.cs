@@ -8,7 +8,7 @@ using OtherSupplyEntity = Lanlavik.PV.Common.Supply.OtherSupply.OtherSupply;
 namespace Lanlavik.PV.Core.Supply.OtherSupply
 {
     /// <summary>Contract of InputOtherSupplyService: its public methods.</summary>
-    public interface IInputOtherSupplyService
+    public interface IInputOtherSupplyService : ILoader<OtherSupplyEntity, OtherSupplyFilter>, IMerger<OtherSupplyEntity, OtherSupplyFilter>
     {
         BusinessResult AddOtherSupply(OtherSupplyEntity otherSupply, bool isWarningTestNeeded = false);
 
@@ -17,9 +17,5 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
         BusinessResult UpdateOtherSupply(OtherSupplyEntity otherSupply, OtherSupplyInfoLevels otherSupplyInfoLevel, bool isWarningTestNeeded = false);
 
         BusinessResult DeleteOtherSupplies(List<Guid> otherSupplyIds);
-
-        Data.BusinessResult<List<OtherSupplyEntity>> LoadData(OtherSupplyFilter filter);
-
-        Data.BusinessResult MergeData(List<OtherSupplyEntity> entities, OtherSupplyFilter filter);
     }
 }

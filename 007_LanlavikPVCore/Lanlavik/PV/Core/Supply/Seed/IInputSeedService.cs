@@ -9,7 +9,7 @@ using Lanlavik.Progiciel.Data;
 namespace Lanlavik.PV.Core.Supply.Seed
 {
     /// <summary>Contract of InputSeedService: its public methods.</summary>
-    public interface IInputSeedService
+    public interface IInputSeedService : ILoader<Lanlavik.PV.Common.Supply.Seed.Seed, SeedFilter>, IMerger<Lanlavik.PV.Common.Supply.Seed.Seed, SeedFilter>
     {
         BusinessResult AddSeed(Lanlavik.PV.Common.Supply.Seed.Seed seed, bool isWarningTestNeeded, out Guid varietyId);
 
@@ -18,9 +18,5 @@ namespace Lanlavik.PV.Core.Supply.Seed
         BusinessResult UpdateSeed(Lanlavik.PV.Common.Supply.Seed.Seed seed, bool isWarningTestNeeded);
 
         BusinessResult DeleteSeeds(List<Guid> seedIds);
-
-        BusinessResult<List<Lanlavik.PV.Common.Supply.Seed.Seed>> LoadData(SeedFilter filter);
-
-        BusinessResult MergeData(List<Lanlavik.PV.Common.Supply.Seed.Seed> entities, SeedFilter filter);
     }
 }

@@ -11,7 +11,7 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
     using System.Linq;
 
     /// <summary>Contract of the service InputExternalThirdService.</summary>
-    public interface IInputExternalThirdService
+    public interface IInputExternalThirdService : ILoader<ExternalThird, ExternalThirdFilter>, IMerger<ExternalThird, ExternalThirdFilter>
     {
         void AddExternalThird(ExternalThird externalThird, ExternalThirdFilter externalThirdFilter, bool checkUnicity, out BusinessResult businessResult);
 
@@ -20,9 +20,5 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
         void UpdateExternalThird(ExternalThird externalThird, ExternalThirdFilter externalThirdFilter, ExternalThirdInfoLevels externalThirdInfoLevels, out BusinessResult businessResult);
 
         void DeleteExternalThirds(List<Guid> externalThirdIds, ExternalThirdFilter externalThirdFilter, out BusinessResult businessResult);
-
-        BusinessResult<List<ExternalThird>> LoadData(ExternalThirdFilter filter);
-
-        BusinessResult MergeData(List<ExternalThird> entities, ExternalThirdFilter filter);
     }
 }

@@ -20,7 +20,7 @@ namespace Lanlavik.PV.Core.Third.Farm
     /// <summary>
     /// Contrat du service InputFarmService
     /// </summary>
-    public interface IInputFarmService
+    public interface IInputFarmService : ILoader<Common.Third.Farm.Farm, Common.Third.Farm.FarmFilter>, IMerger<Common.Third.Farm.Farm, Common.Third.Farm.FarmFilter>
     {
         void AddFarm(Lanlavik.PV.Common.Third.Farm.Farm farm, out BusinessResult businessResult);
 
@@ -41,10 +41,6 @@ namespace Lanlavik.PV.Core.Third.Farm
         Lanlavik.PV.Common.Third.Farm.FarmGroup GetIndividualFarmGroup(Lanlavik.PV.Common.Third.Farm.FarmGroup proposedFarmGroup, out BusinessResult businessResult);
 
         BusinessResult DeleteFarmGroupsWithConcepts(IEnumerable<Guid> farmGroupIds);
-
-        BusinessResult<List<Common.Third.Farm.Farm>> LoadData(Lanlavik.PV.Common.Third.Farm.FarmFilter filter);
-
-        BusinessResult MergeData(List<Common.Third.Farm.Farm> entities, Common.Third.Farm.FarmFilter filter);
 
         BusinessResult<Dictionary<string, Guid>> GetFarmIdsFromIdentificationCodes(List<string> siretsToCheck);
 

@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
     /// <summary>
     /// Contrat du service InputFarmLaborService
     /// </summary>
-    public interface IInputFarmLaborService
+    public interface IInputFarmLaborService : ILoader<Common.Third.FarmLabor.FarmLabor, FarmLaborFilter>, IMerger<Common.Third.FarmLabor.FarmLabor, FarmLaborFilter>
     {
         void AddFarmLabor(Common.Third.FarmLabor.FarmLabor farmLabor, out BusinessResult businessResult);
 
@@ -23,10 +23,6 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
         BusinessResult UpdateFarmLabor(Common.Third.FarmLabor.FarmLabor farmLabor, FarmLaborInfoLevels farmLaborInfoLevel);
 
         void DeleteFarmLabors(List<Guid> farmLaborIds, bool checkLastAdministrator, out BusinessResult businessResult);
-
-        BusinessResult<List<Common.Third.FarmLabor.FarmLabor>> LoadData(FarmLaborFilter filter);
-
-        BusinessResult MergeData(List<Common.Third.FarmLabor.FarmLabor> entities, FarmLaborFilter filter);
 
         bool HasActionsWithPieceWorkOperation(Engine.Printing.DalFilters.FarmLaborReportFilter filter, out BusinessResult businessResult);
     }

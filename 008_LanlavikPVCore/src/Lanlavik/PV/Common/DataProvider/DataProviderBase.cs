@@ -43,6 +43,13 @@ namespace Lanlavik.PV.Common.DataProvider
             return GetEntities(filter, out businessResult);
         }
 
+        /// <summary>Loads the entities of the filter again and keeps them; the result of the load.</summary>
+        public BusinessResult InitEntities(TFilter filter)
+        {
+            InitEntities(filter, out BusinessResult businessResult);
+            return businessResult;
+        }
+
         /// <summary>The entity of the key: a kept one, else the one a load of its id gives (null when none).</summary>
         public TEntity GetEntity(TKey key)
         {

@@ -9,7 +9,7 @@ namespace Lanlavik.PV.Common.Third.Farm.OAD
 
         public Guid? ContractId { get; set; }
 
-        public Guid? MainTechnicianId { get; set; }
+        public Guid MainTechnicianId { get; set; }
 
         public string Comment { get; set; }
 

@@ -2,6 +2,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.List.HarvestYear;
 using Lanlavik.PV.Common.Lookup;
+using Lanlavik.PV.Common.OAD;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.CompanyLabor;

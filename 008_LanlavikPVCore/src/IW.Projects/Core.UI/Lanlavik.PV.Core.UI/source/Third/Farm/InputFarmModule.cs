@@ -11,7 +11,6 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.PV.Common.Third.Farm;
-using Lanlavik.PV.Common.Third.ThirdKind;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Mileos;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.DataProvider;
@@ -51,6 +52,14 @@ namespace Lanlavik.PV.Core.Third.Farm
             businessResult.Merge(result);
 
             return result.Value;
+        }
+
+        /// <summary>
+        /// The benefit kinds loaded but those the filter excludes.
+        /// </summary>
+        protected override IEnumerable<LookupFarmBenefitKind> GetDisplayableEntities(IEnumerable<LookupFarmBenefitKind> values, LookupFarmBenefitKindFilter parameters)
+        {
+            return parameters?.ExcludedIds == null ? values : values.Where(kind => !parameters.ExcludedIds.Contains(kind.Id));
         }
 
         #endregion Implements DataProviderBase methods

@@ -2,7 +2,6 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Third.MergeFarmGroup;
 using Lanlavik.Windows;
-using Lanlavik.Windows.DialogBox;
 using Lanlavik.Windows.Input;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Lanlavik.Windows.Data.Internal;
@@ -21,7 +20,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 {
 
 
-    public partial class InputFarmModule : InputThirdModule<Common.Third.Farm.Farm, Core.Third.Farm.InputFarm.FarmView, FarmDeleteManager, Guid>, Rules.IFarmsInfo
+    public partial class InputFarmModule : InputThirdModule<Common.Third.Farm.Farm, Core.Third.Farm.InputFarm.FarmView, FarmDeleteManager, Guid>, IFarmsInfo
     {
         #region MergeFarmGroupCommand
 

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Third.Farm
+namespace Lanlavik.PV.Common
 {
     /// <summary>Kinds of client of an organism: with or without the advice tool.</summary>
     public enum OrganismClientKinds
@@ -25,6 +25,13 @@ namespace Lanlavik.PV.Common.Third.Farm
         Complete_Fixed_Floating_Organism = 4,
         Fixed_Floating_Fixed = 5,
         Fixed_Floating_Organism = 6,
-        Standard_Fixed = 7
+        Standard_Fixed = 7,
+        /// <summary>The farm screen's kinds of the mobile-only clients: of the advice tool (its dedicated customer id), a
+        /// farmer with the GPS tools only (no customer), and the two kinds leaving which keeps the customer id (numbers
+        /// past the last).</summary>
+        OADCustomer = 8,
+        CanceledOutFarmer = 9,
+        SaveFarmer = 10,
+        OADAdvisor = 11
     }
 }
