@@ -42,6 +42,10 @@ namespace Lanlavik.Windows.Controls
         public System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup> ColumnGroups { get; } =
             new System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridColumnGroup>();
 
+        /// <summary>The rows of information (totals, gaps) shown under the grid's rows.</summary>
+        public System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridInformationRow> InformationRows { get; } =
+            new System.Collections.ObjectModel.ObservableCollection<ExtendedDataGridInformationRow>();
+
         /// <summary>Raised before the value of the row above is copied into the cell of a new row the user leaves.</summary>
         public event EventHandler<PreviousDataValueCopyingEventArgs> PreviousDataValueCopying;
 

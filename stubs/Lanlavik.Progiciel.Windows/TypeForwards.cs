@@ -1,0 +1,13 @@
+// Stand-in for the maker's assembly IP.Windows: pages name from it the framework's control base and controls, which
+// stand in IW.Windows; the assembly forwards them there. Pages also name its namespace Lanlavik.Progiciel.Windows by
+// its xmlns URI.
+using System.Runtime.CompilerServices;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://lanlavik.com/Lanlavik.Progiciel.Windows", "Lanlavik.Progiciel.Windows")]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.UIControl))]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.ExtendedButton))]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.ExtendedDataGrid))]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.ExtendedDataGridTextColumn))]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.ExtendedTextBox))]
+[assembly: TypeForwardedTo(typeof(Lanlavik.Windows.Controls.Navigator))]
