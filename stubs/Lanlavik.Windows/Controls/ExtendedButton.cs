@@ -13,6 +13,12 @@ namespace Lanlavik.Windows.Controls
             DependencyProperty.Register("Icon", typeof(ImageSource), typeof(ExtendedButton),
                 new FrameworkPropertyMetadata(null, (d, e) => ((ExtendedButton)d).OnIconChanged((ImageSource)e.NewValue)));
 
+        /// <summary>The key of the button's text in the application's resources (the framework translates it).</summary>
+        public string TranslatedContent { get; set; }
+
+        /// <summary>The key of the button's tool tip in the application's resources.</summary>
+        public string TranslatedToolTip { get; set; }
+
         /// <summary>The kind of button.</summary>
         public ExtendedButtonType Type { get; set; }
 

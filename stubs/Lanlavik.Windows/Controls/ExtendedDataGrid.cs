@@ -28,6 +28,23 @@ namespace Lanlavik.Windows.Controls
             set => SetValue(ViewModeProperty, value);
         }
 
+        public static readonly System.Windows.DependencyProperty CommandTargetProperty =
+            System.Windows.DependencyProperty.Register("CommandTarget", typeof(object), typeof(ExtendedDataGrid), new System.Windows.PropertyMetadata(null));
+
+        /// <summary>Whether the user may sort the rows on a column (the grid's CanUserSortColumns).</summary>
+        public bool CanSort
+        {
+            get => CanUserSortColumns;
+            set => CanUserSortColumns = value;
+        }
+
+        /// <summary>What the grid's commands (add, delete...) are sent to (a control or the screen's manager); null: the grid itself.</summary>
+        public object CommandTarget
+        {
+            get => GetValue(CommandTargetProperty);
+            set => SetValue(CommandTargetProperty, value);
+        }
+
         /// <summary>The list the grid shows (a list view of the module).</summary>
         public object Source
         {

@@ -10,6 +10,12 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The format the column shows its values in (a .NET format such as "#,##0.00"; none: as they come).</summary>
         public string FormatText { get; set; }
 
+        /// <summary>The key of the column's header in the application's resources (the framework translates it).</summary>
+        public string TranslatedHeader { get; set; }
+
+        /// <summary>The longest text the user may type in the column's filter.</summary>
+        public int FilterMaxLength { get; set; }
+
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             FrameworkElement element = base.GenerateElement(cell, dataItem);

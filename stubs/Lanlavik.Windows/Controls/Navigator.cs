@@ -21,6 +21,13 @@ namespace Lanlavik.Windows.Controls
         public static readonly DependencyProperty LinkedDataGridProperty =
             DependencyProperty.Register("LinkedDataGrid", typeof(FrameworkElement), typeof(Navigator), new FrameworkPropertyMetadata(null));
 
+        public static readonly DependencyProperty NavigateToControlProperty =
+            DependencyProperty.Register("NavigateToControl", typeof(FrameworkElement), typeof(Navigator),
+                new FrameworkPropertyMetadata(null, (d, e) => ((Navigator)d).LinkedDataGrid = (FrameworkElement)e.NewValue));
+
+        public static readonly DependencyProperty SelectedElementBackgroundProperty =
+            DependencyProperty.Register("SelectedElementBackground", typeof(System.Windows.Media.Brush), typeof(Navigator), new FrameworkPropertyMetadata(null));
+
         /// <summary>The buttons shown.</summary>
         public NavigatorButtons Buttons
         {
@@ -33,6 +40,20 @@ namespace Lanlavik.Windows.Controls
         {
             get { return (FrameworkElement)GetValue(LinkedDataGridProperty); }
             set { SetValue(LinkedDataGridProperty, value); }
+        }
+
+        /// <summary>The control whose records the navigator moves among (the same as LinkedDataGrid, under the name some pages give it).</summary>
+        public FrameworkElement NavigateToControl
+        {
+            get { return (FrameworkElement)GetValue(NavigateToControlProperty); }
+            set { SetValue(NavigateToControlProperty, value); }
+        }
+
+        /// <summary>The background of the record the navigator shows as selected.</summary>
+        public System.Windows.Media.Brush SelectedElementBackground
+        {
+            get { return (System.Windows.Media.Brush)GetValue(SelectedElementBackgroundProperty); }
+            set { SetValue(SelectedElementBackgroundProperty, value); }
         }
     }
 }

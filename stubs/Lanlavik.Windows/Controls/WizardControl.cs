@@ -79,7 +79,7 @@ namespace Lanlavik.Windows.Controls
             string stepId = Manager?.CurrentStepId?.Id;
             if (stepId == null)
                 return;
-            WizardPage page = Items.OfType<WizardPage>().FirstOrDefault(p => p.StepId == stepId)
+            WizardPage page = Items.OfType<WizardPage>().FirstOrDefault(p => p.StepId?.ToString() == stepId)
                               ?? Items.OfType<WizardPage>().FirstOrDefault(p => p.Name == stepId);
             if (page != null)
                 SelectedItem = page;
