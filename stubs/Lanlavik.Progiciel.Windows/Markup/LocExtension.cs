@@ -1,19 +1,16 @@
-// Stand-in for the maker's framework markup extensions of the application's pages (assembly IP.Windows), named in XAML
-// without a prefix: {Loc Key=...} gives the application's text of a key (followed by the text of SuffixKey, such as a
-// colon), {Entry Key=...} binds to the entry (property) of that name of the page's module (its data context), and
-// {BindEntry Key=...} binds to a command entry of it the same way.
+// Stand-in for the maker's framework markup extension Loc (assembly IP.Windows, in the presentation xmlns): the text of a
+// key of the application's resources, followed by the text of a suffix key (a colon...) when one is given.
 using System;
-using System.Windows.Data;
 using System.Windows.Markup;
-
-[assembly: XmlnsDefinition("http://schemas.microsoft.com/winfx/2006/xaml/presentation", "Lanlavik.Windows.Markup")]
 
 namespace Lanlavik.Windows.Markup
 {
     public class LocExtension : MarkupExtension
     {
+        /// <summary>The key of the text.</summary>
         public string Key { get; set; }
 
+        /// <summary>The key of a text put after it; none: nothing.</summary>
         public string SuffixKey { get; set; }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
@@ -21,19 +18,5 @@ namespace Lanlavik.Windows.Markup
             string text = ApplicationResources.Instance.GetString(Key);
             return string.IsNullOrEmpty(SuffixKey) ? text : text + ApplicationResources.Instance.GetString(SuffixKey);
         }
-    }
-
-    public class EntryExtension : MarkupExtension
-    {
-        public string Key { get; set; }
-
-        public override object ProvideValue(IServiceProvider serviceProvider) => new Binding(Key).ProvideValue(serviceProvider);
-    }
-
-    public class BindEntryExtension : MarkupExtension
-    {
-        public string Key { get; set; }
-
-        public override object ProvideValue(IServiceProvider serviceProvider) => new Binding(Key).ProvideValue(serviceProvider);
     }
 }

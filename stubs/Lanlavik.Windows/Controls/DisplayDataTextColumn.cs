@@ -28,5 +28,24 @@ namespace Lanlavik.Windows.Controls
             style.Setters.Add(new System.Windows.Setter(System.Windows.Controls.Control.FontWeightProperty, System.Windows.FontWeights.Bold));
             return style;
         }
+
+        /// <summary>The binding of the column to its rows' views (the column's Binding).</summary>
+        public System.Windows.Data.BindingBase Source
+        {
+            get { return Binding; }
+            set { Binding = value; }
+        }
+
+        /// <summary>Whether the column's cell takes the focus when the screen is shown.</summary>
+        public bool IsFocusedAtLoading { get; set; }
+
+        /// <summary>Whether the column's cells may take the focus.</summary>
+        public bool IsFocusable { get; set; } = true;
+
+        protected override System.Windows.FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
+        {
+            cell.Focusable = IsFocusable;
+            return base.GenerateElement(cell, dataItem);
+        }
     }
 }

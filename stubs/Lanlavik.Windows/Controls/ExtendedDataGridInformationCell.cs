@@ -1,5 +1,5 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGridInformationCell (assembly IW.Windows):
-// a cell of a grid's information (summary) row, showing a text (a total, a gap) under a column.
+// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGridInformationCell (assembly
+// IW.Windows): a cell of an information row of an ExtendedDataGrid (a total, a gap), showing its text.
 using System.Windows.Controls;
 
 namespace Lanlavik.Windows.Controls

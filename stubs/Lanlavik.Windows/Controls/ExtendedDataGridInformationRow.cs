@@ -1,10 +1,14 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGridInformationRow (assembly IW.Windows):
-// a row of an ExtendedDataGrid showing a summary under its rows (a total, a gap), shown or hidden on its own.
+// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedDataGridInformationRow (assembly
+// IW.Windows): a row of information (totals, gaps) under the rows of an ExtendedDataGrid, its cells side by side.
 using System.Windows.Controls;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class ExtendedDataGridInformationRow : ContentControl
+    public class ExtendedDataGridInformationRow : StackPanel
     {
+        public ExtendedDataGridInformationRow()
+        {
+            Orientation = Orientation.Horizontal;
+        }
     }
 }

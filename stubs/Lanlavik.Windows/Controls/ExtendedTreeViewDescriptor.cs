@@ -1,25 +1,48 @@
-// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedTreeViewDescriptor (assembly IW.Windows): what
-// a kind of node of an ExtendedTreeView does with the mouse (a tree names its descriptors in its resources); a node of that
-// kind hands its mouse events on to them (Attach).
+// Stand-in for the maker's framework class Lanlavik.Windows.Controls.ExtendedTreeViewDescriptor (assembly IW.Windows):
+// how the nodes of one kind of an ExtendedTreeView answer the mouse: the handlers a page gives it are set on the button
+// of each node of that kind (the sender of the events).
+using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace Lanlavik.Windows.Controls
 {
-    public class ExtendedTreeViewDescriptor
+    public class ExtendedTreeViewDescriptor : Style
     {
-        public event MouseButtonEventHandler PreviewMouseDown;
-
-        public event MouseButtonEventHandler PreviewMouseLeftButtonDown;
-
-        public event MouseButtonEventHandler PreviewMouseDoubleClick;
-
-        /// <summary>Hands the mouse events of a node of this kind on to the descriptor's handlers.</summary>
-        public void Attach(TreeViewItem node)
+        public ExtendedTreeViewDescriptor()
+            : base(typeof(Button))
         {
-            node.PreviewMouseDown += (sender, e) => PreviewMouseDown?.Invoke(sender, e);
-            node.PreviewMouseLeftButtonDown += (sender, e) => PreviewMouseLeftButtonDown?.Invoke(sender, e);
-            node.PreviewMouseDoubleClick += (sender, e) => PreviewMouseDoubleClick?.Invoke(sender, e);
+        }
+
+        public event MouseButtonEventHandler PreviewMouseDown
+        {
+            add { AddHandler(UIElement.PreviewMouseDownEvent, value); }
+            remove { RemoveHandler(UIElement.PreviewMouseDownEvent, value); }
+        }
+
+        public event MouseButtonEventHandler PreviewMouseLeftButtonDown
+        {
+            add { AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, value); }
+            remove { RemoveHandler(UIElement.PreviewMouseLeftButtonDownEvent, value); }
+        }
+
+        public event MouseButtonEventHandler PreviewMouseDoubleClick
+        {
+            add { AddHandler(Control.PreviewMouseDoubleClickEvent, value); }
+            remove { RemoveHandler(Control.PreviewMouseDoubleClickEvent, value); }
+        }
+
+        private void AddHandler(RoutedEvent routedEvent, MouseButtonEventHandler handler)
+        {
+            Setters.Add(new EventSetter(routedEvent, handler));
+        }
+
+        private void RemoveHandler(RoutedEvent routedEvent, MouseButtonEventHandler handler)
+        {
+            EventSetter setter = Setters.OfType<EventSetter>().FirstOrDefault(s => s.Event == routedEvent && Equals(s.Handler, handler));
+            if (setter != null && !IsSealed)
+                Setters.Remove(setter);
         }
     }
 }

@@ -1,37 +1,37 @@
-using System.Windows.Controls;
+using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 
 namespace Lanlavik.PV.Common.Control
 {
     /// <summary>
-    /// A button dropping down its content (a menu of actions, such as the map's cut tools) under it while it is pressed.
+    /// A button opening a drop-down under it (a tool's choices, as menu items); the drop-down closes on a click outside it.
     /// </summary>
-    [ContentProperty(nameof(DropDownContent))]
+    [ContentProperty("DropDownContent")]
     public class DropDownButton : ToggleButton
     {
-        private readonly Popup _popup;
+        private readonly Popup _popup = new Popup { StaysOpen = false, Placement = PlacementMode.Bottom };
 
         public DropDownButton()
         {
-            _popup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
-            _popup.Closed += (sender, e) => IsChecked = false;
+            _popup.PlacementTarget = this;
+            _popup.Closed += (s, e) => IsChecked = false;
         }
 
-        /// <summary>What the button drops down.</summary>
-        public object DropDownContent
+        /// <summary>What the drop-down shows.</summary>
+        public UIElement DropDownContent
         {
-            get => _popup.Child;
-            set => _popup.Child = value as System.Windows.UIElement ?? new ContentControl { Content = value };
+            get { return _popup.Child; }
+            set { _popup.Child = value; }
         }
 
-        protected override void OnChecked(System.Windows.RoutedEventArgs e)
+        protected override void OnChecked(RoutedEventArgs e)
         {
             base.OnChecked(e);
             _popup.IsOpen = true;
         }
 
-        protected override void OnUnchecked(System.Windows.RoutedEventArgs e)
+        protected override void OnUnchecked(RoutedEventArgs e)
         {
             base.OnUnchecked(e);
             _popup.IsOpen = false;
