@@ -20,6 +20,8 @@ namespace Lanlavik.PV.Core.UIEntityForm
         EditableAdapterBase CurrentItem { get; }
         /// <summary>Where the module's edit stands (the form cancels an open edit when it closes).</summary>
         EditState EditState { get; }
+        /// <summary>Whether an edit of the module is open (the inventory form saves only then).</summary>
+        bool IsModifying { get; }
         /// <summary>
         /// Detail display layout kept per mode, keyed by a mode name.
         /// </summary>
