@@ -17,6 +17,14 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     public partial class PlotSynthesisModule
     {
         /// <summary>
+        /// A change of the operations' grouping is handled by the module whose grouping changed.
+        /// </summary>
+        static PlotSynthesisModule()
+        {
+            OperationGroupingKindProperty.Changed += (sender, e) => e.EntityView?.OperationGroupingKindProperty_Changed(sender, e);
+        }
+
+        /// <summary>
         /// Makes the module on the business filter module of the plots shown; the chart kinds are loaded and the user's
         /// display settings applied.
         /// </summary>
@@ -24,7 +32,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         public PlotSynthesisModule(IBusinessFilterModule businessFilterModule)
         {
             BusinessFilterModule = businessFilterModule;
-            OperationGroupingKindProperty.Changed += OperationGroupingKindProperty_Changed;
             CheckBusinessResult(InitializeLookupChartKind());
             LoadPlotSynthesisSettings();
         }
