@@ -264,6 +264,8 @@ namespace Lanlavik.PV.Common
         // The farm lookup's city filter: the official locations of the first level (the cities); the printing's supply
         // lookup: the supplies the user entered.
         OfficialLocation = City,
-        Edited = UserData
+        Edited = UserData,
+        /// <summary>The farm business filter's cities: those the thirds' addresses name (number chosen past the others).</summary>
+        Third = 624
     }
 }

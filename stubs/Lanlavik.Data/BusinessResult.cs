@@ -136,21 +136,21 @@ namespace Lanlavik.Data
         public string GetAllViolationMessages() => string.Join(System.Environment.NewLine, AllViolations().Select(v => v.Message));
 
         /// <summary>
-        /// Adds an error on the property named by <paramref name="member"/> (e.g. <c>() => entity.Quantity</c>),
+        /// Adds an error on the property named by <paramref name="propertyExpression"/> (e.g. <c>() => entity.Quantity</c>),
         /// set on the entity that holds it; a member with no owning entity puts the error on the result itself.
         /// <paramref name="args"/> are kept with the violation to fill the message's {0}, {1}... when it is shown.
         /// </summary>
-        public BusinessViolation AddError<T>(Expression<Func<T>> member, int errorKind, string message, params object[] args)
+        public BusinessViolation AddError<T>(Expression<Func<T>> propertyExpression, int errorKind, string resourceIdMessage, params object[] args)
         {
             BusinessViolationCollection violations = Violations;
-            if (member.Body is MemberExpression memberExpression && memberExpression.Expression != null)
+            if (propertyExpression.Body is MemberExpression memberExpression && memberExpression.Expression != null)
             {
                 object entity = Expression.Lambda(memberExpression.Expression).Compile().DynamicInvoke();
                 if (entity != null)
                     violations = EntitiesRef[entity].PropertiesRef[memberExpression.Member.Name].Violations;
             }
 
-            BusinessViolation violation = violations.Add(errorKind, BusinessViolationLevel.Error, message);
+            BusinessViolation violation = violations.Add(errorKind, BusinessViolationLevel.Error, resourceIdMessage);
             violation.MessageArgs = args ?? Array.Empty<object>();
             return violation;
         }

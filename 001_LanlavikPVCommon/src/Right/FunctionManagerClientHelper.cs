@@ -135,7 +135,7 @@ namespace Lanlavik.PV.Common.Right
 		/// rights on functions "19" and "127" choose the branch; the main concept's link level and
 		/// its linked function decide the result.
 		/// </summary>
-		public static FarmGroupDisplayInfo GetFarmGroupDisplayInfo(this FunctionManager functionManagerClient, string mainConceptFunctionId)
+		public static FarmGroupDisplayInfo GetFarmGroupDisplayInfo(this IFunctionManager functionManagerClient, string mainConceptFunctionId)
 		{
 			FarmGroupDisplayInfo farmGroupDisplayInfo = new FarmGroupDisplayInfo();
 			RightType farmGroupRightType = RightType.None;

@@ -220,7 +220,7 @@ public class InputFarmLaborTeamModule : PVModule<FarmLaborTeam, FarmLaborTeamVie
     private void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
     {
         // Remontées
-        BusinessResult result = [];
+        BusinessResult result = new();
         // Si il y a des suppressions, on effectue les suppressions
         if (DeletedEntities.Count > 0)
         {
@@ -235,7 +235,7 @@ public class InputFarmLaborTeamModule : PVModule<FarmLaborTeam, FarmLaborTeamVie
                 ApiErrors apiErrors;
                 ApiFarmLaborTeam apiFarmLaborTeam;
                 string json = ApiFarmLaborTeamHelper.Serialize(CurrentItems.CurrentItem.UpdatingEntity); 
-                (apiFarmLaborTeam, apiErrors) = _apiClientHelper.Post(path: _apiRelativePath, json: json); 
+                (apiFarmLaborTeam, apiErrors) = _apiClientHelper.Post(relativePath: _apiRelativePath, jsonParam: json); 
                 if (apiErrors is not null)
                 {
                     result.Merge(Convert(apiErrors));
@@ -256,7 +256,7 @@ public class InputFarmLaborTeamModule : PVModule<FarmLaborTeam, FarmLaborTeamVie
             {
                 ApiErrors apiErrors; 
                 string json = ApiFarmLaborTeamHelper.Serialize(CurrentItems.CurrentItem.UpdatingEntity);
-                (_, apiErrors) = _apiClientHelper.Put(path: _apiRelativePath, id: CurrentItems.CurrentItem.Id, json: json);
+                (_, apiErrors) = _apiClientHelper.Put(relativePath: _apiRelativePath, id: CurrentItems.CurrentItem.Id, jsonParam: json);
                 result.Merge(Convert(apiErrors));
             }
         }
@@ -425,7 +425,7 @@ public class InputFarmLaborTeamModule : PVModule<FarmLaborTeam, FarmLaborTeamVie
         }
         else
         {
-            BusinessResult result = [];
+            BusinessResult result = new();
             // An unknown harvest year is reported as a business error and gives null dates, which
             // the lookup receives as no date bounds.
             result.AddError<Guid>(propertyExpression: () => composition.HarvestYearId, BusinessErrorKindsPV.EntityRef.NotExistError, resourceIdMessage: "Core.Third.FarmLaborTeam.Message.HarvestYearError");
@@ -493,7 +493,7 @@ public class InputFarmLaborTeamModule : PVModule<FarmLaborTeam, FarmLaborTeamVie
         Lanlavik.PV.Common.ApiGetResult<ApiFarmLaborTeam> apiResult;
         do
         {
-            var (errorApiResult, apiErrors) = _apiClientHelper.Get(path: path, jsonFilter: filter, queryParams: apiFarmLaborTeamRequest.ToQueryParams());
+            var (errorApiResult, apiErrors) = _apiClientHelper.Get(relativePath: path, jsonParam: filter, queryParams: apiFarmLaborTeamRequest.ToQueryParams());
 
             apiResult = errorApiResult;
 
@@ -559,7 +559,7 @@ public class InputFarmLaborTeamModule : PVModule<FarmLaborTeam, FarmLaborTeamVie
 
     internal BusinessResult<HashSet<Guid>> Convert(ApiErrors apiErrors, bool isLoading = false)
     {
-        BusinessResult<HashSet<Guid>> errorsResult = [];
+        BusinessResult<HashSet<Guid>> errorsResult = new();
 
         if (apiErrors is null)
             return errorsResult;

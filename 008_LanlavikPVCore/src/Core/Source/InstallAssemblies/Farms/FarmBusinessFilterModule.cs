@@ -46,8 +46,8 @@ namespace Lanlavik.PV.Core.Third.Farm
         public FarmBusinessFilterModule() :
             base(UIModuleBaseOptions.NotNotifyEditing, UIModuleBaseOptions.ReadOnly)
         {
-            LookupEvents[FarmFilterSettingsView.CityIdsProperty].Initialize += (sender, e) => Initialize_LocationFilter(sender, e);
-            LookupEvents[FarmFilterView.SpecificationIdsProperty].Initialize += (sender, e) => FarmBusinessFilterModule_Initialize(sender, e);
+            LookupEvents[FarmFilterSettingsView.CityIdsProperty].Initialize += Initialize_LocationFilter;
+            LookupEvents[FarmFilterView.SpecificationIdsProperty].Initialize += FarmBusinessFilterModule_Initialize;
 
             // The settings module gets a null settings service. Its CurrentEntity becomes this
             // filter's DefaultFilterSettings in LoadFilter.

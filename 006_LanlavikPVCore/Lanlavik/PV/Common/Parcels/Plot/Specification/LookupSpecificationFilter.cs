@@ -9,6 +9,12 @@ namespace Lanlavik.PV.Common.Parcels.Plot.Specification
     /// and whether only used or only visible specifications are listed.</summary>
     public class LookupSpecificationFilter : LookupFilterBase<Guid>
     {
+        /// <summary>The level of the list of the specifications with their vintages, searched by the text typed.</summary>
+        public const LoadingLevel LIST_WITH_MILLESIMES_LOADING_LEVEL = LoadingLevel.List;
+
+        /// <summary>The level of that list already filtered (the specifications of the filter's farms and year).</summary>
+        public const LoadingLevel LIST_WITH_MILLESIMES_FILTERED_LOADING_LEVEL = LoadingLevel.FilteredList;
+
         public List<Guid> FarmIds { get; set; }
 
         public List<Guid> FarmGroupIds { get; set; }
