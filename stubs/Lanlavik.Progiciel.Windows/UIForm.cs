@@ -37,6 +37,9 @@ namespace Lanlavik.Progiciel.Windows
 
         private FormatStateManager _formatStateManager;
 
+        /// <summary>The form's own toolbar actions (buttons, drop-down buttons, groups of actions), shown while it is active.</summary>
+        public Collection<FrameworkElement> Actions { get; } = new Collection<FrameworkElement>();
+
         /// <summary>The ribbon tabs the form shows while it is active.</summary>
         public Collection<ToolBarTabAction> ContextualTabs { get; } = new Collection<ToolBarTabAction>();
 
