@@ -9,12 +9,14 @@ using Lanlavik.PV.Common.List.Unit;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.Spotifarm.Detail;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Core.List.HarvestYear;
 using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Lanlavik.PV.UIContracts.Menus;
+using PlotChange = Lanlavik.PV.Core.Spotifarm.Detail.PlotChange;
 
 namespace Lanlavik.PV.Core.Spotifarm
 {

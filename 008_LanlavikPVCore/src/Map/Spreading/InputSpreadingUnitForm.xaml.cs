@@ -218,7 +218,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
             DialogBox.ShowMessage("Core.Map.Spreading.SpreadingPlanToolMessage.Updated", MessageBoxButton.OK, new object[] { spreadingPlanTool.SelectedViews().Count() });
             // refreshAll is true here because the plan changes the units themselves, while the
             // plot update below refreshes only the sheets it reports.
-            Module.RefreshData(null, spreadingPlanTool.GetSheetsRefresh().ToList(), refreshAll: true, withLayout: false, needFarmRefresh: false);
+            Module.RefreshData(null, spreadingPlanTool.GetSheetsRefresh().ToList(), true, false, false);
 
             // The spreading unit sheet is made visible after the refresh so the recomputed units
             // show on the map.
@@ -299,7 +299,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
             updatePlotSpeTool.Run();
             Module.CheckBusinessResult(updatePlotSpeTool.Br);
 
-            Module.RefreshData(null, updatePlotSpeTool.GetSheetsRefresh().ToList(), refreshAll: false, withLayout: false, needFarmRefresh: false);
+            Module.RefreshData(null, updatePlotSpeTool.GetSheetsRefresh().ToList(), false, false, false);
         }
 
         private void InputSpreadingUnitForm_Closed(object sender, EventArgs e)

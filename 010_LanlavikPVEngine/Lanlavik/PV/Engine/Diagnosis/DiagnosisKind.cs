@@ -159,6 +159,7 @@ namespace Lanlavik.PV.Engine.Diagnosis
         IsletPACDiagnosticWithPACGeometry = IsletsGeometry,
         IsletPACDiagnosticWithPACData = IsletData,
         SpecificationDiagnosis = SpecificationPlot,
+        SpecificationDiagnosisForm = SpecificationPlot,
         Mileos = MileosPlot,
         // The plot screen's names of kinds written above: the ceiling of the fertilizing, and the number of spray passes (the
         // number of applications of a product).
