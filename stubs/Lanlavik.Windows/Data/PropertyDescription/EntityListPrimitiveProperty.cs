@@ -15,6 +15,14 @@ namespace Lanlavik.Windows.Data.PropertyDescription
         {
         }
 
+        /// <summary>The events (Initialize...) of the lookup module given, for the lookups of this property.</summary>
+        public Lanlavik.Windows.Lookups.LookupPropertyEvents<TFilter> GetLookupEvents<TModule, TLookupEntity, TLookupEntityView, TKey, TFilter, TFilterView>(
+            Lanlavik.Windows.Lookups.Internal.UILookupModuleBase<TModule, TLookupEntity, TLookupEntityView, TKey, TFilter, TFilterView> lookupModule)
+            where TLookupEntity : class where TFilter : class
+        {
+            return Lanlavik.Windows.Lookups.Internal.UILookupModuleBase<TModule, TLookupEntity, TLookupEntityView, TKey, TFilter, TFilterView>.LookupEvents[this];
+        }
+
         public event EventHandler<PrimitiveItemsChangingEventArgs<T>> ItemsChanging;
 
         public event EventHandler<PrimitiveItemsChangedEventArgs<T>> ItemsChanged;

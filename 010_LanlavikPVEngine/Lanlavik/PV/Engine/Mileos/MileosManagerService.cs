@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Mileos;
+using Lanlavik.PV.Engine.Diagnosis;
+using Lanlavik.PV.Engine.Diagnosis.OAD;
 using Lanlavik.PV.Engine.Mileos.Entities;
 using Lanlavik.ServiceModel;
 
@@ -179,23 +181,28 @@ namespace Lanlavik.PV.Engine.Mileos
         }
 
         /// <summary>
-        /// Sends the plots given (a batch of those to send) with their data, as <see cref="SendDatas"/> does, and gives
-        /// back the plots and their actions for the report of the messages; fatal when an error came back.
+        /// Runs the Mileos diagnosis of the plots given (a batch of those to send) and sends those it does not block, as
+        /// the diagnosis manager does; gives back the plots and their actions for the report of its messages (the
+        /// result's entities, by plot id), fatal when a plot was blocked.
         /// </summary>
         public BusinessResult<DiagnosisAndSendDatasResult> ExecuteDiagnosisAndSendDatas(List<DetailsByPlot> detailsByPlots, Guid harvestYearId, bool isProdEnvironment)
         {
             BusinessResult<DiagnosisAndSendDatasResult> result = new();
-            HashSet<Guid> plotIds = new HashSet<Guid>((detailsByPlots ?? []).Select(item => item.Id));
+            List<Guid> plotIds = (detailsByPlots ?? []).Select(item => item.Id).ToList();
 
-            BusinessResult<List<DetailsByAction>> actions = MileosDalService.LoadActionDatasToSend(plotIds, _conn);
+            BusinessResult<List<DetailsByAction>> actions = MileosDalService.LoadActionDatasToSend(new HashSet<Guid>(plotIds), _conn);
             result.Merge(actions);
-            result.Merge(SendDatas(harvestYearId, plotIds, isProdEnvironment));
+
+            BusinessResult<bool> diagnosis = new MileosDiagnosisManagerService().MileosDiagnosis(
+                DiagnosisKind.MIL_CReseauMileos_Release | DiagnosisKind.MIL_EDataMileosAPI_Checking,
+                new DiagnosisFilter { PlotIds = plotIds, HarvestYearId = harvestYearId, IsProdEnvironment = isProdEnvironment });
+            result.Merge(diagnosis);
 
             result.Value = new DiagnosisAndSendDatasResult
             {
                 DetailsByPlots = detailsByPlots ?? [],
                 DetailsByActions = actions.Value ?? [],
-                HasFatalAlerts = !result.IsSuccess
+                HasFatalAlerts = !diagnosis.Value
             };
             return result;
         }
