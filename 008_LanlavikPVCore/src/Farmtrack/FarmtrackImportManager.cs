@@ -33,6 +33,12 @@ namespace Lanlavik.PV.Core.Farmtrack
         /// <summary>The communication with the import's wizard.</summary>
         public FarmtrackImportVisualCommunication FarmtrackImportVisualCommunication { get; }
 
+        /// <summary>The parameters of the import (the dates the user chose...).</summary>
+        public FarmtrackImportParam FarmtrackImportParameters
+        {
+            get { return FarmtrackImportVisualCommunication.FarmtrackImportParameters; }
+        }
+
         /// <summary>The client of the Farmtrack service (whether the user canceled).</summary>
         public FarmtrackHelper FarmtrackHelper { get; }
 
