@@ -501,7 +501,7 @@ namespace Lanlavik.PV.Core.Action
 
             // Met a jour le parametrage
             if (isImportFarmtrackOK)
-                UpdateFarmTrackLastImportDate(farmtrackAuth.Value, importFarmTrackManager.FarmtrackImportParameters.EndDate);
+                UpdateFarmTrackLastImportDate(farmtrackAuth.Value, importFarmTrackManager.FarmtrackImportParameters.EndDate.Value);
 
             // Rafraichi la liste des interventions
             var actionViewsCount = this.CurrentItems.Count;

@@ -1716,6 +1716,35 @@ namespace Lanlavik.PV.Core.UIEntityForm
             }
         }
 
+        /// <summary>Replaces the default filter with the given one, keeping the map's position and selection.</summary>
+        protected void OverrideDefaultFilterSettings(DefaultFilterSettings filter)
+        {
+            OverrideDefaultFilterSettings(filter, null, false, false);
+        }
+
+        /// <summary>
+        /// Replaces the default filter: wholly, or with a partial override only the farms, farm groups and companies of the
+        /// given filter on the screen's current one; the harvest year is the given filter's with overrideSeason, else the
+        /// screen's.
+        /// </summary>
+        protected void OverrideDefaultFilterSettings(DefaultFilterSettings filter, bool overrideSeason, bool partialOverride)
+        {
+            DefaultFilterSettings current = GetCurrentFilter();
+            DefaultFilterSettings result = new DefaultFilterSettings();
+            result.Copy(partialOverride && current != null ? current : filter);
+            if (partialOverride && current != null)
+            {
+                result.FarmIds = filter.FarmIds;
+                result.FarmGroupIds = filter.FarmGroupIds;
+                result.CompanyIds = filter.CompanyIds;
+            }
+            if (current != null)
+            {
+                result.HarvestYearId = overrideSeason ? filter.HarvestYearId : current.HarvestYearId;
+            }
+            OverrideDefaultFilterSettings(result, null, false, false);
+        }
+
         public DefaultFilterSettings GetCurrentFilter()
         {
             if (InternalPVModule.DefaultFilterModule != null)

@@ -61,11 +61,6 @@ namespace Lanlavik.PV.Core.Right.APISecret
         #endregion
     }
 
-    public class DummyEntity 
-    { 
-
-    }
-
     public class APISecretGenerationModule : UICustomModule<DummyEntity>
     {
         #region Properties public value

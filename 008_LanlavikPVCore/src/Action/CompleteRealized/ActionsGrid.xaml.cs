@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Lanlavik.PV.Core.Action.CompleteRealized
+{
+    /// <summary>
+    /// A control the page CompleteRealizedForm.xaml shows and the first commit does not hold: a plain page, with nothing the
+    /// screen's code reads.
+    /// </summary>
+    public partial class ActionsGrid : UserControl
+    {
+        public ActionsGrid()
+        {
+            InitializeComponent();
+        }
+    }
+}

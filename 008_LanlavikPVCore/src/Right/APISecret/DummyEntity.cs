@@ -1,0 +1,7 @@
+namespace Lanlavik.PV.Core.Right.APISecret
+{
+    public class DummyEntity 
+    { 
+
+    }
+}
