@@ -181,9 +181,9 @@ namespace Lanlavik.PV.Engine.Mileos
         }
 
         /// <summary>
-        /// Runs the Mileos diagnosis of the plots given (a batch of those to send) and sends those it does not block, as
-        /// the diagnosis manager does; gives back the plots and their actions for the report of its messages (the
-        /// result's entities, by plot id), fatal when a plot was blocked.
+        /// Runs the Mileos diagnosis of the plots given (a batch of those to send) and sends the batch when it blocks none;
+        /// gives back the plots and their actions for the report of its messages (the result's entities, by plot id),
+        /// fatal when a plot was blocked (nothing is then sent).
         /// </summary>
         public BusinessResult<DiagnosisAndSendDatasResult> ExecuteDiagnosisAndSendDatas(List<DetailsByPlot> detailsByPlots, Guid harvestYearId, bool isProdEnvironment)
         {
@@ -197,6 +197,8 @@ namespace Lanlavik.PV.Engine.Mileos
                 DiagnosisKind.MIL_CReseauMileos_Release | DiagnosisKind.MIL_EDataMileosAPI_Checking,
                 new DiagnosisFilter { PlotIds = plotIds, HarvestYearId = harvestYearId, IsProdEnvironment = isProdEnvironment });
             result.Merge(diagnosis);
+            if (diagnosis.Value)
+                result.Merge(SendDatas(harvestYearId, new HashSet<Guid>(plotIds), isProdEnvironment));
 
             result.Value = new DiagnosisAndSendDatasResult
             {
