@@ -119,7 +119,7 @@ namespace Lanlavik.Windows.Controls
         }
 
         /// <summary>Copies the value the column shows from one row's item to another's, when the other has none.</summary>
-        internal static void CopyValue(DataGridColumn column, object source, object target)
+        private static void CopyValue(DataGridColumn column, object source, object target)
         {
             string path = ((column as DataGridBoundColumn)?.Binding as Binding)?.Path?.Path;
             if (string.IsNullOrEmpty(path) || path.Contains("."))
