@@ -1,4 +1,5 @@
 using Lanlavik.Windows;
+using Lanlavik.Runtime.InteropServices;
 using Lanlavik.Windows.Controls;
 using Lanlavik.Windows.Host;
 using System;

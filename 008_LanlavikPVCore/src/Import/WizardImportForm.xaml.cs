@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Runtime.InteropServices;
 using System.Windows;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

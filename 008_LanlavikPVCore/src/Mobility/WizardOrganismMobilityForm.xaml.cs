@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Runtime.InteropServices;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;

@@ -1,4 +1,5 @@
 using Lanlavik.ComponentModel;
+using Lanlavik.Runtime.InteropServices;
 using Lanlavik.Data;
 using Lanlavik.Data.Task;
 using Lanlavik.Progiciel.Task;

@@ -1,4 +1,5 @@
 using Lanlavik.PV.Core.Migration.WizardCustomerMigration;
+using Lanlavik.Runtime.InteropServices;
 using Lanlavik.Rights;
 using Lanlavik.Windows;
 using Microsoft.Windows.Controls;

@@ -1,4 +1,5 @@
 using System;
+using Lanlavik.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using Lanlavik.Progiciel.Windows;
