@@ -33,11 +33,11 @@ namespace Lanlavik.PV.Core.Farmtrack
     /// <summary>A login at the Farmtrack service: its user.</summary>
     public class FarmtrackLogin
     {
-        public FarmtrackUser User { get; set; }
+        public FarmtrackLoginUser User { get; set; }
     }
 
     /// <summary>A user of the Farmtrack service: the resource (the tracker account) the data are read from.</summary>
-    public class FarmtrackUser
+    public class FarmtrackLoginUser
     {
         public int? ResourceId { get; set; }
     }

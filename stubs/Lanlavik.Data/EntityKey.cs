@@ -22,6 +22,17 @@ namespace Lanlavik.Data
             EntityType = entityType;
         }
 
+        /// <summary>The key of those values (a business violation's key of the entity it is set on, property name to value).</summary>
+        public static implicit operator EntityKey(Dictionary<string, object> keyValues)
+        {
+            if (keyValues == null)
+                return null;
+            var key = new EntityKey();
+            foreach (var pair in keyValues)
+                key.values[pair.Key] = pair.Value;
+            return key;
+        }
+
         /// <summary>The type of the entity keyed, when the key was made for one.</summary>
         public Type EntityType { get; }
 

@@ -1153,7 +1153,7 @@ namespace Lanlavik.PV.Core.Export
 		void WizardExportModule_Initialize(object sender, InitializeLookupModuleEventArgs<LookupTransportKindFilter> e)
 		{
 			e.Params.LoadingLevel = LoadingLevel.FullPlus;
-			e.Params.SelectedKeys = new HashSet<Int32> { CurrentEntity.IESettings.TransportKindId };
+			e.Params.SelectedKeys = new HashSet<Int32> { CurrentEntity.IESettings.TransportKindId.GetValueOrDefault() };
 		}
 
 		bool SaveMissingSiret()

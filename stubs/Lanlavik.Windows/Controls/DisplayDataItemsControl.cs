@@ -13,9 +13,6 @@ namespace Lanlavik.Windows.Controls
 {
     public class DisplayDataItemsControl : ExtendedDataGrid
     {
-        /// <summary>Raised before a key pressed in a row is handled; a handler setting Handled stops the control's handling.</summary>
-        public event EventHandler<BeginPreviewKeyDownEventArgs> BeginPreviewKeyDown;
-
         /// <summary>Raised when an image of the image modes is double-clicked (the screen opens its item).</summary>
         public event EventHandler ImageDoubleClick;
 
@@ -48,11 +45,5 @@ namespace Lanlavik.Windows.Controls
 
         /// <summary>Tells that the adding item was clicked.</summary>
         public void RaiseAddingItemClick() => AddingItemClick?.Invoke(this, EventArgs.Empty);
-
-        protected override void OnPreviewKeyDown(KeyEventArgs e)
-        {
-            this.BeginPreviewKeyDown?.Invoke(this, new BeginPreviewKeyDownEventArgs(e));
-            base.OnPreviewKeyDown(e);
-        }
     }
 }

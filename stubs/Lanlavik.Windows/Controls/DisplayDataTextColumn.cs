@@ -42,10 +42,23 @@ namespace Lanlavik.Windows.Controls
         /// <summary>Whether the column's cells may take the focus.</summary>
         public bool IsFocusable { get; set; } = true;
 
+        /// <summary>The format the column shows its values in (a .NET format such as "#,##0.00"; none: as they come).</summary>
+        public string FormatText { get; set; }
+
         protected override System.Windows.FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             cell.Focusable = IsFocusable;
-            return base.GenerateElement(cell, dataItem);
+            System.Windows.FrameworkElement element = base.GenerateElement(cell, dataItem);
+            if (!string.IsNullOrEmpty(FormatText) && Binding is System.Windows.Data.Binding binding && element is TextBlock textBlock)
+                textBlock.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding
+                {
+                    Path = binding.Path,
+                    Mode = System.Windows.Data.BindingMode.OneWay,
+                    Converter = binding.Converter,
+                    ConverterParameter = binding.ConverterParameter,
+                    StringFormat = "{0:" + FormatText + "}"
+                });
+            return element;
         }
     }
 }

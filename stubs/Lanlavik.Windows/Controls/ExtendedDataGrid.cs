@@ -23,6 +23,15 @@ namespace Lanlavik.Windows.Controls
 
         private DataGridCellInfo _previousCell;
 
+        /// <summary>Raised before a key pressed in a row is handled; a handler setting Handled stops the grid's handling.</summary>
+        public event EventHandler<BeginPreviewKeyDownEventArgs> BeginPreviewKeyDown;
+
+        protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
+            this.BeginPreviewKeyDown?.Invoke(this, new BeginPreviewKeyDownEventArgs(e));
+            base.OnPreviewKeyDown(e);
+        }
+
         public Lanlavik.Windows.Input.DisplayDataMode ViewMode
         {
             get => (Lanlavik.Windows.Input.DisplayDataMode)GetValue(ViewModeProperty);

@@ -12,14 +12,24 @@ namespace Lanlavik.Windows.Controls
         /// <summary>Opens the list of the lookup given as parameter.</summary>
         public static ICommand ShowLookupCommand { get; } = new ShowCommand();
 
-        /// <summary>Takes the values chosen in the list of the lookup holding the parameter (raises <see cref="SelectionCommitted"/>).</summary>
-        public static ICommand CommitSelectionCommand { get; } = new HolderCommand(lookup => lookup.SelectionCommitted?.Invoke(lookup, EventArgs.Empty));
+        /// <summary>Takes the values chosen in the list of the lookup holding the parameter (raises <see cref="Commited"/>).</summary>
+        public static ICommand CommitSelectionCommand { get; } = new HolderCommand(lookup => lookup.Commited?.Invoke(lookup, EventArgs.Empty));
 
         /// <summary>Closes the list of the lookup holding the parameter.</summary>
         public static ICommand CloseLookupCommand { get; } = new HolderCommand(lookup => lookup.IsDropDownOpen = false);
 
         /// <summary>Raised when the content of the list commits the values chosen.</summary>
-        public event EventHandler SelectionCommitted;
+        public event EventHandler Commited;
+
+        /// <summary>Raised when the list closes.</summary>
+        public event EventHandler Closed
+        {
+            add { DropDownClosed += value; }
+            remove { DropDownClosed -= value; }
+        }
+
+        /// <summary>The keys of the values chosen: the selected value alone (empty when none is chosen).</summary>
+        public System.Collections.IList SelectedKeys => SelectedValue == null ? new object[0] : new[] { SelectedValue };
 
         /// <summary>The key of the value chosen (the list's selected value); null when none is chosen.</summary>
         public object SelectedKey

@@ -19,7 +19,7 @@ namespace Lanlavik.Windows.Data
             return BindingOperations.SetBinding(target, dp, dataLink);
         }
 
-        public static void ClearBinding(DependencyObject target, DependencyProperty dp)
+        public static void ClearBinding(this DependencyObject target, DependencyProperty dp)
         {
             BindingOperations.ClearBinding(target, dp);
         }

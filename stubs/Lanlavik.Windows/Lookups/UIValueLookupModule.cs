@@ -62,14 +62,14 @@ namespace Lanlavik.Windows.Lookups
             set
             {
                 if (_currentManager?.Lookup != null)
-                    _currentManager.Lookup.SelectionCommitted -= Lookup_SelectionCommitted;
+                    _currentManager.Lookup.Commited -= Lookup_Commited;
                 _currentManager = value;
                 if (_currentManager?.Lookup != null)
-                    _currentManager.Lookup.SelectionCommitted += Lookup_SelectionCommitted;
+                    _currentManager.Lookup.Commited += Lookup_Commited;
             }
         }
 
-        private void Lookup_SelectionCommitted(object sender, EventArgs e)
+        private void Lookup_Commited(object sender, EventArgs e)
         {
             SelectedKeys.Clear();
             foreach (EntityViewBase<ValueEntity<TValue>> item in Items.Where(item => item.IsSelected))

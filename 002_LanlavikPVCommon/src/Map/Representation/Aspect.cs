@@ -31,6 +31,18 @@ namespace Lanlavik.PV.Common.Map.Representation
             return new Aspect(this) { Id = Id };
         }
 
+        /// <summary>The aggregate the aspect heads (its surface, point and line aspects): it copies the aspect's tree.</summary>
+        public AggregateProperty ParentAggregateProperty => Tree;
+
+        private static readonly AggregateProperty Tree = new AggregateProperty();
+
+        /// <summary>The aggregate of an aspect and its surface, point and line aspects.</summary>
+        public sealed class AggregateProperty
+        {
+            /// <summary>A new aspect (a new id) drawn as the given one, with copies of its surface, point and line aspects.</summary>
+            public Aspect CloneTree(Aspect aspect) => new Aspect(aspect);
+        }
+
         /// <summary>How the object is drawn as a surface (null when it has none).</summary>
         public AspectSurface AspectSurface { get; set; }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
 using Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliveryNote;
@@ -29,6 +30,14 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
 
             SetEntities(result.Value);
             return true;
+        }
+
+        /// <summary>
+        /// The ids of the delivery notes to print: those selected, all of the list when none is.
+        /// </summary>
+        public System.Collections.Generic.List<System.Guid> PrintingSelectedIds()
+        {
+            return (CurrentItems.SelectedItems.IsNullOrEmpty() ? CurrentItems.AsEnumerable() : CurrentItems.SelectedItems).Select(item => item.Id).ToList();
         }
     }
 }

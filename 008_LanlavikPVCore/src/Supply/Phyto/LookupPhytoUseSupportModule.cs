@@ -94,7 +94,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
                 // Required fields are checked before the service call, so an incomplete crop is
                 // never sent to AddCrop.
-                new CropRule().CheckRequiredCropFields(personalCrop, FunctionManager.Instance.GetFunction(Lanlavik.PV.Common.Function.InputCrop), businessResult);
+                new CropRule().CheckRequiredCropFields(personalCrop, FunctionManager.Instance.GetFunction("13"), businessResult);
                 if (!businessResult.HasViolations())
                 {
                     // personalCrop.Id is read afterwards, so AddCrop must have assigned it for the
