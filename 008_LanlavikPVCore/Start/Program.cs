@@ -26,9 +26,6 @@ namespace Lanlavik.PV.Client
     /// </summary>
     public class PVClientApplication : Lanlavik.Progiciel.Windows.Application
     {
-        /// <summary>The module the host opens first: the farms, the starting screen of a new domain.</summary>
-        public const string FirstModuleTypeName = "Lanlavik.PV.Core.Third.Farm.InputFarmModule";
-
         private readonly string[] _arguments;
 
         public PVClientApplication(string[] arguments)
@@ -86,12 +83,10 @@ namespace Lanlavik.PV.Client
             PVContextManager.CanCompleteStartingProcess = result.IsSuccess;
         }
 
-        /// <summary>The form of the first module: the module, made and set up by the framework's module factory.</summary>
+        /// <summary>The form the host opens first: the farms screen (the starting screen of a new domain), made by its proxy.</summary>
         private static UIForm CreateFirstModuleForm()
         {
-            Type moduleType = typeof(Lanlavik.PV.Core.UIFormatExtensions).Assembly.GetType(FirstModuleTypeName, true);
-            object module = UIModuleFactory.CreateModule(moduleType);
-            return new UIForm { InternalModule = (Lanlavik.Windows.Data.Internal.IUIModule)module, DataContext = module, Title = moduleType.Name };
+            return (UIForm)Lanlavik.Windows.UIFormProxy<Lanlavik.PV.Core.Third.Farm.InputFarmFormProxy>.Instance.GetInstance();
         }
 
         /// <summary>The value of a /PV.Name=value argument of the command line (null when absent).</summary>
