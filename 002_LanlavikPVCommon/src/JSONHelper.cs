@@ -71,5 +71,40 @@ namespace Lanlavik.PV.Common
         {
             return date?.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
+
+        /// <summary>The JSON indented; the text as given when it is empty.</summary>
+        public static string FormatJson(string json)
+        {
+            if (string.IsNullOrEmpty(json))
+                return json;
+            using (StringReader reader = new StringReader(json))
+            using (StringWriter writer = new StringWriter(System.Globalization.CultureInfo.InvariantCulture))
+            {
+                CopyIndented(reader, writer);
+                return writer.ToString();
+            }
+        }
+
+        /// <summary>Writes the JSON read from the first stream indented to the second (UTF-8), token by token, so that a
+        /// large JSON is never held whole in memory; both streams are left open.</summary>
+        public static void Prettify(Stream rawJson, Stream prettyJson)
+        {
+            using (StreamReader reader = new StreamReader(rawJson, Encoding.UTF8, true, 4096, true))
+            using (StreamWriter writer = new StreamWriter(prettyJson, new UTF8Encoding(false), 4096, true))
+            {
+                CopyIndented(reader, writer);
+            }
+        }
+
+        private static void CopyIndented(TextReader reader, TextWriter writer)
+        {
+            using (JsonTextReader jsonReader = new JsonTextReader(reader) { CloseInput = false, DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
+            using (JsonTextWriter jsonWriter = new JsonTextWriter(writer) { CloseOutput = false, Formatting = Formatting.Indented })
+            {
+                while (jsonReader.Read())
+                    jsonWriter.WriteToken(jsonReader, false);
+                jsonWriter.Flush();
+            }
+        }
     }
 }

@@ -6,7 +6,7 @@ using Lanlavik.ServiceModel.Configuration;
 
 namespace Lanlavik.ServiceModel
 {
-    public class ServiceProvider
+    public class ServiceProvider : IDisposable
     {
         private readonly ConcurrentDictionary<Type, object> _services;
 
@@ -70,6 +70,12 @@ namespace Lanlavik.ServiceModel
             if (_services.TryGetValue(typeof(T), out object service))
                 return (T)(service is Lazy<object> created ? created.Value : service);
             throw new InvalidOperationException("No service is registered for the contract " + typeof(T).FullName + ".");
+        }
+
+        /// <summary>Ends the use of a provider of another configuration; the services it shares stay registered.</summary>
+        public void Dispose()
+        {
+            GC.SuppressFinalize(this);
         }
     }
 }

@@ -14,5 +14,8 @@ namespace Lanlavik.PV.Common.Report
         public List<BusinessLine> Lines { get; set; } = new List<BusinessLine>();
 
         public bool ManageIndent { get; set; }
+
+        /// <summary>The kind of the task the log tells of (the synchronisation history sets the download or upload one).</summary>
+        public TaskPVKind TaskPVKind { get; set; }
     }
 }
