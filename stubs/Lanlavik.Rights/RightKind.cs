@@ -85,6 +85,24 @@ namespace Lanlavik.Rights
         Allocate = 2048,
         Editing = Modification,
         /// <summary>The printing zone view's name of the right on the zone-change action (as <see cref="action"/>).</summary>
-        Action = action
+        Action = action,
+        /// <summary>The rights screen's check box value of a role right: unchecked grants nothing, checked grants the right as a
+        /// whole (see <see cref="Allowed"/>).</summary>
+        None = NoRight,
+        ClientExecute = Allowed,
+        // The right kind lookup's kinds of right a role may be given, from the master dealer's down to the worker's, and the
+        // levels of the entities it offers them for (the next free bits).
+        MasterDealerRight = 1 << 12,
+        DealerRight = 1 << 13,
+        TechnicianRight = 1 << 14,
+        WorkerRight = 1 << 15,
+        MasterDealer = 1 << 16,
+        Dealer = 1 << 17,
+        PVSUser = 1 << 18,
+        EngraftAdminUser = 1 << 19,
+        Partner = 1 << 20,
+        PartnerManager = 1 << 21,
+        Technician = 1 << 22,
+        Worker = 1 << 23
     }
 }

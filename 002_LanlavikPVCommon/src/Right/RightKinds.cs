@@ -23,6 +23,9 @@ namespace Lanlavik.PV.Common.Right
         /// <summary>A kind as stored (RightsKindId).</summary>
         public static explicit operator RightKinds(int rightsKindId) => new RightKinds((RightKind)rightsKindId);
 
+        /// <summary>A kind as a number (the rights view tests its flags on the numbers).</summary>
+        public static explicit operator int(RightKinds rightKinds) => (int)rightKinds.Value;
+
         public const RightKind Display = RightKind.Consultation;
         /// <summary>Seeing a function (the initialisation gives the roles the visibility of the functions): its consultation.</summary>
         public const RightKind Visibility = RightKind.Consultation;
@@ -65,5 +68,22 @@ namespace Lanlavik.PV.Common.Right
 
         /// <summary>The variable rights under a right: its context values.</summary>
         public const RightKind Variable = ContextValue;
+
+        // The levels of the entities the right kind lookup offers kinds of right for.
+        public const RightKind MasterDealer = RightKind.MasterDealer;
+        public const RightKind Dealer = RightKind.Dealer;
+        public const RightKind PVSUser = RightKind.PVSUser;
+        public const RightKind EngraftAdminUser = RightKind.EngraftAdminUser;
+        public const RightKind Partner = RightKind.Partner;
+        public const RightKind PartnerManager = RightKind.PartnerManager;
+        public const RightKind Technician = RightKind.Technician;
+        public const RightKind Worker = RightKind.Worker;
+
+        // The kinds of the rights on a concept (access, deletion, edition), whose role values the rights view lets edit.
+        // The struct holds no free bit: they take bits 12 to 15, which no right's kind tests with them.
+        public const RightKind Concept = (RightKind)(1 << 12);
+        public const RightKind ConceptAccess = (RightKind)(1 << 13);
+        public const RightKind ConceptDelete = (RightKind)(1 << 14);
+        public const RightKind ConceptEdit = (RightKind)(1 << 15);
     }
 }

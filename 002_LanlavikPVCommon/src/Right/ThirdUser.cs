@@ -5,7 +5,7 @@ namespace Lanlavik.PV.Common.Right
     /// <summary>A third holding a role.</summary>
     public class ThirdUser
     {
-        public Guid? ThirdId { get; set; }
+        public Guid ThirdId { get; set; }
 
         public Guid? UserId { get; set; }
 

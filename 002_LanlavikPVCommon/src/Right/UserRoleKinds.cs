@@ -26,6 +26,9 @@ namespace Lanlavik.PV.Common.Right
         Administrator = Super,
         AllRoleKinds = 16384,
         Extender = 8192,
-        Owner = ChefExploitation
+        Owner = ChefExploitation,
+        /// <summary>The third user lookup's role kind of a producer (the company override it allows in Producer and Provider
+        /// solutions); the next free bit.</summary>
+        Producer = 32768
     }
 }

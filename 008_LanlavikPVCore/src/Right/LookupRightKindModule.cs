@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.Rights;
 using Lanlavik.Windows.Lookups;
 
 namespace Lanlavik.PV.Core.Right

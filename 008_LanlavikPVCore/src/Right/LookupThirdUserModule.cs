@@ -74,7 +74,7 @@ namespace Lanlavik.PV.Core.Right
         {
           // UserRoleKind is a flag set, so the Producer bit is tested alone and other bits may be
           // present too.
-          if ((this.Params.UserRoleKind & Third.UserRoleKind.Producer) == Third.UserRoleKind.Producer)
+          if ((this.Params.UserRoleKind & UserRoleKinds.Producer) == UserRoleKinds.Producer)
           {
             return RightType.ViewAndChange;
           }
@@ -95,7 +95,7 @@ namespace Lanlavik.PV.Core.Right
         FunctionManagerClientHelper.GetSolutionCustomerKind() == Lanlavik.PV.Common.CustomerKind.Provider)
         {
           // Same rule as the company override, testing the Farm bit instead.
-          if ((this.Params.UserRoleKind & Third.UserRoleKind.Farm) == Third.UserRoleKind.Farm)
+          if ((this.Params.UserRoleKind & UserRoleKinds.Farm) == UserRoleKinds.Farm)
           {
             return RightType.ViewAndChange;
           }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Data;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.Rights;
 
 namespace Lanlavik.PV.Core.Right.InputRight
 {

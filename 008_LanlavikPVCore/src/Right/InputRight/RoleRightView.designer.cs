@@ -12,9 +12,9 @@ namespace Lanlavik.PV.Core.Right.InputRight
 
         public static readonly Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, string> RoleNameProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, string>("RoleName");
 
-        public static readonly Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.PV.Common.Right.RightKind> RightValueProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.PV.Common.Right.RightKind>("RightValue");
+        public static readonly Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.Rights.RightKind> RightValueProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.Rights.RightKind>("RightValue");
 
-        public static readonly Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.PV.Common.Right.RightKind> MaxValueProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.PV.Common.Right.RightKind>("MaxValue");
+        public static readonly Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.Rights.RightKind> MaxValueProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Right.RoleRight, RoleRightView, Lanlavik.Rights.RightKind>("MaxValue");
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
         public int RightId
@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Core.Right.InputRight
         }
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
-        public Lanlavik.PV.Common.Right.RightKind RightValue
+        public Lanlavik.Rights.RightKind RightValue
         {
             get
             {
@@ -73,7 +73,7 @@ namespace Lanlavik.PV.Core.Right.InputRight
         }
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
-        public Lanlavik.PV.Common.Right.RightKind MaxValue
+        public Lanlavik.Rights.RightKind MaxValue
         {
             get
             {

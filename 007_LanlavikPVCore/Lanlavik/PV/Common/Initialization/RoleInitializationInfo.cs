@@ -11,6 +11,6 @@ namespace Lanlavik.PV.Common.Initialization
         public RoleCollection Roles { get; set; }
 
         /// <summary>The third given the administrator role when no roles are given.</summary>
-        public Guid? ThirdId { get; set; }
+        public Guid ThirdId { get; set; }
     }
 }
