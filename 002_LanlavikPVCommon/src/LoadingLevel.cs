@@ -643,6 +643,13 @@ namespace Lanlavik.PV.Common
         /// <summary>The farm screen's names: the lookups' light load of the items their first view shows (the thirds and
         /// company labors of the farm's benefits and OAD data), and the specifications by their name alone.</summary>
         FirstViewLevel = Light,
-        SimpleName = Name
+        SimpleName = Name,
+
+        /// <summary>The Wanaka order screen's names: the orders with their plots' relations (when plots are asked), or
+        /// their descriptions alone, and the plot lookups' load of every reference (a typed search, the plot selector);
+        /// numbers chosen past the others.</summary>
+        LoadRelations = 575,
+        LoadDescriptions = 576,
+        LoadAllReferences = 577
     }
 }

@@ -128,6 +128,8 @@ namespace Lanlavik.PV.Common.Parcels
         Parcel = Plot,
         Input = Islet,
         Yield = CadastralPlot,
-        SalesAndPurchase = SpePlot
+        SalesAndPurchase = SpePlot,
+        /// <summary>The surface unit of the Wanaka orders' plots (their decimals format the orders' surfaces).</summary>
+        Decimal = Plot
     }
 }

@@ -9,5 +9,8 @@ namespace Lanlavik.PV.Common.Right
     {
         /// <summary>The commercial modules authorised by the licence (the main licence's, or the one in use).</summary>
         AuthorizedCommercialModulesFunction LoadAuthorizedModuleFunction(bool mainLicence, out BusinessResult businessResult);
+
+        /// <summary>Whether the licence (the main one, or the one in use) authorises the commercial module.</summary>
+        bool VerifyAuthorizedModule(CommercialModuleKinds commercialModule, bool mainLicence, out BusinessResult businessResult);
     }
 }

@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Core.Upgrade
   using System.Windows;
   using Lanlavik.Progiciel;
   using Application = Lanlavik.Progiciel.Windows.Application;
-  using DataSet = Lanlavik.PV.Common.DataSet;
+  using FunctionManager = Lanlavik.Windows.Rights.FunctionManager;
   using Lanlavik.Progiciel.ServiceModel;
 
   public class UpgradeDatabaseForm : UIForm
@@ -238,7 +238,7 @@ namespace Lanlavik.PV.Core.Upgrade
     /// </summary>
     public void UpdateProgressWindow(string formTextRessource)
     {
-      ((((this.Content as StackPanel).Children[0] as TextBlock).Text) = ApplicationResources.Instance.GetString(formTextRessource, UpgradeDatabaseRule.NewMillesime()));
+      (((this.Content as StackPanel).Children[0] as TextBlock).Text) = ApplicationResources.Instance.GetString(formTextRessource, UpgradeDatabaseRule.NewMillesime());
       this.ShowDialog(DialogHostButton.Cancel);
     }
     #endregion

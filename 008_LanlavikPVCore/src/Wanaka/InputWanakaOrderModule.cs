@@ -18,6 +18,8 @@ using Lanlavik.Windows.Controls;
 using Lanlavik.PV.Common.Lookup;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common.Third.Farm;
+using Lanlavik.PV.Core.Third.Farm;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels;
 using Lanlavik.PV.Common.Settings;

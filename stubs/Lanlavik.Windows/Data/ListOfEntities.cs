@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Lanlavik.Windows.Data
 {
-    public class ListOfEntities<TEntity> : List<TEntity>
+    public class ListOfEntities<TEntity> : EntityCollection<TEntity>
     {
         public ListOfEntities()
         {
