@@ -22,7 +22,7 @@ namespace Lanlavik.PV.Core.Mobility
             set { this.InternalModule = value; }
         }
 
-        public Action FinishAction { get; set; }
+        public System.Action FinishAction { get; set; }
         
 
         public WizardOrganismMobilityForm(OrganismMobilityVisualCommunication visualCommunication)
