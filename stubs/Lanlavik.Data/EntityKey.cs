@@ -46,7 +46,7 @@ namespace Lanlavik.Data
         /// Whether the entity is the one keyed: of the key's type (when it has one) and holding the key's values in the
         /// properties they are named after.
         /// </summary>
-        public bool Matches(object entity)
+        public bool Match(object entity)
         {
             if (entity == null || (EntityType != null && !EntityType.IsInstanceOfType(entity)))
                 return false;

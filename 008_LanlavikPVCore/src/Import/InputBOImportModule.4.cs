@@ -18,6 +18,7 @@ using Lanlavik.PV.Common.Third.CompanyLabor;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.ComponentModel;
 using Lanlavik.PV.Contracts.Core.Import;
+using Lanlavik.PV.Common.Export;
 
 namespace Lanlavik.PV.Core.Import
 {
@@ -260,11 +261,11 @@ namespace Lanlavik.PV.Core.Import
             // TransportKindId is stored as a pending change.
             switch(e.NewCurrentItem.IESettings.TransportKindId.Value)
             {
-                case (int)TransportKind.SC_Transport_Ftp_1:
+                case (int)TransportKind.FTP:
                     FTPPlanificationControlVisibility = Visibility.Visible;
                     SFTPPlanificationControlVisibility = Visibility.Collapsed;
                     break;
-                case (int)TransportKind.SC_Transport_Sftp:
+                case (int)TransportKind.SFTP:
                     FTPPlanificationControlVisibility = Visibility.Collapsed;
                     SFTPPlanificationControlVisibility = Visibility.Visible;
                     break;
@@ -274,7 +275,7 @@ namespace Lanlavik.PV.Core.Import
                     // BeginEdit must come before the assignment so the forced SFTP value is
                     // tracked as an edit of the current settings.
                     e.NewCurrentItem.IESettings.BeginEdit();
-                    e.NewCurrentItem.IESettings.TransportKindId = (int)TransportKind.SC_Transport_Sftp;
+                    e.NewCurrentItem.IESettings.TransportKindId = (int)TransportKind.SFTP;
                     break;
             }
         }
@@ -289,7 +290,7 @@ namespace Lanlavik.PV.Core.Import
                 // The "true" message is used as soon as one selected item has a category other
                 // than the description category; a missing CategoryId reads as 0 and counts as
                 // such an item.
-                var descrSystem = CurrentItems.SelectedItems.FirstOrDefault(item => item.CategoryId.GetValueOrDefault() != (int)IECategoryKind.SC_ImportCategory_Description_4);
+                var descrSystem = CurrentItems.SelectedItems.FirstOrDefault(item => item.CategoryId.GetValueOrDefault() != (int)ImportCategory.Client);
                 if (descrSystem != null)
                 {
                     e.Message = new BOImportDeleteManager(this).GetDeleteRequestMessage(true);

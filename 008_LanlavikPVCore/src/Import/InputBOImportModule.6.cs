@@ -24,6 +24,7 @@ using Lanlavik.ServiceModel;
 using Lanlavik.Rights;
 using System.Runtime.CompilerServices;
 using Lanlavik.PV.Contracts.Core.Import;
+using Lanlavik.IC.Core.IO;
 namespace Lanlavik.PV.Core.Import
 {
 	public partial class InputBOImportModule : PVModule<ImportParameters,ImportParametersView>

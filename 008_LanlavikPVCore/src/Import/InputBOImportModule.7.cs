@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.Data.Internal;
 using Lanlavik.Data.Query;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.PV.Common.Import;

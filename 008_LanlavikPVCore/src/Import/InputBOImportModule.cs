@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
-using Lanlavik.PV.Client;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Document;
 using Lanlavik.PV.Common.Import;
@@ -19,10 +18,8 @@ using Lanlavik.PV.Core.UIEntityForm;
 using Lanlavik.Rights;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using InputDelegateParentView = Lanlavik.PV.Core.Import.WizardImport.InputDelegateParentView;
-using InputTargetView = Lanlavik.PV.Core.Import.WizardImport.InputTargetView;
-using IntegratorClientManager = Lanlavik.PV.Client.IntegratorClientManager;
 using LookupIEVariable = Lanlavik.PV.Common.Import.LookupIEVariable;
+using TargetFooterNotifierEventArgs = Lanlavik.PV.Core.List.TargetFooterNotifierEventArgs;
 
 namespace Lanlavik.PV.Core.Import
 {
@@ -31,26 +28,6 @@ namespace Lanlavik.PV.Core.Import
         private Visibility _fTPPlanificationControlVisibility;
 
         private Visibility _sFTPPlanificationControlVisibility;
-
-        public Visibility FTPPlanificationControlVisibility
-        {
-            get { return _fTPPlanificationControlVisibility; }
-            // The setter raises no change notification. A binding only sees the new visibility if
-            // the view re-reads it or the base class notifies separately.
-            set
-            {
-                _fTPPlanificationControlVisibility = value;
-            }
-        }
-
-        public Visibility SFTPPlanificationControlVisibility
-        {
-            get { return _sFTPPlanificationControlVisibility; }
-            set
-            {
-                _sFTPPlanificationControlVisibility = value;
-            }
-        }
 
         public InputBOImportModule()
             : base(UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable)

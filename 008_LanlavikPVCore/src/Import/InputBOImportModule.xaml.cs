@@ -30,6 +30,8 @@ using Lanlavik.PV.Core.List.AnimalCategory;
 using Lanlavik.PV.Core.List.Operation;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.List.Operation;
+using Lanlavik.PV.Common.Export;
+using TargetFooterNotifierEventArgs = Lanlavik.PV.Core.List.TargetFooterNotifierEventArgs;
 
 
 namespace Lanlavik.PV.Core.Import
@@ -370,7 +372,7 @@ namespace Lanlavik.PV.Core.Import
             // The getter overwrites the backing field on every read, so any value assigned through
             // the setter lasts only until the next binding refresh; visibility always follows
             // TransportKindId.
-            get { return CurrentItems.CurrentItem.IESettings.TransportKindId == (int)ImportSettingTransportKind.Ftp ? _fTPPlanificationControlVisibility = Visibility.Visible : _fTPPlanificationControlVisibility = Visibility.Collapsed; }
+            get { return CurrentItems.CurrentItem.IESettings.TransportKindId == (int)TransportKind.FTP ? _fTPPlanificationControlVisibility = Visibility.Visible : _fTPPlanificationControlVisibility = Visibility.Collapsed; }
             set { _fTPPlanificationControlVisibility = value; }
         }
 
@@ -380,7 +382,7 @@ namespace Lanlavik.PV.Core.Import
         {
             // Any transport kind other than Ftp, including kinds not listed here, shows the SFTP
             // controls, so exactly one of the two scheduling panels is visible at any time.
-            get { return CurrentItems.CurrentItem.IESettings.TransportKindId != (int)ImportSettingTransportKind.Ftp ? _sFTPPlanificationControlVisibility = Visibility.Visible : _sFTPPlanificationControlVisibility = Visibility.Collapsed; }
+            get { return CurrentItems.CurrentItem.IESettings.TransportKindId != (int)TransportKind.FTP ? _sFTPPlanificationControlVisibility = Visibility.Visible : _sFTPPlanificationControlVisibility = Visibility.Collapsed; }
             set { _sFTPPlanificationControlVisibility = value; }
         }
         #endregion

@@ -248,6 +248,14 @@ namespace Lanlavik.Windows.Data
                 AddEntity(entity);
         }
 
+        /// <summary>Adds the views of the entities, then validates the items as asked (after the whole range is added).</summary>
+        public void AddRangeEntity(IEnumerable entities, ListViewAddRangeTriggerValidation triggerValidation)
+        {
+            AddRangeEntity(entities);
+            if (triggerValidation == ListViewAddRangeTriggerValidation.AfterAdd)
+                Validate(System.Globalization.CultureInfo.CurrentCulture);
+        }
+
         /// <summary>Loads the views of the entities, as loaded ones (no edit begun), after the items the list holds.</summary>
         public void LoadEntities(IEnumerable entities)
         {
@@ -317,7 +325,7 @@ namespace Lanlavik.Windows.Data
         {
             if (key == null)
                 return default(TView);
-            return this.FirstOrDefault(view => view is Internal.IView entityView && key.Matches(entityView.UpdatingEntityObject));
+            return this.FirstOrDefault(view => view is Internal.IView entityView && key.Match(entityView.UpdatingEntityObject));
         }
 
         /// <summary>The sums shown under the list.</summary>

@@ -107,7 +107,7 @@ namespace Lanlavik.Windows.Data
         {
             if (key == null || CurrentItems == null)
                 return default(TEntityView);
-            return CurrentItems.FirstOrDefault(view => view is ViewBase<TEntity> entityView && key.Matches(entityView.Entity));
+            return CurrentItems.FirstOrDefault(view => view is ViewBase<TEntity> entityView && key.Match(entityView.Entity));
         }
 
         /// <summary>The entities taken out of the list since its views were made.</summary>

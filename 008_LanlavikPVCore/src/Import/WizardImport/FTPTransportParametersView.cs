@@ -7,6 +7,18 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 {
 	public class FTPTransportParametersView : TransportParametersBaseView<FTPTransportParameters>
 	{
+		#region FileTransportParameters
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public FileTransportParametersView FileTransportParameters
+		{
+			get
+			{
+				return GetValue(FileTransportParametersProperty);
+			}
+		}
+
+		#endregion
 		#region IsArchiveDisabled
 
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
@@ -98,6 +110,16 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 		public static readonly EntityInstanceProperty<FTPTransportParameters, FTPTransportParametersView> FTPTransportParametersViewInstance
 			= new EntityInstanceProperty<FTPTransportParameters, FTPTransportParametersView>();
+
+		#endregion
+		#region FileTransportParameters
+
+		/// <summary>
+		/// Propriété statique représentant la propriété FileTransportParameters (le dossier et le fichier modèle)
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityReferenceProperty<FTPTransportParameters, FTPTransportParametersView, FileTransportParameters, FileTransportParametersView> FileTransportParametersProperty
+			= new EntityReferenceProperty<FTPTransportParameters, FTPTransportParametersView, FileTransportParameters, FileTransportParametersView>("FileTransportParameters");
 
 		#endregion
 		#region IsArchiveDisabled

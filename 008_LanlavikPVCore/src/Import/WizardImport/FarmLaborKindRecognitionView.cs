@@ -19,11 +19,11 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		/// <summary>
 		/// Modification de la propriété BusinessId : la ligne dont l'élément est choisi est reconnue, sinon non reconnue
 		/// </summary>
-		static void BusinessIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborKindRecognition, FarmLaborKindRecognitionView, int> e)
+		static void BusinessIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborKindRecognition, FarmLaborKindRecognitionView, int?> e)
 		{
 			FarmLaborKindRecognitionView view = e.EntityView;
 			view.BeginEdit();
-			if (e.CurrentValue != 0)
+			if (e.CurrentValue.GetValueOrDefault() != 0)
 			{
 				view.State = RecognitionState.Recognized;
 			}
@@ -36,7 +36,7 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		#region BusinessId
 
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public int BusinessId
+		public int? BusinessId
 		{
 			get
 			{
@@ -84,8 +84,8 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		/// Propriété statique représentant la propriété BusinessId
 		/// </summary>
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public static readonly EntityValueProperty<FarmLaborKindRecognition, FarmLaborKindRecognitionView, int> BusinessIdProperty
-			= new EntityValueProperty<FarmLaborKindRecognition, FarmLaborKindRecognitionView, int>("BusinessId");
+		public static readonly EntityValueProperty<FarmLaborKindRecognition, FarmLaborKindRecognitionView, int?> BusinessIdProperty
+			= new EntityValueProperty<FarmLaborKindRecognition, FarmLaborKindRecognitionView, int?>("BusinessId");
 
 		#endregion
 		#region Code

@@ -55,6 +55,22 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		}
 
 		#endregion
+		#region ModelFilePath
+
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public string ModelFilePath
+		{
+			get
+			{
+				return GetValue(ModelFilePathProperty);
+			}
+			set
+			{
+				SetValue(ModelFilePathProperty, value);
+			}
+		}
+
+		#endregion
 
 		#region Static elements
 
@@ -97,6 +113,15 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		public static readonly EntityValueProperty<FileTransportParameters, FileTransportParametersView, string> ExportDirectoryProperty
 			= new EntityValueProperty<FileTransportParameters, FileTransportParametersView, string>("ExportDirectory");
 
+		#endregion
+		#region ModelFilePath
+
+		/// <summary>
+		/// Propriété statique représentant la propriété ModelFilePath
+		/// </summary>
+		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
+		public static readonly EntityValueProperty<FileTransportParameters, FileTransportParametersView, string> ModelFilePathProperty
+			= new EntityValueProperty<FileTransportParameters, FileTransportParametersView, string>("ModelFilePath");
 		#endregion
 
 		#endregion

@@ -116,7 +116,7 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		#region SupplyCategory
 
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public int SupplyCategory
+		public int? SupplyCategory
 		{
 			get
 			{
@@ -262,8 +262,8 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		/// Propriété statique représentant la propriété SupplyCategory
 		/// </summary>
 		[System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
-		public static readonly EntityValueProperty<SupplyRecognition, SupplyRecognitionView, int> SupplyCategoryProperty
-			= new EntityValueProperty<SupplyRecognition, SupplyRecognitionView, int>("SupplyCategory");
+		public static readonly EntityValueProperty<SupplyRecognition, SupplyRecognitionView, int?> SupplyCategoryProperty
+			= new EntityValueProperty<SupplyRecognition, SupplyRecognitionView, int?>("SupplyCategory");
 
 		#endregion
 		#region SupplyCategoryEnum

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.IC.Core.IO.CSVDataReader: reads a delimited text file; its first line
 // holds the column names when FirstLineIsColumnNames (quoted fields allowed, their quotes doubled).
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -7,7 +8,7 @@ using System.Text;
 
 namespace Lanlavik.IC.Core.IO
 {
-    public class CSVDataReader
+    public class CSVDataReader : IDisposable
     {
         private string[] _columnNames;
 
@@ -52,6 +53,17 @@ namespace Lanlavik.IC.Core.IO
                 }
                 return _columnNames;
             }
+        }
+
+        /// <summary>Ends the reading: the names read are dropped (the file is only open while they are read).</summary>
+        public void Close()
+        {
+            _columnNames = null;
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
 
         private List<string> Split(string line)

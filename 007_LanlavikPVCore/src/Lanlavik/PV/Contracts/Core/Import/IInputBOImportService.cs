@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Contracts.Core.Import
         BusinessResult<Dictionary<string, EntityKey>> IEVariableRecognitionOrtho(List<string> names, Concept concept);
 
         [OperationContract]
-        BusinessResult<RoleInstanceRightCollection> InitializeRoleInstanceRights(ConnectBase connect);
+        BusinessResult<RoleInstanceRightCollection> InitializeRoleInstanceRights(ConnectBase connect = null);
 
         [OperationContract]
         BusinessResult SaveRoleInstanceRights(ImportParameters import, ConnectBase connect);
