@@ -121,6 +121,26 @@ namespace Lanlavik.Progiciel.Windows
         /// <summary>Whether the host shows the form in a scroll viewer (a form laying out its own scrolling says no).</summary>
         public virtual bool IsScrollableDefault => true;
 
+        public static readonly DependencyProperty UserTitleProperty =
+            DependencyProperty.Register("UserTitle", typeof(string), typeof(UIForm), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty UserDescriptionProperty =
+            DependencyProperty.Register("UserDescription", typeof(string), typeof(UIForm), new PropertyMetadata(null));
+
+        /// <summary>The key of the form's title in the application's resources, as the page gives it.</summary>
+        public string UserTitle
+        {
+            get { return (string)GetValue(UserTitleProperty); }
+            set { SetValue(UserTitleProperty, value); }
+        }
+
+        /// <summary>The key of the form's description in the application's resources, as the page gives it.</summary>
+        public string UserDescription
+        {
+            get { return (string)GetValue(UserDescriptionProperty); }
+            set { SetValue(UserDescriptionProperty, value); }
+        }
+
         public string Title { get; set; }
 
         public ImageSource Icon { get; set; }

@@ -29,12 +29,41 @@ namespace Lanlavik.Windows.Controls
             set { SetValue(IconProperty, value); }
         }
 
+        public static readonly DependencyProperty otherClipboardActionProperty =
+            DependencyProperty.Register("otherClipboardAction", typeof(object), typeof(ExtendedButton), new PropertyMetadata(null));
+
+        /// <summary>Whether the button copies to the clipboard: once clicked it shows <see cref="otherClipboardAction"/>.</summary>
+        public bool UseClipboard { get; set; }
+
+        /// <summary>What a clipboard button shows once it has copied (the text telling it is copied).</summary>
+        public object otherClipboardAction
+        {
+            get { return GetValue(otherClipboardActionProperty); }
+            set { SetValue(otherClipboardActionProperty, value); }
+        }
+
+        /// <summary>Whether the second click of a double click clicks again (true by default).</summary>
+        public bool SupportsDoubleClick { get; set; } = true;
+
+        protected override void OnPreviewMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            // The second click of a double click is dropped when the button does not support double clicks.
+            if (!SupportsDoubleClick && e.ClickCount > 1)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnPreviewMouseLeftButtonDown(e);
+        }
+
         protected override void OnClick()
         {
             // The focus is taken off the control being edited, whose value is then committed before the click runs.
             if (Type == ExtendedButtonType.PreviewChangeForFocus)
                 Focus();
             base.OnClick();
+            if (UseClipboard && otherClipboardAction != null)
+                Content = otherClipboardAction;
         }
 
         private void OnIconChanged(ImageSource icon)

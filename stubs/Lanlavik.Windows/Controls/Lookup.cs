@@ -31,6 +31,31 @@ namespace Lanlavik.Windows.Controls
         /// <summary>The keys of the values chosen: the selected value alone (empty when none is chosen).</summary>
         public System.Collections.IList SelectedKeys => SelectedValue == null ? new object[0] : new[] { SelectedValue };
 
+        public static readonly System.Windows.DependencyProperty ValueProperty =
+            System.Windows.DependencyProperty.Register("Value", typeof(object), typeof(Lookup),
+                new System.Windows.FrameworkPropertyMetadata(null, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                    (d, e) => ((Lookup)d).SelectedValue = e.NewValue));
+
+        /// <summary>The value chosen (bound to the module's value): setting it selects it in the list.</summary>
+        public object Value
+        {
+            get { return GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        /// <summary>Whether the text typed is completed from the list (no completion: the field's text is not editable).</summary>
+        public LookupMode Mode
+        {
+            get { return IsEditable ? LookupMode.Completion : LookupMode.NoCompletion; }
+            set { IsEditable = value == LookupMode.Completion; }
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            Value = SelectedValue;
+        }
+
         /// <summary>The key of the value chosen (the list's selected value); null when none is chosen.</summary>
         public object SelectedKey
         {
