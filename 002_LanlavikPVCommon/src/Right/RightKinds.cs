@@ -80,7 +80,8 @@ namespace Lanlavik.PV.Common.Right
         public const RightKind Worker = RightKind.Worker;
 
         // The kinds of the rights on a concept (access, deletion, edition), whose role values the rights view lets edit.
-        // The struct holds no free bit: they take bits 12 to 15, which no right's kind tests with them.
+        // The struct holds no free bit: they share bits 12 to 15 with the countersigning, Internet and application security
+        // kinds (a right of those kinds shows its role values editable in the rights view).
         public const RightKind Concept = (RightKind)(1 << 12);
         public const RightKind ConceptAccess = (RightKind)(1 << 13);
         public const RightKind ConceptDelete = (RightKind)(1 << 14);
