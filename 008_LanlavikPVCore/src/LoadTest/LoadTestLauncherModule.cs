@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Common.TestUtils;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Windows.Data;

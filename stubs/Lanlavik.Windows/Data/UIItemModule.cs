@@ -1,11 +1,16 @@
 // Stand-in for the maker's framework classes Lanlavik.Windows.Data.UIItemModule<TEntity, TEntityView, TModuleManager> and
 // UIItemModule<TEntity, TEntityView>: a module showing one entity (CurrentEntity, held in its ItemOfEntity) through its view
-// (CurrentItem), its commands run by a manager of TModuleManager (a UIItemModuleManager unless named).
+// (CurrentItem), its commands run by a manager of TModuleManager (a UIItemModuleManager unless named); UIItemModule<TEntity>,
+// a module whose entity has no view class of its own (the plain EntityViewBase).
 using Lanlavik.Data;
 using Lanlavik.Windows.Data.Internal;
 
 namespace Lanlavik.Windows.Data
 {
+    public abstract class UIItemModule<TEntity> : UIItemModule<TEntity, EntityViewBase<TEntity>> where TEntity : class
+    {
+    }
+
     public abstract class UIItemModule<TEntity, TEntityView> : UIItemModule<TEntity, TEntityView, UIItemModuleManager> where TEntity : class
     {
         protected UIItemModule()

@@ -28,6 +28,10 @@ namespace Lanlavik.Windows.Lookups
         /// window); returns how it was closed, the keys chosen being left in the helper's SelectedKeys.</summary>
         public System.Func<Controls.LookupHelper, DialogResult> ShowModal { get; set; }
 
+        /// <summary>Loads the items of this kind's list for a manager, its selection property and source set (set by the
+        /// host that declares the kind's module).</summary>
+        public System.Func<LookupManagerBase, System.Collections.IList> LoadItems { get; set; }
+
         public override string ToString() => Name;
     }
 }

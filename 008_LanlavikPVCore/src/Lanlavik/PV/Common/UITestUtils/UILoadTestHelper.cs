@@ -8,6 +8,8 @@ using System.Linq;
 
 using System.Security.Principal;
 using System.Runtime.Remoting;
+using Lanlavik.PV.Common.TestUtils;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Lanlavik.PV.Common.UITestUtils
 {
@@ -94,10 +96,8 @@ namespace Lanlavik.PV.Common.UITestUtils
                 }
                 else
                 {
-                    AppDomainSetup domainSetup = new AppDomainSetup();
-                    domainSetup.ApplicationBase = Environment.CurrentDirectory;
-
-                    _appDomain = AppDomain.CreateDomain(appDomainName, null, domainSetup);
+                    // .NET has one application domain: CreateDomain throws PlatformNotSupportedException.
+                    _appDomain = AppDomain.CreateDomain(appDomainName);
                     // Rethrows the child domain's unhandled exception object from this handler; a
                     // non-Exception object gives null to the throw.
                     _appDomain.UnhandledException += (sender, e) =>
@@ -851,8 +851,7 @@ namespace Lanlavik.PV.Common.UITestUtils
 
             foreach (var viewError in view.PropertiesViolations)
             {
-                // The property violations are read from the dictionary key, not its value.
-                foreach (var err in GetErrors(viewError.Key))
+                foreach (var err in GetErrors(viewError.Value?.Violations))
                 {
                     ret.Add(err);
                 }

@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Common.UITestUtils
 
                 if (Lanlavik.Progiciel.ServiceModel.ClientContext.Current.AuthenticatedUser != null)
                 {
-                    id = new Lanlavik.PV.Common.Rules.CommonRule().GetUserIdByLogin(Lanlavik.Progiciel.ServiceModel.ClientContext.Current.AuthenticatedUser.Login);
+                    id = new Lanlavik.PV.Common.CommonRule().GetUserIdByLogin(Lanlavik.Progiciel.ServiceModel.ClientContext.Current.AuthenticatedUser.Login);
                 }
 
                 return id;
@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Common.UITestUtils
 
             if (chrono == null)
             {
-                chrono = new Rules.CommonRule().StartChrono(chronoId);
+                chrono = new CommonRule().StartChrono(chronoId);
 
                 _chronos.Add(chronoId, chrono);
             }
@@ -201,7 +201,7 @@ namespace Lanlavik.PV.Common.UITestUtils
             {
                 // Stopping does not remove the entry, so a later StartChrono with the same id
                 // reuses the stopped chrono instead of creating a new one.
-                ret = new Lanlavik.PV.Common.Rules.CommonRule().StopChrono(chrono);
+                ret = new Lanlavik.PV.Common.CommonRule().StopChrono(chrono);
             }
             else
             {
@@ -291,7 +291,7 @@ namespace Lanlavik.PV.Common.UITestUtils
 
             if (parameter != null)
             {
-                retVal = new Lanlavik.PV.Common.Rules.CommonRule().ConvertStringTo<TType>(parameter);
+                retVal = new Lanlavik.PV.Common.CommonRule().ConvertStringTo<TType>(parameter);
             }
             else
             {

@@ -56,13 +56,13 @@ namespace Lanlavik.PV.Common.UITestUtils
 
 						System.Diagnostics.Trace.Listeners.Add(_instance);
 
-                        TraceData.IsActive = true;
-                        TraceData.Options |= TraceDataOptions.TraceProcessName;
+                        Lanlavik.Data.Internal.TraceData.IsActive = true;
+                        Lanlavik.Data.Internal.TraceData.Options |= TraceDataOptions.TraceProcessName;
 
                     }
 					else
 					{
-                        TraceData.IsActive = false;
+                        Lanlavik.Data.Internal.TraceData.IsActive = false;
 
 						System.Diagnostics.Trace.Listeners.Remove(_instance);
 						_instance = null;
