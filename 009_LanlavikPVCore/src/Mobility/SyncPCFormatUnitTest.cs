@@ -14,17 +14,14 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.Mobility;
-using Lanlavik.PV.Common.ReportModels;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Core.Action;
-using Lanlavik.PV.Core.Mobility.Contracts;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.UITestUtils;
 using Lanlavik.PV.Engine.Entities;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.Data;
 
 namespace Lanlavik.PV.Core.Mobility
 {

@@ -15,12 +15,7 @@ using Lanlavik.PV.Core.UITestUtils;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Core.Rules;
-using Lanlavik.PV.Core.Client;
-using Lanlavik.PV.Core.Entities;
-using Lanlavik.PV.Core.ManagerLayer;
 using Lanlavik.PV.Core.UI;
-using Lanlavik.PV.Core.UI.Document;
-using Lanlavik.PV.Core.UI.DataPager;
 using Lanlavik.PV.Sync;
 
 namespace Lanlavik.PV.Core.Synchro

@@ -6,46 +6,27 @@ using System.Data.SqlClient;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
-using Lanlavik.PV.Common.Query;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Action.InputAction;
-using Lanlavik.PV.Core.Equipment.BusinessFilter;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Core.Silo;
-using Lanlavik.PV.Core.Test;
-using Lanlavik.PV.Core.Test.Silo;
-using Lanlavik.PV.Core.Treatment.BusinessFilter;
 using Lanlavik.PV.Core.Harvest;
-using Lanlavik.PV.Core.Treatment;
-using Lanlavik.PV.Core.Treatment.BusinessFilter;
-using Lanlavik.PV.Common.Treatment;
-using Lanlavik.PV.Core.Treatment.OutputTreatment;
-using Lanlavik.PV.Core.Treatment.InputTreatment;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Core.UITestUtils;
 
 using Lanlavik.PV.Core.UnitTest.Action;
 using System.Collections.Generic;
-using Lanlavik.PV.Core.Entity.BusinessFilter;
-using Lanlavik.PV.Common.Entity.BusinessFilter;
 
 namespace Lanlavik.PV.Core.UnitTest
 {
     /// <summary>
     ///This is a test class for ActionBusinessFilterModuleTest and is expected to contain all ActionBusinessFilterModuleTest Unit Tests
     ///</summary>
-    [TestClass()]
-    public class ActionBusinessFilterModuleTest : UnitTestPVBase
+    public partial class ActionBusinessFilterModuleTest : UnitTestPVBase
     {
         #region Variables privées
 
-        /// <summary>
-        /// Never assigned in this class, so it stays 0; it is passed as the pause length to every
-        /// ApplyThinkTime call.
-        /// </summary>
-        int _thinkTime;
 
         #endregion
 

@@ -23,15 +23,13 @@ namespace Lanlavik.PV.Core.UnitTest
     using System.Linq;
     using Lanlavik.PV.Core.UnitTest.Action;
 
-    using ErrorBase = Lanlavik.PV.Common.ErrorBase;
-
     #endregion Using
 
     /// <summary>
     /// Contient tous les tests de la classe <see cref="ActionBusinessFilterModule" />.
     /// </summary>
     [TestClass]
-    public class ActionBusinessFilterModuleTest : UnitTestPVBase
+    public partial class ActionBusinessFilterModuleTest : UnitTestPVBase
     {
         /// <summary>
         /// The think time

@@ -2,7 +2,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.CadastralPlot;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Common.Synchro;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Contracts;
 using Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot;

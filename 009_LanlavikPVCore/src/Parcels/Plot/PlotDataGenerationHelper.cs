@@ -24,9 +24,6 @@ using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.TestUtils;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.Windows.Data;
-using Lanlavik.PV.Common.Parcels.Plot.Description;
-using Lanlavik.PV.Common.Parcels.Plot.Surface;
-using Lanlavik.PV.Common.Parcels.Plot.Crop;
 using Lanlavik.IC.Common.Linq;
 
 namespace Lanlavik.PV.Core.Parcels.Plot

@@ -10,10 +10,8 @@ using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.List.Country;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.Lookup;
-using Lanlavik.PV.Core.List.Country;
 
 namespace Lanlavik.PV.Core.Parcels.Plot
 {

@@ -1,7 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common;
-using Lanlavik.PV.Common.Synchro;
 using Lanlavik.PV.Common.TestUtils;
 using Lanlavik.PV.Contracts;
 using Lanlavik.PV.Core.Synchro;

@@ -6,10 +6,7 @@ using Lanlavik.Data;
 using Lanlavik.PV.Common.TestUtils;
 using Lanlavik.PV.Core.Synchro;
 using Lanlavik.PV.Engine.Contracts;
-using Lanlavik.PV.Engine.Contracts.DataAccess;
 using Lanlavik.PV.Engine.Entities;
-using Lanlavik.PV.Sync.Entities;
-using IW.Windows.UI.Entities;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Server = Lanlavik.PV.Sync.Entities.Server;
 

@@ -1,10 +1,7 @@
 using Lanlavik.PV.Core.Contracts;
 using Lanlavik.PV.Common.Contracts;
-using Lanlavik.PV.Common.DataContracts;
 using Lanlavik.PV.Common.Entities;
 using Lanlavik.PV.Common.TestUtils;
-using Lanlavik.PV.Core.Entities;
-using Lanlavik.PV.Core.Sync.Seed;
 using Lanlavik.PV.Core.UITestUtils;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;

@@ -15,8 +15,6 @@ using Lanlavik.PV.Common.Advice;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Core.Advice;
 using Lanlavik.PV.Core.Settings;
-using Lanlavik.PV.Common.Settings.Domains.Warehouses;
-using Lanlavik.Data.CodePropertyKey;
 
 namespace Lanlavik.PV.Core.UnitTest.Fertilizing
 {

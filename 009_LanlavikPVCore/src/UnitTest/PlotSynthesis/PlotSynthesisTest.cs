@@ -6,6 +6,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Common;
+using Lanlavik.PV.Core.UITestUtils;
 
 namespace Lanlavik.PV.Core.UnitTest.PlotSynthesis
 {

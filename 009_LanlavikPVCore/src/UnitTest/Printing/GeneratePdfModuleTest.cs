@@ -9,24 +9,13 @@ using Lanlavik.PV.Engine.Printing;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Core.Supply.Out;
 using Lanlavik.PV.Common.BusinessFilter;
-using Lanlavik.PV.Common.Supply.Out;
-using Lanlavik.PV.Core.Settings.Yearly;
-using Lanlavik.PV.Common.Settings.Yearly;
-using Lanlavik.Data.Expressions;
 using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.UnitTest.Parcels.Plot;
 using Lanlavik.PV.Core.UI;
-using Lanlavik.PV.Common.RecordHistory;
-using Lanlavik.PV.Engine.Printing.Settings;
-using Lanlavik.PV.Common.Settings.Users.Entities;
-using Lanlavik.PV.Core.Settings.Users;
 using Lanlavik.PV.Common.Printing;
 using Lanlavik.PV.Core.UITestUtils;
 using Lanlavik.PV.Common.UITestUtils;
-using Lanlavik.Windows.Printing;
-using Lanlavik.PV.Common.Converters;
 using Lanlavik.PV.Common;
 
 

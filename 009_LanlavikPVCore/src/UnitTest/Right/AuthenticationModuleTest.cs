@@ -3,7 +3,6 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Lanlavik.PV.Core.UI;
 using Lanlavik.PV.Common.TestUtils;
 using System.Threading;
-using Lanlavik.PV.Core.Diagnosis;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Common.Right;

@@ -7,33 +7,25 @@ using Lanlavik.Data;
 using Lanlavik.Windows;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Data.PropertyDescription;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.PV.Core;
 using Lanlavik.PV.Common.Settings;
-using Lanlavik.PV.Core.Client.Location;
-using Lanlavik.PV.Core.Client;
 using Lanlavik.PV.Core.Location;
 using Lanlavik.PV.Core.UnitTest;
 using Lanlavik.PV.Core.UnitTest.Third.Farm;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Core.Third.ExternalThird;
-using Lanlavik.PV.Core.Rule;
 using Lanlavik.PV.Common.TestUtils;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.PV.Common.Rule;
 using Lanlavik.PV.Common.Third.ExternalThird;
 using Lanlavik.PV.Common;
-using Lanlavik.Client;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Lanlavik.ServiceModel;
 using System.Reflection;
 using Lanlavik.Runtime;
 using Lanlavik.PV.Common.Third.FarmLabor;
 using Lanlavik.PV.Core.Third.FarmLabor;
-using Lanlavik.PV.Application;
-using Lanlavik.PV.Core.Settings.Used;
 
 namespace Lanlavik.PV.Core.UnitTest.TestUtils
 {

@@ -1,23 +1,16 @@
 using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Lanlavik.Client.Entities.Notification;
 using Lanlavik.Data;
 using Lanlavik.ServiceModel;
 using Lanlavik.PV.Common.TestUtils;
-using Lanlavik.PV.Common.Settings.Yearly;
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Core.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core;
-using Lanlavik.PV.Core.Settings.Yearly;
 using Lanlavik.Windows;
 using Lanlavik.PV.Common;
-using Lanlavik.ServiceModel.Entities;
-using Lanlavik.PV.Core.Settings.Used;
 using System.Transactions;
-using Lanlavik.PV.Core.Client.Location;
 using Lanlavik.ServiceModel.Configuration;
-using Lanlavik.Client;
 
 namespace Lanlavik.PV.Core.UnitTest.TestUtils
 {

@@ -6,7 +6,6 @@ using System.Globalization;
 using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.Progiciel.Data.PostalAddress;
-using Lanlavik.Progiciel.Windows.Controls.PostalAddress;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Common.UITestUtils;
@@ -16,6 +15,7 @@ using Lanlavik.Windows.Data;
 
 #endregion
 
+using PropertyDescription = Lanlavik.Windows.Data.PropertyDescription;
 namespace Lanlavik.PV.Core.UnitTest.Third
 {
     /// <summary>

@@ -16,7 +16,6 @@ using Lanlavik.PV.Core.UITestUtils;
 using Lanlavik.PV.Core.UnitTest.Third.Farm;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.ServiceModel;
-using Lanlavik.ServiceModel.Description;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Lanlavik.PV.Core.UnitTest.Parcels.Islet

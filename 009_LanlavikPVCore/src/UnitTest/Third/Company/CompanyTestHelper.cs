@@ -13,8 +13,6 @@ using Lanlavik.PV.Common.Third.Company;
 using Lanlavik.PV.Common;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Lanlavik.ServiceModel;
-using Lanlavik.PV.Core.Settings.Yearly;
-using Lanlavik.PV.Common.Settings.Yearly;
 using Lanlavik.PV.Common.Entities;
 
 namespace Lanlavik.PV.Core.UnitTest.Third.Company

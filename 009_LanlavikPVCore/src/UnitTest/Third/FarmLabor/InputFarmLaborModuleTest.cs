@@ -10,8 +10,6 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Third.FarmLabor;
 using Lanlavik.PV.Core.Third.FarmLabor.InputFarmLabor;
 using Lanlavik.PV.Common.Third.FarmLabor;
-using Lanlavik.PV.Common.Parameters;
-using Lanlavik.Business;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Core.UITestUtils;
 using Lanlavik.PV.Core.UnitTest.Third.Farm;

@@ -3,8 +3,6 @@ using System;
 
 using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Parcels.Plot;
-using Lanlavik.Progiciel.Client;
-using Lanlavik.Progiciel.Contracts;
 using Lanlavik.ServiceModel;
 
 using Lanlavik.Windows.Data;

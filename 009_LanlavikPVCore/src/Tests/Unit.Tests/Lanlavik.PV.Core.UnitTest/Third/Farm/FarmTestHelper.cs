@@ -8,6 +8,7 @@ using Lanlavik.Windows.Data;
 
 #endregion
 
+using PropertyDescription = Lanlavik.Windows.Data.PropertyDescription;
 namespace Lanlavik.PV.Core.UnitTest.Third.Farm
 {
     /// <summary>
