@@ -38,7 +38,7 @@ namespace Lanlavik.PV.Core.LoadTest.Import
                 UILoadTestHelper.WriteTraceInUnitTestCode(this, "Lancement de ExecuteInternalTest");
 
                 // creation du gestionnaire d'import
-                ImportManager importManager = new ImportManager();
+                ImportManager importManager = new ImportManager(false, Lanlavik.PV.Common.PVContextManager.DefaultFilterSettings);
 
                 // The import manager receives only a fixed task id with the file path.
                 TaskPVInstance taskPVInstance = new TaskPVInstance() { TaskPV = new TaskPV() { Id = new Guid("CCA3DA3E-3765-4AE7-8988-9A358D977C50") } };

@@ -50,7 +50,7 @@ namespace Lanlavik.PV.Core.UnitTest.Import
 
                 // The import runs against a fixed task id and a fixed shapefile path on a mapped
                 // drive, so the test depends on that file being present.
-                ImportManager importManager = new ImportManager();
+                ImportManager importManager = new ImportManager(false, Lanlavik.PV.Common.PVContextManager.DefaultFilterSettings);
                 TaskPVInstance taskPVI = new TaskPVInstance();
                 taskPVI.TaskPV = new TaskPV();
                 taskPVI.TaskPV.Id = Guid.Parse("F530004F-304D-4226-89EA-38F54E7BDC07");
