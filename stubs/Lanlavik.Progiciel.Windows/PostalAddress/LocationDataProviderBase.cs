@@ -46,6 +46,15 @@ namespace Lanlavik.Progiciel.PostalAddress
 
         public abstract Country GetCountry(string countryCodeISO, out BusinessResult br);
 
+        /// <summary>The country of the ISO code, with what its load reports.</summary>
+        public BusinessResult<Country> GetCountry(string countryCodeISO)
+        {
+            var result = new BusinessResult<Country>();
+            result.Value = GetCountry(countryCodeISO, out BusinessResult br);
+            result.Merge(br);
+            return result;
+        }
+
         public abstract List<RegionLevel1> GetRegionsLevel1(LocationFilter filter, QueryParamsBase queryParams, out BusinessResult br);
 
         public abstract RegionLevel1 GetRegionLevel1(LocationFilter filter, out BusinessResult br);

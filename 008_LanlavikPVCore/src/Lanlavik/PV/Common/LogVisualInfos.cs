@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanlavik.PV.Common.Import;
+using Lanlavik.PV.Common.Migration;
 
 namespace Lanlavik.PV.Common
 {
@@ -28,5 +29,8 @@ namespace Lanlavik.PV.Common
 
         /// <summary>True when the run's report may be shown.</summary>
         public bool CanDisplayReport { get; set; }
+
+        /// <summary>How a customer migration ended.</summary>
+        public CustomerMigrationState MigrationStateInfos { get; set; }
     }
 }
