@@ -49,15 +49,7 @@ namespace Lanlavik.Windows.Controls
         {
             cell.Focusable = IsFocusable;
             System.Windows.FrameworkElement element = base.GenerateElement(cell, dataItem);
-            if (!string.IsNullOrEmpty(FormatText) && Binding is System.Windows.Data.Binding binding && element is TextBlock textBlock)
-                textBlock.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding
-                {
-                    Path = binding.Path,
-                    Mode = System.Windows.Data.BindingMode.OneWay,
-                    Converter = binding.Converter,
-                    ConverterParameter = binding.ConverterParameter,
-                    StringFormat = "{0:" + FormatText + "}"
-                });
+            ExtendedDataGridTextColumn.ApplyFormatText(element, Binding, FormatText);
             return element;
         }
     }

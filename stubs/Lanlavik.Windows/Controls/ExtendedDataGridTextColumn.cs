@@ -43,7 +43,15 @@ namespace Lanlavik.Windows.Controls
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             FrameworkElement element = base.GenerateElement(cell, dataItem);
-            if (!string.IsNullOrEmpty(FormatText) && Binding is Binding binding && element is TextBlock textBlock)
+            ApplyFormatText(element, Binding, FormatText);
+            return element;
+        }
+
+        /// <summary>Shows a text column's cell in the column's format: its text bound one way to the column's path, through
+        /// that format (a cell of a column without format is left as it is).</summary>
+        internal static void ApplyFormatText(FrameworkElement element, BindingBase columnBinding, string formatText)
+        {
+            if (!string.IsNullOrEmpty(formatText) && columnBinding is Binding binding && element is TextBlock textBlock)
             {
                 textBlock.SetBinding(TextBlock.TextProperty, new Binding
                 {
@@ -51,10 +59,9 @@ namespace Lanlavik.Windows.Controls
                     Mode = BindingMode.OneWay,
                     Converter = binding.Converter,
                     ConverterParameter = binding.ConverterParameter,
-                    StringFormat = "{0:" + FormatText + "}"
+                    StringFormat = "{0:" + formatText + "}"
                 });
             }
-            return element;
         }
 
         protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
