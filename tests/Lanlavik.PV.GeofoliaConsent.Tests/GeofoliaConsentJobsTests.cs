@@ -110,4 +110,16 @@ public class GeofoliaConsentJobsTests(Programs programs) : IClassFixture<Program
         var secret = await programs.StandIns.GetFromJsonAsync<JsonElement>($"http://127.0.0.1:{programs.StandInsBase + 2}/api/acl/v2/partners/{_partner}/client-settings");
         Assert.NotEqual(JsonValueKind.Null, secret.GetProperty("lastSendingDate").ValueKind);
     }
+
+    [Fact]
+    public async Task Regenerating_the_technical_information_makes_a_new_secret_and_sends_it()
+    {
+        var token = await Setup();
+
+        await Send(HttpMethod.Post, $"partners/{_partner}/technical-information/regenerate?RegenerateSecret=true&RegenerateUser=false&SendInformation=true&DataConsumptionModeCode=OWNER", token, expected: HttpStatusCode.NoContent);
+
+        var secret = await programs.StandIns.GetFromJsonAsync<JsonElement>($"http://127.0.0.1:{programs.StandInsBase + 2}/api/acl/v2/partners/{_partner}/client-settings");
+        Assert.NotEqual(JsonValueKind.Null, secret.GetProperty("lastGenerationDate").ValueKind);
+        Assert.NotEqual(JsonValueKind.Null, secret.GetProperty("lastSendingDate").ValueKind);
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Lanlavik.PV.APISoapAdapter.Adapter.ACLAdapter.Entities;
 
 namespace Lanlavik.PV.APISoapAdapter
 {
@@ -27,6 +28,11 @@ namespace Lanlavik.PV.APISoapAdapter
         /// <summary>The user linked to a partner (GET {Urls:ACL:PartnerUsers}/{partnerId}), or the error the API gave.</summary>
         public Task<(UserPartnerLinkDTO value, string error)> GetUserPartnerLinkFromPartnerId(Guid partnerId)
             => _apiClientHelper.GetAsync<UserPartnerLinkDTO>("ACL:PartnerUsers", partnerId.ToString());
+
+        /// <summary>The API secret of a partner (GET {Urls:ACL:Partners}/{partnerId}/client-settings), or the error the API
+        /// gave (also when no secret was ever made).</summary>
+        public Task<(PartnerSecret value, string error)> GetPartnerClientSettings(Guid partnerId)
+            => _apiClientHelper.GetAsync<PartnerSecret>("ACL:Partners", $"{partnerId}/client-settings");
 
         /// <summary>Links a user to a partner (POST {Urls:ACL:PartnerUsers}/{partnerId} with the user's id).</summary>
         public Task<(bool success, string error)> PostUserPartnerLinkAsync(Guid partnerId, Guid userId)

@@ -20,5 +20,9 @@ namespace Lanlavik.PV.APISoapAdapter
             var (partnerId, error) = await _apiClientHelper.GetAsync<Guid?>("Consent:PartnerOwnerDomain", domainId.ToString(System.Globalization.CultureInfo.InvariantCulture)).ConfigureAwait(false);
             return (partnerId ?? Guid.Empty, error);
         }
+
+        /// <summary>A partner (GET {Urls:Consent:PartnersV2}/{partnerId}), or the error the API gave.</summary>
+        public Task<(PartnerDTO value, string error)> GetPartnerById(Guid partnerId)
+            => _apiClientHelper.GetAsync<PartnerDTO>("Consent:PartnersV2", partnerId.ToString());
     }
 }

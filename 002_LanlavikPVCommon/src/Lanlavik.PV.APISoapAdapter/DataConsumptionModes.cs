@@ -14,6 +14,8 @@ namespace Lanlavik.PV.APISoapAdapter
         UserConsumptionMode = 2,
         // Names the List, Third, Analysis, Equipment, Right, Characteristic and Harvest screens give (aliases of the values
         // they mean, or numbers chosen past the others)
+        /// <summary>The partner owning the domain: its user consumes the domain's data as its owner.</summary>
+        [EnumValueDescription("PartnerOwner", "OWNER")]
         PartnerOwner = 3
     }
 }

@@ -1,4 +1,5 @@
 using Asp.Versioning;
+using Lanlavik.PV.GeofoliaConsent.Business.Partners.RegenerateTechnicalInformation;
 using Lanlavik.PV.GeofoliaConsent.Farms;
 using Lanlavik.PV.GeofoliaConsent.Fields;
 using Lanlavik.PV.GeofoliaConsent.Web;
@@ -6,6 +7,7 @@ using Lanlavik.PV.Shared;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Extensions;
 using Lanlavik.PV.Shared.Pagination;
+using Lanlavik.PV.Shared.Senders;
 using Lanlavik.Web.Http;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -213,6 +215,29 @@ namespace Lanlavik.PV.GeofoliaConsent
             return (await geofoliaConsentService.GenerateAndSendInformationAsync(new PartnerUser(id, input.UserId, input.DataConsumptionModeCode.ToDataConsumptionModes(), httpContextAccessor.HttpContext.User.GetDomainId()!.Value), cancellationToken))
                     .Match(result => NoContent()
                            ,Problem);
+        }
+
+        /// <summary>
+        /// Regenerates a partner's API secret or user and sends its technical information, as the flags ask.
+        /// </summary>
+        /// <param name="id">The partner's id.</param>
+        /// <param name="dataConsumptionModeCode">"OWNER" or "THIRD-PARTY"; needed to regenerate the user or to send.</param>
+        /// <response code="204">Done.</response>
+        [HttpPost("partners/{id:guid}/technical-information/regenerate")]
+        [MapToApiVersion("2.0")]
+        [ApiAccessLevel(Lanlavik.Web.Http.ApiAccessLevel.AccessDomain)]
+        public async Task<ActionResult> RegenerateTechnicalInformationAsync(Guid id, [FromQuery] bool regenerateSecret, [FromQuery] bool regenerateUser, [FromQuery] bool sendInformation,
+            [FromQuery] string dataConsumptionModeCode, [FromServices] ISender sender, CancellationToken cancellationToken = default)
+        {
+            // Without a code the mode stays unset, which the command's validator refuses for a user or a sending.
+            return (await sender.SendAsync(new RegenerateTechnicalInformationCommand
+            {
+                PartnerId = id,
+                DataConsumptionModeCode = string.IsNullOrEmpty(dataConsumptionModeCode) ? null : dataConsumptionModeCode.ToDataConsumptionModes(),
+                RegenerateSecret = regenerateSecret,
+                RegenerateUser = regenerateUser,
+                SendInformation = sendInformation
+            }, cancellationToken)).Match(result => NoContent(), Problem);
         }
     }
 }

@@ -34,6 +34,7 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
+using ApiClientHelper = Lanlavik.PV.APISoapAdapter.ApiClientHelper;
 
 namespace Lanlavik.PV.Core.Third.CompanyLabor
 {
