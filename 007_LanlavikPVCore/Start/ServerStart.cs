@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Lanlavik.Progiciel.ServiceModel;
+using Lanlavik.PV.APISoapAdapter;
 using Lanlavik.PV.Common.KeyVault;
 using Lanlavik.PV.Common.Platform;
 using Lanlavik.PV.Core.RSH;
@@ -27,12 +28,18 @@ namespace Lanlavik.PV.Core.Server.Start
                 .Build();
         }
 
-        /// <summary>The settings handed on to the services that read them (key vault, platform, Cynebex quality RSH API).</summary>
+        /// <summary>The settings handed on to the services that read them (key vault, platform, Cynebex quality RSH API, the
+        /// internal APIs' addresses under "Urls", for example "ACL:AuthenticatedUser").</summary>
         public static void Configure(IConfiguration configuration)
         {
             KeyVaultProvider.Initialize(configuration);
             PlatformParameters.Initialize(configuration);
             RshApiService.Initialize(configuration);
+            foreach (var url in configuration.GetSection("Urls").AsEnumerable(makePathsRelative: true))
+            {
+                if (url.Value != null)
+                    InternalServiceSideHttpRequestHelper.ApiUrls[url.Key] = url.Value;
+            }
         }
 
         /// <summary>The server's application, loaded by name; null when the services' library does not hold it.</summary>

@@ -8,6 +8,8 @@
 //        party gets a technical user of its own); errors {"errors":[{"code","message"}]}.
 //   POST {PartnersV3}/{id}/send-information?DataConsumptionModeCode=..   sends the secret (sets lastSendingDate); 404 without one.
 //   PUT  {PartnerUsers}/{id}  body {"dataConsumptionModeCode":"OWNER|THIRD-PARTY"}   changes the mode of the partner's users.
+//   GET  {PartnerUsers}/{id}   {partnerId, userId, dataConsumptionModeCode} of the partner's user; 404 if none.
+//   POST {PartnerUsers}/{id}  body {"userId":..}   links the user to the partner as its owner; DELETE {PartnerUsers}/{id}/{userId} unlinks it.
 //   GET  {AuthenticatedUser}/partner   {partnerId, userId, dataConsumptionModeCode} of the token's user ("Id" claim); 404 if none.
 using System.Collections.Concurrent;
 using System.Text.Json;
@@ -91,6 +93,25 @@ public static partial class AclApi
             foreach (var link in links) UsersById[link.UserId] = link with { DataConsumptionModeCode = code };
             return Results.NoContent();
         });
+
+        acl.MapGet("v2/partner-users/{id:guid}", (Guid id) =>
+            UsersById.Values.FirstOrDefault(u => u.PartnerId == id) is { } link
+                ? Results.Ok(new { partnerId = link.PartnerId, userId = link.UserId, dataConsumptionModeCode = link.DataConsumptionModeCode })
+                : Results.NotFound(Problem("0001", "No user for this partner.")));
+
+        acl.MapPost("v2/partner-users/{id:guid}", async (Guid id, JsonElement body, HttpContext context) =>
+        {
+            var user = body.EnumerateObject().FirstOrDefault(p => p.Name.Equals("userId", StringComparison.OrdinalIgnoreCase)).Value;
+            if (user.ValueKind != JsonValueKind.String || !Guid.TryParse(user.GetString(), out var userId))
+                return Results.BadRequest(Problem("0002", "The userId must be provided."));
+            UsersById[userId] = new PartnerUserLink(id, userId, "OWNER", await DomainId(context));
+            return Results.NoContent();
+        });
+
+        acl.MapDelete("v2/partner-users/{id:guid}/{userId:guid}", (Guid id, Guid userId) =>
+            UsersById.TryGetValue(userId, out var link) && link.PartnerId == id && UsersById.TryRemove(userId, out _)
+                ? Results.NoContent()
+                : Results.NotFound(Problem("0001", "This user is not linked to this partner.")));
 
         // Urls:ACL:AuthenticatedUser = .../api/acl/v2/authenticated-user: the partner of the user of the bearer token.
         acl.MapGet("v2/authenticated-user/partner", async (HttpContext context) =>

@@ -24,5 +24,6 @@ public class ClientStartTests
         Assert.Same(ServiceProviderHelper<ILoadPLVHService>.Instance, ServiceProviderHelper<ILoadPLVHService>.Instance);
         // The server's settings reach its services in the client's process too.
         Assert.Equal("http://127.0.0.1:5196", ServiceProviderHelper<IRshApiService>.Instance.LoadAuthenticate().Value.Url);
+        Assert.Equal("http://127.0.0.1:5192/api/acl/v2/authenticated-user/", new Lanlavik.PV.APISoapAdapter.InternalServiceSideHttpRequestHelper().GetApiUrl("ACL:AuthenticatedUser").ToString());
     }
 }

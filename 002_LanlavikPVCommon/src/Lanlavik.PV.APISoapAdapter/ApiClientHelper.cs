@@ -19,12 +19,14 @@ namespace Lanlavik.PV.APISoapAdapter
         }
 
         /// <summary>GET {api}/{relativePath}: the answer read as T, or the error the API gave (the message of its first
-        /// error, else the status) with a default T.</summary>
-        public async Task<(T value, string error)> GetAsync<T>(string apiUrlKey, string relativePath)
+        /// error, else the status) with a default T; with <paramref name="notFoundAsNone"/>, a 404 is a default T and no error.</summary>
+        public async Task<(T value, string error)> GetAsync<T>(string apiUrlKey, string relativePath, bool notFoundAsNone = false)
         {
             using var request = new HttpRequestMessage(HttpMethod.Get, new Uri(_httpRequestHelper.GetApiUrl(apiUrlKey), relativePath));
             _httpRequestHelper.Authorize(request);
             using HttpResponseMessage response = await _httpClient.SendAsync(request).ConfigureAwait(false);
+            if (notFoundAsNone && response.StatusCode == System.Net.HttpStatusCode.NotFound)
+                return (default, null);
             string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (response.IsSuccessStatusCode)
                 return (string.IsNullOrEmpty(content) ? default : JsonConvert.DeserializeObject<T>(content), null);
