@@ -19,6 +19,9 @@ namespace Lanlavik.PV.Common
         Complete = 8,
         Continuous = 9,
         Local = 10,
+        /// <summary>Run by the task queue without the user (Asynchronous) or by the user, waiting for it (Synchronous); numbers chosen.</summary>
+        Asynchronous = 11,
+        Synchronous = 12,
         /// <summary>The names the synchronisation settings screen gives: no synchronisation at logon or logoff (Device),
         /// at logon (Console), at logoff (Both), at both (BothWithLogOnSync).</summary>
         Device = None,

@@ -54,6 +54,8 @@ namespace Lanlavik.PV.Common
         InputUpload = 37,
         OutputDownload = 38,
         Sync = 39,
-        PvTask = 40
+        PvTask = 40,
+        /// <summary>The publication of the referential (the publication and pre-publication tasks); number chosen.</summary>
+        Publication = 41
     }
 }

@@ -19,6 +19,17 @@ namespace Lanlavik.Progiciel.Windows
         /// <summary>The main window's content: the ribbon and the screen opened.</summary>
         public Controls.ApplicationControl ApplicationControl { get; set; } = new Controls.ApplicationControl();
 
+        /// <summary>The title of the main window.</summary>
+        public string MainWindowTitle
+        {
+            get { return MainWindow?.Title; }
+            set
+            {
+                if (MainWindow != null)
+                    MainWindow.Title = value;
+            }
+        }
+
         /// <summary>The folder the application runs from.</summary>
         public string ApplicationPath { get; set; } = AppContext.BaseDirectory;
 

@@ -67,9 +67,15 @@ namespace Lanlavik.ServiceModel
 
         public T GetService<T>() where T : class
         {
-            if (_services.TryGetValue(typeof(T), out object service))
-                return (T)(service is Lazy<object> created ? created.Value : service);
-            throw new InvalidOperationException("No service is registered for the contract " + typeof(T).FullName + ".");
+            return (T)GetService(typeof(T));
+        }
+
+        /// <summary>The service serving the contract given by its type (a contract named in data, such as a sync task's).</summary>
+        public object GetService(Type contract)
+        {
+            if (_services.TryGetValue(contract, out object service))
+                return service is Lazy<object> created ? created.Value : service;
+            throw new InvalidOperationException("No service is registered for the contract " + contract.FullName + ".");
         }
 
         /// <summary>Ends the use of a provider of another configuration; the services it shares stay registered.</summary>

@@ -78,6 +78,9 @@ namespace Lanlavik.PV.Common.Printing
         Undefined = 65,
         XSC_CadastralPlot = 66,
         Islet = 67,
-        SoilAnalysis = 68
+        SoilAnalysis = 68,
+        /// <summary>The report of a PV task's log and the synchronisation report; numbers chosen.</summary>
+        TaskPVReport = 69,
+        Synchronization = 70
     }
 }

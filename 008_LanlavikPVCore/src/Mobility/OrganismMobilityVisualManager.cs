@@ -6,6 +6,7 @@ using System.Threading;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.Rights;
+using Lanlavik.Windows;
 using Lanlavik.Windows.Rights;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;

@@ -8,6 +8,7 @@ using Lanlavik.Diagnostics;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Task;
 using Lanlavik.PV.Core.Sync;
+using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Input;
 
 
@@ -319,7 +320,7 @@ namespace Lanlavik.PV.Core.Referential
 
                 // Deferred to ApplicationIdle so the progress step is shown before the
                 // synchronization starts.
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() =>
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new System.Action(() =>
                 {
                     BusinessResult Result = new BusinessResult();
                     this.ExecuteReferentialPublication(_synchronization, Result);

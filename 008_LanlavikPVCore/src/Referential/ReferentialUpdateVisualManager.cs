@@ -424,7 +424,7 @@ namespace Lanlavik.PV.Core.Referential
 				userName = PVContextManager.AuthenticatedUser.LastName;
 			}
 
-			CoreUIResult result = SyncUIHelper.ShowReport(new List<Guid>
+			BusinessResult result = SyncUIHelper.ShowReport(new List<Guid>
 			{
 				this._synchronization.Id
 			}, new UniqueFieldsParameters()

@@ -5,5 +5,11 @@ namespace Lanlavik.ServiceModel.Configuration
     public static class ConfigurationDeployment
     {
         public static ApplicationInformations ApplicationInformations { get; set; } = new ApplicationInformations();
+
+        /// <summary>The configurations installed for that application radical: the deployment's (<see cref="ConfigDeployment"/>).</summary>
+        public static InstalledClientConfigurationsCollection GetInstalledClientConfigurations(string radicalApplication)
+        {
+            return ConfigDeployment.GetInstalledClientConfigurations(radicalApplication);
+        }
     }
 }

@@ -8,6 +8,9 @@ namespace Lanlavik.Windows.Data
 {
     public static class UIBusinessResultHelper
     {
+        /// <summary>Shows the errors and the warnings.</summary>
+        public static MessageBoxResult ShowViolations(BusinessResult businessResult) => ShowViolations(businessResult, true);
+
         public static MessageBoxResult ShowViolations(BusinessResult businessResult, bool showWarnings)
         {
             var violations = businessResult.AllViolations()

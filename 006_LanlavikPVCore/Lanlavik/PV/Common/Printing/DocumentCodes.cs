@@ -135,6 +135,9 @@ namespace Lanlavik.PV.Common.Printing
         ComparisonOperationsReport = 127,
         OngoingWorkPrinting = 128,
         PlotSupplySignedIFTPrinting = 129,
-        EconomicMarginPlot = 130
+        EconomicMarginPlot = 130,
+        /// <summary>The report of a publication of the referential and the synchronisation report (numbers chosen).</summary>
+        TaskPVPublicationReport = 131,
+        Synchronization = 132
     }
 }

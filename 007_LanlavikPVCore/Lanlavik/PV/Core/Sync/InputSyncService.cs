@@ -15,10 +15,10 @@ namespace Lanlavik.PV.Core.Sync
 {
     /// <summary>
     /// The synchronisations set up in the domain (PV.Synchronization, whose id is its PV task's: SyncServerId,
-    /// SyncDomainId, ReferentialDomainId) and their tasks (PV.SyncTask: Id, SynchronizationId, ConceptId, DataKindId;
+    /// SyncDomainId, ReferentialDomainId; the task's name and kind) and their tasks (PV.SyncTask: Id, SynchronizationId, ConceptId, DataKindId;
     /// the columns past the first commit's are named here), and the end of a synchronisation, written on its versions.
     /// </summary>
-    public class InputSyncService : ServiceBase
+    public class InputSyncService : ServiceBase, IInputSyncService
     {
         /// <summary>
         /// The synchronisations of the given ids (null: every synchronisation of the domain), with their tasks; the
@@ -36,11 +36,15 @@ namespace Lanlavik.PV.Core.Sync
                 {
                     parameters.Add(SqlQueryService.CreateGuidTableParameter("@SynchronizationIds", synchronizationIds));
                 }
-                List<KeyValuePair<Guid, Synchronization>> rows = SqlQueryService.ExecuteReader(@"SELECT S.Id, S.SyncServerId, S.SyncDomainId, S.ReferentialDomainId
+                List<KeyValuePair<Guid, Synchronization>> rows = SqlQueryService.ExecuteReader(@"SELECT S.Id, S.SyncServerId, S.SyncDomainId, S.ReferentialDomainId, T.Name, T.TaskPVKindCode
 FROM PV.Synchronization S
+INNER JOIN PV.TaskPV T ON T.Id = S.Id
 WHERE S.DomainId = @DomainId" + idCondition + ";",
                     reader => new KeyValuePair<Guid, Synchronization>(reader.GetGuidValue("Id"), new Synchronization
                     {
+                        Id = reader.GetGuidValue("Id"),
+                        Name = reader.GetStringValue("Name"),
+                        Kind = EnumHelper.GetValueOfEnum<TaskPVKind>(reader.GetStringValue("TaskPVKindCode")),
                         SyncServerId = reader.GetGuidValue("SyncServerId"),
                         SyncDomainId = reader.GetValue<int>("SyncDomainId"),
                         ReferentialDomainId = reader.GetValue<int>("ReferentialDomainId")
@@ -75,6 +79,18 @@ ORDER BY ST.ConceptId;",
                     session.Complete();
                 }
             }
+            return synchronizations;
+        }
+
+        /// <summary>
+        /// The synchronisations of the given ids (null: every synchronisation of the domain), with their tasks, as the
+        /// client loads them; the violations in <paramref name="result"/>.
+        /// </summary>
+        public SynchronizationCollection LoadSynchronizations(List<Guid> synchronizationIds, out BusinessResult result)
+        {
+            BusinessResult<Synchronization> loadResult;
+            SynchronizationCollection synchronizations = new SynchronizationCollection(LoadSynchronizations(synchronizationIds, out loadResult));
+            result = loadResult;
             return synchronizations;
         }
 

@@ -51,6 +51,8 @@ namespace Lanlavik.PV.Common
         // (numbers chosen past the others), and plots deleted.
         NewEntity = 27,
         NewCrop = 28,
-        DeletePlots = Delete
+        DeletePlots = Delete,
+        /// <summary>The reference data were updated (the referential update; number chosen).</summary>
+        Reference = 29
     }
 }

@@ -1,4 +1,4 @@
-namespace Lanlavik.PV.Common.Task
+namespace Lanlavik.PV.Common
 {
     /// <summary>
     /// Level of a business entry of a task log; the order matters: Warning and above mark what was not imported.
