@@ -11,11 +11,16 @@ namespace Lanlavik
     {
         private readonly ConcurrentDictionary<string, string> texts = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> aliases = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> assemblies = new ConcurrentDictionary<string, string>();
 
         public static ApplicationResources Instance { get; } = new ApplicationResources();
 
         /// <summary>Registers the text of a key (loaded from the product's resources by the host).</summary>
         public void Register(string key, string text) => texts[key] = text;
+
+        /// <summary>Registers the resources of an assembly under their namespace (the product's resource assemblies are not in
+        /// the checkout: kept for the host, which registers their texts through Register).</summary>
+        public void RegisterAssembly(string assemblyFileName, string resourceNamespace) => assemblies[assemblyFileName] = resourceNamespace;
 
         /// <summary>Registers the value of a resource alias (for example "Activity").</summary>
         public void RegisterAlias(string alias, string value) => aliases[alias] = value;

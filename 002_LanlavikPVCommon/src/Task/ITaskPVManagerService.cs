@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common.Task
 
         BusinessResult<Guid> AddTaskInQueue(int domainId, TaskPVInstance taskPVInstance, string dataSetLabel, TaskPriority taskPriority);
 
+        BusinessResult<Guid> AddTaskInQueue(Threshold.ThresholdConcept thresholdConcept, TaskPVKind taskPVKind, TaskPriority priority, Guid folderId, out Sync.SyncTaskDecline taskDecline);
+
         BusinessResult<int> KillSyncTask(bool onlyUser);
 
         /// <summary>Sets the status of a queued task.</summary>

@@ -20,6 +20,7 @@ using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Sync;
 using Lanlavik.PV.Core.Third.Farm;
 using Lanlavik.PV.Sync;
+using Lanlavik.PV.Sync.Test;
 using Lanlavik.Progiciel.Data.Licence;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.Rights;
@@ -359,7 +360,7 @@ namespace Lanlavik.PV.Core.Mobility.Test
                 return false;
             }
             Lanlavik.PV.Common.Sync.SyncTaskDecline syncTaskDecline = default;
-            BusinessResult<Guid> taskResult = ServiceProviderHelper<ITaskPVManagerService>.Instance.AddTaskInQueue(ThresholdConcept.DataSync, TaskPVKind.DataPCFDataExchange, Lanlavik.Data.Task.TaskPriority.Low, Guid.Empty, ref syncTaskDecline);
+            BusinessResult<Guid> taskResult = ServiceProviderHelper<ITaskPVManagerService>.Instance.AddTaskInQueue(ThresholdConcept.DataSync, TaskPVKind.DataPCFDataExchange, Lanlavik.Data.Task.TaskPriority.Low, Guid.Empty, out syncTaskDecline);
             br.Merge(taskResult);
             if (br.HasViolations())
             {

@@ -30,6 +30,18 @@ namespace Lanlavik.PV.Sync
 
         public Guid SyncServerId { get; set; }
 
+        /// <summary>The full name of the contract of the client's sync manager service (an ISyncManagerServiceBase: its
+        /// versions), and its assembly; none: the client's own sync manager.</summary>
+        public string ClientSyncManagerContract { get; set; }
+
+        public string ClientSyncManagerContractAssembly { get; set; }
+
+        /// <summary>The full name of the contract of the server's sync manager service, and its assembly; none: the
+        /// server's own sync manager.</summary>
+        public string ServerSyncManagerContract { get; set; }
+
+        public string ServerSyncManagerContractAssembly { get; set; }
+
         public int SyncDomainId { get; set; }
 
         public int ReferentialDomainId { get; set; }

@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Core.Sync
     /// <summary>
     /// Contrat du service SyncManagerService
     /// </summary>
-    public interface ISyncManagerService
+    public interface ISyncManagerService : ISyncManagerServiceBase
     {
         BusinessResult<Dictionary<Guid, HashSet<SyncVersions>>> GetLastSynchronizationVersions(Synchronization synchronization, SyncFilter syncFilter);
 

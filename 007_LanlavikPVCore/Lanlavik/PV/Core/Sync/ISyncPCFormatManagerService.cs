@@ -23,7 +23,7 @@ namespace Lanlavik.PV.Core.Sync
     /// <summary>
     /// Contrat du service SyncPCFormatManagerService
     /// </summary>
-    public interface ISyncPCFormatManagerService
+    public interface ISyncPCFormatManagerService : ISyncManagerServiceBase
     {
         BusinessResult<Dictionary<Guid, HashSet<SyncVersions>>> GetLastSynchronizationVersions(Synchronization synchronization, SyncFilter syncFilter);
 

@@ -36,7 +36,7 @@ namespace Lanlavik.PV.Core.Sync
                 {
                     parameters.Add(SqlQueryService.CreateGuidTableParameter("@SynchronizationIds", synchronizationIds));
                 }
-                List<KeyValuePair<Guid, Synchronization>> rows = SqlQueryService.ExecuteReader(@"SELECT S.Id, S.SyncServerId, S.SyncDomainId, S.ReferentialDomainId, T.Name, T.TaskPVKindCode
+                List<KeyValuePair<Guid, Synchronization>> rows = SqlQueryService.ExecuteReader(@"SELECT S.Id, S.SyncServerId, S.SyncDomainId, S.ReferentialDomainId, S.ClientSyncManagerContract, S.ServerSyncManagerContract, T.Name, T.TaskPVKindCode
 FROM PV.Synchronization S
 INNER JOIN PV.TaskPV T ON T.Id = S.Id
 WHERE S.DomainId = @DomainId" + idCondition + ";",
@@ -45,6 +45,8 @@ WHERE S.DomainId = @DomainId" + idCondition + ";",
                         Id = reader.GetGuidValue("Id"),
                         Name = reader.GetStringValue("Name"),
                         Kind = EnumHelper.GetValueOfEnum<TaskPVKind>(reader.GetStringValue("TaskPVKindCode")),
+                        ClientSyncManagerContract = reader.GetStringValue("ClientSyncManagerContract"),
+                        ServerSyncManagerContract = reader.GetStringValue("ServerSyncManagerContract"),
                         SyncServerId = reader.GetGuidValue("SyncServerId"),
                         SyncDomainId = reader.GetValue<int>("SyncDomainId"),
                         ReferentialDomainId = reader.GetValue<int>("ReferentialDomainId")

@@ -17,7 +17,9 @@ namespace Lanlavik.PV.Sync
     /// services and the server's: a task sends the client's changes of its concept to the server (its client sync service
     /// loads them, its server sync service writes them; what the server gives back on conflicts is written on the client),
     /// then receives the server's the other way, as its direction says. The versions each side had reached when the run
-    /// started become, once every task is done, the client's last synchronised versions. Events are raised around each
+    /// started become, once every task is done, the client's last synchronised versions (each side's versions are kept by
+    /// the sync manager service the synchronisation names for it: the database's by default, a device's through the
+    /// PC-format sync manager). Events are raised around each
     /// step; a task that fails stops the run. The manager also provides the notifiers its users refresh the views with.
     /// </summary>
     public class SyncManager : DescriptableObjectContextOwnerBase
@@ -97,12 +99,12 @@ namespace Lanlavik.PV.Sync
             SynchronizationExecuting?.Invoke(this, new SynchronizationExecutingEventArgs(synchronization, syncFilter, syncClientServiceProvider, syncServerServiceProvider, businessResult));
 
             // The versions synchronised so far, and those each side has reached now (the end of this run's ranges)
-            ISyncManagerService clientSyncManager = syncClientServiceProvider.GetService<ISyncManagerService>();
+            ISyncManagerServiceBase clientSyncManager = GetSyncManagerService(syncClientServiceProvider, synchronization.ClientSyncManagerContract, synchronization.ClientSyncManagerContractAssembly);
             BusinessResult<Dictionary<Guid, HashSet<SyncVersions>>> lastVersions = clientSyncManager.GetLastSynchronizationVersions(synchronization, syncFilter);
             businessResult.Merge(lastVersions);
             BusinessResult<int> clientVersion = clientSyncManager.GetCurrentVersion();
             businessResult.Merge(clientVersion);
-            BusinessResult<int> serverVersion = syncServerServiceProvider.GetService<ISyncManagerService>().GetCurrentVersion();
+            BusinessResult<int> serverVersion = GetSyncManagerService(syncServerServiceProvider, synchronization.ServerSyncManagerContract, synchronization.ServerSyncManagerContractAssembly).GetCurrentVersion();
             if (!serverVersion.IsSuccess)
             {
                 businessResult.AddError(BusinessErrorKindsPV.Sync.UnavailableDataBase, UnavailableDataBaseErrorMessageResource);
@@ -257,6 +259,17 @@ namespace Lanlavik.PV.Sync
                 SynchronizationCode = synchronization.Code,
                 CurrentVersion = currentVersion
             };
+        }
+
+        /// <summary>The sync manager service of a contract the synchronisation names for a side (none: the side's own).</summary>
+        private static ISyncManagerServiceBase GetSyncManagerService(ServiceProvider serviceProvider, string contract, string contractAssembly)
+        {
+            if (string.IsNullOrEmpty(contract))
+            {
+                return serviceProvider.GetService<ISyncManagerService>();
+            }
+            Type contractType = Type.GetType(string.IsNullOrEmpty(contractAssembly) ? contract : contract + ", " + contractAssembly, true);
+            return (ISyncManagerServiceBase)serviceProvider.GetService(contractType);
         }
 
         /// <summary>The sync service of a contract the task names (its full name, and its assembly where given).</summary>
