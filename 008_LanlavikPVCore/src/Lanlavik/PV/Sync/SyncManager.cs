@@ -123,6 +123,11 @@ namespace Lanlavik.PV.Sync
                 {
                     task.LastSyncVersions = taskVersions.ToList();
                 }
+                if (task.LastSyncVersions.Count == 0)
+                {
+                    // Never synchronised: the common data, from version 0
+                    task.LastSyncVersions.Add(new SyncVersions());
+                }
 
                 TaskExecutingEventArgs taskArgs = new TaskExecutingEventArgs(args, task);
                 TaskExecuting?.Invoke(this, taskArgs);
@@ -189,7 +194,7 @@ namespace Lanlavik.PV.Sync
             SynchronizedElementsInfos conflicted;
             SynchronizedElementsInfos sent = Transfer(GetSyncService(args.SyncClientServiceProvider, task.ClientContract, task.ClientContractAssembly),
                 GetSyncService(args.SyncServerServiceProvider, task.ServerContract, task.ServerContractAssembly),
-                CreateSyncContext(synchronization, task, true, clientVersion), out conflicted, taskResult);
+                CreateSyncContext(synchronization, task, args.Parameters, true, clientVersion), out conflicted, taskResult);
             Sended?.Invoke(this, new SendedEventArgs(args, task, sent, conflicted));
         }
 
@@ -200,7 +205,7 @@ namespace Lanlavik.PV.Sync
             SynchronizedElementsInfos conflicted;
             SynchronizedElementsInfos received = Transfer(GetSyncService(args.SyncServerServiceProvider, task.ServerContract, task.ServerContractAssembly),
                 GetSyncService(args.SyncClientServiceProvider, task.ClientContract, task.ClientContractAssembly),
-                CreateSyncContext(synchronization, task, false, serverVersion), out conflicted, taskResult);
+                CreateSyncContext(synchronization, task, args.Parameters, false, serverVersion), out conflicted, taskResult);
             Received?.Invoke(this, new ReceivedEventArgs(args, task, received, conflicted));
         }
 
@@ -234,9 +239,10 @@ namespace Lanlavik.PV.Sync
             return updateResult?.SynchronizedElementsInfos ?? new SynchronizedElementsInfos();
         }
 
-        /// <summary>The context the task's data are read in: from the versions the source side last synchronised (none:
-        /// from version 0, the whole table) up to the one it has reached.</summary>
-        private static SyncContext CreateSyncContext(Synchronization synchronization, SyncTask task, bool fromClient, int currentVersion)
+        /// <summary>The context the task's data are read in: from the versions the source side last synchronised (0: the
+        /// whole table) up to the one it has reached, with the synchronisation's parameters (its farm groups, harvest
+        /// years...; a device's filter as given).</summary>
+        private static SyncContext CreateSyncContext(Synchronization synchronization, SyncTask task, SyncFilter syncFilter, bool fromClient, int currentVersion)
         {
             HashSet<SyncVersion> versions = new HashSet<SyncVersion>(task.LastSyncVersions.Select(item => new SyncVersion
             {
@@ -245,11 +251,12 @@ namespace Lanlavik.PV.Sync
                 FarmGroupIds = new List<Guid?> { item.FarmGroupId },
                 Concept = task.Concept
             }));
-            if (versions.Count == 0)
+            SyncMessageParameters parameters = syncFilter as SyncMessageParameters;
+            if (parameters == null && syncFilter != null)
             {
-                versions.Add(new SyncVersion { Version = 0, EndVersion = currentVersion, Concept = task.Concept });
+                parameters = new SyncMessageParameters { FarmGroupIds = syncFilter.FarmGroupIds, HarvestYearIds = syncFilter.HarvestYearIds };
             }
-            return new SyncContext
+            return new SyncContext(parameters)
             {
                 SyncConcept = task.Concept,
                 DataKind = task.DataKind,
