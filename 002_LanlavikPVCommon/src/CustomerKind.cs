@@ -166,6 +166,10 @@ namespace Lanlavik.PV.Common
         // The farm screen's names: the solution whose technicians are the company's labourers (ST), and the SAF V2
         // solution, which has no farm characteristics (numbers past the last).
         ST = 108,
-        SAFV2 = 109
+        SAFV2 = 109,
+        // The load tests' names: the customers of the test data sets, a CAP (PAC) test customer and a CA customer
+        // (numbers past the last).
+        TestPaC = 110,
+        CA = 111
     }
 }

@@ -266,6 +266,8 @@ namespace Lanlavik.PV.Common
         OfficialLocation = City,
         Edited = UserData,
         /// <summary>The farm business filter's cities: those the thirds' addresses name (number chosen past the others).</summary>
-        Third = 624
+        Third = 624,
+        /// <summary>The load tests' name of the actual (realized) data (the varieties looked up for the seeds).</summary>
+        Realized = Actual
     }
 }

@@ -650,6 +650,12 @@ namespace Lanlavik.PV.Common
         /// numbers chosen past the others.</summary>
         LoadRelations = 575,
         LoadDescriptions = 576,
-        LoadAllReferences = 577
+        LoadAllReferences = 577,
+
+        /// <summary>The load tests' names: the ids and labels alone (the farm and harvest year lookups of the data
+        /// generation), and the farms with the levels under them (the stock price screens' farm lookup; number past the
+        /// last).</summary>
+        SimpleLabelLoading = Label,
+        GrandChild = 578
     }
 }

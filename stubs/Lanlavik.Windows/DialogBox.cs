@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework class Lanlavik.Windows.DialogBox: message boxes of the client. A text that is a
 // resource key is shown through ApplicationResources (format arguments applied); shown with the WPF MessageBox, or, with
-// buttons described by the screen, in a small window of those buttons.
+// buttons described by the screen, in a small window of those buttons. In trace mode (the load tests) no box is shown:
+// each is recorded in the trace with the answer set there, which it gives.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,6 +21,11 @@ namespace Lanlavik.Windows
         /// </summary>
         public static DialogResult ShowMessage(string message, IList<DialogButtonDescription> buttons, DialogResult defaultResult = DialogResult.None)
         {
+            if (IsTraceModeEnabled)
+            {
+                Trace.Events.Add(new DialogBoxEvent(ApplicationResources.Instance.GetString(message), Trace.CurrentAnswer));
+                return System.Enum.TryParse(Trace.CurrentAnswer.ToString(), out DialogResult answer) ? answer : defaultResult;
+            }
             var result = defaultResult;
             var window = new Window { Title = string.Empty, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner, ResizeMode = ResizeMode.NoResize };
             var buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
@@ -47,6 +53,34 @@ namespace Lanlavik.Windows
                 window.Owner = Application.Current.MainWindow;
             window.ShowDialog();
             return result;
+        }
+
+        /// <summary>Whether the trace mode is on.</summary>
+        public static bool IsTraceModeEnabled { get; private set; }
+
+        /// <summary>The trace of the boxes asked for since the trace mode was last turned on (kept after it is turned off).</summary>
+        public static DialogBoxTrace Trace { get; private set; } = new DialogBoxTrace();
+
+        /// <summary>Turns the trace mode on, with a new trace: no box is shown; each is recorded and given the trace's answer.</summary>
+        public static void EnableTraceMode()
+        {
+            Trace = new DialogBoxTrace();
+            IsTraceModeEnabled = true;
+        }
+
+        /// <summary>Turns the trace mode off: the boxes are shown again.</summary>
+        public static void DisableTraceMode()
+        {
+            IsTraceModeEnabled = false;
+        }
+
+        /// <summary>Shows the box, or in trace mode records it and gives the trace's answer.</summary>
+        private static MessageBoxResult Show(string text, string caption, MessageBoxButton buttons, MessageBoxImage image = MessageBoxImage.None, MessageBoxResult defaultResult = MessageBoxResult.None)
+        {
+            if (!IsTraceModeEnabled)
+                return MessageBox.Show(text, caption, buttons, image, defaultResult);
+            Trace.Events.Add(new DialogBoxEvent(text, Trace.CurrentAnswer));
+            return Trace.CurrentAnswer;
         }
 
         private static DialogResult ResultOf(DialogHostFlags button, DialogResult defaultResult)
@@ -78,7 +112,7 @@ namespace Lanlavik.Windows
 
         public static MessageBoxResult ShowInformation(string message, params object[] args)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
+            return Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         public static MessageBoxResult ShowMessage(string message)
@@ -88,25 +122,25 @@ namespace Lanlavik.Windows
 
         public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);
+            return Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons);
         }
 
         /// <summary>Shows the message, a resource key or a text, with its format arguments.</summary>
         public static MessageBoxResult ShowMessage(string message, MessageBoxButton buttons, params object[] args)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, buttons);
+            return Show(ApplicationResources.Instance.GetString(message, args), string.Empty, buttons);
         }
 
         /// <summary>Shows the information (a resource key or a text) with the buttons given.</summary>
         public static MessageBoxResult ShowInformation(string message, MessageBoxButton buttons)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Information);
+            return Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Information);
         }
 
         /// <summary>Shows the error (a resource key or a text) with the buttons given.</summary>
         public static MessageBoxResult Error(string message, MessageBoxButton buttons)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Error);
+            return Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Error);
         }
 
         public static MessageBoxResult Error(string message)
@@ -117,19 +151,19 @@ namespace Lanlavik.Windows
         /// <summary>Asks to confirm (OK or Cancel) the message, a resource key or a text, with its format arguments.</summary>
         public static MessageBoxResult Confirm(string message, params object[] args)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OKCancel, MessageBoxImage.Question);
+            return Show(ApplicationResources.Instance.GetString(message, args), string.Empty, MessageBoxButton.OKCancel, MessageBoxImage.Question);
         }
 
         /// <summary>Warns that something will be deleted and asks to go on (Yes or No).</summary>
         public static MessageBoxResult ShowDeletingWarning(string message)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+            return Show(ApplicationResources.Instance.GetString(message), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Warning);
         }
 
         /// <summary>Warns that the changes will be dropped and asks to go on (Yes or No); without a message, the framework's own.</summary>
         public static MessageBoxResult ShowCancelingWarning(string message = null)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message ?? "Lanlavik.Windows.DialogBox.CancelingWarning"), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+            return Show(ApplicationResources.Instance.GetString(message ?? "Lanlavik.Windows.DialogBox.CancelingWarning"), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Warning);
         }
 
         public static MessageBoxResult Warning(string message)
@@ -140,13 +174,13 @@ namespace Lanlavik.Windows
         /// <summary>Warns with the message (a resource key or a text) and the buttons asked for.</summary>
         public static MessageBoxResult Warning(string message, MessageBoxButton buttons)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning);
+            return Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning);
         }
 
         /// <summary>Warns with the message (a resource key or a text), the buttons asked for and the one chosen at first.</summary>
         public static MessageBoxResult Warning(string message, MessageBoxButton buttons, MessageBoxResult defaultResult)
         {
-            return MessageBox.Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning, defaultResult);
+            return Show(ApplicationResources.Instance.GetString(message), string.Empty, buttons, MessageBoxImage.Warning, defaultResult);
         }
     }
 }

@@ -300,6 +300,8 @@ namespace Lanlavik.PV.Common.BusinessFilter
         // The farm groups' merge loads the fertilizers and other supplies of the groups merged whole (no
         // synchronisation).
         Fertilizer = Complete,
-        OtherSupply = Complete
+        OtherSupply = Complete,
+        /// <summary>The load tests' name of the seed filter's level: its default filter settings.</summary>
+        FilterSettings = DefaultFilter
     }
 }

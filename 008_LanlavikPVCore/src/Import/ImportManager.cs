@@ -23,6 +23,12 @@ namespace Lanlavik.PV.Core.Import
         private readonly bool _withWizard;
         private readonly DefaultFilterSettings _filter;
 
+        /// <summary>An import with no wizard, for the farms and harvest year of the context's default filter settings.</summary>
+        public ImportManager()
+            : this(false, PVContextManager.DefaultFilterSettings)
+        {
+        }
+
         /// <param name="withWizard">Whether the import is led by its wizard (else its treatment runs at once).</param>
         /// <param name="filter">The farms and harvest year the import is made for.</param>
         public ImportManager(bool withWizard, DefaultFilterSettings filter)

@@ -10,7 +10,6 @@ using Lanlavik.Windows;
 using Lanlavik.PV.Core.Import;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Common.UITestUtils;
-using Lanlavik.PV.Core.Synchro;
 using Lanlavik.PV.Core.Rules;
 using Lanlavik.PV.Core.UITestUtils;
 

@@ -14,6 +14,9 @@ namespace Lanlavik.Progiciel.ServiceModel
         /// <summary>The id of the signed-in user, as text (set at sign-in; the client reads it back with new Guid(...)).</summary>
         public string UserId { get; set; }
 
+        /// <summary>The password given at sign-in, for the calls that pass it on.</summary>
+        public string Password { get; set; }
+
         /// <summary>The domain the client works in (set at sign-in).</summary>
         public int DomainId { get; set; }
 

@@ -40,6 +40,8 @@ namespace Lanlavik.PV.Common.Supply.Phyto
         Codes = 2097152,
         PhytoUsages = 4194304,
         PhytoWarnings = 8388608,
-        SupplyDescription = 16777216
+        SupplyDescription = 16777216,
+        /// <summary>The load tests' name of the phyto list's load: the descriptions the list shows.</summary>
+        PhytoList = Description
     }
 }

@@ -15,6 +15,20 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
     /// </summary>
     public class CadastralPlotDataGenerationHelper : DataGenerationHelper<InputCadastralPlotModule, Common.Parcels.CadastralPlot.CadastralPlot, CadastralPlotView, CadastralPlotDataGenerationParameters>
     {
+        public override CadastralPlotView InitializeAddingView(CadastralPlotDataGenerationParameters dataGenerationParameters)
+        {
+            CadastralPlotView view = dataGenerationParameters.Module.CurrentItems.Add();
+            view?.BeginEdit();
+            return view;
+        }
+
+        public override CadastralPlotView InitializeUpdatingView(CadastralPlotDataGenerationParameters dataGenerationParameters, CadastralPlotView entityView)
+        {
+            entityView.BeginEdit();
+            entityView.Comment = "Parcelle cadastrale modifiée";
+            return entityView;
+        }
+
         public override void InitializeFilters(CadastralPlotDataGenerationParameters dataGenerationParameters) 
         {
             InputCadastralPlotModule module = dataGenerationParameters.Module;

@@ -109,7 +109,7 @@ namespace Lanlavik.PV.Core.UnitTest.Third
         /// pause, so load tests pace their inputs like a user.
         /// </summary>
         public static void InputContactInformations(ThirdDescriptionView thirdDescriptionView,
-                                                    IObjectProviderOwner provider, bool isUrlAddressEnabled, bool useThinkTime, int thinkTime)
+                                                    Lanlavik.Windows.Data.Internal.IUIModule provider, bool isUrlAddressEnabled, bool useThinkTime, int thinkTime)
         {
             FillAddress(thirdDescriptionView.PostalAddress, provider, useThinkTime, thinkTime);
 
@@ -136,7 +136,7 @@ namespace Lanlavik.PV.Core.UnitTest.Third
         /// The field order follows the form: country first, because the location kinds of that
         /// country decide whether the city and region come from lookups or from free text.
         /// </summary>
-        protected static void FillAddress(PostalAddressView postalAddressView, IObjectProviderOwner provider, bool useThinkTime, int thinkTime)
+        protected static void FillAddress(PostalAddressView postalAddressView, Lanlavik.Windows.Data.Internal.IUIModule provider, bool useThinkTime, int thinkTime)
         {
             ParameterHelper.CheckNullParameter(postalAddressView, "postalAddressView");
             ParameterHelper.CheckNullParameter(provider, "provider");
@@ -178,12 +178,12 @@ namespace Lanlavik.PV.Core.UnitTest.Third
                     args.RegionLevel2CodePropertyData = new InputPropertyData<string> { Property = PostalAddressView.RegionCodeProperty, PropertyOwnerView = postalAddressView };
                     args.RegionLevel2PropertyData = new InputPropertyData<string> { Property = PostalAddressView.RegionProperty, PropertyOwnerView = postalAddressView };
 
-                    BusinessResult result;
+                    BusinessResult result = null;
                     // Runs the same city-change handling that the control would run, filling the
                     // city, postal code and region through the property bindings in args. Any
                     // violation fails the test through AssertTest.
                     LocationHelper.CityIdChanged(provider, city.Code, city.PostalCode, 
-                        postalAddressView.CityId, args, out result);
+                        postalAddressView.CityId, args, ref result);
 
                     if (result.HasViolations())
                     {

@@ -55,7 +55,7 @@ namespace Lanlavik.PV.Core.UnitTest.Third.FarmLabor
         /// <summary>
         /// Ajoute des salariés.
         /// </summary>
-        public List<FarmLaborView> AddFarmLabor(IObjectProviderOwner provider,
+        public List<FarmLaborView> AddFarmLabor(Lanlavik.Windows.Data.Internal.IUIModule provider,
             Guid farmGroupId, FarmLaborKinds farmLaborKind, Boolean useThinkTime, int thinkTime)
         {
             // Null is returned when any exception occurs, and the workers added before it are then

@@ -80,6 +80,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         FARM_CHARACTERISTIC = FarmCharacteristics,
         CUADERNO_INFO = CuadernoInfo,
         FARM_OAD = FarmOAD,
-        FARM_MILEOS = 134217728
+        FARM_MILEOS = 134217728,
+        /// <summary>The load tests' name of the farm screen's load: every level, the labours with the rest.</summary>
+        AllLabor = All
     }
 }

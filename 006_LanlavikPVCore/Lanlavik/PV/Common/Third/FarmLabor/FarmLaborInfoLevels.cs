@@ -42,6 +42,8 @@ namespace Lanlavik.PV.Common.Third.FarmLabor
         Header = Description,
         Supplier = 131072,
         UserRight = AttachedUser,
-        MINIMAL = Description
+        MINIMAL = Description,
+        /// <summary>The load tests' name of the farm labour screen's load: the labours complete.</summary>
+        AllLabor = Complete
     }
 }

@@ -240,6 +240,14 @@ namespace Lanlavik.PV.Common.UITestUtils
         {
         }
 
+        /// <summary>
+        /// Writes the message in this test's trace (UILoadTestHelper.WriteTraceInUnitTestCode).
+        /// </summary>
+        public void WriteTraceInUnitTestCode(string message)
+        {
+            UILoadTestHelper.WriteTraceInUnitTestCode(this, message);
+        }
+
         #endregion
 
         #region Méthodes privées
