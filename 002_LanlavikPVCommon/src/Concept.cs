@@ -251,6 +251,8 @@ namespace Lanlavik.PV.Common
         /// <summary>The images of the map's point aspects (the image library opens on them and the map's); the next number.</summary>
         Aspect = 161,
         /// <summary>The farm screen's name of the farms' characteristics (their description): the farm.</summary>
-        FarmDescription = Farm
+        FarmDescription = Farm,
+        /// <summary>The EDI export test's concept: the processes of the plots exported (number past the last).</summary>
+        Process = 162
     }
 }

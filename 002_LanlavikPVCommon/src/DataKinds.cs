@@ -268,6 +268,8 @@ namespace Lanlavik.PV.Common
         /// <summary>The farm business filter's cities: those the thirds' addresses name (number chosen past the others).</summary>
         Third = 624,
         /// <summary>The load tests' name of the actual (realized) data (the varieties looked up for the seeds).</summary>
-        Realized = Actual
+        Realized = Actual,
+        /// <summary>The plot load tests' name of the data managed by the application.</summary>
+        ManagedApplication = Application
     }
 }

@@ -656,6 +656,8 @@ namespace Lanlavik.PV.Common
         /// generation), and the farms with the levels under them (the stock price screens' farm lookup; number past the
         /// last).</summary>
         SimpleLabelLoading = Label,
-        GrandChild = 578
+        GrandChild = 578,
+        /// <summary>The plot data generation's lookups: the least of the items (their minimal load).</summary>
+        LowestLevel = Minimal
     }
 }

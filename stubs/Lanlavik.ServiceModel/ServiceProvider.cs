@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.ServiceModel.ServiceProvider: the services host of the process and its configuration.
-// The host registers the service of each contract it serves in process (Register); GetService gives it back.
+// The host registers the service of each contract it serves in process (Register); GetService gives it back, telling the
+// listeners registered for the calls (RegisterCallingEvents) which contract is called.
 using System;
 using System.Collections.Concurrent;
 using Lanlavik.ServiceModel.Configuration;
@@ -9,6 +10,7 @@ namespace Lanlavik.ServiceModel
     public class ServiceProvider : IDisposable
     {
         private readonly ConcurrentDictionary<Type, object> _services;
+        private readonly ConcurrentDictionary<IServiceCallingListener, bool> _callingListeners = new ConcurrentDictionary<IServiceCallingListener, bool>();
 
         public ServiceProvider()
         {
@@ -65,8 +67,22 @@ namespace Lanlavik.ServiceModel
             _services[contract] = new Lazy<object>(() => Activator.CreateInstance(serviceType));
         }
 
+        /// <summary>The listener is told of each service called through this provider.</summary>
+        public void RegisterCallingEvents(IServiceCallingListener listener)
+        {
+            _callingListeners[listener] = true;
+        }
+
+        /// <summary>The listener is told of the calls no more.</summary>
+        public void UnRegisterCallingEvents(IServiceCallingListener listener)
+        {
+            _callingListeners.TryRemove(listener, out _);
+        }
+
         public T GetService<T>() where T : class
         {
+            foreach (IServiceCallingListener listener in _callingListeners.Keys)
+                listener.OnServiceCalling(typeof(T));
             if (_services.TryGetValue(typeof(T), out object service))
                 return (T)(service is Lazy<object> created ? created.Value : service);
             throw new InvalidOperationException("No service is registered for the contract " + typeof(T).FullName + ".");

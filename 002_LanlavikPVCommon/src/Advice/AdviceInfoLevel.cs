@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Common.Advice
         /// <summary>The advice's row alone (the spreading unit module checks which farms' advices are open).</summary>
         AdviceOnly = None,
         /// <summary>The spreading plan tool's name of the same: the advice's row alone, whose message it shows.</summary>
-        OnlyMessageLabel = None
+        OnlyMessageLabel = None,
+        /// <summary>The fertilizing load test's name of the advices' simple load (Basic).</summary>
+        SimpleAdviceModel = Basic
     }
 }

@@ -15,6 +15,9 @@ namespace Lanlavik.PV.Common.Export
         /// <summary>The concept the export was opened on (the selection it was started from).</summary>
         public Concept SelectedConcept { get; set; }
 
+        /// <summary>The ids of the entities of that concept selected when the export was started.</summary>
+        public List<System.Guid> SelectedIds { get; set; }
+
         /// <summary>The farms the export covers.</summary>
         public List<FarmInfoExport> FarmExports { get; set; }
 

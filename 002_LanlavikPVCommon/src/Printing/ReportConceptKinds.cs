@@ -78,6 +78,8 @@ namespace Lanlavik.PV.Common.Printing
         Undefined = 65,
         XSC_CadastralPlot = 66,
         Islet = 67,
-        SoilAnalysis = 68
+        SoilAnalysis = 68,
+        /// <summary>The printing load test's report: the summary of the plots' manures (number past the last).</summary>
+        RecapPlotManure = 69
     }
 }

@@ -21,12 +21,24 @@ namespace Lanlavik.PV.Core.Export
         private static readonly string[] ExportSteps = { "SelectedFarm", "MissingSiret", "MissingPacage", "ExportParameter", "WaitExport", "Log" };
 
         private readonly bool _withWizard;
+        private readonly List<Guid> _selectedIds;
+        private readonly Concept _selectedConcept;
 
         /// <param name="withWizard">Whether the export is led by its wizard.</param>
         public ExportManager(bool withWizard)
         {
             _withWizard = withWizard;
             ExportVisualCommunication = new IEVisualCommunication();
+        }
+
+        /// <param name="withWizard">Whether the export is led by its wizard.</param>
+        /// <param name="selectedIds">The ids of the entities the export is started on.</param>
+        /// <param name="selectedConcept">The concept of those entities.</param>
+        public ExportManager(bool withWizard, List<Guid> selectedIds, Concept selectedConcept)
+            : this(withWizard)
+        {
+            _selectedIds = selectedIds;
+            _selectedConcept = selectedConcept;
         }
 
         /// <summary>The communication with the export's wizard.</summary>
@@ -39,7 +51,9 @@ namespace Lanlavik.PV.Core.Export
         {
             ExportVisualCommunication.ExportParameters = new ExportParameters
             {
-                Id = taskPVInstance != null && taskPVInstance.TaskPV != null ? taskPVInstance.TaskPV.Id : Guid.Empty
+                Id = taskPVInstance != null && taskPVInstance.TaskPV != null ? taskPVInstance.TaskPV.Id : Guid.Empty,
+                SelectedConcept = _selectedConcept,
+                SelectedIds = _selectedIds
             };
             ExportVisualCommunication.Steps.Clear();
             ExportVisualCommunication.Steps.AddRange(ExportSteps);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
@@ -64,6 +65,28 @@ namespace Lanlavik.PV.Core.Fertilizing
         {
             Function fertiFunction = FunctionManager.Instance.GetFunction("125");
             return fertiFunction != null && fertiFunction.RightType != RightType.None;
+        }
+
+        /// <summary>
+        /// Brings the fertilization data up to date for the farms and harvest years of the advices (UpdateFertiData), as the
+        /// server's fertilization upgrade does for the advices not closed.
+        /// </summary>
+        /// <param name="advices">the advices whose farms and harvest years are computed again</param>
+        /// <param name="isCalcFertiPlotsEnable">whether the fertilization plans may be computed again</param>
+        /// <returns>the messages of the services</returns>
+        public static BusinessResult UpdateFertiDataFromAdvices(IEnumerable<IFertiDataAdvice> advices, bool isCalcFertiPlotsEnable)
+        {
+            var updateFertiDataParams = new UpdateFertiDataParams
+            {
+                Advices = advices,
+                FarmIds = advices.Select(item => item.FarmId).Distinct().ToList(),
+                HarvestYearIds = advices.Where(item => item.HarvestYearId != null).Select(item => item.HarvestYearId.Value).Distinct().ToList(),
+                FarmIdsHarvestYearIdsLinks = advices.Where(item => item.HarvestYearId != null).GroupBy(item => item.FarmId)
+                    .ToDictionary(group => group.Key, group => group.Select(item => item.HarvestYearId.Value).Distinct().ToList())
+            };
+            var businessResult = new BusinessResult();
+            UpdateFertiData(updateFertiDataParams, isCalcFertiPlotsEnable, businessResult);
+            return businessResult;
         }
 
         /// <summary>

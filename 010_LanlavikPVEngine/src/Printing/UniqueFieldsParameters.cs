@@ -12,6 +12,11 @@ namespace Lanlavik.PV.Engine.Printing
     public class UniqueFieldsParameters
     {
         /// <summary>
+        /// Name of the application printing.
+        /// </summary>
+        public string ApplicationName { get; set; }
+
+        /// <summary>
         /// Name of the user printing.
         /// </summary>
         public string UserName { get; set; }

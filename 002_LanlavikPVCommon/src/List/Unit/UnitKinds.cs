@@ -94,6 +94,12 @@ namespace Lanlavik.PV.Common.List.Unit
         MixedAbsolute = 2251799813685248,
         // The map labels' units of fertilisation results and of the yield structure (the next free bits).
         Fertilization = 4503599627370496,
-        YieldStructure = 9007199254740992
+        YieldStructure = 9007199254740992,
+        // The plot load tests' names: the production units of mass and of volume (aliases), the units the end user may
+        // enter and those displayed in the application (the next free bits).
+        OthersMass = Weight,
+        OthersVolume = Volume,
+        AllowEndUserInput = 18014398509481984,
+        AreDisplazyedInApplication = 36028797018963968
     }
 }

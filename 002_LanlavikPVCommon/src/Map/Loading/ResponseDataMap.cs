@@ -1,22 +1,16 @@
-using System;
-using System.IO;
 using Lanlavik.Data;
+using Lanlavik.ServiceModel.Streaming;
 
 namespace Lanlavik.PV.Common.Map.Loading
 {
-    /// <summary>Answer of a load of map objects: the stream of the objects (open on the database reader while it is read), whether there is data, and the violations met.</summary>
-    public class ResponseDataMap : IDisposable
+    /// <summary>Answer of a load of map objects, a streamed answer: the stream of the objects (open on the database reader while it is read; disposing the answer closes it, which releases the reader and its connection), whether there is data, and the violations met.</summary>
+    public class ResponseDataMap : StreamResponse
     {
-        public BusinessResult Br { get; set; } = new BusinessResult();
+        public ResponseDataMap()
+        {
+            Br = new BusinessResult();
+        }
 
         public bool HasData { get; set; }
-
-        public Stream Stream { get; set; }
-
-        /// <summary>Closes the stream, which releases the reader and its connection.</summary>
-        public void Dispose()
-        {
-            Stream?.Dispose();
-        }
     }
 }

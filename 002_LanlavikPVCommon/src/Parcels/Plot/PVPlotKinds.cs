@@ -326,6 +326,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         Rowcrop = Main,
         Orchard = TP,
         /// <summary>The current plots the assistance links to their plots of the year before: every kind but the traces.</summary>
-        Current = ActivePlot
+        Current = ActivePlot,
+        /// <summary>The EDI export test's name of the production plots: the main ones (as Prod).</summary>
+        Production = Main
     }
 }

@@ -117,9 +117,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 List<LookupSoilKind> lookupSoilKind = new List<LookupSoilKind>();
 
-                // This provider takes the errors by ref while the farm and islet providers take
-                // them by out; the shared variable must stay assigned before this call.
-                lookupSoilKind.AddRange(module.InstanceFor<LookupSoilKindDataProvider>().GetEntities(lookupFilter, ref coreErrors));
+                lookupSoilKind.AddRange(module.InstanceFor<LookupSoilKindDataProvider>().GetEntities(lookupFilter, out coreErrors));
                 Guid? soilKindGuid = lookupSoilKind.Count > 0 ? lookupSoilKind[randomSelection.Next(0, lookupSoilKind.Count)].Id : (Guid?)null;
 
                 UILoadTestHelper.AnalyzeErrors(entityView);
@@ -144,7 +142,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     lookupFilter.FarmGroupId = farmGroupGuid;
                     lookupFilter.LoadingLevel = LoadingLevel.LowestLevel;
                     List<LookupSoilAnalysis> lookupSoilAnalysis = new List<LookupSoilAnalysis>();
-                    lookupSoilAnalysis.AddRange(module.InstanceFor<LookupSoilAnalysisDataProvider>().GetEntities(lookupFilter, ref coreErrors));
+                    lookupSoilAnalysis.AddRange(module.InstanceFor<LookupSoilAnalysisDataProvider>().GetEntities(lookupFilter, out coreErrors));
 
                     soilAnalysisGuid = lookupSoilAnalysis.Count > 0 ? lookupSoilAnalysis[randomSelection.Next(0, lookupSoilAnalysis.Count)].Id : (Guid?)null;
                 }
@@ -177,10 +175,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 LookupCropFilter lookupCropFilter = new LookupCropFilter();
                 lookupCropFilter.DataKinds = DataKinds.Default;
                 lookupCropFilter.LoadingLevel = LoadingLevel.LowestLevel;
-                lookupCropFilter.CropInfoLevels = LookupCropInfoLevels.None;
+                lookupCropFilter.CropInfoLevels = CropInfoLevels.None;
                 List<LookupCrop> lookupCrops = new List<LookupCrop>();
 
-                lookupCrops.AddRange(module.InstanceFor<LookupCropDataProvider>().GetEntities(lookupCropFilter, ref coreErrors));
+                lookupCrops.AddRange(module.InstanceFor<LookupCropDataProvider>().GetEntities(lookupCropFilter, out coreErrors));
                 // Zero crops leaves CropId null, and the variety block below is then skipped.
                 Guid? cropGuid = lookupCrops.Count > 0 ? lookupCrops[randomSelection.Next(0, lookupCrops.Count)].Id : (Guid?)null;
 

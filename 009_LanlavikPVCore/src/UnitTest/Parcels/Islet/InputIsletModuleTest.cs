@@ -146,9 +146,9 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Islet
 					islet.Surface = islet.PlanSurface = decimal.Zero;
 
 					// Gestion des brouillons
-					if (isletModule.IsletFilter.DefaultFilterSettings.HarvestYearId.HasValue)
+					if (isletModule.IsletFilter.DefaultFilterSettings.HarvestYearId != Guid.Empty)
 					{
-						islet.HarvestYearId = isletModule.IsletFilter.DefaultFilterSettings.HarvestYearId.Value;
+						islet.HarvestYearId = isletModule.IsletFilter.DefaultFilterSettings.HarvestYearId;
 					}
 
 					UILoadTestHelper.ApplyThinkTime(_thinkTime);
@@ -159,7 +159,7 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Islet
 					{
 						// The city is read only when there is one farm; cityId is declared outside
 						// the loop, so it keeps its value from one islet to the next.
-						cityId = ServiceProviderHelper<IInputFarmService>.Instance.LoadFarm(isletModule.IsletFilter.DefaultFilterSettings.FarmIds[0], FarmInfoLevels.FarmThirdDescription, ref res).ThirdDescription.PostalAddress.CityId;
+						cityId = ServiceProviderHelper<IInputFarmService>.Instance.LoadFarm(isletModule.IsletFilter.DefaultFilterSettings.FarmIds[0], FarmInfoLevels.FarmThirdDescription, out res).ThirdDescription.PostalAddress.CityId;
 						UILoadTestHelper.AnalyzeErrors(islet);
 					}
 
@@ -226,12 +226,12 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Islet
 					}
 
 					UILoadTestHelper.ApplyThinkTime(_thinkTime);
-					isletInfo.Surface = isletInfo.PlanSurface = decimal.Zero;
+					isletInfo.PlanSurface = isletInfo.Surface = decimal.Zero;
 
 					// Gestion des brouillons
-					if (defaultFilterSettings.HarvestYearId.HasValue)
+					if (defaultFilterSettings.HarvestYearId != Guid.Empty)
 					{
-						isletInfo.HarvestYearId = defaultFilterSettings.HarvestYearId.Value;
+						isletInfo.HarvestYearId = defaultFilterSettings.HarvestYearId;
 					}
 
 					UILoadTestHelper.ApplyThinkTime(_thinkTime);
@@ -240,7 +240,7 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Islet
 					UILoadTestHelper.ApplyThinkTime(_thinkTime);
 					if (defaultFilterSettings.FarmIds != null && defaultFilterSettings.FarmIds.Count == 1)
 					{
-						cityId = ServiceProviderHelper<IInputFarmService>.Instance.LoadFarm(defaultFilterSettings.FarmIds[0], FarmInfoLevels.FarmThirdDescription, ref resultFarm).ThirdDescription.PostalAddress.CityId;
+						cityId = ServiceProviderHelper<IInputFarmService>.Instance.LoadFarm(defaultFilterSettings.FarmIds[0], FarmInfoLevels.FarmThirdDescription, out resultFarm).ThirdDescription.PostalAddress.CityId;
 						// Violations from loading the farm go into the same result as the save
 						// violations.
 						resultingIsletFarm.Merge(resultFarm);

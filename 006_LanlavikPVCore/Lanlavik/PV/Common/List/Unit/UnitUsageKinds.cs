@@ -98,6 +98,10 @@ namespace Lanlavik.PV.Common.List.Unit
         /// <summary>The units the plots use (the plot screen's surface and yield unit lookups).</summary>
         IsPlotUsed = 94,
         /// <summary>The units the numeric legends offer (number chosen past the others).</summary>
-        Selectable = 95
+        Selectable = 95,
+        /// <summary>The plot load tests' names: the units of the plants' production (the reference product's), and of the
+        /// yields.</summary>
+        Production = ReferenceProductUnit,
+        YieldBased = Yield
     }
 }

@@ -60,6 +60,10 @@ namespace Lanlavik.PV.Common.List.Unit
         // values are never a combination of the flag kinds.
         TypeAPEnvironment = unchecked((int)0x80000000) | 1,
         CultureTraitementIrrigation = unchecked((int)0x80000000) | 2,
-        States = unchecked((int)0x80000000) | 3
+        States = unchecked((int)0x80000000) | 3,
+        // The plot load tests' names: the units shown for the crop practices and for the crop inventory (the next values
+        // past the last).
+        OptimaCropPractice = unchecked((int)0x80000000) | 4,
+        CropInventory = unchecked((int)0x80000000) | 5
     }
 }

@@ -82,6 +82,8 @@ namespace Lanlavik.PV.Common.Third.Farm
         FARM_OAD = FarmOAD,
         FARM_MILEOS = 134217728,
         /// <summary>The load tests' name of the farm screen's load: every level, the labours with the rest.</summary>
-        AllLabor = All
+        AllLabor = All,
+        /// <summary>The islet load tests' name of the farms' third descriptions.</summary>
+        FarmThirdDescription = FarmThird
     }
 }

@@ -201,9 +201,7 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Plot.Field
                   comboContentProviderParameter.LoadingLevel = LoadingLevel.Full;
 
                   List<LookupSoilKind> availableLookupSoilKind = new List<LookupSoilKind>();
-                  // This call passes result by ref, so it continues from what earlier lookups
-                  // wrote, whereas the out calls replace it.
-                  availableLookupSoilKind.AddRange(plotModule.InstanceFor<LookupSoilKindDataProvider>(LookupSoilKindDataProvider.Description).GetEntities(comboContentProviderParameter, ref result));
+                  availableLookupSoilKind.AddRange(plotModule.InstanceFor<LookupSoilKindDataProvider>(LookupSoilKindDataProvider.Description).GetEntities(comboContentProviderParameter, out result));
 
                   Guid? lookupSoilKindIdSelected;
                   if (availableLookupSoilKind.Count > 0)
@@ -239,7 +237,7 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Plot.Field
                      comboContentProviderParameter.LoadingLevel = LoadingLevel.Full;
 
                      List<LookupSoilAnalysis> availableLookupSoilAnalysis = new List<LookupSoilAnalysis>();
-                     availableLookupSoilAnalysis.AddRange(plotModule.InstanceFor<LookupSoilAnalysisDataProvider>(LookupSoilAnalysisDataProvider.Description).GetEntities(comboContentProviderParameter, ref result));
+                     availableLookupSoilAnalysis.AddRange(plotModule.InstanceFor<LookupSoilAnalysisDataProvider>(LookupSoilAnalysisDataProvider.Description).GetEntities(comboContentProviderParameter, out result));
 
                      if (availableLookupSoilAnalysis.Count > 0)
                      {
@@ -278,10 +276,10 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Plot.Field
                   LookupCropFilter comboContentParameter = new LookupCropFilter();
                   comboContentParameter.DataKinds = Common.DataKinds.ManagedApplication;
                   comboContentParameter.LoadingLevel = LoadingLevel.Full;
-                  comboContentParameter.CropInfoLevels = LookupCropInfoLevels.None; // On souhaite que les assolements puissent comporter des cultures incomplètes
+                  comboContentParameter.CropInfoLevels = CropInfoLevels.None; // On souhaite que les assolements puissent comporter des cultures incomplètes
 
                   List<LookupCrop> availableLookupCrop = new List<LookupCrop>();
-                  availableLookupCrop.AddRange(plotModule.InstanceFor<LookupCropDataProvider>(LookupCropDataProvider.Description).GetEntities(comboContentParameter, ref result));
+                  availableLookupCrop.AddRange(plotModule.InstanceFor<LookupCropDataProvider>(LookupCropDataProvider.Description).GetEntities(comboContentParameter, out result));
 
                   Guid? lookupCropIdSelected;
                   if (availableLookupCrop.Count > 0)
