@@ -658,6 +658,11 @@ namespace Lanlavik.PV.Common
         SimpleLabelLoading = Label,
         GrandChild = 578,
         /// <summary>The plot data generation's lookups: the least of the items (their minimal load).</summary>
-        LowestLevel = Minimal
+        LowestLevel = Minimal,
+        /// <summary>The economic engine test's lookups: the fields their grid columns show.</summary>
+        Columns = Grid,
+        /// <summary>The group printing test's plot lookup: the plots' second load (their display names; number past the
+        /// last).</summary>
+        Slot2 = 579
     }
 }

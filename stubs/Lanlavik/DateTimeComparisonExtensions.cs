@@ -11,6 +11,9 @@ namespace Lanlavik
         /// <summary>True when the date is after the other one.</summary>
         public static bool IsGreaterThan(this DateTime value, DateTime other) => value > other;
 
+        /// <summary>True when the date is the other one or after it.</summary>
+        public static bool IsGreaterThanOrEqualTo(this DateTime value, DateTime other) => value >= other;
+
         /// <summary>True when the date is after the other one (any date is after no date).</summary>
         public static bool IsGreaterThan(this DateTime value, DateTime? other) => DateHelper.IsGreaterThan(value, other);
 

@@ -80,6 +80,10 @@ namespace Lanlavik.PV.Common.Printing
         Islet = 67,
         SoilAnalysis = 68,
         /// <summary>The printing load test's report: the summary of the plots' manures (number past the last).</summary>
-        RecapPlotManure = 69
+        RecapPlotManure = 69,
+        /// <summary>The group printing test's names of the group printable concepts: the plots selected by their ids,
+        /// the farm printed.</summary>
+        PlotId = Plot,
+        SingleFarmId = Farm
     }
 }

@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.BusinessFilter;
 using Lanlavik.PV.Common.Economic.Equipment;
 using Lanlavik.PV.Common.Economic.FarmLabor;
 using Lanlavik.PV.Common.Economic.Operation;
+using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.List;
 using Lanlavik.PV.Common.List.HarvestYear;
@@ -20,6 +21,7 @@ using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Common.UITestUtils;
 using Lanlavik.PV.Core.Economic.Equipment;
 using Lanlavik.PV.Core.Economic.FarmLabor;
+using Lanlavik.PV.Core.Contracts.List.HarvestYear;
 using Lanlavik.PV.Core.Economic.Operation;
 using Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice;
 using Lanlavik.PV.Core.List.HarvestYear;
@@ -208,7 +210,7 @@ namespace Lanlavik.PV.Core.Economic
             var harvestYearsResult = new BusinessResult();
             var harvestYears = ServiceProviderHelper<IInputHarvestYearService>.Instance.LoadHarvestYears(
                 PVContextManager.DefaultFilterSettings,
-                ref harvestYearsResult);
+                out harvestYearsResult);
             if (!harvestYearsResult.IsSuccess)
             {
                 return;
@@ -270,7 +272,7 @@ namespace Lanlavik.PV.Core.Economic
 
             // on boucles sur les 3 derniers millésimes
             var businessResult2 = new BusinessResult();
-            var harvestYears = ServiceProviderHelper<IInputHarvestYearService>.Instance.LoadHarvestYears(PVContextManager.DefaultFilterSettings, ref businessResult2);
+            var harvestYears = ServiceProviderHelper<IInputHarvestYearService>.Instance.LoadHarvestYears(PVContextManager.DefaultFilterSettings, out businessResult2);
             if (!businessResult2.IsSuccess)
             {
                 return;
@@ -328,7 +330,7 @@ namespace Lanlavik.PV.Core.Economic
                                                                     CurrentHarvestYearId = harvestYears[indexYear].Id,
                                                                     FarmGroupIds = new List<Guid>() { farmGroupId }
                                                                 },
-                                                            ref businessResult).Where(
+                                                            out businessResult).Where(
                                                                 lookupSupply =>
                                                                     lookupSupply.FarmGroupId == farmGroupId || lookupSupply.FarmGroupId.IsNullOrEmpty()).ToList();
                         if (!businessResult.IsSuccess)
@@ -372,7 +374,7 @@ namespace Lanlavik.PV.Core.Economic
             var index = 0;
             var businessResult = new BusinessResult();
 
-            var harvestYears = ServiceProviderHelper<IInputHarvestYearService>.Instance.LoadHarvestYears(PVContextManager.DefaultFilterSettings, ref businessResult);
+            var harvestYears = ServiceProviderHelper<IInputHarvestYearService>.Instance.LoadHarvestYears(PVContextManager.DefaultFilterSettings, out businessResult);
             if (!businessResult.IsSuccess)
             {
                 return;

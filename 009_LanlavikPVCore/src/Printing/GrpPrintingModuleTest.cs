@@ -81,7 +81,7 @@ namespace Lanlavik.PV.Core.Printing
                     File.Delete(files[i]);
                 }
 
-                DocumentCategoryCollection documentCategories = ServiceProviderHelper<IInputGroupPrintingService>.Instance.LoadDocumentCategories(ref businessResult);
+                DocumentCategoryCollection documentCategories = ServiceProviderHelper<IInputGroupPrintingService>.Instance.LoadDocumentCategories(out businessResult);
 
                 var filter = new PlotFilter();
                 filter.DefaultFilterSettings = PVContextManager.DefaultFilterSettings;

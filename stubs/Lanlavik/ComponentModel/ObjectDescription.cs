@@ -24,6 +24,9 @@ namespace Lanlavik.ComponentModel
 
         public Func<T> Factory { get; }
 
+        /// <summary>This description as the generic description of a T (what InstanceFor takes).</summary>
+        public IObjectDescription<T> AsGeneric() => this;
+
         /// <summary>The one object of an application-scoped description.</summary>
         internal T ApplicationInstance => _applicationInstance.Value;
     }

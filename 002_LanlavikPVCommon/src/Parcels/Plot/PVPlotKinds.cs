@@ -328,6 +328,11 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         /// <summary>The current plots the assistance links to their plots of the year before: every kind but the traces.</summary>
         Current = ActivePlot,
         /// <summary>The EDI export test's name of the production plots: the main ones (as Prod).</summary>
-        Production = Main
+        Production = Main,
+        // The group printing test's kinds of plot printed: the base (main) plots, the organic mixes, the pastoral plots
+        // (the meadows), beside the parcels.
+        BaseParcel = Main,
+        OrganicMixParcel = Organic,
+        PastoralPlotParcel = Meadow
     }
 }

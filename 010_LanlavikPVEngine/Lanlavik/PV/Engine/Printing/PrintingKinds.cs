@@ -22,6 +22,8 @@ namespace Lanlavik.PV.Engine.Printing
         Printable = PDF,
         Print = Printer,
         Printing = Printer,
-        Real = Printer
+        Real = Printer,
+        /// <summary>The group printing test's name of the grouped printing of documents.</summary>
+        Group = GroupDocumentPrinting
     }
 }

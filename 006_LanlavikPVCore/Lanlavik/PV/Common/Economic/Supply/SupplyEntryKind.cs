@@ -27,6 +27,8 @@ namespace Lanlavik.PV.Common.Economic.Supply
         // Names the supply, fertilizing and economic screens use; numbers chosen past the others.
         OutputSupplyEntry = 107,
         ReturnToSupplier = 108,
-        StockUpdate = 109
+        StockUpdate = 109,
+        /// <summary>The economic engine test's name of an entry of a supply invoice: a purchase.</summary>
+        Invoice = Purchase
     }
 }

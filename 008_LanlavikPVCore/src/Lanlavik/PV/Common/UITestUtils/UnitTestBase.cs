@@ -248,6 +248,14 @@ namespace Lanlavik.PV.Common.UITestUtils
             UILoadTestHelper.WriteTraceInUnitTestCode(this, message);
         }
 
+        /// <summary>
+        /// Writes the message in the test's trace (UILoadTestHelper.WriteTraceInUnitTestCode).
+        /// </summary>
+        public static void WriteTraceInUnitTestCode(UnitTestBase unitTest, string message)
+        {
+            UILoadTestHelper.WriteTraceInUnitTestCode(unitTest, message);
+        }
+
         #endregion
 
         #region Méthodes privées
