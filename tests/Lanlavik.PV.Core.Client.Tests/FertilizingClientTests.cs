@@ -1,4 +1,6 @@
 using Lanlavik.Data;
+using AdviceEntity = Lanlavik.PV.Common.Advice.Advice;
+using AdviceCollection = Lanlavik.PV.Common.Advice.AdviceCollection;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Fertilizing;
@@ -47,5 +49,42 @@ public class FertilizingClientTests
         Assert.Equal(new[] { supplyId }, farmsQuery!.SupplyIds);
         Assert.Equal(new[] { farm1, farm2 }, farmsAsked);
         Assert.Equal(2, fertiFake.Calls[nameof(IFertiService.CalcAndSave)]);
+    }
+
+    [Fact]
+    public void UpdateFertiDataFromAdvices_AsksTheFertilizingServiceForTheAdvicesFarmsAndTheirHarvestYears()
+    {
+        Guid farm = Guid.NewGuid(), year1 = Guid.NewGuid(), year2 = Guid.NewGuid();
+        var advices = new AdviceCollection
+        {
+            new AdviceEntity { FarmId = farm, HarvestYearId = year1 },
+            new AdviceEntity { FarmId = farm, HarvestYearId = year2 },
+            new AdviceEntity { FarmId = farm, HarvestYearId = year1 }
+        };
+        LoadFarmIdsParams? farmsQuery = null;
+        UpdateFertiDataParams? asked = null;
+        var (third, thirdFake) = ServiceFake<ILoadThirdService>.Create();
+        thirdFake.Answer(nameof(ILoadThirdService.LoadFarmIds), args =>
+        {
+            farmsQuery = (LoadFarmIdsParams)args[0]!;
+            return new BusinessResult<List<Guid>>(new List<Guid> { farm });
+        });
+        var (fertiLong, fertiLongFake) = ServiceFake<IFertiLongService>.Create();
+        fertiLongFake.Answer(nameof(IFertiLongService.GetFertiDataToUpdate), args =>
+        {
+            asked = (UpdateFertiDataParams)args[0]!;
+            return new BusinessResult<UpdateFertiDataResult>(new UpdateFertiDataResult());
+        });
+        ServiceProvider.Instance.Register(third);
+        ServiceProvider.Instance.Register(fertiLong);
+
+        BusinessResult result = FertilizingManager.UpdateFertiDataFromAdvices(advices, false);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new[] { farm }, farmsQuery!.FarmIds);
+        Assert.Equal(new[] { year1, year2 }, asked!.HarvestYearIds);
+        Assert.Equal(new[] { year1, year2 }, asked.FarmIdsHarvestYearIdsLinks[farm]);
+        Assert.Same(advices, asked.Advices);
+        Assert.False(asked.IsCalcFertiPlotsEnable);
     }
 }
