@@ -650,6 +650,19 @@ namespace Lanlavik.PV.Common
         /// numbers chosen past the others.</summary>
         LoadRelations = 575,
         LoadDescriptions = 576,
-        LoadAllReferences = 577
+        LoadAllReferences = 577,
+
+        /// <summary>The load tests' names: the ids and labels alone (the farm and harvest year lookups of the data
+        /// generation), and the farms with the levels under them (the stock price screens' farm lookup; number past the
+        /// last).</summary>
+        SimpleLabelLoading = Label,
+        GrandChild = 578,
+        /// <summary>The plot data generation's lookups: the least of the items (their minimal load).</summary>
+        LowestLevel = Minimal,
+        /// <summary>The economic engine test's lookups: the fields their grid columns show.</summary>
+        Columns = Grid,
+        /// <summary>The group printing test's plot lookup: the plots' second load (their display names; number past the
+        /// last).</summary>
+        Slot2 = 579
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework class Lanlavik.ServiceModel.ServiceProvider: the services host of the process and its configuration.
-// The host registers the service of each contract it serves in process (Register); GetService gives it back.
+// The host registers the service of each contract it serves in process (Register); GetService gives it back, telling the
+// listeners registered for the calls (RegisterCallingEvents) which contract is called.
 using System;
 using System.Collections.Concurrent;
 using Lanlavik.ServiceModel.Configuration;
@@ -9,6 +10,7 @@ namespace Lanlavik.ServiceModel
     public class ServiceProvider : IDisposable
     {
         private readonly ConcurrentDictionary<Type, object> _services;
+        private readonly ConcurrentDictionary<IServiceCallingListener, bool> _callingListeners = new ConcurrentDictionary<IServiceCallingListener, bool>();
 
         public ServiceProvider()
         {
@@ -65,6 +67,18 @@ namespace Lanlavik.ServiceModel
             _services[contract] = new Lazy<object>(() => Activator.CreateInstance(serviceType));
         }
 
+        /// <summary>The listener is told of each service called through this provider.</summary>
+        public void RegisterCallingEvents(IServiceCallingListener listener)
+        {
+            _callingListeners[listener] = true;
+        }
+
+        /// <summary>The listener is told of the calls no more.</summary>
+        public void UnRegisterCallingEvents(IServiceCallingListener listener)
+        {
+            _callingListeners.TryRemove(listener, out _);
+        }
+
         public T GetService<T>() where T : class
         {
             return (T)GetService(typeof(T));
@@ -73,6 +87,8 @@ namespace Lanlavik.ServiceModel
         /// <summary>The service serving the contract given by its type (a contract named in data, such as a sync task's).</summary>
         public object GetService(Type contract)
         {
+            foreach (IServiceCallingListener listener in _callingListeners.Keys)
+                listener.OnServiceCalling(contract);
             if (_services.TryGetValue(contract, out object service))
                 return service is Lazy<object> created ? created.Value : service;
             throw new InvalidOperationException("No service is registered for the contract " + contract.FullName + ".");

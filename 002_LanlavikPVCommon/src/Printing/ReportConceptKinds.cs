@@ -81,6 +81,12 @@ namespace Lanlavik.PV.Common.Printing
         SoilAnalysis = 68,
         /// <summary>The report of a PV task's log and the synchronisation report; numbers chosen.</summary>
         TaskPVReport = 69,
-        Synchronization = 70
+        Synchronization = 70,
+        /// <summary>The printing load test's report: the summary of the plots' manures (number past the last).</summary>
+        RecapPlotManure = 71,
+        /// <summary>The group printing test's names of the group printable concepts: the plots selected by their ids,
+        /// the farm printed.</summary>
+        PlotId = Plot,
+        SingleFarmId = Farm
     }
 }

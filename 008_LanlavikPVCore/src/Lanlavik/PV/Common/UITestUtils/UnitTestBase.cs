@@ -240,6 +240,22 @@ namespace Lanlavik.PV.Common.UITestUtils
         {
         }
 
+        /// <summary>
+        /// Writes the message in this test's trace (UILoadTestHelper.WriteTraceInUnitTestCode).
+        /// </summary>
+        public void WriteTraceInUnitTestCode(string message)
+        {
+            UILoadTestHelper.WriteTraceInUnitTestCode(this, message);
+        }
+
+        /// <summary>
+        /// Writes the message in the test's trace (UILoadTestHelper.WriteTraceInUnitTestCode).
+        /// </summary>
+        public static void WriteTraceInUnitTestCode(UnitTestBase unitTest, string message)
+        {
+            UILoadTestHelper.WriteTraceInUnitTestCode(unitTest, message);
+        }
+
         #endregion
 
         #region Méthodes privées
