@@ -30,6 +30,8 @@ namespace Lanlavik.PV.Common
 
         /// <summary>The farm loads' name of the mobile mode, whose farms are filtered by the synchronisation baskets.</summary>
         Syncable = Mobile,
+        /// <summary>The sync tests' name of the mobile mode: the client on its local copy, synchronised with the organism's server.</summary>
+        Mobility = Mobile,
 
         /// <summary>Working in the field, where the Mileos cloud is not reached (number chosen).</summary>
         Terrain = 17,

@@ -8,7 +8,6 @@ using Lanlavik.PV.Core.Synchro;
 using Lanlavik.PV.Engine.Contracts;
 using Lanlavik.PV.Engine.Entities;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Server = Lanlavik.PV.Sync.Entities.Server;
 
 #endregion
 
