@@ -53,6 +53,8 @@ namespace Lanlavik.PV.Common
         AllCheckedUser = 47,
         AllDatas = 48,
         AllInfos = 49,
+        /// <summary>The PC format sync test's name of the load of the entities with all their infos.</summary>
+        EntityWithAllInfos = AllInfos,
         AllKeys = 50,
         AllKeysWithSelectedValueSupport = 51,
         AllLevels = 52,

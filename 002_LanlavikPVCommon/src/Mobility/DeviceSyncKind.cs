@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Common.Mobility
 
         /// <summary>The Mobility Intrant application: a smartphone, whose synchronisation serializer it takes.</summary>
         MobilityIntrant = Smartphone,
+        /// <summary>The PC format sync test's spelling.</summary>
+        SmartPhone = Smartphone,
 
         /// <summary>A Bellatro 360 device synchronising fully (what its database holds is merged with the server's) or one way.</summary>
         Full = 5,

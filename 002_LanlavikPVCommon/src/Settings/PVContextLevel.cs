@@ -157,6 +157,8 @@ namespace Lanlavik.PV.Common.Settings
         // they mean, or numbers chosen past the others)
         Category = 27,
         /// <summary>The settings shared by the connected users (the plot screen's action filter: the number past the others).</summary>
-        ConnectedShared = 28
+        ConnectedShared = 28,
+        /// <summary>The level of the debug parameters the synchronisation launcher reads (the number past the others).</summary>
+        SyncLauncherUI = 29
     }
 }

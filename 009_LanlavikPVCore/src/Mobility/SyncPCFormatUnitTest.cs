@@ -314,7 +314,7 @@ namespace Lanlavik.PV.Core.Mobility
                 // sync launches from ContextShow loading. Nothing is saved when the key is absent.
                 item.ParameterValue = "1";
 
-                ServiceProviderHelper<ISettingsService>.Instance.SaveDebugParams(settings, PVContextLevel.SyncLauncherUI, ref businessResult);
+                ServiceProviderHelper<ISettingsService>.Instance.SaveDebugParams(settings, PVContextLevel.SyncLauncherUI, out businessResult);
                 businessResult.Merge(taskInQueueBusinessResult);
                 if (!businessResult.IsSuccess) return businessResult;
             }
@@ -327,7 +327,7 @@ namespace Lanlavik.PV.Core.Mobility
 
             // These flags limit which parts of each action are loaded to the parts combined here.
             const ActionInfoLevels actionInfoLevel = ActionInfoLevels.ActionMain | ActionInfoLevels.ActionDate | ActionInfoLevels.ActionTypeMain | ActionInfoLevels.AreaMain | ActionInfoLevels.Plot;
-            var actions = ServiceProviderHelper<IInputActionService>.Instance.LoadActions(null, LoadingLevel.EntityWithAllInfos, actionInfoLevel, actionFilter, ref taskInQueueBusinessResult);
+            var actions = ServiceProviderHelper<IInputActionService>.Instance.LoadActions(null, LoadingLevel.EntityWithAllInfos, actionInfoLevel, actionFilter, out taskInQueueBusinessResult);
             businessResult.Merge(taskInQueueBusinessResult);
             if (!businessResult.IsSuccess) return businessResult;
 

@@ -29,6 +29,11 @@ namespace Lanlavik.Data.Task
         Error = 10,
         WaitingRun = 11,
         Working = 12,
-        Finished = 13
+        Finished = 13,
+        /// <summary>Queued and not run yet (the task manager gives Waiting for such a task).</summary>
+        [EnumValueDescription("Waiting", "Waiting")]
+        NotStarted = Waiting,
+        /// <summary>Run to its end.</summary>
+        Completed = Finished
     }
 }

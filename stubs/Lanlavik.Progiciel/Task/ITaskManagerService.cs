@@ -11,6 +11,8 @@ namespace Lanlavik.Progiciel.Task
     {
         BusinessResult<QueueTaskStatus> GetQueueTaskStatus(Guid queueTaskId);
 
+        BusinessResult<Guid> AddTaskInQueue(AddTaskInQueueParameters parameters);
+
         BusinessResult UpdateQueueTaskStatus(Guid queueTaskId, QueueTaskStatus status);
 
         BusinessResult UpdateQueueTasksStatus(IEnumerable<Guid> queueTasksIds, QueueTaskStatus status);
