@@ -97,6 +97,25 @@ public class ParcelsActionAnalysisTests
         Assert.All(table.Rows.Cast<System.Data.DataRow>(), row => Assert.Equal(harvest.ProdFactId, row["HarvestId"]));
     }
 
+    [Fact]
+    public void Soil_analysis_lookup_takes_the_contents_with_their_units_the_depth_in_metres_and_no_method_as_null()
+    {
+        var unitId = Guid.NewGuid();
+        var soilAnalysis = new Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysis
+        {
+            Id = Guid.NewGuid(),
+            Description = new Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysisDescription { Name = "North", SamplingDepth = 30, IsVisible = false },
+            Granulometry = new Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysisGranulometry { Clay = 25, ClayUnitId = unitId },
+            Elements = new Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysisElements { Phosphorus = 80, PhosphorusUnitId = unitId },
+        };
+
+        var lookup = Lanlavik.PV.Core.Analysis.LoadAnalysisService.ToLookupSoilAnalysis(soilAnalysis);
+
+        Assert.Equal(("North", 0, 0.3m), (lookup.Name, lookup.IsVisible, lookup.SamplingDepth.Value));
+        Assert.Equal((25m, unitId, 80m, unitId), (lookup.Clay.Value, lookup.ClayUnitId, lookup.P2O5SoilContent.Value, lookup.P2O5SoilContentUnitId.Value));
+        Assert.Null(lookup.P2O5AnalysisKindId);
+    }
+
     /// <summary>The plots and the Cynebex API address an RSH computation is given (the plots' load is T-SQL).</summary>
     private sealed class RshInputs : Lanlavik.PV.Core.RSH.IRshApiService
     {
