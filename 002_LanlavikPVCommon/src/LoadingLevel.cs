@@ -202,7 +202,8 @@ namespace Lanlavik.PV.Common
         Max = 194,
         MiddleWithManaged = 195,
         ModificationInfoOnly = 196,
-        MultiIdLoading = 197,
+        /// <summary>A list of ids: the soil analysis service's name of the level its DAL reads as <see cref="LightList"/>.</summary>
+        MultiIdLoading = LightList,
         NameFilter = 198,
         No = 199,
         Normal = 200,
@@ -239,7 +240,8 @@ namespace Lanlavik.PV.Common
         Simple = 231,
         SimpleIdFilter = 232,
         SimpleLevel = 233,
-        SingleIdLoading = 234,
+        /// <summary>One id: the soil analysis service's name of the level its DAL reads as <see cref="HeavyDetail"/>.</summary>
+        SingleIdLoading = HeavyDetail,
         Specific = 235,
         Standard = 236,
         StandardLoading = 237,

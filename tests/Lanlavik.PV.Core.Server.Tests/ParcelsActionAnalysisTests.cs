@@ -116,6 +116,19 @@ public class ParcelsActionAnalysisTests
         Assert.Null(lookup.P2O5AnalysisKindId);
     }
 
+    [Fact]
+    public void Soil_analysis_service_levels_load_one_id_or_the_id_list_in_the_DAL()
+    {
+        var ids = new HashSet<Guid> { Guid.NewGuid(), Guid.NewGuid() };
+        var filter = new Lanlavik.PV.Common.Analysis.SoilAnalysis.SoilAnalysisFilter();
+
+        var one = Lanlavik.PV.Core.Analysis.SoilAnalysis.SoilAnalysisDalService.GetParametersForLoadingQuery(filter, Lanlavik.PV.Common.LoadingLevel.SingleIdLoading, ids);
+        var list = Lanlavik.PV.Core.Analysis.SoilAnalysis.SoilAnalysisDalService.GetParametersForLoadingQuery(filter, Lanlavik.PV.Common.LoadingLevel.MultiIdLoading, ids);
+
+        Assert.Contains(one, parameter => parameter.ParameterName == "@Id");
+        Assert.Contains(list, parameter => parameter.ParameterName == "@SoilAnalysesIds");
+    }
+
     /// <summary>The plots and the Cynebex API address an RSH computation is given (the plots' load is T-SQL).</summary>
     private sealed class RshInputs : Lanlavik.PV.Core.RSH.IRshApiService
     {
