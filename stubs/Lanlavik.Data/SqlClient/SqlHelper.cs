@@ -177,6 +177,27 @@ namespace Lanlavik.Data.SqlClient
             return BackupDatabase(databaseName, path, "{DatabaseName}.{FileExtension}");
         }
 
+        /// <summary>
+        /// Restores the database from a backup file of the server, over the database of that name (the connections still
+        /// open on it closed); the pooled connections, closed by the server, are dropped.
+        /// </summary>
+        public void RestoreDatabase(string databaseName, string backupFile)
+        {
+            string name = new SqlCommandBuilder().QuoteIdentifier(databaseName);
+            ExecuteOnMaster(command =>
+            {
+                command.CommandText = "IF DB_ID(@name) IS NOT NULL ALTER DATABASE " + name + " SET SINGLE_USER WITH ROLLBACK IMMEDIATE; "
+                    + "BEGIN TRY RESTORE DATABASE " + name + " FROM DISK = @file WITH REPLACE; END TRY "
+                    + "BEGIN CATCH IF DB_ID(@name) IS NOT NULL ALTER DATABASE " + name + " SET MULTI_USER; THROW; END CATCH; "
+                    + "ALTER DATABASE " + name + " SET MULTI_USER";
+                command.Parameters.AddWithValue("@name", databaseName);
+                command.Parameters.AddWithValue("@file", backupFile);
+                command.CommandTimeout = 0;
+                return command.ExecuteNonQuery();
+            });
+            SqlConnection.ClearAllPools();
+        }
+
         /// <summary>The full path of the data file (the first one) of the database.</summary>
         public string GetDatabaseFile(string databaseName)
         {

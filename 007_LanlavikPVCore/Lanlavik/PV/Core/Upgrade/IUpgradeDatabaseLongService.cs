@@ -2,7 +2,7 @@ namespace Lanlavik.PV.Core.Upgrade
 {
     /// <summary>
     /// Contrat des étapes longues de la mise à jour de la base (la sauvegarde de la base géographique
-    /// compagne). Aucun service de 007 ne l'implémente encore.
+    /// compagne). Implémenté par UpgradeDatabaseLongService.
     /// </summary>
     public interface IUpgradeDatabaseLongService
     {

@@ -5,8 +5,8 @@ namespace Lanlavik.PV.Core.Upgrade
 {
     /// <summary>
     /// Contrat des étapes de la mise à jour de la base lancées sans retour (one way) : le client en suit la fin
-    /// par IUpgradeDatabaseService (IsOneWayStepRunning, IsRestoreDatabaseFinished). Aucun service de 007 ne
-    /// l'implémente encore.
+    /// par IUpgradeDatabaseService (IsOneWayStepRunning, IsRestoreDatabaseFinished). Implémenté par
+    /// UpgradeDatabaseOneWayService.
     /// </summary>
     public interface IUpgradeDatabaseOneWayService
     {
