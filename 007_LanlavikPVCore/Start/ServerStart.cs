@@ -3,6 +3,7 @@ using System.IO;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.APISoapAdapter;
 using Lanlavik.PV.Common.KeyVault;
+using Lanlavik.PV.Common.Mail;
 using Lanlavik.PV.Common.Platform;
 using Lanlavik.PV.Core.RSH;
 using Microsoft.Extensions.Configuration;
@@ -29,12 +30,13 @@ namespace Lanlavik.PV.Core.Server.Start
         }
 
         /// <summary>The settings handed on to the services that read them (key vault, platform, Cynebex quality RSH API, the
-        /// internal APIs' addresses under "Urls", for example "ACL:AuthenticatedUser").</summary>
+        /// SMTP server of the mails, the internal APIs' addresses under "Urls", for example "ACL:AuthenticatedUser").</summary>
         public static void Configure(IConfiguration configuration)
         {
             KeyVaultProvider.Initialize(configuration);
             PlatformParameters.Initialize(configuration);
             RshApiService.Initialize(configuration);
+            MailService.Initialize(configuration);
             foreach (var url in configuration.GetSection("Urls").AsEnumerable(makePathsRelative: true))
             {
                 if (url.Value != null)
