@@ -12,6 +12,7 @@ using Lanlavik.Data;
 using Lanlavik.IO;
 using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.Progiciel.Data.Domain;
+using Lanlavik.Progiciel.Domain;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.Progiciel.ServiceModel
@@ -65,7 +66,8 @@ namespace Lanlavik.Progiciel.ServiceModel
         /// public interfaces they declare are the contracts; the public classes that implement a contract and can be created
         /// are the services. Each contract that one service implements is registered with ServiceProvider.Instance, so that
         /// ServiceProviderHelper&lt;contract&gt;.Instance reaches it (the service is created on the first call); a contract
-        /// that several services implement is left out and listed in the answer.
+        /// that several services implement is left out and listed in the answer. The host's own services (the sign-in
+        /// service's secrets and server configuration) are registered beside them.
         /// </summary>
         public ServiceRegistration RegisterServices()
         {
@@ -107,6 +109,9 @@ namespace Lanlavik.Progiciel.ServiceModel
                 }
             }
 
+            // The host's own services (its library is not searched) are served beside the application's.
+            ServiceProvider.Instance.Register(typeof(IAuthenticationService), typeof(AuthenticationService));
+            registration.Services[typeof(IAuthenticationService)] = typeof(AuthenticationService);
             return registration;
         }
 
