@@ -14,7 +14,8 @@ namespace Lanlavik.PV.Core
     {
         /// <summary>
         /// Loads the lists of the client's loading lists in one call: for each filter, in their order, the list the
-        /// list service loads for a filter of that type (an empty list when it loads none), as one loading entry.
+        /// list service (or the lookup service <see cref="LoadServices"/> names for it) loads for a filter of that type (an
+        /// empty list when it loads none), as one loading entry.
         /// </summary>
         public List<LookupLoadingEntity> LoadEntities(List<LookupFilterBase> filters, out BusinessResult businessResult)
         {
@@ -23,13 +24,75 @@ namespace Lanlavik.PV.Core
             var loadListService = new Lanlavik.PV.Core.List.LoadListService();
             foreach (LookupFilterBase filter in filters)
             {
-                lookupLoadingEntities.AddRange(AddBusinessEntities(filter, LoadList(loadListService, filter, businessResult)));
+                object service = LoadServices.TryGetValue(filter.GetType(), out System.Type serviceType) ? System.Activator.CreateInstance(serviceType) : loadListService;
+                lookupLoadingEntities.AddRange(AddBusinessEntities(filter, LoadList(service, filter, businessResult)));
             }
             return lookupLoadingEntities;
         }
 
         /// <summary>
-        /// The list of the filter, loaded by the list service's method that takes a filter of its type (its other
+        /// The services whose lookup loads serve the loading lists' filters that the list service does not load (each
+        /// loads the entities the client's loading list keeps for that filter).
+        /// </summary>
+        internal static readonly Dictionary<System.Type, System.Type> LoadServices = new Dictionary<System.Type, System.Type>
+        {
+            [typeof(Lanlavik.PV.Common.Location.CityFilter)] = typeof(Lanlavik.PV.Core.Location.LoadLocationService),
+            [typeof(Lanlavik.PV.Common.Location.CountryFilter)] = typeof(Lanlavik.PV.Core.Location.LoadLocationService),
+            [typeof(Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupAdviceModeFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Analysis.SoilAnalysis.LookupAnalysisDataMethodFilter)] = typeof(Lanlavik.PV.Core.Analysis.LoadAnalysisService),
+            [typeof(Lanlavik.PV.Common.Action.LookupEfficiencyFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Action.Cuaderno.LookupEffluentTreatmentFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Analysis.LookupElementContentClassFilter)] = typeof(Lanlavik.PV.Core.Analysis.LoadAnalysisService),
+            [typeof(Lanlavik.PV.Common.Third.Farm.LookupFarmFilter)] = typeof(Lanlavik.PV.Core.Third.LoadThirdService),
+            [typeof(Lanlavik.PV.Common.Third.Farm.LookupFarmGroupFilter)] = typeof(Lanlavik.PV.Core.Third.LoadThirdService),
+            [typeof(Lanlavik.PV.Common.Fertilizing.FertiCeiling.LookupFertiCeilingCalculModeFilter)] = typeof(Lanlavik.PV.Core.Fertilizing.LoadFertilizingService),
+            [typeof(Lanlavik.PV.Common.Fertilizing.FertiCeiling.LookupFertiCeilingFilter)] = typeof(Lanlavik.PV.Core.Fertilizing.LoadFertilizingService),
+            [typeof(Lanlavik.PV.Common.Action.Cuaderno.LookupFertilizerApplicationMethodFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Action.Cuaderno.LookupGoodPracticeFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Harvest.LookupHarvestFilter)] = typeof(Lanlavik.PV.Core.Harvest.LoadHarvestService),
+            [typeof(Lanlavik.PV.Common.Action.Cuaderno.LookupHarvestFinalityFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Action.LookupHarvestMovementFilter)] = typeof(Lanlavik.PV.Core.Action.InputHarvestMovementService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupIAEKindFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.List.PACList.LookupInterplantingCoverFilter)] = typeof(Lanlavik.PV.Core.List.PACList.LoadPACListService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupIrrigationKindFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Analysis.IrrigationWater.LookupIrrigationWaterAnalysisFilter)] = typeof(Lanlavik.PV.Core.Analysis.IrrigationWater.InputIrrigationWaterAnalysisService),
+            [typeof(Lanlavik.PV.Common.Parcels.Islet.LookupIsletFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Analysis.Leaf.LookupLeafAnalysisFilter)] = typeof(Lanlavik.PV.Core.Analysis.Leaf.InputLeafAnalysisService),
+            [typeof(Lanlavik.PV.Common.Mileos.LookupMileosTechnicianFilter)] = typeof(Lanlavik.PV.Common.Mileos.LoadMileosService),
+            [typeof(Lanlavik.PV.Common.List.Naming.LookupNamingFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupOADFertilizingFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Map.LookupObjectBusinessKindFilter)] = typeof(Lanlavik.PV.Core.Map.LoadMapService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupPACAssociatedPlotSpecificationFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupPACSpecificationFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Action.Cuaderno.LookupPhenologicalStageFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupPlotFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Action.LookupPlotSurfaceKindFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupPloughingPeriodFilter)] = typeof(Lanlavik.PV.Core.List.PACList.LoadPACListService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupProtectionKindFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Supply.LookupRiskPhraseFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupSIECropFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupSIEKindFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Supply.LookupSafetyPhraseFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Map.Config.SheetCategory.LookupSheetCategoryFilter)] = typeof(Lanlavik.PV.Core.Map.LoadMapService),
+            [typeof(Lanlavik.PV.Core.LookupSourceFilter)] = typeof(Lanlavik.PV.Core.Source.LoadSourceService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupSpecificAreaKindFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Map.Spreading.LookupSpreadingUnitFilter)] = typeof(Lanlavik.PV.Core.Map.LoadMapService),
+            [typeof(Lanlavik.PV.Common.List.SupplyBatchNumber.LookupSupplyBatchNumberFilter)] = typeof(Lanlavik.PV.Core.List.SupplyBatchNumber.InputSupplyBatchNumberService),
+            [typeof(Lanlavik.PV.Common.Supply.LookupSupplyCategoryFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Third.LookupThirdFilter)] = typeof(Lanlavik.PV.Core.Third.LoadThirdService),
+            [typeof(Lanlavik.PV.Common.List.TreatmentKind.LookupTreatmentKindFilter)] = typeof(Lanlavik.PV.Core.Supply.LoadSupplyService),
+            [typeof(Lanlavik.PV.Common.Action.Cuaderno.LookupTreatmentOriginFilter)] = typeof(Lanlavik.PV.Core.Action.LoadActionService),
+            [typeof(Lanlavik.PV.Common.Map.ZDH.LookupZDHDensityFilter)] = typeof(Lanlavik.PV.Core.Parcels.LoadParcelsService),
+            [typeof(Lanlavik.PV.Common.Location.RegionLevel2Filter)] = typeof(Lanlavik.PV.Core.Location.LoadLocationService),
+            [typeof(Lanlavik.PV.Common.UserFilter)] = typeof(Lanlavik.PV.Common.LoadCommonService),
+        };
+
+        /// <summary>
+        /// The list of the filter, loaded by the service's method that takes a filter of its type (its other
         /// parameters the business result), its violations merged; null when no method takes it.
         /// </summary>
         private static IList LoadList(object loadListService, LookupFilterBase filter, BusinessResult businessResult)

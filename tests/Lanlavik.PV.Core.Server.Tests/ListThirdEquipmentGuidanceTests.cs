@@ -120,3 +120,22 @@ public class ListThirdEquipmentGuidanceTests
         return count;
     }
 }
+
+/// <summary>The loading lists' batch load (LoadService): each filter is loaded by the service that loads its lookup.</summary>
+public class LoadingListsTests
+{
+    [Fact]
+    public void Each_loading_list_filter_the_list_service_does_not_load_reaches_a_load_of_its_lookup_service()
+    {
+        foreach ((Type filterType, Type serviceType) in LoadService.LoadServices)
+        {
+            Assert.Contains(serviceType.GetMethods(), method =>
+            {
+                var parameters = method.GetParameters();
+                return parameters.Length > 0 && parameters[0].ParameterType == filterType
+                    && parameters.Skip(1).All(parameter => parameter.IsOut && parameter.ParameterType.GetElementType() == typeof(Lanlavik.Data.BusinessResult));
+            });
+            Assert.NotNull(serviceType.GetConstructor(Type.EmptyTypes));
+        }
+    }
+}
