@@ -24,11 +24,32 @@ namespace Lanlavik.PV.Core
             var loadListService = new Lanlavik.PV.Core.List.LoadListService();
             foreach (LookupFilterBase filter in filters)
             {
-                object service = LoadServices.TryGetValue(filter.GetType(), out System.Type serviceType) ? System.Activator.CreateInstance(serviceType) : loadListService;
-                lookupLoadingEntities.AddRange(AddBusinessEntities(filter, LoadList(service, filter, businessResult)));
+                IList list;
+                if (LoadsOfAll.TryGetValue(filter.GetType(), out System.Func<BusinessResult> loadAll))
+                {
+                    BusinessResult all = loadAll();
+                    businessResult.Merge(all);
+                    list = all.GetType().GetProperty("Value")?.GetValue(all) as IList;
+                }
+                else
+                {
+                    object service = LoadServices.TryGetValue(filter.GetType(), out System.Type serviceType) ? System.Activator.CreateInstance(serviceType) : loadListService;
+                    list = LoadList(service, filter, businessResult);
+                }
+                lookupLoadingEntities.AddRange(AddBusinessEntities(filter, list));
             }
             return lookupLoadingEntities;
         }
+
+        /// <summary>
+        /// The loading lists' filters whose lookup is loaded whole, by a load that takes no filter (the Cuaderno lists).
+        /// </summary>
+        internal static readonly Dictionary<System.Type, System.Func<BusinessResult>> LoadsOfAll = new Dictionary<System.Type, System.Func<BusinessResult>>
+        {
+            [typeof(Lanlavik.PV.Common.Third.Farm.Cuaderno.LookupMeasureEfficiencyFilter)] = () => new Lanlavik.PV.Core.Third.Farm.Cuaderno.LoadCuadernoService().LoadAllMeasureEfficiencies(),
+            [typeof(Lanlavik.PV.Common.Third.Farm.Cuaderno.LookupPreventiveMeasureFilter)] = () => new Lanlavik.PV.Core.Third.Farm.Cuaderno.LoadCuadernoService().LoadAllPreventiveMeasures(),
+            [typeof(Lanlavik.PV.Common.Third.Farm.Cuaderno.LookupAutonomousCommunityFilter)] = () => new Lanlavik.PV.Core.Third.Farm.Cuaderno.LoadCuadernoService().LoadAllAutonomousCommunities(),
+        };
 
         /// <summary>
         /// The services whose lookup loads serve the loading lists' filters that the list service does not load (each
