@@ -27,9 +27,7 @@ namespace Lanlavik.PV.Core
                 IList list;
                 if (LoadsOfAll.TryGetValue(filter.GetType(), out System.Func<BusinessResult> loadAll))
                 {
-                    BusinessResult all = loadAll();
-                    businessResult.Merge(all);
-                    list = all.GetType().GetProperty("Value")?.GetValue(all) as IList;
+                    list = ListOf(loadAll(), businessResult);
                 }
                 else
                 {
@@ -136,12 +134,20 @@ namespace Lanlavik.PV.Core
             {
                 businessResult.Merge(result);
             }
-            if (list is BusinessResult listResult)
+            return ListOf(list, businessResult);
+        }
+
+        /// <summary>
+        /// The list a load gave: its value when it gave a business result (whose violations are merged), else itself.
+        /// </summary>
+        private static IList ListOf(object loaded, BusinessResult businessResult)
+        {
+            if (loaded is BusinessResult loadedResult)
             {
-                businessResult.Merge(listResult);
-                list = list.GetType().GetProperty("Value")?.GetValue(list);
+                businessResult.Merge(loadedResult);
+                loaded = loaded.GetType().GetProperty("Value")?.GetValue(loaded);
             }
-            return list as IList;
+            return loaded as IList;
         }
 
 #pragma warning disable S1133 // Deprecated code should be removed
