@@ -1,8 +1,13 @@
 using Lanlavik.Progiciel.Data.Licence.CheckVolumes;
 using Lanlavik.Progiciel.ServiceModel;
+using Lanlavik.Progiciel.Task;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.PV.Common.Spotifarm.Biomass;
+using Lanlavik.PV.Core.Platform;
 using Lanlavik.PV.Core.RSH;
 using Lanlavik.PV.Core.Server.Start;
+using Lanlavik.PV.Engine.eLMID.Contracts;
+using Lanlavik.PV.Engine.Mileos;
 using Lanlavik.ServiceModel;
 using Microsoft.Extensions.Configuration;
 using Xunit;
@@ -38,5 +43,33 @@ public class ServerStartTests
         Assert.True(authenticate.IsSuccess);
         Assert.Equal("http://127.0.0.1:5196", authenticate.Value.Url);
         Assert.Equal("pv", authenticate.Value.Login);
+    }
+
+    [Fact]
+    public void Start_registers_a_service_that_can_be_created_for_each_contract_the_client_asks_for()
+    {
+        ServiceRegistration registration = ServerStart.Start(ServerStart.CreateApplication(), TextWriter.Null);
+
+        // The contracts the client's screens call that had no service (a Spotifarm service not public, two host
+        // services, eLMID, and the FieldView and Mileos stand-ins).
+        Assert.Contains(typeof(IBiomassManagerService), registration.Services.Keys);
+        Assert.Contains(typeof(ITreatmentReportService), registration.Services.Keys);
+        Assert.Contains(typeof(ITaskManagerService), registration.Services.Keys);
+        Assert.Contains(typeof(IElmidService), registration.Services.Keys);
+        Assert.Contains(typeof(IFieldViewConsentAPIService), registration.Services.Keys);
+        Assert.Contains(typeof(IMileosAPIClient), registration.Services.Keys);
+        var failures = new List<string>();
+        foreach (Type contract in registration.Services.Keys)
+        {
+            try
+            {
+                ServiceProvider.Instance.GetService(contract);
+            }
+            catch (Exception e)
+            {
+                failures.Add(contract.FullName + ": " + (e.InnerException ?? e).GetType().Name);
+            }
+        }
+        Assert.Empty(failures);
     }
 }

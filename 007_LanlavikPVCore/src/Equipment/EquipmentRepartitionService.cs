@@ -12,7 +12,7 @@ namespace Lanlavik.PV.Core.Equipment
     /// Service for loading and merging equipment repartitions across farms and harvest years; the
     /// static members share their caller's connection through a data access session.
     /// </summary>
-    public class EquipmentRepartitionService : System.ServiceProcess.ServiceBase, IEquipmentRepartitionService
+    public class EquipmentRepartitionService : ServiceBase, IEquipmentRepartitionService
     {
         /// <summary>
         /// Charge les répartitions des équipements donnés.

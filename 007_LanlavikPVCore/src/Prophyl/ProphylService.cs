@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Prophyl
     /// <summary>
     /// Services for Prophyl elements.
     /// </summary>
-    public class ProphylService : System.ServiceProcess.ServiceBase, IProphylService
+    public class ProphylService : ServiceBase, IProphylService
     {
         /// <inheritdoc />
         public BusinessResult<List<ProphylResult>> Check(HashSet<Guid> plotIds)

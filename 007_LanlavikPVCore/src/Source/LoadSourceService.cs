@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.ServiceProcess;
+using Lanlavik.ServiceModel;
 
 using Lanlavik.Data;
 

@@ -10,7 +10,7 @@ using SqlDataExceptionHandler = Lanlavik.PV.Common.DalTools.SqlDataExceptionHand
 
 namespace Lanlavik.PV.Core.Spotifarm;
 
-internal class BiomassManagerService : ServiceModel.ServiceBase, IBiomassManagerService
+public class BiomassManagerService : ServiceModel.ServiceBase, IBiomassManagerService
 {
    public List<AuthorizedCropForBiomass> LoadAuthorisedCrops(int domainId)
    {

@@ -13,6 +13,7 @@ using Lanlavik.IO;
 using Lanlavik.Progiciel.Data.Authentication;
 using Lanlavik.Progiciel.Data.Domain;
 using Lanlavik.Progiciel.Domain;
+using Lanlavik.Progiciel.Task;
 using Lanlavik.ServiceModel;
 
 namespace Lanlavik.Progiciel.ServiceModel
@@ -67,7 +68,7 @@ namespace Lanlavik.Progiciel.ServiceModel
         /// are the services. Each contract that one service implements is registered with ServiceProvider.Instance, so that
         /// ServiceProviderHelper&lt;contract&gt;.Instance reaches it (the service is created on the first call); a contract
         /// that several services implement is left out and listed in the answer. The host's own services (the sign-in
-        /// service's secrets and server configuration) are registered beside them.
+        /// service's secrets and server configuration, the treatment reports, the task manager) are registered beside them.
         /// </summary>
         public ServiceRegistration RegisterServices()
         {
@@ -112,6 +113,10 @@ namespace Lanlavik.Progiciel.ServiceModel
             // The host's own services (its library is not searched) are served beside the application's.
             ServiceProvider.Instance.Register(typeof(IAuthenticationService), typeof(AuthenticationService));
             registration.Services[typeof(IAuthenticationService)] = typeof(AuthenticationService);
+            ServiceProvider.Instance.Register(typeof(ITreatmentReportService), typeof(TreatmentReportService));
+            registration.Services[typeof(ITreatmentReportService)] = typeof(TreatmentReportService);
+            ServiceProvider.Instance.Register(typeof(ITaskManagerService), typeof(TaskManagerService));
+            registration.Services[typeof(ITaskManagerService)] = typeof(TaskManagerService);
             return registration;
         }
 
