@@ -65,9 +65,10 @@ namespace Lanlavik.PV.Client
             }
 
             var presenter = new ContentPresenter();
-            MainWindow = new Window { Title = ApplicationInfo.Name, Content = presenter, WindowState = WindowState.Maximized };
+            var host = new UIContentPresenter(presenter);
+            MainWindow = new Window { Title = ApplicationInfo.Name, Content = ScreenMenu.Around(presenter, host), WindowState = WindowState.Maximized };
             MainWindow.Show();
-            new UIContentPresenter(presenter).Show(CreateFirstModuleForm());
+            host.Show(CreateFirstModuleForm());
         }
 
         /// <summary>The context of the signed-in user: who and where, and the default filter settings of the screens.</summary>
