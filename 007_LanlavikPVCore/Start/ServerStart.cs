@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using Lanlavik.Data;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.APISoapAdapter;
 using Lanlavik.PV.Common.KeyVault;
 using Lanlavik.PV.Common.Mail;
 using Lanlavik.PV.Common.Platform;
 using Lanlavik.PV.Core.RSH;
+using Lanlavik.ServiceModel.Configuration;
 using Microsoft.Extensions.Configuration;
 
 namespace Lanlavik.PV.Core.Server.Start
@@ -29,10 +31,13 @@ namespace Lanlavik.PV.Core.Server.Start
                 .Build();
         }
 
-        /// <summary>The settings handed on to the services that read them (key vault, platform, Cynebex quality RSH API, the
-        /// SMTP server of the mails, the internal APIs' addresses under "Urls", for example "ACL:AuthenticatedUser").</summary>
+        /// <summary>The settings handed on to the services that read them (the SQL Server of the data access, "ConnectionStrings:PV";
+        /// the deployment's description of the application, "ApplicationInformations"; key vault, platform, Cynebex quality RSH
+        /// API, the SMTP server of the mails, the internal APIs' addresses under "Urls", for example "ACL:AuthenticatedUser").</summary>
         public static void Configure(IConfiguration configuration)
         {
+            ConnectBase.DefaultConnectionString = configuration.GetConnectionString("PV");
+            configuration.GetSection("ApplicationInformations").Bind(ConfigurationDeployment.ApplicationInformations);
             KeyVaultProvider.Initialize(configuration);
             PlatformParameters.Initialize(configuration);
             RshApiService.Initialize(configuration);

@@ -9,11 +9,13 @@ using Lanlavik.Progiciel.Startup;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Authentication;
 using Lanlavik.PV.Common.Settings;
+using Lanlavik.PV.Core.Server.Start;
 using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data;
 using Lanlavik.Windows.Host;
 using Lanlavik.Progiciel.Windows.Host;
+using Microsoft.Extensions.Configuration;
 using UIForm = Lanlavik.Progiciel.Windows.UIForm;
 
 namespace Lanlavik.PV.Client
@@ -46,6 +48,7 @@ namespace Lanlavik.PV.Client
 
             DynamicDeploymentManager.LoadLocalConfig();
             LocalServer.Start(LocalServer.CreateServerApplication());
+            ApplicationInfo = ServerStart.LoadSettings().GetSection("ApplicationInformations").Get<ApplicationDescription>();
 
             var signIn = new ByCodeAuthenticationInfo
             {

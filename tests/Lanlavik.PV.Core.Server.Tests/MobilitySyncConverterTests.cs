@@ -1,20 +1,20 @@
 using Lanlavik.PV.Common.Sync;
 using Lanlavik.PV.Core.Mobility;
-using Lanlavik.ServiceModel.Configuration;
+using Lanlavik.PV.Core.Server.Start;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Server.Tests;
 
 /// <summary>
 /// A device on an older PC format: the converter service tells which sync concepts appeared since its version (the
-/// server's format is the deployment's MobileSynchroVersion), and brings its data to the newest format the server reads.
+/// server's format is the deployment's MobileSynchroVersion, handed on by the server's start from its settings), and brings
+/// its data to the newest format the server reads.
 /// </summary>
 public class MobilitySyncConverterTests
 {
     public MobilitySyncConverterTests()
     {
-        ConfigurationDeployment.ApplicationInformations.MobileSynchroVersion = "5.10.0";
-        ConfigurationDeployment.ApplicationInformations.MobileSynchroMaxVersion = "5.10.0";
+        ServerStart.Configure(ServerStart.LoadSettings());
     }
 
     [Fact]

@@ -1,9 +1,13 @@
+using Lanlavik.Data;
 using Lanlavik.Progiciel.Data.Licence.CheckVolumes;
 using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.RSH;
 using Lanlavik.PV.Core.Server.Start;
+using Lanlavik.PV.Core.Settings;
 using Lanlavik.ServiceModel;
+using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Xunit;
 
@@ -38,5 +42,18 @@ public class ServerStartTests
         Assert.True(authenticate.IsSuccess);
         Assert.Equal("http://127.0.0.1:5196", authenticate.Value.Url);
         Assert.Equal("pv", authenticate.Value.Login);
+    }
+
+    [Fact]
+    public void After_the_start_a_data_access_job_connects_to_the_SQL_Server_of_the_settings()
+    {
+        ServerStart.Configure(ServerStart.LoadSettings());
+        ServerStart.Start(ServerStart.CreateApplication(), TextWriter.Null);
+        ServiceContext.Current = new ServiceContext { DomainId = 41, UserId = "pv" };
+
+        // No SQL Server runs here: the connection to 127.0.0.1 is attempted and fails (with no connection string set, the
+        // job would stop before any attempt, on "The ConnectionString property has not been initialized").
+        Assert.Throws<SqlException>(() => ServiceProviderHelper<ISettingsService>.Instance.LoadDefaultFilter(PVContextLevel.User, out _));
+        Assert.Equal("127.0.0.1,1433", new SqlConnectionStringBuilder(ConnectBase.DefaultConnectionString).DataSource);
     }
 }
