@@ -31,6 +31,8 @@ namespace Lanlavik.PV.Client
         public PVClientApplication(string[] arguments)
         {
             _arguments = arguments;
+            // The screens' resources (icons, styles), which their code and pages look up in the application's.
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/Lanlavik.PV.Core;component/src/Themes/PVResources.xaml", UriKind.Relative) });
         }
 
         [STAThread]

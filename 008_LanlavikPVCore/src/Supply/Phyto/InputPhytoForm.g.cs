@@ -140,7 +140,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/PV.Core.UI;V26.2.48.0;component/supply/phyto/inputphytoform.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/Lanlavik.PV.Core;component/src/supply/phyto/inputphytoform.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\Supply\Phyto\InputPhytoForm.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);

@@ -341,7 +341,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/PV.Core.UI;V26.2.48.0;component/third/farmlabor/inputfarmlaborform.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/Lanlavik.PV.Core;component/src/third/farmlabor/inputfarmlaborform.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\..\..\Core.UI\Third\FarmLabor\InputFarmLaborForm.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
