@@ -8,6 +8,8 @@ using Lanlavik.Progiciel.Windows.Controls;
 using Lanlavik.Progiciel.Windows.Host;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Core.Import;
+using Lanlavik.PV.Core.Map.Spreading;
+using Lanlavik.PV.Core.Map.Spreading.Filter;
 using Lanlavik.PV.Core.Migration;
 using Lanlavik.Windows;
 using UIForm = Lanlavik.Progiciel.Windows.UIForm;
@@ -19,7 +21,9 @@ namespace Lanlavik.PV.Client
     /// shell opens them; it is not in the tree). Each is made by its constructor (none has a proxy), given the parameter
     /// its form reads (PrepareParamChanged) where it reads one, and shown in the module host. The settings command of the
     /// screens (ApplicationControl.ShowSettingsCommand, with the proxy of the settings screen a screen names in
-    /// UIEntityForm.ShowSettingOn) opens that screen by its proxy in the module host too.
+    /// UIEntityForm.ShowSettingOn) opens that screen by its proxy in the module host too. The excluded spreading areas'
+    /// filter form, whose screen is not in the tree (the map's filter shows its control in a tab), is shown as the screens
+    /// show their filter forms, as a dialog, on a filter module made as the map's filter makes it (MapModeFilterModule).
     /// </summary>
     internal static class ScreenMenu
     {
@@ -140,6 +144,9 @@ namespace Lanlavik.PV.Client
                 }
                 screens.Items.Add(groupItem);
             }
+            var excludedSPAreaFilter = new MenuItem { Header = Name(typeof(ExcludedSPAreaBusinessFilterForm)) };
+            excludedSPAreaFilter.Click += (sender, e) => ExcludedSPAreaFilterForm().ShowDialog();
+            screens.Items.Add(excludedSPAreaFilter);
             var menu = new Menu();
             menu.Items.Add(screens);
             DockPanel.SetDock(menu, Dock.Top);
@@ -155,6 +162,15 @@ namespace Lanlavik.PV.Client
             if (param != null)
                 form.SetParam(param);
             host.Show(form);
+        }
+
+        private static UIForm ExcludedSPAreaFilterForm()
+        {
+            var host = new InputExcludedSPAreaModule();
+            var filterModule = new ExcludedSPAreaBusinessFilterModule(host.DefaultFilterModule, host);
+            filterModule.LoadFilter();
+            host.BusinessFilterModule = filterModule;
+            return new ExcludedSPAreaBusinessFilterForm(filterModule);
         }
 
         /// <summary>The proxy of a screen (XFormProxy : UIFormProxy&lt;XFormProxy&gt;): the one instance the code uses.</summary>

@@ -7,8 +7,7 @@ namespace Lanlavik.PV.Core.Client.Tests;
 public class ScreenMenuTests
 {
     /// <summary>
-    /// Each screen of the client that can be made alone (a UIForm of Lanlavik.PV.Core with a public constructor without
-    /// parameters) is opened by something, read from the compiled code: code outside it names it or its proxy (a `new`, a
+    /// Each screen of the client (a UIForm of Lanlavik.PV.Core) is opened by something, read from the compiled code: code outside it names it or its proxy (a `new`, a
     /// call, a typeof, the field of a page holding it), the start's menu (ScreenMenu) included, or a screen is built on it.
     /// A screen and its proxy (XFormProxy, beside XForm) are one: what either names of the other opens neither.
     /// </summary>
@@ -36,7 +35,7 @@ public class ScreenMenuTests
         }
 
         string[] screens = core.GetTypes()
-            .Where(t => IsScreen(t) && t.Methods.Any(m => m.IsConstructor && m.IsPublic && !m.HasParameters))
+            .Where(t => IsScreen(t) && !t.IsAbstract)
             .Select(t => t.FullName).ToArray();
         string[] unopened = screens.Where(screen => !opened.Contains(screen)).ToArray();
         Assert.Empty(unopened);
