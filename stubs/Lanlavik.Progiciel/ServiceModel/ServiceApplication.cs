@@ -96,6 +96,11 @@ namespace Lanlavik.Progiciel.ServiceModel
                 }
             }
 
+            // The host's own services (its library is not searched) are served beside the application's.
+            servicesByContract[typeof(IAuthenticationService)] = new List<Type> { typeof(AuthenticationService) };
+            servicesByContract[typeof(ITreatmentReportService)] = new List<Type> { typeof(TreatmentReportService) };
+            servicesByContract[typeof(ITaskManagerService)] = new List<Type> { typeof(TaskManagerService) };
+
             var registration = new ServiceRegistration { SearchedLibraries = searched.Select(a => a.GetName().Name).ToList() };
             foreach (KeyValuePair<Type, List<Type>> entry in servicesByContract.OrderBy(e => e.Key.FullName, StringComparer.Ordinal))
             {
@@ -110,13 +115,6 @@ namespace Lanlavik.Progiciel.ServiceModel
                 }
             }
 
-            // The host's own services (its library is not searched) are served beside the application's.
-            ServiceProvider.Instance.Register(typeof(IAuthenticationService), typeof(AuthenticationService));
-            registration.Services[typeof(IAuthenticationService)] = typeof(AuthenticationService);
-            ServiceProvider.Instance.Register(typeof(ITreatmentReportService), typeof(TreatmentReportService));
-            registration.Services[typeof(ITreatmentReportService)] = typeof(TreatmentReportService);
-            ServiceProvider.Instance.Register(typeof(ITaskManagerService), typeof(TaskManagerService));
-            registration.Services[typeof(ITaskManagerService)] = typeof(TaskManagerService);
             return registration;
         }
 
