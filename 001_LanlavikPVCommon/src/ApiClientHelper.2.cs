@@ -29,7 +29,7 @@ namespace Lanlavik.PV.Common
 
             // 500 and 401 short-circuit into synthetic errors without reading the body; any other
             // non-OK code is parsed as ApiErrors.
-            var error = CreateCustomError("GET", code);
+            var error = CreateCustomError("GET", code) ?? CreateEmptyBodyError(code, content);
             return error == null
                     ? Deserialize<ApiGetResult<T>>(code == HttpStatusCode.OK, content)
                     : (null, error);
@@ -51,7 +51,7 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Post(client, baseUrl, accessToken, relativePath, jsonParam, queryParams);
 
-            var error = CreateCustomError("GET", code);
+            var error = CreateCustomError("GET", code) ?? CreateEmptyBodyError(code, content);
             return error == null
                     ? Deserialize<ApiGetResult<T>>(code == HttpStatusCode.OK, content)
                     : (null, error);
@@ -73,7 +73,7 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Post(client, baseUrl, accessToken, relativePath, jsonParam, queryParams);
 
-            var error = CreateCustomError("POST", code);
+            var error = CreateCustomError("POST", code) ?? CreateEmptyBodyError(code, content);
             // A POST only counts as success on 201 Created; a 200 response is parsed as ApiErrors.
             return error == null
                 ? Deserialize<T>(code == HttpStatusCode.Created, content)
@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Common
             relativePath = $"{relativePath}/{ id }";
             var (content, code) = ApiClientHelper.Put(client, baseUrl, accessToken, relativePath, jsonParam);
 
-            var error = CreateCustomError("PUT", code);
+            var error = CreateCustomError("PUT", code) ?? CreateEmptyBodyError(code, content);
             return error == null
                 ? Deserialize<T>(code == HttpStatusCode.OK, content)
                 : (default, error);
@@ -133,7 +133,7 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Delete(client, baseUrl, accessToken, relativePath, jsonParam);
 
-            var error = CreateCustomError("DELETE", code);
+            var error = CreateCustomError("DELETE", code) ?? CreateEmptyBodyError(code, content);
             // Here a null result means success: a 200 with an empty body returns null, and a
             // non-empty body is always parsed as ApiErrors.
             return error == null ? DeserializeApiErrors(content) : error;
@@ -155,7 +155,7 @@ namespace Lanlavik.PV.Common
             relativePath = $"{relativePath}/{ id }";
             var (content, code) = ApiClientHelper.Delete(client, baseUrl, accessToken, relativePath, null);
 
-            var error = CreateCustomError("DELETE", code);
+            var error = CreateCustomError("DELETE", code) ?? CreateEmptyBodyError(code, content);
             return error == null ? DeserializeApiErrors(content) : error;
         }
 
@@ -176,13 +176,13 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Delete(client, baseUrl, accessToken, relativePath, null);
 
-            var error = CreateCustomError("DELETE", code);
+            var error = CreateCustomError("DELETE", code) ?? CreateEmptyBodyError(code, content);
             return error == null ? DeserializeApiErrors(content) : error;
         }
         private static ApiErrors DeserializeApiErrors(string content)
         {
-            // Empty or null content yields no errors, so a non-success code with an empty body
-            // reads as success to callers testing errors == null.
+            // Empty or null content yields no errors; an error code with an empty body has already
+            // been turned into an error by CreateEmptyBodyError.
             if (string.IsNullOrEmpty(content))
                 return null;
             return JsonConvert.DeserializeObject<ApiErrors>(content);
@@ -249,6 +249,26 @@ namespace Lanlavik.PV.Common
             }
 
             return null;
+        }
+
+        private static ApiErrors CreateEmptyBodyError(HttpStatusCode statusCode, string content)
+        {
+            // A client or server error code with an empty body still yields an error.
+            if ((int)statusCode < 400 || !string.IsNullOrEmpty(content))
+                return null;
+
+            return new ApiErrors
+            {
+                Title = statusCode.ToString(),
+                Status = (int)statusCode,
+                Errors = new List<ApiErrors.Error>(1)
+                {
+                    new ApiErrors.Error
+                    {
+                        Code = statusCode.ToString()
+                    }
+                }
+            };
         }
     }
 

@@ -50,6 +50,18 @@ public class ApiClientHelperTests
         }
     }
 
+    [Fact]
+    public void Error_codes_with_an_empty_body_come_back_as_api_errors()
+    {
+        var helper = new ApiClientHelper<Team>();
+
+        var (created, postError) = helper.Post("v1/missing", "{}");
+        Assert.Null(created);
+        Assert.Equal(404, postError.Status);
+        Assert.Equal(404, helper.Put("v1/missing", Guid.NewGuid(), "{}").errors.Status);
+        Assert.Equal(404, helper.Delete("v1/missing", Guid.NewGuid()).Status);
+    }
+
     private sealed class Owner : DescriptableObjectContextOwnerBase
     {
     }
