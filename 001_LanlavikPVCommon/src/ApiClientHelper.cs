@@ -152,12 +152,23 @@ namespace Lanlavik.PV.Common
             return (result.Content.ReadAsStringAsync().Result, result.StatusCode);
         }
 
+        public static T DeserializeApiBr<T>(string content, HttpStatusCode code)
+        {
+            // A non-success status fails; a JSON body carrying business errors still raises
+            // BusinessResultException through DeserializeApiBr.
+            if ((int)code < 200 || (int)code > 299)
+            {
+                if (!string.IsNullOrWhiteSpace(content) && content.TrimStart().StartsWith("{", StringComparison.Ordinal))
+                    DeserializeApiBr<T>(content);
+                throw new HttpRequestException(Invariant($"{(int)code} ({code}): {content}"));
+            }
+            return DeserializeApiBr<T>(content);
+        }
+
         public static TRes Get<TRes>(HttpClient client, Uri baseUrl, string accessToken, string relativePath, params ValueTuple<string, string>[] queryParams)
         {
-            // The status code is dropped, so an error body is passed to DeserializeApiBr as if it
-            // were an envelope.
-            var (content, _) = Get(client, baseUrl, accessToken, relativePath, queryParams);
-            return DeserializeApiBr<TRes>(content);
+            var (content, code) = Get(client, baseUrl, accessToken, relativePath, queryParams);
+            return DeserializeApiBr<TRes>(content, code);
         }
 
         public static (string content, HttpStatusCode code) Post(HttpClient client, Uri baseUrl, string accessToken, string relativePath, string jsonParam, params ValueTuple<string, string>[] queryParams)
@@ -181,9 +192,9 @@ namespace Lanlavik.PV.Common
             // Uses JavaScriptSerializer rather than Json.NET, so property and date formatting
             // follow that serializer.
             var jsonParser = new JavaScriptSerializer();
-            var (content, _) = Post(client, baseUrl, accessToken, relativePath, jsonParser.Serialize(param));
+            var (content, code) = Post(client, baseUrl, accessToken, relativePath, jsonParser.Serialize(param));
 
-            return DeserializeApiBr<TRes>(content);
+            return DeserializeApiBr<TRes>(content, code);
         }
 
         public static (string content, HttpStatusCode code) Put(HttpClient client, Uri baseUrl, string accessToken, string relativePath, string jsonParam)

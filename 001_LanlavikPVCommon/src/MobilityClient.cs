@@ -76,9 +76,9 @@ namespace Lanlavik.PV.Common
         /// <returns>Identifiant de la tâche sur le serveur.</returns>
         public Guid SendFolderToDataServer(string jsonFolder)
         {
-            var (resultTask, _) = ApiClientHelper.Post(this._client, BaseUrl, AccessToken, "v1/Mobility/synchronize", jsonFolder);
-            // Throws if the envelope has errors or its Results is null.
-            return ApiClientHelper.DeserializeApiBr<Guid?>(resultTask)!.Value;
+            var (resultTask, code) = ApiClientHelper.Post(this._client, BaseUrl, AccessToken, "v1/Mobility/synchronize", jsonFolder);
+            // Throws if the status is not a success, the envelope has errors or its Results is null.
+            return ApiClientHelper.DeserializeApiBr<Guid?>(resultTask, code)!.Value;
         }
 
         /// <summary>

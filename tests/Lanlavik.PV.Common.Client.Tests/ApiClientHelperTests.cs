@@ -62,6 +62,17 @@ public class ApiClientHelperTests
         Assert.Equal(404, helper.Delete("v1/missing", Guid.NewGuid()).Status);
     }
 
+    [Fact]
+    public void Mobility_calls_refused_by_the_server_fail_with_an_http_error()
+    {
+        using var client = new MobilityClient { AccessToken = "expired" };
+        var taskId = Guid.NewGuid();
+
+        Assert.Throws<HttpRequestException>(() => client.SendFolderToDataServer("{}"));
+        Assert.Throws<HttpRequestException>(() => client.HasTaskEnded(taskId));
+        Assert.Throws<HttpRequestException>(() => client.JsonTransferSuccess(taskId));
+    }
+
     private sealed class Owner : DescriptableObjectContextOwnerBase
     {
     }
