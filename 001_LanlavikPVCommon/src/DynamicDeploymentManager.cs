@@ -101,6 +101,10 @@ namespace Lanlavik.PV.Common
                         // LoadConfig is used here rather than the public loaders, so restoring a
                         // non-default configuration does not renew the token.
                         LoadConfig(currentClientConfiguration, currentConfigType);
+                        if (IsCurrentConfigDefault)
+                        {
+                            ClientAuthenticateToken();
+                        }
                     }
                 }
                 else
