@@ -304,10 +304,10 @@ namespace Lanlavik.PV.Common
             List<SftpFile> filteredFileList;
             if (!string.IsNullOrWhiteSpace(uploadFileName))
             {
-                // Wildcards become a regex on upper-cased names, e.g. "INV*.CSV" becomes
-                // "INV.+.CSV". "*" needs at least one character, and "." stays a regex wildcard. A
-                // match slower than 100 ms throws RegexMatchTimeoutException.
-                var regex = new System.Text.RegularExpressions.Regex(uploadFileName.ToUpperInvariant().Replace("*", ".+").Replace("?", ".{1}"),
+                // Wildcards become an anchored regex on upper-cased names, e.g. "INV*.CSV" becomes
+                // "^INV.+\.CSV$". "*" needs at least one character. A match slower than 100 ms
+                // throws RegexMatchTimeoutException.
+                var regex = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(uploadFileName.ToUpperInvariant()).Replace("\\*", ".+").Replace("\\?", ".{1}") + "$",
                                                                      System.Text.RegularExpressions.RegexOptions.None,
                                                                      TimeSpan.FromMilliseconds(100));
                 filteredFileList = fileListInfo.Where(f => regex.IsMatch(f.Name.ToUpperInvariant())).ToList();

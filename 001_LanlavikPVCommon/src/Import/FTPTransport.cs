@@ -173,7 +173,7 @@ namespace Lanlavik.PV.Common.Import
 
         private List<KeyValuePair<string, DateTime>> GetFileList(out Regex regex, FTPTransportParameters parameters)
         {
-            regex = new Regex(parameters.FileName.ToUpperInvariant().Replace("*", ".+").Replace("?", ".{1}"), RegexOptions.None, TimeSpan.FromMilliseconds(100));
+            regex = new Regex("^" + Regex.Escape(parameters.FileName.ToUpperInvariant()).Replace("\\*", ".+").Replace("\\?", ".{1}") + "$", RegexOptions.None, TimeSpan.FromMilliseconds(100));
 
             // Côté serveur, le client demande à lire un certain répertoire, éventuellement en ajoutant un masque (must be "*" or "?" or both)
             // Malheureusement NET Framework ne renvoie pas les bonnes dates de création avec ListDirectory
@@ -458,7 +458,7 @@ namespace Lanlavik.PV.Common.Import
                             ftpClient.DeleteFile(Path.Combine(_parameters.FileTransportParameters.FilePath, transportedFile));
                         }
 
-                        status = false;
+                        status = true;
                     }
                 }
             }
