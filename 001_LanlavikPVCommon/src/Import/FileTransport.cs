@@ -183,7 +183,7 @@ namespace Lanlavik.PV.Common.Import
                 catch
                 {
                     // A partial copy is deleted so a failed send leaves no truncated file behind.
-                    File.Delete(filePath);
+                    try { File.Delete(filePath); } catch (IOException) { } catch (UnauthorizedAccessException) { }
                     return false;
                 }
             }
