@@ -216,6 +216,7 @@ namespace Lanlavik.PV.Common.Import
         public void Execute(TransportParametersBase parameters, TaskPVLoggingManager loggingManager)
         {
             _parameters = parameters;
+            _loggingManager = loggingManager;
             _transport = this.TransportFactory.GetTransport(_parameters);
 
             if (_transport != null)
