@@ -238,6 +238,12 @@ namespace Lanlavik.PV.Common.Right
 								);
 							}
 
+							if (farmGroupFunction == null)
+							{
+								farmGroupFunction = new FunctionPV();
+								farmGroupFunction.RightType = RightType.None;
+							}
+
 							// The rules are the same as for a domain link, but they are applied to
 							// the linked farm group function instead of the main concept.
 							if (farmGroupFunction.RightType == RightType.Consultation && farmGroupFunction.AddFromReferential != 1 && farmGroupFunction.Modification != 1)
@@ -289,6 +295,12 @@ namespace Lanlavik.PV.Common.Right
 								);
 							}
 
+							if (domainFunction == null)
+							{
+								domainFunction = new FunctionPV();
+								domainFunction.RightType = RightType.None;
+							}
+
 							// With "127" not consulted, a domain link needs a right on both the
 							// main concept and its domain function. Read-only results only when
 							// both are Consultation with Modification equal to 0; anything else
@@ -328,6 +340,12 @@ namespace Lanlavik.PV.Common.Right
 										System.Globalization.CultureInfo.InvariantCulture
 									)
 								);
+							}
+
+							if (farmGroupFunction == null)
+							{
+								farmGroupFunction = new FunctionPV();
+								farmGroupFunction.RightType = RightType.None;
 							}
 
 							// Both the farm group function and the main concept must grant a
@@ -406,6 +424,12 @@ namespace Lanlavik.PV.Common.Right
 								);
 							}
 
+							if (farmGroupFunction == null)
+							{
+								farmGroupFunction = new FunctionPV();
+								farmGroupFunction.RightType = RightType.None;
+							}
+
 							if (farmGroupFunction.RightType == RightType.Consultation && farmGroupFunction.AddFromReferential != 1 && farmGroupFunction.Modification != 1)
 							{
 								farmGroupRightType = RightType.Consultation;
@@ -447,6 +471,12 @@ namespace Lanlavik.PV.Common.Right
 								);
 							}
 
+							if (domainFunction == null)
+							{
+								domainFunction = new FunctionPV();
+								domainFunction.RightType = RightType.None;
+							}
+
 							if (mainConceptFunction.RightType != RightType.None && domainFunction.RightType != RightType.None)
 							{
 								if (mainConceptFunction.RightType == RightType.Consultation && mainConceptFunction.Modification == 0 && domainFunction.RightType == RightType.Consultation && domainFunction.Modification == 0)
@@ -477,6 +507,12 @@ namespace Lanlavik.PV.Common.Right
 										System.Globalization.CultureInfo.InvariantCulture
 									)
 								);
+							}
+
+							if (farmGroupFunction == null)
+							{
+								farmGroupFunction = new FunctionPV();
+								farmGroupFunction.RightType = RightType.None;
 							}
 
 							if (farmGroupFunction.RightType != RightType.None && mainConceptFunction.RightType != RightType.None)
