@@ -93,9 +93,9 @@ namespace Lanlavik.PV.Common
                     continue;
                 }
 
-                // TotalSize is read here even when the drive is not ready, so this filter should
-                // be combined with IsReadyDrive.
-                if (lookupDriveInfoFilter.MinimumTotalSpace != null && drive.TotalSize < lookupDriveInfoFilter.MinimumTotalSpace)
+                // A drive that is not ready has no readable size, so it does not meet this
+                // filter.
+                if (lookupDriveInfoFilter.MinimumTotalSpace != null && (!drive.IsReady || drive.TotalSize < lookupDriveInfoFilter.MinimumTotalSpace))
                 {
                     continue;
                 }
