@@ -40,8 +40,8 @@ namespace Lanlavik.PV.Common
             {
                 // Removes one extra character after the placeholder, assumed to be a separator.
                 // Example: "Msg.%Activity%.Title" becomes "Msg.Title". A placeholder at the very
-                // end makes Remove throw.
-                var rightResourceKey = resourceKey.Remove(indexToActivity, strActivity.Length + 1);
+                // end is removed without any following character.
+                var rightResourceKey = resourceKey.Remove(indexToActivity, System.Math.Min(strActivity.Length + 1, resourceKey.Length - indexToActivity));
                 return ApplicationResources.Instance.GetString(rightResourceKey);
             }
 
@@ -69,7 +69,7 @@ namespace Lanlavik.PV.Common
 
             if (string.IsNullOrEmpty(otherValue) || otherValue.Equals(value, System.StringComparison.OrdinalIgnoreCase))
             {
-                var rightResourceKey = resourceKey.Remove(indexToActivity, strActivity.Length + 1);
+                var rightResourceKey = resourceKey.Remove(indexToActivity, System.Math.Min(strActivity.Length + 1, resourceKey.Length - indexToActivity));
                 return ApplicationResources.Instance.GetString(rightResourceKey, arg1);
             }
 
@@ -94,7 +94,7 @@ namespace Lanlavik.PV.Common
 
             if (string.IsNullOrEmpty(otherValue) || otherValue.Equals(value, System.StringComparison.OrdinalIgnoreCase))
             {
-                var rightResourceKey = resourceKey.Remove(indexToActivity, strActivity.Length + 1);
+                var rightResourceKey = resourceKey.Remove(indexToActivity, System.Math.Min(strActivity.Length + 1, resourceKey.Length - indexToActivity));
                 return ApplicationResources.Instance.GetString(rightResourceKey, arg1, arg2);
             }
 
@@ -119,7 +119,7 @@ namespace Lanlavik.PV.Common
 
             if (string.IsNullOrEmpty(otherValue) || otherValue.Equals(value, System.StringComparison.OrdinalIgnoreCase))
             {
-                var rightResourceKey = resourceKey.Remove(indexToActivity, strActivity.Length + 1);
+                var rightResourceKey = resourceKey.Remove(indexToActivity, System.Math.Min(strActivity.Length + 1, resourceKey.Length - indexToActivity));
                 return ApplicationResources.Instance.GetString(rightResourceKey, arg1, arg2, arg3);
             }
 
@@ -147,7 +147,7 @@ namespace Lanlavik.PV.Common
 
             if (string.IsNullOrEmpty(otherValue) || otherValue.Equals(value, System.StringComparison.OrdinalIgnoreCase))
             {
-                var rightResourceKey = resourceKey.Remove(indexToActivity, strActivity.Length + 1);
+                var rightResourceKey = resourceKey.Remove(indexToActivity, System.Math.Min(strActivity.Length + 1, resourceKey.Length - indexToActivity));
                 return ApplicationResources.Instance.GetString(rightResourceKey, args);
             }
 
