@@ -51,9 +51,9 @@ namespace Lanlavik.PV.Common
 
             // The pattern only matches a double-quoted value with no quote inside, which holds
             // because AddAttribut escapes quotes as &quot;. The property name is not escaped for
-            // the regex, and every occurrence of name="..." is replaced, including longer names
-            // that end with the same text.
-            string strPattern = string.Format(CultureInfo.InvariantCulture, "{0}=\"[^\"]*\"", property);
+            // the regex, and every occurrence of name="..." preceded by whitespace is replaced, so
+            // longer names that end with the same text are left alone.
+            string strPattern = string.Format(CultureInfo.InvariantCulture, "(?<=\\s){0}=\"[^\"]*\"", property);
             string strReplacement = string.Format(CultureInfo.InvariantCulture, "{0}=\"{1}\"", property, value);
             // The 100 ms timeout makes Replace throw RegexMatchTimeoutException instead of running
             // without limit on very large input.
