@@ -257,7 +257,9 @@ namespace Lanlavik.PV.Common
 
             if ((dataKinds & DataKinds.Dictionary) == DataKinds.Dictionary)
             {
-                domainIds.Add(PVContextService.GetLanlavikDomain(out businessResult));
+                BusinessResult domainBusinessResult;
+                domainIds.Add(PVContextService.GetLanlavikDomain(out domainBusinessResult));
+                businessResult.Merge(domainBusinessResult);
             }
 
             // An empty list skips the query and returns an empty list.
@@ -676,7 +678,7 @@ namespace Lanlavik.PV.Common
                                                             WHERE 
                                                                     {1}.{2} IN (SELECT {4} FROM @Ids)
                                                             AND 
-                                                                    {1}.DomainId {3};", columnsQuery, tableName, tableConceptId, this.GetDomainSubQuery(domainIds), (typeof(TConceptId) == typeof(string)) ? "Code" : "Id", (queryJoints != null && queryJoints.Any()) ? "JOIN " + string.Join("JOIN ", queryJoints.ToArray()) : null);
+                                                                    {1}.DomainId {3};", columnsQuery, tableName, tableConceptId, this.GetDomainSubQuery(domainIds), (typeof(TConceptId) == typeof(string)) ? "Code" : "Id", (queryJoints != null && queryJoints.Any()) ? "JOIN " + string.Join(" JOIN ", queryJoints.ToArray()) : null);
 
             using (TransactionScope transactionScope = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
             {
@@ -892,7 +894,9 @@ namespace Lanlavik.PV.Common
 
             if ((dataKinds & DataKinds.Dictionary) == DataKinds.Dictionary)
             {
-                domainIds.Add(PVContextService.GetLanlavikDomain(out businessResult));
+                BusinessResult domainBusinessResult;
+                domainIds.Add(PVContextService.GetLanlavikDomain(out domainBusinessResult));
+                businessResult.Merge(domainBusinessResult);
             }
 
             using (TransactionScope transactionScope = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
@@ -992,8 +996,8 @@ namespace Lanlavik.PV.Common
             Lanlavik.Progiciel.Data.Connect connectLocal;
             string selectQuery;
             Dictionary<KeyValuePair<Guid, Guid>, List<Guid>> existingIds = new Dictionary<KeyValuePair<Guid, Guid>, List<Guid>>();
-            // The starting key is the default pair of two empty Guids. A first row whose criteria
-            // are both empty matches it without a group being created for it.
+            // The starting key is the default pair of two empty Guids. The first row always
+            // creates a group, even when its criteria are both empty.
             KeyValuePair<Guid, Guid> key = new KeyValuePair<Guid, Guid>();
 
             if (businessResult == null)
@@ -1064,7 +1068,7 @@ namespace Lanlavik.PV.Common
                                         // the pair changes. For example, rows with pairs (A,B),
                                         // (A,B), (A,C) give two keys: (A,B) holding two ids and
                                         // (A,C) holding one.
-                                        if (key.Key != criteria1Value || key.Value != criteria2Value)
+                                        if (existingIds.Count == 0 || key.Key != criteria1Value || key.Value != criteria2Value)
                                         {
                                             key = new KeyValuePair<Guid, Guid>(criteria1Value, criteria2Value);
                                             existingIds.Add(key, new List<Guid>());
