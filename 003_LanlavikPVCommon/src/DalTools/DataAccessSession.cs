@@ -211,7 +211,7 @@ namespace Lanlavik.PV.Common.DalTools
             /// <param name="br">Résultat métier</param>
             /// <param name="exceptHandler">Gestionnaire d'exceptions</param>
             public DataAccessSessionImpl(ConnectBase conn, BusinessResult br, TDataAccessExceptionHandler exceptHandler, TransactionScopeOption scopeOption)
-                : base(conn, scopeOption, br) { ExceptHandler = exceptHandler; }
+                : base(conn, scopeOption, br) { if (ExceptHandler == null) ExceptHandler = exceptHandler; }
 
             /// <summary>
             /// Cette méthode crée une nouvelle instance de la session
@@ -220,7 +220,7 @@ namespace Lanlavik.PV.Common.DalTools
             /// <returns>Objet permettant de gérer les exceptions liées au DataAccess</returns>
             protected override DataAccessExceptionHandlerBase CreateExceptionHandler()
             {
-                return ExceptHandler;
+                return ExceptHandler ?? (ExceptHandler = new TDataAccessExceptionHandler());
             }
         }
 
