@@ -98,7 +98,7 @@ namespace Lanlavik.PV.Common.DalTools
             TEntity entity = Items?.Count == 1 ? Items[0] : default(TEntity);
             Analyze(errorViolations, entity, br);
             // Returning true tells the session to rethrow the exception on Dispose.
-            return true;
+            return SqlQueryService.IsSynchronizing();
         }
         #endregion
 
