@@ -3121,8 +3121,10 @@ namespace Lanlavik.PV.Common.DalTools
                 case 48:
                 case 52:
                 case 56:
-                case 127:
                     return typeof(int);
+
+                case 127:
+                    return typeof(long);
 
                 case 59:
                 case 60:
