@@ -60,7 +60,7 @@ namespace Lanlavik.PV.Common.Database
         public static long GetCTMinValidVersion(string tableName, ConnectBase connect, BusinessResult br)
         {
             // -1 means no row was read or the query failed. A table without change tracking makes
-            // object_id resolve but yields a NULL version, which GetInt64 cannot read.
+            // object_id resolve but yields a NULL version, which is reported as an error.
             long ret = -1;
 
             using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
@@ -79,7 +79,10 @@ namespace Lanlavik.PV.Common.Database
                     {
                         if (dr.Read())
                         {
-                            ret = dr.GetInt64(0);
+                            if (dr.IsDBNull(0))
+                                br.Violations.Add(BusinessErrorKindsPV.EntityRef.NotExistError, BusinessViolationLevel.Error, "Common.Message.ErrorEntityNotExist");
+                            else
+                                ret = dr.GetInt64(0);
                         }
                     }
                 }
@@ -156,7 +159,7 @@ namespace Lanlavik.PV.Common.Database
                         "                        from sys.dm_tran_commit_table tct\r\n" +
                         "                        WHERE commit_time > DATEADD(month, -(@months), GETDATE()) \r\n" +
                         "                        ORDER BY commit_time);\r\n\r\n" +
-                        "                        SELECT CT.{1} FROM CHANGETABLE(CHANGES {0}, @comit) CT\r\n" +
+                        "                        SELECT CT.{1} AS Id FROM CHANGETABLE(CHANGES {0}, @comit) CT\r\n" +
                         "                        WHERE CT.{1} IN (SELECT Id FROM @ids)\r\n" +
                         "                        AND CT.SYS_CHANGE_OPERATION = 'D';"
                 ), QuoteIdentifier(tableName), QuoteIdentifier(idColumn));
@@ -175,8 +178,8 @@ namespace Lanlavik.PV.Common.Database
                         {
                             while (reader.Read())
                             {
-                                // The reader takes the "Id" column by name, while the query
-                                // selects CT.{1}. This lines up only when idColumn is Id.
+                                // The reader takes the "Id" column by name, which the query
+                                // gives as the alias of CT.{1}.
                                 Guid deletedId = reader.GetGuidValue("Id");
                                 ret.Value.Add(deletedId);
                             }
