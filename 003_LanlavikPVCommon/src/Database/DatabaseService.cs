@@ -145,6 +145,7 @@ namespace Lanlavik.PV.Common.Database
             // The zip path assumes the backup ends in ".bak". Any other ".bak" text in the path is
             // also replaced.
             string backupFileZip = backupFile.Replace(".bak", ".zip");
+            bool zipSaved = false;
             try
             {
                 if (File.Exists(backupFile))
@@ -155,6 +156,7 @@ namespace Lanlavik.PV.Common.Database
                         zipFile.UseZip64WhenSaving = Zip64Option.Always;
                         zipFile.AddFile(backupFile, string.Empty);
                         zipFile.Save();
+                        zipSaved = true;
                         // The .bak is deleted only after Save succeeds, so a failed zip never
                         // loses the only copy.
                         File.Delete(backupFile);
@@ -199,9 +201,9 @@ namespace Lanlavik.PV.Common.Database
             }
             finally
             {
-                // Reached only if the move failed or never ran, so a leftover .bak is removed even
-                // then.
-                if (File.Exists(backupFile))
+                // A leftover .bak is removed only once the zip was saved, so it is never the only
+                // copy.
+                if (zipSaved && File.Exists(backupFile))
                 {
                     File.Delete(backupFile);
                 }
