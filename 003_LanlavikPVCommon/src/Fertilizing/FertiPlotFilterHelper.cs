@@ -13,6 +13,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         public static void ResetFilter(FertiPlotQueryBuilder qb)
         {
             qb.Ids = null;
+            qb.FarmIds = null;
             qb.FarmGroupIds = null;
             qb.SheetId = null;
             qb.MapObjectIds = null;
@@ -53,7 +54,7 @@ namespace Lanlavik.PV.Common.Fertilizing
                 {
                     if (filter.DefaultFilterSettings.FarmIds != null)
                     {
-                        // ResetFilter does not clear FarmIds, so a value from an earlier call
+                        // ResetFilter clears FarmIds, so no value from an earlier call
                         // survives when these settings carry none.
                         qb.FarmIds = filter.DefaultFilterSettings.FarmIds;
                     }
