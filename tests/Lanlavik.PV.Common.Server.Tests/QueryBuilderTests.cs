@@ -92,6 +92,20 @@ public class QueryBuilderTests
     {
         Assert.Empty(AreaFilterQueryHelper.Conditions(new AreaFilter(), "PV.Plot.Surface"));
     }
+
+    [Fact]
+    public void ASmallFertiPlotLoadIsRestrictedToItsIds()
+    {
+        Guid id = Guid.NewGuid();
+        var qb = new Lanlavik.PV.Common.Fertilizing.FertiPlotQueryBuilder();
+        qb.Fields.Set("PV.FertiPlot.Id");
+        Lanlavik.PV.Common.Fertilizing.FertiPlotFilterHelper.SetFilterNoSync(qb, new Lanlavik.PV.Common.Fertilizing.FertiPlotFilter { LoadingLevel = LoadingLevel.Small, Ids = new HashSet<Guid> { id } });
+
+        qb.Build();
+
+        Assert.Contains("PV.FertiPlot.Id = @Id", qb.Where);
+        Assert.Equal(id, qb.Params.Single(p => p.ParameterName == "@Id").Value);
+    }
 }
 
 // The ZDH query: the synchronisation filter of an id-level load takes precedence over the default settings.

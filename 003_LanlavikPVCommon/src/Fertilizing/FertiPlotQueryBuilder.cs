@@ -387,6 +387,7 @@ namespace Lanlavik.PV.Common.Fertilizing
         {
             // Each null or empty id list below adds no condition.
             _impl.WhereClause("PV.FertiPlot");
+            _impl.WhereCondition("PV.FertiPlot", "Id", this.Ids, false);
             _impl.WhereCondition("PV.FertiPlot", "FarmId", this.FarmIds, false);
 
             _impl.WhereCondition("PV.FertiPlot", "HarvestYearId", this.HarvestYearIds, false);
