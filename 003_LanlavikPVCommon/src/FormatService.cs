@@ -1083,7 +1083,7 @@ DELETE FROM PV.Format WHERE Id IN (SELECT Id FROM @FormatIds) AND DomainId = @Do
         	BusinessResult businessResult = new BusinessResult();
 
 			String updateDisplayModeQuery = @"UPDATE PV.Format_DisplayMode
-                                                    SET IsDetailExpanded = @IsDetailExpanded, MasterSize = @MasterSize, DetailSize = @DetailSize
+                                                    SET IsDetailExpanded = @IsDetailExpanded, MasterSize = @MasterSize, DetailSize = @DetailSize, LayoutTypeId = @LayoutTypeId
                                                     WHERE DomainId = @DomainId AND FormatId = @FormatId AND DisplayModeId = @DisplayModeId;";
 			String insertDisplayModeQuery = @"INSERT INTO PV.Format_DisplayMode (FormatId, DisplayModeId, DomainId, LayoutTypeId, IsDetailExpanded, MasterSize, DetailSize)
 												VALUES (@FormatId, @DisplayModeId, @DomainId, @LayoutTypeId, @IsDetailExpanded, @MasterSize, @DetailSize);";
@@ -1373,7 +1373,7 @@ DELETE FROM PV.Format WHERE Id IN (SELECT Id FROM @FormatIds) AND DomainId = @Do
 					cmd.Parameters.Clear();
 					cmd.Parameters.Add(DalTools.SqlQueryService.CreateGuidParameter("@Id", actualFormatId));
 					cmd.Parameters.Add(DalTools.SqlQueryService.CreateIntParameter("@FormId", formId));
-                    if (infoLevel == PVContextLevel.Domain)
+                    if (infoLevel == PVContextLevel.Domain || infoLevel == PVContextLevel.Lanlavik)
                     {
                         cmd.Parameters.Add(DalTools.SqlQueryService.CreateNullableGuidParameter("@ThirdId", null));
                     }
