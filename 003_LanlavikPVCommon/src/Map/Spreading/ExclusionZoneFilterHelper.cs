@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Common.Map.Spreading
             qb.FarmIds = null;
             qb.Ids = null;
             qb.SpeKindIds = null;
+            qb.SheetId = null;
 
             if (filter == null)
             {
