@@ -7,10 +7,14 @@ namespace Lanlavik.PV.Common.Map.ZDH
     {
         public static void SetFilter(ZDHQueryBuilder qb, FilterBase filter, System.Guid? sheetId = null)
         {
-            // Only farm and id filters are reset; MapObjectIds, FarmGroupIds and HarvestYearIds
-            // keep values from an earlier call, even when filter is null.
+            // All filter values are reset so nothing is kept from an earlier call, even when
+            // filter is null.
             qb.FarmIds = null;
             qb.Ids = null;
+            qb.MapObjectIds = null;
+            qb.FarmGroupIds = null;
+            qb.HarvestYearIds = null;
+            qb.SheetId = null;
             if (filter == null)
                 return;
 
