@@ -22,6 +22,7 @@ namespace Lanlavik.PV.Common.Map.Znt
         {
             // Clearing first keeps values from an earlier filter from leaking into this one.
             ClearFilter(qb);
+            qb.ZntKindIds = null;
 
             if (filter == null)
                 return;
@@ -48,7 +49,6 @@ namespace Lanlavik.PV.Common.Map.Znt
                 qb.Ids = new System.Collections.Generic.List<System.Guid>(filter.Ids);
 
             qb.PlotIds = filter.PlotIds;
-            // ZntKindIds is not cleared, so it is set directly each time.
             qb.ZntKindIds = filter.ZntKindIds;
         }
 
@@ -59,6 +59,7 @@ namespace Lanlavik.PV.Common.Map.Znt
         public static void SetFilter(ExcludedZntAreaQueryBuilder qb, BusinessFilter.SyncFilter filter)
         {
             ClearFilter(qb);
+            qb.ZntKindIds = null;
 
             if (filter == null)
                 return;
