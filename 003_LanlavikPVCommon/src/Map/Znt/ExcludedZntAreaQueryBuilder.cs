@@ -158,11 +158,15 @@ namespace Lanlavik.PV.Common.Map.Znt
             _impl.WhereCondition("PV.Plot", "HarvestYearId", HarvestYearIds, nullReturn: false);
             _impl.WhereCondition("PV.Plot", "FarmId", FarmIds, nullReturn: false);
             _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, nullReturn: false);
-            // A non-null but empty rectangle list still writes "AND (" and ")" with nothing
-            // inside, so callers should pass null when they have no rectangles.
+            // A non-null but empty rectangle list matches no rows, since no rectangle can be
+            // intersected; callers should pass null when they want no rectangle filter.
             if (Intersecting != null)
             {
                 _impl.AppendIndent(1).AppendLine("AND (");
+                if (Intersecting.Count == 0)
+                {
+                    _impl.AppendIndent(2).AppendLine("1 = 0");
+                }
                 for (var i = 0; i < Intersecting.Count; ++i)
                 {
                     _impl.AppendIndent(2);

@@ -150,11 +150,15 @@ namespace Lanlavik.PV.Common.Map.Znt
             _impl.WhereCondition("PV.ExclusionZntZone", "FarmId", FarmIds, nullReturn: false);
             _impl.WhereCondition("PV.Farm", "FarmGroupId", FarmGroupIds, nullReturn: false);
             _impl.WhereCondition("PV.ExclusionZntZone", "ExclusionCauseId", ExclusionCauseIds, nullReturn: false);
-            // A non-null but empty rectangle list gives an empty "AND ( )" group; pass null when
-            // no rectangles are wanted.
+            // A non-null but empty rectangle list matches no rows, since no rectangle can be
+            // intersected; pass null when no rectangles are wanted.
             if (Intersecting != null)
             {
                 _impl.AppendIndent(1).AppendLine("AND (");
+                if (Intersecting.Count == 0)
+                {
+                    _impl.AppendIndent(2).AppendLine("1 = 0");
+                }
                 for (var i = 0; i < Intersecting.Count; ++i)
                 {
                     _impl.AppendIndent(2);
