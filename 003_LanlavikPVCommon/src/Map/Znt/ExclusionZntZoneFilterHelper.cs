@@ -14,6 +14,7 @@ namespace Lanlavik.PV.Common.Map.Znt
             qb.FarmIds = null;
             qb.Ids = null;
             qb.MapObjectIds = null;
+            qb.ExclusionCauseIds = null;
         }
 
         public static void SetFilter(ExclusionZntZoneQueryBuilder qb, ExclusionZntZoneFilter filter)
