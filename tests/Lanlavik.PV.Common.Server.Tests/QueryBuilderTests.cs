@@ -106,6 +106,21 @@ public class QueryBuilderTests
         Assert.Contains("PV.FertiPlot.Id = @Id", qb.Where);
         Assert.Equal(id, qb.Params.Single(p => p.ParameterName == "@Id").Value);
     }
+
+    [Fact]
+    public void TheCadastralPlotIdsOfASheetAreOnlyThoseOfThatSheet()
+    {
+        Guid sheet = Guid.NewGuid();
+        var qb = new Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlotQueryBuilder();
+        Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlotFilterHelper.SetFilter(qb, new Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlotFilter(), sheet);
+        qb.Fields.Set("PV.CadastralPlot.MapObjectId");
+
+        qb.Build();
+
+        Assert.Contains("JOIN PV.MapObject", qb.From);
+        Assert.Contains("PV.MapObject.SheetId = @SheetId", qb.Where);
+        Assert.Equal(sheet, qb.Params.Single(p => p.ParameterName == "@SheetId").Value);
+    }
 }
 
 // The ZDH query: the synchronisation filter of an id-level load takes precedence over the default settings.

@@ -309,8 +309,8 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
                 _impl.AppendLine("AND (PV.CadastralPlot.PVCadastralPlotKindId & {0}) <> 0", (int)Kinds);
             }
 
-            // The sheet condition is written only when PV.MapObject is already joined because of
-            // the selected or sorted fields. Otherwise SheetId is not used.
+            // The sheet condition needs PV.MapObject, which is joined whenever SheetId is set or
+            // the selected or sorted fields use it.
             if (NeedMapObjectJoin)
             {
                 // If SheetId is null, no sheet condition is added.
@@ -347,7 +347,7 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
             return Fields.IsTableUsed(tableName) || SortingFields.IsTableUsed(tableName);
         }
 
-        private bool NeedMapObjectJoin => NeedTable("PV.MapObject") || NeedSpatialReferenceSystemJoin || NeedObjectBusinessKindJoin;
+        private bool NeedMapObjectJoin => NeedTable("PV.MapObject") || NeedSpatialReferenceSystemJoin || NeedObjectBusinessKindJoin || SheetId != null;
         private bool NeedObjectBusinessKindJoin => NeedTable("PV.ObjectBusinessKind");
         /// <summary>
         /// Unlike the islet builder, an empty FarmGroupIds list does not force the PV.Farm join.
