@@ -229,11 +229,14 @@ namespace Lanlavik.PV.Common.Parcels.Plot
                 _plotsIdIndex[plot.Id] = plot;
             }
 
-            // Each main plot's list is replaced with plots from this load only, so it is sorted by
-            // end date once here and searched by binary search later.
+            // Each main plot's list keeps plots from earlier loads, with reloaded plots replaced by
+            // this load's rows, so it is sorted by end date once here and searched by binary search later.
             foreach (var group in plots.GroupBy(item => item.MainPlotId))
             {
-                var list = group.ToList();
+                var loadedIds = new HashSet<Guid>(group.Select(item => item.Id));
+                var list = _plotsMainPlotIdIndex.TryGetValue(group.Key, out var existing)
+                    ? existing.Where(item => !loadedIds.Contains(item.Id)).Concat(group).ToList()
+                    : group.ToList();
                 list.Sort(new PlotEndDateComparer());
                 _plotsMainPlotIdIndex[group.Key] = list;
             }
@@ -247,11 +250,10 @@ namespace Lanlavik.PV.Common.Parcels.Plot
 
                 if (_plotsIdIndex.TryGetValue(plotId, out var plot))
                 {
-                    // This indexer expects the main plot to have been loaded together with the
-                    // plot, as LoadPlots does, and throws if it is absent.
-                    var mainPlot = _plotsIdIndex[plot.MainPlotId];
-
-                    if (mainPlot.PreviousPlotId != null)
+                    // The main plot is usually loaded together with the plot, as LoadPlots does;
+                    // when it is absent the cached plot is kept as it is.
+                    if (_plotsIdIndex.TryGetValue(plot.MainPlotId, out var mainPlot)
+                        && mainPlot.PreviousPlotId != null)
                     {
                         // A cached plot is loaded again when its main plot's previous plot is
                         // missing, so the previous-year lookup can succeed.
