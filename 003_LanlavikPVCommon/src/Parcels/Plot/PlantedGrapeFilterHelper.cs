@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
             qb.PlotPACCropIds = null;
             qb.PlotVarietyIds = null;
             qb.PlotOADFertilizingIds = null;
+            qb.PlotSpecificationIds = null;
             qb.OnlyWithGeometry = false;
             qb.PlotSupportIds = null;
 
@@ -49,8 +50,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
             qb.PlotPACCropIds = filter.PlotPACCropIds;
             qb.PlotVarietyIds = filter.PlotVarietyIds;
             qb.PlotOADFertilizingIds = filter.PlotOADFertilizingIds;
-            // This criterion is not in the reset list above, so a null filter leaves whatever
-            // value the builder already had.
+            // This criterion is in the reset list above, so a null filter leaves it cleared.
             qb.PlotSpecificationIds = filter.PlotSpecificationIds;
             qb.PlotSupportIds = filter.PlotSupportIds;
 
