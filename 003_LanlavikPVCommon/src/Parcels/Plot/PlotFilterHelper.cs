@@ -21,7 +21,9 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         public static void ResetFilter(PlotQueryBuilder qb)
         {
             qb.Ids = null;
+            qb.FarmIds = null;
             qb.FarmGroupIds = null;
+            qb.Date = null;
             qb.SheetId = null;
             qb.MapObjectIds = null;
             qb.HarvestYearIds = null;
