@@ -73,4 +73,17 @@ public class PlotQueryBuilderTests
         Assert.Null(qb.FarmIds);
         Assert.Contains("PV.Plot.Id = @Id", qb.Where);
     }
+
+    [Fact]
+    public void AWholeCropCycleQueryKeepsItsSupportFilter()
+    {
+        Guid support = Guid.NewGuid();
+        var qb = new PlotQueryBuilder { CropCycleComplete = true, Ids = new List<Guid> { Guid.NewGuid() }, SupportIds = new List<Guid> { support } };
+        qb.Fields.Set("PV.Plot.Id");
+
+        qb.Build();
+
+        Assert.Contains("PV.Plot.SupportId = @SupportId", qb.Where);
+        Assert.Equal(support, qb.Params.Single(p => p.ParameterName == "@SupportId").Value);
+    }
 }

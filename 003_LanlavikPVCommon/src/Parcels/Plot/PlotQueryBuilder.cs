@@ -124,6 +124,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         private static void ShallowCopyFiltering(PlotQueryBuilder src, PlotQueryBuilder dst)
         {
             dst.Ids = src.Ids;
+            dst.SupportIds = src.SupportIds;
             dst.MainPlotIds = src.MainPlotIds;
             dst.FarmGroupIds = src.FarmGroupIds;
             dst.HarvestYearIds = src.HarvestYearIds;
