@@ -640,14 +640,14 @@ namespace Lanlavik.PV.Common.Platform
                                     JOIN PV.FarmGroup FarmGroup On FarmGroup.Id = Farm.FarmGroupId AND FarmGroup.DomainId = @DomainId  AND((OrganismClientKindId <> 1)OR(LEN(CustomerId) = 0 or CustomerId Is Null)) ";
 					sqlInnerJoin3 += @" JOIN PV.Farm Farm ON Farm.FarmId = CIPPlot.FarmId AND Farm.DomainId = @DomainId 
                                     JOIN PV.FarmGroup FarmGroup On FarmGroup.Id = Farm.FarmGroupId AND FarmGroup.DomainId = @DomainId  AND((OrganismClientKindId <> 1)OR(LEN(CustomerId) = 0 or CustomerId Is Null)) ";
-					// For MyLanlavik, the collaboration join is not tied to the plot's
-					// specification, unlike the BO joins above.
+					// For MyLanlavik, the collaboration join is tied to the plot's
+					// specification, as in the BO joins above.
 					sqlInnerJoin1 += @"  JOIN PV.Specification_Plot SpecifPlot ON SpecifPlot.PlotId = Plot.Id
                                      JOIN PV.Specification Cdc ON Cdc.Id = SpecifPlot.SpecificationId AND Cdc.DomainId = @DomainId  
-                                     JOIN PV.FarmGroupCollabPlatform FarmGroupCollab ON FarmGroupCollab.FarmGroupId = FarmGroup.Id AND FarmGroupCollab.DomainId = @DomainId ";
+                                     JOIN PV.FarmGroupCollabPlatform FarmGroupCollab ON FarmGroupCollab.FarmGroupId = FarmGroup.Id AND FarmGroupCollab.DomainId = @DomainId AND FarmGroupCollab.SpecificationId = Cdc.Id ";
 					sqlInnerJoin2 += @"  JOIN PV.Specification_Plot SpecifPlot ON SpecifPlot.PlotId = MainPlot.Id
                                      JOIN PV.Specification Cdc ON Cdc.Id = SpecifPlot.SpecificationId AND Cdc.DomainId = @DomainId  
-                                     JOIN PV.FarmGroupCollabPlatform FarmGroupCollab ON FarmGroupCollab.FarmGroupId = FarmGroup.Id AND FarmGroupCollab.DomainId = @DomainId ";
+                                     JOIN PV.FarmGroupCollabPlatform FarmGroupCollab ON FarmGroupCollab.FarmGroupId = FarmGroup.Id AND FarmGroupCollab.DomainId = @DomainId AND FarmGroupCollab.SpecificationId = Cdc.Id ";
 					sqlWhere1 += @" AND (SpecifPlot.AttachementUTCDate > @LastExportTimeStamp
                                     OR PV.Action.LastModificationUTCDate > @LastExportTimeStamp
                                     OR FarmGroupCollab.ConsentementUTCDate > @LastExportTimeStamp) ";
