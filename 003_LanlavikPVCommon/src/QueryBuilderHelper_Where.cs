@@ -160,7 +160,7 @@ namespace Lanlavik.PV.Common
                 case QueryBuilderParamsHandling.Default:
                     // The DateTime is formatted with the invariant culture here, not the server's
                     // culture.
-                    AppendLine("AND CAST({0}.{1} as DATE) {3} CAST('{2}' AS DATE)", tblName, colName, value, GetOperator(op));
+                    AppendLine("AND CAST({0}.{1} as DATE) {3} CAST('{2}' AS DATE)", tblName, colName, value.ToString("yyyyMMdd", CultureInfo.InvariantCulture), GetOperator(op));
                     break;
 
                 case QueryBuilderParamsHandling.ScalarIfPossible:
