@@ -92,12 +92,12 @@ namespace Lanlavik.PV.Common
                     while (e.MoveNext())
                     {
                         AppendIndent(indent);
-                        Append(current);
+                        Sb.Append(current);
                         AppendLine(",");
                         current = e.Current;
                     }
                     AppendIndent(indent);
-                    AppendLine(current);
+                    Sb.AppendLine(current);
                 }
         }
     }
