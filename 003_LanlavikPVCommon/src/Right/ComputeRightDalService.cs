@@ -305,7 +305,7 @@ namespace Lanlavik.PV.Common.Right
             }
 
             // Un service back office est toujours de type administrateur
-            if ((customerKind == CustomerKind.InforesPrevent && result.ThirdUserKind == ThirdUserKind.Company) ||
+            if (((customerKind == CustomerKind.InforesPrevent || customerKind == CustomerKind.InforesPreventPRO) && result.ThirdUserKind == ThirdUserKind.Company) ||
                 (customerKind == CustomerKind.Company && result.ThirdUserKind == ThirdUserKind.Farm))
             {
                 result.UserKind = UserKind.Administrator;
@@ -1178,6 +1178,7 @@ where t.DomainId = @DomainId and fl.IsVisible = 1 and t.userId is not null
                     dataAccessSession.Complete();
                 }
             }
+            DalHelper.DisposeConnectLocal(connectLocal, connect);
 
             return businessResult.Value;
         }
@@ -1210,6 +1211,7 @@ where t.DomainId = @DomainId and fl.IsVisible = 1 and t.userId is not null
                     dataAccessSession.Complete();
                 }
             }
+            DalHelper.DisposeConnectLocal(connectLocal, connect);
 
             return businessResult.Value;
         }
