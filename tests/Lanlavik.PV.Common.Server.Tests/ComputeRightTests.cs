@@ -4,6 +4,9 @@ using System.Text;
 using Lanlavik.Data;
 using Lanlavik.PV.APISoapAdapter;
 using Lanlavik.PV.Common.Right;
+using Lanlavik.Progiciel.Data.Licence;
+using Lanlavik.Progiciel.ServiceModel;
+using Lanlavik.Rights;
 using Xunit;
 
 namespace Lanlavik.PV.Common.Server.Tests;
@@ -34,6 +37,22 @@ public class ComputeRightTests
 
         Assert.Equal("THIRDPARTY", Assert.Single(functions).Id);
         Assert.Equal("/api/acl/v2/authenticated-user/partner Bearer caller-token", await answered);
+    }
+
+    [Fact]
+    public void AFarmGroupLinkToAFunctionTheUserDoesNotHoldGivesNoFarmGroupRight()
+    {
+        ServiceContext.Current = new ServiceContext { InstalledLicence = new InstalledLicence { ClientKind = ClientKind.Direct } };
+        var functions = FunctionManagerServerHelper.CreateFunctionManager(new[]
+        {
+            new FunctionPV { Id = "19", RightType = RightType.Modification },
+            new FunctionPV { Id = "127", RightType = RightType.Modification },
+            new FunctionPV { Id = "21", RightType = RightType.Modification, RightLinkLevel = RightLinkLevel.FarmGroup, FarmGroupLinkedRightsId = 128 },
+        });
+
+        FarmGroupDisplayInfo info = functions.GetFarmGroupDisplayInfo("21", new BusinessResult());
+
+        Assert.Equal((RightType.None, FarmGroupResourceKind.None), (info.FarmGroupRightType, info.FarmGroupResourceKind));
     }
 
     private static int FreePort()

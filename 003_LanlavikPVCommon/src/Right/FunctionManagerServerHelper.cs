@@ -231,14 +231,15 @@ namespace Lanlavik.PV.Common.Right
                         }
                         else if (mainConceptFunctionPV.RightLinkLevel == RightLinkLevel.FarmGroup && mainConceptFunctionPV.FarmGroupLinkedRightsId != null)
                         {
-                            // When the id is not positive the lookup is skipped and
-                            // farmGroupFuncPV stays null, so the next line reads from a null
-                            // value. The direct cast also throws if the function found is not a
+                            // When the id is not positive the lookup is skipped, and a missing
+                            // linked function is read as None. The direct cast also throws if the
+                            // function found is not a
                             // FunctionPV.
                             if (mainConceptFunctionPV.FarmGroupLinkedRightsId > 0)
                             {
                                 farmGroupFuncPV = (FunctionPV)functionManagerServer.GetFunction(Convert.ToString(mainConceptFunctionPV.FarmGroupLinkedRightsId, CultureInfo.InvariantCulture));
                             }
+                            farmGroupFuncPV = farmGroupFuncPV ?? new FunctionPV { RightType = RightType.None };
                             if (farmGroupFuncPV.RightType == RightType.Modification && farmGroupFuncPV.AddFromReferential != 1 && farmGroupFuncPV.Modification != 1)
                             {
                                 finalFarmGroupRightType = RightType.Modification;
@@ -284,6 +285,7 @@ namespace Lanlavik.PV.Common.Right
                             {
                                 domainFuncPV = (FunctionPV)functionManagerServer.GetFunction(Convert.ToString(mainConceptFunctionPV.DomainLinkedRightsId, CultureInfo.InvariantCulture));
                             }
+                            domainFuncPV = domainFuncPV ?? new FunctionPV { RightType = RightType.None };
                             // Without farm-group rights, the column is shown only when both the
                             // main function and its linked domain function grant something. On
                             // None, a main function with Modification still reports the Group
@@ -326,6 +328,7 @@ namespace Lanlavik.PV.Common.Right
                             {
                                 farmGroupFuncPV = (FunctionPV)functionManagerServer.GetFunction(Convert.ToString(mainConceptFunctionPV.FarmGroupLinkedRightsId, CultureInfo.InvariantCulture));
                             }
+                            farmGroupFuncPV = farmGroupFuncPV ?? new FunctionPV { RightType = RightType.None };
                             if ((farmGroupFuncPV.RightType == RightType.None) || (mainConceptFunctionPV.RightType == RightType.None))
                             {
                                 finalFarmGroupRightType = RightType.None;
@@ -402,6 +405,7 @@ namespace Lanlavik.PV.Common.Right
                             {
                                 farmGroupFuncPV = (FunctionPV)functionManagerServer.GetFunction(Convert.ToString(mainConceptFunctionPV.FarmGroupLinkedRightsId, CultureInfo.InvariantCulture));
                             }
+                            farmGroupFuncPV = farmGroupFuncPV ?? new FunctionPV { RightType = RightType.None };
                             if (farmGroupFuncPV.RightType == RightType.Modification && farmGroupFuncPV.AddFromReferential != 1 && farmGroupFuncPV.Modification != 1)
                             {
                                 finalFarmGroupRightType = RightType.Modification;
@@ -436,6 +440,7 @@ namespace Lanlavik.PV.Common.Right
                             {
                                 domainFuncPV = (FunctionPV)functionManagerServer.GetFunction(Convert.ToString(mainConceptFunctionPV.DomainLinkedRightsId, CultureInfo.InvariantCulture));
                             }
+                            domainFuncPV = domainFuncPV ?? new FunctionPV { RightType = RightType.None };
                             if ((mainConceptFunctionPV.RightType == RightType.None) || (domainFuncPV.RightType == RightType.None))
                             {
                                 finalFarmGroupRightType = RightType.None;
@@ -464,6 +469,7 @@ namespace Lanlavik.PV.Common.Right
                             {
                                 farmGroupFuncPV = (FunctionPV)functionManagerServer.GetFunction(Convert.ToString(mainConceptFunctionPV.FarmGroupLinkedRightsId, CultureInfo.InvariantCulture));
                             }
+                            farmGroupFuncPV = farmGroupFuncPV ?? new FunctionPV { RightType = RightType.None };
                             if ((farmGroupFuncPV.RightType == RightType.None) || (mainConceptFunctionPV.RightType == RightType.None))
                             {
                                 finalFarmGroupRightType = RightType.None;
