@@ -915,6 +915,8 @@ FROM @COPYDATA ;
                         }
                     }
 
+                    if ((rightInfoLevels & RightInfoLevels.NoLabel) != RightInfoLevels.NoLabel)
+                    {
                     List<string> labelIds = new List<string>();
                     // Récupère les resourceIds sur les rôles 
 
@@ -935,6 +937,7 @@ FROM @COPYDATA ;
                     foreach (var techRight in technicalRoleRightsWhithoutLabel)
                     {
                         techRight.RoleName = labels[techRight.RoleName];
+                    }
                     }
                 }
                 // The session commits only if the caller-visible result has no violations.
@@ -1960,8 +1963,8 @@ FROM @COPYDATA ;
 
                         var lastEntityId = 0;
                         // The threshold is read when the last-entity mode is on or
-                        // RespectThreshold is set. A failure there returns null without setting
-                        // Value.
+                        // RespectThreshold is set. A failure there returns the result without
+                        // setting Value.
                         if ((technicalRightFilter.FilterInfoLevels & FilterInfoLevels.WithLastEntityId) == FilterInfoLevels.WithLastEntityId || technicalRightFilter.RespectThreshold)
                         {
                             var tempResult = new BusinessResult();
@@ -1969,7 +1972,7 @@ FROM @COPYDATA ;
                             businessResult.Merge(tempResult);
                             if (businessResult.HasViolations())
                             {
-                                return null;
+                                return businessResult;
                             }
                         }
 
