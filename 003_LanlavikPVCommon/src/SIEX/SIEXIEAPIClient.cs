@@ -97,7 +97,7 @@ namespace Lanlavik.PV.Common.SIEX
 
                 request.Headers.Add("Authorization", tokenResult.Value);
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 if (IsHttpWebResponseInSuccess(response))
                 {
                     result.Value = new SiexTrackingDatas();
