@@ -199,7 +199,7 @@ END;";
 			{
 				// Unlike the other statements here, this delete has no DomainId filter, so it
 				// matches the export id across all domains.
-				string query = @"DELETE ExportHistory_TrackerResult
+				string query = @"DELETE PV.ExportHistory_TrackerResult
                                  WHERE ExportHistoryId = @ExportHistoryId;";
 				using (DataAccessCommand command = session.CreateSqlCommand(query))
 				{
