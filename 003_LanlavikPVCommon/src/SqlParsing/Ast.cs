@@ -83,13 +83,13 @@ namespace Lanlavik.PV.Common.SqlParsing
         }
         public override void Accept(NodeVisitor visitor) => visitor.Field(this);
         /// <summary>
-        /// Produces the qualified name used when serializing; with no table prefix this still emits
-        /// a leading dot, e.g. ".id".
+        /// Produces the qualified name used when serializing; with no table prefix this emits the
+        /// bare column, e.g. "id".
         /// </summary>
         public override string ToString()
         {
             if (string.IsNullOrEmpty(Schema))
-                return string.Format(CultureInfo.InvariantCulture, "{0}.{1}", Table, Column);
+                return string.IsNullOrEmpty(Table) ? Column : string.Format(CultureInfo.InvariantCulture, "{0}.{1}", Table, Column);
             else
                 return string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}", Schema, Table, Column);
         }
