@@ -60,6 +60,17 @@ public class SqlParsingTests
     }
 
     [Fact]
+    public void AnOuterFieldUsedOnlyInAJoinConditionOfASubqueryIsFound()
+    {
+        AstNode ast = Parse("(SELECT COUNT(*) FROM PV.Action A INNER JOIN PV.Farm F ON F.Id = A.FarmId AND F.Id = PV.Plot.FarmId)", out _);
+        var tables = new List<string>();
+
+        FindFields.Execute(ast, f => tables.Add(f.GetTableName()));
+
+        Assert.Equal(new[] { "PV.Plot" }, tables);
+    }
+
+    [Fact]
     public void ExpressionsSeparatedByCommasAreReadOneAfterTheOther()
     {
         var tokens = Tokenizer.Tokenize("P.A, P.B AS Second");

@@ -106,7 +106,11 @@ namespace Lanlavik.PV.Common.SqlParsing
             // Recursively process all AST nodes and notify about every field we see
             node.From.Table.Accept(this);
             foreach (var join in node.From.Joins)
+            {
                 join.RightTable.Accept(this);
+                if (join.Constraint != null)
+                    join.Constraint.Accept(filterOutNonExternalFields);
+            }
         }
         public override void LocalVariable(LocalVariable node) { }
 
