@@ -35,6 +35,7 @@ public class SqlParsingTests
     [InlineData("CASE WHEN P.Kind = 1 THEN 'Main' ELSE NULL END", "CASE WHEN (P.Kind = 1) THEN 'Main' ELSE NULL END", "")]
     [InlineData("ROW_NUMBER() OVER (PARTITION BY P.FarmId ORDER BY P.Name DESC, P.Id)", "ROW_NUMBER() OVER (PARTITION BY P.FarmId ORDER BY P.Name DESC, P.Id)", "")]
     [InlineData("dbo.f(P.A, 'it''s')", "dbo.f(P.A, 'it''s')", "")]
+    [InlineData("P.A = 1 AND P.B IN (1, 2)", "(P.A = 1) AND (P.B IN (1, 2))", "")]
     public void ParserBuildsTheTreeThatPrintsBackWithPrecedenceAndAlias(string expression, string printed, string expectedAlias)
     {
         AstNode ast = Parse(expression, out string alias);

@@ -464,15 +464,15 @@ namespace Lanlavik.PV.Common.SqlParsing
         private static readonly Parser<Token> op3 =
             Or(SqlTokenTypes.Plus, SqlTokenTypes.Minus, SqlTokenTypes.BinaryAnd, SqlTokenTypes.BinaryXor, SqlTokenTypes.BinaryOr);
         private static readonly Parser<Token> op4 =
-            Or(SqlTokenTypes.Equal, SqlTokenTypes.NotEqual, SqlTokenTypes.Inferior, SqlTokenTypes.InferiorEqual, SqlTokenTypes.Superior, SqlTokenTypes.SuperiorEqual);
+            Or(SqlTokenTypes.Equal, SqlTokenTypes.NotEqual, SqlTokenTypes.Inferior, SqlTokenTypes.InferiorEqual, SqlTokenTypes.Superior, SqlTokenTypes.SuperiorEqual, SqlTokenTypes.In);
         private static readonly Parser<Token> op5 =
             Token(SqlTokenTypes.And);
         /// <summary>
-        /// IN shares the loosest level with OR. Its right side is usually an exprlistpar, such as
-        /// "x IN (1, 2)".
+        /// OR is the loosest level. IN shares the comparison level of op4. Its right side is usually
+        /// an exprlistpar, such as "x IN (1, 2)".
         /// </summary>
         private static readonly Parser<Token> op6 =
-            Or(SqlTokenTypes.Or, SqlTokenTypes.In);
+            Or(SqlTokenTypes.Or);
 
         /// <summary>
         /// The optional op1 wraps a single term0 only, so "-a * b" becomes (-a) * b. Plus and Minus
