@@ -678,9 +678,12 @@ WHERE name LIKE '{0}_%';", CTTriggerName);
 
                 using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
                 {
-                    using (var command = session.CreateSqlCommand(dropTriggerCommandSB.ToString()))
+                    if (dropTriggerCommandSB.Length > 0)
                     {
-                        command.ExecuteNonQuery();
+                        using (var command = session.CreateSqlCommand(dropTriggerCommandSB.ToString()))
+                        {
+                            command.ExecuteNonQuery();
+                        }
                     }
 
                     if (result.IsSuccess)
