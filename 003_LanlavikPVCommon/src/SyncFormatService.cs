@@ -80,6 +80,7 @@ namespace Lanlavik.PV.Common
             if (businessResultIds.HasViolations())
             {
                 businessResult.Merge(businessResultIds);
+                businessResultIds = new BusinessResult();
             }
             else
             {
@@ -112,6 +113,7 @@ namespace Lanlavik.PV.Common
                 if (businessResultIds.HasViolations())
                 {
                     businessResult.Merge(businessResultIds);
+                    businessResultIds = new BusinessResult();
                 }
                 else
                 {
@@ -123,7 +125,7 @@ namespace Lanlavik.PV.Common
                         formatIds.Clear();
                     }
                     formatIds = new FormatService().GetFormatIds(formatFilter, businessResultIds);
-                    deletedEntityIds = formatIds.Select(format => format.FormatId);
+                    deletedEntityIds = formatIds.Select(format => format.FormatId).ToList();
                 }
             }
 
@@ -184,6 +186,11 @@ namespace Lanlavik.PV.Common
                     syncFormatsToUpdated.Add(syncForm);
                 }
                 updatedEntities = syncFormatsToUpdated;
+            }
+
+            if (businessResultIds.HasViolations())
+            {
+                businessResult.Merge(businessResultIds);
             }
 
             // Copies back the positions reached by the queries through the shared sync context.
