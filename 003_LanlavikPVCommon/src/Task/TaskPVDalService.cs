@@ -1324,8 +1324,11 @@ WHERE TQ.DomainId = @DomainId
                 }
             }
             // Runs even after a SQL error. If the failure happened before the collection was
-            // created, technicalLoggings is null here and OrderBy throws.
-            businessResult.Value = new TaskPVTechnicalLoggingCollection(technicalLoggings.OrderBy(item => item.DateEnd));
+            // created, technicalLoggings is null here and Value is left null.
+            if (technicalLoggings != null)
+            {
+                businessResult.Value = new TaskPVTechnicalLoggingCollection(technicalLoggings.OrderBy(item => item.DateEnd));
+            }
 
             return businessResult;
         }
