@@ -298,7 +298,7 @@ namespace Lanlavik.PV.Common.Task
 
             // Value is read after the merge even when the load failed. The most recent log comes
             // first, and at most 10 are loaded.
-            lResult.Value = lBusinessResult.Value.OrderByDescending(item => { return item.DateLog; })
+            lResult.Value = lBusinessResult.Value?.OrderByDescending(item => { return item.DateLog; })
                                                     .Select(x => x.Id).ToList();
             return lResult;
         }
@@ -388,6 +388,13 @@ namespace Lanlavik.PV.Common.Task
                                                                                     , ConfigurationDeployment.ApplicationInformations.ApplicationName
                                                                                     , dataSetLabel
                                                                                     , domainId);
+
+                if (lDomainLocation == null)
+                {
+                    lResult.AddError(Lanlavik.Data.BusinessErrorKindsPV.PlatformAPI.DomainLocationNull, string.Format("Le domaine {0} n'a pas été trouvé.", domainId));
+
+                    return lResult;
+                }
 
                 // The current connection is pointed at the domain's server and database before the
                 // user directory lookups that follow.
