@@ -412,7 +412,14 @@ namespace Lanlavik.PV.Common.Task
                 {
                     command.Parameters.Clear();
 
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    if (level != PVContextLevel.Lanlavik)
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    }
+                    else
+                    {
+                        command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@DomainId"));
+                    }
 
                     command.SetParam("@TaskPVId", taskPV.Id);
                     // IsAvailable is stored as an integer column; the reader side reads it back as
@@ -440,7 +447,11 @@ namespace Lanlavik.PV.Common.Task
                     taskPV.TaskPVSettingId = Guid.NewGuid();
                     // The insert runs on the same connection as the update, so it is committed or
                     // abandoned together with it.
-                    AddTaskPVSetting(level, taskPV, session.Connection);
+                    BusinessResult addResult = AddTaskPVSetting(level, taskPV, session.Connection);
+                    if (addResult.IsSuccess == false)
+                    {
+                        return addResult;
+                    }
                 }
                 if (result.IsSuccess)
                 {
