@@ -43,7 +43,7 @@ namespace Lanlavik.PV.Common.Threshold
                 businessResult.Merge(threshold);
                 // This checks the merged businessResult, so an earlier error from the caller also
                 // stops the threshold from being applied and the method returns 0.
-                if (businessResult.IsSuccess)
+                if (businessResult.IsSuccess && threshold.Value != null)
                 {
                     resultThreshold = threshold.Value.Value;
                     //Si le maxrecord est plus petit que le seuil, on utilise cette valeur
@@ -63,7 +63,7 @@ namespace Lanlavik.PV.Common.Threshold
         }
 
         /// <summary>
-        /// This method throws at thresholds[0] when no threshold exists for the concept in either
+        /// This method leaves Value unset when no threshold exists for the concept in either
         /// domain, because the load succeeded but returned an empty collection. Unknown leaves
         /// Value unset.
         /// </summary>
@@ -74,7 +74,7 @@ namespace Lanlavik.PV.Common.Threshold
             {
                 ConfigurationType configType = DeploymentMode.ConfigType;
                 ThresholdCollection thresholds = ThresholdDalService.LoadThresholds(thresholdConcept, configType, connect, result);
-                if (result.IsSuccess)
+                if (result.IsSuccess && thresholds.Any())
                 {
                     result.Value = thresholds[0];
                 }
