@@ -111,12 +111,12 @@ namespace Lanlavik.PV.Common.UIEntityForm
                                         }
                                     }
                                 }
-                                else
+                                else if (parentId == Guid.Empty && imageKinds.Find(ik => ik.Id == imageKind.Id) == null)
                                 {
-                                    // A row without an image is treated as a root kind and gets an
-                                    // empty Childs collection, ready for later rows. A root that
-                                    // joins to several concepts is added once per matching row, so
-                                    // roots can be duplicated.
+                                    // A row without an image and without a parent is treated as a
+                                    // root kind and gets an empty Childs collection, ready for
+                                    // later rows. A root that joins to several concepts is added
+                                    // only once.
                                     imageKind.Childs = new ImageKindCollection();
                                     imageKinds.Add(imageKind);
                                 }
@@ -256,9 +256,10 @@ namespace Lanlavik.PV.Common.UIEntityForm
                                 image.Id = SqlQueryService.GetGuidFromDataReader(dataReader, "Id");
                                 image.Name = SqlQueryService.GetStringFromDataReader(dataReader, "Name");
                                 image.IdResource = SqlQueryService.GetStringFromDataReader(dataReader, "ResourceId");
-                                // Unlike LoadImages, this method never selects or reads the
-                                // offsets, so XOffset and YOffset keep their defaults on the
-                                // images it returns.
+                                // As in LoadImages, the offsets are read as decimal and narrowed
+                                // to double.
+                                image.XOffset = (double)SqlQueryService.GetDecimalFromDataReader(dataReader, "XOffset");
+                                image.YOffset = (double)SqlQueryService.GetDecimalFromDataReader(dataReader, "YOffset");
                                 image.FormatKind = EnumHelperPV.EnumValueOf<FormatKind>(SqlQueryService.GetStringFromDataReader(dataReader, "FormatCode"));
                                 image.IsInAspectLookup = SqlQueryService.GetSmallIntFromDataReader(dataReader, "IsInAspectLookup") != 0;
                                 image.IsRichImage = SqlQueryService.GetSmallIntFromDataReader(dataReader, "IsRichImage") != 0;
