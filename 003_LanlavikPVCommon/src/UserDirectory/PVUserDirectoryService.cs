@@ -664,10 +664,12 @@ WHERE IP.Licence.DomainId = @DomainId
 
             // Vérification de l'unicité du login
             rulesService.CheckUserLogOnUnicity(userDirectoryAdmin, out tempBusinessResult);
+            businessResult.Merge(tempBusinessResult);
             if (tempBusinessResult.HasViolations() == false)
             {
                     // Vérification de l'unicité de l'utilisateur
                 rulesService.CheckUserUnicity(userDirectoryAdmin, out tempBusinessResult);
+                businessResult.Merge(tempBusinessResult);
 
                 if (tempBusinessResult.HasViolations() == false &&
                     businessResult.HasViolations() == false)
@@ -846,6 +848,13 @@ WHERE IP.Licence.DomainId = @DomainId
                 return;
             }
 
+            BusinessResult rootBusinessResult;
+            if (userInfo.IsRoot && !IsDomainAdminAccessAllowed(userInfo.Domain.Id, out rootBusinessResult))
+            {
+                businessResult = rootBusinessResult;
+                return;
+            }
+
             businessResult = new BusinessResult();
 
             // Vérification des information de l'utilisateur.
@@ -908,7 +917,12 @@ WHERE IP.Licence.DomainId = @DomainId
             }
 
             user.Password = newPassword;
-            string encodedPassword = UpdatePassword(user, null);
+            string encodedPassword = UpdatePassword(user, null, br);
+            if (br.HasViolations())
+            {
+                return;
+            }
+
             UpdateExpirationDate(user.Id, encodedPassword, expirationDate);
         }
 
@@ -943,7 +957,12 @@ WHERE IP.Licence.DomainId = @DomainId
             }
 
             userInfoTempo.Password = newPassword;
-            string encodedPassword = UpdatePassword(userInfoTempo, null);
+            string encodedPassword = UpdatePassword(userInfoTempo, null, br);
+            if (br.HasViolations())
+            {
+                return;
+            }
+
             UpdateExpirationDate(userInfoTempo.Id, encodedPassword, System.DateTime.Today.AddDays(-1));
         }
 
@@ -972,7 +991,12 @@ WHERE IP.Licence.DomainId = @DomainId
             }
 
             userInfoTempo.Password = newPassword;
-            string encodedPassword = UpdatePassword(userInfoTempo, null);
+            string encodedPassword = UpdatePassword(userInfoTempo, null, br);
+            if (br.HasViolations())
+            {
+                return;
+            }
+
             UpdateExpirationDate(userInfoTempo.Id, encodedPassword, System.DateTime.Today.AddDays(-1));
         }
 
@@ -992,7 +1016,7 @@ WHERE IP.Licence.DomainId = @DomainId
                 return;
             }
             // Vérification des droits d'accès
-            if (!IsUserAccessAllowed(userInfo.Domain.Id, userInfo.Id, out businessResult))
+            if (!IsUserAccessAllowed(userInfo.Domain == null ? -1 : userInfo.Domain.Id, userInfo.Id, out businessResult))
             {
                 return;
             }
@@ -1016,7 +1040,12 @@ WHERE IP.Licence.DomainId = @DomainId
             }
 
             userInfo.Password = newPassword;
-            string encodedPassword = UpdatePassword(userInfo, null);
+            string encodedPassword = UpdatePassword(userInfo, null, businessResult);
+            if (businessResult.HasViolations())
+            {
+                return;
+            }
+
             UpdateExpirationDate(userInfo.Id, encodedPassword, System.DateTime.Today.AddYears(1));
         }
 
@@ -1121,16 +1150,19 @@ WHERE IP.Licence.DomainId = @DomainId
 
         private static string UpdatePassword(User userInfo, ConnectBase connect) 
         {
-            string encodedPassword = string.Empty;
+            return UpdatePassword(userInfo, connect, new BusinessResult());
+        }
 
-            BusinessResult businessResult = new BusinessResult();
+        private static string UpdatePassword(User userInfo, ConnectBase connect, BusinessResult businessResult)
+        {
+            string encodedPassword = string.Empty;
 
             using (DataAccessSession<SqlDataExceptionHandler<User>> session = new DataAccessSession<SqlDataExceptionHandler<User>>(connect, businessResult))
             {
                 string commandText = @"   UPDATE PV.Users
                                     SET PV.Users.EncodedPassword = @password
                                     WHERE PV.Users.Id = @userId
-                                        AND PV.Users.DomainId = @dominId;";
+                                        AND (PV.Users.DomainId = @dominId OR (@dominId = -1 AND PV.Users.DomainId IS NULL));";
 
                 using (DataAccessCommand cmd = session.CreateSqlCommand(commandText))
                 {
@@ -1141,7 +1173,7 @@ WHERE IP.Licence.DomainId = @DomainId
 
                     encodedPassword = EncodePassword(userInfo.Password);
                     cmd.Parameters.Add(SqlQueryService.CreateStringParameter("@password", encodedPassword));
-                    cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@dominId", userInfo.Domain.Id));
+                    cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@dominId", userInfo.Domain == null ? -1 : userInfo.Domain.Id));
                     cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@userId", userInfo.Id));
                     cmd.ExecuteNonQuery();
                 }
@@ -1237,11 +1269,12 @@ WHERE IP.Licence.DomainId = @DomainId
                     foreach (int domainId in databaseDomainLocations)
                     {
                         usersFromDatabase = this.GetUsers(domainId, false, connect);
-                        users.UnionWith(usersFromDatabase.Value);
                         returnResult.Merge(usersFromDatabase);
 
                         if (!returnResult.IsSuccess)
                             break;
+
+                        users.UnionWith(usersFromDatabase.Value);
                     }
                 }
                 if (!returnResult.IsSuccess)
