@@ -230,7 +230,7 @@ WHERE {table}.DomainId = @DomainId
                             }
                         }
                         command.ExecuteNonQuery();
-                        AddNode(string.Format(CultureInfo.InvariantCulture, "<{0} {1} />", rootNode, rootNodeAttributes), "", table, column, queryConditions, sqlParametersNoOut, localConnect);
+                        br.Merge(AddNode(string.Format(CultureInfo.InvariantCulture, "<{0} {1} />", rootNode, rootNodeAttributes), "", table, column, queryConditions, sqlParametersNoOut, localConnect));
                     }
                 }
                 catch (SqlException ex)
@@ -543,7 +543,7 @@ WHERE {table}.DomainId = @DomainId
                 pathWithXmlConditions = getQueryParameters.NodePath;
                 if (getQueryParameters.XmlConditions != null && getQueryParameters.XmlConditions.Any())
                 {
-                    pathWithXmlConditions += string.Format(CultureInfo.InvariantCulture, "[{0}=\"{1}\"]", getQueryParameters.XmlConditions[0].ColumnName.StartsWith("@", StringComparison.OrdinalIgnoreCase) ? getQueryParameters.XmlConditions[0].ColumnName : "@" + getQueryParameters.XmlConditions[0].ColumnName, EscapeSqlLiteral(getQueryParameters.XmlConditions[0].Value).Replace("\"", "\"\""));
+                    pathWithXmlConditions += string.Format(CultureInfo.InvariantCulture, "[{0}{2}\"{1}\"]", getQueryParameters.XmlConditions[0].ColumnName.StartsWith("@", StringComparison.OrdinalIgnoreCase) ? getQueryParameters.XmlConditions[0].ColumnName : "@" + getQueryParameters.XmlConditions[0].ColumnName, EscapeSqlLiteral(getQueryParameters.XmlConditions[0].Value).Replace("\"", "\"\""), getQueryParameters.XmlConditions[0].RelationalOperator.GetDataValue());
                 }
                 queryString = string.Format(CultureInfo.InvariantCulture, "SELECT {0}.query('{1}') as Data ", getQueryParameters.ColumnName, pathWithXmlConditions);
                 queryString += string.Format(CultureInfo.InvariantCulture, @"     FROM    {0}
@@ -739,7 +739,7 @@ WHERE {table}.DomainId = @DomainId
                         // Construction de la liste
                         // En utilisant la requête Xpath, on obtiens 1 ou plusieurs noeuds du XML (ils sont stockés en paramètre result)
                         // On va donc parcourir les noeuds afin de remplir la liste attendue
-                        IEnumerable<XElement> nodes = XElement.Load(XmlReader.Create(new StringReader(result))).DescendantsAndSelf()
+                        IEnumerable<XElement> nodes = XElement.Load(XmlReader.Create(new StringReader("<Root>" + result + "</Root>"))).DescendantsAndSelf()
                             .Where(descendant => descendant.Attribute(attributeName) != null);
 
                         // Boucle sur chaque noeud retourné et remplit la liste avec les infos qu'on est allés chercher
@@ -812,13 +812,13 @@ WHERE {table}.DomainId = @DomainId
                     var queryResult = command.ExecuteScalar();
                     if (!string.IsNullOrEmpty(queryResult.CommandResultAsString))
                     {
-                        using (var reader = new StringReader(queryResult.CommandResultAsString))
+                        using (var reader = new StringReader("<Root>" + queryResult.CommandResultAsString + "</Root>"))
                         {
                             // Construction de la liste
                             // En utilisant la requête Xpath, on obtiens 1 ou plusieurs noeuds du XML (ils sont stockés en paramètre result)
                             // On va donc parcourir les noeuds afin de remplir la liste attendue 
                             var nodes = XElement.Load(XmlReader.Create(reader));
-                            result.AddRange(nodes.Descendants());
+                            result.AddRange(nodes.Elements().Descendants());
                         }
                     }
                 }
@@ -908,7 +908,7 @@ WHERE {table}.DomainId = @DomainId
                 var existingEntities = XDocument.Parse(xml)
                     .Elements(rootNode)
                     .Elements(queryNode)
-                    .Where(elem => entityIds.Select(x => x.ToString()).Contains(System.Text.RegularExpressions.Regex.Replace(elem.Attribute(attributeName).Value, "[{}]", "", System.Text.RegularExpressions.RegexOptions.None, TimeSpan.FromMilliseconds(100))))
+                    .Where(elem => entityIds.Select(x => x.ToString()).Contains(System.Text.RegularExpressions.Regex.Replace(elem.Attribute(attributeName).Value, "[{}]", "", System.Text.RegularExpressions.RegexOptions.None, TimeSpan.FromMilliseconds(100)), StringComparer.OrdinalIgnoreCase))
                     .Select(elem => elem.Attribute(attributeName).Value)
                     .ToList();
 
@@ -960,7 +960,7 @@ WHERE {table}.DomainId = @DomainId
             }
             if (string.IsNullOrEmpty(getQueryParameters.OrderByColumnName) == false)
             {
-                queryString += string.Format(CultureInfo.InvariantCulture, @"     ORDER BY MyTable.MyColumn.value('{0}[1]', '{1}')", getQueryParameters.OrderByColumnName, getQueryParameters.OrderByColumnType);
+                queryString = queryString.Replace("ROW_NUMBER() OVER(ORDER BY (SELECT NULL))", string.Format(CultureInfo.InvariantCulture, @"ROW_NUMBER() OVER(ORDER BY MyTable.MyColumn.value('{0}[1]', '{1}'))", getQueryParameters.OrderByColumnName, getQueryParameters.OrderByColumnType));
             }
 
             queryString += " ) SELECT * FROM CTE ";
@@ -1032,12 +1032,12 @@ WHERE {table}.DomainId = @DomainId
                 localConnect = DalHelper.GetConnectLocal(connect);
 
                 queryString = string.Format(CultureInfo.InvariantCulture, @" SELECT 
-                                MyTable.MyColumn.query('count({2}[1])')
+                                COUNT(*)
                                 FROM {0}
                                 CROSS APPLY {1}.nodes('{2}') MyTable(MyColumn)
                                 WHERE {0}.DomainId = @DomainId", tableName, columnName, nodePath);
 
-                if (queryConditions != null)
+                if (queryConditions != null && queryConditions.Any())
                 {
                     queryString += " AND " + string.Join(" AND ", queryConditions.ToArray());
                 }

@@ -28,6 +28,17 @@ public class XmlDalServiceTests
     }
 
     [Fact]
+    public void OneConditionFiltersTheNodePathWithTheOperatorOfTheCondition()
+    {
+        var parameters = Parameters();
+        parameters.XmlConditions.Add(new XmlCondition { ColumnName = "Rank", RelationalOperator = RelationalOperator.GreaterThanOrEqual, Value = "2" });
+
+        string query = XmlDalService.GetSelectQuery(parameters).Value;
+
+        Assert.StartsWith("SELECT XmlFileIn.query('/Root/Plot[@Rank>=\"2\"]') as Data ", query);
+    }
+
+    [Fact]
     public void SeveralConditionsCompareTheNodeValuesWithTheOperatorsOfTheConditions()
     {
         var parameters = Parameters();
