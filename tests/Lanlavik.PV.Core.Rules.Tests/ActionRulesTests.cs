@@ -182,6 +182,10 @@ public class ActionRulesTests
         Assert.Empty(ActionRule.RespectThreshold(new List<PVAction> { FivePlots() }, 2, 1, out errors));
         Assert.Equal(5, errors.Count);
 
+        // A plot budget that divides down to 0 cannot cut the chunks again: they are dropped and their ids returned too.
+        Assert.Empty(ActionRule.RespectThreshold(new List<PVAction> { FivePlots() }, 1, 1, out errors));
+        Assert.Equal(5, errors.Count);
+
         Assert.False(ActionRule.CheckSize(FivePlots(), new ActionDomainSettings { PlotCountThreshold = 5, ProdFactorCountThreshold = 1, TotalSizeThreshold = 9 }));
         Assert.True(ActionRule.CheckSize(FivePlots(), new ActionDomainSettings { PlotCountThreshold = 5, ProdFactorCountThreshold = 1, TotalSizeThreshold = 10 }));
     }

@@ -265,14 +265,19 @@ namespace Lanlavik.PV.Core.Action {
 					// The plot budget is divided by the same factor that CheckTotalSize multiplies
 					// by. For example, with plotThreshold 100, 2 supplies and 1 equipment, chunks
 					// get 100 / 4 = 25 plots. The division is integer division; when it comes out
-					// as 0, CutByPlot returns no chunks, and the action disappears without an
-					// entry in errorActionIds.
+					// as 0, the action cannot be cut, so it is dropped and its id is returned in
+					// errorActionIds.
 					int newPlotThreshold = plotThreshold / (
 						1
 						+ result[i].ActionEquipments.Count
 						+ result[i].ActionHarvests.Count
 						+ result[i].ActionSupplies.Count
 						+ result[i].ActionThirds.Count);
+					if (newPlotThreshold == 0) {
+						errorActionIds.Add(result[i].Id);
+						result.RemoveAt(i);
+						continue;
+					}
 					cutByPlot.AddRange(CutByPlot(result[i], newPlotThreshold));
 					result.RemoveAt(i);
 				}
