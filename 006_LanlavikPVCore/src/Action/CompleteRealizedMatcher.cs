@@ -209,6 +209,12 @@ namespace Lanlavik.PV.Core.Action
 
 		bool HaveOperationKindAnyRealized(Common.Action.Action planned)
 		{
+			// With no Operations set, this filter accepts every action.
+			if (Operations == null)
+			{
+				return true;
+			}
+
 			if (_realizedOperationsKinds == null)
 			{
 				// Operations must contain every OperationId of the realized and planned actions,
