@@ -95,5 +95,7 @@ public class FertilizingAnalysisAndPhytoRulesTests
         Assert.Equal(string.Empty, AssistanceActionRule.GetLogin(new RenameUser { NewUserFirstName = "Anne" }));
         Assert.Equal(50, AssistanceActionRule.GetPercentageIncrease(new UpdateThreshold { NewDomainThreshold = 150, LanlavikThreshold = 100 }));
         Assert.Equal(-50, AssistanceActionRule.GetPercentageIncrease(new UpdateThreshold { NewDomainThreshold = 100, LanlavikThreshold = 150 }));
+        // A current threshold of 0 has no percentage to give: 0, as for a missing value.
+        Assert.Equal(0, AssistanceActionRule.GetPercentageIncrease(new UpdateThreshold { NewDomainThreshold = 150, LanlavikThreshold = 0 }));
     }
 }

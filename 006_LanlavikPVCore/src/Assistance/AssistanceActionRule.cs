@@ -371,10 +371,9 @@ namespace Lanlavik.PV.Core.Assistance
         /// <returns>The value of the percentage of variation rounded.</returns>
         public static int GetPercentageIncrease(UpdateThreshold data)
         {
-            // Returns 0 when either value is missing or the new value is 0; the zero test keeps
-            // the decrease branch from dividing by zero. A zero LanlavikThreshold with a larger new
-            // value still reaches the division in the increase branch.
-            if (data.LanlavikThreshold.HasValue && data.NewDomainThreshold.HasValue && data.NewDomainThreshold.Value != 0)
+            // Returns 0 when either value is missing or either value is 0; the zero tests keep
+            // both branches from dividing by zero.
+            if (data.LanlavikThreshold.HasValue && data.NewDomainThreshold.HasValue && data.NewDomainThreshold.Value != 0 && data.LanlavikThreshold.Value != 0)
             {
                 if (data.NewDomainThreshold.Value >= data.LanlavikThreshold.Value)
                 {
