@@ -55,8 +55,9 @@ namespace Lanlavik.PV.Core.Characteristic
           {
             Characteristic.MaxLength = (short)DefaultMaxLength;
           }
-          // AlphaNumeric keeps ItemLists as they were, unlike every other branch; the consistency
+          // AlphaNumeric clears ItemLists like every other branch; the consistency
           // check rejects a non-empty list on that kind.
+          Characteristic.ItemLists = new List<ItemListVariable>();
           Characteristic.DecimalNumber = null;
           Characteristic.IntegerNumber = null;
           Characteristic.UnitName = null;
