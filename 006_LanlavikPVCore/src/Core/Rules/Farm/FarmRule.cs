@@ -70,9 +70,9 @@ namespace Lanlavik.PV.Core.Third.Farm
 			BusinessResult businessResult = new Lanlavik.Data.BusinessResult();
 			if (!string.IsNullOrEmpty(newPACIdentification))
 			{
-				// The pattern is unanchored, so any nine-character run matching it inside a longer
-				// string passes, e.g. "XX12A345678YY". The timeout guards against slow matching.
-				if (country == ManagedCountry.France && !new Regex("[0-9]{2}[0-9AB][0-9]{6}", RegexOptions.None, TimeSpan.FromMilliseconds(100.0)).IsMatch(newPACIdentification))
+				// The pattern is anchored, so the whole value must be exactly nine characters
+				// matching it. The timeout guards against slow matching.
+				if (country == ManagedCountry.France && !new Regex("^[0-9]{2}[0-9AB][0-9]{6}\\z", RegexOptions.None, TimeSpan.FromMilliseconds(100.0)).IsMatch(newPACIdentification))
 				{
 					businessResult.AddError(() => farmDescription.PACIdentification, BusinessErrorKindsPV.FieldRef.InputFormat, "Core.Third.Farm.Message.PACIdentificationConsistencyError");
 				}
@@ -166,8 +166,8 @@ namespace Lanlavik.PV.Core.Third.Farm
 				{
 					newFarm.Description.FarmGroupCustomerId = farmGroup.CustomerId;
 				}
-				// This switch always overwrites the customer id copied just above, so
-				// farmGroup.CustomerId never survives; the default case leaves it empty.
+				// The OAD client kinds overwrite the customer id copied just above; the default
+				// case keeps farmGroup.CustomerId, or empty when it has none.
 				switch (farmGroup.OrganismClientKind)
 				{
 				case OrganismClientKinds.ClientOad:
@@ -179,7 +179,7 @@ namespace Lanlavik.PV.Core.Third.Farm
 					newFarm.Description.FarmGroupCustomerId = defaultFilterSettings.MobileOnlyCustomerId;
 					break;
 				default:
-					newFarm.Description.FarmGroupCustomerId = string.Empty;
+					newFarm.Description.FarmGroupCustomerId = farmGroup.CustomerId ?? string.Empty;
 					break;
 				}
 			}
