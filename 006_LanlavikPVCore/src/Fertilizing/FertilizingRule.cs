@@ -34,6 +34,8 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         private DateTime? _minEndingAbsorbDate;
 
+        private DateTime? _groupMinEndingAbsorbDate;
+
         private DateTime? _maxSowingDate;
 
         private DateTime? _maxNBalanceStartingDate;
@@ -67,6 +69,9 @@ namespace Lanlavik.PV.Core.Fertilizing
         private void InitializeChecks(FertiPlotDescription fertiPlotDescription, DateTime? endingAbsorbDate = null)
         {
             InitializeChecks(new List<FertiPlotDescription> { fertiPlotDescription });
+
+            if (_areAllFertiPlotsToCheck)
+                _minEndingAbsorbDate = _groupMinEndingAbsorbDate;
 
             if (endingAbsorbDate != null)
                 _minEndingAbsorbDate = endingAbsorbDate;
@@ -115,6 +120,8 @@ namespace Lanlavik.PV.Core.Fertilizing
                     if (_maxNBalanceStartingDate == null || DateHelper.IsLessThan(_maxNBalanceStartingDate, fpd.NBalanceStartingDate))
                         _maxNBalanceStartingDate = fpd.NBalanceStartingDate;
             }
+
+            _groupMinEndingAbsorbDate = _minEndingAbsorbDate;
         }
 
         private void InitializeMinMaxRaisingDate(DateTime? raisingDate)
@@ -784,6 +791,7 @@ namespace Lanlavik.PV.Core.Fertilizing
         public static FertiPlotCollection UpdateGroupedFertiPlots(FertiPlotCollection groupedFertiPlots, FertiPlot fertiPlot, RightType cropRightType, RightType oadRightType, List<LookupCrop> lookupCrops, List<LookupFertiCrop> lookupFertiCrops, out List<Guid> fertiPlotIdsWithCropChanged)
         {
             fertiPlotIdsWithCropChanged = new List<Guid>();
+            bool sameSoilKind = CheckIfSameSoilKind(groupedFertiPlots);
 
             foreach (FertiPlot item in groupedFertiPlots)
             {
@@ -793,7 +801,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 if (!fertiPlot.FertiPlotDescription.HarvestYearId.IsNullOrEmpty())
                     item.FertiPlotDescription.HarvestYearId = fertiPlot.FertiPlotDescription.HarvestYearId;
 
-                UpdateDescriptionDatasGroupedFertiPlot(fertiPlot, item, groupedFertiPlots);
+                UpdateDescriptionDatasGroupedFertiPlot(fertiPlot, item, sameSoilKind ? null : groupedFertiPlots);
                 UpdateCropDatasGroupedFertiPlot(fertiPlot, item, cropRightType, fertiPlotIdsWithCropChanged);
                 UpdateResidueDatasGroupedFertiPlot(fertiPlot, item);
                 UpdatePreviousInputDatasGroupedFertiPlot(fertiPlot, item);
@@ -1017,8 +1025,8 @@ namespace Lanlavik.PV.Core.Fertilizing
             if (!string.IsNullOrEmpty(fertiPlot.FertiPlotDescription.Comment))
                 fertiplotToChanged.FertiPlotDescription.Comment = fertiPlot.FertiPlotDescription.Comment;
 
-            // CheckIfSameSoilKind is evaluated for every plot, over the whole group, so the result
-            // is the same for all of them.
+            // The caller evaluates the group once before any plot changes and passes a null group
+            // when it is uniform, so the result is the same for all of them.
             if (!fertiPlot.FertiPlotDescription.SoilKindId.IsNullOrEmpty() && CheckIfSameSoilKind(groupedFertiPlots))
                 fertiplotToChanged.FertiPlotDescription.SoilKindId = fertiPlot.FertiPlotDescription.SoilKindId;
 
@@ -1156,7 +1164,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             // The fertilizer list is copied as a whole, and only when at least one row names a
             // fertilizer. Rows left blank on the template never overwrite a plot's list.
             if (!fertiPlot.PreviousInputDescription.PreviousInputFertilizers.IsNullOrEmpty() && fertiPlot.PreviousInputDescription.PreviousInputFertilizers.Any(item => !item.FertilizerId.IsNullOrEmpty()))
-                fertiplotToChanged.PreviousInputDescription.PreviousInputFertilizers = fertiPlot.PreviousInputDescription.PreviousInputFertilizers;
+                fertiplotToChanged.PreviousInputDescription.PreviousInputFertilizers = fertiPlot.PreviousInputDescription.PreviousInputFertilizers.DeepCopy();
 
             if (fertiPlot.PreviousInputDescription.PreviousMineralIntakeDoseP != null)
                 fertiplotToChanged.PreviousInputDescription.PreviousMineralIntakeDoseP = fertiPlot.PreviousInputDescription.PreviousMineralIntakeDoseP;
@@ -1666,7 +1674,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             fertiplotToChanged.FertiPlotDescription.MeadowDaysFarmingMode = null;
 
             // Import des nouvelles données de destruction mécanique
-            fertiplotToChanged.FertiPlotDescription.MeadowFarmingModes = fertiPlot.FertiPlotDescription.MeadowFarmingModes;
+            fertiplotToChanged.FertiPlotDescription.MeadowFarmingModes = fertiPlot.FertiPlotDescription.MeadowFarmingModes.DeepCopy();
             // les pâturages ne sont pas concernés par les destructuions mécaniques
             fertiplotToChanged.FertiPlotDescription.MeadowFarmingModes.RemoveAll(mfm => !(mfm.MeadowFarmingModeAppCoeffUseId.HasValue));
         }
