@@ -29,6 +29,7 @@ namespace Lanlavik.PV.Core.List.Crop
             // changes reach the caller's stages.
             var sortedGrowthStages = new GrowthStageCollection(
                     growthStages.OrderBy(growthStage => growthStage.Order).ToList());
+            short previousOrder = sortedGrowthStages.First().Order;
             if (sortedGrowthStages.First().Order != 0)
             {
                 // The lowest stage always becomes order 0.
@@ -39,9 +40,14 @@ namespace Lanlavik.PV.Core.List.Crop
             {
                 // Orders are closed up so none skip: 0, 3, 3, 7 becomes 0, 1, 1, 2. Equal orders
                 // stay equal, and a stage is never moved to a lower position in the list.
-                if (env.Order > envOrder)
+                if (env.Order > previousOrder)
                 {
+                    previousOrder = env.Order;
                     env.Order = (short)(envOrder + 1);
+                }
+                else
+                {
+                    env.Order = envOrder;
                 }
 
                 envOrder = env.Order;

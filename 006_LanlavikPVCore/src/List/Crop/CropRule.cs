@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.List.Crop
         /// <summary>
         /// Renumbers growth stages in place after deletions: the lowest Order becomes 0 and gaps
         /// close. For example, orders 0, 2, 5 become 0, 1, 2. Stages that share an order keep
-        /// sharing it, because a stage is only lowered when it is above the previous one.
+        /// sharing it, because each stage is compared with the previous one by its original order.
         /// </summary>
         public void CalculateGrowthStageOrderAfterDeletedGrowthStages(GrowthStageCollection growthStages, Data.BusinessResult businessResult)
         {
@@ -28,6 +28,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 // changes to Order reach the caller's stages. The caller's list order is not
                 // changed.
                 GrowthStageCollection orderedGrowthStages = new GrowthStageCollection(((IEnumerable<GrowthStage>)growthStages).OrderBy(growthStage => growthStage.Order).ToList());
+                short previousSourceOrder = ((List<GrowthStage>)orderedGrowthStages).First().Order;
                 // The first stage is forced to 0 so numbering always starts at zero, even if the
                 // lowest surviving order was 1 or higher.
                 if(((List<GrowthStage>)orderedGrowthStages).First().Order != 0)
@@ -36,11 +37,17 @@ namespace Lanlavik.PV.Core.List.Crop
                 }
                 foreach (GrowthStage growthStage in (List<GrowthStage>)orderedGrowthStages)
                 {
-                    // Only a stage above the previous order is pulled down to previous + 1. An
-                    // equal order stays as it is, so orders 0, 0, 3 become 0, 0, 1.
-                    if (growthStage.Order > previousOrder)
+                    // The original orders are compared: a stage above the previous one takes
+                    // previous + 1, an equal one the same order, so orders 0, 3, 3, 7 become
+                    // 0, 1, 1, 2.
+                    if (growthStage.Order > previousSourceOrder)
                     {
+                        previousSourceOrder = growthStage.Order;
                         growthStage.Order = (short)(previousOrder + 1);
+                    }
+                    else
+                    {
+                        growthStage.Order = previousOrder;
                     }
                     previousOrder = growthStage.Order;
                 }
