@@ -140,7 +140,13 @@ namespace Lanlavik.PV.Core.Map.Config.SheetDataSource
         {
             var task = new WmtsSource(cs).DownloadCapabilitiesAsync();
             // Blocks the calling thread until the download completes.
-            task.Wait();
+            try
+            {
+                task.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
             if (task.IsFaulted || task.Result == null)
             {
                 return null;
@@ -162,7 +168,13 @@ namespace Lanlavik.PV.Core.Map.Config.SheetDataSource
         private static List<LookupDownloadSheetDataSource> GetAvailableWmsLayerNames(ConnectionString cs)
         {
             var task = new WmsSource(cs).DownloadCapabilitiesAsync();
-            task.Wait();
+            try
+            {
+                task.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
             if (task.IsFaulted || task.Result == null)
             {
                 return null;
@@ -189,7 +201,13 @@ namespace Lanlavik.PV.Core.Map.Config.SheetDataSource
             WfsClient wfsClient = new WfsClient();
             wfsClient.Reset(cs);
             var task = wfsClient.DownloadCapabilitiesAsync();
-            task.Wait();
+            try
+            {
+                task.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
             if (task.IsFaulted || task.Result == null)
             {
                 return null;
