@@ -105,6 +105,20 @@ public class ListAndMapRulesTests
     }
 
     [Fact]
+    public void Raster_tiles_written_one_after_the_other_read_back_past_a_tile_without_content()
+    {
+        var empty = new Lanlavik.IC.Core.Rasters.Tile(new Lanlavik.IC.Common.TileIndex("0123"), null, null);
+        var full = new Lanlavik.IC.Core.Rasters.Tile(new Lanlavik.IC.Common.TileIndex("0312"), new byte[] { 1, 2, 3 }, new byte[] { 9 });
+        var stream = new MemoryStream(Lanlavik.PV.Core.Map.RasterTileSerializer.Serialize(empty).Concat(Lanlavik.PV.Core.Map.RasterTileSerializer.Serialize(full)).ToArray());
+
+        var tile = Assert.Single(Lanlavik.PV.Core.Map.RasterTileSerializer.Deserialize(stream));
+
+        Assert.Equal("0312", tile.Index.QuadKey);
+        Assert.Equal(new byte[] { 1, 2, 3 }, tile.Rgb);
+        Assert.Equal(new byte[] { 9 }, tile.Alpha);
+    }
+
+    [Fact]
     public void A_new_islet_aspect_is_completed_with_its_outline_and_keeps_its_surface()
     {
         var aspect = Lanlavik.PV.Core.Map.Representation.AspectRule.GetRandomAspect(Guid.NewGuid(), Lanlavik.IC.Core.Geometries.GeometryType.Polygon);

@@ -81,10 +81,11 @@ namespace Lanlavik.PV.Core.Map
 
                 TileStreamContent content = (TileStreamContent)encodedContent;
 
-                // A None byte is skipped on its own, because Serialize writes nothing after None
-                // except the QuadKey.
+                // A None tile is skipped once its QuadKey is read, because Serialize writes nothing
+                // after None except the QuadKey.
                 if (content == TileStreamContent.None)
                 {
+                    reader.ReadString();
                     continue;
                 }
 
