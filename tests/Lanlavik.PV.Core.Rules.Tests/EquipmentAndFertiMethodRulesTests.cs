@@ -126,5 +126,19 @@ public class EquipmentAndFertiMethodRulesTests
         // a node whose master is not given stands under the root: the walk up the tree ends there
         Assert.Equal("/root/Crop", rule.GetNodePath(PCFormatNode.Crop, true));
         Assert.Equal("/root", rule.GetNodePath(PCFormatNode.Crop, false));
+
+        // A date is written as it is, whatever order of day and month the culture gives it as text.
+        var saved = System.Globalization.CultureInfo.CurrentCulture;
+        var dayFirst = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+        dayFirst.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy";
+        System.Globalization.CultureInfo.CurrentCulture = dayFirst;
+        try
+        {
+            Assert.Equal("2024-03-04T10:30:00", rule.GetJsonDate(new DateTime(2024, 3, 4, 10, 30, 0)));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = saved;
+        }
     }
 }

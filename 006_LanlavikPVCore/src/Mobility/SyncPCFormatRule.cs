@@ -234,9 +234,11 @@ namespace Lanlavik.PV.Core.Mobility
         {
             DateTime parsedDate;
 
-            // Tries invariant-culture parsing first, then the fixed month-first pattern. If
-            // neither matches, ParseExact throws a FormatException.
-            if (!DateTime.TryParse(date.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedDate))
+            // A DateTime is used as is. Other values try invariant-culture parsing first, then the
+            // fixed month-first pattern. If neither matches, ParseExact throws a FormatException.
+            if (date is DateTime)
+                parsedDate = (DateTime)date;
+            else if (!DateTime.TryParse(date.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedDate))
                 parsedDate = DateTime.ParseExact(date.ToString(), "MM/dd/yyyy HH:mm:ss", null);
             return JSONHelper.GetIsoFormatDate(Convert.ToDateTime(parsedDate));
         }
