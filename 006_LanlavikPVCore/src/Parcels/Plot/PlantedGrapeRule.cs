@@ -289,15 +289,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     /// </summary>
     internal static decimal CalculateRowCount(decimal widthPlot, int? gapBetweenRows)
     {
-      if (gapBetweenRows.HasValue)
+      if (gapBetweenRows.HasValue && gapBetweenRows.Value != 0)
       {
         decimal widthRow = gapBetweenRows.Value / 100M;
 
-        // A row gap of zero throws DivideByZeroException here.
+        // The row gap is non-zero here, so the division is safe.
         return widthPlot / widthRow;
       }
 
-      // With no row gap, the row count is zero, so the grassed surface is zero.
+      // With no row gap or a zero row gap, the row count is zero, so the grassed surface is zero.
       return 0;
     }
 
