@@ -1896,8 +1896,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     mergedManureDeposit.RemovalDate = mergingPlots.Where(item => item.ManureDeposit?.RemovalDate != null)
                         .Select(item => item.ManureDeposit.RemovalDate).OrderBy(item => item).LastOrDefault();
 
-                    // Every plot must have a ManureDeposit here, or a null reference is thrown.
-                    var effluentsToMerge = mergingPlots.Select(item => item.ManureDeposit.Effluent).Distinct();
+                    // A plot without a ManureDeposit counts as having no effluent.
+                    var effluentsToMerge = mergingPlots.Select(item => item.ManureDeposit?.Effluent).Distinct();
 
                     if (effluentsToMerge.Count() == 1)
                     {
