@@ -22,9 +22,9 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
             ParameterHelper.CheckNullParameter(activeSubstanceCeiling, "activeSubstanceCeiling");
 
             activeSubstanceCeiling.Id = System.Guid.NewGuid();            
-            // Guid.Empty still counts as a value for the HasValue check in CheckRequiredFields, so
-            // a new ceiling passes the required check until CropId is cleared to null.
-            activeSubstanceCeiling.CropId = Guid.Empty;
+            // CropId starts as null, so the HasValue check in CheckRequiredFields reports it
+            // as required until a crop is chosen.
+            activeSubstanceCeiling.CropId = null;
         }
 
         /// <summary>
