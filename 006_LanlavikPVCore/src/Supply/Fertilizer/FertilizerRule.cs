@@ -80,10 +80,15 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
             }
             else
             {
-                fertilizer.ComponentDataSets.Add(new FertilizerComponentDataSet
+                FertilizerComponentDataSet dataset = new FertilizerComponentDataSet
                 {
                     HarvestYearId = null
-                });
+                };
+                if (livestockOrigin != null)
+                {
+                    dataset.Description = new FertilizerComponentDataSetDescription { LivestockOrigin = livestockOrigin.Value };
+                }
+                fertilizer.ComponentDataSets.Add(dataset);
             }
             // These sub-descriptions are always replaced by new empty objects, even when the
             // caller had already set them.
