@@ -209,6 +209,19 @@ public class FertilizingCropThirdAndDeviceRulesTests
     }
 
     [Fact]
+    public void A_company_naming_a_header_bitmap_it_lacks_streams_an_empty_one_and_the_companies_after_it_still_come_back()
+    {
+        var first = new CompanyEntity { Id = Guid.NewGuid() };
+        first.Description.HeaderPageBitmapName = "header.png";
+        var second = new CompanyEntity { Id = Guid.NewGuid() };
+
+        var companies = CompanySerializer.Deserialize(new MemoryStream(CompanySerializer.Serialize(first).Concat(CompanySerializer.Serialize(second)).ToArray()));
+
+        Assert.Equal(new[] { first.Id, second.Id }, companies.Select(c => c.Id).ToArray());
+        Assert.Empty(((MemoryStream)companies[0].Description.HeaderPageBitmap).ToArray());
+    }
+
+    [Fact]
     public void Karnott_takes_sprayers_as_sprayers_and_any_unlisted_kind_as_seeders()
     {
         var equipment = new Lanlavik.PV.Common.Equipment.Equipment { Id = Guid.NewGuid(), Name = "Pulvé", EquipmentKindId = (int)EquipmentKindKinds.PULVE_HERBICIDE, EquipmentGuidance = new EquipmentGuidance { Width = 24m } };

@@ -217,8 +217,8 @@ namespace Lanlavik.PV.Core.Third.Company
                 postalStateFlags |= PostalAddressCompanyStreamContent.StreamedPostalAdressRegionCode;
             }
 
-            // The header bitmap flag depends only on the name, yet the write step copies
-            // HeaderPageBitmap, so a name without a bitmap stream fails there.
+            // The header bitmap flag depends only on the name; the write step sends a zero length
+            // when HeaderPageBitmap is missing.
             if (company.Description.HeaderPageBitmapName != null)
             {
                 stateFlags |= CompanyStreamContent.StreamedHeaderPageBitmapName;
@@ -470,9 +470,12 @@ namespace Lanlavik.PV.Core.Third.Company
             if (((int)stateFlags & (int)CompanyStreamContent.StreamedHeaderPageBitmapName) == (int)CompanyStreamContent.StreamedHeaderPageBitmapName)
             {
                 // The bitmap is copied from its current position, so a stream already read to its
-                // end yields zero bytes and a length of 0.
+                // end, or a missing bitmap, yields zero bytes and a length of 0.
                 MemoryStream headerPageBitmapStream = GetMemoryStream();
-                company.Description.HeaderPageBitmap.CopyTo(headerPageBitmapStream);
+                if (company.Description.HeaderPageBitmap != null)
+                {
+                    company.Description.HeaderPageBitmap.CopyTo(headerPageBitmapStream);
+                }
                 var headerPageBitmapContent = headerPageBitmapStream.ToArray();
 
                 // The layout is the name, then a four-byte length, then the raw bytes; for a
@@ -790,10 +793,10 @@ namespace Lanlavik.PV.Core.Third.Company
                 }
 
                 // A company is added only after every flagged field has been read; the loop then
-                // continues while the last helper read returned bytes.
+                // continues until no flag word can be read.
                 companies.Add(currentCompany);
 
-            } while (bytesRead != 0);
+            } while (true);
 
             return companies;
         }
