@@ -307,6 +307,7 @@ namespace Lanlavik.PV.Core.Action
                                         operations.TryGetValue(item.ActionDescription.OperationId, out var operation);
                                         return operation.OperationKindId == OperationKind.Harvest || operation.IsHarvestVisible == 1;
                                     })
+                                    .Where(x => x.ActionPlots != null)
                                     .SelectMany(item => item.ActionPlots).Select(item => item.SupportId).Distinct().ToList();
             UpdatePlotDates(supportIds, calcActions, conn, br);
         }
