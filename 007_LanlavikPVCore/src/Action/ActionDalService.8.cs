@@ -172,7 +172,7 @@ WHERE
                     return;
 
                 // Guidances are deleted with the same info-level filter as the actions.
-                businessResult.Merge(new GuidanceDalService().DeleteGuidances(new GuidanceFilter() { FilterInfoLevels = actionFilter.FilterInfoLevels }, deletedGuidanceIds, connectLocal));
+                businessResult.Merge(new GuidanceDalService().DeleteGuidances(actionFilter == null ? new GuidanceFilter() : new GuidanceFilter() { FilterInfoLevels = actionFilter.FilterInfoLevels }, deletedGuidanceIds, connectLocal));
                 if (businessResult.HasViolations(BusinessViolationLevel.Error))
                     return;
 
@@ -203,7 +203,7 @@ WHERE
                     return;
 
                 //supprime piéces jointes
-                ActionDocumentDalService.Delete(actionIds, connectLocal, businessResult);
+                ActionDocumentDalService.Delete(nonAdvisedActionIds, connectLocal, businessResult);
                 if (businessResult.HasViolations(BusinessViolationLevel.Error))
                     return;
 
@@ -242,6 +242,7 @@ WHERE
             List<Guid> plotIds = null;
             List<Guid> nonAdvisedActionIds = new List<Guid>();
             List<Guid> advisedActionIds = new List<Guid>();
+            List<Guid> correspondingGuidanceIds = null;
             if (businessResult == null)
                 businessResult = new BusinessResult();
             // Both delete modes remove every given action. Only ToAdvisedActionStatus sets the
@@ -269,12 +270,14 @@ WHERE
                 {
                     //Récupération des guidages concernés avant la suppression des actions
                     // ainsi si le guidage n'a plus d'action liée il sera tout de même récupéré pour la suppression
-                    nonAdvisedActionIds = GetIds(Concept.Guidance, nonAdvisedActionIds, businessResult, connect);
+                    correspondingGuidanceIds = GetIds(Concept.Guidance, nonAdvisedActionIds, businessResult, connect);
                 }
             }
 
             //Récupération des guidages concernés avant la suppression des actions
-            List<Guid> guidanceIds = GetIds(Concept.ActionGuidance, actionIds, businessResult, connect);
+            List<Guid> guidanceIds = GetIds(Concept.ActionGuidance, actionIds, businessResult, connect) ?? new List<Guid>();
+            if (correspondingGuidanceIds.IsNotNullOrEmpty())
+                guidanceIds = guidanceIds.Union(correspondingGuidanceIds).ToList();
 
             // Dependents of the actions are invalidated and the economic data is invalidated
             // before the transaction, while the actions still exist to be looked up.
