@@ -140,17 +140,19 @@ namespace Lanlavik.PV.Core.Action
                                 {
                                     localTargetId = SqlQueryService.GetGuidFromDataReader(dataReader, "TargetId");
                                     if (localTargetId == targetId)
+                                    {
                                         cropId = SqlQueryService.GetGuidFromDataReader(dataReader, "CropCropId");
+                                        break;
+                                    }
                                 }
 
                                 // cropId is only written when a row's TargetId equals targetId, so
                                 // it stays at the caller's value when nothing matches; isAllCrops
                                 // is then true only if that value is Guid.Empty.
                                 isAllCrops = cropId == Guid.Empty;
-                                // localTargetId holds the TargetId of the last row read, not of
-                                // the matching row, so isAllTargets reflects whichever row the
-                                // reader returned last; with no rows it stays Guid.Empty and
-                                // isAllTargets becomes true.
+                                // localTargetId holds the TargetId of the matching row, or of the
+                                // last row read when none matches; with no rows it stays
+                                // Guid.Empty and isAllTargets becomes true.
                                 isAllTargets = localTargetId == Guid.Empty;
                             }
                         }
@@ -179,13 +181,17 @@ namespace Lanlavik.PV.Core.Action
             Dictionary<int, List<Guid>> actionStatusPlotIdsDico = null;
 
             var actionDomainSettingsDalService = new ActionDomainSettingsDalService();
-            // The out argument replaces the businessResult passed in, so violations recorded later
-            // in this method land on the settings result, not on the caller's object.
-            var actionDomainSettings = (ActionDomainSettings)actionDomainSettingsDalService.LoadSettings(PVContextLevel.Domain, connect as Connect, out businessResult);
+            // The settings result is merged into the businessResult passed in, so violations
+            // recorded in this method reach the caller's object.
+            var actionDomainSettings = (ActionDomainSettings)actionDomainSettingsDalService.LoadSettings(PVContextLevel.Domain, connect as Connect, out BusinessResult settingsResult);
+            if (businessResult == null)
+                businessResult = settingsResult;
+            else
+                businessResult.Merge(settingsResult);
 
             // Returns null rather than an empty dictionary when settings fail to load, and the
             // same for the early exit below, so callers must test for null.
-            if (!businessResult.IsSuccess)
+            if (!settingsResult.IsSuccess)
             {
                 return actionStatusPlotIdsDico;
             }
@@ -307,14 +313,18 @@ namespace Lanlavik.PV.Core.Action
             // The id filters are appended only when a set has items, matching the table parameters
             // added by the caller only in that case; a filter naming a table parameter that was
             // never added would make the command fail.
-            if (deletedSupportIds != null && deletedSupportIds.Any())
+            if (deletedSupportIds != null && deletedSupportIds.Any() && deletedPlotIds != null && deletedPlotIds.Any())
+            {
+                query += " AND (ActionSupport_Internal.SupportId IN (SELECT Id FROM @SupportIds) OR Plot_Internal.Id IN (SELECT Id FROM @PlotIds))";
+            }
+            else if (deletedSupportIds != null && deletedSupportIds.Any())
             {
                 query += " AND ActionSupport_Internal.SupportId IN (SELECT Id FROM @SupportIds)";
             }
 
-            // When both sets have items both filters apply together, so an action matches only
-            // through a support that is deleted and a plot that is deleted.
-            if (deletedPlotIds != null && deletedPlotIds.Any())
+            // When both sets have items either filter suffices, so an action matches through a
+            // support that is deleted or a plot that is deleted.
+            else if (deletedPlotIds != null && deletedPlotIds.Any())
             {
                 query += " AND Plot_Internal.Id IN (SELECT Id FROM @PlotIds)";
             }
