@@ -377,11 +377,12 @@ namespace Lanlavik.PV.Core.Action
             {
                 // The plot surface unit is loaded only when no unit conversion is wanted,
                 // including when the filter is null; otherwise null is passed to the plot loader.
-                // The out parameter replaces businessResult, so later violations in this method go
-                // to that new result instead of the caller's.
+                // The unit load reports into its own result, which is merged into businessResult.
                 if (actionFilter == null || actionFilter.UnitConversionMode == Common.List.Unit.UnitConversionMode.NoUnitConversion)
                 {
-                    actionPlotSurfaceUnit = LoadUnitService.LoadPlotKindSurfaceUnit(Common.Parcels.PlotKindSurfaceUnitType.PlotSurfaceUnit, (Progiciel.Data.Connect)session.Connection, out businessResult);
+                    BusinessResult plotUnitResult;
+                    actionPlotSurfaceUnit = LoadUnitService.LoadPlotKindSurfaceUnit(Common.Parcels.PlotKindSurfaceUnitType.PlotSurfaceUnit, (Progiciel.Data.Connect)session.Connection, out plotUnitResult);
+                    businessResult.Merge(plotUnitResult);
                 }
 
                 // Every action gets an empty plot collection before loading, so actions without
