@@ -88,3 +88,31 @@ public class ActionAdviceAnalysisRulesTests
         Assert.Equal("North", analysis.Description.Name);
     }
 }
+
+/// <summary>Surfaces an action works on (007 Action: generation and surface kinds), read without SQL Server.</summary>
+public class ActionWorkedSurfaceTests
+{
+    [Fact]
+    public void Generated_action_on_a_plot_without_the_copied_ZNT_surface_works_the_full_surface_of_the_other_SPE_kind()
+    {
+        var other = new Lanlavik.PV.Common.Parcels.Plot.SPEKind { SPEKindId = Guid.NewGuid(), Code = Lanlavik.PV.Common.EnumHelperPV.StringValueOf(Lanlavik.PV.Common.Parcels.Plot.SPEKindCode.Other) };
+        var plot = new Lanlavik.PV.Common.Parcels.Plot.Plot
+        {
+            PlotSurfaces = new Lanlavik.PV.Common.Parcels.Plot.PlotSurfaces
+            {
+                Surface = 12m,
+                PlotSPESpreadingSurfaces = new Lanlavik.PV.Common.Parcels.Plot.SPESpreadingSurfaceCollection(),
+                PlotZNTSpreadingSurfaces = new Lanlavik.PV.Common.Parcels.Plot.PlotZNTSpreadingSurfaceCollection { new() { ZNTKindId = Guid.NewGuid(), SpreadingSurface = 9m } },
+            },
+        };
+        var actionPlot = new ActionPlot { ZNTKindId = Guid.NewGuid() };
+
+        typeof(ActionGeneration).GetMethod("ComputeSpeKind", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { actionPlot, plot, new Lanlavik.PV.Common.Parcels.Plot.SPEKindCollection { other } });
+
+        Assert.Equal(12m, actionPlot.WorkedSurface);
+        Assert.Equal(other.SPEKindId, actionPlot.SPEKindId);
+        Assert.Null(actionPlot.ZNTKindId);
+    }
+
+}

@@ -377,13 +377,13 @@ namespace Lanlavik.PV.Core.Action
             }
 
             HashSet<Guid> crops;
-            // When a plot has a crop, only uses tied to those crops are kept. Otherwise only uses
+            // When a plot has a crop, only uses tied to those crops or with no support are kept. Otherwise only uses
             // with no support remain. The returned dictionary omits products that have no kept
             // use.
-            if (plots.Any(item => item.PlotCrop.CropId.HasValue))
+            if (plots.Any(item => item.PlotCrop?.CropId.HasValue == true))
             {
-                crops = new HashSet<Guid>(plots.Where(item => item.PlotCrop.CropId.HasValue).Select(item => item.PlotCrop.CropId.Value));
-                phytoUses.RemoveAll(item => !crops.Contains(item.PhytoUseSupportId));
+                crops = new HashSet<Guid>(plots.Where(item => item.PlotCrop?.CropId.HasValue == true).Select(item => item.PlotCrop.CropId.Value));
+                phytoUses.RemoveAll(item => item.PhytoUseSupportKind != PhytoUseSupportKinds.NoSupport && !crops.Contains(item.PhytoUseSupportId));
             }
             else
             {
@@ -593,8 +593,8 @@ namespace Lanlavik.PV.Core.Action
 
             if (!actionPlot.ZNTKindId.IsNullOrEmpty())
             {
-                // First throws if the plot has no spreading surface for the copied ZNT kind.
-                actionPlot.WorkedSurface = plot.PlotSurfaces.PlotZNTSpreadingSurfaces.First(i => i.ZNTKindId == actionPlot.ZNTKindId).SpreadingSurface;
+                // A missing spreading surface for the copied ZNT kind gives zero, so the fallback below applies.
+                actionPlot.WorkedSurface = plot.PlotSurfaces.PlotZNTSpreadingSurfaces.FirstOrDefault(i => i.ZNTKindId == actionPlot.ZNTKindId)?.SpreadingSurface ?? 0;
             }
 
             // When no positive surface is found, the plot falls back to the "Other" SPE kind with
