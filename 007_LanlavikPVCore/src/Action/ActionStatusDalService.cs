@@ -91,9 +91,9 @@ namespace Lanlavik.PV.Core.Action
                     // analyze any exception for business at SQL level
                     var exceptionHandler = new SqlDataExceptionHandler<ActionStatus>();
                     exceptionHandler.Analyze(ex, businessResult);
-                    // On a SqlException the caller gets null, not the analyzed result, so the
-                    // errors added to businessResult are not returned.
-                    return null;
+                    // On a SqlException the caller gets the analyzed result, with the errors
+                    // added to businessResult.
+                    return businessResult;
                 }
                 finally
                 {
