@@ -324,9 +324,9 @@ namespace Lanlavik.PV.Core.Action
       {
         bool actionSupplyIsDetail = _actionRule.ActionProdFactIsDetail(action, actionSupply);
 
-        // An item is skipped when any violation exists, so once any violation is recorded the
-        // later supplies keep their deleted-plot quantities.
-        if (BusinessResult.HasViolations()) { continue; }
+        // An item is skipped when an error violation exists; in that case nothing is saved, so
+        // the later supplies are left as loaded.
+        if (BusinessResult.HasViolations(BusinessViolationLevel.Error)) { continue; }
 
         // The total has to be taken before the deleted plots are removed, because the rescale
         // spreads the original total over the remaining surface.
@@ -356,7 +356,7 @@ namespace Lanlavik.PV.Core.Action
       {
         bool actionHarvestIsDetail = _actionRule.ActionProdFactIsDetail(action, actionHarvest);
 
-        if (BusinessResult.HasViolations()) { continue; }
+        if (BusinessResult.HasViolations(BusinessViolationLevel.Error)) { continue; }
 
         if (DeleteKinds == DeleteKinds.Partial && !actionHarvestIsDetail && _actionDomainSettings.IsHarvestYieldKept is 0)
         {
