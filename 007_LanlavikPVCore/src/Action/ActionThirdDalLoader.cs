@@ -45,6 +45,7 @@ namespace Lanlavik.PV.Core.Action
             var actionThird = new ActionThird();
             Guid currentActionId = Guid.Empty;
             Common.Action.Action action = null;
+            var thirdsById = new Dictionary<Guid, ActionThird>();
 
             //Chargement des 'Actions'
             while (reader.Read())
@@ -63,12 +64,17 @@ namespace Lanlavik.PV.Core.Action
                     // Resetting here stops a contractor from the previous action being reused when
                     // the next action begins with the same ThirdId.
                     actionThird = new ActionThird { ActionId = actionId };
+                    thirdsById.Clear();
                 }
 
                 Guid thirdId = reader.GetGuidValue("ThirdId");
 
                 //Nouveau tiers ?
-                if (thirdId != actionThird.ProdFactId)
+                if (thirdId != actionThird.ProdFactId && thirdsById.TryGetValue(thirdId, out ActionThird knownThird))
+                {
+                    actionThird = knownThird;
+                }
+                else if (thirdId != actionThird.ProdFactId)
                 {
                     actionThird = new ActionThird
                     {
@@ -81,6 +87,8 @@ namespace Lanlavik.PV.Core.Action
                     {
                         action.ActionThirds.Add(actionThird);
                     }
+
+                    thirdsById[thirdId] = actionThird;
                 }
 
                 var actionSupportThird = new ActionSupportThird
