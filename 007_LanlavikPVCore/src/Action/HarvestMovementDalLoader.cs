@@ -94,7 +94,7 @@ namespace Lanlavik.PV.Core.Action
             movementIds = this._movements.Select(item => item.Id);
             // The flag is true for every level except CharacteristicValueDetail, and true adds the
             // IsVisible = 1 filter. So only the detail level also returns hidden characteristics.
-            Dictionary<Guid, List<CharacteristicValue>> characterictValueByMovementId = this.LoadCharacteristicValues(new HashSet<Guid>(movementIds.ToList()), filter.FilterInfoLevels != FilterInfoLevels.CharacteristicValueDetail);
+            Dictionary<Guid, List<CharacteristicValue>> characterictValueByMovementId = this.LoadCharacteristicValues(new HashSet<Guid>(movementIds.ToList()), filter == null || filter.FilterInfoLevels != FilterInfoLevels.CharacteristicValueDetail);
             this.Dispatch(characterictValueByMovementId);
 
             return this._movements;
