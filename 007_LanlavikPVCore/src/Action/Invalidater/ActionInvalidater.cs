@@ -156,8 +156,15 @@ namespace Lanlavik.PV.Core.Action.Invalidater
                                                            ActionStatuses.None);
 
             //Des actions ont-elles été chargées ? On ne sait jamais, les actions chargées ne peuvent pas être nulles ou vides càd si on en a soumis
-            if (!this._businessResult.IsSuccess || EnumerableHelper.IsNullOrEmpty(existingActions))
+            if (!this._businessResult.IsSuccess)
                 return;
+
+            if (EnumerableHelper.IsNullOrEmpty(existingActions))
+            {
+                // None are stored yet, so all submitted actions are new and invalidated in full.
+                this.InvalidateActions(actions);
+                return;
+            }
 
             // ToDictionary throws if the load ever returns the same id twice.
             Dictionary<System.Guid, Common.Action.Action> dicOldActionsById = existingActions.ToDictionary(item => item.Id);
