@@ -115,4 +115,21 @@ public class ActionWorkedSurfaceTests
         Assert.Null(actionPlot.ZNTKindId);
     }
 
+    [Fact]
+    public void Non_spread_surface_is_the_smallest_remainder_among_the_managed_spreading_kinds_only()
+    {
+        var rows = new System.Data.DataTable();
+        foreach (var column in new[] { "Id", "PlotId" }) rows.Columns.Add(column, typeof(Guid));
+        foreach (var column in new[] { "Name", "Code" }) rows.Columns.Add(column, typeof(string));
+        foreach (var column in new[] { "Min1", "Min2", "Min3" }) rows.Columns.Add(column, typeof(decimal));
+        rows.Rows.Add(Guid.NewGuid(), Guid.NewGuid(), "Non spread", "NOSPREAD", 4m, 2m, 7m);
+        var filter = new LookupPlotSurfaceKindFilter { IsSPEManureManaged = true, IsSPELiquidManureManaged = true, IsSPEOtherManaged = false };
+
+        using var reader = rows.CreateDataReader();
+        reader.Read();
+        var surfaceKind = (LookupPlotSurfaceKind)typeof(LoadActionService).GetMethod("ReadSpeSurfaceKind", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { reader, filter });
+
+        Assert.Equal(2m, surfaceKind.Surface);
+    }
 }

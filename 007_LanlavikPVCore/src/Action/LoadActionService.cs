@@ -370,16 +370,15 @@ ORDER BY PV.Plot.Id, PV.ZNTKindVisibility.ZNTKindOrder
                 case st_NOSPREAD:
                     resultSurfaceKind.SurfaceKind = Common.Parcels.Plot.SurfaceKinds.SPE;
                     // NOSPREAD is the smallest non-spread area among the managed spreading kinds
-                    // only; an unmanaged kind contributes -1 to the Math.Min. Example: surface 10,
-                    // manure 6, liquid 8, only manure and liquid managed gives Min(4, 2, -1) = -1,
-                    // so the -1 sentinel wins whenever any kind is unmanaged.
-                    resultSurfaceKind.Surface = Math.Min(filter.IsSPEManureManaged ? r.GetDecimalFromDataReader("Min1") : -1,
-                        filter.IsSPELiquidManureManaged ? r.GetDecimalFromDataReader("Min2") : -1,
-                        filter.IsSPEOtherManaged ? r.GetDecimalFromDataReader("Min3") : -1);
-                    // A result of -1 is read as "no managed kind" and reported as zero surface;
-                    // any real remainder never reaches -1 because the Min columns are plot surface
+                    // only; an unmanaged kind contributes Decimal.MaxValue to the Math.Min. Example: surface 10,
+                    // manure 6, liquid 8, only manure and liquid managed gives Min(4, 2, MaxValue) = 2.
+                    resultSurfaceKind.Surface = Math.Min(filter.IsSPEManureManaged ? r.GetDecimalFromDataReader("Min1") : Decimal.MaxValue,
+                        filter.IsSPELiquidManureManaged ? r.GetDecimalFromDataReader("Min2") : Decimal.MaxValue,
+                        filter.IsSPEOtherManaged ? r.GetDecimalFromDataReader("Min3") : Decimal.MaxValue);
+                    // A result of Decimal.MaxValue is read as "no managed kind" and reported as zero surface;
+                    // any real remainder never reaches it because the Min columns are plot surface
                     // minus a spread surface.
-                    if (resultSurfaceKind.Surface == -1)
+                    if (resultSurfaceKind.Surface == Decimal.MaxValue)
                         resultSurfaceKind.Surface = 0;
                     break;
 
@@ -628,6 +627,8 @@ ORDER BY PV.Plot.Id, PV.ZNTKindVisibility.ZNTKindOrder
                                                 LEFT OUTER JOIN PV_System.HarvestKind ON PV.Harvest.HarvestKindId = PV_System.HarvestKind.Id
                                             WHERE
                                                 PV.Action.DomainId = @DomainId
+                                                AND
+                                                PV.Harvest.HarvestKindId = @MainHarvestKindId
                                                 AND
                                                 PV.Plot.Id IN (SELECT Id FROM @PlotIds) ";
 
