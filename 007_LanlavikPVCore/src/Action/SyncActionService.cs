@@ -362,6 +362,7 @@ namespace Lanlavik.PV.Core.Action
             // to Full right after.
             ActionCollection actionsInError = new ActionDalService().LoadActionsWithDependencies(null, LoadingLevel.High, syncContext.Parameters.ActionInfoLevels, actionFilter, null, localBusinessResult);
             SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Full;
+            actionFilter.SyncFilter.IdsToLoad = null;
 
             // Reloaded actions are sent back only if the reload succeeded. A partial reload would
             // otherwise overwrite device data with incomplete actions.
