@@ -357,14 +357,16 @@ namespace Lanlavik.PV.Core.Advice
             }
             else
             {
-                // Sync deletes and farm-group syncs both join Farm and read @FarmGroupIds. For a
-                // delete with no farm groups, that table parameter is never added by
-                // GetParametersForLoadAdvicesQuery.
+                // Sync deletes and farm-group syncs both join Farm. Only farm-group syncs read
+                // @FarmGroupIds, the only case where GetParametersForLoadAdvicesQuery adds it.
                 if (syncAction == SyncAction.Delete || adviceFilter.SyncFilter.FarmGroupIds.IsNotNullOrEmpty())
                 {
                     query += @" INNER JOIN PV.Farm ON (PV.Farm.FarmId = PV.Advice.FarmId AND PV.Farm.DomainId = PV.Advice.DomainId) 
-                                               WHERE PV.Advice.DomainId = @DomainId 
-                                               AND (PV.Farm.FarmGroupId IN (Select Id From @FarmGroupIds))";
+                                               WHERE PV.Advice.DomainId = @DomainId ";
+                    if (adviceFilter.SyncFilter.FarmGroupIds.IsNotNullOrEmpty())
+                    {
+                        query += @" AND (PV.Farm.FarmGroupId IN (Select Id From @FarmGroupIds))";
+                    }
                 }
                 else
                 {
@@ -1278,7 +1280,7 @@ VALUES (
                 string grasslandQuery = @"DELETE PV.GrasslandData FROM PV.GrasslandData ";
                 if (harvestYearIds != null)
                 {
-                    adviceQuery += " AND PV.Advice.HarvestYearId IN (SELECT Id FROM @harvestYearIds);";
+                    adviceQuery += " AND PV.Advice.HarvestYearId IN (SELECT Id FROM @harvestYearIds)";
                     grasslandQuery += @"INNER JOIN PV.Advice 
                                     ON PV.GrasslandData.AdviceId = PV.Advice.Id 
                                     WHERE (PV.Advice.HarvestYearId IN (SELECT Id FROM @harvestYearIds) 
