@@ -184,33 +184,6 @@ namespace Lanlavik.PV.Core.Advice
                 }
             }
 
-            // Delete data with the same key from the database.
-            if (addedAdvices.Any())
-            {
-                Guid existingAdviceId;
-                List<Guid> sameLogicalKeyAdviceIds = new List<Guid>();
-
-                foreach (Advice addedAdvice in addedAdvices)
-                {
-                    // This is a match on the logical key rather than the id. The existing row with
-                    // that key is deleted so that inserting the device's record does not create a
-                    // duplicate.
-                    existingAdviceId = AdviceRuleService.GetExistingAdvice(addedAdvice, businessResult);
-
-                    if (!GuidHelper.IsNullOrEmpty(existingAdviceId))
-                    {
-                        sameLogicalKeyAdviceIds.Add(existingAdviceId);
-                    }
-                }
-
-                // The rows to delete are collected first and then removed in one call for every
-                // added record.
-                if (sameLogicalKeyAdviceIds.Any())
-                {
-                    businessResult.Merge(AdviceDalService.DeleteAdvices(filter, sameLogicalKeyAdviceIds, null, null));
-                }
-            }
-
             // Check linked data (updated)
             SyncAdviceRuleService.CheckLinkedData(updatedAdvices, dataBusinessResult);
 
@@ -249,6 +222,33 @@ namespace Lanlavik.PV.Core.Advice
                         adviceIdsToDelete.Add(adviceId);
                         addedAdvices.RemoveAll(item => item.Id == adviceId);
                     }
+                }
+            }
+
+            // Delete data with the same key from the database.
+            if (businessResult.IsSuccess && addedAdvices.Any())
+            {
+                Guid existingAdviceId;
+                List<Guid> sameLogicalKeyAdviceIds = new List<Guid>();
+
+                foreach (Advice addedAdvice in addedAdvices)
+                {
+                    // This is a match on the logical key rather than the id. The existing row with
+                    // that key is deleted so that inserting the device's record does not create a
+                    // duplicate.
+                    existingAdviceId = AdviceRuleService.GetExistingAdvice(addedAdvice, businessResult);
+
+                    if (!GuidHelper.IsNullOrEmpty(existingAdviceId))
+                    {
+                        sameLogicalKeyAdviceIds.Add(existingAdviceId);
+                    }
+                }
+
+                // The rows to delete are collected first and then removed in one call for every
+                // added record.
+                if (businessResult.IsSuccess && sameLogicalKeyAdviceIds.Any())
+                {
+                    businessResult.Merge(AdviceDalService.DeleteAdvices(filter, sameLogicalKeyAdviceIds, null, null));
                 }
             }
 
