@@ -29,9 +29,9 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 		/// <param name="irrigationWaterAnalyzes">Liste d'analyses d'eau d'irrigation.</param>
 		public static void CheckIrrigationWaterAnalyzes(IList<IrrigationWaterAnalysis> irrigationWaterAnalyzes, ConnectBase conn, BusinessResult br)
 		{
-            // Passes a null connection, so the farm-group check relies on the session handling a
-            // null connection, unlike the number check that receives conn.
-            CheckFarmGroupChangeHavingAssociationWithPlot(irrigationWaterAnalyzes, null, br);
+            // Passes the caller's connection, so the farm-group check runs on that connection
+            // and its transaction, like the number check.
+            CheckFarmGroupChangeHavingAssociationWithPlot(irrigationWaterAnalyzes, conn, br);
             CheckNumberUnicityByLaboratory(irrigationWaterAnalyzes, conn, br);
 		}
 

@@ -19,9 +19,9 @@ namespace Lanlavik.PV.Core.Analysis.Leaf
     {
         public static void CheckLeafAnalyzes(IList<LeafAnalysis> leafAnalyzes, ConnectBase conn, BusinessResult br)
         {
-            // Passes a null connection, so the farm group check relies on how DataAccessSession
-            // handles a null connection.
-            CheckFarmGroupChangeHavingAssociationWithPlot(leafAnalyzes, null, br);
+            // Passes the caller's connection, so the farm group check runs on that connection
+            // and its transaction.
+            CheckFarmGroupChangeHavingAssociationWithPlot(leafAnalyzes, conn, br);
             CheckNumberUnicityByLaboratory(leafAnalyzes, conn, br);
         }
 
