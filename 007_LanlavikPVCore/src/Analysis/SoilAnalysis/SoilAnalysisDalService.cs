@@ -113,14 +113,14 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis{
 
                     // Analysis rows are merged before the data and correction rows that refer to
                     // them by SoilAnalysisId.
-                    MergeSoilAnalyzes(soilAnalyses, unitCollection, connect);
+                    MergeSoilAnalyzes(soilAnalyses, unitCollection, connect, businessResult);
 
                     // Keyed by unit id so each value can be multiplied by its unit conversion
                     // factor when the rows are built. Duplicate unit ids would make ToDictionary
                     // throw.
-                    MergeSoilAnalyzesData(soilAnalyses, unitCollection.ToDictionary(item => item.Id), connect);
+                    MergeSoilAnalyzesData(soilAnalyses, unitCollection.ToDictionary(item => item.Id), connect, businessResult);
 
-                    MergeSoilAnalyzesDataCorrection(soilAnalyses, connect);
+                    MergeSoilAnalyzesDataCorrection(soilAnalyses, connect, businessResult);
                     // Leaving the scope without calling Complete rolls back every write above,
                     // including the map plots.
                     if (!businessResult.HasViolations()) {
@@ -171,9 +171,9 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis{
 
                     // Corrections, values and analysis rows are merged in that order here, which
                     // is the reverse of the add path.
-                    MergeSoilAnalyzesDataCorrection(soilAnalyses, connect);
-                    MergeSoilAnalyzesData(soilAnalyses, unitCollection.ToDictionary(item => item.Id), connect);
-                    MergeSoilAnalyzes(soilAnalyses, unitCollection, connect);
+                    MergeSoilAnalyzesDataCorrection(soilAnalyses, connect, businessResult);
+                    MergeSoilAnalyzesData(soilAnalyses, unitCollection.ToDictionary(item => item.Id), connect, businessResult);
+                    MergeSoilAnalyzes(soilAnalyses, unitCollection, connect, businessResult);
                     if (!businessResult.HasViolations()) {
                         transaction.Complete();
                     }
@@ -342,9 +342,9 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis{
                                 }
                             }
 
-                            // Commits only when neither usage violations nor plot violations were
-                            // recorded.
-                            if (businessResult.IsSuccess)
+                            // Commits unless plot violations were recorded. Usage violations only
+                            // report the analyses that were hidden.
+                            if (businessResultMapObjects.IsSuccess)
                             {
                                 transaction.Complete();
                             }
@@ -1284,9 +1284,8 @@ where sa.Id in (select Id from @SoilAnalysisIds)
         /// Inserts or updates the analysis rows in the current domain, keyed by Id. Sampling depth
         /// is converted with the "cm" factor, and .Value throws if no "cm" unit was loaded.
         /// </summary>
-        private static void MergeSoilAnalyzes(IList<SoilAnalysis> analyzes, UnitCollection units, Connect connect)
+        private static void MergeSoilAnalyzes(IList<SoilAnalysis> analyzes, UnitCollection units, Connect connect, BusinessResult businessResult)
         {
-            BusinessResult businessResult = new BusinessResult();
             String query = @"
 merge into PV.SoilAnalysis dst
 using
@@ -1320,9 +1319,8 @@ using
             }
         }
 
-        private static void MergeSoilAnalyzesData(IList<SoilAnalysis> analyzes, Dictionary<Guid, Unit> units, Connect connect)
+        private static void MergeSoilAnalyzesData(IList<SoilAnalysis> analyzes, Dictionary<Guid, Unit> units, Connect connect, BusinessResult businessResult)
         {
-            BusinessResult businessResult = new BusinessResult();
             // A value row is kept when it has a value, a class, a unit other than the default, or
             // a real method (neither null nor 1). A row with none of these is deleted if it exists
             // and is not inserted if it does not.
@@ -1366,9 +1364,8 @@ using (
             }
         }
 
-        private static void MergeSoilAnalyzesDataCorrection(IList<SoilAnalysis> analyzes, Connect connect)
+        private static void MergeSoilAnalyzesDataCorrection(IList<SoilAnalysis> analyzes, Connect connect, BusinessResult businessResult)
         {
-            BusinessResult businessResult = new BusinessResult();
             // A null correction deletes the stored one. A non-null correction inserts or updates
             // it.
             String query = @"
