@@ -428,8 +428,10 @@ VALUES (@Id, @ThresholdConceptId, @DomainId, @ConfigurationTypeId, @Value, @Bloc
             {
                 // When the domain has no settings row, the Lanlavik settings are copied under a new
                 // Id and saved below at domain level. br from this load replaces the earlier one
-                // and is not checked before use.
+                // and is checked before use.
                 actionDomainSettings = (ActionDomainSettings)service.LoadDataBaseSettings(PVContextLevel.Lanlavik, null, SqlQueryService.GetLanlavikDomainId(), null, out br);
+                if (br.HasViolations() || actionDomainSettings == null)
+                    return br;
                 actionDomainSettings.Id = Guid.NewGuid();
             }
             // Update the data
