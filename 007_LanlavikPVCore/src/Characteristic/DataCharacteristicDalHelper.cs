@@ -233,12 +233,13 @@ WHEN MATCHED THEN
 WHEN NOT MATCHED BY TARGET THEN
     INSERT (CharacteristicVariableId, {labels.TableDataKey}, DomainId, Value)
     VALUES (CharacteristicVariableId, DataId, DomainId, Value)
-WHEN NOT MATCHED BY SOURCE AND TC.{labels.TableDataKey} IN (SELECT Id FROM @Ids) THEN
+WHEN NOT MATCHED BY SOURCE AND TC.DomainId = @DomainId AND TC.{labels.TableDataKey} IN (SELECT Id FROM @Ids) THEN
     DELETE
 ;";
 
                     using (var command = session.CreateSqlCommand(commandText))
                     {
+                        command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@Ids", dataIds));
                         command.ExecuteNonQuery();
                     }
