@@ -225,10 +225,10 @@ namespace Lanlavik.PV.Core.Third.Farm
                             }
                         }
 
-                        // UpdateFarmPERs opens its own result and session on the outer connect and
-                        // not on the session connection. Its violations reach br only through
+                        // UpdateFarmPERs opens its own result and session on the session
+                        // connection. Its violations reach br only through
                         // Merge, after the fact.
-                        br.Merge(UpdateFarmPERs(farm.FarmPERs, connect));
+                        br.Merge(UpdateFarmPERs(farm.FarmPERs, session.Connection));
 
                         if (farm.FarmPLVH != null)
                         {
