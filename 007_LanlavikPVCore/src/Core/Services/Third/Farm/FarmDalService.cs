@@ -169,6 +169,22 @@ WHERE DomainId = @DomainId";
 
             SqlQueryService.ExecuteNonQuery(query, conn, br, SyncConcept, parameters);
 
+            if (farmIds == null)
+            {
+                // Without a farm filter any farm of the domain may have lost links, so all are flagged.
+                SqlQueryService.ExecuteNonQuery(
+                    @"
+UPDATE PV.Farm
+SET DomainId = DomainId
+WHERE DomainId = @DomainId;",
+                    conn,
+                    br,
+                    SyncConcept,
+                    SqlQueryService.CreateDomainIdParameter()
+                );
+                return;
+            }
+
             UpdateChangeTracking(farmIds, conn, br);
         }
 
