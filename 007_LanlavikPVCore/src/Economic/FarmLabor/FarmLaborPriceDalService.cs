@@ -57,7 +57,7 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor
                 }
                 // Rows are grouped by worker and ordered by start date; the reader loop relies on
                 // this order to build one entry per worker.
-                sql += "ORDER BY PV.Third.Id, PV.ThirdPrice.StartingDate;";
+                sql += " ORDER BY PV.Third.Id, PV.ThirdPrice.StartingDate;";
                 using (var command = session.CreateSqlCommand(sql))
                 {
                     businessResult.Value = new FarmLaborPriceCollection();
