@@ -93,10 +93,10 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor
         {
             if (_session != null)
             {
-                // The session is completed only when BusinessResult reports success, so the work
-                // is committed only when every step succeeded. Otherwise the session is disposed
-                // without Complete.
-                if (BusinessResult.IsSuccess)
+                // The session is completed only on an explicit Dispose when BusinessResult reports
+                // success, so the work is committed only when every step succeeded. Otherwise the
+                // session is disposed without Complete.
+                if (disposing && BusinessResult.IsSuccess)
                 {
                     _session.Complete();
                 }
