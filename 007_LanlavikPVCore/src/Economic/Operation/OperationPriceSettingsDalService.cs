@@ -126,9 +126,9 @@ namespace Lanlavik.PV.Core.Economic.Operation
                 using (DataAccessCommand command = session.CreateSqlCommand(sqlQueryWithAllClauses))
                 {
                     command.ClearParams();
-                    // The domain comes from the current context, not the domainId argument, so
-                    // both the UPDATE and the INSERT write to the current domain.
-                    command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                    // The domain comes from the domainId argument, so both the UPDATE and the
+                    // INSERT write to the requested domain.
+                    command.SetParam("@DomainId", domainId);
                     command.SetParam("@IsFilteredOnUsedOperations", operationPriceSettings.IsFilteredOnUsedOperations);
                     if (thirdId != null)
                     {
@@ -151,7 +151,7 @@ namespace Lanlavik.PV.Core.Economic.Operation
                         // A null thirdId is passed as is, which creates the domain-level row that
                         // the IS NULL branch matches.
                         command.SetParam("@ThirdId", thirdId);
-                        command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                        command.SetParam("@DomainId", domainId);
                         command.SetParam("@IsFilteredOnUsedOperations", operationPriceSettings.IsFilteredOnUsedOperations);
                         command.ExecuteNonQuery();
                     }
