@@ -29,7 +29,7 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost
 			using (DataAccessSession<SqlDataExceptionHandlerOtherCreditCost> session = new DataAccessSession<SqlDataExceptionHandlerOtherCreditCost>(connect, br))
 			{
 				// Each non-null cost in the collection becomes one row here. Null entries are
-				// skipped, but AddOtherCreditCostSupports still walks every entry's supports.
+				// skipped here and in AddOtherCreditCostSupports.
 				string commandText = @"INSERT INTO PV.OtherCreditCost 
 								(Id, DomainId, HarvestYearId, ThirdId, FarmId, EconomicItemId, InputDate, Description, TotalAmount, OrderDate) 
 								VALUES (@Id, @DomainId, @HarvestYearId, @ThirdId, @FarmId, @EconomicItemId, @InputDate, @Description, @TotalAmount, @OrderDate);";
@@ -116,7 +116,7 @@ VALUES (
 
 				foreach (OtherCreditCost otherCreditCost in otherCreditCosts)
 				{
-					foreach (OtherCreditCostSupport support in otherCreditCost.OtherCreditCostSupports)
+					foreach (OtherCreditCostSupport support in otherCreditCost?.OtherCreditCostSupports ?? Enumerable.Empty<OtherCreditCostSupport>())
 					{
 						if (support != null)
 						{
@@ -235,7 +235,7 @@ VALUES (
 
 			using (DataAccessSession<SqlDataExceptionHandlerOtherCreditCost> session = new DataAccessSession<SqlDataExceptionHandlerOtherCreditCost>(connect, br))
 			{
-				List<Guid> otherCreditCostIds = otherCreditCosts.Select(item => item.Id).ToList();
+				List<Guid> otherCreditCostIds = otherCreditCosts.Where(item => item != null).Select(item => item.Id).ToList();
 				// The stored versions are loaded before anything changes, so their old farm and
 				// harvest year are still known.
 				BusinessResult<OtherCreditCostCollection> tempValue = LoadOtherCreditCosts(otherCreditCostIds, LoadingLevel.Detail, null, session.Connection);
@@ -785,7 +785,7 @@ FROM @FarmHarvestYearIds Ids
 
 			List<SqlParameter> commandParams = new List<SqlParameter>();
 			commandParams.Add(SqlQueryService.CreateNListParameter("@FarmHarvestYearIds",
-				otherCreditCosts.Select(item => Tuple.Create(item.FarmId, item.HarvestYearId)).Distinct().ToList()));
+				otherCreditCosts.Where(item => item != null).Select(item => Tuple.Create(item.FarmId, item.HarvestYearId)).Distinct().ToList()));
 			EconomicDalService.InvalidateEconomicFarms(queryText, true, commandParams, conn, br);
 		}
 
