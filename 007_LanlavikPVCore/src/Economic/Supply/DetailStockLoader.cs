@@ -350,8 +350,7 @@ WHERE
         {
             ItemStockPriceSupplyCollection col = new ItemStockPriceSupplyCollection();
             // The first branch tags transfers leaving a managed farm with 9. The second tags
-            // transfers arriving at one with 8. UNION removes rows that are identical in both
-            // branches.
+            // transfers arriving at one with 8. UNION ALL keeps every row of both branches.
             string sqlItem = @"
 SELECT TI.InvoiceDate
 	, TI.Id
@@ -375,7 +374,7 @@ WHERE TI.DomainId = @DomainId
 AND TI.HarvestYearId = @HarvestYearId
 AND TI.SourceFarmId IN (SELECT Id FROM @FarmIds)
 AND TII.SupplyId = @SupplyId
-UNION
+UNION ALL
 SELECT TI.InvoiceDate
 	, TI.Id
 	, 8 AS ItemKind
