@@ -49,9 +49,14 @@ namespace Lanlavik.PV.Core.Economic.Supply.Invalidater
         {
             foreach (var newInvoice in newInvoices)
             {
-                // Old invoices are matched by Id. If there is no match, oldInvoice is null, and
-                // InitInfos then reads properties of a null invoice.
+                // Old invoices are matched by Id. If there is no match, the new invoice is
+                // invalidated as an added one.
                 var oldInvoice = oldInvoices.FirstOrDefault(item => GuidHelper.IsEqual(newInvoice.Id, item.Id));
+                if (oldInvoice == null)
+                {
+                    AddOrDelete(newInvoice);
+                    continue;
+                }
                 // The supply-price step runs before the stock step for each invoice.
                 InitInfos(newInvoice, out var infos);
                 InitInfos(oldInvoice, out var oldInfos);
