@@ -252,7 +252,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
                     // each link refers to a line id.
                     if (businessResult.IsSuccess)
                     {
-                        AddBatchNumbers(itemSupplyEntries, session.Connection, businessResult);
+                        AddBatchNumbers(new ItemSupplyEntryCollection(itemSupplyEntries.Where(item => item != null && !item.SupplyId.IsEqual(Guid.Empty))), session.Connection, businessResult);
                     }
                 }
 
