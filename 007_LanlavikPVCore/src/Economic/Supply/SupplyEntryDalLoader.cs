@@ -486,9 +486,12 @@ ORDER BY PV.SupplyBatchNumber.Code;
         {
             // Without a sync filter, explicit ids restrict the query to those entries and nothing
             // else.
-            if (this.Filter!.SyncFilter == null && Filter.IdsToLoad.Any())
+            if (this.Filter!.SyncFilter == null)
             {
-                qb.SupplyEntryIds = Filter.IdsToLoad;
+                if (Filter.IdsToLoad.Any())
+                {
+                    qb.SupplyEntryIds = Filter.IdsToLoad;
+                }
                 return;
             }
 
