@@ -50,6 +50,11 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 var filter = CreateFilter(currentSupplyEntries.Select(item=>item.Id).ToList(), SupplyEntryInfoLevel.Common | SupplyEntryInfoLevel.Items, LoadingLevel.Detailed);
                 var oldEntriesResult = new BusinessResult<SupplyEntryCollection>();
                 SupplyEntryDalService.Load(filter, dal.Connection, oldEntriesResult);
+                businessResult.Merge(oldEntriesResult);
+                if (!businessResult.IsSuccess || oldEntriesResult.Value == null)
+                {
+                    return;
+                }
 
                 // ToDictionary throws if the stored results hold the same Id twice; an entry with
                 // no stored row is simply absent from the map.
