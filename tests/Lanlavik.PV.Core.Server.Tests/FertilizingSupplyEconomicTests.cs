@@ -101,4 +101,17 @@ public class FertilizingSupplyEconomicTests
         Assert.Contains("PV.SupplyEntry.SupplyEntryKindId", withoutFarm.Where);
         Assert.NotEmpty(parameters);
     }
+
+    [Fact]
+    public void Supply_entries_query_filtered_by_farm_groups_joins_the_farm_it_filters_on()
+    {
+        // The sync load (SupplyEntryDalLoader.SetFilterSync) sets farm groups and selects no PV.Farm field.
+        var builder = new SupplyEntryQueryBuilder { FarmGroupIds = new List<Guid> { Guid.NewGuid(), Guid.NewGuid() } };
+        builder.Fields.Add("PV.SupplyEntry.Id as SupplyEntryId");
+
+        builder.Build();
+
+        Assert.Contains("PV.Farm.FarmGroupId IN (SELECT Id FROM @FarmGroupIds)", builder.Where);
+        Assert.Contains("PV.Farm", builder.From);
+    }
 }

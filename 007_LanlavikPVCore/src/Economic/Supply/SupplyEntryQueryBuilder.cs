@@ -73,8 +73,8 @@ namespace Lanlavik.PV.Core.Economic.Supply
         {
             _impl.FromClause("PV.SupplyEntry");
 
-            // PV.Farm is only joined when a selected field uses it.
-            if (Fields.IsTableUsed("PV.Farm")) _impl.InnerJoin(JoinType.Join, "PV.SupplyEntry", "FarmId", "PV.Farm", "FarmId");
+            // PV.Farm is only joined when a selected field uses it or farm groups are filtered.
+            if (Fields.IsTableUsed("PV.Farm") || this.FarmGroupIds != null) _impl.InnerJoin(JoinType.Join, "PV.SupplyEntry", "FarmId", "PV.Farm", "FarmId");
         }
 
         private void BuildWhere()
@@ -86,8 +86,8 @@ namespace Lanlavik.PV.Core.Economic.Supply
             _impl.WhereCondition("PV.SupplyEntry", "FarmId", this.FarmIds, false);
             _impl.WhereCondition("PV.SupplyEntry", "HarvestYearId", this.HarvestYearIds, false);
             _impl.WhereCondition("PV.SupplyEntry", "Id", this.SupplyEntryIds, false);
-            // The FarmGroupId condition refers to PV.Farm, but the join above depends only on
-            // Fields. Filtering by farm group therefore needs a PV.Farm field in Fields.
+            // The FarmGroupId condition refers to PV.Farm, which the join above adds whenever
+            // FarmGroupIds is set.
             _impl.WhereCondition("PV.Farm", "FarmGroupId", this.FarmGroupIds, false);
             var kinds = SupplyEntryKinds;
             // Kinds are passed as their int values so that they match the SupplyEntryKindId
