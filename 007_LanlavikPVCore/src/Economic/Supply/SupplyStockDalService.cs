@@ -39,8 +39,8 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 if (!filter.SyncFilter.HaveFarmGroups && !filter.SyncFilter.HaveLastHarvestYearId)
                     return entities;
 
-                // When thresholds are not respected this stays 0 and the query is built as SELECT
-                // TOP 0.
+                // When thresholds are not respected this stays 0 and the query is built as a plain
+                // SELECT without TOP.
                 int thresholdSupplyEntryStock = 0;
                 if (filter.RespectThreshold)
                 {
@@ -87,7 +87,7 @@ namespace Lanlavik.PV.Core.Economic.Supply
                     sqlCommand.CommandText = sqlCommand.CommandText.Replace("@FROM", "FROM");
                     // The batch size comes from the threshold; for example a threshold of 500
                     // gives SELECT TOP 500.
-                    sqlCommand.CommandText = sqlCommand.CommandText.Replace("@SELECT", string.Format(System.Globalization.CultureInfo.InvariantCulture, "SELECT TOP {0}", thresholdSupplyEntryStock));
+                    sqlCommand.CommandText = sqlCommand.CommandText.Replace("@SELECT", filter.RespectThreshold ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "SELECT TOP {0}", thresholdSupplyEntryStock) : "SELECT");
                     // Keyset paging: only ids above the last one sent are read, and the trailing
                     // AND joins the builder's own conditions.
                     sqlCommand.CommandText = sqlCommand.CommandText.Replace("@WHERE", string.Format(System.Globalization.CultureInfo.InvariantCulture, "WHERE {0}.{1} > @LastEntityId AND ", "PV.StockSupply", "Id"));
