@@ -51,7 +51,7 @@ INNER JOIN PV.TransferInvoice TI ON TIIds.Id = TI.Id AND TI.DomainId = @DomainId
 FROM @HarvestYearIds HY
 INNER JOIN PV.TransferInvoice TI ON HY.Id = TI.HarvestYearId AND TI.DomainId = @DomainId;";
 
-        private const string LoadTIdsFromFarmIds = @"SELECT TI.Id
+        private const string LoadTIdsFromFarmIds = @"SELECT DISTINCT TI.Id
 FROM @FarmIds F
 INNER JOIN PV.TransferInvoice TI ON (F.Id = TI.SourceFarmId OR F.Id = TI.DestinationFarmId) AND TI.DomainId = @DomainId;";
 
