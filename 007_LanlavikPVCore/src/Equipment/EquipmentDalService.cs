@@ -1010,7 +1010,7 @@ WHEN MATCHED AND Src.NeedStore = 0 THEN DELETE
       {
          var result = LoadEquipmentGuidances(equipments.Select(item => item.Id).ToList(), (Connect)(object)connect);
          // Merging first means a failed guidance load stops attachment and marks the whole load as
-         // failed. A null result from LoadEquipmentGuidances is passed straight to Merge.
+         // failed. A failed result from LoadEquipmentGuidances carries its violation into Merge.
          equipmentsBR.Merge(result);
 
          if (equipmentsBR.IsSuccess && result.Value != null && result.Value.Any())
@@ -1024,7 +1024,7 @@ WHEN MATCHED AND Src.NeedStore = 0 THEN DELETE
 
       /// <summary>
       /// Loads guidance rows for the given ids in the current domain. On a SqlException it analyses
-      /// the error into a local result and returns null, so that detail does not reach the caller.
+      /// the error into the result and returns it, so the caller sees the failure.
       /// </summary>
       private BusinessResult<EquipmentGuidanceCollection> LoadEquipmentGuidances(List<Guid> equipmentIds, Connect connect)
       {
@@ -1128,7 +1128,7 @@ WHEN MATCHED AND Src.NeedStore = 0 THEN DELETE
             {
                var queryManager = new SqlDataExceptionHandlerEquipmentGuidance();
                queryManager.Analyze(sqlEx, br);
-               return null;
+               return br;
             }
             finally
             {
