@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Equipment
         /// <summary>
         /// Returns the equipment kinds of the current domain, each with its image id and name; an
         /// empty collection when the domain has none. On a SqlException the result is analyzed into
-        /// a BusinessResult that is then discarded, so callers receive null instead.
+        /// the BusinessResult that is returned, without a value.
         /// </summary>
         public BusinessResult<EquipmentKindCollection> LoadEquipmentKinds(EquipmentKindFilter equipmentKindFilter, Connect connect)
         {
@@ -91,7 +91,7 @@ namespace Lanlavik.PV.Core.Equipment
             {
                 var sqlDataExceptionHandler = new SqlDataExceptionHandler<EquipmentKind>();
                 sqlDataExceptionHandler.Analyze(ex, businessResult);
-                return null;
+                return businessResult;
             }
             finally
             {
