@@ -38,7 +38,7 @@ WHEN MATCHED THEN
     UPDATE SET
     ThirdId = SOURCE.ThirdId,
     Cost = SOURCE.Cost
-WHEN NOT MATCHED BY SOURCE AND EMS.EquipmentMaintenanceId IN (SELECT Id FROM @Ids) THEN
+WHEN NOT MATCHED BY SOURCE AND EMS.DomainId = @DomainId AND EMS.EquipmentMaintenanceId IN (SELECT Id FROM @Ids) THEN
     DELETE
 ;";
 
@@ -133,8 +133,9 @@ WHEN NOT MATCHED BY SOURCE AND EMS.EquipmentMaintenanceId IN (SELECT Id FROM @Id
 
             query.AppendLine("SELECT EquipmentMaintenanceId, ThirdId, Cost ");
             query.AppendLine("FROM PV.EquipmentMaintenanceSupplier");
-            // Unlike Delete and Merge, this query has no domain filter.
+            // Like Delete and Merge, this query is limited to the current domain.
             query.AppendLine(" WHERE EquipmentMaintenanceId IN (SELECT Id FROM @MaintenanceIds)");
+            query.AppendLine(" AND DomainId = @DomainId");
             query.Append(";");
 
             return query.ToString();
@@ -142,6 +143,7 @@ WHEN NOT MATCHED BY SOURCE AND EMS.EquipmentMaintenanceId IN (SELECT Id FROM @Id
 
         private static void BuildLoadCommandParameters(DataAccessCommand command, IEnumerable<Guid> ids)
         {
+            command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
             command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@MaintenanceIds", ids));
         }
 
@@ -204,6 +206,7 @@ EquipmentMaintenanceId uniqueidentifier
                     {
                         // All keys are passed, including those skipped in the temp table, so that
                         // their stale rows match the delete branch.
+                        mergeCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                         mergeCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@Ids", equipmentMaintenanceSuppliers.Keys));
                         mergeCommand.ExecuteNonQuery();
                     }
