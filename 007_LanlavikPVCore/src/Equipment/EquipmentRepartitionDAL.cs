@@ -166,7 +166,7 @@ AND EMS.DomainId = @DomainId";
         using var session = new DataAccessSession<SqlDataExceptionHandlerEquipmentRepartition>(Connect, BR);
         // Invalidation runs before the delete, while the rows still exist and can be found by the
         // query.
-        Invalidate(new HashSet<Guid>(equipmentIds), new HashSet<Guid> { harvestYearId }, null);
+        Invalidate(new HashSet<Guid>(equipmentIds), GuidHelper.IsNullOrEmpty(harvestYearId) ? null : new HashSet<Guid> { harvestYearId }, null);
         EquipmentDalService.InvalidateEconomic(equipmentIds, harvestYearId, session.Connection, BR);
         var query = @"DELETE ER FROM PV.EquipmentRepartition ER WHERE ER.EquipmentId IN (SELECT Id FROM @EquipmentIds) AND ER.DomainId = @DomainId";
         // An empty harvest year id deletes the equipment's shares for every harvest year, not only
@@ -245,8 +245,8 @@ AND EMS.DomainId = @DomainId";
     }
 
     /// <summary>
-    /// Runs on a private BusinessResult. A failure therefore returns without completing the session
-    /// and is never merged into BR. Only the result of the simulation is checked before completing.
+    /// Runs on a private BusinessResult. A failure returns without completing the session and is
+    /// merged into BR. Only the result of the simulation is checked before completing.
     /// </summary>
     public void DeleteFromFarmIdsWithUpdateOnLinkedConcepts(IEnumerable<Guid> farmIds)
     {
@@ -258,17 +258,20 @@ AND EMS.DomainId = @DomainId";
         List<EquipmentRepartition> savedRepartitions = instance.LoadFromFarmIds(farmIds);
         if (!bdResult.IsSuccess)
         {
+            BR!.Merge(bdResult);
             return;
         }
 
         instance.DeleteFromFarmIds(farmIds);
         if (!bdResult.IsSuccess)
         {
+            BR!.Merge(bdResult);
             return;
         }
 
         IEnumerable<Guid> savedEquipmentIds = savedRepartitions.Select(i => i.EquipmentId).Distinct();
         bdResult.Merge(EquipmentDalService.SimulateEquipmentUpdates(savedEquipmentIds, session.Connection));
+        BR!.Merge(bdResult);
         if (bdResult.IsSuccess)
         {
             session.Complete();
