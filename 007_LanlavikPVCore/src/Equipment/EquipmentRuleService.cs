@@ -125,6 +125,11 @@ namespace Lanlavik.PV.Core.Equipment
                                                                         SELECT 0;";
                 }
 
+                if (string.IsNullOrEmpty(sqlCommandText))
+                {
+                    return returnBusiness;
+                }
+
                 try
                 {
                     using (SqlCommand command = connect.CreateSqlCommand(sqlCommandText))
@@ -277,9 +282,10 @@ namespace Lanlavik.PV.Core.Equipment
                             if (count > 0)
                             {
                                 // Outside sync, the error message gives the name of the owning
-                                // company or farm group. During sync, the else branch records a
-                                // bare unicity error with no message.
-                                if (!this.SyncEquipmentRuleService.IsSynchronizing)
+                                // company or farm group. During sync, or when there is no owner,
+                                // the else branch records a bare unicity error with no message.
+                                if (!this.SyncEquipmentRuleService.IsSynchronizing &&
+                                    (!GuidHelper.IsNullOrEmpty(equipment.CompanyId) || !GuidHelper.IsNullOrEmpty(equipment.FarmGroupId)))
                                 {
                                     if (!GuidHelper.IsNullOrEmpty(equipment.CompanyId))
                                     {
@@ -541,13 +547,6 @@ WHERE EM.DomainId = @DomainId
                         // Value is set only after the reader loop has finished. Because of this,
                         // it is never null from here on.
                         returnBusiness.Value = idsUsed;
-
-                        // The scope is completed only when no error was recorded. Otherwise,
-                        // disposing the scope rolls it back.
-                        if (returnBusiness.IsSuccess)
-                        {
-                            transactionScope.Complete();
-                        }
                     }
                     catch (SqlException exception)
                     {
@@ -559,8 +558,8 @@ WHERE EM.DomainId = @DomainId
                     }
 
                     // The guidance check runs on the same open connection after the first reader
-                    // has been closed. It runs after transactionScope.Complete() has been called,
-                    // but still inside the using block.
+                    // has been closed. It runs inside the using block, before
+                    // transactionScope.Complete() is called.
                     businessResultForGuidance = CheckEquipmentUsedInGuidance(equipmentIds, connect);
                     returnBusiness.Merge(businessResultForGuidance);
                     // Guidance ids are added to the list and then deduplicated. For example, [A,
@@ -569,6 +568,13 @@ WHERE EM.DomainId = @DomainId
                     {
                         returnBusiness.Value.AddRange(businessResultForGuidance.Value);
                         returnBusiness.Value = returnBusiness.Value.Distinct().ToList();
+                    }
+
+                    // The scope is completed only when no error was recorded. Otherwise,
+                    // disposing the scope rolls it back.
+                    if (returnBusiness.IsSuccess)
+                    {
+                        transactionScope.Complete();
                     }
                 }
             }
@@ -703,20 +709,23 @@ WHERE EM.DomainId = @DomainId
                 }
 
                 // search all equipment names in database table
-                using (SqlCommand command = connect.CreateSqlCommand(sqlCommandText))
+                if (!string.IsNullOrEmpty(sqlCommandText))
                 {
-                    command.Parameters.Clear();
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                    if (!GuidHelper.IsNullOrEmpty(equipment.FarmGroupId))
+                    using (SqlCommand command = connect.CreateSqlCommand(sqlCommandText))
                     {
-                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmGroupId", equipment.FarmGroupId.Value));
-                    }
-
-                    using (SqlDataReader dataReader = command.ExecuteReader())
-                    {
-                        while (dataReader.Read())
+                        command.Parameters.Clear();
+                        command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        if (!GuidHelper.IsNullOrEmpty(equipment.FarmGroupId))
                         {
-                            equipmentNames.Add(SqlQueryService.GetStringFromDataReader(dataReader, "Name"));
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmGroupId", equipment.FarmGroupId.Value));
+                        }
+
+                        using (SqlDataReader dataReader = command.ExecuteReader())
+                        {
+                            while (dataReader.Read())
+                            {
+                                equipmentNames.Add(SqlQueryService.GetStringFromDataReader(dataReader, "Name"));
+                            }
                         }
                     }
                 }
@@ -887,6 +896,8 @@ WHERE EM.DomainId = @DomainId
                             return businessResult;
                         }
                     }
+
+                    transactionScope.Complete();
                 }
                 finally
                 {
@@ -955,10 +966,12 @@ WHERE EM.DomainId = @DomainId
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@EquipmentId", equipment.Id));
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                                 int equipmentKindId;
+                                equipmentKind = null;
+                                isSelfPropelled = null;
                                 using (SqlDataReader dataReader = sqlCommand.ExecuteReader())
                                 {
-                                    // When the row is not found, nothing is read here, and the
-                                    // values from an earlier equipment in the loop are kept.
+                                    // When the row is not found, nothing is read here, and both
+                                    // values stay null.
                                     if (dataReader.Read())
                                     {
                                         equipmentKindId = SqlQueryService.GetIntFromDataReader(dataReader, "EquipmentKindId");
@@ -1012,6 +1025,8 @@ WHERE EM.DomainId = @DomainId
                             return null;
                         }
                     }
+
+                    transactionScope.Complete();
                 }
                 finally
                 {
