@@ -99,8 +99,8 @@ namespace Lanlavik.PV.Core.Equipment
                 br.Merge(result);
                 if (result != null && result.Value != null && result.Value.Any())
                 {
-                    br.Merge(EquipmentRuleService.CheckIsSelfPropelledChanged(new EquipmentCollection(equipments)));
-                    br.Merge(EquipmentRuleService.CheckEquimentCategoryChanged(new EquipmentCollection(equipments)));
+                    br.Merge(EquipmentRuleService.CheckIsSelfPropelledChanged(new EquipmentCollection(equipments.Where(item => result.Value.Contains(item.Id)))));
+                    br.Merge(EquipmentRuleService.CheckEquimentCategoryChanged(new EquipmentCollection(equipments.Where(item => result.Value.Contains(item.Id)))));
                 }
             }
             // Rule failures return before any connection or transaction is opened.
@@ -242,6 +242,10 @@ namespace Lanlavik.PV.Core.Equipment
                         // below.
                         if (!br.IsSuccess || resultRank.Value == null)
                         {
+                            if (resultRank.Value == null)
+                            {
+                                br.Merge(check);
+                            }
                             break;
                         }
 
