@@ -187,9 +187,8 @@ namespace Lanlavik.PV.Core.Equipment
                                                            OR PV.Equipment.FarmGroupId IS NULL) ";
                         }
 
-                        // The inner EXISTS does not reference the outer equipment, so this keeps
-                        // equipment linked to any field operation when at least one operation of
-                        // the harvest year, in scope, exists at all.
+                        // This keeps equipment linked to at least one field operation of the
+                        // harvest year that is in scope.
                         query +=
                              @" AND EXISTS
 	                                        (
@@ -200,8 +199,8 @@ namespace Lanlavik.PV.Core.Equipment
 		                                        (
 		                                        SELECT 1
 		                                        FROM PV.Action
-		                                        INNER JOIN PV.ActionSupport_Equipment ON PV.Action.Id = PV.ActionSupport_Equipment.ActionId
-		                                        WHERE PV.Action.HarvestYearId = @HarvestYearId
+		                                        WHERE PV.Action.Id = PV.ActionSupport_Equipment.ActionId
+		                                        AND PV.Action.HarvestYearId = @HarvestYearId
                                                 AND PV.Action.DomainId = @DomainId";
                         // With no farm groups, only operations with no farm group count.
                         if (lookupEquipmentFilter.FarmGroupIds.Any() == true)
