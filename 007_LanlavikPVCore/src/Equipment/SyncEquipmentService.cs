@@ -192,6 +192,9 @@ namespace Lanlavik.PV.Core.Equipment
 						idsToDelete.Remove(equipmentIdNotDeleted);
 					}
 
+					if (equipmentDalDeleteResult.AllViolations().Any(item => item.ErrorKind != BusinessErrorKindsPV.EntityRef.UsingError))
+						businessResult.Merge(equipmentDalDeleteResult);
+
 					SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.UpdateData;
 
 					// This reuses the context's own filter object, so the ids and the cleared
@@ -209,7 +212,7 @@ namespace Lanlavik.PV.Core.Equipment
 					// or farm group scope.
 					equipmentsFilter.SyncFilter.CompanyIds = null;
 					equipmentsFilter.SyncFilter.FarmGroupIds = null;
-					equipmentFilter.UnitConversionMode = UnitConversionMode.MasterToUser;
+					equipmentsFilter.UnitConversionMode = UnitConversionMode.MasterToUser;
 
 					BusinessResult<EquipmentCollection> equipmentsOutput = equipmentDalService.LoadEquipments(equipmentsFilter, equipmentsFilter.SyncFilter.EquipmentInfoLevels);
 
@@ -226,8 +229,8 @@ namespace Lanlavik.PV.Core.Equipment
 				}
 				else
 				{
-					// Only a delete with no in-use violation has its result merged; when items
-					// were in use, that result is replaced by the reload.
+					// A delete with no in-use violation has its result merged here; when items
+					// were in use, it is merged above only if it holds other errors.
 					businessResult.Merge(equipmentDalDeleteResult);
 				}
 			}
