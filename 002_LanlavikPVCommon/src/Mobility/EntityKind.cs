@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Common.Mobility
         Third,
         Master,
         Root,
-        Added,
+        EquipmentKind,
         Equipment,
         ReferentialTable,
         Collection,

@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Core.Equipment
             getParameters.DeviceSyncFilter = deviceSyncFilter;
             // These settings are shared by every call below. Only SyncStatus changes between the
             // added, updated and deleted passes.
-            getParameters.EntityKind = EntityKind.Added;
+            getParameters.EntityKind = EntityKind.EquipmentKind;
             getParameters.PCFormatNode = PCFormatNode.Equipment;
             getParameters.SyncDirection = SyncMobilityDirection.PowerVisionToSyncFoundation;
             getParameters.IsSyncStatusNeeded = true;
