@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Core.Export.ExportHistory.Updater
                 }
 
                 // An item with null or empty FarmIds adds nothing here, yet its existing links are
-                // still deleted below if any other item queued links.
+                // still deleted below.
                 if (item.FarmIds != null && item.FarmIds.Count > 0 && cnt > 0)
                 {
                     foreach (var farmId in item.FarmIds)
@@ -81,16 +81,19 @@ namespace Lanlavik.PV.Core.Export.ExportHistory.Updater
                 }
             }
 
-            // Links are only rewritten when at least one item queued a farm; if none did, all
-            // existing links are left untouched.
-            if (BR.IsSuccess && exportHistoryFarms.Count > 0)
+            // Existing links are always deleted; new links are only added when at least one item
+            // queued a farm.
+            if (BR.IsSuccess)
             {
                 // Delete before add: the adder only inserts, so keeping old links would duplicate
                 // or retain stale farms. Deletion covers every item Id, including rows not
                 // updated.
                 DeleteExportHistoryFarms(dataAccessSession.Connection, Items.Select(item => item.Id));
 
-                AddExportHistoryFarms(dataAccessSession.Connection, exportHistoryFarms);
+                if (exportHistoryFarms.Count > 0)
+                {
+                    AddExportHistoryFarms(dataAccessSession.Connection, exportHistoryFarms);
+                }
             }
 
             // BR is shared with the child deleter and adder, so a failure in either prevents
