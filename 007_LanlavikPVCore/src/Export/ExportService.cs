@@ -337,9 +337,10 @@ namespace Lanlavik.PV.Core.Export
 
                 var lastHarvestYearReader = new DataAccessDalService().LoadHarvestYear(new HarvestYearPrintingFilter() { HarvestYearIds = new List<Guid>() { harvestYearId } }, string.Empty, null, dataResult);
                 // Assumes the harvest year exists. Its LIBELLE is read as an int and written to
-                // the CAMPAGNE column. The reader is not disposed here.
+                // the CAMPAGNE column. The reader is disposed once the value is read.
                 lastHarvestYearReader.Read();
                 int lastHarvestYear = DataReaderHelper.GetValue<int>(lastHarvestYearReader, "LIBELLE");
+                lastHarvestYearReader.Dispose();
 
                 string localSortString = "ORDER BY EXPLOIT_GROUPE_EXPLOIT,EXPLOIT_RAISONSOCIALE";
 
@@ -678,8 +679,7 @@ namespace Lanlavik.PV.Core.Export
         {
             BusinessResult<MemoryStream> businessResult = new();
             var plotFilter = new CadastralPlotPlotsFilter();
-            // filter.Ids is read here before the null check below.
-            plotFilter.PlotIds = filter.Ids.ToList();
+            plotFilter.PlotIds = filter.Ids?.ToList();
             plotFilter.PVPlotKindIds = filter.PVPlotKindIds;
             BusinessResult br = new();
             MemoryStream ms = new();
@@ -1018,7 +1018,7 @@ namespace Lanlavik.PV.Core.Export
             filterEco.SupplyCostKindId = spsPlot.EconomicUserSettings.SupplyCostKindId;
             filterEco.HarvestPriceKindId = spsPlot.EconomicUserSettings.HarvestPriceKindId;
 
-            var supportEconomicDataReader = DataAccessDalService.LoadSupportEconomicData(filterEco, businessResult);
+            using var supportEconomicDataReader = DataAccessDalService.LoadSupportEconomicData(filterEco, businessResult);
             supportEconomicDataReader.Read();
             // Offsets 4..21 follow the order of AddFieldColumnsDescription from PRODUIT_RECOLTE to
             // MARGEDIRECTE.
@@ -1283,6 +1283,7 @@ namespace Lanlavik.PV.Core.Export
                     DataContainerHelper.CopyColumnToCount(fieldActionContainer, plotActionDataReader.FieldCount, plotActionDataReader, 0);
                     fieldActionContainer.Post();
                 }
+                plotActionDataReader.Dispose();
             }
 
             memoryStream.Position = 0;
@@ -1439,6 +1440,11 @@ namespace Lanlavik.PV.Core.Export
             // Shared across all plots and actions. The first supply stream builds the column
             // layout, and every later stream reuses it so all streams have the same columns.
             IList<ColumnDescription> columnsDescriptionsIntervSupply = null;
+            _countActionPartial = 0;
+            _hasRightFertilizer = true;
+            _hasRightPhyto = true;
+            _hasRightSeed = true;
+            _hasRightOther = true;
 
             foreach (Guid plotId in fieldActionIds.Keys)
             {
@@ -1455,8 +1461,8 @@ namespace Lanlavik.PV.Core.Export
                     businessResult.Value.Add(Tuple.Create(plotId, actionId, containerIntervSupply));
                 }
             }
-            // _countActionPartial is static and never reset here, so countPartial is a running
-            // total across calls, not just this one.
+            // _countActionPartial is reset at the start of this call, so countPartial counts
+            // only this call.
             countPartial = _countActionPartial;
             //si pas les droit alors warning
             if (!_hasRightFertilizer)
@@ -1895,8 +1901,8 @@ namespace Lanlavik.PV.Core.Export
                 decimal quantityOfUnit = 1;
                 decimal cubicContenance = unitSize * CONST_CONVERT_KG_TO_ML_OR_G;
                 // quantityByLot / unitSize / quantity. Example: quantityByLot 20, unitSize 5,
-                // quantity 2 gives 20/5/2 = 2. quantity is not checked before this division.
-                decimal volumePondereHA = quantityByLot / unitSize / (quantity / quantityOfUnit);// quantité de solution (l) utilisé sur l'intervention par hectare
+                // quantity 2 gives 20/5/2 = 2. A zero unitSize or quantity gives 0.
+                decimal volumePondereHA = (unitSize != 0 && quantity != 0) ? quantityByLot / unitSize / (quantity / quantityOfUnit) : 0;// quantité de solution (l) utilisé sur l'intervention par hectare
                 if (quantityOfUnit != 0 && cubicContenance != 0)
                 {
                     if (name == EnumHelperPV.StringValueOf(UnitKinds.Volume))//name == "Volume" describe an unit of type volume
@@ -2228,8 +2234,12 @@ namespace Lanlavik.PV.Core.Export
                 if (farmsId is not null)
                 {
                     // Child tables are deleted before ExportHistory_Farm. The last statement
-                    // removes only the histories left with no farm row.
+                    // removes only the histories of these farms left with no farm row.
                     sqlQuery = @"
+                            DECLARE @ExportHistoryIds TABLE (Id UNIQUEIDENTIFIER)
+                            INSERT INTO @ExportHistoryIds (Id)
+                            SELECT DISTINCT ExportHistoryId FROM PV.ExportHistory_Farm WHERE FarmId IN (SELECT Id FROM @Ids)
+
                             DELETE PV.ExportHistory_SIEXTracking
                             FROM PV.ExportHistory_SIEXTracking EH_ST
 	                            INNER JOIN PV.ExportHistory_Farm EH_F ON EH_F.ExportHistoryId = EH_ST.ExportHistoryId AND EH_F.DomainId = EH_ST.DomainId
@@ -2253,7 +2263,7 @@ namespace Lanlavik.PV.Core.Export
                             DELETE PV.ExportHistory                            
                             FROM PV.ExportHistory EH
                                 LEFT OUTER JOIN PV.ExportHistory_Farm EH_F ON EH_F.ExportHistoryId = EH.Id AND EH_F.DomainId = EH.DomainId
-                            WHERE EH_F.ExportHistoryId IS NULL ";
+                            WHERE EH_F.ExportHistoryId IS NULL AND EH.Id IN (SELECT Id FROM @ExportHistoryIds) ";
                 }
                 else
                 {
@@ -2985,17 +2995,22 @@ namespace Lanlavik.PV.Core.Export
         #endregion
         #region Properties
         /// <summary>
-        /// These fields are static, so every instance and every call in the process shares them. A
-        /// value set by one export stays in place for later exports.
+        /// These fields are static per thread. LoadActionSupplies resets them at its start, so a
+        /// value set by one export does not carry into later exports.
         /// </summary>
+        [ThreadStatic]
         private static int _countActionPartial = 0;
         /// <summary>
-        /// Only HasNoRightSupply clears these flags, and nothing in this class sets them back to
-        /// true. LoadActionSupplies reads them to decide which warnings to add.
+        /// HasNoRightSupply clears these flags, and LoadActionSupplies sets them back to true at
+        /// its start. LoadActionSupplies reads them to decide which warnings to add.
         /// </summary>
+        [ThreadStatic]
         private static bool _hasRightFertilizer = true;
+        [ThreadStatic]
         private static bool _hasRightPhyto = true;
+        [ThreadStatic]
         private static bool _hasRightSeed = true;
+        [ThreadStatic]
         private static bool _hasRightOther = true;
         #endregion
     }
