@@ -175,13 +175,13 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                         ELSE
                             SELECT 0;";
 
-            // The command below is created on the connect argument and not on tmpProcessConnect.
-            // The local handle is only used for disposal in finally.
+            // The command below is created on tmpProcessConnect, which is the caller's connection
+            // or a local one; the local one is disposed in finally.
             tmpProcessConnect = DalHelper.GetConnectLocal(connect);
 
             try
             {
-                using (SqlCommand command = connect.CreateSqlCommand(existingAverageLivestockQuery))
+                using (SqlCommand command = tmpProcessConnect.CreateSqlCommand(existingAverageLivestockQuery))
                 {
                     command.Parameters.Clear();
 
