@@ -187,7 +187,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock{
                 foreach (var averageLivestock in allData)
                 {
                     var checkResult = new BusinessResult();
-                    // A row that breaks uniqueness makes every existing target row with the same
+                    // A row that breaks uniqueness makes every other existing target row with the same
                     // farm, harvest year and animal category get deleted and reported, so the
                     // incoming row can be written in their place.
                     new AverageLivestockRuleService().CheckAverageLivestockUnicity(averageLivestock, checkResult);
@@ -206,7 +206,8 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock{
                         checkResult.Merge(loadResult);
                         if (checkResult.IsSuccess && loadResult.Value != null && loadResult.Value.AverageLivestocks.IsNotNullOrEmpty())
                         {
-                            var source = loadResult.Value.AverageLivestocks.Where(c => c.FarmId == averageLivestock.FarmId 
+                            var source = loadResult.Value.AverageLivestocks.Where(c => c.Id != averageLivestock.Id
+                                                                                         && c.FarmId == averageLivestock.FarmId 
                                                                                          && c.HarvestYearId == averageLivestock.HarvestYearId
                                                                                          && c.AnimalCategoryId == averageLivestock.AnimalCategoryId);
                             unexistingIds2.AddRange(source.Select(entity => entity.Id));
