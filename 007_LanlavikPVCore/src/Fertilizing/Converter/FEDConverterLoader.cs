@@ -548,7 +548,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
         }
 
         private void LoadHarvestYears() {
-            BusinessResult result = null;
+            var result = new BusinessResult();
             // Harvest years are fetched only while the collection is null or empty, so one loader
             // queries them at most once after a non-empty load.
             if (HarvestYears == null || HarvestYears.Count == 0) {
