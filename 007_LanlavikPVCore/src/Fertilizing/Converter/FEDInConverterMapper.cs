@@ -440,8 +440,8 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
         }
 
         /// <summary>
-        /// First() throws when the city on the data is absent from the loaded cities, including
-        /// when CityDataValue is null. Department holds the level-2 region and RegionLevel1 holds
+        /// The region fields are left untouched when the city on the data is absent from the loaded
+        /// cities, including when CityDataValue is null. Department holds the level-2 region and RegionLevel1 holds
         /// the level-1 region.
         /// </summary>
         private void MapCities()
@@ -451,8 +451,12 @@ namespace Lanlavik.PV.Core.Fertilizing.Converter
                 return;
             }
 
-            CityPV cityPV = this._fedConverterLoader.Cities.First(
+            CityPV cityPV = this._fedConverterLoader.Cities.FirstOrDefault(
                 item => item.Id == (Guid?)this._currentFertiEngineData.FertiEngineDataIn.CityDataValue.Value);
+            if (cityPV == null)
+            {
+                return;
+            }
             this._currentFertiEngineData.FertiEngineDataIn.Department.Id = cityPV.RegionLevel2LocationId;
             this._currentFertiEngineData.FertiEngineDataIn.Department.Value = cityPV.RegionLevel2LocationCode;
             this._currentFertiEngineData.FertiEngineDataIn.RegionLevel1.Id = cityPV.RegionLevel1LocationId;
