@@ -1525,8 +1525,13 @@ WHERE PV.Plot.DomainId = @DomainId
                         sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                         sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", effluentStockId));
                         // The scalar is converted to text and parsed with the current culture. A
-                        // missing row makes ExecuteScalar return null, and ToString then throws.
-                        estimatedProduction = decimal.Parse(sqlCommand.ExecuteScalar().ToString(), CultureInfo.CurrentCulture);
+                        // missing row makes ExecuteScalar return null, and no comparison is made.
+                        object estimatedResult = sqlCommand.ExecuteScalar();
+                        if (estimatedResult == null || estimatedResult == DBNull.Value)
+                        {
+                            return null;
+                        }
+                        estimatedProduction = decimal.Parse(estimatedResult.ToString(), CultureInfo.CurrentCulture);
                     }
                 }
             }
