@@ -33,8 +33,8 @@ namespace Lanlavik.PV.Core.Fertilizing.FertiCeiling
 
             const string insertStatement =
                 @"
-                    INSERT INTO PV.FertiCeiling (Id, FertiCeilingCalculModeId, IsPastureReturnIncluded, DomainId, SpecificationId)
-                    VALUES (@Id, @FertiCeilingCalculModeId, @IsPastureReturnIncluded, @DomainId, @SpecificationId) ;";
+                    INSERT INTO PV.FertiCeiling (Id, Name, FertiCeilingCalculModeId, IsPastureReturnIncluded, DomainId, SpecificationId)
+                    VALUES (@Id, @Name, @FertiCeilingCalculModeId, @IsPastureReturnIncluded, @DomainId, @SpecificationId) ;";
 
             BusinessResult result = new BusinessResult();
 
@@ -425,7 +425,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertiCeiling
                         {
                             // Ceilings with no groups were already cleared by the delete above, so
                             // they need no insert.
-                            if (fertiCeiling != null && fertiCeiling.FertiCeilingCropGroups.Count != 0)
+                            if (fertiCeiling != null && fertiCeiling.FertiCeilingCropGroups != null && fertiCeiling.FertiCeilingCropGroups.Count != 0)
                             {
                                 result.Merge(AddCropGroups(fertiCeiling, session.Connection));
 
