@@ -535,22 +535,24 @@ WHERE P.Id IN (SELECT Id FROM @PlotIds)";
                                         Guid plotId = SqlQueryService.GetGuidFromDataReader(reader, "Id");
                                         Guid farmId = SqlQueryService.GetGuidFromDataReader(reader, "FarmId");
 
-                                        // The returned plot id is always one of the ids sent, so
-                                        // First finds a match. When several new records share one
-                                        // plot, only the first of them is compared for that row.
-                                        FertiPlot fp = addingFertiPlots.First(fp => fp.FertiPlotDescription.PlotId == plotId);
-                                        // The plot now belongs to a different farm than the record
-                                        // says. The record is dropped instead of being saved under
-                                        // the wrong farm.
-                                        if (fp.FertiPlotDescription.FarmId != farmId)
+                                        // The returned plot id is always one of the ids sent. When
+                                        // several new records share one plot, each of them is
+                                        // compared for that row.
+                                        foreach (FertiPlot fp in addingFertiPlots.Where(p => p.FertiPlotDescription.PlotId == plotId).ToList())
                                         {
-                                            addingFertiPlots.Remove(fp);
-                                            // Removing it from fertiPlots as well makes every
-                                            // later step skip it. This changes the caller's
-                                            // collection. Removing is safe here because neither
-                                            // collection is being enumerated while the reader
-                                            // runs.
-                                            fertiPlots.Remove(fp);
+                                            // The plot now belongs to a different farm than the record
+                                            // says. The record is dropped instead of being saved under
+                                            // the wrong farm.
+                                            if (fp.FertiPlotDescription.FarmId != farmId)
+                                            {
+                                                addingFertiPlots.Remove(fp);
+                                                // Removing it from fertiPlots as well makes every
+                                                // later step skip it. This changes the caller's
+                                                // collection. Removing is safe here because neither
+                                                // collection is being enumerated while the reader
+                                                // runs.
+                                                fertiPlots.Remove(fp);
+                                            }
                                         }
                                     }
                                 }
