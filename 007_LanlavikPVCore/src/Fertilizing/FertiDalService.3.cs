@@ -69,10 +69,15 @@ AND PV.FertiPlot.HarvestYearId = @HarvestYearId
 AND PV.FertiPlot.Id <> @FertiPlotId";
 
                 // One query per incoming plot; ids of every other row sharing its domain, plot,
-                // farm and harvest year are collected, so a plot that is itself a duplicate of
-                // another incoming plot can end up in the set and be deleted.
+                // farm and harvest year are collected; a plot already collected as a duplicate of
+                // an earlier incoming plot is not queried, so the earlier plot is kept.
                 foreach (FertiPlot fertiPlot in fertiPlots)
                 {
+                    if (removedIds.Contains(fertiPlot.Id))
+                    {
+                        continue;
+                    }
+
                     using (DataAccessCommand cmd = session.CreateSqlCommand(query))
                     {
                         cmd.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
