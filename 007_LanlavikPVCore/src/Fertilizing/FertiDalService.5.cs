@@ -79,9 +79,9 @@ INSERT INTO PV.FertiPlot_Fertilizer
                 && fertiPlot.PreviousInputDescription.PreviousInputFertilizers.IsNotNullOrEmpty())
             {
                 int fertilizerOrder = 0;
-                // The conversion is declared outside the loop and is only overwritten when the
-                // lookup returns a row. A fertilizer with no matching unit row therefore reuses
-                // the previous fertilizer's conversion, or 1 if it is the first one processed.
+                // The conversion is declared outside the loop, reset to 1 for each fertilizer and
+                // only overwritten when the lookup returns a row. A fertilizer with no matching
+                // unit row therefore uses a conversion of 1.
                 decimal fertilizerConversion = 1m;
 
                 // Both commands are created once and reused for every fertilizer. Their parameters
@@ -105,6 +105,7 @@ INSERT INTO PV.FertiPlot_Fertilizer
                             if (!previousInputFertilizer.FertilizerId.IsNullOrEmpty())
                             {
                                 //Récupération de la conversion du fertilisant.
+                                fertilizerConversion = 1m;
                                 commandGetFertilizerConversion.Parameters.Clear();
                                 commandGetFertilizerConversion.Parameters.Add(SqlQueryService.CreateGuidParameter("@FertilizerId", previousInputFertilizer.FertilizerId));
                                 commandGetFertilizerConversion.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
