@@ -460,12 +460,11 @@ namespace Lanlavik.PV.Core.Fertilizing
                                     case "DefaultRemainsAfterWinter":
                                         value = SqlQueryService.GetStringFromDataReader(rsRecordSet, "DefaultData");
                                         // The reference value is stored as text and parsed with
-                                        // the current culture, so "1.5" and "1,5" are read
-                                        // differently depending on the machine's regional
-                                        // settings; a text that is not a number throws
-                                        // FormatException, which the SqlException handler does not
-                                        // catch.
-                                        value = Convert.ToDecimal(value, CultureInfo.CurrentCulture);
+                                        // the invariant culture, so the result does not depend on
+                                        // the machine's regional settings; a text that is not a
+                                        // number throws FormatException, which the SqlException
+                                        // handler does not catch.
+                                        value = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                                         break;
                                     case "HarvestYear":
                                         value = SqlQueryService.GetIntFromDataReader(rsRecordSet, "DefaultData");
