@@ -388,8 +388,12 @@ namespace Lanlavik.PV.Core.Fertilizing
                                 WHERE PV.FertiPlot.Id = @Id
                                 AND PV.FertiPlot.DomainId = @DomainId 
                                 AND (PV.FertiPlot.CropId <> @CropId
+                                        OR (PV.FertiPlot.CropId IS NULL AND @CropId IS NOT NULL)
+                                        OR (PV.FertiPlot.CropId IS NOT NULL AND @CropId IS NULL)
                                         OR PV.FertiPlot.HarvestingDate <> @HarvestingDate
                                         OR PV.FertiPlot.SoilKindId <> @SoilKindId
+                                        OR (PV.FertiPlot.SoilKindId IS NULL AND @SoilKindId IS NOT NULL)
+                                        OR (PV.FertiPlot.SoilKindId IS NOT NULL AND @SoilKindId IS NULL)
                                         OR PV.FertiPlot.TotalCaCO3Content <> @TotalCaCO3Content
                                         OR PV.FertiPlot.NBalanceStartingDate <> @NBalanceStartingDate
                                     )
