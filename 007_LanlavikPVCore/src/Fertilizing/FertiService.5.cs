@@ -346,7 +346,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                         break;
                     case FertiElements.Ca:
                         GetFertiVariable(fertiEngineData, fertiElemnt, new List<string> {
-                            "FertilizerEquivCoeff", " NeutralizingContentCalc"});
+                            "FertilizerEquivCoeff", "NeutralizingContentCalc"});
                         actionSupportSupply.FertilizerEquivalenceCoeffCa =
                                 fertiEngineData.FertiEngineDataOut.FertilizerEquivCoeff;
                         actionSupportSupply.NeutralizingContentCa =
