@@ -44,7 +44,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 			// Supply ids are gathered from every input action, not just the filtered ones. The set
 			// collapses ids that several actions share, so each supply is looked up once per
 			// harvest year.
-			HashSet<Guid> supplyIdsToLoad = new HashSet<Guid>(actions.SelectMany(item => item.ActionSupplies).Select(item => item.ProdFactId));
+			HashSet<Guid> supplyIdsToLoad = new HashSet<Guid>(actions.Where(item => item.ActionSupplies != null).SelectMany(item => item.ActionSupplies).Select(item => item.ProdFactId));
 			Dictionary<Guid, LookupSupplyCollection> fertiLookupSuppliesPerHavestYear = new Dictionary<Guid, LookupSupplyCollection>();
 
 			// Lookups are done once per distinct harvest year. The first failing year returns at
