@@ -278,7 +278,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
                                                         ,S.UnitId
                                                 FROM PV.FertilizerDeliveryNote_Spreading
                                                 INNER JOIN PV.FertilizerDeliveryNote FDN ON FDN.Id = PV.FertilizerDeliveryNote_Spreading.FertilizerDeliveryNoteId AND FDN.DomainId = PV.FertilizerDeliveryNote_Spreading.DomainId
-                                                INNER JOIN PV.Supply S ON FDN.FertilizerId = S.Id AND FDN.DomainId = S.DomainId
+                                                LEFT OUTER JOIN PV.Supply S ON FDN.FertilizerId = S.Id AND FDN.DomainId = S.DomainId
                                                 WHERE PV.FertilizerDeliveryNote_Spreading.DomainId = @DomainId ";
 
             // A null or empty id list adds no note restriction, so the query returns every
@@ -449,7 +449,9 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
             decimal? workedSurface = null;
             var unitConversions = CommonUnitRuleDalService.GetUnitConversions(UnitUsageKinds.PlotMaintenanceUnit, connect as Lanlavik.Progiciel.Data.Connect, result);
 
-            Lanlavik.PV.Common.List.Unit.Unit plotKindSurfaceUnit = LoadUnitService.LoadPlotKindSurfaceUnit(Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType.Reference, connect as Lanlavik.Progiciel.Data.Connect, out result);
+            Lanlavik.Data.BusinessResult unitResult;
+            Lanlavik.PV.Common.List.Unit.Unit plotKindSurfaceUnit = LoadUnitService.LoadPlotKindSurfaceUnit(Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType.Reference, connect as Lanlavik.Progiciel.Data.Connect, out unitResult);
+            result.Merge(unitResult);
 
             List<Guid> fertilizerDeliveryNoteIds = new List<Guid>();
             // An empty collection runs no query, but the conversion and surface unit lookups above
@@ -581,11 +583,14 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
                                                 WHERE Id = @Id
                                                 AND DomainId = @DomainId";
 
-            // The unit is looked up from the note as it is stored before this update. It therefore
-            // comes from the fertilizer saved previously, not from the FertilizerId being written
-            // now.
-            fertilizerDeliveryNoteIds.Add(fertilizerDeliveryNote.Id);
-            var getFertilizerUnitIdsResult = GetFertilizerUnitIds(fertilizerDeliveryNoteIds, connect);
+            // The unit is looked up from the FertilizerId being written now, not from the
+            // fertilizer saved previously.
+            if (!GuidHelper.IsNullOrEmpty(fertilizerDeliveryNote.FertilizerId))
+            {
+                fertilizerDeliveryNoteIds.Add(fertilizerDeliveryNote.FertilizerId.Value);
+            }
+
+            var getFertilizerUnitIdsResult = GetFertilizerUnitIdsFromFertilizerIds(fertilizerDeliveryNoteIds, connect);
             result.Merge(getFertilizerUnitIdsResult);
 
             using DataAccessSession<SqlDataExceptionHandlerFertilizerDeliveryNote> session = new DataAccessSession<SqlDataExceptionHandlerFertilizerDeliveryNote>(connect, result);
@@ -606,8 +611,8 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
                 command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
                 command.SetParam("@Comment", fertilizerDeliveryNote.Comment);
 
-                // If the stored note has no fertilizer unit, the quantity is saved as 0.
-                if (getFertilizerUnitIdsResult.Value.TryGetValue(fertilizerDeliveryNote.Id, out unitId))
+                // If the note has no fertilizer unit, the quantity is saved as 0.
+                if (!GuidHelper.IsNullOrEmpty(fertilizerDeliveryNote.FertilizerId) && getFertilizerUnitIdsResult.Value.TryGetValue(fertilizerDeliveryNote.FertilizerId.Value, out unitId))
                 {
                     quantity = CommonUnitRuleDalService.ConvertToReferenceUnit(unitId, fertilizerDeliveryNote.Quantity, unitConversions);
                 }
@@ -689,6 +694,15 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
             ParameterHelper.CheckNullParameter(spreading.Id, "fertilizerDeliveryNoteSpreadingId");
 
             Lanlavik.Data.BusinessResult<Guid> result = new Lanlavik.Data.BusinessResult<Guid>();
+            var unitConversions = CommonUnitRuleDalService.GetUnitConversions(UnitUsageKinds.PlotMaintenanceUnit, connect as Lanlavik.Progiciel.Data.Connect, result);
+            Lanlavik.Data.BusinessResult unitResult;
+            Lanlavik.PV.Common.List.Unit.Unit plotKindSurfaceUnit = LoadUnitService.LoadPlotKindSurfaceUnit(Lanlavik.PV.Common.Parcels.PlotKindSurfaceUnitType.Reference, connect as Lanlavik.Progiciel.Data.Connect, out unitResult);
+            result.Merge(unitResult);
+            var getFertilizerUnitIdsResult = GetFertilizerUnitIds(new List<Guid> { spreading.FertilizerDeliveryNoteId }, connect);
+            result.Merge(getFertilizerUnitIdsResult);
+            Guid unitId;
+            decimal? workedSurface = null;
+            decimal? quantity = null;
 
             string query = @"UPDATE PV.FertilizerDeliveryNote_Spreading SET
                                                             Date = @Date,
@@ -714,8 +728,19 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery
                     command.SetParam("@CropId", spreading.CropId);
                     command.SetParam("@SPEKindId", spreading.SPEKindId);
                     command.SetParam("@ZNTKindId", spreading.ZNTKindId);
-                    command.SetParam("@WorkedSurface", spreading.WorkedSurface);
-                    command.SetParam("@Quantity", spreading.Quantity);
+                    if (plotKindSurfaceUnit != null)
+                    {
+                        workedSurface = CommonUnitRuleDalService.ConvertToReferenceUnit(plotKindSurfaceUnit.Id, spreading.WorkedSurface, unitConversions);
+                    }
+
+                    command.SetParam("@WorkedSurface", workedSurface ?? 0);
+
+                    if (getFertilizerUnitIdsResult.Value.TryGetValue(spreading.FertilizerDeliveryNoteId, out unitId))
+                    {
+                        quantity = CommonUnitRuleDalService.ConvertToReferenceUnit(unitId, spreading.Quantity, unitConversions);
+                    }
+
+                    command.SetParam("@Quantity", quantity ?? 0);
                     command.SetParam("@PlotName", spreading.PlotName);
                     command.SetParam("@IsletName", spreading.IsletName);
 
