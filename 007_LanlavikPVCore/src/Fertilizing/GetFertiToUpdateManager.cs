@@ -184,6 +184,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
         private void GetChangingCropPlotIds()
         {
+            _changingCropPlotIds = new HashSet<Guid>();
             if (_currentParameters.CropIds.IsNullOrEmpty()) return;
 
             LoadPlotIdsParams loadPlotIdsParams = GetLoadPlotIdsParams();
@@ -403,11 +404,13 @@ namespace Lanlavik.PV.Core.Fertilizing
             }
 
             // With plan calculation disabled, the plot query is narrowed to closed actions.
+            ActionFilterSettings previousActionFilterSettings = actionFilter.ActionFilterSettings;
             if (!_currentParameters.IsCalcFertiPlotsEnable)
                 actionFilter.ActionFilterSettings = new ActionFilterSettings {ActionStatuses = ActionStatuses.Closed};
 
             LoadActions(actionFilter);
             actionFilter.PlotIds = null;
+            actionFilter.ActionFilterSettings = previousActionFilterSettings;
         }
 
         private void LoadActionsByFertilizerIds(bool manageFertilizerIds, ActionFilter actionFilter)
