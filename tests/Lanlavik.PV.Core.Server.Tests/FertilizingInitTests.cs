@@ -3,6 +3,7 @@ using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Fertilizing;
+using Lanlavik.PV.Core.Fertilizing.InitFerti;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Server.Tests;
@@ -62,5 +63,17 @@ public class FertilizingInitTests
         Assert.Equal(new DateTime(2019, 3, 1), FertiInitHelperService.GetPenultimateDestructionDate(null, penultimatePlot, Crop("PPERM"), "F_X_BILAN"));
         Assert.Null(FertiInitHelperService.GetPenultimateDestructionDate(null, penultimatePlot, Crop("MAIS"), "F_X_BILAN"));
         Assert.Null(FertiInitHelperService.GetPenultimateDestructionDate(null, penultimatePlot, Crop("PPERM"), FertiMainFormulaCode.F_X_GBRET_PRAIRIE));
+    }
+
+    [Fact]
+    public void A_ferti_plot_whose_plot_is_missing_is_initialised_for_N_without_its_plot_data()
+    {
+        var fertiPlot = new FertiPlot { FertiPlotDescription = new FertiPlotDescription { Name = "P1", IsIrrigated = true, FertiPlotNResult = new FertiPlotNResult() } };
+
+        var result = new InitFertiDescription().Execute(fertiPlot, new InitFertiPlotParams { ElementsToInitialize = FertiElements.N, Plot = null });
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal("P1", fertiPlot.FertiPlotDescription.Name);
+        Assert.False(fertiPlot.FertiPlotDescription.IsIrrigated);
     }
 }

@@ -65,7 +65,7 @@ public class InitFertiAnalysis
             fertiPlot.FertiPlotDescription.SoilAnalysisId = null;
 
             //Test si ilot à une analyse de sol affectée
-            if (initParams.Plot.PlotDescription.SoilAnalysisId != null && initParams.SoilAnalysis != null)
+            if (initParams.Plot != null && initParams.Plot.PlotDescription.SoilAnalysisId != null && initParams.SoilAnalysis != null)
             {
                 fertiPlot.FertiPlotDescription.SoilAnalysisDataSourceKind = FertiDataSourceKind.SoilAnalysisRealised;
                 fertiPlot.FertiPlotDescription.SoilAnalysisId = initParams.SoilAnalysis.Id;

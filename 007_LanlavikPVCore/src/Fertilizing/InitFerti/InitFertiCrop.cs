@@ -156,7 +156,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
                 // The outer test needs exactly WS or the N element, while this inner test also
                 // accepts WS combined with other flags. Crop, variety and islet are copied from
                 // the plot only at WS level.
-                if (initParams.ServiceLevel.HasFlag(ServiceLevel.WS))
+                if (initParams.Plot != null && initParams.ServiceLevel.HasFlag(ServiceLevel.WS))
                 {
                     fertiPlot.FertiPlotDescription.CropId = initParams.Plot.PlotCrop.CropId;
                     fertiPlot.FertiPlotDescription.PlotCropId = initParams.Plot.PlotCrop.CropId; // Crop id is same as plot crop id
@@ -166,7 +166,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
 
                 // Objective yield comes from the plot's crop when the ferti crop is that crop,
                 // otherwise from the lookup crop. With neither, the existing values stay.
-                if (fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
+                if (initParams.Plot != null && fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
                 {
                     fertiPlot.FertiPlotDescription.ObjectiveYield = initParams.Plot.PlotCrop.ObjectiveYield;
                     fertiPlot.FertiPlotDescription.YieldUnitId = initParams.Plot.PlotCrop.YieldUnitId;
@@ -792,7 +792,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
                 // Plot crop dates are used only when the ferti crop is the plot's crop. Each must
                 // also be earlier than 31 December of the harvest year code; a later date leaves
                 // the field null.
-                if (fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
+                if (initParams.Plot != null && fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
                 {
                     // Prefill from plotCrop.SowingDate
                     if (initParams.Plot.PlotCrop.SowingDate != null &&
@@ -881,7 +881,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
             if (IsResidueUnmanaged(initParams.MainLookupCrop.FertiCropCode))
                 return;
             
-            if (fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
+            if (initParams.Plot != null && fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
             {
                 fertiPlot.FertiPlotDescription.ResiduesId = initParams.Plot.PlotCrop.ResiduesId;
             }
@@ -903,7 +903,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
                 return;
             // Same source rule as residues: the plot crop when it is the ferti crop, otherwise the
             // lookup crop.
-            if (fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
+            if (initParams.Plot != null && fertiPlot.FertiPlotDescription.CropId.IsEqual(initParams.Plot.PlotCrop.CropId))
             {
                 fertiPlot.FertiPlotDescription.IsExportedGrapeStalks =
                     initParams.Plot.PlotCrop.IsExportedGrapeStalks;

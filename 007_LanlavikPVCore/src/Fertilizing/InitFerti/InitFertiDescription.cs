@@ -145,9 +145,9 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
             }
 
             // The description is copied when N is requested or at expert level. In both cases
-            // initParams.Plot must be set, even though the null check above only traces its
-            // absence.
-            if (initParams.ElementsToInitialize.HasFlag(FertiElements.N) || initParams.ServiceLevel == ServiceLevel.PV2eNivExpert)
+            // the copy is skipped when initParams.Plot is missing, whose absence is only traced
+            // above.
+            if (initParams.Plot != null && (initParams.ElementsToInitialize.HasFlag(FertiElements.N) || initParams.ServiceLevel == ServiceLevel.PV2eNivExpert))
             {
                 fertiPlot.FertiPlotDescription.Name = initParams.Plot.PlotDescription.Name;
                 // Surface is divided by the factor computed in GetData. A zero conversion on the
@@ -213,12 +213,12 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
         }
 
         /// <summary>
-        /// This reads initParams.Plot without a null check, so the plot is required here regardless
+        /// When initParams.Plot is missing, the plot is treated as not irrigated, regardless
         /// of which elements are requested.
         /// </summary>
         private static void InitializeIrrigation(FertiPlot fertiPlot, InitFertiPlotParams initParams)
         {
-            if (initParams.Plot.PlotDescription.IrrigationKindId.HasValue && EnumHelperPV.EnumValueOf<Lanlavik.PV.Common.Parcels.Plot.IrrigationKind>(initParams.Plot.PlotDescription.IrrigationKindId.Value.ToString(CultureInfo.InvariantCulture)) != Lanlavik.PV.Common.Parcels.Plot.IrrigationKind.None)
+            if (initParams.Plot != null && initParams.Plot.PlotDescription.IrrigationKindId.HasValue && EnumHelperPV.EnumValueOf<Lanlavik.PV.Common.Parcels.Plot.IrrigationKind>(initParams.Plot.PlotDescription.IrrigationKindId.Value.ToString(CultureInfo.InvariantCulture)) != Lanlavik.PV.Common.Parcels.Plot.IrrigationKind.None)
             {
                 fertiPlot.FertiPlotDescription.IsIrrigated = true;
             }
@@ -340,7 +340,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
             fertiPlot.FertiPlotDescription.IsDrained = false;
             // Drainage is taken from the plot only for this formula. It stays false for every
             // other formula.
-            if (fertiPlot.FertiPlotDescription.FertiPlotCaOResult.MainFormulaCode == FertiMainFormulaCode.F_X_CaO)
+            if (initParams.Plot != null && fertiPlot.FertiPlotDescription.FertiPlotCaOResult.MainFormulaCode == FertiMainFormulaCode.F_X_CaO)
             {
                 fertiPlot.FertiPlotDescription.IsDrained = initParams.Plot.PlotDescription.IsDrained;
             }
