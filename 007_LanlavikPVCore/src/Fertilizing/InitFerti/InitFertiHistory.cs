@@ -159,8 +159,11 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
 
                 // Stored yields are divided by the unit's conversion. Example: a stored value of
                 // 70 with a conversion of 10 gives 7 in the plot's yield unit.
-                var conversion = _memorizedUnits.First(item => item.Id == fertiPlot.FertiPlotDescription.PreviousYieldUnitId).Conversion;
-                fertiPlot.FertiPlotDescription.PreviousYield = (previousYield / conversion);
+                var conversion = _memorizedUnits.FirstOrDefault(item => item.Id == fertiPlot.FertiPlotDescription.PreviousYieldUnitId)?.Conversion;
+                if (conversion > decimal.Zero)
+                {
+                    fertiPlot.FertiPlotDescription.PreviousYield = (previousYield / conversion);
+                }
             }
 
             fertiPlot.FertiPlotDescription.PreviousResiduesId = initParams.PreviousPlot.PlotCrop.ResiduesId;
