@@ -601,7 +601,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
                     parameters.PreviousFertiPlot = GetPreviousFertiPlotToInitFertiPlotParameters(previousPlot);
                     // previousPlot can be null when the previous plots were not loaded or do not
                     // contain the id.
-                    if (previousPlot.PlotDescription.PreviousPlotId.HasValue)
+                    if (previousPlot != null && previousPlot.PlotDescription.PreviousPlotId.HasValue)
                     {
                         var penultimatePlot = GetPenultimatePlotToInitFertiPlotParameters(previousPlot);
                         parameters.PenultimatePlot = penultimatePlot;
@@ -697,7 +697,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
 
         private FertiPlot GetPreviousFertiPlotToInitFertiPlotParameters(Plot previousPlot)
         {
-            if (_previousFertiPlots.IsNullOrEmpty())
+            if (previousPlot == null || _previousFertiPlots.IsNullOrEmpty())
             {
                 return null;
             }
