@@ -50,6 +50,29 @@ public class ApiClientHelperTests
         }
     }
 
+    [Fact]
+    public void Error_codes_with_an_empty_body_come_back_as_api_errors()
+    {
+        var helper = new ApiClientHelper<Team>();
+
+        var (created, postError) = helper.Post("v1/missing", "{}");
+        Assert.Null(created);
+        Assert.Equal(404, postError.Status);
+        Assert.Equal(404, helper.Put("v1/missing", Guid.NewGuid(), "{}").errors.Status);
+        Assert.Equal(404, helper.Delete("v1/missing", Guid.NewGuid()).Status);
+    }
+
+    [Fact]
+    public void Mobility_calls_refused_by_the_server_fail_with_an_http_error()
+    {
+        using var client = new MobilityClient { AccessToken = "expired" };
+        var taskId = Guid.NewGuid();
+
+        Assert.Throws<HttpRequestException>(() => client.SendFolderToDataServer("{}"));
+        Assert.Throws<HttpRequestException>(() => client.HasTaskEnded(taskId));
+        Assert.Throws<HttpRequestException>(() => client.JsonTransferSuccess(taskId));
+    }
+
     private sealed class Owner : DescriptableObjectContextOwnerBase
     {
     }

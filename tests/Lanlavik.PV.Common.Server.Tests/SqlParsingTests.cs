@@ -35,6 +35,7 @@ public class SqlParsingTests
     [InlineData("CASE WHEN P.Kind = 1 THEN 'Main' ELSE NULL END", "CASE WHEN (P.Kind = 1) THEN 'Main' ELSE NULL END", "")]
     [InlineData("ROW_NUMBER() OVER (PARTITION BY P.FarmId ORDER BY P.Name DESC, P.Id)", "ROW_NUMBER() OVER (PARTITION BY P.FarmId ORDER BY P.Name DESC, P.Id)", "")]
     [InlineData("dbo.f(P.A, 'it''s')", "dbo.f(P.A, 'it''s')", "")]
+    [InlineData("P.A = 1 AND P.B IN (1, 2)", "(P.A = 1) AND (P.B IN (1, 2))", "")]
     public void ParserBuildsTheTreeThatPrintsBackWithPrecedenceAndAlias(string expression, string printed, string expectedAlias)
     {
         AstNode ast = Parse(expression, out string alias);
@@ -57,6 +58,17 @@ public class SqlParsingTests
         Assert.Equal(new[] { "PV.Plot" }, tables);
         Assert.Equal(new[] { "@Ratio", "table @Ids", "@DomainId" }, variables);
         Assert.StartsWith("(PV.Plot.Surface * 2) + (SELECT COUNT(*) FROM PV.Action A INNER JOIN @Ids I", AstToString.Execute(ast));
+    }
+
+    [Fact]
+    public void AnOuterFieldUsedOnlyInAJoinConditionOfASubqueryIsFound()
+    {
+        AstNode ast = Parse("(SELECT COUNT(*) FROM PV.Action A INNER JOIN PV.Farm F ON F.Id = A.FarmId AND F.Id = PV.Plot.FarmId)", out _);
+        var tables = new List<string>();
+
+        FindFields.Execute(ast, f => tables.Add(f.GetTableName()));
+
+        Assert.Equal(new[] { "PV.Plot" }, tables);
     }
 
     [Fact]
