@@ -29,7 +29,7 @@ namespace Lanlavik.PV.Common
 
             // 500 and 401 short-circuit into synthetic errors without reading the body; any other
             // non-OK code is parsed as ApiErrors.
-            var error = CreateCustomError("GET", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("GET", code, content);
             return error == null
                     ? Deserialize<ApiGetResult<T>>(code == HttpStatusCode.OK, content)
                     : (null, error);
@@ -51,7 +51,7 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Post(client, baseUrl, accessToken, relativePath, jsonParam, queryParams);
 
-            var error = CreateCustomError("GET", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("GET", code, content);
             return error == null
                     ? Deserialize<ApiGetResult<T>>(code == HttpStatusCode.OK, content)
                     : (null, error);
@@ -73,7 +73,7 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Post(client, baseUrl, accessToken, relativePath, jsonParam, queryParams);
 
-            var error = CreateCustomError("POST", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("POST", code, content);
             // A POST only counts as success on 201 Created; a 200 response is parsed as ApiErrors.
             return error == null
                 ? Deserialize<T>(code == HttpStatusCode.Created, content)
@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Common
             relativePath = $"{relativePath}/{ id }";
             var (content, code) = ApiClientHelper.Put(client, baseUrl, accessToken, relativePath, jsonParam);
 
-            var error = CreateCustomError("PUT", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("PUT", code, content);
             return error == null
                 ? Deserialize<T>(code == HttpStatusCode.OK, content)
                 : (default, error);
@@ -133,7 +133,7 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Delete(client, baseUrl, accessToken, relativePath, jsonParam);
 
-            var error = CreateCustomError("DELETE", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("DELETE", code, content);
             // Here a null result means success: a 200 with an empty body returns null, and a
             // non-empty body is always parsed as ApiErrors.
             return error == null ? DeserializeApiErrors(content) : error;
@@ -155,7 +155,7 @@ namespace Lanlavik.PV.Common
             relativePath = $"{relativePath}/{ id }";
             var (content, code) = ApiClientHelper.Delete(client, baseUrl, accessToken, relativePath, null);
 
-            var error = CreateCustomError("DELETE", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("DELETE", code, content);
             return error == null ? DeserializeApiErrors(content) : error;
         }
 
@@ -176,13 +176,13 @@ namespace Lanlavik.PV.Common
 
             var (content, code) = ApiClientHelper.Delete(client, baseUrl, accessToken, relativePath, null);
 
-            var error = CreateCustomError("DELETE", code) ?? CreateEmptyBodyError(code, content);
+            var error = CreateCustomError("DELETE", code, content);
             return error == null ? DeserializeApiErrors(content) : error;
         }
         private static ApiErrors DeserializeApiErrors(string content)
         {
             // Empty or null content yields no errors; an error code with an empty body has already
-            // been turned into an error by CreateEmptyBodyError.
+            // been turned into an error by CreateCustomError.
             if (string.IsNullOrEmpty(content))
                 return null;
             return JsonConvert.DeserializeObject<ApiErrors>(content);
@@ -212,10 +212,11 @@ namespace Lanlavik.PV.Common
             return (default, apiErrors);
         }
 
-        private static ApiErrors CreateCustomError(string requestType, HttpStatusCode statusCode)
+        private static ApiErrors CreateCustomError(string requestType, HttpStatusCode statusCode, string content)
         {
-            // Only 500 and 401 get synthetic errors; Status mirrors the HTTP code and Code carries
-            // the request verb for 401, e.g. "Unauthorized_PUT".
+            // 500, 401 and any other client or server error code with an empty body get synthetic
+            // errors; Status mirrors the HTTP code and Code carries the request verb for 401, e.g.
+            // "Unauthorized_PUT".
             if (statusCode == HttpStatusCode.InternalServerError)
             {
                 return new ApiErrors
@@ -248,12 +249,6 @@ namespace Lanlavik.PV.Common
                 };
             }
 
-            return null;
-        }
-
-        private static ApiErrors CreateEmptyBodyError(HttpStatusCode statusCode, string content)
-        {
-            // A client or server error code with an empty body still yields an error.
             if ((int)statusCode < 400 || !string.IsNullOrEmpty(content))
                 return null;
 
