@@ -5,9 +5,6 @@ namespace Lanlavik.PV.Common.Map.Znt
     /// </summary>
     public static class ExcludedZntAreaFilterHelper
     {
-        /// <summary>
-        /// ZntKindIds is not reset here.
-        /// </summary>
         public static void ClearFilter(ExcludedZntAreaQueryBuilder qb)
         {
             qb.FarmGroupIds = null;
@@ -16,13 +13,13 @@ namespace Lanlavik.PV.Common.Map.Znt
             qb.MapObjectIds = null;
             qb.PlotIds = null;
             qb.HarvestYearIds = null;
+            qb.ZntKindIds = null;
         }
 
         public static void SetFilter(ExcludedZntAreaQueryBuilder qb, ExcludedZntAreaFilter filter)
         {
             // Clearing first keeps values from an earlier filter from leaking into this one.
             ClearFilter(qb);
-            qb.ZntKindIds = null;
 
             if (filter == null)
                 return;
@@ -59,7 +56,6 @@ namespace Lanlavik.PV.Common.Map.Znt
         public static void SetFilter(ExcludedZntAreaQueryBuilder qb, BusinessFilter.SyncFilter filter)
         {
             ClearFilter(qb);
-            qb.ZntKindIds = null;
 
             if (filter == null)
                 return;
