@@ -375,7 +375,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
 			{
 				result = 0;
 				if (localLookupSupply.DoseSeedNumber != 0)
-					result = (int)(plotSeedQuantity / targetDensity) * localLookupSupply.DoseSeedNumber;
+					result = (int)((plotSeedQuantity / targetDensity) * localLookupSupply.DoseSeedNumber);
 			}
 
 		    totalBusinessResult.Value = result;
