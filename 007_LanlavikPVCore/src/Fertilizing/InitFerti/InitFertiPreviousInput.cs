@@ -79,6 +79,10 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
                 // Récupérer l'année de récolte de la V0
                 _currentHarvestYear = _harvestYears.First().Value;
             }
+            else
+            {
+                return _currentBr;
+            }
             // Chargement manquants sur les années de recolte
             GetComplementHarvestYearIds();
 
