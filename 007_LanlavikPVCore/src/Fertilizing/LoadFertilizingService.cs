@@ -373,43 +373,20 @@ namespace Lanlavik.PV.Core.Fertilizing
                     queryBuilder.Append(SqlQueryService.GetCollate());
                 }
 
+                // Filtre sur le ou les ID à récupérer si on est en mode filtre sur ID
+                if (lookupFertiGroupFilter.LoadingLevel == LoadingLevel.LookupWithSpecificValue)
+                {
+                    queryBuilder.Append(string.Format(
+                        CultureInfo.InvariantCulture,
+                        @" AND PV.{0}.Id IN (SELECT Id FROM @IdsToLoad)",
+                        kind.ToString()));
+                }
+
                 // Si on a d'autre type de groupe à traiter on rajoute les unions
                 if (index != fertiGroupSourceKinds.Count - 1)
                 {
                     queryBuilder.Append(" UNION ");
                 }
-            }
-
-            StringBuilder sql = new StringBuilder();
-
-            // Filtre sur le ou les ID à récupérer si on est en mode filtre sur ID
-            if (lookupFertiGroupFilter.LoadingLevel == LoadingLevel.LookupWithSpecificValue)
-            {
-                // The id filter is appended once after the last UNION branch, so it applies only
-                // to that final SELECT. Its OR chain qualifies columns by table name, which
-                // resolves only for the table in that branch's FROM clause.
-                foreach (FertiGroupSourceKind kind in fertiGroupSourceKinds)
-                {
-                    if (sql.Length == 0)
-                    {
-                        sql.Append(string.Format(
-                            CultureInfo.InvariantCulture,
-                            @" AND ((PV.{0}.Id IN (SELECT Id FROM @IdsToLoad))",
-                            kind.ToString()));
-                    }
-                    else
-                    {
-                        sql.Append(string.Format(
-                            CultureInfo.InvariantCulture,
-                            @" OR (PV.{0}.Id IN (SELECT Id FROM @IdsToLoad))",
-                            kind.ToString()));
-                    }
-                }
-
-                // This closing parenthesis ends the "AND ((" opened by the first kind. If the
-                // source kind list is empty, the string starts with ")" alone.
-                sql.Append(")");
-                queryBuilder.Append(sql.ToString());
             }
 
             // Tri sur DataCriteria
