@@ -219,7 +219,7 @@ AND PV.FertiPlot.Id IN (SELECT Id FROM @Ids)";
 						}
 					}
 
-					SyncSqlQueryService.SaveLastEntityId(_fertiPlots.Content, f => f.Id, _thresholdValue);
+					SyncSqlQueryService.SaveLastEntityId(_fertiPlots.Content, f => f.Id, thresholdValue);
 				}
 			}
 			catch (SqlException ex)
