@@ -57,10 +57,14 @@ namespace Lanlavik.PV.Core.Fertilizing
             {
                 message = string.Format(CultureInfo.CurrentCulture, defaultMessage, entity.FertiPlotDescription.Name + " (" + farm.Name + ")");
             }
+            else if (harvestYear != null)
+            {
+                // Reached when the farm did not load but the year did; the label then carries only the year.
+                message = string.Format(CultureInfo.CurrentCulture, defaultMessage, entity.FertiPlotDescription.Name + " (" + harvestYear.YearId.ToString(CultureInfo.CurrentCulture) + ")");
+            }
             else
             {
-                // Reached whenever the farm did not load; the label then carries only the year.
-                message = string.Format(CultureInfo.CurrentCulture, defaultMessage, entity.FertiPlotDescription.Name + " (" + harvestYear.YearId.ToString(CultureInfo.CurrentCulture) + ")");
+                message = string.Format(CultureInfo.CurrentCulture, defaultMessage, entity.FertiPlotDescription.Name);
             }
 
             return message;
