@@ -75,12 +75,12 @@ namespace Lanlavik.PV.Core.Fertilizing
             // below is applied.
             if (syncMessageParameters.ErrorKind == BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted)
             {
-                syncMessage = string.Format(System.Globalization.CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString(syncMessageParameters.MessageId), msgParams);
+                syncMessage = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0}", msgParams);
             }
 
-            // The same resource text is formatted twice: first with the spreading Id, then that
-            // result is inserted into the template's {0}. With template "X {0}" and Id g, the
-            // result is "X X g".
+            // The resource text is formatted once: the spreading Id is inserted into the
+            // template's {0}. With template "X {0}" and Id g, the
+            // result is "X g".
             return string.Format(System.Globalization.CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString(syncMessageParameters.MessageId), syncMessage);
         }
     }
