@@ -204,7 +204,11 @@ namespace Lanlavik.PV.Core.Guidance
             {
                 // On récupere les exception sql
                 new SqlDataExceptionHandlerReferencePoint().Analyze(sqlExc, businessResult);
-                return null;
+                return businessResult;
+            }
+            finally
+            {
+                DalHelper.DisposeConnectLocal(connectLocal, connect);
             }
 
             businessResult.Value = freeGuidances;
@@ -280,7 +284,7 @@ namespace Lanlavik.PV.Core.Guidance
                         }
                     }
 
-                    else if (filter.DefaultFilterSettings.FarmIds == null && filter.DefaultFilterSettings.FarmGroupIds != null)
+                    else if (filter.DefaultFilterSettings.FarmIds == null && filter.DefaultFilterSettings.FarmGroupIds.IsNotNullOrEmpty())
                     {
                         whereClause += @" AND PV.FreeGuidance.FarmId IN (SELECT FarmId 
                                                                     From PV.Farm 
@@ -986,7 +990,7 @@ namespace Lanlavik.PV.Core.Guidance
             catch (SqlException sqlExc)
             {
                 new SqlDataExceptionHandlerGuidance().Analyze(sqlExc, freeGuidanceIdsResult);
-                return null;
+                return freeGuidanceIdsResult;
             }
             finally
             {
