@@ -78,6 +78,43 @@ public class ListThirdEquipmentGuidanceTests
     }
 
     [Fact]
+    public void Guidance_reference_line_and_free_guidance_loads_without_a_year_or_farm_declare_every_parameter_their_WHERE_names()
+    {
+        var noYearNoFarm = new Common.Settings.DefaultFilterSettings { HarvestYearId = Guid.Empty, FarmIds = new List<Guid>() };
+        var guidanceFilter = new Common.Guidance.GuidanceFilter { DefaultFilterSettings = noYearNoFarm, MapFilter = new Common.BusinessFilter.MapFilter() };
+        var referenceLineFilter = new Common.Guidance.ReferenceLineFilter
+        {
+            DefaultFilterSettings = new Common.Settings.DefaultFilterSettings { HarvestYearId = Guid.Empty, FarmIds = new List<Guid> { Guid.NewGuid() } },
+            MapFilter = new Common.BusinessFilter.MapFilter()
+        };
+        var freeGuidanceFilter = new Common.Guidance.GuidanceFilter
+        {
+            DefaultFilterSettings = new Common.Settings.DefaultFilterSettings { HarvestYearId = Guid.Empty, FarmIds = null, FarmGroupIds = new List<Guid>() },
+            MapFilter = new Common.BusinessFilter.MapFilter()
+        };
+        var referenceLines = new ReferenceLineDalService();
+        var freeGuidances = new FreeGuidanceDalService();
+
+        AssertDeclared(
+            (string)typeof(GuidanceDalService).GetMethod("GetWhereQueryForLoadingGuidanceQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { Common.LoadingLevel.Filter, guidanceFilter }),
+            GuidanceDalService.GetParametersForLoadingGuidanceQuery(guidanceFilter, Common.LoadingLevel.Filter, null));
+        AssertDeclared(
+            referenceLines.GetWhereQueryForLoading(Common.LoadingLevel.Filter, referenceLineFilter),
+            referenceLines.GetParametersForLoadingQuery(referenceLineFilter, Common.LoadingLevel.Filter, null));
+        AssertDeclared(
+            (string)typeof(FreeGuidanceDalService).GetMethod("GetWhereQueryForLoadingFreeGuidanceQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(freeGuidances, new object[] { Common.LoadingLevel.Advanced, freeGuidanceFilter }),
+            freeGuidances.GetParametersForLoadingFreeGuidanceQuery(freeGuidanceFilter, Common.LoadingLevel.Advanced, null));
+    }
+
+    private static void AssertDeclared(string where, List<Microsoft.Data.SqlClient.SqlParameter> parameters)
+    {
+        var named = System.Text.RegularExpressions.Regex.Matches(where, @"@\w+").Select(match => match.Value).Where(name => name != "@WHERE");
+        Assert.All(named, name => Assert.Contains(parameters, parameter => parameter.ParameterName == name));
+    }
+
+    [Fact]
     public void FarmLaborTeamQueryBuilder_writes_sync_changes_under_one_change_tracking_context_and_application_changes_without()
     {
         string syncDelete = PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().WithContext(Guid.NewGuid(), 3).DeleteQuery();

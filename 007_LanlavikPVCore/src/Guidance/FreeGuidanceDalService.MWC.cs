@@ -622,10 +622,11 @@ namespace Lanlavik.PV.Core.Guidance
             BusinessResult businessResult = new BusinessResult();
 
 
-            // RequiresNew gives this insert its own transaction, separate from any transaction the
-            // caller has open. If Complete is not called, disposing the scope rolls everything
-            // back, including the base Guidance rows.
-            using (TransactionScope transaction = TransactionScopeHelper.GetNewTransactionScope(TransactionScopeOption.RequiresNew))
+            // As in GuidanceDalService, the scope option comes from DalHelper for the connect argument,
+            // so the insert takes part in the caller's transaction when a connection is given. If
+            // Complete is not called, disposing the scope rolls everything back, including the base
+            // Guidance rows.
+            using (TransactionScope transaction = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
             {
                 // The local connection is opened inside the scope so that it enlists in this
                 // transaction.

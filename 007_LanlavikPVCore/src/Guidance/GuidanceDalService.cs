@@ -190,9 +190,9 @@ namespace Lanlavik.PV.Core.Guidance
       {
         SqlDataExceptionHandlerReferencePoint exceptionsHandler = new SqlDataExceptionHandlerReferencePoint();
         exceptionsHandler.Analyze(exception, businessResult);
-        // On a SqlException the violations are recorded in businessResult, but null is returned,
-        // not the result. Callers must check for null before reading violations.
-        return null;
+        // On a SqlException the violations are recorded in businessResult, and the result is
+        // returned without a Value.
+        return businessResult;
       }
       finally
       {
@@ -415,9 +415,9 @@ namespace Lanlavik.PV.Core.Guidance
       {
         SqlDataExceptionHandlerGuidance exceptionsHandler = new SqlDataExceptionHandlerGuidance();
         exceptionsHandler.Analyze(exception, businessResult);
-        // As in LoadGuidances, a SQL failure returns null instead of the result that holds the
-        // analysed violations.
-        return null;
+        // As in LoadGuidances, a SQL failure returns the result that holds the analysed
+        // violations, without a Value.
+        return businessResult;
       }
       finally
       {
@@ -472,9 +472,8 @@ namespace Lanlavik.PV.Core.Guidance
         {
           queryText = " WHERE PV.Guidance.DomainId = @DomainId" +
                                         " AND NOT EXISTS (SELECT PV.FreeGuidance.FreeGuideId FROM PV.FreeGuidance WHERE PV.FreeGuidance.FreeGuideId = PV.Guidance.Id) ";
-          // This clause refers to @HarvestYearId and @FarmIds. The parameter builder adds them
-          // only when HarvestYearId is not empty and FarmIds is non-empty, so both must be set
-          // whenever DefaultFilterSettings is given.
+          // This clause refers to @HarvestYearId and @FarmIds. The parameter builder adds both
+          // whenever DefaultFilterSettings is given, with an empty value when one is not set.
           if (filter.DefaultFilterSettings != null)
           {
             queryText += @" AND PV.Guidance.Id IN (
@@ -588,12 +587,20 @@ namespace Lanlavik.PV.Core.Guidance
           {
             sqlParameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", filter.DefaultFilterSettings.HarvestYearId));
           }
+          else
+          {
+            sqlParameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", Guid.Empty));
+          }
 
           // The null check here repeats the one on the enclosing if, so this test reduces to
           // FarmIds being non-empty.
           if (filter?.DefaultFilterSettings != null && filter.DefaultFilterSettings.FarmIds.IsNotNullOrEmpty())
           {
             sqlParameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", filter.DefaultFilterSettings.FarmIds));
+          }
+          else
+          {
+            sqlParameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", new List<Guid>()));
           }
 
         }
@@ -1331,9 +1338,9 @@ namespace Lanlavik.PV.Core.Guidance
 
       BusinessResult result;
 
-      // Unlike add and delete, the update always runs in a new transaction (RequiresNew), whatever
-      // the transaction of the caller. A caller rollback does not undo a completed update.
-      using (TransactionScope transactionScope = TransactionScopeHelper.GetNewTransactionScope(TransactionScopeOption.RequiresNew))
+      // As in add and delete, the scope option comes from DalHelper for the connect argument, so
+      // the update takes part in the caller's transaction when a connection is given.
+      using (TransactionScope transactionScope = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
       {
         Connect connectLocal = DalHelper.GetConnectLocal(connect);
 
