@@ -252,8 +252,8 @@ namespace Lanlavik.PV.Core.Guidance
             #endregion
             #region Ouverture d 'un datareader
 
-            // A SqlException here is handed to the handler and the method returns null instead of
-            // a result, so callers see no violations; any other exception escapes after the
+            // A SqlException here is handed to the handler and the method returns the result with
+            // its violations and no value; any other exception escapes after the
             // finally block has released the local connection.
             try
             {
@@ -302,7 +302,7 @@ namespace Lanlavik.PV.Core.Guidance
             {
                 SqlDataExceptionHandlerReferencePoint handler = new SqlDataExceptionHandlerReferencePoint();
                 handler.Analyze(e, businessResult);
-                return null;
+                return businessResult;
             }
             finally
             {
