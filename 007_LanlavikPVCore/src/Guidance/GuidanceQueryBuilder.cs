@@ -412,7 +412,7 @@ namespace Lanlavik.PV.Core.Guidance
         {
             get
             {
-                return NeedTable("PV.Farm") || FarmGroupIds != null;
+                return FarmGroupIds != null;
             }
         }
 
