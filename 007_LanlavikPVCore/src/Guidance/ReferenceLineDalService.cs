@@ -277,6 +277,13 @@ namespace Lanlavik.PV.Core.Guidance
 						listSqlParameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId",
 							filter.DefaultFilterSettings.HarvestYearId));
 					}
+					else
+					{
+						// @HarvestYearId is always supplied when default settings exist, because the
+						// default WHERE fragment always refers to it. An empty id then matches no plot.
+						listSqlParameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId",
+							Guid.Empty));
+					}
 
 					if (filter.DefaultFilterSettings.FarmIds.IsNotNullOrEmpty())
 					{
