@@ -153,9 +153,9 @@ namespace Lanlavik.PV.Core.Guidance {
                 }
                 catch (SqlException e) {
                     new SqlDataExceptionHandlerReferencePoint().Analyze(e, result);
-                    // On a SQL error the handler records violations in result, but the method
-                    // returns null, so the caller never receives them.
-                    return null;
+                    // On a SQL error the handler records violations in result, which is returned
+                    // with no Value set.
+                    return result;
                 }
             }
             result.Value = referencePoints;
