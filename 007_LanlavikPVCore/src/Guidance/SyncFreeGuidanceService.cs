@@ -115,7 +115,7 @@ namespace Lanlavik.PV.Core.Guidance
             GuidanceFilter guidanceFilter = new GuidanceFilter();
             businessResult = new BusinessResult();
             guidanceFilter.FilterInfoLevels = FilterInfoLevels.Synchronization;
-            guidanceFilter.SyncFilter = new SyncFilter() { IdsToLoad = new List<Guid>() };
+            guidanceFilter.SyncFilter = new SyncFilter() { IdsToLoad = freeGuidanceIdsInCurrentYearToLoad };
             SyncSqlQueryService.CurrentSyncContext = syncContext;
             // The caller kind is set to external synchronization for the writes below and reset to
             // Default before returning. An exception thrown in between leaves it set, because
@@ -135,11 +135,11 @@ namespace Lanlavik.PV.Core.Guidance
             businessResult.Merge(subBusinessResult);
             subBusinessResult = CheckLinkedData(freeGuidancesToAdd, freeGuidancesToUpdate, freeGuidanceIdsInCurrentYearToLoad);
             businessResult.Merge(subBusinessResult);
-            // IdsToLoad starts as an empty list and nothing shown fills it, so UpdateItems runs
-            // only if some other code adds ids to this filter.
+            // IdsToLoad is the list filled by CheckLinkedData, so UpdateItems runs only when
+            // guidances were dropped there.
             if (guidanceFilter.SyncFilter.IdsToLoad.Any())
             {
-                subBusinessResult = UpdateItems(freeGuidancesToLoad, guidanceFilter, syncContext);
+                subBusinessResult = UpdateItems(freeGuidancesToUpdate, guidanceFilter, syncContext);
                 businessResult.Merge(subBusinessResult);
             }
             // Updates are applied before adds, and each step is skipped if any earlier step
