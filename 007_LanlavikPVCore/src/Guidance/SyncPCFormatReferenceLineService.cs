@@ -55,7 +55,7 @@ namespace Lanlavik.PV.Core.Guidance
 			}
 			if (deletedEntityIds != null)
 			{
-				deletedEntityIds.Cast<ReferenceLine>().ToList().RemoveAll(item => item.GuidanceId != null);
+				deletedEntityIds = deletedEntityIds.Cast<Guid>().ToList();
 			}
 
 			return syncContext;
