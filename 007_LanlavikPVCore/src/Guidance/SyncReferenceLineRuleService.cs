@@ -23,14 +23,14 @@ namespace Lanlavik.PV.Core.Guidance
         protected override string GetSyncMessage(ReferenceLine entity, SyncReferenceLineMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult)
         {
             string messageResult = string.Empty;
-            object[] parameters = null;
+            object[] parameters = new object[0];
 
             // The resource text is a composite format string whose placeholders must match the
             // parameters built below.
             messageResult = ApplicationResources.Instance.GetString(syncMessageParameters.MessageId);
 
             // Only the deleted-description error supplies an argument, the entity name as {0};
-            // other messages get a null argument array, so a placeholder in their text would fail
+            // other messages get an empty argument array, so a placeholder in their text would fail
             // at formatting.
             if (syncMessageParameters.ErrorKind == BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted)
             {
