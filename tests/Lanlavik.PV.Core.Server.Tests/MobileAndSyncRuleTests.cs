@@ -1,5 +1,6 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
+using Lanlavik.PV.Core.Guidance;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Supply.ActiveSubstance;
 using Xunit;
@@ -37,5 +38,17 @@ public class MobileAndSyncRuleTests
 
         Assert.True(rules.CheckLinkedData(substances).IsSuccess);
         Assert.ThrowsAny<System.ArgumentException>(() => rules.CheckLinkedData(null));
+    }
+
+    [Fact]
+    public void A_reference_point_sync_message_for_a_deleted_farm_group_is_its_resource_text()
+    {
+        // ReferencePointRuleService.CheckLinkedData reports a deleted farm group with this message.
+        BusinessResult<string> message = new SyncReferencePointRuleService().GetSyncMessage(
+            new Common.Guidance.ReferencePoint { Name = "Well" },
+            new SyncReferencePointMessageParameters { MessageId = "Core.Guidance.Message.DeletedPointReferenceFarmGroupSyncMessage", ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.FarmGroupDeleted },
+            null);
+
+        Assert.Equal("Core.Guidance.Message.DeletedPointReferenceFarmGroupSyncMessage", message.Value);
     }
 }

@@ -32,7 +32,7 @@ namespace Lanlavik.PV.Core.Guidance
             string farmGroupName = string.Empty;
             LookupFarmGroup farmGroup = null;
 
-            object[] ErrorKindObject = null;
+            object[] ErrorKindObject = new object[0];
             message = ApplicationResources.Instance.GetString(syncMessageParameters.MessageId);
             // The farm group name is left empty when the id is null or empty or when the lookup
             // finds nothing, so the message still formats with a blank name.
@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.Guidance
                 }
             }
             // Only DescriptionDataDeleted gets arguments: {0} is the farm group name and {1} is
-            // the point name. For other error kinds the arguments stay null, so the resource
+            // the point name. For other error kinds the arguments stay empty, so the resource
             // string must contain no placeholders.
             if (syncMessageParameters.ErrorKind == Lanlavik.Data.BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted)
             {
