@@ -167,14 +167,14 @@ namespace Lanlavik.PV.Core.Guidance
             if (businessResult.IsSuccess && referencePointsToUpdate.IsNotNullOrEmpty())
             {
                 tmpBusinessResult = new BusinessResult();
-                dataAccess.UpdateReferencePoints(referencePointFilter, referencePointsToUpdate, new List<PVMapObject>(), Guid.Empty);
+                tmpBusinessResult = dataAccess.UpdateReferencePoints(referencePointFilter, referencePointsToUpdate, new List<PVMapObject>(), Guid.Empty);
                 businessResult.Merge(tmpBusinessResult);
             }
 
             if (businessResult.IsSuccess && referencePointsToAdd.IsNotNullOrEmpty())
             {
                 tmpBusinessResult = new BusinessResult();
-                dataAccess.AddReferencePoints(referencePointFilter, referencePointsToAdd, new List<PVMapObject>(), Guid.Empty, false);
+                tmpBusinessResult = dataAccess.AddReferencePoints(referencePointFilter, referencePointsToAdd, new List<PVMapObject>(), Guid.Empty, false);
                 businessResult.Merge(tmpBusinessResult);
             }
 
@@ -253,10 +253,10 @@ namespace Lanlavik.PV.Core.Guidance
             businessResult.Merge(linkedDataResult);
 
             //Exclusion pour la synchro des entités qui ont des données liées
-            if (linkedDataResult.AllWarnings() != null && linkedDataResult.AllWarnings().Any())
+            if (businessResult.AllWarnings() != null && businessResult.AllWarnings().Any())
             {
                 //Récupération des ids des entités pour exclusion
-                foreach (Data.Internal.BusinessViolation item in linkedDataResult.AllWarnings())
+                foreach (Data.Internal.BusinessViolation item in businessResult.AllWarnings())
                 {
                     // Each warning must carry its entity key under "Id" as a Guid, or this cast
                     // throws.
