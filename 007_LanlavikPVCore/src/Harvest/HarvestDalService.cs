@@ -124,12 +124,12 @@ namespace Lanlavik.PV.Core.Harvest
                     transactionScope.Complete();
                 }
 
-                // A connection created here is disposed after each harvest, and connect still
-                // refers to that disposed object on the next pass. Only the first pass creates a
-                // new one.
+                // A connection created here is disposed after each harvest, and connect is reset
+                // so that the next pass creates a new one.
                 if (connectDisposable)
                 {
                     connect.Dispose();
+                    connect = null;
                 }
             }
         }
@@ -227,6 +227,7 @@ namespace Lanlavik.PV.Core.Harvest
                         if (connectDisposable)
                         {
                             connect.Dispose();
+                            connect = null;
                         }
                     }
 
@@ -301,6 +302,7 @@ namespace Lanlavik.PV.Core.Harvest
                         if (connectDisposable)
                         {
                             connect.Dispose();
+                            connect = null;
                         }
                     }
                 }
@@ -392,15 +394,12 @@ namespace Lanlavik.PV.Core.Harvest
 
             try
             {
-                // The sync Delete action selects no domain parameter, because its query has no
-                // domain filter unless only custom harvests are wanted.
+                // The domain parameter is set for every action, because the joins of the loading
+                // query reference it even when the sync Delete action has no domain filter.
                 string query = GetQueryForLoading(harvestFilter, syncAction);
                 using (var sqlCommand = transaction.CreateSqlCommand(query))
                 {
-                    if (syncAction != SyncAction.Delete)
-                    {
-                        sqlCommand.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
-                    }
+                    sqlCommand.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
 
                     if (harvestFilter.FilterInfoLevels == Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.Sync && harvestFilter.SyncFilter != null && harvestFilter.SyncFilter.IdsToLoad.IsNotNullOrEmpty())
                     {
@@ -651,6 +650,7 @@ namespace Lanlavik.PV.Core.Harvest
                             if (connectDisposable)
                             {
                                 connect.Dispose();
+                                connect = null;
                             }
                         }
                     }
