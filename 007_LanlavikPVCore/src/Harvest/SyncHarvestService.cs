@@ -149,7 +149,13 @@ namespace Lanlavik.PV.Core.Harvest
                 // can be reloaded and returned as entities to add, which recreates them on the
                 // sending side.
                 BusinessResult deletingHarvestsResult = new HarvestDalService().DeleteHarvests(deletedHarvestIds, true, filter);
-                if (deletingHarvestsResult.AllViolations(BusinessErrorKindsPV.Sync.SupplyRef.ActionUsedSupply).IsNotNullOrEmpty())
+                if (!deletingHarvestsResult.AllViolations(BusinessErrorKindsPV.Sync.SupplyRef.ActionUsedSupply).IsNotNullOrEmpty())
+                {
+                    // A harvest still in use is hidden instead of deleted (UsingError): that is no failure.
+                    deletingHarvestsResult.Clear(BusinessErrorKindsPV.EntityRef.UsingError);
+                    businessResult.Merge(deletingHarvestsResult);
+                }
+                else
                 {
                     List<Guid> harvestIdsToRecreate = new List<Guid>();
                     foreach (var violation in deletingHarvestsResult.AllViolations(BusinessErrorKindsPV.Sync.SupplyRef.ActionUsedSupply))
@@ -171,11 +177,13 @@ namespace Lanlavik.PV.Core.Harvest
                     reloadFilterSyncFilter.IdsToLoad = harvestIdsToRecreate;
 
                     HarvestFilter reloadFilter = new HarvestFilter() { FilterInfoLevels = filter.FilterInfoLevels, SyncFilter = reloadFilterSyncFilter };
-                    // These two lines clear the companies and farm groups on the main filter, not
-                    // on reloadFilter, so the later id-based reload and the update and add calls
-                    // run without those restrictions.
-                    filter.SyncFilter.CompanyIds = null;
-                    filter.SyncFilter.FarmGroupIds = null;
+                    // These lines clear the companies and farm groups on reloadFilter, so the id-based
+                    // reload below runs without those restrictions; being the context's, they are put
+                    // back after it for the updates and additions.
+                    var companyIds = reloadFilter.SyncFilter.CompanyIds;
+                    var farmGroupIds = reloadFilter.SyncFilter.FarmGroupIds;
+                    reloadFilter.SyncFilter.CompanyIds = null;
+                    reloadFilter.SyncFilter.FarmGroupIds = null;
 
                     BusinessResult<HarvestCollection> loadHarvestsResult = HarvestDalService.LoadHarvests(reloadFilter);
 
@@ -189,6 +197,8 @@ namespace Lanlavik.PV.Core.Harvest
                     }
 
                     SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.All;
+                    reloadFilter.SyncFilter.CompanyIds = companyIds;
+                    reloadFilter.SyncFilter.FarmGroupIds = farmGroupIds;
                 }
             }
 
