@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Core.Import
                                                                     FROM PV.ImportDefaultPathSettings
                                                                     LEFT OUTER JOIN PV.IEConceptSettings 
                                                                                 ON (PV.IEConceptSettings.DomainId=@DomainId 
-                                                                                AND PV.IEConceptSettings.ThirdId = PV.ImportDefaultPathSettings.ThirdId 
+                                                                                AND (PV.IEConceptSettings.ThirdId = PV.ImportDefaultPathSettings.ThirdId OR (PV.IEConceptSettings.ThirdId IS NULL AND PV.ImportDefaultPathSettings.ThirdId IS NULL)) 
                                                                                 AND PV.IEConceptSettings.ConceptId = @Concept) 
                                                                     WHERE PV.ImportDefaultPathSettings.DomainId = @DomainId";
 
@@ -58,9 +58,7 @@ namespace Lanlavik.PV.Core.Import
                 }
                 else
                 {
-                    // Without a site, the company-wide row is read, whose ThirdId is NULL. Because
-                    // the join compares ThirdId with "=", a NULL ThirdId never matches, so on this
-                    // row IETaskPVId and IEConceptSettingsId always come back NULL.
+                    // Without a site, the company-wide row is read, whose ThirdId is NULL.
                     strReqSelectFichier += " AND PV.ImportDefaultPathSettings.ThirdId IS NULL;";
                 }
 
@@ -187,8 +185,16 @@ namespace Lanlavik.PV.Core.Import
                 {
                     strReqSqlUpdFichier = @"UPDATE PV.IEConceptSettings 
                                                                     SET IETaskPVId = @IETaskPVId
-                                                                    WHERE ConceptId=@ConceptId And DomainId=@DomainId And ThirdId=@ThirdId;";
+                                                                    WHERE ConceptId=@ConceptId And DomainId=@DomainId";
 
+                    if (thirdId == null)
+                    {
+                        strReqSqlUpdFichier += " And ThirdId IS NULL;";
+                    }
+                    else
+                    {
+                        strReqSqlUpdFichier += " And ThirdId=@ThirdId;";
+                    }
 
                     using (DataAccessCommand objCmd = objSession.CreateSqlCommand(strReqSqlUpdFichier))
                     {
