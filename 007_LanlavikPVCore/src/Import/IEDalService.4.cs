@@ -202,7 +202,7 @@ namespace Lanlavik.PV.Core.Import
                                 WHERE PV.Farm.DomainId = @DomainId 
                                     And PV.Third.NationalIdentification in (@Sirets)
                                     AND (PV.FarmGroup.OrganismClientKindId = 1 
-                                    AND (PV.FarmGroup.CustomerId <>'' OR PV.FarmGroup.CustomerId Is Not  Null));";
+                                    AND (PV.FarmGroup.CustomerId <>'' AND PV.FarmGroup.CustomerId Is Not  Null));";
 
             using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
             {
