@@ -94,7 +94,7 @@ namespace Lanlavik.PV.Core.Import
                     unionSelectApiCIP = " UNION SELECT PV.ActionSupport.ActionId as ActionId, CIPPlot.Id as PlotId, PV.Action.FarmGroupId, PV.Action.ActionOrder  ";
                     unionFromApiCIP = " FROM PV.ActionSupport ";
                     unionJoinPlotApiCIP = " JOIN PV.Plot CIPPlot ON CIPPlot.SupportId = PV.ActionSupport.SupportId \r\n                                                    AND CIPPlot.DomainId = @DomainId\r\n                                                    AND CIPPlot.Id IN (SELECT Id FROM @PlotIds)\r\n                                                    AND CIPPlot.PVPlotKindId = 4\r\n                                                 JOIN PV.Action ON PV.Action.Id = PV.ActionSupport.ActionId \r\n                                                 JOIN PV.Plot MainPlot ON MainPlot.Id = CIPPlot.MainPlotId AND MainPlot.DomainId = @DomainId";
-                    unionWhereApiCIP = " WHERE PV.ActionSupport.DomainId = @DomainId ";
+                    unionWhereApiCIP = " WHERE PV.ActionSupport.DomainId = @DomainId " + unionWhereApiCIP;
 
                     // The first branch keeps only farm groups with OrganismClientKindId 1 and a
                     // non-empty CustomerId.
