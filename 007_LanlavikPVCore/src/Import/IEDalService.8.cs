@@ -218,13 +218,13 @@ namespace Lanlavik.PV.Core.Import
                     {
                         connect.Open();
 
-                        // Returns one row per plot and does not group, so an islet shared by
-                        // several plots appears once per plot. isletCount counts these rows, not
-                        // distinct islets.
+                        // GROUP BY returns each islet once, even when several of the given plots
+                        // belong to the same islet. isletCount counts distinct islets.
                         string sqlSelect = @"SELECT         PV.Plot.IsletId 
                                              FROM           PV.Plot 
                                              INNER JOIN     @PlotIds P ON (P.Id = PV.Plot.Id)
                                              WHERE          PV.Plot.DomainId = @DomainId
+                                             GROUP BY       PV.Plot.IsletId
                                             ";
 
                         using (Microsoft.Data.SqlClient.SqlCommand cmd = connect.CreateSqlCommand(sqlSelect))
@@ -240,8 +240,7 @@ namespace Lanlavik.PV.Core.Import
                                 {
                                     allreadyAddedIsletIds.Add(SqlQueryService.GetGuidFromDataReader(rdr, "IsletId"));
 
-                                    // Equals the number of entries in the list, duplicates
-                                    // included.
+                                    // Equals the number of entries in the list.
                                     isletCount ++;
                                 }
 
