@@ -44,8 +44,8 @@ namespace Lanlavik.PV.Core.Import
             // neither write.
             var result = new BusinessResult();
             var commandResult = 0;
-            // The INSERT fills LaunchingId from @LaunchingThirdId. The UPDATE below leaves it
-            // unchanged, so a row that already exists keeps its launching third.
+            // The INSERT fills LaunchingId from @LaunchingThirdId. The UPDATE below sets it
+            // from the same parameter, so a row that already exists takes the new launching third.
             string saveOrUpdateQueryText = @"INSERT INTO PV.IESettings (Id, TransportKindId, DomainId, IEId, LaunchingId, IsFileMissingError, RecipientLogError, RecipientLogSuccess)
                                              VALUES (@Id, @TransportKindId, @DomainId, @IEId, @LaunchingThirdId, @IsFileMissingError, @RecipientLogError, @RecipientLogSuccess);";
             //Update Saving 
@@ -53,6 +53,7 @@ namespace Lanlavik.PV.Core.Import
                                              SET TransportKindId = @TransportKindId,
                                                  DomainId = @DomainId,
                                                  IEId = @IEId,
+                                                 LaunchingId = @LaunchingThirdId,
                                                  IsFileMissingError = @IsFileMissingError,
                                                  RecipientLogError = @RecipientLogError,
                                                  RecipientLogSuccess = @RecipientLogSuccess
@@ -67,9 +68,8 @@ namespace Lanlavik.PV.Core.Import
                 // on every save.
                 using (var command = session.CreateSqlCommand(updateQueryText))
                 {
-                    // @Id and @LaunchingThirdId are set even though the UPDATE text does not
-                    // reference them. A change to their values here has no effect on the update
-                    // path.
+                    // @Id is set even though the UPDATE text does not reference it. A change to
+                    // its value here has no effect on the update path.
                     command.SetParam("@Id", ieParameters.IESettings.SettingsId);
                     command.SetParam("@TransportKindId", ieParameters.IESettings.TransportKindId);
                     command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
