@@ -488,12 +488,13 @@ namespace Lanlavik.PV.Core.Import
             BusinessResult result = new BusinessResult();
             // One local connection is shared by all parameters saved in this loop.
             var connect = DalHelper.GetConnectLocal(null);
+            BusinessResult domainResult;
             foreach (var ieParameter in importParametersCollection)
             {
                 // Full save happens for the Client category, outside the back office, or when the
                 // current domain is the reference domain that GetLanlavikDomain returns; in every
                 // other case only associations are replaced.
-                if (ieParameter.CategoryId == (int)ImportCategory.Client || !isBO || (ServiceContext.Current.DomainId == PVContextService.GetLanlavikDomain(out result)))
+                if (ieParameter.CategoryId == (int)ImportCategory.Client || !isBO || (ServiceContext.Current.DomainId == PVContextService.GetLanlavikDomain(out domainResult)))
                 {
                     // Instance rights are saved before the description, so a violation here stops
                     // the description, imported data and associations of this parameter from being
@@ -516,7 +517,7 @@ namespace Lanlavik.PV.Core.Import
                                 // with the invariant culture, so the result does not depend on the
                                 // culture of the current thread.
                                 if (ieParameter.CategoryId == Convert.ToInt32(EnumHelperPV.StringValueOf(ImportCategory.Client), CultureInfo.InvariantCulture)
-                                    || ServiceContext.Current.DomainId == PVContextService.GetLanlavikDomain(out result)
+                                    || ServiceContext.Current.DomainId == PVContextService.GetLanlavikDomain(out domainResult)
                                     || ieFilter.FilterInfoLevels == FilterInfoLevels.EntitiesWithoutPeriod)
                                 {
                                     result.Merge(SaveImportedData(ieParameter, connect));
