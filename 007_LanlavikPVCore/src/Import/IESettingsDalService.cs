@@ -393,8 +393,8 @@ namespace Lanlavik.PV.Core.Import
                     {
                         sqlCommand.Parameters.Clear();
                         sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                        // Kind 1 takes the path and name from the file parameters, and every other
-                        // kind takes them from the FTP parameters.
+                        // Kind 1 takes the path and name from the file parameters, kind 4 from the
+                        // SFTP parameters, and every other kind takes them from the FTP parameters.
                         if (iESettings.TransportKindId == 1)
                         {
                             // A path of 200 characters or more is stored as an empty string rather
@@ -409,6 +409,11 @@ namespace Lanlavik.PV.Core.Import
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", string.Empty));
                             }
                             sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FileTransportParameters.FileName));
+                        }
+                        else if (iESettings.TransportKindId == 4)
+                        {
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.SFTPTransportParameters.FileTransportParameters.FilePath));
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.SFTPTransportParameters.FileName));
                         }
                         else
                         {
@@ -459,8 +464,8 @@ namespace Lanlavik.PV.Core.Import
                             sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@RecipientLogSuccess", iESettings.RecipientLogSuccess));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@LaunchingId", iESettings.LaunchingThirdId));
 
-                            // @FilePath and @FileName are only added for kind 1, and the INSERT
-                            // statement references them for every kind.
+                            // @FilePath and @FileName are taken from the same parameters as in the
+                            // update, because the INSERT statement references them for every kind.
                             if (iESettings.TransportKindId == 1)
                             {
                                 if (iESettings.FileTransportParameters.FilePath.Length < 200)
@@ -472,6 +477,16 @@ namespace Lanlavik.PV.Core.Import
                                     sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", string.Empty));
                                 }
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FileTransportParameters.FileName));
+                            }
+                            else if (iESettings.TransportKindId == 4)
+                            {
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.SFTPTransportParameters.FileTransportParameters.FilePath));
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.SFTPTransportParameters.FileName));
+                            }
+                            else
+                            {
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FTPTransportParameters.FileTransportParameters.FilePath));
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FTPTransportParameters.FileName));
                             }
                             try
                             {
