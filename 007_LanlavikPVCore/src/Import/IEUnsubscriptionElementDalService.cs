@@ -267,16 +267,16 @@ AND IEUE.DomainId = @DomainId";
         }
 
         /// <summary>
-        /// Deletes records by element id alone, across all subscriptions. The domain id parameter
-        /// is added but the query does not filter on it, so matching rows of every domain are
-        /// removed.
+        /// Deletes records by element id alone, across all subscriptions, limited to the current
+        /// domain.
         /// </summary>
         internal static BusinessResult DeleteIdsInUnsubscriptionElementTable(List<Guid> elementIdsToDelete)
         {
             BusinessResult businessResult = new BusinessResult();
 
             string deleteQuery = @"DELETE PV.IEUnsubscriptionElement
-WHERE IdElement IN (SELECT Id FROM @ElementIdsToDelete)";
+WHERE IdElement IN (SELECT Id FROM @ElementIdsToDelete)
+AND DomainId = @DomainId";
 
             // A null connection is passed here, so the session provides its own connection, and
             // RequiresNew commits this delete apart from the caller's transaction.
