@@ -373,11 +373,12 @@ namespace Lanlavik.PV.Core.Import
                                     Guid denominatorUnitId;
                                     Guid phytoUseSupportId;
                                     Guid phytoUseTargetId;
-                                    // The defaults merge into the accumulated businessResult and
-                                    // reassign it. Any earlier product failure makes IsSuccess
-                                    // false, and then no default use is added.
-                                    businessResult = GetPhytoUseDefaultValues(businessResult, out denominatorUnitId, out phytoUseSupportId, out phytoUseTargetId);
-                                    if (businessResult.IsSuccess)
+                                    // The defaults are loaded into their own report, which is then
+                                    // merged into the accumulated businessResult. Only a failure
+                                    // while loading them prevents the default use.
+                                    BusinessResult defaultsBr = GetPhytoUseDefaultValues(new BusinessResult(), out denominatorUnitId, out phytoUseSupportId, out phytoUseTargetId);
+                                    businessResult.Merge(defaultsBr);
+                                    if (defaultsBr.IsSuccess)
                                     {
                                         var res = PhytoRule.CheckPhytoUseForImport(phytoToAdd, denominatorUnitId, phytoUseSupportId, phytoUseTargetId);
                                         businessResult.Merge(res);
