@@ -62,8 +62,8 @@ namespace Lanlavik.PV.Core.Import
                     if (!businessResult.HasViolations())
                     {
                         // The checkpoint is the id of the last entity in the batch. It is taken
-                        // before the reinsert loop, so it is still returned when a later record
-                        // fails and the scope is not completed. An empty addedEntities list throws
+                        // before the reinsert loop and cleared again when a later record fails
+                        // and the scope is not completed. An empty addedEntities list throws
                         // here.
                         lastImportedKey = addedEntities[addedEntities.Count - 1].Id;
 
@@ -98,13 +98,17 @@ namespace Lanlavik.PV.Core.Import
                         {
                             scopeHelper.Complete();
                         }
+                        else
+                        {
+                            lastImportedKey = Guid.Empty;
+                        }
 
                     }
 
                 }
             }
 
-            // Only moves the checkpoint when a batch got past the delete step; otherwise the
+            // Only moves the checkpoint when a batch was committed; otherwise the
             // caller gets back the key it passed in, so the same batch is retried from the same
             // point.
             if (!GuidHelper.IsNullOrEmpty(lastImportedKey))
@@ -201,10 +205,11 @@ namespace Lanlavik.PV.Core.Import
                         // FarmId not filled => Recover the farmId from plot
                         LoadParcelsService loadParcelsService = new LoadParcelsService();
                         LookupPlotFilter lookupPlotFilter = new LookupPlotFilter { PlotInfoLevels = PlotInfoLevels.onlyLocalizationInformation, LoadingLevel = LoadingLevel.Light, IdsToLoad = new HashSet<Guid> { plot.PlotId.Value } };
-                        // Assigning through out replaces the shared businessResult object, so
-                        // violations gathered earlier in the loop are lost. First() throws if the
+                        // The load result is merged into the shared businessResult, so
+                        // violations gathered earlier in the loop are kept. First() throws if the
                         // plot is not found.
-                        farmId = loadParcelsService.LoadMainPlots(lookupPlotFilter, out businessResult).First().FarmId;
+                        farmId = loadParcelsService.LoadMainPlots(lookupPlotFilter, out BusinessResult loadPlotsBr).First().FarmId;
+                        businessResult.Merge(loadPlotsBr);
                     }
                     else
                     {
@@ -449,8 +454,7 @@ namespace Lanlavik.PV.Core.Import
 
         /// <summary>
         /// Returns true if a third with this national identification exists in the current domain.
-        /// On a SqlException the result is analysed and then discarded, and the method returns
-        /// null.
+        /// On a SqlException the result is analysed and returned with its violations.
         /// </summary>
         public BusinessResult<bool> CheckSiretReceiver(string receiverSiret)
         {
@@ -494,7 +498,7 @@ namespace Lanlavik.PV.Core.Import
                     {
                         SqlDataExceptionHandlerFarm analyser = new SqlDataExceptionHandlerFarm();
                         analyser.Analyze(ex, result);
-                        return null;
+                        return result;
                     }
 
                 }
@@ -556,9 +560,11 @@ namespace Lanlavik.PV.Core.Import
                     {
                         SqlDataExceptionHandlerFarm analyser = new SqlDataExceptionHandlerFarm();
                         analyser.Analyze(ex, result);
-                        // On a SqlException the method returns null and throws away the analysed
-                        // result. pacages may then be partly filled.
-                        return null;
+                        // On a SqlException the analysed result is returned with empty lists.
+                        pacages.Clear();
+                        siretsTab.Clear();
+                        result.Value = siretsTab;
+                        return result;
                     }
 
                 }
