@@ -54,10 +54,13 @@ namespace Lanlavik.PV.Core.Import
                 };
             BusinessResult br;
             LookupAnimalCategory animalCategory = new LoadListService().LoadAnimalCategories(filterAnimal, out br).FirstOrDefault();
+            if (animalCategory == null)
+            {
+                br.AddError(() => averageLivestock.AnimalCategoryId, BusinessErrorKindsPV.EntityRef.NotExistError, "Common.Message.ErrorEntityNotExist");
+                return br;
+            }
 
-            // animalCategory comes from FirstOrDefault, so a category id that does not load is
-            // dereferenced as null here. For LivestockKindId 4 the attendance time must be exactly
-            // 12, or an error is added.
+            // For LivestockKindId 4 the attendance time must be exactly 12, or an error is added.
             if (animalCategory.LivestockKindId == 4 && averageLivestock.AttendanceTime != 12)
             {
                 // The error is recorded on the result but the method goes on to fill the nutrient
@@ -527,9 +530,13 @@ namespace Lanlavik.PV.Core.Import
                 }
 
                 // The drench volume is stored per unit of worked surface. For example, a volume of
-                // 100 over plots of 2 and 3 gives 20. Plots with a total surface of zero make the
-                // divisor zero.
-                IEDalService.UpdateDrenchVolume(actionToUpdate.Id, actionToUpdate.ActionDescription.DrenchVolume / actionToUpdate.ActionPlots.Select(item => item.WorkedSurface).Sum());
+                // 100 over plots of 2 and 3 gives 20. It is written only for a successful update
+                // whose plots have a total surface other than zero.
+                var workedSurfaceSum = actionToUpdate.ActionPlots.Select(item => item.WorkedSurface).Sum();
+                if (br.IsSuccess && workedSurfaceSum != 0)
+                {
+                    IEDalService.UpdateDrenchVolume(actionToUpdate.Id, actionToUpdate.ActionDescription.DrenchVolume / workedSurfaceSum);
+                }
 
                 reallyImported.AddRange(ComputeActionUpdateMessageViolation(br, actionToUpdate));
                 bigBr.Merge(br);
