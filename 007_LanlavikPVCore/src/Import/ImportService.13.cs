@@ -409,19 +409,20 @@ namespace Lanlavik.PV.Core.Import
                 // imported one.
                 actionToCheck.ActionSupplies = IEDalService.UpdateNotrecognizeTreatmentKind(actionToCheck.ActionSupplies);
 
+                bool drenchVolumeConverted = false;
                 foreach (ActionSupply actionSupply in actionToCheck.ActionSupplies)
                 {
-                    if (!checkBusinessResult.HasViolations() && actionToCheck.ActionDescription.DrenchVolume > 0)
+                    if (!drenchVolumeConverted && !checkBusinessResult.HasViolations() && actionToCheck.ActionDescription.DrenchVolume > 0)
                     {
                         decimal drenchVolume = decimal.MinusOne;
                         var unitSettings = UnitSettingsDalService.Load(null, checkBusinessResult);
                         decimal conversionValue = UnitHelperService.GetConvertionValue(unitSettings.SprayVolumeUnitId, null, checkBusinessResult);
                         // The imported drench volume is divided by the conversion factor of the
                         // configured spray volume unit, e.g. 200 with a factor of 100 becomes 2.
-                        // This runs once per supply, so an action with two supplies is divided
-                        // twice.
+                        // This runs once per action, whatever the number of supplies.
                         drenchVolume = actionToCheck.ActionDescription.DrenchVolume / conversionValue;
                         actionToCheck.ActionDescription.DrenchVolume = drenchVolume;
+                        drenchVolumeConverted = true;
                     }
 
                     if (!checkBusinessResult.HasViolations())
