@@ -121,7 +121,7 @@ namespace Lanlavik.PV.Core.Import
                     // Species id 0 means the species is taken from the variety named by
                     // VarietyHarvestId. The lookup's result replaces businessResult3, so its
                     // violations go into this item's result. If no variety is found,
-                    // FirstOrDefault returns null and reading BotanicalSpecies throws.
+                    // FirstOrDefault returns null and the species becomes null.
                     if (seed.BotanicalSpecies.Id == 0)
                     {
                         LoadListService loadListService = new LoadListService();
@@ -130,17 +130,22 @@ namespace Lanlavik.PV.Core.Import
                         lookupVarietyFilter.LoadingLevel = LoadingLevel.All;
                         lookupVarietyFilter.DataKinds = DataKinds.All;
                         LookupVariety lookupVariety = loadListService.LoadVarieties(lookupVarietyFilter, out businessResult3).FirstOrDefault();
-                        seed.BotanicalSpecies = lookupVariety.BotanicalSpecies;
+                        seed.BotanicalSpecies = lookupVariety?.BotanicalSpecies;
                     }
                     else
                     {
                         // The seed's species is replaced by the full stored record. If no record
-                        // matches, it becomes null, and reading ImageId below throws.
+                        // matches, it becomes null, and the image step below is skipped.
                         BotanicalSpeciesDalService botanicalSpeciesDalService = new BotanicalSpeciesDalService();
                         BotanicalSpeciesFilter botanicalSpeciesFilter = new BotanicalSpeciesFilter();
                         int botanicalSpeciesId = seed.BotanicalSpecies.Id;
                         botanicalSpeciesFilter.BotanicalSpeciesId = botanicalSpeciesId;
                         seed.BotanicalSpecies = botanicalSpeciesDalService.LoadBotanicalSpecies(botanicalSpeciesFilter, null).Value.FirstOrDefault();
+                    }
+                    // A seed whose species is not found is reported and not saved.
+                    if (seed.BotanicalSpecies == null)
+                    {
+                        businessResult3.AddError(() => seed.BotanicalSpecies, BusinessErrorKindsPV.EntityRef.NotExistError, "Common.Message.ErrorEntityNotExist");
                     }
                     seedCollection.Add(seed);
                     if (seedRuleService == null)
@@ -153,7 +158,7 @@ namespace Lanlavik.PV.Core.Import
 
                     // A seed without its own image takes the image of its botanical species. This
                     // happens after the checks, so the checks see the seed's own value.
-                    if (GuidHelper.IsNullOrEmpty(seed.SupplyDescription.ImageId))
+                    if (GuidHelper.IsNullOrEmpty(seed.SupplyDescription.ImageId) && seed.BotanicalSpecies != null)
                     {
                         seed.SupplyDescription.ImageId = seed.BotanicalSpecies.ImageId;
                     }
