@@ -507,10 +507,11 @@ namespace Lanlavik.PV.Core.Import
 				// On lit les unités (pour les fournitures destockées, on aura besoin de connaitre l'unité d'usage)
 				LoadListService loadListService = new LoadListService();
 				var filter = new LookupUnitFilter() { LoadingLevel = LoadingLevel.Complete };
-				// LoadUnits overwrites businessResult through its out parameter, so the local now
-				// holds only the unit-loading result and the violations merged above it are
-				// dropped from what this method returns.
-				var units = loadListService.LoadUnits( filter, out businessResult ).ToList();
+				// LoadUnits reports through its own result, which is merged into businessResult so
+				// the violations gathered above are kept in what this method returns.
+				BusinessResult brUnits;
+				var units = loadListService.LoadUnits( filter, out brUnits ).ToList();
+				businessResult.Merge( brUnits );
 
 				if ( businessResult.IsSuccess )
 				{
