@@ -87,6 +87,10 @@ namespace Lanlavik.PV.Core.Import
                     {
                         addedIslets = new List<Islet>();
                     }
+                    if (computePrevisionelCrop)
+                    {
+                        IsletRuleService.AssignANCode(updatedIslets, null, null, businessResult);
+                    }
                     addedIslets.AddRange(updatedIslets);
 
                     if (addedMapObjects.IsNullOrEmpty())
@@ -417,9 +421,11 @@ namespace Lanlavik.PV.Core.Import
                     cropCollection = new CropCollection();
                     cropCollection.Add(child);
 
-                    // Reset per crop, so after the loop only the last crop's violations reach
-                    // businessResultCheck; earlier crops' errors are lost.
+                    // Reset per crop; the previous crop's result is merged into businessResultCheck
+                    // first, and the last crop's result after the loop.
+                    businessResultCheck.Merge(businessResult);
                     businessResult = new BusinessResult();
+                    mapperCollectionResult = new BusinessResult<Dictionary<Guid, Guid>>();
 
                     businessResultCropAdd = new BusinessResult();
 
@@ -470,8 +476,7 @@ namespace Lanlavik.PV.Core.Import
                             ++reallyImported;
                         }
                     }
-                    // On the first crop that fails checks, this merges an empty result; later it
-                    // re-merges the previous crop's add result again.
+                    // A crop that fails its checks merges an empty result here.
                     businessResult.Merge(mapperCollectionResult);
                 }
 
