@@ -216,9 +216,8 @@ namespace Lanlavik.PV.Core.Import
 			OperationDalService service = new OperationDalService();
 			OperationRuleService rulesService = new OperationRuleService();
 			OperationCollection unitToAddCollection;
-			// This result is created once and shared by every operation. After one operation
-			// fails, HasViolations stays true, so later operations are neither added nor counted,
-			// and earlier violations are merged into the total again on each pass.
+			// This result is renewed for every operation, so one failing operation does not stop
+			// the ones after it, and its violations are merged into the total only once.
 			BusinessResult unitResult = new BusinessResult();
 			reallyImported = 0;
 
@@ -229,6 +228,7 @@ namespace Lanlavik.PV.Core.Import
 				foreach (Operation operation in added)
 				{
 					unitToAddCollection = new OperationCollection();
+					unitResult = new BusinessResult();
 					// Only operations linked to a national reference are filled in and added.
 					// Without NationalId the collection stays empty, yet the check and the add
 					// below still run and may increase the count.
@@ -310,8 +310,8 @@ namespace Lanlavik.PV.Core.Import
 		public BusinessResult ImportPlotHistories(List<Plot> addedPlots, out int reallyImported)
 		{
 			BusinessResult result = new BusinessResult();
-			// As with operations, this result is shared across every plot. After the first failed
-			// link, no later plot is counted and earlier violations are merged again.
+			// As with operations, this result is renewed for every plot, so a failed link does not
+			// stop later plots from being counted, and its violations are merged only once.
 			BusinessResult groupResult = new BusinessResult();
 			reallyImported = 0;
 
@@ -319,6 +319,7 @@ namespace Lanlavik.PV.Core.Import
 			{
 				foreach (Plot plot in addedPlots)
 				{
+					groupResult = new BusinessResult();
 					// Each plot must carry a history with a previous plot id, because the
 					// null-forgiving accesses throw otherwise. Passing null runs the update
 					// outside any connection or transaction set up here.
@@ -423,9 +424,9 @@ namespace Lanlavik.PV.Core.Import
 			BusinessResult businessResult = new BusinessResult();
 			ExternalThirdRuleService rulesService = new ExternalThirdRuleService();
 			ExternalThirdCollection externalThirdToAddCollection;
-			// A single result is reused for every third party, just as for operations. Once one
-			// third party fails, the ones after it are not added, and the earlier violations are
-			// merged again each time.
+			// The result is renewed for every third party, just as for operations, so one failing
+			// third party does not stop the ones after it, and its violations are merged only
+			// once.
 			BusinessResult result = new BusinessResult();
 			reallyImported = 0;
 
@@ -435,6 +436,7 @@ namespace Lanlavik.PV.Core.Import
 				foreach (ExternalThird externalThird in added)
 				{
 					externalThirdToAddCollection = new ExternalThirdCollection();
+					result = new BusinessResult();
 					externalThirdToAddCollection.Add(externalThird);
 					rulesService.CheckExternalThirds(externalThirdToAddCollection, result);
 					if (!result.HasViolations())
@@ -506,7 +508,6 @@ namespace Lanlavik.PV.Core.Import
 			List<PVMapObject> geoCollection;
 			PVMapObject? mapObjectFound = null;
 
-			BusinessResult sheetResult = new BusinessResult();
 			reallyImported = 0;
 
 			if (addedCadastralPlots != null && addedCadastralPlots.Count > 0)
@@ -542,9 +543,9 @@ namespace Lanlavik.PV.Core.Import
 						if (cadastralPlotSheetId == Guid.Empty)
 						{
 							// The sheet is loaded once, the first time it is needed, and returned
-							// through result.Value. Violations from sheetResult are never merged,
-							// so a failed load is not reported.
-							cadastralPlotSheetId = SheetDalService.LoadSheetId(Concept.MapCadastralPlotSheet, sheetResult);
+							// through result.Value. Violations go into this plot's result, so a
+							// failed load stops the plot and is reported.
+							cadastralPlotSheetId = SheetDalService.LoadSheetId(Concept.MapCadastralPlotSheet, businessResult);
 							result.Value = cadastralPlotSheetId;
 						}
 						if (!businessResult.HasViolations())

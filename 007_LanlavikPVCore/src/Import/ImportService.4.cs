@@ -576,12 +576,13 @@ namespace Lanlavik.PV.Core.Import
 
             reallyImported = 0;
 
-            // Loaded once before the loop, even when the list is empty. Errors from this lookup
-            // are never merged into the result.
+            // Loaded once before the loop, even when the list is empty. A failed lookup is
+            // reported and no cause is saved.
             Guid sheetId = SheetDalService.LoadSheetId(Concept.ExclusionCausesSheet, brCheck);
 
             if (sendAddedWithMapObject != null && sendAddedWithMapObject.Count > 0)
             {
+                result.Merge(brCheck);
                 foreach (ExclusionCauseMapObject item in sendAddedWithMapObject)
                 {
                     addedBusinessResult = new BusinessResult();
@@ -589,7 +590,7 @@ namespace Lanlavik.PV.Core.Import
 
                     ExclusionCauseRule.Validate(addedBusinessResult, item.Cause, RightLinkLevel.ModuleAll);
 
-                    if (!addedBusinessResult.HasViolations())
+                    if (!addedBusinessResult.HasViolations() && !brCheck.HasViolations())
                     {
                         item.MapObject.SheetId = sheetId;
                         item.MapObject.ObjectBusinessKindId = item.Cause.ObjectBusinessKindId;
