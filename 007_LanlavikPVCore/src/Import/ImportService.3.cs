@@ -720,7 +720,7 @@ namespace Lanlavik.PV.Core.Import
 					// object, if any, is returned so it can be added to the map objects for this
 					// one plot.
 					Plot plot = UpdatePlotWithInfoMainPlot(plotToAdd, out cadastralPlotToUpdate);
-					plot.PlotCrop.FertiCropId = GetFertiCropId(plot.PlotCrop.CropId);
+					plot.PlotCrop.FertiCropId = GetFertiCropId(plot.PlotCrop.CropId, checkResult);
 					addedMapObjects = AddedMapObjectsTreatments(addedMapObjects, cadastralPlotToUpdate);
 					AddPlotsChecks(result, rule, checkResult, fgFuncPvForCurrentUser, plot);
 					if (!checkResult.HasViolations())

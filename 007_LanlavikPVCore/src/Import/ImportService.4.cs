@@ -74,7 +74,7 @@ namespace Lanlavik.PV.Core.Import
                     Plot plot = UpdatePlotWithInfoMainPlot(plotToImport, out plotMapObject);
                     // The plot crop is looked up again to carry over its FertiCropId. A null or
                     // empty CropId leaves it null.
-                    plot.PlotCrop.FertiCropId = GetFertiCropId(plot.PlotCrop.CropId);
+                    plot.PlotCrop.FertiCropId = GetFertiCropId(plot.PlotCrop.CropId, addedBusinessResult);
 
                     // The main plot's shape is added to the shared list only if no object with
                     // that Id is already there. The list is created when it was null and a shape
@@ -129,7 +129,7 @@ namespace Lanlavik.PV.Core.Import
         /// Returns null for a null or empty crop Id. Otherwise it loads that single local crop and
         /// returns its FertiCropId.
         /// </summary>
-        private static Guid? GetFertiCropId(Guid? cropId)
+        private static Guid? GetFertiCropId(Guid? cropId, BusinessResult result)
         {
             if (GuidHelper.IsNullOrEmpty(cropId))
             {
@@ -148,10 +148,11 @@ namespace Lanlavik.PV.Core.Import
             LoadListService listService = new LoadListService();
 
             IEnumerable<LookupCrop> lstLookup = listService.LoadCrops(cropFilter, default, out businessResult);
+            result.Merge(businessResult);
 
-            // FirstOrDefault returns null when no crop matches the Id, so the .FertiCropId access
-            // needs at least one match.
-            return lstLookup.FirstOrDefault().FertiCropId;
+            // FirstOrDefault returns null when no crop matches the Id, and the result is then
+            // null as well.
+            return lstLookup?.FirstOrDefault()?.FertiCropId;
         }
 
         #endregion
