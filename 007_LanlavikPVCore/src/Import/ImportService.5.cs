@@ -228,7 +228,7 @@ namespace Lanlavik.PV.Core.Import
                                 cityPVFilter.Ids = new HashSet<Guid>();
                                 cityPVFilter.Ids.Add(new Guid(farmLabor.ThirdDescription.PostalAddress.CityId));
                                 cityCachePV = CityPVDalService.LoadNoSync(cityPVFilter, null, result).FirstOrDefault();
-                                cityFound = !businessResult.HasViolations() && cityCachePV != null;
+                                cityFound = !result.HasViolations() && cityCachePV != null;
                             }
                             // When the lookup is skipped because the cached city matches,
                             // cityFound stays true and the cached region is reused.
@@ -466,7 +466,7 @@ namespace Lanlavik.PV.Core.Import
                 foreach (DestructionModeRecognition association in associations)
                 {
                     // Rows with a zero business id are left out.
-                    if (association.BusinessId != 0)
+                    if (association.BusinessId.HasValue && association.BusinessId != 0)
                     {
                         // The destruction mode name, not a code, is the imported key.
                         IEDalService.SaveAssociation(new Dictionary<string, string> { { "VAR_DESTRUCTIONMODE_NAMEIP", association.Name } }, association.AssociationId, association.BusinessId.Value.ToString(CultureInfo.CurrentCulture), Concept.DestructionMode, importId, businessResult, new Lanlavik.PV.Common.Import.IEFilter());
