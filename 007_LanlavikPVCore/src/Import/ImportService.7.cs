@@ -70,7 +70,8 @@ namespace Lanlavik.PV.Core.Import
 
         /// <summary> void UpdateFertiPlotCut(Plot addPlot) </summary>
         /// <param name="addPlot">Plot</param>
-        private void UpdateFertiPlotCut(Plot addPlot)
+        /// <param name="result">Receives the violations of the fertilisation copy</param>
+        private void UpdateFertiPlotCut(Plot addPlot, BusinessResult result)
         {
             Guid parentPlotId = Guid.Empty;
             // When the import gives no parent id, it is looked up from the stored data; .Value
@@ -118,6 +119,9 @@ namespace Lanlavik.PV.Core.Import
                 // Parents are only recorded here and deleted later in DeletedParentPlot, so
                 // several children cut from the same parent can all copy its data first; the
                 // Contains check keeps one entry per parent.
+                result.Merge(businessResult);
+                if (businessResult.HasViolations())
+                    return;
                 if (_deletedParentPlot == null)
                     _deletedParentPlot = new List<Guid>();
                 if (!_deletedParentPlot.Contains(parentPlotId))

@@ -368,7 +368,7 @@ namespace Lanlavik.PV.Core.Import
                             if (!string.IsNullOrEmpty(plotToAdd.PlotDescription.ParentPlotCode) || (!(Lanlavik.GuidHelper.IsNullOrEmpty(plotToAdd.PlotDescription.ParentPlotId))))
                             {
                                 //Update the parcel cut
-                                UpdateFertiPlotCut(plotToAdd);
+                                UpdateFertiPlotCut(plotToAdd, businessResult);
                             }
                         }
                         catch (Exception exception)
