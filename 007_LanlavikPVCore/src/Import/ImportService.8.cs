@@ -99,9 +99,12 @@ namespace Lanlavik.PV.Core.Import
                     }
                 };
                 // Only one id is requested, so FirstOrDefault returns that crop or null. The lines
-                // below read lookupCrop without a null check.
+                // below read lookupCrop only when it was found.
                 var lookupCrop = new LoadListService().LoadCrops(filterCrop, null, out var loadBusinessResult).FirstOrDefault();
                 plotBusinessResult.Merge(loadBusinessResult);
+
+                if (lookupCrop != null)
+                {
 
                 //Met à jour les unités si non renseignées
                 if (plot.PlotCrop.YieldUnitId.IsNullOrEmpty() && plot.PlotCrop.ObjectiveYield == 0)
@@ -144,6 +147,7 @@ namespace Lanlavik.PV.Core.Import
                 }
 
                 plot.PlotCrop.FertiCropId = lookupCrop.FertiCropId;
+                }
             }
 
             if (string.IsNullOrEmpty(plot.PlotDescription.CityId))
