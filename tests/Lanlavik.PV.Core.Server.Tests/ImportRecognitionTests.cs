@@ -79,4 +79,23 @@ public class ImportRecognitionTests
         Assert.Null(missing.PlotId);
         Assert.Equal(RecognitionState.PartialValidated, missing.State);
     }
+
+    [Fact]
+    public void A_field_crop_plot_sown_after_its_harvest_without_an_estimated_sowing_date_moves_its_sowing_back_a_year()
+    {
+        var harvestYearId = Guid.NewGuid();
+        var plot = new Lanlavik.PV.Common.Parcels.Plot.Plot
+        {
+            PlotCrop = new Lanlavik.PV.Common.Parcels.Plot.PlotCrop { PVPlotKindId = 1, SowingDate = new DateTime(2024, 10, 1), HarvestingDate = new DateTime(2024, 7, 31) },
+        };
+        plot.PlotDescription.HarvestYearId = harvestYearId;
+        var service = new ImportService();
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        typeof(ImportService).GetField("_dicHarvestYear", flags).SetValue(service, new Dictionary<Guid, int> { { harvestYearId, 2024 } });
+
+        typeof(ImportService).GetMethod("UpdateDatePlot", flags).Invoke(service, new object[] { plot, plot });
+
+        Assert.Equal(new DateTime(2023, 10, 1), plot.PlotCrop.SowingDate);
+        Assert.Null(plot.PlotCrop.EstimatedSowingDate);
+    }
 }

@@ -115,7 +115,7 @@ namespace Lanlavik.PV.Core.Import
                         if (plotToAdd.PlotCrop.SowingDate >= plotToAdd.PlotCrop.HarvestingDate)
                         {
                             plotToAdd.PlotCrop.SowingDate = plotToAdd.PlotCrop.SowingDate.Value.AddYears(-1);
-                            plotToAdd.PlotCrop.EstimatedSowingDate = plotToAdd.PlotCrop.EstimatedSowingDate.Value.AddYears(-1);
+                            plotToAdd.PlotCrop.EstimatedSowingDate = plotToAdd.PlotCrop.EstimatedSowingDate?.AddYears(-1);
 
                         }
                     }
@@ -137,7 +137,7 @@ namespace Lanlavik.PV.Core.Import
                         if (plotToAdd.PlotCrop.SowingDate >= plotToAdd.PlotCrop.HarvestingDate)
                         {
                             plotToAdd.PlotCrop.SowingDate = plotToAdd.PlotCrop.SowingDate.Value.AddYears(-1);
-                            plotToAdd.PlotCrop.EstimatedSowingDate = plotToAdd.PlotCrop.EstimatedSowingDate.Value.AddYears(-1);
+                            plotToAdd.PlotCrop.EstimatedSowingDate = plotToAdd.PlotCrop.EstimatedSowingDate?.AddYears(-1);
                         }
                     }
                 }
