@@ -403,10 +403,11 @@ namespace Lanlavik.PV.Core.Import
                         // A failed plot takes every plot that shares its MainPlotId out of
                         // addedPlots, so linked plots are never saved without their main plot. The
                         // failed plot itself is removed too, even when its MainPlotId is empty.
+                        int keptProcessed = addedPlots.Take(i + 1).Count(item => item.PlotCrop.MainPlotId != plotToAdd.PlotCrop.MainPlotId && item != plotToAdd);
                         addedPlots.RemoveAll(item => item.PlotCrop.MainPlotId == plotToAdd.PlotCrop.MainPlotId);
                         addedPlots.Remove(plotToAdd);
-                        // Next plot will get its current position (indexed on i) that's why next line
-                        i--;
+                        // Next plot will get the position right after the processed plots still in the list, that's why next line
+                        i = keptProcessed - 1;
                         // This rewrites messages in the violations already merged above, so the
                         // report shows the import wording for this plot.
                         ViolationTreatmentForLoggingReport(businessResultOtherChecks.AllViolations(), plotToAdd);
