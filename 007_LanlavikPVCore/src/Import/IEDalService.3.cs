@@ -129,10 +129,10 @@ namespace Lanlavik.PV.Core.Import
                 BusinessResult<List<int?>> loadImportComputedRightIdsBusinessResult = new BusinessResult<List<Int32?>>();
                 loadImportComputedRightIdsBusinessResult = rightRuleService.GetAuthorizedComputedRights(computedRightIds, connect as Connect);
                 result.Merge(loadImportComputedRightIdsBusinessResult);
-                // Filtering runs only when the rights service returns a non-empty list. A null or
-                // empty list leaves every item in place, and so does any earlier violation that
-                // makes IsSuccess false.
-                if (result.IsSuccess && loadImportComputedRightIdsBusinessResult.Value != null && loadImportComputedRightIdsBusinessResult.Value.Any())
+                // Filtering runs whenever the rights service returns a list, so an empty one leaves
+                // no item. A null list leaves every item in place, and so does any earlier violation
+                // that makes IsSuccess false.
+                if (result.IsSuccess && loadImportComputedRightIdsBusinessResult.Value != null)
                 {
                     //Suppression ede tous les elements dont l'utilisateur n'ont pas les droits fonctionnels
                     importParametersCollection.RemoveAll(item => !loadImportComputedRightIdsBusinessResult.Value.Contains(item.ComputedRightId));

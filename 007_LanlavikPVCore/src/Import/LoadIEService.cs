@@ -398,11 +398,11 @@ namespace Lanlavik.PV.Core.Import
                                                             AND (PV.TaskPV.DomainId = @DomainId OR PV.TaskPV.DomainId = @LanlavikDomainId)                                                             
                                                            AND PV.IE.IEKindId = 2";
 
-                    // Only a single id switches to lookup by id. Two or more ids fall back to the
-                    // concept filter and the ids are ignored.
-                    if (filter.IdsToLoad != null && filter.IdsToLoad.Count == 1)
+                    // Any given id switches to lookup by id. Without ids, the concept filter
+                    // applies.
+                    if (filter.IdsToLoad != null && filter.IdsToLoad.Count > 0)
                     {
-                        query += " AND PV.IE.Id = @ExportId";
+                        query += " AND PV.IE.Id IN (SELECT Id FROM @ExportIds)";
                     }
                     else
                     {
@@ -425,9 +425,9 @@ namespace Lanlavik.PV.Core.Import
                             command.Parameters.Add(SqlQueryService.CreateIntParameter(
                                                 "@ConceptId", Convert.ToInt32(EnumHelperPV.StringValueOf(filter.ConceptId), CultureInfo.CurrentCulture)));
 
-                            if (filter.IdsToLoad != null && filter.IdsToLoad.Count == 1)
+                            if (filter.IdsToLoad != null && filter.IdsToLoad.Count > 0)
                             {
-                                command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ExportId", filter.IdsToLoad.First()));
+                                command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ExportIds", filter.IdsToLoad));
                             }
 
                             using (reader = command.ExecuteReader())
@@ -453,12 +453,15 @@ namespace Lanlavik.PV.Core.Import
 
                             businessResult.Merge(loadExportComputedRightIdsBusinessResult);
 
-                            // An empty or null authorised list leaves every export in place,
-                            // unlike LoadImport, which clears its list when the authorised list is
-                            // empty.
+                            // A null authorised list leaves every export in place. An empty
+                            // one clears the list, as in LoadImport.
                             if (businessResult.IsSuccess && loadExportComputedRightIdsBusinessResult.Value != null && loadExportComputedRightIdsBusinessResult.Value.Any())
                             {
                                 lookupExportCollection.RemoveAll(item => !loadExportComputedRightIdsBusinessResult.Value.Contains(item.ComputedRightId));
+                            }
+                            else if (loadExportComputedRightIdsBusinessResult.Value != null && loadExportComputedRightIdsBusinessResult.Value.Count == 0)
+                            {
+                                lookupExportCollection.Clear();
                             }
                         }
 
@@ -470,9 +473,9 @@ namespace Lanlavik.PV.Core.Import
                     catch (SqlException sqle)
                     {
                         new SqlDataExceptionHandler<LookupExport>().Analyze(sqle, businessResult);
-                        // A SQL error returns null rather than a BusinessResult, so callers see
-                        // neither the value nor the violations.
-                        return default;
+                        // A SQL error returns the BusinessResult without a value, so callers see
+                        // the violations.
+                        return businessResult;
                     }
                 }
             }

@@ -550,7 +550,7 @@ namespace Lanlavik.PV.Core.Import
                 if (businessResult.IsSuccess)
                 {
                     //Filtre sur droit SS
-                    if (loadExportComputedRightIdsBusinessResult.Value != null && loadExportComputedRightIdsBusinessResult.Value.Any())
+                    if (loadExportComputedRightIdsBusinessResult.Value != null)
                     {
                         // Only exports whose ComputedRightId is among the authorized computed
                         // rights are kept.
