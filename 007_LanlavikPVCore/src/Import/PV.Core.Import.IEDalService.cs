@@ -61,7 +61,7 @@ namespace Lanlavik.PV.Core.Import
                                                     ) AS T_Temp ON K.ConceptId=T_TEMP.ConceptId AND K.ID=T_TEMP.ID
                                             WHERE K.IsReferential = 1
                                             AND K.DomainId = @DomainId
-                                            ORDER BY K.IsDefaultKey DESC, T_TEMP.T_NB DESC;";
+                                            ORDER BY K.IsDefaultKey DESC, T_TEMP.T_NB DESC, K.Id;";
 
             if (conceptsForFindingKeys != null
                 && conceptsForFindingKeys.Count > 0)
@@ -147,9 +147,9 @@ namespace Lanlavik.PV.Core.Import
 
                                         if (!isInTempImportVariable)
                                         {
-                                            // First throws if no import variable has this exact
-                                            // VariablePVId.
-                                            tempImportConcept.ConceptAndKeyVariableRNs[variablesConceptId].Add(tempImportConcept.ImportVariables.First(variable => variable.VariablePVId == keyId));
+                                            // First throws if no import variable has this
+                                            // VariablePVId or MainVariablePVId.
+                                            tempImportConcept.ConceptAndKeyVariableRNs[variablesConceptId].Add(tempImportConcept.ImportVariables.First(variable => variable.VariablePVId == keyId || variable.MainVariablePVId == keyId));
                                         }
                                     }
                                 }
@@ -500,6 +500,7 @@ namespace Lanlavik.PV.Core.Import
                                     ExportParameters export = new ExportParameters();
 
                                     export.Id = reader.GetEntityId<Guid>("Id");
+                                    export.ComputedRightId = reader.GetNullableValue<int>("ComputedRightId");
                                     exports.Add(export);
                                 }
                             }
