@@ -34,7 +34,8 @@ namespace Lanlavik.PV.Core.Import.Raster
                 {
                     string sqlCommandText = "SELECT PV.ImportRaster.Id as Id " +
                                                "FROM PV.ImportRaster " +
-                                               "WHERE (PV.ImportRaster.DomainId = @DomainId OR PV.ImportRaster.DomainId = @LanlavikDomainId);";
+                                               "WHERE (PV.ImportRaster.DomainId = @DomainId OR PV.ImportRaster.DomainId = @LanlavikDomainId) " +
+                                               "ORDER BY CASE WHEN PV.ImportRaster.DomainId = @DomainId THEN 1 ELSE 0 END;";
 
                     try
                     {
