@@ -40,11 +40,11 @@ namespace Lanlavik.PV.Core.Import
             if (keys.Contains("VAR_COMPANY_NAME"))
             {
                 // LIKE is used, so wildcards in an imported name broaden the search.
-                sqlQuery += " AND Name LIKE @inputValue; ";
+                sqlQuery += " AND Name LIKE @inputValue ";
             }
             if (keys.Contains("VAR_COMPANY_ID"))
             {
-                sqlQuery += " AND PV.Company.CompanyId = @CompanyId; ";
+                sqlQuery += " AND PV.Company.CompanyId = @CompanyId ";
             }
             if (keys.Contains("VAR_COMPANYLABOR_LOGIN"))
             {
@@ -741,6 +741,11 @@ namespace Lanlavik.PV.Core.Import
                                             {
                                                 phyto.State = RecognitionState.NotFounded;
                                             }
+                                        }
+                                        else
+                                        {
+                                            phyto.PhytoId = Guid.NewGuid();
+                                            phyto.State = RecognitionState.Ambiguous;
                                         }
                                     }
                                 }
