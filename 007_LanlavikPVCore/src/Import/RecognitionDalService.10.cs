@@ -90,11 +90,18 @@ namespace Lanlavik.PV.Core.Import
 
                     var tmpservUser = new OperationDalService();
 
-                    tmpservUser.AddOperations(new OperationFilter(), col, br);
+                    // The insert reports into its own result, so violations merged earlier do
+                    // not stop it.
+                    BusinessResult addResult = new BusinessResult();
+                    tmpservUser.AddOperations(new OperationFilter(), col, addResult);
+                    businessResult.Merge(addResult);
 
                     // BusinessId takes the new local Id, not the reference Id.
-                    entityReco.BusinessId = tmpOperation.Id;
-                    entityReco.State = RecognitionState.OK;
+                    if (!addResult.HasViolations())
+                    {
+                        entityReco.BusinessId = tmpOperation.Id;
+                        entityReco.State = RecognitionState.OK;
+                    }
                 }
             }
             else
@@ -223,16 +230,21 @@ namespace Lanlavik.PV.Core.Import
 
                     try
                     {
-                        serv.AddMotivations(morivationFilter, motivationCollectionToAdd, tempBusiness);
+                        BusinessResult addResult = new BusinessResult();
+                        serv.AddMotivations(morivationFilter, motivationCollectionToAdd, addResult);
+                        businessResult.Merge(addResult);
+                        // The record is pointed at the new local Id, which was assigned before the
+                        // insert.
+                        if (!addResult.HasViolations())
+                        {
+                            entityReco.MotivationId = motivationToAdd.Id;
+                            entityReco.State = RecognitionState.OK;
+                        }
                     }
                     catch (PrimaryKeyException)
                     {
                         entityReco.State = RecognitionState.DuplicatedItem;
                     }
-                    // The record is pointed at the new local Id, which was assigned before the
-                    // insert.
-                    entityReco.MotivationId = motivationToAdd.Id;
-                    entityReco.State = RecognitionState.OK;
                 }
             }
             else
