@@ -427,8 +427,8 @@ namespace Lanlavik.PV.Core.Import
                     sqlCommParamStringBuilder.Append(
                                    @"   SELECT P.Id AS PLOTID, CP.Id AS CADASTRALPLOTID, PCP.PlotId AS PCP_ID
                                     FROM PV.Plot AS P
-                                    LEFT OUTER JOIN PV.Plot_CadastralPLot AS PCP ON (PCP.DOmainId = P.DomainId AND PCP.PlotId = P.Id)
-                                    LEFT OUTER JOIN PV.CadastralPlot AS CP ON (CP.DomainId = @DomainId) ");
+                                    LEFT OUTER JOIN PV.CadastralPlot AS CP ON (CP.DomainId = @DomainId)
+                                    LEFT OUTER JOIN PV.Plot_CadastralPLot AS PCP ON (PCP.DOmainId = P.DomainId AND PCP.PlotId = P.Id AND PCP.CadastralPlotId = CP.Id) ");
 
                     //Cas o le mod?le d'association retourne la raison sociale
                     if (GuidHelper.IsNullOrEmpty(dataToRecognized.FarmId))
@@ -627,15 +627,14 @@ namespace Lanlavik.PV.Core.Import
 
                         if (finded.State == RecognitionState.Selected)
                         {
-                            // A Selected match is loaded to copy its supply kind. First throws
-                            // when no supply comes back for that id, even though the load
-                            // succeeded.
+                            // A Selected match is loaded to copy its supply kind. When no supply
+                            // comes back for that id, the supply kind is left unset.
                             BusinessResult<SupplyCollection> supplies = SupplyDalService.LoadSupplies(new List<Guid> { dataToRecognized.BusinessId.Value }, SupplyInfoLevels.Base);
                             result.Merge(supplies);
                             // The check covers every error merged so far, not only the one from
                             // this load. One earlier failure therefore stops the supply kind from
                             // being filled on all later rows.
-                            if (result.IsSuccess)
+                            if (result.IsSuccess && supplies.Value.Any())
                             {
                                 dataToRecognized.SupplyKind = supplies.Value.First().SupplyDescription.SupplyKindId;
                             }
