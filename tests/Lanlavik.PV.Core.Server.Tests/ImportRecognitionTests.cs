@@ -58,6 +58,18 @@ public class ImportRecognitionTests
     }
 
     [Fact]
+    public void Seed_supply_query_on_code_and_botanical_species_joins_the_harvest_table_its_species_filter_reads()
+    {
+        var build = typeof(RecognitionDalService).GetMethod("ComputeQuerySupplyWithKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var seed = new SupplyRecognition { SupplyCategory = (int)Lanlavik.PV.Common.Supply.SupplyCategories.Seed, Code = "GNIS-42", BotanicalSpeciesId = 7 };
+
+        string query = (string)build.Invoke(null, new object[] { Guid.Empty, seed, new List<string> { "VAR_SUPPLY_CODE", "VAR_BOTANICALSPECIES_ID" } });
+
+        Assert.Contains("AND PV.Harvest.BotanicalSpeciesId = @BotanicalSpeciesId", query);
+        Assert.Contains("INNER JOIN PV.Harvest ", query);
+    }
+
+    [Fact]
     public void Plots_given_a_map_object_column_are_recognised_as_the_business_object_of_the_map_object_of_their_label()
     {
         Guid plotId = Guid.NewGuid();

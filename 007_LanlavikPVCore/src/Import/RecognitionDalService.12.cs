@@ -332,10 +332,9 @@ namespace Lanlavik.PV.Core.Import
                 case "VAR_BOTANICALSPECIES_NAME":
                     if (currentReco.SupplyCategory == (int)SupplyCategories.Seed)
                     {
-                        // When VAR_SUPPLY_CODE is also a key, the Variety join is present and this
-                        // Harvest join is skipped, yet the condition below still refers to
-                        // PV.Harvest.
-                        if (!keys.Contains("VAR_SUPPLY_CODE"))
+                        // The Harvest join is added once, whichever other keys are present, since
+                        // the condition below refers to PV.Harvest.
+                        if (!queryInner.ToString().Contains("INNER JOIN PV.Harvest "))
                         {
                             queryInner.Append(" INNER JOIN PV.Harvest ON (PV.Harvest.Id = PV.Seed.VarietyId) ");
                         }
