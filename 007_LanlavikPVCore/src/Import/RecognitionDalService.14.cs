@@ -68,6 +68,7 @@ namespace Lanlavik.PV.Core.Import
                                         if (!GuidHelper.IsNullOrEmpty(data.OtherSupplyId))
                                         {
                                             // Find in domain
+                                            data.AssociationId = Guid.NewGuid();
                                             data.State = RecognitionState.Found;
                                         }
                                         else
