@@ -458,7 +458,7 @@ namespace Lanlavik.PV.Core.Import
                            INNER JOIN PV.Harvest H on H.Id = RF.VarietyId
                             WHERE	RF.DomainId = @DomainId
                                 AND		PV.Variety.DomainId = @LanlavikDomainId 
-                                AND PV.Variety.SiexCode =@SIEXCode
+                                AND PV.Variety.Code =@Code
                                 ORDER BY H.Name
 
 
