@@ -775,9 +775,9 @@ namespace Lanlavik.PV.Core.Import
                                         int nbLine = 0;
                                         if (reader.HasRows)
                                         {
-                                            // Only the first row is read, so a third with several
-                                            // matching rows still takes the first one.
-                                            if (reader.Read())
+                                            // All rows are counted, so a third with several
+                                            // matching rows is marked as ambiguous.
+                                            while (reader.Read())
                                             {
                                                 nbLine++;
                                                 result = SqlQueryService.GetGuidFromDataReader(reader, "ItemId");
