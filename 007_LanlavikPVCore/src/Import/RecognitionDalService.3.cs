@@ -102,11 +102,12 @@ namespace Lanlavik.PV.Core.Import
                                             name = SqlQueryService.GetStringFromDataReader(reader, "Name");
                                         }
                                     }
-                                    businessResult = new BusinessResult();
+                                    BusinessResult domainResult;
                                     // The reference domain is compared with the current domain so
                                     // that result code 3 can be handled differently when the
                                     // import runs inside the reference domain itself.
-                                    int lanlavikDomain = PVContextService.GetLanlavikDomain(out businessResult);
+                                    int lanlavikDomain = PVContextService.GetLanlavikDomain(out domainResult);
+                                    businessResult.Merge(domainResult);
                                     int currentDomainId = SqlQueryService.GetCurrentDomainId(true);
                                     //2 cases of reconition with BusinessId
                                     if ((resultCode == 1) || (resultCode == 2) || ((resultCode == 3) && (lanlavikDomain == currentDomainId)))
@@ -584,9 +585,10 @@ namespace Lanlavik.PV.Core.Import
                     foreach (CropPACRecognition data in datas)
                     {
                         command.Parameters.Clear();
-                        // @Name is bound only when VAR_CROPPAC_NAME is among the keys. @CodePAC is
+                        // @Name is bound only when a name key is among the keys. @CodePAC is
                         // always bound.
-                        if (keys.Contains("VAR_CROPPAC_NAME"))
+                        if (keys.Contains("VAR_CROPPAC_NAME") || keys.Contains("VAR_CROPPAC_NAMEINTERPLAN1")
+                            || keys.Contains("VAR_CROPPAC_NAMEINTERPLAN2") || keys.Contains("VAR_CROPPAC_NAMEINTERPLAN3"))
                         {
                             command.SetParam("@Name", data.Name);
                         }
@@ -680,9 +682,9 @@ namespace Lanlavik.PV.Core.Import
                         {
                             if (businessResult.IsSuccess)
                             {
-                                // Only the first returned row is read, so it alone decides the
-                                // match.
-                                if (info.Read())
+                                // Reading stops at the second row, because two rows are
+                                // already enough to call the item ambiguous.
+                                while (info.Read())
                                 {
                                     compteur++;
                                     if (compteur > 1)
