@@ -166,6 +166,12 @@ namespace Lanlavik.PV.Core.Import
                                 case "VAR_FARM_PROVINCIALREGISTERNUMBER":
                                     cmd.SetParam("@ProvincialRegisterNumber", data.ProvincialRegisterNumber);
                                     break;
+                                case "VAR_CADASTRALPLOT_CODIGOREA":
+                                    if (!keys.Contains("VAR_FARM_PROVINCIALREGISTERNUMBER"))
+                                    {
+                                        cmd.SetParam("@ProvincialRegisterNumber", data.ProvincialRegisterNumber);
+                                    }
+                                    break;
                             }
                         }
                         // @DomainId uses the current domain, not the domain from
