@@ -240,7 +240,7 @@ namespace Lanlavik.PV.Core.Import
                         farmingKindQuery.Append("AND @inputValue = "+SqlQueryService.GetFilterResourceString("NameResourceId")+SqlQueryService.GetCollate()+" ");
 						break;
 					case "VAR_FARMINGKIND_CODESIEX":
-						farmingKindQuery.Append("AND SiexCode = @SiexCode");
+						farmingKindQuery.Append("AND SiexCode = @SiexCode ");
 						break;
 					}
 			}
@@ -550,6 +550,7 @@ namespace Lanlavik.PV.Core.Import
 					TargetCollection targetCollection = new TargetCollection();
 					targetCollection.Add(target);
 					targetDalService.AddTargets(targetCollection, new TargetFilter(), null, workResult);
+					businessResult.Merge(workResult);
 
 
 					// The record now points to the new local copy, not to the national item.
@@ -563,8 +564,8 @@ namespace Lanlavik.PV.Core.Import
 				entityReco.State = RecognitionState.Lost;
 			}
 
-			// Only the rights lookup writes to this result. Errors from loading, naming and
-			// AddTargets go into workResult, which is not returned.
+			// Errors from the rights lookup, loading, naming and AddTargets are all returned
+			// in this result.
 			return businessResult;
 		}
 
@@ -705,6 +706,7 @@ namespace Lanlavik.PV.Core.Import
 					continue;
 
 				Guid businessId = Guid.Empty;
+				resultCode = 0;
 				using (Connect connect = new Connect())
 				{
 
