@@ -522,13 +522,15 @@ AND P.HarvestYearId = @HarvestYearId;");
                     while (result.Read())
                     {
                         string code = result.GetStringValue("Code");
-                        // Only the first record with a given code is updated. Later duplicates
-                        // stay at the default state and are then marked not found below.
+                        // Every record with a given code is updated, so duplicates in the import
+                        // all receive the same id.
                         if (datas.Any(x => string.Equals(x.Code, code)))
                         {
-                            DVPRecognition data = datas.First(x => string.Equals(x.Code, code));
-                            data.DVPId = result.GetValue<int>("Id");
-                            data.State = RecognitionState.None;
+                            foreach (DVPRecognition data in datas.Where(x => string.Equals(x.Code, code)))
+                            {
+                                data.DVPId = result.GetValue<int>("Id");
+                                data.State = RecognitionState.None;
+                            }
                         }
                     }
                 }
