@@ -70,6 +70,24 @@ public class ImportRecognitionTests
     }
 
     [Fact]
+    public void Fertilizer_query_on_the_recognition_id_keeps_both_id_matches_inside_the_domain_filter()
+    {
+        var build = typeof(RecognitionDalService).GetMethod("ComputeFertilizerRecognitionQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var fertilizer = new FertilizerRecognition { FertilizerRecognitionId = Guid.NewGuid() };
+
+        string query = (string)build.Invoke(null, new object[] { new List<string> { KeyListEDI.VAR_FERTILIZER_RECOGNITIONID }, Guid.Empty, fertilizer, false });
+
+        // No OR may stand outside parentheses, or it would bypass "DomainId = @DomainId".
+        int depth = 0;
+        for (int i = 0; i < query.Length; i++)
+        {
+            depth += query[i] == '(' ? 1 : query[i] == ')' ? -1 : 0;
+            Assert.False(depth == 0 && string.CompareOrdinal(query, i, " OR ", 0, 4) == 0, query);
+        }
+        Assert.Contains("WHERE PV.FertilizerDataSet.DomainId = @DomainId", query);
+    }
+
+    [Fact]
     public void Plots_given_a_map_object_column_are_recognised_as_the_business_object_of_the_map_object_of_their_label()
     {
         Guid plotId = Guid.NewGuid();

@@ -188,11 +188,9 @@ namespace Lanlavik.PV.Core.Import
             //find by identifier
             if (keys.Contains(KeyListEDI.VAR_FERTILIZER_RECOGNITIONID) && !GuidHelper.IsNullOrEmpty(recoFerti.FertilizerRecognitionId))
             {
-                // Appended without parentheses, so SQL precedence (AND before OR) makes this
-                // filter "DomainId match AND RecognitionId match" OR "FertilizerId =
-                // @RecognitionId"; the second branch is not limited by domain or by any later
-                // clause.
-                whereClause += "AND PV.Fertilizer.RecognitionId = @RecognitionId OR PV.Fertilizer.FertilizerId = @RecognitionId ";
+                // The two identifier matches are grouped in parentheses, so both stay limited by
+                // the domain filter.
+                whereClause += "AND (PV.Fertilizer.RecognitionId = @RecognitionId OR PV.Fertilizer.FertilizerId = @RecognitionId) ";
             }
             else if (keys.Contains(KeyListEDI.VAR_FERTILIZER_ID))
             {
