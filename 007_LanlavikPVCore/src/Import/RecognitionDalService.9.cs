@@ -121,9 +121,9 @@ namespace Lanlavik.PV.Core.Import
             // needs copying.
             FunctionManager functionManager = null;
             var res = new BusinessResult<List<GrowthStageRecognition>>();
-            // Each IF @@ROWCOUNT checks the SELECT just before it. The second check also runs
-            // after the level-2 SELECT has found rows, but @@ROWCOUNT is then reset by the
-            // IF/BEGIN blocks it passes. Reorder these statements with care.
+            // Each IF @@ROWCOUNT checks the SELECT just before it. The last check tests
+            // @ResultCode instead, because @@ROWCOUNT is reset by the IF/BEGIN blocks it passes.
+            // Reorder these statements with care.
             sql = @"declare @ResultCode int, @ItemId uniqueidentifier;
                     SELECT @ResultCode = 1 , @ItemId = PV.GrowthStage.Id 
                         FROM PV.GrowthStage INNER JOIN PV_System.BotanicalSpecies ON (BotanicalSpeciesId = PV_System.BotanicalSpecies.Id AND PV_System.BotanicalSpecies.Code = @CodeBota)
@@ -153,7 +153,7 @@ namespace Lanlavik.PV.Core.Import
                                 WHERE PV.GrowthStage.DomainId = @LanlavikDomainId
                                 AND PV.GrowthStage.Code = @Code
                             end
-                            If @@ROWCOUNT = 0 
+                            If @ResultCode IS NULL 
                             begin
                                 -- aucun item n'existe dans le RN avec ce code, on importe pas.
                                 SELECT @ResultCode = 4 , @ItemId = PV.NEWEMPTYID() ;
@@ -266,11 +266,19 @@ namespace Lanlavik.PV.Core.Import
                     item.NationalId = tempId;
                     var ncc = new GrowthStageCollection();
                     ncc.Add(item);
-                    // tLevelRes is passed to AddGrowthStages after it has already been merged into
-                    // res, so results added during the insert are not merged again.
-                    new CropDalService().AddGrowthStages(ncc, new GrowthStageFilter(), tLevelRes);
-                    entityReco.Id = item.Id;
-                    entityReco.State = RecognitionState.Unchanged;
+                    // The insert reports into its own result, which is then merged into res.
+                    BusinessResult addRes = new BusinessResult();
+                    new CropDalService().AddGrowthStages(ncc, new GrowthStageFilter(), addRes);
+                    res.Merge(addRes);
+                    if (addRes.HasViolations())
+                    {
+                        entityReco.State = RecognitionState.Error;
+                    }
+                    else
+                    {
+                        entityReco.Id = item.Id;
+                        entityReco.State = RecognitionState.Unchanged;
+                    }
                 }
             }
             else
@@ -325,8 +333,8 @@ namespace Lanlavik.PV.Core.Import
             }
             else
             {
-                // When isImportedConcept is false the command text is empty, so no row is read and
-                // resultCode stays 0. Records with IsReferential set then keep their state.
+                // When isImportedConcept is false the command text is empty, so no query is run.
+                // Records with IsReferential set then keep their state.
                 sql = new StringBuilder();
             }
 
@@ -335,7 +343,7 @@ namespace Lanlavik.PV.Core.Import
                 Guid ItemId = Guid.Empty;
                 // Only records flagged IsReferential and not yet resolved are queried. All others
                 // pass through unchanged.
-                if (item.State != RecognitionState.Unchanged && item.IsReferential)
+                if (isImportedConcept && item.State != RecognitionState.Unchanged && item.IsReferential)
                 {
                     using (var connect = new Connect())
                     {
@@ -417,7 +425,7 @@ namespace Lanlavik.PV.Core.Import
             foreach (var item in datas)
             {
                 Guid ItemId = Guid.Empty;
-                if (item.State != RecognitionState.Unchanged && item.IsReferential)
+                if (isImportedConcept && item.State != RecognitionState.Unchanged && item.IsReferential)
                 {
                     using (var connect = new Connect())
                     {
