@@ -125,10 +125,12 @@ namespace Lanlavik.PV.Core.Import
 
                                         using (SqlDataReader dataReader = command.ExecuteReader())
                                         {
-                                            // The return of Read is not checked. Only the first
-                                            // row is used.
-                                            dataReader.Read();
-                                            data.SupportId = SqlQueryService.GetGuidFromDataReader(dataReader, "SupportId");
+                                            // Only the first row is used. With no row the
+                                            // support id is left unset.
+                                            if (dataReader.Read())
+                                            {
+                                                data.SupportId = SqlQueryService.GetGuidFromDataReader(dataReader, "SupportId");
+                                            }
                                         }
                                     }
                                 }
