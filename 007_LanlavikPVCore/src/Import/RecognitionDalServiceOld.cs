@@ -73,11 +73,13 @@ namespace Lanlavik.PV.Core.Import
                     {
                         while (reader.Read())
                         {
-                            // The dictionary is keyed by code, so each code must come back from
-                            // the query at most once.
-                            activeSubstancesDictionary.Add(
-                                reader.GetStringValue("Code"),
-                                reader.GetGuidValue("Id"));
+                            // The dictionary is keyed by code; when a code comes back more than
+                            // once, the first row read is kept.
+                            string code = reader.GetStringValue("Code");
+                            if (!activeSubstancesDictionary.ContainsKey(code))
+                            {
+                                activeSubstancesDictionary.Add(code, reader.GetGuidValue("Id"));
+                            }
                         }
                     }
                 }
