@@ -36,9 +36,9 @@ namespace Lanlavik.PV.Core.Import
             converterParameters.Filter.SyncFilter = parameters.SyncContext.Parameters;
 	        converterParameters.Filter.FilterInfoLevels = FilterInfoLevels.Sync;
             ResponseConverter response = new ConverterDalService().LoadIEConverters(converterParameters);
-            // Assumes LoadIEConverters set Stream. After a SqlException it may be null and this
-            // line would throw.
-            result.HasData = response.Stream.Length > 0;
+            // LoadIEConverters may leave Stream null after a SqlException; that counts as no
+            // data.
+            result.HasData = response.Stream != null && response.Stream.Length > 0;
 	        result.Br = response.Br;
             if (result.HasData)
             {
