@@ -691,10 +691,13 @@ namespace Lanlavik.PV.Core.Initialization
                     return;
                 }
             }
-            // DuplicateAspects returns its own result, which is merged here. The next assignment
-            // below replaces businessResult, so only a violation that recurs in the sync
-            // duplication stops the method.
+            // DuplicateAspects returns its own result, which is merged here. A violation from it
+            // stops the method before the sync duplication.
             businessResult.Merge(DuplicateAspects(domainDataInitializationInfo));
+            if (businessResult.HasViolations())
+            {
+                return;
+            }
 
             // Duplication des synchronisations
             SynchronizationInitializationInfo synchronizationInitializationInfo = new SynchronizationInitializationInfo();
