@@ -94,12 +94,16 @@ namespace Lanlavik.PV.Core.Karnott
             }
 
             var equipmentsBr = KarnottDataExchangeDalService.LoadEquipments(farmGroupId, companyThirdId);
-            // When the equipment load fails or returns nothing, its errors are not merged and
-            // Value keeps its default.
+            // When the equipment load fails or returns nothing, its errors are still merged and
+            // Value is an empty list.
+            result.Merge(equipmentsBr);
             if (equipmentsBr.IsSuccess && equipmentsBr.Value.Any())
             {
-                result.Merge(equipmentsBr);
                 result.Value = equipmentsBr.Value.Select(item => KarnottEquipmentRule.Convert(item)).ToList();
+            }
+            else
+            {
+                result.Value = new List<KarnottEquipment>();
             }
 
             return result;
