@@ -82,9 +82,12 @@ namespace Lanlavik.PV.SIEX
                 foreach (Tuple<Guid, Guid, string> exportHistroyIdAndFarmIdAndTrackerId in br1.Value)
                 {
                     Guid farmId = exportHistroyIdAndFarmIdAndTrackerId.Item2;
-                    // Reads .Value without checking success, so a farm with no configured CUE
-                    // address can fail here with a null reference.
-                    AutonomousCommunity autonomousCommunity = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.CUE).Value;
+                    // A farm whose CUE address lookup fails or returns nothing is skipped, and the
+                    // lookup result is merged into the batch result.
+                    BusinessResult<AutonomousCommunity> brUrl = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.CUE);
+                    br.Merge(brUrl);
+                    if (!brUrl.IsSuccessAndNotNull) { continue; }
+                    AutonomousCommunity autonomousCommunity = brUrl.Value;
 
                     // The API client is shared and stateful, so every property must be reset for
                     // each farm before the call, or the previous farm's community and URLs would
@@ -95,7 +98,10 @@ namespace Lanlavik.PV.SIEX
                     // this farm, which aborts the whole batch.
                     this._sIEXAPIClient.ManagementUnit = br2.Value[farmId];
                     this._sIEXAPIClient.TokenUrl = autonomousCommunity.Adress;
-                    this._sIEXAPIClient.CheckStateUrl = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.CheckState).Value.Adress;
+                    BusinessResult<AutonomousCommunity> brCheckStateUrl = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.CheckState);
+                    br.Merge(brCheckStateUrl);
+                    if (!brCheckStateUrl.IsSuccessAndNotNull) { continue; }
+                    this._sIEXAPIClient.CheckStateUrl = brCheckStateUrl.Value.Adress;
 
                     BusinessResult<SiexTrackingDatas> br3 = this._sIEXAPIClient.GetInProgressSiexTrackingData(exportHistroyIdAndFarmIdAndTrackerId.Item3);
                     br.Merge(br3);
@@ -129,7 +135,7 @@ namespace Lanlavik.PV.SIEX
 
             BusinessResult<AutonomousCommunity> br1 = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.CUE);
             br.Merge(br1);
-            if (!br1.IsSuccess) { return br; }
+            if (!br1.IsSuccessAndNotNull) { return br; }
             AutonomousCommunity autonomousCommunity = br1.Value;
 
             BusinessResult<Dictionary<Guid, string>> br2 = this._siexRuleService.GetManagementUnits(new List<Guid>() { farmId });
@@ -141,9 +147,11 @@ namespace Lanlavik.PV.SIEX
             // Throws KeyNotFoundException if no management unit was returned for the farm.
             this._sIEXAPIClient.ManagementUnit = br2.Value[farmId];
             this._sIEXAPIClient.TokenUrl = autonomousCommunity.Adress;
-            // Unlike the CUE lookup above, the ImportREA address result is not checked, so a
-            // missing configuration fails here with a null reference.
-            this._sIEXAPIClient.ImportReaUrl = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.ImportREA).Value.Adress;
+            // Like the CUE lookup above, the ImportREA address result is checked before use.
+            BusinessResult<AutonomousCommunity> br3 = this.GetUrlFromFarmId(farmId, SiexWebServiceKind.ImportREA);
+            br.Merge(br3);
+            if (!br3.IsSuccessAndNotNull) { return br; }
+            this._sIEXAPIClient.ImportReaUrl = br3.Value.Adress;
             // A separate id read from the farm's data and passed to the import, distinct from the
             // ManagementUnit set on the client.
             string managementUnitId = this._sIEXDataAccess.GetFarmManagementUnitId(farmId).Value;
