@@ -290,11 +290,11 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
                 cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
             }
 
-            // This mirrors the IdsToLoad test in the query builder. @Ids is bound from the ids
-            // argument, not from SyncFilter.IdsToLoad.
+            // This mirrors the IdsToLoad test in the query builder. @Ids is bound from
+            // SyncFilter.IdsToLoad, not from the ids argument.
             if (animalCategoryFilter.FilterInfoLevels.HasFlag(FilterInfoLevels.Sync) && animalCategoryFilter.SyncFilter.IdsToLoad != null && animalCategoryFilter.SyncFilter.IdsToLoad.Any())
             {
-                cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@Ids", ids));
+                cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@Ids", animalCategoryFilter.SyncFilter.IdsToLoad.ToList()));
             }
         }
 
