@@ -150,6 +150,10 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
           deletedCollection.RemoveAll(item => animalCategoryIdsToRecreate.Contains(item));
           updateDataResult.EntitiesToAdd = animalCategoriesToDelete;
         }
+        else
+        {
+          businessResult.Merge(deleteBusinessResult);
+        }
       }
 
       // Gestion du cas d'ajout d'entités déjà existantes en base.

@@ -185,6 +185,10 @@ namespace Lanlavik.PV.Core.List.Burrying
                     // deletions.
                     tmpDeletedBurryingDelays.RemoveAll(undeletedBurryingDelayId => burryingDelayIdsToRecreate.Contains(undeletedBurryingDelayId));
                 }
+                else
+                {
+                    businessResult.Merge(businessResultBurryingDelaysDelete);
+                }
             }
 
             #endregion

@@ -183,6 +183,10 @@ namespace Lanlavik.PV.Core.List.Burrying
                     // deletions.
                     tmpDeletedBurryingModes.RemoveAll(undeletedBurryingModeId => burryingModeIdsToRecreate.Contains(undeletedBurryingModeId));
                 }
+                else
+                {
+                    businessResult.Merge(businessResultBurryingModesDelete);
+                }
             }
 
             #endregion

@@ -167,6 +167,10 @@ namespace Lanlavik.PV.Core.List.Crop
                 // filter.
                 SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Automatic;
             }
+            else
+            {
+                businessResult.Merge(tempBusinessResult);
+            }
 
             //On vérifie que l'entité n'existait pas déjà, cas des mises à jour en masse des synchro "preload"
             if (EnumerableHelper.IsNotNullOrEmpty(updatedEntitiesCol))

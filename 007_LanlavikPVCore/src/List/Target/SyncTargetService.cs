@@ -171,6 +171,10 @@ namespace Lanlavik.PV.Core.List.Target
 
                 SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Sync;
             }
+            else
+            {
+                businessResult.Merge(deletedEntitiesBusinessResult);
+            }
 
             // If an entity with the same id exists on the server, synchronized it.
             if (addedTargets != null && addedTargets.Any())

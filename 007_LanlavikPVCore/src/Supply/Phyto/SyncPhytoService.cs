@@ -209,6 +209,10 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 // keep only deleted phytos
                 deletedPhytoIds.RemoveAll(undeletedPhytosIds => phytoIdsToRecreate.Contains(undeletedPhytosIds));
             }
+            else
+            {
+                businessResult.Merge(businessResultTemp);
+            }
 
             #endregion Suppression
 

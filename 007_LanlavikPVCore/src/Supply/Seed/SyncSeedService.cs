@@ -205,6 +205,11 @@ namespace Lanlavik.PV.Core.Supply.Seed
 					SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Normal;
 
 				}
+				// Without a delete, myResultVoid holds the lookup result already merged above.
+				else if (businessResult.IsSuccess)
+				{
+					businessResult.Merge(myResultVoid);
+				}
 			}
 
 			#endregion
