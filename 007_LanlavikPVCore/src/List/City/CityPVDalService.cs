@@ -537,10 +537,11 @@ namespace Lanlavik.PV.Core.List.City
                     {
                         cmdSelSpatialCoherence.Parameters.Clear();
                         cmdSelSpatialCoherence.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        // The out parameter replaces businessResult with the one returned by
-                        // GetLanlavikDomain, so violations recorded afterwards go to that object,
-                        // not the caller's.
-                        cmdSelSpatialCoherence.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", PVContextService.GetLanlavikDomain(out businessResult)));
+                        // The result returned by GetLanlavikDomain is merged into the caller's
+                        // businessResult, so all violations are recorded in one object.
+                        BusinessResult domainResult;
+                        cmdSelSpatialCoherence.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", PVContextService.GetLanlavikDomain(out domainResult)));
+                        businessResult.Merge(domainResult);
                         cmdSelSpatialCoherence.Parameters.Add(SqlQueryService.CreateGuidTableParameter("cityIds", cityIds));
 
                         using (SqlDataReader reader = cmdSelSpatialCoherence.ExecuteReader())
@@ -934,10 +935,10 @@ namespace Lanlavik.PV.Core.List.City
                         cmdSelectCity.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", farmId));
 
                         // ExecuteScalar returns null when the farm has no matching row; a NULL
-                        // CityId would come back as DBNull and the cast would throw.
+                        // CityId comes back as DBNull and is treated as no city.
                         object result = cmdSelectCity.ExecuteScalar();
                         // Test que la ville de l'exploitation existe
-                        if (result != null)
+                        if (result != null && result != DBNull.Value)
                         {
                             // Récupérer l'identifiant de la ville de l'exploitation
                             return (Guid)result;
