@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.List.City
       }
 
       // CurrentCulture is used because the text is shown to the user, not stored.
-      message = string.Format(CultureInfo.CurrentCulture, message, messageParameters);
+      message = string.Format(CultureInfo.CurrentCulture, message, messageParameters ?? new object[0]);
 
       return message;
     }
