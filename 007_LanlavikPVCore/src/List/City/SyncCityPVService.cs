@@ -170,6 +170,10 @@ namespace Lanlavik.PV.Core.List.City
             // cityIdsToRecreate liste les id à recréer après avoir eu une erreur à la suppression, donc ils ne sont pas à supprimer.
             deletedEntityIdsList.RemoveAll(undeletedCityId => cityIdsToRecreate.Contains(undeletedCityId));
           }
+          else
+          {
+            businessResult.Merge(deleteDataBusinessResult);
+          }
         }
       }
 
@@ -254,8 +258,8 @@ namespace Lanlavik.PV.Core.List.City
         {
           entityIdsToSwitch.AddRange(unexistingCityPVIds);
 
-          // The messages are added for cityPVCollectionToUpdate, not updatedCityPVCollection.
-          foreach (var entity in cityPVCollectionToUpdate.Where(item => unexistingCityPVIds.Contains(item.Id)))
+          // The messages are added for updatedCityPVCollection.
+          foreach (var entity in updatedCityPVCollection.Where(item => unexistingCityPVIds.Contains(item.Id)))
           {
             var syncMessageParameters = new SyncCityPVMessageParameters
             {
