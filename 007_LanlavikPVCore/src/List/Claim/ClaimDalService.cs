@@ -74,10 +74,10 @@ namespace Lanlavik.PV.Core.List.Claim
                     {
                         try
                         {
-                            // A missing aspect, or an aspect that already has an Id, is replaced
-                            // by a new random polygon aspect. Only an aspect whose Id is
-                            // Guid.Empty is kept as given.
-                            if (claim.Aspect == null || claim.Aspect.Id != Guid.Empty)
+                            // A missing aspect, or an aspect whose Id is still Guid.Empty, is
+                            // replaced by a new random polygon aspect. An aspect that already has
+                            // an Id is kept as given.
+                            if (claim.Aspect == null || claim.Aspect.Id == Guid.Empty)
                             {
                                 claim.Aspect = AspectRule.GetRandomAspect(Guid.NewGuid(), GeometryType.Polygon);
                             }
