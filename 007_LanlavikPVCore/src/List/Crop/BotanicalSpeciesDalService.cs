@@ -109,9 +109,8 @@ namespace Lanlavik.PV.Core.List.Crop
         {
           new SqlDataExceptionHandler<BotanicalSpecies>().Analyze(sqEx, result);
 
-          // On a SQL error the analyzed result is thrown away and null is returned, so callers
-          // must handle a null result.
-          return null;
+          // On a SQL error the analyzed result is returned to the caller.
+          return result;
         }
         finally
         {

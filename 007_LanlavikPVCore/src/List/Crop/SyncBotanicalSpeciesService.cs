@@ -49,7 +49,6 @@ namespace Lanlavik.PV.Core.List.Crop
 
       var resBotanicalSpecies = new BotanicalSpeciesDalService().LoadBotanicalSpecies(botanicalSpeciesFilter, null);
 
-      // This throws NullReferenceException when the load hit a SQL error and returned null.
       addedEntities = resBotanicalSpecies.Value;
       
       businessResult.Merge(resBotanicalSpecies);
