@@ -609,8 +609,6 @@ AND PV_System.BotanicalSpecies.DomainId = @LanlavikDomainId";
             if (connect == null)
             {
                 transactionScopeOption = TransactionScopeOption.RequiresNew;
-                connect = new Connect();
-                connect.Open();
                 createOwnConnection = true;
             }
 
@@ -625,6 +623,12 @@ AND PV_System.BotanicalSpecies.DomainId = @LanlavikDomainId";
             // every update in the batch.
             using (TransactionScope transaction = TransactionScopeHelper.GetNewTransactionScope(transactionScopeOption))
             {
+                if (createOwnConnection)
+                {
+                    connect = new Connect();
+                    connect.Open();
+                }
+
                 const string sqlQuery = @"UPDATE PV.GrowthStage
                                                         SET NationalId = @NationalId,
                                                             Name = @Name,
