@@ -170,8 +170,8 @@ namespace Lanlavik.PV.Core.List.Crop
                     {
                         transactionScope.Complete();
                     }
-                    // The connection is disposed only on the success path. When a SqlException is
-                    // thrown, this line is skipped.
+                    // The connection is disposed here on the success path. When a SqlException is
+                    // thrown, it is disposed in the catch below.
                     if (connectNeedClose)
                     {
                         connect.Dispose();
@@ -183,6 +183,10 @@ namespace Lanlavik.PV.Core.List.Crop
                     // disposed. The error is reported through the business result and is not
                     // rethrown.
                     new SqlDataExceptionHandlerGrowthStage().Analyze(sqlEx, businessResult);
+                    if (connectNeedClose)
+                    {
+                        connect.Dispose();
+                    }
                 }
             }
         }
