@@ -337,9 +337,14 @@ namespace Lanlavik.PV.Core.List.Crop
                                     }
                                 }
                             }
+                            else
+                            {
+                                DalHelper.DisposeConnectLocal(connectLocal, connect);
+                            }
                         }
                         else
                         {
+                            DalHelper.DisposeConnectLocal(connectLocal, connect);
                             businessResult.Merge(businessResultTemp);
                         }
                     }
