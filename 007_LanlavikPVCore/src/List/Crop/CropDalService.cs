@@ -294,7 +294,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 {
                     var handler = new SqlDataExceptionHandlerCrop();
                     handler.Analyze(ex, businessResult);
-                    return default;
+                    return businessResult;
                 }
                 finally
                 {
