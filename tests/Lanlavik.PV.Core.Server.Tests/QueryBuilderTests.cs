@@ -1,7 +1,9 @@
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest;
+using Lanlavik.PV.Core.List.Crop;
 using Lanlavik.PV.Core.Map.Spreading;
 using Xunit;
 
@@ -63,5 +65,13 @@ public class QueryBuilderTests
         {
             Assert.Contains("PV.ActionSupport_HarvestMovement." + key + " = PV.ActionSupport_Harvest." + key, from);
         }
+    }
+
+    [Fact]
+    public void CropLoader_joins_only_the_farm_of_the_plot_when_loading_used_crops()
+    {
+        string query = CropLoader.BuildQuery(new CropFilter { OnlyLoadUsed = true }, Lanlavik.PV.Common.Sync.SyncAction.None);
+
+        Assert.Contains("INNER JOIN PV.Farm F ON F.FarmId = P.FarmId AND (F.DomainId = P.DomainId OR PV.Harvest.DomainId IS NULL)", query);
     }
 }

@@ -391,7 +391,7 @@ INNER JOIN PV.Harvest ON (PV.Crop.CropId = PV.Harvest.Id AND (PV.Crop.DomainId =
             {
                 sb.Append(@"
 INNER JOIN PV.Plot P ON P.DomainId = PV.Crop.DomainId AND PV.Crop.CropId = P.CropId
-INNER JOIN PV.Farm F ON F.FarmId = P.FarmId AND F.DomainId = P.DomainId OR PV.Harvest.DomainId IS NULL");
+INNER JOIN PV.Farm F ON F.FarmId = P.FarmId AND (F.DomainId = P.DomainId OR PV.Harvest.DomainId IS NULL)");
             }
             if (filter.CropInfoLevels.HasFlag(CropInfoLevels.FertiBotanicalSpeciesTreatment))
             {
