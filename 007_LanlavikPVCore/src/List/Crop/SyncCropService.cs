@@ -153,13 +153,18 @@ namespace Lanlavik.PV.Core.List.Crop
 
       // A delete refused with an EntityRef.UsingError means the crop is still referenced. Such a
       // crop is dropped from the delete count and sent back to the device so it can recreate it
-      // there. Other violations from the delete are also cleared below and do not stop the sync.
+      // there. Any other violation from the delete is passed to businessResult and stops the sync.
       if (addedCropsResult.HasViolations())
       {
         foreach (var v in addedCropsResult.AllViolations(Lanlavik.Data.BusinessErrorKindsPV.EntityRef.UsingError))
         {
           cropsToAdd.Add((Guid)v.EntityRefKey["Id"]);
           _deletedCropIds.Remove((Guid)v.EntityRefKey["Id"]);
+        }
+
+        if (addedCropsResult.AllViolationsExcept(Lanlavik.Data.BusinessErrorKindsPV.EntityRef.UsingError).Count > 0)
+        {
+          businessResult.Merge(addedCropsResult);
         }
 
         addedCropsResult.Violations.Clear();
