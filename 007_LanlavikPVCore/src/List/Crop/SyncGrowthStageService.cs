@@ -310,7 +310,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     	-- Mets à jour les stades manquants sur le Domaine Client
                     	MERGE PV.GrowthStage as G
                     	USING (SELECT Id ,DomainId ,BotanicalSpeciesId ,NationalId ,Name ,Code ,GrowthStageOrder ,SIEXCode FROM @GrowthStageRef) as G_R
-                    		ON G.CODE = G_R.Code AND G.BotanicalSpeciesId = G_R.BotanicalSpeciesId AND G.NationalId = G_R.Id AND G.DomainId = @DomainId
+                    		ON (G.CODE = G_R.Code OR (G.CODE IS NULL AND G_R.Code IS NULL)) AND G.BotanicalSpeciesId = G_R.BotanicalSpeciesId AND G.NationalId = G_R.Id AND G.DomainId = @DomainId
                     	WHEN NOT MATCHED BY TARGET THEN
                     		INSERT (Id, DomainId, BotanicalSpeciesId, NationalId, Name, Code, GrowthStageOrder, SIEXCode) 
                     		VALUES(NEWID(), @DomainId, G_R.BotanicalSpeciesId, G_R.Id, G_R.Name, G_R.Code, G_R.GrowthStageOrder, NULL);
