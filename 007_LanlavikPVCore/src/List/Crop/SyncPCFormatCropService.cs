@@ -62,6 +62,7 @@ namespace Lanlavik.PV.Core.List.Crop
             // Loads growth stages once per distinct species across added and updated crops, rather
             // than once per crop.
             pcGrowthStagesBR = GetGrowthStages(addedIn, updatedIn);
+            businessResult.Merge(pcGrowthStagesBR);
 
             parameters.DeviceSyncFilter = dsf;
             parameters.EntityKind = EntityKind.CropList;
@@ -86,8 +87,7 @@ namespace Lanlavik.PV.Core.List.Crop
             {
                 GrowthStageCollection currentPcGrowthStages;
                 // A crop whose species has no entry in the dictionary is left out of addedOut and
-                // is not sent. This happens when its species' load failed, or when an earlier
-                // species' load failed.
+                // is not sent. This happens when its species' load failed.
                 if (pcGrowthStagesBR.Value.TryGetValue(crop.CropDescription.BotanicalSpecies.Id, out currentPcGrowthStages))
                 {
                     // Each crop gets its own copy of the collection, so crops of the same species
@@ -182,10 +182,10 @@ namespace Lanlavik.PV.Core.List.Crop
                 GrowthStageCollection pcGrowthStages = new CropDalService().LoadGrowthStages(gsFilter, null, br);
                 SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Normal;
 
-                // The results accumulate, so once one load fails IsSuccess stays false. No later
-                // species is added to the map, even if its own load succeeded.
+                // The results accumulate, but each species is added to the map when its own load
+                // succeeded.
                 businessResult.Merge(br);
-                if (businessResult.IsSuccess)
+                if (br.IsSuccess)
                 {
                     businessResult.Value.Add(botanicalSpeciesId, pcGrowthStages);
                 }
