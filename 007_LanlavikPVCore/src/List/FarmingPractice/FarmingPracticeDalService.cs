@@ -78,9 +78,9 @@ WHERE PV_System.FarmingPractice.DomainId = @LanlavikDomainId;";
                     {
                         SqlDataExceptionHandler<Lanlavik.PV.Common.List.FarmingPractice.FarmingPractice> sqlExceptionHandleServices = new SqlDataExceptionHandler<Lanlavik.PV.Common.List.FarmingPractice.FarmingPractice>();
                         sqlExceptionHandleServices.Analyze(ex, businessResult);
-                        // On a SQL error the caller gets null rather than the business result, so
-                        // the analysed error is not passed back through the return value.
-                        return null;
+                        // On a SQL error the caller gets the business result, so the analysed
+                        // error is passed back through the return value.
+                        return businessResult;
                     }
                 }
             }
