@@ -445,8 +445,8 @@ namespace Lanlavik.PV.Core.List.HarvestYear
                         }
 
                         // Runs after the delete, so the latest harvest year is read from the years
-                        // that remain. The .Value.ToString() call assumes at least one harvest
-                        // year is left in the domain.
+                        // that remain. When no harvest year is left in the domain, an empty Guid
+                        // is used.
                         businessResult.Merge(SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept.STOCK_SUPPLY, "PV.StockSupply", new List<TableKeyColumn> { new TableKeyColumn { Name = "HarvestYearId", Value = GetLastHarvestYearId(connect).Value.ToString() } }, connect));
 
                     }
@@ -1071,8 +1071,12 @@ WHERE id IN (SELECT HarvestYearId FROM HarvestYearReferences);";
                         queryCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
                         // ExecuteScalar returns null when the domain has no harvest year, and
-                        // casting that null to Guid then throws.
-                        result.Value = (Guid)(queryCommand.ExecuteScalar());
+                        // the value is then left as an empty Guid.
+                        object lastHarvestYearId = queryCommand.ExecuteScalar();
+                        if (lastHarvestYearId is Guid)
+                        {
+                            result.Value = (Guid)lastHarvestYearId;
+                        }
                     }
                 }
                 catch (SqlException ex)
@@ -1255,9 +1259,8 @@ WHERE id IN (SELECT HarvestYearId FROM HarvestYearReferences);";
                 },
                 result);
 
-            // If LoadHarvestYears fails it returns null, so this line only works on a successful
-            // load.
-            result.Value = harvestYears.FirstOrDefault(harvest => harvest.Id == harvestYearId);
+            // If LoadHarvestYears fails it returns null, and the value is then left null.
+            result.Value = harvestYears?.FirstOrDefault(harvest => harvest.Id == harvestYearId);
 
             return result;
         }
