@@ -85,7 +85,7 @@ namespace Lanlavik.PV.Core.List
 					}
 					else if (lookupBurryingModeFilter.DataKinds == DataKinds.Referential_NonReferential)
 					{
-						query += " WHERE (PV.BurryingMode.DomainId = @DomainId OR PV.BurryingMode.DomainId = @LanlavikDomainId ";
+						query += " WHERE ((PV.BurryingMode.DomainId = @DomainId OR PV.BurryingMode.DomainId = @LanlavikDomainId) ";
 					}
 					query += " AND PV.BurryingMode.Id in (SELECT Id FROM @Ids))";
 				}
@@ -118,7 +118,9 @@ namespace Lanlavik.PV.Core.List
 							// cloned entry appears once, as the domain's own copy. Rows with a
 							// null NationalId are left out of the subquery, because a NULL inside
 							// NOT IN would make the test match nothing.
+							query += " AND PV.BurryingMode.Name LIKE @FilterValue" + SqlQueryService.GetCollate();
 							query += $@" OR (PV.BurryingMode.DomainId = @LanlavikDomainId 
+											AND PV.BurryingMode.IsVisible = 1
 											AND PV.BurryingMode.Id NOT IN (
 												SELECT PV.BurryingMode.NationalId 
 												FROM PV.BurryingMode 
@@ -259,7 +261,7 @@ namespace Lanlavik.PV.Core.List
 					}
 					else if (lookupBurryingDelayFilter.DataKinds == DataKinds.Referential_NonReferential)
 					{
-						query += " WHERE (PV.BurryingDelay.DomainId = @DomainId OR PV.BurryingDelay.DomainId = @LanlavikDomainId ";
+						query += " WHERE ((PV.BurryingDelay.DomainId = @DomainId OR PV.BurryingDelay.DomainId = @LanlavikDomainId) ";
 					}
 					query += " AND PV.BurryingDelay.Id in (SELECT Id FROM @Ids))";
 				}
@@ -290,7 +292,9 @@ namespace Lanlavik.PV.Core.List
 							// domain already holds a copy whose NationalId points to them. Rows
 							// with a null NationalId are left out of the subquery, because a NULL
 							// inside NOT IN would make the test match nothing.
+							query += " AND PV.BurryingDelay.Name LIKE @FilterValue" + SqlQueryService.GetCollate();
 							query += $@" OR (PV.BurryingDelay.DomainId = @LanlavikDomainId 
+											AND PV.BurryingDelay.IsVisible = 1
 											AND PV.BurryingDelay.Id NOT IN (
 												SELECT PV.BurryingDelay.NationalId 
 												FROM PV.BurryingDelay 
@@ -430,7 +434,7 @@ namespace Lanlavik.PV.Core.List
 					}
 					else if (lookupRootstockFilter.DataKinds == DataKinds.Referential_NonReferential)
 					{
-						query += " WHERE (PV.Rootstock.DomainId = @DomainId OR PV.Rootstock.DomainId = @LanlavikDomainId ";
+						query += " WHERE ((PV.Rootstock.DomainId = @DomainId OR PV.Rootstock.DomainId = @LanlavikDomainId) ";
 					}
 					query += " AND PV.Rootstock.Id in (SELECT Id FROM @Ids))";
 				}
@@ -461,7 +465,9 @@ namespace Lanlavik.PV.Core.List
 							// domain already has a copy pointing to them through NationalId. A
 							// null NationalId is excluded because a NULL inside NOT IN makes the
 							// test match nothing.
+							query += " AND PV.Rootstock.Name LIKE @FilterValue" + SqlQueryService.GetCollate();
 							query += $@" OR (PV.Rootstock.DomainId = @LanlavikDomainId 
+											AND PV.Rootstock.IsVisible = 1
 											AND PV.Rootstock.Id NOT IN (
 												SELECT PV.Rootstock.NationalId 
 												FROM PV.Rootstock 

@@ -201,7 +201,7 @@ namespace Lanlavik.PV.Core.List
                     }
                     else if (lookupMotivationFilter.DataKinds == DataKinds.Both)
                     {
-                        sqlQuery += " WHERE (DomainId = @DomainId OR DomainId = @LanlavikDomainId ";
+                        sqlQuery += " WHERE ((DomainId = @DomainId OR DomainId = @LanlavikDomainId) ";
                     }
 
                     // With LoadByIds the visibility test is not applied, so hidden motivations are
