@@ -234,16 +234,17 @@ namespace Lanlavik.PV.Core.List
                             // visible ones. A referential motivation is left out when a motivation
                             // of the current domain names it in ReferentialMotivationId, so the
                             // domain's copy takes its place.
+                            sqlQuery = sqlQuery.Replace(" WHERE (", " WHERE ((");
                             sqlQuery += @" OR (PV.Motivation.DomainId = @LanlavikDomainId 
 											AND PV.Motivation.Id NOT IN (
 												SELECT PV.Motivation.ReferentialMotivationId 
 												FROM PV.Motivation 
 												WHERE DomainId = @DomainId And ReferentialMotivationId IS NOT NULL)
-											)";
+											))";
                         }
 
-                        // This condition is appended after the OR group, so operator precedence
-                        // decides how it combines with the domain conditions written above.
+                        // This condition is appended after the closed domain group, so it applies
+                        // to the domain's and the referential motivations alike.
                         sqlQuery += " AND PV.Motivation.Name LIKE @FilterValue ";
 
                         // The collation clause follows the LIKE condition, so the name comparison
