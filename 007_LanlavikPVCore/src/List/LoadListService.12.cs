@@ -412,10 +412,14 @@ namespace Lanlavik.PV.Core.List
 										// in the numerator unit, then divided by what one
 										// reference unit becomes in the denominator unit. For
 										// example, if 2 converts to 2000 and 1 converts to 10, the
-										// dose is 200. The .Value accesses throw if the unit ids
-										// or the dose are null.
-										actionSupplyTargetObject.ApprovedDosis = CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTargetObject.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(reader, "ApprovedDose").Value, unitConversions)
-											/ CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTargetObject.DenominatorUnitId.Value, 1, unitConversions);
+										// dose is 200. The dose is left unset if the unit ids or
+										// the dose are null.
+										var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(reader, "ApprovedDose");
+										if (approvedDose.HasValue && actionSupplyTargetObject.NumeratorUnitId.HasValue && actionSupplyTargetObject.DenominatorUnitId.HasValue)
+										{
+											actionSupplyTargetObject.ApprovedDosis = CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTargetObject.NumeratorUnitId.Value, approvedDose.Value, unitConversions)
+												/ CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTargetObject.DenominatorUnitId.Value, 1, unitConversions);
+										}
 										
 										
 										actionSupplyTargetObject.WithdrawalDate = SqlQueryService.GetNullableDateFromDataReader(reader, "WithdrawalDate");

@@ -162,13 +162,15 @@ namespace Lanlavik.PV.Core.List
                                         // from the reference unit, divided by one denominator unit
                                         // converted the same way. Example: a stored dose of 2 with
                                         // a numerator factor giving 2000 and a denominator factor
-                                        // giving 1 yields 2000 per denominator unit. Both unit ids
-                                        // and ApprovedDose are read with .Value, so a row with a
-                                        // use but no unit or no dose throws instead of being
-                                        // skipped.
-                                        lookupActionSupplyTarget.ApprovedDosis =
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose").Value, unitConversions) /
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        // giving 1 yields 2000 per denominator unit. The dose is
+                                        // left unset if the unit ids or the dose are null.
+                                        var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose");
+                                        if (approvedDose.HasValue && lookupActionSupplyTarget.NumeratorUnitId.HasValue && lookupActionSupplyTarget.DenominatorUnitId.HasValue)
+                                        {
+                                            lookupActionSupplyTarget.ApprovedDosis =
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, approvedDose.Value, unitConversions) /
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        }
                                     }
                                     // The key is built from a fresh instance holding only the
                                     // identifying fields, so rows with the same target, treatment
@@ -341,12 +343,16 @@ namespace Lanlavik.PV.Core.List
                                         lookupActionSupplyTarget.DenominatorUnitId = SqlQueryService.GetNullableGuidFromDataReader(dataReader, "DenominatorUnitId");
                                         lookupActionSupplyTarget.WithdrawalDate = SqlQueryService.GetNullableDateFromDataReader(dataReader, "WithdrawalDate");
                                         // Same dose conversion as the all-crops loader: converted
-                                        // numerator quantity over one converted denominator unit.
-                                        // The .Value reads throw when the supply has no unit, the
-                                        // use has no denominator unit, or the dose is null.
-                                        lookupActionSupplyTarget.ApprovedDosis =
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose").Value, unitConversions) /
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        // numerator quantity over one converted denominator unit,
+                                        // left unset when the supply has no unit, the use has no
+                                        // denominator unit, or the dose is null.
+                                        var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose");
+                                        if (approvedDose.HasValue && lookupActionSupplyTarget.NumeratorUnitId.HasValue && lookupActionSupplyTarget.DenominatorUnitId.HasValue)
+                                        {
+                                            lookupActionSupplyTarget.ApprovedDosis =
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, approvedDose.Value, unitConversions) /
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        }
                                     }
 
                                     // The key combines product, crop, target and treatment kind

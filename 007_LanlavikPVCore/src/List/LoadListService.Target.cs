@@ -143,10 +143,14 @@ namespace Lanlavik.PV.Core.List
                                     // denominator unit converted from the reference unit. For
                                     // example, a dose of 2 with a numerator factor of 1000 and a
                                     // denominator factor of 10 gives 2000 / 10 = 200. This
-                                    // requires UnitId, DenominatorUnitId and ApprovedDose to be
-                                    // non-null; .Value throws otherwise, and a zero denominator
-                                    // conversion throws DivideByZeroException.
-                                    actionSupplyTarget.ApprovedDosis = CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(reader, "ApprovedDose").Value, defaultUnitsConversion) / CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.DenominatorUnitId.Value, 1M, defaultUnitsConversion);
+                                    // is left unset when UnitId, DenominatorUnitId or ApprovedDose
+                                    // is null, and a zero denominator conversion throws
+                                    // DivideByZeroException.
+                                    var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(reader, "ApprovedDose");
+                                    if (approvedDose.HasValue && actionSupplyTarget.NumeratorUnitId.HasValue && actionSupplyTarget.DenominatorUnitId.HasValue)
+                                    {
+                                        actionSupplyTarget.ApprovedDosis = CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.NumeratorUnitId.Value, approvedDose.Value, defaultUnitsConversion) / CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.DenominatorUnitId.Value, 1M, defaultUnitsConversion);
+                                    }
                                 }
 
                                 // queryKey is filled in but never read in this method.
@@ -326,9 +330,13 @@ namespace Lanlavik.PV.Core.List
                                     actionSupplyTarget.DenominatorUnitId = SqlQueryService.GetNullableGuidFromDataReader(reader, "DenominatorUnitId");
                                     actionSupplyTarget.WithdrawalDate = SqlQueryService.GetNullableDateFromDataReader(reader, "WithdrawalDate");
                                     // Same dose formula as the crop-specific case: converted dose
-                                    // / one converted denominator unit. It needs non-null units
-                                    // and dose, and a non-zero denominator.
-                                    actionSupplyTarget.ApprovedDosis = CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(reader, "ApprovedDose").Value, defaultUnitsConversion) / CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.DenominatorUnitId.Value, 1M, defaultUnitsConversion);
+                                    // / one converted denominator unit, left unset without units
+                                    // or dose. It needs a non-zero denominator.
+                                    var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(reader, "ApprovedDose");
+                                    if (approvedDose.HasValue && actionSupplyTarget.NumeratorUnitId.HasValue && actionSupplyTarget.DenominatorUnitId.HasValue)
+                                    {
+                                        actionSupplyTarget.ApprovedDosis = CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.NumeratorUnitId.Value, approvedDose.Value, defaultUnitsConversion) / CommonUnitRuleDalService.ConvertFromReferenceUnit(actionSupplyTarget.DenominatorUnitId.Value, 1M, defaultUnitsConversion);
+                                    }
                                 }
 
                                 // The key leaves out crop and target (both Guid.Empty), so every
