@@ -216,9 +216,12 @@ namespace Lanlavik.PV.Core.List
         private LookupActionSupplyTargetCollection LoadActionSupplyTargetsWithPhytoCrop(LookupActionSupplyTargetFilter lookupTargetFilter, BusinessResult businessResult)
         {
             LookupActionSupplyTargetCollection lstreturn = null;
-            // The parameter is reassigned to a new object and is not passed by ref or out, so the
-            // caller's BusinessResult never receives violations from this method.
-            businessResult = new BusinessResult();
+            // The caller's BusinessResult receives the violations of this method. A new object is
+            // created only when none is given.
+            if (businessResult == null)
+            {
+                businessResult = new BusinessResult();
+            }
 
             //// Validation des paramètres
             ParameterHelper.CheckNullParameter(lookupTargetFilter, "lookupTargetFilter");
@@ -299,10 +302,10 @@ namespace Lanlavik.PV.Core.List
                             if (lookupTargetFilter.DataKinds == DataKinds.HarvestYearData)
                             {
                                 // For harvest-year data the domain comes from GetLanlavikDomain,
-                                // whose out argument replaces the local businessResult. Because
-                                // this method takes businessResult by value, neither this result
-                                // nor any SQL error analysed below reaches the caller.
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out businessResult)));
+                                // whose out argument is kept apart so that the caller's
+                                // businessResult still receives any SQL error analysed below.
+                                BusinessResult domainBusinessResult;
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out domainBusinessResult)));
                             }
                             else
                             {
@@ -416,7 +419,7 @@ namespace Lanlavik.PV.Core.List
             ParameterHelper.CheckNullParameter(lookupHarvestYearFilter, "lookupHarvestYearFilter");
             ParameterHelper.CheckNullParameter(lookupHarvestYearFilter.LoadingLevel, "lookupHarvestYearFilter.LoadingLevel");
             // Both the include and the exclude id levels need the id list. The query below uses IN
-            // for both of them.
+            // for the include level and NOT IN for the exclude level.
             if ((lookupHarvestYearFilter.LoadingLevel == LoadingLevel.ContainIdsToLoad) || (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.NotContainIdsToLoad))
             {
                 ParameterHelper.CheckNullParameter(lookupHarvestYearFilter.IdsToLoad, "lookupHarvestYearFilter.IdsToLoad");
@@ -443,9 +446,13 @@ namespace Lanlavik.PV.Core.List
 								FROM PV.HarvestYear
 								WHERE PV.HarvestYear.DomainId = @DomainId ";
 
-                if ((lookupHarvestYearFilter.LoadingLevel == LoadingLevel.ContainIdsToLoad) || (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.NotContainIdsToLoad))
+                if (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.ContainIdsToLoad)
                 {
                     request += @" AND PV.HarvestYear.Id in (SELECT id FROM @HarvestYearIds)";
+                }
+                if (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.NotContainIdsToLoad)
+                {
+                    request += @" AND PV.HarvestYear.Id not in (SELECT id FROM @HarvestYearIds)";
                 }
                 if (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.Filter)
                 {
