@@ -601,13 +601,14 @@ FROM PV_System.ObjectKind
                     DataKinds = DataKinds.StandardData | DataKinds.LookupData,
                     LoadingLevel = LoadingLevel.ALLDATA,
                 };
-                // businessResult is replaced by the result of the load, so violations from the
-                // caller are not kept in this object.
-                LookupOperationCollection collection = LoadOperations(lookupOperationFilter, connect, out businessResult);
+                // Violations from the load are copied into the caller's businessResult.
+                BusinessResult loadResult;
+                LookupOperationCollection collection = LoadOperations(lookupOperationFilter, connect, out loadResult);
+                businessResult?.Merge(loadResult);
 
                 // Only a successful, non-empty load is stored; a missing operation yields null and
                 // is requested again on the next call.
-                if (businessResult.IsSuccess && collection.Any())
+                if (loadResult.IsSuccess && collection.Any())
                 {
                     lookupOperation = collection.First();
                     memorizedOperations.Add(operationId, lookupOperation);
