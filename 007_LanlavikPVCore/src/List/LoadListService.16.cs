@@ -529,9 +529,9 @@ namespace Lanlavik.PV.Core.List
                         BusinessResult<List<int?>> loadReportComputedRightIdsBusinessResult = new RightRuleService().GetAuthorizedComputedRights(reportComputedRightId, session.Connection as Progiciel.Data.Connect);
                         businessResult.Merge(loadReportComputedRightIdsBusinessResult);
 
-                        // The filter is applied only if the service returned a non-empty list. A
-                        // null or empty list keeps every report, unfiltered.
-                        if (businessResult.IsSuccess && loadReportComputedRightIdsBusinessResult.Value != null && loadReportComputedRightIdsBusinessResult.Value.Any())
+                        // The filter is applied only if the service returned a list. A null list
+                        // keeps every report, unfiltered, and an empty list removes them all.
+                        if (businessResult.IsSuccess && loadReportComputedRightIdsBusinessResult.Value != null)
                         {
                             // Reports whose right id is not in the authorized list are removed.
                             // For example, ids [3, null, 7] with [3] authorized keep only the

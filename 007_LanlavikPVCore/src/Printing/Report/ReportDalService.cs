@@ -192,9 +192,8 @@ namespace Lanlavik.PV.Core.Printing.Report
 																
 						businessResult.Merge(loadReportComputedRightIdsBusinessResult);
 
-						// An empty authorized list leaves every report in place rather than
-						// removing all of them.
-						if (businessResult.IsSuccess && loadReportComputedRightIdsBusinessResult != null && loadReportComputedRightIdsBusinessResult.Value.Any())
+						// An empty authorized list removes every report.
+						if (businessResult.IsSuccess && loadReportComputedRightIdsBusinessResult != null && loadReportComputedRightIdsBusinessResult.Value != null)
 						{
 							reports.RemoveAll(item => !loadReportComputedRightIdsBusinessResult.Value.Contains(item.ComputedRightId));
 						}
