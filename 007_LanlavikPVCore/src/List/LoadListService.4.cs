@@ -412,7 +412,7 @@ namespace Lanlavik.PV.Core.List
 							IsVisible = reader.GetValue<short>("IsVisible"),
 							IsReferential = 0,
 							IsAllCrop = 0,
-							AspectId = reader.GetValue<Guid>("AspectId")
+							AspectId = reader.GetNullableValue<Guid>("AspectId")
 						};
 						result.Add(lLookupAllCrop);
 						// Only non-null ids are collected, so crops without a national link never
