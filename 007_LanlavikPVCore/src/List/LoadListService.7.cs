@@ -200,7 +200,7 @@ namespace Lanlavik.PV.Core.List
                         {
                             thisCommand.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
                         }
-                        else if (lookupEDISoilKindFilter.DataKinds == DataKinds.OnlyUserDefinition)
+                        else
                         {
                             thisCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                         }
@@ -359,6 +359,10 @@ namespace Lanlavik.PV.Core.List
                 if (lookupTargetFilter.LoadingLevel == LoadingLevel.IsVisible)
                 {
                     query += " AND IsVisible = 1)";
+                }
+                if (lookupTargetFilter.LoadingLevel != LoadingLevel.IdArray && lookupTargetFilter.LoadingLevel != LoadingLevel.FilterValue && lookupTargetFilter.LoadingLevel != LoadingLevel.IsVisible)
+                {
+                    query += ")";
                 }
                 query += ";";
 
