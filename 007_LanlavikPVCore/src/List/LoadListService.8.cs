@@ -352,9 +352,8 @@ WHERE PV_System.BotanicalSpecies.DomainId = @LanlavikDomainId
             }
 
             // A zero species id means no species filter. LoadVarieties binds @BotanicalSpeciesId
-            // only outside FilteredByIds, so a non-zero id combined with FilteredByIds puts a
-            // parameter in the query text that is never bound.
-            if (filter.BotanicalSpeciesId != 0)
+            // only outside FilteredByIds, so the species filter is added only outside that level.
+            if (filter.BotanicalSpeciesId != 0 && filter.LoadingLevel != Lanlavik.PV.Common.LoadingLevel.FilteredByIds)
             {
                 query +=
 @"    AND PV.Harvest.BotanicalSpeciesId = @BotanicalSpeciesId
