@@ -26,8 +26,8 @@ namespace Lanlavik.PV.Core.List
         /// </summary>
         public LookupActionSupplyTargetCollection LoadActionSupplyTargets(LookupActionSupplyTargetFilter lookupActionSupplyTargetFilter, out BusinessResult businessResult)
         {
-            // businessResult is always a new instance. The helpers that take it by value may
-            // replace their own reference internally, and those violations are then not seen here.
+            // businessResult is always a new instance. The helpers that take it by value write
+            // their violations into it.
             businessResult = new BusinessResult();
 
             ParameterHelper.CheckNullParameter(lookupActionSupplyTargetFilter, "lookupActionSupplyTargetFilter");

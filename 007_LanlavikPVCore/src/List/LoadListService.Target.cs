@@ -35,6 +35,7 @@ namespace Lanlavik.PV.Core.List
             string sql;
             bool operationDone = false;
             LookupTargetCollection availableTargets = null;
+            BusinessResult loadResult;
 
             if (businessResult == null)
             {
@@ -92,12 +93,11 @@ namespace Lanlavik.PV.Core.List
                         command.Parameters.Clear();
 
                         // Lanlavik data is read from the Lanlavik domain id; any other DataKinds
-                        // uses the current domain id parameter. The out argument replaces the
-                        // local businessResult reference, so later violations no longer reach the
-                        // caller's object.
+                        // uses the current domain id parameter. The out argument goes into a
+                        // separate local, so businessResult stays the caller's object.
                         if (lookupTargetFilter.DataKinds == DataKinds.Lanlavik)
                         {
-                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out businessResult)));
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out loadResult)));
                         }
                         else
                         {
@@ -161,8 +161,8 @@ namespace Lanlavik.PV.Core.List
                                 queryKey.PhytoUseTargetKind = PhytoUseTargetKinds.AllTargets;
 
                                 // The target list does not depend on the row, so it is loaded only
-                                // once, on the first row. LoadTargets replaces businessResult
-                                // through its out parameter.
+                                // once, on the first row. LoadTargets returns its result through
+                                // a separate local out parameter.
                                 if (!operationDone)
                                 {
                                     LookupTargetFilter filter = new LookupTargetFilter();
@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Core.List
                                     filter.LoadingLevel = LoadingLevel.Full;
 
                                     // 56834 Initier les cibles disponibles pour les produits à phyto associé
-                                    availableTargets = LoadTargets(filter, out businessResult);
+                                    availableTargets = LoadTargets(filter, out loadResult);
 
                                     operationDone = true;
                                 }
@@ -182,7 +182,7 @@ namespace Lanlavik.PV.Core.List
                                     tempList = new LookupActionSupplyTargetCollection();
 
                                     // Target kinds are reloaded for every row read.
-                                    LookupTargetKindCollection targetKinds = LoadTargetKinds(out businessResult);
+                                    LookupTargetKindCollection targetKinds = LoadTargetKinds(out loadResult);
 
                                     foreach (LookupTarget target in availableTargets)
                                     {
@@ -298,12 +298,12 @@ namespace Lanlavik.PV.Core.List
 
                             LookupTargetFilter filter = new LookupTargetFilter();
                             // Targets always come from the Contexte data kind here, whatever
-                            // filter.DataKinds says. Both loads replace businessResult through
-                            // their out parameter.
+                            // filter.DataKinds says. Both loads return their result through a
+                            // separate local out parameter.
                             filter.DataKinds = DataKinds.Contexte;
                             filter.LoadingLevel = LoadingLevel.Full;
-                            LookupTargetCollection approuvedTargets = LoadTargets(filter, out businessResult);
-                            LookupTargetKindCollection targetKinds = LoadTargetKinds(out businessResult);
+                            LookupTargetCollection approuvedTargets = LoadTargets(filter, out BusinessResult loadResult);
+                            LookupTargetKindCollection targetKinds = LoadTargetKinds(out loadResult);
 
                             LookupActionSupplyTarget actionSupplyTarget = null;
                             while (reader.Read())
