@@ -242,7 +242,7 @@ WHERE PACCrop.DomainId = @LanlavikDomainId ");
             {
                 // FromList ignores the year window and selected keys and loads exactly the ids in
                 // the table parameter.
-                query.AppendLine("AND Id IN (SELECT Id FROM @IdsToLoad)");
+                query.AppendLine("AND PACCrop.Id IN (SELECT Id FROM @IdsToLoad)");
             }
             else
             {
@@ -310,7 +310,7 @@ AND PV.Plot.HarvestYearId = @HarvestYearId");
 
                 // An empty farm list limits the check to plots without a farm rather than to all
                 // farms.
-                if (filter.FarmIds.Count > 0)
+                if (filter.FarmIds != null && filter.FarmIds.Count > 0)
                 {
                     query.AppendLine("AND PV.Plot.FarmId IN (SELECT id FROM @FarmIds)");
                 }
