@@ -132,6 +132,8 @@ namespace Lanlavik.PV.Core.List.Motivation
 					businessResult.Merge(businessResult3);
 					result.EntitiesToAdd = entitiesToUpdate;
 				}
+				else
+					businessResult.Merge(result2);
 			}
 
 			if (businessResult.IsSuccess && addedIds != null && addedIds.Any())
