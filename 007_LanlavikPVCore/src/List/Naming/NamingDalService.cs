@@ -66,7 +66,7 @@ namespace Lanlavik.PV.Core.List.Naming
                 foreach (Common.List.Naming.Naming naming in namings)
                 {
                     // add Aspect
-                    if (naming.Aspect == null || naming.Aspect.Id != Guid.Empty)
+                    if (naming.Aspect == null || naming.Aspect.Id == Guid.Empty)
                     {
                         naming.Aspect = AspectRule.GetRandomAspect(Guid.NewGuid(), GeometryType.Polygon);
                     }
