@@ -45,9 +45,9 @@ namespace Lanlavik.PV.Core.List.Naming
             {
                 NamingDalService localNamingDalService = new NamingDalService();
                 localNamingDalService.Connect = session.Connection as Connect;
-                // Add reports into a separate result here, so its errors never reach br and cannot
+                // Add reports into br here, so its errors reach the caller and
                 // stop the commit below.
-                localNamingDalService.Br = new BusinessResult();
+                localNamingDalService.Br = br;
                 localNamingDalService.Add(addedEntities);
 
                 if (br.IsSuccess)
@@ -66,7 +66,7 @@ namespace Lanlavik.PV.Core.List.Naming
             {
                 NamingDalService localNamingDalService = new NamingDalService();
                 localNamingDalService.Connect = session.Connection as Connect;
-                // Unlike the add path, update errors land in br and prevent Complete, so a failed
+                // As on the add path, update errors land in br and prevent Complete, so a failed
                 // update rolls back the whole batch.
                 localNamingDalService.Br = br;
                 localNamingDalService.Update(updatedEntities);
