@@ -98,11 +98,11 @@ namespace Lanlavik.PV.Core.List.Operation
                     // because the insert below reads operation.Aspect.Id.
                     if (operationFilter.FilterInfoLevels == FilterInfoLevels.SyncOnly && operationFilter.SyncFilter != null && operationFilter.SyncFilter.LoadAspect)
                     {
-                        new AspectDalService().AddAspects(operations.Select(item => item.Aspect), SqlQueryService.GetCurrentDomainId(), connect);
+                        new AspectDalService().AddAspects(operations.Where(item => item != null).Select(item => item.Aspect), SqlQueryService.GetCurrentDomainId(), connect);
                     }
                     else
                     {
-                        OperationRuleService.AddAspects(operations.Where(item => item.Aspect == null), connect, businessResult);
+                        OperationRuleService.AddAspects(operations.Where(item => item != null && item.Aspect == null), connect, businessResult);
                     }
                     if (!businessResult.HasViolations())
                     {
@@ -1290,10 +1290,8 @@ OR PV.OperationPrice.PieceWorkPrice IS NOT NULL
             updateOperationsCommand.Parameters.Add(SqlQueryService.CreateNullableSmallIntParameter("@RenewableEnergyId", operation.RenewableEnergyId));
             if (operationFilter != null && operationFilter.UnitConversionMode == UnitConversionMode.ReferenceOnly)
             {
-                // Unlike the insert path, this divides by fieldUnit.Conversion directly, so it
-                // relies on a parcel unit having been loaded whenever the reference-only mode is
-                // requested.
-                updateOperationsCommand.Parameters.Add(SqlQueryService.CreateDecimalParameter("@DrenchVolume", CommonUnitRuleDalService.ConvertToReferenceUnit(drenchVolumeUnitId, operation.DrenchVolume, unitConversions) / fieldUnit.Conversion));
+                // As in the insert path, a missing parcel unit falls back to a conversion of one.
+                updateOperationsCommand.Parameters.Add(SqlQueryService.CreateDecimalParameter("@DrenchVolume", CommonUnitRuleDalService.ConvertToReferenceUnit(drenchVolumeUnitId, operation.DrenchVolume, unitConversions) / (fieldUnit != null ? fieldUnit.Conversion : decimal.One)));
             }
             else
             {
@@ -2210,7 +2208,7 @@ WHERE EM.DomainId = @DomainId
                                                          "                                                                FROM PV_System.SPEKind\r\n" +
                                                          "                                                                WHERE PV_System.SPEKind.DomainId = @LanlavikDomainId\r\n" +
                                                          "                                                                AND PV_System.SPEKind.Code = @Code)\r\n" +
-                                                         "                                             WHERE ";
+                                                         "                                             WHERE ( ";
                     if (isZNTManagedChanged)
                     {
                         updateQuery += " OperationKindId = @OperationKindIdTreat ";
@@ -2218,7 +2216,7 @@ WHERE EM.DomainId = @DomainId
                         {
                             // With both changes the fertilisation condition is wrapped in
                             // parentheses and ORed with the treatment condition; the domain filter
-                            // then binds only to the fertilisation part.
+                            // then binds to the whole condition.
                             updateQuery += " OR ( ";
                         }
                     }
@@ -2237,7 +2235,7 @@ WHERE EM.DomainId = @DomainId
                         }
                     }
 
-                    updateQuery += "AND DomainId = @DomainId;";
+                    updateQuery += ") AND DomainId = @DomainId;";
                     // The code is inlined as a literal rather than passed as a parameter.
                     updateQuery = updateQuery.Replace("@Code", "'" + EnumHelperPV.StringValueOf(SPEKindCode.Other).ToString(CultureInfo.InvariantCulture) + "'");
 
