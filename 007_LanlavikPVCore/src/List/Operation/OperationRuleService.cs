@@ -576,10 +576,10 @@ ELSE
                 return;
             foreach (var operation in operations)
             {
-                // Only a move from stored Equipment to current Plot raises an error; every other
+                // Only a move from stored Plot to current Equipment raises an error; every other
                 // combination passes.
-                if (operationSupportKinds[operation.Id].Current == SupportKinds.Plot
-                    && operationSupportKinds[operation.Id].Stored == SupportKinds.Equipment)
+                if (operationSupportKinds[operation.Id].Current == SupportKinds.Equipment
+                    && operationSupportKinds[operation.Id].Stored == SupportKinds.Plot)
                     br.AddError(() => operation.OperationKindId, BusinessErrorKindsPV.FieldRef.Consistency, "Core.List.Operation.Message.OperationSupportKindFromPlotToEquipmentError");
             }
         }
