@@ -150,6 +150,10 @@ namespace Lanlavik.PV.Core.List.Operation
                     guidsToDelete.RemoveAll(item => operationIdsToRecreate.Contains(item));
                     updateDataResult.EntitiesToAdd = operationsToCreate;
                 }
+                else
+                {
+                    businessResult.Merge(deleteResult);
+                }
             }
 
             if (businessResult.IsSuccess && addedOperationIds != null && addedOperationIds.Any())
