@@ -53,10 +53,10 @@ namespace Lanlavik.PV.Core.List.Rootstock
                         {
                             try
                             {
-                                // Any aspect that already has an Id is replaced by a new random
-                                // polygon aspect, so each new rootstock gets its own aspect row
-                                // instead of sharing one.
-                                if (rootstock.Aspect == null || rootstock.Aspect.Id != System.Guid.Empty)
+                                // A missing aspect, or one without an Id, is replaced by a new
+                                // random polygon aspect, so each new rootstock gets an aspect row
+                                // with a valid Id.
+                                if (rootstock.Aspect == null || rootstock.Aspect.Id == System.Guid.Empty)
                                     rootstock.Aspect = AspectRule.GetRandomAspect(System.Guid.NewGuid(), 
                                         Lanlavik.IC.Core.Geometries.GeometryType.Polygon);
 
