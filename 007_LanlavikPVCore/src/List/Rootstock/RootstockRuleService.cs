@@ -45,8 +45,8 @@ namespace Lanlavik.PV.Core.List.Rootstock
             foreach (var rootstock in rootstocks)
             {
                 // The in-list comparison is exact and case-sensitive on untrimmed names, while the
-                // database check trims; a null name on an earlier item throws here.
-                if (rootstocksList.Find(rs => rs.Name.Equals(rootstock.Name)) == null)
+                // database check trims; a null name matches no other name.
+                if (rootstocksList.Find(rs => rs != null && rs.Name != null && rs.Name.Equals(rootstock?.Name)) == null)
                     rootstocksList.Add(rootstock);
                 else
                     businessResult.AddError(() => rootstock.Name,
