@@ -513,11 +513,11 @@ namespace Lanlavik.PV.Core.List.SoilKind
                                 soilKind.IsVisible = SqlQueryService.GetSmallIntFromDataReader(sqlDataReader, "IsVisible");
                                 soilKind.EDISoilKindId = SqlQueryService.GetNullableIntFromDataReader(sqlDataReader, "EDISoilKindId");
 
-                                // GetLanlavikDomain is called once per row and reassigns the local
-                                // businessResult through its out parameter. After the first row,
-                                // violations added to it no longer reach the caller's object,
-                                // including those from the SqlException handler further down.
-                                soilKind.IsSystem = (short)(SqlQueryService.GetIntFromDataReader(sqlDataReader, "DomainId") == PVContextService.GetLanlavikDomain(out businessResult) ? 1 : 0);
+                                // GetLanlavikDomain is called once per row. Its out parameter goes
+                                // to a separate local, merged into the caller's businessResult.
+                                BusinessResult domainBusinessResult;
+                                soilKind.IsSystem = (short)(SqlQueryService.GetIntFromDataReader(sqlDataReader, "DomainId") == PVContextService.GetLanlavikDomain(out domainBusinessResult) ? 1 : 0);
+                                businessResult.Merge(domainBusinessResult);
                                 
                                 // aspect
                                 soilKind.Aspect = new Aspect();
@@ -615,10 +615,12 @@ namespace Lanlavik.PV.Core.List.SoilKind
                         {
                             sqlCommand.Parameters.Clear();
                             sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                            // GetLanlavikDomain reassigns businessResult through its out parameter.
-                            // The HasViolations check that decides Complete then reads that
-                            // object, not the one the caller passed in.
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", PVContextService.GetLanlavikDomain(out businessResult)));
+                            // GetLanlavikDomain writes its out parameter to a separate local,
+                            // merged into the caller's object that the HasViolations check
+                            // deciding Complete reads.
+                            BusinessResult domainBusinessResult;
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", PVContextService.GetLanlavikDomain(out domainBusinessResult)));
+                            businessResult.Merge(domainBusinessResult);
                             sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@SoilKindId", soilKindId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@RegionLevel2Code", regionLevel, false));
                             // The country filter is fed from the two-letter language code of the
