@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Supply.ActiveSubstance;
 using Lanlavik.PV.Core.Guidance;
+using Lanlavik.PV.Core.List.SupplyBatchNumber;
 using Lanlavik.PV.Core.Mobility;
 using Lanlavik.PV.Core.Supply.ActiveSubstance;
 using Xunit;
@@ -38,6 +39,21 @@ public class MobileAndSyncRuleTests
 
         Assert.True(rules.CheckLinkedData(substances).IsSuccess);
         Assert.ThrowsAny<System.ArgumentException>(() => rules.CheckLinkedData(null));
+    }
+
+    [Fact]
+    public void A_supply_batch_number_sync_message_is_its_text_with_the_batch_code_once()
+    {
+        const string messageId = "Core.List.SupplyBatchNumber.Message.SyncSupplyBatchNumberMessage";
+        Lanlavik.ApplicationResources.Instance.Register(messageId, "The batch number {0} refers to missing data.");
+
+        BusinessResult<string> message = new SyncSupplyBatchNumberRuleService().GetSyncMessage(
+            new Common.List.SupplyBatchNumber.SupplyBatchNumber { Id = Guid.NewGuid(), Code = "B-12" },
+            new SyncSupplyBatchNumberMessageParameters { MessageId = messageId },
+            null);
+
+        Assert.True(message.IsSuccess);
+        Assert.Equal("The batch number B-12 refers to missing data.", message.Value);
     }
 
     [Fact]

@@ -128,9 +128,10 @@ namespace Lanlavik.PV.Core.List.SupplyBatchNumber
             if (syncMessageParameters.MessageId.Equals("Core.List.SupplyBatchNumber.Message.SyncSupplyBatchNumberMessage"))
             {
                 concatenatedFields = string.Format(System.Globalization.CultureInfo.CurrentCulture, messageFields, entity.Code);
+                return concatenatedFields;
             }
 
-            // The resource text is formatted a second time, with concatenatedFields as its
+            // For any other id, the resource text is formatted with concatenatedFields as its
             // argument.
             return string.Format(System.Globalization.CultureInfo.CurrentCulture, ApplicationResources.Instance.GetString(syncMessageParameters.MessageId), concatenatedFields);
         }
