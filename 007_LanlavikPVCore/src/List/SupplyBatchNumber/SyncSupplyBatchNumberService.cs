@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Core.List.SupplyBatchNumber
                                                             List<Common.List.SupplyBatchNumber.SupplyBatchNumber> entitiesToUpdate,
                                                             BusinessResult br)
         {
-            List<SyncDeviceSwitchedId> switchedIds = new Mobility.SyncDeviceDAL(null, br).LoadSyncDeviceSwitchedIds(deviceSyncFilter.SyncDeviceHistoryId, Concept.SupplyBatchNumber);
+            List<SyncDeviceSwitchedId> switchedIds = new Mobility.SyncDeviceDAL(null, br).LoadSyncDeviceSwitchedIds(deviceSyncFilter.SyncDeviceHistoryId, Concept.Supply);
             // When the switched ids fail to load or there are none, the entities are left
             // untouched.
             if (!br.IsSuccess || switchedIds.Count == 0)
