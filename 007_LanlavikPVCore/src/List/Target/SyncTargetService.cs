@@ -277,10 +277,14 @@ namespace Lanlavik.PV.Core.List.Target
                 // References are moved to the replacement ids first; the old targets can only then
                 // be deleted without a foreign-key refusal.
                 targetDalService.SwitchTargets(switchedTargetIds, switchedEntitiesBusinessResult);
+                businessResult.Merge(switchedEntitiesBusinessResult);
 
-                TargetFilter deleteFilter = new TargetFilter();
-                deleteFilter.FilterInfoLevels = FilterInfoLevels.Sync;
-                targetDalService.DeleteTargets(switchedTargetIds.Keys.ToList(), deleteFilter, businessResult);
+                if (!switchedEntitiesBusinessResult.HasViolations())
+                {
+                    TargetFilter deleteFilter = new TargetFilter();
+                    deleteFilter.FilterInfoLevels = FilterInfoLevels.Sync;
+                    targetDalService.DeleteTargets(switchedTargetIds.Keys.ToList(), deleteFilter, businessResult);
+                }
             }
 
             updateDataResult.EntitiesToAdd = entitiesToAdd;
