@@ -124,15 +124,14 @@ namespace Lanlavik.PV.Core.List.Target
                     {
                         PhytoDalService phytoDalService = new PhytoDalService();
 
-                        // The result from the phyto service replaces the caller's businessResult
-                        // reference. From here on violations are checked on the returned object,
-                        // and the caller's own instance may not see them.
-                        businessResult = phytoDalService.UpdateDomainPhytoUses(nationalExistingTargets,
+                        // The result from the phyto service is merged into the caller's
+                        // businessResult, so its violations are seen here and by the caller.
+                        businessResult.Merge(phytoDalService.UpdateDomainPhytoUses(nationalExistingTargets,
                             new PhytoUseFilter
                             {
                                 PhytoUseSource = PhytoUseSource.FromTarget,
                                 FilterInfoLevels = targetFilter.FilterInfoLevels
-                            }, smConnect);
+                            }, smConnect));
                     }
 
                     if (!businessResult.HasViolations())
@@ -770,30 +769,30 @@ PV.Target.SiexCode
                     }
 
                     // Usage records are deleted before the national ones are rebuilt. Both steps
-                    // are skipped in sync loads, and both replace businessResult with the phyto
-                    // service's result.
+                    // are skipped in sync loads, and both merge the phyto service's result into
+                    // businessResult.
                     if (!businessResult.HasViolations() && domainExistingTargets.Count > 0 && targetFilter.FilterInfoLevels != FilterInfoLevels.Difference)
                     {
                         PhytoDalService phytoDalService = new PhytoDalService();
 
-                        businessResult = phytoDalService.DeletePhytoUses(domainExistingTargets, new PhytoUseFilter
+                        businessResult.Merge(phytoDalService.DeletePhytoUses(domainExistingTargets, new PhytoUseFilter
                         {
                             PhytoUseSource = PhytoUseSource.FromTarget,
                             DataKinds = DataKinds.OnlyDomain,
                             IsLockedOnly = true,
                             FilterInfoLevels = targetFilter.FilterInfoLevels
-                        }, connect);
+                        }, connect));
                     }
 
                     if (!businessResult.HasViolations() && nationalExistingTargets.Count > 0 && targetFilter.FilterInfoLevels != FilterInfoLevels.Difference)
                     {
                         PhytoDalService phytoDalService = new PhytoDalService();
 
-                        businessResult = phytoDalService.UpdateDomainPhytoUses(nationalExistingTargets, new PhytoUseFilter
+                        businessResult.Merge(phytoDalService.UpdateDomainPhytoUses(nationalExistingTargets, new PhytoUseFilter
                         {
                             PhytoUseSource = PhytoUseSource.FromTarget,
                             FilterInfoLevels = targetFilter.FilterInfoLevels
-                        }, connect);
+                        }, connect));
                     }
 
                     if (!businessResult.HasViolations())
