@@ -86,11 +86,11 @@ namespace Lanlavik.PV.Core.List.Target
                 }
                 catch (SqlException e)
                 {
-                    // The generic handler records the SQL error on businessResult, but null is
-                    // returned, so callers get no result object and never see those violations.
+                    // The generic handler records the SQL error on businessResult, which is
+                    // returned so callers can see those violations.
                     SqlDataExceptionHandler<TargetKind> sqlDataExceptionHandler = new SqlDataExceptionHandler<TargetKind>();
                     sqlDataExceptionHandler.Analyze(e, businessResult);
-                    return null;
+                    return businessResult;
                 }
                 finally
                 {
