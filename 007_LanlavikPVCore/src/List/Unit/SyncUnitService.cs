@@ -130,9 +130,15 @@ namespace Lanlavik.PV.Core.List.Unit
       if (deleteBr.HasViolations())
       {
         // Only UsingError violations are read, each taking its id from EntityRefKey["Id"]. Other
-        // delete violations are neither added here nor merged into businessResult.
+        // delete violations are not added here; when none is a UsingError they are merged into
+        // businessResult and no id is counted as deleted.
         foreach (BusinessViolation businessViolation in deleteBr.AllViolations(BusinessErrorKindsPV.EntityRef.UsingError))
           unitIdsToRecreate.Add((Guid) businessViolation.EntityRefKey["Id"]);
+        if (!unitIdsToRecreate.Any<Guid>())
+        {
+          businessResult.Merge(deleteBr);
+          guidList.Clear();
+        }
         guidList.RemoveAll((Predicate<Guid>) (item => unitIdsToRecreate.Contains(item)));
         // LoadingMode.Load with IdsToLoad loads exactly the refused ids. The mode is set back to
         // Default afterwards so later queries on the shared context are not restricted.
