@@ -75,9 +75,8 @@ namespace Lanlavik.PV.Core.List.Unit
             // The sync parameter check runs only for sync requests.
             SyncSqlQueryService.CheckSyncNullParameter(unitFilter.FilterInfoLevels == FilterInfoLevels.SyncRequest);
 
-            // From here on, violations are recorded in a new result object, so the one passed in
-            // receives none of them.
-            businessResult = new BusinessResult();
+            // Violations are recorded in the result passed in, or in a new one when none is given.
+            businessResult ??= new BusinessResult();
             const string SqlText = @" INSERT INTO PV.Unit (Id,DomainId,Name,Symbol,Conversion, UnitKindCode, UnitUsageCode, UnitSystemKindCode, Code ) 
 								VALUES (@UnitId,@DomainId,@Name,@Symbol,@Conversion, @UnitKindCode, @UnitUsageCode, @UnitSystemKindCode, @Code );";
 
@@ -389,7 +388,8 @@ namespace Lanlavik.PV.Core.List.Unit
             #region Init Sync
             // The reference domain id is compared with the filter domain to choose the sort
             // direction. Rows from the higher-numbered of the two domains come first.
-            int lanlavikDomainId = PVContextService.GetLanlavikDomain(out businessResult);
+            int lanlavikDomainId = PVContextService.GetLanlavikDomain(out BusinessResult domainResult);
+            businessResult.Merge(domainResult);
             // get filter domain
             int filterDomainId = SqlQueryService.GetCurrentDomainId(true);
             bool descending = false;
@@ -493,12 +493,13 @@ namespace Lanlavik.PV.Core.List.Unit
                         sqlcmdUnit.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                         sqlcmdUnit.Parameters.Add(SqlQueryService.CreateStringParameter("@CountryCode", FunctionManagerServerHelper.GetSolutionCountryCode(), false));
 
-                        // The @Metric and @LanlavikDomainId parameters are added only when the
-                        // query text references them, which is never the case for DownGet.
+                        sqlcmdUnit.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", lanlavikDomainId));
+
+                        // The @Metric parameter is added only when the
+                        // query text references it, which is never the case for DownGet.
                         if (syncAction != SyncAction.DownGet)
                         {
                             sqlcmdUnit.Parameters.Add(SqlQueryService.CreateStringParameter("@Metric", UnitSystemKind.Metric.StringValueOf(), false));
-                            sqlcmdUnit.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", lanlavikDomainId));
 
                             #region Unit Usage
                             if (unitFilter.FilterInfoLevels != FilterInfoLevels.SyncRequest)
