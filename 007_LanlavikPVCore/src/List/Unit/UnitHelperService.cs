@@ -118,10 +118,15 @@ namespace Lanlavik.PV.Core.List.Unit
             filter.CodeToLoad = code;
             LoadListService loadListService = new LoadListService();
 
-            // The businessResult argument is replaced by the out value, so the caller's object
-            // never receives load errors.
-            LookupUnitCollection returnedUnitCollection = loadListService.LoadUnits(filter, out businessResult);
-            if (returnedUnitCollection.Count > 0)
+            // Load errors come back through a local out value and are merged into the caller's
+            // object.
+            BusinessResult loadResult;
+            LookupUnitCollection returnedUnitCollection = loadListService.LoadUnits(filter, out loadResult);
+            if (businessResult != null && loadResult != null)
+            {
+                businessResult.Merge(loadResult);
+            }
+            if (returnedUnitCollection != null && returnedUnitCollection.Count > 0)
             {
                 returnedUnit = returnedUnitCollection[0];
             }
@@ -190,10 +195,11 @@ namespace Lanlavik.PV.Core.List.Unit
                 {
                     DalHelper.DisposeConnectLocal(connectLocal, connect);
                 }
+
+                scope.Complete();
             }
 
-            // The scope is never completed here, so a transaction this method started rolls back
-            // on dispose; this method only reads.
+            // The scope is completed only after a successful read; this method only reads.
             return unitSymbolSet;
         }
 
