@@ -141,7 +141,7 @@ namespace Lanlavik.PV.Core.List.Unit
                     query = "IF EXISTS (SELECT PV.Unit.Id, " + SqlQueryService.GetFilterResourceString("PV.Unit.SymbolResourceId") + "\r\n" +
                                         "                            \r\n" +
                                         "                                           FROM PV.Unit\r\n" +
-                                        "                                            WHERE (PV.Unit.Symbol = @Symbol OR " + SqlQueryService.GetFilterResourceString("PV.Unit.NameResourceId") + " = @Symbol)\r\n" +
+                                        "                                            WHERE (PV.Unit.Symbol = @Symbol OR " + SqlQueryService.GetFilterResourceString("PV.Unit.SymbolResourceId") + " = @Symbol)\r\n" +
                                         "                                                AND UnitUsageCode = @UnitUsageCode \r\n" +
                                         "                                                AND Id <> @Id \r\n" +
                                         "                                                AND (DomainId = @DomainId ";
