@@ -277,10 +277,10 @@ WHERE PV.ZNTKindVisibility.DomainId = @DomainId ";
                 {
                     using (SqlCommand sqlCmd = connectToUse.CreateSqlCommand(sqlCommand))
                     {
-                        // The filter uses the reference domain id, not the current domain, so this
-                        // returns the reference list's visibility and order.
+                        // The filter uses the current domain id, so this returns the current
+                        // domain's visibility and order.
                         int lanlavikDomainId = SqlQueryService.GetLanlavikDomainId();
-                        sqlCmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", lanlavikDomainId));
+                        sqlCmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
                         using (SqlDataReader dataReader = sqlCmd.ExecuteReader())
                         {
