@@ -356,8 +356,11 @@ namespace Lanlavik.PV.Core.Location
                             }
                         }
 
-                        // @DomainId is declared only when Professional data is requested.
-                        if ((filter.DataKinds & DataKinds.Professional) == DataKinds.Professional)
+                        // @DomainId is declared when Professional data is requested or when one of
+                        // the usage EXISTS filters references it.
+                        if ((filter.DataKinds & DataKinds.Professional) == DataKinds.Professional ||
+                            filter.IsUsedInPlotOnly || filter.IsUsedInIsletOnly || filter.IsUsedInCadastralPlotOnly ||
+                            filter.IsUsedInFarmOnly || filter.IsUsedInFertiPlotOnly)
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
                         // The Lanlavik domain id is needed both as a parameter and to compute
