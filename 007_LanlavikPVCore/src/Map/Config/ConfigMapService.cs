@@ -288,6 +288,7 @@ namespace Lanlavik.PV.Core.Map.Config
             serverCategories = LoadConfigMap(new ConfigMapFilter { MapId = mapId, FilterInfoLevels = configMapFilter.FilterInfoLevels }, out BusinessResult loadResult);
             if (loadResult.HasViolations())
             {
+                businessResult.Merge(loadResult);
                 return;
             }
             // A flat list of the stored sheets, used to pick UPDATE or INSERT and to find sheets
