@@ -68,8 +68,8 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
 
       using (DataAccessSession<SqlDataExceptionHandler<object>> businessSession = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, result))
       {
-        // This command comes from the connection rather than the session.
-        using (SqlCommand command = connect.CreateSqlCommand(query))
+        // This command comes from the session.
+        using (DataAccessCommand command = businessSession.CreateSqlCommand(query))
         {
           command.Parameters.Clear();
           // The parameter is named @ThirdIds while the query uses @thirdIds; SQL Server matches
