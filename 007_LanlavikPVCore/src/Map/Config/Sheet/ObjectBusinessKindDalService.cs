@@ -685,13 +685,12 @@ WHERE OBK.DomainId = @DomainId
                 // GetUsed returns the subset of ids that are still referenced, and those ids are
                 // removed from the delete list.
                 resultOBK.Value = ObjectBusinessKindRuleService.GetUsed(ids, dataAccessSession.Connection, resultOBK);
-                ObjectBusinessKindRuleService.AddUsedViolations(resultOBK.Value, resultOBK);
                 ids = ids.Except(resultOBK.Value).ToList();
                 businessResult.Merge(resultOBK);
 
-                // The used violations merged just above make the result unsuccessful whenever any
-                // id is in use. In that case the method returns without completing the session, so
-                // neither the hiding nor any delete is committed.
+                // When the lookup of used ids fails, the method returns without completing the
+                // session, so neither the hiding nor any delete is committed. The used violations
+                // are reported after the session is completed.
                 if (!businessResult.IsSuccess)
                 {
                     return businessResult;
@@ -732,6 +731,10 @@ WHERE PV.ObjectBusinessKind.Id IN (SELECT Id FROM @objectBusinessKindIds) AND Do
                 {
                     dataAccessSession.Complete();
                 }
+
+                var usedResult = new BusinessResult<List<Guid>>();
+                ObjectBusinessKindRuleService.AddUsedViolations(resultOBK.Value, usedResult);
+                businessResult.Merge(usedResult);
             }
 
             return businessResult;
