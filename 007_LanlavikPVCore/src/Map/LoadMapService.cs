@@ -512,10 +512,8 @@ WHERE PV.SheetBusinessKind.DomainId=@DomainId OR PV.SheetBusinessKind.DomainId=@
             lookupSheet.SheetBusinessKind.IsSecondaryObject = SqlQueryService.GetSmallIntFromDataReader(dataReader, "SheetBusinessKindIsSecondaryObject");
             lookupSheet.SheetBusinessKind.AvailableSideBarTabs = (SideBarTabs)SqlQueryService.GetIntFromDataReader(dataReader, "SheetBusinessKindAvailableSideBarTools");
 
-            // FunctionnalRightId is read as a nullable value and then forced. A NULL in
-            // PV_System.SheetBusinessKindKind throws here, since the rights check above also reads
-            // it as a plain int.
-            lookupSheet.SheetBusinessKind.FunctionnalRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FunctionnalRightId").Value;
+            // A NULL FunctionnalRightId in PV_System.SheetBusinessKindKind reads as 0.
+            lookupSheet.SheetBusinessKind.FunctionnalRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FunctionnalRightId").GetValueOrDefault();
             lookupSheet.SheetBusinessKind.DomainRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "DomainRightId");
             lookupSheet.SheetBusinessKind.FarmGroupRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FarmGroupRightId");
             lookupSheet.SheetBusinessKind.FarmRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FarmRightId");
@@ -524,15 +522,14 @@ WHERE PV.SheetBusinessKind.DomainId=@DomainId OR PV.SheetBusinessKind.DomainId=@
 
             lookupSheet.Id = SqlQueryService.GetGuidFromDataReader(dataReader, "Id");
             Guid? sheetDataSourceUserId = SqlQueryService.GetNullableGuidFromDataReader(dataReader, "SheetDataSourceUserId");
-            // A user data source overrides the system one. When neither is set, reading .Value
-            // throws, so every Sheet_Domain row must have at least one of the two.
+            // A user data source overrides the system one. When neither is set, the id is empty.
             if (sheetDataSourceUserId.HasValue)
             {
                 lookupSheet.SheetDataSourceId = sheetDataSourceUserId.Value;
             }
             else
             {
-                lookupSheet.SheetDataSourceId = SqlQueryService.GetNullableGuidFromDataReader(dataReader, "SheetDataSourceId").Value;
+                lookupSheet.SheetDataSourceId = SqlQueryService.GetNullableGuidFromDataReader(dataReader, "SheetDataSourceId").GetValueOrDefault();
             }
 
             lookupSheet.Name = SqlQueryService.GetStringFromDataReader(dataReader, "Name");

@@ -149,7 +149,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
                                             // A sheet has either a system data source or a user
                                             // data source. The system one takes precedence when
                                             // both columns are set.
-                                            sheet.SheetDataSource = (!sheetSource.HasValue ? sheetUserSource.Value : sheetSource.Value);
+                                            sheet.SheetDataSource = (!sheetSource.HasValue ? sheetUserSource.GetValueOrDefault() : sheetSource.Value);
                                             sheet.MinScale = SqlQueryService.GetNullableIntFromDataReader(dataReader, "SheetMinScale");
                                             sheet.MaxScale = SqlQueryService.GetNullableIntFromDataReader(dataReader, "SheetMaxScale");
                                             // IsSystem is 1 when the sheet row is owned by the
@@ -184,7 +184,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
                                             sheet.SheetBusinessKind.IsNameable = SqlQueryService.GetSmallIntFromDataReader(dataReader, "SheetBusinessKindIsNameable");
                                             sheet.SheetBusinessKind.IsSecondaryObject = SqlQueryService.GetSmallIntFromDataReader(dataReader, "SheetBusinessKindIsSecondaryObject");
                                             sheet.SheetBusinessKind.AvailableSideBarTabs = (SideBarTabs)SqlQueryService.GetIntFromDataReader(dataReader, "SheetBusinessKindAvailableSideBarTools");
-                                            sheet.SheetBusinessKind.FunctionnalRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FunctionnalRightId").Value;
+                                            sheet.SheetBusinessKind.FunctionnalRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FunctionnalRightId").GetValueOrDefault();
                                             sheet.SheetBusinessKind.DomainRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "DomainRightId");
                                             sheet.SheetBusinessKind.FarmGroupRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FarmGroupRightId");
                                             sheet.SheetBusinessKind.FarmRightId = SqlQueryService.GetNullableIntFromDataReader(dataReader, "FarmRightId");
