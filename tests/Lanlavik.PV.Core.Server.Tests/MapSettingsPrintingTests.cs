@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Lanlavik.Data;
 using Lanlavik.Data.SqlClient;
 using Lanlavik.IC.Common.Linq;
@@ -8,19 +9,21 @@ using Lanlavik.PV.Common.Map;
 using Lanlavik.PV.Common.Printing.Document;
 using Lanlavik.PV.Common.Right;
 using Lanlavik.PV.Core.Map;
+using Lanlavik.PV.Core.Map.Config.Sheet;
 using Lanlavik.PV.Core.Printing.Document;
 using Lanlavik.Rights;
 using Xunit;
 using AsyncPrintingSettings = Lanlavik.PV.Common.Settings.AsyncPrintingSettings;
 using DocumentCategory = Lanlavik.PV.Common.Printing.Document.DocumentCategory;
+using MapSheet = Lanlavik.PV.Common.Map.Config.Sheet.Sheet;
 using SqlDataExceptionHandlerAsyncPrintingSettings = Lanlavik.PV.Core.Printing.DocumentCategory.SqlDataExceptionHandlerAsyncPrintingSettings;
 
 namespace Lanlavik.PV.Core.Server.Tests;
 
 /// <summary>
-/// Map and printing jobs that run without SQL Server: who may add a sheet, the SQL errors of map objects, documents
-/// and scheduled printing settings turned into business violations, the format of a document category's code, and the
-/// blocks the map services send their objects in.
+/// Map and printing jobs that run without SQL Server: who may add a sheet, a sheet named as another stored one, the SQL
+/// errors of map objects, documents and scheduled printing settings turned into business violations, the format of a
+/// document category's code, and the blocks the map services send their objects in.
 /// </summary>
 public class MapSettingsPrintingTests
 {
@@ -49,6 +52,22 @@ public class MapSettingsPrintingTests
         // System sheets need the functional right only.
         Assert.True(SheetRule.CanAddSheet(10, 20, 30, 40, RightLinkLevel.FarmGroup, noFarmGroup, SheetBusinessKindType.System));
         Assert.Throws<ArgumentNullException>(() => SheetRule.CanAddSheet(10, null, null, null, RightLinkLevel.Domain, null, SheetBusinessKindType.Vector));
+    }
+
+    [Fact]
+    public void A_stored_sheet_renamed_to_the_name_of_another_stored_sheet_is_a_duplicate_and_one_keeping_its_own_name_is_not()
+    {
+        var drains = new MapSheet { Id = Guid.NewGuid(), Name = "Drains" };
+        var hedges = new MapSheet { Id = Guid.NewGuid(), Name = "Hedges" };
+        var stored = new Dictionary<Guid, MapSheet> { [drains.Id] = drains, [hedges.Id] = hedges };
+        var renamed = new MapSheet { Id = drains.Id, Name = "hedges" };
+        var kept = new MapSheet { Id = hedges.Id, Name = "Hedges" };
+
+        // The check against the stored sheets is private to the rule service: it is called by name.
+        var check = typeof(SheetRuleService).GetMethod("GetDuplicateNamesDb", BindingFlags.NonPublic | BindingFlags.Static);
+        var duplicates = (IEnumerable<MapSheet>)check.Invoke(null, new object[] { new List<MapSheet> { renamed, kept }, stored });
+
+        Assert.Equal(new[] { renamed }, duplicates.ToList());
     }
 
     [Fact]

@@ -100,10 +100,9 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
 
                 if (dbSheets.Values.FirstOrDefault(item => AreSameName(item.Name, sheet.Name)) != null)
                 {
-                    // Whenever otherSheet was found, its Id equals sheet.Id, so a sheet is flagged
-                    // only when it is new. Existing sheets are never reported here, even if they
-                    // clash with another stored sheet.
-                    if (otherSheet == null || otherSheet.Id != sheet.Id)
+                    // A new sheet is flagged on any clash. An existing sheet is flagged only when
+                    // a stored sheet other than itself has the same name.
+                    if (otherSheet == null || dbSheets.Values.Any(item => item.Id != sheet.Id && AreSameName(item.Name, sheet.Name)))
                     {
                         yield return sheet;
                     }
