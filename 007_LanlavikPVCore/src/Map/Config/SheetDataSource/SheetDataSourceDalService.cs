@@ -214,7 +214,7 @@ WHERE PV.SheetDataSource_User.DomainId = @DomainId");
 			#region Query
 			string sqlQuery = @"
 @SELECT 
-    PV.SheetDataSource_User.Id,
+    PV.SheetDataSource_User.Id
 @FROM PV.SheetDataSource_User
 @WHERE PV.SheetDataSource_User.DomainId = @DomainId";
 			#endregion
