@@ -254,12 +254,13 @@ namespace Lanlavik.PV.Core.Map
         public void DeleteSheetLabel(Lanlavik.Progiciel.Data.Connect connection, List<System.Guid> mapCategorySheetIds)
         {
             var queryDeleteSheetLabels = @"DELETE FROM PV.SheetLabel
-                                                                        WHERE PV.SheetLabel.MapSheetSettingsId IN
-                                                                        (Select Id From PV.MapSheetSettings Where PV.MapSheetSettings.MapCategorySheetId IN (Select Id From @MapCategorySheetIds))
+                                                                        WHERE (PV.SheetLabel.MapCategorySheetId IN (Select Id From @MapCategorySheetIds)
+                                                                        OR PV.SheetLabel.MapSheetSettingsId IN
+                                                                        (Select Id From PV.MapSheetSettings Where PV.MapSheetSettings.MapCategorySheetId IN (Select Id From @MapCategorySheetIds)))
                                                                         AND PV.SheetLabel.DomainId = @DomainId;";
 
-            // Labels are matched through PV.MapSheetSettings for the given sheet ids, limited to
-            // the current domain; SQL errors propagate to the caller.
+            // Labels are matched directly on the given sheet ids or through PV.MapSheetSettings,
+            // limited to the current domain; SQL errors propagate to the caller.
             using (var command = connection.CreateSqlCommand(queryDeleteSheetLabels))
             {
                 command.Parameters.Clear();
