@@ -832,11 +832,11 @@ ORDER BY IPC.Id, IPDS.SourceDate
 
                 string deleteIntraPlotDataSource = @"
                                                 declare @IntraPlotDataSourceIds table (Id uniqueidentifier);
-insert into @IntraPlotDataSourceIds select Id from PV.IntraPlotDataSource where Id not in (select IntraPlotDataSourceId from PV.IntraPlotDataSource_Plot)";
+insert into @IntraPlotDataSourceIds select Id from PV.IntraPlotDataSource where DomainId = @DomainId and Id not in (select IntraPlotDataSourceId from PV.IntraPlotDataSource_Plot where DomainId = @DomainId)";
                 if (!GuidHelper.IsNullOrEmpty(newIntraPlotDataSourceId))
                     deleteIntraPlotDataSource += " AND Id <> @newIntraPlotDataSourceId";
-                deleteIntraPlotDataSource += @" delete from PV.IntraPlotDataSource_Variable where IntraPlotDataSourceId in (select Id from @IntraPlotDataSourceIds);
-delete from PV.IntraPlotDataSource where Id in (select Id from @IntraPlotDataSourceIds);
+                deleteIntraPlotDataSource += @" delete from PV.IntraPlotDataSource_Variable where DomainId = @DomainId and IntraPlotDataSourceId in (select Id from @IntraPlotDataSourceIds);
+delete from PV.IntraPlotDataSource where DomainId = @DomainId and Id in (select Id from @IntraPlotDataSourceIds);
 SELECT TOP 1 Id FROM @IntraPlotDataSourceIds; ";
 
                 using (var session = new DataAccessSession<SqlDataExceptionHandlerIntraPlot>(connect, businessResult))
@@ -856,6 +856,7 @@ SELECT TOP 1 Id FROM @IntraPlotDataSourceIds; ";
                     {
                         using (DataAccessCommand cmd = session.CreateSqlCommand(deleteIntraPlotDataSource))
                         {
+                            cmd.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
                             if (!GuidHelper.IsNullOrEmpty(newIntraPlotDataSourceId)) cmd.SetParam("@newIntraPlotDataSourceId", newIntraPlotDataSourceId);
                             using (DataAccessReaderResult rs = cmd.ExecuteReader())
                             {
