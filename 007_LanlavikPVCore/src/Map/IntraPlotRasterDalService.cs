@@ -127,6 +127,9 @@ namespace Lanlavik.PV.Core.Map
                         }
                     }
                 }
+
+                if (businessResult.IsSuccess)
+                    session.Complete();
             }
 
             return intraPlotRasters;
@@ -543,7 +546,8 @@ namespace Lanlavik.PV.Core.Map
                             association.Geometry = GeometryBase.FromWKB(wkb, srsId);
                             // Readings from all the data sources are merged into one list, so they
                             // render into one tile set.
-                            association.Value = reader.GetDouble(ordinalOfTheme);
+                            if (!reader.IsDBNull(ordinalOfTheme))
+                                association.Value = reader.GetDouble(ordinalOfTheme);
                             geometryIntraValue.Add(association);
                         }
                     }
@@ -660,6 +664,8 @@ namespace Lanlavik.PV.Core.Map
                         // Finds the first interval whose Min is not below the value. With mins
                         // (null, 0, 10), the value 5 gives index 2.
                         int lower_bound = intervals.LowerBound(findItem, 0, intervals.Count, intervalComparer);
+                        if (lower_bound == intervals.Count && intervals.Count != 0 && findItem.Min < intervals[intervals.Count - 1].Max)
+                            --lower_bound;
                         if (lower_bound != intervals.Count)
                         {
                             // When the found Min is greater than the value, the value belongs to
