@@ -29,8 +29,9 @@ namespace Lanlavik.PV.Core.Map
         {
             ResponseDataIntraPlot response = new ResponseDataIntraPlot();
             BusinessResult<HashSet<Guid>> hashPlotPreviousResult = IntraPlotDalService.GetPlotIdsInIntraPlotIdByName(parameters.Name);
-            // If the previous plots cannot be read, nothing is created and the response keeps no
-            // result.
+            response.Br = hashPlotPreviousResult;
+            // If the previous plots cannot be read, nothing is created and the response carries the
+            // read error.
             if (hashPlotPreviousResult.IsSuccess)
             {
                 response.Br = IntraPlotDalService.CreateIntraPlotDataSourceWithCoverage(parameters);
