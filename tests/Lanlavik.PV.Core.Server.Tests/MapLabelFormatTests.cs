@@ -66,6 +66,13 @@ public class MapLabelFormatTests
     }
 
     [Fact]
+    public void AreaWkbFormat_takes_an_srs_index_of_minus_one_as_no_srs()
+    {
+        var format = new AreaWkbFormat(0, -1, 0.0001, "{0:0.00} ha");
+        Assert.Equal("2.50 ha", format.Format(Record(("Wkb", typeof(byte[]), Square(Math.Sqrt(25000))))));
+    }
+
+    [Fact]
     public void IAESETFormatter_weights_each_infrastructure_kind_by_its_measure()
     {
         var format = new IAESETFormatter(0, 1, 2, 3, 4, 5, 1, "{0:0.##}");

@@ -74,7 +74,7 @@ namespace Lanlavik.PV.Core.Map.Labels
       Byte[] wkb = (Byte[])record.GetValue(WkbIndex);
       // A null srs column passes a null srs to the geometry, which is taken to mean no spatial
       // reference.
-      String srsId = record.IsDBNull(SrsIdIndex) ? null : record.GetString(SrsIdIndex);
+      String srsId = (SrsIdIndex == -1 || record.IsDBNull(SrsIdIndex)) ? null : record.GetString(SrsIdIndex);
       // The area is in the units of the geometry's srs, squared.
       Double area = GeometryBase.FromWKB(wkb, srsId).Area();
 
