@@ -111,7 +111,7 @@ namespace Lanlavik.PV.Core.Map.Labels
         // The geometry is read for every kind, so a null wkb fails here even when the kind does
         // not use it.
         Byte[] wkb = (Byte[]) record.GetValue(WkbIndex);
-        String srsId = record.IsDBNull(SrsIdIndex) ? null : record.GetString(SrsIdIndex);
+        String srsId = SrsIdIndex == -1 || record.IsDBNull(SrsIdIndex) ? null : record.GetString(SrsIdIndex);
         GeometryBase geometry = GeometryBase.FromWKB(wkb, srsId);
         // Decimal values are converted to Double; a null in any of these three columns throws.
         Double coefficient = (Double)record.GetDecimal(CoefficientIndex);
