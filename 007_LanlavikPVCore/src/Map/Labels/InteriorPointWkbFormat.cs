@@ -94,7 +94,7 @@ namespace Lanlavik.PV.Core.Map.Labels
       }
       
       Byte[] wkb = (Byte[]) record.GetValue(WkbIndex);
-      String srsId = record.IsDBNull(SrsIdIndex) ? null : record.GetString(SrsIdIndex);
+      String srsId = SrsIdIndex == -1 || record.IsDBNull(SrsIdIndex) ? null : record.GetString(SrsIdIndex);
 
       GeometryBase geometry = GeometryBase.FromWKB(wkb, srsId);
       // The finder returns a point inside the geometry, so a label placed there lies on the
