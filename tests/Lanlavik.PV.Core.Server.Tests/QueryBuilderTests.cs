@@ -4,6 +4,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest;
 using Lanlavik.PV.Core.List.Crop;
+using Lanlavik.PV.Core.Map.Labels;
 using Lanlavik.PV.Core.Map.Spreading;
 using Xunit;
 
@@ -41,6 +42,19 @@ public class QueryBuilderTests
         Assert.Contains("ORDER BY", builder.Query);
         Assert.Contains("PV.SPESettings.SpeSettingsKind", builder.Query);
         Assert.Contains(builder.Params, p => Equals(p.Value, (int)SPESettingsKind.SpreadingPlanSettings));
+    }
+
+    [Fact]
+    public void LabelSettings_filter_matches_the_descriptions_on_their_theme_ids()
+    {
+        Guid themeId = Guid.NewGuid();
+        var builder = new LabelSettingsQueryBuilder { DomainId = 7 };
+        builder.Fields.Set("PV.LabelDescription.Id");
+        LabelSettingsDalService.SetFilter(builder, new LabelSettingsFilter { ThemeIds = new List<Guid> { themeId }, MapSheetSettingsIds = new List<Guid> { Guid.NewGuid() } });
+        builder.Build();
+
+        Assert.Contains("PV.LabelDescription.LegendVariableId = @LegendVariableId", builder.Query);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@LegendVariableId" && Equals(p.Value, themeId));
     }
 
     [Fact]

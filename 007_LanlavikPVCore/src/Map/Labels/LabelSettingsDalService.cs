@@ -823,7 +823,7 @@ VALUES (@LabelDescriptionId, @LabelVariableId, @DomainId, @VarOrder)"))
         public static void SetFilter(LabelSettingsQueryBuilder qb, LabelSettingsFilter filter)
         {
             qb.MapSheetSettingsIds = filter.MapSheetSettingsIds;
-            qb.ThemeIds = filter.MapSheetSettingsIds;
+            qb.ThemeIds = filter.ThemeIds;
             qb.ThirdIds = filter.ThirdIds;
             qb.ThirdNull = filter.ThirdNull;
             qb.MapCategorySheetIds = filter.MapCategorySheetIds;
