@@ -73,7 +73,7 @@ namespace Lanlavik.PV.Core.Map.Labels
       }
       Byte[] wkb = (Byte[])record.GetValue(WkbIndex);
       // A null srs column passes a null srs to the geometry.
-      String srsId = record.IsDBNull(SrsIdIndex) ? null : record.GetString(SrsIdIndex);
+      String srsId = (SrsIdIndex == -1 || record.IsDBNull(SrsIdIndex)) ? null : record.GetString(SrsIdIndex);
       // The length is in the linear units of the geometry's srs.
       Double length = GeometryBase.FromWKB(wkb, srsId).Length();
 
