@@ -56,9 +56,12 @@ ORDER BY
 
                     using (var reader = cmd.ExecuteReader())
                     {
-                        // The result of Read is not checked, so the reads below assume at least
-                        // one legend matched.
-                        reader.Read();
+                        // When no legend matched, an empty id is returned.
+                        if (!reader.Read())
+                        {
+                            session.Complete();
+                            return Tuple.Create(Guid.Empty, false);
+                        }
 
                         // A legend counts as a base legend when it comes from another domain or
                         // belongs to a different third. For a domain row with no third and an
