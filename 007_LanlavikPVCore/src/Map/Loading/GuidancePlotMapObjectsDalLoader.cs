@@ -126,15 +126,18 @@ namespace Lanlavik.PV.Core.Map.Loading
         {
             var guidanceDalService = new FreeGuidanceDalService();
             var loadingRequestParams = new LoadingRequestParams();
-            // Unlike the reference select, this one ends at SrsId and returns no
-            // Xmin/Xmax/Ymin/Ymax columns.
+            // Same column order as the reference select, ending with the bounding box.
             var originalSelect = @"@SELECT " + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
                                                     "                                    PV.MapObject.Id," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
                                                     "                                    PV.MapObject.BellatroWKB," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
                                                     "                                    PV.MapObject.MapSurface," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
                                                     "                                    PV.MapObject.SheetId," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
                                                     "                                    PV.MapObject.ObjectBusinessKindId," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
-                                                    "                                    PV_System.SpatialReferenceSystem.SrsId ";
+                                                    "                                    PV_System.SpatialReferenceSystem.SrsId," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
+                                                    "                                    PV.MapObject.Xmin," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
+                                                    "                                    PV.MapObject.Xmax," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
+                                                    "                                    PV.MapObject.Ymin," + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF +
+                                                    "                                    PV.MapObject.Ymax" + Lanlavik.PV.Common.DalTools.SqlVariables.CRLF;
             var originalFrom =
                                                     " INNER JOIN PV_System.SpatialReferenceSystem ON ( PV.MapObject.SpatialReferenceSystemId = PV_System.SpatialReferenceSystem.Id AND PV_System.SpatialReferenceSystem.DomainId = @LanlavikDomainId ) ";
             loadingRequestParams.LoadMapObjectsQuery = guidanceDalService.GetQueryForLoadingMapObjectsQuery(originalSelect, originalFrom, (GuidanceFilter)parameters.Filter, Common.LoadingLevel.MainPlots);
