@@ -771,6 +771,10 @@ ORDER BY G.MapSheetSettingsId";
             {
                 //retrieve current map
                 Map currentMap = LoadMap((MapKind)map.Id, thirdId.GetValueOrDefault(), false, session.Connection as BellatroProg.Data.Connect, br);
+                if (currentMap == null || currentMap.MapCategories == null)
+                {
+                    return;
+                }
 
                 #region MapCategorySettings
                 // Category expansion is saved only per user. With a null thirdId it is not
@@ -1267,7 +1271,7 @@ SELECT TOP (1) Id
 FROM PV.MapSheetSettings
 WHERE
     MapCategorySheetId = @MapCategorySheetId
-    AND ThirdId = @ThirdId
+    AND (ThirdId = @ThirdId OR (ThirdId IS NULL AND @ThirdId IS NULL))
     AND DomainId = @DomainId;";
 
             using (var session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
