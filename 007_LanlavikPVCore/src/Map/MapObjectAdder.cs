@@ -79,7 +79,7 @@ namespace Lanlavik.PV.Core.Map
 
         private void Dispose(bool disposing)
         {
-            if (_session != null)
+            if (disposing && _session != null)
             {
                 if (UseTmpTable)
                 {
