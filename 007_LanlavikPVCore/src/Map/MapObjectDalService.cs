@@ -1039,7 +1039,7 @@ WHERE
         internal static ResponseDataMap LoadMapObjects(RequestDataMapParameters parameters)
         {
             // If the loader throws a SqlException, response is still null here, so the catch below
-            // cannot use response.Br.
+            // creates one to carry the error.
             ResponseDataMap response = null;
             var conn = new Connect();
             conn.Open();
@@ -1077,6 +1077,7 @@ WHERE
             }
             catch (SqlException sqlEx)
             {
+                response ??= new ResponseDataMap { Br = br };
                 (new SqlDataExceptionHandlerMapObject()).Analyze(sqlEx, response.Br);
             }
             return response;
