@@ -264,9 +264,9 @@ namespace Lanlavik.PV.Core.Map
             for(int i = 0; i < _parameters.StreamDataReader.FieldCount; i++)
             {
                 string columnName = _parameters.StreamDataReader.GetName(i);
-                // CHANGE_ID is only mapped when the service-level sync action is Upload. Otherwise
-                // the column is skipped, and the Id comes from Id or MapObjectId.
-                if (columnName == "CHANGE_ID" && SyncSqlQueryService.GetSyncAction() != SyncAction.Upload) continue;
+                // CHANGE_ID is skipped when the service-level sync action is Upload, and the Id
+                // then comes from Id or MapObjectId. Otherwise the column is mapped.
+                if (columnName == "CHANGE_ID" && SyncSqlQueryService.GetSyncAction() == SyncAction.Upload) continue;
                 ColumnReader reader = MakeColumnReader(columnName, i);
                 if (reader != null)
                 {
