@@ -146,6 +146,45 @@ VALUES (@Id, @DomainId, @FarmId, @Name)";
         }
 
         /// <summary>
+        /// Met à jour des types d'informations de la base.
+        /// </summary>
+        /// <param name="types">Les types à mettre à jour</param>
+        public void Update(IEnumerable<InformationType> types)
+        {
+            string query = @"
+UPDATE PV.InformationType
+SET FarmId = @FarmId, Name = @Name
+WHERE Id = @Id AND DomainId = @DomainId";
+
+            int domainId = SqlQueryService.GetCurrentDomainId(true);
+            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(Connect, Br))
+            using (DataAccessCommand cmd = session.CreateSqlCommand(query))
+            {
+                UseSyncContext(cmd, out SyncConcept? concept);
+
+                foreach (InformationType type in types)
+                {
+                    cmd.ClearParams();
+                    cmd.SetParam("@Id", type.Id);
+                    cmd.SetParam("@DomainId", domainId);
+                    cmd.SetParam("@FarmId", type.FarmId);
+                    cmd.SetParam("@Name", type.Name);
+                    if (concept.HasValue)
+                    {
+                        SyncSqlQueryService.AddContextParameter(concept.Value, cmd);
+                    }
+
+                    cmd.ExecuteNonQuery();
+                }
+
+                if (Br.IsSuccess)
+                {
+                    session.Complete();
+                }
+            }
+        }
+
+        /// <summary>
         /// Supprime les types d'informations qui répondent aux filtres (chaque filtre : son type, ou tous les types du
         /// domaine sans type).
         /// </summary>

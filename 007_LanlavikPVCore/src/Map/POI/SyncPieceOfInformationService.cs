@@ -89,6 +89,7 @@ namespace Lanlavik.PV.Core.Map.POI
             // The type ids to delete are removed at the end, after their child associations.
             var types = new List<InformationTypeSync>(addedEntities.Cast<InformationTypeSync>());
             var typeIdsToDelete = new List<Guid>(deletedEntityIds.Cast<Guid>());
+            var updatedTypeCount = 0;
 
             businessResult = new BusinessResult();
 
@@ -100,9 +101,11 @@ namespace Lanlavik.PV.Core.Map.POI
 
                 if (types.Count > 0)
                 {
-                    // Avoid primary key violation
+                    // Types already present locally are updates: they are updated in place (their pieces of information
+                    // keep them) and only the new ones are added below
                     var existingTypeIds = new HashSet<Guid>(new CommonRuleService().GetExistingIds<Guid>(types.Select(item => item.Id).ToList(), InformationType.EntityName, "Id", (Progiciel.Data.Connect)dataAccessSession.Connection, businessResult));
-                    types.RemoveAll(item => existingTypeIds.Contains(item.Id));
+                    service.Update(GetInformationTypes(types.Where(item => existingTypeIds.Contains(item.Id))));
+                    updatedTypeCount = types.RemoveAll(item => existingTypeIds.Contains(item.Id));
                 }
 
                 if (types.Count > 0)
@@ -126,12 +129,12 @@ namespace Lanlavik.PV.Core.Map.POI
             }
 
             var updateResult = new UpdateDataResult { EntityIdsToDelete = null };
-            // Counts the types left after filtering, and every id that was received for deletion.
+            // Counts the added and the updated types, and every id that was received for deletion.
             updateResult.SynchronizedElementsInfos = new SynchronizedElementsInfos
             {
                 AddedEntitiesCount = types.Count,
                 DeletedEntitiesCount = typeIdsToDelete.Count,
-                UpdatedEntitiesCount = 0
+                UpdatedEntitiesCount = updatedTypeCount
             };
 
             return updateResult;
