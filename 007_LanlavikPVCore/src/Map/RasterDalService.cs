@@ -208,6 +208,23 @@ namespace Lanlavik.PV.Core.Map
                                         else
                                             resultat = false;
                                     }
+
+                                    if (resultat)
+                                    {
+                                        string sqlClauseDelete = "DELETE FROM " + dataBaseName + ".PV.RasterTile\r\n" +
+                                                                 "\t\t\t                                        WHERE " + dataBaseName + ".PV.RasterTile.QuadKey = @QuadKey\r\n" +
+                                                                 "\t\t\t                                        AND " + dataBaseName + ".PV.RasterTile.MapObjectId = @MapObjectId\r\n" +
+                                                                 "\t\t\t                                        AND " + dataBaseName + ".PV.RasterTile.DomainId = @DomainId ;";
+
+                                        using (SqlCommand commandDelete = connect.CreateSqlCommand(sqlClauseDelete))
+                                        {
+                                            commandDelete.Parameters.Clear();
+                                            commandDelete.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                            commandDelete.Parameters.Add(SqlQueryService.CreateGuidParameter("@MapObjectId", parameters.MapObjectId));
+                                            commandDelete.Parameters.Add(SqlQueryService.CreateStringParameter("@QuadKey", tile.Index.QuadKey, false));
+                                            commandDelete.ExecuteNonQuery();
+                                        }
+                                    }
                                 }
                                 catch (SqlException se)
                                 {
@@ -295,6 +312,7 @@ namespace Lanlavik.PV.Core.Map
 						{
 							// One command is reused across the list, so its parameters are cleared
 							// before each tile.
+							currentTile = null;
 							commandReturn.Parameters.Clear();
 							commandReturn.Parameters.Add(SqlQueryService.CreateGuidParameter("@MapObjectId", mapObjectId));
 							commandReturn.Parameters.Add(SqlQueryService.CreateStringParameter("@QuadKey", tile.Index.QuadKey, false));
@@ -403,7 +421,7 @@ namespace Lanlavik.PV.Core.Map
 					dataBaseName = String.Format(CultureInfo.InvariantCulture, "[{0}]", dataBaseName);
 					// The recursive CTE produces the requested key and each of its parent keys by
 					// dropping the last character. For example, "0231" yields "0231", "023", "02"
-					// and "0". TOP 1 then returns one tile found on that chain for the object,
+					// and "0". TOP 1 then returns the longest-key tile found on that chain for the object,
 					// which is the fallback to a coarser tile.
 					string sqlClause = String.Format(CultureInfo.InvariantCulture, @"
 WITH QuadKeys (QuadKey)
@@ -418,6 +436,7 @@ SELECT TOP 1 {0}.PV.RasterTile.QuadKey, {0}.PV.RasterTile.Rgb, {0}.PV.RasterTile
 FROM QuadKeys
       LEFT OUTER JOIN {0}.PV.RasterTile ON ({0}.PV.RasterTile.QuadKey = QuadKeys.QuadKey)
 WHERE {0}.PV.RasterTile.MapObjectId = @MapObjectId AND {0}.PV.RasterTile.DomainId = @DomainId
+ORDER BY LEN(QuadKeys.QuadKey) DESC
 ", dataBaseName);
 
 					try
@@ -448,9 +467,9 @@ WHERE {0}.PV.RasterTile.MapObjectId = @MapObjectId AND {0}.PV.RasterTile.DomainI
 					{
 						SqlDataExceptionHandlerMapObject sqlExceptionHandler = new SqlDataExceptionHandlerMapObject();
 						sqlExceptionHandler.Analyze(se, response.Br);
-						// On an SQL error the method returns null rather than the response, so the
-						// violation recorded in response.Br does not reach the caller.
-						return null;
+						// On an SQL error the response is returned with the violation recorded in
+						// response.Br.
+						return response;
 					}
 				}
 			}
