@@ -162,12 +162,12 @@ namespace Lanlavik.PV.Core.Map.Representation
 
         /// <summary>
         /// Lists the aspect ids linked in the supplier domain; an aspect linked to several kinds
-        /// appears once per link.
+        /// appears only once.
         /// </summary>
         private static List<Guid> LoadAspectToDuplicate(Connect connectLocal)
         {
             List<Guid> aspectIds = new List<Guid>();
-            string query = @"  SELECT PV.ALRARIXComparisonKind_Aspect.AspectId AS AspectId
+            string query = @"  SELECT DISTINCT PV.ALRARIXComparisonKind_Aspect.AspectId AS AspectId
                                 FROM PV.ALRARIXComparisonKind_Aspect
                                 WHERE PV.ALRARIXComparisonKind_Aspect.DomainId = @LanlavikDomainId;";
             using (SqlCommand queryCommand = connectLocal.CreateSqlCommand(query))
