@@ -129,10 +129,10 @@ namespace Lanlavik.PV.Core.Map.Representation
         /// <returns>list of <see cref="Aspect"/> identifiers</returns>
         private static List<Guid> LoadAspectToDuplicate(DataAccessSession<SqlDataExceptionHandler<AdviceModeAspect>> session)
         {
-            // An aspect linked to several advice modes appears once per link, so it is listed and
-            // copied that many times.
+            // An aspect linked to several advice modes is listed once, and its copy receives
+            // every link.
             List<Guid> aspectIds = new List<Guid>();
-            string query = @"  SELECT PV.AdviceMode_Aspect.AspectId AS AspectId
+            string query = @"  SELECT DISTINCT PV.AdviceMode_Aspect.AspectId AS AspectId
                                         FROM PV.AdviceMode_Aspect
                                         WHERE PV.AdviceMode_Aspect.DomainId = @LanlavikDomainId;";
 
