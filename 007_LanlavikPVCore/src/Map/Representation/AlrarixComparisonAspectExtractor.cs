@@ -80,12 +80,12 @@ namespace Lanlavik.PV.Core.Map.Representation
                 {
                     // A difference of at most 50 area units counts as a match. If every
                     // overlapping plot differs by more than that, the registry plot is labelled
-                    // Stable; otherwise the label is Redesigned when a matching plot has the same
+                    // Redesigned; otherwise the label is Stable when a matching plot has the same
                     // code, and Split when none does. For example, differences of 120 and 30 keep
                     // only the 30 plot.
                     found.RemoveAll(item => item.Item2 > _tolerance);
-                    if (found.Count == 0) kind = ALRARIXComparisonKind.Stable;
-                    else kind = found.Any(item => item.Item1.Code == alrarix.Code) ? ALRARIXComparisonKind.Redesigned : ALRARIXComparisonKind.Split;
+                    if (found.Count == 0) kind = ALRARIXComparisonKind.Redesigned;
+                    else kind = found.Any(item => item.Item1.Code == alrarix.Code) ? ALRARIXComparisonKind.Stable : ALRARIXComparisonKind.Split;
                 }
 
                 // Each kind must have an aspect loaded in the constructor, otherwise the lookup
