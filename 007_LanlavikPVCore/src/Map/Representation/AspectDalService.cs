@@ -107,7 +107,10 @@ namespace Lanlavik.PV.Core.Map.Representation
         /// <param name="br">BusinessResult du service</param>
         public Dictionary<Guid, Guid> GetAspectIds(Connect connect, Guid mapSheetSettingsId, SheetBusinessKindKind sheetBusinessKindKind, string selectResquest, string fromRequest, string whereRequest, List<SqlParameter> sqlParams, BusinessResult br)
         {
-            br = new BusinessResult();
+            if (br == null)
+            {
+                br = new BusinessResult();
+            }
 
             // Récupération de l'identifiant du thème
             Guid themeVariableId = GetLegendVariableIdFromMapSheetSettings(mapSheetSettingsId, connect, br);
@@ -712,7 +715,7 @@ INSERT INTO PV.PointAspect (PointAspectId, DomainId, ImageId, Color, Size, Displ
                         // also skips an aspect that has no parts.
                         if (!existingIds.Contains(aspect.Id))
                         {
-                            AddAspects(new List<Aspect> { aspect }, connectLocal);
+                            businessResult.Merge(AddAspects(new List<Aspect> { aspect }, connectLocal));
                         }
                         else
                         {
@@ -1182,7 +1185,7 @@ else
             // These association tables are keyed by the owner id together with AspectId. The table
             // names must match those returned by the system-concept query.
             if (lockTableName.ToUpperInvariant() != "PV.FARMINGKIND_ASPECT"
-                && lockTableName.ToUpperInvariant() != "PV.RPGCOMPARISONKIND_ASPECT"
+                && lockTableName.ToUpperInvariant() != "PV.ALRARIXCOMPARISONKIND_ASPECT"
                 && lockTableName.ToUpperInvariant() != "PV.ADVICEMODE_ASPECT"
                 && lockTableName.ToUpperInvariant() != "PV.IRRIGATIONKIND_ASPECT"
                 && lockTableName.ToUpperInvariant() != "PV.SENSITIVEAREA_ASPECT"
