@@ -116,14 +116,14 @@ namespace Lanlavik.PV.Core.Map.Representation
         }
 
         /// <summary>
-        /// Returns the aspect id of every link row in the reference domain; an aspect linked to
-        /// several practices appears once per link and is copied once per link.
+        /// Returns the distinct aspect ids of the link rows in the reference domain; an aspect
+        /// linked to several practices appears once and is copied once.
         /// </summary>
         private static List<Guid> LoadAspectToDuplicate(DataAccessSession<SqlDataExceptionHandler<CulturalPracticeAspect>> session)
         {
             List<Guid> aspectIdList = new List<Guid>();
 
-            string queryLoadAspects = @"  SELECT PV.CulturalPractice_Aspect.AspectId AS AspectId
+            string queryLoadAspects = @"  SELECT DISTINCT PV.CulturalPractice_Aspect.AspectId AS AspectId
                                         FROM PV.CulturalPractice_Aspect
                                         WHERE PV.CulturalPractice_Aspect.DomainId = @LanlavikDomainId;";
 
