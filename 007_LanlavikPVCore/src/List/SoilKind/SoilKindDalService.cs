@@ -735,7 +735,7 @@ namespace Lanlavik.PV.Core.List.SoilKind
         private List<Guid> LoadAspectToDuplicate(Connect connectLocal)
         {
             List<Guid> aspectIds = new List<Guid>();
-            string sqlQuery = "  SELECT PV.SoilKind_Aspect.AspectId AS AspectId\r\n" +
+            string sqlQuery = "  SELECT DISTINCT PV.SoilKind_Aspect.AspectId AS AspectId\r\n" +
                                 "FROM PV.SoilKind_Aspect\r\n" +
                                 "WHERE PV.SoilKind_Aspect.DomainId = @LanlavikDomainId;";
 

@@ -119,7 +119,7 @@ public static class FarmingKindAspectDalService
     {
         List<Guid> result = new List<Guid>();
 
-        string queryString = @"  SELECT PV.FarmingKind_Aspect.AspectId AS AspectId
+        string queryString = @"  SELECT DISTINCT PV.FarmingKind_Aspect.AspectId AS AspectId
                                 FROM PV.FarmingKind_Aspect
                                 WHERE PV.FarmingKind_Aspect.DomainId = @LanlavikDomainId;";
 

@@ -83,7 +83,7 @@ public static class GrassingKindAspectDalService
 	private static List<Guid> LoadAspectToDuplicate(DataAccessSession<SqlDataExceptionHandler<GrassingKindAspect>> session)
 	{
 		List<Guid> aspects = new List<Guid>();
-		string cmdText = "  SELECT GK_A.AspectId AS AspectId\r\n                                        FROM PV.GrassingKind_Aspect GK_A\r\n                                        WHERE GK_A.DomainId = @LanlavikDomainId;";
+		string cmdText = "  SELECT DISTINCT GK_A.AspectId AS AspectId\r\n                                        FROM PV.GrassingKind_Aspect GK_A\r\n                                        WHERE GK_A.DomainId = @LanlavikDomainId;";
 		using (DataAccessCommand dataAccessCommand = session.CreateSqlCommand(cmdText))
 		{
 			dataAccessCommand.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
