@@ -105,7 +105,7 @@ namespace Lanlavik.PV.Core.Map.Representation
         {
             List<Guid> aspectIds = new List<Guid>();
 
-            String query = @"  SELECT PV.IrrigationKind_Aspect.AspectId AS AspectId
+            String query = @"  SELECT DISTINCT PV.IrrigationKind_Aspect.AspectId AS AspectId
                                         FROM PV.IrrigationKind_Aspect
                                         WHERE PV.IrrigationKind_Aspect.DomainId = @LanlavikDomainId;";
 
