@@ -128,7 +128,7 @@ namespace Lanlavik.PV.Core.Map.Representation
             var result = new List<Guid>();
 
 
-            string oadFertilizingCommandText = @"  SELECT PV.OADFertilizing_Aspect.AspectId AS AspectId
+            string oadFertilizingCommandText = @"  SELECT DISTINCT PV.OADFertilizing_Aspect.AspectId AS AspectId
                                 FROM PV.OADFertilizing_Aspect
                                 WHERE PV.OADFertilizing_Aspect.DomainId = @LanlavikDomainId;";
             using (SqlCommand command = connect.CreateSqlCommand(oadFertilizingCommandText))
