@@ -49,8 +49,8 @@ namespace Lanlavik.PV.Core.Map.Representation
                     // The ids are read completely before any insert, so the rows added inside the
                     // loop are never read back by this query.
                     List<Guid> idsOfAspectsTodDuplicate = LoadAspectToDuplicate(session);
-                    // A reference aspect used by several protection kinds appears once per link,
-                    // so it is copied once per occurrence, and each copy inserts links for every
+                    // A reference aspect used by several protection kinds appears once in the list,
+                    // so it is copied once, and its copy inserts links for every
                     // protection kind on that aspect.
                     foreach (Guid id in idsOfAspectsTodDuplicate)
                     {
@@ -125,7 +125,7 @@ namespace Lanlavik.PV.Core.Map.Representation
         private static List<Guid> LoadAspectToDuplicate(DataAccessSession<SqlDataExceptionHandler<ProtectionKindAspect>> session)
         {
             List<Guid> result = new List<Guid>();
-            string readerQuery = "  SELECT PV.ProtectionKind_Aspect.AspectId AS AspectId\r\n" +
+            string readerQuery = "  SELECT DISTINCT PV.ProtectionKind_Aspect.AspectId AS AspectId\r\n" +
                                         "                                        FROM PV.ProtectionKind_Aspect\r\n" +
                                         "                                        WHERE PV.ProtectionKind_Aspect.DomainId = @LanlavikDomainId;";
             using (DataAccessCommand command = session.CreateSqlCommand(readerQuery))
