@@ -102,14 +102,14 @@ namespace Lanlavik.PV.Core.Map.Representation
         }
 
         /// <summary>
-        /// Returns one id per reference link row, so an aspect shared by several areas appears more
-        /// than once and is duplicated once for each occurrence.
+        /// Returns each reference aspect id once, even when the aspect is shared by several areas,
+        /// so it is duplicated only once.
         /// </summary>
         private static List<Guid> LoadAspectToDuplicate(DataAccessSession<SqlDataExceptionHandler<SensitiveAreaKindAspect>> session)
         {
             List<Guid> ids = new List<Guid>();
 
-            string query = @"  SELECT PV.SensitiveArea_Aspect.AspectId AS AspectId
+            string query = @"  SELECT DISTINCT PV.SensitiveArea_Aspect.AspectId AS AspectId
                                         FROM PV.SensitiveArea_Aspect
                                         WHERE PV.SensitiveArea_Aspect.DomainId = @LanlavikDomainId;";
 
