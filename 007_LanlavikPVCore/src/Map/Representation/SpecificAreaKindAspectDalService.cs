@@ -115,13 +115,13 @@ namespace Lanlavik.PV.Core.Map.Representation
 
         /// <summary>
         /// Returns the aspect ids linked in the Lanlavik domain. An id linked to several area kinds
-        /// is returned once per link row, so it is copied once per row.
+        /// is returned only once, so it is copied only once.
         /// </summary>
         private static List<Guid> LoadAspectToDuplicate(DataAccessSession<SqlDataExceptionHandler<SpecificAreaKindAspect>> session)
         {
             var result = new List<Guid>();
 
-            string SQL = "  SELECT PV.SpecificAreaKind_Aspect.AspectId AS AspectId" +
+            string SQL = "  SELECT DISTINCT PV.SpecificAreaKind_Aspect.AspectId AS AspectId" +
                                         " FROM PV.SpecificAreaKind_Aspect" +
                                         " WHERE PV.SpecificAreaKind_Aspect.DomainId = @LanlavikDomainId;";
 
