@@ -58,6 +58,36 @@ public class ImportRecognitionTests
     }
 
     [Fact]
+    public void Seed_supply_query_on_code_and_botanical_species_joins_the_harvest_table_its_species_filter_reads()
+    {
+        var build = typeof(RecognitionDalService).GetMethod("ComputeQuerySupplyWithKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var seed = new SupplyRecognition { SupplyCategory = (int)Lanlavik.PV.Common.Supply.SupplyCategories.Seed, Code = "GNIS-42", BotanicalSpeciesId = 7 };
+
+        string query = (string)build.Invoke(null, new object[] { Guid.Empty, seed, new List<string> { "VAR_SUPPLY_CODE", "VAR_BOTANICALSPECIES_ID" } });
+
+        Assert.Contains("AND PV.Harvest.BotanicalSpeciesId = @BotanicalSpeciesId", query);
+        Assert.Contains("INNER JOIN PV.Harvest ", query);
+    }
+
+    [Fact]
+    public void Fertilizer_query_on_the_recognition_id_keeps_both_id_matches_inside_the_domain_filter()
+    {
+        var build = typeof(RecognitionDalService).GetMethod("ComputeFertilizerRecognitionQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var fertilizer = new FertilizerRecognition { FertilizerRecognitionId = Guid.NewGuid() };
+
+        string query = (string)build.Invoke(null, new object[] { new List<string> { KeyListEDI.VAR_FERTILIZER_RECOGNITIONID }, Guid.Empty, fertilizer, false });
+
+        // No OR may stand outside parentheses, or it would bypass "DomainId = @DomainId".
+        int depth = 0;
+        for (int i = 0; i < query.Length; i++)
+        {
+            depth += query[i] == '(' ? 1 : query[i] == ')' ? -1 : 0;
+            Assert.False(depth == 0 && string.CompareOrdinal(query, i, " OR ", 0, 4) == 0, query);
+        }
+        Assert.Contains("WHERE PV.FertilizerDataSet.DomainId = @DomainId", query);
+    }
+
+    [Fact]
     public void Plots_given_a_map_object_column_are_recognised_as_the_business_object_of_the_map_object_of_their_label()
     {
         Guid plotId = Guid.NewGuid();
@@ -78,5 +108,24 @@ public class ImportRecognitionTests
         Assert.Equal(RecognitionState.Validated, found.State);
         Assert.Null(missing.PlotId);
         Assert.Equal(RecognitionState.PartialValidated, missing.State);
+    }
+
+    [Fact]
+    public void A_field_crop_plot_sown_after_its_harvest_without_an_estimated_sowing_date_moves_its_sowing_back_a_year()
+    {
+        var harvestYearId = Guid.NewGuid();
+        var plot = new Lanlavik.PV.Common.Parcels.Plot.Plot
+        {
+            PlotCrop = new Lanlavik.PV.Common.Parcels.Plot.PlotCrop { PVPlotKindId = 1, SowingDate = new DateTime(2024, 10, 1), HarvestingDate = new DateTime(2024, 7, 31) },
+        };
+        plot.PlotDescription.HarvestYearId = harvestYearId;
+        var service = new ImportService();
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        typeof(ImportService).GetField("_dicHarvestYear", flags).SetValue(service, new Dictionary<Guid, int> { { harvestYearId, 2024 } });
+
+        typeof(ImportService).GetMethod("UpdateDatePlot", flags).Invoke(service, new object[] { plot, plot });
+
+        Assert.Equal(new DateTime(2023, 10, 1), plot.PlotCrop.SowingDate);
+        Assert.Null(plot.PlotCrop.EstimatedSowingDate);
     }
 }

@@ -1,7 +1,10 @@
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Economic.Harvest;
+using Lanlavik.PV.Core.List.Crop;
+using Lanlavik.PV.Core.Map.Labels;
 using Lanlavik.PV.Core.Map.Spreading;
 using Xunit;
 
@@ -42,6 +45,19 @@ public class QueryBuilderTests
     }
 
     [Fact]
+    public void LabelSettings_filter_matches_the_descriptions_on_their_theme_ids()
+    {
+        Guid themeId = Guid.NewGuid();
+        var builder = new LabelSettingsQueryBuilder { DomainId = 7 };
+        builder.Fields.Set("PV.LabelDescription.Id");
+        LabelSettingsDalService.SetFilter(builder, new LabelSettingsFilter { ThemeIds = new List<Guid> { themeId }, MapSheetSettingsIds = new List<Guid> { Guid.NewGuid() } });
+        builder.Build();
+
+        Assert.Contains("PV.LabelDescription.LegendVariableId = @LegendVariableId", builder.Query);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@LegendVariableId" && Equals(p.Value, themeId));
+    }
+
+    [Fact]
     public void HarvestMovementQueryBuilder_filters_one_destination_only_and_joins_the_harvest_on_its_three_keys()
     {
         HarvestMovementQueryBuilder Built(params HarvestDestinationKind[] destinations)
@@ -63,5 +79,13 @@ public class QueryBuilderTests
         {
             Assert.Contains("PV.ActionSupport_HarvestMovement." + key + " = PV.ActionSupport_Harvest." + key, from);
         }
+    }
+
+    [Fact]
+    public void CropLoader_joins_only_the_farm_of_the_plot_when_loading_used_crops()
+    {
+        string query = CropLoader.BuildQuery(new CropFilter { OnlyLoadUsed = true }, Lanlavik.PV.Common.Sync.SyncAction.None);
+
+        Assert.Contains("INNER JOIN PV.Farm F ON F.FarmId = P.FarmId AND (F.DomainId = P.DomainId OR PV.Harvest.DomainId IS NULL)", query);
     }
 }

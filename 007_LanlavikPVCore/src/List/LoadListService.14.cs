@@ -162,13 +162,15 @@ namespace Lanlavik.PV.Core.List
                                         // from the reference unit, divided by one denominator unit
                                         // converted the same way. Example: a stored dose of 2 with
                                         // a numerator factor giving 2000 and a denominator factor
-                                        // giving 1 yields 2000 per denominator unit. Both unit ids
-                                        // and ApprovedDose are read with .Value, so a row with a
-                                        // use but no unit or no dose throws instead of being
-                                        // skipped.
-                                        lookupActionSupplyTarget.ApprovedDosis =
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose").Value, unitConversions) /
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        // giving 1 yields 2000 per denominator unit. The dose is
+                                        // left unset if the unit ids or the dose are null.
+                                        var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose");
+                                        if (approvedDose.HasValue && lookupActionSupplyTarget.NumeratorUnitId.HasValue && lookupActionSupplyTarget.DenominatorUnitId.HasValue)
+                                        {
+                                            lookupActionSupplyTarget.ApprovedDosis =
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, approvedDose.Value, unitConversions) /
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        }
                                     }
                                     // The key is built from a fresh instance holding only the
                                     // identifying fields, so rows with the same target, treatment
@@ -214,9 +216,12 @@ namespace Lanlavik.PV.Core.List
         private LookupActionSupplyTargetCollection LoadActionSupplyTargetsWithPhytoCrop(LookupActionSupplyTargetFilter lookupTargetFilter, BusinessResult businessResult)
         {
             LookupActionSupplyTargetCollection lstreturn = null;
-            // The parameter is reassigned to a new object and is not passed by ref or out, so the
-            // caller's BusinessResult never receives violations from this method.
-            businessResult = new BusinessResult();
+            // The caller's BusinessResult receives the violations of this method. A new object is
+            // created only when none is given.
+            if (businessResult == null)
+            {
+                businessResult = new BusinessResult();
+            }
 
             //// Validation des paramètres
             ParameterHelper.CheckNullParameter(lookupTargetFilter, "lookupTargetFilter");
@@ -297,10 +302,10 @@ namespace Lanlavik.PV.Core.List
                             if (lookupTargetFilter.DataKinds == DataKinds.HarvestYearData)
                             {
                                 // For harvest-year data the domain comes from GetLanlavikDomain,
-                                // whose out argument replaces the local businessResult. Because
-                                // this method takes businessResult by value, neither this result
-                                // nor any SQL error analysed below reaches the caller.
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out businessResult)));
+                                // whose out argument is kept apart so that the caller's
+                                // businessResult still receives any SQL error analysed below.
+                                BusinessResult domainBusinessResult;
+                                sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out domainBusinessResult)));
                             }
                             else
                             {
@@ -341,12 +346,16 @@ namespace Lanlavik.PV.Core.List
                                         lookupActionSupplyTarget.DenominatorUnitId = SqlQueryService.GetNullableGuidFromDataReader(dataReader, "DenominatorUnitId");
                                         lookupActionSupplyTarget.WithdrawalDate = SqlQueryService.GetNullableDateFromDataReader(dataReader, "WithdrawalDate");
                                         // Same dose conversion as the all-crops loader: converted
-                                        // numerator quantity over one converted denominator unit.
-                                        // The .Value reads throw when the supply has no unit, the
-                                        // use has no denominator unit, or the dose is null.
-                                        lookupActionSupplyTarget.ApprovedDosis =
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose").Value, unitConversions) /
-                                            CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        // numerator quantity over one converted denominator unit,
+                                        // left unset when the supply has no unit, the use has no
+                                        // denominator unit, or the dose is null.
+                                        var approvedDose = SqlQueryService.GetNullableDecimalFromDataReader(dataReader, "ApprovedDose");
+                                        if (approvedDose.HasValue && lookupActionSupplyTarget.NumeratorUnitId.HasValue && lookupActionSupplyTarget.DenominatorUnitId.HasValue)
+                                        {
+                                            lookupActionSupplyTarget.ApprovedDosis =
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.NumeratorUnitId.Value, approvedDose.Value, unitConversions) /
+                                                CommonUnitRuleDalService.ConvertFromReferenceUnit(lookupActionSupplyTarget.DenominatorUnitId.Value, decimal.One, unitConversions);
+                                        }
                                     }
 
                                     // The key combines product, crop, target and treatment kind
@@ -410,7 +419,7 @@ namespace Lanlavik.PV.Core.List
             ParameterHelper.CheckNullParameter(lookupHarvestYearFilter, "lookupHarvestYearFilter");
             ParameterHelper.CheckNullParameter(lookupHarvestYearFilter.LoadingLevel, "lookupHarvestYearFilter.LoadingLevel");
             // Both the include and the exclude id levels need the id list. The query below uses IN
-            // for both of them.
+            // for the include level and NOT IN for the exclude level.
             if ((lookupHarvestYearFilter.LoadingLevel == LoadingLevel.ContainIdsToLoad) || (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.NotContainIdsToLoad))
             {
                 ParameterHelper.CheckNullParameter(lookupHarvestYearFilter.IdsToLoad, "lookupHarvestYearFilter.IdsToLoad");
@@ -437,9 +446,13 @@ namespace Lanlavik.PV.Core.List
 								FROM PV.HarvestYear
 								WHERE PV.HarvestYear.DomainId = @DomainId ";
 
-                if ((lookupHarvestYearFilter.LoadingLevel == LoadingLevel.ContainIdsToLoad) || (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.NotContainIdsToLoad))
+                if (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.ContainIdsToLoad)
                 {
                     request += @" AND PV.HarvestYear.Id in (SELECT id FROM @HarvestYearIds)";
+                }
+                if (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.NotContainIdsToLoad)
+                {
+                    request += @" AND PV.HarvestYear.Id not in (SELECT id FROM @HarvestYearIds)";
                 }
                 if (lookupHarvestYearFilter.LoadingLevel == LoadingLevel.Filter)
                 {
