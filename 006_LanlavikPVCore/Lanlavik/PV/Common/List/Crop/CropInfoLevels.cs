@@ -82,7 +82,8 @@ namespace Lanlavik.PV.Common.List.Crop
         BOTANICAL_SPECIES = Description,
         BaseData = Description,
         CROP_NAME = Label,
-        ChangeBotanicalSpecies = 2097152,
+        // The crop screen's check pass before a species change: the usage checks the crop service runs for it.
+        ChangeBotanicalSpecies = CatalogModificationVerification,
         EXPORTS = CropExport,
         GrowthStages = 65536,
         GROWTH_STAGES = GrowthStages,
