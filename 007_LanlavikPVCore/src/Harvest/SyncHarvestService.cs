@@ -151,8 +151,6 @@ namespace Lanlavik.PV.Core.Harvest
                 BusinessResult deletingHarvestsResult = new HarvestDalService().DeleteHarvests(deletedHarvestIds, true, filter);
                 if (!deletingHarvestsResult.AllViolations(BusinessErrorKindsPV.Sync.SupplyRef.ActionUsedSupply).IsNotNullOrEmpty())
                 {
-                    // A harvest still in use is hidden instead of deleted (UsingError): that is no failure.
-                    deletingHarvestsResult.Clear(BusinessErrorKindsPV.EntityRef.UsingError);
                     businessResult.Merge(deletingHarvestsResult);
                 }
                 else
