@@ -7,18 +7,19 @@ namespace Lanlavik.PV.Common.Action
     /// </summary>
     public enum ActionDeleteMode
     {
-        Standard,
         DeleteActionsOnly,
         DeleteActionsAndCorrespondingGuidances,
         ToAdvisedActionStatus,
-        DeleteSupports,
-        Sync,
-        Entirety,
-        ExCulture,
-        Connection,
-        ActionOperation,
-        AdvisedOrActionOperation,
-        DoNotDeleteGroup,
-        All,
+        // Who asks: each removes every given action, but the fertilizing screen's, which turns its advised ones back.
+        Standard = DeleteActionsOnly,
+        DeleteSupports = DeleteActionsOnly,
+        Sync = DeleteActionsOnly,
+        Entirety = DeleteActionsOnly,
+        ExCulture = DeleteActionsOnly,
+        Connection = DeleteActionsOnly,
+        ActionOperation = DeleteActionsOnly,
+        AdvisedOrActionOperation = ToAdvisedActionStatus,
+        DoNotDeleteGroup = DeleteActionsOnly,
+        All = DeleteActionsOnly,
     }
 }
