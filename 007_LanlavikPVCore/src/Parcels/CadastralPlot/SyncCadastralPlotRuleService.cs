@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
         protected override string GetSyncMessage(Common.Parcels.CadastralPlot.CadastralPlot entity, SyncCadastralPlotMessageParameters syncMessageParameters, Connect connect, Lanlavik.Data.BusinessResult businessResult)
         {
             string message = string.Empty;
-            object[] messageParams = null;
+            object[] messageParams = new object[0];
             // The resource text is a format string whose placeholders must match the argument
             // count chosen below for the error kind.
             message = ApplicationResources.Instance.GetString(syncMessageParameters.MessageId);
@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
                 messageParams = new object[] { parentEntity.Name, entity.Locality, entity.Section, entity.PlanNumber };
             }
 
-            // For any other error kind messageParams stays null, so the message text must then
+            // For any other error kind messageParams stays empty, so the message text must then
             // contain no placeholders.
             message = string.Format(CultureInfo.CurrentCulture, message, messageParams);
             return message;
