@@ -393,33 +393,7 @@ namespace Lanlavik.PV.Core.Import
                     {
                         sqlCommand.Parameters.Clear();
                         sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                        // Kind 1 takes the path and name from the file parameters, kind 4 from the
-                        // SFTP parameters, and every other kind takes them from the FTP parameters.
-                        if (iESettings.TransportKindId == 1)
-                        {
-                            // A path of 200 characters or more is stored as an empty string rather
-                            // than being cut short; for example a path 250 characters long is
-                            // saved as "".
-                            if (iESettings.FileTransportParameters.FilePath.Length < 200)
-                            {
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FileTransportParameters.FilePath));
-                            }
-                            else
-                            {
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", string.Empty));
-                            }
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FileTransportParameters.FileName));
-                        }
-                        else if (iESettings.TransportKindId == 4)
-                        {
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.SFTPTransportParameters.FileTransportParameters.FilePath));
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.SFTPTransportParameters.FileName));
-                        }
-                        else
-                        {
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FTPTransportParameters.FileTransportParameters.FilePath));
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FTPTransportParameters.FileName));
-                        }
+                        AddFileParameters(sqlCommand, iESettings);
 
                         sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingId", iESettings.SettingsId));
                         sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@TransportKindId", iESettings.TransportKindId));
@@ -464,30 +438,8 @@ namespace Lanlavik.PV.Core.Import
                             sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@RecipientLogSuccess", iESettings.RecipientLogSuccess));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@LaunchingId", iESettings.LaunchingThirdId));
 
-                            // @FilePath and @FileName are taken from the same parameters as in the
-                            // update, because the INSERT statement references them for every kind.
-                            if (iESettings.TransportKindId == 1)
-                            {
-                                if (iESettings.FileTransportParameters.FilePath.Length < 200)
-                                {
-                                    sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FileTransportParameters.FilePath));
-                                }
-                                else
-                                {
-                                    sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", string.Empty));
-                                }
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FileTransportParameters.FileName));
-                            }
-                            else if (iESettings.TransportKindId == 4)
-                            {
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.SFTPTransportParameters.FileTransportParameters.FilePath));
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.SFTPTransportParameters.FileName));
-                            }
-                            else
-                            {
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FTPTransportParameters.FileTransportParameters.FilePath));
-                                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FTPTransportParameters.FileName));
-                            }
+                            // The INSERT statement references @FilePath and @FileName for every kind.
+                            AddFileParameters(sqlCommand, iESettings);
                             try
                             {
                                 sqlCommand.ExecuteNonQuery();
@@ -528,6 +480,40 @@ namespace Lanlavik.PV.Core.Import
                 !GuidHelper.IsNullOrEmpty(iESettings.ConceptSettingsId))
             {
                 SaveIEOptionSettings(iESettings.ConceptSettingsId, iESettings.IntraPlotSetting, domainId, connect);
+            }
+        }
+
+        /// <summary>
+        /// Adds @FilePath and @FileName from the parameters of the settings' transport kind.
+        /// </summary>
+        private static void AddFileParameters(SqlCommand sqlCommand, IESettings iESettings)
+        {
+            // Kind 1 takes the path and name from the file parameters, kind 4 from the
+            // SFTP parameters, and every other kind takes them from the FTP parameters.
+            if (iESettings.TransportKindId == 1)
+            {
+                // A path of 200 characters or more is stored as an empty string rather
+                // than being cut short; for example a path 250 characters long is
+                // saved as "".
+                if (iESettings.FileTransportParameters.FilePath.Length < 200)
+                {
+                    sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FileTransportParameters.FilePath));
+                }
+                else
+                {
+                    sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", string.Empty));
+                }
+                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FileTransportParameters.FileName));
+            }
+            else if (iESettings.TransportKindId == 4)
+            {
+                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.SFTPTransportParameters.FileTransportParameters.FilePath));
+                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.SFTPTransportParameters.FileName));
+            }
+            else
+            {
+                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FilePath", iESettings.FTPTransportParameters.FileTransportParameters.FilePath));
+                sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@FileName", iESettings.FTPTransportParameters.FileName));
             }
         }
 
