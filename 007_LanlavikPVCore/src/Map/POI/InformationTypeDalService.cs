@@ -117,32 +117,7 @@ namespace Lanlavik.PV.Core.Map.POI
 INSERT INTO PV.InformationType (Id, DomainId, FarmId, Name)
 VALUES (@Id, @DomainId, @FarmId, @Name)";
 
-            int domainId = SqlQueryService.GetCurrentDomainId(true);
-            using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(Connect, Br))
-            using (DataAccessCommand cmd = session.CreateSqlCommand(query))
-            {
-                UseSyncContext(cmd, out SyncConcept? concept);
-
-                foreach (InformationType type in types)
-                {
-                    cmd.ClearParams();
-                    cmd.SetParam("@Id", type.Id);
-                    cmd.SetParam("@DomainId", domainId);
-                    cmd.SetParam("@FarmId", type.FarmId);
-                    cmd.SetParam("@Name", type.Name);
-                    if (concept.HasValue)
-                    {
-                        SyncSqlQueryService.AddContextParameter(concept.Value, cmd);
-                    }
-
-                    cmd.ExecuteNonQuery();
-                }
-
-                if (Br.IsSuccess)
-                {
-                    session.Complete();
-                }
-            }
+            Write(query, types);
         }
 
         /// <summary>
@@ -156,6 +131,14 @@ UPDATE PV.InformationType
 SET FarmId = @FarmId, Name = @Name
 WHERE Id = @Id AND DomainId = @DomainId";
 
+            Write(query, types);
+        }
+
+        /// <summary>
+        /// Runs the query once a type, with its id, farm and name and the current domain.
+        /// </summary>
+        private void Write(string query, IEnumerable<InformationType> types)
+        {
             int domainId = SqlQueryService.GetCurrentDomainId(true);
             using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(Connect, Br))
             using (DataAccessCommand cmd = session.CreateSqlCommand(query))
