@@ -203,7 +203,7 @@ namespace Lanlavik.PV.Core.Map.Representation
                     // them and returned rows.
                     if (filter.FilterInfoLevels == FilterInfoLevels.Sync_Detailed && filter.SyncFilter.LoadAspect && !resultZDHDensityAspects.IsNullOrEmpty())
                     {
-                        LoadAspects(resultZDHDensityAspects, session.Connection as Connect);
+                        result.Merge(LoadAspects(resultZDHDensityAspects, session.Connection as Connect));
                     }
 
                     if (result.IsSuccess)
@@ -319,9 +319,9 @@ namespace Lanlavik.PV.Core.Map.Representation
                                                                     @DomainId);";
 
                 var aspectDalService = new AspectDalService();
-                // Every item's style is passed here, so a null item reaches this step before the
-                // null check in the loop below.
-                var aspects = new AspectCollection(zdhDensityAspects.Select(item => item.Aspect));
+                // Every non-null item's style is passed here; null items are left out, as in the
+                // loop below.
+                var aspects = new AspectCollection(zdhDensityAspects.Where(item => item != null).Select(item => item.Aspect));
                 // Styles are inserted first, so each link row refers to a style that already
                 // exists within the same session.
                 var insertResult = aspectDalService.AddAspects(aspects, session.Connection as Connect);
