@@ -147,6 +147,13 @@ namespace Lanlavik.PV.Core.Map.SIE
                 };
 
                 sieCollectionResult.Value = sieDalService.LoadNoSync( sieFilter );
+                if ( !sieCollectionResult.IsSuccess )
+                {
+                    // The caller reads Value, so a failed load returns an empty copy result.
+                    businessResult.Value = new CopyToResult();
+                    businessResult.Merge( sieCollectionResult );
+                    return businessResult;
+                }
 
                 // SeedSpreading and FERTILE_COSTS destinations become secondary objects. An SIE
                 // destination becomes new SIE. Other kinds copy nothing.
@@ -161,9 +168,9 @@ namespace Lanlavik.PV.Core.Map.SIE
                         break;
                 }
 
-                // Completion depends only on the load result, not on the result returned by the
+                // Completion depends on both the load result and the result returned by the
                 // copy.
-                if ( sieCollectionResult.IsSuccess )
+                if ( sieCollectionResult.IsSuccess && businessResult.IsSuccess )
                 {
                     session.Complete();
                 }
