@@ -116,6 +116,8 @@ namespace Lanlavik.PV.Core.Map.SNA
                 if (br.IsSuccess)
                     session.Complete();
             }
+            if (!br.IsSuccess)
+                throw new InvalidOperationException("La suppression des capteurs a échoué.");
         }
         /// <summary>
         /// Copie des capteurs d'une campagne à une autre.
