@@ -95,9 +95,9 @@ namespace Lanlavik.PV.Core.Map.SNA
 
             using (var dataAccessSession = new DataAccessSession<SqlDataExceptionHandlerSna>(br))
             {
-            // The DAL here writes into a separate BusinessResult, not into br. So br.IsSuccess
-            // below does not reflect the DAL's errors.
-            SnaDalService snaDalService = new SnaDalService { Connect = dataAccessSession.Connection as Connect, Br = new BusinessResult() };
+            // The DAL here writes into br. So br.IsSuccess
+            // below reflects the DAL's errors.
+            SnaDalService snaDalService = new SnaDalService { Connect = dataAccessSession.Connection as Connect, Br = br };
 
             snaDalService.Add(addedEntities);
 
