@@ -348,7 +348,8 @@ namespace Lanlavik.PV.Core.Map.Secondary
                 parameters.HarvestYear = harvestYear.YearId;
 
                 // m² by default
-                parameters.SurfaceUnitId = unit.Id;
+                if (unit != null)
+                    parameters.SurfaceUnitId = unit.Id;
                 // SIEX management is switched on only when the solution country code equals FR.
                 parameters.IsSIEXManaged = FunctionManagerServerHelper.GetSolutionCountryCode() == CountryCode.FR.ToString();
 
