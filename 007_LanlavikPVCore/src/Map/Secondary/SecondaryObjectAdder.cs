@@ -67,7 +67,7 @@ VALUES (@Id, @DomainId, @MapObjectId, @Name, @Comment)
             {
                 // Completion is decided at dispose time, so a failure recorded in Br after the
                 // last insert still stops the commit.
-                if (Br.IsSuccess)
+                if (disposing && Br.IsSuccess)
                 {
                     _session.Complete();
                 }
