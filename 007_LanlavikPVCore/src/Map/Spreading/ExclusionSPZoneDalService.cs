@@ -213,15 +213,15 @@ namespace Lanlavik.PV.Core.Map.Spreading
                 return;
             }
 
-            // Items without a map object are skipped, but the sheet is still read from the first
-            // item's map object, so the first item must carry one whenever any item does.
+            // Items without a map object are skipped, and the sheet is read from the first
+            // map object found.
             IEnumerable<PVMapObject> mapObjects = zones.Select(item => item.MapObject).Where(item => item != null);
             if (mapObjects.Any())
             {
                 MapObjectDalService mapObjectDalService = new MapObjectDalService();
                 mapObjectDalService.UpdateMapObjects(
                      mapObjects.ToList(),
-                     zones[0].MapObject.SheetId,
+                     mapObjects.First().SheetId,
                      false,
                      Connect,
                      Br,
