@@ -309,6 +309,14 @@ namespace Lanlavik.PV.Core.Map.Spreading
                 filter.Ids = ids;
                 brLoadex.Value = filterService.Load(filter);
 
+                if (!brLoadex.IsSuccess)
+                {
+                    // The caller reads Value, so a failed load returns an empty copy result.
+                    result.Value = new CopyToResult();
+                    result.Merge(brLoadex);
+                    return result;
+                }
+
                 // Only plugin and temporary destination sheets are copied; for any other kind the
                 // returned result has no Value.
                 switch (copyToSettings.DestinationSheetKindKind)
@@ -316,20 +324,19 @@ namespace Lanlavik.PV.Core.Map.Spreading
                     case SheetBusinessKindKind.Plugin:
                     case SheetBusinessKindKind.Temporary:
                         // The copy runs on the same connection as the reload, but its errors go to
-                        // a separate result; a copy failure does not stop the session from
-                        // completing.
+                        // a separate result; a copy failure stops the session from completing.
                         result = CopyToSecondaryObjects(filterService.Connect, brLoadex.Value, copyToSettings);
                         break;
                 }
 
-                if (brLoadex.IsSuccess)
+                if (brLoadex.IsSuccess && result.IsSuccess)
                 {
                     sessionIn.Complete();
                 }
             }
 
-            // Errors from reloading the causes are kept in brLoadex and are not merged into the
-            // returned result.
+            // Errors from reloading the causes are merged into the returned result before any
+            // copy is attempted.
             return result;
 
         }
