@@ -345,9 +345,8 @@ WHERE OBK1.DomainId = @SrcDomainId and OBK2.DomainId = @DstDomainId"))
         /// Returns, for each farm, the most specific settings of the given kind. A farm-specific
         /// row (level 0) wins over a domain-wide row (level 1), which wins over a publisher default
         /// (level 2). Defaults come back as copies with new ids and mapped kinds. A farm with no
-        /// candidate at all yields no entry. Farms sharing one default each get a single entry,
-        /// because rows are grouped by settings id and FarmId is read from the first row of that
-        /// id.
+        /// candidate at all yields no entry. Farms sharing one default each get their own entry,
+        /// because rows are grouped by settings id and farm id.
         /// </summary>
         public List<SpeSettings> Load(IList<Guid> farmIds, SPESettingsKind settingsKind)
         {
@@ -391,7 +390,7 @@ FROM PV.SPESettings
 				END) AS SPESettingsId
 		FROM @FarmIds FarmIds
 		) SelectedSettings ON PV.SPESettings.Id = SelectedSettings.SPESettingsId
-ORDER BY PV.SPESettings.Id
+ORDER BY PV.SPESettings.Id, SelectedSettings.FarmId
 "))
                 {
                     cmd.SetParam("LanlavikDomainId", lanlavikDomainId);
@@ -405,7 +404,8 @@ ORDER BY PV.SPESettings.Id
                         while (r.Read())
                         {
                             Guid guid = r.GetValue<Guid>("Id");
-                            if (p == null || p.Id != guid)
+                            Guid rowFarmId = r.GetValue<Guid>("FarmId", Guid.Empty);
+                            if (p == null || p.Id != guid || p.FarmId != rowFarmId)
                             {
                                 p = new SpeSettings();
                                 p.DistanceHandled = new List<ExclusionParameterDistance>();
@@ -427,7 +427,7 @@ ORDER BY PV.SPESettings.Id
             }
 
             //Charger les exclusions des capacités
-            var dicAbilities = LoadExclusionAbilityParameters(result.Zip(lvelResults, (s, l) => Tuple.Create(l == 2 ? lanlavikDomainId : domainId, s.Id)));
+            var dicAbilities = LoadExclusionAbilityParameters(result.Zip(lvelResults, (s, l) => Tuple.Create(l == 2 ? lanlavikDomainId : domainId, s.Id)).Distinct());
             foreach (var sps in result)
             {
                 List<ExclusionAbilityParameter> exclusionAbilityParameters;
