@@ -343,7 +343,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
                 IsletCollection res = IsletDalService.LoadNoSync(isletFilter, null, br);
 
-                if (res != null && res.Count == 1)
+                if (res != null && res.Count == 1 && res.First().Code.HasValue)
                 {
                     // Invariant culture keeps the code free of locale-specific digit grouping.
                     su.IsletReference = res.First().Code.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
