@@ -106,17 +106,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
                 if (groups.Count > 0)
                 {
-                    // Avoid primary key violation
-                    var existingAreaIds = new HashSet<Guid>(new CommonRuleService().GetExistingIds<Guid>(groups.SelectMany(item => item.Areas).Select(item => item.Id).ToList(), "PV.ExcludedArea", "Id", dataAccessSession.Connection as Progiciel.Data.Connect, businessResult));
-                    foreach (var item in groups)
-                    {
-                        item.Areas.RemoveAll(item => existingAreaIds.Contains(item.Id));
-                    }
-                    groups.RemoveAll(item => item.Areas.Count == 0);
-                }
-
-                if (groups.Count > 0)
-                {
                     // Avoid Foreign key violation
                     var existingPlotIds = new HashSet<Guid>(new CommonRuleService().GetExistingIds<Guid>(groups.Select(item => item.PlotId).ToList(), "PV.Plot", "Id", dataAccessSession.Connection as Progiciel.Data.Connect, businessResult));
                     groups.RemoveAll(item => !existingPlotIds.Contains(item.PlotId));
@@ -132,7 +121,16 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
                     service.Delete(filter);
 
-                    service.Add(GetExcludedAreas(groups));
+                    // Avoid primary key violation
+                    var existingAreaIds = new HashSet<Guid>(new CommonRuleService().GetExistingIds<Guid>(groups.SelectMany(item => item.Areas).Select(item => item.Id).ToList(), "PV.ExcludedArea", "Id", dataAccessSession.Connection as Progiciel.Data.Connect, businessResult));
+                    foreach (var item in groups)
+                    {
+                        item.Areas.RemoveAll(item => existingAreaIds.Contains(item.Id));
+                    }
+                    groups.RemoveAll(item => item.Areas.Count == 0);
+
+                    if (groups.Count > 0)
+                        service.Add(GetExcludedAreas(groups));
                 }
 
                 if (businessResult.IsSuccess)
