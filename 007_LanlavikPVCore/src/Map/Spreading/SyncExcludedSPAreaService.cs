@@ -85,24 +85,6 @@ namespace Lanlavik.PV.Core.Map.Spreading
                 dalService.Delete(deletedAreas);
                 if (addedAreas.Count != 0)
                 {
-                    // Areas already present by Id are dropped to avoid duplicate inserts; a
-                    // spreading unit left with no areas is dropped entirely.
-                    HashSet<Guid> existingAreaIds =
-                            new HashSet<Guid>(
-                                new CommonRuleService().GetExistingIds(
-                                    addedAreas.SelectMany(item => item.Areas).Select(item => item.Id).ToList(),
-                                    "PV.ExcludedSPArea",
-                                    "Id",
-                                    session.Connection as Connect,
-                                    businessResult));
-                    foreach (SpreadingUnitExcludedAreasSync esa in addedAreas)
-                    {
-                        esa.Areas.RemoveAll(item => existingAreaIds.Contains(item.Id));
-                    }
-                    addedAreas.RemoveAll(item => item.Areas.Count == 0);
-                }
-                if (addedAreas.Count != 0)
-                {
                     // Areas are added only for spreading units that exist locally; others are
                     // skipped without error.
                     HashSet<Guid> existingSpreadingUnitIds =
@@ -120,6 +102,21 @@ namespace Lanlavik.PV.Core.Map.Spreading
                     // All existing areas of the remaining spreading units are removed before
                     // inserting, so each unit's area set is replaced, not merged.
                     dalService.Delete(new ExcludedSPAreaFilter() { SpreadingUnitIds = addedAreas.Select(item => item.SpreadingUnitId).ToList() });
+                    // Areas still present by Id (on other units) are dropped to avoid duplicate
+                    // inserts; a spreading unit left with no areas is dropped entirely.
+                    HashSet<Guid> existingAreaIds =
+                            new HashSet<Guid>(
+                                new CommonRuleService().GetExistingIds(
+                                    addedAreas.SelectMany(item => item.Areas).Select(item => item.Id).ToList(),
+                                    "PV.ExcludedSPArea",
+                                    "Id",
+                                    session.Connection as Connect,
+                                    businessResult));
+                    foreach (SpreadingUnitExcludedAreasSync esa in addedAreas)
+                    {
+                        esa.Areas.RemoveAll(item => existingAreaIds.Contains(item.Id));
+                    }
+                    addedAreas.RemoveAll(item => item.Areas.Count == 0);
                     dalService.Add(GetExcludedAreas(addedAreas));
                 }
                 if (businessResult.IsSuccess)
