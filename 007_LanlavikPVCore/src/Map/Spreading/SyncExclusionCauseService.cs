@@ -145,7 +145,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
             businessResult.Merge(businessResultCheckExisting);
 
             // Contrôle des données liées
-            BusinessResult businessResultLinkedData = CheckLinkedData(addedExclusionCauses.ToList(), updatedExclusionCauses.ToList(), exclusionCauseIdsToDelete, exclusionCauseFilter);
+            BusinessResult businessResultLinkedData = CheckLinkedData(addedExclusionCauses, updatedExclusionCauses, exclusionCauseIdsToDelete, exclusionCauseFilter);
             businessResult.Merge(businessResultLinkedData);
 
             // Mise à jour des données.
