@@ -209,10 +209,10 @@ namespace Lanlavik.PV.Core.Map.Spreading
             tempResult = CheckLinkedData(
 
                              // les zones d'épandage ajoutées sur le client
-                             addedExclusionZones.ToList(),
+                             addedExclusionZones,
 
                              // les zones d'épandage modifiées sur le client
-                             updatedExclusionZones.ToList(),
+                             updatedExclusionZones,
 
                              // IDs des zones d'épandage à supprimer localement sur le client
                              exclusionZoneIdsToDelete,
@@ -384,11 +384,12 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
                     if (updatedExclusionZones != null && updatedExclusionZones.Any())
                     {
-                        // A rejected update is not removed from the list here; its Id is only
-                        // queued in the filter so the server copy can be reloaded for the client.
+                        // A rejected update is removed from the save and its Id queued in the
+                        // filter so the server copy can be reloaded for the client.
                         if (updatedExclusionZones.Select(item => item.Id).Contains(exclusionZoneId))
                         {
                             exclusionZoneFilter.SyncFilter.IdsToLoad.Add(exclusionZoneId);
+                            updatedExclusionZones.RemoveAll(item => item.Id == exclusionZoneId);
                         }
                     }
                 }
