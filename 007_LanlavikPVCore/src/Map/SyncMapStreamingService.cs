@@ -542,8 +542,8 @@ namespace Lanlavik.PV.Core.Map
         }
 
         /// <summary>
-        /// Exclusion causes are deleted with their own BusinessResult on the DAL service. A failure
-        /// recorded there is not merged into br, so the session is completed on br's state alone.
+        /// Exclusion causes are deleted through the DAL service, which records failures in br, so
+        /// the session is completed only when br has no failure.
         /// </summary>
         private static void DeleteExclusionCause(List<Guid> mapObjectIds, ConnectBase connect, BusinessResult br)
         {
@@ -551,7 +551,7 @@ namespace Lanlavik.PV.Core.Map
             {
                 ExclusionCauseDalService svc = new ExclusionCauseDalService();
                 svc.Connect = commandSession.Connection as Progiciel.Data.Connect;
-                svc.Br = new BusinessResult();
+                svc.Br = br;
                 ExclusionCauseFilter filter = new ExclusionCauseFilter();
                 filter.MapFilter = new MapFilter {MapObjectIds = mapObjectIds};
                 // Initialisation loading mode is set around the delete and then put back to
