@@ -89,20 +89,6 @@ namespace Lanlavik.PV.Core.Map.Znt
 
                 if (plotAreas.Count != 0)
                 {
-                    // Areas whose ids already exist are dropped, and so are plots left with no
-                    // areas; already-synced areas are never inserted twice.
-                    var allAreaIds = plotAreas.SelectMany(item => item.Areas).Select(item => item.Id).ToList();
-                    var existingIds = new CommonRuleService().GetExistingIds<Guid>(allAreaIds, "PV.ExcludedZntArea", "Id", session.Connection as Progiciel.Data.Connect, businessResult);
-                    var existingAreaIds = new HashSet<Guid>(existingIds);
-                    foreach (var item in plotAreas)
-                    {
-                        item.Areas.RemoveAll(item => existingAreaIds.Contains(item.Id));
-                    }
-                    plotAreas.RemoveAll(item => item.Areas.Count == 0);
-                }
-
-                if (plotAreas.Count != 0)
-                {
                     var plotIds = plotAreas.Select(item => item.PlotId).ToList();
                     // Plots missing locally are skipped, since their areas would reference a plot
                     // that does not exist.
@@ -118,6 +104,17 @@ namespace Lanlavik.PV.Core.Map.Znt
                     // the incoming set is inserted.
                     var filter = new ExcludedZntAreaFilter { PlotIds = plotAreas.Select(item => item.PlotId).ToList() };
                     service.Delete(filter);
+
+                    // Areas whose ids still exist (on other plots) are dropped, and so are plots
+                    // left with no areas; already-synced areas are never inserted twice.
+                    var allAreaIds = plotAreas.SelectMany(item => item.Areas).Select(item => item.Id).ToList();
+                    var existingIds = new CommonRuleService().GetExistingIds<Guid>(allAreaIds, "PV.ExcludedZntArea", "Id", session.Connection as Progiciel.Data.Connect, businessResult);
+                    var existingAreaIds = new HashSet<Guid>(existingIds);
+                    foreach (var item in plotAreas)
+                    {
+                        item.Areas.RemoveAll(item => existingAreaIds.Contains(item.Id));
+                    }
+                    plotAreas.RemoveAll(item => item.Areas.Count == 0);
 
                     service.Add(GetExcludedAreas(plotAreas));
                 }
