@@ -21,7 +21,7 @@ namespace Lanlavik.PV.Core.Migration
             string isoAlpha2 = string.Empty;
 
             //SQL Query
-            var query = "select * from iw.Country where iw.Country.IsoAlpha3 = @CodeIso3";
+            var query = "select iw.Country.Id from iw.Country where iw.Country.IsoAlpha3 = @CodeIso3";
 
             // RequiresNew runs the lookup in its own transaction, apart from any ambient one the
             // caller holds.
@@ -37,8 +37,9 @@ namespace Lanlavik.PV.Core.Migration
                         {
                             command.Parameters.Clear();
                             command.Parameters.Add(SqlQueryService.CreateStringParameter("@CodeIso3", countryIsoCode3, false));
-                            // ExecuteScalar returns the first column of the first row of select *,
-                            // or null when no country matches, in which case Value is null.
+                            // ExecuteScalar returns the Id column of the first row, the
+                            // two-letter ISO code (PV_System.Country.Code joins on it), or null
+                            // when no country matches, in which case Value is null.
                             isoAlpha2 = (string)command.ExecuteScalar();
                         }
                     }
