@@ -35,9 +35,9 @@ namespace Lanlavik.PV.Core.Mobility
             // ends the search for the whole request.
             if (folders != null && folders.Find(i => new Guid(i.Id) == param) != null)
             {
-                // The parent client id is read from the first folder, not from the folder that
+                // The parent client id is read from the folder that
                 // matched param.
-                var parentClientId = folders[0].ClientId;
+                var parentClientId = folders.Find(i => new Guid(i.Id) == param).ClientId;
                 var overwriteClientId = clientId;
                 // Falls back to the caller's client id when the folder has no parent client id.
                 if (!string.IsNullOrEmpty(parentClientId) && !string.Equals(clientId, parentClientId))
