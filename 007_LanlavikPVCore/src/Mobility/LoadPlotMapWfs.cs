@@ -51,9 +51,9 @@ namespace Lanlavik.PV.Core.Mobility
             MapSettings mapSettings = settingsService.LoadMap(PVContextLevel.BasicConceptSettings, out var mapSettingsBusinessresult);
             if (!mapSettingsBusinessresult.IsSuccess)
             {
-                // The call's result is discarded, so execution continues with the loaded
-                // mapSettings even when loading failed.
-                InternalServerError(String.Empty);
+                // Loading failed, so the request stops here instead of continuing with
+                // incomplete mapSettings.
+                throw InternalServerError(String.Empty);
             }
 
             // Point2d takes X then Y, so longitude goes first here, not latitude.
