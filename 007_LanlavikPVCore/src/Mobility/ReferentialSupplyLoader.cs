@@ -193,12 +193,12 @@ namespace Lanlavik.PV.Core.Mobility
 
         private void SetSeedRight(Right right)
         {
-            // Unlike the other Set*Right methods, Modification is not reset here, so it keeps its
-            // existing value.
+            // As in the other Set*Right methods, Modification is reset to zero here.
             FunctionPV f = (FunctionPV)Functions.GetFunction("43");
             Functions.RemoveFunction(f);
             f.RightType = right == Right.READ_WRITE || right == Right.READ ? RightType.RW : RightType.NO;
             f.AddFromReferential = (short)(right == Right.READ_WRITE ? 1 : 0);
+            f.Modification = 0;
             Functions.AddFunction(f);
 
             // When present, "45" is always forced to no access, as "42" is for fertilizers.
