@@ -195,6 +195,10 @@ namespace Lanlavik.PV.Core.Mobility
             {
                 var br = SaveSyncDeviceHistory(jsonData, originJsonData, folderId, jsonWorkFile.DeviceName, jsonWorkFile.ContextId, thirdId, queueTaskId);
                 businessResult.Merge(br);
+                if (!br.IsSuccess)
+                {
+                    throw new BusinessResultException(string.Empty);
+                }
 
                 syncLog.Message = SyncTaskResultKind.SyncInProgress.ToString();
                 syncLog.SyncId = queueTaskId;
