@@ -11,6 +11,7 @@ namespace Lanlavik.PV.Core.Server.Tests;
 /// A foreign key violation on saving a device synchronisation is put on the property the constraint stands for
 /// (the folder for the farm group, the task log for the task run, the third), or on the result without an entity.
 /// The exchange file of a device synchronisation is read from the history row of its direction.
+/// Deleting every history deletes those of the current domain only.
 /// </summary>
 public class MobilitySyncDeviceHistoryTests
 {
@@ -59,5 +60,16 @@ public class MobilitySyncDeviceHistoryTests
             " PV.SyncDeviceHistoryPCFormatConcept.SyncDeviceHistoryId = '6f1d0c2e-93a4-4c55-9d7e-0b8a3c1f2e44'",
             " PV.SyncDeviceHistoryPCFormatConcept.PCFormatConcept = 'CropList'",
         }, download.MainQueryConditions);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Deleting_every_history_is_limited_to_the_current_domain(bool keepComplete)
+    {
+        var filter = (string)typeof(SyncDeviceHistoryService).GetMethod("BuildHistoryFilterQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { SyncDeleteMode.All, keepComplete });
+
+        Assert.Contains("PV.SyncDeviceHistory.DomainId = @DomainId", filter);
     }
 }

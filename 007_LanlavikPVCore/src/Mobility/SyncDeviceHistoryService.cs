@@ -552,8 +552,8 @@ namespace Lanlavik.PV.Core.Mobility
 
                     // Modes BySyncDeviceHistoryId, ByMobilityFolderId and ByThirdId always build a
                     // filter. All with keepComplete builds a status filter. All without
-                    // keepComplete has an empty filter, so the queries run unfiltered and select
-                    // every history of every domain. Any other mode selects nothing and deletes
+                    // keepComplete builds a filter that selects every history of the current
+                    // domain. Any other mode selects nothing and deletes
                     // nothing.
                     if (testHistoryQuery.IsNotNullOrEmpty() || (syncDeleteMode == SyncDeleteMode.All && !keepComplete))
                     {
@@ -642,8 +642,7 @@ namespace Lanlavik.PV.Core.Mobility
                 case SyncDeleteMode.All:
                     if (keepComplete)
                     {
-                        // Unlike the other filters this one has no DomainId condition, so it
-                        // matches histories of every domain.
+                        // Like the other filters this one is limited to the current domain.
                         testHistoryQuery = @" WHERE (
                                                                     PV.SyncDeviceHistory.CurrentStatusId = @UndefinedStatusId
                                                                     OR PV.SyncDeviceHistory.CurrentStatusId = @ErrorStatusId
@@ -654,7 +653,12 @@ namespace Lanlavik.PV.Core.Mobility
                                                                         AND PV.SyncDeviceHistory.CurrentSyncStatePercent IS NULL
                                                                         AND PV.SyncDeviceHistory.EndingDate IS NULL
                                                                         AND PV.SyncDeviceHistory.CurrentSyncLabel IS NULL)
-                                                            ) ";
+                                                            )
+                                                                AND PV.SyncDeviceHistory.DomainId = @DomainId ";
+                    }
+                    else
+                    {
+                        testHistoryQuery = @" WHERE PV.SyncDeviceHistory.DomainId = @DomainId ";
                     }
                     break;
             }
