@@ -279,12 +279,14 @@ namespace Lanlavik.PV.Core.Mobility
                     sqlQuery = @"  SELECT PV.SyncDeviceConflictedEntityIds.EntityId AS EntityId
                                 FROM PV.SyncDeviceConflictedEntityIds
                                 WHERE PV.SyncDeviceConflictedEntityIds.DomainId = @DomainId
+                                AND PV.SyncDeviceConflictedEntityIds.SyncDeviceHistoryId = @SyncDeviceHistoryId
                                 AND PV.SyncDeviceConflictedEntityIds.SyncConcept = @SyncConcept;";
 
                     businessResult = new BusinessResult<List<Guid>>();
                     using (SqlCommand command = connectLocal.CreateSqlCommand(sqlQuery))
                     {
                         command.Parameters.Clear();
+                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SyncDeviceHistoryId", syncDeviceHistoryId));
                         command.Parameters.Add(SqlQueryService.CreateStringParameter("@SyncConcept", syncConcept.ToString(), false));
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
