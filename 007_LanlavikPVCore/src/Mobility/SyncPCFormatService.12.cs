@@ -504,6 +504,12 @@ WHERE PV.SyncDeviceHistoryPCFormatEntity.SyncDeviceHistoryId IN (SELECT Id FROM 
                                                                         defaultFilterSettings,
                                                                         null,
                                                                         out rsService );
+            rs.Merge( rsService );
+
+            if ( !rs.IsSuccess )
+            {
+                return rs;
+            }
 
             rs.Value = CalculateHarvestYearsToSync( harvestYears,
                                                     currentMobileHarvestYearId,
