@@ -179,7 +179,7 @@ namespace Lanlavik.PV.Core.Mobility
                         // the violations of the comparison reach the caller through the merged
                         // result.
                         returnResult.Merge(GetEntitiesFromPCFormat(
-                                  EntityKind.Plot,
+                                  EntityKind.Equipment,
                                   deviceSyncFilter,
                                   null,
                                   PCFormatNode.Equipments,
