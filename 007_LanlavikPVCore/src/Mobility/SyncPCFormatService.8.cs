@@ -387,7 +387,7 @@ where TEntity : class, new() where TKey : struct
 			}
 
 			// Si l'identifiant de l'objet Carto est nul, pas de données carto ni de géométrie. On saute la récupération de ces données
-			if (GuidHelper.IsNullOrEmpty(mapObject.Id))
+			if (GuidHelper.IsNullOrEmpty(mapObject.Id) || String.IsNullOrWhiteSpace(xmlReader.GetAttribute(PCFormatFreeGuidanceMapProperty.DefMapData.ToString())))
 			{
 				mapObject.Wkb = null;
 			}
@@ -451,7 +451,7 @@ where TEntity : class, new() where TKey : struct
 			// Standard guidance also uses the FreeGuidance business kind.
 			mapObject.ObjectBusinessKindId = objectBusinessKindIds.Value[ObjectKind.FreeGuidance];
 
-			BusinessResult<List<PVMapObject>> refBusinessResult = GetMapObjectsForGuidanceLinkedConcept(PCFormatNode.Guidance, PCFormatGuidanceMapProperty.GuidanceId.ToString(), new List<PCFormatNode>
+			BusinessResult<List<PVMapObject>> refBusinessResult = String.IsNullOrWhiteSpace(guidanceId) ? new BusinessResult<List<PVMapObject>> { Value = new List<PVMapObject>() } : GetMapObjectsForGuidanceLinkedConcept(PCFormatNode.Guidance, PCFormatGuidanceMapProperty.GuidanceId.ToString(), new List<PCFormatNode>
 			{
 				PCFormatNode.GuidanceOrchard,
 				PCFormatNode.GuidanceGroundGrid,
