@@ -387,9 +387,9 @@ namespace Lanlavik.PV.Core.Mobility
 				case PCFormatNode.Plot:
 					{
 						sheetId = SheetDalService.GetSystemSheetId(SheetBusinessKindKind.Plot, null, br);
-						// The Plot kind list does not request PPF. A PPF field read by
-						// GetMapObjectForPlotNode with these ids would hit a missing key.
-						objectBusinessKindIds = MapObjectDalService.GetObjectBusinessKindIds(new List<ObjectKind> { ObjectKind.Plot, ObjectKind.Culture, ObjectKind.SugarcaneCutting, ObjectKind.SugarcanePlanting }, SheetBusinessKindKind.Plot);
+						// The Plot kind list requests every kind that GetMapObjectForPlotNode can
+						// assign, PPF included.
+						objectBusinessKindIds = MapObjectDalService.GetObjectBusinessKindIds(new List<ObjectKind> { ObjectKind.Plot, ObjectKind.Culture, ObjectKind.SugarcaneCutting, ObjectKind.SugarcanePlanting, ObjectKind.PPF }, SheetBusinessKindKind.Plot);
 						break;
 					}
 				case PCFormatNode.SoilAnalysis_v2:
