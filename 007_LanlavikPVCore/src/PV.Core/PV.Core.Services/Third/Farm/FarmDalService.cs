@@ -84,7 +84,7 @@ namespace Lanlavik.PV.Core.Third.Farm
                                 FROM PV.Farm F
                                 JOIN PV.FarmGroup T ON (T.Id = F.FarmGroupId AND T.DomainId = F.DomainId)
                                 WHERE F.FarmId IN (SELECT Id FROM @Ids)
-                                AND	F.DomainId = @DomainId Group By T.Name, F.FarmId";
+                                AND	F.DomainId = @DomainId Group By T.Name, F.FarmId ORDER BY T.Name";
 
                 using (DataAccessCommand cmd = session.CreateSqlCommand(select))
                 {
