@@ -120,10 +120,12 @@ namespace Lanlavik.PV.Core.Third.Farm
             {
                 return;
             }
-            // Rows are replaced by deleting first and then inserting. The delete matches any
-            // combination of the given farm ids and harvest year ids, not only the exact pairs, so
-            // with several farms other years' rows can also be removed.
-            Delete(new DeleteFarmOADParameters { FarmIds = items.Select(i => i.FarmId), HarvestYearIds = items.Select(i=>i.HarvestYearId) });
+            // Rows are replaced by deleting first and then inserting. Each farm and harvest year
+            // pair is deleted on its own, so only the exact pairs given are removed.
+            foreach (var pair in items.Select(i => (i.FarmId, i.HarvestYearId)).Distinct())
+            {
+                Delete(new DeleteFarmOADParameters { FarmIds = new[] { pair.FarmId }, HarvestYearIds = new[] { pair.HarvestYearId } });
+            }
             Add(items);
         }
         #endregion
