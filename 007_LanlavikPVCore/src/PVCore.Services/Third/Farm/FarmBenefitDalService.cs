@@ -520,7 +520,8 @@ AND HarvestYearId IN (SELECT Id FROM @HarvestYearIds)
             const string DeleteQuery = @"
 DELETE FROM PV.Farm_HarvestYear_BenefitKind
 WHERE
-    FarmId = @FarmId
+    DomainId = @DomainId
+    AND FarmId = @FarmId
     AND HarvestYearId = @HarvestYearId
     AND BenefitKindId NOT IN (SELECT Id FROM @BenefitKindIds)
 ;";
@@ -579,6 +580,7 @@ WHERE
                                 {
                                     cmd.Parameters.Clear();
                                     cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", farm.Id));
+                                    cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", SqlQueryService.GetCurrentDomainId()));
                                     cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", currentFarmBenefits.HarvestYearId));
                                     cmd.Parameters.Add(SqlQueryService.CreateIntTableParameter("@BenefitKindIds", farmBenefit));
 
