@@ -88,12 +88,12 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.Arendas
                 {
                     getHttpResponseMessageTask = httpClient.GetAsync(arendasHttpRequestString);
                     // The call blocks until the response arrives.
-                    getHttpResponseMessageTask.Wait();
+                    getHttpResponseMessageTask.GetAwaiter().GetResult();
                 }
                 catch (HttpRequestException)
                 {
-                    // Only HttpRequestException marks an error here; other exceptions, including
-                    // those wrapped by Wait, propagate to the caller.
+                    // Only HttpRequestException marks an error here; other exceptions propagate
+                    // to the caller.
                     HasError = true;
                 }
 
