@@ -125,7 +125,7 @@ FROM @islets
         {
             foreach (var item in islets)
             {
-                if (item.Aspect == null)
+                if (item != null && item.Aspect == null)
                 {
                     item.Aspect = AspectRule.GetRandomAspect(Guid.NewGuid(), GeometryType.Polygon);
                     AspectRule.CompleteAspect(item.Aspect, AspectType.MapObject, AspectType.Shadow);
@@ -133,7 +133,7 @@ FROM @islets
             }
 
             var aspDal = new AspectDalService();
-            return aspDal.AddAspects(islets.Select(item => item.Aspect), SqlQueryService.GetCurrentDomainId(), connectLocal);
+            return aspDal.AddAspects(islets.Where(item => item != null).Select(item => item.Aspect), SqlQueryService.GetCurrentDomainId(), connectLocal);
         }
 
         private static BusinessResult AddMapObjects(IReadOnlyCollection<PVMapObject> mapObjects, Guid sheetId, Progiciel.Connect connectLocal)
@@ -164,7 +164,7 @@ FROM @islets
             {
                 // Blocks whose map object is not among those passed in are left untouched. Only
                 // shapes being saved in this call are tagged.
-                if (!GuidHelper.IsNullOrEmpty(item.MapObjectId) && mapObjectsRef.ContainsKey(item.MapObjectId))
+                if (item != null && !GuidHelper.IsNullOrEmpty(item.MapObjectId) && mapObjectsRef.ContainsKey(item.MapObjectId))
                 {
                     switch (item.PVIsletKind)
                     {
