@@ -30,9 +30,9 @@ namespace Lanlavik.PV.Core.Parcels.Islet
             // The resource text is a format string whose placeholders must match the argument
             // order built below for the error kind.
             string message = ApplicationResources.Instance.GetString(syncMessageParameters.MessageId);
-            // For error kinds not handled below this stays null, and the resource text is still
+            // For error kinds not handled below this stays empty, and the resource text is still
             // passed through string.Format.
-            object[] messageParams = null;
+            object[] messageParams = new object[0];
 
             // Farm and harvest year go through lookup caches, so repeated messages for the same
             // farm or year can reuse them.
