@@ -709,7 +709,8 @@ WHERE PV.BotanicalSpec_CropDest.DomainId = @DomainId
             using (var session = new DataAccessSession<SqlDataExceptionHandlerPlot>(br))
             using (var command = session.CreateSqlCommand(query.ToString()))
             {
-                command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out br)));
+                command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", PVContextService.GetLanlavikDomain(out var domainBr)));
+                br.Merge(domainBr);
                 if (filter.IdsToLoad != null)
                     command.Parameters.Add(SqlQueryService.CreateIntTableParameter("@Ids", filter.IdsToLoad));
                 if (filter.BotanicalSpeciesId != 0)
@@ -882,7 +883,8 @@ WHERE PV.BotanicalSpec_CropDest.DomainId = @DomainId
                         SetParametersForLoadingQuery(parameters, cmd);
 
                         // Get the list of units for a kind
-                        var plotUnit = LoadUnitService.LoadPlotKindSurfaceUnit(PlotKindSurfaceUnitType.Plot, session.Connection, out businessResult);
+                        var plotUnit = LoadUnitService.LoadPlotKindSurfaceUnit(PlotKindSurfaceUnitType.Plot, session.Connection, out var plotUnitBr);
+                        businessResult.Merge(plotUnitBr);
 
                         if (parameters.RespectThreshold)
                         {
@@ -1258,7 +1260,7 @@ INNER JOIN PV.PVPlotKind_Image ON (PV.PVPlotKind_Image.PVPlotKindId = PV_System.
     AND PV.PVPlotKind_Image.DomainId = PV_System.PVPlotKind.DomainId) 
 INNER JOIN PV.Image ON (PV.Image.Id = PV.PVPlotKind_Image.ImageId) 
 INNER JOIN PV.Third ON (PV.Farm.FarmId = PV.Third.Id AND PV.Farm.DomainId = PV.Third.DomainId) 
-INNER JOIN PV.Plot AS MainPlot ON (MainPlot.Id = PV.Plot.Id AND MainPlot.DomainId = PV.Plot.DomainId) 
+LEFT OUTER JOIN PV.Plot AS MainPlot ON (MainPlot.Id = PV.Plot.MainPlotId AND MainPlot.DomainId = PV.Plot.DomainId) 
 INNER JOIN PV.City ON (City.Id = PV.Plot.CityId AND City.DomainId = PV.Plot.DomainId) 
 LEFT OUTER JOIN PV.Islet ON (PV.Plot.IsletId = PV.Islet.Id AND PV.Plot.DomainId = PV.Islet.DomainId) 
 LEFT OUTER JOIN PV.Harvest AS CropHarvest ON (PV.Plot.CropId = CropHarvest.Id AND PV.Plot.DomainId = CropHarvest.DomainId) 
@@ -1279,7 +1281,7 @@ LEFT OUTER JOIN PV.Harvest AS Variety_Harvest ON (PV.Plot.VarietyId = Variety_Ha
             var query = @"
 WHERE PV.Plot.DomainId = @DomainId
     AND PV.HarvestYear.DomainId = @DomainId
-    AND PV.Plot.PVPlotKindId <> @Trace ";
+    AND (PV.Plot.PVPlotKindId <> @Trace ";
 
             if (filter.LoadingLevel != LoadingLevel.Entity)
             {
@@ -1399,14 +1401,15 @@ WHERE PV.Plot.DomainId = @DomainId
     AND PV.Plot.MapObjectId IS NOT NULL ";
             }
 
-            // This OR is appended without parentheses, so selected plots bypass every preceding
-            // AND condition, including the domain filter; any condition added after it, like the
-            // specification filter, binds only to the OR branch.
+            // This OR sits inside the parentheses opened after the domain conditions, so selected
+            // plots bypass the other filters but not the domain filter; conditions added after it,
+            // like the specification filter, apply to every row.
             if (filter.LoadingLevel == LoadingLevel.Selection && filter.SelectedKeys.IsNotNullOrEmpty())
             {
                 query += @"
     OR (PV.Plot.Id IN (SELECT Id FROM @SelectedIds)) ";
             }
+            query += ")";
 
             query += AppendSpecificationIdsCond(filter.SpecificationIds);
 
@@ -1434,9 +1437,9 @@ WHERE PV.Plot.DomainId = @DomainId
 
             query += @"
 WHERE PV.Plot.DomainId = @DomainId
-    AND PV.Plot.PVPlotKindId <> @Trace ";
+    AND (PV.Plot.PVPlotKindId <> @Trace ";
 
-            if (filter.HarvestYearIds?.IsNotNullOrEmpty() == true)
+            if (filter.HarvestYearIds?.IsNotNullOrEmpty() == true && !(filter.HarvestYearIds.Count == 1 && filter.HarvestYearIds[0].IsNullOrEmpty()))
             {
                 query += @" 
     AND PV.Plot.HarvestYearId IN (SELECT Id FROM @HarvestYearIds) ";
@@ -1506,11 +1509,13 @@ WHERE PV.Plot.DomainId = @DomainId
 
             query += fertiConds.Item2;
 
+            // As in the load query, selected plots bypass the other filters but not the domain.
             if (filter.LoadingLevel == LoadingLevel.Selection && filter.SelectedKeys.IsNotNullOrEmpty())
             {
                 query += @"
     OR PV.Plot.Id IN (SELECT Id FROM @SelectedIds)";
             }
+            query += ")";
 
             query += AppendSpecificationIdsCond(filter.SpecificationIds);
 
@@ -1689,6 +1694,11 @@ WHERE PV.Plot.DomainId = @DomainId
                 plotCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter(@"@VarietyIds", parameters.VarietyIds));
             }
 
+            if (parameters.FertiVarietyIds.IsNotNullOrEmpty())
+            {
+                plotCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter(@"@FertiVarietyIds", parameters.FertiVarietyIds));
+            }
+
             // Only the four listed kinds are turned into ids; other flags set on the filter are
             // ignored.
             if (parameters.PVPlotKinds != PVPlotKinds.None)
@@ -1835,8 +1845,10 @@ WHERE PV.Plot.DomainId = @DomainId
                         }
                     }
                 }
-                catch
+                catch (SqlException expP)
                 {
+                    var sqlDataExceptionHandler = new SqlDataExceptionHandlerPlot();
+                    sqlDataExceptionHandler.Analyze(expP, businessResult);
                     connect.Close();
                 }
             }//fin using connexion
@@ -2878,6 +2890,7 @@ AND PV.Naming.IsVisible = 1) ";
                     ParameterHelper.CheckNullParameter(filter.FilterValue, "FilterValue");
                     if (filter.DataKinds == DataKinds.All)
                     {
+                        query += @" AND PV.Naming.Name LIKE @FilterValue" + SqlQueryService.GetCollate();
                         // With All, national namings also match unless the domain has its own
                         // naming pointing to them through NationalId, so a customised entry hides
                         // its original.
