@@ -40,9 +40,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 foreach (var item in activeSubstanceRestrictions)
                 {
-                    // Null items and items with an empty CropId are skipped here, but the second
-                    // loop still inserts links for non-null skipped items under their Id, so their
-                    // group row is never written.
+                    // Null items and items with an empty CropId are skipped here, and the second
+                    // loop skips them too, so no link row is written without its group row.
                     if ((item != null) && (item.CropId != Guid.Empty))
                     {
                         using (DataAccessCommand cmd = session.CreateSqlCommand(queryInsertActiveSubstanceRestrictionGroup))
@@ -67,11 +66,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     return result;
                 }
 
-                // This pass has no null check on item, unlike the first one, so a null entry in
-                // the collection throws here.
+                // This pass skips the same items as the first one, so links are written only for
+                // groups that were inserted.
                 foreach (var item in activeSubstanceRestrictions)
                 {
-                    if (item.ActiveSubstanceIds != null)
+                    if ((item != null) && (item.CropId != Guid.Empty) && (item.ActiveSubstanceIds != null))
                     {
                         // Duplicate ids in ActiveSubstanceIds give one insert per occurrence, and
                         // what the table does with the repeat is left to its own keys.
@@ -198,12 +197,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                                 activeSubstanceRestriction.SpecificationId = SqlQueryService.GetGuidFromDataReader(activeSubstanceRestrictionDataReader, "SpecificationId");
                                 activeSubstanceRestriction.CropId = SqlQueryService.GetGuidFromDataReader(activeSubstanceRestrictionDataReader, "CropId");
                                 // The join is a left outer join, so a group with no linked
-                                // substance still yields one row, and whatever
-                                // GetGuidFromDataReader returns for the empty ActiveSubstanceId is
-                                // added as its single id.
+                                // substance still yields one row, and its empty ActiveSubstanceId
+                                // is not added as an id.
                                 activeSubstanceRestriction.ActiveSubstanceIds = new List<Guid>();
 
-                                activeSubstanceRestriction.ActiveSubstanceIds.Add(SqlQueryService.GetGuidFromDataReader(activeSubstanceRestrictionDataReader, "ActiveSubstanceId"));
+                                Guid activeSubstanceId = SqlQueryService.GetGuidFromDataReader(activeSubstanceRestrictionDataReader, "ActiveSubstanceId");
+                                if (activeSubstanceId != Guid.Empty)
+                                {
+                                    activeSubstanceRestriction.ActiveSubstanceIds.Add(activeSubstanceId);
+                                }
 
                                 result.Value.Add(activeSubstanceRestriction);
                             }
