@@ -927,8 +927,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         updatingPlot.PlotCrop.RealizedYield = _groupedPlotData.RealizedYield;
                     }
 
-                    // The realized unit is set from YieldUnitId, not from RealizedYieldUnitId.
-                    updatingPlot.PlotCrop.RealizedYieldUnitId = _groupedPlotData.YieldUnitId;
+                    // The realized unit is set from RealizedYieldUnitId, or from YieldUnitId when
+                    // no realized unit was given.
+                    updatingPlot.PlotCrop.RealizedYieldUnitId = !_groupedPlotData.RealizedYieldUnitId.IsNullOrEmpty() ? _groupedPlotData.RealizedYieldUnitId : _groupedPlotData.YieldUnitId;
                 }
             }
 
@@ -1867,9 +1868,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 if (pvPlotKind != PVPlotKinds.Main && pvPlotKind != PVPlotKinds.Secondary)
                 {
-                    // This returns rather than continues, so the first plot that is not main or
-                    // secondary ends the update for every plot after it.
-                    return;
+                    // Plots that are not main or secondary are skipped.
+                    continue;
                 }
 
                 if (_groupedPlotData.NIrrigation.HasValue)
