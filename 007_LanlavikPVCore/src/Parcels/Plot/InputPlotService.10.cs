@@ -291,7 +291,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 return copyResult;
             }
 
-            var isletsExistents = GetExistingIslets(new List<Guid> { copyToSettings.DestinationFarmId }, copyToSettings.DestinationHarvestYearId, PVIsletKinds.Block,
+            var isletsExistents = GetExistingIslets(new List<Guid> { copyToSettings.DestinationFarmId }, copyToSettings.DestinationHarvestYearId,
+                copyToSettings.GenerateTrace ? PVIsletKinds.WithoutCrop : PVIsletKinds.Islet,
                 businessResult);
 
             if (!businessResult.IsSuccess)
@@ -317,13 +318,14 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             var imageLibraryService = new ImageLibraryService();
             var images = imageLibraryService.LoadImagesByConcept(Lanlavik.PV.Common.Concept.Islet, out businessResult);
-            // Il faut maintenant récupérer l'image par défaut de l'îlot
-            var imageId = images[0].Id;
 
             if (!businessResult.IsSuccess)
             {
                 return copyResult;
             }
+
+            // Il faut maintenant récupérer l'image par défaut de l'îlot
+            var imageId = images?.FirstOrDefault()?.Id ?? Guid.Empty;
 
             if (isObligationANIdIncludeInCode)
             {
