@@ -50,8 +50,8 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
             return copyToResult;
         }
 
-        // ToDictionary throws if two loaded map objects share an id. The lookup below throws
-        // KeyNotFoundException when a plot's map object was not found on the source sheet.
+        // ToDictionary throws if two loaded map objects share an id. A plot whose map object was
+        // not found on the source sheet is skipped.
         Dictionary<Guid, PVMapObject> mapObjectsDict = mapObjects.ToDictionary(item => item.Id);
         // An empty destination farm group links the copies at admin level, with a null
         // FarmGroupId. Otherwise every copy is bound to that farm group.
@@ -60,6 +60,10 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
         List<SecondaryObjectMapObject> secondaryObjectMapObjects = new List<SecondaryObjectMapObject>();
         foreach (var plot in plots)
         {
+            if (!mapObjectsDict.TryGetValue(plot.MapObjectId, out PVMapObject plotMapObject))
+            {
+                continue;
+            }
             SecondaryObjectMapObject secondaryObjectMapObject = new SecondaryObjectMapObject
             {
                 SecondaryObject = new SecondaryObject
@@ -71,7 +75,7 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
                     FarmGroupId = rightLinkLevel == RightLinkLevel.FarmGroup ? (Guid?)copyToSettings.DestinationFarmGroupId : null,
                     MapObjectId = Guid.NewGuid(),
                 },
-                MapObject = mapObjectsDict[plot.MapObjectId],
+                MapObject = plotMapObject,
             };
 
             // The loaded map object is reused as the copy. Giving it the new id, the destination
