@@ -396,11 +396,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         plot.PlotPAC.PACCropId = cropAndPACCropId[plot.PlotCrop.CropId.Value];
                         changedPACCrops.Add(Tuple.Create(plot, oldPACCropId));
                     }
-                    else
+                    else if (plot.PlotPAC != null)
                     {
                         // In every other case, including a crop that was not loaded, the subsidy
-                        // crop is cleared and the subsidy data reset. This line dereferences
-                        // PlotPAC even when it is null.
+                        // crop is cleared and the subsidy data reset. Plots without subsidy data
+                        // are left as they are.
                         plot.PlotPAC.PACCropId = null;
                         ResetPACData(plot);
                     }
