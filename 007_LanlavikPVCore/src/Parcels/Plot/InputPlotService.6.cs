@@ -334,10 +334,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                             plotCrop.EstimatedHarvestingDate = PlotRule.GetDefaultHarvestingDate(harvestYear);
                         }
 
-                        // The dates are compared by year only. If sowing is in the same year as
+                        // The full dates are compared. If sowing is on the same day as
                         // harvest or later, sowing moves back one year. For example, sowing
                         // 2025-10-01 and harvest 2025-07-15 give sowing 2024-10-01.
-                        if (DateHelper.ComparesDates(plotCrop.EstimatedSowingDate, plotCrop.EstimatedHarvestingDate, DateComparisonType.Year) >= 0)
+                        if (plotCrop.EstimatedSowingDate >= plotCrop.EstimatedHarvestingDate)
                         {
                             plotCrop.EstimatedSowingDate = PlotRule.UpdateDateWithCheckFebruary29(plotCrop.EstimatedSowingDate.Value, plotCrop.EstimatedSowingDate.Value.Year - 1);
                             // SowingDate moves with the estimate only when it has a value.
