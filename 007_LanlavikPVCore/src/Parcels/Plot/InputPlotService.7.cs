@@ -216,10 +216,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 destinationPlot.PlotCrop.NextCropId = null;
             }
 
-            // The main plot is looked up in the source-to-destination map; the result is read with
-            // Value, so a missing key leaves a null here.
+            // The main plot is looked up in the source-to-destination map; a main plot not yet
+            // copied leaves the copy its own main plot, as CopyPlotToPlot does.
             mainPlotsDictionnary.TryGetValue(sourcePlot.PlotCrop.MainPlotId, out var mainPlotId);
-            destinationPlot.PlotCrop.MainPlotId = mainPlotId.Value;
+            destinationPlot.PlotCrop.MainPlotId = mainPlotId ?? destinationPlot.Id;
 
         }
 
@@ -326,9 +326,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 for (int i = 0; i < fertiPlots.Count; i++)
                 {
-                    // The largest plot's advice is copied only when at least one other plot
-                    // exists, so a single loaded plot gives an empty advice description.
-                    if (i != idxFertiPlotMaxSurface)
+                    // The largest plot's advice is copied once, when the loop reaches it.
+                    if (i == idxFertiPlotMaxSurface)
                     {
                         oadDescription.OADFertilizingId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFertilizingId;
                         oadDescription.OADFarmstarVariety = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarVariety;
