@@ -88,10 +88,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
      }
     }
     FertiDalService.SaveFertiPlots(fertiPlots, new FertiPlotFilter(), null, updateResult);
+    businessResult.Merge(updateResult);
    }
    else
    {
-    // This branch works on its own result, so nothing from it is merged into businessResult.
+    // This branch works on its own result, which is merged into businessResult after the save.
     updateResult = new BusinessResult();
     filter.FertiPlotInfoLevels = FertiPlotInfoLevels.Light;
     // With advice closed, the crop and every nutrient result are cleared, and OADCode and the
@@ -123,6 +124,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
      fertiPlot.OADDescription.OADOrganicInputFrequencyNResult = oadDescription.OADOrganicInputFrequencyNResult;
     }
     FertiDalService.SaveFertiPlots(fertiPlots, new FertiPlotFilter(), null, updateResult);
+    businessResult.Merge(updateResult);
    }
    // Planned fertilising actions are deleted before actions are regenerated for the merged plots,
    // so the old plans and the new ones never both exist.
