@@ -416,7 +416,7 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
         // The kind is read from the copy, which may differ from the source kind.
         PVPlotKinds plotKind = EnumHelperPV.EnumValueOf<PVPlotKinds>(newPlot.PlotCrop.PVPlotKindId.ToString(CultureInfo.CurrentCulture));
         // Without a trace, fields get no shape. With a trace, or for a field source, the source
-        // shape id is always mapped, even when it is empty.
+        // shape id is mapped when the source has one.
         if (!copyToSettings.GenerateTrace && plotToCopy.PlotCrop.PVPlotKindId != (int)PVPlotKinds.Field)
         {
             if (!GuidHelper.IsNullOrEmpty(plotToCopy.MapObjectId))
@@ -456,8 +456,11 @@ public partial class InputPlotService : ServiceBase, IInputPlotService
         else
         {
             newPlot.MapObjectId = Guid.NewGuid();
-            plotMapObjectIdsToCopy.Add(plotToCopy.MapObjectId);
-            plotMapObjectIdDictionary.Add(plotToCopy.MapObjectId, newPlot.MapObjectId);
+            if (!GuidHelper.IsNullOrEmpty(plotToCopy.MapObjectId))
+            {
+                plotMapObjectIdsToCopy.Add(plotToCopy.MapObjectId);
+                plotMapObjectIdDictionary.Add(plotToCopy.MapObjectId, newPlot.MapObjectId);
+            }
         }
     }
 }
