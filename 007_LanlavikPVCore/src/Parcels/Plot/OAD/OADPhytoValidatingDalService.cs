@@ -596,9 +596,13 @@ SELECT	Tech.Id,Tech.Name as NomTechnicien,Tech.FirstName as PrenomTechnicien,
 
             // On recupere le téchnicien admin id 1
             var firstAdmin = PVUserDirectoryService.GetFirstAdminUserId(connect, null);
-            parameters.Merge(firstAdmin);
-            // Indexes the returned dictionary without checking the merged result, so this line
-            // throws when no admin is found.
+            businessResult.Merge(firstAdmin);
+            // Returns early without saving when the lookup fails.
+            if (!businessResult.IsSuccess)
+            {
+                return;
+            }
+
             parameters.Value.IESettings.LaunchingThirdId = firstAdmin.Value["ThirdId"];
 
             DateTime now = DateTime.Now;
