@@ -96,11 +96,11 @@ WHERE PV.OADPhytoKind_Plot.DomainId = @DomainId
                                   oADPhytoKindId);
 
                             // The sync lock is taken once per inserted kind, so a plot with three
-                            // kinds is locked three times. Unlike Delete, the result of this call
-                            // is not merged into br.
-                            SyncSqlQueryService.LockRecordWithSyncContext(Common.Sync.SyncConcept.OADPhytoKind_Plot, "PV.Plot",
+                            // kinds is locked three times. As in Delete, the result of this call
+                            // is merged into br.
+                            br.Merge(SyncSqlQueryService.LockRecordWithSyncContext(Common.Sync.SyncConcept.OADPhytoKind_Plot, "PV.Plot",
                                   new List<Common.TableKeyColumn>() { new Common.TableKeyColumn { Name = "Id", Value = plot.Id.ToString() } },
-                                  session.Connection);
+                                  session.Connection));
                         }
                     }
 
