@@ -128,6 +128,17 @@ public class ParcelsActionAnalysisTests
         Assert.Contains(one, parameter => parameter.ParameterName == "@Id");
         Assert.Contains(list, parameter => parameter.ParameterName == "@SoilAnalysesIds");
     }
+    [Fact]
+    public void Norm_crop_meadow_of_no_surface_gets_no_quantity_instead_of_a_division_by_zero()
+    {
+        var meadow = new Lanlavik.PV.Common.Parcels.Plot.PERSynthesis.PERSynthesisNormCrop { Code = Lanlavik.PV.NormCropCode.TemporaryCrop, Surface = 0m };
+        var calculator = new Lanlavik.PV.Core.Parcels.Plot.PERSynthesis.NormCropCalculator { FodderToProduce = 100m, NormCrops = [meadow] };
+
+        calculator.CalculateMeadow();
+
+        Assert.Equal(0m, meadow.Quantity);
+    }
+
 
     /// <summary>The plots and the Cynebex API address an RSH computation is given (the plots' load is T-SQL).</summary>
     private sealed class RshInputs : Lanlavik.PV.Core.RSH.IRshApiService

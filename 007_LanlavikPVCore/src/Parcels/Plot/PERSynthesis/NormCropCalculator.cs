@@ -41,7 +41,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis
                     // The order of ExceptionCodes therefore matters.
                     decimal yield = decisions[code] ? CalculateYield(normCrop) : -(CalculatePreviousCrops() + neededQuantities.Sum());
                     if (decisions[code] == false)
-                        normCrop.Quantity = yield / totalSurface * normCrop.Surface;
+                        normCrop.Quantity = totalSurface == 0 ? 0 : yield / totalSurface * normCrop.Surface;
                     else
                     {
                         normCrop.Quantity = yield;
