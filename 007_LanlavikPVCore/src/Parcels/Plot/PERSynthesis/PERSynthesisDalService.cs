@@ -768,10 +768,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot.PERSynthesis
 
             using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
             {
-                // Each SUM skips NULLs, but when one whole column is NULL or no plot matches, the
-                // addition is NULL and the reader falls back to 0.
+                // Each SUM skips NULLs, and a sum that is NULL because its whole column is NULL or
+                // no plot matches counts as 0 in the addition.
                 string sqlQuery =
-                    "SELECT SUM(PER.FruitTreeHighStalkNumber) + SUM(PER.IsolatedTreeNumber) As Result\r\n" +
+                    "SELECT ISNULL(SUM(PER.FruitTreeHighStalkNumber), 0) + ISNULL(SUM(PER.IsolatedTreeNumber), 0) As Result\r\n" +
                     "FROM PV.Plot P\r\n" +
                     "INNER JOIN PV.PlotPER PER ON P.Id = PER.PlotPERId AND P.DomainId = PER.DomainId\r\n" +
                     "WHERE FarmId = @FarmId\r\n" +
