@@ -181,8 +181,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             var mapObjects = new List<PVMapObject>();
 
+            if (list.Count == 0)
+            {
+                return;
+            }
+
             // With several vines, the plot polygon is cut into pieces in proportion to each vine's
-            // surface. If the vine list is empty, the last-index assignment below throws.
+            // surface.
             if (list.Count == 1)
             {
                 mapObjects.Add(this.CreateMapObject(plotGeo));
