@@ -1049,8 +1049,7 @@ WHERE
             var qb = new PlantedGrapeQueryBuilder();
 
             // Each returned pair is (planting id, plot id).
-            qb.Fields.Set("PV.PlantedGrape.Id");
-            qb.Fields.Set("PV.PlantedGrape.PlotId");
+            qb.Fields.Set("PV.PlantedGrape.Id", "PV.PlantedGrape.PlotId");
             PlantedGrapeFilterHelper.SetFilter(qb, filter);
             qb.Build();
 
