@@ -211,7 +211,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 			if (newFertiPlots.IsNotNullOrEmpty())
 				SaveFertiPlotsCutted(newFertiPlots);
 
-			if (isActionCalculNeeded)
+			if (isActionCalculNeeded && BusinessResult.HasViolations() == false)
 			{
 				// Flags are combined: always Posted, plus Calculated when new ferti plots exist.
 				ActionStatuses actionStatus = ActionStatuses.Posted;
@@ -590,6 +590,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				// Only spreadings on CuttedPlotId itself are moved, not those on linked or
 				// secondary plots. They are deleted and then re-added per new plot.
 				var result = FertilizerDeliveryNoteDalService.LoadFertilizerDeliveryNoteSpreadings(filter, null, dataAccessSession.Connection);
+				BusinessResult.Merge(result);
+				if (BusinessResult.HasViolations())
+					return;
 
 				BusinessResult.Merge(FertilizerDeliveryNoteDalService.DeleteFertilizerDeliveryNoteSpreadings(null, new List<Guid>(result.Value.Select(x => x.Id)), dataAccessSession.Connection));
 				foreach (var spreading in result.Value)
