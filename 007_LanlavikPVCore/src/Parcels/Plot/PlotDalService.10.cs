@@ -377,9 +377,14 @@ IF EXISTS
     AND P.DomainId = @DomainId
     AND PPAC.AssociatedSpecificationPlotPACId = @PlotId
 )
-    UPDATE PV.PlotPAC
-    SET PV.PlotPAC.AssociatedSpecificationPlotPACId = NULL
-    WHERE PV.PlotPAC.AssociatedSpecificationPlotPACId = @PlotId";
+    UPDATE PPAC
+    SET PPAC.AssociatedSpecificationPlotPACId = NULL
+    FROM PV.PlotPAC PPAC
+    INNER JOIN PV.Plot P ON (PPAC.PlotPACId = P.Id AND PPAC.DomainId = P.DomainId)
+    INNER JOIN PV.Plot ASP ON (ASP.Id = PPAC.AssociatedSpecificationPlotPACId AND ASP.DomainId = PPAC.DomainId)
+    WHERE ASP.IsletId <> P.IsletId
+    AND PPAC.DomainId = @DomainId
+    AND PPAC.AssociatedSpecificationPlotPACId = @PlotId";
 
                 using (DataAccessCommand command = session.CreateSqlCommand(query))
                 {
