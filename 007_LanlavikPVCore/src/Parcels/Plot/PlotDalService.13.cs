@@ -508,9 +508,9 @@ AND PV.Plot.PVPlotKindId IN (SELECT Id FROM @PVPlotKindIds)";
 										harvestYearDestination.Value
 									},
 								};
-								// This call replaces businessResult, so errors recorded earlier in
-								// it are lost from here on.
-								var listYear = LoadListService.LoadHarvestYears(filter, connect, out businessResult);
+								// The load result is kept apart so that businessResult stays the
+								// caller's object.
+								var listYear = LoadListService.LoadHarvestYears(filter, connect, out BusinessResult yearResult);
 								if (listYear != null && listYear.Count > 0 && listYear.First() != null)
                                 {
 									param = SqlQueryService.CreateDateParameter("@DestructionDate", new DateTime(listYear.First().YearId, 1, 1));
