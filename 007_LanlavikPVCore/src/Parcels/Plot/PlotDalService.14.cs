@@ -107,14 +107,14 @@ AND PV.Plot.Id in (Select Id From @PlotIds);";
                     }
                     else if(newHarvestYear > oldHarvestYear)
                     {
-                        // Each pass runs the same query with the same plotIds, because plotIds is
-                        // never updated inside the loop. So a gap of N years gives the same pairs
-                        // as a gap of one year. Duplicate keys are skipped, so later passes add
-                        // nothing new.
+                        // Each pass moves one year ahead: the successors found in a pass become
+                        // the plotIds of the next pass, and each original plot is mapped to the
+                        // successor reached after the last pass.
                         for(int i = 0; i < (newHarvestYear - oldHarvestYear); i++) 
                         {
                             if(plotIds.Any())
                             {
+                                Dictionary<Guid, Guid> stepList = new Dictionary<Guid, Guid>();
                                 using(SqlCommand cmd = connect.CreateSqlCommand(queryPA))
                                 {
                                     cmd.Parameters.Clear();
@@ -128,11 +128,16 @@ AND PV.Plot.Id in (Select Id From @PlotIds);";
                                         {
                                             KeyValuePair<Guid, Guid> returnPlot = new KeyValuePair<Guid, Guid>(SqlQueryService.GetGuidFromDataReader(reader,"CurrentPlotId"),SqlQueryService.GetGuidFromDataReader(reader,"Id"));
                                             
-                                            if(!plotIdList.ContainsKey(returnPlot.Key))
-                                                plotIdList.Add(returnPlot.Key,returnPlot.Value);
+                                            if(!stepList.ContainsKey(returnPlot.Key))
+                                                stepList.Add(returnPlot.Key,returnPlot.Value);
                                         }
                                     }
                                 }
+                                if(i == 0)
+                                    plotIdList = stepList;
+                                else
+                                    plotIdList = plotIdList.Where(p => stepList.ContainsKey(p.Value)).ToDictionary(p => p.Key, p => stepList[p.Value]);
+                                plotIds = stepList.Values.Distinct().ToList();
                                 // Nothing in this loop adds to businessResult, so this only stops
                                 // early on violations the caller passed in.
                                 if(businessResult.HasViolations())
@@ -145,13 +150,13 @@ AND PV.Plot.Id in (Select Id From @PlotIds);";
                     }
                     else
                     {
-                        // Same as the forward case: plotIds stays the same between passes, so
-                        // every pass returns the same PreviousPlotId pairs no matter how many
-                        // years apart the two harvest years are.
+                        // Same as the forward case: each pass moves one year back, the previous
+                        // plots found in a pass becoming the plotIds of the next pass.
                         for(int i = 0; i < (oldHarvestYear - newHarvestYear); i++) 
                         {
                             if(plotIds.Any())
                             {
+                                Dictionary<Guid, Guid> stepList = new Dictionary<Guid, Guid>();
                                 using(SqlCommand cmd = connect.CreateSqlCommand(queryIC))
                                 {
                                     cmd.Parameters.Clear();
@@ -164,11 +169,16 @@ AND PV.Plot.Id in (Select Id From @PlotIds);";
                                         {
                                             KeyValuePair<Guid, Guid> returnPlot = new KeyValuePair<Guid, Guid>(SqlQueryService.GetGuidFromDataReader(reader,"CurrentPlotId"),SqlQueryService.GetGuidFromDataReader(reader,"PreviousPlotId"));
                                             
-                                            if(!plotIdList.ContainsKey(returnPlot.Key))
-                                                plotIdList.Add(returnPlot.Key,returnPlot.Value);
+                                            if(!stepList.ContainsKey(returnPlot.Key))
+                                                stepList.Add(returnPlot.Key,returnPlot.Value);
                                         }
                                     }
                                 }
+                                if(i == 0)
+                                    plotIdList = stepList;
+                                else
+                                    plotIdList = plotIdList.Where(p => stepList.ContainsKey(p.Value)).ToDictionary(p => p.Key, p => stepList[p.Value]);
+                                plotIds = stepList.Values.Distinct().ToList();
                                 if(businessResult.HasViolations())
                                 {
                                     break;
@@ -365,15 +375,15 @@ AND PV.Plot.Id in (Select Id From @PlotIds);";
             foreach(Lanlavik.PV.Common.Parcels.Plot.Plot plot in plots)
             {
                 BusinessResult<List<Guid>> result = freeGuidanceDalService.GetFreeGuidanceIds(plot.Id, connect);
-                // This variable is overwritten on each plot, so after the loop it holds only the
-                // last plot's ids. Those are the ids passed to DeleteGuidances.
-                deleteFreeGuidanceIds = result.Value;
+                // The ids of every plot are collected here. Those are the ids passed to
+                // DeleteGuidances.
                 businessResult.Merge(result);
 
                 if(businessResult.HasViolations())
                 {
                     return;
                 }
+                deleteFreeGuidanceIds.AddRange(result.Value);
 
                 // Each free guidance of each source plot is copied to every new plot: 2 guidances
                 // and 3 new plots give 6 copies.
