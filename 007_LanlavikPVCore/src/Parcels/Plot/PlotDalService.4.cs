@@ -221,9 +221,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 command.Parameters.Add(SqlQueryService.CreateDecimalParameter("@RealizedYield", plot.PlotCrop.RealizedYield));
             }
 
-            // The realized unit id is written only when YieldUnitId is set. Otherwise null is
-            // stored, whatever RealizedYieldUnitId holds.
-            command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@RealizedYieldUnitId", GuidHelper.IsNullOrEmpty(plot.PlotCrop.YieldUnitId) ? null : plot.PlotCrop.RealizedYieldUnitId));
+            // The realized unit id is written only when RealizedYieldUnitId is set. Otherwise null is
+            // stored.
+            command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@RealizedYieldUnitId", GuidHelper.IsNullOrEmpty(plot.PlotCrop.RealizedYieldUnitId) ? null : plot.PlotCrop.RealizedYieldUnitId));
             command.Parameters.Add(SqlQueryService.CreateIntParameter("@IsRealizedYieldLocked", (int)plot.PlotCrop.IsRealizedYieldLocked));
             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DestructionModeId", plot.PlotCrop.DestructionModeId));
             command.Parameters.Add(SqlQueryService.CreateIntParameter("@RegrowthId", plot.PlotCrop.RegrowthId));
