@@ -110,6 +110,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 			int returnValue;
 			ActionDalService actionDalService = new ActionDalService();
 			actionDalService.AddActions(this.actions, new ActionFilter { FilterInfoLevels = FilterInfoLevels.Actions | FilterInfoLevels.Dependencies }, null, this.Br, out returnValue);
+			if (!this.Br.IsSuccess)
+			{
+				return;
+			}
 
 			FertiService fertiService = new FertiService();
 			ActionCollection actionsWithSupply = new ActionCollection();
