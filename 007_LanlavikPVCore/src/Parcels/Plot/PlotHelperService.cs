@@ -75,11 +75,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
       {
         if (!previousWithFarmGroupIds.ContainsKey(plotId))
         {
-          // Every previous plot id that gets no group from the first lookup must also be a plot in
-          // the same collection, because First throws InvalidOperationException when no plot there
-          // has that id.
-          Lanlavik.PV.Common.Parcels.Plot.Plot plot = plots.First(item => item.Id == plotId);
-          previousPlotCollection.Add(plot);
+          // A previous plot id that gets no group from the first lookup is resolved through its farm
+          // only when it is also a plot in the same collection; otherwise it is skipped.
+          Lanlavik.PV.Common.Parcels.Plot.Plot plot = plots.FirstOrDefault(item => item.Id == plotId);
+          if (plot != null)
+            previousPlotCollection.Add(plot);
         }
       }
 
