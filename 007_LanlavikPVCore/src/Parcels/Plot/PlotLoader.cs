@@ -339,6 +339,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                                 dst.Add(plot);
 
                                 PVPlotKinds kinds = (PVPlotKinds) SqlQueryService.GetIntFromDataReader(r, "PVPlotKindId");
+                                plot.PlotCrop = new PlotCrop { PVPlotKindId = (int) kinds };
 
                                 plot.Id = SqlQueryService.GetGuidFromDataReader(r, "PlotId");
                                 plot.MapObjectId = SqlQueryService.GetGuidFromDataReader(r, "MapObjectId");
@@ -1546,11 +1547,10 @@ ORDER BY P.Id, ZNTKind.ZNTKindOrder
 
                             PlotZNTSpreadingSurface surface = new PlotZNTSpreadingSurface();
                             surface.ZNTKindId = zntKindId;
-                            // The surface is divided by plotUnitConversionValue, so the caller
-                            // must pass a non-zero value. ReadZnts callers pass One when values
-                            // are not converted. In converted mode the value is used as is, and
-                            // zero would throw DivideByZeroException.
-                            surface.SpreadingSurface = r.GetValue<decimal>("SpreadingSurface") / plotUnitConversionValue;
+                            // The surface is divided by plotUnitConversionValue. ReadZnts callers
+                            // pass One when values are not converted. In converted mode the value
+                            // is used as is, and zero gives a surface of 0.
+                            surface.SpreadingSurface = plotUnitConversionValue != decimal.Zero ? r.GetValue<decimal>("SpreadingSurface") / plotUnitConversionValue : decimal.Zero;
                             surface.IsCalculated = r.GetValue<bool>("IsCalculated");
                             currentData.Item3.Add(surface);
                         }
@@ -1761,9 +1761,9 @@ FROM @PlotIds P
 
         private void LoadCropHistory(IEnumerable<Plot> plots)
         {
-            // History is keyed by the previous plot Id, not by the plot's own Id. Two plots
-            // sharing a previous plot would make ToDictionary throw.
-            Dictionary<Guid, PlotHistory> datas = LoadCropHistory(plots.Where(p => p.PlotDescription.PreviousPlotId != null).Select(p => p.PlotDescription.PreviousPlotId.Value).ToList(), Connect, Br).ToDictionary(item => item.Item1, item => item.Item2);
+            // History is keyed by the previous plot Id, not by the plot's own Id. Plots sharing a
+            // previous plot query it once and share the result.
+            Dictionary<Guid, PlotHistory> datas = LoadCropHistory(plots.Where(p => p.PlotDescription.PreviousPlotId != null).Select(p => p.PlotDescription.PreviousPlotId.Value).Distinct().ToList(), Connect, Br).ToDictionary(item => item.Item1, item => item.Item2);
 
             foreach (Plot plot in plots)
             {
@@ -2476,9 +2476,10 @@ FROM @PreviousPlotIds P
 
                 decimal? surface = SqlQueryService.GetNullableDecimalFromDataReader(r, "Surface");
                 // A surface is divided only when a non-zero conversion value exists. For example,
-                // 25000 with a value of 10000 gives 2.5. When the value is zero or the surface is
-                // null, the item surface is 0.
-                if (plotUnitConversionValue != decimal.Zero && surface.HasValue)
+                // 25000 with a value of 10000 gives 2.5. In original-values mode the stored
+                // surface is kept. Otherwise, when the value is zero or the surface is null, the
+                // item surface is 0.
+                if (surface.HasValue && (plotUnitConversionValue != decimal.Zero || filter.UnitConversionMode == UnitConversionMode.OriginalValues))
                 {
                     if (filter.UnitConversionMode == UnitConversionMode.ConvertedValues)
                     {
