@@ -213,7 +213,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 // A change is recorded only when the cycle differs from the one the merged plot
                 // already had.
-                if (!CropCycle.AreEquals(mergePlot.CropCycle, cropCycle))
+                if (Changes != null && !CropCycle.AreEquals(mergePlot.CropCycle, cropCycle))
                     Changes.Get(mergePlot.Id).CropCycle = cropCycle;
                 mergePlot.CropCycle = cropCycle;
             }
@@ -464,7 +464,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             HarvestMovementDalService.Add(movements, BusinessResult, _connect);
 
             CharacteristicDalService cchDalService = new CharacteristicDalService { BR = BusinessResult, Connect = _connect };
-            cchDalService.AddCharacteristicValues(movements.SelectMany(item => item.CharacteristicValues));
+            cchDalService.AddCharacteristicValues(movements.Where(item => item.CharacteristicValues != null).SelectMany(item => item.CharacteristicValues));
         }
 
         private static void UpdateCharacteristicValues(HarvestMovement movement)
@@ -488,7 +488,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             };
 
             // Planned fertilizing data is loaded only when function "305" grants any right.
-            PlotInfoLevels infoLevels = PlotInfoLevels.PlotDescription | PlotInfoLevels.PlotCrop | PlotInfoLevels.Closing;
+            PlotInfoLevels infoLevels = PlotInfoLevels.PlotDescription | PlotInfoLevels.PlotCrop | PlotInfoLevels.PlotSurface | PlotInfoLevels.Closing;
             if (FunctionManager.GetFunction("305").RightType != RightType.Null)
             {
                 infoLevels |= PlotInfoLevels.PlannedFertilizing;
