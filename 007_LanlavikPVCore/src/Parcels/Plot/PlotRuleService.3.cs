@@ -334,9 +334,10 @@ ELSE
                     }
                 };
                 LoadListService loadListService = new LoadListService();
-                // The out parameter replaces the caller's businessResult, so errors already
-                // collected by the caller are not carried on from here.
-                cropName = loadListService.LoadCrops(filter, null, out businessResult).FirstOrDefault();
+                // The crop load returns its own result, which is merged into the caller's
+                // businessResult.
+                cropName = loadListService.LoadCrops(filter, null, out BusinessResult cropResult).FirstOrDefault();
+                businessResult.Merge(cropResult);
             }
 
             //Reprise des dates de semis, récolte et destruction en fonction des parcelles liées existantes.
