@@ -491,11 +491,11 @@ AND PP.PACNumber = @PACNumber";
         var typeBySpecificationPlotIds = GetPACSpecificationCategoryId(SpecificationPlotIds, conn, br);
         foreach (var plot in plots)
         {
-            // A plot is returned when its linked specification is of the PacPlot category. Ids
-            // missing from the loaded categories are not returned.
+            // A plot is returned when its linked specification is not of the PacPlot category, or
+            // when its id is missing from the loaded categories.
             if (plot.PlotPAC.PACAssociatedPlotSpecificationId.HasValue
-                && typeBySpecificationPlotIds.TryGetValue(plot.PlotPAC.PACAssociatedPlotSpecificationId.Value, out var plotKind)
-                && plotKind == PACSpecificationCategory.PacPlot)
+                && (!typeBySpecificationPlotIds.TryGetValue(plot.PlotPAC.PACAssociatedPlotSpecificationId.Value, out var plotKind)
+                || plotKind != PACSpecificationCategory.PacPlot))
             {
                 output.Add(plot);
             }
