@@ -154,6 +154,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 foreach (Plot plot in plots)
                 {
+                    plotsFarmGroupId = Guid.Empty;
+                    farmGroupId = Guid.Empty;
                     try
                     {
 
@@ -167,9 +169,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                             {
                                 while (reader.Read())
                                 {
-                                    // If a query returns no row, the variable keeps the value from
-                                    // the previous plot, because both Guids are declared outside
-                                    // the loop.
+                                    // If a query returns no row, the variable stays empty, because
+                                    // both Guids are reset for each plot.
                                     farmGroupId = SqlQueryService.GetGuidFromDataReader(reader, "FarmGroupId");
                                 }
                             }
