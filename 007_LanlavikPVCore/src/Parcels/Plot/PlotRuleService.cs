@@ -371,14 +371,13 @@ WHERE P.DomainId = @DomainId AND P.Id != V.PlotId
                             // On change le suffix dans les cas où plusieurs parcelles ont le même numéro de traçabilité dans une même requête.
                             // La longeur du code fait 12 caractères max, on redimensionne le code si plus de 12 caractères avec le folio
 
-                            if (plot.PlotDescription.TraceabilityCode.Length + folio.ToString(CultureInfo.InvariantCulture).Length > 12)
+                            if (plot.PlotDescription.TraceabilityCode.Length + folio.ToString(CultureInfo.InvariantCulture).Length + 1 > 12)
                             {
                                 // Cuts the original code so that the underscore and folio still
                                 // fit in 12 characters. Example: a 12-character code with folio 3
                                 // keeps its first 10 characters, then "_3", giving 12. The length
-                                // check above leaves out the underscore, so an 11-character code
-                                // with folio 3 goes through the branch below and gets 13
-                                // characters.
+                                // check above counts the underscore, so an 11-character code
+                                // with folio 3 is also cut to 12 characters.
                                 traceabilityCode = plot.PlotDescription.TraceabilityCode.Substring(0, (12 - folio.ToString(CultureInfo.InvariantCulture).Length) - 1) + "_" + folio.ToString();
                             }
                             else
