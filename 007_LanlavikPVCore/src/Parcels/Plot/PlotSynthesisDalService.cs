@@ -648,7 +648,7 @@ WHERE
                 // With both main and secondary plots hidden, every listed plot kind is excluded.
                 if (filter.PlotFilterSettings.IsMainPlotVisible == 0 && filter.PlotFilterSettings.IsSecondaryPlotVisible == 0)
                 {
-                    query += $"and (p.PVPlotKindId <> {((int)PVPlotKinds.Main).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.Secondary).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.Undersown).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.NextUndersown).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.AbandonedTrace).ToString()})";
+                    query += $" and (p.PVPlotKindId <> {((int)PVPlotKinds.Main).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.Secondary).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.Undersown).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.NextUndersown).ToString()} AND p.PVPlotKindId <> {((int)PVPlotKinds.AbandonedTrace).ToString()})";
                 }
                 else
                 {
@@ -1390,7 +1390,7 @@ AND PSS.DomainId = @DomainId;
 
             -- Calcul du coût de l'opération
             UPDATE #Result
-            SET OperationCost = ISNULL((ActionTotalDuration * ActionSupportWorkedSurface / ActionTotalWorkedSurface) * OP.HourlyPrice, 0)
+            SET OperationCost = ISNULL((ActionTotalDuration * ActionSupportWorkedSurface / (CASE WHEN ActionTotalWorkedSurface = 0 THEN 1 ELSE ActionTotalWorkedSurface END)) * OP.HourlyPrice, 0)
 						            +	ISNULL(ActionSupportWorkedSurface * OP.SurfacePrice, 0)
             FROM #Result R
 	            INNER JOIN PV.OperationPrice OP ON OP.OperationId = R.OperationId AND OP.DomainId = @DomainId AND OP.HarvestYearId = @HarvestYearId AND OP.FarmGroupId = R.FarmGroupId
