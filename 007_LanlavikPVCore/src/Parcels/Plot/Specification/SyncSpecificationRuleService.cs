@@ -59,9 +59,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Specification
                     // A deleted crop under any other ceiling kind produces no message.
                     foreach (var specification in specifications.Where(item => item.FertiCeiling != null && item.FertiCeiling.IsCropCeiling == 0))
                     {
-                        // This step has no null guard on CropIds, unlike the id collection step
-                        // above.
-                        if (unexistingCrops.Intersect(specification.FertiCeiling.FertiCeilingCropGroups.SelectMany(item => item.CropIds)).Any())
+                        // Groups without crop ids are skipped here too, as in the id collection
+                        // step above.
+                        if (unexistingCrops.Intersect(specification.FertiCeiling.FertiCeilingCropGroups.Where(item => item.CropIds != null).SelectMany(item => item.CropIds)).Any())
                         {
                             this.AddBusinessSyncMessage(specification, new SyncSpecificationMessageParameters
                             {
@@ -89,9 +89,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Specification
                 {
                     // Specifications with no active substance ids at all are skipped, because they
                     // cannot point to a deleted substance.
-                    foreach (var specification in specifications.Where(item => item.ActiveSubstanceRestrictions != null && item.ActiveSubstanceRestrictions.SelectMany(a => a.ActiveSubstanceIds).Any()))
+                    foreach (var specification in specifications.Where(item => item.ActiveSubstanceRestrictions != null && item.ActiveSubstanceRestrictions.Where(a => a.ActiveSubstanceIds != null).SelectMany(a => a.ActiveSubstanceIds).Any()))
                     {
-                        if (unexistingActiveSubstances.Intersect(specification.ActiveSubstanceRestrictions.SelectMany(item => item.ActiveSubstanceIds)).Any())
+                        if (unexistingActiveSubstances.Intersect(specification.ActiveSubstanceRestrictions.Where(item => item.ActiveSubstanceIds != null).SelectMany(item => item.ActiveSubstanceIds)).Any())
                         {
                             this.AddBusinessSyncMessage(specification, new SyncSpecificationMessageParameters
                             {
