@@ -432,9 +432,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 }
             }
 
-            // This runs after the session closes, and even when the load failed. It records the
+            // This runs after the session closes, and only when the load succeeded. It records the
             // highest Id of whatever was read so paging can continue.
-            SyncSqlQueryService.SaveLastEntityId(result.Value, item => item.Id, dynamicThreshold);
+            if (result.IsSuccess)
+            {
+                SyncSqlQueryService.SaveLastEntityId(result.Value, item => item.Id, dynamicThreshold);
+            }
 
             return result;
         }
