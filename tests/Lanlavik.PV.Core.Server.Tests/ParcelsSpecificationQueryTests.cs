@@ -26,6 +26,17 @@ public class ParcelsSpecificationQueryTests
     }
 
     [Fact]
+    public void Restriction_fields_join_the_restriction_group_and_its_substances()
+    {
+        var builder = new SpecificationQueryBuilder();
+        builder.Fields.Add("PV.Specification.Id", "PV.RestrictionActiveSubstanceGroup.Id", "PV.RestrictionActiveSubstanceGroup_ActiveSubstance.ActiveSubstanceId");
+        builder.Build();
+
+        Assert.Contains("LEFT OUTER JOIN PV.RestrictionActiveSubstanceGroup ", builder.From);
+        Assert.Contains("PV.RestrictionActiveSubstanceGroup_ActiveSubstance.RestrictionActiveSubstanceGroupId", builder.From);
+    }
+
+    [Fact]
     public void No_farm_leaves_only_the_specifications_of_no_company_and_used_ones_name_the_harvest_year_once()
     {
         var none = new SpecificationQueryBuilder { FarmIds = new List<Guid>() };

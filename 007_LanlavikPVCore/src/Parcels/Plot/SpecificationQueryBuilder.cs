@@ -173,11 +173,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             if (NeedRestrictionActiveSubstanceGroup)
             {
 
-                _impl.LeftOuterJoin(1, "PV.Specification", "Id", "PV.RestrictionSubstanceGroup", "SpecificationId");
+                _impl.LeftOuterJoin(1, "PV.Specification", "Id", "PV.RestrictionActiveSubstanceGroup", "SpecificationId");
 
                 if (NeedRestrictionActiveSubstanceGroup_ActiveSubstance)
                 {
-                    _impl.LeftOuterJoin(1, "PV.RestrictionActiveSubstanceGroup", "Id", "PV.RestrictionActiveSubstanceGroup_ActiveSubstance", "RestrictionSubstanceGroupId");
+                    _impl.LeftOuterJoin(1, "PV.RestrictionActiveSubstanceGroup", "Id", "PV.RestrictionActiveSubstanceGroup_ActiveSubstance", "RestrictionActiveSubstanceGroupId");
                 }
             }
             // This join does not depend on the restriction joins, so it can be added on its own.
