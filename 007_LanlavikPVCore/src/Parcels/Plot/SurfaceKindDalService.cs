@@ -138,13 +138,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 }
                 catch (SqlException sqlException)
                 {
-                    // SQL errors are turned into violations on businessResult, but that result is
-                    // not returned; the caller only sees null.
+                    // SQL errors are turned into violations on businessResult, which is returned
+                    // to the caller.
                     SqlDataExceptionHandler<SurfaceKind> surfaceKindSqlDataExceptionHandler = new SqlDataExceptionHandler<SurfaceKind>();
                     surfaceKindSqlDataExceptionHandler.Analyze(sqlException, businessResult);
                     // Returning here still runs the finally block, so a connection created locally
                     // is disposed on this path too.
-                    return null;
+                    return businessResult;
                 }
                 finally
                 {
