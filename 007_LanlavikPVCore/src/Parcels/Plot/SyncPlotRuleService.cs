@@ -73,19 +73,19 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				syncMessageParameters.ErrorKind == Data.BusinessErrorKindsPV.Sync.PlotRef.InvalidSoilKindPlot)
 			{
 				// With both lookups found the message gets farm, year and plot name; if one is
-				// missing that slot is dropped and the others shift left.
+				// missing that slot is left empty and the others keep their place.
 				if (lookupFarm != null && lookupHarvestYear != null)
 				{
 					formatParms = new object[] { lookupFarm.Name, lookupHarvestYear.YearId, entity.PlotDescription.Name };
 				}
 				else if (lookupFarm == null)
 				{
-					// A missing farm drops its slot; a missing year then becomes an empty string.
-					formatParms = new object[] { lookupHarvestYear == null ? string.Empty : lookupHarvestYear.YearId.ToString(CultureInfo.InvariantCulture), entity.PlotDescription.Name };
+					// A missing farm leaves its slot empty; a missing year then becomes an empty string.
+					formatParms = new object[] { string.Empty, lookupHarvestYear == null ? string.Empty : lookupHarvestYear.YearId.ToString(CultureInfo.InvariantCulture), entity.PlotDescription.Name };
 				}
 				else
 				{
-					formatParms = new object[] { lookupFarm.Name, entity.PlotDescription.Name };
+					formatParms = new object[] { lookupFarm.Name, string.Empty, entity.PlotDescription.Name };
 				}
 			}
 			else if (syncMessageParameters.ErrorKind == Data.BusinessErrorKindsPV.Sync.CommonRef.DeletedModified)
