@@ -228,7 +228,7 @@ namespace Lanlavik.PV.Core.Printing.Document
             }
 
             //J'ordonne les catégories par la colonne order
-            result.Value = new DocumentCategoryCollection(resultCategory.OrderBy(i => i.Order));
+            result.Value = resultCategory == null ? null : new DocumentCategoryCollection(resultCategory.OrderBy(i => i.Order));
 
             return result;
         }
@@ -505,8 +505,8 @@ namespace Lanlavik.PV.Core.Printing.Document
 
             if (result.IsSuccess)
             {
-                // Unlike the other methods, this session is built without the connect argument.
-                using var session = new DataAccessSession<SqlDataExceptionHandlerDocumentCategory>(result);
+                // Like the other methods, this session is built on the connect argument.
+                using var session = new DataAccessSession<SqlDataExceptionHandlerDocumentCategory>(connect, result);
 
                 //Query pour ajouter une catégorie d'éditions dans la DocumentCategory.
                 var queryInsert = @"INSERT INTO PV.DocumentCategory

@@ -21,7 +21,8 @@ public class InputDocumentCategoryService : ServiceBase, IInputDocumentCategoryS
     public BusinessResult<DocumentCategoryCollection> LoadDocumentCategories()
     {
         var categoryList = DocumentCategoryDalService.LoadDocumentCategories(new DocumentCategoryFilter());
-        foreach(var category in categoryList.Value)
+        // A failed load gives no collection; its result is returned as it is.
+        foreach(var category in categoryList.Value ?? new DocumentCategoryCollection())
         {
             var asyncPrintingSettings = GetAsyncPrintingSettings(category.Id);
             if (asyncPrintingSettings != null)
