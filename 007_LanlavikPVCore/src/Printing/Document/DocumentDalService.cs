@@ -386,6 +386,10 @@ namespace Lanlavik.PV.Core.Printing.Document
                                                 WHERE DocumentId = @Id
                                                 AND DomainId = @DomainId;
 
+                                            DELETE FROM PV.RiskExposureReportPrintingSettings
+                                                WHERE DocumentId = @Id
+                                                AND DomainId = @DomainId;
+
                                             DELETE FROM PV.Document
                                                 WHERE PV.Document.Id = @Id
                                                 AND DomainId = @DomainId;
