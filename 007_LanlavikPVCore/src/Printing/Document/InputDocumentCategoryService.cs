@@ -61,7 +61,7 @@ public class InputDocumentCategoryService : ServiceBase, IInputDocumentCategoryS
             {
                 // Settings are created only for active schedules that have a harvest year. An
                 // inactive schedule or one without a year creates no settings.
-                if (category.IsPlanificationActive && !category.PlanificationHarvestYearId.IsNullOrEmpty() && category.PlanificationHarvestYearId.HasValue)
+                if (br.IsSuccess && category.IsPlanificationActive && !category.PlanificationHarvestYearId.IsNullOrEmpty() && category.PlanificationHarvestYearId.HasValue)
                 {
                     var asyncPrintingSettings = AsyncPrintingSettingsDalService.Add(CreateAsyncPrintingSettings(category.Id, category.PlanificationHour, category.PlanificationHarvestYearId.Value, category.IsPlanificationActive));
                     br.Merge(asyncPrintingSettings);
@@ -107,16 +107,19 @@ public class InputDocumentCategoryService : ServiceBase, IInputDocumentCategoryS
                 {
                     nbIsVisibleCategoriesChanged ++;
                 }
-
-                // The schedules are updated before validation, so they are saved even when the
-                // category checks that follow fail.
-                businessResult.Merge(UpdatePlanification(category));
             }
-            // When the schedule or visibility step left violations, validation and the category
+            // When the visibility step left violations, validation and the category
             // save are both skipped.
             if (!businessResult.HasViolations())
             {
                 businessResult.Merge(new InputDocumentCategoryRuleService().CheckDocumentCategories(categories));
+                if (businessResult.IsSuccess)
+                {
+                    foreach (var category in categories)
+                    {
+                        businessResult.Merge(UpdatePlanification(category));
+                    }
+                }
                 if (businessResult.IsSuccess)
                 {
                     businessResult.Merge(DocumentCategoryDalService.UpdateDocumentCategories(categories, new DocumentCategoryFilter()));
@@ -191,7 +194,8 @@ public class InputDocumentCategoryService : ServiceBase, IInputDocumentCategoryS
                 else
                 {
                     // This path runs when Concepts is null as well as when it has no harvest-year
-                    // entry, so it depends on Concepts being non-null.
+                    // entry, so a null Concepts is initialised first.
+                    asyncPrintingSettings.Concepts ??= new List<AsyncPrintingSettingsConcept>();
                     asyncPrintingSettings.Concepts.Add(new AsyncPrintingSettingsConcept() { AsyncPrintingSettingsId = asyncPrintingSettings.Id, Concept = Concept.HarvestYear, ValueId = (Guid)dc.PlanificationHarvestYearId });
                 }
 
