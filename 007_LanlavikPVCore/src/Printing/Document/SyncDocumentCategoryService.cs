@@ -125,14 +125,14 @@ namespace Lanlavik.PV.Core.Printing.Document
         }
       }
       // A category referencing a document that no longer exists is dropped instead of being added;
-      // one check result is shared, so once a violation is recorded every later category in the
-      // loop is dropped too.
+      // each category is checked with a fresh check result, so only the offending ones are dropped.
       if (addedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
       {
         BusinessResult checkResult = new BusinessResult();
         List<Guid> list = new List<Guid>();
         foreach (DocumentCategory documentCategory in (List<DocumentCategory>) addedDocumentCategories)
         {
+          checkResult = new BusinessResult();
           new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>((List<Lanlavik.PV.Common.Printing.Document.Document>) documentCategory.Documents, (Func<Lanlavik.PV.Common.Printing.Document.Document, Guid?>) (document => new Guid?(document.Id)), new SyncDocumentMessageParameters()
           {
             MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
@@ -154,6 +154,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         List<Guid> list = new List<Guid>();
         foreach (DocumentCategory documentCategory in (List<DocumentCategory>) updatedDocumentCategories)
         {
+          checkResult = new BusinessResult();
           new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>((List<Lanlavik.PV.Common.Printing.Document.Document>) documentCategory.Documents, (Func<Lanlavik.PV.Common.Printing.Document.Document, Guid?>) (document => new Guid?(document.Id)), new SyncDocumentMessageParameters()
           {
             MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
