@@ -200,16 +200,16 @@ namespace Lanlavik.PV.Core.Printing.Document
                 }
             }
 
-            // Updates precede adds; like the delete, each call replaces businessResult, so earlier
-            // conflict messages are kept only if no later call runs.
+            // Updates precede adds and run only while no violation (a conflict message included)
+            // is recorded; each call's result is merged into businessResult.
             if (!businessResult.HasViolations() && documentsToUpdate.Any())
             {
-                businessResult = DocumentDalService.UpdateDocuments(documentsToUpdate);
+                businessResult.Merge(DocumentDalService.UpdateDocuments(documentsToUpdate));
             }
 
             if (!businessResult.HasViolations() && documentsToAdd.Any())
             {
-                businessResult = DocumentDalService.AddDocuments(documentsToAdd, filter);
+                businessResult.Merge(DocumentDalService.AddDocuments(documentsToAdd, filter));
             }
 
             // Set the synchronization status.
