@@ -235,9 +235,8 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
             {
                 foreach (var asyncPrintingSettingsConcept in asyncPrintingSettings.Concepts)
                 {
-                    // Results of concept inserts are not merged, so their failures do not reach
-                    // the caller.
-                    AsyncPrintingSettingsConceptDalService.Add(asyncPrintingSettingsConcept, connect);
+                    // Results of concept inserts are merged, so their failures reach the caller.
+                    result.Merge(AsyncPrintingSettingsConceptDalService.Add(asyncPrintingSettingsConcept, connect));
                 }
             }
 
@@ -290,7 +289,7 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
 
                 foreach (var asyncPrintingSettingsConcept in asyncPrintingSettings.Concepts)
                 {
-                    AsyncPrintingSettingsConceptDalService.Add(asyncPrintingSettingsConcept, connect);
+                    result.Merge(AsyncPrintingSettingsConceptDalService.Add(asyncPrintingSettingsConcept, connect));
                 }
             }
 
