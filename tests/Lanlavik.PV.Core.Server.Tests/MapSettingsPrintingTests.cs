@@ -127,6 +127,17 @@ public class MapSettingsPrintingTests
     }
 
     [Fact]
+    public void Scheduled_printing_parameters_of_a_queued_task_with_no_scheduled_task_are_none()
+    {
+        Lanlavik.Progiciel.ServiceModel.ServiceContext.Current = new Lanlavik.Progiciel.ServiceModel.ServiceContext { DomainId = 41 };
+
+        BusinessResult<AsyncPrintingSettings> result = new Lanlavik.PV.Core.Printing.DocumentCategory.AsyncPrintingSettingsService().LoadParameters(Guid.NewGuid());
+
+        Assert.True(result.IsSuccess);
+        Assert.Null(result.Value);
+    }
+
+    [Fact]
     public void CheckDocumentCategoryCodeFormat_wants_three_capitals_or_digits_and_tells_a_short_code_from_a_wrong_one()
     {
         var good = new DocumentCategory { Id = Guid.NewGuid(), Code = "A1Z" };

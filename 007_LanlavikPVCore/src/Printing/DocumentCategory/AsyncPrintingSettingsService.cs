@@ -24,9 +24,9 @@ namespace Lanlavik.PV.Core.Printing.DocumentCategory
             var result = new BusinessResult<AsyncPrintingSettings>();
             var scheduledTaskSettingsLoadResult = new TaskManagerService().GetAssociatedScheduledTask(ServiceContext.Current.DomainId, taskQueueId);
             result.Merge(scheduledTaskSettingsLoadResult);
-            // Stops only when the lookup failed and gave no task, so a result with violations but
+            // Stops whenever the lookup gave no task, so a result with violations but
             // a value still goes on.
-            if (!result.IsSuccess && scheduledTaskSettingsLoadResult.Value is null)
+            if (scheduledTaskSettingsLoadResult.Value is null)
             {
                 return result;
             }
