@@ -97,9 +97,9 @@ namespace Lanlavik.PV.Core.Printing
 
                             if (isValidStream)
                             {
-                                // GetBuffer returns the whole internal buffer, which can be longer
-                                // than the written length.
-                                byte[] bytes = ((System.IO.MemoryStream)stream).GetBuffer();
+                                // ToArray copies only the written length, not the whole internal
+                                // buffer.
+                                byte[] bytes = ((System.IO.MemoryStream)stream).ToArray();
                                 cmd.Parameters.Add(SqlQueryService.CreateByteArrayParameter("@PrinterSettings", bytes));
                             }
                             else
@@ -173,7 +173,7 @@ namespace Lanlavik.PV.Core.Printing
 
                                 if (isValidStream)
                                 {
-                                    var bytes = ((MemoryStream)stream).GetBuffer();
+                                    var bytes = ((MemoryStream)stream).ToArray();
                                     cmd.Parameters.Add(SqlQueryService.CreateByteArrayParameter("@PrinterSettings", bytes));
                                 }
 
