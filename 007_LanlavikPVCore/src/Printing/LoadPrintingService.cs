@@ -114,9 +114,9 @@ namespace Lanlavik.PV.Core.Printing
                         commandText += " AND PV.Document.Code = @Code ";
                     }
 
-                    // The id filter in ByCode mode is applied only when exactly one id is given.
-                    // With several ids, only the code restricts the result.
-                    if (lookupDocumentFilter.IdsToLoad != null && lookupDocumentFilter.IdsToLoad.Count == 1)
+                    // The id filter in ByCode mode is applied when exactly one id is given, or when
+                    // no code is given. With several ids and a code, only the code restricts the result.
+                    if (lookupDocumentFilter.IdsToLoad != null && (lookupDocumentFilter.IdsToLoad.Count == 1 || lookupDocumentFilter.CodeToLoad == null))
                     {
                         commandText += " AND PV.Document.Id IN (SELECT id FROM @Ids) ";
                     }
@@ -174,7 +174,7 @@ namespace Lanlavik.PV.Core.Printing
                                 command.Parameters.Add(SqlQueryService.CreateStringParameter("@Code", lookupDocumentFilter.CodeToLoad));
                             }
 
-                            if (lookupDocumentFilter.IdsToLoad != null && lookupDocumentFilter.IdsToLoad.Count == 1)
+                            if (lookupDocumentFilter.IdsToLoad != null && (lookupDocumentFilter.IdsToLoad.Count == 1 || lookupDocumentFilter.CodeToLoad == null))
                             {
                                 command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@Ids", lookupDocumentFilter.IdsToLoad));
                             }
@@ -307,9 +307,11 @@ namespace Lanlavik.PV.Core.Printing
                     {
                         command.Parameters.Clear();
                         command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        // This call replaces businessResult again, so the violations merged from
-                        // the rights check above are dropped.
-                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", PVContextService.GetLanlavikDomain(out businessResult)));
+                        // The result of this call is merged into businessResult, so the violations
+                        // merged from the rights check above are kept.
+                        BusinessResult lanlavikDomainBusinessResult;
+                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@LanlavikDomainId", PVContextService.GetLanlavikDomain(out lanlavikDomainBusinessResult)));
+                        businessResult.Merge(lanlavikDomainBusinessResult);
                         command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@Ids", documentIds));
 
                         using (SqlDataReader dataReader = command.ExecuteReader())
