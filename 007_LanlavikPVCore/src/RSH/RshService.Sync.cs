@@ -260,7 +260,7 @@ WHERE P.DomainId = @DomainId
         /// <summary>
         /// Loads the input rows for the nitrogen balance service. Plots with no harvest year, city,
         /// FertiPlot or matching Advice are left out by the INNER JOINs, so the list can be shorter
-        /// than plotIds. If several advice rows exist for the farm and year, the same plot appears
+        /// than plotIds. If several kind-1 advice rows exist for the farm and year, the same plot appears
         /// more than once.
         /// </summary>
         public static BusinessResult<List<CynebexQualityRshInputPlot>> LoadPlots(HashSet<Guid> plotIds, Connect connect)
@@ -299,7 +299,7 @@ FROM PV.Plot P
 INNER JOIN PV.HarvestYear HY ON HY.Id = P.HarvestYearId AND HY.DomainId = P.DomainId
 INNER JOIN PV.City C ON C.Id = P.CityId AND C.DomainId = P.DomainId
 INNER JOIN PV.FertiPlot FP ON P.Id = FP.PlotId AND FP.DomainId = P.DomainId
-INNER JOIN PV.Advice A ON A.HarvestYearId = FP.HarvestYearId AND A.FarmId = FP.FarmId AND A.DomainId = FP.DomainId
+INNER JOIN PV.Advice A ON A.HarvestYearId = FP.HarvestYearId AND A.FarmId = FP.FarmId AND A.DomainId = FP.DomainId AND A.AdviceKindId = @AdviceKindId
 -- Culture PPF
 LEFT JOIN PV.Crop Crop ON Crop.CropId = FP.CropId AND Crop.DomainId = FP.DomainId
 LEFT JOIN PV.Crop RefCrop ON RefCrop.CropId = Crop.NationalCropId AND RefCrop.DomainId = @LanlavikDomainId
@@ -367,6 +367,7 @@ WHERE P.DomainId = @DomainId AND P.Id IN (SELECT Id FROM @PlotIds);";
                     // column. They must stay paired with the matching join in the query, because
                     // swapping two of them silently fills the wrong field.
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@FertiElementId", 1));
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@AdviceKindId", (int)Lanlavik.PV.Common.Advice.AdviceKind.FertiPlot));
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@GBRETCropSystemKindId", 64));
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@UndersownCropGrowthLevelKindId", 21));
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@GBRETPenultimatePastureAgeKindId", 57));
