@@ -42,12 +42,15 @@ namespace Lanlavik.PV.Core.Referential
                                                        PV.Synchronization.LastSyncDate as LastSyncDate,
                                                        PV.Synchronization.IsSyncComplete as IsSyncComplete
                                                     FROM PV.Referential, PV.Synchronization
-                                                    WHERE PV.Synchronization.Id = @SynchronizationId;";
+                                                    WHERE PV.Synchronization.Id = @SynchronizationId
+                                                    AND PV.Synchronization.DomainId = @LanlavikDomainId
+                                                    AND PV.Referential.DomainId = @LanlavikDomainId;";
 
                 using (DataAccessCommand command = session.CreateSqlCommand(cmdSql))
                 {
                     command.Parameters.Clear();
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SynchronizationId", TaskPVRule.ReferentialSyncId));
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     
                     using (DataAccessReaderResult soDataReader = command.ExecuteReader())
                     {
