@@ -256,6 +256,7 @@ namespace Lanlavik.PV.Core.Right
             List<RoleRight> parents = null;
             int rightIdTraitement;
             bool allowed;
+            BusinessResult stepResult;
 
             // Resultat d'execution
             businessResult = new BusinessResult();
@@ -277,7 +278,8 @@ namespace Lanlavik.PV.Core.Right
                 rightFilter.RoleIds.Add(parentRoleRight.RoleId);
                 // Only children of the same role as the parent are kept, so one role's parent
                 // value never alters another role's child.
-                children = LoadChildRoleRights(parentRoleRight.RightId, rightFilter, connect, out businessResult).Where(child => child.RoleId == parentRoleRight.RoleId).ToList();
+                children = LoadChildRoleRights(parentRoleRight.RightId, rightFilter, connect, out stepResult).Where(child => child.RoleId == parentRoleRight.RoleId).ToList();
+                businessResult.Merge(stepResult);
                 foreach (RoleRight child in children)
                 {
                     allowed = false;
@@ -292,7 +294,8 @@ namespace Lanlavik.PV.Core.Right
                         }
                         rightIdTraitement = child.RightId;
                         // on cherche tous les droits parents sur le droit enfant
-                        parents = LoadParentRoleRights(child.RightId, rightFilter, connect, out businessResult).Where(parent => parent.RoleId == parentRoleRight.RoleId).ToList();
+                        parents = LoadParentRoleRights(child.RightId, rightFilter, connect, out stepResult).Where(parent => parent.RoleId == parentRoleRight.RoleId).ToList();
+                        businessResult.Merge(stepResult);
                         // An empty parent list leaves allowed false, so a child with no parent
                         // rights for this role ends with MaxValue Denied.
                         if (!EnumerableHelper.IsNullOrEmpty(parents))
@@ -330,7 +333,8 @@ namespace Lanlavik.PV.Core.Right
                     // The children updated above become the parents of the next call, so the rule
                     // runs down the whole tree; each call writes its list before it loads the next
                     // level.
-                    UpdateRoleRightWithChildren(children, rightKinds, rightFilter, connect, out businessResult);
+                    UpdateRoleRightWithChildren(children, rightKinds, rightFilter, connect, out stepResult);
+                    businessResult.Merge(stepResult);
                 }
             }
         }
@@ -349,7 +353,7 @@ namespace Lanlavik.PV.Core.Right
             List<Right> rights = new List<Right>();
 
             // Resultat d'execution
-            businessResult = new BusinessResult();
+            BusinessResult stepResult;
             if (!EnumerableHelper.IsNullOrEmpty(obsoleteRightsIds))
             {
                 List<TechnicalRoleRight> technicalRoleRights = TechnicalRightDalService.LoadAllTechnicalRoleRights(null, businessResult);
@@ -358,7 +362,8 @@ namespace Lanlavik.PV.Core.Right
                 {
                     RightInfoLevels rightInfoLevels = RightInfoLevels.RightIdAndCaption;
                     rights = RightRuleCommonService.ConvertTechnicalRoleRightsToFlatRights(
-                        rightFilter, technicalRoleRights, rightInfoLevels, null, out businessResult).Values.ToList<Right>();
+                        rightFilter, technicalRoleRights, rightInfoLevels, null, out stepResult).Values.ToList<Right>();
+                    businessResult.Merge(stepResult);
                 }
 
                 foreach (Right right in rights)
@@ -402,7 +407,8 @@ namespace Lanlavik.PV.Core.Right
             }
 
             // on boucle sur tous les roles
-            List<Role> roles = new InputRoleService().LoadRoles(out businessResult);
+            List<Role> roles = new InputRoleService().LoadRoles(out stepResult);
+            businessResult.Merge(stepResult);
             foreach (Role role in roles)
             {
                 // on met à jour les droits techniques à partir des droits obsolètes
