@@ -314,7 +314,7 @@ namespace Lanlavik.PV.Core.Right.InstanceRight
                 using (var session = new DataAccessSession<SqlDataExceptionHandler<RoleInstanceRight>>(connect, businessResult))
                 {
                     // Suppression des droits techniques
-                    businessResult = TechnicalRightDalService.DeleteTechnicalRights(instanceRightIds, session.Connection);
+                    businessResult.Merge(TechnicalRightDalService.DeleteTechnicalRights(instanceRightIds, session.Connection));
                     if (businessResult.IsSuccess)
                     {
 
