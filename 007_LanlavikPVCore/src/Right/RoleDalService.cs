@@ -651,12 +651,12 @@ namespace Lanlavik.PV.Core.Right
 
                 try
                 {
-                    // The select has no domain filter; the DomainId parameter added below is not
-                    // referenced by this text.
+                    // The select is limited to the current domain through the DomainId parameter
+                    // added below.
                     sqlQuery = @"SELECT PV.Third.Id as ThirdId
                                                             FROM PV.Third
                                                             LEFT OUTER JOIN PV.UserRole_Third ON PV.UserRole_Third.ThirdId = PV.Third.Id 
-                                                            WHERE PV.UserRole_Third.UserRoleId IS NULL AND PV.Third.UserId IS NOT NULL; ";
+                                                            WHERE PV.UserRole_Third.UserRoleId IS NULL AND PV.Third.UserId IS NOT NULL AND PV.Third.DomainId = @DomainId; ";
 
                     using (sqlCmd = connectLocal.CreateSqlCommand(sqlQuery))
                     {
@@ -803,15 +803,6 @@ namespace Lanlavik.PV.Core.Right
                                     SyncSqlQueryService.UseContextInQuery(SyncConcept, sqlCmd);
                                     sqlCmd.ExecuteNonQuery();
                                 }
-
-                                if (roleFilter.FilterInfoLevels != FilterInfoLevels.AttributeNameOnly)
-                                {
-                                    // Runs once per role inside the loop, after that role's links
-                                    // are replaced. The orphan check may therefore remove people
-                                    // only detached by this role before a later role in the batch
-                                    // reattaches them.
-                                    DeleteUsersWithoutRole(connect, businessResult);
-                                }
                             }
                             catch (SqlException se)
                             {
@@ -823,6 +814,13 @@ namespace Lanlavik.PV.Core.Right
 
                             updatedRoleIds.Add(role.Id);
                         }
+                    }
+
+                    // Runs once after every role's links are replaced, so people moved between
+                    // roles in the batch are not seen as orphaned.
+                    if (roleFilter.FilterInfoLevels != FilterInfoLevels.AttributeNameOnly && updatedRoleIds.Count > 0)
+                    {
+                        DeleteUsersWithoutRole(connect, businessResult);
                     }
 
                     // Unlike AddRoles, promotion here runs whatever the filter level.
