@@ -89,8 +89,10 @@ namespace Lanlavik.PV.Core.Robot.Map
                 // Copies are made per harvest year, because source and destination year are set to
                 // the same key.
                 var groups = plots.GroupBy(item => item.PlotDescription.HarvestYearId);
-                // Boucle infini si la méthode ne copie rien !
+                // A pass that copies nothing ends the loop, so it cannot spin forever.
                 while (CopiedIds.Count < Count && BR.IsSuccess)
+                {
+                    int countBefore = CopiedIds.Count;
                     foreach (var group in groups)
                     {
                         // La méthode de copie prend en argument un HashSet, donc pas d'ordre respecté.
@@ -98,7 +100,7 @@ namespace Lanlavik.PV.Core.Robot.Map
                         List<Guid> groupIds = group.Select(item => item.Id).ToList();
                         // Each group gives at most the number still missing, e.g. Count 10, 7
                         // copied, group of 5: only the first 3 are taken.
-                        groupIds = groupIds.GetRange(0, Lanlavik.Math.Min(groupIds.Count, Count - CopiedIds.Count));
+                        groupIds = groupIds.GetRange(0, Lanlavik.Math.Min(groupIds.Count, System.Math.Max(0, Count - CopiedIds.Count)));
                         // Once nothing is missing, the inner loop is left and the while condition
                         // then stops.
                         if (groupIds.Count <= 0) break;
@@ -123,6 +125,8 @@ namespace Lanlavik.PV.Core.Robot.Map
                         // add more or fewer than the ids passed.
                         CopiedIds.AddRange(br.Value.CopiedMapObjectIds);
                     }
+                    if (CopiedIds.Count == countBefore) break;
+                }
             }
 
             // The count is logged even when nothing matched, but not on an early return after an
