@@ -80,7 +80,7 @@ namespace Lanlavik.PV.Core.SIEX
             // Only the farms returned here are visited below, so a requested farm absent from this
             // result gets no default unit.
             BusinessResult<Dictionary<Guid, string>> result = _cuadernoInfoDataAccess.GetManagementUnits(farmIds);
-            foreach (Guid farmId in result.Value.Keys)
+            foreach (Guid farmId in result.Value.Keys.ToList())
             {
                 // Both null and empty units fall back to the default unit.
                 if (string.IsNullOrEmpty(result.Value[farmId]))
