@@ -233,7 +233,7 @@ VALUES (
                     {
                         csSqlCommand.Parameters.Clear();
                         csSqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                        csSqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", actionDomainSettings.SettingsId));
+                        csSqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", actionDomainSettings.Id));
                         if (!actionDomainSettings.EndingDateInput) // Pour être compatible SQLite, on conserve l'ancien comportement juste pour cette propriété.
                         {
                             csSqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@EndingDateInput", 0));
