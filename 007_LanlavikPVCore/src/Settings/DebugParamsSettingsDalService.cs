@@ -281,9 +281,9 @@ namespace Lanlavik.PV.Core.Settings
                     #endregion
 
 
-                    // A null DebugParamsItems, as Load returns for an empty set, throws
-                    // NullReferenceException here, outside the SqlException handler.
-                    foreach (DebugParamsItem debugParamsItem in debugParamSettings.DebugParamsItems)
+                    // A null DebugParamsItems, as Load returns for an empty set, is treated
+                    // as an empty list.
+                    foreach (DebugParamsItem debugParamsItem in debugParamSettings.DebugParamsItems ?? new DebugParamsItemCollection())
                     {
                         #region Sauvegarde des valeurs liés à une préférence
                         // One INSERT per item; a duplicate ParameterKey in the collection will
