@@ -669,12 +669,12 @@ namespace Lanlavik.PV.Core.Settings
             ParameterHelper.CheckNullParameter(deleteDefaultFilterLevel, "deleteDefaultFilterLevel");
             ParameterHelper.CheckNullParameter(itemIds, "itemIds");
 
-            // The harvest-year path returns before the null check below, so it passes
-            // businessResult through exactly as received.
+            // The harvest-year path returns before the null check below, so it substitutes a
+            // local result when businessResult is null.
             if (deleteDefaultFilterLevel == DeleteDefaultFilterLevel.HarvestYear)
             {
                 // The true argument marks the years as deleted, as opposed to hidden.
-                HarvestYearDeletedOrHidden(itemIds, true, businessResult);
+                HarvestYearDeletedOrHidden(itemIds, true, businessResult ?? new BusinessResult());
                 return;
             }
 
@@ -1246,8 +1246,7 @@ WHERE HarvestYearId IN (SELECT id FROM @itemIds) AND DomainId = @DomainId;";
                                 
                                 // This overwrites the thirdId argument with each row's ThirdId.
                                 // After the loop it holds the value from the last row read. The
-                                // farm-group fallback further down reads it for every settings
-                                // object in the list, not each object's own ThirdId.
+                                // farm-group fallback further down uses each object's own ThirdId.
                                 thirdId = SqlQueryService.GetNullableGuidFromDataReader(reader, "ThirdId");
                                 // An empty ThirdId leaves the object's ThirdId unset, which marks
                                 // it as the domain-wide row.
@@ -1340,11 +1339,9 @@ WHERE HarvestYearId IN (SELECT id FROM @itemIds) AND DomainId = @DomainId;";
                                     }
                                 }
 
-                                // This fallback only runs when at least one row carried a user id,
-                                // and then it applies to every object without farm groups. See the
-                                // note where thirdId is reassigned.
-                                if (thirdId.HasValue
-                                        && thirdId.Value != Guid.Empty)
+                                // This fallback only runs for an object whose own row carried a
+                                // user id and that has no farm groups.
+                                if (!GuidHelper.IsNullOrEmpty(settings.ThirdId))
                                 {
                                     Guid farmGroupId = Guid.Empty;
                                     // The FarmLabor lookup only runs when the selected farms
@@ -1355,7 +1352,7 @@ WHERE HarvestYearId IN (SELECT id FROM @itemIds) AND DomainId = @DomainId;";
                                         {
                                             command.Parameters.Clear();
                                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ThirdId", thirdId.Value));
+                                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ThirdId", settings.ThirdId));
                                             using (SqlDataReader reader = command.ExecuteReader())
                                             {
                                                 while (reader.Read())
