@@ -787,8 +787,8 @@ namespace Lanlavik.PV.Core.Settings
             }
 
 
-            // The SET list here has no IsMinimalDose assignment, so a synchronised update leaves
-            // that column as it is in the database.
+            // The SET list here includes the IsMinimalDose assignment, so a synchronised update
+            // writes that column as well.
             var query = @"  UPDATE
                                            PV.DiagnosisDomainSettings
                                     SET
@@ -814,6 +814,7 @@ namespace Lanlavik.PV.Core.Settings
                                            PV.DiagnosisDomainSettings.IsSpecificationDiagInPlot = @IsSpecificationDiagInPlot,
                                            PV.DiagnosisDomainSettings.IsDomainSpecificationDiagActiv = @IsDomainSpecificationDiagActiv,
                                            PV.DiagnosisDomainSettings.IsDiagPhytoExclusionAllowed = @IsDiagPhytoExclusionAllowed,
+                                           PV.DiagnosisDomainSettings.IsMinimalDose = @IsMinimalDose,
                                            PV.DiagnosisDomainSettings.SpecificationDiagnosisSettingsId = @SpecificationDiagnosisSettingsId
                                     WHERE
                                             PV.DiagnosisDomainSettings.ThirdId IS NULL
@@ -852,6 +853,7 @@ namespace Lanlavik.PV.Core.Settings
                         command.Parameters.Add(SqlQueryService.CreateBoolParameter("@IsSpecificationDiagInPlot", diagnosisDomainSettings.IsSpecificationDiagInPlot));
                         command.Parameters.Add(SqlQueryService.CreateBoolParameter("@IsDomainSpecificationDiagActiv", diagnosisDomainSettings.IsDomainSpecificationDiagActiv));
                         command.Parameters.Add(SqlQueryService.CreateBoolParameter("@IsDiagPhytoExclusionAllowed", diagnosisDomainSettings.IsDiagPhytoExclusionAllowed));
+                        command.Parameters.Add(SqlQueryService.CreateBoolParameter("@IsMinimalDose", diagnosisDomainSettings.IsMinimalDose));
                         command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@SpecificationDiagnosisSettingsId", specificationDiagnosisSettingsId));
                         // Adds the sync context to the command under
                         // SyncConcept.MaterielPlotSettings before execution.
