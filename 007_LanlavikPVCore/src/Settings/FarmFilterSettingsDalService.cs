@@ -482,7 +482,9 @@ namespace Lanlavik.PV.Core.Settings
                             {
                                 // lecture des paramétre du Filter / transformer le lecteur en entité .
 
-                                if (isFirst)
+                                var rowSettingsId = SyncSqlQueryService.GetEntityId<Guid>(reader, "Id");
+                                entity = settingsBases.Find(item => item.SettingsId == rowSettingsId) as FarmFilterSettings;
+                                if (isFirst || entity == null)
                                 {
                                     entity = new FarmFilterSettings();
                                     // The Id is read through the sync service rather than directly
