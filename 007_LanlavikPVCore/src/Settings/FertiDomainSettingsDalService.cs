@@ -145,7 +145,7 @@ WHERE DomainId = @DomainId ";
 
                 using (DataAccessCommand command = session.CreateSqlCommand(query))
                 {
-                    command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                    command.SetParam("@DomainId", domainId);
                     command.SetParam("@ThirdId", thirdId);
                     command.SetParam("@IsHighlightedDatas", fertiDomainSettings.IsHighlightedDatas);
                     rowsAffected = command.ExecuteNonQuery().CommandResult;
@@ -157,7 +157,7 @@ WHERE DomainId = @DomainId ";
                                         		    VALUES(@Id, @ThirdId, @DomainId, @IsHighlightedDatas);";
                     using (DataAccessCommand command = session.CreateSqlCommand(query))
                     {
-                        command.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId(true));
+                        command.SetParam("@DomainId", domainId);
                         command.SetParam("@ThirdId", thirdId);
                         command.SetParam("@Id", fertiDomainSettings.SettingsId);
                         command.SetParam("@IsHighlightedDatas", fertiDomainSettings.IsHighlightedDatas);
