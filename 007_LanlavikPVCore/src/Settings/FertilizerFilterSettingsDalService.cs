@@ -235,8 +235,8 @@ namespace Lanlavik.PV.Core.Settings
                     else
                     {
                         // When a header already exists it is locked through the sync context,
-                        // keyed by the caller's SettingsId rather than the id found by the lookup.
-                        SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.FertilizerFilterSettings", new List<TableKeyColumn> { new TableKeyColumn { Name = "Id", Value = fertilizerFilterSettings.SettingsId.ToString() } }, localConnect, businessResult);
+                        // keyed by the id found by the lookup.
+                        SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.FertilizerFilterSettings", new List<TableKeyColumn> { new TableKeyColumn { Name = "Id", Value = exitingSettingsId.Value.ToString() } }, localConnect, businessResult);
                     }
 
 
@@ -246,7 +246,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (SqlCommand command = localConnect.CreateSqlCommand(queryTestExist))
                     {
                         command.Parameters.Clear();
-                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", fertilizerFilterSettings.SettingsId));
+                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", exitingSettingsId ?? fertilizerFilterSettings.SettingsId));
                         command.ExecuteNonQuery();
                     }
 
@@ -266,7 +266,7 @@ namespace Lanlavik.PV.Core.Settings
                                 foreach (int SupplyKindId in fertilizerFilterSettings.FertilizerKinds)
                                 {
                                     command.Parameters.Clear();
-                                    command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", fertilizerFilterSettings.SettingsId));
+                                    command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", exitingSettingsId ?? fertilizerFilterSettings.SettingsId));
                                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", SupplyKindId));
                                     // The kind rows take the domain id from the current context
                                     // rather than the domainId argument used for the header row.
