@@ -126,7 +126,7 @@ namespace Lanlavik.PV.Core.Settings
 
                 using (DataAccessCommand dc = dataAccessSession.CreateSqlCommand(query))
                 {
-                    dc.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                    dc.SetParam("@DomainId", domainId);
                     // Bound even when null; the IS NULL branch does not reference it.
                     dc.SetParam("@ThirdId", thirdId);
                     dc.SetParam("@UpdateAverageYield", grasslandYieldCalculatorSettings.UpdateAverageYield);
@@ -141,7 +141,7 @@ namespace Lanlavik.PV.Core.Settings
                               VALUES(@Id, @ThirdId, @DomainId, @UpdateAverageYield);";
                     using (DataAccessCommand dc = dataAccessSession.CreateSqlCommand(query))
                     {
-                        dc.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId(true));
+                        dc.SetParam("@DomainId", domainId);
                         dc.SetParam("@ThirdId", thirdId);
                         // The row key comes from the caller's settings object, which must carry
                         // the id to use for a new row.
