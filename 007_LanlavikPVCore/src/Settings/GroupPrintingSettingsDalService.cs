@@ -351,7 +351,6 @@ namespace Lanlavik.PV.Core.Settings
             ParameterHelper.CheckNullParameter(businessResult, "businessResult");
             ParameterHelper.CheckNullParameter(connect, "connect");
 
-            businessResult = new BusinessResult();
             string query;
             Progiciel.Data.Connect localConnect = null;
             try
@@ -592,6 +591,11 @@ namespace Lanlavik.PV.Core.Settings
                 else if (syncAction == SyncAction.Add)
                 {
                     AddClientLevelSettings(settingsBases, businessResult, session);
+                }
+
+                if (businessResult.IsSuccess)
+                {
+                    session.Complete();
                 }
             }
         }
