@@ -223,9 +223,9 @@ namespace Lanlavik.PV.Core.Settings
                 }
                 else
                 {
-                    // An existing header is not rewritten. It is locked under the sync context by
-                    // otherSupplyFilterSettings.SettingsId, not by the itemId found above, so both
-                    // are expected to match.
+                    // An existing header is not rewritten. The settings take the itemId found
+                    // above, so the lock and the kinds below target the stored header.
+                    otherSupplyFilterSettings.SettingsId = itemId.Value;
                     SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.OtherSupplyFilterSettings", new List<TableKeyColumn>
                                                                                                                   {
                                                                                                                     new()
