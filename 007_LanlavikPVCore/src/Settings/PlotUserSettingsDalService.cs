@@ -122,7 +122,7 @@ WHERE PV.PlotUserSettings.DomainId = @DomainId ";
 				int rowModified = 0;
 				using (DataAccessCommand cmd2 = session.CreateSqlCommand(query))
 				{
-					cmd2.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+					cmd2.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 					// @ThirdId is always supplied, even when the query tests ThirdId IS NULL and
 					// does not use it.
 					cmd2.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
@@ -145,8 +145,8 @@ VALUES (@Id, @DomainId, @ThirdId, @SoilAnalysisVigilanceThreshold, @SoilAnalysis
 					using (DataAccessCommand cmd2 = session.CreateSqlCommand(query))
 					{
 						cmd2.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", plotUserSettings.SettingsId));
-						cmd2.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-						cmd2.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
+						cmd2.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
+						cmd2.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", level == PVContextLevel.ThirdLevel ? thirdId : null));
 						cmd2.Parameters.Add(SqlQueryService.CreateNullableIntParameter("@SoilAnalysisVigilanceThreshold", plotUserSettings.SoilAnalysisVigilanceThreshold));
 						cmd2.Parameters.Add(SqlQueryService.CreateNullableIntParameter("@SoilAnalysisAlertThreshold", plotUserSettings.SoilAnalysisAlertThreshold));
 						cmd2.ExecuteNonQuery();
