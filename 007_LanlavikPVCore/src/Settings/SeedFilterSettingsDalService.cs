@@ -204,7 +204,7 @@ namespace Lanlavik.PV.Core.Settings
                         // Before an existing row is reused, it is locked through the sync context
                         // under this service's concept.
                         SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.SeedFilterSettings", new List<TableKeyColumn> {
-                            new TableKeyColumn {Name = "Id", Value = settings.SettingsId.ToString() }
+                            new TableKeyColumn {Name = "Id", Value = guidExist.Value.ToString() }
                         }, localConnect, businessResult);
 
                         settings.SettingsId = guidExist.Value;
