@@ -224,7 +224,7 @@ namespace Lanlavik.PV.Core.Settings
                 {
                     // Settings with a null or empty FarmIds list are skipped, because an empty id
                     // table would always give 0 and raise the deleted-data warning.
-                    if ((setting as DefaultFilterSettings).FarmIds != null && (setting as DefaultFilterSettings).FarmIds.Count > 0)
+                    if (setting is DefaultFilterSettings && (setting as DefaultFilterSettings).FarmIds != null && (setting as DefaultFilterSettings).FarmIds.Count > 0)
                     {
                         SQLQuery = @"IF EXISTS (SELECT
                                                     PV.Farm.FarmId
