@@ -147,6 +147,7 @@ namespace Lanlavik.PV.Core.Settings
 
 			BusinessResult businessResultInner;
 			LookupFarmGroupCollection farmGroups = new LoadThirdService().LoadFarmGroups(lookupFarmGroupFilter, out businessResultInner);
+			businessResult.Merge(businessResultInner);
 
 			// CompanyIds is rebuilt from scratch, so an empty or unknown group list leaves it
 			// empty rather than keeping old ids.
@@ -175,6 +176,7 @@ namespace Lanlavik.PV.Core.Settings
 			lookupFarmFilter.FarmGroupIds = filter.FarmGroupIds;
 
 			LookupFarmCollection farms = LoadThirdService.LoadFarms(lookupFarmFilter, null, out businessResultInner);
+			businessResult.Merge(businessResultInner);
 
 			// FarmIds is also rebuilt. A farm returned more than once is added only once.
 			filter.FarmIds = new List<Guid>();
