@@ -223,10 +223,9 @@ namespace Lanlavik.PV.Core.Settings
                     using (SqlCommand cmd = connectLocal.CreateSqlCommand(cmdText))
                     {
                         cmd.Parameters.Clear();
-                        // This @DomainId comes from CreateDomainIdParameter and not from the
-                        // domainId argument, so the link rows follow whatever domain that helper
-                        // supplies.
-                        cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        // This @DomainId comes from the domainId argument, so the link rows
+                        // follow the same domain as the header.
+                        cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", stockPriceSupplyFilterSettings.SettingsId));
                         cmd.ExecuteNonQuery();
                     }
@@ -245,7 +244,7 @@ namespace Lanlavik.PV.Core.Settings
                             foreach (int supply in stockPriceSupplyFilterSettings.SupplyKinds)
                             {
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                                 cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", supply));
                                 cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", stockPriceSupplyFilterSettings.SettingsId));
                                 cmd.ExecuteNonQuery();
