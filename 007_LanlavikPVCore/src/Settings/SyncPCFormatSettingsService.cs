@@ -53,7 +53,7 @@ namespace Lanlavik.PV.Core.Settings
             }
             SettingsBaseCollection updatedSettings = GetSettingsUpdated(syncContext, deviceSyncFilter, updatedEntitiesSettings, businessResult, addedSettingIds);
 
-            businessResult = service.AddPCFormatActionSettings(addedSettings, updatedSettings, deviceSyncFilter, SyncMobilityDirection.Up);
+            businessResult.Merge(service.AddPCFormatActionSettings(addedSettings, updatedSettings, deviceSyncFilter, SyncMobilityDirection.Up));
 
             ServiceContextPV.Current.CallerKind = ServiceCallerKind.None;
             return new UpdateDataResult()
