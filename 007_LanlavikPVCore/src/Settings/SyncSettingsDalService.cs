@@ -526,12 +526,12 @@ AND PV.SyncSettings_FarmGroup.SyncSettingsId = @SyncSettingsId;
                 if (syncSettings.SyncBasketFarmGroupIds != null)
                 {
                     // The basket rewrite uses its own nested session on the same connection, and
-                    // its returned result is not merged into businessResult.
-                    UpdateBasket(
+                    // its returned result is merged into businessResult.
+                    businessResult.Merge(UpdateBasket(
                                                                      syncSettings.SettingsId,
                                                                      syncSettings.SyncBasketFarmGroupIds,
                                                                      syncSettings.OldSyncBasketFarmGroupIds,
-                                                                     session.Connection);
+                                                                     session.Connection));
                 }
 
                 // Finalisation de la transaction
@@ -572,7 +572,7 @@ AND PV.SyncSettings_FarmGroup.SyncSettingsId = @SyncSettingsId;
                 {
                     // Copying into a HashSet drops duplicate ids, so no farm group is inserted
                     // twice with the same flag. For example, {A, A, B} inserts two rows.
-                    InsertSyncSettingFarmGroups(session.Connection, settingsId, new HashSet<Guid>(newBasket), false);
+                    result.Merge(InsertSyncSettingFarmGroups(session.Connection, settingsId, new HashSet<Guid>(newBasket), false));
                 }
 
                 if (result.IsSuccess &&
@@ -580,7 +580,7 @@ AND PV.SyncSettings_FarmGroup.SyncSettingsId = @SyncSettingsId;
                 {
                     // The old basket is written with the flag set. A farm group present in both
                     // baskets gets one row with each flag.
-                    InsertSyncSettingFarmGroups(session.Connection, settingsId, new HashSet<Guid>(oldBasket), true);
+                    result.Merge(InsertSyncSettingFarmGroups(session.Connection, settingsId, new HashSet<Guid>(oldBasket), true));
                 }
 
                 // Finalisation de la transaction
