@@ -602,7 +602,6 @@ namespace Lanlavik.PV.Core.Settings
 
 					//Check added PlotUserSettings
 					BusinessResult otherPlotUserSettingsBusinessResult = SettingsRuleService.CheckPlotUserSettingsUnicity(plotUserSettingsCollection, null);
-					businessResult.Merge(otherPlotUserSettingsBusinessResult);
 					//Get ViolatedEntityIds
 					System.Collections.Generic.List<System.Guid> addedUnicitySettingsIds = commonRule.GetViolatedEntityIds(otherPlotUserSettingsBusinessResult, "SettingsId", BusinessErrorKindsPV.FieldRef.Unicity);
 					if (EnumerableHelper.IsNotNullOrEmpty(addedUnicitySettingsIds))
