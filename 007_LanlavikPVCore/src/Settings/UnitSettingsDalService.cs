@@ -249,7 +249,7 @@ OUTPUT $action AS Action, INSERTED.Id AS InsertedId, DELETED.Id AS DeletedId;
                         // The MERGE outputs exactly one row when #Settings has a row, since both
                         // branches act; an empty collection leaves #Settings empty, and Read then
                         // returns false before GetString is called.
-                        reader.Read();                        
+                        if (reader.Read())
                         switch (reader.GetString(0))
                         {
                             case "INSERT":                                
