@@ -91,9 +91,14 @@ namespace Lanlavik.PV.Core.Settings
                         {
                             settingsBusinessResult = this.LoadVideoData(domainId, videoSettingsId, connectionLocal);
                             businessResult.Merge(settingsBusinessResult);
+                            if (!businessResult.IsSuccess)
+                            {
+                                return null;
+                            }
+
                             // The Id is set after LoadVideoData because that method builds a fresh
-                            // VideoSettings without it. If LoadVideoData hit a SqlException it
-                            // returned null, so this line would throw.
+                            // VideoSettings without it. If LoadVideoData reported an error, the
+                            // method has already returned null above.
                             settingsBusinessResult.Value.Id = videoSettingsId;
                         }
 
@@ -206,11 +211,26 @@ namespace Lanlavik.PV.Core.Settings
                         {                            
                             // When settings already exist, the old VideoData rows of that third
                             // are removed before the new list is inserted, which turns the save
-                            // into a replace. With a null thirdId nothing is deleted, so the
-                            // insert below adds to the rows already there.
+                            // into a replace. With a null thirdId the rows of the domain-level
+                            // settings are removed instead.
                             if(thirdId != null)
                             {
                                 businessResult.Merge(DeleteVideoData(thirdId.Value, connectionLocal));                                
+                            }
+                            else
+                            {
+                                using (command = connectionLocal.CreateSqlCommand(@" DELETE PV.VideoData
+                                  WHERE PV.VideoData.DomainId = @DomainId
+                                  AND PV.VideoData.VideoSettingsId IN 
+                                        (SELECT PV.VideoSettings.Id
+                                         FROM PV.VideoSettings 
+                                         WHERE PV.VideoSettings.DomainId = @DomainId
+                                         AND PV.VideoSettings.ThirdId IS NULL);"))
+                                {
+                                    command.Parameters.Clear();
+                                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
+                                    command.ExecuteNonQuery();
+                                }
                             }
                         }
 
@@ -372,8 +392,8 @@ namespace Lanlavik.PV.Core.Settings
                     {
                         var oSqlDataExceptionHandler = new Lanlavik.PV.Common.DalTools.SqlDataExceptionHandler<VideoSettings>();
                         oSqlDataExceptionHandler.Analyze(sqlException, oBusinessResult);
-                        // On a SqlException the caller receives null and not the failed result.
-                        return null;
+                        // On a SqlException the caller receives the failed result.
+                        return oBusinessResult;
                     }
                     finally
                     {
