@@ -463,7 +463,7 @@ AND PV.Support.DomainId = @DomainId;";
                         // Get the farm labors
                         if (setGroupCompany)
                         {
-                            using (sqlCommand = connect.CreateSqlCommand(sqlSelectFarmLaborIdsStatement))
+                            using (sqlCommand = connection.CreateSqlCommand(sqlSelectFarmLaborIdsStatement))
                             {
                                 sqlCommand.Parameters.Clear();
                                 sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
@@ -490,14 +490,14 @@ AND PV.Support.DomainId = @DomainId;";
                                 farmLaborCompanyIds.Add(proposedFarmGroup.CompanyId);
                                 // Violations recorded here stop the scope from being completed at
                                 // the end, so the whole update rolls back.
-                                new DefaultFilterSettingsDalService().UpdateDefaultFilterSettings_Company(farmLaborIds, farmLaborCompanyIds, connect, businessResult);
+                                new DefaultFilterSettingsDalService().UpdateDefaultFilterSettings_Company(farmLaborIds, farmLaborCompanyIds, connection, businessResult);
                             }
 
                             // With no previous company there is nothing tied to an old company to
                             // remove, so both deletes are skipped.
                             if (!returnFarmGroup.CompanyId.IsNullOrEmpty())
                             {
-                                using (sqlCommand = connect.CreateSqlCommand(sqlDeleteThird_FarmGroup))
+                                using (sqlCommand = connection.CreateSqlCommand(sqlDeleteThird_FarmGroup))
                                 {
                                     sqlCommand.Parameters.Clear();
                                     sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
@@ -511,7 +511,7 @@ AND PV.Support.DomainId = @DomainId;";
                                     sqlCommand.ExecuteNonQuery();
                                 }
 
-                                using (sqlCommand = connect.CreateSqlCommand(sqlDeleteDefaultFilterSettings_Farm))
+                                using (sqlCommand = connection.CreateSqlCommand(sqlDeleteDefaultFilterSettings_Farm))
                                 {
                                     sqlCommand.Parameters.Clear();
                                     sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
