@@ -228,7 +228,7 @@ public class SpotifarmDalService
                 c.CropId, 
                 fc.Code
             FROM pv.FertiCrop fc
-            LEFT OUTER JOIN pv.Crop c ON c.FertiCropId = fc.Id
+            LEFT OUTER JOIN pv.Crop c ON c.FertiCropId = fc.Id AND c.DomainId = @DomainId
             WHERE fc.Code IN ('COLZFH', 'COLZH', 'COLZHYS')
                 AND fc.DomainId = @LanlavikDomainId";
 
