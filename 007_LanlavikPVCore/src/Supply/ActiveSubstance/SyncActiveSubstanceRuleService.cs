@@ -81,10 +81,9 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
             // Only the active-substance message gets the entity name substituted into it.
             if (syncMessageParameters.MessageId == "Core.Supply.ActiveSubstance.Message.SyncActiveSubstanceMessage")
             {
-                renamedEntityName = string.Format(System.Globalization.CultureInfo.CurrentCulture, originalString, entity.Name);
+                renamedEntityName = entity.Name;
             }
-            // The resource string is formatted a second time, with the already formatted text as
-            // its argument.
+            // The resource string is formatted once, with the entity name as its argument.
             string businessMessage = string.Format(
                 System.Globalization.CultureInfo.CurrentCulture,
                 ApplicationResources.Instance.GetString(syncMessageParameters.MessageId), renamedEntityName);
