@@ -92,15 +92,17 @@ INNER JOIN PV.Fertilizer ON (PV.Fertilizer.DomainId = PV.Supply.DomainId AND PV.
 INNER JOIN PV_System.SupplyKind ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
 WHERE
     PV.FertilizerDataSet.FertilizerSupplyId IN (SELECT ID FROM @FertilizerSupplyIds)
-    AND (PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR PV.FertilizerDataSet.HarvestYearId IS NULL)";
+    AND (PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR PV.FertilizerDataSet.HarvestYearId IS NULL)
+    AND PV.FertilizerDataSet.DomainId IN (@DomainId, @LanlavikDomainId)";
 
             using (var session = new DataAccessSession<SqlDataExceptionHandler<object>>(_connect, _businessResult))
             {
                 using (var command = session.CreateSqlCommand(sql))
                 {
-                    // The domain parameter restricts the joins to the current domain's supplies
-                    // and fertilizers.
-                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
+                    // The domain parameters restrict the query to the current and referential
+                    // domains, the two the supplies are loaded from.
+                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FertilizerSupplyIds", fertilizers));
                     command.SetParam("@HarvestYearId", harvestYearId);
 
