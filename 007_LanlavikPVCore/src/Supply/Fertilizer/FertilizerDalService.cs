@@ -159,7 +159,11 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                         if (fertilizerFilter.FertilizerInfoLevels.HasFlag(FertilizerInfoLevels.Components))
                         {
                             var result2 = this.LoadFertilizerComponentDataSets(fertilizer.Id, FertilizerComponentDataSetInfoLevels.FertilizerComponentDataSet, fertilizerFilter, connect);
-                            fertilizer.ComponentDataSets.AddRange(result2.Value);
+                            result.Merge(result2);
+                            if (result2.Value != null)
+                            {
+                                fertilizer.ComponentDataSets.AddRange(result2.Value);
+                            }
                         }
                     }
                 }
