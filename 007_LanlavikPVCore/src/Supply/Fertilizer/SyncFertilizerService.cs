@@ -156,6 +156,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 				if (businessResult.IsSuccess)
 				{
 					deleteResult = dalService.DeleteFertilizers(new List<Guid>(receivedDeletedEntitiesIds), fertilizerFilter);
+					businessResult.MergeExcept(deleteResult, BusinessErrorKindsPV.EntityRef.UsingError);
 					if (deleteResult.AllViolations(BusinessErrorKindsPV.EntityRef.UsingError) != null && deleteResult.AllViolations(BusinessErrorKindsPV.EntityRef.UsingError).Any())
 					{
 						List<Guid> fertilizerIdsToRecreate = new List<Guid>();
