@@ -716,11 +716,17 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
             }
 
             // The version condition is appended after either branch. With neither branch there is
-            // no WHERE before it, so Version must only be set together with FilterValue or
-            // SupplyIds.
+            // no WHERE before it, so it starts the WHERE clause itself.
             if (lookupSafetyPhraseFilter.Version != null)
             {
-                query += " AND PV_System.SafetyPhrase.Version = @Version ";
+                if (lookupSafetyPhraseFilter.LoadingLevel == LoadingLevel.FilterValue || lookupSafetyPhraseFilter.SupplyIds != null)
+                {
+                    query += " AND PV_System.SafetyPhrase.Version = @Version ";
+                }
+                else
+                {
+                    query += " WHERE PV_System.SafetyPhrase.Version = @Version ";
+                }
             }
 
             // The newest version comes first, then the code.
@@ -770,6 +776,10 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
             {
                 new SqlDataExceptionHandlerSupply().Analyze(exception, businessResult);
                 return null;
+            }
+            finally
+            {
+                DalHelper.DisposeConnectLocal(connect, null);
             }
 
             return safetyphrases;
@@ -2175,7 +2185,7 @@ AND PV.Action.FarmGroupId IS NULL";
                                     FROM PV_System.PhytoUseSupport " + resourceFromJoin;
 
                     // With SelectedKeys, the system supports are limited by code or by the single
-                    // id. Both can be set, which appends two WHERE clauses.
+                    // id. Both can be set, in which case the id condition is ANDed to the code one.
                     if (lookupPhytoUseSupportFilter.LoadingLevel == LoadingLevel.SelectedKeys)
                     {
                         if (lookupPhytoUseSupportFilter.CodeToLoad != null)
@@ -2184,7 +2194,7 @@ AND PV.Action.FarmGroupId IS NULL";
                         }
                         if (isKeyIdTarget)
                         {
-                            query += " WHERE PV_System.PhytoUseSupport.Id IN (SELECT id FROM @Ids) ";
+                            query += (lookupPhytoUseSupportFilter.CodeToLoad != null ? " AND" : " WHERE") + " PV_System.PhytoUseSupport.Id IN (SELECT id FROM @Ids) ";
                         }
                     }
 
@@ -2460,8 +2470,8 @@ AND PV.Action.FarmGroupId IS NULL";
                                     FROM PV_System.PhytoUseTarget " + resourceFromJoin;
 
                     // For SelectedKeys, the system targets are limited by code or by the single
-                    // id. For FilterValue, they are searched by translated name in the user's
-                    // language.
+                    // id (ANDed to the code one when both are set). For FilterValue, they are
+                    // searched by translated name in the user's language.
                     if (lookupPhytoUseTargetFilter.LoadingLevel == LoadingLevel.SelectedKeys)
                     {
                         if (lookupPhytoUseTargetFilter.CodeToLoad != null)
@@ -2470,7 +2480,7 @@ AND PV.Action.FarmGroupId IS NULL";
                         }
                         if (isKeyIdTarget)
                         {
-                            query += " WHERE PV_System.PhytoUseTarget.Id IN (SELECT id FROM @Ids) ";
+                            query += (lookupPhytoUseTargetFilter.CodeToLoad != null ? " AND" : " WHERE") + " PV_System.PhytoUseTarget.Id IN (SELECT id FROM @Ids) ";
                         }
                     }
                     else if (lookupPhytoUseTargetFilter.LoadingLevel == LoadingLevel.FilterValue)
@@ -2518,9 +2528,12 @@ AND PV.Action.FarmGroupId IS NULL";
 
                             using (SqlDataReader dataReader = command.ExecuteReader())
                             {
-                                // A new collection replaces the one from the first query, so the
-                                // user targets read first are not part of the final list.
-                                lookupPhytoUseTargets = new LookupPhytoUseTargetCollection();
+                                // The collection from the first query is reused, so user targets
+                                // and referential rows end up in one list.
+                                if (lookupPhytoUseTargets == null)
+                                {
+                                    lookupPhytoUseTargets = new LookupPhytoUseTargetCollection();
+                                }
                                 while (dataReader.Read())
                                 {
                                     usetarget = new LookupPhytoUseTarget { 
@@ -2761,8 +2774,9 @@ AND PV.Action.FarmGroupId IS NULL";
                 {
                     treatmentKind = treatmentKindsResult.Find(item => item.Id.IsEqual(treatmentKindId));
                     // Find can return null, and null is then cached for the id. Later calls see
-                    // null and reload, because the check is on the value.
-                    memorizedTreatmentKinds.Add(treatmentKindId, treatmentKind);
+                    // null and reload, because the check is on the value, and the reload
+                    // overwrites the cached entry.
+                    memorizedTreatmentKinds[treatmentKindId] = treatmentKind;
                 }
             }
 
