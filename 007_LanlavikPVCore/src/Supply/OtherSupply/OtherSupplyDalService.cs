@@ -363,9 +363,13 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
                                 }
                             }
 
-                            if (otherSupplyFilter.OnlyLoadUsed)
+                            if (syncAction != SyncAction.None || otherSupplyFilter.OnlyLoadUsed)
                             {
                                 cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            }
+
+                            if (otherSupplyFilter.OnlyLoadUsed)
+                            {
 
                                 // Only-used loading during sync reads the first id of
                                 // DefaultFilterSettings.FarmGroupIds. That list must be set and
