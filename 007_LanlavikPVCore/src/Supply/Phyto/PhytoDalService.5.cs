@@ -117,12 +117,10 @@ WHERE updated.Id IS NULL;
                             {
                                 if (ex.Message.Contains("FK_PhytoUse_CropCropId"))
                                 {
-                                    using (var reader = command.ExecuteReader())
+                                    // The statement failed as a whole, so no usage of the batch was updated.
+                                    foreach (PhytoUse phytoUse in phytoUses)
                                     {
-                                        while (reader.Read())
-                                        {
-                                            phytoUseIdsNotUpdated.Add(reader.GetGuidValue("Id"));
-                                        }
+                                        phytoUseIdsNotUpdated.Add(phytoUse.Id);
                                     }
                                 }
                             }
