@@ -163,9 +163,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                     // Addition avec vérifications d'unicité des SA récupérées depuis le référentiel
                     if (result.IsSuccess && newActiveSubstances.Any())
                     {
-                        // The return value of this call is not merged into result, so a failure
-                        // here does not stop session.Complete.
-                        ActiveSubstanceDalService.AddActiveSubstancesWithUnicityCheck(newActiveSubstances, session.Connection);
+                        // The return value of this call is merged into result, so a failure
+                        // here stops session.Complete.
+                        result.Merge(ActiveSubstanceDalService.AddActiveSubstancesWithUnicityCheck(newActiveSubstances, session.Connection));
                     }
                 }
 
