@@ -182,9 +182,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                         }
                     }
                 }
-                // The result key is rebuilt from the input tuple, so duplicate input tuples make
-                // this Add throw.
-                returnResult.Value.Add(new Tuple<System.Guid, System.Guid, System.Guid, System.Guid>(phytoId, targetId, cropId, treatmentKindId), bfoundCaution);
+                // The result key is rebuilt from the input tuple, so duplicate input tuples share
+                // one entry.
+                returnResult.Value[new Tuple<System.Guid, System.Guid, System.Guid, System.Guid>(phytoId, targetId, cropId, treatmentKindId)] = bfoundCaution;
             }
             return returnResult;
         }
