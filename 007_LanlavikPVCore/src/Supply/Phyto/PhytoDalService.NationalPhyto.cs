@@ -137,6 +137,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					sqlQuery += ",    PV.PhytoUse.Id AS PhytoUseId,\r\n                                    PV.PhytoUse.ZNTAquaKindId,\r\n                                    PV.PhytoUse.TreatmentKindId,\r\n                                    PV.PhytoUse.TargetId,\r\n                                    PV.PhytoUse.PhytoUseTargetId,\r\n                                    PV.PhytoUse.PhytoUseSupportId,\r\n                                    PV_System.PhytoUseSupport.Code AS PhytoUseSupportCode,\r\n                                    PV.PhytoUse.DenominatorUnitId,\r\n                                    PV.PhytoUse.CropCropId,\r\n                                    PV.PhytoUse.DAR,\r\n                                    PV.PhytoUse.ApplicationMaxNumber,\r\n                                    PV.PhytoUse.ApprovedDose,\r\n                                    PV.PhytoUse.WithdrawalDate,\r\n                                    PV.PhytoUse.Cautions,\r\n                                    PV.PhytoUse.MinistryTargetCode,\r\n                                    PV.PhytoUse.IsSplitPhyto,\r\n                                    PV.PhytoUse.ZNTResidentKindId,\r\n                                    PV.PhytoUse.DVPKindId,\r\n                                    PV.PhytoUse.IsZNTResidentExempted,\r\n                                    PV.PhytoUse.EAMUNumber,\r\n                                    PV.PhytoUse.IsExceptionalAuthorization,\r\n                                    PV.PhytoUse.MinimalDose,\r\n                                    PV.PhytoUse.NationalId";
 				}
 
+                if ((phytoInfoLevel & PhytoInfoLevels.Uses) == PhytoInfoLevels.Uses)
                 sqlQuery += @",    PV.Crop.CropId AS UserCropId,
                                 PV.Crop.IsVisible AS CropIsVisible,
                                 PV.Target.Id AS UserTargetId,
@@ -159,6 +160,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 // These joins map the national crop, target and treatment kind of each use onto
                 // the current domain's own rows through @DomainId. A use with no match in the
                 // domain still yields a row, with null user ids.
+                if ((phytoInfoLevel & PhytoInfoLevels.Uses) == PhytoInfoLevels.Uses)
                 sqlQuery += @"   LEFT OUTER JOIN PV.Crop ON PV.Crop.NationalCropId = PhytoUse.CropCropId AND PV.Crop.DomainId = @DomainId
                                         LEFT OUTER JOIN PV.Target ON PV.Target.NationalId = PhytoUse.TargetId AND PV.Target.DomainId = @DomainId
                                         LEFT OUTER JOIN PV.TreatmentKind ON PV.TreatmentKind.NationalTreatmentKindId = PhytoUse.TreatmentKindId AND PV.TreatmentKind.DomainId = @DomainId
@@ -441,7 +443,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					SqlDataExceptionHandlerPhyto sqlExceptionHandler = new();
 					sqlExceptionHandler.Analyze(exception, phytoResult);
 
-					return default;
+					return phytoResult;
 				}
 
 			}
