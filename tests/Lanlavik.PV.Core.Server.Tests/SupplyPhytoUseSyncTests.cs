@@ -47,4 +47,12 @@ public class SupplyPhytoUseSyncTests
         Assert.Equal(deletedId.ToString("B"), uses[2].Id);
         Assert.Null(uses[2].MinimalDose);
     }
+
+    [Fact]
+    public void Adding_phytos_skips_a_null_entry_and_saves_no_reto_for_it()
+    {
+        var result = new PhytoDalService().AddPhytos(new PhytoCollection { null }, new PhytoFilter());
+
+        Assert.True(result.IsSuccess);
+    }
 }

@@ -325,7 +325,7 @@ WHERE User_S.IsLocked = 1);";
         {
             // Only products with at least one flag set are saved. A product with one null flag
             // stores false for it through GetValueOrDefault.
-            List<Phyto> retoPhytos = phytos.Where(x => x.PhytoDescription.IsParallelImport != null || x.PhytoDescription.IsCommonName != null).ToList();
+            List<Phyto> retoPhytos = phytos.Where(x => x != null && (x.PhytoDescription.IsParallelImport != null || x.PhytoDescription.IsCommonName != null)).ToList();
 
             if (retoPhytos.Count == 0)
             {
