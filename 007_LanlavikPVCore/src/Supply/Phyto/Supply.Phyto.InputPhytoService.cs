@@ -200,9 +200,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			}
 			if (retour.IsSuccess && activeSubstances.Any())
 			{
-				// The result of this add is not merged into retour, so its outcome does not reach
-				// the caller.
-				ActiveSubstanceDalService.AddActiveSubstancesWithUnicityCheck(activeSubstances, connect);
+				// The result of this add is merged into retour, so its outcome reaches the caller.
+				retour.Merge(ActiveSubstanceDalService.AddActiveSubstancesWithUnicityCheck(activeSubstances, connect));
 			}
 			return retour;
 		}
