@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                         useSyncContext.SyncConcept = Common.Sync.SyncConcept.PhytoUse;
 
                         // Update the "Uses", because if there is conflict we need to update the use too
-                        new SyncPCFormatPhytoUseService().UpdateData(useSyncContext, uses, new List<Common.Supply.Phyto.PhytoUse>(), new List<Guid>(), new Dictionary<object, object>(), out Lanlavik.Data.BusinessResult useBusinessResult);
+                        new SyncPCFormatPhytoUseService().UpdateData(useSyncContext, new List<Common.Supply.Phyto.PhytoUse>(), uses, new List<Guid>(), new Dictionary<object, object>(), out Lanlavik.Data.BusinessResult useBusinessResult);
                         businessResult.Merge(useBusinessResult);
 
                         // We need to tell the device update the history number
