@@ -271,8 +271,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                             // name avoids both. AddPhytoRenamedMessage appends each new name to
                             // the same list, so two renamed phytos cannot get the same name.
                             List<string> phytoNames = businessResultForNames.Value;
-                            phytoNames.AddRange(phytosToAdd.Select(item => item.SupplyDescription.Name).ToList());
-                            phytoNames.AddRange(phytosToUpdate.Select(item => item.SupplyDescription.Name).ToList());
+                            phytoNames.AddRange(phytosToAdd.Where(item => item.SupplyDescription != null).Select(item => item.SupplyDescription.Name).ToList());
+                            phytoNames.AddRange(phytosToUpdate.Where(item => item.SupplyDescription != null).Select(item => item.SupplyDescription.Name).ToList());
 
                             // Générer les Messages
                             businessResult.Merge(AddPhytoRenamedMessage(unicityPhytoIds, phytosToAdd, phytoNames, phytosToSetUnknown));
@@ -309,8 +309,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                     {
                         // One filter object is reused for every phyto; only these two fields
                         // change between iterations.
-                        phytoFilter.NationalSupplyId = phyto.SupplyDescription.ReferentialSupplyId;
-                        phytoFilter.Name = phyto.SupplyDescription.Name;
+                        phytoFilter.NationalSupplyId = phyto.SupplyDescription?.ReferentialSupplyId;
+                        phytoFilter.Name = phyto.SupplyDescription?.Name;
 
                         // A phyto is matched against the catalogue only when it has both a name
                         // and a non-empty catalogue id.
