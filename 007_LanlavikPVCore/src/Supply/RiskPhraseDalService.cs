@@ -76,11 +76,13 @@ namespace Lanlavik.PV.Core.Supply
                         requestText += @"  AND PV.Supply_RiskPhrase.SupplyId = @SupplyId";
                     }
 
-                    // This condition names the link table, which is joined only when a supply id
-                    // is set, so a version filter needs a supply id as well.
+                    // This condition names the link table only when it is joined, that is when a
+                    // supply id is set; otherwise it uses the version of the phrase table.
                     if (riskPhraseFilter.Version != null)
                     {
-                        requestText += @"  AND PV.Supply_RiskPhrase.Version = @Version";
+                        requestText += GuidHelper.IsNullOrEmpty(riskPhraseFilter.SupplyId)
+                            ? @"  AND PV_System.RiskPhrase.Version = @Version"
+                            : @"  AND PV.Supply_RiskPhrase.Version = @Version";
                     }
 
                     requestText += ";";
@@ -130,10 +132,10 @@ namespace Lanlavik.PV.Core.Supply
                 }
                 catch (SqlException e)
                 {
-                    // The handler records the SQL error on businessResult, but null is returned,
-                    // so the caller never sees those violations.
+                    // The handler records the SQL error on businessResult, which is returned so
+                    // the caller sees those violations.
                     new SqlDataExceptionHandler<Lanlavik.PV.Common.Supply.RiskPhrase>().Analyze(e, businessResult);
-                    return null;
+                    return businessResult;
                 }
                 finally
                 {
