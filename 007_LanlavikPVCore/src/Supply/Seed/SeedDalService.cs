@@ -392,10 +392,10 @@ namespace Lanlavik.PV.Core.Supply.Seed
                 catch (SqlException e)
                 {
                     new SqlDataExceptionHandlerSeed().Analyze(e, br);
-                    // On a SQL error the method returns null rather than br, so the violations
-                    // recorded by the handler are not visible to the caller; callers must handle a
-                    // null result.
-                    return null;
+                    // On a SQL error the method returns br with no value, carrying the violations
+                    // recorded by the handler.
+                    br.Value = null;
+                    return br;
                 }
                 finally
                 {
@@ -1072,6 +1072,7 @@ WHERE PV.HarvestInvoiceLineDestination.DomainId = @DomainId
                     {
                         using (TransactionScope transactionScop1 = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
                         {
+                            DalHelper.DisposeConnectLocal(connectLocal, connect);
                             connectLocal = DalHelper.GetConnectLocal(connect);
 
                             foreach (Guid idValue in seedsUsed)
@@ -1121,6 +1122,7 @@ WHERE PV.HarvestInvoiceLineDestination.DomainId = @DomainId
                 {
                     using (TransactionScope transactionScop2 = TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
                     {
+                        DalHelper.DisposeConnectLocal(connectLocal, connect);
                         connectLocal = DalHelper.GetConnectLocal(connect);
 
                         // Seed rows are deleted before their Supply rows because a Seed shares its
