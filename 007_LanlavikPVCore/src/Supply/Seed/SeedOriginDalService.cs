@@ -85,7 +85,7 @@ namespace Lanlavik.PV.Core.Supply.Seed
                 {
                     SqlDataExceptionHandler<SeedOrigin> sqlDataExceptionHandler = new SqlDataExceptionHandler<SeedOrigin>();
                     sqlDataExceptionHandler.Analyze(ex, result);
-                    return null;
+                    return result;
                 }
                 finally
                 {
