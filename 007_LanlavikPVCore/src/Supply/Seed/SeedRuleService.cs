@@ -302,9 +302,13 @@ namespace Lanlavik.PV.Core.Supply.Seed
             {
                 return result;
             }
+            if (varieties.Count == 0)
+            {
+                result.AddError(() => supply.VarietyHarvestId, BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted, "Core.Supply.Seed.Message.SyncSeedMessage");
+                return result;
+            }
             supply.VarietyHarvestId = referentialId;
-            // If neither search finds the variety without reporting a violation, this indexer
-            // throws.
+            // Neither search found the variety: an error is returned before this indexer.
             supply.VarietyName = varieties[0].Name;
             if (string.IsNullOrEmpty(supply.SupplyDescription.Code))    // pas de code dans le produit courant -> on copie le code de la variété (Code Varietal Crop Store)
             {
