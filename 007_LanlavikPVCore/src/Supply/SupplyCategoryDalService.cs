@@ -55,8 +55,8 @@ namespace Lanlavik.PV.Core.Supply
                                                 , " + SqlQueryService.GetResourceString() + @"    FROM PV_System.SupplyCategory
                                                 WHERE PV_System.SupplyCategory.DomainId = @LanlavikDomainId;";
 
-                    // Unlike the phrase load, scope.Complete is never called, so this scope does
-                    // not commit what it started.
+                    // Like the phrase load, scope.Complete is called once the read succeeds, so this
+                    // scope commits what it started.
                     using (mySqlCommand = connectLocal.CreateSqlCommand(requestText))
                     {
                         mySqlCommand.Parameters.Clear();
@@ -75,13 +75,15 @@ namespace Lanlavik.PV.Core.Supply
                         }
 
                     }
+
+                    scope.Complete();
                 }
                 catch (SqlException e)
                 {
-                    // The SQL error is recorded on businessResult, but null is returned, so those
-                    // violations do not reach the caller.
+                    // The SQL error is recorded on businessResult, which is returned so those
+                    // violations reach the caller.
                     new SqlDataExceptionHandler<SupplyCategory>().Analyze(e, businessResult);
-                    return null;
+                    return businessResult;
                 }
                 finally
                 {
