@@ -1311,37 +1311,36 @@ WHERE
                     // recorded.
                     if (!br.HasViolations() && unitKindChanged.Value)
                     {
-                        using (DataAccessCommand cmd = session.CreateSqlCommand(queryUpdNonCatalogDataSupplyText))
+                        using (DataAccessCommand cmd = session.CreateSqlCommand(querySuppySelect))
                         {
                             cmd.ClearParams();
                             cmd.SetParam("@NationalSupplyId", supply.Id);
 
-                            // DOCPV-3034 : vérifie l'applicabilité du filtre cc_id
-                            SyncSqlQueryService.UseContextInQuery(SyncConcept, cmd);
+                            using (DataAccessReaderResult reader = cmd.ExecuteReader())
+                            {
+                                br.Value = new Dictionary<Guid, int>();
 
-                            cmd.ExecuteNonQuery();
+                                while (reader.Read())
+                                {
+                                    // The result maps each formerly linked supply to its
+                                    // domain. It is read before the unlink, while
+                                    // NationalSupplyId still holds the link.
+                                    br.Value.Add(reader.GetGuidValue("SupplyId"), reader.GetValue<int>("DomainId"));
+                                }
+                            }
                         }
 
                         if (br.IsSuccess)
                         {
-                            using (DataAccessCommand cmd = session.CreateSqlCommand(querySuppySelect))
+                            using (DataAccessCommand cmd = session.CreateSqlCommand(queryUpdNonCatalogDataSupplyText))
                             {
                                 cmd.ClearParams();
                                 cmd.SetParam("@NationalSupplyId", supply.Id);
 
-                                using (DataAccessReaderResult reader = cmd.ExecuteReader())
-                                {
-                                    br.Value = new Dictionary<Guid, int>();
+                                // DOCPV-3034 : vérifie l'applicabilité du filtre cc_id
+                                SyncSqlQueryService.UseContextInQuery(SyncConcept, cmd);
 
-                                    while (reader.Read())
-                                    {
-                                        // The result maps each formerly linked supply to its
-                                        // domain. After the unlink it is read with
-                                        // NationalSupplyId still queried, so it lists only rows
-                                        // that are still linked.
-                                        br.Value.Add(reader.GetGuidValue("SupplyId"), reader.GetValue<int>("DomainId"));
-                                    }
-                                }
+                                cmd.ExecuteNonQuery();
                             }
                         }
                     }
@@ -1776,10 +1775,12 @@ WHERE
                                 sqlCommandEnvironmentalFootprintProduct.ExecuteNonQuery();
                             }
                         }
-                        catch (SqlException)
+                        catch (SqlException e)
                         {
-                            // An SQL error stops the insertion but records no violation, so the
-                            // scope still completes with the rows inserted so far.
+                            // An SQL error stops the insertion and records a violation, so the
+                            // scope does not complete.
+                            SqlDataExceptionHandlerSupply sqlDataExceptionHandlerSupply = new SqlDataExceptionHandlerSupply();
+                            sqlDataExceptionHandlerSupply.Analyze(e, br);
                             break;
                         }
                     }
