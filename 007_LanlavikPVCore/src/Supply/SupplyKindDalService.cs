@@ -96,11 +96,11 @@ namespace Lanlavik.PV.Core.Supply
             }
             catch (SqlException ex)
             {
-               // On a SQL error the violations are written into businessResult, but null is
-               // returned, so the caller never sees them and must handle a null result.
+               // On a SQL error the violations are written into businessResult, which is
+               // returned without a value so the caller sees them.
                var sqlDataExceptionHandler = new SqlDataExceptionHandler<SupplyKind>();
                sqlDataExceptionHandler.Analyze(ex, businessResult);
-               return null;
+               return businessResult;
             }
             finally
             {
