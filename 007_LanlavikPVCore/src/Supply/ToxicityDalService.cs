@@ -105,9 +105,9 @@ namespace Lanlavik.PV.Core.Supply
                     SqlDataExceptionHandler<Toxicity> handler = new SqlDataExceptionHandler<Toxicity>();
 					handler.Analyze(sqlEx, businessResult);
 
-					// On a SQL error this returns null instead of the result that holds the
-					// analysed errors, so callers must handle null.
-					return null;
+					// On a SQL error this returns the result that holds the analysed errors,
+					// without a value.
+					return businessResult;
 				}
 				finally
 				{
