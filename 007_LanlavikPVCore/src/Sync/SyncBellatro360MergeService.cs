@@ -579,10 +579,10 @@ public static class SyncBellatro360MergeService
         var pcPlot = action.ActionPlots.FirstOrDefault(item => item.SupportId == actionSupportHarvest.SupportId);
         var consolePlot = consoleAction.ActionPlots.FirstOrDefault(item => item.SupportId == consoleActionSupportHarvest.SupportId);
         // Movements are rescaled only when the plot exists on both sides and its worked surface
-        // differs. An unchanged surface leaves the quantities untouched.
+        // differs. An unchanged surface, or a stored surface of 0, leaves the quantities untouched.
         if (pcPlot is not null && consolePlot is not null && pcPlot.WorkedSurface != consolePlot.WorkedSurface)
         {
-            if (actionSupportHarvest.HarvestMovements?.Count > 0)
+            if (actionSupportHarvest.HarvestMovements?.Count > 0 && pcPlot.WorkedSurface != 0)
             {
                 foreach (var harvestMovement in actionSupportHarvest.HarvestMovements!)
                 {
