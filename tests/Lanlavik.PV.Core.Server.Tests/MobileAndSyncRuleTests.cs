@@ -67,4 +67,25 @@ public class MobileAndSyncRuleTests
 
         Assert.Equal("Core.Guidance.Message.DeletedPointReferenceFarmGroupSyncMessage", message.Value);
     }
+
+    [Fact]
+    public void The_Siex_harvest_finalities_reach_the_phone_harvests_and_a_phone_action_without_harvests_is_left_as_is()
+    {
+        Guid harvestId = Guid.NewGuid();
+        var serverAction = new Common.Action.Action
+        {
+            ActionHarvests = new Common.Action.ActionHarvestCollection { new Common.Action.ActionHarvest { ProdFactId = harvestId, FinalityIds = new List<short> { 3 } } }
+        };
+        var phoneAction = new Common.Action.Action
+        {
+            ActionHarvests = new Common.Action.ActionHarvestCollection { new Common.Action.ActionHarvest { ProdFactId = harvestId } }
+        };
+        var phoneActionWithoutHarvests = new Common.Action.Action { ActionHarvests = null };
+
+        Sync.SyncSmartPhoneMergeService.MergeHarvestSiexInfo(phoneAction, serverAction);
+        Sync.SyncSmartPhoneMergeService.MergeHarvestSiexInfo(phoneActionWithoutHarvests, serverAction);
+
+        Assert.Equal(new List<short> { 3 }, phoneAction.ActionHarvests[0].FinalityIds);
+        Assert.Null(phoneActionWithoutHarvests.ActionHarvests);
+    }
 }

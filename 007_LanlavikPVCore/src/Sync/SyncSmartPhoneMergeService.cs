@@ -41,7 +41,7 @@ namespace Lanlavik.PV.Core.Sync
                 actionInfoLevels = actionInfoLevels | Lanlavik.PV.Common.Action.ActionInfoLevels.DescriptionEfficiencyId;
             }
 
-            var updatedActionsForCharacteristicValues = actions.Where(item => item.ActionHarvests != null && item.ActionHarvests.SelectMany(ah => ah.ActionSupportProdFacts).Where(aspf => aspf != null).SelectMany(aspf => aspf.HarvestMovements).Where(hm => hm != null)
+            var updatedActionsForCharacteristicValues = actions.Where(item => item.ActionHarvests != null && item.ActionHarvests.Where(ah => ah != null && ah.ActionSupportProdFacts != null).SelectMany(ah => ah.ActionSupportProdFacts).Where(aspf => aspf != null && aspf.HarvestMovements != null).SelectMany(aspf => aspf.HarvestMovements).Where(hm => hm != null)
                  .Any()).ToList();
             // With neither right and no harvest movements, nothing needs restoring, so the
             // database is never touched.
@@ -245,7 +245,7 @@ namespace Lanlavik.PV.Core.Sync
                 {
                     // Harvests are matched on ProdFactId. A server harvest with no app counterpart
                     // is skipped.
-                    var actionHarvestToUpdate = spAction.ActionHarvests.FirstOrDefault(item => item.ProdFactId.Equals(pcActionHarvest.ProdFactId));
+                    var actionHarvestToUpdate = spAction.ActionHarvests?.FirstOrDefault(item => item.ProdFactId.Equals(pcActionHarvest.ProdFactId));
                     if (actionHarvestToUpdate != null)
                     {
                         // A null or empty server finality list leaves the app's list unchanged. A
