@@ -111,6 +111,12 @@ namespace Lanlavik.PV.Core.Sync
         public void Execute()
         {
             InitializeData();
+
+            if (!Br.IsSuccess)
+            {
+                return;
+            }
+
             // Plots whose harvest year is not among the loaded harvest years are not merged; they
             // are appended to the results unchanged, after the merged ones.
             List<Plot> plotsToCreate = Plots.Where(item => !HarvestYears.ContainsKey(item.PlotDescription.HarvestYearId)).ToList();
