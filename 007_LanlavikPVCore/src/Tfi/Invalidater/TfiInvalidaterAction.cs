@@ -139,7 +139,7 @@ AND ISNULL(A.DrenchVolume, -1) <> ISNULL(#Actions.DrenchVolume, -1)";
                 foreach (var action in toLoad)
                 {
                     paramId.Value = action.Id;
-                    paramDrench.Value = action.ActionDescription.DrenchVolume;
+                    paramDrench.Value = (object)action.ActionDescription.DrenchVolume ?? DBNull.Value;
 
                     command.ExecuteNonQuery();
                 }
