@@ -52,15 +52,16 @@ END";
 
         /// <summary>
         /// Same as the first query, for product uses with no crop on either side; a NULL crop never
-        /// matches with equals, so these need their own join.
+        /// matches with equals, so these need their own join: such a use holds for every crop of
+        /// its domain, and each of them is marked with the supply.
         /// </summary>
         private const string InvalidateQuery2 = @"DECLARE @PUT TABLE (CropId UNIQUEIDENTIFIER, PhytoId UNIQUEIDENTIFIER, DomainId INT);
 INSERT INTO @PUT (CropId, PhytoId, DomainId)
 SELECT DISTINCT User_C.CropId, User_S.Id, User_C.DomainId
 FROM @PhytoUseTable Ref_PU
-INNER JOIN PV.Crop User_C ON User_C.NationalCropId = Ref_PU.CropCropId
+INNER JOIN PV.Crop User_C ON Ref_PU.CropCropId IS NULL
 INNER JOIN PV.Supply User_S ON User_S.NationalSupplyId = Ref_PU.PhytoSupplyId
-INNER JOIN PV.PhytoUse User_PU ON User_PU.PhytoSupplyId = User_S.Id AND User_PU.CropCropId IS NULL AND Ref_PU.CropCropId IS NULL
+INNER JOIN PV.PhytoUse User_PU ON User_PU.PhytoSupplyId = User_S.Id AND User_PU.CropCropId IS NULL AND Ref_PU.CropCropId IS NULL AND User_PU.DomainId = User_C.DomainId
 WHERE ISNULL(User_PU.MinistryTargetCode, '') <> ISNULL(Ref_PU.MinistryTargetCode, '')
 
 IF EXISTS(SELECT 1 FROM @PUT)
