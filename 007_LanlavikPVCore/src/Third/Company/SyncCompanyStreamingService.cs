@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Core.Third.Company
             {
                 loadDataStreamResult = new LoadDataStreamResult();
 
-                using (StreamResponse streamResponse = new StreamResponse())
+                StreamResponse streamResponse = new StreamResponse();
                 {
                     // Set before loading so the DAL's queries run against this sync context.
                     SyncSqlQueryService.CurrentSyncContext = parameters.SyncContext;
@@ -61,6 +61,7 @@ namespace Lanlavik.PV.Core.Third.Company
                     }
                     else
                     {
+                        streamResponse.Dispose();
                         loadDataStreamResult.Stream = new MemoryStream();
                     }
                 }
@@ -137,7 +138,10 @@ namespace Lanlavik.PV.Core.Third.Company
                 DocumentIdsParameters documentIdsParameters = new DocumentIdsParameters();
                 documentIdsParameters.Ids = companiesToDelete;
 
-                br = new CompanyDalService().DeleteCompanies(filter, documentIdsParameters, new BusinessResult()).Br;
+                using (StreamResponse deleteResponse = new CompanyDalService().DeleteCompanies(filter, documentIdsParameters, new BusinessResult()))
+                {
+                    br = deleteResponse.Br;
+                }
             }
 
             if (br.IsSuccess == true && companiesToAdd.Any() == true)
@@ -181,7 +185,10 @@ namespace Lanlavik.PV.Core.Third.Company
             // step that ran.
             if (br.HasViolations() == false && companiesToUpdate.Any() == true)
             {
-                br = new CompanyDalService().UpdateCompanies(filter, companiesToUpdate, new BusinessResult()).Br;
+                using (StreamResponse updateResponse = new CompanyDalService().UpdateCompanies(filter, companiesToUpdate, new BusinessResult()))
+                {
+                    br = updateResponse.Br;
+                }
             }
 
             if (br.HasViolations() == false && companiesToAdd.Any() == true)
