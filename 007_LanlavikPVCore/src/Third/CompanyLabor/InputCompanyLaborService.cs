@@ -30,6 +30,10 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
             businessResult = new BusinessResult();
             var companyLabors = new CompanyLaborCollection { companyLabor};
             CompanyLaborDalService.AddCompanyLabors(new CompanyLaborFilter(), companyLabors, businessResult);
+            if (!businessResult.IsSuccess)
+            {
+                return;
+            }
             // The partner link is handled after the labor is added, and its errors are merged into
             // the same result; a failure there does not undo the add.
             businessResult.Merge(SaveAttachedUserAndPartnerLink(companyLabor));
@@ -242,7 +246,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
 
                 // Only a link whose consumption mode is not "UNDEFINED" is treated as an existing
                 // one to keep or replace; otherwise a new link is posted directly.
-                if (linkedUser.DataConsumptionModeCode != "UNDEFINED")
+                if (linkedUser != null && linkedUser.DataConsumptionModeCode != "UNDEFINED")
                 {
                     // The attached user already holds the link, so posting again is skipped.
                     if (linkedUser != null && linkedUser.UserId == ((User)companyLabor.AttachedUser).Id)
