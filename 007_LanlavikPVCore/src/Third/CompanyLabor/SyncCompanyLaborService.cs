@@ -143,6 +143,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
           // set back to Server before validation and writes.
           SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Client;
           SyncFilter localSyncFilter = syncContext.Parameters;
+          var previousCompanyLaborIds = localSyncFilter.CompanyLaborIds;
           // Restricts the reload to the ids whose deletion failed.
           localSyncFilter.CompanyLaborIds = usingCompanyLaborIds;
           var localCompanyLaborFilter = new CompanyLaborFilter
@@ -153,6 +154,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
             SyncFilter = localSyncFilter
           };
           var localCompanyLabors = companyLaborDalService.LoadCompanyLabors(localCompanyLaborFilter, localBusinessResult2);
+          localSyncFilter.CompanyLaborIds = previousCompanyLaborIds;
           SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Server;
 
           businessResult.Merge(localBusinessResult2);
