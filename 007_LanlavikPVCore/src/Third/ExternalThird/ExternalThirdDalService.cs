@@ -100,20 +100,13 @@ public class ExternalThirdDalService : ThirdDalService
 				sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@IsVisible", externalThird.Description.IsVisible));
 				sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@PoliceNumber", externalThird.Description.PoliceNumber));
 				sqlCommand.Parameters.Add(SqlQueryService.CreateNullableBoolParameter("@ExtranjeroId", externalThird.Description.ExtranjeroId));
-				// In sync mode the link follows whichever id is filled. If both CompanyId and
-				// FarmGroupId are filled, the second block adds @FarmGroupId and @CompanyId again,
-				// so both blocks run for the same command. If neither applies, the INSERT has no
-				// value bound for those placeholders.
-				if ((externalThirdFilter.FilterInfoLevels == FilterInfoLevels.Sync && !GuidHelper.IsNullOrEmpty(externalThird.Description.CompanyId)) || externalThirdFilter.Mode == ExternalThirdMode.ForCompany)
-				{
-					sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@FarmGroupId", null));
-					sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@CompanyId", externalThird.Description.CompanyId));
-				}
-				if ((externalThirdFilter.FilterInfoLevels == FilterInfoLevels.Sync && !GuidHelper.IsNullOrEmpty(externalThird.Description.FarmGroupId)) || externalThirdFilter.Mode == ExternalThirdMode.ForFarmGroup)
-				{
-					sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@FarmGroupId", externalThird.Description.FarmGroupId));
-					sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@CompanyId", null));
-				}
+				// In sync mode each link follows whether its id is filled, as in the update, so a
+				// third with both ids keeps both; otherwise the mode decides. A link that does not
+				// apply is stored as NULL.
+				bool isCompanyLink = (externalThirdFilter.FilterInfoLevels == FilterInfoLevels.Sync && !GuidHelper.IsNullOrEmpty(externalThird.Description.CompanyId)) || externalThirdFilter.Mode == ExternalThirdMode.ForCompany;
+				bool isFarmGroupLink = (externalThirdFilter.FilterInfoLevels == FilterInfoLevels.Sync && !GuidHelper.IsNullOrEmpty(externalThird.Description.FarmGroupId)) || externalThirdFilter.Mode == ExternalThirdMode.ForFarmGroup;
+				sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@FarmGroupId", isFarmGroupLink ? externalThird.Description.FarmGroupId : null));
+				sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@CompanyId", isCompanyLink ? externalThird.Description.CompanyId : null));
 				SyncSqlQueryService.UseContextInQuery(SyncConcept, sqlCommand);
 				sqlCommand.ExecuteNonQuery();
 			}
@@ -201,7 +194,7 @@ public class ExternalThirdDalService : ThirdDalService
 						commandText += "   AND PV.ExternalThird.CompanyId IS NOT NULL \r\n                                                AND PV.ExternalThird.CompanyId IN (SELECT Id FROM @CompanyIds) ";
 						break;
 					case ExternalThirdMode.ForFarmGroup:
-						if (solutionCustomerKindServerHelper == CustomerKind.Ccpta)
+						if (solutionCustomerKindServerHelper == CustomerKind.Ccpta || solutionCustomerKindServerHelper == CustomerKind.Industry)
 						{
 							commandText += "   AND PV.ExternalThird.FarmGroupId IS NOT NULL\r\n                                                        AND PV.ExternalThird.FarmGroupId IN (SELECT Id FROM @FarmGroupIds) ";
 							queryForGetCompaniesOfFarmGroups = "  SELECT DISTINCT PV.FarmGroup.CompanyId as CompanyId\r\n                                                                    FROM PV.FarmGroup\r\n                                                                    WHERE PV.FarmGroup.DomainId = @DomainId\r\n                                                                    AND PV.FarmGroup.Id IN (SELECT Id FROM @FarmGroupIds); ";
@@ -268,18 +261,20 @@ public class ExternalThirdDalService : ThirdDalService
 						{
 						case ExternalThirdMode.ForCompany:
 							// In any solution kind other than Industry and Ccpta, the SQL still
-							// refers to @CompanyIds while only the current user id is bound here.
+							// refers to @CompanyIds, so it is bound too (empty when no company is
+							// set), beside the current user id.
 							if (solutionCustomerKindServerHelper == CustomerKind.Industry || solutionCustomerKindServerHelper == CustomerKind.Ccpta)
 							{
 								sqlCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@CompanyIds", externalThirdFilter.DefaultFilterSettings.CompanyIds));
 							}
 							else
 							{
+								sqlCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@CompanyIds", externalThirdFilter.DefaultFilterSettings.CompanyIds ?? new List<Guid>()));
 								sqlCommand.Parameters.Add(SqlQueryService.CreateCurrentUserIdParameter());
 							}
 							break;
 						case ExternalThirdMode.ForFarmGroup:
-							if (solutionCustomerKindServerHelper == CustomerKind.Ccpta)
+							if (solutionCustomerKindServerHelper == CustomerKind.Ccpta || solutionCustomerKindServerHelper == CustomerKind.Industry)
 							{
 								companiesOfFarmGroupsCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmGroupIds", externalThirdFilter.DefaultFilterSettings.FarmGroupIds));
 								companiesOfFarmGroupsCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
