@@ -88,4 +88,18 @@ public class MobileAndSyncRuleTests
         Assert.Equal(new List<short> { 3 }, phoneAction.ActionHarvests[0].FinalityIds);
         Assert.Null(phoneActionWithoutHarvests.ActionHarvests);
     }
+
+    [Fact]
+    public void An_external_third_sync_message_of_another_kind_is_its_text_without_arguments()
+    {
+        const string messageId = "Core.Third.ExternalThird.Message.SyncExternalThirdRenamedMessage";
+        Lanlavik.ApplicationResources.Instance.Register(messageId, "A partner was renamed.");
+
+        BusinessResult<string> message = new Third.ExternalThird.SyncExternalThirdRuleService().GetSyncMessage(
+            new Common.Third.ExternalThird.ExternalThird(),
+            new Third.ExternalThird.SyncExternalThirdMessageParameters { MessageId = messageId, ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.RenamedExisting },
+            null);
+
+        Assert.Equal("A partner was renamed.", message.Value);
+    }
 }

@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
 
             string errorMessage;
             string attachmentName = string.Empty;
-            object[] messageParameterValues = null;
+            object[] messageParameterValues = new object[0];
 
             // The resource string is used as a composite format; for the four kinds below it gets
             // {0} = partner name and {1} = company or farm group name, for every other kind it is
@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
             attachmentName = GetAttachmentName(entity, connect, businessResult);
 
             // Only these four kinds receive the name pair; a message for another kind that holds
-            // placeholders will throw when formatted with null arguments.
+            // placeholders will throw when formatted with no arguments.
             if (syncMessageParameters.ErrorKind == BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted || 
                 syncMessageParameters.ErrorKind == BusinessErrorKindsPV.Sync.ThirdRef.UsedThirdKind ||
                 syncMessageParameters.ErrorKind == BusinessErrorKindsPV.Sync.CommonRef.DeletedModified ||
