@@ -138,9 +138,9 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
                     }
 
                     // The in-use refusals are cleared so they are not reported as failures;
-                    // tempBusinessResult is then replaced without being merged, so other deletion
-                    // violations are not carried over.
+                    // other deletion violations are carried over before tempBusinessResult is replaced.
                     tempBusinessResult.Clear(BusinessErrorKindsPV.EntityRef.UsingError);
+                    businessResult.Merge(tempBusinessResult);
 
                     // Reset with a deep copy restricted to the kept ids reloads just those
                     // partners, without changing the shared syncContext.Parameters.
@@ -164,6 +164,10 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
                     // The kept ids are removed so the deleted count only counts partners actually
                     // deleted.
                     receivedDeletedexternalThirdIds.RemoveAll(undeletedExternalThirdId => externalThirdIdsToAdd.Contains(undeletedExternalThirdId));
+                }
+                else
+                {
+                    businessResult.Merge(tempBusinessResult);
                 }
             }
 
