@@ -905,8 +905,8 @@ WHERE FOAD.DomainId = @DomainId AND FOAD.SecondTechnicianId IN (SELECT id FROM @
 
                 // Except also removes duplicates, so an id passed twice is deleted once. If the
                 // usage query failed before usedFarmLaborsIds was assigned, the list is null and
-                // Except throws ArgumentNullException.
-                unUsedFarmLaborsIds = farmLaborIds.Except(usedFarmLaborsIds).ToList();
+                // nothing is deleted.
+                unUsedFarmLaborsIds = usedFarmLaborsIds == null ? null : farmLaborIds.Except(usedFarmLaborsIds).ToList();
             }
             else if (deleteScope == DeleteScope.IdOnly)
             {
