@@ -123,8 +123,8 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                     sqlDataExceptionHandler.Analyze(ex, businessResult);
                     #endregion erreur SQL
 
-                    // C'est juste pour renvoyer null.
-                    return null;
+                    // Renvoie le résultat contenant l'erreur analysée.
+                    return businessResult;
                 }
                 finally
                 {
