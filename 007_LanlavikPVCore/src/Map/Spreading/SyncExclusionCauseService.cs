@@ -297,9 +297,10 @@ namespace Lanlavik.PV.Core.Map.Spreading
                     {
                         if (updatedExclusionCauses.Select(item => item.Id).Contains(exclusionCauseId))
                         {
-                            // An updated item with a warning is still updated. Its id is only
-                            // queued in the filter's IdsToLoad.
+                            // An updated item with a warning is not updated. Its id is queued
+                            // in the filter's IdsToLoad.
                             exclusionCauseFilter.SyncFilter.IdsToLoad.Add(exclusionCauseId);
+                            updatedExclusionCauses.RemoveAll(item => item.Id == exclusionCauseId);
                         }
                     }
                 }
