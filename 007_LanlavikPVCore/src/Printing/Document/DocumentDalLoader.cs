@@ -64,14 +64,14 @@ namespace Lanlavik.PV.Core.Printing.Document
 
         #region IDisposable members
         /// <summary>
-        /// The session is completed only while BusinessResult is successful. It is disposed only on
-        /// an explicit Dispose, and setting it to null makes a second call do nothing.
+        /// The session is completed and disposed only on an explicit Dispose, completed only while
+        /// BusinessResult is successful; setting it to null makes a second call do nothing.
         /// </summary>
         private void Dispose(bool disposing)
         {
             if (_session != null)
             {
-                if (BusinessResult.IsSuccess)
+                if (disposing && BusinessResult.IsSuccess)
                 {
                     _session.Complete();
                 }
