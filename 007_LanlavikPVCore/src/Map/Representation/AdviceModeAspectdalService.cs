@@ -216,11 +216,11 @@ namespace Lanlavik.PV.Core.Map.Representation
                         }
 
                         // Full aspects are fetched only for a handheld sync that asks for them,
-                        // and only when at least one row was read. The result of LoadAspects is
-                        // not checked, so if that load fails the rows keep their bare aspects.
+                        // and only when at least one row was read. If that load fails the rows
+                        // keep their bare aspects and its violations are merged into the result.
                         if (filter.FilterInfoLevels == FilterInfoLevels.PocketWindowsSync && filter.SyncFilter.LoadAspect && adviceModeAspects.IsNotNullOrEmpty())
                         {
-                            LoadAspects(adviceModeAspects, connect); ;
+                            returnValue.Merge(LoadAspects(adviceModeAspects, connect)); ;
                         }
                     }
 

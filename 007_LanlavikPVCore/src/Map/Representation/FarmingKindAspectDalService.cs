@@ -212,10 +212,9 @@ public static class FarmingKindAspectDalService
                          && filter.SyncFilter.LoadAspect
                          && farmingKindAspectCollection.IsNotNullOrEmpty())
                     {
-                        // The result of LoadAspects is not kept, so any violation it reports does
-                        // not reach the caller; rows whose aspect is not found keep the bare
-                        // Aspect holding only its Id.
-                        LoadAspects(farmingKindAspectCollection, connect);
+                        // Any violation LoadAspects reports is merged and reaches the caller;
+                        // rows whose aspect is not found keep the bare Aspect holding only its Id.
+                        instance.Merge(LoadAspects(farmingKindAspectCollection, connect));
                     }
 
                 }

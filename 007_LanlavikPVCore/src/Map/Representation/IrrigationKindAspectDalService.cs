@@ -179,10 +179,11 @@ namespace Lanlavik.PV.Core.Map.Representation
                         }
 
                         // Full aspect details are loaded only for a sync sender that asks for
-                        // them, and only when at least one link was read.
+                        // them, and only when at least one link was read; their violations are
+                        // merged into the result.
                         if (filter.FilterInfoLevels == FilterInfoLevels.SyncProviderSender && filter.SyncFilter.LoadAspect
                                 && items.IsNotNullOrEmpty())
-                            LoadAspects(items, connect);
+                            result.Merge(LoadAspects(items, connect));
                     }
                     result.Value = items;
                 }
@@ -204,8 +205,7 @@ namespace Lanlavik.PV.Core.Map.Representation
         /// <summary>
         /// Each link's placeholder Aspect, which holds only its Id, is replaced by the fully loaded
         /// aspect with the same Id. Links whose aspect is not found keep the placeholder. The
-        /// returned result is not used by LoadIrrigationKindAspect; the collection is changed in
-        /// place.
+        /// collection is changed in place; LoadIrrigationKindAspect merges the returned result.
         /// </summary>
         private static BusinessResult<IrrigationKindAspectCollection> LoadAspects(IrrigationKindAspectCollection irrigationKindAspects, Connect connect)
         {

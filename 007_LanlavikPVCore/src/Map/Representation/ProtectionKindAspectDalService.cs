@@ -206,10 +206,9 @@ namespace Lanlavik.PV.Core.Map.Representation
                         // Id.
                         if (filter.FilterInfoLevels == FilterInfoLevels.SyncApp && filter.SyncFilter.LoadAspect && protectionKindAspects.IsNotNullOrEmpty())
                         {
-                            // The result of this call is not read, so a failure while loading
-                            // aspects leaves the links with Id-only aspects and does not fail the
-                            // load.
-                            LoadAspects(protectionKindAspects, connect);
+                            // A failure while loading aspects leaves the links with Id-only
+                            // aspects and is merged, so it fails the load.
+                            result.Merge(LoadAspects(protectionKindAspects, connect));
                         }
                     }
 

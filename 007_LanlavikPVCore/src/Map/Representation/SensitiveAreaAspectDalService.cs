@@ -184,10 +184,10 @@ namespace Lanlavik.PV.Core.Map.Representation
                         }
 
                         // Full style details are fetched only for sync loads that ask for them;
-                        // the result LoadAspects returns is not kept, so its errors do not reach
-                        // the caller.
+                        // the result LoadAspects returns is merged, so its errors reach the
+                        // caller.
                         if (filter.FilterInfoLevels == FilterInfoLevels.ChangesOnly && filter.SyncFilter.LoadAspect && sensitiveAreaKindAspects.IsNotNullOrEmpty())
-                            LoadAspects(sensitiveAreaKindAspects, connect);
+                            result.Merge(LoadAspects(sensitiveAreaKindAspects, connect));
                     }
 
                     result.Value = sensitiveAreaKindAspects;

@@ -212,7 +212,7 @@ namespace Lanlavik.PV.Core.Map.Representation
                             && filter.SyncFilter.LoadAspect
                             && specificAreaKindAspects.IsNotNullOrEmpty())
                         {
-                            LoadAspects(specificAreaKindAspects, connect);
+                            businessResult.Merge(LoadAspects(specificAreaKindAspects, connect));
                         }
                     }
 
