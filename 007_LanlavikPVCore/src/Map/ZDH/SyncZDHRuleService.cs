@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Core.Map.ZDH
         protected override string GetSyncMessage(Common.Map.ZDH.ZDH entity, SyncZDHMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult)
         {
             String message = String.Empty;
-            object[] messageParams = null;
+            object[] messageParams = new object[0];
 
             // The resource string is a composite format, and its placeholders must match the
             // arguments chosen below.
@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.Map.ZDH
 
             switch (syncMessageParameters.ErrorKind)
             {
-                // These two kinds fill placeholder {0} with the zone number; other kinds pass null
+                // These two kinds fill placeholder {0} with the zone number; other kinds pass no
                 // arguments, so their messages must have no placeholders.
                 case BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted:
                 case BusinessErrorKindsPV.Sync.CommonRef.FarmDeleted:
