@@ -137,14 +137,13 @@ namespace Lanlavik.PV.Core.Printing.Document
                 }
 
                 // Categories are filtered by their ComputedRightId, and null ids are passed along
-                // too. When the authorized list comes back null or empty, nothing is removed, so
-                // every category is kept.
+                // too. An empty authorized list removes every category; a null one removes nothing.
                 if (documentCategoryFilter.ApplyRights && resultCategory != null && resultCategory.Any())
                 {
                     var categoryComputedRightIdsToCheck = resultCategory.Select(item => item.ComputedRightId).ToList();
                     loadCategoryComputedRightIdsBusinessResult = rightRuleService.GetAuthorizedComputedRights(categoryComputedRightIdsToCheck, session.Connection as Connect);
                     result.Merge(loadCategoryComputedRightIdsBusinessResult);
-                    if (result.IsSuccess && loadCategoryComputedRightIdsBusinessResult.Value != null && loadCategoryComputedRightIdsBusinessResult.Value.Any())
+                    if (result.IsSuccess && loadCategoryComputedRightIdsBusinessResult.Value != null)
                     {
                         // Containment is exact on int?. A category with a null right id is kept
                         // only if null appears in the authorized list.
@@ -165,9 +164,8 @@ namespace Lanlavik.PV.Core.Printing.Document
 
                         cat.Documents = loadDocumentsResult.Value;
 
-                        // Document rights use the same filter as category rights, with one
-                        // difference. An empty authorized list here removes every document of the
-                        // category, because the check below does not test Any().
+                        // As for categories, an empty authorized list removes every document of
+                        // the category.
                         if (documentCategoryFilter.ApplyRights && cat.Documents != null && cat.Documents.Any())
                         {
                             var documentComputedRightIdsToCheck = cat.Documents.Select(item => item.DocumentDescription.ComputedRightId).ToList();
