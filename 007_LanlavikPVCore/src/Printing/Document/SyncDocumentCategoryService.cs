@@ -192,12 +192,12 @@ namespace Lanlavik.PV.Core.Printing.Document
           updatedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => unexistingIds.Contains(item.Id)));
         }
       }
-      // Each DAL call replaces the business result, so a failed update stops the add step, and
-      // earlier merged messages are replaced by the DAL result.
+      // Each DAL result is merged into the business result, so a failed update stops the add step
+      // and earlier conflict messages are kept.
       if (businessResult.IsSuccess && updatedDocumentCategories.Any<DocumentCategory>())
-        businessResult = DocumentCategoryDalService.UpdateDocumentCategories(updatedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null);
+        businessResult.Merge(DocumentCategoryDalService.UpdateDocumentCategories(updatedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null));
       if (businessResult.IsSuccess && addedDocumentCategories.Any<DocumentCategory>())
-        businessResult = DocumentCategoryDalService.AddDocumentCategories(addedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null);
+        businessResult.Merge(DocumentCategoryDalService.AddDocumentCategories(addedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null));
       // Ids of categories deleted here but changed remotely, returned so the caller can delete
       // them on the other side.
       updateDataResult.EntityIdsToDelete = (IEnumerable) entityIdsToDelete;
