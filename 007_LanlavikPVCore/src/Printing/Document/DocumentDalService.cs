@@ -390,6 +390,18 @@ namespace Lanlavik.PV.Core.Printing.Document
                                                 WHERE DocumentId = @Id
                                                 AND DomainId = @DomainId;
 
+                                            DELETE FROM PV.CanadaGAPPrintingSettings
+                                                WHERE DocumentId = @Id
+                                                AND DomainId = @DomainId;
+
+                                            DELETE FROM PV.PERPrintingSettings
+                                                WHERE DocumentId = @Id
+                                                AND DomainId = @DomainId;
+
+                                            DELETE FROM PV.EquipmentMaintenancePrintingSettings
+                                                WHERE DocumentId = @Id
+                                                AND DomainId = @DomainId;
+
                                             DELETE FROM PV.Document
                                                 WHERE PV.Document.Id = @Id
                                                 AND DomainId = @DomainId;
