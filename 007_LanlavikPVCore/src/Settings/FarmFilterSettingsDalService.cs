@@ -245,9 +245,10 @@ namespace Lanlavik.PV.Core.Settings
                     #endregion
                     else
                     {
-                        // An existing row is locked through the sync context, keyed by
-                        // settings.SettingsId. Violations from the lock go to businessResult and
-                        // block the commit.
+                        // An existing row is locked through the sync context, keyed by the id
+                        // found above, which the settings take for the city rows below. Violations
+                        // from the lock go to businessResult and block the commit.
+                        settings.SettingsId = settingsId.Value;
                         SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.FarmFilterSettings", 
                             new List<TableKeyColumn>() { new TableKeyColumn() { Name = "Id", Value = settings.SettingsId.ToString() } }, 
                             localConnect, businessResult);

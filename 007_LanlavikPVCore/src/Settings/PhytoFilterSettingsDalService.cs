@@ -245,6 +245,7 @@ namespace Lanlavik.PV.Core.Settings
                     else
                     {
                         // Verrou synchro si mise à jour
+                        phytoFilterSettings.SettingsId = associatedThirdId.Value;
                         SyncSqlQueryService.LockRecordWithSyncContext(
                             SyncConcept,
                             "PV.PhytoFilterSettings",
@@ -265,8 +266,8 @@ namespace Lanlavik.PV.Core.Settings
                         command.ExecuteNonQuery();
                     }
 
-                    // Kinds are inserted against phytoFilterSettings.SettingsId, so on update that
-                    // id must match the existing row found above.
+                    // Kinds are inserted against phytoFilterSettings.SettingsId, which on update
+                    // has taken the id of the existing row found above.
                     if (phytoFilterSettings.PhytoKinds != null && phytoFilterSettings.PhytoKinds.Count > 0)
                     {
                         query = @"INSERT INTO PV.PhytoFilterSettings_SupplyKind(PhytoFilterSettingsId, SupplyKindId, DomainId)
