@@ -265,7 +265,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (var command = localConnect.CreateSqlCommand(sqlCommand))
                     {
                         command.Parameters.Clear();
-                        command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", settings.SettingsId));
 
                         command.ExecuteNonQuery();
@@ -286,7 +286,7 @@ namespace Lanlavik.PV.Core.Settings
                             foreach (string cityId in param.CityIds)
                             {
                                 command.Parameters.Clear();
-                                command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                                 // Every CityIds entry must be a GUID string. Otherwise new Guid
                                 // throws FormatException, which the SqlException handlers do not
                                 // catch.

@@ -268,9 +268,8 @@ namespace Lanlavik.PV.Core.Settings
                                     command.Parameters.Clear();
                                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", exitingSettingsId ?? fertilizerFilterSettings.SettingsId));
                                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", SupplyKindId));
-                                    // The kind rows take the domain id from the current context
-                                    // rather than the domainId argument used for the header row.
-                                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                    // The kind rows take the domainId argument, as the header row does.
+                                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 
                                     command.ExecuteNonQuery();
                                 }

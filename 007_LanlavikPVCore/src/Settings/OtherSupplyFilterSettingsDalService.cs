@@ -244,9 +244,8 @@ namespace Lanlavik.PV.Core.Settings
                 using (SqlCommand command = connectLocal.CreateSqlCommand(commandText))
                 {
                     command.Parameters.Clear();
-                    // The domain id here comes from CreateDomainIdParameter, not from the domainId
-                    // argument used for the header.
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    // The domain id here is the domainId argument used for the header.
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", otherSupplyFilterSettings.SettingsId));
                     command.ExecuteNonQuery();
                 }
@@ -263,7 +262,7 @@ namespace Lanlavik.PV.Core.Settings
                         foreach (var supplyKind in otherSupplyFilterSettings.OtherSupplyKinds)
                         {
                             command.Parameters.Clear();
-                            command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", supplyKind));
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", otherSupplyFilterSettings.SettingsId));
                             command.ExecuteNonQuery();

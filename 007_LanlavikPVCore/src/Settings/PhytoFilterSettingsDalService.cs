@@ -281,7 +281,7 @@ namespace Lanlavik.PV.Core.Settings
                                 command.Parameters.Clear();
                                 command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", phytoFilterSettings.SettingsId));
                                 command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", phytoKind));
-                                command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 
                                 command.ExecuteNonQuery();
                             }

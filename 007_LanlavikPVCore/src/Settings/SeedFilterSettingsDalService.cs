@@ -222,7 +222,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (SqlCommand cmd = localConnect.CreateSqlCommand(query))
                     {
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", settings.SettingsId));
                         cmd.ExecuteNonQuery();
                     }
@@ -241,7 +241,7 @@ namespace Lanlavik.PV.Core.Settings
                             foreach (int botanicalSpeciesId in seedFilterSettings.BotanicalSpeciesIds)
                             {
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                                 cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@BotanicalSpeciesId", botanicalSpeciesId));
                                 cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", settings.SettingsId));
                                 cmd.ExecuteNonQuery();
