@@ -163,7 +163,7 @@ WHERE PV.ActionDomainSettings.DomainId = @DomainId;";
                 using (SqlCommand csSqlCommand = connectLocal.CreateSqlCommand(query))
                 {
                     csSqlCommand.Parameters.Clear();
-                    csSqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    csSqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                     csSqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", actionDomainSettings.Id));
                     // EndingDateInput is always written as 0 or 1, never -1, so the read rule
                     // above maps it back to the same boolean.
@@ -232,7 +232,7 @@ VALUES (
                     using (SqlCommand csSqlCommand = connectLocal.CreateSqlCommand(query))
                     {
                         csSqlCommand.Parameters.Clear();
-                        csSqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        csSqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         csSqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", actionDomainSettings.Id));
                         if (!actionDomainSettings.EndingDateInput) // Pour être compatible SQLite, on conserve l'ancien comportement juste pour cette propriété.
                         {

@@ -195,8 +195,8 @@ namespace Lanlavik.PV.Core.Settings
         {
             //  GARDES EN ENTREE
             ParameterHelper.CheckNullParameter(level, nameof(level));
-            // domainId is an int, so this null check cannot fail; note that the writes below use
-            // CreateDomainIdParameter rather than this argument.
+            // domainId is an int, so this null check cannot fail; the writes below use this
+            // argument.
             ParameterHelper.CheckNullParameter(domainId, nameof(domainId));
             ParameterHelper.CheckNullParameter(settings, nameof(settings));
 
@@ -256,10 +256,8 @@ namespace Lanlavik.PV.Core.Settings
                             cmdSavePreferenceSettings.Parameters.Clear();
                             cmdSavePreferenceSettings.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", debugParamSettings.SettingsId));
                             cmdSavePreferenceSettings.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
-                            // Domain comes from CreateDomainIdParameter, not the domainId
-                            // argument, so the saved row can belong to a different domain than the
-                            // one that was loaded.
-                            cmdSavePreferenceSettings.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            // Domain comes from the domainId argument, the domain the load reads.
+                            cmdSavePreferenceSettings.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 
                             cmdSavePreferenceSettings.ExecuteNonQuery();
                         }
@@ -273,7 +271,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (SqlCommand cmdDeleteDbgParamsSettingsKind = connectLocal.CreateSqlCommand(deleteParamSettings))
                     {
                         cmdDeleteDbgParamsSettingsKind.Parameters.Clear();
-                        cmdDeleteDbgParamsSettingsKind.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        cmdDeleteDbgParamsSettingsKind.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         cmdDeleteDbgParamsSettingsKind.Parameters.Add(SqlQueryService.CreateGuidParameter("@DebugParamsSettingsId", debugParamSettings.SettingsId));
 
                         cmdDeleteDbgParamsSettingsKind.ExecuteNonQuery();
@@ -294,7 +292,7 @@ namespace Lanlavik.PV.Core.Settings
                             cmdDebugParam.Parameters.Clear();
                             cmdDebugParam.Parameters.Add(SqlQueryService.CreateGuidParameter("@DebugParamsSettingsId", debugParamSettings.SettingsId));
                             cmdDebugParam.Parameters.Add(SqlQueryService.CreateStringParameter("@DebugParamsSettingsKindCode", debugParamsItem.ParameterKey,false));
-                            cmdDebugParam.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            cmdDebugParam.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                             cmdDebugParam.Parameters.Add(SqlQueryService.CreateStringParameter("@Value", debugParamsItem.ParameterValue, false));
 
                             cmdDebugParam.ExecuteNonQuery();

@@ -450,9 +450,8 @@ namespace Lanlavik.PV.Core.Settings
                             command.Parameters.Clear();
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DefaultFilterSettingsId", defaultFilterSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
-                            // In the insert, DomainId comes from the service context, while the
-                            // UPDATE above matches on the domainId argument.
-                            command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            // The insert takes the domainId argument, as the UPDATE above does.
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", defaultFilterSettings.HarvestYearId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@IsShowOnLoad", defaultFilterSettings.IsShowOnLoad ? 1 : 0));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DisplayOnlyVisibleInList", defaultFilterSettings.DisplayOnlyVisibleInList ? 1 : 0));

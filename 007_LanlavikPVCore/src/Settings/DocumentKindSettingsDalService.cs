@@ -154,7 +154,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (var command = connectLocal.CreateSqlCommand(query))
                     {
                         command.Parameters.Clear();
-                        command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         if (level == PVContextLevel.Third && thirdId != null)
                         {
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@ThirdId", (Guid)thirdId));
@@ -192,7 +192,7 @@ namespace Lanlavik.PV.Core.Settings
                         using (var command = connectLocal.CreateSqlCommand(query))
                         {
                             command.Parameters.Clear();
-                            command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                             // The row key comes from the settings object, so the caller must
                             // supply a SettingsId that is not already used in the table.
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", settings.SettingsId));

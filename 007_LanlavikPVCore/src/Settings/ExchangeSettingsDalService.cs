@@ -131,7 +131,7 @@ namespace Lanlavik.PV.Core.Settings
 
         using (var dataAccessCommand = dac.CreateSqlCommand(stringQuery))
         {
-          dataAccessCommand.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+          dataAccessCommand.SetParam("@DomainId", domainId);
           // Set even when null; in that case the query text does not reference it.
           dataAccessCommand.SetParam("@ThirdId", thirdId);
 

@@ -228,7 +228,7 @@ namespace Lanlavik.PV.Core.Settings
 
                 using (DataAccessCommand cmd = session.CreateSqlCommand(query))
                 {
-                    cmd.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
+                    cmd.SetParam("@DomainId", domainId);
 
                     if (level == PVContextLevel.Client && thirdId.HasValue)
                     {

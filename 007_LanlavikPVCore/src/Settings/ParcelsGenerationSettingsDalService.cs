@@ -215,9 +215,8 @@ namespace Lanlavik.PV.Core.Settings
                         comUpdate.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
 
                         comUpdate.Parameters.Add(SqlQueryService.CreateIntParameter("@ParcelsGenerationSourceId", Convert.ToInt16(parcelsGenerationSettings.Source.StringValueOf(), CultureInfo.InvariantCulture)));
-                        // The update filters on the context domain through this parameter, while
-                        // the domainId argument is not used in this method.
-                        comUpdate.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        // The update filters on the domainId argument, the domain the load reads.
+                        comUpdate.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         comUpdate.Parameters.Add(SqlQueryService.CreateIntParameter("@IsCropsKept", (int)parcelsGenerationSettings.IsCropsKept));
                         comUpdate.Parameters.Add(SqlQueryService.CreateIntParameter("@IsNewHarvestYearBecomeCurrent", (int)parcelsGenerationSettings.IsNewHarvestYearBecomeCurrent));
                         comUpdate.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@IsSIEKept", parcelsGenerationSettings.IsSIEKept));
@@ -267,7 +266,7 @@ namespace Lanlavik.PV.Core.Settings
                             comInsert.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", parcelsGenerationSettings.SettingsId));
                             comInsert.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             comInsert.Parameters.Add(SqlQueryService.CreateIntParameter("@ParcelsGenerationSourceId", Convert.ToInt16(parcelsGenerationSettings.Source.StringValueOf(), CultureInfo.InvariantCulture)));
-                            comInsert.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            comInsert.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                             comInsert.Parameters.Add(SqlQueryService.CreateIntParameter("@IsCropsKept", (int)parcelsGenerationSettings.IsCropsKept));
                             comInsert.Parameters.Add(SqlQueryService.CreateIntParameter("@IsNewHarvestYearBecomeCurrent", (int)parcelsGenerationSettings.IsNewHarvestYearBecomeCurrent));
                             comInsert.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@IsSIEKept", parcelsGenerationSettings.IsSIEKept));

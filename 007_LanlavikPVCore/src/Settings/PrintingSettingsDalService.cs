@@ -120,9 +120,8 @@ namespace Lanlavik.PV.Core.Settings
 				using (SqlCommand sqlCommand = local.CreateSqlCommand(str))
 				{
 					sqlCommand.Parameters.Clear();
-					// Unlike the load, the domain comes from CreateDomainIdParameter and not from
-					// the domainId argument.
-					sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+					// As in the load, the domain comes from the domainId argument.
+					sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 					if (level == PVContextLevel.Third && thirdId.HasValue)
 					{
 						sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@ThirdId", thirdId.Value));
@@ -158,7 +157,7 @@ namespace Lanlavik.PV.Core.Settings
 					using (SqlCommand sqlCommand2 = local.CreateSqlCommand(str))
 					{
 						sqlCommand2.Parameters.Clear();
-						sqlCommand2.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+						sqlCommand2.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 						// The new row takes printingSettings.SettingsId as its key, so the caller
 						// must set a distinct id before the first save.
 						sqlCommand2.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", printingSettings.SettingsId));
