@@ -149,6 +149,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 				if (businessResult.IsSuccess)
 				{
 					loadBusinessResult = otherSupplyDalService.DeleteOtherSupplies(new List<Guid>(localDeletedEntityIds), webServiceOtherSupplyFilter);
+					businessResult.MergeExcept(loadBusinessResult, BusinessErrorKindsPV.EntityRef.UsingError);
 					// Rows that are still in use fail with UsingError; those ids are dropped from
 					// the delete count and reloaded with their references so they can be sent back
 					// and created again on the other side.
