@@ -921,10 +921,11 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
                 }
                 catch (SqlException ex)
                 {
-                    // On a SQL error, the violations are recorded but null is returned, not the
-                    // BusinessResult. Callers must handle a null result.
+                    // On a SQL error, the violations are recorded and the BusinessResult is returned
+                    // without a value.
                     new SqlDataExceptionHandlerSupply().Analyze(ex, businessResultLoadSupplies);
-                    return null;
+                    businessResultLoadSupplies.Value = null;
+                    return businessResultLoadSupplies;
                 }
                 finally
                 {

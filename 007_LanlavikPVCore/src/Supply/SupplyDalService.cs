@@ -981,9 +981,10 @@ WHERE
                     sqlDataExceptionHandlerSupply.Analyze(e, brSupplies);
                 }
             }
-            // This is reached only after an SQL error. The error details go into brSupplies, but
-            // null is returned.
-            return null;
+            // This is reached only after an SQL error. The error details go into brSupplies, which
+            // is returned without a value.
+            brSupplies.Value = null;
+            return brSupplies;
         }
 
         /// <summary>

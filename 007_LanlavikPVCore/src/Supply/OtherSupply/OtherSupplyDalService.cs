@@ -463,7 +463,9 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
                 catch (SqlException exception)
                 {
                     new SqlDataExceptionHandlerOtherSupply().Analyze(exception, businessResult);
-                    return null;
+                    // The result carrying the SQL error is returned without a value.
+                    businessResult.Value = null;
+                    return businessResult;
                 }
 
                 // No enrichment happens when the threshold was exceeded, because Value is null

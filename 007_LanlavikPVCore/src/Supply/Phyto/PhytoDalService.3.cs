@@ -65,7 +65,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 {
                     SqlDataExceptionHandlerPhyto exceptionHandler = new SqlDataExceptionHandlerPhyto();
                     exceptionHandler.Analyze(exception, businessResult);
-                    return null;
+                    // The result carrying the SQL error is returned without a value.
+                    businessResult.Value = null;
+                    return businessResult;
                 }
             }
 
@@ -75,8 +77,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
         /// <summary>
         /// Loads the products matching the filter, then adds usages, supply details and
         /// compositions according to the requested info levels. Returns null when the threshold
-        /// lookup reports violations or the main query throws a SqlException; the violations are
-        /// then recorded only in the result built here.
+        /// lookup reports violations; the violations are then recorded only in the result built
+        /// here. When the main query throws a SqlException, that result is returned without a
+        /// value.
         /// </summary>
         public BusinessResult<PhytoCollection> LoadNoSync(PhytoFilter phytoFilter)
         {
@@ -177,7 +180,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 {
                     SqlDataExceptionHandlerPhyto exceptionHandler = new SqlDataExceptionHandlerPhyto();
                     exceptionHandler.Analyze(exception, phytosBusinessResult);
-                    return null;
+                    phytosBusinessResult.Value = null;
+                    return phytosBusinessResult;
                 }
 
                 // Usages are loaded first, then supply details, then compositions. Compositions
