@@ -768,8 +768,8 @@ public class ExternalThirdDalService : ThirdDalService
 				}
 			}
 			// Except also removes duplicates from the input, so each unused id is processed once.
-			// If CheckUsed returned null, Except would throw here.
-			list = externalThirdIds.Except(usedExternalThirdIds).ToList();
+			// If the usage check failed before usedExternalThirdIds was assigned, nothing is deleted.
+			list = usedExternalThirdIds == null ? null : externalThirdIds.Except(usedExternalThirdIds).ToList();
 		}
 		else if (deleteScope == DeleteScope.Physical)
 		{
