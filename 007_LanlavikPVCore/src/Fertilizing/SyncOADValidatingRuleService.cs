@@ -65,9 +65,9 @@ namespace Lanlavik.PV.Core.Fertilizing
                 msgParams = new object[] { entity.OADValidateFertilizingKind, farmName, reportYear };
             }
 
-            // For other error kinds msgParams is null, so the template must have no placeholders
-            // or formatting fails.
-            syncMessage = string.Format(System.Globalization.CultureInfo.CurrentCulture, syncMessage, msgParams);
+            // For other error kinds no arguments are passed, so the template must have no
+            // placeholders or formatting fails.
+            syncMessage = string.Format(System.Globalization.CultureInfo.CurrentCulture, syncMessage, msgParams ?? new object[0]);
 
             return syncMessage;
         }

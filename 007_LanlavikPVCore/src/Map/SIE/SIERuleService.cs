@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Core.Map.SIE
     {
         /// <summary>
         /// Only the farm-deleted and description-data-deleted kinds get the entity name as a format
-        /// argument; any other kind formats the resource with a null argument array.
+        /// argument; any other kind formats the resource with no arguments.
         /// </summary>
         protected override string GetSyncMessage(SIE entity, SyncSIEMessageParameters syncMessageParameters, Connect connect, BusinessResult businessResult)
         {
@@ -82,7 +82,7 @@ namespace Lanlavik.PV.Core.Map.SIE
                 parameters = new object[] { entity.Name };
             }
 
-            syncMessage = string.Format(CultureInfo.CurrentCulture, syncMessage, parameters);
+            syncMessage = string.Format(CultureInfo.CurrentCulture, syncMessage, parameters ?? new object[0]);
             return syncMessage;
         }
     }

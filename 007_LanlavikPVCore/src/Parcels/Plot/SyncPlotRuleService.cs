@@ -95,9 +95,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				formatParms = new object[] { entity.PlotDescription.Name, lookupHarvestYear?.YearId, lookupFarm?.Name };
 			}
 
-			// For an error kind not listed above formatParms stays null and goes to string.Format
-			// as is.
-			message = string.Format(CultureInfo.CurrentCulture, message, formatParms);
+			// For an error kind not listed above formatParms stays null and the text is formatted
+			// with no arguments.
+			message = string.Format(CultureInfo.CurrentCulture, message, formatParms ?? new object[0]);
 			return message;
 		}
 
