@@ -67,4 +67,39 @@ public class MobileAndSyncRuleTests
 
         Assert.Equal("Core.Guidance.Message.DeletedPointReferenceFarmGroupSyncMessage", message.Value);
     }
+
+    [Fact]
+    public void The_Siex_harvest_finalities_reach_the_phone_harvests_and_a_phone_action_without_harvests_is_left_as_is()
+    {
+        Guid harvestId = Guid.NewGuid();
+        var serverAction = new Common.Action.Action
+        {
+            ActionHarvests = new Common.Action.ActionHarvestCollection { new Common.Action.ActionHarvest { ProdFactId = harvestId, FinalityIds = new List<short> { 3 } } }
+        };
+        var phoneAction = new Common.Action.Action
+        {
+            ActionHarvests = new Common.Action.ActionHarvestCollection { new Common.Action.ActionHarvest { ProdFactId = harvestId } }
+        };
+        var phoneActionWithoutHarvests = new Common.Action.Action { ActionHarvests = null };
+
+        Sync.SyncSmartPhoneMergeService.MergeHarvestSiexInfo(phoneAction, serverAction);
+        Sync.SyncSmartPhoneMergeService.MergeHarvestSiexInfo(phoneActionWithoutHarvests, serverAction);
+
+        Assert.Equal(new List<short> { 3 }, phoneAction.ActionHarvests[0].FinalityIds);
+        Assert.Null(phoneActionWithoutHarvests.ActionHarvests);
+    }
+
+    [Fact]
+    public void An_external_third_sync_message_of_another_kind_is_its_text_without_arguments()
+    {
+        const string messageId = "Core.Third.ExternalThird.Message.SyncExternalThirdRenamedMessage";
+        Lanlavik.ApplicationResources.Instance.Register(messageId, "A partner was renamed.");
+
+        BusinessResult<string> message = new Third.ExternalThird.SyncExternalThirdRuleService().GetSyncMessage(
+            new Common.Third.ExternalThird.ExternalThird(),
+            new Third.ExternalThird.SyncExternalThirdMessageParameters { MessageId = messageId, ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.RenamedExisting },
+            null);
+
+        Assert.Equal("A partner was renamed.", message.Value);
+    }
 }

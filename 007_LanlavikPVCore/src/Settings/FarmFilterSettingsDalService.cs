@@ -245,9 +245,10 @@ namespace Lanlavik.PV.Core.Settings
                     #endregion
                     else
                     {
-                        // An existing row is locked through the sync context, keyed by
-                        // settings.SettingsId. Violations from the lock go to businessResult and
-                        // block the commit.
+                        // An existing row is locked through the sync context, keyed by the id
+                        // found above, which the settings take for the city rows below. Violations
+                        // from the lock go to businessResult and block the commit.
+                        settings.SettingsId = settingsId.Value;
                         SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.FarmFilterSettings", 
                             new List<TableKeyColumn>() { new TableKeyColumn() { Name = "Id", Value = settings.SettingsId.ToString() } }, 
                             localConnect, businessResult);
@@ -264,7 +265,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (var command = localConnect.CreateSqlCommand(sqlCommand))
                     {
                         command.Parameters.Clear();
-                        command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", settings.SettingsId));
 
                         command.ExecuteNonQuery();
@@ -285,7 +286,7 @@ namespace Lanlavik.PV.Core.Settings
                             foreach (string cityId in param.CityIds)
                             {
                                 command.Parameters.Clear();
-                                command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                                 // Every CityIds entry must be a GUID string. Otherwise new Guid
                                 // throws FormatException, which the SqlException handlers do not
                                 // catch.
@@ -482,7 +483,9 @@ namespace Lanlavik.PV.Core.Settings
                             {
                                 // lecture des paramétre du Filter / transformer le lecteur en entité .
 
-                                if (isFirst)
+                                var rowSettingsId = SyncSqlQueryService.GetEntityId<Guid>(reader, "Id");
+                                entity = settingsBases.Find(item => item.SettingsId == rowSettingsId) as FarmFilterSettings;
+                                if (isFirst || entity == null)
                                 {
                                     entity = new FarmFilterSettings();
                                     // The Id is read through the sync service rather than directly

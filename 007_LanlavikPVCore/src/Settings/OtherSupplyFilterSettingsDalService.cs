@@ -223,9 +223,9 @@ namespace Lanlavik.PV.Core.Settings
                 }
                 else
                 {
-                    // An existing header is not rewritten. It is locked under the sync context by
-                    // otherSupplyFilterSettings.SettingsId, not by the itemId found above, so both
-                    // are expected to match.
+                    // An existing header is not rewritten. The settings take the itemId found
+                    // above, so the lock and the kinds below target the stored header.
+                    otherSupplyFilterSettings.SettingsId = itemId.Value;
                     SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.OtherSupplyFilterSettings", new List<TableKeyColumn>
                                                                                                                   {
                                                                                                                     new()
@@ -244,9 +244,8 @@ namespace Lanlavik.PV.Core.Settings
                 using (SqlCommand command = connectLocal.CreateSqlCommand(commandText))
                 {
                     command.Parameters.Clear();
-                    // The domain id here comes from CreateDomainIdParameter, not from the domainId
-                    // argument used for the header.
-                    command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    // The domain id here is the domainId argument used for the header.
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", otherSupplyFilterSettings.SettingsId));
                     command.ExecuteNonQuery();
                 }
@@ -263,7 +262,7 @@ namespace Lanlavik.PV.Core.Settings
                         foreach (var supplyKind in otherSupplyFilterSettings.OtherSupplyKinds)
                         {
                             command.Parameters.Clear();
-                            command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@SupplyKindId", supplyKind));
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", otherSupplyFilterSettings.SettingsId));
                             command.ExecuteNonQuery();

@@ -204,7 +204,7 @@ namespace Lanlavik.PV.Core.Settings
                         // Before an existing row is reused, it is locked through the sync context
                         // under this service's concept.
                         SyncSqlQueryService.LockRecordWithSyncContext(SyncConcept, "PV.SeedFilterSettings", new List<TableKeyColumn> {
-                            new TableKeyColumn {Name = "Id", Value = settings.SettingsId.ToString() }
+                            new TableKeyColumn {Name = "Id", Value = guidExist.Value.ToString() }
                         }, localConnect, businessResult);
 
                         settings.SettingsId = guidExist.Value;
@@ -222,7 +222,7 @@ namespace Lanlavik.PV.Core.Settings
                     using (SqlCommand cmd = localConnect.CreateSqlCommand(query))
                     {
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                        cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", settings.SettingsId));
                         cmd.ExecuteNonQuery();
                     }
@@ -241,7 +241,7 @@ namespace Lanlavik.PV.Core.Settings
                             foreach (int botanicalSpeciesId in seedFilterSettings.BotanicalSpeciesIds)
                             {
                                 cmd.Parameters.Clear();
-                                cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                                cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                                 cmd.Parameters.Add(SqlQueryService.CreateIntParameter("@BotanicalSpeciesId", botanicalSpeciesId));
                                 cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@SettingsId", settings.SettingsId));
                                 cmd.ExecuteNonQuery();

@@ -363,9 +363,13 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
                                 }
                             }
 
-                            if (otherSupplyFilter.OnlyLoadUsed)
+                            if (syncAction != SyncAction.None || otherSupplyFilter.OnlyLoadUsed)
                             {
                                 cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                            }
+
+                            if (otherSupplyFilter.OnlyLoadUsed)
+                            {
 
                                 // Only-used loading during sync reads the first id of
                                 // DefaultFilterSettings.FarmGroupIds. That list must be set and
@@ -459,7 +463,9 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
                 catch (SqlException exception)
                 {
                     new SqlDataExceptionHandlerOtherSupply().Analyze(exception, businessResult);
-                    return null;
+                    // The result carrying the SQL error is returned without a value.
+                    businessResult.Value = null;
+                    return businessResult;
                 }
 
                 // No enrichment happens when the threshold was exceeded, because Value is null
