@@ -1,10 +1,10 @@
 namespace Lanlavik.PV.Common
 {
     /// <summary>
-    /// How far a deletion goes: a logical one (entities still in use are only marked as deleted or hidden, the others
-    /// deleted; the screens delete so, keeping only the referential infos of used entities) or a physical one (every
-    /// given entity deleted entirely, as a synchronisation does); the other members narrow a deletion to ids, to a
-    /// supply, to the local or tablet data, or to a preview.
+    /// How far a deletion goes: a logical one (entities still in use are only marked as deleted or hidden and reported
+    /// as in use, the others deleted; the screens and the labour and partner syncs delete so, keeping only the
+    /// referential infos of used entities) or a physical one (every given entity deleted entirely); the farm labour
+    /// and partner DALs read them under their own names. Supply and tablet deletes take no usage check.
     /// </summary>
     public enum DeleteScope
     {
@@ -16,12 +16,12 @@ namespace Lanlavik.PV.Common
         Entirety = Physical,
         Complete = Physical,
         All = Physical,
-        IdOnly = 3,
-        IdIfUsedInOtherTablesAndDeleteScopeEqualsId = 4,
+        IdOnly = Physical,
+        IdIfUsedInOtherTablesAndDeleteScopeEqualsId = Logical,
         Supply = 5,
-        Local = 6,
+        Local = Logical,
         Tablet = 7,
-        Preview = 8,
-        RemoveFromChildChildren = 9
+        Preview = Logical,
+        RemoveFromChildChildren = Logical
     }
 }

@@ -170,8 +170,8 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
             if (businessResult.IsSuccess && farmLaborIdsToDelete.Any())
             {
                 BusinessResult deletingPreviewResult = new BusinessResult();
-                // This is a preview only, so nothing is deleted yet. Its UsingError violations
-                // name the records that are still in use here.
+                // The unused records are deleted here and the used ones only hidden; its
+                // UsingError violations name the records that are still in use.
                 farmLaborDalService.DeleteFarmLabors(farmLaborFilter, farmLaborIdsToDelete, DeleteScope.Preview, deletingPreviewResult);
 
                 BusinessViolationCollection violations = deletingPreviewResult.AllViolations(BusinessErrorKindsPV.EntityRef.UsingError);
