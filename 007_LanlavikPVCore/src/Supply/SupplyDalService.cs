@@ -1270,7 +1270,7 @@ WHERE
                     break;
                 case SupplyCategories.OtherSupply:
                     supplyTableParameters = "OtherSupply";
-                    supplyParameters = "OtherSupplyId";
+                    supplyParameters = "SupplyId";
                     break;
                 case SupplyCategories.Phyto:
                     supplyTableParameters = "Phyto";
