@@ -84,7 +84,8 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         WithFertiDescription = FertiDescription,
         IsFertiPlotReady = FertiDescription,
 
-        PlotInfo = 1L << 4,
+        // The plot loader reads the description, surfaces and crop columns under this name.
+        PlotInfo = PlotDescription,
         Info = 1L << 5,
         Warning = 1L << 6,
         Alert = Warning,
@@ -193,7 +194,7 @@ namespace Lanlavik.PV.Common.Parcels.Plot
         CadastralSurveyResult = 1L << 30,
         ActuallyDeclared = 1L << 31,
 
-        PlotSurface = 1L << 32,
+        PlotSurface = PlotDescription,
         Surface = PlotSurface,
         PlotSurfaces = PlotSurface,
         PlotMainSurface = PlotSurface,
