@@ -719,14 +719,7 @@ WHERE PV_System.SupplyKind.DomainId = @LanlavikDomainId";
             // no WHERE before it, so it starts the WHERE clause itself.
             if (lookupSafetyPhraseFilter.Version != null)
             {
-                if (lookupSafetyPhraseFilter.LoadingLevel == LoadingLevel.FilterValue || lookupSafetyPhraseFilter.SupplyIds != null)
-                {
-                    query += " AND PV_System.SafetyPhrase.Version = @Version ";
-                }
-                else
-                {
-                    query += " WHERE PV_System.SafetyPhrase.Version = @Version ";
-                }
+                query += (lookupSafetyPhraseFilter.LoadingLevel == LoadingLevel.FilterValue || lookupSafetyPhraseFilter.SupplyIds != null ? " AND" : " WHERE") + " PV_System.SafetyPhrase.Version = @Version ";
             }
 
             // The newest version comes first, then the code.

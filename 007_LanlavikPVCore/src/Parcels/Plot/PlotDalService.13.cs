@@ -510,7 +510,7 @@ AND PV.Plot.PVPlotKindId IN (SELECT Id FROM @PVPlotKindIds)";
 								};
 								// The load result is kept apart so that businessResult stays the
 								// caller's object.
-								var listYear = LoadListService.LoadHarvestYears(filter, connect, out BusinessResult yearResult);
+								var listYear = LoadListService.LoadHarvestYears(filter, connect, out _);
 								if (listYear != null && listYear.Count > 0 && listYear.First() != null)
                                 {
 									param = SqlQueryService.CreateDateParameter("@DestructionDate", new DateTime(listYear.First().YearId, 1, 1));
