@@ -150,7 +150,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
             else
             {
                 query.Append(
-                    "FROM PV.FarmLabor\r\n                                            INNER JOIN PV.Third ON PV.Third.Id = PV.FarmLabor.FarmLaborId\r\n                                            @WHERE PV.FarmLabor.DomainId = @DomainId \r\n                                            AND PV.Third.DomainId = @DomainId ");
+                    " @FROM PV.FarmLabor\r\n                                            INNER JOIN PV.Third ON PV.Third.Id = PV.FarmLabor.FarmLaborId\r\n                                            @WHERE PV.FarmLabor.DomainId = @DomainId \r\n                                            AND PV.Third.DomainId = @DomainId ");
             }
 
 
@@ -260,7 +260,10 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
             {
                 farmLabor.ThirdDescription.Name = SqlQueryService.GetStringFromDataReader(dataReader, "Name");
                 farmLabor.ThirdDescription.FirstName = SqlQueryService.GetStringFromDataReader(dataReader, "FirstName");
-                    farmLabor.Description.Identification = SqlQueryService.GetStringFromDataReader(dataReader, "Identification");
+                    if (farmLabor.Description != null)
+                    {
+                        farmLabor.Description.Identification = SqlQueryService.GetStringFromDataReader(dataReader, "Identification");
+                    }
                 farmLabor.ThirdDescription.Telephone = SqlQueryService.GetStringFromDataReader(dataReader, "Telephone");
                 farmLabor.ThirdDescription.MobilePhone = SqlQueryService.GetStringFromDataReader(dataReader, "MobilePhone");
                 farmLabor.ThirdDescription.Fax = SqlQueryService.GetStringFromDataReader(dataReader, "Fax");
