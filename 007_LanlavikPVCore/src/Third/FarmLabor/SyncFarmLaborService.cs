@@ -334,8 +334,9 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
 
                             // Each violation kind is sorted into its own list: Unicity goes to the
                             // add list, DateToDate to the update list, and UsingError to the
-                            // delete list. The Exists test keeps any record from entering a list
-                            // twice. The break adds at most one record per entity reference.
+                            // delete list. A record enters a list only for a violation set on its
+                            // own entity reference. The Exists test keeps any record from entering
+                            // a list twice. The break adds at most one record per entity reference.
                             foreach (var violation in checkFarmLaborsBusinessResult.AllViolations())
                             {
                                 foreach (var entityRef in checkFarmLaborsBusinessResult.EntitiesRef)
@@ -344,7 +345,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                                     {
                                         foreach(FarmLabor farmLabor in farmLabors)
                                         {
-                                            if (entityRef.IdEntity.Match(farmLabor) && !convertedFarmLaborsInAdd.Exists(item => item == farmLabor))
+                                            if (entityRef.IdEntity.Match(farmLabor) && entityRef.AllViolations().Contains(violation) && !convertedFarmLaborsInAdd.Exists(item => item == farmLabor))
                                             {
                                                 convertedFarmLaborsInAdd.Add(farmLabor);
                                                 break;
@@ -355,7 +356,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                                     {
                                         foreach (FarmLabor farmLabor in farmLabors)
                                         {
-                                            if (entityRef.IdEntity.Match(farmLabor) && !convertedFarmLaborsInUpdate.Exists(item => item == farmLabor))
+                                            if (entityRef.IdEntity.Match(farmLabor) && entityRef.AllViolations().Contains(violation) && !convertedFarmLaborsInUpdate.Exists(item => item == farmLabor))
                                             {
                                                 convertedFarmLaborsInUpdate.Add(farmLabor);
                                                 break;
@@ -366,7 +367,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                                     {
                                         foreach (FarmLabor farmLabor in farmLabors)
                                         {
-                                            if (entityRef.IdEntity.Match(farmLabor) && !convertedFarmLaborsInDelete.Exists(item => item == farmLabor))
+                                            if (entityRef.IdEntity.Match(farmLabor) && entityRef.AllViolations().Contains(violation) && !convertedFarmLaborsInDelete.Exists(item => item == farmLabor))
                                             {
                                                 convertedFarmLaborsInDelete.Add(farmLabor);
                                                 break;
