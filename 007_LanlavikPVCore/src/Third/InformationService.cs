@@ -73,11 +73,11 @@ public class InformationService : Lanlavik.ServiceModel.ServiceBase, IInformatio
             #region CurrentDomainName
 
             BusinessResult domainDirectoryResult;
-            // The domain is dereferenced before its lookup result is merged, so a null domain
-            // throws here instead of being reported as a violation.
+            // The lookup result is merged before the domain is read, so a missing domain is
+            // reported as a violation and leaves the name unset.
             Progiciel.Data.Domain.Domain domain = UserDirectoryManager.DirectoryService.GetDomain(ServiceContext.Current.DomainId, out domainDirectoryResult);
-            result.Value.ApplicationInformation.CurrentDomainName = domain.Name;
             result.Merge(domainDirectoryResult);
+            result.Value.ApplicationInformation.CurrentDomainName = domain?.Name;
 
             #endregion
 
@@ -245,9 +245,11 @@ public class InformationService : Lanlavik.ServiceModel.ServiceBase, IInformatio
 
         using (DataAccessSession<SqlDataExceptionHandler<object>> session = new DataAccessSession<SqlDataExceptionHandler<object>>(result))
         {
-            // The result handed to the session constructor is replaced here, so the session's
-            // exception handler reports into the discarded object, not the returned one.
-            result = GetLastSyncDate(session);
+            // The shared query's result is merged into the result handed to the session
+            // constructor, so the session's exception handler reports into the returned object.
+            BusinessResult<DateTime> syncDateResult = GetLastSyncDate(session);
+            result.Merge(syncDateResult);
+            result.Value = syncDateResult.Value;
 
             if (!result.HasViolations())
             {
