@@ -110,9 +110,9 @@ namespace Lanlavik.PV.Core.Third
 
                             // Each row is one (party, kind) pair because of the outer join on
                             // PV.Third_ThirdKind, so a party with several kinds comes back on
-                            // several rows. Only consecutive rows with the same Id are merged into
-                            // one entry. A repeat of an Id that is not next to its earlier rows
-                            // starts a second entry.
+                            // several rows. Consecutive rows with the same Id are merged into one
+                            // entry; the query orders the rows by Id, so all rows of a party come
+                            // together.
                             while (sqlDataReader.Read())
                             {
                                 //if changing of id
@@ -440,7 +440,7 @@ namespace Lanlavik.PV.Core.Third
                 query = query + " UNION " + FarmQuery;
             }
 
-            query += ";";
+            query += " ORDER BY Id;";
 
             return query;
         }
