@@ -125,6 +125,11 @@ WHERE PV.FarmGroup.DomainId = @DomainId";
                 // The farm, name and filter-text conditions go first. Every condition appended
                 // here is joined with AND onto the same WHERE clause, so the order of these blocks
                 // does not change which rows match.
+                if (lookupFarmGroupFilter.SelectedKeys?.Count > 0)
+                {
+                    loadFarmGroupsQuery += " AND ((1 = 1 ";
+                }
+
                 loadFarmGroupsQuery = GetFilteredFarmQuery(lookupFarmGroupFilter, loadFarmGroupsQuery);
 
                 if (lookupFarmGroupFilter.CompanyIds?.Count > 0)
@@ -206,7 +211,7 @@ WHERE PV.FarmGroup.DomainId = @DomainId";
 
                 if (lookupFarmGroupFilter.SelectedKeys?.Count > 0)
                 {
-                    loadFarmGroupsQuery += @" OR PV.FarmGroup.Id IN (SELECT Id from @SelectedKeys) ";
+                    loadFarmGroupsQuery += @" ) OR PV.FarmGroup.Id IN (SELECT Id from @SelectedKeys)) ";
                 }
             }
             else if (lookupFarmGroupFilter.IdsToLoad?.Count > 0)
