@@ -203,8 +203,8 @@ namespace Lanlavik.PV.Core.Third
                                                 (
                                                 SELECT 1
                                                 FROM PV.Action
-                                                INNER JOIN PV.ActionSupport_Third ON PV.Action.Id = PV.ActionSupport_Third.ActionId
-                                                WHERE PV.Action.HarvestYearId = @HarvestYearId 
+                                                WHERE PV.Action.Id = PV.ActionSupport_Third.ActionId
+                                                AND PV.Action.HarvestYearId = @HarvestYearId 
                                                 AND PV.Action.DomainId = @DomainId";
                     // Without farm groups, only actions with no farm group count as usage, not
                     // actions of any group.
@@ -364,8 +364,8 @@ namespace Lanlavik.PV.Core.Third
                                                 (
                                                 SELECT 1
                                                 FROM PV.Action
-                                                INNER JOIN PV.ActionSupport_Third ON PV.Action.Id = PV.ActionSupport_Third.ActionId
-                                                WHERE PV.Action.HarvestYearId = @HarvestYearId
+                                                WHERE PV.Action.Id = PV.ActionSupport_Third.ActionId
+                                                AND PV.Action.HarvestYearId = @HarvestYearId
                                                 AND PV.Action.DomainId = @DomainId";
                     // Same rule as for farm labor: without farm groups, only actions with no farm
                     // group are considered.
@@ -586,8 +586,8 @@ AND EXISTS
                                                 (
                                                 SELECT 1
                                                 FROM PV.Action
-                                                INNER JOIN PV.ActionSupport_Third ON PV.Action.Id = PV.ActionSupport_Third.ActionId
-                                                WHERE PV.Action.HarvestYearId = @HarvestYearId
+                                                WHERE PV.Action.Id = PV.ActionSupport_Third.ActionId
+                                                AND PV.Action.HarvestYearId = @HarvestYearId
                                                 AND PV.Action.DomainId = @DomainId";
                     // Same rule again for the company row: without farm groups, only actions with
                     // no farm group count.
@@ -745,10 +745,19 @@ AND EXISTS
                                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", lookupThirdFilter.HarvestYearId));
                                 }
 
+                                if (lookupThirdFilter.FarmExternalThird
+                                    && lookupThirdFilter.CompanyIds.IsNotNullOrEmpty()
+                                    && !GuidHelper.IsNullOrEmpty(lookupThirdFilter.FarmGroupId)
+                                    && !command.Parameters.Contains("@FarmGroupId"))
+                                {
+                                    command.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmGroupId", lookupThirdFilter.FarmGroupId));
+                                }
+
                                 // The spreading-unit clause references @FarmIds only when FarmIds
                                 // is not empty. Otherwise it filters on "FarmId IS NULL" and needs
                                 // no table parameter.
-                                if (lookupThirdFilter.IsUsedSpreadingUnitOnly && !lookupThirdFilter.FarmIds.IsNullOrEmpty())
+                                if (lookupThirdFilter.IsUsedSpreadingUnitOnly && !lookupThirdFilter.FarmIds.IsNullOrEmpty()
+                                    && !lookupThirdFilter.UsedInCadastralPlotOnly)
                                 {
                                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("FarmIds", lookupThirdFilter.FarmIds));
                                 }
