@@ -156,7 +156,7 @@ namespace Lanlavik.PV.Core.Third
                                         LEFT OUTER JOIN PV.City ON PV.City.Id = PV.Third.CityId
                                         WHERE PV.Farm.DomainId = @DomainId
                                         AND PV.Third.DomainId = @DomainId
-                                        AND PV.City.DomainId IN (@DomainId, @LanlavikDomainId)");
+                                        AND (PV.City.Id IS NULL OR PV.City.DomainId IN (@DomainId, @LanlavikDomainId))");
 
                 // A sync-basket filter replaces the user's rights filter: when
                 // SyncBasketFarmGroupIds has entries, only those farm groups restrict the result
