@@ -294,7 +294,7 @@ namespace Lanlavik.PV.Core.Third
 					// The SQL error is recorded in returnBusinesResult by the farm-specific
 					// handler.
 					new SqlDataExceptionHandlerFarm().Analyze(ex, returnBusinesResult);
-					return null;
+					return returnBusinesResult;
 				}
 			}
 
