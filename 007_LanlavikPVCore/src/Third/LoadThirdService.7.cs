@@ -232,8 +232,8 @@ namespace Lanlavik.PV.Core.Third
             {
                 query += " AND PV.Third.UserId IS NOT NULL ";
             }
-            // The opening parenthesis keeps the organisation alternative inside the company test.
-            // Both branches below must close it.
+            // The opening parenthesis keeps the organisation and selected-key alternatives inside
+            // the company test. It is closed after the last alternative.
             if (lookupCompanyLaborFilter.CompanyIds != null)
             {
                 query += " AND (PV.CompanyLabor.CompanyId IN (SELECT Id from @CompanyIds) ";
@@ -241,16 +241,13 @@ namespace Lanlavik.PV.Core.Third
                 {
                     // The organisation kind value is concatenated into the SQL text rather than
                     // bound as a parameter.
-                    query += " OR PV.CompanyLabor.CompanyId IN (SELECT CompanyId FROM PV.Company WHERE PV.Company.CompanyKindId = " + EnumHelperPV.StringValueOf(CompanyKind.Organization) + "))";
+                    query += " OR PV.CompanyLabor.CompanyId IN (SELECT CompanyId FROM PV.Company WHERE PV.Company.CompanyKindId = " + EnumHelperPV.StringValueOf(CompanyKind.Organization) + ")";
                 }
-                else
+                if (lookupCompanyLaborFilter.SelectedKeys != null && lookupCompanyLaborFilter.SelectedKeys.Any())
                 {
-                    query += ")";
+                    query += " OR PV.CompanyLabor.CompanyLaborId IN (SELECT Id FROM @SelectedKeys)";
                 }
-            }
-            if (lookupCompanyLaborFilter.SelectedKeys != null && lookupCompanyLaborFilter.SelectedKeys.Any())
-            {
-                query += " OR PV.CompanyLabor.CompanyLaborId IN (SELECT Id FROM @SelectedKeys)";
+                query += ")";
             }
             if (lookupCompanyLaborFilter.IdsToLoad != null && lookupCompanyLaborFilter.IdsToLoad.Any())
             {
