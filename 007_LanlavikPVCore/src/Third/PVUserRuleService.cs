@@ -170,7 +170,7 @@ namespace Lanlavik.PV.Core.Third
         }
 
         /// <summary>
-        /// Flags every assigned role whose kind differs from the first role's kind, so all assigned
+        /// Flags every assigned role whose kind differs from the first assigned role's kind, so all assigned
         /// roles must share one kind. Throws when the third, its user or its role list is null.
         /// </summary>
         private void CheckUserRoleKinds(Lanlavik.PV.Common.Third.Third third, Connect connect, BusinessResult businessResult)
@@ -236,9 +236,8 @@ namespace Lanlavik.PV.Core.Third
                             command.Parameters.Clear();
                             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
                             command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@UserRoleIds", userRoleIds));
-                            // The reference kind is taken from Roles[0] even when that role is not
-                            // assigned.
-                            command.Parameters.Add(SqlQueryService.CreateStringParameter("@UserRoleKindCode", EnumHelperPV.StringValueOf(third.AttachedUser.Roles[0].UserRoleKindCode), false));
+                            // The reference kind is taken from the first assigned role.
+                            command.Parameters.Add(SqlQueryService.CreateStringParameter("@UserRoleKindCode", EnumHelperPV.StringValueOf(third.AttachedUser.Roles.First(role => role.IsAffected == 1).UserRoleKindCode), false));
 
                             using (Microsoft.Data.SqlClient.SqlDataReader dataReader = command.ExecuteReader())
                             {
