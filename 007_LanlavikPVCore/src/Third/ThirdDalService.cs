@@ -2363,7 +2363,7 @@ AND PV.Third.DomainId = @DomainId;";
                     List<Guid> farmIds = ThirdDalService.GetDefaultFilterFarmIds(connectLocal, farmGroupIds);
 
                     // Charge et enregistre le filtre par défaut
-                    businessResult = ThirdDalService.LoadAndSaveDefaultFilter(third, connectLocal, companyIds, farmIds);
+                    businessResult.Merge(ThirdDalService.LoadAndSaveDefaultFilter(third, connectLocal, companyIds, farmIds));
 
                     if (!businessResult.HasViolations())
                         transactionScope.Complete();
@@ -2537,7 +2537,7 @@ AND PV.Third.DomainId = @DomainId;";
             DefaultFilterSettings thirdDefaultFilterSettings = defaultFilterSettingsDalService.LoadDataBaseSettings(PVContextLevel.backoffice, third.Id, ServiceContext.Current.DomainId, connectLocal, out result) as DefaultFilterSettings;
 
             // Existing per-contact settings only get their farm and company ids replaced.
-            if (result.HasViolations() || thirdDefaultFilterSettings != null)
+            if (!result.HasViolations() && thirdDefaultFilterSettings != null)
             {
                 thirdDefaultFilterSettings.FarmIds = farmIds;
                 thirdDefaultFilterSettings.CompanyIds = companyIds;
