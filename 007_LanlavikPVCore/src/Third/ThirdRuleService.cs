@@ -1344,7 +1344,7 @@ WHERE
 
 
             var query = @"
-                        SELECT FOAD.MainTechnicianId
+                        SELECT FOAD.MainTechnicianId AS ThirdId
                         FROM PV.FarmOAD FOAD
                         WHERE
                         FOAD.MainTechnicianId IN (SELECT id FROM @ThirdIds)
