@@ -35,9 +35,9 @@ namespace Lanlavik.PV.Core.Upgrade
 					// referential version leaves an empty dictionary.
 					databaseDescription.ApplicationDatabaseExtendedProperties = new Dictionary<string, string>();
 
-					// Value is dereferenced with no null check, so a failed load that returns no
-					// referential throws here.
-					if (!string.IsNullOrWhiteSpace(referentialResult.Value.ReferentialVersion))
+					// Value is checked for null, so a failed load that returns no
+					// referential leaves the properties empty.
+					if (referentialResult.Value != null && !string.IsNullOrWhiteSpace(referentialResult.Value.ReferentialVersion))
 					{
 						databaseDescription.ApplicationDatabaseExtendedProperties["ReferentialVersion"] = referentialResult.Value.ReferentialVersion;
 						// IsUpdateComplete is stored as a number; only 1 becomes "True", and any
