@@ -270,12 +270,12 @@ namespace Lanlavik.PV.Core.Upgrade
 			{
 				if (!recalcParams.FarmIdsHarvestYearIdsLinks.ContainsKey(advice.FarmId))
 				{
-					// HarvestYearId.Value throws when an advice has no harvest year, even though
-					// line 231 filters out nulls. A harvest year can be added more than once per
+					// An advice without a harvest year adds no year, as line 231 filters out
+					// nulls. A harvest year can be added more than once per
 					// farm when several advices share it.
-					recalcParams.FarmIdsHarvestYearIdsLinks.Add(advice.FarmId, new List<Guid> { advice.HarvestYearId.Value });
+					recalcParams.FarmIdsHarvestYearIdsLinks.Add(advice.FarmId, advice.HarvestYearId == null ? new List<Guid>() : new List<Guid> { advice.HarvestYearId.Value });
 				}
-				else
+				else if (advice.HarvestYearId != null)
 				{
 					recalcParams.FarmIdsHarvestYearIdsLinks[advice.FarmId].Add(advice.HarvestYearId.Value);
 				}
