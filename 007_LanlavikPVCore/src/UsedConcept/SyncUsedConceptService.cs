@@ -92,6 +92,10 @@ namespace Lanlavik.PV.Core.UsedConcept
 					// This replaces businessResult through the out parameter, so any violation
 					// from GetCurrentThird just above is discarded.
 					DefaultFilterSettings thirdUserSettings = new DefaultFilterSettingsDalService().LoadDataBaseSettings(PVContextLevel.ThirdUser, currentThirdId, domainId, null, out businessResult) as DefaultFilterSettings;
+					if (thirdUserSettings == null)
+					{
+						return syncContext;
+					}
 
 					OperationFilter operationFilter = new OperationFilter
 					{
