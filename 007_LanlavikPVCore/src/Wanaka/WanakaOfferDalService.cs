@@ -54,9 +54,14 @@ namespace Lanlavik.PV.Core.Wanaka
                                         WO_B.BotanicalSpeciesId
                                 FROM PV.WanakaOffer ";
 
+            // The callers name the national offers National or UserData, and the domain's own
+            // offers (copies linked to a national offer) User, DomainData or Pro.
+            bool nationalOffers = filter != null && (filter.DataKinds == GlobalEntities.DataKinds.Lanlavik || filter.DataKinds == GlobalEntities.DataKinds.National || filter.DataKinds == GlobalEntities.DataKinds.UserData);
+            bool liveOffers = filter != null && (filter.DataKinds == GlobalEntities.DataKinds.Live || filter.DataKinds == GlobalEntities.DataKinds.User || filter.DataKinds == GlobalEntities.DataKinds.DomainData || filter.DataKinds == GlobalEntities.DataKinds.Pro);
+
             if (filter != null)
             {
-                if (filter.DataKinds == GlobalEntities.DataKinds.Lanlavik)
+                if (nationalOffers)
                 {
                     // Lanlavik offers hold their own species links, joined by Id inside the Lanlavik
                     // domain.
@@ -66,7 +71,7 @@ namespace Lanlavik.PV.Core.Wanaka
                     if (filter.FilterInfoLevels != Common.BusinessFilter.FilterInfoLevels.Lightweight)
                         query += " WHERE PV.WanakaOffer.DomainId = @LanlavikDomainId";
                 }
-                else if (filter.DataKinds == GlobalEntities.DataKinds.Live)
+                else if (liveOffers)
                 {
                     // Live offers carry species links through their national offer, so the join
                     // matches NationalId, not Id, and still reads links from the Lanlavik domain.
@@ -75,6 +80,9 @@ namespace Lanlavik.PV.Core.Wanaka
                         query += " WHERE PV.WanakaOffer.DomainId = @DomainId";
                 }
             }
+            // Without a handled data kind, offers still need their species links, joined by Id.
+            if (!nationalOffers && !liveOffers)
+                query += " INNER JOIN PV.WanakaOffer_BotanicalSpecies WO_B ON WO_B.WanakaOfferId = PV.WanakaOffer.Id AND WO_B.DomainId = @LanlavikDomainId ";
 
             using (var con = new DataAccessSession<SqlDataExceptionHandler<object>>(connect, br))
             {
@@ -82,7 +90,7 @@ namespace Lanlavik.PV.Core.Wanaka
                 {
                     if (filter != null)
                     {
-                        if (filter.DataKinds == GlobalEntities.DataKinds.Live)
+                        if (liveOffers)
                             cmd.SetParam("@DomainId", SqlQueryService.GetCurrentDomainId());
 
                         if (filter.FilterInfoLevels == Common.BusinessFilter.FilterInfoLevels.Lightweight)
