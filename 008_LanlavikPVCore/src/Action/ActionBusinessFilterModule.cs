@@ -154,7 +154,7 @@ namespace Lanlavik.PV.Core.Action
 			get
 			{
 				// Third access is None only when all three functions exist with no right.
-				// Otherwise it is consultation when all actions are visible, and modification when
+				// Otherwise it is modification when all actions are visible, and consultation when
 				// the user is restricted to their own third.
 				if (FunctionManager.Instance.GetFunction("21") != null && FunctionManager.Instance.GetFunction("21").RightType == RightType.None
 					&& FunctionManager.Instance.GetFunction("22") != null && FunctionManager.Instance.GetFunction("22").RightType == RightType.None
@@ -162,7 +162,7 @@ namespace Lanlavik.PV.Core.Action
 				{
 					return RightType.None;
 				}
-				return HasRightOnAllActions ? RightType.Consultation : RightType.Modification;
+				return HasRightOnAllActions ? RightType.Modification : RightType.Consultation;
 			}
 		}
 
