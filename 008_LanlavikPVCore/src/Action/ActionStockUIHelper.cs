@@ -210,7 +210,7 @@ namespace Lanlavik.PV.Core.Action
                                     // Each farm is looked up by its key for its name; a farm id
                                     // missing from the lookup gives a null farm here.
                                     LookupFarm farm = this.Context.InstanceFor<LookupFarmDataProvider>(LookupFarmDataProvider.Description).GetEntity(item.Key);
-                                    stockToolTip.Append(ApplicationResources.Instance.GetString("Core.Action.InputActionForm.ActionSupplyStockFarmsDetail", item.Value, unit.Symbol, farm.Name));
+                                    stockToolTip.Append(ApplicationResources.Instance.GetString("Core.Action.InputActionForm.ActionSupplyStockFarmsDetail", item.Value, unit.Symbol, farm?.Name));
                                 }
                             }
                         }
