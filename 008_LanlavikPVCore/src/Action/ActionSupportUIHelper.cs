@@ -70,14 +70,17 @@ namespace Lanlavik.PV.Core.Action
 					if (item.Actions.Any((action) => modifiedActionIds.Contains(action.Id)))
 					{
 						// Clears the whole operation list of any support that shows a removed
-						// operation, so it has to be reloaded. CurrentItem must be non-null for
-						// the refresh below.
+						// operation, so it has to be reloaded. The current item, if any, is
+						// refreshed below.
 						item.EntityActions = null;
 					};
 				}
 			}
 
-			currentItems.CurrentItem.Refresh();
+			if (currentItems.CurrentItem != null)
+			{
+				currentItems.CurrentItem.Refresh();
+			}
 		}
 
 		/// <summary>
@@ -404,8 +407,8 @@ namespace Lanlavik.PV.Core.Action
 			// Create loading list manager
 			LoadingListManager loadingListManager = new LoadingListManager(module);
 
-			// The caller never sees this new instance, and it is replaced by the out value of
-			// LoadEntities in any case.
+			// The caller never sees this new instance; the out value of LoadEntities is merged
+			// into the result.
 			if (businessResult == null)
 			{
 				businessResult = new Lanlavik.Data.BusinessResult();
@@ -493,7 +496,9 @@ namespace Lanlavik.PV.Core.Action
 			loadingListManager.GetEntities<LookupActionStatusFilter>(new LookupActionStatusFilter() { LoadingLevel = Lanlavik.PV.Common.LoadingLevel.NoDifferedDependency });
 
 			// Load the lookup information
-			loadingListManager.LoadEntities(module, out businessResult);
+			Lanlavik.Data.BusinessResult loadResult;
+			loadingListManager.LoadEntities(module, out loadResult);
+			businessResult.Merge(loadResult);
 		}
 	}
 }
