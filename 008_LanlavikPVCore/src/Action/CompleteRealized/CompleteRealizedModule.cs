@@ -542,9 +542,9 @@ namespace Lanlavik.PV.Core.Action.CompleteRealized
             view.ActionDescription.AgronomicJustification = planned.ActionDescription.AgronomicJustification;
             view.ActionDescription.EfficiencyId = planned.ActionDescription.EfficiencyId;
 
-            // The Cuaderno fields are copied only when the realized action has them. The plan's
-            // CuadernoAction is read without a null check here.
-            if (view.CuadernoAction != null)
+            // The Cuaderno fields are copied only when the realized action has them. They are
+            // left unset when the plan has no CuadernoAction.
+            if (view.CuadernoAction != null && planned.CuadernoAction != null)
             {
                 view.CuadernoAction.BeginEdit();
                 view.CuadernoAction.Validation = planned.CuadernoAction.Validation;
