@@ -163,11 +163,10 @@ namespace Lanlavik.PV.Core.Action.CropCycleEnd
 
 			using (var form = new CropCycleEndForm(actionModule))
 			{
-				// Each plot closes on its latest end date: harvests ending on 3 and 10 June on the
-				// same plot give 10 June.
-				form.Module.GetPlotEndDate = plotId => endDatesByPlotId[plotId];
-
 				br = form.LoadData(action);
+				// Set after LoadData, which puts the default end date back. Each plot closes on its
+				// latest end date: harvests ending on 3 and 10 June on the same plot give 10 June.
+				form.Module.GetPlotEndDate = plotId => endDatesByPlotId[plotId];
 				actionModule.CheckBusinessResult(br);
 				if (!br.IsSuccess)
 				{

@@ -52,6 +52,7 @@ namespace Lanlavik.PV.Core.Action.CropCycleEnd
         {
             // Lookups are initialized before the entity is created so the plot list can use them.
             InitializeLookups(action);
+            GetPlotEndDate = GetDefaultPlotEndDate;
             CurrentEntity = ActionSelectedPlots.Create(action);
             return new BusinessResult();
         }
