@@ -39,6 +39,7 @@ namespace Lanlavik.PV.Core.Action.Cuaderno
             // Sorts the list in place before caching, so every reader sees kind order first, then
             // short name. For example, two practices of kind A with short names "B2" and "A1" come
             // out as A1, B2.
+            if (result.Value != null)
             result.Value.Sort (delegate(LookupGoodPractice x, LookupGoodPractice y)
             {
             int comparison = x.GoodPracticeKind.CompareTo(y.GoodPracticeKind);
