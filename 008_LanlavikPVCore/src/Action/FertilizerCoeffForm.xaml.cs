@@ -107,10 +107,14 @@ namespace Lanlavik.PV.Core.Action
         CurrentHarvestYearId = action.ActionDescription.HarvestYearId
       };
       var resultLocalSupply = InstanceFor<LookupSupplyDataProvider>().GetEntities(supplyFilter);
-      // On failure the method returns before CurrentEntity is set, so the module has no current
-      // entity.
+      // On failure the error is reported and the entity is still bound, with the product counted
+      // as not organic.
       if (resultLocalSupply == null || !resultLocalSupply.IsSuccess)
+      {
+        if (resultLocalSupply != null) CheckBusinessResult(resultLocalSupply);
+        CurrentEntity = action;
         return;
+      }
 
       IEnumerable<LookupSupply> supplyList = resultLocalSupply.Value;
       // Only the first supply decides the organic flag; an empty list counts as not organic.
@@ -126,10 +130,10 @@ namespace Lanlavik.PV.Core.Action
       if (supplyFilter.IdsToLoad.IsNotNullOrEmpty())
       {
         resultLocalSupply = InstanceFor<LookupSupplyDataProvider>().GetEntities(supplyFilter);
-        if (resultLocalSupply == null || !resultLocalSupply.IsSuccess) return;
+        if (resultLocalSupply == null || !resultLocalSupply.IsSuccess) CheckBusinessResult(resultLocalSupply);
       }
 
-      // Set last, so the entity is only bound once every load has succeeded.
+      // Set last, once the loads are done.
       CurrentEntity = action;
     }
 
