@@ -86,13 +86,18 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement.InputHarvestMovement
         {
             this.CharacteristicValuesToDisplay = new Dictionary<Guid, CharacteristicValueView>();
             // The handler is attached to the static instance property, so it runs on every
-            // initialisation raised there. It reads its values from the view carried by the event
-            // arguments, not from this instance.
+            // initialisation raised there. It acts only when the view carried by the event
+            // arguments is this instance.
             HarvestMovementViewInstance.Initialized += this.HarvestMovementViewInstance_Initialized;
         }
 
         private void HarvestMovementViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<Common.Action.HarvestMovement, HarvestMovementView> e)
         {
+            if (!object.ReferenceEquals(e.EntityView, this))
+            {
+                return;
+            }
+
             // The dictionary is emptied first so that values from a previous initialisation never
             // remain beside the new ones. When the view carried by the event has no characteristic
             // list, the dictionary stays empty.
