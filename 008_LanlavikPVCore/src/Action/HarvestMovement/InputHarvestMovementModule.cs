@@ -157,12 +157,12 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
 
         public decimal TotalQuantity { get; set; }
         /// <summary>
-        /// This recalculates whenever any lot's quantity changes. It reads QuantityConvert.Value
-        /// directly, so a lot without a converted quantity throws here.
+        /// This recalculates whenever any lot's quantity changes. A lot without a converted
+        /// quantity counts as zero.
         /// </summary>
         [DependOn("CurrentItems[AnyItems].Quantity")]
         public decimal RemainsToBeAffected
-        { get { return TotalQuantity - CurrentItems.Sum(movement => movement.QuantityConvert.Value); } }
+        { get { return TotalQuantity - CurrentItems.Sum(movement => movement.QuantityConvert.GetValueOrDefault()); } }
 
         #endregion Properties
 
@@ -512,10 +512,13 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
                 // plots is indexed by SupportId, so each original's support must be one of the
                 // action plots. Otherwise the indexer throws.
                 decimal totalWorkedSurface = originalMvts.Sum(item => plots[item.SupportId].WorkedSurface.GetValueOrDefault());
+                bool splitEvenly = totalQuantityOriginal == decimal.Zero && totalWorkedSurface == decimal.Zero;
 
                 foreach (Common.Action.HarvestMovement original in originalMvts)
                 {
-                    Common.Action.HarvestMovement mvt = UngroupExistingMvt(movement, plots[original.SupportId], original, totalQuantityOriginal, totalWorkedSurface);
+                    Common.Action.HarvestMovement mvt = UngroupExistingMvt(movement, plots[original.SupportId], original, splitEvenly ? movement.Quantity : totalQuantityOriginal, totalWorkedSurface);
+                    if (splitEvenly)
+                        mvt.Quantity = movement.Quantity / originalMvts.Count;
                     newMvts.Add(mvt);
                 }
             }
@@ -553,7 +556,7 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
             decimal percentQuantity;
 
             if (CurrentActionView.TotalWorkedSurface != decimal.Zero)
-                percentQuantity = (decimal)plot.WorkedSurface / CurrentActionView.TotalWorkedSurface;
+                percentQuantity = plot.WorkedSurface.GetValueOrDefault() / CurrentActionView.TotalWorkedSurface;
             else
                 percentQuantity = decimal.One / CurrentActionHarvest.ActionSupportProdFacts.Count;
 
@@ -581,8 +584,8 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
                 {
                     // When all the originals were zero there is nothing to scale from, so the
                     // split goes by worked surface. For example, a group of 90 over plots of 2 ha
-                    // and 1 ha gives 60 and 30. If totalWorkedSurface is also zero, the decimal
-                    // division throws.
+                    // and 1 ha gives 60 and 30. A zero totalWorkedSurface never comes here:
+                    // UngroupMovements then splits the group evenly.
                     mvt.Quantity = group.Quantity * plot.WorkedSurface.GetValueOrDefault() / totalWorkedSurface;
                 }
                 else
