@@ -255,7 +255,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
 						this.StartingDate.Value.Year,
 						this.StartingDate.Value.Month,
 						this.StartingDate.Value.Day,
-						StartTime != null ? (int)Math.Round(Math.RoundKind.Nearest, StartTime.Value / 60d, 0) : 0,
+						StartTime != null ? (StartTime.Value / 60) : 0,
 						StartTime != null ? (StartTime.Value % 60) : 0, 0);
 				}
 
