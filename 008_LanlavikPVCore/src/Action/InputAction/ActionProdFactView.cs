@@ -380,6 +380,8 @@ namespace Lanlavik.PV.Core.Action.InputAction
             if (this.ActionSupportProdFacts != null)
             {
                 var action = this.GetActionView();
+                if (action == null)
+                    return;
                 // Supports whose SupportId has no matching plot in the action are dropped here, so
                 // they keep their old quantity and take no share of the total.
                 var actionSupportPlots = this.ActionSupportProdFacts.Select(item => Tuple.Create(item, action.ActionPlots.FirstOrDefault(item2 => item2.SupportId == item.SupportId))).Where(item => item.Item2 != null).Select(item => Tuple.Create(item.Item1, item.Item2.ConvertedWorkedSurface.Value)).ToList();
@@ -440,9 +442,8 @@ namespace Lanlavik.PV.Core.Action.InputAction
                 {
                     this.CopyToActionProdFactRatio();
 
-                    // This loop runs without a null check, so it throws when there is no support
-                    // list.
-                    foreach (var supportProdFactView in this.ActionSupportProdFacts)
+                    // The loop is skipped when there is no support list.
+                    foreach (var supportProdFactView in this.ActionSupportProdFacts ?? Enumerable.Empty<TSupportEntityView>())
                     {
                         supportProdFactView.UpdateQuantity();
                         supportProdFactView.UpdateSupplyDrenchRatio();
@@ -561,7 +562,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
     
         void TotalActionQuantityProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<TEntity, TEntityView, decimal> e)
         {
-            if (this.IsPostTreatment)
+            if (!ReferenceEquals(e.EntityView, this) || this.IsPostTreatment)
                 return;
 
             if (!this._isQuantityUpdating)
