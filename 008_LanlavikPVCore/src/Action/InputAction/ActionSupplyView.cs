@@ -2182,7 +2182,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
                         continue;
                     }
 
-                    totalPlotSurfaceUnitRatio += actionPlot.WorkedSurface.Value;
+                    totalPlotSurfaceUnitRatio += actionPlot.WorkedSurface.GetValueOrDefault();
                     decimal? actionIntakeDose;
                     if (fertiElement == FertiElements.N && actionSupportSupplyView.HasIntakeBeforeWinter)
                     {
@@ -2192,7 +2192,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
                     {
                         actionIntakeDose = actionSupportSupplyView.GetActionIntakeDose(fertiElement);
                     }
-                    total += actionPlot.WorkedSurface.Value * (actionIntakeDose ?? 0m);
+                    total += actionPlot.WorkedSurface.GetValueOrDefault() * (actionIntakeDose ?? 0m);
 
                     if (actionIntakeDose != null)
                     {
