@@ -49,7 +49,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
             set
             {
                 ActionPlotView actionPlot = GetActionPlotView(this.SupportId);
-                if (actionPlot != null && this.HarvestMovements != null)
+                if (actionPlot != null && this.HarvestMovements != null && actionPlot.ConvertedWorkedSurface != null && actionPlot.ConvertedWorkedSurface > 0)
                 {
                     // Here the current ratio is rebuilt from the entries; e.g. entries of 30 and
                     // 50 on a 4 surface give 20.
@@ -180,6 +180,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
                     harvestMovement.EndEdit();
                 }
                 this.SupportId = supportId;
+                this.EndEdit();
             }
             else
             {
