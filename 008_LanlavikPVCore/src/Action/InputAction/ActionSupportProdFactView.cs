@@ -236,7 +236,14 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// </summary>
         public ActionSupportProdFactView()
         {
-            ActionSupportProdFactViewInstance.Initialized += new EventHandler<EntityInstancePropertyInitializedEventArgs<TEntity, TEntityView>>(this.ActionSupportProdFactViewInstance_Initialized);
+        }
+
+        /// <summary>
+        /// Constructeur statique
+        /// </summary>
+        static ActionSupportProdFactView()
+        {
+            ActionSupportProdFactViewInstance.Initialized += new EventHandler<EntityInstancePropertyInitializedEventArgs<TEntity, TEntityView>>((sender, e) => ((ActionSupportProdFactView<TEntity, TEntityView>)((InputPropertyDescriptorEventArgs<TEntity, TEntityView>)e).EntityView).ActionSupportProdFactViewInstance_Initialized(sender, e));
         }
 
         #endregion
@@ -343,7 +350,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
 
             // Under a parent that supplies support info, the derived values are left to that
             // parent.
-            var actionView = this.GetActionView()?.ParentView;
+            var actionView = ((InputPropertyDescriptorEventArgs<TEntity, TEntityView>)e).EntityView.GetActionView()?.ParentView;
             if (actionView != null && actionView is IActionSupportInfo)
             {
                 return;
