@@ -907,7 +907,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
                 LookupSupply lookupSupply = CurrentSupply;
                 // CurrentSupply is dereferenced without a null check, so this assumes a product is
                 // set.
-                if (Module != null && !lookupSupply.NationalSupplyId.IsNullOrEmpty())
+                if (Module != null && lookupSupply != null && !lookupSupply.NationalSupplyId.IsNullOrEmpty())
                 {
                     lookupNationalSupply = LookupSupplyDataProviderDescription.GetEntity(lookupSupply.NationalSupplyId.Value);
                     if (lookupNationalSupply == null)
@@ -1327,10 +1327,10 @@ namespace Lanlavik.PV.Core.Action.InputAction {
                 return;
             }
 
-            var plotActionView = GetActionView()?.ParentView as IActionSupportInfo;
+            var plotActionView = e.EntityView.GetActionView()?.ParentView as IActionSupportInfo;
             // Within the plot input module under a support-info parent, the doses are left as
             // loaded.
-            if (plotActionView != null && Module is Core.Parcels.Plot.InputPlotModule)
+            if (plotActionView != null && e.EntityView.Module is Core.Parcels.Plot.InputPlotModule)
             {
                 return;
             }
@@ -1339,7 +1339,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
             // check.
             e.EntityView.UpdatePostTreatmentDose();
 
-            var lookupSupply = CurrentSupply;
+            var lookupSupply = e.EntityView.CurrentSupply;
             if (lookupSupply == null || lookupSupply.SupplyCategory != SupplyCategories.FR_MINERALE) { return; }
 
             foreach (var item in FertilizingHelper.GetAllFertiElements())
@@ -1353,14 +1353,14 @@ namespace Lanlavik.PV.Core.Action.InputAction {
                 {
                     e.EntityView.SetActionIntakeDose(item, e.EntityView.GetActionOrganicIntakeDose(item));
                 }
-                else if (!IsFertiComputeNeeded)
+                else if (!e.EntityView.IsFertiComputeNeeded)
                 {
                     var plotUnit = LookupUnitDataProviderApplicationDescription.GetEntity(lookupSupply.UnitId);
-                    decimal? actionIntakeDose = new ActionRule().GetActionIntakeDose(item, Ratio, GetFertilizerEquivalenceCoeff(item), GetUseApparentCoeff(item), GetNeutralizingContent(item), lookupSupply, ActionView.GetPlotUnit(Module), plotUnit);
-                    SetActionIntakeDose(item, actionIntakeDose);
+                    decimal? actionIntakeDose = new ActionRule().GetActionIntakeDose(item, e.EntityView.Ratio, e.EntityView.GetFertilizerEquivalenceCoeff(item), e.EntityView.GetUseApparentCoeff(item), e.EntityView.GetNeutralizingContent(item), lookupSupply, ActionView.GetPlotUnit(e.EntityView.Module), plotUnit);
+                    e.EntityView.SetActionIntakeDose(item, actionIntakeDose);
                 }
                 // The parent total is refreshed for every element, including those left unchanged.
-                GetActionSupplyView().UpdateActionIntakeDose(item);
+                e.EntityView.GetActionSupplyView().UpdateActionIntakeDose(item);
             }
         }
 
@@ -2488,7 +2488,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
             {
                 // Every element is recomputed from the new Ratio. UpdateFertiProperties stops
                 // re-entry while the dose setters run.
-                UpdateFertiProperties(fertiElementType);
+                e.EntityView.UpdateFertiProperties(fertiElementType);
             }
         }
 
@@ -2504,7 +2504,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
                 return;
             }
 
-            LookupSupply lookupSupply = CurrentSupply;
+            LookupSupply lookupSupply = e.EntityView.CurrentSupply;
             if (lookupSupply == null || lookupSupply.SupplyCategory != SupplyCategories.FR_MINERALE) { return; }
 
             foreach (FertiElements fertiElementType in FertilizingHelper.GetAllFertiElements())
@@ -2555,7 +2555,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
                 // pending-computation cleanup.
                 if (e.CurrentValue != null)
                 {
-                    UpdateActionIntakeDoseInComputeNeeded(fertiElement);
+                    e.EntityView.UpdateActionIntakeDoseInComputeNeeded(fertiElement);
                 }
             }
         }
