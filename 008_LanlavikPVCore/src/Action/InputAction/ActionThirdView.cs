@@ -119,10 +119,10 @@ namespace Lanlavik.PV.Core.Action.InputAction
 
             foreach (ActionSupportThirdView assve in ActionSupportProdFacts)
             {
-                // When the total worked surface is zero, prop stays 1, so every plot receives the
-                // full quantity rather than a share. Otherwise the share follows the surface:
+                // When the total worked surface is zero, the quantity is split evenly between
+                // plots. Otherwise the share follows the surface:
                 // surfaces 2 and 3 with a quantity of 10 give 4 and 6.
-                decimal prop = 1;
+                decimal prop = Decimal.One / ActionSupportProdFacts.Count;
                 //Calcul du pourcentage que cela représente
                 decimal workedSurface = (dicSurface.ContainsKey(assve.SupportId) ? dicSurface[assve.SupportId] : Decimal.Zero);
                 if (surfaceTotale != Decimal.Zero)
