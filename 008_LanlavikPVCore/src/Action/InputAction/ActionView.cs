@@ -599,7 +599,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
             {
                 foreach (var actionPlotView in e.EntityView.ActionPlots)
                 {
-                    BusinessResult result = null;
+                    BusinessResult result = new BusinessResult();
 
                     new ActionRule().CheckActionPlot(actionPlotView.UpdatingEntity, actionPlotView.IsSurfaceKindRequiredField(), result);
                     e.BusinessResult.Merge(result);
@@ -760,7 +760,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
                     }
 
                     //Mise a jour du contenu de actionSupportSupplyView qui nous servira a renvoyer les coefficients fertilisants du plus après "APIUserActionCoefficient"
-                    actionSupportSupplies.Add(new ActionSupportSupply { SupportId = actionPlotView.SupportId, ActionMineralIntakeDoseN = organicIntakeDoseSumN, ActionOrganicIntakeDoseN = intakeDoseSumN });
+                    actionSupportSupplies.Add(new ActionSupportSupply { SupportId = actionPlotView.SupportId, ActionMineralIntakeDoseN = intakeDoseSumN, ActionOrganicIntakeDoseN = organicIntakeDoseSumN });
                 }
             }
             return actionSupportSupplies;
@@ -2842,7 +2842,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
                                 incompatibilityPlots = this.LookupPlotDataProviderDescription.GetEntities(filter)?.Value.Where(item => item.FertiDescription?.FertiPlotId != null && item.FertiDescription.FertiPlotId != Guid.Empty);
                             }
 
-                            if (function.RightType != RightType.Hide || !EnumerableHelper.IsNullOrEmpty(incompatibilityPlots))
+                            if ((function != null && function.RightType != RightType.Hide) || !EnumerableHelper.IsNullOrEmpty(incompatibilityPlots))
                             {
                                 return RightType.Modify;
                             }
