@@ -87,9 +87,9 @@ namespace Lanlavik.PV.Core.Action.InputAction.SupportUpdater
 
                 if (newSupportIds.Count == 0)
                 {
-                    // This leaves the whole method, not just this equipment, so equipment after
-                    // the first one that already has every field is not updated.
-                    return;
+                    // This skips only this equipment, which already has every field; later
+                    // equipment is still updated.
+                    continue;
                 }
 
                 foreach (var newSupportId in newSupportIds)
@@ -184,9 +184,9 @@ namespace Lanlavik.PV.Core.Action.InputAction.SupportUpdater
             {
                 if (equipment.ProdFactId.IsNullOrEmpty())
                 {
-                    // This leaves the whole loop, so equipment after one without a resource keeps
-                    // its old field ids.
-                    return;
+                    // This skips only equipment without a resource; later equipment still gets
+                    // its new field ids.
+                    continue;
                 }
 
                 bool isDetailed = ActionProdFactIsDetailedList[equipment.ProdFactId];
@@ -232,8 +232,8 @@ namespace Lanlavik.PV.Core.Action.InputAction.SupportUpdater
             {
                 if (equipment.ProdFactId.IsNullOrEmpty())
                 {
-                    // As in Updated, this stops the loop for all remaining equipment.
-                    return;
+                    // As in Updated, this skips only this equipment.
+                    continue;
                 }
 
                 bool isDetailed = ActionProdFactIsDetailedList[equipment.ProdFactId];
