@@ -166,12 +166,12 @@ namespace Lanlavik.PV.Core.Action.InputAction.SupportUpdater
 
                         decimal quantity = 0;
 
-                        if (!IsQuantityKept)
+                        if (!IsQuantityKept && Action.Surface - previousPlotTotalArea != 0)
                         {
                             // Applies the existing yield per area to the new field. For example,
                             // 100 t over a total of 30 ha with a 10 ha new field gives 100 / (30 -
-                            // 10) × 10 = 50 t. This divides by zero when the new field is the
-                            // whole surface.
+                            // 10) × 10 = 50 t. When the new field is the whole surface, the
+                            // quantity stays 0.
                             quantity = (previousPlotTotalQuantity / (Action.Surface - previousPlotTotalArea)) * previousPlotTotalArea;
                         }
 
