@@ -258,14 +258,12 @@ namespace Lanlavik.PV.Core.Action.InputAction.SupportUpdater
                     ActionThirdView.ActionSupportProdFactsProperty.CreateViewFromEntity(actionThird, new ActionSupportProdFactCollection<ActionSupportThird>());
 
                 List<Guid> addedSupportIdToAdd = addedSupportIds.Except(actionThird.ActionSupportProdFacts.Select(item => item.SupportId)).ToList();
-                // This returns from the whole method, not just this service, so later services get
-                // no rows once one service already has every added support.
+                // A service that already has every added support is skipped.
                 if (addedSupportIdToAdd.Count == 0)
-                    return;
+                    continue;
 
-                // Every added id gets a row, including ones already present, so a service that
-                // already holds some of the supports can end up with duplicates.
-                foreach (Guid addedSupportId in addedSupportIds)
+                // Only added ids not already present on the service get a row.
+                foreach (Guid addedSupportId in addedSupportIdToAdd)
                 {
                     //Pas besoin de recalculer l'aggrégation => à l'enregistrement côté serveur récalcul des aggrégations pour l'ensemble des parcelles
                     actionThird.ActionSupportProdFacts.AddEntity(new ActionSupportThird { ProdFactId = actionThird.ProdFactId, SupportId = addedSupportId }, ListViewAddState.Adding);
