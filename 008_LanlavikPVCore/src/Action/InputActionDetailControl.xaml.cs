@@ -283,8 +283,26 @@ namespace Lanlavik.PV.Core.Action
 
         void InputActionDetailControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.Module.ParcelTabItemEvent -= new EventHandler(Module_ParcelTabItemEvent);
-            this.Module.NeedActionCostsRefreshed -= new EventHandler<EventArgs>(Module_NeedActionCostsRefreshed);
+            if (this.Module != null)
+            {
+                this.Module.ParcelTabItemEvent -= new EventHandler(Module_ParcelTabItemEvent);
+                this.Module.NeedActionCostsRefreshed -= new EventHandler<EventArgs>(Module_NeedActionCostsRefreshed);
+            }
+            this.Loaded -= InputActionDetailControl_Reloaded;
+            this.Loaded += InputActionDetailControl_Reloaded;
+        }
+
+        /// <summary>
+        /// When the control is shown again, the module handlers that Unloaded removed are added back.
+        /// </summary>
+        void InputActionDetailControl_Reloaded(object sender, RoutedEventArgs e)
+        {
+            this.Loaded -= InputActionDetailControl_Reloaded;
+            if (this.Module != null)
+            {
+                this.Module.ParcelTabItemEvent += new EventHandler(Module_ParcelTabItemEvent);
+                this.Module.NeedActionCostsRefreshed += new EventHandler<EventArgs>(Module_NeedActionCostsRefreshed);
+            }
         }
 
         /// <summary>
@@ -294,7 +312,7 @@ namespace Lanlavik.PV.Core.Action
         /// </summary>
         private void InputActionDetailControl_KeyDown(object sender, KeyEventArgs e)
         {
-            if (this.Module.States.IsActive(CommonStates.UIModaleFormState) == false) return;
+            if (this.Module == null || this.Module.States.IsActive(CommonStates.UIModaleFormState) == false) return;
 
             if (e.Key == Key.Tab && Keyboard.Modifiers != ModifierKeys.Shift)
             {
