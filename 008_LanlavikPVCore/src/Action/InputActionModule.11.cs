@@ -122,7 +122,7 @@ namespace Lanlavik.PV.Core.Action
 				Common.List.Operation.LookupOperation lookupOperationForCuaderno = null;
 				// The national operation is looked up only when the current operation has a
 				// national id; otherwise the rule receives null for it.
-				if (!lookupOperation.NationalId.IsNullOrEmpty())
+				if (lookupOperation != null && !lookupOperation.NationalId.IsNullOrEmpty())
 				{
 					lookupOperationForCuaderno = LookupOperationDataProviderDescription.GetEntity(lookupOperation.NationalId.Value);
 				}
@@ -143,10 +143,14 @@ namespace Lanlavik.PV.Core.Action
 				businessResult.Merge(lookupGoodPracticesResult);
 
 				// The rule's result replaces the merged business result, so only the rule's own
-				// messages reach the second check.
-				businessResult = PV.Core.Action.CuadernoAction.CuadernoActionRule.CheckGoodPracticesValues(e.EntityView.UpdatingEntity, lookupOperation, lookupOperationForCuaderno, lookupGoodPracticesResult.Value.ToList());
+				// messages reach the second check. Without a current operation there is no practice
+				// kind to check the good practices against.
+				if (lookupOperation != null)
+				{
+					businessResult = PV.Core.Action.CuadernoAction.CuadernoActionRule.CheckGoodPracticesValues(e.EntityView.UpdatingEntity, lookupOperation, lookupOperationForCuaderno, lookupGoodPracticesResult.Value.ToList());
 
-				CheckBusinessResult(businessResult);
+					CheckBusinessResult(businessResult);
+				}
 			}
 		}
 
