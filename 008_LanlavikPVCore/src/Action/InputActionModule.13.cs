@@ -192,9 +192,8 @@ namespace Lanlavik.PV.Core.Action
             e.Params.DisplayCropNameColumn = true;
             e.Params.DisplaySoilKindColumn = false;
             e.Params.DisplayVarietyNameColumn = false;
-            // This reads CurrentItems.CurrentItem with no null check, unlike the helpers called
-            // before it.
-            e.Params.IsFertiActionSelector = (CurrentItems.CurrentItem.ActionDescription.ActionStatusId == 4);
+            // Without a current action, the picker is not a ferti action selector.
+            e.Params.IsFertiActionSelector = (CurrentItems.CurrentItem?.ActionDescription.ActionStatusId == 4);
         }
 
         private void SetAffectedIdsAndCurrentPlotIdForInitLookupPlot(InitializeLookupModuleEventArgs<LookupPlotFilter> e)
