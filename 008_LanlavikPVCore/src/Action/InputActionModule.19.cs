@@ -213,10 +213,10 @@ namespace Lanlavik.PV.Core.Action
                 {
                     case FooterNotifierLevel.CanExecute:
                         // The button is enabled only when the first plot has a positive botanical
-                        // species id. With 0 or a negative value, no harvest can be chosen. This
-                        // assumes ActionPlots holds at least one plot; First throws on an empty
-                        // list.
-                        if (this.LookupPlotDataProviderDescription.GetEntity(this.CurrentItems.CurrentItem.ActionPlots.First().PlotId).BotanicalSpeciesId > 0)
+                        // species id. With 0 or a negative value, no harvest can be chosen. When
+                        // ActionPlots is not loaded or holds no plot, the button stays disabled.
+                        if (!this.CurrentItems.CurrentItem.ActionPlots.IsNullOrEmpty()
+                            && this.LookupPlotDataProviderDescription.GetEntity(this.CurrentItems.CurrentItem.ActionPlots.First().PlotId).BotanicalSpeciesId > 0)
                         {
                             e.CanExecute = true;
                         }
