@@ -266,7 +266,7 @@ namespace Lanlavik.PV.Core.Action
                 // and rows whose key was dropped are removed. The lookup returns keys in selection
                 // order, so a pure reordering also counts as a change, but Except and Contains
                 // then add and remove nothing.
-                if (!previousActionSupplies.SequenceEqual(((List<Guid>)helper.SelectedKeys)))
+                if (helper.SelectedKeys != null && !previousActionSupplies.SequenceEqual(((List<Guid>)helper.SelectedKeys)))
                 {
                     Hourglass.StartWait();
 
