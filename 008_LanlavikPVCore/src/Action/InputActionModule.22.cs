@@ -269,7 +269,7 @@ namespace Lanlavik.PV.Core.Action
                                 prodFactHarvestSet.Add(harvest.ProdFactId);
                             }
                             
-                            if(harvest!.FinalityIds != null)
+                            if(harvest != null && harvest.FinalityIds != null)
                             {
                                 foreach(short finalityId in harvest!.FinalityIds)
                                 {
@@ -372,9 +372,9 @@ namespace Lanlavik.PV.Core.Action
             {
                 LookupServiceProviderFilter lookupServiceProviderFilter = new LookupServiceProviderFilter();
                 lookupServiceProviderFilter.IdsToLoad = agronomistSet;
-                // The farm group of the first action is used for every agronomist id. This block
+                // The farm group of the first described action is used for every agronomist id. This block
                 // is reached only after actions were iterated, so actions is not null here.
-                lookupServiceProviderFilter.FarmGroupId = actions!.First().ActionDescription.FarmGroupId;
+                lookupServiceProviderFilter.FarmGroupId = actions!.First(a => a.ActionDescription != null).ActionDescription!.FarmGroupId;
                 lookupServiceProviderFilter.LoadingLevel = LoadingLevel.AllDependencies;
 
                 loadingListManager.GetEntities(lookupServiceProviderFilter);
@@ -599,7 +599,7 @@ namespace Lanlavik.PV.Core.Action
                         ThirdKinds = ThirdKinds.ProducerCompany,
                         FarmThirdKinds = ThirdKinds.ProducerCompany,
                         CompanyId = DefaultFilterSettingsHelper.GetDefaultCompanyId(DefaultFilter),
-                        FarmGroupId = actions!.First().ActionDescription.FarmGroupId,
+                        FarmGroupId = actions!.Any(a => a.ActionDescription != null) ? actions!.First(a => a.ActionDescription != null).ActionDescription!.FarmGroupId : default,
                     };
                     loadingListManager.GetEntities(lookupProducerCompaniesFilter);
                 }
