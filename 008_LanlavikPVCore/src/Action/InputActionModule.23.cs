@@ -356,9 +356,11 @@ namespace Lanlavik.PV.Core.Action
                     }
 
                     CurrentItems.CurrentItem.MemorizeIntakeDose();
-                    // Reads ActionPlots without the null check made above, so it relies on the
-                    // action having plots.
-                    CalcFertiCeilingCellRightType(CurrentItems.CurrentItem.ActionPlots.Select(item => item.PlotId).ToList());
+                    // Runs only when the action has a plot collection.
+                    if (CurrentItems.CurrentItem.ActionPlots != null)
+                    {
+                        CalcFertiCeilingCellRightType(CurrentItems.CurrentItem.ActionPlots.Select(item => item.PlotId).ToList());
+                    }
                 }
 
                 // The specification diagnosis is added after the write. Its errors do not undo the
