@@ -259,7 +259,7 @@ namespace Lanlavik.PV.Core.Action
                         // A result counts as a violation only when its specification code is known
                         // and it has a URL; then the action gets Ok, the alert state, plus a
                         // warning, while SpecificationOk means no violation.
-                        if (specificationDiagnosisManagerResult.Value.PlotResults.Any(x => x.Value.Any(y => y.IsSpecificationCodeKnown && !string.IsNullOrEmpty(y.Url))))
+                        if (specificationDiagnosisManagerResult.Value.PlotResults != null && specificationDiagnosisManagerResult.Value.PlotResults.Any(x => x.Value.Any(y => y.IsSpecificationCodeKnown && !string.IsNullOrEmpty(y.Url))))
                         {
                             (CurrentItem as ActionView).SpecificationAlertKind = SpecificationAPIResult.Ok;
                             br.AddWarning(() => actionEntity.ActionDescription.OperationId, BusinessErrorKindsPV.SpecificationDiagnosis.DiagnosisError, "Core.Action.Message.ActionSpecificationDiagnosisError", null);
