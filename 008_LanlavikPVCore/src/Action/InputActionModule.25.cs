@@ -79,6 +79,10 @@ namespace Lanlavik.PV.Core.Action
             // The operation, plot and unit requests queued above are loaded together here. The
             // cached lookups below only read what this call brought in.
             listManager.LoadEntities(this, out result);
+            if (result.HasViolations())
+            {
+                ThrowBusinessResult(result);
+            }
 
             // On récupère les données en cache
             var lookupOperationsCached = this.LookupOperationDataProviderDescription.GetEntities(operationFilter, out result);
