@@ -407,6 +407,10 @@ namespace Lanlavik.PV.Core.Action
                                                                             // violation. The resulting supplyIndex is the value
                                                                             // later dose violations in the same loop will see.
                                                                             supplyIndex = action.Entity.ActionSupplies.FindIndex(item => item.ProdFactId == (Guid) entityChildRef.IdEntity["ProdFactId"]);
+                                                                            if (supplyIndex < 0)
+                                                                            {
+                                                                                continue;
+                                                                            }
                                                                             int supportSupplyIndex = action.Entity.ActionSupplies[supplyIndex].ActionSupportProdFacts.FindIndex(item => item.SupportId == (Guid) entityChildChildRef.IdEntity["ActionSupportProdFactId"]);
                                                                             // Gère l'exclusion du calcul de la dose si nécessaire (non valeurisée fichier diag.xml)
                                                                             if (!localBr.EntitiesRef[action.Entity].PropertiesRef["ActionSupplies"].EntityChildRef[action.Entity.ActionSupplies[supplyIndex]].PropertiesRef["ActionIntakeDoseN"].Violations.Any())
@@ -462,7 +466,7 @@ namespace Lanlavik.PV.Core.Action
                                                                                 localBr.EntitiesRef[action.Entity].PropertiesRef["ActionSupplies"].EntityChildRef[action.Entity.ActionSupplies[supplyIndex]].PropertiesRef["ActionIntakeDoseN"].Violations[0].Message += "\r\n" + violation.Message;
                                                                             }
                                                                             // Ajout de l'avertissement si et seulement si il n'existe pas une action pour cette métériere active mais que la lasure a au moins une métériere active
-                                                                            if (ActionSettings.ActionDomainSettings.IsInputByPlotActivated == 1 && action.ActionSupplies[supplyIndex].IsCollapsed)
+                                                                            if (supportSupplyIndex >= 0 && ActionSettings.ActionDomainSettings.IsInputByPlotActivated == 1 && action.ActionSupplies[supplyIndex].IsCollapsed)
                                                                             {
                                                                                 // In collapsed per-plot mode the raw violation is
                                                                                 // also placed on the plot row, which gets an id
