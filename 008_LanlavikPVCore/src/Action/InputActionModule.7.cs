@@ -524,7 +524,7 @@ namespace Lanlavik.PV.Core.Action
                     {
                         // Entries whose unit equals the one already recorded are passed over. Only
                         // a second, different unit triggers the fallback.
-                        if (!GuidHelper.IsNullOrEmpty(actionHarvestView.ProdFactId) && LookupHarvestDataProviderDescription.GetEntity(actionHarvestView.ProdFactId).HarvestKind == HarvestKinds.MainHarvestYield && actionHarvestView.UnitId != unitIdHarvest)
+                        if (!GuidHelper.IsNullOrEmpty(actionHarvestView.ProdFactId) && LookupHarvestDataProviderDescription.GetEntity(actionHarvestView.ProdFactId)?.HarvestKind == HarvestKinds.MainHarvestYield && actionHarvestView.UnitId != unitIdHarvest)
                         {
                             // The first main-yield unit seen is recorded. Any later different unit
                             // ends the search with the species default.
@@ -823,18 +823,18 @@ namespace Lanlavik.PV.Core.Action
             get
             {
                 if ((ActionFilter != null)
-                    && (ActionFilter.ActionFilterSettings != null)
-                    && ((ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.LastEntriesByCategory)
+                    && (((ActionFilter.ActionFilterSettings != null)
+                    && (((ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.LastEntriesByCategory)
                     && (ActionFilter.ActionFilterSettings.LastActions != null))
-                    || (ActionFilter != null && ActionFilter.LoadOnlyVisibleActions)
-                    || ((ActionFilter.ActionFilterSettings != null) && (ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.NumberDays))
+                    || ((ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.NumberDays)
                     && ((ActionFilter.ActionFilterSettings.ForNumberDays != null))
-                    && (ActionFilter.ActionFilterSettings.ForNumberDays != 0)
+                    && (ActionFilter.ActionFilterSettings.ForNumberDays != 0))
                     || ((ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.NumberDays) || (ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.ForPeriod))
                     && (ActionFilter.ActionFilterSettings.StartingFilterDate != null)
                     || ((ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.NumberDays) || (ActionFilter.ActionFilterSettings.ActionPeriodKinds == ActionPeriodKinds.ForPeriod))
                     && (ActionFilter.ActionFilterSettings.EndingFilterDate != null)
-                    || (ActionFilter.ActionFilterSettings.ActionStatuses != ActionStatuses.None)
+                    || (ActionFilter.ActionFilterSettings.ActionStatuses != ActionStatuses.None)))
+                    || ActionFilter.LoadOnlyVisibleActions
                     || (ActionFilter.PlotIds != null && ActionFilter.PlotIds.Any())
                     || (ActionFilter.OperationIds != null && ActionFilter.OperationIds.Any())
                     || (ActionFilter.CropIds != null && ActionFilter.CropIds.Any())
@@ -843,7 +843,7 @@ namespace Lanlavik.PV.Core.Action
                     || (ActionFilter.ThirdIds != null && ActionFilter.ThirdIds.Any())
                     || (ActionFilter.EquipmentIds != null && ActionFilter.EquipmentIds.Any())
                     || (ActionFilter.SupplyCategories != SupplyCategories.None)
-                    || (ActionFilter.OperationKinds != OperationKinds.None))
+                    || (ActionFilter.OperationKinds != OperationKinds.None)))
                 {
                     return true;
                 }
