@@ -317,12 +317,13 @@ namespace Lanlavik.PV.Core.Action
             // load, the previous cache stays in place.
             CheckBusinessResult(result);
 
-            _operationPrices = new ActionOperationPrices();
-            _operationPrices.HarvestYearId = CurrentItems.CurrentItem.ActionDescription.HarvestYearId;
-            _operationPrices.FarmGroupId = CurrentItems.CurrentItem.ActionDescription.FarmGroupId;
+            ActionOperationPrices operationPrices = new ActionOperationPrices();
+            operationPrices.HarvestYearId = CurrentItems.CurrentItem.ActionDescription.HarvestYearId;
+            operationPrices.FarmGroupId = CurrentItems.CurrentItem.ActionDescription.FarmGroupId;
             // Prices are keyed again by operation id. Two prices with the same operation id make
-            // ToDictionary throw, and the cache is then left holding no prices.
-            _operationPrices.Prices = result.Value.Values.ToDictionary(item => item.OperationId);
+            // ToDictionary throw, and the previous cache is then kept.
+            operationPrices.Prices = result.Value.Values.ToDictionary(item => item.OperationId);
+            _operationPrices = operationPrices;
             return _operationPrices;
         }
 
