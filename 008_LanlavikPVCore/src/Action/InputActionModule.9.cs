@@ -159,10 +159,13 @@ namespace Lanlavik.PV.Core.Action
         [DependOn("CurrentItems.CurrentItem.ActionDescription.OperationId")]
         public RightType PhenologicalStageRightType
         {
-            // There is no CurrentItem null guard here, unlike the sibling properties. This getter
-            // assumes an item is current whenever it is evaluated.
+            // With no current item this getter returns None, like the sibling properties.
             get
             {
+                if (CurrentItems.CurrentItem == null)
+                {
+                    return RightType.None;
+                }
                 //[FRA_TR#41907] mantis PV : 41228 - IP-5FM1J8
                 //Filtre pour ne pas déclencher d'exception lors de l'upgrade
                 //Tant que l'intervention n'est pas validée on retourne RightType.None
