@@ -190,6 +190,7 @@ namespace Lanlavik.PV.Core.Action
 				{
 					this.CurrentItems.CurrentItem.ActionHarvests.CurrentItem.UnitId = harvest.UnitId;
 				}
+				if (harvest != null)
 				foreach (var actionPlotView in CurrentItems.CurrentItem.ActionPlots)
 				{
 					var newSupport = new ActionSupportHarvest
