@@ -257,7 +257,7 @@ namespace Lanlavik.PV.Core.Action
             // with an old default of 300 and a new one of 500, a value of 300 becomes 500, while
             // 350 is kept.
             if ((e.EntityView.DrenchVolumeByHa == 0m
-                || !lookupOldOperation.DrenchVolume.HasValue
+                || lookupOldOperation == null || !lookupOldOperation.DrenchVolume.HasValue
                 || e.EntityView.DrenchVolumeByHa == lookupOldOperation.DrenchVolume.Value)
                 && lookupOperation.DrenchVolume.HasValue)
             {
