@@ -177,6 +177,10 @@ namespace Lanlavik.PV.Core.Action
             if (_itemsCache == null)
             {
                 entities.Merge(LoadEntities());
+                if (_itemsCache == null)
+                {
+                    return entities;
+                }
             }
             // The list follows the order of the id set, not the sorted cache order.
             entities.Value = new List<LookupActionStatus>();
@@ -206,7 +210,10 @@ namespace Lanlavik.PV.Core.Action
                 var data = LoadData();
                 // The service must return unique ids, because ToDictionary throws on a duplicate
                 // key.
-                _itemsCache = data.Value.ToDictionary(item => item.Id);
+                if (data.Value != null)
+                {
+                    _itemsCache = data.Value.ToDictionary(item => item.Id);
+                }
                 return data;
             }
             else
