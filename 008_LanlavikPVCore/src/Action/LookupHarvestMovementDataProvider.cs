@@ -223,10 +223,15 @@ namespace Lanlavik.PV.Core.Action
                     }
                 }
             }
+            else if (query.FarmIds == null || query.HarvestYearId == Guid.Empty)
+            {
+                // Such filters load every movement, so every cached item is a candidate.
+                candidates.AddRange(_itemsCache.Values);
+            }
             else
             {
-                // FarmIds is read without a null check here; this branch is reached for every
-                // filter without IdsToLoad.
+                // This branch is reached for filters without IdsToLoad that have farms and a
+                // harvest year.
                 foreach (var farmId in query.FarmIds)
                 {
                     var queryKey = new HarvestYearIdFarmId(query.HarvestYearId, farmId);
