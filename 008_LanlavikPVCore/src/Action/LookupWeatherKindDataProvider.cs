@@ -112,7 +112,7 @@ namespace Lanlavik.PV.Core.Action
             // Id 0 is skipped, and ids missing from the cache are left out rather than reported.
             foreach (var id in ids.Where(id => id != 0))
             {
-                if (_itemsCache.TryGetValue(id, out LookupWeatherKind item))
+                if (_itemsCache != null && _itemsCache.TryGetValue(id, out LookupWeatherKind item))
                 {
                     result.Value.Add(item);
                 }
@@ -126,7 +126,8 @@ namespace Lanlavik.PV.Core.Action
                 var result = LoadData();
 
                 // Building the dictionary needs a non-null Value, so a failed load with no list
-                // throws here.
+                // is returned without being cached.
+                if (result.Value == null) return result;
                 _itemsCache = result.Value.ToDictionary(item => item.Id);
                 return result;
             }
