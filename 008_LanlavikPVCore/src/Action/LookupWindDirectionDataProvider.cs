@@ -109,6 +109,8 @@ namespace Lanlavik.PV.Core.Action
 
             // return items without null id and not in cache !
             result.Value = new List<LookupWindDirection>();
+            if (_itemsCache == null)
+                return result;
             // Id 0 is skipped, and ids missing from the cache are left out rather than reported.
             foreach (var id in ids.Where(id => id != 0))
             {
@@ -126,8 +128,9 @@ namespace Lanlavik.PV.Core.Action
                 var result = LoadData();
 
                 // Building the dictionary needs a non-null Value, so a failed load with no list
-                // throws here.
-                _itemsCache = result.Value.ToDictionary(item => item.Id);
+                // leaves the cache unset and the next call reloads.
+                if (result.Value != null)
+                    _itemsCache = result.Value.ToDictionary(item => item.Id);
                 return result;
             }
             // Once cached, no violations are returned and the order is that of the dictionary
