@@ -163,7 +163,10 @@ namespace Lanlavik.PV.Core.Action
                         var response = await httpClient.SendAsync(httpRequest);
                         // Check si le statut code est OK
                         if (!response.IsSuccessStatusCode)
+                        {
+                            brResponseListActionWeather.AddError(BusinessErrorKinds.Message.SendMessageWSError, "Core.Action.Message.GetWeatherDataErrorWithDetails", response.StatusCode.ToString());
                             return brResponseListActionWeather;
+                        }
                         var contentString = await response.Content.ReadAsStringAsync();
 
                         // Récupère les données
@@ -184,6 +187,12 @@ namespace Lanlavik.PV.Core.Action
                             actionWeather.WindSpeed = currentMeteusWeather.VT != null ? StringToDecimal(currentMeteusWeather.VT.Value) : null;
                             brResponseListActionWeather.Value.Add(actionWeather);
                         }
+                        return brResponseListActionWeather;
+                    }
+                    catch (HttpRequestException httpEx)
+                    {
+                        Trace.Write(httpEx);
+                        brResponseListActionWeather.AddError(BusinessErrorKinds.Message.SendMessageWSError, "Core.Action.Message.GetWeatherDataErrorWithDetails", httpEx.Message);
                         return brResponseListActionWeather;
                     }
                     catch (WebException)
@@ -258,9 +267,9 @@ namespace Lanlavik.PV.Core.Action
                     httpRequest.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
 
                     // récupérer le contenu de la réponse au format Json.
-                    var contentString = httpClient.SendAsync(httpRequest).Result.Content.ReadAsStringAsync().Result;
                     try
                     {
+                        var contentString = httpClient.SendAsync(httpRequest).Result.Content.ReadAsStringAsync().Result;
                         // Désérialiser le JSON pour récupérer le token.
                         var dic = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(contentString);
                         if (dic.ContainsKey("access_token"))
@@ -274,6 +283,11 @@ namespace Lanlavik.PV.Core.Action
                             _refreshToken = dic["refresh_token"];
                             return dic["access_token"];
                         }
+                    }
+                    catch (AggregateException aggEx)
+                    {
+                        Trace.Write(aggEx);
+                        return string.Empty;
                     }
                     catch (ArgumentException argEx)
                     {
