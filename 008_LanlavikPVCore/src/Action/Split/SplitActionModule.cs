@@ -165,6 +165,7 @@ namespace Lanlavik.PV.Core.Action.Split
             // deletion, so the two halves replace it.
             ActionModule.LoadData(InfoLevels, new ActionCollection { CurrentEntity.Action }, null);
             ActionModule.CurrentItems.RemoveCurrentItem();
+            Manager.SaveExecutedDefault(this);
             ActionModule.RunCropCycleEnd = true;
 
             // When the action just split is itself a half from an earlier split, it is replaced in
