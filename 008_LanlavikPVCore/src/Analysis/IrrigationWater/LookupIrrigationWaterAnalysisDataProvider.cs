@@ -66,7 +66,8 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 					// the notification.
 					if (_itemsCache.ContainsKey(updatedItem.Id))
 					{
-						_itemsCache[updatedItem.Id] = new LookupIrrigationWaterAnalysis(updatedItem);
+						Remove(_itemsCache[updatedItem.Id]);
+						Add(new LookupIrrigationWaterAnalysis(updatedItem));
 					}
 				}
 			}
