@@ -86,6 +86,10 @@ namespace Lanlavik.PV.Core.Analysis.Leaf {
           }
 
         }
+        if( pLeafAnalysisView == null ) {
+          e.Handled = true;
+          return;
+        }
         var leafAnalysisView = e.CurrentItem as LeafAnalysisView;
         // Without a farm group on the current row, the laboratory cannot be checked, so no copy is
         // made.
