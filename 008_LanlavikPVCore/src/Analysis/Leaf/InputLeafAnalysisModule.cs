@@ -500,20 +500,23 @@ namespace Lanlavik.PV.Core.Analysis.Leaf
             if (DeletedEntities.Count > 0)
                 new LeafAnalysisDeleteManager(this).TryDeleteEntities(out result);
 
-            // Each service call replaces result, so when deletes, adds and updates all happen in
-            // one save only the last call's result reaches CheckBusinessResult below.
+            // Each service call's result is merged into result, so when deletes, adds and updates
+            // all happen in one save every call's result reaches CheckBusinessResult below.
             if (AddedEntities.Count > 0)
-                result = ServiceProviderHelper<IInputLeafAnalysisService>.Instance.AddOrUpdateLeafAnalyzes(AddedEntities.ToList());
+                result.Merge(ServiceProviderHelper<IInputLeafAnalysisService>.Instance.AddOrUpdateLeafAnalyzes(AddedEntities.ToList()));
 
             if (ModifiedEntities.Count > 0)
-                result = ServiceProviderHelper<IInputLeafAnalysisService>.Instance.AddOrUpdateLeafAnalyzes(ModifiedEntities.ToList());
+                result.Merge(ServiceProviderHelper<IInputLeafAnalysisService>.Instance.AddOrUpdateLeafAnalyzes(ModifiedEntities.ToList()));
 
-            // The last description values are kept after every save, even a failed one, and are
-            // reused by SetDefaultValues as defaults for the next new analysis.
-            _lastAnalysisDate = CurrentItems.CurrentItem.Description.AnalysisDate;
-            _lastCollecteDate = CurrentItems.CurrentItem.Description.CollectDate;
-            _lastLaboratoryId = CurrentItems.CurrentItem.Description.LaboratoryId;
-            _lastFarmGroupId = CurrentItems.CurrentItem.Description.FarmGroupId;
+            // The last description values are kept after every save that leaves a current item,
+            // even a failed one, and are reused by SetDefaultValues as defaults for the next new analysis.
+            if (CurrentItems.CurrentItem != null)
+            {
+                _lastAnalysisDate = CurrentItems.CurrentItem.Description.AnalysisDate;
+                _lastCollecteDate = CurrentItems.CurrentItem.Description.CollectDate;
+                _lastLaboratoryId = CurrentItems.CurrentItem.Description.LaboratoryId;
+                _lastFarmGroupId = CurrentItems.CurrentItem.Description.FarmGroupId;
+            }
 
             // The notifier only fires when the save succeeded, so other screens never hear about
             // changes that were rejected.
