@@ -60,8 +60,8 @@ namespace Lanlavik.PV.Core.Analysis.Leaf {
             }
             if ((e.Added != null)) {
                 foreach (LeafAnalysis item in e.Added) {
-                    // Dictionary.Add throws if the id is already cached, for example when it was
-                    // loaded before its add notification arrived.
+                    // An id already cached, for example when it was loaded before its add
+                    // notification arrived, is replaced.
                     this.Add(new LookupLeafAnalysis(item));
                 }
             }
@@ -88,7 +88,7 @@ namespace Lanlavik.PV.Core.Analysis.Leaf {
             if (_farmGroupsQueryCache.TryGetValue(item.FarmGroupId, out idsCache)) {
                 idsCache.Add(item.Id);
             }
-            _itemsCache.Add(item.Id, item);
+            _itemsCache[item.Id] = item;
         }
         
         /// <summary>
