@@ -189,7 +189,8 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis.InputSoilAnalysis
 				}, out businessResult);
 				// Fails here if loading reported a business error, before any lookup is attempted.
 				CheckBusinessResult(businessResult);
-				return Module.InstanceFor<LookupExternalThirdDataProvider>(LookupExternalThirdDataProvider.Description).GetEntity((Guid)LaboratoryId).Name;
+				var laboratory = Module.InstanceFor<LookupExternalThirdDataProvider>(LookupExternalThirdDataProvider.Description).GetEntity((Guid)LaboratoryId);
+				return laboratory == null ? "" : laboratory.Name;
 			}
 		}
 
