@@ -62,6 +62,11 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 						return;
 					}
 				}
+				else
+				{
+					e.Handled = true;
+					return;
+				}
 				var currentAnalysis = e.CurrentItem as SoilAnalysisView;
 				// The laboratory can only be matched against a farm group, so a row without one
 				// takes no laboratory.
