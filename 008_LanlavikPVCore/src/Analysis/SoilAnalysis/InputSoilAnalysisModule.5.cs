@@ -109,9 +109,9 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
 
-                // Unlike the Description branch, Value is not null-checked here, so a failed load
-                // that returns no collection throws at Any().
-                if (soilAnalysis.Any())
+                // A failed load that returns no collection is skipped; its violations stay in
+                // businessResult.
+                if (soilAnalysis != null && soilAnalysis.Any())
                 {
                     // Get granulomtry information
                     var granulometry = soilAnalysis.First().Granulometry;
@@ -133,7 +133,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Elements });
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
-                if (soilAnalysis.Any())
+                if (soilAnalysis != null && soilAnalysis.Any())
                 {
                     // Get elements
                     var elements = soilAnalysis.First().Elements;
@@ -151,7 +151,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
                 var loadResult = Lanlavik.ServiceModel.ServiceProviderHelper<Core.Analysis.SoilAnalysis.IInputSoilAnalysisService>.Instance.LoadSoilAnalyses(new Common.Analysis.SoilAnalysis.SoilAnalysisFilter { SoilAnalysisId = CurrentItems.CurrentItem.Id, LoadingLevel = Common.LoadingLevel.List, DefaultFilterSettings = null, SoilAnalysisInfoLevels = Common.Analysis.SoilAnalysis.SoilAnalysisInfoLevels.Micronutrients });
                 businessResult.Merge(loadResult);
                 var soilAnalysis = loadResult.Value;
-                if (soilAnalysis.Any())
+                if (soilAnalysis != null && soilAnalysis.Any())
                 {
                     // Get Micronutrients
                     var Micronutrients = soilAnalysis.First().Micronutrients;
@@ -169,10 +169,10 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
             // The country code is upper-cased with the invariant culture so that the method lookup
             // does not depend on the user's culture.
             loadingListManager.GetEntities<Common.Analysis.SoilAnalysis.LookupAnalysisDataMethodFilter>(new Common.Analysis.SoilAnalysis.LookupAnalysisDataMethodFilter { LoadingLevel = Common.LoadingLevel.ChildEntities, CountryCode = Common.Right.FunctionManagerClientHelper.GetSolutionCountryCode().ToUpperInvariant()});
-            // The out parameter replaces businessResult, so violations merged earlier in this
-            // method are dropped unless LoadEntities carries them over; only the list loads are
-            // checked before throwing.
-            loadingListManager.LoadEntities(this, out businessResult);
+            // The list load result is merged into businessResult, so violations merged earlier in
+            // this method are checked together with the list loads before throwing.
+            loadingListManager.LoadEntities(this, out var loadingResult);
+            businessResult.Merge(loadingResult);
             if (businessResult.HasViolations())
             {
                 ThrowBusinessResult(businessResult);
@@ -180,7 +180,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
 
             // Manage all information in parallel mode
             loadingListManager.GetEntities<Common.Analysis.LookupElementContentClassFilter>(new Common.Analysis.LookupElementContentClassFilter { LoadingLevel = Common.LoadingLevel.ChildEntities });
-            // The second load again overwrites businessResult; methods and content classes load in
+            // The second load overwrites businessResult; methods and content classes load in
             // two separate passes, and a violation in the first stops the second.
             loadingListManager.LoadEntities(this, out businessResult);
             if (businessResult.HasViolations())
