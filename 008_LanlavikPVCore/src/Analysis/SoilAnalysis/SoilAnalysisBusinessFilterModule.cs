@@ -43,7 +43,7 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
     {
       this.DefaultFilterSettingsModule = defaultFilterSettingsModule;
       // The handler writes into CurrentEntity, so a FilterChanged raised before LoadFilter has
-      // created the entity reaches a null CurrentEntity.
+      // created the entity is skipped; LoadFilter then takes the settings module's current entity.
       DefaultFilterSettingsModule.FilterChanged += DefaultFilterSettingsModule_FilterChanged;
     }
     #endregion constructor
@@ -54,6 +54,10 @@ namespace Lanlavik.PV.Core.Analysis.SoilAnalysis
     {
       // Replaces the filter's settings with the changed set passed in the event rather than
       // merging into the old one.
+      if (CurrentEntity == null)
+      {
+        return;
+      }
       CurrentEntity.DefaultFilterSettings = e.ChangedFilters;
     }
 
