@@ -69,10 +69,12 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
 
                 foreach( var domainPhytoToUpdate in UpdatingEntity.LanlavikPhytoToUpdate.Where( x => x.IsChecked == true ) )
                 {
-                    // FindIndex gives -1 when the product did not come back from the load, and the
-                    // lines below then act on that position.
+                    // FindIndex gives -1 when the product did not come back from the load, and such
+                    // a row is skipped.
                     var phytoSearchedIndex = inputPhyto.CurrentItems.FindIndex( phytoView =>
                                                                        GuidHelper.IsEqual( phytoView.Id, domainPhytoToUpdate.DomainPhytoId ) );
+                    if( phytoSearchedIndex < 0 )
+                        continue;
 
                     inputPhyto.CurrentItems.MoveCurrentToPosition( phytoSearchedIndex );
                     // Both the product and its SupplyDescription are put in edit mode before the
@@ -97,8 +99,8 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
                 wait.Stop();
             }
 
-            // The success message only appears after every checked row has been saved without an
-            // exception.
+            // The success message only appears after every checked row that was found has been
+            // saved without an exception.
             DialogBox.ShowInformation( ApplicationResources.Instance.GetString( "Core.Assistance.Message.SuccessMessage" ) );
             return true;
         }
