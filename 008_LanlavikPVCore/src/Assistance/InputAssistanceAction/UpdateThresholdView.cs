@@ -243,7 +243,10 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             // LanlavikThreshold.
             BusinessResult<Lanlavik.PV.Common.Threshold.Threshold> lanlavikThreshold = module.InstanceOf<IThresholdService>()
                 .LoadThreshold(e.CurrentValue, module.CurrentServiceProvider.CurrentConfigurationType, false);
-            this.CheckBusinessResult(lanlavikThreshold);
+            if (!this.CheckBusinessResult(lanlavikThreshold))
+            {
+                return;
+            }
 
             // The SD concept shows no vendor or current value. Both are cleared, even though both
             // loads above have already been checked.
@@ -293,7 +296,11 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
                 // The error is added only when the check itself succeeded and the password was
                 // refused. It is attached to ReadablePassword so that it shows on the field the
                 // user typed in.
-                if (this.CheckBusinessResult(bResult) && !bResult.Value)
+                if (!this.CheckBusinessResult(bResult))
+                {
+                    return false;
+                }
+                if (!bResult.Value)
                 {
                     bResult.AddError(() => this.ReadablePassword, BusinessErrorKindsPV.FieldRef.Required, "Core.Assistance.Message.PasswordError");
                     this.CheckBusinessResult(bResult);
@@ -304,7 +311,7 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             // The message gets the localized concept name, the value being replaced (domain value,
             // else vendor value) and the new value. Cancelling returns false and saves nothing.
             if (DialogBox.Confirm(ApplicationResources.Instance.GetString("Core.Assistance.Message.ConfirmUpdateThreshold",
-                ApplicationResources.Instance.GetString("Common.Threshold.ThresholdConcept." + this.ThresholdConcept.ToString()), this.CurrentDomainThreshold.HasValue ? this.CurrentDomainThreshold.Value.ToString() : this.LanlavikThreshold.Value.ToString(), this.NewDomainThreshold.ToString())) == MessageBoxResult.OK)
+                ApplicationResources.Instance.GetString("Common.Threshold.ThresholdConcept." + this.ThresholdConcept.ToString()), this.CurrentDomainThreshold.HasValue ? this.CurrentDomainThreshold.Value.ToString() : this.LanlavikThreshold.ToString(), this.NewDomainThreshold.ToString())) == MessageBoxResult.OK)
             {
                 // The success message and the true result come only after the service has saved
                 // without errors.
