@@ -24,6 +24,9 @@ namespace Lanlavik.PV.Core.Characteristic
         private static Lanlavik.Data.CacheDescription<int, List<Common.Characteristic.Characteristic>> _cacheDescription =
             new Lanlavik.Data.CacheDescription<int, List<Common.Characteristic.Characteristic>>(Lanlavik.ComponentModel.ObjectScope.Shared);
 
+        // Concept of the list last loaded for each species id
+        private static readonly Dictionary<int, Lanlavik.PV.Common.Concept> _cachedConcepts = new Dictionary<int, Lanlavik.PV.Common.Concept>();
+
         #region Private
 
 
@@ -69,12 +72,22 @@ namespace Lanlavik.PV.Core.Characteristic
 
 
             List<Common.Characteristic.Characteristic> results;
-            // The cache is keyed by species id only, not by concept, so a list cached for one
-            // concept is returned for any other concept with the same id.
-            if (!Cache.TryGetByTechnicalKey(id, out results))
+            // The cache is keyed by species id only, so the concept last loaded for each id is
+            // kept alongside and a different concept reloads the list.
+            Lanlavik.PV.Common.Concept cachedConcept;
+            bool sameConcept;
+            lock (_cachedConcepts)
+            {
+                sameConcept = !_cachedConcepts.TryGetValue(id, out cachedConcept) || object.Equals(cachedConcept, concept);
+            }
+            if (!sameConcept || !Cache.TryGetByTechnicalKey(id, out results))
             {
 
                 results = LoadInternal(id, concept);
+                lock (_cachedConcepts)
+                {
+                    _cachedConcepts[id] = concept;
+                }
                 // The service result is cached as returned; if it is null, that null is what later
                 // calls for this id get back.
                 AddToCache(id, results);
@@ -134,8 +147,8 @@ namespace Lanlavik.PV.Core.Characteristic
         /// <param name="characteristics">Characteristic List</param>
         public void AddToCache(int id, List<Lanlavik.PV.Common.Characteristic.Characteristic> characteristics)
         {
-            // Add stores the list under the id; Load calls it only when the id is missing, and
-            // Clear is the way to force a reload.
+            // Add stores the list under the id; Load calls it when the id is missing or was last
+            // loaded for another concept, and Clear is the way to force a reload.
             Cache.Add(id, characteristics);
         }
         #endregion Utils
