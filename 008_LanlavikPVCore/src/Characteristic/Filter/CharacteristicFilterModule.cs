@@ -35,7 +35,7 @@ namespace Lanlavik.PV.Core.Characteristic.Filter
             $"Core.Characteristic.InputCharacteristicForm.{CurrentEntity.Concept}FilterFormTitle");
 
         /// <inheritdoc />
-        public override bool IsAlive => (HostModule as CharacteristicFilterModule).IsAlive;
+        public override bool IsAlive => HostModule != null ? HostModule.IsAlive : base.IsAlive;
 
         private void CharacteristicFilterModule_Initialize(object sender, InitializeLookupModuleEventArgs<LookupBotanicalSpeciesFilter> e)
         {
