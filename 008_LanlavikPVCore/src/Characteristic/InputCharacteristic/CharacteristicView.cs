@@ -113,6 +113,11 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
             DecimalNumberProperty.MaxLength = DecimalNumberMaxLength;
             DecimalNumberProperty.MinValue = DecimalNumberMinValue;
             DecimalNumberProperty.MaxValue = DecimalNumberMaxValue;
+
+            KindProperty.Changed += (s, e) => e.EntityView.KindPropertyChanged(s, e);
+            MaxLengthProperty.Changing += (s, e) => e.EntityView.MaxLengthPropertyChanging(s, e);
+            IntegerNumberProperty.Changing += (s, e) => e.EntityView.IntegerNumberPropertyChanging(s, e);
+            CharacteristicViewInstance.Validating += (s, e) => e.EntityView.CharacteristicViewInstanceValidating(s, e);
         }
 
         /// <summary>
@@ -120,10 +125,7 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
         /// </summary>
         public CharacteristicView()
         {
-            KindProperty.Changed += KindPropertyChanged;
-            MaxLengthProperty.Changing += MaxLengthPropertyChanging;
-            IntegerNumberProperty.Changing += IntegerNumberPropertyChanging;
-            CharacteristicViewInstance.Validating += CharacteristicViewInstanceValidating;
+
         }
         #endregion
 
