@@ -20,10 +20,14 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
         /// </summary>
         public Concept Concept { get; set; }
 
+        static DataCharacteristicView()
+        {
+            ValueProperty.Changing += (sender, e) => e.EntityView.ValueProperty_Changing(sender, e);
+            ValueProperty.Changed += (sender, e) => e.EntityView.ValueProperty_Changed(sender, e);
+        }
+
         public DataCharacteristicView()
         {
-            ValueProperty.Changing += ValueProperty_Changing;
-            ValueProperty.Changed += ValueProperty_Changed;
         }
         /// <summary>
         /// check the range of the proposed value of numeric columns
