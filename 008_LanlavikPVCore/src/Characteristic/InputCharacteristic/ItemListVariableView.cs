@@ -68,6 +68,8 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
         static ItemListVariableView()
         {
             NameProperty.MaxLength = NameMaxLength;
+            ItemListVariableViewInstance.SetDefaultValues += ItemListVariableViewInstanceSetDefaultValues;
+            NameProperty.Changing += NamePropertyChanging;
         }
 
         /// <summary>
@@ -75,8 +77,6 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
         /// </summary>
         public ItemListVariableView()
         {
-            ItemListVariableViewInstance.SetDefaultValues += ItemListVariableViewInstanceSetDefaultValues;
-            NameProperty.Changing += NamePropertyChanging;
         }
 
         #endregion
@@ -87,7 +87,7 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertySetDefaultValuesEventArgs{Lanlavik.PV.Common.Characteristic.ItemListVariable,Lanlavik.PV.Core.Characteristic.InputCharacteristic.ItemListVariableView}" /> instance containing the event data.</param>
-        private void ItemListVariableViewInstanceSetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ItemListVariable, ItemListVariableView> e)
+        private static void ItemListVariableViewInstanceSetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ItemListVariable, ItemListVariableView> e)
         {
             new ItemListVariableInitializer { ItemListVariable = e.NewEntity }.Execute();
         }
@@ -97,7 +97,7 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="UpdatablePropertyChangingEventArgs{ItemListVariable, ItemListVariableView, System.String}"/> instance containing the event data.</param>
-        private void NamePropertyChanging(object sender, UpdatablePropertyChangingEventArgs<ItemListVariable, ItemListVariableView, string> e)
+        private static void NamePropertyChanging(object sender, UpdatablePropertyChangingEventArgs<ItemListVariable, ItemListVariableView, string> e)
         {
             var checker = new ItemListVariableChecker();
             checker.BR = e.BusinessResult;
