@@ -372,7 +372,7 @@ namespace Lanlavik.PV.Core.Characteristic
                 if (e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies.Count == 1 && e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies[0].IsAdding)
                 {
                     var id = e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies[0].Id;
-                    if (id != null && id <= 0)
+                    if (id == null || id <= 0)
                     {
                         e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies.CancelEdit();
                     }
@@ -383,7 +383,7 @@ namespace Lanlavik.PV.Core.Characteristic
                     // The current row is cancelled when it is an unfinished placeholder; otherwise
                     // it must validate before the lookup opens, so invalid input is never silently
                     // replaced by the selection.
-                    if (e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies.CurrentItem.IsAdding && (id != null && id <= 0))
+                    if (e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies.CurrentItem.IsAdding && (id == null || id <= 0))
                     {
                         e.EntityView.CurrentItems.CurrentItem.BotanicalSpecies.CurrentItem.CancelEdit();
                     }
