@@ -108,10 +108,10 @@ namespace Lanlavik.PV.Core.Third.Farm.InputFarm {
             get
             {
                 var yesSentence = "Core.Third.Farm.SyncBasketDetailUserControl.Yes";
-                var basketSentenceKey = this.IsInOldBasket.Value ?
+                var basketSentenceKey = this.IsInOldBasket.GetValueOrDefault() ?
                     "Core.Third.Farm.SyncBasketDetailUserControl.OldBasket" :
                     "Core.Third.Farm.SyncBasketDetailUserControl.NewBasket";
-                var syncSuccess = this.IsSyncSuccess.Value ?
+                var syncSuccess = this.IsSyncSuccess.GetValueOrDefault() ?
                     "Core.Third.Farm.SyncBasketDetailUserControl.SuccessSynchro" :
                     "Core.Third.Farm.SyncBasketDetailUserControl.ErrorSynchro";
                 return String.Format(CultureInfo.InvariantCulture, "{0} - {1}\n({2})",
