@@ -164,12 +164,16 @@ namespace Lanlavik.PV.Core.Third.Farm
             // also resets every other criterion to its blank value.
             if (!result.HasViolations())
             {
-                // If the current CityIds list is null and the saved one is not, the Add below
-                // throws NullReferenceException.
+                // If the current CityIds list is null and the saved one is not, the saved list is
+                // taken as the current one.
                 if (CurrentEntity.FarmFilterSettings.CityIds != null)
                     CurrentEntity.FarmFilterSettings.CityIds.Clear();
 
-                if (savedFilterSetting.CityIds != null)
+                if (savedFilterSetting.CityIds != null && CurrentEntity.FarmFilterSettings.CityIds == null)
+                {
+                    CurrentEntity.FarmFilterSettings.CityIds = savedFilterSetting.CityIds;
+                }
+                else if (savedFilterSetting.CityIds != null)
                 {
                     foreach (string cityId in savedFilterSetting.CityIds)
                     {
