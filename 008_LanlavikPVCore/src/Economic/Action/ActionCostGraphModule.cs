@@ -628,9 +628,9 @@ namespace Lanlavik.PV.Core.Economic.Action
         {
             if (CurrentItem.SelectionCost.Any())
             {
-                if (CurrentItem.SelectionCost.Sum(item => item.Value.Value) > decimal.Zero)
+                if (CurrentItem.SelectionCost.Sum(item => item.Value.GetValueOrDefault()) > decimal.Zero)
                 {
-                    return cost.Value * 100 / CurrentItem.SelectionCost.Sum(item => item.Value.Value);
+                    return cost.Value * 100 / CurrentItem.SelectionCost.Sum(item => item.Value.GetValueOrDefault());
                 }
             }
             return decimal.One;
@@ -861,6 +861,7 @@ namespace Lanlavik.PV.Core.Economic.Action
             CheckBusinessResult(businessResult);
             if (businessResult.Value.Plots == null || businessResult.Value.Plots.Count == 0)
             {
+                CurrentEntity = null;
                 return;
             }
             ScheduleCost(businessResult.Value);
