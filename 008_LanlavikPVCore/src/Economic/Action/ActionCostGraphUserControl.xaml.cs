@@ -24,7 +24,7 @@ namespace Lanlavik.PV.Core.Economic.Action
 		/// <summary>
 		/// DependencyProperty : SupportId
 		/// </summary>
-		public static readonly DependencyProperty SupportIdProperty = DependencyProperty.Register(nameof(SupportId), typeof(System.Guid), typeof(ActionCostGraphUserControl), new PropertyMetadata(null));
+		public static readonly DependencyProperty SupportIdProperty = DependencyProperty.Register(nameof(SupportId), typeof(System.Guid), typeof(ActionCostGraphUserControl), new PropertyMetadata(Guid.Empty));
 
 		/// <summary>
 		/// DependencyProperty : ShowAmountKindBar
