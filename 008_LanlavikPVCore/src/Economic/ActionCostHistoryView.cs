@@ -34,7 +34,7 @@ namespace Lanlavik.PV.Core.Economic
         {
             get
             {
-                return ComputeTooltipText(CalculatedEconomicKind.Equipment, EquipmentCost.Value, ConvertedEquipmentCost);
+                return ComputeTooltipText(CalculatedEconomicKind.Equipment, EquipmentCost.GetValueOrDefault(), ConvertedEquipmentCost);
             }
         }
 
@@ -54,11 +54,11 @@ namespace Lanlavik.PV.Core.Economic
         {
             if (Module is ActionCostGraphModule)
             {
-                return ((ActionCostGraphModule)Module).Convert(amountKind, cost, false);
+                return ((ActionCostGraphModule)Module).Convert(amountKind, cost.GetValueOrDefault(), false);
             }
             else
             {
-                return cost.Value;
+                return cost.GetValueOrDefault();
             }
         }
 
@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Core.Economic
         {
             get
             {
-                return ComputeTooltipText(CalculatedEconomicKind.Supply, SupplyCost.Value, ConvertedSupplyCost);
+                return ComputeTooltipText(CalculatedEconomicKind.Supply, SupplyCost.GetValueOrDefault(), ConvertedSupplyCost);
             }
         }
 
@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Core.Economic
         {
             get
             {
-                return ComputeTooltipText(CalculatedEconomicKind.Farmlabor, FarmlaborCost.Value, ConvertedFarmlaborCost);
+                return ComputeTooltipText(CalculatedEconomicKind.Farmlabor, FarmlaborCost.GetValueOrDefault(), ConvertedFarmlaborCost);
             }
         }
 
@@ -85,7 +85,7 @@ namespace Lanlavik.PV.Core.Economic
         {
             get
             {
-                return ComputeTooltipText(CalculatedEconomicKind.Operation, OperationCost.Value, ConvertedOperationCost);
+                return ComputeTooltipText(CalculatedEconomicKind.Operation, OperationCost.GetValueOrDefault(), ConvertedOperationCost);
             }
         }
 
