@@ -104,6 +104,9 @@ namespace Lanlavik.PV.Core.Economic.Equipment.InputEquipmentPrice
         /// Coût des frais de maintenance par heure ou par unité de surface travaillée l'année de campagne en cours.
         /// </summary>
         [DependOn("IsHourUnit")]
+        [DependOn("MaintenanceCost")]
+        [DependOn("Duration")]
+        [DependOn("WorkedSurface")]
         public decimal MaintenanceCostByDurationOrWorkedSurface
         {
             get
