@@ -174,13 +174,11 @@ namespace Lanlavik.PV.Core.Economic.Equipment.Printing
         /// <returns>Le formulaire d'impression</returns>
         private UIForm BuildPrintForm(DefaultFilterSettings defaultFilterSettings)
         {
-            // The filter received here is cloned and the clone is dropped. The dialog gets a clone
-            // of the module's current filter instead, so for task requests the task's filter
-            // settings do not reach the dialog.
-            defaultFilterSettings.Clone();
+            // The dialog gets a clone of the filter received here, so for task requests the task's
+            // filter settings reach the dialog.
             // Clones are passed so that changes made in the dialog do not alter the filter of the
             // entry screen.
-            return new EquipmentReportPrintingForm(_equipmentPriceForm.FormatStateManager.GetFormatState(), Module.DefaultFilter.Clone());
+            return new EquipmentReportPrintingForm(_equipmentPriceForm.FormatStateManager.GetFormatState(), defaultFilterSettings.Clone());
         }
 
         /// <summary>
