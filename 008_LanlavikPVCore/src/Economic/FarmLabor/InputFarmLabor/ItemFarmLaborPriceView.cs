@@ -63,7 +63,7 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
 
         private void StartingDateProperty_Changing(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangingEventArgs<ItemFarmLaborPrice, ItemFarmLaborPriceView, DateTime?> e)
         {
-            ItemFarmLaborPriceView previousItem = PreviousItem;
+            ItemFarmLaborPriceView previousItem = e.EntityView.PreviousItem;
             if (previousItem != null && previousItem.StartingDate != null)
             {
                 if (e.ProposedValue <= previousItem.StartingDate)
@@ -73,7 +73,7 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
 
             }
 
-            ItemFarmLaborPriceView nextItem = NextItem;
+            ItemFarmLaborPriceView nextItem = e.EntityView.NextItem;
             if (nextItem != null && nextItem.StartingDate != null)
             {
                 if (e.ProposedValue >= nextItem.StartingDate)
@@ -196,9 +196,9 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
             get
             {
                 if (FarmLaborPriceView.FarmLaborPrices.IndexOf(this) == 0)
-                    return RightType.Write;
-                else
                     return RightType.Read;
+                else
+                    return RightType.Write;
             }
         }
     }
