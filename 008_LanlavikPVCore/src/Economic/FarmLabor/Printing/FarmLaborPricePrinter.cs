@@ -128,15 +128,15 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.Printing
     }
 
     /// <summary>
-    /// The form receives a clone of the module's filter, so changes made in the dialog do not reach
-    /// the screen's filter.
+    /// The form receives a clone of the given filter, so changes made in the dialog do not reach
+    /// the original filter.
     /// </summary>
     private UIForm BuildPrintForm(PV.Common.Settings.DefaultFilterSettings defaultFilterSettings)
     {
       var defaultFilter = (PV.Common.Settings.DefaultFilterSettings)defaultFilterSettings.Clone();
       return new FarmLaborReportPrintingForm(
         _farmLaborPriceForm.FormatStateManager.GetFormatState(),
-                this.Module.DefaultFilter.Clone()
+                defaultFilter
        );
     }
 
