@@ -127,9 +127,9 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
 				}
 
 				var function = Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("127");
-				// If function "127" exists and does not grant Writing, the customer may be
+				// If function "127" exists and grants Writing, the customer may be
 				// overridden whatever the farm is.
-				if (function != null && function.RightType != Rights.RightType.Writing)
+				if (function != null && function.RightType == Rights.RightType.Writing)
 				{
 					return Rights.RightType.Writing;
 				}
