@@ -347,6 +347,11 @@ namespace Lanlavik.PV.Core.Economic.Harvest.InputHarvestInvoice
 		{
 			get
 			{
+				if (this.Module == null)
+				{
+					return string.Empty;
+				}
+
 				Lanlavik.PV.Common.Action.LookupHarvestMovement movement = this.Module.InstanceFor<LookupHarvestMovementDataProvider>(LookupHarvestMovementDataProvider.Description).GetEntity(MovementId);
 
 				// A movement that cannot be found gives an empty code instead of null.
