@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.Economic.Harvest
 		}
 		public override bool IsAlive {
 			get {
-				return (HostModule as StockPriceHarvestBusinessFilterModule).IsAlive;
+				return HostModule.IsAlive;
 			}
 		}
 		public DisplayDataMode CurrentDisplayDataMode {
