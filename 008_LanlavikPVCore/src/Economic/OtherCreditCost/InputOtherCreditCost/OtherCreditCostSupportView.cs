@@ -70,7 +70,7 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost
         private static void PlotIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<OtherCreditCostSupport, OtherCreditCostSupportView, Guid> e)
         {
             LookupPlot lookupPlot = e.EntityView.Module.InstanceFor(LookupPlotDataProvider.Description).GetEntity(e.CurrentValue);
-            e.EntityView.Surface = lookupPlot.Surface;
+            e.EntityView.Surface = lookupPlot?.Surface;
             SetTotalSurface((OtherCreditCostView) e.EntityView.ParentView);
         }
 
