@@ -13,6 +13,8 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost
     {
         #region OtherCreditCostViewInstance
 
+        private bool _loadingAmountPerSurface;
+
         private static void OtherCreditCostViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<global::Lanlavik.PV.Common.Economic.OtherCreditCost.OtherCreditCost, global::Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost.OtherCreditCostView> e)
         {
             if (e.Trigger == global::Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedTrigger.NewInstance)
@@ -22,7 +24,17 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost
             // when an existing record loads. For example, 300 / 12 gives 25. New records skip this
             // because they have nothing to derive from.
             if (e.EntityView.TotalSurface > 0)
-                e.EntityView.AmountPerSurface = e.EntityView.TotalAmount / e.EntityView.TotalSurface;
+            {
+                e.EntityView._loadingAmountPerSurface = true;
+                try
+                {
+                    e.EntityView.AmountPerSurface = e.EntityView.TotalAmount / e.EntityView.TotalSurface;
+                }
+                finally
+                {
+                    e.EntityView._loadingAmountPerSurface = false;
+                }
+            }
         }
 
         #endregion
@@ -33,6 +45,9 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost
         {
             // Derived values are written inside an edit, so a change made only through this view
             // still marks the record as being edited.
+            if (e.EntityView._loadingAmountPerSurface)
+                return;
+
             if (!e.EntityView.IsEditing)
                 e.EntityView.BeginEdit();
 
