@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Core.Economic.OtherCreditCost
                 var farmGroupId = lookupExternalThird.FarmGroupId;
                 var newFarmId = e.CurrentValue;
 
-                if((!farmGroupId.HasValue) || (farmGroupId.HasValue && farmGroupId.Value != newFarmId))
+                if((!farmGroupId.HasValue) || (farmGroupId.HasValue && farmGroupId.Value != GetFarmGroupId(newFarmId)))
                 {
                     e.EntityView.ThirdId = null;
                 }
