@@ -252,9 +252,12 @@ namespace Lanlavik.PV.Core.Economic.Supply
             }
 
             BusinessResult<StockPriceSupply> result = ServiceProviderHelper<IInputStockPriceSupplyService>.Instance.LoadDetail(e.ParentView.Entity);
-            // The result is checked before use, but Value is read afterwards regardless of the
-            // check outcome.
-            this.CheckBusinessResult(result);
+            // The result is checked before use, and Value is read only when the check succeeds.
+            if (!this.CheckBusinessResult(result))
+            {
+                return;
+            }
+
             e.ParentView.Entity.ItemStockPriceSupplies = result.Value.ItemStockPriceSupplies;
         }
 
@@ -396,6 +399,11 @@ namespace Lanlavik.PV.Core.Economic.Supply
             filterRefresh.StockPriceSupplyFilterSettings.IsOnlySupplyUsed = false;
 
             BusinessResult<StockPriceSupplyCollection> result = ServiceProviderHelper<IInputStockPriceSupplyService>.Instance.Load(filterRefresh);
+            if (!this.CheckBusinessResult(result))
+            {
+                return;
+            }
+
             // The current row and movement are captured before rows are replaced, because
             // replacement removes the instances that held the selection.
             StockPriceSupplyView currentStockView = this.CurrentItems.CurrentItem;
