@@ -1146,9 +1146,9 @@ namespace Lanlavik.PV.Core.Economic.Supply
 
             SuppliesAddedBySelector(addedItemSupplyEntries, supplyEntryView);
 
-            // Assumes a current line exists here; if the lookup only removed supplies and the
-            // current line was cancelled above, CurrentItem may be null at this point.
-            supplyEntryView.ItemSupplyEntries.CurrentItem.EndEdit();
+            // If the lookup only removed supplies and the current line was cancelled above,
+            // CurrentItem may be null at this point, and then there is no edit to end.
+            supplyEntryView.ItemSupplyEntries.CurrentItem?.EndEdit();
 
             // Supprime les lignes des supplies désélectionnés dans le lookup
             List<ItemSupplyEntryView> itemSupplyEntriesToRemove = supplyEntryView.ItemSupplyEntries
