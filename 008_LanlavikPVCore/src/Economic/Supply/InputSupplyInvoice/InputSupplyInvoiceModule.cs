@@ -203,7 +203,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
                 e.Params.LoadingLevel = LoadingLevel.Level4;
                 // On load, the picker preselects the current supplier, or nothing when none is
                 // set.
-                if (CurrentItems.CurrentItem.SupplyEntryDescription.ThirdId.HasValue)
+                if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.SupplyEntryDescription.ThirdId.HasValue)
                     e.Params.SelectedKeys = new HashSet<Guid> { CurrentItems.CurrentItem.SupplyEntryDescription.ThirdId.Value };
                 else
                     e.Params.SelectedKeys = new HashSet<Guid>();
@@ -230,7 +230,9 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
 
             // The batch lookup may be raised by a specific item line or, failing that, by the
             // current item of the current entry.
-            ItemSupplyEntryView itemSupplyEntryView = (sender is ItemSupplyEntryView) ? sender as ItemSupplyEntryView : CurrentItems.CurrentItem.ItemSupplyEntries.CurrentItem;
+            ItemSupplyEntryView itemSupplyEntryView = (sender is ItemSupplyEntryView) ? sender as ItemSupplyEntryView : (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.ItemSupplyEntries != null ? CurrentItems.CurrentItem.ItemSupplyEntries.CurrentItem : null);
+            if (itemSupplyEntryView == null)
+                return;
             Guid supplyId = itemSupplyEntryView.SupplyId;
 
             if (!GuidHelper.IsNullOrEmpty(supplyId))
@@ -310,7 +312,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
 
             // The line's supply is read again to compare its purchase unit with the newly chosen
             // unit; without a supply the flag is left unchanged.
-            var lookupSupply = InstanceFor<LookupSupplyDataProvider>().GetEntity(CurrentItems.CurrentItem.ItemSupplyEntries.CurrentItem.SupplyId);
+            var lookupSupply = InstanceFor<LookupSupplyDataProvider>().GetEntity(e.EntityView.SupplyId);
 
             if (lookupSupply == null)
                 return;
