@@ -47,7 +47,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.Inventory
             {
                 // The label uses the entry date in the short date format of the current culture;
                 // it is empty while no entry is selected.
-                return (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.SupplyEntryDescription != null) ? ApplicationResources.Instance.GetString("Core.Economic.Supply.InputSupplyInventoryForm.CalculatedStock", CurrentItems.CurrentItem.SupplyEntryDescription.EntryDate.Value.ToString("d", CultureInfo.CurrentCulture)) : string.Empty;
+                return (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.SupplyEntryDescription != null && CurrentItems.CurrentItem.SupplyEntryDescription.EntryDate.HasValue) ? ApplicationResources.Instance.GetString("Core.Economic.Supply.InputSupplyInventoryForm.CalculatedStock", CurrentItems.CurrentItem.SupplyEntryDescription.EntryDate.Value.ToString("d", CultureInfo.CurrentCulture)) : string.Empty;
             }
         }
         #endregion
@@ -177,7 +177,12 @@ namespace Lanlavik.PV.Core.Economic.Supply.Inventory
             }
             // The stock is read before the price is refreshed, because the price step compares the
             // new stock with the StockBeforeEntry still held on each item.
-            Dictionary<Guid, decimal> stocks = ServiceProviderHelper<IStockEngine>.Instance.GetStock(supplyEntryView.SupplyEntryDescription.FarmId, supplyEntryView.SupplyEntryDescription.EntryDate.Value, itemSupplyEntryViews.Select(item => item.SupplyId), id).Value;
+            BusinessResult<Dictionary<Guid, decimal>> stockResult = ServiceProviderHelper<IStockEngine>.Instance.GetStock(supplyEntryView.SupplyEntryDescription.FarmId, supplyEntryView.SupplyEntryDescription.EntryDate.Value, itemSupplyEntryViews.Select(item => item.SupplyId), id);
+            if (!stockResult.IsSuccess)
+            {
+                return;
+            }
+            Dictionary<Guid, decimal> stocks = stockResult.Value;
             RefreshInventoryUnitPrice(supplyEntryView, stocks, itemSupplyEntryViews);
             RefreshStockBeforeEntry(itemSupplyEntryViews, stocks);
         }
@@ -207,10 +212,10 @@ namespace Lanlavik.PV.Core.Economic.Supply.Inventory
                 return;
             }
 
-            // StockBeforeEntry is set here before the price step, so the price step compares
-            // against the new stock, not the old one.
-            RefreshStockBeforeEntry(supplyEntryView.ItemSupplyEntries.ToList(), businessResult.Value);
+            // StockBeforeEntry is set here after the price step, so the price step compares
+            // the new stock with the old one.
             RefreshInventoryUnitPrice(supplyEntryView, businessResult.Value, supplyEntryView.ItemSupplyEntries.ToList());
+            RefreshStockBeforeEntry(supplyEntryView.ItemSupplyEntries.ToList(), businessResult.Value);
         }
 
         private static void RefreshStockBeforeEntry(List<ItemSupplyEntryView> itemSupplyEntries, Dictionary<Guid, decimal> stocksBeforeEntry)
