@@ -110,17 +110,17 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled here. Price and Quantity are set below from code, so their own
       // handlers skip the change instead of recomputing the total again.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
       {
-        // A null quantity counts as "not zero" here, so the price is set to total / null, which is
-        // null. Example: total 30 with quantity 4 gives a price of 7.5.
-        if (Quantity != 0)
+        // The price is derived from a non-zero quantity. Example: total 30 with quantity 4 gives a
+        // price of 7.5.
+        if (Quantity.HasValue && Quantity.Value != 0)
         {
           Price = e.CurrentValue / Quantity;
         }
         else
         {
-          // This is reached only when the quantity is exactly 0. The quantity is then derived from
+          // This is reached when the quantity is null or 0. The quantity is then derived from
           // the price. Example: total 30 with price 7.5 gives a quantity of 4.
           Quantity = e.CurrentValue / Price;
         }
@@ -132,7 +132,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled. When TotalPriceProperty_Changed sets the price from code,
       // this handler skips it, so the edited total is not overwritten.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
       {
         // The total follows the price while the quantity stays fixed. A null price or null
         // quantity makes the total null.
@@ -145,7 +145,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled. When TotalPriceProperty_Changed sets the quantity from code,
       // this handler skips it, so the user's total stands.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
       {
         // The total follows the quantity while the price stays fixed. Example: quantity 4 at price
         // 2.5 gives 10.
@@ -157,7 +157,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     private void SupplyIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<TransferInvoiceItem, TransferInvoiceItemView, Guid> e)
     {
       // Without a module there is no data provider, so the unit is left as it was.
-      if (Module != null)
+      if (Module != null && e.EntityView == this)
       {
         LookupSupply lookupSupply = Module.InstanceFor<LookupSupplyDataProvider>(LookupSupplyDataProvider.Description).GetEntity(e.CurrentValue);
         Guid newUnitId = Guid.Empty;
