@@ -106,12 +106,16 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
 			}
 		}
 
+        static TransferInvoiceView()
+        {
+            // These handlers are added to static properties once for the type and forward each
+            // event to the view it concerns.
+            TransferInvoiceViewInstance.Validating += (sender, e) => e.EntityView.TransferInvoiceViewInstance_Validating(sender, e);
+            SourceFarmIdProperty.Changed += (sender, e) => e.EntityView.SourceFarmIdProperty_Changed(sender, e);
+        }
+
         public TransferInvoiceView()
         {
-            // These handlers are added to static properties each time a view is built. They are
-            // never removed, so every instance stays attached to them.
-            TransferInvoiceViewInstance.Validating += TransferInvoiceViewInstance_Validating;
-            SourceFarmIdProperty.Changed += this.SourceFarmIdProperty_Changed;
 		}
 
 		/// <summary>
