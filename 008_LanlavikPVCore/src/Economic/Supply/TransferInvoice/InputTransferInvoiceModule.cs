@@ -598,7 +598,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
                         // A supply created from the footer is put on the current item only if
                         // reloading it raised no violations. BeginEdit comes first so the
                         // assignment happens inside an edit.
-                        if (!result.HasViolations())
+                        if (!result.HasViolations() && base.CurrentItems.CurrentItem?.TransferInvoiceItems?.CurrentItem != null)
                         {
                             base.CurrentItems.CurrentItem.TransferInvoiceItems.CurrentItem.BeginEdit();
                             base.CurrentItems.CurrentItem.TransferInvoiceItems.CurrentItem.SupplyId = e.AddedEntityId;
@@ -700,9 +700,9 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
                 {
                     UpdateStockUIHelper.DeletedTransferInvoices(base.DeletedEntities, ((IObjectProviderOwner)this).Context);
                 }
+                // Cleared only once the save succeeded.
+                _oldSupplyIds.Clear();
             }
-            // Cleared whether or not the save succeeded.
-            _oldSupplyIds.Clear();
             CheckBusinessResult(result);
             if (FunctionManager.Instance.GetFunction("150") != null && FunctionManager.Instance.GetFunction("150").RightType == RightType.Override)
             {
@@ -713,6 +713,10 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice
         internal void LoadData()
         {
             List<TransferInvoice> transferInvoices = LoadTransferInvoices();
+            if (transferInvoices == null)
+            {
+                return;
+            }
             base.CurrentEntities.LoadFrom(transferInvoices);
             CheckBusinessResult(InitializeLookups(transferInvoices));
         }
