@@ -117,8 +117,8 @@ namespace Lanlavik.PV.Core.Economic.Supply
             var actions = ServiceProviderHelper<Lanlavik.PV.Core.Action.IInputActionService>.Instance.LoadActions(concernedActionIds, LoadingLevel.Light, ActionInfoLevels.All, new ActionFilter { FilterInfoLevels = Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.Description }, out _);
 
             var eventArgs = new InvalidateActionStockEventArgs();
-            eventArgs.SupplyIds.UnionWith(actions.Where(action => action.ActionSupplies != null).SelectMany(action => action.ActionSupplies.SelectMany((ActionSupply supply) => supply.ActionSupportProdFacts.Select(item => item.ProdFactId))).Distinct());
-            eventArgs.HarvestIds.UnionWith(actions.Where(action => action.ActionHarvests != null).SelectMany(action => action.ActionHarvests.SelectMany((ActionHarvest harvest) => harvest.ActionSupportProdFacts.Select(item => item.ProdFactId))).Distinct());
+            eventArgs.SupplyIds.UnionWith(actions.Where(action => action.ActionSupplies != null).SelectMany(action => action.ActionSupplies.Where((ActionSupply supply) => supply.ActionSupportProdFacts != null).SelectMany((ActionSupply supply) => supply.ActionSupportProdFacts.Where(item => item != null).Select(item => item.ProdFactId))).Distinct());
+            eventArgs.HarvestIds.UnionWith(actions.Where(action => action.ActionHarvests != null).SelectMany(action => action.ActionHarvests.Where((ActionHarvest harvest) => harvest.ActionSupportProdFacts != null).SelectMany((ActionHarvest harvest) => harvest.ActionSupportProdFacts.Where(item => item != null).Select(item => item.ProdFactId))).Distinct());
 
             context.InstanceFor<UINotifier<InvalidateActionStockEventArgs>>(StockDataChangedNotifierDescriptions.ActionDataNotifierChangedDescription).Notify(eventArgs);
         }
