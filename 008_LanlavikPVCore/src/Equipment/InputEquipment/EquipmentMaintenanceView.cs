@@ -427,6 +427,10 @@ namespace Lanlavik.PV.Core.Equipment.InputEquipment
         {
             get
             {
+                if (!this.StatusId.HasValue)
+                {
+                    return string.Empty;
+                }
                 return this.StatusId.Value.GetValueOfEnum<Status>().GetResourceString();
             }
         }
