@@ -72,7 +72,11 @@ namespace Lanlavik.PV.Core.Equipment
         private void XtabControl_SelectionChanging(object sender, SelectionChangingEventArgs e)
         {
             if (e.CurrentTabItem == xRepartitionTabItem)
+            {
+                if (this.Module == null)
+                    this.Module = (this.DataContext as IListView).Module as InputEquipmentModule;
                 e.Cancel = !Module.CheckTotalRepartition();
+            }
         }
 
         /// <summary>
