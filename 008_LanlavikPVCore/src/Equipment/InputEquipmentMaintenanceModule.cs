@@ -435,9 +435,12 @@ namespace Lanlavik.PV.Core.Equipment
                 }
             }
 
-            // The set is emptied after every save, whether it succeeded or not, so each save only
-            // sees the supplies changed since the one before.
-            _oldSupplyIds.Clear();
+            // The set is emptied after a successful save, so each save sees the supplies changed
+            // since the last successful one.
+            if (e.Success)
+            {
+                _oldSupplyIds.Clear();
+            }
         }
 
         /// <summary>
