@@ -210,6 +210,8 @@ namespace Lanlavik.PV.Core.Equipment
             CheckBusinessResult(InstanceFor(LookupExternalThirdDataProvider.Description).GetEntities(filter));
         }
 
+        private bool _isReloadingRepartitions;
+
         public string RepartitionTotalFooter
         {
             get => GetValue(RepartitionTotalFooterProperty);
@@ -262,9 +264,18 @@ namespace Lanlavik.PV.Core.Equipment
                     // If the current item has splits but none for the current harvest year, the
                     // data is reloaded and the footer is computed again from that load, so this
                     // pass writes nothing.
-                    if (equipRepartition is null || !equipRepartition.Any())
+                    if ((equipRepartition is null || !equipRepartition.Any()) && !_isReloadingRepartitions)
                     {
-                        LoadRepartitionData([CurrentItems.CurrentItem.Entity]);
+                        _isReloadingRepartitions = true;
+                        try
+                        {
+                            LoadRepartitionData([CurrentItems.CurrentItem.Entity]);
+                        }
+                        finally
+                        {
+                            _isReloadingRepartitions = false;
+                        }
+
                         return;
                     }
 
