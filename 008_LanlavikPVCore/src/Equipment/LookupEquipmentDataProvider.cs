@@ -55,17 +55,11 @@ namespace Lanlavik.PV.Core.Equipment
       bool isEqual = QueryPVDataProviderBase<LookupEquipmentDataProvider, global::System.Guid, LookupEquipment, LookupEquipmentFilter>.AreEqualsEvent(publicQuery, cachedQuery);
       if (isEqual)
       {
-        // Every filter field is compared, including the ones ConvertToCachedQuery resets. This
-        // lets two public queries share cached results only when they would display the same list.
-        isEqual = publicQuery.CompanyNameOverrideRightType == cachedQuery.CompanyNameOverrideRightType
-            && publicQuery.CurrentEquipmentId == cachedQuery.CurrentEquipmentId
-            && EqualsHelper<global::System.Guid>.AreEquals(publicQuery.EquipmentIds, cachedQuery.EquipmentIds)
-            && publicQuery.EquipmentKindKinds == cachedQuery.EquipmentKindKinds
-            && EqualsHelper<global::System.Guid>.AreEquals(publicQuery.FarmGroupIds, cachedQuery.FarmGroupIds)
+        // Only the filter fields that ConvertToCachedQuery keeps are compared; the fields it
+        // resets are applied on the client by CanDisplayEntity.
+        isEqual = EqualsHelper<global::System.Guid>.AreEquals(publicQuery.FarmGroupIds, cachedQuery.FarmGroupIds)
             && publicQuery.HarvestYearId == cachedQuery.HarvestYearId
-            && publicQuery.InputKind == cachedQuery.InputKind
             && publicQuery.IsFilterEnable == cachedQuery.IsFilterEnable
-            && publicQuery.IsFilterShown == cachedQuery.IsFilterShown
             && publicQuery.UsedActionOnly == cachedQuery.UsedActionOnly;
       }
       return isEqual;
@@ -176,7 +170,7 @@ namespace Lanlavik.PV.Core.Equipment
                 // equipment without checking farm groups.
                 if ((equipment.CompanyId.HasValue & AccesserMatérielExtérieur) == false || parameters.InputKind == InputKinds.All)
                 {
-                  if (parameters.FarmGroupIds == null || (equipment.FarmGroupId != null && parameters.FarmGroupIds.Contains(equipment.FarmGroupId.Value)) || parameters.FarmGroupIds == null)
+                  if (parameters.FarmGroupIds == null || (equipment.FarmGroupId != null && parameters.FarmGroupIds.Contains(equipment.FarmGroupId.Value)) || !parameters.FarmGroupIds.Any())
                   {
                     return true;
                   }
