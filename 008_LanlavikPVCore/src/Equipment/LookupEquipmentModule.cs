@@ -334,8 +334,8 @@ namespace Lanlavik.PV.Core.Equipment
             {
                 // Error messages are shown only once the criteria text reaches
                 // FilterValueMinLength; for example, with a minimum of 3, typing "ab" shows none.
-                // Params.Entity is used here without a null check, unlike in LoadEntities.
-                options.WithErrorMessage = Convert.ToString(param.Criteria, CultureInfo.CurrentCulture).Length >= Params.Entity.FilterValueMinLength;
+                // Without Params.Entity, as allowed in LoadEntities, no minimum length applies.
+                options.WithErrorMessage = Params.Entity == null || Convert.ToString(param.Criteria, CultureInfo.CurrentCulture).Length >= Params.Entity.FilterValueMinLength;
             }
 
             return base.Filter(param, options, out autocompletion);
@@ -385,7 +385,7 @@ namespace Lanlavik.PV.Core.Equipment
                 // On Load, the current farm groups are preselected, and loading is limited to the
                 // groups captured for display.
                 e.Params.LoadingLevel = LoadingLevel.AllLevel;
-                e.Params.SelectedKeys = new HashSet<Guid>(Params.FarmGroupIds);
+                e.Params.SelectedKeys = new HashSet<Guid>(Params.FarmGroupIds ?? new List<Guid>());
                 e.Params.IdsToLoad = new HashSet<Guid>(FarmGroupIdsToDisplay);
             }
         }
