@@ -40,7 +40,7 @@ namespace Lanlavik.PV.Core.Export
                 ReportButtonCommandProperty_Execute);
 
         [Lanlavik.Data.DependOn("CurrentItems.CurrentItem.IsAutoLaunch")]
-        public Lanlavik.Rights.RightType BOPlanificationRightType => this.CurrentItems.CurrentItem.IsAutoLaunch.Value == false ? Lanlavik.Rights.RightType.ToRead : Lanlavik.Rights.RightType.Available;
+        public Lanlavik.Rights.RightType BOPlanificationRightType => this.CurrentItems.CurrentItem.IsAutoLaunch.GetValueOrDefault() == false ? Lanlavik.Rights.RightType.ToRead : Lanlavik.Rights.RightType.Available;
 
         public ViewCommand ReportButtonCommand => GetValue(ReportButtonCommandProperty);
 
@@ -177,9 +177,9 @@ namespace Lanlavik.PV.Core.Export
             FileTransportParametersView.FileNameProperty.MaxLength = 200;
             FileTransportParametersView.FilePathProperty.MaxLength = 200;
 
-            // The port is bounded to 0..6535 for FTP and SFTP; the same bounds are set for SFTP
+            // The port is bounded to 0..65535 for FTP and SFTP; the same bounds are set for SFTP
             // below, so change both together.
-            FTPTransportParametersView.PortProperty.MaxValue = 6535;
+            FTPTransportParametersView.PortProperty.MaxValue = 65535;
             FTPTransportParametersView.PortProperty.MinValue = 0;
             // 253 matches the longest DNS host name allowed.
             FTPTransportParametersView.ServerAdressProperty.MaxLength = 253;
@@ -189,7 +189,7 @@ namespace Lanlavik.PV.Core.Export
             IESettingsView.RecipientLogErrorProperty.MaxLength = 500;
             IESettingsView.RecipientLogSuccessProperty.MaxLength = 500;
 
-            SFTPTransportParametersView.PortProperty.MaxValue = 6535;
+            SFTPTransportParametersView.PortProperty.MaxValue = 65535;
             SFTPTransportParametersView.PortProperty.MinValue = 0;
             SFTPTransportParametersView.HostProperty.MaxLength = 253;
             SFTPTransportParametersView.LoginProperty.MaxLength = 200;
