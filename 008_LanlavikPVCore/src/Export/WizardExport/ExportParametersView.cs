@@ -129,7 +129,10 @@ namespace Lanlavik.PV.Core.Export.WizardExport
 						FlowDocumentHelper.AddImageAndTextToParagraph(globalExportReport, "IconeValide", "Core.Export.WizardExportForm.ReportValidLineOneItem", conceptInfo.Value.IECount.ToString(CultureInfo.CurrentCulture));
 					}
 				}
-				this.ReportDocument.Blocks.Add(globalExportReport);
+				if (!this.ReportDocument.Blocks.Contains(globalExportReport))
+				{
+					this.ReportDocument.Blocks.Add(globalExportReport);
+				}
 			}
 		}
 		#endregion
