@@ -154,20 +154,24 @@ namespace Lanlavik.PV.Core.Export.WizardExport {
 		#region Constructors/Destructor
 
 		/// <summary>
+		/// SiretProperty is a static descriptor shared by every FarmInfoExportView, so its handler
+		/// is attached once, for the type; it works on e.EntityView.
+		/// </summary>
+		static FarmInfoExportView() {
+			SiretProperty.Changing += SiretProperty_Changing;
+		}
+
+		/// <summary>
 		/// Default constructor
 		/// </summary>
 		public FarmInfoExportView() {
-			// SiretProperty is a static descriptor shared by every FarmInfoExportView, so this
-			// subscription adds one more handler with each instance built, and none is ever
-			// removed.
-			SiretProperty.Changing += SiretProperty_Changing;
 		}
 
 		/// <summary>
 		/// The handler runs before a new Siret is stored and can reject it by adding an error to
 		/// e.BusinessResult.
 		/// </summary>
-		private void SiretProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<Lanlavik.PV.Common.Export.FarmInfoExport, FarmInfoExportView, string> e)
+		private static void SiretProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<Lanlavik.PV.Common.Export.FarmInfoExport, FarmInfoExportView, string> e)
 		//Traitement du changement de la property Siret
 		{
 			// The format check writes into a scratch result so that only the single localized
