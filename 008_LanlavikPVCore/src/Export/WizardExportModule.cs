@@ -1166,9 +1166,10 @@ namespace Lanlavik.PV.Core.Export
 				{
 					if (String.IsNullOrEmpty(CurrentItem.FarmExports[i].Siret))
 					{
-						// The loop variable is captured by the lambda, so the expression must not
-						// be evaluated after the loop has moved on.
-						result.AddWarning(() => CurrentItem.FarmExports[i].Siret, BusinessErrorKindsPV.FieldRef.Required, "Core.Export.WizardExportForm.NationalIdentificationNeededForExport");
+						// A copy of the loop variable is captured by the lambda, so the expression
+						// can be evaluated after the loop has moved on.
+						var index = i;
+						result.AddWarning(() => CurrentItem.FarmExports[index].Siret, BusinessErrorKindsPV.FieldRef.Required, "Core.Export.WizardExportForm.NationalIdentificationNeededForExport");
 						isMissingInformation = true;
 					}
 				}
@@ -1234,7 +1235,8 @@ namespace Lanlavik.PV.Core.Export
 				{
 					if (String.IsNullOrEmpty(CurrentItem.FarmExports[i].Pacage))
 					{
-						result.AddWarning(() => CurrentItem.FarmExports[i].Pacage, BusinessErrorKindsPV.FieldRef.Required, "Core.Export.WizardExportForm.PACIdentificationNeededForExport");
+						var index = i;
+						result.AddWarning(() => CurrentItem.FarmExports[index].Pacage, BusinessErrorKindsPV.FieldRef.Required, "Core.Export.WizardExportForm.PACIdentificationNeededForExport");
 						isMissingInformation = true;
 					}
 				}
