@@ -67,10 +67,10 @@ public class AverageLivestocksGenerationModule : UIItemModule<PVCommon.List.Harv
     /// </summary>
     private void IdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PVCommon.List.HarvestYear.HarvestYear, List.HarvestYear.HarvestYearView, Guid> e)
     {
-        // SelectedHarvestYear is set only in LoadData, so this assumes a harvest year was found
-        // there.
+        // SelectedHarvestYear is set only in LoadData. When no harvest year was found there, the
+        // module has no view of its own, so the change came from another view and is ignored.
         var lookupHarvestYear = InstanceFor<List.HarvestYear.AvailableLookupHarvestYearDataProvider>(List.HarvestYear.AvailableLookupHarvestYearDataProvider.ContextDescription).GetEntity(e.CurrentValue);
-        if (lookupHarvestYear != null)
+        if (lookupHarvestYear != null && SelectedHarvestYear != null)
         {
             // SelectedHarvestYear is the same instance as CurrentEntity, so these fields update
             // the current entity too.
