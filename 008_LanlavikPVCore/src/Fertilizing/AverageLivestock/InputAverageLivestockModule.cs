@@ -1252,6 +1252,8 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
         {
             // Meadow time is checked against attendance and course time together, using the
             // proposed value.
+            if (!e.ProposedValue.HasValue || !e.EntityView.AttendanceTime.HasValue)
+                return;
             Lanlavik.Data.BusinessResult businessResult = AverageLivestockRule.CheckPresenceTimeConsistency(e.EntityView.Entity, e.ProposedValue.Value, e.EntityView.AttendanceTime.Value, e.EntityView.CourseTime);
             e.EntityView.CheckBusinessResult(businessResult);
         }
@@ -1358,11 +1360,10 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
 
         private void InputAverageLivestockModule_Notified(object sender, AnimalCategoryChangedNotifierEventArgs e)
         {
-            // Only the first row with the changed category is updated.
-            var animalCategories = CurrentItems.Where(x => x.AnimalCategoryId == e.AnimalCategoryChanged.Id);
-            if (animalCategories.Any())
+            // Every row with the changed category is updated.
+            var animalCategories = CurrentItems.Where(x => x.AnimalCategoryId == e.AnimalCategoryChanged.Id).ToList();
+            foreach (var animalCategory in animalCategories)
             {
-                var animalCategory = animalCategories.FirstOrDefault();
                 // Reference N, P, K and manageable N are pushed only when the category is locked
                 // (IsLocked == 1). The locking flag, the manageable-use flag and the livestock
                 // units are always refreshed.
@@ -1470,7 +1471,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 idsToReload.Add(animalCategoryId);
                 foreach (var item in CurrentItems)
                 {
-                    idsToReload.Add(item.Id);
+                    idsToReload.Add(item.AnimalCategoryId);
                 }
                 if (idsToReload.Any())
                 {
