@@ -250,12 +250,16 @@ namespace Lanlavik.PV.Core.Fertilizing.EffluentStock.InputEffluentStock
             get => IsProducedInFarm > 0 ? "#,###,##0" : "#,###,###";
         }
 
-        public EffluentStockView()
+        static EffluentStockView()
         {
             EffluentStockViewInstance.Validating += EffluentStockViewInstance_Validating;
         }
 
-        private void EffluentStockViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.Fertilizing.EffluentStock.EffluentStock, EffluentStockView> e)
+        public EffluentStockView()
+        {
+        }
+
+        private static void EffluentStockViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.Fertilizing.EffluentStock.EffluentStock, EffluentStockView> e)
         {
             var result = new Data.BusinessResult();
             new EffluentStockRule().CheckEffluentStock(e.EntityView.UpdatingEntity, result);
