@@ -132,19 +132,21 @@ namespace Lanlavik.PV.Core.Fertilizing.FertiGrassLandYieldCalculator
 
         #region Feed calcul
         /// <summary>
-        /// OtherFeedsTotalQuantity is not listed, so edits to its two inputs alone do not mark this
+        /// OtherFeedsTotalQuantity is not listed, so its two inputs are listed instead to mark this
         /// value as changed.
         /// </summary>
         [DependOn("FeedCornSurface")]
         [DependOn("AverageYieldCorn")]
+        [DependOn("AverageYieldOtherFeeds")]
+        [DependOn("OtherFeedsSurface")]
         [DependOn("OtherFeed")]
         public decimal AvailableFeedValue
         {
             get
             {
                 // Corn yield plus other feeds plus extra feed; e.g. 2 x 10 + 3 + 1 = 24. Any null
-                // input, including an incomplete other-feeds pair, throws here.
-                return FeedCornSurface.Value * AverageYieldCorn.Value + OtherFeedsTotalQuantity.Value + OtherFeed.Value;
+                // input, including an incomplete other-feeds pair, counts as zero here.
+                return FeedCornSurface.GetValueOrDefault() * AverageYieldCorn.GetValueOrDefault() + OtherFeedsTotalQuantity.GetValueOrDefault() + OtherFeed.GetValueOrDefault();
             }
         }
 
