@@ -185,11 +185,11 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
                 e.EntityView.Dose = e.EntityView.Entity.Quantity / e.EntityView.Entity.WorkedSurface;
             }
 
-            // SurfaceKindId is read from this instance while the plot id comes from e.EntityView;
+            // SurfaceKindId and the plot id are both read from e.EntityView;
             // the key pairs the surface kind with the plot, and both must be set.
-            if (!GuidHelper.IsNullOrEmpty(SurfaceKindId) && !GuidHelper.IsNullOrEmpty(e.EntityView.PlotId))
+            if (!GuidHelper.IsNullOrEmpty(e.EntityView.SurfaceKindId) && !GuidHelper.IsNullOrEmpty(e.EntityView.PlotId))
             {
-                EntityKey key = EntityKey.Create(new LookupPlotSurfaceKind { Id = SurfaceKindId.Value, PlotId = e.EntityView.PlotId.Value });
+                EntityKey key = EntityKey.Create(new LookupPlotSurfaceKind { Id = e.EntityView.SurfaceKindId.Value, PlotId = e.EntityView.PlotId.Value });
                 e.EntityView.SurfaceKindKey = key;
             }
         }
@@ -237,7 +237,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
             // multiply, so the quantity is left as it is.
             if (e.EntityView.WorkedSurface > 0 && e.OldValue != e.CurrentValue)
             {
-                BeginEdit();
+                e.EntityView.BeginEdit();
                 // Setting the quantity raises the quantity handler, which recomputes the same
                 // dose; the equality checks there and here stop the loop.
                 e.EntityView.Quantity = e.EntityView.WorkedSurface * e.CurrentValue;
@@ -277,10 +277,10 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
             // turn runs the worked-surface handler.
             if (e.CurrentValue == null)
             {
-                BeginEdit();
-                ZNTKindId = Guid.Empty;
-                SPEKindId = Guid.Empty;
-                WorkedSurface = 0;
+                e.EntityView.BeginEdit();
+                e.EntityView.ZNTKindId = Guid.Empty;
+                e.EntityView.SPEKindId = Guid.Empty;
+                e.EntityView.WorkedSurface = 0;
             }
             else
             {
@@ -289,24 +289,24 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
                 LookupPlotSurfaceKind surfaceKind = provider.GetEntity(e.CurrentValue);
                 if (surfaceKind != null)
                 {
-                    BeginEdit();
+                    e.EntityView.BeginEdit();
                     SurfaceKinds kind = surfaceKind.SurfaceKind;
                     // Spreading and total plot kinds are stored as SPE, vergée as ZNT; only one of
                     // the two ids is kept set so SurfaceKindId is unambiguous.
                     if ((kind & SurfaceKinds.Speading) == SurfaceKinds.Speading || (kind & SurfaceKinds.TotalPlot) == SurfaceKinds.TotalPlot)
                     {
-                        SPEKindId = surfaceKind.Id;
-                        ZNTKindId = null;
+                        e.EntityView.SPEKindId = surfaceKind.Id;
+                        e.EntityView.ZNTKindId = null;
                     }
                     else if ((kind & SurfaceKinds.Vergee) == SurfaceKinds.Vergee)
                     {
-                        ZNTKindId = surfaceKind.Id;
-                        SPEKindId = null;
+                        e.EntityView.ZNTKindId = surfaceKind.Id;
+                        e.EntityView.SPEKindId = null;
                     }
 
                     // The surface is taken from the chosen kind in every resolved case, which
                     // triggers the dose or quantity update from the settings.
-                    WorkedSurface = surfaceKind.Surface;
+                    e.EntityView.WorkedSurface = surfaceKind.Surface;
                 }
             }
         }
