@@ -348,6 +348,8 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
             QuantityProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityValueProperty<Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNote, FertilizerDeliveryNoteView, System.Nullable<decimal>>("Quantity");
             SpreadingCollectionProperty = new Lanlavik.Windows.Data.PropertyDescription.EntityListProperty<Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNote, FertilizerDeliveryNoteView, Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNoteSpreading, FertilizerDeliveryNoteSpreadingView>("SpreadingCollection");
             FertilizerDeliveryNoteViewInstance.Validating += new System.EventHandler<Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNote, FertilizerDeliveryNoteView>>(FertilizerDeliveryNoteViewInstance_Validating);
+            FertilizerDeliveryNoteViewInstance.Initialized += (sender, e) => e.EntityView.FertilizerDeliveryNoteViewInstance_Initialized(sender, e);
+            ((ListPropertyDescriptor<Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNote, FertilizerDeliveryNoteView, Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNoteSpreading, FertilizerDeliveryNoteSpreadingView, Lanlavik.Windows.Data.ListView<FertilizerDeliveryNoteSpreadingView>>)SpreadingCollectionProperty).CurrentItemChange += (sender, e) => ((FertilizerDeliveryNoteView)e.EntityView).SpreadingCollectionProperty_CurrentItemChange(sender, e);
         }
 
         
@@ -357,8 +359,7 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
         public FertilizerDeliveryNoteView()
             : base()
         {
-            FertilizerDeliveryNoteViewInstance.Initialized += FertilizerDeliveryNoteViewInstance_Initialized;
-            ((ListPropertyDescriptor<Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNote, FertilizerDeliveryNoteView, Lanlavik.PV.Common.Fertilizing.FertilizerDelivery.FertilizerDeliveryNoteSpreading, FertilizerDeliveryNoteSpreadingView, Lanlavik.Windows.Data.ListView<FertilizerDeliveryNoteSpreadingView>>)SpreadingCollectionProperty).CurrentItemChange += new System.EventHandler<Lanlavik.Windows.Data.PropertyDescription.CurrentItemChangeEventArgs<FertilizerDeliveryNoteSpreadingView>>(this.SpreadingCollectionProperty_CurrentItemChange);
+
         }
 
         #region SpreadingCollection
