@@ -146,11 +146,11 @@ namespace Lanlavik.PV.Core.Fertilizing.Fodder
                 // so the result from the delete step is the one that gets checked.
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
-                    globalResult = ServiceProviderHelper<IInputFodderService>.Instance.AddFodder(filter, CurrentItems.CurrentItem.Entity);
+                    globalResult.Merge(ServiceProviderHelper<IInputFodderService>.Instance.AddFodder(filter, CurrentItems.CurrentItem.Entity));
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    globalResult = ServiceProviderHelper<IInputFodderService>.Instance.UpdateFodder(filter, CurrentItems.CurrentItem.Entity);
+                    globalResult.Merge(ServiceProviderHelper<IInputFodderService>.Instance.UpdateFodder(filter, CurrentItems.CurrentItem.Entity));
                 }
             }
 
