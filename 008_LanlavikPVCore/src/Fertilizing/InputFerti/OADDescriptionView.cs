@@ -13,10 +13,14 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
     {
         public OADDescriptionView()
         {
+        }
+
+        static OADDescriptionView()
+        {
             OADOrganicInputFrequencyNResultProperty.Changing += OADOrganicInputFrequencyNResultProperty_Changing;
         }
 
-        private void OADOrganicInputFrequencyNResultProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<OADDescription, OADDescriptionView, Nullable<int>> e)
+        private static void OADOrganicInputFrequencyNResultProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<OADDescription, OADDescriptionView, Nullable<int>> e)
         {
             if (e.ProposedValue != null)
             {
