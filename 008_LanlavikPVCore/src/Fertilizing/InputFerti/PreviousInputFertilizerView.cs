@@ -79,6 +79,10 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 
         public PreviousInputFertilizerView()
         {
+        }
+
+        static PreviousInputFertilizerView()
+        {
             // These are events on static properties, so the handlers act on e.EntityView and
             // e.NewEntity, not on this instance.
             PreviousInputFertilizerViewInstance.SetDefaultValues += PreviousInputFertilizerViewInstance_SetDefaultValues;
@@ -86,7 +90,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
             GBRETGCOrganicIntakeFreqProperty.Changing += GBRETGCOrganicIntakeFreqProperty_Changing;
         }
 
-        private void GBRETGCOrganicIntakeFreqProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PreviousInputFertilizer, PreviousInputFertilizerView, int?> e)
+        private static void GBRETGCOrganicIntakeFreqProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PreviousInputFertilizer, PreviousInputFertilizerView, int?> e)
         {
             // A null frequency skips the range check, so an empty field is accepted and only
             // values from 0 to 10 are enforced.
@@ -94,14 +98,14 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
                 e.BusinessResult.Merge(ConsistencyRule.CheckIntegerRange(e.ProposedValue.Value, 0, 10, e.EntityView.Entity, e.Property.Name, "Core.Fertilizing.Message.GBRETGCOrganicIntakeFreqErrorConsistencyMessage"));
         }
 
-        private void HasWarningProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PreviousInputFertilizer, PreviousInputFertilizerView, bool?> e)
+        private static void HasWarningProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PreviousInputFertilizer, PreviousInputFertilizerView, bool?> e)
         {
             // Only an explicit false clears the tooltip; null leaves the existing text in place.
             if (e.CurrentValue.HasValue && !e.CurrentValue.Value)
                 e.EntityView.DiagnosisToolTip = null;
         }
 
-        void PreviousInputFertilizerViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PreviousInputFertilizer, PreviousInputFertilizerView> e)
+        static void PreviousInputFertilizerViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PreviousInputFertilizer, PreviousInputFertilizerView> e)
         {
             // Each new record gets a fresh id, and its injected dose starts at zero instead of
             // null.
