@@ -300,9 +300,9 @@ namespace Lanlavik.PV.Core.Fertilizing
                 result = ServiceProviderHelper<IFertiDefaultValuesService>.Instance.Add(new FertiDefaultValuesCollection(CurrentItems.CurrentItem.Entity));
                 CheckBusinessResult(result);
             }
-            else
+            else if (CurrentItems.CurrentItem != null)
             {
-                // This branch also runs when there is no current item. It updates only the current
+                // This branch runs only when there is a current item. It updates only the current
                 // item's entity, wrapped in a one-item collection.
                 result = ServiceProviderHelper<IFertiDefaultValuesService>.Instance.Update(new FertiDefaultValuesCollection(CurrentItems.CurrentItem.Entity));
                 CheckBusinessResult(result);
