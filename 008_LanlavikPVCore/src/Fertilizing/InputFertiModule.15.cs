@@ -515,7 +515,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 if (fertiPlotRow.FertiPlotDescription?.PVPlotKind != PVPlotKinds.FarmPlot)
                 {
                     TotalPlotsSelected = TotalPlotsSelected + 1;
-                    TotalSurfaceSelected = TotalSurfaceSelected + (fertiPlotRow.FertiPlotDescription.Surface ?? 0);
+                    TotalSurfaceSelected = TotalSurfaceSelected + (fertiPlotRow.FertiPlotDescription?.Surface ?? 0);
                     // Spreading surfaces are read by position: 0 for manure, 1 for liquid manure
                     // and 2 for other. A row with PlotSurfaces set needs at least three entries,
                     // or this throws.
