@@ -81,6 +81,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
             // Update Effluent stock
             UpdateEffluentStock(e.DeleteItems
+                .Where(item => item.ActionSupplies != null)
                 .SelectMany(item => item.ActionSupplies)
                 .Select(item => new Tuple<Guid, decimal>(item.ProdFactId, item.TotalActionQuantity)));
 
