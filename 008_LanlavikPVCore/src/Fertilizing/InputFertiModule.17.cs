@@ -191,7 +191,7 @@ public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnv
             }
             if (!CheckBusinessResult(businessResult))
             {
-                return !isQuotaExceeded;
+                return false;
             }
         }
         // stock physique d'effluent
@@ -200,7 +200,7 @@ public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnv
             businessResult.Merge(LoadEffluentStockData());
             if (!CheckBusinessResult(businessResult))
             {
-                return !isQuotaExceeded;
+                return false;
             }
         }
         /// Diagnosis
@@ -222,7 +222,7 @@ public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnv
                 LoadActionData(plotIds, businessResult);
                 if (!CheckBusinessResult(businessResult))
                 {
-                    return !isQuotaExceeded;
+                    return false;
                 }
             }
         }
@@ -574,7 +574,7 @@ public partial class InputFertiModule : PVModule<FertiPlot, FertiPlotView>, IEnv
                         // gets recalculated if it was part of that first fetch.
                         FertiPlot mainFertiPlot = FertilizingRule.GetMainFertiPlotInGBretGC(fp.FertiPlotDescription.PVPlotKind, fp.FertiPlotDescription.MainPlotId, currentFertiPlots);
 
-                        if (mainFertiPlot != null)
+                        if (mainFertiPlot != null && !mainFertiPlotToCalculated.Any(m => m.Id == mainFertiPlot.Id))
                         {
                             mainFertiPlotToCalculated.Add(mainFertiPlot);
                         }
