@@ -304,6 +304,8 @@ namespace Lanlavik.PV.Core.Fertilizing
                 return result;
             foreach (PropertyRef fertiPlotPropertyChildProperty in fertiPlotPropertyChild.PropertiesRef)
             {
+                if (fertiPlotPropertyChildProperty.EntityChildRef == null)
+                    continue;
                 foreach (EntityRef fertiPlotPropertyChildPropertyChild in fertiPlotPropertyChildProperty.EntityChildRef)
                 {
                     if (fertiPlotPropertyChildPropertyChild.Violations == null)
