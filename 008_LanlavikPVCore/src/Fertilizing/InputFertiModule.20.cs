@@ -194,7 +194,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
 				BusinessResult loadBusinessResult = new();
 
-				LoadActionData(new HashSet<Guid>(fertiPlots.Where(p => p.Actions == null).Select(p => p.Id)), loadBusinessResult);
+				LoadActionData(new HashSet<Guid>(fertiPlots.Where(p => p.Actions == null).Select(p => p.PlotId)), loadBusinessResult);
 
 				businessResult.Merge(loadBusinessResult);
 				CheckBusinessResult(loadBusinessResult);
