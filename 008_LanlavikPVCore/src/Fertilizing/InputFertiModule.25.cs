@@ -177,9 +177,9 @@ namespace Lanlavik.PV.Core.Fertilizing
                                 LoadingLevel = LoadingLevel.LoadingLevel2,
                                 FarmGroupId = ( lookupFarm?.FarmGroupId ?? Guid.Empty ),
                             } );
-                        e.EntityView.CheckBusinessResult( result );
+                        var loaded = e.EntityView.CheckBusinessResult( result ) && result.Value.Any();
 
-                        lookupSoilAnalysis = result.Value.First();
+                        lookupSoilAnalysis = loaded ? result.Value.First() : new LookupSoilAnalysis();
                     }
                 }
                 // Loading both percent and group units lets each analysis unit id be resolved by
