@@ -106,7 +106,7 @@ namespace Lanlavik.PV.Core.Fertilizing
 
             // If the FertiCrop of the FertiPlot is BTAH
             // Select a Lin oil specific crop option
-            if (!CurrentItems.CurrentItem.UpdatingEntity.FertiPlotDescription.CropId.HasValue)
+            if (!cropId.HasValue)
             {
                 return;
             }
