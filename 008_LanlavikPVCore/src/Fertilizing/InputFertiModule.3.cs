@@ -588,10 +588,10 @@ namespace Lanlavik.PV.Core.Fertilizing
             // Without an OAD fertilizing id this is always false.
             if(!GuidHelper.IsNullOrEmpty(CurrentItems.CurrentItem.OADDescription.OADFertilizingId))
             {
-                // This assumes CropId has a value once an OAD fertilizing is set. Plots whose
+                // Plots without a crop give false. Plots whose
                 // botanical species include "COLZG", "COLZF" or "COLZS" are excluded before the
                 // regional rule runs.
-                if(!CurrentItems.CurrentItem.FertiPlotDescription.BotanicalSpeciesContainsCrop(new List<string> { "COLZG", "COLZF", "COLZS" },
+                if(CurrentItems.CurrentItem.FertiPlotDescription.CropId.HasValue && !CurrentItems.CurrentItem.FertiPlotDescription.BotanicalSpeciesContainsCrop(new List<string> { "COLZG", "COLZF", "COLZS" },
                                                                         null, CurrentItems.CurrentItem.FertiPlotDescription.CropId.Value))
                 {
                     // The OAD id is known to be non-empty here, so the cast to Guid reads an
