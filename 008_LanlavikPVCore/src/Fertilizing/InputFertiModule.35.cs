@@ -306,11 +306,11 @@ namespace Lanlavik.PV.Core.Fertilizing
 		/// <returns></returns>
 		public List<Guid> PrintingSelectedIds()
 		{
-			// With nothing selected, the row Id of every item is returned. With a selection, the
+			// With nothing selected, the PlotId of every item is returned. With a selection, the
 			// PlotId of each selected item is returned.
 			if (CurrentItems.SelectedItems.IsNullOrEmpty())
 			{
-				return new List<Guid>(CurrentItems.Select(item => item.Id));
+				return new List<Guid>(CurrentItems.Select(item => item.FertiPlotDescription.PlotId));
 			}
 			else
 			{
