@@ -62,7 +62,7 @@ namespace Lanlavik.PV.Core.Fertilizing
                 {
                     displayableEntities.Add(col);
                 }
-                else if (parameters.AffectedFodderKindIds != null && !parameters.AffectedFodderKindIds.Contains(col.Id))
+                else if (parameters.AffectedFodderKindIds == null || !parameters.AffectedFodderKindIds.Contains(col.Id))
                 {
                     displayableEntities.Add(col);
                 }
