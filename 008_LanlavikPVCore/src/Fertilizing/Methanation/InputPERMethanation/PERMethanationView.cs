@@ -67,14 +67,13 @@ namespace Lanlavik.PV.Core.Fertilizing.Methanation.InputPERMethanation
         public static readonly EntityValueProperty<PERMethanation, PERMethanationView, System.Nullable<decimal>> PProperty = new EntityValueProperty<PERMethanation, PERMethanationView, System.Nullable<decimal>>("P");
 
         /// <summary>
-        /// Creates the view and wires the kind-id handlers, so every view of this type validates
+        /// Wires the kind-id handlers once for the type, so every view of this type validates
         /// and refills N and P when the digestate kind changes.
         /// </summary>
-        public PERMethanationView()
-            : base()
+        static PERMethanationView()
         {
-            // The handlers are added to the static property descriptor, not to this instance, so
-            // each new view adds another subscription and every handler receives the affected view
+            // The handlers are added to the static property descriptor, not to an instance, so
+            // they are added once for the type and every handler receives the affected view
             // through e.EntityView.
             OFAGMethanationKindIdProperty.Changed += OFAGMethanationKindIdProperty_Changed;
             OFAGMethanationKindIdProperty.Changing += OFAGMethanationKindIdProperty_Changing;
@@ -84,7 +83,7 @@ namespace Lanlavik.PV.Core.Fertilizing.Methanation.InputPERMethanation
         /// Flags the kind as required when the entity being updated holds 0. A null kind is not
         /// flagged here, so only the 0 value counts as an unselected kind.
         /// </summary>
-        private void OFAGMethanationKindIdProperty_Changing(
+        private static void OFAGMethanationKindIdProperty_Changing(
             object sender,
             UpdatablePropertyChangingEventArgs<PERMethanation, PERMethanationView, int?> e
         )
@@ -109,28 +108,28 @@ namespace Lanlavik.PV.Core.Fertilizing.Methanation.InputPERMethanation
         /// Refills the nutrient contents after a kind change. A fixed kind imposes its own N and P,
         /// and a user-managed kind leaves them to the user.
         /// </summary>
-        private void OFAGMethanationKindIdProperty_Changed(
+        private static void OFAGMethanationKindIdProperty_Changed(
             object sender,
             UpdatablePropertyChangedEventArgs<PERMethanation, PERMethanationView, int?> e
         )
         {
-            // This reads this instance's OFAGMethanationKindId, while the writes below go to
+            // This reads e.EntityView's OFAGMethanationKindId, and the writes below go to
             // e.EntityView. Both must name the same view for the refill to apply to the right
             // record.
-            if (OFAGMethanationKindId == null)
+            if (e.EntityView.OFAGMethanationKindId == null)
             {
                 return;
             }
 
             // A kind of 0 is the empty choice that the Changing handler reports as required, so
             // there is no lookup entry to copy from.
-            if (OFAGMethanationKindId == 0)
+            if (e.EntityView.OFAGMethanationKindId == 0)
             {
                 return;
             }
-            LookupOFAGMethanationKind newKind = Module
+            LookupOFAGMethanationKind newKind = e.EntityView.Module
                                                .InstanceFor<LookupOFAGMethanationKindDataProvider>(LookupOFAGMethanationKindDataProvider.Description)
-                                               .GetEntity(OFAGMethanationKindId.Value);
+                                               .GetEntity(e.EntityView.OFAGMethanationKindId.Value);
 
             // A kind that is not manageable carries fixed N and P values, which overwrite any user
             // entry.
@@ -144,9 +143,9 @@ namespace Lanlavik.PV.Core.Fertilizing.Methanation.InputPERMethanation
                 // When switching to a manageable kind, the values copied from a previous fixed
                 // kind are reset to 0 so they are not kept as user input. A previous manageable
                 // kind keeps whatever the user typed. With no previous kind, nothing is reset.
-                if (e.OldValue != null)
+                if (e.OldValue != null && e.OldValue != 0)
                 {
-                    LookupOFAGMethanationKind oldKind = Module
+                    LookupOFAGMethanationKind oldKind = e.EntityView.Module
                                                        .InstanceFor<LookupOFAGMethanationKindDataProvider>(LookupOFAGMethanationKindDataProvider.Description)
                                                        .GetEntity(e.OldValue.Value);
                     if (oldKind.IsManageable == false)
