@@ -221,13 +221,13 @@ namespace Lanlavik.PV.Core.Fertilizing.Methanation
             {
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
-                    // Plain assignment replaces the merged delete result, so delete errors are
-                    // lost when the current row is also added or updated.
-                    lBusinessResult = ServiceProviderHelper<IInputPERMethanationService>.Instance.AddPERMethanation(CurrentItems.CurrentItem.Entity);
+                    // The add result is merged with the delete result, so delete errors are
+                    // kept when the current row is also added or updated.
+                    lBusinessResult.Merge(ServiceProviderHelper<IInputPERMethanationService>.Instance.AddPERMethanation(CurrentItems.CurrentItem.Entity));
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    lBusinessResult = ServiceProviderHelper<IInputPERMethanationService>.Instance.UpdatePERMethanation(CurrentItems.CurrentItem.Entity);
+                    lBusinessResult.Merge(ServiceProviderHelper<IInputPERMethanationService>.Instance.UpdatePERMethanation(CurrentItems.CurrentItem.Entity));
                 }
             }
 
