@@ -80,10 +80,13 @@ namespace Lanlavik.PV.Core.Fertilizing.OADValidating
         {
             e.Params.LoadingLevel = LoadingLevel.FiftyOne;
 
-            // Assumes the farm exists; a null farm throws here, unlike GetCompanyLabors, which
-            // checks for it.
+            // The farm may be missing, as GetCompanyLabors also allows; the group filter is then
+            // left unset.
             var farm = InstanceFor<LookupFarmDataProvider>(LookupFarmDataProvider.Description).GetEntity(OADValidatingFilter.FarmId);
-            e.Params.FarmGroupIds = [farm.FarmGroupId];
+            if (farm != null)
+            {
+                e.Params.FarmGroupIds = [farm.FarmGroupId];
+            }
             var lookupCompanyLabor = this.LookupCompanyLaborDataProvider.GetEntity(PVContextManager.GetCurrentThirdUserId());
             // This differs from GetCompanyLabors, which uses the farm's company, so the picker
             // list and the count can disagree.
