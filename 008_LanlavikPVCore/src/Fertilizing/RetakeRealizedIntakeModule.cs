@@ -177,6 +177,10 @@ namespace Lanlavik.PV.Core.Fertilizing
 			// totalCount is not used here; only the returned plots matter.
 			BusinessResult<PlotCollection> plotsResult = ServiceProviderHelper<IInputPlotService>.Instance.LoadPlots(plotFilter, plotInfoLevels, out int totalCount);
 			result.Merge(plotsResult);
+			if (!CheckBusinessResult(result) || plotsResult.Value == null)
+			{
+				return result;
+			}
 			// Plots are shown by name, and any plot without a not-yet-taken action is dropped, so
 			// plots with nothing to retake never appear.
 			PlotCollection plotCollection = new PlotCollection(plotsResult.Value.OrderBy(item => item.PlotDescription.Name));
