@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Core
 			{
 				// Only a changed value is written, so repeated assignments do not start a new edit
 				// on the sheet.
-				if (_defaultGraph != value)
+				if (DefaultGraph != value)
 				{
 					_defaultGraph = value;
 					// The chart id is written without raising an edit, and the sheet edit is
