@@ -26,7 +26,7 @@ namespace Lanlavik.PV.Core.Harvest
         {
             get
             {
-                return (HostModule as HarvestBusinessFilterModule).IsAlive;
+                return HostModule.IsAlive;
             }
         }
 
