@@ -31,7 +31,7 @@ namespace Lanlavik.PV.Core.Harvest.InputHarvest
         {
             get
             {
-                if (HarvestDescription.IsCustom == 0)
+                if (HarvestDescription == null || HarvestDescription.IsCustom == 0)
                 {
                     return RightType.ReadOnly;
                 }
