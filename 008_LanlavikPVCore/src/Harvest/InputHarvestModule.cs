@@ -510,7 +510,7 @@ namespace Lanlavik.PV.Core.Harvest
         {
             // Sauvegarde de l'id de l'ancienne espèce botanique if exists
             if (_oldBotanicalSpeciesId == 0)
-                _oldBotanicalSpeciesId = e.CurrentValue.Value;
+                _oldBotanicalSpeciesId = e.CurrentValue.GetValueOrDefault();
         }
 
         /// <summary>
@@ -526,8 +526,10 @@ namespace Lanlavik.PV.Core.Harvest
             //Nous utilisons le provider pour aller chercher l'espèce botanique par rapport à son Id.
             LookupBotanicalSpeciesDataProvider botanicalSpeciesProvider = InstanceFor<LookupBotanicalSpeciesDataProvider>(LookupBotanicalSpeciesDataProvider.ContextDescription);
            
-            // Assumes the new species id has a value. A null here throws at .Value.
+            // A cleared species leaves nothing to sync.
             int? IdSpecies = e.CurrentValue;
+            if (!IdSpecies.HasValue)
+                return;
             LookupBotanicalSpecies lookupBotanicalSpecies = botanicalSpeciesProvider.GetEntity(IdSpecies.Value);
 
             // The default plant product must follow the new species before the image and unit are
