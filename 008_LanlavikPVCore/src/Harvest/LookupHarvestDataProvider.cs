@@ -77,7 +77,8 @@ namespace Lanlavik.PV.Core.Harvest
       {
          // All four caches are cleared together. Clearing only some would leave query caches
          // pointing to ids missing from _itemsCache, which GetFromItemsCache silently skips.
-         // _complete is not reset here.
+         // _complete is reset too.
+         _complete = false;
          _itemsCache.Clear();
          _botSpeciesQueryCache.Clear();
          _filterValueQueryCache.Clear();
@@ -166,7 +167,12 @@ namespace Lanlavik.PV.Core.Harvest
             result.Merge(resLoading);
             // When the service reports too many items, nothing is cached for this filter. It is
             // then not recorded as loaded, and the same query goes back to the service next time.
-            Add(loadingFilter, resLoading.HasViolations(BusinessErrorKinds.Lookup.HasTooManyItems) ? null : resLoading.Value);
+            var loadedItems = resLoading.HasViolations(BusinessErrorKinds.Lookup.HasTooManyItems) ? null : resLoading.Value;
+            Add(loadingFilter, loadedItems);
+            if (loadedItems != null && loadingFilter.UsedActionOnly && loadingFilter.FarmGroupIds.Count > 1)
+            {
+               LoadMissingUsedHarvestPerFarmGroup(loadingFilter.HarvestYearId, loadingFilter.FarmGroupIds, result);
+            }
          }
 
          result.Value = GetCandidatesFromCache(query);
@@ -294,7 +300,7 @@ namespace Lanlavik.PV.Core.Harvest
             {
                // The result holds only ids, not their farm group, so it can be attributed to a
                // farm group only when exactly one was requested. With several, nothing is recorded
-               // and the usage query goes back to the service.
+               // here, and GetEntities loads the usage per farm group.
                if (loadingFilter.FarmGroupIds.Count == 1)
                {
                   _usedHarvestPerFarmGroup.Add(new HarvestYearIdFarmGroupId(loadingFilter.HarvestYearId, loadingFilter.FarmGroupIds[0]), new HashSet<Guid>(items.Select(item => item.Id)));
