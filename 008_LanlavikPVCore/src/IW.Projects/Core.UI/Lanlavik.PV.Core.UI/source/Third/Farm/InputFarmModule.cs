@@ -653,10 +653,10 @@ namespace Lanlavik.PV.Core.Third.Farm
 
         private static void ShowMultiSelectionFarmBenefitsCommandProperty_Execute(object sender, ViewCommandExecutedEventArgs<InputFarmModule> e)
         {
-            if (e.EntityView.CurrentItems != null && e.EntityView.CurrentItems.CurrentItem != null && e.EntityView.CurrentItems.CurrentItem.FarmBenefits != null)
+            if (e.EntityView.CurrentItems != null && e.EntityView.CurrentItems.CurrentItem != null && e.EntityView.CurrentItems.CurrentItem.FarmBenefits != null && e.EntityView.CurrentItems.CurrentItem.FarmBenefits.CurrentItem != null)
             {
-                // This reads FarmBenefits.CurrentItem without a null check; the guard above only
-                // tests FarmBenefits itself.
+                // This reads FarmBenefits.CurrentItem, which the guard above has already tested
+                // for null.
                 var benefitViews = e.EntityView.CurrentItems.CurrentItem.FarmBenefits.CurrentItem.Benefits;
                 var benefitIds = new List<int>();
 
