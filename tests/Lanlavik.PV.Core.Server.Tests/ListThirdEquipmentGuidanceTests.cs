@@ -115,6 +115,18 @@ public class ListThirdEquipmentGuidanceTests
     }
 
     [Fact]
+    public void LoadFarmLaborUtility_query_of_the_sync_info_levels_keeps_its_FROM_marker_apart_from_the_id_column()
+    {
+        var filter = new Common.Third.FarmLabor.FarmLaborFilter
+        {
+            LoadingLevel = Common.LoadingLevel.Single,
+            FarmLaborInfoLevels = Common.Third.FarmLabor.FarmLaborInfoLevels.Definition | Common.Third.FarmLabor.FarmLaborInfoLevels.Infos | Common.Third.FarmLabor.FarmLaborInfoLevels.Address
+        };
+
+        Assert.Contains("as FarmLaborId @FROM PV.FarmLabor", Third.FarmLabor.LoadFarmLaborUtility.GetQuery(filter));
+    }
+
+    [Fact]
     public void FarmLaborTeamQueryBuilder_writes_sync_changes_under_one_change_tracking_context_and_application_changes_without()
     {
         string syncDelete = PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().WithContext(Guid.NewGuid(), 3).DeleteQuery();
