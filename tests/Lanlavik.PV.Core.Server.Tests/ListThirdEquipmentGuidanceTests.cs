@@ -127,6 +127,22 @@ public class ListThirdEquipmentGuidanceTests
     }
 
     [Fact]
+    public void CompanyLabor_lookup_query_keeps_the_selected_labors_inside_the_domain_and_users_only_conditions()
+    {
+        var filter = new Common.Third.CompanyLabor.LookupCompanyLaborFilter
+        {
+            CompanyIds = new List<Guid> { Guid.NewGuid() },
+            SelectedKeys = new HashSet<Guid> { Guid.NewGuid() },
+            UsersOnly = true
+        };
+
+        string query = (string)typeof(Third.LoadThirdService).GetMethod("CompanyLaborQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { filter });
+
+        Assert.Contains("AND (PV.CompanyLabor.CompanyId IN (SELECT Id from @CompanyIds)  OR PV.CompanyLabor.CompanyLaborId IN (SELECT Id FROM @SelectedKeys))", query);
+    }
+
+    [Fact]
     public void FarmLaborTeamQueryBuilder_writes_sync_changes_under_one_change_tracking_context_and_application_changes_without()
     {
         string syncDelete = PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().WithContext(Guid.NewGuid(), 3).DeleteQuery();
