@@ -235,8 +235,8 @@ namespace Lanlavik.PV.Core.Action
                 // call does not also run on later lookups through the same event.
                 LookupPlotModule.LookupEvents[lookupHelper].Initialize -= e.EntityView.InitializeLookupPlot_Selector;
                 
-                // If nothing changed, do not commit the changes to server
-                if (actionPlotsId.SequenceEqual((List<Guid>)lookupHelper.SelectedKeys))
+                // If nothing was chosen or nothing changed, do not commit the changes to server
+                if (lookupHelper.SelectedKeys == null || actionPlotsId.SequenceEqual((List<Guid>)lookupHelper.SelectedKeys))
                     return;
 
                 // The final argument is true for single-plot selection and false for selection by
