@@ -516,12 +516,11 @@ namespace Lanlavik.PV.Core.Action
             get
             {
                 RightType result = RightType.None;
-                // The cell appears only when the item is not post-treatment and the description's
-                // drench override is ReadWrite.
-                if (!IsCurrentItemPostTreatment() && CurrentItems.CurrentItem.ActionDescription.SupplyDrenchOverrideRightType == RightType.ReadWrite)
+                // The cell appears only when there is a current item, it is not post-treatment and
+                // the description's drench override is ReadWrite; with no current item it is None,
+                // like the sibling properties.
+                if (CurrentItems.CurrentItem != null && !IsCurrentItemPostTreatment() && CurrentItems.CurrentItem.ActionDescription.SupplyDrenchOverrideRightType == RightType.ReadWrite)
                 {
-                    // CurrentItem is dereferenced without a null check once
-                    // IsCurrentItemPostTreatment returns false.
                     decimal? drenchVolume = CurrentItems.CurrentItem.ActionDescription.DrenchVolume;
                     // A null or zero drench volume gives ReadOnly, since the comparison with null
                     // is false. For example, 0 or null gives ReadOnly and 2.5 gives ReadWrite.
