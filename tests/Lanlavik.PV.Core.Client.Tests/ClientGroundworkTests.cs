@@ -1,9 +1,11 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
+using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
@@ -108,5 +110,21 @@ public class ClientGroundworkTests
         Assert.Equal("###0.00#", UIFormatExtensions.GenerateFormatText(4, 2, 3));
         Assert.Equal("#,##0.00#", UIFormatExtensions.GenerateFormatText(4, 2, 3, true));
         Assert.Throws<ArgumentException>(() => UIFormatExtensions.GenerateFormatText(0, 2, 2));
+    }
+
+    [Fact]
+    public void HarvestMovementProvider_WithNoFarmGiven_ListsTheStockedMovementsOfTheHarvestYear()
+    {
+        Guid year = Guid.NewGuid(), farm = Guid.NewGuid();
+        LookupHarvestMovement Movement(string code, Guid harvestYear) => new() { Id = Guid.NewGuid(), Code = code, HarvestYearId = harvestYear, FarmId = farm, ThirdId = Guid.NewGuid() };
+        var (contract, fake) = ServiceFake<IInputHarvestMovementService>.Create();
+        fake.Answer(nameof(IInputHarvestMovementService.LoadLookupHarvestMovements),
+            _ => new BusinessResult<List<LookupHarvestMovement>>(new List<LookupHarvestMovement> { Movement("A", year), Movement("B", Guid.NewGuid()) }));
+        ServiceProvider.Instance.Register(contract);
+
+        var result = new LookupHarvestMovementDataProvider().GetEntities(new LookupHarvestMovementFilter { HarvestYearId = year, HarvestDestinationKind = HarvestDestinationKind.Stocked });
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new[] { "A" }, result.Value.Select(m => m.Code));
     }
 }
