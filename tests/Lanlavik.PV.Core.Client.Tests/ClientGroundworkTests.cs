@@ -5,6 +5,7 @@ using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
+using Lanlavik.PV.Common.Weather;
 using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
@@ -126,5 +127,30 @@ public class ClientGroundworkTests
 
         Assert.True(result.IsSuccess);
         Assert.Equal(new[] { "A" }, result.Value.Select(m => m.Code));
+    }
+
+    [Fact]
+    public void WeatherKindProvider_PassesAFailedLoadOnWithItsViolations_AndLoadsAgainOnTheNextRead()
+    {
+        bool down = true;
+        var (contract, fake) = ServiceFake<ILoadWeatherService>.Create();
+        fake.Answer(nameof(ILoadWeatherService.LoadLookupWeatherKinds), _ =>
+        {
+            var loaded = new BusinessResult<LookupWeatherKindCollection>();
+            if (down)
+                loaded.AddError(1, "Weather service down");
+            else
+                loaded.Value = new LookupWeatherKindCollection { new LookupWeatherKind { Id = 1, Name = "Sunny" } };
+            return loaded;
+        });
+        ServiceProvider.Instance.Register(contract);
+        var provider = new LookupWeatherKindDataProvider();
+
+        var failed = provider.GetEntities(new LookupWeatherKindFilter());
+        down = false;
+        var kinds = provider.GetEntities(new LookupWeatherKindFilter());
+
+        Assert.False(failed.IsSuccess);
+        Assert.Equal(new[] { "Sunny" }, kinds.Value.Select(k => k.Name));
     }
 }
