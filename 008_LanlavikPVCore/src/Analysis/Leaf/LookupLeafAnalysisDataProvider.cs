@@ -54,7 +54,8 @@ namespace Lanlavik.PV.Core.Analysis.Leaf {
             if ((e.Updated != null)) {
                 foreach (LeafAnalysis item in e.Updated) {
                     if (this._itemsCache.ContainsKey(item.Id)) {
-                        this._itemsCache[item.Id] = new LookupLeafAnalysis(item);
+                        this.Remove(this._itemsCache[item.Id]);
+                        this.Add(new LookupLeafAnalysis(item));
                     }
                 }
             }
