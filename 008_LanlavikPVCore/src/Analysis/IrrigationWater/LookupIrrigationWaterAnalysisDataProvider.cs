@@ -95,7 +95,7 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 			{
 				byFarmGroup.Add(item.Id);
 			}
-			_itemsCache.Add(item.Id, item);
+			_itemsCache[item.Id] = item;
 		}
 
 		private void Remove(LookupIrrigationWaterAnalysis item)
