@@ -209,10 +209,13 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             }
 
             var result = Module.InstanceOf<IInputAssistanceActionService>().CheckAuthorizedAccess(UpdatingEntity.Password);
-            // Applies only when the call itself succeeded and reported the password as refused.
-            // The error is attached to ReadablePassword so it shows on the field the operator
-            // typed into.
-            if (CheckBusinessResult(result) && !result.Value)
+            // A failed call stops here; a refused password gets its error attached to
+            // ReadablePassword so it shows on the field the operator typed into.
+            if (!CheckBusinessResult(result))
+            {
+                return false;
+            }
+            if (!result.Value)
             {
                 result.AddError(() => ReadablePassword, BusinessErrorKindsPV.FieldRef.Required, "Core.Assistance.Message.PasswordError");
                 // Second check shows the error just added to the result.
