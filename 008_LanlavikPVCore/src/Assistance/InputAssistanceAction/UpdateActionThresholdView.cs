@@ -229,11 +229,11 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             // null.
             var resultMessage = ApplicationResources.Instance.GetString("Core.Assistance.Message.ConfirmUpdateActionThreshold",
             CurrentDomainPlotCount.HasValue ? CurrentDomainPlotCount.Value.ToString()
-            : LanlavikPlotCount.Value.ToString(),
+            : LanlavikPlotCount.ToString(),
             CurrentDomainProdFactCount.HasValue ? CurrentDomainProdFactCount.Value.ToString()
-            : LanlavikProdFactCount.Value.ToString(),
+            : LanlavikProdFactCount.ToString(),
             CurrentDomainTotalSize.HasValue ? CurrentDomainTotalSize.Value.ToString()
-            : LanlavikTotalSize.Value.ToString(),
+            : LanlavikTotalSize.ToString(),
             NewDomainPlotCount.ToString(),
             NewDomainProdFactCount.ToString(),
             NewDomainTotalSize.ToString());
