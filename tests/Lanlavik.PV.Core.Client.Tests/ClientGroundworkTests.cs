@@ -1,5 +1,7 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
@@ -7,6 +9,7 @@ using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using Lanlavik.PV.Common.Weather;
 using Lanlavik.PV.Core.Action;
+using Lanlavik.PV.Core.Characteristic;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
@@ -152,5 +155,21 @@ public class ClientGroundworkTests
 
         Assert.False(failed.IsSuccess);
         Assert.Equal(new[] { "Sunny" }, kinds.Value.Select(k => k.Name));
+    }
+
+    [Fact]
+    public void CharacteristicProvider_GivesEachConceptItsOwnCharacteristics_ForTheSameSpecies()
+    {
+        var (contract, fake) = ServiceFake<IInputCharacteristicService>.Create();
+        fake.Answer(nameof(IInputCharacteristicService.Load), args => new BusinessResult<List<Common.Characteristic.Characteristic>>(
+            new List<Common.Characteristic.Characteristic> { new() { Id = Guid.NewGuid(), Concept = ((CharacteristicFilter)args[0]!).Concept } }));
+        ServiceProvider.Instance.Register(contract);
+        var provider = new CharacteristicDataProvider();
+
+        var soil = provider.Load(7301, Concept.SoilCharacteristic).Value;
+        var farm = provider.Load(7301, Concept.FarmDescription).Value;
+
+        Assert.Equal(Concept.SoilCharacteristic, Assert.Single(soil).Concept);
+        Assert.Equal(Concept.FarmDescription, Assert.Single(farm).Concept);
     }
 }
