@@ -1,6 +1,7 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
@@ -9,6 +10,8 @@ using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using Lanlavik.PV.Common.Weather;
 using Lanlavik.PV.Core.Action;
+using Lanlavik.PV.Core.Analysis;
+using Lanlavik.PV.Core.Analysis.IrrigationWater;
 using Lanlavik.PV.Core.Characteristic;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
@@ -171,5 +174,29 @@ public class ClientGroundworkTests
 
         Assert.Equal(Concept.SoilCharacteristic, Assert.Single(soil).Concept);
         Assert.Equal(Concept.FarmDescription, Assert.Single(farm).Concept);
+    }
+
+    [Fact]
+    public void IrrigationWaterAnalysisLookup_ListsAnAnalysisMovedToAnotherFarmGroupUnderItsNewGroup()
+    {
+        Guid north = Guid.NewGuid(), south = Guid.NewGuid();
+        IrrigationWaterAnalysis Analysis(Guid farmGroup, string name) =>
+            new() { Id = Guid.NewGuid(), Description = { FarmGroupId = farmGroup, Name = name, IsVisible = true } };
+        IrrigationWaterAnalysis well = Analysis(north, "Well"), pond = Analysis(south, "Pond");
+        var stored = new[] { well, pond }.Select(a => new LookupIrrigationWaterAnalysis(a)).ToList();
+        var provider = new LookupIrrigationWaterAnalysisDataProvider(filter =>
+            new BusinessResult<List<LookupIrrigationWaterAnalysis>>(stored.Where(a => filter.FarmGroupIds.Contains(a.FarmGroupId)).ToList()));
+        provider.GetEntities(new LookupIrrigationWaterAnalysisFilter { FarmGroupIds = new List<Guid> { north, south } });
+
+        var moved = Analysis(south, "Well");
+        moved.Id = well.Id;
+        provider.InstanceFor(AnalysisFooterNotifierDescriptions.IrrigationWaterAnalysisDataChangedNotifierDescription.AsGeneric())
+            .Notify(new IrrigationWaterAnalysisDataChangedNotifierEventArgs(new(), new() { moved }, new()));
+
+        var inSouth = provider.GetEntities(new LookupIrrigationWaterAnalysisFilter { FarmGroupIds = new List<Guid> { south } });
+        var inNorth = provider.GetEntities(new LookupIrrigationWaterAnalysisFilter { FarmGroupIds = new List<Guid> { north } });
+
+        Assert.Equal(new[] { "Pond", "Well" }, inSouth.Value.Select(a => a.Name).OrderBy(n => n));
+        Assert.Empty(inNorth.Value);
     }
 }
