@@ -82,16 +82,20 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
 
         #region UpdateThresholdView 初始化
 
+        static UpdateThresholdView()
+        {
+            // These handlers chain together. The assistance concept sets ThresholdConcept, which
+            // loads the thresholds, and the readable password keeps the hashed Password in step.
+            UpdateThresholdView.AssistanceThresholdConceptProperty.Changed += (s, e) => e.EntityView.AssistanceThresholdConceptProperty_Changed(s, e);
+            UpdateThresholdView.ThresholdConceptProperty.Changed += (s, e) => e.EntityView.ThresholdConceptProperty_Changed(s, e);
+            UpdateThresholdView.ReadablePasswordProperty.Changed += (s, e) => e.EntityView.ReadablePasswordProperty_Changed(s, e);
+        }
+
         /// <summary>
         /// Initializes a new instance of the <see cref="UpdateThresholdView"/> class.
         /// </summary>
         public UpdateThresholdView()
         {
-            // These handlers chain together. The assistance concept sets ThresholdConcept, which
-            // loads the thresholds, and the readable password keeps the hashed Password in step.
-            UpdateThresholdView.AssistanceThresholdConceptProperty.Changed += this.AssistanceThresholdConceptProperty_Changed;
-            UpdateThresholdView.ThresholdConceptProperty.Changed += this.ThresholdConceptProperty_Changed;
-            UpdateThresholdView.ReadablePasswordProperty.Changed += this.ReadablePasswordProperty_Changed;
         }
 
         #endregion // UpdateThresholdView 构造函数
