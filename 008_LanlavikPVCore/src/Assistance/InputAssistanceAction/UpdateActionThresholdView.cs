@@ -76,14 +76,17 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
         /// </summary>
         public static readonly EntityValueProperty<UpdateActionThreshold, UpdateActionThresholdView, string> ReadablePasswordProperty = new("ReadablePassword");
 
+        static UpdateActionThresholdView()
+        {
+            ((UpdatablePropertyDescriptor<UpdateActionThreshold, UpdateActionThresholdView, string>)ReadablePasswordProperty).Changed += (s, e) => e.EntityView.ReadablePasswordProperty_Changed(s, e);
+        }
+
         /// <summary>
         /// Initializes a new instance of the UpdateActionThresholdView class
         /// </summary>
         public UpdateActionThresholdView()
             : base()
         {
-
-            ((UpdatablePropertyDescriptor<UpdateActionThreshold, UpdateActionThresholdView, string>)ReadablePasswordProperty).Changed += ReadablePasswordProperty_Changed;
         }
 
         /// <summary>
