@@ -490,7 +490,10 @@ namespace Lanlavik.PV.Core.Economic.Harvest
 			}
 
 			var result = ServiceProviderHelper<IInputStockPriceHarvestService>.Instance.LoadDetail(e.ParentView.Entity);
-			CheckBusinessResult(result);
+			if (!CheckBusinessResult(result))
+			{
+				return;
+			}
 
 			e.ParentView.Entity.Items = result.Value.Items;
 		}
