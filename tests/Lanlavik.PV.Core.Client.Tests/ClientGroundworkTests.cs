@@ -3,6 +3,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Characteristic;
+using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
@@ -13,11 +14,13 @@ using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Analysis;
 using Lanlavik.PV.Core.Analysis.IrrigationWater;
 using Lanlavik.PV.Core.Characteristic;
+using Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
 using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Client.Tests;
@@ -198,5 +201,14 @@ public class ClientGroundworkTests
 
         Assert.Equal(new[] { "Pond", "Well" }, inSouth.Value.Select(a => a.Name).OrderBy(n => n));
         Assert.Empty(inNorth.Value);
+    public void TransferInvoiceLine_AQuantityTypedOnOneLineChangesThatLinesTotalOnly()
+    {
+        var first = new TransferInvoiceItemView { Entity = new TransferInvoiceItem { Quantity = 2, Price = 5 } };
+        var second = new TransferInvoiceItemView { Entity = new TransferInvoiceItem { Quantity = 3, Price = 10 } };
+
+        TransferInvoiceItemView.QuantityProperty.SetValue(first, 4m, PropertyChangeTrigger.User);
+
+        Assert.Equal(20m, first.TotalPrice);
+        Assert.Equal(30m, second.TotalPrice);
     }
 }
