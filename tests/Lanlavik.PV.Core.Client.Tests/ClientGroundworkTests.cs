@@ -3,6 +3,7 @@ using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Characteristic;
+using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
@@ -14,6 +15,7 @@ using Lanlavik.PV.Core.Action;
 using Lanlavik.PV.Core.Analysis;
 using Lanlavik.PV.Core.Analysis.IrrigationWater;
 using Lanlavik.PV.Core.Characteristic;
+using Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost;
 using Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
@@ -210,5 +212,14 @@ public class ClientGroundworkTests
 
         Assert.Equal(20m, first.TotalPrice);
         Assert.Equal(30m, second.TotalPrice);
+    }
+
+    [Fact]
+    public void OtherCreditCost_LoadingAnEntryKeepsItsStoredAmountAndOpensNoEdit()
+    {
+        var cost = new OtherCreditCostView { Entity = new OtherCreditCost { TotalAmount = 100m, TotalSurface = 3m } };
+
+        Assert.Equal(100m, cost.TotalAmount);
+        Assert.False(cost.IsEditing);
     }
 }
