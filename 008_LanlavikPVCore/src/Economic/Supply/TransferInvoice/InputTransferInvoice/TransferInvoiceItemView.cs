@@ -38,16 +38,15 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
     public static readonly EntityValueProperty<TransferInvoiceItem, TransferInvoiceItemView, short?> SupplyOrderProperty = new EntityValueProperty<TransferInvoiceItem, TransferInvoiceItemView, short?>("SupplyOrder");
 
-    /// <summary>Initialise une nouvelle instance de la classe <see cref="TransferInvoiceItemView" />.</summary>
-    public TransferInvoiceItemView()
+    static TransferInvoiceItemView()
     {
-      // Each change handler is attached when the view is built, so quantity, price, total and unit
-      // stay in step from the first edit on.
-      SupplyIdProperty.Changed += SupplyIdProperty_Changed;
-      QuantityProperty.Changed += QuantityProperty_Changed;
-      PriceProperty.Changed += PriceProperty_Changed;
-      TotalPriceProperty.Changed += TotalPriceProperty_Changed;
-      TransferInvoiceItemViewInstance.Initialized += TransferInvoiceItemViewInstance_Initialized;
+      // Each change handler is attached once for the type and forwards the event to the line it
+      // concerns, so quantity, price, total and unit stay in step from the first edit on.
+      SupplyIdProperty.Changed += (sender, e) => e.EntityView.SupplyIdProperty_Changed(sender, e);
+      QuantityProperty.Changed += (sender, e) => e.EntityView.QuantityProperty_Changed(sender, e);
+      PriceProperty.Changed += (sender, e) => e.EntityView.PriceProperty_Changed(sender, e);
+      TotalPriceProperty.Changed += (sender, e) => e.EntityView.TotalPriceProperty_Changed(sender, e);
+      TransferInvoiceItemViewInstance.Initialized += (sender, e) => e.EntityView.TransferInvoiceItemViewInstance_Initialized(sender, e);
     }
 
     /// <summary>Obtient le droit des cellules dépendant de la fourniture.</summary>
