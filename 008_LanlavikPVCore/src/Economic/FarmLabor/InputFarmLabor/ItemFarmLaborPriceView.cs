@@ -30,15 +30,15 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
         public static readonly EntityValueProperty<ItemFarmLaborPrice, ItemFarmLaborPriceView, DateTime?> EndingDateProperty = new EntityValueProperty<ItemFarmLaborPrice, ItemFarmLaborPriceView, DateTime?>("EndingDate");
 
         /// <summary>
-        /// Initialise une nouvelle instance de la classe <see cref="ItemFarmLaborPriceView"/>.
+        /// Adds the handlers once for the type; each forwards the event to the row it concerns.
         /// </summary>
-        public ItemFarmLaborPriceView()
+        static ItemFarmLaborPriceView()
         {
-            StartingDateProperty.Changing += StartingDateProperty_Changing;
-            StartingDateProperty.Changed += StartingDateProperty_Changed;
-            ItemFarmLaborPriceViewInstance.Validating += ItemFarmLaborPriceViewInstance_Validating;
-            ItemFarmLaborPriceViewInstance.SetDefaultValues += ItemFarmLaborPriceViewInstance_SetDefaultValues;
-            PriceProperty.Changing += PriceProperty_Changing;
+            StartingDateProperty.Changing += (sender, e) => e.EntityView.StartingDateProperty_Changing(sender, e);
+            StartingDateProperty.Changed += (sender, e) => e.EntityView.StartingDateProperty_Changed(sender, e);
+            ItemFarmLaborPriceViewInstance.Validating += (sender, e) => e.EntityView.ItemFarmLaborPriceViewInstance_Validating(sender, e);
+            ItemFarmLaborPriceViewInstance.SetDefaultValues += (sender, e) => e.EntityView.ItemFarmLaborPriceViewInstance_SetDefaultValues(sender, e);
+            PriceProperty.Changing += (sender, e) => e.EntityView.PriceProperty_Changing(sender, e);
         }
 
         [DependOn(nameof(Price))]
