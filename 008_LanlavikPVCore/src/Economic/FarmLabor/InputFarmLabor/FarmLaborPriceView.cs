@@ -38,9 +38,10 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
             }
         }
 
-        public FarmLaborPriceView()
+        static FarmLaborPriceView()
         {
-            FarmLaborPricesProperty.DeleteItems += FarmLaborPricesProperty_DeleteItems;
+            // Added once for the type; the deletion is handled by the view whose rows were deleted.
+            FarmLaborPricesProperty.DeleteItems += (sender, e) => ((FarmLaborPriceView)e.DeleteItems[0].ParentView).FarmLaborPricesProperty_DeleteItems(sender, e);
         }
 
         private ItemFarmLaborPriceView GetTodayFarmLaborPriceView()
