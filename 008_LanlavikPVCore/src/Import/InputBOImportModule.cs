@@ -38,15 +38,14 @@ namespace Lanlavik.PV.Core.Import
             ImportParametersView.CommentProperty.MaxLength = 500;
             FileTransportParametersView.FileNameProperty.MaxLength = 200;
             FileTransportParametersView.FilePathProperty.MaxLength = 200;
-            // The port range is capped at 6535 rather than the full 0 to 65535 TCP range, so
-            // higher ports fail validation.
-            FTPTransportParametersView.PortProperty.MaxValue = 6535;
+            // The port is bounded to the full 0 to 65535 TCP range.
+            FTPTransportParametersView.PortProperty.MaxValue = 65535;
             FTPTransportParametersView.PortProperty.MinValue = 0;
             FTPTransportParametersView.ServerAdressProperty.MaxLength = 253;
             FTPTransportParametersView.LoginProperty.MaxLength = 200;
             FTPTransportParametersView.PasswordProperty.MaxLength = 200;
-            // This applies the same 0 to 6535 bound to the SFTP port as to the FTP port.
-            SFTPTransportParametersView.PortProperty.MaxValue = 6535;
+            // This applies the same 0 to 65535 bound to the SFTP port as to the FTP port.
+            SFTPTransportParametersView.PortProperty.MaxValue = 65535;
             SFTPTransportParametersView.PortProperty.MinValue = 0;
             SFTPTransportParametersView.HostProperty.MaxLength = 253;
             SFTPTransportParametersView.LoginProperty.MaxLength = 200;
