@@ -79,8 +79,8 @@ namespace Lanlavik.PV.Core.Import
 		{
 			get
 			{
-				// IsAutoLaunch must have a value; a null throws here.
-				if (CurrentItems.CurrentItem.IsAutoLaunch.Value == false)
+				// A null IsAutoLaunch counts as off.
+				if (CurrentItems.CurrentItem.IsAutoLaunch.GetValueOrDefault() == false)
 					return RightType.Read;
 				else
 					return RightType.Edit;
