@@ -162,10 +162,10 @@ namespace Lanlavik.PV.Core.Import
                     // carries no errors for the Residue and Preco kinds.
                     for (int i = 0; i < CurrentItem.VisualImportOpt.ColumnHeaderFertiElement.Count; i++)
                     {
-                        // The lambda captures the loop variable i, which is shared across
-                        // iterations, so if the expression is evaluated after the loop it reads
-                        // the final value of i rather than the index at the time of the call.
-                        result.AddWarning(() => CurrentItem.VisualImportOpt.ColumnHeaderFertiElement[i].ColumnHeader, BusinessErrorKindsPV.FieldRef.Required, "Core.Import.Message.DataFileColumnFieldRequired");
+                        // A copy of the loop variable is captured by the lambda, so the expression
+                        // can be evaluated after the loop has moved on.
+                        var index = i;
+                        result.AddWarning(() => CurrentItem.VisualImportOpt.ColumnHeaderFertiElement[index].ColumnHeader, BusinessErrorKindsPV.FieldRef.Required, "Core.Import.Message.DataFileColumnFieldRequired");
                     }
                 }
             }
