@@ -123,9 +123,8 @@ namespace Lanlavik.PV.Core.Fertilizing.FertiGrassLandYieldCalculator
         {
             get
             {
-                // Throws InvalidOperationException when UGBAmount is null, since Value is read
-                // without a check.
-                return (UGBAmount.Value * NeededPerAnimalValue);
+                // A null UGBAmount counts as zero.
+                return (UGBAmount.GetValueOrDefault() * NeededPerAnimalValue);
             }
         }
         #endregion
