@@ -40,7 +40,7 @@ namespace Lanlavik.PV.Core.Third
         #region internal
         /// <summary>
         /// A cached query matches only when the base comparison passes and every third-specific
-        /// field is equal, including the fields that ConvertToCachedQuery clears.
+        /// field that ConvertToCachedQuery keeps is equal.
         /// </summary>
         private static bool QueryCacheDescription_AreEqualsEvent(LookupThirdFilter publicQuery, LookupThirdFilter cachedQuery)
         {
@@ -50,12 +50,11 @@ namespace Lanlavik.PV.Core.Third
             if(result)
             {
                 // The action dates, affected thirds, current third, kinds, input kind and shown
-                // flag are blanked in cached queries, so a public query that sets any of them will
-                // not match on these comparisons.
-                result = EqualsHelper<Guid>.AreEquals(publicQuery.FarmGroupIds, cachedQuery.FarmGroupIds) && publicQuery.ActionEndingDate == cachedQuery.ActionEndingDate
-                    && publicQuery.ActionStartingDate == cachedQuery.ActionStartingDate && EqualsHelper<Guid>.AreEquals(publicQuery.AffectedThirds, cachedQuery.AffectedThirds)
-                    && publicQuery.CurrentThirdId == cachedQuery.CurrentThirdId && publicQuery.FarmerMode == cachedQuery.FarmerMode && publicQuery.FarmLaborKinds == cachedQuery.FarmLaborKinds
-                    && publicQuery.InputKind == cachedQuery.InputKind && publicQuery.IsFilterShown == cachedQuery.IsFilterShown && publicQuery.UsedActionOnly == cachedQuery.UsedActionOnly
+                // flag are blanked in cached queries, so they are left out of the comparison; the
+                // ones that filter are applied from the public query by GetDisplayableEntities.
+                result = EqualsHelper<Guid>.AreEquals(publicQuery.FarmGroupIds, cachedQuery.FarmGroupIds)
+                    && publicQuery.FarmerMode == cachedQuery.FarmerMode
+                    && publicQuery.UsedActionOnly == cachedQuery.UsedActionOnly
                     && publicQuery.UsedInCadastralPlotOnly == cachedQuery.UsedInCadastralPlotOnly && publicQuery.FarmGroupId == cachedQuery.FarmGroupId
                     && publicQuery.ThirdCategories == cachedQuery.ThirdCategories && publicQuery.HarvestYearId == cachedQuery.HarvestYearId && publicQuery.ThirdKinds == cachedQuery.ThirdKinds
                     && publicQuery.HarvestYearEndingDate == cachedQuery.HarvestYearEndingDate && publicQuery.HarvestYearStartingDate == cachedQuery.HarvestYearStartingDate;
