@@ -51,7 +51,6 @@ namespace Lanlavik.PV.Core.List.Operation
 			retour = EqualsHelper<Guid>.AreEquals(publicQuery.FarmGroupIds, cachedQuery.FarmGroupIds) &&
 		        publicQuery.HarvestYearId == cachedQuery.HarvestYearId &&
 		        publicQuery.OperationInfoLevels == cachedQuery.OperationInfoLevels &&
-		        publicQuery.OperationKinds == cachedQuery.OperationKinds &&
 		        publicQuery.SupportKindId == cachedQuery.SupportKindId &&
 		        publicQuery.UsedActionOnly == cachedQuery.UsedActionOnly;
 		}
