@@ -62,7 +62,6 @@ namespace Lanlavik.PV.Core.List.Target
 			// a filter field left out of this list would let different queries reuse one cached
 			// result.
 			return publicQuery.CanCreateUserDataFromReferential == cachedQuery.CanCreateUserDataFromReferential
-				&& publicQuery.CurrentTargetKindId == cachedQuery.CurrentTargetKindId
 				&& publicQuery.DataKinds == cachedQuery.DataKinds
 				&& publicQuery.Families == cachedQuery.Families
 				&& publicQuery.FilterValue == cachedQuery.FilterValue
