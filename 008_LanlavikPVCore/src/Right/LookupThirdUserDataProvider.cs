@@ -39,11 +39,10 @@ namespace Lanlavik.PV.Core.Right
         /// <remarks>Doit être propagée sur la fonction de Query héritée </remarks>
         private static Boolean QueryCacheDescription_AreEqualsEvent(LookupThirdUserFilter targetQuery, LookupThirdUserFilter cachedQuery)
         {
-            // AttachedThirdIds is compared by reference, while the Guid lists are compared by
-            // value. Cached queries have AttachedThirdIds set to null, so a target with any
-            // non-null list will not match this check.
+            // AttachedThirdIds is set to null in cached queries and applied by
+            // GetDisplayableEntities, so it is left out of the comparison; the Guid lists are
+            // compared by value.
             return
-            targetQuery.AttachedThirdIds == cachedQuery.AttachedThirdIds &&
             EqualsHelper<Guid>.AreEquals(targetQuery.CompanyIds, cachedQuery.CompanyIds) &&
             EqualsHelper<Guid>.AreEquals(targetQuery.FarmGroupIds, cachedQuery.FarmGroupIds) &&
             targetQuery.FilterValue == cachedQuery.FilterValue &&
