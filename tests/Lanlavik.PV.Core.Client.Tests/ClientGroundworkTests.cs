@@ -5,6 +5,8 @@ using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
+using Lanlavik.PV.Common.Equipment;
+using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
@@ -17,6 +19,7 @@ using Lanlavik.PV.Core.Analysis.IrrigationWater;
 using Lanlavik.PV.Core.Characteristic;
 using Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost;
 using Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice;
+using Lanlavik.PV.Core.Equipment;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
@@ -50,6 +53,26 @@ public class ClientGroundworkTests
         Assert.Equal(new short[] { 1, 3 }, offered.Select(m => m.Id));
         Assert.Equal(new short[] { 1, 2, 3 }, all.Select(m => m.Id));
         Assert.Equal(1, fake.Calls[nameof(ILoadCuadernoService.LoadAllPreventiveMeasures)]);
+    }
+
+    [Fact]
+    public void EquipmentLookup_LoadsOnce_ForQueriesDifferingOnlyInWhatItFiltersOnTheClient()
+    {
+        var (contract, fake) = ServiceFake<ILoadEquipmentService>.Create();
+        fake.Answer(nameof(ILoadEquipmentService.LoadEquipments), args =>
+        {
+            args[1] = new BusinessResult();
+            return new LookupEquipmentCollection();
+        });
+        ServiceProvider.Instance.Register(contract);
+        var provider = new LookupEquipmentDataProvider();
+        Guid year = Guid.NewGuid();
+
+        provider.GetEntities(new LookupEquipmentFilter { HarvestYearId = year }, out BusinessResult result);
+        provider.GetEntities(new LookupEquipmentFilter { HarvestYearId = year, CurrentEquipmentId = Guid.NewGuid(), EquipmentKindKinds = EquipmentKindKinds.Tractor, InputKind = InputKinds.All }, out _);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(1, fake.Calls[nameof(ILoadEquipmentService.LoadEquipments)]);
     }
 
     [Fact]
