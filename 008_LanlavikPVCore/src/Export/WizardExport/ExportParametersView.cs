@@ -165,12 +165,20 @@ namespace Lanlavik.PV.Core.Export.WizardExport
 		public string ScheduledExportTime { get => this.ScheduleTaskSettingHour is null ? this.GetValue(ScheduledExportTimeProperty) : this.ScheduleTaskSettingHour.Value.ToShortTimeString(); set => this.SetValue(ScheduledExportTimeProperty, value); }
 
 		/// <summary>
+		/// ScheduledExportTimeProperty is shared by every ExportParametersView, so its handlers are
+		/// attached once, for the type; they work on e.EntityView.
+		/// </summary>
+		static ExportParametersView()
+		{
+			ScheduledExportTimeProperty.Changing += ScheduledExportTimeProperty_Changing;
+			ScheduledExportTimeProperty.Changed += ScheduledExportTimeProperty_Changed;
+		}
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="ExportParametersView"/> class.
 		/// </summary>
 		public ExportParametersView()
 		{
-			ScheduledExportTimeProperty.Changing += this.ScheduledExportTimeProperty_Changing;
-			ScheduledExportTimeProperty.Changed += this.ScheduledExportTimeProperty_Changed;
 		}
 
 		/// <summary>
@@ -178,13 +186,13 @@ namespace Lanlavik.PV.Core.Export.WizardExport
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
 		/// <param name="e">The <see cref="UpdatablePropertyChangedEventArgs{ExportParameters, ExportParametersView, TResult} "/> instance containing the event data.</param>
-		private void ScheduledExportTimeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ExportParameters, ExportParametersView, string> e)
+		private static void ScheduledExportTimeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ExportParameters, ExportParametersView, string> e)
 		{
-			if (this.EditState == EditState.None)
+			if (e.EntityView.EditState == EditState.None)
 			{
-				this.BeginEdit();
+				e.EntityView.BeginEdit();
 			}
-			this.ScheduleTaskSettingHour = DateTime.Parse(e.CurrentValue, CultureInfo.InvariantCulture);
+			e.EntityView.ScheduleTaskSettingHour = DateTime.Parse(e.CurrentValue, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -193,14 +201,14 @@ namespace Lanlavik.PV.Core.Export.WizardExport
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
 		/// <param name="e">The <see cref="UpdatablePropertyChangingEventArgs{ExportParameters, ExportParametersView,String}" /> instance containing the event data.</param>
-		private void ScheduledExportTimeProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ExportParameters, ExportParametersView, string> e)
+		private static void ScheduledExportTimeProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ExportParameters, ExportParametersView, string> e)
 		{
 			BusinessResult businesse = new BusinessResult();
 			if (!DateTime.TryParse(e.ProposedValue, out _))
 			{
 				businesse.AddError(() => e.ProposedValue, BusinessErrorKinds.FieldRef.InputFormat, "Core.Import.Message.InvalidTime");
 			}
-			this.CheckBusinessResult(businesse);
+			e.EntityView.CheckBusinessResult(businesse);
 		}
 
 		#endregion
