@@ -422,11 +422,17 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 
         #endregion
 
-        // Constructeur de la classe
-        public ImportParametersView()
+        // ScheduledImportTimeProperty is shared by every ImportParametersView, so its handlers are
+        // attached once, for the type; they work on e.EntityView.
+        static ImportParametersView()
         {
             ScheduledImportTimeProperty.Changing += ScheduledImportTimeProperty_Changing;
             ScheduledImportTimeProperty.Changed += ScheduledImportTimeProperty_Changed;
+        }
+
+        // Constructeur de la classe
+        public ImportParametersView()
+        {
         }
 
         #region entity evenements
@@ -434,14 +440,14 @@ namespace Lanlavik.PV.Core.Import.WizardImport
         /// <summary>
         /// Evenement sur le changement de la propriété ScheduledImportTimeProperty
         /// </summary>
-        void ScheduledImportTimeProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ImportParameters, ImportParametersView, string> e)
+        static void ScheduledImportTimeProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ImportParameters, ImportParametersView, string> e)
         {
             // Vérification des règles de l'entité
             var businessResult = new BusinessResult();
 
             businessResult = BORule.CheckScheduledImportTime(e.ProposedValue);
 
-            CheckBusinessResult(businessResult);
+            e.EntityView.CheckBusinessResult(businessResult);
         }
 
 
@@ -449,12 +455,12 @@ namespace Lanlavik.PV.Core.Import.WizardImport
         /// Evenement sur le changement de la propriété ScheduledImportTime
         /// mettre a jour le proprietes TaskSetting
         /// </summary>
-        void ScheduledImportTimeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ImportParameters, ImportParametersView, string> e)
+        static void ScheduledImportTimeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ImportParameters, ImportParametersView, string> e)
         {
-            if (EditState == EditState.None)
-                BeginEdit();
+            if (e.EntityView.EditState == EditState.None)
+                e.EntityView.BeginEdit();
 
-            ScheduleTaskSettingHour = DateTime.Parse(e.CurrentValue, CultureInfo.InvariantCulture);
+            e.EntityView.ScheduleTaskSettingHour = DateTime.Parse(e.CurrentValue, CultureInfo.InvariantCulture);
         }
 
         #endregion
