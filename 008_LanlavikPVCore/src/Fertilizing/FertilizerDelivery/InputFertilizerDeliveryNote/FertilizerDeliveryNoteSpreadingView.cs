@@ -143,13 +143,17 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
         [SuppressMessage("ReSharper", "VirtualMemberCallInConstructor")]
         public FertilizerDeliveryNoteSpreadingView()
         {
-            // Handlers are attached to the static property descriptions, so each change is handled
-            // through e.EntityView rather than through this instance.
-            WorkedSurfaceProperty.Changed += WorkedSurfaceProperty_Changed;
-            DoseProperty.Changed += DoseProperty_Changed;
-            QuantityProperty.Changed += QuantityProperty_Changed;
-            SurfaceKindKeyProperty.Changed += SurfaceKindKeyProperty_Changed;
-            FertilizerDeliveryNoteSpreadingViewInstance.Initialized += FertilizerDeliveryNoteSpreadingViewInstance_Initialized;
+        }
+
+        static FertilizerDeliveryNoteSpreadingView()
+        {
+            // Handlers are attached once to the static property descriptions, and each change is
+            // handed to the line it concerns, e.EntityView.
+            WorkedSurfaceProperty.Changed += (sender, e) => e.EntityView.WorkedSurfaceProperty_Changed(sender, e);
+            DoseProperty.Changed += (sender, e) => e.EntityView.DoseProperty_Changed(sender, e);
+            QuantityProperty.Changed += (sender, e) => e.EntityView.QuantityProperty_Changed(sender, e);
+            SurfaceKindKeyProperty.Changed += (sender, e) => e.EntityView.SurfaceKindKeyProperty_Changed(sender, e);
+            FertilizerDeliveryNoteSpreadingViewInstance.Initialized += (sender, e) => e.EntityView.FertilizerDeliveryNoteSpreadingViewInstance_Initialized(sender, e);
         }
 
         /// <summary>
