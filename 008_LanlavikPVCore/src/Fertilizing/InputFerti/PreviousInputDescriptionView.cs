@@ -13,7 +13,11 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 
 		public PreviousInputDescriptionView() 
   	{
-			PreviousInputDescriptionViewInstance.Initialized += new System.EventHandler<EntityInstancePropertyInitializedEventArgs<PreviousInputDescription, PreviousInputDescriptionView>>(PreviousInputDescriptionViewInstanceInitialized);
+		}
+
+		static PreviousInputDescriptionView()
+		{
+			PreviousInputDescriptionViewInstance.Initialized += (sender, e) => e.EntityView.PreviousInputDescriptionViewInstanceInitialized(sender, e);
 		}
 
 		public void PreviousInputDescriptionViewInstanceInitialized(object sender, EntityInstancePropertyInitializedEventArgs<PreviousInputDescription, PreviousInputDescriptionView> e)
