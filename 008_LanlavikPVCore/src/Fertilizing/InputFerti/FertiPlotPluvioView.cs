@@ -19,21 +19,25 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
         /// </summary>
         public FertiPlotPluvioView()
         {
+        }
+
+        static FertiPlotPluvioView()
+        {
             // All twelve months and the year total share one validation handler. DataSourceKind is
             // not hooked, so it is never range-checked here.
-            PluvioAugustProperty.Changing         += this.FertiPlotPluvioProperty_Changing;
-            PluvioDecemberProperty.Changing       += this.FertiPlotPluvioProperty_Changing;
-            PluvioFebruaryProperty.Changing       += this.FertiPlotPluvioProperty_Changing;
-            PluvioJanuaryProperty.Changing        += this.FertiPlotPluvioProperty_Changing;
-            PluvioMarchProperty.Changing          += this.FertiPlotPluvioProperty_Changing;
-            PluvioNovemberProperty.Changing       += this.FertiPlotPluvioProperty_Changing;
-            PluvioOctoberProperty.Changing        += this.FertiPlotPluvioProperty_Changing;
-            PluvioSeptemberProperty.Changing      += this.FertiPlotPluvioProperty_Changing;
-            PluvioAprilProperty.Changing          += this.FertiPlotPluvioProperty_Changing;
-            PluvioMayProperty.Changing            += this.FertiPlotPluvioProperty_Changing;
-            PluvioJuneProperty.Changing           += this.FertiPlotPluvioProperty_Changing;
-            PluvioJulyProperty.Changing           += this.FertiPlotPluvioProperty_Changing;
-            PluvioYearProperty.Changing           += this.FertiPlotPluvioProperty_Changing;
+            PluvioAugustProperty.Changing         += FertiPlotPluvioProperty_Changing;
+            PluvioDecemberProperty.Changing       += FertiPlotPluvioProperty_Changing;
+            PluvioFebruaryProperty.Changing       += FertiPlotPluvioProperty_Changing;
+            PluvioJanuaryProperty.Changing        += FertiPlotPluvioProperty_Changing;
+            PluvioMarchProperty.Changing          += FertiPlotPluvioProperty_Changing;
+            PluvioNovemberProperty.Changing       += FertiPlotPluvioProperty_Changing;
+            PluvioOctoberProperty.Changing        += FertiPlotPluvioProperty_Changing;
+            PluvioSeptemberProperty.Changing      += FertiPlotPluvioProperty_Changing;
+            PluvioAprilProperty.Changing          += FertiPlotPluvioProperty_Changing;
+            PluvioMayProperty.Changing            += FertiPlotPluvioProperty_Changing;
+            PluvioJuneProperty.Changing           += FertiPlotPluvioProperty_Changing;
+            PluvioJulyProperty.Changing           += FertiPlotPluvioProperty_Changing;
+            PluvioYearProperty.Changing           += FertiPlotPluvioProperty_Changing;
         }
 
         /// <summary>
@@ -123,7 +127,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
         /// <summary>
         /// action déclenchée en cas de changement en cours sur une propriété de pluviométrie
         /// </summary>
-        private void FertiPlotPluvioProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<FertiPlotPluvio, FertiPlotPluvioView, decimal?> e)
+        private static void FertiPlotPluvioProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<FertiPlotPluvio, FertiPlotPluvioView, decimal?> e)
         {
             if (e.ProposedValue != null)
             {
