@@ -444,28 +444,32 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
         /// </summary>
         public FertiPlotDescriptionView()
         {
-            FertiPlotDescriptionViewInstance.Initialized += this.FertiPlotDescriptionViewInstance_Initialized;
-            CECProperty.Changing += this.CECProperty_Changing;
-            ClayContentProperty.Changing += this.AnalysisProperties_Changing;
-            CoarseSandProperty.Changing += this.AnalysisProperties_Changing;
-            CoarseSiltProperty.Changing += this.AnalysisProperties_Changing;
-            FineSandProperty.Changing += this.AnalysisProperties_Changing;
-            FineSiltProperty.Changing += this.AnalysisProperties_Changing;
-            H2OpHProperty.Changing += H2OpHProperty_Changing;
-            IrrigationConcentrationNO3Property.Changing += this.IrrigationConcentrationNO3Property_Changing;
-            IrrigationQuantityProperty.Changing += this.IrrigationQuantityProperty_Changing;
-            LittleStoneContentProperty.Changing += this.LittleStoneContentProperty_Changing;
-            ObjectiveYieldProperty.Changing += this.ObjectiveYieldProperty_Changing;
-            OrganicMatterProperty.Changing += this.AnalysisProperties_Changing;
-            PenultimateDestructionDateProperty.Changing += this.PenultimateDestructionDateProperty_Changing;
-            PreviousDestructionDateProperty.Changing += this.PreviousDestructionDateProperty_Changing;
-            TotalCaCO3ContentProperty.Changing += this.AnalysisProperties_Changing;
-            TotalCarbonProperty.Changing += this.AnalysisProperties_Changing;
-            UndersownCropDestructionDateProperty.Changing += this.UndersownCropDestructionDateProperty_Changing;
-            UsefulTankProperty.Changing += this.UsefulTankProperty_Changing;
-            HarvestingDateProperty.Changing += this.HarvestingDateProperty_Changing;
-            NBalanceStartingDateProperty.Changing += this.NBalanceStartingDateProperty_Changing;
-            ResiduAnalysisDateProperty.Changing += this.ResiduAnalysisDateProperty_Changing;
+        }
+
+        static FertiPlotDescriptionView()
+        {
+            FertiPlotDescriptionViewInstance.Initialized += (sender, e) => e.EntityView.FertiPlotDescriptionViewInstance_Initialized(sender, e);
+            CECProperty.Changing += (sender, e) => e.EntityView.CECProperty_Changing(sender, e);
+            ClayContentProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            CoarseSandProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            CoarseSiltProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            FineSandProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            FineSiltProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            H2OpHProperty.Changing += (sender, e) => e.EntityView.H2OpHProperty_Changing(sender, e);
+            IrrigationConcentrationNO3Property.Changing += (sender, e) => e.EntityView.IrrigationConcentrationNO3Property_Changing(sender, e);
+            IrrigationQuantityProperty.Changing += (sender, e) => e.EntityView.IrrigationQuantityProperty_Changing(sender, e);
+            LittleStoneContentProperty.Changing += (sender, e) => e.EntityView.LittleStoneContentProperty_Changing(sender, e);
+            ObjectiveYieldProperty.Changing += (sender, e) => e.EntityView.ObjectiveYieldProperty_Changing(sender, e);
+            OrganicMatterProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            PenultimateDestructionDateProperty.Changing += (sender, e) => e.EntityView.PenultimateDestructionDateProperty_Changing(sender, e);
+            PreviousDestructionDateProperty.Changing += (sender, e) => e.EntityView.PreviousDestructionDateProperty_Changing(sender, e);
+            TotalCaCO3ContentProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            TotalCarbonProperty.Changing += (sender, e) => e.EntityView.AnalysisProperties_Changing(sender, e);
+            UndersownCropDestructionDateProperty.Changing += (sender, e) => e.EntityView.UndersownCropDestructionDateProperty_Changing(sender, e);
+            UsefulTankProperty.Changing += (sender, e) => e.EntityView.UsefulTankProperty_Changing(sender, e);
+            HarvestingDateProperty.Changing += (sender, e) => e.EntityView.HarvestingDateProperty_Changing(sender, e);
+            NBalanceStartingDateProperty.Changing += (sender, e) => e.EntityView.NBalanceStartingDateProperty_Changing(sender, e);
+            ResiduAnalysisDateProperty.Changing += (sender, e) => e.EntityView.ResiduAnalysisDateProperty_Changing(sender, e);
         }
 
         /// <summary>
