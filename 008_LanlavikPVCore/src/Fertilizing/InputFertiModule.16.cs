@@ -341,13 +341,13 @@ namespace Lanlavik.PV.Core.Fertilizing
             foreach (FertiPlot modifiedFertiPlot in modifiedFertiPlots)
             {
                 // A main plot that is already among the modified plots was recalculated with them
-                // and is skipped here. One main plot shared by several modified plots can still be
-                // added more than once.
+                // and is skipped here. One main plot shared by several modified plots is added
+                // once.
                 if (!modifiedFertiPlots.Exists(mfp => mfp.FertiPlotDescription.PlotId == modifiedFertiPlot.FertiPlotDescription.MainPlotId))
                 {
                     FertiPlot mainFertiPlot = FertilizingRule.GetMainFertiPlotInPOrK(modifiedFertiPlot.FertiPlotDescription.PVPlotKind,
                                                                                      modifiedFertiPlot.FertiPlotDescription.MainPlotId, fertiPlots);
-                    if (mainFertiPlot != null)
+                    if (mainFertiPlot != null && !mainFertiPlots.Any(m => m.Id == mainFertiPlot.Id))
                     {
                         mainFertiPlots.Add(mainFertiPlot);
                     }
