@@ -1,9 +1,12 @@
 using Lanlavik.Data;
 using AdviceEntity = Lanlavik.PV.Common.Advice.Advice;
 using AdviceCollection = Lanlavik.PV.Common.Advice.AdviceCollection;
+using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Fertilizing;
+using Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliveryNote;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.ServiceModel;
 using Xunit;
@@ -86,5 +89,19 @@ public class FertilizingClientTests
         Assert.Equal(new[] { year1, year2 }, asked.FarmIdsHarvestYearIdsLinks[farm]);
         Assert.Same(advices, asked.Advices);
         Assert.False(asked.IsCalcFertiPlotsEnable);
+    }
+
+    [Fact]
+    public void ClearingTheSurfaceKindOfASpreadingLine_LeavesTheOtherLinesKindAlone()
+    {
+        Guid speKindId = Guid.NewGuid();
+        var other = new FertilizerDeliveryNoteSpreadingView { Entity = new FertilizerDeliveryNoteSpreading { SPEKindId = speKindId } };
+        var line = new FertilizerDeliveryNoteSpreadingView { Entity = new FertilizerDeliveryNoteSpreading { SPEKindId = Guid.NewGuid() } };
+        line.ViewValues[nameof(FertilizerDeliveryNoteSpreadingView.SurfaceKindKey)] = EntityKey.Create(new LookupPlotSurfaceKind { Id = Guid.NewGuid(), PlotId = Guid.NewGuid() });
+
+        line.SurfaceKindKey = null;
+
+        Assert.Equal(Guid.Empty, line.SPEKindId);
+        Assert.Equal(speKindId, other.SPEKindId);
     }
 }
