@@ -654,7 +654,7 @@ namespace Lanlavik.PV.Core.Harvest
         private void Manager_SaveExecuted(object sender, Windows.Data.ExecutedEventArgs e)
         {
             // Deletions are handled first, and their result is kept in businessResult. The later
-            // add or update passes this result along by ref or merges into it.
+            // add or update merges its result into it.
             BusinessResult businessResult = new BusinessResult();
             //On supprime les récoltes
             if (DeletedEntities.Count > 0)
@@ -669,7 +669,8 @@ namespace Lanlavik.PV.Core.Harvest
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
                     // La récolte est nouvelle, on l'envoie
-                    ServiceProviderHelper<IInputHarvestService>.Instance.AddHarvest(CurrentItems.CurrentItem.Entity, out businessResult);
+                    ServiceProviderHelper<IInputHarvestService>.Instance.AddHarvest(CurrentItems.CurrentItem.Entity, out BusinessResult addBusinessResult);
+                    businessResult.Merge(addBusinessResult);
                     // EntityRefBase means the unit kind does not match the species. The service's
                     // references are replaced by errors on UnitId and HarvestKind, which name the
                     // species and the unit kind it requires. The cast throws if the species id is
@@ -713,7 +714,8 @@ namespace Lanlavik.PV.Core.Harvest
                         {
                             // Nouvelle unité -> on update "normalement" la quantité selon le new unit
                             businessResult.Clear(BusinessErrorKindsPV.EntityRef.UsingError);
-                            ServiceProviderHelper<IInputHarvestService>.Instance.UpdateHarvestQuantity(CurrentItems.CurrentItem.UpdatingEntity, _harvestInfoLevels ,out businessResult);
+                            ServiceProviderHelper<IInputHarvestService>.Instance.UpdateHarvestQuantity(CurrentItems.CurrentItem.UpdatingEntity, _harvestInfoLevels ,out BusinessResult quantityBusinessResult);
+                            businessResult.Merge(quantityBusinessResult);
                         }
                     }
                     // Cas d'unité qui ne correspond pas à la plage liée à l'espece botanique
