@@ -4,6 +4,7 @@ using AdviceCollection = Lanlavik.PV.Common.Advice.AdviceCollection;
 using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
+using Lanlavik.PV.Common.Fertilizing.Fodder;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliveryNote;
@@ -103,5 +104,24 @@ public class FertilizingClientTests
 
         Assert.Equal(Guid.Empty, line.SPEKindId);
         Assert.Equal(speKindId, other.SPEKindId);
+    public void FodderKindLookup_WithNoKindAffectedElsewhere_ListsEveryKind()
+    {
+        var kinds = new LookupFodderKindCollection
+        {
+            new LookupFodderKind { Id = Guid.NewGuid(), Name = "Maize silage" },
+            new LookupFodderKind { Id = Guid.NewGuid(), Name = "Hay" }
+        };
+        var (load, loadFake) = ServiceFake<ILoadFertilizingService>.Create();
+        loadFake.Answer(nameof(ILoadFertilizingService.LoadFodderKinds), args =>
+        {
+            args[1] = new BusinessResult();
+            return kinds;
+        });
+        ServiceProvider.Instance.Register(load);
+
+        var listed = new LookupFodderKindDataProvider().GetEntities(new LookupFodderKindFilter(), out BusinessResult result);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new[] { "Maize silage", "Hay" }, listed.Select(kind => kind.Name));
     }
 }
