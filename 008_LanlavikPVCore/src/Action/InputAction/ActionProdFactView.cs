@@ -428,7 +428,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
         void TotalActionRatioProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<TEntity, TEntityView, decimal> e)
         {
             // A post-treatment line never spreads its values across its supports.
-            if (this.IsPostTreatment)
+            if (!ReferenceEquals(e.EntityView, this) || this.IsPostTreatment)
                 return;
 
             if (!this._isQuantityUpdating)
@@ -462,7 +462,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
         void TotalActionSupplyDrenchRatioProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<TEntity, TEntityView, decimal> e)
         {
 			// Nothing is spread until a product is chosen.
-			if (!GuidHelper.IsNullOrEmpty(this.ProdFactId))
+			if (ReferenceEquals(e.EntityView, this) && !GuidHelper.IsNullOrEmpty(this.ProdFactId))
 				this.UpdateSuppliesByDrenchByHa(true);
 		}
         
