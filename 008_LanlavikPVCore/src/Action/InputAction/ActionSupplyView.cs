@@ -105,6 +105,9 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// </summary>
         private void ActionSupplyTargetIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupply, ActionSupplyView, EntityKey> e)
         {
+            if (!ReferenceEquals(e.EntityView, this))
+                return;
+
             // Si on efface la cible courante de la fiche, les cellules concernées sont effacées
             if (e.CurrentValue == null)
             {
@@ -237,7 +240,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// </summary>
         private void TotalActionQuantityProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupply, ActionSupplyView, decimal> e)
         {
-            if (!_isQuantityUpdating && IsPostTreatment)
+            if (ReferenceEquals(e.EntityView, this) && !_isQuantityUpdating && IsPostTreatment)
             {
                 _isQuantityUpdating = true;
                 ActionPostTreatmentUIRule.UpdateTotalPostTreatmentDose(this);
@@ -306,7 +309,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
 		/// </summary>
 		private void TotalPostTreatmentQuantityProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupply, ActionSupplyView, decimal> e)
 		{
-            if (!_isQuantityUpdating && IsPostTreatment)
+            if (ReferenceEquals(e.EntityView, this) && !_isQuantityUpdating && IsPostTreatment)
             {
                 _isQuantityUpdating = true;
 
@@ -336,7 +339,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
 		/// </summary>
 		private void TotalPostTreatmentDoseProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupply, ActionSupplyView, decimal> e)
 		{
-            if (!_isQuantityUpdating)
+            if (ReferenceEquals(e.EntityView, this) && !_isQuantityUpdating)
             {
                 _isQuantityUpdating = true;
 
@@ -1034,6 +1037,9 @@ namespace Lanlavik.PV.Core.Action.InputAction
 		/// </summary>
 		private void FertiElementProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ActionSupply, ActionSupplyView, FertiElements> e)
 		{
+			if (!ReferenceEquals(e.EntityView, this))
+				return;
+
 			(e.EntityView.ParentView as ActionView).UpdateFertiCompute();
 			SellOffActionIntakeDose(e.ProposedValue);
 			e.CancelValue = true;
@@ -1419,7 +1425,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// </summary>
         private void IsCollapsedProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupply, ActionSupplyView, bool> e)
         {
-            if (ActionSupportProdFacts != null)
+            if (ReferenceEquals(e.EntityView, this) && ActionSupportProdFacts != null)
             {
                 foreach (ActionSupportSupplyView item in ActionSupportProdFacts)
                 {
@@ -1436,6 +1442,9 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// </summary>
         private void ProdFactIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupply, ActionSupplyView, Guid> e)
         {
+            if (!ReferenceEquals(e.EntityView, this))
+                return;
+
             Guid baseIdUnit = Guid.Empty;
 
             InitialSupplyQuantity = 0m;
