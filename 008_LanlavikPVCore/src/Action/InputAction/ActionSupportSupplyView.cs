@@ -1230,6 +1230,8 @@ namespace Lanlavik.PV.Core.Action.InputAction {
             PostTreatmentQuantityProperty.ApplyDecimalFormat(9, 2, 2);
             PostTreatmentDoseProperty.ApplyDecimalFormat(7, 2, 5);
             #endregion Extended properties
+
+            ActionSupportProdFactView<ActionSupportSupply, ActionSupportSupplyView>.ActionSupportProdFactViewInstance.Initialized += (sender, e) => e.EntityView.ActionSupportSupplyViewInstance_Initialized(sender, e);
         }
 
         /// <summary>
@@ -1239,7 +1241,6 @@ namespace Lanlavik.PV.Core.Action.InputAction {
         /// </summary>
         public ActionSupportSupplyView()
         {
-            ActionSupportProdFactView<ActionSupportSupply, ActionSupportSupplyView>.ActionSupportProdFactViewInstance.Initialized += ActionSupportSupplyViewInstance_Initialized;
             ActionIntakeDoseNProperty.Changed += ActionIntakeDoseProperty_Changed;
             ActionIntakeDosePProperty.Changed += ActionIntakeDoseProperty_Changed;
             ActionIntakeDoseKProperty.Changed += ActionIntakeDoseProperty_Changed;
