@@ -442,7 +442,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
 		{
 			ActionView actionView = this.GetActionView();
 
-			if (actionView == null)
+			if (!ReferenceEquals(e.EntityView, this) || actionView == null)
 			{
 				return;
 			}
@@ -515,7 +515,8 @@ namespace Lanlavik.PV.Core.Action.InputAction
 		private void DrenchVolumeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionDescription, ActionDescriptionView, decimal?> e)
 		{
 			//DrenchVolumeByHa=DrenchVolume/Surface
-			CalculateDrenchVolumeByHa();
+			if (ReferenceEquals(e.EntityView, this))
+				CalculateDrenchVolumeByHa();
 		}
 
 		public void CalculateDrenchVolumeByHa()
