@@ -117,6 +117,9 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// <param name="e"></param>
         private void ActionStatusIdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<Common.Action.ActionDescription, ActionDescriptionView, int?> e)
         {
+            if (!ReferenceEquals(e.EntityView.ParentView, this))
+                return;
+
             LookupPlotCollection lookupPlotCollection = new LookupPlotCollection();
             foreach (var item in this.ActionPlots)
             {
