@@ -1,19 +1,21 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
+using Lanlavik.PV.Common.Action.Cuaderno;
 using Lanlavik.PV.Common.Analysis.IrrigationWater;
 using Lanlavik.PV.Common.Characteristic;
 using Lanlavik.PV.Common.Economic.OtherCreditCost;
 using Lanlavik.PV.Common.Economic.Supply.TransferInvoice;
 using Lanlavik.PV.Common.Equipment;
-using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.ZNT;
+using Lanlavik.PV.Common.Lookup;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using Lanlavik.PV.Common.Weather;
 using Lanlavik.PV.Core.Action;
+using Lanlavik.PV.Core.Action.Cuaderno;
 using Lanlavik.PV.Core.Analysis;
 using Lanlavik.PV.Core.Analysis.IrrigationWater;
 using Lanlavik.PV.Core.Characteristic;
@@ -53,26 +55,6 @@ public class ClientGroundworkTests
         Assert.Equal(new short[] { 1, 3 }, offered.Select(m => m.Id));
         Assert.Equal(new short[] { 1, 2, 3 }, all.Select(m => m.Id));
         Assert.Equal(1, fake.Calls[nameof(ILoadCuadernoService.LoadAllPreventiveMeasures)]);
-    }
-
-    [Fact]
-    public void EquipmentLookup_LoadsOnce_ForQueriesDifferingOnlyInWhatItFiltersOnTheClient()
-    {
-        var (contract, fake) = ServiceFake<ILoadEquipmentService>.Create();
-        fake.Answer(nameof(ILoadEquipmentService.LoadEquipments), args =>
-        {
-            args[1] = new BusinessResult();
-            return new LookupEquipmentCollection();
-        });
-        ServiceProvider.Instance.Register(contract);
-        var provider = new LookupEquipmentDataProvider();
-        Guid year = Guid.NewGuid();
-
-        provider.GetEntities(new LookupEquipmentFilter { HarvestYearId = year }, out BusinessResult result);
-        provider.GetEntities(new LookupEquipmentFilter { HarvestYearId = year, CurrentEquipmentId = Guid.NewGuid(), EquipmentKindKinds = EquipmentKindKinds.Tractor, InputKind = InputKinds.All }, out _);
-
-        Assert.True(result.IsSuccess);
-        Assert.Equal(1, fake.Calls[nameof(ILoadEquipmentService.LoadEquipments)]);
     }
 
     [Fact]
@@ -145,6 +127,20 @@ public class ClientGroundworkTests
         Assert.Equal("###0.00#", UIFormatExtensions.GenerateFormatText(4, 2, 3));
         Assert.Equal("#,##0.00#", UIFormatExtensions.GenerateFormatText(4, 2, 3, true));
         Assert.Throws<ArgumentException>(() => UIFormatExtensions.GenerateFormatText(0, 2, 2));
+    }
+
+    [Fact]
+    public void GoodPracticeProvider_ReportsTheErrorOfALoadThatGaveNoList()
+    {
+        var failed = new BusinessResult<List<LookupGoodPractice>>();
+        failed.AddError(1, "The good practices cannot be read.");
+        var (contract, fake) = ServiceFake<ILoadActionService>.Create();
+        fake.Answer(nameof(ILoadActionService.LoadLookupGoodPractices), _ => failed);
+        ServiceProvider.Instance.Register(contract);
+
+        new LookupGoodPracticeDataProvider().GetEntities(new LookupGoodPracticeFilter(), out BusinessResult result);
+
+        Assert.False(result.IsSuccess);
     }
 
     [Fact]
@@ -226,6 +222,9 @@ public class ClientGroundworkTests
 
         Assert.Equal(new[] { "Pond", "Well" }, inSouth.Value.Select(a => a.Name).OrderBy(n => n));
         Assert.Empty(inNorth.Value);
+    }
+
+    [Fact]
     public void TransferInvoiceLine_AQuantityTypedOnOneLineChangesThatLinesTotalOnly()
     {
         var first = new TransferInvoiceItemView { Entity = new TransferInvoiceItem { Quantity = 2, Price = 5 } };
@@ -244,5 +243,25 @@ public class ClientGroundworkTests
 
         Assert.Equal(100m, cost.TotalAmount);
         Assert.False(cost.IsEditing);
+    }
+
+    [Fact]
+    public void EquipmentLookup_LoadsOnce_ForQueriesDifferingOnlyInWhatItFiltersOnTheClient()
+    {
+        var (contract, fake) = ServiceFake<ILoadEquipmentService>.Create();
+        fake.Answer(nameof(ILoadEquipmentService.LoadEquipments), args =>
+        {
+            args[1] = new BusinessResult();
+            return new LookupEquipmentCollection();
+        });
+        ServiceProvider.Instance.Register(contract);
+        var provider = new LookupEquipmentDataProvider();
+        Guid year = Guid.NewGuid();
+
+        provider.GetEntities(new LookupEquipmentFilter { HarvestYearId = year }, out BusinessResult result);
+        provider.GetEntities(new LookupEquipmentFilter { HarvestYearId = year, CurrentEquipmentId = Guid.NewGuid(), EquipmentKindKinds = EquipmentKindKinds.Tractor, InputKind = InputKinds.All }, out _);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(1, fake.Calls[nameof(ILoadEquipmentService.LoadEquipments)]);
     }
 }

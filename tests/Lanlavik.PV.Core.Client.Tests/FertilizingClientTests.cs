@@ -1,7 +1,7 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Action;
 using AdviceEntity = Lanlavik.PV.Common.Advice.Advice;
 using AdviceCollection = Lanlavik.PV.Common.Advice.AdviceCollection;
-using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
 using Lanlavik.PV.Common.Fertilizing.Fodder;
@@ -104,6 +104,9 @@ public class FertilizingClientTests
 
         Assert.Equal(Guid.Empty, line.SPEKindId);
         Assert.Equal(speKindId, other.SPEKindId);
+    }
+
+    [Fact]
     public void FodderKindLookup_WithNoKindAffectedElsewhere_ListsEveryKind()
     {
         var kinds = new LookupFodderKindCollection
