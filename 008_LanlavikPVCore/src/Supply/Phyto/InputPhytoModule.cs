@@ -944,7 +944,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter filterToLoad4 = lookupSurfaceFilter;
 				loadingListManager.GetEntities(filterToLoad4);
 			}
-			loadingListManager.LoadEntities(this, out businessResult);
+			BusinessResult loadResult;
+			loadingListManager.LoadEntities(this, out loadResult);
+			businessResult.Merge(loadResult);
 		}
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = ".")]
