@@ -414,7 +414,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
             if (e.Trigger == EntityInstancePropertyInitializedTrigger.EntityClone)
                 return;
 
-            if (e.EntityView != null)
+            if (ReferenceEquals(e.EntityView, this))
             {
 				// The drench volume must be ready before the supply-drench ratio is derived from
 				// the rate.
