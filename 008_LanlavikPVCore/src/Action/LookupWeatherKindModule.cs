@@ -30,8 +30,8 @@ namespace Lanlavik.PV.Core.Action
         }
         protected override string ViewToText(EntityViewBase<LookupWeatherKind> view)
         {
-            // Shows the resource id, not the Name the filter searches.
-            return view.Entity.ResourceId;
+            // Shows the Name the filter searches.
+            return view.Entity.Name;
         }
     }
 }
