@@ -946,8 +946,8 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
         void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
         {
             var result = new Lanlavik.Data.BusinessResult();
-            // Deletions are processed before the add or update, and their result is carried on
-            // through the ref calls below.
+            // Deletions are processed before the add or update, whose result is merged into
+            // theirs.
             if (DeletedEntities.Any())
             {
                 new AverageLivestockDeleteManager(this).TryDeleteEntities(out result);
@@ -961,11 +961,13 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 {
                     // The farm of a newly added row becomes the default farm for the next new row.
                     AverageLivestockDefaultFilterSettings.SetDefaultFarmId(CurrentItems.CurrentItem.FarmId);
-                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.AddAverageLivestock(CurrentItems.CurrentItem.Entity, out result);
+                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.AddAverageLivestock(CurrentItems.CurrentItem.Entity, out BusinessResult addResult);
+                    result.Merge(addResult);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter(), CurrentItems.CurrentItem.Entity, out result);
+                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter(), CurrentItems.CurrentItem.Entity, out BusinessResult updateResult);
+                    result.Merge(updateResult);
                 }
             }
             if (result.HasViolations())
