@@ -167,10 +167,11 @@ namespace Lanlavik.PV.Core.List.Unit
         void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
         {
             BusinessResult businessResult;
+            BusinessResult deleteResult = new BusinessResult();
             if (this.DeletedEntities != null && this.DeletedEntities.Count > 0)
             {
                 UnitDeleteManager deleteManager = new UnitDeleteManager(this);
-                deleteManager.TryDeleteEntities(out businessResult);
+                deleteManager.TryDeleteEntities(out deleteResult);
             }
             if (this.CurrentItems.CurrentItem.IsAdded) {
                 ServiceProviderHelper<IInputUnitService>.Instance.AddUnit(this.CurrentItems.CurrentItem.Entity, out businessResult);
@@ -207,6 +208,7 @@ namespace Lanlavik.PV.Core.List.Unit
                 }
             }
             else businessResult = new BusinessResult();
+            businessResult.Merge(deleteResult);
           
             // The unit lookups are refreshed after every save, including failed ones, and their
             // load errors count as save violations.
