@@ -1582,20 +1582,17 @@ namespace Lanlavik.PV.Core.List.Operation
         {
           // The kind is remembered so the next new row defaults to it.
           _lastOperationKindId = CurrentItems.CurrentItem.Entity.OperationKindId;
-          ServiceProviderHelper<IInputOperationService>.Instance.AddOperation(CurrentItems.CurrentItem.Entity, out businessResult);
-          if (!businessResult.HasViolations())
+          ServiceProviderHelper<IInputOperationService>.Instance.AddOperation(CurrentItems.CurrentItem.Entity, out BusinessResult addResult);
+          if (!addResult.HasViolations())
           {
             CurrentItems.CurrentItem.Entity.IsMovable = true;
           }
+          businessResult.Merge(addResult);
         }
         else if (CurrentItems.CurrentItem.IsModified)
         {
-          ServiceProviderHelper<IInputOperationService>.Instance.UpdateOperation(operationFilter, CurrentItems.CurrentItem.Entity, out businessResult);
-        }
-        else
-        {
-          // A fresh result discards any deletion violations when the current row needs no save.
-          businessResult = new BusinessResult();   // no operation required
+          ServiceProviderHelper<IInputOperationService>.Instance.UpdateOperation(operationFilter, CurrentItems.CurrentItem.Entity, out BusinessResult updateResult);
+          businessResult.Merge(updateResult);
         }
 
         if (businessResult.HasViolations())
