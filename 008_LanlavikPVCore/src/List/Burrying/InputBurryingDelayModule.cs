@@ -176,8 +176,7 @@ namespace Lanlavik.PV.Core.List.Burrying
 
             if (this.DeletedEntities.Count > 0)
             {
-                // Pending deletions go first; their result is replaced by the add or update below
-                // rather than merged.
+                // Pending deletions go first; the add or update below merges its result into theirs.
                 new BurryingDelayDeleteManager(this).TryDeleteEntities(out businessResult);
             }
 
@@ -187,11 +186,13 @@ namespace Lanlavik.PV.Core.List.Burrying
                 // Only the current item is saved, as the module works in item save mode.
                 if (this.CurrentItems.CurrentItem.IsAdded)
                 {
-                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.AddBurryingDelay(this.CurrentItems.CurrentItem.Entity, out businessResult);
+                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.AddBurryingDelay(this.CurrentItems.CurrentItem.Entity, out Data.BusinessResult addResult);
+                    businessResult.Merge(addResult);
                 }
                 else if (this.CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.UpdateBurryingDelay(this.CurrentItems.CurrentItem.Entity, out businessResult);
+                    ServiceModel.ServiceProviderHelper<IInputBurryingDelayService>.Instance.UpdateBurryingDelay(this.CurrentItems.CurrentItem.Entity, out Data.BusinessResult updateResult);
+                    businessResult.Merge(updateResult);
                 }
             }
 
