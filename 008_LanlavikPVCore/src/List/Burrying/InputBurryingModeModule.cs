@@ -140,16 +140,17 @@ namespace Lanlavik.PV.Core.List.Burrying
         }
 
         /// <summary>
-        /// Deletions run first and then the add or update of the current item. Each call overwrites
-        /// result, so only the last step's violations are thrown and checked.
+        /// Deletions run first and then the add or update of the current item; the deletions'
+        /// result is merged into the add's or update's.
         /// </summary>
         private void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
         {
             BusinessResult result = new BusinessResult();
+            BusinessResult deleteResult = new BusinessResult();
             if (this.DeletedEntities.Count > 0)
             {
                 BurryingModeDeleteManager deleteManager = new BurryingModeDeleteManager(this);
-                deleteManager.TryDeleteEntities(out result);
+                deleteManager.TryDeleteEntities(out deleteResult);
             }
 
             if (this.CurrentItems.CurrentItem != null)
@@ -159,6 +160,7 @@ namespace Lanlavik.PV.Core.List.Burrying
                 else if (this.CurrentItems.CurrentItem.IsModified)
                     ServiceProviderHelper<IInputBurryingModeService>.Instance.UpdateBurryingMode(this.CurrentItems.CurrentItem.Entity, out result);
             }
+            result.Merge(deleteResult);
 
             if (result.HasViolations())
                 this.CurrentItems.CurrentItem.ThrowBusinessResult(result);
