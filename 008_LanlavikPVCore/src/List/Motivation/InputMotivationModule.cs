@@ -143,9 +143,8 @@ namespace Lanlavik.PV.Core.List.Motivation
             BusinessResult result = new BusinessResult();
             Hourglass.StartWait();
 
-            // Deletions run before the current item is saved. The result of the delete is then
-            // overwritten by the add/update result, or by a fresh result when the item is
-            // unchanged.
+            // Deletions run before the current item is saved. The add/update result is then
+            // merged into the result of the delete.
             if (DeletedEntities.Count > 0)
             {
                 MotivationDeleteManager motivationDeleteManager = new MotivationDeleteManager(this);
@@ -156,17 +155,13 @@ namespace Lanlavik.PV.Core.List.Motivation
             {
                 if (CurrentItems.CurrentItem.IsAdded)
                 {
-                    ServiceProviderHelper<IInputMotivationService>.Instance.AddMotivation(CurrentItems.CurrentItem.Entity, out result);
+                    ServiceProviderHelper<IInputMotivationService>.Instance.AddMotivation(CurrentItems.CurrentItem.Entity, out BusinessResult addResult);
+                    result.Merge(addResult);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputMotivationService>.Instance.UpdateMotivation(CurrentItems.CurrentItem.Entity, out result);
-                }
-                else
-                {
-                    // Resets the result for an unchanged item, so a failed delete does not mark
-                    // this save as failed.
-                    result = new BusinessResult();
+                    ServiceProviderHelper<IInputMotivationService>.Instance.UpdateMotivation(CurrentItems.CurrentItem.Entity, out BusinessResult updateResult);
+                    result.Merge(updateResult);
                 }
 
                 if (result.HasViolations())
@@ -176,7 +171,7 @@ namespace Lanlavik.PV.Core.List.Motivation
                 }
             }
             Hourglass.StopWait();
-            // Success reflects only the last result held in result.
+            // Success reflects the delete and the add/update results.
             e.Success = !result.HasViolations();
         }
         #endregion
