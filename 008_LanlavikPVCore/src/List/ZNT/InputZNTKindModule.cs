@@ -175,11 +175,13 @@ namespace Lanlavik.PV.Core.List.ZNT
 			{
 				if (CurrentItems.CurrentItem.IsAdded)
 				{
-					ServiceProviderHelper<IInputZNTKindService>.Instance.AddZNTKind(CurrentItems.CurrentItem.Entity, out businessResult);
+					ServiceProviderHelper<IInputZNTKindService>.Instance.AddZNTKind(CurrentItems.CurrentItem.Entity, out BusinessResult addResult);
+					businessResult.Merge(addResult);
 				}
 				else if (CurrentItems.CurrentItem.IsModified)
 				{
-					ServiceProviderHelper<IInputZNTKindService>.Instance.UpdateZNTKind(CurrentItems.CurrentItem.Entity, out businessResult);
+					ServiceProviderHelper<IInputZNTKindService>.Instance.UpdateZNTKind(CurrentItems.CurrentItem.Entity, out BusinessResult updateResult);
+					businessResult.Merge(updateResult);
 				}
 			}
 
