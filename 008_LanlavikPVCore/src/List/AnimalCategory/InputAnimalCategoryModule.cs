@@ -311,15 +311,16 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
         private void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
         {
             BusinessResult businessResult = new BusinessResult();
+            BusinessResult deleteResult = new BusinessResult();
 
-            // Pending deletions are sent first, and their result seeds the business result that
-            // the add or update below writes into.
+            // Pending deletions are sent first, and their result is merged into the add's or
+            // update's below.
             if (DeletedEntities.Count > 0)
             {
                 // A new delete manager is created on each call. It works against this module's
                 // deleted entities.
                 AnimalCategoryDeleteManager animalCategoryDeleteManager = new AnimalCategoryDeleteManager(this);
-                animalCategoryDeleteManager.TryDeleteEntities(out businessResult);
+                animalCategoryDeleteManager.TryDeleteEntities(out deleteResult);
             }
 
             if (CurrentItems.CurrentItem != null)
@@ -346,6 +347,7 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
                     }
                 }
             }
+            businessResult.Merge(deleteResult);
 
             if (businessResult.HasViolations())
             {
