@@ -216,9 +216,10 @@ namespace Lanlavik.PV.Core.Fertilizing
 			}
 
 			// Crop and supply requests are queued above and run together in this single call; its
-			// result replaces the one merged from the plot load.
-			loadingListManager.LoadEntities(this, out result);
-			if (!CheckBusinessResult(result))
+			// result is merged into the one of the plot load.
+			loadingListManager.LoadEntities(this, out BusinessResult loadResult);
+			result.Merge(loadResult);
+			if (!CheckBusinessResult(loadResult))
 			{
 				return result;
 			}
