@@ -727,9 +727,12 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 SaveModified(businessResult);
             }
 
-            // Cleared after every save, failed or not, so old supply ids never carry over to the
-            // next save.
-            _oldSupplyIds.Clear();
+            // Cleared after a successful save, so the old supply ids of a failed save are still
+            // recounted by the next one.
+            if (businessResult.IsSuccess)
+            {
+                _oldSupplyIds.Clear();
+            }
 
             CheckBusinessResult(businessResult);
 
