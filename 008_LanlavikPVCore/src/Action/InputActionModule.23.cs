@@ -275,7 +275,7 @@ namespace Lanlavik.PV.Core.Action
                                 modifiedEntities, changedTypes, this.GetDiagnoses(true, this.IsAllPostTreatment(modifiedEntities)), out advisedActionNewId, out globalBusinessResult);
                             // Uses the supply and harvest ids remembered before the edit, so stock
                             // can release what was removed. Both lists are cleared at the end of
-                            // every save.
+                            // a successful save.
                             UpdateStockUIHelper.UpdatedActions(_oldSupplyIds, _oldHarvestIds, modifiedEntities.ToList(), Context);
                             this.SetPreviousUndersownPlotDestructionDate(CurrentItems.CurrentItem);
 
@@ -439,8 +439,11 @@ namespace Lanlavik.PV.Core.Action
                     UpdateDiagSummary(CurrentDiagnosisCategory);
                 }
 
-                _oldSupplyIds.Clear();
-                _oldHarvestIds.Clear();
+                if (e.Success)
+                {
+                    _oldSupplyIds.Clear();
+                    _oldHarvestIds.Clear();
+                }
 
                 // Document save problems are reported last, after the main result has been
                 // handled.
