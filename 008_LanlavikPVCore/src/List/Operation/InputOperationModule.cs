@@ -107,7 +107,7 @@ namespace Lanlavik.PV.Core.List.Operation
         // Only a change in the selected keys, in the same order, triggers the add and remove
         // passes; unchanged or merely reordered selections still run them, but Except makes those
         // passes no-ops.
-        if (previousOperationEquipments.SequenceEqual(lookupHelper.SelectedKeys.Cast<Guid>()) == false)
+        if (lookupHelper.SelectedKeys != null && previousOperationEquipments.SequenceEqual(lookupHelper.SelectedKeys.Cast<Guid>()) == false)
         {
           // Keys picked in the lookup but not yet present become new rows; Add moves the current
           // item to the new row, so the Id is written to that row.
@@ -186,7 +186,7 @@ namespace Lanlavik.PV.Core.List.Operation
 
         // The cast to List<Guid> holds only while SelectedKeys is a List<Guid>; any other
         // collection type makes this cast throw.
-        if (previousOperationThirds.SequenceEqual((List<Guid>)lookupHelper.SelectedKeys) == false)
+        if (lookupHelper.SelectedKeys != null && previousOperationThirds.SequenceEqual((List<Guid>)lookupHelper.SelectedKeys) == false)
         {
           foreach (Guid guid in lookupHelper.SelectedKeys.Cast<Guid>().Except(previousOperationThirds))
           {
