@@ -539,7 +539,7 @@ namespace Lanlavik.PV.Core.Wanaka
                 // before it opened. The comparison is order-sensitive, so the same plots in
                 // another order also take this path; the add and remove steps below then change
                 // nothing.
-                if (!previousPlotIds.SequenceEqual(lookupHelper.SelectedKeys.Cast<Guid>()))
+                if (lookupHelper.SelectedKeys != null && !previousPlotIds.SequenceEqual(lookupHelper.SelectedKeys.Cast<Guid>()))
                 {
                     // Adds one order plot per newly chosen id. Ids that were already present are
                     // skipped by Except, so an existing order plot is never duplicated.
