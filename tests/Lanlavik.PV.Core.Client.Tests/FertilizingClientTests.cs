@@ -1,9 +1,13 @@
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Action;
 using AdviceEntity = Lanlavik.PV.Common.Advice.Advice;
 using AdviceCollection = Lanlavik.PV.Common.Advice.AdviceCollection;
 using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.Fertilizing.FertilizerDelivery;
+using Lanlavik.PV.Common.Fertilizing.Fodder;
 using Lanlavik.PV.Common.Third.Farm;
 using Lanlavik.PV.Core.Fertilizing;
+using Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliveryNote;
 using Lanlavik.PV.Core.Third;
 using Lanlavik.ServiceModel;
 using Xunit;
@@ -86,5 +90,41 @@ public class FertilizingClientTests
         Assert.Equal(new[] { year1, year2 }, asked.FarmIdsHarvestYearIdsLinks[farm]);
         Assert.Same(advices, asked.Advices);
         Assert.False(asked.IsCalcFertiPlotsEnable);
+    }
+
+    [Fact]
+    public void ClearingTheSurfaceKindOfASpreadingLine_LeavesTheOtherLinesKindAlone()
+    {
+        Guid speKindId = Guid.NewGuid();
+        var other = new FertilizerDeliveryNoteSpreadingView { Entity = new FertilizerDeliveryNoteSpreading { SPEKindId = speKindId } };
+        var line = new FertilizerDeliveryNoteSpreadingView { Entity = new FertilizerDeliveryNoteSpreading { SPEKindId = Guid.NewGuid() } };
+        line.ViewValues[nameof(FertilizerDeliveryNoteSpreadingView.SurfaceKindKey)] = EntityKey.Create(new LookupPlotSurfaceKind { Id = Guid.NewGuid(), PlotId = Guid.NewGuid() });
+
+        line.SurfaceKindKey = null;
+
+        Assert.Equal(Guid.Empty, line.SPEKindId);
+        Assert.Equal(speKindId, other.SPEKindId);
+    }
+
+    [Fact]
+    public void FodderKindLookup_WithNoKindAffectedElsewhere_ListsEveryKind()
+    {
+        var kinds = new LookupFodderKindCollection
+        {
+            new LookupFodderKind { Id = Guid.NewGuid(), Name = "Maize silage" },
+            new LookupFodderKind { Id = Guid.NewGuid(), Name = "Hay" }
+        };
+        var (load, loadFake) = ServiceFake<ILoadFertilizingService>.Create();
+        loadFake.Answer(nameof(ILoadFertilizingService.LoadFodderKinds), args =>
+        {
+            args[1] = new BusinessResult();
+            return kinds;
+        });
+        ServiceProvider.Instance.Register(load);
+
+        var listed = new LookupFodderKindDataProvider().GetEntities(new LookupFodderKindFilter(), out BusinessResult result);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new[] { "Maize silage", "Hay" }, listed.Select(kind => kind.Name));
     }
 }

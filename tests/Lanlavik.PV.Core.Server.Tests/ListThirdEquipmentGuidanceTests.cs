@@ -115,6 +115,34 @@ public class ListThirdEquipmentGuidanceTests
     }
 
     [Fact]
+    public void LoadFarmLaborUtility_query_of_the_sync_info_levels_keeps_its_FROM_marker_apart_from_the_id_column()
+    {
+        var filter = new Common.Third.FarmLabor.FarmLaborFilter
+        {
+            LoadingLevel = Common.LoadingLevel.Single,
+            FarmLaborInfoLevels = Common.Third.FarmLabor.FarmLaborInfoLevels.Definition | Common.Third.FarmLabor.FarmLaborInfoLevels.Infos | Common.Third.FarmLabor.FarmLaborInfoLevels.Address
+        };
+
+        Assert.Contains("as FarmLaborId @FROM PV.FarmLabor", Third.FarmLabor.LoadFarmLaborUtility.GetQuery(filter));
+    }
+
+    [Fact]
+    public void CompanyLabor_lookup_query_keeps_the_selected_labors_inside_the_domain_and_users_only_conditions()
+    {
+        var filter = new Common.Third.CompanyLabor.LookupCompanyLaborFilter
+        {
+            CompanyIds = new List<Guid> { Guid.NewGuid() },
+            SelectedKeys = new HashSet<Guid> { Guid.NewGuid() },
+            UsersOnly = true
+        };
+
+        string query = (string)typeof(Third.LoadThirdService).GetMethod("CompanyLaborQuery", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .Invoke(null, new object[] { filter });
+
+        Assert.Contains("AND (PV.CompanyLabor.CompanyId IN (SELECT Id from @CompanyIds)  OR PV.CompanyLabor.CompanyLaborId IN (SELECT Id FROM @SelectedKeys))", query);
+    }
+
+    [Fact]
     public void FarmLaborTeamQueryBuilder_writes_sync_changes_under_one_change_tracking_context_and_application_changes_without()
     {
         string syncDelete = PV.BasicConcept.FarmLaborTeam.FarmLaborTeamQueryBuilder.Create().WithContext(Guid.NewGuid(), 3).DeleteQuery();

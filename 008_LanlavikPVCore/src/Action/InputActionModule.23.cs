@@ -275,7 +275,7 @@ namespace Lanlavik.PV.Core.Action
                                 modifiedEntities, changedTypes, this.GetDiagnoses(true, this.IsAllPostTreatment(modifiedEntities)), out advisedActionNewId, out globalBusinessResult);
                             // Uses the supply and harvest ids remembered before the edit, so stock
                             // can release what was removed. Both lists are cleared at the end of
-                            // every save.
+                            // a successful save.
                             UpdateStockUIHelper.UpdatedActions(_oldSupplyIds, _oldHarvestIds, modifiedEntities.ToList(), Context);
                             this.SetPreviousUndersownPlotDestructionDate(CurrentItems.CurrentItem);
 
@@ -356,9 +356,11 @@ namespace Lanlavik.PV.Core.Action
                     }
 
                     CurrentItems.CurrentItem.MemorizeIntakeDose();
-                    // Reads ActionPlots without the null check made above, so it relies on the
-                    // action having plots.
-                    CalcFertiCeilingCellRightType(CurrentItems.CurrentItem.ActionPlots.Select(item => item.PlotId).ToList());
+                    // Runs only when the action has a plot collection.
+                    if (CurrentItems.CurrentItem.ActionPlots != null)
+                    {
+                        CalcFertiCeilingCellRightType(CurrentItems.CurrentItem.ActionPlots.Select(item => item.PlotId).ToList());
+                    }
                 }
 
                 // The specification diagnosis is added after the write. Its errors do not undo the
@@ -437,8 +439,11 @@ namespace Lanlavik.PV.Core.Action
                     UpdateDiagSummary(CurrentDiagnosisCategory);
                 }
 
-                _oldSupplyIds.Clear();
-                _oldHarvestIds.Clear();
+                if (e.Success)
+                {
+                    _oldSupplyIds.Clear();
+                    _oldHarvestIds.Clear();
+                }
 
                 // Document save problems are reported last, after the main result has been
                 // handled.

@@ -66,7 +66,8 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 					// the notification.
 					if (_itemsCache.ContainsKey(updatedItem.Id))
 					{
-						_itemsCache[updatedItem.Id] = new LookupIrrigationWaterAnalysis(updatedItem);
+						Remove(_itemsCache[updatedItem.Id]);
+						Add(new LookupIrrigationWaterAnalysis(updatedItem));
 					}
 				}
 			}
@@ -94,7 +95,7 @@ namespace Lanlavik.PV.Core.Analysis.IrrigationWater
 			{
 				byFarmGroup.Add(item.Id);
 			}
-			_itemsCache.Add(item.Id, item);
+			_itemsCache[item.Id] = item;
 		}
 
 		private void Remove(LookupIrrigationWaterAnalysis item)

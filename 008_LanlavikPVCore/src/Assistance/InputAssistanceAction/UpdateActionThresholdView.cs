@@ -76,14 +76,17 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
         /// </summary>
         public static readonly EntityValueProperty<UpdateActionThreshold, UpdateActionThresholdView, string> ReadablePasswordProperty = new("ReadablePassword");
 
+        static UpdateActionThresholdView()
+        {
+            ((UpdatablePropertyDescriptor<UpdateActionThreshold, UpdateActionThresholdView, string>)ReadablePasswordProperty).Changed += (s, e) => e.EntityView.ReadablePasswordProperty_Changed(s, e);
+        }
+
         /// <summary>
         /// Initializes a new instance of the UpdateActionThresholdView class
         /// </summary>
         public UpdateActionThresholdView()
             : base()
         {
-
-            ((UpdatablePropertyDescriptor<UpdateActionThreshold, UpdateActionThresholdView, string>)ReadablePasswordProperty).Changed += ReadablePasswordProperty_Changed;
         }
 
         /// <summary>
@@ -209,10 +212,13 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             }
 
             var result = Module.InstanceOf<IInputAssistanceActionService>().CheckAuthorizedAccess(UpdatingEntity.Password);
-            // Applies only when the call itself succeeded and reported the password as refused.
-            // The error is attached to ReadablePassword so it shows on the field the operator
-            // typed into.
-            if (CheckBusinessResult(result) && !result.Value)
+            // A failed call stops here; a refused password gets its error attached to
+            // ReadablePassword so it shows on the field the operator typed into.
+            if (!CheckBusinessResult(result))
+            {
+                return false;
+            }
+            if (!result.Value)
             {
                 result.AddError(() => ReadablePassword, BusinessErrorKindsPV.FieldRef.Required, "Core.Assistance.Message.PasswordError");
                 // Second check shows the error just added to the result.
@@ -226,11 +232,11 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             // null.
             var resultMessage = ApplicationResources.Instance.GetString("Core.Assistance.Message.ConfirmUpdateActionThreshold",
             CurrentDomainPlotCount.HasValue ? CurrentDomainPlotCount.Value.ToString()
-            : LanlavikPlotCount.Value.ToString(),
+            : LanlavikPlotCount.ToString(),
             CurrentDomainProdFactCount.HasValue ? CurrentDomainProdFactCount.Value.ToString()
-            : LanlavikProdFactCount.Value.ToString(),
+            : LanlavikProdFactCount.ToString(),
             CurrentDomainTotalSize.HasValue ? CurrentDomainTotalSize.Value.ToString()
-            : LanlavikTotalSize.Value.ToString(),
+            : LanlavikTotalSize.ToString(),
             NewDomainPlotCount.ToString(),
             NewDomainProdFactCount.ToString(),
             NewDomainTotalSize.ToString());

@@ -946,8 +946,8 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
         void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
         {
             var result = new Lanlavik.Data.BusinessResult();
-            // Deletions are processed before the add or update, and their result is carried on
-            // through the ref calls below.
+            // Deletions are processed before the add or update, whose result is merged into
+            // theirs.
             if (DeletedEntities.Any())
             {
                 new AverageLivestockDeleteManager(this).TryDeleteEntities(out result);
@@ -961,11 +961,13 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 {
                     // The farm of a newly added row becomes the default farm for the next new row.
                     AverageLivestockDefaultFilterSettings.SetDefaultFarmId(CurrentItems.CurrentItem.FarmId);
-                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.AddAverageLivestock(CurrentItems.CurrentItem.Entity, out result);
+                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.AddAverageLivestock(CurrentItems.CurrentItem.Entity, out BusinessResult addResult);
+                    result.Merge(addResult);
                 }
                 else if (CurrentItems.CurrentItem.IsModified)
                 {
-                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter(), CurrentItems.CurrentItem.Entity, out result);
+                    ServiceProviderHelper<IInputAverageLivestockService>.Instance.UpdateAverageLivestock(new AverageLivestockFilter(), CurrentItems.CurrentItem.Entity, out BusinessResult updateResult);
+                    result.Merge(updateResult);
                 }
             }
             if (result.HasViolations())
@@ -1252,6 +1254,8 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
         {
             // Meadow time is checked against attendance and course time together, using the
             // proposed value.
+            if (!e.ProposedValue.HasValue || !e.EntityView.AttendanceTime.HasValue)
+                return;
             Lanlavik.Data.BusinessResult businessResult = AverageLivestockRule.CheckPresenceTimeConsistency(e.EntityView.Entity, e.ProposedValue.Value, e.EntityView.AttendanceTime.Value, e.EntityView.CourseTime);
             e.EntityView.CheckBusinessResult(businessResult);
         }
@@ -1358,11 +1362,10 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
 
         private void InputAverageLivestockModule_Notified(object sender, AnimalCategoryChangedNotifierEventArgs e)
         {
-            // Only the first row with the changed category is updated.
-            var animalCategories = CurrentItems.Where(x => x.AnimalCategoryId == e.AnimalCategoryChanged.Id);
-            if (animalCategories.Any())
+            // Every row with the changed category is updated.
+            var animalCategories = CurrentItems.Where(x => x.AnimalCategoryId == e.AnimalCategoryChanged.Id).ToList();
+            foreach (var animalCategory in animalCategories)
             {
-                var animalCategory = animalCategories.FirstOrDefault();
                 // Reference N, P, K and manageable N are pushed only when the category is locked
                 // (IsLocked == 1). The locking flag, the manageable-use flag and the livestock
                 // units are always refreshed.
@@ -1470,7 +1473,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 idsToReload.Add(animalCategoryId);
                 foreach (var item in CurrentItems)
                 {
-                    idsToReload.Add(item.Id);
+                    idsToReload.Add(item.AnimalCategoryId);
                 }
                 if (idsToReload.Any())
                 {

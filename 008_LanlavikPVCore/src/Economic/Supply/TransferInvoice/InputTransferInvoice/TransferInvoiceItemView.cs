@@ -38,16 +38,15 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
     public static readonly EntityValueProperty<TransferInvoiceItem, TransferInvoiceItemView, short?> SupplyOrderProperty = new EntityValueProperty<TransferInvoiceItem, TransferInvoiceItemView, short?>("SupplyOrder");
 
-    /// <summary>Initialise une nouvelle instance de la classe <see cref="TransferInvoiceItemView" />.</summary>
-    public TransferInvoiceItemView()
+    static TransferInvoiceItemView()
     {
-      // Each change handler is attached when the view is built, so quantity, price, total and unit
-      // stay in step from the first edit on.
-      SupplyIdProperty.Changed += SupplyIdProperty_Changed;
-      QuantityProperty.Changed += QuantityProperty_Changed;
-      PriceProperty.Changed += PriceProperty_Changed;
-      TotalPriceProperty.Changed += TotalPriceProperty_Changed;
-      TransferInvoiceItemViewInstance.Initialized += TransferInvoiceItemViewInstance_Initialized;
+      // Each change handler is attached once for the type and forwards the event to the line it
+      // concerns, so quantity, price, total and unit stay in step from the first edit on.
+      SupplyIdProperty.Changed += (sender, e) => e.EntityView.SupplyIdProperty_Changed(sender, e);
+      QuantityProperty.Changed += (sender, e) => e.EntityView.QuantityProperty_Changed(sender, e);
+      PriceProperty.Changed += (sender, e) => e.EntityView.PriceProperty_Changed(sender, e);
+      TotalPriceProperty.Changed += (sender, e) => e.EntityView.TotalPriceProperty_Changed(sender, e);
+      TransferInvoiceItemViewInstance.Initialized += (sender, e) => e.EntityView.TransferInvoiceItemViewInstance_Initialized(sender, e);
     }
 
     /// <summary>Obtient le droit des cellules dépendant de la fourniture.</summary>
@@ -110,17 +109,17 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled here. Price and Quantity are set below from code, so their own
       // handlers skip the change instead of recomputing the total again.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
       {
-        // A null quantity counts as "not zero" here, so the price is set to total / null, which is
-        // null. Example: total 30 with quantity 4 gives a price of 7.5.
-        if (Quantity != 0)
+        // The price is derived from a non-zero quantity. Example: total 30 with quantity 4 gives a
+        // price of 7.5.
+        if (Quantity.HasValue && Quantity.Value != 0)
         {
           Price = e.CurrentValue / Quantity;
         }
         else
         {
-          // This is reached only when the quantity is exactly 0. The quantity is then derived from
+          // This is reached when the quantity is null or 0. The quantity is then derived from
           // the price. Example: total 30 with price 7.5 gives a quantity of 4.
           Quantity = e.CurrentValue / Price;
         }
@@ -132,7 +131,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled. When TotalPriceProperty_Changed sets the price from code,
       // this handler skips it, so the edited total is not overwritten.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
       {
         // The total follows the price while the quantity stays fixed. A null price or null
         // quantity makes the total null.
@@ -145,7 +144,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled. When TotalPriceProperty_Changed sets the quantity from code,
       // this handler skips it, so the user's total stands.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
       {
         // The total follows the quantity while the price stays fixed. Example: quantity 4 at price
         // 2.5 gives 10.
@@ -157,7 +156,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     private void SupplyIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<TransferInvoiceItem, TransferInvoiceItemView, Guid> e)
     {
       // Without a module there is no data provider, so the unit is left as it was.
-      if (Module != null)
+      if (Module != null && e.EntityView == this)
       {
         LookupSupply lookupSupply = Module.InstanceFor<LookupSupplyDataProvider>(LookupSupplyDataProvider.Description).GetEntity(e.CurrentValue);
         Guid newUnitId = Guid.Empty;
