@@ -109,7 +109,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled here. Price and Quantity are set below from code, so their own
       // handlers skip the change instead of recomputing the total again.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
       {
         // The price is derived from a non-zero quantity. Example: total 30 with quantity 4 gives a
         // price of 7.5.
@@ -131,7 +131,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled. When TotalPriceProperty_Changed sets the price from code,
       // this handler skips it, so the edited total is not overwritten.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
       {
         // The total follows the price while the quantity stays fixed. A null price or null
         // quantity makes the total null.
@@ -144,7 +144,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     {
       // Only user edits are handled. When TotalPriceProperty_Changed sets the quantity from code,
       // this handler skips it, so the user's total stands.
-      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User && e.EntityView == this)
+      if (e.PropertyChangeTrigger == PropertyChangeTrigger.User)
       {
         // The total follows the quantity while the price stays fixed. Example: quantity 4 at price
         // 2.5 gives 10.
@@ -156,7 +156,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
     private void SupplyIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<TransferInvoiceItem, TransferInvoiceItemView, Guid> e)
     {
       // Without a module there is no data provider, so the unit is left as it was.
-      if (Module != null && e.EntityView == this)
+      if (Module != null)
       {
         LookupSupply lookupSupply = Module.InstanceFor<LookupSupplyDataProvider>(LookupSupplyDataProvider.Description).GetEntity(e.CurrentValue);
         Guid newUnitId = Guid.Empty;
