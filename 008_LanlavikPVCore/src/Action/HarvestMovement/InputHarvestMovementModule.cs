@@ -512,13 +512,10 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
                 // plots is indexed by SupportId, so each original's support must be one of the
                 // action plots. Otherwise the indexer throws.
                 decimal totalWorkedSurface = originalMvts.Sum(item => plots[item.SupportId].WorkedSurface.GetValueOrDefault());
-                bool splitEvenly = totalQuantityOriginal == decimal.Zero && totalWorkedSurface == decimal.Zero;
 
                 foreach (Common.Action.HarvestMovement original in originalMvts)
                 {
-                    Common.Action.HarvestMovement mvt = UngroupExistingMvt(movement, plots[original.SupportId], original, splitEvenly ? movement.Quantity : totalQuantityOriginal, totalWorkedSurface);
-                    if (splitEvenly)
-                        mvt.Quantity = movement.Quantity / originalMvts.Count;
+                    Common.Action.HarvestMovement mvt = UngroupExistingMvt(movement, plots[original.SupportId], original, totalQuantityOriginal, totalWorkedSurface, originalMvts.Count);
                     newMvts.Add(mvt);
                 }
             }
@@ -574,7 +571,7 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
         /// original per-plot quantities. Buyer, code and characteristics are always taken from the
         /// group.
         /// </summary>
-        private static Common.Action.HarvestMovement UngroupExistingMvt(Common.Action.HarvestMovement group, ActionPlotView plot, Common.Action.HarvestMovement original, decimal totalQuantityOriginal, decimal totalWorkedSurface)
+        private static Common.Action.HarvestMovement UngroupExistingMvt(Common.Action.HarvestMovement group, ActionPlotView plot, Common.Action.HarvestMovement original, decimal totalQuantityOriginal, decimal totalWorkedSurface, int originalCount)
         {
             Common.Action.HarvestMovement mvt = original.Clone();
 
@@ -584,9 +581,11 @@ namespace Lanlavik.PV.Core.Action.HarvestMovement
                 {
                     // When all the originals were zero there is nothing to scale from, so the
                     // split goes by worked surface. For example, a group of 90 over plots of 2 ha
-                    // and 1 ha gives 60 and 30. A zero totalWorkedSurface never comes here:
-                    // UngroupMovements then splits the group evenly.
-                    mvt.Quantity = group.Quantity * plot.WorkedSurface.GetValueOrDefault() / totalWorkedSurface;
+                    // and 1 ha gives 60 and 30. With no worked surface either, the group is split
+                    // evenly between the originals.
+                    mvt.Quantity = totalWorkedSurface != decimal.Zero
+                        ? group.Quantity * plot.WorkedSurface.GetValueOrDefault() / totalWorkedSurface
+                        : group.Quantity / originalCount;
                 }
                 else
                 {
