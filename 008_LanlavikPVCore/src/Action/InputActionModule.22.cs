@@ -599,7 +599,7 @@ namespace Lanlavik.PV.Core.Action
                         ThirdKinds = ThirdKinds.ProducerCompany,
                         FarmThirdKinds = ThirdKinds.ProducerCompany,
                         CompanyId = DefaultFilterSettingsHelper.GetDefaultCompanyId(DefaultFilter),
-                        FarmGroupId = actions!.Any(a => a.ActionDescription != null) ? actions!.First(a => a.ActionDescription != null).ActionDescription!.FarmGroupId : default,
+                        FarmGroupId = actions!.FirstOrDefault(a => a.ActionDescription != null)?.ActionDescription!.FarmGroupId ?? default,
                     };
                     loadingListManager.GetEntities(lookupProducerCompaniesFilter);
                 }
