@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputSupplyInvoice
 
             // The batch lookup may be raised by a specific item line or, failing that, by the
             // current item of the current entry.
-            ItemSupplyEntryView itemSupplyEntryView = (sender is ItemSupplyEntryView) ? sender as ItemSupplyEntryView : (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.ItemSupplyEntries != null ? CurrentItems.CurrentItem.ItemSupplyEntries.CurrentItem : null);
+            ItemSupplyEntryView itemSupplyEntryView = sender as ItemSupplyEntryView ?? CurrentItems.CurrentItem?.ItemSupplyEntries?.CurrentItem;
             if (itemSupplyEntryView == null)
                 return;
             Guid supplyId = itemSupplyEntryView.SupplyId;
