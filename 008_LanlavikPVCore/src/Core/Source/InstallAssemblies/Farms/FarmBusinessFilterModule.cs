@@ -164,17 +164,14 @@ namespace Lanlavik.PV.Core.Third.Farm
             // also resets every other criterion to its blank value.
             if (!result.HasViolations())
             {
-                // If the current CityIds list is null and the saved one is not, the saved list is
-                // taken as the current one.
+                // If the current CityIds list is null and the saved one is not, a list is created
+                // for the saved cities.
                 if (CurrentEntity.FarmFilterSettings.CityIds != null)
                     CurrentEntity.FarmFilterSettings.CityIds.Clear();
 
-                if (savedFilterSetting.CityIds != null && CurrentEntity.FarmFilterSettings.CityIds == null)
+                if (savedFilterSetting.CityIds != null)
                 {
-                    CurrentEntity.FarmFilterSettings.CityIds = savedFilterSetting.CityIds;
-                }
-                else if (savedFilterSetting.CityIds != null)
-                {
+                    CurrentEntity.FarmFilterSettings.CityIds ??= new List<string>();
                     foreach (string cityId in savedFilterSetting.CityIds)
                     {
                         CurrentEntity.FarmFilterSettings.CityIds.Add(cityId);
