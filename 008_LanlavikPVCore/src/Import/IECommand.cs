@@ -199,15 +199,15 @@ namespace Lanlavik.PV.Core.Import
                     }
                     else if (e.Parameter is ImportKind)
                     {
-                        userCancel = GetChoiceUserForContinue(Concept.None, (ImportKind)e.Parameter, filter);
-                        if (userCancel) { return; }
-
                         // ChoiceConcept returns false when the ELMID farm-group check fails or the
                         // ELMID dialog is not confirmed. In those cases the import stops here.
                         if (!ChoiceConcept(e, ref elementTaskId, ref conceptId, ref needDisplayingMessageForSPE_ZNT, filter))
                         {
                             return;
                         }
+
+                        userCancel = GetChoiceUserForContinue(conceptId, (ImportKind)e.Parameter, filter);
+                        if (userCancel) { return; }
                     }
 
                     ImportManager manager = new ImportManager(true, filter);
@@ -604,7 +604,7 @@ namespace Lanlavik.PV.Core.Import
                     // its default id.
                     exportManager.Execute(new TaskPVInstance() { TaskPV = new TaskPV { Id = exportFormParameters.ExportId } }, null, new BusinessResult());
 
-                    if ((ExportKind)e.Parameter == ExportKind.GenericXMLPAC)
+                    if (e.Parameter is ExportKind && (ExportKind)e.Parameter == ExportKind.GenericXMLPAC)
                     {
                         // The trace outcome is derived from the history. For example, 3 exported
                         // farms log "Success" with ExportedFarmNumber "3", and 0 farms log
