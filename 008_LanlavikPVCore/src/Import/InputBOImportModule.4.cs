@@ -59,7 +59,7 @@ namespace Lanlavik.PV.Core.Import
             #region Initialize RecoDatas
             IEAssociations ieAssociations = e.EntityView.Entity.IEAssociations;
             if (ieAssociations == null)
-                ieAssociations = new IEAssociations();
+                ieAssociations = e.EntityView.Entity.IEAssociations = new IEAssociations();
             if (ieAssociations.RecoCrops.IsNullOrEmpty())
                 ieAssociations.RecoCrops = new List<CropRecognition>();
             if (ieAssociations.RecoDestructionModes.IsNullOrEmpty())
