@@ -248,7 +248,8 @@ namespace Lanlavik.PV.Core.Import
         {
             if (this.CurrentItems.CurrentItem != null)
             {
-                if (this.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.Concept != Concept.None)
+                if (this.CurrentItems.CurrentItem.ImportConcepts.CurrentItem != null
+                    && this.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.Concept != Concept.None)
                 {
                     e.Params.ConceptId = this.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ConceptId;
                 }
@@ -262,7 +263,8 @@ namespace Lanlavik.PV.Core.Import
         private void InputBOImportModule_Initialize(object sender, Windows.Lookups.InitializeLookupModuleEventArgs<LookupIEVariableFilter> e)
         {
             if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.ImportConcepts != null
-                && this.CurrentItems.CurrentItem.ImportConcepts.Any())
+                && this.CurrentItems.CurrentItem.ImportConcepts.Any()
+                && this.CurrentItems.CurrentItem.ImportConcepts.CurrentItem != null)
             {
                 // An empty IEId means the variables are not tied to any particular import/export
                 // record.
