@@ -173,10 +173,9 @@ namespace Lanlavik.PV.Core.Import
 		}
 		private static void UseModelFileCommandProperty_Execute(object sender, ViewCommandExecutedEventArgs<InputBOImportModule> e)
 		{
-			// The predicate ignores var and tests only the first variable, so the model file is
-			// refused as soon as that first variable has a column name or a PV variable id,
-			// whichever variables follow.
-			if (e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.Any(var => !string.IsNullOrEmpty(e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables[0].ColumnName) || !e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables[0].VariablePVId.IsNullOrEmpty()))
+			// The model file is refused as soon as any variable has a column name or a PV
+			// variable id.
+			if (e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.Any(var => !string.IsNullOrEmpty(var.ColumnName) || !var.VariablePVId.IsNullOrEmpty()))
 			{
 				DialogBox.ShowInformation("Core.Import.Message.CannotUseModelFile");
 				return;
