@@ -148,7 +148,7 @@ namespace Lanlavik.PV.Core.Import
             {
                 // The command is disabled when the current row is the last one, since nothing lies
                 // below it.
-                if (e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables != null && e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.CurrentPosition == e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.Count - 1)
+                if (e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables == null || e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.CurrentItem == null || e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.CurrentPosition == e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.Count - 1)
                 {
                     e.CanExecute = false;
                 }
@@ -173,7 +173,7 @@ namespace Lanlavik.PV.Core.Import
                 return;
             }
 
-            List<ImportVariableView> listImportVariable = importVariables.SelectedItems.OrderBy(importVariable => importVariable.ColumnNumber).ToList();
+            List<ImportVariableView> listImportVariable = importVariables.SelectedItems.OrderByDescending(importVariable => importVariable.ColumnNumber).ToList();
 
             if (e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.SelectedItems.Count == 0
                 && e.EntityView.CurrentItems.CurrentItem.ImportConcepts.CurrentItem.ImportVariables.CurrentItem != null)
