@@ -316,7 +316,7 @@ namespace Lanlavik.PV.Core.Import.Raster
 
                         // The user may cancel while the map object is being loaded or updated. In
                         // that case generation is never started.
-                        if (!LogDataRaster.IsCancelled)
+                        if (!LogDataRaster.IsCancelled && LogDataRaster.ImportCompleted)
                         {
                             _tileGenerator.BackgroundProcessing.Start();
                         }
@@ -619,7 +619,12 @@ namespace Lanlavik.PV.Core.Import.Raster
 
                     // A null transform lets GDAL use the georeferencing embedded in the file. A
                     // transform read from a sidecar file overrides it.
-                    gdalSource.Open(file, transform);
+                    if (!gdalSource.Open(file, transform))
+                    {
+                        LogDataRaster.OpenFailedFiles.Add(file);
+                        LogDataRaster.ImportCompleted = false;
+                        return;
+                    }
 
                     Polygon polygonBounding = GetPolygonBounding(SpatialReferenceSystemDescription);
 
@@ -782,6 +787,7 @@ namespace Lanlavik.PV.Core.Import.Raster
             if (result.HasViolations())
             {
                 OnBusinessErrorCatched(result);
+                LogDataRaster.ImportCompleted = false;
             }
             else
             {
