@@ -26,10 +26,10 @@ namespace Lanlavik.PV.Core.Import.WizardImport
         [DependOn(nameof(Concept))]
         public int ConceptId
         {
-            // Read straight from Concept, so the setter's value is not what this getter returns;
+            // Read straight from Concept, which the setter also writes;
             // refresh comes from the DependOn on Concept.
             get { return (int)Concept; }
-            set { SetValue(ConceptIdProperty, value); }
+            set { SetValue(ConceptIdProperty, value); Concept = (Concept)value; }
         }
         #endregion ConceptId
 
