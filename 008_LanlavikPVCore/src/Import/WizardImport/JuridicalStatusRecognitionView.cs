@@ -10,10 +10,10 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		#region Constructeur
 
 
-		public JuridicalStatusRecognitionView()
+		static JuridicalStatusRecognitionView()
 		{
 
-			BusinessIdProperty.Changed += BusinessIdProperty_Changed;
+			BusinessIdProperty.Changed += (sender, e) => e.EntityView.BusinessIdProperty_Changed(sender, e);
 			
 		}
 
