@@ -25,6 +25,12 @@ namespace Lanlavik.PV.Core.Import.WizardImport
         /// </summary>
         private void PlotIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotRecognition, PlotRecognitionView, Nullable<Guid>> e)
         {
+            // Only react to changes made on this view instance.
+            if (!ReferenceEquals(e.EntityView, this))
+            {
+                return;
+            }
+
             // Null and empty GUID both count as no matched plot.
             if (GuidHelper.IsNullOrEmpty(e.CurrentValue))
             {
