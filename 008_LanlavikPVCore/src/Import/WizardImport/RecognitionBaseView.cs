@@ -18,7 +18,7 @@ namespace Lanlavik.PV.Core.Import.WizardImport
 		{
 			get
 			{
-				return CanModifiedAssociation.Value? RightType.Modify : RightType.Inquire;
+				return CanModifiedAssociation == true ? RightType.Modify : RightType.Inquire;
 			}
 		}
 
