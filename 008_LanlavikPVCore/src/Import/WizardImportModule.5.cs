@@ -153,10 +153,10 @@ namespace Lanlavik.PV.Core.Import
                     var businessIdset = new HashSet<Guid>();
                     foreach (AnimalCategoryRecognition recoAnimalCategory in CurrentEntity.IEAssociations.RecoAnimalCategories)
                     {
-                        // Unlike the workers and equipment handlers, this loop reads
-                        // BusinessId.Value without testing HasValue. A recognition with no
-                        // business id throws InvalidOperationException here.
-                        businessIdset.Add(recoAnimalCategory.BusinessId.Value);
+                        // As in the workers and equipment handlers, a recognition with no
+                        // business id is skipped.
+                        if (recoAnimalCategory.BusinessId.HasValue)
+                            businessIdset.Add(recoAnimalCategory.BusinessId.Value);
                     }
 
                     var provider = InstanceFor<LookupAnimalCategoryDataProvider>(LookupAnimalCategoryDataProvider.Description);
@@ -196,10 +196,9 @@ namespace Lanlavik.PV.Core.Import
                         var businessIdset = new HashSet<Guid>();
                         foreach (ExternalThirdRecognition recoExternalThird in CurrentEntity.IEAssociations.RecoSuppliers)
                         {
-                            // Same rule as the other loops that read .Value directly: every
-                            // supplier recognition must carry a business id, or
-                            // InvalidOperationException is thrown.
-                            businessIdset.Add(recoExternalThird.BusinessId.Value);
+                            // Supplier recognitions without a business id are skipped.
+                            if (recoExternalThird.BusinessId.HasValue)
+                                businessIdset.Add(recoExternalThird.BusinessId.Value);
                         }
 
                         var provider = InstanceFor<Third.ExternalThird.LookupExternalThirdDataProvider>(Third.ExternalThird.LookupExternalThirdDataProvider.Description);
@@ -222,14 +221,14 @@ namespace Lanlavik.PV.Core.Import
                 {
                     // Reached only when the farm-group filter holds zero or several groups. Every
                     // imported supplier then loses its business id (set to Guid.Empty) and keeps
-                    // only its name, so no existing supplier is linked. This foreach also runs
-                    // when GetIEAssociation returned null; there is no null check on this path as
-                    // there is in the other branch.
-                    foreach (ExternalThirdRecognition recoExternalThird in CurrentEntity.IEAssociations.RecoSuppliers)
-                    {
-                        recoExternalThird.BusinessId = Guid.Empty;
-                        recoExternalThird.State = RecognitionState.OnlyName;
-                    }
+                    // only its name, so no existing supplier is linked. As in the other branch,
+                    // nothing is done when GetIEAssociation returned null.
+                    if (CurrentEntity.IEAssociations.RecoSuppliers != null)
+                        foreach (ExternalThirdRecognition recoExternalThird in CurrentEntity.IEAssociations.RecoSuppliers)
+                        {
+                            recoExternalThird.BusinessId = Guid.Empty;
+                            recoExternalThird.State = RecognitionState.OnlyName;
+                        }
                 }
             }
 
@@ -245,8 +244,7 @@ namespace Lanlavik.PV.Core.Import
             // Loaded on first display only.
             if (CurrentEntity.IEAssociations.RecoFarmingKinds == null)
             {
-                // No null or empty test is made before the sort below; a null result from
-                // GetIEAssociation makes line 239 throw NullReferenceException.
+                // The sort below is added only when GetIEAssociation returned a list.
                 CurrentEntity.IEAssociations.RecoFarmingKinds = _importVisualCommunication.GetIEAssociation(Concept.FarmingKind);
 
                 var provider = InstanceFor<LookupFarmingKindDataProvider>(LookupFarmingKindDataProvider.Description);
@@ -259,7 +257,8 @@ namespace Lanlavik.PV.Core.Import
                 };
 
                 provider.GetEntities(filter);
-                this.CurrentItem.IEAssociations.RecoFarmingKinds.SortDescriptions.Add(new System.ComponentModel.SortDescription(WizardImport.FarmingKindRecognitionView.BusinessIdProperty.Name, System.ComponentModel.ListSortDirection.Ascending));
+                if (CurrentEntity.IEAssociations.RecoFarmingKinds != null)
+                    this.CurrentItem.IEAssociations.RecoFarmingKinds.SortDescriptions.Add(new System.ComponentModel.SortDescription(WizardImport.FarmingKindRecognitionView.BusinessIdProperty.Name, System.ComponentModel.ListSortDirection.Ascending));
             }
 
         }
@@ -281,9 +280,9 @@ namespace Lanlavik.PV.Core.Import
                     var businessIdset = new HashSet<Guid>();
                     foreach (ExternalThirdRecognition recoExternalThird in CurrentEntity.IEAssociations.RecoExternalThirds)
                     {
-                        // Every contact recognition must carry a business id here; a null
-                        // BusinessId throws InvalidOperationException.
-                        businessIdset.Add(recoExternalThird.BusinessId.Value);
+                        // Contact recognitions without a business id are skipped.
+                        if (recoExternalThird.BusinessId.HasValue)
+                            businessIdset.Add(recoExternalThird.BusinessId.Value);
                     }
 
                     var provider = InstanceFor<Third.ExternalThird.LookupExternalThirdDataProvider>(Third.ExternalThird.LookupExternalThirdDataProvider.Description);
