@@ -140,8 +140,8 @@ namespace Lanlavik.PV.Core.Import
         /// <param name="e"></param>
         private void RecoUnitsProperty_LoadingValueOnVisible(object sender, LoadingOnVisibleEventArgs<IEAssociationsView> e)
         {
-            // Reloads when the list is null or empty; a BusinessId without a value makes Value
-            // throw while the ids are collected.
+            // Reloads when the list is null or empty; recognitions without a BusinessId are
+            // skipped while the ids are collected.
             if (EnumerableHelper.IsNullOrEmpty<UnitRecognition>(CurrentEntity.IEAssociations.RecoUnits))
             {
                 CurrentEntity.IEAssociations.RecoUnits = (List<UnitRecognition>)_importVisualCommunication.GetIEAssociation(Concept.UNIT);
@@ -151,7 +151,8 @@ namespace Lanlavik.PV.Core.Import
                 foreach (var unitReco in CurrentEntity.IEAssociations.RecoUnits)
                 {
                     // The HashSet drops duplicate unit ids, so each unit is requested once.
-                    ids.Add(unitReco.BusinessId.Value);
+                    if (unitReco.BusinessId.HasValue)
+                        ids.Add(unitReco.BusinessId.Value);
                 }
 
                 var filter = new LookupUnitFilter();
@@ -233,9 +234,8 @@ namespace Lanlavik.PV.Core.Import
 
                 if (EnumerableHelper.IsNotNullOrEmpty<CropRecognition>(CurrentEntity.IEAssociations.RecoCrops))
                 {
-                    // Every recognition returned here is expected to carry a BusinessId; Value
-                    // throws if one is null.
-                    var ids = new HashSet<Guid>(CurrentEntity.IEAssociations.RecoCrops.Select(item => item.BusinessId.Value));
+                    // Only recognitions that carry a BusinessId contribute an id to load.
+                    var ids = new HashSet<Guid>(CurrentEntity.IEAssociations.RecoCrops.Where(item => item.BusinessId.HasValue).Select(item => item.BusinessId.Value));
 
                     BusinessResult result;
 
