@@ -115,9 +115,9 @@ namespace Lanlavik.PV.Core.Import
             {
                 CurrentEntity.IEConverter.BellatroComptaParameters.FinancialPeriodEndDate = CurrentItem.IEConverter.BellatroComptaParameters.FinancialPeriodEndDate.Value;
             }
-            // Only selected accounts are copied. The condition tests the entity's current list, so
-            // an entity that starts with a null or empty list never receives a selection.
-            if (CurrentEntity.IEConverter.BellatroComptaParameters.Accounts.IsNotNullOrEmpty())
+            // Only selected accounts are copied. The condition tests the edited item's list, so
+            // an entity that starts with a null or empty list still receives the selection.
+            if (CurrentItem.IEConverter.BellatroComptaParameters.Accounts.IsNotNullOrEmpty())
             {
                 CurrentEntity.IEConverter.BellatroComptaParameters.Accounts = CurrentItem.IEConverter.BellatroComptaParameters.Accounts.Where(account => account.IsSelected).Select(account => account.Entity).ToList();
             }
@@ -313,6 +313,7 @@ namespace Lanlavik.PV.Core.Import
             if (CurrentEntity.IEAssociations.RecoPlots != null)
             {
                 var maxBatchSize = 2000;
+                BusinessResult plotsResult = new BusinessResult();
 
                 // At exactly 2000 plots or fewer, the whole list goes in one call with the flag
                 // set to true. Batching only starts above that size.
@@ -342,9 +343,10 @@ namespace Lanlavik.PV.Core.Import
                         }
                         var range = CurrentEntity.IEAssociations.RecoPlots.GetRange(startIndex, rangeSize);
 
-                        // Each batch gets its own result, which is not merged or checked here.
+                        // Each batch gets its own result, which is merged and checked once all are sent.
                         // Batches already sent stay sent if a later call fails.
                         ServiceProviderHelper<IImportService>.Instance.SavePlotsAssociations(range, CurrentEntity.Id, isFromNewIE, out BusinessResult businessResult);
+                        plotsResult.Merge(businessResult);
 
                         isFromNewIE = false;
                     }
@@ -354,7 +356,10 @@ namespace Lanlavik.PV.Core.Import
                     // A list with zero plots still reaches the service in this single call. A null
                     // list skips the plot save entirely.
                     ServiceProviderHelper<IImportService>.Instance.SavePlotsAssociations(CurrentEntity.IEAssociations.RecoPlots, CurrentEntity.Id, true, out BusinessResult businessResult);
+                    plotsResult.Merge(businessResult);
                 }
+
+                CheckBusinessResult(plotsResult);
             }
         }
 
