@@ -118,9 +118,8 @@ namespace Lanlavik.PV.Core.Import
                 // example, groups A→X and B→X give X, while A→X and B→Y give an empty list.
                 if (!result.HasViolations() && result.Value != null && result.Value.Values.Distinct().Count() == 1)
                 {
-                    // All values are equal here, so reading the first id's company gives the
-                    // shared one.
-                    e.Params.CompanyId = result.Value[_defaultFilter.FarmGroupIds[0]];
+                    // All values are equal here, so any returned company is the shared one.
+                    e.Params.CompanyId = result.Value.Values.First();
                 }
                 else
                 {
@@ -314,7 +313,7 @@ namespace Lanlavik.PV.Core.Import
             e.Params.LoadingLevel = LoadingLevel.Light;
 
             //Si le champ contient déjà une valeur, la farmId et la HY de la ligne de reconnaissance sont utilisés
-            if (CurrentItem.IEAssociations.RecoPlots.CurrentItem != null)
+            if (CurrentItem.IEAssociations.RecoPlots != null && CurrentItem.IEAssociations.RecoPlots.CurrentItem != null)
             {
                 //Si la farmId n'est pas null
                 if (!CurrentItem.IEAssociations.RecoPlots.CurrentItem.FarmId.IsNullOrEmpty())
