@@ -329,6 +329,7 @@ namespace Lanlavik.PV.Core.Import
 				{
 					// Every supply is reset to a new record with an empty id, dropping any match
 					// made while reading the file.
+					if (CurrentEntity.IEAssociations.RecoSupplies != null)
 					foreach (SupplyRecognition view in CurrentEntity.IEAssociations.RecoSupplies)
 					{
 						view.BusinessId = Guid.Empty;
