@@ -315,6 +315,10 @@ namespace Lanlavik.PV.Core.Third.Farm
         }
         private void CurrentBenefitHarvestYearIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Common.Third.Farm.Farm, FarmView, Guid> e)
         {
+            if (e.EntityView.FarmBenefits == null)
+            {
+                return;
+            }
             if (e.CurrentValue.IsNotNullOrEmpty())
             {
                 // When the chosen year has no benefit record, an empty one is created and
