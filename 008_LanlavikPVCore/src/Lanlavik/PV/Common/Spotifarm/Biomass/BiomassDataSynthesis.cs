@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Common.Spotifarm.Biomass
 
             // Identical is tested before the partial and full cases, so unchanged weights never
             // reach PlotsToUpdate.
-            if (isEntrySame && isExitSame)
+            if ((isEntrySame && isExitSame) || (!hasEntry && !hasExit))
             {
                 Status = PlotBiomassStatus.Identical;
             }
