@@ -266,10 +266,17 @@ namespace Lanlavik.PV.Core.List.AnimalCategory.InputAnimalCategory
         /// <summary>
         /// The constructor
         /// </summary>
-        public AnimalCategoryView()
+        static AnimalCategoryView()
         {
             AnimalCategoryViewInstance.Validating += AnimalCategoryViewInstance_Validating;
-            NameProperty.Changed += this.NameProperty_Changed;
+            NameProperty.Changed += NameProperty_Changed;
+        }
+
+        /// <summary>
+        /// The constructor
+        /// </summary>
+        public AnimalCategoryView()
+        {
         }
 
         #endregion Constructor
@@ -281,7 +288,7 @@ namespace Lanlavik.PV.Core.List.AnimalCategory.InputAnimalCategory
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="EntityInstancePropertyValidatingEventArgs{AnimalCategory,AnimalCategoryView}" /> instance containing the event data.</param>
-        private void AnimalCategoryViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.List.AnimalCategory.AnimalCategory, AnimalCategoryView> e)
+        private static void AnimalCategoryViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.List.AnimalCategory.AnimalCategory, AnimalCategoryView> e)
         {
             var businessResult = new BusinessResult();
             new AnimalCategoryRule().CheckRequiredFields(e.EntityView.UpdatingEntity, businessResult);
@@ -291,7 +298,7 @@ namespace Lanlavik.PV.Core.List.AnimalCategory.InputAnimalCategory
             }
         }
 
-        private void NameProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Common.List.AnimalCategory.AnimalCategory, AnimalCategoryView, string> e)
+        private static void NameProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Common.List.AnimalCategory.AnimalCategory, AnimalCategoryView, string> e)
         {
             if (GuidHelper.IsNullOrEmpty(e.EntityView.NationalId) && string.IsNullOrEmpty(e.OldValue) && !string.IsNullOrEmpty(e.CurrentValue))
             {
