@@ -351,7 +351,14 @@ namespace Lanlavik.PV.Core.List.AnimalCategory
 
             if (businessResult.HasViolations())
             {
-                CurrentItems.CurrentItem.ThrowBusinessResult(businessResult);
+                if (CurrentItems.CurrentItem != null)
+                {
+                    CurrentItems.CurrentItem.ThrowBusinessResult(businessResult);
+                }
+                else
+                {
+                    ThrowBusinessResult(businessResult);
+                }
             }
 
             // Save is reported as failed whenever the deletion, the add or the update produced
