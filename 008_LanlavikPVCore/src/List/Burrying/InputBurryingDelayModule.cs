@@ -75,7 +75,7 @@ namespace Lanlavik.PV.Core.List.Burrying
                 // still shows for this row.
                 e.Params.SelectedKeys = new HashSet<Guid>();
 
-                if (!GuidHelper.IsNullOrEmpty(this.CurrentItems.CurrentItem.NationalId))
+                if (this.CurrentItems?.CurrentItem != null && !GuidHelper.IsNullOrEmpty(this.CurrentItems.CurrentItem.NationalId))
                 {
                     e.Params.SelectedKeys.Add(this.CurrentItems.CurrentItem.NationalId.Value);
                 }
@@ -198,7 +198,14 @@ namespace Lanlavik.PV.Core.List.Burrying
 
             if (businessResult.HasViolations())
             {
-                this.CurrentItems.CurrentItem.ThrowBusinessResult(businessResult);
+                if (this.CurrentItems.CurrentItem != null)
+                {
+                    this.CurrentItems.CurrentItem.ThrowBusinessResult(businessResult);
+                }
+                else
+                {
+                    this.ThrowBusinessResult(businessResult);
+                }
             }
 
             // Warnings do not fail the save; only error-level violations do.
