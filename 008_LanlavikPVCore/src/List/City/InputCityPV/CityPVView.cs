@@ -80,13 +80,16 @@ namespace Lanlavik.PV.Core.List.City.InputCityPV
         #region LifeCycle
 
         /// <summary>
-        /// Handlers hooked here are static and shared by every view; the region and reference
-        /// handlers are hooked per instance in the constructor.
+        /// Handlers hooked here are shared by every view; the region and reference handlers are
+        /// hooked once and run on the view carried by the event.
         /// </summary>
         static CityPVView()
         {
             CityPVViewInstance.Validating += CityPVViewInstance_Validating;
             CountryCodeProperty.Changed += CountryCodeProperty_Changed;
+            NationalCityIdProperty.Changed += (s, e) => e.EntityView.NationalCityIdProperty_Changed(s, e);
+            RegionLevel2LocationCodeProperty.Changed += (s, e) => e.EntityView.RegionLevel2LocationCodeProperty_Changed(s, e);
+            RegionLevel1LocationCodeProperty.Changed += (s, e) => e.EntityView.RegionLevel1LocationCodeProperty_Changed(s, e);
             // Country and both region levels are marked non-nullable.
             CountryCodeProperty.IsNullable = false;
 
@@ -96,16 +99,10 @@ namespace Lanlavik.PV.Core.List.City.InputCityPV
         }
 
         /// <summary>
-        /// These handlers are added to static descriptors on each construction, so every new view
-        /// adds another subscription to the same events.
+        /// The change handlers are hooked once in the static constructor.
         /// </summary>
         public CityPVView()
         {
-            NationalCityIdProperty.Changed += NationalCityIdProperty_Changed;
-
-            RegionLevel2LocationCodeProperty.Changed += RegionLevel2LocationCodeProperty_Changed;
-
-            RegionLevel1LocationCodeProperty.Changed += RegionLevel1LocationCodeProperty_Changed;
         }
 
         /// <summary>
@@ -168,9 +165,8 @@ namespace Lanlavik.PV.Core.List.City.InputCityPV
                     RegionLevel2Code = e.EntityView.RegionLevel2LocationCode
                 };
 
-                // The result of GetRegionLevel2 is dereferenced directly, so this relies on the
-                // current second-level code being known for the country.
-                if (Module.InstanceFor<LocationDataProvider>(LocationDataProvider.AppDescription).GetRegionLevel2(filter, out businessResult).RegionLevel1Code != e.CurrentValue)
+                // A second-level code unknown for the country is cleared as well.
+                if (Module.InstanceFor<LocationDataProvider>(LocationDataProvider.AppDescription).GetRegionLevel2(filter, out businessResult)?.RegionLevel1Code != e.CurrentValue)
                 {
                     e.EntityView.RegionLevel2LocationCode = "";
                 }
