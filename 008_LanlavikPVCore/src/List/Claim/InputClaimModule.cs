@@ -80,7 +80,14 @@ namespace Lanlavik.PV.Core.List.Claim
             if (businessResult.HasViolations())
             {
                 // If deletion failed and no row is current, CurrentItem is null here.
-                CurrentItems.CurrentItem.CheckBusinessResult(businessResult);
+                if (CurrentItems.CurrentItem != null)
+                {
+                    CurrentItems.CurrentItem.CheckBusinessResult(businessResult);
+                }
+                else
+                {
+                    CheckBusinessResult(businessResult);
+                }
             }
 
             // Success is set only when neither the delete nor the save reported a violation, so
