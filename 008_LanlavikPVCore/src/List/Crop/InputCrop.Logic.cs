@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
 			// The reference aspect is copied only while the record still shows the default look,
 			// so map colours chosen by the user are kept.
-			if (IsAspectEmpty(e.EntityView.Aspect.UpdatingEntity))// le cas PHENO225
+			if (lookupCrop.AspectId.HasValue && IsAspectEmpty(e.EntityView.Aspect.UpdatingEntity))// le cas PHENO225
 			{
 				Common.Map.Representation.Aspect aspect = this.AspectDataProvider.AspectFromId(lookupCrop.AspectId.Value, true);
 				if (aspect != null)
@@ -282,8 +282,8 @@ namespace Lanlavik.PV.Core.List.Crop
 			// The pattern colours are compared through ToArgb, so only the ARGB value matters,
 			// whether the colour is named or not.
 			Color brushColor = Color.FromArgb(0, 0, 0, 0);
-			return (aspect.AspectSurface.FillColor == Color.Gray &&
-				aspect.AspectSurface.LineColor == Color.Black &&
+			return (aspect.AspectSurface.FillColor.ToArgb() == Color.Gray.ToArgb() &&
+				aspect.AspectSurface.LineColor.ToArgb() == Color.Black.ToArgb() &&
 				(int)aspect.AspectSurface.LineStyle == 65535 &&
 				aspect.AspectSurface.LineWidth == 2 &&
 				aspect.AspectSurface.PatternColor.ToArgb() == brushColor.ToArgb() &&
