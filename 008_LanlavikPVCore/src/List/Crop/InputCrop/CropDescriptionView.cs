@@ -197,6 +197,8 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
             // non-empty. Likewise Name set from NationalId finds NationalId non-empty, so the pair
             // cannot loop.
             NameProperty.Changed += NameProperty_Changed;
+            EstimatedSowingDateProperty.Changing += EstimatedSowingDateProperty_Changing;
+            EstimatedHarvestDateProperty.Changing += EstimatedHarvestDateProperty_Changing;
         }
 
         /// <summary>
@@ -204,11 +206,8 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// </summary>
         public CropDescriptionView()
         {
-            // These handlers are per-instance, so they can use this view's Entity when recording
-            // violations. Each new view subscribes again on the shared static property
-            // descriptors, so handlers accumulate as more views are created.
-            EstimatedSowingDateProperty.Changing += EstimatedSowingDateProperty_Changing;
-            EstimatedHarvestDateProperty.Changing += EstimatedHarvestDateProperty_Changing;
+            // The date handlers are subscribed once in the static constructor and reach the
+            // affected view through e.EntityView.
         }
 
         /// <summary>
@@ -217,7 +216,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// is treated as an input-format error. A null proposed value does not match, so clearing
         /// the date raises no warning.
         /// </summary>
-        private void EstimatedHarvestDateProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<CropDescription, CropDescriptionView, DateTime?> e)
+        private static void EstimatedHarvestDateProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<CropDescription, CropDescriptionView, DateTime?> e)
         {
             // The nullable DateTime is compared with a non-null DateTime. This is true only when
             // ProposedValue has a value equal to default(DateTime), and false for null.
@@ -226,7 +225,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
                 // The violation is recorded against this view's Entity under the property name
                 // "EstimatedHarvestDate". The form uses that name to attach the warning to the
                 // right field.
-                e.BusinessResult.EntitiesRef[Entity].PropertiesRef[nameof(EstimatedHarvestDate)].Violations.Add
+                e.BusinessResult.EntitiesRef[e.EntityView.Entity].PropertiesRef[nameof(EstimatedHarvestDate)].Violations.Add
                     (
                         BusinessErrorKindsPV.FieldRef.InputFormat,
                         BusinessViolationLevel.Warning,
@@ -240,7 +239,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// DateTime.MinValue yields a warning, null yields none, and the change is never blocked
         /// here.
         /// </summary>
-        private void EstimatedSowingDateProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<CropDescription, CropDescriptionView, DateTime?> e)
+        private static void EstimatedSowingDateProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<CropDescription, CropDescriptionView, DateTime?> e)
         {
             // This is true only for a non-null default(DateTime); clearing the date (null) passes
             // silently.
@@ -248,7 +247,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
             {
                 // The warning is keyed to "EstimatedSowingDate" on this view's Entity, with the
                 // same message resource as the harvest date.
-                e.BusinessResult.EntitiesRef[Entity].PropertiesRef[nameof(EstimatedSowingDate)].Violations.Add
+                e.BusinessResult.EntitiesRef[e.EntityView.Entity].PropertiesRef[nameof(EstimatedSowingDate)].Violations.Add
                     (
                         BusinessErrorKindsPV.FieldRef.InputFormat,
                         BusinessViolationLevel.Warning,
