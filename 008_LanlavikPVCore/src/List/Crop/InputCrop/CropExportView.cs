@@ -1,5 +1,6 @@
 namespace Lanlavik.PV.Core.List.Crop.InputCrop
 {
+    using System.Linq;
     using Lanlavik.PV.Common.List.Crop;
     using Lanlavik.Windows.Data.PropertyDescription;
 
@@ -78,7 +79,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         {
             // These handlers are attached to static Changed events on ResiduesView, so they fire
             // for a change on any ResiduesView, not only rows in this export's Residues list. Each
-            // handler then writes into every matching row of this.Residues.
+            // handler ignores rows outside this.Residues and then writes into every matching row of this.Residues.
             ResiduesView.ResiduesValueProperty.Changed += this.ResiduesValueProperty_Changed;
             ResiduesView.MainProductNExportValueProperty.Changed += this.MainProductNExportValueProperty_Changed;
             ResiduesView.MainProductPExportValueProperty.Changed += this.MainProductPExportValueProperty_Changed;
@@ -92,6 +93,8 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void MainProductNExportValueProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Common.List.Crop.Residues, ResiduesView, decimal?> e)
         {
+            if (!this.Residues.Contains(e.EntityView))
+                return;
             // An N export change is copied only when it comes from a row coded "EXPORTED" or
             // "BURIEDORBURNED". It lands in ResiduesValue, not in N, and only on "BURIEDORBURNED"
             // rows; other rows keep their value.
@@ -117,6 +120,8 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void ResiduesValueProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Common.List.Crop.Residues, ResiduesView, decimal?> e)
         {
+            if (!this.Residues.Contains(e.EntityView))
+                return;
             // Only a residue amount entered on a "BURIEDORBURNED" row is copied. It is written
             // into MainProductNExportValue on every row, including the sender.
             if (e.EntityView.Code.Equals("BURIEDORBURNED"))
@@ -137,6 +142,8 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void MainProductPExportValueProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Common.List.Crop.Residues, ResiduesView, decimal?> e)
         {
+            if (!this.Residues.Contains(e.EntityView))
+                return;
             // Unlike N, a P change has no code filter. Every row in Residues gets the same value,
             // including the row that raised it.
             foreach (var residue in this.Residues)
@@ -155,6 +162,8 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void MainProductKExportValueProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Common.List.Crop.Residues, ResiduesView, decimal?> e)
         {
+            if (!this.Residues.Contains(e.EntityView))
+                return;
             // K follows the P rule: the new value, null included, is copied to every residue row
             // with no code check.
             foreach (var residue in this.Residues)
