@@ -136,6 +136,9 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
             if (e.PropertyChangeTrigger == PropertyChangeTrigger.UpdateSourceTrigger)
                 return; // Modification source ne vient pas d'ici -> pas de notification à éviter
 
+            if (!ReferenceEquals(e.EntityView, CropExport))
+                return;
+
             // BeginEdit is called before the assignment so the copy goes through the description's
             // edit session rather than bypassing it.
             CropDescription.BeginEdit();
