@@ -57,7 +57,7 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
 			// Lookup by name runs only when no national id is set yet, the "C_Reversed_13"
 			// function exists and grants some right, and the new name is non-empty; a chosen id is
 			// never overwritten by typing a name.
-			if (e.EntityView.NationalId == System.Guid.Empty && FunctionManager.Instance.GetFunction("C_Reversed_13") != null
+			if (GuidHelper.IsNullOrEmpty(e.EntityView.NationalId) && FunctionManager.Instance.GetFunction("C_Reversed_13") != null
 				&& FunctionManager.Instance.GetFunction("C_Reversed_13").RightType != RightType.None
 				&& !string.IsNullOrEmpty(e.CurrentValue))
 			{
