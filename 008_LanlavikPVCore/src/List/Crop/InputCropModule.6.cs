@@ -48,6 +48,7 @@ namespace Lanlavik.PV.Core.List.Crop
             // variety, and its value is the id the view had before saving. Remapped into the views
             // after a successful save.
             Dictionary<Guid, Guid> varietiesIds = null;
+            bool botanicalSpeciesChangeRefused = false;
 
             // Deletion wins over everything else. When entities are pending deletion, the current
             // item's edits are not saved in this call.
@@ -401,6 +402,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                       .EntityChildRef[CurrentItems.CurrentItem.Entity.CropDescription]
                                       .PropertiesRef["NationalId"]
                                       .Violations.Add(BusinessErrorKindsPV.EntityRef.UsingError, BusinessViolationLevel.Violation, "Core.List.Crop.%Activity%.Message.CanNotChangeBontanicalSpecies", resultMessageParamaters);
+                                botanicalSpeciesChangeRefused = true;
                             }
                             else if (result.EntitiesRef[CurrentItems.CurrentItem.Entity]
                                            .PropertiesRef["CropDescription"]
@@ -418,6 +420,7 @@ namespace Lanlavik.PV.Core.List.Crop
                                       .EntityChildRef[CurrentItems.CurrentItem.Entity.CropDescription]
                                       .PropertiesRef["NationalId"]
                                       .Violations.Add(BusinessErrorKindsPV.EntityRef.UsingError, BusinessViolationLevel.Violation, "Core.List.Crop.%Activity%.Message.PACCropUsed", resultMessageParamaters);
+                                botanicalSpeciesChangeRefused = true;
                             }
                         }
 
@@ -426,11 +429,11 @@ namespace Lanlavik.PV.Core.List.Crop
                         {
                             result.Clear(BusinessErrorKindsPV.EntityRef.SavingError);
                             // Any answer other than Yes puts the previous NationalId back on the
-                            // view. modifiedCrop was built before this point, so the retry still
-                            // sends the description it already holds.
+                            // view and on modifiedCrop, so the retry sends the previous value.
                             if (DialogBox.ShowMessage("Core.List.Crop.%Activity%.Message.ValidateChangingBotanicalSpecies", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                             {
                                 // restore old value
+                                modifiedCrop.CropDescription.NationalId = _oldCropNationalId;
                                 CurrentItems.CurrentItem.CropDescription.BeginEdit();
                                 CurrentItems.CurrentItem.CropDescription.NationalId = _oldCropNationalId;
                                 CurrentItems.CurrentItem.CropDescription.EndEdit();
@@ -477,7 +480,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 // A UsingError here means some deleted stages are still referenced. Each violation
                 // is matched to a deleted stage by its EntityRefKey["Id"]. The error is shown to
                 // the user and then cleared, so the save still counts as a success.
-                if (result.HasViolations(BusinessErrorKindsPV.EntityRef.UsingError))
+                if (!botanicalSpeciesChangeRefused && result.HasViolations(BusinessErrorKindsPV.EntityRef.UsingError))
                 {
                     List<string> gsInUseDisplayNames = new List<string>();
                     foreach (BusinessViolation violation in result.AllViolations(BusinessErrorKindsPV.EntityRef.UsingError))
@@ -573,7 +576,7 @@ namespace Lanlavik.PV.Core.List.Crop
 
                 // Unlike growth stages, variety UsingErrors are cleared without telling the user.
                 // Only a reload is requested.
-                if (result.HasViolations(BusinessErrorKindsPV.EntityRef.UsingError))
+                if (!botanicalSpeciesChangeRefused && result.HasViolations(BusinessErrorKindsPV.EntityRef.UsingError))
                 {
                     _needRefreshVarieties = true;
                     result.Clear(BusinessErrorKindsPV.EntityRef.UsingError);
