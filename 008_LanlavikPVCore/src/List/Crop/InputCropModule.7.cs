@@ -388,7 +388,8 @@ namespace Lanlavik.PV.Core.List.Crop
 
                     // This also runs when the species Id is 0 and no CropExport was built above.
                     // In that case CropExport may still be null here.
-                    if (CurrentItems.CurrentItem.CropDescription.IsExportMethodWithCropResidue)
+                    if (CurrentItems.CurrentItem.CropDescription.IsExportMethodWithCropResidue
+                        && CurrentItems.CurrentItem.CropExport != null)
                     {
                         CurrentItems.CurrentItem.CropExport.IsExportMethodWithResidue = true;
                     }
