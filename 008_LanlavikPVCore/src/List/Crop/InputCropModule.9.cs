@@ -31,10 +31,13 @@ namespace Lanlavik.PV.Core.List.Crop
         {
             if (value != null && value.ToString() != "__/__")
             {
-                // If parsing fails, the TryParse result is ignored and DateTime.MinValue is
-                // returned.
-                DateTime.TryParse(value.ToString(), out DateTime theDate);
-                return theDate;
+                // Input is read as day/month, matching Convert; if parsing fails, UnsetValue is
+                // returned so the binding reports a conversion error.
+                if (DateTime.TryParseExact(value.ToString(), new[] { "d/M", "d/M/yyyy" }, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out DateTime theDate))
+                {
+                    return theDate;
+                }
+                return System.Windows.DependencyProperty.UnsetValue;
             }
             // The placeholder and null both map back to null, so an empty field clears the bound
             // value.
