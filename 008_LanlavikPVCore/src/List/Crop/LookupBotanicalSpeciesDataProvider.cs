@@ -107,6 +107,8 @@ namespace Lanlavik.PV.Core.List.Crop
                 return publicResult;
             }
 
+            publicResult = new BusinessResult<List<LookupBotanicalSpecies>>();
+
             // The cache is filled only on the first unfiltered call, with every species at the
             // Everything level; later calls never reload it until Clear or Reset.
             if (_itemsCache.Count == 0)
@@ -116,19 +118,17 @@ namespace Lanlavik.PV.Core.List.Crop
                 var filter = new LookupBotanicalSpeciesFilter()
                 { LoadingLevel = LoadingLevel.Everything };
 
-                publicResult = this.LoadEntities(filter);
+                BusinessResult<List<LookupBotanicalSpecies>> loadResult = this.LoadEntities(filter);
+                publicResult.Merge(loadResult);
 
                 // Remplissage du cache
-                this.MergeInItemsCache(publicResult.Value);
+                this.MergeInItemsCache(loadResult.Value);
             }
 
-            publicResult = new BusinessResult<List<LookupBotanicalSpecies>>();
-
-            // Zero ids are skipped, but any other id missing from the cache makes the dictionary
-            // indexer throw KeyNotFoundException.
+            // Zero ids and ids missing from the cache are skipped.
             List<LookupBotanicalSpecies> cachedResult = (query.IdsToLoad != null)
                                                              ? query.IdsToLoad
-                                                                    .Where(id => id != 0)
+                                                                    .Where(id => id != 0 && this._itemsCache.ContainsKey(id))
                                                                     .Select(item => this._itemsCache[item]).ToList()
                                                              : this._itemsCache.Values.ToList();
 
