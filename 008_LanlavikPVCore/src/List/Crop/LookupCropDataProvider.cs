@@ -134,7 +134,7 @@ namespace Lanlavik.PV.Core.List.Crop
 			{
 				var dataUsed = data.Where(item => item.IsUsed == 1).OrderBy(item => item.Name);
 				var dataNotRef = data.Where(item => item.IsUsed == 0 && item.IsReferential == 0).OrderBy(item => item.Name);
-				var dataRef = data.Where(item => item.IsReferential == 1).OrderBy(item => item.Name);
+				var dataRef = data.Where(item => item.IsUsed != 1 && item.IsReferential == 1).OrderBy(item => item.Name);
 				CommonRule cr = new CommonRule();
 				//Filter value without accent
 				string filterValueWithoutAccent = cr.RemoveAccents(parameters.FilterValue);
