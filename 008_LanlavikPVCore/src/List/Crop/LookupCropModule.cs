@@ -241,10 +241,9 @@ namespace Lanlavik.PV.Core.List.Crop
                 }
             }
 
-            // AspectId is read with .Value unguarded, so a reference crop without an aspect throws
-            // here before the crop is saved; a found aspect is copied and registered so the user
-            // crop gets its own aspect rather than the referential one.
-            var aspect = InstanceFor<AspectDataProvider>().AspectFromId(referentialEntity.AspectId.Value, true);
+            // An aspect is only looked up when the reference crop has one; a found aspect is copied
+            // and registered so the user crop gets its own aspect rather than the referential one.
+            var aspect = referentialEntity.AspectId.HasValue ? InstanceFor<AspectDataProvider>().AspectFromId(referentialEntity.AspectId.Value, true) : null;
             if (aspect != null)
             {
                 Aspect convertedAspect = new Aspect(aspect);
