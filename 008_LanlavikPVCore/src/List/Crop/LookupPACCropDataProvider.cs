@@ -149,7 +149,7 @@ namespace Lanlavik.PV.Core.List.Crop
         private static IEnumerable<LookupPACCrop> GetBotanicalPACCrops(IEnumerable<LookupPACCrop> values,
                                                                        LookupPACCropFilter parameters)
         {
-            return values.Where(item => parameters.BotanicalSpeciesId > 0 && item.BotanicalSpeciesIds.Contains(parameters.BotanicalSpeciesId)
+            return values.Where(item => parameters.BotanicalSpeciesId > 0 && item.BotanicalSpeciesIds != null && item.BotanicalSpeciesIds.Contains(parameters.BotanicalSpeciesId)
                                         && item.IsVisible == 1)
                 .OrderBy(item => item.Name);
         }
@@ -176,17 +176,16 @@ namespace Lanlavik.PV.Core.List.Crop
             {
                 // When no visible crop matches the species, falls back to a visible crop without
                 // species, or to any visible crop when no species is chosen.
-                if (cachedEntities.Where(pacCrop => query.BotanicalSpeciesId > 0 && pacCrop.BotanicalSpeciesIds.Contains(query.BotanicalSpeciesId) && pacCrop.IsVisible == 1).IsNullOrEmpty())
+                if (cachedEntities.Where(pacCrop => query.BotanicalSpeciesId > 0 && pacCrop.BotanicalSpeciesIds != null && pacCrop.BotanicalSpeciesIds.Contains(query.BotanicalSpeciesId) && pacCrop.IsVisible == 1).IsNullOrEmpty())
                 {
                     return cachedEntities.FirstOrDefault(
                         pacCrop =>
-                                (query.BotanicalSpeciesId > 0 && !pacCrop.BotanicalSpeciesIds.Contains(query.BotanicalSpeciesId)
-                                                              && pacCrop.BotanicalSpeciesIds.IsNullOrEmpty()
+                                (query.BotanicalSpeciesId > 0 && pacCrop.BotanicalSpeciesIds.IsNullOrEmpty()
                                                               && pacCrop.IsVisible == 1)
                                 || (query.BotanicalSpeciesId <= 0 && pacCrop.IsVisible == 1));
                 }
 
-                return cachedEntities.FirstOrDefault(pacCrop => query.BotanicalSpeciesId > 0 && pacCrop.BotanicalSpeciesIds.Contains(query.BotanicalSpeciesId)
+                return cachedEntities.FirstOrDefault(pacCrop => query.BotanicalSpeciesId > 0 && pacCrop.BotanicalSpeciesIds != null && pacCrop.BotanicalSpeciesIds.Contains(query.BotanicalSpeciesId)
                                                                 && pacCrop.IsVisible == 1);
             }
 
