@@ -80,6 +80,7 @@ namespace Lanlavik.PV.Core.List.Crop
                     if (currentChoice == DialogResult.OK && module2.CurrentItem != null && module2.CurrentItem.Id != Guid.Empty && !String.IsNullOrEmpty(module2.CurrentItem.Name))
                     {
                         e.EntityView._eventArgs.NotifierLevel = FooterNotifierLevel.Write;
+                        e.EntityView._eventArgs.AddedEntityId = default;
                         // The new id is passed back for selection only when the lookup has no crop
                         // filter or the variety was created for the same crop; otherwise the
                         // footer is notified without an id.
@@ -121,6 +122,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 var evtFooter = new VarietyFooterNotifierEventArgs() { NotifierLevel = FooterNotifierLevel.Check, CanExecute = true };
                 var footerNotifierManagerService = InstanceFor<UINotifier<VarietyFooterNotifierEventArgs>>(Core.List.ListFooterNotifierDescriptions.VarietyFooterNotifierDescription);
                 footerNotifierManagerService.Notify(evtFooter);
+                _eventArgs.CanExecute = false;
 
                 if (evtFooter.CanExecute)
                 {
