@@ -161,9 +161,9 @@ namespace Lanlavik.PV.Core.List.Naming
             else if (e.CurrentTrigger == InitializeTrigger.Loaded)
             {
                 e.Params.LoadingLevel = LoadingLevel.ExactLookup;
-                // This reads CurrentItem before the null check below, so it relies on a current
-                // item existing on load.
-                if (CurrentItems.CurrentItem.NationalId != null)
+                // There may be no current item on load, e.g. with an empty list, so it is checked
+                // here before its NationalId is read.
+                if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.NationalId != null)
                     e.Params.SelectedKeys = new HashSet<Guid>() { CurrentItems.CurrentItem.NationalId.Value };
             }
 
