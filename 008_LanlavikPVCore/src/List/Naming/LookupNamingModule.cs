@@ -133,6 +133,7 @@ namespace Lanlavik.PV.Core.List.Naming
                 InstanceFor(AspectDataProvider.ContextDescription).Add(newAspect);
                 aspect = newAspect;
             }
+            naming.Aspect = aspect;
 
             // Required fields are checked before the service call; with violations nothing is
             // added and null is returned.
