@@ -540,6 +540,9 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void DisplayPMGProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, short> e)
 		{
+			if (!ReferenceEquals(e.EntityView, this))
+				return;
+
 			if (this.PMGandDensityUnitId.IsNullOrEmpty() && this.DisplayPMG == (short)EnumDisplayPMG.Active)
 			{
 				BusinessResult businessResult;
@@ -550,6 +553,9 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void NationalIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, Guid?> e)
 		{
+			if (!ReferenceEquals(e.EntityView, this))
+				return;
+
 			if (e.CurrentValue.HasValue)
 			{
 				LookupOperation lookupOperation = e.EntityView.Module.InstanceFor<LookupOperationDataProvider>(LookupOperationDataProvider.Description).GetEntity(e.CurrentValue.Value);
@@ -671,6 +677,9 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void OperationKindIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, int> e)
 		{
+			if (!ReferenceEquals(e.EntityView, this))
+				return;
+
 			LookupOperation lookupOperation = null;
 			BusinessResult retVal = new BusinessResult();
 
