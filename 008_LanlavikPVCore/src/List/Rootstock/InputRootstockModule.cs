@@ -114,9 +114,14 @@ namespace Lanlavik.PV.Core.List.Rootstock
                     businessResult.Merge(ServiceProviderHelper<IInputRootstockService>.Instance.UpdateRootstocks(rootstockCollection));
                 }
             }
-            // Violations are pushed onto the current item so the form shows them on its fields.
+            // Violations are pushed onto the current item, when there is one, so the form shows them on its fields.
             if (businessResult.HasViolations())
-                CurrentItems.CurrentItem.CheckBusinessResult(businessResult);
+            {
+                if (CurrentItems.CurrentItem != null)
+                    CurrentItems.CurrentItem.CheckBusinessResult(businessResult);
+                else
+                    CheckBusinessResult(businessResult);
+            }
 
             // A false result tells the manager the save failed.
             e.Success = !businessResult.HasViolations();
