@@ -27,7 +27,7 @@ namespace Lanlavik.PV.Core.List.SoilKind
         /// </summary>
         public InputSoilKindModule() : base(UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable)
         {
-            // Each handler is hooked once per module instance, so every dialog built from the
+            // The manager and item handlers are hooked once per module instance, so every dialog built from the
             // lookup gets its own set of subscriptions.
             this.Manager.SaveExecuted += this.Manager_SaveExecuted;
             this.Manager.PreviewCommandCanExecute += this.Manager_PreviewCommandCanExecute;
@@ -36,7 +36,8 @@ namespace Lanlavik.PV.Core.List.SoilKind
 
             // Default values for a newly added row come from SoilKindRule, so a row added through
             // CurrentItems.Add() is already initialised before the user edits it.
-            InputSoilKind.SoilKindView.SoilKindViewInstance.SetDefaultValues += this.SoilKindViewInstance_SetDefaultValues;
+            InputSoilKind.SoilKindView.SoilKindViewInstance.SetDefaultValues -= InputSoilKindModule.SoilKindViewInstance_SetDefaultValues;
+            InputSoilKind.SoilKindView.SoilKindViewInstance.SetDefaultValues += InputSoilKindModule.SoilKindViewInstance_SetDefaultValues;
 
             this.LookupEvents[Core.Location.RegionLevel2View.CodeProperty].Initialize += this.Initialize_LookupRegionLevel2;
 
@@ -103,7 +104,7 @@ namespace Lanlavik.PV.Core.List.SoilKind
             e.Message = deleteManager.GetDeleteRequestMessage(false);
         }
 
-        private void SoilKindViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PV.Common.List.SoilKind.SoilKind, InputSoilKind.SoilKindView> e)
+        private static void SoilKindViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PV.Common.List.SoilKind.SoilKind, InputSoilKind.SoilKindView> e)
         {
             SoilKindRule.InitializeDefaultValues(e.NewEntity);
         }
