@@ -91,7 +91,7 @@ namespace Lanlavik.PV.Core.List.Target
                 {
                     LoadingLevel = LoadingLevel.Minimum,
                     FilterValue = e.CurrentValue,
-                    CurrentTargetKindId = e.EntityView.TargetKindId.Value,
+                    CurrentTargetKindId = e.EntityView.TargetKindId.GetValueOrDefault(),
                 };
 
                 var lookupTarget = provider.GetEntity(parameters);
@@ -146,7 +146,7 @@ namespace Lanlavik.PV.Core.List.Target
                 e.Params.LoadingLevel = LoadingLevel.PreloadAll; 
                 // A target kind of zero is left out of the filter, so the preload is not limited
                 // to one kind.
-                if (CurrentItems.CurrentItem.TargetKindId != 0)
+                if (CurrentItems.CurrentItem.TargetKindId != null && CurrentItems.CurrentItem.TargetKindId != 0)
                 {
                     e.Params.CurrentTargetKindId = CurrentItems.CurrentItem.TargetKindId.Value;
                 }
