@@ -193,6 +193,7 @@ namespace Lanlavik.PV.Core.List.Target
                         
                     }
 
+                    bool emptyCropCached = QueriesCache.ContainsQuery(tmpSearchTargetFilter);
                     if (tmpFilter.CropIds.Count > 0)
                     {
                         // Appel du service
@@ -243,7 +244,11 @@ namespace Lanlavik.PV.Core.List.Target
 
                             if (tmpResult.Count > 0)
                             {
-                                returnedList.AddRange(tmpResult);
+                                // Rows already served from the cache are not added a second time.
+                                returnedList.AddRange(tmpResult.FindAll(item => item.PhytoId == Guid.Empty
+                                    || (item.CropId == Guid.Empty
+                                        ? !emptyCropCached
+                                        : !query.CropIds.Contains(item.CropId) || tmpFilter.CropIds.Contains(item.CropId))));
                             }
                         }
                     }
