@@ -55,26 +55,27 @@ namespace Lanlavik.PV.Core.List.Target
             }
             else
             {
+                Params.Entity.Families = 0;
                 if (Params.IsDiseases)
                 {
-                    // XOR flips the Diseases bit in whatever Families already holds. The three
+                    // OR sets the Diseases bit in Families, which starts empty. The three
                     // blocks below do the same for their own family.
-                    Params.Entity.Families = Params.Entity.Families ^ TargetKinds.Diseases;
+                    Params.Entity.Families = Params.Entity.Families | TargetKinds.Diseases;
                 }
 
                 if (Params.IsOthers)
                 {
-                    Params.Entity.Families = Params.Entity.Families ^ TargetKinds.Others;
+                    Params.Entity.Families = Params.Entity.Families | TargetKinds.Others;
                 }
 
                 if (Params.IsPests)
                 {
-                    Params.Entity.Families = Params.Entity.Families ^ TargetKinds.Pests;
+                    Params.Entity.Families = Params.Entity.Families | TargetKinds.Pests;
                 }
 
                 if (Params.IsWeeds)
                 {
-                    Params.Entity.Families = Params.Entity.Families ^ TargetKinds.Weeds;
+                    Params.Entity.Families = Params.Entity.Families | TargetKinds.Weeds;
                 }
             }
 
