@@ -136,22 +136,22 @@ namespace Lanlavik.PV.Core.List.Unit
         public BusinessResult<List<LookupUnit>> GetEntities(LookupUnitFilter query)
         {
             BusinessResult<List<LookupUnit>> result;
+            BusinessResult<List<LookupUnit>> loadResult = null;
 
             // The cache is filled from one unfiltered load; every query after that is answered
             // from memory until Clear runs.
             if (_itemsCache == null)
             {
-                result = LoadData();
+                loadResult = LoadData();
                 // If the load failed and Value is null, Add throws while iterating it.
-                Add(new LookupUnitFilter(), result.Value);
+                Add(new LookupUnitFilter(), loadResult.Value);
             }
 
             // Cas public => chargement par Ids.
             if (query.IdsToLoad != null)
             {
                 // Ids not in the cache are silently skipped, so the result can be shorter than
-                // IdsToLoad. Any violations from the initial load are dropped when result is
-                // replaced here and in the else branch.
+                // IdsToLoad. Any violations from the initial load are merged in below.
                 result = LoadWithIds(query.IdsToLoad);
             }
             else // Traitement des cas privés
@@ -160,6 +160,16 @@ namespace Lanlavik.PV.Core.List.Unit
                              {
                                  Value = _itemsCache.Values.ToList()
                              };
+            }
+
+            if (loadResult != null)
+            {
+                result.Merge(loadResult);
+                // A failed load is not kept, so the next call loads again.
+                if (!loadResult.IsSuccess)
+                {
+                    _itemsCache = null;
+                }
             }
 
             // Both branches always assign a list, so this guard only matters if that ever changes.
