@@ -48,12 +48,12 @@ namespace Lanlavik.PV.Core.List.ZNT
 		/// <param name="e"></param>
 		private void Manager_PreviewCommandCanExecute(object sender, PreviewCommandEventArgs e)
 		{
-			// Only the MO customer kind changes the delete command's state here; for every other
-			// kind the base module's decision stands untouched.
+			// Only the non-MO customer kinds change the delete command's state here; for MO
+			// the base module's decision stands untouched.
 			CustomerKind solutionCustomerKind = PV.Common.Right.FunctionManagerClientHelper.GetSolutionCustomerKind();
-			if (solutionCustomerKind == CustomerKind.MO && e.Command.Equals(UIModuleManager.DeleteCommand))
+			if (solutionCustomerKind != CustomerKind.MO && e.Command.Equals(UIModuleManager.DeleteCommand))
 			{
-				// For MO the delete button is enabled as soon as at least one selected item is not
+				// Outside MO the delete button is enabled as soon as at least one selected item is not
 				// a reference entry, and disabled when every selected item is one or nothing is
 				// selected.
 				if (CurrentItems.SelectedItems.FirstOrDefault(item => item.Entity.IsReferential == 0) != null)
