@@ -83,8 +83,8 @@ namespace Lanlavik.PV.Core
         private static BusinessResult<Threshold> AffectThresholdToFilter(ThresholdConcept concept, FilterBase filter)
         {
             BusinessResult<Threshold> br = null;
-            // A failed service call leaves the concept uncached, so the lookup below throws
-            // KeyNotFoundException instead of returning the failure.
+            // A failed service call leaves the concept uncached and the filter threshold unset,
+            // and the failure is returned.
             if (!_thresholdConcepts.ContainsKey(concept))
             {
                 br = ServiceProviderHelper<IThresholdService>.Instance.GetThreshold(concept);
@@ -99,7 +99,12 @@ namespace Lanlavik.PV.Core
                 br = new BusinessResult<Threshold>();
             }
 
-            filter.InputThreshold = _thresholdConcepts[concept];
+            Threshold threshold;
+            if (_thresholdConcepts.TryGetValue(concept, out threshold))
+            {
+                filter.InputThreshold = threshold;
+            }
+
             return br;
         }
 
