@@ -277,7 +277,7 @@ namespace Lanlavik.PV.Core.Location
                             CityFilter filter = new CityFilter();
                             filter.DataKinds = DataKinds.All;
                             filter.IdsToLoad = new HashSet<Guid> { new Guid(query.LocationFilter.CityId) };
-                            filter.LoadingLevel = LoadingLevel.Little;
+                            filter.LoadingLevel = LoadingLevel.LoadedInCollection;
 
                             BusinessResult localBusinessResult;
                             IEnumerable<CityPV> loadedCities = this.GetEntities(filter, out localBusinessResult);
@@ -338,7 +338,12 @@ namespace Lanlavik.PV.Core.Location
 
             // A null or empty country code on either side counts as "", and the codes are compared
             // lowercased. When the filter has no CountryCodeISO, only cities without a country
-            // code are kept. Below this point LocationFilter is read without a null check.
+            // code are kept. A missing LocationFilter is replaced by an empty one before it is read.
+            if (parameters.LocationFilter == null)
+            {
+                parameters.LocationFilter = new LocationFilter();
+            }
+
             if (parameters.IsFilteredByCountry)
             {
                 // Filtrer les communes par rapport à leur code iso de pays
@@ -396,7 +401,7 @@ namespace Lanlavik.PV.Core.Location
             {
                 // Tri des villes dont le nom du niveau 2 commence par le mot clé passé
                 entitiesToReturn.RemoveAll(city =>
-                    (city.RegionLevel2LocationCode.Trim().ToUpperInvariant() != parameters.LocationFilter.RegionLevel2.Trim().ToUpperInvariant()) &&
+                    ((city.RegionLevel2LocationCode ?? string.Empty).Trim().ToUpperInvariant() != parameters.LocationFilter.RegionLevel2.Trim().ToUpperInvariant()) &&
                         (string.IsNullOrEmpty(city.RegionLevel2LocationName) ||
                         (parameters.LocationFilter.RegionLevel2.Trim().Length > city.RegionLevel2LocationName.Trim().Length) ||
                         string.Compare(city.RegionLevel2LocationName.Trim().Substring(0, parameters.LocationFilter.RegionLevel2.Trim().Length), parameters.LocationFilter.RegionLevel2.Trim(), CultureInfo.CurrentCulture, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) != 0));
