@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanlavik.Data;
@@ -50,11 +51,11 @@ namespace Lanlavik.PV.Core.Location
 		/// <returns>La liste sélectionnable</returns>
 		protected override IEnumerable<Country> GetDisplayableEntities(IEnumerable<Country> values, CountryFilter parameters)
 		{
-			// A FilterValue at least FilterValueMinLength long yields null instead of a list. For
-			// example, with a minimum of 2, "fr" returns null while "f" returns every country.
+			// A FilterValue at least FilterValueMinLength long keeps only the countries whose Name
+			// starts with it. For example, with a minimum of 2, "fr" filters while "f" returns every country.
 			if (!string.IsNullOrEmpty(parameters.FilterValue) && parameters.FilterValue.Length >= parameters.FilterValueMinLength)
 			{
-				return null;
+				return values.Where(item => item.Name != null && item.Name.StartsWith(parameters.FilterValue, StringComparison.CurrentCultureIgnoreCase)).OrderBy(item => item.Name).ToList();
 			}
 			else
 			{
