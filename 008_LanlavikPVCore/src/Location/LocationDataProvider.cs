@@ -584,8 +584,15 @@ namespace Lanlavik.PV.Core.Location
 
             br = new BusinessResult();
 
+            CityFilter cityFilter = new CityFilter { LocationFilter = filter };
+            LocationPVFilter locationPVFilter = filter.CustomFilter as LocationPVFilter;
+            if (locationPVFilter != null)
+            {
+                cityFilter.DataKinds = locationPVFilter.DataKinds;
+            }
+
             // Always returns an empty result; a city that is not found comes back as null.
-            return CityPVToCity(InstanceFor<CityDataProvider>(CityDataProvider.Description).GetEntity(new CityFilter { LocationFilter = filter }));
+            return CityPVToCity(InstanceFor<CityDataProvider>(CityDataProvider.Description).GetEntity(cityFilter));
         }
 
         /// <summary> Récupération d'une ville en spécifiant un identifiant de ville issu du référentiel communal </summary>
