@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.Location
             out BusinessResult businessResult)
         {
             // The service result is passed through as a list copy. A null from the service stays
-            // null, and callers that chain ToList on it will throw.
+            // null.
             List<RegionLevel2>  regionsLevel2 = ServiceProviderHelper<ILoadLocationService>.Instance.LoadRegionsLevel2(parameters, out businessResult);
 
             if (regionsLevel2 != null)
@@ -84,7 +84,7 @@ namespace Lanlavik.PV.Core.Location
                 // Only the missing codes reach the service. Example: codes A, B and C with A
                 // cached sends only B and C, and the result holds A's regions plus the loaded
                 // ones. The businessResult from this load replaces the empty one set above.
-                regionLevel2Collection = LoadEntities(parameters, loadingKind, out businessResult).ToList();
+                regionLevel2Collection = (LoadEntities(parameters, loadingKind, out businessResult) ?? Enumerable.Empty<RegionLevel2>()).ToList();
                 result.AddRange(regionLevel2Collection);
 
                 foreach (RegionLevel2 regionLevel2 in regionLevel2Collection)
