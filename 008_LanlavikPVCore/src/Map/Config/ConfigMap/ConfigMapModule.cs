@@ -308,7 +308,7 @@ namespace Lanlavik.PV.Core.Map.Config.ConfigMap
 				ThrowBusinessResult(result);
 			}
 			//Si on a modifié un ordre qui n'est pas encore sauvegardé. On prend le max des items visible + 1.
-			int maxOrderItem = CurrentItems.CurrentItem.MapCategorySheets.Max(item => item.Order.Value) + 1;
+			int maxOrderItem = CurrentItems.CurrentItem.MapCategorySheets.Select(item => item.Order.Value).DefaultIfEmpty(maxOrder - 1).Max() + 1;
 			if (maxOrderItem > maxOrder)
 			{
 				maxOrder = maxOrderItem;
@@ -326,7 +326,7 @@ namespace Lanlavik.PV.Core.Map.Config.ConfigMap
 				ThrowBusinessResult(result);
 			}
 			//Si on a modifié un ordre qui n'est pas encore sauvegardé. On prend le max des items visible + 1.
-			int maxOrderItem = CurrentItems.Max(item => item.Order.Value) + 1;
+			int maxOrderItem = CurrentItems.Select(item => item.Order.Value).DefaultIfEmpty(maxOrder - 1).Max() + 1;
 			if (maxOrderItem > maxOrder)
 			{
 				maxOrder = maxOrderItem;
