@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet.InputSheet
         {
             get
             {
-                return this.IsSystem.Value == 1 ? RightType.Read : RightType.Write;
+                return this.IsSystem == 1 ? RightType.Read : RightType.Write;
             }
         }
 
