@@ -237,16 +237,15 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
             {
                 if (this.CurrentItems.CurrentItem.SheetBusinessKind.SheetBusinessKindType == SheetBusinessKindType.Single)
                 {
-                    // First throws if Parcelle is missing from a list that does contain
-                    // OUProperty.
-                    this.CurrentItems.CurrentItem.RightLinkLevel = (int)rightLinkLevels.First(rightLinkLevel => rightLinkLevel.RightLinkLevel == RightLinkLevel.Parcelle).RightLinkLevel;
+                    // If Parcelle is missing from the list, the first level returned is taken.
+                    this.CurrentItems.CurrentItem.RightLinkLevel = (int)(rightLinkLevels.FirstOrDefault(rightLinkLevel => rightLinkLevel.RightLinkLevel == RightLinkLevel.Parcelle) ?? rightLinkLevels[0]).RightLinkLevel;
                 }
                 else
                 {
                     this.CurrentItems.CurrentItem.RightLinkLevel = (int)rightLinkLevels.First(rightLinkLevel => rightLinkLevel.RightLinkLevel == RightLinkLevel.OUProperty).RightLinkLevel;
                 }
             }
-            else
+            else if (rightLinkLevels.Count > 0)
             {
                 this.CurrentItems.CurrentItem.RightLinkLevel = (int)rightLinkLevels[0].RightLinkLevel;
             }
@@ -307,13 +306,16 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
         }
 
         /// <summary>
-        /// Sheets are loaded at the basic filter level. The result of the load call is replaced by
-        /// the lookup initialization result, so only lookup violations block filling the list.
+        /// Sheets are loaded at the basic filter level. Violations from the load call or from the
+        /// lookup initialization block filling the list.
         /// </summary>
         public void LoadData()
         {
             SheetCollection sheets = ServiceProviderHelper<IInputSheetService>.Instance.LoadSheets(new SheetFilter { FilterInfoLevels = Lanlavik.PV.Common.BusinessFilter.FilterInfoLevels.Basic }, out var businessResult);
-            businessResult = this.InitializeLookups(sheets);
+            if (!businessResult.HasViolations())
+            {
+                businessResult = this.InitializeLookups(sheets);
+            }
             if (!businessResult.HasViolations())
             {
                 this.CurrentEntities.LoadFrom(sheets);
