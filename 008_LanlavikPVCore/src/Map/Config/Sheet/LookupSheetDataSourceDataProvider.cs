@@ -50,6 +50,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
             // Reset first so a reused filter does not keep a kind from an earlier sheet type; only
             // raster WMS sets it again.
             filter.DataSourceKind = DataSourceKind.None;
+            filter.DataSourceFormat = DataSourceFormat.None;
             filter.SheetBusinessKindKind = sbk.SheetBusinessKindKind;
 
             if (sbk.SheetBusinessKindKind == SheetBusinessKindKind.WMS) // WMS
@@ -204,7 +205,7 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
                 LookupSheetDataSource item;
                 // Relies on LoadEntities above having filled the cache; when the cache was already
                 // built, no load runs and the result carries no messages.
-                if (_itemsCache.TryGetValue(id, out item))
+                if (_itemsCache != null && _itemsCache.TryGetValue(id, out item))
                     result.Value.Add(item);
             }
 
@@ -217,8 +218,9 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
             {
                 var result = _load();
                 // The cache is keyed by Id, so a load that returns two sources with the same Id
-                // throws here, and a null Value from a failed load throws too.
-                _itemsCache = result.Value.ToDictionary(item => item.Id);
+                // throws here; a null Value from a failed load leaves the cache empty for a later retry.
+                if (result.Value != null)
+                    _itemsCache = result.Value.ToDictionary(item => item.Id);
                 return result;
             }
             else
