@@ -94,9 +94,9 @@ namespace Lanlavik.PV.Core.Map.Config.SheetDataSource
             // service and in the notification.
             if (this.DeletedEntities.Count > 0)
                 deleteEntities.AddRange(this.DeletedEntities);
-            if (this.CurrentItems.CurrentItem.IsAdded)
+            if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsAdded)
                 addEntities.Add(this.CurrentItems.CurrentItem.Entity);
-            if (this.CurrentItems.CurrentItem.IsModified)
+            if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsModified)
                 updateEntities.Add(this.CurrentItems.CurrentItem.Entity);
             // The notification is filled before the service calls, so it lists what was submitted
             // to the service.
