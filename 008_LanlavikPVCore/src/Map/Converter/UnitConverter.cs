@@ -67,10 +67,10 @@ namespace Lanlavik.PV.Core.Map.Converter
             UnitConverterParameters converterParameters = (UnitConverterParameters)parameter;
             string stringToConvert = (string)value;
 
-            if (converterParameters.Symbol == true)
+            if (converterParameters.Symbol == true && converterParameters.Unit != null && stringToConvert.EndsWith(converterParameters.Unit.Symbol, StringComparison.Ordinal))
             {
-                // Strips exactly as many trailing characters as the symbol has, relying on Convert
-                // having appended it; the separating space is left for Parse to accept as trailing
+                // Strips exactly as many trailing characters as the symbol has, when the text ends
+                // with it; the separating space is left for Parse to accept as trailing
                 // whitespace.
                 stringToConvert = stringToConvert.Remove(stringToConvert.Length-(converterParameters.Unit.Symbol.Length));
             }
@@ -79,12 +79,12 @@ namespace Lanlavik.PV.Core.Map.Converter
             {
                 // Multiplying by Conversion reverses the display division, returning the base-unit
                 // value.
-                return double.Parse(stringToConvert, culture) * (double)converterParameters.Unit.Conversion;
+                return double.Parse(stringToConvert, culture) * (converterParameters.Unit != null ? (double)converterParameters.Unit.Conversion : 1);
             }
 
             if (targetType == typeof(decimal))
             {
-                return decimal.Parse(stringToConvert, culture) * converterParameters.Unit.Conversion;
+                return decimal.Parse(stringToConvert, culture) * (converterParameters.Unit != null ? converterParameters.Unit.Conversion : 1m);
             }
 
             // Only double and decimal targets round-trip.
