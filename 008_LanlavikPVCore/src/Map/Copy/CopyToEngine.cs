@@ -308,9 +308,12 @@ namespace Lanlavik.PV.Core.Map.Copy
 
             result.Merge(tmpBusinessResult);
 
-            result.Value.CopiedMapObjectIds.AddRange(tmpBusinessResult.Value.CopiedMapObjectIds);
-            result.Value.CopiedIds.AddRange(tmpBusinessResult.Value.CopiedIds);
-            result.Value.NameGenerated = tmpBusinessResult.Value.NameGenerated;
+            if (tmpBusinessResult.Value != null)
+            {
+                result.Value.CopiedMapObjectIds.AddRange(tmpBusinessResult.Value.CopiedMapObjectIds);
+                result.Value.CopiedIds.AddRange(tmpBusinessResult.Value.CopiedIds);
+                result.Value.NameGenerated = tmpBusinessResult.Value.NameGenerated;
+            }
 
             // Any referenced entity in the result makes the method return at once, without a
             // message, leaving the caller to handle those entities.
@@ -832,7 +835,7 @@ namespace Lanlavik.PV.Core.Map.Copy
         /// <summary>
         /// Outside map mode only a Plot concept is copied; in map mode only Plot, SpreadingUnit,
         /// Sia and SecondaryObject destinations are. Any other case returns a result whose Value is
-        /// null, which makes the callers' AddRange and MakeResult throw.
+        /// null, which makes MakeResult throw and TextCopy report the concurrent-user error.
         /// </summary>
         private BusinessResult<CopyToResult> CopyCadastralPlots(HashSet<Guid> ids)
         {
