@@ -16,6 +16,9 @@ namespace Lanlavik.PV.Core.Map
     /// </summary>
     public class InputSheetCategoryModule : UIListModule<SheetCategory, SheetCategoryView>
     {
+        // Module currently attached to the shared view instance's SetDefaultValues event.
+        private static InputSheetCategoryModule? _defaultValuesModule;
+
         #region constructeur
 
         public InputSheetCategoryModule()
@@ -24,6 +27,11 @@ namespace Lanlavik.PV.Core.Map
         {
             Manager.SaveExecuted += Manager_SaveExecuted;
 
+            if (_defaultValuesModule != null)
+            {
+                SheetCategoryView.SheetCategoryViewInstance.SetDefaultValues -= _defaultValuesModule.SheetCategoryViewInstance_SetDefaultValues;
+            }
+            _defaultValuesModule = this;
             SheetCategoryView.SheetCategoryViewInstance.SetDefaultValues += SheetCategoryViewInstance_SetDefaultValues;
 
             CurrentItemsProperty.DeleteRequestMessage += CurrentItemsProperty_DeleteRequestMessage;
