@@ -103,9 +103,10 @@ namespace Lanlavik.PV.Core.Map.Loading
             if (t == null)
                 return null;
 
-            // The indexer throws if no business kind was supplied for this base type; only an
-            // unknown base type returns null.
-            return _obks[t.Value];
+            // Returns null both for an unknown base type and when no business kind was supplied
+            // for this base type.
+            ObjectBusinessKind obk;
+            return _obks.TryGetValue(t.Value, out obk) ? obk : null;
         }
 
         /// <summary>
