@@ -85,10 +85,10 @@ namespace Lanlavik.PV.Core.Map
             if (!string.IsNullOrEmpty(parameters.FilterValue))
             {
                 CommonRule commonRule = new CommonRule();
-                // Accents are removed from the search text only, not from Name, so an accented
-                // name can fail to match an unaccented prefix.
+                // Accents are removed from both the search text and Name, so accented and
+                // unaccented spellings match the same prefix.
                 string filterValueWithoutAccent = commonRule.RemoveAccents(parameters.FilterValue);
-                values = values.Where(item => item.Name.StartsWith(filterValueWithoutAccent, StringComparison.CurrentCultureIgnoreCase));
+                values = values.Where(item => commonRule.RemoveAccents(item.Name).StartsWith(filterValueWithoutAccent, StringComparison.CurrentCultureIgnoreCase));
             }
 
             return values;
