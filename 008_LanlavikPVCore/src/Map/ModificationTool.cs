@@ -360,6 +360,7 @@ namespace Lanlavik.PV.Core.Map
             // that IsActive stays true until then.
             Tool.Dispose();
             Tool = null;
+            EvalHaveModificationDistance();
             _hostModule.MainModule.MapMode = Common.Map.MapMode.Normal;
         }
 
