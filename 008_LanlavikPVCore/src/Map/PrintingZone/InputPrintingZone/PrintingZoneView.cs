@@ -27,12 +27,12 @@ namespace Lanlavik.PV.Core.Map.PrintingZone.InputPrintingZone
 	public class PrintingZoneView : EntityViewBase<Common.Map.PrintingZone.PrintingZone>, IMapObjectView
 	{
 		/// <summary>
-		/// Constructeur par défaut de <see cref="PrintingZoneView"/>.
+		/// Constructeur statique de <see cref="PrintingZoneView"/>.
 		/// </summary>
-		public PrintingZoneView()
+		static PrintingZoneView()
 		{
 			// Attachement d'un écouteur à la propriété Validating.
-			PrintingZoneViewInstance.Validating += this.PrintingZoneViewInstance_Validating;
+			PrintingZoneViewInstance.Validating += PrintingZoneViewInstance_Validating;
 		}
 
 		#region Gestion des évènements
@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Core.Map.PrintingZone.InputPrintingZone
 		/// </summary>
 		/// <param name="sender">Objet relatif à l'évènement.</param>
 		/// <param name="e">Les arguments de l'évènement.</param>
-		private void PrintingZoneViewInstance_Validating(
+		private static void PrintingZoneViewInstance_Validating(
 			object sender,
 			EntityInstancePropertyValidatingEventArgs<Common.Map.PrintingZone.PrintingZone, PrintingZoneView> e)
 		{
