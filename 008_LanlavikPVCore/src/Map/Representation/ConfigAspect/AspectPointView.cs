@@ -8,14 +8,14 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 	/// </summary>
 	public partial class AspectPointView : Lanlavik.Windows.Data.EntityViewBase<Lanlavik.PV.Common.Map.Representation.AspectPoint>
 	{
-		/// <summary>Initializes a new instance of the <see cref="AspectPointView" /> class.</summary>
-		public AspectPointView()
+		/// <summary>Initializes the <see cref="AspectPointView" /> class.</summary>
+		static AspectPointView()
 		{
 			AspectPointViewInstance.Validating += AspectPointViewInstance_Validating;
 			ImageIdProperty.Changed += ImageIdProperty_Changed;
 		}
 
-		void ImageIdProperty_Changed (object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Map.Representation.AspectPoint,AspectPointView, Guid> e)
+		static void ImageIdProperty_Changed (object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Map.Representation.AspectPoint,AspectPointView, Guid> e)
 		{
 			// A new image may carry a vertical offset that 3D cannot show, so 3D falls back to 2D;
 			// a 2D mode is never switched to 3D.
@@ -25,7 +25,7 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 			}
 		}
 
-		void AspectPointViewInstance_Validating (object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Map.Representation.AspectPoint,AspectPointView> e)
+		static void AspectPointViewInstance_Validating (object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Map.Representation.AspectPoint,AspectPointView> e)
 		{
 			Lanlavik.Data.BusinessResult validationResult = new Lanlavik.Data.BusinessResult ();
 
