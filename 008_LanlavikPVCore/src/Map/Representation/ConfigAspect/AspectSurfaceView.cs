@@ -37,6 +37,11 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 
         private void AspectSurfaceViewInstance_Validating(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs<AspectSurface, AspectSurfaceView> e)
         {
+            if (e.EntityView != this)
+            {
+                return;
+            }
+
             BusinessResult result = new BusinessResult();
             new AspectRule().CheckAspectSurface(e.EntityView.UpdatingEntity, result);
             e.BusinessResult.Merge(result);
