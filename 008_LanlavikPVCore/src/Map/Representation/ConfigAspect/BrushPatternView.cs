@@ -7,10 +7,10 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
 	/// </summary>
 	public partial class BrushPatternView : Lanlavik.Windows.Data.EntityViewBase<Lanlavik.PV.Common.Map.Representation.BrushPattern>
 	{
-		/// <summary>Initializes a new instance of the <see cref="BrushPatternView" /> class.</summary>
-		public BrushPatternView()
+		/// <summary>Initializes the <see cref="BrushPatternView" /> class.</summary>
+		static BrushPatternView()
 		{
-			IdProperty.Changed += IdProperty_Changed;
+			IdProperty.Changed += (sender, e) => e.EntityView.IdProperty_Changed (sender, e);
 		}
 
 		void IdProperty_Changed (object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Map.Representation.BrushPattern,BrushPatternView, Guid> e)
