@@ -43,7 +43,7 @@ namespace Lanlavik.PV.Core.Map.Representation
         private void GenerateIntervals()
         {
             // Calcul du nombre d'intervals intermédiaires
-            int nbIntervals = (int)Lanlavik.Math.Round(Lanlavik.Math.RoundKind.Nearest, (MaxValue - MinValue) / Increment, 0);
+            int nbIntervals = (int)global::System.Math.Ceiling((MaxValue - MinValue) / Increment);
 
             Intervals = new List<NumericLegendInterval>();
 
@@ -74,10 +74,9 @@ namespace Lanlavik.PV.Core.Map.Representation
 
                 NumericLegendInterval interval = new NumericLegendInterval();
                 interval.Min = MinValue + (Increment * i);
-                // Each upper bound is clamped to MaxValue. When the count rounds up, the last
-                // bands can pass the range: 0 to 10 in steps of 4 gives 3 bands, with the last
-                // running from 8 to 10. When it rounds down, the top of the range is left
-                // uncovered.
+                // Each upper bound is clamped to MaxValue. The count rounds up, so the last
+                // band can pass the range: 0 to 10 in steps of 4 gives 3 bands, with the last
+                // running from 8 to 10.
                 interval.Max = (MinValue + (Increment * (i + 1))) < MaxValue ? (MinValue + (Increment * (i + 1))) : MaxValue;
                 // Each band gets a new aspect id; its surface copies the min aspect's style before
                 // the colours are interpolated.
