@@ -40,9 +40,9 @@ namespace Lanlavik.PV.Core.Map.Representation.Legend.Field
             global::Lanlavik.PV.Common.Parcels.Plot.Plot previousPlot = null;
             PreviousPlots.TryGetValue(inputItem.Id, out previousPlot);
 
-            // Here PlotCrop is not null-checked as it is in GetAspectId, so a previous plot with a
-            // null PlotCrop throws.
-            if (previousPlot == null || previousPlot.PlotCrop.CropName == null)
+            // As in GetAspectId, PlotCrop is null-checked, so a previous plot with a
+            // null PlotCrop gets the default label.
+            if (previousPlot == null || previousPlot.PlotCrop == null || previousPlot.PlotCrop.CropName == null)
                 return ApplicationResources.Instance.GetString("Core.Parcels.Plot.InputPlotForm.WithoutPreviousCrop");
             return previousPlot.PlotCrop.CropName;
         }
