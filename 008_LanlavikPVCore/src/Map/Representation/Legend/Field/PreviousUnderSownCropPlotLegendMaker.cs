@@ -39,8 +39,8 @@ namespace Lanlavik.PV.Core.Map.Representation.Legend.Field
             PlotView previousPlot = null;
             PreviousUnderSownPlots.TryGetValue(inputItem.Id, out previousPlot);
 
-            // PlotCrop is read without the null check that GetAspectId performs.
-            if (previousPlot == null || previousPlot.PlotCrop.CropName == null)
+            // PlotCrop is read with the same null check that GetAspectId performs.
+            if (previousPlot == null || previousPlot.PlotCrop == null || previousPlot.PlotCrop.CropName == null)
                 return ApplicationResources.Instance.GetString("Core.Parcels.Plot.InputPlotForm.WithoutLongPreviousUndersownCrop");
             return previousPlot.PlotCrop.CropName;
         }
