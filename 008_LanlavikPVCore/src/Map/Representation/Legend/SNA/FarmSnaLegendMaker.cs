@@ -43,6 +43,10 @@ namespace Lanlavik.PV.Core.Map.Representation.Legend.SNA
         {
             this.Farms.TryGetValue(inputItem.FarmId, out var farm);
 
+            // An unknown farm gets the "without farm" label, as in the other farm legends.
+            if (farm == null)
+                return ApplicationResources.Instance.GetString("Core.Parcels.Plot.InputPlotForm.WithoutFarm");
+
             return farm.Name;
         }
 	}
