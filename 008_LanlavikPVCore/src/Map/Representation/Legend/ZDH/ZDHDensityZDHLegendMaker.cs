@@ -15,11 +15,11 @@ namespace Lanlavik.PV.Core.Map.Representation.Legend.ZDH
 
         protected override Guid GetAspectId(ZDHView inputItem)
 		{
-            LookupZDHDensity density;
+            LookupZDHDensity density = null;
 
-            // ZDHDensityId is read with .Value, so every input must carry a density id or the read
-            // throws.
-            this.ZDHDensities.TryGetValue(inputItem.ZDHDensityId.Value, out density);
+            // An input without a density id has no density and goes to the default group.
+            if (inputItem.ZDHDensityId.HasValue)
+                this.ZDHDensities.TryGetValue(inputItem.ZDHDensityId.Value, out density);
 
             // A density without an AspectId goes to the default group, even though its name is
             // still used as the label.
@@ -32,9 +32,10 @@ namespace Lanlavik.PV.Core.Map.Representation.Legend.ZDH
 
 		protected override string GetLabel(ZDHView inputItem)
 		{
-            LookupZDHDensity density;
+            LookupZDHDensity density = null;
 
-            this.ZDHDensities.TryGetValue(inputItem.ZDHDensityId.Value, out density);
+            if (inputItem.ZDHDensityId.HasValue)
+                this.ZDHDensities.TryGetValue(inputItem.ZDHDensityId.Value, out density);
 
             if (density == null)
             {
