@@ -28,14 +28,15 @@ namespace Lanlavik.PV.Core.Map.Representation.Point
             {
                 // Empty ids and ids already in the list are ignored, so the list keeps its size
                 // and has no duplicates.
-                if (value != Guid.Empty && !_imageIds.Contains(value))
+                if (value != Guid.Empty && !ImageIds.Contains(value))
                 {
                     //Stockage et remplacement de la dernière image par l'image personnalisée
                     _customImage = value;
+                    if (_dicImages == null) InitDicImages();
                     // The last id is removed and the custom one appended, so the custom image
                     // always sits in the final slot.
-                    _imageIds.RemoveAt(_imageIds.Count - 1);
-                    _imageIds.Insert(_imageIds.Count, _customImage);
+                    ImageIds.RemoveAt(ImageIds.Count - 1);
+                    ImageIds.Insert(ImageIds.Count, _customImage);
                     //Ajout dans le dictionnaire et la liste du lookup de value pour modifier le rendu
                     _dicImages[_customImage] = InstanceFor<ImageDataProvider>(ImageDataProvider.ContextDescription).KeyToImage(_customImage);
                     // The last lookup item is updated to match, so item order must stay aligned
