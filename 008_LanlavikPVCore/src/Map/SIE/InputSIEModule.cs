@@ -270,7 +270,7 @@ namespace Lanlavik.PV.Core.Map.SIE
             {
                 // Outside creation, only the kind already chosen is loaded. If there is none, the
                 // loading level stays as the caller set it.
-                if (this.CurrentItems.CurrentItem.IAEKindId.HasValue)
+                if (this.CurrentItems?.CurrentItem?.IAEKindId is not null)
                 {
                     e.Params.LoadingLevel = LoadingLevel.Initializing;
                     e.Params.IdsToLoad = new HashSet<int> { this.CurrentItems.CurrentItem.IAEKindId.Value };
