@@ -118,7 +118,7 @@ namespace Lanlavik.PV.Core.Map.Sheet
             {
                 // Setting the id to the current one does nothing; any other id goes through
                 // SetActiveSheet.
-                if (ActiveSheet.Id == value)
+                if (ActiveSheetId == value)
                 {
                     return;
                 }
@@ -614,6 +614,7 @@ namespace Lanlavik.PV.Core.Map.Sheet
 			}
 			_mapLoader.MapKind = mapKind;
 			_mapLoader.Reset();
+			if (_mapLoader.Map != null)
 			foreach (MapCategory mapCategory in _mapLoader.Map.MapCategories)
 			{
 				foreach (MapCategorySheet mapCategorySheet in mapCategory.MapCategorySheets)
