@@ -830,17 +830,19 @@ namespace Lanlavik.PV.Core.Map.SideBar.Copy
             // the destination sheet kind offers, each with a null external name.
             if (!_extVerMappingBySheetId.TryGetValue(sheetId, out mappings))
             {
-                SheetBusinessKindKind kind = base.InstanceFor<LookupSheetDataProvider>(LookupSheetDataProvider.Description)
-                    .GetEntity(sheetId).SheetBusinessKind.SheetBusinessKindKind;
-                mappings = ExternalVarHelper.GetAvailableVariables(kind)
-                    .Select(item => new ExternalVariableMapping(item, null))
-                    .ToList();
+                LookupSheet sheet = base.InstanceFor<LookupSheetDataProvider>(LookupSheetDataProvider.Description)
+                    .GetEntity(sheetId);
+                mappings = sheet == null
+                    ? new List<ExternalVariableMapping>()
+                    : ExternalVarHelper.GetAvailableVariables(sheet.SheetBusinessKind.SheetBusinessKindKind)
+                        .Select(item => new ExternalVariableMapping(item, null))
+                        .ToList();
             }
 
             // Saved names are only merged when there are rows to fill. Names that the current
             // selection does not offer are cleared first, so a row never points at an attribute
             // the source lacks.
-            if (mappings.Count != 0)
+            if (mappings.Count != 0 && !_extVerMappingBySheetId.ContainsKey(sheetId))
             {
                 BusinessResult<List<ExternalVariableMapping>> savedMappings = ServiceProviderHelper<IExternalVarMappingSettingsService>.Instance.Load(sheetId);
                 base.CheckBusinessResult(savedMappings);
@@ -872,6 +874,7 @@ namespace Lanlavik.PV.Core.Map.SideBar.Copy
             // that order, so the later lookups run only when the earlier ones pass.
             if (!IsMapMode
                 || !(_mapEngine.Content.Map.Sheets.Get(_copyToParameters.CopyToSettings.SourceSheetId).VirtualSource is IVirtualSheetSource)
+                || GuidHelper.IsNullOrEmpty(base.CurrentItem.DestinationSheetId)
                 || base.InstanceFor<LookupSheetDataProvider>(LookupSheetDataProvider.Description).GetEntity(base.CurrentItem.DestinationSheetId).SheetBusinessKind.SheetBusinessKindKind != SheetBusinessKindKind.Modulation
                 || base.InstanceFor<LookupObjectBusinessKindDataProvider>(LookupObjectBusinessKindDataProvider.Description).GetEntity(base.CurrentItem.DestinationObjectBusinessKindId).ObjectKind != ObjectKind.ModulationZone)
             {
