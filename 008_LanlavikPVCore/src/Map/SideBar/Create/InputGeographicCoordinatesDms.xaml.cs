@@ -342,9 +342,16 @@ namespace Lanlavik.PV.Core.Map.SideBar.Create
                 = Angular.RadToDeg(
                     new Point2d(Angular.SexagesimalToRad(LongitudeDegree, LongitudeMinute, LongitudeSecond, EastWest == EastWest.West), Angular.SexagesimalToRad(LatitudeDegree, LatitudeMinute, LatitudeSecond, NorthSouth == NorthSouth.South)));
             _updating = true;
-            // Unlike ToLatLong this always transforms, even for an empty SrsId, and it does not
+            // Like ToLatLong, an empty SrsId keeps the angle as WGS84 degrees; this does not
             // check that the cache is loaded.
-            Coordinate = _transformationCache.Get("EPSG:4326", SrsId).Forward(coordinate);
+            if (!string.IsNullOrEmpty(SrsId))
+            {
+                Coordinate = _transformationCache.Get("EPSG:4326", SrsId).Forward(coordinate);
+            }
+            else
+            {
+                Coordinate = coordinate;
+            }
             _updating = false;
         }
 
