@@ -123,7 +123,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
         private void Generate()
         {
             var causes = new Causes();
-            foreach (var obj in _secondaryObjects)
+            foreach (var obj in _secondaryObjects.Where(o => o.MapObject != null))
                 causes.Add(CreateCause(obj));
 
             var message = ApplicationResources.Instance.GetString("Core.Map.UIMapForm.UIMapForm.CauseCopyComputing");
