@@ -115,7 +115,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Compute
 
             if (extract is Polygon)
             {
-                // A single polygon gets every current zone, with no per-zone intersection test.
+                // A single polygon gets only the current zones that overlap it.
                 return MakeExcludedAreas((Polygon)extract);
             }
 
@@ -125,7 +125,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Compute
 
         private IEnumerable<ExcludedArea> MakeExcludedAreas(Polygon area)
         {
-            return new ExcludedArea(Guid.NewGuid(), area, _currentSurfaceKind, _currentZones).Yield();
+            return new ExcludedArea(Guid.NewGuid(), area, _currentSurfaceKind, ExtractZones(area)).Yield();
         }
 
         private IEnumerable<ExcludedArea> MakeExcludedAreas(IEnumerable<Polygon> area)
