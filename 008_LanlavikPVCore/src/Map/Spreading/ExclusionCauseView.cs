@@ -172,15 +172,15 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
         public bool IsPolygon
         {
-            get { return GetGeoObjectRef().Geometry.GeometryType == Lanlavik.IC.Core.Geometries.GeometryType.Polygon; }
+            get { Lanlavik.IC.Core.GeoObject geoObject = GetGeoObjectRef(); return geoObject != null && geoObject.Geometry.GeometryType == Lanlavik.IC.Core.Geometries.GeometryType.Polygon; }
         }
         public bool IsLine
         {
-            get { return GetGeoObjectRef().Geometry.GeometryType == Lanlavik.IC.Core.Geometries.GeometryType.Line; }
+            get { Lanlavik.IC.Core.GeoObject geoObject = GetGeoObjectRef(); return geoObject != null && geoObject.Geometry.GeometryType == Lanlavik.IC.Core.Geometries.GeometryType.Line; }
         }
         public bool IsPoint
         {
-            get { return GetGeoObjectRef().Geometry.GeometryType == Lanlavik.IC.Core.Geometries.GeometryType.Point; }
+            get { Lanlavik.IC.Core.GeoObject geoObject = GetGeoObjectRef(); return geoObject != null && geoObject.Geometry.GeometryType == Lanlavik.IC.Core.Geometries.GeometryType.Point; }
         }
 
         #endregion
