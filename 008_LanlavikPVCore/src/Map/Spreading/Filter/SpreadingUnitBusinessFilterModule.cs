@@ -138,7 +138,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.Filter
                         BusinessResult result;
                         CityFilter filter = new CityFilter();
                         filter.IdsToLoad = new HashSet<Guid>();
-                        filter.IdsToLoad.UnionWith(CurrentEntity.CityIds.Select(cityId =>
+                        filter.IdsToLoad.UnionWith(CurrentEntity.CityIds.Where(cityId => !string.IsNullOrEmpty(cityId)).Select(cityId =>
                                                                                     { 
                                                                                         // Each stored city id must be a valid Guid string. A
                                                                                         // malformed one makes this constructor throw.
