@@ -72,6 +72,8 @@ namespace Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit
 		static SpreadingUnitView()
 		{
 		    SpreadingUnitViewInstance.Validating += SpreadingUnitViewInstance_Validating;
+		    FarmIdProperty.Changed += (sender, e) => e.EntityView.FarmIdProperty_Changed(sender, e);
+		    SpreadingUnitViewInstance.Initialized += (sender, e) => e.EntityView.SpreadingUnitViewInstance_Initialized(sender, e);
 		    NameProperty.MaxLength = 35;
 		    CadastralReferencesProperty.MaxLength = 100;
 		    CommentProperty.MaxLength = 500;
@@ -87,8 +89,6 @@ namespace Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit
 		public SpreadingUnitView()
 		{
 		    this.IsVisibleInMaster = true;
-		    FarmIdProperty.Changed += FarmIdProperty_Changed;
-		    SpreadingUnitViewInstance.Initialized += SpreadingUnitViewInstance_Initialized;
 		}
 
 		private void SpreadingUnitViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<SpreadingUnit, SpreadingUnitView> e)
@@ -278,7 +278,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.InputSpreadingUnit
 			}
 
 			if (updateMode == UpdateInputMode.UpdateAlways ||
-				(updateMode == UpdateInputMode.UpdateIfEqual && PlanSurface != null && IsPlanSurfaceEqualSurface()))
+				(updateMode == UpdateInputMode.UpdateIfEqual && PlanSurface != null && Surface != null && IsPlanSurfaceEqualSurface()))
 			{
 				this.Surface = (decimal)surface.Value;
 			}
