@@ -131,7 +131,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
                 // This yields one value per merging unit for the same characteristic. Distinct
                 // compares the boxed values with Equals, so equal numbers count as one value.
                 IEnumerable<object> mergingDCValues = mergingViews.Select(item => item.DataCharacteristics.FirstOrDefault(
-                        dc => dc.CharacteristicId == dataCharacteristicView.CharacteristicId)).Select(dc => dc.Value);
+                        dc => dc.CharacteristicId == dataCharacteristicView.CharacteristicId)).Where(dc => dc != null).Select(dc => dc.Value);
 
                 // Si il n'y a qu'une valeur commune, La DC prend cette valeur sinon l'utilisateur devra ajuster
                 if (mergingDCValues.Distinct().Count() == 1)
