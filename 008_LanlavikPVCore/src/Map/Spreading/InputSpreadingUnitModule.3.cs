@@ -160,7 +160,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
             // The spreading surface model is updated only when the change comes from the UI.
             // Programmatic changes skip it and avoid feeding back into themselves, but the totals
             // are still recomputed.
-            if (e.PropertyChangeTrigger == PropertyChangeTrigger.UI)
+            if (e.PropertyChangeTrigger == PropertyChangeTrigger.UI && e.CurrentValue.HasValue)
             {
                 SpeSpreadingSurface.SpreadableSurfaceUserChanged(e.EntityView, e.EntityView.SpreadingUnitView, e.CurrentValue.Value);
             }
