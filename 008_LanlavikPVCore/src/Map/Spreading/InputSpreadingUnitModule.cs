@@ -473,7 +473,10 @@ namespace Lanlavik.PV.Core.Map.Spreading
             : base(UIListModuleOptions.ItemSaveMode, UIModuleBaseOptions.ValidationScopeStable)
         {
             this.BusinessFilterModule = filterModule;
-            this.BusinessFilterModule.HostModule = this;
+            if (this.BusinessFilterModule != null)
+            {
+                this.BusinessFilterModule.HostModule = this;
+            }
             _speSpreadingSurface = new SpeSpreadingSurface();
             _advicesByFarmId = new Dictionary<Guid, Advice>();
             InitEvents();
