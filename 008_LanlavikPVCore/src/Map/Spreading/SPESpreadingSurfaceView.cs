@@ -77,7 +77,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
                 SpreadingUnitView spreadingUnitView = SpreadingUnitView;
                 if (spreadingUnitView != null)
                 {
-                    surface = spreadingUnitView.Surface.Value - SpreadingSurface.Value;
+                    surface = spreadingUnitView.Surface.GetValueOrDefault() - SpreadingSurface.GetValueOrDefault();
                 }
 
                 // Renvoi la surface exclue arrondie
