@@ -347,8 +347,13 @@ namespace Lanlavik.PV.Core.Map.Spreading
         {
             SnasSetup snasSetup = new SnasSetup();
             snasSetup.SpreadingTargets = this._plots.Select(item => new SnasSetupSpreadingTarget(item.Geometry, item.FarmId)).ToList();
-            // This throws when no Sns sheet is found, since FindSheet's result is not checked.
-            snasSetup.Sheet = this.PlotModule.MapEngine.Content.Map.Sheets.Get(this.SheetModule.FindSheet(SheetBusinessKindKind.Sns).SheetId);
+            // With no Sns sheet loaded, no SNAs are set up.
+            var snaSheetView = this.SheetModule.FindSheet(SheetBusinessKindKind.Sns);
+            if (snaSheetView == null)
+            {
+                return;
+            }
+            snasSetup.Sheet = this.PlotModule.MapEngine.Content.Map.Sheets.Get(snaSheetView.SheetId);
             snasSetup.HarvestYearId = this.PlotModule.DefaultFilter.HarvestYearId;
 
             Progressable.Run(snasSetup);
