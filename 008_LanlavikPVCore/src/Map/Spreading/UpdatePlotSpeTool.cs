@@ -103,12 +103,10 @@ namespace Lanlavik.PV.Core.Map.Spreading
 			filter.DefaultFilterSettings.HarvestYearId = System.Guid.Empty;
 			filter.AdviceKind = AdviceKind.Spreading;
 			filter.AdviceCloseState = AdviceCloseStates.Closed;
-			// The cast assumes the service returns a List. The farm ids passed in should be
-			// distinct, since the check compares counts.
+			// The cast assumes the service returns a List.
 			var advices = (List<Lanlavik.PV.Common.Advice.Advice>)ServiceProviderHelper<IAdviceService>.Instance.LoadAdvices(filter).Value;
-			// This compares counts only. Two closed advices for one farm could offset a farm that
-			// has none.
-			return advices.Count == farmIds.Count;
+			// Each farm needs a closed advice of its own, so advices of one farm cannot stand in for another.
+			return farmIds.All(farmId => advices.Any(advice => advice.FarmId == farmId));
 		}
 		/// <summary>
 		/// Déclenche le calcul
