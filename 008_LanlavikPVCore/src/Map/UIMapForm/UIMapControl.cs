@@ -155,6 +155,10 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
                 var mapModule = e.OldValue as IMapModule;
                 mapModule.InstanceFor(SettingsNotifierDescriptions.InputMapSettingsNotifierDescription).Notified -= InputMapSettings_Notified;
                 mapModule.ShowCutModale -= UIMapControl_ShowCutModale;
+                foreach (InputBinding oldBinding in InputBindings.OfType<InputBinding>().Where(b => b.Command == mapModule.DeleteCommand && b.Gesture is KeyGesture kg && kg.Key == Key.Delete).ToList())
+                {
+                    InputBindings.Remove(oldBinding);
+                }
                 Engine.Selection.GetMapObjectLabel = null;
             }
 
@@ -207,6 +211,13 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
             // this returns at once.
             if (_disposed)
             {
+                return;
+            }
+
+            // The finalizer thread cannot touch dependency properties or WPF elements.
+            if (!disposing)
+            {
+                _disposed = true;
                 return;
             }
 
