@@ -243,8 +243,10 @@ namespace Lanlavik.PV.Core.Map.UIMapForm {
                 encoder.Save(ms);
 
                 // GDI+ needs the stream to stay open for the whole life of a Bitmap built from it,
-                // and this stream is disposed on return.
-                return new Bitmap(ms);
+                // and this stream is disposed on return, so an independent copy is returned.
+                using (var streamBitmap = new Bitmap(ms)) {
+                    return new Bitmap(streamBitmap);
+                }
             }
         }
 
