@@ -883,7 +883,7 @@ namespace Lanlavik.PV.Core.Migration
 
 			// Going back ends any open folder edit so that the previous page starts from a
 			// committed state.
-			if (this.CurrentItem.FoldersToMigrate.EditState != EditState.None)
+			if (this.CurrentItem.FoldersToMigrate != null && this.CurrentItem.FoldersToMigrate.EditState != EditState.None)
 			{
 				this.CurrentItem.FoldersToMigrate.EndEdit();
 			}
@@ -1016,7 +1016,7 @@ namespace Lanlavik.PV.Core.Migration
 			}
 
 			// Si le numéro de version est inférieur au minimum : incompatible migration client
-			if (requirements.VersionMin.CompareTo(new Version(folderViewToMatch.Version)) >= 0)
+			if (requirements.VersionMin.CompareTo(new Version(folderViewToMatch.Version)) > 0)
 			{
 				// Message d'erreur
 				folderViewToMatch.ErrorMessage = ApplicationResources.Instance.GetString("Core.Migration.WizardCustomerMigrationForm.FoldersChoiceStepVersionError", appli.Name);
