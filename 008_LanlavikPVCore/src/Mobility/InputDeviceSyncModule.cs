@@ -80,10 +80,11 @@ namespace Lanlavik.PV.Core.Mobility
         private void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
         {
             BusinessResult result;
-            // The settings are pushed to the local cache even when the service reports violations;
-            // only e.Success reflects the failure.
+            // The settings are pushed to the local cache only when the service reports no
+            // violations; otherwise e.Success reflects the failure.
             Lanlavik.ServiceModel.ServiceProviderHelper<Lanlavik.PV.Core.Settings.ISettingsService>.Instance.SaveSyncSettings(this.CurrentItem.Entity.SyncSettings, PVContextManager.CurrentSettingMode, out result);
-            Lanlavik.PV.Core.Settings.SettingsManager.UpdateSettings(CurrentEntity.SyncSettings);
+            if (!result.HasViolations())
+                Lanlavik.PV.Core.Settings.SettingsManager.UpdateSettings(CurrentEntity.SyncSettings);
 
             if (result.HasViolations())
             {
