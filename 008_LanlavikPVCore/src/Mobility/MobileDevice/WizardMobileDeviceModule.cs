@@ -201,9 +201,10 @@ namespace Lanlavik.PV.Core.Mobility.MobileDevice
                     var businessResult = ServiceProviderHelper<IBusinessLogService>.Instance.LoadBusinessLogs(LogKinds.TraceByTaskPV, logVisualInfos.TaskPVId);
                     if (!businessResult.IsSuccess)
                     {
-                        // If the logs cannot be loaded the wizard stays on its current step and no
-                        // synthetic report is built.
-                        return;
+                        // If the logs cannot be loaded the errors are shown and the Log step opens
+                        // without a synthetic report.
+                        UIBusinessResultHelper.ShowViolations(businessResult, false);
+                        break;
                     }
 
                     this.ComputeSyntheticReport(businessResult.Value);
@@ -531,7 +532,7 @@ namespace Lanlavik.PV.Core.Mobility.MobileDevice
             this.InstanceFor<LookupDriveInfoDataProvider>().ClearCache();
             var dataProvider = this.InstanceFor<LookupDriveInfoDataProvider>();
             var filter = new LookupDriveInfoFilter() { DriveType = DriveType.Removable };
-            filter.LoadingLevel = LoadingLevel.SelectedCurrent;
+            filter.LoadingLevel = LoadingLevel.List;
             filter.MinimumTotalSpace = 2097152;
             filter.IsReadyDrive = true;
             var items = new LookupDriveInfoCollection(dataProvider.GetEntities(filter).Value);
