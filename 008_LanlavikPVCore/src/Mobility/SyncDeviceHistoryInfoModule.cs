@@ -441,7 +441,8 @@ namespace Lanlavik.PV.Core.Mobility
             SyncStreamResponse responseIn = ServiceProviderHelper<ISyncDeviceHistoryStreamingService>.Instance.GetSyncFile(new SyncStreamParameters() { SyncId = view.Id, Direction = SyncMobilityDirection.DeviceResponse, FileKind = SyncFileKind.JSON });
 
             byte[] buffer = new byte[4096];
-            if (!responseIn.Br.HasViolations())
+            bool hasViolations = responseIn.Br.HasViolations();
+            if (!hasViolations)
             {
                 // Ecriture du fichier brut pour ne pas utiliser trop de mémoire
                 using (FileStream rawFile = new FileStream(tempNoPrettyFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
@@ -457,6 +458,11 @@ namespace Lanlavik.PV.Core.Mobility
             responseIn.Stream.Close();
             responseIn.Stream.Dispose();
             responseIn.Dispose();
+
+            if (hasViolations)
+            {
+                return filePath;
+            }
 
             // Ecriture d'un fichier .json formatté (avec indentation)
             WritePrettyJsonOutToDisk(tempNoPrettyFileName, completeFileName);
