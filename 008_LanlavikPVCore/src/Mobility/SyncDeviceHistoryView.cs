@@ -135,11 +135,12 @@ namespace Lanlavik.PV.Core.Mobility
 		{
 			get
 			{
-				// EndingDate must hold a value, the same as SyncDate above, or reading Value
-				// throws. A record whose synchronisation has not ended yet may have no ending
-				// date, so callers should check EndingDate.HasValue before reading this property.
+				// Unlike SyncDate above, EndingDate may be empty. A record whose synchronisation
+				// has not ended yet may have no ending date, and then an empty string is returned.
 				// The format is identical to UserReadableSyncDate, so both columns line up when
 				// shown side by side.
+				if (!EndingDate.HasValue)
+					return string.Empty;
 				return EndingDate.Value.ToShortDateString() + " " + EndingDate.Value.ToLongTimeString();
 			}
 		}
@@ -335,8 +336,7 @@ namespace Lanlavik.PV.Core.Mobility
 		[global::System.CodeDom.Compiler.GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 		public global::System.Nullable<global::System.DateTime> EndingDate
 		{
-			// This value can be null, but UserReadableSyncEndingDate reads it through Value and so
-			// requires it to be set.
+			// This value can be null, and UserReadableSyncEndingDate then gives an empty string.
 			get { return base.GetValue(EndingDateProperty); }
 			set { base.SetValue(EndingDateProperty, value); }
 		}
