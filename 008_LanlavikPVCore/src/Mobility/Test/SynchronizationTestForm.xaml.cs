@@ -41,14 +41,16 @@ namespace Lanlavik.PV.Core.Mobility.Test
 
         private void ExtendedButton_Click(object sender, RoutedEventArgs e)
         {
-            // An empty message means success. Only a SyncTaskException fills it, and any other
-            // exception propagates after the finally block has run.
+            // The message is filled by a SyncTaskException or by success, and any other
+            // exception propagates after the finally block has run, with no message shown.
             String syncMessage = String.Empty;
+            bool executed = false;
             try
             {
                 Hourglass.StartWait();
 
                 this.Module.Execute();
+                executed = true;
             }
             catch (SyncTaskException ex)
             {
@@ -57,14 +59,17 @@ namespace Lanlavik.PV.Core.Mobility.Test
             finally
             {
                 Hourglass.StopWait();
-                // The success text is shown only when no SyncTaskException message was captured.
-                if (String.IsNullOrEmpty(syncMessage))
+                // The success text is shown only when Execute completed without an exception.
+                if (executed)
                 {
                     syncMessage = ApplicationResources.Instance.GetString("Core.Mobility.DeviceSyncInfoForm.ExecutionOk");
                 }
                 // The message is shown in the finally block, so the hourglass is already stopped
                 // when the dialog opens.
-                DialogBox.ShowMessage(syncMessage);
+                if (!String.IsNullOrEmpty(syncMessage))
+                {
+                    DialogBox.ShowMessage(syncMessage);
+                }
             }
         }
 
