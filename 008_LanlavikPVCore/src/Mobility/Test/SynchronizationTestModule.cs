@@ -204,7 +204,8 @@ namespace Lanlavik.PV.Core.Mobility.Test
             object parameters = new SyncFilter();
             Guid synchroId = base.CurrentItems.CurrentItem.Entity.Synchro.Id;
             Guid taskPVInstanceId = Guid.Empty;
-            // Edit mode lasts for the whole run and is closed in the finally block below.
+            // Edit mode lasts for the whole run and is closed in the finally block below, or
+            // before any early exit.
             base.CurrentItems.CurrentItem.BeginEdit();
             ClearLogs();
             SyncBusinessManagerBase syncBusinessManager;
@@ -234,18 +235,21 @@ namespace Lanlavik.PV.Core.Mobility.Test
                 case TaskPVKind.DataSmartSync:
                     if (!InitSmartSync(synchroId, businessResult, out taskPVInstanceId, out syncBusinessManager, out parameters))
                     {
+                        base.CurrentItems.CurrentItem.EndEdit();
                         return;
                     }
                     break;
                 case TaskPVKind.DataPCFDataExchange:
                     if (!InitBellatro360Sync(synchroId, businessResult, out taskPVInstanceId, out syncBusinessManager, out parameters))
                     {
+                        base.CurrentItems.CurrentItem.EndEdit();
                         return;
                     }
                     break;
                 default:
                     // Any kind not listed above is rejected before a manager or task instance is
                     // created.
+                    base.CurrentItems.CurrentItem.EndEdit();
                     throw new InvalidOperationException("Unmanaged TaskPVKind value !");
             }
             AddSyncManagerEventHandler(syncBusinessManager);
