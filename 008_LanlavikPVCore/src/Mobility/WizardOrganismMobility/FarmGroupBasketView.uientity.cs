@@ -19,12 +19,13 @@ namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility
                 // throwing.
                 if (FarmBaskets != null)
                 {
+                    int index = 0;
                     foreach (FarmBasketView farmBasket in FarmBaskets)
                     {
                         // The separator is written only between entries, so there is no leading or
                         // trailing newline. A null Code appends nothing, but its line still
                         // counts: for codes A1, null and B2, the result is "A1\n\nB2".
-                        if (builder.Length > 0)
+                        if (index++ > 0)
                         {
                             builder.Append('\n');
                         }
@@ -46,9 +47,10 @@ namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility
                 StringBuilder builder = new StringBuilder();
                 if (FarmBaskets != null)
                 {
+                    int index = 0;
                     foreach (FarmBasketView farmBasket in FarmBaskets)
                     {
-                        if (builder.Length > 0)
+                        if (index++ > 0)
                         {
                             builder.Append('\n');
                         }
@@ -70,9 +72,10 @@ namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility
                 StringBuilder builder = new StringBuilder();
                 if (FarmBaskets != null)
                 {
+                    int index = 0;
                     foreach (FarmBasketView farmBasket in FarmBaskets)
                     {
-                        if (builder.Length > 0)
+                        if (index++ > 0)
                         {
                             builder.Append('\n');
                         }
@@ -94,9 +97,10 @@ namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility
                 StringBuilder builder = new StringBuilder();
                 if (FarmBaskets != null)
                 {
+                    int index = 0;
                     foreach (FarmBasketView farmBasket in FarmBaskets)
                     {
-                        if (builder.Length > 0)
+                        if (index++ > 0)
                         {
                             builder.Append('\n');
                         }
@@ -118,9 +122,10 @@ namespace Lanlavik.PV.Core.Mobility.WizardOrganismMobility
                 StringBuilder builder = new StringBuilder();
                 if (FarmBaskets != null)
                 {
+                    int index = 0;
                     foreach (FarmBasketView farmBasket in FarmBaskets)
                     {
-                        if (builder.Length > 0)
+                        if (index++ > 0)
                         {
                             builder.Append('\n');
                         }
