@@ -452,10 +452,15 @@ namespace Lanlavik.PV.Core.Third.Farm
             {
                 var lookupHarvestYearDataProvider = LookupHarvestYearDataProvider;
                 var lookupFilter = new LookupHarvestYearFilter() { LoadingLevel = LoadingLevel.WithData };
-                // This result replaces the one from the group service, so an error from that
-                // service is not thrown below.
-                var lookupHarvestYears = lookupHarvestYearDataProvider.GetEntities(lookupFilter, out result);
-                if (result.IsSuccess)
+                // This result is kept apart from the one from the group service, so an error from
+                // that service is still thrown below.
+                BusinessResult lookupResult;
+                var lookupHarvestYears = lookupHarvestYearDataProvider.GetEntities(lookupFilter, out lookupResult);
+                if (!lookupResult.IsSuccess && result.IsSuccess)
+                {
+                    result = lookupResult;
+                }
+                if (lookupResult.IsSuccess)
                 {
                     foreach (var lookupHarvestYear in lookupHarvestYears)
                     {
