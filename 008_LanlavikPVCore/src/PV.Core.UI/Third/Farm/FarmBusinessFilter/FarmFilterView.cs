@@ -30,6 +30,9 @@ namespace Lanlavik.PV.Core.Third.Farm.FarmBusinessFilter
         /// </summary>
         private void ContainsKindProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmFilter, FarmFilterView, ContainsOperatorKind> e)
         {
+            if (!ReferenceEquals(e.EntityView, this))
+                return;
+
             // Compares the new value only, so setting StartsWith again while already StartsWith
             // clears the year a second time.
             if (e.CurrentValue == ContainsOperatorKind.StartsWith)
