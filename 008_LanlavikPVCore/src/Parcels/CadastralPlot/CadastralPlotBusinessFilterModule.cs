@@ -149,10 +149,13 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
                         cPVFilter.IdsToLoad = new HashSet<Guid>();
                         foreach (string id in CurrentItem.CityIds)
                         {
-                            // City ids are kept as strings; new Guid throws FormatException on a
-                            // malformed or empty entry, unlike the lookup initializer which skips
-                            // empty ones.
-                            cPVFilter.IdsToLoad.Add(new Guid(id));
+                            // City ids are kept as strings; empty entries are skipped as in the
+                            // lookup initializer, and new Guid throws FormatException on a
+                            // malformed one.
+                            if (!String.IsNullOrEmpty(id))
+                            {
+                                cPVFilter.IdsToLoad.Add(new Guid(id));
+                            }
                         }
                     }
 
@@ -365,12 +368,13 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             }
             // The entity's area is reset before the item's edit is opened, and again inside it.
             CurrentEntity.Area.Reset();
-            if (!CurrentItem.Area.IsEditing)
+            var isAreaEditing = CurrentItem.Area.IsEditing;
+            if (!isAreaEditing)
             {
                 CurrentItem.Area.BeginEdit();
             }
             CurrentItem.Area.Reset();
-            if (!CurrentItem.Area.IsEditing
+            if (!isAreaEditing
                 && CurrentItem.Area.Validate((CultureInfo.CurrentCulture)))
             {
                 CurrentItem.Area.EndEdit();
