@@ -179,20 +179,20 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot
             ((Lanlavik.Windows.Data.PropertyDescription.ValuePropertyDescriptor<Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot, CadastralPlotView, string>)(DGCCodeProperty)).MaxValue = 9999999999999999L;
             ((Lanlavik.Windows.Data.PropertyDescription.ValuePropertyDescriptor<Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot, CadastralPlotView, string>)(DGCCodeProperty)).FilterCharMode = global::Lanlavik.Windows.Controls.FilterCharMode.AllowedCharacters;
             ((Lanlavik.Windows.Data.PropertyDescription.ValuePropertyDescriptor<Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot, CadastralPlotView, string>)(DGCCodeProperty)).FilterChar = "0123456789";
+            // The handlers are attached once to the static property descriptors and routed to the
+            // view that raised the change.
+            FarmIdProperty.Changed += (sender, e) => e.EntityView.FarmIdPropertyChanged(sender, e);
+            PlanNumberProperty.Changed += (sender, e) => e.EntityView.PlanNumberPropertyChanged(sender, e);
+
+            // Validation of the whole plot is routed through the validated view so that the default
+            // rule check can be replaced per instance.
+            CadastralPlotViewInstance.Validating += (sender, e) => e.EntityView.CadastralPlotViewInstanceValidating(sender, e);
         }
         
         public CadastralPlotView()
         {
             // New views start visible in the master list.
             this.IsVisibleInMaster = true;
-            // The handlers are attached to static property descriptors, so they fire for property
-            // changes raised through this view's own setters.
-            FarmIdProperty.Changed += this.FarmIdPropertyChanged;      
-            PlanNumberProperty.Changed += this.PlanNumberPropertyChanged;
-
-            // Validation of the whole plot is routed through this view so that the default rule
-            // check can be replaced per instance.
-            CadastralPlotViewInstance.Validating += this.CadastralPlotViewInstanceValidating;
         }
         
         private void CadastralPlotViewInstanceValidating(object sender, EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot, CadastralPlotView> e)
@@ -245,7 +245,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot
         {
 			// With no owner set there is nothing to clear, so the two farm lookups are skipped
 			// entirely.
-			if (GuidHelper.IsNullOrEmpty(OwnerId))
+			if (GuidHelper.IsNullOrEmpty(e.EntityView.OwnerId))
             {
                 return;
 			}
@@ -258,7 +258,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot
             // plot, clears the owner.
             if ((oldFarm == null) || (newFarm == null) || (oldFarm.FarmGroupId != newFarm.FarmGroupId) || (oldFarm.CompanyId != newFarm.CompanyId))
             {
-                OwnerId = null;
+                e.EntityView.OwnerId = null;
             }
         }
 
@@ -305,13 +305,13 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot
         {
             get
             { 
-                // When the function exists with anything other than write rights, write is
+                // When the function exists with anything other than write rights, read is
                 // returned straight away without looking at the farm; the function is read twice,
                 // once to test for its presence and once for its right.
                 if ((Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("127") != null) && (Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("127").RightType != RightType.WRITE))
                 {
                     // l'utilisateur n'a pas les droits -> le propriétaire foncier est toujours grisé
-                    return RightType.WRITE;
+                    return RightType.READ;
                 }
                 // Otherwise the owner field is writable only once a farm is chosen, because owner
                 // changes depend on the farm, as the farm change handler shows.
@@ -392,7 +392,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.InputCadastralPlot
                     // the previous map surface to four decimals, so a value typed by hand is kept.
                     // For example, 1.23456 and 1.23459 both round to 1.2346 and count as equal,
                     // while 1.2345 and 1.2347 do not.
-                    if (MapSurface.HasValue &&
+                    if (surface.HasValue && MapSurface.HasValue && Surface.HasValue &&
                         (decimal.Round(Surface.Value, 4) == decimal.Round(MapSurface.Value, 4)))
                     {
                         Surface = (decimal)surface.Value;
