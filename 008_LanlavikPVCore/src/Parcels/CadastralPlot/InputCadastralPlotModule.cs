@@ -1545,10 +1545,11 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
             switch (e.NotifierLevel)
             {
                 case FooterNotifierLevel.BeforeAdd:
+                    BeforeAddOwner(e);
                     e.CanExecute = true;
                     break;
                 case FooterNotifierLevel.BeforeDeleteWithPossibleAbort:
-                    BeforeAddOwner(e);
+                    e.CanExecute = true;
                     break;
                 case FooterNotifierLevel.AfterAdd:
                     AfterAddOwner(e);
