@@ -55,7 +55,10 @@ namespace Lanlavik.PV.Core.Parcels
           selectedCityId = ServiceProviderHelper<IInputCityPVService>.Instance.GetCityId(MapToolHelper.GeoObjectToPVMapObject(geoObject), true, out result);
           if (selectedCityId != Guid.Empty) {
             // The id returned is the farm copy's id, not the referential id found just above.
-            cityId = CreateUserDataCityFromReferential(selectedCityId.ToString(), dataProvider).Value;
+            BusinessResult<string> createResult = CreateUserDataCityFromReferential(selectedCityId.ToString(), dataProvider);
+            if (!createResult.HasViolations()) {
+              cityId = createResult.Value;
+            }
           }
         }
       } else {
