@@ -88,7 +88,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet.InputIslet
                 // test the same function or the two codes would get out of step.
                 var function = Windows.Rights.FunctionManager.Instance.GetFunction("239");
                 if (function.RightType == Lanlavik.Rights.RightType.None)
-                    return Code.Value.ToString(CultureInfo.InvariantCulture);
+                    return Code.HasValue ? Code.Value.ToString(CultureInfo.InvariantCulture) : string.Empty;
                 
                 return ANCode;
             }
