@@ -84,10 +84,11 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 			DisplayDataModeChanged += InpuntIsletForm_DisplayDataModeChanged;
 			Closed += InputIsletForm_Closed;
 
-			// Only the two islet diagnosis items get the starting mode here. The two plot
-			// diagnosis items first get a parameter when the display mode changes.
+			// The four diagnosis items get the starting mode here.
 			xDiagnosisPACData.CommandParameter = CurrentDisplayDataMode;
 			xDiagnosisPACMap.CommandParameter = CurrentDisplayDataMode;
+			xDiagnosisPlotPACData.CommandParameter = CurrentDisplayDataMode;
+			xDiagnosisPlotPACMap.CommandParameter = CurrentDisplayDataMode;
 
 			// This handler is attached in the constructor and never detached in the code shown.
 			Module.ShowCutModale += Module_ShowCutModale;
