@@ -178,9 +178,12 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 
 						foreach (string id in CurrentItem.CityIds)
 						{
-							// Ids are parsed without an empty check, so an empty or malformed id
-							// here throws a FormatException.
-							cityFilter.IdsToLoad.Add(new System.Guid(id));
+							// Empty or malformed ids are skipped so they do not throw here.
+							System.Guid cityId;
+							if (System.Guid.TryParse(id, out cityId))
+							{
+								cityFilter.IdsToLoad.Add(cityId);
+							}
 						}
 					}
 
