@@ -41,8 +41,8 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 
         private static bool IsUk()
         {
-            // Right "239" being granted switches the whole provider to ANCode mode.
-            return FunctionManager.Instance.GetFunction("239").RightType == RightType.Granted;
+            // Any right on "239" switches the whole provider to ANCode mode.
+            return FunctionManager.Instance.GetFunction("239").RightType != RightType.None;
         }
 
         private static BusinessResult<List<Common.Parcels.Islet.LookupIslet>> DefaultLoadIslet(Common.Parcels.Islet.LookupIsletFilter filter)

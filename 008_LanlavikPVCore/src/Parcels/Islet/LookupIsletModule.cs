@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 
 		protected override string ViewToText(LookupIsletView view)
 		{
-			if (FunctionManager.Instance.GetFunction("239").RightType == RightType.ReadWrite)
+			if (FunctionManager.Instance.GetFunction("239").RightType != RightType.None)
 			{
 				if (!string.IsNullOrEmpty(view.Entity.ANCode))
 				{
@@ -86,9 +86,9 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 
 				var provider = InstanceFor<LookupIsletDataProvider>(LookupIsletDataProvider.Description);
 
-				if (FunctionManager.Instance.GetFunction("239").RightType == RightType.ReadWrite)
+				if (FunctionManager.Instance.GetFunction("239").RightType != RightType.None)
 				{
-					// With function 239 in read-write, the typed text is matched as a code string
+					// With any right on function 239, the typed text is matched as a code string
 					// and is not parsed as a number.
 					entityToReturn = provider.TryGetCachedANCodeIslet(text, currentFarmId, currentHarvestYearId);
 				}
@@ -100,8 +100,8 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 				{
 					newLookupIslet = new LookupIslet();
 					newLookupIslet.Id = Guid.NewGuid();
-					// This checks for any right other than None, whereas the lookup above needs
-					// ReadWrite, so read-only users still get the text stored as ANCode.
+					// This checks for any right other than None, like the lookup above, so
+					// read-only users also get the text stored as ANCode.
 					if (FunctionManager.Instance.GetFunction("239").RightType != RightType.None)
 					{
 						newLookupIslet.ANCode = text;
