@@ -202,6 +202,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.ActionGeneration
             // chosen farm is kept.
             Clear(true, false, true, true, true);
 
+            if (GuidHelper.IsNullOrEmpty(e.CurrentValue))
+                return;
+
             // The harvest year gap is the target year minus the reference year, e.g. target 2024
             // minus reference 2022 gives 2. The target year is read from the first selected plot
             // only. At least one plot must be selected.
