@@ -178,6 +178,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.ActionGeneration {
                         // and surface to comparable bases before dividing.
                         LookupUnit supplyUnit = Module.InstanceFor<LookupUnitDataProvider>(LookupUnitDataProvider.ApplicationDescription).GetEntity(supply.UnitId);
                         LookupUnit surfaceUnit = Module.InstanceFor<LookupUnitDataProvider>(LookupUnitDataProvider.ApplicationDescription).GetEntity(this.SurfaceUnitId);
+                        // An empty line keeps the dose lines aligned with the name lines when no
+                        // dose can be computed.
+                        if(supplyUnit == null || surfaceUnit == null || this.WorkedSurface == 0) {
+                            builder.AppendLine();
+                            continue;
+                        }
                         // The dose is the quantity per unit of area, with each side first divided
                         // by its unit's Conversion. For example, a quantity of 50 with Conversion
                         // 1 over a surface of 2.5 with Conversion 1 gives 50 / 2.5 = 20. Only the
