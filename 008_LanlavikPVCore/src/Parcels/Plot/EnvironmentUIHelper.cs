@@ -34,9 +34,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         if (plotView.PlotSpecifications.Any(item => item != null && !item.SpecificationId.IsNullOrEmpty()))
                         {
                             spRightType = RightType.Write;
-                            // The set keeps every entry's id, empty ones included, so duplicates
+                            // The set keeps every non-null entry's id, empty ones included, so duplicates
                             // are loaded once.
-                            var ids = new HashSet<Guid>(plotView.PlotSpecifications.Select(plotSpecification => plotSpecification.SpecificationId));
+                            var ids = new HashSet<Guid>(plotView.PlotSpecifications.Where(plotSpecification => plotSpecification != null).Select(plotSpecification => plotSpecification.SpecificationId));
                             var filter = new Common.Parcels.Plot.Specification.LookupSpecificationFilter();
                             filter.IdsToLoad = ids;
                             var specsResult = views.Module.InstanceFor<LookupSpecificationDataProvider>().GetEntities(filter);
