@@ -20,8 +20,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Graph
                 if (((UIElement)child).Visibility != Visibility.Collapsed)
                     visibleChildren++;
             }
-            // With no visible children the count is 0, so each gets infinite width.
-            Rect finalRect = new Rect(0, 0, arrangeSize.Width / visibleChildren, arrangeSize.Height);
+            // With no visible children the count is 0, so each gets zero width.
+            Rect finalRect = new Rect(0, 0, visibleChildren == 0 ? 0 : arrangeSize.Width / visibleChildren, arrangeSize.Height);
             double width = finalRect.Width;
 
             foreach (UIElement child in Children)
