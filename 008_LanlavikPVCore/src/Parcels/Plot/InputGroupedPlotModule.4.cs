@@ -389,13 +389,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
         /// <summary>
         /// Limits the list to secondary PAC crops and preselects the current secondary value.
-        /// CurrentItem.PlotPAC is read without a check, so the caller must have a non-null PlotPAC.
+        /// With no PlotPAC, nothing is preselected.
         /// </summary>
         private void SecondaryPACCropLookupPACCropInitialize(InitializeLookupModuleEventArgs<LookupPACCropFilter> e)
         {
             e.Params.SecondaryPACCropOnly = true;
 
-            if (CurrentItem.PlotPAC.SecondaryPACCropId.HasValue)
+            if (CurrentItem.PlotPAC?.SecondaryPACCropId.HasValue == true)
             {
                 e.Params.SelectedKeys = new HashSet<Guid>() { CurrentItem.PlotPAC.SecondaryPACCropId.Value };
             }
@@ -411,11 +411,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         {
             e.Params.ExcludedPACCropIds = new List<Guid>();
 
-            if (CurrentItem.PlotPAC.InterplantingPACCrop1Id.HasValue && (e.SourceProperty.Name != "InterplantingPACCrop1Id"))
+            if (CurrentItem.PlotPAC?.InterplantingPACCrop1Id.HasValue == true && (e.SourceProperty.Name != "InterplantingPACCrop1Id"))
                 e.Params.ExcludedPACCropIds.Add(CurrentItem.PlotPAC.InterplantingPACCrop1Id.Value);
-            if (CurrentItem.PlotPAC.InterplantingPACCrop2Id.HasValue && (e.SourceProperty.Name != "InterplantingPACCrop2Id"))
+            if (CurrentItem.PlotPAC?.InterplantingPACCrop2Id.HasValue == true && (e.SourceProperty.Name != "InterplantingPACCrop2Id"))
                 e.Params.ExcludedPACCropIds.Add(CurrentItem.PlotPAC.InterplantingPACCrop2Id.Value);
-            if (CurrentItem.PlotPAC.InterplantingPACCrop3Id.HasValue && (e.SourceProperty.Name != "InterplantingPACCrop3Id"))
+            if (CurrentItem.PlotPAC?.InterplantingPACCrop3Id.HasValue == true && (e.SourceProperty.Name != "InterplantingPACCrop3Id"))
                 e.Params.ExcludedPACCropIds.Add(CurrentItem.PlotPAC.InterplantingPACCrop3Id.Value);
 
             e.Params.InterPlantingCropOnly = true;
@@ -506,7 +506,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 e.Params.PACSpecificationKindId = pacCrop.PACSpecificationKindId;
             }
 
-            if (CurrentItem != null)
+            if ((CurrentItem != null) && (CurrentItem.PlotPAC != null))
             {
                 if (CurrentItem.PlotPAC.PACSpecificationId.HasValue)
                 {
