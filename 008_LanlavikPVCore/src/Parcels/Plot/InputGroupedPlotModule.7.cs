@@ -240,8 +240,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         }
         private void PACCropIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotPAC, PlotPACView, Guid?> e)
         {
-            // ParentView may not be a GroupedPlotView, in which case a null plot is passed.
-            UpdateGrasslandRelocalized(e.EntityView.ParentView as GroupedPlotView);
+            // ParentView may not be a GroupedPlotView, in which case nothing is updated.
+            if (e.EntityView.ParentView is GroupedPlotView plot)
+                UpdateGrasslandRelocalized(plot);
         }
     }
 }
