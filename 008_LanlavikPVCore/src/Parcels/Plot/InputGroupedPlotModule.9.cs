@@ -217,11 +217,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // Returns false only when nothing was entered for PER.
             if (this.GroupedPlotFilter.InfoLevel == GroupedPlotInfoLevel.PER)
             {
-               // The OFAG crop counts as empty when no common crop is set and the item has none,
-               // or when it equals the common crop. A value equal to the common crop therefore
-               // does not enable the update by itself.
+               // The OFAG crop counts as empty when the item has none (the update only sets a
+               // chosen crop), or when it equals the common crop. A value equal to the common
+               // crop therefore does not enable the update by itself.
                if ((this.GroupedPlotFilter.CommonOFAGCropId.HasValue || !this.CurrentItem.PlotPER.OFAGCropId.HasValue) &&
-                   (!this.GroupedPlotFilter.CommonOFAGCropId.HasValue || this.GroupedPlotFilter.CommonOFAGCropId.Value == this.CurrentItem.PlotPER.OFAGCropId.Value) &&
+                   (!this.GroupedPlotFilter.CommonOFAGCropId.HasValue || !this.CurrentItem.PlotPER.OFAGCropId.HasValue || this.GroupedPlotFilter.CommonOFAGCropId.Value == this.CurrentItem.PlotPER.OFAGCropId.Value) &&
                    !this.CurrentItem.PlotPER.PreviousOrUndersownCropId.HasValue &&
                    !this.CurrentItem.PlotPER.OFAGCropSowingKindId.HasValue &&
                    !this.CurrentItem.PlotPER.PreviousOrUndersownCropSowingKindId.HasValue &&
