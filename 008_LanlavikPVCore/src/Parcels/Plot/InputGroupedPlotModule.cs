@@ -256,7 +256,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 // Only an Edit right on "241" enables the section. A read-only right still gives
                 // None.
-                if (Windows.Rights.FunctionManager.Instance.GetFunction("241").RightType == RightType.Edit)
+                var oadFertilizing = Windows.Rights.FunctionManager.Instance.GetFunction("241");
+                if (oadFertilizing != null && oadFertilizing.RightType == RightType.Edit)
                     return RightType.Edit;
                 return RightType.None;
             }
