@@ -43,8 +43,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape
 
         public void DefaultFilterSettingsChanged(DefaultFilterSettings defaultFilterSettings)
         { 
-            // Assumes LoadFilter has already created CurrentEntity; before that, CurrentEntity may
-            // be null.
+            // Before LoadFilter has created CurrentEntity there is nothing to update; LoadFilter
+            // takes the current default settings itself.
+            if (CurrentEntity == null)
+            {
+                return;
+            }
             CurrentEntity.DefaultFilterSettings = defaultFilterSettings;
         }
 
