@@ -598,7 +598,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape
 				// UpdateAlways, or with UpdateIfEqual when it still matched the previous plan
 				// surface. In the second case the user has not diverged from the map. A surface
 				// the user typed differently is kept in UpdateIfEqual mode.
-				this.Surface = (decimal)surface.Value;
+				this.Surface = surface.HasValue ? (decimal)surface.GetValueOrDefault() : (decimal?)null;
 			}
 
 			//set plan surface 
@@ -617,7 +617,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape
 			//	pour rester consistant avec la méthode SetSurface qui met à jour Planted Grape.Surface (mise à zéro des décimal au milieu)
 			//	la comparaison doit se baser sur les valeurs arrondie, pour ne pas considérer une différence sur les valeurs interne (calcul interne).
 			int cadastralDecimal = ParcelRule.GetPlotKindSurfaceUnit(UnitSettings, PlotKindSurfaceUnitType.Cadastral).DecimalNumber; 
-			return decimal.Round(this.Surface.Value, cadastralDecimal) == decimal.Round(this.PlanSurface.Value, cadastralDecimal);
+			return this.Surface.HasValue && decimal.Round(this.Surface.Value, cadastralDecimal) == decimal.Round(this.PlanSurface.Value, cadastralDecimal);
 		}
 
 		/// <summary>
