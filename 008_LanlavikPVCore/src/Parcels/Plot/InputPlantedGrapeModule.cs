@@ -982,7 +982,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 			// has no positive conversion.
 			double coefProrata = 1;
 
-			if (cuttingEntity.PlanSurface.Value > 0)
+			if (cuttingEntity.PlanSurface > 0)
 			{
 				if (SurfaceLookupUnit.Conversion > 0)
 				{
