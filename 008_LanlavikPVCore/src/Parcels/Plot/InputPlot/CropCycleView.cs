@@ -46,7 +46,7 @@ public class CropCycleView : EntityViewBase<CropCycle>
     [DependOn(nameof(StartDate), nameof(EstimatedStartDate))]
     public DateTime? EditableActualStartDate
     {
-        get => StartDate ?? EstimatedStartDate.GetValueOrDefault();
+        get => StartDate ?? EstimatedStartDate;
         set
         {
             BeginEdit();
