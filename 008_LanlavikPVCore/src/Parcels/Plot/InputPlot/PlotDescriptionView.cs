@@ -536,6 +536,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
             BlockNumberProperty.MaxLength = 11;
             OADPhytoKindIdsProperty.ItemsChanging += OADPhytoKindIdsProperty_ItemsChanging;
             PlotsGroupProperty.MaxLength = 35;
+            IsletIdProperty.Changed += IsletIdProperty_Changed;
+            RemainsAnalysisDateProperty.Changed += RemainsAnalysisDateProperty_Changed;
+            FarmingPracticeIdProperty.Changed += FarmingPracticeIdProperty_Changed;
         }
 
         private static void OADPhytoKindIdsProperty_ItemsChanging(object sender, PrimitiveItemsChangingEventArgs<int> e)
@@ -576,12 +579,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
         /// </summary>
         public PlotDescriptionView()
         {
-            IsletIdProperty.Changed += this.IsletIdProperty_Changed;
-            RemainsAnalysisDateProperty.Changed += this.RemainsAnalysisDateProperty_Changed;
-            FarmingPracticeIdProperty.Changed += this.FarmingPracticeIdProperty_Changed;
         }
 
-        private void IsletIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, Guid?> e)
+        private static void IsletIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, Guid?> e)
         {
             if (FunctionManager.Instance.GetFunction("138") != null
                 && FunctionManager.Instance.GetFunction("138").RightType == RightType.Write
@@ -608,7 +608,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
             }
         }
 
-        private void RemainsAnalysisDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, DateTime?> e)
+        private static void RemainsAnalysisDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, DateTime?> e)
         {
             /* 8387: le statut passe à actualisé si la date d'analyse des reliquats est changée */
             PlotView plotView = (PlotView)e.EntityView.ParentView;
@@ -616,7 +616,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
             ((InputPlotModule)e.EntityView.Module).UpdateIsActionsNeedRefresh(plotView);
         }
 
-        private void FarmingPracticeIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, FarmingPractice?> e)
+        private static void FarmingPracticeIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, FarmingPractice?> e)
         {
             bool? isPlowingChanged = PlotViewHelper.GetChangedPlowingFromFarmingPractice(e.EntityView.IsPlowing, e.CurrentValue);
             if (isPlowingChanged.HasValue)
