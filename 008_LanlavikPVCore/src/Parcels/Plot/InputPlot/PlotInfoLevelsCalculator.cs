@@ -93,8 +93,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 				plot.PlotCrop.IsModified ||
 				plot.PlotSurfaces.IsModifying ||
 				plot.PlotSurfaces.IsModified ||
-				plot.PlotSpecifications.IsModifying ||
-				plot.PlotSpecifications.IsModified ||
+				(plot.PlotSpecifications?.IsModifying ?? false) ||
+				(plot.PlotSpecifications?.IsModified ?? false) ||
 				(plot.PlotHistory != null && (plot.PlotHistory.IsModifying || plot.PlotHistory.IsModified)) ||
 				(plot.PlotCadastralPlots != null && (plot.PlotCadastralPlots.IsModifying || plot.PlotCadastralPlots.IsModified)) ||
 				(plot.PlotPAC != null && (plot.PlotPAC.IsModifying || plot.PlotPAC.IsModified)) ||
