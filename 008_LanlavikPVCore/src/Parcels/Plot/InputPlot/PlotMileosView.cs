@@ -215,7 +215,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot {
         public static readonly EntityValueProperty<PlotMileosRainCorrection, PlotMileosRainCorrectionView, decimal?> AfterTreatmentProperty =
             new EntityValueProperty<PlotMileosRainCorrection, PlotMileosRainCorrectionView, decimal?>("AfterTreatment");
 
-        public PlotMileosRainCorrectionView()
+        static PlotMileosRainCorrectionView()
         {
             PlotMileosRainCorrectionViewInstance.SetDefaultValues += new EventHandler<EntityInstancePropertySetDefaultValuesEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView>>(PlotMileosRainCorrectionViewInstance_SetDefaultValues);
             PlotMileosRainCorrectionViewInstance.Validating += new EventHandler<EntityInstancePropertyValidatingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView>>(PlotMileosRainCorrectionViewInstance_Validating);
@@ -223,11 +223,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot {
             AfterTreatmentProperty.Changing += AfterTreatmentProperty_Changing;
         }
 
-        private void BeforeTreatmentProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView, decimal?> e) {
+        private static void BeforeTreatmentProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView, decimal?> e) {
             CheckRainValue(e, nameof(BeforeTreatment));
         }
 
-        private void AfterTreatmentProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView, decimal?> e) {
+        private static void AfterTreatmentProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView, decimal?> e) {
             CheckRainValue(e, nameof(AfterTreatment));
         }
 
@@ -237,12 +237,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot {
             }
         }
 
-        private void PlotMileosRainCorrectionViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView> e) {
+        private static void PlotMileosRainCorrectionViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView> e) {
             var view = e.EntityView.ParentView as PlotMileosView;
             e.BusinessResult.Merge(PlotRule.CheckPlotMileosRainCorrection(view.UpdatingEntity.RainCorrections, view.RainCorrections.IndexOf(e.EntityView)));
         }
 
-        private void PlotMileosRainCorrectionViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView> e) {
+        private static void PlotMileosRainCorrectionViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PlotMileosRainCorrection, PlotMileosRainCorrectionView> e) {
             PlotRule.InitializePlotMileosRainCorrection(e.NewEntity);
             e.IsRecordable = true;
         }
