@@ -182,6 +182,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void PACCropIdPropertyChanged(object sender, UpdatablePropertyChangedEventArgs<PlotPAC, PlotPACView, Guid?> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             LookupPACCrop oldPACCrop = null, newPACCrop = null;
 
             if (!e.CurrentValue.HasValue) ResetPACData();
