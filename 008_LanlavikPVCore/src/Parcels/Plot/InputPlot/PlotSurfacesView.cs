@@ -116,7 +116,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
         {
             get
             {
-                return ConvertedSurface.Value;
+                return ConvertedSurface ?? decimal.Zero;
             }
         }
 
@@ -367,7 +367,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
                 }
             }
 
-            return decimal.Zero;
+            return surface ?? decimal.Zero;
         }
 
         /// <summary>
