@@ -30,7 +30,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 				decimal result = 0;
 				if (ParentView != null)
 				{
-					result = PlotSurfaces.Surface.Value - SpreadingSurface.Value;
+					result = PlotSurfaces.Surface.GetValueOrDefault() - SpreadingSurface.GetValueOrDefault();
 				}
 				return result;
 			}
