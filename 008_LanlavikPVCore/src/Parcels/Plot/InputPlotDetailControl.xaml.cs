@@ -122,6 +122,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         {
             if (e.AddedItems.Count == 0) { return; }
             var tabItem = e.AddedItems[0] as ExtendedTabItem;
+            if (tabItem == null) { return; }
             // Content is built once, on first display, and reused afterwards.
             if (tabItem.Content == null)
             {
