@@ -596,10 +596,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 // Runs when the creation was started from the previous catch-crop icon.
                 AddUndersownPlot(newId, PVPlotKinds.CatchCropBefore);
             }
-            // This is a separate if. The else-if chain below depends only on
-            // IsNextUndersownPlotCreating, so the previous catch-crop case can also reach the
-            // next-crop or selected-plot branches.
-            if (IsNextUndersownPlotCreating)
+            // This continues the else-if chain, so the previous catch-crop case does not reach
+            // the next-crop or selected-plot branches.
+            else if (IsNextUndersownPlotCreating)
             {
                 AddUndersownPlot(newId, PVPlotKinds.CatchCropAfter);
             }
