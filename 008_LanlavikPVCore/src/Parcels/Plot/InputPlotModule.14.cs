@@ -164,10 +164,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             IsNextUndersownPlotAdded = false;
             foreach (PlotView item in CurrentPlots)
             {
-				// Second pass: add back the restored surface, but only for owned main plots with
-				// an islet. A main plot that is not owned lost its surface in the first pass and
-				// gets nothing back here.
-				if (item.IsOwned && item.PlotCrop.PVPlotKind == PVPlotKinds.Plot && !GuidHelper.IsNullOrEmpty(item.PlotDescription.IsletId))
+				// Second pass: add back the restored surface for the same main plots with an
+				// islet that lost their surface in the first pass.
+				if (item.PlotCrop.PVPlotKind == PVPlotKinds.Plot && !GuidHelper.IsNullOrEmpty(item.PlotDescription.IsletId))
                 {
                     this.InstanceFor<LookupIsletDataProvider>(LookupIsletDataProvider.Description).UpdateIsletSurface(item.PlotDescription.IsletId.Value, item.PlotSurfaces.Surface.Value, this.PlotUnit, this.IsletUnit);
                 }
