@@ -391,7 +391,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             parameters.PVPlotKind = PVPlotKindToAdd;
 
             //Attribute surfacekind
-            parameters.SurfaceUnitId = ParcelRule.GetPlotKindSurfaceUnit(UnitSettings, PlotKindSurfaceUnitType.PlotSurface).UnitId;
+            Common.List.Unit.PlotKindSurfaceUnit plotSurfaceUnit = ParcelRule.GetPlotKindSurfaceUnit(UnitSettings, PlotKindSurfaceUnitType.PlotSurface);
+            if (plotSurfaceUnit != null)
+            {
+                parameters.SurfaceUnitId = plotSurfaceUnit.UnitId;
+            }
 
             int sortOrder = 1;
 
