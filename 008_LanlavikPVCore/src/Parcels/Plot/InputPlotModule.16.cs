@@ -161,7 +161,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         var selectedPlot = CurrentPlots.CurrentItem as InputPlot.PlotView;
                         // The tab is writable only for a visible main plot. Any other current plot
                         // gets read access.
-                        if (CurrentItems.CurrentItem.PlotCrop != null && selectedPlot != null &&
+                        if (CurrentItems.CurrentItem.PlotCrop != null && selectedPlot != null && selectedPlot.PlotCrop != null &&
                             selectedPlot.PlotCrop.PVPlotKind == PVPlotKinds.Main &&
                             selectedPlot.IsVisibleInMaster)
                         {
