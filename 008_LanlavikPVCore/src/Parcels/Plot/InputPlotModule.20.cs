@@ -206,7 +206,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         }
                         else
                         {
-                            localBusinessResult = GenerateActionDiagnosisBR(currentItem, entityRef, CurrentDiagnosisCategory, isFromLoadActionData, out hasWarning);
+                            localBusinessResult.Merge(GenerateActionDiagnosisBR(currentItem, entityRef, CurrentDiagnosisCategory, isFromLoadActionData, out hasWarning));
                             // This branch only reports true for a Phyto run outside a load-action
                             // refresh in which every intervention of the plot is excluded.
                             if (hasWarning == true)
