@@ -98,7 +98,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // Stays 1 when the parent has no plan surface or the unit has no conversion, so areas
             // are copied unchanged and nothing is divided by zero.
             double coefProrata = 1;
-            if (cuttingEntity.PlotSurfaces.PlanSurface.Value > decimal.Zero && this.SurfaceLookupUnit.Conversion > decimal.Zero)
+            if (cuttingEntity.PlotSurfaces.PlanSurface > decimal.Zero && this.SurfaceLookupUnit.Conversion > decimal.Zero)
             {
                 // Area ratio of the new piece to the parent's plan surface, both in the lookup
                 // unit. Example: a 25,000 m² piece with a conversion of 10,000 on a 10 ha plot
@@ -425,9 +425,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				plot.PlotCrop.PVPlotKind == PVPlotKinds.Secondaire))
 				{
 					LookupUnit lu = InstanceFor<LookupUnitDataProvider>(LookupUnitDataProvider.ApplicationDescription).GetEntity(plot.PlotSurfaces.SurfaceUnitId);
-					// Unlike the planned total, this reads the converted surface without checking
-					// HasValue first.
-					surface = surface + (plot.PlotSurfaces.ConvertedSurface.Value * lu.Conversion);
+					// Unlike the planned total, plots with no converted surface are not skipped;
+					// they count as zero.
+					surface = surface + (plot.PlotSurfaces.ConvertedSurface.GetValueOrDefault() * lu.Conversion);
 				}
 			}
 
