@@ -153,6 +153,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             BusinessResult result;
 
             int itemsCountWitoutTrace = e.EntityView.CurrentItems.Count(item => item.IsTrace == false);
+            if (e.EntityView.PlotFilter == null)
+            {
+                e.CanExecute = false;
+                return;
+            }
             AvailableLookupHarvestYearFilter filter = new AvailableLookupHarvestYearFilter { LoadingLevel = LoadingLevel.FillEntityOnly, FarmIds = e.EntityView.PlotFilter.DefaultFilterSettings.FarmIds };
             filter.HarvestYearUsage = HarvestYearUsage.PlotGeneration;
             // The harvest year query runs on every CanExecute evaluation; a violation disables the
