@@ -192,10 +192,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
       LookupFarm entity = LookupFarmDataProvider.GetEntity(oldFarmId);
       LookupFarm newEntity = LookupFarmDataProvider.GetEntity(newFarmId);
       // Specifications are kept when the new farm belongs to the same company as the old one. If
-      // the old farm's lookup returns null, or the companies differ, every specification whose
+      // either farm's lookup returns null, or the companies differ, every specification whose
       // referenced specification has a company is removed. A company-less specification is kept
       // either way.
-      if (entity != null && !(entity.CompanyId != newEntity.CompanyId))
+      if (entity != null && newEntity != null && !(entity.CompanyId != newEntity.CompanyId))
         return;
       // The matches are copied with ToList before any Remove, because removing items from the
       // collection while it is still being enumerated would break the enumeration.
