@@ -358,7 +358,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 LookupIsletDataProvider lookupIsletDataProvider = this.InstanceFor<LookupIsletDataProvider>(LookupIsletDataProvider.Description);
                 if (plotView.PlotDescription.IsletId != null)
-                    lookupIsletDataProvider.UpdateIsletSurface((Guid)plotView.PlotDescription.IsletId, e.CurrentValue.Value - e.OldValue.Value, this.PlotUnit, this.IsletUnit);
+                    lookupIsletDataProvider.UpdateIsletSurface((Guid)plotView.PlotDescription.IsletId, e.CurrentValue.GetValueOrDefault() - e.OldValue.GetValueOrDefault(), this.PlotUnit, this.IsletUnit);
             }
 
             // On recalcule si besoin la surface la llongueur entre les points auxquels la surface est rattachée
@@ -368,11 +368,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 PlotKindSurfaceUnit surfaceUnit = ParcelRule.GetPlotKindSurfaceUnit(UnitSettings, PlotKindSurfaceUnitType.Surface);
 
                 // Calcule de la nouvelle surface
-                SpeSpreadingSurface.SurfaceUserChanged((PlotView)e.EntityView.ParentView, e.CurrentValue.Value, e.OldValue.Value, surfaceUnit.DecimalNumber);
+                SpeSpreadingSurface.SurfaceUserChanged((PlotView)e.EntityView.ParentView, e.CurrentValue.GetValueOrDefault(), e.OldValue.GetValueOrDefault(), surfaceUnit.DecimalNumber);
                 // The same old and new values go to both spreading surface calculators, rounded to
                 // the decimal count of the surface unit, before the value is copied to the other
                 // selected plots.
-                ZntSpreadingSurface.SurfaceUserChanged(e.EntityView, e.CurrentValue.Value, e.OldValue.Value, surfaceUnit.DecimalNumber);
+                ZntSpreadingSurface.SurfaceUserChanged(e.EntityView, e.CurrentValue.GetValueOrDefault(), e.OldValue.GetValueOrDefault(), surfaceUnit.DecimalNumber);
                 this.UpdateRealizedYieldSurfaces(e);
 
                 //copie des valeurs dans les items
@@ -380,7 +380,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 if ((e.EntityView.ParentView as PlotView).PlotCrop.PVPlotKind == PVPlotKinds.Islet)
                 {
                     if (this.TotalSurface != null)
-                        this.TotalSurface = this.TotalSurface + e.CurrentValue.Value - e.OldValue.Value;
+                        this.TotalSurface = this.TotalSurface + e.CurrentValue.GetValueOrDefault() - e.OldValue.GetValueOrDefault();
                 }
                 // The selected total follows the same delta rule, new minus old, for every plot
                 // kind, while TotalSurface above changes only for islets and only when it already
