@@ -360,8 +360,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             // When the number of plots sharing the stored main plot id no longer equals
             // CurrentPlots.Count, a plot was added to or removed from the cycle, so the list is
-            // rebuilt. This reads PlotCrop on every item without a null check.
-            if (this.CurrentItems.Where(plot => plot.PlotCrop.MainPlotId == this._currentMainPlotId).ToList().Count != this.CurrentPlots.Count)
+            // rebuilt. Items without a crop are not counted.
+            if (this.CurrentItems.Where(plot => plot.PlotCrop != null && plot.PlotCrop.MainPlotId == this._currentMainPlotId).ToList().Count != this.CurrentPlots.Count)
             {
                 this.GetCurrentPlots();
             }
@@ -410,7 +410,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 ((List<PlotView>)this.CurrentPlots.SourceCollection).Clear();
                 if (mainPlotId != Guid.Empty)
                 {
-                    ((List<PlotView>)this.CurrentPlots.SourceCollection).AddRange(this.CurrentItems.Where(plot => plot.PlotCrop.MainPlotId == mainPlotId).OrderBy(plot => plot.PlotCrop.PVPlotKind).ThenBy(plot => plot.StartDate));
+                    ((List<PlotView>)this.CurrentPlots.SourceCollection).AddRange(this.CurrentItems.Where(plot => plot.PlotCrop != null && plot.PlotCrop.MainPlotId == mainPlotId).OrderBy(plot => plot.PlotCrop.PVPlotKind).ThenBy(plot => plot.StartDate));
                     
                     this._currentMainPlotId = mainPlotId;
                 }
