@@ -67,6 +67,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     if (!GuidHelper.IsNullOrEmpty(e.CurrentValue))
                     {
                         e.EntityView.YieldUnitId = Guid.Empty;
+                        return;
                     }
                 }
 
