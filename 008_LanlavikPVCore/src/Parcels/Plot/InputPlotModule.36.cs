@@ -123,12 +123,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                     // SetValueWithoutEdit assigns the grapes without opening an edit, so loading
                     // alone does not leave the plot dirty.
                     plotView.SetValueWithoutEdit( PlotView.PlantedGrapesProperty, plotEntity.PlantedGrapes );
-                    AddPlantedGrapesSort( plotView );
-                    // The sort is added before the null check. AddPlantedGrapesSort reads
-                    // PlantedGrapes without checking for null, so a plot with no grape collection
-                    // fails there.
+                    // AddPlantedGrapesSort reads PlantedGrapes without checking for null, so the
+                    // sort is added only when the plot has a grape collection.
                     if ( plotView.PlantedGrapes != null )
                     {
+                        AddPlantedGrapesSort( plotView );
                         plotView.PlantedGrapes.Refresh();
                     }
                 }
@@ -157,7 +156,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             var planteGrapes = new PlantedGrapeCollection();
             foreach ( var item in plots )
             {
-                planteGrapes.AddRange( item.PlantedGrapes );
+                if ( item.PlantedGrapes != null )
+                    planteGrapes.AddRange( item.PlantedGrapes );
             }
 
             LoadingListManager<Common.Parcels.Plot.Plot> loader = new LoadingListManager<Common.Parcels.Plot.Plot>();
@@ -448,12 +448,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 PlotHistory plotHistory;
                 bool isLoadHistoryInvalidated = false;
                 // With no previous plot there is nothing to load. An empty history is built and
-                // keeps the current YearCode. If Entity.PlotHistory is null at this point, this
-                // line throws.
+                // keeps the current YearCode. If Entity.PlotHistory is null at this point, the
+                // year before the default harvest year is used.
                 if ( this.CurrentItems.CurrentItem.Entity.PlotDescription.PreviousPlotId == null || this.CurrentItems.CurrentItem.Entity.PlotDescription.PreviousPlotId == Guid.Empty )
                 {
                     plotHistory = new PlotHistory();
-                    plotHistory.YearCode = this.CurrentItems.CurrentItem.Entity.PlotHistory.YearCode;
+                    plotHistory.YearCode = this.CurrentItems.CurrentItem.Entity.PlotHistory?.YearCode ?? LookupHarvestYearDataProvider.GetEntity( this.PlotFilter.DefaultFilterSettings.HarvestYearId ).YearId - 1;
                 }
                 else
                 {
