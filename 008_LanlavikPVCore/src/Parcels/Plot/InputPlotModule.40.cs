@@ -298,11 +298,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
         private void ActionsProperty_PreviewDeleteItems(object sender, PreviewDeleteItemsEventArgs<ActionView> e)
         {
-            // A failed save marks the event handled, but the code below still runs and can set
-            // Handled again.
+            // A failed save marks the event handled and stops the deletion.
             if (!Manager.SaveExecutedDefault(this))
             {
                 e.Handled = true;
+                return;
             }
 
             // A confirmation dialog is shown when one selected action covers several supports or
