@@ -146,6 +146,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void MAEC1Property_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotPAC, PlotPACView, string> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (string.IsNullOrWhiteSpace(e.CurrentValue) ||
                  string.IsNullOrWhiteSpace(e.CurrentValue.Replace("_", "")))
             {
@@ -163,6 +165,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void MAEC2Property_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotPAC, PlotPACView, string> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (string.IsNullOrWhiteSpace(e.CurrentValue) ||
                  string.IsNullOrWhiteSpace(e.CurrentValue.Replace("_", "")))
             {
@@ -173,6 +177,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void MAEC3Property_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotPAC, PlotPACView, string> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (string.IsNullOrWhiteSpace(e.CurrentValue) ||
                  string.IsNullOrWhiteSpace(e.CurrentValue.Replace("_", "")))
             {
@@ -507,6 +513,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void InterplantingPACCrop1IdProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotPAC, PlotPACView, Guid?> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (GuidHelper.IsNullOrEmpty(e.CurrentValue))
             {
                 InterplantingPACCrop2Id = null;
@@ -516,6 +524,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void InterplantingPACCrop2IdProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotPAC, PlotPACView, Guid?> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (GuidHelper.IsNullOrEmpty(e.CurrentValue))
             {
                 InterplantingPACCrop3Id = null;
@@ -524,6 +534,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void IsOrganicFarmingManagedProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotPAC, PlotPACView, bool?> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (e.CurrentValue != null)
             {
                 if (!e.CurrentValue.Value)
@@ -540,6 +552,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
         private void OrganicFarmingInvolveProperty_Changed(object sender, Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotPAC, PlotPACView, OrganicFarmingInvolve> e)
         {
+            if (!ReferenceEquals(e.EntityView, this)) return;
+
             if (e.CurrentValue == OrganicFarmingInvolve.No)
             {
                 IsAnnualCropsManaged = false;
