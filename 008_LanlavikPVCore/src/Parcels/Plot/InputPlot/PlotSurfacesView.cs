@@ -328,7 +328,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
             // Get converted rounded surface from the domain value
             get
             {
-                return Round(RoundKind.Normal, ConvertedSurface.Value, PlotSurfaceUnitDecimalNumber);
+                return (this.Surface == null) ? (decimal?)null : Round(RoundKind.Normal, ConvertedSurface.Value, PlotSurfaceUnitDecimalNumber);
             }
             // Set the domain value from converted rounded surface
             set
