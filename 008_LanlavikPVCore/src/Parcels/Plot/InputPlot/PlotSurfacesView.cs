@@ -239,7 +239,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
         public bool IsPlanSurfaceEqualSurface()
         {
             int decimalNumber = PlotSurfaceUnitDecimalNumber;
-            return decimal.Round(Surface.Value, decimalNumber) == decimal.Round(PlanSurface.Value, decimalNumber);
+            return Surface.HasValue && decimal.Round(Surface.Value, decimalNumber) == decimal.Round(PlanSurface.Value, decimalNumber);
         }
 
         /// <summary>

@@ -2200,7 +2200,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
             }
             if (updateMode == UpdateInputMode.UpdateAlways || (updateMode == UpdateInputMode.UpdateIfEqual && PlotSurfaces.PlanSurface.HasValue && PlotSurfaces.IsPlanSurfaceEqualSurface()))
 			{
-                PlotSurfaces.Surface = (decimal)surface.Value;
+                PlotSurfaces.Surface = (decimal?)surface;
             }
             PlotSurfaces.PlanSurface = (decimal?)surface;
 		}
