@@ -82,7 +82,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 if (plotSurfaceView != null)
                 {
                     // Calcul de la "surface à exclure" obtenu par la différence de la surface de la parcelle avec une surface d'épandage
-                    excludedSurface = plotSurfaceView.Surface.Value - this.SpreadingSurface.Value;
+                    excludedSurface = plotSurfaceView.Surface.GetValueOrDefault() - this.SpreadingSurface.GetValueOrDefault();
                 }
 
                 var decimalNumber = GetDecimalNumberSettings();
