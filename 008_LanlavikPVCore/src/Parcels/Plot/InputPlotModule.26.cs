@@ -91,7 +91,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
           return RightType.None;
         // Fertilizing in the OAD section needs right 241 enabled and a cultivated or intercultural
         // plot. Trace plots never get it.
-        if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotCrop != null && FunctionManager.Instance.GetFunction("241").RightType == RightType.Enable && (CurrentItems.CurrentItem.PlotCrop.PVPlotKind == PVPlotKinds.Cultivated || CurrentItems.CurrentItem.PlotCrop.PVPlotKind == PVPlotKinds.Interculture))
+        if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.PlotCrop != null && FunctionManager.Instance.GetFunction("241")?.RightType == RightType.Enable && (CurrentItems.CurrentItem.PlotCrop.PVPlotKind == PVPlotKinds.Cultivated || CurrentItems.CurrentItem.PlotCrop.PVPlotKind == PVPlotKinds.Interculture))
           return RightType.Enable;
         return RightType.None;
       }
