@@ -72,4 +72,23 @@ public class ParcelsLookupClientTests
         Assert.Equal(new int?[] { 1, 2, 10, 12 }, both.Value.Select(i => i.Code));
         Assert.Equal(new[] { new[] { north }, new[] { south } }, loads.Select(l => l.FarmIds.ToArray()));
     }
+
+    [Fact]
+    public void PlotSurfaces_WithNoPlotSurfaceUnit_StoreTheEnteredSurfaceAsItIs()
+    {
+        var surfaces = new Lanlavik.PV.Core.Parcels.Plot.InputPlot.PlotSurfacesView { Entity = new PlotSurfaces() };
+
+        Assert.Equal(2.5m, surfaces.GetDomainSurface(2.5m));
+        Assert.Equal(0m, surfaces.GetDomainSurface(null));
+    }
+
+    [Fact]
+    public void PlantedGrape_DrawnWithNoSurface_ClearsItsPlanSurfaceInsteadOfThrowing()
+    {
+        var grape = new Lanlavik.PV.Core.Parcels.Plot.InputPlantedGrape.PlantedGrapeView { Entity = new PlantedGrape { Surface = 3m, PlanSurface = 3m } };
+
+        grape.SetSurface(null, Lanlavik.PV.Core.Map.UIMapForm.UpdateInputMode.UpdateAlways);
+
+        Assert.Null(grape.PlanSurface);
+    }
 }
