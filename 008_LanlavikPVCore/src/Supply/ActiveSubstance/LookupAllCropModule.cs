@@ -207,7 +207,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
                 crop.CropDescription.YieldUnitId = lookCrop.YieldUnitId;
 
                 // Adding aspect
-                Aspect aspect = InstanceFor<AspectDataProvider>(AspectDataProvider.ContextDescription).AspectFromId(referentialEntity.AspectId.Value, true);
+                Aspect aspect = referentialEntity.AspectId.HasValue ? InstanceFor<AspectDataProvider>(AspectDataProvider.ContextDescription).AspectFromId(referentialEntity.AspectId.Value, true) : null;
                 if (aspect != null)
                 {
                     // forcing a new aspect in context

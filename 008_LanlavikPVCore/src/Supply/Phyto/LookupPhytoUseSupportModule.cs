@@ -80,8 +80,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 personalCrop.CropDescription.NationalId = referentialEntity.Id;
                 personalCrop.CropDescription.YieldUnitId = crop.YieldUnitId;
 
-                // AspectId.Value throws if the referential support carries no aspect id.
-                var aspect = InstanceFor<AspectDataProvider>(AspectDataProvider.ContextDescription).AspectFromId(referentialEntity.AspectId.Value, true);
+                // An aspect is only looked up when the referential support carries one.
+                var aspect = referentialEntity.AspectId.HasValue ? InstanceFor<AspectDataProvider>(AspectDataProvider.ContextDescription).AspectFromId(referentialEntity.AspectId.Value, true) : null;
                 if (aspect != null)
                 {
                     // The aspect tree is cloned and registered so the personal crop owns its own
