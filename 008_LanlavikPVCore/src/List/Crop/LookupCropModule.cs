@@ -126,6 +126,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 args.NotifierLevel = FooterNotifierLevel.Add;
                 args.CanExecute = true;
                 this.InstanceFor<UINotifier<CropFooterNotifierEventArgs>>(ListFooterNotifierDescriptions.CropFooterNotifierDescription).Notify(args);
+                _eventArgs.CanExecute = false;
 
                 if (args.CanExecute)
                 {

@@ -72,8 +72,8 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
         {
             get
             {
-                // Stays None when the footer notifier turns visibility off; then _eventArgs keeps
-                // its previous CanExecute value.
+                // Stays None when the footer notifier turns visibility off; then _eventArgs is
+                // cleared too.
                 RightType addCropOverrideRightType = RightType.None;
 
                 // check visibility of the column on the view.
@@ -83,6 +83,7 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
                 // The notifier's handlers may set CanExecute to false to hide the add column; it
                 // starts true so that no handler leaves adding allowed.
                 InstanceFor<UINotifier<CropFooterNotifierEventArgs>>(ListFooterNotifierDescriptions.CropFooterNotifierDescription).Notify(eventArgs);
+                this._eventArgs.CanExecute = false;
 
                 if (eventArgs.CanExecute)
                 {
