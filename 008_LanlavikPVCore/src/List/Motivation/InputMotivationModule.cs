@@ -202,7 +202,7 @@ namespace Lanlavik.PV.Core.List.Motivation
                 e.Params.LoadingLevel = LoadingLevel.WithIdAndNameAndVisibleOrSelected;
 
                 e.Params.SelectedKeys = new HashSet<Guid>();
-                if (!CurrentItems.CurrentItem.ReferentialId.IsNullOrEmpty())
+                if (CurrentItems.CurrentItem != null && !CurrentItems.CurrentItem.ReferentialId.IsNullOrEmpty())
                 {
                     e.Params.SelectedKeys.Add(CurrentItems.CurrentItem.ReferentialId);
                 }
