@@ -179,9 +179,8 @@ namespace Lanlavik.PV.Core.Map.Spreading
             // if the settings hold no such unit.
             var unit = UnitSettings.PlotKindSurfaceUnitCollection.First(unit => unit.PlotKindId == (short)PlotKind.Gross);
 
-            // Both the current and the old value are read with .Value, so this expects neither to
-            // be null.
-            SpeSpreadingSurface.SurfaceUserChanged(e.EntityView, e.CurrentValue.Value, e.OldValue.Value, unit.DecimalNumber);
+            // An empty surface counts as zero, as on plots.
+            SpeSpreadingSurface.SurfaceUserChanged(e.EntityView, e.CurrentValue.GetValueOrDefault(), e.OldValue.GetValueOrDefault(), unit.DecimalNumber);
         }
 
         /// <summary>
