@@ -220,15 +220,14 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         {
             // This step runs even while _isSurfacesToCalculate is false. Only the copying and the
             // totals below depend on that flag.
-            if (e.EntityView.IsManualModification)
+            if (e.EntityView.IsManualModification && e.CurrentValue.HasValue)
             {
                 var speSpreadingSurfaceView = e.EntityView;
                 var plotView = e.EntityView.PlotSurfacesView.ParentView as PlotView;
                 var value = e.CurrentValue;
 
                 // Runs only for manual edits and before the totals are updated, so changes made by
-                // this call are already on the view when the totals read SpreadingSurface. A null
-                // CurrentValue throws on .Value.
+                // this call are already on the view when the totals read SpreadingSurface.
                 SpeSpreadingSurface.SpreadableSurfaceUserChanged(speSpreadingSurfaceView, plotView, value.Value);
             }
 
