@@ -502,12 +502,14 @@ namespace Lanlavik.PV.Core.Fertilizing
                         var filter = new CityFilter();
                         filter.IdsToLoad = new HashSet<Guid>();
 
-                        // Unlike the location lookup setup, there is no empty-string check here,
-                        // so any null, empty or malformed entry in CityIds throws while the Guid
-                        // is being parsed.
+                        // Empty entries are skipped as in the location lookup setup; a malformed
+                        // one still throws while the Guid is being parsed.
                         foreach (string id in CurrentEntity.CityIds)
                         {
-                            filter.IdsToLoad.Add(new Guid(id));
+                            if (!string.IsNullOrEmpty(id))
+                            {
+                                filter.IdsToLoad.Add(new Guid(id));
+                            }
                         }
                         filter.LoadingLevel = LoadingLevel.WithoutEntities;
                         filter.IsUsedInPlotOnly = true;
