@@ -783,7 +783,7 @@ namespace Lanlavik.PV.Core.Map.SIE.InputSIE
             if (!IsEditing)
                 BeginEdit();
             // Alimenter de la valeur du calque uniquement si les conditions le permettent
-            if (updateMode == UpdateInputMode.UpdateAlways || (updateMode == UpdateInputMode.UpdateIfEqual && IsPlanSurfaceEqualSurface()))
+            if (updateMode == UpdateInputMode.UpdateAlways || (updateMode == UpdateInputMode.UpdateIfEqual && InputSurface.HasValue && PlanSurface.HasValue && IsPlanSurfaceEqualSurface()))
                 InputSurface = (decimal)surface.Value;
             // Alimenter toujours le plan de surface
             PlanSurface = (decimal)surface.Value;
@@ -796,7 +796,7 @@ namespace Lanlavik.PV.Core.Map.SIE.InputSIE
             if (!IsEditing)
                 BeginEdit();
             // Alimenter de la valeur du calque uniquement si les conditions le permettent
-            if (updateMode == UpdateInputMode.UpdateAlways || (updateMode == UpdateInputMode.UpdateIfEqual && IsPlanLengthEqualLength()))
+            if (updateMode == UpdateInputMode.UpdateAlways || (updateMode == UpdateInputMode.UpdateIfEqual && InputLength.HasValue && PlanLength.HasValue && IsPlanLengthEqualLength()))
                 InputLength = (decimal)length.Value;
             // Alimenter toujours le plan de la longueur
             PlanLength = (decimal)length.Value;
