@@ -423,7 +423,7 @@ namespace Lanlavik.PV.Core.Import
                     // and nothing is loaded.
                     if (!resCompanyFromFg.HasViolations() && resCompanyFromFg.Value != null && resCompanyFromFg.Value.Values.Distinct().Count() == 1)
                     {
-                        reslt = this.InstanceFor<LookupExternalThirdDataProvider>().GetEntities(new LookupExternalThirdFilter { LoadingLevel = LoadingLevel.Minimal, CompanyId = resCompanyFromFg.Value[_defaultFilter.FarmGroupIds[0]], ThirdKinds = ThirdKinds.Laboratory });
+                        reslt = this.InstanceFor<LookupExternalThirdDataProvider>().GetEntities(new LookupExternalThirdFilter { LoadingLevel = LoadingLevel.Minimal, CompanyId = resCompanyFromFg.Value.Values.First(), ThirdKinds = ThirdKinds.Laboratory });
                     }
                     else
                     {
