@@ -145,6 +145,8 @@ namespace Lanlavik.PV.Core.Import
             if (EnumerableHelper.IsNullOrEmpty<UnitRecognition>(CurrentEntity.IEAssociations.RecoUnits))
             {
                 CurrentEntity.IEAssociations.RecoUnits = (List<UnitRecognition>)_importVisualCommunication.GetIEAssociation(Concept.UNIT);
+                if (CurrentEntity.IEAssociations.RecoUnits == null)
+                    return;
 
                 var ids = new HashSet<Guid>();
                 BusinessResult result;
