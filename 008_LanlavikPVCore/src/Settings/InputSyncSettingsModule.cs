@@ -272,9 +272,10 @@ namespace Lanlavik.PV.Core.Settings
         {
             Data.BusinessResult businessResult;
             // Saved for the current setting mode; the local settings cache is updated right after,
-            // even when the result has violations.
+            // only when the result has no violations.
             ServiceModel.ServiceProviderHelper<ISettingsService>.Instance.SaveSyncSettings(base.CurrentEntity, PVContextManager.CurrentSettingMode, out businessResult);
-            SettingsManager.UpdateSettings(base.CurrentEntity);
+            if (!businessResult.HasViolations())
+                SettingsManager.UpdateSettings(base.CurrentEntity);
 
             // Violations are raised to the screen and mark the save as failed.
             if (businessResult.HasViolations())
