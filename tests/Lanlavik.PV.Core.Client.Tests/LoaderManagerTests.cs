@@ -56,4 +56,24 @@ public class LoaderManagerTests
         Assert.Null(filter.LastLoadedId);
         Assert.Equal(1, fake.Calls[nameof(IThresholdService.GetThreshold)]);
     }
+
+    [Fact]
+    public void Load_ReturnsTheFailureOfTheThresholdService()
+    {
+        var (thresholds, fake) = ServiceFake<IThresholdService>.Create();
+        fake.Answer(nameof(IThresholdService.GetThreshold), _ =>
+        {
+            var failed = new BusinessResult<Threshold>();
+            failed.AddError(1, "The thresholds cannot be read.");
+            return failed;
+        });
+        ServiceProvider.Instance.Register(thresholds);
+        Wait.DefaultWaitService = null;
+        var loader = new PagedLoader(3);
+
+        BusinessResult<List<Row>> result = LoaderManager.Load(LoadingType.TopBySortByBlock, ThresholdConcept.FarmPoligonMap, new FilterBase(), loader);
+
+        Assert.False(result.IsSuccess);
+        Assert.Empty(loader.Calls);
+    }
 }
