@@ -614,6 +614,9 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void NameProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, string> e)
 		{
+			if (!ReferenceEquals(e.EntityView, this))
+				return;
+
 			if (e.EntityView.NationalId.IsNullOrEmpty())
 			{
 				if (!string.IsNullOrEmpty(e.CurrentValue))
