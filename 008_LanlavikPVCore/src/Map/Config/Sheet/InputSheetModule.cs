@@ -266,11 +266,11 @@ namespace Lanlavik.PV.Core.Map.Config.Sheet
             {
                 deletedSheets.AddRange(this.DeletedEntities);
             }
-            if (this.CurrentItems.CurrentItem.IsAdded)
+            if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsAdded)
             {
                 addedSheets.Add(this.CurrentItems.CurrentItem.Entity);
             }
-            if (this.CurrentItems.CurrentItem.IsModified)
+            if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsModified)
             {
                 updatedSheets.Add(this.CurrentItems.CurrentItem.Entity);
             }
