@@ -163,7 +163,12 @@ namespace Lanlavik.PV.Core.List.Burrying
             result.Merge(deleteResult);
 
             if (result.HasViolations())
-                this.CurrentItems.CurrentItem.ThrowBusinessResult(result);
+            {
+                if (this.CurrentItems.CurrentItem != null)
+                    this.CurrentItems.CurrentItem.ThrowBusinessResult(result);
+                else
+                    this.ThrowBusinessResult(result);
+            }
 
             // Only functional errors fail the save; lesser violations are shown but still count as
             // success.
