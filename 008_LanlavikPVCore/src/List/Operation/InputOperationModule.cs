@@ -1047,7 +1047,7 @@ namespace Lanlavik.PV.Core.List.Operation
     }
 
     /// <summary>
-    /// Operation Ids are added alongside the new mode's Id; InitEntities then loads the provider
+    /// The rows' burying mode Ids are added alongside the new mode's Id; InitEntities then loads the provider
     /// with the resulting key set after Invalidate clears its cache.
     /// </summary>
     private void AddBurryingMode(Guid burryingModeId)
@@ -1059,7 +1059,7 @@ namespace Lanlavik.PV.Core.List.Operation
 
         foreach (InputOperation.OperationView operation in CurrentItems)
         {
-          burryingModeIds.Add(operation.Id);
+          AddNotNullableGuid(burryingModeIds, operation.BurryingModeId);
         }
 
         if (burryingModeIds.IsNotNullOrEmpty())
@@ -1113,7 +1113,7 @@ namespace Lanlavik.PV.Core.List.Operation
 
         foreach (InputOperation.OperationView operation in CurrentItems)
         {
-          burryingDelayIds.Add(operation.Id);
+          AddNotNullableGuid(burryingDelayIds, operation.BurryingDelayId);
         }
 
         if (burryingDelayIds.IsNotNullOrEmpty())
@@ -1147,7 +1147,7 @@ namespace Lanlavik.PV.Core.List.Operation
 
         foreach (InputOperation.OperationView operation in CurrentItems)
         {
-          motivationIds.Add(operation.Id);
+          AddNotNullableGuid(motivationIds, operation.MotivationId);
         }
 
         if (motivationIds.IsNotNullOrEmpty())
