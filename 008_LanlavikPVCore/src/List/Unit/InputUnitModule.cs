@@ -173,10 +173,10 @@ namespace Lanlavik.PV.Core.List.Unit
                 UnitDeleteManager deleteManager = new UnitDeleteManager(this);
                 deleteManager.TryDeleteEntities(out deleteResult);
             }
-            if (this.CurrentItems.CurrentItem.IsAdded) {
+            if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsAdded) {
                 ServiceProviderHelper<IInputUnitService>.Instance.AddUnit(this.CurrentItems.CurrentItem.Entity, out businessResult);
             }
-            else if (this.CurrentItems.CurrentItem.IsModified) {
+            else if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsModified) {
 
                 // Must be computed before the update so the service knows which original values to
                 // restore if the unit is in use.
@@ -215,7 +215,10 @@ namespace Lanlavik.PV.Core.List.Unit
             businessResult.Merge(RefreshUnits());
             if (businessResult.HasViolations())
             {
-                this.CurrentItems.CurrentItem.ThrowBusinessResult(businessResult);
+                if (this.CurrentItems.CurrentItem != null)
+                    this.CurrentItems.CurrentItem.ThrowBusinessResult(businessResult);
+                else
+                    this.ThrowBusinessResult(businessResult);
             }
             // The save only succeeds when neither the service nor the refresh reported a
             // violation.
