@@ -128,4 +128,51 @@ public class MapClientTests
 
         Assert.False(CoordinateParser.TryParse("45d 75' N, 3d E", out _, out _));
     }
+
+    [Fact]
+    public void NumericLegendIntervals_CoverTheWholeRange_WhenTheLastStepIsShort()
+    {
+        var generator = new IntervalsGenerator
+        {
+            MinValue = 0m,
+            MaxValue = 10m,
+            Increment = 3m,
+            MinAspect = new Aspect { AspectSurface = new AspectSurface { FillColor = Color.Red, LineColor = Color.Black } },
+            MaxAspect = new Aspect { AspectSurface = new AspectSurface { FillColor = Color.Yellow, LineColor = Color.Black } }
+        };
+
+        generator.Execute();
+
+        // 10 / 3 makes a fourth, shorter band from 9 to 10, so no value of the range is left without a colour.
+        Assert.Equal(new decimal?[] { 0m, 3m, 6m, 9m }, generator.Intervals.Select(i => i.Min));
+        Assert.Equal(new decimal?[] { 3m, 6m, 9m, 10m }, generator.Intervals.Select(i => i.Max));
+    }
+
+    [Fact]
+    public void VirtualSheetStore_DropsTheFeaturesOfAGeometryWithNoBusinessKind_AndLoadsTheOthers()
+    {
+        static Lanlavik.IC.Core.Web.Wfs.Feature Feature(string gmlId, string wkt)
+        {
+            var feature = new Lanlavik.IC.Core.Web.Wfs.Feature(gmlId);
+            byte[] wkb = new NetTopologySuite.IO.WKBWriter().Write(new NetTopologySuite.IO.WKTReader().Read(wkt));
+            feature.Geometries.Add(new KeyValuePair<string, GeometryBase>("geom", GeometryBase.FromWKB(wkb, "EPSG:3857")));
+            return feature;
+        }
+        var engine = new PVMapEngine(new Lanlavik.IC.Core.MapEngine());
+        Guid sheetId = Guid.NewGuid();
+        // The sheet source knows a kind for surfaces only: a downloaded well (a point) has none.
+        var surfaces = new ObjectBusinessKind { Id = Guid.NewGuid(), GeometryType = GeometryType.Polygon, Aspect = new Aspect { Id = Guid.NewGuid() } };
+        var content = new Lanlavik.PV.Core.Map.Loading.VirtualSheetSourceContent(engine, null, null, new[] { surfaces });
+        content.Reset(sheetId);
+        var mapped = new Dictionary<string, Guid>();
+
+        content.Store(new List<Lanlavik.IC.Core.Web.Wfs.Feature>
+        {
+            Feature("well.1", "POINT(5 5)"),
+            Feature("parcel.1", "POLYGON((0 0, 10 0, 10 10, 0 10, 0 0))")
+        }, mapped);
+
+        Assert.Equal("parcel.1", Assert.Single(mapped).Key);
+        Assert.Equal(surfaces.Aspect.Id, engine.Content.Map.Sheets.Get(sheetId).Get(mapped["parcel.1"]).IdAspect);
+    }
 }
