@@ -126,6 +126,7 @@ namespace Lanlavik.PV.Core.List.Crop
                 args.NotifierLevel = FooterNotifierLevel.Add;
                 args.CanExecute = true;
                 this.InstanceFor<UINotifier<CropFooterNotifierEventArgs>>(ListFooterNotifierDescriptions.CropFooterNotifierDescription).Notify(args);
+                _eventArgs.CanExecute = false;
 
                 if (args.CanExecute)
                 {
@@ -241,10 +242,9 @@ namespace Lanlavik.PV.Core.List.Crop
                 }
             }
 
-            // AspectId is read with .Value unguarded, so a reference crop without an aspect throws
-            // here before the crop is saved; a found aspect is copied and registered so the user
-            // crop gets its own aspect rather than the referential one.
-            var aspect = InstanceFor<AspectDataProvider>().AspectFromId(referentialEntity.AspectId.Value, true);
+            // An aspect is only looked up when the reference crop has one; a found aspect is copied
+            // and registered so the user crop gets its own aspect rather than the referential one.
+            var aspect = referentialEntity.AspectId.HasValue ? InstanceFor<AspectDataProvider>().AspectFromId(referentialEntity.AspectId.Value, true) : null;
             if (aspect != null)
             {
                 Aspect convertedAspect = new Aspect(aspect);

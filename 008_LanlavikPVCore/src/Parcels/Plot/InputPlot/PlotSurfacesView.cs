@@ -116,7 +116,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
         {
             get
             {
-                return ConvertedSurface.Value;
+                return ConvertedSurface ?? decimal.Zero;
             }
         }
 
@@ -239,7 +239,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
         public bool IsPlanSurfaceEqualSurface()
         {
             int decimalNumber = PlotSurfaceUnitDecimalNumber;
-            return decimal.Round(Surface.Value, decimalNumber) == decimal.Round(PlanSurface.Value, decimalNumber);
+            return Surface.HasValue && decimal.Round(Surface.Value, decimalNumber) == decimal.Round(PlanSurface.Value, decimalNumber);
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
             // Get converted rounded surface from the domain value
             get
             {
-                return Round(RoundKind.Normal, ConvertedSurface.Value, PlotSurfaceUnitDecimalNumber);
+                return (this.Surface == null) ? (decimal?)null : Round(RoundKind.Normal, ConvertedSurface.Value, PlotSurfaceUnitDecimalNumber);
             }
             // Set the domain value from converted rounded surface
             set
@@ -367,7 +367,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
                 }
             }
 
-            return decimal.Zero;
+            return surface ?? decimal.Zero;
         }
 
         /// <summary>
