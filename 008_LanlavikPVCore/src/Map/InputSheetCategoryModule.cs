@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Core.Map
     public class InputSheetCategoryModule : UIListModule<SheetCategory, SheetCategoryView>
     {
         // Module currently attached to the shared view instance's SetDefaultValues event.
-        private static InputSheetCategoryModule? _defaultValuesModule;
+        private static InputSheetCategoryModule _defaultValuesModule;
 
         #region constructeur
 
