@@ -243,7 +243,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
         /// </summary>
         static ActionSupportProdFactView()
         {
-            ActionSupportProdFactViewInstance.Initialized += new EventHandler<EntityInstancePropertyInitializedEventArgs<TEntity, TEntityView>>((sender, e) => ((ActionSupportProdFactView<TEntity, TEntityView>)((InputPropertyDescriptorEventArgs<TEntity, TEntityView>)e).EntityView).ActionSupportProdFactViewInstance_Initialized(sender, e));
+            ActionSupportProdFactViewInstance.Initialized += new EventHandler<EntityInstancePropertyInitializedEventArgs<TEntity, TEntityView>>((sender, e) => ((ActionSupportProdFactView<TEntity, TEntityView>)e.EntityView).ActionSupportProdFactViewInstance_Initialized(sender, e));
         }
 
         #endregion
@@ -350,7 +350,7 @@ namespace Lanlavik.PV.Core.Action.InputAction
 
             // Under a parent that supplies support info, the derived values are left to that
             // parent.
-            var actionView = ((InputPropertyDescriptorEventArgs<TEntity, TEntityView>)e).EntityView.GetActionView()?.ParentView;
+            var actionView = this.GetActionView()?.ParentView;
             if (actionView != null && actionView is IActionSupportInfo)
             {
                 return;

@@ -1232,15 +1232,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
             #endregion Extended properties
 
             ActionSupportProdFactView<ActionSupportSupply, ActionSupportSupplyView>.ActionSupportProdFactViewInstance.Initialized += (sender, e) => e.EntityView.ActionSupportSupplyViewInstance_Initialized(sender, e);
-        }
 
-        /// <summary>
-        /// Handlers attach to static property descriptors in every constructor, so each instance
-        /// adds another subscription. The handlers act on e.EntityView or on this, depending on the
-        /// handler.
-        /// </summary>
-        public ActionSupportSupplyView()
-        {
             ActionIntakeDoseNProperty.Changed += ActionIntakeDoseProperty_Changed;
             ActionIntakeDosePProperty.Changed += ActionIntakeDoseProperty_Changed;
             ActionIntakeDoseKProperty.Changed += ActionIntakeDoseProperty_Changed;
@@ -1252,7 +1244,15 @@ namespace Lanlavik.PV.Core.Action.InputAction {
             // ProdFactIdProperty_Changed).
             ProdFactIdProperty.Changed += ProdFactIdProperty_Changed;
             RatioProperty.Changed += RatioProperty_Changed;
+        }
 
+        /// <summary>
+        /// Handlers attach to static property descriptors in every constructor, so each instance
+        /// adds another subscription. The handlers act on e.EntityView or on this, depending on the
+        /// handler.
+        /// </summary>
+        public ActionSupportSupplyView()
+        {
             // Validation before commit: every equivalence coefficient must lie in [0, 1] and
             // Persistence in [4, 10]. Out-of-range values are logged as errors in the business
             // result.
@@ -2482,7 +2482,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
         /// <summary>
         /// RatioProperty_Changed event
         /// </summary>
-        private void RatioProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupportSupply, ActionSupportSupplyView, decimal> e)
+        private static void RatioProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupportSupply, ActionSupportSupplyView, decimal> e)
         {
             //when ratio is changing calculate fertilisers
             foreach (FertiElements fertiElementType in FertilizingHelper.GetAllFertiElements())
@@ -2496,7 +2496,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
         /// <summary>
         /// ProdFactIdProperty_Changed event
         /// </summary>
-        private void ProdFactIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupportSupply, ActionSupportSupplyView, Guid> e)
+        private static void ProdFactIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupportSupply, ActionSupportSupplyView, Guid> e)
         {
             // A Ratio already entered is kept as is. Doses are only initialized for a new product
             // while Ratio is still zero.
@@ -2517,7 +2517,7 @@ namespace Lanlavik.PV.Core.Action.InputAction {
         /// <summary>
         /// ActionIntakeDoseXProperty_Changed event
         /// </summary>
-        private void ActionIntakeDoseProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupportSupply, ActionSupportSupplyView, decimal?> e)
+        private static void ActionIntakeDoseProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ActionSupportSupply, ActionSupportSupplyView, decimal?> e)
         {
 
             FertiElements fertiElement = FertiElements.None;

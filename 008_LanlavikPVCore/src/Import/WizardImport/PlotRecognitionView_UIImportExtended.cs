@@ -10,14 +10,11 @@ namespace Lanlavik.PV.Core.Import.WizardImport
     /// </summary>
     public partial class PlotRecognitionView
     {
-        /// <summary>
-        /// Initialise une nouvelle instance de la vue.
-        /// </summary>
-        public PlotRecognitionView()
+        static PlotRecognitionView()
         {
-            // Subscribing in the constructor keeps State in step with every later PlotId change,
+            // Attached once, so State follows every later PlotId change of the view concerned,
             // including ones made through the static property.
-            PlotIdProperty.Changed += this.PlotIdProperty_Changed;
+            PlotIdProperty.Changed += (sender, e) => e.EntityView.PlotIdProperty_Changed(sender, e);
         }
 
         /// <summary>
@@ -25,12 +22,6 @@ namespace Lanlavik.PV.Core.Import.WizardImport
         /// </summary>
         private void PlotIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotRecognition, PlotRecognitionView, Nullable<Guid>> e)
         {
-            // Only react to changes made on this view instance.
-            if (!ReferenceEquals(e.EntityView, this))
-            {
-                return;
-            }
-
             // Null and empty GUID both count as no matched plot.
             if (GuidHelper.IsNullOrEmpty(e.CurrentValue))
             {

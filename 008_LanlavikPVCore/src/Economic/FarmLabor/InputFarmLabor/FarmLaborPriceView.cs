@@ -41,7 +41,7 @@ namespace Lanlavik.PV.Core.Economic.FarmLabor.InputFarmLabor
         static FarmLaborPriceView()
         {
             // Added once for the type; the deletion is handled by the view whose rows were deleted.
-            FarmLaborPricesProperty.DeleteItems += (sender, e) => ((FarmLaborPriceView)e.DeleteItems[0].ParentView).FarmLaborPricesProperty_DeleteItems(sender, e);
+            FarmLaborPricesProperty.DeleteItems += (sender, e) => ((FarmLaborPriceView)e.EntityView).FarmLaborPricesProperty_DeleteItems(sender, e);
         }
 
         private ItemFarmLaborPriceView GetTodayFarmLaborPriceView()

@@ -501,6 +501,10 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 		static OperationView()
 		{
 			OperationView.OperationViewInstance.Validating += OperationViewInstance_Validating;
+			OperationView.OperationKindIdProperty.Changed += (sender, e) => e.EntityView.OperationKindIdProperty_Changed(sender, e);
+			OperationView.NameProperty.Changed += (sender, e) => e.EntityView.NameProperty_Changed(sender, e);
+			OperationView.NationalIdProperty.Changed += (sender, e) => e.EntityView.NationalIdProperty_Changed(sender, e);
+			OperationView.DisplayPMGProperty.Changed += (sender, e) => e.EntityView.DisplayPMGProperty_Changed(sender, e);
 
 			UILookupModuleBase<LookupSurfaceModule, LookupSurface, EntityViewBase<LookupSurface>, Guid, LookupSurfaceFilter, EntityViewBase<LookupSurfaceFilter>>.LookupEvents[OperationView.SurfaceKindIdProperty].Initialize += OperationView_Initialize;
 		}
@@ -510,15 +514,7 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 			#region Constructeurs generes
 
 			UILookupModuleBase<LookupOperationModule, LookupOperation, LookupOperationView, Guid, LookupOperationFilter, EntityViewBase<LookupOperationFilter>>.LookupEvents[OperationView.NationalIdProperty].Initialize += this.OperationView_Initialize;
-			OperationView.OperationKindIdProperty.Changed += this.OperationKindIdProperty_Changed;
-
-			OperationView.NameProperty.Changed += this.NameProperty_Changed;
-
-			OperationView.NationalIdProperty.Changed += NationalIdProperty_Changed;
-
 			OperationView.DisplayDrenchVolumeProperty.Changed += DisplayDrenchVolumeProperty_Changed;
-
-			OperationView.DisplayPMGProperty.Changed += DisplayPMGProperty_Changed;
 
 			#endregion
 
@@ -540,9 +536,6 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void DisplayPMGProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, short> e)
 		{
-			if (!ReferenceEquals(e.EntityView, this))
-				return;
-
 			if (this.PMGandDensityUnitId.IsNullOrEmpty() && this.DisplayPMG == (short)EnumDisplayPMG.Active)
 			{
 				BusinessResult businessResult;
@@ -553,9 +546,6 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void NationalIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, Guid?> e)
 		{
-			if (!ReferenceEquals(e.EntityView, this))
-				return;
-
 			if (e.CurrentValue.HasValue)
 			{
 				LookupOperation lookupOperation = e.EntityView.Module.InstanceFor<LookupOperationDataProvider>(LookupOperationDataProvider.Description).GetEntity(e.CurrentValue.Value);
@@ -614,9 +604,6 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void NameProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, string> e)
 		{
-			if (!ReferenceEquals(e.EntityView, this))
-				return;
-
 			if (e.EntityView.NationalId.IsNullOrEmpty())
 			{
 				if (!string.IsNullOrEmpty(e.CurrentValue))
@@ -680,9 +667,6 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 
 		private void OperationKindIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, int> e)
 		{
-			if (!ReferenceEquals(e.EntityView, this))
-				return;
-
 			LookupOperation lookupOperation = null;
 			BusinessResult retVal = new BusinessResult();
 

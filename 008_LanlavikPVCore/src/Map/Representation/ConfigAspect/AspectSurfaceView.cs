@@ -16,12 +16,16 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
     /// </summary>
     public partial class AspectSurfaceView
     {
+        static AspectSurfaceView()
+        {
+            AspectSurfaceViewInstance.Validating += AspectSurfaceViewInstance_Validating;
+        }
+
         /// <summary>
         /// Class constructor.
         /// </summary>
         public AspectSurfaceView()
         {
-            AspectSurfaceViewInstance.Validating += this.AspectSurfaceViewInstance_Validating;
             BrushPatternView.IdProperty.Changed += this.IdProperty_Changed;
         }
 
@@ -35,13 +39,8 @@ namespace Lanlavik.PV.Core.Map.Representation.ConfigAspect
             }
         }
 
-        private void AspectSurfaceViewInstance_Validating(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs<AspectSurface, AspectSurfaceView> e)
+        private static void AspectSurfaceViewInstance_Validating(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs<AspectSurface, AspectSurfaceView> e)
         {
-            if (e.EntityView != this)
-            {
-                return;
-            }
-
             BusinessResult result = new BusinessResult();
             new AspectRule().CheckAspectSurface(e.EntityView.UpdatingEntity, result);
             e.BusinessResult.Merge(result);

@@ -14,14 +14,11 @@ namespace Lanlavik.PV.Core.Third.Farm.FarmBusinessFilter
     /// </summary>
     public class FarmFilterView : FilterBaseView<FarmFilter>
     {
-        /// <summary>
-        /// Creates a FarmFilterView instance
-        /// </summary>
-        public FarmFilterView()
+        static FarmFilterView()
         {
-            // Subscribed once per instance so every change of the match mode, from the UI or from
-            // code, runs the harvest-year reset below.
-            ContainsKindProperty.Changed += ContainsKindProperty_Changed;
+            // Subscribed once so every change of the match mode, from the UI or from code, runs
+            // the harvest-year reset below on the view concerned.
+            ContainsKindProperty.Changed += (sender, e) => e.EntityView.ContainsKindProperty_Changed(sender, e);
         }
 
         /// <summary>
@@ -30,9 +27,6 @@ namespace Lanlavik.PV.Core.Third.Farm.FarmBusinessFilter
         /// </summary>
         private void ContainsKindProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmFilter, FarmFilterView, ContainsOperatorKind> e)
         {
-            if (!ReferenceEquals(e.EntityView, this))
-                return;
-
             // Compares the new value only, so setting StartsWith again while already StartsWith
             // clears the year a second time.
             if (e.CurrentValue == ContainsOperatorKind.StartsWith)
