@@ -33,11 +33,12 @@ namespace Lanlavik.PV.Core.Mobility
             var folders = ReceiveFoldersFromServer.InternalReceiveFolderFromServer();
             // The Guid constructor throws on a folder Id that is not a valid Guid string, which
             // ends the search for the whole request.
-            if (folders != null && folders.Find(i => new Guid(i.Id) == param) != null)
+            var matchedFolder = folders?.Find(i => new Guid(i.Id) == param);
+            if (matchedFolder != null)
             {
                 // The parent client id is read from the folder that
                 // matched param.
-                var parentClientId = folders.Find(i => new Guid(i.Id) == param).ClientId;
+                var parentClientId = matchedFolder.ClientId;
                 var overwriteClientId = clientId;
                 // Falls back to the caller's client id when the folder has no parent client id.
                 if (!string.IsNullOrEmpty(parentClientId) && !string.Equals(clientId, parentClientId))

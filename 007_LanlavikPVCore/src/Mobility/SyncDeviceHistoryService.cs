@@ -555,7 +555,7 @@ namespace Lanlavik.PV.Core.Mobility
                     // keepComplete builds a filter that selects every history of the current
                     // domain. Any other mode selects nothing and deletes
                     // nothing.
-                    if (testHistoryQuery.IsNotNullOrEmpty() || (syncDeleteMode == SyncDeleteMode.All && !keepComplete))
+                    if (testHistoryQuery.IsNotNullOrEmpty())
                     {
                         // Préparation de la liste des taches à failer
                         var query = @"SELECT PV.TaskPVInstance.TaskQueueId AS TaskQueueId FROM PV.SyncDeviceHistory

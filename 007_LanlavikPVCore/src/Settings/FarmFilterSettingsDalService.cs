@@ -420,7 +420,6 @@ namespace Lanlavik.PV.Core.Settings
 
             Connect localConnect = null;
 
-            bool isFirst = true;
             Guid? citieId;
             // The domain comes from the current service context, not from an argument.
             int domainId = ServiceContext.Current.DomainId;
@@ -485,15 +484,14 @@ namespace Lanlavik.PV.Core.Settings
 
                                 var rowSettingsId = SyncSqlQueryService.GetEntityId<Guid>(reader, "Id");
                                 entity = settingsBases.Find(item => item.SettingsId == rowSettingsId) as FarmFilterSettings;
-                                if (isFirst || entity == null)
+                                if (entity == null)
                                 {
                                     entity = new FarmFilterSettings();
                                     // The Id is read through the sync service rather than directly
                                     // from the reader.
-                                    entity.SettingsId = SyncSqlQueryService.GetEntityId<Guid>(reader, "Id");
+                                    entity.SettingsId = rowSettingsId;
 
                                     entity.CityIds = new List<string>();
-                                    isFirst = false;
                                 }
 
                                 citieId = SqlQueryService.GetNullableGuidFromDataReader(reader, "CityId");

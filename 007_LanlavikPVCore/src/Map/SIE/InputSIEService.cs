@@ -168,9 +168,9 @@ namespace Lanlavik.PV.Core.Map.SIE
                         break;
                 }
 
-                // Completion depends on both the load result and the result returned by the
-                // copy.
-                if ( sieCollectionResult.IsSuccess && businessResult.IsSuccess )
+                // Completion depends on the result returned by the copy; a failed load has
+                // returned above.
+                if ( businessResult.IsSuccess )
                 {
                     session.Complete();
                 }

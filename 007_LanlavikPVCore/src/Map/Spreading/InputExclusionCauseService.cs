@@ -329,7 +329,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
                         break;
                 }
 
-                if (brLoadex.IsSuccess && result.IsSuccess)
+                if (result.IsSuccess)
                 {
                     sessionIn.Complete();
                 }

@@ -324,25 +324,19 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
             if (idxFertiPlotMaxSurface != -1)
             {
-                for (int i = 0; i < fertiPlots.Count; i++)
-                {
-                    // The largest plot's advice is copied once, when the loop reaches it.
-                    if (i == idxFertiPlotMaxSurface)
-                    {
-                        oadDescription.OADFertilizingId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFertilizingId;
-                        oadDescription.OADFarmstarVariety = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarVariety;
-                        oadDescription.OADSowingDensity = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADSowingDensity;
-                        oadDescription.OADVarietyOutletId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADVarietyOutletId;
-                        oadDescription.OADSpaceBetweenRanks = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADSpaceBetweenRanks;
-                        oadDescription.OADFarmstarCropAssociatedId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarCropAssociatedId;
-                        oadDescription.OADFarmstarRecoveryEstimateId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarRecoveryEstimateId;
-                        oadDescription.OADPlowing = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADPlowing;
-                        oadDescription.OADFertilizingWidth = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFertilizingWidth;
-                        oadDescription.OADModulationFile = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADModulationFile;
-                        oadDescription.OADAbelioOption = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADAbelioOption;
-                        oadDescription.OADOrganicInputFrequencyNResult = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADOrganicInputFrequencyNResult;
-                    }
-                }
+                // The largest plot's advice is copied.
+                oadDescription.OADFertilizingId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFertilizingId;
+                oadDescription.OADFarmstarVariety = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarVariety;
+                oadDescription.OADSowingDensity = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADSowingDensity;
+                oadDescription.OADVarietyOutletId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADVarietyOutletId;
+                oadDescription.OADSpaceBetweenRanks = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADSpaceBetweenRanks;
+                oadDescription.OADFarmstarCropAssociatedId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarCropAssociatedId;
+                oadDescription.OADFarmstarRecoveryEstimateId = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFarmstarRecoveryEstimateId;
+                oadDescription.OADPlowing = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADPlowing;
+                oadDescription.OADFertilizingWidth = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADFertilizingWidth;
+                oadDescription.OADModulationFile = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADModulationFile;
+                oadDescription.OADAbelioOption = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADAbelioOption;
+                oadDescription.OADOrganicInputFrequencyNResult = fertiPlots[idxFertiPlotMaxSurface].OADDescription.OADOrganicInputFrequencyNResult;
             }
 
             return (fertiPlots, computeToolusePlotMaxSurface, oadDescription);

@@ -341,11 +341,14 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                             {
                                 foreach (var entityRef in checkFarmLaborsBusinessResult.EntitiesRef)
                                 {
+                                    if (!entityRef.AllViolations().Contains(violation))
+                                        continue;
+
                                     if (violation.ErrorKind == BusinessErrorKindsPV.EntityRef.Unicity)
                                     {
                                         foreach(FarmLabor farmLabor in farmLabors)
                                         {
-                                            if (entityRef.IdEntity.Match(farmLabor) && entityRef.AllViolations().Contains(violation) && !convertedFarmLaborsInAdd.Exists(item => item == farmLabor))
+                                            if (entityRef.IdEntity.Match(farmLabor) && !convertedFarmLaborsInAdd.Exists(item => item == farmLabor))
                                             {
                                                 convertedFarmLaborsInAdd.Add(farmLabor);
                                                 break;
@@ -356,7 +359,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                                     {
                                         foreach (FarmLabor farmLabor in farmLabors)
                                         {
-                                            if (entityRef.IdEntity.Match(farmLabor) && entityRef.AllViolations().Contains(violation) && !convertedFarmLaborsInUpdate.Exists(item => item == farmLabor))
+                                            if (entityRef.IdEntity.Match(farmLabor) && !convertedFarmLaborsInUpdate.Exists(item => item == farmLabor))
                                             {
                                                 convertedFarmLaborsInUpdate.Add(farmLabor);
                                                 break;
@@ -367,7 +370,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                                     {
                                         foreach (FarmLabor farmLabor in farmLabors)
                                         {
-                                            if (entityRef.IdEntity.Match(farmLabor) && entityRef.AllViolations().Contains(violation) && !convertedFarmLaborsInDelete.Exists(item => item == farmLabor))
+                                            if (entityRef.IdEntity.Match(farmLabor) && !convertedFarmLaborsInDelete.Exists(item => item == farmLabor))
                                             {
                                                 convertedFarmLaborsInDelete.Add(farmLabor);
                                                 break;
