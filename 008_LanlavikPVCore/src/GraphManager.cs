@@ -32,7 +32,6 @@ namespace Lanlavik.PV.Core
 		/// display until ClearCache empties the map.
 		/// </summary>
 		private Dictionary<Guid, PlotGraphPopupControl> _graphSupports = null;
-		private Graph _defaultGraph = new Graph();
 		private readonly InputPlotModule _hostModule = null;
 
 		#endregion
@@ -54,7 +53,6 @@ namespace Lanlavik.PV.Core
 				// on the sheet.
 				if (DefaultGraph != value)
 				{
-					_defaultGraph = value;
 					// The chart id is written without raising an edit, and the sheet edit is
 					// started once, on the next line.
 					_hostModule.SheetModule.ActiveSheet.MapSheetSettings.LegendGraphSettings

@@ -83,14 +83,13 @@ namespace Lanlavik.PV.Core.Mobility
             // The settings are pushed to the local cache only when the service reports no
             // violations; otherwise e.Success reflects the failure.
             Lanlavik.ServiceModel.ServiceProviderHelper<Lanlavik.PV.Core.Settings.ISettingsService>.Instance.SaveSyncSettings(this.CurrentItem.Entity.SyncSettings, PVContextManager.CurrentSettingMode, out result);
-            if (!result.HasViolations())
-                Lanlavik.PV.Core.Settings.SettingsManager.UpdateSettings(CurrentEntity.SyncSettings);
-
             if (result.HasViolations())
             {
                 ThrowBusinessResult(result);
                 e.Success = false;
             }
+            else
+                Lanlavik.PV.Core.Settings.SettingsManager.UpdateSettings(CurrentEntity.SyncSettings);
         }
 
         /// <summary>

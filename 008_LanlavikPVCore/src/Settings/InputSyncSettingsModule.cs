@@ -274,15 +274,14 @@ namespace Lanlavik.PV.Core.Settings
             // Saved for the current setting mode; the local settings cache is updated right after,
             // only when the result has no violations.
             ServiceModel.ServiceProviderHelper<ISettingsService>.Instance.SaveSyncSettings(base.CurrentEntity, PVContextManager.CurrentSettingMode, out businessResult);
-            if (!businessResult.HasViolations())
-                SettingsManager.UpdateSettings(base.CurrentEntity);
-
             // Violations are raised to the screen and mark the save as failed.
             if (businessResult.HasViolations())
             {
                 ThrowBusinessResult(businessResult);
                 e.Success = false;
             }
+            else
+                SettingsManager.UpdateSettings(base.CurrentEntity);
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Core.Analysis.Leaf {
           }
 
         }
-        if( pLeafAnalysisView == null ) {
+        else {
           e.Handled = true;
           return;
         }

@@ -129,10 +129,6 @@ namespace Lanlavik.PV.Core.Export.WizardExport
 						FlowDocumentHelper.AddImageAndTextToParagraph(globalExportReport, "IconeValide", "Core.Export.WizardExportForm.ReportValidLineOneItem", conceptInfo.Value.IECount.ToString(CultureInfo.CurrentCulture));
 					}
 				}
-				if (!this.ReportDocument.Blocks.Contains(globalExportReport))
-				{
-					this.ReportDocument.Blocks.Add(globalExportReport);
-				}
 			}
 		}
 		#endregion

@@ -183,7 +183,8 @@ namespace Lanlavik.PV.Core.List.Target
                         DisplayUnapprovedTargets = false
                     };
 
-                    if (QueriesCache.ContainsQuery(tmpSearchTargetFilter))
+                    bool emptyCropCached = QueriesCache.ContainsQuery(tmpSearchTargetFilter);
+                    if (emptyCropCached)
                     {
                         var res = QueriesCache.GetEntitiesByQuery(tmpSearchTargetFilter);
                         if (res != null)
@@ -193,7 +194,6 @@ namespace Lanlavik.PV.Core.List.Target
                         
                     }
 
-                    bool emptyCropCached = QueriesCache.ContainsQuery(tmpSearchTargetFilter);
                     if (tmpFilter.CropIds.Count > 0)
                     {
                         // Appel du service

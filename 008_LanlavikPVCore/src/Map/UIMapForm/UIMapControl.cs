@@ -237,11 +237,8 @@ namespace Lanlavik.PV.Core.Map.UIMapForm
             // module's notifier and cut events and clears GetMapObjectLabel, so disposal does not
             // need to repeat that work.
             DataContext = null;
-            if (disposing)
-            {
-                _toolTipCtrl.Dispose();
-                xMapControl.Dispose();
-            }
+            _toolTipCtrl.Dispose();
+            xMapControl.Dispose();
 
             _toolTipCtrl = null;
             _disposed = true;

@@ -127,7 +127,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // an empty id set.
             if (PlotFilter != null && PlotFilter.DefaultFilterSettings != null && PlotFilter.DefaultFilterSettings.FarmIds.Any())
                 e.Params.IdsToLoad = new HashSet<Guid>(PlotFilter.DefaultFilterSettings.FarmIds);
-            else if (PlotFilter?.DefaultFilterSettings != null && !PlotFilter.DefaultFilterSettings.FarmIds.Any())
+            else if (PlotFilter?.DefaultFilterSettings != null)
                 e.Params.IdsToLoad = new HashSet<Guid>();
         }
 
