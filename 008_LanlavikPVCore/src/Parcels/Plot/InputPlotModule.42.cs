@@ -263,7 +263,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 			// Keeps the total harvested quantity constant when the area changes, but only for a
 			// locked, non-null realized yield. Example with conversion 1: 8 over 10 ha is 80; with
 			// a new area of 16 ha the yield becomes 5.
-			if (plot.PlotCrop.RealizedYield != null && e.OldValue != null && e.CurrentValue != null && plot.PlotCrop.IsRealizedYieldLocked == 1)
+			if (plot.PlotCrop.RealizedYield != null && e.OldValue != null && e.CurrentValue != null && e.CurrentValue != decimal.Zero && plot.PlotCrop.IsRealizedYieldLocked == 1)
 			{
 				mergedPlotUnitYield = LookupUnitDataProvider.GetEntity(plot.PlotCrop.RealizedYieldUnitId.Value);
 				plotRealizedYield = plot.PlotCrop.RealizedYield.Value * mergedPlotUnitYield.Conversion * e.OldValue.Value;
