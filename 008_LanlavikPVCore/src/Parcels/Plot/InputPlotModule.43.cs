@@ -173,6 +173,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             }
             finally
             {
+                IsNotNeededToValidate = false;
                 // IsDeleteCancelable is cleared only when CheckErrorBeforeMerge reported a save
                 // operation; otherwise it stays true.
                 if (saveOperation)
