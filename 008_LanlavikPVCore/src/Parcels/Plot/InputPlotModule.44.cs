@@ -164,9 +164,9 @@ public partial class InputPlotModule : PVModule<Lanlavik.PV.Common.Parcels.Plot.
             // If any source plot had an entered surface that differs from its plan surface at
             // display precision, the entered surfaces are summed to keep those manual values. For
             // example, at 2 decimals, 1.004 against 1.001 counts as equal, while 1.01 against 1.00
-            // does not. Both Surface and PlanSurface must be non-null on every source plot,
-            // because the null-forgiving Value access throws otherwise.
-            if (selectedItemsBeforeMerge.Any(item => Math.Round(Math.RoundKind.Normal, item.PlotSurfaces.Surface!.Value, decimalNumber) != Math.Round(Math.RoundKind.Normal, item.PlotSurfaces.PlanSurface!.Value, decimalNumber)))
+            // does not. A source plot with no entered surface counts as equal, and one with an
+            // entered surface but no plan surface counts as different.
+            if (selectedItemsBeforeMerge.Any(item => item.PlotSurfaces.Surface.HasValue && (!item.PlotSurfaces.PlanSurface.HasValue || Math.Round(Math.RoundKind.Normal, item.PlotSurfaces.Surface.Value, decimalNumber) != Math.Round(Math.RoundKind.Normal, item.PlotSurfaces.PlanSurface.Value, decimalNumber))))
             {
                 mergedPlot.PlotSurfaces.Surface = selectedItemsBeforeMerge.Select(item => item.PlotSurfaces.Surface).Sum();
             }
