@@ -36,6 +36,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             // On a tie for the largest surface, the earliest plot in plotViews wins. With surfaces
             // 2, 5 and 5, the second plot is chosen.
             PlotView biggestPlot = plotViews.First(plotView => plotView.PlotSurfaces.Surface == plotViews.Select(view => view.PlotSurfaces.Surface).Max());
+            mergePlot.PlotCrop.PVPlotKindId = first.PlotCrop.PVPlotKindId;
             if (mergePlot.PlotCrop.PVPlotKind == PVPlotKinds.Field || mergePlot.PlotCrop.PVPlotKind == PVPlotKinds.Forest
                 || mergePlot.PlotCrop.PVPlotKind == PVPlotKinds.Spinney)
             {
@@ -59,9 +60,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             {
                 mergePlot.PlotDescription.BloomingDate = first.PlotDescription.BloomingDate;
             }
-            // The kind id is taken from the first plot after the kind check above, so that check
-            // saw the merged plot's earlier kind.
-            mergePlot.PlotCrop.PVPlotKindId = first.PlotCrop.PVPlotKindId;
             // This must run after the farm is settled, because a differing city is recomputed from
             // the merged farm. With no farm, the city is cleared.
             if (plotViews.Any(plotView => plotView.PlotDescription.CityId != first.PlotDescription.CityId))
