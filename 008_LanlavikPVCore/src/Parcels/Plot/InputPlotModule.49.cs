@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 }
                 if (plotView.PlotCadastralPlots == null)
                 {
-                    break;
+                    continue;
                 }
                 foreach (var plotCadastralPlotView in plotView.PlotCadastralPlots)
                 {
