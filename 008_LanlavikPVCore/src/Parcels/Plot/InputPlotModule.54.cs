@@ -296,9 +296,9 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 var plotViews = CurrentItems.Where(item => item.MileosTabItemRightType == RightType.ReadWrite);
 
-                // Value throws when a read-write plot has no technician id. Every such plot must
-                // have MileosTechnicianId set before this call.
-                var clientsId = plotViews.Select(item => item.PlotMileos.MileosTechnicianId.Value).ToHashSet();
+                // Read-write plots without a technician id are skipped when collecting the ids to
+                // reload.
+                var clientsId = plotViews.Where(item => item.PlotMileos.MileosTechnicianId.HasValue).Select(item => item.PlotMileos.MileosTechnicianId.Value).ToHashSet();
 
                 // Only the technicians referenced by the current plots are reloaded, with primary
                 // data only.
