@@ -247,7 +247,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
             {
                 // Tab index 2 is the restriction grid and 4 the excluded-crop grid; a crop created
                 // from the footer is loaded into the crop cache and then assigned to the current
-                // row of the open tab. Tab 4 has no null guard on the current row.
+                // row of the open tab.
                 if (e.NotifierLevel == FooterNotifierLevel.Add)
                 {
                     HashSet<Guid> ids = new HashSet<Guid>();
@@ -269,8 +269,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 
                     if (CurrentTabControlIndex == 4)
                     {
-                        CurrentItems.CurrentItem.ExcludedCrops.CurrentItem.BeginEdit();
-                        CurrentItems.CurrentItem.ExcludedCrops.CurrentItem.Id = e.AddedEntityId;
+                        if (CurrentItems.CurrentItem != null && CurrentItems.CurrentItem.ExcludedCrops != null
+                            && CurrentItems.CurrentItem.ExcludedCrops.CurrentItem != null)
+                        {
+                            CurrentItems.CurrentItem.ExcludedCrops.CurrentItem.BeginEdit();
+                            CurrentItems.CurrentItem.ExcludedCrops.CurrentItem.Id = e.AddedEntityId;
+                        }
                     }
 
                     CheckBusinessResult(getcrop_result);
@@ -420,6 +424,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
             else if ((CurrentItems.CurrentItem?.IsModified ?? false)
                 || (CurrentItems.CurrentItem.FertiCeiling?.IsModified ?? false)
                 || (CurrentItems.CurrentItem.ActiveSubstanceRestrictions?.IsModified ?? false)
+                || (CurrentItems.CurrentItem.ExcludedCrops?.IsModified ?? false)
                 || (CurrentItems.CurrentItem.CollabPlatform?.IsModified ?? false))
             {
                 // Only the parts flagged as modified are written. A change limited to the
@@ -429,7 +434,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 
                 if (CurrentItems.CurrentItem.ExcludedCrops?.IsModified ?? false)
                 {
-                    infoLevel |= SpecificationInfoLevel.ExcludedCrop;
+                    infoLevel |= SpecificationInfoLevel.ExcludedCrops;
                 }
                 if (CurrentItems.CurrentItem.FertiCeiling?.IsModified ?? false)
                 {
@@ -605,7 +610,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputSpecification
 
             LookupActiveSubstanceFilter filter = new LookupActiveSubstanceFilter
             {
-                IdsToLoad = new HashSet<Guid>(asrv.ActiveSubstanceIds),
+                IdsToLoad = new HashSet<Guid>(asrv.ActiveSubstanceIds ?? Enumerable.Empty<Guid>()),
                 LoadingLevel = LoadingLevel.PK_Complete,
                 DataKinds = DataKinds.User
             };
