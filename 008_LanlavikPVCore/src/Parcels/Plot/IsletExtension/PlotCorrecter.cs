@@ -593,7 +593,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
 			tool.LoadGeometry(SheetId, ref2);
 
 			if (wasSelected)
-				MapEngine.Content.Selection.Update(MapEngine.Content.Map.ActiveSheet.Get(plot.MapObjectId).Yield(), Enumerable.Empty<Lanlavik.IC.Core.GeometryRef>());
+				MapEngine.Content.Selection.Update(MapEngine.Content.Map.Sheets.Get(SheetId).Get(plot.MapObjectId).Yield(), Enumerable.Empty<Lanlavik.IC.Core.GeometryRef>());
 
 			// Restore label position that have been replaced when creating the new one
 			if (!plot.Updated)
