@@ -296,6 +296,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.IsletExtension
                 PlotModule.ModifiedMapObjectIds.Clear();
             }
 
+            // Plots left out of the save still leave edit mode.
+            foreach (PlotIsletExtensionView item in CurrentItems.Except(updatedPlots).ToList())
+            {
+                item.PlotView.CancelEdit();
+            }
+
             Stop();
         }
 
