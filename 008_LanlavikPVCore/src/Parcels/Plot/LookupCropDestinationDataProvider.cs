@@ -130,15 +130,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
     private BusinessResult<List<LookupCropDestination>> LoadWithIds(HashSet<int> ids)
     {
       BusinessResult<List<LookupCropDestination>> businessResult = new BusinessResult<List<LookupCropDestination>>();
-      // Fills the cache on first use; if the load gave no list, TryGetValue below runs on a null
-      // cache.
+      // Fills the cache on first use; if the load gave no list, the cache stays null and no ids
+      // are found.
       if (this._itemsCache == null)
         businessResult.Merge((BusinessResult) this.LoadEntities());
       businessResult.Value = new List<LookupCropDestination>();
       foreach (int num in ids.Where<int>((Func<int, bool>) (id => id != 0)))
       {
         LookupCropDestination cropDestination;
-        if (this._itemsCache.TryGetValue(num, out cropDestination))
+        if (this._itemsCache != null && this._itemsCache.TryGetValue(num, out cropDestination))
           businessResult.Value.Add(cropDestination);
       }
       return businessResult;
@@ -155,7 +155,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         return businessResult;
       }
       BusinessResult<List<LookupCropDestination>> data = LookupCropDestinationDataProvider.LoadData();
-      // ToDictionary throws on a duplicate id and on a null list from a failed load.
+      // ToDictionary throws on a duplicate id; a failed load leaves the cache null, so the next
+      // call loads again.
+      if (data.Value == null)
+        return data;
       this._itemsCache = data.Value.ToDictionary<LookupCropDestination, int>((Func<LookupCropDestination, int>) (item => item.Id));
       return data;
     }
