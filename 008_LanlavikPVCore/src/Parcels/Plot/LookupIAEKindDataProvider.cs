@@ -88,18 +88,23 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 		{
 			// Récupération des données.
 			BusinessResult<List<LookupIAEKind>> result;
+			BusinessResult<List<LookupIAEKind>> loadResult = null;
 			// The cache is filled once per session with the unfiltered list, and every later query
 			// filters that copy in memory.
 			if (_itemsCache == null)
 			{
-				result = LoadData();
+				loadResult = LoadData();
+				if (!loadResult.Value.IsNotNullOrEmpty())
+				{
+					return loadResult;
+				}
 				// Add builds a dictionary keyed on Id, so a duplicate Id in the loaded list
 				// throws.
-				Add(new LookupIAEKindFilter(), result.Value);
+				Add(new LookupIAEKindFilter(), loadResult.Value);
 			}
 
-			// Only the load result's messages are lost here, because result is replaced by the id
-			// lookup or by the cache copy.
+			// The load result's messages are merged into the result built from the id lookup or
+			// from the cache copy.
 			if (query.IdsToLoad != null)
 			{
 				result = LoadWithIds(query.IdsToLoad);
@@ -109,6 +114,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 				// Récupération de tous les éléments
 				result = new BusinessResult<List<LookupIAEKind>>();
 				result.Value = _itemsCache.Values.ToList();
+			}
+			if (loadResult != null)
+			{
+				result.Merge(loadResult);
 			}
 
 			if (result.Value != null)
