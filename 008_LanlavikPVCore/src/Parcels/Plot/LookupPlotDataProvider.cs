@@ -291,6 +291,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                 {
                     // Loaded plots are grouped by their own harvest year and farm pair, so each
                     // requested pair gets only its own plots.
+                    if (items == null)
+                    {
+                        return;
+                    }
+
                     var groups = items?.GroupBy(item => new HarvestYearIdFarmId(item.HarvestYearId, item.FarmId), new HarvestYearIdFarmIdComparer()).ToDictionary(group => group.Key, group => group.ToList(), new HarvestYearIdFarmIdComparer());
 
                     foreach (var plotHarvestYearId in loadingFilter.HarvestYearIds)
@@ -413,13 +418,13 @@ namespace Lanlavik.PV.Core.Parcels.Plot
             if (!filter.FertiVarietyIds.IsNullOrEmpty())
             {
                 var fertiVarietyIds = new HashSet<Guid>(filter.FertiVarietyIds);
-                itemsVisibility.Hide(item => !fertiVarietyIds.Contains(item.FertiDescription.FertiPlotVarietyId));
+                itemsVisibility.Hide(item => item.FertiDescription == null || !fertiVarietyIds.Contains(item.FertiDescription.FertiPlotVarietyId));
             }
 
             if (!filter.FertiPlotCropIds.IsNullOrEmpty())
             {
                 var fertiPlotCropIds = new HashSet<Guid>(filter.FertiPlotCropIds);
-                itemsVisibility.Hide(item => !fertiPlotCropIds.Contains(item.FertiDescription.FertiPlotCropId));
+                itemsVisibility.Hide(item => item.FertiDescription == null || !fertiPlotCropIds.Contains(item.FertiDescription.FertiPlotCropId));
             }
 
             if (!filter.SpecificationIds.IsNullOrEmpty())
