@@ -64,24 +64,34 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         public BusinessResult<List<LookupSIEKind>> GetEntities(LookupSIEKindFilter query)
         {
             BusinessResult<List<LookupSIEKind>> businessResult;
-            // First call fills the cache; a null list from the service would fail in Add, since
-            // ToDictionary needs a list.
+            BusinessResult<List<LookupSIEKind>> loadResult = null;
+            // First call fills the cache; a null or empty list from the service is returned as is
+            // and not cached.
             if (_itemsCache == null)
             {
-                businessResult = LoadData();
+                loadResult = LoadData();
+                if (!loadResult.Value.IsNotNullOrEmpty())
+                {
+                    return loadResult;
+                }
                 // Duplicate ids in the loaded list make ToDictionary throw.
-                Add(new LookupSIEKindFilter(), businessResult.Value);
+                Add(new LookupSIEKindFilter(), loadResult.Value);
             }
 
             if (query.IdsToLoad != null)
             {
-                // Ids are looked up directly in the cache, so any load messages from the first
-                // fill are replaced by this fresh result.
+                // Ids are looked up directly in the cache; any load messages from the first
+                // fill are merged into this fresh result below.
                 businessResult = LoadWithIds(query.IdsToLoad);
             }
             else
             {
                 businessResult = new BusinessResult<List<LookupSIEKind>> { Value = _itemsCache.Values.ToList() };
+            }
+
+            if (loadResult != null)
+            {
+                businessResult.Merge(loadResult);
             }
 
             if (businessResult.Value != null)
