@@ -172,6 +172,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
 			}
 			if (oadPhytoValidating == null)
 			{
+				if (OADPhytoKind != OADPhytoKind.Bio)
+				{
+					InitLookupCompanyLabor();
+				}
 				return;
 			}
 
@@ -467,7 +471,8 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
 			BusinessResult result;
 			// An empty Id means a new record: it gets a new Guid here, in this module, before Add;
 			// any other Id goes to Update.
-			if (CurrentEntity.Id == Guid.Empty)
+			bool isNew = CurrentEntity.Id == Guid.Empty;
+			if (isNew)
 			{
 				CurrentEntity.Id = Guid.NewGuid();
 
@@ -479,7 +484,10 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OAD
 				result = InstanceOf<IInputOADPhytoValidatingService>().Update(currentEntities);
 			}
 
-			CheckBusinessResult(result);
+			if (!CheckBusinessResult(result) && isNew)
+			{
+				CurrentEntity.Id = Guid.Empty;
+			}
 		}
 
 		private void Farm_Initialize(object sender, InitializeLookupModuleEventArgs<LookupFarmFilter> e)
