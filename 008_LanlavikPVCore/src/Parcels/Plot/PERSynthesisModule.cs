@@ -270,7 +270,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         private void BeforeLoadData()
         {
             // Only one farm must be selected
-            DefaultFilterModule.CurrentItem.FarmIds = DefaultFilterModule.CurrentItem.FarmIds.Take(1).ToList();
+            DefaultFilterModule.CurrentItem.FarmIds = DefaultFilterModule.CurrentItem.FarmIds?.Take(1).ToList();
             ComputeHarvestYear();
         }
 
