@@ -16,7 +16,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Shared
         {
             if (PACRules.PPConversionAllowed(plotViewDataProvider.GetIsletCity()?.RegionLevel2Code))
             {
-				PACRules.PPConversionImmutable(plotViewDataProvider.GetAgriculturalSurfaceCategory());
+				return PACRules.PPConversionImmutable(plotViewDataProvider.GetAgriculturalSurfaceCategory()) ? RightType.ReadOnly : RightType.Full;
 			}
 			return RightType.None;
 		}
@@ -38,8 +38,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Shared
 					return RightType.None;
 			}
 
-			PACRules.PPConversionImmutable(groupedPlotViewDataProvider.GetAgriculturalSurfaceCategory());
-			return RightType.None;
+			return PACRules.PPConversionImmutable(groupedPlotViewDataProvider.GetAgriculturalSurfaceCategory()) ? RightType.ReadOnly : RightType.Full;
 		}
 	}
 }
