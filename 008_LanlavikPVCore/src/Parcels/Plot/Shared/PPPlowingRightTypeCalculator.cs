@@ -19,7 +19,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Shared
         {
             if (PACRules.PPPlowingAllowed(plotViewDataProvider.GetIsletCity()?.RegionLevel2Code))
             {
-				PACRules.PPPlowingImmutable(plotViewDataProvider.GetAgriculturalSurfaceCategory());
+				return PACRules.PPPlowingImmutable(plotViewDataProvider.GetAgriculturalSurfaceCategory()) ? RightType.ReadOnly : RightType.Full;
 			}
 			return RightType.None;
 		}
@@ -41,8 +41,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Shared
 					return RightType.None;
 			}
 
-			PACRules.PPPlowingImmutable(groupedPlotViewDataProvider.GetAgriculturalSurfaceCategory());
-			return RightType.None;
+			return PACRules.PPPlowingImmutable(groupedPlotViewDataProvider.GetAgriculturalSurfaceCategory()) ? RightType.ReadOnly : RightType.Full;
 		}
 	}
 }
