@@ -251,7 +251,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         {
             get
             {
-                if (CurrentHarvestYearEconomicItemPhyto.Value == decimal.Zero)
+                if (CurrentHarvestYearEconomicItemPhyto.GetValueOrDefault() == decimal.Zero)
                 {
                     return null;
                 }
@@ -376,7 +376,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         {
             get
             {
-                if (CurrentHarvestYearEconomicItemEquipment.Value == decimal.Zero)
+                if (CurrentHarvestYearEconomicItemEquipment.GetValueOrDefault() == decimal.Zero)
                 {
                     return null;
                 }
@@ -397,7 +397,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         {
             get
             {
-                if (CurrentHarvestYearEconomicItemFarmLabor.Value == decimal.Zero)
+                if (CurrentHarvestYearEconomicItemFarmLabor.GetValueOrDefault() == decimal.Zero)
                 {
                     return null;
                 }
@@ -526,7 +526,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemFertilizer
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemFertilizer.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemFertilizer.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -535,7 +535,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemFuelLubricant
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemFuelLubricant.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemFuelLubricant.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -544,7 +544,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemMargin
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemMargin.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemMargin.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemOperation
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemOperation.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemOperation.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemOtherCost
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemOtherCost.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemOtherCost.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemOtherSupply
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemOtherSupply.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemOtherSupply.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -580,7 +580,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemPhyto
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemPhyto.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemPhyto.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -589,7 +589,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemSeedPlant
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemSeedPlant.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemSeedPlant.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemFarmLabor
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemFarmLabor.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemFarmLabor.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -607,7 +607,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
         [DependOn("AmountKind")]
         public decimal ConvertCurrentHarvestYearEconomicItemEquipment
         {
-            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemEquipment.Value); }
+            get { return Convert(AmountKind, CurrentHarvestYearEconomicItemEquipment.GetValueOrDefault()); }
         }
 
         /// <summary>
@@ -624,26 +624,26 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
                 switch (AmountKind)
                 {
                     case AmountKind.TotalAmount:
-                        return (decimal)PreviousHarvestYearEconomicItemMargin;
+                        return PreviousHarvestYearEconomicItemMargin.GetValueOrDefault();
                     case AmountKind.PerUnit:
-                        if (PreviousHarvestYearQuantity == 0)
+                        if (PreviousHarvestYearQuantity.GetValueOrDefault() == 0)
                         {
                             return decimal.Zero;
                         }
 
-                        return (decimal)PreviousHarvestYearEconomicItemMargin
-                               / (decimal)PreviousHarvestYearQuantity;
+                        return PreviousHarvestYearEconomicItemMargin.GetValueOrDefault()
+                               / PreviousHarvestYearQuantity.GetValueOrDefault();
                     case AmountKind.PerSurface:
-                        if (PreviousHarvestYearRealizedYield == 0 || PreviousHarvestYearQuantity == 0)
+                        if (PreviousHarvestYearRealizedYield.GetValueOrDefault() == 0 || PreviousHarvestYearQuantity.GetValueOrDefault() == 0)
                         {
                             return decimal.Zero;
                         }
 
-                        return (decimal)PreviousHarvestYearEconomicItemMargin
-                               / (((decimal)PreviousHarvestYearRealizedYield / YieldUnitConversion)
-                                  * (decimal)PreviousHarvestYearQuantity);
+                        return PreviousHarvestYearEconomicItemMargin.GetValueOrDefault()
+                               / ((PreviousHarvestYearRealizedYield.GetValueOrDefault() / YieldUnitConversion)
+                                  * PreviousHarvestYearQuantity.GetValueOrDefault());
                     default:
-                        return (decimal)PreviousHarvestYearEconomicItemMargin;
+                        return PreviousHarvestYearEconomicItemMargin.GetValueOrDefault();
                 }
             }
         }
@@ -661,18 +661,18 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
                 case AmountKind.TotalAmount:
                     return value;
                 case AmountKind.PerUnit:
-                    if (CurrentHarvestYearQuantity == 0)
+                    if (CurrentHarvestYearQuantity.GetValueOrDefault() == 0)
                     {
                         return decimal.Zero;
                     }
 
-                    return value / (decimal)this.CurrentHarvestYearQuantity;
+                    return value / this.CurrentHarvestYearQuantity.GetValueOrDefault();
                 case AmountKind.PerSurface:
-                    if (CurrentHarvestYearRealizedYield != 0 && CurrentHarvestYearQuantity != 0)
+                    if (CurrentHarvestYearRealizedYield.GetValueOrDefault() != 0 && CurrentHarvestYearQuantity.GetValueOrDefault() != 0)
                     {
                         return value
-                               / (((decimal)this.CurrentHarvestYearRealizedYield / this.YieldUnitConversion)
-                                  * (decimal)this.CurrentHarvestYearQuantity);
+                               / ((this.CurrentHarvestYearRealizedYield.GetValueOrDefault() / this.YieldUnitConversion)
+                                  * this.CurrentHarvestYearQuantity.GetValueOrDefault());
                     }
 
                     return decimal.Zero;
