@@ -48,7 +48,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.Synthesis
 
                 if (this.Divider != decimal.Zero)
                 {
-                    v = (this.OperationDisplayedDataKind == OperationDisplayedDataKind.Cost) ? this.Cost.Value / this.Divider : this.Duration.Value / this.Divider;
+                    v = (this.OperationDisplayedDataKind == OperationDisplayedDataKind.Cost) ? this.Cost.GetValueOrDefault() / this.Divider : this.Duration.GetValueOrDefault() / this.Divider;
                 }
                 return v;
             }
