@@ -112,6 +112,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.TabItemControl
                 // Metrics must be sent before the control is disposed, since they read its map
                 // content.
                 PVMapEngine.SendUsageMetrics("IntraPlotControl", xIntraPlotMapControl.MapEngine.Content, _createTimestamp, DateTime.UtcNow);
+                if (_module != null)
+                {
+                    _module.IntraPlotMapManager.PropertyChanged -= IntraPlotMapManager_PropertyChanged;
+                    _module = null;
+                }
+
                 xIntraPlotMapControl.Dispose();
             }
 
@@ -191,7 +197,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.TabItemControl
             SheetRef plotSheet = mapEngine.Content.Map.Sheets.Get(_plotSheetId);
             // Zoom to the plot only when it has geometry; an empty bounding leaves the view
             // unchanged.
-            if (!plotSheet.Bounding.Empty)
+            if (plotSheet != null && !plotSheet.Bounding.Empty)
             {
                 mapEngine.ToolManager.Zoom.ZoomToFit(plotSheet.Bounding.Rect);
             }
