@@ -29,11 +29,11 @@ namespace Lanlavik.PV.Core.Parcels.Plot.TabItemControl
         {
             DataGridRow row = VisualHelper.SearchInVisualTree<DataGridRow>(e.OriginalSource);
 
-            // This assumes a double-clicked DataGridRow also has a DataGridCell ancestor;
-            // otherwise Column would be read on null.
+            // A double-click on the row outside any DataGridCell, such as on the row header,
+            // is not treated as a click in the comment column.
             if (row != null &&
                 row.Item is PlantedGrapeView &&
-                VisualHelper.SearchInVisualTree<DataGridCell>(e.OriginalSource).Column.DisplayIndex != this.xPlantedGrapeDataGrid.GetColumnByName("xComment").DisplayIndex)
+                VisualHelper.SearchInVisualTree<DataGridCell>(e.OriginalSource)?.Column.DisplayIndex != this.xPlantedGrapeDataGrid.GetColumnByName("xComment").DisplayIndex)
             {
                 // Falls back to the module held by the row view when the DataContext is not an
                 // InputPlotModule.
