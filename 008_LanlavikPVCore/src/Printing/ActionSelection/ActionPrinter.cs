@@ -100,12 +100,18 @@ namespace Lanlavik.PV.Core.Printing.ActionSelection {
 					created = ActionsByDatePrintingForm(taskParameters.DocumentParameters.DefaultFilterSettings).ShowDialog(ActionsByDatePrintingParameters(selectedIds, changeFilterPreviewExecuting));
 					break;
 				case ActionPrintings.WorkSheetPrinting:
-					// A null parameter set from a mixed farm group selection is still passed to
-					// the dialog on this path, unlike the parameterless one.
-					created = WorkSheetPrintingForm().ShowDialog(WorkSheetPrintingParameters(changeFilterPreviewExecuting));
+					// A null parameter set from a mixed farm group selection skips the dialog,
+					// as on the parameterless path.
+					DocumentPrintingParameters workSheetParameters = WorkSheetPrintingParameters(changeFilterPreviewExecuting);
+					if (workSheetParameters != null) {
+						created = WorkSheetPrintingForm().ShowDialog(workSheetParameters);
+					}
 					break;
 				case ActionPrintings.WorkPlanPrinting:
-					created = WorkPlanPrintingForm().ShowDialog(WorkPlanPrintingParameters(changeFilterPreviewExecuting));
+					DocumentPrintingParameters workPlanParameters = WorkPlanPrintingParameters(changeFilterPreviewExecuting);
+					if (workPlanParameters != null) {
+						created = WorkPlanPrintingForm().ShowDialog(workPlanParameters);
+					}
 					break;
 			}
 			switch (created) {
