@@ -92,12 +92,13 @@ namespace Lanlavik.PV.Core.Printing.ActiveSubstance
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
             return selectedPlotPrintingForm;
         }
