@@ -89,12 +89,13 @@ namespace Lanlavik.PV.Core.Printing.AverageYield
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
             return selectedPlotPrintingForm;
         }
