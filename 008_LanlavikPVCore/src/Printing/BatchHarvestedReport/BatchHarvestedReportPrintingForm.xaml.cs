@@ -80,12 +80,13 @@ namespace Lanlavik.PV.Core.Printing.BatchHarvestedReport
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
             return selectedPlotPrintingForm;
         }
