@@ -86,12 +86,13 @@ namespace Lanlavik.PV.Core.Printing.CanadaGAP
 				selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
 				_selectionPresenter.Show(selectedPlotPrintingForm);
 			}
-			finally
+			catch
 			{
 				if (selectedPlotPrintingForm != null)
 				{
 					selectedPlotPrintingForm.Dispose();
 				}
+				throw;
 			}
 
 			return selectedPlotPrintingForm;
