@@ -107,10 +107,11 @@ namespace Lanlavik.PV.Core.Printing.ComparisonOperations
                 selectedPlotPrintingFormDisplay = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingFormDisplay);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingFormDisplay != null)
                     selectedPlotPrintingFormDisplay.Dispose();
+                throw;
             }
 
             return selectedPlotPrintingFormDisplay;
