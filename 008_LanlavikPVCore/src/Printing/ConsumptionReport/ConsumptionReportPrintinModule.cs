@@ -394,9 +394,9 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
 
                 LookupSupplyCostKindFilter lookupParam = new LookupSupplyCostKindFilter();
                 lookupParam.LoadingLevel = Common.LoadingLevel.Level2;
-                // Loads only the current supply cost kind into the lookup cache so that the
-                // selected value can be displayed.
-                lookupParam.IdsToLoad = new System.Collections.Generic.HashSet<int>() { SupplyCostKindId };
+                // Loads the current and the saved supply cost kinds into the lookup cache so that
+                // the selected value can be displayed.
+                lookupParam.IdsToLoad = new System.Collections.Generic.HashSet<int>() { SupplyCostKindId, consumptionReportPrintingSettings.EconomicUserSettings?.SupplyCostKindId ?? SupplyCostKindId };
                 BusinessResult result;
                 InstanceFor(LookupSupplyCostKindDataProvider.ContextDescription).InitEntities(lookupParam, out result);
                 CheckBusinessResult(result);
