@@ -76,11 +76,12 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
-                // Dispose runs whether or not Show throws, once the form was built.
+                // Dispose runs only when Show throws, once the form was built.
                 if (selectedPlotPrintingForm != null)
                     selectedPlotPrintingForm.Dispose();
+                throw;
             }
             // Returns null only when the SelectedPlotForm constructor threw, and then that
             // exception escapes.
