@@ -434,8 +434,9 @@ namespace Lanlavik.PV.Core.Printing.Document.InputDocument
 
                     xmlWriter.Close();
                 }
-                catch
+                catch(Exception ex)
                 {
+                    DialogBox.ShowMessage(ex.Message, MessageBoxButton.OK);
                     return;
                 }
                 //Maj du fichier de paramètre
