@@ -118,7 +118,7 @@ public partial class DocumentCategoryView : EntityViewBase<DocumentCategory>
         {
             // DependOn makes bindings read this again whenever IsPlanificationActive changes.
             // Upload settings can be edited only while scheduling is on.
-            if ((bool)this.IsPlanificationActive)
+            if (this.IsPlanificationActive == true)
             {
                 return RightType.ReadWrite;
             }
