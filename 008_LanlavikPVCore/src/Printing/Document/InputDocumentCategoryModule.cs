@@ -492,10 +492,9 @@ namespace Lanlavik.PV.Core.Printing.Document
                 }
             }
 
-            // Items are handled in ascending order, the same as for moving up. A selected item
-            // directly below another selected item is swapped back by it, so adjacent selections
-            // do not shift as a block here.
-            var selectedItems = e.EntityView.CurrentItems.CurrentItem.Documents.SelectedItems.OrderBy(item => item.Order).ToList();
+            // Items are handled from the highest order downward. This lets adjacent selected
+            // documents move down together as a block.
+            var selectedItems = e.EntityView.CurrentItems.CurrentItem.Documents.SelectedItems.OrderByDescending(item => item.Order).ToList();
 
             if (e.EntityView.CurrentItems.CurrentItem.Documents.SelectedItems.Count == 0 && e.EntityView.CurrentItems.CurrentItem.Documents.CurrentItem != null)
             {
