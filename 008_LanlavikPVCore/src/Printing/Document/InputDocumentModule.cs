@@ -138,9 +138,9 @@ namespace Lanlavik.PV.Core.Printing.Document
                         this.AddReport(e.AddedEntityId);
                         break;
                     case FooterNotifierLevel.AddCommandCanExecute:
-                        // Adding a report from the footer is always allowed while a document is
+                        // Adding a report from the footer is allowed only while a document is
                         // current.
-                        e.CanExecute = true;
+                        e.CanExecute = this.CurrentItems != null && this.CurrentItems.CurrentItem != null;
                         break;
                 }
             }
@@ -170,7 +170,11 @@ namespace Lanlavik.PV.Core.Printing.Document
                 BusinessResult result = this.InstanceFor(LookupReportDataProvider.Description).GetEntities(filter);
                 this.CheckBusinessResult(result);
             }
-            // This step runs even when no document is current.
+            // This step runs only when a document is current.
+            if (this.CurrentItems.CurrentItem == null)
+            {
+                return;
+            }
             this.CurrentItems.CurrentItem.Reports.CurrentItem.BeginEdit();
             // Assigning the Id raises IdProperty_Changed, which copies Version and
             // PrintingDataKind from the lookup.
@@ -250,14 +254,14 @@ namespace Lanlavik.PV.Core.Printing.Document
             }
 
             //Sauvegarde en bdd du document et de ses rapports associés (ajout/mettre à jour et  suppression)
-            if (this.CurrentItems.CurrentItem.IsAdded)
+            if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsAdded)
             {
-                // A successful add or update replaces the result of the deletion step.
-                result = ServiceProviderHelper<IInputDocumentService>.Instance.AddDocument(this.CurrentItems.CurrentItem.Entity);
+                // The add or update result is merged with the result of the deletion step.
+                result.Merge(ServiceProviderHelper<IInputDocumentService>.Instance.AddDocument(this.CurrentItems.CurrentItem.Entity));
             }
-            else if (this.CurrentItems.CurrentItem.IsModified)
+            else if (this.CurrentItems.CurrentItem != null && this.CurrentItems.CurrentItem.IsModified)
             {
-                result = ServiceProviderHelper<IInputDocumentService>.Instance.UpdateDocument(this.CurrentItems.CurrentItem.Entity);
+                result.Merge(ServiceProviderHelper<IInputDocumentService>.Instance.UpdateDocument(this.CurrentItems.CurrentItem.Entity));
             }
 
             this.CheckBusinessResult(result);
@@ -409,7 +413,7 @@ namespace Lanlavik.PV.Core.Printing.Document
             }
 
             //Recupère une copie des items
-            List<ReportView> items = reports.SelectedItems.OrderBy(item => item.Order).ToList();
+            List<ReportView> items = reports.SelectedItems.OrderByDescending(item => item.Order).ToList();
 
             // With no selection, the current row is moved instead.
             if (e.EntityView.CurrentItems.CurrentItem.Reports.SelectedItems.Count == 0 && e.EntityView.CurrentItems.CurrentItem.Reports.CurrentItem != null)
