@@ -309,12 +309,12 @@ namespace Lanlavik.PV.Core.Printing
                 var printingConfigReponse = ServiceInstanceHelper.ReportingService.LoadPrintingConfig(printingConfigRequest);
                 // calcul des paramètres d'impression
                 var stream = new MemoryStream();
-                printingConfigReponse.Stream.CopyStream(stream);
-                // The copy leaves the position at the end; PrinterSettings reads from the start,
-                // so the stream is rewound first.
-                stream.Seek(0, SeekOrigin.Begin);
                 if (printingConfigReponse != null)
                 {
+                    printingConfigReponse.Stream.CopyStream(stream);
+                    // The copy leaves the position at the end; PrinterSettings reads from the start,
+                    // so the stream is rewound first.
+                    stream.Seek(0, SeekOrigin.Begin);
                     pdfLastPath = printingConfigReponse.LastPdfPath;
                     // An empty stored configuration gives default printer settings.
                     PrinterSettings = stream.Length == 0 ? new PrinterSettings() : new PrinterSettings(stream);
@@ -326,8 +326,11 @@ namespace Lanlavik.PV.Core.Printing
                 }
 
                 printingConfigRequest.InStream.Close();
-                printingConfigReponse.Stream.Close();
-                printingConfigReponse.Dispose();
+                if (printingConfigReponse != null)
+                {
+                    printingConfigReponse.Stream.Close();
+                    printingConfigReponse.Dispose();
+                }
                 stream.Close();
                 stream.Dispose();
             }
