@@ -142,9 +142,10 @@ namespace Lanlavik.PV.Core.Printing.EconomicMargin
 
         this._selectionPresenter.Show(plotSelectionPrintingForm);
       }
-      finally
+      catch
       {
         plotSelectionPrintingForm?.Dispose();
+        throw;
       }
 
       return plotSelectionPrintingForm;
