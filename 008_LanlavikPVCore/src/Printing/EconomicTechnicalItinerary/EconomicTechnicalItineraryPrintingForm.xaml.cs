@@ -155,12 +155,14 @@ namespace Lanlavik.PV.Core.Printing.EconomicTechnicalItinerary
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+
+                throw;
             }
 
             return selectedPlotPrintingForm;
