@@ -91,9 +91,9 @@ namespace Lanlavik.PV.Core.Printing.Equipment
             Closing += EquipmentReportPrintingForm_Closing;
 
             InitDefaultFilterModule();
-            // Only the first farm group is used to scope the farms; an empty FarmGroupIds list
-            // throws here. InitDefaultFilterModule must run first so the filter control is bound.
-            Module.DefaultFilterModule.Entity.CurrentItem.FarmIds = GetFarmIdsForFarmGroupId(Module.DefaultFilterModule.Entity.CurrentItem.FarmGroupIds[0]);
+            // Every selected farm group is used to scope the farms; an empty or missing FarmGroupIds
+            // list gives no farm. InitDefaultFilterModule must run first so the filter control is bound.
+            Module.DefaultFilterModule.Entity.CurrentItem.FarmIds = (Module.DefaultFilterModule.Entity.CurrentItem.FarmGroupIds ?? new List<Guid>()).SelectMany(id => GetFarmIdsForFarmGroupId(id)).Distinct().ToList();
             // Limits the farm choice to farms of the selected groups, matching the farm ids set
             // just above.
             Module.DefaultFilterModule.Entity.CurrentItem.DisplayOnlyFarmsOfFarmGroups = true;
