@@ -121,13 +121,10 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
 		{
 			_selectionPresenter = new Progiciel.Windows.Host.UIContentPresenter(xSelectedEntitiesContentPresenter);
 
-			// The selection form is disposed as soon as this method returns, yet it is still shown
-			// in the presenter and its Module is still used afterwards.
-			using (var form = new Core.Printing.SelectedPlotForm(mainFormatState, defaultFilterSettings))
-			{
-				_selectionPresenter.Show(form);
-				return form;
-			}
+			// The selection form stays shown in the presenter and its Module is used afterwards.
+			var form = new Core.Printing.SelectedPlotForm(mainFormatState, defaultFilterSettings);
+			_selectionPresenter.Show(form);
+			return form;
 		}
 		#endregion
 
