@@ -36,8 +36,8 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
 
         private string _actionGroupBoxHeader;
         /// <summary>
-        /// Only set from the economic settings loaded while a filter preview runs; otherwise it
-        /// stays at its previous value and is saved as 1 when still zero.
+        /// Set from the economic settings loaded while a filter preview runs, or from the document's
+        /// saved settings otherwise; it is saved as 1 when still zero.
         /// </summary>
         private short _harvestPriceKindId;
 
@@ -289,12 +289,13 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
                 CheckBusinessResult(initResult);
 
                 // Outside a preview, saved dates are dropped so the rule defaults apply, and the
-                // supply cost kind comes from the settings' own economic part.
+                // supply cost kind and harvest price kind come from the settings' own economic part.
                 if (!ChangeFilterPreviewExecuting)
                 {
                     StartingDate = null;
                     EndingDate = null;
                     SupplyCostKindId = settings.PrintingEconomicUserSettings.SupplyCostKindId;
+                    _harvestPriceKindId = settings.PrintingEconomicUserSettings.HarvestPriceKindId.GetValueOrDefault();
                     return;
                 }
                 // During a preview the saved dates are restored; the settings' economic part is
