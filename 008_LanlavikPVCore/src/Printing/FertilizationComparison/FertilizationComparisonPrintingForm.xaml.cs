@@ -68,8 +68,8 @@ namespace Lanlavik.PV.Core.Printing.FertilizationComparison
         }
 
         /// <summary>
-        /// The plot form is disposed even after a successful Show, so only its Module should be
-        /// relied on afterwards.
+        /// The plot form is disposed only if Show fails; after a successful Show it stays in the
+        /// selection presenter.
         /// </summary>
         SelectedPlotForm InitializeSelectedPlotPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
         {
@@ -82,12 +82,13 @@ namespace Lanlavik.PV.Core.Printing.FertilizationComparison
 
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
 
             return selectedPlotPrintingForm;
