@@ -144,12 +144,10 @@ namespace Lanlavik.PV.Core.Printing.FertilizerDeliveryNote
 
             SelectedFertilizerDeliveryNoteForm selectedFertilizerDeliveryNotePrintingForm = null;
 
-            // The selection form is disposed at the end of the using block yet still returned and
-            // its module used afterwards.
-            using (selectedFertilizerDeliveryNotePrintingForm = new SelectedFertilizerDeliveryNoteForm(mainFormatState, defaultFilterSettings))
-            {
-                _selectionPresenter.Show(selectedFertilizerDeliveryNotePrintingForm);
-            }
+            // The selection form stays hosted by the presenter; it is returned and its module
+            // used afterwards.
+            selectedFertilizerDeliveryNotePrintingForm = new SelectedFertilizerDeliveryNoteForm(mainFormatState, defaultFilterSettings);
+            _selectionPresenter.Show(selectedFertilizerDeliveryNotePrintingForm);
 
             return selectedFertilizerDeliveryNotePrintingForm;
         }
