@@ -68,8 +68,8 @@ namespace Lanlavik.PV.Core.Printing.FertilizerDiary
         }
 
         /// <summary>
-        /// The plot form is disposed even after a successful Show, so callers should use only its
-        /// Module.
+        /// The plot form is disposed only if Show fails; after a successful Show it stays with the
+        /// selection presenter.
         /// </summary>
         SelectedPlotForm InitializeSelectedPlotPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
         {
@@ -82,12 +82,13 @@ namespace Lanlavik.PV.Core.Printing.FertilizerDiary
 
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
 
             return selectedPlotPrintingForm;
