@@ -73,8 +73,8 @@ namespace Lanlavik.PV.Core.Printing.FertilizerSummary
         }
 
         /// <summary>
-        /// The plot form is disposed right after being shown, even on success, so only its Module
-        /// reference should be used from the returned instance.
+        /// The plot form is disposed only when showing it fails; on success it stays shown in the
+        /// selection presenter and the returned instance remains usable.
         /// </summary>
         SelectedPlotForm InitializeSelectedPlotPrintingForm(MainFormatState mainFormatState, DefaultFilterSettings defaultFilterSettings)
         {
@@ -87,12 +87,13 @@ namespace Lanlavik.PV.Core.Printing.FertilizerSummary
 
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
 
             return selectedPlotPrintingForm;
