@@ -781,7 +781,7 @@ namespace Lanlavik.PV.Core.Printing.Group
 		{
 			foreach (SelectedConceptParameters value in selectedConceptDictionary.Values)
 			{
-				if (value.SelectedIds.Any())
+				if (value.ReportConceptKind != ReportConceptKinds.Farm && value.SelectedIds.Any())
 				{
 					return true;
 				}
