@@ -99,9 +99,10 @@ public partial class HarvestPrintingForm : Lanlavik.Progiciel.Windows.UIForm
             selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
             this._selectionPresenter.Show(selectedPlotPrintingForm);
         }
-        finally
+        catch
         {
             selectedPlotPrintingForm?.Dispose();
+            throw;
         }
         return selectedPlotPrintingForm;
     }
