@@ -87,10 +87,10 @@ namespace Lanlavik.PV.Core.Printing.HarvestYearSelection
                 _selectedHarvestYearPrintingModule.DocumentParameters = _selectedHarvestYearPrintingModule.InitializeDocumentParametersBase(documentPrintingParameters);
 
                 //If Selected Input printing from a IST entitie we must keep just this selection contrario we use the new DefaultFilterValues to fill the selected ids
-                if (documentPrintingParameters.InputKind == InputKinds.Selected)
+                if (documentPrintingParameters.InputKind != InputKinds.Selected)
                 {
                     List<Guid> selectedIds = new List<Guid>();
-                    // In Selected mode the selection becomes exactly the harvest year of the
+                    // Outside Selected mode the selection becomes exactly the harvest year of the
                     // default filter, with a single id.
                     selectedIds.Add(_selectedHarvestYearPrintingModule.DocumentParameters.DefaultFilterSettings.HarvestYearId);
                     _selectedHarvestYearPrintingModule.SelectedIds = selectedIds;
