@@ -132,12 +132,13 @@ namespace Lanlavik.PV.Core.Printing.IFT
                 plotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(plotPrintingForm);
             }
-            finally
+            catch
             {
-                // The selection form is disposed once it has been shown, even when showing it
-                // fails, and its instance is still returned so its module can be reused.
+                // The selection form is disposed only when showing it fails; once shown, it stays
+                // alive and its instance is returned so its module can be reused.
                 if (plotPrintingForm != null)
                     plotPrintingForm.Dispose();
+                throw;
             }
 
             return plotPrintingForm;
