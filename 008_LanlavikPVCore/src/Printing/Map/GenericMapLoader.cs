@@ -135,9 +135,8 @@ public class GenericMapLoader : MapLoader
             printEngine.Engine.ToolManager.Sheet.ActiveSheetAlwaysOnTop = activeSheet.SheetBusinessKindKind != MapHelper.GetSheetBusinessKindKind(this.MapKind);
         }
         printEngine.ToolManager.Select.SetSelectAspect(new Lanlavik.IC.Core.Representation.AspectOver());
-        // Unlike the loop above, mapSheets[item.Id] throws for a chosen sheet that is not in the
-        // map setup.
-        printEngine.UpdateLabelStyles(this.Sheets.Select(item => mapSheets[item.Id]).Select(item => new KeyValuePair<System.Guid, LabelAspect>(item.SheetId, item.MapSheetSettings.LabelAspect)));
+        // As in the loop above, chosen sheets that are not in the map setup are skipped.
+        printEngine.UpdateLabelStyles(this.Sheets.Where(item => mapSheets.ContainsKey(item.Id)).Select(item => mapSheets[item.Id]).Select(item => new KeyValuePair<System.Guid, LabelAspect>(item.SheetId, item.MapSheetSettings.LabelAspect)));
         // Fixed print layout: labels at scale factor 1, compass shown, and set sizes for the scale
         // bar and the attribution text.
         printEngine.LabelScaleFactor = 1;
