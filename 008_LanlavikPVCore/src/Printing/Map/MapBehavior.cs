@@ -260,8 +260,8 @@ namespace Lanlavik.PV.Core.Printing.Map
             // scaleRatio is at most 1. With DpiDest 600 and _dpiMax 300 it is 0.5, so each
             // 1024x1024 tile is rendered as 512x512 and the whole device area is halved in each
             // direction.
-            this._viewSize = new Size((int)(tileSize.Width * scaleRatio), (int)(tileSize.Height * scaleRatio));
-            Size deviceSizeRender = new Size((int)(e.ImageDestSize.Width * scaleRatio), (int)(e.ImageDestSize.Height * scaleRatio));
+            this._viewSize = new Size((int)Math.Ceiling(tileSize.Width * scaleRatio), (int)Math.Ceiling(tileSize.Height * scaleRatio));
+            Size deviceSizeRender = new Size((e.TilesInfo.TilesPerLine - 1) * this._viewSize.Width + (int)Math.Ceiling(e.TilesInfo.LastTileSize.Width * scaleRatio), (e.TilesInfo.TileLines - 1) * this._viewSize.Height + (int)Math.Ceiling(e.TilesInfo.LastTileSize.Height * scaleRatio));
             this._dbmpPrint.Dpi = renderDpi;
             this._dbmpPrint.Engine.DeviceSize = deviceSizeRender;
             this._dbmpPrint.Engine.ViewZone = new Rectangle(0, 0, deviceSizeRender.Width, deviceSizeRender.Height);
@@ -501,7 +501,7 @@ namespace Lanlavik.PV.Core.Printing.Map
                     loopLine.Aspect = LoopLine.Aspect;
                     loopLine.AspectDisplayKind = LoopLine.AspectDisplayKind;
                     loopLine.AspectGeometryType = LoopLine.AspectGeometryType;
-                    if (measure)
+                    if (measure && LoopLine.Measure.HasValue)
                     {
                         // Measures are divided by the plot unit conversion. A measure of 25000
                         // with a conversion of 10000 prints 2.5, shaped by the surface format. A
