@@ -215,6 +215,25 @@ namespace Lanlavik.PV.Core.Printing.Map
 
             HasLegendsProperty.Changed += HasLegendsProperty_Changed;
             LegendsProperty.Changed += LegendsProperty_Changed;
+            GripKindProperty.Changed += OnGripKindPropertyChanged;
+            DocumentIdProperty.Changed += OnDocumentIdPropertyChanged;
+            ScaleProperty.Changing += OnScalePropertyChanging;
+        }
+        private static void OnGripKindPropertyChanged(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, PrintingModule, MapGripKind> e)
+        {
+            e.EntityView.GripKindProperty_Changed(sender, e);
+        }
+        private static void OnDocumentIdPropertyChanged(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
+        {
+            PrintingModule module = e.EntityView as PrintingModule;
+            if (module != null)
+            {
+                module.DocumentIdProperty_Changed(sender, e);
+            }
+        }
+        private static void OnScalePropertyChanging(object sender, UpdatablePropertyChangingEventArgs<DocumentParametersBase, PrintingModule, double> e)
+        {
+            e.EntityView.ScaleProperty_Changing(sender, e);
         }
         static void LegendsProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, PrintingModule, List<LegendSheet>> e)
         {
@@ -298,11 +317,8 @@ namespace Lanlavik.PV.Core.Printing.Map
                 default:
                     throw new NotImplementedException();
             }
-            // These handlers are attached per instance on shared static properties. Each new
-            // PrintingModule adds another subscription.
-            GripKindProperty.Changed += GripKindProperty_Changed;
-            DocumentIdProperty.Changed += DocumentIdProperty_Changed;
-            ScaleProperty.Changing += ScaleProperty_Changing;
+            // The grip kind lookup handler is attached per instance on a shared static property.
+            // Each new PrintingModule adds another subscription.
             LookupMapGripKindModule.LookupEvents[GripKindProperty].Initialize += Initialize_LookupGripKind;
         }
 
@@ -795,7 +811,7 @@ namespace Lanlavik.PV.Core.Printing.Map
         {
             // The selected ids are copied into the first concept entry so that the job carries the
             // current selection.
-            _documentParameters.SelectedConceptDictionary.First().Value.SelectedIds = SelectionModule.SelectedIds.ToList();
+            _documentParameters.SelectedConceptDictionary.First().Value.SelectedIds = SelectionModule.SelectedIds != null ? SelectionModule.SelectedIds.ToList() : new List<Guid>();
 
             PrintingTaskPVParameters parameters = base.InitializePrintingTaskPVParameters();
 
