@@ -124,12 +124,13 @@ namespace Lanlavik.PV.Core.Printing.OngoingWork
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
 			}
-			finally
+			catch
 			{
                 if (selectedPlotPrintingForm != null)
 				{
                     selectedPlotPrintingForm.Dispose();
 				}
+                throw;
 			}
             return selectedPlotPrintingForm;
         }
