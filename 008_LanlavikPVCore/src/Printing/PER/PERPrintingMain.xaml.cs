@@ -80,9 +80,10 @@ public partial class PERPrintingForm : Lanlavik.Progiciel.Windows.UIForm
             selectedFarmPrintingForm = new Core.Printing.SelectedFarmForm();
             this._selectionPresenter.Show(selectedFarmPrintingForm);
         }
-        finally
+        catch
         {
             selectedFarmPrintingForm?.Dispose();
+            throw;
         }
         return selectedFarmPrintingForm;
     }
