@@ -89,10 +89,11 @@ namespace Lanlavik.PV.Core.Printing.PhytoDiary
                 plotSelectionPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(plotSelectionPrintingForm);
             }
-            finally
+            catch
             {
                 if (plotSelectionPrintingForm != null)
                     plotSelectionPrintingForm.Dispose();
+                throw;
             }
 
             return plotSelectionPrintingForm;
