@@ -45,7 +45,7 @@ namespace Lanlavik.PV.Core.Printing.SaleReport
             xDocumentPrintingButtonsControl.Focus();
             // The selection form must exist before the module, because the module wraps the
             // selection form's module.
-            using (var selectedHarvestForm = InitializeSelectedHarvestPrintingForm(null, null))
+            var selectedHarvestForm = InitializeSelectedHarvestPrintingForm(null, null);
             {
                 InitializeModule(selectedHarvestForm);
                 DefaultDialogHostButton = DialogHostButton.OK;
@@ -68,7 +68,7 @@ namespace Lanlavik.PV.Core.Printing.SaleReport
         {
             InitializeComponent();
             xDocumentPrintingButtonsControl.Focus();
-            using (var selectedHarvestForm = InitializeSelectedHarvestPrintingForm(mainFormatState, defaultFilterSettings))
+            var selectedHarvestForm = InitializeSelectedHarvestPrintingForm(mainFormatState, defaultFilterSettings);
             {
                 InitializeModule(selectedHarvestForm);
                 DefaultDialogHostButton = DialogHostButton.OK;
@@ -97,7 +97,7 @@ namespace Lanlavik.PV.Core.Printing.SaleReport
             // The presenter is created here, so Closing depends on this method having run.
             _selectionPresenter = new UIContentPresenter(xSelectedEntitiesContentPresenter);
             SelectedHarvestForm selectedHarvestForm;
-            using (selectedHarvestForm = new SelectedHarvestForm(mainFormatState,defaultFilterSettings))
+            selectedHarvestForm = new SelectedHarvestForm(mainFormatState,defaultFilterSettings);
             {
                 // The selection form is shown inside the selection tab before being returned.
                 _selectionPresenter.Show(selectedHarvestForm);
