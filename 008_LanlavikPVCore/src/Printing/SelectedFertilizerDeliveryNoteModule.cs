@@ -647,14 +647,15 @@ namespace Lanlavik.PV.Core.Printing
             }
 
             // Message pour les défauts de sélection
-            if (FarmIds.Count == 0 && SelectedIds.Count == 0)
+            int farmCount = FarmIds == null ? 0 : FarmIds.Count;
+            if (farmCount == 0 && SelectedIds.Count == 0)
             {
                 DefaultFilterSettingEntitiesOverrideRightType = Rights.RightType.AccessInterdicted;
 
                 SelectedEntitiesOverrideVisibility = Visibility.Collapsed;
                 DefaultFilterSettingEntities = ApplicationResources.Instance.GetString("Core.Printing.SelectedFertilizerDeliveryNoteForm.ZeroFarmSelection");
             }
-            else if (FarmIds.Count == 1)
+            else if (farmCount == 1)
             {
                 // A count of zero uses the same singular text as a count of one.
                 if (CurrentEntities.Count <= 1)
@@ -670,11 +671,11 @@ namespace Lanlavik.PV.Core.Printing
             {
                 if (CurrentEntities.Count <= 1)
                 {
-                    DefaultFilterSettingEntities = ApplicationResources.Instance.GetString("Core.Printing.SelectedFertilizerDeliveryNoteForm.FarmsDeliveryNoteSelection", FarmIds.Count.ToString(CultureInfo.CurrentCulture), CurrentEntities.Count.ToString(CultureInfo.CurrentCulture));
+                    DefaultFilterSettingEntities = ApplicationResources.Instance.GetString("Core.Printing.SelectedFertilizerDeliveryNoteForm.FarmsDeliveryNoteSelection", farmCount.ToString(CultureInfo.CurrentCulture), CurrentEntities.Count.ToString(CultureInfo.CurrentCulture));
                 }
                 else
                 {
-                    DefaultFilterSettingEntities = ApplicationResources.Instance.GetString("Core.Printing.SelectedFertilizerDeliveryNoteForm.FarmsDeliveriesNoteSelection", FarmIds.Count.ToString(CultureInfo.CurrentCulture), CurrentEntities.Count.ToString(CultureInfo.CurrentCulture));
+                    DefaultFilterSettingEntities = ApplicationResources.Instance.GetString("Core.Printing.SelectedFertilizerDeliveryNoteForm.FarmsDeliveriesNoteSelection", farmCount.ToString(CultureInfo.CurrentCulture), CurrentEntities.Count.ToString(CultureInfo.CurrentCulture));
                 }
             }
 
