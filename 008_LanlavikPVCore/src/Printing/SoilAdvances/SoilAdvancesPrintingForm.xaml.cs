@@ -103,14 +103,14 @@ namespace Lanlavik.PV.Core.Printing.SoilAdvances
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 _selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
-                // The finally block disposes the plot form even on success, after it has been
-                // shown and before its module is used.
+                // The plot form is disposed only when showing it fails.
                 if (selectedPlotPrintingForm != null)
                 {
                     selectedPlotPrintingForm.Dispose();
                 }
+                throw;
             }
             return selectedPlotPrintingForm;
         }
