@@ -156,12 +156,12 @@ namespace Lanlavik.PV.Core.Printing.SpreadingUnitList
         /// <returns></returns>
         private DefaultFilterSettings GetDefaultFilter()
         {
-            // With no input module, the global context filter is returned as is, not a copy, so
-            // the later farm assignments write into it.
+            // With no input module, a copy of the global context filter is returned, so the later
+            // farm assignments do not write into it.
             if (InputUnitModule == null)
             {
                 // On est en mode GéoPrésat
-                return PVContextManager.DefaultFilterSettings;
+                return PVContextManager.DefaultFilterSettings.Clone();
             }
             
             // A copy, so setting farm ids on the task does not change the list's filter.
