@@ -110,10 +110,11 @@ namespace Lanlavik.PV.Core.Printing.TechnicalItinerary
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 this._selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                     selectedPlotPrintingForm.Dispose();
+                throw;
             }
             return selectedPlotPrintingForm;
         }
