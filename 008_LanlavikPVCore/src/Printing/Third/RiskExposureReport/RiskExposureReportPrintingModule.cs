@@ -93,12 +93,16 @@ namespace Lanlavik.PV.Core.Printing.Third.RiskExposureReport
 			selectedFarmLaborPrintingModule.DocumentKind = DocumentKind;
 			SelectedFarmLaborPrintingModule = selectedFarmLaborPrintingModule;
 			// This subscribes to a static property-changed event, so the handler fires for every
-			// module's document id change, not only this instance's.
+			// module's document id change and returns for any but this instance's.
 			DocumentPrintingModuleBase<DocumentParametersBase>.DocumentIdProperty.Changed += new EventHandler<UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid>>(this.DocumentIdProperty_Changed);
 		}
 		
 		private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
 		{
+			if (!object.ReferenceEquals(sender, this))
+			{
+				return;
+			}
 			base.InstanceFor<LookupDocumentDataProvider>(LookupDocumentDataProvider.ContextDescription).GetEntity(e.CurrentValue);
 			// Settings are loaded at farm level for the newly selected document. The result is
 			// checked before its value is used.
