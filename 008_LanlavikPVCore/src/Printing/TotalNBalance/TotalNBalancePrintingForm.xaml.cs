@@ -80,10 +80,11 @@ namespace Lanlavik.PV.Core.Printing.TotalNBalance
                 selectedPlotPrintingForm = new SelectedPlotForm(mainFormatState, defaultFilterSettings);
                 this._selectionPresenter.Show(selectedPlotPrintingForm);
             }
-            finally
+            catch
             {
                 if (selectedPlotPrintingForm != null)
                     selectedPlotPrintingForm.Dispose();
+                throw;
             }
             return selectedPlotPrintingForm;
         }
