@@ -126,8 +126,11 @@ namespace Lanlavik.PV.Core.Printing.WorkSheet
 					break;
 				case FooterNotifierLevel.Company:
 					//Verrouillage de la ferme et du conseiller
-					e.FarmGroupId = _workSheetPrintingParameters.SelectionFarmGroupId;
-					e.LockFarmGroup = true;
+					if (_workSheetPrintingParameters is not null)
+					{
+						e.FarmGroupId = _workSheetPrintingParameters.SelectionFarmGroupId;
+						e.LockFarmGroup = true;
+					}
 					//Verrouillage du type de tierce externe, pour être sur d'avoir un conseiller dans la tierce externe
 					e.ThirdKind.IsWorkProvider = true;
 					e.LockWorkProviderKind = true;
