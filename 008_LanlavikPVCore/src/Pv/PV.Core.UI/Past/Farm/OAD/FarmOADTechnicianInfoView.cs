@@ -19,20 +19,20 @@ namespace Lanlavik.PV.Core.Third.Farm.OAD
             MainTechnicianIdProperty = new EntityValueProperty<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid>("MainTechnicianId");
             SecondTechnicianIdProperty = new EntityValueProperty<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid?>("SecondTechnicianId");
             CommentProperty = new EntityValueProperty<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, string>("Comment");
-        }
-
-        public FarmOADTechnicianInfoView()
-        {
             PartnerIdProperty.Changed += PartnerIdProperty_Changed;
             MainTechnicianIdProperty.Changed += MainTechnicianIdProperty_Changed;
         }
 
-        private void MainTechnicianIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid> e)
+        public FarmOADTechnicianInfoView()
+        {
+        }
+
+        private static void MainTechnicianIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid> e)
         {
             e.EntityView.SecondTechnicianId = null;
         }
 
-        private void PartnerIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid> e)
+        private static void PartnerIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid> e)
         {
             e.EntityView.ContractId = null;
         }
