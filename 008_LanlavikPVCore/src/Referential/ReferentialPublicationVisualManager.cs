@@ -204,12 +204,16 @@ namespace Lanlavik.PV.Core.Referential
                 _taskPVLoggingManager.AddTaskPVBusinessLogging(ApplicationResources.Instance.GetString("Core.Referential.Message.PublicationSucceeded"), _lastLogOrder, Common.InfoLevelLog.Error, _parentLog);
             }
 
-            // Logs are saved whether or not the update failed; on failure the wizard stays on its
-            // current step.
+            // Logs are saved whether or not the update failed; on failure the wizard moves to the
+            // report step.
             _taskPVLoggingManager.SaveTaskPVBusinessLoggings();
             if (!updateBR.HasViolations())
             {
                 this.WizardManager.GotoStep(ReferentialPublicationVisualManager.FinalStepId);
+            }
+            else
+            {
+                this.WizardManager.GotoStep(ReferentialPublicationVisualManager.ReportStepId);
             }
         }
 
