@@ -206,6 +206,7 @@ namespace Lanlavik.PV.Core.Referential
 						}
 						else
 						{
+							WizardManager.GotoStep(ReportStepId);
 							ReferentialUpdateForm.ShowDialog(DialogHostButton.OK);
 						}
 					}
