@@ -9,8 +9,8 @@ namespace Lanlavik.PV.Core.Right.InputRight
     {
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Only None maps to 0; every other right kind maps to 1.
-            return (RightKind)value == RightKind.None ? 0 : 1;
+            // Only None maps to false; every other right kind maps to true.
+            return (RightKind)value != RightKind.None;
         }
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
