@@ -87,13 +87,18 @@ namespace Lanlavik.PV.Core.Right.InputRight
         }
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
-        public RoleRightView()
+        static RoleRightView()
         {
             Lanlavik.PV.Core.Right.InputRight.RoleRightView.RoleRightViewInstance.Initialized += new System.EventHandler<Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedEventArgs<Lanlavik.PV.Common.Right.RoleRight, Lanlavik.PV.Core.Right.InputRight.RoleRightView>>(RoleRightViewInstance_Initialized);
         }
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
-        private void RoleRightViewInstance_Initialized(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedEventArgs<Lanlavik.PV.Common.Right.RoleRight, RoleRightView> e)
+        public RoleRightView()
+        {
+        }
+
+        [global::System.Diagnostics.DebuggerNonUserCode()]
+        private static void RoleRightViewInstance_Initialized(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedEventArgs<Lanlavik.PV.Common.Right.RoleRight, RoleRightView> e)
         {
             if (e.Trigger == Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedTrigger.Relationship)
             {
