@@ -440,6 +440,13 @@ namespace Lanlavik.PV.Core.Right
 							}
 						}
 					}
+					else
+					{
+						// A user row with an empty ThirdId is not saved; its validation errors are shown instead.
+						CurrentItems.CurrentItem.ThirdUsers.CurrentItem.Validate(System.Globalization.CultureInfo.CurrentCulture);
+						e.Success = false;
+						return;
+					}
 				}
 			}
 			// Success is reported only when no violation was collected from any service call.
