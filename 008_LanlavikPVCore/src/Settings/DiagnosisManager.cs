@@ -194,9 +194,8 @@ namespace Lanlavik.PV.Core.Settings
         {
             DiagnosisKind diagnoses = (DiagnosisKind)0;
 
-            // Note that Both is not matched here, so fertilizing kinds apply only for
-            // PhytoSanitary or Fertilizing.
-            if (diagnosisCategory == DiagnosisCategory.PhytoSanitary || diagnosisCategory == DiagnosisCategory.Fertilizing)
+            // Fertilizing kinds apply only for Fertilizing or Both, mirroring the phyto branch.
+            if (diagnosisCategory == DiagnosisCategory.Fertilizing || diagnosisCategory == DiagnosisCategory.Both)
             {
                 // Same context rule as the phyto branch, gated by IsActionFertiDiagnosisActive in
                 // the Application context.
