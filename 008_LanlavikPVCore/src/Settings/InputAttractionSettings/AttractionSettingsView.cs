@@ -65,8 +65,9 @@ namespace Lanlavik.PV.Core.Settings.InputAttractionSettings
 				else return false;
 			}
 			set { 
-				if (this.AttractWhereKind == AttractWhereKind.OnSegments) this.AttractWhereKind = AttractWhereKind.OnPointsAndSegments;
-				else this.AttractWhereKind = AttractWhereKind.OnPoints;
+				if (value && this.AttractWhereKind == AttractWhereKind.OnSegments) this.AttractWhereKind = AttractWhereKind.OnPointsAndSegments;
+				else if (value && this.AttractWhereKind != AttractWhereKind.OnPointsAndSegments) this.AttractWhereKind = AttractWhereKind.OnPoints;
+				else if (!value && this.AttractWhereKind == AttractWhereKind.OnPointsAndSegments) this.AttractWhereKind = AttractWhereKind.OnSegments;
 			}
 		}
 
@@ -79,8 +80,9 @@ namespace Lanlavik.PV.Core.Settings.InputAttractionSettings
 			 }
 			set
 			{
-				if (this.AttractWhereKind == AttractWhereKind.OnPoints) this.AttractWhereKind = AttractWhereKind.OnPointsAndSegments;
-				else this.AttractWhereKind = AttractWhereKind.OnSegments;
+				if (value && this.AttractWhereKind == AttractWhereKind.OnPoints) this.AttractWhereKind = AttractWhereKind.OnPointsAndSegments;
+				else if (value && this.AttractWhereKind != AttractWhereKind.OnPointsAndSegments) this.AttractWhereKind = AttractWhereKind.OnSegments;
+				else if (!value && this.AttractWhereKind == AttractWhereKind.OnPointsAndSegments) this.AttractWhereKind = AttractWhereKind.OnPoints;
 			}
 		}
 
