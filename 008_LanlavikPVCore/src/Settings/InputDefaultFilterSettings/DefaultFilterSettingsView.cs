@@ -182,18 +182,21 @@ namespace Lanlavik.PV.Core.Settings.InputDefaultFilterSettings
 			}
 		}		
 		#endregion
+		static DefaultFilterSettingsView ()
+		{
+			// The handler is attached to a static instance property, so it is subscribed once
+			// for the type rather than once per DefaultFilterSettingsView created.
+			DefaultFilterSettingsViewInstance.Initialized += DefaultFilterSettingsViewInstance_Initialized;
+		}
 		public DefaultFilterSettingsView ()
 		{
-			// The handler is attached to a static instance property, so every
-			// DefaultFilterSettingsView created adds its own subscription to that shared object.
-			DefaultFilterSettingsViewInstance.Initialized += DefaultFilterSettingsViewInstance_Initialized;
 		}
 		/// <summary>
 		/// Runs each time the instance property is initialized. If the user has no right to the
 		/// chosen startup screen, the setting falls back to Planning. Planning is never checked,
 		/// and screens not listed here are kept as they are.
 		/// </summary>
-		private void DefaultFilterSettingsViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<Lanlavik.PV.Common.Settings.DefaultFilterSettings, DefaultFilterSettingsView> e)
+		private static void DefaultFilterSettingsViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<Lanlavik.PV.Common.Settings.DefaultFilterSettings, DefaultFilterSettingsView> e)
 		{
 			// When initialization comes from assigning the view itself, the startup screen is left
 			// untouched. Only the other triggers can change it.
