@@ -85,12 +85,12 @@ namespace Lanlavik.PV.Core.Settings
             get
             {
                 // Starting settings are open only when the override right is set, and either the
-                // show-on-load override or function "10235" grants some right. Function "10235" is
-                // read without a null check.
+                // show-on-load override or function "10235" grants some right. A missing function
+                // "10235" grants no right.
                 if (DisplayAllSettingsOverrideRightType != RightType.None)
                 {
                     if (IsShowOnLoadOverrideRightType != RightType.None ||
-                        FunctionManager.Instance.GetFunction("10235").RightType != RightType.None)
+                        (FunctionManager.Instance.GetFunction("10235") != null && FunctionManager.Instance.GetFunction("10235").RightType != RightType.None))
                     {
                         return RightType.All;
                     }
