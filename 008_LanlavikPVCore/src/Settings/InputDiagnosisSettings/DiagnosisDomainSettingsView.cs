@@ -93,12 +93,13 @@ namespace Lanlavik.PV.Core.Settings.InputDiagnosisSettings
 
         public DiagnosisDomainSettingsView()
         {
+            DiagnosisDomainSettingsViewInstance.Validating -= DiagnosisDomainSettingsViewInstance_Validating;
             DiagnosisDomainSettingsViewInstance.Validating += DiagnosisDomainSettingsViewInstance_Validating;
         }
 
         #region Method Overrides
 
-        private void DiagnosisDomainSettingsViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<DiagnosisDomainSettings, DiagnosisDomainSettingsView> e)
+        private static void DiagnosisDomainSettingsViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<DiagnosisDomainSettings, DiagnosisDomainSettingsView> e)
         {
             if (e.EntityView.IsDomainSpecificationDiagActiv == true)
             {
