@@ -38,14 +38,18 @@ namespace Lanlavik.PV.Core.Settings.InputDiagnosisSettings
 
 		#region .ctor
 
-		public SpecificationDiagnosisSettingsView()
+		static SpecificationDiagnosisSettingsView()
 		{
 			#region UrlProperty
-			UrlProperty.Changed += this.UrlProperty_Changed;
+			UrlProperty.Changed += UrlProperty_Changed;
 			#endregion UrlProperty
 		}
 
-		private void UrlProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<SpecificationDiagnosisSettings, SpecificationDiagnosisSettingsView, string> e)
+		public SpecificationDiagnosisSettingsView()
+		{
+		}
+
+		private static void UrlProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<SpecificationDiagnosisSettings, SpecificationDiagnosisSettingsView, string> e)
 		{
 			// Auto add slash on base url saved
 			if (!string.IsNullOrEmpty(e.CurrentValue))
