@@ -12,25 +12,27 @@ namespace Lanlavik.PV.Core.Settings.InputFieldSettings
 	{
 		public PlotUserSettingsView() : base()
 		{
+            SoilAnalysisVigilanceThresholdProperty.Changing -= SoilAnalysisVigilanceThresholdProperty_Changing;
             SoilAnalysisVigilanceThresholdProperty.Changing += SoilAnalysisVigilanceThresholdProperty_Changing;
+            SoilAnalysisAlertThresholdProperty.Changing -= SoilAnalysisAlertThresholdProperty_Changing;
             SoilAnalysisAlertThresholdProperty.Changing += SoilAnalysisAlertThresholdProperty_Changing;
 		}
 
 
-        private void SoilAnalysisVigilanceThresholdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotUserSettings, PlotUserSettingsView, int?> e)
+        private static void SoilAnalysisVigilanceThresholdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotUserSettings, PlotUserSettingsView, int?> e)
         {
             CheckThreshold(e, true);
         }
 
-        private void SoilAnalysisAlertThresholdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotUserSettings, PlotUserSettingsView, int?> e)
+        private static void SoilAnalysisAlertThresholdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<PlotUserSettings, PlotUserSettingsView, int?> e)
         {
             CheckThreshold(e, false);
         }
 
-        private void CheckThreshold(UpdatablePropertyChangingEventArgs<PlotUserSettings, PlotUserSettingsView, int?> e, bool isVigilance)
+        private static void CheckThreshold(UpdatablePropertyChangingEventArgs<PlotUserSettings, PlotUserSettingsView, int?> e, bool isVigilance)
         {
-            SoilAnalysisVigilanceThresholdProperty.ClearViolations(this);
-            SoilAnalysisAlertThresholdProperty.ClearViolations(this);
+            var property = isVigilance ? SoilAnalysisVigilanceThresholdProperty : SoilAnalysisAlertThresholdProperty;
+            property.ClearViolations(e.EntityView);
 
             if (!e.ProposedValue.HasValue) return;
 
