@@ -186,13 +186,12 @@ namespace Lanlavik.PV.Core.Settings.InputMapSettings
                 }
                 else
                 {
-                    // When points are hidden, this reads as DOT rather than NONE.
-                    return DisplayVertices.DOT;
+                    // When points are hidden, this reads as NONE.
+                    return DisplayVertices.NONE;
                 }
             }
-            // NONE only clears the flag. The other values only set PointKind and leave
-            // IsPointVisible as it was, so a hidden state stays hidden. Values that are not listed
-            // change nothing.
+            // NONE only clears the flag. The other values set PointKind and mark the points as
+            // visible. Values that are not listed change nothing.
             set
             {
                 switch (value)
@@ -202,12 +201,15 @@ namespace Lanlavik.PV.Core.Settings.InputMapSettings
                         break;
                     case DisplayVertices.DOT:
                         PointKind = DisplayPointKind.DOT;
+                        IsPointVisible = 1;
                         break;
                     case DisplayVertices.PLUS:
                         PointKind = DisplayPointKind.SIMPLE_PLUS;
+                        IsPointVisible = 1;
                         break;
                     case DisplayVertices.SQUARE:
                         PointKind = DisplayPointKind.SQUARE;
+                        IsPointVisible = 1;
                         break;
                 }
             }
