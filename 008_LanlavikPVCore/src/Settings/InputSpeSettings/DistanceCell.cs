@@ -40,8 +40,8 @@ namespace Lanlavik.PV.Core.Settings.InputSpeSettings
             else
             {
                 IDistanceProvider module = (IDistanceProvider)this.ReferenceObject.Module;
-                // The entered value is unboxed as int and multiplied back to base units.
-                this.ReferenceObject.Distance = (int)value * (double)module.DistanceLookupUnit.Conversion;
+                // The entered value is converted to double and multiplied back to base units.
+                this.ReferenceObject.Distance = Convert.ToDouble(value) * (double)module.DistanceLookupUnit.Conversion;
             }
         }
     }
