@@ -69,6 +69,11 @@ namespace Lanlavik.PV.Core.Spotifarm.Authentification
         /// </summary>
         private void AccountViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Account, AccountView> e)
         {
+            // Only the view edited by this module is validated here.
+            if (!ReferenceEquals(e.EntityView, this.CurrentItem))
+            {
+                return;
+            }
             if (StringHelper.IsNullOrEmpty(e.EntityView.Login))
             {
                 e.BusinessResult.AddError(() => e.EntityView.Login, BusinessErrorKindsPV.FieldRef.InputFormat, "Core.Spotifarm.Creation.SpotifarmCreationForm.EmptyMail");
