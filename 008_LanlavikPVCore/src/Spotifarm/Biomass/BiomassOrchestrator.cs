@@ -19,6 +19,7 @@ namespace Lanlavik.PV.Core.Spotifarm.Biomass
         private User _currentUser;
 
         private List<AuthorizedCropForBiomass> _authorizedCrops;
+        private int _authorizedCropsDomainId;
 
 
         /// <summary>
@@ -43,8 +44,9 @@ namespace Lanlavik.PV.Core.Spotifarm.Biomass
         {
             _currentUser = currentUser;
             // Replaces the user and client used by later Execute calls; the authorized crop cache
-            // is kept.
+            // is cleared.
             _spotifarmClient = spotifarmClient;
+            _authorizedCrops = null;
         }
 
         /// <summary>
@@ -202,11 +204,12 @@ namespace Lanlavik.PV.Core.Spotifarm.Biomass
 
         private void LoadAuthorizedBiomassCrops(int domainId)
         {
-            // Authorized crops are cached on first call and never reloaded, even if a later call
-            // passes a different domainId.
-            if (_authorizedCrops == null)
+            // Authorized crops are cached per domainId and reloaded when a later call passes a
+            // different domainId.
+            if (_authorizedCrops == null || _authorizedCropsDomainId != domainId)
             {
                 _authorizedCrops = _biomassManager.LoadAuthorisedCrops(domainId);
+                _authorizedCropsDomainId = domainId;
             }
         }
     }
