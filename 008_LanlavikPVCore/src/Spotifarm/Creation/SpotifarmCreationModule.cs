@@ -18,6 +18,8 @@ namespace Lanlavik.PV.Core.Spotifarm.Creation
   {
     #region Properties
 
+    private static SpotifarmCreationModule attachedModule;
+
     public SpotifarmClient Client { get; set; }
     /// <summary>
     /// Login that the service already knows; set when creation reports an existing or unconfirmed
@@ -31,8 +33,14 @@ namespace Lanlavik.PV.Core.Spotifarm.Creation
 
     public SpotifarmCreationModule()
     {
-      // Handlers are attached to static properties, so every module instance adds its own handlers
-      // there.
+      // Handlers are attached to static properties, so the previous module's handlers are detached
+      // before this instance adds its own there.
+      if (attachedModule != null)
+      {
+        NewAccountView.NewAccountViewInstance.Validating -= attachedModule.NewAccountViewInstance_Validating;
+        NewAccountView.LoginProperty.Changed -= attachedModule.LoginProperty_Changed;
+      }
+      attachedModule = this;
       NewAccountView.NewAccountViewInstance.Validating += this.NewAccountViewInstance_Validating;
       NewAccountView.LoginProperty.Changed += this.LoginProperty_Changed;
     }
