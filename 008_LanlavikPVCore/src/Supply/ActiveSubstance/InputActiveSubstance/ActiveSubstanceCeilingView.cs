@@ -101,20 +101,20 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance.InputActiveSubstance
         }
         #endregion
 
-        public ActiveSubstanceCeilingView()
+        static ActiveSubstanceCeilingView()
         {
             ActiveSubstanceCeilingViewInstance.SetDefaultValues += new EventHandler<EntityInstancePropertySetDefaultValuesEventArgs<ActiveSubstanceCeiling, ActiveSubstanceCeilingView>>(ActiveSubstanceCeilingViewInstance_SetDefaultValues);
             ActiveSubstanceCeilingViewInstance.Validating += new EventHandler<EntityInstancePropertyValidatingEventArgs<ActiveSubstanceCeiling, ActiveSubstanceCeilingView>>(ActiveSubstanceCeilingViewInstance_Validating);
         }
 
-        private void ActiveSubstanceCeilingViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<ActiveSubstanceCeiling, ActiveSubstanceCeilingView> e)
+        private static void ActiveSubstanceCeilingViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<ActiveSubstanceCeiling, ActiveSubstanceCeilingView> e)
         {
             // vérifie que les propriétés de l'entité correspondant à ce formulaire contiennent les données requis,
             // avant d'effectuer des actions métiers.
-            CheckBusinessResult(ActiveSubstanceCeilingRule.CheckRequiredFields(e.EntityView.UpdatingEntity, ((ActiveSubstanceView)e.EntityView.ParentView).Entity));
+            e.EntityView.CheckBusinessResult(ActiveSubstanceCeilingRule.CheckRequiredFields(e.EntityView.UpdatingEntity, ((ActiveSubstanceView)e.EntityView.ParentView).Entity));
         }
 
-        private void ActiveSubstanceCeilingViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ActiveSubstanceCeiling, ActiveSubstanceCeilingView> e)
+        private static void ActiveSubstanceCeilingViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ActiveSubstanceCeiling, ActiveSubstanceCeilingView> e)
         {
             ActiveSubstanceCeilingRule.InitializeDefaultValues(e.NewEntity);
         }
