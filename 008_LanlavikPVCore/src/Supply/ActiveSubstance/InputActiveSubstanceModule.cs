@@ -345,9 +345,12 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
             
 			// Assigns the crop picked in the footer to the ceiling being edited. The edit is
 			// wrapped in BeginEdit/EndEdit so the change is committed on that ceiling.
-			CurrentItems.CurrentItem.Ceilings.CurrentItem.BeginEdit();
-			CurrentItems.CurrentItem.Ceilings.CurrentItem.CropId = cropId;
-			CurrentItems.CurrentItem.Ceilings.CurrentItem.EndEdit();
+			if (CurrentItems.CurrentItem != null)
+			{
+				CurrentItems.CurrentItem.Ceilings.CurrentItem.BeginEdit();
+				CurrentItems.CurrentItem.Ceilings.CurrentItem.CropId = cropId;
+				CurrentItems.CurrentItem.Ceilings.CurrentItem.EndEdit();
+			}
 		}
 
 		/// <summary>
