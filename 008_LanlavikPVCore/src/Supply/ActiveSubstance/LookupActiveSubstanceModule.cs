@@ -56,16 +56,18 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
             InputActiveSubstanceDetailControl inputActiveSubstanceDetailControl = new InputActiveSubstanceDetailControl(); 
             inputActiveSubstanceDetailControl.DataContext = module.CurrentItems;
             UIModalForm activeSubstanceForm = new UIModalForm(module, inputActiveSubstanceDetailControl, ApplicationResources.Instance.GetString("Core.Supply.ActiveSubstance.InputActiveSubstanceForm.NewActiveSubstanceTitle"));
-            // An empty Id after OK means nothing was saved, so no MainAfter notification is sent
+            // An empty Id after OK means nothing was saved, so no added Id is passed
             // in that case.
-            if (activeSubstanceForm.ShowDialog(false) == Windows.DialogResult.OK && module.CurrentItems.CurrentItem.Id != Guid.Empty)
+            bool isSaved = activeSubstanceForm.ShowDialog(false) == Windows.DialogResult.OK && module.CurrentItems.CurrentItem.Id != Guid.Empty;
+            // Notifiy to enable create new Active Substance command and add new AS
+            eventNotifyArgs.NotifierLevel = FooterNotifierLevel.MainAfter;
+            if (isSaved)
             {
-                // Notifiy to enable create new Active Substance command and add new AS
-                eventNotifyArgs.NotifierLevel = FooterNotifierLevel.MainAfter;
                 // Passes the new Id so listeners can add and select the created substance.
                 eventNotifyArgs.AddedEntityId = module.CurrentItems.CurrentItem.Id;
-                e.EntityView.InstanceFor<ComponentModel.UINotifier<ActiveSubstanceFooterNotifierEventArgs>>(SupplyFooterNotifierDescriptions.ActiveSubstanceFooterNotifierDescription).Notify(eventNotifyArgs);
             }
+
+            e.EntityView.InstanceFor<ComponentModel.UINotifier<ActiveSubstanceFooterNotifierEventArgs>>(SupplyFooterNotifierDescriptions.ActiveSubstanceFooterNotifierDescription).Notify(eventNotifyArgs);
         }
 
         /// <summary>
