@@ -145,9 +145,8 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
                     if (module.CurrentItems.CurrentItem != null)
                     {
                         Guid? idFromNewForm = module.CurrentItems.CurrentItem.Id;
-                        // A null id passes this test, yet Id.Value below would then throw; only a
-                        // non-empty Guid is meant to reach the notifier.
-                        if (!idFromNewForm.HasValue || idFromNewForm.Value != Guid.Empty)
+                        // Only a non-empty Guid reaches the notifier.
+                        if (idFromNewForm.HasValue && idFromNewForm.Value != Guid.Empty)
                         {
                             // Reuses the shared event args, so its NotifierLevel stays
                             // AddCropNotifier for later notifications that use this instance.
