@@ -27,6 +27,11 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
       #region Electronic label properties events management
       private void SafetyPhraseIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<SafetyPhrase, SafetyPhraseView, int?> e)
       {
+         if (!e.CurrentValue.HasValue)
+         {
+            return;
+         }
+
          //Read name of SafetyPhrase formerly modified through lookup to display it
          LookupSafetyPhrase lookupSafetyPhrase = this.InstanceFor<LookupSafetyPhraseDataProvider>(LookupSafetyPhraseDataProvider.ContextDescription).GetEntity(e.CurrentValue.Value);
          // The phrase may not be cached yet when it was picked through a filtered lookup, so it is
@@ -52,6 +57,11 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 
       private void RiskPhraseIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<RiskPhrase, RiskPhraseView, int?> e)
       {
+         if (!e.CurrentValue.HasValue)
+         {
+            return;
+         }
+
          //Read name of RiskPhrase formerly modified through lookup to display it
          LookupRiskPhrase lookupRiskPhrase = this.InstanceFor<LookupRiskPhraseDataProvider>(LookupRiskPhraseDataProvider.ContextDescription).GetEntity(e.CurrentValue.Value);
          // The phrase may not be cached yet when it was picked through a filtered lookup, so it is
