@@ -76,9 +76,8 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 
                 supplyKindDp = e.EntityView.Module.InstanceFor<LookupSupplyKindDataProvider>(LookupSupplyKindDataProvider.ContextDescription);
 
-                // OldValue.Value is read before the null check on OldValue further down. A first
-                // assignment with no previous value would throw here.
-                var oldSupplyKind = supplyKindDp.GetEntity(e.OldValue.Value);
+                // A first assignment with no previous value has no old kind to compare with.
+                var oldSupplyKind = e.OldValue.HasValue ? supplyKindDp.GetEntity(e.OldValue.Value) : null;
 
                 // Only a change of component data unit calls for fertilizer data to be rebuilt.
                 // Kinds that share a unit keep their values.
