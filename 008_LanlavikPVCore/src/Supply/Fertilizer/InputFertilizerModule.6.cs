@@ -87,12 +87,13 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                         // set of the default filter harvest year is kept; with a single set
                         // nothing is trimmed.
                         if (this.CurrentItems.CurrentItem.Entity.ComponentDataSets.Count > 1
-                            && !GuidHelper.IsNullOrEmpty(FertilizerFilter.DefaultFilterSettings.HarvestYearId))
+                            && !GuidHelper.IsNullOrEmpty(FertilizerFilter.DefaultFilterSettings.HarvestYearId)
+                            && this.CurrentItems.CurrentItem.UpdatingEntity.ComponentDataSets.Any(item => object.Equals(item.HarvestYearId, FertilizerFilter.DefaultFilterSettings.HarvestYearId)))
                         {
                             // Update element to add
                             var updateFertilizerComponentDataSet = new PV.Common.Supply.Fertilizer.FertilizerComponentDataSetCollection();
                             // SingleOrDefault throws if two sets share the filter harvest year,
-                            // and adds null to the collection if none matches.
+                            // and is only reached when at least one set matches.
                             updateFertilizerComponentDataSet.Add(this.CurrentItems.CurrentItem.UpdatingEntity.ComponentDataSets.SingleOrDefault(item => object.Equals(item.HarvestYearId, FertilizerFilter.DefaultFilterSettings.HarvestYearId)));
 
                             // The sets are read from UpdatingEntity before Entity is cleared, so
