@@ -173,6 +173,9 @@ namespace Lanlavik.PV.Core.Supply
             // written while a cancel is in progress, because that replays stored values.
             if (e.EntityView is LookupSupplyCategoryView supplyCategoryView && !IsCancelingEdit)
             {
+                // A category that does not belong to this view's tree is ignored.
+                if (SupplyCategoriesForTreeView == null || !SupplyCategoriesForTreeView.Any(item => ReferenceEquals(item, supplyCategoryView)))
+                    return;
                 if (e.CurrentValue)
                 {
                     // While the tree is being built, the entity flags already hold the state being
@@ -228,11 +231,13 @@ namespace Lanlavik.PV.Core.Supply
         private void IsSelectedProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<LookupSupplyKind, EntityViewBase<LookupSupplyKind>, bool> e)
         {
             // Handles clicks on a kind check box and keeps its parent category consistent.
-            // Single() throws if no category, or more than one, in the tree has the kind's
-            // SupplyCategoryId.
+            // A kind that does not belong to this view's tree is ignored. SingleOrDefault() throws
+            // if more than one category in the tree has the kind's SupplyCategoryId.
             if (e.EntityView is LookupSupplyKindView supplyKindView && !IsCancelingEdit)
             {
-                var supplyCategoryView = SupplyCategoriesForTreeView.Single(item => item.Id == supplyKindView.SupplyCategoryId);
+                var supplyCategoryView = SupplyCategoriesForTreeView?.SingleOrDefault(item => item.Id == supplyKindView.SupplyCategoryId);
+                if (supplyCategoryView == null || !supplyCategoryView.SupplyKinds.Any(item => ReferenceEquals(item, supplyKindView)))
+                    return;
                 if (e.CurrentValue)
                 {
                     // When the last unticked kind gets ticked, all kinds are ticked, so the
@@ -322,6 +327,8 @@ namespace Lanlavik.PV.Core.Supply
         /// </summary>
         private void DisplayReferentialItemsProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<LookupSupplyFilter, LookupSupplyFilterView, bool> e)
         {
+            if (!ReferenceEquals(e.EntityView, this))
+                return;
             if (e.PropertyChangeTrigger == PropertyChangeTrigger.UserInteraction)
             {
                 BeginEdit();
