@@ -133,17 +133,26 @@ namespace Lanlavik.PV.Core.Supply
         public BusinessResult<List<LookupSupplyKind>> GetEntities(LookupSupplyKindFilter query)
         {
             BusinessResult<List<LookupSupplyKind>> br;
+            BusinessResult<List<LookupSupplyKind>> loaded = null;
 
             // The full set of kinds is loaded once, on the first query after construction, Clear
             // or an empty Reset. Every later query is answered from the cache until it is cleared.
             if (this._itemsCache.Count == 0)
             {
                 var filter = new LookupSupplyKindFilter{LoadingLevel = LoadingLevel.Full};
-                br = LoadEntities(filter);
-                MergeInItemsCache(br.Value);
+                loaded = LoadEntities(filter);
+                if (loaded.Value == null)
+                {
+                    return loaded;
+                }
+                MergeInItemsCache(loaded.Value);
             }
 
             br = new BusinessResult<List<LookupSupplyKind>>();
+            if (loaded != null)
+            {
+                br.Merge(loaded);
+            }
 
             if (query.IdsToLoad != null)
             {
