@@ -530,6 +530,7 @@ namespace Lanlavik.PV.Core.Supply
                         if (!businessResult.HasViolations())
                         {
                             userDataLookupSupply = referentialEntity.DeepCopy<LookupSupply>();
+                            userDataLookupSupply.Id = seed.Id;
                             userDataLookupSupply.IsReferential = 0;
                             userDataLookupSupply.IsVisible = 1;
 
@@ -835,6 +836,7 @@ namespace Lanlavik.PV.Core.Supply
 				properties.SetProperty("Exception", "NullReferenceException");
 				properties.SetProperty("PVCallStack", CommonRule.GetPVCallStack());
 				Lanlavik.Diagnostics.Trace.TrackEvent("LookupSupplyModule.AddSupplyCommandProperty_Execute", properties);
+				return;
 			}
 
 			// The farm group filter is reset on every run. The current farm group is added only
