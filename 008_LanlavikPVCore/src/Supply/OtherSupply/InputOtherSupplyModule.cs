@@ -737,7 +737,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 			// no-farm-group or multi-group case.
 			if (e.Command.Equals(UIModuleManager.DeleteCommand))
 				if (FunctionManager.Instance.GetFunction("111") != null && FunctionManager.Instance.GetFunction("111").RightType != RightType.ModificationOrCreation)
-					if (OtherSupplyFilter == null || OtherSupplyFilter.DefaultFilterSettings.FarmGroupIds.FirstOrDefault().IsNullOrEmpty())
+					if (OtherSupplyFilter == null || OtherSupplyFilter.DefaultFilterSettings.FarmGroupIds == null || OtherSupplyFilter.DefaultFilterSettings.FarmGroupIds.FirstOrDefault().IsNullOrEmpty())
 						e.CanExecute = false; // If multi farm groups in filterSettings
 
 			if (e.Command.Equals(UIModuleManager.DeleteCommand) && CurrentItems.CurrentItem != null && CurrentItems.SelectedItems.Any())
@@ -846,7 +846,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 							otherSupplyToUpdate.ToxicityDescription = CurrentItems.CurrentItem.Entity.ToxicityDescription;
 						}
 
-						temporaryBusinessResult = ServiceProviderHelper<IInputOtherSupplyService>.Instance.UpdateOtherSupply(otherSupplyToUpdate, otherSupplyInfoLevels, false);
+						temporaryBusinessResult = ServiceProviderHelper<IInputOtherSupplyService>.Instance.UpdateOtherSupply(otherSupplyToUpdate, otherSupplyInfoLevels, true);
 						businessResult.Merge(temporaryBusinessResult);
 						otherSupplyBusinessFilterNotifierEventArgs.Action = StateContextInfoLevel.Modify;
 					}
@@ -1376,6 +1376,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 				OtherSupplyInfoLevels.RiskAndSafetyPhrasesDescriptionOfRisk |
 				OtherSupplyInfoLevels.RiskAndSafetyPhrasesDescriptionOfSafety |
 				OtherSupplyInfoLevels.ToxicityDescription);
+			_idToLoad = Guid.Empty;
 			// Tab index 3 is assumed to be the other supply panel. Changing the tab order breaks
 			// this navigation.
 			CurrentTabControlIndex = 3;
