@@ -115,7 +115,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto.InputPhyto
             {
                   if (!IsEditing)
                         BeginEdit();
-                  IsSplitPhyto = !IsSplitPhyto;
+                  IsSplitPhyto = !IsSplitPhyto.GetValueOrDefault();
             }
 
             /// <summary>
