@@ -1578,7 +1578,16 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				hashSet.Add(targetId);
 				foreach (InputPhyto.PhytoView phytoView in base.CurrentItems)
 				{
-					hashSet.Add(phytoView.Id);
+					if (phytoView.PhytoUses != null)
+					{
+						foreach (InputPhyto.PhytoUseView phytoUseView in phytoView.PhytoUses)
+						{
+							if (!GuidHelper.IsNullOrEmpty(phytoUseView.PhytoUseTargetId))
+							{
+								hashSet.Add(phytoUseView.PhytoUseTargetId);
+							}
+						}
+					}
 				}
 				if (hashSet.IsNotNullOrEmpty<Guid>())
 				{
