@@ -157,7 +157,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
             // missing ids are skipped.
             foreach (int num in ids)
             {
-                if (this._itemsCache.TryGetValue(num, out var value))
+                if (this._itemsCache != null && this._itemsCache.TryGetValue(num, out var value))
                 {
                     businessResult.Value.Add(value);
                 }
@@ -174,8 +174,11 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 BusinessResult<List<LookupDvpKind>> businessResult =
                   LoadData();
                 // ToDictionary throws on duplicate ids from the service.
-                this._itemsCache =
-                  businessResult.Value.ToDictionary(item => item.Id);
+                if (businessResult.Value != null)
+                {
+                    this._itemsCache =
+                      businessResult.Value.ToDictionary(item => item.Id);
+                }
                 return businessResult;
             }
 
