@@ -184,7 +184,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 LookupTargetFilter filter;
                 filter = new LookupTargetFilter();
                 filter.LoadingLevel = LoadingLevel.FillForThisUI;
-                filter.DataKinds = DataKinds.ApplicationDb;
+                filter.DataKinds = DataKinds.OnlyCoopDefinition;
                 filter.IdsToLoad = ids;
 
                 // The target provider is filled for this one id first, so the GetEntity call that
