@@ -570,7 +570,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
                 ZNTResidentKindId = highestZNTResidentKind?.Id,
                 Cautions = (this._areCautionsEquals ? mostRestrictiveCautions : ApplicationResources.Instance.GetString("Core.Supply.Phyto.InputPhytoForm.DifferentCautionsMessage")),
                 IsSplitPhyto = (bool)isSplit,
-                EAMUNumber = eamuNumber,
+                EAMUNumber = string.IsNullOrEmpty(eamuNumber) ? null : eamuNumber,
                 IsExceptionalAuthorization = isExceptionalAuthorization,
                 DVPKindId = dvpKindID,
                 MinimalDose = minimalDose
@@ -792,15 +792,15 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
         private static void GetEamuNumberPhyto(PhytoUseView pu, ref string eamuNumber)
         {
-            // Si une AMM n'a pas de numéro EAMU, on le retourne null directement
+            // Si une AMM n'a pas de numéro EAMU, on le marque vide (aucun numéro commun)
             if (string.IsNullOrEmpty(pu.EAMUNumber))
             {
-                eamuNumber = null;
+                eamuNumber = string.Empty;
             }
             // Si le premier numéro EAMU n'est pas nul et si les deux numéros EAMU ne sont pas égaux
-            else if (!string.IsNullOrEmpty(eamuNumber) && eamuNumber != pu.EAMUNumber)
+            else if (eamuNumber != null && eamuNumber != pu.EAMUNumber)
             {
-                eamuNumber = null;
+                eamuNumber = string.Empty;
             }
             else
             {
