@@ -97,7 +97,7 @@ namespace Lanlavik.PV.Core.Supply.Seed.InputSeed
                 if (parts.Length == 2)
                 {
                     var seedView = e.EntityView.ParentView as SeedView;
-                    if (seedView.VarietyHarvestId == Guid.Empty && !string.IsNullOrEmpty(e.EntityView.Name))
+                    if (seedView != null && seedView.VarietyHarvestId == Guid.Empty && !string.IsNullOrEmpty(e.EntityView.Name))
                     {
                         BusinessResult<LookupVariety> result = LookupVarietyCropModule.GetVarietyFromNameBotSpecies(
                             e.EntityView.Module.InstanceFor<LookupVarietyDataProvider>(LookupVarietyDataProvider.Description),
