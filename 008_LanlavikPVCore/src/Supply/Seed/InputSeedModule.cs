@@ -528,7 +528,7 @@ namespace Lanlavik.PV.Core.Supply.Seed
 				}
 				else if (CurrentItems.CurrentItem.IsModified)
 				{
-					currentBusinessResult = ServiceProviderHelper<IInputSeedService>.Instance.UpdateSeed(CurrentItems.CurrentItem.Entity, false);
+					currentBusinessResult = ServiceProviderHelper<IInputSeedService>.Instance.UpdateSeed(CurrentItems.CurrentItem.Entity, true);
 					businessResult.Merge(currentBusinessResult);
 
 					notifierArgs.Action = StateContextInfoLevel.Update;
