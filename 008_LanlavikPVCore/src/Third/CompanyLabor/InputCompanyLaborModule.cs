@@ -214,7 +214,7 @@ namespace Lanlavik.PV.Core.Third.CompanyLabor
 
             // Reading Partner may call the consent service; on failure it reports a business error
             // and leaves Partner null.
-            var emails = module.Partner.SecretEmailAddresses;
+            var emails = module.Partner?.SecretEmailAddresses;
             // With no recipient addresses nothing is sent and the user is only told why.
             if (emails is null || emails.Count == 0)
             {
