@@ -466,9 +466,10 @@ namespace Lanlavik.PV.Core.Third.ExternalThird
                                 result = new BusinessResult();
                                 result.EntitiesRef[updatedExternalThird].PropertiesRef["ThirdDescription"].EntityChildRef[updatedExternalThird.ThirdDescription].PropertiesRef["Name"].Violations.Add(Data.BusinessErrorKindsPV.FieldRef.Unicity, BusinessViolationLevel.Warning, "Core.Third.ExternalThird.Message.ExternalThirdNameUnicityWarning");
                                 result.EntitiesRef[updatedExternalThird].PropertiesRef["ThirdDescription"].EntityChildRef[updatedExternalThird.ThirdDescription].PropertiesRef["FirstName"].Violations.Add(Data.BusinessErrorKindsPV.FieldRef.Unicity, BusinessViolationLevel.Warning, "Core.Third.ExternalThird.Message.ExternalThirdNameUnicityWarning");
-                                // This is raised without a null check, so it throws if nothing has
-                                // subscribed to ModifyCurrentNameChoosed.
-                                ModifyCurrentNameChoosed(this, new EventArgs());
+                                // This is raised only when something has subscribed to
+                                // ModifyCurrentNameChoosed.
+                                EventHandler modifyCurrentNameChoosed = ModifyCurrentNameChoosed;
+                                if (modifyCurrentNameChoosed != null) modifyCurrentNameChoosed(this, new EventArgs());
                             }
                         }
 
