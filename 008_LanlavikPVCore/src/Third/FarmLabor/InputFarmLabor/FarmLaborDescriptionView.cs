@@ -61,26 +61,26 @@ namespace Lanlavik.PV.Core.Third.FarmLabor.InputFarmLabor
 			((ValuePropertyDescriptor<FarmLaborDescription, FarmLaborDescriptionView, Nullable<System.Int32>>)OrderProperty).MinValue = 0;
 			((ValuePropertyDescriptor<FarmLaborDescription, FarmLaborDescriptionView, Nullable<System.Int32>>)OrderProperty).MaxValue = 999999;
 			((ValuePropertyDescriptor<FarmLaborDescription, FarmLaborDescriptionView, System.String>)DeliveryNameProperty).MaxLength = 35;
-		}
-
-		public FarmLaborDescriptionView()
-		{
 			IdentificationProperty.Changing += IdentificationProperty_Changing;
 			StartingDateProperty.Changed += StartingDateProperty_Changed;
 			EndingDateProperty.Changed += EndingDateProperty_Changed;
 		}
 
-		private void EndingDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.Nullable<System.DateTime>> e)
+		public FarmLaborDescriptionView()
 		{
-			StartingDateProperty.ClearViolations(this);
 		}
 
-		private void StartingDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.Nullable<System.DateTime>> e)
+		private static void EndingDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.Nullable<System.DateTime>> e)
 		{
-			EndingDateProperty.ClearViolations(this);
+			StartingDateProperty.ClearViolations(e.EntityView);
 		}
 
-		private void IdentificationProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.String> e)
+		private static void StartingDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.Nullable<System.DateTime>> e)
+		{
+			EndingDateProperty.ClearViolations(e.EntityView);
+		}
+
+		private static void IdentificationProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.String> e)
 		{
 			if (!String.IsNullOrEmpty(e.ProposedValue))
 			{
