@@ -498,7 +498,10 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                         mailToSend.Title = ApplicationResources.Instance.GetString("Core.Third.FarmLabor.Message.FarmLaborMailObject", applicationName);
                         mailTemplate = farmLaborMailBase.Template;
                     }
-                    CustomizeFarmLaborMail(mailToSend, selectedFarmLabor, mailTemplate, applicationName, hyperLinkSetupFAH);
+                    if (CustomizeFarmLaborMail(mailToSend, selectedFarmLabor, mailTemplate, applicationName, hyperLinkSetupFAH) == null)
+                    {
+                        continue;
+                    }
                     // Mails are sent one at a time. The counter counts each Send call that
                     // returns, and it is shown to the user afterwards.
                     ServiceProviderHelper<IMailService>.Instance.Send(mailToSend, mailToSend.To);
@@ -553,6 +556,10 @@ namespace Lanlavik.PV.Core.Third.FarmLabor
                     Password = newPassword
                 },
                 out businessResult);
+            if (businessResult.HasViolations())
+            {
+                return null;
+            }
             // For mobile-only customer ids, the setup link placeholder is left in the template
             // unchanged.
             if (farmLabor.CustomerId != PVContextManager.DefaultFilterSettings.MobileOnlyOADCustomerId && farmLabor.CustomerId != PVContextManager.DefaultFilterSettings.MobileOnlyCustomerId)
