@@ -175,7 +175,7 @@ namespace Lanlavik.PV.Core.Third.FarmLaborTeam
             // reload until Clear.
             if (DataProvider is not null && !_isInitialized && !hasEmptyFarmGroupIds)
             {
-                FarmGroupIds = filterParams.FarmGroupIds.ToList();
+                FarmGroupIds = filterParams.FarmGroupIds?.ToList();
                 filter.HarvestYearId = HarvestYearId;
                 filter.FarmGroupIds = FarmGroupIds;
                 filter.LoadingLevel = LoadingLevel.Company;
