@@ -392,7 +392,12 @@ namespace Lanlavik.PV.Core.Third
                                                                                  CityId = e.ProposedValue,
                                                                                  CustomFilter = new LocationPVFilter { DataKinds = PV.Common.DataKinds.Referential }
                                                                              }, out BusinessResult getCityResult);
-                        if (!getCityResult.HasViolations())
+                        if (getCityResult.HasViolations())
+                        {
+                            e.BusinessResult.Merge(getCityResult);
+                            e.CancelValue = true;
+                        }
+                        else
                         {
                             CityPV cityToCreate = new CityPV();
                             // The local copy gets a new id and keeps the referential id in
