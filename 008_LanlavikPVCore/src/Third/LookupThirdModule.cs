@@ -54,7 +54,7 @@ public class LookupThirdModule : LookupModuleBase<LookupThirdModule, LookupThird
             // init des valeurs (et directement coché + on recherche uniquement des elements cochés)
             e.Params.LoadingLevel = LoadingLevel.OnlyChecked;
             // Copies are handed out so the child lookup cannot change Params or the cached list.
-            e.Params.SelectedKeys = [.. Params.FarmGroupIds];
+            e.Params.SelectedKeys = [.. Params.FarmGroupIds ?? Enumerable.Empty<Guid>()];
             e.Params.IdsToLoad = [.. FarmGroupIdsToDisplay];
         }
     }
