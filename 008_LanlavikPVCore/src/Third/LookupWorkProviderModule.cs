@@ -240,9 +240,10 @@ namespace Lanlavik.PV.Core.Third
 							notifierEvent.NotifierLevel = FooterNotifierLevel.NewEntityAdded;
 							notifierEvent.AddedEntityId = controller.CurrentItems.CurrentItem.Id;
 							
-							// The external-third lookup cache is invalidated before notifying, so
+							// The external-third and work-provider lookup caches are invalidated before notifying, so
 							// listeners reacting to the new id reload fresh data.
 							e.EntityView.InstanceFor<LookupExternalThirdDataProvider>().Invalidate();
+							e.EntityView.InstanceFor<LookupWorkProviderDataProvider>().Invalidate();
 							// Reuses the same event object with the added id so the footer can
 							// select the new entity.
 							e.EntityView.InstanceFor<UINotifier<ExternalThirdFooterNotifierEventArgs>>(ThirdFooterNotifierDescriptions.ExternalThirdFooterNotifierDescription).Notify(notifierEvent);
