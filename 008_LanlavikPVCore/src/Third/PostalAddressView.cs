@@ -80,11 +80,12 @@ namespace Lanlavik.PV.Core.Third
 		#region Constructors
 
 		/// <summary>
-		/// The handler is attached to a static description, so each new view adds one more
-		/// subscription to the same shared event and that subscription is never removed here.
+		/// The handler is attached to a static description; it is static and removed before being
+		/// added, so the shared event holds a single subscription whatever the number of views.
 		/// </summary>
 		public PostalAddressView()
 		{
+			PostalAddressViewInstance.SetDefaultValues -= PostalAddressViewInstance_SetDefaultValues;
 			PostalAddressViewInstance.SetDefaultValues += PostalAddressViewInstance_SetDefaultValues;
 		}
 
@@ -92,7 +93,7 @@ namespace Lanlavik.PV.Core.Third
 		/// Defaults come from the installed solution country rather than from CountryCodeISO, since
 		/// a new entity has no country of its own yet.
 		/// </summary>
-		void PostalAddressViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PostalAddress, PostalAddressView> e)
+		static void PostalAddressViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<PostalAddress, PostalAddressView> e)
 		{
 			PostalAddressRule.InitializeDefaultValues(
 				e.NewEntity,
