@@ -25,14 +25,6 @@ namespace Lanlavik.PV.Core.Third
         public ThirdDescriptionView()
             : base()
         {
-            // The descriptors are static, so this hooks the handlers below into validation that is
-            // shared by the whole type.
-            NationalIdentificationProperty.Changing += new EventHandler<UpdatablePropertyChangingEventArgs<ThirdDescription, ThirdDescriptionView, string>>(NationalIdentificationProperty_Changing);
-
-            ThirdDescriptionViewInstance.Validating += new EventHandler<EntityInstancePropertyValidatingEventArgs<ThirdDescription, ThirdDescriptionView>>(ThirdDescriptionViewInstance_Validating);
-            // The defaults are filled in on the new entity by the shared ThirdRule, so the rule
-            // lives in Common rather than in this view.
-            ThirdDescriptionViewInstance.SetDefaultValues += new EventHandler<EntityInstancePropertySetDefaultValuesEventArgs<ThirdDescription, ThirdDescriptionView>>(ThirdDescriptionViewInstance_SetDefaultValues);
         }
 
         /// <summary>
@@ -40,6 +32,15 @@ namespace Lanlavik.PV.Core.Third
         /// </summary>
         static ThirdDescriptionView()
         {
+            // The descriptors are static, so the handlers below are hooked once into validation
+            // that is shared by the whole type; they act on e.EntityView.
+            NationalIdentificationProperty.Changing += new EventHandler<UpdatablePropertyChangingEventArgs<ThirdDescription, ThirdDescriptionView, string>>(NationalIdentificationProperty_Changing);
+
+            ThirdDescriptionViewInstance.Validating += new EventHandler<EntityInstancePropertyValidatingEventArgs<ThirdDescription, ThirdDescriptionView>>(ThirdDescriptionViewInstance_Validating);
+            // The defaults are filled in on the new entity by the shared ThirdRule, so the rule
+            // lives in Common rather than in this view.
+            ThirdDescriptionViewInstance.SetDefaultValues += new EventHandler<EntityInstancePropertySetDefaultValuesEventArgs<ThirdDescription, ThirdDescriptionView>>(ThirdDescriptionViewInstance_SetDefaultValues);
+
             // Runs once per AppDomain, after the static field initializers, so
             // NationalIdentificationProperty already exists here. The limit it sets is shared by
             // every instance and is not re-read if the user's rights change later in the session.
@@ -350,7 +351,7 @@ namespace Lanlavik.PV.Core.Third
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertySetDefaultValuesEventArgs&lt;Lanlavik.PV.Common.Third.ThirdDescription, Lanlavik.PV.Core.Third.ThirdDescriptionView&gt;"/> instance containing the event data.</param>
-        private void ThirdDescriptionViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ThirdDescription, ThirdDescriptionView> e)
+        private static void ThirdDescriptionViewInstance_SetDefaultValues(object sender, EntityInstancePropertySetDefaultValuesEventArgs<ThirdDescription, ThirdDescriptionView> e)
         {
             Lanlavik.PV.Core.Third.ThirdRule.InitializeDefaultValues(e.NewEntity);
         }        
@@ -360,7 +361,7 @@ namespace Lanlavik.PV.Core.Third
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyValidatingEventArgs&lt;Lanlavik.PV.Common.Third.ThirdDescription, Lanlavik.PV.Core.Third.ThirdDescriptionView&gt;"/> instance containing the event data.</param>
-        void ThirdDescriptionViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<ThirdDescription, ThirdDescriptionView> e)
+        static void ThirdDescriptionViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<ThirdDescription, ThirdDescriptionView> e)
         {
             // A fresh result collects only this rule's output, so violations already in
             // e.BusinessResult do not affect the decision.
@@ -373,7 +374,7 @@ namespace Lanlavik.PV.Core.Third
             rule.CheckIdentificationFormat(e.EntityView.UpdatingEntity.NationalIdentification, e.EntityView.UpdatingEntity.PostalAddress.CountryCodeISO, bR);
             // Here the outcome is decided by CheckBusinessResult, not by HasViolations as in the
             // Changing handler, so the two paths may not reject the same results.
-            if(!CheckBusinessResult(bR))
+            if(!e.EntityView.CheckBusinessResult(bR))
             {
                 // Only a single message key is attached, whatever violations the format rule
                 // reported. Its details do not reach the user.
@@ -389,7 +390,7 @@ namespace Lanlavik.PV.Core.Third
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="Lanlavik.Windows.Data.PropertyDescription.UpdatablePropertyChangingEventArgs&lt;Lanlavik.PV.Common.Third.ThirdDescription, Lanlavik.PV.Core.Third.ThirdDescriptionView, System.String&gt;"/> instance containing the event data.</param>
-        void NationalIdentificationProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ThirdDescription, ThirdDescriptionView, string> e)
+        static void NationalIdentificationProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ThirdDescription, ThirdDescriptionView, string> e)
         {
             // A fresh result isolates this check from the violations already held in
             // e.BusinessResult.
