@@ -166,22 +166,25 @@ namespace Lanlavik.PV.Core.Third
         /// <summary> Constructeur. </summary>
         public ThirdKindView()
         {
+        }
 
-            // The handlers are attached to static property descriptors, so every new instance adds
-            // another subscription; each handler receives the view through e.EntityView rather
-            // than this.
-            IsClientProperty.Changed += ThirdKinds_Changed;
-            IsEquipmentSupplierProperty.Changed += ThirdKinds_Changed;
-            IsLaboratoryProperty.Changed += ThirdKinds_Changed;
-            IsOwnerProperty.Changed += ThirdKinds_Changed;
-            IsServiceProviderProperty.Changed += ThirdKinds_Changed;
-            IsSupplierProperty.Changed += ThirdKinds_Changed;
-            IsWorkProviderProperty.Changed += ThirdKinds_Changed;
-            IsEffluentProducerReceiverProperty.Changed += ThirdKinds_Changed;
+        /// <summary> Constructeur statique. </summary>
+        static ThirdKindView()
+        {
 
-            // This handler is also subscribed on the static instance descriptor, once per
-            // constructed view.
-            ThirdKindViewInstance.Initialized += ThirdKindViewInstance_Initialized; // Initialisation de la propriete SelectedThirdKinds
+            // The handlers are attached once to the static property descriptors; each call is
+            // dispatched to the view found in e.EntityView.
+            IsClientProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsEquipmentSupplierProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsLaboratoryProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsOwnerProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsServiceProviderProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsSupplierProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsWorkProviderProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            IsEffluentProducerReceiverProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+
+            // This handler is also subscribed once on the static instance descriptor.
+            ThirdKindViewInstance.Initialized += (s, e) => e.EntityView.ThirdKindViewInstance_Initialized(s, e); // Initialisation de la propriete SelectedThirdKinds
 
         }
 
@@ -234,8 +237,7 @@ namespace Lanlavik.PV.Core.Third
             if (e.Property == IsWorkProviderProperty) thirdKinds = ThirdKinds.WorkProvider;
             if (e.Property == IsEffluentProducerReceiverProperty) thirdKinds = ThirdKinds.EffluentProducerReceiver;
 
-            // Add does not check for duplicates, so a true value reported twice for the same role
-            // leaves it twice in the list; Remove drops only one occurrence.
+            // Add does not check for duplicates; Remove drops only one occurrence.
             if (e.CurrentValue)
             {
                 e.EntityView.SelectedThirdKinds.Add(thirdKinds);
@@ -244,9 +246,9 @@ namespace Lanlavik.PV.Core.Third
             {
                 e.EntityView.SelectedThirdKinds.Remove(thirdKinds);
             }
-            // The view whose property changed is passed as sender, while the event args carry the
-            // instance that registered the handler, which may be a different view.
-            OnThirdKindsChanged(e.EntityView);
+            // The view whose property changed is passed as sender, and the event args carry the
+            // same view.
+            e.EntityView.OnThirdKindsChanged(e.EntityView);
 
         }
 
