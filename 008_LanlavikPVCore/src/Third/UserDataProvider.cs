@@ -106,11 +106,17 @@ namespace Lanlavik.PV.Core.Third
 		public BusinessResult<List<PVUser>> GetEntities(UserFilter query)
 		{
 			BusinessResult<List<PVUser>> obj;
+			BusinessResult<List<PVUser>> loadResult = null;
 			// The first call loads all users and fills the cache, whatever the query asks for.
 			if (_itemsCache == null)
 			{
-				obj = LoadData();
-				Add(new UserFilter(), obj.Value);
+				loadResult = LoadData();
+				// A failed load gives no users: its result is returned as it is, and the next call loads again.
+				if (loadResult.Value == null)
+				{
+					return loadResult;
+				}
+				Add(new UserFilter(), loadResult.Value);
 			}
 			// With ids given, only cached users with those ids are taken, and the id filter is
 			// applied again in ConvertToPublicResult.
@@ -122,6 +128,10 @@ namespace Lanlavik.PV.Core.Third
 			{
 				obj = new BusinessResult<List<PVUser>>();
 				obj.Value = _itemsCache.Values.ToList();
+			}
+			if (loadResult != null)
+			{
+				obj.Merge(loadResult);
 			}
 			if (obj.Value != null)
 			{
