@@ -231,7 +231,9 @@ namespace Lanlavik.PV.Core.UIEntityForm
 			{
 				var selectedItems =
 					CurrentModule.GetIMapObjectViews(MapEngine.Content.Selection.Select(item => item.Id));
-				result.CopyToSettings.SourceGeometryType = (selectedItems.First().ObjectBusinessKind.GeometryType);
+				var firstWithKind = selectedItems.FirstOrDefault(item => item.ObjectBusinessKind != null);
+				if (firstWithKind != null)
+					result.CopyToSettings.SourceGeometryType = (firstWithKind.ObjectBusinessKind.GeometryType);
 				result.CopyToSettings.GenerateTrace = false;
 				result.CopyToSettings.SourceSheetId = ActiveSheetId;
 				result.CopyToSettings.SourceSheetBusinessKindKind =
