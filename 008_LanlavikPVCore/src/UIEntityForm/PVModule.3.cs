@@ -305,6 +305,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 
         private void InitializeMapSettings()
 		{
+			this.InstanceFor<UINotifier<InputMapSettingsNotifierEventArgs>>(SettingsNotifierDescriptions.InputMapSettingsNotifierDescription).Notified -= MapModule_MapSettingsNotified;
 			this.InstanceFor<UINotifier<InputMapSettingsNotifierEventArgs>>(SettingsNotifierDescriptions.InputMapSettingsNotifierDescription).Notified += MapModule_MapSettingsNotified;
                     
 			PVMapEngine.UpdateSettings(MapSettings.MapUserSettings);
@@ -331,6 +332,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
 		{
             var settings = SettingsManager.GetSettings<AttractionSettings>();
 
+			this.InstanceFor<UINotifier<InputAttractionSettingsNotifierEventArgs>>(SettingsNotifierDescriptions.InputAttractionSettingsNotifierDescription).Notified -= MapModule_AttractionSettingsNotified;
 			this.InstanceFor<UINotifier<InputAttractionSettingsNotifierEventArgs>>(SettingsNotifierDescriptions.InputAttractionSettingsNotifierDescription).Notified += MapModule_AttractionSettingsNotified;
 
             this.ToolManager.Attraction.AttractionSize = settings.AttractionSize;
