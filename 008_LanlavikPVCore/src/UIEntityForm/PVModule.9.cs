@@ -152,8 +152,8 @@ namespace Lanlavik.PV.Core.UIEntityForm
                 module.PVMapEngine.UpdateLabelStyles((from mapCategoryView in module.SheetModule.CurrentItem.MapCategories from mapCategorySheetView1 in mapCategoryView.MapCategorySheets select new KeyValuePair<Guid, LabelAspect>(mapCategorySheetView1.SheetId, mapCategorySheetView1.MapSheetSettings.LabelAspect.UpdatingEntity)));
                 
                 // The Mono theme kind skips the aspect refresh. CurrentTheme can be null when the
-                // active sheet has no theme variable, and this line is reached even then.
-                if (module.CurrentTheme.ThemeKind != ThemeKind.Mono)
+                // active sheet has no theme variable, and the aspects are then refreshed as well.
+                if (module.CurrentTheme?.ThemeKind != ThemeKind.Mono)
                 {
                     module.RefreshMapAspects(mapCategorySheetView, loadedItemsGeometriesIds);
                 }
