@@ -583,7 +583,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
             }
             // If the selected item has just become inaccessible, selection moves to the first
             // accessible item. When none is accessible, CurrentSidebarItem becomes null.
-            if (SidebarControl.CurrentSidebarItem.IsAccessible == false)
+            if (SidebarControl.CurrentSidebarItem?.IsAccessible == false)
             {
                 SidebarControl.CurrentSidebarItem = SidebarControl.SidebarItems.FirstOrDefault(si => si.IsAccessible);
             }
@@ -1806,7 +1806,7 @@ namespace Lanlavik.PV.Core.UIEntityForm
                         object value = InternalPVModule.CurrentItem;
                         foreach (string propertyName in propertyNames)
                         {
-                            value = value.GetType().GetProperty(propertyName).GetValue(value, null);
+                            value = value?.GetType().GetProperty(propertyName).GetValue(value, null);
                         }
                         title = title + " : " + value?.ToString();
                     }
