@@ -83,9 +83,11 @@ namespace Lanlavik.PV.Core.UIEntityForm
                 // The entity must implement IUpAndDownArrowItem; otherwise the cast yields null
                 // and IsMovable throws.
                 IUpAndDownArrowItem upAndDownArrowItemAdapter = ((IEditableAdapter)dataGrid.SelectedItem).Entity as IUpAndDownArrowItem;
-                // The last row of the source collection cannot move down: with 4 items, index 3 is
-                // refused and index 2 may swap with 3.
-                return (dataGrid.SelectedIndex < (list.Count - 1)) && upAndDownArrowItemAdapter.IsMovable;
+                // The last visible row, or a row followed only by the new-item row, cannot move down:
+                // with 4 items, index 3 is refused and index 2 may swap with 3.
+                return (dataGrid.SelectedIndex < (dataGrid.Items.Count - 1))
+                    && (dataGrid.Items[dataGrid.SelectedIndex + 1] is IEditableAdapter)
+                    && upAndDownArrowItemAdapter.IsMovable;
             }
             return false;
         }
