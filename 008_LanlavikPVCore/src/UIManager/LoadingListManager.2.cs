@@ -345,7 +345,7 @@ namespace Lanlavik.PV.Core.UIManager
 						// context: the full list goes under the application description. When an
 						// INSEE code was asked for, the first city is also stored under that code
 						// under the context description.
-						IObjectProvider moduleServiceCtx = module.InstanceFor<Lanlavik.PV.Core.Location.CityDataProvider>(Lanlavik.PV.Core.Location.CityDataProvider.ContextDescription);
+						IObjectProvider moduleServiceCtx = module.InstanceFor<Lanlavik.PV.Core.Location.LocationDataProvider>(Lanlavik.PV.Core.Location.LocationDataProvider.AppDescription);
 						moduleServiceCtx.InstanceFor<CityDataProvider>(CityDataProvider.ApplicationDescription).AddEntities(entities);
 						if (filter.InseeCode != null)
 						{
