@@ -288,14 +288,15 @@ namespace Lanlavik.PV.Core.UIManager
 
         public void GetEntities(LookupFertiListDataFilter filter)
         {
-            // This overload captures no position. Its callback reads the first result list,
-            // data[0], whatever index the entry takes in _filters.
+            // The count taken before the Add below is the index this entry will occupy in
+            // _filters; its callback reads the result list at that index.
+            int pos = this._filters.Count;
             LoadingListManager.Filter item = new LoadingListManager.Filter
             {
                 LookupFilter = filter,
                 AddToCache = delegate(IObjectProvider module, List<LookupLoadingEntity> data)
                 {
-                    List<LookupFertiListData> entities = LoadingListManagerHelper<LookupFertiListData>.GetEntities(data[0].Entities);
+                    List<LookupFertiListData> entities = LoadingListManagerHelper<LookupFertiListData>.GetEntities(data[pos].Entities);
                     if (entities != null)
                     {
                         module.InstanceFor<LookupFertiListDataDataProvider>(LookupFertiListDataDataProvider.ContextDescription).AddEntities(entities);
@@ -307,13 +308,14 @@ namespace Lanlavik.PV.Core.UIManager
 
         public void GetEntities(LookupFertiGroupFilter filter)
         {
-            // Like the list-data overload, this reads data[0] rather than a captured index.
+            // Like the list-data overload, this reads the result list at its captured index.
+            int pos = this._filters.Count;
             LoadingListManager.Filter item = new LoadingListManager.Filter
             {
                 LookupFilter = filter,
                 AddToCache = delegate(IObjectProvider module, List<LookupLoadingEntity> data)
                 {
-                    List<LookupFertiGroup> entities = LoadingListManagerHelper<LookupFertiGroup>.GetEntities(data[0].Entities);
+                    List<LookupFertiGroup> entities = LoadingListManagerHelper<LookupFertiGroup>.GetEntities(data[pos].Entities);
                     if (entities != null)
                     {
                         module.InstanceFor<LookupFertiGroupDataProvider>(LookupFertiGroupDataProvider.ContextDescription).AddEntities(entities);
