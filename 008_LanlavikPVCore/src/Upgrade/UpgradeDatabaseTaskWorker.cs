@@ -162,15 +162,19 @@ namespace Lanlavik.PV.Core.Upgrade
 				switch ((UpgradeWorkStep)e.Argument)
 				{
 				case UpgradeWorkStep.RestoreDatabase:
+					_workerResult = UpgradeResult.RestoreDatabaseFailed;
 					_workerResult = (_upgradeDatabaseManager.RestoreDatabase() ? UpgradeResult.RestoreDatabaseSucceeded : UpgradeResult.RestoreDatabaseFailed);
 					break;
 				case UpgradeWorkStep.BackupDatabase:
+					_workerResult = UpgradeResult.BackupDatabaseFailed;
 					_workerResult = (_upgradeDatabaseManager.BackupDatabase() ? UpgradeResult.BackupDatabaseSucceeded : UpgradeResult.BackupDatabaseFailed);
 					break;
 				case UpgradeWorkStep.LaunchUpgradeDatabase:
+					_workerResult = UpgradeResult.UpgradeDatabaseFailed;
 					_workerResult = (_upgradeDatabaseManager.UpgradeDatabase() ? UpgradeResult.UpgradeDatabaseSucceeded : UpgradeResult.UpgradeDatabaseFailed);
 					break;
 				case UpgradeWorkStep.LaunchFertiUpgrade:
+					_workerResult = UpgradeResult.FertiUpgradeFailed;
 					// A successful fertilisation upgrade reports UpgradeDatabaseSucceeded, so
 					// Execute shows the overall upgrade as a success.
 					_workerResult = (_upgradeDatabaseManager.FertiUpgrade() ? UpgradeResult.UpgradeDatabaseSucceeded : UpgradeResult.FertiUpgradeFailed);
