@@ -13,20 +13,22 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOffer
   /// </summary>
   public partial class WanakaOfferView
   {
-    public WanakaOfferView()
+    // The handlers sit on shared static descriptors and read the edited view from their
+    // arguments, so they are attached only once.
+    static WanakaOfferView()
     {
       // EntityInstance 'WanakaOfferView'
       WanakaOfferView.WanakaOfferViewInstance.Validating += WanakaOfferViewInstance_Validating;
 
       // Custom code to handle NationalOfferId change.
-      NationalOfferIdProperty.Changed += this.NationalOfferIdProperty_Changed;
+      NationalOfferIdProperty.Changed += NationalOfferIdProperty_Changed;
       // Both handlers hang off the shared descriptor, so the Changing check runs before any value
       // is accepted and Changed only runs once it is.
-      NationalOfferIdProperty.Changing += this.NationalOfferIdProperty_Changing;
+      NationalOfferIdProperty.Changing += NationalOfferIdProperty_Changing;
     }
 
     #region NationalOfferIdProperty_Changing
-    private void NationalOfferIdProperty_Changing( object sender, UpdatablePropertyChangingEventArgs<WanakaOffer, WanakaOfferView, Nullable<Guid>> e )
+    private static void NationalOfferIdProperty_Changing( object sender, UpdatablePropertyChangingEventArgs<WanakaOffer, WanakaOfferView, Nullable<Guid>> e )
     {
       // The lock applies only while editing an entity that already has a national offer; a new
       // offer may pick or swap one freely.
@@ -53,7 +55,7 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOffer
             }
           } );
 
-          CheckBusinessResult( loadResult );
+          e.EntityView.CheckBusinessResult( loadResult );
 
           // A null order list counts as no orders, so the change is allowed.
           if( ( loadResult.Value != null ) && ( loadResult.Value.Count > 0 ) )
@@ -67,22 +69,22 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOffer
     #endregion NationalOfferIdProperty_Changing
 
     #region NationalOfferIdProperty_Changed
-    private void NationalOfferIdProperty_Changed( Object sender, UpdatablePropertyChangedEventArgs<WanakaOffer, WanakaOfferView, Nullable<Guid>> e )
+    private static void NationalOfferIdProperty_Changed( Object sender, UpdatablePropertyChangedEventArgs<WanakaOffer, WanakaOfferView, Nullable<Guid>> e )
     {
       // Clearing the national offer leaves the copied values in place.
       if( e.CurrentValue != null )
       {
         // Every field below is overwritten from the national offer, including any Name or Code
         // already typed in.
-        WanakaOffer nationalOffer = Module.InstanceFor<LookupOfferDataProvider>( LookupOfferDataProvider.Description ).KeyToEntity( e.CurrentValue.Value );
+        WanakaOffer nationalOffer = e.EntityView.Module.InstanceFor<LookupOfferDataProvider>( LookupOfferDataProvider.Description ).KeyToEntity( e.CurrentValue.Value );
 
-        this.BotanicalSpeciesIds = nationalOffer.BotanicalSpeciesIds;
-        this.Code = nationalOffer.Code;
-        this.Name = nationalOffer.Name;
-        this.NeedOrganicIntakeFertilizingInfo = nationalOffer.NeedOrganicIntakeFertilizingInfo;
-        this.NeedRiskOfLodgingInfo = nationalOffer.NeedRiskOfLodgingInfo;
-        this.NeedStageGrowthInfo = nationalOffer.NeedStageGrowthInfo;
-        this.NumberOfDeliveries = nationalOffer.NumberOfDeliveries;
+        e.EntityView.BotanicalSpeciesIds = nationalOffer.BotanicalSpeciesIds;
+        e.EntityView.Code = nationalOffer.Code;
+        e.EntityView.Name = nationalOffer.Name;
+        e.EntityView.NeedOrganicIntakeFertilizingInfo = nationalOffer.NeedOrganicIntakeFertilizingInfo;
+        e.EntityView.NeedRiskOfLodgingInfo = nationalOffer.NeedRiskOfLodgingInfo;
+        e.EntityView.NeedStageGrowthInfo = nationalOffer.NeedStageGrowthInfo;
+        e.EntityView.NumberOfDeliveries = nationalOffer.NumberOfDeliveries;
       }
     }
     #endregion NationalOfferIdProperty_Changed
@@ -90,7 +92,7 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOffer
     /// <summary>
     /// Validates the instance form 'WanakaOfferView'
     /// </summary>
-    private void WanakaOfferViewInstance_Validating( Object sender, EntityInstancePropertyValidatingEventArgs<WanakaOffer, WanakaOfferView> e )
+    private static void WanakaOfferViewInstance_Validating( Object sender, EntityInstancePropertyValidatingEventArgs<WanakaOffer, WanakaOfferView> e )
     {
       // NationalOfferId must not be null.
       if( e.EntityView.NationalOfferId == null )
