@@ -173,10 +173,11 @@ namespace Lanlavik.PV.Core.Wanaka
                         ServiceProviderHelper<IInputWanakaOfferService>.Instance
                             .InitializeDomainOffers();
 
-                    // Even if the import fails, its result still replaces the list and is loaded.
-                    CheckBusinessResult(importDomainResult);
-
-                    result = importDomainResult;
+                    // The import result only replaces the list when the import succeeds.
+                    if (CheckBusinessResult(importDomainResult))
+                    {
+                        result = importDomainResult;
+                    }
                 }
 
                 CurrentEntities.LoadFrom(result.Value);
