@@ -12,20 +12,14 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
   public partial class WanakaOrderPlotView : EntityViewBase<PV.Common.Wanaka.WanakaOrderPlot>
   {
     private LookupPlot _lookupPlot;
+    private System.Guid _lookupPlotId;
 
     /// <summary>
     /// Constructeur
     /// </summary>
     public WanakaOrderPlotView() : base()
     {
-      // Subscribes this view so that any change of PlotId discards the cached plot lookup.
-      PlotIdProperty.Changed += PlotIdProperty_Changed;
-    }
-
-    private void PlotIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PV.Common.Wanaka.WanakaOrderPlot, WanakaOrderPlotView, System.Guid> e)
-    {
-      // Clearing the cache makes the next read fetch the plot for the new PlotId.
-      LookupPlot = null;
+      // The cached plot lookup is keyed on PlotId, so a change of PlotId discards it on the next read.
     }
 
     public LookupPlot LookupPlot
@@ -34,8 +28,9 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
       {
         // Lazy lookup through the module's provider, done once per PlotId; a null result is
         // fetched again on each read.
-        if (_lookupPlot == null)
+        if (_lookupPlot == null || _lookupPlotId != PlotId)
         {
+          _lookupPlotId = PlotId;
           _lookupPlot = ((IObjectProvider)Module).InstanceFor<LookupPlotDataProvider>(LookupPlotDataProvider.Description).GetEntity(PlotId);
         }
 
