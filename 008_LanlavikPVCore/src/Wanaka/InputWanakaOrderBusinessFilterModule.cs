@@ -87,6 +87,12 @@ namespace Lanlavik.PV.Core.Wanaka
     /// </summary>
     private void WanakaOrderBusinessFilterModule_Initialize(object sender, InitializeLookupModuleEventArgs<LookupPlotFilter> e)
     {
+      // A module that is no longer alive detaches itself from the static event and leaves the parameters untouched.
+      if (!IsAlive)
+      {
+        LookupPlotModule.LookupEvents[WanakaOrderFilterView.PlotIdsProperty].Initialize -= WanakaOrderBusinessFilterModule_Initialize;
+        return;
+      }
       e.Params.HarvestYearIds = new List<Guid>() { CurrentEntity.DefaultFilterSettings.HarvestYearId };
       e.Params.LoadingLevel = LoadingLevel.Sort;
       e.Params.FarmIds = CurrentEntity.DefaultFilterSettings.FarmIds; //filtrage des parcelles
