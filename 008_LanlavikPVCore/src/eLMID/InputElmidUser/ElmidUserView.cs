@@ -32,13 +32,17 @@ namespace Lanlavik.PV.Core.eLMID.InputElmidUser
 
         #region Constructors
         /// <summary>
-        /// The handlers are attached to the static descriptors, so each new view adds another
-        /// subscription; the handlers act only on e.EntityView, so repeats are harmless.
+        /// The handlers are attached once to the static descriptors; the handlers act only on
+        /// e.EntityView, so one subscription serves every view.
         /// </summary>
-        public ElmidUserView()
+        static ElmidUserView()
         {
             LoginProperty.Changed += LoginProperty_Changed;
             PasswordProperty.Changed += PasswordProperty_Changed;
+        }
+
+        public ElmidUserView()
+        {
         }
         #endregion
 
@@ -79,7 +83,7 @@ namespace Lanlavik.PV.Core.eLMID.InputElmidUser
         /// Changing the password clears violations on the login, so an error raised for the pair of
         /// credentials disappears once either field is edited.
         /// </summary>
-        private void PasswordProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ElmidUser, ElmidUserView, String> e)
+        private static void PasswordProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ElmidUser, ElmidUserView, String> e)
         {
             LoginProperty.ClearViolations(e.EntityView);
         }
@@ -87,7 +91,7 @@ namespace Lanlavik.PV.Core.eLMID.InputElmidUser
         /// <summary>
         /// Mirror of the password handler: editing the login clears the password's violations.
         /// </summary>
-        private void LoginProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ElmidUser, ElmidUserView, String> e)
+        private static void LoginProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ElmidUser, ElmidUserView, String> e)
         {
             PasswordProperty.ClearViolations(e.EntityView);
         }
