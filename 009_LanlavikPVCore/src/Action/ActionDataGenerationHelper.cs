@@ -153,11 +153,9 @@ namespace Lanlavik.PV.Core.Action
                 int nbPlotCurrent = 0;
                 Random random = new Random();
                 List<LookupPlot> listPlot = plotResult.ToList();
-                // Shuffles the plots with a random comparer so each entity draws a different
-                // subset; the comparer is not consistent, so List.Sort may throw
-                // InvalidOperationException or return a biased order, and it gives no even
-                // shuffle.
-                listPlot.Sort((x, y) => random.Next(-1, 2));
+                // Shuffles the plots by a random key drawn once per plot so each entity draws a
+                // different subset.
+                listPlot = listPlot.OrderBy(x => random.Next()).ToList();
                 foreach (LookupPlot plot in listPlot)
                 {
                     // Counts before the check, so at most maxPlot plots are added; a PlotCount of
