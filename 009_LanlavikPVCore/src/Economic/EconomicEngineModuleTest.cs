@@ -99,8 +99,8 @@ namespace Lanlavik.PV.Core.Economic
                             // element 2 2016-09-11 -> 2015-09-15
                             // element 3 2016-09-16 -> 2015-09-20
                             // l'element concerne est element 3
-                            if (!itemMatching.EndingDate.HasValue)
-                            // si date fin = null alors on crée un nouvel item
+                            if (itemMatching.EndingDate.HasValue)
+                            // si date fin renseignée alors on la compare a la date du trimestre
                             {
                                 if (itemMatching.EndingDate.Value.IsEqualTo(quarterDate))
                                 {
