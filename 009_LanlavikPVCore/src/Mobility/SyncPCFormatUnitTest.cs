@@ -237,6 +237,17 @@ namespace Lanlavik.PV.Core.Mobility
         /// Test unitaire de la récupération des fichiers Xml Out
         /// </summary>
         [TestMethod]
+        public void GetXmlFileOutTest()
+        {
+            var businessResult = GetXmlFileOut();
+            if (!businessResult.IsSuccess)
+                throw new Exception(
+                    string.Format(CultureInfo.CurrentCulture, "\n\nBusinessErrors : \n\n {0} \n", businessResult.GetAllViolationMessages()));
+        }
+
+        /// <summary>
+        /// Récupération des fichiers Xml Out de l'historique courant
+        /// </summary>
         public BusinessResult GetXmlFileOut()
         {
             // Existence is checked here because the fixed history id may not exist in the
@@ -287,6 +298,17 @@ namespace Lanlavik.PV.Core.Mobility
         /// Test de la préparation d'un fichier JsonIn
         /// </summary>
         [TestMethod]
+        public void PrepareJsonFileInTest()
+        {
+            var businessResult = PrepareJsonFileIn();
+            if (!businessResult.IsSuccess)
+                throw new Exception(
+                    string.Format(CultureInfo.CurrentCulture, "\n\nBusinessErrors : \n\n {0} \n", businessResult.GetAllViolationMessages()));
+        }
+
+        /// <summary>
+        /// Préparation d'un fichier JsonIn
+        /// </summary>
         public BusinessResult PrepareJsonFileIn()
         {
             BusinessResult businessResult = new BusinessResult();
