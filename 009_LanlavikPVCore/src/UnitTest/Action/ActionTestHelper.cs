@@ -257,9 +257,9 @@ namespace Lanlavik.PV.Core.UnitTest.Action
     /// <returns>La liste des ids de parcelles aléatoirement sélectionnées dans la liste LookupPlot</returns>
     public static List<Guid> GetRandomPlotIds(InputPropertyDescriptor selectionProperty, object selectionPropertySource, IObjectProvider provider, int count)
     {
-      // Uses a lookup key of its own, different from the one used by GetRandomPlotId.
+      // Uses the same lookup key as GetRandomPlotId.
       IList<LookupPlot> currentLookupPlot = GetRandomLookupItems<LookupPlot>(
-        "LookupPlotKindModal", selectionProperty, selectionPropertySource, provider, count);
+        "LookupPlotModal", selectionProperty, selectionPropertySource, provider, count);
 
       if (currentLookupPlot != null)
       {
