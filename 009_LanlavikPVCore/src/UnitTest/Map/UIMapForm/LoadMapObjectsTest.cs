@@ -214,9 +214,9 @@ new Guid("CAB89032-03C3-4399-9B2F-6A5E77D6AFCC")
 
             // Agent and user index both come from CurrentUserId, so the slot is (id - 1) * 33 + id
             // - 1, that is 34 * (id - 1). For example id 1 gives slot 0, id 2 gives 34 and id 3
-            // gives 68. With 101 sheet ids, only ids 1 to 3 land in range, and any higher id, or
-            // an id of 0 or less, throws IndexOutOfRangeException before the query runs.
-            _sheetId = _idSheetDomain[(indexAgent - 1) * 33 + indexUser - 1];
+            // gives 68. The slot wraps around the 100 sheet ids, so higher ids reuse sheets; an
+            // id of 0 or less throws IndexOutOfRangeException before the query runs.
+            _sheetId = _idSheetDomain[((indexAgent - 1) * 33 + indexUser - 1) % _idSheetDomain.Length];
 
             // Récupération des idMapObject
             try
