@@ -136,8 +136,9 @@ namespace Lanlavik.PV.Core.UnitTest.Parcels.Plot.Field
             }
             catch (Exception e)
             {
-                // Any exception is only traced, so this test never fails through an exception.
+                // Any exception is traced and then rethrown, so the test fails on it.
                 UILoadTestHelper.WriteTraceInUnitTestCode(this, "Exception dans PlotDiagnosticInternalTest : " + e.Message);
+                throw;
             }
         }
         #endregion
