@@ -49,7 +49,7 @@ namespace Lanlavik.PV.Core.UnitTest.Third.FarmLabor
         {
             // Passing null, Guid.Empty and Undefined makes the helper choose the provider, the
             // farm and the worker kind itself.
-            AddFarmLabor(null, Guid.Empty, FarmLaborKinds.Undefined, UILoadTestHelper.UseThinkTime, _thinkTime);
+            Assert.IsNotNull(AddFarmLabor(null, Guid.Empty, FarmLaborKinds.Undefined, UILoadTestHelper.UseThinkTime, _thinkTime));
         }
 
         /// <summary>
@@ -142,8 +142,8 @@ namespace Lanlavik.PV.Core.UnitTest.Third.FarmLabor
             }
             catch
             {
-                // Every exception is swallowed here. The test method only fails if something
-                // outside this try throws.
+                // Every exception is swallowed here and null is returned, which the AddFarmLabor
+                // test asserts against.
                 return null;
             }
             return newFarms;
