@@ -438,12 +438,12 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 LEFT OUTER JOIN PV.Motivation ON PV.Motivation.Id = PV.Action.MotivationId AND PV.Motivation.DomainId = PV.Action.DomainId
                                 LEFT OUTER JOIN PV.ActionWeather ON PV.ActionWeather.ActionId = PV.Action.Id AND PV.ActionWeather.DomainId = PV.Action.DomainId
                                 LEFT OUTER JOIN PV_System.WeatherKind ON PV_System.WeatherKind.Id = PV.ActionWeather.WeatherKindId
-                                LEFT OUTER JOIN @TableActionCountPhyto TableActionCountPhyto ON TableActionCountPhyto.ActionId = PV.Action.Id
-                                LEFT OUTER JOIN @TableActionCountFerti TableActionCountFerti ON TableActionCountFerti.ActionId = PV.Action.Id
-                                LEFT OUTER JOIN @TableActionCountSeed TableActionCountSeed ON TableActionCountSeed.ActionId = PV.Action.Id
-                                LEFT OUTER JOIN @TableActionCountWater TableActionCountWater ON TableActionCountWater.ActionId = PV.Action.Id
-                                LEFT OUTER JOIN @TableActionCountOther TableActionCountOther ON TableActionCountOther.ActionId = PV.Action.Id
-                                LEFT OUTER JOIN @TableActionCountHarvest TableActionCountHarvest ON TableActionCountHarvest.ActionId = PV.Action.Id
+                                LEFT OUTER JOIN (SELECT ActionId, MAX(PhytoNumber) AS PhytoNumber FROM @TableActionCountPhyto GROUP BY ActionId) TableActionCountPhyto ON TableActionCountPhyto.ActionId = PV.Action.Id
+                                LEFT OUTER JOIN (SELECT ActionId, MAX(FertiNumber) AS FertiNumber FROM @TableActionCountFerti GROUP BY ActionId) TableActionCountFerti ON TableActionCountFerti.ActionId = PV.Action.Id
+                                LEFT OUTER JOIN (SELECT ActionId, MAX(SeedNumber) AS SeedNumber FROM @TableActionCountSeed GROUP BY ActionId) TableActionCountSeed ON TableActionCountSeed.ActionId = PV.Action.Id
+                                LEFT OUTER JOIN (SELECT ActionId, MAX(WaterNumber) AS WaterNumber FROM @TableActionCountWater GROUP BY ActionId) TableActionCountWater ON TableActionCountWater.ActionId = PV.Action.Id
+                                LEFT OUTER JOIN (SELECT ActionId, MAX(OtherNumber) AS OtherNumber FROM @TableActionCountOther GROUP BY ActionId) TableActionCountOther ON TableActionCountOther.ActionId = PV.Action.Id
+                                LEFT OUTER JOIN (SELECT ActionId, MAX(HarvestNumber) AS HarvestNumber FROM @TableActionCountHarvest GROUP BY ActionId) TableActionCountHarvest ON TableActionCountHarvest.ActionId = PV.Action.Id
                                 WHERE PV.Action.Id IN (SELECT Id FROM @ActionIds)
                                 AND PV.Action.DomainId = @DomainId";
 
