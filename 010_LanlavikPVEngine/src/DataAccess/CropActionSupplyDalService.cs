@@ -140,7 +140,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             INNER JOIN PV.ActionSupply ON PV.ActionSupply.ActionId = PV.Action.Id AND PV.ActionSupply.DomainId = PV.Action.DomainId AND PV.ActionSupply.SupplyId = PV.Supply.Id
                             INNER JOIN PV_System.SupplyKind ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
                             INNER JOIN PV_System.SupplyCategory ON PV_System.SupplyCategory.Id = PV_System.SupplyKind.SupplyCategoryId
-                            INNER JOIN PV.Unit ON PV.Unit.Id = PV.Supply.UnitId AND PV.Unit.DomainId = PV.Unit.DomainId
+                            INNER JOIN PV.Unit ON PV.Unit.Id = PV.Supply.UnitId AND PV.Unit.DomainId IN (PV.Supply.DomainId, @LanlavikDomainId)
                             INNER JOIN PV_System.ActionStatus ON PV_System.ActionStatus.Id = PV.Action.ActionStatusId
 
                             INNER JOIN @TableTotalQuantity TableTotalQuantity ON TableTotalQuantity.ActionId = PV.Action.Id AND TableTotalQuantity.SupplyId = PV.ActionSupply.SupplyId
@@ -173,7 +173,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 					// @DomainId scopes every domain-owned table, both in the table variables and
 					// in the main select.
 					command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-					// Needed only by the reference joins for burying delay and mode, which compare
+					// Needed by the unit join and the reference joins for burying delay and mode, which compare
 					// against this domain id rather than @DomainId.
 					command.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter("@LanlavikDomainId"));
 					// If either id is passed as a database null, the '=' comparisons match no row,
