@@ -395,7 +395,11 @@ namespace Lanlavik.PV.Engine.DataAccess
                                                 AND PV.HarvestYear.Id <> (SELECT Plot2.HarvestYearId FROM PV.Plot as Plot2 WHERE Plot2.Id = @PreviousPlotId)
                                                 AND PV.Plot.PVPlotKindId <> @NextUndersown  
                                                 AND PV.Plot.DomainId = @DomainId
-                                        ORDER BY PV.HarvestYear.YearId DESC, PV.Plot.PVPlotKindId, PV.Plot.EstimatedSowingDate;";
+                                        ";
+                if (string.IsNullOrWhiteSpace(orderBy) || orderBy == ";")
+                {
+                    orderBy = " ORDER BY PV.HarvestYear.YearId DESC, PV.Plot.PVPlotKindId, PV.Plot.EstimatedSowingDate;";
+                }
                 
                 query += orderBy;
 
