@@ -945,7 +945,7 @@ WHERE
 
 						#region Requête SQL
 						// The main-product harvest quantity of the plot's own harvest year is
-						// summed over the actions with the Planned status. The sum is then turned
+						// summed over the actions with the Done status. The sum is then turned
 						// into a yield per hectare.
 						sqlQuery = @"SELECT 
 									PV.FertiPlot.PlotId,
@@ -976,7 +976,7 @@ WHERE
 						sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 						sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@FertiPlotId", fertiPlotId));
 						sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@HarvestKindId", Convert.ToInt32(EnumHelperPV.StringValueOf(HarvestKinds.MainProduct), CultureInfo.InvariantCulture)));
-						sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", GetActionStatusesId(ActionStatuses.Planned)));
+						sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", GetActionStatusesId(ActionStatuses.Done)));
 
 						dataReader = sqlCommand.ExecuteReader();
 						if (dataReader.Read()) {
