@@ -132,8 +132,8 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     PV.Action.EfficiencyId          AS PINTERV_EFFICACITECODE,
                                     PV.Action.FarmGroupId           AS PINTERV_IDFARMGROUP,
                                     TablePlotActionWorkedSurface.WorkedSurface AS PINTERV_TOTALSURFTRAV,
-                                    (PV.ActionSupport.WorkedSurface * ISNULL(PV.OperationPrice.SurfacePrice,0)) + (((PV.Action.Duration * PV.ActionSupport.WorkedSurface) / TablePlotActionWorkedSurface.WorkedSurface) * ISNULL(PV.OperationPrice.HourlyPrice,0)) AS PINTERV_COUT_OPERATION," + SqlQueryService.GetResourceString("PV_System.Efficiency.NameResourceId", "PINTERV_EFFICACITE") + @", 
-                                    (PV.Action.Duration / TablePlotActionWorkedSurface.WorkedSurface)* PV.ActionSupport.WorkedSurface AS PINTERV_DUREE_PARC,
+                                    (PV.ActionSupport.WorkedSurface * ISNULL(PV.OperationPrice.SurfacePrice,0)) + (((PV.Action.Duration * PV.ActionSupport.WorkedSurface) / NULLIF(TablePlotActionWorkedSurface.WorkedSurface, 0)) * ISNULL(PV.OperationPrice.HourlyPrice,0)) AS PINTERV_COUT_OPERATION," + SqlQueryService.GetResourceString("PV_System.Efficiency.NameResourceId", "PINTERV_EFFICACITE") + @", 
+                                    (PV.Action.Duration / NULLIF(TablePlotActionWorkedSurface.WorkedSurface, 0))* PV.ActionSupport.WorkedSurface AS PINTERV_DUREE_PARC,
                                     PV.Action.AgronomicJustification    AS PINTERV_JUSTIF_AGRONOMIQUE,
                                     CONVERT(VARCHAR(22), PV.Action.LastModificationUTCDate, 127)    AS PINTERV_LASTMODIFICATIONDATE,
                                     (CASE
