@@ -480,6 +480,7 @@ FROM (VALUES (@DistanceAqua, @DistanceResident)) Dist(Aqua, Resident)
                         decimal unitConversion = decimal.Zero;
                         decimal concentration = decimal.Zero;
                         string strParcApproListeSubstancesActivesComposition_singleRecord = "";
+                        List<string> appendedActiveSubstanceNames = new List<string>();
 
                         // on récupère les compositions en tenant compte des approbations
                         // 1° => des éléments non verrouillés
@@ -529,14 +530,15 @@ FROM (VALUES (@DistanceAqua, @DistanceResident)) Dist(Aqua, Resident)
                             {
                                 strParcApproListeSubstancesActivesComposition_singleRecord = SqlQueryService.GetStringFromDataReader(reader, "ActiveSubstanceName");
 
-                                // A name is appended only if it is not already a substring of the
-                                // text built so far. Grouped rows repeating the same substance,
+                                // A name is appended only if that same name has not already been
+                                // appended. Grouped rows repeating the same substance,
                                 // such as one row per concentration, are therefore printed once.
                                 // The first row read for a name supplies its concentration, so the
                                 // ORDER BY decides which value wins.
                                 if (!string.IsNullOrWhiteSpace(strParcApproListeSubstancesActivesComposition_singleRecord)
-                                    && (!strParcApproListeSubstancesActivesComposition.Contains(strParcApproListeSubstancesActivesComposition_singleRecord)))
+                                    && (!appendedActiveSubstanceNames.Contains(strParcApproListeSubstancesActivesComposition_singleRecord)))
                                 {
+                                    appendedActiveSubstanceNames.Add(strParcApproListeSubstancesActivesComposition_singleRecord);
                                     if (!String.IsNullOrEmpty(strParcApproListeSubstancesActivesComposition))
                                     {
                                         strParcApproListeSubstancesActivesComposition += filter.SeparatorField;
@@ -747,14 +749,15 @@ FROM (VALUES (@DistanceAqua, @DistanceResident)) Dist(Aqua, Resident)
 
                                     if (quantity > decimal.Zero && unitConversion > decimal.Zero)
                                     {
-                                        // The stored quantity and concentration are both divided
-                                        // by the supply unit's conversion before multiplying. For
-                                        // example, with quantity 2000, conversion 1000 and
-                                        // concentration 500, this gives (2000 / 1000) * (500 /
-                                        // 1000) = 1, printed as "1.00 g". A zero or missing
+                                        // The stored quantity is divided by the supply unit's
+                                        // conversion and the concentration is multiplied by it, as
+                                        // in the composition list. For example, with quantity 2000,
+                                        // conversion 1000 and concentration 0.5, this gives
+                                        // (2000 / 1000) * (0.5 * 1000) = 1000, printed as
+                                        // "1000.00 g". A zero or missing
                                         // quantity or conversion prints 0.00 instead of dividing
                                         // by zero.
-                                        quantity = (quantity / unitConversion) * (concentration / unitConversion);
+                                        quantity = (quantity / unitConversion) * (concentration * unitConversion);
                                     }
                                     else
                                     {
@@ -1261,6 +1264,7 @@ FROM (VALUES (@DistanceAqua, @DistanceResident)) Dist(Aqua, Resident)
                     // This runs on every return and every exception, so no branch may use cLocal
                     // after it returns.
                     DalHelper.DisposeConnectLocal(cLocal, connect);
+                    tsLocal.Complete();
                 }
             }
             // Every branch that builds its table returns from inside the scope. Execution reaches
