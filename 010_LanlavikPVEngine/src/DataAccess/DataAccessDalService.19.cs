@@ -122,7 +122,9 @@ namespace Lanlavik.PV.Engine.DataAccess
 													AND
 													PV.PhytoUse.Id IN (Select Id FROM @PhytoUseIds)
 												GROUP BY
-													PV.PhytoUse.PhytoSupplyId, PV.Unit.Conversion, Unit_2.Conversion, PV.Unit.UnitKindCode, PV.Unit.SymbolResourceId, PV.Unit.Symbol ;";
+													PV.PhytoUse.PhytoSupplyId, PV.Unit.Conversion, Unit_2.Conversion, PV.Unit.UnitKindCode, PV.Unit.SymbolResourceId, PV.Unit.Symbol
+												ORDER BY
+													CASE WHEN ISNULL(MIN(PV.PhytoUse.ApprovedDose), 0) = 0 THEN 0 ELSE 1 END, MIN(PV.PhytoUse.ApprovedDose) DESC ;";
 
                             SqlCommand cmd = (SqlCommand)connectLocal.CreateSqlCommand(query);
 
@@ -135,7 +137,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             {
                                 // The query groups by unit columns as well as the supply, so
                                 // several rows can come back; each row overwrites the previous one
-                                // and the last row read wins, with no ordering guaranteed.
+                                // and the last row read wins; the ordering makes it the lowest non-zero dose.
                                 dose = SqlQueryService.GetDecimalFromDataReader(reader, "DOSE");
                                 denominatorUnitSymbol = SqlQueryService.GetStringFromDataReader(reader, "UNIT_DENO_SYMB");
                                 denominatorUnitConversion = SqlQueryService.GetDecimalFromDataReader(reader, "UNIT_DENO_CONV");
