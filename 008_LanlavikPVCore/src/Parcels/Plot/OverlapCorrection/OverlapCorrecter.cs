@@ -301,7 +301,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
             io.LoadGeometry(this.SheetId, newGo);
             if (wasSelected)
             {
-                this.MapEngine.Content.Selection.Update(this.MapEngine.Content.Map.ActiveSheet.Get(item.MapObjectId).Yield(), Enumerable.Empty<GeometryRef>());
+                this.MapEngine.Content.Selection.Update(this.MapEngine.Content.Map.Sheets.Get(this.SheetId).Get(item.MapObjectId).Yield(), Enumerable.Empty<GeometryRef>());
             }
 
             // An unchanged shape gets back its original label position.
