@@ -229,6 +229,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot.OverlapCorrection
 				PlotModule.Save(true);
 				PlotModule.ModifiedMapObjectIds.Clear();
 			}
+
+			// Plots left out of the save still leave edit mode.
+			foreach (PlotOverlapView view in CurrentItems.Where(item => !item.Updated).ToList())
+			{
+				view.Plot.CancelEdit();
+			}
 			// Stop runs even when nothing was updated, so the map always leaves overlap mode.
 			Stop();
 		}
