@@ -110,4 +110,30 @@ public class ParcelsClientTests
         Assert.Equal(new[] { "Organic" }, withoutLabel.Select(s => s.Name));
         Assert.Equal(1, fake.Calls[nameof(ILoadSpecificationService.LoadSpecifications)]);
     }
+
+    [Fact]
+    public void PlotLookup_AFailedLoadOfAHarvestYearAndFarmReportsItsViolations_AndTheNextReadLoadsAgain()
+    {
+        Guid year = Guid.NewGuid(), farm = Guid.NewGuid();
+        int loads = 0;
+        var provider = new LookupPlotDataProvider(filter =>
+        {
+            var loaded = new BusinessResult<List<LookupPlot>>();
+            if (++loads == 1)
+                loaded.AddError(1, "The plots cannot be read.");
+            else
+                loaded.Value = new List<LookupPlot> { new() { PlotId = Guid.NewGuid(), Name = "Bois", FarmId = farm, HarvestYearId = year } };
+            return loaded;
+        });
+        LookupPlotFilter FarmYear() => new() { FarmIds = new List<Guid> { farm }, HarvestYearIds = new List<Guid> { year } };
+
+        var failed = provider.GetEntities(FarmYear());
+        var found = provider.GetEntities(FarmYear());
+
+        Assert.False(failed.IsSuccess);
+        Assert.True(found.IsSuccess);
+        Assert.Equal(new[] { "Bois" }, found.Value.Select(p => p.Name));
+        Assert.Equal(2, loads);
+    }
+
 }
