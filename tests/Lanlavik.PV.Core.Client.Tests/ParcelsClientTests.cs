@@ -1,4 +1,6 @@
 using Lanlavik.Data;
+using Lanlavik.Progiciel.Data.PostalAddress;
+using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.PACList;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
@@ -6,6 +8,9 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Parcels.Plot.Specification;
 using Lanlavik.PV.Core.List.PACList;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
+using Lanlavik.PV.Core.Parcels.Plot.Shared;
+using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Xunit;
 
@@ -136,4 +141,24 @@ public class ParcelsClientTests
         Assert.Equal(2, loads);
     }
 
+    private sealed class PlotInAPPDepartment(AgriculturalSurfaceCategory category) : IPlotViewDataProvider
+    {
+        public City GetIsletCity() => new() { RegionLevel2Code = "35" };
+
+        public AgriculturalSurfaceCategory? GetAgriculturalSurfaceCategory() => category;
+
+        public bool? GetPPConversion() => null;
+    }
+
+    [Fact]
+    public void PPRights_InAPPDepartment_TheSurfaceCategoryOpensEitherTheConversionOrThePlowing()
+    {
+        var grassland = new PlotInAPPDepartment(AgriculturalSurfaceCategory.DT);
+        var cultivated = new PlotInAPPDepartment(AgriculturalSurfaceCategory.SPR);
+
+        Assert.Equal(RightType.Full, PPConversionRightTypeCalculator.CalculateRightTypeForPlotView(grassland));
+        Assert.Equal(RightType.ReadOnly, PPPlowingRightTypeCalculator.CalculateRightTypeForPlotView(grassland));
+        Assert.Equal(RightType.ReadOnly, PPConversionRightTypeCalculator.CalculateRightTypeForPlotView(cultivated));
+        Assert.Equal(RightType.Full, PPPlowingRightTypeCalculator.CalculateRightTypeForPlotView(cultivated));
+    }
 }
