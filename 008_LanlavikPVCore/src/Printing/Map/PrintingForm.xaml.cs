@@ -77,8 +77,8 @@ namespace Lanlavik.PV.Core.Printing.Map
 		}
 
 		/// <summary>
-		/// The module keeps the selection form's module after the finally block disposes the form;
-		/// the other Init methods share this pattern.
+		/// The selection form is disposed only when showing it fails; once shown it stays in the
+		/// presenter and the module keeps its module. The other Init methods share this pattern.
 		/// </summary>
 		private void InitPlot()
 		{
@@ -91,9 +91,10 @@ namespace Lanlavik.PV.Core.Printing.Map
 
 				InternalModule = new PrintingModule(MapKind.Plot, selectedPlotForm.Module, xSelectedPrintingZoneForm.Module);
 			}
-			finally
+			catch
 			{
 				selectedPlotForm.Dispose();
+				throw;
 			} 
 		}
 
@@ -105,9 +106,10 @@ namespace Lanlavik.PV.Core.Printing.Map
 				_selectionPresenter.Show(selectedSpreadingUnitForm);
 				InternalModule = new PrintingModule(MapKind.SpreadingUnit, selectedSpreadingUnitForm.Module, xSelectedPrintingZoneForm.Module);
 			}
-			finally
+			catch
 			{
 				selectedSpreadingUnitForm.Dispose();
+				throw;
 			}
 		}
 
@@ -119,9 +121,10 @@ namespace Lanlavik.PV.Core.Printing.Map
 				_selectionPresenter.Show(selectedCadastralPlotForm);
 				InternalModule = new PrintingModule(MapKind.CadastralPlot, selectedCadastralPlotForm.Module, xSelectedPrintingZoneForm.Module);
 			}
-			finally
+			catch
 			{
 				selectedCadastralPlotForm.Dispose();
+				throw;
 			}
 		}
 
@@ -133,9 +136,10 @@ namespace Lanlavik.PV.Core.Printing.Map
 				_selectionPresenter.Show(selectedIsletForm);
 				InternalModule = new PrintingModule(MapKind.Islet, selectedIsletForm.Module, xSelectedPrintingZoneForm.Module);
 			}
-			finally
+			catch
 			{
 				selectedIsletForm.Dispose();
+				throw;
 			}
 		}
 
@@ -147,9 +151,10 @@ namespace Lanlavik.PV.Core.Printing.Map
 				_selectionPresenter.Show(selectedSoilAnalysisForm);
 				InternalModule = new PrintingModule(MapKind.SoilAnalysis, selectedSoilAnalysisForm.Module, xSelectedPrintingZoneForm.Module);
 			}
-			finally
+			catch
 			{
 				selectedSoilAnalysisForm.Dispose();
+				throw;
 			}
 		}
 
