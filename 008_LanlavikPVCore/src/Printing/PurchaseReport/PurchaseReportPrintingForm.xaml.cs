@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.Printing.PurchaseReport
 
             // InitializeModule has to run before anything that reads Module, since Module casts
             // InternalModule, which is null until then.
-            using (SelectedFarmForm farmSelectionPrintingForm = InitializeSelectedFarmPrintingForm())
+            SelectedFarmForm farmSelectionPrintingForm = InitializeSelectedFarmPrintingForm();
             {
                 InitializeModule(farmSelectionPrintingForm);
 
@@ -58,7 +58,7 @@ namespace Lanlavik.PV.Core.Printing.PurchaseReport
         {
             InitializeComponent();
 
-            using (SelectedFarmForm farmSelectionPrintingForm = InitializeSelectedFarmPrintingForm())
+            SelectedFarmForm farmSelectionPrintingForm = InitializeSelectedFarmPrintingForm();
             {
                 InitializeModule(farmSelectionPrintingForm);
 
@@ -89,9 +89,8 @@ namespace Lanlavik.PV.Core.Printing.PurchaseReport
 
             SelectedFarmForm selectedFarmPrintingForm;
 
-            // The form is disposed once it has been shown, and the caller disposes it again; only
-            // its Module is used after that, in InitializeModule.
-            using (selectedFarmPrintingForm = new SelectedFarmForm())
+            // The form stays shown in the presenter; its Module is used in InitializeModule.
+            selectedFarmPrintingForm = new SelectedFarmForm();
             {
                 _selectionPresenter.Show(selectedFarmPrintingForm);
             }
