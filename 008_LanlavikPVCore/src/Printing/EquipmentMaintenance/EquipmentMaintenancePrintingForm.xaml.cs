@@ -117,9 +117,9 @@ namespace Lanlavik.PV.Core.Printing.EquipmentMaintenance
             // to that module and subscribes to its FilterChanged event.
             InitDefaultFilterModule();
 
-            // Only the first farm group is used to compute the farm ids, so at least one farm
-            // group id must be present. Archived farms are excluded.
-            Module.DefaultFilterModule.Entity.CurrentItem.FarmIds = GetFarmIdsForFarmGroupId(Module.DefaultFilterModule.Entity.CurrentItem.FarmGroupIds[0]);
+            // Every selected farm group is used to compute the farm ids; an empty or missing FarmGroupIds
+            // list gives no farm. Archived farms are excluded.
+            Module.DefaultFilterModule.Entity.CurrentItem.FarmIds = (Module.DefaultFilterModule.Entity.CurrentItem.FarmGroupIds ?? new List<Guid>()).SelectMany(id => GetFarmIdsForFarmGroupId(id)).Distinct().ToList();
             Module.DefaultFilterModule.Entity.CurrentItem.DisplayOnlyFarmsOfFarmGroups = true;
 
             // The selection form starts with the same farm groups as the default filter.

@@ -103,9 +103,9 @@ namespace Lanlavik.PV.Core.Printing.Third.FarmLaborReport
             // binds that module and subscribes to its FilterChanged event.
             InitDefaultFilterModule();
 
-            // Only the first farm group is used; an empty FarmGroupIds list throws here. The farm
-            // list is then narrowed to that group's farms.
-            Module.DefaultFilterModule.Entity.CurrentItem.FarmIds = GetFarmIdsForFarmGroupId(Module.DefaultFilterModule.Entity.CurrentItem.FarmGroupIds[0], Module);
+            // Every selected farm group is used; an empty or missing FarmGroupIds list gives no farm. The farm
+            // list is then narrowed to those groups' farms.
+            Module.DefaultFilterModule.Entity.CurrentItem.FarmIds = (Module.DefaultFilterModule.Entity.CurrentItem.FarmGroupIds ?? new List<Guid>()).SelectMany(id => GetFarmIdsForFarmGroupId(id, Module)).Distinct().ToList();
             Module.DefaultFilterModule.Entity.CurrentItem.DisplayOnlyFarmsOfFarmGroups = true;
         }
 
