@@ -276,13 +276,13 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
                 IsRealizedAction = settings.IsRealizedAction;
                 IsCostDisplayed = settings.IsCostDisplayed;
 
-                // Loads just the currently selected supply cost kind at the light level so the
-                // lookup can show it; during a preview this is the kind just read from the
-                // economic settings.
+                // Loads the currently selected supply cost kind and the saved one at the light
+                // level so the lookup can show the kind kept below; during a preview the current
+                // one is the kind just read from the economic settings.
                 var supplyCostKindFilter = new LookupSupplyCostKindFilter
                 {
                     LoadingLevel = LoadingLevel.Light,
-                    IdsToLoad = new HashSet<int> { SupplyCostKindId }
+                    IdsToLoad = new HashSet<int> { SupplyCostKindId, settings.PrintingEconomicUserSettings?.SupplyCostKindId ?? SupplyCostKindId }
                 };
                 BusinessResult initResult;
                 InstanceFor<LookupSupplyCostKindDataProvider>(LookupSupplyCostKindDataProvider.ContextDescription).InitEntities(supplyCostKindFilter, out initResult);
