@@ -123,9 +123,13 @@ namespace Lanlavik.PV.Core.Printing
             {
                 response = ServiceProviderHelper<IInputPrintingService>.Instance.LoadPrintingConfig(parameter);
 
-                StreamHelper.CopyStream(response.Stream, result);
-                // Rewind so the PrinterSettings constructor reads from the start.
-                result.Seek(0, SeekOrigin.Begin);
+                // No response (the service's SQL error) leaves the stream empty, so defaults apply.
+                if (response != null)
+                {
+                    StreamHelper.CopyStream(response.Stream, result);
+                    // Rewind so the PrinterSettings constructor reads from the start.
+                    result.Seek(0, SeekOrigin.Begin);
+                }
             }
             finally
             {
