@@ -238,12 +238,15 @@ namespace Lanlavik.PV.Core.Printing.WorkPlan
                         break;
 
                     case Common.FooterNotifierLevel.Add:
-                        // This relies on _workPlanPrintingParameters already being set by
-                        // InitSpecificParameters; a null value here throws. The farm group and the
-                        // work-provider kind are locked so a contractor added from the footer
-                        // always matches this module's scope.
-                        e.FarmGroupId = _workPlanPrintingParameters.SelectionFarmGroupId;
-                        e.LockFarmGroup = true;
+                        // The farm group is locked only once InitSpecificParameters has set
+                        // _workPlanPrintingParameters. The farm group and the work-provider kind
+                        // are locked so a contractor added from the footer always matches this
+                        // module's scope.
+                        if (_workPlanPrintingParameters != null)
+                        {
+                            e.FarmGroupId = _workPlanPrintingParameters.SelectionFarmGroupId;
+                            e.LockFarmGroup = true;
+                        }
                         e.ThirdKind.IsWorkProvider = true;
                         e.LockWorkProviderKind = true;
                         break;
