@@ -325,8 +325,8 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
             // the same kind of document.
             selectedPlotPrintingModule.DocumentKind = DocumentKind;
             SelectedPlotPrintingModule = selectedPlotPrintingModule;
-            // Registered on the static property descriptors, so every document or flag change on
-            // an instance reloads settings or rechecks the actions.
+            // Registered on the static property descriptors, so the handlers fire for every
+            // instance; the document handler returns unless this module raised it.
             DocumentIdProperty.Changed += DocumentIdProperty_Changed;
 
             IsPlannedActionProperty.Changed += IsPlannedActionProperty_Changed;
@@ -356,6 +356,10 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
 
         private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
         {
+            if (!object.ReferenceEquals(sender, this))
+            {
+                return;
+            }
             var currentDoc = InstanceFor(LookupDocumentDataProvider.ContextDescription).GetEntity(e.CurrentValue);
 
             // Only during a filter preview is the saved economic supply cost kind loaded first;

@@ -246,6 +246,10 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
 
         private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
         {
+            if (!object.ReferenceEquals(sender, this))
+            {
+                return;
+            }
             // Loads the chosen document's lookup entity; the returned value is not used here.
             InstanceFor<LookupDocumentDataProvider>(LookupDocumentDataProvider.ContextDescription).GetEntity(e.CurrentValue);
 

@@ -305,6 +305,10 @@ namespace Lanlavik.PV.Core.Printing.WorkSheet
 
 		private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
 		{
+			if (!object.ReferenceEquals(sender, this))
+			{
+				return;
+			}
 			LookupDocument lookDocument = InstanceFor<LookupDocumentDataProvider>().GetEntity(e.CurrentValue);
 			string code = string.Empty;
 			if (lookDocument != null)
