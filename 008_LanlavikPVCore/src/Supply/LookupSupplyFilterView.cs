@@ -316,6 +316,8 @@ namespace Lanlavik.PV.Core.Supply
         /// </summary>
         private void DisplayReferentialItemsProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<LookupSupplyFilter, LookupSupplyFilterView, bool> e)
         {
+            if (!ReferenceEquals(e.EntityView, this))
+                return;
             if (!e.ProposedValue && DataKinds == DataKinds.Referential)
                 e.CancelValue = true;
         }
