@@ -376,6 +376,11 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 			SafetyPhraseView,
 			int?> e)
 		{
+			if (!e.CurrentValue.HasValue)
+			{
+				return;
+			}
+
 			LookupSafetyPhraseDataProvider lookupSafetyPhraseDataProvider = InstanceFor(LookupSafetyPhraseDataProvider.ContextDescription);
 			LookupSafetyPhrase lookupSafetyPhrase = lookupSafetyPhraseDataProvider.GetEntity((int)e.CurrentValue);
 			// The phrase may not be in the context cache yet. In that case only this id is loaded
@@ -405,6 +410,11 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 			RiskPhraseView,
 			int?> e)
 		{
+			if (!e.CurrentValue.HasValue)
+			{
+				return;
+			}
+
 			LookupRiskPhraseDataProvider lookupRiskPhraseDataProvider = InstanceFor(LookupRiskPhraseDataProvider.ContextDescription);
 			LookupRiskPhrase lookupRiskPhrase = lookupRiskPhraseDataProvider.GetEntity((int)e.CurrentValue);
 			// This is the same cache-miss reload as for safety phrases, limited to the single risk

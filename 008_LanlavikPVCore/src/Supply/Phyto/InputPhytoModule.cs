@@ -326,6 +326,10 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
 		private void SafetyPhraseIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Supply.SafetyPhrase, SafetyPhraseView, int?> e)
 		{
+			if (!e.CurrentValue.HasValue)
+			{
+				return;
+			}
 			// A phrase missing from the cache is fetched by id before its code and text are
 			// copied.
 			Lanlavik.PV.Common.Supply.LookupSafetyPhrase entity = base.InstanceFor<LookupSafetyPhraseDataProvider>(LookupSafetyPhraseDataProvider.ContextDescription).GetEntity(e.CurrentValue.Value);
@@ -348,6 +352,10 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
 		private void RiskPhraseIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Supply.RiskPhrase, RiskPhraseView, int?> e)
 		{
+			if (!e.CurrentValue.HasValue)
+			{
+				return;
+			}
 			Lanlavik.PV.Common.Supply.LookupRiskPhrase entity = base.InstanceFor<LookupRiskPhraseDataProvider>(LookupRiskPhraseDataProvider.ContextDescription).GetEntity(e.CurrentValue.Value);
 			if (entity == null)
 			{
