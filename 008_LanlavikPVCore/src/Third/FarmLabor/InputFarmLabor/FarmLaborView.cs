@@ -63,14 +63,20 @@ namespace Lanlavik.PV.Core.Third.FarmLabor.InputFarmLabor
 
         #region Constructor
 
+        static FarmLaborView()
+        {
+            // The validating handler acts on e.EntityView, so it is attached once to the static
+            // descriptor.
+            FarmLaborViewInstance.Validating += new EventHandler<EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Third.FarmLabor.FarmLabor, FarmLaborView>>(FarmLaborViewInstance_Validating);
+        }
+
         /// <summary>
         /// Farm Labor Constructor
         /// </summary>
         public FarmLaborView()
         {
-            // Both handlers are attached to static property descriptors, so every constructed view
-            // adds its own subscription to shared events.
-            FarmLaborViewInstance.Validating += new EventHandler<EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Third.FarmLabor.FarmLabor, FarmLaborView>>(this.FarmLaborViewInstance_Validating);
+            // This handler is attached to a static property descriptor, so every constructed view
+            // adds its own subscription to the shared event.
             // The Changed event is raised for any description view, so the handler filters on its
             // own Description.
             FarmLaborDescriptionView.FarmLaborKindProperty.Changed += new EventHandler<UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Third.FarmLabor.FarmLaborDescription, FarmLaborDescriptionView, FarmLaborKinds>>(FarmLaborKindProperty_Changed);
@@ -82,7 +88,7 @@ namespace Lanlavik.PV.Core.Third.FarmLabor.InputFarmLabor
         /// </summary>
         /// <param name="sender">Object which had sent event</param>
         /// <param name="e">EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Third.FarmLabor.FarmLabor, FarmLaborView>e.</param>
-        private void FarmLaborViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Third.FarmLabor.FarmLabor, FarmLaborView> e)
+        private static void FarmLaborViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Lanlavik.PV.Common.Third.FarmLabor.FarmLabor, FarmLaborView> e)
         {
             // Required-field violations are collected in this local result and merged into
             // e.BusinessResult at the end; date violations are written straight into
