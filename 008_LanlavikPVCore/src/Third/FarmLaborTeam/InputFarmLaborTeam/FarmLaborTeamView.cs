@@ -51,19 +51,22 @@ namespace Lanlavik.PV.Core.Third.FarmLaborTeam.InputFarmLaborTeam
         /// </summary>
         public static readonly ViewValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, Guid> CurrentHarvestYearIdProperty = new ViewValueProperty<Lanlavik.PV.Common.Third.FarmLaborTeam.FarmLaborTeam, FarmLaborTeamView, Guid>(nameof(CurrentHarvestYearId));
 
+        static FarmLaborTeamView()
+        {
+            CompositionsProperty.CurrentItemChange += CompositionsProperty_CurrentItemChange;
+        }
+
         public FarmLaborTeamView()
         {
             NameProperty.MaxLength = 35;
             CommentProperty.MaxLength = 500;
-
-            CompositionsProperty.CurrentItemChange += CompositionsProperty_CurrentItemChange;
         }
 
-        private void CompositionsProperty_CurrentItemChange(object sender, CurrentItemChangeEventArgs<FarmLaborTeamCompositionView> e)
+        private static void CompositionsProperty_CurrentItemChange(object sender, CurrentItemChangeEventArgs<FarmLaborTeamCompositionView> e)
         {
             if (e.NewCurrentItem != null)
             {
-                CurrentHarvestYearId = e.NewCurrentItem.HarvestYearId;
+                ((FarmLaborTeamView)e.EntityView).CurrentHarvestYearId = e.NewCurrentItem.HarvestYearId;
             }
         }
 
