@@ -1,5 +1,8 @@
+using Lanlavik.Data;
+using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third;
 using Lanlavik.PV.Core.Third;
+using Lanlavik.ServiceModel;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Client.Tests;
@@ -16,5 +19,26 @@ public class ThirdClientTests
 
         Assert.Equal(new[] { ThirdKinds.Client }, kind.SelectedThirdKinds);
         Assert.Equal(new[] { ThirdKinds.Supplier }, other.SelectedThirdKinds);
+    }
+
+    [Fact]
+    public void Users_WhenTheDirectoryCannotBeRead_TheSearchGetsItsError()
+    {
+        var (contract, fake) = ServiceFake<ILoadCommonService>.Create();
+        fake.Answer(nameof(ILoadCommonService.LoadUsers), args =>
+        {
+            var failed = new BusinessResult();
+            failed.AddError(1, "The user directory cannot be read.");
+            args[1] = failed;
+            return null;
+        });
+        ServiceProvider.Instance.Register(contract);
+        var provider = new UserDataProvider();
+
+        IEnumerable<PVUser> users = provider.GetEntities(new UserFilter { FirstName = "Jean", LastName = "Martin" }, out BusinessResult result);
+
+        Assert.False(result.IsSuccess);
+        Assert.Equal("The user directory cannot be read.", result.GetAllViolationMessages());
+        Assert.Null(users);
     }
 }
