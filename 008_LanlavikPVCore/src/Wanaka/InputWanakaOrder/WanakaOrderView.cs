@@ -33,7 +33,7 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
         /// <summary>
         /// Constructeur
         /// </summary>
-        public WanakaOrderView()
+        static WanakaOrderView()
         {
             #region WanakaOrder
 
@@ -53,21 +53,21 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
 
         #region Code généré pour la vue Detail
 
-        private void OfferIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, Guid> e)
+        private static void OfferIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, Guid> e)
         {
             // Récupération de l'offre en cours
-            var currentOffer = Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.CurrentValue);
+            var currentOffer = e.EntityView.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.CurrentValue);
 
             // Si l'info risque de verse n'est pas nécessaire par l'offre : mise à "NON" par défaut
             if (currentOffer?.NeedRiskOfLodgingInfo == false)
             {
-                RiskOfLodging = false;
+                e.EntityView.RiskOfLodging = false;
             }
 
             // Si L'info stade n'est pas nécessaire par l'offre : on efface la valeur
             if (currentOffer?.NeedStageGrowthInfo == false)
             {
-                WanakaStageGrowthId = null;
+                e.EntityView.WanakaStageGrowthId = null;
             }
 
 
@@ -103,7 +103,7 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
             }
 
             if (!e.OldValue.IsNullOrEmpty()
-                && this.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.OldValue).NeedOrganicIntakeFertilizingInfo == true
+                && e.EntityView.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.OldValue).NeedOrganicIntakeFertilizingInfo == true
                 && currentOffer != null && currentOffer.NeedOrganicIntakeFertilizingInfo != true)
             {
                 foreach (var orderPlot in e.EntityView.OrderPlots)
@@ -115,15 +115,15 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
             }
         }
 
-        private void OfferIdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<WanakaOrder, WanakaOrderView, Guid> e)
+        private static void OfferIdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<WanakaOrder, WanakaOrderView, Guid> e)
         {
-            var oldOffer = Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.ProposedValue);
-            var newOffer = Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.CurrentValue);
+            var oldOffer = e.EntityView.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.ProposedValue);
+            var newOffer = e.EntityView.Module.InstanceFor<LookupOfferDataProvider>().KeyToEntity(e.CurrentValue);
 
             e.BusinessResult.Merge(WanakaOrderRule.CanChangeOffer(e.EntityView.UpdatingEntity, newOffer, oldOffer));
         }
 
-        private void RiskOfLodgingProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, bool?> e)
+        private static void RiskOfLodgingProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, bool?> e)
         {
             // Effacer les informations d'apports organiques si pas de risque de verse
             if (e.CurrentValue == false)
@@ -138,16 +138,16 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
         }
 
 
-        private void WanakaOrderViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<WanakaOrder, WanakaOrderView> e)
+        private static void WanakaOrderViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<WanakaOrder, WanakaOrderView> e)
         {
-            e.BusinessResult.Merge(WanakaOrderRule.Validating(e.EntityView.UpdatingEntity, CurrentOffer));
+            e.BusinessResult.Merge(WanakaOrderRule.Validating(e.EntityView.UpdatingEntity, e.EntityView.CurrentOffer));
         }
 
         /// <summary>
         /// Contrôle de la validité du changement d'exploitation
         /// </summary>
         /// <param name="e">P1:cf.BusinessResult;</param>
-        private void FarmIdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<WanakaOrder, WanakaOrderView, Guid> e)
+        private static void FarmIdProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<WanakaOrder, WanakaOrderView, Guid> e)
         {
             if (e.EntityView.OrderPlots.Any(x=> !x.PlotId.IsNullOrEmpty()))
                 e.BusinessResult.AddError(() => e.EntityView.FarmId, BusinessErrorKinds.Lookup.LookupBase, "Core.Wanaka.InputWanakaOrderForm.CantChangeFarm");
@@ -157,14 +157,14 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
         /// Traitement des dépendances liées au fait d'utiliser un appareil.
         /// </summary>
         /// <param name="e">P1:CurrentValue;</param>
-        private void UsingDeviceProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, bool?> e)
+        private static void UsingDeviceProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, bool?> e)
         {
             // Si on n'utilise pas de terminale, on réinitialise toutes les valeurs liées à l'utilisation de terminale.
             if (e.CurrentValue == false)
             {
-                this.DeviceBrandId = default(Nullable<Int32>);
-                this.DeviceId = default(Nullable<Int32>);
-                this.FormatFileId = default(Nullable<Int32>);
+                e.EntityView.DeviceBrandId = default(Nullable<Int32>);
+                e.EntityView.DeviceId = default(Nullable<Int32>);
+                e.EntityView.FormatFileId = default(Nullable<Int32>);
             }
         }
 
@@ -172,13 +172,13 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
         /// Traitement des dépendances liées au changement de marque de l'appareil utilisé
         /// </summary>
         /// <param name="e">P1:CurrentValue;P2:oldValue</param>
-        private void DeviceBrandIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, Nullable<Int32>> e)
+        private static void DeviceBrandIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, Nullable<Int32>> e)
         {
             // Si la marque de la terminale a changé ou est vide : on efface les valeurs liées au modèle de terminale.
             if (!e.CurrentValue.HasValue || e.CurrentValue != e.OldValue)
             {
-                this.DeviceId = default(Nullable<Int32>);
-                this.FormatFileId = default(Nullable<Int32>);
+                e.EntityView.DeviceId = default(Nullable<Int32>);
+                e.EntityView.FormatFileId = default(Nullable<Int32>);
             }
         }
 
@@ -186,16 +186,16 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
         /// Traitement des dépendances liées à la sélection d'un modèle de terminale
         /// </summary>
         /// <param name="e">P1:CurrentValue;</param>
-        private void DeviceIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, Nullable<Int32>> e)
+        private static void DeviceIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<WanakaOrder, WanakaOrderView, Nullable<Int32>> e)
         {
             if (e.CurrentValue.HasValue)
             {
-                LookupDeviceDataProvider providerSourceDevice = this.Module.InstanceFor<LookupDeviceDataProvider>();
-                FormatFileId = providerSourceDevice.GetEntity(DeviceId.Value).FormatFileId;
+                LookupDeviceDataProvider providerSourceDevice = e.EntityView.Module.InstanceFor<LookupDeviceDataProvider>();
+                e.EntityView.FormatFileId = providerSourceDevice.GetEntity(e.EntityView.DeviceId.Value).FormatFileId;
             }
             else
             {
-                FormatFileId = default(Nullable<Int32>);
+                e.EntityView.FormatFileId = default(Nullable<Int32>);
             }
         }
 
