@@ -35,4 +35,20 @@ public class SettingsClientTests
         Assert.Single(inFirstDomain);
         Assert.Empty(inSecondDomain);
     }
+
+    [Fact]
+    public void WanakaOrder_TurningTheDeviceOffOnOneOrderKeepsTheOtherOrdersDevice()
+    {
+        var edited = new WanakaOrderView { Entity = new WanakaOrder { Id = Guid.NewGuid(), UsingDevice = true, DeviceBrandId = 3, DeviceId = 12, FormatFileId = 7 } };
+        var other = new WanakaOrderView { Entity = new WanakaOrder { Id = Guid.NewGuid(), UsingDevice = true, DeviceBrandId = 5, DeviceId = 20, FormatFileId = 9 } };
+
+        edited.UsingDevice = false;
+
+        Assert.Null(edited.DeviceBrandId);
+        Assert.Null(edited.DeviceId);
+        Assert.Null(edited.FormatFileId);
+        Assert.Equal(5, other.DeviceBrandId);
+        Assert.Equal(20, other.DeviceId);
+        Assert.Equal(9, other.FormatFileId);
+    }
 }
