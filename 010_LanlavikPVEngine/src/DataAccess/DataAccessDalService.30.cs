@@ -300,7 +300,7 @@ FROM PV.FertiPlot_Fertilizer as ferti3
                 if (filter.EquipmentConcept == Lanlavik.PV.Common.Concept.Operation)
                 {
                     query +=@"INNER JOIN PV.Plot  ON (PV.Plot.DomainId = PV.ActionSupport.DomainId AND PV.Plot.SupportId = PV.ActionSupport.SupportId)
-                                    INNER JOIN PV.Third ON (PV.Third.DomainId = PV.Third.DomainId AND PV.Plot.FarmId = PV.Third.Id)";
+                                    INNER JOIN PV.Third ON (PV.Third.DomainId = PV.Plot.DomainId AND PV.Plot.FarmId = PV.Third.Id)";
                 }
                 else if (filter.EquipmentConcept == Lanlavik.PV.Common.Concept.OperationTechnical)
                 {

@@ -183,7 +183,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.SpreadingUnitSelection
                                                     CompanyThird.Name       AS EXPLOIT_NOMSOCIETE
                                         FROM
                                             PV.Third 
-                                                INNER JOIN PV.SpreadingUnit ON (PV.SpreadingUnit.DomainId = PV.SpreadingUnit.DomainId AND PV.SpreadingUnit.FarmId = PV.Third.Id)
+                                                INNER JOIN PV.SpreadingUnit ON (PV.SpreadingUnit.DomainId = PV.Third.DomainId AND PV.SpreadingUnit.FarmId = PV.Third.Id)
                                                 INNER JOIN PV.Farm ON (PV.Farm.DomainId = PV.Third.DomainId AND PV.Farm.FarmId = PV.Third.Id)
                                                 INNER JOIN PV.FarmGroup ON (PV.FarmGroup.DomainId = PV.Third.DomainId AND PV.FarmGroup.Id = PV.Farm.FarmGroupId)
                                                 LEFT OUTER JOIN  PV.Third AS CompanyThird ON (CompanyThird.DomainId = PV.Third.DomainId AND CompanyThird.Id = PV.FarmGroup.CompanyId)
