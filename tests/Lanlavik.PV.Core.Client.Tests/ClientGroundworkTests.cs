@@ -1,3 +1,4 @@
+using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Action;
@@ -22,10 +23,12 @@ using Lanlavik.PV.Core.Characteristic;
 using Lanlavik.PV.Core.Economic.OtherCreditCost.InputOtherCreditCost;
 using Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice;
 using Lanlavik.PV.Core.Equipment;
+using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.List.ZNT;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
 using Lanlavik.PV.Core.Third.Farm.Cuaderno;
 using Lanlavik.PV.Core.Third.Farm.InputFarm;
+using Lanlavik.PV.Core.UIManager;
 using Lanlavik.ServiceModel;
 using Lanlavik.Windows.Data.PropertyDescription;
 using Xunit;
@@ -263,5 +266,52 @@ public class ClientGroundworkTests
 
         Assert.True(result.IsSuccess);
         Assert.Equal(1, fake.Calls[nameof(ILoadEquipmentService.LoadEquipments)]);
+    }
+
+    [Fact]
+    public void LoadingList_CachesAListQueuedAfterAnotherFromItsOwnReplyEntry()
+    {
+        var meadow = new LookupFertiGroup { Id = Guid.NewGuid(), Name = "Meadow under 3 years" };
+        var tillers = new LookupFertiListData { Id = Guid.NewGuid(), Name = "3 tillers", FertiListDataKind = FertiListDataKind.FertiNitrogenDiagnostic };
+        var groupFilter = new LookupFertiGroupFilter { FertiGroupKinds = new List<FertiGroupKind> { FertiGroupKind.PastureAge } };
+        var tillerFilter = new LookupFertiListDataFilter { LoadingLevel = LoadingLevel.PreLoading, FertiListDataKinds = new List<FertiListDataKind> { FertiListDataKind.FertiNitrogenDiagnostic } };
+        var (fertilizing, fertilizingFake) = ServiceFake<ILoadFertilizingService>.Create();
+        fertilizingFake.Answer(nameof(ILoadFertilizingService.LoadFertiGroups), args =>
+        {
+            args[1] = new BusinessResult();
+            return new Dictionary<FertiGroupKind, LookupFertiGroupCollection>();
+        });
+        fertilizingFake.Answer(nameof(ILoadFertilizingService.LoadFertiListDatas), args =>
+        {
+            args[1] = new BusinessResult();
+            return new Dictionary<FertiListDataKind, LookupFertiListDataCollection>();
+        });
+        var (loads, loadsFake) = ServiceFake<ILoadService>.Create();
+        loadsFake.Answer(nameof(ILoadService.LoadEntities), args =>
+        {
+            args[1] = new BusinessResult();
+            return new List<LookupLoadingEntity>
+            {
+                new() { Filter = groupFilter, Entities = new LookupEntityCollection { meadow } },
+                new() { Filter = tillerFilter, Entities = new LookupEntityCollection { tillers } }
+            };
+        });
+        ServiceProvider.Instance.Register(fertilizing);
+        ServiceProvider.Instance.Register(loads);
+        var screen = new ObjectContext();
+        var groups = screen.InstanceFor(LookupFertiGroupDataProvider.ContextDescription);
+        var tillerList = screen.InstanceFor(LookupFertiListDataDataProvider.ContextDescription);
+        groups.GetEntities(groupFilter, out _);
+        tillerList.GetEntities(tillerFilter, out _);
+        var loadingList = new LoadingListManager(screen);
+        loadingList.GetEntities(groupFilter);
+        loadingList.GetEntities(tillerFilter);
+
+        BusinessResult result = loadingList.LoadEntities();
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal(new[] { "Meadow under 3 years" }, groups.GetEntities(groupFilter, out _).Select(g => g.Name));
+        Assert.Equal(new[] { "3 tillers" }, tillerList.GetEntities(tillerFilter, out _).Select(t => t.Name));
+        Assert.Equal(1, fertilizingFake.Calls[nameof(ILoadFertilizingService.LoadFertiListDatas)]);
     }
 }
