@@ -281,6 +281,10 @@ namespace Lanlavik.PV.Core.Printing.WorkPlan
         /// </summary>
         private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
         {
+            if (!object.ReferenceEquals(sender, this))
+            {
+                return;
+            }
             // The right is set to Update before loading, whatever the load returns.
             ParametersOverrideRightType = Rights.RightType.Update;
             // On recupere les valeurs en base
