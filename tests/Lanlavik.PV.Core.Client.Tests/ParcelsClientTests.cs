@@ -1,4 +1,6 @@
 using Lanlavik.Data;
+using Lanlavik.Progiciel.Data.PostalAddress;
+using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.List.PACList;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Parcels.Plot.Specification;
@@ -6,6 +8,9 @@ using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Core.Parcels.Plot.Specification;
 using Lanlavik.PV.Core.List.PACList;
 using Lanlavik.PV.Core.Parcels.Plot;
+using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
+using Lanlavik.PV.Core.Parcels.Plot.Shared;
+using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
 using Xunit;
 
@@ -109,5 +114,51 @@ public class ParcelsClientTests
         Assert.Equal(new[] { "Label Rouge" }, withoutOrganic.Select(s => s.Name));
         Assert.Equal(new[] { "Organic" }, withoutLabel.Select(s => s.Name));
         Assert.Equal(1, fake.Calls[nameof(ILoadSpecificationService.LoadSpecifications)]);
+    }
+
+    [Fact]
+    public void PlotLookup_AFailedLoadOfAHarvestYearAndFarmReportsItsViolations_AndTheNextReadLoadsAgain()
+    {
+        Guid year = Guid.NewGuid(), farm = Guid.NewGuid();
+        int loads = 0;
+        var provider = new LookupPlotDataProvider(filter =>
+        {
+            var loaded = new BusinessResult<List<LookupPlot>>();
+            if (++loads == 1)
+                loaded.AddError(1, "The plots cannot be read.");
+            else
+                loaded.Value = new List<LookupPlot> { new() { PlotId = Guid.NewGuid(), Name = "Bois", FarmId = farm, HarvestYearId = year } };
+            return loaded;
+        });
+        LookupPlotFilter FarmYear() => new() { FarmIds = new List<Guid> { farm }, HarvestYearIds = new List<Guid> { year } };
+
+        var failed = provider.GetEntities(FarmYear());
+        var found = provider.GetEntities(FarmYear());
+
+        Assert.False(failed.IsSuccess);
+        Assert.True(found.IsSuccess);
+        Assert.Equal(new[] { "Bois" }, found.Value.Select(p => p.Name));
+        Assert.Equal(2, loads);
+    }
+
+    private sealed class PlotInAPPDepartment(AgriculturalSurfaceCategory category) : IPlotViewDataProvider
+    {
+        public City GetIsletCity() => new() { RegionLevel2Code = "35" };
+
+        public AgriculturalSurfaceCategory? GetAgriculturalSurfaceCategory() => category;
+
+        public bool? GetPPConversion() => null;
+    }
+
+    [Fact]
+    public void PPRights_InAPPDepartment_TheSurfaceCategoryOpensEitherTheConversionOrThePlowing()
+    {
+        var grassland = new PlotInAPPDepartment(AgriculturalSurfaceCategory.DT);
+        var cultivated = new PlotInAPPDepartment(AgriculturalSurfaceCategory.SPR);
+
+        Assert.Equal(RightType.Full, PPConversionRightTypeCalculator.CalculateRightTypeForPlotView(grassland));
+        Assert.Equal(RightType.ReadOnly, PPPlowingRightTypeCalculator.CalculateRightTypeForPlotView(grassland));
+        Assert.Equal(RightType.ReadOnly, PPConversionRightTypeCalculator.CalculateRightTypeForPlotView(cultivated));
+        Assert.Equal(RightType.Full, PPPlowingRightTypeCalculator.CalculateRightTypeForPlotView(cultivated));
     }
 }

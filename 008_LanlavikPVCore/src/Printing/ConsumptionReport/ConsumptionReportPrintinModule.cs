@@ -325,8 +325,8 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
             // the same kind of document.
             selectedPlotPrintingModule.DocumentKind = DocumentKind;
             SelectedPlotPrintingModule = selectedPlotPrintingModule;
-            // Registered on the static property descriptors, so every document or flag change on
-            // an instance reloads settings or rechecks the actions.
+            // Registered on the static property descriptors, so the handlers fire for every
+            // instance; the document handler returns unless this module raised it.
             DocumentIdProperty.Changed += DocumentIdProperty_Changed;
 
             IsPlannedActionProperty.Changed += IsPlannedActionProperty_Changed;
@@ -356,6 +356,10 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
 
         private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
         {
+            if (!object.ReferenceEquals(sender, this))
+            {
+                return;
+            }
             var currentDoc = InstanceFor(LookupDocumentDataProvider.ContextDescription).GetEntity(e.CurrentValue);
 
             // Only during a filter preview is the saved economic supply cost kind loaded first;
@@ -394,9 +398,9 @@ namespace Lanlavik.PV.Core.Printing.ConsumptionReport
 
                 LookupSupplyCostKindFilter lookupParam = new LookupSupplyCostKindFilter();
                 lookupParam.LoadingLevel = Common.LoadingLevel.Level2;
-                // Loads only the current supply cost kind into the lookup cache so that the
-                // selected value can be displayed.
-                lookupParam.IdsToLoad = new System.Collections.Generic.HashSet<int>() { SupplyCostKindId };
+                // Loads the current and the saved supply cost kinds into the lookup cache so that
+                // the selected value can be displayed.
+                lookupParam.IdsToLoad = new System.Collections.Generic.HashSet<int>() { SupplyCostKindId, consumptionReportPrintingSettings.EconomicUserSettings?.SupplyCostKindId ?? SupplyCostKindId };
                 BusinessResult result;
                 InstanceFor(LookupSupplyCostKindDataProvider.ContextDescription).InitEntities(lookupParam, out result);
                 CheckBusinessResult(result);

@@ -36,8 +36,8 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
 
         private string _actionGroupBoxHeader;
         /// <summary>
-        /// Only set from the economic settings loaded while a filter preview runs; otherwise it
-        /// stays at its previous value and is saved as 1 when still zero.
+        /// Set from the economic settings loaded while a filter preview runs, or from the document's
+        /// saved settings otherwise; it is saved as 1 when still zero.
         /// </summary>
         private short _harvestPriceKindId;
 
@@ -246,6 +246,10 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
 
         private void DocumentIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<DocumentParametersBase, DocumentPrintingModuleBase<DocumentParametersBase>, Guid> e)
         {
+            if (!object.ReferenceEquals(sender, this))
+            {
+                return;
+            }
             // Loads the chosen document's lookup entity; the returned value is not used here.
             InstanceFor<LookupDocumentDataProvider>(LookupDocumentDataProvider.ContextDescription).GetEntity(e.CurrentValue);
 
@@ -276,25 +280,26 @@ namespace Lanlavik.PV.Core.Printing.ExternalTechnicalItinerary
                 IsRealizedAction = settings.IsRealizedAction;
                 IsCostDisplayed = settings.IsCostDisplayed;
 
-                // Loads just the currently selected supply cost kind at the light level so the
-                // lookup can show it; during a preview this is the kind just read from the
-                // economic settings.
+                // Loads the currently selected supply cost kind and the saved one at the light
+                // level so the lookup can show the kind kept below; during a preview the current
+                // one is the kind just read from the economic settings.
                 var supplyCostKindFilter = new LookupSupplyCostKindFilter
                 {
                     LoadingLevel = LoadingLevel.Light,
-                    IdsToLoad = new HashSet<int> { SupplyCostKindId }
+                    IdsToLoad = new HashSet<int> { SupplyCostKindId, settings.PrintingEconomicUserSettings?.SupplyCostKindId ?? SupplyCostKindId }
                 };
                 BusinessResult initResult;
                 InstanceFor<LookupSupplyCostKindDataProvider>(LookupSupplyCostKindDataProvider.ContextDescription).InitEntities(supplyCostKindFilter, out initResult);
                 CheckBusinessResult(initResult);
 
                 // Outside a preview, saved dates are dropped so the rule defaults apply, and the
-                // supply cost kind comes from the settings' own economic part.
+                // supply cost kind and harvest price kind come from the settings' own economic part.
                 if (!ChangeFilterPreviewExecuting)
                 {
                     StartingDate = null;
                     EndingDate = null;
                     SupplyCostKindId = settings.PrintingEconomicUserSettings.SupplyCostKindId;
+                    _harvestPriceKindId = settings.PrintingEconomicUserSettings.HarvestPriceKindId.GetValueOrDefault();
                     return;
                 }
                 // During a preview the saved dates are restored; the settings' economic part is

@@ -376,6 +376,11 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 			SafetyPhraseView,
 			int?> e)
 		{
+			if (!e.CurrentValue.HasValue)
+			{
+				return;
+			}
+
 			LookupSafetyPhraseDataProvider lookupSafetyPhraseDataProvider = InstanceFor(LookupSafetyPhraseDataProvider.ContextDescription);
 			LookupSafetyPhrase lookupSafetyPhrase = lookupSafetyPhraseDataProvider.GetEntity((int)e.CurrentValue);
 			// The phrase may not be in the context cache yet. In that case only this id is loaded
@@ -405,6 +410,11 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 			RiskPhraseView,
 			int?> e)
 		{
+			if (!e.CurrentValue.HasValue)
+			{
+				return;
+			}
+
 			LookupRiskPhraseDataProvider lookupRiskPhraseDataProvider = InstanceFor(LookupRiskPhraseDataProvider.ContextDescription);
 			LookupRiskPhrase lookupRiskPhrase = lookupRiskPhraseDataProvider.GetEntity((int)e.CurrentValue);
 			// This is the same cache-miss reload as for safety phrases, limited to the single risk
@@ -737,7 +747,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 			// no-farm-group or multi-group case.
 			if (e.Command.Equals(UIModuleManager.DeleteCommand))
 				if (FunctionManager.Instance.GetFunction("111") != null && FunctionManager.Instance.GetFunction("111").RightType != RightType.ModificationOrCreation)
-					if (OtherSupplyFilter == null || OtherSupplyFilter.DefaultFilterSettings.FarmGroupIds.FirstOrDefault().IsNullOrEmpty())
+					if (OtherSupplyFilter == null || OtherSupplyFilter.DefaultFilterSettings.FarmGroupIds == null || OtherSupplyFilter.DefaultFilterSettings.FarmGroupIds.FirstOrDefault().IsNullOrEmpty())
 						e.CanExecute = false; // If multi farm groups in filterSettings
 
 			if (e.Command.Equals(UIModuleManager.DeleteCommand) && CurrentItems.CurrentItem != null && CurrentItems.SelectedItems.Any())
@@ -846,7 +856,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 							otherSupplyToUpdate.ToxicityDescription = CurrentItems.CurrentItem.Entity.ToxicityDescription;
 						}
 
-						temporaryBusinessResult = ServiceProviderHelper<IInputOtherSupplyService>.Instance.UpdateOtherSupply(otherSupplyToUpdate, otherSupplyInfoLevels, false);
+						temporaryBusinessResult = ServiceProviderHelper<IInputOtherSupplyService>.Instance.UpdateOtherSupply(otherSupplyToUpdate, otherSupplyInfoLevels, true);
 						businessResult.Merge(temporaryBusinessResult);
 						otherSupplyBusinessFilterNotifierEventArgs.Action = StateContextInfoLevel.Modify;
 					}
@@ -1376,6 +1386,7 @@ namespace Lanlavik.PV.Core.Supply.OtherSupply
 				OtherSupplyInfoLevels.RiskAndSafetyPhrasesDescriptionOfRisk |
 				OtherSupplyInfoLevels.RiskAndSafetyPhrasesDescriptionOfSafety |
 				OtherSupplyInfoLevels.ToxicityDescription);
+			_idToLoad = Guid.Empty;
 			// Tab index 3 is assumed to be the other supply panel. Changing the tab order breaks
 			// this navigation.
 			CurrentTabControlIndex = 3;
