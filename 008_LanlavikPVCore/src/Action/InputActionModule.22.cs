@@ -264,14 +264,19 @@ namespace Lanlavik.PV.Core.Action
 
                         foreach (ActionHarvest harvest in action.ActionHarvests)
                         {
-                            if (harvest != null && !GuidHelper.IsNullOrEmpty(harvest.ProdFactId))
+                            if (harvest == null)
+                            {
+                                continue;
+                            }
+
+                            if (!GuidHelper.IsNullOrEmpty(harvest.ProdFactId))
                             {
                                 prodFactHarvestSet.Add(harvest.ProdFactId);
                             }
                             
-                            if(harvest != null && harvest.FinalityIds != null)
+                            if(harvest.FinalityIds != null)
                             {
-                                foreach(short finalityId in harvest!.FinalityIds)
+                                foreach(short finalityId in harvest.FinalityIds)
                                 {
                                     finalitySet.Add(finalityId);
                                 }

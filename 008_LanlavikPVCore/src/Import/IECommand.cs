@@ -595,7 +595,8 @@ namespace Lanlavik.PV.Core.Import
                     // This id links the user info report started before the run to the export
                     // history read after it.
                     Guid consoleId = Guid.NewGuid();
-                    if (e.Parameter is ExportKind && (ExportKind)e.Parameter == ExportKind.GenericXMLPAC)
+                    bool isGenericXmlPac = e.Parameter is ExportKind && (ExportKind)e.Parameter == ExportKind.GenericXMLPAC;
+                    if (isGenericXmlPac)
                     {
                         exportManager.StartUserInfoReport((ExportKind)e.Parameter, consoleId);
                     }
@@ -604,7 +605,7 @@ namespace Lanlavik.PV.Core.Import
                     // its default id.
                     exportManager.Execute(new TaskPVInstance() { TaskPV = new TaskPV { Id = exportFormParameters.ExportId } }, null, new BusinessResult());
 
-                    if (e.Parameter is ExportKind && (ExportKind)e.Parameter == ExportKind.GenericXMLPAC)
+                    if (isGenericXmlPac)
                     {
                         // The trace outcome is derived from the history. For example, 3 exported
                         // farms log "Success" with ExportedFarmNumber "3", and 0 farms log

@@ -318,6 +318,8 @@ namespace Lanlavik.PV.Core.Printing
                     pdfLastPath = printingConfigReponse.LastPdfPath;
                     // An empty stored configuration gives default printer settings.
                     PrinterSettings = stream.Length == 0 ? new PrinterSettings() : new PrinterSettings(stream);
+                    printingConfigReponse.Stream.Close();
+                    printingConfigReponse.Dispose();
                 }
                 else
                 {
@@ -326,11 +328,6 @@ namespace Lanlavik.PV.Core.Printing
                 }
 
                 printingConfigRequest.InStream.Close();
-                if (printingConfigReponse != null)
-                {
-                    printingConfigReponse.Stream.Close();
-                    printingConfigReponse.Dispose();
-                }
                 stream.Close();
                 stream.Dispose();
             }

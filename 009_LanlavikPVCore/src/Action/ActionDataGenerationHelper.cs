@@ -152,10 +152,9 @@ namespace Lanlavik.PV.Core.Action
                 List<LookupPlot> plotResult = inputActionModule.InstanceFor<LookupPlotDataProvider>(LookupPlotDataProvider.Description).GetEntities(filterParam).Value;
                 int nbPlotCurrent = 0;
                 Random random = new Random();
-                List<LookupPlot> listPlot = plotResult.ToList();
                 // Shuffles the plots by a random key drawn once per plot so each entity draws a
                 // different subset.
-                listPlot = listPlot.OrderBy(x => random.Next()).ToList();
+                List<LookupPlot> listPlot = plotResult.OrderBy(x => random.Next()).ToList();
                 foreach (LookupPlot plot in listPlot)
                 {
                     // Counts before the check, so at most maxPlot plots are added; a PlotCount of

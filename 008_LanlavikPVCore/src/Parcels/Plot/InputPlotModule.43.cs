@@ -168,8 +168,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot
 
                 if (mergedPlot.PlotCrop?.PVPlotKind == Common.Parcels.Plot.PVPlotKinds.Sowed)
                     CurrentPlots.MoveCurrentTo(mergedPlot);
-
-                IsNotNeededToValidate = false;
             }
             finally
             {

@@ -296,7 +296,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         return;
                     }
 
-                    var groups = items?.GroupBy(item => new HarvestYearIdFarmId(item.HarvestYearId, item.FarmId), new HarvestYearIdFarmIdComparer()).ToDictionary(group => group.Key, group => group.ToList(), new HarvestYearIdFarmIdComparer());
+                    var groups = items.GroupBy(item => new HarvestYearIdFarmId(item.HarvestYearId, item.FarmId), new HarvestYearIdFarmIdComparer()).ToDictionary(group => group.Key, group => group.ToList(), new HarvestYearIdFarmIdComparer());
 
                     foreach (var plotHarvestYearId in loadingFilter.HarvestYearIds)
                     {
@@ -304,7 +304,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
                         {
                             // A requested pair with no plots is still stored with an empty set,
                             // recording it as loaded so it is not requested again.
-                            if (groups == null || !groups.TryGetValue(hyrvestYearFarmId, out var list))
+                            if (!groups.TryGetValue(hyrvestYearFarmId, out var list))
                             {
                                 list = new List<LookupPlot>();
                             }

@@ -169,17 +169,13 @@ namespace Lanlavik.PV.Core.Printing.Document
                     };
                 BusinessResult result = this.InstanceFor(LookupReportDataProvider.Description).GetEntities(filter);
                 this.CheckBusinessResult(result);
+
+                this.CurrentItems.CurrentItem.Reports.CurrentItem.BeginEdit();
+                // Assigning the Id raises IdProperty_Changed, which copies Version and
+                // PrintingDataKind from the lookup.
+                this.CurrentItems.CurrentItem.Reports.CurrentItem.Id = reportId;
+                this.CurrentItems.CurrentItem.Reports.CurrentItem.EndEdit();
             }
-            // This step runs only when a document is current.
-            if (this.CurrentItems.CurrentItem == null)
-            {
-                return;
-            }
-            this.CurrentItems.CurrentItem.Reports.CurrentItem.BeginEdit();
-            // Assigning the Id raises IdProperty_Changed, which copies Version and
-            // PrintingDataKind from the lookup.
-            this.CurrentItems.CurrentItem.Reports.CurrentItem.Id = reportId;
-            this.CurrentItems.CurrentItem.Reports.CurrentItem.EndEdit();
         }
 
         /// <summary>

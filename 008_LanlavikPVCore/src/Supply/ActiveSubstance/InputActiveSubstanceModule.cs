@@ -341,12 +341,9 @@ namespace Lanlavik.PV.Core.Supply.ActiveSubstance
 				this.InstanceFor<LookupAllCropDataProvider>(LookupAllCropDataProvider.Description).GetEntities(filter, out _bResult);
 
 				CheckBusinessResult(_bResult);
-			}
-            
-			// Assigns the crop picked in the footer to the ceiling being edited. The edit is
-			// wrapped in BeginEdit/EndEdit so the change is committed on that ceiling.
-			if (CurrentItems.CurrentItem != null)
-			{
+
+				// Assigns the crop picked in the footer to the ceiling being edited. The edit is
+				// wrapped in BeginEdit/EndEdit so the change is committed on that ceiling.
 				CurrentItems.CurrentItem.Ceilings.CurrentItem.BeginEdit();
 				CurrentItems.CurrentItem.Ceilings.CurrentItem.CropId = cropId;
 				CurrentItems.CurrentItem.Ceilings.CurrentItem.EndEdit();

@@ -137,7 +137,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 
 			// Materials and types are loaded as whole lists, and only for users with full access
 			// to their function.
-			if (businessResult.IsSuccess && FunctionManager.Instance.GetFunction("303") != null && FunctionManager.Instance.GetFunction("303").RightType == RightType.FullAccess)
+			if (businessResult.IsSuccess && FunctionManager.Instance.GetFunction("303")?.RightType == RightType.FullAccess)
 			{
 				LookupFertilizerMaterialDataProvider supplyLookupDataProvider = this.InstanceFor<LookupFertilizerMaterialDataProvider>(LookupFertilizerMaterialDataProvider.Description);
 
@@ -147,7 +147,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 				businessResult.Merge(result);
 			}
 
-			if (businessResult.IsSuccess && FunctionManager.Instance.GetFunction("241") != null && FunctionManager.Instance.GetFunction("241").RightType == RightType.FullAccess)
+			if (businessResult.IsSuccess && FunctionManager.Instance.GetFunction("241")?.RightType == RightType.FullAccess)
 			{
 				LookupFertilizerTypeDataProvider dataProvider = this.InstanceFor<LookupFertilizerTypeDataProvider>(LookupFertilizerTypeDataProvider.Description);
 

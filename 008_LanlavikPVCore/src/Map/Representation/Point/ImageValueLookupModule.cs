@@ -32,7 +32,7 @@ namespace Lanlavik.PV.Core.Map.Representation.Point
                 {
                     //Stockage et remplacement de la dernière image par l'image personnalisée
                     _customImage = value;
-                    if (_dicImages == null) InitDicImages();
+                    InitDicImages();
                     // The last id is removed and the custom one appended, so the custom image
                     // always sits in the final slot.
                     ImageIds.RemoveAt(ImageIds.Count - 1);
