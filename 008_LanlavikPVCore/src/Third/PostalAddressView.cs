@@ -80,12 +80,11 @@ namespace Lanlavik.PV.Core.Third
 		#region Constructors
 
 		/// <summary>
-		/// The handler is attached to a static description; it is static and removed before being
-		/// added, so the shared event holds a single subscription whatever the number of views.
+		/// The handler is attached once, in the static constructor, to the static description it
+		/// belongs to.
 		/// </summary>
-		public PostalAddressView()
+		static PostalAddressView()
 		{
-			PostalAddressViewInstance.SetDefaultValues -= PostalAddressViewInstance_SetDefaultValues;
 			PostalAddressViewInstance.SetDefaultValues += PostalAddressViewInstance_SetDefaultValues;
 		}
 

@@ -91,9 +91,8 @@ namespace Lanlavik.PV.Core.Settings.InputDiagnosisSettings
         [GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
         public static readonly EntityValueProperty<DiagnosisDomainSettings, DiagnosisDomainSettingsView, bool?> IsDiagPhytoExclusionAllowedProperty = new EntityValueProperty<DiagnosisDomainSettings, DiagnosisDomainSettingsView, bool?>("IsDiagPhytoExclusionAllowed");
 
-        public DiagnosisDomainSettingsView()
+        static DiagnosisDomainSettingsView()
         {
-            DiagnosisDomainSettingsViewInstance.Validating -= DiagnosisDomainSettingsViewInstance_Validating;
             DiagnosisDomainSettingsViewInstance.Validating += DiagnosisDomainSettingsViewInstance_Validating;
         }
 

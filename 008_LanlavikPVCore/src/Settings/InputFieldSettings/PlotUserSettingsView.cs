@@ -10,11 +10,9 @@ namespace Lanlavik.PV.Core.Settings.InputFieldSettings
 	[GeneratedCode("Lanlavik.Build.Core.CodeGeneration.EntityViewCodeDomGenerator", "12.34.0.0")]
 	public partial class PlotUserSettingsView : SettingsBaseView<PlotUserSettings>
 	{
-		public PlotUserSettingsView() : base()
+		static PlotUserSettingsView()
 		{
-            SoilAnalysisVigilanceThresholdProperty.Changing -= SoilAnalysisVigilanceThresholdProperty_Changing;
             SoilAnalysisVigilanceThresholdProperty.Changing += SoilAnalysisVigilanceThresholdProperty_Changing;
-            SoilAnalysisAlertThresholdProperty.Changing -= SoilAnalysisAlertThresholdProperty_Changing;
             SoilAnalysisAlertThresholdProperty.Changing += SoilAnalysisAlertThresholdProperty_Changing;
 		}
 

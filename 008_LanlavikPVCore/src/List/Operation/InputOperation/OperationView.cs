@@ -505,6 +505,7 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 			OperationView.NameProperty.Changed += (sender, e) => e.EntityView.NameProperty_Changed(sender, e);
 			OperationView.NationalIdProperty.Changed += (sender, e) => e.EntityView.NationalIdProperty_Changed(sender, e);
 			OperationView.DisplayPMGProperty.Changed += (sender, e) => e.EntityView.DisplayPMGProperty_Changed(sender, e);
+			OperationView.DisplayDrenchVolumeProperty.Changed += DisplayDrenchVolumeProperty_Changed;
 
 			UILookupModuleBase<LookupSurfaceModule, LookupSurface, EntityViewBase<LookupSurface>, Guid, LookupSurfaceFilter, EntityViewBase<LookupSurfaceFilter>>.LookupEvents[OperationView.SurfaceKindIdProperty].Initialize += OperationView_Initialize;
 		}
@@ -514,14 +515,13 @@ namespace Lanlavik.PV.Core.List.Operation.InputOperation
 			#region Constructeurs generes
 
 			UILookupModuleBase<LookupOperationModule, LookupOperation, LookupOperationView, Guid, LookupOperationFilter, EntityViewBase<LookupOperationFilter>>.LookupEvents[OperationView.NationalIdProperty].Initialize += this.OperationView_Initialize;
-			OperationView.DisplayDrenchVolumeProperty.Changed += DisplayDrenchVolumeProperty_Changed;
 
 			#endregion
 
 			OperationView.DrenchVolumeProperty.MinValue = 0;
 		}
 
-		private void DisplayDrenchVolumeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, short> e)
+		private static void DisplayDrenchVolumeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Operation, OperationView, short> e)
 		{
 			if (e.CurrentValue == (short)EnumDisplayDrenchVolume.Active)
 			{
