@@ -22,11 +22,6 @@ namespace Lanlavik.PV.Core.Third
         /// </summary>
         public static readonly EntityInstanceProperty<ThirdDescription, ThirdDescriptionView> ThirdDescriptionViewInstance = new EntityInstanceProperty<ThirdDescription, ThirdDescriptionView>();
 
-        public ThirdDescriptionView()
-            : base()
-        {
-        }
-
         /// <summary>
         /// Sets the maximum length of the national identification according to the user's rights.
         /// </summary>

@@ -163,10 +163,6 @@ namespace Lanlavik.PV.Core.Third
         #endregion
 
         #region Constructor
-        /// <summary> Constructeur. </summary>
-        public ThirdKindView()
-        {
-        }
 
         /// <summary> Constructeur statique. </summary>
         static ThirdKindView()

@@ -232,13 +232,6 @@ namespace Lanlavik.PV.Core.Action.InputAction
         #region Constructor
 
         /// <summary>
-        /// Constructeur
-        /// </summary>
-        public ActionSupportProdFactView()
-        {
-        }
-
-        /// <summary>
         /// Constructeur statique
         /// </summary>
         static ActionSupportProdFactView()

@@ -82,14 +82,6 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
         }
 
         /// <summary>
-        /// Initializes a new instance of the UpdateActionThresholdView class
-        /// </summary>
-        public UpdateActionThresholdView()
-            : base()
-        {
-        }
-
-        /// <summary>
         /// Gets or sets the LanlavikPlotCount
         /// </summary>
         public int? LanlavikPlotCount

@@ -91,13 +91,6 @@ namespace Lanlavik.PV.Core.Assistance.InputAssistanceAction
             UpdateThresholdView.ReadablePasswordProperty.Changed += (s, e) => e.EntityView.ReadablePasswordProperty_Changed(s, e);
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="UpdateThresholdView"/> class.
-        /// </summary>
-        public UpdateThresholdView()
-        {
-        }
-
         #endregion // UpdateThresholdView 构造函数
 
         #region Properties

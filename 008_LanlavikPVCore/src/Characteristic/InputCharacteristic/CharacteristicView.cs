@@ -120,13 +120,6 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
             CharacteristicViewInstance.Validating += (s, e) => e.EntityView.CharacteristicViewInstanceValidating(s, e);
         }
 
-        /// <summary>
-        /// Constructs a CharacteristicView instance for the Characteristic entity.
-        /// </summary>
-        public CharacteristicView()
-        {
-
-        }
         #endregion
 
         #region ANOrListMaxLength

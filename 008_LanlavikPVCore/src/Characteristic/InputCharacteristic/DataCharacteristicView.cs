@@ -26,9 +26,6 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
             ValueProperty.Changed += (sender, e) => e.EntityView.ValueProperty_Changed(sender, e);
         }
 
-        public DataCharacteristicView()
-        {
-        }
         /// <summary>
         /// check the range of the proposed value of numeric columns
         /// </summary>

@@ -72,13 +72,6 @@ namespace Lanlavik.PV.Core.Characteristic.InputCharacteristic
             NameProperty.Changing += NamePropertyChanging;
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ItemListVariableView" /> class.
-        /// </summary>
-        public ItemListVariableView()
-        {
-        }
-
         #endregion
 
         #region Event handler

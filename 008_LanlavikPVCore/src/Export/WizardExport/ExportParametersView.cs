@@ -171,13 +171,6 @@ namespace Lanlavik.PV.Core.Export.WizardExport
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="ExportParametersView"/> class.
-		/// </summary>
-		public ExportParametersView()
-		{
-		}
-
-		/// <summary>
 		/// Occurs when [schedule setting property changed].
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>

@@ -162,12 +162,6 @@ namespace Lanlavik.PV.Core.Export.WizardExport {
 		}
 
 		/// <summary>
-		/// Default constructor
-		/// </summary>
-		public FarmInfoExportView() {
-		}
-
-		/// <summary>
 		/// The handler runs before a new Siret is stored and can reject it by adding an error to
 		/// e.BusinessResult.
 		/// </summary>

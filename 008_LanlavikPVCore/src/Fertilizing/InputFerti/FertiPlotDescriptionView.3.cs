@@ -442,10 +442,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
         /// analysis fields share one handler, so a change to any of them goes through the same
         /// processing.
         /// </summary>
-        public FertiPlotDescriptionView()
-        {
-        }
-
         static FertiPlotDescriptionView()
         {
             FertiPlotDescriptionViewInstance.Initialized += (sender, e) => e.EntityView.FertiPlotDescriptionViewInstance_Initialized(sender, e);

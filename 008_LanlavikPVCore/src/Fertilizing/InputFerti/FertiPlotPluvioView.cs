@@ -14,12 +14,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
     /// </summary>
     public partial class FertiPlotPluvioView : EntityViewBase<FertiPlotPluvio>
     {
-        /// <summary>
-        /// Crée un objet FertiPlotPluvioView
-        /// </summary>
-        public FertiPlotPluvioView()
-        {
-        }
 
         static FertiPlotPluvioView()
         {

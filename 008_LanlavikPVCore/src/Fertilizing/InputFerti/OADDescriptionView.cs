@@ -11,9 +11,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 {
     public class OADDescriptionView : EntityViewBase<OADDescription>
     {
-        public OADDescriptionView()
-        {
-        }
 
         static OADDescriptionView()
         {

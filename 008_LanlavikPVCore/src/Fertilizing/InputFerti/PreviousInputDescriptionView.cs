@@ -11,10 +11,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
 	public class PreviousInputDescriptionView : EntityViewBase<PreviousInputDescription> 
 	{
 
-		public PreviousInputDescriptionView() 
-  	{
-		}
-
 		static PreviousInputDescriptionView()
 		{
 			PreviousInputDescriptionViewInstance.Initialized += (sender, e) => e.EntityView.PreviousInputDescriptionViewInstanceInitialized(sender, e);

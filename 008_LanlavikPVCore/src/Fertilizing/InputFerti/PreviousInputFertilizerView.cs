@@ -77,10 +77,6 @@ namespace Lanlavik.PV.Core.Fertilizing.InputFerti
         public string DiagnosisEmpty { get; set; } 
 
 
-        public PreviousInputFertilizerView()
-        {
-        }
-
         static PreviousInputFertilizerView()
         {
             // These are events on static properties, so the handlers act on e.EntityView and

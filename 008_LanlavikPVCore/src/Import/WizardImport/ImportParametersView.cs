@@ -431,9 +431,6 @@ namespace Lanlavik.PV.Core.Import.WizardImport
         }
 
         // Constructeur de la classe
-        public ImportParametersView()
-        {
-        }
 
         #region entity evenements
 

@@ -93,11 +93,6 @@ namespace Lanlavik.PV.Core.Right.InputRight
         }
 
         [global::System.Diagnostics.DebuggerNonUserCode()]
-        public RoleRightView()
-        {
-        }
-
-        [global::System.Diagnostics.DebuggerNonUserCode()]
         private static void RoleRightViewInstance_Initialized(object sender, Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedEventArgs<Lanlavik.PV.Common.Right.RoleRight, RoleRightView> e)
         {
             if (e.Trigger == Lanlavik.Windows.Data.PropertyDescription.EntityInstancePropertyInitializedTrigger.Relationship)

@@ -188,9 +188,6 @@ namespace Lanlavik.PV.Core.Settings.InputDefaultFilterSettings
 			// for the type rather than once per DefaultFilterSettingsView created.
 			DefaultFilterSettingsViewInstance.Initialized += DefaultFilterSettingsViewInstance_Initialized;
 		}
-		public DefaultFilterSettingsView ()
-		{
-		}
 		/// <summary>
 		/// Runs each time the instance property is initialized. If the user has no right to the
 		/// chosen startup screen, the setting falls back to Planning. Planning is never checked,

@@ -45,10 +45,6 @@ namespace Lanlavik.PV.Core.Settings.InputDiagnosisSettings
 			#endregion UrlProperty
 		}
 
-		public SpecificationDiagnosisSettingsView()
-		{
-		}
-
 		private static void UrlProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<SpecificationDiagnosisSettings, SpecificationDiagnosisSettingsView, string> e)
 		{
 			// Auto add slash on base url saved

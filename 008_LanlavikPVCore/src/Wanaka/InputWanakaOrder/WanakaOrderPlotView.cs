@@ -14,14 +14,6 @@ namespace Lanlavik.PV.Core.Wanaka.InputWanakaOrder
     private LookupPlot _lookupPlot;
     private System.Guid _lookupPlotId;
 
-    /// <summary>
-    /// Constructeur
-    /// </summary>
-    public WanakaOrderPlotView() : base()
-    {
-      // The cached plot lookup is keyed on PlotId, so a change of PlotId discards it on the next read.
-    }
-
     public LookupPlot LookupPlot
     {
       get

@@ -41,9 +41,6 @@ namespace Lanlavik.PV.Core.eLMID.InputElmidUser
             PasswordProperty.Changed += PasswordProperty_Changed;
         }
 
-        public ElmidUserView()
-        {
-        }
         #endregion
 
         #region Properties

@@ -255,10 +255,6 @@ namespace Lanlavik.PV.Core.Fertilizing.EffluentStock.InputEffluentStock
             EffluentStockViewInstance.Validating += EffluentStockViewInstance_Validating;
         }
 
-        public EffluentStockView()
-        {
-        }
-
         private static void EffluentStockViewInstance_Validating(object sender, EntityInstancePropertyValidatingEventArgs<Common.Fertilizing.EffluentStock.EffluentStock, EffluentStockView> e)
         {
             var result = new Data.BusinessResult();

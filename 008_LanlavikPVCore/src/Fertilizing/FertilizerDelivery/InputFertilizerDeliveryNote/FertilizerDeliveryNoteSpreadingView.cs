@@ -137,14 +137,6 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
             }
         }
         
-        /// <summary>
-        /// Constructeur
-        /// </summary>
-        [SuppressMessage("ReSharper", "VirtualMemberCallInConstructor")]
-        public FertilizerDeliveryNoteSpreadingView()
-        {
-        }
-
         static FertilizerDeliveryNoteSpreadingView()
         {
             // Handlers are attached once to the static property descriptions, and each change is

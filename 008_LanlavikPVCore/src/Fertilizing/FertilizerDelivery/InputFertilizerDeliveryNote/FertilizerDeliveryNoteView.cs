@@ -353,15 +353,6 @@ namespace Lanlavik.PV.Core.Fertilizing.FertilizerDelivery.InputFertilizerDeliver
         }
 
         
-        /// <summary>
-        /// Constructeur de l'instance de FertilizerDeliveryNoteView
-        /// </summary>
-        public FertilizerDeliveryNoteView()
-            : base()
-        {
-
-        }
-
         #region SpreadingCollection
 
         /// <summary>

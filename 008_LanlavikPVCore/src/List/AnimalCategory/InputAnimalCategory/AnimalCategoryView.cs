@@ -272,13 +272,6 @@ namespace Lanlavik.PV.Core.List.AnimalCategory.InputAnimalCategory
             NameProperty.Changed += NameProperty_Changed;
         }
 
-        /// <summary>
-        /// The constructor
-        /// </summary>
-        public AnimalCategoryView()
-        {
-        }
-
         #endregion Constructor
 
         #region Events handlers

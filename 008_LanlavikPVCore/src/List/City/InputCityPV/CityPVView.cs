@@ -99,13 +99,6 @@ namespace Lanlavik.PV.Core.List.City.InputCityPV
         }
 
         /// <summary>
-        /// The change handlers are hooked once in the static constructor.
-        /// </summary>
-        public CityPVView()
-        {
-        }
-
-        /// <summary>
         /// Changing the second-level region clears the national reference, so a reference picked
         /// earlier can't stay attached to a different region.
         /// </summary>

@@ -202,15 +202,6 @@ namespace Lanlavik.PV.Core.List.Crop.InputCrop
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="CropDescriptionView"/> class.
-        /// </summary>
-        public CropDescriptionView()
-        {
-            // The date handlers are subscribed once in the static constructor and reach the
-            // affected view through e.EntityView.
-        }
-
-        /// <summary>
         /// Runs before the new harvest date is applied. It only adds a warning-level violation and
         /// does not cancel the change. A proposed value equal to DateTime.MinValue (new DateTime())
         /// is treated as an input-format error. A null proposed value does not match, so clearing

@@ -574,12 +574,6 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
         }
 
         #region Ctor
-        /// <summary>
-        /// Initializes a new instance of the <see cref="PlotDescriptionView" /> class.
-        /// </summary>
-        public PlotDescriptionView()
-        {
-        }
 
         private static void IsletIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<Lanlavik.PV.Common.Parcels.Plot.PlotDescription, PlotDescriptionView, Guid?> e)
         {

@@ -66,10 +66,6 @@ namespace Lanlavik.PV.Core.Third.FarmLabor.InputFarmLabor
 			EndingDateProperty.Changed += EndingDateProperty_Changed;
 		}
 
-		public FarmLaborDescriptionView()
-		{
-		}
-
 		private static void EndingDateProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmLaborDescription, FarmLaborDescriptionView, System.Nullable<System.DateTime>> e)
 		{
 			StartingDateProperty.ClearViolations(e.EntityView);

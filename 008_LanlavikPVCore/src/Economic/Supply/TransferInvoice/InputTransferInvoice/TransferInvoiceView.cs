@@ -114,10 +114,6 @@ namespace Lanlavik.PV.Core.Economic.Supply.TransferInvoice.InputTransferInvoice
             SourceFarmIdProperty.Changed += (sender, e) => e.EntityView.SourceFarmIdProperty_Changed(sender, e);
         }
 
-        public TransferInvoiceView()
-        {
-		}
-
 		/// <summary>
 		/// Modification de la ferme source.
 		/// <remarks>RGM_CONTRAT_SYNC_68630</remarks>

@@ -23,10 +23,6 @@ namespace Lanlavik.PV.Core.Third.Farm.OAD
             MainTechnicianIdProperty.Changed += MainTechnicianIdProperty_Changed;
         }
 
-        public FarmOADTechnicianInfoView()
-        {
-        }
-
         private static void MainTechnicianIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FarmOADTechnicianInfo, FarmOADTechnicianInfoView, Guid> e)
         {
             e.EntityView.SecondTechnicianId = null;
