@@ -189,7 +189,6 @@ namespace Lanlavik.PV.Core.Economic.Supply.Inventory
 
         private static void RefreshStocks(SupplyEntryView supplyEntryView)
         {
-            BusinessResult<Dictionary<Guid, decimal>> businessResult = null;
             // Without loaded items, a date and a farm, no stock can be calculated, so the
             // displayed values stay as they are.
             if (supplyEntryView.ItemSupplyEntries == null || !supplyEntryView.SupplyEntryDescription.EntryDate.HasValue || supplyEntryView.SupplyEntryDescription.FarmId.IsNullOrEmpty())
@@ -197,25 +196,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.Inventory
                 return;
             }
 
-            // An existing entry is excluded from its own stock, as in RefreshStock.
-            if (!supplyEntryView.IsAdding && supplyEntryView.IsModifying)
-            {
-                businessResult = ServiceProviderHelper<IStockEngine>.Instance.GetStock(supplyEntryView.SupplyEntryDescription.FarmId, supplyEntryView.SupplyEntryDescription.EntryDate.Value, supplyEntryView.ItemSupplyEntries.Select(item => item.SupplyId), supplyEntryView.Id);
-            }
-            else
-            {
-                businessResult = ServiceProviderHelper<IStockEngine>.Instance.GetStock(supplyEntryView.SupplyEntryDescription.FarmId, supplyEntryView.SupplyEntryDescription.EntryDate.Value, supplyEntryView.ItemSupplyEntries.Select(item => item.SupplyId));
-            }
-
-            if (!businessResult.IsSuccess)
-            {
-                return;
-            }
-
-            // StockBeforeEntry is set here after the price step, so the price step compares
-            // the new stock with the old one.
-            RefreshInventoryUnitPrice(supplyEntryView, businessResult.Value, supplyEntryView.ItemSupplyEntries.ToList());
-            RefreshStockBeforeEntry(supplyEntryView.ItemSupplyEntries.ToList(), businessResult.Value);
+            RefreshStock(supplyEntryView.ItemSupplyEntries.ToList(), supplyEntryView);
         }
 
         private static void RefreshStockBeforeEntry(List<ItemSupplyEntryView> itemSupplyEntries, Dictionary<Guid, decimal> stocksBeforeEntry)
