@@ -116,16 +116,11 @@ namespace Lanlavik.PV.Core.Map.Spreading.Compute
             if (extract is Polygon)
             {
                 // A single polygon gets only the current zones that overlap it.
-                return MakeExcludedAreas((Polygon)extract);
+                return MakeExcludedAreas(((Polygon)extract).Yield());
             }
 
             // Only polygon parts are kept. Lines or points left over from the overlay are dropped.
             return MakeExcludedAreas(extract.AsCollectionables().Where(item => item is Polygon).Cast<Polygon>());
-        }
-
-        private IEnumerable<ExcludedArea> MakeExcludedAreas(Polygon area)
-        {
-            return new ExcludedArea(Guid.NewGuid(), area, _currentSurfaceKind, ExtractZones(area)).Yield();
         }
 
         private IEnumerable<ExcludedArea> MakeExcludedAreas(IEnumerable<Polygon> area)
