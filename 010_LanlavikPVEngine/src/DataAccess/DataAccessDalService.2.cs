@@ -111,7 +111,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                 try
                 {
                     // Récupération de la liste des main d'oeuvre
-                    if (filter.UsedFields == null || filter.UsedFields.Contains("INTERV_LISTE_MAIN_DOEUVRE"))
+                    if (filter.UsedFields == null || filter.UsedFields.Contains("INTERV_LISTE_MAIN_DOEUVRE") || filter.UsedFields.Contains("INTERV_AFFICHE_EPI"))
                     {
                         strRequest = @"
 								SELECT 
@@ -490,7 +490,8 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     // realSurface must still hold the total from the surface query
                                     // above at this point, because the equipment blocks further
                                     // down overwrite it row by row.
-                                    unitYieldMostRepresentative = 1 / (realSurface / unit.Conversion);
+                                    if (unit != null && realSurface != 0)
+                                        unitYieldMostRepresentative = 1 / (realSurface / unit.Conversion);
                                     break;
                                 // Unité de rendements
                                 case 3:
@@ -1692,9 +1693,10 @@ WHERE P.DomainId = @DomainId AND P.SupportId IN (SELECT Id FROM @SupportIds);
                                         drGetCurrency = cmdGetSolutionCurrency.ExecuteReader();
                                         while (drGetCurrency.Read())
                                         {
-                                            // Each plot returns one row, and the last one read
-                                            // decides the printed flag.
-                                            intervZNTRespectCode = (short)SqlQueryService.GetIntFromDataReader(drGetCurrency, "HasZntManaged");
+                                            // Each plot returns one row, and any plot that needs
+                                            // ZNT respected sets the printed flag.
+                                            if (SqlQueryService.GetIntFromDataReader(drGetCurrency, "HasZntManaged") == 1)
+                                                intervZNTRespectCode = 1;
                                         }
                                         drGetCurrency.Close();
                                     }
@@ -1785,7 +1787,7 @@ WHERE
                                          INNER JOIN PV.Harvest ON (PV.Harvest.DomainId = PV.ActionSupport_HarvestMovement.DomainId AND PV.Harvest.Id = PV.ActionSupport_HarvestMovement.HarvestId)
                                          INNER JOIN PV.Unit ON PV.Unit.Id = PV.Harvest.UnitId
 	                                     INNER JOIN PV.UnitPlotKind_UnitSettings AS UnitPlotKind_1 ON UnitPlotKind_1.UnitPlotKindId = 1 AND UnitPlotKind_1.DomainId = @LanlavikDomainId
-	                                     INNER JOIN PV.UnitPlotKind_UnitSettings AS UnitPlotKind_2 ON UnitPlotKind_2.UnitPlotKindId = 1 AND UnitPlotKind_2.DomainId = @DomainId
+	                                     LEFT OUTER JOIN PV.UnitPlotKind_UnitSettings AS UnitPlotKind_2 ON UnitPlotKind_2.UnitPlotKindId = 1 AND UnitPlotKind_2.DomainId = @DomainId
 	                                     LEFT OUTER JOIN PV.Unit AS Unit_1 ON Unit_1.Id = UnitPlotKind_1.UnitId
 	                                     LEFT OUTER JOIN PV.Unit AS Unit_2 ON Unit_2.Id = UnitPlotKind_2.UnitId
                                      WHERE
@@ -1902,9 +1904,8 @@ AND A.DomainId = @DomainId;
 
                         int operationKind = SqlQueryService.GetIntScalar(cmdGetSolutionCurrency);
 
-                        // hasApproval is only set by the two labour-name lists above. When neither
-                        // field is requested it stays false, and protective equipment is never
-                        // flagged.
+                        // hasApproval is only set by the two labour-name lists above; the first of
+                        // them also runs when this field is requested.
                         if (hasApproval)
                         {
                             // Operation kinds 2 and 3 are the only ones that turn the
