@@ -74,7 +74,7 @@ public partial class DataAccessDalService
                     var tfiComputedState = dr.GetInt32FromDataReader("TFI_COMPUTED_STATE_ID");
                     if (tfiValue.HasValue) { tfiComputedValue += tfiValue.Value; }
 
-                    if (!tfiValue.HasValue || (tfiComputedState != Convert.ToInt32(TfiComputedState.Impossible, CultureInfo.InvariantCulture)))
+                    if (!tfiValue.HasValue || (tfiComputedState == Convert.ToInt32(TfiComputedState.Impossible, CultureInfo.InvariantCulture)))
                         tfiIncomplete = 1;
 
                 }
