@@ -650,6 +650,10 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                 throw;
             }
+            finally
+            {
+                DalHelper.DisposeConnectLocal(connectLocal, connect);
+            }
 
             return totalQNT;
         }
@@ -674,98 +678,41 @@ namespace Lanlavik.PV.Engine.DataAccess
 
             Connect connectLocal = DalHelper.GetConnectLocal(connect);
 
-            // Chargement des entités présentes pour le domaine
-            string sqlQuery = @" SELECT DISTINCT
-                                        Plot_N_1.Id, 
-                                        Plot_N_1.HarvestYearId,
-                                        Plot_N_1.IsletId
-                                    FROM
-                                        PV.Plot
-                                        INNER JOIN PV.Plot AS Plot_N_1 ON (PV.Plot.DomainId = Plot_N_1.DomainId AND PV.Plot.PreviousPlotId = Plot_N_1.MainPlotId)
-                                    WHERE
-                                        PV.Plot.DomainId = @DomainId
-                                        AND
-                                        PV.Plot.Id IN (SELECT Id FROM @PlotIds)
-                                        AND
-                                        PV.Plot.PVPlotKindId IN (SELECT Id FROM @PVPlotKindIds) ";
-
-            if (GuidHelper.IsNullOrEmpty(farmId) == false)
+            try
             {
-                sqlQuery += @" AND PV.Plot.FarmId = @FarmId ";
-            }
-
-            SqlCommand cmd = connectLocal.CreateSqlCommand(sqlQuery);
-            cmd.Parameters.Clear();
-
-            cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-            cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
-
-            // Only these two plot kinds are searched, in both queries below.
-            HashSet<int> pvPlotKindIds = new HashSet<int>
-            {
-                (int)PVPlotKind.PGI,
-                (int)PVPlotKind.PGS
-            };
-
-            cmd.Parameters.Add(SqlQueryService.CreateIntTableParameter("@PVPlotKindIds", pvPlotKindIds));
-
-            if (GuidHelper.IsNullOrEmpty(farmId) == false)
-            {
-                cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", farmId));
-            }
-
-            HashSet<Guid> isletIds = new HashSet<Guid>();
-
-            Guid id = Guid.Empty;
-            // After the loop this holds the year of the last row read; the islet query uses that
-            // one year for every islet.
-            Guid harvestYearId = Guid.Empty;
-            Guid? isletId = null;
-
-            using (SqlDataReader reader = cmd.ExecuteReader())
-            {
-                while (reader.Read())
-                {
-                    id = SqlQueryService.GetGuidFromDataReader(reader, "Id");
-                    harvestYearId = SqlQueryService.GetGuidFromDataReader(reader, "HarvestYearId");
-                    isletId = SqlQueryService.GetNullableGuidFromDataReader(reader, "IsletId");
-
-                    result.Add(id);
-
-                    if (!isletId.IsNullOrEmpty())
-                    {
-                        isletIds.Add(isletId.Value);
-                    }
-                }
-            }
-
-            // Second pass: adds every plot of the same kinds on the islets found, in that previous
-            // year, even when not linked by PreviousPlotId.
-            if (isletIds.IsNullOrEmpty() == false)
-            {
-                sqlQuery = @" SELECT
-                                            PV.Plot.Id,
-                                            PV.Plot.HarvestYearId
-                                         FROM
+                // Chargement des entités présentes pour le domaine
+                string sqlQuery = @" SELECT DISTINCT
+                                            Plot_N_1.Id, 
+                                            Plot_N_1.HarvestYearId,
+                                            Plot_N_1.IsletId
+                                        FROM
                                             PV.Plot
-                                            INNER JOIN  PV.HarvestYear ON (PV.Plot.HarvestYearId = PV.HarvestYear.Id AND PV.Plot.DomainId = PV.HarvestYear.DomainId)
-                                         WHERE
-                                            PV.HarvestYear.Id = @HarvestYearId 
+                                            INNER JOIN PV.Plot AS Plot_N_1 ON (PV.Plot.DomainId = Plot_N_1.DomainId AND PV.Plot.PreviousPlotId = Plot_N_1.MainPlotId)
+                                        WHERE
+                                            PV.Plot.DomainId = @DomainId
                                             AND
-                                            PV.Plot.IsletId IN (SELECT Id FROM @IsletIds)
+                                            PV.Plot.Id IN (SELECT Id FROM @PlotIds)
                                             AND
                                             PV.Plot.PVPlotKindId IN (SELECT Id FROM @PVPlotKindIds) ";
+
                 if (GuidHelper.IsNullOrEmpty(farmId) == false)
                 {
                     sqlQuery += @" AND PV.Plot.FarmId = @FarmId ";
                 }
 
-                cmd = connectLocal.CreateSqlCommand(sqlQuery);
+                SqlCommand cmd = connectLocal.CreateSqlCommand(sqlQuery);
                 cmd.Parameters.Clear();
 
                 cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-                cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@IsletIds", isletIds));
-                cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", harvestYearId));
+                cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@PlotIds", plotIds));
+
+                // Only these two plot kinds are searched, in both queries below.
+                HashSet<int> pvPlotKindIds = new HashSet<int>
+                {
+                    (int)PVPlotKind.PGI,
+                    (int)PVPlotKind.PGS
+                };
+
                 cmd.Parameters.Add(SqlQueryService.CreateIntTableParameter("@PVPlotKindIds", pvPlotKindIds));
 
                 if (GuidHelper.IsNullOrEmpty(farmId) == false)
@@ -773,15 +720,79 @@ namespace Lanlavik.PV.Engine.DataAccess
                     cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", farmId));
                 }
 
+                HashSet<Guid> isletIds = new HashSet<Guid>();
+
+                Guid id = Guid.Empty;
+                // After the loop this holds the year of the last row read; the islet query uses that
+                // one year for every islet.
+                Guid harvestYearId = Guid.Empty;
+                Guid? isletId = null;
+
                 using (SqlDataReader reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
                     {
                         id = SqlQueryService.GetGuidFromDataReader(reader, "Id");
+                        harvestYearId = SqlQueryService.GetGuidFromDataReader(reader, "HarvestYearId");
+                        isletId = SqlQueryService.GetNullableGuidFromDataReader(reader, "IsletId");
 
                         result.Add(id);
+
+                        if (!isletId.IsNullOrEmpty())
+                        {
+                            isletIds.Add(isletId.Value);
+                        }
                     }
                 }
+
+                // Second pass: adds every plot of the same kinds on the islets found, in that previous
+                // year, even when not linked by PreviousPlotId.
+                if (isletIds.IsNullOrEmpty() == false)
+                {
+                    sqlQuery = @" SELECT
+                                                PV.Plot.Id,
+                                                PV.Plot.HarvestYearId
+                                             FROM
+                                                PV.Plot
+                                                INNER JOIN  PV.HarvestYear ON (PV.Plot.HarvestYearId = PV.HarvestYear.Id AND PV.Plot.DomainId = PV.HarvestYear.DomainId)
+                                             WHERE
+                                                PV.HarvestYear.Id = @HarvestYearId 
+                                                AND
+                                                PV.Plot.IsletId IN (SELECT Id FROM @IsletIds)
+                                                AND
+                                                PV.Plot.PVPlotKindId IN (SELECT Id FROM @PVPlotKindIds) ";
+                    if (GuidHelper.IsNullOrEmpty(farmId) == false)
+                    {
+                        sqlQuery += @" AND PV.Plot.FarmId = @FarmId ";
+                    }
+
+                    cmd = connectLocal.CreateSqlCommand(sqlQuery);
+                    cmd.Parameters.Clear();
+
+                    cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@IsletIds", isletIds));
+                    cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", harvestYearId));
+                    cmd.Parameters.Add(SqlQueryService.CreateIntTableParameter("@PVPlotKindIds", pvPlotKindIds));
+
+                    if (GuidHelper.IsNullOrEmpty(farmId) == false)
+                    {
+                        cmd.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", farmId));
+                    }
+
+                    using (SqlDataReader reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            id = SqlQueryService.GetGuidFromDataReader(reader, "Id");
+
+                            result.Add(id);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                DalHelper.DisposeConnectLocal(connectLocal, connect);
             }
 
             return result;
