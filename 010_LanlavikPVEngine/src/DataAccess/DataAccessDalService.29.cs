@@ -272,7 +272,8 @@ WITH CTE AS (
         PV.Supply s ON (s.DomainId = asupply.DomainId AND s.Id = asupply.SupplyId)
     WHERE 
         a.DomainId = @DomainId
-        AND s.SupplyKindId IN (SELECT Id FROM @SupplyKindIds)");
+        AND s.SupplyKindId IN (SELECT Id FROM @SupplyKindIds)
+        AND a.ActionStatusId = @ActionStatusId");
 
             // Empty Guids add no restriction. The matching parameters are added under the same
             // conditions below.
