@@ -403,31 +403,31 @@ FROM PV.FertiPlot_Fertilizer as ferti3
                     command.Parameters.Add(EquipmentPriceParameter.Create(businessResult, connectLocal));
                 }
                 
-                // The period, farm and equipment parameters are only added when at least one
-                // equipment id is given. They must stay in step with the conditions that put the
-                // matching placeholders into the query text above.
+                // The equipment parameter is only added when at least one equipment id is given.
+                // The period, farm and equipment parameters must stay in step with the conditions
+                // that put the matching placeholders into the query text above.
                 if (equipmentIds != null && equipmentIds.Count > 0)
                 {
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@EquipmentIds", equipmentIds));
-                    if (filter.PerioKindId == 1)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateDateParameter("@StartingDate", filter.StartingDate.Value));
-                        command.Parameters.Add(SqlQueryService.CreateDateParameter("@EndingDate", filter.EndingDate.Value));
-                    }
-                    else if (filter.PerioKindId == 2)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@HarvestYearId", filter.HarvestYearId));
-                    }
-                    if (filter.PageBreak==2)
-                    {
-                        command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@FarmId", filter.ParentFarmId));
-                    }
-                    else
-                    {
-                        // SelectedFarmIds is passed as a table-valued parameter that the query
-                        // reads through SELECT Id FROM @FarmIds.
-                        command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds",filter.SelectedFarmIds));
-                    }
+                }
+                if (filter.PerioKindId == 1)
+                {
+                    command.Parameters.Add(SqlQueryService.CreateDateParameter("@StartingDate", filter.StartingDate.Value));
+                    command.Parameters.Add(SqlQueryService.CreateDateParameter("@EndingDate", filter.EndingDate.Value));
+                }
+                else if (filter.PerioKindId == 2)
+                {
+                    command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@HarvestYearId", filter.HarvestYearId));
+                }
+                if (filter.PageBreak==2)
+                {
+                    command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@FarmId", filter.ParentFarmId));
+                }
+                else
+                {
+                    // SelectedFarmIds is passed as a table-valued parameter that the query
+                    // reads through SELECT Id FROM @FarmIds.
+                    command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds",filter.SelectedFarmIds));
                 }
 
                 SqlDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
@@ -472,11 +472,15 @@ FROM PV.FertiPlot_Fertilizer as ferti3
             SqlCommand command = connectLocal.CreateSqlCommand(query);
             command.Parameters.Clear();
             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-            // The @FarmIds table parameter is added only for a non-empty list, while the query
-            // text always refers to it.
+            // The @FarmIds table parameter is added only for a non-empty list; otherwise an empty
+            // @FarmIds table is declared in the query text, so no row is returned.
             if (farmIds != null && farmIds.Count > 0)
             {
                 command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds));
+            }
+            else
+            {
+                command.CommandText = "DECLARE @FarmIds TABLE (Id UNIQUEIDENTIFIER);" + command.CommandText;
             }
 
             // As in the other loaders, the returned reader owns the connection and closes it when
