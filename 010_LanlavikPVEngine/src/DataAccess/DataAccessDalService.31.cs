@@ -42,9 +42,18 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     INNER JOIN PV_System.GoodPractice AS GP ON (CA_GP.GoodPracticeId = GP.Id)
                                 WHERE
                                     CA_GP.DomainId = @DomainId 
+                        ";
+            if (actionIds != null && actionIds.Count > 0)
+            {
+                selectTxt += @"
                                 AND
                                     CA_GP.ActionId IN (SELECT Id From @ActionIds)
                         ";
+            }
+            else
+            {
+                selectTxt += @" AND 1 = 0 ";
+            }
             // The sort text is appended as is after the WHERE clause; it must be empty or a
             // complete ORDER BY clause on the selected aliases.
             selectTxt += orderBy;
