@@ -309,7 +309,7 @@ DECLARE @onlyNumIlot INT;
 
 SET @onlyNumIlot = (SELECT MIN(IsNumeric(PV.SpreadingUnit.IsletReference))
 FROM PV.SpreadingUnit WHERE 
-                                        PV.SpreadingUnit.DomainId = @DomainId    AND PV.SpreadingUnit.Id IN (SELECT Id FROM @SpreadingUnitIds)) ;
+                                        PV.SpreadingUnit.DomainId = @DomainId " + (filter.SpreadingUnitIds != null && filter.SpreadingUnitIds.Count > 0 ? "   AND PV.SpreadingUnit.Id IN (SELECT Id FROM @SpreadingUnitIds)" : "") + @") ;
 
 IF @onlyNumIlot = 1
 
