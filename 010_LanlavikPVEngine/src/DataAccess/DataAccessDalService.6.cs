@@ -226,11 +226,11 @@ namespace Lanlavik.PV.Engine.DataAccess
             {
 
                 commandText = @"DECLARE @TableDailyDurationMeadowPresenceTemp TABLE 
-                                (AverageLivestockId uniqueidentifier, DurationMeadowPresence decimal) 
+                                (AverageLivestockId uniqueidentifier, DurationMeadowPresence decimal(18,4)) 
                                 INSERT INTO @TableDailyDurationMeadowPresenceTemp (AverageLivestockId, DurationMeadowPresence) 
                                 (SELECT
                                     AverageLivestockId,
-                                    SUM(DailyDurationMeadowPresence * 15) / (COUNT(*) * 15)
+                                    SUM(DailyDurationMeadowPresence * 15) / (COUNT(*) * 15.0)
                                 FROM
                                     PV.FortnightMeadowPresence
                                 WHERE
