@@ -156,8 +156,8 @@ namespace Lanlavik.PV.Engine.DataAccess
 							decimal buildingPresence = SqlQueryService.GetDecimalFromDataReader(dataAccessReaderResult, "TPS_PRESENCE_BAT");
 
 							// This holds only for the very first row, while no livestock has been
-							// seen yet. Later groups are seeded by the update at the bottom of the
-							// loop.
+							// seen yet. Later groups are seeded by the update made before the next
+							// row is read.
 							if (GuidHelper.IsNullOrEmpty(idAverageLivestock))
 							{
 								// Initialisation de la ligne de la dataTable
@@ -185,29 +185,24 @@ namespace Lanlavik.PV.Engine.DataAccess
 								arrayDuration[fortnightNum - 1] = dailyDuration;
 							}
 
+							// Mise à jour des valeurs "antérieures" avant de passer à l'itération suivante
+							idAverageLivestock = idLivestock;
+							table1FarmId = farmID;
+							table1AnimalCategoryId = animalCategoryId;
+							nameAnimalCategory = animalCategoryName;
+							valueAnimalKindId = animalKindID;
+							nameAnimalKindId = animalKindName;
+							// This runs before the group check, so each fortnight is recorded in
+							// the array of its own livestock before that livestock's row is written.
+							arrayDuration[fortnightNum - 1] = dailyDuration;
+							table1BuildingPresence = buildingPresence;
+							table1AttendanceTime = attendanceTime;
+
 							// On se déplace à la ligne suivante = résultat suivant            
 							nextResult = dataAccessReaderResult.Read();
 							// Si on a pas de résultat résultat suivant, ou si le résultat suivant est un nouvel animal contenu dans un enregistrement                                  
-							if (!nextResult || !GuidHelper.IsEqual(idAverageLivestock, idLivestock))
+							if (!nextResult || !GuidHelper.IsEqual(idLivestock, SqlQueryService.GetGuidFromDataReader(dataAccessReaderResult, "ID_ANIMAUX")))
 							{
-								// On the last row, the current values already belong to the group
-								// being closed. They are re-applied so the final fortnight is in
-								// the array before the totals are computed.
-								if (!nextResult)
-								{
-									// Initialisation avec les valeurs actuelles pour pouvoir mettre à jour le tableau
-									idAverageLivestock = idLivestock;
-									table1FarmId = farmID;
-									table1AnimalCategoryId = animalCategoryId;
-									nameAnimalCategory = animalCategoryName;
-									valueAnimalKindId = animalKindID;
-									nameAnimalKindId = animalKindName;
-
-									arrayDuration[fortnightNum - 1] = dailyDuration;
-									table1AttendanceTime = attendanceTime;
-									table1BuildingPresence = buildingPresence;
-								}
-
 								// Calcul de
 								// - la durée moyenne par jour et par animal
 								foreach(var durationValue in arrayDuration)
@@ -280,20 +275,6 @@ namespace Lanlavik.PV.Engine.DataAccess
 									arrayDuration[i] = -1;
 								}
 							}
-
-							// Mise à jour des valeurs "antérieures" avant de passer à l'itération suivante
-							idAverageLivestock = idLivestock;
-							table1FarmId = farmID;
-							table1AnimalCategoryId = animalCategoryId;
-							nameAnimalCategory = animalCategoryName;
-							valueAnimalKindId = animalKindID;
-							nameAnimalKindId = animalKindName;
-							// This runs after any reset, so the first fortnight of a new livestock
-							// is recorded in the fresh array. For rows inside the same livestock,
-							// it fills in each further fortnight.
-							arrayDuration[fortnightNum - 1] = dailyDuration;
-							table1BuildingPresence = buildingPresence;
-							table1AttendanceTime = attendanceTime;
 						}
 					}
 
