@@ -69,12 +69,11 @@ namespace Lanlavik.PV.Engine.DataAccess
             {
                 // Turns the sort clause into bare column names so that the columns it sorts on are
                 // selected as well. For example, "ORDER BY EXPLOIT_CODE DESC, EXPLOIT_NOM;"
-                // becomes "EXPLOIT_CODE" and "EXPLOIT_NOM". Only upper-case "ORDER BY" and "DESC"
-                // are removed here, although the regex also accepts lower case; "ASC" is kept, so
-                // "EXPLOIT_CODE ASC" becomes "EXPLOIT_CODEASC" and matches no field.
+                // becomes "EXPLOIT_CODE" and "EXPLOIT_NOM". "ORDER BY", "ASC" and "DESC" are
+                // removed in any letter case, as the regex accepts them.
                 string orderByFields = orderBy;
-                orderByFields = orderByFields.Replace("ORDER BY", "");
-                orderByFields = orderByFields.Replace("DESC", "");
+                orderByFields = Regex.Replace(orderByFields, @"^\s*ORDER\s+BY\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+                orderByFields = Regex.Replace(orderByFields, @"\s+(ASC|DESC)\b", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
                 orderByFields = orderByFields.Replace(" ", "");
                 orderByFields = orderByFields.Trim(';');
                 // This adds to the caller's own list, so a filter object used twice collects the
@@ -189,14 +188,17 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 ", " + SqlQueryService.GetResourceString("PV.Location.NameResourceId", "EXPLOIT_DEPARTEMENT");
             }
 
-            // This test lists fewer names than the matching FarmGroup and Company join test below.
-            // The joins may therefore be present while these columns are absent, which is
-            // harmless. The reverse does not happen, because every name tested here is also tested
-            // there.
+            // This test lists the same names as the matching FarmGroup and Company join test
+            // below, so these columns and those joins are added together.
             if (filter.UsedFields == null || filter.UsedFields.Contains("EXPLOIT_NOMSOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_ADRESSE_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_CPLT_ADRESSE_SOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_CP_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_CODEOS") ||
                          filter.UsedFields.Contains("EXPLOIT_GROUPE_EXPLOIT") || filter.UsedFields.Contains("EXPLOIT_COMMUNE_SOCIETE") ||
+                         filter.UsedFields.Contains("EXPLOIT_STATUT_SOCIETE") ||
+                         filter.UsedFields.Contains("EXPLOIT_NUM_SIRET_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_FAX_SOCIETE") ||
+                         filter.UsedFields.Contains("EXPLOIT_COMMENTAIRE_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_WEB_SOCIETE") ||
+                         filter.UsedFields.Contains("EXPLOIT_EMAIL_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_TEL_MOBIL_SOCIETE") ||
+                         filter.UsedFields.Contains("EXPLOIT_TEL_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_DEPARTEMENT_SOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_IDT_CLIENT"))
             {
                 sqlQuery = sqlQuery + " " +
@@ -583,7 +585,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                                    "  LEFT OUTER JOIN PV_System.JuridicalStatus as CompanyJuridicalStatus ON (CompanyJuridicalStatus.Id = PV.Company.JuridicalStatusId)" +
                                    @"  LEFT OUTER JOIN PV.Third AS CompanyThird ON (CompanyThird.DomainId = PV.Third.DomainId AND CompanyThird.Id = PV.FarmGroup.CompanyId)
                                   LEFT OUTER JOIN PV.City AS City_2 ON City_2.DomainId = CompanyThird.DomainId AND City_2.Id = CompanyThird.CityId
-                                  LEFT OUTER JOIN PV.Location AS CompanyLocation ON CompanyLocation.Id = PV.Third.RegionLevel2LocationId ";
+                                  LEFT OUTER JOIN PV.Location AS CompanyLocation ON CompanyLocation.Id = City_2.RegionLevel2LocationId ";
             }
             if (filter.UsedFields == null || filter.UsedFields.Contains("EXPLOIT_STATUT") || filter.UsedFields.Contains("EXPLOIT_STATUT_IDT"))
             {
@@ -637,7 +639,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 || filter.UsedFields.Contains("EXPLOIT_PLVH_COMMUNAUTE") || filter.UsedFields.Contains("EXPLOIT_PLVH_REMARQUE"))
             {
                 // Left Outer Join
-                sqlQuery += " LEFT OUTER JOIN PV.FarmPLVH ON (PV.FarmPLVH.FarmId = PV.Third.Id AND PV.FarmPER.DomainId = PV.Third.DomainId)" +
+                sqlQuery += " LEFT OUTER JOIN PV.FarmPLVH ON (PV.FarmPLVH.FarmId = PV.Third.Id AND PV.FarmPLVH.DomainId = PV.Third.DomainId)" +
                                   " LEFT OUTER JOIN PV_System.RegionKind As PLVHRegionKind ON (PV.FarmPLVH.RegionKindId = PLVHRegionKind.Id)" +
                                   " LEFT OUTER JOIN PV_System.FarmMode As PLVHFarmMode ON (PV.FarmPLVH.FarmModeId = PLVHFarmMode.Id)" +
                                   " LEFT OUTER JOIN PV_System.Community As PLVHCommunity ON (PV.FarmPLVH.CommunityId = PLVHCommunity.Id) ";
