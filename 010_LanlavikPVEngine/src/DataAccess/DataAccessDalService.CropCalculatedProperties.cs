@@ -531,12 +531,12 @@ namespace Lanlavik.PV.Engine.DataAccess
                         var sixYearsAgoIdListOfPlotId = GetPlotIdsFromPreviousYear(canYouLetMeFinishItPleasehuhIdListOfPlotId, farmId, connect);
                         // The current year's yield is only reported. It takes no part in the
                         // count, the min, the max or the average.
-                        plotRealizedYield1 = GetRealizedYield(filter.SelectedPlotIds, filter.CropId.Value, filter.HarvestYearId, connect);
+                        plotRealizedYield1 = GetRealizedYield(filter.SelectedPlotIds, cropIdTemp, filter.HarvestYearId, connect);
                         // A year absent from PV.HarvestYear comes back with a null id. Its yield
                         // lookup is then skipped, so its value stays 0.
                         if (!GuidHelper.IsNullOrEmpty(smallerYearId))
                         {
-                            plotRealizedYield2 = GetRealizedYield(smallerYearIdListOfPlotId, filter.CropId.Value, smallerYearId.Value, connect);
+                            plotRealizedYield2 = GetRealizedYield(smallerYearIdListOfPlotId, cropIdTemp, smallerYearId.Value, connect);
                             // Only strictly positive yields count as a year with a yield. A
                             // missing year or a zero result leaves the slot at 0.
                             if (plotRealizedYield2 > 0)
@@ -547,7 +547,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                         if (!GuidHelper.IsNullOrEmpty(moreYearId))
                         {
-                            plotRealizedYield3 = GetRealizedYield(moreYearIdListOfPlotId, filter.CropId.Value, moreYearId.Value, connect);
+                            plotRealizedYield3 = GetRealizedYield(moreYearIdListOfPlotId, cropIdTemp, moreYearId.Value, connect);
                             if (plotRealizedYield3 > 0)
                             {
                                 yearsNbrWithYields++;
@@ -556,7 +556,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                         if (!GuidHelper.IsNullOrEmpty(evenMoreYearId))
                         {
-                            plotRealizedYield4 = GetRealizedYield(evenMoreYearIdListOfPlotId, filter.CropId.Value, evenMoreYearId.Value, connect);
+                            plotRealizedYield4 = GetRealizedYield(evenMoreYearIdListOfPlotId, cropIdTemp, evenMoreYearId.Value, connect);
                             if (plotRealizedYield4 > 0)
                             {
                                 yearsNbrWithYields++;
@@ -565,7 +565,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                         if (!GuidHelper.IsNullOrEmpty(thisIsMadnessBuyWhateverId))
                         {
-                            plotRealizedYield5 = GetRealizedYield(thisIsMadnessBuyWhateverIdListOfPlotId, filter.CropId.Value, thisIsMadnessBuyWhateverId.Value, connect);
+                            plotRealizedYield5 = GetRealizedYield(thisIsMadnessBuyWhateverIdListOfPlotId, cropIdTemp, thisIsMadnessBuyWhateverId.Value, connect);
                             if (plotRealizedYield5 > 0)
                             {
                                 yearsNbrWithYields++;
@@ -574,7 +574,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                         if (!GuidHelper.IsNullOrEmpty(canYouLetMeFinishIt))
                         {
-                            plotRealizedYield6 = GetRealizedYield(canYouLetMeFinishItPleasehuhIdListOfPlotId, filter.CropId.Value, canYouLetMeFinishIt.Value, connect);
+                            plotRealizedYield6 = GetRealizedYield(canYouLetMeFinishItPleasehuhIdListOfPlotId, cropIdTemp, canYouLetMeFinishIt.Value, connect);
                             if (plotRealizedYield6 > 0)
                             {
                                 yearsNbrWithYields++;
@@ -585,7 +585,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                         {
                             // N-6 is fetched but not counted in yearsNbrWithYields. The branches
                             // below add it to the average separately.
-                            plotRealizedYield7 = GetRealizedYield(sixYearsAgoIdListOfPlotId, filter.CropId.Value, sixYearsAgoId.Value, connect);
+                            plotRealizedYield7 = GetRealizedYield(sixYearsAgoIdListOfPlotId, cropIdTemp, sixYearsAgoId.Value, connect);
                         }
 
                         // The yield count covers only N-1 to N-5, and it is what is reported as
