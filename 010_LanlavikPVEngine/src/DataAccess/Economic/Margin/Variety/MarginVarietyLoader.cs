@@ -56,8 +56,8 @@ namespace Lanlavik.PV.Engine.DataAccess.Economic.Margin.Variety
             string query;
 
             // The first statement sums vine counts per variety and crop in a table variable. It
-            // always reads @VarietyIds and @SelectedPlotIds, yet Execute adds those parameters
-            // only when the lists are non-empty.
+            // reads @VarietyIds and @SelectedPlotIds only when the lists are non-empty, as Execute
+            // adds those parameters only then.
             query =
             "DECLARE @TableNumberFeetInPlantedGrapeTemp TABLE (VarietyId uniqueidentifier, CropId uniqueidentifier, NumberFeetReal int, NumberFeetTheoretical decimal(18,7), NumberFeetDead int) " +
             Environment.NewLine +
@@ -73,8 +73,8 @@ namespace Lanlavik.PV.Engine.DataAccess.Economic.Margin.Variety
             " FROM PV.Plot AS Plot " +
             " INNER JOIN PV.PlantedGrape AS PlantedGrape ON (Plot.DomainId = PlantedGrape.DomainId AND Plot.Id = PlantedGrape.PlotId) " +
             " WHERE Plot.DomainId = @DomainId " +
-            " AND Plot.VarietyId IN (SELECT Id FROM @VarietyIds) " +
-            " AND Plot.Id IN (SELECT Id FROM @SelectedPlotIds) " +
+            (VarietyIds != null && VarietyIds.Any() ? " AND Plot.VarietyId IN (SELECT Id FROM @VarietyIds) " : "") +
+            (PlotIds != null && PlotIds.Any() ? " AND Plot.Id IN (SELECT Id FROM @SelectedPlotIds) " : "") +
             " GROUP BY Plot.VarietyId, Plot.CropId) " +
             Environment.NewLine +
 
@@ -125,9 +125,9 @@ namespace Lanlavik.PV.Engine.DataAccess.Economic.Margin.Variety
             // column to the SELECT means adding it to this list too.
             query = query +
             "GROUP BY PV.Variety.VarietyId, PV.Variety.Code, PV.Harvest.Name, PV.Crop.CropId, CropHarvest.Name, PV.Unit.SymbolResourceId, PV.Unit.Symbol, U_RES.Text, PV.Unit.Conversion, TableNumberFeetInPlantedGrapeTemp.NumberFeetReal, TableNumberFeetInPlantedGrapeTemp.NumberFeetTheoretical, TableNumberFeetInPlantedGrapeTemp.NumberFeetDead, HY.Id, HY.YearId ";
-            // Guid.Empty in VarietyIds asks for plots that have no variety. This line throws when
-            // VarietyIds is null, even though the earlier checks allow null.
-            if (VarietyIds.Contains(Guid.Empty))
+            // Guid.Empty in VarietyIds asks for plots that have no variety. A null VarietyIds is
+            // allowed, as in the earlier checks.
+            if (VarietyIds != null && VarietyIds.Contains(Guid.Empty))
             {
                 // The second branch returns one row per harvest year of plots without a variety.
                 // The all-zero uniqueidentifier and the empty strings stand in for the missing
@@ -154,7 +154,7 @@ namespace Lanlavik.PV.Engine.DataAccess.Economic.Margin.Variety
                 // This text is appended straight after the join with no leading space, and "WHERE"
                 // follows a closing parenthesis.
                 query = query +
-                "WHERE plotNull.VarietyId IS NULL";
+                "WHERE plotNull.VarietyId IS NULL AND plotNull.DomainId = @DomainId ";
 
                 if (PlotIds != null && PlotIds.Any())
                 {
