@@ -629,7 +629,7 @@ namespace Lanlavik.PV.Engine.DataAccess.Equipment
                     LEFT OUTER JOIN PV.EquipmentMaintenanceDeprec EMD ON EM.Id = EMD.EquipmentMaintenanceId AND EM.DomainId = EMD.DomainId
                     LEFT OUTER JOIN PV.EquipmentMaintenanceSupplier EMSU ON EMSU.EquipmentMaintenanceId = EM.Id AND EMSU.DomainId = EM.DomainId
                     LEFT OUTER JOIN PV.Third T ON T.Id = EMSU.ThirdId AND T.DomainId = EMSU.DomainId
-                    LEFT OUTER JOIN @EquipmentsRepartition ER ON ER.EquipmentId = E.Id AND ER.HarvestYearId = @HarvestYearId");
+                    LEFT OUTER JOIN @EquipmentsRepartition ER ON ER.EquipmentId = E.Id AND ER.HarvestYearId = EM.HarvestYearId");
             // Appends the join that resolves the status name resource into EMS_Resource.Text. It
             // must sit after the FROM joins and before the WHERE clause.
             query.AppendLine(SqlQueryService.GetResourceStringJoin("EMS", "EMS_Resource", "NameResourceId", out var _));
@@ -676,9 +676,8 @@ namespace Lanlavik.PV.Engine.DataAccess.Equipment
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@EquipmentKindId", parameters.EquipmentKindId));
                     command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@EquipmentIds", parameters.EquipmentIds));
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmId", parameters.FarmId));
-                    // The harvest year and both dates are always bound, because the repartition
-                    // join uses @HarvestYearId whatever the period kind. The nullable date
-                    // parameters allow a harvest-year request with no dates.
+                    // The harvest year and both dates are always bound, whatever the period kind.
+                    // The nullable date parameters allow a harvest-year request with no dates.
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@HarvestYearId", parameters.HarvestYearId));
                     command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", parameters.StartingDate));
                     command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", parameters.EndingDate));
