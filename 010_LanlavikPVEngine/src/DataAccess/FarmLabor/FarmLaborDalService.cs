@@ -257,6 +257,18 @@ LEFT JOIN #SupplyAggregated SA
     ON FD.ThirdId = SA.ThirdId
 GROUP BY FD.ThirdId, SA.CountPhyto, SA.CountFerti, SA.CountFuel;
 
+INSERT INTO #FarmLaborStats (FarmLaborId, CountActionFarm, FarmName, CountActionPhyto, CountActionFerti, CountActionFuel)
+SELECT 
+    SA.ThirdId AS FarmLaborId,
+    NULL AS CountActionFarm,
+    NULL AS FarmName,
+    ISNULL(SA.CountPhyto, 0) AS CountActionPhyto,
+    ISNULL(SA.CountFerti, 0) AS CountActionFerti,
+    ISNULL(SA.CountFuel, 0) AS CountActionFuel
+FROM #SupplyAggregated SA
+WHERE SA.ThirdId IS NOT NULL
+    AND NOT EXISTS (SELECT 1 FROM #FarmLaborStats FLS WHERE FLS.FarmLaborId = SA.ThirdId);
+
 ");
             }
 
