@@ -70,9 +70,11 @@ namespace Lanlavik.PV.Engine.DataAccess.FarmRegistry
         /// </summary>
         private void BuildDataTable(DataTable dataTable)
         {
-            // The next-plot data is not counted here. If the three lists are all empty, no row is
-            // built and the next crop is never printed.
+            // The next-plot data is not counted in the three lists. If they are all empty but a next
+            // crop was found, one row is still built so the next crop is printed.
             var nbRows = GetMaxRowNumber();
+            if (nbRows == 0 && (_farmRegistryInfo.NextPlotImplantationDate.HasValue || _farmRegistryInfo.NextPlotHarvestDate.HasValue || _farmRegistryInfo.NextCropName != null))
+                nbRows = 1;
 
             for (var i = 0; i < nbRows; i++)
             {
