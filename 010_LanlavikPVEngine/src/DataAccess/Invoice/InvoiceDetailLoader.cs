@@ -64,11 +64,11 @@ FROM (");
             // The three branches produce one signed total per supply kind. The outer SUM then adds
             // them per kind. Each branch has two columns, so the UNION lines them up by position.
             GetTotalBySupplyKindForSupplyEntriesQuery(sb);
-            // UNION, not UNION ALL, drops rows that match in every column. Two branches that give
-            // the same kind with the same total reach the outer SUM only once.
-            sb.AppendLine(@"UNION");
+            // UNION ALL keeps rows that match in every column. Two branches that give the same
+            // kind with the same total both reach the outer SUM.
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyKindForTransferInvoicesQuery(sb, true);
-            sb.AppendLine(@"UNION");
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyKindForTransferInvoicesQuery(sb, false);
             sb.AppendLine(@") AS InvoicesInfo
 GROUP BY SupplyKindId");
@@ -233,9 +233,9 @@ SELECT SupplyCategoryId
 FROM (");
 
             GetTotalBySupplyCategoryForSupplyEntriesQuery(sb);
-            sb.AppendLine(@"UNION");
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyCategoryForTransferInvoicesQuery(sb, true);
-            sb.AppendLine(@"UNION");
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyCategoryForTransferInvoicesQuery(sb, false);
 
             sb.AppendLine(@") AS InvoicesInfo
@@ -484,6 +484,19 @@ LEFT OUTER JOIN PV_System.CuadernoFertilizerMaterial ON (PV.Fertilizer.CuadernoF
                 sb.AppendLine("AND PV.SupplyEntry.HarvestYearId = @HarvestYearId");
             }
 
+            if (Filter.PeriodKindId == PeriodKind.UserDefined)
+            {
+                if (Filter.StartingDate != null)
+                {
+                    sb.AppendLine("AND PV.SupplyEntry.EntryDate >= @StartingDate");
+                }
+
+                if (Filter.EndingDate != null)
+                {
+                    sb.AppendLine("AND PV.SupplyEntry.EntryDate <= @EndingDate");
+                }
+            }
+
             if (!GuidHelper.IsNullOrEmpty(Filter.SupplyEntryId))
             {
                 sb.AppendLine("AND PV.ItemSupplyEntry.SupplyEntryId = @SupplyEntryId");
@@ -601,6 +614,19 @@ LEFT OUTER JOIN PV_System.CuadernoFertilizerMaterial ON (PV.Fertilizer.CuadernoF
             if (Filter.PeriodKindId != PeriodKind.UserDefined)
             {
                 sb.AppendLine("AND TI.HarvestYearId = @HarvestYearId");
+            }
+
+            if (Filter.PeriodKindId == PeriodKind.UserDefined)
+            {
+                if (Filter.StartingDate != null)
+                {
+                    sb.AppendLine("AND TI.InvoiceDate >= @StartingDate");
+                }
+
+                if (Filter.EndingDate != null)
+                {
+                    sb.AppendLine("AND TI.InvoiceDate <= @EndingDate");
+                }
             }
 
             if (!GuidHelper.IsNullOrEmpty(Filter.SupplyEntryId))
