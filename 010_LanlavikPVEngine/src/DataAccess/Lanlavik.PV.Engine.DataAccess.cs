@@ -108,15 +108,15 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                 // Seed-treatment crop-protection count, limited to species listed in
                 // @BotanicalSpecies_Neco and to active substances in @ActiveSubstanceIds. The
-                // composition joins give one row per substance. A supply with two matching
-                // substances therefore adds 2 to PhytoNumber, not 1.
+                // composition joins give one row per substance. Supplies are counted distinct, so
+                // a supply with two matching substances adds 1 to PhytoNumber.
                 query +=
                     @"DECLARE @TablePlotActionCountNecoPhyto TABLE (ActionId uniqueidentifier, SupportId uniqueidentifier, PhytoNumber int)
                                 INSERT INTO @TablePlotActionCountNecoPhyto (ActionId, SupportId, PhytoNumber) 
 								(SELECT DISTINCT
 										PV.ActionSupport_Supply.ActionId,
 										PV.ActionSupport_Supply.SupportId,
-                                        COUNT(PV.ActionSupport_Supply.SupplyId)
+                                        COUNT(DISTINCT PV.ActionSupport_Supply.SupplyId)
 									FROM
 										PV.ActionSupport_Supply  
 										INNER JOIN PV.Action  ON (PV.Action.DomainId = PV.ActionSupport_Supply.DomainId AND PV.Action.Id = PV.ActionSupport_Supply.ActionId)        
