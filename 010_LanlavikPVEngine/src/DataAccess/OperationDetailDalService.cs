@@ -82,12 +82,9 @@ WHERE
                     "@FarmId",
                     filter.FarmId));
             }
-            if (filter.SelectedSupportIds.IsNotNullOrEmpty())
-            {
-                sqlCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter(
-                    "@SupportIds",
-                    filter.SelectedSupportIds));
-            }
+            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter(
+                "@SupportIds",
+                filter.SelectedSupportIds));
             if (filter.PeriodKindId == (int)EPeriodKind.FreeSelection)
             {
                 sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter(
