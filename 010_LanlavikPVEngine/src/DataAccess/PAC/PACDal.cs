@@ -120,7 +120,7 @@ namespace Lanlavik.PV.Engine.DataAccess.PAC
 					// Ids are passed as a table-valued parameter and queried with IN (SELECT Id
 					// FROM ...), so the SQL text does not change with the number of ids.
 					cmd.Parameters.Add(SqlQueryService.CreateIntTableParameter("@PacCropCategoryIds", pacCropCategoryIds));
-					DataAccessReaderResult reader = cmd.ExecuteReader();
+					using (DataAccessReaderResult reader = cmd.ExecuteReader())
 					{
 						while (reader.Read())
 						{
