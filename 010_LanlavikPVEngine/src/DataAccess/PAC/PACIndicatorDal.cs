@@ -316,14 +316,14 @@ namespace Lanlavik.PV.Engine.DataAccess.PAC
             pacCropCodeList.Add("RIZ");
 
             // This list is read even if BR has already failed; ExecuteQuery will then return null,
-            // and the cast below throws.
+            // and the surface below reads as 0.
             pacCropCodeList.AddRange(IsPluriAnualCropsList());
 
             string query = new PACEcoPlanDal().BuildSurfaceQuery(null, pacCropCodeList.ToArray(), null, false, false);
 
-            // Same unboxing rule as in PacCropCategorySurfaceLoad: a null or DBNull scalar makes
-            // this cast throw.
-            return (decimal)ExecuteQuery(query);
+            // A null or DBNull scalar reads as 0, as in the other surface loads.
+            var value = ExecuteQuery(query);
+            return value is decimal surface ? surface : 0;
         }
 
         /// <summary>
