@@ -573,11 +573,6 @@ AND                 P.PVPlotKindId = @MainPVPlotKindId");
                 query.AppendLine("AND P.HarvestYearId = (SELECT HYPrec.Id FROM PV.HarvestYear HYPrec JOIN PV.HarvestYear HY ON (HYPrec.YearId = (HY.YearId - 1) AND HYPrec.DomainId = P.DomainId) WHERE HY.Id = @HarvestYearId)");
 
 
-            // Arable and permanent meadow codes are appended after the joins above were built.
-            // They widen the WHERE filter but not the interplanting or associated-crop joins.
-            // Every call runs two more category lookups at this point.
-            pacCropIds = pacCropIds.Concat(GetCategoryCrops(PACEcoPlanCategory.ArableSurface));
-            pacCropIds = pacCropIds.Concat(GetCategoryCrops(PACEcoPlanCategory.PermanentMeadow));
             // When neither categories nor codes are given, no crop filter is added, and every main
             // plot of the farm is summed.
             if ((pacCropCategoryIds != null && pacCropCategoryIds.Any()) || pacCropIds.Any())
