@@ -463,10 +463,9 @@ namespace Lanlavik.PV.Engine.DataAccess
                             // the undersown option the OR keeps a supply line when its support
                             // belongs to an undersown plot of the main plot.
                             sql += " AND (Main_Plot.SupportId = PV.ActionSupport_Supply.SupportId  ";
-                            // This test looks only at IsUndersownActionIncluded, while the join
-                            // above also depends on supportId. The OR branch names UnderSown_Plot,
-                            // which is declared only by that join.
-                            if (filter.IsUndersownActionIncluded)
+                            // This test uses the same condition as the join above. The OR branch
+                            // names UnderSown_Plot, which is declared only by that join.
+                            if (supportId != Guid.Empty && filter.IsUndersownActionIncluded)
                             {
                                 sql += @"    OR PV.ActionSupport_Supply.SupportId = UnderSown_Plot.SupportId )";
                             }
@@ -589,7 +588,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             }
 
                             sql += " AND (Main_Plot.SupportId = PV.ActionSupport_Supply.SupportId  ";
-                            if (filter.IsUndersownActionIncluded)
+                            if (!GuidHelper.IsNullOrEmpty(supportId) && filter.IsUndersownActionIncluded)
                             {
                                 sql += @"    OR PV.ActionSupport_Supply.SupportId = UnderSown_Plot.SupportId )";
                             }
@@ -707,7 +706,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                             }
 
                             sql += " AND (Main_Plot.SupportId = PV.ActionSupport_Supply.SupportId  ";
-                            if (filter.IsUndersownActionIncluded)
+                            if (!GuidHelper.IsNullOrEmpty(supportId) && filter.IsUndersownActionIncluded)
                             {
                                 sql += @"    OR PV.ActionSupport_Supply.SupportId = UnderSown_Plot.SupportId )";
                             }
