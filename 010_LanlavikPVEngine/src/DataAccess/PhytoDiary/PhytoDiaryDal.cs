@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Engine.DataAccess.PhytoDiary
         /// </summary>
         private static Guid FillDatatable(DataTable dataTable, DataAccessReaderResult reader)
         {
-            int pmgDensityUnitConversion = 1;
+            decimal pmgDensityUnitConversion = reader.GetValue<decimal?>("OperationUnitConversion") ?? 1M;
             var dataRow = dataTable.NewRow();
             var phytoId = reader.GetGuidValue("PTRAITSEMENCE_ID_PHYTO");
             dataRow["PTRAITSEMENCE_ID_PHYTO"] = phytoId;
@@ -187,8 +187,9 @@ namespace Lanlavik.PV.Engine.DataAccess.PhytoDiary
                 OperationPMGUnitConversion = pmgDensityUnitConversion
             };
             // Density comes from the seed quantity, thousand-grain weight, seeds per dose, seed
-            // unit and worked surface of the same row. The surface and thousand-grain-weight
-            // conversions are passed as 1, so those values go in unscaled.
+            // unit and worked surface of the same row. The surface conversion is passed as 1, so
+            // the surface goes in unscaled; the thousand-grain-weight conversion comes from the
+            // operation's unit, or 1 when the operation has none.
             dataRow["PTRAITSEMENCE_DENSITE"] = SeedDensityCalculator.Execute(calculatorParameters);
 
             // The table key is (product, seed). A second row with the same pair makes Rows.Add
