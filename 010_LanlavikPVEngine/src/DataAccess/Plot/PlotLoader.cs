@@ -79,6 +79,7 @@ namespace Lanlavik.PV.Engine.DataAccess.Plot
 
                 var blankAdder = new BlankAdder<EconomicMarginPlot>();
                 blankAdder.In = GetEconomicMarginPlots();
+                Reader.Dispose();
                 blankAdder.BlankItemParams = BlankItemParams;
                 blankAdder.BlankItemCreator = EconomicMarginPlot.CreateBlank;
                 // Blank rows are keyed on the plot name; the second argument is passed as null.
