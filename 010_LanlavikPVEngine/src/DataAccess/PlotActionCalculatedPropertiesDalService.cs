@@ -119,6 +119,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 				            DataTable dataTable = new DataTable() { Locale = System.Globalization.CultureInfo.CurrentCulture };
 				            dataTable.Load(dbDataReader);
 				            dbDataReader.Close();
+				            transaction.Complete();
 				            return dataTable;
 			            }
 			            catch (SqlException exception)
@@ -130,6 +131,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 				            throw;
 			            }
                     }
+                    transaction.Complete();
             	}
             	catch (SqlException exception)
             	{
@@ -235,6 +237,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 				            DataTable dataTable = new DataTable() { Locale = System.Globalization.CultureInfo.CurrentCulture };
 				            dataTable.Load(dbDataReader);
 				            dbDataReader.Close();
+				            transaction.Complete();
 				            return dataTable;
 			            }
 			            catch (SqlException exception)
@@ -244,6 +247,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 				            throw;
 			            }
                     }
+                    transaction.Complete();
             	}
             	catch (SqlException exception)
             	{
@@ -385,6 +389,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 				            DataTable dataTable = new DataTable() { Locale = System.Globalization.CultureInfo.CurrentCulture };
 				            dataTable.Load(dbDataReader);
 				            dbDataReader.Close();
+				            transaction.Complete();
 				            return dataTable;
 			            }
 			            catch (SqlException exception)
@@ -394,6 +399,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 				            throw;
 			            }
                     }
+                    transaction.Complete();
             	}
             	catch (SqlException exception)
             	{
