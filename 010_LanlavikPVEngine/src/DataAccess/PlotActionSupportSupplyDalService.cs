@@ -372,15 +372,36 @@ namespace Lanlavik.PV.Engine.DataAccess
                         request += SupplyPlotActionDalService.GetInitPhytoCmrTable();
                     }                    
                     #endregion
+                    if (!GuidHelper.IsNullOrEmpty(filter.ActionId))
+                    {
+                        // Per-action total quantity of each product across all supports. It is
+                        // only built when an action id is given and is joined with INNER JOIN at
+                        // 629, which binds it to @ActionId.
+                        request += @"DECLARE @TableSumQuantitySupply TABLE 
+								(ActionId uniqueidentifier, SupplyId uniqueidentifier, DomainId int, QtySupply decimal(18,7)) 
+							    INSERT INTO @TableSumQuantitySupply (ActionId, SupplyId, DomainId, QtySupply) 
+								(SELECT
+										PV.ActionSupport_Supply.ActionId,
+                                        PV.ActionSupport_Supply.SupplyId,
+                                        PV.ActionSupport_Supply.DomainId,
+										SUM(PV.ActionSupport_Supply.Quantity)
+						 FROM
+                                        PV.ActionSupport_Supply
+                                WHERE
+                                        PV.ActionSupport_Supply.DomainId = @DomainId
+                                        AND
+                                        PV.ActionSupport_Supply.ActionId = @ActionId
+							GROUP BY PV.ActionSupport_Supply.ActionId, PV.ActionSupport_Supply.SupplyId, PV.ActionSupport_Supply.DomainId ) ";
+                    }
                     //récupération de toutes les parcelles cochées avant pour pouvoir ajouter une WHERE
                     if (filter.SelectedPlotIds != null && filter.SelectedPlotIds.Count > 0)
                     {
                         // The CTE restricts Plot_2 to the selected plots, filtered further by plot
                         // kind, farm and crop. A CTE must be the statement that immediately
-                        // follows its WITH. The batch that comes after this one starts with
-                        // DECLARE, so any change to statement order here must keep the CTE
+                        // follows its WITH. The DECLARE batch is added before this one, so any
+                        // change to statement order here must keep the CTE
                         // directly attached to a SELECT that uses it.
-                        request += @" WITH PV_Plot AS (
+                        request += @" ;WITH PV_Plot AS (
 	                                          SELECT
                                                     P.FarmId,
                                                     P.Id,
@@ -421,27 +442,6 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                         // Closes the CTE opened at 359.
                         request += @" ) ";
-                    }
-                    if (!GuidHelper.IsNullOrEmpty(filter.ActionId))
-                    {
-                        // Per-action total quantity of each product across all supports. It is
-                        // only built when an action id is given and is joined with INNER JOIN at
-                        // 629, which binds it to @ActionId.
-                        request += @"DECLARE @TableSumQuantitySupply TABLE 
-								(ActionId uniqueidentifier, SupplyId uniqueidentifier, DomainId int, QtySupply decimal(18,7)) 
-							    INSERT INTO @TableSumQuantitySupply (ActionId, SupplyId, DomainId, QtySupply) 
-								(SELECT
-										PV.ActionSupport_Supply.ActionId,
-                                        PV.ActionSupport_Supply.SupplyId,
-                                        PV.ActionSupport_Supply.DomainId,
-										SUM(PV.ActionSupport_Supply.Quantity)
-						 FROM
-                                        PV.ActionSupport_Supply
-                                WHERE
-                                        PV.ActionSupport_Supply.DomainId = @DomainId
-                                        AND
-                                        PV.ActionSupport_Supply.ActionId = @ActionId
-							GROUP BY PV.ActionSupport_Supply.ActionId, PV.ActionSupport_Supply.SupplyId, PV.ActionSupport_Supply.DomainId ) ";
                     }
 
                     // Display branch. DISTINCT removes duplicates produced by the multiple
@@ -644,8 +644,16 @@ namespace Lanlavik.PV.Engine.DataAccess
                                             LEFT OUTER JOIN PV.Third AS SupplyProducer ON SupplyProducer.Id = PV.ActionSupply.ProducerId and SupplyProducer.DomainId = PV.ActionSupply.DomainId
                                             LEFT OUTER JOIN PV_System.EffluentTreatment ON (PV.ActionSupply.EffluentTreatmentId = PV_System.EffluentTreatment.Id)
                                             LEFT OUTER JOIN PV_System.TreatmentOrigin ON (PV.ActionSupply.TreatmentOriginId = PV_System.TreatmentOrigin.Id)
-                                            LEFT OUTER JOIN PV.Fertilizer ON(PV.Fertilizer.FertilizerId = PV.Supply.Id AND PV.Fertilizer.DomainId = PV.ActionSupport.DomainId)
-                                            LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = @HarvestYearId))	
+                                            LEFT OUTER JOIN PV.Fertilizer ON(PV.Fertilizer.FertilizerId = PV.Supply.Id AND PV.Fertilizer.DomainId = PV.ActionSupport.DomainId) ";
+                    if (!GuidHelper.IsNullOrEmpty(filter.HarvestYearId))
+                    {
+                        request += @" LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = @HarvestYearId)) ";
+                    }
+                    else
+                    {
+                        request += @" LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId)) ";
+                    }
+                    request += @"
                                             LEFT OUTER JOIN PV_System.CuadernoFertilizerMaterial ON (PV.Fertilizer.CuadernoFertilizerMaterialId = PV_System.CuadernoFertilizerMaterial.Id)
                                             LEFT OUTER JOIN PV_System.SPEKind ON PV_System.SPEKind.Id = PV.ActionSupport.SPEKindId
                                             LEFT OUTER JOIN PV.ZNTKind ON PV.ZNTKind.Id = PV.ActionSupport.ZNTKindId AND (PV.ZNTKind.DomainId = PV.ActionSupport.DomainId OR PV.ZNTKind.DomainId = @LanlavikDomainId)
@@ -693,13 +701,13 @@ namespace Lanlavik.PV.Engine.DataAccess
 											LEFT OUTER JOIN PV.Target NationalTarget ON (NationalTarget.Id = PV.Target.NationalId)
 											LEFT OUTER JOIN PV.Phyto  ON (PV.Phyto.DomainId = PV.ActionSupport.DomainId AND PV.Phyto.PhytoId = PV.Supply.Id) ";
 
-                    // With selected plots, Plot_2 comes from the filtered CTE. Because this is a
-                    // LEFT join, supports outside the selection still return rows with NULL plot
-                    // columns. The plain PV.Plot join already in the FROM is what the farm and
+                    // With selected plots, Plot_2 comes from the filtered CTE. Because this is an
+                    // INNER join, supports outside the selection return no rows.
+                    // The plain PV.Plot join already in the FROM is what the farm and
                     // harvest-year conditions at 721 and 780 test.
                     if (filter.SelectedPlotIds != null && filter.SelectedPlotIds.Count > 0)
                     {
-                        request += " LEFT OUTER JOIN PV_Plot AS Plot_2 ON (Plot_2.DomainId = PV.ActionSupport.DomainId AND Plot_2.SupportId = PV.ActionSupport.SupportId) ";
+                        request += " INNER JOIN PV_Plot AS Plot_2 ON (Plot_2.DomainId = PV.ActionSupport.DomainId AND Plot_2.SupportId = PV.ActionSupport.SupportId) ";
                     }
                     else
                     {
@@ -745,11 +753,10 @@ namespace Lanlavik.PV.Engine.DataAccess
                 }
 
                 // Jointure pour retrouver la parcelle principale
-                if (filter.SupportId != null && filter.SupportId != Guid.Empty && !filter.IsExport)
+                if (filter.SupportId != null && filter.SupportId != Guid.Empty && (!filter.IsExport || isUndersownActionIncluded))
                 {
-                    // Main_Plot is joined only outside export, but the IDPLOT column and
-                    // UnderSown_Plot also refer to it. An export with a support selected and
-                    // undersown actions included therefore relies on an alias that is not joined.
+                    // Main_Plot is joined outside export, and in export when UnderSown_Plot,
+                    // which refers to it, is joined.
                     request += @"   LEFT OUTER JOIN PV.Plot AS Main_Plot  ON (Main_Plot.DomainId = PV.ActionSupport.DomainId AND Main_Plot.SupportId =  @SupportId)";
                 }
 
@@ -798,10 +805,13 @@ namespace Lanlavik.PV.Engine.DataAccess
 
                 if (!GuidHelper.IsNullOrEmpty(filter.FarmId))
                 {
-                    // Both plot aliases are tested. With selected plots, Plot_2 can be NULL, and
-                    // this condition then drops the row.
-                    request += @" AND Plot_2.FarmId = @FarmId
-                                  AND PV.Plot.FarmId = @FarmId ";
+                    // Both plot aliases are tested outside export. When Plot_2 is NULL, this
+                    // condition drops the row.
+                    request += @" AND Plot_2.FarmId = @FarmId ";
+                    if (!filter.IsExport)
+                    {
+                        request += @" AND PV.Plot.FarmId = @FarmId ";
+                    }
                 }
 
                 // Cas spécifique : la parcelle est renseignée sans la culture.
