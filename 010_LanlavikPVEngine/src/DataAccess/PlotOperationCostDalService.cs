@@ -190,15 +190,15 @@ ActionTotalWorkedSurface(DomainId, ActionId, Surface) AS (
 """);
 
 // The duration is prorated by surface share. For example, an action of 10 h over 3 ha of which
-// this plot worked 1 ha contributes 10 * 1 / 3 = 3.33 h. A total surface of zero would make the
-// division fail.
+// this plot worked 1 ha contributes 10 * 1 / 3 = 3.33 h. A total surface of zero gives no
+// duration share.
 query.Append("""
 PlotOperationDuration (DomainId, OperationId, SupportId, Duration) AS (
     SELECT
         A.DomainId,
         A.OperationId,
         A.MainSupportId,
-        SUM((A.WorkedSurface * A.Duration) / Surf.Surface)
+        SUM((A.WorkedSurface * A.Duration) / NULLIF(Surf.Surface, 0))
     FROM Actions A
         INNER JOIN ActionTotalWorkedSurface Surf ON Surf.DomainId = A.DomainId AND Surf.ActionId = A.Id
     GROUP BY A.DomainId, A.OperationId, A.MainSupportId
@@ -215,7 +215,7 @@ PlotOperationOperationCost (DomainId, OperationId, SupportId, Cost) AS (
         A.MainSupportId,
         SUM(
 		    (ISNULL(PV.OperationPrice.SurfacePrice, 0) * (A.WorkedSurface)) +
-		    (ISNULL(PV.OperationPrice.HourlyPrice, 0) * ((A.WorkedSurface * A.Duration) / Surf.Surface))
+		    (ISNULL(PV.OperationPrice.HourlyPrice, 0) * ISNULL((A.WorkedSurface * A.Duration) / NULLIF(Surf.Surface, 0), 0))
         )
     FROM Actions A
         INNER JOIN ActionTotalWorkedSurface Surf ON Surf.DomainId = A.DomainId AND Surf.ActionId = A.Id
