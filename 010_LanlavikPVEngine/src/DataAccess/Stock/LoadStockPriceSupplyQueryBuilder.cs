@@ -218,7 +218,7 @@ LEFT OUTER JOIN PV_System.SupplyFertilizerKind ON PV_System.SupplyFertilizerKind
 
     private void BuildWhere()
     {
-      _sb.AppendLine("WHERE PV.Supply.DomainId = @DomainId");
+      _sb.AppendLine("WHERE (PV.Supply.DomainId = @DomainId");
 
       if (PeriodKind == PeriodKind.CropYear)
       {
@@ -253,8 +253,8 @@ LEFT OUTER JOIN PV_System.SupplyFertilizerKind ON PV_System.SupplyFertilizerKind
 
       if (IsForNFluxDeclaration)
       {
-        // Because AND binds tighter than OR, this OR joins with the whole chain of conditions
-        // before it, and the rights filters below attach only to the effluent branch.
+        // This OR joins with the whole chain of conditions before it, which is parenthesised so
+        // that the rights filters below apply to both branches.
         _sb.AppendLine(@"OR PV.Supply.Id IN (
                     SELECT PV.Supply.Id
                     FROM PV.Supply
@@ -264,6 +264,8 @@ LEFT OUTER JOIN PV_System.SupplyFertilizerKind ON PV_System.SupplyFertilizerKind
                     AND PV.EffluentStock.FarmId = @FarmId
                 )");
       }
+
+      _sb.AppendLine(")");
 
       // Each function code below with domain-level rights adds a restriction on whether farm-group
       // supplies of that kind are excluded or required; a supply of another kind passes through
