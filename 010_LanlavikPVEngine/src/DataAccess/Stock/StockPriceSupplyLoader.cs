@@ -122,6 +122,8 @@ AND StockSupply.Id IN (SELECT Id FROM @StockPriceSupplyIds);";
             // Every step below shares this one connection; the reader returned at the end closes
             // it when the reader is disposed.
             var connect = (Progiciel.Data.Connect)Lanlavik.PV.Common.DalTools.DalHelper.GetConnectLocal(Connect);
+            IDataReader reader = null;
+            SqlCommand command = null;
             try
             {
                 var userSettings = VelreTo.LoadUserSettings(connect, BR);
@@ -175,20 +177,29 @@ AND StockSupply.Id IN (SELECT Id FROM @StockPriceSupplyIds);";
 
                 // Query
                 string query = BuildLoadStockPriceSupplyQuery(Filter, OrderBy, supplyIds, stockPriceSupplyIds, functionManager, userSettings);
-                var command = connect.CreateSqlCommand(query);
+                command = connect.CreateSqlCommand(query);
 
                 // Parameters
                 AddSqlParameters(Filter, supplyIds, stockPriceSupplyIds, harvestYearId, farmId, command);
 
                 // The connection is closed when the caller disposes the reader, so the caller owns
                 // it from here.
-                return command.ExecuteReader(CommandBehavior.CloseConnection);
+                reader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                return reader;
             }
             catch (SqlException se)
             {
                 // The SQL error is recorded in BR for the caller and then rethrown unchanged.
                 new SqlDataExceptionHandler<object>().Analyze(se, BR);
                 throw;
+            }
+            finally
+            {
+                if (reader == null)
+                {
+                    command?.Dispose();
+                    Lanlavik.PV.Common.DalTools.DalHelper.DisposeConnectLocal(connect, Connect);
+                }
             }
         }
 
