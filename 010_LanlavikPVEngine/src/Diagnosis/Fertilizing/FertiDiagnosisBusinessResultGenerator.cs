@@ -72,7 +72,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
                             var intakeDoseComparison = intakeDoseComparisons.FirstOrDefault(item => item.PlotId == plotId);
                             FertiElements fertiElements;
                             var fertiActionSupportSupply = fertiActionSupportSupplies.FirstOrDefault(item => item.ActionId == actionId && item.SupplyId == supplyId && item.PlotId == plotId);
-                            if (IsIntakeDoseExcedeed(intakeDoseComparison, fertiActionSupportSupply, out fertiElements))
+                            if (fertiActionSupportSupply != null && IsIntakeDoseExcedeed(intakeDoseComparison, fertiActionSupportSupply, out fertiElements))
                             {
                                 Guid supportId = fertiActionSupportSupply.SupportId;
                                 ActionSupportSupply actionSupportSupply = new ActionSupportSupply()
