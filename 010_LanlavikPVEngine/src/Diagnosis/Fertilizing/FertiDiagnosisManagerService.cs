@@ -262,17 +262,20 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
             (diagnosisFilter as FertiDiagnosisFilter).ActionStatus = ActionStatuses.ACT_JOB | ActionStatuses.ACT_STOCK;
             var fertiDiagnosisFilter = diagnosisFilter as FertiDiagnosisFilter;
             var actionStatuses = new List<ActionStatuses>();
-            // ACT_STOCK expands into ACT_JOB followed by ACT_STOCK. Since ACT_JOB is also selected
-            // on its own, the JOB checks can run twice (for example JOB, JOB, STOCK). Later
+            // ACT_STOCK expands into ACT_JOB followed by ACT_STOCK. Each status is kept once, so
+            // the JOB checks run once even when ACT_JOB is also selected on its own. Later
             // statuses add to the same warning dictionary.
             foreach (var actionStatus in EnumHelperPV.GetAllSelectedItems(fertiDiagnosisFilter.ActionStatus, false))
             {
-                if (actionStatus == ActionStatuses.ACT_STOCK)
+                if (actionStatus == ActionStatuses.ACT_STOCK && !actionStatuses.Contains(ActionStatuses.ACT_JOB))
                 {
                     actionStatuses.Add(ActionStatuses.ACT_JOB);
                 }
 
-                actionStatuses.Add(actionStatus);
+                if (!actionStatuses.Contains(actionStatus))
+                {
+                    actionStatuses.Add(actionStatus);
+                }
             }
 
             foreach (var actionStatus in actionStatuses)
