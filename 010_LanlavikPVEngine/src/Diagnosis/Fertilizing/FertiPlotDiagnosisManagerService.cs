@@ -17,7 +17,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
     using Diagnosis = Lanlavik.PV.Engine.Entities.Diagnosis;
 
 	/// <summary>
-	/// Runs plot diagnoses of exactly the requested kind, with two kinds handled by dedicated
+	/// Runs plot diagnoses of each requested kind flag, with two kinds handled by dedicated
 	/// readers.
 	/// </summary>
 	public class FertiPlotDiagnosisManagerService : DiagnosisManagerServiceBase
@@ -42,7 +42,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
 			var diagnoses = DiagnosisManagerServiceBase.GetDiagnoses(diagnosisKind, null).Value;
 
 			//execute the diagnoses
-			foreach (Diagnosis diagnosis in diagnoses.Where(diag => diag.DiagnosisKind == diagnosisKind &&
+			foreach (Diagnosis diagnosis in diagnoses.Where(diag => diagnosisKind.HasFlag(diag.DiagnosisKind) &&
 			                                                        !diag.DiagnosisKind.Equals(DiagnosisKind.FertiPlotSpreadingDaysCheck) &&
 			                                                        !diag.DiagnosisKind.Equals(DiagnosisKind.FertiPlotHarvestingDateFromHarvestYearCheck)))
 			{
