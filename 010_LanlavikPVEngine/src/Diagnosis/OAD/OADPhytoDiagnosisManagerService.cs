@@ -61,10 +61,10 @@ namespace Lanlavik.PV.Engine.Diagnosis.OAD
         /// </summary>
         public static void GetPlotIdsWithOAD(DiagnosisFilter diagnosisFilter, OADPhytoKind kind, BusinessResult businessResult)
         {
-            string storedProcName = @" SELECT  Plot.Id as PlotId 
+            string storedProcName = @" SELECT DISTINCT Plot.Id as PlotId 
                                 FROM PV.OADPhytoKind_Plot OADPLOT 
                                 INNER JOIN PV.Plot Plot ON Plot.DomainId = OADPLOT.DomainId AND Plot.Id = OADPLOT.PlotId 
-                                INNER JOIN PV.OADPhytoValidating OADVAL ON Plot.DomainId = OADVAL.DomainId AND OADVAL.HarvestYearId = Plot.HarvestYearId AND OADVAL.FarmId = Plot.FarmId
+                                INNER JOIN PV.OADPhytoValidating OADVAL ON Plot.DomainId = OADVAL.DomainId AND OADVAL.HarvestYearId = Plot.HarvestYearId AND OADVAL.FarmId = Plot.FarmId AND OADVAL.OADPhytoKindId = OADPLOT.OADPhytoKindId
                                     WHERE OADPLOT.OADPhytoKindId = @OADPhyto 
                                     AND   Plot.HarvestYearId = @HarvestYearId 
                                     AND   OADPLOT.DomainId = @DomainId 
