@@ -378,7 +378,10 @@ WHERE PV.Islet.FarmId = @FarmId
 							if (!islets.ContainsKey(id))
 							{
 								var islet = ReadIslet(reader);
-								islets.Add(islet.Id, islet);
+								if (islet != null)
+								{
+									islets.Add(islet.Id, islet);
+								}
 							}
 						}
 					}
