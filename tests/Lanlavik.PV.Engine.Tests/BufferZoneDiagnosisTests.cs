@@ -143,7 +143,7 @@ public class MinimalDoseDiagnosisTests
     }
 
     [Fact]
-    public void Zero_doses_first_tell_the_drench_volume_is_missing_then_give_a_dose_warning()
+    public void Zero_doses_tell_once_the_drench_volume_is_missing_and_give_no_dose_warning()
     {
         var br = new BusinessResult();
         var generator = PhytoDiagnosisBusinessResultGeneratorFactory.Create(DiagnosisContext.Input, br);
@@ -151,10 +151,7 @@ public class MinimalDoseDiagnosisTests
         generator.CreateActionDiagnosisMinimalDoseBusinessResult(Dose(0m, 0m));
         generator.CreateActionDiagnosisMinimalDoseBusinessResult(Dose(0m, 0m));
 
-        var warnings = br.AllWarnings().ToList();
-        Assert.Equal(2, warnings.Count);
-        Assert.Equal("Engine.Diagnosis.Phyto.Message.DrenchVolumeMissing", warnings[0].Message);
-        Assert.Equal("Engine.Diagnosis.Phyto.Message.ActionDiagnosisMinimalDoseWarning", warnings[1].Message);
-        Assert.Equal("0.00", warnings[1].MessageArgs[0]);
+        var warning = Assert.Single(br.AllWarnings());
+        Assert.Equal("Engine.Diagnosis.Phyto.Message.DrenchVolumeMissing", warning.Message);
     }
 }

@@ -104,7 +104,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Phyto
                         {
                             continue;
                         }
-                        foreach (BusinessViolation violation in prodFactPropertyRef.Violations)
+                        foreach (BusinessViolation violation in prodFactPropertyRef.Violations.Where(item => item.ErrorKind == BusinessErrorKindsPV.PhytoDiagnosis.SupplyAuthorized))
                         {
                             // Argument 0 of these violations is the crop name. A null argument
                             // still appends ", ", so the merged list then holds an empty entry.
@@ -649,7 +649,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Phyto
         }
 
         /// <summary>
-        /// Merges earlier buffer-zone warnings (ZNT or ZNT_G) on the plot's "WorkedSurface"
+        /// Merges earlier buffer-zone warnings (ZNT or ZNT_G) on the plot's "ConvertedWorkedSurface"
         /// property. It returns the product names joined together, and through the ref parameters
         /// the smallest surface found and its zone name.
         /// </summary>
@@ -671,7 +671,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Phyto
                 return plotNames;
             }
 
-            PropertyRef workedSurfacePropertyRef = plotEntityRef.PropertiesRef.FirstOrDefault(item => item.PropertyName == "WorkedSurface");
+            PropertyRef workedSurfacePropertyRef = plotEntityRef.PropertiesRef.FirstOrDefault(item => item.PropertyName == "ConvertedWorkedSurface");
             if (workedSurfacePropertyRef == null)
             {
                 return plotNames;
@@ -691,11 +691,13 @@ namespace Lanlavik.PV.Engine.Diagnosis.Phyto
                         plotNames += $", {phytoName}";
                     }
                     // Keeps the smallest surface. Example: current 12.5 and stored 8 give
-                    // ztSurface 8 and that warning's zone name. Argument 2 must convert to decimal
-                    // in the current culture, or Convert throws.
-                    if (ztSurface > Convert.ToDecimal(businessViolation.Arguments[2]))
+                    // ztSurface 8 and that warning's zone name. Only ZNT_G warnings carry the
+                    // invariant-culture surface, at argument 4; other warnings are not compared.
+                    if (businessViolation.ErrorKind == BusinessErrorKindsPV.PhytoDiagnosis.ZNT_G &&
+                        decimal.TryParse(businessViolation.Arguments[4]?.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal storedSurface) &&
+                        ztSurface > storedSurface)
                     {
-                        ztSurface = Convert.ToDecimal(businessViolation.Arguments[2]);
+                        ztSurface = storedSurface;
                         zntName = businessViolation.Arguments[1].ToString();
                     }
                     violations.Add(businessViolation);
@@ -776,13 +778,15 @@ namespace Lanlavik.PV.Engine.Diagnosis.Phyto
             int supportIndex = action.ActionSupplies[supplyIndex].ActionSupportProdFacts.FindIndex(item => item.ActionSupportProdFactId == refDoseInfo.PlotId);
             string property = refDoseInfo.DrenchVolumeByHa == -1 ? "Quantity" : "SupplyDrenchRatio";
 
-            // The at-most-once test is part of the condition. When a MinimalDose violation already
-            // exists, zero doses fall through and produce a dose warning reading "0.00" against
-            // "0.00".
-            if (refDoseInfo.UsedDose == 0 && refDoseInfo.RefDose == 0 && !this.Br.HasViolations(BusinessErrorKindsPV.PhytoDiagnosis.MinimalDose))
+            // Zero doses mean the dose could not be computed. The missing drench-volume warning is
+            // added at most once per result, and no dose warning is written.
+            if (refDoseInfo.UsedDose == 0 && refDoseInfo.RefDose == 0)
             {
-                this.Br.EntitiesRef[action].PropertiesRef["ActionDescription"].EntityChildRef[action.ActionDescription].PropertiesRef["DrenchVolumeByHa"].Violations
-                    .Add(BusinessErrorKindsPV.PhytoDiagnosis.MinimalDose, BusinessViolationLevel.Warning, "Engine.Diagnosis.Phyto.Message.DrenchVolumeMissing");
+                if (!this.Br.HasViolations(BusinessErrorKindsPV.PhytoDiagnosis.MinimalDose))
+                {
+                    this.Br.EntitiesRef[action].PropertiesRef["ActionDescription"].EntityChildRef[action.ActionDescription].PropertiesRef["DrenchVolumeByHa"].Violations
+                        .Add(BusinessErrorKindsPV.PhytoDiagnosis.MinimalDose, BusinessViolationLevel.Warning, "Engine.Diagnosis.Phyto.Message.DrenchVolumeMissing");
+                }
                 return;
             }
 
