@@ -24,9 +24,10 @@ public class SpecificationDiagnosisLoader : ISpecificationDiagnosisLoader
         // Chargement des identifiants des actions spécifiques aux parcelles soumises
         var brActionIdsFromPlotIds = SpecificationDiagnosisDalService.LoadActionIdsFromPlotIds(plotIds, Conn);
         brActions.Merge(brActionIdsFromPlotIds);
+        if (!brActionIdsFromPlotIds.IsSuccess) return brActions;
         // With an empty plot set the id set stays empty, which the next load reads as "all
-        // actions"; a failed id lookup leaves it empty too, so it widens the same way.
-        if (brActionIdsFromPlotIds.IsSuccess && plotIds.Count != 0)
+        // actions"; a failed id lookup returns its error instead.
+        if (plotIds.Count != 0)
             actionIds = brActionIdsFromPlotIds.Value;
 
         // Chargement des actions spécifiques aux parcelles fournies ou à tous les parcelles (plotIds vide)
