@@ -205,18 +205,19 @@ namespace Lanlavik.PV.Engine.Economic.Action
             result.Value = new ActionCostColumnValue { ColumnCosts = new Dictionary<Guid, decimal>(), Plots = new List<Common.Economic.Action.Plot>() };
             if (actionIds.Any() && !supportId.IsNullOrEmpty())
             {
+                _selectedAction = null;
+                _fromAction = false;
                 LoadSettings();
                 LoadEconomicItemIds(adviceActions);
                 LoadConversionInfos();
                 LoadDataReduce(supportId, adviceActions);
                 LoadPrices();
 
-                // Data and prices are loaded once and then filtered per action id. _fromAction is
-                // forced false so that every row is also restricted to the given support.
+                // Data and prices are loaded once and then filtered per action id. _fromAction was
+                // reset to false above, so every row is also restricted to the given support.
                 foreach (var actionId in actionIds)
                 {
                     _actionId = actionId;
-                    _fromAction = false;
                     var actionCost = new ActionCostItemValue();
                     Compute(actionCost, true);
                     // The value is the sum of the four kind totals. A HashSet cannot hold
@@ -583,9 +584,12 @@ namespace Lanlavik.PV.Engine.Economic.Action
             {
                 action.ActionPlots.RemoveAll(item => !_supportIds.Contains(item.SupportId));
 
-                foreach (var actionSupply in action.ActionSupplies)
+                if (action.ActionSupplies != null)
                 {
-                    actionSupply.ActionSupportProdFacts.RemoveAll(item => !_supportIds.Contains(item.SupportId));
+                    foreach (var actionSupply in action.ActionSupplies)
+                    {
+                        actionSupply.ActionSupportProdFacts.RemoveAll(item => !_supportIds.Contains(item.SupportId));
+                    }
                 }
             }
 
