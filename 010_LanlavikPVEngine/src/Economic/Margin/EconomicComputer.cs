@@ -118,10 +118,10 @@ namespace Lanlavik.PV.Engine.Economic.Margin
                     // With no support list, the amount is spread over the farm by surface, and
                     // only PLOT and SUB_PLOT kinds take a share. Example: 600 over 30 ha gives a 5
                     // ha plot 100.
-                    if (occ.Supports.Any() == false && occ.TotalSurface != decimal.Zero)
+                    if (occ.Supports.Any() == false)
                     {
                         // Répartition au prorata des surfaces
-                        if (support.PVPlotKind == PVPlotKinds.PLOT || support.PVPlotKind == PVPlotKinds.SUB_PLOT)
+                        if (occ.TotalSurface != decimal.Zero && (support.PVPlotKind == PVPlotKinds.PLOT || support.PVPlotKind == PVPlotKinds.SUB_PLOT))
                         {
                             item.Value += occ.TotalAmount * support.Surface / occ.TotalSurface;
                         }
@@ -341,7 +341,7 @@ namespace Lanlavik.PV.Engine.Economic.Margin
             EquipmentActionUse totalSupportUse = EconomicData.EquipmentUsages.Get(support.HarvestYearId, equipment.EquipmentId);
 
             // On utilise les heures s'il y a lieu (matériel indépendant + calcul en heure)
-            if (ases != null)
+            if (ases != null && totalSupportUse != null && ((equipment.IsHourUnit && totalSupportUse.TotalDuration != 0) || totalSupportUse.TotalSurface != 0))
             {
 
                 // Hours are used only for hour-unit equipment with a non-zero total duration.
