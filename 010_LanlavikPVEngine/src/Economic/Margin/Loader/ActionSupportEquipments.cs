@@ -52,8 +52,8 @@ namespace Lanlavik.PV.Engine.Economic.Margin.Loader
         }
 
         /// <summary>
-        /// Drops every row of the given action from the plot and cost item index only; the plot
-        /// index is left as it is.
+        /// Drops every row of the given action from the plot and cost item index and from the
+        /// plot index.
         /// </summary>
         public void Remove(Guid actionId)
         {
@@ -70,6 +70,17 @@ namespace Lanlavik.PV.Engine.Economic.Margin.Loader
             foreach (var item in toRemove)
             {
                 _indexSupportEconomicItem.Remove(item);
+            }
+
+            foreach (var list in _idxSupport.Values)
+            {
+                list.RemoveAll(equipment => equipment.ActionId == actionId);
+            }
+
+            var supportsToRemove = _idxSupport.Where(entry => entry.Value.Count == 0).Select(entry => entry.Key).ToList();
+            foreach (var support in supportsToRemove)
+            {
+                _idxSupport.Remove(support);
             }
         }
 
