@@ -269,6 +269,7 @@ namespace Lanlavik.PV.Engine.Economic.Price
                         readPrice.IsUpdated = dataReader.GetValue<short>("IsUpdated", -1) != 0;
 
                         readPrice.WeightedAveragePrice = dataReader.GetNullableValue<decimal>("WeightedAveragePrice");
+                        readPrice.EndingStockPrice = dataReader.GetValue<decimal>("EndingStockPrice", 0);
 
                         readPrice.FarmId = FarmId;
                     }
@@ -355,7 +356,7 @@ namespace Lanlavik.PV.Engine.Economic.Price
                 "\r\nWHERE TI.DomainId = @DomainId" +
                 "\r\nAND TI.SourceFarmId IN (SELECT Id FROM @FarmIds)" +
                 "\r\nAND TII.SupplyId IN (SELECT Id FROM @SupplyIds)" +
-                "\r\nUNION" +
+                "\r\nUNION ALL" +
                 "\r\nSELECT TI.Id" +
                 "\r\n\t, TI.HarvestYearId" +
                 "\r\n\t, TI.InvoiceDate" +
