@@ -509,12 +509,11 @@ WHERE
 
         private void LoadMovementFromTransferInvoice()
         {
-            // UNION, not UNION ALL, drops identical rows. Since ItemKind differs between the
-            // halves, only exact duplicates within one half collapse. A transfer between two
-            // requested farms yields both an output and an input movement.
+            // UNION ALL keeps identical rows, so equal lines within one half all count. A
+            // transfer between two requested farms yields both an output and an input movement.
             string selectMovementTransferInvoice =
                 GetTransferInvoiceQuery(ItemKind.NewOutputTransferMovement) + @"
-                        UNION " +
+                        UNION ALL " +
                 GetTransferInvoiceQuery(ItemKind.NewInputTransferMovement) + @"
                         ORDER BY TI.InvoiceDate;";
 
