@@ -306,7 +306,7 @@ SELECT PurchaseFarmId AS FarmId FROM PV.Farm F INNER JOIN @FarmIds Ids ON F.Doma
             // years.
             return
 @"
-SELECT HY2.Id
+SELECT HY2.Id AS HarvestYearId
 FROM PV.HarvestYear HY
     INNER JOIN PV.HarvestYear HY2 ON HY2.DomainId = HY.DomainId AND HY2.YearId >= HY.YearId
 WHERE HY.DomainId = @DomainId AND HY.Id = @HarvestYearId";
@@ -595,7 +595,7 @@ WHERE
             var result = new List<DateStock>();
             // A supply with no movements entry is left out of the result. A supply whose movements
             // list is empty is included with default values.
-            foreach (Guid supplyId in supplyIds)
+            foreach (Guid supplyId in supplyIds ?? Enumerable.Empty<Guid>())
             {
                 var supplyMovements = ml.Movements.Get(supplyId);
 
