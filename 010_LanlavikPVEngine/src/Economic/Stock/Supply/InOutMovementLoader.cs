@@ -106,7 +106,8 @@ namespace Lanlavik.PV.Engine.Economic.Stock.Supply
             BusinessResult<DisplayComputeSupplyPrice> businessresult = LoadDisplayComputeSupplyPrice(filter.SupplyId.GetValueOrDefault(), filter.FarmId.GetValueOrDefault(), filter.HarvestYearId.GetValueOrDefault(), connect);
             DataTable dt = CreateDatable();
 
-            PopulateDataTable(dt, businessresult.Value.Movements, filter);
+            if (businessresult.Value.Movements != null)
+                PopulateDataTable(dt, businessresult.Value.Movements, filter);
 
             return dt.CreateDataReader();
         }
