@@ -181,7 +181,7 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
                 string cnxString = GetConnectionString();
                 if (!String.IsNullOrEmpty(cnxString))
                 {
-                    SqlConnection cnx = new SqlConnection
+                    using SqlConnection cnx = new SqlConnection
                     {
                         ConnectionString = cnxString
                     };
@@ -247,7 +247,7 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
                 string cnxString = GetConnectionString();
                 if (!String.IsNullOrEmpty(cnxString))
                 {
-                    SqlConnection cnx = new SqlConnection
+                    using SqlConnection cnx = new SqlConnection
                     {
                         ConnectionString = cnxString
                     };
