@@ -42,15 +42,15 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
                 // Each parser error kind gets its own message prefix; a kind not listed here
                 // produces an empty message but still an error.
                 if (ex.ErrorKind == BusinessErrorKindsPV.Parser.Comment)
-                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "COMMENTAIRE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "COMMENTAIRE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 else if (ex.ErrorKind == BusinessErrorKindsPV.Parser.Lexical)
-                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "LEXIC - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "LEXIC - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 else if (ex.ErrorKind == BusinessErrorKindsPV.Parser.Syntax)
-                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "SYNTAXE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "SYNTAXE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 else if (ex.ErrorKind == BusinessErrorKindsPV.Parser.MissingChild)
-                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "SYNTAXE - Noeud enfant manquant dans la formule {0} :\n {1}\n avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "SYNTAXE - Noeud enfant manquant dans la formule {0} :\n {1}\n avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 else if (ex.ErrorKind == BusinessErrorKindsPV.Parser.MissingIfChild)
-                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "SYNTAXE - Noeud enfant manquant (souvent le else) dans un des noeuds If de la formule {0} :\n {1}\n avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                    msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "SYNTAXE - Noeud enfant manquant (souvent le else) dans un des noeuds If de la formule {0} :\n {1}\n avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 else
                     msgResult = "";
 
@@ -60,17 +60,17 @@ namespace Lanlavik.PV.Engine.Fertilizing.BackOffice
             }
             catch (UnknownVariableException ex)
             {
-                msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "VARIABLE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant :" + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "VARIABLE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant :{2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 businessResult.Violations.Add(BusinessErrorKindsPV.Parser.UnknownVariable, BusinessViolationLevel.Error, msgResult);
             }
             catch (MatchTypeException ex)
             {
-                msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "CONCORDANCE DE TYPE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "CONCORDANCE DE TYPE - Erreur dans la formule {0} :\n  {1}\n  avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 businessResult.Violations.Add(BusinessErrorKindsPV.Parser.MatchType, BusinessViolationLevel.Error, msgResult);
             }
             catch (Exception ex)
             {
-                msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "ERREUR INATTENDUE dans la formule {0} :\n  {1}\n  avec le message suivant : " + ex.Message, formula.FertiVariableDescriptionCode, formula.FormulaText);
+                msgResult = string.Format(System.Globalization.CultureInfo.InvariantCulture, "ERREUR INATTENDUE dans la formule {0} :\n  {1}\n  avec le message suivant : {2}", formula.FertiVariableDescriptionCode, formula.FormulaText, ex.Message);
                 businessResult.Violations.Add(BusinessErrorKindsPV.Undefined, BusinessViolationLevel.Error, msgResult);
             }
 
