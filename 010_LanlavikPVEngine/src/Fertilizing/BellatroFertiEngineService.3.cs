@@ -324,9 +324,8 @@ namespace Lanlavik.PV.Engine.Fertilizing
         nullable = fertiEngineData.FertiEngineDataIn.SoilKind.Id;
         byDprtAndSoilKind1.SoilKindId = nullable.Value;
         DefaultDatasByDprtAndSoilKind byDprtAndSoilKind2 = byDprtAndSoilKind1;
-        // The cache entry is registered before the query runs. If the query fails, the entry stays
-        // with partial or empty Datas and is reused as is on the next call.
-        _dptAndSoilKindReferenceDatas.Add(byDprtAndSoilKind2);
+        // The cache entry is registered only after all rows have been read, so a failed query is
+        // run again on the next call.
         string cmdText = "  SELECT FV.Code AS Code, FRD.ReferenceValue AS ReferenceValue\r\nFROM PV.FertiReferenceData FRD\r\n    INNER JOIN PV_System.FertiVariableDescription FVD ON (FVD.Id = FRD.FertiVariableDescriptionId AND FVD.DomainId = @LanlavikDomainId)\r\n    INNER JOIN PV_System.FertiVariable FV ON (FV.Id = FVD.FertiVariableId AND FV.DomainId = @LanlavikDomainId)\r\nWHERE FRD.DomainId = @LanlavikDomainId\r\n    AND FRD.CriteriaValue1 = @RegionLevel2Id\r\n    AND FRD.CriteriaValue2 = @SoilKindId\r\n    AND FRD.CriteriaValue3 IS NULL;";
         Connect connectLocal = (Connect) null;
         try
@@ -350,7 +349,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 // Values that parse with invariant culture become decimals, and anything else
                 // stays as text. For example "1.5" becomes 1.5m, while "1,5" stays the string
                 // "1,5".
-                dataReader = !decimal.TryParse(dataReader.ToString(), NumberStyles.Number, (IFormatProvider) CultureInfo.InvariantCulture, out result) ? (object) dataReader.ToString() : (object) result;
+                dataReader = !decimal.TryParse(dataReader.ToString(), NumberStyles.Number & ~NumberStyles.AllowThousands, (IFormatProvider) CultureInfo.InvariantCulture, out result) ? (object) dataReader.ToString() : (object) result;
                 FertiEngineDataValue engineDataValue = new FertiEngineDataValue()
                 {
                   Value = dataReader
@@ -362,6 +361,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 });
                 results.Add(stringFromDataReader, engineDataValue);
               }
+              _dptAndSoilKindReferenceDatas.Add(byDprtAndSoilKind2);
             }
           }
         }
@@ -395,7 +395,6 @@ namespace Lanlavik.PV.Engine.Fertilizing
         {
           CropId = fertiEngineData.FertiEngineDataIn.Crop.Id.Value
         };
-        _mainCropReferenceDatas.Add(defaultDatasByCrop);
         Connect connectLocal = (Connect) null;
         try
         {
@@ -442,6 +441,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 });
                 results.Add(stringFromDataReader, engineDataValue);
               }
+              _mainCropReferenceDatas.Add(defaultDatasByCrop);
             }
           }
         }
@@ -475,7 +475,6 @@ namespace Lanlavik.PV.Engine.Fertilizing
         {
           UndersownCropId = fertiEngineData.FertiEngineDataIn.UndersownCrop.Id.Value
         };
-        _undersownCropReferenceDatas.Add(undersownCrop);
         Connect connectLocal = (Connect) null;
         try
         {
@@ -519,6 +518,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 });
                 results.Add(stringFromDataReader, engineDataValue);
               }
+              _undersownCropReferenceDatas.Add(undersownCrop);
             }
           }
         }
