@@ -175,11 +175,11 @@ FROM PV.ActionSupport_Supply AS_S
             sb.AppendLine(@" LEFT OUTER JOIN PV.Supply MineralSupply 
     ON (MineralSupply.Id = AS_S.SupplyId AND MineralSupply.SupplyKindId IN (SELECT Id FROM @MineralSupplyKindIds) AND MineralSupply.DomainId = AS_S.DomainId)
 LEFT OUTER JOIN PV.FertilizerDataSet MineralDataSet 
-    ON (MineralDataSet.FertilizerSupplyId = AS_S.SupplyId AND MineralDataSet.HarvestYearId IS NULL AND MineralDataSet.DomainId = AS_S.DomainId)
+    ON (MineralDataSet.FertilizerSupplyId = MineralSupply.Id AND MineralDataSet.HarvestYearId IS NULL AND MineralDataSet.DomainId = AS_S.DomainId)
 LEFT OUTER JOIN PV.Supply OrganicSupply 
     ON (OrganicSupply.Id = AS_S.SupplyId AND OrganicSupply.SupplyKindId NOT IN (SELECT Id FROM @MineralSupplyKindIds) AND OrganicSupply.DomainId = AS_S.DomainId)
 LEFT JOIN PV.FertilizerDataSet OrganicDataSet 
-    ON (OrganicDataSet.FertilizerSupplyId = AS_S.SupplyId AND OrganicDataSet.HarvestYearId = A.HarvestYearId AND OrganicDataSet.DomainId = AS_S.DomainId)");
+    ON (OrganicDataSet.FertilizerSupplyId = OrganicSupply.Id AND OrganicDataSet.HarvestYearId = A.HarvestYearId AND OrganicDataSet.DomainId = AS_S.DomainId)");
         }
 
         // The action status is written into the SQL as an integer parsed from its data value. A
