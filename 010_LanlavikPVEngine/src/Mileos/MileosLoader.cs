@@ -96,10 +96,10 @@ namespace Lanlavik.PV.Engine.Mileos
             {
                 // Intervals are half-open. One that ends exactly when another begins is not an
                 // overlap and stays separate.
-                var overlappings = result.Where(mi => mi.BeginAt.IsLessThan(irrigation.EndAt) && irrigation.BeginAt.IsLessThan(mi.EndAt));
+                var overlappings = result.Where(mi => mi.BeginAt.IsLessThan(irrigation.EndAt) && irrigation.BeginAt.IsLessThan(mi.EndAt)).ToList();
 
-                // The query is lazy. It is evaluated again in RemoveAll after BeginAt and EndAt
-                // have grown, so it may match more entries than this loop merged.
+                // The matches are taken once, before BeginAt and EndAt grow, so RemoveAll
+                // drops only the entries this loop merged.
                 foreach (var overlapping in overlappings)
                 {
                     if (overlapping.BeginAt.IsLessThan(irrigation.BeginAt))
