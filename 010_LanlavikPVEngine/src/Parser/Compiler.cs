@@ -74,10 +74,11 @@ namespace Lanlavik.PV.Engine.Parser
 
     public ComputedTree Compile(ComputedTree computedTree)
     {
-      // Only the formula text is parsed; the variable codes and ids are copied over afterwards,
-      // and FertiMethodId is not copied.
+      // Only the formula text is parsed; the variable codes, ids and FertiMethodId are copied
+      // over afterwards.
       ComputedTree ct = Compile(new StringReader(computedTree.FormulaText));
       ct.FormulaText = computedTree.FormulaText;
+      ct.FertiMethodId = computedTree.FertiMethodId;
       ct.FertiVariableDescriptionCode = computedTree.FertiVariableDescriptionCode;
       ct.FertiVariableCode = computedTree.FertiVariableCode;
       ct.FertiVariableId = computedTree.FertiVariableId;
