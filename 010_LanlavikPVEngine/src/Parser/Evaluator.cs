@@ -185,11 +185,10 @@ namespace Lanlavik.PV.Engine.Parser
             {
                 //Date - Date
                 case NodeValueType.Date:
-                    // A null right date becomes DateTime.MinValue, so date - null gives the number
-                    // of days since 0001-01-01 instead of null.
-                    DateTime rightDate = default(DateTime);
-                    if (_currentValue != null)
-                        rightDate = (DateTime)_currentValue;
+                    // A null right date leaves null as the result, as a null left date does.
+                    if (_currentValue == null)
+                        break;
+                    DateTime rightDate = (DateTime)_currentValue;
 
                     // Days are returned as a decimal and can be fractional; for example 2024-03-10
                     // 12:00 minus 2024-03-08 00:00 gives 2.5.
