@@ -191,6 +191,17 @@ namespace Lanlavik.PV.Engine.Parser
                         return new CompilingNode(listNode);
                     }
 
+                    // When the right part is already a ListNode, the left value is put in front of it.
+                    if (valueNode2 == null)
+                    {
+                        ListNode rightList = GetChildNode(reduction, 2).Node as ListNode;
+                        ValueListNodeCollection merged = new ValueListNodeCollection { valueNode1 };
+                        foreach (ValueListNode item in rightList.ValueListNodes)
+                            merged.Add(item);
+                        rightList.ValueListNodes = merged;
+                        return new CompilingNode(rightList);
+                    }
+
                     ValueListNodeCollection values1 = new ValueListNodeCollection
                                                           {
                                                               valueNode1,
