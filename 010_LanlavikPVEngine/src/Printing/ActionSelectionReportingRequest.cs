@@ -408,10 +408,10 @@ namespace Lanlavik.PV.Engine.Printing
                 {
                     if (currentSelectedIds != null && currentSelectedIds.Count > 0)
                     {
-                        // No DISTINCT: each selected job adds its company id, so the same company
-                        // appears once per job, and a group with a null CompanyId makes .Value
+                        // DISTINCT: each company id appears once, however many selected jobs
+                        // share it, and a group with a null CompanyId makes .Value
                         // throw.
-                        var sqlText = @"SELECT 
+                        var sqlText = @"SELECT DISTINCT
                                             FarmGroup.CompanyId as COMPANY_IDT
                                         FROM
                                             PV.Action as Action
@@ -421,7 +421,7 @@ namespace Lanlavik.PV.Engine.Printing
                                         WHERE   
                                             Action.DomainId = @DomainId
                                             AND
-                                            PV.Action.Id IN (SELECT Id FROM @ActionIds) ";
+                                            Action.Id IN (SELECT Id FROM @ActionIds) ";
 
                         using (SqlCommand command = localConnect.CreateSqlCommand(sqlText))
                         {
