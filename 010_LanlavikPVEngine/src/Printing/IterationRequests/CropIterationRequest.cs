@@ -101,6 +101,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     {
                         cropIds = CycleIds;
                     }
+                    // A farm without crop has an empty cycle: it lists none, where the loader
+                    // would read no id as every crop.
+                    else if (CycleIds != null)
+                    {
+                        return true;
+                    }
                     filter = new CropFilter()
                     {
                         CropIds = cropIds,
@@ -226,11 +232,11 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
 
             if (cropIds.Count > 0)
             {
-                // Both lists are set, so NeedIterationData takes SelectedIds first; with no crop
-                // found, both stay null from the reset above.
+                // SelectedIds is set too, so NeedIterationData takes it first.
                 this.SelectedIds = cropIds;
-                this.CycleIds = cropIds;
             }
+            // Set even when no crop is found, so that NeedIterationData lists none for this farm.
+            this.CycleIds = cropIds;
 
             return cropIds.Count;
         }
