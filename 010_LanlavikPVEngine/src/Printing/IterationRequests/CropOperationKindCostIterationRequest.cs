@@ -245,7 +245,11 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         this._actionIds.Add(SqlQueryService.GetNullableGuidFromDataReader(reader, "ActionId").IsNullOrEmpty() ? Guid.Empty : SqlQueryService.GetNullableGuidFromDataReader(reader, "ActionId").Value);
                         // UNION and the HashSet both remove duplicates, so each support appears
                         // once in the cycle however many operations it has.
-                        supportIds.Add(SqlQueryService.GetGuidFromDataReader(reader, "SupportId"));
+                        var supportId = SqlQueryService.GetNullableGuidFromDataReader(reader, "SupportId");
+                        if (!supportId.IsNullOrEmpty())
+                        {
+                            supportIds.Add(supportId.Value);
+                        }
                     }
                 }
             }
