@@ -400,7 +400,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
 
                 // The harvest year always comes from this request's parameters, not from the
                 // report tree.
-                this.InitCycleFromFarmId(idForDataContext, ((global::PV.Engine.Entities.Printing.IterationParameters.EffluentStockIterationParameters)IterationParameters).HarvestYearId);
+                this.InitCycleFromFarmId(idForDataContext, ((global::PV.Engine.Entities.Printing.IterationParameters.EffluentStockIterationParameters)IterationParameters)?.HarvestYearId);
             }
             else if (GetParentIterationInTree(FarmCalculatedPropertiesIterationRequest.StaticName, iteration) != null)
             {
@@ -412,7 +412,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     // On récupère l'exploitation
                     idForDataContext = (Guid)iterationFarm.CurrentDataRecord["EXPLOIT_IDT"];
 
-                    this.InitCycleFromFarmId(idForDataContext, ((global::PV.Engine.Entities.Printing.IterationParameters.EffluentStockIterationParameters)IterationParameters).HarvestYearId);
+                    this.InitCycleFromFarmId(idForDataContext, ((global::PV.Engine.Entities.Printing.IterationParameters.EffluentStockIterationParameters)IterationParameters)?.HarvestYearId);
                 }
             }
         }
