@@ -88,12 +88,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 IterationExceptionHandler excepHandler = new IterationExceptionHandler();
                 excepHandler.Analyze(e, this);
             }
-            // CycleIds is only replaced when something was found, so an empty result keeps the ids
-            // of a previous cycle.
-            if (farmFarmerIds.Count > 0)
-            {
-                this.CycleIds = farmFarmerIds;
-            }
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm.
+            this.CycleIds = farmFarmerIds;
             return farmFarmerIds.Count;
         }
 
@@ -127,6 +123,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     else if (this.CycleIds != null && this.CycleIds.Count > 0)
                     {
                         idsList = this.CycleIds;
+                    }
+                    // A farm without farm labor has an empty cycle: it lists none, where the
+                    // loader would read no id as every farm labor.
+                    else if (this.CycleIds != null)
+                    {
+                        return true;
                     }
 
                     // Usedfields
