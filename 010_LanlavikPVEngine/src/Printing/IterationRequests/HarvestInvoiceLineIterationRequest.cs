@@ -244,18 +244,22 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         }
                     }
 
-                    // The period fields are cast from IterationParameters without a null check,
-                    // unlike in cycle setup; null parameters throw and go to the handler.
+                    // The period fields are taken from IterationParameters only when they are set,
+                    // as in cycle setup.
                     filter = new HarvestInvoiceLinePrintingFilter
                     {
                         HarvestInvoiceLineIds = selectedIds,
                         HarvestId = harvestId,
-                        HarvestInvoiceId = harvestInvoiceId,
-                        PeriodKindId = ((HarvestInvoiceLineIterationParameters)IterationParameters).PeriodKindId,
-                        HarvestYearId = ((HarvestInvoiceLineIterationParameters)IterationParameters).HarvestYearId,
-                        StartingDate = ((HarvestInvoiceLineIterationParameters)IterationParameters).StartingDate,
-                        EndingDate = ((HarvestInvoiceLineIterationParameters)IterationParameters).EndingDate
+                        HarvestInvoiceId = harvestInvoiceId
                     };
+
+                    if (IterationParameters != null)
+                    {
+                        filter.PeriodKindId = ((HarvestInvoiceLineIterationParameters)IterationParameters).PeriodKindId;
+                        filter.HarvestYearId = ((HarvestInvoiceLineIterationParameters)IterationParameters).HarvestYearId;
+                        filter.StartingDate = ((HarvestInvoiceLineIterationParameters)IterationParameters).StartingDate;
+                        filter.EndingDate = ((HarvestInvoiceLineIterationParameters)IterationParameters).EndingDate;
+                    }
 
                     e.DataSource = DataAccessDalService.LoadHarvestInvoiceLines(filter, GetOrderBy(e.Iteration.SortDescriptions, columns, this), null, br);
                 }
