@@ -270,18 +270,21 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     }
 
                     // The filter reads IterationParameters as HarvestPlotsIterationParameters
-                    // without a null check, unlike the sorted columns above.
+                    // only when they are set, like the sorted columns above.
                     filter = new HarvestPlotsFilter
                     {
                         HarvestPlotIds = plotIds,
                         HarvestId = HarvestId,
                         DeliveryThirdId = _deliveryThirdId,
-                        IsCustomerObligatory = isCustomerObligatory,
-                        ActionStatusIds = ((HarvestPlotsIterationParameters)IterationParameters).ActionStatusIds,
-                        PeriodKindId = ((HarvestPlotsIterationParameters)IterationParameters).PeriodKindId,
-                        StartingDate = ((HarvestPlotsIterationParameters)IterationParameters).StartingDate,
-                        EndingDate = ((HarvestPlotsIterationParameters)IterationParameters).EndingDate
+                        IsCustomerObligatory = isCustomerObligatory
                     };
+                    if (IterationParameters != null)
+                    {
+                        filter.ActionStatusIds = ((HarvestPlotsIterationParameters)IterationParameters).ActionStatusIds;
+                        filter.PeriodKindId = ((HarvestPlotsIterationParameters)IterationParameters).PeriodKindId;
+                        filter.StartingDate = ((HarvestPlotsIterationParameters)IterationParameters).StartingDate;
+                        filter.EndingDate = ((HarvestPlotsIterationParameters)IterationParameters).EndingDate;
+                    }
                     
                     if (filter.IsCustomerObligatory)
                     {
