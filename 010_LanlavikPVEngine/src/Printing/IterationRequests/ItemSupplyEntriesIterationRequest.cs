@@ -311,11 +311,14 @@ AND (TI.SourceFarmId = @FarmId OR TI.DestinationFarmId = @FarmId)");
                     oFilter.SupplyIds = oSupplyEntryIds;
                     oFilter.SupplyEntryId = oSupplyEntryId;
                     oFilter.SupplyEntryKindIds = nSupplyEntryKindIds;
-                    // Unlike the lines above, these casts run even when IterationParameters is
-                    // null, and then throw into the handler.
-                    oFilter.PeriodKindId = (PeriodKind)((ItemSupplyEntriesIterationParameters)this.IterationParameters).PeriodKindId;
-                    oFilter.StartingDate = ((ItemSupplyEntriesIterationParameters)this.IterationParameters).StartingDate;
-                    oFilter.EndingDate = ((ItemSupplyEntriesIterationParameters)this.IterationParameters).EndingDate;
+                    // Like the harvest year and entry kinds above, these casts run only when
+                    // IterationParameters is set.
+                    if (IterationParameters != null)
+                    {
+                        oFilter.PeriodKindId = (PeriodKind)((ItemSupplyEntriesIterationParameters)this.IterationParameters).PeriodKindId;
+                        oFilter.StartingDate = ((ItemSupplyEntriesIterationParameters)this.IterationParameters).StartingDate;
+                        oFilter.EndingDate = ((ItemSupplyEntriesIterationParameters)this.IterationParameters).EndingDate;
+                    }
                     // Only the field names the report uses are passed, so the load can leave out
                     // the others.
                     oFilter.UsedFields = lstUsedFields;
