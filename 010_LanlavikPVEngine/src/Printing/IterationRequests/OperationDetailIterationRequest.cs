@@ -215,7 +215,7 @@ WHERE
                 // Dates are applied only for the service-period kind. An action must lie wholly
                 // inside the range, with its start on or after the start date and its end on or
                 // before the end date.
-                if (periodKindId == (int)enumPeriodKind.ServicePeriod)
+                if (periodKindId == (int)enumPeriodKind.ServicePeriod && endingDate != default(DateTime?) && startingDate != default(DateTime?))
                 {
                     sqlTxt += new string(@" 
     AND PV.Action.StartingDate >= @StartingDate
@@ -255,9 +255,8 @@ WHERE
                         cmd.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@HarvestYearId", harvestYearId));
                     }
 
-                    // This test is stricter than the one that adds the SQL clause. If either date
-                    // is null under a service period, the query references undeclared parameters
-                    // and fails in the catch below.
+                    // This test matches the one that adds the SQL clause, so the date parameters
+                    // are declared whenever the query references them.
                     if (periodKindId == (int)enumPeriodKind.ServicePeriod && endingDate != default(DateTime?) && startingDate != default(DateTime?))
                     {
                         cmd.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", startingDate));
