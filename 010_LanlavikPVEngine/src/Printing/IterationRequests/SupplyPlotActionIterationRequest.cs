@@ -600,6 +600,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     // Liste des status que on utilisera dans la requête pour filtrer les actions
                     actionStatusIds = new List<int>();
 
+                    // Cas ou il faut inclure les actions planifiées
+                    if (((int)actionStatuses & (int)ActionStatuses.PLANNED) == (int)ActionStatuses.PLANNED)
+                    {
+                        actionStatusIds.Add((int)ActionStatuses.PLANNED);
+                    }
+
                     // Cas ou il faut inclure les actions complétées
                     if (((int)actionStatuses & (int)ActionStatuses.COMPLETED) == (int)ActionStatuses.COMPLETED)
                     {
