@@ -186,7 +186,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
           {
             VarietyIds = theVarietyIdsToList,
             UsedFields = usedFields,
-            SelectedPlotsIds = ((VarietyIterationParameters)IterationParameters).SelectedPlotIds
+            SelectedPlotsIds = IterationParameters != null ? ((VarietyIterationParameters)IterationParameters).SelectedPlotIds : null
           };
 
           VarietyLoader loader = new VarietyLoader()
