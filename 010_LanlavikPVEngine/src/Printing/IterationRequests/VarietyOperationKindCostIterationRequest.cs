@@ -315,7 +315,11 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                             GuidHelper.IsNullOrEmpty(SqlQueryService.GetNullableGuidFromDataReader(dr, "ActionId")) ? Guid.Empty : SqlQueryService.GetNullableGuidFromDataReader(dr, "ActionId").Value);
 
                         // add the plot id
-                        plotIds.Add(SqlQueryService.GetGuidFromDataReader(dr, "SupportId"));
+                        Guid? supportId = SqlQueryService.GetNullableGuidFromDataReader(dr, "SupportId");
+                        if (supportId.HasValue)
+                        {
+                            plotIds.Add(supportId.Value);
+                        }
                     }
                 }
             }
