@@ -399,7 +399,9 @@ namespace Lanlavik.PV.Engine.Printing
                         }
                     }
 
-                    if (((PlotDataCache)ReportingRequest.ReportingDataCache.EntityDataCache).PlotActionDataCache.PlotActionMaxDARDataTable == null && (UsedFields.Contains("PINTERV_MAX_DAR_PLUS_1") || UsedFields.Contains("PINTERV_MAX_DATE_REC_POSSIBLE_PLUS_1")))
+                    // This table is loaded for the current action only (see below), while the cache
+                    // lives per support, so it is reloaded when it holds no row of the current action.
+                    if ((((PlotDataCache)ReportingRequest.ReportingDataCache.EntityDataCache).PlotActionDataCache.PlotActionMaxDAR1DataTable == null || new DataView(((PlotDataCache)ReportingRequest.ReportingDataCache.EntityDataCache).PlotActionDataCache.PlotActionMaxDAR1DataTable, "[ACTION_ID] = '" + ActionId.ToString() + "'", "", DataViewRowState.CurrentRows).Count == 0) && (UsedFields.Contains("PINTERV_MAX_DAR_PLUS_1") || UsedFields.Contains("PINTERV_MAX_DATE_REC_POSSIBLE_PLUS_1")))
                     {
                         try
                         {
@@ -1584,7 +1586,7 @@ namespace Lanlavik.PV.Engine.Printing
                             // si premier ordre
                             if (listOrders.Length == 0)
                             {
-                                result.CadastralPlotOrders = order.ToString(CultureInfo.InvariantCulture);
+                                listOrders.Append(order.ToString(CultureInfo.InvariantCulture));
                                 lastOrder = order;
                             }
                             else
@@ -1609,8 +1611,9 @@ namespace Lanlavik.PV.Engine.Printing
                     }
                     if (isNextToNext)
                     {
-                        result.CadastralPlotOrders = result.CadastralPlotOrders + "-" + lastOrder.ToString(CultureInfo.InvariantCulture);
+                        listOrders.Append("-" + lastOrder.ToString(CultureInfo.InvariantCulture));
                     }
+                    result.CadastralPlotOrders = listOrders.ToString();
                 }
             }
 
