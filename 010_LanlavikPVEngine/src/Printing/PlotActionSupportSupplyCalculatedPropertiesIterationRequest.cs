@@ -786,7 +786,9 @@ namespace Lanlavik.PV.Engine.Printing
                     // This is the quantity per kilo, scaled to the per-unit divisor. For example,
                     // a quantity of 200, nbOfKilo of 1, unitQuantity of 10000 and a divisor of
                     // 10000 give 200 / 1 / 1 = 200.
-                    quantityPerUnit = quantity / nbOfKilo / (unitQuantity / numberOfMillilitersOrCubicCentimeters);
+                    quantityPerUnit = (nbOfKilo != 0 && unitQuantity != 0 && numberOfMillilitersOrCubicCentimeters != 0)
+                        ? quantity / nbOfKilo / (unitQuantity / numberOfMillilitersOrCubicCentimeters)
+                        : 0;
 
                     if (numberOfMillilitersOrCubicCentimeters != 0 && nbOfGrams != 0)
                     {
