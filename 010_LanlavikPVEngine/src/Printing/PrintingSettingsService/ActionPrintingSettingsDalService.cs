@@ -228,10 +228,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             insertCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", actionPrintingSettings.SettingsId));
                             insertCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             insertCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // Here the document id comes from the settings object, while the
-                            // UPDATE and the SELECT use _documentId. If the two differ, the
-                            // inserted row cannot be found again by the next load.
-                            insertCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", ((PrintingSettingsBase)actionPrintingSettings).DocumentId));
+                            // The document id is _documentId, as in the UPDATE and the SELECT,
+                            // so the inserted row is found again by the next load.
+                            insertCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             insertCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@AmountKindId", actionPrintingSettings.AmountKindId));
                             insertCommand.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@DisplayCost", actionPrintingSettings.DisplayCost));
                             insertCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DecimalFormatId", (int)actionPrintingSettings.DecimalFormatId));
