@@ -55,7 +55,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                     command.SetParam("@RespectSupplyLabel", canadaGAPPrintingSettings.RespectSupplyLabel);
                     // The ThirdId parameter is added only when the update query contains it; with
                     // no grower the query uses IS NULL instead.
-                    if (!thirdId.IsNullOrEmpty())
+                    if (thirdId.HasValue)
                     {
                         command.SetParam("ThirdId", thirdId.Value);
                     }
@@ -138,7 +138,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                     command.SetParam("@DocumentId", _documentId);
                     // This condition must stay in step with GetLoadCanadaGAPSettingsQuery, or a
                     // parameter the query uses is left unset.
-                    if (level == PVContextLevel.Cultivator && !thirdId.IsNullOrEmpty())
+                    if (level == PVContextLevel.Cultivator && thirdId.HasValue)
                     {
                         command.SetParam("@ThirdId", thirdId.Value);
                     }
