@@ -229,9 +229,8 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                         // Always added. When thirdId is null, the IS NULL branch leaves this
                         // parameter unused.
                         command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
-                        // The UPDATE filters on the stored document key, while the INSERT below
-                        // uses settings.DocumentId. The two must agree, or the insert writes a row
-                        // for a different document.
+                        // The UPDATE filters on the stored document key, and the INSERT below
+                        // uses the same key, so the insert writes a row for the same document.
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", comparisonOperationsPrintingSettings.PeriodKindId));
                         command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", comparisonOperationsPrintingSettings.StartingDate));
@@ -269,7 +268,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", comparisonOperationsPrintingSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", comparisonOperationsPrintingSettings.DocumentId));
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", comparisonOperationsPrintingSettings.PeriodKindId));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", comparisonOperationsPrintingSettings.StartingDate));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", comparisonOperationsPrintingSettings.EndingDate));
