@@ -523,9 +523,8 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                         command.Parameters.Clear();
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
-                        // The UPDATE filters on _documentId, while the INSERT below stores
-                        // otherSettings.DocumentId. If the two differ, the update misses and a row
-                        // is inserted for another document.
+                        // The UPDATE filters on _documentId, and the INSERT below stores the same
+                        // value, so both statements address the row of the same document.
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", otherSettings.PeriodKindId));
                         command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", otherSettings.StartingDate));
@@ -564,7 +563,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             // object, so it is the same owner the UPDATE matched on.
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", otherSettings.DocumentId));
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", otherSettings.PeriodKindId));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", otherSettings.StartingDate));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", otherSettings.EndingDate));
