@@ -254,10 +254,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", printingSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The document id for the new row comes from the settings object,
-                            // while the UPDATE and the loads filter on the document id kept in the
-                            // _documentId field.
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", printingSettings.DocumentId));
+                            // The document id for the new row comes from the _documentId field,
+                            // the same one the UPDATE and the loads filter on.
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", printingSettings.PeriodKindId));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", printingSettings.StartingDate));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", printingSettings.EndingDate));
