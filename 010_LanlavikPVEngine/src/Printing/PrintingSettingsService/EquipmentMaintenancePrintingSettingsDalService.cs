@@ -190,13 +190,13 @@ public class EquipmentMaintenancePrintingSettingsDalService:SettingsBaseDalServi
                 if( updateCommand.ExecuteNonQuery().CommandResult == 0 )
                 {
                     queryCommand = @"INSERT INTO PV.EquipmentMaintenancePrintingSettings(Id, DomainId, ThirdId, PeriodKindId, DocumentId, StartingDate, EndingDate, DisplayCost, DisplayDepreciation)
-                                    VALUES (@Id, @DomainId, @ThirdId, @PeriodKindId, @DocumentId, @StartingDate, @EndingDate, @DisplayCost, @DisplayDepreciation);";
+                                    VALUES (@Id, @DomainId, " + ( thirdId.IsNullOrEmpty() ? "NULL" : "@ThirdId" ) + @", @PeriodKindId, @DocumentId, @StartingDate, @EndingDate, @DisplayCost, @DisplayDepreciation);";
 
                     using( DataAccessCommand createCommand = session.CreateSqlCommand( queryCommand ) )
                     {
                         // The parameters are rebuilt on the new command, because the insert also
-                        // needs @Id and @ThirdId. When thirdId is null or empty, @ThirdId is never
-                        // set here.
+                        // needs @Id and, for a third party, @ThirdId. When thirdId is null or
+                        // empty, @ThirdId is never set here.
                         this.SetCommandParams( createCommand, equipmentMaintenancePrintingSettings, thirdId, domainId );
 
                         createCommand.ExecuteNonQuery();
