@@ -281,7 +281,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", equipmentReportPrintingSettings.SettingsId));
                         command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", equipmentReportPrintingSettings.DocumentId));
+                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", equipmentReportPrintingSettings.PeriodKindId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@PageBreak", equipmentReportPrintingSettings.PageBreak));
                         command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", equipmentReportPrintingSettings.StartingDate));
