@@ -245,9 +245,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", printingSettings.SettingsId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The inserted row takes its document id from the settings object,
-                            // while the UPDATE above matched on the field.
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", printingSettings.DocumentId));
+                            // The inserted row takes its document id from the field, the same
+                            // one the UPDATE above matched on.
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", printingSettings.PeriodKindId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PageBreak", (int)printingSettings.PageBreak));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", printingSettings.StartingDate));
