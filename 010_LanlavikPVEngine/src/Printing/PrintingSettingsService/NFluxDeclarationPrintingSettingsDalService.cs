@@ -256,10 +256,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", nFluxDeclarationPrintingSettings.SettingsId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The insert takes DocumentId from the settings object, while the
-                            // update uses _documentId. The two must agree, or the row is inserted
-                            // under a different document than the one the update searched for.
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", nFluxDeclarationPrintingSettings.DocumentId));
+                            // The insert takes DocumentId from _documentId, like the update, so
+                            // the row is inserted under the document the update searched for.
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", nFluxDeclarationPrintingSettings.PeriodKindId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", nFluxDeclarationPrintingSettings.StartingDate));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", nFluxDeclarationPrintingSettings.EndingDate));
