@@ -226,10 +226,8 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                     // and the insert are separate statements, so concurrent saves can both insert.
                     if (rowsAffected == 0)
                     {
-                        // Id comes from SettingsId and DocumentId from the settings object, not
-                        // _documentId. For example, an object loaded for one document and saved
-                        // under another is updated by _documentId but inserted with its own
-                        // DocumentId.
+                        // Id comes from SettingsId and DocumentId from _documentId, so the insert
+                        // uses the same document id as the update filter.
                         sql = @"INSERT INTO PV.OngoingWorkPrintingSettings(Id, ThirdId, DomainId, DocumentId, PeriodKindId, StartingDate, EndingDate, OperationId)
                                         VALUES(@Id, @ThirdId, @DomainId, @DocumentId, @PeriodKindId, @StartingDate, @EndingDate, @OperationId);";
 
@@ -239,7 +237,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", ongoingWorkPrintingSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", ongoingWorkPrintingSettings.DocumentId));
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", ongoingWorkPrintingSettings.PeriodKindId));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", ongoingWorkPrintingSettings.StartingDate));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", ongoingWorkPrintingSettings.EndingDate));
