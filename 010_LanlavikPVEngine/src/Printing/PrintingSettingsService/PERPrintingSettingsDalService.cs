@@ -220,9 +220,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", perPrintingSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The insert takes DocumentId from the settings object, while the
-                            // update uses the field set by SaveSettings.
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", perPrintingSettings.DocumentId));
+                            // The insert takes DocumentId from the field set by SaveSettings,
+                            // like the update.
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateBoolParameter("@IsProvisional", perPrintingSettings.IsProvisional));
                             try
                             {
