@@ -254,7 +254,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                                 SqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", riskExposureReportPrinting.SettingsId));
                                 SqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                                 SqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                                SqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", riskExposureReportPrinting.DocumentId));
+                                SqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                                 SqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@IsRealizedAction", (int)riskExposureReportPrinting.IsRealizedAction));
                                 SqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@IsPlannedAction", (int)riskExposureReportPrinting.IsPlannedAction));
                                 SqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", riskExposureReportPrinting.StartingDate));
