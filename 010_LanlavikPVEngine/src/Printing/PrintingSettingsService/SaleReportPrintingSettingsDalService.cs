@@ -186,9 +186,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             commandInsert.Parameters.Clear();
                             commandInsert.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", saleReportSettings.SettingsId));
                             commandInsert.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The nullable parameter lets a null third id store a null ThirdId,
+                            // The nullable parameter lets a null or empty third id store a null ThirdId,
                             // matching the IS NULL filter used on update.
-                            commandInsert.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
+                            commandInsert.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", GuidHelper.IsNullOrEmpty(thirdId) ? (Guid?)null : thirdId));
                             commandInsert.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", this._documentId));
                             commandInsert.Parameters.Add(SqlQueryService.CreateDateParameter("@StartingDate", saleReportSettings.StartingDate));
                             commandInsert.Parameters.Add(SqlQueryService.CreateDateParameter("@EndingDate", saleReportSettings.EndingDate));
