@@ -214,7 +214,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", printSettings.SettingsId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", printSettings.DocumentId));
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", printSettings.PeriodKindId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", printSettings.StartingDate));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", printSettings.EndingDate));
