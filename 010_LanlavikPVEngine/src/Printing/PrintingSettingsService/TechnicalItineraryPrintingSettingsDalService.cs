@@ -497,9 +497,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             // NULL" branch of the UPDATE.
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The INSERT takes DocumentId from the settings object, while the
-                            // UPDATE filters on _documentId.
-                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", technicalItineraryPrintingSettings.DocumentId));
+                            // The INSERT takes DocumentId from _documentId, the same value the
+                            // UPDATE filters on.
+                            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", technicalItineraryPrintingSettings.PeriodKindId));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", technicalItineraryPrintingSettings.StartingDate));
                             sqlCommand.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", technicalItineraryPrintingSettings.EndingDate));
