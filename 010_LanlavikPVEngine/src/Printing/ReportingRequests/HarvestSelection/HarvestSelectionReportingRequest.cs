@@ -76,7 +76,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestSelection
 
                 SelectedConceptParameters sortedColumns = null;
                 // sortedColumns stays null when this concept kind has no entry, and it is
-                // dereferenced below.
+                // checked below.
                 DocumentParameters.SelectedConceptDictionary.TryGetValue(CurrentConceptKind, out sortedColumns);
 
                 // Invoice, invoice line and harvest iterations all share the same harvest year and
@@ -93,7 +93,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestSelection
                     SelectedHarvestIds = CurrentSelectedIds
                 };
 
-                if (sortedColumns.SortedColumns != null)
+                if (sortedColumns != null && sortedColumns.SortedColumns != null)
                 {
                     harvestInvoiceIterationParameters.SortedColumns = sortedColumns.SortedColumns;
                     harvestInvoiceLineIterationParameters.SortedColumns = sortedColumns.SortedColumns;
