@@ -83,7 +83,7 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
                 else if
                     (FunctionManagerServerHelper.GetSolutionActivityKinds(true).Any(
                         item =>
-                            item.Code != EnumHelperPV.StringValueOf(ActivityKinds.Launch) ||
+                            item.Code != EnumHelperPV.StringValueOf(ActivityKinds.Launch) &&
                             item.Code != EnumHelperPV.StringValueOf(ActivityKinds.Wine)))
                 {
                     // Two decimals are applied only when nothing is saved and the activity-kind
