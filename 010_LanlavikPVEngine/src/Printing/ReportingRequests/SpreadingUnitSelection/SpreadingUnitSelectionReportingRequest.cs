@@ -84,13 +84,13 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.SpreadingUnitSelection
                 }
                 IterationParametersDic.Add(SpreadingUnitIterationRequest.StaticName, spreadingUnitIterationParameters);
 
-                // sortedColumns is read here even when TryGetValue found no entry for this concept
-                // kind.
+                // SelectedIds come from the same entry, and stay null when TryGetValue found no entry
+                // for this concept kind.
                 IterationParametersDic.Add(
                     SpreadingUnitCalculatedPropertiesIterationRequest.StaticName,
                     new SpreadingUnitCalculatedPropertiesIterationParameters()
                     {
-                        SelectedSpreadingUnitIds = sortedColumns.SelectedIds
+                        SelectedSpreadingUnitIds = sortedColumns != null ? sortedColumns.SelectedIds : null
                     });
             }
         }
