@@ -1960,7 +1960,7 @@ AND Id IN (SELECT Id FROM @ReportIds)";
                                 ((RiskExposureDocumentParameters)(this._reportingRequest.SpecificParameters)).IsRealizedAction == 1) {
                                 fieldData.Value = 3;
                             }
-                            else if (((RiskExposureDocumentParameters)(this._reportingRequest.SpecificParameters)).IsPlannedAction == 1) {
+                            else if (((RiskExposureDocumentParameters)(this._reportingRequest.SpecificParameters)).IsRealizedAction == 1) {
                                 fieldData.Value = 2;
                             }
                         }
