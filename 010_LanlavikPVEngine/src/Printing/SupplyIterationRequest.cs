@@ -73,12 +73,12 @@ namespace Lanlavik.PV.Engine.Printing
             
             // Load
 
-            if (SelectedIds != null && SelectedIds.Count == 1)
+            if (SelectedIds != null && SelectedIds.Count > 0)
             {
-                // The key is the harvest year text followed by the first id. A null year gives an
-                // empty prefix, so the key is just the id. It must match the key built in
+                // The key is the harvest year text followed by the selected ids. A null year gives an
+                // empty prefix, so the key is just the ids. It must match the key built in
                 // NeedIterationData.
-                hasData = ReportingRequest.ReportingDataCache.DicSupplies.TryGetValue(harvestYearId.ToString() + SelectedIds[0].ToString(), out cache);
+                hasData = ReportingRequest.ReportingDataCache.DicSupplies.TryGetValue(harvestYearId.ToString() + string.Join(",", SelectedIds), out cache);
 
             }
             else if (CycleIds != null && CycleIds.Count > 0)
@@ -152,9 +152,9 @@ namespace Lanlavik.PV.Engine.Printing
                     if (ReportingRequest.ReportingDataCache != null)
                     {
                         string key;
-                        if (SelectedIds != null && SelectedIds.Count == 1)
+                        if (SelectedIds != null && SelectedIds.Count > 0)
                         {
-                            key = harvestYearId.ToString() + SelectedIds[0].ToString();
+                            key = harvestYearId.ToString() + string.Join(",", SelectedIds);
                         }
                         else if (CycleIds != null && CycleIds.Count > 0)
                         {
