@@ -57,11 +57,18 @@ namespace Lanlavik.PV.Engine.Printing
                                                 AND PV.TaskPVInstance.DomainId = PV.TaskPVLog.DomainId)
                                         INNER JOIN PV.TaskPV ON PV.TaskPVInstance.TaskPVId = PV.TaskPV.Id";
 
-                    // The WHERE clause and the table parameter must use the same condition, or the
+                    query += " WHERE PV.TaskPVLog.DomainId = @DomainId ";
+
+                    // The IN filter and the table parameter must use the same condition, or the
                     // query would reference an undeclared @TaskPVLogIds.
                     if ((SelectedIds != null && SelectedIds.Count > 0) || (CycleIds != null && CycleIds.Count > 0))
                     {
-                        query += " WHERE PV.TaskPVLog.Id IN (SELECT Id FROM @TaskPVLogIds) ";
+                        query += " AND PV.TaskPVLog.Id IN (SELECT Id FROM @TaskPVLogIds) ";
+                    }
+                    else
+                    {
+                        // No log was selected or found for the user: nothing is listed.
+                        query += " AND 1 = 0 ";
                     }
 
                     query += GetOrderBy(e.Iteration.SortDescriptions, null, this);
