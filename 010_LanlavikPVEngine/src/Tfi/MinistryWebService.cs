@@ -119,9 +119,9 @@ namespace Lanlavik.PV.Engine.Tfi
                     //WaitAll utilisé pour attendre les requêtes lancées en parallèle
                     //On attend que le paquet courrant soit terminé pour passer au suivant
                     Task[] tasks = httpRequests.ToArray();
-                    // A faulted task makes WaitAll throw. Only HttpRequestException and
-                    // AggregateException are caught per request, so any other exception ends the
-                    // remaining batches.
+                    // A faulted task makes WaitAll throw. Only HttpRequestException,
+                    // OperationCanceledException and AggregateException are caught per request, so
+                    // any other exception ends the remaining batches.
                     Task.WaitAll(tasks);
 
                     //Récupération des résultats
@@ -169,6 +169,10 @@ namespace Lanlavik.PV.Engine.Tfi
             }
             catch (HttpRequestException)
             {
+            }
+            catch (OperationCanceledException)
+            {
+                //Le serveur met trop de temps à répondre
             }
             catch (AggregateException)
             {
