@@ -125,9 +125,16 @@ internal class ConsentAdapter : IConsentAdapter
 
         for (int page = 2; page <= totalPages; page++)
         {
-            // After a cancellation this wait throws, so the method ends with an exception rather
-            // than a failure result.
-            await semaphore.WaitAsync(token);
+            // After a cancellation caused by a failing page this wait stops the loop, so the
+            // failure result is returned.
+            try
+            {
+                await semaphore.WaitAsync(token);
+            }
+            catch (OperationCanceledException) when (!errors.IsEmpty)
+            {
+                break;
+            }
 
             if (token.IsCancellationRequested)
                 break;
@@ -169,7 +176,13 @@ internal class ConsentAdapter : IConsentAdapter
 
         // Every page has finished before the bags are read. The consents come back in no
         // particular page order.
-        await Task.WhenAll(tasks);
+        try
+        {
+            await Task.WhenAll(tasks);
+        }
+        catch (OperationCanceledException) when (!errors.IsEmpty)
+        {
+        }
         if (!errors.IsEmpty)
         {
             return Result.Failure<IReadOnlyCollection<ConsentWebDTO>>(errors.First());
@@ -206,8 +219,9 @@ internal class ConsentAdapter : IConsentAdapter
         using var httpClient = _httpClientFactory.CreateClient(HttpRequestConstants.InternalApiHttpClientName);
         var url = $"{_appSettingsConsentUrl.Value.PartnerDomainOwnership}?partnerId={partnerId}&ownershipDomainId={domainId}";
         var response = await httpClient.GetAsync(url, cancellationToken);
-        // Reads the body as a bool whatever the status code, so an error response is not turned
-        // into an error result.
+        // An error response is turned into an error result; otherwise the body is read as a bool.
+        if (!response.IsSuccessStatusCode)
+            return await HttpResponseExtensions.GetErrorMessageFromResponse(response);
         var result = await response.Content.ReadFromJsonAsync<bool>();
         return result;
     }
