@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -50,16 +51,15 @@ internal sealed class GetInternalDeletedFieldIdsAdapter : IGetInternalDeletedFie
         DateTime? parsed = null;
         if (fromDateTime is not null)
         {
-            DateTime date = fromDateTime.Value;
+            DateTime date = fromDateTime.Value.Kind == DateTimeKind.Local ? fromDateTime.Value.ToUniversalTime() : fromDateTime.Value;
             // A value at exactly midnight is normalized to its date part; any other time of day is
             // sent unchanged.
             parsed = date.TimeOfDay == TimeSpan.Zero ? date.Date : date;
         }
         string fieldV2Url = _appSettingsParcelActivityUrl.Value.FieldV2;
-        // The format writes a literal Z without converting to UTC, so a local DateTime is sent
-        // with its local clock time. With no bound the URL ends in "fromDateTime=". The value is
-        // not URL-encoded.
-        string removedUrl = string.Format(fieldV2Url + "/removed?fromDateTime={0}", parsed?.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+        // The format writes a literal Z; a local DateTime is converted to UTC above before it is
+        // sent. With no bound the URL ends in "fromDateTime=". The value is not URL-encoded.
+        string removedUrl = string.Format(fieldV2Url + "/removed?fromDateTime={0}", parsed?.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
         var resultResponse = await httpClient.GetAsync(removedUrl, cancellationToken);
         // Deserializing into a HashSet drops any duplicate ids returned by the service.
         var result = await resultResponse.HandleHttpResponse<HashSet<Guid>>(nameof(GetDeletedFieldIdsAsync), cancellationToken);
