@@ -171,10 +171,18 @@ internal sealed class PartnerAdapter : IPartnerAdapter
         var content = await response.Content.ReadAsStringAsync(cancellationToken);
         if (!response.IsSuccessStatusCode)
         {
-            var apiResult = JsonSerializer.Deserialize<Shared.ResultAPIV3>(content, _jsonSerializerOptions);
+            Shared.ResultAPIV3 apiResult = null;
+            try
+            {
+                apiResult = JsonSerializer.Deserialize<Shared.ResultAPIV3>(content, _jsonSerializerOptions);
+            }
+            catch (JsonException)
+            {
+            }
+            var firstError = apiResult?.Errors?.FirstOrDefault();
             // Every non-success status is reported as NotFound, carrying the first API error code
             // and message, or "Unknown" when none can be read.
-            return Result.Failure<PartnerUser>(Error.NotFound(apiResult?.Errors[0].Code ?? "Unknown", apiResult?.Errors[0].Message ?? "Unknown error"));
+            return Result.Failure<PartnerUser>(Error.NotFound(firstError?.Code ?? "Unknown", firstError?.Message ?? "Unknown error"));
         }
 
         var result = JsonSerializer.Deserialize<PartnerUser>(content, _jsonSerializerOptions);
