@@ -100,12 +100,11 @@ internal sealed class FieldAdapter : IFieldAdapter
             
             var result = await GetFieldsAsync(page, limit, harvestYearId, farmIds, cropIds, cropFilter, cancellationToken);            
             
-            // A failure on the first page throws, while a failure on a later page is returned as a
-            // result.
+            // A failure on the first page returns its original errors; a failure on a later page
+            // returns a generic failure.
             if (!result.IsSuccess)
             {
-                // Erreur lors de la récupération des parcelles
-                throw new Exception("Erreur lors de la récupération des parcelles.");
+                return Result.Failure<IReadOnlyList<Field>>(result.Errors);
             }
             
             // Total is the count across all pages, e.g. 25000 with a limit of 10000 gives 3 pages.
