@@ -212,7 +212,13 @@ namespace Lanlavik.PV.GeofoliaConsent
             // The partner comes from the route id, while the user id and consumption mode come
             // from the query. The domain is read from the caller's claims, so a partner is always
             // tied to the signed-in account.
-            return (await geofoliaConsentService.GenerateAndSendInformationAsync(new PartnerUser(id, input.UserId, input.DataConsumptionModeCode.ToDataConsumptionModes(), httpContextAccessor.HttpContext.User.GetDomainId()!.Value), cancellationToken))
+            var domainId = httpContextAccessor.HttpContext.User.GetDomainId();
+            if (domainId.IsError)
+            {
+                return Problem(domainId.Errors);
+            }
+
+            return (await geofoliaConsentService.GenerateAndSendInformationAsync(new PartnerUser(id, input.UserId, input.DataConsumptionModeCode.ToDataConsumptionModes(), domainId.Value), cancellationToken))
                     .Match(result => NoContent()
                            ,Problem);
         }
