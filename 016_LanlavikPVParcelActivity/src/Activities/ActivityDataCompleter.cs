@@ -275,12 +275,12 @@ internal sealed class ActivityDataCompleter : IActivityDataCompleter
     internal async Task<Result<Activity>> GetFarmDataAsync(Activity activity)
     {
         var farmIds = _fieldDataAccess.GetFarmIdsFromFieldIds(activity.Fields.Select(f => f.Id).ToList());
-        // Only farms the current account is authorized for are kept, so fields of other farms
-        // simply drop out of this list rather than failing on their own.
+        // Only farms the current account is authorized for are kept; fields of other farms are
+        // rejected below.
         IEnumerable<AuthorizedFarm> farms = (await _authorizedFarmAdapter.GetAuthorizedFarmsAsync()).Where(x => farmIds.Contains(x.Id));
 
         // The group check runs before the empty check; a mix of groups is a conflict, while no
-        // authorized farm at all is forbidden.
+        // authorized farm at all, or any farm outside the authorized ones, is forbidden.
         if (farms.Select(f => f.FarmGroupId).Distinct().Count() > 1)
         {
             return Error.Conflict(
@@ -288,7 +288,7 @@ internal sealed class ActivityDataCompleter : IActivityDataCompleter
                 "The data entered belongs to different farm groups.");
         }
 
-        if (!farms.Any())
+        if (!farms.Any() || farmIds.Any(id => !farms.Any(f => f.Id == id)))
         {
             return Error.Forbidden(
                 "ACTIVITY_FIELD_FORBIDDEN", 
