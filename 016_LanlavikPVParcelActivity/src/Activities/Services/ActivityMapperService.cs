@@ -232,12 +232,12 @@ namespace Lanlavik.PV.ParcelActivity.Activities.Services
                 .Select(g =>
                 {
                     // Surfaces are summed per unit ratio and divided by that ratio. For example,
-                    // plots of 4 and 6 at ratio 100 give 10 / 100 = 0.1. Only the first group's
-                    // result is returned, and the result is 0 when no plot has a positive ratio.
+                    // plots of 4 and 6 at ratio 100 give 10 / 100 = 0.1. The groups' results are
+                    // summed, and the result is 0 when no plot has a positive ratio.
                     var totalWorkedSurfaceForRatio = g.Sum(x => x.workedSurface);
                     return totalWorkedSurfaceForRatio / g.Key;
                 })
-                .FirstOrDefault();
+                .Sum();
         }
 
         /// <summary>
