@@ -63,7 +63,7 @@ namespace Lanlavik.PV.ParcelActivity.Fields.Entities
             if (!DateTime.TryParseExact(dateTimeIso,
                                         "yyyy-MM-ddTHH:mm:ssZ",
                                         System.Globalization.CultureInfo.InvariantCulture,
-                                        System.Globalization.DateTimeStyles.AssumeUniversal,
+                                        System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal,
                                         out var dateTimeParseResult))
             {
                 // Malformed text gives the same null as absent text, so callers cannot tell them
