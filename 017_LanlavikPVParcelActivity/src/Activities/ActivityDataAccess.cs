@@ -565,19 +565,19 @@ namespace Lanlavik.PV.ParcelActivity.Activities
         /// <returns>true if the computing sucess.</returns>
         static BusinessResult ComputeDrenchVolume(List<Activity> activities, ConnectBase connect)
         {
-            // Sums the worked surface of all plots of an action and divides the sum by the surface
-            // unit's conversion, grouped by action and conversion. Plots with different surface
-            // units therefore give several rows for one action.
+            // Divides the worked surface of each plot of an action by its surface unit's
+            // conversion and sums the results, grouped by action. Plots with different surface
+            // units therefore still give one row for one action.
             const string query = @" SELECT
                             ASu.ActionId                                                AS ActionId
-                            , (SUM(ISNUll(ASu.WorkedSurface, 0.0)) / U_Surf.Conversion) AS WorkedSurface
+                            , SUM(ISNUll(ASu.WorkedSurface, 0.0) / U_Surf.Conversion)   AS WorkedSurface
                         FROM PV.ActionSupport ASu
                             INNER JOIN PV.Plot P ON P.SupportId = ASu.SupportId AND P.DomainId = @DomainId
                             INNER JOIN PV.Unit U_Surf ON P.SurfaceUnitId = U_Surf.Id AND U_Surf.DomainId = @LanlavikDomainId
                         WHERE
                             ASu.DomainId = @DomainId
                             AND ASu.ActionId IN (SELECT Id FROM @ActionIds)
-                        GROUP BY ASu.ActionId, U_Surf.Conversion ";
+                        GROUP BY ASu.ActionId ";
 
             var businessResult = new BusinessResult();
 
@@ -605,8 +605,8 @@ namespace Lanlavik.PV.ParcelActivity.Activities
                                 // surface unit. For example, a volume of 300 with a summed surface
                                 // of 20000 and a conversion of 10000 gives 2 units and 150 per
                                 // unit. A zero surface sets the value to null instead of dividing.
-                                // When one action returns several rows (mixed surface units), each
-                                // row divides the value already divided by the previous one.
+                                // Each action returns one row, even with mixed surface units, so
+                                // the value is divided once.
                                 activity.DrenchVolume = workedSurface != decimal.Zero ? activity.DrenchVolume / workedSurface : null;
                             }
                         }
