@@ -46,9 +46,9 @@ internal static class IQueryableActionExtensions
             query = query
                 .Include(a => a.ActionSupplies)
                 .Include(a => a.ActionSupports).ThenInclude(asup => asup.ActionSupportSupplies);
-        // Batch numbers follow only the SupplySupplyBatchNumber flag here, so
-        // SupportSupplySuppliBatchNumber alone loads supplies without their batch numbers.
-        if (loadAll || loadingLevel.HasFlag(ActivityLoadingLevel.SupplySupplyBatchNumber))
+        // Batch numbers follow either the SupplySupplyBatchNumber or the
+        // SupportSupplySuppliBatchNumber flag here.
+        if (loadAll || loadingLevel.HasFlag(ActivityLoadingLevel.SupplySupplyBatchNumber) || loadingLevel.HasFlag(ActivityLoadingLevel.SupportSupplySuppliBatchNumber))
             query = query
                 .Include(a => a.ActionSupplies).ThenInclude(asu => asu.ActionSupplySupplyBatchNumbers);
         // Repeating an Include path already added is merged by Entity Framework, so the
