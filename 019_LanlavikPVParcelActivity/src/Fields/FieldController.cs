@@ -331,15 +331,14 @@ namespace Lanlavik.PV.ParcelActivity.Fields
                 await _fieldService.LoadFieldGeometriesAsync(id);
 
             apiBr.Merge(fieldGeometryResult);
-            if (apiBr.IsSuccess)
+            if (!apiBr.IsSuccess)
+                return HttpGetResult(apiBr);
+            if (GuidHelper.IsNullOrEmpty(fieldGeometryResult.Value?.PlotId))
             {
-                if (GuidHelper.IsNullOrEmpty(fieldGeometryResult.Value?.PlotId))
-                {
-                    return NotFound();
-                }
-                
-                apiBr.Result = _fieldGeometryConverter.ConvertBusinessObjectToDTO(fieldGeometryResult.Value);
+                return NotFound();
             }
+            
+            apiBr.Result = _fieldGeometryConverter.ConvertBusinessObjectToDTO(fieldGeometryResult.Value);
 
             // Different serialization parameters for JsonResult
             var options = new JsonSerializerOptions(_jsonOptions.Value.JsonSerializerOptions);
@@ -789,7 +788,7 @@ namespace Lanlavik.PV.ParcelActivity.Fields
             var fieldsResult = await _fieldService.AreFieldsAuthorizedAsync(ids);
             
             return fieldsResult.Match(
-                (result, warn) => Ok(fieldsResult.Value.Keys, warn),
+                (result, warn) => Ok(result.Where(kv => kv.Value).Select(kv => kv.Key).ToList(), warn),
                 Problem
             );
         }
