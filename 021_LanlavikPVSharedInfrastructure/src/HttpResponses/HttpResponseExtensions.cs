@@ -222,7 +222,7 @@ namespace Lanlavik.PV.Shared.Infrastructure.HttpResponses
                 using var jsonDoc = JsonDocument.Parse(jsonContent);
                 var root = jsonDoc.RootElement;
 
-                if (root.TryGetProperty("errors", out var errorsElement))
+                if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("errors", out var errorsElement))
                 {
                     errors.AddRange(ParseErrorsElement(errorsElement, defaultErrorType));
                 }
@@ -274,8 +274,10 @@ namespace Lanlavik.PV.Shared.Infrastructure.HttpResponses
                 errorElement.TryGetProperty("code", out var codeProperty) &&
                 errorElement.TryGetProperty("message", out var messageProperty))
             {
-                var code = codeProperty.GetString() ?? "Error.Unknown";
-                var message = messageProperty.GetString() ?? "Unknown error";
+                var code = (codeProperty.ValueKind is JsonValueKind.String or JsonValueKind.Null
+                    ? codeProperty.GetString() : codeProperty.GetRawText()) ?? "Error.Unknown";
+                var message = (messageProperty.ValueKind is JsonValueKind.String or JsonValueKind.Null
+                    ? messageProperty.GetString() : messageProperty.GetRawText()) ?? "Unknown error";
                 return Error.Custom(code, message, defaultErrorType);
             }
 
