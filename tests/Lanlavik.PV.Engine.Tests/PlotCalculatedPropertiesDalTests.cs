@@ -4,6 +4,8 @@ using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.Printing.DalFilters;
+using Lanlavik.Progiciel.Data;
+using Lanlavik.Progiciel.ServiceModel;
 using Xunit;
 
 namespace Lanlavik.PV.Engine.Tests;
@@ -11,7 +13,7 @@ namespace Lanlavik.PV.Engine.Tests;
 /// <summary>
 /// The plot calculated properties print (DataAccessDalService.20): the N/P/K exports of a crop read from its residue
 /// rows, and the period clause of the action query as the filter's period kind asks; the meadow destination the ferti
-/// prints give a farming mode (DataAccessDalService.11).
+/// prints give a farming mode (DataAccessDalService.11); the sort columns the action print selects (DataAccessDalService.4).
 /// </summary>
 public class PlotCalculatedPropertiesDalTests
 {
@@ -78,5 +80,17 @@ public class PlotCalculatedPropertiesDalTests
         Assert.Equal((int)CropDestination.Hey, Destination(MeadowFarmingModeCode.HAYREGROWTH));
         Assert.Equal((int)CropDestination.Grazing, Destination(MeadowFarmingModeCode.SLOWROTATIONGRAZING));
         Assert.Equal(0, Destination("UNKNOWN"));
+    }
+
+    [Fact]
+    public void ActionPrintSelectsTheColumnsOfALowerCaseOrAscendingSort()
+    {
+        ServiceContext.Current ??= new ServiceContext { Language = System.Globalization.CultureInfo.GetCultureInfo("fr-FR"), Country = "FR" };
+        var filter = new ActionPrintingFilter { UsedFields = new List<string>() };
+
+        // No server here: the query cannot run without a connection string, but the sort columns are already in the used fields.
+        Assert.Throws<InvalidOperationException>(() => new DataAccessDalService().LoadAction(filter, "order by INTERV_EFFICACITE asc, INTERV_ACTIVIDAD DESC", new Connect(), null));
+
+        Assert.Equal(new[] { "INTERV_EFFICACITE", "INTERV_ACTIVIDAD" }, filter.UsedFields);
     }
 }
