@@ -197,7 +197,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                 // the same condition, and the two must stay in step.
                 sqlCommandText.AppendLine(@"(   SELECT SUM(EM.Duration * ISNULL(ER.Repartition,1)) FROM PV.EquipmentMaintenance EM 
                                     LEFT OUTER JOIN PV.EquipmentMaintenanceDeprec EMD ON EMD.EquipmentMaintenanceId = EM.Id AND EMD.DomainId = EM.DomainId
-                                    LEFT OUTER JOIN @EquipmentsRepartition ER ON ER.EquipmentId = E.Id AND ER.HarvestYearId = @HarvestYearId
+                                    LEFT OUTER JOIN @EquipmentsRepartition ER ON ER.EquipmentId = E.Id AND ER.HarvestYearId = EM.HarvestYearId
                                     WHERE EM.EquipmentId = E.Id AND EM.DomainId = E.DomainId");
 
                 if (filter.PeriodKindId == 2)
