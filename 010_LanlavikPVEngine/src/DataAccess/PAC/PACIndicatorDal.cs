@@ -106,12 +106,10 @@ namespace Lanlavik.PV.Engine.DataAccess.PAC
 
                 var query = new PACEcoPlanDal().BuildSurfaceQuery(pacCropCategoryId.Yield(), null, null, false, false);
 
-                // The unboxing cast needs the scalar to be a boxed decimal. A null result, from a
-                // failed BR or no rows, throws NullReferenceException, and a DBNull throws
-                // InvalidCastException.
-                var value = (decimal)ExecuteQuery(query);
+                // A null result, from a failed BR or no rows, or a DBNull reads as 0.
+                var value = ExecuteQuery(query);
 
-                dictionary.Add(pacCropCategoryId, value);
+                dictionary.Add(pacCropCategoryId, value is decimal surface ? surface : 0);
             }
             return dictionary;
         }
