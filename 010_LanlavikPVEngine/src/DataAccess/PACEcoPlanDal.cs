@@ -624,9 +624,9 @@ AND             (
         /// <returns>Result of query.</returns>
         private decimal ExecuteDecimalQuery(string query)
         {
-            // This cast requires a non-null boxed decimal. If an earlier step set BR to failure,
-            // ExecuteQuery returns null and the cast throws.
-            return (decimal)ExecuteQuery(query);
+            // If an earlier step set BR to failure, ExecuteQuery returns null, which reads as 0.
+            var value = ExecuteQuery(query);
+            return value is decimal surface ? surface : 0;
         }
 
         /// <summary>
