@@ -112,7 +112,7 @@ DECLARE @TableDuration TABLE (OperationId uniqueidentifier, Duration decimal(18,
 INSERT INTO @TableDuration (OperationId, Duration) 
 (SELECT
 	PV.Operation.Id,
-	SUM((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/Surf.Plot_Surface)
+	SUM((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/NULLIF(Surf.Plot_Surface, 0))
 FROM PV.Action
 	INNER JOIN PV.ActionSupport ON (PV.Action.Id = PV.ActionSupport.ActionId AND PV.Action.DomainId = PV.ActionSupport.DomainId)
 	INNER JOIN PV.Operation ON (PV.Operation.Id = PV.Action.OperationId AND PV.Operation.DomainId = PV.Action.DomainId)
@@ -155,7 +155,7 @@ INSERT INTO @TableOperationCost (OperationId, OperationCost)
 	SUM(
 		(ISNULL(PV.OperationPrice.SurfacePrice,0) * (PV.ActionSupport.WorkedSurface))
 		+
-		(ISNULL(PV.OperationPrice.HourlyPrice,0) * ((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/Surf.Plot_Surface))
+		(ISNULL(PV.OperationPrice.HourlyPrice,0) * ISNULL((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/NULLIF(Surf.Plot_Surface, 0), 0))
 	)
 FROM PV.Action
     INNER JOIN (
