@@ -52,7 +52,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 							   INSERT INTO @TableDuration (OperationKindId, Duration) 
 								    (SELECT
 	                                    PV.Operation.OperationKindId,
-	                                    SUM((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/Surf.Plot_Surface)
+	                                    SUM((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/NULLIF(Surf.Plot_Surface, 0))
 								     FROM
 	                                    PV.Action
 	                                    INNER JOIN PV.ActionSupport ON (PV.Action.Id = PV.ActionSupport.ActionId AND PV.Action.DomainId = PV.ActionSupport.DomainId)
@@ -92,7 +92,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 	                                    SUM(
 		                                    (ISNULL(PV.OperationPrice.SurfacePrice,0) * (PV.ActionSupport.WorkedSurface))
 		                                    +
-		                                    (ISNULL(PV.OperationPrice.HourlyPrice,0) * ((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/Surf.Plot_Surface))
+		                                    (ISNULL(PV.OperationPrice.HourlyPrice,0) * ISNULL((PV.ActionSupport.WorkedSurface * PV.Action.Duration)/NULLIF(Surf.Plot_Surface, 0), 0))
 	                                    )
 								     FROM
 	                                    PV.Action 
