@@ -63,4 +63,21 @@ public class StockPriceSupplyQueryTests
         Assert.DoesNotContain("PV.Seed.FarmGroupId IS NULL", sql);
         Assert.DoesNotContain("AND PV.Phyto.PhytoId IS NULL", sql);  // function 44 is held at another level
     }
+
+    [Fact]
+    public void For_the_nitrogen_declaration_the_rights_leave_out_farm_group_supplies_of_the_stock_as_of_the_effluents()
+    {
+        var builder = Builder(PeriodKind.CropYear, SupplyPriceKind.RecordedPrice, "41");
+        builder.IsForNFluxDeclaration = true;
+        var sql = builder.Build();
+
+        int Depth(string clause)
+        {
+            var head = sql[..sql.IndexOf(clause, StringComparison.Ordinal)];
+            return head.Count(c => c == '(') - head.Count(c => c == ')');
+        }
+
+        Assert.Equal(1, Depth("OR PV.Supply.Id IN ("));                   // the effluents are an alternative inside the group
+        Assert.Equal(0, Depth("AND PV.Fertilizer.FarmGroupId IS NULL"));  // the rights come after it and hold for both
+    }
 }
