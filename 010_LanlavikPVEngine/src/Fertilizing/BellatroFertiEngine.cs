@@ -1295,19 +1295,24 @@ namespace Lanlavik.PV.Engine.Fertilizing
             {
                 foreach (Criteria criteria in criterias)
                 {
+                    string criteriaKey = criteria.CriteriaCode;
                     if (!_dictionaryValue.TryGetValue(criteria.CriteriaCode, out resultValue))
                     {
                         formula = GetFormula(criteria.CriteriaCode);
                         if (formula != null)
                         {
-                            CalcFormula(formula);
-                            if (FertiDebug && !_dictionaryValue.TryGetValue(criteria.CriteriaCode, out resultValue))
+                            criteriaKey = formula.FertiVariableCode;
+                            if (!_dictionaryValue.ContainsKey(criteriaKey))
+                            {
+                                CalcFormula(formula);
+                            }
+                            if (FertiDebug && !_dictionaryValue.TryGetValue(criteriaKey, out resultValue))
                             {
                                 isSpecifCriteriaNoValueLog = true;
                             }
                         }
                     }
-                    if (_dictionaryValue.TryGetValue(criteria.CriteriaCode, out resultValue))
+                    if (_dictionaryValue.TryGetValue(criteriaKey, out resultValue))
                     {
                         _bellatroFertiEngineService.AddCriteria(criteria.CriteriaCode, resultValue);
                     }
