@@ -424,7 +424,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 {
                   // Convert.ToDecimal throws InvalidCastException rather than FormatException for
                   // non-convertible types, and only FormatException falls back to text.
-                  dataReader = (object) Convert.ToDecimal(dataReader, (IFormatProvider) CultureInfo.InvariantCulture);
+                  dataReader = (object) (dataReader is string text ? decimal.Parse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, (IFormatProvider) CultureInfo.InvariantCulture) : Convert.ToDecimal(dataReader, (IFormatProvider) CultureInfo.InvariantCulture));
                 }
                 catch (FormatException)
                 {
@@ -501,7 +501,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 object dataReader = SqlQueryService.GetObjectFromDataReader((IDataReader) sqlDataReader, "ReferenceValue");
                 try
                 {
-                  dataReader = (object) Convert.ToDecimal(dataReader, (IFormatProvider) CultureInfo.InvariantCulture);
+                  dataReader = (object) (dataReader is string text ? decimal.Parse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, (IFormatProvider) CultureInfo.InvariantCulture) : Convert.ToDecimal(dataReader, (IFormatProvider) CultureInfo.InvariantCulture));
                 }
                 catch (FormatException)
                 {
