@@ -12,7 +12,8 @@ namespace Lanlavik.PV.Engine.Tests;
 /// <summary>Formulas of the fertilizing engine compiled, then evaluated by its Evaluator over the engine's values.</summary>
 public class FertiEngineEvaluatorTests
 {
-    /// <summary>Names the engine's input values: RDT the objective yield, RELIQUAT the estimated remains, CULTURE the crop.</summary>
+    /// <summary>Names the engine's input values: RDT the objective yield, RELIQUAT the estimated remains, CULTURE the crop,
+    /// DATE_APPORT the action's starting date, DATE_RECOLTE the harvesting date.</summary>
     private sealed class Recognizer : INodeRecognizer
     {
         public bool RecognizeVariableNode(VariableNode variableNode)
@@ -22,6 +23,8 @@ public class FertiEngineEvaluatorTests
                 "RDT" => ("ObjectiveYield", NodeValueType.Numeric),
                 "RELIQUAT" => ("EstimatedRemains", NodeValueType.Numeric),
                 "CULTURE" => ("Crop", NodeValueType.Alpha),
+                "DATE_APPORT" => ("ActionStartingDate", NodeValueType.Date),
+                "DATE_RECOLTE" => ("HarvestingDate", NodeValueType.Date),
                 _ => (null, variableNode.NodeValueType),
             };
             return variableNode.Code != null;
@@ -59,6 +62,22 @@ public class FertiEngineEvaluatorTests
         engine.Initialize(data, FertiElements.N);
 
         Assert.Equal(dose, Evaluate("SI CULTURE = {BLE;ORGE} ALORS MAX(RDT * 3 - RELIQUAT; 0) SINON 0", engine));
+    }
+
+    [Fact]
+    public void A_date_less_a_date_that_has_no_value_has_no_value()
+    {
+        var data = new FertiEngineData();
+        data.FertiEngineDataIn.PlotDataValue.Id = Guid.NewGuid();
+        data.FertiEngineDataIn.ActionStartingDate.Value = new DateTime(2025, 3, 10, 12, 0, 0);
+        var engine = new BellatroFertiEngine(false);
+        engine.Initialize(data, FertiElements.N);
+
+        Assert.Null(Evaluate("DATE_APPORT - DATE_RECOLTE", engine)); // no harvesting date
+
+        data.FertiEngineDataIn.HarvestingDate.Value = new DateTime(2025, 3, 8);
+        engine.Initialize(data, FertiElements.N);
+        Assert.Equal(2.5m, Evaluate("DATE_APPORT - DATE_RECOLTE", engine));
     }
 
     /// <summary>The intake-dose query names each dose column by element, fertilizer kind and dose kind: four columns an element, the last (calcium) at 23.</summary>
