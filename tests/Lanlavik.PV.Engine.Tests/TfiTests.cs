@@ -15,7 +15,7 @@ namespace Lanlavik.PV.Engine.Tests;
 /// </summary>
 public class TfiTests
 {
-    /// <summary>Answers a signed TFI of dose / reference dose 2; a crop "FAIL" gets a server error.</summary>
+    /// <summary>Answers a signed TFI of dose / reference dose 2; a crop "FAIL" gets a server error, a crop "SLOW" a cancelled call, which HttpClient reports as a timeout.</summary>
     private sealed class MinistryHandler : HttpMessageHandler
     {
         public int Calls;
@@ -26,6 +26,8 @@ public class TfiTests
             var query = HttpUtility.ParseQueryString(request.RequestUri!.Query);
             if (query["cultureIdMetier"] == "FAIL")
                 return Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError));
+            if (query["cultureIdMetier"] == "SLOW")
+                return Task.FromCanceled<HttpResponseMessage>(new CancellationToken(true));
             var dose = decimal.Parse(query["dose"]!, CultureInfo.InvariantCulture);
             var json = $"{{\"Id\":\"tfi-{query["numeroAmmIdMetier"]}\",\"DigitalSignature\":\"signed\",\"MinistryTfiTreatment\":{{\"Tfi\":{(dose / 2).ToString(CultureInfo.InvariantCulture)},\"ReferenceDose\":2,\"Segment\":{{\"Id\":\"{query["typeTraitementIdMetier"]}\"}}}}}}";
             return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json) });
@@ -56,6 +58,27 @@ public class TfiTests
             Assert.Contains(third, results);
             Assert.Equal(("tfi-AMM3", 1.5m, 2m, "T23", "signed", 3), (third.TfiId, third.ComputedValue, third.ReferentialDose, third.SegmentCode, third.DigitalSignature, third.TfiComputedStateId));
             Assert.Null(treatments[11].ActionSupportSupplyTfi.ComputedValue);
+        }
+        finally
+        {
+            field.SetValue(null, null);
+        }
+    }
+
+    [Fact]
+    public void A_signing_call_that_times_out_is_left_out_and_the_other_treatments_are_still_signed()
+    {
+        var field = typeof(MinistryWebService).GetField("_httpClient", BindingFlags.NonPublic | BindingFlags.Static)!;
+        field.SetValue(null, new HttpClient(new MinistryHandler()));
+        try
+        {
+            var treatments = Enumerable.Range(1, 11).Select(i => Treatment(i)).Append(Treatment(12, "SLOW")).ToList();
+
+            var results = MinistryWebService.UpdateTfiAsync(treatments);
+
+            Assert.Equal(11, results.Count);
+            Assert.DoesNotContain(treatments[11].ActionSupportSupplyTfi, results);
+            Assert.Equal(5.5m, treatments[10].ActionSupportSupplyTfi.ComputedValue);
         }
         finally
         {
