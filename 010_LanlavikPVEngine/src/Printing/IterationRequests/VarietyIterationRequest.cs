@@ -138,12 +138,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         new IterationExceptionHandler().Analyze(ex, this);
       }
 
-      // CycleIds keeps its previous value when nothing is found; callers must rely on the returned
-      // count, not on CycleIds being reset.
-      if (cycleIds.Count > 0)
-      {
-        this.CycleIds = cycleIds;
-      }
+      // Set even when nothing is found, so that NeedIterationData lists none for this farm.
+      this.CycleIds = cycleIds;
       return cycleIds.Count;
     }
 
@@ -168,8 +164,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             usedFields.Add(f.Name);
           }
 
-          // An explicit selection takes priority over the cycle ids; with neither, an empty id
-          // list is sent to the loader.
+          // An explicit selection takes priority over the cycle ids; with neither (no cycle at
+          // all), an empty id list is sent to the loader.
           if (this.SelectedIds != null && this.SelectedIds.Count > 0)
           {
             theVarietyIdsToList = this.SelectedIds;
@@ -179,6 +175,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
             if (this.CycleIds != null && this.CycleIds.Count > 0)
             {
               theVarietyIdsToList = this.CycleIds;
+            }
+            // A farm without variety has an empty cycle: it lists none, where the loader would
+            // read no id as every variety.
+            else if (this.CycleIds != null)
+            {
+              return true;
             }
           }
 
