@@ -108,11 +108,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 excepHandler.Analyze(e, this);
             }
 
-            // CycleIds keeps its earlier value when nothing was found.
-            if (farmLaborIds.Count > 0)
-            {
-                this.CycleIds = farmLaborIds;
-            }
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm.
+            this.CycleIds = farmLaborIds;
 
             return farmLaborIds.Count;
         }
@@ -154,6 +151,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     else if (this.CycleIds != null && this.CycleIds.Count > 0)
                     {
                         idsList = this.CycleIds;
+                    }
+                    // A farm without farm labor has an empty cycle: it lists none, where the
+                    // loader would read no id as every farm labor.
+                    else if (this.CycleIds != null)
+                    {
+                        return true;
                     }
 
                     // Usedfields
