@@ -17,6 +17,7 @@ using Lanlavik.PV.Engine.Printing.ReportingRequests.FertilizerDeliveryNoteSelect
 using Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.HarvestYearSelection;
 using Lanlavik.PV.Engine.Printing.ReportingRequests.SupplySelection;
+using Lanlavik.Reporting.Data.Behaviors.Request;
 using Lanlavik.Reporting.Data.ReportDescription;
 using Xunit;
 
@@ -241,5 +242,30 @@ public class ReportingFamiliesTests
         var calculated = Assert.IsType<SpreadingUnitCalculatedPropertiesIterationParameters>(
             request.IterationParametersDic[SpreadingUnitCalculatedPropertiesIterationRequest.StaticName]);
         Assert.Equal(units, calculated.SelectedSpreadingUnitIds);
+    }
+
+    [Fact]
+    public void A_supplies_by_plot_print_under_a_crop_keeps_the_planned_actions_among_the_statuses_asked_for()
+    {
+        var request = new SupplyPlotActionIterationRequest
+        {
+            IterationParameters = new SupplyPlotActionIterationParameters { ActionStatus = ActionStatuses.PLANNED | ActionStatuses.COMPLETED },
+        };
+
+        request.InitializeParameters(out _, out _, out _, out var actionStatusIds, out _, out _);
+
+        Assert.Equal(new List<int> { (int)ActionStatuses.PLANNED, (int)ActionStatuses.COMPLETED }, actionStatusIds);
+    }
+
+    [Fact]
+    public void A_farm_without_farm_labour_lists_none_rather_than_every_farm_labour_of_the_domain()
+    {
+        // The cycle the farm's lookup leaves when the farm has no farm labour.
+        var request = new FarmFarmerIterationRequest { CycleIds = new List<Guid>() };
+        var e = new NeedIterationDataEventArgs(new Iteration(FarmFarmerIterationRequest.StaticName));
+
+        request.NeedIterationData(null, e);
+
+        Assert.Null(e.DataSource);
     }
 }
