@@ -1,6 +1,13 @@
 using System.Data;
+using global::PV.Engine.Entities.Printing.IterationParameters;
+using Lanlavik.PV.Common.Printing;
+using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Engine.Printing;
+using Lanlavik.PV.Engine.Printing.IterationParameters;
 using Lanlavik.PV.Engine.Printing.IterationRequests.Calculators;
+using Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection;
+using Lanlavik.Reporting.Data.Behaviors.Request;
+using Lanlavik.Reporting.Data.ReportDescription;
 using Xunit;
 
 namespace Lanlavik.PV.Engine.Printing.Tests;
@@ -51,5 +58,84 @@ public class PlotActionCalculatorTests
         Assert.Equal(0, new IsSeedTreatmentCalculator(cache, used, Guid.NewGuid()).Execute());
         Assert.Equal(0, new IsSeedTreatmentCalculator(cache, Array.Empty<string>(), Action).Execute());
         Assert.Equal(0, new IsSeedTreatmentCalculator(new PlotDataCache(), used, Action).Execute());
+    }
+
+    private static PlotListReportingRequest Print(PlotDataCache cache) => new()
+    {
+        DocumentParameters = new DocumentParametersBase
+        {
+            UniqueFieldsParameters = new UniqueFieldsParameters
+            {
+                DicUnitConversionFromDocumentKinds = { [DocumentKinds.NoDocument] = 1m, [DocumentKinds.PlotJournal] = 10000m },
+            },
+        },
+        ReportingDataCache = new ReportingDataCache(cache),
+    };
+
+    [Fact]
+    public void Cadastral_orders_of_the_action_on_its_plot_are_all_printed_with_following_orders_as_ranges()
+    {
+        var support = Guid.NewGuid();
+        var table = new DataTable();
+        table.Columns.Add("ACTION_ID", typeof(Guid));
+        table.Columns.Add("SUPPORT_ID", typeof(Guid));
+        table.Columns.Add("CADASTRAL_ORDER", typeof(int));
+        foreach (var order in new[] { 1, 2, 3, 5, 7, 8 })
+        {
+            table.Rows.Add(Action, support, order);
+        }
+        table.Rows.Add(OtherAction, support, 4);
+        var cache = new PlotDataCache();
+        cache.PlotActionDataCache.PlotActionCadastralPlotOrdersDataTable = table;
+        var request = new PlotActionCalculatedPropertiesIterationRequest
+        {
+            ReportingRequest = Print(cache),
+            IterationParameters = new PlotActionCalculatedPropertiesIterationParameters(),
+            UsedFields = new List<string> { "PINTERV_ORDRE_CADASTRALES_PAR_PARCELLE" },
+        };
+        request.InitCycleFromActionId(Action, Guid.NewGuid(), support);
+        var e = new NeedIterationDataEventArgs(new Iteration(PlotActionCalculatedPropertiesIterationRequest.StaticName));
+
+        request.NeedIterationData(this, e);
+
+        Assert.True(e.DataSource.Read());
+        Assert.Equal("1-3, 5, 7-8", e.DataSource["PINTERV_ORDRE_CADASTRALES_PAR_PARCELLE"]);
+    }
+
+    [Fact]
+    public void Density_of_a_solid_fertiliser_with_no_weight_per_unit_is_0_and_its_row_is_still_printed()
+    {
+        var supply = Guid.NewGuid();
+        var table = new DataTable();
+        table.Columns.Add("ACTION_ID", typeof(Guid));
+        table.Columns.Add("SUPPLY_ID", typeof(Guid));
+        table.Columns.Add("UnitKindCode", typeof(string));
+        table.Columns.Add("Conversion", typeof(decimal));
+        table.Columns.Add("Pmg", typeof(decimal));
+        table.Columns.Add("WorkedSurface", typeof(decimal));
+        table.Columns.Add("Quantity", typeof(decimal));
+        table.Columns.Add("SupplyKindId", typeof(int));
+        table.Columns.Add("Supply_Cat", typeof(int));
+        table.Columns.Add("DoseSeedNumber", typeof(int));
+        table.Columns.Add("SYMBOL", typeof(string));
+        table.Columns.Add("COEFF_CONVERSION", typeof(decimal));
+        table.Rows.Add(Action, supply, string.Empty, 0m, 2m, 10000m, 200m, 1, (int)SupplyCategories.FertiProductSolid, 0, DBNull.Value, DBNull.Value);
+        var cache = new PlotDataCache();
+        cache.PlotActionSupportSupplyDataCache.PlotActionSupportSupplyDensityDataTable = table;
+        var request = new PlotActionSupportSupplyCalculatedPropertiesIterationRequest
+        {
+            ReportingRequest = Print(cache),
+            IterationParameters = new PlotActionSupportSupplyCalculatedPropertiesIterationParameters(),
+            UsedFields = new List<string> { "PARC_APPRO_DENSITE" },
+            SupportId = Guid.NewGuid(),
+            ActionId = Action,
+            SupplyId = supply,
+        };
+        var e = new NeedIterationDataEventArgs(new Iteration(PlotActionSupportSupplyCalculatedPropertiesIterationRequest.StaticName));
+
+        request.NeedIterationData(this, e);
+
+        Assert.True(e.DataSource.Read());
+        Assert.Equal(0m, e.DataSource["PARC_APPRO_DENSITE"]);
     }
 }
