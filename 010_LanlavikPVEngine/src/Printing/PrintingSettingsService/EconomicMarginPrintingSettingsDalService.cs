@@ -235,13 +235,12 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                     using (SqlCommand command = connectLocal.CreateSqlCommand(sqlQuery))
                     {
                         command.Parameters.Clear();
-                        // The INSERT uses the settings' own SettingsId and DocumentId, whereas the
-                        // UPDATE matched on _documentId; these are assumed to agree for the same
-                        // document.
+                        // The INSERT uses the settings' own SettingsId and, like the UPDATE,
+                        // _documentId.
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", settingsEx.SettingsId));
                         command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", settingsEx.DocumentId));
+                        command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@AmountKindId", settingsEx.AmountKindId));
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@DecimalFormatId", (int)settingsEx.DecimalFormatId));
 
