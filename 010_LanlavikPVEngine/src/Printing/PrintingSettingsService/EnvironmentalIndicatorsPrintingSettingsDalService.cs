@@ -213,8 +213,8 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 
                         command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
                         command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
-                        // The UPDATE uses the stored key, while the INSERT uses
-                        // settings.DocumentId. Both must name the same document.
+                        // The UPDATE and the INSERT both use the stored key, so both name the
+                        // same document.
                         command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                         command.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@NDisplayOnly", idPrintingSettings.IsNDisplayOnly));
                         command.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@AdditionalInfos", idPrintingSettings.IsAdditionalInfosDisplay));
@@ -247,7 +247,7 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", idPrintingSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", idPrintingSettings.DocumentId));
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@NDisplayOnly", idPrintingSettings.IsNDisplayOnly));
                             command.Parameters.Add(SqlQueryService.CreateSmallIntParameter("@AdditionalInfos", idPrintingSettings.IsAdditionalInfosDisplay));
                             try
