@@ -351,10 +351,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
                             command.Parameters.Add(SqlQueryService.CreateGuidParameter("@Id", purchaseReportPrintingSettings.SettingsId));
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ThirdId", thirdId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
-                            // The INSERT takes DocumentId from the settings object, while the
-                            // UPDATE uses _documentId. The two need to match for a later UPDATE to
-                            // find this row.
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", purchaseReportPrintingSettings.DocumentId));
+                            // The INSERT takes DocumentId from _documentId, like the UPDATE, so a
+                            // later UPDATE finds this row.
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@PeriodKindId", purchaseReportPrintingSettings.PeriodKindId));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", purchaseReportPrintingSettings.StartingDate));
                             command.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", purchaseReportPrintingSettings.EndingDate));
