@@ -331,10 +331,9 @@ namespace Lanlavik.PV.Engine.Printing.PrintingSettingsService
 
                             command.Parameters.Add(SqlQueryService.CreateIntParameter("@DomainId", domainId));
 
-                            // The INSERT takes the document id from the settings object, whereas
-                            // the UPDATE above filters on _documentId. The two must carry the same
-                            // value for the upsert to target one row.
-                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", workSheetPrintingSettings.DocumentId));
+                            // The INSERT takes the document id from _documentId, the same value
+                            // the UPDATE above filters on, so the upsert targets one row.
+                            command.Parameters.Add(SqlQueryService.CreateGuidParameter("@DocumentId", _documentId));
 
                             command.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@ETAId", workSheetPrintingSettings.ETAId));
 
