@@ -8,7 +8,7 @@ internal sealed partial class GetInternalDeletedActivityIdsAdapter
     /// </summary>
     private string BuildGetDeletedActivityIdsUrl(DateTime? fromDateTime)
     {
-        string from = fromDateTime?.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty;
+        string from = fromDateTime?.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty;
         return $"{appSettingsParcelActivityUrl.Value.ActivityV2}/removed?fromDateTime={Uri.EscapeDataString(from)}";
     }
 }
