@@ -1,14 +1,16 @@
+using System.Net;
 using System.Security.Claims;
 using FluentValidation;
 using Lanlavik.Data;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Extensions;
+using Lanlavik.PV.Shared.Infrastructure.HttpResponses;
 using Xunit;
 
 namespace Lanlavik.PV.Shared.Tests;
 
 /// <summary>
-/// Claims, framework results and validation failures turned into the shared Result.
+/// Claims, framework results, validation failures and error answers turned into the shared Result.
 /// </summary>
 public class ResultTests
 {
@@ -62,5 +64,15 @@ public class ResultTests
 
         var error = Assert.Single(errors);
         Assert.Equal((ErrorType.Forbidden, "Name.Forbidden"), (error.ErrorType, error.Code));
+    }
+
+    [Fact]
+    public async Task An_error_answer_whose_body_is_a_json_array_keeps_the_error_type_of_its_status()
+    {
+        using var response = new HttpResponseMessage(HttpStatusCode.NotFound) { Content = new StringContent("[\"No such field.\"]") };
+
+        var error = Assert.Single(await HttpResponseExtensions.GetErrorMessageFromResponse(response));
+
+        Assert.Equal((ErrorType.NotFound, "[\"No such field.\"]"), (error.ErrorType, error.Message));
     }
 }
