@@ -1,7 +1,11 @@
+using System.Reflection;
 using Lanlavik.PV.Common.Economic;
 using Lanlavik.PV.Common.Economic.Supply;
+using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Common.Rules.EquipmentPlanning;
+using Lanlavik.PV.Engine.Economic;
 using Lanlavik.PV.Engine.Economic.Equipments;
+using Lanlavik.PV.Engine.Economic.Margin;
 using Lanlavik.PV.Engine.Economic.Margin.Loader;
 using Lanlavik.PV.Engine.Economic.Stock;
 using Lanlavik.PV.Engine.Economic.Utility;
@@ -12,7 +16,8 @@ namespace Lanlavik.PV.Engine.Tests;
 
 /// <summary>
 /// The equipment prices a margin takes (recorded price, the year's maintenance per unit of use, depreciated
-/// maintenances spread over their years) and a supply stock valued from the movements as the stock loader kinds them.
+/// maintenances spread over their years), the share of a depreciation or of a farm cost a support takes, and a supply
+/// stock valued from the movements as the stock loader kinds them.
 /// </summary>
 public class EconomicEngineTests
 {
@@ -82,6 +87,44 @@ public class EconomicEngineTests
         Assert.Equal(0m, prices.Get(Tractor, Year2025.HarvestYearId).Price);
         Assert.Equal(12m, prices.Get(Sprayer, Year2025.HarvestYearId).Price);   // not used that year: its maintenance is not spread
         Assert.Null(prices.Get(Tractor, Year2026.HarvestYearId));              // the margin adds nothing for it
+    }
+
+    [Fact]
+    public void A_depreciation_is_shared_by_the_group_surface_when_the_year_use_of_the_equipment_is_missing_or_zero()
+    {
+        var support = new Support { Id = Guid.NewGuid(), FarmGroupId = Group, HarvestYearId = Year2025.HarvestYearId, Surface = 5m };
+        var farmGroups = new FarmGroups();
+        farmGroups.Add(new FarmGroup { HarvestYearId = Year2025.HarvestYearId, FarmGroupId = Group, PlotTotalSurface = 20m });
+        var usages = new EquipmentUsages();
+        usages.Add(Year2025.HarvestYearId, Sprayer, new EquipmentActionUse { TotalDuration = 0m, TotalSurface = 0m });
+        var computer = new EconomicComputer(new EconomicItemHierarchy()) { EconomicData = new EconomicData { EquipmentUsages = usages, FarmGroups = farmGroups } };
+        var used = new List<ActionSupportEquipment> { new() { Support = support, WorkedSurface = 5m, Duration = 2m } };
+        decimal Depreciation(Guid equipmentId) => (decimal)typeof(EconomicComputer).GetMethod("DispatchEquipmentDepreciation", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(computer, new object[] { Equipment(equipmentId, Year2025, 0m), support, used, 1000m })!;
+
+        Assert.Equal(250m, Depreciation(Tractor));     // used on the support, but no use recorded for the year
+        Assert.Equal(250m, Depreciation(Sprayer));     // a use of 0 hours over 0 ha
+    }
+
+    [Fact]
+    public void A_farm_cost_over_no_surface_gives_the_supports_no_share()
+    {
+        var support = new Support { Id = Guid.NewGuid(), FarmId = Guid.NewGuid(), HarvestYearId = Year2025.HarvestYearId, PVPlotKind = PVPlotKinds.PLOT, Surface = 5m };
+        var supports = new Supports();
+        supports.Add(support);
+        var costs = new OtherCreditCosts();
+        costs.Add(new OtherCreditCost
+        {
+            Id = Guid.NewGuid(), FarmId = support.FarmId, HarvestYearId = support.HarvestYearId, TotalAmount = 600m, TotalSurface = 0m,
+            EconomicItem = new EconomicItem(MainEconomicItemKind.FarmInsuranceCost, null, Guid.NewGuid(), true),
+        });
+        var computer = new EconomicComputer(new EconomicItemHierarchy()) { EconomicData = new EconomicData { OtherCreditCosts = costs } };
+        var values = new EconomicItemValues(new EconomicItemHierarchy(), supports, SupplyCostKind.WAC, HarvestPriceKind.PurchasePrice);
+        typeof(EconomicComputer).GetField("_economicItemValues", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(computer, values);
+
+        typeof(EconomicComputer).GetMethod("ComputeOtherCreditCost", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(computer, new object[] { support });
+
+        Assert.Equal(0m, values.GetEconomicItem(MainEconomicItemKind.FarmInsuranceCost, support, false).Value);
     }
 
     [Fact]
