@@ -1722,7 +1722,7 @@ Declare @Precision decimal(18,7) = 0.0001
 INSERT INTO @GlobalSupplyRates(SupplyId, Rate)
 SELECT
     PV.ActionSupport_Supply.SupplyId,
-    SUM(PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / SUM(PV.ActionSupport.WorkedSurface / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) AS Rate
+    SUM(PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / SUM(NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) AS Rate
 FROM
     PV.ActionSupport
     INNER JOIN PV.ActionSupport_Supply ON (PV.ActionSupport_Supply.ActionId = PV.ActionSupport.ActionId AND PV.ActionSupport.SupportId = PV.ActionSupport_Supply.SupportId AND PV.ActionSupport.DomainId = PV.ActionSupport_Supply.DomainId)
@@ -1752,7 +1752,7 @@ FROM
 WHERE
     PV.ActionSupport.ActionId = @ActionId
     AND
-    (PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / (PV.ActionSupport.WorkedSurface / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) NOT BETWEEN gsr.Rate - @Precision AND gsr.Rate + @Precision;";
+    (PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / (NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) NOT BETWEEN gsr.Rate - @Precision AND gsr.Rate + @Precision;";
 
                         cmdGetSolutionCurrency = connectLocal.CreateSqlCommand(strRequest);
                         cmdGetSolutionCurrency.Parameters.Clear();
@@ -1763,8 +1763,6 @@ WHERE
                         drGetCurrency = cmdGetSolutionCurrency.ExecuteReader();
                         intervEstDetaillee = 0;
 
-                        // When a plot has no worked surface, the SQL raises a divide-by-zero error
-                        // here, which the outer catch reports and rethrows.
                         if (drGetCurrency.Read() && SqlQueryService.GetIntFromDataReader(drGetCurrency, "NbOfDiffRates") > 0)
                         {
                             intervEstDetaillee = 1;
@@ -1780,7 +1778,7 @@ WHERE
                         // merges equal rates. So more than one row means at least two plots got
                         // different rates.
                         strRequest = @" SELECT DISTINCT
-                                         ROUND(SUM((PV.ActionSupport_HarvestMovement.Quantity / PV.Unit.Conversion) / (PV.ActionSupport.WorkedSurface / ISNULL(Unit_2.Conversion,Unit_1.Conversion))),4)
+                                         ROUND(SUM((PV.ActionSupport_HarvestMovement.Quantity / PV.Unit.Conversion) / (NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion))),4)
                                      FROM
 	                                     PV.ActionSupport
                                          INNER JOIN PV.ActionSupport_HarvestMovement ON (PV.ActionSupport_HarvestMovement.ActionId = PV.ActionSupport.ActionId AND PV.ActionSupport.SupportId = PV.ActionSupport_HarvestMovement.SupportId AND PV.ActionSupport.DomainId = PV.ActionSupport_HarvestMovement.DomainId)
