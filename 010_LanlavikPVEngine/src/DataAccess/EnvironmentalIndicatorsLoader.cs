@@ -730,7 +730,7 @@ FROM
     INNER JOIN PV_System.SupplyKind  ON PV.Supply.SupplyKindId = PV_System.SupplyKind.Id
     INNER JOIN PV_System.SupplyFertilizerKind  ON PV_System.SupplyFertilizerKind.Id = PV_System.SupplyKind.SupplyFertilizerKindId
     LEFT OUTER JOIN PV.Fertilizer  ON (PV.Fertilizer.DomainId = PV.Supply.DomainId AND PV.Fertilizer.FertilizerId = PV.Supply.Id)
-    LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId IS NULL OR PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId))
+    LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = PV.Action.HarvestYearId))))
 WHERE
     PV.Action.DomainId = @DomainId
     AND PV.Action.HarvestYearId = @HarvestYearId
@@ -845,7 +845,7 @@ WHERE
         INNER JOIN PV_System.SupplyKind  ON PV.Supply.SupplyKindId = PV_System.SupplyKind.Id
         INNER JOIN PV_System.SupplyFertilizerKind  ON PV_System.SupplyFertilizerKind.Id = PV_System.SupplyKind.SupplyFertilizerKindId
         LEFT OUTER JOIN PV.Fertilizer  ON (PV.Fertilizer.DomainId = PV.Supply.DomainId AND PV.Fertilizer.FertilizerId = PV.Supply.Id)
-        LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId IS NULL OR PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId))
+        LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = PV.Action.HarvestYearId))))
     WHERE
         PV.Action.DomainId = @DomainId AND PV.Action.HarvestYearId = @HarvestYearId
         AND
