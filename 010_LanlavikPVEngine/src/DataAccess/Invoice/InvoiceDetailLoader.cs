@@ -452,14 +452,14 @@ PV.SupplyEntry.EntryDate AS DATE,
 PV.Supply.Name + CONVERT(varchar(36), PV.Supply.Id) + CONVERT(varchar(8), PV.SupplyEntry.EntryDate, 112) as TRI_NOM_IDT_DATE,
 PV_System.CuadernoFertilizerMaterial.Name                                AS NOM_MAT_FERT ");
             // The FertilizerDataSet join always uses @HarvestYearId, even for UserDefined periods.
-            // That is why AddSqlParameters always adds that parameter. Rows with a null year match
-            // any year.
+            // That is why AddSqlParameters always adds that parameter. A row with a null year is used
+            // only when the fertilizer has no row for that year.
             sb.AppendLine(@"FROM
 PV.ItemSupplyEntry
 INNER JOIN PV.Supply ON (PV.Supply.Id = PV.ItemSupplyEntry.SupplyId AND PV.Supply.DomainId = PV.ItemSupplyEntry.DomainId)
 INNER JOIN PV_System.SupplyKind  ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
 INNER JOIN PV_System.SupplyCategory  ON PV_System.SupplyKind.SupplyCategoryId = PV_System.SupplyCategory.Id
-LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND(PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR PV.FertilizerDataSet.HarvestYearId IS NULL)) 
+LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND(PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId)))) 
 INNER JOIN PV.Unit ON PV.Unit.Id = PV.Supply.UnitId
 LEFT OUTER JOIN PV.Unit UnitAchat ON UnitAchat.Id = PV.Supply.PurchaseUnitId
 LEFT OUTER JOIN PV.Unit as Unit_2 ON Unit_2.Id = PV_System.SupplyKind.ComponentDataUnitId
