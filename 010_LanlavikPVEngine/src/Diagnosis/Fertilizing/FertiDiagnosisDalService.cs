@@ -78,7 +78,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
                                     WHERE 
                                         PV.Action.DomainId = @DomainId
                                     AND 
-                                        (PV.FertilizerDataSet.HarvestYearId IS NULL OR PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId)
+                                        (PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Action.DomainId AND FDS.FertilizerSupplyId = PV.Fertilizer.FertilizerId AND FDS.HarvestYearId = PV.Action.HarvestYearId)))
                                     --AND PV.ActionSupport_Supply.Quantity > 0
                                     ";
 
