@@ -111,7 +111,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                 try
                 {
                     // Récupération de la liste des main d'oeuvre
-                    if (filter.UsedFields == null || filter.UsedFields.Contains("INTERV_LISTE_MAIN_DOEUVRE"))
+                    if (filter.UsedFields == null || filter.UsedFields.Contains("INTERV_LISTE_MAIN_DOEUVRE") || filter.UsedFields.Contains("INTERV_AFFICHE_EPI"))
                     {
                         strRequest = @"
 								SELECT 
@@ -490,7 +490,8 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     // realSurface must still hold the total from the surface query
                                     // above at this point, because the equipment blocks further
                                     // down overwrite it row by row.
-                                    unitYieldMostRepresentative = 1 / (realSurface / unit.Conversion);
+                                    if (unit != null && realSurface != 0)
+                                        unitYieldMostRepresentative = 1 / (realSurface / unit.Conversion);
                                     break;
                                 // Unité de rendements
                                 case 3:
@@ -1692,9 +1693,10 @@ WHERE P.DomainId = @DomainId AND P.SupportId IN (SELECT Id FROM @SupportIds);
                                         drGetCurrency = cmdGetSolutionCurrency.ExecuteReader();
                                         while (drGetCurrency.Read())
                                         {
-                                            // Each plot returns one row, and the last one read
-                                            // decides the printed flag.
-                                            intervZNTRespectCode = (short)SqlQueryService.GetIntFromDataReader(drGetCurrency, "HasZntManaged");
+                                            // Each plot returns one row, and any plot that needs
+                                            // ZNT respected sets the printed flag.
+                                            if (SqlQueryService.GetIntFromDataReader(drGetCurrency, "HasZntManaged") == 1)
+                                                intervZNTRespectCode = 1;
                                         }
                                         drGetCurrency.Close();
                                     }
@@ -1720,7 +1722,7 @@ Declare @Precision decimal(18,7) = 0.0001
 INSERT INTO @GlobalSupplyRates(SupplyId, Rate)
 SELECT
     PV.ActionSupport_Supply.SupplyId,
-    SUM(PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / SUM(PV.ActionSupport.WorkedSurface / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) AS Rate
+    SUM(PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / SUM(NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) AS Rate
 FROM
     PV.ActionSupport
     INNER JOIN PV.ActionSupport_Supply ON (PV.ActionSupport_Supply.ActionId = PV.ActionSupport.ActionId AND PV.ActionSupport.SupportId = PV.ActionSupport_Supply.SupportId AND PV.ActionSupport.DomainId = PV.ActionSupport_Supply.DomainId)
@@ -1750,7 +1752,7 @@ FROM
 WHERE
     PV.ActionSupport.ActionId = @ActionId
     AND
-    (PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / (PV.ActionSupport.WorkedSurface / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) NOT BETWEEN gsr.Rate - @Precision AND gsr.Rate + @Precision;";
+    (PV.ActionSupport_Supply.Quantity / PV.Unit.Conversion) / (NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion)) NOT BETWEEN gsr.Rate - @Precision AND gsr.Rate + @Precision;";
 
                         cmdGetSolutionCurrency = connectLocal.CreateSqlCommand(strRequest);
                         cmdGetSolutionCurrency.Parameters.Clear();
@@ -1761,8 +1763,6 @@ WHERE
                         drGetCurrency = cmdGetSolutionCurrency.ExecuteReader();
                         intervEstDetaillee = 0;
 
-                        // When a plot has no worked surface, the SQL raises a divide-by-zero error
-                        // here, which the outer catch reports and rethrows.
                         if (drGetCurrency.Read() && SqlQueryService.GetIntFromDataReader(drGetCurrency, "NbOfDiffRates") > 0)
                         {
                             intervEstDetaillee = 1;
@@ -1778,14 +1778,14 @@ WHERE
                         // merges equal rates. So more than one row means at least two plots got
                         // different rates.
                         strRequest = @" SELECT DISTINCT
-                                         ROUND(SUM((PV.ActionSupport_HarvestMovement.Quantity / PV.Unit.Conversion) / (PV.ActionSupport.WorkedSurface / ISNULL(Unit_2.Conversion,Unit_1.Conversion))),4)
+                                         ROUND(SUM((PV.ActionSupport_HarvestMovement.Quantity / PV.Unit.Conversion) / (NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion))),4)
                                      FROM
 	                                     PV.ActionSupport
                                          INNER JOIN PV.ActionSupport_HarvestMovement ON (PV.ActionSupport_HarvestMovement.ActionId = PV.ActionSupport.ActionId AND PV.ActionSupport.SupportId = PV.ActionSupport_HarvestMovement.SupportId AND PV.ActionSupport.DomainId = PV.ActionSupport_HarvestMovement.DomainId)
                                          INNER JOIN PV.Harvest ON (PV.Harvest.DomainId = PV.ActionSupport_HarvestMovement.DomainId AND PV.Harvest.Id = PV.ActionSupport_HarvestMovement.HarvestId)
                                          INNER JOIN PV.Unit ON PV.Unit.Id = PV.Harvest.UnitId
 	                                     INNER JOIN PV.UnitPlotKind_UnitSettings AS UnitPlotKind_1 ON UnitPlotKind_1.UnitPlotKindId = 1 AND UnitPlotKind_1.DomainId = @LanlavikDomainId
-	                                     INNER JOIN PV.UnitPlotKind_UnitSettings AS UnitPlotKind_2 ON UnitPlotKind_2.UnitPlotKindId = 1 AND UnitPlotKind_2.DomainId = @DomainId
+	                                     LEFT OUTER JOIN PV.UnitPlotKind_UnitSettings AS UnitPlotKind_2 ON UnitPlotKind_2.UnitPlotKindId = 1 AND UnitPlotKind_2.DomainId = @DomainId
 	                                     LEFT OUTER JOIN PV.Unit AS Unit_1 ON Unit_1.Id = UnitPlotKind_1.UnitId
 	                                     LEFT OUTER JOIN PV.Unit AS Unit_2 ON Unit_2.Id = UnitPlotKind_2.UnitId
                                      WHERE
@@ -1902,9 +1902,8 @@ AND A.DomainId = @DomainId;
 
                         int operationKind = SqlQueryService.GetIntScalar(cmdGetSolutionCurrency);
 
-                        // hasApproval is only set by the two labour-name lists above. When neither
-                        // field is requested it stays false, and protective equipment is never
-                        // flagged.
+                        // hasApproval is only set by the two labour-name lists above; the first of
+                        // them also runs when this field is requested.
                         if (hasApproval)
                         {
                             // Operation kinds 2 and 3 are the only ones that turn the

@@ -42,9 +42,18 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     INNER JOIN PV_System.GoodPractice AS GP ON (CA_GP.GoodPracticeId = GP.Id)
                                 WHERE
                                     CA_GP.DomainId = @DomainId 
+                        ";
+            if (actionIds != null && actionIds.Count > 0)
+            {
+                selectTxt += @"
                                 AND
                                     CA_GP.ActionId IN (SELECT Id From @ActionIds)
                         ";
+            }
+            else
+            {
+                selectTxt += @" AND 1 = 0 ";
+            }
             // The sort text is appended as is after the WHERE clause; it must be empty or a
             // complete ORDER BY clause on the selected aliases.
             selectTxt += orderBy;
@@ -529,7 +538,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     INNER JOIN PV.FarmGroup AS FarmGroup ON (FertilizerDeliveryNote.DomainId = FarmGroup.DomainId AND FertilizerDeliveryNote.FarmGroupId = FarmGroup.Id)
                                     LEFT OUTER JOIN PV.Company AS FarmCompany ON (FarmCompany.DomainId = FarmGroup.DomainId AND FarmCompany.CompanyId = FarmGroup.CompanyId)
                                     LEFT OUTER JOIN PV.Company AS FarmCompanyOrganization ON ( FarmCompanyOrganization.DomainId = FarmGroup.DomainId AND FarmCompanyOrganization.CompanyKindId = 2)
-                                    LEFT OUTER JOIN PV.FertilizerDataSet AS FertilizerDataSet ON (FertilizerDataSet.DomainId = FertilizerDeliveryNote.DomainId AND FertilizerDataSet.FertilizerSupplyId = FertilizerDeliveryNote.FertilizerId AND (FertilizerDataSet.HarvestYearId IS NULL OR FertilizerDataSet.HarvestYearId = FertilizerDeliveryNote.HarvestYearId))
+                                    LEFT OUTER JOIN PV.FertilizerDataSet AS FertilizerDataSet ON (FertilizerDataSet.DomainId = FertilizerDeliveryNote.DomainId AND FertilizerDataSet.FertilizerSupplyId = FertilizerDeliveryNote.FertilizerId AND (FertilizerDataSet.HarvestYearId = FertilizerDeliveryNote.HarvestYearId OR (FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = FertilizerDeliveryNote.DomainId AND FDS.FertilizerSupplyId = FertilizerDeliveryNote.FertilizerId AND FDS.HarvestYearId = FertilizerDeliveryNote.HarvestYearId))))
                                     LEFT OUTER JOIN PV.Fertilizer AS Fertilizer ON (Fertilizer.DomainId = Supply.DomainId AND Fertilizer.FertilizerId = Supply.Id)
                                     LEFT OUTER JOIN PV_System.SupplyKind AS SupplyKind ON SupplyKind.Id = Supply.SupplyKindId
                                     LEFT OUTER JOIN PV.Unit as Unit_2 ON Unit_2.Id = SupplyKind.ComponentDataUnitId

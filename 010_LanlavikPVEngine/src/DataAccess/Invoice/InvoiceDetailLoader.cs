@@ -64,11 +64,11 @@ FROM (");
             // The three branches produce one signed total per supply kind. The outer SUM then adds
             // them per kind. Each branch has two columns, so the UNION lines them up by position.
             GetTotalBySupplyKindForSupplyEntriesQuery(sb);
-            // UNION, not UNION ALL, drops rows that match in every column. Two branches that give
-            // the same kind with the same total reach the outer SUM only once.
-            sb.AppendLine(@"UNION");
+            // UNION ALL keeps rows that match in every column. Two branches that give the same
+            // kind with the same total both reach the outer SUM.
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyKindForTransferInvoicesQuery(sb, true);
-            sb.AppendLine(@"UNION");
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyKindForTransferInvoicesQuery(sb, false);
             sb.AppendLine(@") AS InvoicesInfo
 GROUP BY SupplyKindId");
@@ -233,9 +233,9 @@ SELECT SupplyCategoryId
 FROM (");
 
             GetTotalBySupplyCategoryForSupplyEntriesQuery(sb);
-            sb.AppendLine(@"UNION");
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyCategoryForTransferInvoicesQuery(sb, true);
-            sb.AppendLine(@"UNION");
+            sb.AppendLine(@"UNION ALL");
             GetTotalBySupplyCategoryForTransferInvoicesQuery(sb, false);
 
             sb.AppendLine(@") AS InvoicesInfo
@@ -452,14 +452,14 @@ PV.SupplyEntry.EntryDate AS DATE,
 PV.Supply.Name + CONVERT(varchar(36), PV.Supply.Id) + CONVERT(varchar(8), PV.SupplyEntry.EntryDate, 112) as TRI_NOM_IDT_DATE,
 PV_System.CuadernoFertilizerMaterial.Name                                AS NOM_MAT_FERT ");
             // The FertilizerDataSet join always uses @HarvestYearId, even for UserDefined periods.
-            // That is why AddSqlParameters always adds that parameter. Rows with a null year match
-            // any year.
+            // That is why AddSqlParameters always adds that parameter. A row with a null year is used
+            // only when the fertilizer has no row for that year.
             sb.AppendLine(@"FROM
 PV.ItemSupplyEntry
 INNER JOIN PV.Supply ON (PV.Supply.Id = PV.ItemSupplyEntry.SupplyId AND PV.Supply.DomainId = PV.ItemSupplyEntry.DomainId)
 INNER JOIN PV_System.SupplyKind  ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
 INNER JOIN PV_System.SupplyCategory  ON PV_System.SupplyKind.SupplyCategoryId = PV_System.SupplyCategory.Id
-LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND(PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR PV.FertilizerDataSet.HarvestYearId IS NULL)) 
+LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND(PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId)))) 
 INNER JOIN PV.Unit ON PV.Unit.Id = PV.Supply.UnitId
 LEFT OUTER JOIN PV.Unit UnitAchat ON UnitAchat.Id = PV.Supply.PurchaseUnitId
 LEFT OUTER JOIN PV.Unit as Unit_2 ON Unit_2.Id = PV_System.SupplyKind.ComponentDataUnitId
@@ -482,6 +482,19 @@ LEFT OUTER JOIN PV_System.CuadernoFertilizerMaterial ON (PV.Fertilizer.CuadernoF
             if (Filter.PeriodKindId != PeriodKind.UserDefined)
             {
                 sb.AppendLine("AND PV.SupplyEntry.HarvestYearId = @HarvestYearId");
+            }
+
+            if (Filter.PeriodKindId == PeriodKind.UserDefined)
+            {
+                if (Filter.StartingDate != null)
+                {
+                    sb.AppendLine("AND PV.SupplyEntry.EntryDate >= @StartingDate");
+                }
+
+                if (Filter.EndingDate != null)
+                {
+                    sb.AppendLine("AND PV.SupplyEntry.EntryDate <= @EndingDate");
+                }
             }
 
             if (!GuidHelper.IsNullOrEmpty(Filter.SupplyEntryId))
@@ -601,6 +614,19 @@ LEFT OUTER JOIN PV_System.CuadernoFertilizerMaterial ON (PV.Fertilizer.CuadernoF
             if (Filter.PeriodKindId != PeriodKind.UserDefined)
             {
                 sb.AppendLine("AND TI.HarvestYearId = @HarvestYearId");
+            }
+
+            if (Filter.PeriodKindId == PeriodKind.UserDefined)
+            {
+                if (Filter.StartingDate != null)
+                {
+                    sb.AppendLine("AND TI.InvoiceDate >= @StartingDate");
+                }
+
+                if (Filter.EndingDate != null)
+                {
+                    sb.AppendLine("AND TI.InvoiceDate <= @EndingDate");
+                }
             }
 
             if (!GuidHelper.IsNullOrEmpty(Filter.SupplyEntryId))
