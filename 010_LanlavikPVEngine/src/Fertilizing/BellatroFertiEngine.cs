@@ -398,10 +398,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
             {
                 // Each formula adds its own result to the dictionary. Formulas it depends on are
                 // computed on demand through GetVariableValue.
-                if (!_dictionaryValue.ContainsKey(formula.FertiVariableCode))
-                {
-                    CalcFormula(formula);
-                }
+                CalcFormula(formula);
             }
             // Formula results are copied before reference-table values. Where both methods map the
             // same code, such as ActionAppCoeffUse or InclusiveDoseBeforeIntake, the second
@@ -1170,10 +1167,14 @@ namespace Lanlavik.PV.Engine.Fertilizing
         /// <summary>
         /// Evaluates one formula and stores its result under the formula's variable code. A null
         /// result is stored as well, and later lookups then return null without evaluating the
-        /// formula again.
+        /// formula again. A formula whose code already has a value is not evaluated again.
         /// </summary>
         private void CalcFormula(ComputedTree formula)
         {
+            if (_dictionaryValue.ContainsKey(formula.FertiVariableCode))
+            {
+                return;
+            }
             if (FertiDebug)
             {
                 // Indents the trace so that the lookups made while evaluating this formula appear
@@ -1194,9 +1195,8 @@ namespace Lanlavik.PV.Engine.Fertilizing
                     fertiEngineListener.WriteLine(String.Format(CultureInfo.InvariantCulture, "Evaluation du poste {0} : pas de valeur", formula.FertiVariableDescriptionCode), outputDebugStringCategory);
                 }
             }
-            // Add throws if the code is already present. GetVariableValue checks the dictionary
-            // before calling here, which keeps recursive evaluation from computing the same code
-            // twice.
+            // Add throws if the code is already present, which the test at the top keeps from
+            // happening unless evaluating this formula computed its own code.
             _dictionaryValue.Add(formula.FertiVariableCode, resultat);
         }
 
@@ -1277,20 +1277,13 @@ namespace Lanlavik.PV.Engine.Fertilizing
             ComputedTree formula = GetFormula(fertiVariableCode);
             if (formula != null)
             {
-                if (!_dictionaryValue.ContainsKey(formula.FertiVariableCode))
-                {
-                    CalcFormula(formula);
-                }
-                if (_dictionaryValue.TryGetValue(formula.FertiVariableCode, out resultValue))
-                {
-                    return resultValue;
-                }
+                CalcFormula(formula);
+                return _dictionaryValue[formula.FertiVariableCode];
             }
 
-            bool isSpecifCriteriaNoValueLog = false;
             // Each criterion is resolved like a variable: from a known value or by evaluating its
             // formula. It is then passed to the service. A criterion that stays unknown is not
-            // passed, and in debug mode this is reported once after the loop.
+            // passed.
             if (criterias.IsNotNullOrEmpty())
             {
                 foreach (Criteria criteria in criterias)
@@ -1302,14 +1295,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                         if (formula != null)
                         {
                             criteriaKey = formula.FertiVariableCode;
-                            if (!_dictionaryValue.ContainsKey(criteriaKey))
-                            {
-                                CalcFormula(formula);
-                            }
-                            if (FertiDebug && !_dictionaryValue.TryGetValue(criteriaKey, out resultValue))
-                            {
-                                isSpecifCriteriaNoValueLog = true;
-                            }
+                            CalcFormula(formula);
                         }
                     }
                     if (_dictionaryValue.TryGetValue(criteriaKey, out resultValue))
@@ -1317,12 +1303,6 @@ namespace Lanlavik.PV.Engine.Fertilizing
                         _bellatroFertiEngineService.AddCriteria(criteria.CriteriaCode, resultValue);
                     }
                 }
-            }
-
-            // The non-short-circuit & has the same effect as && for these two booleans.
-            if (FertiDebug & isSpecifCriteriaNoValueLog)
-            {
-                fertiEngineListener.WriteLine(string.Format(CultureInfo.InvariantCulture, "Utilisation de critères sans valeur connue pour le poste {0}", fertiVariableCode), outputDebugStringCategory);
             }
 
             // Any exception from the service is swallowed so that one missing reference value does
