@@ -57,30 +57,25 @@ namespace Lanlavik.PV.Engine.Economic.Margin.Loader
         /// </summary>
         public void Remove(Guid actionId)
         {
-            foreach (var item in _indexSupportEconomicItem.Keys)
+            Remove(_indexSupportEconomicItem, actionId);
+            Remove(_idxSupport, actionId);
+        }
+
+        private static void Remove<TKey>(Dictionary<TKey, List<ActionSupportEquipment>> index, Guid actionId)
+        {
+            foreach (var item in index.Keys)
             {
                 // Keys are only read while looping and each list is changed in place, so the
                 // dictionary is not modified during the enumeration.
-                _indexSupportEconomicItem[item].RemoveAll(item => item.ActionId == actionId);
+                index[item].RemoveAll(item => item.ActionId == actionId);
             }
 
             // Keys whose lists became empty are collected first and removed afterwards, since
             // removing them inside the loop above would break that enumeration.
-            var toRemove = _indexSupportEconomicItem.Where(item => item.Value.Count == 0).Select(item => item.Key).ToList();
+            var toRemove = index.Where(item => item.Value.Count == 0).Select(item => item.Key).ToList();
             foreach (var item in toRemove)
             {
-                _indexSupportEconomicItem.Remove(item);
-            }
-
-            foreach (var list in _idxSupport.Values)
-            {
-                list.RemoveAll(equipment => equipment.ActionId == actionId);
-            }
-
-            var supportsToRemove = _idxSupport.Where(entry => entry.Value.Count == 0).Select(entry => entry.Key).ToList();
-            foreach (var support in supportsToRemove)
-            {
-                _idxSupport.Remove(support);
+                index.Remove(item);
             }
         }
 
