@@ -594,28 +594,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 periodKindId = (PeriodKind)(this.IterationParameters as SupplyPlotActionIterationParameters).PeriodKindId;
                 actionStatuses = (this.IterationParameters as SupplyPlotActionIterationParameters).ActionStatus;
 
-                // Condition pour récupérer que les actions dans de l'action
-                if (actionStatuses != ActionStatuses.None)
-                {
-                    // Liste des status que on utilisera dans la requête pour filtrer les actions
-                    actionStatusIds = new List<int>();
-
-                    // Cas ou il faut inclure les actions planifiées
-                    if (((int)actionStatuses & (int)ActionStatuses.PLANNED) == (int)ActionStatuses.PLANNED)
-                    {
-                        actionStatusIds.Add((int)ActionStatuses.PLANNED);
-                    }
-
-                    // Cas ou il faut inclure les actions complétées
-                    if (((int)actionStatuses & (int)ActionStatuses.COMPLETED) == (int)ActionStatuses.COMPLETED)
-                    {
-                        actionStatusIds.Add((int)ActionStatuses.COMPLETED);
-                    }
-                    if (((int)actionStatuses & (int)ActionStatuses.ONGOING) == (int)ActionStatuses.ONGOING)
-                    {
-                        actionStatusIds.Add((int)ActionStatuses.ONGOING);
-                    }
-                }
+                // With no status, the completed and ongoing actions are kept, as above.
+                actionStatusIds = ActionStatusesToListInt(actionStatuses);
 
                 // Condition des paramètres de la plage
                 if (periodKindId == PeriodKind.Period)
