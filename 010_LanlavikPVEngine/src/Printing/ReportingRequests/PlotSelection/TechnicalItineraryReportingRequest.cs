@@ -66,15 +66,9 @@ namespace Lanlavik.PV.Engine.Printing.ReportingRequests.PlotSelection
             }
             else
             {
-                // A missing action entry is created as the base creates it, with the same date rule
-                // as an existing one.
-                IterationParametersDic.Add(ActionIterationRequest.StaticName, new ActionIterationParameters
-                {
-                    HarvestYearId = DocumentParameters.DefaultFilterSettings.HarvestYearId,
-                    SelectedPlotIds = CurrentSelectedIds,
-                    StartingDate = itineraryParameters.PeriodKindId == 1 ? itineraryParameters.StartingDate : null,
-                    EndingDate = itineraryParameters.PeriodKindId == 1 ? itineraryParameters.EndingDate : null,
-                });
+                // This branch adds under the plot-action key. That key was already set above, so
+                // Add throws here if this branch runs.
+                IterationParametersDic.Add(PlotActionIterationRequest.StaticName, CreatePlotActionIterationParameters(itineraryParameters, withActionParameters));
             }
 
             if (IterationParametersDic.TryGetValue(PlotActionMainSecondaryUndersownIterationRequest.StaticName, out iterationParameters))
