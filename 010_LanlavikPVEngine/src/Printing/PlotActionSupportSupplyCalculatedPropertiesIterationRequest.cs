@@ -783,15 +783,14 @@ namespace Lanlavik.PV.Engine.Printing
                 if (dataType == Convert.ToInt32(EnumHelperPV.StringValueOf(Common.Supply.SupplyCategories.FertiProductSolid), CultureInfo.InvariantCulture))
                 {
                     nbOfGrams = nbOfKilo * 1000;
-                    // This is the quantity per kilo, scaled to the per-unit divisor. For example,
-                    // a quantity of 200, nbOfKilo of 1, unitQuantity of 10000 and a divisor of
-                    // 10000 give 200 / 1 / 1 = 200.
-                    quantityPerUnit = (nbOfKilo != 0 && unitQuantity != 0 && numberOfMillilitersOrCubicCentimeters != 0)
-                        ? quantity / nbOfKilo / (unitQuantity / numberOfMillilitersOrCubicCentimeters)
-                        : 0;
 
                     if (numberOfMillilitersOrCubicCentimeters != 0 && nbOfGrams != 0)
                     {
+                        // This is the quantity per kilo, scaled to the per-unit divisor. For example,
+                        // a quantity of 200, nbOfKilo of 1, unitQuantity of 10000 and a divisor of
+                        // 10000 give 200 / 1 / 1 = 200.
+                        quantityPerUnit = unitQuantity != 0 ? quantity / nbOfKilo / (unitQuantity / numberOfMillilitersOrCubicCentimeters) : 0;
+
                         // For quantity-kind units, the mass per unit is converted to a volume
                         // using the product density. Continuing the example with a supply density
                         // of 2: (200 / 10000 × 1000) / 2 × 1000 = 10000.
