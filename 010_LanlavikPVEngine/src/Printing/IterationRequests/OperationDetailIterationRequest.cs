@@ -214,8 +214,9 @@ WHERE
 
                 // Dates are applied only for the service-period kind. An action must lie wholly
                 // inside the range, with its start on or after the start date and its end on or
-                // before the end date.
-                if (periodKindId == (int)enumPeriodKind.ServicePeriod && endingDate != default(DateTime?) && startingDate != default(DateTime?))
+                // before the end date. The same test declares the date parameters below.
+                bool filterOnServicePeriodDates = periodKindId == (int)enumPeriodKind.ServicePeriod && endingDate != default(DateTime?) && startingDate != default(DateTime?);
+                if (filterOnServicePeriodDates)
                 {
                     sqlTxt += new string(@" 
     AND PV.Action.StartingDate >= @StartingDate
@@ -255,9 +256,7 @@ WHERE
                         cmd.Parameters.Add(SqlQueryService.CreateNullableGuidParameter("@HarvestYearId", harvestYearId));
                     }
 
-                    // This test matches the one that adds the SQL clause, so the date parameters
-                    // are declared whenever the query references them.
-                    if (periodKindId == (int)enumPeriodKind.ServicePeriod && endingDate != default(DateTime?) && startingDate != default(DateTime?))
+                    if (filterOnServicePeriodDates)
                     {
                         cmd.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@StartingDate", startingDate));
                         cmd.Parameters.Add(SqlQueryService.CreateNullableDateParameter("@EndingDate", endingDate));
