@@ -168,19 +168,19 @@ namespace Lanlavik.PV.Core.Third
         static ThirdKindView()
         {
 
-            // The handlers are attached once to the static property descriptors; each call is
-            // dispatched to the view found in e.EntityView.
-            IsClientProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsEquipmentSupplierProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsLaboratoryProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsOwnerProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsServiceProviderProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsSupplierProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsWorkProviderProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
-            IsEffluentProducerReceiverProperty.Changed += (s, e) => e.EntityView.ThirdKinds_Changed(s, e);
+            // The handlers are attached once to the static property descriptors; each acts on the
+            // view found in e.EntityView.
+            IsClientProperty.Changed += ThirdKinds_Changed;
+            IsEquipmentSupplierProperty.Changed += ThirdKinds_Changed;
+            IsLaboratoryProperty.Changed += ThirdKinds_Changed;
+            IsOwnerProperty.Changed += ThirdKinds_Changed;
+            IsServiceProviderProperty.Changed += ThirdKinds_Changed;
+            IsSupplierProperty.Changed += ThirdKinds_Changed;
+            IsWorkProviderProperty.Changed += ThirdKinds_Changed;
+            IsEffluentProducerReceiverProperty.Changed += ThirdKinds_Changed;
 
             // This handler is also subscribed once on the static instance descriptor.
-            ThirdKindViewInstance.Initialized += (s, e) => e.EntityView.ThirdKindViewInstance_Initialized(s, e); // Initialisation de la propriete SelectedThirdKinds
+            ThirdKindViewInstance.Initialized += ThirdKindViewInstance_Initialized; // Initialisation de la propriete SelectedThirdKinds
 
         }
 
@@ -188,7 +188,7 @@ namespace Lanlavik.PV.Core.Third
         /// Rebuilds SelectedThirdKinds from the eight flags each time an instance is initialized,
         /// so the list starts consistent with the current values.
         /// </summary>
-        private void ThirdKindViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<ThirdKind, ThirdKindView> e)
+        private static void ThirdKindViewInstance_Initialized(object sender, EntityInstancePropertyInitializedEventArgs<ThirdKind, ThirdKindView> e)
         {
             // On a clone the list is left as it is, so the clone keeps whatever SelectedThirdKinds
             // it already had.
@@ -218,7 +218,7 @@ namespace Lanlavik.PV.Core.Third
         /// raises ThirdKindsChanged. SelectedThirdKinds must already be set, which happens in
         /// ThirdKindViewInstance_Initialized outside cloning.
         /// </summary>
-        private void ThirdKinds_Changed(object sender, UpdatablePropertyChangedEventArgs<ThirdKind, ThirdKindView, bool> e)
+        private static void ThirdKinds_Changed(object sender, UpdatablePropertyChangedEventArgs<ThirdKind, ThirdKindView, bool> e)
         {
             // Starts at the enum's default value; a property not matched below would add or remove
             // that default role.
