@@ -90,7 +90,7 @@ namespace Lanlavik.PV.Core.Settings
                 if (DisplayAllSettingsOverrideRightType != RightType.None)
                 {
                     if (IsShowOnLoadOverrideRightType != RightType.None ||
-                        (FunctionManager.Instance.GetFunction("10235") != null && FunctionManager.Instance.GetFunction("10235").RightType != RightType.None))
+                        (FunctionManager.Instance.GetFunction("10235")?.RightType ?? RightType.None) != RightType.None)
                     {
                         return RightType.All;
                     }
