@@ -363,6 +363,24 @@ WHERE PV.Plot.DomainId = @DomainId
         }
 
         /// <summary>
+        /// Gets the SQL condition that keeps the fertilizer data set row of the given harvest year,
+        /// or else the generic row (NULL harvest year) only when the fertilizer has no row for that year.
+        /// The arguments are SQL identifiers or parameter names of the calling query, never values.
+        /// The subquery uses the alias FDS_Y, so the calling query must not use that alias.
+        /// </summary>
+        /// <param name="fertilizerDataSet">The name or alias of PV.FertilizerDataSet in the calling query.</param>
+        /// <param name="domainId">The domain identifier column or parameter.</param>
+        /// <param name="supplyId">The fertilizer supply identifier column or parameter.</param>
+        /// <param name="harvestYearId">The harvest year identifier column or parameter.</param>
+        internal static string FertilizerDataSetYearMatch(string fertilizerDataSet, string domainId, string supplyId, string harvestYearId)
+        {
+            return "(" + fertilizerDataSet + ".HarvestYearId = " + harvestYearId
+                + " OR (" + fertilizerDataSet + ".HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS_Y WHERE FDS_Y.DomainId = " + domainId
+                + " AND FDS_Y.FertilizerSupplyId = " + supplyId
+                + " AND FDS_Y.HarvestYearId = " + harvestYearId + ")))";
+        }
+
+        /// <summary>
         /// Loads the EquipmentMaintenanceDescription data.
         /// </summary>
         /// <param name="functionManager">Right functions list</param>

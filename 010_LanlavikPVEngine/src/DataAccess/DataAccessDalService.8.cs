@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Engine.DataAccess
 								   INNER JOIN PV.Third  ON (PV.Third.DomainId = PV.EffluentStock.DomainId AND PV.Third.Id = PV.EffluentStock.FarmId)
 								   INNER JOIN PV.Supply ON (PV.Supply.DomainId = PV.EffluentStock.DomainId AND PV.Supply.Id = PV.EffluentStock.FertilizerId)
 								   INNER JOIN PV.Unit ON PV.Unit.Id = PV.Supply.UnitId
-								   INNER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = PV.EffluentStock.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = PV.EffluentStock.HarvestYearId))))
+								   INNER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "PV.EffluentStock.HarvestYearId") + @")
 								   INNER JOIN PV_System.SupplyKind ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
 								   LEFT OUTER JOIN PV.Unit as Unit_2 ON Unit_2.Id = PV_System.SupplyKind.ComponentDataUnitId
                                    LEFT OUTER JOIN PV_System.FertilizerProductionKind ON PV_System.FertilizerProductionKind.Id = PV.EffluentStock.FertilizerProductionKindId

@@ -344,7 +344,7 @@ SELECT
     SUM((ES.ExportedQuantity * FDS.K2O) / 1000000 * (1 - (FDS.LivestockOrigin / 100))) AS K_EXPORTES_HORS_ELEVAGE
 FROM
     PV.EffluentStock ES
-    INNER JOIN PV.FertilizerDataSet FDS ON FDS.DomainId = ES.DomainId AND FDS.FertilizerSupplyId = ES.FertilizerId AND (FDS.HarvestYearId = ES.HarvestYearId OR (FDS.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS_Y WHERE FDS_Y.DomainId = ES.DomainId AND FDS_Y.FertilizerSupplyId = ES.FertilizerId AND FDS_Y.HarvestYearId = ES.HarvestYearId)))
+    INNER JOIN PV.FertilizerDataSet FDS ON FDS.DomainId = ES.DomainId AND FDS.FertilizerSupplyId = ES.FertilizerId AND " + DataAccessDalService.FertilizerDataSetYearMatch("FDS", "ES.DomainId", "ES.FertilizerId", "ES.HarvestYearId") + @"
     INNER JOIN PV.Supply S ON S.Id = ES.FertilizerId AND S.DomainId = ES.DomainId									
 WHERE
     ES.DomainId = @DomainId
@@ -553,7 +553,7 @@ SELECT
 FROM
     PV.EffluentStock ES
     INNER JOIN PV.Fertilizer F ON F.DomainId = ES.DomainId AND F.FertilizerId = ES.FertilizerId
-    INNER JOIN PV.FertilizerDataSet FDS ON FDS.DomainId = ES.DomainId AND FDS.FertilizerSupplyId = ES.FertilizerId AND (FDS.HarvestYearId = ES.HarvestYearId OR (FDS.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS_Y WHERE FDS_Y.DomainId = ES.DomainId AND FDS_Y.FertilizerSupplyId = ES.FertilizerId AND FDS_Y.HarvestYearId = ES.HarvestYearId)))
+    INNER JOIN PV.FertilizerDataSet FDS ON FDS.DomainId = ES.DomainId AND FDS.FertilizerSupplyId = ES.FertilizerId AND {DataAccessDalService.FertilizerDataSetYearMatch("FDS", "ES.DomainId", "ES.FertilizerId", "ES.HarvestYearId")}
     INNER JOIN PV.Supply S ON S.Id = ES.FertilizerId AND S.DomainId = ES.DomainId
     INNER JOIN PV_System.SupplyKind ON PV_System.SupplyKind.Id = S.SupplyKindId
     INNER JOIN PV_System.SupplyFertilizerKind ON PV_System.SupplyFertilizerKind.Id = PV_System.SupplyKind.SupplyFertilizerKindId
@@ -647,7 +647,7 @@ FROM
     PV.Supply
     INNER JOIN PV.Fertilizer ON PV.Fertilizer.FertilizerId = PV.Supply.Id AND PV.Fertilizer.DomainId = PV.Supply.DomainId
     INNER JOIN PV.EffluentStock ON (PV.Supply.Id = PV.EffluentStock.FertilizerId AND PV.Supply.DomainId = PV.EffluentStock.DomainId AND PV.EffluentStock.HarvestYearId = @HarvestYearId AND PV.EffluentStock.FarmId = @FarmId)
-    INNER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId))))
+    INNER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "@HarvestYearId") + @")
     INNER JOIN PV_System.SupplyKind ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
     INNER JOIN PV_System.SupplyFertilizerKind ON PV_System.SupplyFertilizerKind.Id = PV_System.SupplyKind.SupplyFertilizerKindId
 WHERE
@@ -730,7 +730,7 @@ FROM
     INNER JOIN PV_System.SupplyKind  ON PV.Supply.SupplyKindId = PV_System.SupplyKind.Id
     INNER JOIN PV_System.SupplyFertilizerKind  ON PV_System.SupplyFertilizerKind.Id = PV_System.SupplyKind.SupplyFertilizerKindId
     LEFT OUTER JOIN PV.Fertilizer  ON (PV.Fertilizer.DomainId = PV.Supply.DomainId AND PV.Fertilizer.FertilizerId = PV.Supply.Id)
-    LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = PV.Action.HarvestYearId))))
+    LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "PV.Action.HarvestYearId") + @")
 WHERE
     PV.Action.DomainId = @DomainId
     AND PV.Action.HarvestYearId = @HarvestYearId
@@ -845,7 +845,7 @@ WHERE
         INNER JOIN PV_System.SupplyKind  ON PV.Supply.SupplyKindId = PV_System.SupplyKind.Id
         INNER JOIN PV_System.SupplyFertilizerKind  ON PV_System.SupplyFertilizerKind.Id = PV_System.SupplyKind.SupplyFertilizerKindId
         LEFT OUTER JOIN PV.Fertilizer  ON (PV.Fertilizer.DomainId = PV.Supply.DomainId AND PV.Fertilizer.FertilizerId = PV.Supply.Id)
-        LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = PV.Action.HarvestYearId))))
+        LEFT OUTER JOIN PV.FertilizerDataSet  ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "PV.Action.HarvestYearId") + @")
     WHERE
         PV.Action.DomainId = @DomainId AND PV.Action.HarvestYearId = @HarvestYearId
         AND

@@ -301,7 +301,7 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     LEFT OUTER JOIN PV_System.FertilizerApplicationMethod ON PV_System.FertilizerApplicationMethod.Id = PV.ActionSupply.FertilizerApplicationMethodId
                                     LEFT OUTER JOIN PV.Third AS SupplyProducer ON SupplyProducer.Id = PV.ActionSupply.ProducerId and SupplyProducer.DomainId = PV.ActionSupply.DomainId
                                     LEFT OUTER JOIN PV.Unit AS Unit_2 ON Unit_2.Id = PV_System.SupplyKind.ComponentDataUnitId
-                                    LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId))))
+                                    LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "@HarvestYearId") + @")
                                     LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = @HarvestYearId))	 
                                     LEFT OUTER JOIN PV.SupplyPrice ON(PV.Supply.DomainId = PV.SupplyPrice.DomainId AND PV.Supply.Id = PV.SupplyPrice.SupplyId AND PV.SupplyPrice.HarvestYearId = @HarvestYearId AND PV.SupplyPrice.FarmId = Plot_2.FarmId)
                                     LEFT OUTER JOIN PV.UnitKind_ReferentialNumeratorUnit UnitKind_ReferentialNumeratorUnit_1 ON UnitKind_ReferentialNumeratorUnit_1.UnitKindCode = UnitKind_1.Code
@@ -645,14 +645,8 @@ namespace Lanlavik.PV.Engine.DataAccess
                                             LEFT OUTER JOIN PV_System.EffluentTreatment ON (PV.ActionSupply.EffluentTreatmentId = PV_System.EffluentTreatment.Id)
                                             LEFT OUTER JOIN PV_System.TreatmentOrigin ON (PV.ActionSupply.TreatmentOriginId = PV_System.TreatmentOrigin.Id)
                                             LEFT OUTER JOIN PV.Fertilizer ON(PV.Fertilizer.FertilizerId = PV.Supply.Id AND PV.Fertilizer.DomainId = PV.ActionSupport.DomainId) ";
-                    if (!GuidHelper.IsNullOrEmpty(filter.HarvestYearId))
-                    {
-                        request += @" LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = @HarvestYearId)) ";
-                    }
-                    else
-                    {
-                        request += @" LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId)) ";
-                    }
+                    string cuadernoHarvestYearId = !GuidHelper.IsNullOrEmpty(filter.HarvestYearId) ? "@HarvestYearId" : "PV.Action.HarvestYearId";
+                    request += @" LEFT OUTER JOIN PV.CuadernoFertilizerDataSet ON (PV.CuadernoFertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.CuadernoFertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.CuadernoFertilizerDataSet.HarvestYearId IS NULL OR PV.CuadernoFertilizerDataSet.HarvestYearId = " + cuadernoHarvestYearId + @")) ";
                     request += @"
                                             LEFT OUTER JOIN PV_System.CuadernoFertilizerMaterial ON (PV.Fertilizer.CuadernoFertilizerMaterialId = PV_System.CuadernoFertilizerMaterial.Id)
                                             LEFT OUTER JOIN PV_System.SPEKind ON PV_System.SPEKind.Id = PV.ActionSupport.SPEKindId
@@ -732,14 +726,8 @@ namespace Lanlavik.PV.Engine.DataAccess
                     // The N-flux declaration report takes fertiliser data for the requested
                     // harvest year. Otherwise the data follows each action's own harvest year.
                     // In both cases a row with a NULL harvest year is used only when that year has none.
-                    if (filter.IsNFluxDeclarationReport && !GuidHelper.IsNullOrEmpty(filter.HarvestYearId))
-                    {
-                        request += @" LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId)))) ";
-                    }
-                    else
-                    {
-                        request += @" LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = PV.Action.HarvestYearId)))) ";
-                    }
+                    string fertilizerDataSetHarvestYearId = filter.IsNFluxDeclarationReport && !GuidHelper.IsNullOrEmpty(filter.HarvestYearId) ? "@HarvestYearId" : "PV.Action.HarvestYearId";
+                    request += @" LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", fertilizerDataSetHarvestYearId) + @") ";
 
                     // These joins are needed by the price columns at 572 and are emitted under the
                     // same condition. Without a harvest year they are left out, because

@@ -459,7 +459,7 @@ PV.ItemSupplyEntry
 INNER JOIN PV.Supply ON (PV.Supply.Id = PV.ItemSupplyEntry.SupplyId AND PV.Supply.DomainId = PV.ItemSupplyEntry.DomainId)
 INNER JOIN PV_System.SupplyKind  ON PV_System.SupplyKind.Id = PV.Supply.SupplyKindId
 INNER JOIN PV_System.SupplyCategory  ON PV_System.SupplyKind.SupplyCategoryId = PV_System.SupplyCategory.Id
-LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND(PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId)))) 
+LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "@HarvestYearId") + @") 
 INNER JOIN PV.Unit ON PV.Unit.Id = PV.Supply.UnitId
 LEFT OUTER JOIN PV.Unit UnitAchat ON UnitAchat.Id = PV.Supply.PurchaseUnitId
 LEFT OUTER JOIN PV.Unit as Unit_2 ON Unit_2.Id = PV_System.SupplyKind.ComponentDataUnitId

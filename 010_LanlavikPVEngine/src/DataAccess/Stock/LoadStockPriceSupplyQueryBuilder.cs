@@ -186,12 +186,12 @@ LEFT OUTER JOIN PV.Phyto ON PV.Phyto.PhytoId = PV.Supply.Id AND PV.Phyto.DomainI
         // in the select turn those into 0.
         _sb.AppendLine(@"LEFT OUTER JOIN PV.StockSupply as ActuelStockSupply ON (PV.Supply.Id = ActuelStockSupply.SupplyId AND PV.Supply.DomainId = ActuelStockSupply.DomainId AND ActuelStockSupply.HarvestYearId = @HarvestYearId AND ActuelStockSupply.FarmId = @FarmId)
 LEFT OUTER JOIN PV.SupplyPrice as ActuelSupplyPrice ON (PV.Supply.Id = ActuelSupplyPrice.SupplyId AND PV.Supply.DomainId = ActuelSupplyPrice.DomainId AND ActuelSupplyPrice.HarvestYearId = @HarvestYearId AND ActuelSupplyPrice.FarmId = @FarmId)
-LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId))))");
+LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "@HarvestYearId") + @")");
       }
       else if (PeriodKind == PeriodKind.Date)
       {
         _sb.AppendLine(@"LEFT OUTER JOIN #ComputeStock ON #ComputeStock.SupplyId = PV.Supply.Id
-LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND ( PV.FertilizerDataSet.HarvestYearId = @HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Supply.DomainId AND FDS.FertilizerSupplyId = PV.Supply.Id AND FDS.HarvestYearId = @HarvestYearId))))");
+LEFT OUTER JOIN PV.FertilizerDataSet ON (PV.FertilizerDataSet.DomainId = PV.Supply.DomainId AND PV.FertilizerDataSet.FertilizerSupplyId = PV.Supply.Id AND " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Supply.DomainId", "PV.Supply.Id", "@HarvestYearId") + @")");
 
         // ActuelSupplyPrice is joined in date mode only for the mean price, matching the only
         // date-mode select that reads it.

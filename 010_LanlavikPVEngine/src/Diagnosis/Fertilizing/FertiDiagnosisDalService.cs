@@ -11,6 +11,7 @@ using Lanlavik.PV.Common.Action;
 using Lanlavik.PV.Common.DalTools;
 using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Fertilizer;
+using Lanlavik.PV.Engine.DataAccess;
 
 
 namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
@@ -78,7 +79,7 @@ namespace Lanlavik.PV.Engine.Diagnosis.Fertilizing
                                     WHERE 
                                         PV.Action.DomainId = @DomainId
                                     AND 
-                                        (PV.FertilizerDataSet.HarvestYearId = PV.Action.HarvestYearId OR (PV.FertilizerDataSet.HarvestYearId IS NULL AND NOT EXISTS (SELECT 1 FROM PV.FertilizerDataSet FDS WHERE FDS.DomainId = PV.Action.DomainId AND FDS.FertilizerSupplyId = PV.Fertilizer.FertilizerId AND FDS.HarvestYearId = PV.Action.HarvestYearId)))
+                                        " + DataAccessDalService.FertilizerDataSetYearMatch("PV.FertilizerDataSet", "PV.Action.DomainId", "PV.Fertilizer.FertilizerId", "PV.Action.HarvestYearId") + @"
                                     --AND PV.ActionSupport_Supply.Quantity > 0
                                     ";
 
