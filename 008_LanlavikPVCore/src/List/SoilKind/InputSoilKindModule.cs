@@ -21,6 +21,14 @@ namespace Lanlavik.PV.Core.List.SoilKind
     /// </summary>
     public class InputSoilKindModule : PVModule<Common.List.SoilKind.SoilKind, InputSoilKind.SoilKindView>
     {
+        static InputSoilKindModule()
+        {
+            // Default values for a newly added row come from SoilKindRule, so a row added through
+            // CurrentItems.Add() is already initialised before the user edits it. The handler is
+            // attached once, before the first module is built.
+            InputSoilKind.SoilKindView.SoilKindViewInstance.SetDefaultValues += InputSoilKindModule.SoilKindViewInstance_SetDefaultValues;
+        }
+
         /// <summary>
         /// Saves are made per item, and validation uses the stable scope; the save handler below
         /// only acts on the current item or on the deleted entities.
@@ -33,11 +41,6 @@ namespace Lanlavik.PV.Core.List.SoilKind
             this.Manager.PreviewCommandCanExecute += this.Manager_PreviewCommandCanExecute;
 
             CurrentItemsProperty.DeleteRequestMessage += this.CurrentItemsProperty_DeleteRequestMessage;
-
-            // Default values for a newly added row come from SoilKindRule, so a row added through
-            // CurrentItems.Add() is already initialised before the user edits it.
-            InputSoilKind.SoilKindView.SoilKindViewInstance.SetDefaultValues -= InputSoilKindModule.SoilKindViewInstance_SetDefaultValues;
-            InputSoilKind.SoilKindView.SoilKindViewInstance.SetDefaultValues += InputSoilKindModule.SoilKindViewInstance_SetDefaultValues;
 
             this.LookupEvents[Core.Location.RegionLevel2View.CodeProperty].Initialize += this.Initialize_LookupRegionLevel2;
 
