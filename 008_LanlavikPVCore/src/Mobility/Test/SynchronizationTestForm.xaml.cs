@@ -44,13 +44,12 @@ namespace Lanlavik.PV.Core.Mobility.Test
             // The message is filled by a SyncTaskException or by success, and any other
             // exception propagates after the finally block has run, with no message shown.
             String syncMessage = String.Empty;
-            bool executed = false;
             try
             {
                 Hourglass.StartWait();
 
                 this.Module.Execute();
-                executed = true;
+                syncMessage = ApplicationResources.Instance.GetString("Core.Mobility.DeviceSyncInfoForm.ExecutionOk");
             }
             catch (SyncTaskException ex)
             {
@@ -59,11 +58,6 @@ namespace Lanlavik.PV.Core.Mobility.Test
             finally
             {
                 Hourglass.StopWait();
-                // The success text is shown only when Execute completed without an exception.
-                if (executed)
-                {
-                    syncMessage = ApplicationResources.Instance.GetString("Core.Mobility.DeviceSyncInfoForm.ExecutionOk");
-                }
                 // The message is shown in the finally block, so the hourglass is already stopped
                 // when the dialog opens.
                 if (!String.IsNullOrEmpty(syncMessage))
