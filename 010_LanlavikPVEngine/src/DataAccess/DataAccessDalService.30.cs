@@ -472,16 +472,9 @@ FROM PV.FertiPlot_Fertilizer as ferti3
             SqlCommand command = connectLocal.CreateSqlCommand(query);
             command.Parameters.Clear();
             command.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-            // The @FarmIds table parameter is added only for a non-empty list; otherwise an empty
-            // @FarmIds table is declared in the query text, so no row is returned.
-            if (farmIds != null && farmIds.Count > 0)
-            {
-                command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds));
-            }
-            else
-            {
-                command.CommandText = "DECLARE @FarmIds TABLE (Id UNIQUEIDENTIFIER);" + command.CommandText;
-            }
+            // The @FarmIds table parameter is always added; a null or empty list is sent as an
+            // empty table, so no row is returned.
+            command.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@FarmIds", farmIds ?? new List<Guid>()));
 
             // As in the other loaders, the returned reader owns the connection and closes it when
             // disposed.
