@@ -42,18 +42,9 @@ namespace Lanlavik.PV.Engine.DataAccess
                                     INNER JOIN PV_System.GoodPractice AS GP ON (CA_GP.GoodPracticeId = GP.Id)
                                 WHERE
                                     CA_GP.DomainId = @DomainId 
-                        ";
-            if (actionIds != null && actionIds.Count > 0)
-            {
-                selectTxt += @"
                                 AND
                                     CA_GP.ActionId IN (SELECT Id From @ActionIds)
                         ";
-            }
-            else
-            {
-                selectTxt += @" AND 1 = 0 ";
-            }
             // The sort text is appended as is after the WHERE clause; it must be empty or a
             // complete ORDER BY clause on the selected aliases.
             selectTxt += orderBy;
@@ -63,11 +54,8 @@ namespace Lanlavik.PV.Engine.DataAccess
             // added below.
             sqlCommand.Parameters.Clear();
             sqlCommand.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
-
-            if (actionIds != null && actionIds.Count > 0)
-            {
-                sqlCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", actionIds));
-            }
+            // A null or empty action list is sent as an empty table, so no row is returned.
+            sqlCommand.Parameters.Add(SqlQueryService.CreateGuidTableParameter("@ActionIds", actionIds ?? new List<Guid>()));
 
             // Closing the returned reader also closes the connection, so the caller must dispose
             // it once it has finished reading.
