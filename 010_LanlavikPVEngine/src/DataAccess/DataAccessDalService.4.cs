@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.DalTools;
@@ -48,16 +47,9 @@ namespace Lanlavik.PV.Engine.DataAccess
             string query = String.Empty;
             if ((filter.UsedFields != null) && !String.IsNullOrEmpty(orderBy))
             {
-                var temp = orderBy;
-                temp = Regex.Replace(temp, @"\bORDER\s+BY\b", "", RegexOptions.IgnoreCase);
-                temp = Regex.Replace(temp, @"\b(ASC|DESC)\b", "", RegexOptions.IgnoreCase);
-                temp = temp.Replace(" ", "");
-                temp = temp.Trim(';');
                 // The sort columns are added to UsedFields so their columns are also selected.
-                // SELECT DISTINCT only accepts ORDER BY items that appear in the select list. The
-                // stripping here, like BuildOrderByClause, matches ORDER BY, ASC and DESC in any
-                // case.
-                filter.UsedFields.AddRange(temp.Split(',').ToList());
+                // SELECT DISTINCT only accepts ORDER BY items that appear in the select list.
+                filter.UsedFields.AddRange(GetOrderByFieldNames(orderBy));
             }
 
             // A null businessResult is replaced so that errors can always be recorded. The

@@ -37,6 +37,21 @@ namespace Lanlavik.PV.Engine.DataAccess
             return String.IsNullOrWhiteSpace(orderBy) || OrderByClauseRegex.IsMatch(orderBy);
         }
 
+        /// <summary>
+        /// Turns a sort clause into bare column names, so that the columns it sorts on can be
+        /// selected as well. A leading "ORDER BY" and each "ASC" or "DESC" are removed in any
+        /// letter case, then the spaces and trailing semicolons. For example,
+        /// "order by EXPLOIT_CODE desc, EXPLOIT_NOM ASC;" gives "EXPLOIT_CODE" and "EXPLOIT_NOM".
+        /// </summary>
+        private static IEnumerable<string> GetOrderByFieldNames(string orderBy)
+        {
+            string fields = Regex.Replace(orderBy, @"^\s*ORDER\s+BY\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            fields = Regex.Replace(fields, @"\s+(ASC|DESC)\b", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            fields = fields.Replace(" ", "");
+            fields = fields.Trim(';');
+            return fields.Split(',');
+        }
+
         public IDataReader LoadFarm(FarmPrintingFilter filter, string orderBy, Connect connect, BusinessResult businessResult)
         {
             ParameterHelper.CheckNullParameter(filter, nameof(filter));
@@ -67,18 +82,10 @@ namespace Lanlavik.PV.Engine.DataAccess
             // Les champs du tri doivent être chargés
             if (filter.UsedFields != null && !String.IsNullOrEmpty(orderBy))
             {
-                // Turns the sort clause into bare column names so that the columns it sorts on are
-                // selected as well. For example, "ORDER BY EXPLOIT_CODE DESC, EXPLOIT_NOM;"
-                // becomes "EXPLOIT_CODE" and "EXPLOIT_NOM". "ORDER BY", "ASC" and "DESC" are
-                // removed in any letter case, as the regex accepts them.
-                string orderByFields = orderBy;
-                orderByFields = Regex.Replace(orderByFields, @"^\s*ORDER\s+BY\s+", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-                orderByFields = Regex.Replace(orderByFields, @"\s+(ASC|DESC)\b", "", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-                orderByFields = orderByFields.Replace(" ", "");
-                orderByFields = orderByFields.Trim(';');
-                // This adds to the caller's own list, so a filter object used twice collects the
-                // sort columns again, and duplicates may build up in it.
-                filter.UsedFields.AddRange(orderByFields.Split(',').ToList());
+                // The columns the sort is on are selected as well. This adds to the caller's own
+                // list, so a filter object used twice collects the sort columns again, and
+                // duplicates may build up in it.
+                filter.UsedFields.AddRange(GetOrderByFieldNames(orderBy));
             }
 
             //MILEOS
