@@ -195,9 +195,9 @@ namespace Lanlavik.PV.Engine.DataAccess
                                 ", " + SqlQueryService.GetResourceString("PV.Location.NameResourceId", "EXPLOIT_DEPARTEMENT");
             }
 
-            // This test lists the same names as the matching FarmGroup and Company join test
-            // below, so these columns and those joins are added together.
-            if (filter.UsedFields == null || filter.UsedFields.Contains("EXPLOIT_NOMSOCIETE") ||
+            // The company columns below and the FarmGroup and Company joins further down are
+            // added together, on this one test.
+            bool usesCompanyFields = filter.UsedFields == null || filter.UsedFields.Contains("EXPLOIT_NOMSOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_ADRESSE_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_CPLT_ADRESSE_SOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_CP_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_CODEOS") ||
                          filter.UsedFields.Contains("EXPLOIT_GROUPE_EXPLOIT") || filter.UsedFields.Contains("EXPLOIT_COMMUNE_SOCIETE") ||
@@ -206,7 +206,8 @@ namespace Lanlavik.PV.Engine.DataAccess
                          filter.UsedFields.Contains("EXPLOIT_COMMENTAIRE_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_WEB_SOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_EMAIL_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_TEL_MOBIL_SOCIETE") ||
                          filter.UsedFields.Contains("EXPLOIT_TEL_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_DEPARTEMENT_SOCIETE") ||
-                         filter.UsedFields.Contains("EXPLOIT_IDT_CLIENT"))
+                         filter.UsedFields.Contains("EXPLOIT_IDT_CLIENT");
+            if (usesCompanyFields)
             {
                 sqlQuery = sqlQuery + " " +
                                 ", CompanyThird.Name                                AS EXPLOIT_NOMSOCIETE" +
@@ -571,19 +572,10 @@ namespace Lanlavik.PV.Engine.DataAccess
                 sqlQuery += " INNER JOIN PV.City ON PV.Third.DomainId = PV.City.DomainId AND PV.Third.CityId = PV.City.Id" +
                                   "  INNER JOIN PV.Location ON PV.Location.Id = PV.City.RegionLevel2LocationId ";
             }
-            // The test covers every company column plus EXPLOIT_STATUT_SOCIETE. The aliases
-            // CompanyThird, City_2, CompanyLocation and CompanyJuridicalStatus used by the select
-            // block above exist only through this join.
-            if (filter.UsedFields == null || filter.UsedFields.Contains("EXPLOIT_NOMSOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_ADRESSE_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_CPLT_ADRESSE_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_CP_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_CODEOS") ||
-                        filter.UsedFields.Contains("EXPLOIT_GROUPE_EXPLOIT") || filter.UsedFields.Contains("EXPLOIT_COMMUNE_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_STATUT_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_NUM_SIRET_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_FAX_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_COMMENTAIRE_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_WEB_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_EMAIL_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_TEL_MOBIL_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_TEL_SOCIETE") || filter.UsedFields.Contains("EXPLOIT_DEPARTEMENT_SOCIETE") ||
-                        filter.UsedFields.Contains("EXPLOIT_IDT_CLIENT"))
+            // Same test as the company select block above. The aliases CompanyThird, City_2,
+            // CompanyLocation and CompanyJuridicalStatus used by that block exist only through
+            // this join.
+            if (usesCompanyFields)
             {
                 // Left Outer Join	-> PV.Company est facultatif
                 // LEFT OUTER JOIN    -> PV.Third AS CompanyThird est facultatif
