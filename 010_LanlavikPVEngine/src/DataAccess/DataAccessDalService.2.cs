@@ -89,7 +89,6 @@ namespace Lanlavik.PV.Engine.DataAccess
             int intervMaxDARPlus1 = 0;
             short intervZNTRespectCode = 0;
             DateTime intervDateRecPossiblePlus1 = DateTime.MinValue;
-            bool hasApproval = false;
             string intervOrdreParcCadastrale = String.Empty;
             int affichageEpi = 0;
             short? isActividad = null;
@@ -142,10 +141,6 @@ namespace Lanlavik.PV.Engine.DataAccess
                             sList.Append(SqlQueryService.GetStringFromDataReader(drGetCurrency, "FirstName") + " " + SqlQueryService.GetStringFromDataReader(drGetCurrency, "Name"));
                         }
                         intervListMainDOeuvre = sList.ToString();
-                        // Any labour name found marks the action as having approval, which the
-                        // protective-equipment flag depends on.
-                        if (intervListMainDOeuvre.Length > 0)
-                            hasApproval = true;
                         drGetCurrency.Close();
 
                     }
@@ -184,8 +179,6 @@ namespace Lanlavik.PV.Engine.DataAccess
                             sList.Append(SqlQueryService.GetStringFromDataReader(drGetCurrency, "FirstName") + " " + SqlQueryService.GetStringFromDataReader(drGetCurrency, "Name"));
                         }
                         intervListMaindOeuvreSansPrestatAvecAgrement = sList.ToString();
-                        if (intervListMaindOeuvreSansPrestatAvecAgrement.Length > 0)
-                            hasApproval = true;
                         drGetCurrency.Close();
 
                     }
@@ -1902,9 +1895,10 @@ AND A.DomainId = @DomainId;
 
                         int operationKind = SqlQueryService.GetIntScalar(cmdGetSolutionCurrency);
 
-                        // hasApproval is only set by the two labour-name lists above; the first of
-                        // them also runs when this field is requested.
-                        if (hasApproval)
+                        // The labour-name list at the top also runs when this field is requested,
+                        // so it is filled here: the flag needs at least one labour name on the
+                        // action.
+                        if (intervListMainDOeuvre.Length > 0)
                         {
                             // Operation kinds 2 and 3 are the only ones that turn the
                             // protective-equipment flag on.
