@@ -1703,7 +1703,9 @@ WHERE P.DomainId = @DomainId AND P.SupportId IN (SELECT Id FROM @SupportIds);
                     {
                         // The intervention counts as detailed when any plot's supply rate, in
                         // quantity per surface unit, differs from that supply's average rate over
-                        // all plots by more than 0.0001.
+                        // all plots by more than 0.0001. A plot with no worked surface has no rate
+                        // and is left out of both (the NULLIFs stay because SQL Server may compute
+                        // the expressions before applying the WHERE).
                         strRequest = @"/****** Reproduction de l'algo de ActionRule.ActionProdFactIsDetail() ******/
 Declare @GlobalSupplyRates table(
     SupplyId uniqueidentifier,
@@ -1727,6 +1729,8 @@ FROM
     LEFT OUTER JOIN PV.Unit AS Unit_2 ON Unit_2.Id = UnitPlotKind_2.UnitId
 WHERE
     PV.ActionSupport.ActionId = @ActionId
+    AND
+    PV.ActionSupport.WorkedSurface <> 0
 GROUP BY
     PV.ActionSupport_Supply.SupplyId;
 
@@ -1769,7 +1773,8 @@ WHERE
                         int nbRate = 0;
                         // Each support gives its harvest rate rounded to 4 decimals, and DISTINCT
                         // merges equal rates. So more than one row means at least two plots got
-                        // different rates.
+                        // different rates. A support with no worked surface has no rate and is
+                        // left out, so it gives no NULL row.
                         strRequest = @" SELECT DISTINCT
                                          ROUND(SUM((PV.ActionSupport_HarvestMovement.Quantity / PV.Unit.Conversion) / (NULLIF(PV.ActionSupport.WorkedSurface, 0) / ISNULL(Unit_2.Conversion,Unit_1.Conversion))),4)
                                      FROM
@@ -1783,6 +1788,7 @@ WHERE
 	                                     LEFT OUTER JOIN PV.Unit AS Unit_2 ON Unit_2.Id = UnitPlotKind_2.UnitId
                                      WHERE
 	                                     PV.ActionSupport.ActionId = @ActionId
+	                                     AND PV.ActionSupport.WorkedSurface <> 0
                                      GROUP BY
 	                                     PV.ActionSupport_HarvestMovement.SupportId             
 								";
