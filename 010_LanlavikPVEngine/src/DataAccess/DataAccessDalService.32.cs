@@ -301,6 +301,11 @@ namespace Lanlavik.PV.Engine.DataAccess
 
             string sqlQuery;
 
+            // When ids are given, the islet test and both selects filter on @SpreadingUnitIds and
+            // the table parameter is added; otherwise neither is.
+            bool hasSpreadingUnitIds = filter.SpreadingUnitIds != null && filter.SpreadingUnitIds.Count > 0;
+            string spreadingUnitIdsFilter = hasSpreadingUnitIds ? "   AND PV.SpreadingUnit.Id IN (SELECT Id FROM @SpreadingUnitIds) " : "";
+
             Connect tmp = DalHelper.GetConnectLocal(connect);
             try
             {
@@ -309,7 +314,7 @@ DECLARE @onlyNumIlot INT;
 
 SET @onlyNumIlot = (SELECT MIN(IsNumeric(PV.SpreadingUnit.IsletReference))
 FROM PV.SpreadingUnit WHERE 
-                                        PV.SpreadingUnit.DomainId = @DomainId " + (filter.SpreadingUnitIds != null && filter.SpreadingUnitIds.Count > 0 ? "   AND PV.SpreadingUnit.Id IN (SELECT Id FROM @SpreadingUnitIds)" : "") + @") ;
+                                        PV.SpreadingUnit.DomainId = @DomainId " + spreadingUnitIdsFilter + @") ;
 
 IF @onlyNumIlot = 1
 
@@ -341,12 +346,7 @@ SELECT  PV.SpreadingUnit.Id                                 AS PE_IDT,
                                         LEFT OUTER JOIN PV.City ON (PV.SpreadingUnit.DomainId = PV.City.DomainId AND PV.SpreadingUnit.CityId = PV.City.Id)
                                         LEFT OUTER JOIN PV_System.CulturalPractice ON PV.Spreadingunit.CulturalPracticeId = PV_System.CulturalPractice.Id
                                 WHERE 
-                                        PV.SpreadingUnit.DomainId = @DomainId ";
-
-                if (filter.SpreadingUnitIds != null && filter.SpreadingUnitIds.Count > 0)
-                {
-                    sqlQuery += @"   AND PV.SpreadingUnit.Id IN (SELECT Id FROM @SpreadingUnitIds) ";
-                }
+                                        PV.SpreadingUnit.DomainId = @DomainId " + spreadingUnitIdsFilter;
 
                 sqlQuery += orderBy;
 
@@ -381,13 +381,7 @@ SELECT  PV.SpreadingUnit.Id                                 AS PE_IDT,
                                         LEFT OUTER JOIN PV.City ON (PV.SpreadingUnit.DomainId = PV.City.DomainId AND PV.SpreadingUnit.CityId = PV.City.Id)
                                         LEFT OUTER JOIN PV_System.CulturalPractice ON PV.Spreadingunit.CulturalPracticeId = PV_System.CulturalPractice.Id
                                 WHERE 
-                                        PV.SpreadingUnit.DomainId = @DomainId ";
-
-
-                if (filter.SpreadingUnitIds != null && filter.SpreadingUnitIds.Count > 0)
-                {
-                    sqlQuery += @"   AND PV.SpreadingUnit.Id IN (SELECT Id FROM @SpreadingUnitIds) ";
-                }
+                                        PV.SpreadingUnit.DomainId = @DomainId " + spreadingUnitIdsFilter;
 
                 sqlQuery += orderBy;
    
@@ -396,7 +390,7 @@ SELECT  PV.SpreadingUnit.Id                                 AS PE_IDT,
                 cmd.Parameters.Clear();
                 cmd.Parameters.Add(SqlQueryService.CreateDomainIdParameter());
 
-                if (filter.SpreadingUnitIds != null && filter.SpreadingUnitIds.Count > 0)
+                if (hasSpreadingUnitIds)
                 {
                     SqlParameter pgTableParam = SqlQueryService.CreateGuidTableParameter("@SpreadingUnitIds", filter.SpreadingUnitIds);
                     cmd.Parameters.Add(pgTableParam);
