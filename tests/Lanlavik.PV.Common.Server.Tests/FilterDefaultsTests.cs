@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Lanlavik.PV.Common.Server.Tests;
 
-// What the plot and islet queries take from filters left at their defaults (issue 20): unset
+// What the plot and islet queries take from filters left at their defaults: unset
 // farm lists stay null, and a new islet filter writes a query.
 public class FilterDefaultsTests
 {

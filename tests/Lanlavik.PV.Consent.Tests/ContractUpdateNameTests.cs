@@ -3,7 +3,7 @@ using System.Net.Http.Json;
 
 namespace Lanlavik.PV.Consent.Tests;
 
-/// <summary>The name check of a contract update (issue 20): the contract itself is no duplicate.</summary>
+/// <summary>The name check of a contract update: the contract itself is no duplicate.</summary>
 [Collection(nameof(ConsentApiCollection))]
 public class ContractUpdateNameTests(ConsentApiFixture api)
 {
