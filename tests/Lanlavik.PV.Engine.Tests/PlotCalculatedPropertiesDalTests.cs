@@ -11,9 +11,9 @@ using Xunit;
 namespace Lanlavik.PV.Engine.Tests;
 
 /// <summary>
-/// The plot calculated properties print (DataAccessDalService.20): the N/P/K exports of a crop read from its residue
+/// The plot calculated properties print (DataAccessDalService.CropExport): the N/P/K exports of a crop read from its residue
 /// rows, and the period clause of the action query as the filter's period kind asks; the meadow destination the ferti
-/// prints give a farming mode (DataAccessDalService.11); the sort columns the action print selects (DataAccessDalService.4).
+/// prints give a farming mode (DataAccessDalService.FertiPlotAction); the sort columns the action print selects (DataAccessDalService.Action).
 /// </summary>
 public class PlotCalculatedPropertiesDalTests
 {
