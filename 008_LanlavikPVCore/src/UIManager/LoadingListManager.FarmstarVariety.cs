@@ -3,7 +3,7 @@ namespace Lanlavik.PV.Core.UIManager
     public partial class LoadingListManager
     {
         /// <summary>
-        /// The Farmstar variety cache context's state, as its sibling contexts of LoadingListManager.6 hold theirs.
+        /// The Farmstar variety cache context's state, as its sibling contexts of LoadingListManager.CacheContexts hold theirs.
         /// </summary>
         private sealed partial class FarmstarVarietyCacheContext
         {
