@@ -1,6 +1,0 @@
-namespace Lanlavik.PV.Core.Mobility
-{
-	public partial class SyncPCFormatService : ISyncPCFormatService
-	{
-	}
-}

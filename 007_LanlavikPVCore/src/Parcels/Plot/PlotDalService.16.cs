@@ -1,6 +1,0 @@
-namespace Lanlavik.PV.Core.Parcels.Plot
-{
-    public partial class PlotDalService
-    {
-    }
-}
