@@ -361,7 +361,7 @@ namespace Lanlavik.PV.Core.Import
             }
         }
 
-        private bool bur(SupplyRecognitionView item)
+        private bool HasOtherBusinessIdThanCurrentSupply(SupplyRecognitionView item)
         {
             // This returns true only for items with a business id that differs from the current
             // supply recognition's id. Items with a null id always return false.
