@@ -40,7 +40,7 @@ public class EquipmentRepartitionDAL
             foreach (IGrouping<Guid, InvalidationInfos> infosGroup in infos.GroupBy(info => info.HarvestYearId))
             {
                 //Supprime le stock sur l'ensemble des Harvest suivant
-                StockEngine.InvalidateStock(infosGroup.Key, new[] { farmId }, infosGroup.Select(toto => toto.SupplyId).ToList(), null, Connect, BR);
+                StockEngine.InvalidateStock(infosGroup.Key, new[] { farmId }, infosGroup.Select(info => info.SupplyId).ToList(), null, Connect, BR);
             }
         }
     }

@@ -1092,7 +1092,7 @@ WHERE
                                 VarietyCode = reader.GetStringValue("VarietyCode"),
                                 VarietyNationalCode = reader.GetStringValue("VarietyNationalCode"),
 
-                                YieldUnitKind = System.Enum.TryParse(reader.GetStringValue("YieldUnitKind"), true, out UnitKinds foo) ? foo : UnitKinds.None,
+                                YieldUnitKind = System.Enum.TryParse(reader.GetStringValue("YieldUnitKind"), true, out UnitKinds yieldUnitKind) ? yieldUnitKind : UnitKinds.None,
 
                                 RealizedYield = reader.GetNullableValue<decimal>("RealizedYield"),
                                 RealizedYieldUnitSymbol = reader.GetStringValue("RealizedYieldUnitSymbol"),

@@ -242,13 +242,13 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 			// Code unset.
 			if (businessResult.IsSuccess)
 			{
-				foreach (Common.Parcels.Islet.Islet toto in islets)
+				foreach (Common.Parcels.Islet.Islet otherIslet in islets)
 				{
-					if (toto.Code != null)
+					if (otherIslet.Code != null)
 					{
-						if (toto.Code.Value > code)
+						if (otherIslet.Code.Value > code)
 						{
-							code = toto.Code.Value;
+							code = otherIslet.Code.Value;
 						}
 					}
 				}
@@ -292,9 +292,9 @@ namespace Lanlavik.PV.Core.Parcels.Islet
 					{
 						// A placeholder entity carrying only the id, used as the key for the
 						// violation.
-						Common.Parcels.Islet.Islet toto = new Common.Parcels.Islet.Islet();
-						toto.Id = isletId;
-						businessResult.EntitiesRef[toto].Violations.Add(BusinessErrorKindsPV.EntityRef.UsingError, BusinessViolationLevel.UserError, "Core.Parcels.Islet.Message.IsletsUsed");
+						Common.Parcels.Islet.Islet usedIslet = new Common.Parcels.Islet.Islet();
+						usedIslet.Id = isletId;
+						businessResult.EntitiesRef[usedIslet].Violations.Add(BusinessErrorKindsPV.EntityRef.UsingError, BusinessViolationLevel.UserError, "Core.Parcels.Islet.Message.IsletsUsed");
 					}
 				}
 
