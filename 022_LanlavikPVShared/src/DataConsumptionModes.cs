@@ -2,8 +2,7 @@ namespace Lanlavik.PV.Shared;
 
 /// <summary>
 /// How a partner user consumes the data of a domain. Sent over HTTP as the text "OWNER" or
-/// "THIRD-PARTY" (see <see cref="DataConsumptionModesJsonConverter"/>); the numbers matter where a
-/// caller casts them (014 validator checks <c>(DataConsumptionModes)1</c> as Owner).
+/// "THIRD-PARTY" (see <see cref="DataConsumptionModesJsonConverter"/>).
 /// </summary>
 public enum DataConsumptionModes
 {

@@ -42,8 +42,8 @@ namespace Lanlavik.PV.Core.Settings
         public DiagnosisKind GetActivatedDiagnoses(DiagnosisContext context, DiagnosisCategory diagnosisCategory)
         {
             // Starts empty; with no phyto check enabled and no fertilizing match, the result stays
-            // zero.
-            DiagnosisKind diagnoses = (DiagnosisKind)0;
+            // None.
+            DiagnosisKind diagnoses = DiagnosisKind.None;
 
             if (IsDiagnosisActive(context, diagnosisCategory ))
             {
@@ -192,7 +192,7 @@ namespace Lanlavik.PV.Core.Settings
         /// <returns></returns>
         private static DiagnosisKind GetActivatedDiagnosisFertilizing(Engine.Diagnosis.DiagnosisContext context, DiagnosisCategory diagnosisCategory)
         {
-            DiagnosisKind diagnoses = (DiagnosisKind)0;
+            DiagnosisKind diagnoses = DiagnosisKind.None;
 
             // Fertilizing kinds apply only for Fertilizing or Both, mirroring the phyto branch.
             if (diagnosisCategory == DiagnosisCategory.Fertilizing || diagnosisCategory == DiagnosisCategory.Both)

@@ -72,8 +72,8 @@ WHERE
 
         public DocumentKinds GetDocumentKind(Guid documentId)
         {
-            // Zero is returned when the document is not found in either domain.
-            var result = (DocumentKinds)0;
+            // Unknown is returned when the document is not found in either domain.
+            var result = DocumentKinds.Unknown;
             const string queryString = @"
 SELECT PV.Document.DocumentKindId
 FROM PV.Document

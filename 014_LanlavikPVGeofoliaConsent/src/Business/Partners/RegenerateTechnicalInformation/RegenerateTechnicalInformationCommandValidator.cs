@@ -14,9 +14,9 @@ internal class RegenerateTechnicalInformationCommandValidator : AbstractValidato
             .MustNot(request => !request.DataConsumptionModeCode.HasValue && (request.RegenerateUser || request.SendInformation))
             .WithResultError(Error.Validation("0002", "A validation error has occured."));
 
-        // Regenerating a user is refused when the mode is DataConsumptionModes value 1.
+        // Regenerating a user is refused when the mode is Owner.
         RuleFor(x => x)
-            .MustNot(request => request.RegenerateUser && request.DataConsumptionModeCode == (DataConsumptionModes)1)
+            .MustNot(request => request.RegenerateUser && request.DataConsumptionModeCode == DataConsumptionModes.Owner)
             .WithResultError(Error.Validation("0001", "A validation error has occured."));
     }
 }
