@@ -100,18 +100,18 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				if (!this._zntKAquaKindOverrideRightType.HasValue)
 				{
 					RightType rightType = FunctionManager.Instance.GetFunction("95").RightType;
-					this._zntKAquaKindOverrideRightType = new RightType?(RightType.FullAccess);
+					this._zntKAquaKindOverrideRightType = RightType.FullAccess;
 					// Function 95 with no rights, or unmanaged buffer zones, hides the field.
 					if (InputPhytoModule.PlotSettings.IsZNTManaged == 0 || rightType == RightType.None)
 					{
-						this._zntKAquaKindOverrideRightType = new RightType?(RightType.None);
+						this._zntKAquaKindOverrideRightType = RightType.None;
 					}
 				}
 				return this._zntKAquaKindOverrideRightType.Value;
 			}
 			set
 			{
-				this._zntKAquaKindOverrideRightType = new RightType?(value);
+				this._zntKAquaKindOverrideRightType = value;
 			}
 		}
 
@@ -134,19 +134,19 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				if (!this._zntKResidentKindOverrideRightType.HasValue)
 				{
 					RightType rightType = FunctionManager.Instance.GetFunction("95").RightType;
-					this._zntKResidentKindOverrideRightType = new RightType?(RightType.FullAccess);
+					this._zntKResidentKindOverrideRightType = RightType.FullAccess;
 					// The same rule applies as for aquatic zones, but also limited to the FR
 					// country code.
 					if (InputPhytoModule.PlotSettings.IsZNTManaged == 0 || rightType == RightType.None || FunctionManagerClientHelper.GetSolutionCountryCode() != "FR")
 					{
-						this._zntKResidentKindOverrideRightType = new RightType?(RightType.None);
+						this._zntKResidentKindOverrideRightType = RightType.None;
 					}
 				}
 				return this._zntKResidentKindOverrideRightType.Value;
 			}
 			set
 			{
-				this._zntKResidentKindOverrideRightType = new RightType?(value);
+				this._zntKResidentKindOverrideRightType = value;
 			}
 		}
 
@@ -158,7 +158,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				short? num = base.CurrentItems.CurrentItem.SupplyDescription.IsLocked;
 				// A locked product, with value 1, makes the cell read-only. Null and 0 leave it
 				// editable.
-				if (((num != null) ? new int?((int)num.GetValueOrDefault()) : null) == 1)
+				if (num == 1)
 				{
 					return RightType.ReadOnly;
 				}
@@ -389,7 +389,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		{
 			bool flag = true;
 			bool flag2 = true;
-			this._lastUnitId = new Guid?(e.CurrentValue);
+			this._lastUnitId = e.CurrentValue;
 			global::Lanlavik.PV.Common.List.Unit.LookupUnit entity = base.InstanceFor<LookupUnitDataProvider>(LookupUnitDataProvider.ApplicationDescription).GetEntity(e.CurrentValue);
 			global::Lanlavik.PV.Common.List.Unit.LookupUnit entity2 = base.InstanceFor<LookupUnitDataProvider>(LookupUnitDataProvider.ApplicationDescription).GetEntity(e.OldValue);
 			decimal num = decimal.One;
@@ -416,13 +416,11 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					decimal? approvedDose = phytoUseView.ApprovedDose;
 					// Only strictly positive doses are rescaled. Null and zero doses keep their
 					// value, since zero times any ratio is still zero.
-					if ((approvedDose.GetValueOrDefault() > default(decimal)) & approvedDose != null)
+					if (approvedDose > 0)
 					{
 						phytoUseView.BeginEdit();
-						InputPhyto.PhytoUseView phytoUseView2 = phytoUseView;
-						decimal num2 = num;
 						approvedDose = phytoUseView.ApprovedDose;
-						phytoUseView2.ApprovedDose = ((approvedDose == null) ? null : new decimal?(num2 * approvedDose.GetValueOrDefault()));
+						phytoUseView.ApprovedDose = ((approvedDose == null) ? null : new decimal?(num * approvedDose.GetValueOrDefault()));
 						phytoUseView.EndEdit();
 						InputPhyto.PhytoUseView.ApprovedDoseProperty.RaiseProperty(phytoUseView);
 					}
@@ -443,13 +441,11 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					if (concentration != null)
 					{
 						phytoCompositionView.BeginEdit();
-						InputPhyto.PhytoCompositionView phytoCompositionView2 = phytoCompositionView;
-						concentration = phytoCompositionView2.Concentration;
-						decimal num3 = num;
+						concentration = phytoCompositionView.Concentration;
 						// Concentrations are divided by the ratio while doses are multiplied. This
 						// keeps the amount of active substance per product unit consistent after
 						// the unit changes.
-						phytoCompositionView2.Concentration = ((concentration == null) ? null : new decimal?(concentration.GetValueOrDefault() / num3));
+						phytoCompositionView.Concentration = ((concentration == null) ? null : new decimal?(concentration.GetValueOrDefault() / num));
 						phytoCompositionView.EndEdit();
 					}
 				}
@@ -469,7 +465,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				global::Lanlavik.PV.Common.Supply.LookupSupply entity = lookupSupplyDataProvider.GetEntity(lookupSupplyFilter);
 				if (entity != null)
 				{
-					e.EntityView.ReferentialSupplyId = new Guid?(entity.Id);
+					e.EntityView.ReferentialSupplyId = entity.Id;
 				}
 			}
 		}
@@ -500,7 +496,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				}
 				// If the user declines, the value is reset to 0 and the pending change is
 				// cancelled, so the product stays unlocked.
-				e.EntityView.IsLocked = new short?(0);
+				e.EntityView.IsLocked = 0;
 				e.CancelValue = true;
 				return;
 			}
@@ -509,7 +505,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				// When an existing product linked to a national product is unlocked, its
 				// compositions are loaded now, if not loaded yet, so they can be edited once the
 				// lock is gone.
-				if (e.ProposedValue.Value == 0 && !GuidHelper.IsNullOrEmpty(e.EntityView.ReferentialSupplyId) && !((UpdatableObjectBase)e.EntityView).IsAdding && base.CurrentItems.CurrentItem.PhytoCompositions == null)
+				if (e.ProposedValue.Value == 0 && !GuidHelper.IsNullOrEmpty(e.EntityView.ReferentialSupplyId) && !e.EntityView.IsAdding && base.CurrentItems.CurrentItem.PhytoCompositions == null)
 				{
 					this.LoadData(PhytoInfoLevels.Compositions, null);
 					return;
@@ -532,9 +528,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						// value stays selectable while the others are excluded.
 						if (((Lanlavik.PV.Core.Supply.SafetyPhraseView)sender).Id != safetyPhraseView.Id)
 						{
-							List<int> list2 = list;
 							int? id = safetyPhraseView.Id;
-							list2.Add(id.Value);
+							list.Add(id.Value);
 						}
 					}
 				}
@@ -543,13 +538,13 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			}
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				return;
 			}
 			if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			}
 		}
 
@@ -565,13 +560,11 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						Lanlavik.PV.Core.Supply.RiskPhraseView riskPhraseView = enumerator.Current;
 						int? id = ((Lanlavik.PV.Core.Supply.RiskPhraseView)sender).Id;
 						int? id2 = riskPhraseView.Id;
-						// This is the nullable equality, with null equal to null, written out in
-						// full.
-						if (!(id.GetValueOrDefault() == id2.GetValueOrDefault() & id != null == (id2 != null)))
+						// This is the nullable equality, with null equal to null.
+						if (id != id2)
 						{
-							List<int> list2 = list;
 							id2 = riskPhraseView.Id;
-							list2.Add(id2.Value);
+							list.Add(id2.Value);
 						}
 					}
 				}
@@ -580,13 +573,13 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			}
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				return;
 			}
 			if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			}
 		}
 
@@ -609,39 +602,39 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						}
 					}
 				}
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).AffectedActiveSubstanceIds = list;
+				e.Params.AffectedActiveSubstanceIds = list;
 			}
 			if (!GuidHelper.IsNullOrEmpty(phytoCompositionView.ActiveSubstanceId))
 			{
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).SelectedKeys = new HashSet<Guid>
+				e.Params.SelectedKeys = new HashSet<Guid>
 				{
 					phytoCompositionView.ActiveSubstanceId
 				};
 			}
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).DataKinds = DataKinds.User;
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).CanCreateUserDataFromReferential = false;
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.DataKinds = DataKinds.User;
+				e.Params.CanCreateUserDataFromReferential = false;
 				// With creation or add-from-referential rights on function 215, both referential
 				// and user substances are offered, and creating from the referential is allowed.
 				if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "215") || FunctionManagerClientHelper.IsRightTypeAddFromReferential(FunctionManager.Instance, "215"))
 				{
-					((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).DataKinds = (DataKinds.Referential | DataKinds.User);
-					((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).CanCreateUserDataFromReferential = true;
+					e.Params.DataKinds = (DataKinds.Referential | DataKinds.User);
+					e.Params.CanCreateUserDataFromReferential = true;
 					return;
 				}
 			}
 			else if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
-				((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).DataKinds = DataKinds.User;
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.DataKinds = DataKinds.User;
 				// For this customer kind, autocomplete searches the referential substances instead
 				// of the user ones.
 				if (FunctionManagerClientHelper.GetSolutionCustomerKind() == CustomerKind.NordeDor)
 				{
-					((Lanlavik.PV.Common.Supply.ActiveSubstance.LookupActiveSubstanceFilter)e.Params).DataKinds = DataKinds.Referential;
+					e.Params.DataKinds = DataKinds.Referential;
 				}
 			}
 		}
@@ -652,9 +645,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			if (base.CurrentItems.CurrentItem != null && base.CurrentItems.CurrentItem.SupplyDescription != null)
 			{
 				int? supplyKindId = base.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId;
-				int num = 0;
 				// A kind id of 0 counts as no kind, so nothing is preselected in that case.
-				if (!(supplyKindId.GetValueOrDefault() == num & supplyKindId != null))
+				if (supplyKindId != 0)
 				{
 					LookupSupplyKindFilter lookupSupplyKindFilter = e.Params;
 					HashSet<int> hashSet = new HashSet<int>();
@@ -665,13 +657,13 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			}
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				return;
 			}
 			if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			}
 		}
 
@@ -680,10 +672,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			if (base.CurrentItems.CurrentItem != null)
 			{
 				int? supplyKindId = base.CurrentItems.CurrentItem.SupplyDescription.SupplyKindId;
-				int num = 0;
 				// Kind 0 searches the whole phyto category. Any other kind restricts the search to
 				// the matching supply kind enum value.
-				if (supplyKindId.GetValueOrDefault() == num & supplyKindId != null)
+				if (supplyKindId == 0)
 				{
 					e.Params.SupplyCategories = SupplyCategories.Phyto;
 				}
@@ -697,24 +688,24 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				// Unapproved products are shown, but the user cannot change that setting.
 				e.Params.AllowDisplayUnapprovedPhytos = false;
 				e.Params.DisplayUnapprovedPhytos = true;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.Referential;
-				e.Params.ActionDate = new DateTime?(DateTime.Today);
+				e.Params.DataKinds = DataKinds.Referential;
+				e.Params.ActionDate = DateTime.Today;
 				if (base.CurrentItems.CurrentItem.SupplyDescription.ReferentialSupplyId != null)
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).SelectedKeys = new HashSet<Guid>(new Guid[]
+					e.Params.SelectedKeys = new HashSet<Guid>(new Guid[]
 					{
 						base.CurrentItems.CurrentItem.SupplyDescription.ReferentialSupplyId.Value
 					});
 				}
 				if (e.FilterParams != null)
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+					e.Params.LoadingLevel = LoadingLevel.Equals;
+					e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 					return;
 				}
 				if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+					e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 				}
 			}
 		}
@@ -726,50 +717,50 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			if (FunctionManagerClientHelper.GetSolutionCustomerKind() != CustomerKind.NordeDor && base.CurrentItems.CurrentItem != null)
 			{
 				e.Params.SupplyCategories = SupplyCategories.Phyto;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.Referential;
+				e.Params.DataKinds = DataKinds.Referential;
 				if (e.FilterParams != null)
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+					e.Params.LoadingLevel = LoadingLevel.Equals;
+					e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				}
 				else if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+					e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 				}
 				if (base.CurrentItems != null && base.CurrentItems.CurrentItem != null)
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).IsFilterEnable = Lanlavik.PV.Common.Lookup.PVLookupHelper.GetIsFilterEnable(base.CurrentItems.CurrentItem, base.CurrentItems.CurrentItem.SupplyDescription.ReferentialSupplyId);
+					e.Params.IsFilterEnable = Lanlavik.PV.Common.Lookup.PVLookupHelper.GetIsFilterEnable(base.CurrentItems.CurrentItem, base.CurrentItems.CurrentItem.SupplyDescription.ReferentialSupplyId);
 				}
 				return;
 			}
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).SelectedKeys = new HashSet<Guid>();
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).SelectedKeys.Add(Guid.Empty);
+			e.Params.SelectedKeys = new HashSet<Guid>();
+			e.Params.SelectedKeys.Add(Guid.Empty);
 		}
 
 		private void InputPhytoModule_Initialize(object sender, InitializeLookupModuleEventArgs<global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter> e)
 		{
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
-				((Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter)e.Params).CanCreateUserDataFromReferential = false;
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.CanCreateUserDataFromReferential = false;
 				// With rights on function 91, referential supports are offered alongside user ones
 				// and can be copied into user data. Without them, only user data is searched.
 				if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "91") || FunctionManagerClientHelper.IsRightTypeAddFromReferential(FunctionManager.Instance, "91"))
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = (DataKinds.Referential | DataKinds.User);
-					((Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter)e.Params).CanCreateUserDataFromReferential = true;
+					e.Params.DataKinds = (DataKinds.Referential | DataKinds.User);
+					e.Params.CanCreateUserDataFromReferential = true;
 					return;
 				}
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.User;
+				e.Params.DataKinds = DataKinds.User;
 				return;
 			}
 			else
 			{
 				if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.User;
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+					e.Params.DataKinds = DataKinds.User;
+					e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 					return;
 				}
 				return;
@@ -780,25 +771,25 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		{
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
-				((Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter)e.Params).CanCreateUserDataFromReferential = false;
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.CanCreateUserDataFromReferential = false;
 				// Same rule as for supports, but governed by function 83.
 				if (FunctionManagerClientHelper.IsRightTypeCreation(FunctionManager.Instance, "83") || FunctionManagerClientHelper.IsRightTypeAddFromReferential(FunctionManager.Instance, "83"))
 				{
-					((Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter)e.Params).DataKinds = (DataKinds.Referential | DataKinds.User);
-					((Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter)e.Params).CanCreateUserDataFromReferential = true;
+					e.Params.DataKinds = (DataKinds.Referential | DataKinds.User);
+					e.Params.CanCreateUserDataFromReferential = true;
 					return;
 				}
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.User;
+				e.Params.DataKinds = DataKinds.User;
 				return;
 			}
 			else
 			{
 				if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.User;
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+					e.Params.DataKinds = DataKinds.User;
+					e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 					return;
 				}
 				return;
@@ -809,7 +800,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		{
 			e.Params.UnitUsageKinds = global::Lanlavik.PV.Common.List.Unit.UnitUsageKinds.Supply;
 			e.Params.UnitVisibility = global::Lanlavik.PV.Common.List.Unit.UnitVisibilityKind.All;
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+			e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			e.Params.HasFooterNotifier = true;
 			// SenderId tells AddUnit which field a unit created from this lookup belongs to: 1
 			// means the product units, and 2 means a use's denominator unit.
@@ -824,14 +815,14 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			}
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				return;
 			}
 			if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).SelectedKeys = new HashSet<Guid>();
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.SelectedKeys = new HashSet<Guid>();
 				string name = e.SourceProperty.Name;
 				if (!(name == "UnitId"))
 				{
@@ -847,12 +838,12 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					{
 						return;
 					}
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).SelectedKeys.Add(base.CurrentItems.CurrentItem.SupplyDescription.UnitId);
+					e.Params.SelectedKeys.Add(base.CurrentItems.CurrentItem.SupplyDescription.UnitId);
 					return;
 				}
 				if (!GuidHelper.IsNullOrEmpty(base.CurrentItems.CurrentItem.SupplyDescription.PurchaseUnitId))
 				{
-					((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).SelectedKeys.Add(base.CurrentItems.CurrentItem.SupplyDescription.PurchaseUnitId.Value);
+					e.Params.SelectedKeys.Add(base.CurrentItems.CurrentItem.SupplyDescription.PurchaseUnitId.Value);
 				}
 			}
 		}
@@ -864,7 +855,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			// Denominator units are restricted to local units of the listed kinds, whereas the
 			// product units show every unit.
 			e.Params.UnitVisibility = UnitVisibilityKind.Local;
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+			e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			e.Params.HasFooterNotifier = true;
 			e.Params.SenderId = 2;
 		}
@@ -872,43 +863,43 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		private void InputPhytoModule_Initialize(object sender, InitializeLookupModuleEventArgs<Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter> e)
 		{
 			e.Params.SurfaceKinds = SurfaceKinds.Zones;
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.User;
+			e.Params.DataKinds = DataKinds.User;
 			e.Params.IsOnlyNameDisplayed = true;
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValueMinLength = 1;
+			e.Params.FilterValueMinLength = 1;
 			// Aquatic buffer zones are offered only when buffer zones are managed in the plot
 			// settings.
 			e.Params.IsZntAquaManaged = (InputPhytoModule.PlotSettings.IsZNTManaged != 0);
 			e.Params.IsZntResidentManaged = false;
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				return;
 			}
 			if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			}
 		}
 
 		private void InputPhytoModule_InitializeZNTResidentLookup(object sender, InitializeLookupModuleEventArgs<Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter> e)
 		{
 			e.Params.SurfaceKinds = SurfaceKinds.Zones;
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase<Guid>)e.Params).DataKinds = DataKinds.User;
+			e.Params.DataKinds = DataKinds.User;
 			e.Params.IsOnlyNameDisplayed = true;
-			((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValueMinLength = 1;
+			e.Params.FilterValueMinLength = 1;
 			e.Params.IsZntAquaManaged = false;
 			// Resident buffer zones additionally require the FR country code.
 			e.Params.IsZntResidentManaged = (InputPhytoModule.PlotSettings.IsZNTManaged != 0 && FunctionManagerClientHelper.GetSolutionCountryCode().Equals("FR"));
 			if (e.FilterParams != null)
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.Equals;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).FilterValue = e.FilterParams.Criteria.ToString();
+				e.Params.LoadingLevel = LoadingLevel.Equals;
+				e.Params.FilterValue = e.FilterParams.Criteria.ToString();
 				return;
 			}
 			if (e.CurrentTrigger == (InitializeTrigger.PropertyChanged))
 			{
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)e.Params).LoadingLevel = LoadingLevel.ForAutoComplete;
+				e.Params.LoadingLevel = LoadingLevel.ForAutoComplete;
 			}
 		}
 
@@ -923,7 +914,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			{
 				global::Lanlavik.PV.Common.List.TreatmentKind.LookupTreatmentKindFilter lookupTreatmentKindFilter = new global::Lanlavik.PV.Common.List.TreatmentKind.LookupTreatmentKindFilter();
 				lookupTreatmentKindFilter.IdsToLoad = treatmentKindIds;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)lookupTreatmentKindFilter).LoadingLevel = LoadingLevel.OneDetails;
+				lookupTreatmentKindFilter.LoadingLevel = LoadingLevel.OneDetails;
 				global::Lanlavik.PV.Common.List.TreatmentKind.LookupTreatmentKindFilter filterToLoad = lookupTreatmentKindFilter;
 				loadingListManager.GetEntities(filterToLoad);
 			}
@@ -931,7 +922,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			{
 				global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter lookupPhytoUseSupportFilter = new global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter();
 				lookupPhytoUseSupportFilter.IdsToLoad = phytoUseSupportIds;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)lookupPhytoUseSupportFilter).LoadingLevel = LoadingLevel.OneDetails;
+				lookupPhytoUseSupportFilter.LoadingLevel = LoadingLevel.OneDetails;
 				global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseSupportFilter filterToLoad2 = lookupPhytoUseSupportFilter;
 				loadingListManager.GetEntities(filterToLoad2);
 			}
@@ -939,7 +930,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			{
 				global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter lookupPhytoUseTargetFilter = new global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter();
 				lookupPhytoUseTargetFilter.IdsToLoad = phytoUseTargetIds;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)lookupPhytoUseTargetFilter).LoadingLevel = LoadingLevel.OneDetails;
+				lookupPhytoUseTargetFilter.LoadingLevel = LoadingLevel.OneDetails;
 				global::Lanlavik.PV.Common.Supply.Phyto.LookupPhytoUseTargetFilter filterToLoad3 = lookupPhytoUseTargetFilter;
 				loadingListManager.GetEntities(filterToLoad3);
 			}
@@ -948,7 +939,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter lookupSurfaceFilter = new Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter();
 				lookupSurfaceFilter.IdsToLoad = zntIds;
 				lookupSurfaceFilter.IsOnlyNameDisplayed = true;
-				((Lanlavik.PV.Common.Lookup.LookupFilterBase)lookupSurfaceFilter).LoadingLevel = LoadingLevel.OneDetails;
+				lookupSurfaceFilter.LoadingLevel = LoadingLevel.OneDetails;
 				Lanlavik.PV.Common.Parcels.Plot.LookupSurfaceFilter filterToLoad4 = lookupSurfaceFilter;
 				loadingListManager.GetEntities(filterToLoad4);
 			}
@@ -983,8 +974,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				{
 					// The kind of the product just added is remembered to prefill the next new
 					// product.
-					this._lastSupplyKindId = new int?(((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.SupplyDescription.SupplyKindId);
-					other = ServiceProviderHelper<IInputPhytoService>.Instance.AddPhyto(((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity);
+					this._lastSupplyKindId = base.CurrentItems.CurrentItem.Entity.SupplyDescription.SupplyKindId;
+					other = ServiceProviderHelper<IInputPhytoService>.Instance.AddPhyto(base.CurrentItems.CurrentItem.Entity);
 					businessResult.Merge(other);
 					phytoBusinessFilterNotifierEventArgs.Action = StateContextInfoLevel.Added;
 					dataChangedNotifierEventArgs.Action = StateContextInfoLevel.Added;
@@ -1000,30 +991,30 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						// The partial entity carries only the parts flagged as modified.
 						// PhytoDescription starts null so an unchanged description is not sent.
 						Lanlavik.PV.Common.Supply.Phyto.Phyto phyto = new Lanlavik.PV.Common.Supply.Phyto.Phyto();
-						phyto.Id = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.Id;
-						phyto.SupplyDescription = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.SupplyDescription;
+						phyto.Id = base.CurrentItems.CurrentItem.Entity.Id;
+						phyto.SupplyDescription = base.CurrentItems.CurrentItem.Entity.SupplyDescription;
 						phyto.PhytoDescription = null;
-						phyto.OldLockStatus = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.OldLockStatus;
+						phyto.OldLockStatus = base.CurrentItems.CurrentItem.Entity.OldLockStatus;
 						Lanlavik.PV.Common.Supply.Phyto.Phyto phyto2 = phyto;
 						if ((phytoInfoLevels & PhytoInfoLevels.Description) == PhytoInfoLevels.Description)
 						{
-							phyto2.PhytoDescription = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.PhytoDescription;
+							phyto2.PhytoDescription = base.CurrentItems.CurrentItem.Entity.PhytoDescription;
 						}
 						if ((phytoInfoLevels & PhytoInfoLevels.Toxicity) == PhytoInfoLevels.Toxicity)
 						{
-							phyto2.ToxicityDescription = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.ToxicityDescription;
+							phyto2.ToxicityDescription = base.CurrentItems.CurrentItem.Entity.ToxicityDescription;
 						}
 						if ((phytoInfoLevels & PhytoInfoLevels.RiskPhrase) == PhytoInfoLevels.RiskPhrase)
 						{
-							phyto2.RiskAndSafetyPhrasesDescription.RiskPhrases = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.RiskAndSafetyPhrasesDescription.RiskPhrases;
+							phyto2.RiskAndSafetyPhrasesDescription.RiskPhrases = base.CurrentItems.CurrentItem.Entity.RiskAndSafetyPhrasesDescription.RiskPhrases;
 						}
 						if ((phytoInfoLevels & PhytoInfoLevels.SafetyPhrase) == PhytoInfoLevels.SafetyPhrase)
 						{
-							phyto2.RiskAndSafetyPhrasesDescription.SafetyPhrases = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.RiskAndSafetyPhrasesDescription.SafetyPhrases;
+							phyto2.RiskAndSafetyPhrasesDescription.SafetyPhrases = base.CurrentItems.CurrentItem.Entity.RiskAndSafetyPhrasesDescription.SafetyPhrases;
 						}
 						if ((phytoInfoLevels & PhytoInfoLevels.Compositions) == PhytoInfoLevels.Compositions)
 						{
-							phyto2.PhytoCompositions = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.PhytoCompositions;
+							phyto2.PhytoCompositions = base.CurrentItems.CurrentItem.Entity.PhytoCompositions;
 						}
 						// Uses are sent as separate added, modified and removed collections rather
 						// than inside the entity, whose own use list is left empty.
@@ -1042,7 +1033,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						if (businessResult.HasViolations(BusinessErrorKindsPV.EntityRef.MultiUserPotentialError))
 						{
 							businessResult.Violations.Remove(businessResult.Violations.First((BusinessViolation item) => item.ErrorKind == BusinessErrorKindsPV.EntityRef.MultiUserPotentialError));
-							phyto2 = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity;
+							phyto2 = base.CurrentItems.CurrentItem.Entity;
 							other = ServiceProviderHelper<IInputPhytoService>.Instance.UpdatePhyto(phyto2, phytoUseCollection, phytoUseCollection2, phytoUseCollection3, PhytoInfoLevels.All);
 							businessResult.Merge(other);
 						}
@@ -1078,7 +1069,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			}
 			if (lookupSupplyKind != null)
 			{
-				urlPictogram = new Guid?(lookupSupplyKind.ImageId);
+				urlPictogram = lookupSupplyKind.ImageId;
 			}
 			// New products take the last saved kind, that kind's image and the last chosen unit as
 			// defaults.
@@ -1109,8 +1100,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			if (e.ListView.Count > 0)
 			{
 				int? id = e.ListView[num].Id;
-				int num2 = 0;
-				if (id.GetValueOrDefault() == num2 & id != null)
+				if (id == 0)
 				{
 					e.Handled = true;
 				}
@@ -1130,8 +1120,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			if (e.ListView.Count > 0)
 			{
 				int? id = e.ListView[num].Id;
-				int num2 = 0;
-				if (id.GetValueOrDefault() == num2 & id != null)
+				if (id == 0)
 				{
 					e.Handled = true;
 				}
@@ -1277,7 +1266,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				businessResult.Clear(BusinessErrorKindsPV.Rule.HasTooManyItems);
 			}
 			base.CheckBusinessResult(businessResult);
-			InputPhytoModule.TraceLoad((DateTime.Now - now).TotalMilliseconds, totalMilliseconds, (phytoCollection != null) ? new int?(phytoCollection.Count) : ((int?)null), flag2, flag, phytoInfoLevel);
+			InputPhytoModule.TraceLoad((DateTime.Now - now).TotalMilliseconds, totalMilliseconds, (phytoCollection != null) ? phytoCollection.Count : ((int?)null), flag2, flag, phytoInfoLevel);
 			return !flag2;
 		}
 
@@ -1293,7 +1282,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				}
 				else if (this._idToLoad != Guid.Empty)
 				{
-					((List<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentEntities).AddRange(phytos);
+					base.CurrentEntities.AddRange(phytos);
 				}
 				else
 				{
@@ -1311,26 +1300,26 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
 		private void InitializeCurrentItemData(PhytoInfoLevels phytoInfoLevel, Lanlavik.PV.Common.Supply.Phyto.PhytoCollection phytos)
 		{
-			if (((List<Lanlavik.PV.Common.Supply.Phyto.Phyto>)phytos).Count > 0)
+			if (phytos.Count > 0)
 			{
 				if (phytoInfoLevel.HasFlag(Lanlavik.PV.Common.Supply.Phyto.PhytoInfoLevels.Uses))
 				{
-					((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.PhytoUses = ((List<Lanlavik.PV.Common.Supply.Phyto.Phyto>)phytos).First<Lanlavik.PV.Common.Supply.Phyto.Phyto>().PhytoUses;
+					base.CurrentItems.CurrentItem.Entity.PhytoUses = phytos.First<Lanlavik.PV.Common.Supply.Phyto.Phyto>().PhytoUses;
 				}
 				if (phytoInfoLevel.HasFlag(Lanlavik.PV.Common.Supply.Phyto.PhytoInfoLevels.Compositions))
 				{
 					// During an edit, SetValues is used so the replacement is tracked as a change.
 					// Outside an edit, the value is set without starting one.
-					if (((Lanlavik.Data.OwnedEditableObjectBase)base.CurrentItems.CurrentItem).IsEditing)
+					if (base.CurrentItems.CurrentItem.IsEditing)
 					{
 						if (base.CurrentItems.CurrentItem.PhytoCompositions == null)
 						{
-							((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.PhytoCompositions = new Lanlavik.PV.Common.Supply.Phyto.PhytoCompositionCollection();
+							base.CurrentItems.CurrentItem.Entity.PhytoCompositions = new Lanlavik.PV.Common.Supply.Phyto.PhytoCompositionCollection();
 						}
-						base.CurrentItems.CurrentItem.PhytoCompositions.SetValues(((List<Lanlavik.PV.Common.Supply.Phyto.Phyto>)phytos).First<Lanlavik.PV.Common.Supply.Phyto.Phyto>().PhytoCompositions, true);
+						base.CurrentItems.CurrentItem.PhytoCompositions.SetValues(phytos.First<Lanlavik.PV.Common.Supply.Phyto.Phyto>().PhytoCompositions, true);
 						return;
 					}
-					base.CurrentItems.CurrentItem.SetValueWithoutEdit<Lanlavik.PV.Core.Supply.Phyto.InputPhyto.PhytoView, Lanlavik.PV.Common.Supply.Phyto.PhytoComposition, InputPhyto.PhytoCompositionView, Lanlavik.Windows.Data.ListView<InputPhyto.PhytoCompositionView>>(InputPhyto.PhytoView.PhytoCompositionsProperty, ((List<Lanlavik.PV.Common.Supply.Phyto.Phyto>)phytos).First<Lanlavik.PV.Common.Supply.Phyto.Phyto>().PhytoCompositions);
+					base.CurrentItems.CurrentItem.SetValueWithoutEdit<Lanlavik.PV.Core.Supply.Phyto.InputPhyto.PhytoView, Lanlavik.PV.Common.Supply.Phyto.PhytoComposition, InputPhyto.PhytoCompositionView, Lanlavik.Windows.Data.ListView<InputPhyto.PhytoCompositionView>>(InputPhyto.PhytoView.PhytoCompositionsProperty, phytos.First<Lanlavik.PV.Common.Supply.Phyto.Phyto>().PhytoCompositions);
 				}
 			}
 		}
@@ -1339,33 +1328,33 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		{
 			if (isLoadOnVisible)
 			{
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).Ids = new HashSet<Guid>
+				this.PhytoFilter.Ids = new HashSet<Guid>
 				{
-					((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.Id
+					base.CurrentItems.CurrentItem.Entity.Id
 				};
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.OneDetails;
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).DataKinds = DataKinds.User;
+				this.PhytoFilter.LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.OneDetails;
+				this.PhytoFilter.DataKinds = DataKinds.User;
 				this.PhytoFilter.PhytoInfoLevels = phytoInfoLevel;
 				// The current lock state and national link are passed along so the server returns
 				// details consistent with them.
-				this.PhytoFilter.IsLocked = new short?(((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.SupplyDescription.IsLocked);
-				this.PhytoFilter.NationalSupplyId = ((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.SupplyDescription.ReferentialSupplyId;
+				this.PhytoFilter.IsLocked = base.CurrentItems.CurrentItem.Entity.SupplyDescription.IsLocked;
+				this.PhytoFilter.NationalSupplyId = base.CurrentItems.CurrentItem.Entity.SupplyDescription.ReferentialSupplyId;
 				return;
 			}
 			if (this._idToLoad != Guid.Empty)
 			{
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).Ids = new HashSet<Guid>
+				this.PhytoFilter.Ids = new HashSet<Guid>
 				{
 					this._idToLoad
 				};
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.OneDetails;
+				this.PhytoFilter.LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.OneDetails;
 			}
 			else
 			{
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).Ids = null;
-				((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.ForAutoComplete;
+				this.PhytoFilter.Ids = null;
+				this.PhytoFilter.LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.ForAutoComplete;
 			}
-			((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).DataKinds = DataKinds.User;
+			this.PhytoFilter.DataKinds = DataKinds.User;
 			this.PhytoFilter.PhytoInfoLevels = phytoInfoLevel;
 		}
 
@@ -1380,7 +1369,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 			HashSet<int> hashSet5 = new HashSet<int>();
 			HashSet<int> hashSet6 = new HashSet<int>();
 			HashSet<Guid> hashSet7 = new HashSet<Guid>();
-			foreach (Lanlavik.PV.Common.Supply.Phyto.Phyto phyto in ((List<Lanlavik.PV.Common.Supply.Phyto.Phyto>)phytos))
+			foreach (Lanlavik.PV.Common.Supply.Phyto.Phyto phyto in phytos)
 			{
 				if (phytoInfoLevel.HasFlag(Lanlavik.PV.Common.Supply.Phyto.PhytoInfoLevels.Description))
 				{
@@ -1451,7 +1440,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
 		private static void InitializeSafetyPhraseInfoLists(HashSet<int> safetyPhraseIds, Lanlavik.PV.Common.Supply.Phyto.Phyto phyto)
 		{
-			foreach (Lanlavik.PV.Common.Supply.SafetyPhrase safetyPhrase in ((List<Lanlavik.PV.Common.Supply.SafetyPhrase>)phyto.RiskAndSafetyPhrasesDescription.SafetyPhrases))
+			foreach (Lanlavik.PV.Common.Supply.SafetyPhrase safetyPhrase in phyto.RiskAndSafetyPhrasesDescription.SafetyPhrases)
 			{
 				// Only positive ids are collected, so empty rows with id 0 are never requested
 				// from the server.
@@ -1570,9 +1559,9 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 		/// </summary>
 		private void ClearPhytoFilter()
 		{
-			((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).Ids = null;
-			((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.None;
-			((Lanlavik.PV.Common.BusinessFilter.FilterBase)this.PhytoFilter).DataKinds = DataKinds.None;
+			this.PhytoFilter.Ids = null;
+			this.PhytoFilter.LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.None;
+			this.PhytoFilter.DataKinds = DataKinds.None;
 			this.PhytoFilter.PhytoInfoLevels = PhytoInfoLevels.None;
 			this.PhytoFilter.IsLocked = null;
 			this.PhytoFilter.NationalSupplyId = null;
@@ -1612,7 +1601,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					base.CheckBusinessResult(businessResult);
 				}
 				base.CurrentItems.CurrentItem.PhytoUses.CurrentItem.BeginEdit();
-				((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.PhytoUse>)base.CurrentItems.CurrentItem.PhytoUses.CurrentItem).Entity.PhytoUseTargetKind = PhytoUseTargetKinds.NationalTarget;
+				base.CurrentItems.CurrentItem.PhytoUses.CurrentItem.Entity.PhytoUseTargetKind = PhytoUseTargetKinds.NationalTarget;
 				base.CurrentItems.CurrentItem.PhytoUses.CurrentItem.PhytoUseTargetId = targetId;
 			}
 		}
@@ -1646,11 +1635,10 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				isLocked = true;
 			}
 			int? supplyKindId = view.SupplyKindId;
-			int num = 0;
-			if (supplyKindId.GetValueOrDefault() >= num & supplyKindId != null)
+			if (supplyKindId >= 0)
 			{
 				LookupSupplyKind entity = base.InstanceFor<LookupSupplyKindDataProvider>(LookupSupplyKindDataProvider.ContextDescription).GetEntity(value.SupplyDescription.SupplyKindId);
-				view.SupplyKindId = new int?(value.SupplyDescription.SupplyKindId);
+				view.SupplyKindId = value.SupplyDescription.SupplyKindId;
 				view.ImageId = entity.ImageId;
 			}
 			if (isLocked)
@@ -1665,8 +1653,8 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				}
 				view.Code = value.SupplyDescription.Code;
 				base.CurrentItems.CurrentItem.PhytoDescription.BeginEdit();
-				base.CurrentItems.CurrentItem.PhytoDescription.IsAvailableForBioTreatment = new short?(value.PhytoDescription.IsAvailableForBioTreatment);
-				base.CurrentItems.CurrentItem.PhytoDescription.IsAvailableForSeedTreatment = new short?(value.PhytoDescription.IsAvailableForSeedTreatment);
+				base.CurrentItems.CurrentItem.PhytoDescription.IsAvailableForBioTreatment = value.PhytoDescription.IsAvailableForBioTreatment;
+				base.CurrentItems.CurrentItem.PhytoDescription.IsAvailableForSeedTreatment = value.PhytoDescription.IsAvailableForSeedTreatment;
 				base.CurrentItems.CurrentItem.PhytoDescription.IndoorReentryDelay = value.PhytoDescription.IndoorReentryDelay;
 				base.CurrentItems.CurrentItem.PhytoDescription.OutdoorReentryDelay = value.PhytoDescription.OutdoorReentryDelay;
 				base.CurrentItems.CurrentItem.PhytoDescription.LastDateForUse = value.PhytoDescription.LastDateForUse;
@@ -1675,7 +1663,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				base.CurrentItems.CurrentItem.PhytoDescription.IsCommonName = value.PhytoDescription.IsCommonName;
 				if (base.CurrentItems.CurrentItem.ToxicityDescription == null)
 				{
-					((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.ToxicityDescription = new Lanlavik.PV.Common.Supply.ToxicityDescription();
+					base.CurrentItems.CurrentItem.Entity.ToxicityDescription = new Lanlavik.PV.Common.Supply.ToxicityDescription();
 				}
 				base.CurrentItems.CurrentItem.ToxicityDescription.BeginEdit();
 				base.CurrentItems.CurrentItem.ToxicityDescription.Toxicities = value.ToxicityDescription.Toxicities;
@@ -1698,12 +1686,12 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						base.CurrentItems.CurrentItem.RiskAndSafetyPhrasesDescription.SafetyPhrases.Clear();
 					}
 				}
-				if (((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription != null)
+				if (value.RiskAndSafetyPhrasesDescription != null)
 				{
-					if (((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription.RiskPhrases != null)
+					if (value.RiskAndSafetyPhrasesDescription.RiskPhrases != null)
 					{
 						HashSet<int> hashSet = new HashSet<int>();
-						foreach (Lanlavik.PV.Common.Supply.RiskPhrase riskPhrase in ((List<Lanlavik.PV.Common.Supply.RiskPhrase>)((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription.RiskPhrases))
+						foreach (Lanlavik.PV.Common.Supply.RiskPhrase riskPhrase in ((List<Lanlavik.PV.Common.Supply.RiskPhrase>)value.RiskAndSafetyPhrasesDescription.RiskPhrases))
 						{
 							hashSet.Add(riskPhrase.Id);
 						}
@@ -1716,17 +1704,17 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 							IdsToLoad = hashSet
 						}, out businessResult3);
 						businessResult.Merge(businessResult3);
-						foreach (Lanlavik.PV.Common.Supply.RiskPhrase phrase in ((List<Lanlavik.PV.Common.Supply.RiskPhrase>)((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription.RiskPhrases))
+						foreach (Lanlavik.PV.Common.Supply.RiskPhrase phrase in ((List<Lanlavik.PV.Common.Supply.RiskPhrase>)value.RiskAndSafetyPhrasesDescription.RiskPhrases))
 						{
 							base.CurrentItems.CurrentItem.RiskAndSafetyPhrasesDescription.RiskPhrases.AddEntity(phrase);
 						}
 						// Position -1 leaves no phrase row selected after the bulk add.
 						base.CurrentItems.CurrentItem.RiskAndSafetyPhrasesDescription.RiskPhrases.MoveCurrentToPosition(-1);
 					}
-					if (((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription.SafetyPhrases != null)
+					if (value.RiskAndSafetyPhrasesDescription.SafetyPhrases != null)
 					{
 						HashSet<int> hashSet2 = new HashSet<int>();
-						foreach (Lanlavik.PV.Common.Supply.SafetyPhrase safetyPhrase in ((List<Lanlavik.PV.Common.Supply.SafetyPhrase>)((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription.SafetyPhrases))
+						foreach (Lanlavik.PV.Common.Supply.SafetyPhrase safetyPhrase in value.RiskAndSafetyPhrasesDescription.SafetyPhrases)
 						{
 							hashSet2.Add(safetyPhrase.Id);
 						}
@@ -1737,7 +1725,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 							IdsToLoad = hashSet2
 						}, out businessResult4);
 						businessResult.Merge(businessResult4);
-						foreach (Lanlavik.PV.Common.Supply.SafetyPhrase phrase2 in ((List<Lanlavik.PV.Common.Supply.SafetyPhrase>)((Lanlavik.PV.Common.Supply.Supply)value).RiskAndSafetyPhrasesDescription.SafetyPhrases))
+						foreach (Lanlavik.PV.Common.Supply.SafetyPhrase phrase2 in value.RiskAndSafetyPhrasesDescription.SafetyPhrases)
 						{
 							base.CurrentItems.CurrentItem.RiskAndSafetyPhrasesDescription.SafetyPhrases.AddEntity(phrase2);
 						}
@@ -1752,7 +1740,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 				}
 				if (base.CurrentItems.CurrentItem.PhytoUses == null)
 				{
-					((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.PhytoUses = new PhytoUseCollection();
+					base.CurrentItems.CurrentItem.Entity.PhytoUses = new PhytoUseCollection();
 				}
 				if (base.CurrentItems.CurrentItem.PhytoUses != null && base.CurrentItems.CurrentItem.PhytoUses.Count > 0)
 				{
@@ -1761,12 +1749,12 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					base.CurrentItems.CurrentItem.PhytoUses.BeginEdit();
 					base.CurrentItems.CurrentItem.PhytoUses.Clear();
 				}
-				if (value.PhytoUses != null && ((List<Lanlavik.PV.Common.Supply.Phyto.PhytoUse>)value.PhytoUses).Count > 0)
+				if (value.PhytoUses != null && value.PhytoUses.Count > 0)
 				{
 					HashSet<Guid> hashSet3 = new HashSet<Guid>();
 					HashSet<Guid> hashSet4 = new HashSet<Guid>();
 					HashSet<Guid> hashSet5 = new HashSet<Guid>();
-					foreach (Lanlavik.PV.Common.Supply.Phyto.PhytoUse phytoUse in ((List<Lanlavik.PV.Common.Supply.Phyto.PhytoUse>)value.PhytoUses))
+					foreach (Lanlavik.PV.Common.Supply.Phyto.PhytoUse phytoUse in value.PhytoUses)
 					{
 						hashSet3.Add(phytoUse.PhytoUseSupportId);
 						hashSet4.Add(phytoUse.PhytoUseTargetId);
@@ -1813,12 +1801,12 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					}, out businessResult5);
 					businessResult.Merge(businessResult5);
 					List<Lanlavik.PV.Common.Supply.Phyto.PhytoUse> list = new List<Lanlavik.PV.Common.Supply.Phyto.PhytoUse>();
-					foreach (Lanlavik.PV.Common.Supply.Phyto.PhytoUse phytoUse2 in ((List<Lanlavik.PV.Common.Supply.Phyto.PhytoUse>)value.PhytoUses))
+					foreach (Lanlavik.PV.Common.Supply.Phyto.PhytoUse phytoUse2 in value.PhytoUses)
 					{
 						// Each national use is copied under a fresh id and attached to this
 						// product. Its original id is kept in NationalId to remember where it came
 						// from.
-						phytoUse2.NationalId = new Guid?(phytoUse2.Id);
+						phytoUse2.NationalId = phytoUse2.Id;
 						phytoUse2.Id = Guid.NewGuid();
 						phytoUse2.PhytoId = base.CurrentItems.CurrentItem.Id;
 						list.Add(phytoUse2);
@@ -1832,7 +1820,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					{
 						DataKinds = DataKinds.User,
 						LoadingLevel = global::Lanlavik.PV.Common.LoadingLevel.OneDetails,
-						IdsToLoad = new HashSet<Guid>(from composition in ((List<Lanlavik.PV.Common.Supply.Phyto.PhytoComposition>)value.PhytoCompositions)
+						IdsToLoad = new HashSet<Guid>(from composition in value.PhytoCompositions
 						select composition.ActiveSubstanceId)
 					};
 					// The active substance lookup is skipped when the national product has no
@@ -1849,7 +1837,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 					{
 						if (base.CurrentItems.CurrentItem.PhytoCompositions == null)
 						{
-							((Lanlavik.Data.EditableAdapterBase<Lanlavik.PV.Common.Supply.Phyto.Phyto>)base.CurrentItems.CurrentItem).Entity.PhytoCompositions = new Lanlavik.PV.Common.Supply.Phyto.PhytoCompositionCollection();
+							base.CurrentItems.CurrentItem.Entity.PhytoCompositions = new Lanlavik.PV.Common.Supply.Phyto.PhytoCompositionCollection();
 						}
 						base.CurrentItems.CurrentItem.PhytoCompositions.SetValues(value.PhytoCompositions, true);
 					}
@@ -1965,7 +1953,7 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 						base.CurrentItems.CurrentItem.SupplyDescription.BeginEdit();
 						if (supplyUnitKind == SupplyUnitKind.Purchase)
 						{
-							base.CurrentItems.CurrentItem.SupplyDescription.PurchaseUnitId = new Guid?(unitId);
+							base.CurrentItems.CurrentItem.SupplyDescription.PurchaseUnitId = unitId;
 						}
 						else
 						{
@@ -1983,21 +1971,21 @@ namespace Lanlavik.PV.Core.Supply.Phyto
 
 		private void UpdateButtonStockPriceSupply()
 		{
-			this.IconeButtonStockPriceSupply = (ImageSource)((global::System.Windows.Application)Lanlavik.Progiciel.Windows.Application.Current).FindResource("IconeStockAppro");
+			this.IconeButtonStockPriceSupply = (ImageSource)Lanlavik.Progiciel.Windows.Application.Current.FindResource("IconeStockAppro");
 			this.HeaderButtonStockPriceSupply = Lanlavik.ApplicationResources.Instance.GetString("Ribbon.StockSupply");
 			this.HeaderGroupStockPriceSupply = Lanlavik.ApplicationResources.Instance.GetString("Ribbon.Stocks");
 			// Function 10245 takes precedence over 143. With neither, the plain stock icon and
 			// labels set above stay.
 			if (!FunctionManagerClientHelper.IsRightTypeNone(FunctionManager.Instance, "10245"))
 			{
-				this.IconeButtonStockPriceSupply = (ImageSource)((global::System.Windows.Application)Lanlavik.Progiciel.Windows.Application.Current).FindResource("IconePrixStockAppro");
+				this.IconeButtonStockPriceSupply = (ImageSource)Lanlavik.Progiciel.Windows.Application.Current.FindResource("IconePrixStockAppro");
 				this.HeaderButtonStockPriceSupply = Lanlavik.ApplicationResources.Instance.GetString("Ribbon.StockPriceSupply");
 				this.HeaderGroupStockPriceSupply = Lanlavik.ApplicationResources.Instance.GetString("Ribbon.StocksPricesGroupe");
 				return;
 			}
 			if (!FunctionManagerClientHelper.IsRightTypeNone(FunctionManager.Instance, "143"))
 			{
-				this.IconeButtonStockPriceSupply = (ImageSource)((global::System.Windows.Application)Lanlavik.Progiciel.Windows.Application.Current).FindResource("IconeTarif");
+				this.IconeButtonStockPriceSupply = (ImageSource)Lanlavik.Progiciel.Windows.Application.Current.FindResource("IconeTarif");
 				this.HeaderButtonStockPriceSupply = Lanlavik.ApplicationResources.Instance.GetString("Ribbon.SupplyPrice");
 				this.HeaderGroupStockPriceSupply = Lanlavik.ApplicationResources.Instance.GetString("Ribbon.StocksPricesGroupe");
 			}
