@@ -109,12 +109,12 @@ namespace Lanlavik.PV.Core.Parcels.Plot
       foreach (PlotView plotView in (IEnumerable<PlotView>) CurrentItems)
       {
         Guid? isletId = plotView.PlotDescription.IsletId;
-        Guid id = ((InputPropertyDescriptorEventArgs<Lanlavik.PV.Common.Parcels.Islet.Islet, IsletView>) e).EntityView.Id;
+        Guid id = e.EntityView.Id;
         // GetValueOrDefault alone would match a null islet against an empty id, so HasValue is
         // also required. References are kept while islets are being merged. Otherwise they are set
         // to Guid.Empty rather than null, without marking the plot as edited.
         if (isletId.GetValueOrDefault() == id && isletId.HasValue && (IsletModule == null || !IsletModule.IsMerging))
-          ((ViewBase<PlotDescription>) plotView.PlotDescription).SetValueWithoutEdit<PlotDescriptionView, Guid?>(PlotDescriptionView.IsletIdProperty, new Guid?(System.Guid.Empty));
+          plotView.PlotDescription.SetValueWithoutEdit<PlotDescriptionView, Guid?>(PlotDescriptionView.IsletIdProperty, System.Guid.Empty);
       }
     }
 
@@ -122,17 +122,17 @@ namespace Lanlavik.PV.Core.Parcels.Plot
       object sender,
       UpdatablePropertyChangingEventArgs<PlotDescription, PlotDescriptionView, Guid> e)
     {
-      PlotView parentView = (PlotView) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView;
-      LookupFarm entity1 = LookupFarmDataProvider.GetEntity(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid>) e).CurrentValue);
+      PlotView parentView = (PlotView) e.EntityView.ParentView;
+      LookupFarm entity1 = LookupFarmDataProvider.GetEntity(e.CurrentValue);
       LookupFarm entity2 = LookupFarmDataProvider.GetEntity(e.ProposedValue);
       // A farm change inside the same farm group is refused for existing plots and during merges.
       // It is allowed only for a plot being added outside a merge. If either farm lookup is null,
       // the change counts as a different group and takes the confirmation path below.
       if (entity2 != null && entity1 != null && !PlotRule.CheckFarmGroupChanged(entity1.FarmGroupId, entity2.FarmGroupId))
       {
-        if (!((UpdatableObjectBase) CurrentItems.CurrentItem).IsAdding || IsMerging)
+        if (!CurrentItems.CurrentItem.IsAdding || IsMerging)
         {
-          e.BusinessResult.AddError<Guid>((System.Linq.Expressions.Expression<Func<Guid>>) (() => ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.FarmId), BusinessErrorKindsPV.EntityRef.UsingError, "Core.Parcels.Plot.Message.CannotChangePlotFarmGroup");
+          e.BusinessResult.AddError<Guid>(() => ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.FarmId, BusinessErrorKindsPV.EntityRef.UsingError, "Core.Parcels.Plot.Message.CannotChangePlotFarmGroup");
           return;
         }
       }
@@ -141,7 +141,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         Function function = FunctionManager.Instance.GetFunction("125");
         // The confirmation appears only when right 125 is enabled and the plot is an existing
         // cultivated plot. Answering No cancels the new farm value, and the old farm is kept.
-        if (function != null && function.RightType == RightType.Enable && (!((UpdatableObjectBase) parentView).IsAdding && parentView.PlotCrop.PVPlotKind == PVPlotKinds.Cultivated) && DialogBox.ShowMessage(ApplicationResources.Instance.GetString("Core.Parcels.Plot.Message.ConfirmDeleteFertiActionInFarmChanging"), MessageBoxButton.YesNo) == MessageBoxResult.No)
+        if (function != null && function.RightType == RightType.Enable && (!parentView.IsAdding && parentView.PlotCrop.PVPlotKind == PVPlotKinds.Cultivated) && DialogBox.ShowMessage(ApplicationResources.Instance.GetString("Core.Parcels.Plot.Message.ConfirmDeleteFertiActionInFarmChanging"), MessageBoxButton.YesNo) == MessageBoxResult.No)
           e.CancelValue = true;
       }
     }
@@ -151,33 +151,33 @@ namespace Lanlavik.PV.Core.Parcels.Plot
       UpdatablePropertyChangedEventArgs<PlotDescription, PlotDescriptionView, Guid> e)
     {
       // An empty farm skips the dependent resets but still reaches ClearPlotSpecifications below.
-      if (!GuidHelper.IsNullOrEmpty(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid>) e).CurrentValue))
+      if (!GuidHelper.IsNullOrEmpty(e.CurrentValue))
       {
         // The city is filled in from the farm only when none was entered yet, so an existing city
         // is never overwritten.
-        if (string.IsNullOrEmpty(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.CityId))
-          ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.CityId = GetCityId(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.FarmId, ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.CityId);
-        ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.IsletId = new Guid?();
+        if (string.IsNullOrEmpty(e.EntityView.CityId))
+          e.EntityView.CityId = GetCityId(e.EntityView.FarmId, e.EntityView.CityId);
+        e.EntityView.IsletId = null;
         // In Portugal, soil, leaf and irrigation-water analyses are tied to the farm, so they are
         // detached when the farm changes.
         if (FunctionManagerClientHelper.GetSolutionCustomerKind() == CustomerKind.Portugal)
         {
-          ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.SoilAnalysisId = new Guid?();
-          PlotView parentView = ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView;
+          e.EntityView.SoilAnalysisId = null;
+          PlotView parentView = e.EntityView.ParentView as PlotView;
           if (parentView.PlotPtAnalysis != null)
           {
-            parentView.PlotPtAnalysis.LeafAnalysisId = new Guid?();
-            parentView.PlotPtAnalysis.IrrigationWaterAnalysisId = new Guid?();
+            parentView.PlotPtAnalysis.LeafAnalysisId = null;
+            parentView.PlotPtAnalysis.IrrigationWaterAnalysisId = null;
           }
         }
         // The cadastral collection may not be loaded yet. It is loaded first so that SetValues has
         // a target, and is then emptied.
-        if ((((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView).PlotCadastralPlots == null)
-          LoadPlotCadastralPlots(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView);
-        (((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView).PlotCadastralPlots.SetValues((object) new PlotCadastralPlotCollection(), false);
-        CopyPlotData((PlotView) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView, ((InputPropertyDescriptorBase) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid>) e).Property).Name, (object) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid>) e).CurrentValue);
+        if ((e.EntityView.ParentView as PlotView).PlotCadastralPlots == null)
+          LoadPlotCadastralPlots(e.EntityView.ParentView as PlotView);
+        (e.EntityView.ParentView as PlotView).PlotCadastralPlots.SetValues((object) new PlotCadastralPlotCollection(), false);
+        CopyPlotData((PlotView) e.EntityView.ParentView, ((InputPropertyDescriptorBase) e.Property).Name, e.CurrentValue);
       }
-      ClearPlotSpecifications(e.OldValue, ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid>) e).CurrentValue, ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView);
+      ClearPlotSpecifications(e.OldValue, e.CurrentValue, e.EntityView.ParentView as PlotView);
     }
 
     private void ClearPlotSpecifications(
@@ -199,62 +199,61 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         return;
       // The matches are copied with ToList before any Remove, because removing items from the
       // collection while it is still being enumerated would break the enumeration.
-      foreach (PlotSpecificationView specificationView in plotView.PlotSpecifications.Where<PlotSpecificationView>((Func<PlotSpecificationView, bool>) (item => !GuidHelper.IsNullOrEmpty(item.SpecificationId) && !GuidHelper.IsNullOrEmpty(LookupSpecificationDataProvider.GetEntity(item.SpecificationId).CompanyId))).ToList<PlotSpecificationView>())
-        ((ListViewBase<PlotSpecificationView>) plotView.PlotSpecifications).Remove((object) specificationView);
+      foreach (PlotSpecificationView specificationView in plotView.PlotSpecifications.Where<PlotSpecificationView>(item => !GuidHelper.IsNullOrEmpty(item.SpecificationId) && !GuidHelper.IsNullOrEmpty(LookupSpecificationDataProvider.GetEntity(item.SpecificationId).CompanyId)).ToList<PlotSpecificationView>())
+        plotView.PlotSpecifications.Remove(specificationView);
     }
 
     private void BlockNumberProperty_Changed(
       object sender,
       UpdatablePropertyChangedEventArgs<PlotDescription, PlotDescriptionView, string> e)
     {
-      PlotView parentView = ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView;
-      CopyPlotData(parentView, ((InputPropertyDescriptorBase) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, string>) e).Property).Name, (object) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, string>) e).CurrentValue);
+      PlotView parentView = e.EntityView.ParentView as PlotView;
+      CopyPlotData(parentView, ((InputPropertyDescriptorBase) e.Property).Name, e.CurrentValue);
     }
 
     private void IsletIdProperty_Changed(
       object sender,
       UpdatablePropertyChangedEventArgs<PlotDescription, PlotDescriptionView, Guid?> e)
     {
-      LookupIslet lookupIslet = (LookupIslet) null;
-      PlotView parentView = ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.ParentView as PlotView;
+      LookupIslet lookupIslet = null;
+      PlotView parentView = e.EntityView.ParentView as PlotView;
       BusinessResult businessResult;
       // Both null and Guid.Empty count as no islet, so no lookup is done and lookupIslet stays
       // null.
-      if (((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue.HasValue)
+      if (e.CurrentValue.HasValue)
       {
-        Guid? currentValue = ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue;
+        Guid? currentValue = e.CurrentValue;
         if (currentValue.Value != System.Guid.Empty)
           lookupIslet = this.GetLookupIslet(currentValue.Value);
       }
       // The islet's city is used only as a default when the plot has no city yet.
-      if (lookupIslet != null && !string.IsNullOrEmpty(lookupIslet.CityId) && string.IsNullOrEmpty(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.CityId))
-        ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView.CityId = lookupIslet.CityId;
+      if (lookupIslet != null && !string.IsNullOrEmpty(lookupIslet.CityId) && string.IsNullOrEmpty(e.EntityView.CityId))
+        e.EntityView.CityId = lookupIslet.CityId;
       if (parentView.PlotCrop.PVPlotKind == PVPlotKinds.Cultivated)
       {
         // The plot's surface moves from the old islet to the new one. It is added to the new islet
         // here and subtracted from the old one below. For example, a 2.5 surface moves +2.5 onto
         // the new islet and -2.5 off the old. Only cultivated plots count toward an islet's
         // surface.
-        if (!GuidHelper.IsNullOrEmpty(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue))
-          this.InstanceFor<LookupIsletDataProvider>((IObjectDescription<LookupIsletDataProvider>) LookupIsletDataProvider.Description).UpdateIsletSurface(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue.Value, parentView.PlotSurfaces.Surface.Value, PlotUnit, IsletUnit);
+        if (!GuidHelper.IsNullOrEmpty(e.CurrentValue))
+          this.InstanceFor<LookupIsletDataProvider>(LookupIsletDataProvider.Description).UpdateIsletSurface(e.CurrentValue.Value, parentView.PlotSurfaces.Surface.Value, PlotUnit, IsletUnit);
         if (!GuidHelper.IsNullOrEmpty(e.OldValue))
-          this.InstanceFor<LookupIsletDataProvider>((IObjectDescription<LookupIsletDataProvider>) LookupIsletDataProvider.Description).UpdateIsletSurface(e.OldValue.Value, -parentView.PlotSurfaces.Surface.Value, PlotUnit, IsletUnit);
+          this.InstanceFor<LookupIsletDataProvider>(LookupIsletDataProvider.Description).UpdateIsletSurface(e.OldValue.Value, -parentView.PlotSurfaces.Surface.Value, PlotUnit, IsletUnit);
       }
-      CopyPlotData(parentView, ((InputPropertyDescriptorBase) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).Property).Name, (object) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue);
-      if (((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue.HasValue && parentView.PlotPAC != null)
+      CopyPlotData(parentView, ((InputPropertyDescriptorBase) e.Property).Name, e.CurrentValue);
+      if (e.CurrentValue.HasValue && parentView.PlotPAC != null)
       {
         // If the plot returns to the islet it was saved with, the stored declaration number is
         // restored instead of generating a new one. This keeps a round trip from changing the
         // number.
-        if (GuidHelper.IsEqual(((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue.Value, ((EditableAdapterBase<PlotDescription>) ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView>) e).EntityView).Entity.IsletId))
+        if (GuidHelper.IsEqual(e.CurrentValue.Value, e.EntityView.Entity.IsletId))
         {
-          parentView.PlotPAC.PACNumber = ((EditableAdapterBase<Lanlavik.PV.Common.Parcels.Plot.Plot>) parentView).Entity.PlotPAC.PACNumber;
+          parentView.PlotPAC.PACNumber = parentView.Entity.PlotPAC.PACNumber;
         }
         else
         {
-          PlotView plotView = parentView;
-          Guid? nullable = ((InputPropertyDescriptorEventArgs<PlotDescription, PlotDescriptionView, Guid?>) e).CurrentValue;
-          plotView.GeneratePlotPACNumber(nullable.Value, null);
+          Guid? nullable = e.CurrentValue;
+          parentView.GeneratePlotPACNumber(nullable.Value, null);
         }
       }
       if (parentView.PlotPAC != null)
@@ -263,21 +262,20 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         // The association to a plot specification is cleared whenever the islet changes, because
         // it belonged to the previous islet.
         if (associatedPlotSpecificationId.HasValue)
-          parentView.PlotPAC.PACAssociatedPlotSpecificationId = new Guid?();
+          parentView.PlotPAC.PACAssociatedPlotSpecificationId = null;
         if (lookupIslet != null)
         {
           LocationDataProvider locationDataProvider = this.LocationDataProvider;
           LocationFilter locationFilter1 = new LocationFilter();
           locationFilter1.CityId = lookupIslet.CityId;
-          LocationFilter locationFilter2 = locationFilter1;
           LocationPVFilter locationPvFilter = new LocationPVFilter();
           locationPvFilter.DataKinds = DataKinds.Client;
-          locationFilter2.CustomFilter = (object) locationPvFilter;
+          locationFilter1.CustomFilter = locationPvFilter;
           City city = locationDataProvider.GetCity(locationFilter1, out businessResult);
           // The reimplantation flag is reset only when the city lookup succeeds and the city's
           // department requires reimplantation.
           if (this.CheckBusinessResult(businessResult) && Lanlavik.PV.Core.Parcels.PAC.PACRules.IsMandatoryReimplantationDepartment(city.RegionLevel2Code))
-            parentView.PlotPAC.MandatoryReimplantation = new bool?(false);
+            parentView.PlotPAC.MandatoryReimplantation = false;
         }
       }
       // When a plot leaves an islet it previously had, associated specifications are recomputed
@@ -286,15 +284,15 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         this.UpdatePACAssociatedPlotSpecifications(new List<Guid>()
         {
           parentView.Id
-        }, new Guid?());
+        }, null);
     }
 
     public LookupIslet GetLookupIslet(Guid isletId)
     {
       // Errors are passed to CheckBusinessResult, but Value is still returned, which may be null
       // on failure.
-      BusinessResult<LookupIslet> entity = this.InstanceFor<LookupIsletDataProvider>((IObjectDescription<LookupIsletDataProvider>) LookupIsletDataProvider.Description).GetEntity(isletId);
-      this.CheckBusinessResult((BusinessResult) entity);
+      BusinessResult<LookupIslet> entity = this.InstanceFor<LookupIsletDataProvider>(LookupIsletDataProvider.Description).GetEntity(isletId);
+      this.CheckBusinessResult(entity);
       return entity.Value;
     }
   }
