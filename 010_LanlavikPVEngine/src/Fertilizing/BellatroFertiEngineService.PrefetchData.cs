@@ -43,21 +43,21 @@ namespace Lanlavik.PV.Engine.Fertilizing
         return queriesBycriteriaCode;
       // The local connection is taken from the caller's one. DisposeConnectLocal in finally
       // releases it on every exit path, including the early return inside the reader.
-      Connect connectLocal = (Connect) null;
+      Connect connectLocal = null;
       try
       {
         connectLocal = DalHelper.GetConnectLocal(connect);
         string cmdText = "SELECT FDCQ.Query,\r\n    FDC.Code,\r\n    FDC.QueryParameter1,\r\n    FDC.QueryParameter2,\r\n    FDC.QueryParameter3\r\nFROM PV_System.FertiDataCriteria FDC\r\n    INNER JOIN PV_System.FertiDataCriteriaQuery FDCQ ON (FDCQ.Code = FDC.FertiDataCriteriaQueryCode AND FDCQ.DomainId = FDC.DomainId)\r\nWHERE FDC.DomainId = @DomainId \r\n    AND FDC.Code IN (SELECT Code FROM @CriteriaCodes);";
         using (SqlCommand sqlCommand = connectLocal.CreateSqlCommand(cmdText))
         {
-          sqlCommand.Parameters.Add(SqlQueryService.CreateStringTableParameter("@CriteriaCodes", (IEnumerable<string>) unknownCriteriaCodes));
+          sqlCommand.Parameters.Add(SqlQueryService.CreateStringTableParameter("@CriteriaCodes", unknownCriteriaCodes));
           sqlCommand.Parameters.Add(SqlQueryService.CreateLanlavikDomainIdParameter());
           using (SqlDataReader sqlDataReader = sqlCommand.ExecuteReader())
           {
             while (sqlDataReader.Read())
             {
-              string query = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "Query");
-              string stringFromDataReader = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "Code");
+              string query = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Query");
+              string stringFromDataReader = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Code");
               // A criterion with no query text is only traced and is neither cached nor returned.
               // It therefore stays unknown and is queried again on every later call.
               if (query.IsNullOrEmpty())
@@ -69,9 +69,9 @@ namespace Lanlavik.PV.Engine.Fertilizing
               }
               else
               {
-                string dataReader1 = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "QueryParameter1");
-                string dataReader2 = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "QueryParameter2");
-                string dataReader3 = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "QueryParameter3");
+                string dataReader1 = SqlQueryService.GetStringFromDataReader(sqlDataReader, "QueryParameter1");
+                string dataReader2 = SqlQueryService.GetStringFromDataReader(sqlDataReader, "QueryParameter2");
+                string dataReader3 = SqlQueryService.GetStringFromDataReader(sqlDataReader, "QueryParameter3");
                 // The three per-criterion parameters are text substitutions, so a null column
                 // value comes through as whatever GetStringFromDataReader returns for it.
                 query = query.Replace("@QueryParameter1", dataReader1);
@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
                 // '*' is replaced by the two columns aliased Code and Id. The prefix is then cut
                 // at the ']' position taken from the query before the replacement, so the bracket
                 // header must come before any '*'. Otherwise the cut point no longer lines up.
-                query = query.Replace("*", string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0} AS Code, {1} AS Id", (object) strArray[0], (object) strArray[1])).Substring(query.IndexOf(']') + 1);
+                query = query.Replace("*", string.Format(CultureInfo.InvariantCulture, "{0} AS Code, {1} AS Id", strArray[0], strArray[1])).Substring(query.IndexOf(']') + 1);
                 // The criterion code is spliced in as a quoted literal, not as a SQL parameter, so
                 // the cached text holds the code itself.
                 if (query.Contains("@FertiDataCriteriaCode"))
@@ -103,7 +103,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
       }
       finally
       {
-        DalHelper.DisposeConnectLocal((ConnectBase) connectLocal, (ConnectBase) connect);
+        DalHelper.DisposeConnectLocal(connectLocal, connect);
       }
     }
 
@@ -117,7 +117,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         return;
       // A missing key or a non-string value is sent as a null parameter. The parameter is added
       // only when the query declares it.
-      command.Parameters.Add(SqlQueryService.CreateStringParameter(parameterName, _dictionaryCriteria.ContainsKey(keyName) ? _dictionaryCriteria[keyName].Value as string : (string) null, false));
+      command.Parameters.Add(SqlQueryService.CreateStringParameter(parameterName, _dictionaryCriteria.ContainsKey(keyName) ? _dictionaryCriteria[keyName].Value as string : null, false));
     }
 
     private void AddNullableDecimalCriteriaParameter(
@@ -129,9 +129,8 @@ namespace Lanlavik.PV.Engine.Fertilizing
       if (!criteriaParameters.Contains(parameterName))
         return;
       SqlParameterCollection parameters = command.Parameters;
-      string parameterName1 = parameterName;
-      decimal? customCriteriaValue = _dictionaryCriteria.ContainsKey(keyName) ? _dictionaryCriteria[keyName].Value as decimal? : new decimal?();
-      SqlParameter nullableDecimalParameter = SqlQueryService.CreateNullableDecimalParameter(parameterName1, customCriteriaValue);
+      decimal? customCriteriaValue = _dictionaryCriteria.ContainsKey(keyName) ? _dictionaryCriteria[keyName].Value as decimal? : null;
+      SqlParameter nullableDecimalParameter = SqlQueryService.CreateNullableDecimalParameter(parameterName, customCriteriaValue);
       parameters.Add(nullableDecimalParameter);
     }
 
@@ -143,7 +142,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
     {
       if (!criteriaParameters.Contains(parameterName))
         return;
-      Guid? customCriteriaValue = new Guid?();
+      Guid? customCriteriaValue = null;
       // A value that is not itself a Guid? falls back to the entry's Id, so a reference item can
       // supply its identifier.
       if (_dictionaryCriteria.ContainsKey(keyName))
@@ -160,9 +159,8 @@ namespace Lanlavik.PV.Engine.Fertilizing
       if (!criteriaParameters.Contains(parameterName))
         return;
       SqlParameterCollection parameters = command.Parameters;
-      string parameterName1 = parameterName;
-      DateTime? customCriteriaValue = _dictionaryCriteria.ContainsKey(keyName) ? _dictionaryCriteria[keyName].Value as DateTime? : new DateTime?();
-      parameters.Add(SqlQueryService.CreateNullableDateParameter(parameterName1, customCriteriaValue));
+      DateTime? customCriteriaValue = _dictionaryCriteria.ContainsKey(keyName) ? _dictionaryCriteria[keyName].Value as DateTime? : null;
+      parameters.Add(SqlQueryService.CreateNullableDateParameter(parameterName, customCriteriaValue));
     }
 
     private void AddNullableIntCriteriaParameter(
@@ -175,23 +173,21 @@ namespace Lanlavik.PV.Engine.Fertilizing
       if (!criteriaParameters.Contains(parameterName))
         return;
       SqlParameterCollection parameters = command.Parameters;
-      string parameterName1 = parameterName;
       int? nullable1;
       int? nullable2;
       if (!_dictionaryCriteria.ContainsKey(keyName))
       {
-        nullable1 = new int?();
+        nullable1 = null;
         nullable2 = nullable1;
       }
       else
       {
         nullable1 = _dictionaryCriteria[keyName].Value as int?;
-        int num = substractValue;
         // The offset is applied only when a value is present. For example, value 5 with
         // substractValue 1 gives 4, and null stays null.
-        nullable2 = nullable1.HasValue ? new int?(nullable1.GetValueOrDefault() - num) : new int?();
+        nullable2 = nullable1.HasValue ? new int?(nullable1.GetValueOrDefault() - substractValue) : null;
       }
-      parameters.Add(SqlQueryService.CreateNullableIntParameter(parameterName1, nullable2));
+      parameters.Add(SqlQueryService.CreateNullableIntParameter(parameterName, nullable2));
     }
 
     public void Init(
@@ -203,7 +199,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         MethodId = Guid.Empty,
         MethodCode = string.Empty,
         MainFormulaCode = string.Empty,
-        FertiMethodParameters = (FertiMainFormulaParameters) null
+        FertiMethodParameters = null
       };
       _dictionaryCriteria.Clear();
       // PlotDataValue.Id must have a value, or Value throws InvalidOperationException.
@@ -224,7 +220,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
           SoilKindId = _soilKindId
         };
         if (!GuidHelper.IsNullOrEmpty(_fertiCropId))
-          _fertiMethod = GetFertiMethod(mainFormulaParams, (Connect) null);
+          _fertiMethod = GetFertiMethod(mainFormulaParams, null);
         else
           _fertiMethod = new FertiMethod()
           {
@@ -248,7 +244,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
       // property name. Each one must be a FertiEngineDataValue, or the cast throws.
       foreach (PropertyInfo property in typeof (FertiEngineDataIn).GetProperties())
       {
-        object obj = property.GetValue((object) fertiEngineDataIn);
+        object obj = property.GetValue(fertiEngineDataIn);
         if (obj != null)
           _dictionaryCriteria.Add(property.Name, (FertiEngineDataValue) obj);
       }
@@ -276,11 +272,11 @@ namespace Lanlavik.PV.Engine.Fertilizing
       FertiEngineData fertiEngineData,
       Connect connect = null)
     {
-      ParameterHelper.CheckNullParameter((object) fertiEngineData, nameof (fertiEngineData));
+      ParameterHelper.CheckNullParameter(fertiEngineData, nameof (fertiEngineData));
       Dictionary<string, FertiEngineDataValue> results = new Dictionary<string, FertiEngineDataValue>();
       if (fertiEngineData.FertiEngineDataIn == null)
         return results;
-      using (TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption((ConnectBase) connect)))
+      using (TransactionScopeHelper.GetNewTransactionScope(DalHelper.GetTransactionScopeOption(connect)))
       {
         // Order matters: PrefetchDataByCrop and PrefetchDataByUndersownCrop add into the same
         // results dictionary. A code already added by an earlier step makes Add throw.
@@ -291,7 +287,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
       }
       // Union on key/value pairs keeps existing criteria. ToDictionary throws if the same key
       // appears with a different value in both sets.
-      _dictionaryCriteria = _dictionaryCriteria.Union(results).ToDictionary<KeyValuePair<string, FertiEngineDataValue>, string, FertiEngineDataValue>((Func<KeyValuePair<string, FertiEngineDataValue>, string>) (item => item.Key), (Func<KeyValuePair<string, FertiEngineDataValue>, FertiEngineDataValue>) (item => item.Value));
+      _dictionaryCriteria = _dictionaryCriteria.Union(results).ToDictionary<KeyValuePair<string, FertiEngineDataValue>, string, FertiEngineDataValue>(item => item.Key, item => item.Value);
       return results;
     }
 
@@ -310,7 +306,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
       Guid? id2 = fertiEngineData.FertiEngineDataIn.SoilKind.Id;
       // Reference data is cached per department and soil kind pair for the lifetime of this
       // service instance.
-      DefaultDatasByDprtAndSoilKind defaultDatasByDprt = _dptAndSoilKindReferenceDatas.FirstOrDefault((Func<DefaultDatasByDprtAndSoilKind, bool>) (d => d.DepartmentId == id1.Value && d.SoilKindId == id2.Value));
+      DefaultDatasByDprtAndSoilKind defaultDatasByDprt = _dptAndSoilKindReferenceDatas.FirstOrDefault(d => d.DepartmentId == id1.Value && d.SoilKindId == id2.Value);
       if (defaultDatasByDprt != null)
       {
         foreach (ReferenceDataByCode data in defaultDatasByDprt.Datas)
@@ -327,7 +323,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         // The cache entry is registered only after all rows have been read, so a failed query is
         // run again on the next call.
         string cmdText = "  SELECT FV.Code AS Code, FRD.ReferenceValue AS ReferenceValue\r\nFROM PV.FertiReferenceData FRD\r\n    INNER JOIN PV_System.FertiVariableDescription FVD ON (FVD.Id = FRD.FertiVariableDescriptionId AND FVD.DomainId = @LanlavikDomainId)\r\n    INNER JOIN PV_System.FertiVariable FV ON (FV.Id = FVD.FertiVariableId AND FV.DomainId = @LanlavikDomainId)\r\nWHERE FRD.DomainId = @LanlavikDomainId\r\n    AND FRD.CriteriaValue1 = @RegionLevel2Id\r\n    AND FRD.CriteriaValue2 = @SoilKindId\r\n    AND FRD.CriteriaValue3 IS NULL;";
-        Connect connectLocal = (Connect) null;
+        Connect connectLocal = null;
         try
         {
           connectLocal = DalHelper.GetConnectLocal(connect);
@@ -343,13 +339,13 @@ namespace Lanlavik.PV.Engine.Fertilizing
             {
               while (sqlDataReader.Read())
               {
-                string stringFromDataReader = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "Code");
-                object dataReader = SqlQueryService.GetObjectFromDataReader((IDataReader) sqlDataReader, "ReferenceValue");
+                string stringFromDataReader = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Code");
+                object dataReader = SqlQueryService.GetObjectFromDataReader(sqlDataReader, "ReferenceValue");
                 decimal result;
                 // Values that parse with invariant culture become decimals, and anything else
                 // stays as text. For example "1.5" becomes 1.5m, while "1,5" stays the string
                 // "1,5".
-                dataReader = !decimal.TryParse(dataReader.ToString(), NumberStyles.Number & ~NumberStyles.AllowThousands, (IFormatProvider) CultureInfo.InvariantCulture, out result) ? (object) dataReader.ToString() : (object) result;
+                dataReader = !decimal.TryParse(dataReader.ToString(), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result) ? dataReader.ToString() : result;
                 FertiEngineDataValue engineDataValue = new FertiEngineDataValue()
                 {
                   Value = dataReader
@@ -367,7 +363,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         }
         finally
         {
-          DalHelper.DisposeConnectLocal((ConnectBase) connectLocal, (ConnectBase) connect);
+          DalHelper.DisposeConnectLocal(connectLocal, connect);
         }
       }
     }
@@ -383,7 +379,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
       if (_mainCropReferenceDatas == null)
         _mainCropReferenceDatas = new List<DefaultDatasByCrop>();
       Guid? id = fertiEngineData.FertiEngineDataIn.Crop.Id;
-      DefaultDatasByCrop defaultDatasByCrop = _mainCropReferenceDatas.FirstOrDefault((Func<DefaultDatasByCrop, bool>) (d => d.CropId == id.Value));
+      DefaultDatasByCrop defaultDatasByCrop = _mainCropReferenceDatas.FirstOrDefault(d => d.CropId == id.Value);
       if (defaultDatasByCrop != null)
       {
         foreach (ReferenceDataByCode data in defaultDatasByCrop.Datas)
@@ -395,7 +391,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         {
           CropId = fertiEngineData.FertiEngineDataIn.Crop.Id.Value
         };
-        Connect connectLocal = (Connect) null;
+        Connect connectLocal = null;
         try
         {
           connectLocal = DalHelper.GetConnectLocal(connect);
@@ -405,7 +401,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
             sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@CriteriaValue1", fertiEngineData.FertiEngineDataIn.Crop.Id.Value.ToString(), false));
             // Only these variable codes are fetched for the main crop. A new crop-level variable
             // must be added to this list to be prefetched.
-            sqlCommand.Parameters.Add(SqlQueryService.CreateStringTableParameter("@Codes", (IEnumerable<string>) new List<string>()
+            sqlCommand.Parameters.Add(SqlQueryService.CreateStringTableParameter("@Codes", new List<string>()
             {
               "SpringMineralisation",
               "RaisingDelay",
@@ -418,17 +414,17 @@ namespace Lanlavik.PV.Engine.Fertilizing
             {
               while (sqlDataReader.Read())
               {
-                string stringFromDataReader = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "Code");
-                object dataReader = SqlQueryService.GetObjectFromDataReader((IDataReader) sqlDataReader, "ReferenceValue");
+                string stringFromDataReader = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Code");
+                object dataReader = SqlQueryService.GetObjectFromDataReader(sqlDataReader, "ReferenceValue");
                 try
                 {
                   // Convert.ToDecimal throws InvalidCastException rather than FormatException for
                   // non-convertible types, and only FormatException falls back to text.
-                  dataReader = (object) (dataReader is string text ? decimal.Parse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, (IFormatProvider) CultureInfo.InvariantCulture) : Convert.ToDecimal(dataReader, (IFormatProvider) CultureInfo.InvariantCulture));
+                  dataReader = dataReader is string text ? decimal.Parse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture) : Convert.ToDecimal(dataReader, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException)
                 {
-                  dataReader = (object) dataReader.ToString();
+                  dataReader = dataReader.ToString();
                 }
                 FertiEngineDataValue engineDataValue = new FertiEngineDataValue()
                 {
@@ -447,7 +443,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         }
         finally
         {
-          DalHelper.DisposeConnectLocal((ConnectBase) connectLocal, (ConnectBase) connect);
+          DalHelper.DisposeConnectLocal(connectLocal, connect);
         }
       }
     }
@@ -463,7 +459,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
       if (_undersownCropReferenceDatas == null)
         _undersownCropReferenceDatas = new List<DefaultDatasByUndersownCrop>();
       Guid? id = fertiEngineData.FertiEngineDataIn.UndersownCrop.Id;
-      DefaultDatasByUndersownCrop undersownCrop = _undersownCropReferenceDatas.FirstOrDefault((Func<DefaultDatasByUndersownCrop, bool>) (d => d.UndersownCropId == id.Value));
+      DefaultDatasByUndersownCrop undersownCrop = _undersownCropReferenceDatas.FirstOrDefault(d => d.UndersownCropId == id.Value);
       if (undersownCrop != null)
       {
         foreach (ReferenceDataByCode data in undersownCrop.Datas)
@@ -475,7 +471,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         {
           UndersownCropId = fertiEngineData.FertiEngineDataIn.UndersownCrop.Id.Value
         };
-        Connect connectLocal = (Connect) null;
+        Connect connectLocal = null;
         try
         {
           connectLocal = DalHelper.GetConnectLocal(connect);
@@ -485,7 +481,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
             sqlCommand.Parameters.Add(SqlQueryService.CreateStringParameter("@CriteriaValue1", fertiEngineData.FertiEngineDataIn.UndersownCrop.Id.Value.ToString(), false));
             // The undersown crop uses the same query as the main crop, restricted to its
             // coefficient codes.
-            sqlCommand.Parameters.Add(SqlQueryService.CreateStringTableParameter("@Codes", (IEnumerable<string>) new List<string>()
+            sqlCommand.Parameters.Add(SqlQueryService.CreateStringTableParameter("@Codes", new List<string>()
             {
               "A3NMinCoeff",
               "A4NMinCoeff",
@@ -497,15 +493,15 @@ namespace Lanlavik.PV.Engine.Fertilizing
             {
               while (sqlDataReader.Read())
               {
-                string stringFromDataReader = SqlQueryService.GetStringFromDataReader((IDataReader) sqlDataReader, "Code");
-                object dataReader = SqlQueryService.GetObjectFromDataReader((IDataReader) sqlDataReader, "ReferenceValue");
+                string stringFromDataReader = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Code");
+                object dataReader = SqlQueryService.GetObjectFromDataReader(sqlDataReader, "ReferenceValue");
                 try
                 {
-                  dataReader = (object) (dataReader is string text ? decimal.Parse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, (IFormatProvider) CultureInfo.InvariantCulture) : Convert.ToDecimal(dataReader, (IFormatProvider) CultureInfo.InvariantCulture));
+                  dataReader = dataReader is string text ? decimal.Parse(text, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture) : Convert.ToDecimal(dataReader, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException)
                 {
-                  dataReader = (object) dataReader.ToString();
+                  dataReader = dataReader.ToString();
                 }
                 FertiEngineDataValue engineDataValue = new FertiEngineDataValue()
                 {
@@ -524,7 +520,7 @@ namespace Lanlavik.PV.Engine.Fertilizing
         }
         finally
         {
-          DalHelper.DisposeConnectLocal((ConnectBase) connectLocal, (ConnectBase) connect);
+          DalHelper.DisposeConnectLocal(connectLocal, connect);
         }
       }
     }
