@@ -30,11 +30,11 @@ namespace Lanlavik.PV.Core.List.Unit
       out IEnumerable deletedEntityIds,
       out BusinessResult businessResult)
     {
-      ParameterHelper.CheckNullParameter((object) syncContext, nameof (syncContext));
-      UnitCollection partialDeletedEntities = (UnitCollection) null;
-      addedEntities = (IEnumerable) null;
-      updatedEntities = (IEnumerable) null;
-      deletedEntityIds = (IEnumerable) null;
+      ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
+      UnitCollection partialDeletedEntities = null;
+      addedEntities = null;
+      updatedEntities = null;
+      deletedEntityIds = null;
       businessResult = new BusinessResult();
       UnitFilter unitFilter = new UnitFilter()
       {
@@ -52,30 +52,30 @@ namespace Lanlavik.PV.Core.List.Unit
         SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Full;
         UnitCollection content = new UnitDalService().LoadUnits(unitFilter, businessResult);
         if (businessResult.IsSuccess)
-          addedEntities = (IEnumerable) content.Where<Unit>((Func<Unit, bool>) (item => !item.Id.Equals(Guid.Empty)));
-        updatedEntities = (IEnumerable) new UnitCollection();
-        deletedEntityIds = (IEnumerable) new List<Guid>();
-        syncContext.LastAddedEntityId = (string) null;
-        syncContext.LastUpdatedEntityId = (string) null;
-        syncContext.LastDeletedEntityId = (string) null;
+          addedEntities = content.Where<Unit>(item => !item.Id.Equals(Guid.Empty));
+        updatedEntities = new UnitCollection();
+        deletedEntityIds = new List<Guid>();
+        syncContext.LastAddedEntityId = null;
+        syncContext.LastUpdatedEntityId = null;
+        syncContext.LastDeletedEntityId = null;
       }
       else
       {
         // The same filter is run three times. Only SyncAction on the shared CurrentSyncContext
         // changes which rows LoadUnits returns, so it must be set before each call.
         SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Full;
-        addedEntities = (IEnumerable) new UnitDalService().LoadUnits(unitFilter, businessResult);
+        addedEntities = new UnitDalService().LoadUnits(unitFilter, businessResult);
         if (addedEntities == null)
-          addedEntities = (IEnumerable) new UnitCollection();
+          addedEntities = new UnitCollection();
         // The paging marker is read back from the shared context that LoadUnits updated, then
         // copied onto the caller's context.
         syncContext.LastAddedEntityId = SyncSqlQueryService.CurrentSyncContext.LastAddedEntityId;
         if (!businessResult.HasViolations())
         {
           SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Updated;
-          updatedEntities = (IEnumerable) new UnitDalService().LoadUnits(unitFilter, businessResult);
+          updatedEntities = new UnitDalService().LoadUnits(unitFilter, businessResult);
           if (updatedEntities == null)
-            updatedEntities = (IEnumerable) new UnitCollection();
+            updatedEntities = new UnitCollection();
           syncContext.LastUpdatedEntityId = SyncSqlQueryService.CurrentSyncContext.LastUpdatedEntityId;
         }
         // Each later load runs only while no violation has been recorded. After a failure the
@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Core.List.Unit
           partialDeletedEntities = new UnitDalService().LoadUnits(unitFilter, businessResult);
           if (partialDeletedEntities == null)
             partialDeletedEntities = new UnitCollection();
-          deletedEntityIds = (IEnumerable) partialDeletedEntities.Select<Unit, Guid>((Func<Unit, Guid>) (unit => unit.Id));
+          deletedEntityIds = partialDeletedEntities.Select<Unit, Guid>(unit => unit.Id);
           syncContext.LastDeletedEntityId = SyncSqlQueryService.CurrentSyncContext.LastDeletedEntityId;
         }
       }
@@ -106,10 +106,10 @@ namespace Lanlavik.PV.Core.List.Unit
       Dictionary<object, object> switchedEntityIds,
       out BusinessResult businessResult)
     {
-      ParameterHelper.CheckNullParameter((object) syncContext, nameof (syncContext));
-      ParameterHelper.CheckNullParameter((object) addedEntities, nameof (addedEntities));
-      ParameterHelper.CheckNullParameter((object) updatedEntities, nameof (updatedEntities));
-      ParameterHelper.CheckNullParameter((object) deletedEntityIds, nameof (deletedEntityIds));
+      ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
+      ParameterHelper.CheckNullParameter(addedEntities, nameof (addedEntities));
+      ParameterHelper.CheckNullParameter(updatedEntities, nameof (updatedEntities));
+      ParameterHelper.CheckNullParameter(deletedEntityIds, nameof (deletedEntityIds));
       businessResult = new BusinessResult();
       BusinessResult innerBr = new BusinessResult();
       UpdateDataResult updateDataResult = new UpdateDataResult();
@@ -139,7 +139,7 @@ namespace Lanlavik.PV.Core.List.Unit
           businessResult.Merge(deleteBr);
           guidList.Clear();
         }
-        guidList.RemoveAll((Predicate<Guid>) (item => unitIdsToRecreate.Contains(item)));
+        guidList.RemoveAll(item => unitIdsToRecreate.Contains(item));
         // LoadingMode.Load with IdsToLoad loads exactly the refused ids. The mode is set back to
         // Default afterwards so later queries on the shared context are not restricted.
         SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Load;
@@ -153,40 +153,40 @@ namespace Lanlavik.PV.Core.List.Unit
           SyncFilter = parameters
         };
         syncContext.SyncAction = SyncAction.Undefined;
-        updateDataResult.EntitiesToAdd = (IEnumerable) new UnitDalService().LoadUnits(filter, innerBr);
+        updateDataResult.EntitiesToAdd = new UnitDalService().LoadUnits(filter, innerBr);
         SyncSqlQueryService.CurrentSyncContext.LoadingMode = LoadingMode.Default;
         businessResult.Merge(innerBr);
       }
       BusinessResult existingIdsBr = new BusinessResult();
-      List<Guid> existingUnitIds = (List<Guid>) null;
-      List<Guid> properties = addedUnits.Select<Unit, Guid>((Func<Unit, Guid>) (item => item.Id)).ToList<Guid>();
+      List<Guid> existingUnitIds = null;
+      List<Guid> properties = addedUnits.Select<Unit, Guid>(item => item.Id).ToList<Guid>();
       if (properties != null && properties.Any<Guid>())
       {
         // Incoming "added" units whose Id already exists in PV.Unit are moved to the update list.
         // This lets a replayed or duplicate insert become an update instead of a key clash.
-        existingUnitIds = new CommonRuleService().GetExistingIds<Guid>(properties, "PV.Unit", "Id", (Connect) null, existingIdsBr);
+        existingUnitIds = new CommonRuleService().GetExistingIds<Guid>(properties, "PV.Unit", "Id", null, existingIdsBr);
         businessResult.Merge(existingIdsBr);
       }
       if (businessResult.IsSuccess && existingUnitIds != null && existingUnitIds.Any<Guid>())
       {
-        updatedUnits.AddRange(addedUnits.Where<Unit>((Func<Unit, bool>) (item => existingUnitIds.Contains(item.Id))));
-        addedUnits.RemoveAll((Predicate<Unit>) (item => existingUnitIds.Contains(item.Id)));
+        updatedUnits.AddRange(addedUnits.Where<Unit>(item => existingUnitIds.Contains(item.Id)));
+        addedUnits.RemoveAll(item => existingUnitIds.Contains(item.Id));
       }
       // Updates are applied before inserts. Either step is skipped once any violation is present.
       if (!businessResult.HasViolations() && updatedUnits.Any<Unit>())
         new UnitDalService()
         {
           BR = businessResult
-        }.UpdateUnits(new UnitCollection((IEnumerable<Unit>) updatedUnits, 0), unitFilter.FilterInfoLevels);
+        }.UpdateUnits(new UnitCollection(updatedUnits, 0), unitFilter.FilterInfoLevels);
       if (!businessResult.HasViolations() && addedUnits.Any<Unit>())
-        new UnitDalService().AddUnits(new UnitCollection((IEnumerable<Unit>) addedUnits, 0), unitFilter, businessResult);
+        new UnitDalService().AddUnits(new UnitCollection(addedUnits, 0), unitFilter, businessResult);
       // These counts come from the lists after reclassification. For example, 5 added units with 2
       // already existing and 1 incoming update give Added 3 and Updated 3.
       updateDataResult.SynchronizedElementsInfos = new SynchronizedElementsInfos()
       {
-        AddedEntitiesCount = new UnitCollection((IEnumerable<Unit>) addedUnits, 0).Count,
+        AddedEntitiesCount = new UnitCollection(addedUnits, 0).Count,
         DeletedEntitiesCount = guidList.Count,
-        UpdatedEntitiesCount = new UnitCollection((IEnumerable<Unit>) updatedUnits, 0).Count
+        UpdatedEntitiesCount = new UnitCollection(updatedUnits, 0).Count
       };
       return updateDataResult;
     }
