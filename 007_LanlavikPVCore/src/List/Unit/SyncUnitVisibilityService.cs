@@ -31,10 +31,10 @@ namespace Lanlavik.PV.Core.List.Unit
       out IEnumerable deletedEntityIds,
       out BusinessResult businessResult)
     {
-      ParameterHelper.CheckNullParameter((object) syncContext, nameof (syncContext));
-      addedEntities = (IEnumerable) null;
-      updatedEntities = (IEnumerable) null;
-      deletedEntityIds = (IEnumerable) null;
+      ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
+      addedEntities = null;
+      updatedEntities = null;
+      deletedEntityIds = null;
       businessResult = new BusinessResult();
       // A fresh SyncFilter is used here, so syncContext.Parameters does not narrow the visibility
       // load.
@@ -49,22 +49,22 @@ namespace Lanlavik.PV.Core.List.Unit
       SyncSqlQueryService.CurrentSyncContext = syncContext;
       // Visibilities are never sent as additions. Every changed row goes out through the Updated
       // load, and the added marker is cleared.
-      addedEntities = (IEnumerable) new UnitCollection();
-      syncContext.LastAddedEntityId = (string) null;
+      addedEntities = new UnitCollection();
+      syncContext.LastAddedEntityId = null;
       if (!businessResult.HasViolations())
       {
         SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Updated;
-        updatedEntities = (IEnumerable) new UnitVisibilityDalService().LoadUnitVisibilities(unitVisibilityFilter, businessResult);
+        updatedEntities = new UnitVisibilityDalService().LoadUnitVisibilities(unitVisibilityFilter, businessResult);
         if (updatedEntities == null)
-          updatedEntities = (IEnumerable) new UnitVisibilityCollection();
+          updatedEntities = new UnitVisibilityCollection();
         syncContext.LastUpdatedEntityId = SyncSqlQueryService.CurrentSyncContext.LastUpdatedEntityId;
       }
       if (!businessResult.HasViolations())
       {
         // Deletions are not synchronised. If the update load reported violations, deletedEntityIds
         // stays null.
-        deletedEntityIds = (IEnumerable) new List<Guid>();
-        syncContext.LastDeletedEntityId = (string) null;
+        deletedEntityIds = new List<Guid>();
+        syncContext.LastDeletedEntityId = null;
       }
       return syncContext;
     }
@@ -81,10 +81,10 @@ namespace Lanlavik.PV.Core.List.Unit
       Dictionary<object, object> switchedEntityIds,
       out BusinessResult businessResult)
     {
-      ParameterHelper.CheckNullParameter((object) syncContext, nameof (syncContext));
-      ParameterHelper.CheckNullParameter((object) addedEntities, nameof (addedEntities));
-      ParameterHelper.CheckNullParameter((object) updatedEntities, nameof (updatedEntities));
-      ParameterHelper.CheckNullParameter((object) deletedEntityIds, nameof (deletedEntityIds));
+      ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
+      ParameterHelper.CheckNullParameter(addedEntities, nameof (addedEntities));
+      ParameterHelper.CheckNullParameter(updatedEntities, nameof (updatedEntities));
+      ParameterHelper.CheckNullParameter(deletedEntityIds, nameof (deletedEntityIds));
       businessResult = new BusinessResult();
       UpdateDataResult updateDataResult = new UpdateDataResult();
       UnitVisibilityCollection addedVisibilities = new UnitVisibilityCollection(addedEntities.Cast<UnitVisibility>().ToList<UnitVisibility>());
@@ -95,24 +95,24 @@ namespace Lanlavik.PV.Core.List.Unit
       };
       SyncSqlQueryService.CurrentSyncContext = syncContext;
       BusinessResult existingIdsBr = new BusinessResult();
-      List<Guid> existingUnitVisibilityIds = (List<Guid>) null;
-      List<Guid> properties = addedVisibilities.Select<UnitVisibility, Guid>((Func<UnitVisibility, Guid>) (item => item.UnitId)).ToList<Guid>();
+      List<Guid> existingUnitVisibilityIds = null;
+      List<Guid> properties = addedVisibilities.Select<UnitVisibility, Guid>(item => item.UnitId).ToList<Guid>();
       if (properties != null && properties.Any<Guid>())
       {
         // Existence is checked on the UnitId column of PV.UnitVisibility, so an incoming
         // visibility for a unit that already has one becomes an update.
-        existingUnitVisibilityIds = new CommonRuleService().GetExistingIds<Guid>(properties, "PV.UnitVisibility", "UnitId", (Connect) null, existingIdsBr);
+        existingUnitVisibilityIds = new CommonRuleService().GetExistingIds<Guid>(properties, "PV.UnitVisibility", "UnitId", null, existingIdsBr);
         businessResult.Merge(existingIdsBr);
       }
       if (businessResult.IsSuccess && existingUnitVisibilityIds != null && existingUnitVisibilityIds.Any<Guid>())
       {
-        updatedVisibilities.AddRange(addedVisibilities.Where<UnitVisibility>((Func<UnitVisibility, bool>) (item => existingUnitVisibilityIds.Contains(item.UnitId))));
-        addedVisibilities.RemoveAll((Predicate<UnitVisibility>) (item => existingUnitVisibilityIds.Contains(item.UnitId)));
+        updatedVisibilities.AddRange(addedVisibilities.Where<UnitVisibility>(item => existingUnitVisibilityIds.Contains(item.UnitId)));
+        addedVisibilities.RemoveAll(item => existingUnitVisibilityIds.Contains(item.UnitId));
       }
       // Visibilities that remain in the added list after this split are never inserted, and no
       // added count is reported for them.
       if (!businessResult.HasViolations() && updatedVisibilities.Any<UnitVisibility>())
-        new UnitVisibilityDalService().UpdateUnitVisibilities(new UnitVisibilityCollection((IEnumerable<UnitVisibility>) updatedVisibilities), visibilityFilter, businessResult);
+        new UnitVisibilityDalService().UpdateUnitVisibilities(new UnitVisibilityCollection(updatedVisibilities), visibilityFilter, businessResult);
       // UpdatedEntitiesCount includes the visibilities moved over from the added list, even when
       // the update was skipped because of violations.
       updateDataResult.SynchronizedElementsInfos = new SynchronizedElementsInfos()
