@@ -37,15 +37,15 @@ public static class EquipmentPriceDataRecord
         foreach (var price in prices)
         {
             SqlDataRecord sqlDataRecord = new SqlDataRecord(metaData);
-            sqlDataRecord.SetValue(0, (object) price.EquipmentId);
-            sqlDataRecord.SetValue(1, (object) price.HarvestYearId);
+            sqlDataRecord.SetValue(0, price.EquipmentId);
+            sqlDataRecord.SetValue(1, price.HarvestYearId);
             // Every row takes the current domain rather than a value carried by the price.
-            sqlDataRecord.SetValue(2, (object) Lanlavik.PV.Common.DalTools.SqlQueryService.GetCurrentDomainId());
-            sqlDataRecord.SetValue(3, (object) price.Price);
+            sqlDataRecord.SetValue(2, Lanlavik.PV.Common.DalTools.SqlQueryService.GetCurrentDomainId());
+            sqlDataRecord.SetValue(3, price.Price);
             // The unit is stored as an int, 1 for hours and 0 otherwise.
-            sqlDataRecord.SetValue(4, (object) (price.IsHourUnit ? 1 : 0));
-            sqlDataRecord.SetValue(5, (object) price.MaintenanceDepreciation);
-            sqlDataRecord.SetValue(6, (object) price.PurchaseDepreciation);
+            sqlDataRecord.SetValue(4, price.IsHourUnit ? 1 : 0);
+            sqlDataRecord.SetValue(5, price.MaintenanceDepreciation);
+            sqlDataRecord.SetValue(6, price.PurchaseDepreciation);
             datas.Add(sqlDataRecord);
         }
     }
