@@ -199,8 +199,8 @@ namespace Lanlavik.PV.Core.Third.Farm
 		public static void InitializeFarmBenefitDefaultValues(Benefit newBenefit, Guid currentThirdId, Guid harvestYearId, Guid farmId)
 		{
 			// Uses local time, as FinalizeFarmBenefit does for the end date.
-			newBenefit.StartDate = new DateTime?(DateTime.Now);
-			newBenefit.StartCompanyLaborId = new Guid?(currentThirdId);
+			newBenefit.StartDate = DateTime.Now;
+			newBenefit.StartCompanyLaborId = currentThirdId;
             newBenefit.HarvestYearId = harvestYearId;
 			newBenefit.FarmId = farmId;
 		}
@@ -229,8 +229,8 @@ namespace Lanlavik.PV.Core.Third.Farm
 		{
 			if (updatingEntity.IsFinished)
 			{
-				updatingEntity.EndDate = new DateTime?(DateTime.Now);
-				updatingEntity.EndCompanyLaborId = new Guid?(currentThirdId);
+				updatingEntity.EndDate = DateTime.Now;
+				updatingEntity.EndCompanyLaborId = currentThirdId;
 			}
 			else
 			{
