@@ -40,9 +40,9 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
             newAverageLivestock.N = 0.0m;
             newAverageLivestock.P = 0.0m;
             newAverageLivestock.K = 0.0m;
-            newAverageLivestock.IsLocked = (short)0;
-            newAverageLivestock.NManageable = new decimal?();
-            newAverageLivestock.IsNManageableUsed = (short)0;
+            newAverageLivestock.IsLocked = 0;
+            newAverageLivestock.NManageable = null;
+            newAverageLivestock.IsNManageableUsed = 0;
             newAverageLivestock.MilkProduction = 7500;
             newAverageLivestock.AverageDailyGain = 1400;
             newAverageLivestock.LiveWeight = 530;
@@ -114,7 +114,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
                 foreach (AverageLivestockFertilizer livestockFertilizer in averageLivestock.AverageLivestockFertilizers)
                     businessResult.EntitiesRef[averageLivestock].PropertiesRef["AverageLivestockFertilizers"].EntityChildRef[livestockFertilizer].PropertiesRef["Distribution"].Violations.Add(BusinessErrorKindsPV.FieldRef.Consistency, BusinessViolationLevel.Error, "Core.Fertilizing.AverageLivestock.Message.DistributionConsistencyError");
             }
-            businessResult.Merge(AverageLivestockRule.CheckPresenceTimeConsistency(averageLivestock, averageLivestock.MeadowPresence, averageLivestock.AttendanceTime, new decimal?(averageLivestock.CourseTime)));
+            businessResult.Merge(AverageLivestockRule.CheckPresenceTimeConsistency(averageLivestock, averageLivestock.MeadowPresence, averageLivestock.AttendanceTime, averageLivestock.CourseTime));
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Lanlavik.PV.Core.Fertilizing.AverageLivestock
         public static decimal? ComputeBarnPresenceDuration(
             decimal? dailyDurationMeadowPresence)
         {
-            return dailyDurationMeadowPresence > AverageLivestockRule.FullDayDuration ? new decimal?(AverageLivestockRule.ZeroDayDuration) : AverageLivestockRule.FullDayDuration - dailyDurationMeadowPresence;
+            return dailyDurationMeadowPresence > AverageLivestockRule.FullDayDuration ? AverageLivestockRule.ZeroDayDuration : AverageLivestockRule.FullDayDuration - dailyDurationMeadowPresence;
         }
 
         /// <summary>
