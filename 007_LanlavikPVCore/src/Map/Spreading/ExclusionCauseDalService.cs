@@ -68,7 +68,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
 							exclusionCauseMapObject.Cause.MapObjectId = dataAccessReaderResult.GetValue<Guid>("MapObjectId");
 							// A NULL FarmGroupId is read as Guid.Empty. Add and Update turn
 							// Guid.Empty back into NULL, so the value round-trips unchanged.
-							exclusionCauseMapObject.Cause.FarmGroupId = dataAccessReaderResult.GetValue<Guid?>("FarmGroupId", new Guid?(Guid.Empty)).Value;
+							exclusionCauseMapObject.Cause.FarmGroupId = dataAccessReaderResult.GetValue<Guid?>("FarmGroupId", Guid.Empty).Value;
 							exclusionCauseMapObject.Cause.SourceId = dataAccessReaderResult.GetStringValue("SourceId");
 							exclusionCauseMapObject.MapObject = new PVMapObject();
 							exclusionCauseMapObject.MapObject.Wkb = SqlQueryService.GetSqlBytesFromDataReader(dataAccessReaderResult, "BellatroWKB");
@@ -206,7 +206,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
 				using (DataAccessCommand dataAccessCommand = dataAccessSession.CreateSqlCommand(exclusionCauseQueryBuilder.Query))
 				{
 					exclusionCauseQueryBuilder.CopyParams(dataAccessCommand.Parameters);
-					SqlQueryService.CompleteQuery(dataAccessCommand, "PV.ExclusionCause", "Id", new int?(exclusionCauseQueryBuilder.MaxRecord), (FilterBase)null);
+					SqlQueryService.CompleteQuery(dataAccessCommand, "PV.ExclusionCause", "Id", exclusionCauseQueryBuilder.MaxRecord, null);
 					using (DataAccessReaderResult dataAccessReaderResult = dataAccessCommand.ExecuteReader())
 					{
 						while (dataAccessReaderResult.Read())
@@ -221,7 +221,7 @@ namespace Lanlavik.PV.Core.Map.Spreading
 								exclusionCause.Name = dataAccessReaderResult.GetValue<string>("Name", null);
 								exclusionCause.Comment = dataAccessReaderResult.GetValue<string>("Comment", null);
 								exclusionCause.MapObjectId = dataAccessReaderResult.GetValue<Guid>("MapObjectId");
-								exclusionCause.FarmGroupId = dataAccessReaderResult.GetValue<Guid?>("FarmGroupId", new Guid?(Guid.Empty)).Value;
+								exclusionCause.FarmGroupId = dataAccessReaderResult.GetValue<Guid?>("FarmGroupId", Guid.Empty).Value;
 								exclusionCause.ObjectBusinessKindId = dataAccessReaderResult.GetValue<Guid>("ObjectBusinessKindId");
 							}
 							list.Add(exclusionCause);
