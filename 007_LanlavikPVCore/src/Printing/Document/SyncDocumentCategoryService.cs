@@ -32,12 +32,12 @@ namespace Lanlavik.PV.Core.Printing.Document
       out BusinessResult businessResult)
     {
       ParameterHelper.CheckNullParameter(syncContext, nameof (syncContext));
-      DocumentCategoryCollection documentCategories = (DocumentCategoryCollection) null;
-      addedEntities = (IEnumerable) new DocumentCategoryCollection();
-      updatedEntities = (IEnumerable) new DocumentCategoryCollection();
-      deletedEntityIds = (IEnumerable) new List<Guid>();
+      DocumentCategoryCollection documentCategories = null;
+      addedEntities = new DocumentCategoryCollection();
+      updatedEntities = new DocumentCategoryCollection();
+      deletedEntityIds = new List<Guid>();
       businessResult = new BusinessResult();
-      BusinessResult<DocumentCategoryCollection> documentCategoriesResult = (BusinessResult<DocumentCategoryCollection>) null;
+      BusinessResult<DocumentCategoryCollection> documentCategoriesResult = null;
       DocumentCategoryFilter filter = new DocumentCategoryFilter()
       {
         FilterInfoLevels = FilterInfoLevels.GeneralFilterInfoLevel,
@@ -51,29 +51,29 @@ namespace Lanlavik.PV.Core.Printing.Document
       // load.
       SyncSqlQueryService.CurrentSyncContext = syncContext;
       SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Added;
-      documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, (Progiciel.Data.Connect) null);
-      businessResult.Merge((BusinessResult) documentCategoriesResult);
+      documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, null);
+      businessResult.Merge(documentCategoriesResult);
       if (businessResult.IsSuccess)
-        addedEntities = (IEnumerable) documentCategoriesResult.Value;
+        addedEntities = documentCategoriesResult.Value;
       if (businessResult.IsSuccess)
       {
         SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Updated;
-        documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, (Progiciel.Data.Connect) null);
-        businessResult.Merge((BusinessResult) documentCategoriesResult);
+        documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, null);
+        businessResult.Merge(documentCategoriesResult);
         if (businessResult.IsSuccess)
-          updatedEntities = (IEnumerable) documentCategoriesResult.Value;
+          updatedEntities = documentCategoriesResult.Value;
       }
       if (businessResult.IsSuccess)
       {
         SyncSqlQueryService.CurrentSyncContext.SyncAction = SyncAction.Deleted;
-        documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, (Progiciel.Data.Connect) null);
-        businessResult.Merge((BusinessResult) documentCategoriesResult);
+        documentCategoriesResult = DocumentCategoryDalService.LoadDocumentCategories(filter, null);
+        businessResult.Merge(documentCategoriesResult);
         if (businessResult.IsSuccess)
         {
           documentCategories = documentCategoriesResult.Value;
           // Only the ids of deleted categories are sent, and this sequence is evaluated lazily
           // over the loaded collection.
-          deletedEntityIds = (IEnumerable<Guid>) documentCategories.Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (documentCategory => documentCategory.Id));
+          deletedEntityIds = documentCategories.Select<DocumentCategory, Guid>(documentCategory => documentCategory.Id);
         }
       }
       return syncContext;
@@ -101,7 +101,7 @@ namespace Lanlavik.PV.Core.Printing.Document
       // below.
       DocumentCategoryCollection addedDocumentCategories = new DocumentCategoryCollection(addedEntities.Cast<DocumentCategory>().ToList<DocumentCategory>());
       DocumentCategoryCollection updatedDocumentCategories = new DocumentCategoryCollection(updatedEntities.Cast<DocumentCategory>().ToList<DocumentCategory>());
-      List<Guid> deletedDocumentCategoryIds = new List<Guid>((IEnumerable<Guid>) deletedEntityIds.Cast<Guid>());
+      List<Guid> deletedDocumentCategoryIds = new List<Guid>(deletedEntityIds.Cast<Guid>());
       DocumentCategoryFilter documentCategoryFilter = new DocumentCategoryFilter() { FilterInfoLevels = FilterInfoLevels.GeneralFilterInfoLevel, SyncFilter = syncContext.Parameters };
       documentCategoryFilter.SyncFilter.OnlyVisibleInList = false;
       SyncSqlQueryService.CurrentSyncContext = syncContext;
@@ -113,15 +113,15 @@ namespace Lanlavik.PV.Core.Printing.Document
       // it again would duplicate its id.
       if (addedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
       {
-        List<Guid> list = addedDocumentCategories.Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (item => item.Id)).ToList<Guid>();
+        List<Guid> list = addedDocumentCategories.Select<DocumentCategory, Guid>(item => item.Id).ToList<Guid>();
         BusinessResult existingIdsResult = new BusinessResult();
-        List<Guid> existingDocumentCategoryIds = (List<Guid>) null;
+        List<Guid> existingDocumentCategoryIds = null;
         existingDocumentCategoryIds = new CommonRuleService().GetExistingIds(list, "PV.DocumentCategory", "Id", businessResult: existingIdsResult);
         businessResult.Merge(existingIdsResult);
-        if (businessResult.IsSuccess && ((IEnumerable<Guid>) existingDocumentCategoryIds).IsNotNullOrEmpty())
+        if (businessResult.IsSuccess && existingDocumentCategoryIds.IsNotNullOrEmpty())
         {
-          updatedDocumentCategories.AddRange((IEnumerable<DocumentCategory>) addedDocumentCategories.Where<DocumentCategory>((Func<DocumentCategory, bool>) (item => existingDocumentCategoryIds.Contains(item.Id))));
-          addedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => existingDocumentCategoryIds.Contains(item.Id)));
+          updatedDocumentCategories.AddRange(addedDocumentCategories.Where<DocumentCategory>(item => existingDocumentCategoryIds.Contains(item.Id)));
+          addedDocumentCategories.RemoveAll(item => existingDocumentCategoryIds.Contains(item.Id));
         }
       }
       // A category referencing a document that no longer exists is dropped instead of being added;
@@ -130,10 +130,10 @@ namespace Lanlavik.PV.Core.Printing.Document
       {
         BusinessResult checkResult = new BusinessResult();
         List<Guid> list = new List<Guid>();
-        foreach (DocumentCategory documentCategory in (List<DocumentCategory>) addedDocumentCategories)
+        foreach (DocumentCategory documentCategory in addedDocumentCategories)
         {
           checkResult = new BusinessResult();
-          new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>((List<Lanlavik.PV.Common.Printing.Document.Document>) documentCategory.Documents, (Func<Lanlavik.PV.Common.Printing.Document.Document, Guid?>) (document => new Guid?(document.Id)), new SyncDocumentMessageParameters()
+          new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>(documentCategory.Documents, document => document.Id, new SyncDocumentMessageParameters()
           {
             MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
             ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted
@@ -144,7 +144,7 @@ namespace Lanlavik.PV.Core.Printing.Document
         // Removal happens after the loop because the collection cannot change while it is being
         // enumerated.
         foreach (Guid documentId in list)
-          addedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => item.Id == documentId));
+          addedDocumentCategories.RemoveAll(item => item.Id == documentId);
       }
       // Same document check as for added categories, applied to updates, including those moved
       // over from the added list.
@@ -152,10 +152,10 @@ namespace Lanlavik.PV.Core.Printing.Document
       {
         BusinessResult checkResult = new BusinessResult();
         List<Guid> list = new List<Guid>();
-        foreach (DocumentCategory documentCategory in (List<DocumentCategory>) updatedDocumentCategories)
+        foreach (DocumentCategory documentCategory in updatedDocumentCategories)
         {
           checkResult = new BusinessResult();
-          new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>((List<Lanlavik.PV.Common.Printing.Document.Document>) documentCategory.Documents, (Func<Lanlavik.PV.Common.Printing.Document.Document, Guid?>) (document => new Guid?(document.Id)), new SyncDocumentMessageParameters()
+          new SyncDocumentRuleService().CheckExistingData<Lanlavik.PV.Common.Printing.Document.Document>(documentCategory.Documents, document => document.Id, new SyncDocumentMessageParameters()
           {
             MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
             ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DescriptionDataDeleted
@@ -164,7 +164,7 @@ namespace Lanlavik.PV.Core.Printing.Document
             list.Add(documentCategory.Id);
         }
         foreach (Guid documentId in list)
-          updatedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => item.Id == documentId));
+          updatedDocumentCategories.RemoveAll(item => item.Id == documentId);
       }
       List<Guid> entityIdsToDelete = new List<Guid>();
       // Outside conflict resolution, an update for a category missing here means it was deleted
@@ -173,34 +173,34 @@ namespace Lanlavik.PV.Core.Printing.Document
       if (!syncContext.IsUpdatingConflictedData && updatedDocumentCategories.IsNotNullOrEmpty<DocumentCategory>())
       {
         BusinessResult unexistingIdsResult = new BusinessResult();
-        List<Guid> unexistingIds = new CommonRuleService().GetUnexistingIds<Guid>(updatedDocumentCategories.Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (item => item.Id)).ToList<Guid>(), "PV.DocumentCategory", "Id", businessResult: unexistingIdsResult);
+        List<Guid> unexistingIds = new CommonRuleService().GetUnexistingIds<Guid>(updatedDocumentCategories.Select<DocumentCategory, Guid>(item => item.Id).ToList<Guid>(), "PV.DocumentCategory", "Id", businessResult: unexistingIdsResult);
         businessResult.Merge(unexistingIdsResult);
-        if (businessResult.IsSuccess && ((IEnumerable<Guid>) unexistingIds).IsNotNullOrEmpty<Guid>())
+        if (businessResult.IsSuccess && unexistingIds.IsNotNullOrEmpty<Guid>())
         {
-          entityIdsToDelete.AddRange(updatedDocumentCategories.Where<DocumentCategory>((Func<DocumentCategory, bool>) (item => unexistingIds.Contains(item.Id))).Select<DocumentCategory, Guid>((Func<DocumentCategory, Guid>) (item => item.Id)));
+          entityIdsToDelete.AddRange(updatedDocumentCategories.Where<DocumentCategory>(item => unexistingIds.Contains(item.Id)).Select<DocumentCategory, Guid>(item => item.Id));
           foreach (Guid unExistingDocumentCategoryId in unexistingIds)
           {
             Guid documentCategoryId = unExistingDocumentCategoryId;
             // First cannot fail here, since every unexisting id came from this same update list.
-            DocumentCategory entity = updatedDocumentCategories.First<DocumentCategory>((Func<DocumentCategory, bool>) (item => item.Id == documentCategoryId));
+            DocumentCategory entity = updatedDocumentCategories.First<DocumentCategory>(item => item.Id == documentCategoryId);
             new SyncDocumentCategoryRuleService().AddBusinessSyncMessage(entity, new SyncDocumentCategoryMessageParameters()
             {
               MessageId = "Core.Printing.DocumentCategory.Message.SyncDocumentCategoryMessage",
               ErrorKind = BusinessErrorKindsPV.Sync.CommonRef.DeletedModified
-            }, (Progiciel.Data.Connect) null, businessResult);
+            }, null, businessResult);
           }
-          updatedDocumentCategories.RemoveAll((Predicate<DocumentCategory>) (item => unexistingIds.Contains(item.Id)));
+          updatedDocumentCategories.RemoveAll(item => unexistingIds.Contains(item.Id));
         }
       }
       // Each DAL result is merged into the business result, so a failed update stops the add step
       // and earlier conflict messages are kept.
       if (businessResult.IsSuccess && updatedDocumentCategories.Any<DocumentCategory>())
-        businessResult.Merge(DocumentCategoryDalService.UpdateDocumentCategories(updatedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null));
+        businessResult.Merge(DocumentCategoryDalService.UpdateDocumentCategories(updatedDocumentCategories, documentCategoryFilter, null));
       if (businessResult.IsSuccess && addedDocumentCategories.Any<DocumentCategory>())
-        businessResult.Merge(DocumentCategoryDalService.AddDocumentCategories(addedDocumentCategories, documentCategoryFilter, (Progiciel.Data.Connect) null));
+        businessResult.Merge(DocumentCategoryDalService.AddDocumentCategories(addedDocumentCategories, documentCategoryFilter, null));
       // Ids of categories deleted here but changed remotely, returned so the caller can delete
       // them on the other side.
-      updateDataResult.EntityIdsToDelete = (IEnumerable) entityIdsToDelete;
+      updateDataResult.EntityIdsToDelete = entityIdsToDelete;
       updateDataResult.SynchronizedElementsInfos = new SynchronizedElementsInfos();
       // Counts what was submitted after filtering, even when the update or add call failed.
       updateDataResult.SynchronizedElementsInfos.AddedEntitiesCount = addedDocumentCategories.Count;
