@@ -53,8 +53,7 @@ public class ContractController(IRightAdapter rightAdapter, IContractService con
 			return Forbidden();
 		}
 
-		// The DTO is converted before the call; a missing Version makes the converter throw
-		// instead of returning a result.
+		// The DTO is converted before the call; a missing Version is taken as 0.
 		Result<Contract> res = await _contractService.UpdateAsync(id, ContractConverter.ConvertDTOToBusinessObject(contract));
 
 		// On success the updated contract is returned with its warnings; any failure goes through

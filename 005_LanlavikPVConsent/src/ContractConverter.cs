@@ -8,8 +8,7 @@ namespace Lanlavik.PV.Consent;
 public static class ContractConverter
 {
 	/// <summary>
-	/// Null input gives null. A non-null DTO with no Version throws InvalidOperationException from
-	/// .Value.
+	/// Null input gives null. A DTO with no Version gives a contract of version 0.
 	/// </summary>
 	public static Contract? ConvertDTOToBusinessObject(ContractCreateWebDto? contractWebDto)
 	{
@@ -19,7 +18,7 @@ public static class ContractConverter
 		{
 			Name = contractWebDto.Name,
 			Description = contractWebDto.Description,
-			Version = contractWebDto.Version!.Value,
+			Version = contractWebDto.Version ?? 0,
 			ExpiryDate = contractWebDto.ExpiryDate,
 			Details = ConvertDTOToBusinessObject(contractWebDto.Details),
 		};
@@ -33,7 +32,7 @@ public static class ContractConverter
 		{
 			Name = contractWebDto.Name,
 			Description = contractWebDto.Description,
-			Version = contractWebDto.Version!.Value,
+			Version = contractWebDto.Version ?? 0,
 			ExpiryDate = contractWebDto.ExpiryDate,
 			Details = ConvertDTOToBusinessObject(contractWebDto.Details),
 		};

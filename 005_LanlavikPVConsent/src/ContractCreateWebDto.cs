@@ -18,7 +18,7 @@ public sealed class ContractCreateWebDto
 	public required string? Description { get; init; }
 
 	/// <summary>
-	/// Optional for validation, but the converter needs a value.
+	/// Optional; the converter takes 0 when it is omitted.
 	/// </summary>
 	[Shared.Required(false)]
 	public short? Version { get; init; }

@@ -19,7 +19,7 @@ public sealed class ContractUpdateWebDto
 	public required string? Description { get; init; }
 
 	/// <summary>
-	/// Optional for validation, yet conversion needs a value.
+	/// Optional; the converter takes 0 when it is omitted.
 	/// </summary>
 	[Shared.Required(false)]
 	public short? Version { get; init; }

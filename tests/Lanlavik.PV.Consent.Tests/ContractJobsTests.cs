@@ -27,6 +27,22 @@ public class ContractJobsTests(ConsentApiFixture api)
     }
 
     [Fact]
+    public async Task Creates_a_contract_without_a_version()
+    {
+        var caller = await api.NewCallerAsync();
+        var partnerId = await caller.CreatePartnerAsync("P");
+
+        var response = await caller.Client.PostAsJsonAsync($"{Api.Root}/v3/partners/{partnerId}/partner-contracts", new
+        {
+            name = "C", description = "D",
+            details = new[] { new { name = "N", description = "D", conceptId = "Parcel", conceptActionCodes = new[] { "READ" } } },
+        });
+
+        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
+        Assert.Equal(0, (await response.ReadJsonAsync())["version"]!.GetValue<int>());
+    }
+
+    [Fact]
     public async Task Updates_a_contract()
     {
         var caller = await api.NewCallerAsync();
