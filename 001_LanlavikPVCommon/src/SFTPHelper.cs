@@ -184,7 +184,7 @@ namespace Lanlavik.PV.Common
 
                     // Directories and names starting with "." are skipped, which also excludes the
                     // "." and ".." entries.
-                    IEnumerable<SftpFile> fileList = sftp.ListDirectory(remotePath).Cast<SftpFile>().Where(f => !f.IsDirectory && !f.Name.StartsWith("."));
+                    IEnumerable<SftpFile> fileList = sftp.ListDirectory(sftp.WorkingDirectory).Cast<SftpFile>().Where(f => !f.IsDirectory && !f.Name.StartsWith("."));
                     foreach (SftpFile sFTPFile in fileList)
                     {
                         using (Stream fileStream = File.Create(Path.Combine(localPath, sFTPFile.Name)))
