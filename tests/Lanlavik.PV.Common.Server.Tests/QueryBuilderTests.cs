@@ -108,6 +108,19 @@ public class QueryBuilderTests
     }
 
     [Fact]
+    public void AFertiPlotQueryWithABoundingRectangleKeepsOnlyThePlotsMeetingIt()
+    {
+        var qb = new Lanlavik.PV.Common.Fertilizing.FertiPlotQueryBuilder { GeometryBounding = new Rectangle2d(0, 0, 10, 10) };
+        qb.Fields.Set("PV.FertiPlot.Id");
+
+        qb.Build();
+
+        Assert.Contains("JOIN PV.MapObject", qb.From);
+        Assert.Contains("PV.MapObject.Xmax < @Left0", qb.Where);
+        Assert.Equal(new[] { "@Bottom0", "@Top0", "@Left0", "@Right0" }, qb.Params.Select(p => p.ParameterName).Where(n => n.EndsWith("0")));
+    }
+
+    [Fact]
     public void TheCadastralPlotIdsOfASheetAreOnlyThoseOfThatSheet()
     {
         Guid sheet = Guid.NewGuid();

@@ -419,6 +419,15 @@ namespace Lanlavik.PV.Common.Fertilizing
                 _impl.WhereCondition("PV.Farm", "FarmGroupId", this.FarmGroupIds, false);
             }
 
+            if (this.GeometryBounding.HasValue)
+            {
+                // The intersection test reads PV.MapObject, which NeedMapObjectJoin forces when
+                // GeometryBounding is set; index 0 ties the SQL to its rectangle parameters.
+                _impl.AppendIndent(this.Indent + 1);
+                _impl.Append("AND {0}\n", MapObjectQueryHelper.GetSqlWhereIsIntersecting("PV.MapObject", 0));
+                _impl.Params.AddRange(MapObjectQueryHelper.GetRectangleParameters(this.GeometryBounding.Value, 0));
+            }
+
             if (!this.NeedMapObjectJoin && this.OnlyWithGeometry)
             {
                 // Without the MapObject join there is no inner join to drop unlocated plots, so
