@@ -50,4 +50,24 @@ public class FilterDefaultsTests
         Assert.DoesNotContain("MapObjectId IS", qb.Where);
         Assert.Equal(id, qb.Params.Single(p => p.ParameterName == "@Id").Value);
     }
+
+    [Fact]
+    public void IsletAndCadastralPlotQueriesWithNoGeometryModeAreBuiltWithoutAGeometryCondition()
+    {
+        Guid id = Guid.NewGuid();
+        var islets = new IsletQueryBuilder();
+        islets.Fields.Set("PV.Islet.Id");
+        IsletFilterHelper.ClearFilter(islets);
+        islets.Ids = new List<Guid> { id };
+        var cadastralPlots = new Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlotQueryBuilder { GeometryFilter = GeometryFilter.None, Ids = new List<Guid> { id } };
+        cadastralPlots.Fields.Set("PV.CadastralPlot.Id");
+
+        islets.Build();
+        cadastralPlots.Build();
+
+        Assert.Contains("PV.Islet.Id = @Id", islets.Where);
+        Assert.DoesNotContain("MapObjectId IS", islets.Where);
+        Assert.Contains("PV.CadastralPlot.Id = @Id", cadastralPlots.Where);
+        Assert.DoesNotContain("MapObjectId IS", cadastralPlots.Where);
+    }
 }

@@ -329,6 +329,7 @@ namespace Lanlavik.PV.Common.Parcels.CadastralPlot
                     _impl.AppendLine($"AND PV.CadastralPlot.MapObjectId IS NULL");
                     break;
 
+                case GeometryFilter.None:
                 case GeometryFilter.Dont_Care:
                     break;
 

@@ -182,8 +182,8 @@ namespace Lanlavik.PV.Common.Parcels.Islet
                 _impl.AppendLine("AND (PV.Islet.PVIsletKindId & {0}) <> 0", (int)Kinds);
             }
 
-            // With and Without add their NULL test and then jump into Dont_Care. The area and
-            // bounding filters therefore apply to every geometry mode.
+            // With and Without add their NULL test and then jump into Dont_Care, which None
+            // shares. The area and bounding filters therefore apply to every geometry mode.
             switch (GeometryFilter)
             {
                 case GeometryFilter.With:
@@ -196,6 +196,7 @@ namespace Lanlavik.PV.Common.Parcels.Islet
                     _impl.AppendLine($"AND PV.Islet.MapObjectId IS NULL");
                     goto case GeometryFilter.Dont_Care;
 
+                case GeometryFilter.None:
                 case GeometryFilter.Dont_Care:
                     if (Area != null)
                     {
