@@ -191,6 +191,18 @@ public class ActionRulesTests
     }
 
     [Fact]
+    public void Chunks_cut_by_plots_each_get_their_own_share_of_the_drench_volume_and_duration()
+    {
+        var action = ActionOn(ActionStatuses.Realized, (P1, 1m, 1m), (P2, 1m, 1m), (P3, 1m, 1m), (Guid.NewGuid(), 1m, 1m), (Guid.NewGuid(), 1m, 1m));
+
+        // 600 l and 90 minutes over 5 ha: chunks of 2, 2 and 1 ha get 2/5, 2/5 and 1/5 of each.
+        var cut = ActionRule.RespectThreshold(new List<PVAction> { action }, 2, 4, out _);
+
+        Assert.Equal(new[] { 240m, 240m, 120m }, cut.Select(a => a.ActionDescription.DrenchVolume));
+        Assert.Equal(new int?[] { 36, 36, 18 }, cut.Select(a => a.ActionDescription.Duration));
+    }
+
+    [Fact]
     public void A_fertilizer_dose_is_ratio_times_content_per_hectare_and_the_ratio_is_read_back_from_it()
     {
         // SupplyCategories is declared in both 002 and 006 under one name: its Fertilizer (4) is reached through the property's type.

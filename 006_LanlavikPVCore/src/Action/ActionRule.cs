@@ -317,7 +317,7 @@ namespace Lanlavik.PV.Core.Action {
 			while (src.ActionPlots.Count != 0) {
 				Action temp = new Action();
 				temp.Id = Guid.NewGuid();
-				temp.ActionDescription = src.ActionDescription;
+				temp.ActionDescription = CloneableManager.DeepCopy(src.ActionDescription);
 				// Actionplots
 				temp.ActionPlots = new ActionPlotCollection();
 				// supportIds must be captured before RemoveRange. It is used afterwards to pull
