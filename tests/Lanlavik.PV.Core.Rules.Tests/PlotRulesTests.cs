@@ -63,4 +63,12 @@ public class PlotRulesTests
         vine.GrassingKindId = (int)GrapeGrassingKind.NaturalGrassing;
         Assert.Equal(0m, PlantedGrapeRule.CalculateGrassingSurface(vine));
     }
+
+    [Fact]
+    public void One_grassed_row_over_two_grasses_half_of_the_rows()
+    {
+        // 40 rows of 2.5 m on a 100 m square, one in two grassed: 20 x 0.5 x 100.
+        var vine = new PlantedGrape { Surface = 10000, GapBetweenRows = 250, GrassingGapBetweenRows = 50, GrassingKindId = (int)GrapeGrassingKind.OneGrassingRowOverTwo };
+        Assert.Equal(1000m, PlantedGrapeRule.CalculateGrassingSurface(vine));
+    }
 }

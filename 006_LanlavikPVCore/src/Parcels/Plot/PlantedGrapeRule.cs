@@ -313,7 +313,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
           return 0;
 
         case (int)GrapeGrassingKind.OneGrassingRowOverTwo:
-          return rowCount;
+          return rowCount / 2;
 
         case (int)GrapeGrassingKind.AlternateRowGrassing:
           return rowCount / 2;
