@@ -37,6 +37,24 @@ public class ListThirdEquipmentGuidanceTests
     }
 
     [Fact]
+    public void GuidanceQueryBuilder_filters_farms_and_harvest_years_through_tables_the_query_joins()
+    {
+        var farmId = Guid.NewGuid();
+        var harvestYearIds = new List<Guid> { Guid.NewGuid(), Guid.NewGuid() };
+        var builder = new GuidanceQueryBuilder { FarmIds = new List<Guid> { farmId }, HarvestYearIds = harvestYearIds };
+        builder.Fields.Add("PV.Guidance.Id");
+        builder.Build();
+
+        // Only the free-guidance exclusion may name PV.FreeGuidance, inside its own subquery.
+        Assert.DoesNotContain("PV.FreeGuidance.FarmId", builder.Where);
+        Assert.DoesNotContain("PV.FreeGuidance.HarvestYearId", builder.Where);
+        Assert.Contains("PV.Plot.FarmId = @FarmId", builder.Where);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@FarmId" && Equals(p.Value, farmId));
+        Assert.Contains("PV.Plot.HarvestYearId IN (SELECT Id FROM @HarvestYearIds)", builder.Where);
+        Assert.Contains(builder.Params, p => p.ParameterName == "@HarvestYearIds");
+    }
+
+    [Fact]
     public void ReferenceLineQueryBuilder_pages_on_the_last_id_and_filters_farm_groups_by_plot_or_guidance()
     {
         var lastId = Guid.NewGuid();

@@ -365,9 +365,20 @@ namespace Lanlavik.PV.Core.Guidance
             _impl.WhereCondition("PV.MapObject", "SheetId", SheetId);
             _impl.WhereCondition("PV.Guidance", "Id", Ids, false);
             _impl.WhereCondition("PV.Guidance", "OutLineMapObjectId", MapObjectIds, false);
-            // These conditions name PV.FreeGuidance, which no FROM clause in this builder joins.
-            _impl.WhereCondition("PV.FreeGuidance", "FarmId", FarmIds, false);
-            _impl.WhereCondition("PV.FreeGuidance", "HarvestYearId", HarvestYearIds, false);
+            // Free guidances are left out below, so farms and harvest years are matched on the
+            // plots of the guidance's action supports, as the farm groups are.
+            if (FarmIds != null || HarvestYearIds != null)
+            {
+                _impl.AppendIndent(1);
+                _impl.AppendLine(@"AND PV.Guidance.Id IN (SELECT PV.ActionSupport.GuidanceId
+                        FROM PV.ActionSupport
+                        INNER JOIN PV.Plot ON (PV.Plot.SupportId = PV.ActionSupport.SupportId AND PV.Plot.DomainId = PV.ActionSupport.DomainId)
+                        WHERE PV.Plot.DomainId = PV.Guidance.DomainId");
+                _impl.WhereCondition("PV.Plot", "FarmId", FarmIds, false);
+                _impl.WhereCondition("PV.Plot", "HarvestYearId", HarvestYearIds, false);
+                _impl.AppendIndent(1);
+                _impl.AppendLine(")");
+            }
 
             //exclude free guidances
             _impl.AppendIndent(1);
