@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Lanlavik.PV.Common.Fertilizing;
 using Lanlavik.PV.Common.List.Crop;
 using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Fertilizing;
 using Lanlavik.PV.Core.Fertilizing.InitFerti;
+using Lanlavik.PV.Engine.Fertilizing;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Server.Tests;
@@ -75,5 +78,66 @@ public class FertilizingInitTests
         Assert.True(result.IsSuccess);
         Assert.Equal("P1", fertiPlot.FertiPlotDescription.Name);
         Assert.False(fertiPlot.FertiPlotDescription.IsIrrigated);
+    }
+
+    /// <summary>Engine for N whose reference rainfall is 10 mm for every month.</summary>
+    private sealed class TenMillimetreRainEngine : FertiEngineBase
+    {
+        public override void Calc(Guid fertiPlotId, FertiElements fertiElement, FertiEngineData fertiEngineData, List<string> fertiVariables = null) { }
+
+        public override FertiMethod GetFertiMethod(FertiMainFormulaParameters fertiMainFormulaParameters, Lanlavik.Progiciel.Data.Connect connect = null) => null;
+
+        public override void GetReferenceValue(string fertiVariableCode, FertiEngineData fertiEngineData)
+        {
+            typeof(FertiEngineDataOut).GetProperty(fertiVariableCode).SetValue(fertiEngineData.FertiEngineDataOut, (decimal?)10);
+        }
+
+        public override void Initialize(FertiEngineData fertiEngineData, FertiElements fertiElement) { }
+
+        public override void GetFertiVariable(FertiEngineData fertiEngineData, FertiElements fertiElement, List<string> fertiVariables) { }
+    }
+
+    private static FertiPlot CaumswPlotIn(string cityId, Guid harvestYearId)
+    {
+        return new FertiPlot
+        {
+            FertiPlotDescription = new FertiPlotDescription
+            {
+                CityId = cityId,
+                HarvestYearId = harvestYearId,
+                FertiPlotNResult = new FertiPlotNResult { MainFormulaCode = FertiMainFormulaCode.F_X_CAUMSW },
+                FertiPlotCaOResult = new FertiPlotCaOResult(),
+                FertiPlotSResult = new FertiPlotSResult()
+            }
+        };
+    }
+
+    [Fact]
+    public void A_plot_without_local_rainfall_gets_the_global_defaults_even_after_a_plot_of_its_department_that_had_local_rainfall()
+    {
+        var harvestYearId = Guid.NewGuid();
+        string cityWithRainfall = Guid.NewGuid().ToString();
+        string cityWithout = Guid.NewGuid().ToString();
+
+        // The helper's cache already holds both cities' default values, as after their first load.
+        var helper = new FertiInitHelperService();
+        var cache = (List<FertiDefaultValuesItem>)typeof(FertiInitHelperService).GetField("_fertiDefaultValuesCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(helper);
+        cache.Add(new FertiDefaultValuesItem { CityId = cityWithRainfall, HarvestYearId = harvestYearId, FertiDefaultValues = new FertiDefaultValues { Pluvio = new FertiPlotPluvio { PluvioAugust = 55, PluvioOctober = 80 } } });
+        cache.Add(new FertiDefaultValuesItem { CityId = cityWithout, HarvestYearId = harvestYearId, FertiDefaultValues = null });
+
+        var engine = new TenMillimetreRainEngine { FertiElement = FertiElements.N, FertiEngineData = new FertiEngineData() };
+        engine.FertiEngineData.FertiEngineDataIn.Department.Id = Guid.NewGuid();
+        var initParams = new InitFertiPlotParams { ElementsToInitialize = FertiElements.N };
+        var weather = new InitFertiWeather(helper);
+
+        var first = CaumswPlotIn(cityWithRainfall, harvestYearId);
+        weather.Execute(first, initParams, engine);
+        var second = CaumswPlotIn(cityWithout, harvestYearId);
+        weather.Execute(second, initParams, engine);
+
+        Assert.Equal(55m, first.FertiPlotDescription.FertiPlotPluvio.PluvioAugust);
+        Assert.Equal(10m, second.FertiPlotDescription.FertiPlotPluvio.PluvioAugust);
+        Assert.Equal(10m, second.FertiPlotDescription.FertiPlotPluvio.PluvioJuly);
+        Assert.Equal(PluvioDataSourceKind.GlobalDefaultValue, second.FertiPlotDescription.FertiPlotPluvio.DataSourceKind);
     }
 }

@@ -129,10 +129,10 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
             if (!methodCodesToCheck.Contains(methodCode) || engineData == null)
                 return fertiPlotPluvio;
 
-            // Cached by department. The first plot of a department decides whether its defaults
-            // are global reference values or an empty PreviousFertiPlot record, and later plots in
-            // that department reuse that choice even if their own local defaults differ.
-            DefaultDatas defaultDatas = _defaultDatas.FirstOrDefault(d => d.DepartmentId == fertiEngine.FertiEngineData.FertiEngineDataIn.Department.Id);
+            // Cached by department and by whether the plot has local defaults: plots without them
+            // share the global reference values, plots with them an empty PreviousFertiPlot record.
+            DefaultDatas defaultDatas = _defaultDatas.FirstOrDefault(d => d.DepartmentId == fertiEngine.FertiEngineData.FertiEngineDataIn.Department.Id
+                && (d.DataSourceKind == PluvioDataSourceKind.GlobalDefaultValue) == (refValues?.Pluvio == null));
 
             if (defaultDatas == null)
             {
