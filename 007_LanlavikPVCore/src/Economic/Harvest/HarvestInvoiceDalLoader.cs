@@ -151,11 +151,11 @@ namespace Lanlavik.PV.Core.Economic.Harvest
                             });
                         }
                     }
-                    
-                    Common.Sync.SyncSqlQueryService.SaveLastEntityId(businessResult.Value, item => item.Id, thresholdValue);
 
                     if (businessResult.IsSuccess)
                     {
+                        // The last id of this batch is saved only when the batch was read.
+                        Common.Sync.SyncSqlQueryService.SaveLastEntityId(businessResult.Value, item => item.Id, thresholdValue);
                         session.Complete();
                     }
                     return;
