@@ -21,6 +21,7 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
         private readonly FertiGroupDataHelperService _fertiGroupDataHelperService;
         private readonly FertiInitHelperService _fertiInitHelperService;
         private Dictionary<Guid, DateTime?> _undersownCropSowingDates;
+        private Dictionary<Guid, DateTime?> _undersownCropDestructionDates;
         private Dictionary<Guid, decimal?> _nonAbsorbDelays;
 
         //Default values
@@ -93,12 +94,14 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
         /// <param name="cropIds">Liste des identifiant des cultures</param>
         public BusinessResult GetData(List<Guid> plotIds, List<Guid> cropIds)
         {
-            // Both dictionaries are stored on the instance and reused by every later Execute and
-            // ResetInvalidateDates call. A null or empty id list leaves the matching dictionary
-            // unchanged. The delays are fetched only if loading the sowing dates did not fail.
+            // The dictionaries are stored on the instance and reused by every later Execute and
+            // ResetInvalidateDates call. A null or empty id list leaves the matching dictionaries
+            // unchanged. Each later load runs only if the loads before it did not fail.
             var br = new BusinessResult();
             if (EnumerableHelper.IsNotNullOrEmpty(plotIds))
                 _undersownCropSowingDates = FertiDalService.GetDefaultData<DateTime?>("UndersownCropSowingDate", plotIds, br);
+            if (br.IsSuccess && EnumerableHelper.IsNotNullOrEmpty(plotIds))
+                _undersownCropDestructionDates = FertiDalService.GetDefaultData<DateTime?>("UndersownCropDestructionDate", plotIds, br);
             if (br.IsSuccess && EnumerableHelper.IsNotNullOrEmpty(cropIds))
                 _nonAbsorbDelays = FertiDalService.GetDefaultData<Decimal?>("NonAbsorbDelay", cropIds.ToList(), br);
             return br;
@@ -657,11 +660,11 @@ namespace Lanlavik.PV.Core.Fertilizing.InitFerti
             else
             {
                 // Same precondition on GetData as for the sowing date above.
-                DateTime? undersownCropSowingDate;
-                if (_undersownCropSowingDates.TryGetValue(fertiPlot.FertiPlotDescription.PlotId,
-                    out undersownCropSowingDate))
+                DateTime? undersownCropDestructionDate;
+                if (_undersownCropDestructionDates.TryGetValue(fertiPlot.FertiPlotDescription.PlotId,
+                    out undersownCropDestructionDate))
                 {
-                    fertiPlot.FertiPlotDescription.UndersownCropDestructionDate = undersownCropSowingDate;
+                    fertiPlot.FertiPlotDescription.UndersownCropDestructionDate = undersownCropDestructionDate;
                 }
             }
 
