@@ -130,8 +130,8 @@ namespace Lanlavik.PV.Core.Import
                             syncCommand.SetParam("@Host", sFTPTransportParameters?.Host);
                             // A missing block or a port of 0 or less falls back to 22. For
                             // example, Port = 0 is stored as 22, and Port = 2121 is stored
-                            // unchanged. The plain FTP branch below applies the same fallback of
-                            // 22.
+                            // unchanged. The plain FTP branch below falls back to the FTP default
+                            // of 21 instead.
                             syncCommand.SetParam("@Port", sFTPTransportParameters != null && sFTPTransportParameters.Port > 0 ? sFTPTransportParameters.Port : 22);
                             syncCommand.SetParam("@FilePath", sFTPTransportParameters?.FileTransportParameters?.FilePath);
                             syncCommand.SetParam("@FileName", sFTPTransportParameters?.FileName);
@@ -144,7 +144,7 @@ namespace Lanlavik.PV.Core.Import
                             syncCommand.SetParam("@Login", fTPTransportParameters?.Login);
                             syncCommand.SetParam("@Password", fTPTransportParameters?.Password);
                             syncCommand.SetParam("@Host", fTPTransportParameters?.ServerAdress);
-                            syncCommand.SetParam("@Port", fTPTransportParameters != null && fTPTransportParameters.Port > 0 ? fTPTransportParameters.Port : 22);
+                            syncCommand.SetParam("@Port", fTPTransportParameters != null && fTPTransportParameters.Port > 0 ? fTPTransportParameters.Port : 21);
                             syncCommand.SetParam("@FilePath", fTPTransportParameters?.FileTransportParameters?.FilePath);
                             syncCommand.SetParam("@FileName", fTPTransportParameters?.FileName);
                             syncCommand.SetParam("@IsArchiveDisabled", fTPTransportParameters?.IsArchiveDisabled ?? false ? 1 : 0);
@@ -197,7 +197,7 @@ namespace Lanlavik.PV.Core.Import
                             syncCommand.SetParam("@Login", fTPTransportParameters?.Login);
                             syncCommand.SetParam("@Password", fTPTransportParameters?.Password);
                             syncCommand.SetParam("@Host", fTPTransportParameters?.ServerAdress);
-                            syncCommand.SetParam("@Port", fTPTransportParameters != null && fTPTransportParameters.Port > 0 ? fTPTransportParameters.Port : 22);
+                            syncCommand.SetParam("@Port", fTPTransportParameters != null && fTPTransportParameters.Port > 0 ? fTPTransportParameters.Port : 21);
                             syncCommand.SetParam("@FilePath", fTPTransportParameters?.FileTransportParameters?.FilePath);
                             syncCommand.SetParam("@FileName", fTPTransportParameters?.FileName);
                             syncCommand.SetParam("@IsArchiveDisabled", fTPTransportParameters?.IsArchiveDisabled ?? false ? 1 : 0);
