@@ -325,8 +325,9 @@ namespace Lanlavik.PV.Core.Import
             // Nothing is carried over when the plot names no main plot.
             if (!GuidHelper.IsNullOrEmpty(plotToUpdate.PlotCrop.MainPlotId))
             {
-                // Récupère la parcelle mère qui doit être mise à jour
-                Plot mainPlotToUpdate = updatedPlots.FirstOrDefault(item => item.PlotCrop.MainPlotId == plotToUpdate.PlotCrop.MainPlotId);
+                // Récupère la parcelle mère qui doit être mise à jour. When the main plot is not
+                // part of this import, the plot itself stands in and keeps its own city.
+                Plot mainPlotToUpdate = updatedPlots.FirstOrDefault(item => item.Id == plotToUpdate.PlotCrop.MainPlotId) ?? plotToUpdate;
 
                 // modifie la parcelle liée avec les surfaces de sa parcelle mère
                 this.UpdatePlot(plotToUpdate, mapObject, mainPlotToUpdate, canAddFromReferential, functions);
