@@ -176,21 +176,38 @@ namespace Lanlavik.PV.Core.Initialization
                     logFilePath = Path.Combine(logFileDir, logFileName);
                 }
 
-                // On décroche la base
-                oldInstanceSqlHelper.DetachDataBase(databaseName, true);
-
-                // On vérifie que la base n'existe pas déjà dans la nouvelle instance
+                // On vérifie que la base n'existe pas déjà dans la nouvelle instance. When it
+                // does, the old database stays attached to its old instance.
                 if (!newInstanceSqlHelper.ExistBase(databaseName)) 
                 {
-                    // Without a log file, the database is attached from the data file alone.
-                    if (File.Exists(logFilePath))
+                    // On décroche la base
+                    oldInstanceSqlHelper.DetachDataBase(databaseName, true);
+                    try
                     {
-                        // On attache la base dans la nouvelle instance à partir des fichiers de l'ancienne instance
-                        newInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir, logFileDir, Path.GetFileNameWithoutExtension(logFileName), null);
+                        // Without a log file, the database is attached from the data file alone.
+                        if (File.Exists(logFilePath))
+                        {
+                            // On attache la base dans la nouvelle instance à partir des fichiers de l'ancienne instance
+                            newInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir, logFileDir, Path.GetFileNameWithoutExtension(logFileName), null);
+                        }
+                        else
+                        {
+                            newInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir);
+                        }
                     }
-                    else
+                    catch (SqlException)
                     {
-                        newInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir);
+                        // A failed attach puts the database back on the old instance from the same
+                        // files, and the error is then reported below.
+                        if (File.Exists(logFilePath))
+                        {
+                            oldInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir, logFileDir, Path.GetFileNameWithoutExtension(logFileName), null);
+                        }
+                        else
+                        {
+                            oldInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir);
+                        }
+                        throw;
                     }
                 }
                 
