@@ -278,16 +278,15 @@ namespace Lanlavik.PV.Core.List.Crop
                             {
                                 while (dataReader.Read())
                                 {
-                                    // A database match counts only when the matched row is also
-                                    // one of the stages passed in, and that stage's in-memory name
-                                    // is still equal ignoring case. In effect this reports clashes
-                                    // inside the submitted batch: a row whose pending name has
-                                    // changed no longer clashes.
+                                    // A database match counts when the matched row is not one of
+                                    // the stages passed in, or when it is and that stage's
+                                    // in-memory name is still equal ignoring case: a row whose
+                                    // pending name has changed no longer clashes.
                                     GrowthStage gs = growthStages.FirstOrDefault(item => item.Id == SqlQueryService.GetGuidFromDataReader(dataReader, "Id"));
                                     // SQL equality follows the column collation, while this
-                                    // comparison uses CurrentCultureIgnoreCase. A row must satisfy
-                                    // both tests to be reported.
-                                    if (gs != null && String.Compare(gs.Name, growthStage.Name, StringComparison.CurrentCultureIgnoreCase) == 0)
+                                    // comparison uses CurrentCultureIgnoreCase. A submitted row
+                                    // must satisfy both tests to be reported.
+                                    if (gs == null || String.Compare(gs.Name, growthStage.Name, StringComparison.CurrentCultureIgnoreCase) == 0)
                                     {
                                         // With a crop, the violation is placed on the crop's own
                                         // child. FindIndex uses reference equality, so growthStage
@@ -324,11 +323,11 @@ namespace Lanlavik.PV.Core.List.Crop
                             {
                                 while (dataReader.Read())
                                 {
-                                    // Same rule as for names: the matched Id must belong to a
-                                    // submitted stage whose pending code still equals this one,
-                                    // ignoring case.
+                                    // Same rule as for names: the matched Id must be a stored
+                                    // stage not submitted, or a submitted stage whose pending code
+                                    // still equals this one, ignoring case.
                                     GrowthStage gs = growthStages.FirstOrDefault(item => item.Id == SqlQueryService.GetGuidFromDataReader(dataReader, "Id"));
-                                    if (gs != null && String.Compare(gs.Code, growthStage.Code, StringComparison.CurrentCultureIgnoreCase) == 0)
+                                    if (gs == null || String.Compare(gs.Code, growthStage.Code, StringComparison.CurrentCultureIgnoreCase) == 0)
                                     {
                                         if (crop != null)
                                              businessResult.EntitiesRef[crop].PropertiesRef["GrowthStages"].EntityChildRef[((List<GrowthStage>)crop.GrowthStages)[((List<GrowthStage>)crop.GrowthStages).FindIndex(item => item == growthStage)]].PropertiesRef["Code"].Violations.Add(BusinessErrorKindsPV.FieldRef.Unicity, BusinessViolationLevel.Error, "Core.List.Crop.Message.GrowthStageUnicityCode", new[] { growthStage.Code });
