@@ -50,10 +50,11 @@ namespace Lanlavik.PV.Core.List.SoilKind
 
             foreach (Common.List.SoilKind.SoilKind soilKind in AddedSoilKinds)
             {
+                JsonSoilKinds.Add(new JsonSoilKind { Id = soilKind.Id.ToString("B") });
                 foreach (RegionLevel2 regionLevel2 in soilKind.SoilKindRegionLevels2)
                 {
-                    // Each soil kind gives one entry per level-2 region; a soil kind with no
-                    // regions gives none. The Id uses the "B" format, with braces, for example
+                    // Each soil kind gives one region entry per level-2 region; a soil kind with
+                    // no regions gives none. The Id uses the "B" format, with braces, for example
                     // "{xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx}".
                     JsonSoilKindRegions.Add(new JsonSoilKindRegion(soilKind.Id.ToString("B"), regionLevel2.Code));
                 }
