@@ -60,7 +60,7 @@ SELECT
     PV.SheetBusinessKind.Name as UserName
 FROM PV.SheetBusinessKind
     INNER JOIN PV_System.SheetBusinessKindKind ON PV_System.SheetBusinessKindKind.Id = PV.SheetBusinessKind.SheetBusinessKindKindId
-WHERE PV.SheetBusinessKind.DomainId=@DomainId OR PV.SheetBusinessKind.DomainId=@LanlavikDomainId
+WHERE (PV.SheetBusinessKind.DomainId=@DomainId OR PV.SheetBusinessKind.DomainId=@LanlavikDomainId)
     AND EXISTS (
         SELECT 1 
         FROM PV_System.DataSource_ShBusKdKd_MgCountry DSC 
