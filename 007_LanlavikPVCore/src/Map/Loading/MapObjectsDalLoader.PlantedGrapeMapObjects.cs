@@ -24,8 +24,8 @@ namespace Lanlavik.PV.Core.Map.Loading
 
             PlantedGrapeQueryBuilder qb = new PlantedGrapeQueryBuilder();
             PlantedGrapeFilter filter = (PlantedGrapeFilter)Parameters.Filter;
-            // No sheet id is applied here, unlike the other spreading and zone loaders.
             PlantedGrapeFilterHelper.SetFilter(qb, filter);
+            qb.SheetId = Parameters.SheetId;
             // Plantings without a geometry are left out because they cannot be drawn.
             qb.OnlyWithGeometry = true;
 
