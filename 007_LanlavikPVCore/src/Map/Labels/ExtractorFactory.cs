@@ -988,7 +988,7 @@ namespace Lanlavik.PV.Core.Map.Labels
       {
         var us = _owner.GetUnitSettings();
         var filter = new LookupUnitFilter();
-        filter.LoadingLevel = LoadingLevel.Partial;
+        filter.LoadingLevel = LoadingLevel.OnlyFilteredValue;
         filter.IdsToLoad = new HashSet<Guid>
         {
           us.DistanceUnitId

@@ -112,7 +112,7 @@ namespace Lanlavik.PV.Core.Map.Representation
                 _numericLegend = svc.LoadNoSync(numLegId.Yield()).First();
 
                 var unitFilter = new LookupUnitFilter();
-                unitFilter.LoadingLevel = LoadingLevel.Id;
+                unitFilter.LoadingLevel = LoadingLevel.OnlyFilteredValue;
                 unitFilter.IdsToLoad = new HashSet<Guid> { _numericLegend.UnitId };
 
                 BusinessResult br;
