@@ -307,7 +307,10 @@ namespace Lanlavik.PV.Core.Migration
                     {
                         new SqlDataExceptionHandler<object>().Analyze(sExp, businessResult);
                     }
-                    scope.Complete();
+                    if (businessResult.IsSuccess)
+                    {
+                        scope.Complete();
+                    }
                 }
                 return businessResult;
             }
