@@ -850,9 +850,10 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 				arendasContractDatas.AddRange(consumer.Result);
 			}
 
-			// Several contracts can come back for one plan number, and several plots can share a
-			// plan number; each plot in the group gets the same chosen contract.
-			foreach (var info in arendasContractDatas.GroupBy(item => item.CadastralNumber))
+			// A contract can name several plan numbers, several contracts can come back for one plan
+			// number, and several plots can share a plan number; each plot in the group gets the
+			// same chosen contract.
+			foreach (var info in arendasContractDatas.SelectMany(item => item.CadastralNumber, (item, cadastralNumber) => new { item, cadastralNumber }).GroupBy(pair => pair.cadastralNumber, pair => pair.item))
 			{
 				foreach (var cadastralPlot in cadastralPlots.Where(item => item.PlanNumber == info.Key))
 				{

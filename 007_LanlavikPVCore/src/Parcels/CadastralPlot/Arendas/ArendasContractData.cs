@@ -28,7 +28,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot.Arendas
         public string ContractNumber { get; set; }
 
         [JsonProperty(PropertyName = "cadastralNumber")]
-        public string CadastralNumber { get; set; }
+        public List<string> CadastralNumber { get; set; }
         
         [JsonProperty(PropertyName = "url")]
         public string ContractUrl { get; set; }
