@@ -210,7 +210,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 			{
 
 				// Copy parcelles
-				BusinessResult<Lanlavik.PV.Common.Parcels.Plot.Plot> plotBr = CreatePlotFromCadastralPlot(copyToSettings, cadastralPlot, mapObjectIdsToCopy, mapObjectIdDictionary, imageId, sPEKinds, zNTKinds, harvestYearDestination, plotsToAdd, lastCodeAdded, functions, canAddFromReferential);
+				BusinessResult<Lanlavik.PV.Common.Parcels.Plot.Plot> plotBr = CreatePlotFromCadastralPlot(copyToSettings, cadastralPlot, mapObjectIdsToCopy, mapObjectIdDictionary, imageId, sPEKinds, zNTKinds, harvestYearDestination, plotsToAdd, ref lastCodeAdded, functions, canAddFromReferential);
 				result.Merge(plotBr);
 
 				// One plot that fails aborts the whole batch; plots built earlier are not saved.
@@ -416,7 +416,7 @@ namespace Lanlavik.PV.Core.Parcels.CadastralPlot
 			return result;
 		}
 
-		private BusinessResult<Lanlavik.PV.Common.Parcels.Plot.Plot> CreatePlotFromCadastralPlot(CopyToSettings copyToSettings, Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot cadastralPlot, List<Guid> mapObjectIdsToCopy, Dictionary<Guid, Guid> mapObjectIdDictionary, Guid imageId, Lanlavik.PV.Common.Parcels.Plot.SPEKindCollection sPEKinds, Lanlavik.PV.Common.List.ZNT.ZNTKindCollection zNTKinds, Lanlavik.PV.Common.List.HarvestYear.LookupHarvestYear harvestYearDestination, PlotCollection plotsToAdd, string lastCodeAdded, List<FunctionPV> functions, bool canAddFromReferential)
+		private BusinessResult<Lanlavik.PV.Common.Parcels.Plot.Plot> CreatePlotFromCadastralPlot(CopyToSettings copyToSettings, Lanlavik.PV.Common.Parcels.CadastralPlot.CadastralPlot cadastralPlot, List<Guid> mapObjectIdsToCopy, Dictionary<Guid, Guid> mapObjectIdDictionary, Guid imageId, Lanlavik.PV.Common.Parcels.Plot.SPEKindCollection sPEKinds, Lanlavik.PV.Common.List.ZNT.ZNTKindCollection zNTKinds, Lanlavik.PV.Common.List.HarvestYear.LookupHarvestYear harvestYearDestination, PlotCollection plotsToAdd, ref string lastCodeAdded, List<FunctionPV> functions, bool canAddFromReferential)
 		{
 			BusinessResult<Lanlavik.PV.Common.Parcels.Plot.Plot> result = new BusinessResult<Lanlavik.PV.Common.Parcels.Plot.Plot>();
 
