@@ -426,7 +426,7 @@ WHERE LastAction.Number = 1;";
                                 SELECT p.HarvestingDate as Value FROM pv.plot p WHERE p.SupportId = @SupportId";
 
             // Six result sets come back in a fixed order: yield, last operation, progress ratio,
-            // last harvest input, DAR date, recorded date. The reader below consumes them in
+            // last treatment supply, DAR date, recorded date. The reader below consumes them in
             // exactly this order, so any change here must be mirrored there.
             StringBuilder sql = new StringBuilder();
             sql.Append(sqlHarvest);
@@ -446,7 +446,7 @@ WHERE LastAction.Number = 1;";
                 using (var command = session.CreateSqlCommand(sql.ToString()))
                 {
                     command.Parameters.Add(SqlQueryService.CreateGuidParameter("@SupportId", supportId));
-                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@OperationKindId", Int32.Parse(Lanlavik.Data.EnumHelper.GetDataValue(OperationKinds.Harvesting), CultureInfo.InvariantCulture)));
+                    command.Parameters.Add(SqlQueryService.CreateIntParameter("@OperationKindId", Int32.Parse(Lanlavik.Data.EnumHelper.GetDataValue(OperationKinds.Treatment), CultureInfo.InvariantCulture)));
                     command.Parameters.Add(SqlQueryService.CreateIntParameter("@ActionStatusId", (Int32)Lanlavik.PV.Common.ActionStatus.Closed));
                     // The domain parameter is used only by the progress query. The other
                     // statements filter by support id alone.
