@@ -107,27 +107,27 @@ namespace Lanlavik.PV.Core.Third
                     {
                         sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmGroupId", lookupWorkProviderFilter.FarmGroupId));
                     }
-                }
-                lookupWorkProviderCollection = new LookupWorkProviderCollection();
-                using (sqlDataReader = sqlCommand.ExecuteReader())
-                {
-                    lookupWorkProvider = new LookupWorkProvider();
-                    while (sqlDataReader.Read())
+                    lookupWorkProviderCollection = new LookupWorkProviderCollection();
+                    using (sqlDataReader = sqlCommand.ExecuteReader())
                     {
                         lookupWorkProvider = new LookupWorkProvider();
-                        lookupWorkProvider.Id = SqlQueryService.GetGuidFromDataReader(sqlDataReader, "Id");
-                        lookupWorkProvider.Name = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Name");
-                        lookupWorkProvider.FirstName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FirstName");
-                        // This maps the int column back to the enum through the same string value
-                        // used to build the parameter.
-                        lookupWorkProvider.ThirdKind = EnumHelperPV.EnumValueOf<ThirdKinds>(SqlQueryService.GetIntFromDataReader(sqlDataReader, "ThirdKindId").ToString(CultureInfo.InvariantCulture));
-                        lookupWorkProvider.FarmGroupId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "FarmGroupId");
-                        lookupWorkProvider.FarmName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FarmName");
-                        lookupWorkProvider.CompanyId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "CompanyId");
-                        lookupWorkProvider.CompanyName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "CompanyName");
-                        lookupWorkProvider.IsVisible = SqlQueryService.GetSmallIntFromDataReader(sqlDataReader, "IsVisible");
+                        while (sqlDataReader.Read())
+                        {
+                            lookupWorkProvider = new LookupWorkProvider();
+                            lookupWorkProvider.Id = SqlQueryService.GetGuidFromDataReader(sqlDataReader, "Id");
+                            lookupWorkProvider.Name = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Name");
+                            lookupWorkProvider.FirstName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FirstName");
+                            // This maps the int column back to the enum through the same string value
+                            // used to build the parameter.
+                            lookupWorkProvider.ThirdKind = EnumHelperPV.EnumValueOf<ThirdKinds>(SqlQueryService.GetIntFromDataReader(sqlDataReader, "ThirdKindId").ToString(CultureInfo.InvariantCulture));
+                            lookupWorkProvider.FarmGroupId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "FarmGroupId");
+                            lookupWorkProvider.FarmName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FarmName");
+                            lookupWorkProvider.CompanyId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "CompanyId");
+                            lookupWorkProvider.CompanyName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "CompanyName");
+                            lookupWorkProvider.IsVisible = SqlQueryService.GetSmallIntFromDataReader(sqlDataReader, "IsVisible");
 
-                        lookupWorkProviderCollection.Add(lookupWorkProvider);
+                            lookupWorkProviderCollection.Add(lookupWorkProvider);
+                        }
                     }
                 }
                 // The scope is completed only after every row has been read. An exception before
@@ -235,24 +235,24 @@ namespace Lanlavik.PV.Core.Third
                     {
                         sqlCommand.Parameters.Add(SqlQueryService.CreateGuidParameter("@FarmGroupId", lookupServiceProviderFilter.FarmGroupId));
                     }
-                }
-                lookupServiceProviderCollection = new LookupServiceProviderCollection();
-                using (sqlDataReader = sqlCommand.ExecuteReader())
-                {
-                    while (sqlDataReader.Read())
+                    lookupServiceProviderCollection = new LookupServiceProviderCollection();
+                    using (sqlDataReader = sqlCommand.ExecuteReader())
                     {
-                        lookupServiceProvider = new LookupServiceProvider();
-                        lookupServiceProvider.Id = SqlQueryService.GetGuidFromDataReader(sqlDataReader, "Id");
-                        lookupServiceProvider.Name = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Name");
-                        lookupServiceProvider.FirstName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FirstName");
-                        lookupServiceProvider.ThirdKind = EnumHelperPV.EnumValueOf<ThirdKinds>(SqlQueryService.GetIntFromDataReader(sqlDataReader, "ThirdKindId").ToString(CultureInfo.InvariantCulture));
-                        lookupServiceProvider.FarmGroupId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "FarmGroupId");
-                        lookupServiceProvider.FarmName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FarmName");
-                        lookupServiceProvider.CompanyId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "CompanyId");
-                        lookupServiceProvider.CompanyName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "CompanyName");
-                        lookupServiceProvider.IsVisible = SqlQueryService.GetSmallIntFromDataReader(sqlDataReader, "IsVisible");
+                        while (sqlDataReader.Read())
+                        {
+                            lookupServiceProvider = new LookupServiceProvider();
+                            lookupServiceProvider.Id = SqlQueryService.GetGuidFromDataReader(sqlDataReader, "Id");
+                            lookupServiceProvider.Name = SqlQueryService.GetStringFromDataReader(sqlDataReader, "Name");
+                            lookupServiceProvider.FirstName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FirstName");
+                            lookupServiceProvider.ThirdKind = EnumHelperPV.EnumValueOf<ThirdKinds>(SqlQueryService.GetIntFromDataReader(sqlDataReader, "ThirdKindId").ToString(CultureInfo.InvariantCulture));
+                            lookupServiceProvider.FarmGroupId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "FarmGroupId");
+                            lookupServiceProvider.FarmName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "FarmName");
+                            lookupServiceProvider.CompanyId = SqlQueryService.GetNullableGuidFromDataReader(sqlDataReader, "CompanyId");
+                            lookupServiceProvider.CompanyName = SqlQueryService.GetStringFromDataReader(sqlDataReader, "CompanyName");
+                            lookupServiceProvider.IsVisible = SqlQueryService.GetSmallIntFromDataReader(sqlDataReader, "IsVisible");
 
-                        lookupServiceProviderCollection.Add(lookupServiceProvider);
+                            lookupServiceProviderCollection.Add(lookupServiceProvider);
+                        }
                     }
                 }
                 transactionScope.Complete();
