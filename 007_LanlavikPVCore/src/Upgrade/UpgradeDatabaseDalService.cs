@@ -119,7 +119,7 @@ namespace Lanlavik.PV.Core.Upgrade
             return result;
         }
 
-        public static BusinessResult UpdateIsUpgradedProperty(ConnectBase connect, string isUpgradedValue)
+        public static BusinessResult UpdateIsUpgradedProperty(ConnectBase connect, string isUpgradedValue, bool retry = true)
         {
             string procedureName = "PV_System.UpdateIsUpgradedProperty";
             BusinessResult result = new BusinessResult();
@@ -156,14 +156,19 @@ namespace Lanlavik.PV.Core.Upgrade
                 Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "Echec UpdateIsUpgradedProperty : {0} {1}",
                                             string.IsNullOrEmpty(ex.Message) ? string.Empty : ex.Message,
                                             string.IsNullOrEmpty(ex.StackTrace) ? string.Empty : ex.StackTrace));
+                if (!retry)
+                {
+                    result.AddError(0, ex.Message);
+                    return result;
+                }
                 Trace.WriteLine("Relance UpdateIsUpgradedProperty dans 60s");
                 // This blocks the calling thread for the full minute.
                 Thread.Sleep(60000);
-                // On any exception the call waits 60 seconds and retries through the overload
+                // On any exception the call waits 60 seconds and retries once through the overload
                 // below. That overload opens a new admin connection to the same data source and
                 // database, so the retry never reuses the connection that just failed. A retry
-                // that also throws repeats the same wait and retry.
-                return UpdateIsUpgradedProperty(connect.CurrentConnection.DataSource, connect.CurrentConnection.Database, isUpgradedValue);
+                // that also throws returns its error in the result.
+                return UpdateIsUpgradedProperty(connect.CurrentConnection.DataSource, connect.CurrentConnection.Database, isUpgradedValue, false);
             }
 
             return result;
@@ -187,12 +192,12 @@ namespace Lanlavik.PV.Core.Upgrade
         /// Owns the connection it creates and disposes it after the single update. The overload
         /// taking a ConnectBase leaves disposal to its caller.
         /// </summary>
-        public static BusinessResult UpdateIsUpgradedProperty(string dataSource, string databaseName, string isUpgradedValue)
+        public static BusinessResult UpdateIsUpgradedProperty(string dataSource, string databaseName, string isUpgradedValue, bool retry = true)
         {
             BusinessResult result;
             using (ConnectBase connect = DalHelper.CreateConnectBaseWithAdminRight(dataSource, databaseName))
             {
-                result = UpdateIsUpgradedProperty(connect, isUpgradedValue);
+                result = UpdateIsUpgradedProperty(connect, isUpgradedValue, retry);
             }
 
             return result;
