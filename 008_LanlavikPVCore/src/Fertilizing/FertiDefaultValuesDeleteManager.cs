@@ -14,7 +14,7 @@ namespace Lanlavik.PV.Core.Fertilizing
     public class FertiDefaultValuesDeleteManager : PV.Common.EntityDeleteManager<PV.Common.Fertilizing.FertiDefaultValues, FertiDefaultValuesView, Guid>
     {
         /// <summary>
-        /// Null when no service is passed to the constructor.
+        /// Null when no service is passed to the constructor; the module's service is then used.
         /// </summary>
         private readonly IFertiDefaultValuesService _iFertiDefaultValuesService;
 
@@ -47,9 +47,8 @@ namespace Lanlavik.PV.Core.Fertilizing
         /// <returns></returns>
         protected override BusinessResult DeleteEntities(List<Guid> ids)
         {
-            // Needs a service from the constructor; with the default null argument this call
-            // throws.
-            return _iFertiDefaultValuesService.Delete(ids);
+            // Without a service from the constructor, the module's service deletes.
+            return (_iFertiDefaultValuesService ?? Module.InstanceOf<IFertiDefaultValuesService>()).Delete(ids);
         }
     }
 }
