@@ -86,7 +86,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             }
 
             Dictionary<Guid, HashSet<Guid>> retakedPlotIdsByActionId = new Dictionary<Guid, HashSet<Guid>>();
-            foreach (Common.Action.Action actionToCopy in selectedActions)
+            foreach (Common.Action.Action actionToCopy in postRetakePreviousIntakesBusinessResult.Value)
             {
                 var operation = inputFertiModule.LookupOperationDataProvider.KeyToEntity(actionToCopy.ActionDescription.OperationId);
                 // Attaches the chosen support to the action for every target plot. The operation
@@ -99,7 +99,7 @@ namespace Lanlavik.PV.Core.Fertilizing
             // The loaded actions are converted into advised copies for the current advice. The map
             // gives the selected actions and their supports, and no supply filter is given on
             // purpose (every supply is kept).
-            postRetakePreviousIntakesBusinessResult.Value = ActionHelper.ConvertActionsToAdvizedActions(selectedActions, inputFertiModule.CurrentAdvice,
+            postRetakePreviousIntakesBusinessResult.Value = ActionHelper.ConvertActionsToAdvizedActions(postRetakePreviousIntakesBusinessResult.Value, inputFertiModule.CurrentAdvice,
                                                                                                         suppliesIdsToKeep: null, selectedActionsAndSupportsIds: retakedPlotIdsByActionId,
                                                                                                         actionDomainSettings: inputFertiModule.ActionSettings.ActionDomainSettings,
                                                                                                         retakeActionData: RetakeActionData.FertiBlock);
