@@ -249,7 +249,9 @@ namespace Lanlavik.PV.Core.Fertilizing
                 // that load itself.
                 if (loadingLookups)
                 {
-                    loadingManager.LoadEntities(this, out businessResult);
+                    BusinessResult loadBusinessResult;
+                    loadingManager.LoadEntities(this, out loadBusinessResult);
+                    businessResult.Merge(loadBusinessResult);
                 }
 
                 // The loaded kinds are recorded only after a load without violations, so a failed
