@@ -93,12 +93,11 @@ namespace Lanlavik.PV.Core.Fertilizing
 				foreach (FertiPlotCollection fertiPlotBlock in fertiPlotByBlock)
 				{
 					// backResult is given back by the service for each block and merged into the
-					// result; success of a block is judged
-					// on the accumulated result, so after one failing block later blocks are no
-					// longer added to the successful list.
+					// result; success of a block is judged on its own result, so a failing block
+					// does not keep later blocks out of the successful list.
 					FertiPlotCollection updatedFertiColl = module.InstanceOf<IFertiService>().CalcAndSave(fertiPlotBlock, ServiceLevel.Constant, out backResult);
 					result.Merge(backResult);
-					if (result.IsSuccess && EnumerableHelper.IsNotNullOrEmpty(updatedFertiColl))
+					if (backResult.IsSuccess && EnumerableHelper.IsNotNullOrEmpty(updatedFertiColl))
 					{
 						fertiPlotsSuccessfullyCalculated.AddRange(updatedFertiColl);
 					}
