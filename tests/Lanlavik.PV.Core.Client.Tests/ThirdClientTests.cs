@@ -1,7 +1,9 @@
 using Lanlavik.Data;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.Third;
+using Lanlavik.PV.Common.Third.Farm.Cuaderno;
 using Lanlavik.PV.Core.Third;
+using Lanlavik.PV.Core.Third.Farm.InputFarm.Cuaderno;
 using Lanlavik.ServiceModel;
 using Xunit;
 
@@ -40,5 +42,17 @@ public class ThirdClientTests
         Assert.False(result.IsSuccess);
         Assert.Equal("The user directory cannot be read.", result.GetAllViolationMessages());
         Assert.Null(users);
+    }
+
+    [Fact]
+    public void PreventiveMeasure_ChangedOnOneRow_ClearsTheEfficiencyOfThatRowOnly()
+    {
+        var other = new PreventiveMeasureInfoView { Entity = new PreventiveMeasureInfo { PreventiveMeasureId = 1, MeasureEfficiencyId = 2 } };
+        var row = new PreventiveMeasureInfoView { Entity = new PreventiveMeasureInfo { PreventiveMeasureId = 1, MeasureEfficiencyId = 2 } };
+
+        row.PreventiveMeasureId = 3;
+
+        Assert.Null(row.MeasureEfficiencyId);
+        Assert.Equal((short?)2, other.MeasureEfficiencyId);
     }
 }

@@ -67,7 +67,7 @@ namespace Lanlavik.PV.Core.Third.Farm.InputFarm.Cuaderno
         
         private void PreventiveMeasureIdProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PreventiveMeasureInfo, PreventiveMeasureInfoView, short?> e)
         {
-            MeasureEfficiencyId = null;
+            e.EntityView.MeasureEfficiencyId = null;
         }
 
     }
