@@ -1,5 +1,10 @@
+using System.Globalization;
+using System.Runtime.CompilerServices;
 using Lanlavik.Data;
+using Lanlavik.PV.Common.Economic.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
+using Lanlavik.PV.Core.Economic.Supply;
+using Lanlavik.PV.Core.Economic.Supply.InputStockPriceSupply;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Core.Supply.Phyto;
 using Lanlavik.ServiceModel;
@@ -44,5 +49,16 @@ public class SupplyClientTests
 
         Assert.False(result.IsSuccess);
         Assert.Null(result.Value);
+    }
+
+    [Fact]
+    public void StockValueToolTip_WithThePriceOfTheRow_ShowsThePriceTheValueIsComputedWith()
+    {
+        var module = (InputStockPriceSupplyModule)RuntimeHelpers.GetUninitializedObject(typeof(InputStockPriceSupplyModule));
+        typeof(InputStockPriceSupplyModule).GetProperty(nameof(module.SupplyPriceKindId))!.SetValue(module, 2);
+        ApplicationResources.Instance.Register("Core.Economic.Supply.InputStockPriceSupplyForm.EndingStockValueToolTip", "{1}");
+        var row = new StockPriceSupplyView { Module = module, Entity = new StockPriceSupply { EndingStock = 5000, Price = 2, Conversion = 1000 } };
+
+        Assert.Equal(2000m.ToString("+###,###,##0.00", CultureInfo.CurrentCulture), row.EndingStockValueToolTip);
     }
 }

@@ -119,7 +119,7 @@ namespace Lanlavik.PV.Core.Economic.Supply.InputStockPriceSupply {
         /// This picks the same price source that EndingStockValue uses. The tooltip must show the
         /// price that actually produced the value.
         /// </summary>
-        private decimal? AbastracPrice { get { return ((InputStockPriceSupplyModule)Module).SupplyPriceKindId == 2 ? PriceConvert : EndingStockPrice; } }
+        private decimal? AbastracPrice { get { return ((InputStockPriceSupplyModule)Module).SupplyPriceKindId == 2 ? Price : EndingStockPrice; } }
 
         public string EndingStockValueToolTip {
             get {
