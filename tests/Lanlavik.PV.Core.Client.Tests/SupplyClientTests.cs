@@ -1,13 +1,19 @@
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using Lanlavik.ComponentModel;
 using Lanlavik.Data;
 using Lanlavik.PV.Common.Economic.Supply;
+using Lanlavik.PV.Common.Equipment;
+using Lanlavik.PV.Common.Supply;
 using Lanlavik.PV.Common.Supply.Phyto;
+using Lanlavik.PV.Common.Threshold;
 using Lanlavik.PV.Core.Economic.Supply;
 using Lanlavik.PV.Core.Economic.Supply.InputStockPriceSupply;
+using Lanlavik.PV.Core.Equipment.InputEquipment;
 using Lanlavik.PV.Core.Supply;
 using Lanlavik.PV.Core.Supply.Phyto;
 using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data.Internal;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Client.Tests;
@@ -60,5 +66,24 @@ public class SupplyClientTests
         var row = new StockPriceSupplyView { Module = module, Entity = new StockPriceSupply { EndingStock = 5000, Price = 2, Conversion = 1000 } };
 
         Assert.Equal(2000m.ToString("+###,###,##0.00", CultureInfo.CurrentCulture), row.EndingStockValueToolTip);
+    }
+
+    [Fact]
+    public void MaintenanceSupply_OfASupplyTheLookupDoesNotGive_TakesNoUnit()
+    {
+        var (thresholds, thresholdFake) = ServiceFake<IThresholdService>.Create();
+        thresholdFake.Answer(nameof(IThresholdService.GetThreshold), _ => new BusinessResult<Threshold>(new Threshold { Value = 500, BlockValue = 2 }));
+        var (supplies, suppliesFake) = ServiceFake<ILoadSupplyService>.Create();
+        suppliesFake.Answer(nameof(ILoadSupplyService.LoadSupplies), _ => new BusinessResult<LookupSupplyCollection>(new LookupSupplyCollection()));
+        ServiceProvider.Instance.Register(thresholds);
+        ServiceProvider.Instance.Register(supplies);
+        var provider = new ObjectContext().InstanceFor(LookupSupplyDataProvider.Description);
+        var (module, moduleFake) = ServiceFake<IUIModule>.Create();
+        moduleFake.Answer(nameof(IUIModule.InstanceFor), _ => provider);
+        var row = new EquipmentMaintenanceSupplyView { Module = module, Entity = new EquipmentMaintenanceSupply { UnitId = Guid.NewGuid() } };
+
+        row.SupplyId = Guid.NewGuid();
+
+        Assert.Equal(Guid.Empty, row.UnitId);
     }
 }

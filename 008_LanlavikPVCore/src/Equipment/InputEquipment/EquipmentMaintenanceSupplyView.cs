@@ -50,12 +50,11 @@ namespace Lanlavik.PV.Core.Equipment.InputEquipment
         }
 
         /// <summary>
-        /// The lookup result is used without a null check, so an id unknown to the supply provider
-        /// throws NullReferenceException.
+        /// An id unknown to the supply provider gives no unit (Guid.Empty).
         /// </summary>
         private Guid GetSupplyUnit(Guid supplyId)
         {
-            return Module.InstanceFor<LookupSupplyDataProvider>(LookupSupplyDataProvider.Description).GetEntity(supplyId).UnitId;
+            return Module.InstanceFor<LookupSupplyDataProvider>(LookupSupplyDataProvider.Description).GetEntity(supplyId)?.UnitId ?? Guid.Empty;
         }
 
         /// <summary>
