@@ -528,14 +528,13 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 if (this.StockFilter.RespectThreshold && stockPriceSupplies.Count > threshold)
                 {
                     result.Violations.Add(BusinessErrorKindsPV.Rule.HasTooManyItems);
-                    // The farm list is restored before the early return below; a service violation
-                    // without the threshold being exceeded returns with the filter still narrowed
-                    // to one farm.
+                    // The farm list is restored before the early return below.
                     this.StockFilter.DefaultFilterSettings.FarmIds = farmsInFilter;
                 }
 
                 if (result.HasViolations())
                 {
+                    this.StockFilter.DefaultFilterSettings.FarmIds = farmsInFilter;
                     return this.CheckBusinessResult(result);
                 }
             }
