@@ -528,12 +528,11 @@ namespace Lanlavik.PV.Core.Economic.Supply
                 if (this.StockFilter.RespectThreshold && stockPriceSupplies.Count > threshold)
                 {
                     result.Violations.Add(BusinessErrorKindsPV.Rule.HasTooManyItems);
-                    // The farm list is restored before the early return below.
-                    this.StockFilter.DefaultFilterSettings.FarmIds = farmsInFilter;
                 }
 
                 if (result.HasViolations())
                 {
+                    // The farm list is restored before the early return.
                     this.StockFilter.DefaultFilterSettings.FarmIds = farmsInFilter;
                     return this.CheckBusinessResult(result);
                 }
