@@ -411,9 +411,9 @@ namespace Lanlavik.PV.Engine.DataAccess
                     }
                     sqlRequest += " AND PV.ActionSupport_Supply.SupplyId = @SupplyId ";
                 }
-                // The block number filter applies only in grouped mode. An empty block number
-                // selects plots with no block number, and in that case no @BlockNumber parameter
-                // is sent.
+                // The block number filter applies only when AllExportFields is false. An empty block
+                // number selects plots with no block number, and in that case no @BlockNumber
+                // parameter is sent.
                 if (!filter.AllExportFields && filter.IsBlockNumberFilter)
                 {
                     if (!string.IsNullOrEmpty(blockNumber))
@@ -431,19 +431,17 @@ namespace Lanlavik.PV.Engine.DataAccess
                 }
 
 
-                // When AllExportFields is false the results are grouped per supply and per related
-                // descriptive column. Every non-aggregated SELECT column needs a matching entry
-                // here.
-                if (!filter.AllExportFields)
+                // The results are grouped per supply and per related descriptive column, whatever
+                // AllExportFields holds, because the SELECT list always sums. Every non-aggregated
+                // SELECT column needs a matching entry here.
+                sqlRequest += @" GROUP BY ";
+                // Grouping by crop keeps the rows of each crop apart when the supply and crop
+                // filter is used.
+                if (filter.SupplyIdAndCropId != null)
                 {
-                    sqlRequest += @" GROUP BY ";
-                    // Grouping by crop keeps the rows of each crop apart when the supply and crop
-                    // filter is used.
-                    if (filter.SupplyIdAndCropId != null)
-                    {
-                        sqlRequest += " PV.Plot.CropId, ";
-                    }
-                    sqlRequest += @" PV.Supply.Name,
+                    sqlRequest += " PV.Plot.CropId, ";
+                }
+                sqlRequest += @" PV.Supply.Name,
                                     PV_System.SupplyKind.NameResourceId,
 	                                PV.Unit.SymbolResourceId,
 	                                PV.Unit.Symbol,
@@ -474,7 +472,6 @@ namespace Lanlavik.PV.Engine.DataAccess
 									PV_System.TreatmentOrigin.Name,
 									PV_System.EffluentTreatment.Name,
 									PV.ActionSupply.TreatmentDate ,  ";
-                }
 
                 if (filter.UsedFields == null || filter.UsedFields.Contains("INTERV_PREMIER_MAT_PULVE"))
                 {
