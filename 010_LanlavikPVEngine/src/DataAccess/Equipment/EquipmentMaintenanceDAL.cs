@@ -184,7 +184,7 @@ namespace Lanlavik.PV.Engine.DataAccess.Equipment
                 query.AppendLine("LEFT OUTER JOIN PV.EquipmentMaintenanceDeprec EMD ON EM.Id = EMD.EquipmentMaintenanceId AND EM.DomainId = EMD.DomainId");
             }
 
-            query.AppendLine("INNER JOIN PV.Farm F ON E.FarmGroupId = F.FarmGroupId AND E.DomainId = F.DomainId\r\nWHERE E.EquipmentKindId = @EquipmentKindId\r\nAND F.FarmId = @FarmId");
+            query.AppendLine("INNER JOIN PV.Farm F ON E.FarmGroupId = F.FarmGroupId AND E.DomainId = F.DomainId\r\nWHERE (@EquipmentKindId = 0 OR E.EquipmentKindId = @EquipmentKindId)\r\nAND F.FarmId = @FarmId");
             if (!displayDepreciation)
             {
                 query.AppendLine("AND EMD.EquipmentMaintenanceId IS NULL");
@@ -258,7 +258,7 @@ namespace Lanlavik.PV.Engine.DataAccess.Equipment
                 query.AppendLine("LEFT OUTER JOIN PV.EquipmentMaintenanceDeprec EMD ON EM.Id = EMD.EquipmentMaintenanceId AND EM.DomainId = EMD.DomainId");
             }
 
-            query.AppendLine("INNER JOIN PV.Farm F ON E.FarmGroupId = F.FarmGroupId AND E.DomainId = F.DomainId\r\nWHERE E.EquipmentKindId = @EquipmentKindId\r\nAND F.FarmId = @FarmId");
+            query.AppendLine("INNER JOIN PV.Farm F ON E.FarmGroupId = F.FarmGroupId AND E.DomainId = F.DomainId\r\nWHERE (@EquipmentKindId = 0 OR E.EquipmentKindId = @EquipmentKindId)\r\nAND F.FarmId = @FarmId");
             if (!displayDepreciation)
             {
                 query.AppendLine("AND EMD.EquipmentMaintenanceId IS NULL");
