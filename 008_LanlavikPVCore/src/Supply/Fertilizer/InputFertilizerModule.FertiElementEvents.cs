@@ -252,9 +252,8 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 }
             }
 
-            // The .Value call throws when N was cleared to null, so every path here expects a
-            // value.
-            this.SetReportComponentFertiElementValue(AllFertiElements.N, e.CurrentValue.Value);
+            // A cleared N is passed on as null.
+            this.SetReportComponentFertiElementValue(AllFertiElements.N, e.CurrentValue);
         }
 
         private void NH4Property_Changed(object sender,
@@ -262,9 +261,9 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            // Like every handler below, this one passes the new content on for reporting. A null
-            // value makes .Value throw InvalidOperationException.
-            this.SetReportComponentFertiElementValue(AllFertiElements.NH4, e.CurrentValue.Value);
+            // Like every handler below, this one passes the new content on for reporting, null
+            // included.
+            this.SetReportComponentFertiElementValue(AllFertiElements.NH4, e.CurrentValue);
         }
 
         private void P2O5Property_Changed(object sender,
@@ -272,7 +271,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            this.SetReportComponentFertiElementValue(AllFertiElements.P2O5, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.P2O5, e.CurrentValue);
         }
 
         private void K2OProperty_Changed(object sender,
@@ -280,7 +279,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            this.SetReportComponentFertiElementValue(AllFertiElements.K2O, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.K2O, e.CurrentValue);
         }
 
         private void MgOProperty_Changed(object sender,
@@ -288,7 +287,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            this.SetReportComponentFertiElementValue(AllFertiElements.MgO, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.MgO, e.CurrentValue);
         }
 
         private void SO3Property_Changed(object sender,
@@ -296,7 +295,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
                 FertilizerComponentDataSetDescriptionView, decimal?> e)
         {
             this.ManageUpdateFertiData();
-            this.SetReportComponentFertiElementValue(AllFertiElements.SO3, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.SO3, e.CurrentValue);
         }
 
         private void DryMatterProperty_Changed(object sender,
@@ -305,7 +304,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
         {
             this.ManageUpdateFertiData();
             // DryMatter is reported under MO, the report's name of the dry matter element.
-            this.SetReportComponentFertiElementValue(AllFertiElements.MO, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.MO, e.CurrentValue);
         }
 
         private void SolubleP2O5Property_Changed(object sender,
@@ -314,70 +313,70 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
         {
             // The content-set handlers from here on do not call ManageUpdateFertiData. They only
             // pass the value on for reporting.
-            this.SetReportComponentFertiElementValue(AllFertiElements.PSoluble, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.PSoluble, e.CurrentValue);
         }
 
         private void COTProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.COT, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.COT, e.CurrentValue);
         }
 
         private void UreaNProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.NUree, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NUree, e.CurrentValue);
         }
 
         private void NitricNProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.NNitrique, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NNitrique, e.CurrentValue);
         }
 
         private void OrganicNProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.NOrganique, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.NOrganique, e.CurrentValue);
         }
 
         private void CrProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.Cr, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Cr, e.CurrentValue);
         }
 
         private void HgProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.Hg, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Hg, e.CurrentValue);
         }
 
         private void NiProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.Ni, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Ni, e.CurrentValue);
         }
 
         private void PbProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.Pb, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Pb, e.CurrentValue);
         }
 
         private void CdProperty_Changed(object sender,
             UpdatablePropertyChangedEventArgs<CuadernoContentSetDescription, CuadernoContentSetDescriptionView, decimal?>
                 e)
         {
-            this.SetReportComponentFertiElementValue(AllFertiElements.Cd, e.CurrentValue.Value);
+            this.SetReportComponentFertiElementValue(AllFertiElements.Cd, e.CurrentValue);
         }
     }
 }

@@ -322,7 +322,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 			}
 		}
 
-		private void SetReportComponentFertiElementValue(AllFertiElements fertiElement, decimal value)
+		private void SetReportComponentFertiElementValue(AllFertiElements fertiElement, decimal? value)
 		{
 			// While ReportComponentDataSets writes values into later data sets, the property
 			// changes it causes come back here; this flag stops those writes from being recorded
