@@ -12,6 +12,7 @@ using Lanlavik.PV.Core.Parcels.Plot.InputPlot;
 using Lanlavik.PV.Core.Parcels.Plot.Shared;
 using Lanlavik.Rights;
 using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data.PropertyDescription;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Client.Tests;
@@ -160,5 +161,17 @@ public class ParcelsClientTests
         Assert.Equal(RightType.ReadOnly, PPPlowingRightTypeCalculator.CalculateRightTypeForPlotView(grassland));
         Assert.Equal(RightType.ReadOnly, PPConversionRightTypeCalculator.CalculateRightTypeForPlotView(cultivated));
         Assert.Equal(RightType.Full, PPPlowingRightTypeCalculator.CalculateRightTypeForPlotView(cultivated));
+    }
+
+    [Fact]
+    public void ZntConvertedSpreadingSurface_EditedByTheUserInOneView_MarksOnlyThatViewAsManuallyModified()
+    {
+        var edited = new PlotZNTSpreadingSurfaceView { Entity = new PlotZNTSpreadingSurface() };
+        var other = new PlotZNTSpreadingSurfaceView { Entity = new PlotZNTSpreadingSurface() };
+
+        PlotZNTSpreadingSurfaceView.ConvertedSpreadingSurfaceProperty.SetValue(edited, 12.5m, PropertyChangeTrigger.UserModification);
+
+        Assert.True(edited.IsManualModification);
+        Assert.False(other.IsManualModification);
     }
 }

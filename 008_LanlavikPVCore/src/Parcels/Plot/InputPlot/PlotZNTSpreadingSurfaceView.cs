@@ -47,6 +47,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot.InputPlot
 
 		private void ConvertedSpreadingSurfaceProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotZNTSpreadingSurface, PlotZNTSpreadingSurfaceView, decimal?> e)
 		{
+			if (e.EntityView != this) return;
 			if (e.PropertyChangeTrigger == PropertyChangeTrigger.UserModification) IsManualModification = true;
 			else IsManualModification = false;
 		}
