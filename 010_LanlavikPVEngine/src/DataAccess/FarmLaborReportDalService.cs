@@ -272,8 +272,8 @@ AND Action1.EndingDate <= @EndingDate
             }
             else
             {
-                // With no workers selected, only rows whose worker id is null are kept.
-                sb.AppendLine(" AND PV.Third.Id IS NULL");
+                // With no workers selected, the rows of every worker are kept.
+                sb.AppendLine(" AND PV.Third.Id IS NOT NULL");
             }
 
             //Group By
@@ -368,9 +368,9 @@ AND EM.EquipmentMaintenanceStatusId = @EMStatusId
             }
             else
             {
-                // Same worker rule as the action branch: an empty or null FarmLaborIds keeps only
-                // rows whose worker id is null.
-                sb.AppendLine("AND T.Id IS NULL");
+                // Same worker rule as the action branch: an empty or null FarmLaborIds keeps the
+                // rows of every worker.
+                sb.AppendLine("AND T.Id IS NOT NULL");
             }
             if (filter.FarmLaborConcept == Concept.Tasks)
             {
