@@ -229,7 +229,7 @@ namespace Lanlavik.PV.Core.Third
 
 		private void IsClientProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<ThirdKind, ThirdKindView, bool> e)
 		{
-			if (!e.ProposedValue)
+			if (!e.ProposedValue && ReferenceEquals(e.EntityView, ThirdDescription.ThirdKind))
 			{
 				// Unchecking the client kind is refused through a field error when the service
 				// reports the third is still used in an action; a failing service result adds no
@@ -249,7 +249,7 @@ namespace Lanlavik.PV.Core.Third
 		{
 			// Unlike the name handlers, the e-mail is only set in the user's edit and is not sent
 			// to the data provider here.
-			if (AttachedUser != null)
+			if (AttachedUser != null && ReferenceEquals(e.EntityView, ThirdDescription))
 			{
 				//Notes: AttachedUser is already homonymized if HomonymService is called on CheckRule.
 				AttachedUser.BeginEdit();
@@ -304,7 +304,7 @@ namespace Lanlavik.PV.Core.Third
 
         private void HasAllFarmGroupRightsProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ThirdDescription, ThirdDescriptionView, short> e)
         {
-            CreateFarmGroupRights(this);
+            if (ReferenceEquals(e.EntityView, ThirdDescription)) CreateFarmGroupRights(this);
         }
 
         private void IsUserProperty_Changing(object sender, UpdatablePropertyChangingEventArgs<TThird, ThirdView<TThird>, bool> e)
