@@ -52,4 +52,17 @@ public class CropClientTests
         Assert.True(found.HasViolations());
         Assert.Equal(new[] { "Wheat" }, found.Value.Select(s => s.Name));
     }
+
+    [Fact]
+    public void VarietyLookup_ACommunityOnlyQuery_DropsTheFarmVarieties()
+    {
+        // The provider's constructor reads a WPF-bound right, so its filter step is called alone.
+        LookupVariety farmVariety = new() { Id = Guid.NewGuid(), Name = "Farm seed", IsReferential = 0, BotanicalSpecies = new() };
+        LookupVariety communityVariety = new() { Id = Guid.NewGuid(), Name = "National seed", IsReferential = 1, BotanicalSpecies = new() };
+        var convert = typeof(LookupVarietyDataProvider).GetMethod("ConvertToPublicResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+
+        var found = (List<LookupVariety>)convert.Invoke(null, new object[] { new LookupVarietyFilter { LoadingLevel = LoadingLevel.Medium, DataKinds = DataKinds.Community }, new[] { farmVariety, communityVariety } })!;
+
+        Assert.Same(communityVariety, Assert.Single(found));
+    }
 }

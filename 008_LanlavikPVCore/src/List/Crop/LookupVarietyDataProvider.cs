@@ -401,16 +401,16 @@ namespace Lanlavik.PV.Core.List.Crop
                 result = result.Where(item => publicQuery.IdsToLoad.Contains(item.Id));
             }
 
-            // IsReferential 1 marks farm items and 0 community items. A missing flag in DataKinds
+            // IsReferential 0 marks farm items and 1 community items. A missing flag in DataKinds
             // excludes the matching kind.
             if ((publicQuery.DataKinds & DataKinds.Farm) != DataKinds.Farm)
             {
-                result = result.Where(item => item.IsReferential != 1);
+                result = result.Where(item => item.IsReferential != 0);
             }
 
             if ((publicQuery.DataKinds & DataKinds.Community) != DataKinds.Community)
             {
-                result = result.Where(item => item.IsReferential != 0);
+                result = result.Where(item => item.IsReferential != 1);
             }
 
             if (publicQuery.FilterValue != null)
