@@ -1,8 +1,15 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Lanlavik.Data;
 using Lanlavik.PV.Common.Fertilizing;
+using Lanlavik.PV.Common.Settings;
 using Lanlavik.PV.Common.Spotifarm.Biomass;
 using Lanlavik.PV.Common.Wanaka;
 using Lanlavik.PV.Core.Spotifarm.Biomass;
+using Lanlavik.PV.Core.Settings;
 using Lanlavik.PV.Core.Wanaka.InputWanakaOrder;
+using Lanlavik.ServiceModel;
+using Lanlavik.Windows.Data;
 using Xunit;
 
 namespace Lanlavik.PV.Core.Client.Tests;
@@ -50,5 +57,41 @@ public class SettingsClientTests
         Assert.Equal(5, other.DeviceBrandId);
         Assert.Equal(20, other.DeviceId);
         Assert.Equal(9, other.FormatFileId);
+    }
+
+    /// <summary>A settings module as the framework leaves it once built (its manager, which needs WPF, not made), showing
+    /// the settings.</summary>
+    private static TModule SettingsModule<TModule>(object? settings) where TModule : class
+    {
+        var module = (TModule)RuntimeHelpers.GetUninitializedObject(typeof(TModule));
+        for (Type? type = typeof(TModule); type != null; type = type.BaseType)
+            type.GetField("<BusinessResult>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(module, new BusinessResult());
+        typeof(TModule).GetProperty("CurrentEntity")!.SetValue(module, settings);
+        return module;
+    }
+
+    private static BusinessResult Rejected()
+    {
+        var result = new BusinessResult();
+        result.AddError(1, "Rejected");
+        return result;
+    }
+
+    private static Exception? Save(object module) => Record.Exception(() => module.GetType()
+        .GetMethod("Manager_SaveExecuted", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(module, new object?[] { null, new ExecutedEventArgs() }));
+
+    [Fact]
+    public void ActionSettings_SaveTheServiceRejects_LeavesTheStoredSettingsInTheCache()
+    {
+        var stored = new ActionSettings();
+        SettingsManager.UpdateSettings(stored);
+        var (service, fake) = ServiceFake<ISettingsService>.Create();
+        fake.Answer(nameof(ISettingsService.SaveAction), args => { args[2] = Rejected(); return null; });
+        ServiceProvider.Instance.Register(service);
+
+        Exception? failure = Save(SettingsModule<InputActionSettingsModule>(new ActionSettings()));
+
+        Assert.IsType<BusinessResultException>(failure?.InnerException);
+        Assert.Same(stored, SettingsManager.GetSettings<ActionSettings>());
     }
 }

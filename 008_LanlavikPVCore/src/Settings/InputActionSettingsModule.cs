@@ -50,11 +50,7 @@ namespace Lanlavik.PV.Core.Settings
 				PVContextManager.CurrentSettingMode,
 				out result);
 			
-			//EA 65653
-			SettingsManager.UpdateSettings(CurrentEntity);
-
-			// The settings cache has already been updated at this point even when violations are
-			// reported, so cached values can differ from what is stored.
+			// The settings cache is updated only below, after a save without violations.
 			if (result.HasViolations())
 			{
 				ThrowBusinessResult(result);
@@ -62,6 +58,9 @@ namespace Lanlavik.PV.Core.Settings
 				e.Success = false;
 				return;
 			}
+
+			//EA 65653
+			SettingsManager.UpdateSettings(CurrentEntity);
 
 			ActionSettingsNotifierEventArgs args = new ActionSettingsNotifierEventArgs { Settings = CurrentEntity };
 

@@ -215,17 +215,16 @@ namespace Lanlavik.PV.Core.Settings
             {
                 // The service reports its violations in a new result (the load's had none).
                 ServiceProviderHelper<ISettingsService>.Instance.SavePlot(CurrentEntity, PVContextManager.CurrentSettingMode, out businessResult);
-                // The cached settings are replaced even when the service reports violations.
-                SettingsManager.UpdateSettings(CurrentEntity);
 
                 if (businessResult.HasViolations())
                 {
-                    // Notification and the toolbar update below run only after a save with no
-                    // violations.
+                    // The cache update, notification and the toolbar update below run only after a
+                    // save with no violations.
                     ThrowBusinessResult(businessResult);
                 }
                 else
                 {
+                    SettingsManager.UpdateSettings(CurrentEntity);
                     var eventArgs = new PlotSettingsNotifierEventArgs
                     {
                         Settings = CurrentEntity
