@@ -94,4 +94,19 @@ public class SettingsClientTests
         Assert.IsType<BusinessResultException>(failure?.InnerException);
         Assert.Same(stored, SettingsManager.GetSettings<ActionSettings>());
     }
+
+    [Fact]
+    public void AttractionSettings_SaveTheServiceRejects_LeavesTheStoredSettingsInTheCache()
+    {
+        var stored = new AttractionSettings();
+        SettingsManager.UpdateSettings(stored);
+        var (service, fake) = ServiceFake<ISettingsService>.Create();
+        fake.Answer(nameof(ISettingsService.SaveAttraction), args => { args[2] = Rejected(); return null; });
+        ServiceProvider.Instance.Register(service);
+
+        Exception? failure = Save(SettingsModule<InputAttractionSettingsModule>(new AttractionSettings()));
+
+        Assert.IsType<BusinessResultException>(failure?.InnerException);
+        Assert.Same(stored, SettingsManager.GetSettings<AttractionSettings>());
+    }
 }

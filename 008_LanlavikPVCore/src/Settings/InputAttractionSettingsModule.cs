@@ -66,22 +66,19 @@ namespace Lanlavik.PV.Core.Settings
 		private void Manager_SaveExecuted(object sender, ExecutedEventArgs e)
 		{
 			BusinessResult result;
-			// Unlike the action module, the steps below run whatever the result holds.
 			ServiceProviderHelper<ISettingsService>.Instance.SaveAttraction(CurrentEntity, PVContextManager.CurrentSettingMode, out result);
+
+			// Thrown first, so a failed save neither updates the cache nor notifies listeners.
+			ThrowBusinessResult(result);
 
             InputAttractionSettingsNotifierEventArgs args = new InputAttractionSettingsNotifierEventArgs { Settings = CurrentEntity };
 
 			//EA 65653
 			SettingsManager.UpdateSettings(CurrentEntity);
 
-            // Listeners are notified and the cache is updated before any violations are thrown, so
-            // a failed save still spreads the unsaved values.
             InstanceFor<UINotifier<InputAttractionSettingsNotifierEventArgs>>(
 				SettingsNotifierDescriptions.InputAttractionSettingsNotifierDescription).
 				Notify(args);
-
-			// Thrown last, after the notification has already gone out.
-			ThrowBusinessResult(result);
 		}
 
 		#endregion Actions handlers

@@ -208,16 +208,15 @@ namespace Lanlavik.PV.Core.Settings
 
             ServiceProviderHelper<ISettingsService>.Instance.SaveMap(this.CurrentEntity, PVContextManager.CurrentSettingMode, out result);
 
+            // Thrown first, so a failed save neither updates the cache nor notifies the screens.
+            this.ThrowBusinessResult(result);
+
             // Notifier les ecrans que les settings ont changé. L'ecran carto met à jour ses zoombar et échelle.
             InputMapSettingsNotifierEventArgs notifierEventArgs = new InputMapSettingsNotifierEventArgs { Settings = this.CurrentEntity };
 
-            // The cache is updated and the notification is sent even if the save reported errors;
-            // the errors are raised only afterwards.
             SettingsManager.UpdateSettings(this.CurrentEntity);
 
             InstanceFor<UINotifier<InputMapSettingsNotifierEventArgs>>(SettingsNotifierDescriptions.InputMapSettingsNotifierDescription).Notify(notifierEventArgs);
-       
-            this.ThrowBusinessResult(result);
         }
         #endregion
     }
