@@ -109,4 +109,19 @@ public class SettingsClientTests
         Assert.IsType<BusinessResultException>(failure?.InnerException);
         Assert.Same(stored, SettingsManager.GetSettings<AttractionSettings>());
     }
+
+    [Fact]
+    public void ExchangeExportSettings_SaveTheServiceRejects_LeavesTheStoredSettingsInTheCache()
+    {
+        var stored = new ExchangeExportSettings();
+        SettingsManager.UpdateSettings(stored);
+        var (service, fake) = ServiceFake<ISettingsService>.Create();
+        fake.Answer(nameof(ISettingsService.SaveExchange), _ => Rejected());
+        ServiceProvider.Instance.Register(service);
+
+        Exception? failure = Save(SettingsModule<InputExchangeExportSettingsModule>(new ExchangeExportSettings()));
+
+        Assert.IsType<BusinessResultException>(failure?.InnerException);
+        Assert.Same(stored, SettingsManager.GetSettings<ExchangeExportSettings>());
+    }
 }

@@ -59,9 +59,6 @@ namespace Lanlavik.PV.Core.Settings
         {
             // Save new settings file to storage 
             var result = ServiceProviderHelper<ISettingsService>.Instance.SaveExchange(this.CurrentEntity, PVContextManager.CurrentSettingMode);
-            // The cache is updated before the result is checked, so rejected settings still reach
-            // other screens.
-            SettingsManager.UpdateSettings(this.CurrentEntity);
 
             if (result.HasViolations())
             {
@@ -70,6 +67,7 @@ namespace Lanlavik.PV.Core.Settings
             }
             else
             {
+                SettingsManager.UpdateSettings(this.CurrentEntity);
                 // Throws if the UserInfos function is missing or of another type, because the as
                 // cast yields null.
                 bool userIsAdmin = (Lanlavik.Windows.Rights.FunctionManager.Instance.GetFunction("UserInfos") as Common.Right.UserInfoFunction).IsUserAdmin;
