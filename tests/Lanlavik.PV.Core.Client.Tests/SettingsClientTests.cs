@@ -124,4 +124,17 @@ public class SettingsClientTests
         Assert.IsType<BusinessResultException>(failure?.InnerException);
         Assert.Same(stored, SettingsManager.GetSettings<ExchangeExportSettings>());
     }
+
+    [Fact]
+    public void MapSettings_LoadWhenTheServiceGivesNone_ShowsEmptySettings()
+    {
+        var (service, fake) = ServiceFake<ISettingsService>.Create();
+        fake.Answer(nameof(ISettingsService.LoadMap), args => { args[1] = new BusinessResult(); return null; });
+        ServiceProvider.Instance.Register(service);
+        var module = SettingsModule<InputMapSettingsModule>(null);
+
+        module.LoadData();
+
+        Assert.NotNull(module.CurrentEntity);
+    }
 }

@@ -178,15 +178,17 @@ namespace Lanlavik.PV.Core.Settings
 
             provider1Result.Merge(provider2Result);
 
-            // CurrentEntity is dereferenced here before the null fallback below, so a null result
-            // from LoadMap fails at this line.
-            LookupSrsFilter lookupSrsFilter = new LookupSrsFilter { IdsToLoad = new System.Collections.Generic.HashSet<int> { this.CurrentEntity.MapDomainSettings.SpatialRefSystemId }, LoadingLevel = Lanlavik.PV.Common.LoadingLevel.Code, IsGeoSystemNeeded = false };
+            // Without map settings (or their domain part) from LoadMap there is no SRS to preload.
+            if (this.CurrentEntity?.MapDomainSettings != null)
+            {
+                LookupSrsFilter lookupSrsFilter = new LookupSrsFilter { IdsToLoad = new System.Collections.Generic.HashSet<int> { this.CurrentEntity.MapDomainSettings.SpatialRefSystemId }, LoadingLevel = Lanlavik.PV.Common.LoadingLevel.Code, IsGeoSystemNeeded = false };
 
-            // This preloads the selected SRS by id at Code level so the lookup can display it. The
-            // returned list is not kept.
-            this.InstanceFor<LookupSrsDataProvider>().GetEntities(lookupSrsFilter, out provider2Result);
-            
-            provider1Result.Merge(provider2Result);
+                // This preloads the selected SRS by id at Code level so the lookup can display it. The
+                // returned list is not kept.
+                this.InstanceFor<LookupSrsDataProvider>().GetEntities(lookupSrsFilter, out provider2Result);
+
+                provider1Result.Merge(provider2Result);
+            }
 
             // This gives the form an empty entity to bind when the service returns nothing.
             if (this.CurrentEntity == null)
