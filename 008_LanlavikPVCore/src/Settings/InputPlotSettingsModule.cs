@@ -313,12 +313,12 @@ namespace Lanlavik.PV.Core.Settings
         {
             get
             {
-                // ReadOnly is returned unless both functions report ReadOnly.
+                // ReadOnly is returned only when both functions report ReadOnly.
                 if (FunctionManager.Instance.GetFunction("118").RightType != RightType.ReadOnly)
-                    return RightType.ReadOnly;
+                    return RightType.Undefined;
                 if (FunctionManager.Instance.GetFunction("C_ClientSettings").RightType != RightType.ReadOnly)
-                    return RightType.ReadOnly;
-                return RightType.Undefined;
+                    return RightType.Undefined;
+                return RightType.ReadOnly;
             }
         }
         #endregion
