@@ -23,7 +23,9 @@ namespace Lanlavik.PV.Common
         Mobile = 137,
         FromLanlavik = 138,
         FromClient = 139,
-        All = 140,
+        /// <summary>Every source the loads test as a bit: PV and Lanlavik data, database and dictionary, the referential's
+        /// varieties, farm and community items.</summary>
+        All = PVDatas | LanlavikDatas | Database | Dictionary | ReferentialDatabase | Farm | Community,
         INPUT = 141,
         Reference = 142,
         OnlyNational = 143,
@@ -215,12 +217,14 @@ namespace Lanlavik.PV.Common
         Actual = 590,
         BaseData = 591,
         COMMON_REFERENTIAL = 592,
-        Community = 593,
+        /// <summary>The community (referential) items of a lookup, tested as a bit (the next free one).</summary>
+        Community = 2048,
         Creation = 594,
         DefaultData = 595,
         DontSearchOnSourceDataAndComments = 596,
         FactoryReminder = 597,
-        Farm = 598,
+        /// <summary>The farm's own items of a lookup, tested as a bit (the next free one).</summary>
+        Farm = 1024,
         Fertilizing = 599,
         FromDB = 600,
         FromRefSiteStandardReferential = 601,

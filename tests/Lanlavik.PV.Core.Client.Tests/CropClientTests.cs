@@ -64,5 +64,8 @@ public class CropClientTests
         var found = (List<LookupVariety>)convert.Invoke(null, new object[] { new LookupVarietyFilter { LoadingLevel = LoadingLevel.Medium, DataKinds = DataKinds.Community }, new[] { farmVariety, communityVariety } })!;
 
         Assert.Same(communityVariety, Assert.Single(found));
+        // The lookups ask DataKinds.All, which keeps both kinds.
+        found = (List<LookupVariety>)convert.Invoke(null, new object[] { new LookupVarietyFilter { LoadingLevel = LoadingLevel.Medium, DataKinds = DataKinds.All }, new[] { farmVariety, communityVariety } })!;
+        Assert.Equal(2, found.Count);
     }
 }
