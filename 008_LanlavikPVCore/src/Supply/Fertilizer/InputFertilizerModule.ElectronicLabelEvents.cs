@@ -166,9 +166,9 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void LivestockOriginProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         // The livestock-origin value is passed on to the component data of each harvest year; a
-         // null value throws on .Value.
-         this.SetReportComponentLivestockOrigin(e.CurrentValue.Value);
+         // The livestock-origin value is passed on to the component data of each harvest year, null
+         // included.
+         this.SetReportComponentLivestockOrigin(e.CurrentValue);
 		}
 
 		/// <summary>
@@ -179,8 +179,8 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		private void C_NProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
          // Each nutrient handler passes its element and the new value on to the harvest-year
-         // component data; a null value throws on .Value.
-         this.SetReportComponentFertiElementValue(AllFertiElements.C_N, e.CurrentValue.Value);
+         // component data, null included.
+         this.SetReportComponentFertiElementValue(AllFertiElements.C_N, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void OrganicMatterProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.OrganicMatter, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.OrganicMatter, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void CoProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Co, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Co, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -210,7 +210,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void MoProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Mo, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Mo, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void FeProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Fe, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Fe, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -230,7 +230,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void MnProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Mn, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Mn, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -240,7 +240,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void ZnProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Zn, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Zn, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -250,7 +250,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void CuProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Cu, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Cu, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -260,7 +260,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void BProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.B, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.B, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -270,7 +270,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 		/// <param name="e">Event's args</param>
 		private void Na2OProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<FertilizerComponentDataSetDescription, FertilizerComponentDataSetDescriptionView, decimal?> e)
 		{
-         this.SetReportComponentFertiElementValue(AllFertiElements.Na2O, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.Na2O, e.CurrentValue);
 		}
 
 		/// <summary>
@@ -283,7 +283,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 			// Fertilizer data is updated before the CaO value is passed on, so the passing step
 			// works on the updated data.
 			this.ManageUpdateFertiData();
-         this.SetReportComponentFertiElementValue(AllFertiElements.CaO, e.CurrentValue.Value);
+         this.SetReportComponentFertiElementValue(AllFertiElements.CaO, e.CurrentValue);
 		}
 
 		/// <summary>

@@ -342,7 +342,7 @@ namespace Lanlavik.PV.Core.Supply.Fertilizer
 			}
 		}
 
-		private void SetReportComponentLivestockOrigin(decimal value)
+		private void SetReportComponentLivestockOrigin(decimal? value)
 		{
 			if (!_reportComponentInProgress)
 			{
