@@ -49,6 +49,7 @@ namespace Lanlavik.PV.Core.Parcels.Plot
         }
         private void ConvertedSpreadingSurfaceProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<PlotSPESpreadingSurface, PlotSPESpreadingSurfaceView, decimal?> e)
         {
+            if (e.EntityView != this) return;
             if (e.PropertyChangeTrigger == Windows.Data.PropertyDescription.PropertyChangeTrigger.UserInterface)
             {
                 IsManualModification = true;
