@@ -76,17 +76,15 @@ namespace Lanlavik.PV.Core.Map
             // task returns at once, so at most one action runs at a time.
             var workerCount = Interlocked.Increment(ref _workerCount);
 
-            try
+            if (workerCount == 1)
             {
-                if (workerCount == 1)
+                // Other tasks leave their count for the drainer, which takes one back per drain and
+                // drains again while any remain, so an action added after its last empty Pop still runs.
+                do
                 {
                     BatchWork();
                 }
-            }
-            finally
-            {
-                // The decrement is in finally so the count is released even if draining throws.
-                Interlocked.Decrement(ref _workerCount);
+                while (Interlocked.Decrement(ref _workerCount) != 0);
             }
         }
 
