@@ -51,6 +51,27 @@ public class SpreadingClientTests
         Assert.Equal(new IExclusionZone[] { inside }, area.Zones);
     }
 
+    [Fact]
+    public void WfsCauseCopy_GivesALaterZoneTheFeature_ThatOnlyLayInTheBoxOfAnEarlierZoneOfTheGroup()
+    {
+        var tool = new Lanlavik.PV.Core.Map.Spreading.CauseCopying.WfsObjectCauseCopyTool();
+        var surfaces = new Lanlavik.PV.Common.Map.LookupObjectBusinessKind { Id = Guid.NewGuid(), GeometryType = Lanlavik.IC.Core.Geometries.GeometryType.Polygon };
+        Guid farmGroup = Guid.NewGuid();
+        // An L-shaped zone whose box holds the pond without touching it, then a zone of the same group around the pond.
+        var lShaped = new Lanlavik.PV.Core.Map.Spreading.CauseCopying.ExtendedRetrievalZone { FarmGroupId = farmGroup, Geo = GeometryBase.FromGeometry(new WKTReader().Read("POLYGON((0 0, 10 0, 10 2, 2 2, 2 10, 0 10, 0 0))"), "EPSG:2154") };
+        var around = new Lanlavik.PV.Core.Map.Spreading.CauseCopying.ExtendedRetrievalZone { FarmGroupId = farmGroup, Geo = Square(5, 5, 4) };
+        var pond = new Lanlavik.IC.Core.Web.Wfs.Feature("pond.1");
+        pond.Geometries.Add(new KeyValuePair<string, GeometryBase>("geom", Square(6, 6, 2)));
+        var response = new Lanlavik.IC.Core.Web.Wfs.WfsClient.Response(Lanlavik.IC.Core.Web.WebResponseErrors.Success, string.Empty, default, null);
+        response.FeatureCollection.Members.Add(pond);
+        var generateCause = typeof(Lanlavik.PV.Core.Map.Spreading.CauseCopying.WfsObjectCauseCopyTool).GetMethod("GenerateCause", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+
+        generateCause.Invoke(tool, new object[] { new[] { surfaces }, lShaped, response });
+        generateCause.Invoke(tool, new object[] { new[] { surfaces }, around, response });
+
+        Assert.Equal("pond.1", Assert.Single(tool.GeneratedCauses).SourceId);
+    }
+
     private static GeometryBase Square(double x, double y, double side)
     {
         return GeometryBase.FromGeometry(new WKTReader().Read(FormattableString.Invariant(

@@ -187,13 +187,12 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
             foreach (var feature in response.FeatureCollection.Members)
             {
                 // A feature counts once per farm group even when several zones of that group
-                // return it.
+                // return it: its key is kept from the first zone where it makes a cause.
                 var key = new CauseKey(extendedRetrievalZone.FarmGroupId, feature.GmlId);
 
                 // Eliminer les doublons potentiels secondaires
                 if (_generatedCauseKeys.Contains(key))
                     continue;
-                _generatedCauseKeys.Add(key);
 
                 // Supression des collections de géométries - un source id généré par cause
                 var index = 1;
@@ -207,6 +206,7 @@ namespace Lanlavik.PV.Core.Map.Spreading.CauseCopying
                         // The first part keeps the plain GmlId and later parts get "_2", "_3" and
                         // so on, so feature "A" with three parts gives "A", "A_2", "A_3".
                         var sourceId = index == 1 ? feature.GmlId : feature.GmlId + "_" + index;
+                        _generatedCauseKeys.Add(key);
                         _generatedCauses.Add(new Cause
                         {
                             FarmGroupId = extendedRetrievalZone.FarmGroupId,
