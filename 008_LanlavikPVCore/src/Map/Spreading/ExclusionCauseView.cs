@@ -129,13 +129,13 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
                 Lanlavik.IC.Core.Geometries.GeometryBase geo = GetGeoObjectRef().Geometry;
                 Lanlavik.IC.Core.Geometries.Point point = geo as Lanlavik.IC.Core.Geometries.Point;
-                if (point == null)
-                    return new Lanlavik.IC.Common.Point2d();
+                Lanlavik.IC.Common.Point2d position = point != null ? point.Position
+                    : new Lanlavik.IC.Common.Point2d(geo.Geometry.Centroid.X, geo.Geometry.Centroid.Y);
 
                 using (var projTransform = new Lanlavik.IC.Projections.TransformationCache())
                 {
                     return projTransform.Get(geo.SrsId, "EPSG:4326")
-                        .Forward(point.Position);
+                        .Forward(position);
                 }
             }
         }
