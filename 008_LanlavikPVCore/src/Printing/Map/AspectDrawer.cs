@@ -50,9 +50,9 @@ namespace Lanlavik.PV.Core.Printing.Map
             // drawing.
             _dbmp = new DrawBitmap(new Size(128, 128));
             _mapEngine = new PVMapEngine(_dbmp.Engine);
-            InitMap();
             _imagesProvider = new ImagesProvider();
             _aspectsProvider = new AspectsProvider();
+            InitMap();
         }
 
         private Guid _idSquare;
