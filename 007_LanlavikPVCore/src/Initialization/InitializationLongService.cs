@@ -182,31 +182,28 @@ namespace Lanlavik.PV.Core.Initialization
                 {
                     // On décroche la base
                     oldInstanceSqlHelper.DetachDataBase(databaseName, true);
-                    try
+                    void AttachBase(SqlHelper instanceSqlHelper)
                     {
                         // Without a log file, the database is attached from the data file alone.
                         if (File.Exists(logFilePath))
                         {
-                            // On attache la base dans la nouvelle instance à partir des fichiers de l'ancienne instance
-                            newInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir, logFileDir, Path.GetFileNameWithoutExtension(logFileName), null);
+                            // On attache la base dans l'instance à partir des fichiers de l'ancienne instance
+                            instanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir, logFileDir, Path.GetFileNameWithoutExtension(logFileName), null);
                         }
                         else
                         {
-                            newInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir);
+                            instanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir);
                         }
+                    }
+                    try
+                    {
+                        AttachBase(newInstanceSqlHelper);
                     }
                     catch (SqlException)
                     {
                         // A failed attach puts the database back on the old instance from the same
                         // files, and the error is then reported below.
-                        if (File.Exists(logFilePath))
-                        {
-                            oldInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir, logFileDir, Path.GetFileNameWithoutExtension(logFileName), null);
-                        }
-                        else
-                        {
-                            oldInstanceSqlHelper.AttachBase(databaseName, Path.GetFileNameWithoutExtension(databaseFileName), fileDir);
-                        }
+                        AttachBase(oldInstanceSqlHelper);
                         throw;
                     }
                 }
