@@ -129,8 +129,9 @@ namespace Lanlavik.PV.Core.Map.Spreading
 
                 Lanlavik.IC.Core.Geometries.GeometryBase geo = GetGeoObjectRef().Geometry;
                 Lanlavik.IC.Core.Geometries.Point point = geo as Lanlavik.IC.Core.Geometries.Point;
-                Lanlavik.IC.Common.Point2d position = point != null ? point.Position
-                    : new Lanlavik.IC.Common.Point2d(geo.Geometry.Centroid.X, geo.Geometry.Centroid.Y);
+                var centroid = point == null ? geo.Geometry.Centroid : null;
+                Lanlavik.IC.Common.Point2d position = centroid == null ? point.Position
+                    : new Lanlavik.IC.Common.Point2d(centroid.X, centroid.Y);
 
                 using (var projTransform = new Lanlavik.IC.Projections.TransformationCache())
                 {
