@@ -533,7 +533,7 @@ namespace Lanlavik.PV.Core.Third
 		{
 			// Name changes are copied to the account only while the third is a user, and only by the
 			// view whose description changed; the update is sent at once with the saved entity as the original.
-			if (IsUser && e.EntityView == ThirdDescription)
+			if (IsUser && ReferenceEquals(e.EntityView, ThirdDescription))
 			{
                 // Notes: AttachedUser is already homonymized if HomonymService is called on CheckRule.
                 var save = AttachedUser.Entity;
@@ -549,7 +549,7 @@ namespace Lanlavik.PV.Core.Third
 
 		private void NameProperty_Changed(object sender, UpdatablePropertyChangedEventArgs<ThirdDescription, ThirdDescriptionView, string> e)
 		{
-			if (IsUser && e.EntityView == ThirdDescription)
+			if (IsUser && ReferenceEquals(e.EntityView, ThirdDescription))
 			{
                 // Notes: AttachedUser is already homonymized if HomonymService is called on CheckRule
                 var save = AttachedUser.Entity;
