@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Reflection;
 using Lanlavik.PV.Common;
 using Lanlavik.PV.Common.BusinessFilter;
@@ -8,6 +7,7 @@ using Lanlavik.PV.Common.Parcels.Plot;
 using Lanlavik.PV.Core.Map.Loading;
 using Lanlavik.Progiciel.Data;
 using Lanlavik.Progiciel.ServiceModel;
+using Lanlavik.PV.Tests;
 using Microsoft.Data.SqlClient;
 using Xunit;
 
@@ -41,7 +41,7 @@ public class MapObjectsLoadingTests
         // it finds the connection closed, so the first planted grape query of the load can be read
         // there.
         var commands = new List<SqlCommand>();
-        using (SubscribeToSqlCommands(commands))
+        using (SqlCommandCapture.Subscribe("PV.PlantedGrape", commands))
         {
             Assert.ThrowsAny<Exception>(() => loader.Load());
         }
@@ -49,43 +49,5 @@ public class MapObjectsLoadingTests
         SqlCommand idQuery = Assert.Single(commands);
         Assert.Contains("PV.MapObject.SheetId", idQuery.CommandText.Substring(idQuery.CommandText.IndexOf("WHERE", StringComparison.Ordinal)));
         Assert.Contains(idQuery.Parameters.Cast<SqlParameter>(), parameter => Equals(parameter.Value, sheetId));
-    }
-
-    private static IDisposable SubscribeToSqlCommands(List<SqlCommand> commands)
-    {
-        var subscriptions = new List<IDisposable>();
-        subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-        {
-            if (listener.Name == "SqlClientDiagnosticListener")
-            {
-                subscriptions.Add(listener.Subscribe(new Observer<KeyValuePair<string, object?>>(evt =>
-                {
-                    if (evt.Key.EndsWith("WriteCommandBefore", StringComparison.Ordinal)
-                        && evt.Value?.GetType().GetProperty("Command")?.GetValue(evt.Value) is SqlCommand command
-                        && command.CommandText.Contains("PV.PlantedGrape", StringComparison.Ordinal))
-                    {
-                        lock (commands)
-                        {
-                            commands.Add(command);
-                        }
-                    }
-                })));
-            }
-        })));
-        return new Subscriptions(subscriptions);
-    }
-
-    private sealed class Observer<T>(Action<T> onNext) : IObserver<T>
-    {
-        public void OnCompleted() { }
-
-        public void OnError(Exception error) { }
-
-        public void OnNext(T value) => onNext(value);
-    }
-
-    private sealed class Subscriptions(List<IDisposable> subscriptions) : IDisposable
-    {
-        public void Dispose() => subscriptions.ForEach(subscription => subscription.Dispose());
     }
 }

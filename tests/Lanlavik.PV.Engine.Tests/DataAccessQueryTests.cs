@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Reflection;
 using Lanlavik.PV.Common;
 using Lanlavik.Progiciel.Data;
@@ -6,6 +5,7 @@ using Lanlavik.Progiciel.ServiceModel;
 using Lanlavik.PV.Engine.DataAccess;
 using Lanlavik.PV.Engine.DataAccess.Equipment;
 using Lanlavik.PV.Engine.Printing.DalFilters;
+using Lanlavik.PV.Tests;
 using Microsoft.Data.SqlClient;
 using Xunit;
 
@@ -38,40 +38,11 @@ public class DataAccessQueryTests
 
     private static string SqlOf(string marker, Action run)
     {
-        var commands = new List<string>();
-        var subscriptions = new List<IDisposable>();
-        subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-        {
-            if (listener.Name == "SqlClientDiagnosticListener")
-            {
-                subscriptions.Add(listener.Subscribe(new Observer<KeyValuePair<string, object?>>(evt =>
-                {
-                    if (evt.Key.EndsWith("WriteCommandBefore", StringComparison.Ordinal)
-                        && evt.Value?.GetType().GetProperty("Command")?.GetValue(evt.Value) is SqlCommand command
-                        && command.CommandText.Contains(marker, StringComparison.Ordinal))
-                    {
-                        lock (commands) { commands.Add(command.CommandText); }
-                    }
-                })));
-            }
-        })));
-        try
+        var commands = new List<SqlCommand>();
+        using (SqlCommandCapture.Subscribe(marker, commands))
         {
             Assert.ThrowsAny<Exception>(run);
         }
-        finally
-        {
-            subscriptions.ForEach(subscription => subscription.Dispose());
-        }
-        return Assert.Single(commands);
-    }
-
-    private sealed class Observer<T>(Action<T> onNext) : IObserver<T>
-    {
-        public void OnCompleted() { }
-
-        public void OnError(Exception error) { }
-
-        public void OnNext(T value) => onNext(value);
+        return Assert.Single(commands).CommandText;
     }
 }
