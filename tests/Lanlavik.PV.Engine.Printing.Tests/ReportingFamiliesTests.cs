@@ -257,12 +257,14 @@ public class ReportingFamiliesTests
         Assert.Equal(new List<int> { (int)ActionStatuses.PLANNED, (int)ActionStatuses.COMPLETED }, actionStatusIds);
     }
 
-    [Fact]
-    public void A_farm_without_farm_labour_lists_none_rather_than_every_farm_labour_of_the_domain()
+    [Theory]
+    [InlineData(typeof(FarmFarmerIterationRequest))]
+    public void A_parent_without_rows_of_the_request_lists_none_rather_than_every_row_of_the_domain(Type requestType)
     {
-        // The cycle the farm's lookup leaves when the farm has no farm labour.
-        var request = new FarmFarmerIterationRequest { CycleIds = new List<Guid>() };
-        var e = new NeedIterationDataEventArgs(new Iteration(FarmFarmerIterationRequest.StaticName));
+        // The cycle the parent's lookup leaves when it finds no row (a farm without farm labour, ...).
+        var request = (IterationRequestBase)Activator.CreateInstance(requestType)!;
+        request.CycleIds = new List<Guid>();
+        var e = new NeedIterationDataEventArgs(new Iteration("Parent").AddChild(new Iteration(request.Name)));
 
         request.NeedIterationData(null, e);
 
