@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
 using Lanlavik.PV.ExternalServices.Business.Varieties.GetVarieties;
+using Lanlavik.PV.ExternalServices.Crops.GetCrop;
 using Lanlavik.PV.ExternalServices.Crops.GetCrops;
 using Lanlavik.PV.ExternalServices.Farms.GetFarms;
 using Lanlavik.PV.ExternalServices.Units.GetUnits;
@@ -43,7 +44,12 @@ public sealed class ExternalServicesJobsTests(ExternalServicesFixture fixture)
         var varieties = await services.GetRequiredService<ISender>().SendAsync(
             new GetVarietiesQuery { AuthenticatedUserId = partner.UserId, DomainId = domainId, ContractCode = contract, Limit = 1000 });
 
+        // One crop, under the concept of the list.
+        var oneCrop = await services.GetRequiredService<IGetCropQueryHandler>().Handle(
+            new GetCropQuery { AuthenticatedUserId = partner.UserId, DomainId = domainId, ContractCode = contract, CropId = crop }, default);
+
         Assert.Contains(Ok(crops).Results, c => c.Id == crop);
+        Assert.Equal(crop, Ok(oneCrop).Id);
         Assert.Contains(Ok(farms).Results, f => f.Id == farm);
         Assert.Contains(Ok(units).Results, u => u.Id == unit);
         Assert.Contains(Ok(varieties).Results, v => v.Id == variety);

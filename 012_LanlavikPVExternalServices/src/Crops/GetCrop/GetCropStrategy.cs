@@ -12,9 +12,9 @@ namespace Lanlavik.PV.ExternalServices.Crops.GetCrop;
 internal class GetCropStrategy(IInternalCropsAdapter apiCropsAdapter) : IGetCropStrategy
 {
     /// <summary>
-    /// Consent for crops is checked against the plot concept.
+    /// Consent for a crop is checked against the crops concept, as for the list.
     /// </summary>
-    private const Concept _concept = Concept.Plot;
+    private const Concept _concept = Concept.Crops;
     private GetCropQuery? _query;
 
     public void Initialize(GetCropQuery query)
