@@ -1,11 +1,13 @@
 using Lanlavik.PV.ExternalServices.Crops;
 using Lanlavik.PV.ExternalServices.Crops.GetCrops;
 using Lanlavik.PV.ExternalServices.Domain.Operations.GetOperations;
+using Lanlavik.PV.ExternalServices.Equipments.GetEquipments;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldSpecifications;
 using Lanlavik.PV.ExternalServices.ParcelActivity.Fields.GetFieldSpecifications.Abstractions;
 using Lanlavik.PV.Shared.Enums;
 using Lanlavik.PV.Shared.ErrorHandler;
 using Lanlavik.PV.Shared.Pagination;
+using Lanlavik.PV.Shared.Senders;
 
 namespace Lanlavik.PV.ExternalServices.Tests;
 
@@ -41,7 +43,7 @@ public sealed class ConsentRulesTests(ExternalServicesFixture fixture)
     [Fact]
     public async Task A_contract_is_refused_for_a_concept_it_does_not_hold_and_once_expired()
     {
-        var (domainId, partnerId, contractId) = await fixture.PartnerWithContractAsync(owner: false, Concept.Crops);
+        var (domainId, partnerId, contractId) = await fixture.PartnerWithContractAsync(owner: false, Concept.Crops, Concept.Equipment);
         var partner = await fixture.PartnerUserAsync(partnerId, "THIRD-PARTY", domainId);
 
         using (var scope = fixture.CallScope(partner.Token))
@@ -49,6 +51,10 @@ public sealed class ConsentRulesTests(ExternalServicesFixture fixture)
             var operations = await scope.ServiceProvider.GetRequiredService<IGetOperationsQueryHandler>().Handle(
                 new GetOperationsQuery { AuthenticatedUserId = partner.UserId, DomainId = domainId, ContractCode = contractId.ToString() }, default);
             Assert.Equal("Concept_Action_Validity", Codes(operations));
+            // The equipment list asks for the equipment concept the contract holds.
+            var equipments = await scope.ServiceProvider.GetRequiredService<ISender>().SendAsync(
+                new GetEquipmentsQuery(domainId, partner.UserId, contractId.ToString(), Sort: "name"));
+            Assert.NotEqual("Concept_Action_Validity", Codes(equipments));
         }
 
         await fixture.ExpireAsync(contractId, DateTime.UtcNow.AddDays(-1));

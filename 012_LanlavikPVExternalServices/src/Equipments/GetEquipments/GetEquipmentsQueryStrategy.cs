@@ -16,7 +16,7 @@ internal sealed class GetEquipmentsQueryStrategy(IInternalEquipmentsAdapter adap
 {
     private GetEquipmentsQuery? _query;
 
-    public Concept          Concept          => Concept.Animal;
+    public Concept          Concept          => Concept.Equipment;
     public Guid             ContractId       { get; private set; }
     public ActionStrategy   ActionToRealize  => ActionStrategy.Read;
     /// <summary>
