@@ -72,12 +72,16 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         sortedColumns = ((SpreadingUnitIterationParameters)IterationParameters).SortedColumns;
                     }
 
-                    // Selected ids take priority over the farm's units; if both are empty, an
-                    // empty list goes to the loader.
+                    // Selected ids take priority over the farm's units; if both are empty and
+                    // no farm set the cycle, an empty list goes to the loader.
                     if (SelectedIds != null && SelectedIds.Count > 0)
                         cycleIds = SelectedIds;
                     else if (CycleIds != null && CycleIds.Count > 0)
                         cycleIds = CycleIds;
+                    // A farm without spreading unit has an empty cycle: it lists none, where the
+                    // loader would read no id as every spreading unit.
+                    else if (CycleIds != null)
+                        return true;
 
                     var inFilter = new SpreadingUnitPrintingFilter
                     {
@@ -99,7 +103,7 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
 
         /// <summary>
         /// A null farm id is sent to the query as is and matches no rows, so the result is 0 and
-        /// the previous CycleIds is kept.
+        /// CycleIds is empty.
         /// </summary>
         public int InitCycleFromFarmId(Guid? farmId)
         {
@@ -136,10 +140,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 iterationExceptionHandler.Analyze(dbException, this);
             }
 
-            // On an empty result or a failed query, the earlier cycle is kept instead of being
-            // cleared.
-            if (cycleIds.Count > 0)
-                CycleIds = cycleIds;
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm.
+            CycleIds = cycleIds;
 
             return cycleIds.Count;
         }
