@@ -61,11 +61,15 @@ namespace Lanlavik.PV.Engine.Printing
                     }
 
                     // Explicitly selected ids take precedence over the cycle ids. When neither has
-                    // entries, the filter receives an empty list.
+                    // entries and no cycle was set, the filter receives an empty list.
                     if (this.SelectedIds != null && this.SelectedIds.Count > 0)
                         ids = this.SelectedIds;
                     else if (this.CycleIds != null && this.CycleIds.Count > 0)
                         ids = this.CycleIds;
+                    // A farm or operation without plots has an empty cycle: it lists none, where
+                    // the loader would read no id as every plot.
+                    else if (this.CycleIds != null)
+                        return true;
 
                     List<int> actionStatusIds = null;
                     // Harvest documents pass their own action statuses, CanadaGAP documents are
@@ -220,8 +224,8 @@ namespace Lanlavik.PV.Engine.Printing
                     }
                 }
             }
-            // Unlike the farm and plot variants, this overwrites CycleIds even with an empty list,
-            // so the cycle yields no plots.
+            // Like the farm variant and unlike the plot variant, this overwrites CycleIds even
+            // with an empty list, so the cycle yields no plots.
             this.CycleIds = plotIdList;
         }
 
@@ -442,10 +446,8 @@ WHERE
             {
                 new IterationExceptionHandler().Analyze(ex, this);
             }
-            // CycleIds is replaced only when at least one plot was found. An empty result leaves
-            // the previous cycle in place, while the caller still receives 0.
-            if (plotsList.Count > 0)
-                this.CycleIds = plotsList;
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm.
+            this.CycleIds = plotsList;
 
             return plotsList.Count;
         }
