@@ -260,6 +260,7 @@ public class ReportingFamiliesTests
     [Theory]
     [InlineData(typeof(FarmFarmerIterationRequest))]
     [InlineData(typeof(SpreadingUnitIterationRequest))]
+    [InlineData(typeof(FarmGroupFarmLaborIterationRequest))]
     [InlineData(typeof(PlotIterationRequest))]
     public void A_parent_without_rows_of_the_request_lists_none_rather_than_every_row_of_the_domain(Type requestType)
     {
