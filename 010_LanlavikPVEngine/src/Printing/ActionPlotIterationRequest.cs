@@ -53,12 +53,16 @@ namespace Lanlavik.PV.Engine.Printing
 
                     List<Guid> plotIds = new List<Guid>();
 
-                    // Explicitly selected ids take precedence over the cycle ids; when both are
-                    // empty the filter gets an empty list rather than null.
+                    // Explicitly selected ids take precedence over the cycle ids; when neither is
+                    // set the filter gets an empty list rather than null.
                     if (SelectedIds != null && SelectedIds.Count > 0)
                         plotIds = SelectedIds;
                     else if (CycleIds != null && CycleIds.Count > 0)
                         plotIds = CycleIds;
+                    // An action without plots in this farm or farm group has an empty cycle: it
+                    // lists none, where the loader would read no id as every plot of the action.
+                    else if (CycleIds != null)
+                        return true;
 
                     ActionPlotPrintingFilter filter = new ActionPlotPrintingFilter() { ActionId = actionId, PlotIds = plotIds };
                     // Failures are collected in result or handled below; the method still returns
@@ -205,12 +209,8 @@ WHERE PV.Plot.DomainId = @DomainId
                 handler.Analyze(ex, this, null);
             }
 
-            // CycleIds is kept unchanged when nothing matched, so an empty result does not wipe a
-            // previous cycle.
-            if (plotIds.Count > 0)
-            {
-                CycleIds = plotIds;
-            }
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm.
+            CycleIds = plotIds;
             // Returns the number of plots found; zero also covers a query that failed and was
             // handled above.
             return plotIds.Count;
