@@ -291,11 +291,9 @@ WHERE PV.Plot.DomainId = @DomainId
                 handler.Analyze(ex, this, null);
             }
 
-            // An empty or failed query leaves the existing CycleIds in place.
-            if (plotIds.Count > 0)
-            {
-                CycleIds = plotIds;
-            }
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm
+            // group.
+            CycleIds = plotIds;
 
             return plotIds.Count;
         }
