@@ -198,12 +198,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 new IterationExceptionHandler().Analyze(exception, this);
             }
 
-            // With no rows CycleIds is left unchanged, so it may still hold the ids of an earlier
-            // cycle.
-            if (reportDataCycleIds.Count > 0)
-            {
-                CycleIds = reportDataCycleIds;
-            }
+            // Set even when nothing was found, so that NeedIterationData lists none for this farm.
+            CycleIds = reportDataCycleIds;
 
             IsHarvestInvoiceIdsCycle = 1;
 
@@ -252,7 +248,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                     if (IsHarvestInvoiceIdsCycle == 1)
                     {
                         // An explicit selection takes priority over the ids found by the farm
-                        // query; if both are empty the filter gets an empty list.
+                        // query; if both are empty and no farm set the cycle, the filter gets an
+                        // empty list.
                         if (SelectedIds != null && SelectedIds.Count > 0)
                         {
                             selectedIds = SelectedIds;
@@ -260,6 +257,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         else if (CycleIds != null && CycleIds.Count > 0)
                         {
                             selectedIds = CycleIds;
+                        }
+                        // A farm without invoices has an empty cycle: it lists none, where the
+                        // loader would read no id as every invoice of the farm.
+                        else if (CycleIds != null)
+                        {
+                            return true;
                         }
                     }
                     else
