@@ -263,6 +263,7 @@ public class ReportingFamiliesTests
     [InlineData(typeof(FarmGroupFarmLaborIterationRequest))]
     [InlineData(typeof(PlotIterationRequest))]
     [InlineData(typeof(ActionPlotIterationRequest))]
+    [InlineData(typeof(PlantedGrapeIterationRequest))]
     public void A_parent_without_rows_of_the_request_lists_none_rather_than_every_row_of_the_domain(Type requestType)
     {
         // The cycle the parent's lookup leaves when it finds no row (a farm without farm labour, ...).

@@ -89,11 +89,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
         }
       }
 
-      // When nothing is found, CycleIds keeps the list from the previous call.
-      if (domainErrorIds.Count > 0)
-      {
-        this.CycleIds = domainErrorIds;
-      }
+      // Set even when nothing was found, so that NeedIterationData lists none for this plot.
+      this.CycleIds = domainErrorIds;
 
       return domainErrorIds.Count;
     }
@@ -112,8 +109,8 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
 
           List<Data.FormatState.SortedColumn> sortColumns = null;
 
-          // SelectedIds take priority over CycleIds; with neither, the loader gets an empty id
-          // list.
+          // SelectedIds take priority over CycleIds; with neither set, the loader gets an empty
+          // id list.
           if ((this.SelectedIds != null) && (this.SelectedIds.Count > 0))
           {
             ids = this.SelectedIds;
@@ -121,6 +118,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
           else if ((this.CycleIds != null) && (this.CycleIds.Count > 0))
           {
             ids = this.CycleIds;
+          }
+          // A plot without planting has an empty cycle: it lists none, where the loader would
+          // read no id as every planting.
+          else if (this.CycleIds != null)
+          {
+            return true;
           }
 
           filters = new PlantedGrapePrintingFilter() { PlantedGrapeIds = ids };
