@@ -195,10 +195,9 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                 new IterationExceptionHandler().Analyze(exception, this);
             }
 
-            if (reportDataCycleIds.Count > 0)
-            {
-                CycleIds = reportDataCycleIds;
-            }
+            // Set even when nothing was found, so that NeedIterationData lists none for this
+            // invoice.
+            CycleIds = reportDataCycleIds;
 
             IsHarvestInvoiceLineIdsCycle = 1;
 
@@ -229,6 +228,12 @@ namespace Lanlavik.PV.Engine.Printing.IterationRequests
                         else if (CycleIds != null && CycleIds.Count > 0)
                         {
                             selectedIds = CycleIds;
+                        }
+                        // An invoice without lines has an empty cycle: it lists none, where the
+                        // loader would read no id as every invoice line.
+                        else if (CycleIds != null)
+                        {
+                            return true;
                         }
                     }
                     else
